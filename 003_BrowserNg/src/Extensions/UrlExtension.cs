@@ -1,0 +1,29 @@
+using System;
+using System.Linq;
+
+namespace Browser.Ng.Extensions
+{
+  public static class UrlExtension
+  {
+    /// <summary>
+    /// Uri.AbsolutePath already excludes the query and fragment, and also drops the scheme and
+    /// host.
+    /// </summary>
+    public static string RemoveQueryParams(this Uri uri)
+    {
+      if (uri == null)
+        return null;
+
+      return RemoveQueryParams(uri.AbsolutePath);
+    }
+
+    public static string RemoveQueryParams(this string url)
+    {
+      if (url == null)
+        return null;
+
+      // Keeps everything before the first '?'; a string with no '?' is returned unchanged.
+      return url.Split('?').First();
+    }
+  }
+}

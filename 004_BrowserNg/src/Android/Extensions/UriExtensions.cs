@@ -1,0 +1,22 @@
+using Android.Net;
+using Browser.Ng.Extensions;
+
+namespace Browser.Ng.Android.Extensions
+{
+	static class UriExtensions
+	{
+		/// <summary>
+		/// Null uri yields null rather than throwing, unlike a normal extension call.
+		/// </summary>
+		public static string RemoveQueryParams(this Uri uri)
+		{
+			if (uri == null)
+			{
+				return null;
+			}
+
+			// Uri.Path excludes the query, so the string overload only guards leftovers.
+			return uri.Path.RemoveQueryParams();
+		}
+	}
+}

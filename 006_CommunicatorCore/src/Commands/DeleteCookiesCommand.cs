@@ -1,0 +1,9 @@
+namespace Communicator.Core.Commands
+{
+    /// <summary>
+    /// Command with no payload. Its type alone selects the action.
+    /// </summary>
+    public class DeleteCookiesCommand
+    {
+    }
+}

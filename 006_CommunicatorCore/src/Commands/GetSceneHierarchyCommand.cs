@@ -1,0 +1,13 @@
+namespace Communicator.Core.Commands
+{
+    using Newtonsoft.Json;
+    using Newtonsoft.Json.Converters;
+    using System.Diagnostics.CodeAnalysis;
+
+    /// <summary>
+    /// Command to build current scene hierarchy 
+    /// </summary>
+    public class GetSceneHierarchyCommand
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Communicator.Core.Responses
+{
+    /// <summary>
+    /// Plug response
+    /// </summary>
+    public class NullResponse
+    {
+    }
+}

@@ -1,0 +1,46 @@
+using Evtero.Ext;
+
+namespace ZALVETIA.Common.Model.Challenges.Infinity
+{
+    /// <summary>
+    /// There is no zero member, so a default instance holds 0, which matches no named game.
+    /// </summary>
+    public enum InfinityChallengeGameType
+    {
+        /// <summary>
+        /// Christmas
+        /// </summary>
+        [Value("cake_infinity")]
+        CakeInfinity = 6,
+        
+        /// <summary>
+        /// Valentine
+        /// </summary>
+        [Value("lornetra_game")]
+        LornetraGame = 7,
+        
+        /// <summary>
+        /// Spring.
+        /// </summary>
+        [Value("spring_festival")]
+        SpringInfinity = 8,
+        
+        /// <summary>
+        /// Four Elements
+        /// </summary>        
+        [Value("four_elements_infinity")]
+        FourElementsInfinity = 9,
+       
+        /// <summary>
+        /// Octopus Treasure
+        /// </summary>
+        [Value("octopus_treasure_game")]
+        OctopusTreasure = 10,
+        
+        /// <summary>
+        /// Set In Stone
+        /// </summary>
+        [Value("set_in_stone")]
+        SetInStone = 11,
+    }
+}

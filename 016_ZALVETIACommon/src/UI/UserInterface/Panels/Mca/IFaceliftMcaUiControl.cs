@@ -1,0 +1,10 @@
+namespace ZALVETIA.Common.UI.UserInterface.Panels.Mca
+{
+    /// <summary>
+    /// Only toggles whether titles are shown. It holds no other state.
+    /// </summary>
+    public interface IFaceliftMcaUiControl
+    {
+        bool ShowTitles { get; set; }
+    }
+}

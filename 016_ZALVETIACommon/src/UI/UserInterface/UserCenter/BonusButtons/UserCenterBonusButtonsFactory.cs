@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using ZALVETIA.Common.UI.UserInterface.Popups;
+using Evtero.Scene.V3;
+using Evtero.Scene.V3.Controls;
+using Evtero.Scene.V3.Timeline;
+using Slots.Common.Scene;
+using Slots.Common.Scene.CanvasConstruction;
+using Slots.Common.Scene.ScrollView;
+using Slots.Common.Scene.Services;
+using Slots.Common.Screen;
+
+namespace ZALVETIA.Common.UI.UserInterface.UserCenter.BonusButtons
+{
+  /// <summary>
+  /// Pages are the bonus buttons themselves, taken by index from Buttons.
+  /// </summary>
+  public class UserCenterBonusButtonsFactory : ITutorialPageFactory
+  {
+    public readonly IList<UserCenterBonusButtonItem> Buttons = new List<UserCenterBonusButtonItem>();
+
+    public UserCenterBonusButtonsFactory(IUiControlFactory uiControlFactory)
+    {
+    }
+
+    /// <summary>
+    /// The index must be inside Buttons; a button not of type T gives null.
+    /// </summary>
+    public T GetPage<T>(int index) where T : ScrollItemUiControl
+    {
+      return Buttons[index] as T;
+    }
+  }
+}

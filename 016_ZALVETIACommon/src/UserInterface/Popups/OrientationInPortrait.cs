@@ -1,0 +1,8 @@
+namespace ZALVETIA.Common.UserInterface.Popups
+{
+    public enum OrientationInPortrait
+    {
+        Landscape,
+        Portrait
+    }
+}

@@ -1,0 +1,33 @@
+namespace ZALVETIA.Machines
+{
+    /// <summary>
+    /// Define and provide InternalReelsConfigs
+    /// </summary>
+    public enum ConfigurationSectionType
+    {
+        /// <summary>
+        /// Define map of machine
+        /// </summary>
+        MachineMap = 0,
+
+        /// <summary>
+        /// Define ScatterMap
+        /// </summary>
+        ScatterMap,
+
+        /// <summary>
+        /// Define FreespeenMap
+        /// </summary>
+        FreespeenMap,
+
+        /// <summary>
+        /// Define PaytableMap
+        /// </summary>
+        PaytableMap,
+
+        /// <summary>
+        /// Define Bonus
+        /// </summary>
+        Bonus
+    }
+}

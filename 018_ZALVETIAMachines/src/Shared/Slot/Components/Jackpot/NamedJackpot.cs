@@ -1,0 +1,23 @@
+using Evtero.Ext;
+
+namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot {
+    // ReSharper disable InconsistentNaming
+    public enum NamedJackpot
+    {
+        /// <summary>
+        /// None lies outside the tiers and has no text key.
+        /// </summary>
+        None = -1,
+        /// <summary>
+        /// Later tiers count up from 0 in declared order.
+        /// </summary>
+        [Value("mini")]  Mini = 0,
+        [Value("minor")] Minor,
+        [Value("major")] Major,
+        [Value("grand")] Grand,
+        [Value("maxi")]  Maxi,
+        [Value("mega")]  Mega,
+        [Value("super")] Super
+    }
+    // ReSharper restore InconsistentNaming
+}

@@ -1,0 +1,23 @@
+using ZALVETIA.Machines.Slot.Footer;
+using ZALVETIA.Machines.Slot.SlotCommon.Slot57;
+
+namespace ZALVETIA.Machines.Slot.SlotCommon
+{
+    /// <summary>
+    /// Both hooks have empty bodies, so no auto-spin or regular-spin animation is ever created.
+    /// </summary>
+    internal class AutoSpinAnimationComponent : AutoSpinGameLogicComponentListener
+    {
+        public AutoSpinAnimationComponent(FooterComponent footerComponent) : base(footerComponent)
+        {
+        }
+
+        protected override void CreateAutoSpinAnimation()
+        {
+        }
+
+        protected override void CreateRegularSpinAnimation()
+        {
+        }
+    }
+}

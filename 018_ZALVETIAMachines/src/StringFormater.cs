@@ -1,0 +1,20 @@
+using Evtero.Ext;
+
+namespace ZALVETIA.Machines
+{
+    /// <summary>
+    /// Thin wrappers over ToCommaSeparatedString for int and double values.
+    /// </summary>
+    public class StringFormater
+    {
+        public static string StringSeparatedByCommaFromNumber(int v)
+        {
+            return v.ToCommaSeparatedString();
+        }
+
+        public static string StringSeparatedByCommaFromNumber(double v)
+        {
+            return v.ToCommaSeparatedString();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using ZALVETIA.Machines.Slot.MultiEngine.ActivityDetectors;
+using ReelsEngine.BaseGame.ReelNetAPI;
+
+namespace ZALVETIA.Machines.Slot.Slot.Slot158.ProgressActivityDetector
+{
+    internal class Slot158FourReelActivityEngineDetector : IActivityEngineDetector
+    {
+        public bool IsActive(List<List<int>> viewReels, SpinResponse current, SpinResponse previous)
+        {
+            // Free-spin mode 2 turns this engine on.
+            return current.freeSpinModeId == 2;
+        }
+    }
+}

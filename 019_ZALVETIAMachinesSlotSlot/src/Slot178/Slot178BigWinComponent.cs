@@ -1,0 +1,23 @@
+using ZALVETIA.Machines.Slot.ExtraWinsComponents;
+using ReelsEngine;
+
+namespace ZALVETIA.Machines.Slot.Slot.Slot178
+{
+    /// <summary>
+    /// Skips the big win screen on scatter spins; the awaiter is then left untouched.
+    /// </summary>
+    internal class Slot178BigWinComponent : BigWinComponent
+    {
+        public Slot178BigWinComponent() : base(null)
+        {
+        }
+
+        public override void Run(Awaiter<bool> awaiter)
+        {
+            if (!_responseWrapper.SpinGameResponse.spinResult.scatter)
+            {
+                base.Run(awaiter);
+            }
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System.Linq;
+using Evtero.Actions.Interval;
+using ReelsEngine;
+using ReelsEngine.BaseGame.Config;
+using ReelsEngine.BaseGame.ReelNetAPI;
+using ZALVETIA.Machines.Slot.Components.LandingAnimator;
+using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
+using ZALVETIA.Machines.Slot.Slot.Slot134.Animation;
+
+namespace ZALVETIA.Machines.Slot.Slot.Slot182.Animations
+{
+    /// <summary>
+    /// Ignores the spin config and sound model passed in and uses the regular ones, so free spins
+    /// stop the same way as base spins.
+    /// </summary>
+    internal class Slot182FreeSpinAnimationComponent : FreeSpinAnimationComponent
+    {
+        private readonly ILandingAnimator[] _landingAnimators;
+
+        public Slot182FreeSpinAnimationComponent(ILandingAnimator[] landingAnimators)
+        {
+            _landingAnimators = landingAnimators;
+        }
+
+        protected override AbstractIntervalAction CreateSlotStopAction(SpinResponse response, ISpinConfig spinConfig, IReelSoundModel soundModel)
+        {
+            // Prepare the landing animators before the stop action that drives them is created.
+            BaseLandingAnimator.ProcessResponse(GameStateMachine.Stop, _landingAnimators);
+            return new Slot182SlotStopActionWithManyScatters(MachineEnvironment.ReelEngine, response.ViewReels, GetRegularSpinConfig(), MachineEnvironment.GameConfig.AnticipationConfig, GetRegularSoundModel(), MachineEnvironment.AnticipatorActivator.FirstOrDefault(), _landingAnimators, 1);
+        }
+    }
+}

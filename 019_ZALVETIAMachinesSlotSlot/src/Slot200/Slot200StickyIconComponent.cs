@@ -1,0 +1,144 @@
+using ZALVETIA.Machines.Slot.Components;
+using ZALVETIA.Machines.Slot.MultiEngine;
+using ZALVETIA.Machines.Slot.ReelEngineExtentions;
+using ZALVETIA.Machines.Slot.RespinsSlot;
+using Evtero.Fsm;
+using ReelsEngine;
+using ReelsEngine.BaseGame.GameStateMachine.States;
+using ReelsEngine.BaseGame.ReelNetAPI;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace ZALVETIA.Machines.Slot.Slot.Slot200
+{
+	internal class Slot200StickyIconComponent : MultiEngineStickyIconComponent, IRunnerComponent
+	{
+		private const int ReelsCount = 5;
+
+		private readonly IStikyIconAnimator _animator;
+
+		private RespinsStateMachine<SpinResponse> _respinsStateMachine;
+
+		private readonly List<int> _stickIndexes = new List<int>();
+
+		public Slot200StickyIconComponent(IStikyIconAnimator animator)
+			: base(new int[0])
+		{
+			_animator = animator;
+		}
+
+		public override void Subscribe()
+		{
+			_respinsStateMachine = (RespinsStateMachine<SpinResponse>)GameStateMachine;
+			_respinsStateMachine.RespinsRecovery.Entering += OnRespinsRecovery;
+			foreach (int respinsEngineIndex in Slot200Constants.RespinsEngines)
+			{
+				// The index is copied into a local so each handler keeps its own engine.
+				int engineIndex = respinsEngineIndex;
+				base.MultiEnviroment.MultiReelEngines.ReelEngines[respinsEngineIndex].ReelStoped += delegate (int reelIndex)
+				{
+					OnReelStoped(engineIndex, reelIndex);
+				};
+			}
+		}
+
+		private async void OnReelStoped(int engineIndex, int reelIndex)
+		{
+			// Respin engine N shows row N-1 of the main view reels, so the line is derived from
+			// the engine index.
+			int line = engineIndex - 1;
+			int value = base.CurrentResponse.ViewReels[reelIndex][line];
+			int previousValue = base.PreviousResponse.ViewReels[reelIndex][line];
+			// Only a wild that newly appears outside the middle reel sticks. Reel 2 is handled by
+			// the tall-symbol replacement.
+			if (reelIndex != 2 && value != previousValue && value == 2)
+			{
+				// The delay lets the landing finish before the stick animation.
+				await Task.Delay(750);
+				_animator.StickWild(reelIndex, line);
+			}
+		}
+
+		public override void Unsubscribe()
+		{
+			_respinsStateMachine.RespinsRecovery.Entering -= OnRespinsRecovery;
+		}
+
+		public override void Deinitialize()
+		{
+			_stickIndexes.Clear();
+			base.MultiEnviroment.ReelEngine.EntitiesEngine.RemoveAllStickyIconEntities();
+			base.Deinitialize();
+		}
+
+		/// <summary>
+		/// Once respins end (ReSpinCount 0), the tracked indexes are cleared for the next round.
+		/// </summary>
+		public void Run(Awaiter<bool> awaiter)
+		{
+			if (_stickIndexes.Any() && base.CurrentResponse.ReSpinCount == 0)
+			{
+				ClearSticked();
+			}
+		}
+
+		private void UpdateStickySmallWilds(List<int> restoredIconsIndexes)
+		{
+			foreach (int item in restoredIconsIndexes)
+			{
+				// Duplicates are skipped, so each cell is stuck once per respin round.
+				if (!_stickIndexes.Contains(item) && !IsTallIconReel(item) && IsWild(item))
+				{
+					StickIcon(item);
+				}
+			}
+		}
+
+		private void StickIcon(int index)
+		{
+			GetReelAndLine(index, out var reel, out var line);
+			_stickIndexes.Add(index);
+			_animator.StickWild(reel, line);
+		}
+
+		private bool IsTallIconReel(int index)
+		{
+			GetReelAndLine(index, out var reel, out var _);
+			return reel == 2;
+		}
+
+		private bool IsWild(int index)
+		{
+			GetReelAndLine(index, out var reel, out var line);
+			return base.CurrentResponse.ViewReels[reel][line] == 2;
+		}
+
+		/// <summary>
+		/// The index is row-major over 5 reels. For example, index 7 gives reel 2, line 1.
+		/// </summary>
+		private void GetReelAndLine(int index, out int reel, out int line)
+		{
+			reel = index % 5;
+			line = index / 5;
+		}
+
+		private void ClearSticked()
+		{
+			_stickIndexes.Clear();
+		}
+
+		/// <summary>
+		/// On recovery, server sticky indexes restore the wilds, since no ReelStoped events replay
+		/// them.
+		/// </summary>
+		private void OnRespinsRecovery()
+		{
+			List<int> stickyIndexes = base.CurrentResponse.StickyIndexes;
+			if (stickyIndexes != null && stickyIndexes.Any())
+			{
+				UpdateStickySmallWilds(base.CurrentResponse.StickyIndexes);
+			}
+		}
+	}
+}

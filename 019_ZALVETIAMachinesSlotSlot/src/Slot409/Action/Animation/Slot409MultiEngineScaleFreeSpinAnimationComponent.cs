@@ -1,0 +1,20 @@
+using ZALVETIA.Machines.Core.BaseGame.Config;
+using ZALVETIA.Machines.Core.ReelNetAPI;
+using ZALVETIA.Machines.Slot.MultiEngine.Actions.Scale;
+using Evtero.Actions;
+using Evtero.Actions.Interval;
+
+namespace ZALVETIA.Machines.Slot.Slot.Slot409.Action.Animation
+{
+	/// <summary>
+	/// Free spin animation whose line action is always empty.
+	/// </summary>
+	internal class Slot409MultiEngineScaleFreeSpinAnimationComponent :
+		MultiEngineScaleFreeSpinAnimationComponent
+	{
+		protected override AbstractIntervalAction BuildFreeSpinLineAction(SpinResponse r, ISpinConfig spinConfig)
+		{
+			return new EmptyIntervalAction();
+		}
+	}
+}

@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using ZALVETIA.Machines.Core;
+using ZALVETIA.Machines.Core.BaseGame;
+using ZALVETIA.Machines.Core.BaseGame.Config;
+using ZALVETIA.Machines.Core.Lines;
+using ZALVETIA.Machines.Core.ReelNetAPI.Model;
+using ZALVETIA.Machines.Core.ReelsSceneObjects;
+using ZALVETIA.Machines.Slot.Actions.Lines;
+using ZALVETIA.Machines.Slot.Actions.NoWinLines.Actions.Switcher;
+using ZALVETIA.Machines.Slot.Actions.Sounds;
+using Evtero.Actions;
+using Evtero.Actions.Interval;
+using Slots.Common.Utils;
+
+namespace ZALVETIA.Machines.Slot.Slot.Slot414.Actions
+{
+    /// <summary>
+    /// One line's presentation without sound: start its icons, blink the line, stop the icons,
+    /// clear the lines, in that order.
+    /// </summary>
+    internal class Slot414SingleLineNoSoundBlinkAction : SingleLineBlinkAction
+    {
+        public Slot414SingleLineNoSoundBlinkAction(
+            IReelEngine engine,
+            IEnumerable<Line> winLines,
+            ILineModel lineModel,
+            IReelsLinesObject lineRenderer,
+            ISpinConfig config,
+            string animation,
+            AnimationLinesDataItem animationData,
+            string singleAnimName = null) 
+            : base(engine, winLines, lineModel, lineRenderer, config, animation, animationData, singleAnimName)
+        {
+        }
+
+        protected override AbstractIntervalAction CreateLineAnimation()
+        {
+            var animations = new List<AbstractIntervalAction>();
+            var stopAnimations = new List<AbstractIntervalAction>();
+            var duration = 0f;
+            var lineBlinkAction = new LineBlinkAction(LineRenderer, Config.BlinkDuration,
+                Config.BlinkIterations, false);
+
+            foreach (var icon in _animationData.IconsBatch)
+            {
+                if (icon.IsAnimated)
+                {
+                    // Only the last animated icon in the batch sets the duration, so icons whose
+                    // animations differ in length are cut to that one. A missing animation under
+                    // _singleAnimName is not guarded here.
+                    duration = Engine.IconModel.Icon(icon.DrawableIndex, true).GetAnimation(_singleAnimName).DurationInMilliseconds;
+                    animations.Add(StartAnimationOnIcon(icon.Reel, icon.Line));
+                    stopAnimations.Add(StopAnimationOnIcon(icon.Reel, icon.Line));
+                }
+            }
+
+            // With an animated icon the blink is limited to that icon's animation length.
+            // Otherwise the blink runs its configured duration and iterations.
+            animations.Add(duration > 0
+                ? (AbstractIntervalAction) new TimedIntervalAction(lineBlinkAction, duration)
+                : lineBlinkAction);
+
+            // Stops come after the blink so icons keep animating while the line is shown.
+            animations.AddRange(stopAnimations);
+
+            animations.Add(new ClearLinesAction(LineRenderer));
+
+            return new SeriesAction(animations);
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using ZALVETIA.Common.UI.Loader;
+using ZALVETIA.Common.UI.Model;
+using ZALVETIA.Machines.Slot.PopupFlow.Default;
+using ZALVETIA.Machines.Slot.PopupFlow.Model;
+using ZALVETIA.Machines.Slot.ReelNetAPI.Response;
+using ZALVETIA.Machines.Slot.Slot.Slot57;
+using ContentSystem.Scenes;
+using Evtero.Scene.V3;
+using ReelsEngine;
+using ReelsEngine.BaseGame;
+using ReelsEngine.BaseGame.RespinReason;
+using ReelsEngine.BaseGame.Sound;
+
+namespace ZALVETIA.Machines.Slot.Slot.Slot93
+{
+    internal class Slot93RespinRecoveryPopupComponent : RespinRecoveryPopupComponent
+    {
+        /// <summary>
+        /// Scatter responses skip the base recovery popup; the scatter selector shows its own popup
+        /// on respin recovery instead.
+        /// </summary>
+        protected override void OnRespinRecovery(ReelsEngine.BaseGame.ReelNetAPI.SpinResponse response)
+        {
+            if (response.IsScatter)
+            {
+                return;
+            }
+
+            base.OnRespinRecovery(response);
+        }
+    }
+}

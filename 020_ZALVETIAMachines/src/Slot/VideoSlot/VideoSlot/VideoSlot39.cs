@@ -1,0 +1,58 @@
+using Evtero.Input;
+using ZALVETIA.Machines.Slot.VideoSlot.VideoSlot;
+using Evtero.Resource.Scene.V1;
+using ZALVETIA.Machines.VideoSlot.VideoSlot;
+using Slots.Common;
+using Slots.Common.Plugin;
+using Evtero.Scene.V1.Widgets;
+using Evtero.Events;
+using Slots.Common.Utils;
+using Slots.Common.DeviceInfo;
+using Slots.Common.API.Model.Machine;
+using ZALVETIA.Machines.Sound;
+using ZALVETIA.Machines.Slot.VideoSlot.VideoSlot39;
+using Evtero.Content;
+using Evtero.Scene.V2;
+using Evtero.Components;
+using ZALVETIA.Machines.Shared;
+using ZALVETIA.Machines.Minigame.Roulette.Commands;
+using Slots.Common.Screen;
+using Slots.Common.Dispatcher;
+
+// ReSharper disable once CheckNamespace
+
+namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
+{
+  /// <summary>
+  /// Shows a dimmed intro only for free spins awarded without a scatter. Every other scatter
+  /// finishes at once.
+  /// </summary>
+  public class VideoSlot39 : VideoSlotPlugin
+  {
+    public VideoSlot39(SlotsGame game,
+                       IGameService gameService,
+                       UserSettings userSettings,
+                       GameSession gameSession,
+                       IDispatcher dispatcher,
+                       IUiControlFactory uiFactory) : base(game, 39, gameService, userSettings, gameSession, dispatcher, uiFactory, true)
+    {
+    }
+
+    /// <summary>
+    /// "freespins" is used when the total equals the spins awarded, otherwise "freespins_add", and
+    /// the intro is always dimmed.
+    /// </summary>
+    protected override void OnStartScatter(IScattterAction action)
+    {
+      if (SpinResultHelper.IsFreeSpinsWithoutScatter(this, m_spinResult))
+      {
+        string nameState = this.m_spinResult.totalFreeSpins == this.m_spinResult.freeSpins ? "freespins" : "freespins_add";
+        ShowFreeSpinIntroPopup(action, true, nameState);
+      }
+      else
+      {
+        action.Finish();
+      }
+    }
+  }
+}

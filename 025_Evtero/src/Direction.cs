@@ -1,0 +1,11 @@
+namespace Evtero
+{
+	/// <summary>
+	/// Layout axis.
+	/// </summary>
+	public enum Direction
+	{
+		Horizontal,
+		Vertical
+	}
+}

@@ -1,0 +1,13 @@
+namespace Evtero.Renderers
+{
+	/// <summary>
+	/// None means no horizontal alignment is applied.
+	/// </summary>
+	public enum HAlignment
+	{
+		None,
+		Left,
+		Center,
+		Right
+	}
+}

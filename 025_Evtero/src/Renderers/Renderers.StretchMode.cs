@@ -1,0 +1,17 @@
+namespace Evtero.Renderers
+{
+	/// <summary>
+	/// The later names alias earlier values: Frame equals None, Size equals Fill, and
+	/// ProportionalSize equals Fit. A switch cannot list both names of a pair.
+	/// </summary>
+	public enum StretchMode
+	{
+		None,	// Drawables aren't scale.
+		Fill,	// Drawables are stretched to the size of the control.
+		Fit,	// Drawables are resized to fit the control.
+		Pan,	// Drawables are not resized.
+		Frame = 0,  // Drawables are stretched to the size of the control.
+		Size = 1,	// Work as None.
+		ProportionalSize = 2, 	// Drawables size are resized to fit the control.
+	}
+}

@@ -1,0 +1,11 @@
+namespace Evtero.Utils
+{
+	/// <summary>
+	/// The values are a sign of +1 or -1, so they can multiply an angle directly.
+	/// </summary>
+	public enum BendDirection
+	{
+		Positive = 1,
+		Negative = -1
+	}
+}

@@ -1,0 +1,11 @@
+namespace Evtero.Utils
+{
+	/// <summary>
+	/// Whether a buffer holds data.
+	/// </summary>
+	public enum BufferState
+	{
+		Empty,
+		Full
+	}
+}

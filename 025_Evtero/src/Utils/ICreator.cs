@@ -1,0 +1,10 @@
+namespace Evtero.Utils
+{
+	/// <summary>
+	/// Factory for TObject.
+	/// </summary>
+	public interface ICreator<TObject>
+	{
+		TObject Create();
+	}
+}

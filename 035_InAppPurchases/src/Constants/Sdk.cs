@@ -1,0 +1,7 @@
+namespace InAppPurchases.Constants
+{
+    public static class Sdk
+    {
+        public const string Name = "InAppPurchases";
+    }
+}

@@ -1,0 +1,17 @@
+namespace MinigameEngine.Infrastructure.Enums
+{
+	/// <summary>
+	/// Describes the type of current round  
+	/// </summary>
+	public enum RoundType
+	{
+		/// <summary>
+		/// Specify that scene of round must be display as child of the current scene of the game
+		/// </summary>
+		Scene,
+		/// <summary>
+		/// Specify that scene of round must be display as popup
+		/// </summary>
+		Popup
+	}
+}

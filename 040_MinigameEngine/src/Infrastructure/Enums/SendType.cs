@@ -1,0 +1,30 @@
+namespace MinigameEngine.Infrastructure.Enums
+{
+	/// <summary>
+	/// describes the send type token.
+	/// Tokens should be send to server
+	/// </summary>
+	public enum SendType
+	{
+		/// <summary>
+		/// Default value, with no token to send.
+		/// </summary>
+		None,
+		/// <summary>
+		/// Sending index 
+		/// </summary>
+		Index,
+		/// <summary>
+		/// Sending count
+		/// </summary>
+		Count,
+		/// <summary>
+		/// Sending signal to finish a game
+		/// </summary>
+		FinishGame,
+		/// <summary>
+		/// Sending signal to call a action popup close
+		/// </summary>
+		ClosePopup
+	}
+}

@@ -1,0 +1,119 @@
+using System.Collections.Generic;
+
+
+namespace Evtero.Internal.OpenGL
+{
+    /// <summary>
+    /// Program for lit 3D models with up to five point lights and an optional directional light.
+    /// Define bits choose which shader features are compiled in.
+    /// </summary>
+    internal class OpenGlMultiLight3DProgram : OpenGl3DProgram
+    {
+        private int _diffuseLocation;
+        private int _ambientLocation;
+        private int _specularLocation;
+        private int _shininessLocation;
+        private int _lightPosition1Location;
+        private int _lightPosition2Location;
+        private int _lightPosition3Location;
+        private int _lightPosition4Location;
+        private int _lightPosition5Location;
+        private int _lightDirectionLocation;
+        private int _eyePositionLocation;
+        private int _modelMatrixLocation;
+
+
+        public OpenGlMultiLight3DProgram(OpenGlGraphicsDevice device, ulong defines) : base(device, defines)
+        {
+        }
+
+
+        public override string VertexProgramName => "VertexShader3DMultiLight.glsl";
+        public override string FragmentProgramName => "PixelShader3DMultiLight.glsl";
+
+        /// <summary>
+        /// Turns the define bits into preprocessor names. Each set bit adds exactly one name, so
+        /// the shader variant depends only on Defines.
+        /// </summary>
+        public override void Capabilities(List<string> capsList)
+        {
+            base.Capabilities(capsList);
+
+            // Bits 19 to 23 enable point lights 1 to 5, one bit per light, so lights can be
+            // switched on independently.
+            if ((Defines & (1ul << 19)) != 0)
+                capsList.Add("POINTLIGHT1");
+            if ((Defines & (1ul << 20)) != 0)
+                capsList.Add("POINTLIGHT2");
+            if ((Defines & (1ul << 21)) != 0)
+                capsList.Add("POINTLIGHT3");
+            if ((Defines & (1ul << 22)) != 0)
+                capsList.Add("POINTLIGHT4");
+            if ((Defines & (1ul << 23)) != 0)
+                capsList.Add("POINTLIGHT5");
+
+            if ((Defines & (1ul << 17)) != 0)
+                capsList.Add("NORMALMAP");
+
+            if ((Defines & (1ul << 16)) != 0)
+                capsList.Add("SPECULAR");
+
+            if ((Defines & (1ul << 13)) != 0)
+                capsList.Add("DIFFUSECOLOR");
+            if ((Defines & (1ul << 14)) != 0)
+                capsList.Add("SPECULARCOLOR");
+            if ((Defines & (1ul << 15)) != 0)
+                capsList.Add("AMBIENTCOLOR");
+
+            if ((Defines & (1ul << 18)) != 0)
+                capsList.Add("SPECULARCOLORMAP");
+
+            if ((Defines & (1ul << 25)) != 0)
+                capsList.Add("REFLECTIONMAP");
+
+            if ((Defines & (1ul << 26)) != 0)
+                capsList.Add("DIRECTIONLIGHT");
+
+            // The base capability names are added a second time here, so those entries appear
+            // twice in the list.
+            base.Capabilities(capsList);
+        }
+
+
+        /// <summary>
+        /// Runs after the base locations are set up. It fixes the sampler units once, because these
+        /// uniforms stay the same for the life of the program.
+        /// </summary>
+        protected override void InitializeUniformLocations()
+        {
+            base.InitializeUniformLocations();
+
+
+            // Textures for us_1, us_2 and us_A must be bound to units 5, 6 and 3, matching the
+            // values set here.
+            var envMapLocation = OpenTK.Graphics.ES20.GL.GetUniformLocation(Id, "us_1");
+            OpenTK.Graphics.ES20.GL.Uniform1(envMapLocation, 5);
+
+            var reflMapLocation = OpenTK.Graphics.ES20.GL.GetUniformLocation(Id, "us_2");
+            OpenTK.Graphics.ES20.GL.Uniform1(reflMapLocation, 6);
+
+            var normMapLocation = OpenTK.Graphics.ES20.GL.GetUniformLocation(Id, "us_A");
+            OpenTK.Graphics.ES20.GL.Uniform1(normMapLocation, 3);
+
+            _diffuseLocation = OpenTK.Graphics.ES20.GL.GetUniformLocation(Id, "diffuseColor");
+            _ambientLocation = OpenTK.Graphics.ES20.GL.GetUniformLocation(Id, "ambientColor");
+            _specularLocation = OpenTK.Graphics.ES20.GL.GetUniformLocation(Id, "specularColor");
+            _shininessLocation = OpenTK.Graphics.ES20.GL.GetUniformLocation(Id, "shininess");
+            _lightPosition1Location = OpenTK.Graphics.ES20.GL.GetUniformLocation(Id, "lightPosition1");
+            _lightPosition2Location = OpenTK.Graphics.ES20.GL.GetUniformLocation(Id, "lightPosition2");
+            _lightPosition3Location = OpenTK.Graphics.ES20.GL.GetUniformLocation(Id, "lightPosition3");
+            _lightPosition4Location = OpenTK.Graphics.ES20.GL.GetUniformLocation(Id, "lightPosition4");
+            _lightPosition5Location = OpenTK.Graphics.ES20.GL.GetUniformLocation(Id, "lightPosition5");
+            _lightDirectionLocation = OpenTK.Graphics.ES20.GL.GetUniformLocation(Id, "lightDirection");
+            _eyePositionLocation = OpenTK.Graphics.ES20.GL.GetUniformLocation(Id, "eyePosition");
+            // Any name the compiled variant leaves out returns -1. Uniform calls with -1 are
+            // ignored by GL, so features that are switched off need no special checks.
+            _modelMatrixLocation = OpenTK.Graphics.ES20.GL.GetUniformLocation(Id, "model4");
+        }
+    }
+}

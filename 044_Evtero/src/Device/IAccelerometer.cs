@@ -1,0 +1,9 @@
+namespace Evtero.Device
+{
+    public interface IAccelerometer
+    {
+        Vector3D Acceleration { get; }
+        void Start();
+        void Stop();
+    }
+}

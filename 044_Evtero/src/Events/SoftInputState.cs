@@ -1,0 +1,25 @@
+namespace Evtero.Events
+{
+    public enum SoftInputState
+    {
+        /// <summary>
+        /// Input is approved
+        /// </summary>
+        Done = 0,
+
+        /// <summary>
+        /// Input was cancelled
+        /// </summary>
+        Cancel = 1,
+
+        /// <summary>
+        /// Go to next line
+        /// </summary>
+        NextLine = 2,
+
+        /// <summary>
+        /// Go to previous line
+        /// </summary>
+        PreviousLine = 3,
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Evtero.Graphics.Buffers
+{
+    public enum BufferType
+    {
+        Index,
+
+        Vertex
+    }
+}

@@ -1,0 +1,9 @@
+namespace Evtero.Graphics.Buffers
+{
+    public enum BufferUsage
+    {
+        Static,
+
+        Dynamic
+    }
+}

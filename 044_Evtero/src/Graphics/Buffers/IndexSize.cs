@@ -1,0 +1,12 @@
+namespace Evtero.Graphics.Buffers
+{
+    /// <summary>
+    /// Values equal the index size in bytes.
+    /// </summary>
+    public enum IndexSize
+    {
+        UnsignedByte = 1,
+        
+        UnsignedShort = 2,
+    }
+}

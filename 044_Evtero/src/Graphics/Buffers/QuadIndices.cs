@@ -1,0 +1,96 @@
+using System;
+using Evtero.Graphics.DirectX11;
+
+namespace Evtero.Graphics.Buffers
+{
+    public static class QuadIndicesGenerator
+    {
+        /// <summary>
+        /// Fills the array with two triangles per quad: 0,1,2 and 0,2,3, then 4,5,6 and 4,6,7, and
+        /// so on. Trailing slots that cannot hold a full six are left untouched.
+        /// </summary>
+        public static void Generate(ushort[] array)
+        {
+            ushort firstIndex = 0;
+
+            for (int index = 0; index + 5 < array.Length; firstIndex += 4)
+            {
+                array[index++] = firstIndex;
+                array[index++] = (ushort)(firstIndex + 1);
+                array[index++] = (ushort)(firstIndex + 2);
+                array[index++] = firstIndex;
+                array[index++] = (ushort)(firstIndex + 2);
+                array[index++] = (ushort)(firstIndex + 3);
+            }
+        }
+    }
+
+    public sealed class QuadIndices : GraphicsObject
+    {
+        /// <summary>
+        /// 65532 indices describe 10922 quads; 10922 * 4 = 43688 vertices, so every index fits in a
+        /// ushort.
+        /// </summary>
+        public const int MaxIndices = 65532; // 65536 / 6 * 6
+        public const int MaxVertices = 43688; // MaxIndices / 6 * 4
+
+        public readonly ushort[] Indices;
+        public readonly IndexBufferView IndexBuffer;
+
+        public unsafe QuadIndices(IGraphicsDevice device)
+            : base(device)
+        {
+            // 1) Генерация индексов
+            Indices = new ushort[MaxIndices];
+            // В DirectX 11 индексы выставляются при создании
+            if (device.Info.RenderingApi != RenderingApi.DirectX11)
+            {
+                // On other APIs the indices must be filled before the buffer is created from the
+                // pointer below.
+                QuadIndicesGenerator.Generate(Indices);
+            }
+
+            // 2) Создание буфера
+            fixed (ushort* pointer = Indices)
+            {
+                // The array is pinned only for this call, so the buffer has to take the data
+                // during creation.
+                IndexBuffer = device.CreateIndexBuffer(IndexSize.UnsignedShort, Indices.Length, BufferUsage.Static,
+                    new IntPtr(pointer));
+            }
+        }
+
+        /// <summary>
+        /// Reuploads the kept index array, which is why Indices stays alive after the buffer is
+        /// created.
+        /// </summary>
+        private unsafe void Init()
+        {
+            fixed (ushort* array = Indices)
+            {
+                ((IDeviceContext)GraphicsDevice.ImmediateContext).SetData(IndexBuffer.DataBuffer, Indices.Length * IndexBuffer.Stride, new IntPtr(array));
+            }
+            Dev.Log.Info("Create quad indices buffer with size {0}", Indices.Length);
+        }
+        protected override void OnContextLost()
+        {
+        }
+
+        protected override void OnContextReady()
+        {
+            // The data buffer must be recreated before SetData writes into it.
+            IndexBuffer.DataBuffer.ContextReady(); 
+            Init();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                IndexBuffer.Dispose();
+            }
+
+            base.Dispose(disposing);
+        }
+    }
+}

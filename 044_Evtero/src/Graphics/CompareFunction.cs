@@ -1,0 +1,14 @@
+namespace Evtero.Graphics
+{
+    public enum CompareFunction
+    {
+        Never = 0,
+        Less = 1,
+        LessOrEqual = 2,
+        Greater = 3,
+        GreaterOrEqual = 4,
+        Equal = 5,
+        NotEqual = 6,
+        Always = 7,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Evtero.Graphics.Effects
+{
+    public enum BlurMode
+    {
+        Vertical,
+
+        Horizontal
+    }
+}

@@ -1,0 +1,7 @@
+namespace Evtero.Graphics.Effects
+{
+    public interface IColorOffset
+    {
+        void SetColor(ref ColorF color);
+    }
+}

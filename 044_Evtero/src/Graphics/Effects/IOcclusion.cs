@@ -1,0 +1,11 @@
+using System;
+
+namespace Evtero.Graphics.Effects
+{
+    public interface IOcclusion
+    {
+        Vector2D Center { get; set; }
+
+        Single Edge { get; set; }
+    }
+}

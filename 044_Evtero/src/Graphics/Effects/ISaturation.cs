@@ -1,0 +1,9 @@
+using System;
+
+namespace Evtero.Graphics.Effects
+{
+    public interface ISaturation
+    {
+        Single SaturationScale { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Evtero.Graphics.Effects
+{
+    public interface IVertexColor
+    {
+        Graphics.TextureFunction TextureFunction { get; set; }
+    }
+}

@@ -1,0 +1,258 @@
+namespace Evtero.Graphics {
+    public abstract class VideoTexture : Texture2D {
+        /// <summary>
+        /// The single level has its pitch set to the full surface size of the format at this width
+        /// and height.
+        /// </summary>
+        protected VideoTexture (IGraphicsDevice device, SurfaceFormat format, int width, int height) : base (device, format, new LevelDescription[] { new LevelDescription { Width = width, Height = height, Pitch = Texture.SurfaceSize (format, width, height) } }, false) {}
+    }
+}
+namespace Evtero.Graphics.Effects {
+    public class OesConversion : Effect, IOesConversion {
+        public static readonly int IntType = EffectRegistrator.DefaultEffectRegistrator.OesConversionIntType;
+        public static readonly uint InterfaceMask = EffectRegistrator.DefaultEffectRegistrator.OesConversionInterface;
+
+        public OesConversion (RenderSupport renderSupport) : base (renderSupport, IntType, InterfaceMask) {}
+        public override AbstractProgram Begin (IDeviceContext context, ulong defines) {
+            Texture texture = context.Textures[0];
+            // With no texture in slot 0 the program is picked with bit 2, and otherwise with that
+            // texture's own defines; the 0x8000000000 bit is always set on top.
+            defines |= ((texture == null) ? 2UL : texture.ProgramDefines) | 0x8000000000UL;
+            return GetProgram (1, defines);
+        }
+
+        public override void End (IDeviceContext context) { }
+
+        public override bool Equals (Effect other) {
+            return (other is OesConversion);
+        }
+    }
+}
+namespace Evtero.Graphics.Effects {
+    public class Yuv420BiPlanarConversion : Effect, IYuv420BiPlanarConversion {
+        public static readonly int IntType = EffectRegistrator.DefaultEffectRegistrator.Yuv420BiPlanarConversionIntType;
+        public static readonly uint InterfaceMask = EffectRegistrator.DefaultEffectRegistrator.Yuv420BiPlanarConversionInterface;
+
+        public Yuv420BiPlanarConversion(RenderSupport renderSupport) : base(renderSupport, IntType, InterfaceMask) { }
+        public Texture2D UvTexture { get; set; }
+        
+        public override AbstractProgram Begin(IDeviceContext context, ulong defines) {
+            Texture[] textures = context.Textures;
+            Texture texture = textures [0];
+            defines |= ((texture == null) ? 2UL : texture.ProgramDefines) | 0x8000000000UL;
+            // Slot 1 is only filled here, so End must clear it or the previous UV plane stays
+            // bound for the next effect.
+            textures [1] = UvTexture;
+            return GetProgram (1, defines);
+        }
+
+        public override void End(IDeviceContext context) {
+            context.Textures [1] = null;
+        }
+
+        public override bool Equals(Effect other) {
+            Yuv420BiPlanarConversion conversion;
+            if ((conversion = other as Yuv420BiPlanarConversion) != null)
+                return conversion.UvTexture == UvTexture;
+            return false;
+        }
+    }
+}
+namespace Evtero.Graphics.Effects {
+    public interface IYuv420BiPlanarConversion {
+        Texture2D UvTexture { set; }
+    }
+}
+namespace Evtero.Graphics.Effects {
+    public partial class EdgeMask : Effect, IEdgeMask {
+        /// <summary>
+        /// Sets the texture used for masking. This is important for gradients as
+        /// edges will produce uneven (e.g. opaque to transparent). The Origin
+        /// (e.g. top left or bottom right) <b>must match</b> the masking texture
+        /// and this will also fix the mask if the texture is partially transparent.
+        /// Provide a null value if masking with a single solid shape. Start/End
+        /// values or custom progress will be meaningless in this mode.
+        /// </summary>
+        /// <param name="texture">the masking texture, or null.</param>
+        public void SetTexture(Texture2D texture) {
+            _texture = texture;
+            // With a null texture the previous inverse dimensions stay in the parameters
+            // unchanged.
+            if (texture != null) {
+                _parameters.MaskUnit4.TextureInverseDimension.X = texture.InverseWidth;
+                _parameters.MaskUnit4.TextureInverseDimension.Y = texture.InverseHeight;
+            }
+        }
+        public void SetParameters(ref TransformOrigin2D transform) {
+            _parameters.MaskUnit4.Position = transform.Position;
+            _parameters.MaskUnit4.Origin = transform.Origin;
+            // The inverse of the transform is stored, not the transform itself.
+            Matrix2D.Invert(ref transform.Transform, ref _parameters.MaskUnit4.Transform);
+        }
+        /// <summary>
+        /// The edge value in normalized units. This will normally
+        /// be the progress property of an effect modulo the active
+        /// marquee distance.
+        /// </summary>
+        public float Edge {
+            set { _parameters.Factor = value; }
+        }
+        /// <summary>
+        /// Changes the falloff curve for the reveal. A traditional Photoshop
+        /// marching mask would be 0, but gradient falloff is normally desired.
+        /// This value is always clamped to [0, 1].
+        /// </summary>
+        public float SmoothStep {
+            set { _parameters.SmoothStep = value; }
+        }
+
+        static EdgeMask() {
+            InterfaceMask = EffectRegistrator.DefaultEffectRegistrator.EdgeMaskInterface;
+            IntType = EffectRegistrator.DefaultEffectRegistrator.EdgeMaskIntType;
+        }
+
+        public override AbstractProgram Begin(
+            IDeviceContext context, ulong defs
+        ) {
+            // The 0x4000000000 bit is set only while Enable is true, and the program is chosen
+            // from this bit and the slot 0 texture defines.
+            defs |= Enable ? 0x4000000000UL : (ulong) 0;
+            // The masking texture goes in slot 7, and End sets that slot back to null.
+            context.Textures[7] = _texture;
+            Texture dt = context.Textures[0];
+            AbstractProgram program = GetProgram(
+                1, ((ulong) ((dt == null) ? 2UL : dt.ProgramDefines)) | defs
+            );
+            // Parameters are uploaded after GetProgram because SetData needs the program it writes
+            // into.
+            context.SetData(program, ref _parameters);
+            return program;
+        }
+
+        public override void End(IDeviceContext context) {
+            context.Textures[7] = null;
+        }
+
+        public override bool Equals(Effect other) {
+            EdgeMask em = other as EdgeMask;
+            // Only Factor is compared, so two masks with different textures, transforms or
+            // SmoothStep values count as equal.
+            return (em != null) && (_parameters.Factor == em._parameters.Factor);
+        }
+    }
+}
+namespace Evtero.Graphics.Effects {
+    public partial class MultiLight : Effect, IMultiLight {
+        static MultiLight() {
+            InterfaceMask = EffectRegistrator.DefaultEffectRegistrator.MultiLightInterface;
+            IntType = EffectRegistrator.DefaultEffectRegistrator.MultiLightIntType;
+        }
+
+        /// <summary>
+        /// Prepares the multi-light effect to begin.
+        /// </summary>
+        /// <param name="context">the device context that will be used for the
+        /// begin technique call</param>
+        /// <param name="defines">additional program defines for this specific
+        /// call. if you know all defines you want at the beginning just
+        /// set them using <see cref="DefaultProgramParams"/> instead</param>
+        /// <returns>program whose method <see cref="AbstractProgram.Apply"/>
+        /// should be called and<see cref="IDeviceContext.DrawPrimitives"/>
+        /// method called before doing something else</returns>
+        public override AbstractProgram Begin(IDeviceContext context, ulong defines) {
+            // Light flags set by SetView and the SetPoint or SetDirection calls are merged with
+            // the caller's defines on every Begin.
+            defines |= _defines;
+            Material material = _material;
+            if (material != null) {
+                Texture2D diffuse = material.DiffuseTexture;
+                if (diffuse != null)
+                    defines |= diffuse.ProgramDefines;
+                // A flag is raised only when a color differs from its neutral value, so a white
+                // diffuse or black ambient selects a simpler program.
+                if (!ColorF.Equals(ref _parameters.Material.DiffuseColor, ref ColorF.White))
+                    defines |= 0x2000;
+                // The specular bits are added only when the specular color is not black, so a
+                // specular texture is ignored when the color is black.
+                if (!ColorF.Equals(ref _parameters.Material.SpecularColor, ref ColorF.Black)) {
+                    defines |= 0x10000;
+                    if (!ColorF.Equals(ref _parameters.Material.SpecularColor, ref ColorF.White))
+                        defines |= 0x4000;
+                    if (material.SpecularColorTexture != null)
+                        defines |= 0x40000;
+                }
+                if (!ColorF.Equals(ref _parameters.Material.AmbientColor, ref ColorF.Black))
+                    defines |= 0x8000;
+                if (material.NormalTexture != null)
+                    defines |= 0x20000;
+                // 0x3000000 sets two bits at once.
+                if (material.ReflectionTexture != null)
+                    defines |= 0x3000000;
+                // Textures are bound only when a material is set; with no material the slots keep
+                // whatever was bound before.
+                Texture[] textures = context.Textures;
+                textures[0] = diffuse;  // Diffuse
+                textures[5] = material.NormalTexture; // Normal
+                textures[6] = material.SpecularColorTexture; // Specular
+                // Slot 3 is filled here but End does not clear it, so the reflection texture stays
+                // bound after the draw.
+                textures[3] = material.ReflectionTexture; // Reflection
+            }
+            // Program group 9 is used here, while the other effects shown use group 1.
+            AbstractProgram program = GetProgram(9, defines);
+            context.SetData(program, ref _parameters);
+            return program;
+        }
+
+        /// <summary>
+        /// Slot 3 is not reset here.
+        /// </summary>
+        public override void End(IDeviceContext context) {
+            context.Textures[0] = null;
+            context.Textures[5] = null;
+            context.Textures[6] = null;
+        }
+
+        public override bool Equals(Effect other) {
+            MultiLight fastEff = other as MultiLight;
+            // This test is true only for the same instance.
+            return (fastEff != null) && (fastEff == this);
+        }
+
+        public void SetView(ref Vector3D cameraPos, ref ColorF ambientColor) {
+            // Clears every light flag, so a new view starts with no lights and the SetPoint and
+            // SetDirection calls after it add them back one at a time.
+            _defines = 0;
+            _parameters.MveParameters.EyePosition = cameraPos;
+            _parameters.Material.AmbientColor = ambientColor;
+        }
+        public void SetPoint1(ref Vector3D position) {
+            // Each point light sets its own bit, from 0x80000 for light 1 up to 0x800000 for light
+            // 5, and setting one again keeps the bit already set.
+            _defines |= 0x80000u;
+            _parameters.Position1 = position;
+        }
+        public void SetPoint2(ref Vector3D position) {
+            _defines |= 0x100000u;
+            _parameters.Position2 = position;
+        }
+        public void SetPoint3(ref Vector3D position) {
+            _defines |= 0x200000u;
+            _parameters.Position3 = position;
+        }
+        public void SetPoint4(ref Vector3D position) {
+            _defines |= 0x400000u;
+            _parameters.Position4 = position;
+        }
+        public void SetPoint5(ref Vector3D position) {
+            _defines |= 0x800000u;
+            _parameters.Position5 = position;
+        }
+        public void SetDirection(ref Vector3D direction) {
+            // The directional light uses the 0x4000000 bit, which is kept apart from the point
+            // light bits.
+            _defines |= 0x4000000u;
+            _parameters.Direction = direction;
+        }
+    }
+}

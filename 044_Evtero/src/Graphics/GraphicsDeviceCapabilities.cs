@@ -1,0 +1,23 @@
+using System;
+
+namespace Evtero.Graphics
+{
+    /// <summary>
+    /// Bit flags; User marks where platform-specific capabilities begin.
+    /// </summary>
+    [Flags]
+    public enum GraphicsDeviceCapabilities
+    {
+        None = 0,
+        MapBufferRange = 1 << 0,
+        Instancing = 1 << 1,
+        Vao = 1 << 2,
+        BlendMinMax = 1 << 3,
+        Bgra = 1 << 4,
+        Depth24 = 1 << 5,
+        DepthTexture = 1 << 6,
+        TextureLodBias = 1 << 7,
+        DebugLabel = 1 << 8,
+        User = 1 << 9,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Evtero.Graphics
+{
+    public enum GraphicsDeviceStatus
+    {
+        Lost,
+        Normal
+    }
+}

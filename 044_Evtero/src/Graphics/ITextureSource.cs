@@ -1,0 +1,9 @@
+using System;
+
+namespace Evtero.Graphics
+{
+    public interface ITextureSource
+    {
+        event Action<Texture2D> TextureReady;
+    }
+}

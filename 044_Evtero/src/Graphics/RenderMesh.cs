@@ -1,0 +1,64 @@
+namespace Evtero.Graphics
+{
+    public enum RenderingApi
+    {
+        Null, OpenGlEs, OpenGl, DirectX11, Metal
+    }
+
+    public enum SurfaceFormat
+    {
+        /// <summary>
+        /// Count is not a format; it marks how many values precede it.
+        /// </summary>
+        Unknown, Rgba8888, Bgra8888, Rgb565, Rgba4444, Argb4444, Rgba5551, Argb1555, RgbPvrtc2, RgbaPvrtc2, RgbPvrtc4, RgbaPvrtc4, Luminance, Alpha, R8, Rg88, Yuv, D24S8, D16, Count
+    }
+
+    public struct RenderPassDescription
+    {
+        public MaterialDescription MaterialDescription;
+
+        public Effects.Effect Effect;
+    }
+
+    public struct RenderPass
+    {
+        public Material Material;
+
+        public Effects.Effect Effect;
+    }
+
+    /// <summary>
+    /// One textured quad: corner positions (X1,Y1)-(X2,Y2) mapped to texture coordinates
+    /// (U1,V1)-(U2,V2).
+    /// </summary>
+    public struct RenderQuad
+    {
+        public float X1;
+
+        public float Y1;
+
+        public float X2;
+
+        public float Y2;
+
+        public float U1;
+
+        public float V1;
+
+        public float U2;
+
+        public float V2;        
+    }
+
+    /// <summary>
+    /// Generic mesh whose index and vertex element types are chosen by the user.
+    /// </summary>
+    public struct RenderMesh<TIndex, TVertex>
+    {
+        public PrimitiveType PrimitiveType;
+
+        public TIndex[] Indices;
+
+        public TVertex[] Vertices;
+    }
+}

@@ -1,0 +1,11 @@
+namespace Evtero.Graphics.States
+{
+    public enum CullMode
+    {
+        None,
+
+        Front,
+
+        Back
+    }
+}

@@ -1,0 +1,9 @@
+namespace Evtero.Graphics.States
+{
+    public enum FillMode
+    {
+        WireFrame,
+
+        Solid
+    }
+}

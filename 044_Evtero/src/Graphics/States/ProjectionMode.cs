@@ -1,0 +1,13 @@
+namespace Evtero.Graphics.States
+{
+    public enum ProjectionMode
+    {
+        Orthogonal,
+
+        Orthogonal3D,
+
+        Perspective,
+
+        PerspectiveFieldOfView
+    }
+}

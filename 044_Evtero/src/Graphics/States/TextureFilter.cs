@@ -1,0 +1,13 @@
+namespace Evtero.Graphics.States
+{
+    public enum TextureFilter
+    {
+        NearestMipNearest,
+
+        NearestMipLinear,
+
+        LinearMipNearest,
+
+        LinearMipLinear
+    }
+}

@@ -1,0 +1,15 @@
+namespace Evtero.Graphics
+{
+    public enum TextureFunction
+    {
+        Add,
+
+        Modulate,
+
+        Blend,
+
+        Replace,
+
+        Keep
+    }
+}

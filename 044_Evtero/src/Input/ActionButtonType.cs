@@ -1,0 +1,7 @@
+namespace Evtero.Input
+{
+    public enum ActionButtonType
+    {
+        Default, Send, Search, Next, Go
+    }
+}

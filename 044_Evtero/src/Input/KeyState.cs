@@ -1,0 +1,7 @@
+namespace Evtero.Input
+{
+    public enum KeyState
+    {
+        Unknown, Down, Up
+    }
+}

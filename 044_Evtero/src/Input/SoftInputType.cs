@@ -1,0 +1,7 @@
+namespace Evtero.Input
+{
+    public enum SoftInputType
+    {
+        Default, Number, EmailAddress, Password, MultiLine
+    }
+}

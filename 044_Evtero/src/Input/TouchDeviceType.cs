@@ -1,0 +1,13 @@
+namespace Evtero.Input
+{
+    public enum TouchDeviceType
+    {
+        Touch,
+        
+        Mouse,
+
+        Pen,
+
+        Unknown
+    }
+}

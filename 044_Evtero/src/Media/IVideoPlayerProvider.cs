@@ -1,0 +1,9 @@
+using Evtero.Video;
+
+namespace Evtero.Media
+{
+    public interface IVideoPlayerProvider
+    {
+        IVideoPlayer GetVideoPlayer();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Evtero.Media
+{
+    public enum ImageFormat
+    {
+        Png
+    }
+}

@@ -1,0 +1,13 @@
+namespace Evtero.Video
+{
+    /// <summary>
+    /// Cause reported through MediaFailed.
+    /// </summary>
+    public enum VideoPlayerError
+    {
+        Unknown,
+        SourceError,
+        NetworkError,
+        RendererError
+    }
+}

@@ -1,0 +1,245 @@
+using Evtero.Actions;
+using Evtero.Ext.Actions;
+using Evtero.Scene;
+using Evtero.SceneV2.Widgets;
+using Evtero.Ext.Scene.Transition;
+
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Evtero.Ext
+{
+    public static class ActionHelpers
+    {
+        /// <summary>
+        /// Holds every running activator so it stays referenced until its action reports Done;
+        /// entries are removed in the Done handlers.
+        /// </summary>
+        private static readonly HashSet<ActionActivator> ActionActivators = new HashSet<ActionActivator>();
+
+        public static TransitionSceneObject PrepareCircleTransition(this SceneObject obj, Vector2D position, Size shadeSize, float startRadius, Vector2D? circlePosition = null, bool visibleAtStart = false)
+        {
+            var transition = new TransitionSceneObject(obj.Game, obj.ContentManager, new Vector2D(0, 0), shadeSize, startRadius, MathHelper.ToRadians(2), circlePosition);
+            obj.AddChild(transition);
+            transition.Visible = visibleAtStart;
+            transition.Model.Position = position;
+            // Puts the transition above every object under obj. Max throws on an empty sequence,
+            // which the shown code can only rule out if FindByType also yields obj itself.
+            transition.DrawOrder = obj.FindByType<SceneObject>().Select(o => o.DrawOrder).Max() + 1;
+            return transition;
+        }
+
+        /// <summary>
+        /// Runs in order: show, animate the radius from its current value to endRadius, then
+        /// optionally remove and dispose the object.
+        /// </summary>
+        public static Task CircleTransition(this TransitionSceneObject obj, float endRadius, float duration, bool isNeedRemove = true)
+        {
+            var actions = new List<AbstractIntervalAction>
+            {
+                new FuncAction(
+                        () =>
+                        {
+                            obj.Visible = true;
+                        }, true),
+                new AnimateTransitionAction(obj, obj.CircleRadius, endRadius, duration)
+            };
+
+            if (isNeedRemove)
+                actions.Add(new FuncAction(
+                        () =>
+                        {
+                            obj.SceneParent.RemoveChild(obj, ComponentRemoveMode.Dispose);
+                            // Clears only the captured variable, so the disposed object is no
+                            // longer reachable through this closure.
+                            obj = null;
+                        }, false));
+
+            return obj.StartActionAsync(new SeriesAction(actions));
+        }
+
+        public static async Task<TransitionSceneObject> CenterScreenTransition(this SceneObject sceneObject, float duration, bool isFadeOut)
+        {
+            Rectangle coords = default(Rectangle);
+            // The coordinate system is read through Game.Marshal and copied into a local before it
+            // is used below.
+            sceneObject.Game.Marshal(() => coords = sceneObject.Game.GraphicsDevice.CoordinateSystem);
+
+            Vector2D position = new Vector2D(coords.Left, coords.Top);
+            Size size = new Size(coords.Width, coords.Height);
+
+            float startRadius = 0;
+            float endRadius = 0;
+
+            // Half the screen diagonal, the smallest radius that covers every corner from the
+            // center. For 800x600 the diagonal is 1000, so the radius is 500.
+            var radius = (float)Math.Sqrt(Math.Pow(coords.Width, 2) + Math.Pow(coords.Height, 2)) * 0.5f;
+
+            // Fading out grows the circle from 0 to the full radius; fading in shrinks it from the
+            // full radius to 0.
+            if (isFadeOut)
+                endRadius = radius;
+            else
+                startRadius = radius;
+
+            // Fade-out starts visible and is removed after the animation; fade-in stays in the
+            // scene and is returned to the caller.
+            var transition = (sceneObject.SceneParent.PrepareCircleTransition(position, size, startRadius, visibleAtStart: isFadeOut));
+            await transition.CircleTransition(endRadius, duration, isFadeOut);
+
+            return transition;
+        }
+
+        public static void Rotate(this SceneObject obj, float accelerationTime, float rotationTime, float brakingTime, float rotationSpeed, float endAngle, bool useBlur = false,
+            Action<SceneObject> onStartAccelerating = null,
+            Action<SceneObject> onFullyAccelerated = null,
+            Action<SceneObject> onStartBraking = null,
+            Action<SceneObject> onFullyStopped = null)
+        {
+            var action = new RotateWheelAction(obj, accelerationTime, rotationTime, brakingTime, rotationSpeed, endAngle, useBlur, onStartAccelerating, onFullyAccelerated, onStartBraking, onFullyStopped);
+            obj.StartAction(action);
+        }
+
+        public static Task RotateAsync(this SceneObject obj, float accelerationTime, float rotationTime, float brakingTime, float rotationSpeed, float endAngle, bool useBlur = false,
+            Action<SceneObject> onStartAccelerating = null,
+            Action<SceneObject> onFullyAccelerated = null,
+            Action<SceneObject> onStartBraking = null,
+            Action<SceneObject> onFullyStopped = null)
+        {
+            var action = new RotateWheelAction(obj, accelerationTime, rotationTime, brakingTime, rotationSpeed, endAngle, useBlur, onStartAccelerating, onFullyAccelerated, onStartBraking, onFullyStopped);
+            return obj.StartActionAsync(action);
+        }
+
+        public static void Rotate(this SceneObject obj, Vector2D from, Vector2D to)
+        {
+            // Y is negated so a target that is higher on screen yields a positive angle.
+            var direction = new Vector2D(to.X - from.X, -(to.Y - from.Y));
+            // When from and to share the same X this divides by zero, and Atan gives plus or minus
+            // pi/2.
+            var angle = Math.Atan(direction.Y / direction.X);
+            // Atan only covers -90..90 degrees, so a target to the left adds pi to reach the other
+            // half-plane. For direction (-1, 1), atan(-1) = -pi/4, giving 3pi/4, which is 135
+            // degrees.
+            var formatAngle = direction.X >= 0 ? angle : Math.PI + angle;
+
+            // Converted to degrees with the sign flipped back to the model's angle convention.
+            obj.Model.Angle = -Convert.ToSingle(180 * formatAngle / Math.PI);
+        }
+
+        public static void AnimateDigitValue(this SceneObject obj, long to, float duration)
+        {
+            obj.StartAction(GetAnimateTextLabelDigitAction(obj, to, duration));
+        }
+
+        public static Task AnimateDigitValueAsync(this SceneObject obj, long to, float duration)
+        {
+            return obj.StartActionAsync(GetAnimateTextLabelDigitAction(obj, to, duration));
+        }
+
+        /// <summary>
+        /// Every TextSceneObject under obj is animated together, and the first one found supplies
+        /// the start value.
+        /// </summary>
+        private static AbstractAction GetAnimateTextLabelDigitAction(this ComplexGameComponent obj, long to, float duration)
+        {
+            var sceneObjects = obj.FindByType<TextSceneObject>();
+            var action = new AnimateTextLabelLongValueAction(sceneObjects, to, duration);
+            return action;
+        }
+
+        public static void Move(this SceneObject obj, SceneObject to, int duration = 00, SceneObject from = null)
+        {
+            obj.StartAction(GetMoveAction(obj, to, duration, from));
+        }
+
+        public static Task MoveAsync(this SceneObject obj, SceneObject to, int duration = 00, SceneObject from = null)
+        {
+            return obj.StartActionAsync(GetMoveAction(obj, to, duration, from));
+        }
+
+        public static AbstractIntervalAction GetMoveAction(this SceneObject obj, SceneObject to, int duration = 00, SceneObject from = null)
+        {
+            // Linear interpolation: the value equals a at f = 0 and b at f = 1.
+            return new MoveFromToObjectAction(obj, from ?? obj, to).WithInterpolateFunction((a, b, f) => a + ((b - a) * f)).WithDuration(duration);
+        }
+
+        public static void ScaleTo(this SceneObject obj, Vector2D to, int duration = 0)
+        {
+            obj.StartAction(GetScaleAction(obj, to, duration));
+        }
+
+        public static Task ScaleToAsync(this SceneObject obj, Vector2D to, int duration = 0)
+        {
+            return obj.StartActionAsync(GetScaleAction(obj, to, duration));
+        }
+
+        public static AbstractIntervalAction GetScaleAction(this SceneObject obj, Vector2D to, int duration = 0)
+        {
+            var scaleAction = new InterpolateAction<Vector2D>();
+            scaleAction.ValueChange += scale =>
+            {
+                obj.Model.Scale = scale;
+            };
+            // The start scale is captured now, when the action is built, not when it begins.
+            return scaleAction.WithValues(obj.Model.Scale, to).WithInterpolateFunction((a, b, f) => a + ((b - a) * f)).WithDuration(duration);
+        }
+
+        public static Task WaitAsync(this SceneObject obj, float duration)
+        {
+            // The float duration is truncated to int.
+            return GameTimer.Wait((int)duration, pulse: obj.FramePulse);
+        }
+
+        public static void AnimateValue(this ProgressBar obj, float to, float duration)
+        {
+            obj.StartAction(GetAnimateProgressBarValueAction(obj, to, duration));
+        }
+
+        private static AbstractAction GetAnimateProgressBarValueAction(this ProgressBar obj, float to, float duration)
+        {
+            var action = new AnimateProgressBarValueAction(obj, to, duration);
+            return action;
+        }
+
+        /// <summary>
+        /// The Done handler removes itself so the stopped activator is released and the action
+        /// keeps no reference to it.
+        /// </summary>
+        public static void StartAction(this SceneObject obj, AbstractAction abstractAction)
+        {
+            var activator = new ActionActivator(obj.FramePulse, abstractAction);
+            ActionActivators.Add(activator);
+
+            Action onDone = null;
+            onDone = () =>
+            {
+                activator.Stop();
+                ActionActivators.Remove(activator);
+                abstractAction.Done -= onDone;
+            };
+            abstractAction.Done += onDone;
+
+            activator.Start();
+        }
+
+        public static Task StartSequenceAsync(this SceneObject obj, params AbstractIntervalAction[] actions)
+        {
+            return obj.StartActionAsync(new SequenceAction(actions));
+        }
+
+        public static async Task StartActionAsync(this SceneObject obj, AbstractAction abstractAction)
+        {
+            var activator = new ActionActivator(obj.FramePulse, abstractAction);
+            ActionActivators.Add(activator);
+
+            activator.Start();
+            // The wait lasts until the action raises Done; the activator is stopped and
+            // unregistered only afterward.
+            await TaskUtils.FromEvent(s => abstractAction.Done += s, s => abstractAction.Done -= s);
+            activator.Stop();
+            ActionActivators.Remove(activator);
+        }
+    }
+}

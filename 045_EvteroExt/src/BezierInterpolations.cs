@@ -1,0 +1,24 @@
+namespace Evtero.Ext
+{
+    
+    public static class BezierInterpolations
+    {
+        public static class Quadratic
+        {
+            public static Vector2D CalculateBezierPoint(float t, Vector2D p0, Vector2D p1, Vector2D p2)
+            {
+                // This is the standard quadratic Bezier: (1-t)²·p0 + 2(1-t)t·p1 + t²·p2. For
+                // example, t = 0.5 gives 0.25·p0 + 0.5·p1 + 0.25·p2.
+                float u = 1 - t;
+                float tt = t * t;
+                float uu = u * u;
+
+                var p = p0 * uu;
+                p += p1 * 2 * u * t;
+                p += p2 * tt;
+
+                return p;
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Evtero.Ext.Exceptions
+{
+    public class SceneObjectNotFoundException : Exception
+    {
+        public SceneObjectNotFoundException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,31 @@
+namespace Evtero.Models
+{
+    /// <summary>
+    /// Holds up to eight point lights and one optional directional light for a node.
+    /// </summary>
+    public class MultiLightModel : AbstractModel
+    {
+        public static readonly int IntType = ModelsRegistrator3D.DefaultModelsRegistrator.MultiLightModelTypeInt;
+        public const int MaxLightModels = 8;
+
+        public readonly PointLightModel[] LightModels = new PointLightModel[MaxLightModels];
+        public DirectionLightModel DirectionLightModel;
+        public int ModelsCount;
+
+
+        /// <summary>
+        /// Lights past the limit are dropped silently.
+        /// </summary>
+        public void AddPointLight(PointLightModel lightModel)
+        {
+            if (ModelsCount >= MaxLightModels)
+                return;
+            LightModels[ModelsCount++] = lightModel;
+        }
+
+        public void AddDirectionLight(DirectionLightModel lightModel)
+        {
+            DirectionLightModel = lightModel;
+        }
+    }
+}

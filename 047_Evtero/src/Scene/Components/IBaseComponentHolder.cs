@@ -1,0 +1,16 @@
+using Evtero.Components;
+using Evtero.Engine;
+using Evtero.Events;
+using Evtero.Fsm;
+
+namespace Evtero.Scene.Components
+{
+    /// <summary>
+    /// Gives a component its frame pulse and state machine.
+    /// </summary>
+    public interface IBaseComponentHolder
+    {
+        IFramePulse FramePulse { get; }
+        BaseState StateMachine { get; set; }
+    }
+}

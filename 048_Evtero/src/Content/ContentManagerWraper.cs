@@ -1,0 +1,97 @@
+using System;
+using System.IO;
+
+namespace Evtero.Content
+{
+    /// <summary>
+    /// Resolves names relative to a base directory first, then falls back to the name as given.
+    /// Dispose and UnLoad pass through to the wrapped manager.
+    /// </summary>
+    public class ContentManagerWraper : IContentManager 
+    {
+        private readonly IContentManager _contentManager;
+        private readonly string _basePath;
+
+        public ContentManagerWraper(IContentManager manager, string basePath)
+        {
+            _contentManager = manager;
+            _basePath = basePath;
+        }
+
+        public void Dispose()
+        {
+            _contentManager.Dispose();
+        }
+
+        public object Tag
+        {
+            get;
+            set;
+        }
+
+        public string GetDirectoryName(string path)
+        {
+            return _contentManager.GetDirectoryName(path);
+        }
+
+        public string GetFileName(string path)
+        {
+            return _contentManager.GetFileName(path);
+        }
+
+        public string CombinePath(string path1, string path2)
+        {
+            return _contentManager.CombinePath(path1, path2);
+        }
+
+        /// <summary>
+        /// The second attempt lets assets outside the base directory still be found by their
+        /// original path.
+        /// </summary>
+        public Stream OpenStream(string name)
+        {
+            var path = _contentManager.CombinePath(_basePath, name);
+            var result = _contentManager.OpenStream(path);
+            if(result == null) {
+                result = _contentManager.OpenStream(name);
+            }
+
+            return result;
+        }
+
+        public T Load<T>(string name) where T : class
+        {
+            return Load<T>(new ResourceInfo(typeof(T), name));
+        }
+
+        public object Load(Type type, string name)
+        {
+            return Load(new ResourceInfo(type, name));
+        }
+
+        public T Load<T>(ResourceInfo resourceInfo) where T : class
+        {
+            return Load(resourceInfo) as T;
+        }
+
+        public object Load(ResourceInfo resourceInfo)
+        {
+            object res = null;
+
+            // Uses Path.Combine here, unlike OpenStream, which uses the wrapped manager's
+            // CombinePath. The two may disagree on separators.
+            var r1 = resourceInfo.NewInstance(Path.Combine(_basePath, resourceInfo.Name));
+            res = _contentManager.Load(r1);
+            if(res == null) {
+                res = _contentManager.Load(resourceInfo);
+            }
+
+            return res;
+        }
+
+        public void UnLoad()
+        {
+            _contentManager.UnLoad();
+        }
+    }
+}

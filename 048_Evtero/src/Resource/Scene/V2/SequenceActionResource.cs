@@ -1,0 +1,7 @@
+namespace Evtero.Resource.Scene.V2
+{
+    public class SequenceActionResource
+    {
+        public object[] Actions;
+    }
+}

@@ -1,0 +1,20 @@
+using Evtero.Content;
+using Evtero.Scene.V3;
+
+namespace Evtero
+{
+	/// <summary>
+	/// Registers the scene package readers before any scene package is loaded.
+	/// </summary>
+	public class GameV3 : DefaultGame
+	{
+		public GameV3(Platform.IPlatform platform, int seed) : base(platform, seed)
+		{
+			// These go into the shared default manager, so every game built on this class adds
+			// them again.
+			PackageTypeReaderManager.DefaultManager.AddReader(new PackageSceneV3Reader());
+			PackageTypeReaderManager.DefaultManager.AddReader(new PackageSceneV3ContainerReader());
+		}
+		public GameV3(Platform.IPlatform platform) : this(platform, System.Environment.TickCount) { }
+	}
+}

@@ -1,0 +1,82 @@
+using Evtero.Events;
+using Evtero.Glyph;
+using Evtero.Input;
+
+namespace Evtero.Scene.V3.Widgets
+{
+    /// <summary>
+    /// Multi-line editor that mirrors its text into a TextBlockRendererNode and moves the cursor
+    /// from touch and move input.
+    /// </summary>
+    public class TextBlockEditorNode : AbstractTextEditorNode<VisualBlockCursor, GlyphBlockProvider>
+    {
+        private float _offsetY = 0f;
+        private TextBlockRendererNode _textView = null;
+        public TextBlockRendererNode View
+        {
+            get => _textView;
+            // Assigning a view binds the cursor to its glyph provider and pushes the current text,
+            // so the view is in sync at once. A null view keeps the old provider.
+            set
+            {
+                _textView = value;
+                if(_textView != null)
+                {
+                    VisualCursor.GlyphProvider = _textView.TextBlockRenderer.GlyphBlockProvider;
+                    _textView.TextRenderer.Text = EditableText.Text;
+                }
+            }
+        }
+        public TextBlockEditorNode(Game game, int capacity = 0) : base(game, capacity)
+        {
+            SoftInputType = SoftInputType.Multiline;
+        }
+        public void SetViewAsChild(TextBlockRendererNode view)
+        {
+            View = view;
+            if (view != null)
+            {
+                AddChild(view);
+            }
+        }
+        /// <summary>
+        /// The soft keyboard's Up and Down move the cursor by a line; the event is accepted but
+        /// still passed to the base dispatch.
+        /// </summary>
+        public override void DispatchEvent(Event e)
+        {
+            if (e is SoftInputEvent softEvent)
+            {
+                switch (softEvent.State)
+                {
+                    case SoftInputState.Down:
+                        VisualCursor.NextLine();
+                        break;
+                    case SoftInputState.Up:
+                        VisualCursor.PreviousLine();
+                        break;
+                }
+                softEvent.Accept();
+            }
+            base.DispatchEvent(e);
+        }
+        protected override void OnTextChanged(string text)
+        {
+            if (_textView != null)
+            {
+                _textView.TextRenderer.Text = text;
+            }
+        }
+        protected override void OnTouchEvent(TouchEvent touchEvent)
+        {
+            var point = touchEvent.Touch.Location;
+            UpdateVisualPosition(point);
+        }
+
+        protected override void OnMoveEvent(MoveEvent moveEvent)
+        {
+            var point = moveEvent.MoveTouch.Location;
+            UpdateVisualPosition(point);
+        }
+    }
+}

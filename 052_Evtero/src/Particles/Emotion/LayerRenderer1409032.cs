@@ -1,0 +1,97 @@
+using Evtero.Graphics;
+using Evtero.Graphics.Batching;
+using Evtero.Sprite;
+using Evtero.Utils;
+
+namespace Evtero.Particles.Emotion {
+	/// <summary>
+	/// Draws Particle1409032 records as quads tinted on G and B, rotated per particle, from the
+	/// sheet's first frame.
+	/// </summary>
+	public class LayerRenderer1409032 : LayerRenderer {
+		public override unsafe void Render(Layer particleLayer, in Vector2D position, in Vector2D scale, in Color color, BatchStateManager batchStateManager) {
+			SpriteFrameSheet spriteFrameSheet = particleLayer.SpriteFrameSheet;
+			// No frame sheet means no texture, so the layer draws nothing.
+			if (spriteFrameSheet is null)
+				return;
+			Texture2D texture = spriteFrameSheet.Texture;
+			int localCount = particleLayer.ParticlesCount;
+			ColorF colorFilter = new ColorF(color);
+			ColorF colorRender = colorFilter;
+			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+			// ParticlesData is pinned while pointers read it and must contain ParticlesCount
+			// records of this layout.
+			fixed (byte* particlePtrBase = particleLayer.ParticlesData) {
+				var particlePtr = (Particle1409032*)particlePtrBase;
+				int particleCursor = 0;
+				int numBatchsLast = localCount;
+				while (numBatchsLast > 0) {
+					// At most 10922 quads (43688 vertices) per batch. For example, 10923 particles
+					// go as 10922 and then 1.
+					int numParticlesNeeded = numBatchsLast > 10922 ? 10922 : numBatchsLast;
+					numBatchsLast -= numParticlesNeeded;
+					quadRenderBuffer.PrepareBuffer(texture, numParticlesNeeded);
+					// Each particle writes four vertices, so the block must hold 4 ×
+					// numParticlesNeeded.
+					var vertexPtr = (VertexPosition2DColorFTexture*)quadRenderBuffer.AllocBuffer(numParticlesNeeded);
+					int particleEnd = particleCursor + numParticlesNeeded;
+					for (; particleCursor < particleEnd; ++particleCursor) {
+						var ParticlePtr = &particlePtr[particleCursor];
+						// Index 0 only, so the sheet needs at least one frame.
+						SpriteFrame currentFrameDesc = spriteFrameSheet.FrameArray[0];
+						// R and A are never written and keep the filter's values.
+						colorRender.G = colorFilter.G * ParticlePtr->ColorG;
+						colorRender.B = colorFilter.B * ParticlePtr->ColorB;
+						float ScalarThisWidth = ParticlePtr->RenderSizeX * currentFrameDesc.InverseWidth;
+						float ScalarThisHeight = ParticlePtr->RenderSizeX * currentFrameDesc.InverseHeight;
+						// Subtracting half of RenderSizeX centres the quad on the particle. Both
+						// axes are sized from RenderSizeX.
+						float ScalarThisXmove = ParticlePtr->RenderSizeX * 0.5f;
+						float ScalarThisYmove = ScalarThisXmove;
+						float QuadVertexFromX = -ScalarThisXmove + currentFrameDesc.RenderQuad.X1 * ScalarThisWidth;
+						float QuadVertexFromY = -ScalarThisYmove + currentFrameDesc.RenderQuad.Y1 * ScalarThisHeight;
+						float QuadVertexToX = -ScalarThisXmove + currentFrameDesc.RenderQuad.X2 * ScalarThisWidth;
+						float QuadVertexToY = -ScalarThisYmove + currentFrameDesc.RenderQuad.Y2 * ScalarThisHeight;
+						float ParticleOffsetX = position.X + ParticlePtr->RenderPosition.X;
+						float ParticleOffsetY = position.Y + ParticlePtr->RenderPosition.Y;
+						// Rotate is in degrees and is applied after scale. At 90°, (x, y) becomes
+						// (-y·scale.Y, x·scale.X).
+						MathHelper.CosSin(MathHelper.ToRadians(ParticlePtr->Rotate), out float cos, out float sin);
+						float cosScaleX = cos * scale.X;
+						float sinNegScaleY = -sin * scale.Y;
+						float sinScaleX = sin * scale.X;
+						float cosScaleY = cos * scale.Y;
+						float textureFromU = currentFrameDesc.RenderQuad.U1;
+						float textureFromV = currentFrameDesc.RenderQuad.V1;
+						float textureToU = currentFrameDesc.RenderQuad.U2;
+						float textureToV = currentFrameDesc.RenderQuad.V2;
+						// Position corners and UV corners are written as matched pairs. Reordering
+						// one alone mirrors the sprite.
+						vertexPtr->Position.X = ParticleOffsetX + (cosScaleX * QuadVertexFromX + sinNegScaleY * QuadVertexToY);
+						vertexPtr->Position.Y = ParticleOffsetY + (sinScaleX * QuadVertexFromX + cosScaleY * QuadVertexToY);
+						vertexPtr->TextureCoordinates.X = textureFromU;
+						vertexPtr->TextureCoordinates.Y = textureToV;
+						vertexPtr->Color = colorRender;
+						vertexPtr[1].Position.X = ParticleOffsetX + (cosScaleX * QuadVertexFromX + sinNegScaleY * QuadVertexFromY);
+						vertexPtr[1].Position.Y = ParticleOffsetY + (sinScaleX * QuadVertexFromX + cosScaleY * QuadVertexFromY);
+						vertexPtr[1].TextureCoordinates.X = textureFromU;
+						vertexPtr[1].TextureCoordinates.Y = textureFromV;
+						vertexPtr[1].Color = colorRender;
+						vertexPtr[2].Position.X = ParticleOffsetX + (cosScaleX * QuadVertexToX + sinNegScaleY * QuadVertexFromY);
+						vertexPtr[2].Position.Y = ParticleOffsetY + (sinScaleX * QuadVertexToX + cosScaleY * QuadVertexFromY);
+						vertexPtr[2].TextureCoordinates.X = textureToU;
+						vertexPtr[2].TextureCoordinates.Y = textureFromV;
+						vertexPtr[2].Color = colorRender;
+						vertexPtr[3].Position.X = ParticleOffsetX + (cosScaleX * QuadVertexToX + sinNegScaleY * QuadVertexToY);
+						vertexPtr[3].Position.Y = ParticleOffsetY + (sinScaleX * QuadVertexToX + cosScaleY * QuadVertexToY);
+						vertexPtr[3].TextureCoordinates.X = textureToU;
+						vertexPtr[3].TextureCoordinates.Y = textureToV;
+						vertexPtr[3].Color = colorRender;
+						// next particle
+						vertexPtr += 4;
+					}
+				}
+			}
+		}
+	}
+}

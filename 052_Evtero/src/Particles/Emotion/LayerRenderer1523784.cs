@@ -1,0 +1,105 @@
+using Evtero.Graphics;
+using Evtero.Graphics.Batching;
+using Evtero.Sprite;
+using Evtero.Utils;
+
+namespace Evtero.Particles.Emotion
+{
+    /// <summary>
+    /// Draws Particle1523784 records as rotated quads from the sheet's first frame, tinting red,
+    /// blue and alpha per particle.
+    /// </summary>
+    public unsafe class LayerRenderer1523784 : LayerRenderer
+    {
+        public override void Render(Layer particleLayer, in Vector2D position, in Vector2D scale, in Color color, BatchStateManager batchStateManager)
+        {
+            SpriteFrameSheet spriteFrameSheet = particleLayer.SpriteFrameSheet;
+            // With no sprite sheet nothing is drawn and no quad buffer is claimed.
+            if (spriteFrameSheet is null)
+                return;
+            Texture2D texture = spriteFrameSheet.Texture;
+            int particlesCount = particleLayer.ParticlesCount;
+            ColorF color2 = new ColorF(color);
+            ColorF color3 = color2;
+            // This layout must match the VertexPosition2DColorFTexture cast on AllocBuffer's
+            // result.
+            IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(((AbstractItem)VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
+            // The pinned array is read as packed structs and must hold at least ParticlesCount of
+            // them.
+            fixed (byte* particlesData = particleLayer.ParticlesData)
+            {
+                Particle1523784* ptr2 = (Particle1523784*)particlesData;
+                int num = 0;
+                while (particlesCount > 0)
+                {
+                    // 10922 × 6 = 65532, the largest multiple of six within 65535; 25000 particles
+                    // go out as 10922, 10922 and 3156.
+                    int num2 = (particlesCount > 10922) ? 10922 : particlesCount;
+                    particlesCount -= num2;
+                    quadRenderBuffer.PrepareBuffer(texture, num2);
+                    VertexPosition2DColorFTexture* ptr3 = (VertexPosition2DColorFTexture*)(void*)quadRenderBuffer.AllocBuffer(num2);
+                    // num carries across batches as the particle index; i ends this batch's slice.
+                    int i = num + num2;
+                    while (num < i)
+                    {
+                        Particle1523784* ptr4 = ptr2 + num;
+                        // Frame is not read, so the sheet needs at least one frame.
+                        SpriteFrame spriteFrame = spriteFrameSheet.FrameArray[0];
+                        // Green is never written, so it stays the layer's green for every
+                        // particle.
+                        color3.R = color2.R * ptr4->ColorR;
+                        color3.B = color2.B * ptr4->ColorB;
+                        color3.A = color2.A * ptr4->ColorA;
+                        float num3 = ptr4->RenderSizeX * spriteFrame.InverseWidth;
+                        float num4 = ptr4->RenderSizeX * spriteFrame.InverseHeight;
+                        // Subtracting half the size centres the quad: size 32 with InverseWidth
+                        // 1/64 maps X2 = 64 to 32 − 16 = 16.
+                        float num5 = ptr4->RenderSizeX * 0.5f;
+                        float num6 = num5;
+                        float num7 = 0f - num5 + spriteFrame.RenderQuad.X1 * num3;
+                        float num8 = 0f - num6 + spriteFrame.RenderQuad.Y1 * num4;
+                        float num9 = 0f - num5 + spriteFrame.RenderQuad.X2 * num3;
+                        float num10 = 0f - num6 + spriteFrame.RenderQuad.Y2 * num4;
+                        float num11 = position.X + ptr4->RenderPosition.X;
+                        float num12 = position.Y + ptr4->RenderPosition.Y;
+                        // Rotate is in degrees; scale acts on the quad's own axes before the
+                        // rotation turns it.
+                        MathHelper.CosSin(MathHelper.ToRadians(ptr4->Rotate), out float s, out float s2);
+                        float num13 = s * scale.X;
+                        float num14 = 0f - s2 * scale.Y;
+                        float num15 = s2 * scale.X;
+                        float num16 = s * scale.Y;
+                        float u = spriteFrame.RenderQuad.U1;
+                        float v = spriteFrame.RenderQuad.V1;
+                        float u2 = spriteFrame.RenderQuad.U2;
+                        float v2 = spriteFrame.RenderQuad.V2;
+                        // Corners run (X1,Y2), (X1,Y1), (X2,Y1), (X2,Y2), each carrying that
+                        // corner's UV.
+                        ptr3->Position.X = num11 + (num13 * num7 + num14 * num10);
+                        ptr3->Position.Y = num12 + (num15 * num7 + num16 * num10);
+                        ptr3->TextureCoordinates.X = u;
+                        ptr3->TextureCoordinates.Y = v2;
+                        ptr3->Color = color3;
+                        ptr3[1].Position.X = num11 + (num13 * num7 + num14 * num8);
+                        ptr3[1].Position.Y = num12 + (num15 * num7 + num16 * num8);
+                        ptr3[1].TextureCoordinates.X = u;
+                        ptr3[1].TextureCoordinates.Y = v;
+                        ptr3[1].Color = color3;
+                        ptr3[2].Position.X = num11 + (num13 * num9 + num14 * num8);
+                        ptr3[2].Position.Y = num12 + (num15 * num9 + num16 * num8);
+                        ptr3[2].TextureCoordinates.X = u2;
+                        ptr3[2].TextureCoordinates.Y = v;
+                        ptr3[2].Color = color3;
+                        ptr3[3].Position.X = num11 + (num13 * num9 + num14 * num10);
+                        ptr3[3].Position.Y = num12 + (num15 * num9 + num16 * num10);
+                        ptr3[3].TextureCoordinates.X = u2;
+                        ptr3[3].TextureCoordinates.Y = v2;
+                        ptr3[3].Color = color3;
+                        num++;
+                        ptr3 += 4;
+                    }
+                }
+            }
+        }
+    }
+}

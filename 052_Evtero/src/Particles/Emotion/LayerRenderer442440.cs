@@ -1,0 +1,118 @@
+using System.Runtime.CompilerServices;
+using Evtero.Graphics;
+using Evtero.Graphics.Batching;
+using Evtero.Sprite;
+using Evtero.Utils;
+
+namespace Evtero.Particles.Emotion
+{
+    /// <summary>
+    /// Draws Particle442440 records with R, G and A tint and a rotation; each quad takes the first
+    /// frame's own size, with no per-particle size.
+    /// </summary>
+    public class LayerRenderer442440 : LayerRenderer
+    {
+        public override unsafe void Render(
+                Layer particleLayer,
+                in Vector2D position,
+                in Vector2D scale,
+                in Color color,
+                BatchStateManager batchStateManager)
+        {
+            var spriteFrameSheet = particleLayer.SpriteFrameSheet;
+            if (spriteFrameSheet == null) {
+                return;
+            }
+            var texture = spriteFrameSheet.Texture;
+
+
+var particlesCount = particleLayer.ParticlesCount;
+var spriteFrameArray = spriteFrameSheet.FrameArray;
+ColorF colorOrigin = new ColorF(color);
+
+// Only R, G and A are overwritten per particle, so B stays the layer color's B.
+ColorF colorNew = colorOrigin;
+
+var renderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+fixed (byte* particlesDataPtr = particleLayer.ParticlesData) {
+    var particlesData = (Particle442440*)particlesDataPtr;
+    int particleIndex = default;
+    while (particlesCount > 0) {
+        // At most 10922 particles per group; zero particles skip the while, so the do-while never
+        // runs empty.
+        var countPreGroup = particlesCount > 10922 ? 10922 : particlesCount;
+        particlesCount -= countPreGroup;
+
+        renderBuffer.PrepareBuffer(texture, countPreGroup);
+        var renderQuadPtr = (VertexPosition2DColorFTexture*)renderBuffer.AllocBuffer(countPreGroup);
+        var particleIndexEnd = particleIndex + countPreGroup;
+        do {
+            var particleData = particlesData + particleIndex;
+
+var spriteFrame = spriteFrameArray[0];
+
+// The particle rendering code part can be copied from other renderer.
+colorNew.R = colorOrigin.R * particleData->ColorR;
+colorNew.G = colorOrigin.G * particleData->ColorG;
+colorNew.A = colorOrigin.A * particleData->ColorA;
+// A 64 by 32 frame whose RenderQuad spans it fully gives corners at -32..32 and -16..16, centred
+// on the particle.
+var xCoordinateCore = spriteFrame.Width * 0.5f;
+var yCoordinateCore = spriteFrame.Height * 0.5f;
+var x1 = -xCoordinateCore + spriteFrame.RenderQuad.X1 * 1f;
+var y1 = -yCoordinateCore + spriteFrame.RenderQuad.Y1 * 1f;
+var x2 = -xCoordinateCore + spriteFrame.RenderQuad.X2 * 1f;
+var y2 = -yCoordinateCore + spriteFrame.RenderQuad.Y2 * 1f;
+var renderPositionX = position.X + particleData->RenderPosition.X;
+var renderPositionY = position.Y + particleData->RenderPosition.Y;
+
+// Rotate is in degrees; corners are scaled before rotating, and RenderPosition is added unscaled.
+MathHelper.CosSin(MathHelper.ToRadians(particleData->Rotate), out var cos, out var sin);
+
+var cosxScaleX = cos * scale.X;
+var negativesinxScaleY = -sin * scale.Y;
+var sinxScaleX = sin * scale.X;
+var cosxScaleY = cos * scale.Y;
+
+var u1 = spriteFrame.RenderQuad.U1;
+var v1 = spriteFrame.RenderQuad.V1;
+var u2 = spriteFrame.RenderQuad.U2;
+var v2 = spriteFrame.RenderQuad.V2;
+
+// Positions and UVs share one corner order; reordering one alone mirrors or turns the texture.
+renderQuadPtr->Position.X = renderPositionX + (cosxScaleX * x1 + negativesinxScaleY * y2);
+renderQuadPtr->Position.Y = renderPositionY + (sinxScaleX * x1 + cosxScaleY * y2);
+renderQuadPtr->TextureCoordinates.X = u1;
+renderQuadPtr->TextureCoordinates.Y = v2;
+renderQuadPtr->Color = colorNew;
+
+(renderQuadPtr + 1)->Position.X = renderPositionX + (cosxScaleX * x1 + negativesinxScaleY * y1);
+(renderQuadPtr + 1)->Position.Y = renderPositionY + (sinxScaleX * x1 + cosxScaleY * y1);
+(renderQuadPtr + 1)->TextureCoordinates.X = u1;
+(renderQuadPtr + 1)->TextureCoordinates.Y = v1;
+
+(renderQuadPtr + 1)->Color = colorNew;
+
+(renderQuadPtr + 2)->Position.X = renderPositionX + (cosxScaleX * x2 + negativesinxScaleY * y1);
+(renderQuadPtr + 2)->Position.Y = renderPositionY + (sinxScaleX * x2 + cosxScaleY * y1);
+(renderQuadPtr + 2)->TextureCoordinates.X = u2;
+(renderQuadPtr + 2)->TextureCoordinates.Y = v1;
+
+(renderQuadPtr + 2)->Color = colorNew;
+
+(renderQuadPtr + 3)->Position.X = renderPositionX + (cosxScaleX * x2 + negativesinxScaleY * y2);
+(renderQuadPtr + 3)->Position.Y = renderPositionY + (sinxScaleX * x2 + cosxScaleY * y2);
+(renderQuadPtr + 3)->TextureCoordinates.X = u2;
+(renderQuadPtr + 3)->TextureCoordinates.Y = v2;
+
+(renderQuadPtr + 3)->Color = colorNew;
+
+++particleIndex;
+// Four vertices per particle, so a group writes countPreGroup * 4.
+renderQuadPtr += 4;
+            } while (particleIndex < particleIndexEnd);
+        }
+    }
+}
+    }
+}

@@ -1,0 +1,123 @@
+using System.Runtime.CompilerServices;
+using Evtero.Graphics;
+using Evtero.Graphics.Batching;
+using Evtero.Sprite;
+using Evtero.Utils;
+
+namespace Evtero.Particles.Emotion
+{
+    /// <summary>
+    /// Draws Particle5636168 records with an alpha-only tint, one size for both axes, a rotation
+    /// and a per-particle animation frame.
+    /// </summary>
+    public class LayerRenderer5636168 : LayerRenderer
+    {
+        public override unsafe void Render(
+                Layer particleLayer,
+                in Vector2D position,
+                in Vector2D scale,
+                in Color color,
+                BatchStateManager batchStateManager)
+        {
+            var spriteFrameSheet = particleLayer.SpriteFrameSheet;
+            if (spriteFrameSheet == null) {
+                return;
+            }
+            var texture = spriteFrameSheet.Texture;
+
+
+var particlesCount = particleLayer.ParticlesCount;
+var spriteFrameArray = spriteFrameSheet.FrameArray;
+var inverseFrameCount = spriteFrameSheet.InverseFrameCount;
+var frameCount = spriteFrameSheet.FrameCount;
+ColorF colorOrigin = new ColorF(color);
+
+// Only A is overwritten per particle; R, G and B always keep the layer color.
+ColorF colorNew = colorOrigin;
+
+var renderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+fixed (byte* particlesDataPtr = particleLayer.ParticlesData) {
+    var particlesData = (Particle5636168*)particlesDataPtr;
+    int particleIndex = default;
+    while (particlesCount > 0) {
+        // At most 10922 particles per group; 25000 particles go out as 10922, 10922 and 3156.
+        var countPreGroup = particlesCount > 10922 ? 10922 : particlesCount;
+        particlesCount -= countPreGroup;
+
+        renderBuffer.PrepareBuffer(texture, countPreGroup);
+        var renderQuadPtr = (VertexPosition2DColorFTexture*)renderBuffer.AllocBuffer(countPreGroup);
+        var particleIndexEnd = particleIndex + countPreGroup;
+        do {
+            var particleData = particlesData + particleIndex;
+
+// The cast drops Frame's fraction toward zero, so 2.7 picks frame 2.
+var absoluteFrame = MathHelper.Mod((int)particleData->Frame, frameCount, inverseFrameCount);
+// With 8 frames, a remainder of -1 becomes 7.
+if (absoluteFrame < 0) {
+    absoluteFrame += frameCount;
+}
+var spriteFrame = spriteFrameArray[absoluteFrame];
+
+// The particle rendering code part can be copied from other renderer.
+colorNew.A = colorOrigin.A * particleData->ColorA;
+// RenderSizeX 32 with InverseWidth 1/64 gives 0.5, so quad X 0..64 lands at -16..16 once centred.
+var xFactor = particleData->RenderSizeX * spriteFrame.InverseWidth;
+var yFactor = particleData->RenderSizeX * spriteFrame.InverseHeight;
+var xCoordinateCore = particleData->RenderSizeX * 0.5f;
+var yCoordinateCore = xCoordinateCore;
+var x1 = -xCoordinateCore + spriteFrame.RenderQuad.X1 * xFactor;
+var y1 = -yCoordinateCore + spriteFrame.RenderQuad.Y1 * yFactor;
+var x2 = -xCoordinateCore + spriteFrame.RenderQuad.X2 * xFactor;
+var y2 = -yCoordinateCore + spriteFrame.RenderQuad.Y2 * yFactor;
+var renderPositionX = position.X + particleData->RenderPosition.X;
+var renderPositionY = position.Y + particleData->RenderPosition.Y;
+
+// Rotate is in degrees; corners are scaled before rotating, and RenderPosition is added unscaled.
+MathHelper.CosSin(MathHelper.ToRadians(particleData->Rotate), out var cos, out var sin);
+
+var cosxScaleX = cos * scale.X;
+var negativesinxScaleY = -sin * scale.Y;
+var sinxScaleX = sin * scale.X;
+var cosxScaleY = cos * scale.Y;
+
+var u1 = spriteFrame.RenderQuad.U1;
+var v1 = spriteFrame.RenderQuad.V1;
+var u2 = spriteFrame.RenderQuad.U2;
+var v2 = spriteFrame.RenderQuad.V2;
+
+// Positions and UVs share one corner order; reordering one alone mirrors or turns the texture.
+renderQuadPtr->Position.X = renderPositionX + (cosxScaleX * x1 + negativesinxScaleY * y2);
+renderQuadPtr->Position.Y = renderPositionY + (sinxScaleX * x1 + cosxScaleY * y2);
+renderQuadPtr->TextureCoordinates.X = u1;
+renderQuadPtr->TextureCoordinates.Y = v2;
+renderQuadPtr->Color = colorNew;
+
+(renderQuadPtr + 1)->Position.X = renderPositionX + (cosxScaleX * x1 + negativesinxScaleY * y1);
+(renderQuadPtr + 1)->Position.Y = renderPositionY + (sinxScaleX * x1 + cosxScaleY * y1);
+(renderQuadPtr + 1)->TextureCoordinates.X = u1;
+(renderQuadPtr + 1)->TextureCoordinates.Y = v1;
+
+(renderQuadPtr + 1)->Color = colorNew;
+
+(renderQuadPtr + 2)->Position.X = renderPositionX + (cosxScaleX * x2 + negativesinxScaleY * y1);
+(renderQuadPtr + 2)->Position.Y = renderPositionY + (sinxScaleX * x2 + cosxScaleY * y1);
+(renderQuadPtr + 2)->TextureCoordinates.X = u2;
+(renderQuadPtr + 2)->TextureCoordinates.Y = v1;
+
+(renderQuadPtr + 2)->Color = colorNew;
+
+(renderQuadPtr + 3)->Position.X = renderPositionX + (cosxScaleX * x2 + negativesinxScaleY * y2);
+(renderQuadPtr + 3)->Position.Y = renderPositionY + (sinxScaleX * x2 + cosxScaleY * y2);
+(renderQuadPtr + 3)->TextureCoordinates.X = u2;
+(renderQuadPtr + 3)->TextureCoordinates.Y = v2;
+
+(renderQuadPtr + 3)->Color = colorNew;
+
+++particleIndex;
+renderQuadPtr += 4;
+            } while (particleIndex < particleIndexEnd);
+        }
+    }
+}
+    }
+}

@@ -1,0 +1,299 @@
+using System;
+using System.Runtime.CompilerServices;
+using Evtero.Utils;
+
+namespace Evtero.Particles.Emotion
+{
+/// <summary>
+/// Particle updater that interpolates red and green color and X size, and applies radial,
+/// tangential and gravity acceleration.
+/// </summary>
+public class LayerUpdater1097976 : LayerUpdater
+{
+    /// <summary>
+    /// Must match the struct the ParticlesData bytes are reinterpreted as in Update.
+    /// </summary>
+    public override unsafe System.Int32 ParticleSize => sizeof(Particle1097800);
+
+    protected unsafe void InitParticle(XorshiftRandom random, Layer layer, ref EmitterContext emitterContext, in Vector2D origin, in Matrix2D transform, Particle1097800* particle, System.Single delta)
+    {
+        Vector2D position;
+        Vector2D positionVariance;
+        ref var emitter = ref layer.Emitter;
+        var random_value = 1.0F - random.NextFloat() * 2;
+        particle->LifeTime = emitter.LifeTime + emitter.LifeTimeVariance * random_value;
+        particle->KeyFrameIndex = 0;
+        particle->ElapsedTime = 0.0F;
+
+        Vector2D relativeEmitPosition;
+        // Interpolates the spawn point back along the emitter's motion this frame.
+        Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out relativeEmitPosition);
+        Vector2D.Multiply(ref relativeEmitPosition, delta, out relativeEmitPosition);
+        Vector2D.Add(ref emitterContext.Position, ref relativeEmitPosition, out particle->EmitPosition);
+
+        layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
+
+        positionVariance.X = random.NextFloat();
+        position.X += (positionVariance.X * 2 - 1) * emitter.PositionVariance.X;
+        position.X += emitter.EmitterPosition.X - origin.X;
+
+        positionVariance.Y = random.NextFloat();
+        position.Y += (positionVariance.Y * 2 - 1) * emitter.PositionVariance.Y;
+        position.Y += emitter.EmitterPosition.Y - origin.Y;
+
+        // The offset from the emit point doubles as the radial axis in StepParticle, so it stays
+        // in untranslated space.
+        particle->Position.X = transform.A * position.X + transform.B * position.Y;
+        particle->Position.Y = transform.C * position.X + transform.D * position.Y;
+
+        particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
+        particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
+
+        random_value = 1.0F - random.NextFloat() * 2;
+        MathHelper.CosSin(MathHelper.ToRadians(emitter.Angle + emitter.AngleVariance * random_value), out var point_x, out var point_y);
+
+        particle->Direction.X = transform.A * point_x + transform.B * point_y;
+        particle->Direction.Y = transform.C * point_x + transform.D * point_y;
+
+        random_value = 1.0F - random.NextFloat() * 2;
+        var random_speed = emitter.Speed + emitter.SpeedVariance * random_value;
+
+        particle->Direction.X *= random_speed;
+        particle->Direction.Y *= random_speed;
+        random_value = 1.0F - random.NextFloat() * 2;
+        // Per-particle accelerations are drawn once at spawn and held for the particle's life.
+        particle->RadialAccel = emitter.RadialAccel + emitter.RadialAccelVariance * random_value;
+        random_value = 1.0F - random.NextFloat() * 2;
+        particle->TangentialAccel = emitter.TangentialAccel + emitter.TangentialAccelVariance * random_value;
+        {
+            // ColorR
+            random_value = 1.0F - random.NextFloat() * 2;
+            // Starting values come from keyframe 0, so KeyFrames must be non-empty.
+            particle->ColorR = layer.KeyFrames[0].Color.R;
+            particle->ColorR += layer.KeyFrames[0].ColorVariance.R * random_value;
+
+            // ColorG
+            random_value = 1.0F - random.NextFloat() * 2;
+            particle->ColorG = layer.KeyFrames[0].Color.G;
+            particle->ColorG += layer.KeyFrames[0].ColorVariance.G * random_value;
+        }
+        {
+            // SizeX
+            random_value = 1.0F - random.NextFloat() * 2;
+            particle->SizeX = layer.KeyFrames[0].Size.X;
+            particle->SizeX += layer.KeyFrames[0].SizeVariance.X * random_value;
+        }
+    }
+    public override unsafe void Update(Layer layer, XorshiftRandom random, in Vector2D origin, in Matrix2D transform, in Vector2D scale, System.Single frameTime)
+    {
+        var timeInSeconds = frameTime * 0.001F;
+        // A zero frameTime makes this infinite and the emit fraction undefined.
+        var timeInSecondsReciprocal = 1.0F / timeInSeconds;
+        layer.ElapsedTime += timeInSeconds;
+        fixed (byte* ptr = layer.ParticlesData)
+        {
+            var particles = (Particle1097800*) ptr;
+            PhysicsEnvironmentContext* context = stackalloc PhysicsEnvironmentContext[1];
+            context->ElapsedTime = layer.ElapsedTime;
+            TransformPhysicsParameters(in layer.PhysicsEnvironment, in scale, context);
+            for (System.Int32 i = 0; i < layer.ParticlesCount; i++)
+            {
+                if (ProcessLifeTime(particles + i, layer.KeyFrames, timeInSeconds))
+                {
+                    StepParticle(in layer.PhysicsEnvironment, context, particles + i, timeInSeconds);
+                }
+                else
+                {
+                    // Destroy particle:
+                    if (NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + i) == false)
+                    {
+                        // Swap-remove with the last particle; i is decremented so the moved
+                        // particle is processed this frame.
+                        layer.ParticlesCount--;
+                        particles[i] = particles[layer.ParticlesCount];
+                    }
+                    i--;
+                }
+            }
+            layer.EmitterFunction.Prepare(in layer.EmitterFunctionParameters);
+            var emitterContexts = layer.EmitterContexts;
+            // Clamped to capacity so new particles stay inside ParticlesData.
+            var particleLimit = (UInt32) layer.EmitterEnvironment.ParticleLimit;
+            if (particleLimit > layer.Capacity)
+            {
+                particleLimit = layer.Capacity;
+            }
+            ref var emitterEnvironment = ref layer.EmitterEnvironment;
+            var emissionRate = emitterEnvironment.EmissionRate;
+            if (emissionRate > 0.0)
+            {
+                for (Int32 j = 0; j < layer.EmittersCount; j++)
+                {
+                    ref var emitterSituation = ref emitterContexts[j];
+
+                    // Emit duration.
+                    var elapsedTime = emitterSituation.ElapsedTime += timeInSeconds;
+                    // Duration -1 disables the duration cutoff.
+                    if (emitterEnvironment.Duration != -1.0F && elapsedTime > emitterEnvironment.Duration)
+                    {
+                        continue;
+                    }
+
+                    // Custom emit time.
+                    if (emitterEnvironment.StartEmitTimePercent != 0.0F || emitterEnvironment.EndEmitTimePercent != 1.0F)
+                    {
+                        Single startEmitTime = emitterEnvironment.StartEmitTimePercent * emitterSituation.LifeTime;
+                        Single endEmitTime = emitterEnvironment.EndEmitTimePercent * emitterSituation.LifeTime;
+                        if (emitterSituation.ElapsedTime < startEmitTime || emitterSituation.ElapsedTime > endEmitTime)
+                        {
+                            continue;
+                        }
+                    }
+                    var deltaEmitTime = emitterSituation.EmitCount + timeInSeconds;
+                    while (deltaEmitTime >= emissionRate && layer.ParticlesCount < particleLimit)
+                    {
+                        deltaEmitTime -= emissionRate;
+                        InitParticle(random, layer, ref emitterSituation, in origin, in transform, particles + layer.ParticlesCount, deltaEmitTime * timeInSecondsReciprocal);
+                        NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
+                        // A particle whose catch-up age already passes its first keyframe is not
+                        // counted.
+                        if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, deltaEmitTime))
+                        {
+                            StepParticle(in layer.PhysicsEnvironment, context, particles + layer.ParticlesCount, deltaEmitTime);
+                            layer.ParticlesCount++;
+                        }
+                    }
+                    // Excess time from hitting the limit is trimmed below one interval to avoid a
+                    // later burst.
+                    if (deltaEmitTime >= emissionRate)
+                    {
+                        deltaEmitTime %= emissionRate;
+                    }
+                    emitterSituation.EmitCount = deltaEmitTime;
+                }
+            }
+        }
+    }
+    protected unsafe System.Boolean ProcessLifeTime(Particle1097800* particle, KeyFrame2[] keyFrames, System.Single timeInSeconds)
+    {
+        particle->ElapsedTime += timeInSeconds;
+        return particle->ElapsedTime < keyFrames[particle->KeyFrameIndex].StartTimePercent * particle->LifeTime;
+    }
+    protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
+    {
+        // Gravity is scaled per axis once per frame and shared by every particle in the layer.
+        Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+    }
+    protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1097800* particle, System.Single timeInSeconds)
+    {
+        particle->ColorR += particle->DeltaColorR * timeInSeconds;
+        particle->ColorG += particle->DeltaColorG * timeInSeconds;
+        particle->SizeX += particle->DeltaSizeX * timeInSeconds;
+        particle->RenderSizeX = particle->SizeX;
+
+        Vector2D totalAccel = Vector2D.Zero;
+
+        Vector2D normal_accel = default;
+        // At the emit point there is no radial direction, so only gravity applies; this also
+        // avoids normalizing a zero vector.
+        if (particle->Position.X != 0 || particle->Position.Y != 0)
+        {
+            Vector2D.Normalize(ref particle->Position, out normal_accel);
+            // Perpendicular to the radial direction; radial (1, 0) gives tangent (0, -1).
+            Vector2D tangentAccel = new Vector2D(normal_accel.Y, -normal_accel.X);
+
+            normal_accel.X *= particle->RadialAccel;
+            normal_accel.Y *= particle->RadialAccel;
+
+            tangentAccel.X *= particle->TangentialAccel;
+            tangentAccel.Y *= particle->TangentialAccel;
+
+            totalAccel.X = normal_accel.X + tangentAccel.X;
+            totalAccel.Y = normal_accel.Y + tangentAccel.Y;
+        }
+        {
+            totalAccel.X += context->Gravity.X;
+            totalAccel.Y += context->Gravity.Y;
+        }
+
+        // Velocity is updated before position, so this frame's acceleration already affects this
+        // frame's movement.
+        particle->Direction.X += totalAccel.X * timeInSeconds;
+        particle->Direction.Y += totalAccel.Y * timeInSeconds;
+
+        particle->Position.X += particle->Direction.X * timeInSeconds;
+        particle->Position.Y += particle->Direction.Y * timeInSeconds;
+
+        particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
+        particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
+    }
+    protected unsafe System.Boolean NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1097800* particle)
+    {
+        // The last keyframe either loops back to 0 or ends the particle.
+        if (particle->KeyFrameIndex >= keyframes.Length - 1)
+        {
+            if (emitter.Loopback)
+            {
+                particle->KeyFrameIndex = 0;
+                particle->ElapsedTime = 0.0F;
+            }
+            else
+            {
+                return false;
+            }
+        }
+        ref var currentKeyFrame = ref keyframes[particle->KeyFrameIndex];
+
+        var keyFrameUpdateFlags = currentKeyFrame.UpdateFlags;
+
+        particle->KeyFrameIndex++;
+
+        Single timeToNextReciprocal;
+        Single random_value, opal_color;
+        {
+            // Cache next keyframe.
+            ref var nextKeyFrame = ref keyframes[particle->KeyFrameIndex];
+            // Time left to the next keyframe; equal start times give a zero divisor.
+            timeToNextReciprocal = 1.0F / (nextKeyFrame.StartTimePercent * particle->LifeTime - particle->ElapsedTime);
+
+            if ((keyFrameUpdateFlags & ParticlesFlags.ColorR) != 0)
+            {
+                // set ColorR
+                random_value = 1.0F - random.NextFloat() * 2;
+                opal_color = nextKeyFrame.Color.R;
+                // Delta chosen so the value reaches the randomized target at the next keyframe's
+                // start time.
+                particle->DeltaColorR = (opal_color + nextKeyFrame.ColorVariance.R * random_value - particle->ColorR) * timeToNextReciprocal;
+            }
+            else
+            {
+                particle->DeltaColorR = 0.0F;
+            }
+
+            if ((keyFrameUpdateFlags & ParticlesFlags.ColorG) != 0)
+            {
+                // set ColorG
+                random_value = 1.0F - random.NextFloat() * 2;
+                opal_color = nextKeyFrame.Color.G;
+                particle->DeltaColorG = (opal_color + nextKeyFrame.ColorVariance.G * random_value - particle->ColorG) * timeToNextReciprocal;
+            }
+            else
+            {
+                particle->DeltaColorG = 0.0F;
+            }
+
+            if ((keyFrameUpdateFlags & ParticlesFlags.SizeX) != 0)
+            {
+                // set SizeX
+                random_value = 1.0F - random.NextFloat() * 2;
+                particle->DeltaSizeX = (nextKeyFrame.Size.X + nextKeyFrame.SizeVariance.X * random_value - particle->SizeX) * timeToNextReciprocal;
+            }
+            else
+            {
+                particle->DeltaSizeX = 0.0F;
+            }
+        }
+        return true;
+    }
+}
+}

@@ -1,0 +1,345 @@
+using Evtero.Utils;
+using static Evtero.Utils.MathHelper;
+
+namespace Evtero.Particles.Emotion
+{
+    /// <summary>
+    /// Update Layer that Update Color and Size
+    /// </summary>
+    public unsafe class LayerUpdater1163320 : LayerUpdater
+    {
+        /// <summary>
+        /// Get particle Size;
+        /// </summary>
+        public override int ParticleSize
+        {
+            get
+            {
+                // Bytes per particle record; the layer uses this to size ParticlesData.
+                return sizeof(Particle1163272);
+            }
+        }
+
+        /// <summary>
+        /// Create new Particle and inital it.
+        /// </summary>
+        /// <param name="random">Random Number Provider</param>
+        /// <param name="layer">Target Layer</param>
+        /// <param name="emitterContext">Context of Emitter</param>
+        /// <param name="origin">origin of particle emitter</param>
+        /// <param name="transform">Particle Transform Matrix</param>
+        /// <param name="particle">Target Particle</param>
+        protected unsafe void InitParticle(XorshiftRandom random, Layer layer, ref EmitterContext emitterContext, in Vector2D origin, in Matrix2D transform, Particle1163272* particle, float delta)
+        {
+            Vector2D linecenter, particleOrigin;
+            ref Emitter emitter = ref layer.Emitter;
+            // Maps a random value in 0..1 to -1..1 so each variance spreads evenly on both sides
+            // of its base value.
+            float v = 1.0f - random.NextFloat() * 2;
+            particle->LifeTime = emitter.LifeTime + emitter.LifeTimeVariance * v;
+            particle->KeyFrameIndex = 0;
+            particle->ElapsedTime = 0;
+            Vector2D temp = default;
+            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out temp);
+            Vector2D.Multiply(ref temp, delta, out temp);
+            // EmitPosition = Position + (PrevPosition - Position) * delta. With delta 0.5,
+            // Position (4,4) and PrevPosition (0,0), the emit point is (2,2).
+            Vector2D.Add(ref emitterContext.Position, ref temp, out particle->EmitPosition);
+
+            layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out particleOrigin);
+            {
+                linecenter.X = random.NextFloat();
+                particleOrigin.X += (linecenter.X * 2 - 1) * emitter.PositionVariance.X;
+            }
+            particleOrigin.X += emitter.EmitterPosition.X - origin.X; 
+
+            {
+                linecenter.Y = random.NextFloat();
+                particleOrigin.Y += (linecenter.Y * 2 - 1) * emitter.PositionVariance.Y;
+            }
+            particleOrigin.Y += emitter.EmitterPosition.Y - origin.Y;
+
+            // Only the 2x2 part of the transform is applied, so Position stays an offset relative
+            // to EmitPosition.
+            particle->Position.X = transform.A * particleOrigin.X + transform.B * particleOrigin.Y;
+            particle->Position.Y = transform.C * particleOrigin.X + transform.D * particleOrigin.Y;
+
+            particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
+            particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
+
+            v = 1.0f - random.NextFloat() *  2;
+            CosSin(ToRadians(emitter.Angle + (emitter.AngleVariance * v)), out float cosAngle, out float sinAngle);
+            particle->Direction.X = transform.A * cosAngle + transform.B * sinAngle;
+            particle->Direction.Y = transform.C * cosAngle + transform.D * sinAngle;
+            v = 1.0f - random.NextFloat() *  2;
+            float speed = emitter.Speed + emitter.SpeedVariance * v;
+            particle->Direction.X *= speed;
+            particle->Direction.Y *= speed;
+
+            {
+                v = 1.0f - random.NextFloat() * 2;
+                // The start colour channels and size come from keyframe 0, each with its own
+                // random variance.
+                particle->ColorR = layer.KeyFrames[0].Color.R;
+                particle->ColorR += layer.KeyFrames[0].ColorVariance.R * v;
+            }
+
+            {
+                v = 1.0f - random.NextFloat() * 2;
+                particle->ColorG = layer.KeyFrames[0].Color.G;
+                particle->ColorG += layer.KeyFrames[0].ColorVariance.G * v;
+            }
+
+            {
+                v = 1.0f - random.NextFloat() * 2;
+                particle->ColorB = layer.KeyFrames[0].Color.B;
+                particle->ColorB += layer.KeyFrames[0].ColorVariance.B * v;
+            }
+
+            {
+                v = 1.0f - random.NextFloat() * 2;
+                particle->SizeX = layer.KeyFrames[0].Size.X;
+                particle->SizeX += layer.KeyFrames[0].SizeVariance.X * v;
+            }
+        }
+
+        /// <summary>
+        /// Update the emitter
+        /// </summary>
+        /// <param name="layer">Target Emitter</param>
+        /// <param name="random">Random Number Provider</param>
+        /// <param name="origin">Origin of Emitter Scope</param>
+        /// <param name="transform">Transform Matrix</param>
+        /// <param name="scale">Instruction Scale</param>
+        /// <param name="frameTime">Delta Time</param>
+        public override void Update(Layer layer, XorshiftRandom random, in Vector2D origin, in Matrix2D transform, in Vector2D scale, float frameTime)
+        {
+            // frameTime is in milliseconds and is turned into seconds. A zero frameTime makes
+            // invDeltaTime infinite.
+            float deltaTime = frameTime * 0.001f;
+            float invDeltaTime = 1 / deltaTime;
+            layer.ElapsedTime += deltaTime;
+            // The raw byte buffer is read as packed Particle1163272 records, so its size must be a
+            // multiple of ParticleSize.
+            fixed (byte* buffer = layer.ParticlesData)
+            {
+                Particle1163272* particles = (Particle1163272*)buffer;
+                PhysicsEnvironmentContext* context = stackalloc PhysicsEnvironmentContext[1];
+                context->ElapsedTime = layer.ElapsedTime;
+                TransformPhysicsParameters(in layer.PhysicsEnvironment, in scale, context);
+                {
+                    //update particles
+                    for (int i = 0; i < layer.ParticlesCount; i++)
+                    {
+                        if (ProcessLifeTime(&particles[i], layer.KeyFrames, deltaTime))
+                        {
+                            StepParticle(in layer.PhysicsEnvironment, context, &particles[i], deltaTime);
+                        }
+                        else
+                        {
+                            // A dead particle is swapped with the last live one, which keeps the
+                            // live ones packed at the front. i-- reprocesses the same slot, either
+                            // the swapped-in particle or this particle in its new span.
+                            if (!NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[i]))
+                            {
+                                layer.ParticlesCount--;
+                                particles[i] = particles[layer.ParticlesCount];
+                            }
+                            i--;//reprocess new particle
+                        }
+                    }
+                }
+
+                //emit new particles
+                {
+                    layer.EmitterFunction.Prepare(layer.EmitterFunctionParameters);
+                    EmitterContext[] contexts = layer.EmitterContexts;
+                    uint limit = (uint)layer.EmitterEnvironment.ParticleLimit;
+                    // The effective limit is the smaller of ParticleLimit and the buffer capacity,
+                    // so writing at index ParticlesCount always stays inside the buffer.
+                    if (limit > layer.Capacity) limit = layer.Capacity;
+                    ref EmitterEnvironment emitter = ref layer.EmitterEnvironment;
+                    float exterval = emitter.EmissionRate;
+                    // A zero or negative interval turns emission off, which also keeps the while
+                    // loop below from running forever.
+                    if (exterval > 0)
+                    {
+                        for (int i = 0; i < layer.EmittersCount; i++)
+                        {
+                            ref EmitterContext emitterContext = ref contexts[i];
+                            float etime = emitterContext.ElapsedTime += deltaTime;
+                            // A Duration of -1 means the emitter never stops.
+                            if (emitter.Duration == -1 || etime <= emitter.Duration)
+                            {
+                                if (emitter.StartEmitTimePercent != 0 || emitter.EndEmitTimePercent != 1)
+                                {
+                                    float start = emitter.StartEmitTimePercent * emitterContext.LifeTime;
+                                    float end = emitter.EndEmitTimePercent * emitterContext.LifeTime;
+                                    if (emitterContext.ElapsedTime < start || emitterContext.ElapsedTime > end)
+                                    {
+                                        continue;
+                                    }
+                                }
+                                // EmitCount carries leftover time from earlier frames. With
+                                // exterval 0.05, a carry of 0.02 and deltaTime 0.1, v is 0.12: two
+                                // particles are emitted and 0.02 is carried over.
+                                var v = (emitterContext.EmitCount + deltaTime);
+                                while (v >= exterval && layer.ParticlesCount < limit)
+                                {
+                                    v -= exterval;
+                                    // After the subtraction, v is how long ago within this frame
+                                    // the particle was born, and v * invDeltaTime is that time as
+                                    // a fraction of the frame.
+                                    InitParticle(random, layer, ref emitterContext, in origin, in transform, particles + layer.ParticlesCount, v * invDeltaTime);
+                                    NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
+                                    // A new particle is counted only while still inside its first
+                                    // keyframe span; otherwise its slot is reused by the next
+                                    // emission.
+                                    if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, v))
+                                    {
+                                        StepParticle(in layer.PhysicsEnvironment, context, particles + layer.ParticlesCount, v);
+                                        layer.ParticlesCount++;
+                                    }
+                                }
+                                // When the limit stopped the loop, the carry is cut to under one
+                                // interval, which avoids a burst later.
+                                if (v >= exterval)
+                                {
+                                    v %= exterval;
+                                }
+                                emitterContext.EmitCount = v;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Update Particle by LifeTime
+        /// </summary>
+        /// <param name="particle">update target</param>
+        /// <param name="keyFrames">keyframe</param>
+        /// <param name="timeInSeconds">Delta time</param>
+        /// <returns>Is in life-time boundary?</returns>
+        protected unsafe bool ProcessLifeTime(Particle1163272* particle, KeyFrame2[] keyFrames, float timeInSeconds)
+        {
+            particle->ElapsedTime += timeInSeconds;
+            // The particle is still inside its span while its age is less than the target
+            // keyframe's start percent times its lifetime.
+            return particle->ElapsedTime < keyFrames[particle->KeyFrameIndex].StartTimePercent * particle->LifeTime;
+        }
+
+        /// <summary>
+        /// Trasform PhysicParamters to Puppet Scope
+        /// </summary>
+        /// <param name="environment">Original Values</param>
+        /// <param name="scale">Puppet Scale</param>
+        /// <param name="context">Target Outout</param>
+        protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
+        {
+        }
+
+        /// <summary>
+        /// Update Particle Position
+        /// </summary>
+        /// <param name="physicsEnvironment">physics Environment</param>
+        /// <param name="context">Optical Context Data</param>
+        /// <param name="particle">update target</param>
+        /// <param name="timeInSeconds">Delta time</param>
+        protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1163272* particle, float timeInSeconds)
+        {
+            particle->ColorR += particle->DeltaColorR * timeInSeconds;
+            particle->ColorG += particle->DeltaColorG * timeInSeconds;
+            particle->ColorB += particle->DeltaColorB * timeInSeconds;
+            particle->SizeX += particle->DeltaSizeX * timeInSeconds;
+            particle->RenderSizeX = particle->SizeX;
+            // force stays zero, so the velocity never changes and particles move in a straight
+            // line at constant speed.
+            Vector2D force = Vector2D.Zero;
+            particle->Direction.X += force.X * timeInSeconds;
+            particle->Direction.Y += force.Y * timeInSeconds;
+            particle->Position.X += particle->Direction.X * timeInSeconds;
+            particle->Position.Y += particle->Direction.Y * timeInSeconds;
+            particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
+            particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
+        }
+
+        /// <summary>
+        /// Update Particle to next keyframe
+        /// </summary>
+        /// <param name="random">Random Number Provider</param>
+        /// <param name="emitter">Emitter</param>
+        /// <param name="keyframes">KeyFrames</param>
+        /// <param name="particle">update target</param>
+        /// <returns>Is successly?</returns>
+        protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1163272* particle)
+        {
+            // The last keyframe has no next one. Without Loopback the particle dies; with it, the
+            // particle restarts from keyframe 0 with its age reset.
+            if (particle->KeyFrameIndex >= keyframes.Length - 1)
+            {
+                if (!emitter.Loopback) return false;
+                particle->KeyFrameIndex = 0;
+                particle->ElapsedTime = 0;
+            }
+            ref KeyFrame2 keyframe = ref keyframes[particle->KeyFrameIndex];
+            // The flags of the keyframe being left decide which channels change during the coming
+            // span.
+            ParticlesFlags flags = keyframe.UpdateFlags;
+            particle->KeyFrameIndex++;
+
+            float invTime, var, end;
+            ref KeyFrame2 nkeyframe = ref keyframes[particle->KeyFrameIndex];
+            // invTime is 1 divided by the time left in the span. Ending at 1.0 of a 1 s life with
+            // 0.75 s already passed gives 4. If that time is zero, the result is infinite.
+            invTime = 1 / (nkeyframe.StartTimePercent * particle->LifeTime - particle->ElapsedTime);
+            if ((flags & ParticlesFlags.ColorR) != 0)
+            {
+                var = 1.0f - random.NextFloat() * 2;
+                end = nkeyframe.Color.R;
+                // The rate is chosen so each channel reaches its randomised target exactly when
+                // the span ends.
+                particle->DeltaColorR = ((end + nkeyframe.ColorVariance.R * var) - particle->ColorR) * invTime;
+            }
+            else
+            {
+                particle->DeltaColorR = 0;
+            }
+
+            if ((flags & ParticlesFlags.ColorG) != 0)
+            {
+                var = 1.0f - random.NextFloat() * 2;
+                end = nkeyframe.Color.G;
+                particle->DeltaColorG = ((end + nkeyframe.ColorVariance.G * var) - particle->ColorG) * invTime;
+            }
+            else
+            {
+                particle->DeltaColorG = 0;
+            }
+
+            if ((flags & ParticlesFlags.ColorB) != 0)
+            {
+                var = 1.0f - random.NextFloat() * 2;
+                end = nkeyframe.Color.B;
+                particle->DeltaColorB = ((end + nkeyframe.ColorVariance.B * var) - particle->ColorB) * invTime;
+            }
+            else
+            {
+                particle->DeltaColorB = 0;
+            }
+
+            if ((flags & ParticlesFlags.SizeX) != 0)
+            {
+                var = 1.0f - random.NextFloat() * 2;
+                particle->DeltaSizeX = ((nkeyframe.Size.X + nkeyframe.SizeVariance.X * var) - particle->SizeX) * invTime;
+            }
+            else
+            {
+                particle->DeltaSizeX = 0;
+            }
+
+            return true;
+        }
+    }
+}

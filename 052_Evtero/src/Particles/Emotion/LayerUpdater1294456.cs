@@ -1,0 +1,392 @@
+using System;
+using Evtero.Utils;
+
+namespace Evtero.Particles.Emotion
+{
+    /// <summary>
+    /// Advances one layer whose particles carry red, green, blue and alpha channels plus a single
+    /// size value, each eased toward the next keyframe.
+    /// </summary>
+    public class LayerUpdater1294456 : LayerUpdater
+    {
+        /// <summary>
+        /// The particle buffer is raw bytes, so the stride per particle must match this struct
+        /// exactly.
+        /// </summary>
+        public override unsafe int ParticleSize => sizeof(Particle1294408);
+
+        /// <summary>
+        /// The delta argument is the fraction of this frame already elapsed since the particle's
+        /// due time, and places it that far back along the emitter's path.
+        /// </summary>
+        protected unsafe void InitParticle(XorshiftRandom random, Layer layer, ref EmitterContext emitterContext, in Vector2D origin, in Matrix2D transform, Particle1294408* particle, float delta)
+        {
+            Vector2D position;
+            ref Emitter emitter = ref layer.Emitter;
+            // Maps a uniform value in [0, 1) onto (-1, 1], so every variance below spreads both
+            // ways around its base value.
+            float rnd = 1f - random.NextFloat() * 2f;
+
+            particle->LifeTime = emitter.LifeTime +
+                emitter.LifeTimeVariance * rnd;
+
+            particle->KeyFrameIndex = 0;
+            particle->ElapsedTime = 0f;
+
+            Vector2D step = new Vector2D();
+            // PrevPosition minus Position, scaled by delta, steps back toward where the emitter
+            // was; with delta 0.25 the particle starts a quarter of the way back.
+            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref step);
+            Vector2D.Multiply(ref step, delta, ref step);
+            Vector2D.Add(ref emitterContext.Position, ref step, ref particle->EmitPosition);
+
+            layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out var outputPosition);
+            position.X = random.NextFloat();
+            outputPosition.X += (position.X * 2f - 1f) * emitter.PositionVariance.X;
+            outputPosition.X += emitter.EmitterPosition.X - origin.X;
+            position.Y = random.NextFloat();
+            outputPosition.Y += (position.Y * 2f - 1f) * emitter.PositionVariance.Y;
+            outputPosition.Y += emitter.EmitterPosition.Y - origin.Y;
+
+            // Only the 2x2 linear part of the transform is applied; the offset is stored relative
+            // to EmitPosition and added back for rendering.
+            particle->Position.X = transform.A * outputPosition.X + transform.B * outputPosition.Y;
+            particle->Position.Y = transform.C * outputPosition.X + transform.D * outputPosition.Y;
+
+            particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
+            particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
+
+            rnd = 1f - random.NextFloat() * 2f;
+            // The angle is in degrees and is rotated by the same transform as the position, so
+            // direction follows the layer's rotation and scale.
+            MathHelper.CosSin(MathHelper.ToRadians(emitter.Angle + emitter.AngleVariance * rnd),
+                out float cosVal, out float sinVal);
+            particle->Direction.X = transform.A * cosVal + transform.B * sinVal;
+            particle->Direction.Y = transform.C * cosVal + transform.D * sinVal;
+
+            rnd = 1f - random.NextFloat() * 2f;
+            float speed = emitter.Speed + emitter.SpeedVariance * rnd;
+            particle->Direction.X *= speed;
+            particle->Direction.Y *= speed;
+
+
+            // Init radial accel
+            rnd = 1f - random.NextFloat() * 2f;
+            particle->RadialAccel = emitter.RadialAccel + emitter.RadialAccelVariance * rnd;
+
+            // Init tanngential accel
+            rnd = 1f - random.NextFloat() * 2f;
+            particle->TangentialAccel = emitter.TangentialAccel + emitter.TangentialAccelVariance * rnd;
+
+            // Init the first color & size
+            // color R
+            rnd = 1f - random.NextFloat() * 2f;
+            // With no keyframes the colour starts at 1 and gets no variance; the first keyframe
+            // otherwise sets the start values.
+            particle->ColorR = 0 >= layer.KeyFrames.Length ? 1f : layer.KeyFrames[0].Color.R;
+            particle->ColorR += 0 >= layer.KeyFrames.Length ? 0f : layer.KeyFrames[0].ColorVariance.R * rnd;
+
+            // color G
+            rnd = 1f - random.NextFloat() * 2f;
+            particle->ColorG = 0 >= layer.KeyFrames.Length ? 1f : layer.KeyFrames[0].Color.G;
+            particle->ColorG += 0 >= layer.KeyFrames.Length ? 0f : layer.KeyFrames[0].ColorVariance.G * rnd;
+
+            // color B
+            rnd = 1f - random.NextFloat() * 2f;
+            particle->ColorB = 0 >= layer.KeyFrames.Length ? 1f : layer.KeyFrames[0].Color.B;
+            particle->ColorB += 0 >= layer.KeyFrames.Length ? 0f : layer.KeyFrames[0].ColorVariance.B * rnd;
+
+            // color A
+            rnd = 1f - random.NextFloat() * 2f;
+            particle->ColorA = 0 >= layer.KeyFrames.Length ? 1f : layer.KeyFrames[0].Color.A;
+            particle->ColorA += 0 >= layer.KeyFrames.Length ? 0f : layer.KeyFrames[0].ColorVariance.A * rnd;
+
+            // size x
+            rnd = 1f - random.NextFloat() * 2f;
+            // Only the X size is drawn from the keyframe; size Y is not used by this particle
+            // type.
+            particle->SizeX = 0 >= layer.KeyFrames.Length ? 1f : layer.KeyFrames[0].Size.X;
+            particle->SizeX += 0 >= layer.KeyFrames.Length ? 0f : layer.KeyFrames[0].SizeVariance.X * rnd;
+        }
+
+        public override unsafe void Update(Layer layer, XorshiftRandom random, in Vector2D origin, in Matrix2D transform,
+            in Vector2D scale, float frameTime)
+        {
+            // timeInSeconds
+            float tsec = frameTime * 0.001f;
+            // A zero frameTime makes this infinite, which then feeds the delta passed to
+            // InitParticle.
+            float tsecI = 1f / tsec;
+            layer.ElapsedTime += tsec;
+            // The byte buffer is pinned so it can be read as a particle array for the length of
+            // the update.
+            fixed (byte* dp = layer.ParticlesData)
+            {
+                Particle1294408* particles = (Particle1294408*)dp;
+                PhysicsEnvironmentContext* environmentContext = stackalloc PhysicsEnvironmentContext[1];
+                environmentContext->ElapsedTime = layer.ElapsedTime;
+                TransformPhysicsParameters(in layer.PhysicsEnvironment, in scale, environmentContext);
+                // Each particle either advances, moves to its next keyframe, or is removed by
+                // swapping the last particle into its slot.
+                for (int i = 0; i < layer.ParticlesCount; ++i)
+                {
+                    bool validParticle = ProcessLifeTime(&particles[i], layer.KeyFrames, tsec);
+                    if (validParticle)
+                    {
+                        StepParticle(in layer.PhysicsEnvironment, environmentContext, &particles[i], tsec);
+                    }
+                    else
+                    {
+                        // When a particle ends, the last one is copied into this slot; the index
+                        // is stepped back so the moved particle is processed in the same pass.
+                        if (!NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[i]))
+                        {
+                            --layer.ParticlesCount;
+                            particles[i] = particles[layer.ParticlesCount];
+                        }
+                        // After a keyframe change the same particle is checked again, since its
+                        // elapsed time may already pass the new keyframe too.
+                        --i;
+                    }
+                }
+
+                // emit particles from layer emitter function
+                layer.EmitterFunction.Prepare(in layer.EmitterFunctionParameters);
+                EmitterContext[] emitterContexts = layer.EmitterContexts;
+                // The configured limit is capped to the buffer capacity so emission never writes
+                // past the allocated particles.
+                uint particleLimit = (uint)layer.EmitterEnvironment.ParticleLimit;
+                if (particleLimit > layer.Capacity)
+                {
+                    particleLimit = layer.Capacity;
+                }
+
+                ref EmitterEnvironment emitterEnvironment = ref layer.EmitterEnvironment;
+                float emissionRate = emitterEnvironment.EmissionRate;
+                if (emissionRate > 0f)
+                {
+                    for (int i = 0; i < layer.EmittersCount; ++i)
+                    {
+                        // update emitter context timeInSeconds
+                        ref EmitterContext emitterContext = ref emitterContexts[i];
+                        // The emitter's own clock advances even when it then skips emitting.
+                        float emitterTime = emitterContext.ElapsedTime += tsec;
+
+                        // skip emitter which exceeded duration
+                        if (emitterEnvironment.Duration == -1f || emitterTime <= emitterEnvironment.Duration)
+                        {
+                            // skip emitter which is not invoked right now
+                            if ((emitterEnvironment.StartEmitTimePercent != 0f
+                                || emitterEnvironment.EndEmitTimePercent != 1f)
+                                && (emitterContext.ElapsedTime < emitterEnvironment.StartEmitTimePercent
+                                * emitterContext.LifeTime
+                                || emitterContext.ElapsedTime > emitterEnvironment.EndEmitTimePercent
+                                * emitterContext.LifeTime))
+                            {
+                                continue;
+                            }
+
+                            // emit particles
+                            // Instead of modulating using the '%' operator, we will use if
+                            // and a subsequent while loop to avoid potential multiple divisions, and
+                            // instead use only subtractions. This produces a speed gain.
+                            float ec = emitterContext.EmitCount + tsec;
+                            // EmissionRate works as seconds between particles; with rate 0.1 and
+                            // ec 0.35, three particles are made and 0.05 is left over.
+                            while (ec >= emissionRate
+                                && layer.ParticlesCount < particleLimit)
+                            {
+                                ec -= emissionRate;
+                                // The time left in ec after each subtraction is how long ago this
+                                // particle was due, so older particles are advanced further.
+                                InitParticle(random, layer, ref emitterContext, in origin, in transform,
+                                    &particles[layer.ParticlesCount], ec * tsecI);
+                                // This moves the new particle from keyframe 0 toward keyframe 1
+                                // and sets its per-second deltas before its first step.
+                                NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
+                                // A particle whose first keyframe span already ran out inside the
+                                // leftover time is not counted, and its slot is reused.
+                                bool validParticle = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, ec);
+                                if (validParticle)
+                                {
+                                    StepParticle(in layer.PhysicsEnvironment, environmentContext,
+                                        &particles[layer.ParticlesCount], ec);
+                                    ++(layer.ParticlesCount);
+                                }
+                            }
+
+                            // We can have yet emit count, rearrange in this case. The area within this if
+                            // should be a rare event in usual situations, but is really helpful in extreme cases.
+                            if (ec >= emissionRate)
+                            {
+                                ec %= emissionRate;
+                            }
+
+                            // Finally, assign emit count
+                            emitterContext.EmitCount = ec;
+                        }
+                    }
+                }
+            }
+        }
+
+
+        /// <summary>
+        /// Returns true while the particle is still inside the span ending at its current target
+        /// keyframe; StartTimePercent is a fraction of LifeTime.
+        /// </summary>
+        protected unsafe bool ProcessLifeTime(Particle1294408* particle, KeyFrame2[] keyFrames, float timeInSeconds)
+        {
+            particle->ElapsedTime += timeInSeconds;
+            return particle->ElapsedTime <
+                keyFrames[particle->KeyFrameIndex].StartTimePercent * particle->LifeTime;
+        }
+
+        /// <summary>
+        /// This layer type has no scaling of physics parameters, so the context keeps only its
+        /// elapsed time.
+        /// </summary>
+        protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
+        {
+        }
+
+        /// <summary>
+        /// Uses explicit Euler steps: colour and size change by their per-second deltas, then
+        /// velocity, then position.
+        /// </summary>
+        protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment,
+            PhysicsEnvironmentContext* context, Particle1294408* particle, float timeInSeconds)
+        {
+            particle->ColorR += particle->DeltaColorR * timeInSeconds;
+            particle->ColorG += particle->DeltaColorG * timeInSeconds;
+            particle->ColorB += particle->DeltaColorB * timeInSeconds;
+            particle->ColorA += particle->DeltaColorA * timeInSeconds;
+            particle->SizeX += particle->DeltaSizeX * timeInSeconds;
+
+            particle->RenderSizeX = particle->SizeX;
+
+            Vector2D resultAcceleration = Vector2D.Zero;
+            Vector2D Norm = default;
+
+            // At the origin there is no radial direction, so no acceleration is applied; this also
+            // keeps Normalize from dividing by zero.
+            if (0 != particle->Position.X || 0 != particle->Position.Y)
+            {
+                Vector2D.Normalize(ref particle->Position, ref Norm);
+                // Rotating the unit radial vector by -90 degrees gives the tangential direction.
+                Vector2D tangental = new Vector2D(Norm.Y, -Norm.X);
+                Norm.X *= particle->RadialAccel;
+                Norm.Y *= particle->RadialAccel;
+                tangental.X *= particle->TangentialAccel;
+                tangental.Y *= particle->TangentialAccel;
+                resultAcceleration.X = Norm.X + tangental.X;
+                resultAcceleration.Y = Norm.Y + tangental.Y;
+            }
+
+            particle->Direction.X += resultAcceleration.X * timeInSeconds;
+            particle->Direction.Y += resultAcceleration.Y * timeInSeconds;
+
+            particle->Position.X += particle->Direction.X * timeInSeconds;
+            particle->Position.Y += particle->Direction.Y * timeInSeconds;
+
+            particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
+            particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
+        }
+
+        /// <summary>
+        /// Returns false when the last keyframe is reached and the emitter does not loop; otherwise
+        /// it targets the next keyframe and sets deltas to reach it in time.
+        /// </summary>
+        protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes,
+            Particle1294408* particle)
+        {
+            // At least two keyframes are needed; with one, the index is reset to 0 and then
+            // targets index 1.
+            if (particle->KeyFrameIndex >= keyframes.Length - 1)
+            {
+                if (!emitter.Loopback)
+                {
+                    return false;
+                }
+                else
+                {
+                    // Looping restarts the particle's timeline but keeps its current colour and
+                    // size as the starting point.
+                    particle->KeyFrameIndex = 0;
+                    particle->ElapsedTime = 0f;
+                }
+            }
+            ref KeyFrame2 keyframe = ref keyframes[particle->KeyFrameIndex];
+            // The flags come from the keyframe being left, not the target, and select which
+            // channels change during this span.
+            var updateFlags = keyframe.UpdateFlags;
+            ++particle->KeyFrameIndex;
+
+            // This is one over the seconds left until the target keyframe; with LifeTime 2, target
+            // 0.5 and 0.4 elapsed, it is 1/0.6.
+            float timedLimit = 1f / ((keyframes[particle->KeyFrameIndex].StartTimePercent
+                * particle->LifeTime) - particle->ElapsedTime);
+
+            float rnd;
+            if ((updateFlags & ParticlesFlags.ColorR) != 0)
+            {
+                rnd = 1f - random.NextFloat() * 2f;
+                float color = keyframes[particle->KeyFrameIndex].Color.R;
+                // The delta covers the gap from the current value to a randomised target, so the
+                // value arrives at the target exactly at the keyframe time.
+                particle->DeltaColorR = (color + keyframes[particle->KeyFrameIndex].ColorVariance.R * rnd - particle->ColorR) * timedLimit;
+            }
+            else
+            {
+                particle->DeltaColorR = 0f;
+            }
+
+            if ((updateFlags & ParticlesFlags.ColorG) != 0)
+            {
+                rnd = 1f - random.NextFloat() * 2f;
+                float color = keyframes[particle->KeyFrameIndex].Color.G;
+                particle->DeltaColorG = (color + keyframes[particle->KeyFrameIndex].ColorVariance.G * rnd - particle->ColorG) * timedLimit;
+            }
+            else
+            {
+                particle->DeltaColorG = 0f;
+            }
+
+            if ((updateFlags & ParticlesFlags.ColorB) != 0)
+            {
+                rnd = 1f - random.NextFloat() * 2f;
+                float color = keyframes[particle->KeyFrameIndex].Color.B;
+                particle->DeltaColorB = (color + keyframes[particle->KeyFrameIndex].ColorVariance.B * rnd - particle->ColorB) * timedLimit;
+            }
+            else
+            {
+                particle->DeltaColorB = 0f;
+            }
+
+            if ((updateFlags & ParticlesFlags.ColorA) != 0)
+            {
+                rnd = 1f - random.NextFloat() * 2f;
+                float color = keyframes[particle->KeyFrameIndex].Color.A;
+                particle->DeltaColorA = (color + keyframes[particle->KeyFrameIndex].ColorVariance.A * rnd - particle->ColorA) * timedLimit;
+            }
+            else
+            {
+                particle->DeltaColorA = 0f;
+            }
+
+            if ((updateFlags & ParticlesFlags.SizeX) != 0)
+            {
+                rnd = 1f - random.NextFloat() * 2f;
+                particle->DeltaSizeX = ((keyframes[particle->KeyFrameIndex].Size.X
+                    + keyframes[particle->KeyFrameIndex].SizeVariance.X * rnd) - particle->SizeX) * timedLimit;
+            }
+            else
+            {
+                particle->DeltaSizeX = 0f;
+            }
+            
+            return true;
+        }
+
+    }
+}

@@ -1,0 +1,330 @@
+namespace Evtero.Particles.Emotion
+{
+    /// <summary>
+    /// Advances one layer whose particles carry RGBA colour and size, under gravity only. Particles
+    /// live in the pinned ParticlesData buffer as raw Particle1294344 structs.
+    /// </summary>
+    public class LayerUpdater1294520 : LayerUpdater
+    {
+        public override unsafe int ParticleSize => sizeof(Particle1294344);
+
+        /// <summary>
+        /// Fills a fresh particle slot. The order of the random draws fixes the sequence the seeded
+        /// XorshiftRandom produces, so reordering them changes every later particle.
+        /// </summary>
+        protected unsafe void InitParticle(Evtero.Utils.XorshiftRandom random, Layer layer, ref EmitterContext emitterContext, in Vector2D origin, in Matrix2D transform, Particle1294344* particle, float delta)
+        {
+            Vector2D position;
+            ref var emitter = ref layer.Emitter;
+            //Lifetime
+            var cRandomized = 1 - random.NextFloat() * 2;
+            // 1 - 2r maps a draw r to a factor: r = 0 gives +1, r = 0.5 gives 0, and r near 1
+            // gives near -1. LifeTime 2 with variance 0.5 and r = 0.25 gives 2.25.
+            particle->LifeTime = emitter.LifeTime + emitter.LifeTimeVariance * cRandomized;
+            //KeyFrameIndex
+            particle->KeyFrameIndex = 0;
+            particle->ElapsedTime = 0;
+            //Position
+            Vector2D posv;
+
+            // Places the spawn point between this frame's and the previous frame's emitter
+            // position. When delta is 0 it uses Position, and when delta is 1 it uses
+            // PrevPosition, so earlier spawns trail behind a moving emitter.
+            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out posv);
+            Vector2D.Multiply(ref posv, delta, out posv);
+            Vector2D.Add(ref emitterContext.Position, ref posv, out particle->EmitPosition);
+
+            layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
+            var oRandomized = random.NextFloat();
+            position.X += (oRandomized * 2 - 1) * emitter.PositionVariance.X;
+            position.X += (emitter.EmitterPosition.X - origin.X);
+            oRandomized = random.NextFloat();
+            position.Y += (oRandomized * 2 - 1) * emitter.PositionVariance.Y;
+            position.Y += (emitter.EmitterPosition.Y - origin.Y);
+
+            // Only the 2x2 part of the transform is applied, so the offset is rotated and scaled
+            // but not translated. EmitPosition is added afterwards untransformed.
+            particle->Position.X = transform.A * position.X + transform.B * position.Y;
+            particle->Position.Y = transform.C * position.X + transform.D * position.Y;
+
+            // Set here so a particle that is never stepped still has a valid draw position.
+            particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
+            particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
+
+            //Direction
+            cRandomized = 1 - random.NextFloat() * 2;
+            // Degrees are turned into a unit vector, rotated by the transform, then scaled by
+            // speed into a velocity.
+            var fRadAngle = Evtero.Utils.MathHelper.ToRadians(emitter.Angle + emitter.AngleVariance * cRandomized);
+            Evtero.Utils.MathHelper.CosSin(fRadAngle, out var xFcosV, out var xFsinV);
+            //Transform degrees to 2d vector
+            particle->Direction.X = transform.A * xFcosV + transform.B * xFsinV;
+            particle->Direction.Y = transform.C * xFcosV + transform.D * xFsinV;
+            //Scroll
+            cRandomized = 1 - random.NextFloat() * 2;
+            var speed = emitter.Speed + emitter.SpeedVariance * cRandomized;
+            particle->Direction.X *= speed;
+            particle->Direction.Y *= speed;
+            //Color
+            cRandomized = 1 - random.NextFloat() * 2;
+            // KeyFrames must be non-empty. Each channel gets its own draw, so R, G, B and A vary
+            // independently.
+            particle->ColorR = layer.KeyFrames[0].Color.R;
+            particle->ColorR += layer.KeyFrames[0].ColorVariance.R * cRandomized;
+
+            cRandomized = 1 - random.NextFloat() * 2;
+            particle->ColorG = layer.KeyFrames[0].Color.G;
+            particle->ColorG += layer.KeyFrames[0].ColorVariance.G * cRandomized;
+
+            cRandomized = 1 - random.NextFloat() * 2;
+            particle->ColorB = layer.KeyFrames[0].Color.B;
+            particle->ColorB += layer.KeyFrames[0].ColorVariance.B * cRandomized;
+
+            cRandomized = 1 - random.NextFloat() * 2;
+            particle->ColorA = layer.KeyFrames[0].Color.A;
+            particle->ColorA += layer.KeyFrames[0].ColorVariance.A * cRandomized;
+            //Size
+            cRandomized = 1 - random.NextFloat() * 2;
+            particle->SizeX = layer.KeyFrames[0].Size.X;
+            particle->SizeX += layer.KeyFrames[0].SizeVariance.X * cRandomized;
+        }
+
+        /// <summary>
+        /// frameTime is in milliseconds. The method first ages and removes existing particles, then
+        /// emits new ones, so particles emitted this frame are not stepped twice.
+        /// </summary>
+        public override unsafe void Update(Layer layer, Evtero.Utils.XorshiftRandom random, in Vector2D origin, in Matrix2D transform, in Vector2D scale, float frameTime)
+        {
+            float frameSeconds = frameTime * 0.001f;
+            // Converts leftover emission time into the 0..1 interpolation factor used by
+            // InitParticle. A frameTime of 0 makes this infinite.
+            float deltaEmit = 1.0f / frameSeconds;
+
+            layer.ElapsedTime += frameSeconds;
+
+            // Pins the particle buffer so the raw pointers stay valid during the update.
+            fixed (byte* b = layer.ParticlesData)
+            {
+                var particles = (Particle1294344*)b;
+                var psContext = stackalloc PhysicsEnvironmentContext[1];
+                psContext->ElapsedTime = layer.ElapsedTime;
+                //Update kinematic properties
+                TransformPhysicsParameters(layer.PhysicsEnvironment, scale, psContext);
+                //Update particles
+                for (int i = 0; i < layer.ParticlesCount; i++)
+                {
+                    // True means the particle is still inside its current keyframe segment.
+                    if (ProcessLifeTime(particles + i, layer.KeyFrames, frameSeconds))
+                        StepParticle(layer.PhysicsEnvironment, psContext, particles + i, frameSeconds);
+                    else
+                    {
+                        if (!NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + i))
+                        {
+                            // Swap-remove: the last particle moves into slot i and the count
+                            // shrinks. Particle order is not preserved.
+                            layer.ParticlesCount--;
+                            particles[i] = particles[layer.ParticlesCount];
+                        }
+                        // Revisits slot i, which now holds either the moved-in particle or the
+                        // same particle on its next keyframe.
+                        i--;
+                    }
+                }
+                //Update emitter
+                layer.EmitterFunction.Prepare(layer.EmitterFunctionParameters);
+                var emitterContexts = layer.EmitterContexts;
+                // A negative ParticleLimit becomes a large uint and is then clamped, so emission
+                // never pushes ParticlesCount past Capacity.
+                uint maxParticleLimit = (uint)layer.EmitterEnvironment.ParticleLimit;
+                if (maxParticleLimit > layer.Capacity)
+                    maxParticleLimit = layer.Capacity;
+                ref var emitterEnvironment = ref layer.EmitterEnvironment;
+                var emissionPerSecond = emitterEnvironment.EmissionRate;
+                if (emissionPerSecond > 0)
+                {
+                    for (int i = 0; i < layer.EmittersCount; i++)
+                    {
+                        ref var emitterContext = ref emitterContexts[i];
+                        float timeN;
+                        emitterContext.ElapsedTime += frameSeconds;
+                        timeN = emitterContext.ElapsedTime;
+                        // A Duration of -1 means the emitter never stops.
+                        if (emitterEnvironment.Duration == -1 || timeN <= emitterEnvironment.Duration)
+                        {
+                            //If we have start and end emit times - perform check
+                            if (emitterEnvironment.StartEmitTimePercent != 0 || emitterEnvironment.EndEmitTimePercent != 1)
+                            {
+                                var startEmitTime = emitterEnvironment.StartEmitTimePercent * emitterContext.LifeTime;
+                                var endEmitTime = emitterEnvironment.EndEmitTimePercent * emitterContext.LifeTime;
+                                if (emitterContext.ElapsedTime < startEmitTime || emitterContext.ElapsedTime > endEmitTime)
+                                    continue;
+                            }
+                            // EmitCount accumulates seconds, and each spawn consumes EmissionRate
+                            // seconds. For example, with a rate of 0.01 and 0.035 s accumulated, 3
+                            // particles spawn and 0.005 carries over.
+                            float emitCount = emitterContext.EmitCount + frameSeconds;
+                            while (emitCount >= emissionPerSecond && layer.ParticlesCount < maxParticleLimit)
+                            {
+                                emitCount -= emissionPerSecond;
+                                // emitCount is the time since this spawn. Dividing it by the frame
+                                // length places the particle along the emitter's path.
+                                InitParticle(random, layer, ref emitterContext, origin, transform, particles + layer.ParticlesCount, emitCount * deltaEmit);
+                                // Moves from keyframe 0 to keyframe 1 and sets the per-second
+                                // colour and size deltas before the first step.
+                                NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
+                                // Catches the particle up by the time since it spawned. If it
+                                // already outlived its first segment, the slot is reused and not
+                                // counted.
+                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+                                {
+                                    StepParticle(layer.PhysicsEnvironment, psContext, particles + layer.ParticlesCount, emitCount);
+                                    layer.ParticlesCount++;
+                                }
+                            }
+                            // Only reached when the particle limit stopped the loop. The backlog
+                            // is cut to less than one interval so no burst follows.
+                            if (emitCount >= emissionPerSecond)
+                                emitCount %= emissionPerSecond;
+                            emitterContext.EmitCount = emitCount;
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Adds time and reports whether it is still before the target keyframe. For example,
+        /// LifeTime 2 and StartTimePercent 0.5 end the segment at 1 s.
+        /// </summary>
+        protected unsafe bool ProcessLifeTime(Particle1294344* particle, KeyFrame2[] keyFrames, float timeInSeconds)
+        {
+            particle->ElapsedTime += timeInSeconds;
+            return particle->ElapsedTime < keyFrames[particle->KeyFrameIndex].StartTimePercent * particle->LifeTime;
+        }
+
+        protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
+        {
+            // Gravity is scaled component-wise by the layer scale.
+            Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
+        }
+
+        /// <summary>
+        /// Colour and size move linearly at their per-second deltas. Velocity is updated before it
+        /// moves the position.
+        /// </summary>
+        protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1294344* particle, float timeInSeconds)
+        {
+            //Color
+            particle->ColorR += particle->DeltaColorR * timeInSeconds;
+            particle->ColorG += particle->DeltaColorG * timeInSeconds;
+            particle->ColorB += particle->DeltaColorB * timeInSeconds;
+            particle->ColorA += particle->DeltaColorA * timeInSeconds;
+            //Size
+            particle->SizeX += particle->DeltaSizeX * timeInSeconds;
+            particle->RenderSizeX = particle->SizeX;
+            //Position
+            Vector2D tangent2d = Vector2D.Zero;
+            tangent2d.X += context->Gravity.X;
+            tangent2d.Y += context->Gravity.Y;
+            particle->Direction.X += tangent2d.X * timeInSeconds;
+            particle->Direction.Y += tangent2d.Y * timeInSeconds;
+
+            particle->Position.X += particle->Direction.X * timeInSeconds;
+            particle->Position.Y += particle->Direction.Y * timeInSeconds;
+
+            particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
+            particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
+        }
+
+        /// <summary>
+        /// Returns false when the last keyframe is reached without Loopback, and the caller then
+        /// removes the particle. With Loopback the particle restarts at keyframe 0 with its time
+        /// reset.
+        /// </summary>
+        protected unsafe bool NextKeyFrame(Evtero.Utils.XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1294344* particle)
+        {
+            if (particle->KeyFrameIndex >= keyframes.Length - 1)
+            {
+                if (!emitter.Loopback)
+                {
+                    return false;
+                }
+                else
+                {
+                    particle->KeyFrameIndex = 0;
+                    particle->ElapsedTime = 0;
+                }
+            }
+            ref KeyFrame2 currentKeyFrame = ref keyframes[particle->KeyFrameIndex];
+            // The flags of the keyframe being left decide which channels interpolate towards the
+            // next one.
+            var particleFlags = currentKeyFrame.UpdateFlags;
+            particle->KeyFrameIndex++;
+            float cRandomized;
+            float fDelta;
+            ref KeyFrame2 nextKeyFrame = ref keyframes[particle->KeyFrameIndex];
+
+            // Inverse of the seconds left until the next keyframe, and infinite if none remain.
+            // For example, alpha 1 to target 0 with 0.25 s left gives -4 per second.
+            fDelta = 1.0f / (nextKeyFrame.StartTimePercent * particle->LifeTime - particle->ElapsedTime);
+
+            // A channel whose flag is clear gets a zero delta and holds its value. Only set
+            // channels consume a random draw.
+            if ((particleFlags & ParticlesFlags.ColorR) != 0)
+            {
+                cRandomized = 1 - random.NextFloat() * 2;
+                var vnRed = nextKeyFrame.Color.R;
+                particle->DeltaColorR = (vnRed + nextKeyFrame.ColorVariance.R * cRandomized - particle->ColorR) * fDelta;
+            }
+            else
+            {
+                particle->DeltaColorR = 0;
+            }
+
+            if ((particleFlags & ParticlesFlags.ColorG) != 0)
+            {
+                cRandomized = 1 - random.NextFloat() * 2;
+                var vnGreen = nextKeyFrame.Color.G;
+                particle->DeltaColorG = (vnGreen + nextKeyFrame.ColorVariance.G * cRandomized - particle->ColorG) * fDelta;
+            }
+            else
+            {
+                particle->DeltaColorG = 0;
+            }
+
+            if ((particleFlags & ParticlesFlags.ColorB) != 0)
+            {
+                cRandomized = 1 - random.NextFloat() * 2;
+                var vnBlue = nextKeyFrame.Color.B;
+                particle->DeltaColorB = (vnBlue + nextKeyFrame.ColorVariance.B * cRandomized - particle->ColorB) * fDelta;
+            }
+            else
+            {
+                particle->DeltaColorB = 0;
+            }
+
+            if ((particleFlags & ParticlesFlags.ColorA) != 0)
+            {
+                cRandomized = 1 - random.NextFloat() * 2;
+                var vnAlpha = nextKeyFrame.Color.A;
+                particle->DeltaColorA = (vnAlpha + nextKeyFrame.ColorVariance.A * cRandomized - particle->ColorA) * fDelta;
+            }
+            else
+            {
+                particle->DeltaColorA = 0;
+            }
+
+            if ((particleFlags & ParticlesFlags.SizeX) != 0)
+            {
+                cRandomized = 1 - random.NextFloat() * 2;
+                particle->DeltaSizeX = (nextKeyFrame.Size.X + nextKeyFrame.SizeVariance.X * cRandomized - particle->SizeX) * fDelta;
+            }
+            else
+            {
+                particle->DeltaSizeX = 0;
+            }
+
+            return true;
+        }
+    }
+}

@@ -1,0 +1,321 @@
+using Evtero.Utils;
+using System;
+
+namespace Evtero.Particles.Emotion
+{
+	/// <summary>
+	/// Updater for layers whose particles carry alpha, X size and rotation, and that are steered by
+	/// radial and tangential acceleration.
+	/// </summary>
+	public class LayerUpdater1441880 : LayerUpdater
+	{
+		public override unsafe int ParticleSize => sizeof(Particle1441864);
+
+		#region CS 方法
+
+		/// <summary>
+		/// Fills a fresh particle. No speed is applied here, so Direction begins as a unit vector
+		/// and only acceleration changes its length.
+		/// </summary>
+		protected unsafe void InitParticle(XorshiftRandom random, Layer layer, ref EmitterContext emitterContext, in Vector2D origin, in Matrix2D transform, Particle1441864* particle, float delta)
+		{
+			ref var emitter = ref layer.Emitter;
+
+			var r = 1f - random.NextFloat() * 2f;
+			particle->LifeTime = emitter.LifeTime + emitter.LifeTimeVariance * r;
+			particle->KeyFrameIndex = 0;
+			particle->ElapsedTime = 0f;
+
+			var posdiff = new Vector2D();
+			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref posdiff);
+			Vector2D.Multiply(ref posdiff, delta, ref posdiff);
+
+			// Interpolates the emit point backward toward PrevPosition by delta, spreading out
+			// particles emitted in the same frame.
+			Vector2D.Add(ref emitterContext.Position, ref posdiff, ref particle->EmitPosition);
+
+			// Emitter Function.
+			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out var pos);
+
+			// Position
+			var r1 = random.NextFloat();
+			pos.X += (r1 * 2f - 1f) * emitter.PositionVariance.X;
+			pos.X += emitter.EmitterPosition.X - origin.X;
+
+			var r2 = random.NextFloat();
+			pos.Y += (r2 * 2f - 1f) * emitter.PositionVariance.Y;
+			pos.Y += emitter.EmitterPosition.Y - origin.Y;
+
+			// Only the 2x2 linear part of the transform is used, with no translation term.
+			particle->Position.X = transform.A * pos.X + transform.B * pos.Y;
+			particle->Position.Y = transform.C * pos.X + transform.D * pos.Y;
+
+			particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
+			particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
+
+			// Angle
+			r = 1f - random.NextFloat() * 2f;
+			MathHelper.CosSin(MathHelper.ToRadians(emitter.Angle + emitter.AngleVariance * r), out var cosVal, out var sinVal);
+
+			particle->Direction.X = transform.A * cosVal + transform.B * sinVal;
+			particle->Direction.Y = transform.C * cosVal + transform.D * sinVal;
+
+			// RadialAccel
+			r = 1f - random.NextFloat() * 2f;
+			// Each variance term is drawn in [-1, 1], so radial 50 with variance 10 gives 40..60.
+			particle->RadialAccel = emitter.RadialAccel + emitter.RadialAccelVariance * r;
+
+			// TangentialAccel
+			r = 1f - random.NextFloat() * 2f;
+			particle->TangentialAccel = emitter.TangentialAccel + emitter.TangentialAccelVariance * r;
+
+			// Color A
+			r = 1f - random.NextFloat() * 2f;
+			particle->ColorA = layer.KeyFrames[0].Color.A;
+			particle->ColorA += layer.KeyFrames[0].ColorVariance.A * r;
+
+			// Size X
+			r = 1f - random.NextFloat() * 2f;
+			particle->SizeX = layer.KeyFrames[0].Size.X;
+			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * r;
+
+			// Rotate
+			r = 1f - random.NextFloat() * 2f;
+			particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * r;
+		}
+
+		public override unsafe void Update(Layer layer, XorshiftRandom random, in Vector2D origin, in Matrix2D transform, in Vector2D scale, float frameTime)
+		{
+			// Converts milliseconds to seconds. odt is infinite when frameTime is zero.
+			var dt = frameTime * 0.001f;
+			var odt = 1f / dt;
+			layer.ElapsedTime += dt;
+
+			fixed (byte* pp = layer.ParticlesData)
+			{
+				var ptr = (Particle1441864*)pp;
+
+				var physicsContext = stackalloc PhysicsEnvironmentContext[1];
+				physicsContext->ElapsedTime = layer.ElapsedTime;
+				TransformPhysicsParameters(layer.PhysicsEnvironment, scale, physicsContext);
+
+				// A particle that reaches its keyframe either advances or is swap-removed with the
+				// last one. Then i is decremented so the slot is processed again, which adds dt
+				// once more.
+				for (var i = 0; i < layer.ParticlesCount; i++)
+				{
+					if (ProcessLifeTime(&ptr[i], layer.KeyFrames, dt))
+					{
+						StepParticle(layer.PhysicsEnvironment, physicsContext, &ptr[i], dt);
+					}
+					else
+					{
+						if (!NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &ptr[i]))
+						{
+							layer.ParticlesCount--;
+
+							ptr[i] = ptr[layer.ParticlesCount];
+						}
+
+						i--;
+					}
+				}
+
+				layer.EmitterFunction.Prepare(in layer.EmitterFunctionParameters);
+				var emitters = layer.EmitterContexts;
+				// A negative limit wraps to a large uint when cast and is then capped at Capacity.
+				var particlesCount = (uint)layer.EmitterEnvironment.ParticleLimit;
+
+				if (particlesCount > layer.Capacity)
+				{
+					particlesCount = layer.Capacity;
+				}
+
+				ref var emitterEnvironment = ref layer.EmitterEnvironment;
+				var emitFrequency = emitterEnvironment.EmissionRate;
+
+				if (emitFrequency > 0)
+				{
+					for (var i = 0; i < layer.EmittersCount; i++)
+					{
+						ref var emitterContext = ref emitters[i];
+						var emitElapsedTime = emitterContext.ElapsedTime += dt;
+
+						// A Duration of -1 means the emitter emits forever.
+						if (emitterEnvironment.Duration == -1f || emitElapsedTime <= emitterEnvironment.Duration)
+						{
+							if (emitterEnvironment.StartEmitTimePercent != 0 || emitterEnvironment.EndEmitTimePercent != 1)
+							{
+								var rangeStart = emitterEnvironment.StartEmitTimePercent * emitterContext.LifeTime;
+								var rangeEnd = emitterEnvironment.EndEmitTimePercent * emitterContext.LifeTime;
+
+								if (emitterContext.ElapsedTime < rangeStart || emitterContext.ElapsedTime > rangeEnd)
+								{
+									continue;
+								}
+							}
+
+							// EmissionRate is seconds per particle. Leftover time carries over in
+							// EmitCount between frames.
+							var emitCount = emitterContext.EmitCount + dt;
+
+							while (emitCount >= emitFrequency && layer.ParticlesCount < particlesCount)
+							{
+								emitCount -= emitFrequency;
+
+								// Spreads the emit position by the fraction of the frame since
+								// this particle's nominal emission time.
+								InitParticle(random, layer, ref emitterContext, origin, transform, &ptr[layer.ParticlesCount], emitCount * odt);
+								NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &ptr[layer.ParticlesCount]);
+
+								// The particle is stepped by its leftover time and only kept if it
+								// has not already passed its next keyframe.
+								if (ProcessLifeTime(&ptr[layer.ParticlesCount], layer.KeyFrames, emitCount))
+								{
+									StepParticle(layer.PhysicsEnvironment, physicsContext, &ptr[layer.ParticlesCount], emitCount);
+									layer.ParticlesCount++;
+								}
+							}
+
+							// Reached only when the particle limit stopped emission; the backlog
+							// is kept below one interval.
+							if (emitCount >= emitFrequency)
+							{
+								emitCount %= emitFrequency;
+							}
+
+							emitterContext.EmitCount = emitCount;
+						}
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Returns true while the particle is still before the current keyframe's start time.
+		/// </summary>
+		protected unsafe bool ProcessLifeTime(Particle1441864* particle, KeyFrame2[] keyFrames, float timeInSeconds)
+		{
+			particle->ElapsedTime += timeInSeconds;
+
+			return particle->ElapsedTime < keyFrames[particle->KeyFrameIndex].StartTimePercent * particle->LifeTime;
+		}
+
+		protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
+		{
+			// no update now.
+		}
+
+		protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1441864* particle, float timeInSeconds)
+		{
+			particle->ColorA += particle->DeltaColorA * timeInSeconds;
+			particle->SizeX += particle->DeltaSizeX * timeInSeconds;
+			particle->RenderSizeX = particle->SizeX;
+			particle->Rotate += particle->DeltaRotate * timeInSeconds;
+
+			var resulting = Vector2D.Zero;
+
+			// radial accel.
+			var radial = new Vector2D();
+			// At the emit point Position is zero, so there is no outward direction. Radial and
+			// tangential acceleration are both zero there, which also avoids normalizing a zero
+			// vector.
+			if (particle->Position.X != 0 || particle->Position.Y != 0)
+			{
+				Vector2D.Normalize(ref particle->Position, ref radial);
+			}
+
+			// Rotating the radial direction by a quarter turn gives the tangential direction.
+			// Position is relative to the emit point, so the motion is around that point.
+			var tangential = new Vector2D(radial.Y, -radial.X);
+
+			radial.X *= particle->RadialAccel;
+			radial.Y *= particle->RadialAccel;
+
+			tangential.X *= particle->TangentialAccel;
+			tangential.Y *= particle->TangentialAccel;
+
+			resulting.X = radial.X + tangential.X;
+			resulting.Y = radial.Y + tangential.Y;
+
+			// Velocity is updated before position (semi-implicit Euler), so the acceleration
+			// affects this step's movement.
+			particle->Direction.X += resulting.X * timeInSeconds;
+			particle->Direction.Y += resulting.Y * timeInSeconds;
+			particle->Position.X += particle->Direction.X * timeInSeconds;
+			particle->Position.Y += particle->Direction.Y * timeInSeconds;
+
+			particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
+			particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
+		}
+
+		/// <summary>
+		/// Moves the particle to the next keyframe and sets per-second deltas that reach the target
+		/// at that keyframe's time. Returns false when the keyframes run out and Loopback is off.
+		/// </summary>
+		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1441864* particle)
+		{
+			if (particle->KeyFrameIndex >= keyframes.Length - 1)
+			{
+				if (!emitter.Loopback)
+				{
+					// No more loopback.
+					return false;
+				}
+
+				// Loopback restarts timing, but values stay as they are.
+				particle->KeyFrameIndex = 0;
+				particle->ElapsedTime = 0f;
+			}
+
+			// Skip current keyframe.
+
+			ref var currKeyframe = ref keyframes[particle->KeyFrameIndex];
+
+			var flags = currKeyframe.UpdateFlags;
+
+			particle->KeyFrameIndex++;
+
+			// Next keyframe.
+
+			float r;
+
+			ref var nextKeyframe = ref keyframes[particle->KeyFrameIndex];
+
+			// Zero time remaining makes this infinite and the deltas non-finite.
+			var invStep = 1f / (nextKeyframe.StartTimePercent * particle->LifeTime - particle->ElapsedTime);
+
+			// Color A
+			if ((flags & ParticlesFlags.ColorA) != 0)
+			{
+				r = 1f - random.NextFloat() * 2f;
+				var tV = nextKeyframe.Color.A;
+				particle->DeltaColorA = ((tV + nextKeyframe.ColorVariance.A * r) - particle->ColorA) * invStep;
+			}
+			else
+				particle->DeltaColorA = 0f;
+
+			// Size X
+			if ((flags & ParticlesFlags.SizeX) != 0)
+			{
+				r = 1f - random.NextFloat() * 2f;
+				particle->DeltaSizeX = ((nextKeyframe.Size.X + nextKeyframe.SizeVariance.X * r) - particle->SizeX) * invStep;
+			}
+			else
+				particle->DeltaSizeX = 0f;
+
+			// Rotate
+			if ((flags & ParticlesFlags.Rotate) != 0)
+			{
+				r = 1f - random.NextFloat() * 2f;
+				particle->DeltaRotate = ((nextKeyframe.Rotate + nextKeyframe.RotateVariance * r) - particle->Rotate) * invStep;
+			}
+			else
+				particle->DeltaRotate = 0f;
+
+			return true;
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,236 @@
+using System;
+using Evtero.Utils;
+
+namespace Evtero.Particles.Emotion
+{
+	/// <summary>
+	/// Updates layers whose particles carry alpha, size X and rotation, and move under radial,
+	/// tangential and gravity acceleration together.
+	/// </summary>
+	public class LayerUpdater1442008 : LayerUpdater
+	{
+		public unsafe override int ParticleSize => sizeof(Particle1441864);
+
+		protected unsafe void InitParticle(XorshiftRandom random, Layer layer, ref EmitterContext emitterContext, in Vector2D origin, in Matrix2D transform, Particle1441864* particle, float delta)
+		{
+			Vector2D pv;
+			ref Emitter emitter = ref layer.Emitter;
+			// Turns a uniform sample in [0,1) into a factor in (-1,1], keeping each value within
+			// its variance of the base.
+			float r = 1.0f - random.NextFloat() * 2.0f;
+			(*particle).LifeTime = emitter.LifeTime + emitter.LifeTimeVariance * r;
+			(*particle).KeyFrameIndex = 0;
+			(*particle).ElapsedTime = 0.0f;
+			Vector2D diff;
+			// Interpolates the emit position along the emitter's movement in this frame by the
+			// fraction delta.
+			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out diff);
+			Vector2D.Multiply(ref diff, delta, out diff);
+			Vector2D.Add(ref emitterContext.Position, ref diff, out (*particle).EmitPosition);
+			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D p);
+			pv.X = random.NextFloat();
+			p.X += (pv.X * 2.0f - 1.0f) * emitter.PositionVariance.X;
+			p.X += emitter.EmitterPosition.X - origin.X;
+			pv.Y = random.NextFloat();
+			p.Y += (pv.Y * 2.0f - 1.0f) * emitter.PositionVariance.Y;
+			p.Y += emitter.EmitterPosition.Y - origin.Y;
+			(*particle).Position.X = transform.A * p.X + transform.B * p.Y;
+			(*particle).Position.Y = transform.C * p.X + transform.D * p.Y;
+			(*particle).RenderPosition.X = (*particle).EmitPosition.X + (*particle).Position.X;
+			(*particle).RenderPosition.Y = (*particle).EmitPosition.Y + (*particle).Position.Y;
+			r = 1.0f - random.NextFloat() * 2.0f;
+			MathHelper.CosSin(MathHelper.ToRadians(emitter.Angle + emitter.AngleVariance * r), out float x, out float y);
+			(*particle).Direction.X = transform.A * x + transform.B * y;
+			(*particle).Direction.Y = transform.C * x + transform.D * y;
+			r = 1.0f - random.NextFloat() * 2.0f;
+			(*particle).RadialAccel = emitter.RadialAccel + emitter.RadialAccelVariance * r;
+			r = 1.0f - random.NextFloat() * 2.0f;
+			(*particle).TangentialAccel = emitter.TangentialAccel + emitter.TangentialAccelVariance * r;
+			r = 1.0f - random.NextFloat() * 2.0f;
+			(*particle).ColorA = layer.KeyFrames[0].Color.A;
+			(*particle).ColorA += layer.KeyFrames[0].ColorVariance.A * r;
+			r = 1.0f - random.NextFloat() * 2.0f;
+			(*particle).SizeX = layer.KeyFrames[0].Size.X;
+			(*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * r;
+			// Initial rotation uses the same units as the keyframe Rotate values.
+			r = 1.0f - random.NextFloat() * 2.0f;
+			(*particle).Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * r;
+		}
+
+		public override unsafe void Update(Layer layer, XorshiftRandom random, in Vector2D origin, in Matrix2D transform, in Vector2D scale, float frameTime)
+		{
+			// Milliseconds to seconds; 16 ms becomes 0.016 and zero makes dtInv infinite.
+			float dt = frameTime * 0.001f;
+			float dtInv = 1.0f / dt;
+			layer.ElapsedTime += dt;
+			fixed (byte* p = layer.ParticlesData)
+			{
+				var particles = (Particle1441864*)p;
+				var environments = stackalloc PhysicsEnvironmentContext[1];
+				(*environments).ElapsedTime = layer.ElapsedTime;
+				TransformPhysicsParameters(in layer.PhysicsEnvironment, in scale, environments);
+				for (int i = 0; i < layer.ParticlesCount; i++)
+				{
+					if (ProcessLifeTime(&particles[i], layer.KeyFrames, dt))
+					{
+						StepParticle(in layer.PhysicsEnvironment, environments, &particles[i], dt);
+						continue;
+					}
+					// A finished particle is removed by copying the last particle over it; order
+					// within the buffer is not kept.
+					if (!NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[i]))
+					{
+						layer.ParticlesCount--;
+						particles[i] = particles[layer.ParticlesCount];
+					}
+					// The slot is processed again because it now holds a different or re-segmented
+					// particle.
+					i--;
+				}
+				layer.EmitterFunction.Prepare(in layer.EmitterFunctionParameters);
+				var emitterContexts = layer.EmitterContexts;
+				// Capped to capacity so new particles are always written inside the buffer.
+				var limit = (uint)(layer.EmitterEnvironment.ParticleLimit);
+				if (limit > layer.Capacity)
+					limit = layer.Capacity;
+				ref EmitterEnvironment environment = ref layer.EmitterEnvironment;
+				float rate = environment.EmissionRate;
+				if (rate > 0.0f)
+				{
+					for (int i = 0; i < layer.EmittersCount; i++)
+					{
+						ref var emitterContext = ref emitterContexts[i];
+						ref float tempDt = ref emitterContext.ElapsedTime;
+						float totalDt = tempDt += dt;
+						if (environment.Duration != -1.0f && totalDt > environment.Duration)
+							continue;
+						if (environment.StartEmitTimePercent != 0.0f || environment.EndEmitTimePercent != 1.0f)
+						{
+							float min = environment.StartEmitTimePercent * emitterContext.LifeTime;
+							float max = environment.EndEmitTimePercent * emitterContext.LifeTime;
+							if (emitterContext.ElapsedTime < min || emitterContext.ElapsedTime > max)
+								continue;
+						}
+						// Accumulated time in rate-sized periods; rate 0.01 and 0.025 s yield two
+						// particles with 0.005 s carried over.
+						float emit = emitterContext.EmitCount + dt;
+						while (emit >= rate && layer.ParticlesCount < limit)
+						{
+							emit -= rate;
+							// Remaining time over dt gives the particle's birth point within the
+							// frame for emit-position interpolation.
+							InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], emit * dtInv);
+							NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
+							// A spawn whose head start already ends its first segment is left
+							// uncounted and overwritten.
+							if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emit))
+							{
+								StepParticle(in layer.PhysicsEnvironment, environments, &particles[layer.ParticlesCount], emit);
+								layer.ParticlesCount++;
+							}
+						}
+						// Keeps under one period of debt when the particle limit blocked emission.
+						if (emit >= rate)
+							emit %= rate;
+						emitterContext.EmitCount = emit;
+					}
+				}
+			}
+		}
+
+		protected unsafe bool ProcessLifeTime(Particle1441864* particle, KeyFrame2[] keyFrames, float timeInSeconds)
+		{
+			(*particle).ElapsedTime += timeInSeconds;
+			return (*particle).ElapsedTime < keyFrames[(*particle).KeyFrameIndex].StartTimePercent * (*particle).LifeTime;
+		}
+
+		protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
+		{
+			// Gravity is scaled per axis by the layer scale and shared for this frame.
+			Vector2D.Multiply(in scale, in environment.Gravity, out (*context).Gravity);
+		}
+
+		protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1441864* particle, float timeInSeconds)
+		{
+			(*particle).ColorA += (*particle).DeltaColorA * timeInSeconds;
+			(*particle).SizeX += (*particle).DeltaSizeX * timeInSeconds;
+			(*particle).RenderSizeX = (*particle).SizeX;
+			(*particle).Rotate += (*particle).DeltaRotate * timeInSeconds;
+			Vector2D accel = Vector2D.Zero;
+			Vector2D hr;
+			// A particle at its emit point has no radial direction, so only gravity applies there.
+			if ((*particle).Position.X != 0.0f || (*particle).Position.Y != 0.0f)
+			{
+				Vector2D.Normalize(ref (*particle).Position, out hr);
+				Vector2D ht = new Vector2D(hr.Y, -hr.X);
+				hr.X *= (*particle).RadialAccel;
+				hr.Y *= (*particle).RadialAccel;
+				ht.X *= (*particle).TangentialAccel;
+				ht.Y *= (*particle).TangentialAccel;
+				accel.X = hr.X + ht.X;
+				accel.Y = hr.Y + ht.Y;
+			}
+			// Gravity adds to the radial and tangential terms and does not depend on the offset.
+			accel.X += (*context).Gravity.X;
+			accel.Y += (*context).Gravity.Y;
+			(*particle).Direction.X += accel.X * timeInSeconds;
+			(*particle).Direction.Y += accel.Y * timeInSeconds;
+			(*particle).Position.X += (*particle).Direction.X * timeInSeconds;
+			(*particle).Position.Y += (*particle).Direction.Y * timeInSeconds;
+			(*particle).RenderPosition.X = (*particle).EmitPosition.X + (*particle).Position.X;
+			(*particle).RenderPosition.Y = (*particle).EmitPosition.Y + (*particle).Position.Y;
+		}
+
+		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1441864* particle)
+		{
+			// The final keyframe only ends a segment; loopback restarts at the first with elapsed
+			// time reset, otherwise the particle is removed.
+			if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
+			{
+				if (!emitter.Loopback)
+					return false;
+				(*particle).KeyFrameIndex = 0;
+				(*particle).ElapsedTime = 0.0f;
+			}
+			ref var keyframe = ref keyframes[(*particle).KeyFrameIndex];
+			ParticlesFlags structureFlags = keyframe.UpdateFlags;
+			(*particle).KeyFrameIndex++;
+			float invDeltaTime, r, t;
+			ref var nextKeyFrame = ref keyframes[(*particle).KeyFrameIndex];
+			// Inverse of the time left before the next keyframe; zero divisor if it starts exactly
+			// now.
+			invDeltaTime = 1.0f / (nextKeyFrame.StartTimePercent * (*particle).LifeTime - (*particle).ElapsedTime);
+			if ((structureFlags & ParticlesFlags.ColorA) != 0)
+			{
+				r = 1.0f - random.NextFloat() * 2.0f;
+				t = nextKeyFrame.Color.A;
+				(*particle).DeltaColorA = (t + nextKeyFrame.ColorVariance.A * r - (*particle).ColorA) * invDeltaTime;
+			}
+			else
+			{
+				(*particle).DeltaColorA = 0.0f;
+			}
+			if ((structureFlags & ParticlesFlags.SizeX) != 0)
+			{
+				r = 1.0f - random.NextFloat() * 2.0f;
+				(*particle).DeltaSizeX = (nextKeyFrame.Size.X + nextKeyFrame.SizeVariance.X * r - (*particle).SizeX) * invDeltaTime;
+			}
+			else
+			{
+				(*particle).DeltaSizeX = 0.0f;
+			}
+			// Rotation is interpolated linearly, so the rate is the raw difference over time with
+			// no wrap-around.
+			if ((structureFlags & ParticlesFlags.Rotate) != 0)
+			{
+				r = 1.0f - random.NextFloat() * 2.0f;
+				(*particle).DeltaRotate = (nextKeyFrame.Rotate + nextKeyFrame.RotateVariance * r - (*particle).Rotate) * invDeltaTime;
+			}
+			else
+			{
+				(*particle).DeltaRotate = 0.0f;
+			}
+			return true;
+		}
+	}
+}

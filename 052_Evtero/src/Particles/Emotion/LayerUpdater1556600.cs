@@ -1,0 +1,381 @@
+using System;
+using Evtero.Utils;
+
+namespace Evtero.Particles.Emotion
+{
+    public class LayerUpdater1556600 : LayerUpdater
+    {
+        #region Properties
+
+        public override unsafe int ParticleSize
+        {
+            get { return sizeof(Particle1556552); }
+        }
+
+        #endregion
+
+        #region Protected Methods
+
+        protected unsafe void InitParticle(XorshiftRandom random, Layer layer, ref EmitterContext emitterContext, in Vector2D origin, in Matrix2D transform, Particle1556552* particle, float delta)
+        {
+            Vector2D position2, position;
+            ref Emitter emitter = ref layer.Emitter;
+            // Each offset is uniform in (-1, 1], so a value is the base plus up to plus or minus
+            // its variance.
+            var offset = 1f - random.NextFloat() * 2f;
+
+            // randomize lifetime
+            particle->LifeTime = emitter.LifeTime + emitter.LifeTimeVariance * offset;
+
+            particle->KeyFrameIndex = 0;
+            particle->ElapsedTime = 0f;
+
+            // calculate emit position
+            Vector2D tmp = Vector2D.Zero;
+
+            // The emit position is interpolated from Position toward PrevPosition by delta, which
+            // ranges from 0 to 1. This spreads particles emitted in one frame along the emitter's
+            // path.
+            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref tmp);
+            Vector2D.Multiply(ref tmp, delta, ref tmp);
+            Vector2D.Add(ref emitterContext.Position, ref tmp, ref particle->EmitPosition);
+
+            // calculate position
+            layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
+            position2.X = random.NextFloat();
+            position.X += (position2.X * 2f - 1f) * emitter.PositionVariance.X;
+            position.X += emitter.EmitterPosition.X - origin.X;
+
+            position2.Y = random.NextFloat();
+            position.Y += (position2.Y * 2f - 1f) * emitter.PositionVariance.Y;
+            position.Y += emitter.EmitterPosition.Y - origin.Y;
+
+            // Only the 2x2 part of the transform is applied, so the offset is rotated and scaled
+            // but not translated. Translation comes from EmitPosition.
+            particle->Position.X = transform.A * position.X + transform.B * position.Y;
+            particle->Position.Y = transform.C * position.X + transform.D * position.Y;
+
+            // calculate render position
+            particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
+            particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
+
+            // calculate direction
+            offset = 1f - random.NextFloat() * 2f;
+            float a;
+            MathHelper.CosSin(MathHelper.ToRadians(emitter.Angle + emitter.AngleVariance * offset), out a, out var s);
+            // Direction is a unit vector from the angle in degrees, transformed and then scaled by
+            // speed below.
+            particle->Direction.X = transform.A * a + transform.B * s;
+            particle->Direction.Y = transform.C * a + transform.D * s;
+
+            // calculate speed
+            offset = 1f - random.NextFloat() * 2f;
+            var speed = emitter.Speed + emitter.SpeedVariance * offset;
+            particle->Direction.X *= speed;
+            particle->Direction.Y *= speed;
+
+            // calculate radial acceleration
+            offset = 1f - random.NextFloat() * 2f;
+            particle->RadialAccel = emitter.RadialAccel + emitter.RadialAccelVariance * offset;
+
+            // calculate tangential acceleration
+            offset = 1f - random.NextFloat() * 2f;
+            particle->TangentialAccel = emitter.TangentialAccel + emitter.TangentialAccelVariance * offset;
+
+            // calculate initial color
+            offset = 1f - random.NextFloat() * 2f;
+            particle->ColorR = layer.KeyFrames[0].Color.R;
+            particle->ColorR += layer.KeyFrames[0].ColorVariance.R * offset;
+
+            offset = 1f - random.NextFloat() * 2f;
+            particle->ColorG = layer.KeyFrames[0].Color.G;
+            particle->ColorG += layer.KeyFrames[0].ColorVariance.G * offset;
+
+            offset = 1f - random.NextFloat() * 2f;
+            particle->ColorB = layer.KeyFrames[0].Color.B;
+            particle->ColorB += layer.KeyFrames[0].ColorVariance.B * offset;
+
+            offset = 1f - random.NextFloat() * 2f;
+            particle->ColorA = layer.KeyFrames[0].Color.A;
+            particle->ColorA += layer.KeyFrames[0].ColorVariance.A * offset;
+
+            // calculate initial size
+            offset = 1f - random.NextFloat() * 2f;
+            particle->SizeX = layer.KeyFrames[0].Size.X;
+            particle->SizeX += layer.KeyFrames[0].SizeVariance.X * offset;
+
+            // calculate initial rotate
+            offset = 1f - random.NextFloat() * 2f;
+            particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * offset;
+
+        }
+
+        #endregion
+
+        #region LayerUpdater Methods
+
+        public override unsafe void Update(Layer layer, XorshiftRandom random, in Vector2D origin, in Matrix2D transform, in Vector2D scale, float frameTime)
+        {
+            // frameTime is in milliseconds; all particle timing is in seconds. A frameTime of zero
+            // makes deltaInv infinite.
+            float delta = frameTime * 0.001f;
+            float deltaInv = 1f / delta;
+
+            // update element timer
+            layer.ElapsedTime += delta;
+            fixed (byte* pParticles = layer.ParticlesData)
+            {
+                Particle1556552* particles = (Particle1556552*)pParticles;
+                // A per-frame physics context lives on the stack and is filled with the layer's
+                // total elapsed time.
+                PhysicsEnvironmentContext* pContext = stackalloc PhysicsEnvironmentContext[1];
+                pContext->ElapsedTime = layer.ElapsedTime;
+
+                TransformPhysicsParameters(in layer.PhysicsEnvironment, in scale, pContext);
+
+                // update existing particles
+                for (int i = 0; i < layer.ParticlesCount; i++)
+                {
+                    if (ProcessLifeTime(&particles[i], layer.KeyFrames, delta))
+                    {
+                        StepParticle(in layer.PhysicsEnvironment, pContext, &particles[i], delta);
+                    }
+                    else
+                    {
+                        if (!NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[i]))
+                        {
+                            layer.ParticlesCount--;
+                            // Swap-remove: the last live particle moves into slot i, so particle
+                            // order is not kept. Together with the i-- below, slot i is processed
+                            // again this frame, now holding the moved particle.
+                            particles[i] = particles[layer.ParticlesCount];
+                        }
+
+                        // Reprocesses the same slot. A particle that just advanced a keyframe is
+                        // checked again against the next keyframe's start time with a zero time
+                        // step, so it can cross several short keyframes in one frame.
+                        i--;
+                        continue;
+                    }
+                }
+
+                // prepare emitter
+                layer.EmitterFunction.Prepare(layer.EmitterFunctionParameters);
+
+                var emitters = layer.EmitterContexts;
+                // The limit is clamped to Capacity so writes into ParticlesData stay inside the
+                // buffer.
+                var particlesLimit = (uint)layer.EmitterEnvironment.ParticleLimit;
+                if (particlesLimit > layer.Capacity)
+                    particlesLimit = (uint)layer.Capacity;
+
+                // emit new particles
+                ref EmitterEnvironment emitterEnvironment = ref layer.EmitterEnvironment;
+                var emissionRate = emitterEnvironment.EmissionRate;
+                if (emissionRate > 0f)
+                {
+                    for (int iEmitter = 0; iEmitter < layer.EmittersCount; iEmitter++)
+                    {
+                        ref EmitterContext emitter = ref emitters[iEmitter];
+                        var elapsedTime = (emitter.ElapsedTime += delta);
+
+                        // if no negative duration
+                        if (emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)
+                            continue;
+
+                        // if emitter time range specified
+                        if (emitterEnvironment.StartEmitTimePercent != 0f || emitterEnvironment.EndEmitTimePercent != 1f)
+                        {
+                            var startEmissionTime = emitterEnvironment.StartEmitTimePercent * emitter.LifeTime;
+                            var endEmissionTime = emitterEnvironment.EndEmitTimePercent * emitter.LifeTime;
+                            if (emitter.ElapsedTime < startEmissionTime || emitter.ElapsedTime > endEmissionTime)
+                                continue;
+                        }
+
+                        // EmitCount carries leftover seconds between frames. EmissionRate is used
+                        // as seconds per particle, so a particle is emitted for every full period
+                        // that has accumulated.
+                        var emitDelta = emitter.EmitCount + delta;
+                        while (emitDelta >= emissionRate && layer.ParticlesCount < particlesLimit)
+                        {
+                            emitDelta -= emissionRate;
+                            // emitDelta * deltaInv is the fraction of this frame that remains
+                            // after this particle's emission point. It places the particle between
+                            // Position and PrevPosition. Example: delta 0.02 s, leftover 0.005 s
+                            // gives 0.25, a quarter of the way back toward PrevPosition.
+                            InitParticle(random, layer, ref emitter, in origin, in transform, &particles[layer.ParticlesCount], emitDelta * deltaInv);
+                            // The new particle starts at keyframe 0 and must get its per-second
+                            // deltas toward keyframe 1 before it is stepped. The return value is
+                            // ignored here.
+                            NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
+                            // The particle is aged by the leftover time only, so particles emitted
+                            // earlier in the frame have moved further. It is counted only if it is
+                            // still inside its first keyframe span. Otherwise its slot is reused
+                            // by the next emission.
+                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitDelta))
+                            {
+                                StepParticle(in layer.PhysicsEnvironment, pContext, &particles[layer.ParticlesCount], emitDelta);
+                                layer.ParticlesCount++;
+                            }
+                        }
+
+                        // Reached when the particle limit stopped the loop. The backlog is wrapped
+                        // to below one emission period so emissions are not saved up for later
+                        // frames. Example: rate 0.1, emitDelta 0.35 gives 0.05.
+                        if (emitDelta >= emissionRate)
+                            emitDelta = emitDelta % emissionRate;
+                        emitter.EmitCount = emitDelta;
+                    }
+                }
+            }
+        }
+
+        #endregion
+
+        #region Protected Methods
+
+        /// <summary>Processes life time of the particle.</summary>
+        protected unsafe bool ProcessLifeTime(Particle1556552* particle, KeyFrame2[] keyFrames, float timeInSeconds)
+        {
+            particle->ElapsedTime += timeInSeconds;
+            // Returns true while the particle is still before the start time of its current target
+            // keyframe. Example: StartTimePercent 0.5 with LifeTime 2 s gives a boundary at 1 s.
+            return particle->ElapsedTime < keyFrames[particle->KeyFrameIndex].StartTimePercent * particle->LifeTime;
+        }
+
+        /// <summary>Transforms physics parameters to current world transform and other context variables.</summary>
+        protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
+        {
+        }
+
+        /// <summary>Updates a particle.</summary>
+        protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1556552* particle, float timeInSeconds)
+        {
+            particle->ColorR += particle->DeltaColorR * timeInSeconds;
+            particle->ColorG += particle->DeltaColorG * timeInSeconds;
+            particle->ColorB += particle->DeltaColorB * timeInSeconds;
+            particle->ColorA += particle->DeltaColorA * timeInSeconds;
+            particle->SizeX += particle->DeltaSizeX * timeInSeconds;
+            particle->RenderSizeX = particle->SizeX;
+            particle->Rotate += particle->DeltaRotate * timeInSeconds;
+
+            Vector2D radialAcceleration = Vector2D.Zero;
+            Vector2D normal = default;
+            // A particle at its emit point has no radial direction, so no radial or tangential
+            // acceleration is applied to it.
+            if (particle->Position.X != 0 || particle->Position.Y != 0)
+            {
+                // normalize
+                Vector2D.Normalize(ref particle->Position, ref normal);
+                // The tangent is the normal rotated by 90 degrees.
+                Vector2D tangent = new Vector2D(normal.Y, -normal.X);
+
+                // compute the new position = the normalized position * the radial acc
+                normal.X *= particle->RadialAccel;
+                normal.Y *= particle->RadialAccel;
+
+                // compute the new position = the normalized position * the tangential acc
+                tangent.X *= particle->TangentialAccel;
+                tangent.Y *= particle->TangentialAccel;
+
+                // the velocity = the new radial position + the new tangential position
+                radialAcceleration.X = normal.X + tangent.X;
+                radialAcceleration.Y = normal.Y + tangent.Y;
+            }
+            // Velocity is updated before position. This is semi-implicit Euler integration, so the
+            // new acceleration already affects this step's movement.
+            particle->Direction.X += radialAcceleration.X * timeInSeconds;
+            particle->Direction.Y += radialAcceleration.Y * timeInSeconds;
+            particle->Position.X += particle->Direction.X * timeInSeconds;
+            particle->Position.Y += particle->Direction.Y * timeInSeconds;
+            particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
+            particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
+        }
+
+        /// <summary>Updates key frame of a particle.</summary>
+        protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1556552* particle)
+        {
+            // At the last keyframe the particle dies unless Loopback is set. With Loopback it
+            // restarts at keyframe 0 and its elapsed time is reset.
+            if (particle->KeyFrameIndex >= keyframes.Length - 1)
+            {
+                if (!emitter.Loopback)
+                    return false;
+
+                particle->KeyFrameIndex = 0;
+                particle->ElapsedTime = 0f;
+            }
+
+            ref KeyFrame2 current = ref keyframes[particle->KeyFrameIndex];
+            ParticlesFlags flags = current.UpdateFlags;
+            // KeyFrameIndex now points at the target keyframe; interpolation runs from the current
+            // values toward it.
+            particle->KeyFrameIndex++;
+
+            float rand, inv, ColorRValue, ColorGValue, ColorBValue, ColorAValue;
+            ref KeyFrame2 next = ref keyframes[particle->KeyFrameIndex];
+            // inv is 1 / (seconds left until the target keyframe starts). Each delta is (target +
+            // variance - current) * inv, so the value reaches the target as that time is reached.
+            // Example: 0.5 s left and a change of 1.0 gives a delta of 2.0 per second. When no
+            // time is left, inv is infinite.
+            inv = 1f / (next.StartTimePercent * particle->LifeTime - particle->ElapsedTime);
+
+            // assign items to move from current to next frame
+            if ((flags & ParticlesFlags.ColorR) != 0)
+            {
+                rand = 1f - random.NextFloat() * 2f;
+
+                ColorRValue = next.Color.R;
+                particle->DeltaColorR = ((ColorRValue + next.ColorVariance.R * rand) - particle->ColorR) * inv;
+            }
+            else particle->DeltaColorR = 0f;
+            // G
+            if ((flags & ParticlesFlags.ColorG) != 0)
+            {
+                rand = 1f - random.NextFloat() * 2f;
+
+                ColorGValue = next.Color.G;
+                particle->DeltaColorG = ((ColorGValue + next.ColorVariance.G * rand) - particle->ColorG) * inv;
+            }
+            else particle->DeltaColorG = 0f;
+            // B
+            if ((flags & ParticlesFlags.ColorB) != 0)
+            {
+                rand = 1f - random.NextFloat() * 2f;
+
+                ColorBValue = next.Color.B;
+                particle->DeltaColorB = ((ColorBValue + next.ColorVariance.B * rand) - particle->ColorB) * inv;
+            }
+            else particle->DeltaColorB = 0f;
+            // A
+            if ((flags & ParticlesFlags.ColorA) != 0)
+            {
+                rand = 1f - random.NextFloat() * 2f;
+
+                ColorAValue = next.Color.A;
+                particle->DeltaColorA = ((ColorAValue + next.ColorVariance.A * rand) - particle->ColorA) * inv;
+            }
+            else particle->DeltaColorA = 0f;
+            // Size
+            if ((flags & ParticlesFlags.SizeX) != 0)
+            {
+                rand = 1f - random.NextFloat() * 2f;
+
+                particle->DeltaSizeX = ((next.Size.X + next.SizeVariance.X * rand) - particle->SizeX) * inv;
+            }
+            else particle->DeltaSizeX = 0f;
+            // Rotate
+            if ((flags & ParticlesFlags.Rotate) != 0)
+            {
+                rand = 1f - random.NextFloat() * 2f;
+
+                particle->DeltaRotate = ((next.Rotate + next.RotateVariance * rand) - particle->Rotate) * inv;
+            }
+            else particle->DeltaRotate = 0f;
+
+            return true;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,278 @@
+using System.Runtime.CompilerServices;
+
+using Evtero.Math;
+using Evtero.Utils;
+
+namespace Evtero.Particles.Emotion
+{
+    /// <summary>
+    /// Updates layers whose particles blend a horizontal size and step through sprite frames.
+    /// Position stays at the spawn point.
+    /// </summary>
+    public class LayerUpdater5242880 : LayerUpdater
+    {
+        /// <summary>
+        /// Stride of one particle in the raw layer buffer, which Update reinterprets as an array of
+        /// this struct.
+        /// </summary>
+        public override unsafe int ParticleSize => sizeof(Particle5242880);
+
+        protected unsafe void InitParticle(XorshiftRandom random, Layer layer, ref EmitterContext emitterContext, in Vector2D origin, in Matrix2D transform, Particle5242880* particle, float delta)
+        {
+            ref var emitter = ref layer.Emitter;
+
+            // Maps NextFloat onto the range -1 to 1, so variances spread symmetrically around
+            // their base value.
+            var rand = 1.0f - random.NextFloat() * 2.0f;
+            particle->LifeTime = emitter.LifeTime + emitter.LifeTimeVariance * rand;
+            particle->KeyFrameIndex = 0;
+            particle->ElapsedTime = 0.0f;
+
+            // calculate emitter position, adjusting the emitter's location with respect
+            // to the emitter origin and location within the path
+            Vector2D emittingPosition, position;
+            // Interpolates the spawn point between the emitter's current and previous positions.
+            // With delta 0 it is Position, and with delta 1 it is PrevPosition.
+            Vector2D change = default;
+
+            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref change);
+            Vector2D.Multiply(ref change, delta, ref change);
+            Vector2D.Add(ref emitterContext.Position, ref change, ref particle->EmitPosition);
+
+            // emit the particle, calling into the current emitter function
+            layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
+
+            // get the random position point relative to the emitter center
+            emittingPosition.X = random.NextFloat();
+            // Offset is uniform in plus or minus PositionVariance.
+            position.X += (emittingPosition.X * 2.0f - 1.0f) * emitter.PositionVariance.X;
+            position.X += emitter.EmitterPosition.X - origin.X; // account for emitter origin
+
+            // center on y center
+            emittingPosition.Y = random.NextFloat();
+            position.Y += (emittingPosition.Y * 2.0f - 1.0f) * emitter.PositionVariance.Y;
+            position.Y += emitter.EmitterPosition.Y - origin.Y; // account for emitter origin
+
+            // multiple by rotation matrix
+            particle->Position.X = transform.A * position.X + transform.B * position.Y;
+            particle->Position.Y = transform.C * position.X + transform.D * position.Y;
+
+            // set the render position, adjusting position by the emit position
+            particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
+            particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
+
+            rand = 1.0f - random.NextFloat() * 2.0f;
+            particle->SizeX = layer.KeyFrames[0].Size.X;
+            particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rand;
+
+            rand = 1.0f - random.NextFloat() * 2.0f;
+            // Frame is fractional and advances continuously by FrameSpeed per second.
+            particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * rand;
+
+            rand = 1.0f - random.NextFloat() * 2.0f;
+            // The spawn loop calls NextKeyFrame right after this, and it replaces this speed with
+            // one that uses a new random draw.
+            particle->FrameSpeed = emitter.FrameSpeed + emitter.FrameSpeedVariance * rand;
+        }
+
+        /// <summary>
+        /// Updates the layer.
+        /// </summary>
+        /// <param name="layer">The layer to update.</param>
+        /// <param name="random">The random number generator to use when updating the layer.</param>
+        /// <param name="origin">The origin of the layer.</param>
+        /// <param name="transform">The world transformation to apply to the layer.</param>
+        /// <param name="frameTime">The time in milliseconds that has expired since the last update cycle.</param>
+        public unsafe override void Update(Layer layer, XorshiftRandom random, in Vector2D origin, in Matrix2D transform, in Vector2D scale, float frameTime)
+        {
+            // frameTime is in milliseconds. delta is the reciprocal in seconds, and it is infinite
+            // when frameTime is 0.
+            var timeInSeconds = frameTime * 0.001f; // number of seconds elapsed
+            var delta = 1.0f / timeInSeconds;
+
+            layer.ElapsedTime += timeInSeconds;
+
+            fixed (byte* baseParticle = layer.ParticlesData)
+            {
+                // alias
+                var keyFrames = layer.KeyFrames;
+                // ParticlesData is pinned for the whole update, so the buffer must hold Capacity
+                // structs of this type.
+                var particles = (Particle5242880*)baseParticle;
+
+                // pre-calculate physics values
+                var physicsContext = stackalloc PhysicsEnvironmentContext[1];
+                physicsContext->ElapsedTime = layer.ElapsedTime;
+                TransformPhysicsParameters(layer.PhysicsEnvironment, scale, physicsContext);
+
+                // update all existing particles
+                for (var particleIndex = 0; particleIndex < layer.ParticlesCount; particleIndex++)
+                {
+                    // use key frame for particle
+                    if (ProcessLifeTime(&particles[particleIndex], keyFrames, timeInSeconds) == true)
+                    {
+                        // perform physics
+                        StepParticle(layer.PhysicsEnvironment, physicsContext, &particles[particleIndex], timeInSeconds);
+                    }
+                    else
+                    {
+                        // proceed to next keyFrame
+                        if (NextKeyFrame(random, layer.Emitter, keyFrames, &particles[particleIndex]) == false)
+                        {
+                            // remove dead particle
+                            particles[particleIndex] = particles[--layer.ParticlesCount];
+                        }
+
+                        // Repeats the same index, either for the moved-in particle or to let this
+                        // one cross several short keyframes in one frame.
+                        particleIndex--;
+                    }
+                }
+
+                // allow the current emitter function to perform a frame update
+                layer.EmitterFunction.Prepare(layer.EmitterFunctionParameters);
+
+                // aliases
+                var emitterContexts = layer.EmitterContexts;
+                var emitterEnvironment = layer.EmitterEnvironment;
+                // A negative limit wraps to a huge unsigned value, so the clamp then falls back to
+                // Capacity.
+                var particleLimit = (uint)emitterEnvironment.ParticleLimit;
+                var particleAdvance = emitterEnvironment.EmissionRate;
+
+                if (particleLimit > layer.Capacity) // clamp particle limit
+                    particleLimit = (uint)layer.Capacity;
+
+                // nothing to update
+                if (particleAdvance <= 0)
+                    return;
+
+                // iterate through all emitters
+                for (var contextIndex = 0; contextIndex < layer.EmittersCount; contextIndex++)
+                {
+                    ref var emitterContext = ref emitterContexts[contextIndex];
+                    var elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+
+                    // emit, only if we're permanent or the duration has not elapsed
+                    if (emitterEnvironment.Duration != -1.0f && elapsedTime > emitterEnvironment.Duration)
+                        continue; // skip
+
+                    // skip emitting particle if not in time range, otherwise convert to time range
+                    if (emitterEnvironment.StartEmitTimePercent != 0 || emitterEnvironment.EndEmitTimePercent != 1)
+                    {
+                        var start = emitterEnvironment.StartEmitTimePercent * emitterContext.LifeTime;
+                        var end = emitterEnvironment.EndEmitTimePercent * emitterContext.LifeTime;
+
+                        if (emitterContext.ElapsedTime < start || emitterContext.ElapsedTime > end)
+                            continue; // skip
+                    }
+
+                    // EmitCount banks time. EmissionRate is the seconds per particle, so 0.05 s
+                    // banked at 0.02 spawns two particles and leaves 0.01.
+                    var emitCount = emitterContext.EmitCount + timeInSeconds;
+                    while (emitCount >= particleAdvance && layer.ParticlesCount < particleLimit)
+                    {
+                        // valid particles
+                        emitCount -= particleAdvance;
+                        // Leftover time scaled by delta steps the spawn point back along the
+                        // emitter's movement in this frame.
+                        InitParticle(random, layer, ref emitterContext, origin, transform, &particles[layer.ParticlesCount], emitCount * delta);
+                        // Result is ignored, which assumes there are at least two keyframes.
+                        NextKeyFrame(random, layer.Emitter, keyFrames, &particles[layer.ParticlesCount]);
+
+                        // A particle that outlives its first segment at once is not counted, and
+                        // its slot is reused.
+                        if (ProcessLifeTime(&particles[layer.ParticlesCount], keyFrames, emitCount) == true)
+                        {
+                            // first-time physics
+                            StepParticle(layer.PhysicsEnvironment, physicsContext, &particles[layer.ParticlesCount], emitCount);
+                            layer.ParticlesCount++;
+                        }
+                    }
+
+                    // adjust between 0 and emission rate
+                    if (emitCount >= particleAdvance)
+                        emitCount %= particleAdvance;
+
+                    emitterContext.EmitCount = emitCount;
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        protected unsafe bool ProcessLifeTime(Particle5242880* particle, KeyFrame2[] keyFrames, float timeInSeconds)
+        {
+            particle->ElapsedTime += timeInSeconds;
+
+            return particle->ElapsedTime < keyFrames[particle->KeyFrameIndex].StartTimePercent * particle->LifeTime;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5242880* particle, float timeInSeconds)
+        {
+            // animate via key frame: size, frame
+            particle->SizeX += particle->DeltaSizeX * timeInSeconds;
+            particle->RenderSizeX = particle->SizeX;
+            // Frame is left unwrapped here. It grows or shrinks by FrameSpeed per second.
+            particle->Frame += timeInSeconds * particle->FrameSpeed;
+
+            particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
+            particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5242880* particle)
+        {
+            // at the last index
+            if (particle->KeyFrameIndex >= keyframes.Length - 1)
+            {
+                // prevent timeOffset from overshooting
+                if (emitter.Loopback == false)
+                    return false;
+
+                particle->KeyFrameIndex = 0;
+                particle->ElapsedTime = 0;
+            }
+
+            // calculate delta in
+            ref var previous = ref keyframes[particle->KeyFrameIndex];
+            var updateFlags = previous.UpdateFlags;
+
+            particle->KeyFrameIndex++;
+
+            // Reads past the array when it holds only one keyframe and Loopback is set.
+            ref var current = ref keyframes[particle->KeyFrameIndex]; // possible exception
+
+            // pre-calculate delta
+            var deltaTime = 1.0f / (current.StartTimePercent * particle->LifeTime - particle->ElapsedTime);
+            float random1;
+
+            if ((updateFlags & ParticlesFlags.SizeX) != 0)
+            {
+                random1 = 1.0f - random.NextFloat() * 2.0f;
+                particle->DeltaSizeX = (current.Size.X + current.SizeVariance.X * random1 - (particle->SizeX)) * deltaTime;
+            }
+            else
+                particle->DeltaSizeX = 0;
+
+            // One draw serves both branches. It keeps the random sequence the same whether or not
+            // the frame blends.
+            random1 = 1.0f - random.NextFloat() * 2.0f;
+
+            // With the Frame flag, the speed reaches the next keyframe's randomised frame exactly
+            // at the segment's end. Without it, the speed is the emitter's own, drawn again for
+            // this segment.
+            if ((updateFlags & ParticlesFlags.Frame) != 0)
+                particle->FrameSpeed = (current.Frame + current.FrameVariance * random1 - (particle->Frame)) * deltaTime;
+            else
+                particle->FrameSpeed = emitter.FrameSpeed + emitter.FrameSpeedVariance * random1;
+
+            return true;
+        }
+    }
+}

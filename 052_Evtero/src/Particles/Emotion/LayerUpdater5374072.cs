@@ -1,0 +1,265 @@
+using System;
+using System.Runtime.CompilerServices;
+using Evtero.Utils;
+
+namespace Evtero.Particles.Emotion
+{
+    /// <summary>
+    /// Updater for layers whose particles animate alpha, horizontal size and sprite frame, and
+    /// accelerate radially and tangentially about their emit point.
+    /// </summary>
+    public class LayerUpdater5374072 : LayerUpdater
+    {
+        public override unsafe int ParticleSize => sizeof(Particle5374024);
+
+        /// <summary>
+        /// Seeds a new particle at keyframe 0. Each "1 - r*2" factor is a uniform value in (-1, 1],
+        /// spreading every variance evenly around its base value.
+        /// </summary>
+        protected unsafe void InitParticle(XorshiftRandom random, Layer layer, ref EmitterContext emitterContext, in Vector2D origin, in Matrix2D transform, Particle5374024* particle, float delta)
+        {
+            Vector2D position;
+            Vector2D vector2D = default;
+            ref Emitter emitter = ref layer.Emitter;
+            float num1 = 1f - random.NextFloat() * 2f;
+            particle->LifeTime = emitter.LifeTime + emitter.LifeTimeVariance * num1;
+            particle->KeyFrameIndex = 0;
+            particle->ElapsedTime = 0f;
+            Vector2D result = default;
+            // Places the spawn point back along the emitter's path from Position toward
+            // PrevPosition by the fraction delta, spreading same-frame particles along the path.
+            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref result);
+            Vector2D.Multiply(ref result, delta, ref result);
+            Vector2D.Add(ref emitterContext.Position, ref result, ref particle->EmitPosition);
+            layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
+            vector2D.X = random.NextFloat();
+            position.X += (vector2D.X * 2f - 1f) * emitter.PositionVariance.X;
+            position.X += emitter.EmitterPosition.X - origin.X;
+            vector2D.Y = random.NextFloat();
+            position.Y += (vector2D.Y * 2f - 1f) * emitter.PositionVariance.Y;
+            position.Y += emitter.EmitterPosition.Y - origin.Y;
+            // Only the 2x2 part of the transform is applied; Position stays an offset relative to
+            // EmitPosition, which the radial acceleration uses as its centre.
+            particle->Position.X = transform.A * position.X + transform.B * position.Y;
+            particle->Position.Y = transform.C * position.X + transform.D * position.Y;
+            particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
+            particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
+            num1 = 1f - random.NextFloat() * 2f;
+            // Direction starts as a unit vector at the varied angle in degrees, is rotated and
+            // scaled by the transform, then multiplied by the varied speed.
+            MathHelper.CosSin(MathHelper.ToRadians(emitter.Angle + emitter.AngleVariance * num1), out var x2, out var y2);
+            particle->Direction.X = transform.A * x2 + transform.B * y2;
+            particle->Direction.Y = transform.C * x2 + transform.D * y2;
+            num1 = 1f - random.NextFloat() * 2f;
+            float num = emitter.Speed + emitter.SpeedVariance * num1;
+            particle->Direction.X *= num;
+            particle->Direction.Y *= num;
+            // Accelerations are drawn once per particle and fixed for its life; the draw order
+            // keeps results reproducible for a given seed.
+            num1 = 1f - random.NextFloat() * 2f;
+            particle->RadialAccel = emitter.RadialAccel + emitter.RadialAccelVariance * num1;
+            num1 = 1f - random.NextFloat() * 2f;
+            particle->TangentialAccel = emitter.TangentialAccel + emitter.TangentialAccelVariance * num1;
+            num1 = 1f - random.NextFloat() * 2f;
+            particle->ColorA = layer.KeyFrames[0].Color.A;
+            particle->ColorA += layer.KeyFrames[0].ColorVariance.A * num1;
+            num1 = 1f - random.NextFloat() * 2f;
+            particle->SizeX = layer.KeyFrames[0].Size.X;
+            particle->SizeX += layer.KeyFrames[0].SizeVariance.X * num1;
+            num1 = 1f - random.NextFloat() * 2f;
+            particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * num1;
+            num1 = 1f - random.NextFloat() * 2f;
+            // FrameSpeed is the frame advance per second until NextKeyFrame replaces it.
+            particle->FrameSpeed = emitter.FrameSpeed + emitter.FrameSpeedVariance * num1;
+        }
+
+        public override unsafe void Update(Layer layer, XorshiftRandom random, in Vector2D origin, in Matrix2D transform, in Vector2D scale, float frameTime)
+        {
+            // frameTime is in milliseconds; 16 ms gives 0.016 s and num1 = 62.5. A frameTime of
+            // zero makes num1 infinite.
+            float timeInSeconds = frameTime * 0.001f;
+            float num1 = 1f / timeInSeconds;
+            layer.ElapsedTime += timeInSeconds;
+            fixed (byte* particles = layer.ParticlesData)
+            {
+                Particle5374024* particle = (Particle5374024*)particles;
+                PhysicsEnvironmentContext* physicsEnvironmentContextPtr = stackalloc PhysicsEnvironmentContext[1] {
+        new PhysicsEnvironmentContext {
+          ElapsedTime = layer.ElapsedTime
+        }
+      };
+                TransformPhysicsParameters(layer.PhysicsEnvironment, scale, physicsEnvironmentContextPtr);
+                // Removal copies the last live particle into this slot, and the decremented index
+                // processes the slot again in its new segment or as the moved particle.
+                for (int index = 0; index < layer.ParticlesCount; ++index)
+                {
+                    if (ProcessLifeTime(&particle[index], layer.KeyFrames, timeInSeconds))
+                    {
+                        StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContextPtr, &particle[index], timeInSeconds);
+                    }
+                    else
+                    {
+                        if (!NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particle[index]))
+                        {
+                            --layer.ParticlesCount;
+                            particle[index] = particle[layer.ParticlesCount];
+                        }
+                        --index;
+                    }
+                }
+                layer.EmitterFunction.Prepare(layer.EmitterFunctionParameters);
+                EmitterContext[] emitterContexts = layer.EmitterContexts;
+                // The limit is clamped to capacity so emission never writes past the buffer.
+                uint num2 = (uint)layer.EmitterEnvironment.ParticleLimit;
+                if (num2 > layer.Capacity)
+                    num2 = layer.Capacity;
+                EmitterEnvironment emitterEnvironment = layer.EmitterEnvironment;
+                float rate = emitterEnvironment.EmissionRate;
+                // A non-positive rate would make the emission loop never end.
+                if ((double)rate <= 0.0)
+                    return;
+                for (int index = 0; index < layer.EmittersCount; ++index)
+                {
+                    ref EmitterContext local1 = ref emitterContexts[index];
+                    ref float local2 = ref local1.ElapsedTime;
+                    float elapsedTime;
+                    float num3 = elapsedTime = local2 + timeInSeconds;
+                    local2 = elapsedTime;
+                    // Duration -1 means no end; a non-default window limits emission to those
+                    // fractions of the emitter's LifeTime.
+                    if ((double)emitterEnvironment.Duration == -1.0 || (double)num3 <= (double)emitterEnvironment.Duration)
+                    {
+                        if ((double)emitterEnvironment.StartEmitTimePercent != 0.0 || (double)emitterEnvironment.EndEmitTimePercent != 1.0)
+                        {
+                            float num4 = emitterEnvironment.StartEmitTimePercent * local1.LifeTime;
+                            float num5 = emitterEnvironment.EndEmitTimePercent * local1.LifeTime;
+                            if ((double)local1.ElapsedTime < (double)num4 || (double)local1.ElapsedTime > (double)num5)
+                                continue;
+                        }
+                        // EmitCount carries leftover time between frames. With rate 0.01 and 0.025
+                        // s, two particles are emitted and 0.005 s carries over.
+                        float deltaTime = local1.EmitCount + timeInSeconds;
+                        while (deltaTime >= rate && layer.ParticlesCount < num2)
+                        {
+                            deltaTime -= rate;
+                            // Leftover deltaTime is the particle's age this frame; times num1 it
+                            // becomes the fraction used to place it along the emitter path.
+                            InitParticle(random, layer, ref local1, origin, transform, &particle[layer.ParticlesCount], deltaTime * num1);
+                            NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]);
+                            // A particle already past its first keyframe is not counted and its
+                            // slot is reused.
+                            if (ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, deltaTime))
+                            {
+                                StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContextPtr, &particle[layer.ParticlesCount], deltaTime);
+                                ++layer.ParticlesCount;
+                            }
+                        }
+                        // Only reached when the limit stops the loop; trims the backlog below one
+                        // rate.
+                        if (deltaTime >= rate)
+                            deltaTime %= rate;
+                        local1.EmitCount = deltaTime;
+                    }
+                }
+            }
+        }
+
+        protected unsafe bool ProcessLifeTime(Particle5374024* particle, KeyFrame2[] keyFrames, float timeInSeconds)
+        {
+            particle->ElapsedTime += timeInSeconds;
+            return particle->ElapsedTime < keyFrames[particle->KeyFrameIndex].StartTimePercent * particle->LifeTime;
+        }
+
+        protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
+        {
+        }
+
+        /// <summary>
+        /// Radial and tangential acceleration act on Direction before Position moves, so the change
+        /// shows this step.
+        /// </summary>
+        protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5374024* particle, float timeInSeconds)
+        {
+            particle->ColorA += particle->DeltaColorA * timeInSeconds;
+            particle->SizeX += particle->DeltaSizeX * timeInSeconds;
+            particle->RenderSizeX = particle->SizeX;
+            particle->Frame += timeInSeconds * particle->FrameSpeed;
+            Vector2D zero = Vector2D.Zero;
+            // At the emit point the direction is undefined, so no acceleration is applied there,
+            // which also avoids normalizing a zero vector.
+            if ((double)particle->Position.X != 0.0 || (double)particle->Position.Y != 0.0)
+            {
+                Vector2D vector2D = default;
+                Vector2D.Normalize(ref particle->Position, ref vector2D);
+                // Rotating the unit radial (x, y) to (y, -x) gives the tangent; (1, 0) becomes (0,
+                // -1).
+                Vector2D vector2D2 = new Vector2D(vector2D.Y, -vector2D.X);
+                vector2D.X *= particle->RadialAccel;
+                vector2D.Y *= particle->RadialAccel;
+                vector2D2.X *= particle->TangentialAccel;
+                vector2D2.Y *= particle->TangentialAccel;
+                zero.X = vector2D.X + vector2D2.X;
+                zero.Y = vector2D.Y + vector2D2.Y;
+            }
+            particle->Direction.X += zero.X * timeInSeconds;
+            particle->Direction.Y += zero.Y * timeInSeconds;
+            particle->Position.X += particle->Direction.X * timeInSeconds;
+            particle->Position.Y += particle->Direction.Y * timeInSeconds;
+            particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
+            particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
+        }
+
+        /// <summary>
+        /// Sets per-second deltas to reach the next keyframe's varied value on time. Returns false
+        /// only past the last keyframe when loopback is off.
+        /// </summary>
+        protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5374024* particle)
+        {
+            if (particle->KeyFrameIndex >= keyframes.Length - 1)
+            {
+                if (!emitter.Loopback)
+                    return false;
+                particle->KeyFrameIndex = 0;
+                particle->ElapsedTime = 0.0f;
+            }
+            ref KeyFrame2 local1 = ref keyframes[particle->KeyFrameIndex];
+            // Flags come from the keyframe being left and choose which values animate over the
+            // coming segment.
+            ParticlesFlags updateFlags = local1.UpdateFlags;
+            ++particle->KeyFrameIndex;
+            ref KeyFrame2 local2 = ref keyframes[particle->KeyFrameIndex];
+            // Inverse of the time left to the next keyframe: start 0.5, LifeTime 2, age 0.25 gives
+            // 1/0.75. Equal times give an infinite value.
+            float num1 = 1f / (local2.StartTimePercent * particle->LifeTime - particle->ElapsedTime);
+            if ((updateFlags & ParticlesFlags.ColorA) != ParticlesFlags.None)
+            {
+                float num3 = 1f - random.NextFloat() * 2f;
+                float a = local2.Color.A;
+                particle->DeltaColorA = (a + local2.ColorVariance.A * num3 - particle->ColorA) * num1;
+            }
+            else
+                particle->DeltaColorA = 0.0f;
+            if ((updateFlags & ParticlesFlags.SizeX) != ParticlesFlags.None)
+            {
+                float num3 = 1f - random.NextFloat() * 2f;
+                particle->DeltaSizeX = (local2.Size.X + local2.SizeVariance.X * num3 - particle->SizeX) * num1;
+            }
+            else
+                particle->DeltaSizeX = 0.0f;
+            // Drawn before the flag check so the random sequence is the same whichever branch
+            // runs.
+            float num4 = 1f - random.NextFloat() * 2f;
+            if ((updateFlags & ParticlesFlags.Frame) != ParticlesFlags.None)
+            {
+                // With the Frame flag, FrameSpeed is set so the frame reaches the next keyframe's
+                // varied frame on time; otherwise a fresh emitter speed is drawn.
+                particle->FrameSpeed = (local2.Frame + local2.FrameVariance * num4 - particle->Frame) * num1;
+            }
+            else
+            {
+                particle->FrameSpeed = emitter.FrameSpeed + emitter.FrameSpeedVariance * num4;
+            }
+            return true;
+        }
+    }
+}

@@ -1,0 +1,343 @@
+using System.Runtime.CompilerServices;
+using Evtero.Utils;
+
+namespace Evtero.Particles.Emotion
+{
+    /// <summary>
+    /// Updates one layer whose particles use the Particle5390344 layout. Particles carry red,
+    /// alpha, X size and animation frame. They move under scaled gravity.
+    /// </summary>
+    public unsafe class LayerUpdater5390520 : LayerUpdater
+    {
+        /// <summary>
+        /// The layer's byte buffer is read as an array of this struct, so this stride must match
+        /// the type cast in Update.
+        /// </summary>
+        public override int ParticleSize { get { return sizeof(Particle5390344); } }
+
+        protected void InitParticle(XorshiftRandom random, Layer layer, ref EmitterContext emitterContext, in Vector2D origin, in Matrix2D transform, Particle5390344* particle, float delta)
+        {
+            Vector2D p;
+            ref Emitter emitter = ref layer.Emitter;
+
+            // If NextFloat returns values in [0,1), m lies in (-1,1]. Each value is then base +
+            // variance * m, so it spreads evenly around the base.
+            float m = 1 - random.NextFloat() * 2;
+
+            particle->LifeTime = emitter.LifeTime + emitter.LifeTimeVariance * m;
+            particle->KeyFrameIndex = 0;
+            particle->ElapsedTime = 0;
+
+            Vector2D delta_cache = default;
+            // The spawn point is interpolated between the current and previous emitter position. A
+            // fraction of 0 gives Position and 1 gives PrevPosition, so particles spawned earlier
+            // in the frame sit nearer the old position.
+            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref delta_cache);
+            Vector2D.Multiply(ref delta_cache, delta, ref delta_cache);
+            Vector2D.Add(ref emitterContext.Position, ref delta_cache, ref particle->EmitPosition);
+
+            layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out Vector2D positionCache);
+            p.X = random.NextFloat();
+            positionCache.X += (p.X * 2 - 1) * emitter.PositionVariance.X;
+            // The emitter offset is taken relative to origin before transforming, because the
+            // transform below applies only the 2x2 linear part and no translation.
+            positionCache.X += emitter.EmitterPosition.X - origin.X;
+            p.Y = random.NextFloat();
+            positionCache.Y += (p.Y * 2 - 1) * emitter.PositionVariance.Y;
+            positionCache.Y += emitter.EmitterPosition.Y - origin.Y;
+
+            particle->Position.X = transform.A * positionCache.X + transform.B * positionCache.Y;
+            particle->Position.Y = transform.C * positionCache.X + transform.D * positionCache.Y;
+            // EmitPosition stays fixed after spawn, so a particle does not follow the emitter once
+            // it is released.
+            particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
+            particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
+
+            m = 1 - random.NextFloat() * 2;
+
+            MathHelper.CosSin(MathHelper.ToRadians(emitter.Angle + emitter.AngleVariance * m), out float dx, out float dy);
+
+            particle->Direction.X = transform.A * dx + transform.B * dy;
+            particle->Direction.Y = transform.C * dx + transform.D * dy;
+
+            m = 1 - random.NextFloat() * 2;
+
+            float emitSpeed = emitter.Speed + emitter.SpeedVariance * m;
+
+            // Direction is a unit vector from CosSin, passed through the transform and then scaled
+            // by speed, so it becomes the velocity.
+            particle->Direction.X *= emitSpeed;
+            particle->Direction.Y *= emitSpeed;
+
+            m = 1 - random.NextFloat() * 2;
+
+            particle->ColorR = layer.KeyFrames[0].Color.R;
+            particle->ColorR += layer.KeyFrames[0].ColorVariance.R * m;
+
+            m = 1 - random.NextFloat() * 2;
+
+            particle->ColorA = layer.KeyFrames[0].Color.A;
+            particle->ColorA += layer.KeyFrames[0].ColorVariance.A * m;
+
+            m = 1 - random.NextFloat() * 2;
+
+            particle->SizeX = layer.KeyFrames[0].Size.X;
+            particle->SizeX += layer.KeyFrames[0].SizeVariance.X * m;
+
+            m = 1 - random.NextFloat() * 2;
+
+            // The frame starts from keyframe 0. After that it changes only through FrameSpeed,
+            // which NextKeyFrame may overwrite.
+            particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * m;
+
+            m = 1 - random.NextFloat() * 2;
+
+            particle->FrameSpeed = emitter.FrameSpeed + emitter.FrameSpeedVariance * m;
+        }
+
+        public override void Update(Layer layer, XorshiftRandom random, in Vector2D origin, in Matrix2D transform, in Vector2D scale, float frameTime)
+        {
+            // frameTime is in milliseconds; for example, 16 ms becomes 0.016 s.
+            float delta = frameTime * 0.001f;
+            float delta_r = 1 / delta;
+
+            layer.ElapsedTime += delta;
+            fixed (byte* particleBytes = layer.ParticlesData)
+            {
+                Particle5390344* particles = (Particle5390344*)particleBytes;
+
+                PhysicsEnvironmentContext* environmentContex_stack = stackalloc PhysicsEnvironmentContext[1];
+                PhysicsEnvironmentContext* environmentContext = environmentContex_stack;
+
+                environmentContext->ElapsedTime = layer.ElapsedTime;
+                TransformPhysicsParameters(layer.PhysicsEnvironment, scale, environmentContext);
+
+                for (int i = 0; i < layer.ParticlesCount; ++i)
+                {
+                    // True while the particle is still inside its current keyframe span.
+                    if (ProcessLifeTime(particles + i, layer.KeyFrames, delta))
+                    {
+                        StepParticle(layer.PhysicsEnvironment, environmentContext, particles + i, delta);
+
+                        continue;
+                    }
+                    else if (!NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + i))
+                    {
+                        // Swap-remove: the last particle moves into slot i, so particle order is
+                        // not kept.
+                        layer.ParticlesCount--;
+                        particles[i] = particles[layer.ParticlesCount];
+                    }
+                    // Slot i is visited again, either to process the particle that was swapped in
+                    // or to re-check this one against its new keyframe.
+                    --i;
+                }
+
+                layer.EmitterFunction.Prepare(layer.EmitterFunctionParameters);
+
+                var emitterContexts = layer.EmitterContexts;
+                // The limit is clamped to the layer capacity so that writes stay inside
+                // ParticlesData.
+                uint particleCount = (uint)layer.EmitterEnvironment.ParticleLimit;
+
+                if (particleCount > layer.Capacity)
+                {
+                    particleCount = layer.Capacity;
+                }
+
+                ref EmitterEnvironment emitter = ref layer.EmitterEnvironment;
+
+                float tempEmitRate = emitter.EmissionRate;
+
+                if (tempEmitRate > 0)
+                {
+                    for (int i = 0; i < layer.EmittersCount; i++)
+                    {
+                        ref EmitterContext emitterContext = ref emitterContexts[i];
+                        float newElapsedTime = emitterContext.ElapsedTime += delta;
+
+                        // A Duration of -1 means the emitter has no end.
+                        if (emitter.Duration != -1 && newElapsedTime > emitter.Duration)
+                        {
+                            continue;
+                        }
+
+                        // The emit window is only checked when it differs from the full 0..1 span
+                        // of the emitter's lifetime.
+                        if (emitter.StartEmitTimePercent != 0 || emitter.EndEmitTimePercent != 1)
+                        {
+                            float startTime = emitter.StartEmitTimePercent * emitterContext.LifeTime;
+                            float endTime = emitter.EndEmitTimePercent * emitterContext.LifeTime;
+
+                            if (emitterContext.ElapsedTime < startTime || emitterContext.ElapsedTime > endTime)
+                            {
+                                continue;
+                            }
+                        }
+
+                        // EmitCount stores accumulated seconds, and EmissionRate is the interval
+                        // in seconds per particle. For example, 0.04 carried plus 0.016 gives
+                        // 0.056, which emits one particle at a rate of 0.05 and leaves 0.006.
+                        float emit_count = emitterContext.EmitCount + delta;
+
+                        while (emit_count >= tempEmitRate && layer.ParticlesCount < particleCount)
+                        {
+                            emit_count -= tempEmitRate;
+
+                            // The leftover time divided by delta is the fraction of the frame
+                            // since this particle's spawn moment. It drives the spawn-position
+                            // interpolation.
+                            InitParticle(random, layer, ref emitterContext, origin, transform, &particles[layer.ParticlesCount], emit_count * delta_r);
+                            NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
+
+                            // A new particle is aged by its leftover time. It is only kept, by
+                            // incrementing the count, if it is still inside its first keyframe
+                            // span; otherwise the next spawn reuses the slot.
+                            if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emit_count))
+                            {
+                                StepParticle(layer.PhysicsEnvironment, environmentContext, particles + layer.ParticlesCount, emit_count);
+                                layer.ParticlesCount++;
+                            }
+                        }
+
+                        // When the particle limit stops the loop, the backlog is cut to less than
+                        // one interval so it cannot burst out later.
+                        if (emit_count >= tempEmitRate)
+                        {
+                            emit_count %= tempEmitRate;
+                        }
+
+                        emitterContext.EmitCount = emit_count;
+                    }
+                }
+            }
+        }
+
+        protected bool ProcessLifeTime(Particle5390344* particle, KeyFrame2[] keyFrames, float timeInSeconds)
+        {
+            particle->ElapsedTime += timeInSeconds;
+
+            // A keyframe ends at StartTimePercent of the particle's own LifeTime, measured in
+            // seconds.
+            return particle->ElapsedTime < keyFrames[particle->KeyFrameIndex].StartTimePercent * particle->LifeTime;
+        }
+
+        protected void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
+        {
+            // Gravity is scaled component-wise by the layer scale.
+            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+        }
+
+        protected void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5390344* particle, float timeInSeconds)
+        {
+            particle->ColorR += particle->DeltaColorR * timeInSeconds;
+            particle->ColorA += particle->DeltaColorA * timeInSeconds;
+            particle->SizeX += particle->DeltaSizeX * timeInSeconds;
+            particle->RenderSizeX = particle->SizeX;
+            particle->Frame += timeInSeconds * particle->FrameSpeed;
+
+            Vector2D gravity = Vector2D.Zero;
+
+            gravity.X += context->Gravity.X;
+            gravity.Y += context->Gravity.Y;
+
+            // Velocity is updated before position, so this frame's gravity already moves the
+            // particle this frame.
+            particle->Direction.X += gravity.X * timeInSeconds;
+            particle->Direction.Y += gravity.Y * timeInSeconds;
+
+            particle->Position.X += particle->Direction.X * timeInSeconds;
+            particle->Position.Y += particle->Direction.Y * timeInSeconds;
+            particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
+            particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
+        }
+
+        /// <summary>
+        /// Moves the particle to the next keyframe and sets per-second rates so that each flagged
+        /// channel reaches its target at that keyframe. Returns false when the last keyframe is
+        /// reached and Loopback is off.
+        /// </summary>
+        protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5390344* particle)
+        {
+            if (particle->KeyFrameIndex >= keyframes.Length - 1)
+            {
+                if (!emitter.Loopback)
+                {
+                    return false;
+                }
+
+                // On loopback, the keyframe index and elapsed time restart at 0, but the current
+                // channel values are kept as the new starting point.
+                particle->KeyFrameIndex = 0;
+                particle->ElapsedTime = 0;
+            }
+
+            ref KeyFrame2 currentFrame = ref keyframes[particle->KeyFrameIndex];
+            // The flags of the keyframe being left decide which channels ramp toward the next one.
+            ParticlesFlags frameFlags = currentFrame.UpdateFlags;
+
+            particle->KeyFrameIndex++;
+
+            KeyFrame2 nextFrame = keyframes[particle->KeyFrameIndex];
+
+            // This is the reciprocal of the seconds left until the next keyframe. For example,
+            // moving from 0.2 to 1.0 with 0.4 s left gives 0.8 * 2.5 = 2 per second.
+            float percent = 1 / (nextFrame.StartTimePercent * particle->LifeTime - particle->ElapsedTime);
+            float m;
+
+            if ((frameFlags & ParticlesFlags.ColorR) != 0)
+            {
+                m = 1 - random.NextFloat() * 2;
+
+                float endV = nextFrame.Color.R;
+
+                particle->DeltaColorR = (endV + nextFrame.ColorVariance.R * m - particle->ColorR) * percent;
+            }
+            else
+            {
+                particle->DeltaColorR = 0;
+            }
+
+            if ((frameFlags & ParticlesFlags.ColorA) != 0)
+            {
+                m = 1 - random.NextFloat() * 2;
+
+                float endV = nextFrame.Color.A;
+
+                particle->DeltaColorA = (endV + nextFrame.ColorVariance.A * m - particle->ColorA) * percent;
+            }
+            else
+            {
+                particle->DeltaColorA = 0;
+            }
+
+            if ((frameFlags & ParticlesFlags.SizeX) != 0)
+            {
+                m = 1 - random.NextFloat() * 2;
+
+                particle->DeltaSizeX = (nextFrame.Size.X + nextFrame.SizeVariance.X * m - particle->SizeX) * percent;
+            }
+            else
+            {
+                particle->DeltaSizeX = 0;
+            }
+
+            // m is drawn whether or not the Frame flag is set, so the sequence of random draws
+            // stays the same.
+            m = 1 - random.NextFloat() * 2;
+
+            if ((frameFlags & ParticlesFlags.Frame) != 0)
+            {
+                particle->FrameSpeed = (nextFrame.Frame + nextFrame.FrameVariance * m - particle->Frame) * percent;
+            }
+            else
+            {
+                // Without the Frame flag, the frame advances at a fresh emitter-based speed
+                // instead of ramping toward a target.
+                particle->FrameSpeed = emitter.FrameSpeed + emitter.FrameSpeedVariance * m;
+            }
+
+            return true;
+        }
+    }
+}

@@ -1,0 +1,409 @@
+namespace Evtero.Particles.Emotion
+{
+    using System.Runtime.CompilerServices;
+    using Evtero.Utils;
+
+    /// <summary>
+    /// Particle updater whose particles carry ColorG, ColorB, ColorA, SizeX and Frame; each value
+    /// starts from key frame 0 plus a random variance and then moves linearly toward the next key
+    /// frame's randomized target.
+    /// </summary>
+    public class LayerUpdater5472312 : LayerUpdater
+    {
+        /// <summary>
+        /// Gets the size, in bytes, of the particle structure.
+        /// </summary>
+        public unsafe override int ParticleSize => sizeof(Particle5472264);
+
+        /// <summary>
+        /// Initializes a particle.
+        /// </summary>
+        protected unsafe void InitParticle(XorshiftRandom random, Layer layer, ref EmitterContext emitterContext, in Vector2D origin, in Matrix2D transform, Particle5472264* particle, float delta)
+        {
+            Vector2D vec;
+
+            // Sets up the particle life time.
+            ref Emitter emitter = ref layer.Emitter;
+            // Maps NextFloat into a signed factor, so the variance spreads both ways around the
+            // base; with LifeTime 2 and LifeTimeVariance 0.5 the lifetime ends up between 1.5 and
+            // 2.5 seconds, assuming NextFloat returns values in [0, 1].
+            float number = 1.0F - (random.NextFloat() * 2.0F);
+            particle->LifeTime = emitter.LifeTime + (emitter.LifeTimeVariance * number);
+            // Index 0 with zero elapsed time is the state that the NextKeyFrame call right after
+            // this method expects; it advances the index to 1 and computes the deltas from it.
+            particle->KeyFrameIndex = 0;
+            particle->ElapsedTime = 0.0F;
+
+            // Interpolates the particle emit position.
+            Vector2D step = default;
+            // Places the particle between the emitter's previous and current positions in
+            // proportion to the leftover emit time, so a fast-moving emitter leaves an even trail
+            // instead of a clump at its current position. Example: delta 0.25 gives Position +
+            // 0.25 * (PrevPosition - Position).
+            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref step);
+            Vector2D.Multiply(ref step, delta, ref step);
+            Vector2D.Add(ref emitterContext.Position, ref step, ref particle->EmitPosition);
+
+            // Sets up the particle position.
+            layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out vec);
+            number = random.NextFloat();
+            vec.X += ((number * 2.0F) - 1.0F) * emitter.PositionVariance.X;
+            vec.X += emitter.EmitterPosition.X - origin.X;
+            number = random.NextFloat();
+            vec.Y += ((number * 2.0F) - 1.0F) * emitter.PositionVariance.Y;
+            vec.Y += emitter.EmitterPosition.Y - origin.Y;
+            // Only the 2x2 part of the transform applies here, so the offset is rotated and scaled
+            // but never translated; the translation comes from EmitPosition, which is added back
+            // into RenderPosition.
+            particle->Position.X = (transform.A * vec.X) + (transform.B * vec.Y);
+            particle->Position.Y = (transform.C * vec.X) + (transform.D * vec.Y);
+            particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
+            particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
+
+            // Sets up the particle direction.
+            number = 1.0F - (random.NextFloat() * 2.0F);
+            MathHelper.CosSin(MathHelper.ToRadians(emitter.Angle + (emitter.AngleVariance * number)), out float cos, out float sin);
+            // Direction goes through the same 2x2 matrix as the position offset, so a rotated or
+            // mirrored effect also turns its emission angle.
+            particle->Direction.X = transform.A * cos + transform.B * sin;
+            particle->Direction.Y = transform.C * cos + transform.D * sin;
+
+            // Sets up the particle speed.
+            number = 1.0F - (random.NextFloat() * 2.0F);
+            // Scaling the unit direction by the speed turns Direction into a velocity in units per
+            // second; StepParticle adds it to Position multiplied by seconds.
+            number = emitter.Speed + (emitter.SpeedVariance * number);
+            particle->Direction.X *= number;
+            particle->Direction.Y *= number;
+
+            // Sets up the remaining properties.
+            // ColorG
+            number = 1.0F - (random.NextFloat() * 2.0F);
+            // Key frame 0 must exist, because this array access has no guard against an empty
+            // KeyFrames array.
+            particle->ColorG = layer.KeyFrames[0].Color.G;
+            particle->ColorG += layer.KeyFrames[0].ColorVariance.G * number;
+
+            // ColorB
+            number = 1.0F - (random.NextFloat() * 2.0F);
+            particle->ColorB = layer.KeyFrames[0].Color.B;
+            particle->ColorB += layer.KeyFrames[0].ColorVariance.B * number;
+
+            // ColorA
+            number = 1.0F - (random.NextFloat() * 2.0F);
+            particle->ColorA = layer.KeyFrames[0].Color.A;
+            particle->ColorA += layer.KeyFrames[0].ColorVariance.A * number;
+
+            // SizeX
+            number = 1.0F - (random.NextFloat() * 2.0F);
+            particle->SizeX = layer.KeyFrames[0].Size.X;
+            particle->SizeX += layer.KeyFrames[0].SizeVariance.X * number;
+
+            // Frame
+            number = 1.0F - (random.NextFloat() * 2.0F);
+            // Frame and FrameSpeed each take their own random draw, so the order of the NextFloat
+            // calls decides which value a given seed produces; reordering these blocks changes the
+            // output for the same seed.
+            particle->Frame = layer.KeyFrames[0].Frame + (layer.KeyFrames[0].FrameVariance * number);
+
+            // FrameSpeed
+            number = 1.0F - (random.NextFloat() * 2.0F);
+            particle->FrameSpeed = emitter.FrameSpeed + (emitter.FrameSpeedVariance * number);
+        }
+
+        /// <summary>
+        /// Updates the given particles layer.
+        /// </summary>
+        public unsafe override void Update(Layer layer, XorshiftRandom random, in Vector2D origin, in Matrix2D transform, in Vector2D scale, float frameTime)
+        {
+            // frameTime is in milliseconds; at 16 ms this gives 0.016 s and an inverse of 62.5. A
+            // zero frameTime makes the inverse infinite, which then feeds the interpolation factor
+            // passed to InitParticle.
+            float timeInSeconds = frameTime * 0.001F;
+            float timeInSecondsInverted = 1.0F / timeInSeconds;
+
+            // Updates the elapsed time.
+            layer.ElapsedTime += timeInSeconds;
+
+            // ParticlesData is pinned and read as an array of Particle5472264, so its length must
+            // be at least Capacity * ParticleSize bytes.
+            fixed (byte* pointer = layer.ParticlesData)
+            {
+                Particle5472264* particles = (Particle5472264*)pointer;
+                
+                // Caches the environment context.
+                PhysicsEnvironmentContext* environmentContext = stackalloc PhysicsEnvironmentContext[1];
+                environmentContext->ElapsedTime = layer.ElapsedTime;
+                // The context is built once per frame and shared by every StepParticle call below,
+                // both for existing particles and for new ones.
+                TransformPhysicsParameters(in layer.PhysicsEnvironment, in scale, environmentContext);
+                
+                // Manages all the particles.
+                for (int index = 0; index < layer.ParticlesCount; index++)
+                {
+                    // Checks if the current particle is still alive.
+                    if (ProcessLifeTime(&particles[index], layer.KeyFrames, timeInSeconds))
+                    {
+                        // Iterates the particle state.
+                        StepParticle(in layer.PhysicsEnvironment, environmentContext, &particles[index], timeInSeconds);
+                        // A particle that is still inside its current key frame only advances; the
+                        // key-frame switch below runs only once its elapsed time reaches the next
+                        // key frame's start.
+                        continue;
+                    }
+
+                    // If there are no more nexts keys, kills the particle.
+                    if (!NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[index]))
+                    {
+                        // Removes the dead particle by swapping its contents with the last
+                        // particle.
+                        layer.ParticlesCount--;
+                        // Copying the last particle into the freed slot keeps the live particles
+                        // packed at the front in O(1), but their order is not preserved.
+                        particles[index] = particles[layer.ParticlesCount];
+                    }
+
+                    // Because the current particle is already dead now, the index points
+                    // back to this exactly point.
+                    index--;
+                }
+
+                // Prepare runs once per frame, before any Emit call in InitParticle, so per-frame
+                // setup in the emitter function is not repeated for each particle.
+                layer.EmitterFunction.Prepare(in layer.EmitterFunctionParameters);
+
+                // Caches the particle emitter fields.
+                EmitterContext[] emitterContexts = layer.EmitterContexts;
+                // The emit limit is the smaller of ParticleLimit and Capacity, so writing at index
+                // ParticlesCount never goes past the buffer.
+                uint maxLimit = (uint)layer.EmitterEnvironment.ParticleLimit;
+                if (maxLimit > layer.Capacity)
+                {
+                    maxLimit = (uint)layer.Capacity;
+                }
+
+                // Gets the current emit rate.
+                ref EmitterEnvironment emitterEnvironment = ref layer.EmitterEnvironment;
+                float emitRate = emitterEnvironment.EmissionRate;
+                // A zero or negative rate turns emission off completely, and it also keeps the
+                // while loop below from running forever when emitRate is 0.
+                if (emitRate > 0.0F)
+                {
+                    // Iterate over all the particles emitters and performs an emit action
+                    // if necessary.
+                    for (int current = 0; current < layer.EmittersCount; current++)
+                    {
+                        ref EmitterContext emitterContext = ref emitterContexts[current];
+                        // The emitter's clock keeps advancing even on frames where Duration or the
+                        // emit window skips it, so the window checks always see the real age of
+                        // the emitter.
+                        float currentTime = emitterContext.ElapsedTime = emitterContext.ElapsedTime + timeInSeconds;
+                        // A Duration of -1 means the emitter has no time limit.
+                        if (emitterEnvironment.Duration != -1.0F && currentTime > emitterEnvironment.Duration)
+                        {
+                            continue;
+                        }
+
+                        // Checks if the emitter must emit using the configured lifetime
+                        // percent.
+                        if (emitterEnvironment.StartEmitTimePercent != 0.0F || emitterEnvironment.EndEmitTimePercent != 1.0F)
+                        {
+                            float startEmitTime = emitterEnvironment.StartEmitTimePercent * emitterContext.LifeTime;
+                            float endEmitTime = emitterEnvironment.EndEmitTimePercent * emitterContext.LifeTime;
+
+                            // Checks if the emitter has reached a scheduled
+                            // emit time.
+                            if (emitterContext.ElapsedTime < startEmitTime || emitterContext.ElapsedTime > endEmitTime)
+                            {
+                                continue;
+                            }
+                        }
+
+                        // EmitCount accumulates seconds, and emitRate is the number of seconds
+                        // between particles. Example: a rate of 0.01 with a 0.016 s frame and
+                        // 0.005 carried over emits two particles and carries 0.001 into the next
+                        // frame.
+                        float emitCount = emitterContext.EmitCount + timeInSeconds;
+                        Particle5472264* particle;
+
+                        // Emits all particles.
+                        while (emitCount >= emitRate && layer.ParticlesCount < maxLimit)
+                        {
+                            // What is left of emitCount after the subtraction is how long ago
+                            // within this frame the particle would have been born; it serves both
+                            // as the position interpolation factor and as the catch-up step below.
+                            emitCount -= emitRate;
+                            particle = &particles[layer.ParticlesCount];
+
+                            // Initializes the particle.
+                            // Again, we use the particle count as the index.
+                            InitParticle(random, layer, ref emitterContext, in origin, in transform, particle, emitCount * timeInSecondsInverted);
+                            // Sets up the deltas toward key frame 1 right after init; its result
+                            // is ignored, so with Loopback off and a single key frame the particle
+                            // starts with stale deltas.
+                            NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle);
+
+                            // Performs the last update using the overflowed emit count.
+                            // This is necessary since the particle has already performed
+                            // and update and must be in the same simulated time state as
+                            // the other particles.
+                            if (ProcessLifeTime(particle, layer.KeyFrames, emitCount))
+                            {
+                                StepParticle(in layer.PhysicsEnvironment, environmentContext, particle, emitCount);
+                                layer.ParticlesCount++;
+                            }
+                        }
+                        
+                        // This happens only when the particle limit stopped the loop early; the
+                        // modulo drops the backlog so the emitter does not burst once room frees
+                        // up.
+                        if (emitCount >= emitRate)
+                        {
+                            // Cleanups the emitCount time, so the emit count
+                            // won't overflow on every frame.
+                            emitCount %= emitRate;
+                        }
+
+                        // Stores the emit count for the next frames computation.
+                        emitterContext.EmitCount = emitCount;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Processes the given particle life time and returns whether the particle is still
+        /// alive or not.
+        /// </summary>
+        protected unsafe bool ProcessLifeTime(Particle5472264* particle, KeyFrame2[] keyFrames, float timeInSeconds)
+        {
+            particle->ElapsedTime += timeInSeconds;
+            return particle->ElapsedTime < (keyFrames[particle->KeyFrameIndex].StartTimePercent * particle->LifeTime);
+        }
+
+        /// <summary>
+        /// Transforms the given physic environment parameters into their scaled values and
+        /// stores the values to the given environment context.
+        /// </summary>
+        protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
+        {
+        }
+
+        /// <summary>
+        /// Changes the particle state based upon the current key frame.
+        /// </summary>
+        protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5472264* particle, float timeInSeconds)
+        {
+            // The deltas are per-second rates set by NextKeyFrame, so applying them for the whole
+            // segment lands each value on its target.
+            particle->ColorG += particle->DeltaColorG * timeInSeconds;
+            particle->ColorB += particle->DeltaColorB * timeInSeconds;
+            particle->ColorA += particle->DeltaColorA * timeInSeconds;
+            particle->SizeX += particle->DeltaSizeX * timeInSeconds;
+            particle->RenderSizeX = particle->SizeX;
+            particle->Frame += (timeInSeconds * particle->FrameSpeed);
+            
+            // Computes the resulting direction.
+            Vector2D dir = Vector2D.Zero;
+            
+            particle->Direction.X += dir.X * timeInSeconds;
+            particle->Direction.Y += dir.Y * timeInSeconds;
+            
+            // Advances the particle position.
+            particle->Position.X += particle->Direction.X * timeInSeconds;
+            particle->Position.Y += particle->Direction.Y * timeInSeconds;
+            particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
+            particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
+        }
+
+        /// <summary>
+        /// Computes the state of the next key frame for the given particle.
+        /// </summary>
+        protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5472264* particle)
+        {
+            // Checks if the key frame index has reached maximum. This means the particle
+            // must restart its animation.
+            if (particle->KeyFrameIndex >= keyframes.Length - 1)
+            {
+                // Kills the particle.
+                if (!emitter.Loopback)
+                {
+                    return false;
+                }
+
+                particle->KeyFrameIndex = 0;
+                particle->ElapsedTime = 0.0F;
+            }
+
+            // Computes the elapsed time until the next key frame.
+            ref KeyFrame2 keyFrame = ref keyframes[particle->KeyFrameIndex];
+            ParticlesFlags flags = keyFrame.UpdateFlags;
+            particle->KeyFrameIndex++;
+            float delta, value, colorVariance;
+            ref KeyFrame2 keyFrame2 = ref keyframes[particle->KeyFrameIndex];
+            // Divides by the time left until the next key frame. Example: LifeTime 2,
+            // StartTimePercent 0.5 and elapsed 0.25 gives 1 / 0.75. If the next key frame starts
+            // at or before the current time, the divisor is zero or negative.
+            delta = 1.0F / ((keyFrame2.StartTimePercent * particle->LifeTime) - particle->ElapsedTime);
+
+            // The flags come from the key frame being left, not the one being entered; when a flag
+            // is clear, that value is held constant for the whole segment.
+            if ((flags & ParticlesFlags.ColorG) != 0)
+            {
+                value = 1.0F - (random.NextFloat() * 2.0F);
+                colorVariance = keyFrame2.Color.G;
+                particle->DeltaColorG = (colorVariance + (keyFrame2.ColorVariance.G * value) - particle->ColorG) * delta;
+            }
+            else
+            {
+                particle->DeltaColorG = 0.0F;
+            }
+
+            if ((flags & ParticlesFlags.ColorB) != 0)
+            {
+                value = 1.0F - (random.NextFloat() * 2.0F);
+                colorVariance = keyFrame2.Color.B;
+                particle->DeltaColorB = (colorVariance + (keyFrame2.ColorVariance.B * value) - particle->ColorB) * delta;
+            }
+            else
+            {
+                particle->DeltaColorB = 0.0F;
+            }
+
+            if ((flags & ParticlesFlags.ColorA) != 0)
+            {
+                value = 1.0F - (random.NextFloat() * 2.0F);
+                colorVariance = keyFrame2.Color.A;
+                particle->DeltaColorA = (colorVariance + (keyFrame2.ColorVariance.A * value) - particle->ColorA) * delta;
+            }
+            else
+            {
+                particle->DeltaColorA = 0.0F;
+            }
+
+            if ((flags & ParticlesFlags.SizeX) != 0)
+            {
+                value = 1.0F - (random.NextFloat() * 2.0F);
+                particle->DeltaSizeX = (keyFrame2.Size.X + (keyFrame2.SizeVariance.X * value) - particle->SizeX) * delta;
+            }
+            else
+            {
+                particle->DeltaSizeX = 0.0F;
+            }
+            
+            // This draw happens whether or not the Frame flag is set, so the random sequence stays
+            // the same either way.
+            value = 1.0F - (random.NextFloat() * 2.0F);
+            if ((flags & ParticlesFlags.Frame) != 0)
+            {
+                particle->FrameSpeed = (keyFrame2.Frame + (keyFrame2.FrameVariance * value) - particle->Frame) * delta;
+            }
+            else
+            {
+                particle->FrameSpeed = emitter.FrameSpeed + (emitter.FrameSpeedVariance * value);
+            }
+
+            return true;
+        }
+    }
+}

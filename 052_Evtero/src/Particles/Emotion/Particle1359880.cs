@@ -1,0 +1,36 @@
+namespace Evtero.Particles.Emotion
+{
+    /// <summary>
+    /// Direction with red and green plus deltas, and rotation. Blue, alpha, masks and acceleration
+    /// are absent.
+    /// </summary>
+    public struct Particle1359880
+    {
+        public Vector2D EmitPosition;
+
+        public Vector2D Position;
+
+        public Vector2D RenderPosition;
+
+        public float LifeTime;
+
+        public float ElapsedTime;
+
+        public Vector2D Direction;
+
+        public float ColorR;
+        public float DeltaColorR;
+
+        public float ColorG;
+        public float DeltaColorG;
+
+        public float SizeX;
+        public float RenderSizeX;
+        public float DeltaSizeX;
+
+        public float Rotate;
+        public float DeltaRotate;
+
+        public int KeyFrameIndex;
+    }
+}

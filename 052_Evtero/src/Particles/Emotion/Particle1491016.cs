@@ -1,0 +1,33 @@
+using Evtero.Utils;
+
+namespace Evtero.Particles.Emotion
+{
+    /// <summary>
+    /// Red, green and alpha with RadialAccel and TangentialAccel. Mutate array elements through the
+    /// index or a ref, since a local copy is detached.
+    /// </summary>
+    public struct Particle1491016
+    {
+        public Vector2D EmitPosition;
+        public Vector2D Position;
+        public Vector2D RenderPosition;
+        public float LifeTime;
+        public float ElapsedTime;
+        public Vector2D Direction;
+        public float RadialAccel;
+        public float TangentialAccel;
+        public float ColorR;
+        public float DeltaColorR;
+        public float ColorG;
+        public float DeltaColorG;
+        public float ColorA;
+        public float DeltaColorA;
+        public float SizeX;
+        public float RenderSizeX;
+        public float DeltaSizeX;
+        public float Rotate;
+        public float DeltaRotate;
+        public int KeyFrameIndex;
+
+    }
+}

@@ -1,0 +1,31 @@
+using Evtero.Utils;
+
+namespace Evtero.Particles.Emotion
+{
+    /// <summary>
+    /// Green, blue and alpha with a Direction field. No defaults exist beyond zero, so LifeTime
+    /// starts at zero unless assigned.
+    /// </summary>
+    public struct Particle1540104
+    {
+        public Vector2D EmitPosition;
+        public Vector2D Position;
+        public Vector2D RenderPosition;
+        public float LifeTime;
+        public float ElapsedTime;
+        public Vector2D Direction;
+        public float ColorG;
+        public float DeltaColorG;
+        public float ColorB;
+        public float DeltaColorB;
+        public float ColorA;
+        public float DeltaColorA;
+        public float SizeX;
+        public float RenderSizeX;
+        public float DeltaSizeX;
+        public float Rotate;
+        public float DeltaRotate;
+        public int KeyFrameIndex;
+
+    }
+}

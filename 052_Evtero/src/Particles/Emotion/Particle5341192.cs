@@ -1,0 +1,29 @@
+using Evtero.Utils;
+
+namespace Evtero.Particles.Emotion
+{
+    /// <summary>
+    /// Green and blue channels with size and sprite frame; no red or alpha. A default instance is
+    /// all zero.
+    /// </summary>
+    public struct Particle5341192
+    {
+        public Vector2D EmitPosition;
+        public Vector2D Position;
+        public Vector2D RenderPosition;
+        public float LifeTime;
+        public float ElapsedTime;
+        public Vector2D Direction;
+        public float ColorG;
+        public float DeltaColorG;
+        public float ColorB;
+        public float DeltaColorB;
+        public float SizeX;
+        public float RenderSizeX;
+        public float DeltaSizeX;
+        public float Frame;
+        public float FrameSpeed;
+        public int KeyFrameIndex;
+
+    }
+}

@@ -1,0 +1,31 @@
+using Evtero.Utils;
+
+namespace Evtero.Particles.Emotion
+{
+    /// <summary>
+    /// Alpha with Direction, both accelerations, size, rotation and sprite frame. Values are not
+    /// range-checked here, so any float can be stored.
+    /// </summary>
+    public struct Particle5636168
+    {
+        public Vector2D EmitPosition;
+        public Vector2D Position;
+        public Vector2D RenderPosition;
+        public float LifeTime;
+        public float ElapsedTime;
+        public Vector2D Direction;
+        public float RadialAccel;
+        public float TangentialAccel;
+        public float ColorA;
+        public float DeltaColorA;
+        public float SizeX;
+        public float RenderSizeX;
+        public float DeltaSizeX;
+        public float Rotate;
+        public float DeltaRotate;
+        public float Frame;
+        public float FrameSpeed;
+        public int KeyFrameIndex;
+
+    }
+}

@@ -1,0 +1,33 @@
+using Evtero.Utils;
+
+namespace Evtero.Particles.Emotion
+{
+    /// <summary>
+    /// Red, green and alpha with size, rotation and sprite frame; blue absent. foreach yields
+    /// read-only copies, so update elements through an index or ref.
+    /// </summary>
+    public struct Particle5685256
+    {
+        public Vector2D EmitPosition;
+        public Vector2D Position;
+        public Vector2D RenderPosition;
+        public float LifeTime;
+        public float ElapsedTime;
+        public Vector2D Direction;
+        public float ColorR;
+        public float DeltaColorR;
+        public float ColorG;
+        public float DeltaColorG;
+        public float ColorA;
+        public float DeltaColorA;
+        public float SizeX;
+        public float RenderSizeX;
+        public float DeltaSizeX;
+        public float Rotate;
+        public float DeltaRotate;
+        public float Frame;
+        public float FrameSpeed;
+        public int KeyFrameIndex;
+
+    }
+}

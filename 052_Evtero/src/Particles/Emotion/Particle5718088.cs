@@ -1,0 +1,36 @@
+using Evtero.Utils;
+
+namespace Evtero.Particles.Emotion
+{
+    /// <summary>
+    /// Red, blue and alpha with both accelerations, size, rotation and sprite frame. Reordering
+    /// fields changes the struct's default sequential layout, which matters to any code relying on
+    /// field offsets.
+    /// </summary>
+    public struct Particle5718088
+    {
+        public Vector2D EmitPosition;
+        public Vector2D Position;
+        public Vector2D RenderPosition;
+        public float LifeTime;
+        public float ElapsedTime;
+        public Vector2D Direction;
+        public float RadialAccel;
+        public float TangentialAccel;
+        public float ColorR;
+        public float DeltaColorR;
+        public float ColorB;
+        public float DeltaColorB;
+        public float ColorA;
+        public float DeltaColorA;
+        public float SizeX;
+        public float RenderSizeX;
+        public float DeltaSizeX;
+        public float Rotate;
+        public float DeltaRotate;
+        public float Frame;
+        public float FrameSpeed;
+        public int KeyFrameIndex;
+
+    }
+}

@@ -1,0 +1,37 @@
+using Evtero.Utils;
+
+namespace Evtero.Particles.Emotion
+{
+    /// <summary>
+    /// All four colour channels, both accelerations, size, rotation and sprite frame, with a single
+    /// size axis. foreach gives read-only copies, so modify elements by index or ref.
+    /// </summary>
+    public struct Particle5750856
+    {
+        public Vector2D EmitPosition;
+        public Vector2D Position;
+        public Vector2D RenderPosition;
+        public float LifeTime;
+        public float ElapsedTime;
+        public Vector2D Direction;
+        public float RadialAccel;
+        public float TangentialAccel;
+        public float ColorR;
+        public float DeltaColorR;
+        public float ColorG;
+        public float DeltaColorG;
+        public float ColorB;
+        public float DeltaColorB;
+        public float ColorA;
+        public float DeltaColorA;
+        public float SizeX;
+        public float RenderSizeX;
+        public float DeltaSizeX;
+        public float Rotate;
+        public float DeltaRotate;
+        public float Frame;
+        public float FrameSpeed;
+        public int KeyFrameIndex;
+
+    }
+}

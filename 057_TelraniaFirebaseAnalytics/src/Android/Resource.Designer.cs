@@ -1,0 +1,5 @@
+namespace Telrania.Firebase.Analytics.Android;
+
+public class Resource : _Microsoft.Android.Resource.Designer.Resource
+{
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Telrania.Purchases.AppleDtc.Dto
+{
+    [Serializable]
+    internal class CommonResponseDto
+    {
+        public int responseCode;
+    }
+}

@@ -1,0 +1,19 @@
+using Telrania.Http.Response;
+
+namespace UserService.API.Exceptions
+{
+    /// <summary>
+    /// Server error for a suspended user; it keeps the support token from the response.
+    /// </summary>
+    public class UserIsSuspendedException : UserServiceApiException
+    {
+        public string SupportToken { get; }
+
+        public UserIsSuspendedException(string methodName, string errorCode, string errorDescription,
+            string incidentId, string supportToken, HttpResponse response) : base(methodName, errorCode,
+            errorDescription, incidentId, response)
+        {
+            SupportToken = supportToken;
+        }
+    }
+}

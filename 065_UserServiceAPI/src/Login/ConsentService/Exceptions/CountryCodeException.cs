@@ -1,0 +1,15 @@
+using Telrania.Http.Response;
+
+namespace UserService.API.Login.ConsentService.Exceptions
+{
+    /// <summary>
+    /// Thrown for server code "10107" by the consent service mapping.
+    /// </summary>
+    public class CountryCodeException : UserServiceApiException
+    {
+        public CountryCodeException(string methodName, string errorCode, string errorDescription, string incidentId,
+            HttpResponse response) : base(methodName, errorCode, errorDescription, incidentId, response)
+        {
+        }
+    }
+}

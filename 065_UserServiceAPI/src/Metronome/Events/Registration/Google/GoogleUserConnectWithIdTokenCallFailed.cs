@@ -1,0 +1,19 @@
+using System;
+
+namespace UserService.API.Metronome.Events.Registration.Google
+{
+    /// <summary>
+    /// Derives from the success event and adds the exception, keeping the application name and the
+    /// token.
+    /// </summary>
+    public class GoogleUserConnectWithIdTokenCallFailed : GoogleUserConnectWithIdTokenCall
+    {
+        public Exception Exception { get; }
+
+        public GoogleUserConnectWithIdTokenCallFailed(string url, string applicationName, string idToken, Exception exception)
+            : base(url, applicationName, idToken)
+        {
+            Exception = exception;
+        }
+    }
+}

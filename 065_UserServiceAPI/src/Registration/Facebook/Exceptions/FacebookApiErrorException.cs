@@ -1,0 +1,16 @@
+using Telrania.Http.Response;
+
+namespace UserService.API.Registration.Facebook.Exceptions
+{
+    /// <summary>
+    /// Thrown for server error code 10103. It carries the code, message, incident id and the
+    /// response.
+    /// </summary>
+    public class FacebookApiErrorException : UserServiceApiException
+    {
+        public FacebookApiErrorException(string methodName, string errorCode, string errorDescription, string incidentId, HttpResponse response)
+            : base(methodName, errorCode, errorDescription, incidentId, response)
+        {
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+
+namespace Nucleus
+{
+    /// <summary>
+    /// A message with an optional id, a payload and a mutable header map.
+    /// </summary>
+    public class Message<T>
+    {
+        public string Id { get; }
+        
+        public T Payload { get; }
+
+        /// <summary>
+        /// Each message starts with its own empty header dictionary.
+        /// </summary>
+        public Dictionary<string, string> Headers { get; } = new Dictionary<string, string>();
+
+        public Message(string id, T payload)
+        {
+            Id = id;
+            Payload = payload;
+        }
+
+        /// <summary>
+        /// Id stays null with this constructor.
+        /// </summary>
+        public Message(T payload)
+        {
+            Payload = payload;
+        }
+    }
+    
+    /// <summary>
+    /// Message form with metadata, channel and session fields.
+    /// </summary>
+    public sealed class RawMessage
+    {
+        public Dictionary<string, object> EventMetaData { get; set; }
+        public string Channel { get; set; }
+        
+        /// <summary>
+        /// The string representation of 8 byte unsigned interger.
+        /// </summary>
+        public string EventNumber { get; set; }
+
+        public string ConnectionId { get; set; }
+        public string SessionId { get; set; }
+        /// <summary>
+        /// An optional identifier to allow de-duplication of EventMessageDto.
+        /// </summary>
+        public string MessageId { get; set; }
+        /// <summary>
+        /// The payload for registered EventMessageDto.
+        /// </summary>
+        public byte[] Payload { get; set; }
+
+        /// <summary>
+        /// Content sits next to Payload as a second byte array.
+        /// </summary>
+        public byte[] Content { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using Com.Galsazo.One.Reward.Models;
+
+namespace Com.Galsazo.One.Reward.Models
+{
+    public partial interface IPromotionModel
+    {
+        
+    }
+}

@@ -1,0 +1,23 @@
+namespace ReelsEngine.BaseGame.Config {
+    /// <summary>
+    /// Spin timing and effect settings. Units of the int delays and durations are not fixed by this
+    /// contract, so implementations must agree on them.
+    /// </summary>
+    public interface ISpinConfig {
+        int[] InitialIcons { get; }
+        int[][] SpinedReels { get; }
+        int SpinSpeed { get; }
+        bool UseAnticipation { get; }
+        int[] Directions { get; }
+        int AccelerationDuration { get; }
+        int SpinStartDelay { get; }
+        int SpinStopDelay { get; }
+        int ContinueDuration { get; }
+        int NoWinDelay { get; }
+        float BlinkDuration { get; }
+        int BlinkIterations { get; }
+        int[] SymbolReels { get; }
+        float ScaleEffectDelta { get; }
+        float ScaleEffectFreezeCoef { get; }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+namespace ReelsEngine.BaseGame.ReelNetAPI
+{
+    /// <summary>
+    /// One winning payline; IconsIndexes lists the icon positions on it.
+    /// </summary>
+    public class Line
+    {
+        public int LineIndex;
+
+        public List<int> IconsIndexes;
+
+        public long WinAmount;
+    }
+}

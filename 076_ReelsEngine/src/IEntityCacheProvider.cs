@@ -1,0 +1,7 @@
+namespace ReelsEngine
+{
+	public interface IEntityCacheProvider
+	{
+		IEntityCache EntityCache { get; }
+	}
+}

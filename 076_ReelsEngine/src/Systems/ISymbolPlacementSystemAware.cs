@@ -1,0 +1,10 @@
+namespace ReelsEngine.Systems
+{
+    /// <summary>
+    /// Property injection point; the system is assigned after construction.
+    /// </summary>
+    public interface ISymbolPlacementSystemAware
+    {
+        SymbolPlacementSystem SymbolPlacementSystem { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace UserService.Authentication.Android
+{
+    /// <summary>
+    /// Adds the Android id lookup.
+    /// </summary>
+    public interface IAndroidDeviceInfoProvider : IDeviceInfoProvider
+    {
+        string GetAndroidId();
+    }
+}

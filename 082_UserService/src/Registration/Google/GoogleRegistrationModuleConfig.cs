@@ -1,0 +1,10 @@
+namespace UserService.Registration.Google
+{
+    /// <summary>
+    /// Application name sent with every Google sign-in call.
+    /// </summary>
+    public class GoogleRegistrationModuleConfig
+    {
+        public string ApplicationName { get; set; }
+    }
+}

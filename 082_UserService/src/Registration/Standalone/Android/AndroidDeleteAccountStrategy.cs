@@ -1,0 +1,42 @@
+using System.Threading;
+using System.Threading.Tasks;
+using UserService.API.Registration.Standalone;
+using UserService.Authentication;
+using UserService.Authentication.Android;
+using UserService.Logout;
+
+namespace UserService.Registration.Standalone.Android
+{
+    /// <summary>
+    /// Deletes the Android device credential on the server and drops the local installation token.
+    /// </summary>
+    public class AndroidDeleteAccountStrategy : IDeleteAccountStrategy
+    {
+        private readonly IMobileUserRegistrationService _registrationService;
+        private readonly IAuthenticationContextProvider<IAndroidAuthenticationContext> _authenticationContextProvider;
+        private readonly IInstallationTokenProvider _installationTokenProvider;
+
+        public AndroidDeleteAccountStrategy(IMobileUserRegistrationService registrationService,
+            IAuthenticationContextProvider<IAndroidAuthenticationContext> authenticationContextProvider,
+            IInstallationTokenProvider installationTokenProvider)
+        {
+            _registrationService = registrationService;
+            _authenticationContextProvider = authenticationContextProvider;
+            _installationTokenProvider = installationTokenProvider;
+        }
+
+        public async Task DeleteAsync(IAuthenticator authenticator, CancellationToken cancellationToken)
+        {
+            // Device ids are read before the token is removed, so deletion still has them.
+            var deviceAuthenticationContext = await _authenticationContextProvider.GetAuthenticationContextAsync().ConfigureAwait(false);
+            // The local token is removed before the server call, so it is gone even when that call
+            // fails or is cancelled.
+            await _installationTokenProvider.RemoveInstallationToken().ConfigureAwait(false);
+            await _registrationService.DeleteAndroidCredentialAsync(authenticator.ClientType,
+                deviceAuthenticationContext.Guid,
+                deviceAuthenticationContext.AndroidId,
+                deviceAuthenticationContext.IdForAdvertiser,
+                cancellationToken).ConfigureAwait(false);
+        }
+    }
+}
