@@ -9,11 +9,13 @@ namespace Telrania.Serialization.NewtonsoftJson
     /// </summary>
     public class JsonDtoFormatter : IDtoFormatter
     {
+        private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings { ContractResolver = new PropertyAliasContractResolver() };
+
         public string Serialize(object value)
         {
             try
             {
-                return JsonConvert.SerializeObject(value);
+                return JsonConvert.SerializeObject(value, Settings);
             }
             catch (Exception ex)
             {
@@ -27,7 +29,7 @@ namespace Telrania.Serialization.NewtonsoftJson
         {
             try
             {
-                return JsonConvert.DeserializeObject<T>(value);
+                return JsonConvert.DeserializeObject<T>(value, Settings);
             }
             catch (Exception ex)
             {
@@ -41,7 +43,7 @@ namespace Telrania.Serialization.NewtonsoftJson
         {
             try
             {
-                return JsonConvert.DeserializeObject(value, type);
+                return JsonConvert.DeserializeObject(value, type, Settings);
             }
             catch (Exception ex)
             {
