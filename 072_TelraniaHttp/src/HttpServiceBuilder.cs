@@ -75,9 +75,9 @@ namespace Telrania.Http
             return this;
         }
 
-        public HttpServiceBuilder Decorate(Func<IHttpService, IHttpService> decorate, int orderNumber)
+        public HttpServiceBuilder Decorate(Func<IHttpService, IHttpService> decorate, int decorationPriority)
         {
-            _decorators.Add((decorate, orderNumber));
+            _decorators.Add((decorate, decorationPriority));
             return this;
         }
 

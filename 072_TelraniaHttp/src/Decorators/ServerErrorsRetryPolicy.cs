@@ -9,8 +9,8 @@ namespace Telrania.Http.Decorators
         private const int DefaultDelayBaselineMs = 500;
 
         public ServerErrorsRetryPolicy(
-            int maxRetryRetriesCount = DefaultMaxAttemptsCount, int delayBaselineMs = DefaultDelayBaselineMs
-        ) : base(maxRetryRetriesCount, delayBaselineMs)
+            int maxRetryAttemptsCount = DefaultMaxAttemptsCount, int delayBaselineMs = DefaultDelayBaselineMs
+        ) : base(maxRetryAttemptsCount, delayBaselineMs)
         {
         }
 
