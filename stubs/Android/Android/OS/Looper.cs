@@ -1,0 +1,100 @@
+// Stand-in for Android.OS.Looper and Handler: a looper is a thread that runs posted work in order;
+// the main looper is the host's UI thread, started on first use.
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+using Android.Runtime;
+
+namespace Android.OS
+{
+    [Register("android/os/Looper", DoNotGenerateAcw = true)]
+    public sealed class Looper : Java.Lang.Object
+    {
+        static readonly Lazy<Looper> main = new Lazy<Looper>(() => Start("main"));
+        [ThreadStatic] static Looper current;
+        readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+
+        public static Looper MainLooper => main.Value;
+        public static Looper MyLooper() => current;
+        public Thread Thread { get; private set; }
+
+        static Looper Start(string name)
+        {
+            var looper = new Looper();
+            looper.Thread = new Thread(looper.Run) { Name = name, IsBackground = true };
+            looper.Thread.Start();
+            return looper;
+        }
+
+        public static void Prepare()
+        {
+            if (current != null)
+                throw new Java.Lang.RuntimeException("Only one Looper may be created per thread");
+            current = new Looper { Thread = Thread.CurrentThread };
+        }
+
+        public static void Loop() => (current ?? throw new Java.Lang.RuntimeException("No Looper; Looper.prepare() wasn't called on this thread.")).Run();
+
+        public void Quit() => queue.CompleteAdding();
+
+        internal bool IsCurrentThread => Thread == Thread.CurrentThread;
+
+        internal bool Enqueue(Action action)
+        {
+            try { queue.Add(action); return true; }
+            catch (InvalidOperationException) { return false; }
+        }
+
+        void Run()
+        {
+            current = this;
+            foreach (var action in queue.GetConsumingEnumerable())
+                action();
+        }
+    }
+
+    [Register("android/os/Handler", DoNotGenerateAcw = true)]
+    public class Handler : Java.Lang.Object
+    {
+        readonly Looper looper;
+
+        public Handler() : this(Looper.MyLooper() ?? throw new Java.Lang.RuntimeException("Can't create handler inside thread that has not called Looper.prepare()")) { }
+        public Handler(Looper looper) { this.looper = looper; }
+
+        public Looper Looper => looper;
+        public bool Post(Action action) => looper.Enqueue(action);
+        public bool Post(Java.Lang.IRunnable runnable) => looper.Enqueue(runnable.Run);
+
+        public bool PostDelayed(Action action, long delayMillis)
+        {
+            System.Threading.Tasks.Task.Delay(TimeSpan.FromMilliseconds(delayMillis)).ContinueWith(_ => looper.Enqueue(action));
+            return true;
+        }
+    }
+
+    /// <summary>Build values of the stand-in device: the host machine.</summary>
+    public static class Build
+    {
+        public static string Manufacturer => "Generic";
+        public static string Model => "Generic " + Environment.MachineName;
+
+        public static class VERSION
+        {
+            public static string Release => Environment.OSVersion.Version.ToString();
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.Tiramisu;
+        }
+    }
+
+    public enum BuildVersionCodes
+    {
+        Lollipop = 21,
+        M = 23,
+        N = 24,
+        O = 26,
+        P = 28,
+        Q = 29,
+        R = 30,
+        S = 31,
+        Tiramisu = 33,
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for Android.Telephony.TelephonyManager of a device with no SIM.
+using Android.Runtime;
+
+namespace Android.Telephony
+{
+    [Register("android/telephony/TelephonyManager", DoNotGenerateAcw = true)]
+    public class TelephonyManager : Java.Lang.Object
+    {
+        internal static readonly TelephonyManager Device = new TelephonyManager();
+        /// <summary>Empty, as on a device that is not registered on a mobile network.</summary>
+        public string NetworkOperatorName => "";
+    }
+}
