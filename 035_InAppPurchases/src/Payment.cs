@@ -72,7 +72,7 @@ namespace InAppPurchases
 
             // Error and warning parts are added only when set, and descriptions only when
             // non-empty, to keep log lines short.
-            if (Error != PaymentError.NoError)
+            if (Error != PaymentError.None)
             {
                 result.AppendFormat(", Error: {0}", Error);
                 if (!string.IsNullOrEmpty(ErrorDescription))
@@ -81,7 +81,7 @@ namespace InAppPurchases
                 }
             }
 
-            if (Warning != PaymentWarning.NoWarning)
+            if (Warning != PaymentWarning.None)
             {
                 result.AppendFormat(", Warning: {0}", Warning);
                 if (!string.IsNullOrEmpty(WarningDescription))

@@ -8,8 +8,6 @@ using InAppPurchases.Extensions;
 
 namespace InAppPurchases
 {
-    public delegate void RequestingRecoveryDelegate(bool request);
-
     /// <summary>
     /// Coordinates a payment from purchase through verification and fulfilment, persisting it so
     /// unfinished payments can be recovered. Subscribes to purchase service events in the
