@@ -129,3 +129,12 @@ namespace Java.Lang
         public void Run() => handler();
     }
 }
+
+namespace Java.Lang
+{
+    [Register("java/lang/Enum", DoNotGenerateAcw = true)]
+    public abstract class Enum : Object
+    {
+        protected Enum(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+}
