@@ -5,29 +5,18 @@ namespace Nucleus
     /// <summary>
     /// A message with an optional id, a payload and a mutable header map.
     /// </summary>
-    public class Message<T>
+    public partial class Message<TPayload>
     {
-        public string Id { get; }
-        
-        public T Payload { get; }
-
-        /// <summary>
-        /// Each message starts with its own empty header dictionary.
-        /// </summary>
-        public Dictionary<string, string> Headers { get; } = new Dictionary<string, string>();
-
-        public Message(string id, T payload)
+        public Message(string id, TPayload payload) : this(payload, null)
         {
             Id = id;
-            Payload = payload;
         }
 
         /// <summary>
         /// Id stays null with this constructor.
         /// </summary>
-        public Message(T payload)
+        public Message(TPayload payload) : this(payload, null)
         {
-            Payload = payload;
         }
     }
     

@@ -6,7 +6,7 @@ namespace Nucleus
     /// A wrapper class for messages
     /// </summary>
     /// <typeparam name="TPayload">The type of the message</typeparam>
-    public class Message<TPayload>
+    public partial class Message<TPayload>
     {
         public readonly TPayload Payload;
         public readonly IDictionary<string, string> Headers;

@@ -52,6 +52,7 @@ namespace Nucleus.Transports
         /// </summary>
         public event Action<TransportException> Stopped = exception => { };
         public event Action Receiving = () => { };
+        public event Action Sending = () => { };
 
         /// <summary>
         /// A null exception reports a stop without a failure.
@@ -64,6 +65,11 @@ namespace Nucleus.Transports
         protected void InvokeReceiving()
         {
             Receiving();
+        }
+
+        protected void InvokeSending()
+        {
+            Sending();
         }
     }
 }
