@@ -123,10 +123,10 @@ namespace Telrania.Purchases.AppleDtc
                 appUid: _authInfo.UserId,
                 locale: locale);
 
-            var httpRequest = new HttpRequest(HttpMethod.POST, $"{_urlsResolver.GetPpsApiUrl()}/payment/product/details").WithJsonContent(_dtoFormatter.Serialize(detailsRequest));
+            var httpRequest = new HttpRequest(HttpMethod.Post, $"{_urlsResolver.GetPpsApiUrl()}/payment/product/details").WithJsonContent(_dtoFormatter.Serialize(detailsRequest));
             try
             {
-                var response = await _httpService.GetStringResponseAsync(httpRequest).ConfigureAwaitSafe();
+                var response = await _httpService.GetStringResponseAsync(httpRequest, default).ConfigureAwaitSafe();
                 var detailsResponse = _dtoFormatter.Deserialize<ProductDetailsResponseDto>(response.Content);
 
                 return new ProductDetailsResponse
@@ -201,11 +201,11 @@ namespace Telrania.Purchases.AppleDtc
                 purchaseToken = purchaseToken
             };
 
-            var httpRequest = new HttpRequest(HttpMethod.POST, $"{_urlsResolver.GetPpsApiUrl()}/payment/transaction/acknowledge").WithJsonContent(_dtoFormatter.Serialize(request));
+            var httpRequest = new HttpRequest(HttpMethod.Post, $"{_urlsResolver.GetPpsApiUrl()}/payment/transaction/acknowledge").WithJsonContent(_dtoFormatter.Serialize(request));
 
             try
             {
-                var response = await _httpService.GetStringResponseAsync(httpRequest).ConfigureAwaitSafe();
+                var response = await _httpService.GetStringResponseAsync(httpRequest, default).ConfigureAwaitSafe();
                 return _dtoFormatter.Deserialize<CommonResponseDto>(response.Content).ToModel();
             }
             catch (Exception e)
@@ -224,11 +224,11 @@ namespace Telrania.Purchases.AppleDtc
                 userToken = _authInfo.AuthToken
             };
 
-            var httpRequest = new HttpRequest(HttpMethod.POST, $"{_urlsResolver.GetPpsApiUrl()}/payment/transaction/approved").WithJsonContent(_dtoFormatter.Serialize(request));
+            var httpRequest = new HttpRequest(HttpMethod.Post, $"{_urlsResolver.GetPpsApiUrl()}/payment/transaction/approved").WithJsonContent(_dtoFormatter.Serialize(request));
 
             try
             {
-                var response = await _httpService.GetStringResponseAsync(httpRequest).ConfigureAwaitSafe();
+                var response = await _httpService.GetStringResponseAsync(httpRequest, default).ConfigureAwaitSafe();
                 return _dtoFormatter.Deserialize<TransactionResponseDto>(response.Content).ToModel(_dtoFormatter);
             }
             catch (Exception e)

@@ -4,6 +4,12 @@ namespace Telrania.Purchases.EPayments.Models {
     //https://developer.android.com/reference/com/android/billingclient/api/BillingClient.BillingResponse
     public enum ResponseCode {
         /// <summary>
+        /// Negative codes are the SDK's own: an exception inside it, or a purchase replaced by a
+        /// newer one before its answer came.
+        /// </summary>
+        SDK_CANCELED = -2,
+        SDK_ERROR = -1,
+        /// <summary>
         /// Numbers are fixed by the billing platform and have gaps, such as 2 and 7; new members
         /// need the exact platform value.
         /// </summary>
@@ -18,6 +24,7 @@ namespace Telrania.Purchases.EPayments.Models {
          */
         RESULT_DEVELOPER_ERROR = 5,
         RESULT_ERROR = 6,
+        RESULT_ITEM_ALREADY_OWNED = 7,
         RESULT_ITEM_NOT_OWNED = 8,
         RESULT_USER_TIMEOUT = 18,
         RESULT_MAINTENANCE_MODE = 20,
