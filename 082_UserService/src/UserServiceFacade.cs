@@ -113,7 +113,7 @@ namespace UserService
         {
             // Passing false keeps a deauthorized state from failing here; only the logged-in
             // answer decides.
-            if (!_authorizationContextProvider.IsLoggedIn(failIfDeauthorized: false))
+            if (!_authorizationContextProvider.IsLoggedIn(validateSessionToken: false))
             {
                 throw new InvalidOperationException("You should be logged in to perform this operation");
             }

@@ -9,6 +9,7 @@ namespace ClientLibraries.Common.Logger
         Debug,
         Info,
         Warn,
+        Warning = Warn,
         Error,
         Fatal
     }

@@ -1,9 +1,7 @@
 using Telrania.Http;
 using Telrania.Http.Extensions;
-using Telrania.Http.Generics.Any;
 using Telrania.Http.Request;
 using Telrania.Http.Response;
-using Telrania.Http.Response.Models;
 using Telrania.Serialization;
 using System.Threading.Tasks;
 using System;

@@ -8,6 +8,7 @@ using UserService.API.Login.ConsentService;
 using UserService.API.Login.ConsentService.Models;
 using UserService.API.Login.Models;
 using UserService.Login.Consents.Models;
+using Consent = UserService.Login.Consents.Models.Consent;
 
 namespace UserService.Login.Consents
 {

@@ -95,8 +95,8 @@ namespace UserService.Login.RefreshLastSession
             catch (ConsentRequiredException)
             {
                 // The first argument is null because only the refresh token identifies the user
-                // here; the support email option is off.
-                await _userConsentManager.ProcessRequiredUserConsentsAsync(null, refreshToken.Value, parameters, enableSupportEmail: false, cancellationToken)
+                // here; a refresh is never a first registration.
+                await _userConsentManager.ProcessRequiredUserConsentsAsync(null, refreshToken.Value, parameters, isFirstRegistration: false, cancellationToken)
                     .ConfigureAwaitSafe();
 
                 // If this retry throws a consent exception again, it is not handled by the catch
