@@ -6,7 +6,10 @@ namespace Nucleus.Delivery
     {
         Auto,
         Individual,
-        Multiple
+        Multiple,
+        M00_AtMostOnce = Auto,
+        M01_AtLeastOnce = Individual,
+        M02_ExactlyOnce = Multiple
     }
     
     /// <summary>
