@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Melretix.Api.Exceptions;
@@ -84,11 +83,7 @@ namespace Http.Tests
         [Fact]
         public async Task No_server_ends_in_NoApiResponseException()
         {
-            var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            var url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var api = new ItemsApi(url, ItemsApi.Build());
+            var api = new ItemsApi(TestServer.ClosedPortUrl(), ItemsApi.Build());
 
             var e = await Assert.ThrowsAsync<NoApiResponseException>(() => api.GetAsync("items"));
 

@@ -42,10 +42,23 @@ namespace Http.Tests
 
         public string Url => $"http://127.0.0.1:{((IPEndPoint)_listener.LocalEndpoint).Port}";
 
+        /// <summary>An answer that stops inside its headers, so the client has no response to retry on its own.</summary>
+        public const string CutOff = "HTTP/1.1 200 OK\r\n";
+
         public static string Reply(int status, string body, string contentType = "application/json")
         {
             var bytes = Encoding.UTF8.GetByteCount(body);
             return $"HTTP/1.1 {status} X\r\nContent-Type: {contentType}\r\nContent-Length: {bytes}\r\nConnection: close\r\n\r\n{body}";
+        }
+
+        /// <summary>A url on 127.0.0.1 whose port nothing listens on.</summary>
+        public static string ClosedPortUrl()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return $"http://127.0.0.1:{port}";
         }
 
         private async Task AcceptLoop()
