@@ -13,6 +13,8 @@ namespace InAppPurchases
         /// <summary> Beginning of the purchase process was failed becase of any errors. </summary>
         Failed = 2,
         /// <summary> The user has started the purchase. Waiting for confirmation from the store. </summary>
-        Pending = 3
+        Pending = 3,
+        /// <summary> The store reports that the user already owns the product. </summary>
+        ItemAlreadyOwned = 4
     }
 }

@@ -8,7 +8,7 @@ namespace InAppPurchases.EPayments
         {
             // Only called on an Ok response, so the status is set to Ok without reading the
             // response code.
-            purchase.Status = PurchaseStatus.Ok;
+            purchase.Status = PurchaseStatus.Purchased;
             purchase.ProductName = purchaseData.ProductId;
 
             purchase.PurchaseData = purchaseData.OriginalJson;
@@ -60,11 +60,11 @@ namespace InAppPurchases.EPayments
         {
             switch (purchaseResponseCode)
             {
-                case ResponseCode.Ok:
-                    return PurchaseStatus.Ok;
-                case ResponseCode.UserCancelled:
-                    return PurchaseStatus.UserCancelled;
-                case ResponseCode.ItemAlreadyOwned:
+                case ResponseCode.RESULT_OK:
+                    return PurchaseStatus.Purchased;
+                case ResponseCode.RESULT_USER_CANCELED:
+                    return PurchaseStatus.UserCanceled;
+                case ResponseCode.RESULT_ITEM_ALREADY_OWNED:
                     return PurchaseStatus.ItemAlreadyOwned;
                 default:
                     return PurchaseStatus.Failed;

@@ -120,7 +120,7 @@ namespace InAppPurchases.EPayments
             };
 
             var startPurchaseResponse = await _paymentsSdk.StartPurchase(productName, extras).ConfigureAwaitSafe(false);
-            if (startPurchaseResponse.ResponseCode == Telrania.Purchases.EPayments.Models.ResponseCode.Ok)
+            if (startPurchaseResponse.ResponseCode == Telrania.Purchases.EPayments.Models.ResponseCode.RESULT_OK)
             {
                 // A non-Ok start response does not throw. It comes back as a purchase whose status
                 // carries the error.
@@ -162,7 +162,7 @@ namespace InAppPurchases.EPayments
             try
             {
                 var result = await _paymentsSdk.ConsumePurchase(purchaseToken).ConfigureAwaitSafe(false);
-                if (result.ResponseCode == Telrania.Purchases.EPayments.Models.ResponseCode.Ok) return true;
+                if (result.ResponseCode == Telrania.Purchases.EPayments.Models.ResponseCode.RESULT_OK) return true;
                 Log.Error($"Fulfill product '{productName}' failed, responseCode = {result.ResponseCode}.");
 
             }
@@ -239,7 +239,7 @@ namespace InAppPurchases.EPayments
                return;
             }
 
-            if (response.ResponseCode != Telrania.Purchases.EPayments.Models.ResponseCode.Ok)
+            if (response.ResponseCode != Telrania.Purchases.EPayments.Models.ResponseCode.RESULT_OK)
             {
                 Log.Error($"GetApprovedUnacknowledgedTransactions failed with code: {response.ResponseCode}");
                 return;
