@@ -1,3 +1,4 @@
+using System;
 using System.Net.Http;
 using System.Net.Http.Headers;
 
@@ -9,14 +10,27 @@ namespace Core.Http
     public class HttpRequest
     {
         private readonly object _data;
+        private readonly Func<object, string> _createQuery;
+        private readonly string _mediaType;
 
         public HttpRequest(HttpMethod method, string uri, object request = null, RequestPlacement requestPlacement = RequestPlacement.WebForms)
+            : this(method, uri, request, requestPlacement, null, MediaTypes.XWwwFormUrlencoded, true)
+        {
+        }
+
+        /// <param name="createQuery">Turns the data into the body or query text; null builds name=value pairs.</param>
+        /// <param name="mediaType">The body's content type.</param>
+        public HttpRequest(HttpMethod method, string uri, object request, RequestPlacement requestPlacement,
+            Func<object, string> createQuery, string mediaType, bool ensureResponseHasSuccessStatusCode)
         {
             Method = method;
             _data = request;
+            _createQuery = createQuery;
+            _mediaType = mediaType ?? MediaTypes.XWwwFormUrlencoded;
             RequestPlacement = requestPlacement;
+            EnsureResponseHasSuccessStatusCode = ensureResponseHasSuccessStatusCode;
             Uri = requestPlacement == RequestPlacement.QueryString && request != null
-                ? uri + (uri.Contains("?") ? "&" : "?") + UriQueryBuilder.Build(request, forRequestPlacement: true)
+                ? uri + (uri.Contains("?") ? "&" : "?") + (createQuery?.Invoke(request) ?? UriQueryBuilder.Build(request, forRequestPlacement: true))
                 : uri;
         }
 
@@ -29,7 +43,7 @@ namespace Core.Http
 
         public RequestPlacement RequestPlacement { get; }
 
-        public bool EnsureResponseHasSuccessStatusCode { get; set; } = true;
+        public bool EnsureResponseHasSuccessStatusCode { get; }
 
         /// <summary>
         /// The form body for data placed in web forms; null when the data is in the query string.
@@ -41,8 +55,9 @@ namespace Core.Http
                 return null;
             }
 
-            var content = new ByteArrayContent(HttpUtil.GetRequestBytes(_data));
-            content.Headers.ContentType = new MediaTypeHeaderValue(MediaTypes.XWwwFormUrlencoded);
+            var bytes = _createQuery != null ? HttpUtil.GetRequestBytes(_createQuery(_data)) : HttpUtil.GetRequestBytes(_data);
+            var content = new ByteArrayContent(bytes);
+            content.Headers.ContentType = new MediaTypeHeaderValue(_mediaType);
             return content;
         }
     }

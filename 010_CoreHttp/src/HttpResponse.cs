@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Runtime.ExceptionServices;
 
 namespace Core.Http
 {
@@ -37,5 +38,18 @@ namespace Core.Http
         public long ElapsedMilliseconds { get; }
         public HttpStatusCode? StatusCode { get; }
         public HttpResponseHeaders Headers { get; }
+
+        /// <summary>
+        /// The body, or the exception that stopped the request, rethrown.
+        /// </summary>
+        public T GetResult()
+        {
+            if (Exception != null)
+            {
+                ExceptionDispatchInfo.Capture(Exception).Throw();
+            }
+
+            return Result;
+        }
     }
 }

@@ -13,7 +13,7 @@ namespace ZALVETIA.Common.Protobuf
         /// <summary>
         /// Defaults to POST with no extra headers.
         /// </summary>
-        public ProtobufRpcAddress(IServerCommunicator serverCommunicator, string rpcMethod, RequestPlacement requestPlacement) : this(serverCommunicator, rpcMethod, requestPlacement, HttpMethod.POST)
+        public ProtobufRpcAddress(IServerCommunicator serverCommunicator, string rpcMethod, RequestPlacement requestPlacement) : this(serverCommunicator, rpcMethod, requestPlacement, HttpMethod.Post)
         {
         }
 
