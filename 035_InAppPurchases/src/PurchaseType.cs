@@ -23,5 +23,8 @@ namespace InAppPurchases
         DotCom      = 9,
         Facebook    = 10,
         EPayments   = 11,
+
+        // Internal purchases, paid inside the product itself
+        Product     = 12,
     }
 }

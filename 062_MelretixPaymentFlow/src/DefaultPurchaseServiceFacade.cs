@@ -24,10 +24,10 @@ namespace Melretix.PaymentFlow
 
         public virtual async Task<List<TPurchase>> GetRecoverablePurchases()
         {
-            var purchasedItems = await _purchaseService.GetPurchases(SkuType.InAppProduct).ConfigureAwait(false);
+            var purchasedItems = await _purchaseService.GetPurchases(SkuType.InApp).ConfigureAwait(false);
             // Only store purchases with Succeeded status count as recoverable; pending, cancelled
             // or failed ones are left out.
-            return purchasedItems.Where(p => p.Status == PurchaseStatus.Succeeded).ToList();
+            return purchasedItems.Where(p => p.Status == PurchaseStatus.Purchased).ToList();
         }
 
         public virtual Task<bool> FulfillPurchase(TPurchase purchase)

@@ -54,7 +54,7 @@ namespace Melretix.PaymentFlow
                     new RecoverablePurchase
                     {
                         MobileProductName = p.ProductName,
-                        ProductType = p.SkuType == SkuType.Subscription ? ProductType.Subscription : ProductType.InAppProduct
+                        ProductType = p.SkuType == SkuType.Subscription ? ProductType.Subscription : ProductType.Consumable
                     }).ToList();
             
             Log.Info($"GetRecoverablePurchases() - Count: {recoverablePurchases.Count}");
@@ -104,11 +104,11 @@ namespace Melretix.PaymentFlow
 
             switch (purchase.Status)
             {
-                case PurchaseStatus.Succeeded:
+                case PurchaseStatus.Purchased:
                     result.Purchase = purchase;
                     Metronome.ProductPurchased(paymentInfo, purchase);
                     break;
-                case PurchaseStatus.Cancelled:
+                case PurchaseStatus.UserCanceled:
                     CancelTransaction(paymentInfo);
                     result.State = PurchaseState.CancelledByUser;
                     Metronome.ProductPurchaseCancelledByUser(paymentInfo, purchase);
@@ -133,7 +133,7 @@ namespace Melretix.PaymentFlow
             }
             catch (System.Exception ex)
             {
-                Metronome.PaymentTransactionUpdateFailed(transactionTicket, productInfo.MobileProductName, ex, attributeId: productInfo.PageAttributeId);
+                Metronome.PaymentTransactionUpdateFailed(transactionTicket, productInfo.MobileProductName, ex, pageAttributeId: productInfo.PageAttributeId);
                 throw new TransactionIncompleteException($"Failed to update transaction. {GetErrorMessage(ex)}", ex);
             }
 
@@ -141,7 +141,7 @@ namespace Melretix.PaymentFlow
             // WaitForTransactionToCompleteAsync polls until the status changes.
             if (transactionStatus.status == TransactionStatuses.InProcess)
             {
-                Metronome.PaymentTransactionUpdatedAndInProcess(transactionTicket, productInfo.MobileProductName, attributeId: productInfo.PageAttributeId);
+                Metronome.PaymentTransactionUpdatedAndInProcess(transactionTicket, productInfo.MobileProductName, pageAttributeId: productInfo.PageAttributeId);
                 try
                 {
                     // if transaction status is pending further polling is required

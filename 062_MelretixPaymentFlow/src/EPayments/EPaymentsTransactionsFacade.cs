@@ -22,7 +22,7 @@ namespace Melretix.PaymentFlow.EPayments
             };
 
             updateTransactionParams.TransactionTicket = transactionTicket;
-            updateTransactionParams.PaymentMethod = PaymentMethod.blueSnap;
+            updateTransactionParams.PaymentMethod = PaymentMethod.Pras;
             // A missing ticket marks the update as a recovery of an earlier purchase rather than a
             // fresh one.
             updateTransactionParams.Recovery = !transactionTicket.HasValue;

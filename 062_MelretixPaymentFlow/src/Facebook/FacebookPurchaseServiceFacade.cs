@@ -49,7 +49,7 @@ namespace Melretix.PaymentFlow.Facebook
                     requestParameters.ProductUrl = _serviceBaseUrl.TrimEnd('/') + $"/facebook-products/public/transaction/subscription/{paymentRequestInfo.TransactionTicket}";
                     break;
 
-                case SkuType.Inapp:
+                case SkuType.InApp:
                     requestParameters.ProductUrl = _facebookProductProvider.GetProductUrl(requestParameters.ProductName);
                     // The transaction ticket doubles as the request id, so the request can be
                     // matched back to its transaction.

@@ -1,5 +1,6 @@
 using System;
 using InAppPurchases;
+using Melretix.Metronome.Abstractions;
 using Melretix.Metronome.Abstractions.Attributes;
 using Melretix.PaymentFlow.Ips;
 using Melretix.PaymentFlow.Models;
@@ -153,7 +154,7 @@ namespace Melretix.PaymentFlow.Instrumentation
                                                         long? transactionTicket,
                                                         string mobileProductName,
                                                         Exception exception,
-                                                        string status,
+                                                        string status = null,
                                                         long? pageAttributeId = null)
         {
             Log.Debug($"Transaction Update Failed - Status: {status}, TransactionTicket : {transactionTicket}, "+
