@@ -14,7 +14,7 @@ using Nucleus.Authorization;
 using Nucleus.Delivery;
 using Nucleus.Endpoint;
 using Nucleus.Logging;
-using Nucleus.Serialization;
+using Telrania.Serialization;
 using Nucleus.Threading.Atomic;
 using Nucleus.Utils;
 using LogContext = Nucleus.Logging.LogContext;

@@ -8,7 +8,7 @@ using Nucleus.Delivery;
 using Nucleus.Authorization;
 using Nucleus.Logging;
 using Nucleus.Protocols.Stomp;
-using Nucleus.Serialization;
+using Telrania.Serialization;
 using Nucleus.Transports;
 
 namespace Messaging

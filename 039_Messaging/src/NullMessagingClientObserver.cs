@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Nucleus.Serialization;
+using Telrania.Serialization;
 
 namespace Messaging
 {

@@ -1,5 +1,5 @@
 using System;
-using Nucleus.Serialization;
+using Telrania.Serialization;
 
 namespace Messaging.DtoFormatter {
     /// <summary>Provides native dto serialization for some simple types. Bypassing third party dto formatter</summary>

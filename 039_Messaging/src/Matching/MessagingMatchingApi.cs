@@ -4,7 +4,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Nucleus;
-using Nucleus.Serialization;
+using Telrania.Serialization;
 using Nucleus.Workaround;
 
 namespace Messaging.Matching {

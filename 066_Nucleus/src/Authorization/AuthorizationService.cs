@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 using Nucleus.Dto;
 using Nucleus.Endpoint;
 using Nucleus.Logging;
-using Nucleus.Serialization;
+using Telrania.Serialization;
 using Nucleus.Workaround;
 
 namespace Nucleus.Authorization

@@ -37,7 +37,8 @@ namespace Nucleus.Transports
     public enum TransportType
     {
         WebSocket,
-        HttpLongPolling
+        HttpLongPolling,
+        LongPolling = HttpLongPolling
     }
     
     /// <summary>
