@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace RemoteResources
 {
-    public abstract class RemoteResourceSettings<TBundleId, TResource>
+    public abstract class RemoteResourceSettings<TBundleId, TResource> : IRemoteResourceSettings<TBundleId, TResource>
         where TResource : IDownloadable<TBundleId>, ICanClone<TResource>
     {
         /// <summary>

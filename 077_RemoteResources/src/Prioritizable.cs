@@ -1,0 +1,8 @@
+namespace RemoteResources
+{
+    public class Prioritizable<TId>
+    {
+        public TId Id;
+        public int Priority;
+    }
+}
