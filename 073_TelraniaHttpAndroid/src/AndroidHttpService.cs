@@ -76,7 +76,7 @@ namespace Telrania.Http.Android
                 case HttpMethod.Delete:
                     builder = builder.Delete();
                     break;
-                case HttpMethod.Head:
+                case HttpMethod.Options:
                     builder = builder.Method("OPTIONS", null);
                     break;
                 case HttpMethod.Post:

@@ -13,3 +13,12 @@ namespace Java.IO
         public IOException(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
     }
 }
+
+namespace Java.IO
+{
+    [Register("java/io/InterruptedIOException", DoNotGenerateAcw = true)]
+    public class InterruptedIOException : IOException
+    {
+        public InterruptedIOException(string message) : base(message) { }
+    }
+}
