@@ -1,0 +1,7 @@
+namespace Melretix.Missions.Dtos.Boosters
+{
+    internal class ActivateBoosterRequestDto
+    {
+        public string missionId;
+    }
+}
