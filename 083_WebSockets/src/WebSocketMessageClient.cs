@@ -545,7 +545,7 @@ namespace WebSockets
             {
                 Log.Debug("Received close frame from remote. Trying to respond");
                 await DoWithTimeoutCancellation(
-                    token => _webSocket.DisconnectAsync(closeMessage.CloseStatus, closeFrame.Payload, token),
+                    token => _webSocket.DisconnectAsync(closeMessage.CloseStatus, closeMessage.Payload, token),
                     incommingLoopCancellationToken, _settings.DisconnectTimeout, "Disconnect timed out");
             }
 
