@@ -134,6 +134,17 @@ namespace Messaging.Tests
             }
         }
 
+        /// <summary>
+        /// Reads until the client's close frame and answers it.
+        /// </summary>
+        public static async Task AnswerCloseAsync(this WebSocket socket)
+        {
+            while ((await socket.ReceiveMessageAsync()).Type != WebSocketMessageType.Close)
+            {
+            }
+            await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
+        }
+
         public static Task SendTextAsync(this WebSocket socket, string text, bool endOfMessage = true)
         {
             return socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(text)), WebSocketMessageType.Text, endOfMessage, CancellationToken.None);
