@@ -32,7 +32,7 @@ namespace InAppPurchases.GooglePlay
         readonly BillingClientStateListener _billingClientStateListener;
         readonly PurchaseUpdatedListener _purchaseListener;
         BillingClientAdapter _adapter;
-        Android.BillingClient.Api.BillingClient _client;
+        global::Android.BillingClient.Api.BillingClient _client;
         TaskCompletionSource<BillingClientAdapter> _connectionTcs;
         ConnectionState _state = ConnectionState.Disconnected;
         readonly object _syncStart = new object();
@@ -42,7 +42,7 @@ namespace InAppPurchases.GooglePlay
             _purchaseListener = new PurchaseUpdatedListener();
             _purchaseListener.PurchaseUpdated += OnPurchaseUpdated;
 
-            _client = Android.BillingClient.Api.BillingClient.NewBuilder(activity)
+            _client = global::Android.BillingClient.Api.BillingClient.NewBuilder(activity)
                 .SetListener(_purchaseListener)
                 .EnablePendingPurchases()
                 .Build();

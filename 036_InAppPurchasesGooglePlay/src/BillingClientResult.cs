@@ -6,6 +6,8 @@ using InAppPurchases.GooglePlay.Extension;
 
 namespace InAppPurchases.GooglePlay
 {
+    using Purchase = global::Android.BillingClient.Api.Purchase;
+
     /// <summary>
     /// Common base for results that carry a billing result, mapping its status checks onto the
     /// wrapper.

@@ -60,11 +60,11 @@ namespace InAppPurchases.GooglePlay
             }
             else
             {
-                Log.Error($"Billing is not supported for type '{Android.BillingClient.Api.BillingClient.SkuType.Inapp}'.");
+                Log.Error($"Billing is not supported for type '{(global::Android.BillingClient.Api.BillingClient.SkuType.Inapp)}'.");
             }
 
-            CheckForFeature(Android.BillingClient.Api.BillingClient.FeatureType.Subscriptions, BillingServiceCapabilities.Subscriptions);
-            CheckForFeature(Android.BillingClient.Api.BillingClient.FeatureType.ProductDetails, BillingServiceCapabilities.ProductDetails);
+            CheckForFeature(global::Android.BillingClient.Api.BillingClient.FeatureType.Subscriptions, BillingServiceCapabilities.Subscriptions);
+            CheckForFeature(global::Android.BillingClient.Api.BillingClient.FeatureType.ProductDetails, BillingServiceCapabilities.ProductDetails);
 
             MetronomeManager.Publish(new BillingServiceInitialized(Capabilities));
 
@@ -130,7 +130,7 @@ namespace InAppPurchases.GooglePlay
             BillingClientResult billingClientResult;
             // Subscriptions and one-time products use different adapter purchase paths; any type
             // other than subs goes down the in-app path.
-            if (productDetails.ProductType == Android.BillingClient.Api.BillingClient.SkuType.Subs)
+            if (productDetails.ProductType == global::Android.BillingClient.Api.BillingClient.SkuType.Subs)
             {
                 billingClientResult = await client.PurchaseSubscriptionProduct(productDetails, obfuscatedAccountId).ConfigureAwait(false);
             }

@@ -4,7 +4,7 @@ using System.Text;
 namespace InAppPurchases.GooglePlay
 {
     /// <summary>
-    /// Can only be constructed inside this assembly. PurchaseType always reports Subscriptions,
+    /// Can only be constructed inside this assembly. PurchaseType reports the Google Play store,
     /// whatever product was bought.
     /// </summary>
     public class GooglePlayPurchase : Purchase
@@ -19,7 +19,7 @@ namespace InAppPurchases.GooglePlay
         {
         }
 
-        public override PurchaseType PurchaseType => PurchaseType.Subscriptions;
+        public override PurchaseType PurchaseType => PurchaseType.GooglePlay;
 
         public override bool IsValid
         {

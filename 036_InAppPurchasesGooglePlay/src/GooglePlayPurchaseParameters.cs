@@ -8,7 +8,7 @@ namespace InAppPurchases.GooglePlay
         /// The product name is required; an empty one also throws ArgumentNullException. The user
         /// identifier may be null.
         /// </summary>
-        public GooglePlayPurchaseParameters(string productName, string userIdentifier)
+        public GooglePlayPurchaseParameters(string productName, string userIdentifier = null)
         {
             if (string.IsNullOrEmpty(productName))
             {

@@ -8,6 +8,8 @@ using XLog;
 
 namespace InAppPurchases.GooglePlay
 {
+    using Purchase = global::Android.BillingClient.Api.Purchase;
+
     /// <summary>
     /// Wraps the billing service behind IPurchaseService: it starts the service once, runs
     /// purchases, lists unacknowledged purchases and consumes or acknowledges them.
@@ -100,7 +102,7 @@ namespace InAppPurchases.GooglePlay
                     {
                         Log.Warn($"Product details for '{purchase.ProductName}' not found.");
                         purchase.Status = PurchaseStatus.Failed;
-                        purchase.Error = PurchaseError.ProductUnavailable;
+                        purchase.Error = PurchaseError.ProductIsNotAvalable;
                         purchase.ErrorDescription =
                             $"Couldn't found product details for the given productName: {purchaseParameters.ProductName}.";
                         purchase.UserFriendlyError = purchase.Error.ToString();
@@ -120,7 +122,7 @@ namespace InAppPurchases.GooglePlay
                     {
                         Log.Warn($"Sku details for product: '{purchase.ProductName}' not found.");
                         purchase.Status = PurchaseStatus.Failed;
-                        purchase.Error = PurchaseError.ProductUnavailable;
+                        purchase.Error = PurchaseError.ProductIsNotAvalable;
                         purchase.ErrorDescription =
                             $"Couldn't found sku details for the given productName: {purchaseParameters.ProductName}.";
                         purchase.UserFriendlyError = purchase.Error.ToString();
@@ -147,7 +149,7 @@ namespace InAppPurchases.GooglePlay
                 {
                     Log.Error($"Purchase product '{purchase.ProductName}' failed, billing '{requiredBillingType}' is unavailable.");
                     purchase.Status = PurchaseStatus.Failed;
-                    purchase.Error = PurchaseError.BillingUnavailable;
+                    purchase.Error = PurchaseError.PaymentsRestricted;
                     purchase.UserFriendlyError = purchase.Error.ToString();
                     return purchase;
                 }
@@ -166,14 +168,14 @@ namespace InAppPurchases.GooglePlay
             catch (Exceptions.PurchaseCanceledException e)
             {
                 Log.Info($"Purchase product '{purchase.ProductName}' canceled {e.Result}.", e);
-                purchase.Status = PurchaseStatus.None;
-                purchase.UserFriendlyError = PurchaseStatus.None.ToString();
+                purchase.Status = PurchaseStatus.UserCanceled;
+                purchase.UserFriendlyError = PurchaseStatus.UserCanceled.ToString();
             }
             catch (Exceptions.PurchaseAlreadyOwnedException e)
             {
                 Log.Error($"Purchase product '{purchase.ProductName}' failed, product is already owned {e.Result}.");
                 purchase.Status = PurchaseStatus.Failed;
-                purchase.Error = PurchaseError.AlreadyOwned;
+                purchase.Error = PurchaseError.ProductIsUnfulfilled;
                 purchase.UserFriendlyError = purchase.Error.ToString();
                 purchase.ErrorDescription = e.Result.BillingResult.DebugMessage;
             }
@@ -181,7 +183,7 @@ namespace InAppPurchases.GooglePlay
             {
                 Log.Error($"Purchase product '{purchase.ProductName}' failed with result {e.Result}.", e);
                 purchase.Status = PurchaseStatus.Failed;
-                purchase.Error = PurchaseError.Other;
+                purchase.Error = PurchaseError.GooglePlayStoreError;
                 purchase.UserFriendlyError = purchase.Error.ToString();
                 purchase.ErrorDescription = e.Result.BillingResult.DebugMessage;
             }
@@ -189,7 +191,7 @@ namespace InAppPurchases.GooglePlay
             {
                 Log.Error($"Purchase product '{purchase.ProductName}' failed.", e);
                 purchase.Status = PurchaseStatus.Failed;
-                purchase.Error = PurchaseError.Other;
+                purchase.Error = PurchaseError.GooglePlayStoreError;
                 purchase.UserFriendlyError = purchase.Error.ToString();
                 purchase.ErrorDescription = e.ToString();
             }
@@ -212,7 +214,7 @@ namespace InAppPurchases.GooglePlay
         /// With no type given, in-app and subscription purchases are both fetched one after the
         /// other and returned in-app first.
         /// </summary>
-        public async Task<List<GooglePlayPurchase>> GetPurchases(SkuType skuType = SkuType.None)
+        public async Task<List<GooglePlayPurchase>> GetPurchases(SkuType skuType = SkuType.Undefined)
         {
             switch (skuType)
             {
@@ -253,7 +255,7 @@ namespace InAppPurchases.GooglePlay
 
             // Only Successful purchases are fulfilled; Pending ones are refused here and must be
             // fulfilled again later.
-            if (purchase.Status != PurchaseStatus.Successful)
+            if (purchase.Status != PurchaseStatus.Purchased)
             {
                 Log.Warn($"Fulfill product '{purchase.ProductName}' failed, purchase state is {purchase.Status}, and could not be acknowledged.");
                 return false;

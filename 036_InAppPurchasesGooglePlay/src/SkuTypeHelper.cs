@@ -23,7 +23,7 @@ namespace InAppPurchases.GooglePlay
             {
                 BillingClient.SkuType.Inapp => SkuType.InApp,
                 BillingClient.SkuType.Subs => SkuType.Subscription,
-                _ => SkuType.None
+                _ => SkuType.Undefined
             };
         }
     }

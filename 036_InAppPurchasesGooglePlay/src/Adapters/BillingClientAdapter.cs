@@ -11,6 +11,8 @@ using Melretix.Metronome.Abstractions;
 
 namespace InAppPurchases.GooglePlay.Adapters
 {
+    using Purchase = global::Android.BillingClient.Api.Purchase;
+
     /// <summary>
     /// Thin wrapper over the billing client that turns callback-based purchase flows into tasks and
     /// publishes an analytics event for each step.

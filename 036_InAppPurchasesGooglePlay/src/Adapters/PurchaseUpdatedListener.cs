@@ -8,6 +8,8 @@ using InAppPurchases.GooglePlay.MetronomeEvents;
 
 namespace InAppPurchases.GooglePlay.Adapters
 {
+    using Purchase = global::Android.BillingClient.Api.Purchase;
+
     /// <summary>
     /// The single purchases-updated sink for the client; purchase flows subscribe to it for their
     /// outcome.

@@ -12,7 +12,7 @@ namespace InAppPurchases.GooglePlay.Extension
             return state switch
             {
                 PurchaseState.Pending => PurchaseStatus.Pending,
-                PurchaseState.Purchased => PurchaseStatus.Successful,
+                PurchaseState.Purchased => PurchaseStatus.Purchased,
                 _ => PurchaseStatus.Failed
             };
         }

@@ -3,6 +3,8 @@ using Android.BillingClient.Api;
 
 namespace InAppPurchases.GooglePlay.MetronomeEvents
 {
+    using Purchase = global::Android.BillingClient.Api.Purchase;
+
     internal static class AndroidPurchaseContainingEventExtension
     {
         /// <summary>

@@ -2,6 +2,8 @@ using Android.BillingClient.Api;
 
 namespace InAppPurchases.GooglePlay.MetronomeEvents
 {
+    using Purchase = global::Android.BillingClient.Api.Purchase;
+
     /// <summary>
     /// Analytics event for one updated purchase, carrying both the purchase and the billing result.
     /// </summary>

@@ -43,6 +43,7 @@ namespace Android.Content
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent AddCategory(string category) { categories.Add(category); return this; }
         public Intent SetType(string type) { Type = type; return this; }
+        public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
 
         Intent Put(Action<Bundle> put) { put(Extras ??= new Bundle()); return this; }
         public Intent PutExtra(string name, string value) => Put(b => b.PutString(name, value));
