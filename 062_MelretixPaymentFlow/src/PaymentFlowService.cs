@@ -268,7 +268,7 @@ namespace Melretix.PaymentFlow
         /// </summary>
         public void Acknowledged(PurchaseResult purchaseResultToAcknowledge)
         {
-            Log.Info("Acknowledged called for " + purchaseResultToAcknowledge.Purchase.ProductName);
+            Log.Info("Acknowledged called for " + purchaseResultToAcknowledge.Purchase?.ProductName);
             if (purchaseResultToAcknowledge.State == PurchaseState.CancelledByUser)
             {
                 throw new System.ArgumentException("Cannot acknowledge purchaseResult in PurchaseState.CancelledByUser state.");
