@@ -2,7 +2,7 @@ using Evtero.Physics.Common;
 
 namespace Evtero.Physics.Dynamics.Contacts
 {
-	internal class ContactSolver
+	internal partial class ContactSolver
 	{
 		internal TimeStep m_step;
 
