@@ -1,0 +1,10 @@
+namespace Evtero.Input
+{
+	public enum DragDropState
+	{
+		Begin,
+		Drag,
+		Drop,
+		Cancelled
+	}
+}
