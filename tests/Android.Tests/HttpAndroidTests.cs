@@ -14,32 +14,6 @@ namespace Android.Tests
 {
     public class HttpAndroidTests
     {
-        /// <summary>The test's own server on 127.0.0.1 and a free port, answering each request with the handler.</summary>
-        sealed class Server : IDisposable
-        {
-            readonly HttpListener listener = new HttpListener();
-
-            public Server(Func<HttpListenerContext, Task> handler)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                Url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-                probe.Stop();
-                listener.Prefixes.Add(Url);
-                listener.Start();
-                _ = Task.Run(async () => {
-                    while (listener.IsListening) {
-                        var context = await listener.GetContextAsync();
-                        await handler(context);
-                        context.Response.Close();
-                    }
-                });
-            }
-
-            public string Url { get; }
-            public void Dispose() => listener.Close();
-        }
-
         static async Task Write(HttpListenerContext context, byte[] body, string encoding = null)
         {
             if (encoding != null)
@@ -53,7 +27,7 @@ namespace Android.Tests
         public async Task SendsRequestWithItsHeadersAndBodyAndReadsTheReply()
         {
             string seen = null;
-            using var server = new Server(async context => {
+            using var server = new TestServer(async context => {
                 var request = context.Request;
                 var body = await new StreamReader(request.InputStream).ReadToEndAsync();
                 seen = $"{request.HttpMethod} {request.Url.AbsolutePath} {request.ContentType} {request.Headers["X-App"]} {request.UserAgent} {request.Headers["Accept-Encoding"]} {body}";
@@ -76,7 +50,7 @@ namespace Android.Tests
         [Fact]
         public async Task DeflateEncodedReplyIsReadDecoded()
         {
-            using var server = new Server(async context => {
+            using var server = new TestServer(async context => {
                 var compressed = new MemoryStream();
                 using (var deflate = new DeflateStream(compressed, CompressionLevel.Optimal, true))
                     deflate.Write(Encoding.UTF8.GetBytes("inflated text"));
@@ -93,7 +67,7 @@ namespace Android.Tests
         [Fact]
         public async Task RequestTimeoutEndsTheCallWithAnInterruptedIOException()
         {
-            using var server = new Server(async context => {
+            using var server = new TestServer(async context => {
                 await Task.Delay(2000);
                 await Write(context, Encoding.UTF8.GetBytes("late"));
             });

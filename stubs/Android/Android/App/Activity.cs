@@ -5,6 +5,7 @@ using System;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
+using Android.Views;
 
 namespace Android.App
 {
@@ -38,6 +39,20 @@ namespace Android.App
         protected virtual void OnStop() { }
         protected virtual void OnDestroy() { }
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
+
+        /// <summary>The activity's content view, sized to the stand-in device's screen.</summary>
+        public View ContentView { get; private set; }
+
+        public void SetContentView(View view)
+        {
+            var metrics = Resources.DisplayMetrics;
+            view.Width = metrics.WidthPixels;
+            view.Height = metrics.HeightPixels;
+            ContentView = view;
+            view.RequestLayout();
+        }
+
+        public T FindViewById<T>(int id) where T : View => ContentView?.FindViewById<T>(id);
 
         public virtual void StartActivityForResult(Intent intent, int requestCode) => ActivityThread.Start(this, intent, this, requestCode);
 

@@ -30,6 +30,7 @@ namespace Android.Content
         public virtual string PackageName => packageName;
         public virtual Context ApplicationContext => Application.Context;
         public virtual ContentResolver ContentResolver => ContentResolver.Device;
+        public virtual Android.Content.Res.Resources Resources => Android.Content.Res.Resources.Device;
 
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Open(name);
 

@@ -8,10 +8,25 @@ using Android.Runtime;
 
 namespace Android.Views
 {
+    public enum ViewStates
+    {
+        Visible = 0,
+        Invisible = 4,
+        Gone = 8,
+    }
+
     [Register("android/view/View", DoNotGenerateAcw = true)]
     public class View : Java.Lang.Object
     {
         public View(Context context) { Context = context; }
+
+        public ViewStates Visibility { get; set; }
+        public event EventHandler Click;
+        public bool PerformClick()
+        {
+            Click?.Invoke(this, EventArgs.Empty);
+            return Click != null;
+        }
 
         public Context Context { get; }
         public int Id { get; set; }
@@ -97,6 +112,7 @@ namespace Android.Views
         public class MarginLayoutParams : LayoutParams
         {
             public MarginLayoutParams(int width, int height) : base(width, height) { }
+            public int LeftMargin { get; set; }
             public int TopMargin { get; set; }
         }
     }
