@@ -6,6 +6,7 @@ using Evtero.Graphics;
 using Evtero.Sprite;
 using Evtero.TtfFont;
 using Evtero.Images;
+using Evtero.Polyline;
 
 namespace Evtero.Content;
 
@@ -37,6 +38,7 @@ public class ContentTypeReaderManager : IContentTypeReaderManager
     private readonly TtfGlyphMapSourceReader _ttfGlyphMapSourceReader;
     private readonly TtfGlyphMapReader _ttfGlyphMapReader;
     private readonly ImageReader _imageReader;
+    private readonly PolylineSheetReader _polylineSheetReader;
 
     public ContentTypeReaderManager()
     {
@@ -53,6 +55,7 @@ public class ContentTypeReaderManager : IContentTypeReaderManager
         _ttfGlyphMapReader = new TtfGlyphMapReader();
 
         _imageReader = new ImageReader();
+        _polylineSheetReader = new PolylineSheetReader();
 
         _readerFuncs = new Dictionary<Type, Func<IContentTypeReader>>
         {
@@ -99,6 +102,10 @@ public class ContentTypeReaderManager : IContentTypeReaderManager
             {typeof(Image), () =>
             {
                 return _imageReader;
+            }},
+            {typeof(PolylineSheet), () =>
+            {
+                return _polylineSheetReader;
             }},
         };
     }

@@ -10,6 +10,12 @@ namespace Evtero.Content
     public interface IContentManager: IDisposable
     {
         object Tag { get; set; }
+        /// <summary>
+        /// Paths inside the content; a manager that names its assets otherwise overrides them.
+        /// </summary>
+        string CombinePath(string path1, string path2) => Path.Combine(path1, path2);
+        string GetDirectoryName(string path) => Path.GetDirectoryName(path);
+        string GetFileName(string path) => Path.GetFileName(path);
         Stream OpenStream(string name);
         Task<Stream> OpenStreamAsync(string name);
         T Load<T>(string name) where T : class;
@@ -29,7 +35,10 @@ namespace Evtero.Content
     public interface IContentTypeReader
     {
         object ReadObject(TypeReaderContext context, object instance);
-        Task<object> ReadObjectAsync(TypeReaderContext context, object instance);
+        /// <summary>
+        /// A reader that only reads synchronously gives that read, on the caller's thread.
+        /// </summary>
+        Task<object> ReadObjectAsync(TypeReaderContext context, object instance) => Task.FromResult(ReadObject(context, instance));
     }
 
     /// <summary>
@@ -38,7 +47,7 @@ namespace Evtero.Content
     public interface IContentTypeReader<T>: IContentTypeReader
     {
         T ReadType(TypeReaderContext context, object instance);
-        Task<T> ReadTypeAsync(TypeReaderContext context, object instance);
+        Task<T> ReadTypeAsync(TypeReaderContext context, object instance) => Task.FromResult(ReadType(context, instance));
     }
     
     public interface IContentTypeReaderManager

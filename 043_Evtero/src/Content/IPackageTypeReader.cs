@@ -10,13 +10,16 @@ namespace Evtero.Content
     public interface IPackageTypeReader
     {
         object ReadObject(ResourceInfo info, Package package, PackageContentManager manager);
-        Task<object> ReadObjectAsync(ResourceInfo info, Package package, PackageContentManager manager);
+        /// <summary>
+        /// A reader that only reads synchronously gives that read, on the caller's thread.
+        /// </summary>
+        Task<object> ReadObjectAsync(ResourceInfo info, Package package, PackageContentManager manager) => Task.FromResult(ReadObject(info, package, manager));
     }
 
     public interface IPackageTypeReader<T>: IPackageTypeReader
     {
         T ReadType(ResourceInfo info, Package package, PackageContentManager manager);
-        Task<T> ReadTypeAsync(ResourceInfo info, Package package, PackageContentManager manager);
+        Task<T> ReadTypeAsync(ResourceInfo info, Package package, PackageContentManager manager) => Task.FromResult(ReadType(info, package, manager));
     }
 
     /// <summary>

@@ -1,4 +1,3 @@
-using Evtero.Diagnostics;
 using Evtero.Graphics;
 using Evtero.Images;
 using Evtero.Media;

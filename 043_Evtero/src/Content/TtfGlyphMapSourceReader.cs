@@ -1,5 +1,4 @@
 using Evtero.Content;
-using Evtero.Content.Library;
 using Evtero.Glyph;
 using Evtero.Media;
 using Evtero.TtfFont;

@@ -1,4 +1,3 @@
-using Evtero.Collections;
 using System.IO;
 using Evtero.Graphics;
 using Evtero.Content;

@@ -3,6 +3,7 @@ using Evtero.Resource.Sprite;
 using System.IO;
 using Evtero.Resource.Mesh;
 using Evtero.Resource.Texture;
+using Evtero.Polyline;
 
 namespace Evtero.Media
 {
@@ -13,5 +14,6 @@ namespace Evtero.Media
     {
         BitmapFontResource GetBitmapFontResource(Stream stream);
         SpriteResource GetSpriteResource(Stream stream);
+        PolylineSheet GetPolylineSheet(Stream stream);
     }
 }

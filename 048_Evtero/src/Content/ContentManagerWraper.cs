@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 
 namespace Evtero.Content
 {
@@ -57,6 +58,36 @@ namespace Evtero.Content
             }
 
             return result;
+        }
+
+        public async Task<Stream> OpenStreamAsync(string name)
+        {
+            var result = await _contentManager.OpenStreamAsync(_contentManager.CombinePath(_basePath, name));
+            return result ?? await _contentManager.OpenStreamAsync(name);
+        }
+
+        public Task<T> LoadAsync<T>(string name) where T : class
+        {
+            return LoadAsync<T>(new ResourceInfo(typeof(T), name));
+        }
+
+        public Task<object> LoadAsync(Type type, string name)
+        {
+            return LoadAsync(new ResourceInfo(type, name));
+        }
+
+        public async Task<T> LoadAsync<T>(ResourceInfo resourceInfo) where T : class
+        {
+            return await LoadAsync(resourceInfo) as T;
+        }
+
+        /// <summary>
+        /// The same two attempts as Load: under the base directory, then as given.
+        /// </summary>
+        public async Task<object> LoadAsync(ResourceInfo resourceInfo)
+        {
+            var res = await _contentManager.LoadAsync(resourceInfo.NewInstance(Path.Combine(_basePath, resourceInfo.Name)));
+            return res ?? await _contentManager.LoadAsync(resourceInfo);
         }
 
         public T Load<T>(string name) where T : class

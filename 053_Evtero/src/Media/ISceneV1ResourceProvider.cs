@@ -1,5 +1,6 @@
 using Evtero.Resource.Scene.V1;
 using Evtero.Resource.Scene.V2;
+using SceneResource = Evtero.Resource.Scene.V1.SceneResource;
 using System.IO;
 
 namespace Evtero.Media

@@ -1,7 +1,4 @@
 using System.Runtime.InteropServices;
-using Microsoft.Xna.Framework;
-using Evtero.Particles.Gale;
-using Evtero.Particles.Engine;
 
 namespace Evtero.Resource.Package
 {

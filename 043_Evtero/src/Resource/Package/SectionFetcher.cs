@@ -4,7 +4,7 @@ using Evtero.Utils;
 using Evtero.Graphics;
 using Evtero.Particles.Emotion;
 using Evtero.Resource.Sprite;
-using Rectangle = Evtero.Utils.Rectangle;
+using Rectangle = Evtero.Rectangle;
 using Evtero.Resource.BitmapFont;
 using SubGlyphResource = Evtero.Resource.BitmapFont.SubGlyphResource;
 

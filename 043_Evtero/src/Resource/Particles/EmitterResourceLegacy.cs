@@ -1,8 +1,5 @@
-using Microsoft.Xna.Framework;
-using Evtero.MapData;
 using Evtero.Particles.Emotion;
 using System.Runtime.InteropServices;
-using Evtero.Particles.Engine;
 
 namespace Evtero.Resource.Particles
 {

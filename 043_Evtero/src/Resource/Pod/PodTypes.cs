@@ -1,5 +1,4 @@
 using System;
-using Evtero.Maths;
 namespace Evtero.Resource.Pod
 {
     public class Data

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using Evtero.Maths;
 namespace Evtero.Resource.Pod
 {
     [Flags]

@@ -1,4 +1,3 @@
-using Evtero.Content.Readers;
 using Evtero.Media;
 using Evtero.Resource.Scene.V1;
 

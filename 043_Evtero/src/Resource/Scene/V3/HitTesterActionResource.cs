@@ -1,4 +1,3 @@
-using Evtero.Common.ResourcesManagement;
 
 namespace Evtero.Resource.Scene.V3;
 

@@ -1,4 +1,3 @@
-using Evtero.Common.ResourcesManagement;
 using Evtero.Utils;
 
 namespace Evtero.Resource.Scene.V3;
