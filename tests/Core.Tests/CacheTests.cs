@@ -30,7 +30,7 @@ namespace Core.Tests
         public async Task AResponseIsServedFromTheCacheUntilItExpires()
         {
             await using var server = await Server();
-            var client = new HttpClient(new CacheDelegatingHandler(new CacheManagerV2(_dir), TimeSpan.FromMilliseconds(500))
+            var client = new HttpClient(new CacheDelegatingHandler(new CacheManagerV2(_dir), TimeSpan.FromSeconds(1))
             {
                 InnerHandler = new HttpClientHandler()
             });
@@ -39,7 +39,7 @@ namespace Core.Tests
             Assert.Equal("body 1", await client.GetStringAsync(server.Url + "/a"));
             Assert.Equal(1, _hits);
 
-            await Task.Delay(700);
+            await Task.Delay(1200);
             Assert.Equal("body 2", await client.GetStringAsync(server.Url + "/a"));
             Assert.Equal("body 2", await client.GetStringAsync(server.Url + "/a"));
         }

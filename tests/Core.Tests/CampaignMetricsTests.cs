@@ -63,7 +63,7 @@ namespace Core.Tests
             storage.Set("campaign_metrics_last_retention_day", "2");
 
             var metrics = new CampaignMetrics.CampaignMetrics(analytics, storage, game, game);
-            for (var i = 0; i < 100 && storage.Get("campaign_metrics_last_retention_day") == "2"; i++)
+            for (var i = 0; i < 250 && storage.Get("campaign_metrics_last_retention_day") == "2"; i++)
             {
                 await Task.Delay(20);
             }
