@@ -10,7 +10,13 @@ namespace Evtero.Graphics
         /// <summary>
         /// Count is not a format; it marks how many values precede it.
         /// </summary>
-        Unknown, Rgba8888, Bgra8888, Rgb565, Rgba4444, Argb4444, Rgba5551, Argb1555, RgbPvrtc2, RgbaPvrtc2, RgbPvrtc4, RgbaPvrtc4, Luminance, Alpha, R8, Rg88, Yuv, D24S8, D16, Count
+        Unknown, Rgba8888, Bgra8888, Rgb565, Rgba4444, Argb4444, Rgba5551, Argb1555, RgbPvrtc2, RgbaPvrtc2, RgbPvrtc4, RgbaPvrtc4, Luminance, Alpha, R8, Rg88, Yuv, D24S8, D16, Dxt1, DxtAlpha1, DxtAlpha234, Color128bpp, Rgb, Bgr, Argb, Count,
+
+        // The names the platform and OpenGL code use for the same formats.
+        None = Unknown, Color = Rgba8888, Bgr32 = Rgba8888, Bgra32 = Bgra8888, Bgra8UNorm = Bgra8888,
+        Bgr565 = Rgb565, Bgra4444 = Rgba4444, Bgra5551 = Rgba5551, Luminance8 = Luminance, Alpha8 = Alpha,
+        Rg8 = Rg88, Depth24Stencil8 = D24S8, DepthStencil = D24S8, Depth16 = D16, Depth = D16,
+        PvrAlpha2 = RgbaPvrtc2, Dxt3 = DxtAlpha234, Rgba = Rgba8888, Bgra = Bgra8888
     }
 
     public struct RenderPassDescription

@@ -3,6 +3,7 @@ using Evtero.Components;
 using Evtero.Graphics;
 using Evtero.Graphics.States;
 using Evtero.Renderers;
+using Evtero.Scene.Components;
 
 namespace Evtero.Renderers
 {

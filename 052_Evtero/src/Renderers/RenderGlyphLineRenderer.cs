@@ -2,7 +2,6 @@ using Evtero.Dev;
 using Evtero.Glyph;
 using Evtero.Graphics;
 using Evtero.Graphics.Batching;
-using Evtero.Graphics.Rendering;
 using System.Diagnostics;
 
 namespace Evtero.Renderers

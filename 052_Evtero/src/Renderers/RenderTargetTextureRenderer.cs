@@ -1,5 +1,4 @@
 using Evtero.Graphics;
-using Evtero.Graphics.Rendering;
 using Evtero.Graphics.States;
 
 namespace Evtero.Renderers

@@ -81,6 +81,21 @@ namespace Evtero.Internal.OpenGL
             return Locations[slot, (int)usage];
         }
 
+        /// <summary>
+        /// data is a BlurParameters: the tap step always, the colour and alpha factor only where
+        /// the REPLACE variant has them.
+        /// </summary>
+        public override unsafe void SetData(System.IntPtr data, int count)
+        {
+            var parameters = (BlurParameters*)data;
+            GL.Uniform2(_lblurSize, parameters->BlurSize.X, parameters->BlurSize.Y);
+            if ((Defines & DefineBlurReplace) != 0)
+            {
+                GL.Uniform4(_lcolor, parameters->Color.R, parameters->Color.G, parameters->Color.B, parameters->Color.A);
+                GL.Uniform1(_alphaMultiplier, parameters->AlphaMultiplier);
+            }
+        }
+
         public override string VertexProgramName => "BlurVertexShader.glsl";
         public override string FragmentProgramName => "BlurPixelShader.glsl";
 

@@ -26,6 +26,21 @@ namespace Evtero.Internal.OpenGL
         {
         }
 
+        /// <summary>
+        /// data is a LightMapParameters.
+        /// </summary>
+        public override unsafe void SetData(System.IntPtr data, int count)
+        {
+            var p = (LightMapParameters*)data;
+            GL.Uniform2(_lcenter, p->Center.X, p->Center.Y);
+            GL.Uniform1(_linvLength, p->InvLength);
+            GL.Uniform4(_ldiffuseColor, p->DiffuseColor.R, p->DiffuseColor.G, p->DiffuseColor.B, p->DiffuseColor.A);
+            GL.Uniform4(_lambientColor, p->AmbientColor.R, p->AmbientColor.G, p->AmbientColor.B, p->AmbientColor.A);
+            GL.Uniform1(_linvWidth, p->InvWidth);
+            GL.Uniform1(_lblurDepth, p->BlurMultiplier);
+            GL.Uniform2(_lspotSize, p->SpotSize.X, p->SpotSize.Y);
+        }
+
         public override string VertexProgramName => "LightMapVertexShader.glsl";
         public override string FragmentProgramName => "LightMapPixelShader.glsl";
 

@@ -74,6 +74,16 @@ namespace Evtero.Internal.OpenGL
                 capsList.Add("RENDERTARGET");
         }
 
+        /// <summary>
+        /// data is an OcclusionParameters.
+        /// </summary>
+        public override unsafe void SetData(IntPtr data, int count)
+        {
+            var p = (Graphics.OcclusionParameters*)data;
+            GL.Uniform2(_lcenter, p->Center.X, p->Center.Y);
+            GL.Uniform1(_ledge, p->Edge);
+        }
+
         public override string VertexProgramName => "OcclusionVertexShader.glsl";
 
         public override string FragmentProgramName => "OcclusionPixelShader.glsl";

@@ -10,6 +10,7 @@ using OpenTK.Graphics.ES20;
 using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
+using PrimitiveType = Evtero.Graphics.PrimitiveType;
 
 namespace Evtero.Internal.OpenGL
 {

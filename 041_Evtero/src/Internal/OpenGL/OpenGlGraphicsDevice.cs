@@ -36,6 +36,8 @@ namespace Evtero.Internal.OpenGL
         private GraphicsDeviceStatus _status;
 
         public GraphicsDeviceSpecific DeviceSpecific;
+
+        public ref readonly GraphicsDeviceInfo Info => ref DeviceSpecific.Info;
         public readonly OpenGlDeviceContext Context;
 
         public OpenGlGraphicsDevice(IOpenGlGameView gameView, AbstractDeviceSpecificProvider deviceSpecificProvider)

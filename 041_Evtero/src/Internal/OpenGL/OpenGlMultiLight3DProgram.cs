@@ -28,6 +28,27 @@ namespace Evtero.Internal.OpenGL
         }
 
 
+        /// <summary>
+        /// data is a Default3DMultiLightParameters.
+        /// </summary>
+        public override unsafe void SetData(System.IntPtr data, int count)
+        {
+            var p = (Graphics.Default3DMultiLightParameters*)data;
+            OpenTK.Graphics.ES20.GL.UniformMatrix4(_modelMatrixLocation, 1, false, (float*)&p->MveParameters.Model);
+            OpenTK.Graphics.ES20.GL.Uniform3(_eyePositionLocation, p->MveParameters.EyePosition.X, p->MveParameters.EyePosition.Y, p->MveParameters.EyePosition.Z);
+            OpenTK.Graphics.ES20.GL.Uniform3(_lightPosition1Location, p->Position1.X, p->Position1.Y, p->Position1.Z);
+            OpenTK.Graphics.ES20.GL.Uniform3(_lightPosition2Location, p->Position2.X, p->Position2.Y, p->Position2.Z);
+            OpenTK.Graphics.ES20.GL.Uniform3(_lightPosition3Location, p->Position3.X, p->Position3.Y, p->Position3.Z);
+            OpenTK.Graphics.ES20.GL.Uniform3(_lightPosition4Location, p->Position4.X, p->Position4.Y, p->Position4.Z);
+            OpenTK.Graphics.ES20.GL.Uniform3(_lightPosition5Location, p->Position5.X, p->Position5.Y, p->Position5.Z);
+            OpenTK.Graphics.ES20.GL.Uniform3(_lightDirectionLocation, p->Direction.X, p->Direction.Y, p->Direction.Z);
+            var m = &p->Material;
+            OpenTK.Graphics.ES20.GL.Uniform4(_diffuseLocation, m->DiffuseColor.R, m->DiffuseColor.G, m->DiffuseColor.B, m->DiffuseColor.A);
+            OpenTK.Graphics.ES20.GL.Uniform4(_ambientLocation, m->AmbientColor.R, m->AmbientColor.G, m->AmbientColor.B, m->AmbientColor.A);
+            OpenTK.Graphics.ES20.GL.Uniform4(_specularLocation, m->SpecularColor.R, m->SpecularColor.G, m->SpecularColor.B, m->SpecularColor.A);
+            OpenTK.Graphics.ES20.GL.Uniform1(_shininessLocation, m->Shininess);
+        }
+
         public override string VertexProgramName => "VertexShader3DMultiLight.glsl";
         public override string FragmentProgramName => "PixelShader3DMultiLight.glsl";
 

@@ -1,6 +1,5 @@
 using System;
 using Evtero.Graphics;
-using Evtero.Internal.OpenGL.Programs;
 using System.Collections.Generic;
 
 namespace Evtero.Internal.OpenGL

@@ -76,7 +76,7 @@ namespace Evtero.Internal.OpenGL
         protected abstract int ProjectionLocation();
         protected abstract int BiasLocation();
 
-        public abstract int VertexElementLocation(int slot, VertexLayout.VertexUsage usage);
+        public abstract int VertexElementLocation(int slot, Graphics.VertexLayout.VertexUsage usage);
 
         #region Constructor/destructor
 

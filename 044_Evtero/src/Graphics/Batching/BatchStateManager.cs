@@ -3,7 +3,6 @@ using System.Diagnostics;
 using Evtero.Dev;
 using Evtero.Graphics.Effects;
 using Evtero.Graphics.States;
-using Evtero.Graphics.Vertices;
 
 namespace Evtero.Graphics.Batching
 {

@@ -1,4 +1,3 @@
-using Evtero.Graphics.Vertices;
 
 namespace Evtero.Graphics.Batching
 {

@@ -1,5 +1,4 @@
 using System;
-using Evtero.Graphics.DirectX11;
 
 namespace Evtero.Graphics.Buffers
 {

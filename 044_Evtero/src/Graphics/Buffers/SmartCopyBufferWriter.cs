@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using Evtero.Graphics.DirectX11;
 
 namespace Evtero.Graphics.Buffers
 {

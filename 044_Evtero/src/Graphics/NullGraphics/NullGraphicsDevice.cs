@@ -46,6 +46,8 @@ namespace Evtero.Graphics.NullGraphics
 
         public IGameView GameView => _gameView;
 
+        public ref readonly GraphicsDeviceInfo Info => ref _info;
+
         public GraphicsDeviceStatus Status => _status;
 
         public IImmediateContext ImmediateContext => _context;

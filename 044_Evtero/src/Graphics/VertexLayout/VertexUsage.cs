@@ -18,6 +18,14 @@ namespace Evtero.Graphics.VertexLayout
 
         Color1,
 
-        Count
+        Count,
+
+        // The names the OpenGL programs use for the same inputs.
+        TintOffset = Color1,
+        BlendIndices = Origin,
+        BlendWeights = Transform,
+        Normal = Normals,
+        PrimaryColor = Color,
+        TexCoords0 = TextureCoordinate
     }
 }
