@@ -66,6 +66,26 @@ namespace Payments.Tests
         }
 
         [Fact]
+        public async Task A_pending_purchase_paid_later_is_recovered_by_the_recovery_service()
+        {
+            var store = AuthorizedStore();
+            var service = Service(store);
+            using var recovery = new PaymentRecoveryService(service, new PaymentRecoverySettings(false, 0));
+            store.SetPending("coins");
+
+            var pending = await service.Buy("coins", new Extra());
+            Assert.Equal(PurchaseStatus.Pending, pending.Purchase.Status);
+            Assert.Empty(_stored);
+
+            store.SetPaid("coins");
+
+            await PaymentsServer.Eventually(() => _events.Contains("recovered"));
+            Assert.Equal(new[] { "failed", "recovery requested", "recovered" }, _events);
+            Assert.Empty(await store.GetPurchases());
+            Assert.Empty(_stored);
+        }
+
+        [Fact]
         public async Task The_composite_service_falls_back_when_the_main_store_cannot_sell()
         {
             var fallbackStore = AuthorizedStore();
