@@ -28,3 +28,21 @@ namespace Java.Util.Zip
         internal bool Nowrap { get; }
     }
 }
+
+namespace Java.Util.Concurrent
+{
+    [Register("java/util/concurrent/Callable", DoNotGenerateAcw = true)]
+    public interface ICallable : IJavaObject
+    {
+    }
+
+    [Register("java/util/concurrent/Executor", DoNotGenerateAcw = true)]
+    public interface IExecutor : IJavaObject
+    {
+    }
+
+    [Register("java/util/concurrent/ExecutorService", DoNotGenerateAcw = true)]
+    public interface IExecutorService : IExecutor
+    {
+    }
+}
