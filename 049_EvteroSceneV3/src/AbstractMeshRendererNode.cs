@@ -1,5 +1,6 @@
 using Evtero.Graphics;
 using Evtero.Renderers;
+using Evtero.Components;
 
 namespace Evtero.Scene.V3
 {

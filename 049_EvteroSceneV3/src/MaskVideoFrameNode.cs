@@ -5,6 +5,7 @@ using Evtero.Content;
 using Evtero.Media;
 using Evtero.Video;
 using Str = System.String;
+using Evtero.Graphics;
 
 namespace Evtero.Scene.V3
 {

@@ -10,9 +10,9 @@ namespace Evtero.Scene.V3
     /// </summary>
     public class ParallaxNode : ContainerNode
     {
-        public static readonly Components.PropertyMap PropertyMap = RegisterProperties(new Components.PropertyMap());
+        public static readonly Evtero.Components.PropertyMap PropertyMap = RegisterProperties(new Evtero.Components.PropertyMap());
 
-        protected static Components.PropertyMap RegisterProperties(Components.PropertyMap map)
+        protected static Evtero.Components.PropertyMap RegisterProperties(Evtero.Components.PropertyMap map)
         {
             map.Register<ParallaxNode, float>("Sensitivity",
                 (o, v) => o.Sensitivity = v,
@@ -30,7 +30,7 @@ namespace Evtero.Scene.V3
             return AbstractNode.RegisterProperties(map);
         }
 
-        public override Components.PropertyMap GetPropertyMap()
+        public override Evtero.Components.PropertyMap GetPropertyMap()
         {
             return PropertyMap;
         }

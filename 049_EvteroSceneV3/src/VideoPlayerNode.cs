@@ -9,6 +9,7 @@ using Evtero.Renderers;
 using Evtero.Scene;
 using Evtero.Video;
 using Evtero.Threading;
+using Evtero.Scene.Components;
 
 namespace Evtero.Scene.V3
 {

@@ -1,6 +1,4 @@
 using System;
-using Evtero.Structures;
-using Evtero.Framework;
 
 namespace Evtero.Utils
 {

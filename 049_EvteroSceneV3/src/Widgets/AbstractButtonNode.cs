@@ -6,10 +6,10 @@ namespace Evtero.Scene.V3.Widgets
 {
     public abstract class AbstractButtonNode : WidgetNode
     {
-        public static readonly Components.PropertyMap PropertyMap = 
-            RegisterProperties(new Components.PropertyMap());
+        public static readonly Evtero.Components.PropertyMap PropertyMap = 
+            RegisterProperties(new Evtero.Components.PropertyMap());
 
-        protected static Components.PropertyMap RegisterProperties(Components.PropertyMap map)
+        protected static Evtero.Components.PropertyMap RegisterProperties(Evtero.Components.PropertyMap map)
         {
             // Down is another name for Checked, with false as its default.
             map.Register<AbstractButtonNode, bool>("Down",
@@ -22,7 +22,7 @@ namespace Evtero.Scene.V3.Widgets
             return WidgetNode.RegisterProperties(map);
         }
 
-        public override Components.PropertyMap GetPropertyMap() => PropertyMap;
+        public override Evtero.Components.PropertyMap GetPropertyMap() => PropertyMap;
 
         protected AbstractButtonNode(Game game, int capacity = 0) 
             : base(game, capacity) { }

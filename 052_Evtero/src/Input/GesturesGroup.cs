@@ -1,4 +1,5 @@
 using Evtero.Input.Gestures;
+using Gestures;
 
 
 namespace Evtero.Input

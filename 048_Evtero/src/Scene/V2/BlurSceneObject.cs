@@ -3,6 +3,7 @@ using Evtero.Content;
 using Evtero.Graphics;
 using Evtero.Models;
 using Evtero.Renderers;
+using Evtero.Events;
 
 namespace Evtero.Scene.V2
 {

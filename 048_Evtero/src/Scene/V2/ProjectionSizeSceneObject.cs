@@ -1,6 +1,7 @@
 using Evtero.Components;
 using Evtero.Models;
 using Evtero.Utils;
+using Evtero.Scene.V3;
 
 namespace Evtero.Scene.V2
 {

@@ -1097,7 +1097,7 @@ namespace Evtero.Scene.V3.Builders.V3
 		/// </summary>
 		/// <param name="type">Type.</param>
 		/// <param name="func">Func.</param>
-		protected void RegisterFunctions(int type, Func<NodeBuildContext, NodeResource, NodeArray, GameComponent> func, Components.PropertyMap propertyMap, Components.MethodMap methodMap)
+		protected void RegisterFunctions(int type, Func<NodeBuildContext, NodeResource, NodeArray, GameComponent> func, Evtero.Components.PropertyMap propertyMap, Evtero.Components.MethodMap methodMap)
 		{
 			// Ids below UserTypes are rejected so that a game cannot overwrite a built-in maker or
 			// its tables through this method.

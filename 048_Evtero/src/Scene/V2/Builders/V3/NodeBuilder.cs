@@ -16,6 +16,7 @@ using BitmapTextEdit = Evtero.Scene.V2.Widgets.BitmapTextEdit;
 using TtfTextEdit = Evtero.Scene.V2.Widgets.TtfTextEdit;
 using TextLineEditor = Evtero.Scene.V2.Widgets.TextLineEditor;
 using TextBlockEditor = Evtero.Scene.V2.Widgets.TextBlockEditor;
+using Evtero.Scene.V3.Builders.V3;
 
 namespace Evtero.Scene.V2.Builders.V3 {
     /// <summary>
