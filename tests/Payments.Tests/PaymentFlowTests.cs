@@ -5,11 +5,13 @@ using System.Threading.Tasks;
 using Http.Tests;
 using InAppPurchases;
 using InAppPurchases.EPayments;
+using Melretix.Api.Exceptions;
 using Melretix.PaymentFlow;
 using Melretix.PaymentFlow.EPayments;
 using Melretix.PaymentFlow.Exceptions;
 using Melretix.PaymentFlow.Ips;
 using Melretix.PaymentFlow.Models;
+using Melretix.Payments;
 using Telrania.Http;
 using Telrania.Serialization.NewtonsoftJson;
 using static Payments.Tests.PaymentsServer;
@@ -164,6 +166,24 @@ namespace Payments.Tests
 
             Assert.Equal(PurchaseState.PurchaseCompleted, result.State);
             Assert.Equal("transactionTicket=42", _server.To("/ips-api/public/v2/transaction/update")[1].Path.Split('?')[1]);
+        }
+
+        [Fact]
+        public async Task A_payment_page_is_read_and_a_bad_configuration_refused()
+        {
+            var pages = new PaymentPageApiService(PaymentsServicesConfiguration.GetPaymentPageServiceUrl(_server.Url), _http, new JsonDtoFormatter());
+            _server.Answer("/payment-page-service/public/page", TestServer.Reply(200,
+                "{\"pageId\":5,\"options\":[{\"optionId\":1,\"cost\":4.99,\"mobileProductName\":\"coins\",\"pageAttributeId\":7,\"bundle\":[{\"skuId\":100}]}]}"),
+                TestServer.Reply(400, "{}"));
+
+            var page = await pages.GetPaymentPageByIdsAsync(new[] { 5, 6 }, CancellationToken.None);
+
+            var option = Assert.Single(page.options);
+            Assert.Equal((5, "coins", 7L, 100), (page.pageId, option.mobileProductName, option.pageAttributeId, option.bundle[0].skuId));
+            Assert.Equal("pageIds=5&pageIds=6", _server.To("/payment-page-service/public/page")[0].Path.Split('?')[1]);
+            var e = await Assert.ThrowsAsync<ApiResponseException>(() => pages.GetPaymentPageByIdAsync(5, true, CancellationToken.None));
+            Assert.Equal("Cannot resolve payment page due to invalid configurations", e.Message);
+            Assert.Equal("pageId=5&restore=true", _server.To("/payment-page-service/public/page")[1].Path.Split('?')[1]);
         }
 
         public void Dispose()
