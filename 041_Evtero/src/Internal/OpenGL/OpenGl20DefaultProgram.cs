@@ -94,6 +94,55 @@ namespace Evtero.Internal.OpenGL
 
         int _tf;
 
+        /// <summary>
+        /// data is a DefaultProgramParams; only the blocks this variant's defines compiled in are
+        /// uploaded. ColorAdjust holds brightness, saturation, contrast and hue angle, as the
+        /// joint effects fill it.
+        /// </summary>
+        public override unsafe void SetData(System.IntPtr data, int count)
+        {
+            var p = (DefaultProgramParams*)data;
+            if ((Defines & Shader.DefineColoringOffset) != 0)
+                GL.Uniform4(_clrOffLocation, p->Color.R, p->Color.G, p->Color.B, p->Color.A);
+            if ((Defines & Shader.DefineColorAdjust) != 0)
+            {
+                GL.Uniform3(_brLocation, p->ColorAdjust.X, p->ColorAdjust.X, p->ColorAdjust.X);
+                Graphics.Effects.Hue.CreateHueTransformFlashColorSpace(p->ColorAdjust.W, p->ColorAdjust.Y, p->ColorAdjust.Z, out var mtx);
+                GL.UniformMatrix3(_mtxLocation, 1, false, (float*)&mtx);
+            }
+            if ((Defines & Shader.DefineMask) != 0)
+            {
+                GL.Uniform2(_mp, p->Mask.MaskPosition.X, p->Mask.MaskPosition.Y);
+                GL.Uniform2(_mo, p->Mask.MaskOrigin.X, p->Mask.MaskOrigin.Y);
+                GL.UniformMatrix2(_mm, 1, false, (float*)&p->Mask.MaskMatrix);
+                GL.Uniform2(_mtexc, p->Mask.MaskTexCoord.X, p->Mask.MaskTexCoord.Y);
+                GL.Uniform2(_mtexcs, p->Mask.MaskTexCoordScale.X, p->Mask.MaskTexCoordScale.Y);
+            }
+            if ((Defines & Shader.DefineYuvTexturing) != 0)
+                GL.Uniform2(_tf, p->YuvUvScale.X, p->YuvUvScale.Y);
+            if ((Defines & Shader.DefineMask1) != 0)
+                SetMaskUnit(_mm1Pos, _mm1Orig, _mm1InvTex, _mm1Transform, &p->MaskUnit1);
+            if ((Defines & Shader.DefineMask2) != 0)
+                SetMaskUnit(_mm2Pos, _mm2Orig, _mm2InvTex, _mm2Transform, &p->MaskUnit2);
+            if ((Defines & Shader.DefineMask3) != 0)
+                SetMaskUnit(_mm3Pos, _mm3Orig, _mm3InvTex, _mm3Transform, &p->MaskUnit3);
+            if ((Defines & Shader.DefineMask4) != 0 || (Defines & Shader.DefineDisplacement) != 0 || (Defines & Shader.DefineOutline) != 0)
+                SetMaskUnit(_mm4Pos, _mm4Orig, _mm4InvTex, _mm4Transform, &p->MaskUnit4);
+            if ((Defines & Shader.DefineDisplacement) != 0 || (Defines & Shader.DefineOutline) != 0)
+            {
+                GL.Uniform1(_factor, p->Factor);
+                GL.Uniform1(_smoothStep, p->SmoothStep);
+            }
+        }
+
+        private static unsafe void SetMaskUnit(int position, int origin, int inverseTexture, int transform, MaskUnitParameters* unit)
+        {
+            GL.Uniform2(position, unit->Position.X, unit->Position.Y);
+            GL.Uniform2(origin, unit->Origin.X, unit->Origin.Y);
+            GL.Uniform2(inverseTexture, unit->TextureInverseDimension.X, unit->TextureInverseDimension.Y);
+            GL.UniformMatrix2(transform, 1, false, (float*)&unit->Transform);
+        }
+
         protected override void InitializeUniformLocations()
         {
             base.InitializeUniformLocations();
