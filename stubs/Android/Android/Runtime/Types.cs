@@ -85,3 +85,13 @@ namespace Android.Runtime
         }
     }
 }
+
+namespace Android.Runtime
+{
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = false)]
+    public sealed class RegisterFieldAttribute : Attribute
+    {
+        public RegisterFieldAttribute(string name) { Name = name; }
+        public string Name { get; }
+    }
+}
