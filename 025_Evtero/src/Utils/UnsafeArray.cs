@@ -14,6 +14,11 @@ namespace Evtero.Utils
         public readonly int Length;
         private readonly byte* _pointer;
 
+        /// <summary>
+        /// An empty array, the shared default of the resources' index arrays.
+        /// </summary>
+        public UnsafeArray() {}
+
         public UnsafeArray(UnsafeArrayDescription description) : this((void*) description.Pointer, description.ElementsCount) {}
 
         public UnsafeArray(void* pointer, int count)

@@ -59,6 +59,13 @@ public class PackageContentManager : AbstractContentManager
         return result;
     }
 
+    /// <summary>
+    /// The stream path alone, for package readers that only look up options in the package.
+    /// </summary>
+    public object ReadFromStream(ResourceInfo info) => base.ReadResource(info);
+
+    public Task<object> ReadFromStreamAsync(ResourceInfo info) => base.ReadResourceAsync(info);
+
     protected override Stream OpenResourceStream(string name)
     {
         var package = PackageReference.AllocRetainPackage();

@@ -21,6 +21,18 @@ namespace Evtero.Resource.Package
         public readonly int Size;
 
         /// <summary>
+        /// Takes over an unmanaged block of Size bytes: the sections from its start, the package's
+        /// data from BaseDataOffset.
+        /// </summary>
+        public PackageFile(IntPtr buffer, int size, uint sectionsCount, long baseDataOffset)
+        {
+            Buffer = buffer;
+            Size = size;
+            SectionsCount = sectionsCount;
+            BaseDataOffset = baseDataOffset;
+        }
+
+        /// <summary>
         /// Buffer is unmanaged memory, so it is freed even when called from the finalizer.
         /// </summary>
         protected override void Dispose(bool disposing) => Marshal.FreeHGlobal(Buffer);

@@ -1,4 +1,5 @@
 using Evtero.Resource.Scene.V1;
+using Evtero.Xml;
 
 namespace Evtero.Content.V1
 {
