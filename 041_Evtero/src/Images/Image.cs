@@ -62,16 +62,16 @@ namespace Evtero.Images
         }
 
         public static bool PngCompatible(Stream stream) =>
-            StartsWith(stream, 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A);
+            StartsWithBytes(stream, 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A);
 
-        public static bool JpegCompatible(Stream stream) => StartsWith(stream, 0xFF, 0xD8, 0xFF);
+        public static bool JpegCompatible(Stream stream) => StartsWithBytes(stream, 0xFF, 0xD8, 0xFF);
 
-        public static bool GifCompatible(Stream stream) => StartsWith(stream, 0x47, 0x49, 0x46, 0x38);
+        public static bool GifCompatible(Stream stream) => StartsWithBytes(stream, 0x47, 0x49, 0x46, 0x38);
 
         /// <summary>
         /// Whether the stream begins with the given bytes; its position is left where it was.
         /// </summary>
-        protected static bool StartsWith(Stream stream, params byte[] signature)
+        public static bool StartsWithBytes(Stream stream, params byte[] signature)
         {
             long position = stream.Position;
             try
