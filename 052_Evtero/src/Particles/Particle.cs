@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using Evtero.Core;
 
 namespace Evtero.Particles
 {

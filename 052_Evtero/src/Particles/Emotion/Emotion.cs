@@ -3,8 +3,6 @@ using Evtero.Graphics.Batching;
 using Evtero.Graphics.VertexLayout;
 using Evtero.Sprite;
 using Evtero.Utils;
-using Evtero.DataStructure;
-using Evtero.Io;
 using Evtero.Resource;
 using System;
 using System.Runtime.CompilerServices;

@@ -1,4 +1,3 @@
-using Evtero.Particles.Emotion.Renderers;
 using System;
 using System.Collections.Generic;
 using Evtero.Particles;

@@ -1,7 +1,7 @@
 using System;
 using Evtero.Components;
 using Evtero.Utils;
-using static Evtero.Particles.ParticlesFlags;
+using static Evtero.Particles.Emotion.ParticlesFlags;
 using static Evtero.Utils.MathHelper;
 
 namespace Evtero.Particles.Emotion

@@ -4,9 +4,6 @@ using System;
 using System.Runtime.CompilerServices;
 
 using Evtero.Utils;
-using Evtero.ImageInternal;
-using Evtero.Drawing;
-using Evtero.Drawing.Imaging;
 
 
 namespace Evtero.Particles.Emotion

@@ -8,8 +8,16 @@ namespace Evtero.Particles.Emotion
 {
     public abstract class LayerRenderer
     {
-        public abstract void Render(Layer particleLayer, in Vector2D position, in Vector2D scale, in Color color,
-            BatchStateManager batcher);
+        /// <summary>
+        /// The entry point. Renderers generated with by-value arguments override the other form,
+        /// which this one falls back to.
+        /// </summary>
+        public virtual void Render(Layer particleLayer, in Vector2D position, in Vector2D scale, in Color color,
+            BatchStateManager batcher)
+            => Render(particleLayer, position, scale, color, batcher);
+
+        public virtual void Render(Layer particleLayer, Vector2D position, Vector2D scale, Color color, BatchStateManager batcher)
+            => throw new System.NotSupportedException(GetType().Name + " overrides no Render.");
     }
     public class UniversalLayerRenderer : LayerRenderer
     {

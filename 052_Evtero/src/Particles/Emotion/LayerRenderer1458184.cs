@@ -1,10 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using Evtero.Components;
-using Evtero.Components.Gui;
-using Evtero.Diagnostics;
 using Evtero.Graphics;
 using Evtero.Graphics.Batching;
-using Evtero.Graphics.Font;
 using Evtero.Particles;
 using Evtero.Particles.Emotion;
 using Evtero.Sprite;

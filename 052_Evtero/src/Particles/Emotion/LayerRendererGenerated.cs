@@ -1,8 +1,6 @@
-using Evtero.CodeRendering;
 using Evtero.Graphics;
 using Evtero.Graphics.Batching;
 using Evtero.Sprite;
-using Evtero.TypeBinding;
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion

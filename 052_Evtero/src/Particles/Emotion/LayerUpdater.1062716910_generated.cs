@@ -7,7 +7,6 @@ namespace Evtero.Particles.Emotion
     using Evtero;
     using Evtero.Particles;
     using Evtero.Particles.Emotion;
-    using Evtero.Core;
     using Evtero.Utils;
 
     /// <summary>

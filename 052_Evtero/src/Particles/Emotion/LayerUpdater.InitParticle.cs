@@ -3,7 +3,6 @@ using System.Numerics;
 using System.Runtime.CompilerServices;
 
 using Evtero.Components;
-using Evtero.Core;
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion

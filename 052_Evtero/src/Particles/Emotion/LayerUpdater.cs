@@ -10,6 +10,17 @@ namespace Evtero.Particles.Emotion
     {
         public abstract int ParticleSize { get; }
 
-        public abstract void Update(Layer layer, XorshiftRandom random, in Vector2D origin, in Matrix2D transform, in Vector2D scale, float frameTime);
+        /// <summary>
+        /// The entry point. Updaters generated before the scale argument override one of the
+        /// shorter forms instead, which this one falls back to.
+        /// </summary>
+        public virtual void Update(Layer layer, XorshiftRandom random, in Vector2D origin, in Matrix2D transform, in Vector2D scale, float frameTime)
+            => Update(layer, random, in origin, in transform, frameTime);
+
+        public virtual void Update(Layer layer, XorshiftRandom random, in Vector2D origin, in Matrix2D transform, float frameTime)
+            => Update(layer, random, origin, transform, frameTime);
+
+        public virtual void Update(Layer layer, XorshiftRandom random, Vector2D origin, Matrix2D transform, float frameTime)
+            => throw new System.NotSupportedException(GetType().Name + " overrides no Update.");
     }
 }

@@ -1,4 +1,3 @@
-using Evtero.Particles.Emotion.PhysicsParticles;
 using Evtero.Utils;
 using System;
 using System.Runtime.CompilerServices;

@@ -4,8 +4,6 @@ using System.Runtime.CompilerServices;
 using Evtero;
 using Evtero.Particles;
 using Evtero.Particles.Emotion;
-using Evtero.Particles.FisicallyPainted;
-using Evtero.Particles.FisicallyPainted.AdditionalData;
 using Evtero.Physics;
 using Evtero.Utils;
 

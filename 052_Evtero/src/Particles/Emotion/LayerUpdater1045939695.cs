@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 using Evtero.Components;
-using Evtero.Core;
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion

@@ -1,6 +1,5 @@
 using Evtero.Utils;
 using System;
-using Evtero.Features;
 
 namespace Evtero.Particles.Emotion
 {

@@ -1,6 +1,5 @@
 using System;
 using Evtero.Utils;
-using Evtero.Utils.Collections;
 
 namespace Evtero.Particles.Emotion{
 	/// <summary>

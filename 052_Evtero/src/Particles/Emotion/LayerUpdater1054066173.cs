@@ -1,5 +1,4 @@
 using System;
-using Evtero.Core.Graphics;
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion

@@ -1,5 +1,4 @@
 using System;
-using Evtero.Emotion;
 using Evtero.Particles;
 using Evtero.Utils;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using Evtero;
-using Evtero.Drawing;
-using Evtero.Numerics;
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion

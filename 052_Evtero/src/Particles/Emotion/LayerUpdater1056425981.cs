@@ -3,14 +3,8 @@ namespace Evtero.Particles.Emotion;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using Evtero;
-using Evtero.Diagnostics.CodeAnalysis;
-using Evtero.Collections.Generic;
-using Evtero.Numerics;
 using Evtero.Text;
 using Evtero.Utils;
-using Evtero.Drawing;
-using Evtero.IO;
-using Evtero.Particles.Emotion.ILRuntime;
 
 /// <summary>
 /// Layer updater for particles laid out as Particle16236616; each live particle at index i owns the

@@ -1,4 +1,3 @@
-using Evtero.Runtime.Implements.Streams;
 using Evtero.Utils;
 using System;
 

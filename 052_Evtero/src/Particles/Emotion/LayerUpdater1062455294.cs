@@ -1,4 +1,3 @@
-using Evtero.Collections;
 using Evtero.Utils;
 using System;
 

@@ -1,6 +1,5 @@
 using System;
 
-using Evtero.Imaging;
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion

@@ -2,8 +2,6 @@ using System;
 using System.Drawing;
 using System.Numerics;
 using Evtero.Utils;
-using Evtero.Utils.Helpers.Structural;
-using Evtero.Utils.Helpers.Generic;
 using static Evtero.Utils.MathHelper;
 namespace Evtero.Particles.Emotion
 {

@@ -1,8 +1,5 @@
 using System;
 using Evtero.Components;
-using Evtero.Core;
-using Evtero.Resources;
-using Evtero.Resources.Stream;
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion

@@ -1,5 +1,3 @@
-using Evtero.Runtime.Animation;
-using Evtero.Modulation.Emitter;
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion {

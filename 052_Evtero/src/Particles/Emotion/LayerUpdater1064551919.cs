@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 
-using Evtero.Core;
 using Evtero.Utils;
 using Evtero.Graphics;
 

@@ -1,9 +1,5 @@
 using System;
-using Evtero.Core;
 using Evtero.Utils;
-using Evtero.Utils.Collections;
-using Evtero.Utils.Mathematics;
-using Evtero.Utils.Serialization;
 using System.Numerics;
 using System.Runtime.CompilerServices;
 

@@ -1,11 +1,9 @@
-using Evtero.Core;
 using Evtero.Utils;
 using System;
 
 namespace Evtero.Particles.Emotion
 {
 	using Evtero.Particles;
-	using Evtero.Particles.Tools;
 
 	/// <summary>
 	/// Updater. Layer output 1071106044 layer.

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using static Evtero.Particles.Emotion.Utils;
 
 #nullable enable
 #pragma warning disable CS0169, CS1591, IDE0049, IDE0060, IDE1006, IDE1005

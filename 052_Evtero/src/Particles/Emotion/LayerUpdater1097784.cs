@@ -2,14 +2,13 @@ using System.Runtime.CompilerServices;
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion {
-	using Particle = Particle1097736;
 	/// <summary>
 	/// Particle updater with a fixed launch speed and no acceleration, fading red and green and
 	/// resizing width between keyframes.
 	/// </summary>
 	public class LayerUpdater1097784 : LayerUpdater {
-		public override unsafe int ParticleSize => sizeof(Particle);
-		protected unsafe void InitParticle( XorshiftRandom random, Layer layer, ref EmitterContext emitterContext, in Vector2D origin, in Matrix2D transform, Particle* particle, float delta ) {
+		public override unsafe int ParticleSize => sizeof(Particle1097736);
+		protected unsafe void InitParticle( XorshiftRandom random, Layer layer, ref EmitterContext emitterContext, in Vector2D origin, in Matrix2D transform, Particle1097736* particle, float delta ) {
 			Vector2D position, emitterPosition;
 			ref Emitter emitter = ref layer.Emitter;
 			float var = 1f - random.NextFloat() * 2f;
@@ -64,7 +63,7 @@ namespace Evtero.Particles.Emotion {
 			float invDt = 1f / dT;
 			layer.ElapsedTime += dT;
 			fixed ( byte* ptr = layer.ParticlesData ) {
-				Particle* particles = (Particle*)ptr;
+				Particle1097736* particles = (Particle1097736*)ptr;
 				PhysicsEnvironmentContext* physicsCtx = stackalloc PhysicsEnvironmentContext[1];
 				physicsCtx->ElapsedTime = layer.ElapsedTime;
 				TransformPhysicsParameters( layer.PhysicsEnvironment, scale, physicsCtx );
@@ -127,13 +126,13 @@ namespace Evtero.Particles.Emotion {
 				}
 			}
 		}
-		protected unsafe bool ProcessLifeTime( Particle* particle, KeyFrame2[] keyFrames, float timeInSeconds ) {
+		protected unsafe bool ProcessLifeTime( Particle1097736* particle, KeyFrame2[] keyFrames, float timeInSeconds ) {
 			( *particle ).ElapsedTime += timeInSeconds;
 			return ( *particle ).ElapsedTime < keyFrames[( *particle ).KeyFrameIndex].StartTimePercent * ( *particle ).LifeTime;
 		}
 		protected unsafe void TransformPhysicsParameters( in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context ) {
 		}
-		protected unsafe void StepParticle( in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle* particle, float timeInSeconds ) {
+		protected unsafe void StepParticle( in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1097736* particle, float timeInSeconds ) {
 			( *particle ).ColorR += ( *particle ).DeltaColorR * timeInSeconds;
 			( *particle ).ColorG += ( *particle ).DeltaColorG * timeInSeconds;
 			( *particle ).SizeX += ( *particle ).DeltaSizeX * timeInSeconds;
@@ -149,7 +148,7 @@ namespace Evtero.Particles.Emotion {
 			( *particle ).RenderPosition.X = ( *particle ).EmitPosition.X + ( *particle ).Position.X;
 			( *particle ).RenderPosition.Y = ( *particle ).EmitPosition.Y + ( *particle ).Position.Y;
 		}
-		protected unsafe bool NextKeyFrame( XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle* particle ) {
+		protected unsafe bool NextKeyFrame( XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1097736* particle ) {
 			// At the last keyframe the particle dies, or with Loopback it restarts at keyframe 0
 			// with its elapsed time reset.
 			if ( ( *particle ).KeyFrameIndex >= keyframes.Length - 1 ) {

@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 
-using Evtero.Math;
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion

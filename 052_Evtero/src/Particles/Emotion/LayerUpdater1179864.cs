@@ -3,15 +3,14 @@ using System.Runtime.CompilerServices;
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion {
-	using Particle = Particle1179720;
 	/// <summary>
 	/// Particle updater whose particles fade alpha and resize width between keyframes, and
 	/// accelerate radially, tangentially and with gravity instead of flying at a fixed launch
 	/// speed.
 	/// </summary>
 	public class LayerUpdater1179864 : LayerUpdater {
-		public override unsafe int ParticleSize => sizeof(Particle);
-		protected unsafe void InitParticle( XorshiftRandom random, Layer layer, ref EmitterContext emitterContext, in Vector2D origin, in Matrix2D transform, Particle* particle, float delta ) {
+		public override unsafe int ParticleSize => sizeof(Particle1179720);
+		protected unsafe void InitParticle( XorshiftRandom random, Layer layer, ref EmitterContext emitterContext, in Vector2D origin, in Matrix2D transform, Particle1179720* particle, float delta ) {
 			Vector2D position, emitterPosition;
 			ref Emitter emitter = ref layer.Emitter;
 			// Maps a unit random value to the range -1 to 1, so each variance spreads evenly on
@@ -76,7 +75,7 @@ namespace Evtero.Particles.Emotion {
 			float invDt = 1f / dT;
 			layer.ElapsedTime += dT;
 			fixed ( byte* ptr = layer.ParticlesData ) {
-				Particle* particles = (Particle*)ptr;
+				Particle1179720* particles = (Particle1179720*)ptr;
 				PhysicsEnvironmentContext* physicsCtx = stackalloc PhysicsEnvironmentContext[1];
 				physicsCtx->ElapsedTime = layer.ElapsedTime;
 				TransformPhysicsParameters( layer.PhysicsEnvironment, scale, physicsCtx );
@@ -149,7 +148,7 @@ namespace Evtero.Particles.Emotion {
 				}
 			}
 		}
-		protected unsafe bool ProcessLifeTime( Particle* particle, KeyFrame2[] keyFrames, float timeInSeconds ) {
+		protected unsafe bool ProcessLifeTime( Particle1179720* particle, KeyFrame2[] keyFrames, float timeInSeconds ) {
 			( *particle ).ElapsedTime += timeInSeconds;
 			// Returns true while the particle is still inside its current keyframe segment, whose
 			// end is the keyframe's fraction of the particle's lifetime.
@@ -159,7 +158,7 @@ namespace Evtero.Particles.Emotion {
 			//Gravity need scale
 			Vector2D.Multiply( ref scale, ref environment.Gravity, ref context->Gravity );
 		}
-		protected unsafe void StepParticle( in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle* particle, float timeInSeconds ) {
+		protected unsafe void StepParticle( in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1179720* particle, float timeInSeconds ) {
 			Vector2D acceleration = new Vector2D();
 			( *particle ).ColorA += ( *particle ).DeltaColorA * timeInSeconds;
 			( *particle ).SizeX += ( *particle ).DeltaSizeX * timeInSeconds;
@@ -191,7 +190,7 @@ namespace Evtero.Particles.Emotion {
 			( *particle ).RenderPosition.X = ( *particle ).EmitPosition.X + ( *particle ).Position.X;
 			( *particle ).RenderPosition.Y = ( *particle ).EmitPosition.Y + ( *particle ).Position.Y;
 		}
-		protected unsafe bool NextKeyFrame( XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle* particle ) {
+		protected unsafe bool NextKeyFrame( XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1179720* particle ) {
 			// Past the last keyframe, the particle dies unless looping is on, in which case it
 			// restarts from keyframe 0 with its age reset.
 			if ( ( *particle ).KeyFrameIndex >= keyframes.Length - 1 ) {

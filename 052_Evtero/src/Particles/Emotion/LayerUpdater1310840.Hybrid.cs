@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 
 using Evtero.Utils;
-using Evtero.Utils.Simd;
 
 namespace Evtero.Particles.Emotion
 {

@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 
 using Evtero.Utils;
-using Evtero.Utils.Simd;
 
 namespace Evtero.Particles.Emotion
 {

@@ -1,14 +1,13 @@
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion {
-	using Particle = Particle1441800;
 	/// <summary>
 	/// Particle updater with a fixed launch speed and no acceleration, fading alpha, resizing width
 	/// and turning the rotation between keyframes.
 	/// </summary>
 	public class LayerUpdater1441848 : LayerUpdater {
-		public override unsafe int ParticleSize => sizeof(Particle);
-		protected unsafe void InitParticle( XorshiftRandom random, Layer layer, ref EmitterContext emitterContext, in Vector2D origin, in Matrix2D transform, Particle* particle, float delta ) {
+		public override unsafe int ParticleSize => sizeof(Particle1441800);
+		protected unsafe void InitParticle( XorshiftRandom random, Layer layer, ref EmitterContext emitterContext, in Vector2D origin, in Matrix2D transform, Particle1441800* particle, float delta ) {
 			Vector2D emitPos = new Vector2D();
 			Vector2D position, emitterPosition;
 			ref Emitter emitter = ref layer.Emitter;
@@ -63,7 +62,7 @@ namespace Evtero.Particles.Emotion {
 			float invDt = 1f / dT;
 			layer.ElapsedTime += dT;
 			fixed ( byte* ptr = layer.ParticlesData ) {
-				Particle* particles = (Particle*)ptr;
+				Particle1441800* particles = (Particle1441800*)ptr;
 				PhysicsEnvironmentContext* physicsCtx = stackalloc PhysicsEnvironmentContext[1];
 				physicsCtx->ElapsedTime = layer.ElapsedTime;
 				TransformPhysicsParameters( layer.PhysicsEnvironment, scale, physicsCtx );
@@ -125,13 +124,13 @@ namespace Evtero.Particles.Emotion {
 				}
 			}
 		}
-		protected unsafe bool ProcessLifeTime( Particle* particle, KeyFrame2[] keyFrames, float timeInSeconds ) {
+		protected unsafe bool ProcessLifeTime( Particle1441800* particle, KeyFrame2[] keyFrames, float timeInSeconds ) {
 			( *particle ).ElapsedTime += timeInSeconds;
 			return ( *particle ).ElapsedTime < keyFrames[( *particle ).KeyFrameIndex].StartTimePercent * ( *particle ).LifeTime;
 		}
 		protected unsafe void TransformPhysicsParameters( in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context ) {
 		}
-		protected unsafe void StepParticle( in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle* particle, float timeInSeconds ) {
+		protected unsafe void StepParticle( in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1441800* particle, float timeInSeconds ) {
 			( *particle ).ColorA += ( *particle ).DeltaColorA * timeInSeconds;
 			( *particle ).SizeX += ( *particle ).DeltaSizeX * timeInSeconds;
 			( *particle ).RenderSizeX = ( *particle ).SizeX;
@@ -145,7 +144,7 @@ namespace Evtero.Particles.Emotion {
 			( *particle ).RenderPosition.X = ( *particle ).EmitPosition.X + ( *particle ).Position.X;
 			( *particle ).RenderPosition.Y = ( *particle ).EmitPosition.Y + ( *particle ).Position.Y;
 		}
-		protected unsafe bool NextKeyFrame( XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle* particle ) {
+		protected unsafe bool NextKeyFrame( XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1441800* particle ) {
 			if ( ( *particle ).KeyFrameIndex >= keyframes.Length - 1 ) {
 
 				if ( !emitter.Loopback ) {

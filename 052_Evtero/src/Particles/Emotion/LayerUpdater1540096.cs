@@ -4,8 +4,6 @@ using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion
 {
-    using Matrix2D = Components.Matrix2D;
-    using Vector2D = Components.Vector2D;
 
     /// <summary>
     /// Updater for Particle1540096 layers. These particles blend colour GBA, size and rotation, and

@@ -5,8 +5,6 @@ using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion
 {
-    using Matrix2D = Components.Matrix2D;
-    using Vector2D = Components.Vector2D;
 
     /// <summary>
     /// Updater for layers whose particles are Particle1556552 records. They carry colour RGBA,

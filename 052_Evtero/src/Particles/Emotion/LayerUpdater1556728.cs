@@ -1,8 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 
-using Evtero.Collections;
-using Evtero.Programming;
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion

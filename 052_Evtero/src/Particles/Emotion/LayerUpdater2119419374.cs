@@ -1,5 +1,4 @@
 using System;
-using Evtero.Particles.Updater;
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion

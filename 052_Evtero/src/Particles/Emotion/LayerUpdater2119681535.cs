@@ -1,4 +1,3 @@
-using Evtero.Collections;
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion

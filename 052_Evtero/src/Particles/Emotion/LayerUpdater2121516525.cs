@@ -1,8 +1,6 @@
 using System;
 
-using Evtero.Rendering;
 using Evtero.Utils;
-using Evtero.Services;
 
 namespace Evtero.Particles.Emotion
 {

@@ -1,4 +1,3 @@
-using Evtero.Core;
 
 namespace Evtero.Particles.Emotion
 {

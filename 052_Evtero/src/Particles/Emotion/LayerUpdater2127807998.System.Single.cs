@@ -1,5 +1,4 @@
 using Evtero.Components;
-using Evtero.Core;
 using Evtero.Utils;
 using System;
 

@@ -1,7 +1,5 @@
 using System;
 using Evtero.Utils;
-using Evtero.Core;
-using Evtero.Core.Particles.Emotion;
 
 namespace Evtero.Particles.Emotion
 {

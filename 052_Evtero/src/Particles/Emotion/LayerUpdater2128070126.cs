@@ -1,4 +1,3 @@
-using Evtero.Core;
 using Evtero.Utils;
 using System;
 

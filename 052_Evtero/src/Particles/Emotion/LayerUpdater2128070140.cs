@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 
 using Evtero;
 using Evtero.Utils;
-using Evtero.Core;
 
 namespace Evtero.Particles.Emotion
 {

@@ -1,4 +1,3 @@
-using Evtero.Particles.Physics;
 using Evtero.Utils;
 
 using System.Runtime.CompilerServices;

@@ -1,6 +1,5 @@
 using System;
 using Evtero.Utils;
-using static Evtero.Emotion.ParticlesEmitter;
 
 namespace Evtero.Particles.Emotion
 {

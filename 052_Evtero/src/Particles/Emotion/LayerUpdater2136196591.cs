@@ -1,7 +1,6 @@
 using System;
 using System.Numerics;
 using System.Runtime.CompilerServices;
-using Evtero.Memory;
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion

@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 
 using Evtero;
 using Evtero.Components;
-using Evtero.Platforms.Graphics;
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion

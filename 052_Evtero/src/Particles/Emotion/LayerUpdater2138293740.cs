@@ -1,6 +1,5 @@
 using System;
 using Evtero.Utils;
-using Evtero.Core.Math;
 
 namespace Evtero.Particles.Emotion
 {

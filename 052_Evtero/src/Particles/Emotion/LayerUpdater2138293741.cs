@@ -1,3 +1,5 @@
+using Evtero.Utils;
+
 namespace Evtero.Particles.Emotion;
 
 public class LayerUpdater2138293741 : LayerUpdater

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using Evtero.Components;
-using Evtero.Core;
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion {

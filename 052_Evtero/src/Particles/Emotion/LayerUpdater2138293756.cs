@@ -2,7 +2,6 @@ using System;
 
 using Evtero.Components;
 using Evtero.Utils;
-using Evtero.Core;
 using Evtero.Particles;
 
 namespace Evtero.Particles.Emotion

@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 
 using Evtero.Utils;
 
-using static Evtero.Particles.ParticleLayer;
 
 namespace Evtero.Particles.Emotion
 {
@@ -12,7 +11,7 @@ namespace Evtero.Particles.Emotion
     /// Per-particle state, stored back to back in the layer's raw byte buffer. ParticleSize reports
     /// its size, so adding or reordering fields changes the buffer stride.
     /// </summary>
-    struct Particle7848008
+    public struct Particle7848008
     {
         public float LifeTime;
         public int KeyFrameIndex;

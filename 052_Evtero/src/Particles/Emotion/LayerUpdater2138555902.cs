@@ -1,5 +1,4 @@
 using System;
-using Evtero.Rendering;
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion

@@ -1,8 +1,5 @@
 using System;
 using Evtero.Media;
-using Evtero.Numerics;
-using Evtero.Platforms;
-using Evtero.Media.Interop;
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion

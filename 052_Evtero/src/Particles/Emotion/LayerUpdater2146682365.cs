@@ -1,7 +1,5 @@
-using Evtero.Graphics2D.Particles;
 using Evtero.Utils;
 using static Evtero.Utils.MathHelper;
-using IntPtr = Evtero.API.IntPtr;
 
 namespace Evtero.Particles.Emotion
 {

@@ -1,5 +1,4 @@
 using System;
-using Evtero.Particles.Core;
 using System.Runtime.CompilerServices;
 using Evtero.Utils;
 

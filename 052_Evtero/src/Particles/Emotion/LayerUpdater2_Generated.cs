@@ -1,4 +1,3 @@
-using Evtero.Particles.Physical;
 using Evtero.Utils;
 using System.Drawing;
 using System.Numerics;

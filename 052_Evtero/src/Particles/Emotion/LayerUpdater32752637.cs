@@ -2,7 +2,6 @@ using System;
 
 namespace Evtero.Particles.Emotion
 {
-    using Draw;
     using Utils;
 
     public class LayerUpdater32752637 : LayerUpdater

@@ -1,6 +1,5 @@
 using System;
 using Evtero.Utils;
-using Evtero.GLWrapper;
 
 namespace Evtero.Particles.Emotion
 {

@@ -1,7 +1,5 @@
 using System.Runtime.InteropServices;
 
-using Evtero.Collections;
-using Evtero.Programming;
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion

@@ -1,7 +1,6 @@
 #pragma warning disable CA1031 // Do not catch general exception types
 
 using Evtero.Components;
-using Evtero.Core;
 using Evtero.Utils;
 
 namespace Evtero.Particles.Emotion

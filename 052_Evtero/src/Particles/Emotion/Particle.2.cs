@@ -6,6 +6,9 @@ namespace Evtero.Particles.Emotion
     /// </summary>
     public struct Particle
     {
+        /// <summary> The Pack of every particle layout, so their fields line up as the renderers read them. </summary>
+        public const int PackingRule = 4;
+
         public Vector2D EmitPosition;
 
         public Vector2D Position;

@@ -6,9 +6,9 @@ namespace Evtero.Particles.Emotion
     /// Draws each particle as an unrotated square quad, picking its sprite frame from its Frame
     /// value. The vertex color is the layer color unchanged.
     /// </summary>
-    public class LayerRenderer5242888 : Evtero.Particles.LayerRenderer
+    public class LayerRenderer5242888 : Evtero.Particles.Emotion.LayerRenderer
     {
-        public unsafe override void Render(Evtero.Particles.Layer particleLayer, in Evtero.Vector2D position, in Evtero.Vector2D scale, in Evtero.Graphics.Color color, Evtero.Graphics.Batching.BatchStateManager batchStateManager)
+        public unsafe override void Render(Evtero.Particles.Emotion.Layer particleLayer, in Evtero.Vector2D position, in Evtero.Vector2D scale, in Evtero.Color color, Evtero.Graphics.Batching.BatchStateManager batchStateManager)
         {
             Evtero.Sprite.SpriteFrameSheet frameSheet = particleLayer.SpriteFrameSheet;
             // With no frame sheet there is nothing to texture, so no buffer is requested and
@@ -16,7 +16,7 @@ namespace Evtero.Particles.Emotion
             if (frameSheet is null) return;
             Evtero.Graphics.Texture2D texture = frameSheet.Texture;
             int part = particleLayer.ParticlesCount;
-            Evtero.Graphics.Color renderColor = color;
+            Evtero.Color renderColor = color;
             Evtero.Graphics.Batching.IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(
                 ((Evtero.Utils.AbstractItem)Evtero.Graphics.VertexLayout.LayoutPosition2DColorTexture.Description).IntType);
 
@@ -116,9 +116,9 @@ namespace Evtero.Particles.Emotion
     /// Draws rotated, animated quads whose alpha is the layer alpha times each particle's own
     /// alpha.
     /// </summary>
-    public class LayerRenderer5636096 : Evtero.Particles.LayerRenderer
+    public class LayerRenderer5636096 : Evtero.Particles.Emotion.LayerRenderer
     {
-        public unsafe override void Render(Evtero.Particles.Layer particleLayer, in Evtero.Vector2D position, in Evtero.Vector2D scale, in Evtero.Graphics.Color color, Evtero.Graphics.Batching.BatchStateManager batchStateManager)
+        public unsafe override void Render(Evtero.Particles.Emotion.Layer particleLayer, in Evtero.Vector2D position, in Evtero.Vector2D scale, in Evtero.Color color, Evtero.Graphics.Batching.BatchStateManager batchStateManager)
         {
             Evtero.Sprite.SpriteFrameSheet frameSheet = particleLayer.SpriteFrameSheet;
             if (frameSheet is null) return;
@@ -215,9 +215,9 @@ namespace Evtero.Particles.Emotion
     /// <summary>
     /// Draws unrotated, single-frame quads that are faded by each particle's alpha.
     /// </summary>
-    public class LayerRenderer1179720 : Evtero.Particles.LayerRenderer
+    public class LayerRenderer1179720 : Evtero.Particles.Emotion.LayerRenderer
     {
-        public unsafe override void Render(Evtero.Particles.Layer particleLayer, in Vector2D position, in Vector2D scale, in Evtero.Graphics.Color color, Evtero.Graphics.Batching.BatchStateManager batchStateManager)
+        public unsafe override void Render(Evtero.Particles.Emotion.Layer particleLayer, in Vector2D position, in Vector2D scale, in Evtero.Color color, Evtero.Graphics.Batching.BatchStateManager batchStateManager)
         {
             Evtero.Sprite.SpriteFrameSheet frameSheet = particleLayer.SpriteFrameSheet;
             if (frameSheet is null) return;
@@ -298,15 +298,15 @@ namespace Evtero.Particles.Emotion
     /// <summary>
     /// Draws rotated, single-frame quads in the layer color, with no per-particle alpha.
     /// </summary>
-    public class LayerRenderer1310792 : Evtero.Particles.LayerRenderer
+    public class LayerRenderer1310792 : Evtero.Particles.Emotion.LayerRenderer
     {
-        public unsafe override void Render(Evtero.Particles.Layer particleLayer, in Evtero.Vector2D position, in Evtero.Vector2D scale, in Evtero.Graphics.Color color, Evtero.Graphics.Batching.BatchStateManager batchStateManager)
+        public unsafe override void Render(Evtero.Particles.Emotion.Layer particleLayer, in Evtero.Vector2D position, in Evtero.Vector2D scale, in Evtero.Color color, Evtero.Graphics.Batching.BatchStateManager batchStateManager)
         {
             Evtero.Sprite.SpriteFrameSheet frameSheet = particleLayer.SpriteFrameSheet;
             if (frameSheet is null) return;
             Evtero.Graphics.Texture2D texture = frameSheet.Texture;
             int part = particleLayer.ParticlesCount;
-            Evtero.Graphics.Color renderColor = color;
+            Evtero.Color renderColor = color;
             Evtero.Graphics.Batching.IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(
                 ((Evtero.Utils.AbstractItem)Evtero.Graphics.VertexLayout.LayoutPosition2DColorTexture.Description).IntType);
 
@@ -385,15 +385,15 @@ namespace Evtero.Particles.Emotion
     /// <summary>
     /// Draws rotated, single-frame quads in the layer color, with no per-particle alpha.
     /// </summary>
-    public class LayerRenderer1310728 : Evtero.Particles.LayerRenderer
+    public class LayerRenderer1310728 : Evtero.Particles.Emotion.LayerRenderer
     {
-        public unsafe override void Render(Evtero.Particles.Layer particleLayer, in Evtero.Vector2D position, in Evtero.Vector2D scale, in Evtero.Graphics.Color color, Evtero.Graphics.Batching.BatchStateManager batchStateManager)
+        public unsafe override void Render(Evtero.Particles.Emotion.Layer particleLayer, in Evtero.Vector2D position, in Evtero.Vector2D scale, in Evtero.Color color, Evtero.Graphics.Batching.BatchStateManager batchStateManager)
         {
             Evtero.Sprite.SpriteFrameSheet frameSheet = particleLayer.SpriteFrameSheet;
             if (frameSheet is null) return;
             Evtero.Graphics.Texture2D texture = frameSheet.Texture;
             int part = particleLayer.ParticlesCount;
-            Evtero.Graphics.Color renderColor = color;
+            Evtero.Color renderColor = color;
             Evtero.Graphics.Batching.IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(
                 ((Evtero.Utils.AbstractItem)Evtero.Graphics.VertexLayout.LayoutPosition2DColorTexture.Description).IntType);
 
@@ -469,15 +469,15 @@ namespace Evtero.Particles.Emotion
     /// <summary>
     /// Draws unrotated, single-frame quads in the layer color. This is the simplest kind.
     /// </summary>
-    public class LayerRenderer1048648 : Evtero.Particles.LayerRenderer
+    public class LayerRenderer1048648 : Evtero.Particles.Emotion.LayerRenderer
     {
-        public unsafe override void Render(Evtero.Particles.Layer particleLayer, in Evtero.Vector2D position, in Evtero.Vector2D scale, in Evtero.Graphics.Color color, Evtero.Graphics.Batching.BatchStateManager batchStateManager)
+        public unsafe override void Render(Evtero.Particles.Emotion.Layer particleLayer, in Evtero.Vector2D position, in Evtero.Vector2D scale, in Evtero.Color color, Evtero.Graphics.Batching.BatchStateManager batchStateManager)
         {
             Evtero.Sprite.SpriteFrameSheet frameSheet = particleLayer.SpriteFrameSheet;
             if (frameSheet is null) return;
             Evtero.Graphics.Texture2D texture = frameSheet.Texture;
             int part = particleLayer.ParticlesCount;
-            Evtero.Graphics.Color renderColor = color;
+            Evtero.Color renderColor = color;
             Evtero.Graphics.Batching.IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(
                 ((Evtero.Utils.AbstractItem)Evtero.Graphics.VertexLayout.LayoutPosition2DColorTexture.Description).IntType);
 
@@ -548,9 +548,9 @@ namespace Evtero.Particles.Emotion
     /// <summary>
     /// Draws rotated, single-frame quads faded by each particle's alpha.
     /// </summary>
-    public class LayerRenderer1441864 : Evtero.Particles.LayerRenderer
+    public class LayerRenderer1441864 : Evtero.Particles.Emotion.LayerRenderer
     {
-        public unsafe override void Render(Evtero.Particles.Layer particleLayer, in Vector2D position, in Vector2D scale, in Evtero.Graphics.Color color, Evtero.Graphics.Batching.BatchStateManager batchStateManager)
+        public unsafe override void Render(Evtero.Particles.Emotion.Layer particleLayer, in Vector2D position, in Vector2D scale, in Evtero.Color color, Evtero.Graphics.Batching.BatchStateManager batchStateManager)
         {
             Evtero.Sprite.SpriteFrameSheet frameSheet = particleLayer.SpriteFrameSheet;
             if (frameSheet is null) return;
@@ -636,9 +636,9 @@ namespace Evtero.Particles.Emotion
     /// <summary>
     /// Draws rotated, single-frame quads faded by each particle's alpha.
     /// </summary>
-    public class LayerRenderer1441800 : Evtero.Particles.LayerRenderer
+    public class LayerRenderer1441800 : Evtero.Particles.Emotion.LayerRenderer
     {
-        public unsafe override void Render(Evtero.Particles.Layer particleLayer, in Evtero.Vector2D position, in Evtero.Vector2D scale, in Evtero.Graphics.Color color, Evtero.Graphics.Batching.BatchStateManager batchStateManager)
+        public unsafe override void Render(Evtero.Particles.Emotion.Layer particleLayer, in Evtero.Vector2D position, in Evtero.Vector2D scale, in Evtero.Color color, Evtero.Graphics.Batching.BatchStateManager batchStateManager)
         {
             Evtero.Sprite.SpriteFrameSheet frameSheet = particleLayer.SpriteFrameSheet;
             if (frameSheet is null) return;

@@ -110,6 +110,10 @@ namespace Evtero.Particles.Emotion
                 layer.EmitterFunctionParameters.GridEmitterSize.Height = config.Emitter.GridEmitterHeight;
                 layer.EmitterFunctionParameters.CubicBezier = config.Emitter.CubicBezier;
                 layer.EmitterFunctionParameters.PointLines = config.Emitter.PointLines;
+                // Updaters generated for the older layout read the key frames and the emitter shape
+                // from the emitter itself.
+                layer.Emitter.KeyFrames = config.KeyFrames;
+                layer.Emitter.Function = new EmitterFunction(layer.EmitterFunction, layer.EmitterFunctionParameters);
 
                 if (config.ColorMaskImage != null)
                 {

@@ -1,7 +1,5 @@
 using System;
-using Evtero.Core.Mathematics;
 using Evtero.Utils;
-using Evtero.Utils.Runtime.CompilerServices;
 
 namespace Evtero.Particles.Emotion
 {

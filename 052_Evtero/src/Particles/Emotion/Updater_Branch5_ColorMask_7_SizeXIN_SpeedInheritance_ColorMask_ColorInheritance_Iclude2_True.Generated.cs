@@ -15,12 +15,12 @@ namespace Evtero.Particles.Emotion
         /// Every random draw here happens in a fixed order, so reordering the steps changes the
         /// particles produced for the same seed.
         /// </summary>
-        protected unsafe void InitParticle(Evtero.Utils.XorshiftRandom random, Emitter emitter, ref EmitterContext emitterContext, in global::Evtero.Utils.Vector2D origin, in global::Evtero.Utils.Matrix2D transform, Particle13877320* particle, float delta)
+        protected unsafe void InitParticle(Evtero.Utils.XorshiftRandom random, Emitter emitter, ref EmitterContext emitterContext, in global::Evtero.Vector2D origin, in global::Evtero.Matrix2D transform, Particle13877320* particle, float delta)
         {
             // Keeps the two position offsets so the colour mask is sampled at the same relative
             // spot the particle was placed.
-            global::Evtero.Utils.Vector2D emitrand = default;
-            global::Evtero.Utils.Vector2D localPosition;
+            global::Evtero.Vector2D emitrand = default;
+            global::Evtero.Vector2D localPosition;
             // Maps a draw r to 1 - 2r, so r in [0, 1] gives a factor in [-1, 1]; r = 0.25 gives
             // 0.5.
             float _Variance22 = (
@@ -39,10 +39,10 @@ namespace Evtero.Particles.Emotion
                 // EmitPosition = Position + (PrevPosition - Position) * delta, so delta 0 spawns
                 // at the parent's current spot and delta 0.5 halfway back toward where it was last
                 // frame.
-                global::Evtero.Utils.Vector2D _Temporary16 = default;
-                global::Evtero.Utils.Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref _Temporary16);
-                global::Evtero.Utils.Vector2D.Multiply(ref _Temporary16, delta, ref _Temporary16);
-                global::Evtero.Utils.Vector2D.Add(ref emitterContext.Position, ref _Temporary16, ref (*particle).EmitPosition);
+                global::Evtero.Vector2D _Temporary16 = default;
+                global::Evtero.Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref _Temporary16);
+                global::Evtero.Vector2D.Multiply(ref _Temporary16, delta, ref _Temporary16);
+                global::Evtero.Vector2D.Add(ref emitterContext.Position, ref _Temporary16, ref (*particle).EmitPosition);
             }
             // The emitter shape function supplies the base offset before variance and emitter
             // offset are added.
@@ -454,10 +454,10 @@ namespace Evtero.Particles.Emotion
             // Pull toward the magnetic point grows linearly with distance.
             _Temporary4.X = (description.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * description.MagneticForce;
             _Temporary4.Y = (description.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * description.MagneticForce;
-            global::Evtero.Utils.Vector2D.Add(ref _Temporary2, ref _Temporary4, ref _Temporary2);
+            global::Evtero.Vector2D.Add(ref _Temporary2, ref _Temporary4, ref _Temporary2);
             _Temporary5.X = -(*particle).Direction.X * description.AirResistance;
             _Temporary5.Y = -(*particle).Direction.Y * description.AirResistance;
-            global::Evtero.Utils.Vector2D.Add(ref _Temporary2, ref _Temporary5, ref _Temporary2);
+            global::Evtero.Vector2D.Add(ref _Temporary2, ref _Temporary5, ref _Temporary2);
 
             (*particle).Direction.X += _Temporary2.X * timeInSeconds;
             (*particle).Direction.Y += _Temporary2.Y * timeInSeconds;
@@ -478,7 +478,7 @@ namespace Evtero.Particles.Emotion
             // Blends the drawn position toward BlendPosition as the particle ages; ratio 0.5 lands
             // halfway.
             _Ratio1 = (*particle).ElapsedTime / (*particle).LifeTime * description.BlendAlphaMultiplier;
-            global::Evtero.Utils.Vector2D.Mix(ref (*particle).RenderPosition, ref description.BlendPosition, _Ratio1, ref (*particle).RenderPosition);
+            global::Evtero.Vector2D.Mix(ref (*particle).RenderPosition, ref description.BlendPosition, _Ratio1, ref (*particle).RenderPosition);
         }
 
         /// <summary>
