@@ -30,21 +30,22 @@ namespace Messaging.Tests
                 new StompProtocolFactory(settings, new StompMessageHistory(), _logContext), _logContext);
         }
 
-        private ConnectionRequest CreateRequest()
+        private ConnectionRequest CreateRequest(bool compress = false)
         {
             var endpoint = new DefaultConnectionEndpoint($"http://127.0.0.1:{_server.Port}", null, "session-1", "/queue/updates", "/auth");
-            return new ConnectionRequest(endpoint, new CompressionSettings(), TransportType.WebSocket, TransferMode.Binary, null);
+            return new ConnectionRequest(endpoint, new CompressionSettings(compress), TransportType.WebSocket, TransferMode.Binary, null);
         }
 
-        private async Task<(System.Net.WebSockets.WebSocket Server, TestServer.Exchange Exchange, StompFrame Subscribe)> StartAsync(Connection<Message<string>> connection)
+        private async Task<(System.Net.WebSockets.WebSocket Server, TestServer.Exchange Exchange, StompFrame Subscribe)> StartAsync(
+            Connection<Message<string>> connection, bool compress = false)
         {
             var accepted = _server.AcceptAsync();
-            var starting = connection.Start(CreateRequest(), CancellationToken.None);
+            var starting = connection.Start(CreateRequest(compress), CancellationToken.None);
             var exchange = await accepted;
             Assert.Contains("socket_session=session-1", exchange.Target);
             Assert.Contains("transport_type=websocket", exchange.Target);
             Assert.Equal("v12.stomp", exchange.Headers["Sec-WebSocket-Protocol"]);
-            var server = await exchange.UpgradeAsync("v12.stomp");
+            var server = await exchange.UpgradeAsync("v12.stomp", compress);
             var subscribe = await server.AcceptSessionAsync();
             await starting.WaitAsync(Wait);
             return (server, exchange, subscribe);
@@ -90,6 +91,24 @@ namespace Messaging.Tests
             await server.AnswerCloseAsync();
             await stopping.WaitAsync(Wait);
             Assert.False(connection.IsConnected);
+        }
+
+        [Fact]
+        public async Task Compressed_messages_are_inflated_with_the_servers_context()
+        {
+            var connection = CreateConnection(DeliveryStrategyType.Auto);
+            var payloads = new List<string>();
+            var second = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            connection.MessageReceived += (c, m) => { payloads.Add(m.Payload); if (payloads.Count == 2) second.TrySetResult(true); return Task.CompletedTask; };
+            var (server, exchange, subscribe) = await StartAsync(connection, compress: true);
+            Assert.Equal("permessage-deflate; client_no_context_takeover", exchange.Headers["Sec-WebSocket-Extensions"]);
+
+            // The second message repeats the first, so it only inflates with the first one's context.
+            var body = string.Concat(System.Linq.Enumerable.Repeat("jackpot ", 300));
+            await SendMessageAsync(server, subscribe, "m-1", "ack-1", body);
+            await SendMessageAsync(server, subscribe, "m-2", "ack-2", body);
+            await second.Task.WaitAsync(Wait);
+            Assert.Equal(new[] {body, body}, payloads);
         }
 
         [Fact]

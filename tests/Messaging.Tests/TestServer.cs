@@ -92,14 +92,23 @@ namespace Messaging.Tests
                 Dispose();
             }
 
-            public async Task<WebSocket> UpgradeAsync(string subProtocol = null)
+            /// <summary>
+            /// With deflate, permessage-deflate is accepted with client_no_context_takeover and the
+            /// server keeps its own context across messages.
+            /// </summary>
+            public async Task<WebSocket> UpgradeAsync(string subProtocol = null, bool deflate = false)
             {
                 var accept = Convert.ToBase64String(SHA1.HashData(Encoding.ASCII.GetBytes(Headers["Sec-WebSocket-Key"] + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
                 var head = "HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + accept + "\r\n" +
-                           (subProtocol != null ? "Sec-WebSocket-Protocol: " + subProtocol + "\r\n" : string.Empty) + "\r\n";
+                           (subProtocol != null ? "Sec-WebSocket-Protocol: " + subProtocol + "\r\n" : string.Empty) +
+                           (deflate ? "Sec-WebSocket-Extensions: permessage-deflate; client_no_context_takeover\r\n" : string.Empty) + "\r\n";
                 var bytes = Encoding.ASCII.GetBytes(head);
                 await _stream.WriteAsync(bytes, 0, bytes.Length);
-                return WebSocket.CreateFromStream(_stream, new WebSocketCreationOptions {IsServer = true, SubProtocol = subProtocol, KeepAliveInterval = TimeSpan.Zero});
+                return WebSocket.CreateFromStream(_stream, new WebSocketCreationOptions
+                {
+                    IsServer = true, SubProtocol = subProtocol, KeepAliveInterval = TimeSpan.Zero,
+                    DangerousDeflateOptions = deflate ? new WebSocketDeflateOptions {ClientContextTakeover = false, ServerContextTakeover = true} : null
+                });
             }
 
             /// <summary>

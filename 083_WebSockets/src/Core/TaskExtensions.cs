@@ -72,16 +72,26 @@ namespace WebSockets.Core
 
     /// <summary>
     /// Runs posted callbacks one by one on the thread that calls RunOnCurrentThread, until
-    /// CompleteAdding is called and the queue is empty.
+    /// CompleteAdding is called and the queue is empty. Continuations posted after that, such as
+    /// those of a read abandoned on close, run on the thread pool.
     /// </summary>
     internal sealed class MessageLoopSynchronizationContext : SynchronizationContext
     {
         private readonly BlockingCollection<Tuple<SendOrPostCallback, object>> _queue =
             new BlockingCollection<Tuple<SendOrPostCallback, object>>();
+        private readonly object _sync = new object();
 
         public override void Post(SendOrPostCallback d, object state)
         {
-            _queue.Add(Tuple.Create(d, state));
+            lock (_sync)
+            {
+                if (!_queue.IsAddingCompleted)
+                {
+                    _queue.Add(Tuple.Create(d, state));
+                    return;
+                }
+            }
+            base.Post(d, state);
         }
 
         public void RunOnCurrentThread()
@@ -92,7 +102,8 @@ namespace WebSockets.Core
 
         public void CompleteAdding()
         {
-            _queue.CompleteAdding();
+            lock (_sync)
+                _queue.CompleteAdding();
         }
     }
 }
