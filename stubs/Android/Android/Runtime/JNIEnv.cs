@@ -53,6 +53,13 @@ namespace Android.Runtime
             }
         }
 
+        public static IntPtr FindClass(string className, ref IntPtr cachedJniClassHandle)
+        {
+            if (cachedJniClassHandle == IntPtr.Zero)
+                cachedJniClassHandle = FindClass(className);
+            return cachedJniClassHandle;
+        }
+
         public static IntPtr NewGlobalRef(IntPtr jobject) => jobject == IntPtr.Zero ? IntPtr.Zero : NewHandle(GetValue(jobject));
         public static void DeleteGlobalRef(IntPtr jobject) => DeleteLocalRef(jobject);
         public static void DeleteLocalRef(IntPtr jobject)

@@ -19,6 +19,7 @@ namespace Android.Views
     public class View : Java.Lang.Object
     {
         public View(Context context) { Context = context; }
+        protected View(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public ViewStates Visibility { get; set; }
         public event EventHandler Click;
@@ -70,6 +71,7 @@ namespace Android.Views
         readonly List<View> children = new List<View>();
 
         public ViewGroup(Context context) : base(context) { }
+        protected ViewGroup(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public int ChildCount => children.Count;
         public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;

@@ -95,6 +95,9 @@ namespace Android.Webkit
     [Register("android/webkit/WebViewClient", DoNotGenerateAcw = true)]
     public class WebViewClient : Java.Lang.Object
     {
+        public WebViewClient() { }
+        protected WebViewClient(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
         [Obsolete("deprecated")]
         public virtual bool ShouldOverrideUrlLoading(WebView view, string url) => false;
 #pragma warning disable CS0618
@@ -150,6 +153,7 @@ namespace Android.Webkit
         int generation;
 
         public WebView(Context context) : base(context) { }
+        protected WebView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public string Url { get; private set; }
 

@@ -10,7 +10,7 @@ namespace Com.Zenteza.Warren.UI
 	/// class named here must already exist at run time.
 	/// </summary>
 	[global::Android.Runtime.Register ("com/zenteza/warren/ui/ZentezaNativeView", DoNotGenerateAcw=true)]
-	public class ZentezaNativeView : global::Android.Webkit.WebView, global::Com.Zenteza.Warren.UI.IZentezaNativeAd, global::Com.Zenteza.Warren.UI.IAdView
+	public class ZentezaNativeView : global::Android.Webkit.WebView, global::Com.Zenteza.Warren.IZentezaNativeAd, global::Com.Zenteza.Warren.UI.IAdView
 	{
 		/// <summary>
 		/// Holds the cached global class reference that FindClass fills in on first use. Later
