@@ -42,9 +42,6 @@ namespace WebSockets
     {
         Uri RemoteUri { get; }
         WebSocketState State { get; }
-        bool IsConnecting { get; }
-        bool IsClosed { get; }
-        bool IsOpen { get; }
 
         Task ConnectAsync(Uri uri, IReadOnlyDictionary<string, string> additionalHeaders, CancellationToken cancellationToken = default(CancellationToken));
         Task<Frame> ReceiveFrameAsync(CancellationToken cancellationToken = default(CancellationToken));

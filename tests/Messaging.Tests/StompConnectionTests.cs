@@ -74,14 +74,15 @@ namespace Messaging.Tests
             Assert.Equal("/queue/updates", subscribe.Headers["destination"]);
             Assert.Equal("client-individual", subscribe.Headers["ack"]);
 
-            await SendMessageAsync(server, subscribe, "m-1", "ack-1", "{\"value\":1}");
+            // Header values escape ':' as \c both ways.
+            await SendMessageAsync(server, subscribe, "m\\c1", "ack\\c1", "{\"value\":1}");
             var message = await received.Task.WaitAsync(Wait);
-            Assert.Equal("m-1", message.Id);
+            Assert.Equal("m:1", message.Id);
             Assert.Equal("{\"value\":1}", message.Payload);
 
             var ack = await server.ReceiveFrameAsync();
             Assert.Equal("ACK", ack.Command);
-            Assert.Equal("ack-1", ack.Headers["id"]);
+            Assert.Equal("ack\\c1", ack.Headers["id"]);
             Assert.Equal(subscribe.Headers["id"], ack.Headers["subscription"]);
 
             var stopping = connection.Stop(graceful: true);
