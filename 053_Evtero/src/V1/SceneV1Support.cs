@@ -2,6 +2,7 @@ using Evtero.Media;
 using Evtero.Resource.Scene.V1;
 using Evtero.Content;
 using Evtero.Content.V1;
+using SceneResourceReader = Evtero.Content.V1.SceneResourceReader;
 using Evtero.Graphics.Effects;
 using Evtero.Scene.V1;
 using Evtero.Scene.V2;

@@ -39,6 +39,11 @@ namespace Evtero.Resource.Scene.V3
 
 	public class LinearInterpolateActionResource : ActionResource
 	{
+		// InterpolateActionResource's interpolate types under the names the V3 action builder uses.
+		public const int INTERPOLATE_TYPE_LINEAR = InterpolateActionResource.InterpolationLinear;
+		public const int INTERPOLATE_TYPE_BEZIER = InterpolateActionResource.InterpolationCubicBezier;
+		public const int INTERPOLATE_TYPE_SPLINE = InterpolateActionResource.InterpolationCubicBezierWithLinearTime;
+
 		public int ValueType;
 		public object StartValue;
 		public object EndValue;
