@@ -34,6 +34,32 @@ namespace Evtero.Scene.V3
 		#endregion
 
 
+		/// <summary>
+		/// Children are placed under the aligned point: an inner model at GetPosition, under the
+		/// parent's.
+		/// </summary>
+		public override void Update(GameTime time, TransformModel transformModel, AbstractModel[] customModels)
+		{
+			TransformModel parentModel = ParentTransformModel ?? transformModel;
+			_model.Position = GetPosition(parentModel, customModels);
+			_model.CalculateWorldParams(time.FrameId, parentModel);
+			base.Update(time, _model, customModels);
+		}
+
+		/// <summary>
+		/// Where an alignment puts a point on a span from start of the given length: None keeps 0.
+		/// </summary>
+		protected static float AlignOffset(int alignment, float start, float length)
+		{
+			switch (alignment)
+			{
+				case 1: return start;
+				case 2: return start + length * 0.5f;
+				case 3: return start + length;
+				default: return 0f;
+			}
+		}
+
 		#region CalculateTransformModel()
 		public override TransformModel CalculateTransformModel()
 		{

@@ -9,6 +9,17 @@ namespace Evtero.Scene.V3
         /// </summary>
         public ParentAlignmentNode(Game game, int capacity = 0) : base(game, capacity) { }
 
+        /// <summary>
+        /// The point of the parent's rectangle that the alignments name.
+        /// </summary>
+        protected override ref readonly Vector2D GetPosition(Models.TransformModel parentModel, Models.AbstractModel[] customModels)
+        {
+            Rectangle bounds = _parent != null ? _parent.BoundingRect : Rectangle.Empty;
+            _vector.X = AlignOffset((int)HAlignment, bounds.X, bounds.Width);
+            _vector.Y = AlignOffset((int)VAlignment, bounds.Y, bounds.Height);
+            return ref _vector;
+        }
+
 
     }
 }

@@ -38,5 +38,32 @@ namespace Evtero.Scene.V3
             // Starts at infinity, so the first comparison against a real value always differs.
             _vector = Vector2D.Infinity;
         }
+
+        /// <summary>
+        /// The point of the screen (the projection an ancestor passes, else the default one) that
+        /// the alignments name, inside the padding, in the parent's units. An axis with no
+        /// alignment stays at the parent's 0.
+        /// </summary>
+        protected override ref readonly Vector2D GetPosition(TransformModel parentModel, AbstractModel[] customModels)
+        {
+            RectangleF planes = RenderSupport.DefaultProjectionState.Description.Planes;
+            if (customModels != null && customModels[ProjectionModel.IntType] is ProjectionModel projectionModel)
+                planes = projectionModel.Description.Planes;
+            return ref AlignToScreen(planes, parentModel);
+        }
+
+        private ref readonly Vector2D AlignToScreen(RectangleF planes, TransformModel parentModel)
+        {
+            Rectangle padding = IgnoreDefaultPadding ? Padding : new Rectangle(DefaultPadding.X + Padding.X, DefaultPadding.Y + Padding.Y,
+                DefaultPadding.Width + Padding.Width, DefaultPadding.Height + Padding.Height);
+            _vector.X = AlignOffset((int)HAlignment, planes.X + padding.X, planes.Width - padding.X - padding.Width);
+            _vector.Y = AlignOffset((int)VAlignment, planes.Y + padding.Y, planes.Height - padding.Y - padding.Height);
+            TransformOrigin2D.InvertTransformVector(in parentModel.WorldTransform, in _vector, out _invVector);
+            if (HAlignment == Renderers.HAlignment.None)
+                _invVector.X = 0f;
+            if (VAlignment == Renderers.VAlignment.None)
+                _invVector.Y = 0f;
+            return ref _invVector;
+        }
     }
 }

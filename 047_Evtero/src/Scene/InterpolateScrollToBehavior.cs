@@ -1,7 +1,7 @@
 using Evtero;
 using Evtero.Actions.Interval;
 using Evtero.Locations;
-using Evtero.Utils.Tweeners;
+using static Evtero.Utils.Tweeners;
 using System;
 
 using Evtero.Scene;

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Evtero.Components;
 using Evtero.Content;
 using Evtero.MVC;
+using Index = Evtero.MVC.Index;
 
 namespace Evtero.Scene.V3.Widgets
 {

@@ -1,5 +1,6 @@
 using Evtero.Components;
 using Evtero.MVC;
+using Index = Evtero.MVC.Index;
 using System;
 using System.Linq;
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Evtero.Components;
 using Evtero.MVC;
+using Index = Evtero.MVC.Index;
 using Evtero.Utils;
 using Evtero.Tools;
 

@@ -91,6 +91,12 @@ namespace Evtero.Scene.V2
 
 		public SceneObject SceneParent;
 
+		public SceneObject Parent
+		{
+			get => SceneParent;
+			set => SceneParent = value;
+		}
+
 		protected readonly GameComponentCollection<SceneObject> SortedChildren;
 
 		private readonly ComponentCollection<SceneObject> _components;

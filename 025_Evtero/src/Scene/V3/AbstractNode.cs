@@ -65,7 +65,13 @@ namespace Evtero.Scene.V3
 		/// </summary>
 		public TransformModel ParentTransformModel;
 
-		public AbstractNode Parent;
+		protected internal AbstractNode _parent;
+
+		public AbstractNode Parent
+		{
+			get => _parent;
+			set => _parent = value;
+		}
 
 		protected AbstractNode(Game game) : this(game, new TransformModel())
 		{
@@ -118,7 +124,7 @@ namespace Evtero.Scene.V3
 		/// </summary>
 		public virtual TransformModel CalculateTransformModel()
 		{
-			TransformModel parentModel = ParentTransformModel ?? Parent?.CalculateTransformModel() ?? TransformModel.Identity;
+			TransformModel parentModel = ParentTransformModel ?? _parent?.CalculateTransformModel() ?? TransformModel.Identity;
 			TransformModel.CalculateWorldParams(parentModel);
 			return TransformModel;
 		}

@@ -47,6 +47,32 @@ namespace Evtero.Scene.V2
 		/// The result stacks three layers: the parent's world transform, then the aligned position
 		/// from GetPosition, then this object's own TransformModel as an offset on top.
 		/// </summary>
+		/// <summary>
+		/// Children are placed under the aligned point: an inner model at GetPosition, under the
+		/// parent's.
+		/// </summary>
+		public override void Update(GameTime time, TransformModel transformModel, ColorCorrectionModel colorModel, AbstractModel[] customModels)
+		{
+			TransformModel parentModel = ParentTransformModel ?? transformModel;
+			_model.Position = GetPosition(parentModel);
+			_model.CalculateWorldParams(time.FrameId, parentModel);
+			base.Update(time, _model, colorModel, customModels);
+		}
+
+		/// <summary>
+		/// Where an alignment puts a point on a span from start of the given length: None keeps 0.
+		/// </summary>
+		protected static float AlignOffset(int alignment, float start, float length)
+		{
+			switch (alignment)
+			{
+				case 1: return start;
+				case 2: return start + length * 0.5f;
+				case 3: return start + length;
+				default: return 0f;
+			}
+		}
+
 		public override TransformModel CalculateTransformModel()
 		{
 			// With no parent, alignment is worked out against the identity transform.

@@ -14,5 +14,16 @@ namespace Evtero.Scene.V2
 		public ParentAlignmentSceneObject(Game game) : base(game)
 		{
 		}
+
+		/// <summary>
+		/// The point of the parent's rectangle that the alignments name.
+		/// </summary>
+		protected override ref readonly Vector2D GetPosition(TransformModel parentModel)
+		{
+			Rectangle bounds = Parent != null ? Parent.BoundingRect : Rectangle.Empty;
+			_vector.X = AlignOffset((int)HAlignment, bounds.X, bounds.Width);
+			_vector.Y = AlignOffset((int)VAlignment, bounds.Y, bounds.Height);
+			return ref _vector;
+		}
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using Evtero.Layouts;
-using Evtero.Scene.V3.Layout;
 
 namespace Evtero.Scene.V2.Layout
 {

@@ -13,8 +13,8 @@ using Evtero.Scene.Builders.V2;
 using Evtero.StateMachines;
 using Evtero.Threading;
 using Evtero.Utils;
-using Evtero.Utils.Tweeners;
-using Evtero.Utils.TweenersBulder;
+using static Evtero.Utils.Tweeners;
+using static Evtero.Utils.TweenersBulder;
 
 namespace Evtero.Scene.V2.Builders.V2
 {
