@@ -74,11 +74,12 @@ namespace Messaging.Tests
             Assert.Equal("/queue/updates", subscribe.Headers["destination"]);
             Assert.Equal("client-individual", subscribe.Headers["ack"]);
 
-            // Header values escape ':' as \c both ways.
-            await SendMessageAsync(server, subscribe, "m\\c1", "ack\\c1", "{\"value\":1}");
+            // Header values escape ':' as \c both ways; the body spans several socket reads.
+            var body = "{\"value\":\"" + new string('x', 10000) + "\"}";
+            await SendMessageAsync(server, subscribe, "m\\c1", "ack\\c1", body);
             var message = await received.Task.WaitAsync(Wait);
             Assert.Equal("m:1", message.Id);
-            Assert.Equal("{\"value\":1}", message.Payload);
+            Assert.Equal(body, message.Payload);
 
             var ack = await server.ReceiveFrameAsync();
             Assert.Equal("ACK", ack.Command);
