@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 namespace Evtero.Graphics
 {
     /// <summary>
-    /// Vertex of LayoutDescription.LayoutPosition2DTexture.
+    /// Vertex of LayoutPosition2DTexture.
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
     public struct VertexPosition2DTexture

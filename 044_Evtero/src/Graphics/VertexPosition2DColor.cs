@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 namespace Evtero.Graphics
 {
     /// <summary>
-    /// Vertex of LayoutDescription.LayoutPosition2DColor.
+    /// Vertex of LayoutPosition2DColor.
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
     public struct VertexPosition2DColor

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 namespace Evtero.Graphics
 {
     /// <summary>
-    /// Vertex of LayoutDescription.LayoutPosition2DColorFTexture: the colour in floats.
+    /// Vertex of LayoutPosition2DColorFTexture: the colour in floats.
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
     public struct VertexPosition2DColorFTexture

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 namespace Evtero.Graphics
 {
     /// <summary>
-    /// Vertex of LayoutDescription.LayoutPosition2DColorTexture.
+    /// Vertex of LayoutPosition2DColorTexture.
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
     public struct VertexPosition2DColorTexture

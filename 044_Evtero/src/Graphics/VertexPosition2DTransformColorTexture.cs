@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 namespace Evtero.Graphics
 {
     /// <summary>
-    /// Per-instance data of LayoutDescription.LayoutPosition2DTransformColorTexture: Position is
+    /// Per-instance data of LayoutPosition2DTransformColorTexture: Position is
     /// x, y, width, height and TextureCoordinates u, v, du, dv of the quad.
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 namespace Evtero.Graphics
 {
     /// <summary>
-    /// Vertex of LayoutDescription.LayoutPosition3DColorTexture.
+    /// Vertex of LayoutPosition3DColorTexture.
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
     public struct VertexPosition3DColorTexture
