@@ -3,13 +3,12 @@ using System;
 namespace WebSockets
 {
     /// <summary>
-    /// The peer or the caller broke RFC 6455; the client disconnects with a protocol error status.
+    /// The peer or the caller broke RFC 6455.
     /// </summary>
     public class WebSocketProtocolException : WebSocketException
     {
         public WebSocketProtocolException(string message) : base(message)
         {
-            Severity = WebSocketExceptionSeverity.MustDisconnect;
         }
     }
 
@@ -24,7 +23,6 @@ namespace WebSockets
     {
         public WebSocketDataNotConsistentException(string message) : base(message)
         {
-            Severity = WebSocketExceptionSeverity.MustDisconnect;
         }
     }
 

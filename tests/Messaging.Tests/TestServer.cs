@@ -111,6 +111,11 @@ namespace Messaging.Tests
                 });
             }
 
+            public Task WriteRawAsync(params byte[] bytes)
+            {
+                return _stream.WriteAsync(bytes, 0, bytes.Length);
+            }
+
             /// <summary>
             /// Drops the TCP connection without a close frame.
             /// </summary>

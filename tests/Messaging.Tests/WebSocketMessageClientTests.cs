@@ -153,6 +153,22 @@ namespace Messaging.Tests
         }
 
         [Fact]
+        public async Task A_continuation_without_a_first_frame_fails_the_connection()
+        {
+            var (client, _, exchange) = await ConnectAsync();
+            var closed = new TaskCompletionSource<WebSocketConnectionClosedEventArgs>(TaskCreationOptions.RunContinuationsAsynchronously);
+            client.ConnectionClosed += e => closed.TrySetResult(e);
+
+            // FIN set, opcode 0 (continuation), one unmasked byte.
+            await exchange.WriteRawAsync(0x80, 0x01, (byte) 'x');
+
+            var args = await closed.Task.WaitAsync(Wait);
+            Assert.Equal(WebSocketConnectionClosedReason.ConnectionFailed, args.Reason);
+            Assert.IsType<WebSocketProtocolException>(args.Exception);
+            ((IDisposable) client).Dispose();
+        }
+
+        [Fact]
         public async Task A_refused_upgrade_fails_the_handshake()
         {
             var client = CreateClient();
