@@ -156,7 +156,6 @@ namespace Android.BillingClient.Api
     {
         internal AccountIdentifiers(string obfuscatedAccountId) { ObfuscatedAccountId = obfuscatedAccountId; }
         public string ObfuscatedAccountId { get; }
-        public string ObfuscatedProfileId => null;
     }
 
     [Register("com/android/billingclient/api/Purchase", DoNotGenerateAcw = true)]
@@ -184,7 +183,6 @@ namespace Android.BillingClient.Api
         public PurchaseState PurchaseState => PurchaseState.Purchased;
         public bool IsAcknowledged { get; internal set; }
         public bool IsAutoRenewing { get; }
-        public int Quantity => 1;
         public AccountIdentifiers AccountIdentifiers { get; }
         /// <summary>The stand-in store has no signing key, so purchases carry no signature.</summary>
         public string Signature => "";

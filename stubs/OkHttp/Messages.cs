@@ -148,7 +148,6 @@ namespace Square.OkHttp3
             public Builder RemoveHeader(string name) { headers.RemoveAll(name); return this; }
 
             public Builder Get() => Method("GET", null);
-            public Builder Head() => Method("HEAD", null);
             public Builder Delete() => Method("DELETE", RequestBody.Create(Array.Empty<byte>()));
             public Builder Post(RequestBody body) => Method("POST", body);
             public Builder Put(RequestBody body) => Method("PUT", body);
@@ -237,7 +236,6 @@ namespace Square.OkHttp3
         public Request Request() => request;
         public int Code() => code;
         public string Message() => message;
-        public bool IsSuccessful => code >= 200 && code < 300;
         public Headers Headers() => headers;
         public IList<string> Headers(string name) => headers.Values(name);
         public string Header(string name) => headers.Get(name);

@@ -24,7 +24,6 @@ namespace Android.App
     {
         public string Label { get; set; }
         public string Theme { get; set; }
-        public bool MainLauncher { get; set; }
         public bool Exported { get; set; }
     }
 }

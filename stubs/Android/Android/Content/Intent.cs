@@ -23,7 +23,6 @@ namespace Android.Content
         public const string ActionChooser = "android.intent.action.CHOOSER";
         public const string CategoryOpenable = "android.intent.category.OPENABLE";
         public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
-        public const string ExtraIntent = "android.intent.extra.INTENT";
 
         readonly List<string> categories = new List<string>();
 
@@ -53,10 +52,6 @@ namespace Android.Content
         public Intent PutExtras(Bundle extras) => Put(b => b.PutAll(extras));
 
         public string GetStringExtra(string name) => Extras?.GetString(name);
-        public int GetIntExtra(string name, int defaultValue) => Extras == null ? defaultValue : Extras.GetInt(name, defaultValue);
-        public long GetLongExtra(string name, long defaultValue) => Extras == null ? defaultValue : Extras.GetLong(name, defaultValue);
-        public bool GetBooleanExtra(string name, bool defaultValue) => Extras == null ? defaultValue : Extras.GetBoolean(name, defaultValue);
-        public bool HasExtra(string name) => Extras != null && Extras.ContainsKey(name);
 
         public static Intent CreateChooser(Intent target, string title)
         {

@@ -14,7 +14,6 @@ namespace Android.OS
         public Bundle(Bundle b) { if (b != null) foreach (var pair in b.values) values[pair.Key] = pair.Value; }
 
         public int Size() => values.Count;
-        public bool IsEmpty => values.Count == 0;
         public bool ContainsKey(string key) => values.ContainsKey(key);
         public ICollection<string> KeySet() => values.Keys;
         public void Remove(string key) => values.Remove(key);

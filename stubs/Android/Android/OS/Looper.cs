@@ -65,11 +65,6 @@ namespace Android.OS
         public bool Post(Action action) => looper.Enqueue(action);
         public bool Post(Java.Lang.IRunnable runnable) => looper.Enqueue(runnable.Run);
 
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            System.Threading.Tasks.Task.Delay(TimeSpan.FromMilliseconds(delayMillis)).ContinueWith(_ => looper.Enqueue(action));
-            return true;
-        }
     }
 
     /// <summary>Build values of the stand-in device: the host machine.</summary>

@@ -65,7 +65,7 @@ namespace Android.Runtime
         public static void DeleteLocalRef(IntPtr jobject)
         {
             lock (handles) {
-                if (handles.TryGetValue(jobject, out var value) && !(value is Java.Lang.Object peer && peer.Handle == jobject))
+                if (handles.TryGetValue(jobject, out var value) && !(value is IJavaObject peer && peer.Handle == jobject))
                     handles.Remove(jobject);
             }
         }
@@ -116,7 +116,6 @@ namespace Android.Runtime
 
         public static IntPtr GetMethodID(IntPtr kls, string name, string signature) => IntPtr.Zero;
         public static IntPtr GetStaticMethodID(IntPtr kls, string name, string signature) => IntPtr.Zero;
-        public static IntPtr GetFieldID(IntPtr kls, string name, string signature) => IntPtr.Zero;
         public static IntPtr GetStaticFieldID(IntPtr kls, string name, string signature) => IntPtr.Zero;
         public static IntPtr GetStaticObjectField(IntPtr kls, IntPtr fieldID) => IntPtr.Zero;
 

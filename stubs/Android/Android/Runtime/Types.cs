@@ -28,15 +28,6 @@ namespace Android.Runtime
         public string Signature { get; set; }
         public string Connector { get; set; }
         public bool DoNotGenerateAcw { get; set; }
-        public int ApiSince { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Enum, AllowMultiple = false)]
-    public sealed class IntDefinitionAttribute : Attribute
-    {
-        public IntDefinitionAttribute(string constantMember) { ConstantMember = constantMember; }
-        public string ConstantMember { get; }
-        public string JniField { get; set; }
     }
 
     public struct JValue

@@ -23,11 +23,6 @@ namespace Android.Views
 
         public ViewStates Visibility { get; set; }
         public event EventHandler Click;
-        public bool PerformClick()
-        {
-            Click?.Invoke(this, EventArgs.Empty);
-            return Click != null;
-        }
 
         public Context Context { get; }
         public int Id { get; set; }
@@ -73,7 +68,6 @@ namespace Android.Views
         public ViewGroup(Context context) : base(context) { }
         protected ViewGroup(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        public int ChildCount => children.Count;
         public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
 
         public void AddView(View child, LayoutParams layoutParams)

@@ -131,12 +131,6 @@ namespace Android.Webkit
         public string GetCookie(string url) => Cookies.GetCookieHeader(new System.Uri(url));
         public void SetCookie(string url, string value) => Cookies.SetCookies(new System.Uri(url), value);
 
-        public void RemoveAllCookies(IValueCallback callback)
-        {
-            foreach (Cookie cookie in Cookies.GetAllCookies())
-                cookie.Expired = true;
-            callback?.OnReceiveValue(true);
-        }
     }
 
     [Register("android/webkit/WebView", DoNotGenerateAcw = true)]

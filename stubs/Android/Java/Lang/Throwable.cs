@@ -23,8 +23,6 @@ namespace Java.Lang
         public virtual JniPeerMembers JniPeerMembers => _members;
         protected virtual IntPtr ThresholdClass => JniPeerMembers.JniPeerType.PeerReference.Handle;
         protected virtual Type ThresholdType => GetType();
-        public Throwable Cause => InnerException as Throwable;
-        public string LocalizedMessage => Message;
 
         protected void SetHandle(IntPtr value, JniHandleOwnership transfer)
         {

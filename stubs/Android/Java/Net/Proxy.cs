@@ -20,9 +20,7 @@ namespace Java.Net
         public sealed class Type : Java.Lang.Enum
         {
             Type() : base(IntPtr.Zero, JniHandleOwnership.DoNotTransfer) { }
-            public static Type Direct { get; } = new Type();
             public static Type Http { get; } = new Type();
-            public static Type Socks { get; } = new Type();
         }
     }
 

@@ -11,7 +11,6 @@ namespace Java.Util.Concurrent
         TimeUnit(long ticksPerUnit) : base(IntPtr.Zero, JniHandleOwnership.DoNotTransfer) { this.ticksPerUnit = ticksPerUnit; }
 
         public static TimeUnit Milliseconds { get; } = new TimeUnit(TimeSpan.TicksPerMillisecond);
-        public static TimeUnit Seconds { get; } = new TimeUnit(TimeSpan.TicksPerSecond);
 
         public long ToMillis(long duration) => duration * ticksPerUnit / TimeSpan.TicksPerMillisecond;
     }
