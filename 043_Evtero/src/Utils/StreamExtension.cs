@@ -34,6 +34,17 @@ namespace Evtero.Utils
 		}
 
 		/// <summary>
+		/// The stream's bytes from its start to its length: its own array when that is exactly
+		/// them, else a copy.
+		/// </summary>
+		public static byte[] GetByteArray(this MemoryStream stream)
+		{
+			if (stream.TryGetBuffer(out var segment) && segment.Offset == 0 && segment.Array.Length == stream.Length)
+				return segment.Array;
+			return stream.ToArray();
+		}
+
+		/// <summary>
 		/// A view of the stream that leaves it open when the view is disposed, for a consumer that
 		/// disposes what it is given while the stream's owner still needs it.
 		/// </summary>

@@ -1,5 +1,4 @@
 using Evtero.Annotations;
-using Evtero.Core.Game;
 using Evtero.Graphics;
 
 namespace Evtero.Models {

@@ -154,5 +154,35 @@ namespace Evtero.Internal.NativeBindings.ZLib
 		{
 			return InflateEnd_((ZStream*) stream);
 		}
+
+		public override unsafe void SetInBuffer(IntPtr stream, IntPtr buffer)
+		{
+			((ZStream*) stream)->next_in = buffer;
+		}
+
+		public override unsafe void SetOutBuffer(IntPtr stream, IntPtr buffer)
+		{
+			((ZStream*) stream)->next_out = buffer;
+		}
+
+		public override unsafe void SetOutAvailableBytes(IntPtr stream, int bytes)
+		{
+			((ZStream*) stream)->avail_out = (PUInt) bytes;
+		}
+
+		public override unsafe int GetOutAvailableBytes(IntPtr stream)
+		{
+			return (int) ((ZStream*) stream)->avail_out;
+		}
+
+		public override unsafe void SetInAvailableBytes(IntPtr stream, int bytes)
+		{
+			((ZStream*) stream)->avail_in = (PUInt) bytes;
+		}
+
+		public override unsafe int GetInAvailableBytes(IntPtr stream)
+		{
+			return (int) ((ZStream*) stream)->avail_in;
+		}
 	}
 }
