@@ -2,6 +2,7 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Components;
 using Evtero.Scene.Builders.V2;
+using Evtero.Utils;
 
 namespace Evtero.Scene.V2.Builders.V2
 {
