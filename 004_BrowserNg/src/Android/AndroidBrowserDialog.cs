@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Android.Content;
+using Android.Graphics;
 using Android.OS;
 using Android.Views;
 using Android.Webkit;
@@ -26,6 +27,7 @@ namespace Browser.Ng.Android
         private Rectangle _bounds;
         private bool _delayMode;
         private bool _closeButtonVisible;
+        private float _dim;
 
         public AndroidBrowserDialog(Context context, string url)
         {
@@ -66,8 +68,22 @@ namespace Browser.Ng.Android
             }
         }
 
-        public float Dim { get; set; }
+        /// <summary>
+        /// How far the screen behind the browser is darkened, from 0 to 1.
+        /// </summary>
+        public float Dim
+        {
+            get => _dim;
+            set
+            {
+                _dim = value;
+                _activity?.RunOnUiThread(ApplyDim);
+            }
+        }
 
+        /// <summary>
+        /// The web view's colour, such as "#202020", until its first page is drawn.
+        /// </summary>
         public string ActivationBackgroundColor { get; set; }
 
         public string Url => _activity?.WebView.Url ?? _url;
@@ -85,6 +101,11 @@ namespace Browser.Ng.Android
                 _activity.Destroyed += () => Closed();
                 ApplyBounds();
                 ApplyVisibility();
+                ApplyDim();
+                if (!string.IsNullOrEmpty(ActivationBackgroundColor))
+                {
+                    _activity.WebView.SetBackgroundColor(Color.ParseColor(ActivationBackgroundColor));
+                }
                 if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
                 {
                     AndroidBug5497Api30Workaround.AssistActivity(_activity, this);
@@ -165,6 +186,11 @@ namespace Browser.Ng.Android
                 layoutParams.Height = (int)_bounds.Height;
                 _activity.BrowserLayout.RequestLayout();
             }
+        }
+
+        private void ApplyDim()
+        {
+            _activity?.Content.SetBackgroundColor(Color.Argb((int)(Math.Clamp(_dim, 0f, 1f) * 255), 0, 0, 0));
         }
 
         private void ApplyVisibility()

@@ -22,6 +22,7 @@ namespace Browser.Ng.Android
 
         internal WebView WebView { get; private set; }
         internal CustomWebViewClient WebViewClient { get; private set; }
+        internal FrameLayout Content { get; private set; }
         internal FrameLayout BrowserLayout { get; private set; }
         internal View CloseButton { get; private set; }
         private CustomWebChromeClient _webChromeClient;
@@ -36,7 +37,7 @@ namespace Browser.Ng.Android
             base.OnCreate(savedInstanceState);
             Log.Info("Creating browser activity");
 
-            var content = new FrameLayout(this);
+            var content = Content = new FrameLayout(this);
             BrowserLayout = new FrameLayout(this) { Id = Resource.Id.browserLayout };
             WebView = new WebView(this);
             WebViewClient = new CustomWebViewClient();

@@ -8,7 +8,18 @@ namespace Android.Graphics
         public Color(int argb) { ToArgb = argb; }
         public int ToArgb { get; }
         public static Color White => new Color(unchecked((int)0xFFFFFFFF));
-        public static Color Transparent => new Color(0);
+
+        public static Color Argb(int alpha, int red, int green, int blue) => new Color(alpha << 24 | red << 16 | green << 8 | blue);
+
+        /// <summary>Reads "#RRGGBB" or "#AARRGGBB".</summary>
+        public static Color ParseColor(string colorString)
+        {
+            if (colorString == null || colorString.Length < 7 || colorString[0] != '#'
+                || !uint.TryParse(colorString.Substring(1), System.Globalization.NumberStyles.HexNumber, null, out var value)
+                || (colorString.Length != 7 && colorString.Length != 9))
+                throw new Java.Lang.IllegalArgumentException("Unknown color");
+            return new Color(unchecked((int)(colorString.Length == 7 ? value | 0xFF000000 : value)));
+        }
     }
 
     [Register("android/graphics/Rect", DoNotGenerateAcw = true)]
