@@ -8,5 +8,9 @@ namespace Evtero.Audio
         Effect = 3,
         Voice = 4,
         Custom = 5,
+        // The names other versions of the players and video nodes use.
+        Default = None,
+        Av = Video,
+        Streaming = Video,
     }
 }
