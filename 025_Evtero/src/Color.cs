@@ -39,6 +39,14 @@ namespace Evtero {
 		}
 
 		/// <summary>
+		/// With premultiply, the colour channels are scaled by alpha, as premultiplied textures
+		/// store them.
+		/// </summary>
+		public Color(int r, int g, int b, int a, bool premultiply)
+			: this(premultiply ? r * a / 255 : r, premultiply ? g * a / 255 : g, premultiply ? b * a / 255 : b, a) {
+		}
+
+		/// <summary>
 		/// Channels from 0 to 1.
 		/// </summary>
 		public Color(float r, float g, float b, float a) : this((int)(r * 255f + 0.5f), (int)(g * 255f + 0.5f), (int)(b * 255f + 0.5f), (int)(a * 255f + 0.5f)) {
@@ -81,6 +89,8 @@ namespace Evtero {
 				(int)(value1.B + (value2.B - value1.B) * amount + 0.5f),
 				(int)(value1.A + (value2.A - value1.A) * amount + 0.5f));
 		}
+
+		public static void LinearInterpolation(in Color value1, in Color value2, float amount, out Color result) => result = LinearInterpolation(value1, value2, amount);
 
 		public static bool operator ==(Color a, Color b) => a.Argb == b.Argb;
 		public static bool operator !=(Color a, Color b) => a.Argb != b.Argb;

@@ -118,6 +118,8 @@ namespace Evtero.Content
 
 		private object Store(ResourceInfo info, object value)
 		{
+			if (value is DisposableResource resource && resource.ResourceInfo == null)
+				resource.ResourceInfo = info;
 			if (value == null || info.IsCachingDisabled)
 				return value;
 			lock (_cache)

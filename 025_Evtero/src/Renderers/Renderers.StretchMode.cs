@@ -13,5 +13,6 @@ namespace Evtero.Renderers
 		Frame = 0,  // Drawables are stretched to the size of the control.
 		Size = 1,	// Work as None.
 		ProportionalSize = 2, 	// Drawables size are resized to fit the control.
+		Outside = 4,	// Drawables are resized to cover the control.
 	}
 }
