@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Evtero.Components;
 
-namespace Evtero.Scene.V3
+namespace Evtero.Scene.V3._3D
 {
 	/// <summary>
 	/// A 3D node that holds other 3D nodes; children join its initialization and update loop

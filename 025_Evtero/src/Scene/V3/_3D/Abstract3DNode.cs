@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using Evtero.Components;
 using Evtero.Graphics;
 using Evtero.Models;
+using Evtero.Scene.V3;
 
-namespace Evtero.Scene.V3
+namespace Evtero.Scene.V3._3D
 {
 	/// <summary>
 	/// A node of a 3D (pod) scene, placed by a Transform3DModel under its parent's. As with
