@@ -6,6 +6,7 @@ using Evtero.Content;
 using Evtero.Events;
 using Evtero.Fsm;
 using Evtero.Graphics;
+using Evtero.Graphics.States;
 using Evtero.Models;
 using Evtero.Scene.Components;
 
@@ -75,6 +76,11 @@ namespace Evtero.Scene.V2
 		public readonly ActionsCollection Actions;
 
 		/// <summary>
+		/// GPU states this object and its children draw with; none set leaves the inherited ones.
+		/// </summary>
+		public readonly RenderStatesComponent RenderStates;
+
+		/// <summary>
 		/// Where loads of this object's content go; null when it loads nothing.
 		/// </summary>
 		public readonly IContentManager ContentManager;
@@ -117,6 +123,7 @@ namespace Evtero.Scene.V2
 			TransformModel = transformModel;
 			ColorCorrectionModel = new ColorCorrectionModel();
 			Actions = new ActionsCollection();
+			RenderStates = new RenderStatesComponent();
 			_components = new ComponentCollection<SceneObject>(0);
 			SortedChildren = new GameComponentCollection<SceneObject>(_components);
 			_components.ComponentAdded += OnChildAdded;
@@ -129,6 +136,41 @@ namespace Evtero.Scene.V2
 		public AbstractModel[] ProcessedCustomModels { get; private set; } = EmptyModelCollection;
 
 		public IReadOnlyList<SceneObject> Children => _components.All;
+
+		/// <summary>
+		/// The top-most ancestor, or the object itself when it has no parent.
+		/// </summary>
+		public SceneObject Root
+		{
+			get
+			{
+				SceneObject node = this;
+				while (node.SceneParent != null)
+					node = node.SceneParent;
+				return node;
+			}
+		}
+
+		public bool HaveActions => Actions.Keys.Count > 0;
+
+		/// <summary>
+		/// A GPU state built from the scene resource, put into RenderStates by its kind.
+		/// </summary>
+		public object SpriteBatchStates
+		{
+			set
+			{
+				switch (value)
+				{
+					case BlendState blendState: RenderStates.BlendState = blendState; break;
+					case SamplerState samplerState: RenderStates.SamplerState = samplerState; break;
+					case RasterizerContext rasterizerContext: RenderStates.RasterizerContext = rasterizerContext; break;
+					case DepthStencilState depthStencilState: RenderStates.DepthStencilState = depthStencilState; break;
+					case ProjectionState projectionState: RenderStates.ProjectionState = projectionState; break;
+					case Evtero.Graphics.Effects.Effect effect: RenderStates.Effect = effect; break;
+				}
+			}
+		}
 
 		public bool BlockEvents { get; set; }
 
@@ -294,10 +336,24 @@ namespace Evtero.Scene.V2
 			return local;
 		}
 
+		/// <summary>
+		/// Draws the object and then its children, under its own GPU states when it has any.
+		/// </summary>
 		public override void Draw(RenderContext renderContext)
 		{
-			DrawSelf(renderContext);
-			DrawInOrder(renderContext);
+			if (RenderStates.StatesFlags != 0)
+			{
+				renderContext.BatchStateManager.PushStates(RenderStates.BlendState, RenderStates.SamplerState, RenderStates.RasterizerContext,
+					RenderStates.DepthStencilState, RenderStates.ProjectionState, RenderStates.Effect);
+				DrawSelf(renderContext);
+				DrawInOrder(renderContext);
+				renderContext.BatchStateManager.PopStates();
+			}
+			else
+			{
+				DrawSelf(renderContext);
+				DrawInOrder(renderContext);
+			}
 		}
 
 		protected virtual void DrawSelf(RenderContext renderContext)
@@ -322,8 +378,10 @@ namespace Evtero.Scene.V2
 				return;
 			ProceedToChildren(e);
 			if (!e.IsAccepted)
-				DispatchEvent(e);
+				ProcessEvent(e);
 		}
+
+		public virtual void ProcessEvent(Event e) => DispatchEvent(e);
 
 		protected virtual void ProceedToChildren(Event e)
 		{
@@ -337,7 +395,16 @@ namespace Evtero.Scene.V2
 			}
 		}
 
+		/// <summary>
+		/// Touch events go to OnTouch.
+		/// </summary>
 		public virtual void DispatchEvent(Event e)
+		{
+			if (e is AbstractTouchEvent touchEvent)
+				OnTouch(touchEvent);
+		}
+
+		protected virtual void OnTouch(AbstractTouchEvent e)
 		{
 		}
 
@@ -351,6 +418,25 @@ namespace Evtero.Scene.V2
 			var children = _components.All;
 			for (int i = 0; i < children.Count; i++)
 				children[i].RestartStateMachine();
+		}
+
+		/// <summary>
+		/// This object and all below it with the id that are of type T, parents before children.
+		/// </summary>
+		public List<T> FindAllById<T>(string id) where T : class
+		{
+			var result = new List<T>();
+			CollectById(id, result);
+			return result;
+		}
+
+		private void CollectById<T>(string id, List<T> result) where T : class
+		{
+			if (Id == id && this is T self)
+				result.Add(self);
+			var children = _components.All;
+			for (int i = 0; i < children.Count; i++)
+				children[i].CollectById(id, result);
 		}
 
 		public SceneObject FindById(string id)

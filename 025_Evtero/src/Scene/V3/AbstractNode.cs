@@ -14,7 +14,7 @@ namespace Evtero.Scene.V3
 	/// (colour correction, masks, projection, time scale) travel down in an array indexed by model
 	/// type. Events come in through SendEvent and reach DispatchEvent.
 	/// </summary>
-	public abstract class AbstractNode : GameComponent, IEventListener
+	public class AbstractNode : GameComponent, IEventListener
 	{
 		/// <summary>
 		/// The model array of a node that has no custom models above it.
@@ -73,16 +73,30 @@ namespace Evtero.Scene.V3
 			set => _parent = value;
 		}
 
-		protected AbstractNode(Game game) : this(game, new TransformModel())
+		public AbstractNode(Game game) : this(game, new TransformModel())
 		{
 		}
 
-		protected AbstractNode(Game game, TransformModel transformModel) : base(game)
+		public AbstractNode(Game game, TransformModel transformModel) : base(game)
 		{
 			TransformModel = transformModel;
 		}
 
 		public virtual IReadOnlyList<AbstractNode> Children => Array.Empty<AbstractNode>();
+
+		/// <summary>
+		/// The top-most ancestor, or the node itself when it has no parent.
+		/// </summary>
+		public AbstractNode Root
+		{
+			get
+			{
+				AbstractNode node = this;
+				while (node._parent != null)
+					node = node._parent;
+				return node;
+			}
+		}
 
 		public bool BlockEvents { get; set; }
 
