@@ -26,10 +26,10 @@ namespace Evtero.Media
         {
             var start = new byte[5];
             int read = stream.Read(start, 0, start.Length);
+            stream.Seek(-read, SeekOrigin.Current);
             var head = Encoding.ASCII.GetString(start, 0, read);
             if (head != "info " && head != "commo")
                 return null;
-            stream.Seek(-read, SeekOrigin.Current);
 
             var resource = new BitmapFontResource { Kernings = new Dictionary<uint, int>() };
             var glyphs = new List<GlyphResource>();
