@@ -15,6 +15,6 @@ namespace Evtero.Graphics
 
 		public abstract RenderTarget2DView View { get; }
 
-		public override ulong ProgramDefines => base.ProgramDefines | Shader.DefineRenderTarget;
+		public override ulong ProgramDefines => base.ProgramDefines | CommonDefines.RenderTarget;
 	}
 }

@@ -4,7 +4,7 @@ namespace Evtero.Graphics
 {
 	/// <summary>
 	/// An image in device memory with its mip levels. The low bits of ProgramDefines tell a shader
-	/// how to sample it (see Shader); effects OR them into the program key.
+	/// how to sample it (see CommonDefines); effects OR them into the program key.
 	/// </summary>
 	public abstract class Texture : GraphicsObject
 	{
@@ -36,13 +36,13 @@ namespace Evtero.Graphics
 		{
 			get
 			{
-				ulong defines = Shader.DefineTexture;
+				ulong defines = CommonDefines.Texturing;
 				if (Format == SurfaceFormat.Alpha)
-					defines |= Shader.DefineAlphaTexture;
+					defines |= CommonDefines.AlphaTexture;
 				if (PremultipliedAlpha)
-					defines |= Shader.DefinePremultiplyAlpha;
+					defines |= CommonDefines.PremultAlpha;
 				if (LevelDescriptions.Length > 1)
-					defines |= Shader.DefineGeneratedMipmaps;
+					defines |= CommonDefines.Mips;
 				return defines;
 			}
 		}

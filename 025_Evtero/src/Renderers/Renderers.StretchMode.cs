@@ -13,6 +13,12 @@ namespace Evtero.Renderers
 		Frame = 0,  // Drawables are stretched to the size of the control.
 		Size = 1,	// Work as None.
 		ProportionalSize = 2, 	// Drawables size are resized to fit the control.
+		// The names the renderers use for the same modes.
+		Zoom = Fit,
+		BestFit = Fit,
+		Uniform = Outside,
+		UniformToFill = Outside,
+		BestFill = Outside,
 		Outside = 4,	// Drawables are resized to cover the control.
 	}
 }

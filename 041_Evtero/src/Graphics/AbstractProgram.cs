@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Evtero.Graphics.VertexLayout;
 
 namespace Evtero.Graphics
 {
@@ -10,6 +11,9 @@ namespace Evtero.Graphics
     public abstract class AbstractProgram : GraphicsObject
     {
         public readonly ulong Defines;
+
+        private readonly Dictionary<LayoutDescription, InputLayout> _inputLayouts =
+            new Dictionary<LayoutDescription, InputLayout>();
 
         protected AbstractProgram(IGraphicsDevice device, ulong defines) : base(device)
         {
@@ -30,6 +34,30 @@ namespace Evtero.Graphics
         /// </summary>
         public virtual void Capabilities(List<string> capsList)
         {
+        }
+
+        /// <summary>
+        /// The binding of a vertex layout to this program, made at its first use and kept.
+        /// </summary>
+        public InputLayout GetInputLayout(LayoutDescription description)
+        {
+            if (!_inputLayouts.TryGetValue(description, out var layout))
+            {
+                layout = GraphicsDevice.CreateInputLayout(description, this);
+                _inputLayouts.Add(description, layout);
+            }
+            return layout;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                foreach (var layout in _inputLayouts.Values)
+                    layout.Dispose();
+                _inputLayouts.Clear();
+            }
+            base.Dispose(disposing);
         }
     }
 }

@@ -10,5 +10,9 @@ namespace Evtero.Graphics
         Equal = 5,
         NotEqual = 6,
         Always = 7,
+
+        // The names the OpenGL code uses.
+        LessEqual = LessOrEqual,
+        GreaterEqual = GreaterOrEqual,
     }
 }

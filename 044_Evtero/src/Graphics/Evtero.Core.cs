@@ -87,7 +87,7 @@ namespace Evtero.Graphics.Effects {
             _parameters.MaskUnit4.Position = transform.Position;
             _parameters.MaskUnit4.Origin = transform.Origin;
             // The inverse of the transform is stored, not the transform itself.
-            Matrix2D.Invert(ref transform.Transform, ref _parameters.MaskUnit4.Transform);
+            Matrix2D.Invert(ref transform.Transform, out _parameters.MaskUnit4.Transform);
         }
         /// <summary>
         /// The edge value in normalized units. This will normally

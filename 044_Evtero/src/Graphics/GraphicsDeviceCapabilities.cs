@@ -19,5 +19,12 @@ namespace Evtero.Graphics
         TextureLodBias = 1 << 7,
         DebugLabel = 1 << 8,
         User = 1 << 9,
+
+        // The names the OpenGL code uses.
+        VertexBufferInstanceing = Instancing,
+        VertexArrayObject = Vao,
+        BlendEquation = BlendMinMax,
+        Depth24Stencil8 = Depth24,
+        Bgra8unormExt = Bgra,
     }
 }

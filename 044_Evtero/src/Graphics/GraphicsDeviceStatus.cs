@@ -3,6 +3,10 @@ namespace Evtero.Graphics
     public enum GraphicsDeviceStatus
     {
         Lost,
-        Normal
+        Normal,
+
+        // The names the OpenGL code uses.
+        Unavailable = Lost,
+        Ready = Normal
     }
 }

@@ -35,7 +35,7 @@ namespace Evtero.Graphics
         void SetData(DataBuffer buffer, int count, IntPtr data);
         void SetSubData(DataBuffer buffer, int offset, int count, IntPtr data);
         void SetData(Texture2D texture, IntPtr data, int level);
-        void SetData(TextureCube texture, IntPtr data, CubeMapFace face, int level);
+        void SetData(TextureCube texture, IntPtr data, CubeMapFace face, int level = 0);
         void SetSubData(Texture2D texture, IntPtr data, int level, int xOffset, int yOffset, int width, int height);
         void SetData(AbstractProgram program, int count, IntPtr data);
 
@@ -45,7 +45,7 @@ namespace Evtero.Graphics
 
         void GenerateMips(Texture texture);
         void Clear(Color color);
-        void Clear(ClearPlane plane, Color color, float depth, int stencil);
+        void Clear(ClearPlane plane, Color color, float depth = 1f, int stencil = 0);
 
         /// <summary>
         /// The count is in primitives, not vertices, and depends on PrimitiveType.

@@ -40,7 +40,7 @@ namespace Evtero.Graphics
                     SurfaceFormat depthStencilFormat,
                     int width,
                     int height,
-                    bool premultiplied
+                    bool premultiplied = true
                     ) where T : Texture;
 
         T CreateRenderTarget<T>(

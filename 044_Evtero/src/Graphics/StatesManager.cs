@@ -36,12 +36,12 @@ namespace Evtero.Graphics {
         public RasterizerStatesManager(IThreadEnvironment environment, IGraphicsDevice device) : base(environment,
             device, StaticSingleton<RasterizerDescriptionComparer>.Instance) {
             ScissorDisableViewPortDisable =
-                GetResource(ref RasterizerDescription.ScissorDisableViewPortDisable);
-            ScissorDisableViewPortEnable = GetResource(ref RasterizerDescription.ScissorDisableViewPortEnable);
+                GetResource(in RasterizerDescription.ScissorDisableViewPortDisable);
+            ScissorDisableViewPortEnable = GetResource(in RasterizerDescription.ScissorDisableViewPortEnable);
             ScissorEnableViewPortEnable =
-                GetResource(ref RasterizerDescription.ScissorEnableViewPortEnable);
+                GetResource(in RasterizerDescription.ScissorEnableViewPortEnable);
             ScissorEnableViewPortDisable =
-                GetResource(ref RasterizerDescription.ScissorEnableViewPortDisable);
+                GetResource(in RasterizerDescription.ScissorEnableViewPortDisable);
 
             // The order must match GetState's index: bit 1 is scissor and bit 0 is viewport, so
             // index 2 is scissor on with viewport off.

@@ -52,7 +52,7 @@ namespace Evtero.Graphics {
         /// </summary>
         public readonly IntPtr[,] Data;
 
-        public MipmapArray(LevelDescription[] descriptions, IntPtr[,] data) {
+        public MipmapArray(LevelDescription[] descriptions, IntPtr[,] data = null) {
             Descriptions = descriptions;
             Data = data;
         }
@@ -61,7 +61,7 @@ namespace Evtero.Graphics {
         /// Builds one level only; a zero data pointer gives a null Data array rather than a
         /// one-element array holding zero.
         /// </summary>
-        public static MipmapArray Make(SurfaceFormat format, int width, int height, IntPtr data) {
+        public static MipmapArray Make(SurfaceFormat format, int width, int height, IntPtr data = default) {
             return new MipmapArray(new[] {
                 new LevelDescription {
                     Width = width,

@@ -10,6 +10,9 @@ namespace Evtero.Graphics
 
         Replace,
 
-        Keep
+        Keep,
+
+        // The name scene V1 uses.
+        VertexColorTimesTextureColor = Modulate
     }
 }

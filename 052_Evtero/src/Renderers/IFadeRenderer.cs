@@ -10,7 +10,8 @@ namespace Evtero.Renderers;
 public enum ClearMode
 {
     EveryFrame,
-    OneFrame
+    OneFrame,
+    ClearAfterRender = EveryFrame
 }
 /// <summary>
 /// Progress and status together describe where the fade stands when drawing.

@@ -27,7 +27,7 @@ namespace Evtero.Renderers
             {
                 var texture = SpriteFrameSheet.Texture;
                 var particleCount = ParticleSystem.ParticleCount;
-                var buffer = batcher.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+                var buffer = batcher.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
                 // The buffer is sized for exactly ParticleCount quads, so the loop below must
                 // write one quad per particle and no more.
                 buffer.PrepareBuffer(texture, particleCount);

@@ -103,7 +103,7 @@ namespace Evtero.Renderers
                         float t = 1 / scaleFactor;
                         origin.X *= t;
                         origin.Y *= t;
-                        Matrix2D.Scale(ref transform, scaleFactor, scaleFactor, ref transform);
+                        Matrix2D.Scale(ref transform, scaleFactor, scaleFactor, out transform);
                         break;
                     }
                     case StretchMode.Fill:
@@ -136,7 +136,7 @@ namespace Evtero.Renderers
 
                         origin.X /= sx;
                         origin.Y /= sy;
-                        Matrix2D.Scale(ref transform, sx, sy, ref transform);
+                        Matrix2D.Scale(ref transform, sx, sy, out transform);
                         break;
                     }
                 }
@@ -153,7 +153,8 @@ namespace Evtero.Renderers
             {
                 RectangleF quad = new RectangleF(position.X, position.Y, bounds.Width, bounds.Height);
                 quadBatch.BeginBatch(null);
-                quadBatch.AddQuad(ref quad, 0, 0, 0, 0, ref origin, ref transform, Dev.DebugOptions.DefaultTransformedSpritesColor);
+                var markColor = Dev.DebugOptions.DefaultTransformedSpritesColor;
+                quadBatch.AddQuad(ref quad, 0, 0, 0, 0, ref origin, ref transform, ref markColor);
             }
         }
     }

@@ -224,7 +224,7 @@ namespace Evtero.Internal.OpenGL
                 }
                 // The internal format and the upload format are both glTexture.PixelFormat, as GL
                 // ES 2.0 requires them to match.
-                GL.TexImage2D(TextureTarget.Texture2D, level, glTexture.PixelFormat, glTexture.LevelDescriptions[level].Width, glTexture.LevelDescriptions[level].Height, 0, glTexture.PixelFormat, glTexture.PixelType, data);
+                GL.TexImage2D(TextureTarget.Texture2D, level, (PixelInternalFormat)glTexture.PixelFormat, glTexture.LevelDescriptions[level].Width, glTexture.LevelDescriptions[level].Height, 0, glTexture.PixelFormat, glTexture.PixelType, data);
                 if (lastTexture != textureId)
                 {
                     GL.BindTexture(TextureTarget.Texture2D, lastTexture);
@@ -245,7 +245,7 @@ namespace Evtero.Internal.OpenGL
                 }
                 // The cube faces are consecutive GL enums, so the face index is added to
                 // PositiveX.
-                GL.TexImage2D(TextureTarget.TextureCubeMapPositiveX + (int)face, level, glTexture.PixelFormat, glTexture.LevelDescriptions[level].Width, glTexture.LevelDescriptions[level].Height, 0, glTexture.PixelFormat, glTexture.PixelType, data);
+                GL.TexImage2D(TextureTarget.TextureCubeMapPositiveX + (int)face, level, (PixelInternalFormat)glTexture.PixelFormat, glTexture.LevelDescriptions[level].Width, glTexture.LevelDescriptions[level].Height, 0, glTexture.PixelFormat, glTexture.PixelType, data);
                 if (lastTexture != textureId)
                 {
                     GL.BindTexture(TextureTarget.TextureCubeMap, lastTexture);

@@ -126,15 +126,15 @@ namespace Evtero.Internal.OpenGL
                 case SurfaceFormat.Bgra32:
                     // Bgra32 relies on the BGRA extension format; Bgr32 above uses plain Rgba
                     // instead.
-                    return PixelFormat.BgraExt;
+                    return (PixelFormat)All.BgraExt;
                 case SurfaceFormat.R8:
                     return PixelFormat.RedExt;
                 case SurfaceFormat.Rg8:
-                    return PixelFormat.RgExt;
+                    return (PixelFormat)All.RgExt;
                 case SurfaceFormat.Depth24Stencil8:
                     // Combined depth-stencil uses the OES format and must be paired with
                     // UnsignedInt248Oes below.
-                    return PixelFormat.DepthStencilOes;
+                    return (PixelFormat)All.DepthStencilOes;
                 case SurfaceFormat.Depth16:
                     return PixelFormat.DepthComponent;
                 default: throw new NotSupportedException();
@@ -169,7 +169,7 @@ namespace Evtero.Internal.OpenGL
                 case SurfaceFormat.Rg8:
                     return PixelType.UnsignedByte;
                 case SurfaceFormat.Depth24Stencil8:
-                    return PixelType.UnsignedInt248Oes;
+                    return (PixelType)All.UnsignedInt248Oes;
                 case SurfaceFormat.Depth16:
                     return PixelType.UnsignedShort;
                 default:
@@ -283,7 +283,7 @@ namespace Evtero.Internal.OpenGL
             {
                 case TextureAddressMode.Clamp: return TextureWrapMode.ClampToEdge;
                 case TextureAddressMode.Wrap: return TextureWrapMode.Repeat;
-                case TextureAddressMode.Mirror: return TextureWrapMode.MirroredRepeat;
+                case TextureAddressMode.Mirror: return (TextureWrapMode)All.MirroredRepeat;
                 default: throw new NotSupportedException();
             }
         }

@@ -190,14 +190,14 @@ namespace Evtero.Internal.OpenGL
             var debugLabel = ((OpenGlGraphicsDevice)device).DeviceSpecific.DebugLabel;
             // Labels are set only when the debug label extension exists; otherwise this does
             // nothing.
-            debugLabel?.SetObjectLabel(ObjectLabelIdentifier.TEXTURE, id, label);
+            debugLabel?.SetObjectLabel((int)ObjectLabelIdentifier.Texture, id, label);
         }
 
         public static string GetDebugLabel(IGraphicsDevice device, int id)
         {
             var debugLabel = ((OpenGlGraphicsDevice)device).DeviceSpecific.DebugLabel;
             // Without the extension an empty string is returned rather than null.
-            return debugLabel != null ? debugLabel.GetObjectlabel(ObjectLabelIdentifier.TEXTURE, id) : string.Empty;
+            return debugLabel != null ? debugLabel.GetObjectlabel((int)ObjectLabelIdentifier.Texture, id) : string.Empty;
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Evtero.Graphics.Batching
     {
         void Begin();
 
-        void BeginBatch(Texture2D texture, int quadCount);
+        void BeginBatch(Texture2D texture, int quadCount = 1);
         
         void PrepareNextBatch(Texture2D texture, int quadCount);
 

@@ -79,6 +79,18 @@ namespace Evtero.Graphics.Batching
         /// </summary>
         RenderObjectRender = 0x1000,
 
+        // The names the render buffers use for the same reasons.
+        Texture2D = TextureChange,
+        Vertex = VerticesBufferFull,
+        Index = IndicesBufferFull,
+        PrimitiveType = PrimitiveChange,
+        BlendState = BlendStateChange,
+        SamplerState = SamplerStateChange,
+        RasterizerContext = RasterizerStateChange,
+        DepthStencilState = DepthStencilStateChange,
+        ProjectionState = ProjectionChange,
+        Effect = EffectChange,
+
         /// <summary>
         /// 0xffff also covers bits no member names yet, above 0x1000.
         /// </summary>

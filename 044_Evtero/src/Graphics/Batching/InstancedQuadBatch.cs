@@ -127,7 +127,7 @@ namespace Evtero.Graphics.Batching
                 vertices->Origin.Y = origin.Y - gliph.Y1;
                 // Each glyph's own colour, at the same index as the glyph, is multiplied by the
                 // shared tint.
-                Color.Multiply(ref colors[offset], ref color, ref vertices->Color);
+                Color.Multiply(ref colors[offset], ref color, out vertices->Color);
 
                 vertices++;
             }
@@ -182,7 +182,7 @@ namespace Evtero.Graphics.Batching
                 vertices->Transform = transform;
                 vertices->Origin.X = origin.X - gliph.X1;
                 vertices->Origin.Y = origin.Y - gliph.Y1;
-                Color.Multiply(ref colors[i], ref color, ref vertices->Color);
+                Color.Multiply(ref colors[i], ref color, out vertices->Color);
 
                 vertices++;
             }
@@ -240,7 +240,7 @@ namespace Evtero.Graphics.Batching
                 vertices->Origin.Y = origin.Y - gliph.Y1;
                 // The per-glyph colour is multiplied by the layer colour; the shared colour
                 // argument is not taken.
-                Color.Multiply(ref colors[i], ref layerColors[layerIndex], ref vertices->Color);
+                Color.Multiply(ref colors[i], ref layerColors[layerIndex], out vertices->Color);
 
                 vertices++;
             }

@@ -91,7 +91,7 @@ public unsafe class MeshBatch : IMeshBatch
 			vertexPtr[i].Position.X = dest.X + (transform.A * x + transform.B * y);
 			vertexPtr[i].Position.Y = dest.Y + (transform.C * x + transform.D * y);
 			// The batch colour tints each vertex colour instead of replacing it.
-			Color.Multiply(ref color, ref vertexArray[i].Color, ref vertexPtr[i].Color);
+			Color.Multiply(ref color, ref vertexArray[i].Color, out vertexPtr[i].Color);
 		}
 	}
 
@@ -115,7 +115,7 @@ public unsafe class MeshBatch : IMeshBatch
 			vertexPtr[i].Position.X = dest.X + (transform.A * x + transform.B * y);
 			vertexPtr[i].Position.Y = dest.Y + (transform.C * x + transform.D * y);
 			vertexPtr[i].TextureCoordinates = vertexArray[i].TextureCoordinates;
-			Color.Multiply(ref color, ref vertexArray[i].Color, ref vertexPtr[i].Color);
+			Color.Multiply(ref color, ref vertexArray[i].Color, out vertexPtr[i].Color);
 		}
 	}
 
@@ -185,7 +185,7 @@ public unsafe class MeshBatch : IMeshBatch
 
 				// Positions are indexed per bone entry, not per vertex, because each bone has its
 				// own rest position for the vertex.
-				Vector2D.Subtract(ref positionArray[boneVertexIndex], ref org, ref temp);
+				Vector2D.Subtract(ref positionArray[boneVertexIndex], ref org, out temp);
 
 				// Weights are not normalised here; if a vertex's weights do not sum to one, the
 				// result is scaled. Two bones with weights 0.5 each average their two results.

@@ -82,7 +82,7 @@ public unsafe class MeshBatch3D
 			vertexPtr[i].Position.Y = (m.Position.X*transform.M12) + (m.Position.Y*transform.M22) + transform.M42;
 			vertexPtr[i].Position.Z = (m.Position.X*transform.M13) + (m.Position.Y*transform.M23) + transform.M43;
 			vertexPtr[i].TextureCoordinates = m.TextureCoordinates;
-			Color.Multiply(ref color, ref vertexArray[i].Color, ref vertexPtr[i].Color);
+			Color.Multiply(ref color, ref vertexArray[i].Color, out vertexPtr[i].Color);
 		}
 	}
 }

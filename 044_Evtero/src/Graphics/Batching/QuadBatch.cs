@@ -167,7 +167,7 @@ namespace Evtero.Graphics.Batching
             {
                 // colors is read with the same index as glyphs, so it needs at least offset +
                 // count entries as well.
-                Color.Multiply(ref colors[offset], ref color, ref tmpColor);
+                Color.Multiply(ref colors[offset], ref color, out tmpColor);
 
                 ref var glyph = ref glyphs[offset];
                 var x1 = -origin.X + glyph.X1;
@@ -307,7 +307,7 @@ namespace Evtero.Graphics.Batching
             {
                 // The per-glyph colour is multiplied with the overall tint, so a white tint leaves
                 // the glyph colours as they are.
-                Color.Multiply(ref colors[offset], ref color, ref tmpColor);
+                Color.Multiply(ref colors[offset], ref color, out tmpColor);
                 ref var glyph = ref glyphs[layerIndex, offset];
                 var x1 = -origin.X + glyph.X1;
                 var y1 = -origin.Y + glyph.Y1;
@@ -447,7 +447,7 @@ namespace Evtero.Graphics.Batching
                 // The glyph colour is multiplied with the layer colour rather than a call-wide
                 // tint.
                 Color.Multiply(ref colors[offset], ref layerColors[layerIndex],
-                    ref tmpColor);
+                    out tmpColor);
                 ref var glyph = ref glyphs[layerIndex, offset];
                 var x1 = -origin.X + glyph.X1;
                 var y1 = -origin.Y + glyph.Y1;
@@ -646,7 +646,7 @@ namespace Evtero.Graphics.Batching
                 verts[0].Position.Y = destY + (transform.C * x1 + transform.D * y1);
                 // The tint is multiplied into each source vertex's own colour, so per-vertex
                 // gradients survive.
-                Color.Multiply(ref color, ref tmpVert.Color, ref verts[0].Color);
+                Color.Multiply(ref color, ref tmpVert.Color, out verts[0].Color);
                 verts[0].TextureCoordinates = tmpVert.TextureCoordinates;
 
 
@@ -657,7 +657,7 @@ namespace Evtero.Graphics.Batching
 
                 verts[1].Position.X = destX + (transform.A * x1 + transform.B * y1);
                 verts[1].Position.Y = destY + (transform.C * x1 + transform.D * y1);
-                Color.Multiply(ref color, ref tmpVert2.Color, ref verts[1].Color);
+                Color.Multiply(ref color, ref tmpVert2.Color, out verts[1].Color);
                 verts[1].TextureCoordinates = tmpVert2.TextureCoordinates;
 
                 ref var tmpVert3 = ref vertices[i++];
@@ -667,7 +667,7 @@ namespace Evtero.Graphics.Batching
 
                 verts[2].Position.X = destX + (transform.A * x1 + transform.B * y1);
                 verts[2].Position.Y = destY + (transform.C * x1 + transform.D * y1);
-                Color.Multiply(ref color, ref tmpVert3.Color, ref verts[2].Color);
+                Color.Multiply(ref color, ref tmpVert3.Color, out verts[2].Color);
                 verts[2].TextureCoordinates = tmpVert3.TextureCoordinates;
 
                 ref var tmpVert4 = ref vertices[i++];
@@ -677,7 +677,7 @@ namespace Evtero.Graphics.Batching
 
                 verts[3].Position.X = destX + (transform.A * x1 + transform.B * y1);
                 verts[3].Position.Y = destY + (transform.C * x1 + transform.D * y1);
-                Color.Multiply(ref color, ref tmpVert4.Color, ref verts[3].Color);
+                Color.Multiply(ref color, ref tmpVert4.Color, out verts[3].Color);
                 verts[3].TextureCoordinates = tmpVert4.TextureCoordinates;
 
                 verts += 4;

@@ -34,7 +34,7 @@ namespace Evtero.Graphics.Batching
         /// Fetches the 3D buffer before preparing it, so it never prepares a buffer left by another
         /// layout.
         /// </summary>
-        public void BeginBatch(Texture2D texture, int quadCount)
+        public void BeginBatch(Texture2D texture, int quadCount = 1)
         {
             _renderBuffer = _batcher.UseQuadRenderBuffer(
                 LayoutPosition3DColorTexture.Description.IntType);

@@ -14,6 +14,10 @@ namespace Evtero.Graphics.Buffers
 
         WriteDiscard = 4,
 
-        WriteNoOverwrite
+        WriteNoOverwrite,
+
+        // The names the OpenGL code uses.
+        DiscardWire = WriteDiscard,
+        DiscardWireUnsynchronized = WriteNoOverwrite
     }
 }

@@ -6,6 +6,10 @@ namespace Evtero.Graphics.Buffers
     {
         Index,
 
-        Vertex
+        Vertex,
+
+        // The names the OpenGL code uses.
+        IndexBuffer = Index,
+        VertexBuffer = Vertex
     }
 }

@@ -4,6 +4,10 @@ namespace Evtero.Graphics.Buffers
     {
         Static,
 
-        Dynamic
+        Dynamic,
+
+        // The names the OpenGL code uses.
+        StaticDraw = Static,
+        DynamicDraw = Dynamic
     }
 }

@@ -8,5 +8,9 @@ namespace Evtero.Graphics.Buffers
         UnsignedByte = 1,
         
         UnsignedShort = 2,
+
+        // The names the OpenGL code uses.
+        ByteIndex = UnsignedByte,
+        WordIndex = UnsignedShort,
     }
 }

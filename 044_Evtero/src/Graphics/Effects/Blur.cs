@@ -11,9 +11,9 @@ namespace Evtero.Graphics.Effects
         public static readonly int IntType = EffectRegistrator.DefaultEffectRegistrator.BlurIntType;
 
         /// <summary>
-        /// The blur program has unrolled taps for radii 1 to 7.
+        /// The blur program has taps for radii 1 to 7.
         /// </summary>
-        public const int MaxRadius = 7;
+        public int MaxBlurRadius => 7;
 
         private BlurParameters _parameters;
         private int _radius;
@@ -34,7 +34,7 @@ namespace Evtero.Graphics.Effects
         public int Radius
         {
             get => _radius;
-            set => _radius = value < 0 ? 0 : value > MaxRadius ? MaxRadius : value;
+            set => _radius = value < 0 ? 0 : value > MaxBlurRadius ? MaxBlurRadius : value;
         }
 
         public BlurMode Mode { get; set; }

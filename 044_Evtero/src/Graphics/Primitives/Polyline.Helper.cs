@@ -33,7 +33,7 @@ namespace Evtero.Graphics.Primitives
             // Half the width on each side; width 4 puts each edge 2 units from the centre line.
             var offset = new Vector2D(0, width * 0.5f);
 
-            Matrix2D.Multiply(ref matrix2D, ref offset, ref offset);
+            Matrix2D.Multiply(ref matrix2D, ref offset, out offset);
 
             Vertex0.Position.X = fromItem.Point.X - offset.X;
             Vertex0.Position.Y = fromItem.Point.Y - offset.Y;

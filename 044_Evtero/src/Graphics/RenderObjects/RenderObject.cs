@@ -62,6 +62,17 @@ namespace Evtero.Graphics.RenderObjects
         }
 
         /// <summary>
+        /// Takes over buffers already made and filled.
+        /// </summary>
+        public RenderObject(PrimitiveType primitiveType, VertexLayout.LayoutDescription description, Buffers.IndexBufferView indexBuffer, Buffers.VertexBufferView vertexBuffer) : base(indexBuffer.DataBuffer.GraphicsDevice)
+        {
+            PrimitiveType = primitiveType;
+            LayoutDescription = description;
+            IndexBuffer = indexBuffer;
+            VertexBuffer = vertexBuffer;
+        }
+
+        /// <summary>
         /// Does nothing on context loss; the buffers are rebuilt on ready.
         /// </summary>
         protected override void OnContextLost()

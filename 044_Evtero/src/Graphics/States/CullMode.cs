@@ -6,6 +6,10 @@ namespace Evtero.Graphics.States
 
         Front,
 
-        Back
+        Back,
+
+        // The names the OpenGL code uses: counter-clockwise faces are the back ones.
+        CullCounterClockwiseFace = Back,
+        CullClockwiseFace = Front
     }
 }

@@ -8,6 +8,12 @@ namespace Evtero.Graphics.States
 
         LinearMipNearest,
 
-        LinearMipLinear
+        LinearMipLinear,
+
+        // The names the OpenGL code and the scene resources use.
+        Linear = LinearMipLinear,
+        LinearMipPoint = LinearMipNearest,
+        MipLinear = NearestMipLinear,
+        Point = NearestMipNearest
     }
 }

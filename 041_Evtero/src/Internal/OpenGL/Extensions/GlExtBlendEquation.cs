@@ -13,8 +13,8 @@ namespace Evtero.Internal.OpenGL.Extensions
         {
             // Only colorMode is checked. A Min or Max alpha mode with any other color mode goes to
             // the separate call.
-            if ((colorMode == (int)OpenTK.Graphics.ES20.BlendEquationMode.Min) ||
-                (colorMode == (int)OpenTK.Graphics.ES20.BlendEquationMode.Max))
+            if ((colorMode == (int)OpenTK.Graphics.ES20.All.MinExt) ||
+                (colorMode == (int)OpenTK.Graphics.ES20.All.MaxExt))
             {
                 GL.BlendEquation((BlendEquationMode)colorMode);
             }

@@ -1,4 +1,6 @@
-namespace Evtero.Graphics
+using Evtero.Graphics;
+
+namespace Evtero.Internal.OpenGL
 {
     /// <summary>
     /// The define bits of a program key, under the names the shader programs test: the low bits
@@ -62,23 +64,5 @@ namespace Evtero.Graphics
         public const ulong DefineYuvBiplanarTexturing = ProgramDefines.YuvBiPlanarTexturing;
         public const ulong DefineExternalTexturing = ProgramDefines.ExternalTexturing;
         public const ulong DefineRenderTarget4 = ProgramDefines.RenderTarget4;
-    }
-
-    /// <summary>
-    /// The program type numbers that effects ask the program factory for (see ProgramTypes).
-    /// </summary>
-    public static class ProgramType
-    {
-        public const int Base = ProgramTypes.Base;
-        public const int Uber = ProgramTypes.Default;
-        public const int Hue = ProgramTypes.Hue;
-    }
-
-    /// <summary>
-    /// Sampling defines an effect uses when slot 0 holds no texture: vertex colour only.
-    /// </summary>
-    public static class TextureProgramDefine
-    {
-        public const ulong Nearest = CommonDefines.Coloring;
     }
 }
