@@ -1,0 +1,71 @@
+using System;
+using System.Threading;
+
+namespace Slots.Common.Timer
+{
+    /// <summary>
+    /// Counts a remaining time down once a second, reporting each step, and reports the end once.
+    /// </summary>
+    public class CountdownWrapper : IDisposable
+    {
+        private readonly object _sync = new object();
+        private System.Threading.Timer _timer;
+        private Action<TimeSpan> _onTick;
+        private Action _onFinished;
+        private DateTime _endTime;
+
+        public TimeSpan TimeLeft
+        {
+            get
+            {
+                TimeSpan left = _endTime - DateTime.UtcNow;
+                return left > TimeSpan.Zero ? left : TimeSpan.Zero;
+            }
+        }
+
+        public void Initialize(Action<TimeSpan> onTick, TimeSpan? remaining, Action onFinished = null)
+        {
+            lock (_sync)
+            {
+                Stop();
+                _onTick = onTick;
+                _onFinished = onFinished;
+                _endTime = DateTime.UtcNow + (remaining ?? TimeSpan.Zero);
+                Tick(null);
+                if (TimeLeft > TimeSpan.Zero)
+                {
+                    _timer = new System.Threading.Timer(Tick, null, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
+                }
+            }
+        }
+
+        private void Tick(object state)
+        {
+            TimeSpan left = TimeLeft;
+            _onTick?.Invoke(left);
+            if (left == TimeSpan.Zero)
+            {
+                Action finished = _onFinished;
+                _onFinished = null;
+                Stop();
+                finished?.Invoke();
+            }
+        }
+
+        private void Stop()
+        {
+            _timer?.Dispose();
+            _timer = null;
+        }
+
+        public void Dispose()
+        {
+            lock (_sync)
+            {
+                Stop();
+                _onTick = null;
+                _onFinished = null;
+            }
+        }
+    }
+}
