@@ -97,25 +97,25 @@ namespace Evtero.Particles
                 // forces are zero there.
                 if (particle.Position.X != 0.0f || particle.Position.Y != 0.0f)
                 {
-                    Vector2D.Normalize(ref particle.Position, ref radial);
+                    Vector2D.Normalize(in particle.Position, out radial);
                 }
                 // Tangential is radial turned a quarter turn.
                 var tangential = new Vector2D(radial.Y, -radial.X);
-                Vector2D.Multiply(ref radial, particle.RadialAccel, ref radial);
-                Vector2D.Multiply(ref tangential, particle.TangentialAccel, ref tangential);
+                Vector2D.Multiply(in radial, particle.RadialAccel, out radial);
+                Vector2D.Multiply(in tangential, particle.TangentialAccel, out tangential);
 
                 var effect = default(Vector2D);
-                Vector2D.Add(ref tangential, ref radial, ref effect);
-                Vector2D.Add(ref Gravity, ref effect, ref effect);
-                Vector2D.Multiply(ref effect, timeInSeconds, ref effect);
-                Vector2D.Add(ref particle.Direction, ref effect, ref particle.Direction);
+                Vector2D.Add(in tangential, in radial, out effect);
+                Vector2D.Add(in Gravity, in effect, out effect);
+                Vector2D.Multiply(in effect, timeInSeconds, out effect);
+                Vector2D.Add(in particle.Direction, in effect, out particle.Direction);
 
-                Vector2D.Multiply(ref particle.Direction, timeInSeconds, ref effect);
-                Vector2D.Add(ref particle.Position, ref effect, ref particle.Position);
+                Vector2D.Multiply(in particle.Direction, timeInSeconds, out effect);
+                Vector2D.Add(in particle.Position, in effect, out particle.Position);
 
                 var deltaColor = default(ColorF);
-                ColorF.Multiply(ref particle.DeltaColor, timeInSeconds, ref deltaColor);
-                ColorF.Add(ref particle.Color, ref deltaColor, ref particle.Color);
+                ColorF.Multiply(in particle.DeltaColor, timeInSeconds, out deltaColor);
+                ColorF.Add(in particle.Color, in deltaColor, out particle.Color);
 
                 particle.Rotate += particle.DeltaRotate * timeInSeconds;
 
@@ -150,10 +150,10 @@ namespace Evtero.Particles
 
             // The direction angle is in degrees and is then turned by the world emitter transform
             // before speed is applied.
-            Matrix2D.Multiply(ref WorldEmitterTransform, ref particle.Direction, ref particle.Direction);
+            Matrix2D.Multiply(in WorldEmitterTransform, in particle.Direction, out particle.Direction);
 
             deltaFaktor = 1.0f - (float)_random.NextDouble() * 2.0f;
-            Vector2D.Multiply(ref particle.Direction, Speed + SpeedVariance * deltaFaktor, ref particle.Direction);
+            Vector2D.Multiply(in particle.Direction, Speed + SpeedVariance * deltaFaktor, out particle.Direction);
 
             deltaFaktor = 1.0f - (float)_random.NextDouble() * 2.0f;
             particle.RadialAccel = RadialAccel + RadialAccelVariance * deltaFaktor;
@@ -172,8 +172,8 @@ namespace Evtero.Particles
                     1.0f - (float)_random.NextDouble() * 2.0f);
 
             var startColor = default(ColorF);
-            ColorF.Multiply(ref StartColorVariance, ref colorDelta, ref startColor);
-            ColorF.Add(ref startColor, ref StartColor, ref startColor);
+            ColorF.Multiply(in StartColorVariance, in colorDelta, out startColor);
+            ColorF.Add(in startColor, in StartColor, out startColor);
 
             colorDelta =
                 new ColorF(
@@ -183,12 +183,12 @@ namespace Evtero.Particles
                     1.0f - (float)_random.NextDouble() * 2.0f);
 
             var endColor = default(ColorF);
-            ColorF.Multiply(ref EndColorVariance, ref colorDelta, ref endColor);
-            ColorF.Add(ref endColor, ref EndColor, ref endColor);
-            ColorF.Sub(ref endColor, ref startColor, ref endColor);
+            ColorF.Multiply(in EndColorVariance, in colorDelta, out endColor);
+            ColorF.Add(in endColor, in EndColor, out endColor);
+            ColorF.Sub(in endColor, in startColor, out endColor);
             // Per-second colour, size and rotation rates are divided by lifetime, so a lifetime of
             // zero gives infinite or NaN rates.
-            ColorF.Divide(ref endColor, particle.LifeTime, ref particle.DeltaColor);
+            ColorF.Divide(in endColor, particle.LifeTime, out particle.DeltaColor);
             particle.Color = startColor;
 
             deltaFaktor = 1.0f - (float)_random.NextDouble() * 2.0f;

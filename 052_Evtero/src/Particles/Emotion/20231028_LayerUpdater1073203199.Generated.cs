@@ -47,9 +47,9 @@ namespace Evtero.Particles.Emotion
       // EmitPosition is interpolated between Position and PrevPosition: delta 0 gives Position,
       // delta 1 gives PrevPosition.
       Vector2D emitPositionDelta = default ;
-      Vector2D.Subtract(ref  emitterContext.PrevPosition , ref emitterContext.Position , ref emitPositionDelta) ;
-      Vector2D.Multiply(ref emitPositionDelta , delta , ref emitPositionDelta) ;
-      Vector2D.Add( ref emitterContext.Position , ref emitPositionDelta , ref (*particle).EmitPosition ) ;
+      Vector2D.Subtract(in  emitterContext.PrevPosition , in emitterContext.Position , out emitPositionDelta) ;
+      Vector2D.Multiply(in emitPositionDelta , delta , out emitPositionDelta) ;
+      Vector2D.Add( in emitterContext.Position , in emitPositionDelta , out (*particle).EmitPosition ) ;
       /*
        Multiply by transform matrix to handle rotatation and scaling of particle systems.
        */
@@ -372,7 +372,7 @@ namespace Evtero.Particles.Emotion
        {
         // Skipped at the exact emit point, where no direction exists to normalise.
         Vector2D pos2 = default ;
-        Vector2D.Normalize(ref ( *particle ).Position , ref pos2) ;
+        Vector2D.Normalize(in ( *particle ).Position , out pos2) ;
         // Perpendicular to the radial direction, rotated a quarter turn clockwise, for tangential
         // acceleration.
         Vector2D normal = new Vector2D(pos2.Y , -pos2.X) ;
@@ -394,11 +394,11 @@ namespace Evtero.Particles.Emotion
       magneticForce.X *= description.MagneticForce ;
       magneticForce.Y = description.MagneticPoint.Y - ( *particle ).EmitPosition.Y - ( *particle ).Position.Y ;
       magneticForce.Y *= description.MagneticForce ;
-      Vector2D.Add(ref normalPos , ref magneticForce , ref normalPos) ;
+      Vector2D.Add(in normalPos , in magneticForce , out normalPos) ;
       Vector2D airResistance ;
       airResistance.X = -( *particle ).Direction.X * description.AirResistance ;
       airResistance.Y = -( *particle ).Direction.Y * description.AirResistance ;
-      Vector2D.Add(ref normalPos , ref airResistance , ref normalPos) ;
+      Vector2D.Add(in normalPos , in airResistance , out normalPos) ;
       ( *particle ).Direction.X += normalPos.X * timeInSeconds ;
       ( *particle ).Direction.Y += normalPos.Y * timeInSeconds ;
       // Viscosity is applied once per whole millisecond; the int cast truncates, so steps under 1
@@ -417,7 +417,7 @@ namespace Evtero.Particles.Emotion
       float blend = ( *particle ).ElapsedTime / ( *particle ).LifeTime * description.BlendAlphaMultiplier ;
       // Render position moves toward BlendPosition as the particle ages; blend reaches
       // BlendAlphaMultiplier at the end of life.
-      Vector2D.Mix(ref ( *particle ).RenderPosition , ref description.BlendPosition , blend , ref ( *particle ).RenderPosition) ;
+      Vector2D.Mix(in ( *particle ).RenderPosition , in description.BlendPosition , blend , out ( *particle ).RenderPosition) ;
       Vector2D tbUV ;
       // Maps render position into the turbulence area as UV; only points inside [0,1) sample the
       // map.
@@ -439,8 +439,8 @@ namespace Evtero.Particles.Emotion
         // Bytes are mapped into the range -1 to 1, so the offset is centred on zero.
         tbUV.X = valueX * 2f - 1f ;
         tbUV.Y = valueY * 2f - 1f ;
-        Vector2D.Multiply(ref tbUV , description.TurbulenceAffectPosition * fadeMul , ref tbUV) ;
-        Vector2D.Add( ref (*particle).RenderPosition, ref tbUV, ref (*particle).RenderPosition ) ;
+        Vector2D.Multiply(in tbUV , description.TurbulenceAffectPosition * fadeMul , out tbUV) ;
+        Vector2D.Add( in (*particle).RenderPosition, in tbUV, out (*particle).RenderPosition ) ;
         float power = description.TurbulenceAffectSize * fadeMul ;
         valueX = valueX * 2f - 1f ;
         valueX *= power ;

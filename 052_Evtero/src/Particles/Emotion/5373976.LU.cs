@@ -22,9 +22,9 @@ namespace Evtero.Particles.Emotion
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0f;
             var velocity = default(Vector2D);
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref velocity);
-            Vector2D.Multiply(ref velocity, delta, ref velocity);
-            Vector2D.Add(ref emitterContext.Position, ref velocity, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out velocity);
+            Vector2D.Multiply(in velocity, delta, out velocity);
+            Vector2D.Add(in emitterContext.Position, in velocity, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D o);
             r.X = random.NextFloat();

@@ -24,9 +24,9 @@ namespace Evtero.Particles.Emotion
             // PrevPosition minus Position scaled by delta, so delta 0 spawns at the current
             // position and 1 at the previous one. This spreads a frame's spawns along the
             // emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref velocity);
-            Vector2D.Multiply(ref velocity, delta, ref velocity);
-            Vector2D.Add(ref emitterContext.Position, ref velocity, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out velocity);
+            Vector2D.Multiply(in velocity, delta, out velocity);
+            Vector2D.Add(in emitterContext.Position, in velocity, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D o);
             r.X = random.NextFloat();
@@ -237,7 +237,7 @@ namespace Evtero.Particles.Emotion
             // offset there is no direction to normalise, so no acceleration applies.
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
-                Vector2D.Normalize(ref particle->Position, ref velocity);
+                Vector2D.Normalize(in particle->Position, out velocity);
                 // Perpendicular to the radial unit vector, rotated a quarter turn clockwise in a
                 // y-up frame.
                 var tangential = new Vector2D(velocity.Y, -velocity.X);

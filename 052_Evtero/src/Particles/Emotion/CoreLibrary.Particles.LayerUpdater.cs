@@ -27,9 +27,9 @@ namespace Evtero.Particles.Emotion
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0;
 
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out var deltaPosition);
-            Vector2D.Multiply(ref deltaPosition, delta, out deltaPosition);
-            Vector2D.Add(ref emitterContext.Position, ref deltaPosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out var deltaPosition);
+            Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
+            Vector2D.Add(in emitterContext.Position, in deltaPosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out var emitPosition);
 
@@ -323,9 +323,9 @@ namespace Evtero.Particles.Emotion
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0;
 
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out var deltaPosition);
-            Vector2D.Multiply(ref deltaPosition, delta, out deltaPosition);
-            Vector2D.Add(ref emitterContext.Position, ref deltaPosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out var deltaPosition);
+            Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
+            Vector2D.Add(in emitterContext.Position, in deltaPosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out var emitPosition);
 
@@ -587,9 +587,9 @@ namespace Evtero.Particles.Emotion
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0;
 
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out var deltaPosition);
-            Vector2D.Multiply(ref deltaPosition, delta, out deltaPosition);
-            Vector2D.Add(ref emitterContext.Position, ref deltaPosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out var deltaPosition);
+            Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
+            Vector2D.Add(in emitterContext.Position, in deltaPosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out var emitPosition);
 

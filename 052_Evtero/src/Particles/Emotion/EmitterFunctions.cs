@@ -183,36 +183,36 @@ namespace Evtero.Particles.Emotion
                 ref var p4 = ref lines[i * 4 + 3];
 
                 // Each curve's length is estimated from eight chords at steps of 1/8.
-                Vector2D.CubicBezierInterpolation(ref p1, ref p2, ref p3, ref p4, 0.125f, out Vector2D _p2);
-                Vector2D.Subtract(ref _p2, ref p1, out Vector2D temp1);
-                allLength += Vector2D.Length(ref temp1);
+                Vector2D.CubicBezierInterpolation(in p1, in p2, in p3, in p4, 0.125f, out Vector2D _p2);
+                Vector2D.Subtract(in _p2, in p1, out Vector2D temp1);
+                allLength += Vector2D.Length(in temp1);
 
-                Vector2D.CubicBezierInterpolation(ref p1, ref p2, ref p3, ref p4, 0.2500f, out Vector2D _p3);
-                Vector2D.Subtract(ref _p3, ref _p2, out temp1);
-                allLength += Vector2D.Length(ref temp1);
+                Vector2D.CubicBezierInterpolation(in p1, in p2, in p3, in p4, 0.2500f, out Vector2D _p3);
+                Vector2D.Subtract(in _p3, in _p2, out temp1);
+                allLength += Vector2D.Length(in temp1);
 
-                Vector2D.CubicBezierInterpolation(ref p1, ref p2, ref p3, ref p4, 0.3750f, out _p2);
-                Vector2D.Subtract(ref _p2, ref _p3, out temp1);
-                allLength += Vector2D.Length(ref temp1);
+                Vector2D.CubicBezierInterpolation(in p1, in p2, in p3, in p4, 0.3750f, out _p2);
+                Vector2D.Subtract(in _p2, in _p3, out temp1);
+                allLength += Vector2D.Length(in temp1);
 
-                Vector2D.CubicBezierInterpolation(ref p1, ref p2, ref p3, ref p4, 0.5000f, out _p3);
-                Vector2D.Subtract(ref _p3, ref _p2, out temp1);
-                allLength += Vector2D.Length(ref temp1);
+                Vector2D.CubicBezierInterpolation(in p1, in p2, in p3, in p4, 0.5000f, out _p3);
+                Vector2D.Subtract(in _p3, in _p2, out temp1);
+                allLength += Vector2D.Length(in temp1);
 
-                Vector2D.CubicBezierInterpolation(ref p1, ref p2, ref p3, ref p4, 0.6250f, out _p2);
-                Vector2D.Subtract(ref _p2, ref _p3, out temp1);
-                allLength += Vector2D.Length(ref temp1);
+                Vector2D.CubicBezierInterpolation(in p1, in p2, in p3, in p4, 0.6250f, out _p2);
+                Vector2D.Subtract(in _p2, in _p3, out temp1);
+                allLength += Vector2D.Length(in temp1);
 
-                Vector2D.CubicBezierInterpolation(ref p1, ref p2, ref p3, ref p4, 0.7500f, out _p3);
-                Vector2D.Subtract(ref _p3, ref _p2, out temp1);
-                allLength += Vector2D.Length(ref temp1);
+                Vector2D.CubicBezierInterpolation(in p1, in p2, in p3, in p4, 0.7500f, out _p3);
+                Vector2D.Subtract(in _p3, in _p2, out temp1);
+                allLength += Vector2D.Length(in temp1);
 
-                Vector2D.CubicBezierInterpolation(ref p1, ref p2, ref p3, ref p4, 0.8750f, out _p2);
-                Vector2D.Subtract(ref _p2, ref _p3, out temp1);
-                allLength += Vector2D.Length(ref temp1);
+                Vector2D.CubicBezierInterpolation(in p1, in p2, in p3, in p4, 0.8750f, out _p2);
+                Vector2D.Subtract(in _p2, in _p3, out temp1);
+                allLength += Vector2D.Length(in temp1);
 
-                Vector2D.Subtract(ref p4, ref _p2, out temp1);
-                allLength += Vector2D.Length(ref temp1);
+                Vector2D.Subtract(in p4, in _p2, out temp1);
+                allLength += Vector2D.Length(in temp1);
 
                 _normalizedLength[i] = allLength;
             }
@@ -244,8 +244,8 @@ namespace Evtero.Particles.Emotion
                     var totalLength = _normalizedLength[i] - lastLength;
                     var localLength = multiplier - lastLength;
 
-                    Vector2D.CubicBezierInterpolation(ref lines[i * 4], ref lines[i * 4 + 1], 
-                        ref lines[i * 4 + 2], ref lines[i * 4 + 3], localLength / totalLength, out result);
+                    Vector2D.CubicBezierInterpolation(in lines[i * 4], in lines[i * 4 + 1], 
+                        in lines[i * 4 + 2], in lines[i * 4 + 3], localLength / totalLength, out result);
                     return;
                 }
 
@@ -284,9 +284,9 @@ namespace Evtero.Particles.Emotion
 
             for (int i = 0; i < _normalizedLength.Length; i++)
             {
-                Vector2D.Subtract(ref lines[i * 2 + 1], ref lines[i * 2], out Vector2D temp);
+                Vector2D.Subtract(in lines[i * 2 + 1], in lines[i * 2], out Vector2D temp);
 
-                allLength += Vector2D.Length(ref temp);
+                allLength += Vector2D.Length(in temp);
                 _normalizedLength[i] = allLength;
             }
 
@@ -314,7 +314,7 @@ namespace Evtero.Particles.Emotion
                     var totalLength = _normalizedLength[i] - lastLength;
                     var localLength = multiplier - lastLength;
 
-                    Vector2D.LinearInterpolation(ref lines[i * 2], ref lines[i * 2 + 1], localLength / totalLength, out result);
+                    Vector2D.LinearInterpolation(in lines[i * 2], in lines[i * 2 + 1], localLength / totalLength, out result);
                     return;
                 }
 

@@ -16,9 +16,9 @@ namespace Evtero.Particles.Emotion {
 			particle->KeyFrameIndex = 0;
 			particle->ElapsedTime = 0.0f;
 			Vector2D delta2 = new Vector2D();
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref delta2);
-			Vector2D.Multiply(ref delta2, delta, ref delta2);
-			Vector2D.Add(ref emitterContext.Position, ref delta2, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out delta2);
+			Vector2D.Multiply(in delta2, delta, out delta2);
+			Vector2D.Add(in emitterContext.Position, in delta2, out particle->EmitPosition);
 			Vector2D emitPosition;
 			// The emitter shape offset is local. The position variance and the emitter offset
 			// relative to origin are added, then the transform is applied. EmitPosition stays in
@@ -204,8 +204,8 @@ namespace Evtero.Particles.Emotion {
 			return particle->ElapsedTime < (keyFrames[particle->KeyFrameIndex].StartTimePercent * particle->LifeTime);
 		}
 		protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context) {
-			Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-			Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+			Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+			Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
 		}
 		protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle7848008* particle, float timeInSeconds) {
 			particle->ColorR += (particle->DeltaColorR * timeInSeconds);
@@ -223,7 +223,7 @@ namespace Evtero.Particles.Emotion {
 			// acceleration are skipped rather than normalizing a zero vector.
 			if ((particle->Position.X != 0) || (particle->Position.Y != 0)) {
 				Vector2D radialDir = new Vector2D();
-				Vector2D.Normalize(ref particle->Position, ref radialDir);
+				Vector2D.Normalize(in particle->Position, out radialDir);
 				// The tangent is the radial direction rotated by -90 degrees.
 				Vector2D tangentialDir = new Vector2D(radialDir.Y, -radialDir.X);
 				radialDir.X *= particle->RadialAccel;
@@ -238,11 +238,11 @@ namespace Evtero.Particles.Emotion {
 			delta.Y += context->Gravity.Y;
 			gravity.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
 			gravity.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-			Vector2D.Add(ref delta, ref gravity, ref delta);
+			Vector2D.Add(in delta, in gravity, out delta);
 			Vector2D airDelta;
 			airDelta.X = -particle->Direction.X * physicsEnvironment.AirResistance;
 			airDelta.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-			Vector2D.Add(ref delta, ref airDelta, ref delta);
+			Vector2D.Add(in delta, in airDelta, out delta);
 			particle->Direction.X += delta.X * timeInSeconds;
 			particle->Direction.Y += delta.Y * timeInSeconds;
 			particle->Position.X += particle->Direction.X * timeInSeconds;
@@ -257,11 +257,11 @@ namespace Evtero.Particles.Emotion {
 			// lifetime has elapsed, then offset along the Bezier path. Neither change feeds back
 			// into Position.
 			float delta2 = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
-			Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, delta2, ref particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, delta2, out particle->RenderPosition);
 			float delta3 = particle->ElapsedTime / particle->LifeTime;
 			Vector2D spline = new Vector2D();
-			Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, delta3, ref spline);
-			Vector2D.Add(ref particle->RenderPosition, ref spline, ref particle->RenderPosition);
+			Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, delta3, out spline);
+			Vector2D.Add(in particle->RenderPosition, in spline, out particle->RenderPosition);
 		}
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7848008* particle) {
 			// At the last keyframe, Loopback restarts from keyframe 0 with the elapsed time reset.

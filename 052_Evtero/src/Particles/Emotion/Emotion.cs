@@ -595,7 +595,7 @@ namespace Evtero.Particles.Emotion
 						// The direction of travel is normalized so that its X and Y serve as the
 						// cosine and sine of the angle. This aligns the quad's x axis with the
 						// motion. rd_n is a scratch value reused for every particle.
-						Vector2D.Normalize(ref p->Direction, ref rd_n);
+						Vector2D.Normalize(in p->Direction, out rd_n);
 						var rc = rd_n.X;
 						var rs = rd_n.Y;
 						float ax = +rc * scale.X;
@@ -706,7 +706,7 @@ namespace Evtero.Particles.Emotion
 
 						// The quad is aligned to the normalized direction, so its length does not
 						// affect size; only the angle is used.
-						Vector2D.Normalize(ref p->Direction, ref rd_n);
+						Vector2D.Normalize(in p->Direction, out rd_n);
 						var rc = rd_n.X;
 						var rs = rd_n.Y;
 						float ax = +rc * scale.X;

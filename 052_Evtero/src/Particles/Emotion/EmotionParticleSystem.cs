@@ -76,7 +76,7 @@ namespace Evtero.Particles.Emotion
                 emitterContext.PrevPosition = RootLayer.EmitterContexts[i].ElapsedTime == 0.0f ? position : RootLayer.EmitterContexts[i].Position;
                 RootLayer.EmitterContexts[i].Position = position;
             }
-            Matrix2D.ExtractScale(ref transform, ref scale);
+            Matrix2D.ExtractScale(in transform, out scale);
             UpdateLayer(RootLayer, _random, in origin, in transform, in scale, frameTime);
         }
         private static void UpdateLayer(Layer layer, XorshiftRandom random, in Vector2D origin, in Matrix2D transform,
@@ -102,7 +102,7 @@ namespace Evtero.Particles.Emotion
         public void Render(ref Vector2D position, ref Matrix2D transform, ref Color color, BatchStateManager batcher)
         {
             Vector2D scale = default;
-            Matrix2D.ExtractScale(ref transform, ref scale);
+            Matrix2D.ExtractScale(in transform, out scale);
             RenderLayer(RootLayer, in position, in scale, in color, batcher);
         }
         /// <summary>

@@ -39,9 +39,9 @@ namespace Evtero.Particles.Emotion
             // current position and delta 1 the previous one. For example, with Prev (0,0),
             // Position (8,0) and delta 0.25 the result is (6,0). This spreads particles spawned
             // within one frame along the parent's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref temp);
-            Vector2D.Multiply(ref temp, delta, ref temp);
-            Vector2D.Add(ref emitterContext.Position, ref temp, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out temp);
+            Vector2D.Multiply(in temp, delta, out temp);
+            Vector2D.Add(in emitterContext.Position, in temp, out particle->EmitPosition);
                     
 
             
@@ -356,7 +356,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
                 Vector2D radial = default;
-                Vector2D.Normalize(ref particle->Position, ref radial);
+                Vector2D.Normalize(in particle->Position, out radial);
                 // The unit radial vector rotated by a quarter turn, so TangentialAccel acts
                 // perpendicular to RadialAccel.
                 Vector2D tangential = new Vector2D(radial.Y, -radial.X);
@@ -380,7 +380,7 @@ namespace Evtero.Particles.Emotion
             // position.
             magnetic.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
             magnetic.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-            Vector2D.Add(ref resultAccel, ref magnetic, ref resultAccel);
+            Vector2D.Add(in resultAccel, in magnetic, out resultAccel);
             
             #endregion
 
@@ -389,7 +389,7 @@ namespace Evtero.Particles.Emotion
             Vector2D resistance;
             resistance.X = -particle->Direction.X * description.AirResistance;
             resistance.Y = -particle->Direction.Y * description.AirResistance;
-            Vector2D.Add(ref resultAccel, ref resistance, ref resultAccel);
+            Vector2D.Add(in resultAccel, in resistance, out resultAccel);
             
             #endregion
             
@@ -416,8 +416,8 @@ namespace Evtero.Particles.Emotion
             var deltaBlend = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
             
             Vector2D.Mix(
-                ref particle->RenderPosition, ref description.BlendPosition, deltaBlend,
-                ref particle->RenderPosition);
+                in particle->RenderPosition, in description.BlendPosition, deltaBlend,
+                out particle->RenderPosition);
 
             #region Turbulence
 
@@ -441,8 +441,8 @@ namespace Evtero.Particles.Emotion
                 x /= 255; y /= 255;
                 relativePos.X = x * 2 - 1;
                 relativePos.Y = y * 2 - 1;
-                Vector2D.Multiply(ref relativePos, description.TurbulenceAffectPosition * deltaTime, ref relativePos);
-                Vector2D.Add(ref particle->RenderPosition, ref relativePos, ref particle->RenderPosition);
+                Vector2D.Multiply(in relativePos, description.TurbulenceAffectPosition * deltaTime, out relativePos);
+                Vector2D.Add(in particle->RenderPosition, in relativePos, out particle->RenderPosition);
                 var affectSize = description.TurbulenceAffectSize * deltaTime;
                 // The size offset reuses the x sample, scaled by TurbulenceAffectSize.
                 x = x * 2 - 1;

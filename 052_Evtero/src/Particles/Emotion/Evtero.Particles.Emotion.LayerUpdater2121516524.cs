@@ -19,9 +19,9 @@ namespace Evtero.Particles.Emotion
             Vector2D frameOffset7585864 = default;
             // Interpolates the spawn point from Position back toward PrevPosition by delta. Zero
             // gives Position and 1 gives PrevPosition.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref frameOffset7585864);
-            Vector2D.Multiply(ref frameOffset7585864, delta, ref frameOffset7585864);
-            Vector2D.Add(ref emitterContext.Position, ref frameOffset7585864, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out frameOffset7585864);
+            Vector2D.Multiply(in frameOffset7585864, delta, out frameOffset7585864);
+            Vector2D.Add(in emitterContext.Position, in frameOffset7585864, out particle->EmitPosition);
             // The emit function's offset plus a random position jitter and the emitter offset from
             // origin become the start Position, relative to EmitPosition.
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out direction7585864);
@@ -41,7 +41,7 @@ namespace Evtero.Particles.Emotion
             // Normalize runs only on a non-zero vector. A zero vector stays zero, so that particle
             // starts with only the inherited emitter velocity.
             if (direction7585864.X != 0 || direction7585864.Y != 0)
-                Vector2D.Normalize(ref direction7585864, ref direction7585864);
+                Vector2D.Normalize(in direction7585864, out direction7585864);
             particle->Direction.X = transform.A * direction7585864.X + transform.B * direction7585864.Y;
             particle->Direction.Y = transform.C * direction7585864.X + transform.D * direction7585864.Y;
             variance7585864 = 1 - random.NextFloat() * 2;
@@ -213,8 +213,8 @@ namespace Evtero.Particles.Emotion
         }
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(scale, environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(scale, environment.Wind, ref context->Wind);
+            Vector2D.Multiply(scale, environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(scale, environment.Wind, out context->Wind);
         }
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle7585864* particle, float timeInSeconds)
         {
@@ -233,7 +233,7 @@ namespace Evtero.Particles.Emotion
             // direction from a zero offset is undefined.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, ref norm);
+                Vector2D.Normalize(in particle->Position, out norm);
                 // Perpendicular to the radial direction, rotated by 90 degrees.
                 Vector2D norm2 = new Vector2D(norm.Y, -norm.X);
                 norm.X *= particle->RadialAccel;
@@ -249,10 +249,10 @@ namespace Evtero.Particles.Emotion
             // particle's absolute physics position without curve blending.
             magneticForce.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magneticForce.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref acceleration, ref magneticForce, ref acceleration);
+            Vector2D.Add(in acceleration, in magneticForce, out acceleration);
             dragForce.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             dragForce.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref acceleration, ref dragForce, ref acceleration);
+            Vector2D.Add(in acceleration, in dragForce, out acceleration);
             particle->Direction.X += acceleration.X * timeInSeconds;
             particle->Direction.Y += acceleration.Y * timeInSeconds;
             // Semi-implicit Euler: velocity is updated first, and the new velocity then moves the
@@ -268,12 +268,12 @@ namespace Evtero.Particles.Emotion
             // Pulls the render position toward BlendPosition as the particle ages. With a
             // multiplier of 1, a particle halfway through its life is half blended.
             float blendDelta = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, physicsEnvironment.BlendPosition, blendDelta, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, physicsEnvironment.BlendPosition, blendDelta, out particle->RenderPosition);
             float cubicDelta = particle->ElapsedTime / particle->LifeTime;
             // The Bezier offset affects RenderPosition only and is not fed back into the physics
             // state.
-            Vector2D.CubicBezierInterpolation(physicsEnvironment.StartPoint, physicsEnvironment.CPoint1, physicsEnvironment.CPoint2, physicsEnvironment.EndPoint, cubicDelta, ref cubic);
-            Vector2D.Add(ref particle->RenderPosition, ref cubic, ref particle->RenderPosition);
+            Vector2D.CubicBezierInterpolation(physicsEnvironment.StartPoint, physicsEnvironment.CPoint1, physicsEnvironment.CPoint2, physicsEnvironment.EndPoint, cubicDelta, out cubic);
+            Vector2D.Add(in particle->RenderPosition, in cubic, out particle->RenderPosition);
         }
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
         {

@@ -23,12 +23,12 @@ namespace Evtero.Particles.Emotion
 			particle->ElapsedTime = 0;
 			
 			Vector2D prevDelta = default;
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref prevDelta);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out prevDelta);
 			// prevDelta is (Prev - Position) * delta, so delta 0 spawns at the current position
 			// and delta 1 at the previous one.
-			Vector2D.Multiply(ref prevDelta, delta, ref prevDelta);
+			Vector2D.Multiply(in prevDelta, delta, out prevDelta);
 			
-			Vector2D.Add(ref emitterContext.Position, ref prevDelta, ref particle->EmitPosition);
+			Vector2D.Add(in emitterContext.Position, in prevDelta, out particle->EmitPosition);
 			
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out var temp);
 
@@ -53,7 +53,7 @@ namespace Evtero.Particles.Emotion
 			// moves only by inherited speed.
 			if (temp.X != 0 || temp.Y != 0)
 			{
-				Vector2D.Normalize(ref temp, ref temp);
+				Vector2D.Normalize(in temp, out temp);
 			}
 			
 			particle->Direction.X = transform.A * temp.X + transform.B * temp.Y;
@@ -318,8 +318,8 @@ namespace Evtero.Particles.Emotion
 
 		protected void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
 		{
-			Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-			Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+			Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+			Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
 		}
 		
 		protected void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5750856* particle, float timeInSeconds)
@@ -339,7 +339,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->Position.X != 0 || particle->Position.Y != 0)
 			{
 				Vector2D r1 = default;
-				Vector2D.Normalize(ref particle->Position, ref r1);
+				Vector2D.Normalize(in particle->Position, out r1);
 
 				// ortho is r1 rotated by -90 degrees, perpendicular to the radius.
 				var ortho = new Vector2D(r1.Y, -r1.X);
@@ -358,15 +358,15 @@ namespace Evtero.Particles.Emotion
 			acceleration.Y += context->Gravity.Y;
 
 			Vector2D r2 = default;
-			Vector2D.Subtract(ref physicsEnvironment.MagneticPoint, ref particle->EmitPosition, ref r2);
-			Vector2D.Subtract(ref r2, ref particle->Position, ref r2);
-			Vector2D.Multiply(ref r2, physicsEnvironment.MagneticForce, ref r2);
-			Vector2D.Add(ref acceleration, ref r2, ref acceleration);
+			Vector2D.Subtract(in physicsEnvironment.MagneticPoint, in particle->EmitPosition, out r2);
+			Vector2D.Subtract(in r2, in particle->Position, out r2);
+			Vector2D.Multiply(in r2, physicsEnvironment.MagneticForce, out r2);
+			Vector2D.Add(in acceleration, in r2, out acceleration);
 			
 			Vector2D airResistance = default;
 			// Drag is proportional to velocity and opposes it.
-			Vector2D.Multiply(ref particle->Direction, -physicsEnvironment.AirResistance, ref airResistance);
-			Vector2D.Add(ref acceleration, ref airResistance, ref acceleration);
+			Vector2D.Multiply(in particle->Direction, -physicsEnvironment.AirResistance, out airResistance);
+			Vector2D.Add(in acceleration, in airResistance, out acceleration);
 
 			particle->Direction.X += acceleration.X * timeInSeconds;
 			particle->Direction.Y += acceleration.Y * timeInSeconds;
@@ -383,12 +383,12 @@ namespace Evtero.Particles.Emotion
 			// Pulls the drawn position toward BlendPosition as the particle ages, in proportion to
 			// BlendAlphaMultiplier.
 			var blendAlpha = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-			Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendAlpha, ref particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendAlpha, out particle->RenderPosition);
 
 			var normalizedTime = (particle->ElapsedTime / particle->LifeTime);
 			Vector2D c01 = default;
-			Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, normalizedTime, ref c01);
-			Vector2D.Add(ref particle->RenderPosition, ref c01, ref particle->RenderPosition);
+			Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, normalizedTime, out c01);
+			Vector2D.Add(in particle->RenderPosition, in c01, out particle->RenderPosition);
 
 			var evoX = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
 			var evoY = (int)(particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);
@@ -423,12 +423,12 @@ namespace Evtero.Particles.Emotion
 			uv.Y = (map + lx)[(physicsEnvironment.TurbulenceMapImageSize.Height - 1 - ly) * physicsEnvironment.TurbulenceMapImageSize.Width];
 			// Scales a byte 0..255 to about 0..2 before subtracting 1, giving -1..1. For example
 			// 255 gives 1.0, 0 gives -1.0.
-			Vector2D.Multiply(ref uv, 0.007843138f, ref uv);
+			Vector2D.Multiply(in uv, 0.007843138f, out uv);
 
-			Vector2D.Subtract(ref uv, 1.0f, ref uv);
+			Vector2D.Subtract(in uv, 1.0f, out uv);
 			Vector2D u_pos = default;
-			Vector2D.Multiply(ref uv, physicsEnvironment.TurbulenceAffectPosition * ageAlpha, ref u_pos);
-			Vector2D.Add(ref particle->RenderPosition, ref u_pos, ref particle->RenderPosition);
+			Vector2D.Multiply(in uv, physicsEnvironment.TurbulenceAffectPosition * ageAlpha, out u_pos);
+			Vector2D.Add(in particle->RenderPosition, in u_pos, out particle->RenderPosition);
 
 			var u_size = physicsEnvironment.TurbulenceAffectSize * ageAlpha;
 			particle->RenderSizeX += uv.X * u_size;

@@ -31,9 +31,9 @@ namespace Evtero.Particles.Emotion
             // position. A fraction of 0 gives the current Position and 1 gives PrevPosition, so
             // particles emitted earlier within the frame start further back along the emitter's
             // path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref kinematicPosition);
-            Vector2D.Multiply(ref kinematicPosition, delta, ref kinematicPosition);
-            Vector2D.Add(ref emitterContext.Position, ref kinematicPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out kinematicPosition);
+            Vector2D.Multiply(in kinematicPosition, delta, out kinematicPosition);
+            Vector2D.Add(in emitterContext.Position, in kinematicPosition, out particle->EmitPosition);
 
             emitter.Function.Function(random, emitter, out position);
             offset.X = random.NextFloat();
@@ -354,7 +354,7 @@ namespace Evtero.Particles.Emotion
                 if (particle->Position.X != 0f || particle->Position.Y != 0f)
                 {
                     Vector2D t = default;
-                    Vector2D.Normalize(ref particle->Position, ref t);
+                    Vector2D.Normalize(in particle->Position, out t);
 
                     // A perpendicular of the radial unit vector, used for tangential acceleration.
                     Vector2D normalize = new Vector2D(t.Y, -t.X);
@@ -377,14 +377,14 @@ namespace Evtero.Particles.Emotion
                 offset.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
                 offset.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
 
-                Vector2D.Add(ref acceleration, ref offset, ref acceleration);
+                Vector2D.Add(in acceleration, in offset, out acceleration);
 
                 Vector2D normalize2;
 
                 normalize2.X = -particle->Direction.X * description.AirResistance;
                 normalize2.Y = -particle->Direction.Y * description.AirResistance;
 
-                Vector2D.Add(ref acceleration, ref normalize2, ref acceleration);
+                Vector2D.Add(in acceleration, in normalize2, out acceleration);
 
                 particle->Direction.X += acceleration.X * timeInSeconds;
                 particle->Direction.Y += acceleration.Y * timeInSeconds;
@@ -409,7 +409,7 @@ namespace Evtero.Particles.Emotion
             // The render position moves toward BlendPosition in proportion to age. The blend is
             // applied only to RenderPosition, so Position and the physics are unaffected.
             float blend = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, blend, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, blend, out particle->RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle14139464* particle)

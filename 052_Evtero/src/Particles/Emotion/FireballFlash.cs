@@ -37,9 +37,9 @@ namespace Evtero.Particles.Emotion
             Vector2D diff = default;
             // diff = PrevPosition - Position, scaled by the frame fraction. A fraction of 0 gives
             // the current position and 1 gives the previous one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref diff);
-            Vector2D.Multiply(ref diff, delta, ref diff);
-            Vector2D.Add(ref emitterContext.Position, ref diff, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out diff);
+            Vector2D.Multiply(in diff, delta, out diff);
+            Vector2D.Add(in emitterContext.Position, in diff, out particle->EmitPosition);
             // The emitter function gives a local offset. Position jitter and the emitter offset
             // from origin are then added before the transform.
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out emitDirection);
@@ -210,7 +210,7 @@ namespace Evtero.Particles.Emotion
             // offset has no direction, so no radial or tangential force is applied.
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
-                Vector2D.Normalize(ref particle->Position, ref diff);
+                Vector2D.Normalize(in particle->Position, out diff);
                 // orth is the radial direction rotated by -90 degrees. The tangential force acts
                 // along it.
                 Vector2D orth = new Vector2D(diff.Y, -diff.X);
@@ -302,9 +302,9 @@ namespace Evtero.Particles.Emotion
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0.0f;
             Vector2D diff = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref diff);
-            Vector2D.Multiply(ref diff, delta, ref diff);
-            Vector2D.Add(ref emitterContext.Position, ref diff, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out diff);
+            Vector2D.Multiply(in diff, delta, out diff);
+            Vector2D.Add(in emitterContext.Position, in diff, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out emitDirection);
             position.X = random.NextFloat();
             emitDirection.X += (position.X * 2.0f - 1.0f) * e.PositionVariance.X;
@@ -506,9 +506,9 @@ namespace Evtero.Particles.Emotion
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0.0f;
             Vector2D diff = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref diff);
-            Vector2D.Multiply(ref diff, delta, ref diff);
-            Vector2D.Add(ref emitterContext.Position, ref diff, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out diff);
+            Vector2D.Multiply(in diff, delta, out diff);
+            Vector2D.Add(in emitterContext.Position, in diff, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out emitDirection);
             position.X = random.NextFloat();
             emitDirection.X += (position.X * 2.0f - 1.0f) * e.PositionVariance.X;
@@ -634,7 +634,7 @@ namespace Evtero.Particles.Emotion
         {
             // Gravity is scaled per axis by scale, so it stays in the same units as the scaled
             // motion.
-            Vector2D.Multiply(in scale, in environment.Gravity, ref context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1310792* particle, float timeInSeconds)
         {
@@ -647,7 +647,7 @@ namespace Evtero.Particles.Emotion
             // direction.
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
-                Vector2D.Normalize(ref particle->Position, ref diff);
+                Vector2D.Normalize(in particle->Position, out diff);
                 Vector2D orth = new Vector2D(diff.Y, -diff.X);
                 diff.X *= particle->RadialAccel;
                 diff.Y *= particle->RadialAccel;

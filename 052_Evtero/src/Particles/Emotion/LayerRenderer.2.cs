@@ -325,7 +325,7 @@ namespace Evtero.Particles.Emotion
 
 						// Direction also stores speed, so it is normalised to get a pure cosine
 						// and sine. The particle's own Direction is left unchanged.
-						Vector2D.Normalize( ref particle->Direction, out var direction );
+						Vector2D.Normalize( in particle->Direction, out var direction );
 
 						float cos = direction.X;
 						float sin = direction.Y;
@@ -441,7 +441,7 @@ namespace Evtero.Particles.Emotion
 
 						// A Direction of zero length cannot be given an orientation here; its
 						// result depends on Vector2D.Normalize.
-						Vector2D.Normalize( ref particle->Direction, out var direction );
+						Vector2D.Normalize( in particle->Direction, out var direction );
 
 						float cos = direction.X;
 						float sin = direction.Y;

@@ -119,7 +119,7 @@ namespace Evtero.Particles.Emotion
                             Vector2D norm = default;
                             // The unit direction serves directly as cosine and sine of the
                             // heading.
-                            Vector2D.Normalize(ref pP->Direction, ref norm);
+                            Vector2D.Normalize(in pP->Direction, out norm);
                             cos = norm.X;
                             sin = norm.Y;
                         }

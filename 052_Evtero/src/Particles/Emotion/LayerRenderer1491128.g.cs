@@ -32,9 +32,9 @@ namespace Evtero.Particles.Emotion
 
 			Vector2D difEmitPosition = default;
 
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref difEmitPosition);
-			Vector2D.Multiply(ref difEmitPosition, delta, ref difEmitPosition);
-			Vector2D.Add(ref emitterContext.Position, ref difEmitPosition, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out difEmitPosition);
+			Vector2D.Multiply(in difEmitPosition, delta, out difEmitPosition);
+			Vector2D.Add(in emitterContext.Position, in difEmitPosition, out particle->EmitPosition);
 
 			//获取粒子偏移位置
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out var position);

@@ -102,9 +102,9 @@ namespace Evtero.Particles.Emotion
 			// Interpolates the spawn anchor between the current and previous emitter positions,
 			// with delta as the fraction back in time. For example, delta 0.5 with Position (10,0)
 			// and PrevPosition (0,0) gives EmitPosition (5,0).
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emitterCtxDir);
-			Vector2D.Multiply(ref emitterCtxDir, delta, out emitterCtxDir);
-			Vector2D.Add(ref emitterContext.Position, ref emitterCtxDir, out particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterCtxDir);
+			Vector2D.Multiply(in emitterCtxDir, delta, out emitterCtxDir);
+			Vector2D.Add(in emitterContext.Position, in emitterCtxDir, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out Vector2D pos);
 

@@ -34,10 +34,10 @@ namespace Evtero.Particles.Emotion
             Vector2D vect2 = default(Vector2D);
             // delta places the particle between current and previous emitter position: 0 gives the
             // current one, 1 the previous one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref vect2);
-            Vector2D.Multiply(ref vect2, delta, ref vect2);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out vect2);
+            Vector2D.Multiply(in vect2, delta, out vect2);
 
-            Vector2D.Add(ref emitterContext.Position, ref vect2, ref (*particle).EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in vect2, out (*particle).EmitPosition);
 
             // The emitter shape function gives the local spawn offset; position jitter and the
             // emitter offset from origin are added on top before the transform.
@@ -66,7 +66,7 @@ namespace Evtero.Particles.Emotion
             vect1.Y += emitter.DirectionOrigin.Y;
 
             if(vect1.X != 0.0f || vect1.Y != 0.0f) {
-                Vector2D.Normalize(ref vect1, ref vect1);
+                Vector2D.Normalize(in vect1, out vect1);
             }
 
             (*particle).Direction.X = transform.A * vect1.X + transform.B * vect1.Y;
@@ -280,8 +280,8 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in Evtero.Particles.Emotion.PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref (*context).Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref (*context).Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out (*context).Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out (*context).Wind);
         }
 
         protected unsafe void StepParticle(in Evtero.Particles.Emotion.PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5750856* particle, float timeInSeconds)
@@ -313,7 +313,7 @@ namespace Evtero.Particles.Emotion
             // Radial and tangential acceleration are taken relative to the emit position; a
             // particle exactly on it gets neither, which avoids normalizing a zero vector.
             if((*particle).Position.X != 0.0f || (*particle).Position.Y != 0.0f) {
-                Vector2D.Normalize(ref (*particle).Position, ref vect0);
+                Vector2D.Normalize(in (*particle).Position, out vect0);
                 Vector2D diff = new Vector2D(vect0.Y, -vect0.X);
 
                 vect0.X *= (*particle).RadialAccel;
@@ -333,13 +333,13 @@ namespace Evtero.Particles.Emotion
             // The magnetic pull grows with the distance to MagneticPoint, like a spring.
             vect0.X = (physicsEnvironment.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * tmp1;
             vect0.Y = (physicsEnvironment.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * tmp1;
-            Vector2D.Add(ref particle_accel, ref vect0, ref particle_accel);
+            Vector2D.Add(in particle_accel, in vect0, out particle_accel);
 
             tmp1 = physicsEnvironment.AirResistance;
             vect0.X = -(*particle).Direction.X * tmp1;
             vect0.Y = -(*particle).Direction.Y * tmp1;
 
-            Vector2D.Add(ref particle_accel, ref vect0, ref particle_accel);
+            Vector2D.Add(in particle_accel, in vect0, out particle_accel);
 
             (*particle).Direction.X += particle_accel.X * timeInSeconds;
             (*particle).Direction.Y += particle_accel.Y * timeInSeconds;
@@ -355,7 +355,7 @@ namespace Evtero.Particles.Emotion
             // Render position blends toward BlendPosition as life goes on; e.g. half the lifetime
             // with multiplier 1 lands halfway.
             float alpha = (*particle).ElapsedTime / (*particle).LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref (*particle).RenderPosition, ref physicsEnvironment.BlendPosition, alpha, ref (*particle).RenderPosition);
+            Vector2D.Mix(in (*particle).RenderPosition, in physicsEnvironment.BlendPosition, alpha, out (*particle).RenderPosition);
 
             // Turbulence is sampled at render position plus evolution times layer time, so the
             // field drifts even for still particles; the absolute value below mirrors negative
@@ -389,11 +389,11 @@ namespace Evtero.Particles.Emotion
             vect0.Y = (*(turb_map_image + (pmImageShiftX + (((turbulenceMapImageSize.Height - 1 - pmImageShiftY) * turbulenceMapImageSize.Width)))));
             // Scales a byte 0..255 to 0..2 (255 * 0.007843138 is about 2.0), and the subtraction
             // then gives -1..1 around a neutral value near 128.
-            Vector2D.Multiply(ref vect0, (float)(0.007843138f), ref vect0);
-            Vector2D.Subtract(ref vect0, 1.0f, ref vect0);
-            Vector2D.Multiply(ref vect0, physicsEnvironment.TurbulenceAffectPosition * ivol, ref particle_accel);
+            Vector2D.Multiply(in vect0, (float)(0.007843138f), out vect0);
+            Vector2D.Subtract(in vect0, 1.0f, out vect0);
+            Vector2D.Multiply(in vect0, physicsEnvironment.TurbulenceAffectPosition * ivol, out particle_accel);
 
-            Vector2D.Add(ref (*particle).RenderPosition, ref particle_accel, ref (*particle).RenderPosition);
+            Vector2D.Add(in (*particle).RenderPosition, in particle_accel, out (*particle).RenderPosition);
 
             float amount = physicsEnvironment.TurbulenceAffectSize * ivol;
             (*particle).RenderSizeX += vect0.X * amount;

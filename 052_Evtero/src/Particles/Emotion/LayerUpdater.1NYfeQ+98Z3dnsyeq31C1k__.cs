@@ -21,9 +21,9 @@ namespace Evtero.Particles.Emotion
             Vector2D lerpPos = default;
             // Uses delta to interpolate from the current position back toward the previous one: 0
             // spawns at the current position, 1 at the previous one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref lerpPos);
-            Vector2D.Multiply(ref lerpPos, delta, ref lerpPos);
-            Vector2D.Add(ref emitterContext.Position, ref lerpPos, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out lerpPos);
+            Vector2D.Multiply(in lerpPos, delta, out lerpPos);
+            Vector2D.Add(in emitterContext.Position, in lerpPos, out particle->EmitPosition);
 
             emitter.Function.Function(random, emitter, out emitOffset);
 
@@ -349,7 +349,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
                 Vector2D posDt = default;
-                Vector2D.Normalize(ref particle->Position, ref posDt);
+                Vector2D.Normalize(in particle->Position, out posDt);
 
                 // The tangent is the radial direction turned by 90 degrees.
                 Vector2D tangent = new Vector2D(posDt.Y, -posDt.X);
@@ -370,13 +370,13 @@ namespace Evtero.Particles.Emotion
             // the magnetic point.
             mdt.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
             mdt.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-            Vector2D.Add(ref amt, ref mdt, ref amt);
+            Vector2D.Add(in amt, in mdt, out amt);
 
             Vector2D ahat;
             // Drag is proportional to velocity and acts against it.
             ahat.X = -particle->Direction.X * description.AirResistance;
             ahat.Y = -particle->Direction.Y * description.AirResistance;
-            Vector2D.Add(ref amt, ref ahat, ref amt);
+            Vector2D.Add(in amt, in ahat, out amt);
 
             particle->Direction.X += amt.X * timeInSeconds;
             particle->Direction.Y += amt.Y * timeInSeconds;
@@ -400,7 +400,7 @@ namespace Evtero.Particles.Emotion
             // The render position is pulled toward BlendPosition as the particle ages, after the
             // physics. Position is left alone, so the pull does not build up over frames.
             float amtBlend = (particle->ElapsedTime / particle->LifeTime) * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, amtBlend, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, amtBlend, out particle->RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(Evtero.Utils.XorshiftRandom random, Emitter emitter, Particle14139464* particle)

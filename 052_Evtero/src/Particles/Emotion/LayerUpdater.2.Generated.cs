@@ -24,10 +24,10 @@ namespace Evtero.Particles.Emotion
             Vector2D vel;
             // The vector points from the current position back to the previous one. Scaling it by
             // delta (0 to 1) walks back along the emitter's path over this frame.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out vel);
-            Vector2D.Multiply(ref vel, delta, out vel);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out vel);
+            Vector2D.Multiply(in vel, delta, out vel);
                 
-            Vector2D.Add(ref emitterContext.Position, ref vel, out (*particle).EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in vel, out (*particle).EmitPosition);
 
             // generate position
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out tempPosition);
@@ -356,7 +356,7 @@ namespace Evtero.Particles.Emotion
             if ((*particle).Position.X != 0 || (*particle).Position.Y != 0)
             {
                 Vector2D norm;
-                Vector2D.Normalize(ref (*particle).Position, out norm);
+                Vector2D.Normalize(in (*particle).Position, out norm);
                 
                 // This vector is perpendicular to the radial direction and gives the tangential
                 // axis.

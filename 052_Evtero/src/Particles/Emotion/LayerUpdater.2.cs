@@ -564,7 +564,7 @@ namespace Evtero.Particles.Emotion
             Vector2D gravity = environment.Gravity;
             // Gravity is scaled component-wise by the layer scale once per frame, so every
             // particle uses the same value.
-            Vector2D.Multiply(ref scaleValue, ref gravity, ref context->Gravity);
+            Vector2D.Multiply(in scaleValue, in gravity, out context->Gravity);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1491016* particle, float timeInSeconds)
@@ -590,7 +590,7 @@ namespace Evtero.Particles.Emotion
                 Vector2D radial = default;
                 Vector2D tangential;
 
-                Vector2D.Normalize(ref particle->Position, ref radial);
+                Vector2D.Normalize(in particle->Position, out radial);
                 // Tangential is radial rotated by 90 degrees; positive TangentialAccel turns
                 // particles clockwise when the Y axis points up.
                 tangential = new Vector2D(radial.Y, -radial.X);

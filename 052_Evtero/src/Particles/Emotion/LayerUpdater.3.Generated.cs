@@ -50,19 +50,19 @@ namespace Evtero.Particles.Emotion
                 // PrevPosition - Position, scaled by delta and added to Position: delta 0 gives
                 // the current position and delta 1 the previous one.
                 Vector2D.Subtract(
-                    ref emitterContext.PrevPosition,
-                    ref emitterContext.Position,
-                    ref emitPosDelta);
+                    in emitterContext.PrevPosition,
+                    in emitterContext.Position,
+                    out emitPosDelta);
 
                 Vector2D.Multiply(
-                    ref emitPosDelta,
+                    in emitPosDelta,
                     delta,
-                    ref emitPosDelta);
+                    out emitPosDelta);
 
                 Vector2D.Add(
-                    ref emitterContext.Position,
-                    ref emitPosDelta,
-                    ref particle->EmitPosition);
+                    in emitterContext.Position,
+                    in emitPosDelta,
+                    out particle->EmitPosition);
             }
 
             // position
@@ -101,7 +101,7 @@ namespace Evtero.Particles.Emotion
                 // normalize
                 if (v3.X != 0.0f || v3.Y != 0.0f)
                 {
-                    Vector2D.Normalize(ref v3, ref v3);
+                    Vector2D.Normalize(in v3, out v3);
                 }
 
                 // scale, rotate
@@ -491,8 +491,8 @@ namespace Evtero.Particles.Emotion
             PhysicsEnvironmentContext* context)
         {
             // transform wind & gravity
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
         /// <summary>
         /// Integrates one particle over timeInSeconds: linear key-frame deltas, then explicit Euler
@@ -539,7 +539,7 @@ namespace Evtero.Particles.Emotion
                     tangPos;
 
                 // radial accel
-                Vector2D.Normalize(ref particle->Position, ref norPos);
+                Vector2D.Normalize(in particle->Position, out norPos);
 
                 // tangential accel
                 tangPos = new Vector2D(norPos.Y, -norPos.X);
@@ -567,7 +567,7 @@ namespace Evtero.Particles.Emotion
                 radialAccel.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
                 radialAccel.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
 
-                Vector2D.Add(ref accel, ref radialAccel, ref accel);
+                Vector2D.Add(in accel, in radialAccel, out accel);
             }
 
             // air res
@@ -577,7 +577,7 @@ namespace Evtero.Particles.Emotion
                 forceTemp.X = -particle->Direction.X * physicsEnvironment.AirResistance;
                 forceTemp.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-                Vector2D.Add(ref accel, ref forceTemp, ref accel);
+                Vector2D.Add(in accel, in forceTemp, out accel);
             }
 
             // new direction
@@ -604,10 +604,10 @@ namespace Evtero.Particles.Emotion
                     time = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
 
                 Vector2D.Mix(
-                    ref particle->RenderPosition,
-                    ref physicsEnvironment.BlendPosition,
+                    in particle->RenderPosition,
+                    in physicsEnvironment.BlendPosition,
                     time,
-                    ref particle->RenderPosition);
+                    out particle->RenderPosition);
             }
 
             // cubic bezier curve
@@ -621,14 +621,14 @@ namespace Evtero.Particles.Emotion
                     bezier = default;
 
                 Vector2D.CubicBezierInterpolation(
-                    ref physicsEnvironment.StartPoint,
-                    ref physicsEnvironment.CPoint1,
-                    ref physicsEnvironment.CPoint2,
-                    ref physicsEnvironment.EndPoint,
+                    in physicsEnvironment.StartPoint,
+                    in physicsEnvironment.CPoint1,
+                    in physicsEnvironment.CPoint2,
+                    in physicsEnvironment.EndPoint,
                     time,
-                    ref bezier);
+                    out bezier);
 
-                Vector2D.Add(ref particle->RenderPosition, ref bezier, ref particle->RenderPosition);
+                Vector2D.Add(in particle->RenderPosition, in bezier, out particle->RenderPosition);
             }
 
             // turbulence
@@ -680,13 +680,13 @@ namespace Evtero.Particles.Emotion
                 turbulenceNoise.Y = *(turbulenceImage + offsetX + (physicsEnvironment.TurbulenceMapImageSize.Height - 1 - offsetY) * physicsEnvironment.TurbulenceMapImageSize.Width);
 
                 // Maps a byte 0..255 to about -1..1: 0 gives -1, 255 gives 1.
-                Vector2D.Multiply(ref turbulenceNoise, 1.0f / 127.5f, ref turbulenceNoise);
-                Vector2D.Subtract(ref turbulenceNoise, 1.0f, ref turbulenceNoise);
+                Vector2D.Multiply(in turbulenceNoise, 1.0f / 127.5f, out turbulenceNoise);
+                Vector2D.Subtract(in turbulenceNoise, 1.0f, out turbulenceNoise);
 
-                Vector2D.Multiply(ref turbulenceNoise, physicsEnvironment.TurbulenceAffectPosition * turbulenceFade, ref turbulenceVector);
+                Vector2D.Multiply(in turbulenceNoise, physicsEnvironment.TurbulenceAffectPosition * turbulenceFade, out turbulenceVector);
 
                 // affect position
-                Vector2D.Add(ref particle->RenderPosition, ref turbulenceVector, ref particle->RenderPosition);
+                Vector2D.Add(in particle->RenderPosition, in turbulenceVector, out particle->RenderPosition);
 
                 // affect size
                 float

@@ -187,7 +187,7 @@ namespace Evtero.Particles.Emotion
             {
                 Vector2D radial;
                 Vector2D tangent;
-                Vector2D.Normalize(ref particle->Position, out radial);
+                Vector2D.Normalize(in particle->Position, out radial);
                 // Tangent is the radial direction turned a quarter turn: (x, y) becomes (y, -x).
                 tangent = new Vector2D(radial.Y, -radial.X);
                 radial.X *= particle->RadialAccel;

@@ -48,9 +48,9 @@ namespace Evtero.Particles.Emotion
                 Vector2D vec2ua = default;
                 // The spawn point is Position + (PrevPosition - Position) * delta. For example,
                 // with Position 10, PrevPosition 0 and delta 0.25, the particle spawns at 7.5.
-                Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref vec2ua);
-                Vector2D.Multiply(ref vec2ua, delta, ref vec2ua);
-                Vector2D.Add(ref emitterContext.Position, ref vec2ua, ref particle->EmitPosition);
+                Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out vec2ua);
+                Vector2D.Multiply(in vec2ua, delta, out vec2ua);
+                Vector2D.Add(in emitterContext.Position, in vec2ua, out particle->EmitPosition);
             }
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out vec2ub);
             // vec1b and vec1c are reused further down to pick the color mask pixel. This ties the
@@ -78,7 +78,7 @@ namespace Evtero.Particles.Emotion
             // A zero offset is left as it is, so a particle spawned exactly on the direction
             // origin starts with zero direction before inherited speed is added.
             if (vec2ub.X != 0.0F || vec2ub.Y != 0.0F) {
-                Vector2D.Normalize(ref vec2ub, ref vec2ub);
+                Vector2D.Normalize(in vec2ub, out vec2ub);
             }
             particle->Direction.X = transform.A * vec2ub.X + transform.B * vec2ub.Y;
             particle->Direction.Y = transform.C * vec2ub.X + transform.D * vec2ub.Y;
@@ -384,8 +384,8 @@ namespace Evtero.Particles.Emotion
         {
             // The scale is applied per component, so a mirrored or non-uniform layer scale changes
             // gravity and wind to match.
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
             return;
         }
 
@@ -427,7 +427,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0.0F || particle->Position.Y != 0.0F)
             {
                 vec2c = new Vector2D ();
-                Vector2D.Normalize(ref particle->Position, ref vec2c);
+                Vector2D.Normalize(in particle->Position, out vec2c);
                 // (y, -x) is the offset rotated by a quarter turn, which gives the tangential
                 // axis.
                 Vector2D vec2da = new Vector2D (vec2c.Y, -vec2c.X);
@@ -444,11 +444,11 @@ namespace Evtero.Particles.Emotion
             // space, like a spring.
             vec2b.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             vec2b.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref vec2a, ref vec2b, ref vec2a);
+            Vector2D.Add(in vec2a, in vec2b, out vec2a);
             // The drag is proportional to the current velocity and opposes it.
             vec2c.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             vec2c.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref vec2a, ref vec2c, ref vec2a);
+            Vector2D.Add(in vec2a, in vec2c, out vec2a);
             particle->Direction.X += vec2a.X * timeInSeconds;
             particle->Direction.Y += vec2a.Y * timeInSeconds;
             particle->Position.X += particle->Direction.X * timeInSeconds;
@@ -462,7 +462,7 @@ namespace Evtero.Particles.Emotion
             // age/LifeTime * multiplier = 1 it sits exactly on BlendPosition. Values above 1
             // overshoot.
             vec2d = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, vec2d, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, vec2d, out particle->RenderPosition);
             vec2i = (int) (particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
             vec2j = (int) (particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);
             // The turbulence map tiles mirrored. Coordinates take their absolute value, and every
@@ -486,10 +486,10 @@ namespace Evtero.Particles.Emotion
             // samples of the one-channel map.
             vec2p.Y = (vec2o + vec2g)[(physicsEnvironment.TurbulenceMapImageSize.Height - 1 - vec2e) * physicsEnvironment.TurbulenceMapImageSize.Width];
             // The bytes 0..255 map to roughly -1..1.
-            Vector2D.Multiply(ref vec2p, 2.0F / 255.0F, ref vec2p);
-            Vector2D.Subtract(ref vec2p, 1.0F, ref vec2p);
-            Vector2D.Multiply(ref vec2p, physicsEnvironment.TurbulenceAffectPosition * vec2n, ref vec2q);
-            Vector2D.Add(ref particle->RenderPosition, ref vec2q, ref particle->RenderPosition);
+            Vector2D.Multiply(in vec2p, 2.0F / 255.0F, out vec2p);
+            Vector2D.Subtract(in vec2p, 1.0F, out vec2p);
+            Vector2D.Multiply(in vec2p, physicsEnvironment.TurbulenceAffectPosition * vec2n, out vec2q);
+            Vector2D.Add(in particle->RenderPosition, in vec2q, out particle->RenderPosition);
             vec2r = physicsEnvironment.TurbulenceAffectSize * vec2n;
             particle->RenderSizeX += vec2p.X * vec2r;
             // Turbulence can push the size below zero, so the rendered size is clamped at 0. SizeX

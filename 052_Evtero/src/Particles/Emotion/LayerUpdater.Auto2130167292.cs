@@ -25,9 +25,9 @@ namespace Evtero.Particles.Emotion
             Vector2D delta1 = default;
             // EmitPosition lies on the line from Position toward PrevPosition, scaled by delta. A
             // delta of 0 puts it exactly at the current position.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref delta1);
-            Vector2D.Multiply(ref delta1, delta, ref delta1);
-            Vector2D.Add(ref emitterContext.Position, ref delta1, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out delta1);
+            Vector2D.Multiply(in delta1, delta, out delta1);
+            Vector2D.Add(in emitterContext.Position, in delta1, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out pos);
             // The same two draws that jitter the position also choose the colour-mask pixel below.
             // This ties a particle's tint to where it spawned inside the variance box.
@@ -247,8 +247,8 @@ namespace Evtero.Particles.Emotion
         /// </summary>
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
         /// <summary>
         /// Colour, size, rotation and frame move linearly by their deltas. Velocity is integrated
@@ -272,7 +272,7 @@ namespace Evtero.Particles.Emotion
             // tangential acceleration are skipped there rather than normalising a zero vector.
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
-                Vector2D.Normalize(ref particle->Position, ref acceleration);
+                Vector2D.Normalize(in particle->Position, out acceleration);
                 // Rotating the radial unit vector (x, y) to (y, -x) gives the tangential
                 // direction.
                 Vector2D vector2 = new Vector2D(acceleration.Y, 0f - acceleration.X);
@@ -288,11 +288,11 @@ namespace Evtero.Particles.Emotion
             Vector2D right = default;
             right.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             right.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref vector, ref right, ref vector);
+            Vector2D.Add(in vector, in right, out vector);
             // Drag is linear in velocity, so an AirResistance of 0 turns it off.
             right.X = (0f - particle->Direction.X) * physicsEnvironment.AirResistance;
             right.Y = (0f - particle->Direction.Y) * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref vector, ref right, ref vector);
+            Vector2D.Add(in vector, in right, out vector);
             particle->Direction.X += vector.X * timeInSeconds;
             particle->Direction.Y += vector.Y * timeInSeconds;
             particle->Position.X += particle->Direction.X * timeInSeconds;
@@ -307,13 +307,13 @@ namespace Evtero.Particles.Emotion
             // example, at half life with a multiplier of 2 it sits exactly at BlendPosition.
             // Position itself is not changed.
             float percent = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, percent, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, percent, out particle->RenderPosition);
             float percent2 = particle->ElapsedTime / particle->LifeTime;
             Vector2D value = default;
             // The Bezier curve at age/life is added only to RenderPosition, as an offset on top of
             // the simulated path.
-            Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, percent2, ref value);
-            Vector2D.Add(ref particle->RenderPosition, ref value, ref particle->RenderPosition);
+            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, percent2, out value);
+            Vector2D.Add(in particle->RenderPosition, in value, out particle->RenderPosition);
         }
         /// <summary>
         /// Moves the particle to its next keyframe and sets per-second deltas that reach that

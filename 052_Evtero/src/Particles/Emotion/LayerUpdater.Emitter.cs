@@ -31,9 +31,9 @@ namespace Evtero.Particles.Emotion
             Vector2D deltaPos = new Vector2D();
             // The spawn point is interpolated from the current emitter position back toward the
             // previous one by delta: 0 gives Position, 1 gives PrevPosition.
-            Vector2D.Subtract( ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaPos );
-            Vector2D.Multiply( ref deltaPos, delta, ref deltaPos );
-            Vector2D.Add( ref emitterContext.Position, ref deltaPos, ref particle->EmitPosition );
+            Vector2D.Subtract( in emitterContext.PrevPosition, in emitterContext.Position, out deltaPos );
+            Vector2D.Multiply( in deltaPos, delta, out deltaPos );
+            Vector2D.Add( in emitterContext.Position, in deltaPos, out particle->EmitPosition );
             layer.EmitterFunction.Emit( random, in layer.EmitterFunctionParameters, out position );
             emitPosition.X = random.NextFloat();
             position.X += ( emitPosition.X * 2 - 1 ) * emitter.PositionVariance.X;
@@ -57,7 +57,7 @@ namespace Evtero.Particles.Emotion
 
             if( position.X != 0f || position.Y != 0f )
             {
-                Vector2D.Normalize( ref position, ref position );
+                Vector2D.Normalize( in position, out position );
             }
 
             particle->Direction.X = transform.A * position.X + transform.B * position.Y;
@@ -290,8 +290,8 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters( in PhysicsEnvironment environment, in Vector2D scale,
             PhysicsEnvironmentContext* context )
         {
-            Vector2D.Multiply( ref scale, ref environment.Gravity, ref context->Gravity );
-            Vector2D.Multiply( ref scale, ref environment.Wind, ref context->Wind );
+            Vector2D.Multiply( in scale, in environment.Gravity, out context->Gravity );
+            Vector2D.Multiply( in scale, in environment.Wind, out context->Wind );
         }
 
 
@@ -319,7 +319,7 @@ namespace Evtero.Particles.Emotion
             if( particle->Position.X != 0f || particle->Position.Y != 0f )
             {
                 var result = new Vector2D();
-                Vector2D.Normalize( ref particle->Position, ref result );
+                Vector2D.Normalize( in particle->Position, out result );
                 // The perpendicular is the normalized offset rotated by -90 degrees, so positive
                 // TangentialAccel turns it one way consistently.
                 var perp = new Vector2D( result.Y, -result.X );
@@ -341,11 +341,11 @@ namespace Evtero.Particles.Emotion
                 Y = ( physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y ) * physicsEnvironment.MagneticForce
             };
 
-            Vector2D.Add( ref force, ref deltaForce, ref force );
+            Vector2D.Add( in force, in deltaForce, out force );
             // Drag is proportional to the current velocity, using the value before this step's
             // update.
             var drag = new Vector2D( -particle->Direction.X * physicsEnvironment.AirResistance, -particle->Direction.Y * physicsEnvironment.AirResistance );
-            Vector2D.Add( ref force, ref drag, ref force );
+            Vector2D.Add( in force, in drag, out force );
 
             // Semi-implicit Euler: velocity is updated first, and the new velocity moves the
             // position.
@@ -362,7 +362,7 @@ namespace Evtero.Particles.Emotion
             // Render position is pulled toward BlendPosition in proportion to age over lifetime.
             // It is computed from Position, so the pull does not feed back into the physics.
             float blendAlphaLevel = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix( ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendAlphaLevel, ref particle->RenderPosition );
+            Vector2D.Mix( in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendAlphaLevel, out particle->RenderPosition );
         }
 
 

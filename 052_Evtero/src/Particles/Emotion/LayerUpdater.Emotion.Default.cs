@@ -38,9 +38,9 @@ namespace Evtero.Particles.Emotion
             Vector2D vector = new Vector2D();
             // EmitPosition = Position + (PrevPosition - Position) * delta. delta 0 gives the
             // current position and 1 gives the previous one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref vector);
-            Vector2D.Multiply(ref vector, delta, ref vector);
-            Vector2D.Add(ref emitterContext.Position, ref vector, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out vector);
+            Vector2D.Multiply(in vector, delta, out vector);
+            Vector2D.Add(in emitterContext.Position, in vector, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out vector2D);
 
@@ -69,7 +69,7 @@ namespace Evtero.Particles.Emotion
             vector2D.Y += emitter.DirectionOrigin.Y;
             if (vector2D.X != 0 || vector2D.Y != 0)
             {
-                Vector2D.Normalize(ref vector2D, ref vector2D);
+                Vector2D.Normalize(in vector2D, out vector2D);
             }
 
             particle->Direction.X = transform.A * vector2D.X + transform.B * vector2D.Y;
@@ -329,8 +329,8 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         /// <summary>

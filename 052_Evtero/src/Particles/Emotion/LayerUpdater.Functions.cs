@@ -19,10 +19,10 @@ namespace Evtero.Particles.Emotion
 			particle->KeyFrameIndex = 0;
 			particle->ElapsedTime = 0f;
 			Vector2D result = default;
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref result);
-			Vector2D.Multiply(ref result, delta, ref result);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out result);
+			Vector2D.Multiply(in result, delta, out result);
 			// EmitPosition interpolates from Position (delta 0) toward PrevPosition (delta 1).
-			Vector2D.Add(ref emitterContext.Position, ref result, ref particle->EmitPosition);
+			Vector2D.Add(in emitterContext.Position, in result, out particle->EmitPosition);
 			emitter.Function.Function(random, emitter, out vector2D2);
 			// The same two random values set the position offset and the colour-mask pixel, so a
 			// particle's colour matches where it sits in the variance box.
@@ -221,7 +221,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->Position.X != 0f || particle->Position.Y != 0f)
 			{
 				Vector2D radial = default;
-				Vector2D.Normalize(ref particle->Position, ref radial);
+				Vector2D.Normalize(in particle->Position, out radial);
 				// The radial vector rotated a quarter turn.
 				Vector2D tangential = new Vector2D(radial.Y, -radial.X);
 				radial.X *= particle->RadialAccel;
@@ -236,11 +236,11 @@ namespace Evtero.Particles.Emotion
 			Vector2D vector2D2;
 			vector2D2.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
 			vector2D2.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-			Vector2D.Add(ref vector2D, ref vector2D2, ref vector2D);
+			Vector2D.Add(in vector2D, in vector2D2, out vector2D);
 			Vector2D vector2D3;
 			vector2D3.X = -particle->Direction.X * description.AirResistance;
 			vector2D3.Y = -particle->Direction.Y * description.AirResistance;
-			Vector2D.Add(ref vector2D, ref vector2D3, ref vector2D);
+			Vector2D.Add(in vector2D, in vector2D3, out vector2D);
 			particle->Direction.X += vector2D.X * timeInSeconds;
 			particle->Direction.Y += vector2D.Y * timeInSeconds;
 			// Viscosity is applied once per whole millisecond, with the fraction cut off. Example:
@@ -257,7 +257,7 @@ namespace Evtero.Particles.Emotion
 			// Pulls the drawn position toward BlendPosition as the particle ages, without changing
 			// the simulated Position.
 			float amount = (particle->ElapsedTime / particle->LifeTime) * description.BlendAlphaMultiplier;
-			Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, amount, ref particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, amount, out particle->RenderPosition);
 		}
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle16236616* particle)
 		{

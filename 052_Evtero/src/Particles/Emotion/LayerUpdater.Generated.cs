@@ -22,9 +22,9 @@ namespace Evtero.Particles.Emotion
 			particle->KeyFrameIndex = 0;
 			particle->ElapsedTime = 0.0f;
 			Vector2D deltaPosition = default;
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaPosition);
-			Vector2D.Multiply(ref deltaPosition, delta, ref deltaPosition);
-			Vector2D.Add(ref emitterContext.Position, ref deltaPosition, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPosition);
+			Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
+			Vector2D.Add(in emitterContext.Position, in deltaPosition, out particle->EmitPosition);
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 			random0 = random.NextFloat();
 			position.X += (random0 * 2.0f - 1.0f) * emitter.PositionVariance.X;
@@ -295,9 +295,9 @@ namespace Evtero.Particles.Emotion
 			particle->KeyFrameIndex = 0;
 			particle->ElapsedTime = 0.0f;
 			Vector2D deltaPosition = default;
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaPosition);
-			Vector2D.Multiply(ref deltaPosition, delta, ref deltaPosition);
-			Vector2D.Add(ref emitterContext.Position, ref deltaPosition, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPosition);
+			Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
+			Vector2D.Add(in emitterContext.Position, in deltaPosition, out particle->EmitPosition);
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 			random0 = random.NextFloat();
 			position.X += (random0 * 2.0f - 1.0f) * emitter.PositionVariance.X;
@@ -501,9 +501,9 @@ namespace Evtero.Particles.Emotion
 			particle->KeyFrameIndex = 0;
 			particle->ElapsedTime = 0.0f;
 			Vector2D deltaPosition = default;
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaPosition);
-			Vector2D.Multiply(ref deltaPosition, delta, ref deltaPosition);
-			Vector2D.Add(ref emitterContext.Position, ref deltaPosition, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPosition);
+			Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
+			Vector2D.Add(in emitterContext.Position, in deltaPosition, out particle->EmitPosition);
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 			random0 = random.NextFloat();
 			position.X += (random0 * 2.0f - 1.0f) * emitter.PositionVariance.X;

@@ -33,10 +33,10 @@ namespace Evtero.Particles.Emotion
             Vector2D delta2;
             // Steps back along the emitter's movement by delta, so particles emitted during one
             // frame spread along the path instead of piling on one spot.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out delta2);
-            Vector2D.Multiply(ref delta2, delta, out delta2);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out delta2);
+            Vector2D.Multiply(in delta2, delta, out delta2);
 
-            Vector2D.Add(ref emitterContext.Position, ref delta2, out particle->EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in delta2, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out var position2D);
 
@@ -64,7 +64,7 @@ namespace Evtero.Particles.Emotion
             // normalized.
             if (position2D.X != 0 || position2D.Y != 0)
             {
-                Vector2D.Normalize(ref position2D, out position2D);
+                Vector2D.Normalize(in position2D, out position2D);
             }
 
             particle->Direction.X = transform.A * position2D.X + transform.B * position2D.Y;

@@ -38,16 +38,16 @@ namespace Evtero.Particles.Emotion
 
             Vector2D prevEmitPosition = default;
             #region '((EmitterContext)emitterContext).PrevPosition - ((EmitterContext)emitterContext).Position'
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref prevEmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out prevEmitPosition);
             #endregion
             #region 'prevEmitPosition * delta'
-            Vector2D.Multiply(ref prevEmitPosition, delta, ref prevEmitPosition);
+            Vector2D.Multiply(in prevEmitPosition, delta, out prevEmitPosition);
             #endregion
             #region '((EmitterContext)emitterContext).Position + prevEmitPosition'
             // Interpolates backwards from the current emitter position. For example, with delta
             // 0.25 the particle starts a quarter of the way from Position toward PrevPosition, so
             // particles emitted late in the frame do not bunch at one point.
-            Vector2D.Add(ref emitterContext.Position, ref prevEmitPosition, ref particle->EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in prevEmitPosition, out particle->EmitPosition);
             #endregion
 
             #region 'layer.EmitterFunction.Emit((XorshiftRandom)random, in layer.EmitterFunctionParameters, out randPosition)'

@@ -205,8 +205,8 @@ namespace Evtero.Particles.Emotion
                 // The byte value 0 to 255 is scaled to an angle from 0 to 2π, and the unit vector
                 // at that angle is multiplied by TurbulenceForce.
                 MathHelper.CosSin(*map / 255f * 6.2831855f, out normalizedTurbulencePoint.X, out normalizedTurbulencePoint.Y);
-                Vector2D.Multiply(ref normalizedTurbulencePoint, description.TurbulenceForce, out normalizedTurbulencePoint);
-                Vector2D.Add(ref acceleration, ref normalizedTurbulencePoint, out acceleration);
+                Vector2D.Multiply(in normalizedTurbulencePoint, description.TurbulenceForce, out normalizedTurbulencePoint);
+                Vector2D.Add(in acceleration, in normalizedTurbulencePoint, out acceleration);
             }
 
             (*particle).Direction.X += acceleration.X * timeInSeconds;

@@ -212,7 +212,7 @@ namespace Evtero.Particles.Emotion
             // exists, so they are skipped. Tangential is the radial direction turned 90°
             // clockwise.
             if ((*particle).Position.X != 0f || (*particle).Position.Y != 0f) {
-                Vector2D.Normalize(ref (*particle).Position, out Vector2D radial);
+                Vector2D.Normalize(in (*particle).Position, out Vector2D radial);
                 Vector2D tangential = new Vector2D(radial.Y, -radial.X);
                 radial.X *= (*particle).RadialAccel;
                 radial.Y *= (*particle).RadialAccel;
@@ -236,8 +236,8 @@ namespace Evtero.Particles.Emotion
                                         + normalizedTurbulencePoint.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
 
                 MathHelper.CosSin(*map / 255f * 6.2831855f, out normalizedTurbulencePoint.X, out normalizedTurbulencePoint.Y);
-                Vector2D.Multiply(ref normalizedTurbulencePoint, description.TurbulenceForce, out normalizedTurbulencePoint);
-                Vector2D.Add(ref acceleration, ref normalizedTurbulencePoint, out acceleration);
+                Vector2D.Multiply(in normalizedTurbulencePoint, description.TurbulenceForce, out normalizedTurbulencePoint);
+                Vector2D.Add(in acceleration, in normalizedTurbulencePoint, out acceleration);
             }
 
             float distX = description.MagneticPoint.X - (*particle).Position.X;

@@ -41,9 +41,9 @@ namespace Evtero.Particles.Emotion
             // Offsets the emit position back along the emitter's last move by the fraction delta;
             // delta 0 gives the current position, delta 1 gives PrevPosition, so particles emitted
             // between frames are spread along the path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref lVelocity);
-            Vector2D.Multiply(ref lVelocity, delta, ref lVelocity);
-            Vector2D.Add(ref emitterContext.Position, ref lVelocity, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out lVelocity);
+            Vector2D.Multiply(in lVelocity, delta, out lVelocity);
+            Vector2D.Add(in emitterContext.Position, in lVelocity, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out Vector2D tempPos);
             // The two draws here are kept in tempVec and reused below to pick the colour mask
             // pixel, so the mask sample follows the position jitter.
@@ -314,8 +314,8 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(scale, environment.Gravity, ref (*context).Gravity);
-            Vector2D.Multiply(scale, environment.Wind, ref (*context).Wind);
+            Vector2D.Multiply(scale, environment.Gravity, out (*context).Gravity);
+            Vector2D.Multiply(scale, environment.Wind, out (*context).Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle16236616* particle, float timeInSeconds)
@@ -338,7 +338,7 @@ namespace Evtero.Particles.Emotion
             if ((*particle).Position.X != 0 || (*particle).Position.Y != 0)
             {
                 Vector2D radialOffset = default;
-                Vector2D.Normalize((*particle).Position, ref radialOffset);
+                Vector2D.Normalize((*particle).Position, out radialOffset);
                 Vector2D tangentialOffset = new Vector2D(radialOffset.Y, -radialOffset.X);
                 radialOffset.X *= (*particle).RadialAccel;
                 radialOffset.Y *= (*particle).RadialAccel;
@@ -361,12 +361,12 @@ namespace Evtero.Particles.Emotion
                          physicsEnvironment.MagneticForce;
             tempVec2.Y = (physicsEnvironment.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) *
                          physicsEnvironment.MagneticForce;
-            Vector2D.Add(tempVec1, tempVec2, ref tempVec1);
+            Vector2D.Add(tempVec1, tempVec2, out tempVec1);
 
 
             tempVec2.X = -(*particle).Direction.X * physicsEnvironment.AirResistance;
             tempVec2.Y = -(*particle).Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(tempVec1, tempVec2, ref tempVec1);
+            Vector2D.Add(tempVec1, tempVec2, out tempVec1);
 
 
             (*particle).Direction.X += tempVec1.X * timeInSeconds;
@@ -388,13 +388,13 @@ namespace Evtero.Particles.Emotion
 
             // Blending
             float blendAlpha = ratioDelta * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix((*particle).RenderPosition, physicsEnvironment.BlendPosition, blendAlpha, ref (*particle).RenderPosition);
+            Vector2D.Mix((*particle).RenderPosition, physicsEnvironment.BlendPosition, blendAlpha, out (*particle).RenderPosition);
 
             // Bezier
             ratioDelta = (*particle).ElapsedTime / (*particle).LifeTime;
             Vector2D bezierOut = default;
-            Vector2D.CubicBezierInterpolation(physicsEnvironment.StartPoint, physicsEnvironment.CPoint1, physicsEnvironment.CPoint2, physicsEnvironment.EndPoint, ratioDelta, ref bezierOut);
-            Vector2D.Add(ref (*particle).RenderPosition, bezierOut, ref (*particle).RenderPosition);
+            Vector2D.CubicBezierInterpolation(physicsEnvironment.StartPoint, physicsEnvironment.CPoint1, physicsEnvironment.CPoint2, physicsEnvironment.EndPoint, ratioDelta, out bezierOut);
+            Vector2D.Add(in (*particle).RenderPosition, bezierOut, out (*particle).RenderPosition);
 
             // Turbulence
             int colorX = (int)((*particle).RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * (*context).ElapsedTime);
@@ -426,11 +426,11 @@ namespace Evtero.Particles.Emotion
             // remapped from 0..255 to -1..1.
             tempVector.X = pColorMap[colorY * physicsEnvironment.TurbulenceMapImageSize.Width + colorX];
             tempVector.Y = pColorMap[(physicsEnvironment.TurbulenceMapImageSize.Height - 1 - colorY) * physicsEnvironment.TurbulenceMapImageSize.Width + colorX];
-            Vector2D.Multiply(tempVector, 2.0F / 255.0F, ref tempVector);
-            Vector2D.Subtract(tempVector, 1.0F, ref tempVector);
+            Vector2D.Multiply(tempVector, 2.0F / 255.0F, out tempVector);
+            Vector2D.Subtract(tempVector, 1.0F, out tempVector);
             Vector2D tempVector1 = default;
-            Vector2D.Multiply(tempVector, physicsEnvironment.TurbulenceAffectPosition * tempNum, ref tempVector1);
-            Vector2D.Add(ref (*particle).RenderPosition, tempVector1, ref (*particle).RenderPosition);
+            Vector2D.Multiply(tempVector, physicsEnvironment.TurbulenceAffectPosition * tempNum, out tempVector1);
+            Vector2D.Add(in (*particle).RenderPosition, tempVector1, out (*particle).RenderPosition);
 
             float tempAffectSizeRatio = physicsEnvironment.TurbulenceAffectSize * tempNum;
             (*particle).RenderSizeX += tempVector.X * tempAffectSizeRatio;

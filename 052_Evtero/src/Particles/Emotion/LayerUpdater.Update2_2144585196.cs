@@ -201,7 +201,7 @@ namespace Evtero.Particles.Emotion
             //Radial acceleration
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, out var radial);
+                Vector2D.Normalize(in particle->Position, out var radial);
                 // The tangential direction is the radial one turned 90 degrees.
                 Vector2D tangential = new Vector2D(radial.Y, -radial.X);
 
@@ -227,13 +227,13 @@ namespace Evtero.Particles.Emotion
             magnetic.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y)
                 * physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref emitForce, ref magnetic, out emitForce);
+            Vector2D.Add(in emitForce, in magnetic, out emitForce);
 
             Vector2D airResistance;
             airResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             airResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref emitForce, ref airResistance, out emitForce);
+            Vector2D.Add(in emitForce, in airResistance, out emitForce);
 
 
             // Semi-implicit Euler: velocity is updated first and the new velocity moves the
@@ -253,12 +253,12 @@ namespace Evtero.Particles.Emotion
             // Age fraction 0..1 times the multiplier; 0 keeps the physics position, 1 snaps to
             // BlendPosition.
             var blendAlpharation = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, in physicsEnvironment.BlendPosition, blendAlpharation, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendAlpharation, out particle->RenderPosition);
 
             var positionCBInterpolation = (particle->ElapsedTime / particle->LifeTime);
 
             Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, positionCBInterpolation, out var cbPosition);
-            Vector2D.Add(ref particle->RenderPosition, ref cbPosition, out particle->RenderPosition);
+            Vector2D.Add(in particle->RenderPosition, in cbPosition, out particle->RenderPosition);
 
             // The sample point drifts with layer time, so the turbulence field moves across the
             // particles.
@@ -293,11 +293,11 @@ namespace Evtero.Particles.Emotion
             affect.Y = turbulenceMapImage[xShift + (physicsEnvironment.TurbulenceMapImageSize.Height - 1 - yShift) * physicsEnvironment.TurbulenceMapImageSize.Width];
 
             // Maps bytes 0..255 to -1..1.
-            Vector2D.Multiply(ref affect, 2 / 255.0f, out affect);
-            Vector2D.Subtract(ref affect, 1.0f, out affect);
+            Vector2D.Multiply(in affect, 2 / 255.0f, out affect);
+            Vector2D.Subtract(in affect, 1.0f, out affect);
 
-            Vector2D.Multiply(ref affect, physicsEnvironment.TurbulenceAffectPosition * turbulenceAffectionAlpha, out var affectPosition);
-            Vector2D.Add(ref particle->RenderPosition, ref affectPosition, out particle->RenderPosition);
+            Vector2D.Multiply(in affect, physicsEnvironment.TurbulenceAffectPosition * turbulenceAffectionAlpha, out var affectPosition);
+            Vector2D.Add(in particle->RenderPosition, in affectPosition, out particle->RenderPosition);
 
             float affectSize = physicsEnvironment.TurbulenceAffectSize * turbulenceAffectionAlpha;
 

@@ -37,9 +37,9 @@ namespace Evtero.Particles.Emotion
             // EmitPosition = Position + (PrevPosition - Position) * delta. With Position 10,
             // PrevPosition 0 and delta 0.25 it is 7.5, which spreads particles emitted in one
             // frame along the emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitPosition);
-            Vector2D.Multiply(ref emitPosition, delta, ref emitPosition);
-            Vector2D.Add(ref emitterContext.Position, ref emitPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitPosition);
+            Vector2D.Multiply(in emitPosition, delta, out emitPosition);
+            Vector2D.Add(in emitterContext.Position, in emitPosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 
@@ -62,7 +62,7 @@ namespace Evtero.Particles.Emotion
             // directional speed, only inherited speed.
             if (position.X != 0.0f || position.Y != 0.0f)
             {
-                Vector2D.Normalize(ref position, ref position);
+                Vector2D.Normalize(in position, out position);
             }
             particle->Direction.X = transform.A * position.X + transform.B * position.Y;
             particle->Direction.Y = transform.C * position.X + transform.D * position.Y;
@@ -252,8 +252,8 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
             // Scales gravity and wind per axis so that forces match the layer's scale.
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         /// <summary>
@@ -276,7 +276,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
                 Vector2D radialDirection = default, tangentialDirection;
-                Vector2D.Normalize(ref particle->Position, ref radialDirection);
+                Vector2D.Normalize(in particle->Position, out radialDirection);
                 // A perpendicular to the radial direction, turned a quarter turn, so a positive
                 // TangentialAccel makes the particle circle the emit point.
                 tangentialDirection = new Vector2D(radialDirection.Y, -radialDirection.X);
@@ -295,14 +295,14 @@ namespace Evtero.Particles.Emotion
             // MagneticPoint.
             delta.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             delta.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref forces, ref delta, ref forces);
+            Vector2D.Add(in forces, in delta, out forces);
 
             Vector2D airResistance;
             // Drag grows with velocity, so the particle's speed tends toward the point where drag
             // and the other forces balance.
             airResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             airResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref forces, ref airResistance, ref forces);
+            Vector2D.Add(in forces, in airResistance, out forces);
 
             particle->Direction.X += forces.X * timeInSeconds;
             particle->Direction.Y += forces.Y * timeInSeconds;
@@ -320,7 +320,7 @@ namespace Evtero.Particles.Emotion
             // Age fraction times the multiplier. At half its lifetime with a multiplier of 1, the
             // particle is drawn halfway toward BlendPosition.
             float alpha = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, alpha, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, alpha, out particle->RenderPosition);
         }
 
         /// <summary>

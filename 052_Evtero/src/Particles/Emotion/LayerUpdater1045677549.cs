@@ -36,10 +36,10 @@ namespace Evtero.Particles.Emotion
 
 			// Example: with delta 0.25, absMove is a quarter of the step from Position back to
 			// PrevPosition. A delta of 0 spawns at the current Position.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out Vector2D absMove);
-			Vector2D.Multiply(ref absMove, delta, out absMove);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out Vector2D absMove);
+			Vector2D.Multiply(in absMove, delta, out absMove);
 
-			Vector2D.Add(ref emitterContext.Position, ref absMove, out particle->EmitPosition);
+			Vector2D.Add(in emitterContext.Position, in absMove, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position2);
 			position.X = random.NextFloat();
@@ -60,7 +60,7 @@ namespace Evtero.Particles.Emotion
 			// origin then gets no direction, and only inherited speed moves it.
 			if (position2.X != 0.0f || position2.Y != 0.0f)
 			{
-				Vector2D.Normalize(ref position2, out position2);
+				Vector2D.Normalize(in position2, out position2);
 			}
 
 			particle->Direction.X = transform.A * position2.X + transform.B * position2.Y;
@@ -323,8 +323,8 @@ namespace Evtero.Particles.Emotion
 		/// </summary>
 		protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
 		{
-			Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
-			Vector2D.Multiply(ref scale, ref environment.Wind, out context->Wind);
+			Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+			Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
 		}
 
 		/// <summary>
@@ -345,7 +345,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
 			{
 				Vector2D norm;
-				Vector2D.Normalize(ref particle->Position, out norm);
+				Vector2D.Normalize(in particle->Position, out norm);
 
 				// This is the radial unit vector rotated by a quarter turn, giving the tangential
 				// direction.
@@ -370,14 +370,14 @@ namespace Evtero.Particles.Emotion
 			magneticForce.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
 			magneticForce.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
 
-			Vector2D.Add(ref acceleration, ref magneticForce, out acceleration);
+			Vector2D.Add(in acceleration, in magneticForce, out acceleration);
 
 			Vector2D airResistanceForce;
 			// Drag is proportional to the current velocity and opposes it.
 			airResistanceForce.X = -particle->Direction.X * physicsEnvironment.AirResistance;
 			airResistanceForce.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-			Vector2D.Add(ref acceleration, ref airResistanceForce, out acceleration);
+			Vector2D.Add(in acceleration, in airResistanceForce, out acceleration);
 
 			particle->Direction.X += acceleration.X * timeInSeconds;
 			particle->Direction.Y += acceleration.Y * timeInSeconds;
@@ -394,7 +394,7 @@ namespace Evtero.Particles.Emotion
 			// The rendered position is pulled toward BlendPosition as the particle ages. With a
 			// multiplier of 1 it is halfway at half its lifetime.
 			float mix = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-			Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, mix, out particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, mix, out particle->RenderPosition);
 		}
 
 		/// <summary>

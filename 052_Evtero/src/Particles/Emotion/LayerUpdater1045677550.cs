@@ -17,9 +17,9 @@ namespace Evtero.Particles.Emotion {
             Vector2D vec2 = default;
             // EmitPosition = Position + (PrevPosition - Position) * delta. A delta of 0 spawns at
             // the current emitter position, and 1 spawns at last frame's position.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref vec2);
-            Vector2D.Multiply(ref vec2, delta, ref vec2);
-            Vector2D.Add(ref emitterContext.Position, ref vec2, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out vec2);
+            Vector2D.Multiply(in vec2, delta, out vec2);
+            Vector2D.Add(in emitterContext.Position, in vec2, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out vec);
             vec1.X = random.NextFloat();
             vec.X += (vec1.X * 2.0f - 1.0f) * emitter.PositionVariance.X;
@@ -40,7 +40,7 @@ namespace Evtero.Particles.Emotion {
             // A zero vector is not normalised, so the particle starts with no speed from the
             // emitter and only inherits speed.
             if (vec.X != 0.0f || vec.Y != 0.0f) {
-                Vector2D.Normalize(ref vec, ref vec);
+                Vector2D.Normalize(in vec, out vec);
             }
             particle->Direction.X = transform.A * vec.X + transform.B * vec.Y;
             particle->Direction.Y = transform.C * vec.X + transform.D * vec.Y;
@@ -211,8 +211,8 @@ namespace Evtero.Particles.Emotion {
             return particle->ElapsedTime < keyFrames[particle->KeyFrameIndex].StartTimePercent * particle->LifeTime;
         }
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context) {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5488712* particle, float timeInSeconds) {
             particle->ColorR += particle->DeltaColorR * timeInSeconds;
@@ -227,7 +227,7 @@ namespace Evtero.Particles.Emotion {
                 Vector2D rnorm = default, rtan;
                 // Radial and tangential acceleration use the offset from EmitPosition. A particle
                 // exactly at its emit point gets none.
-                Vector2D.Normalize(ref particle->Position, ref rnorm);
+                Vector2D.Normalize(in particle->Position, out rnorm);
                 // rtan is rnorm rotated by -90 degrees.
                 rtan = new Vector2D(rnorm.Y, -rnorm.X);
                 rnorm.X *= particle->RadialAccel;
@@ -242,12 +242,12 @@ namespace Evtero.Particles.Emotion {
             Vector2D magneticDirection;
             magneticDirection.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magneticDirection.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref rdir, ref magneticDirection, ref rdir);
+            Vector2D.Add(in rdir, in magneticDirection, out rdir);
             Vector2D airDirection;
             // Drag is linear in velocity, scaled by AirResistance.
             airDirection.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             airDirection.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref rdir, ref airDirection, ref rdir);
+            Vector2D.Add(in rdir, in airDirection, out rdir);
             particle->Direction.X += rdir.X * timeInSeconds;
             particle->Direction.Y += rdir.Y * timeInSeconds;
             particle->Position.X += particle->Direction.X * timeInSeconds;
@@ -260,7 +260,7 @@ namespace Evtero.Particles.Emotion {
             particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
             // RenderPosition moves toward BlendPosition as the particle ages. The mix factor is
             // the age fraction times BlendAlphaMultiplier.
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier, out particle->RenderPosition);
         }
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle) {
             float invLifeTime, rn;

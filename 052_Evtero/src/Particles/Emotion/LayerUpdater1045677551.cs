@@ -37,9 +37,9 @@ namespace Evtero.Particles.Emotion
 
 			// Interpolates from Position back toward PrevPosition: delta 0 gives Position, delta 1
 			// gives PrevPosition.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out temp);
-			Vector2D.Multiply(ref temp, delta, out temp);
-			Vector2D.Add(ref emitterContext.Position, ref temp, out (*particle).EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out temp);
+			Vector2D.Multiply(in temp, delta, out temp);
+			Vector2D.Add(in emitterContext.Position, in temp, out (*particle).EmitPosition);
 
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out Vector2D localPos);
 
@@ -65,7 +65,7 @@ namespace Evtero.Particles.Emotion
 				localPos.Y += data.DirectionOrigin.Y;
 				if (localPos.X != 0f || localPos.Y != 0f)
 				{
-					Vector2D.Normalize(ref localPos, out localPos);
+					Vector2D.Normalize(in localPos, out localPos);
 				}
 			}
 
@@ -377,7 +377,7 @@ namespace Evtero.Particles.Emotion
 			// the origin they are skipped.
 			if ((*particle).Position.X != 0f || (*particle).Position.Y != 0f)
 			{
-				Vector2D.Normalize(ref (*particle).Position, out Vector2D normalized);
+				Vector2D.Normalize(in (*particle).Position, out Vector2D normalized);
 				// Tangent is the radial unit vector rotated by -90 degrees.
 				Vector2D tvec = new Vector2D(normalized.Y, -normalized.X);
 				normalized *= (*particle).RadialAccel;
@@ -391,12 +391,12 @@ namespace Evtero.Particles.Emotion
 			ppos.X = (physicsEnvironment.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * physicsEnvironment.MagneticForce;
 			ppos.Y = (physicsEnvironment.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * physicsEnvironment.MagneticForce;
 
-			Vector2D.Add(ref accel, ref ppos, out accel);
+			Vector2D.Add(in accel, in ppos, out accel);
 
 			Vector2D airResistanceForce;
 			airResistanceForce.X = -(*particle).Direction.X * physicsEnvironment.AirResistance;
 			airResistanceForce.Y = -(*particle).Direction.Y * physicsEnvironment.AirResistance;
-			Vector2D.Add(ref accel, ref airResistanceForce, out accel);
+			Vector2D.Add(in accel, in airResistanceForce, out accel);
 
 			(*particle).Direction.X += accel.X * timeInSeconds;
 			(*particle).Direction.Y += accel.Y * timeInSeconds;
@@ -412,7 +412,7 @@ namespace Evtero.Particles.Emotion
 			// Blend toward BlendPosition grows with the particle's life fraction; e.g. half its
 			// life with multiplier 1 gives a 50% mix.
 			float ppercent = (*particle).ElapsedTime / (*particle).LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-			Vector2D.Mix(ref (*particle).RenderPosition, ref physicsEnvironment.BlendPosition, ppercent, out (*particle).RenderPosition);
+			Vector2D.Mix(in (*particle).RenderPosition, in physicsEnvironment.BlendPosition, ppercent, out (*particle).RenderPosition);
 
 			
 		}

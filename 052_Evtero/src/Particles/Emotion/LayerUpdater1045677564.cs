@@ -32,9 +32,9 @@ namespace Evtero.Particles.Emotion
             // delta 0.5 it lands halfway, which spreads particles emitted within one frame along
             // the emitter's path.
             Vector2D emitPosition;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emitPosition);;
-            Vector2D.Multiply(ref emitPosition, delta, out emitPosition);;
-            Vector2D.Add(ref emitterContext.Position, ref emitPosition, out particle->EmitPosition);;
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitPosition);;
+            Vector2D.Multiply(in emitPosition, delta, out emitPosition);;
+            Vector2D.Add(in emitterContext.Position, in emitPosition, out particle->EmitPosition);;
 
             // The emitter shape gives an offset relative to the emitter. Jitter and the emitter
             // offset from origin are added before the transform, so they rotate and scale with it.

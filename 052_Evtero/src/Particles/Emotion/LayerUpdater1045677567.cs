@@ -20,9 +20,9 @@ namespace Evtero.Particles.Emotion {
             Vector2D temp = new Vector2D();
             // Moves the spawn point from the emitter's current position back toward its previous
             // one by the given fraction; zero spawns at the current position.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref temp);
-            Vector2D.Multiply(ref temp, delta, ref temp);
-            Vector2D.Add(ref emitterContext.Position, ref temp, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out temp);
+            Vector2D.Multiply(in temp, delta, out temp);
+            Vector2D.Add(in emitterContext.Position, in temp, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
             float var2 = random.NextFloat();
@@ -314,7 +314,7 @@ namespace Evtero.Particles.Emotion {
             // zero offset that direction is undefined, so they are skipped.
             if (particle->Position.X != 0 || particle->Position.Y != 0) {
                 Vector2D normalizedPosition = new Vector2D();
-                Vector2D.Normalize(ref particle->Position, ref normalizedPosition);
+                Vector2D.Normalize(in particle->Position, out normalizedPosition);
 
                 // The radial direction rotated by a quarter turn, giving motion around the emit
                 // point.
@@ -338,14 +338,14 @@ namespace Evtero.Particles.Emotion {
             magneticForce.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magneticForce.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref direction, ref magneticForce, ref direction);
+            Vector2D.Add(in direction, in magneticForce, out direction);
 
             // Drag is linear in velocity and is applied before integration, so it uses the
             // velocity from before this step.
             airResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             airResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref direction, ref airResistance, ref direction);
+            Vector2D.Add(in direction, in airResistance, out direction);
 
             // Semi-implicit Euler: velocity is updated first and the new velocity moves the
             // position.
@@ -365,7 +365,7 @@ namespace Evtero.Particles.Emotion {
             // Render position is drawn toward BlendPosition as the particle ages; with a
             // multiplier of 1 it reaches that point at the end of its lifetime.
             float alpha = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, alpha, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, alpha, out particle->RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle) {

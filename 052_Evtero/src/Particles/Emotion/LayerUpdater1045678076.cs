@@ -37,9 +37,9 @@ namespace Evtero.Particles.Emotion
 
             // Moves the spawn back towards PrevPosition by delta (0 to 1) so steady emission
             // spreads along the emitter's path within the frame.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref prevPos);
-            Vector2D.Multiply(ref prevPos, delta, ref prevPos);
-            Vector2D.Add(ref emitterContext.Position, ref prevPos, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out prevPos);
+            Vector2D.Multiply(in prevPos, delta, out prevPos);
+            Vector2D.Add(in emitterContext.Position, in prevPos, out particle->EmitPosition);
 
             emitter.Function.Function(random, emitter, out Vector2D p);
 
@@ -270,11 +270,11 @@ namespace Evtero.Particles.Emotion
 
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
-                Vector2D.Normalize(ref particle->Position, ref normal);
+                Vector2D.Normalize(in particle->Position, out normal);
 
                 var normal_ = new Vector2D(normal.Y, -normal.X);
-                Vector2D.Multiply(ref normal, particle->RadialAccel, ref normal);
-                Vector2D.Multiply(ref normal_, particle->TangentialAccel, ref normal_);
+                Vector2D.Multiply(in normal, particle->RadialAccel, out normal);
+                Vector2D.Multiply(in normal_, particle->TangentialAccel, out normal_);
                 newAccel.X = normal.X + normal_.X;
                 newAccel.Y = normal.Y + normal_.Y;
             }
@@ -286,13 +286,13 @@ namespace Evtero.Particles.Emotion
             mgnPoint.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
             mgnPoint.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
 
-            Vector2D.Add(ref newAccel, ref mgnPoint, ref newAccel);
+            Vector2D.Add(in newAccel, in mgnPoint, out newAccel);
 
             var aeAccel = new Vector2D();
             aeAccel.X = -particle->Direction.X * description.AirResistance;
             aeAccel.Y = -particle->Direction.Y * description.AirResistance;
 
-            Vector2D.Add(ref newAccel, ref aeAccel, ref newAccel);
+            Vector2D.Add(in newAccel, in aeAccel, out newAccel);
 
             particle->Direction.X += newAccel.X * timeInSeconds;
             particle->Direction.Y += newAccel.Y * timeInSeconds;
@@ -314,7 +314,7 @@ namespace Evtero.Particles.Emotion
             // Pulls the drawn position towards BlendPosition as the particle ages. The simulated
             // position is not affected.
             var multiplier = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, multiplier, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, multiplier, out particle->RenderPosition);
         }
 
         /// <summary>

@@ -32,9 +32,9 @@ namespace Evtero.Particles.Emotion
             // EmitPosition is placed between the context's current and previous positions:
             // Position + (PrevPosition - Position) * delta. With delta 0 it is the current
             // position; with delta 0.5 it is the midpoint.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref prevPosition);
-            Vector2D.Multiply(ref prevPosition, delta, ref prevPosition);
-            Vector2D.Add(ref emitterContext.Position, ref prevPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out prevPosition);
+            Vector2D.Multiply(in prevPosition, delta, out prevPosition);
+            Vector2D.Add(in emitterContext.Position, in prevPosition, out particle->EmitPosition);
 
             emitter.Function.Function(random, emitter, out emitPosition);
             random2D.X = random.NextFloat();
@@ -306,7 +306,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
                 Vector2D normalized = default;
-                Vector2D.Normalize(ref particle->Position, ref normalized);
+                Vector2D.Normalize(in particle->Position, out normalized);
 
                 // The tangential direction is the radial direction rotated a quarter turn, (y,
                 // -x).
@@ -333,14 +333,14 @@ namespace Evtero.Particles.Emotion
             magnetic.Y = (description.MagneticPoint.Y
                 - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
 
-            Vector2D.Add(ref moveAccel, ref magnetic, ref moveAccel);
+            Vector2D.Add(in moveAccel, in magnetic, out moveAccel);
 
             Vector2D air;
 
             air.X = -particle->Direction.X * description.AirResistance;
             air.Y = -particle->Direction.Y * description.AirResistance;
 
-            Vector2D.Add(ref moveAccel, ref air, ref moveAccel);
+            Vector2D.Add(in moveAccel, in air, out moveAccel);
 
             particle->Direction.X += moveAccel.X * timeInSeconds;
             particle->Direction.Y += moveAccel.Y * timeInSeconds;
@@ -363,7 +363,7 @@ namespace Evtero.Particles.Emotion
             // BlendAlphaMultiplier. Position itself is left untouched.
             var lifeTimePercent = particle->ElapsedTime / particle->LifeTime;
             lifeTimePercent *= description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, lifeTimePercent, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, lifeTimePercent, out particle->RenderPosition);
         }
 
         /// <summary>

@@ -28,9 +28,9 @@ namespace Evtero.Particles.Emotion
             // Interpolates the emit point. A delta of 0 gives the current Position, and a delta of
             // 1 gives PrevPosition. This spreads particles emitted in one frame along the
             // emitter's motion.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emissionDelta);
-            Vector2D.Multiply(ref emissionDelta, delta, out emissionDelta);
-            Vector2D.Add(ref emitterContext.Position, ref emissionDelta, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emissionDelta);
+            Vector2D.Multiply(in emissionDelta, delta, out emissionDelta);
+            Vector2D.Add(in emitterContext.Position, in emissionDelta, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out particlePosition);
 
@@ -55,7 +55,7 @@ namespace Evtero.Particles.Emotion
             // NaN.
             if (particlePosition.X != 0.0f || particlePosition.Y != 0.0f)
             {
-                Vector2D.Normalize(ref particlePosition, out particlePosition);
+                Vector2D.Normalize(in particlePosition, out particlePosition);
             }
 
             particle->Direction.X = transform.A * particlePosition.X + transform.B * particlePosition.Y;

@@ -23,9 +23,9 @@ namespace Evtero.Particles.Emotion
             Vector2D deltaPosition = new Vector2D();
             // Interpolates between Position (delta = 0) and PrevPosition (delta = 1), so a delta
             // of 0.5 spawns at the midpoint.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaPosition);
-            Vector2D.Multiply(ref deltaPosition, delta, ref deltaPosition);
-            Vector2D.Add(ref emitterContext.Position, ref deltaPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPosition);
+            Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
+            Vector2D.Add(in emitterContext.Position, in deltaPosition, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out direction);
             float x = random.NextFloat();
             direction.X += (x * 2f - 1f) * emitter.PositionVariance.X;
@@ -47,7 +47,7 @@ namespace Evtero.Particles.Emotion
             direction.Y += emitter.DirectionOrigin.Y;
             if (direction.X != 0f || direction.Y != 0f)
             {
-                Vector2D.Normalize(ref direction, ref direction);
+                Vector2D.Normalize(in direction, out direction);
             }
             particle->Direction.X = transform.A * direction.X + transform.B * direction.Y;
             particle->Direction.Y = transform.C * direction.X + transform.D * direction.Y;
@@ -275,8 +275,8 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5750856* particle, float timeInSeconds)
@@ -295,7 +295,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
                 Vector2D normalized = new Vector2D();
-                Vector2D.Normalize(ref particle->Position, ref normalized);
+                Vector2D.Normalize(in particle->Position, out normalized);
                 // This is the offset direction rotated by -90°, which gives the tangential force
                 // its direction.
                 Vector2D cross = new Vector2D(normalized.Y, -normalized.X);
@@ -315,12 +315,12 @@ namespace Evtero.Particles.Emotion
             };
             vectorToMagnetPoint.X *= physicsEnvironment.MagneticForce;
             vectorToMagnetPoint.Y *= physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref acceleration, ref vectorToMagnetPoint, ref acceleration);
+            Vector2D.Add(in acceleration, in vectorToMagnetPoint, out acceleration);
             Vector2D vectorToAirResistance;
             // Drag is proportional to velocity.
             vectorToAirResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             vectorToAirResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref acceleration, ref vectorToAirResistance, ref acceleration);
+            Vector2D.Add(in acceleration, in vectorToAirResistance, out acceleration);
             particle->Direction.X += acceleration.X * timeInSeconds;
             particle->Direction.Y += acceleration.Y * timeInSeconds;
             // Wind moves the position directly and is not accumulated into velocity.
@@ -334,7 +334,7 @@ namespace Evtero.Particles.Emotion
             // age fraction. For example, at half its life with multiplier 1, it sits halfway
             // between the two.
             float magnetDistance = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, magnetDistance, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, magnetDistance, out particle->RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5750856* particle)

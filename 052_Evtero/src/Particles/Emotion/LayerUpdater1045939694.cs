@@ -38,10 +38,10 @@ namespace Evtero.Particles.Emotion
 
                 Vector2D posOffset = new Vector2D();
 
-                Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out posOffset);
-                Vector2D.Multiply(ref posOffset, delta, out posOffset);
+                Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out posOffset);
+                Vector2D.Multiply(in posOffset, delta, out posOffset);
 
-                Vector2D.Add(ref emitterContext.Position, ref posOffset, out particle->EmitPosition);
+                Vector2D.Add(in emitterContext.Position, in posOffset, out particle->EmitPosition);
 
                 layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out pos);
 
@@ -66,7 +66,7 @@ namespace Evtero.Particles.Emotion
                 // only inherited emitter motion.
                 if (dir.X != 0 || dir.Y != 0)
                 {
-                    Vector2D.Normalize(ref dir, out dir);
+                    Vector2D.Normalize(in dir, out dir);
                 }
 
                 particle->Direction.X = dir.X * transform.A + dir.Y * transform.B;
@@ -323,7 +323,7 @@ namespace Evtero.Particles.Emotion
             // point there is no direction, so both are skipped.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, out Vector2D dir);
+                Vector2D.Normalize(in particle->Position, out Vector2D dir);
 
                 Vector2D radial = dir;
                 // Perpendicular to the radial direction, turned a quarter turn clockwise.
@@ -346,13 +346,13 @@ namespace Evtero.Particles.Emotion
             // Pull toward MagneticPoint grows linearly with the particle's distance from it.
             magnetic.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magnetic.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref accel, ref magnetic, out accel);
+            Vector2D.Add(in accel, in magnetic, out accel);
 
             Vector2D ar = new Vector2D();
             // Drag is proportional to the current velocity and opposes it.
             ar.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             ar.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref accel, ref ar, out accel);
+            Vector2D.Add(in accel, in ar, out accel);
 
             // Velocity is updated before position, so this step's acceleration already moves the
             // particle.
@@ -370,7 +370,7 @@ namespace Evtero.Particles.Emotion
             // Blend
             float blendT = particle->ElapsedTime / particle->LifeTime;
             blendT *= physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendT, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendT, out particle->RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5750856* particle)

@@ -41,9 +41,9 @@ namespace Evtero.Particles.Emotion
             Vector2D emitterOffset;
             // Interpolates from Position back toward PrevPosition by delta, which lies in 0..1. A
             // value of 0 gives the current position and 1 gives the previous frame's position.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emitterOffset);
-            Vector2D.Multiply(ref emitterOffset, delta, out emitterOffset);
-            Vector2D.Add(ref emitterContext.Position, ref emitterOffset, out (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterOffset);
+            Vector2D.Multiply(in emitterOffset, delta, out emitterOffset);
+            Vector2D.Add(in emitterContext.Position, in emitterOffset, out (*particle).EmitPosition);
 
             // Border position and variance
             Vector2D particleOffset;
@@ -73,7 +73,7 @@ namespace Evtero.Particles.Emotion
             particleOffset.Y += emitter.DirectionOrigin.Y;
             if (particleOffset.X != 0.0f || particleOffset.Y != 0.0f)
             {
-                Vector2D.Normalize(ref particleOffset, out particleOffset);
+                Vector2D.Normalize(in particleOffset, out particleOffset);
             }
 
             // Basic direction
@@ -374,10 +374,10 @@ namespace Evtero.Particles.Emotion
                                                         , PhysicsEnvironmentContext *context )
         {
             // Zoom physics parameter
-            Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
             // Gravity and wind are scaled per axis by the layer scale. The magnetic and drag terms
             // are not.
-            Vector2D.Multiply(ref scale, ref environment.Wind, out context->Wind);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle
@@ -411,7 +411,7 @@ namespace Evtero.Particles.Emotion
             if ((*particle).Position.X != 0.0f || (*particle).Position.Y != 0.0f)
             {
                 Vector2D normal;
-                Vector2D.Normalize(ref (*particle).Position, out normal);
+                Vector2D.Normalize(in (*particle).Position, out normal);
 
                 // Perpendicular to the radial direction, rotated clockwise, so a positive
                 // TangentialAccel swirls one fixed way.
@@ -439,14 +439,14 @@ namespace Evtero.Particles.Emotion
                 * physicsEnvironment.MagneticForce;
             aclMagnetic.Y = (physicsEnvironment.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y)
                 * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref accel, ref aclMagnetic, out accel);
+            Vector2D.Add(in accel, in aclMagnetic, out accel);
 
             // Add in the air resistance
             Vector2D aclAirResist;
             // Linear drag opposes velocity in proportion to it.
             aclAirResist.X = -(*particle).Direction.X * physicsEnvironment.AirResistance;
             aclAirResist.Y = -(*particle).Direction.Y* physicsEnvironment.AirResistance;
-            Vector2D.Add(ref accel, ref aclAirResist, out accel);
+            Vector2D.Add(in accel, in aclAirResist, out accel);
 
             // Adjust the direction based on what happened with the acceleration
             (*particle).Direction.X += accel.X * timeInSeconds;
@@ -464,7 +464,7 @@ namespace Evtero.Particles.Emotion
 
             // Blend position
             float blend = (*particle).ElapsedTime / (*particle).LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref (*particle).RenderPosition, ref physicsEnvironment.BlendPosition, blend, out (*particle).RenderPosition);
+            Vector2D.Mix(in (*particle).RenderPosition, in physicsEnvironment.BlendPosition, blend, out (*particle).RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame

@@ -31,9 +31,9 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0.0f;
 
             //Calculate emitter position in interpolated frame
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref stepPosition);
-            Vector2D.Multiply(ref stepPosition, delta, ref stepPosition);
-            Vector2D.Add(ref emitterContext.Position, ref stepPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out stepPosition);
+            Vector2D.Multiply(in stepPosition, delta, out stepPosition);
+            Vector2D.Add(in emitterContext.Position, in stepPosition, out particle->EmitPosition);
 
             //Initialize position with emitter function
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out emitPosition);
@@ -247,8 +247,8 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(scale, environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(scale, environment.Wind, ref context->Wind);
+            Vector2D.Multiply(scale, environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(scale, environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5750856* particle, float timeInSeconds)
@@ -275,7 +275,7 @@ namespace Evtero.Particles.Emotion
             // applies there.
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
-                Vector2D.Normalize(ref particle->Position, ref radial);
+                Vector2D.Normalize(in particle->Position, out radial);
                 tangential = new Vector2D(radial.Y, -radial.X);
 
                 radial.X *= particle->RadialAccel;
@@ -293,12 +293,12 @@ namespace Evtero.Particles.Emotion
             //Magnetic
             magneticForce.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magneticForce.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref acceleration, ref magneticForce, ref acceleration);
+            Vector2D.Add(in acceleration, in magneticForce, out acceleration);
 
             //Air resist
             resistForce.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             resistForce.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref acceleration, ref resistForce, ref acceleration);
+            Vector2D.Add(in acceleration, in resistForce, out acceleration);
 
             particle->Direction.X += acceleration.X * timeInSeconds;
             particle->Direction.Y += acceleration.Y * timeInSeconds;
@@ -317,7 +317,7 @@ namespace Evtero.Particles.Emotion
 
             //Blend
             float percent = (float)(particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier);
-            Vector2D.Mix(ref particle->RenderPosition, physicsEnvironment.BlendPosition, percent, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, physicsEnvironment.BlendPosition, percent, out particle->RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5750856* particle)

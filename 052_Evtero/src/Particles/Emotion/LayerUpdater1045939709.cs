@@ -30,9 +30,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D vtmp=Vector2D.Zero;
 			// EmitPosition is placed between Position and PrevPosition by delta. A delta of 0 puts
 			// it at the current position.
-			Vector2D.Subtract(in emitterContext.PrevPosition,in emitterContext.Position,ref vtmp);
-			Vector2D.Multiply(in vtmp,delta,ref vtmp);
-			Vector2D.Add(in emitterContext.Position,in vtmp,ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition,in emitterContext.Position,out vtmp);
+			Vector2D.Multiply(in vtmp,delta,out vtmp);
+			Vector2D.Add(in emitterContext.Position,in vtmp,out particle->EmitPosition);
 			
 			layer.EmitterFunction.Emit(random,layer.EmitterFunctionParameters,out pos);
 			rnd2.X = random.NextFloat();
@@ -285,8 +285,8 @@ namespace Evtero.Particles.Emotion
 
 		unsafe protected void TransformPhysicsParameters(in PhysicsEnvironment environment,in Vector2D scale,PhysicsEnvironmentContext* context)
 		{
-			Vector2D.Multiply(scale,environment.Gravity,ref context->Gravity);
-			Vector2D.Multiply(scale, environment.Wind, ref context->Wind);
+			Vector2D.Multiply(scale,environment.Gravity,out context->Gravity);
+			Vector2D.Multiply(scale, environment.Wind, out context->Wind);
 		}
 
 		unsafe protected void StepParticle(in PhysicsEnvironment physicsEnvironment,PhysicsEnvironmentContext* context,Particle5750856* particle, float timeInSeconds)
@@ -306,7 +306,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->Position.X != 0 || particle->Position.Y != 0)
 			{
 				Vector2D tmp = Vector2D.Zero;
-				Vector2D.Normalize(ref particle->Position,ref tmp);
+				Vector2D.Normalize(in particle->Position,out tmp);
 				Vector2D acc1 = new Vector2D(tmp.Y, -tmp.X);
 
 				tmp.X *= particle->RadialAccel;
@@ -321,11 +321,11 @@ namespace Evtero.Particles.Emotion
 
 			c.X = (physicsEnvironment.MagneticPoint.X-particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
 			c.Y = (physicsEnvironment.MagneticPoint.Y-particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-			Vector2D.Add(accel,c,ref accel);
+			Vector2D.Add(accel,c,out accel);
 
 			c.X = -particle->Direction.X * physicsEnvironment.AirResistance;
 			c.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-			Vector2D.Add(accel,c,ref accel);
+			Vector2D.Add(accel,c,out accel);
 
 			// Velocity is updated before position, so this step's acceleration already affects
 			// this step's movement. Wind shifts position directly and does not build up in
@@ -341,7 +341,7 @@ namespace Evtero.Particles.Emotion
 			// Render position is pulled toward BlendPosition in proportion to the fraction of life
 			// used. For example, at half its life with a multiplier of 1, it is mixed halfway.
 			float mixingCoeffi = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-			Vector2D.Mix(particle->RenderPosition, physicsEnvironment.BlendPosition, mixingCoeffi, ref particle->RenderPosition);
+			Vector2D.Mix(particle->RenderPosition, physicsEnvironment.BlendPosition, mixingCoeffi, out particle->RenderPosition);
 		}
 
 

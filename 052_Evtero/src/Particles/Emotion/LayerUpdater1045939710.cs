@@ -23,12 +23,12 @@ namespace Evtero.Particles.Emotion
 				(*particle).KeyFrameIndex = 0;
 				(*particle).ElapsedTime = 0f;
 				Vector2D result = default;
-				Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref result);
+				Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out result);
 				// delta is a fraction of the frame (0..1); the emit point is moved from Position
 				// back toward PrevPosition by that fraction. For example, delta 0.25 places it a
 				// quarter of the way back.
-				Vector2D.Multiply(ref result, delta, ref result);
-				Vector2D.Add(ref emitterContext.Position, ref result, ref (*particle).EmitPosition);
+				Vector2D.Multiply(in result, delta, out result);
+				Vector2D.Add(in emitterContext.Position, in result, out (*particle).EmitPosition);
 				// The emitter-function offset, position jitter and emitter offset relative to
 				// origin are combined in local space, then rotated and scaled by transform.
 				// EmitPosition is not transformed.

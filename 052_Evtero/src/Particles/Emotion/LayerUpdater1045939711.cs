@@ -38,13 +38,13 @@ namespace Evtero.Particles.Emotion
             (*particle).KeyFrameIndex = 0;
             (*particle).ElapsedTime = 0.0f;
             Vector2D value = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref value);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out value);
             // delta is the fraction of the frame the particle has already lived. It moves the
             // spawn point back toward the emitter's previous position. Example: 0.004 s left over
             // in a 0.016 s frame gives 0.25, so the particle spawns a quarter of the way back.
             // Burst spawns pass 0, which means the current position.
-            Vector2D.Multiply(ref value, delta, ref value);
-            Vector2D.Add(ref emitterContext.Position, ref value, ref (*particle).EmitPosition);
+            Vector2D.Multiply(in value, delta, out value);
+            Vector2D.Add(in emitterContext.Position, in value, out (*particle).EmitPosition);
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
             random1.X = random.NextFloat();
             position.X += (random1.X * 2.0f - 1.0f) * emitter.PositionVariance.X;

@@ -35,9 +35,9 @@ namespace Evtero.Particles.Emotion
             // With delta 0 it is exactly Position, and with 0.25 it is a quarter of the way back
             // toward PrevPosition. This spreads particles emitted within one frame along the
             // emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out interpolatedPosition);
-            Vector2D.Multiply(ref interpolatedPosition, delta, out interpolatedPosition);
-            Vector2D.Add(ref emitterContext.Position, ref interpolatedPosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out interpolatedPosition);
+            Vector2D.Multiply(in interpolatedPosition, delta, out interpolatedPosition);
+            Vector2D.Add(in emitterContext.Position, in interpolatedPosition, out particle->EmitPosition);
 
             Vector2D emitPt;
 
@@ -304,7 +304,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
                 Vector2D radial;
-                Vector2D.Normalize(ref particle->Position, out radial);
+                Vector2D.Normalize(in particle->Position, out radial);
 
                 // Rotating the radial unit vector by 90 degrees gives the tangential axis, so
                 // positive TangentialAccel circles one way and negative the other.
@@ -330,14 +330,14 @@ namespace Evtero.Particles.Emotion
             magnet.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
             magnet.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
 
-            Vector2D.Add(ref a, ref magnet, out a);
+            Vector2D.Add(in a, in magnet, out a);
 
             Vector2D airResistance;
 
             airResistance.X = -particle->Direction.X * description.AirResistance;
             airResistance.Y = -particle->Direction.Y * description.AirResistance;
 
-            Vector2D.Add(ref a, ref airResistance, out a);
+            Vector2D.Add(in a, in airResistance, out a);
 
             particle->Direction.X += a.X * timeInSeconds;
             particle->Direction.Y += a.Y * timeInSeconds;
@@ -364,7 +364,7 @@ namespace Evtero.Particles.Emotion
             // RenderPosition changes, while the physics in Position stays untouched.
             float interpolation = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
 
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, interpolation, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, interpolation, out particle->RenderPosition);
         }
 
         /// <summary>Seeks and sets next key frame.</summary>

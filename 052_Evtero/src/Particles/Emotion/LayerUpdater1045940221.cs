@@ -28,9 +28,9 @@ namespace Evtero.Particles.Emotion
             // EmitPosition is placed between the emitter's Position and PrevPosition by delta. For
             // a child layer these are the parent particle's render positions from the last two
             // frames.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out interpolatedPosition);
-            Vector2D.Multiply(ref interpolatedPosition, delta, out interpolatedPosition);
-            Vector2D.Add(ref emitterContext.Position, ref interpolatedPosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out interpolatedPosition);
+            Vector2D.Multiply(in interpolatedPosition, delta, out interpolatedPosition);
+            Vector2D.Add(in emitterContext.Position, in interpolatedPosition, out particle->EmitPosition);
 
             Vector2D emitPt;
 
@@ -341,7 +341,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
                 Vector2D radial;
-                Vector2D.Normalize(ref particle->Position, out radial);
+                Vector2D.Normalize(in particle->Position, out radial);
 
                 Vector2D tangential = new Vector2D(radial.Y, -radial.X);
 
@@ -363,14 +363,14 @@ namespace Evtero.Particles.Emotion
             magnet.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
             magnet.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
 
-            Vector2D.Add(ref a, ref magnet, out a);
+            Vector2D.Add(in a, in magnet, out a);
 
             Vector2D airResistance;
 
             airResistance.X = -particle->Direction.X * description.AirResistance;
             airResistance.Y = -particle->Direction.Y * description.AirResistance;
 
-            Vector2D.Add(ref a, ref airResistance, out a);
+            Vector2D.Add(in a, in airResistance, out a);
 
             particle->Direction.X += a.X * timeInSeconds;
             particle->Direction.Y += a.Y * timeInSeconds;
@@ -395,7 +395,7 @@ namespace Evtero.Particles.Emotion
             // follow this blended position, not the physics position.
             float interpolation = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
 
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, interpolation, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, interpolation, out particle->RenderPosition);
         }
 
         /// <summary>Seeks and sets next key frame.</summary>

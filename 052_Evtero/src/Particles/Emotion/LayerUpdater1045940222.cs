@@ -17,9 +17,9 @@ namespace Evtero.Particles.Emotion
 			particle->ElapsedTime = 0.0f;
 			var emitterDelta = new Vector2D();
 			// EmitPosition = Position + (PrevPosition − Position) × delta.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitterDelta);
-			Vector2D.Multiply(ref emitterDelta, delta, ref emitterDelta);
-			Vector2D.Add(ref emitterContext.Position, ref emitterDelta, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterDelta);
+			Vector2D.Multiply(in emitterDelta, delta, out emitterDelta);
+			Vector2D.Add(in emitterContext.Position, in emitterDelta, out particle->EmitPosition);
 			emitter.Function.Function(random, emitter, out position);
 			variance.X = random.NextFloat();
 			position.X += (variance.X * 2.0f - 1.0f) * emitter.PositionVariance.X;
@@ -222,7 +222,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
 			{
 				var radialAccel = new Vector2D();
-				Vector2D.Normalize(ref particle->Position, ref radialAccel);
+				Vector2D.Normalize(in particle->Position, out radialAccel);
 				// Radial direction rotated by -90 degrees.
 				var tangentialAccel = new Vector2D(radialAccel.Y, -radialAccel.X);
 				radialAccel.X *= particle->RadialAccel;
@@ -239,11 +239,11 @@ namespace Evtero.Particles.Emotion
 			// (EmitPosition + Position) to MagneticPoint.
 			magneticAccel.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
 			magneticAccel.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-			Vector2D.Add(ref resultAccel, ref magneticAccel, ref resultAccel);
+			Vector2D.Add(in resultAccel, in magneticAccel, out resultAccel);
 			var airResistance = new Vector2D();
 			airResistance.X = -particle->Direction.X * description.AirResistance;
 			airResistance.Y = -particle->Direction.Y * description.AirResistance;
-			Vector2D.Add(ref resultAccel, ref airResistance, ref resultAccel);
+			Vector2D.Add(in resultAccel, in airResistance, out resultAccel);
 			particle->Direction.X += resultAccel.X * timeInSeconds;
 			particle->Direction.Y += resultAccel.Y * timeInSeconds;
 			// The exponent is the step in whole milliseconds, truncated. A 16.7 ms step uses 16.
@@ -259,7 +259,7 @@ namespace Evtero.Particles.Emotion
 			// The blend grows with the fraction of life elapsed. It only affects RenderPosition,
 			// so Position keeps integrating unblended.
 			var blendAlpha = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-			Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, blendAlpha, ref particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, blendAlpha, out particle->RenderPosition);
 		}
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle5750856* particle)
 		{

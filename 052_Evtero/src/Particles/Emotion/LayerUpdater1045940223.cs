@@ -30,9 +30,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D delta1 = default;
 			// EmitPosition is interpolated from Position toward PrevPosition by delta, which here
 			// is a frame fraction, not seconds.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref delta1);
-			Vector2D.Multiply(ref delta1, delta, ref delta1);
-			Vector2D.Add(ref emitterContext.Position, ref delta1, ref (*particle).EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out delta1);
+			Vector2D.Multiply(in delta1, delta, out delta1);
+			Vector2D.Add(in emitterContext.Position, in delta1, out (*particle).EmitPosition);
         
 			emitter.Function.Function(random, emitter, out temp2);
         
@@ -319,7 +319,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
 			{
 				Vector2D temp = default;
-				Vector2D.Normalize(ref particle->Position, ref temp);
+				Vector2D.Normalize(in particle->Position, out temp);
 				Vector2D temp2 = new Vector2D(temp.Y, -temp.X);
 				temp.X *= particle->RadialAccel;
 				temp.Y *= particle->RadialAccel;
@@ -334,12 +334,12 @@ namespace Evtero.Particles.Emotion
 			Vector2D temp1;
 			temp1.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
 			temp1.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-			Vector2D.Add(ref force, ref temp1, ref force);
+			Vector2D.Add(in force, in temp1, out force);
         
 			Vector2D resistance;
 			resistance.X = -particle->Direction.X * description.AirResistance;
 			resistance.Y = -particle->Direction.Y * description.AirResistance;
-			Vector2D.Add(ref force, ref resistance, ref force);
+			Vector2D.Add(in force, in resistance, out force);
         
 			particle->Direction.X += force.X * timeInSeconds;
 			particle->Direction.Y += force.Y * timeInSeconds;
@@ -363,7 +363,7 @@ namespace Evtero.Particles.Emotion
 			// Pulls the drawn position toward BlendPosition as the particle ages; the simulated
 			// Position is left unchanged.
 			float blendAlphaMultiplier = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-			Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, blendAlphaMultiplier, ref particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, blendAlphaMultiplier, out particle->RenderPosition);
         }
         
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle5750856* particle)

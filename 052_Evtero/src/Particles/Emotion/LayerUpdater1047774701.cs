@@ -26,13 +26,13 @@ namespace Evtero.Particles.Emotion
 
             // POSITION
 
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out var eDelta);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out var eDelta);
             // Places the spawn point between the emitter's current and previous positions by the
             // fraction "delta". At 0 it spawns at Position; at 0.25 it spawns a quarter of the way
             // back toward PrevPosition. This spreads particles that are emitted within one frame
             // along the emitter's path.
-            Vector2D.Multiply(ref eDelta, delta, out var positionOffset);
-            Vector2D.Add(ref emitterContext.Position, ref positionOffset, out particle->EmitPosition);
+            Vector2D.Multiply(in eDelta, delta, out var positionOffset);
+            Vector2D.Add(in emitterContext.Position, in positionOffset, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out directionVector);
             vector.X = random.NextFloat();
@@ -53,7 +53,7 @@ namespace Evtero.Particles.Emotion
             directionVector.X += emitter.DirectionOrigin.X;
             directionVector.Y += emitter.DirectionOrigin.Y;
             if (directionVector.X != 0 || directionVector.Y != 0)
-                Vector2D.Normalize(ref directionVector, out directionVector);
+                Vector2D.Normalize(in directionVector, out directionVector);
             particle->Direction.X = transform.A * directionVector.X + transform.B * directionVector.Y;
             particle->Direction.Y = transform.C * directionVector.X + transform.D * directionVector.Y;
 
@@ -324,8 +324,8 @@ namespace Evtero.Particles.Emotion
         {
             // Gravity and wind are scaled per axis by the layer scale, so a mirrored or stretched
             // effect pulls the same way it is drawn.
-            Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, out context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle7585864* particle, float timeInSeconds)
@@ -353,7 +353,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
                 // Radial Acceleration
-                Vector2D.Normalize(ref particle->Position, out var radialAcceleration);
+                Vector2D.Normalize(in particle->Position, out var radialAcceleration);
 
                 // Tangential Acceleration
                 var tangentialAcceleration = new Vector2D(radialAcceleration.Y, -radialAcceleration.X);
@@ -379,7 +379,7 @@ namespace Evtero.Particles.Emotion
                 X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce,
                 Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce
             };
-            Vector2D.Add(ref acceleration, ref magnetic, out acceleration);
+            Vector2D.Add(in acceleration, in magnetic, out acceleration);
 
             // Air Resistance
             var airResistance = new Vector2D()
@@ -387,7 +387,7 @@ namespace Evtero.Particles.Emotion
                 X = -particle->Direction.X * physicsEnvironment.AirResistance,
                 Y = -particle->Direction.Y * physicsEnvironment.AirResistance
             };
-            Vector2D.Add(ref acceleration, ref airResistance, out acceleration);
+            Vector2D.Add(in acceleration, in airResistance, out acceleration);
 
             // Semi-implicit Euler: velocity is updated first, and the new velocity moves the
             // position. Wind moves the position directly and does not build up in velocity.
@@ -406,7 +406,7 @@ namespace Evtero.Particles.Emotion
             // 1, the pull is halfway at half of LifeTime and complete at the end. Only
             // RenderPosition is affected, so the physics continue from the unblended position.
             float blendPositionAlpha = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendPositionAlpha, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendPositionAlpha, out particle->RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(Utils.XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)

@@ -48,7 +48,7 @@ namespace Evtero.Particles.Emotion
             // from inheritance.
             if (emitPosition.X != 0f || emitPosition.Y != 0f)
             {
-                Vector2D.Normalize(ref emitPosition, out emitPosition);
+                Vector2D.Normalize(in emitPosition, out emitPosition);
             }
 
             particle->Direction.X = transform.A * emitPosition.X + transform.B * emitPosition.Y;
@@ -302,7 +302,7 @@ namespace Evtero.Particles.Emotion
             // exactly at it gets none.
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
-                Vector2D.Normalize(ref particle->Position, out var vec);
+                Vector2D.Normalize(in particle->Position, out var vec);
 
                 Vector2D radial = vec;
                 // Tangential is the radial direction rotated by 90 degrees.
@@ -325,13 +325,13 @@ namespace Evtero.Particles.Emotion
             // particle's unblended world position.
             magnetic.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magnetic.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref force, ref magnetic, out force);
+            Vector2D.Add(in force, in magnetic, out force);
 
             Vector2D air;
             // Drag is proportional to velocity, not its square.
             air.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             air.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref force, ref air, out force);
+            Vector2D.Add(in force, in air, out force);
 
             particle->Direction.X += force.X * timeInSeconds;
             particle->Direction.Y += force.Y * timeInSeconds;

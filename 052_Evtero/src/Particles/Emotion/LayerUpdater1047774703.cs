@@ -39,10 +39,10 @@ namespace Evtero.Particles.Emotion
 			// The vector runs from the current emitter position back to its previous one. Scaling
 			// it by the leftover-frame fraction moves the spawn point back along the emitter's
 			// path.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emitterVelocity);
-			Vector2D.Multiply(ref emitterVelocity, delta, out emitterVelocity);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterVelocity);
+			Vector2D.Multiply(in emitterVelocity, delta, out emitterVelocity);
 
-			Vector2D.Add(ref emitterContext.Position, ref emitterVelocity, out particle->EmitPosition);
+			Vector2D.Add(in emitterContext.Position, in emitterVelocity, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out emitPosition);
 
@@ -68,7 +68,7 @@ namespace Evtero.Particles.Emotion
 			// then stays zero.
 			if (emitPosition.X != 0f || emitPosition.Y != 0f)
 			{
-				Vector2D.Normalize(ref emitPosition, out emitPosition);
+				Vector2D.Normalize(in emitPosition, out emitPosition);
 			}
 
 			particle->Direction.X = transform.A * emitPosition.X + transform.B * emitPosition.Y;
@@ -383,7 +383,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->Position.X != 0f || particle->Position.Y != 0f)
 			{
 				Vector2D normalizedPosition;
-				Vector2D.Normalize(ref particle->Position, out normalizedPosition);
+				Vector2D.Normalize(in particle->Position, out normalizedPosition);
 
 				Vector2D normalizedPositionRadial = new Vector2D(normalizedPosition.Y, -normalizedPosition.X);
 				normalizedPosition.X *= particle->RadialAccel;
@@ -403,13 +403,13 @@ namespace Evtero.Particles.Emotion
 			Vector2D magnetic;
 			magnetic.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
 			magnetic.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-			Vector2D.Add(ref acceleration, ref magnetic, out acceleration);
+			Vector2D.Add(in acceleration, in magnetic, out acceleration);
 
 			// Drag
 			Vector2D drag;
 			drag.X = -particle->Direction.X * physicsEnvironment.AirResistance;
 			drag.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-			Vector2D.Add(ref acceleration, ref drag, out acceleration);
+			Vector2D.Add(in acceleration, in drag, out acceleration);
 
 			// Apply velocity
 			particle->Direction.X += (acceleration.X * timeInSeconds);

@@ -23,9 +23,9 @@ namespace Evtero.Particles.Emotion{
 			Vector2D subtract;
 			// EmitPosition is interpolated between the current and previous emitter positions. A
 			// delta of 0 gives the current position and 1 gives the previous one.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out subtract);
-			Vector2D.Multiply(ref subtract, delta, out subtract);
-			Vector2D.Add(ref emitterContext.Position, ref subtract, out particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out subtract);
+			Vector2D.Multiply(in subtract, delta, out subtract);
+			Vector2D.Add(in emitterContext.Position, in subtract, out particle->EmitPosition);
 			Vector2D emitterFunction;
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out emitterFunction);
 			Vector2D randomVector = new Vector2D(random.NextFloat(), 0F);

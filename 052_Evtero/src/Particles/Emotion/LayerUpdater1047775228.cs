@@ -27,9 +27,9 @@ namespace Evtero.Particles.Emotion
             Vector2D emitPosition = default;
             // Interpolates the spawn point back along the emitter's motion this frame: delta 0
             // gives the current position, delta 1 gives the previous one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitPosition);
-            Vector2D.Multiply(ref emitPosition, delta, ref emitPosition);
-            Vector2D.Add(ref emitterContext.Position, ref emitPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitPosition);
+            Vector2D.Multiply(in emitPosition, delta, out emitPosition);
+            Vector2D.Add(in emitterContext.Position, in emitPosition, out particle->EmitPosition);
             emitter.Function.Function(random, emitter, out Vector2D sourcePosition);
             r = random.NextFloat();
             sourcePosition.X += (r * 2.0f - 1.0f) * emitter.PositionVariance.X;
@@ -220,7 +220,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
                 Vector2D normalized = default, radial, tangential;
-                Vector2D.Normalize(ref particle->Position, ref normalized);
+                Vector2D.Normalize(in particle->Position, out normalized);
                 // Tangential is normalized rotated by -90 degrees, so a positive TangentialAccel
                 // turns clockwise in a y-up space.
                 tangential = new Vector2D { X = normalized.Y, Y = -normalized.X };
@@ -237,11 +237,11 @@ namespace Evtero.Particles.Emotion
             // The pull grows with distance from MagneticPoint, like a spring.
             distance.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
             distance.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-            Vector2D.Add(ref force, ref distance, ref force);
+            Vector2D.Add(in force, in distance, out force);
             Vector2D frictional;
             frictional.X = -particle->Direction.X * description.AirResistance;
             frictional.Y = -particle->Direction.Y * description.AirResistance;
-            Vector2D.Add(ref force, ref frictional, ref force);
+            Vector2D.Add(in force, in frictional, out force);
             particle->Direction.X += force.X * timeInSeconds;
             particle->Direction.Y += force.Y * timeInSeconds;
             // Viscosity is applied once per whole millisecond; 0.99 over a 16.7 ms step gives 0.99
@@ -259,7 +259,7 @@ namespace Evtero.Particles.Emotion
             // Pulls the render position toward BlendPosition as the particle ages; multiplier 1 at
             // half its life mixes halfway.
             float renderValue = (particle->ElapsedTime / particle->LifeTime) * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, renderValue, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, renderValue, out particle->RenderPosition);
         }
         /// <summary>
         /// Moves to the next keyframe and sets per-second deltas that reach it, with variance, at

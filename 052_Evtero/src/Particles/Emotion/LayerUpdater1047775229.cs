@@ -19,9 +19,9 @@ namespace Evtero.Particles.Emotion
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0.0f;
             Vector2D emitPosition = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitPosition);
-            Vector2D.Multiply(ref emitPosition, delta, ref emitPosition);
-            Vector2D.Add(ref emitterContext.Position, ref emitPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitPosition);
+            Vector2D.Multiply(in emitPosition, delta, out emitPosition);
+            Vector2D.Add(in emitterContext.Position, in emitPosition, out particle->EmitPosition);
             emitter.Function.Function(random, emitter, out Vector2D sourcePosition);
             r = random.NextFloat();
             sourcePosition.X += (r * 2.0f - 1.0f) * emitter.PositionVariance.X;
@@ -239,7 +239,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
                 Vector2D normalized = default, radial, tangential;
-                Vector2D.Normalize(ref particle->Position, ref normalized);
+                Vector2D.Normalize(in particle->Position, out normalized);
                 tangential = new Vector2D { X = normalized.Y, Y = -normalized.X };
                 radial.X = normalized.X * particle->RadialAccel;
                 radial.Y = normalized.Y * particle->RadialAccel;
@@ -253,11 +253,11 @@ namespace Evtero.Particles.Emotion
             Vector2D distance;
             distance.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
             distance.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-            Vector2D.Add(ref force, ref distance, ref force);
+            Vector2D.Add(in force, in distance, out force);
             Vector2D frictional;
             frictional.X = -particle->Direction.X * description.AirResistance;
             frictional.Y = -particle->Direction.Y * description.AirResistance;
-            Vector2D.Add(ref force, ref frictional, ref force);
+            Vector2D.Add(in force, in frictional, out force);
             particle->Direction.X += force.X * timeInSeconds;
             particle->Direction.Y += force.Y * timeInSeconds;
             // Damping is applied per whole millisecond, so steps under 1 ms get none.
@@ -271,7 +271,7 @@ namespace Evtero.Particles.Emotion
             particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
             particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
             float renderValue = (particle->ElapsedTime / particle->LifeTime) * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, renderValue, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, renderValue, out particle->RenderPosition);
         }
         /// <summary>
         /// Returns false only at the last keyframe without Loopback; the caller then removes the

@@ -46,9 +46,9 @@ namespace Evtero.Particles.Emotion
             // The spawn point is interpolated between Position and PrevPosition by delta, the
             // fraction of a frame. Delta 0 gives Position; delta 0.5 gives the midpoint. This
             // spreads the particles of one frame along the emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out temp);
-            Vector2D.Multiply(ref temp, delta, out temp);
-            Vector2D.Add(ref emitterContext.Position, ref temp, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out temp);
+            Vector2D.Multiply(in temp, delta, out temp);
+            Vector2D.Add(in emitterContext.Position, in temp, out particle->EmitPosition);
 
             emitter.Function.Function(random, emitter, out originPosition);
             positionVariance.X = random.NextFloat();
@@ -313,7 +313,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
                 Vector2D normalized;
-                Vector2D.Normalize(ref particle->Position, out normalized);
+                Vector2D.Normalize(in particle->Position, out normalized);
                 // The tangential vector is the radial one rotated by -90 degrees.
                 Vector2D tangential = new Vector2D(normalized.Y, -normalized.X);
 
@@ -333,12 +333,12 @@ namespace Evtero.Particles.Emotion
             direction.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
             direction.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
 
-            Vector2D.Add(ref acceleration, ref direction, out acceleration);
+            Vector2D.Add(in acceleration, in direction, out acceleration);
 
             temp.X = -particle->Direction.X * description.AirResistance;
             temp.Y = -particle->Direction.Y * description.AirResistance;
 
-            Vector2D.Add(ref acceleration, ref temp, out acceleration);
+            Vector2D.Add(in acceleration, in temp, out acceleration);
 
             particle->Direction.X += acceleration.X * timeInSeconds;
             particle->Direction.Y += acceleration.Y * timeInSeconds;
@@ -364,7 +364,7 @@ namespace Evtero.Particles.Emotion
             // The render position slides toward BlendPosition as the particle ages. At
             // age/lifetime 0.5 with a multiplier of 1, it is halfway there.
             float blendAlphaPercent = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, blendAlphaPercent, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, blendAlphaPercent, out particle->RenderPosition);
         }
 
         /// <summary>

@@ -20,9 +20,9 @@ namespace Evtero.Particles.Emotion
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0.0f;
             Vector2D deltaPos = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaPos);
-            Vector2D.Multiply(ref deltaPos, delta, ref deltaPos);
-            Vector2D.Add(ref emitterContext.Position, ref deltaPos, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPos);
+            Vector2D.Multiply(in deltaPos, delta, out deltaPos);
+            Vector2D.Add(in emitterContext.Position, in deltaPos, out particle->EmitPosition);
             // The shape function gives an offset local to the emitter. Jitter and the emitter's
             // offset from origin are added, and the sum is then rotated and scaled by transform
             // while EmitPosition stays untransformed.
@@ -306,7 +306,7 @@ namespace Evtero.Particles.Emotion
             // exist at exactly zero offset. There only gravity, magnetism and drag act.
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
-                Vector2D.Normalize(ref particle->Position, ref normalized);
+                Vector2D.Normalize(in particle->Position, out normalized);
                 // The tangent is the radial direction turned 90 degrees clockwise, assuming a y-up
                 // frame.
                 Vector2D tan = new Vector2D(normalized.Y, -normalized.X);
@@ -322,11 +322,11 @@ namespace Evtero.Particles.Emotion
             Vector2D waz;
             waz.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
             waz.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-            Vector2D.Add(ref accel, ref waz, ref accel);
+            Vector2D.Add(in accel, in waz, out accel);
             Vector2D air;
             air.X = -particle->Direction.X * description.AirResistance;
             air.Y = -particle->Direction.Y * description.AirResistance;
-            Vector2D.Add(ref accel, ref air, ref accel);
+            Vector2D.Add(in accel, in air, out accel);
             particle->Direction.X += accel.X * timeInSeconds;
             particle->Direction.Y += accel.Y * timeInSeconds;
             // Viscosity is applied once per whole millisecond. For example, 0.99 over 16.7 ms
@@ -346,7 +346,7 @@ namespace Evtero.Particles.Emotion
             // its life the particle is, scaled by BlendAlphaMultiplier. Physics Position is left
             // unchanged.
             float blendPoint = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, blendPoint, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, blendPoint, out particle->RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle7585864* particle)

@@ -35,9 +35,9 @@ namespace Evtero.Particles.Emotion
             // Position
             Vector2D interimPosition;
             // Here EmitPosition = Position + (PrevPosition - Position) * delta.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out interimPosition);
-            Vector2D.Multiply(ref interimPosition, delta, out interimPosition);
-            Vector2D.Add(ref emitterContext.Position, ref interimPosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out interimPosition);
+            Vector2D.Multiply(in interimPosition, delta, out interimPosition);
+            Vector2D.Add(in emitterContext.Position, in interimPosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out offset);
 
@@ -67,7 +67,7 @@ namespace Evtero.Particles.Emotion
             // particle gets only the inherited emitter speed.
             if (offset.X != 0.0f || offset.Y != 0.0f)
             {
-                Vector2D.Normalize(ref offset, out offset);
+                Vector2D.Normalize(in offset, out offset);
             }
 
             particle->Direction.X = transform.A * offset.X + transform.B * offset.Y;

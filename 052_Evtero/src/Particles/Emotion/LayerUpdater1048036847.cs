@@ -22,9 +22,9 @@ namespace Evtero.Particles.Emotion
             Vector2D inprogress;
             // With delta d the emit position is Position + (PrevPosition - Position) * d, so d 0
             // gives the current position and d 1 gives last frame's.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out inprogress);
-            Vector2D.Multiply(ref inprogress, delta, out inprogress);
-            Vector2D.Add(ref emitterContext.Position, ref inprogress, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out inprogress);
+            Vector2D.Multiply(in inprogress, delta, out inprogress);
+            Vector2D.Add(in emitterContext.Position, in inprogress, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out p);
 
@@ -52,7 +52,7 @@ namespace Evtero.Particles.Emotion
             p.Y += emitter.DirectionOrigin.Y;
 
             if (p.X != 0.0f || p.Y != 0.0f)
-                Vector2D.Normalize(ref p, out p);
+                Vector2D.Normalize(in p, out p);
 
             particle->Direction.X = transform.A * p.X + transform.B * p.Y;
             particle->Direction.Y = transform.C * p.X + transform.D * p.Y;
@@ -332,8 +332,8 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, out context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle7848008* particle, float timeInSeconds)
@@ -359,7 +359,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
                 Vector2D normalized;
-                Vector2D.Normalize(ref particle->Position, out normalized);
+                Vector2D.Normalize(in particle->Position, out normalized);
 
                 // This perpendicular is the normalized offset rotated a quarter turn, which gives
                 // the tangential push its direction.
@@ -382,12 +382,12 @@ namespace Evtero.Particles.Emotion
             // spring.
             magnetic.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magnetic.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref acceleration, ref magnetic, out acceleration);
+            Vector2D.Add(in acceleration, in magnetic, out acceleration);
 
             Vector2D airResistance;
             airResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             airResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref acceleration, ref airResistance, out acceleration);
+            Vector2D.Add(in acceleration, in airResistance, out acceleration);
 
             particle->Direction.X += acceleration.X * timeInSeconds;
             particle->Direction.Y += acceleration.Y * timeInSeconds;
@@ -407,7 +407,7 @@ namespace Evtero.Particles.Emotion
             // BlendAlphaMultiplier. The render position is moved that far toward BlendPosition, so
             // at multiplier 1 and halfway through its life it sits halfway between the two.
             float phase = (particle->ElapsedTime) / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, phase, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, phase, out particle->RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7848008* particle)

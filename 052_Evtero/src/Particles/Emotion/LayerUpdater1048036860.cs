@@ -32,9 +32,9 @@ namespace Evtero.Particles.Emotion
             Vector2D vDelta;
             // Interpolates back along the emitter's path by delta: 0 keeps the current position, 1
             // the previous one, so particles spawned between frames do not bunch up.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out vDelta);
-            Vector2D.Multiply(ref vDelta, delta, out vDelta);
-            Vector2D.Add(ref emitterContext.Position, ref vDelta, out (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out vDelta);
+            Vector2D.Multiply(in vDelta, delta, out vDelta);
+            Vector2D.Add(in emitterContext.Position, in vDelta, out (*particle).EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out pos);
 

@@ -34,11 +34,11 @@ namespace Evtero.Particles.Emotion
             Vector2D moving;
             // Example: Position (10,0), PrevPosition (0,0), delta 0.25 gives EmitPosition (7.5,0).
             // Particles emitted earlier in the frame start further back along the emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out moving);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out moving);
 
-            Vector2D.Multiply(ref moving, delta, out moving);
+            Vector2D.Multiply(in moving, delta, out moving);
 
-            Vector2D.Add(ref emitterContext.Position, ref moving, out particle->EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in moving, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
 
@@ -319,9 +319,9 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
 
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle7848008* particle, float timeInSeconds)
@@ -352,7 +352,7 @@ namespace Evtero.Particles.Emotion
             // no radial or tangential push.
             if ((particle->Position.X != 0) || (particle->Position.Y != 0))
             {
-                Vector2D.Normalize(ref particle->Position, out var direction);
+                Vector2D.Normalize(in particle->Position, out var direction);
 
                 // (y, -x) is the offset rotated by a quarter turn, so TangentialAccel pushes
                 // around the emit point rather than away from it.
@@ -373,25 +373,25 @@ namespace Evtero.Particles.Emotion
 
             // The magnetic pull is proportional to the distance from the particle's absolute
             // position (EmitPosition + Position) to MagneticPoint.
-            Vector2D.Subtract(ref physicsEnvironment.MagneticPoint, ref particle->EmitPosition, out var magneticForce);
-            Vector2D.Subtract(ref magneticForce, ref particle->Position, out magneticForce);
-            Vector2D.Multiply(ref magneticForce, physicsEnvironment.MagneticForce, out magneticForce);
+            Vector2D.Subtract(in physicsEnvironment.MagneticPoint, in particle->EmitPosition, out var magneticForce);
+            Vector2D.Subtract(in magneticForce, in particle->Position, out magneticForce);
+            Vector2D.Multiply(in magneticForce, physicsEnvironment.MagneticForce, out magneticForce);
 
-            Vector2D.Add(ref acceleration, ref magneticForce, out acceleration);
+            Vector2D.Add(in acceleration, in magneticForce, out acceleration);
 
             // Drag is linear in velocity. AirResistance 0 disables it.
-            Vector2D.Multiply(ref particle->Direction, -physicsEnvironment.AirResistance, out var resistanceForce);
+            Vector2D.Multiply(in particle->Direction, -physicsEnvironment.AirResistance, out var resistanceForce);
 
-            Vector2D.Add(ref acceleration, ref resistanceForce, out acceleration);
+            Vector2D.Add(in acceleration, in resistanceForce, out acceleration);
 
             // Semi-implicit Euler: velocity is updated first, then the new velocity moves the
             // position. Wind moves the position directly and never becomes velocity.
-            Vector2D.Multiply(ref acceleration, timeInSeconds, out var dirOffset);
-            Vector2D.Add(ref particle->Direction, ref dirOffset, out particle->Direction);
-            Vector2D.Multiply(ref particle->Direction, timeInSeconds, out var moveOffset);
-            Vector2D.Add(ref particle->Position, ref moveOffset, out particle->Position);
-            Vector2D.Multiply(ref context->Wind, timeInSeconds, out moveOffset);
-            Vector2D.Add(ref particle->Position, ref moveOffset, out particle->Position);
+            Vector2D.Multiply(in acceleration, timeInSeconds, out var dirOffset);
+            Vector2D.Add(in particle->Direction, in dirOffset, out particle->Direction);
+            Vector2D.Multiply(in particle->Direction, timeInSeconds, out var moveOffset);
+            Vector2D.Add(in particle->Position, in moveOffset, out particle->Position);
+            Vector2D.Multiply(in context->Wind, timeInSeconds, out moveOffset);
+            Vector2D.Add(in particle->Position, in moveOffset, out particle->Position);
 
             particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
             particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
@@ -401,7 +401,7 @@ namespace Evtero.Particles.Emotion
             // blend.
             var mixAlpha = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
 
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, mixAlpha, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, mixAlpha, out particle->RenderPosition);
         }
 
         /// <summary>

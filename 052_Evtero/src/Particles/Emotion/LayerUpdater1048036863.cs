@@ -23,11 +23,11 @@ namespace Evtero.Particles.Emotion
             (*particle).ElapsedTime = 0.0f;
 
             Vector2D vector_2 = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref vector_2);
-            Vector2D.Multiply(ref vector_2, delta, ref vector_2);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out vector_2);
+            Vector2D.Multiply(in vector_2, delta, out vector_2);
             // delta 0 gives the current emitter position, delta 1 the previous one; values in
             // between interpolate the emitter's motion within the frame.
-            Vector2D.Add(ref emitterContext.Position, ref vector_2, ref (*particle).EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in vector_2, out (*particle).EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out vector_2j);
             vector_2i.X = random.NextFloat();
@@ -352,8 +352,8 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(in scale, in environment.Gravity, ref (*context).Gravity);
-            Vector2D.Multiply(in scale, in environment.Wind, ref (*context).Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out (*context).Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out (*context).Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle7848008* particle, float timeInSeconds)
@@ -378,7 +378,7 @@ namespace Evtero.Particles.Emotion
             // direction from the origin is undefined and normalizing would divide by zero.
             if (((*particle).Position.X != 0f) || ((*particle).Position.Y != 0f))
             {
-                Vector2D.Normalize(ref (*particle).Position, ref pDirection);
+                Vector2D.Normalize(in (*particle).Position, out pDirection);
                 // Tangent is the radial direction rotated by -90 degrees.
                 Vector2D tangent = new Vector2D(pDirection.Y, -pDirection.X);
                 pDirection.X *= (*particle).RadialAccel;
@@ -397,13 +397,13 @@ namespace Evtero.Particles.Emotion
             // particle's absolute position.
             accelMagnetic.X = (physicsEnvironment.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * physicsEnvironment.MagneticForce;
             accelMagnetic.Y = (physicsEnvironment.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref accelVector, ref accelMagnetic, ref accelVector);
+            Vector2D.Add(in accelVector, in accelMagnetic, out accelVector);
 
             Vector2D accelAirResist;
             // Drag is proportional to velocity, so AirResistance is a per-second damping rate.
             accelAirResist.X = (-(*particle).Direction.X) * physicsEnvironment.AirResistance;
             accelAirResist.Y = (-(*particle).Direction.Y) * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref accelVector, ref accelAirResist, ref accelVector);
+            Vector2D.Add(in accelVector, in accelAirResist, out accelVector);
 
             (*particle).Direction.X += accelVector.X * timeInSeconds;
             (*particle).Direction.Y += accelVector.Y * timeInSeconds;
@@ -420,7 +420,7 @@ namespace Evtero.Particles.Emotion
             // Pulls the render position toward BlendPosition as the particle ages; only the render
             // position changes, not the simulated position.
             var blendFactor = (*particle).ElapsedTime / (*particle).LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref (*particle).RenderPosition, in physicsEnvironment.BlendPosition, blendFactor, ref (*particle).RenderPosition);
+            Vector2D.Mix(in (*particle).RenderPosition, in physicsEnvironment.BlendPosition, blendFactor, out (*particle).RenderPosition);
         }
 
         /// <summary>

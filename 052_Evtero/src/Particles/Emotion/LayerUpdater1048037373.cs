@@ -20,9 +20,9 @@ namespace Evtero.Particles.Emotion
 			// The emit point is interpolated between the context's current and previous positions.
 			// With delta 0 it is Position, and with delta 0.5 it is halfway back toward
 			// PrevPosition, which spreads spawns from one frame along the emitter's path.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref pos);
-			Vector2D.Multiply(ref pos, delta, ref pos);
-			Vector2D.Add(ref emitterContext.Position, ref pos, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out pos);
+			Vector2D.Multiply(in pos, delta, out pos);
+			Vector2D.Add(in emitterContext.Position, in pos, out particle->EmitPosition);
 			// The shape function writes a local offset. It is jittered by PositionVariance,
 			// shifted by the emitter's position relative to origin, then rotated and scaled by the
 			// 2x2 part of the transform.
@@ -258,7 +258,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->Position.X != 0f || particle->Position.Y != 0f)
 			{
 				Vector2D norm = default;
-				Vector2D.Normalize(ref particle->Position, ref norm);
+				Vector2D.Normalize(in particle->Position, out norm);
 				Vector2D tan = new Vector2D(norm.Y, -norm.X);
 				norm.X *= particle->RadialAccel;
 				norm.Y *= particle->RadialAccel;
@@ -272,11 +272,11 @@ namespace Evtero.Particles.Emotion
 			Vector2D magnetic;
 			magnetic.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
 			magnetic.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-			Vector2D.Add(ref accel, ref magnetic, ref accel);
+			Vector2D.Add(in accel, in magnetic, out accel);
 			Vector2D air;
 			air.X = -particle->Direction.X * description.AirResistance;
 			air.Y = -particle->Direction.Y * description.AirResistance;
-			Vector2D.Add(ref accel, ref air, ref accel);
+			Vector2D.Add(in accel, in air, out accel);
 			particle->Direction.X += accel.X * timeInSeconds;
 			particle->Direction.Y += accel.Y * timeInSeconds;
 			// Viscosity is applied once per whole millisecond. For example, 0.99 over 16.7 ms
@@ -293,7 +293,7 @@ namespace Evtero.Particles.Emotion
 			// The render position is pulled toward BlendPosition in proportion to life fraction
 			// times the multiplier. This changes only RenderPosition, not the simulated Position.
 			float blend = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-			Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, blend, ref particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, blend, out particle->RenderPosition);
 		}
 
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle7848008* particle)

@@ -38,9 +38,9 @@ namespace Evtero.Particles.Emotion
 			// Emit position is moved back toward PrevPosition by delta, the fraction of the frame
 			// left over; for example delta 0.25 places the particle a quarter of the way from
 			// Position to PrevPosition.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out deltaPosition);
-			Vector2D.Multiply(ref deltaPosition, delta, out deltaPosition);
-			Vector2D.Add(ref emitterContext.Position, ref deltaPosition, out particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPosition);
+			Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
+			Vector2D.Add(in emitterContext.Position, in deltaPosition, out particle->EmitPosition);
 
 			emitter.Function.Function(random, emitter, out pos);
 			rand.X = random.NextFloat();
@@ -282,7 +282,7 @@ namespace Evtero.Particles.Emotion
 			// tangential acceleration are skipped to avoid normalizing a zero vector.
 			if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
 			{
-				Vector2D.Normalize(ref particle->Position, out var radialDirection);
+				Vector2D.Normalize(in particle->Position, out var radialDirection);
 				// The tangential direction is the radial direction rotated a quarter turn.
 				var tangential = new Vector2D(radialDirection.Y, -radialDirection.X);
 
@@ -304,12 +304,12 @@ namespace Evtero.Particles.Emotion
 			var magDir = new Vector2D(description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X,
 				description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
 
-			Vector2D.Add(ref radial, ref magDir, out radial);
+			Vector2D.Add(in radial, in magDir, out radial);
 
 			var airResistanceAccel = new Vector2D(-particle->Direction.X * description.AirResistance,
 				-particle->Direction.Y * description.AirResistance);
 
-			Vector2D.Add(ref radial, ref airResistanceAccel, out radial);
+			Vector2D.Add(in radial, in airResistanceAccel, out radial);
 
 			particle->Direction.X += radial.X * timeInSeconds;
 			particle->Direction.Y += radial.Y * timeInSeconds;
@@ -332,7 +332,7 @@ namespace Evtero.Particles.Emotion
 			// Blend factor grows with age, from 0 at birth to BlendAlphaMultiplier at the end of
 			// life, pulling the render position toward BlendPosition.
 			var remainingLifeTimePercent = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-			Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, remainingLifeTimePercent, out particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, remainingLifeTimePercent, out particle->RenderPosition);
 		}
 
 		/// <summary>

@@ -26,9 +26,9 @@ namespace Evtero.Particles.Emotion
       // PrevPosition minus Position, scaled by the fraction and added to Position. For example,
       // with a fraction of 0.25 the particle starts a quarter of the way back along the context's
       // last move.
-      Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref delta_pos);
-      Vector2D.Multiply(ref delta_pos, delta, ref delta_pos);
-      Vector2D.Add(ref emitterContext.Position, ref delta_pos, ref particle->EmitPosition);
+      Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out delta_pos);
+      Vector2D.Multiply(in delta_pos, delta, out delta_pos);
+      Vector2D.Add(in emitterContext.Position, in delta_pos, out particle->EmitPosition);
       emitter.Function.Function(random, emitter, out pos);
       var r = random.NextFloat();
       pos.X += (r * 2.0f - 1.0f) * emitter.PositionVariance.X;
@@ -280,7 +280,7 @@ namespace Evtero.Particles.Emotion
       if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
       {
         Vector2D tangent = default;
-        Vector2D.Normalize(ref particle->Position, ref tangent);
+        Vector2D.Normalize(in particle->Position, out tangent);
         // (y, -x) is the radial unit vector turned a quarter turn.
         Vector2D direction = new Vector2D(tangent.Y, -tangent.X);
         tangent.X *= particle->RadialAccel;
@@ -295,11 +295,11 @@ namespace Evtero.Particles.Emotion
       Vector2D magnetForces;
       magnetForces.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
       magnetForces.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-      Vector2D.Add(ref forces, ref magnetForces, ref forces);
+      Vector2D.Add(in forces, in magnetForces, out forces);
       Vector2D resistances;
       resistances.X = -particle->Direction.X * description.AirResistance;
       resistances.Y = -particle->Direction.Y * description.AirResistance;
-      Vector2D.Add(ref forces, ref resistances, ref forces);
+      Vector2D.Add(in forces, in resistances, out forces);
       particle->Direction.X += forces.X * timeInSeconds;
       particle->Direction.Y += forces.Y * timeInSeconds;
       // The exponent is whole milliseconds, truncated. For example, 0.999 over 16.7 ms gives
@@ -318,7 +318,7 @@ namespace Evtero.Particles.Emotion
       // Pulls the drawn position toward BlendPosition in proportion to the fraction of life
       // elapsed, scaled by BlendAlphaMultiplier. Position itself is unchanged.
       float alphaScalar = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-      Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, alphaScalar, ref particle->RenderPosition);
+      Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, alphaScalar, out particle->RenderPosition);
     }
     /// <summary>
     /// Moves the particle to its next key frame and sets per-second rates that reach the new

@@ -31,9 +31,9 @@ namespace Evtero.Particles.Emotion
             Vector2D delta_cache = default;
             // The spawn point is interpolated between the current and previous emitter position,
             // by the fraction of the frame since the spawn moment.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref delta_cache);
-            Vector2D.Multiply(ref delta_cache, delta, ref delta_cache);
-            Vector2D.Add(ref emitterContext.Position, ref delta_cache, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out delta_cache);
+            Vector2D.Multiply(in delta_cache, delta, out delta_cache);
+            Vector2D.Add(in emitterContext.Position, in delta_cache, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out Vector2D positionCache);
             p.X = random.NextFloat();

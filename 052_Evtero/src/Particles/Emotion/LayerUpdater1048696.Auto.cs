@@ -25,9 +25,9 @@ namespace Evtero.Particles.Emotion
 			// Places the emitter between its previous and current position by the fraction delta,
 			// so particles spawned within one frame spread along the emitter's path rather than
 			// bunching at one point.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out diff);
-			Vector2D.Multiply(ref diff, delta, out diff);
-			Vector2D.Add(ref emitterContext.Position, ref diff, out (*particle).EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out diff);
+			Vector2D.Multiply(in diff, delta, out diff);
+			Vector2D.Add(in emitterContext.Position, in diff, out (*particle).EmitPosition);
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D p);
 			pv.X = random.NextFloat();
 			// Variance is applied before the transform, so it spreads particles in emitter space.
@@ -179,7 +179,7 @@ namespace Evtero.Particles.Emotion
 			// At the emit point the offset has no direction, so both accelerations are skipped.
 			if ((*particle).Position.X != 0.0f || (*particle).Position.Y != 0.0f)
 			{
-				Vector2D.Normalize(ref (*particle).Position, out hr);
+				Vector2D.Normalize(in (*particle).Position, out hr);
 				Vector2D ht = new Vector2D(hr.Y, -hr.X);
 				hr.X *= (*particle).RadialAccel;
 				hr.Y *= (*particle).RadialAccel;

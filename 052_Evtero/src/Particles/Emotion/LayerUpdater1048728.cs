@@ -35,9 +35,9 @@ namespace Evtero.Particles.Emotion
             // With delta 0.25, an emitter moved from PrevPosition 0 to Position 8 gives
             // EmitPosition 8 + (0 - 8) * 0.25 = 6, which spreads particles along the emitter's
             // path instead of bunching them at its current spot.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaPos);
-            Vector2D.Multiply(ref deltaPos, delta, ref deltaPos);
-            Vector2D.Add(ref emitterContext.Position, ref deltaPos, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPos);
+            Vector2D.Multiply(in deltaPos, delta, out deltaPos);
+            Vector2D.Add(in emitterContext.Position, in deltaPos, out particle->EmitPosition);
 
             //-------------
             Vector2D rotatedPosition;
@@ -200,7 +200,7 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
             // Gravity is scaled per axis so it follows the layer's drawing scale.
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1048584* particle, float timeInSeconds)

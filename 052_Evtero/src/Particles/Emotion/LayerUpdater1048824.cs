@@ -15,9 +15,9 @@ namespace Evtero.Particles.Emotion
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0.0f;
             Vector2D emitterDiff = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitterDiff);
-            Vector2D.Multiply(ref emitterDiff, delta, ref emitterDiff);
-            Vector2D.Add(ref emitterContext.Position, ref emitterDiff, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterDiff);
+            Vector2D.Multiply(in emitterDiff, delta, out emitterDiff);
+            Vector2D.Add(in emitterContext.Position, in emitterDiff, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out Vector2D pos);
             randomVector.X = random.NextFloat();
@@ -132,7 +132,7 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1048648* particle, float timeInSeconds)
@@ -145,7 +145,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
                 Vector2D norm = default;
-                Vector2D.Normalize(ref particle->Position, ref norm);
+                Vector2D.Normalize(in particle->Position, out norm);
                 Vector2D implicitAccel = new Vector2D(norm.Y, -norm.X);
                 norm.X *= particle->RadialAccel;
                 norm.Y *= particle->RadialAccel;

@@ -21,9 +21,9 @@ namespace Evtero.Particles.Emotion {
             Vector2D emitOffset = default;
             // The offset runs from Position back toward PrevPosition. With delta 0 the particle
             // starts at Position, and with delta 1 it starts at PrevPosition.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitOffset);
-            Vector2D.Multiply(ref emitOffset, delta, ref emitOffset);
-            Vector2D.Add(ref emitterContext.Position, ref emitOffset, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitOffset);
+            Vector2D.Multiply(in emitOffset, delta, out emitOffset);
+            Vector2D.Add(in emitterContext.Position, in emitOffset, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
             // The same random values set the position jitter and later pick the colour mask pixel,
             // so the mask tint follows where the particle spawns inside the variance box.
@@ -46,7 +46,7 @@ namespace Evtero.Particles.Emotion {
             // Skips normalising a zero vector. A particle spawned on the direction origin then
             // gets no base direction and moves only by inherited speed.
             if (position.X != 0.0f || position.Y != 0.0f) {
-                Vector2D.Normalize(ref position, ref position);
+                Vector2D.Normalize(in position, out position);
             }
             particle->Direction.X = transform.A * position.X + transform.B * position.Y;
             particle->Direction.Y = transform.C * position.X + transform.D * position.Y;
@@ -251,9 +251,9 @@ namespace Evtero.Particles.Emotion {
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context) {
             // Gravity.
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
             // Wind.
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context,
@@ -271,7 +271,7 @@ namespace Evtero.Particles.Emotion {
             // at the origin and are skipped there.
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f) {
                 Vector2D radialAccel = default;
-                Vector2D.Normalize(ref particle->Position, ref radialAccel);
+                Vector2D.Normalize(in particle->Position, out radialAccel);
                 // This is the radial unit vector turned by 90 degrees.
                 Vector2D tangentialAccel = new Vector2D(radialAccel.Y, -radialAccel.X);
                 radialAccel.X *= particle->RadialAccel;
@@ -288,16 +288,16 @@ namespace Evtero.Particles.Emotion {
             Vector2D magForce = default;
             // The pull is proportional to the distance between the particle's world position and
             // MagneticPoint, like a spring, not inverse-square.
-            Vector2D.Subtract(ref physicsEnvironment.MagneticPoint, ref particle->EmitPosition, ref magForce);
-            Vector2D.Subtract(ref magForce, ref particle->Position, ref magForce);
+            Vector2D.Subtract(in physicsEnvironment.MagneticPoint, in particle->EmitPosition, out magForce);
+            Vector2D.Subtract(in magForce, in particle->Position, out magForce);
             magForce.X *= physicsEnvironment.MagneticForce;
             magForce.Y *= physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref acceleration, ref magForce, ref acceleration);
+            Vector2D.Add(in acceleration, in magForce, out acceleration);
 
             Vector2D airRes = default;
             // The drag is linear in velocity.
-            Vector2D.Multiply(ref particle->Direction, -physicsEnvironment.AirResistance, ref airRes);
-            Vector2D.Add(ref acceleration, ref airRes, ref acceleration);
+            Vector2D.Multiply(in particle->Direction, -physicsEnvironment.AirResistance, out airRes);
+            Vector2D.Add(in acceleration, in airRes, out acceleration);
 
             // Velocity
             particle->Direction.X += acceleration.X * timeInSeconds;
@@ -313,7 +313,7 @@ namespace Evtero.Particles.Emotion {
 
             // Blend position to other position.
             float t1 = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, t1, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, t1, out particle->RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle13877320* particle) {

@@ -32,10 +32,10 @@ namespace Evtero.Particles.Emotion
             // current position and delta 1 the previous one; with delta 0.25 the particle starts a
             // quarter of the way back along the emitter's path.
             Vector2D diff = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref diff);
-            Vector2D.Multiply(ref diff, delta, ref diff);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out diff);
+            Vector2D.Multiply(in diff, delta, out diff);
 
-            Vector2D.Add(ref emitterContext.Position, ref diff, ref (*particle).EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in diff, out (*particle).EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out vel);
 
@@ -65,7 +65,7 @@ namespace Evtero.Particles.Emotion
             // A zero vector is left as is, since normalizing it would divide by zero.
             if (vel.X != 0 || vel.Y != 0)
             {
-                Vector2D.Normalize(ref vel, ref vel);
+                Vector2D.Normalize(in vel, out vel);
             }
 
             (*particle).Direction.X = transform.A * vel.X + transform.B * vel.Y;
@@ -395,8 +395,8 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext *context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         /// <summary>
@@ -424,7 +424,7 @@ namespace Evtero.Particles.Emotion
             if ((*particle).Position.X != 0 || (*particle).Position.Y != 0)
             {
                 Vector2D normPosition = default;
-                Vector2D.Normalize(ref (*particle).Position, ref normPosition);
+                Vector2D.Normalize(in (*particle).Position, out normPosition);
 
                 // tn is normPosition turned 90 degrees, giving the tangential direction.
                 Vector2D tn = new Vector2D(normPosition.Y, -normPosition.X);
@@ -447,13 +447,13 @@ namespace Evtero.Particles.Emotion
             temp.X = (physicsEnvironment.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * physicsEnvironment.MagneticForce;
             temp.Y = (physicsEnvironment.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref acceleration, ref temp, ref acceleration);
+            Vector2D.Add(in acceleration, in temp, out acceleration);
 
             Vector2D airResistance;
             airResistance.X = -(*particle).Direction.X * physicsEnvironment.AirResistance;
             airResistance.Y = -(*particle).Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref acceleration, ref airResistance, ref acceleration);
+            Vector2D.Add(in acceleration, in airResistance, out acceleration);
 
             (*particle).Direction.X += acceleration.X * timeInSeconds;
             (*particle).Direction.Y += acceleration.Y * timeInSeconds;
@@ -471,7 +471,7 @@ namespace Evtero.Particles.Emotion
             // rendered position toward BlendPosition without changing Position.
             float mix = (*particle).ElapsedTime / (*particle).LifeTime * physicsEnvironment.BlendAlphaMultiplier;
 
-            Vector2D.Mix(ref (*particle).RenderPosition, ref physicsEnvironment.BlendPosition, mix, ref (*particle).RenderPosition);
+            Vector2D.Mix(in (*particle).RenderPosition, in physicsEnvironment.BlendPosition, mix, out (*particle).RenderPosition);
         }
 
         /// <summary>

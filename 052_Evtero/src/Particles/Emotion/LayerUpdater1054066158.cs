@@ -19,9 +19,9 @@ namespace Evtero.Particles.Emotion
 			particle->KeyFrameIndex = 0;
 			particle->ElapsedTime = 0;
 			Vector2D velocity = default(Vector2D);
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref velocity);
-			Vector2D.Multiply(ref velocity, delta, ref velocity);
-			Vector2D.Add(ref emitterContext.Position, ref velocity, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out velocity);
+			Vector2D.Multiply(in velocity, delta, out velocity);
+			Vector2D.Add(in emitterContext.Position, in velocity, out particle->EmitPosition);
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 			// Random2 is kept because it also picks the colour-mask pixel below, tying a
 			// particle's colour to its position in the spread.
@@ -42,7 +42,7 @@ namespace Evtero.Particles.Emotion
 			// A zero vector is left as is, because normalising it would divide by zero; such a
 			// particle gets no speed beyond inherited velocity.
 			if (position.X != 0 || position.Y != 0)
-				Vector2D.Normalize(ref position, ref position);
+				Vector2D.Normalize(in position, out position);
 			particle->Direction.X = (transform.A * position.X + transform.B * position.Y);
 			particle->Direction.Y = (transform.C * position.X + transform.D * position.Y);
 			randomness = 1.0f - random.NextFloat() * 2;
@@ -258,7 +258,7 @@ namespace Evtero.Particles.Emotion
 			// sitting exactly on it gets none.
 			if (particle->Position.X != 0 || particle->Position.Y != 0)
 			{
-				Vector2D.Normalize(ref particle->Position, out var position);
+				Vector2D.Normalize(in particle->Position, out var position);
 				var normalTangentialAccel = new Vector2D(-position.Y, position.X);
 				position.X *= particle->RadialAccel;
 				position.Y *= particle->RadialAccel;

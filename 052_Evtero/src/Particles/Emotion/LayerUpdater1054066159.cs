@@ -47,9 +47,9 @@ namespace Evtero.Particles.Emotion
 
             // Interpolate position between frames
             Vector2D posInterp = new Vector2D();
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref posInterp);
-            Vector2D.Multiply(ref posInterp, delta, ref posInterp);
-            Vector2D.Add(ref emitterContext.Position, ref posInterp, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out posInterp);
+            Vector2D.Multiply(in posInterp, delta, out posInterp);
+            Vector2D.Add(in emitterContext.Position, in posInterp, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out direction);
 
@@ -82,7 +82,7 @@ namespace Evtero.Particles.Emotion
             // with no direction and only inherited speed.
             if (direction.X != 0f || direction.Y != 0f)
             {
-                Vector2D.Normalize(ref direction, ref direction);
+                Vector2D.Normalize(in direction, out direction);
             }
             particle->Direction.X = transform.A * direction.X + transform.B * direction.Y;
             particle->Direction.Y = transform.C * direction.X + transform.D * direction.Y;

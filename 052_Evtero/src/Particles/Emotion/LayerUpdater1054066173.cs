@@ -26,9 +26,9 @@ namespace Evtero.Particles.Emotion
             // previous one by delta. delta 0 gives Position; delta 0.25 with Position (10,0) and
             // PrevPosition (0,0) gives (7.5,0). This spreads particles emitted in one frame along
             // the emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out timeOffset);
-            Vector2D.Multiply(ref timeOffset, delta, out timeOffset);
-            Vector2D.Add(ref emitterContext.Position, ref timeOffset, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out timeOffset);
+            Vector2D.Multiply(in timeOffset, delta, out timeOffset);
+            Vector2D.Add(in emitterContext.Position, in timeOffset, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out densVector);
             randVector.X = random.NextFloat();
@@ -352,8 +352,8 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale,
             PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, out context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment,
@@ -374,7 +374,7 @@ namespace Evtero.Particles.Emotion
             // undefined at the origin. Normalizing there is skipped.
             if ((particle->Position.X != 0.0f || particle->Position.Y != 0.0f))
             {
-                Vector2D.Normalize(ref particle->Position, out Vector2D radialVector);
+                Vector2D.Normalize(in particle->Position, out Vector2D radialVector);
                 // The vector is rotated a quarter turn, so TangentialAccel pushes sideways to the
                 // radial direction.
                 Vector2D perpendicularRadialVector = new Vector2D(radialVector.Y, -radialVector.X);
@@ -396,13 +396,13 @@ namespace Evtero.Particles.Emotion
                        particle->Position.X) * physicsEnvironment.MagneticForce;
             point.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y -
                        particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref vector, ref point, out vector);
+            Vector2D.Add(in vector, in point, out vector);
 
 
             Vector2D resistance;
             resistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             resistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref vector, ref resistance, out vector);
+            Vector2D.Add(in vector, in resistance, out vector);
 
             particle->Direction.X += vector.X * timeInSeconds;
             particle->Direction.Y += vector.Y * timeInSeconds;
@@ -423,7 +423,7 @@ namespace Evtero.Particles.Emotion
             // with multiplier 1, it is halfway there.
             float blendAlpha = (particle->ElapsedTime / particle->LifeTime) *
                 physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition,
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition,
                 blendAlpha, out particle->RenderPosition);
         }
 

@@ -36,9 +36,9 @@ namespace Evtero.Particles.Emotion
             Vector2D emitDelta = default;
             // EmitPosition = Position + (PrevPosition - Position) * delta. delta 0 gives the
             // current position.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitDelta);
-            Vector2D.Multiply(ref emitDelta, delta, ref emitDelta);
-            Vector2D.Add(ref emitterContext.Position, ref emitDelta, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitDelta);
+            Vector2D.Multiply(in emitDelta, delta, out emitDelta);
+            Vector2D.Add(in emitterContext.Position, in emitDelta, out particle->EmitPosition);
 
             EmitterFunction emitterFunction = emitter.Function;
             emitterFunction.Function(random, emitter, out var pos);
@@ -295,7 +295,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
                 Vector2D normalize = default;
-                Vector2D.Normalize(ref particle->Position, ref normalize);
+                Vector2D.Normalize(in particle->Position, out normalize);
 
                 Vector2D radial = normalize;
 
@@ -320,11 +320,11 @@ namespace Evtero.Particles.Emotion
 
             temp.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
             temp.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-            Vector2D.Add(ref force, ref temp, ref force);
+            Vector2D.Add(in force, in temp, out force);
 
             temp.X = -particle->Direction.X * description.AirResistance;
             temp.Y = -particle->Direction.Y * description.AirResistance;
-            Vector2D.Add(ref force, ref temp, ref force);
+            Vector2D.Add(in force, in temp, out force);
 
             particle->Direction.X += force.X * timeInSeconds;
             particle->Direction.Y += force.Y * timeInSeconds;
@@ -346,7 +346,7 @@ namespace Evtero.Particles.Emotion
 
             // The blend changes RenderPosition only. Position keeps the physics path.
             float alpha = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, alpha, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, alpha, out particle->RenderPosition);
 
         }
 

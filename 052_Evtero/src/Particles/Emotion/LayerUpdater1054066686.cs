@@ -21,9 +21,9 @@ namespace Evtero.Particles.Emotion
             (*particle).ElapsedTime = 0f;
             // The emit point lies on the segment from Position toward PrevPosition. A delta of 0
             // gives Position itself.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref delta_);
-            Vector2D.Multiply(ref delta_, delta, ref delta_);
-            Vector2D.Add(ref emitterContext.Position, ref delta_, ref (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out delta_);
+            Vector2D.Multiply(in delta_, delta, out delta_);
+            Vector2D.Add(in emitterContext.Position, in delta_, out (*particle).EmitPosition);
 
             description.Function.Function(random, description, out position);
 
@@ -277,7 +277,7 @@ namespace Evtero.Particles.Emotion
             // tangential acceleration are skipped there to avoid normalising a zero vector.
             if ((*particle).Position.X != 0 || (*particle).Position.Y != 0)
             {
-                Vector2D.Normalize(ref (*particle).Position, ref directionNormal);
+                Vector2D.Normalize(in (*particle).Position, out directionNormal);
                 Vector2D radialAcceleration;
                 // The tangent is the radial direction turned by 90 degrees: (x, y) becomes (y,
                 // -x).
@@ -296,11 +296,11 @@ namespace Evtero.Particles.Emotion
             // position, that is its emit position plus its offset.
             magneticForce.X = (description.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * description.MagneticForce;
             magneticForce.Y = (description.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * description.MagneticForce;
-            Vector2D.Add(ref acceleration, ref magneticForce, ref acceleration);//Step = Step + MagneticStep;
+            Vector2D.Add(in acceleration, in magneticForce, out acceleration);//Step = Step + MagneticStep;
             Vector2D airResistance;
             airResistance.X = -(*particle).Direction.X * description.AirResistance;
             airResistance.Y = -(*particle).Direction.Y * description.AirResistance;
-            Vector2D.Add(ref acceleration, ref airResistance, ref acceleration);//Step = Step + fAirResistanceStep;
+            Vector2D.Add(in acceleration, in airResistance, out acceleration);//Step = Step + fAirResistanceStep;
                                                                                 //Velocity = Velocity + STEP                
                                                                                 //X=X+VELOCITIES
             (*particle).Direction.X += acceleration.X * timeInSeconds;
@@ -319,7 +319,7 @@ namespace Evtero.Particles.Emotion
             // Over its life the render position is drawn toward BlendPosition. Example: half-way
             // through life with a multiplier of 0.5 gives a mix factor of 0.25.
             float factor = ((*particle).ElapsedTime / (*particle).LifeTime) * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref (*particle).RenderPosition, ref description.BlendPosition, factor, ref (*particle).RenderPosition);
+            Vector2D.Mix(in (*particle).RenderPosition, in description.BlendPosition, factor, out (*particle).RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle13877320* particle)

@@ -26,9 +26,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D prevEmitPosition = default;
 			// Places the birth point between the previous and current emitter positions; delta 0
 			// gives the current position, 1 the previous.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref prevEmitPosition);
-			Vector2D.Multiply(ref prevEmitPosition, delta, ref prevEmitPosition);
-			Vector2D.Add(ref emitterContext.Position, ref prevEmitPosition, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out prevEmitPosition);
+			Vector2D.Multiply(in prevEmitPosition, delta, out prevEmitPosition);
+			Vector2D.Add(in emitterContext.Position, in prevEmitPosition, out particle->EmitPosition);
 			
 			// relative position
 			Vector2D random2, 
@@ -83,7 +83,7 @@ namespace Evtero.Particles.Emotion
 			uint* p = (uint*)emitter.ColorMaskImage;
 			p += u + v * emitter.ColorMaskImageSize.Width;
 			Color color = Color.BigEndianToPlatformEndian(*p);
-			ColorF colorf = ColorF.From(ref color);
+			ColorF colorf = ColorF.From(in color);
 			
 			// color
 			random1 = 1 - random.NextFloat() * 2; /* [-1 , 1] */
@@ -365,7 +365,7 @@ namespace Evtero.Particles.Emotion
 				{
 					Vector2D normalDirection = default;
 
-					Vector2D.Normalize(ref particle->Position, ref normalDirection);
+					Vector2D.Normalize(in particle->Position, out normalDirection);
 
 					Vector2D radial = normalDirection,
 					         tangential = new Vector2D(normalDirection.Y, -normalDirection.X);
@@ -390,12 +390,12 @@ namespace Evtero.Particles.Emotion
 			magneticPointPosition.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y);
 			magneticPointAccel.X = magneticPointPosition.X * description.MagneticForce;
 			magneticPointAccel.Y = magneticPointPosition.Y * description.MagneticForce;
-			Vector2D.Add(ref accel, ref magneticPointAccel, ref accel);
+			Vector2D.Add(in accel, in magneticPointAccel, out accel);
 
 			Vector2D airResistanceAccel = particle->Direction;
 			airResistanceAccel.X = -airResistanceAccel.X * description.AirResistance;
 			airResistanceAccel.Y = -airResistanceAccel.Y * description.AirResistance;
-			Vector2D.Add(ref accel, ref airResistanceAccel, ref accel);
+			Vector2D.Add(in accel, in airResistanceAccel, out accel);
 			
 			// adjust velocity and position
 			particle->Direction.X += accel.X * timeInSeconds;
@@ -419,7 +419,7 @@ namespace Evtero.Particles.Emotion
 			
 			// blend
 			float blendPercent = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-			Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, blendPercent, ref particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, blendPercent, out particle->RenderPosition);
 		}
 		
 		protected bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle13877320* particle)

@@ -20,11 +20,11 @@ public class LayerUpdater1054328300 : LayerUpdater
 
 	// Position
 	Vector2D directionLine = default;
-	Vector2D.Subtract( ref emitterContext.PrevPosition, ref emitterContext.Position, ref directionLine );
-	Vector2D.Multiply( ref directionLine, delta, ref directionLine );
+	Vector2D.Subtract( in emitterContext.PrevPosition, in emitterContext.Position, out directionLine );
+	Vector2D.Multiply( in directionLine, delta, out directionLine );
 	// EmitPosition is a separate anchor point. Position holds the offset from it after the
 	// transform, and physics acts on that offset.
-	Vector2D.Add( ref emitterContext.Position, ref directionLine, ref particle->EmitPosition );
+	Vector2D.Add( in emitterContext.Position, in directionLine, out particle->EmitPosition );
 
 	Vector2D emitPosition;
 	layer.EmitterFunction.Emit( random, in layer.EmitterFunctionParameters, out emitPosition );
@@ -48,7 +48,7 @@ public class LayerUpdater1054328300 : LayerUpdater
 	emitPosition.Y += emitter.DirectionOrigin.Y;
 	if ( emitPosition.X != 0.0f || emitPosition.Y != 0.0f )
 	{
-		Vector2D.Normalize( ref emitPosition, ref emitPosition );
+		Vector2D.Normalize( in emitPosition, out emitPosition );
 	}
 	particle->Direction.X = transform.A * emitPosition.X + transform.B * emitPosition.Y;
 	particle->Direction.Y = transform.C * emitPosition.X + transform.D * emitPosition.Y;
@@ -277,8 +277,8 @@ public class LayerUpdater1054328300 : LayerUpdater
 
 	protected unsafe void TransformPhysicsParameters( in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context )
 	{
-		Vector2D.Multiply( ref scale, ref environment.Gravity, ref context->Gravity );
-		Vector2D.Multiply( ref scale, ref environment.Wind, ref context->Wind );
+		Vector2D.Multiply( in scale, in environment.Gravity, out context->Gravity );
+		Vector2D.Multiply( in scale, in environment.Wind, out context->Wind );
 	}
 
 	protected unsafe void StepParticle( in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle14139464* particle, float timeInSeconds )
@@ -299,7 +299,7 @@ public class LayerUpdater1054328300 : LayerUpdater
 		if ( particle->Position.X != 0 || particle->Position.Y != 0 )
 		{
 			Vector2D radialVector = default;
-			Vector2D.Normalize( ref particle->Position, ref radialVector );
+			Vector2D.Normalize( in particle->Position, out radialVector );
 
 			Vector2D tangentialVector = new Vector2D( radialVector.Y, -radialVector.X );
 			radialVector.X *= particle->RadialAccel;
@@ -318,13 +318,13 @@ public class LayerUpdater1054328300 : LayerUpdater
 		magnetic.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
 		magnetic.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
 
-		Vector2D.Add( ref force, ref magnetic, ref force );
+		Vector2D.Add( in force, in magnetic, out force );
 
 		Vector2D resistance;
 		resistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
 		resistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-		Vector2D.Add( ref force, ref resistance, ref force );
+		Vector2D.Add( in force, in resistance, out force );
 
 		particle->Direction.X += force.X * timeInSeconds;
 		particle->Direction.Y += force.Y * timeInSeconds;
@@ -344,7 +344,7 @@ public class LayerUpdater1054328300 : LayerUpdater
 		// The render position is blended toward BlendPosition in proportion to elapsed lifetime
 		// times the multiplier. The physics position is left unchanged.
 		float blendAlpha = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-		Vector2D.Mix( ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendAlpha, ref particle->RenderPosition );
+		Vector2D.Mix( in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendAlpha, out particle->RenderPosition );
 	}
 
 	protected unsafe bool NextKeyFrame( Evtero.Utils.XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle )

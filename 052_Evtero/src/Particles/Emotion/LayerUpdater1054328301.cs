@@ -28,9 +28,9 @@ namespace Evtero.Particles.Emotion
             Vector2D nxy = default;
             // EmitPosition is set back from the current emitter position toward the previous one
             // by delta; 0 gives the current position and 1 gives the previous one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref nxy);
-            Vector2D.Multiply(ref nxy, delta, ref nxy);
-            Vector2D.Add(ref emitterContext.Position, ref nxy, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out nxy);
+            Vector2D.Multiply(in nxy, delta, out nxy);
+            Vector2D.Add(in emitterContext.Position, in nxy, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out xy);
 
@@ -61,7 +61,7 @@ namespace Evtero.Particles.Emotion
             if (xy.X != 0 ||
                 xy.Y != 0)
             {
-                Vector2D.Normalize(ref xy, ref xy);
+                Vector2D.Normalize(in xy, out xy);
             }
 
             particle->Direction.X = transform.A * xy.X + transform.B * xy.Y;
@@ -353,8 +353,8 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle14139464* particle, float timeInSeconds)
         {
@@ -374,7 +374,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
                 Vector2D norm = default;
-                Vector2D.Normalize(ref particle->Position, ref norm);
+                Vector2D.Normalize(in particle->Position, out norm);
 
                 // The radial unit vector turned by -90 degrees gives the tangential direction;
                 // e.g. (1, 0) becomes (0, -1).
@@ -398,12 +398,12 @@ namespace Evtero.Particles.Emotion
             // particle's position before blending.
             toMagnetic.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             toMagnetic.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref Acceleration, ref toMagnetic, ref Acceleration);
+            Vector2D.Add(in Acceleration, in toMagnetic, out Acceleration);
 
             Vector2D airResistance = default;
             airResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             airResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref Acceleration, ref airResistance, ref Acceleration);
+            Vector2D.Add(in Acceleration, in airResistance, out Acceleration);
 
             particle->Direction.X += Acceleration.X * timeInSeconds;
             particle->Direction.Y += Acceleration.Y * timeInSeconds;
@@ -423,7 +423,7 @@ namespace Evtero.Particles.Emotion
             // life with multiplier 1 gives a factor of 0.5. The stored Position is left unchanged.
             float alphaBlendFactor = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
 
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, alphaBlendFactor, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, alphaBlendFactor, out particle->RenderPosition);
         }
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle)
         {

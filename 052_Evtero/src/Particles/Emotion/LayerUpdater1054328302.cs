@@ -30,9 +30,9 @@ namespace Evtero.Particles.Emotion
 
             Vector2D v;
             // delta 0 places the particle at Position and delta 1 at PrevPosition.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out v);
-            Vector2D.Multiply(ref v, delta, out v);
-            Vector2D.Add(ref emitterContext.Position, ref v, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out v);
+            Vector2D.Multiply(in v, delta, out v);
+            Vector2D.Add(in emitterContext.Position, in v, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out localPosition);
 
@@ -49,7 +49,7 @@ namespace Evtero.Particles.Emotion
             particle->Position.X = transform.A * localPosition.X + transform.B * localPosition.Y;
             particle->Position.Y = transform.C * localPosition.X + transform.D * localPosition.Y;
 
-            Vector2D.Add(ref particle->EmitPosition, ref particle->Position, out particle->RenderPosition);
+            Vector2D.Add(in particle->EmitPosition, in particle->Position, out particle->RenderPosition);
 
             // The launch direction runs from the emitter's DirectionOrigin through the local spawn
             // point. A zero vector is left unnormalised to avoid a divide by zero, and the
@@ -58,7 +58,7 @@ namespace Evtero.Particles.Emotion
             localPosition.Y += emitter.DirectionOrigin.Y;
 
             if (localPosition.X != 0.0f || localPosition.Y != 0.0f)
-                Vector2D.Normalize(ref localPosition, out localPosition);
+                Vector2D.Normalize(in localPosition, out localPosition);
 
             particle->Direction.X = transform.A * localPosition.X + transform.B * localPosition.Y;
             particle->Direction.Y = transform.C * localPosition.X + transform.D * localPosition.Y;

@@ -21,9 +21,9 @@ namespace Evtero.Particles.Emotion
             (*particle).ElapsedTime = 0.0f;
 
             Vector2D spawnPosition = new Vector2D();
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref spawnPosition);
-            Vector2D.Multiply(ref spawnPosition, delta, ref spawnPosition);
-            Vector2D.Add(ref emitterContext.Position, ref spawnPosition, ref (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out spawnPosition);
+            Vector2D.Multiply(in spawnPosition, delta, out spawnPosition);
+            Vector2D.Add(in emitterContext.Position, in spawnPosition, out (*particle).EmitPosition);
 
             Vector2D emitterPosition;
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out emitterPosition);

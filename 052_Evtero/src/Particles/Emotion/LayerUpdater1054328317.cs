@@ -29,11 +29,11 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0;
 
             Vector2D displacement = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref displacement);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out displacement);
             // With delta 0 the particle starts at the current emitter position. With 0.25 it
             // starts a quarter of the way back toward PrevPosition.
-            Vector2D.Multiply(ref displacement, delta, ref displacement);
-            Vector2D.Add(ref emitterContext.Position, ref displacement, ref particle->EmitPosition);
+            Vector2D.Multiply(in displacement, delta, out displacement);
+            Vector2D.Add(in emitterContext.Position, in displacement, out particle->EmitPosition);
 
             var position = new Vector2D();
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
@@ -367,8 +367,8 @@ namespace Evtero.Particles.Emotion
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         [CLSCompliant(false)]
@@ -392,7 +392,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
                 Vector2D posNormal = default;
-                Vector2D.Normalize(ref particle->Position, ref posNormal);
+                Vector2D.Normalize(in particle->Position, out posNormal);
                 
                 // Since emit direction is perpendicular to normal, swap X & Y coords.
                 Vector2D tanNormal = new Vector2D(posNormal.Y, -posNormal.X);
@@ -417,14 +417,14 @@ namespace Evtero.Particles.Emotion
             magnetForce.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magnetForce.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref accelerationForce, ref magnetForce, ref accelerationForce);
+            Vector2D.Add(in accelerationForce, in magnetForce, out accelerationForce);
 
             Vector2D resistForce;
             // Drag is proportional to, and opposite, the current velocity.
             resistForce.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             resistForce.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref accelerationForce, ref resistForce, ref accelerationForce);
+            Vector2D.Add(in accelerationForce, in resistForce, out accelerationForce);
 
             // Update the particle.
             particle->Direction.X += accelerationForce.X * timeInSeconds;
@@ -442,7 +442,7 @@ namespace Evtero.Particles.Emotion
             // a multiplier of 1, the render position is mixed halfway. Only RenderPosition is
             // changed, not Position.
             float posMul = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, posMul, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, posMul, out particle->RenderPosition);
         }
         
         [CLSCompliant(false)]

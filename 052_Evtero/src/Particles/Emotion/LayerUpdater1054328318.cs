@@ -25,9 +25,9 @@ namespace Evtero.Particles.Emotion
             // The subtraction is from PrevPosition to Position, so delta 0 gives Position and 1
             // gives PrevPosition; later emissions in a frame, with less time left, sit closer to
             // the current position.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref dPos);
-            Vector2D.Multiply(ref dPos, delta, ref dPos);
-            Vector2D.Add(ref emitterContext.Position, ref dPos, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out dPos);
+            Vector2D.Multiply(in dPos, delta, out dPos);
+            Vector2D.Add(in emitterContext.Position, in dPos, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out originalPosition);
 
@@ -321,8 +321,8 @@ namespace Evtero.Particles.Emotion
             Vector2D scaleValue = scale;
             Vector2D gravity = environment.Gravity;
             Vector2D wind = environment.Wind;
-            Vector2D.Multiply(ref scaleValue, ref gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scaleValue, ref wind, ref context->Wind);
+            Vector2D.Multiply(in scaleValue, in gravity, out context->Gravity);
+            Vector2D.Multiply(in scaleValue, in wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle14139464* particle, float timeInSeconds)
@@ -347,7 +347,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
                 Vector2D calcPos = default;
-                Vector2D.Normalize(ref particle->Position, ref calcPos);
+                Vector2D.Normalize(in particle->Position, out calcPos);
                 // Rotating the unit radial vector a quarter turn gives the tangential direction.
                 Vector2D calcTangVector = new Vector2D(calcPos.Y, -calcPos.X);
 
@@ -371,14 +371,14 @@ namespace Evtero.Particles.Emotion
             magnetForce.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magnetForce.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref totalForce, ref magnetForce, ref totalForce);
+            Vector2D.Add(in totalForce, in magnetForce, out totalForce);
 
             Vector2D airResistance;
 
             airResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             airResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref totalForce, ref airResistance, ref totalForce);
+            Vector2D.Add(in totalForce, in airResistance, out totalForce);
 
             particle->Direction.X += totalForce.X * timeInSeconds;
             particle->Direction.Y += totalForce.Y * timeInSeconds;
@@ -398,7 +398,7 @@ namespace Evtero.Particles.Emotion
             // multiplier of 1, a particle at half its lifetime sits halfway there.
             float BlendAlpha = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
             Vector2D blendPosition = physicsEnvironment.BlendPosition;
-            Vector2D.Mix(ref particle->RenderPosition, ref blendPosition, BlendAlpha, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in blendPosition, BlendAlpha, out particle->RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle)

@@ -35,9 +35,9 @@ namespace Evtero.Particles.Emotion
             Vector2D prevEmitterPosition = new Vector2D();
             // EmitPosition = Position + (PrevPosition - Position) * delta, e.g. delta 0.25 sits a
             // quarter of the way back toward last frame.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out prevEmitterPosition);
-            Vector2D.Multiply(ref prevEmitterPosition, delta, out prevEmitterPosition);
-            Vector2D.Add(ref emitterContext.Position, ref prevEmitterPosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out prevEmitterPosition);
+            Vector2D.Multiply(in prevEmitterPosition, delta, out prevEmitterPosition);
+            Vector2D.Add(in emitterContext.Position, in prevEmitterPosition, out particle->EmitPosition);
             #endregion
 
             #region step3
@@ -448,7 +448,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
                 Vector2D normalRP;
-                Vector2D.Normalize(ref particle->Position, out normalRP);
+                Vector2D.Normalize(in particle->Position, out normalRP);
 
                 // Perpendicular to the radial direction, rotated clockwise in y-up terms.
                 Vector2D normalRPperp = new Vector2D(normalRP.Y, -normalRP.X);
@@ -469,13 +469,13 @@ namespace Evtero.Particles.Emotion
             // position.
             magneticMovement.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magneticMovement.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref acceleration, ref magneticMovement, out acceleration);
+            Vector2D.Add(in acceleration, in magneticMovement, out acceleration);
 
             Vector2D resistance;
             // Drag is proportional to the current velocity.
             resistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             resistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref acceleration, ref resistance, out acceleration);
+            Vector2D.Add(in acceleration, in resistance, out acceleration);
 
             particle->Direction.X += acceleration.X * timeInSeconds;
             particle->Direction.Y += acceleration.Y * timeInSeconds;
@@ -494,7 +494,7 @@ namespace Evtero.Particles.Emotion
             // alone.
             float blendAlphaFactor = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
 
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendAlphaFactor, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendAlphaFactor, out particle->RenderPosition);
         }
 
         /// <summary>

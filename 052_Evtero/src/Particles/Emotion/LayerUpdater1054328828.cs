@@ -24,9 +24,9 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0.0f;
             // Emission Position
             Vector2D v = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref v);
-            Vector2D.Multiply(ref v, delta, ref v);
-            Vector2D.Add(ref emitterContext.Position, ref v, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out v);
+            Vector2D.Multiply(in v, delta, out v);
+            Vector2D.Add(in emitterContext.Position, in v, out particle->EmitPosition);
             // Position
             emitter.Function.Function(random, emitter, out position);
             // coord0 is reused below as the colour-mask lookup, so the position jitter and the
@@ -277,7 +277,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
                 Vector2D radialVector = default;
-                Vector2D.Normalize(ref particle->Position, ref radialVector);
+                Vector2D.Normalize(in particle->Position, out radialVector);
                 // This is the radial direction rotated by -90°, used for the swirl.
                 Vector2D tangentialVector = new Vector2D(radialVector.Y, -radialVector.X);
                 radialVector.X *= particle->RadialAccel;
@@ -295,12 +295,12 @@ namespace Evtero.Particles.Emotion
             // Magnetic Field
             vector.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
             vector.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-            Vector2D.Add(ref forces, ref vector, ref forces);
+            Vector2D.Add(in forces, in vector, out forces);
 
             // AirResistance
             vector.X = -particle->Direction.X * description.AirResistance;
             vector.Y = -particle->Direction.Y * description.AirResistance;
-            Vector2D.Add(ref forces, ref vector, ref forces);
+            Vector2D.Add(in forces, in vector, out forces);
 
             // Direction
             particle->Direction.X += forces.X * timeInSeconds;
@@ -327,7 +327,7 @@ namespace Evtero.Particles.Emotion
             // BlendAlphaMultiplier 1 it lies at the midpoint at half its lifetime. The simulated
             // Position is left unchanged.
             Single alpha = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, alpha, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, alpha, out particle->RenderPosition);
         }
 
         protected unsafe Boolean NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle14139464* particle)

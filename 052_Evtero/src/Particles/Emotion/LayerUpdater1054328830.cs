@@ -46,9 +46,9 @@ namespace Evtero.Particles.Emotion
             Vector2D mov = default(Vector2D);
             // The emit position is the current position moved toward the previous one by delta.
             // Delta 0 gives the current position and delta 1 the previous one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref mov);
-            Vector2D.Multiply(ref mov, delta, ref mov);
-            Vector2D.Add(ref emitterContext.Position, ref mov, ref (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out mov);
+            Vector2D.Multiply(in mov, delta, out mov);
+            Vector2D.Add(in emitterContext.Position, in mov, out (*particle).EmitPosition);
             Vector2D pos;
             emitter.Function.Function(random, emitter, out pos);
             // These two draws are kept because they also pick the color-mask texel, which ties the
@@ -309,7 +309,7 @@ namespace Evtero.Particles.Emotion
             // origin there is none, so Normalize is skipped and only the global forces apply.
             if ((*particle).Position.X != 0 || (*particle).Position.Y != 0)
             {
-                Vector2D.Normalize(ref (*particle).Position, ref normal);
+                Vector2D.Normalize(in (*particle).Position, out normal);
                 // Rotates the normal by 90 degrees to give the tangential axis.
                 Vector2D tangential = new Vector2D(normal.Y, -normal.X);
 
@@ -328,12 +328,12 @@ namespace Evtero.Particles.Emotion
             magneticAccel.X = (description.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * description.MagneticForce;
             magneticAccel.Y = (description.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * description.MagneticForce;
 
-            Vector2D.Add(ref acceleration, ref magneticAccel, ref acceleration);
+            Vector2D.Add(in acceleration, in magneticAccel, out acceleration);
 
             resistance.X = -(*particle).Direction.X * description.AirResistance;
             resistance.Y = -(*particle).Direction.Y * description.AirResistance;
 
-            Vector2D.Add(ref acceleration, ref resistance, ref acceleration);
+            Vector2D.Add(in acceleration, in resistance, out acceleration);
 
             (*particle).Direction.X += acceleration.X * timeInSeconds;
             (*particle).Direction.Y += acceleration.Y * timeInSeconds;
@@ -357,7 +357,7 @@ namespace Evtero.Particles.Emotion
             // The fraction of the particle's lifetime that has elapsed, scaled, pulls the rendered
             // position toward BlendPosition without changing the simulated Position.
             normalVariation = (*particle).ElapsedTime / (*particle).LifeTime * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref (*particle).RenderPosition, ref description.BlendPosition, normalVariation, ref (*particle).RenderPosition);
+            Vector2D.Mix(in (*particle).RenderPosition, in description.BlendPosition, normalVariation, out (*particle).RenderPosition);
         }
         /// <summary>
         /// Processes the key frame.

@@ -55,9 +55,9 @@ namespace Evtero.Particles.Emotion
                 // Uses PrevPosition - Position scaled by delta. With delta 0 the particle spawns
                 // at the current position, and with delta 0.5 it spawns halfway back toward last
                 // frame's position.
-                Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref diff);
-                Vector2D.Multiply(ref diff, delta, ref diff);
-                Vector2D.Add(ref emitterContext.Position, ref diff, ref particle->EmitPosition);
+                Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out diff);
+                Vector2D.Multiply(in diff, delta, out diff);
+                Vector2D.Add(in emitterContext.Position, in diff, out particle->EmitPosition);
             }
             else
                 particle->EmitPosition = emitterContext.Position;
@@ -88,7 +88,7 @@ namespace Evtero.Particles.Emotion
             // A zero vector is left as is so normalizing never divides by zero, and such a
             // particle starts with only the inherited speed.
             if (position.X != 0.0f || position.Y != 0.0f)
-                Vector2D.Normalize(ref position, ref position);
+                Vector2D.Normalize(in position, out position);
             particle->Direction.X = transform.A * position.X + transform.B * position.Y;
             particle->Direction.Y = transform.C * position.X + transform.D * position.Y;
 

@@ -26,9 +26,9 @@ namespace Evtero.Particles.Emotion
             Vector2D posOffset;
             // EmitPosition is placed between Position and PrevPosition: delta 0 gives Position,
             // delta 1 gives PrevPosition.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out posOffset);
-            Vector2D.Multiply(ref posOffset, delta, out posOffset);
-            Vector2D.Add(ref emitterContext.Position, ref posOffset, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out posOffset);
+            Vector2D.Multiply(in posOffset, delta, out posOffset);
+            Vector2D.Add(in emitterContext.Position, in posOffset, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out pos);
             rndD.X = random.NextFloat();
             // Both random draws are kept in rndD because the same values pick the colour-mask
@@ -50,7 +50,7 @@ namespace Evtero.Particles.Emotion
             pos.Y += emitter.DirectionOrigin.Y;
             if(pos.X != 0.0f || pos.Y != 0.0f)
             {
-                Vector2D.Normalize(ref pos, out pos);
+                Vector2D.Normalize(in pos, out pos);
             }
             particle->Direction.X = transform.A * pos.X + transform.B * pos.Y;
             particle->Direction.Y = transform.C * pos.X + transform.D * pos.Y;

@@ -30,9 +30,9 @@ namespace Evtero.Particles.Emotion
 
             // tmp = Position + (PrevPosition - Position) * delta, which interpolates the emission
             // point inside the frame.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref tmp);
-            Vector2D.Multiply(ref tmp, delta, ref tmp);
-            Vector2D.Add(ref emitterContext.Position, ref tmp, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out tmp);
+            Vector2D.Multiply(in tmp, delta, out tmp);
+            Vector2D.Add(in emitterContext.Position, in tmp, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out tmp2);
 
@@ -58,7 +58,7 @@ namespace Evtero.Particles.Emotion
             // keeps a zero direction and gains no speed.
             if(tmp2.X != 0 || tmp2.Y != 0)
             {
-                Vector2D.Normalize(ref tmp2, ref tmp2);
+                Vector2D.Normalize(in tmp2, out tmp2);
             }
 
             particle->Direction.X = transform.A * tmp2.X + transform.B * tmp2.Y;
@@ -345,8 +345,8 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(in scale, in environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(in scale, in environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         /// <summary>
@@ -373,7 +373,7 @@ namespace Evtero.Particles.Emotion
             // origin they are skipped to avoid NaN.
             if(particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(in particle->Position, ref tmp);
+                Vector2D.Normalize(in particle->Position, out tmp);
                 // The unit vector rotated by 90 degrees gives the tangential axis.
                 Vector2D perpAccel = new Vector2D(tmp.Y, -tmp.X);
                 tmp.X *= particle->RadialAccel;
@@ -391,13 +391,13 @@ namespace Evtero.Particles.Emotion
             tmp.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             tmp.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref force, ref tmp, ref force);
+            Vector2D.Add(in force, in tmp, out force);
 
             // Drag is proportional to, and opposite to, the current velocity.
             tmp.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             tmp.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref force, ref tmp, ref force);
+            Vector2D.Add(in force, in tmp, out force);
 
             particle->Direction.X += force.X * timeInSeconds;
             particle->Direction.Y += force.Y * timeInSeconds;
@@ -415,7 +415,7 @@ namespace Evtero.Particles.Emotion
             // The render position is pulled toward BlendPosition as the particle ages. At half its
             // lifetime with a multiplier of 1, the ratio is 0.5.
             float blendRatio = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendRatio, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendRatio, out particle->RenderPosition);
         }
 
         /// <summary>

@@ -35,9 +35,9 @@ namespace Evtero.Particles.Emotion
             // EmitPosition = Position + (PrevPosition - Position) * delta. Delta 0 gives the
             // current emitter position and 1 gives the previous one. For example, with a previous
             // x of 10, a current x of 20 and delta 0.25, the result is 17.5.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out Vector2D emitPositionVelocity);
-            Vector2D.Multiply(ref emitPositionVelocity, delta, out emitPositionVelocity);
-            Vector2D.Add(ref emitterContext.Position, ref emitPositionVelocity, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out Vector2D emitPositionVelocity);
+            Vector2D.Multiply(in emitPositionVelocity, delta, out emitPositionVelocity);
+            Vector2D.Add(in emitterContext.Position, in emitPositionVelocity, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
             randomPosition.X = random.NextFloat();
@@ -321,8 +321,8 @@ namespace Evtero.Particles.Emotion
         /// </summary>
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(in scale, in environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(in scale, in environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         /// <summary>
@@ -354,7 +354,7 @@ namespace Evtero.Particles.Emotion
             // particle sitting exactly on it gets neither, which avoids normalising a zero vector.
             if (particle->Position.X != Vector2D.Zero.X || particle->Position.Y != Vector2D.Zero.Y)
             {
-                Vector2D.Normalize(ref particle->Position, ref av);
+                Vector2D.Normalize(in particle->Position, out av);
                 // Perpendicular (y, -x) to the radial direction, which makes the particle circle
                 // its emit point.
                 Vector2D currentTAN = new Vector2D(av.Y, -av.X);
@@ -374,11 +374,11 @@ namespace Evtero.Particles.Emotion
             // world position.
             av.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             av.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref p, ref av, out p);
+            Vector2D.Add(in p, in av, out p);
             // Drag is proportional to velocity and points against it.
             v.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             v.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref p, ref v, out p);
+            Vector2D.Add(in p, in v, out p);
 
             // Velocity is updated before position, so this step's acceleration already affects
             // this step's movement.
@@ -398,7 +398,7 @@ namespace Evtero.Particles.Emotion
             // The blend grows with the particle's life fraction. A multiplier of 1 reaches
             // BlendPosition fully at the end of the lifetime.
             t = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, t, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, t, out particle->RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(

@@ -19,9 +19,9 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0.0f;
 
             // 根据Delta在上一位置与当前位置之间插值计算发射位置
-            Vector2D.Subtract(emitterContext.PrevPosition, emitterContext.Position, ref __a); // = PrevPosition - Position
-            Vector2D.Multiply(__a, delta, ref __a); // = (PrevPosition - Position) * Delta
-            Vector2D.Add(emitterContext.Position, __a, ref particle->EmitPosition); // = Position + (PrevPosition - Position) * Delta
+            Vector2D.Subtract(emitterContext.PrevPosition, emitterContext.Position, out __a); // = PrevPosition - Position
+            Vector2D.Multiply(__a, delta, out __a); // = (PrevPosition - Position) * Delta
+            Vector2D.Add(emitterContext.Position, __a, out particle->EmitPosition); // = Position + (PrevPosition - Position) * Delta
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out __a);
 
@@ -333,8 +333,8 @@ namespace Evtero.Particles.Emotion
         }
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(scale, environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(scale, environment.Wind, ref context->Wind);
+            Vector2D.Multiply(scale, environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(scale, environment.Wind, out context->Wind);
         }
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context , 
             Particle15974472* particle , float timeInSeconds)
@@ -357,7 +357,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
                 Vector2D __t = default;
-                Vector2D.Normalize(ref particle->Position, ref __t);
+                Vector2D.Normalize(in particle->Position, out __t);
                 // (y, -x) is the radial direction turned a quarter turn, giving the tangential
                 // direction.
                 Vector2D __w = new Vector2D(__t.Y, -__t.X);
@@ -378,14 +378,14 @@ namespace Evtero.Particles.Emotion
             // measured from the particle's world position.
             __m.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             __m.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(__a, __m, ref __a);
+            Vector2D.Add(__a, __m, out __a);
 
             // 增加空气阻力的影响
             Vector2D __aoe;
             // The drag is proportional to velocity and points against it.
             __aoe.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             __aoe.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(__a, __aoe, ref __a);
+            Vector2D.Add(__a, __aoe, out __a);
 
             particle->Direction.X += __a.X * timeInSeconds;
             particle->Direction.Y += __a.Y * timeInSeconds;
@@ -401,7 +401,7 @@ namespace Evtero.Particles.Emotion
 
             // 这里做粒子的漂移处理
             float __blendAlpha = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(particle->RenderPosition, physicsEnvironment.BlendPosition, __blendAlpha, ref particle->RenderPosition);
+            Vector2D.Mix(particle->RenderPosition, physicsEnvironment.BlendPosition, __blendAlpha, out particle->RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(Utils.XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes , Particle15974472* particle)

@@ -29,9 +29,9 @@ public class LayerUpdater1056163326 : LayerUpdater
         // delta selects a point between the current position (delta 0) and the previous one (delta
         // 1). For example, 0.25 gives Position + 0.25*(PrevPosition - Position).
         Vector2D offset = default;
-        Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref offset);
-        Vector2D.Multiply(ref offset, delta, ref offset);
-        Vector2D.Add(ref emitterContext.Position, ref offset, ref particle->EmitPosition);
+        Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out offset);
+        Vector2D.Multiply(in offset, delta, out offset);
+        Vector2D.Add(in emitterContext.Position, in offset, out particle->EmitPosition);
 
         layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
 
@@ -301,8 +301,8 @@ public class LayerUpdater1056163326 : LayerUpdater
 
     protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
     {
-        Vector2D.Multiply(scale, environment.Gravity, ref context->Gravity);
-        Vector2D.Multiply(scale, environment.Wind, ref context->Wind);
+        Vector2D.Multiply(scale, environment.Gravity, out context->Gravity);
+        Vector2D.Multiply(scale, environment.Wind, out context->Wind);
     }
 
     protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle15974472* particle, float timeInSeconds)
@@ -325,7 +325,7 @@ public class LayerUpdater1056163326 : LayerUpdater
         if (particle->Position.X != 0f || particle->Position.Y != 0f)
         {
             Vector2D unit = default, unit2;
-            Vector2D.Normalize(particle->Position, ref unit);
+            Vector2D.Normalize(particle->Position, out unit);
 
             // The tangent is the radial unit vector rotated by 90 degrees.
             unit2.X = unit.Y;
@@ -346,11 +346,11 @@ public class LayerUpdater1056163326 : LayerUpdater
 
         diff.X  = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
         diff.Y  = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-        Vector2D.Add(accel, diff, ref accel);
+        Vector2D.Add(accel, diff, out accel);
 
         resistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
         resistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-        Vector2D.Add(accel, resistance, ref accel);
+        Vector2D.Add(accel, resistance, out accel);
 
         // Velocity is updated before position, so this step's acceleration already affects this
         // step's movement.
@@ -368,7 +368,7 @@ public class LayerUpdater1056163326 : LayerUpdater
         // The blend only changes RenderPosition. Position and physics are unaffected, and the pull
         // towards BlendPosition grows with the particle's age.
         var blend = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-        Vector2D.Mix(particle->RenderPosition, physicsEnvironment.BlendPosition, blend, ref particle->RenderPosition);
+        Vector2D.Mix(particle->RenderPosition, physicsEnvironment.BlendPosition, blend, out particle->RenderPosition);
     }
 
     protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle15974472* particle)

@@ -17,13 +17,13 @@ public class LayerUpdater1056163327 : LayerUpdater {
         particle->ElapsedTime = 0f;
 
         Vector2D offset = default;
-        Vector2D.Subtract( ref emitterContext.PrevPosition, ref emitterContext.Position, ref offset );
+        Vector2D.Subtract( in emitterContext.PrevPosition, in emitterContext.Position, out offset );
         // The spawn point is interpolated back along the emitter's movement this frame, offset =
         // (PrevPosition - Position) * delta. A delta of 0 gives the current position and 1 gives
         // the previous one, so particles from a moving emitter spread along its path instead of
         // bunching up.
-        Vector2D.Multiply( ref offset, delta, ref offset );
-        Vector2D.Add( ref emitterContext.Position, ref offset, ref particle->EmitPosition );
+        Vector2D.Multiply( in offset, delta, out offset );
+        Vector2D.Add( in emitterContext.Position, in offset, out particle->EmitPosition );
 
         layer.EmitterFunction.Emit( random, layer.EmitterFunctionParameters, out emitPosition );
 
@@ -337,8 +337,8 @@ public class LayerUpdater1056163327 : LayerUpdater {
     }
 
     protected unsafe void TransformPhysicsParameters( in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context ) {
-        Vector2D.Multiply( ref scale, ref environment.Gravity, ref context->Gravity );
-        Vector2D.Multiply( ref scale, ref environment.Wind, ref context->Wind );
+        Vector2D.Multiply( in scale, in environment.Gravity, out context->Gravity );
+        Vector2D.Multiply( in scale, in environment.Wind, out context->Wind );
     }
 
     protected unsafe void StepParticle( in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle15974472* particle, float timeInSeconds ) {
@@ -359,7 +359,7 @@ public class LayerUpdater1056163327 : LayerUpdater {
         // origin gets none, and normalizing a zero vector is avoided.
         if ( particle->Position.X != 0f || particle->Position.Y != 0f ) {
             Vector2D particlePositionNormalized = default;
-            Vector2D.Normalize( ref particle->Position, ref particlePositionNormalized );
+            Vector2D.Normalize( in particle->Position, out particlePositionNormalized );
             // This is the radial direction rotated by -90 degrees, so a positive TangentialAccel
             // turns the particle clockwise in a y-up frame.
             var particlePositionNormalizedPerpendicular = new Vector2D( particlePositionNormalized.Y, -particlePositionNormalized.X );
@@ -381,14 +381,14 @@ public class LayerUpdater1056163327 : LayerUpdater {
             ( physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X ) * physicsEnvironment.MagneticForce,
             ( physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y ) * physicsEnvironment.MagneticForce );
 
-        Vector2D.Add( ref totalForce, ref negativeMagneticVectorF, ref totalForce );
+        Vector2D.Add( in totalForce, in negativeMagneticVectorF, out totalForce );
 
         // The drag is proportional to the velocity, so it damps motion but never reverses it.
         var negativeAirResistance = new Vector2D(
             -particle->Direction.X * physicsEnvironment.AirResistance,
             -particle->Direction.Y * physicsEnvironment.AirResistance );
 
-        Vector2D.Add( ref totalForce, ref negativeAirResistance, ref totalForce );
+        Vector2D.Add( in totalForce, in negativeAirResistance, out totalForce );
 
         particle->Direction.X += totalForce.X * timeInSeconds;
         particle->Direction.Y += totalForce.Y * timeInSeconds;
@@ -405,7 +405,7 @@ public class LayerUpdater1056163327 : LayerUpdater {
         // blend target at the end of life when BlendAlphaMultiplier is 1.
         var renderPosBlendProgression = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
 
-        Vector2D.Mix( ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, renderPosBlendProgression, ref particle->RenderPosition );
+        Vector2D.Mix( in particle->RenderPosition, in physicsEnvironment.BlendPosition, renderPosBlendProgression, out particle->RenderPosition );
     }
 
     protected unsafe bool NextKeyFrame( XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle15974472* particle ) {

@@ -26,9 +26,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D texCoord;
 			Vector2D relativePosition;
 			Vector2D positionInterval = default;
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref positionInterval);
-			Vector2D.Multiply(ref positionInterval, delta, ref positionInterval);
-			Vector2D.Add(ref emitterContext.Position, ref positionInterval, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out positionInterval);
+			Vector2D.Multiply(in positionInterval, delta, out positionInterval);
+			Vector2D.Add(in emitterContext.Position, in positionInterval, out particle->EmitPosition);
 
 			// If NextFloat returns values in [0,1), this maps them to (-1,1], so each variance
 			// spreads symmetrically around its base value.
@@ -287,7 +287,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->Position.X != 0 || particle->Position.Y != 0)
 			{
 				Vector2D radial = default;
-				Vector2D.Normalize(ref particle->Position, ref radial);
+				Vector2D.Normalize(in particle->Position, out radial);
 				// The tangent is the radial direction rotated by 90 degrees.
 				Vector2D tangential = new Vector2D(radial.Y, -radial.X);
 				radial.X *= particle->RadialAccel;
@@ -308,13 +308,13 @@ namespace Evtero.Particles.Emotion
 			// to MagneticPoint.
 			magnetic.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
 			magnetic.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-			Vector2D.Add(ref acceleration, ref magnetic, ref acceleration);
+			Vector2D.Add(in acceleration, in magnetic, out acceleration);
 
 			// air resistance
 			Vector2D airResistance;
 			airResistance.X = -particle->Direction.X * description.AirResistance;
 			airResistance.Y = -particle->Direction.Y * description.AirResistance;
-			Vector2D.Add(ref acceleration, ref airResistance, ref acceleration);
+			Vector2D.Add(in acceleration, in airResistance, out acceleration);
 
 			// integrate acceleration
 			particle->Direction.X += acceleration.X * timeInSeconds;
@@ -340,7 +340,7 @@ namespace Evtero.Particles.Emotion
 			// age fraction, scaled by BlendAlphaMultiplier.
 			float positionPercent = particle->ElapsedTime / particle->LifeTime;
 			float blendPercent = positionPercent * description.BlendAlphaMultiplier;
-			Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, blendPercent, ref particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, blendPercent, out particle->RenderPosition);
 		}
 
 		/// <summary>

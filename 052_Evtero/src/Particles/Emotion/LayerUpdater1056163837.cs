@@ -30,9 +30,9 @@ namespace Evtero.Particles.Emotion
             // PrevPosition (0,0) and delta 0.25 give (7.5,0). Later spawns in the frame therefore
             // lie along the path the parent covered, rather than all at one point.
             Vector2D emitOffset = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitOffset);
-            Vector2D.Multiply(ref emitOffset, delta, ref emitOffset);
-            Vector2D.Add(ref emitterContext.Position, ref emitOffset, ref (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitOffset);
+            Vector2D.Multiply(in emitOffset, delta, out emitOffset);
+            Vector2D.Add(in emitterContext.Position, in emitOffset, out (*particle).EmitPosition);
 
             // The shape function's offset, the variance and the emitter offset are combined in
             // emitter space first. Only afterwards are they rotated or scaled by the 2x2 part of
@@ -331,7 +331,7 @@ namespace Evtero.Particles.Emotion
             // vector is undefined, so radial and tangential forces are skipped there.
             if ((*particle).Position.X != 0 || (*particle).Position.Y != 0)
             {
-                Vector2D.Normalize(ref (*particle).Position, ref directionNormal);
+                Vector2D.Normalize(in (*particle).Position, out directionNormal);
                 // The tangent is the radial direction turned by 90 degrees, (y, -x).
                 Vector2D tangAcc = new Vector2D(directionNormal.Y, -directionNormal.X);
                 directionNormal.X *= (*particle).RadialAccel;
@@ -348,10 +348,10 @@ namespace Evtero.Particles.Emotion
             // to MagneticPoint.
             vector.X = (description.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * description.MagneticForce;
             vector.Y = (description.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * description.MagneticForce;
-            Vector2D.Add(ref acceleration, ref vector, ref acceleration);
+            Vector2D.Add(in acceleration, in vector, out acceleration);
             drag.X = -(*particle).Direction.X * description.AirResistance;
             drag.Y = -(*particle).Direction.Y * description.AirResistance;
-            Vector2D.Add(ref acceleration, ref drag, ref acceleration);
+            Vector2D.Add(in acceleration, in drag, out acceleration);
 
             (*particle).Direction.X += acceleration.X * timeInSeconds;
             (*particle).Direction.Y += acceleration.Y * timeInSeconds;
@@ -374,7 +374,7 @@ namespace Evtero.Particles.Emotion
             // lifetime already used. Example: half the lifetime gone with multiplier 1 gives a 0.5
             // mix.
             var remainTime = (*particle).ElapsedTime / (*particle).LifeTime * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref (*particle).RenderPosition, ref description.BlendPosition, remainTime, ref (*particle).RenderPosition);
+            Vector2D.Mix(in (*particle).RenderPosition, in description.BlendPosition, remainTime, out (*particle).RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle15974472* particle)

@@ -18,9 +18,9 @@ namespace Evtero.Particles.Emotion {
             (*particle).KeyFrameIndex = 0;
             (*particle).ElapsedTime = 0f;
             Vector2D motion = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref motion);
-            Vector2D.Multiply(ref motion, delta, ref motion);
-            Vector2D.Add(ref emitterContext.Position, ref motion, ref (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out motion);
+            Vector2D.Multiply(in motion, delta, out motion);
+            Vector2D.Add(in emitterContext.Position, in motion, out (*particle).EmitPosition);
             // The shape offset is in emitter space. Position holds it after transform, relative to
             // EmitPosition.
             emitter.Function.Function(random, emitter, out offset);
@@ -249,7 +249,7 @@ namespace Evtero.Particles.Emotion {
             // The zero check avoids normalising a zero vector. A particle at its emit point gets
             // no radial or tangential force.
             if ((*particle).Position.X != 0f || (*particle).Position.Y != 0f) {
-                Vector2D.Normalize(ref (*particle).Position, ref radial);
+                Vector2D.Normalize(in (*particle).Position, out radial);
                 // Perpendicular to the radial direction, with a clockwise turn in y-up space.
                 Vector2D tangential = new Vector2D(radial.Y, -radial.X);
                 radial.X *= (*particle).RadialAccel;
@@ -263,10 +263,10 @@ namespace Evtero.Particles.Emotion {
             accel.Y += description.Gravity.Y;
             magnetic.X = (description.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * description.MagneticForce;
             magnetic.Y = (description.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * description.MagneticForce;
-            Vector2D.Add(ref accel, ref magnetic, ref accel);
+            Vector2D.Add(in accel, in magnetic, out accel);
             resistance.X = -(*particle).Direction.X * description.AirResistance;
             resistance.Y = -(*particle).Direction.Y * description.AirResistance;
-            Vector2D.Add(ref accel, ref resistance, ref accel);
+            Vector2D.Add(in accel, in resistance, out accel);
             (*particle).Direction.X += accel.X * timeInSeconds;
             (*particle).Direction.Y += accel.Y * timeInSeconds;
             // Viscosity is raised to the number of whole milliseconds, so steps under 1 ms get no
@@ -283,7 +283,7 @@ namespace Evtero.Particles.Emotion {
             // Pulls the drawn position toward BlendPosition as the particle ages, without changing
             // the simulated Position.
             blend = (*particle).ElapsedTime / (*particle).LifeTime * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref (*particle).RenderPosition, ref description.BlendPosition, blend, ref (*particle).RenderPosition);
+            Vector2D.Mix(in (*particle).RenderPosition, in description.BlendPosition, blend, out (*particle).RenderPosition);
         }
         /// <summary>
         /// Moves to the next keyframe and sets per-second deltas to reach it. Returns false at the

@@ -28,9 +28,9 @@ namespace Evtero.Particles.Emotion {
             // + (PrevPosition - Position) * delta. With Prev (0,0), Position (10,0) and delta 0.25
             // it gives (7.5,0). A delta of 0 uses the current position and 1 uses the previous
             // one, so particles emitted earlier in the frame start further back.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out lineDirection);
-            Vector2D.Multiply(ref lineDirection, delta, out lineDirection);
-            Vector2D.Add(ref emitterContext.Position, ref lineDirection, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out lineDirection);
+            Vector2D.Multiply(in lineDirection, delta, out lineDirection);
+            Vector2D.Add(in emitterContext.Position, in lineDirection, out particle->EmitPosition);
             emitter.Function.Function(random, emitter, out position);
             // randomX is kept, not reused as scratch. Lines 57-58 sample the colour mask with the
             // same two values, so the mask pixel tracks where the particle falls within the
@@ -330,7 +330,7 @@ namespace Evtero.Particles.Emotion {
             //--切向加速度的方向是垂直的。
             if (particle->Position.X != 0 || particle->Position.Y != 0) {
                 Vector2D radial;
-                Vector2D.Normalize(ref particle->Position, out radial);
+                Vector2D.Normalize(in particle->Position, out radial);
                 Vector2D tangential = new Vector2D(radial.Y, -radial.X);
                 radial.X *= particle->RadialAccel;
                 radial.Y *= particle->RadialAccel;
@@ -350,14 +350,14 @@ namespace Evtero.Particles.Emotion {
             // measured from the particle's world position.
             magneticAccel.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
             magneticAccel.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-            Vector2D.Add(ref accel, ref magneticAccel, out accel);
+            Vector2D.Add(in accel, in magneticAccel, out accel);
 
             //--空气阻力
             Vector2D resistance;
             // Air resistance opposes velocity in proportion to speed.
             resistance.X = -particle->Direction.X * description.AirResistance;
             resistance.Y = -particle->Direction.Y * description.AirResistance;
-            Vector2D.Add(ref accel, ref resistance, out accel);
+            Vector2D.Add(in accel, in resistance, out accel);
 
             //--线速度
             particle->Direction.X += accel.X * timeInSeconds;
@@ -379,7 +379,7 @@ namespace Evtero.Particles.Emotion {
 
             //--混合方位
             float mix = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, mix, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, mix, out particle->RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle15974472* particle) {

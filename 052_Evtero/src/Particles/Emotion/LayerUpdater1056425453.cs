@@ -23,9 +23,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D deltaPosition;
 			// delta is the fraction of the frame to step back; 0 gives the current position, 1 the
 			// previous one.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out deltaPosition);
-			Vector2D.Multiply(ref deltaPosition, delta, out deltaPosition);
-			Vector2D.Add(ref emitterContext.Position, ref deltaPosition, out particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPosition);
+			Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
+			Vector2D.Add(in emitterContext.Position, in deltaPosition, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out vector);
 
@@ -53,7 +53,7 @@ namespace Evtero.Particles.Emotion
 			// emitter shape.
 			if (vector.X != 0.0f || vector.Y != 0.0f)
 			{
-				Vector2D.Normalize(ref vector, out vector);
+				Vector2D.Normalize(in vector, out vector);
 			}
 
 			particle->Direction.X = transform.A * vector.X + transform.B * vector.Y;

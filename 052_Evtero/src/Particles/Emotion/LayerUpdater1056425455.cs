@@ -22,8 +22,8 @@ namespace Evtero.Particles.Emotion
             Vector2D deltapos;
             // Offset from current toward previous emitter position, scaled by delta in [0,1]: 0
             // emits at the current position, 1 at the previous one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out deltapos);
-            Vector2D.Multiply(ref deltapos, delta, out deltapos);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltapos);
+            Vector2D.Multiply(in deltapos, delta, out deltapos);
             Vector2D.Add(in emitterContext.Position, in deltapos, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
             random2D.X = random.NextFloat();
@@ -46,7 +46,7 @@ namespace Evtero.Particles.Emotion
             position.Y += emitter.DirectionOrigin.Y;
             if (position.X != 0 || position.Y != 0)
             {
-                Vector2D.Normalize(ref position, out position);
+                Vector2D.Normalize(in position, out position);
             }
 
             particle->Direction.X = transform.A * position.X + transform.B * position.Y;
@@ -376,7 +376,7 @@ namespace Evtero.Particles.Emotion
             // exact origin they are skipped to avoid normalizing a zero vector.
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
-                Vector2D.Normalize(ref particle->Position, out radialAccel);
+                Vector2D.Normalize(in particle->Position, out radialAccel);
                 // Perpendicular to the radial direction, rotated a quarter turn.
                 tangentialAccel = new Vector2D(radialAccel.Y, -radialAccel.X);
 

@@ -20,9 +20,9 @@ namespace Evtero.Particles.Emotion
             // Interpolates back toward the previous emitter position by delta, a fraction of the
             // frame, so particles caught up within one frame spread along the emitter's path
             // instead of bunching.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitPositionDelta);
-            Vector2D.Multiply(ref emitPositionDelta, delta, ref emitPositionDelta);
-            Vector2D.Add(ref emitterContext.Position, ref emitPositionDelta, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitPositionDelta);
+            Vector2D.Multiply(in emitPositionDelta, delta, out emitPositionDelta);
+            Vector2D.Add(in emitterContext.Position, in emitPositionDelta, out particle->EmitPosition);
             Vector2D emitPosition;
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out emitPosition);
             // The same random values that jitter the position also choose the colour mask pixel,
@@ -225,8 +225,8 @@ namespace Evtero.Particles.Emotion
             var scaleValue = scale;
             var gravity = environment.Gravity;
             var wind = environment.Wind;
-            Vector2D.Multiply(ref scaleValue, ref gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scaleValue, ref wind, ref context->Wind);
+            Vector2D.Multiply(in scaleValue, in gravity, out context->Gravity);
+            Vector2D.Multiply(in scaleValue, in wind, out context->Wind);
         }
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle16236616* particle, float timeInSeconds)
         {
@@ -247,7 +247,7 @@ namespace Evtero.Particles.Emotion
             // and tangential acceleration are skipped.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, ref normal);
+                Vector2D.Normalize(in particle->Position, out normal);
                 // Tangent is the normal rotated a quarter turn, perpendicular to the radial
                 // direction.
                 var tangent = new Vector2D(normal.Y, -normal.X);
@@ -266,14 +266,14 @@ namespace Evtero.Particles.Emotion
             // Pull grows linearly with distance from the magnetic point, like a spring.
             magneticForceVelocity.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magneticForceVelocity.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref force, ref magneticForceVelocity, ref force);
+            Vector2D.Add(in force, in magneticForceVelocity, out force);
             //endof MagneticForce
             //beginof AirResistance
             var airResistance = new Vector2D();
             // Drag is proportional to velocity and opposite to it.
             airResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             airResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref force, ref airResistance, ref force);
+            Vector2D.Add(in force, in airResistance, out force);
             //endof AirResistance
             particle->Direction.X += force.X * timeInSeconds;
             particle->Direction.Y += force.Y * timeInSeconds;
@@ -288,7 +288,7 @@ namespace Evtero.Particles.Emotion
             //beginof BlendPosition
             var blendFactor = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
             var blendPosition = physicsEnvironment.BlendPosition;
-            Vector2D.Mix(ref particle->RenderPosition, ref blendPosition, blendFactor, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in blendPosition, blendFactor, out particle->RenderPosition);
             //endof BlendPosition
         }
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle16236616* particle)

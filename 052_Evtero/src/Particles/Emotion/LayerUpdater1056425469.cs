@@ -24,9 +24,9 @@ namespace Evtero.Particles.Emotion
             // EmitPosition = Position + (PrevPosition - Position) * delta. Here delta is a
             // fraction of the frame, not seconds: 0 gives the current emitter position and 1 gives
             // the previous one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out offset);
-            Vector2D.Multiply(ref offset, delta, out offset);
-            Vector2D.Add(ref emitterContext.Position, ref offset, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out offset);
+            Vector2D.Multiply(in offset, delta, out offset);
+            Vector2D.Add(in emitterContext.Position, in offset, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out emitPosition);
 
@@ -371,7 +371,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
                 Vector2D position;
-                Vector2D.Normalize(ref particle->Position, out position);
+                Vector2D.Normalize(in particle->Position, out position);
                 Vector2D position1 = new Vector2D(position.Y, -position.X);
                 position.X *= particle->RadialAccel;
                 position.Y *= particle->RadialAccel;
@@ -386,13 +386,13 @@ namespace Evtero.Particles.Emotion
             // apply magnetic
             vdist.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             vdist.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref acceleration, ref vdist, out acceleration);
+            Vector2D.Add(in acceleration, in vdist, out acceleration);
             // apply air resistance
             Vector2D v3;
             // Drag is proportional to velocity and opposes it.
             v3.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             v3.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref acceleration, ref v3, out acceleration);
+            Vector2D.Add(in acceleration, in v3, out acceleration);
             // update direction
             particle->Direction.X += acceleration.X * timeInSeconds;
             particle->Direction.Y += acceleration.Y * timeInSeconds;
@@ -408,7 +408,7 @@ namespace Evtero.Particles.Emotion
 
             // blend position
             float blendPercent = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendPercent, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendPercent, out particle->RenderPosition);
         }
 
         /// <summary>

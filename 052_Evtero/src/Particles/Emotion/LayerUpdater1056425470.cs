@@ -46,9 +46,9 @@ namespace Evtero.Particles.Emotion
             // This steps back from the current emitter position toward PrevPosition by delta, the
             // fraction of the frame. Delta 0 spawns exactly at Position and 0.5 spawns halfway
             // back.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref speedInheritance);
-            Vector2D.Multiply(ref speedInheritance, delta, ref speedInheritance);
-            Vector2D.Add(ref emitterContext.Position, ref speedInheritance, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out speedInheritance);
+            Vector2D.Multiply(in speedInheritance, delta, out speedInheritance);
+            Vector2D.Add(in emitterContext.Position, in speedInheritance, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out var particlePosition);
 
@@ -399,7 +399,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
                 var invRadial = default(Vector2D);
-                Vector2D.Normalize(ref particle->Position, ref invRadial);
+                Vector2D.Normalize(in particle->Position, out invRadial);
 
                 // The perpendicular (y, -x) gives the tangential direction.
                 var invTangential = new Vector2D(invRadial.Y, -invRadial.X);
@@ -422,13 +422,13 @@ namespace Evtero.Particles.Emotion
             // MagneticPoint.
             magneticVec.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magneticVec.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref lastForce, ref magneticVec, ref lastForce);
+            Vector2D.Add(in lastForce, in magneticVec, out lastForce);
 
             var resistanceForce = default(Vector2D);
             // Drag is linear in velocity.
             resistanceForce.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             resistanceForce.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref lastForce, ref resistanceForce, ref lastForce);
+            Vector2D.Add(in lastForce, in resistanceForce, out lastForce);
 
             // Velocity is updated before position, so this step already moves with the new
             // velocity. Wind shifts position directly and is not accumulated into velocity.
@@ -446,7 +446,7 @@ namespace Evtero.Particles.Emotion
             // lifetime, drawing the render position toward BlendPosition.
             var coefficient = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
 
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, coefficient, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, coefficient, out particle->RenderPosition);
         }
 
         /// <summary>

@@ -21,9 +21,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D vectord3 = default(Vector2D);
 			// The offset runs from Position back toward PrevPosition, scaled by delta. So delta 0
 			// spawns at the current position and 1 at the previous one.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref vectord3);
-			Vector2D.Multiply(ref vectord3, delta, ref vectord3);
-			Vector2D.Add(ref emitterContext.Position, ref vectord3, ref (*particle).EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out vectord3);
+			Vector2D.Multiply(in vectord3, delta, out vectord3);
+			Vector2D.Add(in emitterContext.Position, in vectord3, out (*particle).EmitPosition);
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D result);
 			Vector2D vectord4 = default(Vector2D);
 			vectord4.X = random.NextFloat();
@@ -309,8 +309,8 @@ namespace Evtero.Particles.Emotion
 
 		protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
 		{
-			Vector2D.Multiply(ref scale, ref environment.Gravity, ref (*context).Gravity);
-			Vector2D.Multiply(ref scale, ref environment.Wind, ref (*context).Wind);
+			Vector2D.Multiply(in scale, in environment.Gravity, out (*context).Gravity);
+			Vector2D.Multiply(in scale, in environment.Wind, out (*context).Wind);
 		}
 
 		protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle16236616* particle, float timeInSeconds)
@@ -331,7 +331,7 @@ namespace Evtero.Particles.Emotion
 			if (((*particle).Position.X != 0) || ((*particle).Position.Y != 0))
 			{
 				Vector2D vectord2 = default(Vector2D);
-				Vector2D.Normalize(ref (*particle).Position, ref vectord2);
+				Vector2D.Normalize(in (*particle).Position, out vectord2);
 				// Rotating the radial unit vector by -90° gives the tangential direction.
 				Vector2D vectord3 = new Vector2D(vectord2.Y, -vectord2.X);
 				vectord2.X *= (*particle).RadialAccel;
@@ -348,10 +348,10 @@ namespace Evtero.Particles.Emotion
 			Vector2D vectord4 = new Vector2D((physicsEnvironment.MagneticPoint.X - (*particle).EmitPosition.X) - (*particle).Position.X, (physicsEnvironment.MagneticPoint.Y - (*particle).EmitPosition.Y) - (*particle).Position.Y);
 			vectord4.X *= physicsEnvironment.MagneticForce;
 			vectord4.Y *= physicsEnvironment.MagneticForce;
-			Vector2D.Add(ref gravity, ref vectord4, ref gravity);
+			Vector2D.Add(in gravity, in vectord4, out gravity);
 			// Drag is proportional to velocity and opposes it.
 			Vector2D vectord5 = new Vector2D(-(*particle).Direction.X * physicsEnvironment.AirResistance, -(*particle).Direction.Y * physicsEnvironment.AirResistance);
-			Vector2D.Add(ref gravity, ref vectord5, ref gravity);
+			Vector2D.Add(in gravity, in vectord5, out gravity);
 			(*particle).Direction.X += gravity.X * timeInSeconds;
 			(*particle).Direction.Y += gravity.Y * timeInSeconds;
 			(*particle).Position.X += (*particle).Direction.X * timeInSeconds;
@@ -363,7 +363,7 @@ namespace Evtero.Particles.Emotion
 			// Render position is pulled toward BlendPosition in proportion to age. For example, at
 			// half life with multiplier 1, the pull is 0.5.
 			float num = (((*particle).ElapsedTime / (*particle).LifeTime) * physicsEnvironment.BlendAlphaMultiplier);
-			Vector2D.Mix(ref (*particle).RenderPosition, ref physicsEnvironment.BlendPosition, num, ref (*particle).RenderPosition);
+			Vector2D.Mix(in (*particle).RenderPosition, in physicsEnvironment.BlendPosition, num, out (*particle).RenderPosition);
 		}
 
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle16236616* particle)

@@ -35,11 +35,11 @@ public class LayerUpdater1056425981 : LayerUpdater {
 		particle->KeyFrameIndex = 0;
 		particle->ElapsedTime = 0f;
 		Vector2D emitOffset = default;
-		Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitOffset);
-		Vector2D.Multiply(ref emitOffset, delta, ref emitOffset);
+		Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitOffset);
+		Vector2D.Multiply(in emitOffset, delta, out emitOffset);
 		// With delta 0.25, Position (10,0) and PrevPosition (0,0), the offset is (-2.5,0) and
 		// EmitPosition is (7.5,0).
-		Vector2D.Add(ref emitterContext.Position, ref emitOffset, ref particle->EmitPosition);
+		Vector2D.Add(in emitterContext.Position, in emitOffset, out particle->EmitPosition);
 
 		emitter.Function.Function(random, emitter, out position);
 		dv.X = random.NextFloat();
@@ -345,7 +345,7 @@ public class LayerUpdater1056425981 : LayerUpdater {
 		// Radial and tangential forces need a direction away from the emitter; a particle exactly
 		// at the emit point has none, so they are skipped.
 		if (particle->Position.X != 0 || particle->Position.Y != 0) {
-			Vector2D.Normalize(ref particle->Position, ref normalp);
+			Vector2D.Normalize(in particle->Position, out normalp);
 			Vector2D p2 = new Vector2D(normalp.Y, -normalp.X);
 			normalp.X *= particle->RadialAccel;
 			normalp.Y *= particle->RadialAccel;
@@ -360,10 +360,10 @@ public class LayerUpdater1056425981 : LayerUpdater {
 		force.Y += description.Gravity.Y;
 		tmpforce.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
 		tmpforce.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-		Vector2D.Add(ref force, ref tmpforce, ref force);
+		Vector2D.Add(in force, in tmpforce, out force);
 		airforce.X = -particle->Direction.X * description.AirResistance;
 		airforce.Y = -particle->Direction.Y * description.AirResistance;
-		Vector2D.Add(ref force, ref airforce, ref force);
+		Vector2D.Add(in force, in airforce, out force);
 		particle->Direction.X += force.X * timeInSeconds;
 		particle->Direction.Y += force.Y * timeInSeconds;
 		// Viscosity is raised to the whole number of milliseconds, so steps shorter than 1 ms get
@@ -383,7 +383,7 @@ public class LayerUpdater1056425981 : LayerUpdater {
 
 		// The render position is pulled toward BlendPosition as life goes on, by
 		// ElapsedTime/LifeTime times BlendAlphaMultiplier.
-		Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, vtmp, ref particle->RenderPosition);
+		Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, vtmp, out particle->RenderPosition);
 	}
 
 	/// <summary>

@@ -26,9 +26,9 @@ namespace Evtero.Particles.Emotion
             // of the frame that has already passed since this particle's emit moment, so 0 means
             // the current position and 1 the previous one. For example, prev (0,0), pos (10,0) and
             // delta 0.25 give (7.5,0).
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref velocity);
-            Vector2D.Multiply(ref velocity, delta, ref velocity);
-            Vector2D.Add(ref emitterContext.Position, ref velocity, ref (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out velocity);
+            Vector2D.Multiply(in velocity, delta, out velocity);
+            Vector2D.Add(in emitterContext.Position, in velocity, out (*particle).EmitPosition);
             
             emitter.Function.Function(random, emitter, out position);
 
@@ -320,7 +320,7 @@ namespace Evtero.Particles.Emotion
             // acceleration are skipped, and gravity and the other forces still apply.
             if (((*particle).Position.X != 0) || ((*particle).Position.Y != 0))
             {
-                Vector2D.Normalize(ref (*particle).Position, ref normalized);
+                Vector2D.Normalize(in (*particle).Position, out normalized);
 
                 // This is the offset direction rotated a quarter turn, so tangential acceleration
                 // swirls around the emit point.
@@ -343,11 +343,11 @@ namespace Evtero.Particles.Emotion
             // the absolute position, EmitPosition plus the offset.
             velocity.X = (description.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * description.MagneticForce;
             velocity.Y = (description.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * description.MagneticForce;
-            Vector2D.Add(ref accel, ref velocity, ref accel);
+            Vector2D.Add(in accel, in velocity, out accel);
 
             velocity.X = -(*particle).Direction.X * description.AirResistance;
             velocity.Y = -(*particle).Direction.Y * description.AirResistance;
-            Vector2D.Add(ref accel, ref velocity, ref accel);
+            Vector2D.Add(in accel, in velocity, out accel);
 
             (*particle).Direction.X += accel.X * timeInSeconds;
             (*particle).Direction.Y += accel.Y * timeInSeconds;
@@ -371,7 +371,7 @@ namespace Evtero.Particles.Emotion
             float blendPercent = (*particle).ElapsedTime / (*particle).LifeTime * description.BlendAlphaMultiplier;
             // The render position slides toward BlendPosition as the particle ages. The life
             // fraction times BlendAlphaMultiplier gives the mix amount.
-            Vector2D.Mix(ref (*particle).RenderPosition, ref description.BlendPosition, blendPercent, ref (*particle).RenderPosition);
+            Vector2D.Mix(in (*particle).RenderPosition, in description.BlendPosition, blendPercent, out (*particle).RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle16236616* particle)

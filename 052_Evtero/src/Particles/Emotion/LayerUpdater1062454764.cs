@@ -30,9 +30,9 @@ namespace Evtero.Particles.Emotion
             Vector2D deltaPosition = default;
             // Interpolates from Position back toward PrevPosition: delta 0 gives Position, delta 1
             // gives PrevPosition.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaPosition);
-            Vector2D.Multiply(ref deltaPosition, delta, ref deltaPosition);
-            Vector2D.Add(ref emitterContext.Position, ref deltaPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPosition);
+            Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
+            Vector2D.Add(in emitterContext.Position, in deltaPosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out point);
 
@@ -56,7 +56,7 @@ namespace Evtero.Particles.Emotion
             point.Y += emitter.DirectionOrigin.Y;
             if (point.X != 0.0F || point.Y != 0.0F)
             {
-                Vector2D.Normalize(ref point, ref point);
+                Vector2D.Normalize(in point, out point);
             }
 
             particle->Direction.X = transform.A * point.X + transform.B * point.Y;
@@ -254,8 +254,8 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale,
             PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context,
@@ -285,7 +285,7 @@ namespace Evtero.Particles.Emotion
             // exactly at it gets none, which avoids normalizing a zero vector.
             if (particle->Position.X != 0.0F || particle->Position.Y != 0.0F)
             {
-                Vector2D.Normalize(ref particle->Position, ref radialPoint);
+                Vector2D.Normalize(in particle->Position, out radialPoint);
                 Vector2D tangentialPoint = new Vector2D(radialPoint.Y, -radialPoint.X);
 
                 radialPoint.X *= particle->RadialAccel;
@@ -303,11 +303,11 @@ namespace Evtero.Particles.Emotion
 
             point.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             point.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref force, ref point, ref force);
+            Vector2D.Add(in force, in point, out force);
 
             point.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             point.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref force, ref point, ref force);
+            Vector2D.Add(in force, in point, out force);
 
             // Velocity is updated before position, a semi-implicit Euler step.
             particle->Direction.X += force.X * timeInSeconds;
@@ -326,7 +326,7 @@ namespace Evtero.Particles.Emotion
             // RenderPosition is pulled toward BlendPosition in proportion to the particle's age
             // fraction times BlendAlphaMultiplier.
             factor = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, factor, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, factor, out particle->RenderPosition);
 
             x = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
             y = (int)(particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);
@@ -362,12 +362,12 @@ namespace Evtero.Particles.Emotion
             turbulenceBegin.Y = (map + xindex)[(physicsEnvironment.TurbulenceMapImageSize.Height - 1 - yindex) * physicsEnvironment.TurbulenceMapImageSize.Width];
 
             // Maps a byte 0..255 to about -1..1: 0 becomes -1, 255 becomes 1.
-            Vector2D.Multiply(ref turbulenceBegin, 1.0F / 127.5F, ref turbulenceBegin);
-            Vector2D.Subtract(ref turbulenceBegin, 1.0F, ref turbulenceBegin);
+            Vector2D.Multiply(in turbulenceBegin, 1.0F / 127.5F, out turbulenceBegin);
+            Vector2D.Subtract(in turbulenceBegin, 1.0F, out turbulenceBegin);
 
 
-            Vector2D.Multiply(ref turbulenceBegin, physicsEnvironment.TurbulenceAffectPosition * turbulenceFactor, ref tmpv2);
-            Vector2D.Add(ref particle->RenderPosition, ref tmpv2, ref particle->RenderPosition);
+            Vector2D.Multiply(in turbulenceBegin, physicsEnvironment.TurbulenceAffectPosition * turbulenceFactor, out tmpv2);
+            Vector2D.Add(in particle->RenderPosition, in tmpv2, out particle->RenderPosition);
 
             factor = physicsEnvironment.TurbulenceAffectSize * turbulenceFactor;
             particle->RenderSizeX += turbulenceBegin.X * factor;

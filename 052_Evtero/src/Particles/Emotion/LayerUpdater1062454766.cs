@@ -56,9 +56,9 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0f;
 
             // Move
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out Vector2D direction);
-            Vector2D.Multiply(ref direction, delta, out direction);
-            Vector2D.Add(ref emitterContext.Position, ref direction, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out Vector2D direction);
+            Vector2D.Multiply(in direction, delta, out direction);
+            Vector2D.Add(in emitterContext.Position, in direction, out particle->EmitPosition);
 
             // Get emiter position
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
@@ -83,7 +83,7 @@ namespace Evtero.Particles.Emotion
 
             // Normalize direction vector
             if (position.X != 0f || position.Y != 0f)
-                Vector2D.Normalize(ref position, out position);
+                Vector2D.Normalize(in position, out position);
 
             // Transform direction
             particle->Direction.X = transform.A * position.X + transform.B * position.Y;
@@ -271,8 +271,8 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, out context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5488712* particle, float timeInSeconds)
@@ -306,7 +306,7 @@ namespace Evtero.Particles.Emotion
             {
                 Vector2D radialVec, tangentialVec;
 
-                Vector2D.Normalize(ref particle->Position, out radialVec);
+                Vector2D.Normalize(in particle->Position, out radialVec);
                 tangentialVec = new Vector2D(radialVec.Y, -radialVec.X);
                 radialVec.X *= particle->RadialAccel;
                 radialVec.Y *= particle->RadialAccel;
@@ -335,7 +335,7 @@ namespace Evtero.Particles.Emotion
             magneticVec.X *= physicsEnvironment.MagneticForce;
             magneticVec.Y *= physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref acceleration, ref magneticVec, out acceleration);
+            Vector2D.Add(in acceleration, in magneticVec, out acceleration);
 
             #endregion Magnetic acceleration
 
@@ -346,7 +346,7 @@ namespace Evtero.Particles.Emotion
             airResistanceVec.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             airResistanceVec.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref acceleration, ref airResistanceVec, out acceleration);
+            Vector2D.Add(in acceleration, in airResistanceVec, out acceleration);
 
             #endregion Air resistance
 
@@ -373,8 +373,8 @@ namespace Evtero.Particles.Emotion
 
             float alphaPercentage = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
             Vector2D.Mix(
-                ref particle->RenderPosition,
-                ref physicsEnvironment.BlendPosition,
+                in particle->RenderPosition,
+                in physicsEnvironment.BlendPosition,
                 alphaPercentage,
                 out particle->RenderPosition);
 
@@ -407,11 +407,11 @@ namespace Evtero.Particles.Emotion
             turbulence.X = (turbulenceMap + currPosX)[currPosY * physicsEnvironment.TurbulenceMapImageSize.Width];
             turbulence.Y = (turbulenceMap + currPosX)[(physicsEnvironment.TurbulenceMapImageSize.Height - 1 - currPosY) * physicsEnvironment.TurbulenceMapImageSize.Width];
 
-            Vector2D.Multiply(ref turbulence, 0.007843138f, out turbulence);
-            Vector2D.Subtract(ref turbulence, 1f, out turbulence);
+            Vector2D.Multiply(in turbulence, 0.007843138f, out turbulence);
+            Vector2D.Subtract(in turbulence, 1f, out turbulence);
 
-            Vector2D.Multiply(ref turbulence, physicsEnvironment.TurbulenceAffectPosition * fadeIn, out Vector2D positionTurbulence);
-            Vector2D.Add(ref particle->RenderPosition, ref positionTurbulence, out particle->RenderPosition);
+            Vector2D.Multiply(in turbulence, physicsEnvironment.TurbulenceAffectPosition * fadeIn, out Vector2D positionTurbulence);
+            Vector2D.Add(in particle->RenderPosition, in positionTurbulence, out particle->RenderPosition);
 
             float sizeTurbulence = physicsEnvironment.TurbulenceAffectSize * fadeIn;
             particle->RenderSizeX += turbulence.X * sizeTurbulence;

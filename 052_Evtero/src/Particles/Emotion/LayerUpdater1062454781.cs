@@ -29,9 +29,9 @@ public class LayerUpdater1062454781 : LayerUpdater
 		//emit velocity
 		Vector2D temp = Vector2D.Zero;
 		// Goes from the current emitter position back toward the previous one, scaled by delta.
-		Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref temp);
-		Vector2D.Multiply(ref temp, delta, ref temp);
-		Vector2D.Add(ref emitterContext.Position, ref temp, ref (*particle).EmitPosition);
+		Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out temp);
+		Vector2D.Multiply(in temp, delta, out temp);
+		Vector2D.Add(in emitterContext.Position, in temp, out (*particle).EmitPosition);
 
 		layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out emitPosition);
 

@@ -284,7 +284,7 @@ namespace Evtero.Particles.Emotion {
             if ((*particle).Position.X != 0 || (*particle).Position.Y != 0) {
                 var positionVector = default(Vector2D);
 
-                Vector2D.Normalize(ref (*particle).Position, ref positionVector);
+                Vector2D.Normalize(in (*particle).Position, out positionVector);
 
                 // Perpendicular to the radial direction, turned a quarter turn clockwise.
                 var tangentVector = new Vector2D(positionVector.Y, -positionVector.X);
@@ -326,7 +326,7 @@ namespace Evtero.Particles.Emotion {
             var blendProportion = (*particle).ElapsedTime / (*particle).LifeTime * physicsEnvironment.BlendAlphaMultiplier;
             var renderPosition = (*particle).RenderPosition;
 
-            Vector2D.Mix(ref renderPosition, physicsEnvironment.BlendPosition, blendProportion, ref renderPosition);
+            Vector2D.Mix(in renderPosition, physicsEnvironment.BlendPosition, blendProportion, out renderPosition);
 
             (*particle).RenderPosition.X = renderPosition.X;
             (*particle).RenderPosition.Y = renderPosition.Y;

@@ -22,9 +22,9 @@ namespace Evtero.Particles.Emotion
             Vector2D temp;
             // EmitPosition = Position + (PrevPosition - Position) * delta: delta 0 gives the
             // current position and delta 1 the previous one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out temp);
-            Vector2D.Multiply(ref temp, delta, out temp);
-            Vector2D.Add(ref emitterContext.Position, ref temp, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out temp);
+            Vector2D.Multiply(in temp, delta, out temp);
+            Vector2D.Add(in emitterContext.Position, in temp, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out ehPos);
             tmpVar.Position.X = random.NextFloat();

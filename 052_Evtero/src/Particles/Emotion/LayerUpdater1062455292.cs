@@ -23,9 +23,9 @@ namespace Evtero.Particles.Emotion
             Vector2D lag = new Vector2D();
             // The emit position is interpolated from the current position back toward the previous
             // one by delta. At 0 it is the current position, and at 1 it is the previous position.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref lag);
-            Vector2D.Multiply(ref lag, delta, ref lag);
-            Vector2D.Add(ref emitterContext.Position, ref lag, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out lag);
+            Vector2D.Multiply(in lag, delta, out lag);
+            Vector2D.Add(in emitterContext.Position, in lag, out particle->EmitPosition);
             emitter.Function.Function(random, emitter, out offset);
             offset.X += ((variance.X * 2f) - 1f) * emitter.PositionVariance.X;
             offset.X += emitter.EmitterPosition.X - origin.X;
@@ -215,7 +215,7 @@ namespace Evtero.Particles.Emotion
             if ((particle->Position.X != 0f) || (particle->Position.Y != 0f))
             {
                 Vector2D radial = new Vector2D();
-                Vector2D.Normalize(ref particle->Position, ref radial);
+                Vector2D.Normalize(in particle->Position, out radial);
                 // The tangent is the radial direction turned a quarter turn, which is (y, -x).
                 Vector2D tangential = new Vector2D(radial.Y, -radial.X);
                 radial.X *= particle->RadialAccel;
@@ -231,12 +231,12 @@ namespace Evtero.Particles.Emotion
                 X = ((description.MagneticPoint.X - particle->EmitPosition.X) - particle->Position.X) * description.MagneticForce,
                 Y = ((description.MagneticPoint.Y - particle->EmitPosition.Y) - particle->Position.Y) * description.MagneticForce
             };
-            Vector2D.Add(ref acceleration, ref magnetic, ref acceleration);
+            Vector2D.Add(in acceleration, in magnetic, out acceleration);
             Vector2D drag = new Vector2D {
                 X = -particle->Direction.X * description.AirResistance,
                 Y = -particle->Direction.Y * description.AirResistance
             };
-            Vector2D.Add(ref acceleration, ref drag, ref acceleration);
+            Vector2D.Add(in acceleration, in drag, out acceleration);
             particle->Direction.X += acceleration.X * timeInSeconds;
             particle->Direction.Y += acceleration.Y * timeInSeconds;
             // Viscosity is raised to the power of whole milliseconds. A step under 1 ms truncates
@@ -253,7 +253,7 @@ namespace Evtero.Particles.Emotion
             // The render position is pulled toward BlendPosition in proportion to life fraction
             // times the multiplier. Position itself is left unblended.
             float blend = (particle->ElapsedTime / particle->LifeTime) * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, blend, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, blend, out particle->RenderPosition);
             Vector2D turbulence = new Vector2D {
                 X = (particle->RenderPosition.X - description.TurbulenceArea.X) / description.TurbulenceArea.Width,
                 Y = (particle->RenderPosition.Y - description.TurbulenceArea.Y) / description.TurbulenceArea.Height
@@ -278,8 +278,8 @@ namespace Evtero.Particles.Emotion
                 sampleY *= 0.003921569f;
                 turbulence.X = (sampleX * 2f) - 1f;
                 turbulence.Y = (sampleY * 2f) - 1f;
-                Vector2D.Multiply(ref turbulence, description.TurbulenceAffectPosition * fade, ref turbulence);
-                Vector2D.Add(ref particle->RenderPosition, ref turbulence, ref particle->RenderPosition);
+                Vector2D.Multiply(in turbulence, description.TurbulenceAffectPosition * fade, out turbulence);
+                Vector2D.Add(in particle->RenderPosition, in turbulence, out particle->RenderPosition);
                 float sizeFactor = description.TurbulenceAffectSize * fade;
                 sampleX = (sampleX * 2f) - 1f;
                 sampleX *= sizeFactor;

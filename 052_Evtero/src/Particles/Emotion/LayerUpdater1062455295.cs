@@ -32,9 +32,9 @@ namespace Evtero.Particles.Emotion
             // EmitPosition lies on the segment from Position (delta 0) to PrevPosition (delta 1).
             // For example, with delta 0.25 it sits a quarter of the way back toward last frame's
             // position.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaPosition);
-            Vector2D.Multiply(ref deltaPosition, delta, ref deltaPosition);
-            Vector2D.Add(ref emitterContext.Position, ref deltaPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPosition);
+            Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
+            Vector2D.Add(in emitterContext.Position, in deltaPosition, out particle->EmitPosition);
 
             emitter.Function.Function(random, emitter, out emitTempPosition);
             emitTempPosition.X += (random.NextFloat() * 2.0f - 1.0f) * emitter.PositionVariance.X;
@@ -339,7 +339,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
                 Vector2D radial = default;
-                Vector2D.Normalize(ref particle->Position, ref radial);
+                Vector2D.Normalize(in particle->Position, out radial);
                 // This is the radial direction rotated by a quarter turn, so positive
                 // TangentialAccel circles the origin.
                 Vector2D tangential = new Vector2D(radial.Y, -radial.X);
@@ -395,7 +395,7 @@ namespace Evtero.Particles.Emotion
             // multiplier of 1, it reaches BlendPosition at the end of its lifetime.
             float tempAlphaBlend = (particle->ElapsedTime / particle->LifeTime) * description.BlendAlphaMultiplier;
 
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, tempAlphaBlend, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, tempAlphaBlend, out particle->RenderPosition);
 
             Vector2D tempMapPosition;
 
@@ -418,8 +418,8 @@ namespace Evtero.Particles.Emotion
                 // A byte of 0 maps to -1, 255 maps to 1, and about 128 maps to roughly 0.
                 tempMapPosition.X = resultX * 2 - 1;
                 tempMapPosition.Y = resultY * 2 - 1;
-                Vector2D.Multiply(ref tempMapPosition, description.TurbulenceAffectPosition * tempAlphaTurbulence, ref tempMapPosition);
-                Vector2D.Add(ref particle->RenderPosition, ref tempMapPosition, ref particle->RenderPosition);
+                Vector2D.Multiply(in tempMapPosition, description.TurbulenceAffectPosition * tempAlphaTurbulence, out tempMapPosition);
+                Vector2D.Add(in particle->RenderPosition, in tempMapPosition, out particle->RenderPosition);
                 float tempAffect = description.TurbulenceAffectSize * tempAlphaTurbulence;
                 resultX = resultX * 2 - 1;
                 resultX *= tempAffect;

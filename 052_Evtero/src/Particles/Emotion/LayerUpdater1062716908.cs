@@ -56,7 +56,7 @@ namespace Evtero.Particles.Emotion
 			importPosition.Y += emitter.DirectionOrigin.Y;
 
 			if (importPosition.X != 0 || importPosition.Y != 0)
-				Vector2D.Normalize(ref importPosition, ref importPosition);
+				Vector2D.Normalize(in importPosition, out importPosition);
 
 			particle->Direction.X = (transform.A * importPosition.X) + (transform.B * importPosition.Y);
 			particle->Direction.Y = (transform.C * importPosition.X) + (transform.D * importPosition.Y);
@@ -269,8 +269,8 @@ namespace Evtero.Particles.Emotion
 		protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale,
 			PhysicsEnvironmentContext* context)
 		{
-			Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-			Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+			Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+			Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
 		}
 
 		protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context,
@@ -290,7 +290,7 @@ namespace Evtero.Particles.Emotion
 			// Radial and tangential force
 			if (particle->Position.X != 0 || particle->Position.Y != 0)
 			{
-				Vector2D.Normalize(ref particle->Position, ref acceleration);
+				Vector2D.Normalize(in particle->Position, out acceleration);
 
 				var normal = new Vector2D(acceleration.Y, -acceleration.X);
 
@@ -315,14 +315,14 @@ namespace Evtero.Particles.Emotion
 				(physicsEnvironment.MagneticPoint.Y -
 					particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce);
 
-			Vector2D.Add(ref acceleration, ref magneticAttraction, ref acceleration);
+			Vector2D.Add(in acceleration, in magneticAttraction, out acceleration);
 
 			// Air resistance
 			var airResistance = new Vector2D(
 				-particle->Direction.X * physicsEnvironment.AirResistance,
 				-particle->Direction.Y * physicsEnvironment.AirResistance);
 
-			Vector2D.Add(ref acceleration, ref airResistance, ref acceleration);
+			Vector2D.Add(in acceleration, in airResistance, out acceleration);
 
 			//----
 
@@ -349,8 +349,8 @@ namespace Evtero.Particles.Emotion
 			var currentBlendAlpha = (float)(particle->ElapsedTime / particle->LifeTime) *
 				physicsEnvironment.BlendAlphaMultiplier;
 
-			Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition,
-				currentBlendAlpha, ref particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition,
+				currentBlendAlpha, out particle->RenderPosition);
 
 			var texelX = (int)(particle->RenderPosition.X +
 				physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
@@ -393,13 +393,13 @@ namespace Evtero.Particles.Emotion
 				);
 
 			// Maps a byte 0..255 to -1..1: 0 gives -1, 255 gives 1.
-			Vector2D.Multiply(ref noise, 1.0f / 255.0f * 2.0f, ref noise);
-			Vector2D.Subtract(ref noise, 1.0f, ref noise);
+			Vector2D.Multiply(in noise, 1.0f / 255.0f * 2.0f, out noise);
+			Vector2D.Subtract(in noise, 1.0f, out noise);
 
 			var turbulence = new Vector2D();
 
-			Vector2D.Multiply(ref noise, physicsEnvironment.TurbulenceAffectPosition * iTZ, ref turbulence);
-			Vector2D.Add(ref particle->RenderPosition, ref turbulence, ref particle->RenderPosition);
+			Vector2D.Multiply(in noise, physicsEnvironment.TurbulenceAffectPosition * iTZ, out turbulence);
+			Vector2D.Add(in particle->RenderPosition, in turbulence, out particle->RenderPosition);
 
 			var iTSZ = physicsEnvironment.TurbulenceAffectSize * iTZ;
 			particle->RenderSizeX += noise.X * iTSZ;

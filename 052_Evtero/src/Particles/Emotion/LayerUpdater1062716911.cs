@@ -45,9 +45,9 @@ namespace Evtero.Particles.Emotion
             // This interpolates the emission point between this frame's and last frame's emitter
             // position. A delta of 0 gives Position and 1 gives PrevPosition, so particles born
             // mid-frame do not bunch together on fast-moving emitters.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out Vector2D deltaVelocity);
-            Vector2D.Multiply(ref deltaVelocity, delta, out deltaVelocity);
-            Vector2D.Add(ref emitterContext.Position, ref deltaVelocity, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out Vector2D deltaVelocity);
+            Vector2D.Multiply(in deltaVelocity, delta, out deltaVelocity);
+            Vector2D.Add(in emitterContext.Position, in deltaVelocity, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 
@@ -74,7 +74,7 @@ namespace Evtero.Particles.Emotion
             // origin keeps a zero direction, so only inherited speed moves it.
             if (position.X != 0 || position.Y != 0)
             {
-                Vector2D.Normalize(ref position, out position);
+                Vector2D.Normalize(in position, out position);
             }
 
             particle->Direction.X = transform.A * position.X + transform.B * position.Y;
@@ -382,7 +382,7 @@ namespace Evtero.Particles.Emotion
             //XY
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
-                Vector2D.Normalize(ref particle->Position, out dir);
+                Vector2D.Normalize(in particle->Position, out dir);
                 // This is the radial direction rotated by -90 degrees, used for tangential
                 // acceleration.
                 Vector2D tmp = new Vector2D(dir.Y, -dir.X);
@@ -402,12 +402,12 @@ namespace Evtero.Particles.Emotion
             // particle's unblended position.
             dir.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             dir.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref acceleration, ref dir, out acceleration);
+            Vector2D.Add(in acceleration, in dir, out acceleration);
 
             // Drag is linear in velocity.
             dir.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             dir.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref acceleration, ref dir, out acceleration);
+            Vector2D.Add(in acceleration, in dir, out acceleration);
 
             particle->Direction.X += acceleration.X * timeInSeconds;
             particle->Direction.Y += acceleration.Y * timeInSeconds;
@@ -424,7 +424,7 @@ namespace Evtero.Particles.Emotion
             // This pulls the rendered position toward BlendPosition as the particle ages. At half
             // its life with a multiplier of 1, the amount is 0.5.
             float amount = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, amount, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, amount, out particle->RenderPosition);
 
             // The turbulence lookup drifts over the layer's elapsed time, so a static particle
             // still sees changing values.
@@ -465,12 +465,12 @@ namespace Evtero.Particles.Emotion
             }
 
             // This maps a byte to about -1..1: 0 gives -1, 127 gives 0, and 255 gives about 1.008.
-            Vector2D.Multiply(ref dir, 1 / 127f, out dir);
-            Vector2D.Subtract(ref dir, 1f, out dir);
+            Vector2D.Multiply(in dir, 1 / 127f, out dir);
+            Vector2D.Subtract(in dir, 1f, out dir);
 
-            Vector2D.Multiply(ref dir, physicsEnvironment.TurbulenceAffectPosition * affection, out Vector2D offset);
+            Vector2D.Multiply(in dir, physicsEnvironment.TurbulenceAffectPosition * affection, out Vector2D offset);
 
-            Vector2D.Add(ref particle->RenderPosition, ref offset, out particle->RenderPosition);
+            Vector2D.Add(in particle->RenderPosition, in offset, out particle->RenderPosition);
 
             float turbulenceAffectSize = physicsEnvironment.TurbulenceAffectSize * affection;
 

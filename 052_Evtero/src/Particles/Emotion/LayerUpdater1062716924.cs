@@ -33,9 +33,9 @@ public class LayerUpdater1062716924 : LayerUpdater
         // Places the spawn point between the emitter's previous and current positions; delta 0
         // gives the current position, and larger deltas move back towards the previous one, so
         // particles emitted during a frame spread along the emitter's path.
-        Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emitterDir);
-        Vector2D.Multiply(ref emitterDir, delta, out emitterDir);
-        Vector2D.Add(ref emitterContext.Position, ref emitterDir, out particle->EmitPosition);
+        Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterDir);
+        Vector2D.Multiply(in emitterDir, delta, out emitterDir);
+        Vector2D.Add(in emitterContext.Position, in emitterDir, out particle->EmitPosition);
 
         // The emitter shape yields the local offset, jitter and the emitter offset relative to
         // origin are added, and only then is the transform applied, so variance is scaled and

@@ -31,9 +31,9 @@ namespace Evtero.Particles.Emotion
             // EmitPosition sits between Position and PrevPosition, weighted by delta. Delta 0
             // gives Position and 0.25 gives a point a quarter of the way toward PrevPosition. This
             // spreads particles born during one frame along the emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out inheritancePosition);
-            Vector2D.Multiply(ref inheritancePosition, delta, out inheritancePosition);
-            Vector2D.Add(ref emitterContext.Position, ref inheritancePosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out inheritancePosition);
+            Vector2D.Multiply(in inheritancePosition, delta, out inheritancePosition);
+            Vector2D.Add(in emitterContext.Position, in inheritancePosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
             v0.X = random.NextFloat();

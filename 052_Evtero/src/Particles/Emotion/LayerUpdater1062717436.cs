@@ -47,9 +47,9 @@ namespace Evtero.Particles.Emotion
             // delta 0 (bursts) places the particle at the current emitter position, and delta 1 at
             // the previous one. Values in between interpolate linearly along the emitter's path
             // this frame.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emitPositionDelta);
-            Vector2D.Multiply(ref emitPositionDelta, delta, out emitPositionDelta);
-            Vector2D.Add(ref emitterContext.Position, ref emitPositionDelta, out (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitPositionDelta);
+            Vector2D.Multiply(in emitPositionDelta, delta, out emitPositionDelta);
+            Vector2D.Add(in emitterContext.Position, in emitPositionDelta, out (*particle).EmitPosition);
             // The function's shape offset is combined with a random jitter of up to
             // ±PositionVariance and the emitter offset from origin. Only the 2x2 part of the
             // transform is applied, because EmitPosition already carries the translation.
@@ -319,7 +319,7 @@ namespace Evtero.Particles.Emotion
             if ((*particle).Position.X != 0.0f || (*particle).Position.Y != 0.0f)
             {
 
-                Vector2D.Normalize(ref (*particle).Position, out var posAngle);
+                Vector2D.Normalize(in (*particle).Position, out var posAngle);
                 // This vector is perpendicular to the radial direction, rotated a quarter turn
                 // clockwise.
                 Vector2D tangential = new Vector2D(posAngle.Y, -posAngle.X);
@@ -343,14 +343,14 @@ namespace Evtero.Particles.Emotion
             force.X = (description.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * description.MagneticForce;
             force.Y = (description.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * description.MagneticForce;
 
-            Vector2D.Add(ref acceleration, ref force, out acceleration);
+            Vector2D.Add(in acceleration, in force, out acceleration);
 
             Vector2D airResistance;
             // Air resistance opposes the current velocity in proportion to its size.
             airResistance.X = -(*particle).Direction.X * description.AirResistance;
             airResistance.Y = -(*particle).Direction.Y * description.AirResistance;
 
-            Vector2D.Add(ref acceleration, ref airResistance, out acceleration);
+            Vector2D.Add(in acceleration, in airResistance, out acceleration);
 
             (*particle).Direction.X += acceleration.X * timeInSeconds;
             (*particle).Direction.Y += acceleration.Y * timeInSeconds;
@@ -378,7 +378,7 @@ namespace Evtero.Particles.Emotion
             // BlendAlphaMultiplier 1 it reaches that point at the end of its life. Only
             // RenderPosition changes, so the simulation position is unaffected.
             float t = ((*particle).ElapsedTime / (*particle).LifeTime) * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref (*particle).RenderPosition, ref description.BlendPosition, t, out (*particle).RenderPosition);
+            Vector2D.Mix(in (*particle).RenderPosition, in description.BlendPosition, t, out (*particle).RenderPosition);
 
             // Calculate position in texture
 
@@ -413,8 +413,8 @@ namespace Evtero.Particles.Emotion
                 texPos.X = pixelR * 2.0f - 1.0f;
                 texPos.Y = pixelG * 2.0f - 1.0f;
 
-                Vector2D.Multiply(ref texPos, description.TurbulenceAffectPosition * strength, out texPos);
-                Vector2D.Add(ref (*particle).RenderPosition, ref texPos, out (*particle).RenderPosition);
+                Vector2D.Multiply(in texPos, description.TurbulenceAffectPosition * strength, out texPos);
+                Vector2D.Add(in (*particle).RenderPosition, in texPos, out (*particle).RenderPosition);
 
                 float sizeForce = description.TurbulenceAffectSize * strength;
 

@@ -24,9 +24,9 @@ namespace Evtero.Particles.Emotion
 
             // Position is interpolated from the last position, and in respect to the delta amount.
             Vector2D tempPosition = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref tempPosition);
-            Vector2D.Multiply(ref tempPosition, delta, ref tempPosition);
-            Vector2D.Add(ref emitterContext.Position, ref tempPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out tempPosition);
+            Vector2D.Multiply(in tempPosition, delta, out tempPosition);
+            Vector2D.Add(in emitterContext.Position, in tempPosition, out particle->EmitPosition);
 
             emitter.Function.Function(random, emitter, out temp2);
 
@@ -350,7 +350,7 @@ namespace Evtero.Particles.Emotion
             // particle sitting exactly on it does not have.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, ref dir);
+                Vector2D.Normalize(in particle->Position, out dir);
 
                 // A perpendicular to the radial direction, which gives the tangential push.
                 Vector2D cross = new Vector2D(dir.Y, -dir.X);
@@ -372,13 +372,13 @@ namespace Evtero.Particles.Emotion
             diff.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
             diff.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
 
-            Vector2D.Add(ref gravity, ref diff, ref gravity);
+            Vector2D.Add(in gravity, in diff, out gravity);
 
             // Drag that opposes the current velocity.
             normal.X = -particle->Direction.X * description.AirResistance;
             normal.Y = -particle->Direction.Y * description.AirResistance;
 
-            Vector2D.Add(ref gravity, ref normal, ref gravity);
+            Vector2D.Add(in gravity, in normal, out gravity);
 
             particle->Direction.X += gravity.X * timeInSeconds;
             particle->Direction.Y += gravity.Y * timeInSeconds;
@@ -402,7 +402,7 @@ namespace Evtero.Particles.Emotion
 
             // blend position
             float lifeLengthPercent = (particle->ElapsedTime / particle->LifeTime) * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, lifeLengthPercent, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, lifeLengthPercent, out particle->RenderPosition);
 
             // apply turbulence position affect.
             texCoord.X = (particle->RenderPosition.X - description.TurbulenceArea.X) / description.TurbulenceArea.Width;
@@ -433,8 +433,8 @@ namespace Evtero.Particles.Emotion
                 texCoord.X = dx * 2 - 1;
                 texCoord.Y = dy * 2 - 1;
 
-                Vector2D.Multiply(ref texCoord, description.TurbulenceAffectPosition * alpha, ref texCoord);
-                Vector2D.Add(ref particle->RenderPosition, ref texCoord, ref particle->RenderPosition);
+                Vector2D.Multiply(in texCoord, description.TurbulenceAffectPosition * alpha, out texCoord);
+                Vector2D.Add(in particle->RenderPosition, in texCoord, out particle->RenderPosition);
 
                 float turbulenceAffectSize = description.TurbulenceAffectSize * alpha;
                 dx = dx * 2 - 1;

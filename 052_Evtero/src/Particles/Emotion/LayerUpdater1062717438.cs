@@ -304,7 +304,7 @@ namespace Evtero.Particles.Emotion
 			{
 				Vector2D normalized = default;
 
-				Vector2D.Normalize( ref particle->Position, ref normalized );
+				Vector2D.Normalize( in particle->Position, out normalized );
 
 				Vector2D perpendicular = new Vector2D( normalized.Y, -normalized.X );
 
@@ -327,7 +327,7 @@ namespace Evtero.Particles.Emotion
 				( description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y ) * description.MagneticForce
 			);
 
-			Vector2D.Add( ref accel, ref magnetVector, ref accel );
+			Vector2D.Add( in accel, in magnetVector, out accel );
 
 			Vector2D airResistanceVector = new Vector2D
 			(
@@ -335,7 +335,7 @@ namespace Evtero.Particles.Emotion
 				-particle->Direction.Y * description.AirResistance
 			);
 
-			Vector2D.Add( ref accel, ref airResistanceVector, ref accel );
+			Vector2D.Add( in accel, in airResistanceVector, out accel );
 
 			particle->Direction.X += accel.X * timeInSeconds;
 			particle->Direction.Y += accel.Y * timeInSeconds;
@@ -360,7 +360,7 @@ namespace Evtero.Particles.Emotion
 			// half its life with a multiplier of 1, it sits halfway there.
 			float blendDelta = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
 
-			Vector2D.Mix( ref particle->RenderPosition, ref description.BlendPosition, blendDelta, ref particle->RenderPosition );
+			Vector2D.Mix( in particle->RenderPosition, in description.BlendPosition, blendDelta, out particle->RenderPosition );
 
 			Vector2D normalizedPos = new Vector2D
 			(
@@ -394,8 +394,8 @@ namespace Evtero.Particles.Emotion
 				normalizedPos.X = noiseX * 2.0f - 1.0f;
 				normalizedPos.Y = noiseY * 2.0f - 1.0f;
 
-				Vector2D.Multiply( ref normalizedPos, description.TurbulenceAffectPosition * fadeScale, ref normalizedPos );
-				Vector2D.Add( ref particle->RenderPosition, ref normalizedPos, ref particle->RenderPosition );
+				Vector2D.Multiply( in normalizedPos, description.TurbulenceAffectPosition * fadeScale, out normalizedPos );
+				Vector2D.Add( in particle->RenderPosition, in normalizedPos, out particle->RenderPosition );
 
 				float turbulenceAffectSize = description.TurbulenceAffectSize * fadeScale;
 

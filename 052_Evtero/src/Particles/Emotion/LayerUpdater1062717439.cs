@@ -28,9 +28,9 @@ namespace Evtero.Particles.Emotion
             Vector2D deltaPosition = default;
             // Offsets the emit point back toward PrevPosition by the fraction delta; 0 emits at
             // Position.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaPosition);
-            Vector2D.Multiply(ref deltaPosition, delta, ref deltaPosition);
-            Vector2D.Add(ref emitterContext.Position, ref deltaPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPosition);
+            Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
+            Vector2D.Add(in emitterContext.Position, in deltaPosition, out particle->EmitPosition);
             
             emitter.Function.Function(random, emitter, out temp);
             rand.X = random.NextFloat();
@@ -319,7 +319,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
                 Vector2D normal = default;
-                Vector2D.Normalize(ref particle->Position, ref normal);
+                Vector2D.Normalize(in particle->Position, out normal);
 
                 float radial1 = normal.X * particle->RadialAccel, radial2 = normal.Y * particle->RadialAccel;
                 // The tangent is the normal turned a quarter turn clockwise: (y, -x).
@@ -369,7 +369,7 @@ namespace Evtero.Particles.Emotion
             // 0 at birth, rising to BlendAlphaMultiplier at the end of life. The render position
             // drifts toward BlendPosition over that span.
             float blendTimeIndex = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, blendTimeIndex, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, blendTimeIndex, out particle->RenderPosition);
 
             Vector2D turbulenceSamplePosition;
             turbulenceSamplePosition.X = (particle->RenderPosition.X - description.TurbulenceArea.X) / description.TurbulenceArea.Width;
@@ -401,8 +401,8 @@ namespace Evtero.Particles.Emotion
                     g *= 1 / 255f;
                     turbulenceSamplePosition.X = r * 2 - 1;
                     turbulenceSamplePosition.Y = g * 2 - 1;
-                    Vector2D.Multiply(ref turbulenceSamplePosition, description.TurbulenceAffectPosition * turbulenceImageBlend, ref turbulenceSamplePosition);
-                    Vector2D.Add(ref particle->RenderPosition, ref turbulenceSamplePosition, ref particle->RenderPosition);
+                    Vector2D.Multiply(in turbulenceSamplePosition, description.TurbulenceAffectPosition * turbulenceImageBlend, out turbulenceSamplePosition);
+                    Vector2D.Add(in particle->RenderPosition, in turbulenceSamplePosition, out particle->RenderPosition);
 
                     float turbulenceAffectSize = description.TurbulenceAffectSize * turbulenceImageBlend;
 

@@ -13,9 +13,9 @@ namespace Evtero.Particles.Emotion {
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0.0f;
             Vector2D offset = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref offset);
-            Vector2D.Multiply(ref offset, delta, ref offset);
-            Vector2D.Add(ref emitterContext.Position, ref offset, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out offset);
+            Vector2D.Multiply(in offset, delta, out offset);
+            Vector2D.Add(in emitterContext.Position, in offset, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out value);
             temp.X = random.NextFloat();
             value.X += (temp.X * 2.0f - 1.0f) * emitter.PositionVariance.X;
@@ -34,7 +34,7 @@ namespace Evtero.Particles.Emotion {
             // A zero vector is left as is so Normalize does not divide by zero; the particle then
             // starts with no direction, apart from any inherited emitter speed.
             if (value.X != 0.0f || value.Y != 0.0f) {
-                Vector2D.Normalize(ref value, ref value);
+                Vector2D.Normalize(in value, out value);
             }
             particle->Direction.X = transform.A * value.X + transform.B * value.Y;
             particle->Direction.Y = transform.C * value.X + transform.D * value.Y;
@@ -207,7 +207,7 @@ namespace Evtero.Particles.Emotion {
             // tangent (y, -x) is perpendicular to it. A particle still at its origin gets neither.
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f) {
                 var pm = new Vector2D();
-                Vector2D.Normalize(ref particle->Position, ref pm);
+                Vector2D.Normalize(in particle->Position, out pm);
                 var pb = new Vector2D(pm.Y, -pm.X);
                 pm.X *= particle->RadialAccel;
                 pm.Y *= particle->RadialAccel;
@@ -223,13 +223,13 @@ namespace Evtero.Particles.Emotion {
                 X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce,
                 Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce
             };
-            Vector2D.Add(ref acceleration, ref vector, ref acceleration);
+            Vector2D.Add(in acceleration, in vector, out acceleration);
             Vector2D vector2 = new Vector2D
             {
                 X = -particle->Direction.X * physicsEnvironment.AirResistance,
                 Y = -particle->Direction.Y * physicsEnvironment.AirResistance
             };
-            Vector2D.Add(ref acceleration, ref vector2, ref acceleration);
+            Vector2D.Add(in acceleration, in vector2, out acceleration);
             particle->Direction.X += acceleration.X * timeInSeconds;
             particle->Direction.Y += acceleration.Y * timeInSeconds;
             particle->Position.X += particle->Direction.X * timeInSeconds;
@@ -241,7 +241,7 @@ namespace Evtero.Particles.Emotion {
             // RenderPosition is drawn toward BlendPosition as the particle ages; alpha goes from 0
             // at birth to BlendAlphaMultiplier at end of life.
             float alpha = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, alpha, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, alpha, out particle->RenderPosition);
             int num = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
             int num2 = (int)(particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);
             // Coordinates are folded to be non-negative, then mirrored on every odd tile, so the
@@ -268,11 +268,11 @@ namespace Evtero.Particles.Emotion {
                 Y = ptr[(physicsEnvironment.TurbulenceMapImageSize.Height - 1 - num6) * physicsEnvironment.TurbulenceMapImageSize.Width + num5]
             };
             // Bytes 0..255 are mapped to about -1..1.
-            Vector2D.Multiply(ref vector3, 2.0f / 255.0f, ref vector3);
-            Vector2D.Subtract(ref vector3, 1.0f, ref vector3);
+            Vector2D.Multiply(in vector3, 2.0f / 255.0f, out vector3);
+            Vector2D.Subtract(in vector3, 1.0f, out vector3);
             Vector2D vector4 = default;
-            Vector2D.Multiply(ref vector3, physicsEnvironment.TurbulenceAffectPosition * amount, ref vector4);
-            Vector2D.Add(ref particle->RenderPosition, ref vector4, ref particle->RenderPosition);
+            Vector2D.Multiply(in vector3, physicsEnvironment.TurbulenceAffectPosition * amount, out vector4);
+            Vector2D.Add(in particle->RenderPosition, in vector4, out particle->RenderPosition);
             float value = physicsEnvironment.TurbulenceAffectSize * amount;
             particle->RenderSizeX += vector3.X * value;
             // Turbulence can shrink the rendered size but never below zero; the base SizeX is left

@@ -31,9 +31,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D emit = default;
 			// Offset from the current back toward the previous position, scaled by delta: 0 gives
 			// Position, 1 gives PrevPosition.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emit);
-			Vector2D.Multiply(ref emit, delta, ref emit);
-			Vector2D.Add(ref emitterContext.Position, ref emit, ref (*particle).EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emit);
+			Vector2D.Multiply(in emit, delta, out emit);
+			Vector2D.Add(in emitterContext.Position, in emit, out (*particle).EmitPosition);
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out direction);
 			rand.X = random.NextFloat();
 			direction.X += (rand.X * 2f - 1f) * emitter.PositionVariance.X;
@@ -55,7 +55,7 @@ namespace Evtero.Particles.Emotion
 			// particle then starts with only the inherited speed.
 			if (direction.X != 0f || direction.Y != 0f)
 			{
-				Vector2D.Normalize(ref direction, ref direction);
+				Vector2D.Normalize(in direction, out direction);
 			}
 			(*particle).Direction.X = transform.A * direction.X + transform.B * direction.Y;
 			(*particle).Direction.Y = transform.C * direction.X + transform.D * direction.Y;

@@ -34,10 +34,10 @@ namespace Evtero.Particles.Emotion
 			// EmitPosition = Position + (PrevPosition - Position) * delta. With delta 0 it is the
 			// current position and with delta 1 the previous one. For example, Position 10,
 			// PrevPosition 0 and delta 0.25 give 7.5.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position,
-				ref offset);
-			Vector2D.Multiply(ref offset, delta, ref offset);
-			Vector2D.Add(ref emitterContext.Position, ref offset, ref (*particle).EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position,
+				out offset);
+			Vector2D.Multiply(in offset, delta, out offset);
+			Vector2D.Add(in emitterContext.Position, in offset, out (*particle).EmitPosition);
 
 			// Convert the generated position into the coordinate system
 			// and add the settings - saves one step later
@@ -330,8 +330,8 @@ namespace Evtero.Particles.Emotion
 		protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment,
 			in Vector2D scale, PhysicsEnvironmentContext* context)
 		{
-			Vector2D.Multiply(scale, environment.Gravity, ref context->Gravity);
-			Vector2D.Multiply(scale, environment.Wind, ref context->Wind);
+			Vector2D.Multiply(scale, environment.Gravity, out context->Gravity);
+			Vector2D.Multiply(scale, environment.Wind, out context->Wind);
 		}
 
 		// Step particle by taking account of their life time
@@ -356,7 +356,7 @@ namespace Evtero.Particles.Emotion
 			if ((*particle).Position.X != 0.0f || (*particle).Position.Y != 0.0f)
 			{
 				Vector2D radialDirection = default;
-				Vector2D.Normalize((*particle).Position, ref radialDirection);
+				Vector2D.Normalize((*particle).Position, out radialDirection);
 				// The tangential direction is the radial direction turned by 90 degrees.
 				Vector2D tangentialDirection = new Vector2D(radialDirection.Y, -radialDirection.X);
 
@@ -377,12 +377,12 @@ namespace Evtero.Particles.Emotion
 				- (*particle).Position.X) * physicsEnvironment.MagneticForce;
 			temp.Y = (physicsEnvironment.MagneticPoint.Y - (*particle).EmitPosition.Y
 				- (*particle).Position.Y) * physicsEnvironment.MagneticForce;
-			Vector2D.Add(force, temp, ref force);
+			Vector2D.Add(force, temp, out force);
 
 			// Drag is proportional to velocity and opposes it.
 			temp.X = -(*particle).Direction.X * physicsEnvironment.AirResistance;
 			temp.Y = -(*particle).Direction.Y * physicsEnvironment.AirResistance;
-			Vector2D.Add(force, temp, ref force);
+			Vector2D.Add(force, temp, out force);
 
 			(*particle).Direction.X += (float)force.X * timeInSeconds;
 			(*particle).Direction.Y += (float)force.Y * timeInSeconds;
@@ -404,7 +404,7 @@ namespace Evtero.Particles.Emotion
 
 			Vector2D.Mix((*particle).RenderPosition,
 				physicsEnvironment.BlendPosition, blendFactor,
-				ref (*particle).RenderPosition);
+				out (*particle).RenderPosition);
 
 			// The evolution term scrolls the turbulence map over time. Negative coordinates are
 			// mirrored to positive ones.
@@ -447,14 +447,14 @@ namespace Evtero.Particles.Emotion
 				(physicsEnvironment.TurbulenceMapImageSize.Height - 1 - turbulenceImageY)
 				* physicsEnvironment.TurbulenceMapImageSize.Width];
 			// Bytes are mapped to the range -1..1: 0 becomes -1 and 255 becomes 1.
-			Vector2D.Multiply(turbulence, 1.0f / 255.0f * 2.0f, ref turbulence);
-			Vector2D.Subtract(turbulence, 1.0f, ref turbulence);
+			Vector2D.Multiply(turbulence, 1.0f / 255.0f * 2.0f, out turbulence);
+			Vector2D.Subtract(turbulence, 1.0f, out turbulence);
 
 			Vector2D turbulenceOffset = default;
 			Vector2D.Multiply(turbulence, physicsEnvironment.TurbulenceAffectPosition
-				* turbulenceFactor, ref turbulenceOffset);
+				* turbulenceFactor, out turbulenceOffset);
 			Vector2D.Add((*particle).RenderPosition, turbulenceOffset,
-				ref (*particle).RenderPosition);
+				out (*particle).RenderPosition);
 
 			float turbulenceSize = physicsEnvironment.TurbulenceAffectSize * turbulenceFactor;
 

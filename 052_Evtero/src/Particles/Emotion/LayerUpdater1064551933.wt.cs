@@ -26,9 +26,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D c;
 			// delta 0 puts the emission point at the current emitter position and delta 1 at the
 			// previous one, spreading particles emitted within a frame along the emitter's path.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out c);
-			Vector2D.Multiply(ref c, delta, out c);
-			Vector2D.Add(ref emitterContext.Position, ref c, out particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out c);
+			Vector2D.Multiply(in c, delta, out c);
+			Vector2D.Add(in emitterContext.Position, in c, out particle->EmitPosition);
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out p);
 			v.X = random.NextFloat();
 			p.X += (v.X * 2f - 1f) * m.PositionVariance.X;

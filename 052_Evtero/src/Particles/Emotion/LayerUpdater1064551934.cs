@@ -29,9 +29,9 @@ namespace Evtero.Particles.Emotion
             Vector2D emitVelocity = default;
             // EmitPosition is placed between PrevPosition (delta 1) and Position (delta 0) so
             // particles spawned during a moving frame spread along the path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitVelocity);
-            Vector2D.Multiply(ref emitVelocity, delta, ref emitVelocity);
-            Vector2D.Add(ref emitterContext.Position, ref emitVelocity, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitVelocity);
+            Vector2D.Multiply(in emitVelocity, delta, out emitVelocity);
+            Vector2D.Add(in emitterContext.Position, in emitVelocity, out particle->EmitPosition);
 
             Vector2D position;
             float rotateX, rotateY;
@@ -309,7 +309,7 @@ namespace Evtero.Particles.Emotion
             // particle exactly at it gets neither.
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
-                Vector2D.Normalize(ref particle->Position, ref radial);
+                Vector2D.Normalize(in particle->Position, out radial);
                 // Tangential is the radial direction rotated a quarter turn clockwise.
                 var tangential = new Vector2D(radial.Y, -radial.X);
                 radial.X *= particle->RadialAccel;
@@ -333,13 +333,13 @@ namespace Evtero.Particles.Emotion
                 - particle->Position.Y)
                 * physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref newAcceleration, ref magneticForce, ref newAcceleration);
+            Vector2D.Add(in newAcceleration, in magneticForce, out newAcceleration);
 
             Vector2D airResistance = default;
             airResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             airResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref newAcceleration, ref airResistance, ref newAcceleration);
+            Vector2D.Add(in newAcceleration, in airResistance, out newAcceleration);
 
             particle->Direction.X += newAcceleration.X * timeInSeconds;
             particle->Direction.Y += newAcceleration.Y * timeInSeconds;
@@ -360,10 +360,10 @@ namespace Evtero.Particles.Emotion
                 * physicsEnvironment.BlendAlphaMultiplier;
 
             Vector2D blendPosition = physicsEnvironment.BlendPosition;
-            Vector2D.Mix(ref particle->RenderPosition,
-                ref blendPosition,
+            Vector2D.Mix(in particle->RenderPosition,
+                in blendPosition,
                 blendAlphaFactor,
-                ref particle->RenderPosition);
+                out particle->RenderPosition);
 
             int tx = (int)(particle->RenderPosition.X
                 + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
@@ -403,12 +403,12 @@ namespace Evtero.Particles.Emotion
             turbulence.Y = turbulenceImage[tx + ((physicsEnvironment.TurbulenceMapImageSize.Height - 1 - ty)
                 * physicsEnvironment.TurbulenceMapImageSize.Width)];
             // Bytes 0..255 are mapped to -1..1: 0 gives -1, 255 gives 1, 128 gives about 0.004.
-            Vector2D.Multiply(ref turbulence, 2f / 255f, ref turbulence);
-            Vector2D.Subtract(ref turbulence, 1f, ref turbulence);
+            Vector2D.Multiply(in turbulence, 2f / 255f, out turbulence);
+            Vector2D.Subtract(in turbulence, 1f, out turbulence);
 
             Vector2D offset = default;
-            Vector2D.Multiply(ref turbulence, physicsEnvironment.TurbulenceAffectPosition * factor, ref offset);
-            Vector2D.Add(ref particle->RenderPosition, ref offset, ref particle->RenderPosition);
+            Vector2D.Multiply(in turbulence, physicsEnvironment.TurbulenceAffectPosition * factor, out offset);
+            Vector2D.Add(in particle->RenderPosition, in offset, out particle->RenderPosition);
 
             float affectSize = physicsEnvironment.TurbulenceAffectSize * factor;
             particle->RenderSizeX += turbulence.X * affectSize;

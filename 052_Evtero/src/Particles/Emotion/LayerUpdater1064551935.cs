@@ -25,9 +25,9 @@ namespace Evtero.Particles.Emotion
             // Interpolates the spawn point back along this frame's emitter movement. Delta is the
             // fraction of the frame still left after the spawn, so 0 spawns at Position and 1 at
             // PrevPosition, which avoids clumping on fast emitters.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out offset2);
-            Vector2D.Multiply(ref offset2, delta, out offset2);
-            Vector2D.Add(ref emitterContext.Position, ref offset2, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out offset2);
+            Vector2D.Multiply(in offset2, delta, out offset2);
+            Vector2D.Add(in emitterContext.Position, in offset2, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out emitterOffset);
 
             offset.X = random.NextFloat();
@@ -319,8 +319,8 @@ namespace Evtero.Particles.Emotion
 
         protected void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, out context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle7585864* particle, float timeInSeconds)
@@ -343,7 +343,7 @@ namespace Evtero.Particles.Emotion
             // zero vector.
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
-                Vector2D.Normalize(ref particle->Position, out var t);
+                Vector2D.Normalize(in particle->Position, out var t);
                 // A perpendicular to the radial direction, rotated so that positive
                 // TangentialAccel turns clockwise in a y-up frame.
                 var o = new Vector2D(t.Y, -t.X);
@@ -364,12 +364,12 @@ namespace Evtero.Particles.Emotion
             Vector2D pathA;
             pathA.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             pathA.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref acceleration, ref pathA, out acceleration);
+            Vector2D.Add(in acceleration, in pathA, out acceleration);
 
             Vector2D surfaceB;
             surfaceB.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             surfaceB.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref acceleration, ref surfaceB, out acceleration);
+            Vector2D.Add(in acceleration, in surfaceB, out acceleration);
 
             // Semi-implicit Euler: velocity is updated first, and the new velocity is then used to
             // move the position.
@@ -393,7 +393,7 @@ namespace Evtero.Particles.Emotion
             // With a multiplier of 1, a particle halfway through its life is drawn halfway between
             // its physics position and BlendPosition.
             var blendProgress = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendProgress, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendProgress, out particle->RenderPosition);
 
             var mapX = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
             var mapY = (int)(particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);
@@ -428,12 +428,12 @@ namespace Evtero.Particles.Emotion
             vec.Y = (ptr + mapX)[(physicsEnvironment.TurbulenceMapImageSize.Height - 1 - mapY) * physicsEnvironment.TurbulenceMapImageSize.Width];
             // Maps a byte from 0..255 onto -1..1. For example, 0 becomes -1, 255 becomes 1 and
             // 127.5 would be 0.
-            Vector2D.Multiply(ref vec, 1.0f / 127.5f, out vec);
-            Vector2D.Subtract(ref vec, 1.0f, out vec);
+            Vector2D.Multiply(in vec, 1.0f / 127.5f, out vec);
+            Vector2D.Subtract(in vec, 1.0f, out vec);
 
             Vector2D turb;
-            Vector2D.Multiply(ref vec, physicsEnvironment.TurbulenceAffectPosition * fadeIn, out turb);
-            Vector2D.Add(ref particle->RenderPosition, ref turb, out particle->RenderPosition);
+            Vector2D.Multiply(in vec, physicsEnvironment.TurbulenceAffectPosition * fadeIn, out turb);
+            Vector2D.Add(in particle->RenderPosition, in turb, out particle->RenderPosition);
 
             var sizeMul = physicsEnvironment.TurbulenceAffectSize * fadeIn;
             particle->RenderSizeX += vec.X * sizeMul;

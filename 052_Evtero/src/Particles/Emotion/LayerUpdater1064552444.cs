@@ -48,9 +48,9 @@ namespace Evtero.Particles.Emotion
             // This is PrevPosition - Position, scaled by delta and added to Position. For example,
             // with Position (10,0), PrevPosition (0,0) and delta 0.25, the particle spawns at
             // (7.5,0).
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitPos);
-            Vector2D.Multiply(ref emitPos, delta, ref emitPos);
-            Vector2D.Add(ref emitterContext.Position, ref emitPos, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitPos);
+            Vector2D.Multiply(in emitPos, delta, out emitPos);
+            Vector2D.Add(in emitterContext.Position, in emitPos, out particle->EmitPosition);
             
             emitter.Function.Function(random, emitter, out pos);
         
@@ -392,7 +392,7 @@ namespace Evtero.Particles.Emotion
             {
 
                 Vector2D normRadial = default;
-                Vector2D.Normalize(ref particle->Position, ref normRadial);
+                Vector2D.Normalize(in particle->Position, out normRadial);
 
                 // (y, -x) is the radial direction turned a quarter turn, so TangentialAccel swirls
                 // particles around their spawn point.
@@ -421,7 +421,7 @@ namespace Evtero.Particles.Emotion
             magtmp.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
             magtmp.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
 
-            Vector2D.Add(ref acc, ref magtmp, ref acc);
+            Vector2D.Add(in acc, in magtmp, out acc);
 
             // Air resistance
             Vector2D airResistance;
@@ -429,7 +429,7 @@ namespace Evtero.Particles.Emotion
             airResistance.X = -(particle->Direction.X) * description.AirResistance;
             airResistance.Y = -(particle->Direction.Y) * description.AirResistance;
 
-            Vector2D.Add(ref acc, ref airResistance, ref acc);
+            Vector2D.Add(in acc, in airResistance, out acc);
 
             // Set direction
             particle->Direction.X += acc.X * timeInSeconds;
@@ -459,8 +459,8 @@ namespace Evtero.Particles.Emotion
             float blendAlpha = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
 
             Vector2D.Mix(
-                ref particle->RenderPosition, ref description.BlendPosition, blendAlpha,
-                ref particle->RenderPosition
+                in particle->RenderPosition, in description.BlendPosition, blendAlpha,
+                out particle->RenderPosition
             );
 
             Vector2D infPos;
@@ -495,8 +495,8 @@ namespace Evtero.Particles.Emotion
                 infPos.X = value * 2.0f - 1.0f;
                 infPos.Y = value2 * 2.0f - 1.0f;
 
-                Vector2D.Multiply(ref infPos, description.TurbulenceAffectPosition * factor, ref infPos);
-                Vector2D.Add(ref particle->RenderPosition, ref infPos, ref particle->RenderPosition);
+                Vector2D.Multiply(in infPos, description.TurbulenceAffectPosition * factor, out infPos);
+                Vector2D.Add(in particle->RenderPosition, in infPos, out particle->RenderPosition);
 
                 float realTurbulenceSize = description.TurbulenceAffectSize * factor;
                 value = value * 2.0f - 1.0f;

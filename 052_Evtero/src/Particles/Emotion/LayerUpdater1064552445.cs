@@ -42,9 +42,9 @@ namespace Evtero.Particles.Emotion
 			// frame are spread along the emitter's path. Example: delta 0.25, Position (10,0),
 			// PrevPosition (6,0) gives (9,0).
 			Vector2D shift = default;
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref shift);
-			Vector2D.Multiply(ref shift, delta, ref shift);
-			Vector2D.Add(ref emitterContext.Position, ref shift, ref (*particle).EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out shift);
+			Vector2D.Multiply(in shift, delta, out shift);
+			Vector2D.Add(in emitterContext.Position, in shift, out (*particle).EmitPosition);
 			
 			// The emitter shape function gives the base offset. Position variance and the
 			// emitter's offset from origin are added to it before the transform is applied.
@@ -330,7 +330,7 @@ namespace Evtero.Particles.Emotion
 			{
 				Vector2D radialAccel = default;
 				
-				Vector2D.Normalize(ref (*particle).Position, ref radialAccel);
+				Vector2D.Normalize(in (*particle).Position, out radialAccel);
 				// Perpendicular to the radial direction, (y, -x).
 				Vector2D tangentialAccel = new Vector2D(radialAccel.Y, -radialAccel.X);
 				
@@ -351,13 +351,13 @@ namespace Evtero.Particles.Emotion
 			magneticForce.X = (description.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * description.MagneticForce;
 			magneticForce.Y = (description.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * description.MagneticForce;
 			
-			Vector2D.Add(ref acceleration, ref magneticForce, ref acceleration);
+			Vector2D.Add(in acceleration, in magneticForce, out acceleration);
 			
 			Vector2D airResistance;
 			airResistance.X = -(*particle).Direction.X * description.AirResistance;
 			airResistance.Y = -(*particle).Direction.Y * description.AirResistance;
 			
-			Vector2D.Add(ref acceleration, ref airResistance, ref acceleration);
+			Vector2D.Add(in acceleration, in airResistance, out acceleration);
 			
 			(*particle).Direction.X += acceleration.X * timeInSeconds;
 			(*particle).Direction.Y += acceleration.Y * timeInSeconds;
@@ -381,7 +381,7 @@ namespace Evtero.Particles.Emotion
 			// RenderPosition is pulled towards BlendPosition in proportion to the particle's age
 			// fraction.
 			float mixValue = (*particle).ElapsedTime / (*particle).LifeTime * description.BlendAlphaMultiplier;
-			Vector2D.Mix(ref (*particle).RenderPosition, ref description.BlendPosition, mixValue, ref (*particle).RenderPosition);
+			Vector2D.Mix(in (*particle).RenderPosition, in description.BlendPosition, mixValue, out (*particle).RenderPosition);
 			
 			Vector2D uv;
 			
@@ -412,9 +412,9 @@ namespace Evtero.Particles.Emotion
 				uv.X = x * 2f - 1f;
 				uv.Y = y * 2f - 1f;
 				
-				Vector2D.Multiply(ref uv, description.TurbulenceAffectPosition * minFactor, ref uv);
+				Vector2D.Multiply(in uv, description.TurbulenceAffectPosition * minFactor, out uv);
 				
-				Vector2D.Add(ref (*particle).RenderPosition, ref uv, ref (*particle).RenderPosition);
+				Vector2D.Add(in (*particle).RenderPosition, in uv, out (*particle).RenderPosition);
 				
 				float factor = description.TurbulenceAffectSize * minFactor;
 				

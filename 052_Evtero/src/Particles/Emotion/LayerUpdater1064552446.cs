@@ -26,9 +26,9 @@ namespace Evtero.Particles.Emotion
             var blendPosition = emitterContext.PrevPosition;
             // EmitPosition = Position + (Position - PrevPosition) * delta, which places the
             // particle along the emitter's movement.
-            Vector2D.Subtract(ref emitterContext.Position, ref emitterContext.PrevPosition, ref blendPosition);
-            Vector2D.Multiply(ref blendPosition, delta, ref blendPosition);
-            Vector2D.Add(ref emitterContext.Position, ref blendPosition, ref (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.Position, in emitterContext.PrevPosition, out blendPosition);
+            Vector2D.Multiply(in blendPosition, delta, out blendPosition);
+            Vector2D.Add(in emitterContext.Position, in blendPosition, out (*particle).EmitPosition);
             emitter.Function.Function(random, emitter, out emitPosition);
             fVariance.X = random.NextFloat();
             emitPosition.X += ((fVariance.X * 2.0f) - 1.0f) * emitter.PositionVariance.X;
@@ -278,7 +278,7 @@ namespace Evtero.Particles.Emotion
             // offset has no direction to normalise.
             if ((*particle).Position.X != 0.0f || (*particle).Position.Y != 0.0f)
             {
-                Vector2D.Normalize(ref (*particle).Position, ref forceTemp);
+                Vector2D.Normalize(in (*particle).Position, out forceTemp);
                 // Unit vector perpendicular to the radial direction, which gives TangentialAccel
                 // its swirl.
                 Vector2D tangential = new Vector2D(forceTemp.Y, -forceTemp.X);
@@ -295,10 +295,10 @@ namespace Evtero.Particles.Emotion
                 ((*particle).EmitPosition.X + (*particle).Position.X)) * description.MagneticForce;
             forceTransform.Y = (description.MagneticPoint.Y -
                 ((*particle).EmitPosition.Y + (*particle).Position.Y)) * description.MagneticForce;
-            Vector2D.Add(ref forceVector, ref forceTransform, ref forceVector);
+            Vector2D.Add(in forceVector, in forceTransform, out forceVector);
             forceTransform.X = -(*particle).Direction.X * description.AirResistance;
             forceTransform.Y = -(*particle).Direction.Y * description.AirResistance;
-            Vector2D.Add(ref forceVector, ref forceTransform, ref forceVector);
+            Vector2D.Add(in forceVector, in forceTransform, out forceVector);
             (*particle).Direction.X += forceVector.X * timeInSeconds;
             (*particle).Direction.Y += forceVector.Y * timeInSeconds;
             // Viscosity is applied once per whole millisecond. Example: 0.99 over 16 ms gives
@@ -315,8 +315,8 @@ namespace Evtero.Particles.Emotion
             // The render position moves toward BlendPosition in proportion to the part of its life
             // the particle has lived, times BlendAlphaMultiplier.
             var blendAlpha = ((*particle).ElapsedTime / (*particle).LifeTime) * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref (*particle).RenderPosition, ref description.BlendPosition, blendAlpha,
-                ref (*particle).RenderPosition);
+            Vector2D.Mix(in (*particle).RenderPosition, in description.BlendPosition, blendAlpha,
+                out (*particle).RenderPosition);
 
             // Position normalised into the turbulence area; only values in [0,1) on both axes
             // sample the map.
@@ -339,9 +339,9 @@ namespace Evtero.Particles.Emotion
                 float colorG = color2 * 0.003921569f;
                 forceVector.X = colorR * 2.0f - 1.0f;
                 forceVector.Y = colorG * 2.0f - 1.0f;
-                Vector2D.Multiply(ref forceVector, description.TurbulenceAffectPosition * alpha, ref forceVector);
-                Vector2D.Add(ref (*particle).RenderPosition, ref forceVector,
-                    ref (*particle).RenderPosition);
+                Vector2D.Multiply(in forceVector, description.TurbulenceAffectPosition * alpha, out forceVector);
+                Vector2D.Add(in (*particle).RenderPosition, in forceVector,
+                    out (*particle).RenderPosition);
 
                 var size = description.TurbulenceAffectSize * alpha;
                 colorR = (colorR * 2.0f - 1.0f) * size;

@@ -28,9 +28,9 @@ namespace Evtero.Particles.Emotion
 			Evtero.Vector2D dp = default(Evtero.Vector2D);
 			// The emit point is interpolated from Position back toward PrevPosition by delta. With
 			// delta 0 it is Position, and with delta 1 it is PrevPosition.
-			Evtero.Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref dp);
-			Evtero.Vector2D.Multiply(ref dp, delta, ref dp);
-			Evtero.Vector2D.Add(ref emitterContext.Position, ref dp, ref particle->EmitPosition);
+			Evtero.Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out dp);
+			Evtero.Vector2D.Multiply(in dp, delta, out dp);
+			Evtero.Vector2D.Add(in emitterContext.Position, in dp, out particle->EmitPosition);
 			emitter.Function.Function(random, emitter, out vector);
 			Evtero.Vector2D randomValue1 = default(Evtero.Vector2D);
 			randomValue1.X = random.NextFloat();
@@ -335,7 +335,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
 			{
 				Evtero.Vector2D radialAccel = default(Evtero.Vector2D), tangentialAccel;
-				Evtero.Vector2D.Normalize(ref particle->Position, ref radialAccel);
+				Evtero.Vector2D.Normalize(in particle->Position, out radialAccel);
 				// This vector is perpendicular to the radial one: (x, y) rotated to (y, -x).
 				tangentialAccel = new Evtero.Vector2D(radialAccel.Y, -radialAccel.X);
 				radialAccel.X *= particle->RadialAccel;
@@ -350,12 +350,12 @@ namespace Evtero.Particles.Emotion
 			Evtero.Vector2D magneticAccel;
 			magneticAccel.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
 			magneticAccel.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-			Evtero.Vector2D.Add(ref acceleration, ref magneticAccel, ref acceleration);
+			Evtero.Vector2D.Add(in acceleration, in magneticAccel, out acceleration);
 
 			Evtero.Vector2D airAccel;
 			airAccel.X = -particle->Direction.X * description.AirResistance;
 			airAccel.Y = -particle->Direction.Y * description.AirResistance;
-			Evtero.Vector2D.Add(ref acceleration, ref airAccel, ref acceleration);
+			Evtero.Vector2D.Add(in acceleration, in airAccel, out acceleration);
 
 			particle->Direction.X += acceleration.X * timeInSeconds;
 			particle->Direction.Y += acceleration.Y * timeInSeconds;
@@ -377,7 +377,7 @@ namespace Evtero.Particles.Emotion
 			// Elapsed fraction of lifetime times the multiplier. This is the amount the render
 			// position is pulled toward BlendPosition.
 			float time = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-			Evtero.Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, time, ref particle->RenderPosition);
+			Evtero.Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, time, out particle->RenderPosition);
 
 			// The render position is mapped into the turbulence area as 0..1 coordinates.
 			// Turbulence only acts inside [0, 1).
@@ -404,8 +404,8 @@ namespace Evtero.Particles.Emotion
 				// Map bytes 0..255 become the range -1..1. 128 is roughly no displacement.
 				randomValue.X = distX * 2.0f - 1.0f;
 				randomValue.Y = distY * 2.0f - 1.0f;
-				Evtero.Vector2D.Multiply(ref randomValue, description.TurbulenceAffectPosition * fadeIn, ref randomValue);
-				Evtero.Vector2D.Add(ref particle->RenderPosition, ref randomValue, ref particle->RenderPosition);
+				Evtero.Vector2D.Multiply(in randomValue, description.TurbulenceAffectPosition * fadeIn, out randomValue);
+				Evtero.Vector2D.Add(in particle->RenderPosition, in randomValue, out particle->RenderPosition);
 
 				float scale = description.TurbulenceAffectSize * fadeIn;
 				distX = distX * 2.0f - 1.0f;

@@ -35,9 +35,9 @@ namespace Evtero.Particles.Emotion
             // The emit point is placed between the current and previous emitter positions by the
             // fraction delta. Example: delta 0.25 places it a quarter of the way from Position
             // toward PrevPosition, so particles spread along the emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaPosition);
-            Vector2D.Multiply(ref deltaPosition, delta, ref deltaPosition);
-            Vector2D.Add(ref emitterContext.Position, ref deltaPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPosition);
+            Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
+            Vector2D.Add(in emitterContext.Position, in deltaPosition, out particle->EmitPosition);
 
             // 执行发射器函数，得到随机发射器中心位置、发射方向
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out newDirection);
@@ -75,7 +75,7 @@ namespace Evtero.Particles.Emotion
             // 归一化
             if (newDirection.X != 0 || newDirection.Y != 0)
             {
-                Vector2D.Normalize(ref newDirection, ref newDirection);
+                Vector2D.Normalize(in newDirection, out newDirection);
             }
 
             // 乘以渲染矩阵，计算出实际发射器方向
@@ -330,9 +330,9 @@ namespace Evtero.Particles.Emotion
 
         protected void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
             // 变换环境参数
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle7848008* particle, float timeInSeconds)
@@ -366,7 +366,7 @@ namespace Evtero.Particles.Emotion
             {
                 // 径向加速度、切向加速度
                 Vector2D radial = default;
-                Vector2D.Normalize(ref particle->Position, ref radial);
+                Vector2D.Normalize(in particle->Position, out radial);
                 Vector2D tangential = new Vector2D(radial.Y, -radial.X);
                 radial.X *= particle->RadialAccel;
                 radial.Y *= particle->RadialAccel;
@@ -387,14 +387,14 @@ namespace Evtero.Particles.Emotion
             pointEffect.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             pointEffect.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref acceleration, ref pointEffect, ref acceleration);
+            Vector2D.Add(in acceleration, in pointEffect, out acceleration);
 
             // 阻力作用
             Vector2D airResistance = new Vector2D();
             airResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             airResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref acceleration, ref airResistance, ref acceleration);
+            Vector2D.Add(in acceleration, in airResistance, out acceleration);
 
             // 计算出当前方向 = 方向 + 加速度 * 时间步长
             particle->Direction.X += acceleration.X * timeInSeconds;
@@ -416,7 +416,7 @@ namespace Evtero.Particles.Emotion
             float ratioElapsed = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
             // The render position is pulled toward BlendPosition as the particle ages, with the
             // amount scaled by BlendAlphaMultiplier.
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, ratioElapsed, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, ratioElapsed, out particle->RenderPosition);
 
             int turbulenceTextureX = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
             int turbulenceTextureY = (int)(particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);
@@ -456,14 +456,14 @@ namespace Evtero.Particles.Emotion
 
             // Maps a byte from 0..255 onto the range -1..1. Example: 255 gives 1, 0 gives -1, 128
             // gives about 0.004.
-            Vector2D.Multiply(ref turbulence, 1f / 255f * 2, ref turbulence);
-            Vector2D.Subtract(ref turbulence, 1f, ref turbulence);
+            Vector2D.Multiply(in turbulence, 1f / 255f * 2, out turbulence);
+            Vector2D.Subtract(in turbulence, 1f, out turbulence);
 
             Vector2D offsetPosition = default;
-            Vector2D.Multiply(ref turbulence, physicsEnvironment.TurbulenceAffectPosition * turbulenceValue, ref offsetPosition);
+            Vector2D.Multiply(in turbulence, physicsEnvironment.TurbulenceAffectPosition * turbulenceValue, out offsetPosition);
 
 
-            Vector2D.Add(ref particle->RenderPosition, ref offsetPosition, ref particle->RenderPosition);
+            Vector2D.Add(in particle->RenderPosition, in offsetPosition, out particle->RenderPosition);
 
 
             float tar = physicsEnvironment.TurbulenceAffectSize * turbulenceValue;

@@ -54,7 +54,7 @@ namespace Evtero.Particles.Emotion
             // The normalize step is skipped for a zero vector, which leaves that particle with no
             // initial direction.
             if (localPosition.X != 0.0f || localPosition.Y != 0.0f)
-                Vector2D.Normalize(ref localPosition, out localPosition);
+                Vector2D.Normalize(in localPosition, out localPosition);
 
             particle->Direction.X = transform.A * localPosition.X + transform.B * localPosition.Y;
             particle->Direction.Y = transform.C * localPosition.X + transform.D * localPosition.Y;
@@ -432,7 +432,7 @@ namespace Evtero.Particles.Emotion
             // The render position is pulled toward BlendPosition in proportion to age. At half of
             // LifeTime with a multiplier of 1, it sits halfway between the two.
             float blendMixRatio = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendMixRatio, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendMixRatio, out particle->RenderPosition);
 
             int samplePositionX = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
             int samplePositionY = (int)(particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);

@@ -29,10 +29,10 @@ namespace Evtero.Particles.Emotion
 			Vector2D emitterOffset;
 			// The offset points from the current position back toward the previous one, scaled by
 			// delta in [0,1]: 0 gives the current position and 1 the previous.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emitterOffset);
-			Vector2D.Multiply(ref emitterOffset, delta, out emitterOffset);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterOffset);
+			Vector2D.Multiply(in emitterOffset, delta, out emitterOffset);
 
-			Vector2D.Add(ref emitterContext.Position, ref emitterOffset, out particle->EmitPosition);
+			Vector2D.Add(in emitterContext.Position, in emitterOffset, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out pos);
 
@@ -61,7 +61,7 @@ namespace Evtero.Particles.Emotion
 			// particle gets no directional speed.
 			if ((pos.X != 0f) || (pos.Y != 0f))
 			{
-				Vector2D.Normalize(ref pos, out pos);
+				Vector2D.Normalize(in pos, out pos);
 			}
 
 			particle->Direction.X = transform.A * pos.X + transform.B * pos.Y;
@@ -395,7 +395,7 @@ namespace Evtero.Particles.Emotion
 			// multiplier of 1, a particle halfway through its life sits halfway between.
 			float mix = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
 
-			Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, mix, out particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, mix, out particle->RenderPosition);
 
 			int absX = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
 			int absY = (int)(particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);

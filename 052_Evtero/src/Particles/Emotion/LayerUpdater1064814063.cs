@@ -64,9 +64,9 @@ namespace Evtero.Particles.Emotion
 
             // Interpolates the emit point between the current and previous emitter positions. With
             // delta 0 it stays at Position, and with 1 it moves to PrevPosition.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref pos);
-            Vector2D.Multiply(ref pos, delta, ref pos);
-            Vector2D.Add(ref emitterContext.Position, ref pos, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out pos);
+            Vector2D.Multiply(in pos, delta, out pos);
+            Vector2D.Add(in emitterContext.Position, in pos, out particle->EmitPosition);
 
             // Position
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out Vector2D wrkVec); v.X = random.NextFloat();
@@ -94,7 +94,7 @@ namespace Evtero.Particles.Emotion
             // with no emission-direction speed.
             if (wrkVec.X != 0f || wrkVec.Y != 0f)
             {
-                Vector2D.Normalize(ref wrkVec, ref wrkVec);
+                Vector2D.Normalize(in wrkVec, out wrkVec);
             }
 
             particle->Direction.X = transform.A * wrkVec.X + transform.B * wrkVec.Y;
@@ -456,8 +456,8 @@ namespace Evtero.Particles.Emotion
         /// </param>
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(scale, environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(scale, environment.Wind, ref context->Wind);
+            Vector2D.Multiply(scale, environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(scale, environment.Wind, out context->Wind);
         }
         /// <summary>
         /// Steps the time of a particle.
@@ -501,7 +501,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
                 Vector2D radialVector = default;
-                Vector2D.Normalize(ref particle->Position, ref radialVector);
+                Vector2D.Normalize(in particle->Position, out radialVector);
                 // Perpendicular to the radial direction: (x, y) becomes (y, -x).
                 Vector2D tangentialVector = new Vector2D(radialVector.Y, -radialVector.X);
 
@@ -526,7 +526,7 @@ namespace Evtero.Particles.Emotion
             magneticForce.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) *
                               physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref force, ref magneticForce, ref force);
+            Vector2D.Add(in force, in magneticForce, out force);
 
             // Calculate resistance air
             Vector2D resForce;
@@ -535,7 +535,7 @@ namespace Evtero.Particles.Emotion
             resForce.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             resForce.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref force, ref resForce, ref force);
+            Vector2D.Add(in force, in resForce, out force);
 
             // Update particle properties
             particle->Direction.X += force.X * timeInSeconds;
@@ -555,7 +555,7 @@ namespace Evtero.Particles.Emotion
 
             // Pulls the drawn position toward BlendPosition in proportion to the fraction of life
             // used, scaled by BlendAlphaMultiplier. A factor of 0 leaves it unchanged.
-            Vector2D.Mix(particle->RenderPosition, physicsEnvironment.BlendPosition, f, ref particle->RenderPosition);
+            Vector2D.Mix(particle->RenderPosition, physicsEnvironment.BlendPosition, f, out particle->RenderPosition);
 
             // Calculate turbulence
             int x = (int)(particle->RenderPosition.X +
@@ -597,11 +597,11 @@ namespace Evtero.Particles.Emotion
                 physicsEnvironment.TurbulenceMapImageSize.Width];
 
             // Byte values 0..255 map to -1..1. For example, 255 gives 1 and 0 gives -1.
-            Vector2D.Multiply(ref uv, 2f / 255f, ref uv);
-            Vector2D.Subtract(ref uv, 1f, ref uv);
+            Vector2D.Multiply(in uv, 2f / 255f, out uv);
+            Vector2D.Subtract(in uv, 1f, out uv);
             Vector2D blendPosition = default;
-            Vector2D.Multiply(ref uv, physicsEnvironment.TurbulenceAffectPosition * blend, ref blendPosition);
-            Vector2D.Add(ref particle->RenderPosition, ref blendPosition, ref particle->RenderPosition);
+            Vector2D.Multiply(in uv, physicsEnvironment.TurbulenceAffectPosition * blend, out blendPosition);
+            Vector2D.Add(in particle->RenderPosition, in blendPosition, out particle->RenderPosition);
 
             float blendSize = physicsEnvironment.TurbulenceAffectSize * blend;
 

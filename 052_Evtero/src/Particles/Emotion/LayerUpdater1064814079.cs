@@ -25,12 +25,12 @@ namespace Evtero.Particles.Emotion
             (*particle).ElapsedTime = 0.0f;
 
             Vector2D prevPosToCurPos = new Vector2D();
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out prevPosToCurPos);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out prevPosToCurPos);
             // delta is a fraction of the frame. Here 0 gives the current emitter position and 1
             // gives the previous one. Particles spawned part-way through a frame therefore start
             // where the emitter was at that moment.
-            Vector2D.Multiply(ref prevPosToCurPos, delta, out prevPosToCurPos); // time from emiting position to current
-            Vector2D.Add(ref emitterContext.Position, ref prevPosToCurPos, out (*particle).EmitPosition);
+            Vector2D.Multiply(in prevPosToCurPos, delta, out prevPosToCurPos); // time from emiting position to current
+            Vector2D.Add(in emitterContext.Position, in prevPosToCurPos, out (*particle).EmitPosition);
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D random3);
 
             random4.X = random.NextFloat();

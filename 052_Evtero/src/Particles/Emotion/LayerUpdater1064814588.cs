@@ -16,9 +16,9 @@ namespace Evtero.Particles.Emotion {
                 particle->ElapsedTime = 0;
             }
             Vector2D prevPosition;
-            Vector2D.Subtract (ref emitterContext.PrevPosition, ref emitterContext.Position, out prevPosition);
-            Vector2D.Multiply (ref prevPosition, delta, out prevPosition);
-            Vector2D.Add (ref emitterContext.Position, ref prevPosition, out particle->EmitPosition);
+            Vector2D.Subtract (in emitterContext.PrevPosition, in emitterContext.Position, out prevPosition);
+            Vector2D.Multiply (in prevPosition, delta, out prevPosition);
+            Vector2D.Add (in emitterContext.Position, in prevPosition, out particle->EmitPosition);
             emitter.Function.Function (random, emitter, out var basePosition);
             Vector2D positionVariance;
             positionVariance.X = random.NextFloat ();
@@ -227,7 +227,7 @@ namespace Evtero.Particles.Emotion {
 
             Vector2D totalAccelleration = Vector2D.Zero, accelleration, velocitydefference;
             if (particle->Position.X != 0 || particle->Position.Y != 0) {            
-                Vector2D.Normalize(ref particle->Position, out Vector2D normal);
+                Vector2D.Normalize(in particle->Position, out Vector2D normal);
                 Vector2D left = new Vector2D(normal.Y, -normal.X);
                 normal.X *= particle->RadialAccel; normal.Y *= particle->RadialAccel;
                 left.X *= particle->TangentialAccel; left.Y *= particle->TangentialAccel;
@@ -244,12 +244,12 @@ namespace Evtero.Particles.Emotion {
             accelleration.Y = ((description.MagneticPoint.Y - particle->EmitPosition.Y -
                                 particle->Position.Y) * description.MagneticForce);
 
-            Vector2D.Add(ref totalAccelleration, ref accelleration, out totalAccelleration);
+            Vector2D.Add(in totalAccelleration, in accelleration, out totalAccelleration);
 
             velocitydefference.X = -particle->Direction.X * description.AirResistance;
             velocitydefference.Y = -particle->Direction.Y * description.AirResistance;
 
-            Vector2D.Add(ref totalAccelleration, ref velocitydefference, out totalAccelleration);
+            Vector2D.Add(in totalAccelleration, in velocitydefference, out totalAccelleration);
 
             particle->Direction.X += totalAccelleration.X * timeInSeconds;
             particle->Direction.Y += totalAccelleration.Y * timeInSeconds;
@@ -273,7 +273,7 @@ namespace Evtero.Particles.Emotion {
             var frameMix = (particle->ElapsedTime / particle->LifeTime) *
                             description.BlendAlphaMultiplier;
 
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, frameMix,
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, frameMix,
                 out particle->RenderPosition);
 
             Vector2D turbulenceCoord;
@@ -308,10 +308,10 @@ namespace Evtero.Particles.Emotion {
                 turbulenceCoord.X = (turbulencePower * 2) - 1;
                 turbulenceCoord.Y = (turbulencePower2 * 2) - 1;
 
-                Vector2D.Multiply(ref turbulenceCoord,
+                Vector2D.Multiply(in turbulenceCoord,
                     description.TurbulenceAffectPosition * mix,
                     out turbulenceCoord);
-                Vector2D.Add(ref particle->RenderPosition, ref turbulenceCoord,
+                Vector2D.Add(in particle->RenderPosition, in turbulenceCoord,
                     out particle->RenderPosition);
 
                 var turbulenceMix = description.TurbulenceAffectSize * mix;

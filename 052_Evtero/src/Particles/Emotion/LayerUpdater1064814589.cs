@@ -36,9 +36,9 @@ namespace Evtero.Particles.Emotion
             // placed that far from Position back toward PrevPosition. For example, delta 0.25 puts
             // it a quarter of the way back along the parent's last move.
             Vector2D delta2 = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref delta2);
-            Vector2D.Multiply(ref delta2, delta, ref delta2);
-            Vector2D.Add(ref emitterContext.Position, ref delta2, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out delta2);
+            Vector2D.Multiply(in delta2, delta, out delta2);
+            Vector2D.Add(in emitterContext.Position, in delta2, out particle->EmitPosition);
 
             // Shape offset from the emitter function, then jitter of ± PositionVariance, then the
             // emitter offset relative to origin.
@@ -329,7 +329,7 @@ namespace Evtero.Particles.Emotion
             // offset they are skipped rather than normalising a zero vector.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, ref temp);
+                Vector2D.Normalize(in particle->Position, out temp);
                 // Perpendicular to the radial direction, at 90 degrees clockwise.
                 Vector2D normalT = new Vector2D(temp.Y, -temp.X);
 
@@ -348,12 +348,12 @@ namespace Evtero.Particles.Emotion
             // Pull toward MagneticPoint grows linearly with distance.
             temp.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
             temp.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-            Vector2D.Add(ref force, ref temp, ref force);
+            Vector2D.Add(in force, in temp, out force);
 
             // Drag proportional to velocity, opposing it.
             temp.X = -particle->Direction.X * description.AirResistance;
             temp.Y = -particle->Direction.Y * description.AirResistance;
-            Vector2D.Add(ref force, ref temp, ref force);
+            Vector2D.Add(in force, in temp, out force);
 
             particle->Direction.X += force.X * timeInSeconds;
             particle->Direction.Y += force.Y * timeInSeconds;
@@ -377,7 +377,7 @@ namespace Evtero.Particles.Emotion
             // Pulls the drawn position toward BlendPosition as the particle ages. With multiplier
             // 1, a particle at half its life is drawn halfway there.
             var blend = (particle->ElapsedTime / particle->LifeTime) * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, blend, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, blend, out particle->RenderPosition);
 
             Vector2D textureFlow;
             // Position mapped into the turbulence area as 0..1 coordinates. Outside [0, 1) the map
@@ -405,8 +405,8 @@ namespace Evtero.Particles.Emotion
                 textureFlow.X = valueX * 2f - 1f;
                 textureFlow.Y = valueY * 2f - 1f;
 
-                Vector2D.Multiply(ref textureFlow, description.TurbulenceAffectPosition * turbulanceIn, ref textureFlow);
-                Vector2D.Add(ref particle->RenderPosition, ref textureFlow, ref particle->RenderPosition);
+                Vector2D.Multiply(in textureFlow, description.TurbulenceAffectPosition * turbulanceIn, out textureFlow);
+                Vector2D.Add(in particle->RenderPosition, in textureFlow, out particle->RenderPosition);
 
                 var turbulenceAffectSize = description.TurbulenceAffectSize * turbulanceIn;
                 valueX = valueX * 2f - 1f;

@@ -22,9 +22,9 @@ namespace Evtero.Particles.Emotion
             Vector2D offset = default(Vector2D);
             // offset = (PrevPosition - Position) * delta, so delta 0 places the particle at the
             // current position and delta 1 at the previous one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out offset);
-            Vector2D.Multiply(ref offset, delta, out offset);
-            Vector2D.Add(ref emitterContext.Position, ref offset, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out offset);
+            Vector2D.Multiply(in offset, delta, out offset);
+            Vector2D.Add(in emitterContext.Position, in offset, out particle->EmitPosition);
             emitter.Function.Function(random, emitter, out Vector2D position);
             Vector2D randomVector = default(Vector2D);
             randomVector.X = random.NextFloat();
@@ -245,7 +245,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Radial and tangential acceleration are skipped at the exact origin, where
                 // Position has no direction to normalize.
-                Vector2D.Normalize(ref particle->Position, out Vector2D radial);
+                Vector2D.Normalize(in particle->Position, out Vector2D radial);
                 // Tangential is the radial unit vector turned a quarter turn clockwise in a y-up
                 // frame.
                 Vector2D tangential = new Vector2D(radial.Y, -radial.X);
@@ -261,11 +261,11 @@ namespace Evtero.Particles.Emotion
             Vector2D magnetic = default(Vector2D);
             magnetic.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
             magnetic.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-            Vector2D.Add(ref acceleration, ref magnetic, out acceleration);
+            Vector2D.Add(in acceleration, in magnetic, out acceleration);
             Vector2D resistance = default(Vector2D);
             resistance.X = -particle->Direction.X * description.AirResistance;
             resistance.Y = -particle->Direction.Y * description.AirResistance;
-            Vector2D.Add(ref acceleration, ref resistance, out acceleration);
+            Vector2D.Add(in acceleration, in resistance, out acceleration);
             particle->Direction.X += acceleration.X * timeInSeconds;
             particle->Direction.Y += acceleration.Y * timeInSeconds;
             // Viscosity is applied once per whole millisecond, so the result does not depend on
@@ -283,7 +283,7 @@ namespace Evtero.Particles.Emotion
             // Render position moves toward BlendPosition in proportion to the particle's age over
             // its lifetime, scaled by BlendAlphaMultiplier.
             float blend = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, blend, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, blend, out particle->RenderPosition);
             Vector2D turbulencePosition = default(Vector2D);
             turbulencePosition.X = (particle->RenderPosition.X - description.TurbulenceArea.X) / description.TurbulenceArea.Width;
             turbulencePosition.Y = (particle->RenderPosition.Y - description.TurbulenceArea.Y) / description.TurbulenceArea.Height;
@@ -306,8 +306,8 @@ namespace Evtero.Particles.Emotion
                 turbulenceY *= 0.003921569f;
                 turbulencePosition.X = turbulenceX * 2 - 1;
                 turbulencePosition.Y = turbulenceY * 2 - 1;
-                Vector2D.Multiply(ref turbulencePosition, description.TurbulenceAffectPosition * fadeIn, out turbulencePosition);
-                Vector2D.Add(ref particle->RenderPosition, ref turbulencePosition, out particle->RenderPosition);
+                Vector2D.Multiply(in turbulencePosition, description.TurbulenceAffectPosition * fadeIn, out turbulencePosition);
+                Vector2D.Add(in particle->RenderPosition, in turbulencePosition, out particle->RenderPosition);
                 // Turbulence changes only the render size; SizeX and SizeY keep their keyframe
                 // values, and the render size is clamped at zero.
                 float sizeFactor = description.TurbulenceAffectSize * fadeIn;

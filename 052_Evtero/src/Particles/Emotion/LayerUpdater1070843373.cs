@@ -25,9 +25,9 @@ namespace Evtero.Particles.Emotion
             Vector2D emitDisplacement = default;
             // Interpolates between the emitter's current and previous positions; with delta 0 the
             // particle starts at the current position, with 1 at the previous one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitDisplacement);
-            Vector2D.Multiply(ref emitDisplacement, delta, ref emitDisplacement);
-            Vector2D.Add(ref emitterContext.Position, ref emitDisplacement, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitDisplacement);
+            Vector2D.Multiply(in emitDisplacement, delta, out emitDisplacement);
+            Vector2D.Add(in emitterContext.Position, in emitDisplacement, out particle->EmitPosition);
 
             Vector2D position;
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
@@ -50,7 +50,7 @@ namespace Evtero.Particles.Emotion
             position.Y += emitter.DirectionOrigin.Y;
             if (position.X != 0 || position.Y != 0)
             {
-                Vector2D.Normalize(ref position, ref position);
+                Vector2D.Normalize(in position, out position);
             }
             particle->Direction.X = transform.A * position.X + transform.B * position.Y;
             particle->Direction.Y = transform.C * position.X + transform.D * position.Y;
@@ -295,8 +295,8 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters(
             in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(
@@ -316,7 +316,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
                 Vector2D positionNormal = default;
-                Vector2D.Normalize(ref particle->Position, ref positionNormal);
+                Vector2D.Normalize(in particle->Position, out positionNormal);
                 // The tangent is the radial normal turned by 90 degrees.
                 var tangentialDir = new Vector2D(positionNormal.Y, -positionNormal.X);
                 positionNormal.X *= particle->RadialAccel;
@@ -333,11 +333,11 @@ namespace Evtero.Particles.Emotion
                 physicsEnvironment.MagneticForce;
             magneticForce.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * 
                 physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref acceleration, ref magneticForce, ref acceleration);
+            Vector2D.Add(in acceleration, in magneticForce, out acceleration);
             Vector2D airResistance;
             airResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             airResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref acceleration, ref airResistance, ref acceleration);
+            Vector2D.Add(in acceleration, in airResistance, out acceleration);
             particle->Direction.X += acceleration.X * timeInSeconds;
             particle->Direction.Y += acceleration.Y * timeInSeconds;
             particle->Position.X += particle->Direction.X * timeInSeconds;
@@ -350,7 +350,7 @@ namespace Evtero.Particles.Emotion
             // The render position is drawn towards BlendPosition in proportion to the particle's
             // age relative to its lifetime; the physics position itself is not changed.
             var blendPercent = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendPercent, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendPercent, out particle->RenderPosition);
 
             var mapX = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
             var mapY = (int)(particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);
@@ -379,11 +379,11 @@ namespace Evtero.Particles.Emotion
             turbulence.Y = (pbuf + mapX)[(physicsEnvironment.TurbulenceMapImageSize.Height - 1 - mapY) * physicsEnvironment.TurbulenceMapImageSize.Width];
             // Bytes 0..255 are mapped to roughly -1..1, so a mid-grey value gives close to no
             // displacement.
-            Vector2D.Multiply(ref turbulence, 2.0f / 255.0f, ref turbulence);
-            Vector2D.Subtract(ref turbulence, 1, ref turbulence);
+            Vector2D.Multiply(in turbulence, 2.0f / 255.0f, out turbulence);
+            Vector2D.Subtract(in turbulence, 1, out turbulence);
             Vector2D turbulenceDisplacement = default;
-            Vector2D.Multiply(ref turbulence, physicsEnvironment.TurbulenceAffectPosition * turbulenceFadeInPercent, ref turbulenceDisplacement);
-            Vector2D.Add(ref particle->RenderPosition, ref turbulenceDisplacement, ref particle->RenderPosition);
+            Vector2D.Multiply(in turbulence, physicsEnvironment.TurbulenceAffectPosition * turbulenceFadeInPercent, out turbulenceDisplacement);
+            Vector2D.Add(in particle->RenderPosition, in turbulenceDisplacement, out particle->RenderPosition);
             var turbulenceSizeMultiplier = physicsEnvironment.TurbulenceAffectSize * turbulenceFadeInPercent;
             particle->RenderSizeX += turbulence.X * turbulenceSizeMultiplier;
             if (particle->RenderSizeX < 0) particle->RenderSizeX = 0;

@@ -22,9 +22,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D localPosition;
 			// This is PrevPosition minus Position, scaled by delta. delta = 0 spawns at Position,
 			// and delta = 1 spawns at PrevPosition.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out localPosition);
-			Vector2D.Multiply(ref localPosition, delta, out localPosition);
-			Vector2D.Add(ref emitterContext.Position, ref localPosition, out particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out localPosition);
+			Vector2D.Multiply(in localPosition, delta, out localPosition);
+			Vector2D.Add(in emitterContext.Position, in localPosition, out particle->EmitPosition);
 			
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 			randomPosition.X = random.NextFloat();
@@ -47,7 +47,7 @@ namespace Evtero.Particles.Emotion
 			// particle then starts with only inherited speed.
 			if (position.X != 0f || position.Y != 0f)
 			{
-				Vector2D.Normalize(ref position, out position);
+				Vector2D.Normalize(in position, out position);
 			}
 			particle->Direction.X = position.X * transform.A + position.Y * transform.B;
 			particle->Direction.Y = position.X * transform.C + position.Y * transform.D;
@@ -288,7 +288,7 @@ namespace Evtero.Particles.Emotion
 			// exactly on that point gets neither.
 			if (particle->Position.X != 0f || particle->Position.Y != 0f)
 			{
-				Vector2D.Normalize(ref particle->Position, out var normal);
+				Vector2D.Normalize(in particle->Position, out var normal);
 				Vector2D t = new Vector2D(normal.Y, -normal.X);
 				normal.X *= particle->RadialAccel;
 				normal.Y *= particle->RadialAccel;
@@ -304,11 +304,11 @@ namespace Evtero.Particles.Emotion
 			temp.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
 			temp.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
 			
-			Vector2D.Add(ref adjust, ref temp, out adjust);
+			Vector2D.Add(in adjust, in temp, out adjust);
 			temp.X = -particle->Direction.X * physicsEnvironment.AirResistance;
 			temp.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 			
-			Vector2D.Add(ref adjust, ref temp, out adjust);
+			Vector2D.Add(in adjust, in temp, out adjust);
 			particle->Direction.X += adjust.X * timeInSeconds;
 			particle->Direction.Y += adjust.Y * timeInSeconds;
 			particle->Position.X += particle->Direction.X * timeInSeconds;
@@ -321,7 +321,7 @@ namespace Evtero.Particles.Emotion
 			// Pulls the render position toward BlendPosition as the particle ages. With a
 			// multiplier of 1, it reaches that point at the end of LifeTime.
 			float alpha = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-			Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, alpha, out particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, alpha, out particle->RenderPosition);
 			
 			int mapX = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
 			int mapY = (int)(particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);
@@ -353,10 +353,10 @@ namespace Evtero.Particles.Emotion
 			turbulenceDirection.Y = (turbulenceMapPtr + mapX)[(physicsEnvironment.TurbulenceMapImageSize.Height - 1 - mapY) * physicsEnvironment.TurbulenceMapImageSize.Width];
 			
 			// Converts a byte in the range 0 to 255 into the range [-1, 1].
-			Vector2D.Multiply(ref turbulenceDirection, 1f / 255f * 2f, out turbulenceDirection);
-			Vector2D.Subtract(ref turbulenceDirection, 1f, out turbulenceDirection);
-			Vector2D.Multiply(ref turbulenceDirection, physicsEnvironment.TurbulenceAffectPosition * turbulenceFade, out temp);
-			Vector2D.Add(ref particle->RenderPosition, ref temp, out particle->RenderPosition);
+			Vector2D.Multiply(in turbulenceDirection, 1f / 255f * 2f, out turbulenceDirection);
+			Vector2D.Subtract(in turbulenceDirection, 1f, out turbulenceDirection);
+			Vector2D.Multiply(in turbulenceDirection, physicsEnvironment.TurbulenceAffectPosition * turbulenceFade, out temp);
+			Vector2D.Add(in particle->RenderPosition, in temp, out particle->RenderPosition);
 			float turbulenceAffectSize = physicsEnvironment.TurbulenceAffectSize * turbulenceFade; 
 			particle->RenderSizeX += turbulenceDirection.X * turbulenceAffectSize;
 			// Turbulence can push the rendered size below zero, so it is clamped to zero.

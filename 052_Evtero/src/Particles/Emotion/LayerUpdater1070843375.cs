@@ -24,9 +24,9 @@ namespace Evtero.Particles.Emotion
             Vector2D l = default;
             // Emit position is interpolated from Position back toward PrevPosition by delta, so
             // particles emitted at sub-frame times spread along the emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref l);
-            Vector2D.Multiply(ref l, delta, ref l);
-            Vector2D.Add(ref emitterContext.Position, ref l, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out l);
+            Vector2D.Multiply(in l, delta, out l);
+            Vector2D.Add(in emitterContext.Position, in l, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D position);
             maskCoord.X = random.NextFloat();
             position.X += (maskCoord.X * 2f - 1f) * emitter.PositionVariance.X;
@@ -43,7 +43,7 @@ namespace Evtero.Particles.Emotion
             // Normalizing a zero vector is skipped, so a particle emitted exactly at the direction
             // origin has no direction from here and keeps only speed inherited from the emitter.
             if (position.X != 0f || position.Y != 0f) {
-                Vector2D.Normalize(ref position, ref position);
+                Vector2D.Normalize(in position, out position);
             }
 
             particle->Direction.X = transform.A * position.X + transform.B * position.Y;
@@ -304,8 +304,8 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle13877320* particle, float timeInSeconds)
@@ -324,7 +324,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
                 Vector2D r = default;
-                Vector2D.Normalize(ref particle->Position, ref r);
+                Vector2D.Normalize(in particle->Position, out r);
                 // The tangent is the radial unit vector turned a quarter turn clockwise.
                 Vector2D t = new Vector2D(r.Y, -r.X);
                 r.X *= particle->RadialAccel;
@@ -339,12 +339,12 @@ namespace Evtero.Particles.Emotion
             Vector2D l;
             l.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             l.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref accel, ref l, ref accel);
+            Vector2D.Add(in accel, in l, out accel);
 
             // Drag grows with velocity and points against it.
             Vector2D particleDirection = new Vector2D(-particle->Direction.X * physicsEnvironment.AirResistance,
                                                -particle->Direction.Y * physicsEnvironment.AirResistance);
-            Vector2D.Add(ref accel, ref particleDirection, ref accel);
+            Vector2D.Add(in accel, in particleDirection, out accel);
 
             particle->Direction.X += accel.X * timeInSeconds;
             particle->Direction.Y += accel.Y * timeInSeconds;
@@ -359,7 +359,7 @@ namespace Evtero.Particles.Emotion
             // Render position is blended toward BlendPosition by the share of life elapsed times
             // BlendAlphaMultiplier; e.g. half of the life with multiplier 2 gives a factor of 1.
             float progress = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, progress, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, progress, out particle->RenderPosition);
 
             int x = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
             int y = (int)(particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);
@@ -396,10 +396,10 @@ namespace Evtero.Particles.Emotion
             // Maps a byte 0..255 to -1..1: 0 becomes -1, 255 becomes 1, and 128 becomes about
             // 0.004.
             const float turbulenceScale = 2f / Byte.MaxValue;
-            Vector2D.Multiply(ref value, turbulenceScale, ref value);
-            Vector2D.Subtract(ref value, 1f, ref value);
-            Vector2D.Multiply(ref value, physicsEnvironment.TurbulenceAffectPosition * modifier, ref particleDirection);
-            Vector2D.Add(ref particle->RenderPosition, ref particleDirection, ref particle->RenderPosition);
+            Vector2D.Multiply(in value, turbulenceScale, out value);
+            Vector2D.Subtract(in value, 1f, out value);
+            Vector2D.Multiply(in value, physicsEnvironment.TurbulenceAffectPosition * modifier, out particleDirection);
+            Vector2D.Add(in particle->RenderPosition, in particleDirection, out particle->RenderPosition);
             float sizeFactor = physicsEnvironment.TurbulenceAffectSize * modifier;
             // Size turbulence uses only the X channel, and the clamp keeps the rendered size from
             // going negative.

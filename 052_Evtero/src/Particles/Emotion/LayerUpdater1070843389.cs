@@ -35,9 +35,9 @@ namespace Evtero.Particles.Emotion
             // Interpolates the emit point between this frame's and the previous frame's emitter
             // position. A delta of 0 gives the current position and a delta of 1 gives the
             // previous one, which spreads rate-based spawns along the path the emitter moved.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emitTemp);
-            Vector2D.Multiply(ref emitTemp, delta, out emitTemp);
-            Vector2D.Add(ref emitterContext.Position, ref emitTemp, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitTemp);
+            Vector2D.Multiply(in emitTemp, delta, out emitTemp);
+            Vector2D.Add(in emitterContext.Position, in emitTemp, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out emitCoords);
             

@@ -22,9 +22,9 @@ namespace Evtero.Particles.Emotion
             Vector2D temp_velocity = Vector2D.Zero;
             // The delta scales the step from Position back toward PrevPosition; a delta of 0
             // spawns exactly at Position.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref temp_velocity);
-            Vector2D.Multiply(ref temp_velocity, delta, ref temp_velocity);
-            Vector2D.Add(ref emitterContext.Position, ref temp_velocity, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out temp_velocity);
+            Vector2D.Multiply(in temp_velocity, delta, out temp_velocity);
+            Vector2D.Add(in emitterContext.Position, in temp_velocity, out particle->EmitPosition);
             
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out randomPos);
             random2f.X = random.NextFloat();
@@ -266,8 +266,8 @@ namespace Evtero.Particles.Emotion
         
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
         
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle13877320* particle, float timeInSeconds)
@@ -286,7 +286,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
                 Vector2D normalized = default;
-                Vector2D.Normalize(ref particle->Position, ref normalized);
+                Vector2D.Normalize(in particle->Position, out normalized);
                 // This is the radial direction turned a quarter turn, used for tangential
                 // acceleration.
                 var tangential = new Vector2D(normalized.Y, -normalized.X);
@@ -304,11 +304,11 @@ namespace Evtero.Particles.Emotion
             // The pull grows linearly with distance from MagneticPoint.
             magnetlocalVelocity.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magnetlocalVelocity.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref acceleration, ref magnetlocalVelocity, ref acceleration);
+            Vector2D.Add(in acceleration, in magnetlocalVelocity, out acceleration);
             // The drag opposes velocity in proportion to speed.
             magnetForce.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             magnetForce.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref acceleration, ref magnetForce, ref acceleration);
+            Vector2D.Add(in acceleration, in magnetForce, out acceleration);
             
             particle->Direction.X += acceleration.X * timeInSeconds;
             particle->Direction.Y += acceleration.Y * timeInSeconds;
@@ -323,7 +323,7 @@ namespace Evtero.Particles.Emotion
             // The render position drifts toward BlendPosition as life passes; the logical Position
             // is unaffected.
             var blendRate = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendRate, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendRate, out particle->RenderPosition);
             
             var blendX = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
             var blendY = (int)(particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);
@@ -357,11 +357,11 @@ namespace Evtero.Particles.Emotion
             blend.Y = *(turbulenceMapImage + blendX + (physicsEnvironment.TurbulenceMapImageSize.Height - 1 - blendY) * physicsEnvironment.TurbulenceMapImageSize.Width);
             // A byte maps linearly onto [-1, 1]: 0 becomes -1, 255 becomes 1, and about 127.5 is
             // neutral.
-            Vector2D.Multiply(ref blend, 2.0f / 255.0f, ref blend);    // color to float.
-            Vector2D.Subtract(ref blend, 1, ref blend); // color disallowed negative value, convert to [-1, 1]
+            Vector2D.Multiply(in blend, 2.0f / 255.0f, out blend);    // color to float.
+            Vector2D.Subtract(in blend, 1, out blend); // color disallowed negative value, convert to [-1, 1]
             Vector2D newCoode = default;
-            Vector2D.Multiply(ref blend, physicsEnvironment.TurbulenceAffectPosition * fadeInScale, ref newCoode);   // fade in
-            Vector2D.Add(ref particle->RenderPosition, ref newCoode, ref particle->RenderPosition);
+            Vector2D.Multiply(in blend, physicsEnvironment.TurbulenceAffectPosition * fadeInScale, out newCoode);   // fade in
+            Vector2D.Add(in particle->RenderPosition, in newCoode, out particle->RenderPosition);
             
             var newSizeIndex = physicsEnvironment.TurbulenceAffectSize * fadeInScale;   // fade in
             particle->RenderSizeX += blend.X * newSizeIndex;

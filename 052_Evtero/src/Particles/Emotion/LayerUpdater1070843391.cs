@@ -21,9 +21,9 @@ namespace Evtero.Particles.Emotion
             Vector2D emitterOffset;
             // This interpolates along the emitter's path over the frame. A delta of 0 gives
             // Position, and a delta of 1 gives PrevPosition.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emitterOffset);
-            Vector2D.Multiply(ref emitterOffset, delta, out emitterOffset);
-            Vector2D.Add(ref emitterContext.Position, ref emitterOffset, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterOffset);
+            Vector2D.Multiply(in emitterOffset, delta, out emitterOffset);
+            Vector2D.Add(in emitterContext.Position, in emitterOffset, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out offset);
             offset.X += (random.NextFloat() * 2.0f - 1.0f) * emitter.PositionVariance.X;
             offset.X += emitter.EmitterPosition.X - origin.X;
@@ -319,7 +319,7 @@ namespace Evtero.Particles.Emotion
             // tangential acceleration.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, out Vector2D normal);
+                Vector2D.Normalize(in particle->Position, out Vector2D normal);
                 // This is the offset normal rotated by 90 degrees, used for swirl.
                 Vector2D tangental = new Vector2D(normal.Y, -normal.X);
                 normal.X *= particle->RadialAccel;
@@ -337,11 +337,11 @@ namespace Evtero.Particles.Emotion
             // MagneticPoint.
             deltaField.X = ((physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X)) * physicsEnvironment.MagneticForce;
             deltaField.Y = ((physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y)) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref acceleration, ref deltaField, out acceleration);
+            Vector2D.Add(in acceleration, in deltaField, out acceleration);
 
             deltaResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             deltaResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref acceleration, ref deltaResistance, out acceleration);
+            Vector2D.Add(in acceleration, in deltaResistance, out acceleration);
 
             // Velocity is updated before position (semi-implicit Euler). Wind moves the position
             // without entering the velocity.

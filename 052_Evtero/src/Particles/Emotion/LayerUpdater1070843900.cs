@@ -21,9 +21,9 @@ namespace Evtero.Particles.Emotion
 			particle->ElapsedTime = 0.0f;
 			
 			Vector2D temp = Vector2D.Zero;
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref temp);
-			Vector2D.Multiply(ref temp, delta, ref temp);
-			Vector2D.Add(ref emitterContext.Position, ref temp, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out temp);
+			Vector2D.Multiply(in temp, delta, out temp);
+			Vector2D.Add(in emitterContext.Position, in temp, out particle->EmitPosition);
 			
 			emitter.Function.Function(random, emitter, out m);
 			
@@ -290,7 +290,7 @@ namespace Evtero.Particles.Emotion
 				{
 					Vector2D thrustA = new Vector2D();
 					Vector2D thrustB = new Vector2D();
-					Vector2D.Normalize(ref particle->Position, ref thrustA);
+					Vector2D.Normalize(in particle->Position, out thrustA);
 					thrustB.X = thrustA.Y;
 					thrustB.Y = -thrustA.X;
 					thrustA.X *= particle->RadialAccel;
@@ -310,14 +310,14 @@ namespace Evtero.Particles.Emotion
 				thrustC.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
 				thrustC.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
 
-				Vector2D.Add(ref thrust, ref thrustC, ref thrust);
+				Vector2D.Add(in thrust, in thrustC, out thrust);
 				
 				// Air resistance
 				Vector2D thrustD = new Vector2D();
 				thrustD.X = -particle->Direction.X * description.AirResistance;
 				thrustD.Y = -particle->Direction.Y * description.AirResistance;
 
-				Vector2D.Add(ref thrust, ref thrustD, ref thrust);
+				Vector2D.Add(in thrust, in thrustD, out thrust);
 						
 				// Transition
 				particle->Direction.X += thrust.X * timeInSeconds;
@@ -342,7 +342,7 @@ namespace Evtero.Particles.Emotion
 				// BlendAlphaMultiplier.
 				float alpha = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
 				
-				Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, alpha, ref particle->RenderPosition);
+				Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, alpha, out particle->RenderPosition);
 				
 				// turbulence
 				Vector2D uv = Vector2D.Zero;
@@ -371,8 +371,8 @@ namespace Evtero.Particles.Emotion
 					uv.X = turD_x * 2.0f - 1.0f;
 					uv.Y = turD_y * 2.0f - 1.0f;
 					
-					Vector2D.Multiply(ref uv, description.TurbulenceAffectPosition * factorT, ref uv);
-					Vector2D.Add(ref particle->RenderPosition, ref uv, ref particle->RenderPosition);
+					Vector2D.Multiply(in uv, description.TurbulenceAffectPosition * factorT, out uv);
+					Vector2D.Add(in particle->RenderPosition, in uv, out particle->RenderPosition);
 					
 					float factorS = description.TurbulenceAffectSize * factorT;
 					

@@ -27,10 +27,10 @@ namespace Evtero.Particles.Emotion {
 			particle->ElapsedTime = 0f;
 
 			// Init particle position.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref temp);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out temp);
 			// delta is a fraction in [0, 1]: 0 spawns at Position and 1 at PrevPosition.
-			Vector2D.Multiply(ref temp, delta, ref temp);
-			Vector2D.Add(ref emitterContext.Position, ref temp, ref particle->EmitPosition);
+			Vector2D.Multiply(in temp, delta, out temp);
+			Vector2D.Add(in emitterContext.Position, in temp, out particle->EmitPosition);
 			emitter.Function.Function(random, emitter, out particlePosition);
 			// These two random values are kept in temp and reused below as the colour-mask
 			// sampling coordinates, so the mask pixel follows the positional jitter.
@@ -302,7 +302,7 @@ namespace Evtero.Particles.Emotion {
 			// Radial and tangential acceleration need a direction from the emit point. A particle
 			// sitting exactly on it gets neither, which avoids normalizing a zero vector.
 			if (particle->Position.X != 0f || particle->Position.Y != 0f) {
-				Vector2D.Normalize(ref particle->Position, ref temp);
+				Vector2D.Normalize(in particle->Position, out temp);
 				Vector2D pt2 = new Vector2D(temp.Y, -temp.X);
 				temp.X *= particle->RadialAccel;
 				temp.Y *= particle->RadialAccel;
@@ -319,11 +319,11 @@ namespace Evtero.Particles.Emotion {
 
 			A.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
 			A.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-			Vector2D.Add(ref temp, ref A, ref temp);
+			Vector2D.Add(in temp, in A, out temp);
 
 			B.X = -particle->Direction.X * description.AirResistance;
 			B.Y = -particle->Direction.Y * description.AirResistance;
-			Vector2D.Add(ref temp, ref B, ref temp);
+			Vector2D.Add(in temp, in B, out temp);
 
 			particle->Direction.X += temp.X * timeInSeconds;
 			particle->Direction.Y += temp.Y * timeInSeconds;
@@ -345,7 +345,7 @@ namespace Evtero.Particles.Emotion {
 			// Pulls the render position toward BlendPosition in proportion to age. It changes only
 			// RenderPosition, so the simulated Position is unaffected.
 			float blend = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-			Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, blend, ref particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, blend, out particle->RenderPosition);
 			
 			Vector2D uv;
 
@@ -379,8 +379,8 @@ namespace Evtero.Particles.Emotion {
 				// Convert to floating point signed.
 				uv.X = r * 2f - 1f;
 				uv.Y = g * 2f - 1f;
-				Vector2D.Multiply(ref uv, description.TurbulenceAffectPosition * fadeInMultiplier, ref uv);
-				Vector2D.Add(ref particle->RenderPosition, ref uv, ref particle->RenderPosition);
+				Vector2D.Multiply(in uv, description.TurbulenceAffectPosition * fadeInMultiplier, out uv);
+				Vector2D.Add(in particle->RenderPosition, in uv, out particle->RenderPosition);
 
 				// Color based noise affect size.
 				float distanceMultiplier = description.TurbulenceAffectSize * fadeInMultiplier;

@@ -24,9 +24,9 @@ namespace Evtero.Particles.Emotion
             Vector2D origPos = default;
             // Interpolates between the emitter's current and previous position: delta 0 uses
             // Position, delta 1 uses PrevPosition.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref origPos);
-            Vector2D.Multiply(ref origPos, delta, ref origPos);
-            Vector2D.Add(ref emitterContext.Position, ref origPos, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out origPos);
+            Vector2D.Multiply(in origPos, delta, out origPos);
+            Vector2D.Add(in emitterContext.Position, in origPos, out particle->EmitPosition);
 
             Vector2D position;
             emitter.Function.Function(random, emitter, out position);
@@ -287,7 +287,7 @@ namespace Evtero.Particles.Emotion
             // Process Radial, Tangential Accel
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, ref accelerationRadial);
+                Vector2D.Normalize(in particle->Position, out accelerationRadial);
                 // Perpendicular of the radial unit vector, giving the tangential direction.
                 var normTemp = new Vector2D(accelerationRadial.Y, -accelerationRadial.X);
                 accelerationRadial.X *= particle->RadialAccel;
@@ -307,12 +307,12 @@ namespace Evtero.Particles.Emotion
                 * description.MagneticForce;
             accelerationMagnetic.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y)
                 * description.MagneticForce;
-            Vector2D.Add(ref acceleration, ref accelerationMagnetic, ref acceleration);
+            Vector2D.Add(in acceleration, in accelerationMagnetic, out acceleration);
 
             // Process Air Resistance
             accelerationResistance.X = -particle->Direction.X * description.AirResistance;
             accelerationResistance.Y = -particle->Direction.Y * description.AirResistance;
-            Vector2D.Add(ref acceleration, ref accelerationResistance, ref acceleration);
+            Vector2D.Add(in acceleration, in accelerationResistance, out acceleration);
 
             particle->Direction.X += acceleration.X * timeInSeconds;
             particle->Direction.Y += acceleration.Y * timeInSeconds;
@@ -336,7 +336,7 @@ namespace Evtero.Particles.Emotion
             // Blend factor grows linearly with age, so render positions drift toward BlendPosition
             // over the lifetime without changing the simulated Position.
             float blendSpeed = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, blendSpeed, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, blendSpeed, out particle->RenderPosition);
 
             Vector2D temp;
             temp.X = (particle->RenderPosition.X - description.TurbulenceArea.X) / description.TurbulenceArea.Width;
@@ -360,8 +360,8 @@ namespace Evtero.Particles.Emotion
                 colorY *= 1f / 255f;
                 temp.X = colorX * 2 - 1;
                 temp.Y = colorY * 2 - 1;
-                Vector2D.Multiply(ref temp, description.TurbulenceAffectPosition * fade, ref temp);
-                Vector2D.Add(ref particle->RenderPosition, ref temp, ref particle->RenderPosition);
+                Vector2D.Multiply(in temp, description.TurbulenceAffectPosition * fade, out temp);
+                Vector2D.Add(in particle->RenderPosition, in temp, out particle->RenderPosition);
                 float sizeModd = description.TurbulenceAffectSize * fade;
                 particle->RenderSizeX += ((colorX * 2 - 1) * sizeModd);
                 if (particle->RenderSizeX < 0) particle->RenderSizeX = 0;

@@ -30,9 +30,9 @@ namespace Evtero.Particles.Emotion
 
             Vector2D emitPosition;
             // delta is a 0..1 fraction: 0 emits at Position, 1 at PrevPosition.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emitPosition);
-            Vector2D.Multiply(ref emitPosition, delta, out emitPosition);
-            Vector2D.Add(ref emitterContext.Position, ref emitPosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitPosition);
+            Vector2D.Multiply(in emitPosition, delta, out emitPosition);
+            Vector2D.Add(in emitterContext.Position, in emitPosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 
@@ -59,7 +59,7 @@ namespace Evtero.Particles.Emotion
 
             if (position.X != 0.0f || position.Y != 0.0f)
             {
-                Vector2D.Normalize(ref position, out position);
+                Vector2D.Normalize(in position, out position);
             }
 
             particle->Direction.X = transform.A * position.X + transform.B * position.Y;

@@ -14,11 +14,11 @@ namespace Evtero.Particles.Emotion {
 			particle->ElapsedTime = 0.0f;
 			{
 				Vector2D diffPosition;
-				Vector2D.Subtract( ref emitterContext.PrevPosition, ref emitterContext.Position, out diffPosition );
+				Vector2D.Subtract( in emitterContext.PrevPosition, in emitterContext.Position, out diffPosition );
 				// delta in [0,1] moves the spawn point from Position back towards PrevPosition.
 				// With 0.5 it is the midpoint.
-				Vector2D.Multiply( ref diffPosition, delta, out diffPosition );
-				Vector2D.Add( ref emitterContext.Position, ref diffPosition, out particle->EmitPosition );
+				Vector2D.Multiply( in diffPosition, delta, out diffPosition );
+				Vector2D.Add( in emitterContext.Position, in diffPosition, out particle->EmitPosition );
 			}
 			layer.EmitterFunction.Emit( random, layer.EmitterFunctionParameters, out direction );
 			// The same uniform samples used for position jitter also pick the colour-mask pixel,
@@ -40,7 +40,7 @@ namespace Evtero.Particles.Emotion {
 			// A zero vector is left unnormalized, giving zero velocity before inherited speed is
 			// added.
 			if( direction.X != 0.0f || direction.Y != 0.0f ) {
-				Vector2D.Normalize( ref direction, out direction );
+				Vector2D.Normalize( in direction, out direction );
 			}
 			particle->Direction.X = transform.A * direction.X + transform.B * direction.Y;
 			particle->Direction.Y = transform.C * direction.X + transform.D * direction.Y;

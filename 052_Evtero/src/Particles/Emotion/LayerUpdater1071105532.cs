@@ -19,9 +19,9 @@ namespace Evtero.Particles.Emotion
             (*particle).KeyFrameIndex = 0;
             (*particle).ElapsedTime = 0f;
             Vector2D emitterOffset = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitterOffset);
-            Vector2D.Multiply(ref emitterOffset, delta, ref emitterOffset);
-            Vector2D.Add(ref emitterContext.Position, ref emitterOffset, ref (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterOffset);
+            Vector2D.Multiply(in emitterOffset, delta, out emitterOffset);
+            Vector2D.Add(in emitterContext.Position, in emitterOffset, out (*particle).EmitPosition);
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out offset);
             // The same random values also pick the color mask pixel below, so the mask lines up
             // with the spawn offset.
@@ -234,8 +234,8 @@ namespace Evtero.Particles.Emotion
             Vector2D wind = environment.Wind;
             // Gravity and wind are scaled by the layer scale component by component, once per
             // frame, not per particle.
-            Vector2D.Multiply(ref scaleValue, ref gravity, ref (*context).Gravity);
-            Vector2D.Multiply(ref scaleValue, ref wind, ref (*context).Wind);
+            Vector2D.Multiply(in scaleValue, in gravity, out (*context).Gravity);
+            Vector2D.Multiply(in scaleValue, in wind, out (*context).Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle14139464* particle, float timeInSeconds)
@@ -254,7 +254,7 @@ namespace Evtero.Particles.Emotion
             if ((*particle).Position.X != 0f || (*particle).Position.Y != 0f)
             {
                 Vector2D radial = default(Vector2D);
-                Vector2D.Normalize(ref (*particle).Position, ref radial);
+                Vector2D.Normalize(in (*particle).Position, out radial);
                 // Rotates the radial unit vector by -90 degrees.
                 Vector2D tangential = new Vector2D(radial.Y, 0f - radial.X);
                 radial.X *= (*particle).RadialAccel;
@@ -269,9 +269,9 @@ namespace Evtero.Particles.Emotion
             Vector2D magnetic = default(Vector2D);
             magnetic.X = (physicsEnvironment.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * physicsEnvironment.MagneticForce;
             magnetic.Y = (physicsEnvironment.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref acceleration, ref magnetic, ref acceleration);
+            Vector2D.Add(in acceleration, in magnetic, out acceleration);
             Vector2D resistance = new Vector2D((0f - (*particle).Direction.X) * physicsEnvironment.AirResistance, (0f - (*particle).Direction.Y) * physicsEnvironment.AirResistance);
-            Vector2D.Add(ref acceleration, ref resistance, ref acceleration);
+            Vector2D.Add(in acceleration, in resistance, out acceleration);
             (*particle).Direction.X += acceleration.X * timeInSeconds;
             (*particle).Direction.Y += acceleration.Y * timeInSeconds;
             (*particle).Position.X += (*particle).Direction.X * timeInSeconds;
@@ -284,7 +284,7 @@ namespace Evtero.Particles.Emotion
             // of 1, the pull is complete at the end of life.
             float blendFactor = (*particle).ElapsedTime / (float)(*particle).LifeTime * physicsEnvironment.BlendAlphaMultiplier;
             Vector2D blendPosition = physicsEnvironment.BlendPosition;
-            Vector2D.Mix(ref (*particle).RenderPosition, ref blendPosition, blendFactor, ref (*particle).RenderPosition);
+            Vector2D.Mix(in (*particle).RenderPosition, in blendPosition, blendFactor, out (*particle).RenderPosition);
             int turbulenceX = (int)((*particle).RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * (*context).ElapsedTime);
             int turbulenceY = (int)((*particle).RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * (*context).ElapsedTime);
             // Mirrors negative coordinates so the lookup below works only on non-negative values.
@@ -313,11 +313,11 @@ namespace Evtero.Particles.Emotion
             // one channel.
             turbulence.Y = turbulenceMap[mapX + (physicsEnvironment.TurbulenceMapImageSize.Height - 1 - mapY) * physicsEnvironment.TurbulenceMapImageSize.Width];
             // Maps bytes 0..255 onto -1..1.
-            Vector2D.Multiply(ref turbulence, 2f / 255f, ref turbulence);
-            Vector2D.Subtract(ref turbulence, 1f, ref turbulence);
+            Vector2D.Multiply(in turbulence, 2f / 255f, out turbulence);
+            Vector2D.Subtract(in turbulence, 1f, out turbulence);
             Vector2D turbulenceOffset = default(Vector2D);
-            Vector2D.Multiply(ref turbulence, physicsEnvironment.TurbulenceAffectPosition * fadeIn, ref turbulenceOffset);
-            Vector2D.Add(ref (*particle).RenderPosition, ref turbulenceOffset, ref (*particle).RenderPosition);
+            Vector2D.Multiply(in turbulence, physicsEnvironment.TurbulenceAffectPosition * fadeIn, out turbulenceOffset);
+            Vector2D.Add(in (*particle).RenderPosition, in turbulenceOffset, out (*particle).RenderPosition);
             float sizeFactor = physicsEnvironment.TurbulenceAffectSize * fadeIn;
             (*particle).RenderSizeX += turbulence.X * sizeFactor;
             // Turbulence can push the size below zero, so it is clamped. Only the rendered size is

@@ -37,9 +37,9 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0;
 
             //Init Position
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out Vector2D fixPosition);
-            Vector2D.Multiply(ref fixPosition, delta, out fixPosition);
-            Vector2D.Add(ref emitterContext.Position, ref fixPosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out Vector2D fixPosition);
+            Vector2D.Multiply(in fixPosition, delta, out fixPosition);
+            Vector2D.Add(in emitterContext.Position, in fixPosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out multi);
 
@@ -359,7 +359,7 @@ namespace Evtero.Particles.Emotion
                 // Position is the offset from EmitPosition, so radial acceleration points away
                 // from the emit point and tangential acceleration is perpendicular to it. The zero
                 // check avoids normalising a zero vector.
-                Vector2D.Normalize(ref particle->Position, out Vector2D temp);
+                Vector2D.Normalize(in particle->Position, out Vector2D temp);
                 Vector2D temp2 = new Vector2D(temp.Y, -temp.X);
                 //Radial Acceleration
                 temp.X *= particle->RadialAccel;
@@ -379,12 +379,12 @@ namespace Evtero.Particles.Emotion
             // inverse-square.
             Vector2D.Multiply(new Vector2D(physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X,
                 physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y), physicsEnvironment.MagneticForce, out Vector2D temp3);
-            Vector2D.Add(ref total, ref temp3, out total);
+            Vector2D.Add(in total, in temp3, out total);
             //Magnetic End
 
             //AirResistance
             Vector2D.Multiply(new Vector2D(-particle->Direction.X, -particle->Direction.Y), physicsEnvironment.AirResistance, out temp3);
-            Vector2D.Add(ref total, ref temp3, out total);
+            Vector2D.Add(in total, in temp3, out total);
 
             //Move
             particle->Direction.X += total.X * timeInSeconds;
@@ -401,7 +401,7 @@ namespace Evtero.Particles.Emotion
 
             //Blend Position
             float blendTime = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendTime, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendTime, out particle->RenderPosition);
 
             //Turbulence
             int renderPositionX = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
@@ -431,9 +431,9 @@ namespace Evtero.Particles.Emotion
             temp4.Y = a[offsetX + (physicsEnvironment.TurbulenceMapImageSize.Height - 1 - offsetY) * physicsEnvironment.TurbulenceMapImageSize.Width];
             // This maps the byte 0..255 to about [-1, 0.99], with 128 becoming 0.
             Vector2D.Multiply(temp4, 1 / 128.0f, out temp4);
-            Vector2D.Subtract(ref temp4, 1.0f, out temp4);
+            Vector2D.Subtract(in temp4, 1.0f, out temp4);
             Vector2D.Multiply(temp4, physicsEnvironment.TurbulenceAffectPosition * turbulenceAffect, out Vector2D temp5);
-            Vector2D.Add(ref particle->RenderPosition, ref temp5, out particle->RenderPosition);
+            Vector2D.Add(in particle->RenderPosition, in temp5, out particle->RenderPosition);
             float temp6 = physicsEnvironment.TurbulenceAffectSize * turbulenceAffect;
             // Size turbulence reuses the X sample; the render size is clamped at zero but SizeX is
             // not.

@@ -37,9 +37,9 @@ namespace Evtero.Particles.Emotion
             // the delta fraction. A delta of 0 emits at the current position, and 0.5 emits
             // halfway along last frame's path. This spreads particles emitted in one frame along
             // the path instead of stacking them.
-            Vector2D.Subtract(emitterContext.PrevPosition, emitterContext.Position, ref deltaPosition);
-            Vector2D.Multiply(deltaPosition, delta, ref deltaPosition);
-            Vector2D.Add(emitterContext.Position, deltaPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(emitterContext.PrevPosition, emitterContext.Position, out deltaPosition);
+            Vector2D.Multiply(deltaPosition, delta, out deltaPosition);
+            Vector2D.Add(emitterContext.Position, deltaPosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out emitPosition);
 
@@ -376,8 +376,8 @@ namespace Evtero.Particles.Emotion
         {
             // Gravity and wind are scaled per axis by the caller's scale once per frame, not per
             // particle.
-            Vector2D.Multiply(scale, environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(scale, environment.Wind, ref context->Wind);
+            Vector2D.Multiply(scale, environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(scale, environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle14139464* particle, float timeInSeconds)
@@ -402,7 +402,7 @@ namespace Evtero.Particles.Emotion
                 var radial = new Vector2D();
                 var tan = new Vector2D();
 
-                Vector2D.Normalize(particle->Position, ref radial);
+                Vector2D.Normalize(particle->Position, out radial);
                 // This is the radial vector rotated by -90 degrees, giving the tangential
                 // direction.
                 tan.X = radial.Y;
@@ -422,14 +422,14 @@ namespace Evtero.Particles.Emotion
                 X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce,
                 Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce
             };
-            Vector2D.Add(accel, magnetic, ref accel);
+            Vector2D.Add(accel, magnetic, out accel);
             // Air resistance acceleration
             var resistance = new Vector2D
             {
                 X = -particle->Direction.X * physicsEnvironment.AirResistance,
                 Y = -particle->Direction.Y * physicsEnvironment.AirResistance
             };
-            Vector2D.Add(accel, resistance, ref accel);
+            Vector2D.Add(accel, resistance, out accel);
             // Speed += accel * dt
             particle->Direction.X += accel.X * timeInSeconds;
             particle->Direction.Y += accel.Y * timeInSeconds;
@@ -444,7 +444,7 @@ namespace Evtero.Particles.Emotion
             particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
             // Blend shift
             float blend = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(particle->RenderPosition, physicsEnvironment.BlendPosition, blend, ref particle->RenderPosition);
+            Vector2D.Mix(particle->RenderPosition, physicsEnvironment.BlendPosition, blend, out particle->RenderPosition);
 
             // Move to turbulence field
             int tsx = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
@@ -478,11 +478,11 @@ namespace Evtero.Particles.Emotion
             };
             // This maps bytes to about [-1, 1]: 0 gives -1, 255 gives 1, and 128 gives about
             // 0.004.
-            Vector2D.Multiply(turbulenceOffset, (2f / 255f), ref turbulenceOffset);
-            Vector2D.Subtract(turbulenceOffset, 1f, ref turbulenceOffset);
+            Vector2D.Multiply(turbulenceOffset, (2f / 255f), out turbulenceOffset);
+            Vector2D.Subtract(turbulenceOffset, 1f, out turbulenceOffset);
             var turbulencePositionOffset = new Vector2D();
-            Vector2D.Multiply(turbulenceOffset, physicsEnvironment.TurbulenceAffectPosition * turbulenceFade, ref turbulencePositionOffset);
-            Vector2D.Add(particle->RenderPosition, turbulencePositionOffset, ref particle->RenderPosition);
+            Vector2D.Multiply(turbulenceOffset, physicsEnvironment.TurbulenceAffectPosition * turbulenceFade, out turbulencePositionOffset);
+            Vector2D.Add(particle->RenderPosition, turbulencePositionOffset, out particle->RenderPosition);
             float turbulenceSize = physicsEnvironment.TurbulenceAffectSize * turbulenceFade;
             // Turbulence changes only the rendered size. SizeX keeps its keyframe track, and the
             // result is clamped at 0.

@@ -41,9 +41,9 @@ namespace Evtero.Particles.Emotion
 
 			// Interpolates the emit position between the emitter's current and previous positions:
 			// delta 0 gives Position and delta 1 gives PrevPosition.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref tmp1);
-			Vector2D.Multiply(ref tmp1, delta, ref tmp1);
-			Vector2D.Add(ref emitterContext.Position, ref tmp1, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out tmp1);
+			Vector2D.Multiply(in tmp1, delta, out tmp1);
+			Vector2D.Add(in emitterContext.Position, in tmp1, out particle->EmitPosition);
 
 			emitter.Function.Function(random, emitter, out Vector2D offset);
 
@@ -306,7 +306,7 @@ namespace Evtero.Particles.Emotion
 			// tangential acceleration are skipped for it.
 			if (particle->Position.X != 0.0F || particle->Position.Y != 0.0F)
 			{
-				Vector2D.Normalize(ref particle->Position, ref tmp);
+				Vector2D.Normalize(in particle->Position, out tmp);
 				Vector2D tan = new Vector2D(tmp.Y, -tmp.X);
 				tmp.X *= particle->RadialAccel;
 				tmp.Y *= particle->RadialAccel;
@@ -320,11 +320,11 @@ namespace Evtero.Particles.Emotion
 
 			tmp.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
 			tmp.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-			Vector2D.Add(ref accel, ref tmp, ref accel);
+			Vector2D.Add(in accel, in tmp, out accel);
 
 			tmp1.X = -particle->Direction.X * description.AirResistance;
 			tmp1.Y = -particle->Direction.Y * description.AirResistance;
-			Vector2D.Add(ref accel, ref tmp1, ref accel);
+			Vector2D.Add(in accel, in tmp1, out accel);
 			particle->Direction.X += accel.X * timeInSeconds;
 			particle->Direction.Y += accel.Y * timeInSeconds;
 			// The exponent is whole milliseconds, so a step shorter than 1 ms gives Viscosity^0 =
@@ -344,7 +344,7 @@ namespace Evtero.Particles.Emotion
 			// The blend factor is the fraction of lifetime elapsed times BlendAlphaMultiplier,
 			// pulling the render position toward BlendPosition as the particle ages.
 			elapsed = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-			Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, elapsed, ref particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, elapsed, out particle->RenderPosition);
 
 			remapCood.X = (particle->RenderPosition.X - description.TurbulenceArea.X) / description.TurbulenceArea.Width;
 			remapCood.Y = (particle->RenderPosition.Y - description.TurbulenceArea.Y) / description.TurbulenceArea.Height;
@@ -368,8 +368,8 @@ namespace Evtero.Particles.Emotion
 
 				remapCood.X = rnd0 * 2.0F - 1.0F;
 				remapCood.Y = rnd1 * 2.0F - 1.0F;
-				Vector2D.Multiply(ref remapCood, description.TurbulenceAffectPosition * turbulenceElapsed, ref remapCood);
-				Vector2D.Add(ref particle->RenderPosition, ref remapCood, ref particle->RenderPosition);
+				Vector2D.Multiply(in remapCood, description.TurbulenceAffectPosition * turbulenceElapsed, out remapCood);
+				Vector2D.Add(in particle->RenderPosition, in remapCood, out particle->RenderPosition);
 
 				float rndRange = description.TurbulenceAffectSize * turbulenceElapsed;
 				rnd0 = rnd0 * 2.0F - 1.0F;

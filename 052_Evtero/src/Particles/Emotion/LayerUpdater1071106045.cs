@@ -16,9 +16,9 @@ namespace Evtero.Particles.Emotion {
 			particle->ElapsedTime = 0f;
 
 			//	Emit position.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref v);
-			Vector2D.Multiply(ref v, delta, ref v);
-			Vector2D.Add(ref emitterContext.Position, ref v, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out v);
+			Vector2D.Multiply(in v, delta, out v);
+			Vector2D.Add(in emitterContext.Position, in v, out particle->EmitPosition);
 
 			//	Position.
 			emitter.Function.Function(random, emitter, out v2);
@@ -307,7 +307,7 @@ namespace Evtero.Particles.Emotion {
 			// A particle at the origin has no radial direction, so radial and tangential forces
 			// are skipped to avoid normalising a zero vector.
 			if (particle->Position.X != 0 || particle->Position.Y != 0) {
-				Vector2D.Normalize(ref particle->Position, ref a);
+				Vector2D.Normalize(in particle->Position, out a);
 				// This is the radial unit vector rotated by 90 degrees, giving the tangential
 				// direction.
 				b = new Vector2D(a.Y, -a.X);
@@ -330,8 +330,8 @@ namespace Evtero.Particles.Emotion {
 			b = new Vector2D(-particle->Direction.X * description.AirResistance, -particle->Direction.Y * description.AirResistance);
 
 			//	Accumulate forces.
-			Vector2D.Add(ref force, ref a, ref force);
-			Vector2D.Add(ref force, ref b, ref force);
+			Vector2D.Add(in force, in a, out force);
+			Vector2D.Add(in force, in b, out force);
 
 			//	Force * time
 			particle->Direction.X += force.X * timeInSeconds;
@@ -357,7 +357,7 @@ namespace Evtero.Particles.Emotion {
 			// Pulls the render position toward BlendPosition as the particle ages, in proportion
 			// to ElapsedTime / LifeTime scaled by the multiplier. Position itself is unchanged, so
 			// the blend does not build up over frames.
-			Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, f, ref particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, f, out particle->RenderPosition);
 
 			//	Position + Turbulence.
 			Vector2D turbulence;
@@ -383,9 +383,9 @@ namespace Evtero.Particles.Emotion {
 					valueY /= 255f;
 					turbulence.X = valueX * 2f - 1f;
 					turbulence.Y = valueY * 2f - 1f;
-					Vector2D.Multiply(ref turbulence, description.TurbulenceAffectPosition * fadeIn, ref turbulence);
+					Vector2D.Multiply(in turbulence, description.TurbulenceAffectPosition * fadeIn, out turbulence);
 
-					Vector2D.Add(ref particle->RenderPosition, ref turbulence, ref particle->RenderPosition);
+					Vector2D.Add(in particle->RenderPosition, in turbulence, out particle->RenderPosition);
 
 					var affSize = description.TurbulenceAffectSize * fadeIn;
 					// Size turbulence reuses the X map sample, rescaled from 0..255 to -1..1.

@@ -39,9 +39,9 @@ namespace Evtero.Particles.Emotion
 
             // Moves the spawn point back along the emitter's last move by delta. With delta 0 the
             // particle starts at Position, and with 0.5 it starts halfway towards PrevPosition.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref prevPos);
-            Vector2D.Multiply(ref prevPos, delta, ref prevPos);
-            Vector2D.Add(ref emitterContext.Position, ref prevPos, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out prevPos);
+            Vector2D.Multiply(in prevPos, delta, out prevPos);
+            Vector2D.Add(in emitterContext.Position, in prevPos, out particle->EmitPosition);
 
             // The shape function gives an offset relative to the emitter. The jitter and emitter
             // offset are added before the transform, so the layer transform rotates and scales
@@ -357,12 +357,12 @@ namespace Evtero.Particles.Emotion
             // offset there is no direction, so they are skipped.
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
-                Vector2D.Normalize(ref particle->Position, ref normal);
+                Vector2D.Normalize(in particle->Position, out normal);
 
                 // Turning the unit radial vector by 90 degrees gives the tangent.
                 var normal_ = new Vector2D(normal.Y, -normal.X);
-                Vector2D.Multiply(ref normal, particle->RadialAccel, ref normal);
-                Vector2D.Multiply(ref normal_, particle->TangentialAccel, ref normal_);
+                Vector2D.Multiply(in normal, particle->RadialAccel, out normal);
+                Vector2D.Multiply(in normal_, particle->TangentialAccel, out normal_);
                 newAccel.X = normal.X + normal_.X;
                 newAccel.Y = normal.Y + normal_.Y;
             }
@@ -376,14 +376,14 @@ namespace Evtero.Particles.Emotion
             mgnPoint.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
             mgnPoint.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
 
-            Vector2D.Add(ref newAccel, ref mgnPoint, ref newAccel);
+            Vector2D.Add(in newAccel, in mgnPoint, out newAccel);
 
             var aeAccel = new Vector2D();
             // Drag is linear in velocity.
             aeAccel.X = -particle->Direction.X * description.AirResistance;
             aeAccel.Y = -particle->Direction.Y * description.AirResistance;
 
-            Vector2D.Add(ref newAccel, ref aeAccel, ref newAccel);
+            Vector2D.Add(in newAccel, in aeAccel, out newAccel);
 
             particle->Direction.X += newAccel.X * timeInSeconds;
             particle->Direction.Y += newAccel.Y * timeInSeconds;
@@ -407,7 +407,7 @@ namespace Evtero.Particles.Emotion
             // BlendAlphaMultiplier 1 the particle sits fully on it at the end of its life. Only
             // RenderPosition changes, and the simulated position is left alone.
             var multiplier = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, multiplier, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, multiplier, out particle->RenderPosition);
 
             // 乱れエリア内ならば
 
@@ -439,10 +439,10 @@ namespace Evtero.Particles.Emotion
                 turbulenceUV.X = r * 2.0f - 1.0f;
                 turbulenceUV.Y = g * 2.0f - 1.0f;
 
-                Vector2D.Multiply(ref turbulenceUV, description.TurbulenceAffectPosition * multiplier_, ref turbulenceUV);
+                Vector2D.Multiply(in turbulenceUV, description.TurbulenceAffectPosition * multiplier_, out turbulenceUV);
                 // The offset goes only into RenderPosition, so it is recomputed each step and does
                 // not build up in the simulated path.
-                Vector2D.Add(ref particle->RenderPosition, ref turbulenceUV, ref particle->RenderPosition);
+                Vector2D.Add(in particle->RenderPosition, in turbulenceUV, out particle->RenderPosition);
 
                 var sizeMul = description.TurbulenceAffectSize * multiplier_;
 

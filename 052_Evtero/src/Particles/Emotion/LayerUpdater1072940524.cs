@@ -36,9 +36,9 @@ namespace Evtero.Particles.Emotion
             Vector2D relativePosition;
             // EmitPosition = Position + (PrevPosition - Position) * delta. This spreads particles
             // emitted in one frame along the emitter's path instead of stacking them on one point.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out relativePosition);
-            Vector2D.Multiply(ref relativePosition, delta, out relativePosition);
-            Vector2D.Add(ref emitterContext.Position, ref relativePosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out relativePosition);
+            Vector2D.Multiply(in relativePosition, delta, out relativePosition);
+            Vector2D.Add(in emitterContext.Position, in relativePosition, out particle->EmitPosition);
 
             // 根据发射器函数计算出坐标
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
@@ -65,7 +65,7 @@ namespace Evtero.Particles.Emotion
             position.Y += emitter.DirectionOrigin.Y;
             if (position.X != 0 || position.Y != 0)
             {
-                Vector2D.Normalize(ref position, out position);
+                Vector2D.Normalize(in position, out position);
             }
 
             // 变换本地坐标系到全局坐标系
@@ -311,8 +311,8 @@ namespace Evtero.Particles.Emotion
         {
             // Gravity and wind are scaled per axis by the layer scale once per frame, not per
             // particle.
-            Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, out context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         // 粒子走一步
@@ -341,7 +341,7 @@ namespace Evtero.Particles.Emotion
             // at its origin gets none, which avoids normalising a zero vector.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, out addition);
+                Vector2D.Normalize(in particle->Position, out addition);
 
                 // (y, -x) is the radial unit vector rotated by 90 degrees.
                 Vector2D tangential = new Vector2D(addition.Y, -addition.X);
@@ -368,13 +368,13 @@ namespace Evtero.Particles.Emotion
             // MagneticPoint.
             magneticForce.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magneticForce.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref acceleration, ref magneticForce, out acceleration);
+            Vector2D.Add(in acceleration, in magneticForce, out acceleration);
 
             // 空气阻尼
             Vector2D airResistance;
             airResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             airResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref acceleration, ref airResistance, out acceleration);
+            Vector2D.Add(in acceleration, in airResistance, out acceleration);
 
             // 计算粒子本地坐标
             particle->Direction.X += acceleration.X * timeInSeconds;
@@ -392,7 +392,7 @@ namespace Evtero.Particles.Emotion
 
             // 应用消去因子 
             float blendFactor = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendFactor, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendFactor, out particle->RenderPosition);
 
             // 计算湍流图坐标
             int x = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
@@ -426,10 +426,10 @@ namespace Evtero.Particles.Emotion
             // giving a second value from one channel.
             turbulence.Y = pixels[nx + (physicsEnvironment.TurbulenceMapImageSize.Height - 1 - ny) * physicsEnvironment.TurbulenceMapImageSize.Width];
             // Maps byte 0..255 to -1..1: 0 gives -1 and 255 gives 1.
-            Vector2D.Multiply(ref turbulence, 2.0f / 255.0f, out turbulence);
-            Vector2D.Subtract(ref turbulence, 1.0f, out turbulence);
-            Vector2D.Multiply(ref turbulence, physicsEnvironment.TurbulenceAffectPosition * turbulenceFade, out turbulenceOffset);
-            Vector2D.Add(ref particle->RenderPosition, ref turbulenceOffset, out particle->RenderPosition);
+            Vector2D.Multiply(in turbulence, 2.0f / 255.0f, out turbulence);
+            Vector2D.Subtract(in turbulence, 1.0f, out turbulence);
+            Vector2D.Multiply(in turbulence, physicsEnvironment.TurbulenceAffectPosition * turbulenceFade, out turbulenceOffset);
+            Vector2D.Add(in particle->RenderPosition, in turbulenceOffset, out particle->RenderPosition);
 
             // 应用湍流影响
             float sizeTurbulenceFactor = physicsEnvironment.TurbulenceAffectSize * turbulenceFade;

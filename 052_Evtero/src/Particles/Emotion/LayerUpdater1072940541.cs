@@ -21,9 +21,9 @@ namespace Evtero.Particles.Emotion
             Vector2D v;
             // Interpolates from the current emitter position back toward the previous one. delta 0
             // gives the current position and delta 1 gives the previous one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out v);
-            Vector2D.Multiply(ref v, delta, out v);
-            Vector2D.Add(ref emitterContext.Position, ref v, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out v);
+            Vector2D.Multiply(in v, delta, out v);
+            Vector2D.Add(in emitterContext.Position, in v, out particle->EmitPosition);
             Vector2D position;
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
             Vector2D random2;

@@ -29,9 +29,9 @@ namespace Evtero.Particles.Emotion
             Vector2D emitterPosition;
             // Lerps the spawn point from Position toward PrevPosition by delta. With delta 0 it is
             // Position; with 0.5 it is halfway along the emitter's motion this frame.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emitterPosition);
-            Vector2D.Multiply(ref emitterPosition, delta, out emitterPosition);
-            Vector2D.Add(ref emitterContext.Position, ref emitterPosition, out (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterPosition);
+            Vector2D.Multiply(in emitterPosition, delta, out emitterPosition);
+            Vector2D.Add(in emitterContext.Position, in emitterPosition, out (*particle).EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out emitPosition);
 
@@ -418,7 +418,7 @@ namespace Evtero.Particles.Emotion
                 || ((*particle).Position.Y != 0.0f))
             {
                 Vector2D direction;
-                Vector2D.Normalize(ref (*particle).Position, out direction);
+                Vector2D.Normalize(in (*particle).Position, out direction);
 
                 // Rotates the radial direction by -90 degrees to get the tangential direction.
                 Vector2D tangential = new Vector2D(
@@ -451,14 +451,14 @@ namespace Evtero.Particles.Emotion
                 - (*particle).EmitPosition.Y - (*particle).Position.Y)
                     * physicsEnvironment.MagneticForce);
 
-            Vector2D.Add(ref accelerate, ref magnetic, out accelerate);
+            Vector2D.Add(in accelerate, in magnetic, out accelerate);
 
             Vector2D airResistance;
             // Drag is proportional to velocity and opposite to it.
             airResistance.X = -(*particle).Direction.X * physicsEnvironment.AirResistance;
             airResistance.Y = -(*particle).Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref accelerate, ref airResistance, out accelerate);
+            Vector2D.Add(in accelerate, in airResistance, out accelerate);
 
             (*particle).Direction.X += (accelerate.X * timeInSeconds);
             (*particle).Direction.Y += (accelerate.Y * timeInSeconds);
@@ -479,8 +479,8 @@ namespace Evtero.Particles.Emotion
             float timePercent = (*particle).ElapsedTime
                 / ((*particle).LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
 
-            Vector2D.Mix(ref (*particle).RenderPosition,
-                ref physicsEnvironment.BlendPosition, timePercent,
+            Vector2D.Mix(in (*particle).RenderPosition,
+                in physicsEnvironment.BlendPosition, timePercent,
                 out (*particle).RenderPosition);
 
             // Turbulence
@@ -520,16 +520,16 @@ namespace Evtero.Particles.Emotion
             turbulence.Y = sourceImage[texelX + ((physicsEnvironment.TurbulenceMapImageSize.Height
                 - 1 - texelY) * physicsEnvironment.TurbulenceMapImageSize.Width)];
 
-            Vector2D.Multiply(ref turbulence, 1.0f / 255.0f, out turbulence);
+            Vector2D.Multiply(in turbulence, 1.0f / 255.0f, out turbulence);
             // A byte b becomes b/255 - 1, which ranges from -1 to 0, so turbulence only pushes in
             // the negative direction.
-            Vector2D.Subtract(ref turbulence, 1.0f, out turbulence);
+            Vector2D.Subtract(in turbulence, 1.0f, out turbulence);
 
             Vector2D offsetPos;
-            Vector2D.Multiply(ref turbulence,
+            Vector2D.Multiply(in turbulence,
                 (physicsEnvironment.TurbulenceAffectPosition * fadeInFactor), out offsetPos);
 
-            Vector2D.Add(ref (*particle).RenderPosition, ref offsetPos,
+            Vector2D.Add(in (*particle).RenderPosition, in offsetPos,
                 out (*particle).RenderPosition);
 
             float affectSize = (physicsEnvironment.TurbulenceAffectSize * fadeInFactor);

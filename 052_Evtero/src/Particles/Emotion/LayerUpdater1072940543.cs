@@ -35,10 +35,10 @@ namespace Evtero.Particles.Emotion
             Vector2D offset;
 
             // Steps back from Position toward PrevPosition by delta, a 0..1 fraction of the frame.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out offset);
-            Vector2D.Multiply(ref offset, delta, out offset);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out offset);
+            Vector2D.Multiply(in offset, delta, out offset);
 
-            Vector2D.Add(ref emitterContext.Position, ref offset, out (*particle).EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in offset, out (*particle).EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D renderPosition);
 
@@ -458,7 +458,7 @@ namespace Evtero.Particles.Emotion
             {
                 Vector2D force = default(Vector2D);
 
-                Vector2D.Normalize(ref (*particle).Position, out force);
+                Vector2D.Normalize(in (*particle).Position, out force);
 
                 // Rotates the radial unit vector by 90 degrees to get the tangential direction.
                 Vector2D product = new Vector2D(force.Y, -force.X);
@@ -479,13 +479,13 @@ namespace Evtero.Particles.Emotion
             emitterContextVector.X = (physicsEnvironment.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * physicsEnvironment.MagneticForce;
             emitterContextVector.Y = (physicsEnvironment.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref forceVector, ref emitterContextVector, out forceVector);
+            Vector2D.Add(in forceVector, in emitterContextVector, out forceVector);
 
             // Drag is proportional to velocity, so AirResistance behaves like linear damping.
             emitterContextVector2.X = -(*particle).Direction.X * physicsEnvironment.AirResistance;
             emitterContextVector2.Y = -(*particle).Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref forceVector, ref emitterContextVector2, out forceVector);
+            Vector2D.Add(in forceVector, in emitterContextVector2, out forceVector);
 
             (*particle).Direction.X += forceVector.X * timeInSeconds;
             (*particle).Direction.Y += forceVector.Y * timeInSeconds;
@@ -503,7 +503,7 @@ namespace Evtero.Particles.Emotion
             // life with multiplier 1 gives a 0.5 mix.
             float blendWeight = (*particle).ElapsedTime / (*particle).LifeTime * physicsEnvironment.BlendAlphaMultiplier;
 
-            Vector2D.Mix(ref (*particle).RenderPosition, in physicsEnvironment.BlendPosition, blendWeight, out (*particle).RenderPosition);
+            Vector2D.Mix(in (*particle).RenderPosition, in physicsEnvironment.BlendPosition, blendWeight, out (*particle).RenderPosition);
 
             float noiseMapU = (*particle).RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime;
             float noiseMapV = (*particle).RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime;
@@ -546,11 +546,11 @@ namespace Evtero.Particles.Emotion
             turbulenceVector.Y = (turbulenceMapData + noiseMapArealRepeatBoundedU)[(physicsEnvironment.TurbulenceMapImageSize.Height - 1 - noiseMapArealRepeatBoundedV) * physicsEnvironment.TurbulenceMapImageSize.Width];
 
             // Maps a byte 0..255 to a signed offset of -1..1.
-            Vector2D.Multiply(ref turbulenceVector, (1.0f / 255.0f) * 2.0f, out turbulenceVector);
+            Vector2D.Multiply(in turbulenceVector, (1.0f / 255.0f) * 2.0f, out turbulenceVector);
 
-            Vector2D.Subtract(ref turbulenceVector, 1.0f, out turbulenceVector);
-            Vector2D.Multiply(ref turbulenceVector, physicsEnvironment.TurbulenceAffectPosition * turbulenceFadeIn, out Vector2D turbulence);
-            Vector2D.Add(ref (*particle).RenderPosition, ref turbulence, out (*particle).RenderPosition);
+            Vector2D.Subtract(in turbulenceVector, 1.0f, out turbulenceVector);
+            Vector2D.Multiply(in turbulenceVector, physicsEnvironment.TurbulenceAffectPosition * turbulenceFadeIn, out Vector2D turbulence);
+            Vector2D.Add(in (*particle).RenderPosition, in turbulence, out (*particle).RenderPosition);
 
             float turbulenceAffectSize = physicsEnvironment.TurbulenceAffectSize * turbulenceFadeIn;
 

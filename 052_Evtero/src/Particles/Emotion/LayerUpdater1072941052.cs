@@ -19,9 +19,9 @@ namespace Evtero.Particles.Emotion {
 			Vector2D travel = default;
 			// Interpolates between Position and PrevPosition: delta 0 gives the current position,
 			// delta 1 the previous one.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref travel);
-			Vector2D.Multiply(ref travel, delta, ref travel);
-			Vector2D.Add(ref emitterContext.Position, ref travel, ref (*particle).EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out travel);
+			Vector2D.Multiply(in travel, delta, out travel);
+			Vector2D.Add(in emitterContext.Position, in travel, out (*particle).EmitPosition);
 			emitter.Function.Function(random, emitter, out emissionOffset);
 			// The same random fractions choose both the position jitter and the colour mask pixel,
 			// so each particle takes the mask colour at its own spot in the emission area.
@@ -210,7 +210,7 @@ namespace Evtero.Particles.Emotion {
 			// acceleration are skipped instead of normalising a zero vector.
 			if ((*particle).Position.X != 0 || (*particle).Position.Y != 0) {
 				Vector2D pos = default;
-				Vector2D.Normalize(ref (*particle).Position, ref pos);
+				Vector2D.Normalize(in (*particle).Position, out pos);
 				tanV = new Vector2D(pos.Y, -pos.X);
 				pos.X *= (*particle).RadialAccel;
 				pos.Y *= (*particle).RadialAccel;
@@ -222,11 +222,11 @@ namespace Evtero.Particles.Emotion {
 			travel.X += description.Gravity.X;
 			travel.Y += description.Gravity.Y;
 			Vector2D magneticAccel = new Vector2D((description.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * description.MagneticForce, (description.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * description.MagneticForce);
-			Vector2D.Add(ref travel, ref magneticAccel, ref travel);
+			Vector2D.Add(in travel, in magneticAccel, out travel);
 			Vector2D airResistance;
 			airResistance.X = -(*particle).Direction.X * description.AirResistance;
 			airResistance.Y = -(*particle).Direction.Y * description.AirResistance;
-			Vector2D.Add(ref travel, ref airResistance, ref travel);
+			Vector2D.Add(in travel, in airResistance, out travel);
 			(*particle).Direction.X += travel.X * timeInSeconds;
 			(*particle).Direction.Y += travel.Y * timeInSeconds;
 			// Viscosity is applied once per whole millisecond; steps shorter than 1 ms get an
@@ -243,7 +243,7 @@ namespace Evtero.Particles.Emotion {
 			// The render position drifts toward BlendPosition as the particle ages; with
 			// BlendAlphaMultiplier 1 it reaches it at the end of its life.
 			float blendVisibility = (*particle).ElapsedTime / (*particle).LifeTime * description.BlendAlphaMultiplier;
-			Vector2D.Mix(ref (*particle).RenderPosition, ref description.BlendPosition, blendVisibility, ref (*particle).RenderPosition);
+			Vector2D.Mix(in (*particle).RenderPosition, in description.BlendPosition, blendVisibility, out (*particle).RenderPosition);
 			Vector2D coord;
 			coord.X = ((*particle).RenderPosition.X - description.TurbulenceArea.X) / description.TurbulenceArea.Width;
 			coord.Y = ((*particle).RenderPosition.Y - description.TurbulenceArea.Y) / description.TurbulenceArea.Height;
@@ -264,8 +264,8 @@ namespace Evtero.Particles.Emotion {
 				// Map bytes 0..255 become offsets in -1..1, faded in over TurbulenceFadeInTime.
 				coord.X = tmx * 2 - 1;
 				coord.Y = tmy * 2 - 1;
-				Vector2D.Multiply(ref coord, description.TurbulenceAffectPosition * turbulenceVisibility, ref coord);
-				Vector2D.Add(ref (*particle).RenderPosition, ref coord, ref (*particle).RenderPosition);
+				Vector2D.Multiply(in coord, description.TurbulenceAffectPosition * turbulenceVisibility, out coord);
+				Vector2D.Add(in (*particle).RenderPosition, in coord, out (*particle).RenderPosition);
 				float turbulenceAffectSize = description.TurbulenceAffectSize * turbulenceVisibility;
 				tmx = tmx * 2 - 1;
 				tmx *= turbulenceAffectSize;

@@ -55,9 +55,9 @@ namespace Evtero.Particles.Emotion
 			// Spawn point slides back from the current emitter position toward the previous one by
 			// delta. For example, delta 0.25 places the particle a quarter of the way back along
 			// last frame's path, so a fast emitter leaves an even trail instead of clumps.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref interpolation);
-			Vector2D.Multiply(ref interpolation, delta, ref interpolation);
-			Vector2D.Add(ref emitterContext.Position, ref interpolation, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out interpolation);
+			Vector2D.Multiply(in interpolation, delta, out interpolation);
+			Vector2D.Add(in emitterContext.Position, in interpolation, out particle->EmitPosition);
 
 			// 位置
 			emitter.Function.Function(random, emitter, out offset);
@@ -374,7 +374,7 @@ namespace Evtero.Particles.Emotion
 			// zero offset there is none, so they are skipped.
 			if (particle->Position.X != 0 || particle->Position.Y != 0)
 			{
-				Vector2D.Normalize(ref particle->Position, ref accel);
+				Vector2D.Normalize(in particle->Position, out accel);
 				// Perpendicular to the radial direction, giving the tangential axis.
 				var accel2 = new Vector2D(accel.Y, -accel.X);
 
@@ -395,11 +395,11 @@ namespace Evtero.Particles.Emotion
 			// MagneticPoint.
 			magneticAccel.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
 			magneticAccel.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-			Vector2D.Add(ref accel, ref magneticAccel, ref accel);
+			Vector2D.Add(in accel, in magneticAccel, out accel);
 			var airResistanceForce = new Vector2D();
 			airResistanceForce.X = -particle->Direction.X * description.AirResistance;
 			airResistanceForce.Y = -particle->Direction.Y * description.AirResistance;
-			Vector2D.Add(ref accel, ref airResistanceForce, ref accel);
+			Vector2D.Add(in accel, in airResistanceForce, out accel);
 
 
 			particle->Direction.X += accel.X * timeInSeconds;
@@ -421,7 +421,7 @@ namespace Evtero.Particles.Emotion
 			// Pulls the drawn position toward BlendPosition as the particle ages; Position itself
 			// is untouched, so the pull does not feed back into motion.
 			float ratio = (particle->ElapsedTime / particle->LifeTime) * description.BlendAlphaMultiplier;
-			Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, ratio, ref particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, ratio, out particle->RenderPosition);
 
 			var turbulenceUV = new Vector2D();
 			turbulenceUV.X = (particle->RenderPosition.X - description.TurbulenceArea.X) / description.TurbulenceArea.Width;
@@ -448,8 +448,8 @@ namespace Evtero.Particles.Emotion
 				turbulenceUV.X = affectR * 2.0f - 1.0f;
 				turbulenceUV.Y = affectG * 2.0f - 1.0f;
 				var deltaPosition = new Vector2D(turbulenceUV.X, turbulenceUV.Y);
-				Vector2D.Multiply(ref deltaPosition, description.TurbulenceAffectPosition * fadeIn, ref deltaPosition);
-				Vector2D.Add(ref particle->RenderPosition, ref deltaPosition, ref particle->RenderPosition);
+				Vector2D.Multiply(in deltaPosition, description.TurbulenceAffectPosition * fadeIn, out deltaPosition);
+				Vector2D.Add(in particle->RenderPosition, in deltaPosition, out particle->RenderPosition);
 				float affectSize = description.TurbulenceAffectSize * fadeIn;
 
 				affectR = affectR * 2.0f - 1.0f;

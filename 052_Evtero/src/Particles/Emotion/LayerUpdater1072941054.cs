@@ -25,9 +25,9 @@ namespace Evtero.Particles.Emotion
             Vector2D emitDelta;
             // EmitPosition is interpolated from Position toward PrevPosition by delta, which here
             // is a fraction of the frame from 0 to 1, not a time.
-            Vector2D.Subtract( ref emitterContext.PrevPosition, ref emitterContext.Position, out emitDelta );
-            Vector2D.Multiply( ref emitDelta, delta, out emitDelta );
-            Vector2D.Add( ref emitterContext.Position, ref emitDelta, out particle->EmitPosition );
+            Vector2D.Subtract( in emitterContext.PrevPosition, in emitterContext.Position, out emitDelta );
+            Vector2D.Multiply( in emitDelta, delta, out emitDelta );
+            Vector2D.Add( in emitterContext.Position, in emitDelta, out particle->EmitPosition );
 
             // Position.
 
@@ -355,7 +355,7 @@ namespace Evtero.Particles.Emotion
             if( particle->Position.X != 0.0f ||
                 particle->Position.Y != 0.0f )
             {
-                Vector2D.Normalize( ref particle->Position, out Vector2D radialDelta );
+                Vector2D.Normalize( in particle->Position, out Vector2D radialDelta );
                 Vector2D tangentialDelta = new Vector2D( radialDelta.Y, -radialDelta.X );
 
                 radialDelta.X *= particle->RadialAccel;
@@ -375,13 +375,13 @@ namespace Evtero.Particles.Emotion
             Vector2D magneticDelta;
             magneticDelta.X = ( description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X ) * description.MagneticForce;
             magneticDelta.Y = ( description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y ) * description.MagneticForce;
-            Vector2D.Add( ref acceleration, ref magneticDelta, out acceleration );
+            Vector2D.Add( in acceleration, in magneticDelta, out acceleration );
 
             // Основываясь на старом направлении.
             Vector2D resistDelta;
             resistDelta.X = -particle->Direction.X * description.AirResistance;
             resistDelta.Y = -particle->Direction.Y * description.AirResistance;
-            Vector2D.Add( ref acceleration, ref resistDelta, out acceleration );
+            Vector2D.Add( in acceleration, in resistDelta, out acceleration );
             
             // Обновление позиции.
             particle->Direction.X += acceleration.X * timeInSeconds;
@@ -404,7 +404,7 @@ namespace Evtero.Particles.Emotion
 
             // Blend.
             float blendWeight = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, blendWeight, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, blendWeight, out particle->RenderPosition);
 
             // Turbulence.
             Vector2D turbulenceCoord;
@@ -436,8 +436,8 @@ namespace Evtero.Particles.Emotion
                 // almost no offset.
                 turbulenceCoord.X = r * 2.0f - 1.0f;
                 turbulenceCoord.Y = g * 2.0f - 1.0f;
-                Vector2D.Multiply( ref turbulenceCoord, description.TurbulenceAffectPosition * turbulenceFadeIn, out turbulenceCoord );
-                Vector2D.Add( ref particle->RenderPosition, ref turbulenceCoord, out particle->RenderPosition );
+                Vector2D.Multiply( in turbulenceCoord, description.TurbulenceAffectPosition * turbulenceFadeIn, out turbulenceCoord );
+                Vector2D.Add( in particle->RenderPosition, in turbulenceCoord, out particle->RenderPosition );
 
                 float turbulenceAffectSize = description.TurbulenceAffectSize * turbulenceFadeIn;
                 r = r * 2.0f - 1.0f;

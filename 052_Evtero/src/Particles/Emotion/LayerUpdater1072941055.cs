@@ -33,9 +33,9 @@ public unsafe class LayerUpdater1072941055 : LayerUpdater
 		Vector2D p = Vector2D.Zero;
 		// p is PrevPosition minus Position. Scaled by delta in 0..1, it moves back along the last
 		// frame's path.
-		Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref p);
-		Vector2D.Multiply(ref p, delta, ref p);
-		Vector2D.Add(ref emitterContext.Position, ref p, ref particle->EmitPosition);
+		Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out p);
+		Vector2D.Multiply(in p, delta, out p);
+		Vector2D.Add(in emitterContext.Position, in p, out particle->EmitPosition);
 
 		emitter.Function.Function(random, emitter, out Position);
 
@@ -440,7 +440,7 @@ public unsafe class LayerUpdater1072941055 : LayerUpdater
 		if (particle->Position.X != 0 || particle->Position.Y != 0)
 		{
 			Vector2D radialAccel = Vector2D.Zero;
-			Vector2D.Normalize(ref particle->Position, ref radialAccel);
+			Vector2D.Normalize(in particle->Position, out radialAccel);
 			// The tangent is the radial unit vector rotated by a quarter turn.
 			Vector2D tangentialAccel = new Vector2D(radialAccel.Y, -radialAccel.X);
 
@@ -466,14 +466,14 @@ public unsafe class LayerUpdater1072941055 : LayerUpdater
 		magneticForce.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y -
 			particle->Position.Y) * description.MagneticForce;
 
-		Vector2D.Add(ref gravity, ref magneticForce, ref gravity);
+		Vector2D.Add(in gravity, in magneticForce, out gravity);
 
 		Vector2D airResistance;
 
 		airResistance.X = -particle->Direction.X * description.AirResistance;
 		airResistance.Y = -particle->Direction.Y * description.AirResistance;
 
-		Vector2D.Add(ref gravity, ref airResistance, ref gravity);
+		Vector2D.Add(in gravity, in airResistance, out gravity);
 
 		particle->Direction.X += gravity.X * timeInSeconds;
 		particle->Direction.Y += gravity.Y * timeInSeconds;
@@ -504,8 +504,8 @@ public unsafe class LayerUpdater1072941055 : LayerUpdater
 			particle->ElapsedTime / particle->LifeTime *
 			description.BlendAlphaMultiplier;
 
-		Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition,
-			blendPositionMix, ref particle->RenderPosition);
+		Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition,
+			blendPositionMix, out particle->RenderPosition);
 
 		var textureCoord = new Vector2D();
 		textureCoord.X = ((particle->RenderPosition.X - description.TurbulenceArea.X) /
@@ -547,10 +547,10 @@ public unsafe class LayerUpdater1072941055 : LayerUpdater
 			textureCoord.X = positionValueX * 2.0f - 1.0f;
 			textureCoord.Y = sizeValue * 2.0f - 1.0f;
 
-			Vector2D.Multiply(ref textureCoord,
-				description.TurbulenceAffectPosition * multiplier, ref textureCoord);
+			Vector2D.Multiply(in textureCoord,
+				description.TurbulenceAffectPosition * multiplier, out textureCoord);
 
-			Vector2D.Add(ref particle->RenderPosition, ref textureCoord, ref particle->RenderPosition);
+			Vector2D.Add(in particle->RenderPosition, in textureCoord, out particle->RenderPosition);
 
 			float turbulenceAffectSize = description.TurbulenceAffectSize *
 				multiplier;

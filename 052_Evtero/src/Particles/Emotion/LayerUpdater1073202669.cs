@@ -27,9 +27,9 @@ public class LayerUpdater1073202669 : LayerUpdater
         // EmitPosition is interpolated between the current and previous emitter position by delta.
         // Delta 0 gives the current position; delta 1 gives the previous one, which spreads
         // particles emitted in one frame along the emitter's path.
-        Vector2D.Subtract(emitterContext.PrevPosition, emitterContext.Position, ref pos4);
-        Vector2D.Multiply(pos4, delta, ref pos4);
-        Vector2D.Add(emitterContext.Position, pos4, ref particle->EmitPosition);
+        Vector2D.Subtract(emitterContext.PrevPosition, emitterContext.Position, out pos4);
+        Vector2D.Multiply(pos4, delta, out pos4);
+        Vector2D.Add(emitterContext.Position, pos4, out particle->EmitPosition);
 
         var pos2 = default(Vector2D);
         layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out pos2);
@@ -56,7 +56,7 @@ public class LayerUpdater1073202669 : LayerUpdater
         pos2.Y += emitter.DirectionOrigin.Y;
         if (pos2.X != 0 || pos2.Y != 0)
         {
-            Vector2D.Normalize(pos2, ref pos2);
+            Vector2D.Normalize(pos2, out pos2);
         }
         particle->Direction.X = transform.A * pos2.X + transform.B * pos2.Y;
         particle->Direction.Y = transform.C * pos2.X + transform.D * pos2.Y;
@@ -320,8 +320,8 @@ public class LayerUpdater1073202669 : LayerUpdater
 
     unsafe protected void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
     {
-        Vector2D.Multiply(scale, environment.Gravity, ref context->Gravity);
-        Vector2D.Multiply(scale, environment.Wind, ref context->Wind);
+        Vector2D.Multiply(scale, environment.Gravity, out context->Gravity);
+        Vector2D.Multiply(scale, environment.Wind, out context->Wind);
     }
 
     unsafe protected void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle16236616* particle, float timeInSeconds)
@@ -345,7 +345,7 @@ public class LayerUpdater1073202669 : LayerUpdater
         Vector2D radialDir = default;
         if (particle->Position.X != 0 || particle->Position.Y != 0)
         {
-            Vector2D.Normalize(particle->Position, ref radialDir);
+            Vector2D.Normalize(particle->Position, out radialDir);
             // The tangential direction is the radial direction turned 90 degrees.
             Vector2D tangentialDir = new Vector2D(radialDir.Y, -radialDir.X);
             radialDir.X *= particle->RadialAccel;
@@ -357,20 +357,20 @@ public class LayerUpdater1073202669 : LayerUpdater
         }
 
         // gravity
-        Vector2D.Add(accel, context->Gravity, ref accel);
+        Vector2D.Add(accel, context->Gravity, out accel);
 
         // magnetic
         Vector2D pos;
         // The attraction grows linearly with distance from MagneticPoint, like a spring.
         pos.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
         pos.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-        Vector2D.Add(accel, pos, ref accel);
+        Vector2D.Add(accel, pos, out accel);
 
         // air resistance
         Vector2D pos2;
         pos2.X = -particle->Direction.X * physicsEnvironment.AirResistance;
         pos2.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-        Vector2D.Add(accel, pos2, ref accel);
+        Vector2D.Add(accel, pos2, out accel);
 
         particle->Direction.X += accel.X * timeInSeconds;
         particle->Direction.Y += accel.Y * timeInSeconds;
@@ -388,7 +388,7 @@ public class LayerUpdater1073202669 : LayerUpdater
         // BlendAlphaMultiplier 1 it reaches it at the end of its life.
         var t = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
 
-        Vector2D.Mix(particle->RenderPosition, physicsEnvironment.BlendPosition, t, ref particle->RenderPosition);
+        Vector2D.Mix(particle->RenderPosition, physicsEnvironment.BlendPosition, t, out particle->RenderPosition);
 
         int tex_x = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
         int tex_y = (int)(particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);
@@ -412,10 +412,10 @@ public class LayerUpdater1073202669 : LayerUpdater
         // different channels.
         pos.Y = fixFormatImage[tex_x_ + (physicsEnvironment.TurbulenceMapImageSize.Height - 1 - tex_y_) * physicsEnvironment.TurbulenceMapImageSize.Width];
         // Bytes 0 to 255 map to about -1 to 1 (128 becomes 0).
-        Vector2D.Multiply(pos, 1 / 128f, ref pos);
-        Vector2D.Subtract(pos, 1, ref pos);
-        Vector2D.Multiply(pos, physicsEnvironment.TurbulenceAffectPosition * turbulenceAffect, ref pos2);
-        Vector2D.Add(particle->RenderPosition, pos2, ref particle->RenderPosition);
+        Vector2D.Multiply(pos, 1 / 128f, out pos);
+        Vector2D.Subtract(pos, 1, out pos);
+        Vector2D.Multiply(pos, physicsEnvironment.TurbulenceAffectPosition * turbulenceAffect, out pos2);
+        Vector2D.Add(particle->RenderPosition, pos2, out particle->RenderPosition);
 
         float _affect = physicsEnvironment.TurbulenceAffectSize * turbulenceAffect;
         particle->RenderSizeX += pos.X * _affect;

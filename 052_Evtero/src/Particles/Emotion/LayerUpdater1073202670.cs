@@ -25,9 +25,9 @@ namespace Evtero.Particles.Emotion
             Vector2D emitPositionDelta = default;
             // Lerps from the current position back toward PrevPosition by delta, a frame fraction.
             // At 0 it uses Position and at 1 it uses PrevPosition.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitPositionDelta);
-            Vector2D.Multiply(ref emitPositionDelta, delta, ref emitPositionDelta);
-            Vector2D.Add(ref emitterContext.Position, ref emitPositionDelta, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitPositionDelta);
+            Vector2D.Multiply(in emitPositionDelta, delta, out emitPositionDelta);
+            Vector2D.Add(in emitterContext.Position, in emitPositionDelta, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out v);
             // r is kept because the same random pair later picks the colour-mask pixel. That ties
@@ -51,7 +51,7 @@ namespace Evtero.Particles.Emotion
             v.Y += e.DirectionOrigin.Y;
             if (v.X != 0 || v.Y != 0)
             {
-                Vector2D.Normalize(ref v, ref v);
+                Vector2D.Normalize(in v, out v);
             }
             // Only the linear A..D part of the transform is applied, so translation is not applied
             // to offsets and directions.
@@ -315,8 +315,8 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle16236616* particle, float timeInSeconds)
@@ -341,7 +341,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
                 Vector2D norVec = default;
-                Vector2D.Normalize(ref particle->Position, ref norVec);
+                Vector2D.Normalize(in particle->Position, out norVec);
                 Vector2D radialAccel = norVec;
                 Vector2D tangentialAccel = new Vector2D(norVec.Y, -norVec.X);
 
@@ -359,12 +359,12 @@ namespace Evtero.Particles.Emotion
             Vector2D magVec;
             magVec.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magVec.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref v, ref magVec, ref v);
+            Vector2D.Add(in v, in magVec, out v);
 
             Vector2D conVec;
             conVec.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             conVec.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref v, ref conVec, ref v);
+            Vector2D.Add(in v, in conVec, out v);
 
             particle->Direction.X += v.X * timeInSeconds;
             particle->Direction.Y += v.Y * timeInSeconds;
@@ -383,7 +383,7 @@ namespace Evtero.Particles.Emotion
                 // Pulls RenderPosition toward BlendPosition as the particle ages. The blend factor
                 // is not clamped, so it can go past BlendPosition.
                 float t = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-                Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, t, ref particle->RenderPosition);
+                Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, t, out particle->RenderPosition);
             }
 
             // Turbulence
@@ -420,13 +420,13 @@ namespace Evtero.Particles.Emotion
                 // X is sampled at row iy and Y at the vertically mirrored row, so the two axes
                 // read different values.
                 color.Y = (image + ix)[(physicsEnvironment.TurbulenceMapImageSize.Height - 1 - (iy)) * physicsEnvironment.TurbulenceMapImageSize.Width];
-                Vector2D.Multiply(ref color, 2 / 255.0f, ref color);
+                Vector2D.Multiply(in color, 2 / 255.0f, out color);
                 // Maps each byte from 0..255 to -1..1.
-                Vector2D.Subtract(ref color, 1, ref color);
+                Vector2D.Subtract(in color, 1, out color);
 
                 Vector2D pcolor = default;
-                Vector2D.Multiply(ref color, physicsEnvironment.TurbulenceAffectPosition * fadeInFactor, ref pcolor);
-                Vector2D.Add(ref particle->RenderPosition, ref pcolor, ref particle->RenderPosition);
+                Vector2D.Multiply(in color, physicsEnvironment.TurbulenceAffectPosition * fadeInFactor, out pcolor);
+                Vector2D.Add(in particle->RenderPosition, in pcolor, out particle->RenderPosition);
 
                 float factorTAS = physicsEnvironment.TurbulenceAffectSize * fadeInFactor;
                 particle->RenderSizeX += color.X * factorTAS;

@@ -75,7 +75,7 @@ namespace Evtero.Particles.Emotion
             point.Y += emitter.DirectionOrigin.Y;
             if (point.X != 0f || point.Y != 0f)
             {
-                Vector2D.Normalize(ref point, out point);
+                Vector2D.Normalize(in point, out point);
             }
 
             particle->Direction.X = transform.A * point.X + transform.B * point.Y;

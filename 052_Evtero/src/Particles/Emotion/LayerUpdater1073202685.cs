@@ -28,9 +28,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D temp;
 			// The spawn point is interpolated between the current and previous emitter positions.
 			// A delta of 0 gives the current position and a delta of 1 gives the previous one.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out temp);
-			Vector2D.Multiply(ref temp, delta, out temp);
-			Vector2D.Add(ref emitterContext.Position, ref temp, out particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out temp);
+			Vector2D.Multiply(in temp, delta, out temp);
+			Vector2D.Add(in emitterContext.Position, in temp, out particle->EmitPosition);
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D d);
 			l.X = random.NextFloat();
 			d.X += (l.X * 2F - 1F) * emitter.PositionVariance.X;
@@ -269,8 +269,8 @@ namespace Evtero.Particles.Emotion
 		}
 		protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
 		{
-			Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
-			Vector2D.Multiply(ref scale, ref environment.Wind, out context->Wind);
+			Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+			Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
 		}
 		/// <summary>
 		/// Advances one particle by dt. The property deltas are linear. The motion uses explicit
@@ -293,7 +293,7 @@ namespace Evtero.Particles.Emotion
 			// acceleration are skipped.
 			if (particle->Position.X != 0F || particle->Position.Y != 0F)
 			{
-				Vector2D.Normalize(ref particle->Position, out Vector2D n);
+				Vector2D.Normalize(in particle->Position, out Vector2D n);
 				// The tangent is the radial unit vector turned a quarter-turn clockwise.
 				Vector2D t = new Vector2D(n.Y, -n.X);
 
@@ -309,10 +309,10 @@ namespace Evtero.Particles.Emotion
 			accelerate.Y += context->Gravity.Y;
 			temp.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
 			temp.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-			Vector2D.Add(ref accelerate, ref temp, out accelerate);
+			Vector2D.Add(in accelerate, in temp, out accelerate);
 			temp.X = -particle->Direction.X * physicsEnvironment.AirResistance;
 			temp.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-			Vector2D.Add(ref accelerate, ref temp, out accelerate);
+			Vector2D.Add(in accelerate, in temp, out accelerate);
 
 			particle->Direction.X += accelerate.X * timeInSeconds;
 			particle->Direction.Y += accelerate.Y * timeInSeconds;
@@ -326,7 +326,7 @@ namespace Evtero.Particles.Emotion
 			// With BlendAlphaMultiplier set to 1, the render position reaches BlendPosition at the
 			// end of the particle's life.
 			float t0 = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-			Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, t0, out particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, t0, out particle->RenderPosition);
 			int mapRawX = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
 			int mapRawY = (int)(particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);
 			// Negative coordinates are mirrored to positive, so the map is symmetric about zero.
@@ -353,10 +353,10 @@ namespace Evtero.Particles.Emotion
 			affect.Y = *(mapPtr + mapX + (physicsEnvironment.TurbulenceMapImageSize.Height - 1 - mapY) * physicsEnvironment.TurbulenceMapImageSize.Width);
 			// 2/255 followed by the subtraction of 1 maps byte 0..255 to roughly -1..1, so a
 			// mid-grey texel gives almost no push.
-			Vector2D.Multiply(ref affect, 0.007843138F, out affect);
-			Vector2D.Subtract(ref affect, 1F, out affect);
-			Vector2D.Multiply(ref affect, physicsEnvironment.TurbulenceAffectPosition * t1, out Vector2D affectPosition);
-			Vector2D.Add(ref particle->RenderPosition, ref affectPosition, out particle->RenderPosition);
+			Vector2D.Multiply(in affect, 0.007843138F, out affect);
+			Vector2D.Subtract(in affect, 1F, out affect);
+			Vector2D.Multiply(in affect, physicsEnvironment.TurbulenceAffectPosition * t1, out Vector2D affectPosition);
+			Vector2D.Add(in particle->RenderPosition, in affectPosition, out particle->RenderPosition);
 			float affectSize = physicsEnvironment.TurbulenceAffectSize * t1;
 			particle->RenderSizeX += affect.X * affectSize;
 			// Turbulence can shrink the render size but never below zero. The base SizeX and SizeY

@@ -40,10 +40,10 @@
                 // gives the current position and 1 gives the previous one. With Position 10,
                 // PrevPosition 0 and delta 0.25, the spawn point is 7.5. This spreads particles
                 // emitted within one frame along the path the emitter moved.
-                Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emitterPositionOffset);
-                Vector2D.Multiply(ref emitterPositionOffset, delta, out emitterPositionOffset);
+                Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterPositionOffset);
+                Vector2D.Multiply(in emitterPositionOffset, delta, out emitterPositionOffset);
 
-                Vector2D.Add(ref emitterContext.Position, ref emitterPositionOffset, out particle->EmitPosition);
+                Vector2D.Add(in emitterContext.Position, in emitterPositionOffset, out particle->EmitPosition);
 
                 layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out emitPos);
 

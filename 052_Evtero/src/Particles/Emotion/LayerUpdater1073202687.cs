@@ -30,9 +30,9 @@ namespace Evtero.Particles.Emotion
             // EmitPosition is interpolated from Position toward PrevPosition by delta: 0 gives
             // Position, 1 gives PrevPosition. For Prev (10,0), Position (20,0) and delta 0.25, the
             // result is (17.5,0).
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref prevToDel);
-            Vector2D.Multiply(ref prevToDel, delta, ref prevToDel);
-            Vector2D.Add(ref emitterContext.Position, ref prevToDel, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out prevToDel);
+            Vector2D.Multiply(in prevToDel, delta, out prevToDel);
+            Vector2D.Add(in emitterContext.Position, in prevToDel, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out particleStartPosition);
 
@@ -346,8 +346,8 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle16236616* particle, float timeInSeconds)
@@ -376,7 +376,7 @@ namespace Evtero.Particles.Emotion
             {
                 // clockwise vector of radial acceleration : norm( position[] )
                 Vector2D radialPointNormal = default;
-                Vector2D.Normalize(ref particle->Position, ref radialPointNormal);
+                Vector2D.Normalize(in particle->Position, out radialPointNormal);
 
                 // get perpendicular vector of radial acceleartion : norm( {norm( position[] ).y, -norm( position[] ).x} )
                 Vector2D tangentialPointNormal = new Vector2D(radialPointNormal.Y, -radialPointNormal.X);
@@ -400,14 +400,14 @@ namespace Evtero.Particles.Emotion
             // The pull toward MagneticPoint grows linearly with distance, like a spring.
             orientToLimit.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             orientToLimit.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref combinedForce, ref orientToLimit, ref combinedForce);
+            Vector2D.Add(in combinedForce, in orientToLimit, out combinedForce);
 
             // get the air resistance
             Vector2D skyRepel;
             // Drag is proportional to, and opposes, the current velocity.
             skyRepel.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             skyRepel.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref combinedForce, ref skyRepel, ref combinedForce);
+            Vector2D.Add(in combinedForce, in skyRepel, out combinedForce);
 
             particle->Direction.X += combinedForce.X * timeInSeconds;
             particle->Direction.Y += combinedForce.Y * timeInSeconds;
@@ -424,7 +424,7 @@ namespace Evtero.Particles.Emotion
 
             // process blend value
             float blendAlpha = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendAlpha, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendAlpha, out particle->RenderPosition);
 
             // process turbulence
             int mapImageX = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
@@ -457,15 +457,15 @@ namespace Evtero.Particles.Emotion
             turbulenceValue.Y = turbulenceMapData[mapImageX + ((physicsEnvironment.TurbulenceMapImageSize.Height - 1 - mapImageY) * physicsEnvironment.TurbulenceMapImageSize.Width)];
 
             // normalize and interpolate [ 0, 255 ] -> [ -1, 1 ]
-            Vector2D.Multiply(ref turbulenceValue, 2.0f / 255.0f, ref turbulenceValue);
-            Vector2D.Subtract(ref turbulenceValue, 1.0f, ref turbulenceValue);
+            Vector2D.Multiply(in turbulenceValue, 2.0f / 255.0f, out turbulenceValue);
+            Vector2D.Subtract(in turbulenceValue, 1.0f, out turbulenceValue);
 
             // calculate particle offset from motion layer
             Vector2D turbulenceAffect = default;
-            Vector2D.Multiply(ref turbulenceValue, physicsEnvironment.TurbulenceAffectPosition * factor, ref turbulenceAffect);
+            Vector2D.Multiply(in turbulenceValue, physicsEnvironment.TurbulenceAffectPosition * factor, out turbulenceAffect);
 
             // apply turbulence affect
-            Vector2D.Add(ref particle->RenderPosition, ref turbulenceAffect, ref particle->RenderPosition);
+            Vector2D.Add(in particle->RenderPosition, in turbulenceAffect, out particle->RenderPosition);
 
             // calculate affect to particle size
             float sizeFactor = physicsEnvironment.TurbulenceAffectSize * factor;

@@ -32,9 +32,9 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0f;
 
             Vector2D offsetPosition = new Vector2D();
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref offsetPosition);
-            Vector2D.Multiply(ref offsetPosition, delta, ref offsetPosition);
-            Vector2D.Add(ref emitterContext.Position, ref offsetPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out offsetPosition);
+            Vector2D.Multiply(in offsetPosition, delta, out offsetPosition);
+            Vector2D.Add(in emitterContext.Position, in offsetPosition, out particle->EmitPosition);
 
             Vector2D position;
             emitter.Function.Function(random, emitter, out position);
@@ -311,7 +311,7 @@ namespace Evtero.Particles.Emotion
             {
                 Vector2D norm = new Vector2D(), norm2;
 
-                Vector2D.Normalize(ref particle->Position, ref norm);
+                Vector2D.Normalize(in particle->Position, out norm);
                 norm2 = new Vector2D(norm.Y, -norm.X);
                 norm.X *= particle->RadialAccel;
                 norm.Y *= particle->RadialAccel;
@@ -328,12 +328,12 @@ namespace Evtero.Particles.Emotion
             magneticForce.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
             magneticForce.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
 
-            Vector2D.Add(ref newPosition, ref magneticForce, ref newPosition);
+            Vector2D.Add(in newPosition, in magneticForce, out newPosition);
 
             airResistance.X = -particle->Direction.X * description.AirResistance;
             airResistance.Y = -particle->Direction.Y * description.AirResistance;
 
-            Vector2D.Add(ref newPosition, ref airResistance, ref newPosition);
+            Vector2D.Add(in newPosition, in airResistance, out newPosition);
 
             particle->Direction.X += newPosition.X * timeInSeconds;
             particle->Direction.Y += newPosition.Y * timeInSeconds;
@@ -357,7 +357,7 @@ namespace Evtero.Particles.Emotion
             // The blend pulls only the drawn position towards BlendPosition as the particle ages;
             // the simulated Position keeps moving on its own.
             step = particle->ElapsedTime / particle->LifeTime * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, step, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, step, out particle->RenderPosition);
             turbulenceValue.X = (particle->RenderPosition.X - description.TurbulenceArea.X) / description.TurbulenceArea.Width;
             turbulenceValue.Y = (particle->RenderPosition.Y - description.TurbulenceArea.Y) / description.TurbulenceArea.Height;
             // Turbulence applies only inside TurbulenceArea, mapped to 0..1 on each axis, and
@@ -386,8 +386,8 @@ namespace Evtero.Particles.Emotion
 
                 turbulenceValue.X = turbulenceValue.X * 2f - 1f;
                 turbulenceValue.Y = turbulenceValue.Y * 2f - 1f;
-                Vector2D.Multiply(ref turbulenceValue, description.TurbulenceAffectPosition * step, ref turbulenceValue);
-                Vector2D.Add(ref particle->RenderPosition, ref turbulenceValue, ref particle->RenderPosition);
+                Vector2D.Multiply(in turbulenceValue, description.TurbulenceAffectPosition * step, out turbulenceValue);
+                Vector2D.Add(in particle->RenderPosition, in turbulenceValue, out particle->RenderPosition);
 
                 step *= description.TurbulenceAffectSize;
                 clr = img[x];

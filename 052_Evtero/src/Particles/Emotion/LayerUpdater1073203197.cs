@@ -37,9 +37,9 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0;
 
             Vector2D positionDelta = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref positionDelta);
-            Vector2D.Multiply(ref positionDelta, delta, ref positionDelta);
-            Vector2D.Add(ref emitterContext.Position, ref positionDelta, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out positionDelta);
+            Vector2D.Multiply(in positionDelta, delta, out positionDelta);
+            Vector2D.Add(in emitterContext.Position, in positionDelta, out particle->EmitPosition);
 
             emitter.Function.Function(random, emitter, out curve);
             Vector2D variance2d = default;
@@ -381,7 +381,7 @@ namespace Evtero.Particles.Emotion
 
                 // Normalize runs only when Position is nonzero, so the direction is defined. The
                 // tangential vector is the position direction rotated 90 degrees clockwise.
-                Vector2D.Normalize(ref particle->Position, ref normalizedPosition);
+                Vector2D.Normalize(in particle->Position, out normalizedPosition);
                 tangential = new Vector2D(normalizedPosition.Y, -normalizedPosition.X);
                 radial.X = normalizedPosition.X * particle->RadialAccel;
                 radial.Y = normalizedPosition.Y * particle->RadialAccel;
@@ -402,13 +402,13 @@ namespace Evtero.Particles.Emotion
             // than an inverse-square force.
             magnetTemp.X = (description.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * description.MagneticForce;
             magnetTemp.Y = (description.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * description.MagneticForce;
-            Vector2D.Add(ref accel, ref magnetTemp, ref accel);
+            Vector2D.Add(in accel, in magnetTemp, out accel);
 
             //air resistance
             Vector2D airresist;
             airresist.X = -particle->Direction.X * description.AirResistance;
             airresist.Y = -particle->Direction.Y * description.AirResistance;
-            Vector2D.Add(ref accel, ref airresist, ref accel);
+            Vector2D.Add(in accel, in airresist, out accel);
 
             //shift particle's velocity (speed and directrion)
             particle->Direction.X += accel.X * timeInSeconds;
@@ -429,7 +429,7 @@ namespace Evtero.Particles.Emotion
 
             //and finally apply blend position effect
             float blendFactor = (particle->ElapsedTime / particle->LifeTime) * description.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref description.BlendPosition, blendFactor, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in description.BlendPosition, blendFactor, out particle->RenderPosition);
 
             //apply turbulence
             Vector2D tpos;
@@ -454,8 +454,8 @@ namespace Evtero.Particles.Emotion
                 turby = turby * 0.003921569f;
                 tpos.X = turbx * 2 - 1;
                 tpos.Y = turby * 2 - 1;
-                Vector2D.Multiply(ref tpos, description.TurbulenceAffectPosition * fadeFactor, ref tpos);
-                Vector2D.Add(ref particle->RenderPosition, ref tpos, ref particle->RenderPosition);
+                Vector2D.Multiply(in tpos, description.TurbulenceAffectPosition * fadeFactor, out tpos);
+                Vector2D.Add(in particle->RenderPosition, in tpos, out particle->RenderPosition);
 
                 float affectval = description.TurbulenceAffectSize * fadeFactor;
                 turbx = turbx * 2 - 1;

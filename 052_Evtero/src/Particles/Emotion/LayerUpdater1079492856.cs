@@ -21,9 +21,9 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0;
 
             Vector2D origPos = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref origPos);
-            Vector2D.Multiply(ref origPos, delta, ref origPos);
-            Vector2D.Add(ref emitterContext.Position, ref origPos, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out origPos);
+            Vector2D.Multiply(in origPos, delta, out origPos);
+            Vector2D.Add(in emitterContext.Position, in origPos, out particle->EmitPosition);
 
             Vector2D position;
             emitter.Function.Function(random, emitter, out position);
@@ -205,7 +205,7 @@ namespace Evtero.Particles.Emotion
             // Process Radial, Tangential Accel
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, ref accelerationRadial);
+                Vector2D.Normalize(in particle->Position, out accelerationRadial);
                 var normTemp = new Vector2D(accelerationRadial.Y, -accelerationRadial.X);
                 accelerationRadial.X *= particle->RadialAccel;
                 accelerationRadial.Y *= particle->RadialAccel;

@@ -28,9 +28,9 @@ namespace Evtero.Particles.Emotion
             Vector2D emitterContextPositionDelta = new Vector2D();
             // Interpolates between the current and previous emitter positions by delta, the
             // fraction of the frame left at emission.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitterContextPositionDelta);
-            Vector2D.Multiply(ref emitterContextPositionDelta, delta, ref emitterContextPositionDelta);
-            Vector2D.Add(ref emitterContext.Position, ref emitterContextPositionDelta, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterContextPositionDelta);
+            Vector2D.Multiply(in emitterContextPositionDelta, delta, out emitterContextPositionDelta);
+            Vector2D.Add(in emitterContext.Position, in emitterContextPositionDelta, out particle->EmitPosition);
 
             
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out emitPosition);

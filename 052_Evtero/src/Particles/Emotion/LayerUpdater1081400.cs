@@ -34,9 +34,9 @@ namespace Evtero.Particles.Emotion
             Vector2D emitPosition, tmp;
             // EmitPosition = Position + (PrevPosition - Position) * delta. For example delta 0.5
             // puts it halfway along the emitter's movement this frame.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out tmp);
-            Vector2D.Multiply(ref tmp, delta, out tmp);
-            Vector2D.Add(ref emitterContext.Position, ref tmp, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out tmp);
+            Vector2D.Multiply(in tmp, delta, out tmp);
+            Vector2D.Add(in emitterContext.Position, in tmp, out particle->EmitPosition);
             // Calculate the position
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out tmp);
             emitPosition.X = random.NextFloat();

@@ -28,9 +28,9 @@ namespace Evtero.Particles.Emotion
             // fraction of the frame already elapsed. For example, with delta 0.25 the particle
             // starts a quarter of the way back toward PrevPosition, so emission along a moving
             // emitter does not bunch up.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out remPosition);
-            Vector2D.Multiply(ref remPosition, delta, out remPosition);
-            Vector2D.Add(ref emitterContext.Position, ref remPosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out remPosition);
+            Vector2D.Multiply(in remPosition, delta, out remPosition);
+            Vector2D.Add(in emitterContext.Position, in remPosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 
@@ -304,7 +304,7 @@ namespace Evtero.Particles.Emotion
             {
                 Vector2D normal;
 
-                Vector2D.Normalize(ref particle->Position, out normal);
+                Vector2D.Normalize(in particle->Position, out normal);
 
                 // The tangential axis is the radial normal rotated 90 degrees.
                 Vector2D up = new Vector2D(normal.Y, -normal.X);
@@ -331,10 +331,10 @@ namespace Evtero.Particles.Emotion
             float t = particle->ElapsedTime / particle->LifeTime;
 
             Vector2D.CubicBezierInterpolation(
-                ref physicsEnvironment.StartPoint,
-                ref physicsEnvironment.CPoint1,
-                ref physicsEnvironment.CPoint2,
-                ref physicsEnvironment.EndPoint,
+                in physicsEnvironment.StartPoint,
+                in physicsEnvironment.CPoint1,
+                in physicsEnvironment.CPoint2,
+                in physicsEnvironment.EndPoint,
                 t, out turbulence);
 
             Vector2D.Add(particle->RenderPosition, turbulence, out particle->RenderPosition);

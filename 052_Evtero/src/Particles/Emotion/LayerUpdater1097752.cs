@@ -66,9 +66,9 @@ namespace Evtero.Particles.Emotion
             v1 = default;
             // Interpolates between the current and previous emitter positions so that particles
             // emitted in the same frame are spread along the path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref v1);
-            Vector2D.Multiply(ref v1, delta, ref v1);
-            Vector2D.Add(ref emitterContext.Position, ref v1, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out v1);
+            Vector2D.Multiply(in v1, delta, out v1);
+            Vector2D.Add(in emitterContext.Position, in v1, out particle->EmitPosition);
 
             // Calculate the position of the particle relative to
             // the emitter position

@@ -27,9 +27,9 @@ public class LayerUpdater1097976 : LayerUpdater
 
         Vector2D relativeEmitPosition;
         // Interpolates the spawn point back along the emitter's motion this frame.
-        Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out relativeEmitPosition);
-        Vector2D.Multiply(ref relativeEmitPosition, delta, out relativeEmitPosition);
-        Vector2D.Add(ref emitterContext.Position, ref relativeEmitPosition, out particle->EmitPosition);
+        Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out relativeEmitPosition);
+        Vector2D.Multiply(in relativeEmitPosition, delta, out relativeEmitPosition);
+        Vector2D.Add(in emitterContext.Position, in relativeEmitPosition, out particle->EmitPosition);
 
         layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 
@@ -198,7 +198,7 @@ public class LayerUpdater1097976 : LayerUpdater
         // avoids normalizing a zero vector.
         if (particle->Position.X != 0 || particle->Position.Y != 0)
         {
-            Vector2D.Normalize(ref particle->Position, out normal_accel);
+            Vector2D.Normalize(in particle->Position, out normal_accel);
             // Perpendicular to the radial direction; radial (1, 0) gives tangent (0, -1).
             Vector2D tangentAccel = new Vector2D(normal_accel.Y, -normal_accel.X);
 

@@ -23,9 +23,9 @@ namespace Evtero.Particles.Emotion {
       particle->ElapsedTime          = 0.0f;
 
       Vector2D prevPosition = default;
-                              Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref prevPosition);
-                              Vector2D.Multiply(ref prevPosition, delta, ref prevPosition);
-                              Vector2D.Add(ref emitterContext.Position, ref prevPosition, ref particle->EmitPosition);
+                              Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out prevPosition);
+                              Vector2D.Multiply(in prevPosition, delta, out prevPosition);
+                              Vector2D.Add(in emitterContext.Position, in prevPosition, out particle->EmitPosition);
 
       layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 

@@ -70,9 +70,9 @@ namespace Evtero.Particles.Emotion
             // Interpolates between the current and previous emitter positions so that particles
             // emitted within one frame do not all start at the same point; delta 0.25 places the
             // particle a quarter of the way back toward PrevPosition.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref v1);
-            Vector2D.Multiply(ref v1, delta, ref v1);
-            Vector2D.Add(ref emitterContext.Position, ref v1, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out v1);
+            Vector2D.Multiply(in v1, delta, out v1);
+            Vector2D.Add(in emitterContext.Position, in v1, out particle->EmitPosition);
 
             // Calculate the position of the particle relative to
             // the emitter position

@@ -25,9 +25,9 @@ namespace Evtero.Particles.Emotion
             var delta2 = new Vector2D();
             // The spawn point lies between Position and PrevPosition, using the frame fraction
             // given in delta.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out delta2);
-            Vector2D.Multiply(ref delta2, delta, out delta2);
-            Vector2D.Add(ref emitterContext.Position, ref delta2, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out delta2);
+            Vector2D.Multiply(in delta2, delta, out delta2);
+            Vector2D.Add(in emitterContext.Position, in delta2, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out velocity);
             delta2.X = random.NextFloat();
             velocity.X += (delta2.X * 2 - 1.0f) * emitter.PositionVariance.X;

@@ -44,9 +44,9 @@ namespace Evtero.Particles.Emotion
             // Interpolates from the current emitter position back towards the previous one. A
             // delta of 0 gives the current position and 1 gives the previous one, so particles
             // emitted within one frame spread along the emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emitterPosition);
-            Vector2D.Multiply(ref emitterPosition, delta, out emitterPosition);
-            Vector2D.Add(ref emitterContext.Position, ref emitterPosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterPosition);
+            Vector2D.Multiply(in emitterPosition, delta, out emitterPosition);
+            Vector2D.Add(in emitterContext.Position, in emitterPosition, out particle->EmitPosition);
 
             // init position
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
@@ -267,7 +267,7 @@ namespace Evtero.Particles.Emotion
             // offset there is none, so only gravity applies.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, out Vector2D normalized);
+                Vector2D.Normalize(in particle->Position, out Vector2D normalized);
 
                 // The vector is rotated 90 degrees, so the tangential acceleration pushes around
                 // the emit point.

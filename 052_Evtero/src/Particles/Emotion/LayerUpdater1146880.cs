@@ -31,9 +31,9 @@ namespace Evtero.Particles.Emotion
             Vector2D variance = default;
             // Interpolates the emit point between the emitter's previous and current position so
             // particles spawned in one frame spread along its path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out Vector2D emitterPosition);
-            Vector2D.Multiply(ref emitterPosition, delta, out emitterPosition);
-            Vector2D.Add(ref emitterContext.Position, in emitterPosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out Vector2D emitterPosition);
+            Vector2D.Multiply(in emitterPosition, delta, out emitterPosition);
+            Vector2D.Add(in emitterContext.Position, in emitterPosition, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D p);
             variance.X = random.NextFloat();
             p.X += (variance.X * 2.0f - 1.0f) * emitter.PositionVariance.X;

@@ -32,9 +32,9 @@ namespace Evtero.Particles.Emotion
 
             // Places the spawn point back along the emitter's path from its current position
             // toward its previous one, by the fraction of the frame already used up.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out var direction);
-            Vector2D.Multiply(ref direction, delta, out direction);
-            Vector2D.Add(ref emitterContext.Position, ref direction, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out var direction);
+            Vector2D.Multiply(in direction, delta, out direction);
+            Vector2D.Add(in emitterContext.Position, in direction, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out pos);
             rand.X = random.NextFloat();
@@ -220,7 +220,7 @@ namespace Evtero.Particles.Emotion
             // which avoids normalizing a zero vector.
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
-                Vector2D.Normalize(ref particle->Position, out var normal);
+                Vector2D.Normalize(in particle->Position, out var normal);
                 // Rotating the unit normal by 90 degrees gives the tangential axis. For example,
                 // the normal (1,0) gives (0,-1).
                 Vector2D norm = new Vector2D(normal.Y, -normal.X);

@@ -23,9 +23,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D diff;
 			// Interpolates between the emitter's previous and current positions so particles
 			// spawned within one frame spread along its path.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out diff);
-			Vector2D.Multiply(ref diff, delta, out diff);
-			Vector2D.Add(ref emitterContext.Position, ref diff, out (*particle).EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out diff);
+			Vector2D.Multiply(in diff, delta, out diff);
+			Vector2D.Add(in emitterContext.Position, in diff, out (*particle).EmitPosition);
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D p);
 			pv.X = random.NextFloat();
 			p.X += (pv.X * 2.0f - 1.0f) * emitter.PositionVariance.X;

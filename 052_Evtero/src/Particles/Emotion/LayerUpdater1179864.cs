@@ -23,9 +23,9 @@ namespace Evtero.Particles.Emotion {
 			// Interpolates the spawn point back along the emitter's motion this frame; with delta
 			// 0.25 the particle starts a quarter of the way from the current position toward the
 			// previous one.
-			Vector2D.Subtract( ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitPos );
-			Vector2D.Multiply( ref emitPos, delta, ref emitPos );
-			Vector2D.Add( ref emitterContext.Position, ref emitPos, ref ( *particle ).EmitPosition );
+			Vector2D.Subtract( in emitterContext.PrevPosition, in emitterContext.Position, out emitPos );
+			Vector2D.Multiply( in emitPos, delta, out emitPos );
+			Vector2D.Add( in emitterContext.Position, in emitPos, out ( *particle ).EmitPosition );
 			//Emit position
 			layer.EmitterFunction.Emit( random, layer.EmitterFunctionParameters, out emitterPosition );
 			// Each axis takes its own random draw, so the position jitter fills a rectangle rather
@@ -156,7 +156,7 @@ namespace Evtero.Particles.Emotion {
 		}
 		protected unsafe void TransformPhysicsParameters( in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context ) {
 			//Gravity need scale
-			Vector2D.Multiply( ref scale, ref environment.Gravity, ref context->Gravity );
+			Vector2D.Multiply( in scale, in environment.Gravity, out context->Gravity );
 		}
 		protected unsafe void StepParticle( in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1179720* particle, float timeInSeconds ) {
 			Vector2D acceleration = new Vector2D();
@@ -168,7 +168,7 @@ namespace Evtero.Particles.Emotion {
 			// which does not exist at exactly zero, so only gravity applies there.
 			if ( ( *particle ).Position.X != 0f || ( *particle ).Position.Y != 0f ) {
 				Vector2D particlePosition = new Vector2D();
-				Vector2D.Normalize( ref ( *particle ).Position, ref particlePosition );
+				Vector2D.Normalize( in ( *particle ).Position, out particlePosition );
 				// Perpendicular to the radial direction, which gives the tangential component.
 				Vector2D v2 = new Vector2D( particlePosition.Y, -particlePosition.X );
 				//acceleration += ( *particle ).radialAccel * particlePosition

@@ -37,9 +37,9 @@ namespace Evtero.Particles.Emotion
             Vector2D val2 = default;
             // Places the emit point between the previous and current emitter positions so
             // same-frame spawns spread along the emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref val2);
-            Vector2D.Multiply(ref val2, delta, ref val2);
-            Vector2D.Add(ref emitterContext.Position, ref val2, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out val2);
+            Vector2D.Multiply(in val2, delta, out val2);
+            Vector2D.Add(in emitterContext.Position, in val2, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out temp1);
 

@@ -32,9 +32,9 @@ namespace Evtero.Particles.Emotion
             // Interpolates the emit position back toward PrevPosition. For example, delta 0.25
             // puts it a quarter of the way, which spreads one frame's spawns along the emitter's
             // movement.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out delta2);
-            Vector2D.Multiply(ref delta2, delta, out delta2);
-            Vector2D.Add(ref emitterContext.Position, ref delta2, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out delta2);
+            Vector2D.Multiply(in delta2, delta, out delta2);
+            Vector2D.Add(in emitterContext.Position, in delta2, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out emitterPosition);
 

@@ -222,7 +222,7 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(scale, environment.Gravity, ref context->Gravity);
+            Vector2D.Multiply(scale, environment.Gravity, out context->Gravity);
         }
 
         protected unsafe void StepParticle(

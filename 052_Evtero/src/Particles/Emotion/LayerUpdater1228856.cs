@@ -45,16 +45,16 @@ namespace Evtero.Particles.Emotion
             // Delta is the leftover spawn time over the frame time, for example 0.008/0.016 =
             // halfway.
             Vector2D.Subtract(
-                ref emitterContext.PrevPosition,
-                ref emitterContext.Position,
-                ref emitterMovement
+                in emitterContext.PrevPosition,
+                in emitterContext.Position,
+                out emitterMovement
             );
-            Vector2D.Multiply(ref emitterMovement, delta, ref emitterMovement);
+            Vector2D.Multiply(in emitterMovement, delta, out emitterMovement);
 
             Vector2D.Add(
-                ref emitterContext.Position,
-                ref emitterMovement,
-                ref particle->EmitPosition
+                in emitterContext.Position,
+                in emitterMovement,
+                out particle->EmitPosition
             );
 
             // The emitter-function offset plus the position variance and the emitter's offset from

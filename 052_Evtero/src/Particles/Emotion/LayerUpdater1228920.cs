@@ -36,9 +36,9 @@ namespace Evtero.Particles.Emotion
             Vector2D step = new Vector2D();
             // PrevPosition minus Position, scaled by delta, steps back toward where the emitter
             // was.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref step);
-            Vector2D.Multiply(ref step, delta, ref step);
-            Vector2D.Add(ref emitterContext.Position, ref step, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out step);
+            Vector2D.Multiply(in step, delta, out step);
+            Vector2D.Add(in emitterContext.Position, in step, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out var outputPosition);
             position.X = random.NextFloat();
@@ -244,7 +244,7 @@ namespace Evtero.Particles.Emotion
             // keeps Normalize from dividing by zero.
             if (0 != particle->Position.X || 0 != particle->Position.Y)
             {
-                Vector2D.Normalize(ref particle->Position, ref Norm);
+                Vector2D.Normalize(in particle->Position, out Norm);
                 Vector2D tangental = new Vector2D(Norm.Y, -Norm.X);
                 Norm.X *= particle->RadialAccel;
                 Norm.Y *= particle->RadialAccel;

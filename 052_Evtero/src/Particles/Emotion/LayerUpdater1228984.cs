@@ -47,9 +47,9 @@ namespace Evtero.Particles.Emotion
             Vector2D displacement = default;
             // Places the spawn back toward PrevPosition by the fraction of the frame left over.
             // With delta 0.5, Position (4,4) and PrevPosition (0,0), the particle starts at (2,2).
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref displacement);
-            Vector2D.Multiply(ref displacement, delta, ref displacement);
-            Vector2D.Add(ref emitterContext.Position, ref displacement, ref (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out displacement);
+            Vector2D.Multiply(in displacement, delta, out displacement);
+            Vector2D.Add(in emitterContext.Position, in displacement, out (*particle).EmitPosition);
 
             /*DEFINE EMIT Direction/Position Vector2D localPosition */
             /*UPDATE EMIT Direction/Position Vector2D localPosition */
@@ -334,7 +334,7 @@ namespace Evtero.Particles.Emotion
             // *** Generated code start ... Do not touch.
             /*DEFINE EVAL (*context).Gravity 2 */
             /*UPDATE EVAL (*context).Gravity 2 */
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref (*context).Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out (*context).Gravity);
             // *** Generated code end ...
         }
 

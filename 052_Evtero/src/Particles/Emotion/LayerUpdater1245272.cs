@@ -32,9 +32,9 @@ namespace Evtero.Particles.Emotion
             Vector2D prevVec = default;
             // Interpolates along the emitter's motion during the frame. Example: delta 0.5 spawns
             // the particle midway between Position and PrevPosition.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref prevVec);
-            Vector2D.Multiply(ref prevVec, delta, ref prevVec);
-            Vector2D.Add(ref emitterContext.Position, ref prevVec, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out prevVec);
+            Vector2D.Multiply(in prevVec, delta, out prevVec);
+            Vector2D.Add(in emitterContext.Position, in prevVec, out particle->EmitPosition);
 
             // init pos
             Vector2D xy = default, vec;
@@ -232,7 +232,7 @@ namespace Evtero.Particles.Emotion
             /* accumulate velocity accelerations */
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, ref posTemp);
+                Vector2D.Normalize(in particle->Position, out posTemp);
                 // The normalized offset turned a quarter turn gives the tangential direction.
                 var rv = new Vector2D(posTemp.Y, -posTemp.X);
                 posTemp.X *= particle->RadialAccel;

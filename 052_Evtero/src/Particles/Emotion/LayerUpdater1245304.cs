@@ -41,9 +41,9 @@ namespace Evtero.Particles.Emotion
                 // EmitPosition interpolates from Position towards PrevPosition by delta, which is
                 // 0 at the end of the frame and 1 at its start.
                 Vector2D delta2;
-                Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out delta2);
-                Vector2D.Multiply(ref delta2, delta, out delta2);
-                Vector2D.Add(ref emitterContext.Position, ref delta2, out particle->EmitPosition);
+                Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out delta2);
+                Vector2D.Multiply(in delta2, delta, out delta2);
+                Vector2D.Add(in emitterContext.Position, in delta2, out particle->EmitPosition);
             }
 
             // Generate a position around the emitter
@@ -270,7 +270,7 @@ namespace Evtero.Particles.Emotion
                 if (Math.Abs(particle->Position.X) > epsilon || Math.Abs(particle->Position.Y) > epsilon)
                 {
                     Vector2D displacement;
-                    Vector2D.Normalize(ref particle->Position, out displacement);
+                    Vector2D.Normalize(in particle->Position, out displacement);
 
                     // This vector is the outward unit direction turned a quarter turn, so it is
                     // perpendicular to it. Positive TangentialAccel therefore pushes the particle

@@ -31,9 +31,9 @@ namespace Evtero.Particles.Emotion
 
             // Interpolates the emit point back toward PrevPosition by the fraction delta, so
             // particles emitted in one frame spread along the emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref tmp2);
-            Vector2D.Multiply(ref tmp2, delta, ref tmp2);
-            Vector2D.Add(ref emitterContext.Position, ref tmp2, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out tmp2);
+            Vector2D.Multiply(in tmp2, delta, out tmp2);
+            Vector2D.Add(in emitterContext.Position, in tmp2, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out localPosition);
 
@@ -197,7 +197,7 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1245192* particle, float timeInSeconds)

@@ -33,9 +33,9 @@ namespace Evtero.Particles.Emotion
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0.0f;
             Vector2D emitOffset = new Vector2D();
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitOffset);
-            Vector2D.Multiply(ref emitOffset, delta, ref emitOffset);
-            Vector2D.Add(ref emitterContext.Position, ref emitOffset, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitOffset);
+            Vector2D.Multiply(in emitOffset, delta, out emitOffset);
+            Vector2D.Add(in emitterContext.Position, in emitOffset, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D position);
             rnd = random.NextFloat();
             position.X += ((rnd * 2.0f) - 1.0f) * emitter.PositionVariance.X;
@@ -195,7 +195,7 @@ namespace Evtero.Particles.Emotion
         {
             Vector2D scaleValue = scale;
             Vector2D gravity = environment.Gravity;
-            Vector2D.Multiply(ref scaleValue, ref gravity, ref context->Gravity);
+            Vector2D.Multiply(in scaleValue, in gravity, out context->Gravity);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1245256* particle, float timeInSeconds)
@@ -209,7 +209,7 @@ namespace Evtero.Particles.Emotion
             // At the exact origin the radial direction is undefined, so only gravity is applied.
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
-                Vector2D.Normalize(ref particle->Position, ref radialVector);
+                Vector2D.Normalize(in particle->Position, out radialVector);
                 // The tangential direction is the radial unit vector rotated by -90 degrees.
                 Vector2D tangentialVector = new Vector2D(radialVector.Y, -radialVector.X);
                 radialVector.X *= particle->RadialAccel;

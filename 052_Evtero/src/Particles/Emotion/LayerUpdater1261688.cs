@@ -31,9 +31,9 @@ namespace Evtero.Particles.Emotion
 			// Velocity runs from the current emitter position back toward the previous one;
 			// scaling it by delta places the emit point along the emitter's path for the part of
 			// the frame already used up.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref velocity);
-			Vector2D.Multiply(ref velocity, delta, ref velocity);
-			Vector2D.Add(ref emitterContext.Position, ref velocity, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out velocity);
+			Vector2D.Multiply(in velocity, delta, out velocity);
+			Vector2D.Add(in emitterContext.Position, in velocity, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 
@@ -238,7 +238,7 @@ namespace Evtero.Particles.Emotion
 			// gets no radial or tangential acceleration.
 			if (particle->Position.X != 0 || particle->Position.Y != 0)
 			{
-				Vector2D.Normalize(ref particle->Position, ref radial);
+				Vector2D.Normalize(in particle->Position, out radial);
 				// Tangent is the radial unit vector rotated a quarter turn.
 				Vector2D tangential = new Vector2D(radial.Y, -radial.X);
 				radial.X *= particle->RadialAccel;

@@ -35,11 +35,11 @@ namespace Evtero.Particles.Emotion
             // Interpolates the spawn point between this frame's and the previous emitter position,
             // so particles spawned in one frame spread along the emitter's path instead of
             // stacking.
-            Vector2D.Subtract( ref emitterContext.PrevPosition, ref emitterContext.Position, ref t2 );
+            Vector2D.Subtract( in emitterContext.PrevPosition, in emitterContext.Position, out t2 );
             // Delta is the leftover emission time times the frame rate, a fraction of the frame;
             // with 0.004 s left in a 0.016 s frame it is 0.25.
-            Vector2D.Multiply( ref t2, delta, ref t2 );
-            Vector2D.Add( ref emitterContext.Position, ref t2, ref particle->EmitPosition );
+            Vector2D.Multiply( in t2, delta, out t2 );
+            Vector2D.Add( in emitterContext.Position, in t2, out particle->EmitPosition );
 
             layer.EmitterFunction.Emit( random, in layer.EmitterFunctionParameters, out Vector2D position );
 

@@ -45,9 +45,9 @@ namespace Evtero.Particles.Emotion
             Vector2D displacement = default;
             // Moves the spawn point back toward PrevPosition by the fraction of the frame left
             // over.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref displacement);
-            Vector2D.Multiply(ref displacement, delta, ref displacement);
-            Vector2D.Add(ref emitterContext.Position, ref displacement, ref (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out displacement);
+            Vector2D.Multiply(in displacement, delta, out displacement);
+            Vector2D.Add(in emitterContext.Position, in displacement, out (*particle).EmitPosition);
 
             /*DEFINE EMIT Direction/Position Vector2D localPosition */
             /*UPDATE EMIT Direction/Position Vector2D localPosition */
@@ -378,7 +378,7 @@ namespace Evtero.Particles.Emotion
             // or tangential acceleration instead of normalizing a zero vector.
             if ((*particle).Position.X != 0 || (*particle).Position.Y != 0)
             {
-                Vector2D.Normalize(ref (*particle).Position, ref radialDirection);
+                Vector2D.Normalize(in (*particle).Position, out radialDirection);
             }
 
             /*DEFINE EVAL systemAcceleration.X + result.X radialDirection result flags:0x4 */

@@ -24,9 +24,9 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0;
 
             Vector2D temp = new Vector2D();
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out temp);
-            Vector2D.Multiply(ref temp, delta, out temp);
-            Vector2D.Add(ref emitterContext.Position, ref temp, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out temp);
+            Vector2D.Multiply(in temp, delta, out temp);
+            Vector2D.Add(in emitterContext.Position, in temp, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
 

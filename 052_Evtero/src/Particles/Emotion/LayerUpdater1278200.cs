@@ -40,9 +40,9 @@ namespace Evtero.Particles.Emotion
 			// EmitPosition moves back from Position toward PrevPosition by delta. For example,
 			// delta 0.25 gives a point a quarter of the way back, so particles spawned within one
 			// frame spread along the emitter's movement.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref vector);
-			Vector2D.Multiply(ref vector, delta, ref vector);
-			Vector2D.Add(ref emitterContext.Position, ref vector, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out vector);
+			Vector2D.Multiply(in vector, delta, out vector);
+			Vector2D.Add(in emitterContext.Position, in vector, out particle->EmitPosition);
 			
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out tmpPosition);
 
@@ -234,7 +234,7 @@ namespace Evtero.Particles.Emotion
 		protected void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
 		{
 			// Gravity is scaled per axis by the layer scale.
-			Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+			Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
 		}
 
 		/// <summary>
@@ -257,7 +257,7 @@ namespace Evtero.Particles.Emotion
 			// are skipped and only gravity applies.
 			if (particle->Position.X != 0 || particle->Position.Y != 0)
 			{
-				Vector2D.Normalize(ref particle->Position, ref radial);
+				Vector2D.Normalize(in particle->Position, out radial);
 				// This is the radial unit vector turned by 90 degrees.
 				Vector2D tangential = new Vector2D(radial.Y, -radial.X);
 				radial.X *= particle->RadialAccel;

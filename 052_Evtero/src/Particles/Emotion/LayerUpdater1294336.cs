@@ -33,9 +33,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D Temp3 = new Vector2D();
 			// EmitPosition = Position + (PrevPosition - Position) * delta; delta 0.5 starts it
 			// halfway along last frame's path.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref Temp3);
-			Vector2D.Multiply(ref Temp3, delta, ref Temp3);
-			Vector2D.Add(ref emitterContext.Position, ref Temp3, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out Temp3);
+			Vector2D.Multiply(in Temp3, delta, out Temp3);
+			Vector2D.Add(in emitterContext.Position, in Temp3, out particle->EmitPosition);
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out Temp1);
 			Temp0.X = random.NextFloat();
 			Temp1.X += (Temp0.X * 2f - 1f) * emitter.PositionVariance.X;

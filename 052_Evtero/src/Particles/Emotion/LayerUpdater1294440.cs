@@ -26,10 +26,10 @@ namespace Evtero.Particles.Emotion
 			// The emit point is interpolated between the emitter's position and its previous
 			// position by delta. This spreads particles emitted within one frame along the
 			// emitter's path instead of stacking them on one point.
-			Vector2D.Subtract( ref emitterContext.PrevPosition, ref emitterContext.Position, out var deltaVelocity );
-			Vector2D.Multiply( ref deltaVelocity, delta, out deltaVelocity );
+			Vector2D.Subtract( in emitterContext.PrevPosition, in emitterContext.Position, out var deltaVelocity );
+			Vector2D.Multiply( in deltaVelocity, delta, out deltaVelocity );
 
-			Vector2D.Add( ref emitterContext.Position, ref deltaVelocity, out particle->EmitPosition );
+			Vector2D.Add( in emitterContext.Position, in deltaVelocity, out particle->EmitPosition );
 
 			layer.EmitterFunction.Emit( random, layer.EmitterFunctionParameters, out var position );
 
@@ -53,7 +53,7 @@ namespace Evtero.Particles.Emotion
 			// A zero offset is kept as zero so Normalize never sees a zero vector. Such particles
 			// start with no direction and therefore no speed.
 			if ( position.X != 0f || position.Y != 0f )
-				Vector2D.Normalize( ref position, out position );
+				Vector2D.Normalize( in position, out position );
 
 			particle->Direction.X = transform.A * position.X + transform.B * position.Y;
 			particle->Direction.Y = transform.C * position.X + transform.D * position.Y;
@@ -231,7 +231,7 @@ namespace Evtero.Particles.Emotion
 
 			if ( particle->Position.X != 0f || particle->Position.Y != 0f )
 			{
-				Vector2D.Normalize( ref particle->Position, out radialAccel );
+				Vector2D.Normalize( in particle->Position, out radialAccel );
 
 				Vector2D tangentialAccel = new Vector2D( -radialAccel.Y, radialAccel.X );
 

@@ -21,9 +21,9 @@ public unsafe class LayerUpdater1294523 : LayerUpdater
         particle->ElapsedTime = 0.0f;
 
         Vector2D relativePosition = default;
-        Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref relativePosition);
-        Vector2D.Multiply(ref relativePosition, delta, ref relativePosition);
-        Vector2D.Add(ref emitterContext.Position, ref relativePosition, ref particle->EmitPosition);
+        Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out relativePosition);
+        Vector2D.Multiply(in relativePosition, delta, out relativePosition);
+        Vector2D.Add(in emitterContext.Position, in relativePosition, out particle->EmitPosition);
 
         layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out var offset);
 
@@ -247,7 +247,7 @@ public unsafe class LayerUpdater1294523 : LayerUpdater
     /// </summary>
     protected void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
     {
-        Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+        Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
     }
 
     /// <summary>

@@ -34,9 +34,9 @@ namespace Evtero.Particles.Emotion
             // Interpolates between the current and previous emitter positions so that particles
             // spawned within one frame spread along the path. Example: delta 0.25 puts the spawn a
             // quarter of the way back toward PrevPosition.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref prevVec);
-            Vector2D.Multiply(ref prevVec, delta, ref prevVec);
-            Vector2D.Add(ref emitterContext.Position, ref prevVec, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out prevVec);
+            Vector2D.Multiply(in prevVec, delta, out prevVec);
+            Vector2D.Add(in emitterContext.Position, in prevVec, out particle->EmitPosition);
 
             // init pos
             Vector2D xy = default, vec;
@@ -242,7 +242,7 @@ namespace Evtero.Particles.Emotion
             var gravity = environment.Gravity;
             // Gravity is scaled per axis by the node scale, so a node that is twice as wide gets
             // twice the horizontal pull.
-            Vector2D.Multiply(ref scaleValue, ref gravity, ref context->Gravity);
+            Vector2D.Multiply(in scaleValue, in gravity, out context->Gravity);
         }
         /// <summary>
         /// Advances color and size by their per-second deltas, then integrates acceleration into
@@ -264,7 +264,7 @@ namespace Evtero.Particles.Emotion
             // exactly zero offset they are skipped, so that a zero vector is never normalized.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, ref posTemp);
+                Vector2D.Normalize(in particle->Position, out posTemp);
                 // (y, -x) is the normalized offset turned a quarter turn, which gives the
                 // tangential direction.
                 var rv = new Vector2D(posTemp.Y, -posTemp.X);

@@ -36,9 +36,9 @@ namespace Evtero.Particles.Emotion
             // particles emitted within one frame spread along the path instead of bunching. With
             // delta 0 the particle starts at Position; with delta 0.5 it starts halfway back
             // toward PrevPosition.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref tmp2);
-            Vector2D.Multiply(ref tmp2, delta, ref tmp2);
-            Vector2D.Add(ref emitterContext.Position, ref tmp2, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out tmp2);
+            Vector2D.Multiply(in tmp2, delta, out tmp2);
+            Vector2D.Add(in emitterContext.Position, in tmp2, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out localPosition);
 
@@ -257,7 +257,7 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
 
         /// <summary>
@@ -281,7 +281,7 @@ namespace Evtero.Particles.Emotion
             // offset there is no direction, so only gravity applies.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, ref radius);
+                Vector2D.Normalize(in particle->Position, out radius);
                 // Perpendicular to the radius, rotated by -90 degrees. With radius (1, 0) the
                 // tangent is (0, -1).
                 Vector2D tangent = new Vector2D(radius.Y, -radius.X);

@@ -32,9 +32,9 @@ namespace Evtero.Particles.Emotion
             Vector2D pos = default;
             // Example: Position (10,0), PrevPosition (0,0), delta 0.25 gives EmitPosition (7.5,0).
             // Particles spawned earlier in the frame sit closer to where the emitter was.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref pos);
-            Vector2D.Multiply(ref pos, delta, ref pos);
-            Vector2D.Add(ref emitterContext.Position, ref pos, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out pos);
+            Vector2D.Multiply(in pos, delta, out pos);
+            Vector2D.Add(in emitterContext.Position, in pos, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out var emitPos);
 

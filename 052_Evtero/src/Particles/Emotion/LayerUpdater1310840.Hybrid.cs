@@ -27,9 +27,9 @@ namespace Evtero.Particles.Emotion
 			particle->ElapsedTime = 0;
 
 			Vector2D temp = Vector2D.Zero;
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref temp);
-			Vector2D.Multiply(ref temp, delta, ref temp); 
-			Vector2D.Add(ref emitterContext.Position, ref temp, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out temp);
+			Vector2D.Multiply(in temp, delta, out temp); 
+			Vector2D.Add(in emitterContext.Position, in temp, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out Vector2D position);
 
@@ -205,7 +205,7 @@ namespace Evtero.Particles.Emotion
 			// or tangential acceleration there.
 			if(particle->Position.X != 0.0F || particle->Position.Y != 0.0F)
 			{
-				Vector2D.Normalize(ref particle->Position, ref radialAccel);
+				Vector2D.Normalize(in particle->Position, out radialAccel);
 				// Perpendicular to the radial direction, (y, -x).
 				Vector2D tangentialAccel = new Vector2D(radialAccel.Y, -radialAccel.X);
 

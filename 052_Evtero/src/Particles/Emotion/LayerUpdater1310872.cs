@@ -37,9 +37,9 @@ namespace Evtero.Particles.Emotion
 
 			// Position
 			Vector2D tmp = Vector2D.Zero;
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref tmp);
-			Vector2D.Multiply(ref tmp, delta, ref tmp);
-			Vector2D.Add(ref emitterContext.Position, ref tmp, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out tmp);
+			Vector2D.Multiply(in tmp, delta, out tmp);
+			Vector2D.Add(in emitterContext.Position, in tmp, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out v);
 
@@ -185,7 +185,7 @@ namespace Evtero.Particles.Emotion
 			PhysicsEnvironmentContext* context)
 		{
 			// Per-axis scaled gravity, computed once per frame.
-			Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+			Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
 		}
 
 		/// <summary>

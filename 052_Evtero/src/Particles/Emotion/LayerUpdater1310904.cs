@@ -32,9 +32,9 @@ namespace Evtero.Particles.Emotion
 
             // Places the spawn point back along the emitter's path by the fraction of the frame
             // already used up. Delta 0 gives the current position, and 1 gives the previous one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out var direction);
-            Vector2D.Multiply(ref direction, delta, out direction);
-            Vector2D.Add(ref emitterContext.Position, ref direction, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out var direction);
+            Vector2D.Multiply(in direction, delta, out direction);
+            Vector2D.Add(in emitterContext.Position, in direction, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out pos);
             rand.X = random.NextFloat();

@@ -32,9 +32,9 @@ namespace Evtero.Particles.Emotion
 
             // Moves the spawn point back along the emitter's path by the fraction of the frame
             // already used up, which spreads the particles of a fast emitter along its track.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out var direction);
-            Vector2D.Multiply(ref direction, delta, out direction);
-            Vector2D.Add(ref emitterContext.Position, ref direction, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out var direction);
+            Vector2D.Multiply(in direction, delta, out direction);
+            Vector2D.Add(in emitterContext.Position, in direction, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out pos);
             rand.X = random.NextFloat();
@@ -210,7 +210,7 @@ namespace Evtero.Particles.Emotion
             // No radial direction exists at the origin, so only gravity acts there.
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
-                Vector2D.Normalize(ref particle->Position, out var normal);
+                Vector2D.Normalize(in particle->Position, out var normal);
                 // A 90-degree rotation of the unit normal gives the tangent direction.
                 Vector2D norm = new Vector2D(normal.Y, -normal.X);
 

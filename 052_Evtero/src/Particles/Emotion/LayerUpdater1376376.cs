@@ -28,9 +28,9 @@ namespace Evtero.Particles.Emotion
             Vector2D emitterTranslation = default;
             // Offsets the spawn back along the emitter's movement by the fraction delta of the
             // frame.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitterTranslation);
-            Vector2D.Multiply(ref emitterTranslation, delta, ref emitterTranslation);
-            Vector2D.Add(ref emitterContext.Position, ref emitterTranslation, ref (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterTranslation);
+            Vector2D.Multiply(in emitterTranslation, delta, out emitterTranslation);
+            Vector2D.Add(in emitterContext.Position, in emitterTranslation, out (*particle).EmitPosition);
 
             //Call emitter function
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
@@ -216,7 +216,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Skipped at the spawn point because a zero vector has no direction.
                 Vector2D r = default;
-                Vector2D.Normalize(ref (*particle).Position, ref r);
+                Vector2D.Normalize(in (*particle).Position, out r);
 
                 Vector2D w = new Vector2D(r.Y,-r.X);
                 r.X *= (*particle).RadialAccel;

@@ -33,9 +33,9 @@ namespace Evtero.Particles.Emotion
             Vector2D emitRange;
             // delta is the fraction of the frame left after this emission. The emit point moves
             // that far back toward PrevPosition, spreading particles along the emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emitRange);
-            Vector2D.Multiply(ref emitRange, delta, out emitRange);
-            Vector2D.Add(ref emitterContext.Position, ref emitRange, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitRange);
+            Vector2D.Multiply(in emitRange, delta, out emitRange);
+            Vector2D.Add(in emitterContext.Position, in emitRange, out particle->EmitPosition);
             // position
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out particlePos);
             particlePos.X += ((random.NextFloat() * 2f) - 1f) * emitter.PositionVariance.X;
@@ -200,7 +200,7 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
             // Gravity is scaled per axis by the system scale.
-            Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1376264* particle, float timeInSeconds)

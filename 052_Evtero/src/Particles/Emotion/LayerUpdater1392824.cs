@@ -35,9 +35,9 @@ namespace Evtero.Particles.Emotion
             // delta is the fraction of the frame still left after this emission. The emit point is
             // placed that far back from Position toward PrevPosition, so particles emitted in one
             // frame spread along the emitter's path instead of bunching at its current point.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emitRange);
-            Vector2D.Multiply(ref emitRange, delta, out emitRange);
-            Vector2D.Add(ref emitterContext.Position, ref emitRange, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitRange);
+            Vector2D.Multiply(in emitRange, delta, out emitRange);
+            Vector2D.Add(in emitterContext.Position, in emitRange, out particle->EmitPosition);
             // position
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out particlePos);
             particlePos.X += ((random.NextFloat() * 2f) - 1f) * emitter.PositionVariance.X;
@@ -212,7 +212,7 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
             // Gravity is scaled per axis by the system scale.
-            Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1392648* particle, float timeInSeconds)

@@ -35,9 +35,9 @@ namespace Evtero.Particles.Emotion
             Vector2D emitterTranslation = default;
             // Interpolates back from the current emitter position toward the previous one by
             // delta, so particles spawned earlier in the frame start where the emitter was then.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitterTranslation);
-            Vector2D.Multiply(ref emitterTranslation, delta, ref emitterTranslation);
-            Vector2D.Add(ref emitterContext.Position, ref emitterTranslation, ref (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterTranslation);
+            Vector2D.Multiply(in emitterTranslation, delta, out emitterTranslation);
+            Vector2D.Add(in emitterContext.Position, in emitterTranslation, out (*particle).EmitPosition);
 
             //Call emitter function
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
@@ -257,7 +257,7 @@ namespace Evtero.Particles.Emotion
                 // Radial acceleration points away from the spawn point (Position is relative to
                 // EmitPosition); at exactly zero it is skipped to avoid normalizing a zero vector.
                 Vector2D r = default;
-                Vector2D.Normalize(ref (*particle).Position, ref r);
+                Vector2D.Normalize(in (*particle).Position, out r);
 
                 // w is r turned by 90 degrees, giving the tangential direction.
                 Vector2D w = new Vector2D(r.Y,-r.X);

@@ -51,10 +51,10 @@ namespace Evtero.Particles.Emotion
             Vector2D linearVelocity;
             // Interpolates the emit point between this frame's and the previous emitter position
             // by the particle's in-frame delay, which spreads emissions along a moving emitter.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out linearVelocity);
-            Vector2D.Multiply(ref linearVelocity, delta, out linearVelocity);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out linearVelocity);
+            Vector2D.Multiply(in linearVelocity, delta, out linearVelocity);
 
-            Vector2D.Add(ref emitterContext.Position, ref linearVelocity, out particle->EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in linearVelocity, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out offset);
 

@@ -29,9 +29,9 @@ namespace Evtero.Particles.Emotion {
             Vector2D deltaPosition = new Vector2D();
             // Interpolating back toward the previous emitter position spreads particles emitted in
             // one frame along the emitter's path instead of stacking them at its current spot.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out deltaPosition);
-            Vector2D.Multiply(ref deltaPosition, delta, out deltaPosition);
-            Vector2D.Add(ref emitterContext.Position, ref deltaPosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPosition);
+            Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
+            Vector2D.Add(in emitterContext.Position, in deltaPosition, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out p);
             ref Vector2D positionVariance = ref emitter.PositionVariance;
             ref Vector2D emitterPosition = ref emitter.EmitterPosition;

@@ -21,12 +21,12 @@ namespace Evtero.Particles.Emotion
             (*particle).ElapsedTime = 0;
 
             Vector2D d1 = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref d1);
-            Vector2D.Multiply(ref d1, delta, ref d1);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out d1);
+            Vector2D.Multiply(in d1, delta, out d1);
             // EmitPosition lies between Position and PrevPosition by delta. For example, 0.5
             // places it halfway, so particles emitted in one frame spread along the emitter's
             // movement.
-            Vector2D.Add(ref emitterContext.Position, ref d1, ref (*particle).EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in d1, out (*particle).EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out o);
 
@@ -228,7 +228,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Position is relative to EmitPosition, so radial force pushes away from the emit
                 // point when RadialAccel is positive.
-                Vector2D.Normalize(ref (*particle).Position, ref radial);
+                Vector2D.Normalize(in (*particle).Position, out radial);
 
                 // Rotating the radial unit vector by -90 degrees gives the tangent, so positive
                 // TangentialAccel circles one fixed way.

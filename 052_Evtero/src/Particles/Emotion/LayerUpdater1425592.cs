@@ -256,7 +256,7 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
             // Gravity is scaled per axis to the layer's scale, once per frame.
-            Vector2D.Multiply(scale, environment.Gravity, ref context->Gravity);
+            Vector2D.Multiply(scale, environment.Gravity, out context->Gravity);
         }
 
         protected unsafe void StepParticle(

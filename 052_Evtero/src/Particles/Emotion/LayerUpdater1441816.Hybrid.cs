@@ -31,9 +31,9 @@ namespace Evtero.Particles.Emotion
 			// Places the particle between the emitter's current and previous positions in
 			// proportion to how far into the frame it was spawned, so a moving emitter leaves an
 			// even trail instead of clumps.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref temp);
-			Vector2D.Multiply(ref temp, delta, ref temp); 
-			Vector2D.Add(ref emitterContext.Position, ref temp, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out temp);
+			Vector2D.Multiply(in temp, delta, out temp); 
+			Vector2D.Add(in emitterContext.Position, in temp, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out Vector2D position);
 

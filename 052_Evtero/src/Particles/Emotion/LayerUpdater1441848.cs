@@ -17,9 +17,9 @@ namespace Evtero.Particles.Emotion {
 			( *particle ).ElapsedTime = 0f;
 			// Places the spawn point back along the emitter's motion this frame, in proportion to
 			// delta.
-			Vector2D.Subtract( ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitPos );
-			Vector2D.Multiply( ref emitPos, delta, ref emitPos );
-			Vector2D.Add( ref emitterContext.Position, ref emitPos, ref ( *particle ).EmitPosition );
+			Vector2D.Subtract( in emitterContext.PrevPosition, in emitterContext.Position, out emitPos );
+			Vector2D.Multiply( in emitPos, delta, out emitPos );
+			Vector2D.Add( in emitterContext.Position, in emitPos, out ( *particle ).EmitPosition );
 			//Emit position
 			layer.EmitterFunction.Emit( random, layer.EmitterFunctionParameters, out emitterPosition );
 			position.X = random.NextFloat();

@@ -27,12 +27,12 @@ namespace Evtero.Particles.Emotion
 			particle->ElapsedTime = 0f;
 
 			var posdiff = new Vector2D();
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref posdiff);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out posdiff);
 			// Places the emit point between the current and previous emitter positions by delta,
 			// spreading particles emitted in the same frame.
-			Vector2D.Multiply(ref posdiff, delta, ref posdiff);
+			Vector2D.Multiply(in posdiff, delta, out posdiff);
 
-			Vector2D.Add(ref emitterContext.Position, ref posdiff, ref particle->EmitPosition);
+			Vector2D.Add(in emitterContext.Position, in posdiff, out particle->EmitPosition);
 
 			// Emitter Function.
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out var pos);
@@ -230,7 +230,7 @@ namespace Evtero.Particles.Emotion
 			// is zero there and only the emitted speed moves the particle.
 			if (particle->Position.X != 0 || particle->Position.Y != 0)
 			{
-				Vector2D.Normalize(ref particle->Position, ref radial);
+				Vector2D.Normalize(in particle->Position, out radial);
 			}
 
 			// A quarter turn of the radial direction gives the tangential direction around the

@@ -31,9 +31,9 @@ namespace Evtero.Particles.Emotion
             Vector2D prevVec = default;
             // Interpolates between the current and previous emitter positions so that spawns
             // within one frame spread along the path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref prevVec);
-            Vector2D.Multiply(ref prevVec, delta, ref prevVec);
-            Vector2D.Add(ref emitterContext.Position, ref prevVec, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out prevVec);
+            Vector2D.Multiply(in prevVec, delta, out prevVec);
+            Vector2D.Add(in emitterContext.Position, in prevVec, out particle->EmitPosition);
 
             // init pos
             Vector2D xy = default, vec;
@@ -201,7 +201,7 @@ namespace Evtero.Particles.Emotion
             var scaleValue = scale;
             var gravity = environment.Gravity;
             // Gravity is scaled per axis by the node scale.
-            Vector2D.Multiply(ref scaleValue, ref gravity, ref context->Gravity);
+            Vector2D.Multiply(in scaleValue, in gravity, out context->Gravity);
         }
         /// <summary>
         /// Advances alpha, size and rotation by their deltas. Only gravity accelerates the

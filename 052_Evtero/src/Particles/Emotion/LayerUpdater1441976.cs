@@ -34,11 +34,11 @@ namespace Evtero.Particles.Emotion
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0;
             Vector2D temp = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out temp);
-            Vector2D.Multiply(ref temp, delta, out temp);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out temp);
+            Vector2D.Multiply(in temp, delta, out temp);
             // EmitPosition = Position + (PrevPosition - Position) * delta, so particles from a
             // moving emitter spread along its path.
-            Vector2D.Add(ref emitterContext.Position, ref temp, out particle->EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in temp, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out particleOrigin);
             {

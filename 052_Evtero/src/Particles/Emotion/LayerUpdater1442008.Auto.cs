@@ -24,9 +24,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D diff;
 			// Interpolates the emit position along the emitter's movement in this frame by the
 			// fraction delta.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out diff);
-			Vector2D.Multiply(ref diff, delta, out diff);
-			Vector2D.Add(ref emitterContext.Position, ref diff, out (*particle).EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out diff);
+			Vector2D.Multiply(in diff, delta, out diff);
+			Vector2D.Add(in emitterContext.Position, in diff, out (*particle).EmitPosition);
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D p);
 			pv.X = random.NextFloat();
 			p.X += (pv.X * 2.0f - 1.0f) * emitter.PositionVariance.X;
@@ -161,7 +161,7 @@ namespace Evtero.Particles.Emotion
 			// A particle at its emit point has no radial direction, so only gravity applies there.
 			if ((*particle).Position.X != 0.0f || (*particle).Position.Y != 0.0f)
 			{
-				Vector2D.Normalize(ref (*particle).Position, out hr);
+				Vector2D.Normalize(in (*particle).Position, out hr);
 				Vector2D ht = new Vector2D(hr.Y, -hr.X);
 				hr.X *= (*particle).RadialAccel;
 				hr.Y *= (*particle).RadialAccel;

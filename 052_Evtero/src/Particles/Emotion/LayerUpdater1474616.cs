@@ -28,9 +28,9 @@ namespace Evtero.Particles.Emotion
 
             Vector2D tmp2 = new Vector2D();
 
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref tmp2);
-            Vector2D.Multiply(ref tmp2, delta, ref tmp2);
-            Vector2D.Add(ref emitterContext.Position, ref tmp2, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out tmp2);
+            Vector2D.Multiply(in tmp2, delta, out tmp2);
+            Vector2D.Add(in emitterContext.Position, in tmp2, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out localPosition);
 

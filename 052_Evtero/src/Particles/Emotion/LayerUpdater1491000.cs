@@ -15,9 +15,9 @@ namespace Evtero.Particles.Emotion
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0.0f;
             Vector2D emitterDiff = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitterDiff);
-            Vector2D.Multiply(ref emitterDiff, delta, ref emitterDiff);
-            Vector2D.Add(ref emitterContext.Position, ref emitterDiff, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterDiff);
+            Vector2D.Multiply(in emitterDiff, delta, out emitterDiff);
+            Vector2D.Add(in emitterContext.Position, in emitterDiff, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out Vector2D pos);
             randomVector.X = random.NextFloat();

@@ -27,9 +27,9 @@ namespace Evtero.Particles.Emotion
             Vector2D result = default;
             // Places the spawn point back along the emitter's path from Position toward
             // PrevPosition by the fraction delta, spreading same-frame particles along the path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref result);
-            Vector2D.Multiply(ref result, delta, ref result);
-            Vector2D.Add(ref emitterContext.Position, ref result, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out result);
+            Vector2D.Multiply(in result, delta, out result);
+            Vector2D.Add(in emitterContext.Position, in result, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
             vector2D.X = random.NextFloat();
             // (r*2 - 1) maps a [0,1) sample to [-1,1), so with PositionVariance.X = 4 the offset

@@ -48,10 +48,10 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0;
 
             Vector2D linearVelocity;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out linearVelocity);
-            Vector2D.Multiply(ref linearVelocity, delta, out linearVelocity);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out linearVelocity);
+            Vector2D.Multiply(in linearVelocity, delta, out linearVelocity);
 
-            Vector2D.Add(ref emitterContext.Position, ref linearVelocity, out particle->EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in linearVelocity, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out offset);
 
@@ -271,7 +271,7 @@ namespace Evtero.Particles.Emotion
             // point gets no radial or tangential push.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, out radial);
+                Vector2D.Normalize(in particle->Position, out radial);
             }
             else
             {

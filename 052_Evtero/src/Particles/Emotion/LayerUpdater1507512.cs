@@ -31,9 +31,9 @@ namespace Evtero.Particles.Emotion
             Vector2D delta_cache = default;
             // The spawn point is interpolated between the current and previous emitter position. A
             // fraction of 0 gives Position and 1 gives PrevPosition.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref delta_cache);
-            Vector2D.Multiply(ref delta_cache, delta, ref delta_cache);
-            Vector2D.Add(ref emitterContext.Position, ref delta_cache, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out delta_cache);
+            Vector2D.Multiply(in delta_cache, delta, out delta_cache);
+            Vector2D.Add(in emitterContext.Position, in delta_cache, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out Vector2D positionCache);
             p.X = random.NextFloat();
@@ -206,7 +206,7 @@ namespace Evtero.Particles.Emotion
         protected void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
             // Gravity is scaled component-wise by the layer scale.
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
 
         protected void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1507336* particle, float timeInSeconds)

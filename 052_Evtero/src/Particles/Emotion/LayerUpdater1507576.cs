@@ -38,9 +38,9 @@ namespace Evtero.Particles.Emotion
             Vector2D emitOffset = new Vector2D();
             // Interpolates along the emitter's movement this frame, so particles emitted in one
             // frame trail along its path and do not bunch at one point.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitOffset);
-            Vector2D.Multiply(ref emitOffset, delta, ref emitOffset);
-            Vector2D.Add(ref emitterContext.Position, ref emitOffset, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitOffset);
+            Vector2D.Multiply(in emitOffset, delta, out emitOffset);
+            Vector2D.Add(in emitterContext.Position, in emitOffset, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D position);
             rnd = random.NextFloat();
             position.X += ((rnd * 2.0f) - 1.0f) * emitter.PositionVariance.X;
@@ -208,7 +208,7 @@ namespace Evtero.Particles.Emotion
         {
             Vector2D scaleValue = scale;
             Vector2D gravity = environment.Gravity;
-            Vector2D.Multiply(ref scaleValue, ref gravity, ref context->Gravity);
+            Vector2D.Multiply(in scaleValue, in gravity, out context->Gravity);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1507400* particle, float timeInSeconds)
@@ -223,7 +223,7 @@ namespace Evtero.Particles.Emotion
             // At the origin there is no direction to normalise, so only gravity applies.
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
-                Vector2D.Normalize(ref particle->Position, ref radialVector);
+                Vector2D.Normalize(in particle->Position, out radialVector);
                 // Rotates the radial unit vector by -90 degrees to get the tangential direction.
                 Vector2D tangentialVector = new Vector2D(radialVector.Y, -radialVector.X);
                 radialVector.X *= particle->RadialAccel;

@@ -33,9 +33,9 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0.0f;
             Vector2D emitOffset = new Vector2D();
             // Spreads particles spawned in one frame along the emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitOffset);
-            Vector2D.Multiply(ref emitOffset, delta, ref emitOffset);
-            Vector2D.Add(ref emitterContext.Position, ref emitOffset, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitOffset);
+            Vector2D.Multiply(in emitOffset, delta, out emitOffset);
+            Vector2D.Add(in emitterContext.Position, in emitOffset, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D position);
             rnd = random.NextFloat();
             position.X += ((rnd * 2.0f) - 1.0f) * emitter.PositionVariance.X;

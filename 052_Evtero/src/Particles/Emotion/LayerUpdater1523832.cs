@@ -34,9 +34,9 @@ namespace Evtero.Particles.Emotion
 
             // The emit point is interpolated between Position and PrevPosition by delta, from 0 to
             // 1.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref tmp);
-            Vector2D.Multiply(ref tmp, delta, ref tmp);
-            Vector2D.Add(ref emitterContext.Position, ref tmp, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out tmp);
+            Vector2D.Multiply(in tmp, delta, out tmp);
+            Vector2D.Add(in emitterContext.Position, in tmp, out particle->EmitPosition);
 
             // calculate position
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
@@ -245,7 +245,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
                 // normalize
-                Vector2D.Normalize(ref particle->Position, ref normal);
+                Vector2D.Normalize(in particle->Position, out normal);
                 Vector2D tangent = new Vector2D(normal.Y, -normal.X);
 
                 // compute the new position = the normalized position * the radial acc

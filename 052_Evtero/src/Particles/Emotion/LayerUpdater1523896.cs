@@ -42,9 +42,9 @@ namespace Evtero.Particles.Emotion
 
 			// Emit Position
 			Vector2D interporatedPosition = default;
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref interporatedPosition);
-			Vector2D.Multiply(ref interporatedPosition, delta, ref interporatedPosition);
-			Vector2D.Add(ref emitterContext.Position, ref interporatedPosition, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out interporatedPosition);
+			Vector2D.Multiply(in interporatedPosition, delta, out interporatedPosition);
+			Vector2D.Add(in emitterContext.Position, in interporatedPosition, out particle->EmitPosition);
 
 
 			// The emitter shape gives a local offset. Variance and the emitter offset relative to
@@ -251,7 +251,7 @@ namespace Evtero.Particles.Emotion
 
 		protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
 		{
-			Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+			Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
 		}
 
 		/// <summary>

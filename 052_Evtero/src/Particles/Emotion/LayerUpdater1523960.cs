@@ -32,9 +32,9 @@ namespace Evtero.Particles.Emotion
 
             var deltaPos = new Vector2D();
             // With delta 0.5, an emitter moved from 0 to 10 gives an EmitPosition of 5.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaPos);
-            Vector2D.Multiply(ref deltaPos, delta, ref deltaPos);
-            Vector2D.Add(ref emitterContext.Position, ref deltaPos, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPos);
+            Vector2D.Multiply(in deltaPos, delta, out deltaPos);
+            Vector2D.Add(in emitterContext.Position, in deltaPos, out particle->EmitPosition);
 
             //-------------
             Vector2D rotatedPosition;
@@ -220,7 +220,7 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
             // Gravity is scaled per axis to follow the layer's drawing scale.
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1523784* particle, float timeInSeconds)
@@ -242,7 +242,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
                 var normalizedPos = new Vector2D();
-                Vector2D.Normalize(ref particle->Position, ref normalizedPos);
+                Vector2D.Normalize(in particle->Position, out normalizedPos);
                 // (y, -x) is the radial unit vector turned a quarter turn, so positive
                 // TangentialAccel moves the particle around EmitPosition.
                 var tngAccel = new Vector2D(normalizedPos.Y, -normalizedPos.X);

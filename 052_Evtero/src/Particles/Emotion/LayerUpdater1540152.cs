@@ -51,9 +51,9 @@ namespace Evtero.Particles.Emotion
             // Places the particle back along the emitter's path for the part of the frame it was
             // born in. With delta 0.25, Position (10,0) and PrevPosition (0,0), the particle
             // starts at 10 + (0-10)*0.25 = 7.5.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref displacement);
-            Vector2D.Multiply(ref displacement, delta, ref displacement);
-            Vector2D.Add(ref emitterContext.Position, ref displacement, ref (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out displacement);
+            Vector2D.Multiply(in displacement, delta, out displacement);
+            Vector2D.Add(in emitterContext.Position, in displacement, out (*particle).EmitPosition);
 
             /*DEFINE EMIT Direction/Position Vector2D localPosition */
             /*UPDATE EMIT Direction/Position Vector2D localPosition */

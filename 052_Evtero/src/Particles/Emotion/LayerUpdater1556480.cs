@@ -36,9 +36,9 @@ namespace Evtero.Particles.Emotion
             Vector2D emitDelta = Vector2D.Zero;
             // EmitPosition blends back toward PrevPosition by delta, so the particles of one frame
             // spread along the emitter's movement.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitDelta);
-            Vector2D.Multiply(ref emitDelta, delta, ref emitDelta);
-            Vector2D.Add(ref emitterContext.Position, ref emitDelta, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitDelta);
+            Vector2D.Multiply(in emitDelta, delta, out emitDelta);
+            Vector2D.Add(in emitterContext.Position, in emitDelta, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out particlePos);
 

@@ -42,9 +42,9 @@ namespace Evtero.Particles.Emotion
 
             // Interpolates from the current emitter position back towards the previous one. A
             // delta of 0 gives the current position and 1 gives the previous one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emitterPosition);
-            Vector2D.Multiply(ref emitterPosition, delta, out emitterPosition);
-            Vector2D.Add(ref emitterContext.Position, ref emitterPosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterPosition);
+            Vector2D.Multiply(in emitterPosition, delta, out emitterPosition);
+            Vector2D.Add(in emitterContext.Position, in emitterPosition, out particle->EmitPosition);
 
             // init position
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);

@@ -16,9 +16,9 @@ namespace Evtero.Particles.Emotion
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0;
             var delta2 = new Vector2D();
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out delta2);
-            Vector2D.Multiply(ref delta2, delta, out delta2);
-            Vector2D.Add(ref emitterContext.Position, ref delta2, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out delta2);
+            Vector2D.Multiply(in delta2, delta, out delta2);
+            Vector2D.Add(in emitterContext.Position, in delta2, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out velocity);
             delta2.X = random.NextFloat();
             velocity.X += (delta2.X * 2 - 1.0f) * emitter.PositionVariance.X;
@@ -210,7 +210,7 @@ namespace Evtero.Particles.Emotion
             // radial or tangential push, and the zero vector is not normalized.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, out inverted);
+                Vector2D.Normalize(in particle->Position, out inverted);
                 // This is the unit radial vector rotated a quarter turn, which gives the
                 // tangential direction.
                 Vector2D invertedNormal = new Vector2D(inverted.Y, -inverted.X);

@@ -36,9 +36,9 @@ namespace Evtero.Particles.Emotion
             // The emit position is interpolated from Position toward PrevPosition by delta, which
             // ranges from 0 to 1. This spreads particles emitted in one frame along the emitter's
             // path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref tmp);
-            Vector2D.Multiply(ref tmp, delta, ref tmp);
-            Vector2D.Add(ref emitterContext.Position, ref tmp, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out tmp);
+            Vector2D.Multiply(in tmp, delta, out tmp);
+            Vector2D.Add(in emitterContext.Position, in tmp, out particle->EmitPosition);
 
             // calculate position
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
@@ -266,7 +266,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
                 // normalize
-                Vector2D.Normalize(ref particle->Position, ref normal);
+                Vector2D.Normalize(in particle->Position, out normal);
                 // The tangent is the normal rotated by 90 degrees.
                 Vector2D tangent = new Vector2D(normal.Y, -normal.X);
 

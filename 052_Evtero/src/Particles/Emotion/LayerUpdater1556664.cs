@@ -37,9 +37,9 @@ namespace Evtero.Particles.Emotion
                 // delta. A delta of 0 gives the current position and a delta of 1 gives the
                 // previous one.
                 Vector2D delta2;
-                Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out delta2);
-                Vector2D.Multiply(ref delta2, delta, out delta2);
-                Vector2D.Add(ref emitterContext.Position, ref delta2, out particle->EmitPosition);
+                Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out delta2);
+                Vector2D.Multiply(in delta2, delta, out delta2);
+                Vector2D.Add(in emitterContext.Position, in delta2, out particle->EmitPosition);
             }
 
             // Generate a position around the emitter

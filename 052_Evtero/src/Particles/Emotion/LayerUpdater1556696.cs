@@ -44,10 +44,10 @@ namespace Evtero.Particles.Emotion
                 // Emit point is interpolated along the emitter's path over this frame. Particles
                 // spawned earlier in the frame start nearer PrevPosition, which keeps a moving
                 // emitter's trail continuous instead of clumping at its current position.
-                Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref v);
-                Vector2D.Multiply(ref v, delta, ref v);
+                Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out v);
+                Vector2D.Multiply(in v, delta, out v);
                 
-                Vector2D.Add(ref emitterContext.Position, ref v, ref particle->EmitPosition);
+                Vector2D.Add(in emitterContext.Position, in v, out particle->EmitPosition);
 
                 // Shape offset from the emitter function. Prepare must have run for this layer's
                 // parameters first; Update calls it before the spawn loop.

@@ -61,9 +61,9 @@ namespace Evtero.Particles.Emotion
             Vector2D sourcePositionDiff = Vector2D.Zero;
 
             // A delta of 0 keeps the current emitter position, and 1 uses the previous one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref sourcePositionDiff);
-            Vector2D.Multiply(ref sourcePositionDiff, delta, ref sourcePositionDiff);
-            Vector2D.Add(ref emitterContext.Position, ref sourcePositionDiff, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out sourcePositionDiff);
+            Vector2D.Multiply(in sourcePositionDiff, delta, out sourcePositionDiff);
+            Vector2D.Add(in emitterContext.Position, in sourcePositionDiff, out particle->EmitPosition);
 
             // Position
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out newPosition);
@@ -282,7 +282,7 @@ namespace Evtero.Particles.Emotion
             Vector2D gravity = environment.Gravity;
 
             // Scales gravity per axis to match the layer.
-            Vector2D.Multiply(ref scaleValue, ref gravity, ref context->Gravity);
+            Vector2D.Multiply(in scaleValue, in gravity, out context->Gravity);
         }
 
         protected void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle1556552* particle, float timeInSeconds)
@@ -309,7 +309,7 @@ namespace Evtero.Particles.Emotion
             // are skipped while the particle sits on its emit point.
             if (particle->Position.X != 0.0F || particle->Position.Y != 0.0F)
             {
-                Vector2D.Normalize(ref particle->Position, ref positionDiff);
+                Vector2D.Normalize(in particle->Position, out positionDiff);
                 // Perpendicular to the outward unit vector, a quarter turn from it, giving the
                 // tangential direction.
                 Vector2D tangentialAccel = new Vector2D(positionDiff.Y, -positionDiff.X);

@@ -31,9 +31,9 @@ namespace Evtero.Particles.Emotion
 
 			// Emit Position
 			Vector2D interporatedPosition = default;
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref interporatedPosition);
-			Vector2D.Multiply(ref interporatedPosition, delta, ref interporatedPosition);
-			Vector2D.Add(ref emitterContext.Position, ref interporatedPosition, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out interporatedPosition);
+			Vector2D.Multiply(in interporatedPosition, delta, out interporatedPosition);
+			Vector2D.Add(in emitterContext.Position, in interporatedPosition, out particle->EmitPosition);
 
 
 			// The emitter function gives a local offset. Position variance and the emitter offset
@@ -307,7 +307,7 @@ namespace Evtero.Particles.Emotion
 
 		protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
 		{
-			Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+			Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
 		}
 
 		/// <summary>
@@ -336,7 +336,7 @@ namespace Evtero.Particles.Emotion
 			// Gravity Mode
 			if (particle->Position.X != 0 || particle->Position.Y != 0)
 			{
-				Vector2D.Normalize(ref particle->Position, ref radialAccel);
+				Vector2D.Normalize(in particle->Position, out radialAccel);
 
 				// (y, -x) is the radial unit vector rotated a quarter turn, giving the tangential
 				// direction.

@@ -207,7 +207,7 @@ namespace Evtero.Particles.Emotion {
 			// Radial and tangential acceleration are taken relative to the local origin; they are
 			// skipped at exactly zero where no direction exists.
 			if (particle->Position.X != 0f || particle->Position.Y != 0f) {
-				Vector2D.Normalize(ref particle->Position, out var radial);
+				Vector2D.Normalize(in particle->Position, out var radial);
 				var tangential = new Vector2D(radial.Y, -radial.X);
 
 				radial.X *= particle->RadialAccel;
@@ -249,7 +249,7 @@ namespace Evtero.Particles.Emotion {
 			if (particle->Position.X < description.LeftEdge) {
 				particle->Position.X = description.LeftEdge * 2 - particle->Position.X;
 
-				Vector2D.Multiply(ref particle->Direction, description.LeftEdgeBounce, out particle->Direction);
+				Vector2D.Multiply(in particle->Direction, description.LeftEdgeBounce, out particle->Direction);
 
 				particle->Direction.X = -particle->Direction.X;
 			}
@@ -257,7 +257,7 @@ namespace Evtero.Particles.Emotion {
 			if (particle->Position.X > description.RightEdge) {
 				particle->Position.X = description.RightEdge * 2 - particle->Position.X;
 
-				Vector2D.Multiply(ref particle->Direction, description.RightEdgeBounce, out particle->Direction);
+				Vector2D.Multiply(in particle->Direction, description.RightEdgeBounce, out particle->Direction);
 
 				particle->Direction.X = -particle->Direction.X;
 			}
@@ -265,7 +265,7 @@ namespace Evtero.Particles.Emotion {
 			if (particle->Position.Y > description.BottomEdge) {
 				particle->Position.Y = description.BottomEdge * 2 - particle->Position.Y;
 
-				Vector2D.Multiply(ref particle->Direction, description.BottomEdgeBounce, out particle->Direction);
+				Vector2D.Multiply(in particle->Direction, description.BottomEdgeBounce, out particle->Direction);
 
 				particle->Direction.Y = -particle->Direction.Y;
 			}
@@ -273,7 +273,7 @@ namespace Evtero.Particles.Emotion {
 			if (particle->Position.Y < description.TopEdge) {
 				particle->Position.Y = description.TopEdge * 2 - particle->Position.Y;
 
-				Vector2D.Multiply(ref particle->Direction, description.TopEdgeBounce, out particle->Direction);
+				Vector2D.Multiply(in particle->Direction, description.TopEdgeBounce, out particle->Direction);
 
 				particle->Direction.Y = -particle->Direction.Y;
 			}

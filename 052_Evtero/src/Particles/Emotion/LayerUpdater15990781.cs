@@ -191,7 +191,7 @@ namespace Evtero.Particles.Emotion
 			// Zero position skips normalization, leaving gravity and magnetism only.
 			if (particle->Position.X != 0 || particle->Position.Y != 0) {
 				Vector2D radial;
-				Vector2D.Normalize (ref particle->Position, out radial);
+				Vector2D.Normalize (in particle->Position, out radial);
 				Vector2D tangential = new Vector2D (radial.Y, -radial.X);
 				radial.X *= particle->RadialAccel;
 				radial.Y *= particle->RadialAccel;
@@ -230,13 +230,13 @@ namespace Evtero.Particles.Emotion
 				// Mirrors the overshoot back inside, scales speed by the bounce factor and flips
 				// the axis.
 				particle->Position.X = description.LeftEdge * 2 - particle->Position.X;
-				Vector2D.Multiply (ref particle->Direction, description.LeftEdgeBounce,
+				Vector2D.Multiply (in particle->Direction, description.LeftEdgeBounce,
 				out particle->Direction);
 				particle->Direction.X = - particle->Direction.X;
 			}
 			if (particle->Position.X > description.RightEdge) {
 				particle->Position.X = description.RightEdge * 2 - particle->Position.X;
-				Vector2D.Multiply (ref particle->Direction, description.RightEdgeBounce,
+				Vector2D.Multiply (in particle->Direction, description.RightEdgeBounce,
 				out particle->Direction);
 				particle->Direction.X = - particle->Direction.X;
 			}
@@ -244,13 +244,13 @@ namespace Evtero.Particles.Emotion
 			// top-bottom
 			if (particle->Position.Y > description.BottomEdge) {
 				particle->Position.Y = description.BottomEdge * 2 - particle->Position.Y;
-				Vector2D.Multiply(ref particle->Direction, description.BottomEdgeBounce,
+				Vector2D.Multiply(in particle->Direction, description.BottomEdgeBounce,
 					out particle->Direction);
 				particle->Direction.Y = - particle->Direction.Y;
 			}
 			if (particle->Position.Y < description.TopEdge) {
 				particle->Position.Y = description.TopEdge * 2 - particle->Position.Y;
-				Vector2D.Multiply(ref particle->Direction, description.TopEdgeBounce,
+				Vector2D.Multiply(in particle->Direction, description.TopEdgeBounce,
 					out particle->Direction);
 				particle->Direction.Y = - particle->Direction.Y;
 			}

@@ -183,7 +183,7 @@ namespace Evtero.Particles.Emotion
             
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D normalize; Vector2D.Normalize(ref particle->Position, out normalize);
+                Vector2D normalize; Vector2D.Normalize(in particle->Position, out normalize);
                 Vector2D tangential = new Vector2D(normalize.Y, - normalize.X);
                 normalize.X *= particle->RadialAccel;
                 normalize.Y *= particle->RadialAccel;
@@ -221,28 +221,28 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X < description.LeftEdge)
             {
                 particle->Position.X = description.LeftEdge * 2 - particle->Position.X;
-                Vector2D.Multiply(ref particle->Direction, description.LeftEdgeBounce, out particle->Direction);
+                Vector2D.Multiply(in particle->Direction, description.LeftEdgeBounce, out particle->Direction);
                 particle->Direction.X = -particle->Direction.X;
             }
 
             if (particle->Position.X > description.RightEdge)
             {
                 particle->Position.X = description.RightEdge * 2 - particle->Position.X;
-                Vector2D.Multiply(ref particle->Direction, description.RightEdgeBounce, out particle->Direction);
+                Vector2D.Multiply(in particle->Direction, description.RightEdgeBounce, out particle->Direction);
                 particle->Direction.X = -particle->Direction.X;
             }
 
             if (particle->Position.Y > description.BottomEdge)
             {
                 particle->Position.Y = description.BottomEdge * 2 - particle->Position.Y;
-                Vector2D.Multiply(ref particle->Direction, description.BottomEdgeBounce, out particle->Direction);
+                Vector2D.Multiply(in particle->Direction, description.BottomEdgeBounce, out particle->Direction);
                 particle->Direction.Y = -particle->Direction.Y;
             }
 
             if (particle->Position.Y < description.TopEdge)
             {
                 particle->Position.Y = description.TopEdge * 2 - particle->Position.Y;
-                Vector2D.Multiply(ref particle->Direction, description.TopEdgeBounce, out particle->Direction);
+                Vector2D.Multiply(in particle->Direction, description.TopEdgeBounce, out particle->Direction);
                 particle->Direction.Y = -particle->Direction.Y;
             }
             

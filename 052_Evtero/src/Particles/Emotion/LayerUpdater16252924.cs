@@ -222,7 +222,7 @@ namespace Evtero.Particles.Emotion
             // direction to normalize.
             if(particle->Position.X!=0||particle->Position.Y!=0)
             {
-                Vector2D.Normalize(ref particle->Position,out var normal);
+                Vector2D.Normalize(in particle->Position,out var normal);
 
                 // The tangent is the normal turned by 90 degrees.
                 var tangent=new Vector2D(normal.Y,-normal.X);
@@ -266,28 +266,28 @@ namespace Evtero.Particles.Emotion
                 // bounce factor, then the crossing axis is flipped. A single reflection can still
                 // land past the opposite edge.
                 particle->Position.X=description.LeftEdge*2-particle->Position.X;
-                Vector2D.Multiply(ref particle->Direction,description.LeftEdgeBounce,out particle->Direction);
+                Vector2D.Multiply(in particle->Direction,description.LeftEdgeBounce,out particle->Direction);
                 particle->Direction.X=-particle->Direction.X;
             }
 
             if(particle->Position.X>description.RightEdge)
             {
                 particle->Position.X=description.RightEdge*2-particle->Position.X;
-                Vector2D.Multiply(ref particle->Direction,description.RightEdgeBounce,out particle->Direction);
+                Vector2D.Multiply(in particle->Direction,description.RightEdgeBounce,out particle->Direction);
                 particle->Direction.X=-particle->Direction.X;
             }
 
             if(particle->Position.Y>description.BottomEdge)
             {
                 particle->Position.Y=description.BottomEdge*2-particle->Position.Y;
-                Vector2D.Multiply(ref particle->Direction,description.BottomEdgeBounce,out particle->Direction);
+                Vector2D.Multiply(in particle->Direction,description.BottomEdgeBounce,out particle->Direction);
                 particle->Direction.Y=-particle->Direction.Y;
             }
 
             if(particle->Position.Y<description.TopEdge)
             {
                 particle->Position.Y=description.TopEdge*2-particle->Position.Y;
-                Vector2D.Multiply(ref particle->Direction,description.TopEdgeBounce,out particle->Direction);
+                Vector2D.Multiply(in particle->Direction,description.TopEdgeBounce,out particle->Direction);
                 particle->Direction.Y=-particle->Direction.Y;
             }
 

@@ -214,7 +214,7 @@ namespace Evtero.Particles.Emotion
 			// act.
 			if (particle->Position.X != 0 || particle->Position.Y != 0) {
 				Vector2D radial;
-				Vector2D.Normalize (ref particle->Position, out radial);
+				Vector2D.Normalize (in particle->Position, out radial);
 				// Tangential is radial turned by a quarter turn, so TangentialAccel spins
 				// particles around the origin.
 				Vector2D tangential = new Vector2D (radial.Y, -radial.X);
@@ -256,13 +256,13 @@ namespace Evtero.Particles.Emotion
 				// Reflects the overshoot across the edge, e.g. edge 0 and x -3 gives 3, then
 				// scales speed by the bounce factor and flips that axis.
 				particle->Position.X = description.LeftEdge * 2 - particle->Position.X;
-				Vector2D.Multiply (ref particle->Direction, description.LeftEdgeBounce,
+				Vector2D.Multiply (in particle->Direction, description.LeftEdgeBounce,
 				out particle->Direction);
 				particle->Direction.X = - particle->Direction.X;
 			}
 			if (particle->Position.X > description.RightEdge) {
 				particle->Position.X = description.RightEdge * 2 - particle->Position.X;
-				Vector2D.Multiply (ref particle->Direction, description.RightEdgeBounce,
+				Vector2D.Multiply (in particle->Direction, description.RightEdgeBounce,
 				out particle->Direction);
 				particle->Direction.X = - particle->Direction.X;
 			}
@@ -270,13 +270,13 @@ namespace Evtero.Particles.Emotion
 			// top-bottom
 			if (particle->Position.Y > description.BottomEdge) {
 				particle->Position.Y = description.BottomEdge * 2 - particle->Position.Y;
-				Vector2D.Multiply(ref particle->Direction, description.BottomEdgeBounce,
+				Vector2D.Multiply(in particle->Direction, description.BottomEdgeBounce,
 					out particle->Direction);
 				particle->Direction.Y = - particle->Direction.Y;
 			}
 			if (particle->Position.Y < description.TopEdge) {
 				particle->Position.Y = description.TopEdge * 2 - particle->Position.Y;
-				Vector2D.Multiply(ref particle->Direction, description.TopEdgeBounce,
+				Vector2D.Multiply(in particle->Direction, description.TopEdgeBounce,
 					out particle->Direction);
 				particle->Direction.Y = - particle->Direction.Y;
 			}

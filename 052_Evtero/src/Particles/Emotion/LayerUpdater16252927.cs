@@ -213,7 +213,7 @@ namespace Evtero.Particles.Emotion
             // skipped.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, out Vector2D radialAccelVector);
+                Vector2D.Normalize(in particle->Position, out Vector2D radialAccelVector);
                 Vector2D tangentialAccelVector = new Vector2D(radialAccelVector.Y, -radialAccelVector.X);
                 radialAccelVector.X *= particle->RadialAccel;
                 radialAccelVector.Y *= particle->RadialAccel;
@@ -254,28 +254,28 @@ namespace Evtero.Particles.Emotion
                 // Reflects the overshoot back across the edge, scales the velocity by the bounce
                 // factor and flips only the crossing axis.
                 particle->Position.X = description.LeftEdge * 2 - particle->Position.X;
-                Vector2D.Multiply(ref particle->Direction, description.LeftEdgeBounce, out particle->Direction);
+                Vector2D.Multiply(in particle->Direction, description.LeftEdgeBounce, out particle->Direction);
                 particle->Direction.X = -particle->Direction.X;
             }
 
             if (particle->Position.X > description.RightEdge)
             {
                 particle->Position.X = description.RightEdge * 2 - particle->Position.X;
-                Vector2D.Multiply(ref particle->Direction, description.RightEdgeBounce, out particle->Direction);
+                Vector2D.Multiply(in particle->Direction, description.RightEdgeBounce, out particle->Direction);
                 particle->Direction.X = -particle->Direction.X;
             }
 
             if (particle->Position.Y > description.BottomEdge)
             {
                 particle->Position.Y = description.BottomEdge * 2 - particle->Position.Y;
-                Vector2D.Multiply(ref particle->Direction, description.BottomEdgeBounce, out particle->Direction);
+                Vector2D.Multiply(in particle->Direction, description.BottomEdgeBounce, out particle->Direction);
                 particle->Direction.Y = -particle->Direction.Y;
             }
 
             if (particle->Position.Y < description.TopEdge)
             {
                 particle->Position.Y = description.TopEdge * 2 - particle->Position.Y;
-                Vector2D.Multiply(ref particle->Direction, description.TopEdgeBounce, out particle->Direction);
+                Vector2D.Multiply(in particle->Direction, description.TopEdgeBounce, out particle->Direction);
                 particle->Direction.Y = -particle->Direction.Y;
             }
 

@@ -20,9 +20,9 @@ public unsafe class LayerUpdater18071608 : LayerUpdater
         particle->ElapsedTime = 0.0f;
 
         Vector2D relativePosition = default;
-        Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref relativePosition);
-        Vector2D.Multiply(ref relativePosition, delta, ref relativePosition);
-        Vector2D.Add(ref emitterContext.Position, ref relativePosition, ref particle->EmitPosition);
+        Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out relativePosition);
+        Vector2D.Multiply(in relativePosition, delta, out relativePosition);
+        Vector2D.Add(in emitterContext.Position, in relativePosition, out particle->EmitPosition);
 
         layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out var offset);
 
@@ -222,14 +222,14 @@ public unsafe class LayerUpdater18071608 : LayerUpdater
         vector.X = (ptr + offset_x)[offset_y * physicsEnvironment.TurbulenceMapImageSize.Width];
         vector.Y = (ptr + offset_x)[(physicsEnvironment.TurbulenceMapImageSize.Height - 1 - offset_y) * physicsEnvironment.TurbulenceMapImageSize.Width];
         // Bytes map to roughly -1..1: 0 gives -1, 127 gives 0, 255 gives about 1.008.
-        Vector2D.Multiply(ref vector, 1.0f / 127.0f, ref vector);
-        Vector2D.Subtract(ref vector, 1.0f, ref vector);
+        Vector2D.Multiply(in vector, 1.0f / 127.0f, out vector);
+        Vector2D.Subtract(in vector, 1.0f, out vector);
 
         Vector2D result = default;
-        Vector2D.Multiply(ref vector, physicsEnvironment.TurbulenceAffectPosition * affect, ref result);
+        Vector2D.Multiply(in vector, physicsEnvironment.TurbulenceAffectPosition * affect, out result);
         // Only RenderPosition is displaced, so Position itself is never changed by turbulence and
         // offsets do not add up from frame to frame.
-        Vector2D.Add(ref particle->RenderPosition, ref result, ref particle->RenderPosition);
+        Vector2D.Add(in particle->RenderPosition, in result, out particle->RenderPosition);
 
         float resize = physicsEnvironment.TurbulenceAffectSize * affect;
         // Size is also changed by the X sample only, and clamped so it never goes negative.

@@ -37,12 +37,12 @@ namespace Evtero.Particles.Emotion
             Vector2D position;
 
             // Срадняя позиция между текущем и предыдущим кадрами эмиттера
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref temp);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out temp);
             // delta is the fraction of the frame that has passed since spawn. Spawns are placed
             // between the previous and current emitter positions, so a fast emitter leaves a
             // continuous trail instead of clumps.
-            Vector2D.Multiply(ref temp, delta, ref temp);
-            Vector2D.Add(ref emitterContext.Position, ref temp, ref particle->EmitPosition);
+            Vector2D.Multiply(in temp, delta, out temp);
+            Vector2D.Add(in emitterContext.Position, in temp, out particle->EmitPosition);
 
             // Расчет позиции эмиттащии частиц и ее вариаций
             emitter.Function.Function(random, emitter, out position);
@@ -303,8 +303,8 @@ namespace Evtero.Particles.Emotion
                 texturePositionCoord.X = vr * 2 - 1;
                 texturePositionCoord.Y = vg * 2 - 1;
                 // Scaling pixels in range -1 to +1
-                Vector2D.Multiply(ref texturePositionCoord, description.TurbulenceAffectPosition * timeFactor, ref texturePositionCoord);
-                Vector2D.Add(ref particle->RenderPosition, ref texturePositionCoord, ref particle->RenderPosition);
+                Vector2D.Multiply(in texturePositionCoord, description.TurbulenceAffectPosition * timeFactor, out texturePositionCoord);
+                Vector2D.Add(in particle->RenderPosition, in texturePositionCoord, out particle->RenderPosition);
                 // Calculate scale
                 float turbulenceSizeFactor = description.TurbulenceAffectSize * timeFactor;
                 vr = vr * 2 - 1;

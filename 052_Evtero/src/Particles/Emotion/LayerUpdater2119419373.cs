@@ -36,9 +36,9 @@ public class LayerUpdater2119419373 : LayerUpdater {
         // Places the emitter between its previous and current position; delta 0 gives Position,
         // delta 0.5 gives the midpoint, so particles emitted earlier in the frame start nearer the
         // old position.
-        Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref r2d);
-        Vector2D.Multiply(ref r2d, delta, ref r2d);
-        Vector2D.Add(ref emitterContext.Position, ref r2d, ref particle->EmitPosition);
+        Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out r2d);
+        Vector2D.Multiply(in r2d, delta, out r2d);
+        Vector2D.Add(in emitterContext.Position, in r2d, out particle->EmitPosition);
 
         layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
 
@@ -68,7 +68,7 @@ public class LayerUpdater2119419373 : LayerUpdater {
         // A zero vector is left as is because normalizing it would divide by zero; the particle
         // then starts with only inherited speed.
         if (position.X != 0 || position.Y != 0) {
-            Vector2D.Normalize(ref position, ref position);
+            Vector2D.Normalize(in position, out position);
         }
 
         particle->Direction.X = transform.A * position.X + transform.B * position.Y;
@@ -359,8 +359,8 @@ public class LayerUpdater2119419373 : LayerUpdater {
     /// </summary>
     protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale,
                                                      PhysicsEnvironmentContext* context) {
-        Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-        Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+        Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+        Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
     }
 
     protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context,
@@ -389,7 +389,7 @@ public class LayerUpdater2119419373 : LayerUpdater {
         // Apply acceleration
 
         if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f) {
-            Vector2D.Normalize(ref particle->Position, ref position);
+            Vector2D.Normalize(in particle->Position, out position);
 
             // Perpendicular to the radial direction, rotated a quarter turn.
             Vector2D tangentialAccel = new Vector2D(position.Y, -position.X);
@@ -416,7 +416,7 @@ public class LayerUpdater2119419373 : LayerUpdater {
         magneticVec.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) *
                         physicsEnvironment.MagneticForce;
 
-        Vector2D.Add(ref r, ref magneticVec, ref r);
+        Vector2D.Add(in r, in magneticVec, out r);
 
         // Apply air resistance
 
@@ -424,7 +424,7 @@ public class LayerUpdater2119419373 : LayerUpdater {
         airResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
         airResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-        Vector2D.Add(ref r, ref airResistance, ref r);
+        Vector2D.Add(in r, in airResistance, out r);
 
         // Apply force equation
 
@@ -447,19 +447,19 @@ public class LayerUpdater2119419373 : LayerUpdater {
         // Apply blend position
 
         float blend = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-        Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blend,
-                     ref particle->RenderPosition);
+        Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blend,
+                     out particle->RenderPosition);
 
         // Apply bezier curve
 
         float bezierAlpha = particle->ElapsedTime / particle->LifeTime;
 
-        Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1,
-                                          ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, bezierAlpha,
-                                          ref bezierPos);
+        Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1,
+                                          in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, bezierAlpha,
+                                          out bezierPos);
 
         // The curve point is an offset added after blending, so blending does not scale it.
-        Vector2D.Add(ref particle->RenderPosition, ref bezierPos, ref particle->RenderPosition);
+        Vector2D.Add(in particle->RenderPosition, in bezierPos, out particle->RenderPosition);
     }
 
     protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes,

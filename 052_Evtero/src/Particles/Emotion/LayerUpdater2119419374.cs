@@ -28,11 +28,11 @@ namespace Evtero.Particles.Emotion
 
             // The offset is (PrevPosition - Position) * delta. A delta of 0 leaves the particle at
             // the current emitter position.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref offset);
-            Vector2D.Multiply(ref offset, delta, ref offset);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out offset);
+            Vector2D.Multiply(in offset, delta, out offset);
 
-            Vector2D.Add(ref emitterContext.Position,
-                ref offset, ref particle->EmitPosition);
+            Vector2D.Add(in emitterContext.Position,
+                in offset, out particle->EmitPosition);
 
             var p = new Vector2D();
 
@@ -60,7 +60,7 @@ namespace Evtero.Particles.Emotion
             // Normalizing a zero vector would divide by zero, so a zero direction stays zero and
             // the particle starts with only inherited speed.
             if (p.X != 0 || p.Y != 0)
-                Vector2D.Normalize(ref p, ref p);
+                Vector2D.Normalize(in p, out p);
             particle->Direction.X = transform.A * p.X + transform.B * p.Y;
             particle->Direction.Y = transform.C * p.X + transform.D * p.Y;
 
@@ -320,8 +320,8 @@ namespace Evtero.Particles.Emotion
         {
             // Gravity and wind are scaled per component by the layer scale once per frame, before
             // any particle is stepped.
-            Vector2D.Multiply(scale, environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(scale, environment.Wind, ref context->Wind);
+            Vector2D.Multiply(scale, environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(scale, environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment,
@@ -349,7 +349,7 @@ namespace Evtero.Particles.Emotion
                 Vector2D tangentialAccel = new Vector2D();
                 
 
-                Vector2D.Normalize(ref particle->Position, ref radialAccel);
+                Vector2D.Normalize(in particle->Position, out radialAccel);
                 // The vector (y, -x) is the radial direction turned a quarter turn, which gives
                 // the tangential direction.
                 tangentialAccel.X = radialAccel.Y;
@@ -377,13 +377,13 @@ namespace Evtero.Particles.Emotion
                 particle->Position.Y) * physicsEnvironment.MagneticForce;
 
 
-            Vector2D.Add(ref acceleration, ref magneticFieldForce, ref acceleration);
+            Vector2D.Add(in acceleration, in magneticFieldForce, out acceleration);
 
             // Drag is proportional to velocity and opposes it.
             airResistForce.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             airResistForce.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref acceleration, ref airResistForce, ref acceleration);
+            Vector2D.Add(in acceleration, in airResistForce, out acceleration);
 
             //set new direction to velocity
             particle->Direction.X += acceleration.X * timeInSeconds;
@@ -405,21 +405,21 @@ namespace Evtero.Particles.Emotion
             // a multiplier of 1 the particle reaches BlendPosition at the end of its life.
             float blendRatio = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
 
-            Vector2D.Mix(ref particle->RenderPosition,
-                ref physicsEnvironment.BlendPosition, blendRatio, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition,
+                in physicsEnvironment.BlendPosition, blendRatio, out particle->RenderPosition);
 
             float bezierRatio = particle->ElapsedTime / particle->LifeTime;
 
             Vector2D offset = default;
 
-            Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint,
-                ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2,
-                ref physicsEnvironment.EndPoint,
-                bezierRatio, ref offset);
+            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint,
+                in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2,
+                in physicsEnvironment.EndPoint,
+                bezierRatio, out offset);
 
             // The Bezier offset is applied only to RenderPosition, never to Position, so it does
             // not build up from frame to frame.
-            Vector2D.Add(ref particle->RenderPosition, ref offset, ref particle->RenderPosition);
+            Vector2D.Add(in particle->RenderPosition, in offset, out particle->RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random,

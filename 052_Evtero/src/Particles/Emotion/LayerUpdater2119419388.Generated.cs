@@ -15,9 +15,9 @@ namespace Evtero.Particles.Emotion {
 			Vector2D v = default;
 			// Gives the emitter's motion over the frame: PrevPosition minus Position, scaled by
 			// delta, added to Position.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref v);
-			Vector2D.Multiply(ref v, delta, ref v);
-			Vector2D.Add(ref emitterContext.Position, ref v, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out v);
+			Vector2D.Multiply(in v, delta, out v);
+			Vector2D.Add(in emitterContext.Position, in v, out particle->EmitPosition);
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out r1);
 			r.X = random.NextFloat();
 			r1.X += (r.X * 2.0f - 1.0f) * emitter.PositionVariance.X;
@@ -175,8 +175,8 @@ namespace Evtero.Particles.Emotion {
 		}
 
 		protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context) {
-			Vector2D.Multiply(scale, environment.Gravity, ref context->Gravity);
-			Vector2D.Multiply(scale, environment.Wind, ref context->Wind);
+			Vector2D.Multiply(scale, environment.Gravity, out context->Gravity);
+			Vector2D.Multiply(scale, environment.Wind, out context->Wind);
 		}
 
 		protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5488712* particle, float timeInSeconds) {
@@ -192,7 +192,7 @@ namespace Evtero.Particles.Emotion {
 			// exactly at the emit point gets neither, which avoids normalizing a zero vector.
 			if(particle->Position.X != 0 || particle->Position.Y != 0) {
 				Vector2D xOrigin = default, xTan;
-				Vector2D.Normalize(ref particle->Position, ref xOrigin);
+				Vector2D.Normalize(in particle->Position, out xOrigin);
 				// Perpendicular to the radial direction, rotated a quarter turn clockwise.
 				xTan = new Vector2D(xOrigin.Y, -xOrigin.X);
 				xOrigin.X *= particle->RadialAccel;
@@ -207,11 +207,11 @@ namespace Evtero.Particles.Emotion {
 			Vector2D mforce;
 			mforce.X = ((physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce);
 			mforce.Y = ((physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce);
-			Vector2D.Add(ref restForce, ref mforce, ref restForce);
+			Vector2D.Add(in restForce, in mforce, out restForce);
 			Vector2D airResistanceForce;
 			airResistanceForce.X = -particle->Direction.X * physicsEnvironment.AirResistance;
 			airResistanceForce.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-			Vector2D.Add(ref restForce, ref airResistanceForce, ref restForce); 
+			Vector2D.Add(in restForce, in airResistanceForce, out restForce); 
 			particle->Direction.X += restForce.X * timeInSeconds; 
 			particle->Direction.Y += restForce.Y * timeInSeconds; 
 			particle->Position.X += particle->Direction.X * timeInSeconds; 
@@ -223,13 +223,13 @@ namespace Evtero.Particles.Emotion {
 			// The render position is pulled toward BlendPosition in proportion to the particle's
 			// age fraction; the simulated Position is left untouched.
 			float mixValue = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-			Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, mixValue, ref particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, mixValue, out particle->RenderPosition);
 			float t = particle->ElapsedTime / particle->LifeTime;
 			Vector2D g = default;
 			// The curve offset is added only to the render position, so particles follow the curve
 			// without changing their physics.
-			Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, t, ref g);
-			Vector2D.Add(ref particle->RenderPosition, ref g, ref particle->RenderPosition);
+			Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, t, out g);
+			Vector2D.Add(in particle->RenderPosition, in g, out particle->RenderPosition);
 		}
 
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle) {

@@ -30,9 +30,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D tempVec = default;
 			// Interpolates from Position toward PrevPosition. delta 0 uses the current position
 			// and delta 1 uses last frame's position.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref tempVec);
-			Vector2D.Multiply(ref tempVec, delta, ref tempVec);
-			Vector2D.Add(ref emitterContext.Position, ref tempVec, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out tempVec);
+			Vector2D.Multiply(in tempVec, delta, out tempVec);
+			Vector2D.Add(in emitterContext.Position, in tempVec, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out pos);
 
@@ -273,8 +273,8 @@ namespace Evtero.Particles.Emotion
 
 		protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
 		{
-			Vector2D.Multiply(scale, environment.Gravity, ref context->Gravity);
-			Vector2D.Multiply(scale, environment.Wind, ref context->Wind);
+			Vector2D.Multiply(scale, environment.Gravity, out context->Gravity);
+			Vector2D.Multiply(scale, environment.Wind, out context->Wind);
 		}
 
 		protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5488712* particle, Single timeInSeconds)
@@ -295,7 +295,7 @@ namespace Evtero.Particles.Emotion
 			// acceleration are skipped and Normalize never sees a zero vector.
 			if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
 			{
-				Vector2D.Normalize(ref particle->Position, ref frictionForce);
+				Vector2D.Normalize(in particle->Position, out frictionForce);
 				// This is the radial unit vector rotated by -90°, so it gives the tangential
 				// direction.
 				Vector2D perpForce = new Vector2D(frictionForce.Y, -frictionForce.X);
@@ -310,10 +310,10 @@ namespace Evtero.Particles.Emotion
 			acceleration.Y += context->Gravity.Y;
 			magneticForce.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
 			magneticForce.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-			Vector2D.Add(ref acceleration, ref magneticForce, ref acceleration);
+			Vector2D.Add(in acceleration, in magneticForce, out acceleration);
 			frictionForce.X = -particle->Direction.X * physicsEnvironment.AirResistance;
 			frictionForce.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-			Vector2D.Add(ref acceleration, ref frictionForce, ref acceleration);
+			Vector2D.Add(in acceleration, in frictionForce, out acceleration);
 			// Uses semi-implicit Euler: velocity is updated first and position uses the new
 			// velocity. Wind moves the position directly and is never added to the velocity.
 			particle->Direction.X += acceleration.X * timeInSeconds;
@@ -328,13 +328,13 @@ namespace Evtero.Particles.Emotion
 			// Pulls the render position toward BlendPosition as the particle ages, at a ratio of
 			// age/LifeTime·BlendAlphaMultiplier.
 			Single n = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-			Vector2D.Mix(ref particle->RenderPosition, physicsEnvironment.BlendPosition, n, ref particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, physicsEnvironment.BlendPosition, n, out particle->RenderPosition);
 
 			n = particle->ElapsedTime / particle->LifeTime;
 			// Adds a Bézier offset based on the fraction of life used. It affects only the render
 			// position, not the simulated position.
-			Vector2D.CubicBezierInterpolation(physicsEnvironment.StartPoint, physicsEnvironment.CPoint1, physicsEnvironment.CPoint2, physicsEnvironment.EndPoint, n, ref v2d);
-			Vector2D.Add(ref particle->RenderPosition, ref v2d, ref particle->RenderPosition);
+			Vector2D.CubicBezierInterpolation(physicsEnvironment.StartPoint, physicsEnvironment.CPoint1, physicsEnvironment.CPoint2, physicsEnvironment.EndPoint, n, out v2d);
+			Vector2D.Add(in particle->RenderPosition, in v2d, out particle->RenderPosition);
 		}
 
 		protected unsafe Boolean NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle)

@@ -23,9 +23,9 @@ namespace Evtero.Particles.Emotion
             // 0 gives Position and delta 1 gives PrevPosition, e.g. Position (10,0), PrevPosition
             // (0,0), delta 0.25 gives (7.5,0). This keeps particles emitted within one frame from
             // bunching up at one point.
-            Vector2D.Subtract(emitterContext.PrevPosition, emitterContext.Position, ref displacement);
-            Vector2D.Multiply(displacement, delta, ref displacement);
-            Vector2D.Add(emitterContext.Position, displacement, ref particle->EmitPosition);
+            Vector2D.Subtract(emitterContext.PrevPosition, emitterContext.Position, out displacement);
+            Vector2D.Multiply(displacement, delta, out displacement);
+            Vector2D.Add(emitterContext.Position, displacement, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out Vector2D offset);
             
@@ -267,8 +267,8 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
             // Gravity and wind are scaled per axis once per frame, not once per particle.
-            Vector2D.Multiply(scale, environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(scale, environment.Wind, ref context->Wind);
+            Vector2D.Multiply(scale, environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(scale, environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5488712* particle, float timeInSeconds)
@@ -290,7 +290,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
                 Vector2D normal = default;
-                Vector2D.Normalize(particle->Position, ref normal);
+                Vector2D.Normalize(particle->Position, out normal);
                 // The radial direction turned by 90 degrees carries the tangential acceleration.
                 Vector2D perpendicular = new Vector2D(normal.Y, -normal.X);
 
@@ -310,14 +310,14 @@ namespace Evtero.Particles.Emotion
             target.X = ((physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce);
             target.Y = ((physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce);
             
-            Vector2D.Add(accel, target, ref accel);
+            Vector2D.Add(accel, target, out accel);
 
             Vector2D speedDamping;
             // Drag is proportional to the current velocity and opposes it.
             speedDamping.X = (-particle->Direction.X * physicsEnvironment.AirResistance);
             speedDamping.Y = (-particle->Direction.Y * physicsEnvironment.AirResistance);
 
-            Vector2D.Add(accel, speedDamping, ref accel);
+            Vector2D.Add(accel, speedDamping, out accel);
 
             // Velocity is updated before position, so the new velocity moves the particle in this
             // same step.
@@ -337,7 +337,7 @@ namespace Evtero.Particles.Emotion
             // RenderPosition is drawn toward BlendPosition as the particle ages, by life fraction
             // times BlendAlphaMultiplier.
             float blendStep = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(particle->RenderPosition, physicsEnvironment.BlendPosition, blendStep, ref particle->RenderPosition);
+            Vector2D.Mix(particle->RenderPosition, physicsEnvironment.BlendPosition, blendStep, out particle->RenderPosition);
 
             // The Bezier offset is added only to RenderPosition. Position, and so the physics,
             // stays unaffected.
@@ -350,10 +350,10 @@ namespace Evtero.Particles.Emotion
                 physicsEnvironment.CPoint2,
                 physicsEnvironment.EndPoint,
                 gStep,
-                ref interpolation
+                out interpolation
             );
 
-            Vector2D.Add(particle->RenderPosition, interpolation, ref particle->RenderPosition);
+            Vector2D.Add(particle->RenderPosition, interpolation, out particle->RenderPosition);
         }
 
         /// <summary>

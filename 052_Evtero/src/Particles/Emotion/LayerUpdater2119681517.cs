@@ -27,10 +27,10 @@ namespace Evtero.Particles.Emotion
             Vector2D trail = default;
             // trail = PrevPosition − Position, scaled by delta, which is 0 to 1. Example: delta
             // 0.5 gives the midpoint between the last and current emitter positions.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position,
-              ref trail);
-            Vector2D.Multiply(ref trail, delta, ref trail);
-            Vector2D.Add(ref emitterContext.Position, ref trail, ref (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position,
+              out trail);
+            Vector2D.Multiply(in trail, delta, out trail);
+            Vector2D.Add(in emitterContext.Position, in trail, out (*particle).EmitPosition);
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out offset);
             jitter.X = random.NextFloat();
             offset.X += (jitter.X * 2f - 1f) * emitter.PositionVariance.X;
@@ -49,7 +49,7 @@ namespace Evtero.Particles.Emotion
             offset.X += emitter.DirectionOrigin.X;
             offset.Y += emitter.DirectionOrigin.Y;
             if (offset.X != 0f || offset.Y != 0f)
-                Vector2D.Normalize(ref offset, ref offset);
+                Vector2D.Normalize(in offset, out offset);
             (*particle).Direction.X = transform.A * offset.X + transform.B * offset.Y;
             (*particle).Direction.Y = transform.C * offset.X + transform.D * offset.Y;
             variance = 1f - random.NextFloat() * 2f;
@@ -312,8 +312,8 @@ namespace Evtero.Particles.Emotion
           PhysicsEnvironmentContext *context)
         {
             // Gravity and wind are scaled per axis once per frame, not per particle.
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref (*context).Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref (*context).Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out (*context).Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out (*context).Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment,
@@ -334,7 +334,7 @@ namespace Evtero.Particles.Emotion
               (*particle).Position.Y != 0f)
             {
                 Vector2D radial = default;
-                Vector2D.Normalize(ref (*particle).Position, ref radial);
+                Vector2D.Normalize(in (*particle).Position, out radial);
                 // The tangential vector is the radial vector rotated by -90°. Example: a radial of
                 // (1,0) gives a tangential of (0,-1).
                 Vector2D tangential = new Vector2D(radial.Y, -radial.X);
@@ -357,12 +357,12 @@ namespace Evtero.Particles.Emotion
             magnetic.Y = (physicsEnvironment.MagneticPoint.Y -
               (*particle).EmitPosition.Y - (*particle).Position.Y) *
               physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref acceleration, ref magnetic, ref acceleration);
+            Vector2D.Add(in acceleration, in magnetic, out acceleration);
             Vector2D drag;
             // The drag opposes velocity linearly, scaled by AirResistance.
             drag.X = -(*particle).Direction.X * physicsEnvironment.AirResistance;
             drag.Y = -(*particle).Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref acceleration, ref drag, ref acceleration);
+            Vector2D.Add(in acceleration, in drag, out acceleration);
             (*particle).Direction.X += acceleration.X * timeInSeconds;
             (*particle).Direction.Y += acceleration.Y * timeInSeconds;
             (*particle).Position.X += (*particle).Direction.X * timeInSeconds;
@@ -376,17 +376,17 @@ namespace Evtero.Particles.Emotion
             // physics.
             float blendAlpha = (*particle).ElapsedTime / (*particle).LifeTime *
                            physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref (*particle).RenderPosition, ref physicsEnvironment.BlendPosition, blendAlpha,
-              ref (*particle).RenderPosition);
+            Vector2D.Mix(in (*particle).RenderPosition, in physicsEnvironment.BlendPosition, blendAlpha,
+              out (*particle).RenderPosition);
             float curveAlpha = (*particle).ElapsedTime / (*particle).LifeTime;
             Vector2D curveOffset = default;
             // The Bézier offset depends only on the life fraction, 0 to 1. It is added every frame
             // on top of the simulated position.
-            Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint,
-              ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2,
-              ref physicsEnvironment.EndPoint, curveAlpha, ref curveOffset);
-            Vector2D.Add(ref (*particle).RenderPosition, ref curveOffset,
-              ref (*particle).RenderPosition);
+            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint,
+              in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2,
+              in physicsEnvironment.EndPoint, curveAlpha, out curveOffset);
+            Vector2D.Add(in (*particle).RenderPosition, in curveOffset,
+              out (*particle).RenderPosition);
         }
 
         /// <summary>

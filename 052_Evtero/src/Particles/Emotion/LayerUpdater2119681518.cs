@@ -26,9 +26,9 @@ namespace Evtero.Particles.Emotion
             // EmitPosition is interpolated back along the emitter's movement: delta 0 gives the
             // current position, delta 1 gives PrevPosition, which spreads particles emitted in one
             // frame along the path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaPosition);
-            Vector2D.Multiply(ref deltaPosition, delta, ref deltaPosition);
-            Vector2D.Add(ref emitterContext.Position, ref deltaPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPosition);
+            Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
+            Vector2D.Add(in emitterContext.Position, in deltaPosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out tmp);
 
@@ -56,7 +56,7 @@ namespace Evtero.Particles.Emotion
             // SpeedInheritance gives the particle an initial velocity.
             if (tmp.X != 0 || tmp.Y != 0)
             {
-                Vector2D.Normalize(ref tmp, ref tmp);
+                Vector2D.Normalize(in tmp, out tmp);
             }
 
             //Transform

@@ -21,9 +21,9 @@ namespace Evtero.Particles.Emotion
             Vector2D direction;
             // The emit point is interpolated from the current position toward the previous one by
             // delta. A delta of 0 gives the current position, and a delta of 1 gives PrevPosition.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out direction);
-            Vector2D.Multiply(ref direction, delta, out direction);
-            Vector2D.Add(ref emitterContext.Position, ref direction, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out direction);
+            Vector2D.Multiply(in direction, delta, out direction);
+            Vector2D.Add(in emitterContext.Position, in direction, out particle->EmitPosition);
             /*off set position*/
             layer.EmitterFunction.Emit(
                 random,
@@ -256,7 +256,7 @@ namespace Evtero.Particles.Emotion
             // are skipped at exactly zero offset, where there is no direction to normalize.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, out Vector2D normal);
+                Vector2D.Normalize(in particle->Position, out Vector2D normal);
                 // The tangent is the normal rotated a quarter turn, with (x, y) becoming (y, -x).
                 Vector2D tangent = new Vector2D(normal.Y, -normal.X);
                 normal.X *= particle->RadialAccel;
@@ -274,12 +274,12 @@ namespace Evtero.Particles.Emotion
             // MagneticPoint.
             magnetic.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magnetic.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref gravity, ref magnetic, out gravity);
+            Vector2D.Add(in gravity, in magnetic, out gravity);
             Vector2D airResistance;
             // Drag opposes the current velocity in proportion to its size.
             airResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             airResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref gravity, ref airResistance, out gravity);
+            Vector2D.Add(in gravity, in airResistance, out gravity);
             /*速度矢量*/
             particle->Direction.X += gravity.X * timeInSeconds;
             particle->Direction.Y += gravity.Y * timeInSeconds;
@@ -296,13 +296,13 @@ namespace Evtero.Particles.Emotion
 
             //尾焰混合点
             float percent = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, percent, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, percent, out particle->RenderPosition);
             //三阶贝塞尔曲线
             float t = particle->ElapsedTime / particle->LifeTime;
             // The Bezier point is added as an offset that depends on age, on top of the simulated
             // position.
-            Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, t, out Vector2D bp);
-            Vector2D.Add(ref particle->RenderPosition, ref bp, out particle->RenderPosition);
+            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, t, out Vector2D bp);
+            Vector2D.Add(in particle->RenderPosition, in bp, out particle->RenderPosition);
         }
         protected unsafe bool NextKeyFrame(
             XorshiftRandom random,

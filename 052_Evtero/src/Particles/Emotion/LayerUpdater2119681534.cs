@@ -31,9 +31,9 @@ namespace Evtero.Particles.Emotion
             // EmitPosition is placed between Position and PrevPosition by the fraction delta. 0
             // gives Position, and 0.25 gives a quarter of the way back toward PrevPosition. This
             // spreads particles emitted within one frame along the emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out delta_position);
-            Vector2D.Multiply(ref delta_position, delta, out delta_position);
-            Vector2D.Add(ref emitterContext.Position, ref delta_position, out (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out delta_position);
+            Vector2D.Multiply(in delta_position, delta, out delta_position);
+            Vector2D.Add(in emitterContext.Position, in delta_position, out (*particle).EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
 

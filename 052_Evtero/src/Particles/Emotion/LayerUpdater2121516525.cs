@@ -29,9 +29,9 @@ namespace Evtero.Particles.Emotion
             Vector2D prevPosition = default;
             // Example: Position (10,0), PrevPosition (0,0) and delta 0.5 give an emit position of
             // (5,0), halfway back along the emitter's last move.
-            Vector2D.Subtract(emitterContext.PrevPosition, emitterContext.Position, ref prevPosition);
-            Vector2D.Multiply(prevPosition, delta, ref prevPosition);
-            Vector2D.Add(emitterContext.Position, prevPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(emitterContext.PrevPosition, emitterContext.Position, out prevPosition);
+            Vector2D.Multiply(prevPosition, delta, out prevPosition);
+            Vector2D.Add(emitterContext.Position, prevPosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
             float randomX = random.NextFloat();
@@ -53,7 +53,7 @@ namespace Evtero.Particles.Emotion
             // Normalizing a zero vector would divide by zero, so a zero direction stays zero and
             // the particle starts with only inherited speed.
             if (direction.X != 0.0f || direction.Y != 0.0f)
-                Vector2D.Normalize(direction, ref direction);
+                Vector2D.Normalize(direction, out direction);
 
             particle->Direction.X = transform.A * direction.X + transform.B * direction.Y;
             particle->Direction.Y = transform.C * direction.X + transform.D * direction.Y;
@@ -320,8 +320,8 @@ namespace Evtero.Particles.Emotion
                                                          in Vector2D scale,
                                                          PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(scale, environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(scale, environment.Wind, ref context->Wind);
+            Vector2D.Multiply(scale, environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(scale, environment.Wind, out context->Wind);
         }
 
         /// <summary>
@@ -351,7 +351,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
                 Vector2D radial = default;
-                Vector2D.Normalize(particle->Position, ref radial);
+                Vector2D.Normalize(particle->Position, out radial);
                 // The tangent is the radial vector turned 90 degrees clockwise.
                 Vector2D tangential = new Vector2D(radial.Y, -radial.X);
                 radial.X *= particle->RadialAccel;
@@ -367,14 +367,14 @@ namespace Evtero.Particles.Emotion
             Vector2D magneticAcceleration;
             magneticAcceleration.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magneticAcceleration.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(acceleration, magneticAcceleration, ref acceleration);
+            Vector2D.Add(acceleration, magneticAcceleration, out acceleration);
 
             Vector2D airResistanceAcceleration;
             // Drag is linear in velocity. An AirResistance of 1 removes the whole velocity over
             // one second of steps.
             airResistanceAcceleration.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             airResistanceAcceleration.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(acceleration, airResistanceAcceleration, ref acceleration);
+            Vector2D.Add(acceleration, airResistanceAcceleration, out acceleration);
 
             particle->Direction.X += acceleration.X * timeInSeconds;
             particle->Direction.Y += acceleration.Y * timeInSeconds;
@@ -391,14 +391,14 @@ namespace Evtero.Particles.Emotion
             // This blends only the rendered position toward BlendPosition by life fraction. The
             // simulated Position is left alone, so the blend does not build up from frame to
             // frame.
-            Vector2D.Mix(particle->RenderPosition, physicsEnvironment.BlendPosition, blendAlpha, ref particle->RenderPosition);
+            Vector2D.Mix(particle->RenderPosition, physicsEnvironment.BlendPosition, blendAlpha, out particle->RenderPosition);
             float percent = particle->ElapsedTime / particle->LifeTime;
             Vector2D pathPosition = default;
             Vector2D.CubicBezierInterpolation(physicsEnvironment.StartPoint, physicsEnvironment.CPoint1,
                                               physicsEnvironment.CPoint2, physicsEnvironment.EndPoint, percent,
-                                              ref pathPosition);
+                                              out pathPosition);
             // The Bezier offset is added after the blend, so it is not itself blended.
-            Vector2D.Add(particle->RenderPosition, pathPosition, ref particle->RenderPosition);
+            Vector2D.Add(particle->RenderPosition, pathPosition, out particle->RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)

@@ -29,9 +29,9 @@ namespace Evtero.Particles.Emotion
 			// Interpolates back from Position toward PrevPosition by delta, so a particle born
 			// earlier in the frame starts nearer the earlier emitter position; delta 0 places it
 			// at Position.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out particleOffset);
-			Vector2D.Multiply(ref particleOffset, delta, out particleOffset);
-			Vector2D.Add(ref emitterContext.Position, ref particleOffset, out particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out particleOffset);
+			Vector2D.Multiply(in particleOffset, delta, out particleOffset);
+			Vector2D.Add(in emitterContext.Position, in particleOffset, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out velocity);
 
@@ -58,7 +58,7 @@ namespace Evtero.Particles.Emotion
 
 			if (velocity.X != 0 || velocity.Y != 0)
 			{
-				Vector2D.Normalize(ref velocity, out velocity);
+				Vector2D.Normalize(in velocity, out velocity);
 			}
 
 			particle->Direction.X = transform.A * velocity.X + transform.B * velocity.Y;
@@ -303,8 +303,8 @@ namespace Evtero.Particles.Emotion
 		{
 			// Gravity and wind are scaled per axis by the layer scale once per frame, not per
 			// particle.
-			Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
-			Vector2D.Multiply(ref scale, ref environment.Wind, out context->Wind);
+			Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+			Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
 		}
 
 		protected unsafe void StepParticle(
@@ -334,7 +334,7 @@ namespace Evtero.Particles.Emotion
 				// Radial acceleration acts along the offset from the emit point and tangential
 				// acceleration at right angles to it; both are skipped at the exact emit point,
 				// where the direction is undefined.
-				Vector2D.Normalize(ref particle->Position, out Vector2D radialAcceleration);
+				Vector2D.Normalize(in particle->Position, out Vector2D radialAcceleration);
 				Vector2D tangentialAcceleration = new Vector2D(radialAcceleration.Y, -radialAcceleration.X);
 
 				radialAcceleration.X *= particle->RadialAccel;
@@ -353,12 +353,12 @@ namespace Evtero.Particles.Emotion
 			var magneticPoint = new Vector2D();
 			magneticPoint.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
 			magneticPoint.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-			Vector2D.Add(ref acceleration, ref magneticPoint, out acceleration);
+			Vector2D.Add(in acceleration, in magneticPoint, out acceleration);
 
 			var airResistance = new Vector2D();
 			airResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
 			airResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-			Vector2D.Add(ref acceleration, ref airResistance, out acceleration);
+			Vector2D.Add(in acceleration, in airResistance, out acceleration);
 
 			particle->Direction.X += acceleration.X * timeInSeconds;
 			particle->Direction.Y += acceleration.Y * timeInSeconds;
@@ -380,23 +380,23 @@ namespace Evtero.Particles.Emotion
 			t *= physicsEnvironment.BlendAlphaMultiplier;
 
 			Vector2D.Mix(
-				ref particle->RenderPosition,
-				ref physicsEnvironment.BlendPosition,
+				in particle->RenderPosition,
+				in physicsEnvironment.BlendPosition,
 				t,
 				out particle->RenderPosition
 			);
 
 			t = particle->ElapsedTime / particle->LifeTime;
 			Vector2D.CubicBezierInterpolation(
-				ref physicsEnvironment.StartPoint,
-				ref physicsEnvironment.CPoint1,
-				ref physicsEnvironment.CPoint2,
-				ref physicsEnvironment.EndPoint,
+				in physicsEnvironment.StartPoint,
+				in physicsEnvironment.CPoint1,
+				in physicsEnvironment.CPoint2,
+				in physicsEnvironment.EndPoint,
 				t,
 				out Vector2D offset
 			);
 
-			Vector2D.Add(ref particle->RenderPosition, ref offset, out particle->RenderPosition);
+			Vector2D.Add(in particle->RenderPosition, in offset, out particle->RenderPosition);
 		}
 
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)

@@ -20,9 +20,9 @@ namespace Evtero.Particles.Emotion
             Vector2D move = default;
             // The spawn point is interpolated between the emitter's current and previous positions
             // by delta. This spreads particles emitted within one frame along the emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref move);
-            Vector2D.Multiply(ref move, delta, ref move);
-            Vector2D.Add(ref emitterContext.Position, ref move, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out move);
+            Vector2D.Multiply(in move, delta, out move);
+            Vector2D.Add(in emitterContext.Position, in move, out particle->EmitPosition);
 
             //Emit Point
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out point);
@@ -51,7 +51,7 @@ namespace Evtero.Particles.Emotion
             // direction.
             if (point.X != 0f || point.Y != 0f)
             {
-                Vector2D.Normalize(ref point, ref point);
+                Vector2D.Normalize(in point, out point);
             }
             particle->Direction.X = transform.A * point.X + transform.B * point.Y;
             particle->Direction.Y = transform.C * point.X + transform.D * point.Y;
@@ -343,8 +343,8 @@ namespace Evtero.Particles.Emotion
             Vector2D scaleValue = scale;
             Vector2D gravity = environment.Gravity;
             Vector2D wind = environment.Wind;
-            Vector2D.Multiply(ref scaleValue, ref gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scaleValue, ref wind, ref context->Wind);
+            Vector2D.Multiply(in scaleValue, in gravity, out context->Gravity);
+            Vector2D.Multiply(in scaleValue, in wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle7585864* particle, float timeInSeconds)
@@ -369,7 +369,7 @@ namespace Evtero.Particles.Emotion
             // emit point itself they are skipped instead of normalizing a zero vector.
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
-                Vector2D.Normalize(ref particle->Position, ref radial);
+                Vector2D.Normalize(in particle->Position, out radial);
                 // Rotating the radial unit vector by -90 degrees gives the tangential direction.
                 Vector2D tangential = new Vector2D(radial.Y, -radial.X);
                 radial.X *= particle->RadialAccel;
@@ -387,12 +387,12 @@ namespace Evtero.Particles.Emotion
             //Magnetic Force
             magnetic.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magnetic.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref accel, ref magnetic, ref accel);
+            Vector2D.Add(in accel, in magnetic, out accel);
 
             //Air Resistance
             resistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             resistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref accel, ref resistance, ref accel);
+            Vector2D.Add(in accel, in resistance, out accel);
 
             //Move
             particle->Direction.X += accel.X * timeInSeconds;
@@ -410,7 +410,7 @@ namespace Evtero.Particles.Emotion
             //Blend Position
             blend = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
             Vector2D blendPosition = physicsEnvironment.BlendPosition;
-            Vector2D.Mix(ref particle->RenderPosition, ref blendPosition, blend, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in blendPosition, blend, out particle->RenderPosition);
 
             //Path
             progress = particle->ElapsedTime / particle->LifeTime;
@@ -418,10 +418,10 @@ namespace Evtero.Particles.Emotion
             Vector2D controlPoint1 = physicsEnvironment.CPoint1;
             Vector2D controlPoint2 = physicsEnvironment.CPoint2;
             Vector2D endPoint = physicsEnvironment.EndPoint;
-            Vector2D.CubicBezierInterpolation(ref startPoint, ref controlPoint1, ref controlPoint2, ref endPoint, progress, ref pathOffset);
+            Vector2D.CubicBezierInterpolation(in startPoint, in controlPoint1, in controlPoint2, in endPoint, progress, out pathOffset);
             // The Bezier point is added as an offset to the simulated position, not used as an
             // absolute location.
-            Vector2D.Add(ref particle->RenderPosition, ref pathOffset, ref particle->RenderPosition);
+            Vector2D.Add(in particle->RenderPosition, in pathOffset, out particle->RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(Evtero.Utils.XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)

@@ -23,9 +23,9 @@ namespace Evtero.Particles.Emotion
             // EmitPosition is interpolated from the parent's current position toward its previous
             // one by delta. A delta of 0 gives the current position and 0.5 gives the midpoint.
             Vector2D prevPosDelta = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref prevPosDelta);
-            Vector2D.Multiply(ref prevPosDelta, delta, ref prevPosDelta);
-            Vector2D.Add(ref emitterContext.Position, ref prevPosDelta, ref (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out prevPosDelta);
+            Vector2D.Multiply(in prevPosDelta, delta, out prevPosDelta);
+            Vector2D.Add(in emitterContext.Position, in prevPosDelta, out (*particle).EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out vector2D);
 
@@ -318,8 +318,8 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref (*context).Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref (*context).Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out (*context).Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out (*context).Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle7585864* particle,
@@ -344,7 +344,7 @@ namespace Evtero.Particles.Emotion
             if ((*particle).Position.X != 0f || (*particle).Position.Y != 0f)
             {
                 Vector2D radial = default;
-                Vector2D.Normalize(ref (*particle).Position, ref radial);
+                Vector2D.Normalize(in (*particle).Position, out radial);
 
                 // This is the radial direction rotated by -90 degrees, perpendicular to it.
                 Vector2D tangential = new Vector2D(radial.Y, -radial.X);
@@ -366,13 +366,13 @@ namespace Evtero.Particles.Emotion
             // position, EmitPosition plus Position, to the point.
             magnetDelta.X = (physicsEnvironment.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * physicsEnvironment.MagneticForce;
             magnetDelta.Y = (physicsEnvironment.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref accel, ref magnetDelta, ref accel);
+            Vector2D.Add(in accel, in magnetDelta, out accel);
 
             Vector2D airResistance;
             // Drag is proportional to velocity and opposes it.
             airResistance.X = -(*particle).Direction.X * physicsEnvironment.AirResistance;
             airResistance.Y = -(*particle).Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref accel, ref airResistance, ref accel);
+            Vector2D.Add(in accel, in airResistance, out accel);
 
             (*particle).Direction.X += accel.X * timeInSeconds;
             (*particle).Direction.Y += accel.Y * timeInSeconds;
@@ -390,16 +390,16 @@ namespace Evtero.Particles.Emotion
             // the end of the lifetime.
             float mixT = (*particle).ElapsedTime / (*particle).LifeTime * physicsEnvironment.BlendAlphaMultiplier;
 
-            Vector2D.Mix(ref (*particle).RenderPosition, ref physicsEnvironment.BlendPosition, mixT,
-                ref (*particle).RenderPosition);
+            Vector2D.Mix(in (*particle).RenderPosition, in physicsEnvironment.BlendPosition, mixT,
+                out (*particle).RenderPosition);
 
             // The Bezier offset is added on top of RenderPosition after blending and does not feed
             // back into Position.
             float cubicT = (*particle).ElapsedTime / (*particle).LifeTime;
             Vector2D cubicResult = default;
-            Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1,
-                ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, cubicT, ref cubicResult);
-            Vector2D.Add(ref (*particle).RenderPosition, ref cubicResult, ref (*particle).RenderPosition);
+            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1,
+                in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, cubicT, out cubicResult);
+            Vector2D.Add(in (*particle).RenderPosition, in cubicResult, out (*particle).RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)

@@ -343,7 +343,7 @@ namespace Evtero.Particles.Emotion
             // tangential acceleration are skipped instead of normalizing a zero vector.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, out Vector2D vec);
+                Vector2D.Normalize(in particle->Position, out Vector2D vec);
                 // The tangent is the radial unit vector turned a quarter turn, (y, -x).
                 Vector2D vec2 = new Vector2D(vec.Y, -vec.X);
 

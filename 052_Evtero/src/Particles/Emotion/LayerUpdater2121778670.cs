@@ -35,9 +35,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D deltaPos;
 			// EmitPosition is interpolated between Position and PrevPosition by delta; delta 0
 			// spawns at the current position.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out deltaPos);
-			Vector2D.Multiply(ref deltaPos, delta, out deltaPos);
-			Vector2D.Add(ref emitterContext.Position, ref deltaPos, out particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPos);
+			Vector2D.Multiply(in deltaPos, delta, out deltaPos);
+			Vector2D.Add(in emitterContext.Position, in deltaPos, out particle->EmitPosition);
 
 			// Emit function is responsible for random position and direction calculation, including rotation/scale modifiers
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
@@ -69,7 +69,7 @@ namespace Evtero.Particles.Emotion
 			// Direction normalization
 			if (position.X != 0.0f || position.Y != 0.0f)
 			{
-				Vector2D.Normalize(ref position, out position);
+				Vector2D.Normalize(in position, out position);
 			}
 
 			// Direction is a unit vector here and becomes a velocity only after multiplication by
@@ -354,8 +354,8 @@ namespace Evtero.Particles.Emotion
 		protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
 		{
 			// Physics parameters scaling
-			Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
-			Vector2D.Multiply(ref scale, ref environment.Wind, out context->Wind);
+			Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+			Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
 		}
 
 		// Particle movement step
@@ -386,7 +386,7 @@ namespace Evtero.Particles.Emotion
 			{
 				Vector2D normal, tangent;
 
-				Vector2D.Normalize(ref particle->Position, out normal);
+				Vector2D.Normalize(in particle->Position, out normal);
 				// Tangent is the normal rotated a quarter turn, perpendicular to the radial
 				// direction.
 				tangent = new Vector2D(normal.Y, -normal.X);
@@ -410,7 +410,7 @@ namespace Evtero.Particles.Emotion
 			// Attraction grows linearly with the distance from the magnetic point, like a spring.
 			magneticForce.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
 			magneticForce.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-			Vector2D.Add(ref acceleration, ref magneticForce, out acceleration); // Add to acceleration
+			Vector2D.Add(in acceleration, in magneticForce, out acceleration); // Add to acceleration
 
 			// Air resistance force
 			Vector2D drag;
@@ -419,7 +419,7 @@ namespace Evtero.Particles.Emotion
 			drag.X = -particle->Direction.X * physicsEnvironment.AirResistance;
 			drag.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-			Vector2D.Add(ref acceleration, ref drag, out acceleration);
+			Vector2D.Add(in acceleration, in drag, out acceleration);
 			
 			// Adding acceleration foced to directional speed measured in px/sec
 			particle->Direction.X += acceleration.X * timeInSeconds;
@@ -439,7 +439,7 @@ namespace Evtero.Particles.Emotion
 
 			// Linear mix with position
 			float factor = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
-			Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, factor, out particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, factor, out particle->RenderPosition);
 
 			// Cubic bezier spline mix with position
 			float t = particle->ElapsedTime / particle->LifeTime; // Normalized
@@ -448,7 +448,7 @@ namespace Evtero.Particles.Emotion
 
 			// The bezier point is added as an offset to the rendered position and is not stored
 			// into Position, so physics never accumulates it.
-			Vector2D.Add(ref particle->RenderPosition, ref point, out particle->RenderPosition);
+			Vector2D.Add(in particle->RenderPosition, in point, out particle->RenderPosition);
 		}
 
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7848008* particle)

@@ -31,9 +31,9 @@ namespace Evtero.Particles.Emotion
 			// PrevPosition (0,0) and delta 0.25 this gives (7.5,0), which spreads particles
 			// emitted in one frame along the emitter's path.
 			Vector2D deltaDif = default;
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaDif);
-			Vector2D.Multiply(ref deltaDif, delta, ref deltaDif);
-			Vector2D.Add(ref emitterContext.Position, ref deltaDif, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaDif);
+			Vector2D.Multiply(in deltaDif, delta, out deltaDif);
+			Vector2D.Add(in emitterContext.Position, in deltaDif, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out pos);
 
@@ -60,7 +60,7 @@ namespace Evtero.Particles.Emotion
 
 			if (pos.X != 0.0f || pos.Y != 0.0f)
 			{
-				Vector2D.Normalize(ref pos, ref pos);
+				Vector2D.Normalize(in pos, out pos);
 			}
 
 			particle->Direction.X = (transform.A * pos.X + transform.B * pos.Y);
@@ -362,8 +362,8 @@ namespace Evtero.Particles.Emotion
 
 		protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
 		{
-			Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-			Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+			Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+			Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
 		}
 
 		/// <summary>
@@ -391,7 +391,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
 			{
 				Vector2D vec1 = default;
-				Vector2D.Normalize(ref particle->Position, ref vec1);
+				Vector2D.Normalize(in particle->Position, out vec1);
 				// Rotating the radial unit vector by -90 degrees gives the tangent.
 				var vec2 = new Vector2D(vec1.Y, -vec1.X);
 
@@ -412,12 +412,12 @@ namespace Evtero.Particles.Emotion
 			vec.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
 			vec.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
 
-			Vector2D.Add(ref acceleration, ref vec, ref acceleration);
+			Vector2D.Add(in acceleration, in vec, out acceleration);
 
 			vec.X = -particle->Direction.X * physicsEnvironment.AirResistance;
 			vec.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-			Vector2D.Add(ref acceleration, ref vec, ref acceleration);
+			Vector2D.Add(in acceleration, in vec, out acceleration);
 
 			particle->Direction.X += acceleration.X * timeInSeconds;
 			particle->Direction.Y += acceleration.Y * timeInSeconds;
@@ -435,14 +435,14 @@ namespace Evtero.Particles.Emotion
 			// 1 it reaches it at end of life. Only RenderPosition is affected, not the simulated
 			// Position.
 			var blend = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-			Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blend, ref particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blend, out particle->RenderPosition);
 
 			var percent = particle->ElapsedTime / particle->LifeTime;
 			Vector2D interpolation = default;
 			// The Bezier offset by life fraction is added on top of the physics, so curved paths
 			// are drawn without feeding back into the simulation.
-			Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, percent, ref interpolation);
-			Vector2D.Add(ref particle->RenderPosition, ref interpolation, ref particle->RenderPosition);
+			Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, percent, out interpolation);
+			Vector2D.Add(in particle->RenderPosition, in interpolation, out particle->RenderPosition);
 		}
 
 		/// <summary>

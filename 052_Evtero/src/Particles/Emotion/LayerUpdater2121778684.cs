@@ -28,9 +28,9 @@ namespace Evtero.Particles.Emotion
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0;
 
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out tempVector2D);
-            Vector2D.Multiply(ref tempVector2D, delta, out tempVector2D);
-            Vector2D.Add(ref emitterContext.Position, ref tempVector2D, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out tempVector2D);
+            Vector2D.Multiply(in tempVector2D, delta, out tempVector2D);
+            Vector2D.Add(in emitterContext.Position, in tempVector2D, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out tempVector2D2);
 

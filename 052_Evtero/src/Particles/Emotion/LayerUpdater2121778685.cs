@@ -30,10 +30,10 @@ namespace Evtero.Particles.Emotion
 
 			/* Emitter Interpolation */
 			var emitterPosDiff = new Vector2D();
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitterPosDiff);
-			Vector2D.Multiply(ref emitterPosDiff, delta, ref emitterPosDiff);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterPosDiff);
+			Vector2D.Multiply(in emitterPosDiff, delta, out emitterPosDiff);
 			// delta 0 gives the current position and delta 1 gives the previous one.
-			Vector2D.Add(ref emitterContext.Position, ref emitterPosDiff, ref particle->EmitPosition);
+			Vector2D.Add(in emitterContext.Position, in emitterPosDiff, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 			var randf = random.NextFloat();

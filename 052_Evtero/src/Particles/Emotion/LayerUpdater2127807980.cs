@@ -25,10 +25,10 @@ namespace Evtero.Particles.Emotion
             Vector2D emitterPosDelta = new Vector2D();
             // The previous-minus-current step is scaled by the spawn fraction, so a fraction of 0
             // gives the current position and 1 gives last frame's position.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitterPosDelta);
-            Vector2D.Multiply(ref emitterPosDelta, delta, ref emitterPosDelta);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterPosDelta);
+            Vector2D.Multiply(in emitterPosDelta, delta, out emitterPosDelta);
 
-            Vector2D.Add(ref emitterContext.Position, ref emitterPosDelta, ref (*particle).EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in emitterPosDelta, out (*particle).EmitPosition);
             
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out b);
             
@@ -54,7 +54,7 @@ namespace Evtero.Particles.Emotion
             b.Y += (emitter.DirectionOrigin).Y;
 
             if (b.X != 0 || b.Y != 0)
-                Vector2D.Normalize(ref b, ref b);
+                Vector2D.Normalize(in b, out b);
 
             (*particle).Direction.X = (transform.A * b.X) + (transform.B * b.Y);
             (*particle).Direction.Y = (transform.C * b.X) + (transform.D * b.Y);
@@ -278,8 +278,8 @@ namespace Evtero.Particles.Emotion
         {
             // Gravity and wind are scaled once per frame by the layer scale and then shared by all
             // particles.
-            Vector2D.Multiply(scale, environment.Gravity, ref (*context).Gravity);
-            Vector2D.Multiply(scale, environment.Wind, ref (*context).Wind);
+            Vector2D.Multiply(scale, environment.Gravity, out (*context).Gravity);
+            Vector2D.Multiply(scale, environment.Wind, out (*context).Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle13877320* particle, float timeInSeconds)
@@ -302,7 +302,7 @@ namespace Evtero.Particles.Emotion
             if ((*particle).Position.X != 0 || (*particle).Position.Y != 0)
             {
                 Vector2D radialAccel = new Vector2D();
-                Vector2D.Normalize(ref (*particle).Position, ref radialAccel);
+                Vector2D.Normalize(in (*particle).Position, out radialAccel);
                 
                 // The radial vector rotated by -90 degrees gives the tangent direction.
                 Vector2D tangentialAccel = new Vector2D(radialAccel.Y, -radialAccel.X);
@@ -327,13 +327,13 @@ namespace Evtero.Particles.Emotion
             magneticAccel.X = ((physicsEnvironment.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * physicsEnvironment.MagneticForce);
             magneticAccel.Y = ((physicsEnvironment.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * physicsEnvironment.MagneticForce);
             
-            Vector2D.Add(ref vAccel, ref magneticAccel, ref vAccel);
+            Vector2D.Add(in vAccel, in magneticAccel, out vAccel);
 
             Vector2D dragForce = new Vector2D();
             dragForce.X = -(*particle).Direction.X * physicsEnvironment.AirResistance;
             dragForce.Y = -(*particle).Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref vAccel, ref dragForce, ref vAccel);
+            Vector2D.Add(in vAccel, in dragForce, out vAccel);
 
             (*particle).Direction.X += vAccel.X * timeInSeconds;
             (*particle).Direction.Y += vAccel.Y * timeInSeconds;
@@ -350,17 +350,17 @@ namespace Evtero.Particles.Emotion
             // This blends the render position toward BlendPosition as the particle ages. It
             // affects only the rendered position, not the simulated one.
             float blendAlpha = ((*particle).ElapsedTime / (*particle).LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix((*particle).RenderPosition, physicsEnvironment.BlendPosition, blendAlpha, ref (*particle).RenderPosition);
+            Vector2D.Mix((*particle).RenderPosition, physicsEnvironment.BlendPosition, blendAlpha, out (*particle).RenderPosition);
 
             float bezierTime = (*particle).ElapsedTime / (*particle).LifeTime;
             Vector2D cbBezier = new Vector2D();
             
             Vector2D.CubicBezierInterpolation(physicsEnvironment.StartPoint, physicsEnvironment.CPoint1, physicsEnvironment.CPoint2,
-                physicsEnvironment.EndPoint, bezierTime, ref cbBezier);
+                physicsEnvironment.EndPoint, bezierTime, out cbBezier);
             
             // The Bezier curve is sampled at the particle's life fraction and added as an offset
             // to the render position only.
-            Vector2D.Add((*particle).RenderPosition, cbBezier, ref (*particle).RenderPosition);
+            Vector2D.Add((*particle).RenderPosition, cbBezier, out (*particle).RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle13877320* particle)

@@ -31,9 +31,9 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0.0f;
 
             Vector2D positionDelta = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref positionDelta);
-            Vector2D.Multiply(ref positionDelta, delta, ref positionDelta);
-            Vector2D.Add(ref emitterContext.Position, ref positionDelta, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out positionDelta);
+            Vector2D.Multiply(in positionDelta, delta, out positionDelta);
+            Vector2D.Add(in emitterContext.Position, in positionDelta, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
 
@@ -61,7 +61,7 @@ namespace Evtero.Particles.Emotion
             position.Y += emitter.DirectionOrigin.Y;
             if (position.X != 0.0f || position.Y != 0.0f)
             {
-                Vector2D.Normalize(ref position, ref position);
+                Vector2D.Normalize(in position, out position);
             }
 
             particle->Direction.X = transform.A * position.X + transform.B * position.Y;
@@ -372,8 +372,8 @@ namespace Evtero.Particles.Emotion
         /// </summary>
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(scale, environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(scale, environment.Wind, ref context->Wind);
+            Vector2D.Multiply(scale, environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(scale, environment.Wind, out context->Wind);
         }
 
         /// <summary>
@@ -398,7 +398,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
                 Vector2D p1, p2 = default;
-                Vector2D.Normalize(ref particle->Position, ref p2);
+                Vector2D.Normalize(in particle->Position, out p2);
                 // (y, -x) is the radial direction turned a quarter turn, which gives the
                 // tangential axis.
                 p1.X = p2.Y;
@@ -418,12 +418,12 @@ namespace Evtero.Particles.Emotion
             // MagneticPoint.
             p3.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             p3.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref accel, ref p3, ref accel);
+            Vector2D.Add(in accel, in p3, out accel);
 
             // Drag is proportional to velocity and acts against it.
             p4.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             p4.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref accel, ref p4, ref accel);
+            Vector2D.Add(in accel, in p4, out accel);
 
             particle->Direction.X += accel.X * timeInSeconds;
             particle->Direction.Y += accel.Y * timeInSeconds;
@@ -438,15 +438,15 @@ namespace Evtero.Particles.Emotion
             // The share of life lived, scaled by the multiplier, moves the drawn position toward
             // BlendPosition. Only RenderPosition is affected; the simulated Position is not.
             float blendAlpha = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendAlpha, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendAlpha, out particle->RenderPosition);
 
 
             Vector2D curvePosition = default;
             // The curve point at the same life fraction is added as an offset on top of the
             // physics and blend result.
             float t = particle->ElapsedTime / particle->LifeTime;
-            Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, t, ref curvePosition);
-            Vector2D.Add(ref particle->RenderPosition, ref curvePosition, ref particle->RenderPosition);
+            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, t, out curvePosition);
+            Vector2D.Add(in particle->RenderPosition, in curvePosition, out particle->RenderPosition);
         }
 
         /// <summary>

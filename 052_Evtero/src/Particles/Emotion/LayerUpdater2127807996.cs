@@ -21,9 +21,9 @@ namespace Evtero.Particles.Emotion {
 			Vector2D _;
 			// EmitPosition = Position + (PrevPosition - Position) * delta; delta 0 spawns at the
 			// current emitter position, delta 1 at the previous one.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out _);
-			Vector2D.Multiply(ref _, delta, out _);
-			Vector2D.Add(ref emitterContext.Position, ref _, out particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out _);
+			Vector2D.Multiply(in _, delta, out _);
+			Vector2D.Add(in emitterContext.Position, in _, out particle->EmitPosition);
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
 			randomVector.X = random.NextFloat();
 			// The random values for X and Y are kept in randomVector because they also pick the

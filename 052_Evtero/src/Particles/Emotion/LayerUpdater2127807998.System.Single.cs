@@ -23,9 +23,9 @@ namespace Evtero.Particles.Emotion
             // The emitter's movement over the frame is scaled by delta, a 0..1 fraction, so
             // particles spawned mid-frame sit between the previous and current emitter positions.
             // A delta of 0 spawns at the current position.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out var velocity);
-            Vector2D.Multiply(ref velocity, delta, out velocity);
-            Vector2D.Add(ref emitterContext.Position, ref velocity, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out var velocity);
+            Vector2D.Multiply(in velocity, delta, out velocity);
+            Vector2D.Add(in emitterContext.Position, in velocity, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out var emitPosition);
             // The same random coordinate both jitters the position and picks the colour-mask
@@ -296,7 +296,7 @@ namespace Evtero.Particles.Emotion
             // undefined at the origin itself, so they are skipped there.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, out Vector2D radialAccel);
+                Vector2D.Normalize(in particle->Position, out Vector2D radialAccel);
                 // The radial unit vector rotated a quarter turn gives the tangential direction.
                 Vector2D tangentialAccel = new Vector2D(radialAccel.Y, -radialAccel.X);
 
@@ -318,12 +318,12 @@ namespace Evtero.Particles.Emotion
                 * physicsEnvironment.MagneticForce;
             magneticForce.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y)
                 * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref vec, ref magneticForce, out vec);
+            Vector2D.Add(in vec, in magneticForce, out vec);
 
             Vector2D airResistance;
             airResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             airResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref vec, ref airResistance, out vec);
+            Vector2D.Add(in vec, in airResistance, out vec);
 
             // Semi-implicit Euler: velocity is updated first, then position uses the new velocity.
             particle->Direction.X += vec.X * timeInSeconds;
@@ -343,14 +343,14 @@ namespace Evtero.Particles.Emotion
             // The blend weight grows with age; a multiplier of 1 reaches BlendPosition exactly at
             // the end of the lifetime.
             var delta = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, delta,
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, delta,
                 out particle->RenderPosition);
 
             var t = particle->ElapsedTime / particle->LifeTime;
             Vector2D.CubicBezierInterpolation(physicsEnvironment.StartPoint, physicsEnvironment.CPoint1,
                 physicsEnvironment.CPoint2, physicsEnvironment.EndPoint, t, out Vector2D position);
             // The Bezier offset is added after blending, so it is not pulled toward BlendPosition.
-            Vector2D.Add(ref particle->RenderPosition, ref position,
+            Vector2D.Add(in particle->RenderPosition, in position,
                 out particle->RenderPosition);
         }
 

@@ -36,9 +36,9 @@ namespace Evtero.Particles.Emotion
 			// The emit point is interpolated between the emitter's current and previous positions.
 			// A delta of 0 gives Position and 1 gives PrevPosition, so particles spawned earlier
 			// in the frame start nearer where the emitter was.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref p);
-			Vector2D.Multiply(ref p, delta, ref p);
-			Vector2D.Add(ref emitterContext.Position, ref p, ref (*particle).EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out p);
+			Vector2D.Multiply(in p, delta, out p);
+			Vector2D.Add(in emitterContext.Position, in p, out (*particle).EmitPosition);
 
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out tmp);
             // rnd is kept and reused below to pick the colour-mask pixel, so the mask colour
@@ -366,8 +366,8 @@ namespace Evtero.Particles.Emotion
 		{
 			// Gravity and wind are scaled per axis by the layer scale, once per update rather than
 			// per particle.
-			Vector2D.Multiply( ref scale, ref environment.Gravity, ref (*context).Gravity );
-			Vector2D.Multiply( ref scale, ref environment.Wind, ref (*context).Wind );
+			Vector2D.Multiply( in scale, in environment.Gravity, out (*context).Gravity );
+			Vector2D.Multiply( in scale, in environment.Wind, out (*context).Wind );
 		}
 
 		protected unsafe void StepParticle( in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle13877320* particle, float timeInSeconds )
@@ -389,7 +389,7 @@ namespace Evtero.Particles.Emotion
 			if ( ( *particle ).Position.X != 0 || ( *particle ).Position.Y != 0 )
 			{
                 Vector2D rotation = default;
-                Vector2D.Normalize(ref (*particle).Position, ref rotation);
+                Vector2D.Normalize(in (*particle).Position, out rotation);
 				Vector2D radialAccel = rotation;
 				// This is the radial direction rotated by -90 degrees, giving the tangential axis.
 				Vector2D tangentialAccel = new Vector2D( rotation.Y, -rotation.X );
@@ -412,14 +412,14 @@ namespace Evtero.Particles.Emotion
             magneticForce.X = (physicsEnvironment.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * physicsEnvironment.MagneticForce;
             magneticForce.Y = (physicsEnvironment.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref result, ref magneticForce, ref result);
+            Vector2D.Add(in result, in magneticForce, out result);
 
 			Vector2D airResistance;
             // Drag is proportional to velocity and opposes it.
             airResistance.X = (-(*particle).Direction.X) * physicsEnvironment.AirResistance;
             airResistance.Y = (-(*particle).Direction.Y) * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref result, ref airResistance, ref result);
+            Vector2D.Add(in result, in airResistance, out result);
 
 			(*particle).Direction.X += result.X * timeInSeconds;
 			(*particle).Direction.Y += result.Y * timeInSeconds;
@@ -437,7 +437,7 @@ namespace Evtero.Particles.Emotion
 			float zeroBlend = (*particle).ElapsedTime / (*particle).LifeTime * physicsEnvironment.BlendAlphaMultiplier;
             // The blend weight grows with age: with a multiplier of 1, the render position reaches
             // BlendPosition at the end of life.
-            Vector2D.Mix(ref (*particle).RenderPosition, ref physicsEnvironment.BlendPosition, zeroBlend, ref (*particle).RenderPosition);
+            Vector2D.Mix(in (*particle).RenderPosition, in physicsEnvironment.BlendPosition, zeroBlend, out (*particle).RenderPosition);
 
             //bezier interpolation
             float bezierTime = (*particle).ElapsedTime / (*particle).LifeTime;
@@ -445,9 +445,9 @@ namespace Evtero.Particles.Emotion
             Vector2D bezierPosition = default;
             // The curve offset is added on top of the simulated position and runs from t = 0 at
             // birth to t = 1 at end of life.
-            Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, bezierTime, ref bezierPosition);
+            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, bezierTime, out bezierPosition);
 
-            Vector2D.Add(ref (*particle).RenderPosition, ref bezierPosition, ref (*particle).RenderPosition);
+            Vector2D.Add(in (*particle).RenderPosition, in bezierPosition, out (*particle).RenderPosition);
         }
 
         /// <summary>

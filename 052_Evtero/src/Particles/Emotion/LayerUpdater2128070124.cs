@@ -28,9 +28,9 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0.0f;
 
             var delta2 = new Vector2D();
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref delta2);
-            Vector2D.Multiply(ref delta2, delta, ref delta2);
-            Vector2D.Add(ref emitterContext.Position, ref delta2, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out delta2);
+            Vector2D.Multiply(in delta2, delta, out delta2);
+            Vector2D.Add(in emitterContext.Position, in delta2, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out randomVector);
 
@@ -57,7 +57,7 @@ namespace Evtero.Particles.Emotion
             // Normalize random vector
             if (randomVector.X != 0.0f || randomVector.Y != 0.0f)
             {
-                Vector2D.Normalize(ref randomVector, ref randomVector);
+                Vector2D.Normalize(in randomVector, out randomVector);
             }
 
             particle->Direction.X = transform.A * randomVector.X + transform.B * randomVector.Y;

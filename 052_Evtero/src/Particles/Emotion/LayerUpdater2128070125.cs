@@ -30,9 +30,9 @@ namespace Evtero.Particles.Emotion
 
 			{
 				Vector2D emitterBirthSpeed;
-				Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emitterBirthSpeed);
-				Vector2D.Multiply(ref emitterBirthSpeed, delta, out emitterBirthSpeed);
-				Vector2D.Add(ref emitterContext.Position, ref emitterBirthSpeed, out particle->EmitPosition);
+				Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterBirthSpeed);
+				Vector2D.Multiply(in emitterBirthSpeed, delta, out emitterBirthSpeed);
+				Vector2D.Add(in emitterContext.Position, in emitterBirthSpeed, out particle->EmitPosition);
 			}
 
 
@@ -60,7 +60,7 @@ namespace Evtero.Particles.Emotion
 			// initial emit direction.
 			if (Out.X != 0 || Out.Y != 0)
 			{
-				Vector2D.Normalize(ref Out, out Out);
+				Vector2D.Normalize(in Out, out Out);
 			}
 
 			particle->Direction.X = transform.A * Out.X + transform.B * Out.Y;

@@ -29,9 +29,9 @@ namespace Evtero.Particles.Emotion
 	        particle->ElapsedTime = 0;
 
 	        Vector2D delta1 = default;
-	        Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref delta1);
-	        Vector2D.Multiply(ref delta1, delta, ref delta1);
-	        Vector2D.Add(ref emitterContext.Position, ref delta1, ref particle->EmitPosition);
+	        Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out delta1);
+	        Vector2D.Multiply(in delta1, delta, out delta1);
+	        Vector2D.Add(in emitterContext.Position, in delta1, out particle->EmitPosition);
 
 	        layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 
@@ -56,7 +56,7 @@ namespace Evtero.Particles.Emotion
 
 	        if (position.X != 0.0f || position.Y != 0.0f)
 	        {
-	            Vector2D.Normalize(ref position, ref position);
+	            Vector2D.Normalize(in position, out position);
 	        }
 
 	        particle->Direction.X = transform.A * position.X + transform.B * position.Y;
@@ -382,8 +382,8 @@ namespace Evtero.Particles.Emotion
 
 	    protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
 	    {
-	        Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-	        Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+	        Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+	        Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
 	    }
 
 	    /// <summary>
@@ -411,7 +411,7 @@ namespace Evtero.Particles.Emotion
 	        // particle sitting exactly on it gets none.
 	        if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
 	        {
-	            Vector2D.Normalize(ref particle->Position, ref normal);
+	            Vector2D.Normalize(in particle->Position, out normal);
 
 	            tangent = new Vector2D(normal.Y, -normal.X);
 
@@ -429,11 +429,11 @@ namespace Evtero.Particles.Emotion
 
 	        forceFromMagnet.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
 	        forceFromMagnet.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-	        Vector2D.Add(ref force, ref forceFromMagnet, ref force);
+	        Vector2D.Add(in force, in forceFromMagnet, out force);
 
 	        airResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
 	        airResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-	        Vector2D.Add(ref force, ref airResistance, ref force);
+	        Vector2D.Add(in force, in airResistance, out force);
 
 	        particle->Direction.X += force.X * timeInSeconds;
 	        particle->Direction.Y += force.Y * timeInSeconds;
@@ -449,13 +449,13 @@ namespace Evtero.Particles.Emotion
 	        // normalized age are applied to RenderPosition, leaving Position for the physics.
 	        float blendAlpha = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
 
-	        Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendAlpha, ref particle->RenderPosition);
+	        Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendAlpha, out particle->RenderPosition);
 
 	        float t = particle->ElapsedTime / particle->LifeTime;
 
-	        Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, t, ref temp1);
+	        Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, t, out temp1);
 
-	        Vector2D.Add(ref particle->RenderPosition, ref temp1, ref particle->RenderPosition);
+	        Vector2D.Add(in particle->RenderPosition, in temp1, out particle->RenderPosition);
 	    }
 
 	//	======================================================================================

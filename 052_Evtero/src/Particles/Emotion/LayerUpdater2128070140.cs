@@ -35,10 +35,10 @@ namespace Evtero.Particles.Emotion
 		Vector2D epos2 = new Vector2D();
 		// The offset is (PrevPosition - Position) * delta. A delta of 0 places the particle at the
 		// current emitter position, and 1 places it at the previous position.
-		Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out epos2);
-		Vector2D.Multiply(ref epos2, delta, out epos2);
+		Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out epos2);
+		Vector2D.Multiply(in epos2, delta, out epos2);
 
-		Vector2D.Add(ref emitterContext.Position, ref epos2, out (*particle).EmitPosition);
+		Vector2D.Add(in emitterContext.Position, in epos2, out (*particle).EmitPosition);
 
 		layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out rpos);
 

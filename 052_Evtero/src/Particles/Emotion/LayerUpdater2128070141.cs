@@ -29,9 +29,9 @@ namespace Evtero.Particles.Emotion
             // EmitPosition is Position plus delta times (PrevPosition - Position). A delta of 0
             // spawns at Position and 1 at PrevPosition, spreading a frame's emissions along the
             // emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out targetToSourceV);
-            Vector2D.Multiply(ref targetToSourceV, delta, out targetToSourceV);
-            Vector2D.Add(ref emitterContext.Position, ref targetToSourceV, out (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out targetToSourceV);
+            Vector2D.Multiply(in targetToSourceV, delta, out targetToSourceV);
+            Vector2D.Add(in emitterContext.Position, in targetToSourceV, out (*particle).EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out emitPosition);
             // The raw 0..1 draws are kept because they also pick the colour-mask pixel below, so

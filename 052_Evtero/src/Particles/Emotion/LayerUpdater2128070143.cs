@@ -23,10 +23,10 @@ namespace Evtero.Particles.Emotion
             // Spawn position is moved back along the emitter's last-frame motion by fraction
             // delta, spreading particles released within one frame along the path instead of
             // stacking them.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out deltaMovment);
-            Vector2D.Multiply(ref deltaMovment, delta, out deltaMovment);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaMovment);
+            Vector2D.Multiply(in deltaMovment, delta, out deltaMovment);
 
-            Vector2D.Add(ref emitterContext.Position, ref deltaMovment, out particle->EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in deltaMovment, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 
 
@@ -361,7 +361,7 @@ namespace Evtero.Particles.Emotion
             // they are skipped to avoid normalising a zero vector.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, out Vector2D radialAccelVector);
+                Vector2D.Normalize(in particle->Position, out Vector2D radialAccelVector);
                 // The tangential direction is the radial one turned a quarter turn.
                 Vector2D tangentialAccelVector = new Vector2D(radialAccelVector.Y, -radialAccelVector.X);
                 radialAccelVector.X *= particle->RadialAccel;
@@ -380,12 +380,12 @@ namespace Evtero.Particles.Emotion
             tempForce.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             tempForce.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref forceVector, ref tempForce, out forceVector);
+            Vector2D.Add(in forceVector, in tempForce, out forceVector);
 
             tempForce.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             tempForce.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref forceVector, ref tempForce, out forceVector);
+            Vector2D.Add(in forceVector, in tempForce, out forceVector);
 
             particle->Direction.X += (forceVector.X) * timeInSeconds;
             particle->Direction.Y += (forceVector.Y) * timeInSeconds;
@@ -404,14 +404,14 @@ namespace Evtero.Particles.Emotion
             float relLifetime = particle->ElapsedTime / particle->LifeTime;
             float blendAlpha = relLifetime * physicsEnvironment.BlendAlphaMultiplier;
 
-            Vector2D.Mix(ref particle->RenderPosition, in physicsEnvironment.BlendPosition, blendAlpha, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendAlpha, out particle->RenderPosition);
 
             relLifetime = particle->ElapsedTime / particle->LifeTime;
 
             Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, relLifetime, out tempForce);
             // The curve offset changes only RenderPosition, so it does not add up from frame to
             // frame.
-            Vector2D.Add(ref particle->RenderPosition, in tempForce, out particle->RenderPosition);
+            Vector2D.Add(in particle->RenderPosition, in tempForce, out particle->RenderPosition);
         }
         /// <summary>
         /// Sets per-second deltas that carry each channel from its current value to the next

@@ -64,7 +64,7 @@ namespace Evtero.Particles.Emotion
 			// only inherited speed.
 			if (emitter_position.X != 0.0f || emitter_position.Y != 0.0f)
 			{
-				Vector2D.Normalize(ref emitter_position, out emitter_position);
+				Vector2D.Normalize(in emitter_position, out emitter_position);
 			}
 
 			particle->Direction.X = transform.A * emitter_position.X + transform.B * emitter_position.Y;

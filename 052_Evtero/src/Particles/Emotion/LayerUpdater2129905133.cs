@@ -25,9 +25,9 @@ namespace Evtero.Particles.Emotion
             Vector2D tmp;
             // Interpolates the spawn point between the current and previous parent positions:
             // delta 0 gives Position, and delta 1 gives PrevPosition.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out tmp);
-            Vector2D.Multiply(ref tmp, delta, out tmp);
-            Vector2D.Add(ref emitterContext.Position, ref tmp, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out tmp);
+            Vector2D.Multiply(in tmp, delta, out tmp);
+            Vector2D.Add(in emitterContext.Position, in tmp, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out pos);
 
@@ -57,7 +57,7 @@ namespace Evtero.Particles.Emotion
             // direction and moves only by inherited speed and forces.
             if (pos.X != 0.0f || pos.Y != 0.0f)
             {
-                Vector2D.Normalize(ref pos, out pos);
+                Vector2D.Normalize(in pos, out pos);
             }
 
             particle->Direction.X = transform.A * pos.X + transform.B * pos.Y;
@@ -368,8 +368,8 @@ namespace Evtero.Particles.Emotion
         /// </summary>
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, out context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle15974472* particle, float timeInSeconds)
@@ -396,7 +396,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
                 Vector2D normal, temp;
-                Vector2D.Normalize(ref particle->Position, out normal);
+                Vector2D.Normalize(in particle->Position, out normal);
                 temp = new Vector2D(normal.Y, -normal.X);
 
                 normal.X *= particle->RadialAccel;
@@ -417,12 +417,12 @@ namespace Evtero.Particles.Emotion
             temp_vector.X = (physicsEnvironment.MagneticPoint.X - (particle->EmitPosition.X + particle->Position.X)) * physicsEnvironment.MagneticForce;
             temp_vector.Y = (physicsEnvironment.MagneticPoint.Y - (particle->EmitPosition.Y + particle->Position.Y)) * physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref acceleration, ref temp_vector, out acceleration);
+            Vector2D.Add(in acceleration, in temp_vector, out acceleration);
 
             temp_vector.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             temp_vector.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref acceleration, ref temp_vector, out acceleration);
+            Vector2D.Add(in acceleration, in temp_vector, out acceleration);
 
             // Velocity is updated before position, a semi-implicit Euler step. Wind moves position
             // directly and never builds up velocity.
@@ -442,14 +442,14 @@ namespace Evtero.Particles.Emotion
             // curve offset is then added on top of the simulated position.
             float blend_rate = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
 
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blend_rate, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blend_rate, out particle->RenderPosition);
 
             float cubic_rate = particle->ElapsedTime / particle->LifeTime;
 
             Vector2D new_position;
-            Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, cubic_rate, out new_position);
+            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, cubic_rate, out new_position);
 
-            Vector2D.Add(ref particle->RenderPosition, ref new_position, out particle->RenderPosition);
+            Vector2D.Add(in particle->RenderPosition, in new_position, out particle->RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle15974472* particle)

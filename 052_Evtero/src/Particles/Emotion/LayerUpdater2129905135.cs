@@ -20,10 +20,10 @@ namespace Evtero.Particles.Emotion
             Vector2D deltaPosition = default;
             // Offset points from current toward previous position; delta is 0 for a fresh emitter
             // and grows for particles due earlier in the frame.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaPosition);
-            Vector2D.Multiply(ref deltaPosition, delta, ref deltaPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPosition);
+            Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
 
-            Vector2D.Add(ref emitterContext.Position, ref deltaPosition, ref (*particle).EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in deltaPosition, out (*particle).EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out direction);
 
@@ -51,7 +51,7 @@ namespace Evtero.Particles.Emotion
             // only inherited speed.
             if (direction.X != 0 || direction.Y != 0)
             {
-                Vector2D.Normalize(ref direction, ref direction);
+                Vector2D.Normalize(in direction, out direction);
             }
 
             (*particle).Direction.X = (transform.A * direction.X) + (transform.B * direction.Y);
@@ -401,7 +401,7 @@ namespace Evtero.Particles.Emotion
             {
                 Vector2D normalized = default, right;
 
-                Vector2D.Normalize(ref (*particle).Position, ref normalized);
+                Vector2D.Normalize(in (*particle).Position, out normalized);
                 // Perpendicular to the radial direction, giving tangential acceleration.
                 right = new Vector2D(normalized.Y, -normalized.X);
 
@@ -424,7 +424,7 @@ namespace Evtero.Particles.Emotion
             magneticForce.X = (physicsEnvironment.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * physicsEnvironment.MagneticForce;
             magneticForce.Y = (physicsEnvironment.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref acceleration, ref magneticForce, ref acceleration);
+            Vector2D.Add(in acceleration, in magneticForce, out acceleration);
 
             Vector2D airResistance;
 
@@ -432,7 +432,7 @@ namespace Evtero.Particles.Emotion
             airResistance.X = -(*particle).Direction.X * physicsEnvironment.AirResistance;
             airResistance.Y = -(*particle).Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref acceleration, ref airResistance, ref acceleration);
+            Vector2D.Add(in acceleration, in airResistance, out acceleration);
 
             (*particle).Direction.X += acceleration.X * timeInSeconds;
             (*particle).Direction.Y += acceleration.Y * timeInSeconds;

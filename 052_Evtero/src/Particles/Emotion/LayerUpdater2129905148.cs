@@ -42,9 +42,9 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0f;
 
             Vector2D deltaPosition;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out deltaPosition);
-            Vector2D.Multiply(ref deltaPosition, delta, out deltaPosition);
-            Vector2D.Add(ref emitterContext.Position, ref deltaPosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPosition);
+            Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
+            Vector2D.Add(in emitterContext.Position, in deltaPosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
             

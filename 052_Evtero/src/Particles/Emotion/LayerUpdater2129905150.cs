@@ -37,9 +37,9 @@ namespace Evtero.Particles.Emotion
 					// EmitPosition is placed between the current and previous emitter positions,
 					// with delta as the fraction of the way back. 0 gives Position; 0.25 gives a
 					// point a quarter of the way toward PrevPosition.
-					Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out deltaEmitPosition);
-					Vector2D.Multiply(ref deltaEmitPosition, delta, out deltaEmitPosition);
-					Vector2D.Add(ref emitterContext.Position, ref deltaEmitPosition, out particle->EmitPosition);
+					Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaEmitPosition);
+					Vector2D.Multiply(in deltaEmitPosition, delta, out deltaEmitPosition);
+					Vector2D.Add(in emitterContext.Position, in deltaEmitPosition, out particle->EmitPosition);
 				}
 				
 				

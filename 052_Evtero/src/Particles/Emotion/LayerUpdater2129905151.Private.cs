@@ -20,8 +20,8 @@ partial class LayerUpdater2129905151
 
 	protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
 	{
-		Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-		Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+		Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+		Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
 	}
 
 	/// <summary>
@@ -49,7 +49,7 @@ partial class LayerUpdater2129905151
 		if (particle->Position.X != 0 || particle->Position.Y != 0)
 		{
             Vector2D norm = default;
-			Vector2D.Normalize(ref particle->Position, ref norm);
+			Vector2D.Normalize(in particle->Position, out norm);
 			// (y, -x) is the radial direction rotated by a quarter turn, giving the tangential
 			// axis.
 			Vector2D c = new Vector2D(norm.Y, -norm.X);
@@ -69,13 +69,13 @@ partial class LayerUpdater2129905151
 		// to MagneticPoint.
 		magneticDirection.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
 		magneticDirection.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-		Vector2D.Add(ref localGravity, ref magneticDirection, ref localGravity);
+		Vector2D.Add(in localGravity, in magneticDirection, out localGravity);
 
         Vector2D airResistanceDirection;
 		// Drag is proportional to velocity and opposes it.
 		airResistanceDirection.X = -particle->Direction.X * physicsEnvironment.AirResistance;
 		airResistanceDirection.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-		Vector2D.Add(ref localGravity, ref airResistanceDirection, ref localGravity);
+		Vector2D.Add(in localGravity, in airResistanceDirection, out localGravity);
 
 		particle->Direction.X += localGravity.X * timeInSeconds;
 		particle->Direction.Y += localGravity.Y * timeInSeconds;
@@ -92,12 +92,12 @@ partial class LayerUpdater2129905151
 		// Blending and the planned path affect only RenderPosition. The simulated Position is left
 		// unchanged, so physics is unaffected.
 		float blendPosInterpolation = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
-		Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendPosInterpolation, ref particle->RenderPosition);
+		Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendPosInterpolation, out particle->RenderPosition);
 
 		float plannedPathInterpolation = particle->ElapsedTime / particle->LifeTime;
 		Vector2D plannedPath = default;
-		Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, plannedPathInterpolation, ref plannedPath);
-		Vector2D.Add(ref particle->RenderPosition, ref plannedPath, ref particle->RenderPosition);
+		Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, plannedPathInterpolation, out plannedPath);
+		Vector2D.Add(in particle->RenderPosition, in plannedPath, out particle->RenderPosition);
 	}
 
 	/// <summary>

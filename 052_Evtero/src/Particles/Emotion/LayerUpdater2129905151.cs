@@ -28,9 +28,9 @@ public partial class LayerUpdater2129905151 : LayerUpdater
 		// the current position and 1 the previous one, which spreads sub-frame spawns along the
 		// path the emitter moved.
 		Vector2D emitcontextDeltaPos = default;
-		Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitcontextDeltaPos);
-		Vector2D.Multiply(ref emitcontextDeltaPos, delta, ref emitcontextDeltaPos);
-		Vector2D.Add(ref emitterContext.Position, ref emitcontextDeltaPos, ref particle->EmitPosition);
+		Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitcontextDeltaPos);
+		Vector2D.Multiply(in emitcontextDeltaPos, delta, out emitcontextDeltaPos);
+		Vector2D.Add(in emitterContext.Position, in emitcontextDeltaPos, out particle->EmitPosition);
 
 		layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out offset);
 

@@ -36,9 +36,9 @@ namespace Evtero.Particles.Emotion
                     // Moves back from the current emitter position toward the previous one by
                     // delta, the fraction of the frame since birth: 0 gives the current position
                     // and 1 gives the previous one.
-                    Vector2D.Subtract(ref prevPosition_, ref position_, out shift);
-                    Vector2D.Multiply(ref shift, delta, out shift);
-                    Vector2D.Add(ref position_, ref shift, out (*particle).EmitPosition);
+                    Vector2D.Subtract(in prevPosition_, in position_, out shift);
+                    Vector2D.Multiply(in shift, delta, out shift);
+                    Vector2D.Add(in position_, in shift, out (*particle).EmitPosition);
                 }
 
                 layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out particlePos);
@@ -70,7 +70,7 @@ namespace Evtero.Particles.Emotion
                 {
                     // A unit direction, so that speed alone sets the magnitude before the
                     // transform is applied.
-                    Vector2D.Normalize(ref particleDir, out particleDir);
+                    Vector2D.Normalize(in particleDir, out particleDir);
                 }
 
                 (*particle).Direction.X = transform.A * particleDir.X + transform.B * particleDir.Y;

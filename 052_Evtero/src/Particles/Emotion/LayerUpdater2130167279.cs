@@ -29,9 +29,9 @@ namespace Evtero.Particles.Emotion
             Vector2D lastFramePos;
             // The spawn origin is interpolated from Position back toward PrevPosition by delta: 0
             // gives the current position, 1 gives the previous frame's position.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out lastFramePos);
-            Vector2D.Multiply(ref lastFramePos, delta, out lastFramePos);
-            Vector2D.Add(ref emitterContext.Position, ref lastFramePos, out (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out lastFramePos);
+            Vector2D.Multiply(in lastFramePos, delta, out lastFramePos);
+            Vector2D.Add(in emitterContext.Position, in lastFramePos, out (*particle).EmitPosition);
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out emitPos);
 
             //  Variance
@@ -60,7 +60,7 @@ namespace Evtero.Particles.Emotion
             {
                 // A zero offset is left unnormalised, so a particle spawned exactly at the
                 // direction origin starts with no direction and gets speed only from inheritance.
-                Vector2D.Normalize(ref emitPos, out emitPos);
+                Vector2D.Normalize(in emitPos, out emitPos);
             }
             (*particle).Direction.X = (transform.A * emitPos.X) + (transform.B * emitPos.Y);
             (*particle).Direction.Y = (transform.C * emitPos.X) + (transform.D * emitPos.Y);

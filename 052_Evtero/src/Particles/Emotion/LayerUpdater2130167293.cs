@@ -30,9 +30,9 @@ namespace Evtero.Particles.Emotion
 
                 // The emit point lies on the segment from Position toward PrevPosition, placed by
                 // the fraction given in delta.
-                Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out offsetPos);
-                Vector2D.Multiply(ref offsetPos, delta, out offsetPos);
-                Vector2D.Add(ref emitterContext.Position, ref offsetPos, out particle->EmitPosition);
+                Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out offsetPos);
+                Vector2D.Multiply(in offsetPos, delta, out offsetPos);
+                Vector2D.Add(in emitterContext.Position, in offsetPos, out particle->EmitPosition);
             }
 
             {

@@ -25,9 +25,9 @@ namespace Evtero.Particles.Emotion
             // Spawn point = Position + (PrevPosition - Position) * delta. A delta of 0 spawns at
             // the current position and 1 at the previous one, so particles emitted within a frame
             // spread along the emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref positionDelta);
-            Vector2D.Multiply(ref positionDelta, delta, ref positionDelta);
-            Vector2D.Add(ref emitterContext.Position, ref positionDelta, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out positionDelta);
+            Vector2D.Multiply(in positionDelta, delta, out positionDelta);
+            Vector2D.Add(in emitterContext.Position, in positionDelta, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out elementV2);
 
@@ -315,8 +315,8 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle16236616* particle, float timeInSeconds)
@@ -344,7 +344,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
                 Vector2D tempPosition = new Vector2D();
-                Vector2D.Normalize(ref particle->Position, ref tempPosition);
+                Vector2D.Normalize(in particle->Position, out tempPosition);
 
                 Vector2D radial = tempPosition;
                 // Rotates the radial direction by -90 degrees, giving motion around the emit
@@ -368,13 +368,13 @@ namespace Evtero.Particles.Emotion
             magneticPoint.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magneticPoint.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref physicsResult, ref magneticPoint, ref physicsResult);
+            Vector2D.Add(in physicsResult, in magneticPoint, out physicsResult);
 
             Vector2D linearDrag = new Vector2D();
             linearDrag.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             linearDrag.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref physicsResult, ref linearDrag, ref physicsResult);
+            Vector2D.Add(in physicsResult, in linearDrag, out physicsResult);
 
             // Velocity is updated before position, so the position step uses the new velocity.
             particle->Direction.X += physicsResult.X * timeInSeconds;
@@ -395,16 +395,16 @@ namespace Evtero.Particles.Emotion
             // is unchanged, so the physics is unaffected.
             float blendAlpha = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
 
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendAlpha, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendAlpha, out particle->RenderPosition);
 
             float offsetColorCoef = particle->ElapsedTime / particle->LifeTime;
 
             Vector2D offsetColor = new Vector2D();
 
             // A Bezier offset over normalized lifetime, added only to the render position.
-            Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, offsetColorCoef, ref offsetColor);
+            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, offsetColorCoef, out offsetColor);
 
-            Vector2D.Add(ref particle->RenderPosition, ref offsetColor, ref particle->RenderPosition);
+            Vector2D.Add(in particle->RenderPosition, in offsetColor, out particle->RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle16236616* particle)

@@ -22,9 +22,9 @@ namespace Evtero.Particles.Emotion
             // Interpolates from the current toward the previous emitter position by delta; e.g.
             // delta 0.25 puts the particle a quarter of the way back along the emitter's last
             // move.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out Vector2D temp2);
-            Vector2D.Multiply(ref temp2, delta, out temp2);
-            Vector2D.Add(ref emitterContext.Position, ref temp2, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out Vector2D temp2);
+            Vector2D.Multiply(in temp2, delta, out temp2);
+            Vector2D.Add(in emitterContext.Position, in temp2, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out pos);
             posRange.X = random.NextFloat();

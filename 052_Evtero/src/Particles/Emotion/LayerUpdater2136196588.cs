@@ -30,9 +30,9 @@ namespace Evtero.Particles.Emotion
             // EmitPosition = Position + (PrevPosition - Position) * delta. A delta of 0 gives the
             // current emitter position and 1 gives the previous one. For example, Position 10,
             // PrevPosition 0 and delta 0.25 give 7.5.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref delta0);
-            Vector2D.Multiply(ref delta0, delta, ref delta0);
-            Vector2D.Add(ref emitterContext.Position, ref delta0, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out delta0);
+            Vector2D.Multiply(in delta0, delta, out delta0);
+            Vector2D.Add(in emitterContext.Position, in delta0, out particle->EmitPosition);
 
             // Get emitter position and direction.
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out var);
@@ -63,7 +63,7 @@ namespace Evtero.Particles.Emotion
             // Normalize direction.
             if (var.X != 0.0f || var.Y != 0.0f)
             {
-                Vector2D.Normalize(ref var, ref var);
+                Vector2D.Normalize(in var, out var);
             }
 
             // Transform direction.
@@ -291,8 +291,8 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(scale, environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(scale, environment.Wind, ref context->Wind);
+            Vector2D.Multiply(scale, environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(scale, environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5488712* particle, float timeInSeconds)
@@ -422,7 +422,7 @@ namespace Evtero.Particles.Emotion
             offdir.Y = timage[(physicsEnvironment.TurbulenceMapImageSize.Height - 1 - cpy) * physicsEnvironment.TurbulenceMapImageSize.Width + cpx];
 
             // Maps a byte 0..255 onto -1..1: 0 gives -1, 255 gives 1, and 128 gives about 0.004.
-            Vector2D.Multiply(offdir, 2.0f / 255.0f, ref offdir);
+            Vector2D.Multiply(offdir, 2.0f / 255.0f, out offdir);
             Vector2D.Subtract(offdir, 1.0f, out offdir);
 
             // Get pixel.

@@ -29,9 +29,9 @@ namespace Evtero.Particles.Emotion
             // The emit point is interpolated between the previous and current emitter positions by
             // delta. Delta 0 uses the current position. Delta nearer 1 moves toward the previous
             // position, spreading particles born within one frame along the emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref distance);
-            Vector2D.Multiply(ref distance, delta, ref distance);
-            Vector2D.Add(ref emitterContext.Position, ref distance, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out distance);
+            Vector2D.Multiply(in distance, delta, out distance);
+            Vector2D.Add(in emitterContext.Position, in distance, out particle->EmitPosition);
             
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out pos);
 
@@ -58,7 +58,7 @@ namespace Evtero.Particles.Emotion
             // no initial speed from Speed.
             if (pos.X != 0 || pos.Y != 0)
             {
-                Vector2D.Normalize(ref pos, ref pos);
+                Vector2D.Normalize(in pos, out pos);
             }
             
             particle->Direction.X = transform.A * pos.X + transform.B * pos.Y;
@@ -338,8 +338,8 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale,
             PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
         
          protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment,
@@ -364,7 +364,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
                 Vector2D normalisedPosition = default;
-                Vector2D.Normalize(ref particle->Position, ref normalisedPosition);
+                Vector2D.Normalize(in particle->Position, out normalisedPosition);
                 // Rotating the unit radial vector by 90 degrees gives the tangent direction.
                 Vector2D tangent = new Vector2D(normalisedPosition.Y, -normalisedPosition.X);
 
@@ -384,12 +384,12 @@ namespace Evtero.Particles.Emotion
             Vector2D magneticAccel;
             magneticAccel.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magneticAccel.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref acceleration, ref magneticAccel, ref acceleration);
+            Vector2D.Add(in acceleration, in magneticAccel, out acceleration);
                      
             Vector2D resistance;
             resistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             resistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref acceleration, ref resistance, ref acceleration);            
+            Vector2D.Add(in acceleration, in resistance, out acceleration);            
                        
             particle->Direction.X += acceleration.X * timeInSeconds;
             particle->Direction.Y += acceleration.Y * timeInSeconds;
@@ -409,15 +409,15 @@ namespace Evtero.Particles.Emotion
             // RenderPosition is pulled toward BlendPosition as life goes on. With a multiplier of
             // 1 it reaches it at the end of the lifetime.
             var mixPercent = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, mixPercent, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, mixPercent, out particle->RenderPosition);
            
             // The curve offset is added on top of the physics position. It follows the Bézier over
             // normalized life, from 0 to 1.
             var percent = particle->ElapsedTime / particle->LifeTime;
             Vector2D cubic = default;
-            Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, percent,
-                ref cubic);
-            Vector2D.Add(ref particle->RenderPosition, ref cubic, ref particle->RenderPosition);
+            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, percent,
+                out cubic);
+            Vector2D.Add(in particle->RenderPosition, in cubic, out particle->RenderPosition);
            
             {
                 var x = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
@@ -446,11 +446,11 @@ namespace Evtero.Particles.Emotion
                 turbulenceDest.Y = pBuffer[(physicsEnvironment.TurbulenceMapImageSize.Height-1-ty)*physicsEnvironment.TurbulenceMapImageSize.Width + tx    ];
                 // Maps bytes from 0 to 255 into the range -1 to 1, so the displacement is centred
                 // on zero.
-                Vector2D.Multiply(ref turbulenceDest, 1f/127.5f, ref turbulenceDest);
-                Vector2D.Subtract(ref turbulenceDest, 1, ref turbulenceDest);
+                Vector2D.Multiply(in turbulenceDest, 1f/127.5f, out turbulenceDest);
+                Vector2D.Subtract(in turbulenceDest, 1, out turbulenceDest);
                 Vector2D rpDis = default;
-                Vector2D.Multiply(ref turbulenceDest, physicsEnvironment.TurbulenceAffectPosition*affectSizeCurrent, ref rpDis);
-                Vector2D.Add(ref particle->RenderPosition, ref rpDis, ref particle->RenderPosition);
+                Vector2D.Multiply(in turbulenceDest, physicsEnvironment.TurbulenceAffectPosition*affectSizeCurrent, out rpDis);
+                Vector2D.Add(in particle->RenderPosition, in rpDis, out particle->RenderPosition);
                 
                 float radius = physicsEnvironment.TurbulenceAffectSize * affectSizeCurrent;
                 particle->RenderSizeX += turbulenceDest.X * radius;

@@ -35,9 +35,9 @@ namespace Evtero.Particles.Emotion
             // Places the spawn point between Position and PrevPosition by delta. A delta of 0
             // gives Position and 1 gives PrevPosition. This lets rate-emitted particles spread
             // along the emitter's path within one frame instead of stacking on one point.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref tmp);
-            Vector2D.Multiply(ref tmp, delta, ref tmp);
-            Vector2D.Add(ref emitterContext.Position, ref tmp, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out tmp);
+            Vector2D.Multiply(in tmp, delta, out tmp);
+            Vector2D.Add(in emitterContext.Position, in tmp, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out vector);
 
@@ -64,7 +64,7 @@ namespace Evtero.Particles.Emotion
             // A zero offset keeps a zero direction rather than normalizing a zero vector.
             if (vector.X != 0 || vector.Y != 0)
             {
-                Vector2D.Normalize(ref vector, ref vector);
+                Vector2D.Normalize(in vector, out vector);
             }
 
             particle->Direction.X = transform.A * vector.X + transform.B * vector.Y;

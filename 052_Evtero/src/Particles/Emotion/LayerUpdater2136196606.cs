@@ -277,8 +277,8 @@ namespace Evtero.Particles.Emotion
 
 		protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
 		{
-			Vector2D.Multiply(scale, environment.Gravity, ref context->Gravity);
-			Vector2D.Multiply(scale, environment.Wind, ref context->Wind);
+			Vector2D.Multiply(scale, environment.Gravity, out context->Gravity);
+			Vector2D.Multiply(scale, environment.Wind, out context->Wind);
 		}
 
 		protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5488712* particle, float timeInSeconds)
@@ -318,13 +318,13 @@ namespace Evtero.Particles.Emotion
 			_.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
 			_.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
 
-			Vector2D.Add(ref accelaration, ref _, ref accelaration);
+			Vector2D.Add(in accelaration, in _, out accelaration);
 			// Drag is proportional to velocity, which is why Direction carries speed rather than a
 			// unit vector.
 			temp.X = -particle->Direction.X * physicsEnvironment.AirResistance;
 			temp.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-			Vector2D.Add(ref accelaration, ref temp, ref accelaration);
+			Vector2D.Add(in accelaration, in temp, out accelaration);
 
 			//Update Direction
 			particle->Direction.X += accelaration.X * timeInSeconds;

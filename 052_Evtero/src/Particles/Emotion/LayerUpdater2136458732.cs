@@ -22,9 +22,9 @@ namespace Evtero.Particles.Emotion
             Vector2D temp5 = new Vector2D();
             // EmitPosition lies between Position and PrevPosition. A delta of 0 gives Position,
             // and 1 gives PrevPosition.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out temp5);
-            Vector2D.Multiply(ref temp5, delta, out temp5);
-            Vector2D.Add(ref emitterContext.Position, ref temp5, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out temp5);
+            Vector2D.Multiply(in temp5, delta, out temp5);
+            Vector2D.Add(in emitterContext.Position, in temp5, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out temp2);
             temp1.X = random.NextFloat();
             temp2.X += ((temp1.X * 2f) - 1) * emitter.PositionVariance.X;
@@ -47,7 +47,7 @@ namespace Evtero.Particles.Emotion
             }
             else
             {
-                Vector2D.Normalize(ref temp2, out temp2);
+                Vector2D.Normalize(in temp2, out temp2);
             }
             particle->Direction.X = transform.A * temp2.X + transform.B * temp2.Y;
             particle->Direction.Y = transform.C * temp2.X + transform.D * temp2.Y;

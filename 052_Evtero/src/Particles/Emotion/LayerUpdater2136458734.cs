@@ -48,10 +48,10 @@ namespace Evtero.Particles.Emotion
             Vector2D PointDelta = new Vector2D();
             // delta scales the vector from Position back to PrevPosition. A delta of 0 emits at
             // the current position, and 1 emits at the previous one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref PointDelta);
-            Vector2D.Multiply(ref PointDelta, delta, ref PointDelta);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out PointDelta);
+            Vector2D.Multiply(in PointDelta, delta, out PointDelta);
 
-            Vector2D.Add(ref emitterContext.Position, ref PointDelta, ref particle->EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in PointDelta, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out P2);
 
@@ -76,7 +76,7 @@ namespace Evtero.Particles.Emotion
             // with only inherited velocity.
             if (P2.X != 0.0f || P2.Y != 0.0f)
             {
-                Vector2D.Normalize(ref P2, ref P2);
+                Vector2D.Normalize(in P2, out P2);
             }
 
             particle->Direction.X = transform.A * P2.X + transform.B * P2.Y;
@@ -328,8 +328,8 @@ namespace Evtero.Particles.Emotion
 
         protected void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context,
@@ -354,7 +354,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
                 Vector2D D3 = new Vector2D();
-                Vector2D.Normalize(ref particle->Position, ref D3);
+                Vector2D.Normalize(in particle->Position, out D3);
                 // This vector is perpendicular to the radial direction and is used for the
                 // tangential pull.
                 Vector2D D4 = new Vector2D(D3.Y, -D3.X);
@@ -376,13 +376,13 @@ namespace Evtero.Particles.Emotion
             D0.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             D0.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref accel, ref D0, ref accel);
+            Vector2D.Add(in accel, in D0, out accel);
 
             // Air resistance pulls against the current velocity.
             D1.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             D1.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref accel, ref D1, ref accel);
+            Vector2D.Add(in accel, in D1, out accel);
 
             particle->Direction.X += accel.X * timeInSeconds;
             particle->Direction.Y += accel.Y * timeInSeconds;
@@ -402,18 +402,18 @@ namespace Evtero.Particles.Emotion
             // The particle blends toward BlendPosition in proportion to its age.
             float P = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
 
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, P, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, P, out particle->RenderPosition);
 
             float T = particle->ElapsedTime / particle->LifeTime;
 
             Vector2D D5 = new Vector2D();
 
             Vector2D.CubicBezierInterpolation(
-                ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1,
-                ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint,
-                T, ref D5);
+                in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1,
+                in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint,
+                T, out D5);
 
-            Vector2D.Add(ref particle->RenderPosition, ref D5, ref particle->RenderPosition);
+            Vector2D.Add(in particle->RenderPosition, in D5, out particle->RenderPosition);
             
             int particlePosX = (int)(particle->RenderPosition.X +
                 physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
@@ -461,11 +461,11 @@ namespace Evtero.Particles.Emotion
             
             // A byte from 0 to 255 is mapped to a range of -1 to 1. For example, 0 gives -1 and
             // 255 gives 1.
-            Vector2D.Multiply(ref amount, 2.0f / 255.0f, ref amount);
-            Vector2D.Subtract(ref amount, 1.0f, ref amount);
-            Vector2D.Multiply(ref amount, physicsEnvironment.TurbulenceAffectPosition * affectTime, ref D5);
+            Vector2D.Multiply(in amount, 2.0f / 255.0f, out amount);
+            Vector2D.Subtract(in amount, 1.0f, out amount);
+            Vector2D.Multiply(in amount, physicsEnvironment.TurbulenceAffectPosition * affectTime, out D5);
 
-            Vector2D.Add(ref particle->RenderPosition, ref D5, ref particle->RenderPosition);
+            Vector2D.Add(in particle->RenderPosition, in D5, out particle->RenderPosition);
 
             float renderTurbSizeFactor = physicsEnvironment.TurbulenceAffectSize * affectTime;
 

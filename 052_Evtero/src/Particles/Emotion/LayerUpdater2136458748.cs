@@ -43,9 +43,9 @@ namespace Evtero.Particles.Emotion
             Vector2D pos1;
             // EmitPosition = Position + (PrevPosition - Position) * delta. For example, Position
             // (10,0), PrevPosition (0,0) and delta 0.25 give (7.5,0).
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out pos1);
-            Vector2D.Multiply(ref pos1, delta, out pos1);
-            Vector2D.Add(ref emitterContext.Position, ref pos1, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out pos1);
+            Vector2D.Multiply(in pos1, delta, out pos1);
+            Vector2D.Add(in emitterContext.Position, in pos1, out particle->EmitPosition);
 
             Vector2D pos;
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out pos);
@@ -387,7 +387,7 @@ namespace Evtero.Particles.Emotion
             magDir.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magDir.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref tmp, ref magDir, out tmp);
+            Vector2D.Add(in tmp, in magDir, out tmp);
 
             #endregion
 
@@ -398,7 +398,7 @@ namespace Evtero.Particles.Emotion
             aresist.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             aresist.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref tmp, ref aresist, out tmp);
+            Vector2D.Add(in tmp, in aresist, out tmp);
             
             #endregion
 

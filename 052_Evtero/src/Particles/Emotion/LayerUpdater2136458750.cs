@@ -28,9 +28,9 @@ namespace Evtero.Particles.Emotion
 
             // EmitPosition interpolates from the current emitter position toward the previous one
             // by delta: 0 gives the current position, 1 gives the previous.
-            Vector2D.Subtract( ref emitterContext.PrevPosition, ref emitterContext.Position, out Vector2D diff );
-            Vector2D.Multiply( ref diff, delta, ref diff );
-            Vector2D.Add( ref emitterContext.Position, ref diff, ref particle->EmitPosition );
+            Vector2D.Subtract( in emitterContext.PrevPosition, in emitterContext.Position, out Vector2D diff );
+            Vector2D.Multiply( in diff, delta, out diff );
+            Vector2D.Add( in emitterContext.Position, in diff, out particle->EmitPosition );
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out Vector2D emitPosition);
             float randomX = random.NextFloat();

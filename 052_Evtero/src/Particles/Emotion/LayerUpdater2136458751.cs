@@ -39,7 +39,7 @@ namespace Evtero.Particles.Emotion
 			// delta is 0 for burst particles and a frame fraction for rate particles. It moves the
 			// spawn point from Position back toward PrevPosition, so fast-moving emitters leave an
 			// even trail.
-			Vector2D.Multiply(ref deltaPosition, delta, ref deltaPosition);
+			Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
 
 			particle->EmitPosition.X = emitterContext.Position.X + deltaPosition.X;
 			particle->EmitPosition.Y = emitterContext.Position.Y + deltaPosition.Y;

@@ -35,10 +35,10 @@ namespace Evtero.Particles.Emotion
             Vector2D emitterDelta = default;
             // EmitPosition = Position + (PrevPosition-Position)*delta, which interpolates the
             // emitter position for particles emitted partway through a frame.
-            Evtero.Core.Math.Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitterDelta);
-            Evtero.Core.Math.Vector2D.Multiply(ref emitterDelta, delta, ref emitterDelta);
+            Evtero.Core.Math.Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterDelta);
+            Evtero.Core.Math.Vector2D.Multiply(in emitterDelta, delta, out emitterDelta);
 
-            Evtero.Core.Math.Vector2D.Add(ref emitterContext.Position, ref emitterDelta, ref (*particle).EmitPosition);
+            Evtero.Core.Math.Vector2D.Add(in emitterContext.Position, in emitterDelta, out (*particle).EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
 
@@ -66,7 +66,7 @@ namespace Evtero.Particles.Emotion
             // leaves the direction zero, so speed adds no velocity.
             if (position.X != 0.0f || position.Y != 0.0f)
             {
-                Evtero.Core.Math.Vector2D.Normalize(ref position, ref position);
+                Evtero.Core.Math.Vector2D.Normalize(in position, out position);
             }
 
             (*particle).Direction.X = transform.A * position.X + transform.B * position.Y;
@@ -289,8 +289,8 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, 
             in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Evtero.Core.Math.Vector2D.Multiply(ref scale, ref environment.Gravity, ref (*context).Gravity);
-            Evtero.Core.Math.Vector2D.Multiply(ref scale, ref environment.Wind, ref (*context).Wind);
+            Evtero.Core.Math.Vector2D.Multiply(in scale, in environment.Gravity, out (*context).Gravity);
+            Evtero.Core.Math.Vector2D.Multiply(in scale, in environment.Wind, out (*context).Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, 
@@ -318,7 +318,7 @@ namespace Evtero.Particles.Emotion
             if ((*particle).Position.X != 0.0f || (*particle).Position.Y != 0.0f)
             {
                 Vector2D radial;
-                Vector2D.Normalize(ref (*particle).Position, out radial);
+                Vector2D.Normalize(in (*particle).Position, out radial);
 
                 // Rotating the radial unit vector by -90 degrees gives the tangential direction.
                 Vector2D tangential = new Vector2D(radial.Y, -radial.X);
@@ -343,13 +343,13 @@ namespace Evtero.Particles.Emotion
                 (*particle).EmitPosition.X - (*particle).Position.X) * physicsEnvironment.MagneticForce;
             magneticAcceleration.Y = (physicsEnvironment.MagneticPoint.Y - 
                 (*particle).EmitPosition.Y - (*particle).Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref accel, ref magneticAcceleration, ref accel);
+            Vector2D.Add(in accel, in magneticAcceleration, out accel);
 
             Vector2D resistanceAcceleration;
             // Drag is proportional to velocity and opposes it.
             resistanceAcceleration.X = -(*particle).Direction.X * physicsEnvironment.AirResistance;
             resistanceAcceleration.Y = -(*particle).Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref accel, ref resistanceAcceleration, ref accel);
+            Vector2D.Add(in accel, in resistanceAcceleration, out accel);
 
             (*particle).Direction.X += accel.X * timeInSeconds;
             (*particle).Direction.Y += accel.Y * timeInSeconds;
@@ -366,15 +366,15 @@ namespace Evtero.Particles.Emotion
             // Render position slides linearly toward BlendPosition over the particle's life,
             // scaled by BlendAlphaMultiplier.
             var blendProgress = (*particle).ElapsedTime / (*particle).LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref (*particle).RenderPosition, ref physicsEnvironment.BlendPosition, 
+            Vector2D.Mix(in (*particle).RenderPosition, in physicsEnvironment.BlendPosition, 
                 blendProgress, out (*particle).RenderPosition);
 
             var trajectoryProgress = (*particle).ElapsedTime / (*particle).LifeTime;
             // The Bezier path offset is added on top of the simulated position rather than
             // replacing it.
-            Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, 
-                ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, trajectoryProgress, out var traj);
-            Vector2D.Add(ref (*particle).RenderPosition, ref traj, ref (*particle).RenderPosition);
+            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, 
+                in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, trajectoryProgress, out var traj);
+            Vector2D.Add(in (*particle).RenderPosition, in traj, out (*particle).RenderPosition);
 
             // The sample point is the render position shifted by TurbulenceEvolution times layer
             // time, so the field drifts as the layer ages.
@@ -413,10 +413,10 @@ namespace Evtero.Particles.Emotion
             // 1.
             const float TURBULENCE_MULTIPLIER = 2f / 255f;
 
-            Vector2D.Multiply(ref mapPosition, TURBULENCE_MULTIPLIER, out mapPosition);
-            Vector2D.Subtract(ref mapPosition, 1f, out mapPosition);
-            Vector2D.Multiply(ref mapPosition, physicsEnvironment.TurbulenceAffectPosition * mapAlpha, out var deltaPosition);
-            Vector2D.Add(ref (*particle).RenderPosition, ref deltaPosition, ref (*particle).RenderPosition);
+            Vector2D.Multiply(in mapPosition, TURBULENCE_MULTIPLIER, out mapPosition);
+            Vector2D.Subtract(in mapPosition, 1f, out mapPosition);
+            Vector2D.Multiply(in mapPosition, physicsEnvironment.TurbulenceAffectPosition * mapAlpha, out var deltaPosition);
+            Vector2D.Add(in (*particle).RenderPosition, in deltaPosition, out (*particle).RenderPosition);
 
             var turbulenceAffectSizeNorm = physicsEnvironment.TurbulenceAffectSize * mapAlpha;
             (*particle).RenderSizeX += mapPosition.X * turbulenceAffectSizeNorm;

@@ -20,9 +20,9 @@ namespace Evtero.Particles.Emotion {
 			particle->ElapsedTime = 0f;
 			// The emit point is lerped from Position toward PrevPosition by delta, so a delta of 0
 			// emits at the current position.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref scratch);
-			Vector2D.Multiply(ref scratch, delta, ref scratch);
-			Vector2D.Add(ref emitterContext.Position, ref scratch, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out scratch);
+			Vector2D.Multiply(in scratch, delta, out scratch);
+			Vector2D.Add(in emitterContext.Position, in scratch, out particle->EmitPosition);
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
 			scratch.X = random.NextFloat();
 			position.X += (scratch.X * 2f - 1f) * emitter.PositionVariance.X;
@@ -39,7 +39,7 @@ namespace Evtero.Particles.Emotion {
 			position.X += emitter.DirectionOrigin.X;
 			position.Y += emitter.DirectionOrigin.Y;
 			// A zero vector is left unnormalized so the direction stays zero rather than NaN.
-			if (position.X != 0f || position.Y != 0f) Vector2D.Normalize(ref position, ref position);
+			if (position.X != 0f || position.Y != 0f) Vector2D.Normalize(in position, out position);
 			particle->Direction.X = transform.A * position.X + transform.B * position.Y;
 			particle->Direction.Y = transform.C * position.X + transform.D * position.Y;
 			r = 1f - random.NextFloat() * 2f;
@@ -208,8 +208,8 @@ namespace Evtero.Particles.Emotion {
 			return particle->ElapsedTime < keyFrames[particle->KeyFrameIndex].StartTimePercent * particle->LifeTime;
 		}
 		protected unsafe void TransformPhysicsParameters(PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context) {
-			Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-			Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+			Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+			Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
 		}
 		protected unsafe void StepParticle(PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle7585864* particle, float timeInSeconds) {
 			Vector2D acceleration = Vector2D.Zero, scratch = default, position;
@@ -235,7 +235,7 @@ namespace Evtero.Particles.Emotion {
 			particle->Frame += timeInSeconds * particle->FrameSpeed;
 			// Physics
 			if (particle->Position.X != 0f || particle->Position.Y != 0f) {
-				Vector2D.Normalize(ref particle->Position, ref scratch);
+				Vector2D.Normalize(in particle->Position, out scratch);
 				// This is the radial unit vector turned a quarter turn, and it carries the
 				// tangential acceleration.
 				Vector2D normalizedTworad = new Vector2D(scratch.Y, -scratch.X);
@@ -250,10 +250,10 @@ namespace Evtero.Particles.Emotion {
 			acceleration.Y += context->Gravity.Y;
 			position.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
 			position.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-			Vector2D.Add(ref acceleration, ref position, ref acceleration);
+			Vector2D.Add(in acceleration, in position, out acceleration);
 			scratch.X = -particle->Direction.X * physicsEnvironment.AirResistance;
 			scratch.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-			Vector2D.Add(ref acceleration, ref scratch, ref acceleration);
+			Vector2D.Add(in acceleration, in scratch, out acceleration);
 			particle->Direction.X += acceleration.X * timeInSeconds;
 			particle->Direction.Y += acceleration.Y * timeInSeconds;
 			particle->Position.X += particle->Direction.X * timeInSeconds;
@@ -265,11 +265,11 @@ namespace Evtero.Particles.Emotion {
 			// Blending starts at zero and grows with age. Once the multiplier times the age
 			// fraction reaches 1, the position is fully BlendPosition.
 			blendAlphaChannel = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
-			Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendAlphaChannel, ref particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendAlphaChannel, out particle->RenderPosition);
 			var percent = particle->ElapsedTime / particle->LifeTime;
-			Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2,
-				ref physicsEnvironment.EndPoint, percent, ref curvePointValue);
-			Vector2D.Add(ref particle->RenderPosition, ref curvePointValue, ref particle->RenderPosition);
+			Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2,
+				in physicsEnvironment.EndPoint, percent, out curvePointValue);
+			Vector2D.Add(in particle->RenderPosition, in curvePointValue, out particle->RenderPosition);
 			// Turbulence
 			turbulencePositionX = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
 			turbulencePositionY = (int)(particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);
@@ -297,10 +297,10 @@ namespace Evtero.Particles.Emotion {
 			turbulenceScratch.Y = turbulenceMapImageData[turbulencePositionX +
 				(physicsEnvironment.TurbulenceMapImageSize.Height - 1 - turbulencePositionY) * physicsEnvironment.TurbulenceMapImageSize.Width];
 			// Bytes 0..255 map to -1..1. For example, 0 gives -1 and 255 gives 1.
-			Vector2D.Multiply(ref turbulenceScratch, 1f / 127.5f, ref turbulenceScratch);
-			Vector2D.Subtract(ref turbulenceScratch, 1f, ref turbulenceScratch);
-			Vector2D.Multiply(ref turbulenceScratch, physicsEnvironment.TurbulenceAffectPosition * turbulenceAffectRate, ref r);
-			Vector2D.Add(ref particle->RenderPosition, ref r, ref particle->RenderPosition);
+			Vector2D.Multiply(in turbulenceScratch, 1f / 127.5f, out turbulenceScratch);
+			Vector2D.Subtract(in turbulenceScratch, 1f, out turbulenceScratch);
+			Vector2D.Multiply(in turbulenceScratch, physicsEnvironment.TurbulenceAffectPosition * turbulenceAffectRate, out r);
+			Vector2D.Add(in particle->RenderPosition, in r, out particle->RenderPosition);
 			turbulenceAdditionalSize = physicsEnvironment.TurbulenceAffectSize * turbulenceAffectRate;
 			particle->RenderSizeX += turbulenceScratch.X * turbulenceAdditionalSize;
 			if (particle->RenderSizeX < 0f) particle->RenderSizeX = 0f;

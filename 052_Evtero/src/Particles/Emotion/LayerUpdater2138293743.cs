@@ -44,12 +44,12 @@ namespace Evtero.Particles.Emotion
             // Initialize phyciscs system parameters.
 
             // Emit position caculations.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out Vector2D directionDelta);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out Vector2D directionDelta);
             // Puts the spawn point between the emitter's current and previous positions. A delta
             // of 0 spawns at Position and a delta of 1 spawns at PrevPosition, so particles
             // emitted earlier in a frame trail behind.
-            Vector2D.Multiply(ref directionDelta, delta, out directionDelta);
-            Vector2D.Add(ref emitterContext.Position, ref directionDelta, out particle->EmitPosition);
+            Vector2D.Multiply(in directionDelta, delta, out directionDelta);
+            Vector2D.Add(in emitterContext.Position, in directionDelta, out particle->EmitPosition);
 
             // The shape offset comes from the emitter function. Prepare must run before this call
             // within the same frame.

@@ -46,9 +46,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D prevDelta;
 			// EmitPosition is interpolated from Position back toward PrevPosition by delta, which
 			// is a fraction of the frame. A delta of 0 means the current position.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out prevDelta);
-			Vector2D.Multiply(ref prevDelta, delta, out prevDelta);
-			Vector2D.Add(ref emitterContext.Position, ref  prevDelta, out (*particle).EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out prevDelta);
+			Vector2D.Multiply(in prevDelta, delta, out prevDelta);
+			Vector2D.Add(in emitterContext.Position, in  prevDelta, out (*particle).EmitPosition);
 
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out Vector2D mp);
 
@@ -426,7 +426,7 @@ namespace Evtero.Particles.Emotion
 			mag.X = (physicsEnvironment.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * physicsEnvironment.MagneticForce;
 			mag.Y = (physicsEnvironment.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * physicsEnvironment.MagneticForce;
 
-			Vector2D.Add(ref acceleration, ref mag, out acceleration);
+			Vector2D.Add(in acceleration, in mag, out acceleration);
 
 			// Air resistance
 			Vector2D air;
@@ -434,7 +434,7 @@ namespace Evtero.Particles.Emotion
 			air.X = -(*particle).Direction.X * physicsEnvironment.AirResistance;
 			air.Y = -(*particle).Direction.Y * physicsEnvironment.AirResistance;
 
-			Vector2D.Add(ref acceleration, ref air, out acceleration);
+			Vector2D.Add(in acceleration, in air, out acceleration);
 
 			(*particle).Direction.X += acceleration.X * timeInSeconds;
 			(*particle).Direction.Y += acceleration.Y * timeInSeconds;

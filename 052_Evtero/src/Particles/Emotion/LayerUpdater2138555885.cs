@@ -36,11 +36,11 @@ namespace Evtero.Particles.Emotion
             Vector2D offset = default;
             // Offset from the current position back toward the previous one, scaled by delta (0 =
             // current, 1 = previous).
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref offset);
-            Vector2D.Multiply(ref offset, delta, ref offset);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out offset);
+            Vector2D.Multiply(in offset, delta, out offset);
 
             // EmitPosition
-            Vector2D.Add(ref emitterContext.Position, ref offset, ref particle->EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in offset, out particle->EmitPosition);
 
             // Position
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out distance);
@@ -70,7 +70,7 @@ namespace Evtero.Particles.Emotion
             // the inherited speed.
             if (distance.X != 0 || distance.Y != 0)
             {
-                Vector2D.Normalize(ref distance, ref distance);
+                Vector2D.Normalize(in distance, out distance);
             }
             particle->Direction.X = transform.A * distance.X + transform.B * distance.Y;
             particle->Direction.Y = transform.C * distance.X + transform.D * distance.Y;

@@ -30,9 +30,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D difference = default;
 			// Interpolates from the current emitter position toward the previous one by delta,
 			// which is the fraction of the frame already elapsed. 0 means the current position.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref difference);
-			Vector2D.Multiply(ref difference, delta, ref difference);
-			Vector2D.Add(ref emitterContext.Position, ref difference, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out difference);
+			Vector2D.Multiply(in difference, delta, out difference);
+			Vector2D.Add(in emitterContext.Position, in difference, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D position);
 
@@ -58,7 +58,7 @@ namespace Evtero.Particles.Emotion
 			// origin gets no initial speed direction.
 			if (position.X != 0 || position.Y != 0)
 			{
-				Vector2D.Normalize(ref position, ref position);
+				Vector2D.Normalize(in position, out position);
 			}
 
 			particle->Direction.X = transform.A * position.X + transform.B * position.Y;
@@ -292,8 +292,8 @@ namespace Evtero.Particles.Emotion
 			Vector2D scaleValue = scale;
 			Vector2D gravity = environment.Gravity;
 			Vector2D wind = environment.Wind;
-			Vector2D.Multiply(ref scaleValue, ref gravity, ref context->Gravity);
-			Vector2D.Multiply(ref scaleValue, ref wind, ref context->Wind);
+			Vector2D.Multiply(in scaleValue, in gravity, out context->Gravity);
+			Vector2D.Multiply(in scaleValue, in wind, out context->Wind);
 		}
 
 		/// <summary>
@@ -318,7 +318,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->Position.X != 0 || particle->Position.Y != 0)
 			{
 				Vector2D normPos = default;
-				Vector2D.Normalize(ref particle->Position, ref normPos);
+				Vector2D.Normalize(in particle->Position, out normPos);
 				// A perpendicular to the radial unit vector, used for tangential acceleration.
 				// Radial and tangential forces are skipped at the exact emit point.
 				Vector2D radialAccel = new Vector2D(normPos.Y, -normPos.X);
@@ -338,12 +338,12 @@ namespace Evtero.Particles.Emotion
 			Vector2D magnetic;
 			magnetic.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
 			magnetic.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-			Vector2D.Add(ref external, ref magnetic, ref external);
+			Vector2D.Add(in external, in magnetic, out external);
 
 			Vector2D airResistance;
 			airResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
 			airResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-			Vector2D.Add(ref external, ref airResistance, ref external);
+			Vector2D.Add(in external, in airResistance, out external);
 
 			particle->Direction.X += external.X * timeInSeconds;
 			particle->Direction.Y += external.Y * timeInSeconds;
@@ -360,7 +360,7 @@ namespace Evtero.Particles.Emotion
 			// half its life with multiplier 2, it reaches BlendPosition fully.
 			float horizontalPercent = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
 			Vector2D blendPosition = physicsEnvironment.BlendPosition;
-			Vector2D.Mix(ref particle->RenderPosition, ref blendPosition, horizontalPercent, ref particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in blendPosition, horizontalPercent, out particle->RenderPosition);
 
 			float percent = particle->ElapsedTime / particle->LifeTime;
 			Vector2D startPoint = physicsEnvironment.StartPoint;
@@ -369,8 +369,8 @@ namespace Evtero.Particles.Emotion
 			Vector2D endPoint = physicsEnvironment.EndPoint;
 			Vector2D bezierPos = default;
 			// The Bezier offset is added after blending, so it is not affected by the blend.
-			Vector2D.CubicBezierInterpolation(ref startPoint, ref controlPoint1, ref controlPoint2, ref endPoint, percent, ref bezierPos);
-			Vector2D.Add(ref particle->RenderPosition, ref bezierPos, ref particle->RenderPosition);
+			Vector2D.CubicBezierInterpolation(in startPoint, in controlPoint1, in controlPoint2, in endPoint, percent, out bezierPos);
+			Vector2D.Add(in particle->RenderPosition, in bezierPos, out particle->RenderPosition);
 
 			// Apply turbulence
 			int u = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
@@ -408,12 +408,12 @@ namespace Evtero.Particles.Emotion
 			var coords = new Vector2D((prtr + offsetU)[offsetV * physicsEnvironment.TurbulenceMapImageSize.Width], 
 				(prtr + offsetU)[(physicsEnvironment.TurbulenceMapImageSize.Height - 1 - offsetV) * physicsEnvironment.TurbulenceMapImageSize.Width]);
 			// Maps a byte 0..255 to roughly -1..1: 0 gives -1, 255 gives 1, 128 gives about 0.004.
-			Vector2D.Multiply(ref coords, 2F / 255F, ref coords);
-			Vector2D.Subtract(ref coords, 1F, ref coords);
+			Vector2D.Multiply(in coords, 2F / 255F, out coords);
+			Vector2D.Subtract(in coords, 1F, out coords);
 			
 			Vector2D affectPositionVec = default;
-			Vector2D.Multiply(ref coords, physicsEnvironment.TurbulenceAffectPosition * fade, ref affectPositionVec);
-			Vector2D.Add(ref particle->RenderPosition, ref affectPositionVec, ref particle->RenderPosition);
+			Vector2D.Multiply(in coords, physicsEnvironment.TurbulenceAffectPosition * fade, out affectPositionVec);
+			Vector2D.Add(in particle->RenderPosition, in affectPositionVec, out particle->RenderPosition);
 
 			float affectSize = physicsEnvironment.TurbulenceAffectSize * fade;
 			// Render size is clamped at zero, while the underlying SizeX and SizeY keep their

@@ -38,9 +38,9 @@ namespace Evtero.Particles.Emotion
             Vector2D emitPosition;
             // Moves the emission point back from the current toward the previous emitter position
             // by delta, 0 being current and 1 previous.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emitPosition);
-            Vector2D.Multiply(ref emitPosition, delta, out emitPosition);
-            Vector2D.Add(ref emitterContext.Position, ref emitPosition, out (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitPosition);
+            Vector2D.Multiply(in emitPosition, delta, out emitPosition);
+            Vector2D.Add(in emitterContext.Position, in emitPosition, out (*particle).EmitPosition);
 
             // 计算初始位置
             Vector2D position, direction;
@@ -71,7 +71,7 @@ namespace Evtero.Particles.Emotion
             // gives no launch speed.
             if (direction.X != 0f || direction.Y != 0f)
             {
-                Vector2D.Normalize(ref direction, out direction);
+                Vector2D.Normalize(in direction, out direction);
             }
 
             (*particle).Direction.X = transform.A * direction.X + transform.B * direction.Y;

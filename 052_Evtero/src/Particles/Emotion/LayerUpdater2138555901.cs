@@ -29,9 +29,9 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0;
 
             Vector2D delta2D = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref delta2D);
-            Vector2D.Multiply(ref delta2D, delta, ref delta2D);
-            Vector2D.Add(ref emitterContext.Position, ref delta2D, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out delta2D);
+            Vector2D.Multiply(in delta2D, delta, out delta2D);
+            Vector2D.Add(in emitterContext.Position, in delta2D, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out emitPosition);
 
@@ -323,8 +323,8 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle7848008* particle, float timeInSeconds)
@@ -352,7 +352,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
                 Vector2D norm = default;
-                Vector2D.Normalize(ref particle->Position, ref norm);
+                Vector2D.Normalize(in particle->Position, out norm);
 
                 // This is the radial direction rotated by 90 degrees, used for tangential
                 // acceleration.
@@ -378,13 +378,13 @@ namespace Evtero.Particles.Emotion
             // to MagneticPoint.
             magneticAcceleration.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magneticAcceleration.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref acceleration, ref magneticAcceleration, ref acceleration);
+            Vector2D.Add(in acceleration, in magneticAcceleration, out acceleration);
 
             Vector2D dragAcceleration;
             // Drag is proportional to velocity and opposes it.
             dragAcceleration.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             dragAcceleration.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref acceleration, ref dragAcceleration, ref acceleration);
+            Vector2D.Add(in acceleration, in dragAcceleration, out acceleration);
 
             particle->Direction.X += acceleration.X * timeInSeconds;
             particle->Direction.Y += acceleration.Y * timeInSeconds;
@@ -403,16 +403,16 @@ namespace Evtero.Particles.Emotion
             // life fraction times BlendAlphaMultiplier.
             float rate = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
 
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, rate, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, rate, out particle->RenderPosition);
 
             float time = particle->ElapsedTime / particle->LifeTime; ;
 
             Vector2D position = default;
             // The curve offset is sampled at the life fraction and added only to the render
             // position. Position itself is not changed by it.
-            Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, time, ref position);
+            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, time, out position);
 
-            Vector2D.Add(ref particle->RenderPosition, ref position, ref particle->RenderPosition);
+            Vector2D.Add(in particle->RenderPosition, in position, out particle->RenderPosition);
 
             // TurbulenceEvolution scrolls the map lookup over the layer's elapsed time.
             int xCoord = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
@@ -451,12 +451,12 @@ namespace Evtero.Particles.Emotion
             turbulence.Y = mapImagePixel[xCoord + (physicsEnvironment.TurbulenceMapImageSize.Height - 1 - yCoord) * physicsEnvironment.TurbulenceMapImageSize.Width];
 
             // This maps a byte from 0..255 onto -1..1: 0 gives -1, 255 gives 1, and 127.5 gives 0.
-            Vector2D.Multiply(ref turbulence, 1 / 127.5f, ref turbulence);
-            Vector2D.Subtract(ref turbulence, 1.0f, ref turbulence);
+            Vector2D.Multiply(in turbulence, 1 / 127.5f, out turbulence);
+            Vector2D.Subtract(in turbulence, 1.0f, out turbulence);
 
             Vector2D turbulencePosition = default;
-            Vector2D.Multiply(ref turbulence, physicsEnvironment.TurbulenceAffectPosition * turbulenceFadeInRate, ref turbulencePosition);
-            Vector2D.Add(ref particle->RenderPosition, ref turbulencePosition, ref particle->RenderPosition);
+            Vector2D.Multiply(in turbulence, physicsEnvironment.TurbulenceAffectPosition * turbulenceFadeInRate, out turbulencePosition);
+            Vector2D.Add(in particle->RenderPosition, in turbulencePosition, out particle->RenderPosition);
 
             float turbulenceSize = physicsEnvironment.TurbulenceAffectSize * turbulenceFadeInRate;
             particle->RenderSizeX += turbulence.X * turbulenceSize;

@@ -263,7 +263,7 @@ namespace Evtero.Particles.Emotion
             // acceleration are skipped there.
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
-                Vector2D.Normalize(ref particle->Position, out Vector2D directionNormalized);
+                Vector2D.Normalize(in particle->Position, out Vector2D directionNormalized);
                 // A perpendicular of the radial direction, giving the tangential push.
                 var directionNormalizedCrossed = new Vector2D(directionNormalized.Y, -directionNormalized.X);
                 float radialAccelScalar = particle->RadialAccel;

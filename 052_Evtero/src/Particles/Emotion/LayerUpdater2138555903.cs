@@ -43,9 +43,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D vector;
 			// Position + (PrevPosition − Position) * delta: delta 0 gives the current emitter
 			// position and delta 1 gives the previous one.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out vector);
-			Vector2D.Multiply(ref vector, delta, out vector);
-			Vector2D.Add(ref emitterContext.Position, ref vector, out particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out vector);
+			Vector2D.Multiply(in vector, delta, out vector);
+			Vector2D.Add(in emitterContext.Position, in vector, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out pos);
 

@@ -36,13 +36,13 @@ namespace Evtero.Particles.Emotion
 
             Vector2D deltaEmitPosition;
 
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out deltaEmitPosition);
-            Vector2D.Multiply(ref deltaEmitPosition, delta, out deltaEmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaEmitPosition);
+            Vector2D.Multiply(in deltaEmitPosition, delta, out deltaEmitPosition);
             // Places the spawn point between this frame's and last frame's emitter positions.
             // delta 0 gives the current position and delta 1 the previous one. With 0.5, an
             // emitter that moved from (0,0) to (10,0) spawns at (5,0), so a fast emitter leaves a
             // continuous trail.
-            Vector2D.Add(ref emitterContext.Position, ref deltaEmitPosition, out particle->EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in deltaEmitPosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
 
@@ -73,7 +73,7 @@ namespace Evtero.Particles.Emotion
             // inherited speed moves it.
             if (position.X != 0.0f || position.Y != 0.0f)
             {
-                Vector2D.Normalize(ref position, out position);
+                Vector2D.Normalize(in position, out position);
             }
 
             particle->Direction.X = transform.A * position.X + transform.B * position.Y;

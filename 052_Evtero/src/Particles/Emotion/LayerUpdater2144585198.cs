@@ -27,9 +27,9 @@ namespace Evtero.Particles.Emotion
 			particle->ElapsedTime = 0f;
 
 			Vector2D v1;
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out v1);
-			Vector2D.Multiply(ref v1, delta, out v1);
-			Vector2D.Add(ref emitterContext.Position, ref v1, out particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out v1);
+			Vector2D.Multiply(in v1, delta, out v1);
+			Vector2D.Add(in emitterContext.Position, in v1, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out offset);
 			probability.X = random.NextFloat();
@@ -55,7 +55,7 @@ namespace Evtero.Particles.Emotion
 
 			if (offset.X != 0f || offset.Y != 0f)
 			{
-				Vector2D.Normalize(ref offset, out offset);
+				Vector2D.Normalize(in offset, out offset);
 			}
 
 			particle->Direction.X = transform.A * offset.X + transform.B * offset.Y;
@@ -345,7 +345,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->Position.X != 0f || particle->Position.Y != 0f)
 			{
 				Vector2D normalizedPosition;
-				Vector2D.Normalize(ref particle->Position, out normalizedPosition);
+				Vector2D.Normalize(in particle->Position, out normalizedPosition);
 				// Turns the radial unit vector by 90 degrees to give the tangential axis.
 				Vector2D tangentialPoint = new Vector2D(normalizedPosition.Y, -normalizedPosition.X);
 
@@ -363,12 +363,12 @@ namespace Evtero.Particles.Emotion
 			Vector2D magneticDirection;
 			magneticDirection.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
 			magneticDirection.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-			Vector2D.Add(ref sum, ref magneticDirection, out sum);
+			Vector2D.Add(in sum, in magneticDirection, out sum);
 
 			Vector2D resistanceAmount;
 			resistanceAmount.X = -particle->Direction.X * physicsEnvironment.AirResistance;
 			resistanceAmount.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-			Vector2D.Add(ref sum, ref resistanceAmount, out sum);
+			Vector2D.Add(in sum, in resistanceAmount, out sum);
 
 			particle->Direction.X += sum.X * timeInSeconds;
 			particle->Direction.Y += sum.Y * timeInSeconds;
@@ -430,10 +430,10 @@ namespace Evtero.Particles.Emotion
 
 			const float _2over255 = 2.0f / 255.0f;
 			// Maps a byte 0..255 to the range -1..1.
-			Vector2D.Multiply(ref offsetL, _2over255, out offsetL);
-			Vector2D.Subtract(ref offsetL, 1f, out offsetL);
-			Vector2D.Multiply(ref offsetL, physicsEnvironment.TurbulenceAffectPosition * turbulenceFadeInPercent, out Vector2D tmpV);
-			Vector2D.Add(ref particle->RenderPosition, ref tmpV, out particle->RenderPosition);
+			Vector2D.Multiply(in offsetL, _2over255, out offsetL);
+			Vector2D.Subtract(in offsetL, 1f, out offsetL);
+			Vector2D.Multiply(in offsetL, physicsEnvironment.TurbulenceAffectPosition * turbulenceFadeInPercent, out Vector2D tmpV);
+			Vector2D.Add(in particle->RenderPosition, in tmpV, out particle->RenderPosition);
 
 			float tmpT = physicsEnvironment.TurbulenceAffectSize * turbulenceFadeInPercent;
 

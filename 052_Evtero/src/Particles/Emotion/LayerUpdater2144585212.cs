@@ -42,9 +42,9 @@ namespace Evtero.Particles.Emotion {
             // by delta, where 0 means the current position. Example: previous (10, 0), current (0,
             // 0), delta 0.25 gives (2.5, 0), which spreads particles emitted within one frame
             // along the emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out deltaPosition);
-            Vector2D.Multiply(ref deltaPosition, delta, out deltaPosition);
-            Vector2D.Add(ref emitterContext.Position, ref deltaPosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPosition);
+            Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
+            Vector2D.Add(in emitterContext.Position, in deltaPosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
 
@@ -364,7 +364,7 @@ namespace Evtero.Particles.Emotion {
 
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f) {
                 Vector2D radialForce;
-                Vector2D.Normalize(ref particle->Position, out radialForce);
+                Vector2D.Normalize(in particle->Position, out radialForce);
                 Vector2D tangentialForce = new Vector2D(radialForce.Y, -radialForce.X);
 
                 radialForce.X *= particle->RadialAccel;
@@ -392,7 +392,7 @@ namespace Evtero.Particles.Emotion {
             Vector2D magne;
             magne.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magne.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref force, ref magne, out force);
+            Vector2D.Add(in force, in magne, out force);
 
 
             //
@@ -402,7 +402,7 @@ namespace Evtero.Particles.Emotion {
             Vector2D drag;
             drag.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             drag.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref force, ref drag, out force);
+            Vector2D.Add(in force, in drag, out force);
 
 
             //

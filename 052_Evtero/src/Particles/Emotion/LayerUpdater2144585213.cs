@@ -26,9 +26,9 @@ namespace Evtero.Particles.Emotion
             Vector2D v0 = default;
             // With delta 0 this gives the current emitter position, and with delta 1 the previous
             // one; values in between spread same-frame emissions along the emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref v0);
-            Vector2D.Multiply(ref v0, delta, ref v0);
-            Vector2D.Add(ref emitterContext.Position, ref v0, ref particle->EmitPosition); // emitter position
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out v0);
+            Vector2D.Multiply(in v0, delta, out v0);
+            Vector2D.Add(in emitterContext.Position, in v0, out particle->EmitPosition); // emitter position
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out v2); // offset position
 
@@ -345,8 +345,8 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
             // apply the scaling
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle13877320* particle, Single timeInSeconds)
         {
@@ -368,7 +368,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
                 Vector2D dir = default;
-                Vector2D.Normalize(ref particle->Position, ref dir); // radial acceleration
+                Vector2D.Normalize(in particle->Position, out dir); // radial acceleration
 
                 // (y, -x) is perpendicular to the radial direction, so TangentialAccel makes the
                 // particle swirl around the emit point.
@@ -390,12 +390,12 @@ namespace Evtero.Particles.Emotion
             // magnetic field
             v0.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             v0.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref acceleration, ref v0, ref acceleration);
+            Vector2D.Add(in acceleration, in v0, out acceleration);
 
             // AirResistance
             v0.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             v0.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref acceleration, ref v0, ref acceleration);
+            Vector2D.Add(in acceleration, in v0, out acceleration);
 
             // p' = p + v * t
             particle->Direction.X += acceleration.X * timeInSeconds;
@@ -412,12 +412,12 @@ namespace Evtero.Particles.Emotion
 
             // blend path
             Single t0 = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, t0, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, t0, out particle->RenderPosition);
 
             // bezier curve path
             t0 = particle->ElapsedTime / particle->LifeTime;
-            Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, t0, ref v0);
-            Vector2D.Add(ref particle->RenderPosition, ref v0, ref particle->RenderPosition);
+            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, t0, out v0);
+            Vector2D.Add(in particle->RenderPosition, in v0, out particle->RenderPosition);
 
             // turbulence (a vector field map image that create turbulence like a mirage r[u,v]=p[u+t*x, v+t*y]
             Int32 srcX = (Int32)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
@@ -446,12 +446,12 @@ namespace Evtero.Particles.Emotion
             // map, so one byte map gives two components.
             v0.Y = *((pMap + srcX) + (physicsEnvironment.TurbulenceMapImageSize.Height - 1 - srcY) * physicsEnvironment.TurbulenceMapImageSize.Width);
             // This maps a byte 0..255 to about -1..1, so the turbulence pushes both ways.
-            Vector2D.Multiply(ref v0, 2f / 255f, ref v0);
-            Vector2D.Subtract(ref v0, 1f, ref v0);
+            Vector2D.Multiply(in v0, 2f / 255f, out v0);
+            Vector2D.Subtract(in v0, 1f, out v0);
 
             // turbulence affect position
-            Vector2D.Multiply(ref v0, physicsEnvironment.TurbulenceAffectPosition * t0, ref v1);
-            Vector2D.Add(ref particle->RenderPosition, ref v1, ref particle->RenderPosition);
+            Vector2D.Multiply(in v0, physicsEnvironment.TurbulenceAffectPosition * t0, out v1);
+            Vector2D.Add(in particle->RenderPosition, in v1, out particle->RenderPosition);
 
             // turbulence affect particle size
             Single scale = physicsEnvironment.TurbulenceAffectSize * t0;

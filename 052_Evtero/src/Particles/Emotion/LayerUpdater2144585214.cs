@@ -29,12 +29,12 @@ namespace Evtero.Particles.Emotion
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0f;
 
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref vector);
-            Vector2D.Multiply(ref vector, delta, ref vector);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out vector);
+            Vector2D.Multiply(in vector, delta, out vector);
             // The emit point is placed between the current and previous emitter positions by delta
             // (0 = current, 1 = previous), which spreads the particles of one frame along the
             // emitter's path.
-            Vector2D.Add(ref emitterContext.Position, ref vector, ref particle->EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in vector, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 
@@ -295,8 +295,8 @@ namespace Evtero.Particles.Emotion
 
         protected void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle13877320* particle, float timeInSeconds)
@@ -316,7 +316,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
                 Vector2D normalized = default;
-                Vector2D.Normalize(ref particle->Position, ref normalized);
+                Vector2D.Normalize(in particle->Position, out normalized);
                 // Perpendicular (y, -x), which is the normalized offset turned a quarter turn.
                 Vector2D perpendicularAcceleration = new Vector2D(normalized.Y, -normalized.X);
 
@@ -333,11 +333,11 @@ namespace Evtero.Particles.Emotion
             // absolute position.
             endPosition.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             endPosition.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref acceleration, ref endPosition, ref acceleration);
+            Vector2D.Add(in acceleration, in endPosition, out acceleration);
             // Drag is opposite and proportional to the current velocity.
             endPosition.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             endPosition.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref acceleration, ref endPosition, ref acceleration);
+            Vector2D.Add(in acceleration, in endPosition, out acceleration);
 
             // Velocity is updated before position, so this step's acceleration already moves the
             // particle within the same step.
@@ -354,12 +354,12 @@ namespace Evtero.Particles.Emotion
             // Blending and the Bezier offset act only on the render position. The simulated
             // Position is not affected by them, so they do not build up from frame to frame.
             float blendAlpha = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendAlpha, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendAlpha, out particle->RenderPosition);
 
             float cubicAlpha = particle->ElapsedTime / particle->LifeTime;
             Vector2D controlPoint = default;
-            Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, cubicAlpha, ref controlPoint);
-            Vector2D.Add(ref particle->RenderPosition, ref controlPoint, ref particle->RenderPosition);
+            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, cubicAlpha, out controlPoint);
+            Vector2D.Add(in particle->RenderPosition, in controlPoint, out particle->RenderPosition);
 
             // Turbulence
             int x = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
@@ -394,12 +394,12 @@ namespace Evtero.Particles.Emotion
             turbulenceAmount.Y = turbulenceImage[x_mod_w + (physicsEnvironment.TurbulenceMapImageSize.Height - 1 - y_mod_h) * physicsEnvironment.TurbulenceMapImageSize.Width];
             // Maps a byte from 0..255 onto 0..2, and the subtraction below shifts it to -1..1
             // (2/255 = 0.007843138).
-            Vector2D.Multiply(ref turbulenceAmount, 0.007843138f, ref turbulenceAmount);
-            Vector2D.Subtract(ref turbulenceAmount, 1f, ref turbulenceAmount);
+            Vector2D.Multiply(in turbulenceAmount, 0.007843138f, out turbulenceAmount);
+            Vector2D.Subtract(in turbulenceAmount, 1f, out turbulenceAmount);
 
             Vector2D turbulencePosition = default;
-            Vector2D.Multiply(ref turbulenceAmount, physicsEnvironment.TurbulenceAffectPosition * fadeIn, ref turbulencePosition);
-            Vector2D.Add(ref particle->RenderPosition, ref turbulencePosition, ref particle->RenderPosition);
+            Vector2D.Multiply(in turbulenceAmount, physicsEnvironment.TurbulenceAffectPosition * fadeIn, out turbulencePosition);
+            Vector2D.Add(in particle->RenderPosition, in turbulencePosition, out particle->RenderPosition);
             float turbulenceSize = physicsEnvironment.TurbulenceAffectSize * fadeIn;
             particle->RenderSizeX = particle->RenderSizeX + turbulenceAmount.X * turbulenceSize;
             // Turbulence can push the size below zero, so it is clamped here. Only RenderSizeX is

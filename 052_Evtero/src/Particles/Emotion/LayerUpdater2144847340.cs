@@ -48,7 +48,7 @@ namespace Evtero.Particles.Emotion {
             vector.X += emitter.DirectionOrigin.X;
             vector.Y += emitter.DirectionOrigin.Y;
             if (vector.X != 0 || vector.Y != 0) {
-                Vector2D.Normalize(ref vector, out vector);
+                Vector2D.Normalize(in vector, out vector);
             }
 
             particle->Direction.X = transform.A * vector.X + transform.B * vector.Y;

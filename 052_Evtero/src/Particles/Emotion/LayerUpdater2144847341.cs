@@ -30,9 +30,9 @@ Vector2D delta2 = default;
 // EmitPosition is placed between the emitter's current and previous position by delta. With delta
 // 0 it is the current position, and with delta 1 it is the previous one. This spreads particles
 // emitted within one frame along the emitter's path.
-Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref delta2);
-Vector2D.Multiply(ref delta2, delta, ref delta2);
-Vector2D.Add(ref emitterContext.Position, ref delta2, ref (*particle).EmitPosition);
+Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out delta2);
+Vector2D.Multiply(in delta2, delta, out delta2);
+Vector2D.Add(in emitterContext.Position, in delta2, out (*particle).EmitPosition);
 
 layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out var position);
 
@@ -59,7 +59,7 @@ position.Y += emitter.DirectionOrigin.Y;
 // A zero vector is left as it is, because it cannot be normalised. Otherwise, the direction points
 // outward from the emit point, shifted by DirectionOrigin.
 if (position.X != 0.0f || position.Y != 0.0f)
-Vector2D.Normalize(ref position, ref position);
+Vector2D.Normalize(in position, out position);
 
 (*particle).Direction.X = transform.A * position.X + transform.B * position.Y;
 (*particle).Direction.Y = transform.C * position.X + transform.D * position.Y;
@@ -345,8 +345,8 @@ PhysicsEnvironmentContext* context)
 Vector2D scaleValue = scale;
 Vector2D gravity = environment.Gravity;
 Vector2D wind = environment.Wind;
-Vector2D.Multiply(ref scaleValue, ref gravity, ref (*context).Gravity);
-Vector2D.Multiply(ref scaleValue, ref wind, ref (*context).Wind);
+Vector2D.Multiply(in scaleValue, in gravity, out (*context).Gravity);
+Vector2D.Multiply(in scaleValue, in wind, out (*context).Wind);
 }
 
 protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment,
@@ -368,7 +368,7 @@ if ((*particle).Position.X != 0.0f || (*particle).Position.Y != 0.0f)
 {
 Vector2D t1 = default, t2;
 
-Vector2D.Normalize(ref (*particle).Position, ref t1);
+Vector2D.Normalize(in (*particle).Position, out t1);
 // The vector is rotated 90 degrees from the radial direction to give the tangential axis.
 t2 = new Vector2D(t1.Y, -t1.X);
 
@@ -392,12 +392,12 @@ t3.X = (physicsEnvironment.MagneticPoint.X - (*particle).EmitPosition.X - (*part
 physicsEnvironment.MagneticForce;
 t3.Y = (physicsEnvironment.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) *
 physicsEnvironment.MagneticForce;
-Vector2D.Add(ref directionAccel, ref t3, ref directionAccel);
+Vector2D.Add(in directionAccel, in t3, out directionAccel);
 
 // Drag is proportional to velocity and opposes it.
 t3.X = -(*particle).Direction.X * physicsEnvironment.AirResistance;
 t3.Y = -(*particle).Direction.Y * physicsEnvironment.AirResistance;
-Vector2D.Add(ref directionAccel, ref t3, ref directionAccel);
+Vector2D.Add(in directionAccel, in t3, out directionAccel);
 
 /* Update direction. */
 (*particle).Direction.X += directionAccel.X * timeInSeconds;
@@ -417,7 +417,7 @@ Vector2D.Add(ref directionAccel, ref t3, ref directionAccel);
 /* Apply blend position */
 float t4 = (*particle).ElapsedTime / (*particle).LifeTime * physicsEnvironment.BlendAlphaMultiplier;
 Vector2D blendPosition = physicsEnvironment.BlendPosition;
-Vector2D.Mix(ref (*particle).RenderPosition, ref blendPosition, t4, ref (*particle).RenderPosition);
+Vector2D.Mix(in (*particle).RenderPosition, in blendPosition, t4, out (*particle).RenderPosition);
 
 /* Apply bezier position */
 t4 = (*particle).ElapsedTime / (*particle).LifeTime;
@@ -425,11 +425,11 @@ Vector2D startPoint = physicsEnvironment.StartPoint;
 Vector2D controlPoint1 = physicsEnvironment.CPoint1;
 Vector2D controlPoint2 = physicsEnvironment.CPoint2;
 Vector2D endPoint = physicsEnvironment.EndPoint;
-Vector2D.CubicBezierInterpolation(ref startPoint,
-ref controlPoint1,
-ref controlPoint2,
-ref endPoint, t4, ref t3);
-Vector2D.Add(ref (*particle).RenderPosition, ref t3, ref (*particle).RenderPosition);
+Vector2D.CubicBezierInterpolation(in startPoint,
+in controlPoint1,
+in controlPoint2,
+in endPoint, t4, out t3);
+Vector2D.Add(in (*particle).RenderPosition, in t3, out (*particle).RenderPosition);
 
 /* Apply turbulence mapping */
 var xCoord = (int)((*particle).RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
@@ -462,13 +462,13 @@ displacement.Y = pixelPointer[x + (physicsEnvironment.TurbulenceMapImageSize.Hei
 physicsEnvironment.TurbulenceMapImageSize.Width];
 
 // A byte from 0 to 255 is mapped to a range of -1 to 1.
-Vector2D.Multiply(ref displacement, 2.0f / 0xff, ref displacement);
-Vector2D.Subtract(ref displacement, 1.0f, ref displacement);
-Vector2D.Multiply(ref displacement, physicsEnvironment.TurbulenceAffectPosition * t4, ref t3);
+Vector2D.Multiply(in displacement, 2.0f / 0xff, out displacement);
+Vector2D.Subtract(in displacement, 1.0f, out displacement);
+Vector2D.Multiply(in displacement, physicsEnvironment.TurbulenceAffectPosition * t4, out t3);
 
 unchecked
 {
-Vector2D.Add(ref (*particle).RenderPosition, ref t3, ref (*particle).RenderPosition);
+Vector2D.Add(in (*particle).RenderPosition, in t3, out (*particle).RenderPosition);
 }
 
 t4 = physicsEnvironment.TurbulenceAffectSize * t4;

@@ -37,10 +37,10 @@ namespace Evtero.Particles.Emotion
             // EmitPosition = Position + (PrevPosition - Position) * delta. A delta of 0 puts the
             // particle at the current emitter position and 1 at the previous one. For example,
             // with Position (10,0), PrevPosition (0,0) and delta 0.25, it lands at (7.5,0).
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out lastPosition);
-			Vector2D.Multiply(ref lastPosition, delta, out lastPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out lastPosition);
+			Vector2D.Multiply(in lastPosition, delta, out lastPosition);
 
-			Vector2D.Add(ref emitterContext.Position, ref lastPosition, out particle->EmitPosition);
+			Vector2D.Add(in emitterContext.Position, in lastPosition, out particle->EmitPosition);
 
             Vector2D position;
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
@@ -73,7 +73,7 @@ namespace Evtero.Particles.Emotion
             // A zero vector is left as is rather than normalized, which avoids a division by zero
             // and gives the particle only inherited speed.
             if(position.X != 0.0f || position.Y != 0.0f)
-                Vector2D.Normalize(ref position, out position);
+                Vector2D.Normalize(in position, out position);
 
             particle->Direction.X = transform.A * position.X + transform.B * position.Y;
             particle->Direction.Y = transform.C * position.X + transform.D * position.Y;
@@ -420,7 +420,7 @@ namespace Evtero.Particles.Emotion
             magneticForce.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magneticForce.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref totalForce, ref magneticForce, out totalForce);
+            Vector2D.Add(in totalForce, in magneticForce, out totalForce);
 
             Vector2D airResistance;
             // Drag is proportional to velocity, and it is applied through the force sum before the
@@ -428,7 +428,7 @@ namespace Evtero.Particles.Emotion
             airResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             airResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref totalForce, ref airResistance, out totalForce);
+            Vector2D.Add(in totalForce, in airResistance, out totalForce);
 
             particle->Direction.X += totalForce.X * timeInSeconds;
             particle->Direction.Y += totalForce.Y * timeInSeconds;
@@ -447,7 +447,7 @@ namespace Evtero.Particles.Emotion
             // The render position drifts toward BlendPosition as the particle ages, scaled by
             // BlendAlphaMultiplier.
             float interp = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, physicsEnvironment.BlendPosition, interp, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, physicsEnvironment.BlendPosition, interp, out particle->RenderPosition);
 
             interp = particle->ElapsedTime / particle->LifeTime;
 
@@ -455,7 +455,7 @@ namespace Evtero.Particles.Emotion
             // The Bezier offset is added on top of the simulated position and follows normalized
             // age.
             Vector2D.CubicBezierInterpolation(physicsEnvironment.StartPoint, physicsEnvironment.CPoint1, physicsEnvironment.CPoint2, physicsEnvironment.EndPoint, interp, out p);
-            Vector2D.Add(ref particle->RenderPosition, ref p, out particle->RenderPosition);
+            Vector2D.Add(in particle->RenderPosition, in p, out particle->RenderPosition);
 
             int xPos = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
             int yPos = (int)(particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);
@@ -493,7 +493,7 @@ namespace Evtero.Particles.Emotion
             Vector2D.Subtract(offset, 1.0f, out offset);
             Vector2D.Multiply(offset, physicsEnvironment.TurbulenceAffectPosition * fadeIn, out Vector2D turbulence);
 
-            Vector2D.Add(ref particle->RenderPosition, ref turbulence, out particle->RenderPosition);
+            Vector2D.Add(in particle->RenderPosition, in turbulence, out particle->RenderPosition);
 
             float turbulenceSize = physicsEnvironment.TurbulenceAffectSize * fadeIn;
             // Turbulence also changes render size, and the result is clamped at 0 so it never

@@ -44,9 +44,9 @@ namespace Evtero.Particles.Emotion
             // EmitPosition = Position + (PrevPosition - Position) * delta. delta 0 gives the
             // current position and 1 gives the previous one, so particles emitted during one frame
             // spread along the emitter's path instead of stacking up.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out var oldEmitterPosition);
-            Vector2D.Multiply(ref oldEmitterPosition, delta, out oldEmitterPosition);
-            Vector2D.Add(ref emitterContext.Position, ref oldEmitterPosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out var oldEmitterPosition);
+            Vector2D.Multiply(in oldEmitterPosition, delta, out oldEmitterPosition);
+            Vector2D.Add(in emitterContext.Position, in oldEmitterPosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out var position);
 
@@ -384,14 +384,14 @@ namespace Evtero.Particles.Emotion
                 physicsEnvironment.MagneticForce;
             newAccel.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) *
                 physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref resultantAccel, ref newAccel, out resultantAccel);
+            Vector2D.Add(in resultantAccel, in newAccel, out resultantAccel);
 
             Vector2D dragResistance;
             // Drag is proportional to velocity and opposes it.
             dragResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             dragResistance.Y = -particle->Direction.Y *
                 physicsEnvironment.AirResistance;
-            Vector2D.Add(ref resultantAccel, ref dragResistance, out resultantAccel);
+            Vector2D.Add(in resultantAccel, in dragResistance, out resultantAccel);
 
             particle->Direction.X += resultantAccel.X * timeInSeconds;
             particle->Direction.Y += resultantAccel.Y * timeInSeconds;
@@ -408,13 +408,13 @@ namespace Evtero.Particles.Emotion
             // Pulls the render position toward BlendPosition as the particle ages. The amount is
             // age/LifeTime times the multiplier.
             var tempLerp = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, tempLerp, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, tempLerp, out particle->RenderPosition);
 
             var tempLerp2 = particle->ElapsedTime / particle->LifeTime;
 
             // Adds a Bezier offset that follows the particle's age/LifeTime along the curve.
-            Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, tempLerp2, out var resultTemp);
-            Vector2D.Add(ref particle->RenderPosition, ref resultTemp, out particle->RenderPosition);
+            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, tempLerp2, out var resultTemp);
+            Vector2D.Add(in particle->RenderPosition, in resultTemp, out particle->RenderPosition);
 
             // Texture sampling.
             int tempIX = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime),
@@ -461,7 +461,7 @@ namespace Evtero.Particles.Emotion
             Vector2D.Subtract(turbulenceAccel, 1.0f, out turbulenceAccel);
             Vector2D.Multiply(turbulenceAccel,
                 physicsEnvironment.TurbulenceAffectPosition * turbulenceFadeIn, out var resultant1);
-            Vector2D.Add(ref particle->RenderPosition, ref resultant1, out particle->RenderPosition);
+            Vector2D.Add(in particle->RenderPosition, in resultant1, out particle->RenderPosition);
 
             var resultant2 = physicsEnvironment.TurbulenceAffectSize * turbulenceFadeIn;
             particle->RenderSizeX += turbulenceAccel.X * resultant2;

@@ -26,10 +26,10 @@ namespace Evtero.Particles.Emotion
 			// delta = 0 places the particle at the emitter's current position and delta = 1 at its
 			// previous one. This spreads particles emitted within one frame along the emitter's
 			// path.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitterDelta);
-			Vector2D.Multiply(ref emitterDelta, delta, ref emitterDelta);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterDelta);
+			Vector2D.Multiply(in emitterDelta, delta, out emitterDelta);
 
-			Vector2D.Add(ref emitterContext.Position, ref emitterDelta, ref particle->EmitPosition);
+			Vector2D.Add(in emitterContext.Position, in emitterDelta, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out var newPos);
 

@@ -25,9 +25,9 @@ namespace Evtero.Particles.Emotion
             var deltaPosition = Vector2D.Zero;
             // EmitPosition = Position + (PrevPosition - Position) * delta. A delta of 0 gives the
             // current position and 1 gives the previous one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaPosition);
-            Vector2D.Multiply(ref deltaPosition, delta, ref deltaPosition);
-            Vector2D.Add(ref emitterContext.Position, ref deltaPosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPosition);
+            Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
+            Vector2D.Add(in emitterContext.Position, in deltaPosition, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out tmpPosition);
             // buf keeps the two jitter values. They are reused below to sample the colour mask, so
             // a particle's colour matches where in the variance box it spawned.
@@ -323,12 +323,12 @@ namespace Evtero.Particles.Emotion
             temp.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             temp.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref accel, ref temp, out accel);
+            Vector2D.Add(in accel, in temp, out accel);
 
             temp.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             temp.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref accel, ref temp, out accel);
+            Vector2D.Add(in accel, in temp, out accel);
             particle->Direction.X += accel.X * timeInSeconds;
             particle->Direction.Y += accel.Y * timeInSeconds;
             particle->Position.X += particle->Direction.X * timeInSeconds;
@@ -340,14 +340,14 @@ namespace Evtero.Particles.Emotion
             // The blend and the Bezier offset are applied only to RenderPosition. They are
             // recomputed from Position each step and never build up in the simulated state.
             float blendAmount = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendAmount, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendAmount, out particle->RenderPosition);
             float interpolationAmount = particle->ElapsedTime / particle->LifeTime;
             var temp1 = Vector2D.Zero;
-            Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint,
-                ref physicsEnvironment.CPoint1,
-                ref physicsEnvironment.CPoint2,
-                ref physicsEnvironment.EndPoint, interpolationAmount, out temp1);
-            Vector2D.Add(ref particle->RenderPosition, ref temp1, out particle->RenderPosition);
+            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint,
+                in physicsEnvironment.CPoint1,
+                in physicsEnvironment.CPoint2,
+                in physicsEnvironment.EndPoint, interpolationAmount, out temp1);
+            Vector2D.Add(in particle->RenderPosition, in temp1, out particle->RenderPosition);
             var mapPositionX = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
             var mapPositionY = (int)(particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);
             // Negative positions are folded onto positive ones, so the division and remainder
@@ -377,7 +377,7 @@ namespace Evtero.Particles.Emotion
             Vector2D.Subtract(temp, 1.0f, out temp);
             var affectPositionAmount = physicsEnvironment.TurbulenceAffectPosition * fadeInAmount;
             Vector2D.Multiply(temp, affectPositionAmount, out temp1);
-            Vector2D.Add(ref particle->RenderPosition, ref temp1, out particle->RenderPosition);
+            Vector2D.Add(in particle->RenderPosition, in temp1, out particle->RenderPosition);
             var affectSizeAmount = physicsEnvironment.TurbulenceAffectSize * fadeInAmount;
             particle->RenderSizeX += temp.X * affectSizeAmount;
             // Turbulence can shrink a particle but never gives it a negative size.

@@ -27,9 +27,9 @@ namespace Evtero.Particles.Emotion
 			particle->ElapsedTime = 0f;
 			
 			Vector2D vector2D = default;
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref vector2D);
-			Vector2D.Multiply(ref vector2D, delta, ref vector2D);
-			Vector2D.Add(ref emitterContext.Position, ref vector2D, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out vector2D);
+			Vector2D.Multiply(in vector2D, delta, out vector2D);
+			Vector2D.Add(in emitterContext.Position, in vector2D, out particle->EmitPosition);
 			
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 			
@@ -54,7 +54,7 @@ namespace Evtero.Particles.Emotion
 			// then starts with only inherited speed.
 			if (position.X != 0.0f || position.Y != 0.0f)
 			{
-				Vector2D.Normalize(ref position, ref position);
+				Vector2D.Normalize(in position, out position);
 			}
 			
 			particle->Direction.X = transform.A * position.X + transform.B * position.Y;
@@ -273,8 +273,8 @@ namespace Evtero.Particles.Emotion
 
 		protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
 		{
-			Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-			Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+			Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+			Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
 		}
 
 		protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle15974472* particle, float timeInSeconds)
@@ -295,7 +295,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
 			{
 				Vector2D v1 = default, v2;
-				Vector2D.Normalize(ref particle->Position, ref v1);
+				Vector2D.Normalize(in particle->Position, out v1);
 				v2 = new Vector2D(v1.Y, -v1.X);
 				v1.X *= particle->RadialAccel;
 				v1.Y *= particle->RadialAccel;
@@ -312,12 +312,12 @@ namespace Evtero.Particles.Emotion
 			Vector2D v3;
 			v3.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
 			v3.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-			Vector2D.Add(ref a, ref v3, ref a);
+			Vector2D.Add(in a, in v3, out a);
 
 			Vector2D v4;
 			v4.X = -particle->Direction.X * physicsEnvironment.AirResistance;
 			v4.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-			Vector2D.Add(ref a, ref v4, ref a);
+			Vector2D.Add(in a, in v4, out a);
 
 			particle->Direction.X += a.X * timeInSeconds;
 			particle->Direction.Y += a.Y * timeInSeconds;
@@ -332,12 +332,12 @@ namespace Evtero.Particles.Emotion
 			Vector2D v6 = default;
 			// Pulls the drawn position toward BlendPosition more as the particle ages; Position
 			// itself is untouched, so the blend does not feed back into the physics.
-			Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier, ref particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier, out particle->RenderPosition);
 
 			float elapsedTime = particle->ElapsedTime / particle->LifeTime;
 			Vector2D v7 = new Vector2D();
-			Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, elapsedTime, ref v7);
-			Vector2D.Add(ref particle->RenderPosition, ref v7, ref particle->RenderPosition);
+			Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, elapsedTime, out v7);
+			Vector2D.Add(in particle->RenderPosition, in v7, out particle->RenderPosition);
 
 			int x = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
 			int y = (int)(particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);
@@ -376,10 +376,10 @@ namespace Evtero.Particles.Emotion
 			
 			// Maps a byte from 0..255 to about -1..1: 0 gives -1, 255 gives 1 (0.007843138 is
 			// 2/255).
-			Vector2D.Multiply(ref v8, 0.007843138f, ref v8);
-			Vector2D.Subtract(ref v8, 1f, ref v8);
-			Vector2D.Multiply(ref v8, physicsEnvironment.TurbulenceAffectPosition * value2, ref v6);
-			Vector2D.Add(ref particle->RenderPosition, ref v6, ref particle->RenderPosition);
+			Vector2D.Multiply(in v8, 0.007843138f, out v8);
+			Vector2D.Subtract(in v8, 1f, out v8);
+			Vector2D.Multiply(in v8, physicsEnvironment.TurbulenceAffectPosition * value2, out v6);
+			Vector2D.Add(in particle->RenderPosition, in v6, out particle->RenderPosition);
 			
 			var num11 = physicsEnvironment.TurbulenceAffectSize * value2;
 			particle->RenderSizeX += v8.X * num11;

@@ -35,9 +35,9 @@ namespace Evtero.Particles.Emotion
             // This is the parent's movement from its current to its previous position. Scaling it
             // by __delta places the child that fraction of the way back along the parent's path
             // this frame.
-            Vector2D.Subtract(ref __emitterContext.PrevPosition, ref __emitterContext.Position, ref __velocity);
-            Vector2D.Multiply(ref __velocity, __delta, ref __velocity);
-            Vector2D.Add(ref __emitterContext.Position, ref __velocity, ref __p->EmitPosition);
+            Vector2D.Subtract(in __emitterContext.PrevPosition, in __emitterContext.Position, out __velocity);
+            Vector2D.Multiply(in __velocity, __delta, out __velocity);
+            Vector2D.Add(in __emitterContext.Position, in __velocity, out __p->EmitPosition);
 
             // Emit writes a local offset from the emitter shape. Variance and emitter position are
             // added to it before the transform.
@@ -59,7 +59,7 @@ namespace Evtero.Particles.Emotion
             position.X += emitter.DirectionOrigin.X;
             position.Y += emitter.DirectionOrigin.Y;
             if (position.X != 0f || position.Y != 0f)
-                Vector2D.Normalize(ref position, ref position);
+                Vector2D.Normalize(in position, out position);
             __p->Direction.X = __transform.A * position.X + __transform.B * position.Y;
             __p->Direction.Y = __transform.C * position.X + __transform.D * position.Y;
 
@@ -395,8 +395,8 @@ namespace Evtero.Particles.Emotion
         {
             // Gravity and wind are scaled per axis by the layer scale once per frame, not per
             // particle.
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         /// <summary>
@@ -428,7 +428,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Calculate normal (only if radial accel or tangential accel is not zero)
                 Vector2D normal = default;
-                Vector2D.Normalize(ref particle->Position, ref normal);
+                Vector2D.Normalize(in particle->Position, out normal);
 
                 // Calculate orthogonal normal
                 Vector2D orthogonalNormal = new Vector2D(normal.Y, -normal.X);
@@ -453,7 +453,7 @@ namespace Evtero.Particles.Emotion
             // position to the magnetic point, like a spring, and is not an inverse-square force.
             magneticVector.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magneticVector.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref accel, ref magneticVector, ref accel);
+            Vector2D.Add(in accel, in magneticVector, out accel);
 
             // Apply air resistance
             Vector2D airResistanceForce;
@@ -461,7 +461,7 @@ namespace Evtero.Particles.Emotion
             // or the velocity overshoots and changes sign.
             airResistanceForce.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             airResistanceForce.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref accel, ref airResistanceForce, ref accel);
+            Vector2D.Add(in accel, in airResistanceForce, out accel);
 
             // Calculate new direction
             particle->Direction.X += (accel.X * timeInSeconds);
@@ -487,14 +487,14 @@ namespace Evtero.Particles.Emotion
             // Blend position
             //
             float blendRate = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendRate, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendRate, out particle->RenderPosition);
 
             // The curve offset is added on top of the simulated position and does not feed back
             // into Position.
             float newTime = particle->ElapsedTime / particle->LifeTime;
             Vector2D result = default;
-            Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, newTime, ref result);
-            Vector2D.Add(ref particle->RenderPosition, ref result, ref particle->RenderPosition);
+            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, newTime, out result);
+            Vector2D.Add(in particle->RenderPosition, in result, out particle->RenderPosition);
 
 
             //
@@ -533,12 +533,12 @@ namespace Evtero.Particles.Emotion
             turbulence.Y = (float)(rgbData + xmodulo)[yTurbTexture * physicsEnvironment.TurbulenceMapImageSize.Width];
 
             // This maps a byte from 0 to 255 into the range -1 to 1.
-            Vector2D.Multiply(ref turbulence, (2f / 255f), ref turbulence);
-            Vector2D.Subtract(ref turbulence, 1f, ref turbulence);
+            Vector2D.Multiply(in turbulence, (2f / 255f), out turbulence);
+            Vector2D.Subtract(in turbulence, 1f, out turbulence);
 
             Vector2D computedPosAffect = default;
-            Vector2D.Multiply(ref turbulence, physicsEnvironment.TurbulenceAffectPosition * turbulenceRate, ref computedPosAffect);
-            Vector2D.Add(ref particle->RenderPosition, ref computedPosAffect, ref particle->RenderPosition);
+            Vector2D.Multiply(in turbulence, physicsEnvironment.TurbulenceAffectPosition * turbulenceRate, out computedPosAffect);
+            Vector2D.Add(in particle->RenderPosition, in computedPosAffect, out particle->RenderPosition);
 
             float computedSizeAffect = physicsEnvironment.TurbulenceAffectSize * turbulenceRate;
             particle->RenderSizeX += turbulence.X * computedSizeAffect;

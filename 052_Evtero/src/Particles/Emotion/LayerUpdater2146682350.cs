@@ -40,9 +40,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D temp;
 			// EmitPosition = Position + (PrevPosition - Position) * delta. A delta of 0 gives the
 			// current position and 1 gives the previous one.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out temp);
-			Vector2D.Multiply(ref temp, delta, out temp);
-			Vector2D.Add(ref emitterContext.Position, ref temp, out particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out temp);
+			Vector2D.Multiply(in temp, delta, out temp);
+			Vector2D.Add(in emitterContext.Position, in temp, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 			// The same random numbers also choose the colour mask pixel below, so the position
@@ -66,7 +66,7 @@ namespace Evtero.Particles.Emotion
 			// the particle gets only inherited speed.
 			if (position.X != 0 || position.Y != 0)
 			{
-				Vector2D.Normalize(ref position, out position);
+				Vector2D.Normalize(in position, out position);
 			}
 			particle->Direction.X = transform.A * position.X + transform.B * position.Y;
 			particle->Direction.Y = transform.C * position.X + transform.D * position.Y;
@@ -382,7 +382,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->Position.X != 0 || particle->Position.Y != 0)
 			{
 				Vector2D screenDir;
-				Vector2D.Normalize(ref particle->Position, out screenDir);
+				Vector2D.Normalize(in particle->Position, out screenDir);
 				// Perpendicular to the radial direction, which gives the tangential push.
 				Vector2D normalDir = new Vector2D(screenDir.Y, -screenDir.X);
 				screenDir.X *= particle->RadialAccel;

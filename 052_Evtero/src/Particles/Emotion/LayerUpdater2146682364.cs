@@ -40,10 +40,10 @@ namespace Evtero.Particles.Emotion
             // The offset is the emitter's movement from the current position back toward the
             // previous one. delta picks a fraction of it, so a particle due earlier in the frame
             // starts further back along the path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref velocity);
-            Vector2D.Multiply(ref velocity, delta, ref velocity);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out velocity);
+            Vector2D.Multiply(in velocity, delta, out velocity);
 
-            Vector2D.Add(ref emitterContext.Position, ref velocity, ref particle->EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in velocity, out particle->EmitPosition);
 
             // generate random emitter funciton value
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out v1);
@@ -347,8 +347,8 @@ namespace Evtero.Particles.Emotion
             in Vector2D scale,
             PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(scale, environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(scale, environment.Wind, ref context->Wind);
+            Vector2D.Multiply(scale, environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(scale, environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(
@@ -377,7 +377,7 @@ namespace Evtero.Particles.Emotion
             {
                 Vector2D v0 = default;
 
-                Vector2D.Normalize(particle->Position, ref v0);
+                Vector2D.Normalize(particle->Position, out v0);
 
                 // This is the radial direction turned a quarter turn, so it gives a tangential
                 // push around the emit point.
@@ -408,13 +408,13 @@ namespace Evtero.Particles.Emotion
                 (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y)
                 * physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref acceleration, ref v2, ref acceleration);
+            Vector2D.Add(in acceleration, in v2, out acceleration);
 
             // specify air resistance
             v2.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             v2.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref acceleration, ref v2, ref acceleration);
+            Vector2D.Add(in acceleration, in v2, out acceleration);
 
             particle->Direction.X += acceleration.X * timeInSeconds;
             particle->Direction.Y += acceleration.Y * timeInSeconds;
@@ -432,7 +432,7 @@ namespace Evtero.Particles.Emotion
 
             // apply blend positin;
             float blendAmmount = (particle->ElapsedTime / particle->LifeTime) * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(particle->RenderPosition, physicsEnvironment.BlendPosition, blendAmmount, ref particle->RenderPosition);
+            Vector2D.Mix(particle->RenderPosition, physicsEnvironment.BlendPosition, blendAmmount, out particle->RenderPosition);
 
             // apply cubic bezier path
             float t = particle->ElapsedTime / particle->LifeTime;
@@ -444,11 +444,11 @@ namespace Evtero.Particles.Emotion
                 physicsEnvironment.CPoint2,
                 physicsEnvironment.EndPoint,
                 t,
-                ref v3);
+                out v3);
 
             // The bezier offset is added to the render position only, so the physics position is
             // not changed by it.
-            Vector2D.Add(particle->RenderPosition, v3, ref particle->RenderPosition);
+            Vector2D.Add(particle->RenderPosition, v3, out particle->RenderPosition);
 
             // apply turbulence
             int xPos = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
@@ -489,11 +489,11 @@ namespace Evtero.Particles.Emotion
 
             // Each byte 0..255 maps to the range -1..1 (0 gives -1, 255 gives 1), so turbulence
             // can push either way.
-            Vector2D.Multiply(v4, 2.0f / 255.0f, ref v4);
-            Vector2D.Subtract(v4, 1.0f, ref v4);
+            Vector2D.Multiply(v4, 2.0f / 255.0f, out v4);
+            Vector2D.Subtract(v4, 1.0f, out v4);
             Vector2D turbulenceOffset = default;
-            Vector2D.Multiply(v4, physicsEnvironment.TurbulenceAffectPosition * fadeAmmount, ref turbulenceOffset);
-            Vector2D.Add(particle->RenderPosition, turbulenceOffset, ref particle->RenderPosition);
+            Vector2D.Multiply(v4, physicsEnvironment.TurbulenceAffectPosition * fadeAmmount, out turbulenceOffset);
+            Vector2D.Add(particle->RenderPosition, turbulenceOffset, out particle->RenderPosition);
 
             // apply turbulence size
             float turbulenceAffectSize = physicsEnvironment.TurbulenceAffectSize * fadeAmmount;

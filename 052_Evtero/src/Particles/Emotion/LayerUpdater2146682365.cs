@@ -37,9 +37,9 @@ namespace Evtero.Particles.Emotion
             // EmitPosition = Position + (PrevPosition - Position) * delta. Example: Position
             // (10,0), PrevPosition (0,0), delta 0.25 gives (7.5,0), so a particle born earlier in
             // the frame sits nearer where the parent was.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaDirection);
-            Vector2D.Multiply(ref deltaDirection, delta, ref deltaDirection);
-            Vector2D.Add(ref emitterContext.Position, ref deltaDirection, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaDirection);
+            Vector2D.Multiply(in deltaDirection, delta, out deltaDirection);
+            Vector2D.Add(in emitterContext.Position, in deltaDirection, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out emitPosition);
 
@@ -389,8 +389,8 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext * context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         /// <summary>
@@ -417,7 +417,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
                 Vector2D pos = default;
-                Vector2D.Normalize(ref particle->Position, ref pos);
+                Vector2D.Normalize(in particle->Position, out pos);
 
                 // The normalized offset turned a quarter turn gives the tangential direction.
                 Vector2D radial = new Vector2D(pos.Y, -pos.X);
@@ -441,14 +441,14 @@ namespace Evtero.Particles.Emotion
             magneticForce.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magneticForce.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref acceleration, ref magneticForce, ref acceleration);
+            Vector2D.Add(in acceleration, in magneticForce, out acceleration);
 
             Vector2D airResistance;
             // Drag is opposite to and proportional to velocity.
             airResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             airResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-            Vector2D.Add(ref acceleration, ref airResistance, ref acceleration);
+            Vector2D.Add(in acceleration, in airResistance, out acceleration);
 
             particle->Direction.X += acceleration.X * timeInSeconds;
             particle->Direction.Y += acceleration.Y * timeInSeconds;
@@ -466,15 +466,15 @@ namespace Evtero.Particles.Emotion
             // Blends RenderPosition toward BlendPosition as life passes; with multiplier 1 it
             // reaches the point at end of life.
             float blendT = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendT, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendT, out particle->RenderPosition);
 
             Vector2D trajectoryOffset = default;
             float t = particle->ElapsedTime / particle->LifeTime;
             // Offset along a cubic curve by life fraction t, added on top of the simulated
             // position.
-            Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, t, ref trajectoryOffset);
+            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, t, out trajectoryOffset);
 
-            Vector2D.Add(ref particle->RenderPosition, ref trajectoryOffset, ref particle->RenderPosition);
+            Vector2D.Add(in particle->RenderPosition, in trajectoryOffset, out particle->RenderPosition);
 
             int turbulenceImageX = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
             int turbulenceImageY = (int)(particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);
@@ -510,12 +510,12 @@ namespace Evtero.Particles.Emotion
             turbNoise.Y = turbulenceImage[(offsetX) + (physicsEnvironment.TurbulenceMapImageSize.Height - 1 - offsetY) * physicsEnvironment.TurbulenceMapImageSize.Width];
 
             // Maps byte 0..255 to -1..1: 0 gives -1, 255 gives 1.
-            Vector2D.Multiply(ref turbNoise, 1 / 127.5f, ref turbNoise);
-            Vector2D.Subtract(ref turbNoise, 1, ref turbNoise);
+            Vector2D.Multiply(in turbNoise, 1 / 127.5f, out turbNoise);
+            Vector2D.Subtract(in turbNoise, 1, out turbNoise);
 
             Vector2D turbOffset = default;
-            Vector2D.Multiply(ref turbNoise, physicsEnvironment.TurbulenceAffectPosition * fadeInP, ref turbOffset);
-            Vector2D.Add(ref particle->RenderPosition, ref turbOffset, ref particle->RenderPosition);
+            Vector2D.Multiply(in turbNoise, physicsEnvironment.TurbulenceAffectPosition * fadeInP, out turbOffset);
+            Vector2D.Add(in particle->RenderPosition, in turbOffset, out particle->RenderPosition);
 
             float turbAffectSize = physicsEnvironment.TurbulenceAffectSize * fadeInP;
             particle->RenderSizeX += turbNoise.X * turbAffectSize;

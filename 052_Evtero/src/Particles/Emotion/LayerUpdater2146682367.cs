@@ -34,9 +34,9 @@ namespace Evtero.Particles.Emotion
             // EmitPosition is Position + (PrevPosition - Position) * delta. A delta of 0 gives the
             // current position and 1 gives the previous one. For example, delta 0.25 puts the
             // particle a quarter of the way back along the emitter's last move.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emitPosition);
-            Vector2D.Multiply(ref emitPosition, delta, out emitPosition);
-            Vector2D.Add(ref emitterContext.Position, ref emitPosition, out (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitPosition);
+            Vector2D.Multiply(in emitPosition, delta, out emitPosition);
+            Vector2D.Add(in emitterContext.Position, in emitPosition, out (*particle).EmitPosition);
 
             Vector2D position;
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);

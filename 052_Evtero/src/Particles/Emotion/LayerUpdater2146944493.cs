@@ -27,9 +27,9 @@ namespace Evtero.Particles.Emotion
 
 			//  Position 
 			Vector2D diff = Vector2D.Zero;
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref diff);
-			Vector2D.Multiply(ref diff, delta, ref diff);
-			Vector2D.Add(ref emitterContext.Position, ref diff, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out diff);
+			Vector2D.Multiply(in diff, delta, out diff);
+			Vector2D.Add(in emitterContext.Position, in diff, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
 
@@ -56,7 +56,7 @@ namespace Evtero.Particles.Emotion
 			// A zero vector is left as is rather than normalised. In that case only inherited
 			// speed moves the particle.
 			if (position.X != 0.0f || position.Y != 0.0f)
-				Vector2D.Normalize(ref position, ref position);
+				Vector2D.Normalize(in position, out position);
 
 			particle->Direction.X = transform.A * position.X + transform.B * position.Y;
 			particle->Direction.Y = transform.C * position.X + transform.D * position.Y;

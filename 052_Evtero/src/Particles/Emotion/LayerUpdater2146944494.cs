@@ -32,9 +32,9 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0;
 
             Vector2D newPosition = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref newPosition);
-            Vector2D.Multiply(ref newPosition, delta, ref newPosition);
-            Vector2D.Add(ref emitterContext.Position, ref newPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out newPosition);
+            Vector2D.Multiply(in newPosition, delta, out newPosition);
+            Vector2D.Add(in emitterContext.Position, in newPosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out offset);
 
@@ -61,7 +61,7 @@ namespace Evtero.Particles.Emotion
 
             if (offset.X != 0 || offset.Y != 0)
             {
-                Vector2D.Normalize(ref offset, ref offset);
+                Vector2D.Normalize(in offset, out offset);
             }
 
             particle->Direction.X = transform.A * offset.X + transform.B * offset.Y;
@@ -327,8 +327,8 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
 
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         /// <summary>
@@ -358,7 +358,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
                 Vector2D n = default;
-                Vector2D.Normalize(ref particle->Position, ref n);
+                Vector2D.Normalize(in particle->Position, out n);
                 // (y, -x) is the radial unit vector turned a quarter turn, the tangent.
                 Vector2D p = new Vector2D(n.Y, -n.X);
                 n.X *= particle->RadialAccel;
@@ -378,12 +378,12 @@ namespace Evtero.Particles.Emotion
             centerDir.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             centerDir.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
 
-            Vector2D.Add(ref e, ref centerDir, ref e);
+            Vector2D.Add(in e, in centerDir, out e);
 
             Vector2D n2;
             n2.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             n2.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref e, ref n2, ref e);
+            Vector2D.Add(in e, in n2, out e);
 
             particle->Direction.X += e.X * timeInSeconds;
             particle->Direction.Y += e.Y * timeInSeconds;
@@ -401,14 +401,14 @@ namespace Evtero.Particles.Emotion
             // BlendAlphaMultiplier; the physics Position is left alone.
             float scale = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
 
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, scale, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, scale, out particle->RenderPosition);
 
             float t = particle->ElapsedTime / particle->LifeTime;
 
             Vector2D n3 = default;
-            Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, t, ref n3);
+            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, t, out n3);
 
-            Vector2D.Add(ref particle->RenderPosition, ref n3, ref particle->RenderPosition);
+            Vector2D.Add(in particle->RenderPosition, in n3, out particle->RenderPosition);
 
             int x = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
             int y = (int)(particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);
@@ -449,12 +449,12 @@ namespace Evtero.Particles.Emotion
 
             // Maps a byte 0..255 into about -1..+1: 255 * 0.007843138 = 2, minus 1 gives 1; 0
             // gives -1.
-            Vector2D.Multiply(ref n4, 0.007843138f, ref n4);
-            Vector2D.Subtract(ref n4, 1f, ref n4);
+            Vector2D.Multiply(in n4, 0.007843138f, out n4);
+            Vector2D.Subtract(in n4, 1f, out n4);
             Vector2D n5 = default;
-            Vector2D.Multiply(ref n4, physicsEnvironment.TurbulenceAffectPosition * turbulenceScale, ref n5);
+            Vector2D.Multiply(in n4, physicsEnvironment.TurbulenceAffectPosition * turbulenceScale, out n5);
 
-            Vector2D.Add(ref particle->RenderPosition, ref n5, ref particle->RenderPosition);
+            Vector2D.Add(in particle->RenderPosition, in n5, out particle->RenderPosition);
 
 
             float n6 = physicsEnvironment.TurbulenceAffectSize * turbulenceScale;

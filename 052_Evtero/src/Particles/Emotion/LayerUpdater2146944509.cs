@@ -24,10 +24,10 @@ namespace Evtero.Particles.Emotion
 
             #region Position
             Vector2D epp = Vector2D.Zero;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref epp);
-            Vector2D.Multiply(ref epp, delta, ref epp);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out epp);
+            Vector2D.Multiply(in epp, delta, out epp);
 
-            Vector2D.Add(ref emitterContext.Position, ref epp, ref particle->EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in epp, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D position__);
             // The two position randoms are kept and reused below as the colour-mask UV, so a
             // particle's colour matches where it spawned in the variance box.
@@ -338,8 +338,8 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle16236616* particle, float timeInSeconds)
@@ -367,7 +367,7 @@ namespace Evtero.Particles.Emotion
                 Vector2D radialAcceleration = default;
                 Vector2D tangentialAcceleration;
 
-                Vector2D.Normalize(ref particle->Position, ref radialAcceleration);
+                Vector2D.Normalize(in particle->Position, out radialAcceleration);
                 // Perpendicular to the radial direction, which gives a swirl around the emit
                 // point.
                 tangentialAcceleration = new Vector2D(radialAcceleration.Y, -radialAcceleration.X);
@@ -388,12 +388,12 @@ namespace Evtero.Particles.Emotion
             // the world position.
             magneticAcceleration.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             magneticAcceleration.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref acceleration, ref magneticAcceleration, ref acceleration);
+            Vector2D.Add(in acceleration, in magneticAcceleration, out acceleration);
 
             Vector2D airResistanceAcceleration;
             airResistanceAcceleration.X = -particle->Direction.X * physicsEnvironment.AirResistance;
             airResistanceAcceleration.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref acceleration, ref airResistanceAcceleration, ref acceleration);
+            Vector2D.Add(in acceleration, in airResistanceAcceleration, out acceleration);
 
             particle->Direction.X += acceleration.X * timeInSeconds;
             particle->Direction.Y += acceleration.Y * timeInSeconds;
@@ -413,17 +413,17 @@ namespace Evtero.Particles.Emotion
             // These offsets touch only RenderPosition, so Position and the physics are not
             // affected by them.
             float blendAlpha = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendAlpha, ref particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendAlpha, out particle->RenderPosition);
 
             // The curve is sampled by age fraction 0..1 and added as an offset.
             float cubicBezierDt = particle->ElapsedTime / particle->LifeTime;
             Vector2D cubicBezierResult = default;
-            Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint,
-                ref physicsEnvironment.CPoint1,
-                ref physicsEnvironment.CPoint2,
-                ref physicsEnvironment.EndPoint, cubicBezierDt, ref cubicBezierResult);
+            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint,
+                in physicsEnvironment.CPoint1,
+                in physicsEnvironment.CPoint2,
+                in physicsEnvironment.EndPoint, cubicBezierDt, out cubicBezierResult);
 
-            Vector2D.Add(ref particle->RenderPosition, ref cubicBezierResult, ref particle->RenderPosition);
+            Vector2D.Add(in particle->RenderPosition, in cubicBezierResult, out particle->RenderPosition);
 
             int turbulenceX = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
             int turbulenceY = (int)(particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);
@@ -451,12 +451,12 @@ namespace Evtero.Particles.Emotion
             // from one image.
             blending.Y = _turbulenceMapImage[(physicsEnvironment.TurbulenceMapImageSize.Height - 1 - turbulenceY) * physicsEnvironment.TurbulenceMapImageSize.Width + turbulenceX];
             // Maps a byte 0..255 to about -1..1.
-            Vector2D.Multiply(ref blending, 2.0f / 255.0f, ref blending);
-            Vector2D.Subtract(ref blending, 1.0f, ref blending);
+            Vector2D.Multiply(in blending, 2.0f / 255.0f, out blending);
+            Vector2D.Subtract(in blending, 1.0f, out blending);
 
             Vector2D blendingVector = default;
-            Vector2D.Multiply(ref blending, physicsEnvironment.TurbulenceAffectPosition * alpha, ref blendingVector);
-            Vector2D.Add(ref particle->RenderPosition, ref blendingVector, ref particle->RenderPosition);
+            Vector2D.Multiply(in blending, physicsEnvironment.TurbulenceAffectPosition * alpha, out blendingVector);
+            Vector2D.Add(in particle->RenderPosition, in blendingVector, out particle->RenderPosition);
 
             float affectSizeAlpha = physicsEnvironment.TurbulenceAffectSize * alpha;
             particle->RenderSizeX += blending.X * affectSizeAlpha;

@@ -47,10 +47,10 @@ namespace Evtero.Particles.Emotion
                 // delta. A delta of 0 uses the current position, and larger values slide back
                 // toward PrevPosition, which spreads particles emitted within one frame along the
                 // emitter's path.
-                Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out var d);
-                Vector2D.Multiply(ref d, delta, out d);
+                Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out var d);
+                Vector2D.Multiply(in d, delta, out d);
 
-                Vector2D.Add(ref emitterContext.Position, ref d, out particle->EmitPosition);
+                Vector2D.Add(in emitterContext.Position, in d, out particle->EmitPosition);
 
                 layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
                 normalizedPosition.X = random.NextFloat();
@@ -501,7 +501,7 @@ namespace Evtero.Particles.Emotion
                 point.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
                 point.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
 
-                Vector2D.Add(ref acceleration, ref point, out acceleration);
+                Vector2D.Add(in acceleration, in point, out acceleration);
             }
 
             // Acceleration (air resistance)
@@ -511,7 +511,7 @@ namespace Evtero.Particles.Emotion
                 airResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
                 airResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
 
-                Vector2D.Add(ref acceleration, ref airResistance, out acceleration);
+                Vector2D.Add(in acceleration, in airResistance, out acceleration);
             }
 
             // Calculate Direction

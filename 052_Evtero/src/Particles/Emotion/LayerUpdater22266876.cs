@@ -184,7 +184,7 @@ namespace Evtero.Particles.Emotion
             // the particle is undefined.
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
-                Vector2D.Normalize(ref particle->Position, out var direction);
+                Vector2D.Normalize(in particle->Position, out var direction);
                 // The tangential axis is the radial axis rotated by 90 degrees.
                 Vector2D perp = new Vector2D(direction.Y, -direction.X);
                 direction.X *= particle->RadialAccel;
@@ -212,8 +212,8 @@ namespace Evtero.Particles.Emotion
                 // the turbulence force.
                 float v = *ptr / 255.0f * (float)Math.PI * 2.0f;
                 CosSin(v, out location.X, out location.Y);
-                Vector2D.Multiply(ref location, description.TurbulenceForce, out location);
-                Vector2D.Add(ref mod, ref location, out mod);
+                Vector2D.Multiply(in location, description.TurbulenceForce, out location);
+                Vector2D.Add(in mod, in location, out mod);
             }
             float x = description.MagneticPoint.X - particle->Position.X;
             float y = description.MagneticPoint.Y - particle->Position.Y;

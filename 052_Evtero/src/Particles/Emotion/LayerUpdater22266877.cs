@@ -182,7 +182,7 @@ namespace Evtero.Particles.Emotion
 			// at the origin gets none.
 			if ((*particle).Position.X != 0 || (*particle).Position.Y != 0)
 			{
-				Vector2D.Normalize(ref (*particle).Position, out Vector2D accel);
+				Vector2D.Normalize(in (*particle).Position, out Vector2D accel);
 				Vector2D tanAccel = new Vector2D(accel.Y, -accel.X);
 				accel.X *= (*particle).RadialAccel;
 				accel.Y *= (*particle).RadialAccel;
@@ -204,8 +204,8 @@ namespace Evtero.Particles.Emotion
 				// spans 0..255 and is scaled to an angle of 0..2π for the push direction.
 				lookup += (int)(normalizedPosition.X * description.TurbulenceMapImageSize.Width + normalizedPosition.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
 				Evtero.Utils.MathHelper.CosSin(*lookup / 255.0f * 6.28318548f, out normalizedPosition.X, out normalizedPosition.Y);
-				Vector2D.Multiply(ref normalizedPosition, description.TurbulenceForce, out normalizedPosition);
-				Vector2D.Add(ref force, ref normalizedPosition, out force);
+				Vector2D.Multiply(in normalizedPosition, description.TurbulenceForce, out normalizedPosition);
+				Vector2D.Add(in force, in normalizedPosition, out force);
 			}
 			float mpDeltaX = description.MagneticPoint.X - (*particle).Position.X;
 			float mpDeltaY = description.MagneticPoint.Y - (*particle).Position.Y;

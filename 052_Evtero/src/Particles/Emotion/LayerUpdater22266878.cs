@@ -156,7 +156,7 @@ namespace Evtero.Particles.Emotion
 			// No radial or tangential force at the exact origin, since it has no direction.
 			if ((*particle).Position.X != 0 || (*particle).Position.Y != 0)
 			{
-				Vector2D.Normalize(ref (*particle).Position, out Vector2D accel);
+				Vector2D.Normalize(in (*particle).Position, out Vector2D accel);
 				Vector2D tanAccel = new Vector2D(accel.Y, -accel.X);
 				accel.X *= (*particle).RadialAccel;
 				accel.Y *= (*particle).RadialAccel;
@@ -177,8 +177,8 @@ namespace Evtero.Particles.Emotion
 				// Reads a row-major byte map; 0..255 scales to an angle of 0..2π.
 				lookup += (int)(normalizedPosition.X * description.TurbulenceMapImageSize.Width + normalizedPosition.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
 				Evtero.Utils.MathHelper.CosSin(*lookup / 255.0f * 6.28318548f, out normalizedPosition.X, out normalizedPosition.Y);
-				Vector2D.Multiply(ref normalizedPosition, description.TurbulenceForce, out normalizedPosition);
-				Vector2D.Add(ref force, ref normalizedPosition, out force);
+				Vector2D.Multiply(in normalizedPosition, description.TurbulenceForce, out normalizedPosition);
+				Vector2D.Add(in force, in normalizedPosition, out force);
 			}
 			float mpDeltaX = description.MagneticPoint.X - (*particle).Position.X;
 			float mpDeltaY = description.MagneticPoint.Y - (*particle).Position.Y;

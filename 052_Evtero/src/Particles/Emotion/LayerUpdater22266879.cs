@@ -229,7 +229,7 @@ namespace Evtero.Particles.Emotion
 			{
 				// Calculate the gravity force of the center point.
 				Vector2D radialAccel;
-				Vector2D.Normalize(ref particle->Position, out radialAccel);
+				Vector2D.Normalize(in particle->Position, out radialAccel);
 
 				var tangentialAccel = new Vector2D(radialAccel.Y, -radialAccel.X);
 
@@ -264,10 +264,10 @@ namespace Evtero.Particles.Emotion
 							  description.TurbulenceMapImageSize.Width);
 
 				CosSin(*data / 255f * 6.2831855f, out uv.X, out uv.Y);
-				Vector2D.Multiply(ref uv, description.TurbulenceForce, out uv);
+				Vector2D.Multiply(in uv, description.TurbulenceForce, out uv);
 
 				// Acceleration += uv * TurbulenceForceValue
-				Vector2D.Add(ref acceleration, ref uv, out acceleration);
+				Vector2D.Add(in acceleration, in uv, out acceleration);
 			}
 
 			// It attracts to the difference between the attracted point and the particle position.

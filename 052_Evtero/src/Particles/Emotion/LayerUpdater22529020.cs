@@ -220,7 +220,7 @@ namespace Evtero.Particles.Emotion
             if ((*particle).Position.X != 0 || (*particle).Position.Y != 0)
             {
                 Vector2D radial;
-                Vector2D.Normalize(ref (*particle).Position, out radial);
+                Vector2D.Normalize(in (*particle).Position, out radial);
 
                 Vector2D tangential = new Vector2D(radial.Y, -radial.X);
 
@@ -251,8 +251,8 @@ namespace Evtero.Particles.Emotion
                 map += (int)(turbulence.X * description.TurbulenceMapImageSize.Width + turbulence.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
                 // The byte 0..255 maps to an angle from 0 to 2π.
                 MathHelper.CosSin(*map / 255f * 6.2831855f, out turbulence.X, out turbulence.Y);
-                Vector2D.Multiply(ref turbulence, description.TurbulenceForce, out turbulence);
-                Vector2D.Add(ref force, ref turbulence, out force);
+                Vector2D.Multiply(in turbulence, description.TurbulenceForce, out turbulence);
+                Vector2D.Add(in force, in turbulence, out force);
             }
 
             // Magnetic.

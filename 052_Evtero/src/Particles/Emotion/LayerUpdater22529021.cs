@@ -254,7 +254,7 @@ namespace Evtero.Particles.Emotion
             {
                 Vector2D radial;
                 // Guarded above, because normalising the zero vector would divide by zero.
-                Vector2D.Normalize(ref (*particle).Position, out radial);
+                Vector2D.Normalize(in (*particle).Position, out radial);
 
                 // Perpendicular to radial: (x, y) becomes (y, -x).
                 Vector2D tangential = new Vector2D(radial.Y, -radial.X);
@@ -289,8 +289,8 @@ namespace Evtero.Particles.Emotion
                 // The byte value 0..255 becomes an angle from 0 to 2π, and the force acts in that
                 // direction with TurbulenceForce strength.
                 MathHelper.CosSin(*map / 255f * 6.2831855f, out turbulence.X, out turbulence.Y);
-                Vector2D.Multiply(ref turbulence, description.TurbulenceForce, out turbulence);
-                Vector2D.Add(ref force, ref turbulence, out force);
+                Vector2D.Multiply(in turbulence, description.TurbulenceForce, out turbulence);
+                Vector2D.Add(in force, in turbulence, out force);
             }
 
             // Magnetic.

@@ -262,7 +262,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
                 Vector2D norm;
-                Vector2D.Normalize(ref particle->Position, out norm);
+                Vector2D.Normalize(in particle->Position, out norm);
 
                 Vector2D norm2 = new Vector2D(norm.Y, -norm.X);
                 norm.X *= particle->RadialAccel;
@@ -290,9 +290,9 @@ namespace Evtero.Particles.Emotion
 
                 // A byte of 0..255 maps to an angle of 0..2π, scaled by TurbulenceForce.
                 CosSin(*map / 255f * (float)Math.PI * 2, out point.X, out point.Y);
-                Vector2D.Multiply(ref point, description.TurbulenceForce, out point);
+                Vector2D.Multiply(in point, description.TurbulenceForce, out point);
 
-                Vector2D.Add(ref force, ref point, out force);
+                Vector2D.Add(in force, in point, out force);
             }
 
             float magneticX = description.MagneticPoint.X - particle->Position.X,

@@ -298,7 +298,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
                 Vector2D norm;
-                Vector2D.Normalize(ref particle->Position, out norm);
+                Vector2D.Normalize(in particle->Position, out norm);
 
                 // The tangent is the radial unit vector turned a quarter turn: (x, y) becomes (y,
                 // -x).
@@ -330,9 +330,9 @@ namespace Evtero.Particles.Emotion
                 // A map byte of 0..255 becomes an angle of 0..2π. For example, 64 gives about π/2.
                 // The force has a fixed length TurbulenceForce in that direction.
                 CosSin(*map / 255f * (float)Math.PI * 2, out point.X, out point.Y);
-                Vector2D.Multiply(ref point, description.TurbulenceForce, out point);
+                Vector2D.Multiply(in point, description.TurbulenceForce, out point);
 
-                Vector2D.Add(ref force, ref point, out force);
+                Vector2D.Add(in force, in point, out force);
             }
 
             float magneticX = description.MagneticPoint.X - particle->Position.X,

@@ -247,7 +247,7 @@ namespace Evtero.Particles.Emotion
             // force.
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
-                Vector2D.Normalize(ref particle->Position, out var radialDirection);
+                Vector2D.Normalize(in particle->Position, out var radialDirection);
                 Vector2D tangentialDirection = new Vector2D(radialDirection.Y, -radialDirection.X);
 
                 radialDirection.X *= particle->RadialAccel;
@@ -278,10 +278,10 @@ namespace Evtero.Particles.Emotion
                 // scaled by TurbulenceForce.
                 MathHelper.CosSin((*ptr / 255f) * 6.2831855f, out turbVect.X, out turbVect.Y);
 
-                Vector2D.Multiply(ref turbVect, description.TurbulenceForce, out turbVect);
+                Vector2D.Multiply(in turbVect, description.TurbulenceForce, out turbVect);
 
 
-                Vector2D.Add(ref dir, ref turbVect, out dir);
+                Vector2D.Add(in dir, in turbVect, out dir);
             }
 
 

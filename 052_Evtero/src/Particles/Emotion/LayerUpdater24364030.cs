@@ -257,7 +257,7 @@ namespace Evtero.Particles.Emotion
             // offset does not have.
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
-                Vector2D.Normalize(ref particle->Position, out var radialDirection);
+                Vector2D.Normalize(in particle->Position, out var radialDirection);
                 // The tangent is the radial vector rotated by -90°.
                 Vector2D tangentialDirection = new Vector2D(radialDirection.Y, -radialDirection.X);
 
@@ -291,10 +291,10 @@ namespace Evtero.Particles.Emotion
                 // length before it is scaled by TurbulenceForce.
                 MathHelper.CosSin((*ptr / 255f) * 6.2831855f, out turbVect.X, out turbVect.Y);
 
-                Vector2D.Multiply(ref turbVect, description.TurbulenceForce, out turbVect);
+                Vector2D.Multiply(in turbVect, description.TurbulenceForce, out turbVect);
 
 
-                Vector2D.Add(ref dir, ref turbVect, out dir);
+                Vector2D.Add(in dir, in turbVect, out dir);
             }
 
 

@@ -247,7 +247,7 @@ namespace Evtero.Particles.Emotion
 				// The zero vector is skipped because it cannot be normalized. v2 is perpendicular
 				// to v and carries the tangential force.
 				Vector2D v;
-				Vector2D.Normalize( ref particle->Position , out v );
+				Vector2D.Normalize( in particle->Position , out v );
 				Vector2D v2 = new Vector2D( v.Y , -v.X );
 				
 				v.X *= particle->RadialAccel;
@@ -279,8 +279,8 @@ namespace Evtero.Particles.Emotion
 				address += ( int )( t.X * description.TurbulenceMapImageSize.Width + t.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width );
 				// The byte value 0..255 is mapped to a direction of 0..2π.
 				MathHelper.CosSin( *address / 255.0f * MathHelper.PI2 , out t.X , out t.Y );
-				Vector2D.Multiply( ref t , description.TurbulenceForce , out t );
-				Vector2D.Add( ref result , ref t , out result );
+				Vector2D.Multiply( in t , description.TurbulenceForce , out t );
+				Vector2D.Add( in result , in t , out result );
 			}
 
 			// Calculate and apply andnetic.

@@ -273,7 +273,7 @@ namespace Evtero.Particles.Emotion
 				// This block is skipped at the exact origin because normalizing a zero vector has
 				// no direction. v2 is v rotated by -90 degrees and carries the tangential part.
 				Vector2D v;
-				Vector2D.Normalize( ref particle->Position , out v );
+				Vector2D.Normalize( in particle->Position , out v );
 				Vector2D v2 = new Vector2D( v.Y , -v.X );
 				
 				v.X *= particle->RadialAccel;
@@ -308,8 +308,8 @@ namespace Evtero.Particles.Emotion
 				// The byte value 0..255 maps to an angle of 0..2π, which sets the direction of the
 				// turbulence force.
 				MathHelper.CosSin( *address / 255.0f * MathHelper.PI2 , out t.X , out t.Y );
-				Vector2D.Multiply( ref t , description.TurbulenceForce , out t );
-				Vector2D.Add( ref result , ref t , out result );
+				Vector2D.Multiply( in t , description.TurbulenceForce , out t );
+				Vector2D.Add( in result , in t , out result );
 			}
 
 			// Calculate and apply andnetic.

@@ -180,7 +180,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
 			{
 				Vector2D vector2;
-				Vector2D.Normalize(ref particle->Position, out vector2);
+				Vector2D.Normalize(in particle->Position, out vector2);
 				Vector2D vector3 = new Vector2D(vector2.Y, -vector2.X);
 
 				vector2.X *= particle->RadialAccel;
@@ -207,8 +207,8 @@ namespace Evtero.Particles.Emotion
 					byte* ptr = (byte*)(void*)description.TurbulenceMapImage;
 					ptr += (int)(dst.X * description.TurbulenceMapImageSize.Width + dst.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
 					MathHelper.CosSin((*ptr / 255.0f) * 6.2831855f, out dst.X, out dst.Y);
-					Vector2D.Multiply(ref dst, description.TurbulenceForce, out dst);
-					Vector2D.Add(ref vector1, ref dst, out vector1);
+					Vector2D.Multiply(in dst, description.TurbulenceForce, out dst);
+					Vector2D.Add(in vector1, in dst, out vector1);
 				}
 			}
 			

@@ -209,7 +209,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
 			{
 				Vector2D vector2;
-				Vector2D.Normalize(ref particle->Position, out vector2);
+				Vector2D.Normalize(in particle->Position, out vector2);
 				// Perpendicular to the radial direction, giving the tangential axis.
 				Vector2D vector3 = new Vector2D(vector2.Y, -vector2.X);
 
@@ -241,8 +241,8 @@ namespace Evtero.Particles.Emotion
 					// The byte value maps to an angle across a full turn, and the push has fixed
 					// TurbulenceForce magnitude in that direction.
 					MathHelper.CosSin((*ptr / 255.0f) * 6.2831855f, out dst.X, out dst.Y);
-					Vector2D.Multiply(ref dst, description.TurbulenceForce, out dst);
-					Vector2D.Add(ref vector1, ref dst, out vector1);
+					Vector2D.Multiply(in dst, description.TurbulenceForce, out dst);
+					Vector2D.Add(in vector1, in dst, out vector1);
 				}
 			}
 			

@@ -21,9 +21,9 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0;
 
             Vector2D remPosition = new Vector2D();
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out remPosition);
-            Vector2D.Multiply(ref remPosition, delta, out remPosition);
-            Vector2D.Add(ref emitterContext.Position, ref remPosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out remPosition);
+            Vector2D.Multiply(in remPosition, delta, out remPosition);
+            Vector2D.Add(in emitterContext.Position, in remPosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 

@@ -30,9 +30,9 @@ public class LayerUpdater269729976 : LayerUpdater
         Vector2D interpolation = default;
         // Interpolates between the emitter's current and previous positions by delta, spreading
         // particles emitted in one frame along the emitter's path.
-        Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref interpolation);
-        Vector2D.Multiply(ref interpolation, delta, ref interpolation);
-        Vector2D.Add(ref emitterContext.Position, ref interpolation, ref particle->EmitPosition);
+        Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out interpolation);
+        Vector2D.Multiply(in interpolation, delta, out interpolation);
+        Vector2D.Add(in emitterContext.Position, in interpolation, out particle->EmitPosition);
         layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out offset);
         randomOffset.X = random.NextFloat();
         offset.X += (randomOffset.X * 2f - 1f) * emitter.PositionVariance.X;
@@ -194,7 +194,7 @@ public class LayerUpdater269729976 : LayerUpdater
     {
         Vector2D scaleValue = scale;
         Vector2D gravity = environment.Gravity;
-        Vector2D.Multiply(ref scaleValue, ref gravity, ref context->Gravity);
+        Vector2D.Multiply(in scaleValue, in gravity, out context->Gravity);
     }
 
     protected unsafe void StepParticle(

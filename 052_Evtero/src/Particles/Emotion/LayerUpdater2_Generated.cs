@@ -30,9 +30,9 @@ namespace Evtero.Particles.Emotion
             // This is a linear step from Position back toward PrevPosition. A delta of 0.5 puts
             // the particle halfway along the emitter's path this frame. A delta of 0 puts it
             // exactly at Position.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitPosition);
-            Vector2D.Multiply(ref emitPosition, delta, ref emitPosition);
-            Vector2D.Add(ref emitterContext.Position, ref emitPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitPosition);
+            Vector2D.Multiply(in emitPosition, delta, out emitPosition);
+            Vector2D.Add(in emitterContext.Position, in emitPosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out Vector2D position);
 
@@ -347,9 +347,9 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0f;
 
             Vector2D emitPosition = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitPosition);
-            Vector2D.Multiply(ref emitPosition, delta, ref emitPosition);
-            Vector2D.Add(ref emitterContext.Position, ref emitPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitPosition);
+            Vector2D.Multiply(in emitPosition, delta, out emitPosition);
+            Vector2D.Add(in emitterContext.Position, in emitPosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out Vector2D position);
 
@@ -653,9 +653,9 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0f;
 
             Vector2D emitPosition = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitPosition);
-            Vector2D.Multiply(ref emitPosition, delta, ref emitPosition);
-            Vector2D.Add(ref emitterContext.Position, ref emitPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitPosition);
+            Vector2D.Multiply(in emitPosition, delta, out emitPosition);
+            Vector2D.Add(in emitterContext.Position, in emitPosition, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out Vector2D position);
 

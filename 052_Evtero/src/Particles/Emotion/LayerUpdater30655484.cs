@@ -240,7 +240,7 @@ namespace Evtero.Particles.Emotion
 			{
 				// Calculate the gravity force of the center point.
 				Vector2D radialAccel;
-				Vector2D.Normalize(ref particle->Position, out radialAccel);
+				Vector2D.Normalize(in particle->Position, out radialAccel);
 
 				// The tangent is the radial direction rotated 90 degrees clockwise: (x, y) becomes
 				// (y, -x).
@@ -279,10 +279,10 @@ namespace Evtero.Particles.Emotion
 
 				// A byte of 0 points along +X; a byte of 128 points roughly along -X.
 				CosSin(*data / 255f * 6.2831855f, out uv.X, out uv.Y);
-				Vector2D.Multiply(ref uv, description.TurbulenceForce, out uv);
+				Vector2D.Multiply(in uv, description.TurbulenceForce, out uv);
 
 				// Acceleration += uv * TurbulenceForceValue
-				Vector2D.Add(ref acceleration, ref uv, out acceleration);
+				Vector2D.Add(in acceleration, in uv, out acceleration);
 			}
 
 			// It attracts to the difference between the attracted point and the particle position.

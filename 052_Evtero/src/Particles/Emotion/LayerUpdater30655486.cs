@@ -268,7 +268,7 @@ namespace Evtero.Particles.Emotion
             // Radial acceleration
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
-                Vector2D.Normalize(ref particle->Position, out var radialAccel);
+                Vector2D.Normalize(in particle->Position, out var radialAccel);
 
                 // This is the radial unit vector turned a quarter turn, so a positive
                 // TangentialAccel moves the particle around the center.
@@ -308,8 +308,8 @@ namespace Evtero.Particles.Emotion
                 // length.
                 MathHelper.CosSin(((float)*turbulenceMap) / 255 * 6.2831855f, out turbulence.X, out turbulence.Y);
 
-                Vector2D.Multiply(ref turbulence, description.TurbulenceForce, out turbulence);
-                Vector2D.Add(ref gravity, ref turbulence, out gravity);
+                Vector2D.Multiply(in turbulence, description.TurbulenceForce, out turbulence);
+                Vector2D.Add(in gravity, in turbulence, out gravity);
             }
 
             // Magnetic point

@@ -264,7 +264,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->Position.X != 0 || particle->Position.Y != 0)
 			{
 				Vector2D radial;
-				Vector2D.Normalize(ref particle->Position, out radial);
+				Vector2D.Normalize(in particle->Position, out radial);
 				var tangential = new Vector2D(radial.Y, -radial.X);
 				radial.X *= particle->RadialAccel;
 				radial.Y *= particle->RadialAccel;
@@ -289,8 +289,8 @@ namespace Evtero.Particles.Emotion
 				// The map byte is read as an angle: 0 to 255 spans a full turn, so 64 points about
 				// a quarter turn.
 				MathHelper.CosSin((*ptr / 255f) * MathHelper.TwicePI, out turb.X, out turb.Y);
-				Vector2D.Multiply(ref turb, description.TurbulenceForce, out turb);
-				Vector2D.Add(ref force, ref turb, out force);
+				Vector2D.Multiply(in turb, description.TurbulenceForce, out turb);
+				Vector2D.Add(in force, in turb, out force);
 			}
 
 			var px = description.MagneticPoint.X - particle->Position.X;

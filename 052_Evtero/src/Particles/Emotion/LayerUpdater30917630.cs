@@ -232,7 +232,7 @@ namespace Evtero.Particles.Emotion
             // Gravity mode.
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
-                Vector2D.Normalize(ref particle->Position, out var frequency);
+                Vector2D.Normalize(in particle->Position, out var frequency);
                 Vector2D tangential = new Vector2D(frequency.Y, -frequency.X);
 
                 frequency.X *= particle->RadialAccel;
@@ -263,9 +263,9 @@ namespace Evtero.Particles.Emotion
 
                     MathHelper.CosSin((float)(image[0]) / 255.0f * 6.2831855f, out sample.X, out sample.Y);
 
-                    Vector2D.Multiply(ref sample, description.TurbulenceForce, out sample);
+                    Vector2D.Multiply(in sample, description.TurbulenceForce, out sample);
 
-                    Vector2D.Add(ref force, ref sample, out force);
+                    Vector2D.Add(in force, in sample, out force);
                 }
             }
 

@@ -223,7 +223,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
                 Vector2D radial;
-                Vector2D.Normalize(ref particle->Position, out radial);
+                Vector2D.Normalize(in particle->Position, out radial);
                 var tangential = new Vector2D(radial.Y, -radial.X);
                 radial.X *= particle->RadialAccel;
                 radial.Y *= particle->RadialAccel;
@@ -247,8 +247,8 @@ namespace Evtero.Particles.Emotion
                 // read as one byte per pixel, row-major.
                 turbulenceMap += (int) (turbulence.X * description.TurbulenceMapImageSize.Width + turbulence.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
                 MathHelper.CosSin(*turbulenceMap / 255f * 6.2831855f, out turbulence.X, out turbulence.Y);
-                Vector2D.Multiply(ref turbulence, description.TurbulenceForce, out turbulence);
-                Vector2D.Add(ref accel, ref turbulence, out accel);
+                Vector2D.Multiply(in turbulence, description.TurbulenceForce, out turbulence);
+                Vector2D.Add(in accel, in turbulence, out accel);
             }
 
             var magneticX = description.MagneticPoint.X - particle->Position.X;

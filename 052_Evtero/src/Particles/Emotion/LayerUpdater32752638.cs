@@ -193,7 +193,7 @@ namespace Evtero.Particles.Emotion
             // cannot be normalized.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, out var radial);
+                Vector2D.Normalize(in particle->Position, out var radial);
                 // The tangential vector is the radial vector turned 90 degrees.
                 var tangential = new Vector2D(radial.Y, -radial.X);
                 radial.X *= particle->RadialAccel;
@@ -217,8 +217,8 @@ namespace Evtero.Particles.Emotion
                 // A byte of 0..255 maps to an angle of 0..2π, and the turbulence force points that
                 // way.
                 MathHelper.CosSin(*v / 255f * 2 * (float)Math.PI, out forceT.X, out forceT.Y);
-                Vector2D.Multiply(ref forceT, description.TurbulenceForce, out forceT);
-                Vector2D.Add(ref force, ref forceT, out force);
+                Vector2D.Multiply(in forceT, description.TurbulenceForce, out forceT);
+                Vector2D.Add(in force, in forceT, out force);
             }
 
             var magneticX = description.MagneticPoint.X - particle->Position.X;

@@ -196,7 +196,7 @@ namespace Evtero.Particles.Emotion
 			// the direction is undefined, so it is skipped.
 			if (particle->Position.X != 0 || particle->Position.Y != 0)
 			{
-				Vector2D.Normalize(ref particle->Position, out Vector2D radial);
+				Vector2D.Normalize(in particle->Position, out Vector2D radial);
 				Vector2D tangential = new Vector2D(radial.Y, -radial.X);
 				radial.X *= particle->RadialAccel;
 				radial.Y *= particle->RadialAccel;
@@ -219,8 +219,8 @@ namespace Evtero.Particles.Emotion
 				// A map byte of 0 to 255 becomes an angle of 0 to 2π, giving a unit direction
 				// scaled by TurbulenceForce.
 				MathHelper.CosSin(*map / 255f * 6.2831855f, out turbulence.X, out turbulence.Y);
-				Vector2D.Multiply(ref turbulence, description.TurbulenceForce, out turbulence);
-				Vector2D.Add(ref acceleration, ref turbulence, out acceleration);
+				Vector2D.Multiply(in turbulence, description.TurbulenceForce, out turbulence);
+				Vector2D.Add(in acceleration, in turbulence, out acceleration);
 			}
 			float dx = description.MagneticPoint.X - particle->Position.X;
 			float dy = description.MagneticPoint.Y - particle->Position.Y;

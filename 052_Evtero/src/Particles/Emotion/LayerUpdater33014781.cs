@@ -284,7 +284,7 @@ namespace Evtero.Particles.Emotion
             // origin, where no direction exists.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, out Vector2D normal);
+                Vector2D.Normalize(in particle->Position, out Vector2D normal);
                 // The normal rotated by -90 degrees. (1,0) gives (0,-1).
                 Vector2D tangential = new Vector2D(normal.Y, -normal.X);
                 normal.X *= particle->RadialAccel;
@@ -313,8 +313,8 @@ namespace Evtero.Particles.Emotion
 
                 // 简单的情况
                 MathHelper.CosSin(*ptr / 255f * 6.2831855f, out turbulence.X, out turbulence.Y);
-                Vector2D.Multiply(ref turbulence, description.TurbulenceForce, out turbulence);
-                Vector2D.Add(ref force, ref turbulence, out force);
+                Vector2D.Multiply(in turbulence, description.TurbulenceForce, out turbulence);
+                Vector2D.Add(in force, in turbulence, out force);
             }
 
             // 磁强公式：http://baike.baidu.com/view/3297307.htm

@@ -180,7 +180,7 @@ namespace Evtero.Particles.Emotion
 			// Radial and tangential forces need a nonzero offset from the emit point to normalise.
 			if (particle->Position.X != 0 || particle->Position.Y != 0)
 			{
-				Vector2D.Normalize(ref particle->Position, out Vector2D radial);
+				Vector2D.Normalize(in particle->Position, out Vector2D radial);
 				Vector2D tangential = new Vector2D(radial.Y, -radial.X);
 				radial.X *= particle->RadialAccel;
 				radial.Y *= particle->RadialAccel;
@@ -202,8 +202,8 @@ namespace Evtero.Particles.Emotion
 				map += (int)(turbulence.X * description.TurbulenceMapImageSize.Width + turbulence.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
 				// A map byte of 0 to 255 becomes an angle over a full turn.
 				MathHelper.CosSin(*map / 255f * 6.2831855f, out turbulence.X, out turbulence.Y);
-				Vector2D.Multiply(ref turbulence, description.TurbulenceForce, out turbulence);
-				Vector2D.Add(ref acceleration, ref turbulence, out acceleration);
+				Vector2D.Multiply(in turbulence, description.TurbulenceForce, out turbulence);
+				Vector2D.Add(in acceleration, in turbulence, out acceleration);
 			}
 			float dx = description.MagneticPoint.X - particle->Position.X;
 			float dy = description.MagneticPoint.Y - particle->Position.Y;

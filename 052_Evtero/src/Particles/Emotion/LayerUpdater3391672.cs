@@ -65,9 +65,9 @@ namespace Evtero.Particles.Emotion
 
             // Interpolates between the current and previous emitter positions. A delta of 0 gives
             // the current position, and 1 gives the previous one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref sourcePositionDiff);
-            Vector2D.Multiply(ref sourcePositionDiff, delta, ref sourcePositionDiff);
-            Vector2D.Add(ref emitterContext.Position, ref sourcePositionDiff, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out sourcePositionDiff);
+            Vector2D.Multiply(in sourcePositionDiff, delta, out sourcePositionDiff);
+            Vector2D.Add(in emitterContext.Position, in sourcePositionDiff, out particle->EmitPosition);
 
             // Position
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out newPosition);
@@ -289,7 +289,7 @@ namespace Evtero.Particles.Emotion
             Vector2D gravity = environment.Gravity;
 
             // Gravity is scaled per axis so that it matches the scaled layer.
-            Vector2D.Multiply(ref scaleValue, ref gravity, ref context->Gravity);
+            Vector2D.Multiply(in scaleValue, in gravity, out context->Gravity);
         }
 
         protected void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle3391496* particle, float timeInSeconds)

@@ -154,7 +154,7 @@ namespace Evtero.Particles.Emotion
             // The origin is skipped because it has no radial direction.
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
-                Vector2D.Normalize(ref particle->Position, out var direction);
+                Vector2D.Normalize(in particle->Position, out var direction);
                 Vector2D perp = new Vector2D(direction.Y, -direction.X);
                 direction.X *= particle->RadialAccel;
                 direction.Y *= particle->RadialAccel;

@@ -32,9 +32,9 @@ public class LayerUpdater403947688 : LayerUpdater
         Vector2D interpolation = default;
         // Places the particle between the emitter's current and previous positions, so particles
         // spawned within one frame spread along the emitter's path instead of clumping.
-        Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref interpolation);
-        Vector2D.Multiply(ref interpolation, delta, ref interpolation);
-        Vector2D.Add(ref emitterContext.Position, ref interpolation, ref particle->EmitPosition);
+        Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out interpolation);
+        Vector2D.Multiply(in interpolation, delta, out interpolation);
+        Vector2D.Add(in emitterContext.Position, in interpolation, out particle->EmitPosition);
         layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out offset);
         randomOffset.X = random.NextFloat();
         offset.X += (randomOffset.X * 2f - 1f) * emitter.PositionVariance.X;
@@ -55,7 +55,7 @@ public class LayerUpdater403947688 : LayerUpdater
         // A zero offset cannot be normalized, so it stays zero and the particle starts with no
         // direction apart from inherited speed.
         if (offset.X != 0.0 || offset.Y != 0.0)
-            Vector2D.Normalize(ref offset, ref offset);
+            Vector2D.Normalize(in offset, out offset);
         particle->Direction.X = (transform.A * offset.X + transform.B * offset.Y);
         particle->Direction.Y = (transform.C * offset.X + transform.D * offset.Y);
         float speedVariance = 1f - random.NextFloat() * 2f;
@@ -214,7 +214,7 @@ public class LayerUpdater403947688 : LayerUpdater
         Vector2D scaleValue = scale;
         Vector2D gravity = environment.Gravity;
         // Gravity is scaled per component, so a scale of (2, 1) doubles only the horizontal pull.
-        Vector2D.Multiply(ref scaleValue, ref gravity, ref context->Gravity);
+        Vector2D.Multiply(in scaleValue, in gravity, out context->Gravity);
     }
 
     protected unsafe void StepParticle(

@@ -49,16 +49,16 @@ namespace Evtero.Particles.Emotion
             // 0.004s in a 0.016s frame places the particle a quarter of the way back along the
             // emitter's path.
             Vector2D.Subtract(
-                ref emitterContext.PrevPosition,
-                ref emitterContext.Position,
-                ref emitterMovement
+                in emitterContext.PrevPosition,
+                in emitterContext.Position,
+                out emitterMovement
             );
-            Vector2D.Multiply(ref emitterMovement, delta, ref emitterMovement);
+            Vector2D.Multiply(in emitterMovement, delta, out emitterMovement);
 
             Vector2D.Add(
-                ref emitterContext.Position,
-                ref emitterMovement,
-                ref particle->EmitPosition
+                in emitterContext.Position,
+                in emitterMovement,
+                out particle->EmitPosition
             );
 
             // The emitter function supplies the base offset. Position variance and the emitter's
@@ -273,7 +273,7 @@ namespace Evtero.Particles.Emotion
             PhysicsEnvironmentContext* context
         )
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
 
         /// <summary>
@@ -300,7 +300,7 @@ namespace Evtero.Particles.Emotion
                 ||
                 particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, ref radial);
+                Vector2D.Normalize(in particle->Position, out radial);
 
                 // The tangent is the radial vector turned a quarter turn, so positive
                 // TangentialAccel swirls in a fixed sense.

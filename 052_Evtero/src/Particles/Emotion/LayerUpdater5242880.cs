@@ -34,9 +34,9 @@ namespace Evtero.Particles.Emotion
             // With delta 0 it is Position, and with delta 1 it is PrevPosition.
             Vector2D change = default;
 
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref change);
-            Vector2D.Multiply(ref change, delta, ref change);
-            Vector2D.Add(ref emitterContext.Position, ref change, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out change);
+            Vector2D.Multiply(in change, delta, out change);
+            Vector2D.Add(in emitterContext.Position, in change, out particle->EmitPosition);
 
             // emit the particle, calling into the current emitter function
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);

@@ -31,9 +31,9 @@ namespace Evtero.Particles.Emotion
                 // delta 0 uses Position, delta 1 uses PrevPosition, so particles emitted in one
                 // frame spread along the emitter's path.
                 var o = emitterContext.PrevPosition - emitterContext.Position;
-                Vector2D.Multiply(ref o, delta, ref o);
+                Vector2D.Multiply(in o, delta, out o);
 
-                Vector2D.Add(ref emitterContext.Position, ref o, ref particle->EmitPosition);
+                Vector2D.Add(in emitterContext.Position, in o, out particle->EmitPosition);
             }
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out var pos);

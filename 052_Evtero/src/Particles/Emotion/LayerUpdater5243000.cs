@@ -39,9 +39,9 @@ namespace Evtero.Particles.Emotion
             Vector2D emitPosition, tmp;
             // EmitPosition = Position + (PrevPosition - Position) * delta. For example delta 0.25
             // puts it a quarter of the way back toward last frame's position.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out tmp);
-            Vector2D.Multiply(ref tmp, delta, out tmp);
-            Vector2D.Add(ref emitterContext.Position, ref tmp, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out tmp);
+            Vector2D.Multiply(in tmp, delta, out tmp);
+            Vector2D.Add(in emitterContext.Position, in tmp, out particle->EmitPosition);
             // Calculate the position
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out tmp);
             // The order of random draws is fixed, so changing it changes every seeded result.
@@ -246,7 +246,7 @@ namespace Evtero.Particles.Emotion
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
                 Vector2D radialAccel;
-                Vector2D.Normalize(ref particle->Position, out radialAccel);
+                Vector2D.Normalize(in particle->Position, out radialAccel);
                 // The tangent is the radial unit vector rotated -90 degrees. For example (1,0)
                 // gives (0,-1).
                 Vector2D tangResult = new Vector2D(radialAccel.Y, -radialAccel.X);

@@ -19,9 +19,9 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0;
 
             Vector2D positionDelta = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref positionDelta);
-            Vector2D.Multiply(ref positionDelta, delta, ref positionDelta);
-            Vector2D.Add(ref emitterContext.Position, ref positionDelta, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out positionDelta);
+            Vector2D.Multiply(in positionDelta, delta, out positionDelta);
+            Vector2D.Add(in emitterContext.Position, in positionDelta, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
             position.X += ((random.NextFloat()) * 2.0f - 1.0f) * emitter.PositionVariance.X;
@@ -134,7 +134,7 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5242888* particle, float timeInSeconds)

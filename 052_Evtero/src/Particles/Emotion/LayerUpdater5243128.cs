@@ -32,9 +32,9 @@ namespace Evtero.Particles.Emotion
             // Places the spawn point between this frame's and the previous frame's emitter
             // position. When delta is 0 it uses Position, and when delta is 1 it uses
             // PrevPosition.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out posv);
-            Vector2D.Multiply(ref posv, delta, out posv);
-            Vector2D.Add(ref emitterContext.Position, ref posv, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out posv);
+            Vector2D.Multiply(in posv, delta, out posv);
+            Vector2D.Add(in emitterContext.Position, in posv, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
             var oRandomized = random.NextFloat();
@@ -191,7 +191,7 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
 
         /// <summary>
@@ -212,7 +212,7 @@ namespace Evtero.Particles.Emotion
             // zero vector is skipped there, so only gravity applies.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, out pdir);
+                Vector2D.Normalize(in particle->Position, out pdir);
                 // Perpendicular to the radial direction. For example, (1, 0) gives (0, -1).
                 Vector2D tangent = new Vector2D(pdir.Y, -pdir.X);
                 // A positive RadialAccel pushes away from the emit point and a negative one pulls

@@ -33,9 +33,9 @@ namespace Evtero.Particles.Emotion
             Vector2D t2 = default;
             // Interpolates the spawn point between this frame's and the previous emitter position,
             // so particles spawned in one frame spread along the emitter's path.
-            Vector2D.Subtract( ref emitterContext.PrevPosition, ref emitterContext.Position, ref t2 );
-            Vector2D.Multiply( ref t2, delta, ref t2 );
-            Vector2D.Add( ref emitterContext.Position, ref t2, ref particle->EmitPosition );
+            Vector2D.Subtract( in emitterContext.PrevPosition, in emitterContext.Position, out t2 );
+            Vector2D.Multiply( in t2, delta, out t2 );
+            Vector2D.Add( in emitterContext.Position, in t2, out particle->EmitPosition );
 
             layer.EmitterFunction.Emit( random, in layer.EmitterFunctionParameters, out Vector2D position );
 

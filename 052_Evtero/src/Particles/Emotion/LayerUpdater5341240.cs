@@ -26,9 +26,9 @@ namespace Evtero.Particles.Emotion {
    Vector2D deltaPosition = new Vector2D();
    // Interpolates toward the previous emitter position so particles released in one frame are
    // spread along the path.
-   Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out deltaPosition);
-   Vector2D.Multiply(ref deltaPosition, delta, out deltaPosition);
-   Vector2D.Add(ref emitterContext.Position, ref deltaPosition, out particle->EmitPosition);
+   Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPosition);
+   Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
+   Vector2D.Add(in emitterContext.Position, in deltaPosition, out particle->EmitPosition);
    layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out p);
    ref Vector2D positionVariance = ref emitter.PositionVariance;
    ref Vector2D emitterPosition = ref emitter.EmitterPosition;

@@ -31,9 +31,9 @@ namespace Evtero.Particles.Emotion
 
             var deltaPos = new Vector2D();
             // With delta 0.5, an emitter moved from 0 to 10 gives an EmitPosition of 5.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaPos);
-            Vector2D.Multiply(ref deltaPos, delta, ref deltaPos);
-            Vector2D.Add(ref emitterContext.Position, ref deltaPos, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPos);
+            Vector2D.Multiply(in deltaPos, delta, out deltaPos);
+            Vector2D.Add(in emitterContext.Position, in deltaPos, out particle->EmitPosition);
 
             //-------------
             Vector2D rotatedPosition;
@@ -209,7 +209,7 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
             // Gravity is scaled per axis to follow the layer's drawing scale.
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5341192* particle, float timeInSeconds)

@@ -34,9 +34,9 @@ namespace Evtero.Particles.Emotion
             Vector2D emitPosition, tmp;
             // EmitPosition = Position + (PrevPosition - Position) * delta, which places the
             // particle along this frame's emitter path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out tmp);
-            Vector2D.Multiply(ref tmp, delta, out tmp);
-            Vector2D.Add(ref emitterContext.Position, ref tmp, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out tmp);
+            Vector2D.Multiply(in tmp, delta, out tmp);
+            Vector2D.Add(in emitterContext.Position, in tmp, out particle->EmitPosition);
             // Calculate the position
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out tmp);
             // The draw order (position, angle, speed, R, G, B, size, frame, frame speed) fixes
@@ -216,7 +216,7 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
             // Scale 'Directional gravity (x, y)'
-            Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5357576* particle, float timeInSeconds)

@@ -25,9 +25,9 @@ namespace Evtero.Particles.Emotion
 			particle->ElapsedTime = 0;
 
 			var velocity = Vector2D.Zero;
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref velocity);
-			Vector2D.Multiply(ref velocity, delta, ref velocity);
-			Vector2D.Add(ref emitterContext.Position, ref velocity, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out velocity);
+			Vector2D.Multiply(in velocity, delta, out velocity);
+			Vector2D.Add(in emitterContext.Position, in velocity, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 

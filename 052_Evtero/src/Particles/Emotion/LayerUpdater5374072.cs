@@ -28,9 +28,9 @@ namespace Evtero.Particles.Emotion
             Vector2D result = default;
             // Places the spawn point back along the emitter's path from Position toward
             // PrevPosition by the fraction delta, spreading same-frame particles along the path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref result);
-            Vector2D.Multiply(ref result, delta, ref result);
-            Vector2D.Add(ref emitterContext.Position, ref result, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out result);
+            Vector2D.Multiply(in result, delta, out result);
+            Vector2D.Add(in emitterContext.Position, in result, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
             vector2D.X = random.NextFloat();
             position.X += (vector2D.X * 2f - 1f) * emitter.PositionVariance.X;
@@ -190,7 +190,7 @@ namespace Evtero.Particles.Emotion
             if ((double)particle->Position.X != 0.0 || (double)particle->Position.Y != 0.0)
             {
                 Vector2D vector2D = default;
-                Vector2D.Normalize(ref particle->Position, ref vector2D);
+                Vector2D.Normalize(in particle->Position, out vector2D);
                 // Rotating the unit radial (x, y) to (y, -x) gives the tangent; (1, 0) becomes (0,
                 // -1).
                 Vector2D vector2D2 = new Vector2D(vector2D.Y, -vector2D.X);

@@ -22,9 +22,9 @@ namespace Evtero.Particles.Emotion
 
             // position
             Vector2D emitterTraveling;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emitterTraveling);
-            Vector2D.Multiply(ref emitterTraveling, delta, out emitterTraveling);
-            Vector2D.Add(ref emitterContext.Position, ref emitterTraveling, out (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterTraveling);
+            Vector2D.Multiply(in emitterTraveling, delta, out emitterTraveling);
+            Vector2D.Add(in emitterContext.Position, in emitterTraveling, out (*particle).EmitPosition);
 
             // - emitter function
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out worldPosition);
@@ -168,7 +168,7 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, out (*context).Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out (*context).Gravity);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5373960* particle, float timeInSeconds)

@@ -35,10 +35,10 @@ namespace Evtero.Particles.Emotion
                 Vector2D v = default;
                 // Spawns earlier in the frame are placed back along the emitter's path from
                 // Position toward PrevPosition, weighted by delta.
-                Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref v);
-                Vector2D.Multiply(ref v, delta, ref v);
+                Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out v);
+                Vector2D.Multiply(in v, delta, out v);
                 
-                Vector2D.Add(ref emitterContext.Position, ref v, ref particle->EmitPosition);
+                Vector2D.Add(in emitterContext.Position, in v, out particle->EmitPosition);
 
                 layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out var pos);
 

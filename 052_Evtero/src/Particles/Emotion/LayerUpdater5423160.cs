@@ -32,9 +32,9 @@ public class LayerUpdater5423160 : LayerUpdater
         // Interpolates the spawn point back along the emitter's motion this frame, so particles
         // emitted in one batch spread along the path rather than stacking; delta 0.25 places the
         // particle a quarter of the way from Position toward PrevPosition.
-        Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out relativeEmitPosition);
-        Vector2D.Multiply(ref relativeEmitPosition, delta, out relativeEmitPosition);
-        Vector2D.Add(ref emitterContext.Position, ref relativeEmitPosition, out particle->EmitPosition);
+        Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out relativeEmitPosition);
+        Vector2D.Multiply(in relativeEmitPosition, delta, out relativeEmitPosition);
+        Vector2D.Add(in emitterContext.Position, in relativeEmitPosition, out particle->EmitPosition);
 
         layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 

@@ -24,9 +24,9 @@ namespace Evtero.Particles.Emotion
             var delta2 = new Vector2D();
             // The spawn point is interpolated between Position and PrevPosition by the frame
             // fraction delta.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out delta2);
-            Vector2D.Multiply(ref delta2, delta, out delta2);
-            Vector2D.Add(ref emitterContext.Position, ref delta2, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out delta2);
+            Vector2D.Multiply(in delta2, delta, out delta2);
+            Vector2D.Add(in emitterContext.Position, in delta2, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out velocity);
             delta2.X = random.NextFloat();
             velocity.X += (delta2.X * 2 - 1.0f) * emitter.PositionVariance.X;
@@ -177,7 +177,7 @@ namespace Evtero.Particles.Emotion
         /// </summary>
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5423112* particle, float timeInSeconds)
         {

@@ -36,9 +36,9 @@ namespace Evtero.Particles.Emotion
             Vector2D step = default;
             // Interpolates between the emitter's previous and current positions by the leftover
             // emit time, so a moving emitter spreads its particles along its path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref step);
-            Vector2D.Multiply(ref step, delta, ref step);
-            Vector2D.Add(ref emitterContext.Position, ref step, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out step);
+            Vector2D.Multiply(in step, delta, out step);
+            Vector2D.Add(in emitterContext.Position, in step, out particle->EmitPosition);
 
             // Sets up the particle position.
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out vec);

@@ -40,9 +40,9 @@ namespace Evtero.Particles.Emotion
             // Places the emit point between the emitter's previous and current positions so that
             // particles spawned within one frame spread along the emitter's path instead of
             // stacking on one spot.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref val2);
-            Vector2D.Multiply(ref val2, delta, ref val2);
-            Vector2D.Add(ref emitterContext.Position, ref val2, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out val2);
+            Vector2D.Multiply(in val2, delta, out val2);
+            Vector2D.Add(in emitterContext.Position, in val2, out particle->EmitPosition);
 
             // The shape offset is built in emitter space and only mapped through the transform
             // below, so jitter and emitter position are rotated and scaled along with it.
@@ -322,7 +322,7 @@ namespace Evtero.Particles.Emotion
             // offset has no direction, so it is skipped there.
             if (particle->Position.X != 0.0F || particle->Position.Y != 0.0F)
             {
-                Vector2D.Normalize(ref particle->Position, ref normPos);
+                Vector2D.Normalize(in particle->Position, out normPos);
 
                 // Perpendicular to the radial direction, turned a quarter turn clockwise.
                 edgeStep = new Vector2D(normPos.Y, -normPos.X);

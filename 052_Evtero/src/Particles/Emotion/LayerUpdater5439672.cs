@@ -30,9 +30,9 @@ namespace Evtero.Particles.Emotion
             var deltaPosition = new Vector2D();
             // delta is the fraction of the frame left after birth; it moves the spawn point back
             // toward PrevPosition. At delta 0 the particle spawns at the current emitter position.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaPosition);
-            Vector2D.Multiply(ref deltaPosition, delta, ref deltaPosition);
-            Vector2D.Add(ref emitterContext.Position, ref deltaPosition, ref (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPosition);
+            Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
+            Vector2D.Add(in emitterContext.Position, in deltaPosition, out (*particle).EmitPosition);
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out Vector2D pos);
             var tmpVec = new Vector2D();
             tmpVec.X = random.NextFloat();
@@ -195,7 +195,7 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale,
             PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref (*context).Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out (*context).Gravity);
         }
 
         /// <summary>

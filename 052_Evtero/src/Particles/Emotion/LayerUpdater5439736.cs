@@ -25,9 +25,9 @@ namespace Evtero.Particles.Emotion
             (*particle).ElapsedTime = 0.0f;
 
             var deltaPosition = new Vector2D();
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaPosition);
-            Vector2D.Multiply(ref deltaPosition, delta, ref deltaPosition);
-            Vector2D.Add(ref emitterContext.Position, ref deltaPosition, ref (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaPosition);
+            Vector2D.Multiply(in deltaPosition, delta, out deltaPosition);
+            Vector2D.Add(in emitterContext.Position, in deltaPosition, out (*particle).EmitPosition);
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out Vector2D pos);
             var tmpVec = new Vector2D();
             tmpVec.X = random.NextFloat();
@@ -223,7 +223,7 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale,
             PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref (*context).Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out (*context).Gravity);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment,
@@ -242,7 +242,7 @@ namespace Evtero.Particles.Emotion
             // are skipped and only gravity applies that step.
             if ((*particle).Position.X != 0.0f || (*particle).Position.Y != 0.0f)
             {
-                Vector2D.Normalize(ref (*particle).Position, ref radialAccel);
+                Vector2D.Normalize(in (*particle).Position, out radialAccel);
                 // Rotating the unit radial vector by a quarter turn gives the tangent, so the
                 // tangential pull is always perpendicular to the radial pull.
                 Vector2D tangentialAccel = new Vector2D(radialAccel.Y, -radialAccel.X);

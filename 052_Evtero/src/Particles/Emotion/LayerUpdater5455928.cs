@@ -29,9 +29,9 @@ public class LayerUpdater5455928 : LayerUpdater
         Vector2D relativeEmitPosition;
         // Interpolates the spawn point back along the emitter's motion this frame so batch
         // emissions spread along its path.
-        Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out relativeEmitPosition);
-        Vector2D.Multiply(ref relativeEmitPosition, delta, out relativeEmitPosition);
-        Vector2D.Add(ref emitterContext.Position, ref relativeEmitPosition, out particle->EmitPosition);
+        Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out relativeEmitPosition);
+        Vector2D.Multiply(in relativeEmitPosition, delta, out relativeEmitPosition);
+        Vector2D.Add(in emitterContext.Position, in relativeEmitPosition, out particle->EmitPosition);
 
         layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 

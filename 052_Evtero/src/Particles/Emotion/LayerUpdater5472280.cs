@@ -30,9 +30,9 @@ namespace Evtero.Particles.Emotion
             // Places the particle between the emitter's current and previous positions. delta 0
             // gives the current position and delta 1 the previous one, so particles emitted
             // earlier in the frame start further back along the emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitterContextPositionDelta);
-            Vector2D.Multiply(ref emitterContextPositionDelta, delta, ref emitterContextPositionDelta);
-            Vector2D.Add(ref emitterContext.Position, ref emitterContextPositionDelta, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterContextPositionDelta);
+            Vector2D.Multiply(in emitterContextPositionDelta, delta, out emitterContextPositionDelta);
+            Vector2D.Add(in emitterContext.Position, in emitterContextPositionDelta, out particle->EmitPosition);
 
             
             // Emit returns an offset from the emitter shape. It is then jittered by the position

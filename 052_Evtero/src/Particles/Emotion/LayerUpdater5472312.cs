@@ -40,9 +40,9 @@ namespace Evtero.Particles.Emotion
             // proportion to the leftover emit time, so a fast-moving emitter leaves an even trail
             // instead of a clump at its current position. Example: delta 0.25 gives Position +
             // 0.25 * (PrevPosition - Position).
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref step);
-            Vector2D.Multiply(ref step, delta, ref step);
-            Vector2D.Add(ref emitterContext.Position, ref step, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out step);
+            Vector2D.Multiply(in step, delta, out step);
+            Vector2D.Add(in emitterContext.Position, in step, out particle->EmitPosition);
 
             // Sets up the particle position.
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out vec);

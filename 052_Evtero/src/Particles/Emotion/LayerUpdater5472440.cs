@@ -22,9 +22,9 @@ namespace Evtero.Particles.Emotion
 			particle->ElapsedTime = 0.0f;
 
 			Vector2D vector;
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out vector);
-			Vector2D.Multiply(ref vector, delta, out vector);
-			Vector2D.Add(ref emitterContext.Position, ref vector, out particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out vector);
+			Vector2D.Multiply(in vector, delta, out vector);
+			Vector2D.Add(in emitterContext.Position, in vector, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out vector);
 

@@ -29,9 +29,9 @@ namespace Evtero.Particles.Emotion
             // delta is the fraction of the frame still left at emission. 0 uses the emitter's
             // current position and 1 its previous one, which spreads particles along a moving
             // emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitterContextPositionDelta);
-            Vector2D.Multiply(ref emitterContextPositionDelta, delta, ref emitterContextPositionDelta);
-            Vector2D.Add(ref emitterContext.Position, ref emitterContextPositionDelta, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterContextPositionDelta);
+            Vector2D.Multiply(in emitterContextPositionDelta, delta, out emitterContextPositionDelta);
+            Vector2D.Add(in emitterContext.Position, in emitterContextPositionDelta, out particle->EmitPosition);
 
             
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out emitPosition);

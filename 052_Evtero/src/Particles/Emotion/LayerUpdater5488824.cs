@@ -25,9 +25,9 @@ namespace Evtero.Particles.Emotion
             // The emitter moved from PrevPosition to Position this frame; delta is the fraction of
             // the frame still left after this spawn, so particles emitted earlier in the frame
             // start nearer PrevPosition and a fast emitter leaves an even trail.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref positionDelta);
-            Vector2D.Multiply(ref positionDelta, delta, ref positionDelta);
-            Vector2D.Add(ref emitterContext.Position, ref positionDelta, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out positionDelta);
+            Vector2D.Multiply(in positionDelta, delta, out positionDelta);
+            Vector2D.Add(in emitterContext.Position, in positionDelta, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
             position.X += ((random.NextFloat()) * 2.0f - 1.0f) * emitter.PositionVariance.X;
@@ -186,7 +186,7 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
             // Gravity is scaled per axis by the layer scale once per frame, not per particle.
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5488648* particle, float timeInSeconds)

@@ -26,10 +26,10 @@ namespace Evtero.Particles.Emotion
             // The delta argument is the fraction of this frame that has passed since the
             // particle's spawn moment. For example, 0.25 places the emit point a quarter of the
             // way from Position back toward PrevPosition.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out timeVector);
-            Vector2D.Multiply(ref timeVector, delta, out timeVector);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out timeVector);
+            Vector2D.Multiply(in timeVector, delta, out timeVector);
 
-            Vector2D.Add(ref emitterContext.Position, ref timeVector, out particle->EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in timeVector, out particle->EmitPosition);
 
             // Get the position and direction of particle which is position/direction of emitter + position/direction of emitter function
 

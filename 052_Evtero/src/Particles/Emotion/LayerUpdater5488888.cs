@@ -28,10 +28,10 @@ namespace Evtero.Particles.Emotion
             // position back toward the previous one. For example, a delta of 0.25 puts it a
             // quarter of the way back toward PrevPosition, so fast-moving emitters leave an even
             // trail.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out timeVector);
-            Vector2D.Multiply(ref timeVector, delta, out timeVector);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out timeVector);
+            Vector2D.Multiply(in timeVector, delta, out timeVector);
 
-            Vector2D.Add(ref emitterContext.Position, ref timeVector, out particle->EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in timeVector, out particle->EmitPosition);
 
             // Get the position and direction of particle which is position/direction of emitter + position/direction of emitter function
 

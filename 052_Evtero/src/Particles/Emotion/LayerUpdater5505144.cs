@@ -43,16 +43,16 @@ namespace Evtero.Particles.Emotion
             // time divided by the frame time.
             Vector2D emitterMovement = default;
             Vector2D.Subtract(
-                ref emitterContext.PrevPosition,
-                ref emitterContext.Position,
-                ref emitterMovement
+                in emitterContext.PrevPosition,
+                in emitterContext.Position,
+                out emitterMovement
             );
-            Vector2D.Multiply(ref emitterMovement, delta, ref emitterMovement);
+            Vector2D.Multiply(in emitterMovement, delta, out emitterMovement);
 
             Vector2D.Add(
-                ref emitterContext.Position,
-                ref emitterMovement,
-                ref particle->EmitPosition
+                in emitterContext.Position,
+                in emitterMovement,
+                out particle->EmitPosition
             );
 
             layer.EmitterFunction
@@ -258,7 +258,7 @@ namespace Evtero.Particles.Emotion
                 ||
                 particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, ref radial);
+                Vector2D.Normalize(in particle->Position, out radial);
 
                 Vector2D tangential = new Vector2D(radial.Y, -radial.X);
 

@@ -31,9 +31,9 @@ namespace Evtero.Particles.Emotion
             // position. When delta is 0 it uses Position, and when delta is 1 it uses
             // PrevPosition. Spawns that happened earlier in the frame therefore trail behind a
             // moving emitter.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out posv);
-            Vector2D.Multiply(ref posv, delta, out posv);
-            Vector2D.Add(ref emitterContext.Position, ref posv, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out posv);
+            Vector2D.Multiply(in posv, delta, out posv);
+            Vector2D.Add(in emitterContext.Position, in posv, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
             var oRandomized = random.NextFloat();
@@ -204,7 +204,7 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
             // Gravity is scaled component-wise by the layer scale.
-            Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
 
         /// <summary>

@@ -32,9 +32,9 @@ namespace Evtero.Particles.Emotion
             // Interpolates the emit point between the emitter's previous and current position so
             // particles spawned within one frame spread along the emitter's path instead of
             // stacking on one spot.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out Vector2D emitterPosition);
-            Vector2D.Multiply(ref emitterPosition, delta, out emitterPosition);
-            Vector2D.Add(ref emitterContext.Position, in emitterPosition, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out Vector2D emitterPosition);
+            Vector2D.Multiply(in emitterPosition, delta, out emitterPosition);
+            Vector2D.Add(in emitterContext.Position, in emitterPosition, out particle->EmitPosition);
             // The emit-function offset is local to the emitter; position variance and the emitter
             // offset relative to origin are added before the 2x2 transform is applied.
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D p);

@@ -33,9 +33,9 @@ namespace Evtero.Particles.Emotion
             // EmitPosition = Position + (PrevPosition - Position) * delta. With Position 10,
             // PrevPosition 0 and delta 0.25 the particle spawns at 7.5, so particles from one
             // frame spread along the emitter's path.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaMoveEmitPosition);
-            Vector2D.Multiply(ref deltaMoveEmitPosition, delta, ref deltaMoveEmitPosition);
-            Vector2D.Add(ref emitterContext.Position, ref deltaMoveEmitPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaMoveEmitPosition);
+            Vector2D.Multiply(in deltaMoveEmitPosition, delta, out deltaMoveEmitPosition);
+            Vector2D.Add(in emitterContext.Position, in deltaMoveEmitPosition, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out pos);
             radialLocation.X = random.NextFloat();
             pos.X += (radialLocation.X * 2f - 1f) * emitter.PositionVariance.X;

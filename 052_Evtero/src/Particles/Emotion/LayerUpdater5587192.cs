@@ -23,9 +23,9 @@ namespace Evtero.Particles.Emotion {
       particle->ElapsedTime          = 0.0f;
 
       Vector2D prevPosition = default;
-                              Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref prevPosition);
-                              Vector2D.Multiply(ref prevPosition, delta, ref prevPosition);
-                              Vector2D.Add(ref emitterContext.Position, ref prevPosition, ref particle->EmitPosition);
+                              Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out prevPosition);
+                              Vector2D.Multiply(in prevPosition, delta, out prevPosition);
+                              Vector2D.Add(in emitterContext.Position, in prevPosition, out particle->EmitPosition);
 
       layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 
@@ -190,7 +190,7 @@ namespace Evtero.Particles.Emotion {
       // Radial and tangential forces need a direction from the emitter; a particle exactly at the
       // emitter gets gravity only, avoiding a zero-length normalize.
       if(particle->Position.X != 0.0f || particle->Position.Y != 0.0f) {
-        Vector2D.Normalize(ref particle->Position, ref normalize);
+        Vector2D.Normalize(in particle->Position, out normalize);
         // Perpendicular to the radial direction, rotated a quarter turn, e.g. radial (1, 0) gives
         // tangential (0, -1).
         Vector2D tangential = new Vector2D(normalize.Y, -normalize.X);

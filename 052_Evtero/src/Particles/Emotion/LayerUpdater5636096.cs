@@ -28,9 +28,9 @@ namespace Evtero.Particles.Emotion
                 // Interpolates the emit point between the current and previous emitter positions
                 // by delta, spreading same-frame emissions along the emitter's path.
                 var o = emitterContext.PrevPosition - emitterContext.Position;
-                Vector2D.Multiply(ref o, delta, ref o);
+                Vector2D.Multiply(in o, delta, out o);
 
-                Vector2D.Add(ref emitterContext.Position, ref o, ref particle->EmitPosition);
+                Vector2D.Add(in emitterContext.Position, in o, out particle->EmitPosition);
             }
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out var pos);

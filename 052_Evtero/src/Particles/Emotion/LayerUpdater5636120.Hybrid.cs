@@ -32,9 +32,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D temp = Vector2D.Zero;
 			// Spreads spawns along the emitter's movement during the frame by how far back in the
 			// frame each particle was born.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref temp);
-			Vector2D.Multiply(ref temp, delta, ref temp); 
-			Vector2D.Add(ref emitterContext.Position, ref temp, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out temp);
+			Vector2D.Multiply(in temp, delta, out temp); 
+			Vector2D.Add(in emitterContext.Position, in temp, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out Vector2D position);
 

@@ -30,9 +30,9 @@ namespace Evtero.Particles.Emotion
             Vector2D pos = default;
             // Example: Position (10,0), PrevPosition (0,0), delta 0.25 gives EmitPosition (7.5,0).
             // Earlier spawns in the frame lie closer to the previous emitter position.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref pos);
-            Vector2D.Multiply(ref pos, delta, ref pos);
-            Vector2D.Add(ref emitterContext.Position, ref pos, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out pos);
+            Vector2D.Multiply(in pos, delta, out pos);
+            Vector2D.Add(in emitterContext.Position, in pos, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out var emitPos);
 
@@ -238,7 +238,7 @@ namespace Evtero.Particles.Emotion
             // acceleration this step. This also keeps Normalize away from a zero vector.
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
-                Vector2D.Normalize(ref particle->Position, ref acceleration);
+                Vector2D.Normalize(in particle->Position, out acceleration);
 
                 // The unit radial vector rotated by 90 degrees. Tangential acceleration pushes
                 // along it, and its sign sets the direction of the swirl.

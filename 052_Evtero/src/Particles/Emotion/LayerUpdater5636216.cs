@@ -39,9 +39,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D tmp = Vector2D.Zero;
 			// EmitPosition = Position + (PrevPosition - Position) * delta; delta 0 gives Position,
 			// delta 1 gives PrevPosition.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref tmp);
-			Vector2D.Multiply(ref tmp, delta, ref tmp);
-			Vector2D.Add(ref emitterContext.Position, ref tmp, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out tmp);
+			Vector2D.Multiply(in tmp, delta, out tmp);
+			Vector2D.Add(in emitterContext.Position, in tmp, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out v);
 
@@ -255,7 +255,7 @@ namespace Evtero.Particles.Emotion
 			// At the exact emit point there is no radial direction, so no acceleration is applied
 			// there.
 			if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f) {
-				Vector2D.Normalize(ref particle->Position, ref radianDirection);
+				Vector2D.Normalize(in particle->Position, out radianDirection);
 
 				// (y, -x) is the radial direction turned a quarter turn, giving the tangential
 				// axis.

@@ -34,11 +34,11 @@ namespace Evtero.Particles.Emotion
             Vector2D t2 = default;
             // Interpolates the spawn point between this frame's and the previous emitter position,
             // so particles spawned in one frame spread along the emitter's path.
-            Vector2D.Subtract( ref emitterContext.PrevPosition, ref emitterContext.Position, ref t2 );
+            Vector2D.Subtract( in emitterContext.PrevPosition, in emitterContext.Position, out t2 );
             // Delta is the fraction of the frame; with 0.004 s leftover in a 0.016 s frame it is
             // 0.25.
-            Vector2D.Multiply( ref t2, delta, ref t2 );
-            Vector2D.Add( ref emitterContext.Position, ref t2, ref particle->EmitPosition );
+            Vector2D.Multiply( in t2, delta, out t2 );
+            Vector2D.Add( in emitterContext.Position, in t2, out particle->EmitPosition );
 
             layer.EmitterFunction.Emit( random, in layer.EmitterFunctionParameters, out Vector2D position );
 
@@ -231,7 +231,7 @@ namespace Evtero.Particles.Emotion
             Vector2D gravity = environment.Gravity;
             // Component-wise product, so a layer scale of (2, -1) doubles horizontal gravity and
             // flips vertical gravity.
-            Vector2D.Multiply( ref gravityScale, ref gravity, ref context->Gravity );
+            Vector2D.Multiply( in gravityScale, in gravity, out context->Gravity );
         }
 
         protected unsafe void StepParticle( in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5685320* particle, float timeInSeconds )
@@ -255,7 +255,7 @@ namespace Evtero.Particles.Emotion
             // on it gets gravity only, avoiding normalizing a zero vector.
             if( particle->Position.X != 0f || particle->Position.Y != 0f )
             {
-                Vector2D.Normalize( ref particle->Position, ref diff );
+                Vector2D.Normalize( in particle->Position, out diff );
 
                 // Perpendicular to the radial direction, giving the tangential acceleration axis.
                 Vector2D left = new Vector2D( diff.Y, -diff.X );

@@ -31,10 +31,10 @@ namespace Evtero.Particles.Emotion
 			// PrevPosition minus Position scaled by delta moves the emit point back along the
 			// emitter's path, so particles emitted in one frame spread out instead of stacking on
 			// one spot.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref posdiff);
-			Vector2D.Multiply(ref posdiff, delta, ref posdiff);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out posdiff);
+			Vector2D.Multiply(in posdiff, delta, out posdiff);
 
-			Vector2D.Add(ref emitterContext.Position, ref posdiff, ref particle->EmitPosition);
+			Vector2D.Add(in emitterContext.Position, in posdiff, out particle->EmitPosition);
 
 			// Emitter Function.
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out var pos);

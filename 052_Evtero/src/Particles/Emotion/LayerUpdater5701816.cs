@@ -22,12 +22,12 @@ namespace Evtero.Particles.Emotion
             (*particle).ElapsedTime = 0;
 
             Vector2D d1 = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref d1);
-            Vector2D.Multiply(ref d1, delta, ref d1);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out d1);
+            Vector2D.Multiply(in d1, delta, out d1);
             // EmitPosition is interpolated between Position and PrevPosition by delta. A delta of
             // 0.25 places the particle a quarter of the way from Position toward PrevPosition,
             // spreading particles emitted in one frame along the emitter's path.
-            Vector2D.Add(ref emitterContext.Position, ref d1, ref (*particle).EmitPosition);
+            Vector2D.Add(in emitterContext.Position, in d1, out (*particle).EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out o);
 
@@ -213,7 +213,7 @@ namespace Evtero.Particles.Emotion
         {
             // Gravity is scaled per axis by the layer scale once per update and shared by all
             // particles.
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5701640* particle, float timeInSeconds)

@@ -30,9 +30,9 @@ namespace Evtero.Particles.Emotion
             Vector2D deltaMoveEmitPosition = default;
             // The spawn point is interpolated back along the emitter's movement by delta, the
             // fraction of the frame after this particle's birth.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref deltaMoveEmitPosition);
-            Vector2D.Multiply(ref deltaMoveEmitPosition, delta, ref deltaMoveEmitPosition);
-            Vector2D.Add(ref emitterContext.Position, ref deltaMoveEmitPosition, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out deltaMoveEmitPosition);
+            Vector2D.Multiply(in deltaMoveEmitPosition, delta, out deltaMoveEmitPosition);
+            Vector2D.Add(in emitterContext.Position, in deltaMoveEmitPosition, out particle->EmitPosition);
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out pos);
             radialLocation.X = random.NextFloat();
             pos.X += (radialLocation.X * 2f - 1f) * emitter.PositionVariance.X;
@@ -200,7 +200,7 @@ namespace Evtero.Particles.Emotion
             Vector2D radialAcceleration = default;
             if (particle->Position.X != 0f || particle->Position.Y != 0f)
             {
-                Vector2D.Normalize(ref particle->Position, ref radialAcceleration);
+                Vector2D.Normalize(in particle->Position, out radialAcceleration);
                 Vector2D tangentialAcceleration = new Vector2D(radialAcceleration.Y, -radialAcceleration.X);
                 radialAcceleration.X *= particle->RadialAccel;
                 radialAcceleration.Y *= particle->RadialAccel;

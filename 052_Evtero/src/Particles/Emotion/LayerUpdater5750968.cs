@@ -22,9 +22,9 @@ namespace Evtero.Particles.Emotion
 
             // position
             Vector2D emitterTraveling;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out emitterTraveling);
-            Vector2D.Multiply(ref emitterTraveling, delta, out emitterTraveling);
-            Vector2D.Add(ref emitterContext.Position, ref emitterTraveling, out (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterTraveling);
+            Vector2D.Multiply(in emitterTraveling, delta, out emitterTraveling);
+            Vector2D.Add(in emitterContext.Position, in emitterTraveling, out (*particle).EmitPosition);
 
             // - emitter function
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out worldPosition);
@@ -215,7 +215,7 @@ namespace Evtero.Particles.Emotion
         {
             // Gravity is scaled per axis by the layer scale, once per frame, before any particle
             // is stepped.
-            Vector2D.Multiply(ref scale, ref environment.Gravity, out (*context).Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out (*context).Gravity);
         }
 
         /// <summary>

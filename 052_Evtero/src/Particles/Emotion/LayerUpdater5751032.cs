@@ -39,9 +39,9 @@ namespace Evtero.Particles.Emotion
             Vector2D vector = default(Vector2D);
 			// EmitPosition moves back from Position toward PrevPosition by delta. For example,
 			// delta 0.25 gives a point a quarter of the way back.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref vector);
-			Vector2D.Multiply(ref vector, delta, ref vector);
-			Vector2D.Add(ref emitterContext.Position, ref vector, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out vector);
+			Vector2D.Multiply(in vector, delta, out vector);
+			Vector2D.Add(in emitterContext.Position, in vector, out particle->EmitPosition);
 			
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out tmpPosition);
 
@@ -235,7 +235,7 @@ namespace Evtero.Particles.Emotion
 
 		protected void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
 		{
-			Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+			Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
 		}
 
 		protected void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5750856* particle, float timeInSeconds)
@@ -260,7 +260,7 @@ namespace Evtero.Particles.Emotion
 			// At a zero offset normalizing is impossible, so only gravity applies.
 			if (particle->Position.X != 0 || particle->Position.Y != 0)
 			{
-				Vector2D.Normalize(ref particle->Position, ref radial);
+				Vector2D.Normalize(in particle->Position, out radial);
 				Vector2D tangential = new Vector2D(radial.Y, -radial.X);
 				radial.X *= particle->RadialAccel;
 				radial.Y *= particle->RadialAccel;

@@ -27,9 +27,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D vector;
 			// EmitPosition lies on the segment from Position back toward PrevPosition. delta 0
 			// gives Position and delta 1 gives PrevPosition.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out vector);
-			Vector2D.Multiply(ref vector, delta, out vector);
-			Vector2D.Add(ref emitterContext.Position, ref vector, out particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out vector);
+			Vector2D.Multiply(in vector, delta, out vector);
+			Vector2D.Add(in emitterContext.Position, in vector, out particle->EmitPosition);
 
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out vector);
 
@@ -328,7 +328,7 @@ namespace Evtero.Particles.Emotion
 			                   particle->Position.Y) * physicsEnvironment.MagneticForce;
 
 
-			Vector2D.Add(ref accel, ref magneticForce, out accel);
+			Vector2D.Add(in accel, in magneticForce, out accel);
 
 			// Semi-implicit Euler: velocity is updated first, then position is moved with the new
 			// velocity.

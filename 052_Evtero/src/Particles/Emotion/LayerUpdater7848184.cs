@@ -40,9 +40,9 @@ namespace Evtero.Particles.Emotion
             // EmitPosition is Position + (PrevPosition - Position) * delta, so a particle with
             // delta 0.25 starts a quarter of the way back toward last frame's position, which
             // keeps trails smooth on a moving emitter.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitDelta);
-            Vector2D.Multiply(ref emitDelta, delta, ref emitDelta);
-            Vector2D.Add(ref emitterContext.Position, ref emitDelta, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitDelta);
+            Vector2D.Multiply(in emitDelta, delta, out emitDelta);
+            Vector2D.Add(in emitterContext.Position, in emitDelta, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out particlePos);
 
@@ -263,7 +263,7 @@ namespace Evtero.Particles.Emotion
             Vector2D gravity = environment.Gravity;
 
             // Gravity is scaled per axis by the layer scale once per frame, not once per particle.
-            Vector2D.Multiply(ref scaleValue, ref gravity, ref context->Gravity);
+            Vector2D.Multiply(in scaleValue, in gravity, out context->Gravity);
         }
 
         /// <summary>
@@ -294,7 +294,7 @@ namespace Evtero.Particles.Emotion
             // applies there.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                Vector2D.Normalize(ref particle->Position, ref radial);
+                Vector2D.Normalize(in particle->Position, out radial);
 
                 // The tangential axis is the radial axis turned a quarter turn.
                 Vector2D tangential = new Vector2D(radial.Y, -radial.X);

@@ -173,7 +173,7 @@ namespace Evtero.Particles.Emotion {
 			// No radial or tangential acceleration at exactly the origin, where no direction
 			// exists.
 			if (particle->Position.X != 0f || particle->Position.Y != 0f) {
-				Vector2D.Normalize(ref particle->Position, out var radial);
+				Vector2D.Normalize(in particle->Position, out var radial);
 				var tangential = new Vector2D(radial.Y, -radial.X);
 
 				radial.X *= particle->RadialAccel;

@@ -217,7 +217,7 @@ namespace Evtero.Particles.Emotion
             {
                 Vector2D normal, tangential;
 
-                Vector2D.Normalize(ref particle->Position, out normal);
+                Vector2D.Normalize(in particle->Position, out normal);
                 tangential = new Vector2D(normal.Y, -normal.X);
 
                 normal.X *= particle->RadialAccel;

@@ -196,7 +196,7 @@ namespace Evtero.Particles.Emotion
             // Radial and tangential forces need a nonzero position to normalize.
             if(particle->Position.X!=0||particle->Position.Y!=0)
             {
-                Vector2D.Normalize(ref particle->Position,out var normal);
+                Vector2D.Normalize(in particle->Position,out var normal);
 
                 var tangent=new Vector2D(normal.Y,-normal.X);
 
@@ -238,28 +238,28 @@ namespace Evtero.Particles.Emotion
                 // The position is mirrored back across the edge, the velocity is damped by the
                 // bounce factor, and the crossing axis is reversed.
                 particle->Position.X=description.LeftEdge*2-particle->Position.X;
-                Vector2D.Multiply(ref particle->Direction,description.LeftEdgeBounce,out particle->Direction);
+                Vector2D.Multiply(in particle->Direction,description.LeftEdgeBounce,out particle->Direction);
                 particle->Direction.X=-particle->Direction.X;
             }
 
             if(particle->Position.X>description.RightEdge)
             {
                 particle->Position.X=description.RightEdge*2-particle->Position.X;
-                Vector2D.Multiply(ref particle->Direction,description.RightEdgeBounce,out particle->Direction);
+                Vector2D.Multiply(in particle->Direction,description.RightEdgeBounce,out particle->Direction);
                 particle->Direction.X=-particle->Direction.X;
             }
 
             if(particle->Position.Y>description.BottomEdge)
             {
                 particle->Position.Y=description.BottomEdge*2-particle->Position.Y;
-                Vector2D.Multiply(ref particle->Direction,description.BottomEdgeBounce,out particle->Direction);
+                Vector2D.Multiply(in particle->Direction,description.BottomEdgeBounce,out particle->Direction);
                 particle->Direction.Y=-particle->Direction.Y;
             }
 
             if(particle->Position.Y<description.TopEdge)
             {
                 particle->Position.Y=description.TopEdge*2-particle->Position.Y;
-                Vector2D.Multiply(ref particle->Direction,description.TopEdgeBounce,out particle->Direction);
+                Vector2D.Multiply(in particle->Direction,description.TopEdgeBounce,out particle->Direction);
                 particle->Direction.Y=-particle->Direction.Y;
             }
 

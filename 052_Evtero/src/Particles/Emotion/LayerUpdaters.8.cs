@@ -40,9 +40,9 @@ namespace Evtero.Particles.Emotion
             // moment. The spawn point is placed that far from Position toward PrevPosition, so
             // bursts from a moving emitter spread along its path. For example, delta 0.5 puts it
             // halfway.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref particleEmitPositionDelta);
-            Vector2D.Multiply(ref particleEmitPositionDelta, delta, ref particleEmitPositionDelta);
-            Vector2D.Add(ref emitterContext.Position, ref particleEmitPositionDelta, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out particleEmitPositionDelta);
+            Vector2D.Multiply(in particleEmitPositionDelta, delta, out particleEmitPositionDelta);
+            Vector2D.Add(in emitterContext.Position, in particleEmitPositionDelta, out particle->EmitPosition);
 
             // Emitter function
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out source);
@@ -401,9 +401,9 @@ namespace Evtero.Particles.Emotion
 
             // Particle space
             Vector2D particleEmitPositionDelta = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref particleEmitPositionDelta);
-            Vector2D.Multiply(ref particleEmitPositionDelta, delta, ref particleEmitPositionDelta);
-            Vector2D.Add(ref emitterContext.Position, ref particleEmitPositionDelta, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out particleEmitPositionDelta);
+            Vector2D.Multiply(in particleEmitPositionDelta, delta, out particleEmitPositionDelta);
+            Vector2D.Add(in emitterContext.Position, in particleEmitPositionDelta, out particle->EmitPosition);
 
             // Emitter function
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out source);
@@ -551,7 +551,7 @@ namespace Evtero.Particles.Emotion
         /// </summary>
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5373960* particle, float timeInSeconds)
@@ -670,9 +670,9 @@ namespace Evtero.Particles.Emotion
 
             // Particle space
             Vector2D particleEmitPositionDelta = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref particleEmitPositionDelta);
-            Vector2D.Multiply(ref particleEmitPositionDelta, delta, ref particleEmitPositionDelta);
-            Vector2D.Add(ref emitterContext.Position, ref particleEmitPositionDelta, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out particleEmitPositionDelta);
+            Vector2D.Multiply(in particleEmitPositionDelta, delta, out particleEmitPositionDelta);
+            Vector2D.Add(in emitterContext.Position, in particleEmitPositionDelta, out particle->EmitPosition);
 
             // Emitter function
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out source);
@@ -846,7 +846,7 @@ namespace Evtero.Particles.Emotion
                 // the spawn point and not away from the world origin. At exactly the spawn point
                 // no direction exists, so no acceleration is applied.
                 Vector2D r = default;
-                Vector2D.Normalize(ref particle->Position, ref r);
+                Vector2D.Normalize(in particle->Position, out r);
                 // r rotated by -90 degrees. A positive TangentialAccel pushes the particle
                 // clockwise in a Y-up frame. For example, r = (1,0) gives t = (0,-1).
                 Vector2D t = new Vector2D(r.Y, -r.X);

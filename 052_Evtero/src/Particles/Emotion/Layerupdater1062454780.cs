@@ -38,9 +38,9 @@ namespace Evtero.Particles.Emotion
 			Vector2D lerpPosition = default;
 			// Example: delta 0.25 places EmitPosition a quarter of the way from Position back to
 			// PrevPosition.
-			Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref lerpPosition);
-			Vector2D.Multiply(ref lerpPosition, delta, ref lerpPosition);
-			Vector2D.Add(ref emitterContext.Position, ref lerpPosition, ref particle->EmitPosition);
+			Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out lerpPosition);
+			Vector2D.Multiply(in lerpPosition, delta, out lerpPosition);
+			Vector2D.Add(in emitterContext.Position, in lerpPosition, out particle->EmitPosition);
 			/* Emitter param */
 			layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out emitterPosition);
 			/* position variance */
@@ -232,8 +232,8 @@ namespace Evtero.Particles.Emotion
 		}
 		protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext * context)
 		{
-			Vector2D.Multiply(scale, environment.Gravity, ref context->Gravity);
-			Vector2D.Multiply(scale, environment.Wind, ref context->Wind);
+			Vector2D.Multiply(scale, environment.Gravity, out context->Gravity);
+			Vector2D.Multiply(scale, environment.Wind, out context->Wind);
 		}
 		protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext * context, Particle5488712 * particle, float timeInSeconds)
 		{
@@ -253,7 +253,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
 			{
 				Vector2D dir = default;
-				Vector2D.Normalize(particle->Position, ref dir);
+				Vector2D.Normalize(particle->Position, out dir);
 				Vector2D tangential = new Vector2D(dir.Y, -dir.X);
 				dir.X *= particle->RadialAccel;
 				dir.Y *= particle->RadialAccel;
@@ -266,10 +266,10 @@ namespace Evtero.Particles.Emotion
 			overAcceleration.Y += context->Gravity.Y;
 			magneticForce.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
 			magneticForce.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-			Vector2D.Add(overAcceleration, magneticForce, ref overAcceleration);
+			Vector2D.Add(overAcceleration, magneticForce, out overAcceleration);
 			airResistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
 			airResistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-			Vector2D.Add(overAcceleration, airResistance, ref overAcceleration);
+			Vector2D.Add(overAcceleration, airResistance, out overAcceleration);
 			particle->Direction.X += overAcceleration.X * timeInSeconds;
 			particle->Direction.Y += overAcceleration.Y * timeInSeconds;
 			particle->Position.X += particle->Direction.X * timeInSeconds;
@@ -280,7 +280,7 @@ namespace Evtero.Particles.Emotion
 			particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
 			/* Blend position */
 			float blendAlpha = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-			Vector2D.Mix(particle->RenderPosition, physicsEnvironment.BlendPosition, blendAlpha, ref particle->RenderPosition);
+			Vector2D.Mix(particle->RenderPosition, physicsEnvironment.BlendPosition, blendAlpha, out particle->RenderPosition);
 			/* Compute texture pos */
 			int px = (int)(particle->RenderPosition.X + physicsEnvironment.TurbulenceEvolution.X * context->ElapsedTime);
 			int py = (int)(particle->RenderPosition.Y + physicsEnvironment.TurbulenceEvolution.Y * context->ElapsedTime);
@@ -313,11 +313,11 @@ namespace Evtero.Particles.Emotion
 			// components.
 			turbulenceMapVector.Y = map[(physicsEnvironment.TurbulenceMapImageSize.Height - 1 - py) * physicsEnvironment.TurbulenceMapImageSize.Width + px];
 			// Scales a byte 0..255 to 0..2 (factor 2/255); subtracting 1 maps it to -1..1.
-			Vector2D.Multiply(turbulenceMapVector, 7.843138e-03f, ref turbulenceMapVector);
-			Vector2D.Subtract(turbulenceMapVector, 1.0F, ref turbulenceMapVector);
+			Vector2D.Multiply(turbulenceMapVector, 7.843138e-03f, out turbulenceMapVector);
+			Vector2D.Subtract(turbulenceMapVector, 1.0F, out turbulenceMapVector);
 			Vector2D turbulenceAffect = default;
-			Vector2D.Multiply(turbulenceMapVector, physicsEnvironment.TurbulenceAffectPosition * fadeIn, ref turbulenceAffect);
-			Vector2D.Add(particle->RenderPosition, turbulenceAffect, ref particle->RenderPosition);
+			Vector2D.Multiply(turbulenceMapVector, physicsEnvironment.TurbulenceAffectPosition * fadeIn, out turbulenceAffect);
+			Vector2D.Add(particle->RenderPosition, turbulenceAffect, out particle->RenderPosition);
 			float turbulenceAffectSizeFade = physicsEnvironment.TurbulenceAffectSize * fadeIn;
 			particle->RenderSizeX += turbulenceMapVector.X * turbulenceAffectSizeFade;
 			// Turbulence can shrink the rendered size below zero; it is clamped so only the render

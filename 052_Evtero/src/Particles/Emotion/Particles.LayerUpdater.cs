@@ -16,12 +16,12 @@ namespace Evtero.Particles.Emotion{
 			particle->ElapsedTime=0.0f;
 
 			Vector2D deltaPositionNorm=default;
-			Vector2D.Subtract(ref emitterContext.PrevPosition,ref emitterContext.Position,out deltaPositionNorm);
-			Vector2D.Multiply(ref deltaPositionNorm,delta,out deltaPositionNorm);
+			Vector2D.Subtract(in emitterContext.PrevPosition,in emitterContext.Position,out deltaPositionNorm);
+			Vector2D.Multiply(in deltaPositionNorm,delta,out deltaPositionNorm);
 
 			// With delta 0 the particle sits at the current emitter position; with delta 1 it sits
 			// at the previous one.
-			Vector2D.Add(ref emitterContext.Position , ref deltaPositionNorm,out particle->EmitPosition);
+			Vector2D.Add(in emitterContext.Position , in deltaPositionNorm,out particle->EmitPosition);
 			layer.EmitterFunction.Emit(random,layer.EmitterFunctionParameters,out Vector2D positionToEmit);
 			randomVariance=random.NextFloat();
 			positionToEmit.X+=(randomVariance * 2.0f - 1.0f) * emitter.PositionVariance.X;

@@ -21,9 +21,9 @@ namespace Evtero.Particles.Emotion
 
             // EmitPosition = Position + (PrevPosition - Position) * delta. With delta 0 this is
             // the current position, and with delta 1 it is the previous one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out Vector2D length);
-            Vector2D.Multiply(ref length, delta, out length);
-            Vector2D.Add(ref emitterContext.Position, ref length, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out Vector2D length);
+            Vector2D.Multiply(in length, delta, out length);
+            Vector2D.Add(in emitterContext.Position, in length, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out posVal);
             tempVec.X = random.NextFloat();
@@ -290,7 +290,7 @@ namespace Evtero.Particles.Emotion
             // acceleration are skipped there instead of normalizing a zero vector.
             if (particle->Position.X != 0.0f || particle->Position.Y != 0.0f)
             {
-                Vector2D.Normalize(ref particle->Position, out tmpVec);
+                Vector2D.Normalize(in particle->Position, out tmpVec);
                 // The tangent is the radial direction turned a quarter turn.
                 Vector2D perpVec = new Vector2D(tmpVec.Y, -tmpVec.X);
                 tmpVec.X *= particle->RadialAccel;
@@ -306,11 +306,11 @@ namespace Evtero.Particles.Emotion
             // The pull grows with the distance to MagneticPoint, like a spring.
             tmpVec.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
             tmpVec.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref acceleration, ref tmpVec, out acceleration);
+            Vector2D.Add(in acceleration, in tmpVec, out acceleration);
 
             // Drag is proportional to velocity and opposes it.
             Vector2D airResistance = new Vector2D(-particle->Direction.X * physicsEnvironment.AirResistance, -particle->Direction.Y * physicsEnvironment.AirResistance);
-            Vector2D.Add(ref acceleration, ref airResistance, out acceleration);
+            Vector2D.Add(in acceleration, in airResistance, out acceleration);
 
             particle->Direction.X += acceleration.X * timeInSeconds;
             particle->Direction.Y += acceleration.Y * timeInSeconds;
@@ -326,7 +326,7 @@ namespace Evtero.Particles.Emotion
             // The pull toward BlendPosition grows linearly with age. With a multiplier of 1, the
             // render position reaches BlendPosition at the end of the particle's life.
             float blendAlpha = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, blendAlpha, out particle->RenderPosition);
+            Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendAlpha, out particle->RenderPosition);
         }
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
         {

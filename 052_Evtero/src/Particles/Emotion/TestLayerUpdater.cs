@@ -28,9 +28,9 @@ namespace Evtero.Particles.Emotion
             // The spawn point is interpolated from Position toward PrevPosition by delta. Delta is
             // 0 for a particle born at the end of the frame and near 1 for one born at its start,
             // which avoids gaps behind a fast-moving emitter.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out i);
-            Vector2D.Multiply(ref i, delta, out i);
-            Vector2D.Add(ref emitterContext.Position, ref i, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out i);
+            Vector2D.Multiply(in i, delta, out i);
+            Vector2D.Add(in emitterContext.Position, in i, out particle->EmitPosition);
 
             // emit a new particle
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D temp);
@@ -214,7 +214,7 @@ namespace Evtero.Particles.Emotion
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -328,9 +328,9 @@ namespace Evtero.Particles.Emotion
 
             // compute emit position
             Vector2D i;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out i);
-            Vector2D.Multiply(ref i, delta, out i);
-            Vector2D.Add(ref emitterContext.Position, ref i, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out i);
+            Vector2D.Multiply(in i, delta, out i);
+            Vector2D.Add(in emitterContext.Position, in i, out particle->EmitPosition);
 
             // emit a new particle
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D temp);
@@ -496,7 +496,7 @@ namespace Evtero.Particles.Emotion
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -600,9 +600,9 @@ namespace Evtero.Particles.Emotion
 
             // compute emit position
             Vector2D i;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, out i);
-            Vector2D.Multiply(ref i, delta, out i);
-            Vector2D.Add(ref emitterContext.Position, ref i, out particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out i);
+            Vector2D.Multiply(in i, delta, out i);
+            Vector2D.Add(in emitterContext.Position, in i, out particle->EmitPosition);
 
             // emit a new particle
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D temp);
@@ -757,7 +757,7 @@ namespace Evtero.Particles.Emotion
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

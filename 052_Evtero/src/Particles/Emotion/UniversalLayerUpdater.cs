@@ -59,9 +59,9 @@ namespace Evtero.Particles.Emotion
             Vector2D prevDelta = new Vector2D();
             // EmitPosition = Position + (PrevPosition - Position) * delta. A delta of 0 means the
             // current position, and 0.5 means halfway back to the previous one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref prevDelta);
-            Vector2D.Multiply(ref prevDelta, delta, ref prevDelta);
-            Vector2D.Add(ref emitterContext.Position, ref prevDelta, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out prevDelta);
+            Vector2D.Multiply(in prevDelta, delta, out prevDelta);
+            Vector2D.Add(in emitterContext.Position, in prevDelta, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out Vector2D posDelta);
 
@@ -104,7 +104,7 @@ namespace Evtero.Particles.Emotion
                     posDelta.Y += emitter.DirectionOrigin.Y;
                     if (posDelta.X != 0 || posDelta.Y != 0)
                     {
-                        Vector2D.Normalize(ref posDelta, ref posDelta);
+                        Vector2D.Normalize(in posDelta, out posDelta);
                     }
                     particle->Direction.X = (float)(transform.A * posDelta.X + transform.B * posDelta.Y);
                     particle->Direction.Y = (float)(transform.C * posDelta.X + transform.D * posDelta.Y);
@@ -365,8 +365,8 @@ namespace Evtero.Particles.Emotion
         /// </summary>
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         /// <summary>
@@ -395,7 +395,7 @@ namespace Evtero.Particles.Emotion
                 // undefined, so neither is applied.
                 if (particle->Position.X != 0 || particle->Position.Y != 0)
                 {
-                    Vector2D.Normalize(ref particle->Position, ref uvRadial);
+                    Vector2D.Normalize(in particle->Position, out uvRadial);
                     // Tangential is radial turned a quarter turn: (x, y) becomes (y, -x).
                     Vector2D uvTangential = new Vector2D(uvRadial.Y, -uvRadial.X);
                     uvRadial.X *= particle->RadialAccel;
@@ -419,7 +419,7 @@ namespace Evtero.Particles.Emotion
                 // unblended particle position.
                 acceleration2.X = (physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X) * physicsEnvironment.MagneticForce;
                 acceleration2.Y = (physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y) * physicsEnvironment.MagneticForce;
-                Vector2D.Add(ref acceleration, ref acceleration2, ref acceleration);
+                Vector2D.Add(in acceleration, in acceleration2, out acceleration);
             }
 
 
@@ -429,7 +429,7 @@ namespace Evtero.Particles.Emotion
                 // Linear drag opposes the current velocity in proportion to it.
                 resistance.X = -particle->Direction.X * physicsEnvironment.AirResistance;
                 resistance.Y = -particle->Direction.Y * physicsEnvironment.AirResistance;
-                Vector2D.Add(ref acceleration, ref resistance, ref acceleration);
+                Vector2D.Add(in acceleration, in resistance, out acceleration);
             }
             // Velocity is updated before position, so this step's acceleration already moves the
             // particle in this step.
@@ -453,7 +453,7 @@ namespace Evtero.Particles.Emotion
                 // The render position is pulled toward BlendPosition as the particle ages, fully
                 // at the end of life when the multiplier is 1.
                 percent = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-                Vector2D.Mix(ref particle->RenderPosition, ref physicsEnvironment.BlendPosition, percent, ref particle->RenderPosition);
+                Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, percent, out particle->RenderPosition);
             }
             Vector2D pos;
             if ((_flags & ParticlesFlags.MoveByShape) != 0)
@@ -461,8 +461,8 @@ namespace Evtero.Particles.Emotion
                 // The curve offset goes only to the render position and follows the particle's age
                 // fraction from 0 to 1.
                 percent = particle->ElapsedTime / particle->LifeTime;
-                Vector2D.CubicBezierInterpolation(ref physicsEnvironment.StartPoint, ref physicsEnvironment.CPoint1, ref physicsEnvironment.CPoint2, ref physicsEnvironment.EndPoint, percent, out pos);
-                Vector2D.Add(ref particle->RenderPosition, ref pos, ref particle->RenderPosition);
+                Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, percent, out pos);
+                Vector2D.Add(in particle->RenderPosition, in pos, out particle->RenderPosition);
             }
             if ((_flags & ParticlesFlags.Turbulence) != 0)
             {
@@ -503,13 +503,13 @@ namespace Evtero.Particles.Emotion
                 turbulence.Y = (addr + editionIndexX)[(physicsEnvironment.TurbulenceMapImageSize.Height - 1 - editionIndexY) * physicsEnvironment.TurbulenceMapImageSize.Width];
                 // Maps a byte from 0..255 onto -1..1, so 127.5 means no push: 0 gives -1 and 255
                 // gives +1.
-                Vector2D.Multiply(ref turbulence, 1 / 127.5f, ref turbulence);
-                Vector2D.Subtract(ref turbulence, 1, ref turbulence);
+                Vector2D.Multiply(in turbulence, 1 / 127.5f, out turbulence);
+                Vector2D.Subtract(in turbulence, 1, out turbulence);
                 // This writes into the acceleration local, which is free again here. The offset
                 // goes only to RenderPosition, so turbulence never builds up in Position from
                 // frame to frame.
-                Vector2D.Multiply(ref turbulence, physicsEnvironment.TurbulenceAffectPosition * percent, ref acceleration);
-                Vector2D.Add(ref particle->RenderPosition, ref acceleration, ref particle->RenderPosition);
+                Vector2D.Multiply(in turbulence, physicsEnvironment.TurbulenceAffectPosition * percent, out acceleration);
+                Vector2D.Add(in particle->RenderPosition, in acceleration, out particle->RenderPosition);
                 var size = physicsEnvironment.TurbulenceAffectSize * percent;
                 particle->RenderSizeX += turbulence.X * size;
                 // Render sizes are clamped at zero so turbulence cannot flip a sprite. SizeX and

@@ -28,9 +28,9 @@ namespace Evtero.Particles.Emotion
             // The emitter's movement this frame, taken as previous position minus current
             // position. The move is then scaled by delta, the fraction of the frame elapsed since
             // spawn, which gives a point between the two positions.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitterDelta);
-            Vector2D.Multiply(ref emitterDelta, delta, ref emitterDelta);
-            Vector2D.Add(ref emitterContext.Position, ref emitterDelta, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterDelta);
+            Vector2D.Multiply(in emitterDelta, delta, out emitterDelta);
+            Vector2D.Add(in emitterContext.Position, in emitterDelta, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
             vector.X = random.NextFloat();
@@ -388,9 +388,9 @@ namespace Evtero.Particles.Emotion
 
             // position & emit position
             Vector2D emitterDelta = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitterDelta);
-            Vector2D.Multiply(ref emitterDelta, delta, ref emitterDelta);
-            Vector2D.Add(ref emitterContext.Position, ref emitterDelta, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterDelta);
+            Vector2D.Multiply(in emitterDelta, delta, out emitterDelta);
+            Vector2D.Add(in emitterContext.Position, in emitterDelta, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
             vector.X = random.NextFloat();
@@ -518,7 +518,7 @@ namespace Evtero.Particles.Emotion
             PhysicsEnvironmentContext* context)
         {
             // gravity
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
 
         protected unsafe void StepParticle(
@@ -655,9 +655,9 @@ namespace Evtero.Particles.Emotion
 
             // position & emit position
             Vector2D emitterDelta = default;
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitterDelta);
-            Vector2D.Multiply(ref emitterDelta, delta, ref emitterDelta);
-            Vector2D.Add(ref emitterContext.Position, ref emitterDelta, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterDelta);
+            Vector2D.Multiply(in emitterDelta, delta, out emitterDelta);
+            Vector2D.Add(in emitterContext.Position, in emitterDelta, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
             vector.X = random.NextFloat();

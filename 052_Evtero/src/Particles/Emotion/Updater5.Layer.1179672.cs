@@ -43,9 +43,9 @@ namespace Evtero.Particles.Emotion
             Vector2D relativeOffset = default;
             // Spawn point interpolated between current and previous emitter position by the
             // leftover frame fraction delta.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref relativeOffset);
-            Vector2D.Multiply(ref relativeOffset, delta, ref relativeOffset);
-            Vector2D.Add(ref emitterContext.Position, ref relativeOffset, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out relativeOffset);
+            Vector2D.Multiply(in relativeOffset, delta, out relativeOffset);
+            Vector2D.Add(in emitterContext.Position, in relativeOffset, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 

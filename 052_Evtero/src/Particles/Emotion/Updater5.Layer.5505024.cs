@@ -50,9 +50,9 @@ namespace Evtero.Particles.Emotion
             // Interpolates the spawn point between the emitter's current and previous positions by
             // delta, the leftover fraction of the frame, so particles from a fast-moving emitter
             // spread along its path instead of clumping.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref relativeOffset);
-            Vector2D.Multiply(ref relativeOffset, delta, ref relativeOffset);
-            Vector2D.Add(ref emitterContext.Position, ref relativeOffset, ref particle->EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out relativeOffset);
+            Vector2D.Multiply(in relativeOffset, delta, out relativeOffset);
+            Vector2D.Add(in emitterContext.Position, in relativeOffset, out particle->EmitPosition);
 
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
 

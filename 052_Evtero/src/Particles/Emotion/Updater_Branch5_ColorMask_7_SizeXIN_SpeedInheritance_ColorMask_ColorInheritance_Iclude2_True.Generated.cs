@@ -40,9 +40,9 @@ namespace Evtero.Particles.Emotion
                 // at the parent's current spot and delta 0.5 halfway back toward where it was last
                 // frame.
                 global::Evtero.Vector2D _Temporary16 = default;
-                global::Evtero.Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref _Temporary16);
-                global::Evtero.Vector2D.Multiply(ref _Temporary16, delta, ref _Temporary16);
-                global::Evtero.Vector2D.Add(ref emitterContext.Position, ref _Temporary16, ref (*particle).EmitPosition);
+                global::Evtero.Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out _Temporary16);
+                global::Evtero.Vector2D.Multiply(in _Temporary16, delta, out _Temporary16);
+                global::Evtero.Vector2D.Add(in emitterContext.Position, in _Temporary16, out (*particle).EmitPosition);
             }
             // The emitter shape function supplies the base offset before variance and emitter
             // offset are added.
@@ -431,7 +431,7 @@ namespace Evtero.Particles.Emotion
             // exist at the origin.
             if ((*particle).Position.X != 0 || (*particle).Position.Y != 0)
             {
-                Evtero.Utils.Vector2D.Normalize(ref (*particle).Position, ref direction1);
+                Evtero.Utils.Vector2D.Normalize(in (*particle).Position, out direction1);
 
                 // Perpendicular to the radial direction, used for tangential acceleration.
                 Vector2D _Temporary3 = new Vector2D(
@@ -454,10 +454,10 @@ namespace Evtero.Particles.Emotion
             // Pull toward the magnetic point grows linearly with distance.
             _Temporary4.X = (description.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * description.MagneticForce;
             _Temporary4.Y = (description.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * description.MagneticForce;
-            global::Evtero.Vector2D.Add(ref _Temporary2, ref _Temporary4, ref _Temporary2);
+            global::Evtero.Vector2D.Add(in _Temporary2, in _Temporary4, out _Temporary2);
             _Temporary5.X = -(*particle).Direction.X * description.AirResistance;
             _Temporary5.Y = -(*particle).Direction.Y * description.AirResistance;
-            global::Evtero.Vector2D.Add(ref _Temporary2, ref _Temporary5, ref _Temporary2);
+            global::Evtero.Vector2D.Add(in _Temporary2, in _Temporary5, out _Temporary2);
 
             (*particle).Direction.X += _Temporary2.X * timeInSeconds;
             (*particle).Direction.Y += _Temporary2.Y * timeInSeconds;
@@ -478,7 +478,7 @@ namespace Evtero.Particles.Emotion
             // Blends the drawn position toward BlendPosition as the particle ages; ratio 0.5 lands
             // halfway.
             _Ratio1 = (*particle).ElapsedTime / (*particle).LifeTime * description.BlendAlphaMultiplier;
-            global::Evtero.Vector2D.Mix(ref (*particle).RenderPosition, ref description.BlendPosition, _Ratio1, ref (*particle).RenderPosition);
+            global::Evtero.Vector2D.Mix(in (*particle).RenderPosition, in description.BlendPosition, _Ratio1, out (*particle).RenderPosition);
         }
 
         /// <summary>

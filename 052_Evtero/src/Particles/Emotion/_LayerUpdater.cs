@@ -23,9 +23,9 @@ namespace Evtero.Particles.Emotion {
             // The offset runs from Position back toward PrevPosition and is scaled by delta. A
             // delta of 0 emits at the current position, and a delta of 1 emits at the previous
             // one.
-            Vector2D.Subtract(ref emitterContext.PrevPosition, ref emitterContext.Position, ref emitStep);
-            Vector2D.Multiply(ref emitStep, delta, ref emitStep);
-            Vector2D.Add(ref emitterContext.Position, ref emitStep, ref (*particle).EmitPosition);
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitStep);
+            Vector2D.Multiply(in emitStep, delta, out emitStep);
+            Vector2D.Add(in emitterContext.Position, in emitStep, out (*particle).EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out var position);
             v1.X = random.NextFloat();
@@ -49,7 +49,7 @@ namespace Evtero.Particles.Emotion {
             // The zero check avoids normalising a zero vector. In that case the particle has no
             // launch direction, apart from any inherited emitter speed.
             if (position.X != 0.0f || position.Y != 0.0f) {
-                Vector2D.Normalize(ref position, ref position);
+                Vector2D.Normalize(in position, out position);
             }
             (*particle).Direction.X = transform.A * position.X + transform.B * position.Y;
             (*particle).Direction.Y = transform.C * position.X + transform.D * position.Y;
@@ -240,8 +240,8 @@ namespace Evtero.Particles.Emotion {
             in Vector2D scale,
             PhysicsEnvironmentContext* context)
         {
-            Vector2D.Multiply(ref scale, ref environment.Gravity, ref context->Gravity);
-            Vector2D.Multiply(ref scale, ref environment.Wind, ref context->Wind);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
         }
 
         protected unsafe void StepParticle (in PhysicsEnvironment physicsEnvironment,
@@ -268,7 +268,7 @@ namespace Evtero.Particles.Emotion {
             // The tangential direction is the radial one turned by 90 degrees. A particle sitting
             // exactly at the emit point gets neither.
             if ((*particle).Position.X != 0.0f || (*particle).Position.Y != 0.0f) {
-                Vector2D.Normalize(ref (*particle).Position, ref v1);
+                Vector2D.Normalize(in (*particle).Position, out v1);
                 Vector2D v3 = new Vector2D(v1.Y, -v1.X);
 
                 v1.X *= (*particle).RadialAccel;
@@ -287,12 +287,12 @@ namespace Evtero.Particles.Emotion {
             // distance from it.
             v1.X = (physicsEnvironment.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X) * physicsEnvironment.MagneticForce;
             v1.Y = (physicsEnvironment.MagneticPoint.Y - (*particle).EmitPosition.Y - (*particle).Position.Y) * physicsEnvironment.MagneticForce;
-            Vector2D.Add(ref v, ref v1, ref v);
+            Vector2D.Add(in v, in v1, out v);
 
             // Drag is proportional to the velocity and opposite to it.
             v2.X = -(*particle).Direction.X * physicsEnvironment.AirResistance;
             v2.Y = -(*particle).Direction.Y * physicsEnvironment.AirResistance;
-            Vector2D.Add(ref v, ref v2, ref v);
+            Vector2D.Add(in v, in v2, out v);
 
             (*particle).Direction.X += v.X * timeInSeconds;
             (*particle).Direction.Y += v.Y * timeInSeconds;
@@ -309,7 +309,7 @@ namespace Evtero.Particles.Emotion {
             // The render position is blended toward BlendPosition in proportion to the particle's
             // age within its current cycle. A BlendAlphaMultiplier of 0 turns this off.
             t = (*particle).ElapsedTime / (*particle).LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-            Vector2D.Mix(ref (*particle).RenderPosition, ref physicsEnvironment.BlendPosition, t, ref (*particle).RenderPosition);
+            Vector2D.Mix(in (*particle).RenderPosition, in physicsEnvironment.BlendPosition, t, out (*particle).RenderPosition);
         }
 
         protected unsafe bool NextKeyFrame (XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle) {
