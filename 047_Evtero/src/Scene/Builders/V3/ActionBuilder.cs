@@ -4,7 +4,6 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Resource.Scene.V3;
 using Evtero.Utils;
-using Evtero.Utils.Logging;
 
 namespace Evtero.Scene.Builders.V3
 {
