@@ -641,6 +641,20 @@ namespace Evtero.Scene.Builders.V3
         }
 
         /// <summary>
+        /// ChildIndex is a backward offset like the repeat action's. The child is run again and
+        /// again until the duration (in milliseconds) ends, at most Iterations times (0: no cap).
+        /// </summary>
+        private static void BuildTimedAction(ActionResource resource, ActionArray array)
+        {
+            var timedActionResource = (TimedActionResource)resource;
+            var targetAction = array.Actions[array.CurrentIndex - (int)timedActionResource.ChildIndex];
+            array.Actions[array.CurrentIndex] = new TimedIntervalAction(targetAction, timedActionResource.Duration)
+            {
+                Iterations = timedActionResource.Iterations
+            };
+        }
+
+        /// <summary>
         /// Children are found by a backward offset from the slot being built, not by an absolute
         /// index. With CurrentIndex 5 and a child offset of 2, the child is the action in slot 3.
         /// Every child must therefore appear earlier in actionIndices. An offset of 0 points at the
