@@ -13,6 +13,7 @@ namespace ReelsEngine.BaseGame
     using ReelsSceneObjects;
     using Config;
     using ReelNetAPI;
+    using Line = ReelNetAPI.Line;
 
 
     public class BaseActionPlanBuilder : AbstractActionPlanBuilder /// base game action plans

@@ -2,6 +2,7 @@ using System;
 using Evtero;
 using Evtero.Actions.Interval;
 using Evtero.Entities;
+using Index = Evtero.Entities.Index;
 using ReelsEngine.Components;
 using ReelsEngine.Nudging;
 

@@ -1,5 +1,6 @@
 using System;
 using Evtero.Entities;
+using Index = Evtero.Entities.Index;
 
 namespace ReelsEngine.EntityTools
 {

@@ -1,5 +1,4 @@
 using Evtero.Entities;
-using ReelsEngine.Tools;
 using System;
 using System.Collections.Generic;
 using Evtero;

@@ -1,4 +1,3 @@
-using ReelsEngine.FreeSpinListLib;
 using ReelsEngine.BaseGame.GameStateMachine.Events;
 using ReelsEngine.BaseGame.GameStateMachine.Transitions.Infra;
 

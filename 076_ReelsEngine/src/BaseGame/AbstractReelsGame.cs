@@ -1,0 +1,45 @@
+using System;
+using ReelsEngine.BaseGame.Config;
+
+namespace ReelsEngine.BaseGame
+{
+	/// <summary>
+	/// Base of the reels games: holds the game's configuration and, once the game is created, the
+	/// environment it plays in, whose game logic the derived game fills with its flow.
+	/// </summary>
+	public abstract class AbstractReelsGame : IDisposable
+	{
+		public IGameConfig GameConfig { get; }
+
+		public GameEnvironment GameEnvironment { get; private set; }
+
+		protected AbstractReelsGame(IGameConfig gameConfig)
+		{
+			GameConfig = gameConfig;
+		}
+
+		/// <summary>
+		/// Takes the environment and builds the game flow on its game logic, which is made here
+		/// when the environment brings none.
+		/// </summary>
+		protected virtual void CreateGame(GameEnvironment environment)
+		{
+			GameEnvironment = environment;
+			if (environment.GameLogic == null)
+				environment.GameLogic = new BaseGameLogic();
+			CreateGameLogic();
+		}
+
+		protected abstract void CreateGameLogic();
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+
+		protected virtual void Dispose(bool disposing)
+		{
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace ReelsEngine.BaseGame.ReelNetAPI
+{
+	/// <summary>
+	/// Any converter of the provider factory, whatever its input and output types.
+	/// </summary>
+	public interface IProvider
+	{
+	}
+}
