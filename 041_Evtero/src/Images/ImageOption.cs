@@ -1,4 +1,5 @@
 using System;
+using Evtero.Graphics;
 
 namespace Evtero.Images
 {
@@ -11,11 +12,18 @@ namespace Evtero.Images
         public Size OutSize;
 
         /// <summary>
+        /// The pixel format the decoded image should have, where the decoder can choose;
+        /// Unknown leaves it to the decoder.
+        /// </summary>
+        public SurfaceFormat PrefferedFormat;
+
+        /// <summary>
         /// Decode as stored.
         /// </summary>
         public static readonly ImageOption DefaultImageOption = new ImageOption();
 
-        public bool Equals(ImageOption other) => Scale == other.Scale && OutSize.Equals(other.OutSize);
+        public bool Equals(ImageOption other) =>
+            Scale == other.Scale && OutSize.Equals(other.OutSize) && PrefferedFormat == other.PrefferedFormat;
 
         public override bool Equals(object obj) => obj is ImageOption other && Equals(other);
 

@@ -63,7 +63,7 @@ namespace Evtero.Images
                 }
 
                 // Rendered in BGRA only where the conversion table keeps BGRA as it is.
-                bool bgra = table != null && table.GetOutFormat(SurfaceFormat.Bgra) == SurfaceFormat.Bgra;
+                bool bgra = option.PrefferedFormat != SurfaceFormat.Rgba8888 && table != null && table.GetOutFormat(SurfaceFormat.Bgra) == SurfaceFormat.Bgra;
                 var image = new BitmapImage(bgra ? SurfaceFormat.Bgra8888 : SurfaceFormat.Rgba8888, width, height, true);
                 var bitmap = new BitmapRec { width = width, height = height, buffer = image.GetData() };
                 native.RenderBitmap(dom, &bitmap, dpi, bgra);

@@ -77,7 +77,7 @@ namespace Evtero.Images
                     config.options.scaled_height = height;
                 }
 
-                bool bgra = device != null && device.CheckFormatSupport(SurfaceFormat.Bgra8888);
+                bool bgra = option.PrefferedFormat != SurfaceFormat.Rgba8888 && device != null && device.CheckFormatSupport(SurfaceFormat.Bgra8888);
                 SurfaceFormat format = bgra ? SurfaceFormat.Bgra8888 : SurfaceFormat.Rgba8888;
                 var image = new BitmapImage(format, width, height, true);
                 // Decoded straight into the image's own memory.

@@ -14,7 +14,7 @@ namespace Evtero.Graphics.Effects
         /// <summary>
         /// The effect's class number from EffectRegistrator (indexes per-class tables).
         /// </summary>
-        public readonly int EffectIntType;
+        public readonly int IntType;
 
         /// <summary>
         /// One EffectRegistrator interface bit for each effect interface this effect carries out.
@@ -24,7 +24,7 @@ namespace Evtero.Graphics.Effects
         protected Effect(RenderSupport renderSupport, int intType, uint implementedInterfacesMask)
         {
             RenderSupport = renderSupport;
-            EffectIntType = intType;
+            IntType = intType;
             ImplementedInterfacesMask = implementedInterfacesMask;
         }
 
@@ -36,7 +36,7 @@ namespace Evtero.Graphics.Effects
 
         public override bool Equals(object obj) => obj is Effect other && Equals(other);
 
-        public override int GetHashCode() => EffectIntType;
+        public override int GetHashCode() => IntType;
 
         /// <summary>
         /// The program of the given type and defines, made once and then shared.

@@ -19,5 +19,7 @@ namespace Evtero.Graphics.States
         /// All is 15, the same as R|G|B|A.
         /// </summary>
         All = 15,
+
+        RedGreenBlueAlpha = All,
     }
 }
