@@ -92,6 +92,13 @@ namespace Evtero {
 
 		public static void LinearInterpolation(in Color value1, in Color value2, float amount, out Color result) => result = LinearInterpolation(value1, value2, amount);
 
+		/// <summary>
+		/// Channel sums, held at 255.
+		/// </summary>
+		public static Color operator +(Color a, Color b) => new Color(a.R + b.R, a.G + b.G, a.B + b.B, a.A + b.A);
+
+		public static Color operator *(Color a, Color b) => Multiply(a, b);
+
 		public static bool operator ==(Color a, Color b) => a.Argb == b.Argb;
 		public static bool operator !=(Color a, Color b) => a.Argb != b.Argb;
 

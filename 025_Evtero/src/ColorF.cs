@@ -74,6 +74,11 @@ namespace Evtero {
 				value1.B + (value2.B - value1.B) * amount, value1.A + (value2.A - value1.A) * amount);
 		}
 
+		public static ColorF operator +(ColorF a, ColorF b) => new ColorF(a.R + b.R, a.G + b.G, a.B + b.B, a.A + b.A);
+		public static ColorF operator -(ColorF a, ColorF b) => new ColorF(a.R - b.R, a.G - b.G, a.B - b.B, a.A - b.A);
+		public static ColorF operator *(ColorF a, ColorF b) => new ColorF(a.R * b.R, a.G * b.G, a.B * b.B, a.A * b.A);
+		public static ColorF operator *(ColorF a, float s) => new ColorF(a.R * s, a.G * s, a.B * s, a.A * s);
+
 		public static bool Equals(in ColorF value1, in ColorF value2) => EqualsRgb(in value1, in value2) && value1.A == value2.A;
 
 		public static bool EqualsRgb(in ColorF value1, in ColorF value2) => value1.R == value2.R && value1.G == value2.G && value1.B == value2.B;

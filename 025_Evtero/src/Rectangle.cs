@@ -70,6 +70,8 @@ namespace Evtero {
 		public static bool Equals(in Rectangle value1, in Rectangle value2) =>
 			value1.X == value2.X && value1.Y == value2.Y && value1.Width == value2.Width && value1.Height == value2.Height;
 
+		public Size ToSize() => new Size(Width, Height);
+
 		public static explicit operator RectangleF(Rectangle rectangle) => ToRectangleF(in rectangle);
 
 		public static bool operator ==(Rectangle a, Rectangle b) => Equals(in a, in b);

@@ -22,6 +22,8 @@ namespace Evtero {
 			Height = height;
 		}
 
+		public Vector2D Location => new Vector2D(X, Y);
+
 		public static bool IsValueZero(in RectangleF rectangle) => rectangle.X == 0f && rectangle.Y == 0f && rectangle.Width == 0f && rectangle.Height == 0f;
 
 		public static bool IsValueEmpty(in RectangleF rectangle) => rectangle.Width <= 0f || rectangle.Height <= 0f;

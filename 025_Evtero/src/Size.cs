@@ -33,6 +33,9 @@ namespace Evtero {
 
 		public static bool Equals(in Size value1, in Size value2) => value1.Width == value2.Width && value1.Height == value2.Height;
 
+		public static Size operator +(Size a, Size b) => new Size(a.Width + b.Width, a.Height + b.Height);
+		public static Size operator -(Size a, Size b) => new Size(a.Width - b.Width, a.Height - b.Height);
+
 		public static bool operator ==(Size a, Size b) => Equals(in a, in b);
 		public static bool operator !=(Size a, Size b) => !Equals(in a, in b);
 

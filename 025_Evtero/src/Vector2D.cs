@@ -25,6 +25,11 @@ namespace Evtero {
 			Y = y;
 		}
 
+		public Vector2D(Point point) {
+			X = point.X;
+			Y = point.Y;
+		}
+
 		public Vector2D(float value) {
 			X = value;
 			Y = value;

@@ -72,7 +72,7 @@ namespace Evtero.Scene.V3
                 // independent; result overwrites the first control point, making it the current
                 // position.
                 Vector2D.CubicBezierInterpolation(ref c0, ref c1, ref c2, ref c3,
-                    (float)(Sensitivity * time.ElapsedTime.TotalSeconds), ref _currentValues[0]);
+                    (float)(Sensitivity * time.ElapsedTime.TotalSeconds), out _currentValues[0]);
                 // Shift the window so the next filtered sample lands in slot 3, keeping the last
                 // three samples as control points.
                 _currentValues[1] = _currentValues[2];

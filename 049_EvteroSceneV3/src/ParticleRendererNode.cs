@@ -415,16 +415,16 @@ namespace Evtero.Scene.V3
                 // (200, 0) is stored as (190, 0).
                 MonoVector2D.Subtract(
                     ref CubicBezierTrajectoryModels[0].WorldTransform.Position, ref offset,
-                    ref RootLayer.PhysicsEnvironment.StartPoint);
+                    out RootLayer.PhysicsEnvironment.StartPoint);
                 MonoVector2D.Subtract(
                     ref CubicBezierTrajectoryModels[1].WorldTransform.Position, ref offset,
-                    ref RootLayer.PhysicsEnvironment.CPoint1);
+                    out RootLayer.PhysicsEnvironment.CPoint1);
                 MonoVector2D.Subtract(
                     ref CubicBezierTrajectoryModels[2].WorldTransform.Position, ref offset,
-                    ref RootLayer.PhysicsEnvironment.CPoint2);
+                    out RootLayer.PhysicsEnvironment.CPoint2);
                 MonoVector2D.Subtract(
                     ref CubicBezierTrajectoryModels[3].WorldTransform.Position, ref offset,
-                    ref RootLayer.PhysicsEnvironment.EndPoint);
+                    out RootLayer.PhysicsEnvironment.EndPoint);
             }
 
             // Elapsed time is passed in milliseconds, not seconds.

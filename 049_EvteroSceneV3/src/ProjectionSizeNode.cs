@@ -62,7 +62,7 @@ namespace Evtero.Scene.V3 {
         var scale = default(Vector2D);
         // Inverse scale turns projection units into local units, so children sized this way fill
         // the screen even under a scaled parent.
-        Matrix2D.ExtractInvScale(ref TransformModel.WorldTransform.Transform, ref scale);
+        Matrix2D.ExtractInvScale(ref TransformModel.WorldTransform.Transform, out scale);
         if((Mode & ProjectionSizeMode.Width) != 0)
         {
           width = projectionPlanes.Width;

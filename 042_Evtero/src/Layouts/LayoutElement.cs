@@ -84,7 +84,7 @@ namespace Evtero.Layouts
             Size minimum = MinimumSize;
             // When MinimumFromPreffered is on, the preferred size converted to a Size replaces
             // MinimumSize.
-            if (MinimumFromPreffered) SizeF.ToSize(ref preffered, ref minimum);
+            if (MinimumFromPreffered) SizeF.ToSize(ref preffered, out minimum);
             info.Width.MinimumSize = minimum.Width;
             info.Width.PrefferedSize = preffered.Width;
             // FreeSpacePart gives this element's share of spare space along each axis; zero means

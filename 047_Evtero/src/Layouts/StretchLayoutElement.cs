@@ -73,7 +73,7 @@ namespace Evtero.Layouts
             realSizeF.Height *= scale.Y;
 
             Vector2D offset = Vector2D.Zero;
-            Alignment.AlignBounds(_hAlignment, _vAlignment, ref Size, ref realSizeF, out offset);
+            Alignment.AlignBounds(_hAlignment, _vAlignment, ref Size, ref realSizeF, ref offset);
 
             // The alignment offset is in layout units; dividing by the negative scale turns it
             // into an origin shift in content units, for example offset 20 at scale 2 moves the

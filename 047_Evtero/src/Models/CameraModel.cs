@@ -104,8 +104,8 @@ namespace Evtero.Models
         {
             if (Dirty || _transform3DModel.WorldDirty != 0)
             {
-                Matrix4D.GetTranslation(ref _transform3DModel.worldTransform, ref WorldPosition);
-                Matrix4D.CreateLookAt(ref WorldPosition, ref target, ref up, ref View);
+                Matrix4D.GetTranslation(ref _transform3DModel.worldTransform, out WorldPosition);
+                Matrix4D.CreateLookAt(ref WorldPosition, ref target, ref up, out View);
                 // A zero aspect or near not below far gives a degenerate projection; nothing here
                 // checks these.
                 Matrix4D.CreatePerspectiveFieldOfView(fov, aspect, near, far, out Projection);

@@ -201,7 +201,7 @@ namespace Evtero.Models
                 worldContrast = parentModel.worldContrast * contrast;
                 worldSaturation = parentModel.worldSaturation * saturation;
                 worldHue = parentModel.worldHue + hue;
-                ColorF.Add(ref parentModel.worldColorOffset, ref colorOffset, ref worldColorOffset);
+                ColorF.Add(ref parentModel.worldColorOffset, ref colorOffset, out worldColorOffset);
             }
         }
 

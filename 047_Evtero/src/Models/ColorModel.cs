@@ -36,7 +36,7 @@ namespace Evtero.Models
             {
                 // World colour is local colour times the parent's world colour; Dirty resets to 0
                 // after that.
-                Color.Multiply(ref color, ref parentModel.WorldColor, ref worldColor);
+                Color.Multiply(ref color, ref parentModel.WorldColor, out worldColor);
                 Dirty = 0;
             }
         }

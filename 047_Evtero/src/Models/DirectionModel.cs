@@ -39,7 +39,7 @@ namespace Evtero.Models
 
                 // direction is transformed by the full camera world matrix, so the stored Target
                 // is a world point, not a pure direction.
-                Matrix4D.Transform(ref direction, ref _cameraModel._transform3DModel.worldTransform, ref targetDirection);
+                Matrix4D.Transform(ref direction, ref _cameraModel._transform3DModel.worldTransform, out targetDirection);
                 if (!Vector3D.Equals(ref targetDirection, ref _cameraModel.target))
                 {
                     _cameraModel.Target = targetDirection;

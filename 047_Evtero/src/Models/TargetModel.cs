@@ -18,7 +18,7 @@ namespace Evtero.Models
             Vector3D position = default;
             if (targetModel.WorldDirty != 0)
             {
-                Matrix4D.GetTranslation(ref targetModel.worldTransform, ref position);
+                Matrix4D.GetTranslation(ref targetModel.worldTransform, out position);
                 if (!Vector3D.Equals(ref position, ref _cameraModel.target))
                 {
                     _cameraModel.Target = position;

@@ -389,7 +389,7 @@ namespace Evtero.Scene.V3.Widgets
 				Vector2D v = new Vector2D(TouchableArea.X, TouchableArea.Y);
 				// The area offset is transformed by the world matrix before being added to the
 				// world position.
-				Matrix2D.Multiply(ref TransformModel.WorldTransform.Transform, ref v, ref v);
+				Matrix2D.Multiply(ref TransformModel.WorldTransform.Transform, ref v, out v);
 				dest.X += v.X;
 				dest.Y += v.Y;
 				if (!DebugOptions.TouchAreaColors.TryGetValue(this, out var value))

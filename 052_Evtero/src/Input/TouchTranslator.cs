@@ -22,11 +22,11 @@ namespace Evtero.Input
 		{
 			var v = new Vector2D();
 
-			Vector2D.FromPoint(ref point, ref v);
+			Vector2D.FromPoint(ref point, out v);
 
 			ViewPort.ProjectionVector(ref v, ref CoordinateSystem, ref ViewPort, ref v);
 
-			Point.FromVector(ref v, ref point);
+			Point.FromVector(ref v, out point);
 
 			return point;
 		}

@@ -23,7 +23,7 @@ namespace Evtero.Renderers
             {
                 pixelOrigin.X /= scale.X;
                 pixelOrigin.Y /= scale.Y;
-                Matrix2D.Scale(ref pixelTransform, scale.X, scale.Y, ref pixelTransform);
+                Matrix2D.Scale(ref pixelTransform, scale.X, scale.Y, out pixelTransform);
             }
 
             var renderGlyphLines = renderGlyphBlock.RenderGlyphLines;
@@ -83,7 +83,7 @@ namespace Evtero.Renderers
             {
                 pixelOrigin.X /= scale.X;
                 pixelOrigin.Y /= scale.Y;
-                Matrix2D.Scale(ref pixelTransform, scale.X, scale.Y, ref pixelTransform);
+                Matrix2D.Scale(ref pixelTransform, scale.X, scale.Y, out pixelTransform);
             }
 
             var renderGlyphLines = renderGlyphBlock.RenderGlyphLines;

@@ -53,7 +53,7 @@ namespace Evtero.Renderers
             {
                 b_origin.X /= scale.X;
                 b_origin.Y /= scale.Y;
-                Matrix2D.Scale(ref b_transform, scale.X, scale.Y, ref b_transform);
+                Matrix2D.Scale(ref b_transform, scale.X, scale.Y, out b_transform);
             }
             // The main layer counts as one extra layer. With 2 sub layers, 10922 / 3 gives 3640
             // glyphs per layer in each batch.
@@ -116,7 +116,7 @@ namespace Evtero.Renderers
             {
                 RectangleF quad = new RectangleF(position.X, position.Y, bounds.Width, bounds.Height);
                 quadBatch.BeginBatch(null, 1);
-                quadBatch.AddQuad(ref quad, 0, 0, 0, 0, ref origin, ref transform, DebugOptions.DefaultTransformedTextColor);
+                quadBatch.AddQuad(ref quad, 0, 0, 0, 0, ref origin, ref transform, ref DebugOptions.DefaultTransformedTextColor);
             }
         }
     }

@@ -97,6 +97,19 @@ namespace Evtero.Scene.V2
 
 		public SceneObject SceneParent;
 
+		/// <summary>
+		/// The size of BoundingRect.
+		/// </summary>
+		public Size Size
+		{
+			get => new Size(BoundingRect.Width, BoundingRect.Height);
+			set
+			{
+				BoundingRect.Width = value.Width;
+				BoundingRect.Height = value.Height;
+			}
+		}
+
 		public SceneObject Parent
 		{
 			get => SceneParent;

@@ -59,7 +59,7 @@ namespace Evtero.Scene.V2
 				var invScale = new Vector2D();
 				// The inverse scale turns the projection size into this node's local units; for
 				// example, a width of 800 at scale 2 gives a width of 400.
-				Matrix2D.ExtractInvScale(ref TransformModel.WorldTransform.Transform, ref invScale);
+				Matrix2D.ExtractInvScale(ref TransformModel.WorldTransform.Transform, out invScale);
 				if ((Mode & ProjectionSizeMode.Width) != 0)
 				{
 					// Adding 0.5 before the int cast rounds to the nearest pixel for non-negative

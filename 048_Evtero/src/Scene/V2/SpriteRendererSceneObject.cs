@@ -52,7 +52,7 @@ namespace Evtero.Scene.V2
         {
             // The bounding rect is sized from the renderer before drawing, so hit tests and layout
             // follow the sprite's current size.
-            Rectangle.ToSize(ref this.BoundingRect, ref this.SpriteRenderer.Size);
+            Rectangle.ToSize(ref this.BoundingRect, out this.SpriteRenderer.Size);
 
             // World position, origin, transform and colour come from the transform model, already
             // combined with every parent.

@@ -35,7 +35,7 @@ namespace Evtero.Actions.Interval
 		{
 			// Passing the parent's transform here means the source must have a parent.
 			TransformOrigin2D.InvertTransformVector(ref _source.Parent.TransformModel.WorldTransform,
-				ref _dest.TransformModel.WorldTransform.Position, ref EndValue);
+				ref _dest.TransformModel.WorldTransform.Position, out EndValue);
 
 			return base.Update(elapsedtime, lastupdatetime);
 		}

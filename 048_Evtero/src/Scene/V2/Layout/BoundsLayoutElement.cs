@@ -44,7 +44,7 @@ namespace Evtero.Scene.V2.Layout
 			if (SceneObject != null)
 			{
 				// Places the layout position into the world transform origin of this element.
-				Rectangle.GetPosition(ref SceneObject.BoundingRect, ref TransformModel.WorldTransform.Origin);
+				Rectangle.GetPosition(ref SceneObject.BoundingRect, out TransformModel.WorldTransform.Origin);
 			}
 			base.OnElementRectChanged();
 		}

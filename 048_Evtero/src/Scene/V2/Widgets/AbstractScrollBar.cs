@@ -67,7 +67,7 @@ namespace Evtero.Scene.V2.Widgets
             _contentSize = contentSize;
             Size scrollSliderSize = default(Size);
             // The track length is taken from the parent's bounds, not from the bar's own bounds.
-            Rectangle.ToSize(ref Parent.BoundingRect, ref scrollSliderSize);
+            Rectangle.ToSize(ref Parent.BoundingRect, out scrollSliderSize);
             UpdateScrollBarParams(scrollSliderSize, contentSize, viewPortSize);
             if (Style == ScrollBarStyle.Auto)
             {
@@ -81,7 +81,7 @@ namespace Evtero.Scene.V2.Widgets
         protected void Update()
         {
             Size scrollSliderSize = default(Size);
-            Rectangle.ToSize(ref Parent.BoundingRect, ref scrollSliderSize);
+            Rectangle.ToSize(ref Parent.BoundingRect, out scrollSliderSize);
             UpdateScrollBarParams(scrollSliderSize, _contentSize, _viewPortSize);
         }
 

@@ -68,7 +68,7 @@ namespace Evtero.Scene.V2.Widgets
 
         protected override void DrawSelf(Graphics.RenderContext renderContext)
         {
-            Rectangle.ToSize(ref BoundingRect, ref _spriteRenderer.Size);
+            Rectangle.ToSize(ref BoundingRect, out _spriteRenderer.Size);
             _spriteRenderer.Draw(
                 TransformModel.WorldTransform.Position,
                 TransformModel.WorldTransform.Origin,

@@ -115,7 +115,7 @@ namespace Evtero.Scene.V2.Widgets
 			set
 			{
 				var size = new Size();
-				Rectangle.ToSize(ref BoundingRect, ref size);
+				Rectangle.ToSize(ref BoundingRect, out size);
 				// Only a real size change re-applies bar and scroll parameters. The null check
 				// covers calls made before a scroll behaviour is assigned.
 				if (!Size.Equals(ref size, ref value))
@@ -393,18 +393,18 @@ namespace Evtero.Scene.V2.Widgets
 			{
 				var p = new Vector2D(e.Touch.Location);
 				Vector2D l = default;
-				TransformOrigin2D.InvertTransformVector(ref TransformModel.WorldTransform, ref p, ref l);
+				TransformOrigin2D.InvertTransformVector(ref TransformModel.WorldTransform, ref p, out l);
 				_tapBehaviour.OnDown(l);
 			}
 			else if (mv != null)
 			{
 				var pr = new Vector2D(e.Touch.Location);
 				Vector2D pl = default;
-				TransformOrigin2D.InvertTransformVector(ref TransformModel.WorldTransform, ref pr, ref pl);
+				TransformOrigin2D.InvertTransformVector(ref TransformModel.WorldTransform, ref pr, out pl);
 
 				var l = new Vector2D(mv.MoveTouch.Location);
 				Vector2D l0 = default;
-				TransformOrigin2D.InvertTransformVector(ref TransformModel.WorldTransform, ref l, ref l0);
+				TransformOrigin2D.InvertTransformVector(ref TransformModel.WorldTransform, ref l, out l0);
 
 				_tapBehaviour.OnMove(pl, l0);
 			}
@@ -412,7 +412,7 @@ namespace Evtero.Scene.V2.Widgets
 			{
 				var l = new Vector2D(uv.UpTouch.Location);
 				Vector2D l0 = default;
-				TransformOrigin2D.InvertTransformVector(ref TransformModel.WorldTransform, ref l, ref l0);
+				TransformOrigin2D.InvertTransformVector(ref TransformModel.WorldTransform, ref l, out l0);
 
 				_tapBehaviour.OnUp(l0);
 			}
@@ -420,7 +420,7 @@ namespace Evtero.Scene.V2.Widgets
 			{
 				var l = new Vector2D(cv.Touch.Location);
 				Vector2D l0 = default;
-				TransformOrigin2D.InvertTransformVector(ref TransformModel.WorldTransform, ref l, ref l0);
+				TransformOrigin2D.InvertTransformVector(ref TransformModel.WorldTransform, ref l, out l0);
 
 				_tapBehaviour.OnCancel(l0);
 			}
@@ -434,12 +434,12 @@ namespace Evtero.Scene.V2.Widgets
 		void ApplyWorldTransform(ref Vector2D dv)
 		{
 			float determinant = default;
-			Matrix2D.Determinant(ref TransformModel.WorldTransform.Transform, ref determinant);
+			Matrix2D.Determinant(ref TransformModel.WorldTransform.Transform, out determinant);
 			if (determinant != 0)
 			{
 				Matrix2D i = default;
-				Matrix2D.Invert(determinant, ref TransformModel.WorldTransform.Transform, ref i);
-				Matrix2D.Multiply(ref i, ref dv, ref dv);
+				Matrix2D.Invert(determinant, ref TransformModel.WorldTransform.Transform, out i);
+				Matrix2D.Multiply(ref i, ref dv, out dv);
 			}
 		}
 

@@ -96,7 +96,7 @@ namespace Evtero.Scene.V2.Widgets
 		protected override void DrawSelf(RenderContext renderContext)
 		{
             // Sprite size follows the bounds on every draw.
-            Rectangle.ToSize(ref BoundingRect, ref _spriteRenderer.Size);
+            Rectangle.ToSize(ref BoundingRect, out _spriteRenderer.Size);
 			_spriteRenderer.Draw(TransformModel.WorldTransform.Position,
 				TransformModel.WorldTransform.Origin,
 				TransformModel.WorldTransform.Transform,
