@@ -9,6 +9,7 @@ using Evtero.Platform;
 using Evtero.Renderers;
 using Evtero.Threading;
 using Evtero.Utils;
+using RenderingApi = Evtero.Graphics.RenderingApi;
 
 namespace Evtero.Components
 {

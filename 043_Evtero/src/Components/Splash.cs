@@ -2,7 +2,6 @@ using Evtero.Content;
 using Evtero.Graphics;
 using Evtero.Graphics.Effects;
 using Evtero.Graphics.States;
-using Evtero.Queries;
 using Evtero.Renderers;
 using Evtero.Utils;
 
