@@ -1,0 +1,12 @@
+namespace Slots.Common.Authentication.Model
+{
+    /// <summary>
+    /// How the user is signed in.
+    /// </summary>
+    public enum AuthenticationState
+    {
+        SA,
+        Facebook,
+        One
+    }
+}

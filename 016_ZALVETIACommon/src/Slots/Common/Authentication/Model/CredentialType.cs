@@ -1,0 +1,11 @@
+namespace Slots.Common.Authentication.Model
+{
+    /// <summary>
+    /// The kind of credential an account holds.
+    /// </summary>
+    public enum CredentialType
+    {
+        NonTransactionable,
+        Facebook
+    }
+}

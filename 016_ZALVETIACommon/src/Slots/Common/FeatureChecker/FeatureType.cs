@@ -1,0 +1,25 @@
+namespace Slots.Common.FeatureChecker
+{
+    /// <summary>
+    /// The features the server turns on per user; the features checker answers whether each is on.
+    /// </summary>
+    public enum FeatureType
+    {
+        ExtraPicks,
+        ExtraKeys,
+        MgapFirstStep,
+        Lottery_NewLook,
+        HalloweenLobbyButton,
+        ChallengeCenterMegaBigButton,
+        ChallengeCenterPowerballButton,
+        ChallengeCenterQuestButton,
+        BoardGameInfinity,
+        BoardGameLornetra,
+        BoardGameOctopus,
+        BoardGameSetInStone,
+        FourElementsInfinityFeaturedGame,
+        OctopusTreasureFeaturedGame,
+        LornetraFeaturedGame,
+        SetInStoneFeatureType
+    }
+}

@@ -1,0 +1,12 @@
+namespace Slots.Common.Friends
+{
+    /// <summary>
+    /// Where a friend comes from.
+    /// </summary>
+    public enum FriendType
+    {
+        All,
+        Facebook,
+        Lantavex
+    }
+}
