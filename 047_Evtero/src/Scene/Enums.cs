@@ -16,6 +16,11 @@ namespace Evtero.Scene
     public enum ComponentLifeMode
     {
         Auto,
-        Manual
+        Manual,
+        // The names the V2 and V3 sound objects and builders use: Default and Single follow the
+        // node (Auto), Game plays on regardless of it (Manual).
+        Default = Auto,
+        Single = Auto,
+        Game = Manual
     }
 }

@@ -98,6 +98,13 @@ namespace Evtero.Scene.V2
 		public SceneObject SceneParent;
 
 		/// <summary>
+		/// Whether pointer events reach the object's own handling, and the local rectangle they
+		/// must fall in.
+		/// </summary>
+		public bool IsTouchable;
+		public Rectangle TouchableArea;
+
+		/// <summary>
 		/// The size of BoundingRect.
 		/// </summary>
 		public Size Size
@@ -149,6 +156,18 @@ namespace Evtero.Scene.V2
 		public AbstractModel[] ProcessedCustomModels { get; private set; } = EmptyModelCollection;
 
 		public IReadOnlyList<SceneObject> Children => _components.All;
+
+		public event Action<SceneObject> ComponentAdded
+		{
+			add => _components.ComponentAdded += value;
+			remove => _components.ComponentAdded -= value;
+		}
+
+		public event Action<SceneObject, ComponentRemoveMode> ComponentRemoved
+		{
+			add => _components.ComponentRemoved += value;
+			remove => _components.ComponentRemoved -= value;
+		}
 
 		/// <summary>
 		/// The top-most ancestor, or the object itself when it has no parent.
@@ -395,6 +414,17 @@ namespace Evtero.Scene.V2
 		}
 
 		public virtual void ProcessEvent(Event e) => DispatchEvent(e);
+
+		/// <summary>
+		/// Whether a world point falls in TouchableArea once mapped into the object's local units;
+		/// never when the transform cannot be inverted.
+		/// </summary>
+		public bool IsInPoint(Point worldPoint)
+		{
+			var world = new Vector2D(worldPoint);
+			return TransformOrigin2D.TryInvertTransformVector(in TransformModel.WorldTransform, in world, out var local) &&
+				Rectangle.Contains(in TouchableArea, in local);
+		}
 
 		protected virtual void ProceedToChildren(Event e)
 		{

@@ -163,7 +163,7 @@ namespace Evtero.Scene.V2
 		/// The player given to the base is always a SoundPlayer, so the SoundPlayer property below
 		/// is never null from this constructor.
 		/// </summary>
-		public SoundSceneObject(Game game, IContentManager contentManager, ComponentLifeMode mode) : base(game, new SoundPlayer(game.AudioSupport, game.Platform.GameThreadEnvironment),mode)
+		public SoundSceneObject(Game game, IContentManager contentManager, ComponentLifeMode mode = ComponentLifeMode.Default) : base(game, new SoundPlayer(game.AudioSupport, game.Platform.GameThreadEnvironment),mode)
 		{
 			ContentManager = contentManager;
 		}

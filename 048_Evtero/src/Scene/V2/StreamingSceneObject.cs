@@ -24,7 +24,7 @@ namespace Evtero.Scene.V2
             return SoundPlayerSceneObject.RegisterProperties(map);
         }
 
-        public StreamingSceneObject(Game game, IContentManager contentManager, ComponentLifeMode mode)
+        public StreamingSceneObject(Game game, IContentManager contentManager, ComponentLifeMode mode = ComponentLifeMode.Default)
             : base(game, new StreamingPlayer(game.AudioSupport, game.Platform.GameThreadEnvironment, 3, 48000), mode)
         {
             this.ContentManager = contentManager;
