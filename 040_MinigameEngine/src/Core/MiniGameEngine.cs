@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Evtero.Ext.Extensions;
 using Evtero.Ext.Scene;
 using Evtero.Scene.V3;
 using MinigameEngine.Core.Helpers;

@@ -1,5 +1,4 @@
 using MinigameEngine.Infrastructure.Messaging;
-using Evtero.Ext.Extensions;
 
 namespace MinigameEngine.Core.Messaging
 {

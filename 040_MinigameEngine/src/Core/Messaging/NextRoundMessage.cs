@@ -1,6 +1,5 @@
 using System;
 using MinigameEngine.Infrastructure.Messaging;
-using Evtero.Ext.Extensions;
 
 namespace MinigameEngine.Core.Messaging
 {

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
-using System.Ext;
 using MinigameEngine.Infrastructure;
 using MinigameEngine.Infrastructure.Enums;
 using MinigameEngine.Infrastructure.Messaging;
 using Evtero.Actions;
-using Evtero.Ext.Extensions;
 
 namespace MinigameEngine.Core.Messaging
 {

@@ -11,6 +11,11 @@ namespace MinigameEngine.Infrastructure.Enums
 		ButtonSet,
 
 		/// <summary>
+		/// The other name of a touchable button set.
+		/// </summary>
+		Touchable = ButtonSet,
+
+		/// <summary>
 		/// Specify the share component type
 		/// </summary>
 		Share,

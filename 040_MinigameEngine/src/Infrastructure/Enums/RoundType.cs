@@ -9,6 +9,11 @@ namespace MinigameEngine.Infrastructure.Enums
 		/// Specify that scene of round must be display as child of the current scene of the game
 		/// </summary>
 		Scene,
+
+		/// <summary>
+		/// The other name of a plain scene round.
+		/// </summary>
+		Normal = Scene,
 		/// <summary>
 		/// Specify that scene of round must be display as popup
 		/// </summary>

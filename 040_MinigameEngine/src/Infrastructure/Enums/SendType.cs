@@ -25,6 +25,10 @@ namespace MinigameEngine.Infrastructure.Enums
 		/// <summary>
 		/// Sending signal to call a action popup close
 		/// </summary>
-		ClosePopup
+		ClosePopup,
+		/// <summary>
+		/// Sending signal to go on to the next round
+		/// </summary>
+		GoToNextRound
 	}
 }

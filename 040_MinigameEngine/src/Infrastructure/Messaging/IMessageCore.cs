@@ -18,7 +18,8 @@ namespace MinigameEngine.Infrastructure.Messaging
         InitRound,
         Custom,
         Add,
-        Remove
+        Remove,
+        StartMiniGame
     }
 
     public interface IMessageCore

@@ -9,9 +9,7 @@ namespace MinigameEngine.Infrastructure.Executor.Container
     using Evtero.Actions;
     using Evtero.Actions.Interval;
     using Evtero.Components;
-    using Evtero.Components.Properties;
     using Evtero.Fsm;
-    using Evtero.Math;
     using Evtero.Scene.V3;
     using Evtero.Xml;
 

@@ -8,9 +8,7 @@ namespace MinigameEngine.Infrastructure.Executor.Container
     using Evtero;
     using Evtero.Actions.Interval;
     using Evtero.Fsm;
-    using Evtero.Math;
     using Evtero.Components;
-    using Evtero.Components.Properties;
     using Evtero.Scene.V3;
     using Evtero.Xml;
 
