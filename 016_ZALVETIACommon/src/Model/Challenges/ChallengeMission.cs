@@ -28,6 +28,11 @@ namespace ZALVETIA.Common.Model.Challenges
         public bool IsCompleted => Value > 0 && Progress >= Value;
 
         /// <summary>
+        /// The mission reached its goal with the last progress the server reported.
+        /// </summary>
+        public bool Achieved { get; set; }
+
+        /// <summary>
         /// Moves the progress on; it never goes past the goal nor back.
         /// </summary>
         public void UpdateProgress(double progress)

@@ -17,6 +17,11 @@ namespace Slots.Common.Scene.Resources
         {
         }
 
+        public DynamicSceneResourceAttribute(string rootResourceName, AsyncStates asyncState, bool cacheable = true)
+            : base(rootResourceName, asyncState, cacheable)
+        {
+        }
+
         /// <summary>
         /// The remote bundle named at the start of the path, or null where there is none.
         /// </summary>

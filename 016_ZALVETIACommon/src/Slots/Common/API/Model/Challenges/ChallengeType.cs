@@ -21,12 +21,15 @@ namespace Slots.Common.API.Model.Challenges
     }
 
     /// <summary>
-    /// The group a challenge belongs to: the regular challenge center or one of the events.
+    /// The group a challenge belongs to: the regular challenge center or one of the featured board games.
     /// </summary>
     public enum ChallengesGroup
     {
         Regular,
-        Event
+        FourElementsInfinityFeaturedGame,
+        InfinitySetInStone,
+        LornetraFeaturedGame,
+        OctopusTreasureFeaturedGame
     }
 
     /// <summary>
