@@ -50,6 +50,8 @@ namespace Evtero.TtfFont
             }
         }
 
+        public ref readonly FontMetrics Metrics => ref _metrics;
+
         public uint GetCharIndex(int first)
         {
             return FreeTypeNative.Instance.GetCharIndex(_pFace, (uint)first);

@@ -7,6 +7,10 @@ namespace Evtero.TtfFont
     {
         OutLine,
         Inside,
-        OutSide
+        OutSide,
+        // The names markup strokes use: all around is the outline.
+        Horizontal,
+        Vertical,
+        Ubiquitous = OutLine
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using Evtero.Core;
 using Evtero.Glyph;
 using Evtero.Graphics;
 

@@ -77,6 +77,8 @@ namespace Evtero.Glyph
 
         public override int BaseOffset => _metrics.BaseLine;
 
+        public override ref readonly FontMetrics Metrics => ref _metrics;
+
         public override int SubLayersCount => _subGlyphs.GetLength(0);
 
         public IReadOnlyList<Glyph> Glyphs => _glyphs;

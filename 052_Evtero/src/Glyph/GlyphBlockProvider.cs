@@ -11,7 +11,7 @@ namespace Evtero.Glyph
     /// and justifies it. Line preparation is lazy and driven by the inherited dirty flags; block
     /// layout is tracked separately per bounds.
     /// </summary>
-    public class GlyphBlockProvider : BaseGlyphProvider
+    public partial class GlyphBlockProvider : BaseGlyphProvider
     {
         private readonly IGlyphBlockCreator _glyphBlockCreator;
 

@@ -7,7 +7,7 @@ namespace Evtero.Glyph
     /// Provides a single glyph line without wrapping; its buffers start at the default capacity and
     /// hold no sub-glyph layers.
     /// </summary>
-    public class GlyphLineProvider : BaseGlyphProvider
+    public partial class GlyphLineProvider : BaseGlyphProvider
     {
         private GlyphLine _glyphLine;
 

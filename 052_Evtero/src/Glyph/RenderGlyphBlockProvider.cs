@@ -2,7 +2,7 @@ using Evtero.Components;
 
 namespace Evtero.Glyph
 {
-    public class RenderGlyphBlockProvider : BaseRenderGlyphProvider
+    public partial class RenderGlyphBlockProvider : BaseRenderGlyphProvider
     {
         private readonly GlyphBlockProvider _glyphBlockProvider;
 

@@ -2,7 +2,7 @@ using System.Numerics;
 
 namespace Evtero.Glyph
 {
-  public class VisualLineCursor : AbstractVisualCursor<GlyphLineProvider>
+  public partial class VisualLineCursor : AbstractVisualCursor<GlyphLineProvider>
   {
     private float _visualCursorPos;
 

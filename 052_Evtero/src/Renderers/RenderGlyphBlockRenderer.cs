@@ -19,7 +19,7 @@ namespace Evtero.Renderers
             Vector2D scale = renderGlyphBlock.Scale;
             // The block's scale is folded into the transform. The origin is divided by the scale
             // first so that, once scaled, it lands back in its original place.
-            if (!Vector2D.Equals(ref scale, ref Vector2D.One))
+            if (!Vector2D.Equals(in scale, in Vector2D.One))
             {
                 pixelOrigin.X /= scale.X;
                 pixelOrigin.Y /= scale.Y;
@@ -79,7 +79,7 @@ namespace Evtero.Renderers
             var pixelOrigin = origin;
             var pixelTransform = transform;
             Vector2D scale = renderGlyphBlock.Scale;
-            if (!Vector2D.Equals(ref scale, ref Vector2D.One))
+            if (!Vector2D.Equals(in scale, in Vector2D.One))
             {
                 pixelOrigin.X /= scale.X;
                 pixelOrigin.Y /= scale.Y;
