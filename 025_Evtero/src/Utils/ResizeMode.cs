@@ -6,6 +6,10 @@ namespace Evtero.Utils
 	public enum ResizeMode
 	{
 		Fixed,
-		Content
+		Content,
+		// A table line that shares out the space left by the others.
+		Stretch,
+		// A table line the user may resize.
+		Interactive
 	}
 }

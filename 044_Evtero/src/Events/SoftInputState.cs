@@ -21,5 +21,10 @@ namespace Evtero.Events
         /// Go to previous line
         /// </summary>
         PreviousLine = 3,
+        // The names the V2 text editors use.
+        Finish = Done,
+        Hide = Cancel,
+        Forward = NextLine,
+        Back = PreviousLine,
     }
 }

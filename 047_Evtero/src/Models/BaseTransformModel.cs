@@ -12,7 +12,11 @@ namespace Evtero.Models
         None = 0,
         Dirty = 1 << 0,
         Enable = 1 << 1,
-        User = 1 << 2
+        User = 1 << 2,
+        // The names the mask objects and nodes use for "work the world values out again".
+        Invalidated = Dirty,
+        Recalculate = Dirty,
+        RecalculateWorldParams = Dirty
     }
 
     /// <summary>

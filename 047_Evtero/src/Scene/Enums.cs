@@ -5,12 +5,17 @@ namespace Evtero.Scene
     /// </summary>
     public enum ScrollBarStyle
     {
-        Auto, DependsContent, AlwaysVisible, Hidden
+        Auto, DependsContent, AlwaysVisible, Hidden,
+        // The name the V2 scroll bar uses.
+        Always = AlwaysVisible
     }
 
     public enum SizeMode
     {
-        Keep, Fit
+        Keep, Fit,
+        // Sized by the content; V2 scroll views name it AutoFitContent.
+        Auto,
+        AutoFitContent = Auto
     }
 
     public enum ComponentLifeMode

@@ -695,12 +695,12 @@ namespace Evtero.Scene.V2.Builders.V2
 
 		private static Func<float, float> BuildQuadInTf(ActionFrameResource res)
 		{
-			return Quad.EaseInOnUnitIntervalDelegate;
+			return Tweeners.Quad.EaseInOnUnitIntervalDelegate;
 		}
 
 		private static Func<float, float> BuildQuadOutTf(ActionFrameResource res)
 		{
-			return Quad.EaseOutOnUnitIntervalDelegate;
+			return Tweeners.Quad.EaseOutOnUnitIntervalDelegate;
 		}
 
 		private static Func<float, float> BuildParametricQuadInTf(ActionFrameResource res)
@@ -737,7 +737,7 @@ namespace Evtero.Scene.V2.Builders.V2
 			{
 				throw new ArgumentException("Expecting 4 parameters for cubic bezier time function");
 			}
-			return Cubic.BuildBezierOnUnitInterval(
+			return TweenersBuilder.Cubic.BuildBezierOnUnitInterval(
 				(float)res.TimeFunctionParameters[0], (float)res.TimeFunctionParameters[1],
 				(float)res.TimeFunctionParameters[2], (float)res.TimeFunctionParameters[3]);
 		}
