@@ -1,6 +1,5 @@
 using Evtero.Utils;
 using Evtero.Content;
-using Evtero.Canvas;
 using Evtero.Graphics;
 using Evtero.Scene;
 using Evtero.Models;

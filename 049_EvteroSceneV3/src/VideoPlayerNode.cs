@@ -1,5 +1,4 @@
 using System;
-using Evtero.Canvas;
 using Evtero.Content;
 using Evtero.Components;
 using Evtero.Media;

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Evtero.Canvas;
 using Evtero.Content;
 using Evtero.Models;
 using Evtero.Graphics;

@@ -1,5 +1,4 @@
 using System;
-using Evtero.Canvas;
 using Evtero.Audio;
 using Evtero.Graphics;
 using Evtero.Scene;

@@ -6,6 +6,11 @@ namespace Evtero.Utils
 	public enum BufferState
 	{
 		Empty,
-		Full
+		Full,
+		// Filled again past the level a reader waited for.
+		AboveEdge,
+		// The names the V3 video node uses.
+		Buffering = Empty,
+		Buffered = AboveEdge
 	}
 }

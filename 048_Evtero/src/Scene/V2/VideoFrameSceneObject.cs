@@ -4,7 +4,6 @@ using Evtero.Graphics.Effects;
 using Evtero.Models;
 using Evtero.Video;
 using Evtero.Renderers;
-using Evtero.Graphics.Data;
 
 namespace Evtero.Scene.V2
 {
