@@ -1,0 +1,146 @@
+using System;
+using Evtero;
+using Evtero.Components;
+using Evtero.Graphics;
+using Evtero.Graphics.Effects;
+using Evtero.Graphics.States;
+using Evtero.Renderers;
+
+namespace Graphics.Tests
+{
+    /// <summary>
+    /// Effects and render targets drawn through the OpenGL device: each program variant is
+    /// built from the GLSL sources and fed the effect's parameters.
+    /// </summary>
+    public class EffectTests
+    {
+        /// <summary>
+        /// Draws a texture at (0, 0) in its own size, under the effect and sampler given.
+        /// </summary>
+        private sealed class TextureComponent : GameComponent
+        {
+            private readonly TextureRenderer _renderer = new TextureRenderer();
+            public Effect Effect;
+            public SamplerState SamplerState;
+            public Vector2D Scale = new Vector2D(1, 1);
+
+            public TextureComponent(Game game, Texture2D texture) : base(game)
+            {
+                _renderer.Texture = texture;
+                _renderer.Size = new Size(texture.Width, texture.Height);
+            }
+
+            public override void Draw(RenderContext renderContext)
+            {
+                renderContext.DeviceContext.Clear(new Color(0, 0, 0, 255));
+                renderContext.BatchStateManager.PushStates(samplerState: SamplerState, effect: Effect);
+                Matrix2D.CreateScale(Scale.X, Scale.Y, out var transform);
+                _renderer.Draw(Vector2D.Zero, Vector2D.Zero, transform, Color.White, renderContext.QuadBatch);
+                renderContext.BatchStateManager.PopStates();
+            }
+        }
+
+        private static unsafe Texture2D CreateTexture(IGraphicsDevice device, int width, int height, Func<int, int, uint> rgba)
+        {
+            var pixels = new uint[width * height];
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                    pixels[y * width + x] = rgba(x, y);
+            fixed (uint* data = pixels)
+                return device.CreateTexture<Texture2D>(SurfaceFormat.Rgba8888, width, height, true, new IntPtr(data));
+        }
+
+        private static uint Grey(byte value) => value | (uint)value << 8 | (uint)value << 16 | 0xFF000000u;
+
+        [Fact]
+        public void BrightnessEffectFromTheFactoryBrightensWhatIsDrawn()
+        {
+            using var platform = new GlTestPlatform(16, 16);
+            using var game = new Game(platform);
+            var effect = game.RenderSupport.EffectFactory.CreateEffect(Brightness.InterfaceMask);
+            ((IBrightness)effect).BrightnessFactor = 0.2f;
+            var texture = CreateTexture(game.GraphicsDevice, 8, 8, (x, y) => Grey(100));
+            game.AddChild(new TextureComponent(game, texture) { Effect = effect });
+
+            game.RunOneFrame();
+
+            byte[] pixel = platform.View.ReadPixel(4, 4);
+            Assert.InRange(pixel[0], 149, 153);
+            Assert.Equal(pixel[0], pixel[1]);
+            Assert.Equal(255, pixel[3]);
+            Assert.Equal(new byte[] { 0, 0, 0, 255 }, platform.View.ReadPixel(12, 12));
+        }
+
+        [Fact]
+        public void HorizontalBlurSpreadsALineOverItsNeighboursOnly()
+        {
+            using var platform = new GlTestPlatform(16, 16);
+            using var game = new Game(platform);
+            // One white column in the middle of five; drawn two pixels a texel.
+            var texture = CreateTexture(game.GraphicsDevice, 5, 1, (x, y) => x == 2 ? Grey(255) : Grey(0));
+            var blur = new Blur(game.RenderSupport) { Radius = 1, Mode = BlurMode.Horizontal };
+            game.AddChild(new TextureComponent(game, texture)
+            {
+                Effect = blur,
+                SamplerState = game.RenderSupport.SamplerStatesManager.NearestClamp,
+                Scale = new Vector2D(2, 2)
+            });
+
+            game.RunOneFrame();
+
+            Assert.InRange(platform.View.ReadPixel(1, 0)[0], 0, 1);
+            Assert.InRange(platform.View.ReadPixel(3, 0)[0], 83, 87);
+            Assert.InRange(platform.View.ReadPixel(5, 0)[0], 83, 87);
+            Assert.InRange(platform.View.ReadPixel(7, 0)[0], 83, 87);
+            Assert.InRange(platform.View.ReadPixel(9, 0)[0], 0, 1);
+        }
+
+        /// <summary>
+        /// Fills the top half of its target red over green, before the frame.
+        /// </summary>
+        private sealed class HalfRedRenderer : RenderTargetRenderer
+        {
+            public HalfRedRenderer(RenderSupport renderSupport) : base(renderSupport)
+            {
+            }
+
+            protected override void DoRender(RenderContext renderContext)
+            {
+                var context = renderContext.DeviceContext;
+                context.SetRenderTarget(RenderTarget);
+                context.Clear(new Color(0, 255, 0, 255));
+                var projection = new ProjectionState(ProjectionDescription.Orthogonal(0, 0, Size.Width, Size.Height));
+                renderContext.BatchStateManager.Begin();
+                renderContext.BatchStateManager.PushStates(projectionState: projection);
+                var red = RenderSupport.TextureManager.GetResource(new TextureDescription
+                {
+                    Size = new Size(Size.Width, Size.Height / 2),
+                    Color = new Color(255, 0, 0, 255),
+                    Premultiplied = true
+                });
+                var renderer = new TextureRenderer { Texture = red, Size = new Size(red.Width, red.Height) };
+                renderer.Draw(Vector2D.Zero, Vector2D.Zero, Matrix2D.Identity, Color.White, renderContext.QuadBatch);
+                renderContext.BatchStateManager.PopStates();
+                renderContext.BatchStateManager.End();
+                context.SetRenderTarget(null);
+            }
+        }
+
+        [Fact]
+        public void RenderTargetDrawnBeforeTheFrameShowsUprightInIt()
+        {
+            using var platform = new GlTestPlatform(32, 32);
+            using var game = new Game(platform);
+            var renderer = new HalfRedRenderer(game.RenderSupport) { Size = new Size(16, 16) };
+            renderer.Initialize();
+            game.RenderTargetPass.Add(renderer);
+            game.AddChild(new TextureComponent(game, renderer.TargetTexture));
+
+            game.RunOneFrame();
+
+            Assert.Equal(new byte[] { 255, 0, 0, 255 }, platform.View.ReadPixel(8, 3));
+            Assert.Equal(new byte[] { 0, 255, 0, 255 }, platform.View.ReadPixel(8, 12));
+            Assert.Equal(new byte[] { 0, 0, 0, 255 }, platform.View.ReadPixel(24, 24));
+        }
+    }
+}
