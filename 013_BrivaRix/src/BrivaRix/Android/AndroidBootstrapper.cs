@@ -1,6 +1,7 @@
 using Autofac;
 using BrivaRix.Android.CompositionModules;
 using BrivaRix.Android.Common.CompositionModules;
+using BrivaRix.Common.BootstrapperModules;
 using ZALVETIA.Android.Common.ANRs.Utils;
 using ZALVETIA.Android.Common.Analytics;
 using ZALVETIA.Android.Common.Monitoring;
@@ -33,6 +34,7 @@ using Slots.Common.Share;
 using Slots.Common.Utils.Http;
 using UserService.Android;
 using UserService.Authentication.Android;
+using UserService.Registration;
 using UserService.Registration.Standalone.Android;
 using XLog;
 using XLog.Android.Targets;
@@ -181,6 +183,7 @@ namespace BrivaRix.Android
             RegisterNotificationsModule(builder);
             builder.RegisterModule(new AndroidUserServiceModule(_activity));
             builder.RegisterModule<AndroidTelraniaHttpModule>();
+            builder.RegisterModule<WebSocketsModule>();
         }
 
         /// <summary>

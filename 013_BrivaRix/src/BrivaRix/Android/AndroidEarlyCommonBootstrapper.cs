@@ -146,7 +146,7 @@ namespace BrivaRix.Android
 
             builder.RegisterModule(new BrivaRix.Android.CompositionModules.AndroidFacebookModule(Task.Factory.Scheduler, dynamicConfig));
             builder.RegisterType<AndroidCpuUsageTrackerService>().As<ZALVETIA.Common.Analytics.Cpu.ICpuUsagePlatformTracker>().SingleInstance();
-            builder.RegisterType<HttpClientHandlerFactory>().As<IHttpMessageHandlerFactory>();
+            builder.RegisterType<AndroidHttpClientHandlerFactory>().As<IHttpMessageHandlerFactory>();
             builder.RegisterType<DecompressingDelegatingHandlerFactory>().As<IDelegatingHandlerFactory>().SingleInstance();
             builder.Register(c => new AndroidInstallSourceAware(_activity)).As<IInstallSourceAware>().SingleInstance();
         }

@@ -36,6 +36,10 @@ namespace BrivaRix.Android
     public abstract class MainActivity : AndroidActivity, IActivityLifecycle
     {
         private readonly TestPluginServerWrapper _testPlugin = new TestPluginServerWrapper();
+        /// <summary>
+        /// Port of the automation server, which only development and automation-test builds start.
+        /// </summary>
+        private const int TestPluginPort = 8085;
         private static XLog.Logger Log;
 
         protected AndroidBootstrapper _bootstrapper;
@@ -187,6 +191,7 @@ namespace BrivaRix.Android
         protected override void OnDestroy()
         {
             _anrMonitoringLifecycle?.OnDestroy();
+            _testPlugin.Stop();
 
             LogManager.Default?.Flush();
 
@@ -354,6 +359,8 @@ namespace BrivaRix.Android
         private void OnGameInitialized(Game game)
         {
             AfterGameInitialized(game);
+            _testPlugin.Initialize(game as GameV3, _bootstrapper.Container, HostingPlatform.Android, TestPluginPort);
+            _testPlugin.Start();
             StrictModeViolationListener.Initialize(_bootstrapper.Container.Resolve<IEventStream>());
             TryCreateAnrMonitoringLifecycle();
         }

@@ -41,7 +41,7 @@ namespace BrivaRix.Common.BootstrapperModules
         /// <param name="tag">The logger tag.</param>
         public WebSocketXLogTarget(string tag)
         {
-            _log = LogManager.Default.GetLogger(tag);
+            _log = XLog.LogManager.Default.GetLogger(tag);
         }
 
         /// <summary>
