@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading.Tasks;
-using ZALVETIA.Machines.Core.Nudging;
+using ReelsEngine.Nudging;
 using ZALVETIA.Machines.Shared.Slot.Common.Environment;
 using Evtero;
 using Evtero.Entities;
-using Evtero.Extensions.EntitySystem.Diagnostics;
 using ReelsEngine;
 using ReelsEngine.EntityTools;
 using ReelsEngine.Systems;
@@ -374,7 +373,7 @@ namespace ZALVETIA.Machines.Core
 				for (int j = InternalConfig.LineCount - 1; j >= 0; j--)
 				{
 					int mappedWinIndex = ReelConfig.LineCount - j - 1;
-					var entity = EntityFactory.CreateAndInitialize(reel: i, drawableIndex: mappedWinIndex, mappedWinIndex: mappedWinIndex, types: 0, enumerationIndex: (uint)j);
+					var entity = EntityFactory.CreateAndInitialize(i, mappedWinIndex, mappedWinIndex, 0, (uint)j);
 					EntityCache[i, mappedWinIndex] = entity;
 				}
 			}

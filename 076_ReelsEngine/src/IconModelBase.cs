@@ -13,10 +13,10 @@ namespace ReelsEngine
 	public abstract class IconModelBase
 	{
 		/// <summary>
-		/// Puts the icon under a reference node of the same scene version; the wrapper takes the
-		/// icon's id.
+		/// Puts the icon under a reference node of the same scene version, typed as the icon; the
+		/// wrapper takes the icon's id.
 		/// </summary>
-		protected virtual GameComponent WrapIcon(GameComponent icon)
+		protected virtual T WrapIcon<T>(T icon) where T : GameComponent
 		{
 			GameComponent wrapper;
 			if (icon is SceneObject)
@@ -25,7 +25,7 @@ namespace ReelsEngine
 				wrapper = new ReferenceNode(icon.Game);
 			wrapper.Id = icon.Id;
 			wrapper.AddChild(icon);
-			return wrapper;
+			return (T)wrapper;
 		}
 
 		/// <summary>

@@ -1,0 +1,73 @@
+using ZALVETIA.Machines.Core.ReelNetAPI;
+
+namespace ZALVETIA.Machines.Core.Conditions
+{
+    /// <summary>
+    /// Free spins are played: with no previous response the current one has free spins, otherwise
+    /// the previous one had, so the spin after the last free spin still counts.
+    /// </summary>
+    public class IsFreeSpins<TResponse> : IResponseCondition<TResponse> where TResponse : SpinResponse
+    {
+        public bool IsSatisfied(TResponse current, TResponse previous)
+        {
+            return previous == null ? current.FreeSpins.Count > 0 : previous.FreeSpins.Count > 0;
+        }
+    }
+
+    /// <summary>
+    /// The current response holds re-spins.
+    /// </summary>
+    public class IsReSpins<TResponse> : IResponseCondition<TResponse> where TResponse : SpinResponse
+    {
+        public bool IsSatisfied(TResponse current, TResponse previous)
+        {
+            return current.ReSpinCount > 0;
+        }
+    }
+
+    /// <summary>
+    /// Neither free spins nor re-spins.
+    /// </summary>
+    public class IsRegularSpin<TResponse> : IResponseCondition<TResponse> where TResponse : SpinResponse
+    {
+        private readonly ICondition<TResponse, TResponse> _isFreeSpins;
+        private readonly ICondition<TResponse, TResponse> _isReSpins;
+
+        public IsRegularSpin(ICondition<TResponse, TResponse> isFreeSpins, ICondition<TResponse, TResponse> isReSpins)
+        {
+            _isFreeSpins = isFreeSpins;
+            _isReSpins = isReSpins;
+        }
+
+        public bool IsSatisfied(TResponse current, TResponse previous)
+        {
+            return !_isFreeSpins.IsSatisfied(current, previous) && !_isReSpins.IsSatisfied(current, previous);
+        }
+    }
+
+    public static class ResponseConditionExtensions
+    {
+        /// <summary>
+        /// The condition that holds exactly when this one does not.
+        /// </summary>
+        public static IResponseCondition<TResponse> GetInverted<TResponse>(this IResponseCondition<TResponse> condition) where TResponse : SpinResponse
+        {
+            return new InvertedResponseCondition<TResponse>(condition);
+        }
+
+        private class InvertedResponseCondition<TResponse> : IResponseCondition<TResponse> where TResponse : SpinResponse
+        {
+            private readonly IResponseCondition<TResponse> _condition;
+
+            public InvertedResponseCondition(IResponseCondition<TResponse> condition)
+            {
+                _condition = condition;
+            }
+
+            public bool IsSatisfied(TResponse current, TResponse previous)
+            {
+                return !_condition.IsSatisfied(current, previous);
+            }
+        }
+    }
+}

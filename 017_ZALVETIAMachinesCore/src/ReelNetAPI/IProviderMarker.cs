@@ -1,0 +1,9 @@
+namespace ZALVETIA.Machines.Core.ReelNetAPI
+{
+    /// <summary>
+    /// Any converter of the provider factory, whatever its input and output types.
+    /// </summary>
+    public interface IProvider
+    {
+    }
+}
