@@ -2,7 +2,6 @@ using Evtero;
 using Evtero.Components;
 using Evtero.Content;
 using Evtero.Models;
-using Evtero.Graphics.Drawing;
 using Evtero.Graphics.Effects;
 using Evtero.Graphics;
 using System.Threading.Tasks;

@@ -1,4 +1,3 @@
-using Evtero.Locations;
 namespace Evtero.Scene
 {
     /// <summary>

@@ -1,6 +1,5 @@
 using Evtero;
 using Evtero.Actions.Interval;
-using Evtero.Locations;
 using static Evtero.Utils.Tweeners;
 using System;
 

@@ -1,6 +1,5 @@
 using Evtero;
 using Evtero.Components;
-using Evtero.Locations;
 
 using Evtero.Scene;
 namespace Evtero.Scene

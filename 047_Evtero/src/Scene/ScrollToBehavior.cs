@@ -1,5 +1,4 @@
 using Evtero;
-using Evtero.Locations;
 using Evtero.Models;
 using System;
 

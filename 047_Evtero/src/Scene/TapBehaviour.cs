@@ -1,5 +1,4 @@
 using Evtero.Actions;
-using Evtero.Locations;
 using System;
 
 namespace Evtero.Scene

@@ -1,7 +1,6 @@
 using Evtero;
 using Evtero.Components;
 using Evtero.Events;
-using Evtero.Locations;
 using System;
 
 namespace Evtero.Scene

@@ -3,7 +3,6 @@ using Evtero.Layouts.Elements;
 using Evtero.Layouts.Segments;
 using Evtero.Utils;
 using Evtero.Components;
-using Evtero.Scene.V3.Common;
 
 namespace Evtero.Scene.V3.Layout
 {

@@ -1,7 +1,6 @@
 using Evtero.Components;
 using Evtero.Layouts;
 using Evtero.Layouts.Segments;
-using Evtero.Scene.V3.Common;
 
 namespace Evtero.Scene.V3.Layout
 {

@@ -1,5 +1,4 @@
 using Evtero.Layouts;
-using Evtero.Scene.V3.Common;
 
 namespace Evtero.Scene.V3.Layout
 {

@@ -1,6 +1,5 @@
 using Evtero.Components;
 using Evtero.Layouts;
-using Evtero.Scene.V3.Common;
 
 namespace Evtero.Scene.V3.Layout
 {

@@ -2,7 +2,6 @@ using Evtero.Utils;
 using Evtero.Graphics;
 using Evtero.Models;
 using Evtero.Scene;
-using Evtero.Canvas;
 using Evtero.Events;
 using Evtero.Components;
 

@@ -1,6 +1,5 @@
 using System;
 using Evtero.Events;
-using Evtero.Canvas;
 using Evtero.Scene;
 using Evtero.Utils;
 using Evtero.Models;

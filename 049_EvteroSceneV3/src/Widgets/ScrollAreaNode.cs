@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Evtero.Components;
 using Evtero.Events;
 using Evtero.Graphics;
-using Evtero.Graphics.PrimitiveUtils;
 using Evtero.Input;
 using Evtero.Utils;
 

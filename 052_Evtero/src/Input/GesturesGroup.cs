@@ -1,4 +1,3 @@
-using Evtero.Input.Gestures;
 using Gestures;
 
 

@@ -1,6 +1,5 @@
 using Evtero.Events;
 using Evtero.Graphics;
-using Evtero.Input.Gestures;
 
 
 namespace Evtero.Input

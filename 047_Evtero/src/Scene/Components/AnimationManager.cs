@@ -1,7 +1,6 @@
 using Evtero.Actions;
 using Evtero.Components;
 using Evtero.Graphics;
-using Evtero.Initalization;
 using Evtero.Models;
 using Evtero.Utils;
 using System;

@@ -1,5 +1,4 @@
 using Evtero.Components;
-using Evtero.Engine;
 using Evtero.Events;
 using Evtero.Fsm;
 

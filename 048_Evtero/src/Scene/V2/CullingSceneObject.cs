@@ -3,7 +3,6 @@ using Evtero.Components;
 using Evtero.Content;
 using Evtero.Graphics;
 using Evtero.Models;
-using Evtero.Scene.Common;
 
 namespace Evtero.Scene.V2
 {

@@ -1,7 +1,6 @@
 using Evtero.Graphics;
 using Evtero.Graphics.States;
 using Evtero.Renderers;
-using Evtero.Scene.Common.Primitives;
 using Evtero.Utils;
 
 namespace Evtero.Scene.V2

@@ -1,5 +1,4 @@
 using Evtero.Components;
-using Evtero.Components.Common;
 using Evtero.Graphics.States;
 using Evtero.Graphics;
 using Evtero.Models;

@@ -1,6 +1,5 @@
 using Evtero.Components;
 using Evtero.Renderers;
-using Evtero.Renderers.FontRenderers;
 
 namespace Evtero.Scene.V2
 {

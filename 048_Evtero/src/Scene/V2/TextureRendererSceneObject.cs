@@ -1,5 +1,4 @@
 using Evtero.Components;
-using Evtero.Drawing;
 using Evtero.Graphics;
 using Evtero.Models;
 using Evtero.Renderers;

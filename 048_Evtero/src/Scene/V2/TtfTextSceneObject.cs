@@ -4,9 +4,7 @@ using Evtero.Events;
 using Evtero.Input;
 using Evtero.Models;
 using Evtero.Renderers;
-using Evtero.Scene.Common.Behaviors;
 using Evtero.Scene.Components;
-using Evtero.Scene.V2.Behaviors;
 using Evtero.Utils;
 
 namespace Evtero.Scene.V2

@@ -11,7 +11,6 @@ using Evtero.Layouts.Segments;
 using Evtero.Layouts.Elements;
 using Evtero.Scene.V3.Layout;
 using Evtero.Scene.V3.Widgets;
-using Evtero.Renderers.V3;
 using Evtero.Scene.Builders.V3;
 using Evtero.Text;
 

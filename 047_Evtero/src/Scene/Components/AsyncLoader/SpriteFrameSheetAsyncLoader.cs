@@ -3,7 +3,6 @@ using Evtero.Content;
 using Evtero.Media;
 using Evtero.Platform;
 using Evtero.Sprite;
-using Xe.CdeCore;
 using Evtero.Images;
 
 namespace Evtero.Scene.Components.AsyncLoader

@@ -2,7 +2,6 @@ using Evtero;
 using Evtero.Content;
 using Evtero.Events;
 using Evtero.Input;
-using Evtero.Rendering.GeometryObjects;
 using Evtero.Renderers;
 using Evtero.Utils;
 

@@ -10,7 +10,6 @@ using Evtero.Platform;
 using Evtero.Renderers;
 using Evtero.Resource.Scene.V2;
 using Evtero.Scene.Builders.V2;
-using Evtero.StateMachines;
 using Evtero.Threading;
 using Evtero.Utils;
 using static Evtero.Utils.Tweeners;

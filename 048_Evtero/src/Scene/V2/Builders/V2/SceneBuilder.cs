@@ -8,7 +8,6 @@ using Evtero.Resource.Scene.V2;
 using Evtero.Scene;
 using Evtero.Scene.Outputs;
 using Evtero.Scene.V2;
-using Evtero.Scene.V2.Objects;
 using Evtero.Scene.V2.Outputs;
 using Evtero.Scene.V2.Widgets;
 using Evtero.Utils;

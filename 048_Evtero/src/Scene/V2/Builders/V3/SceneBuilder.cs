@@ -25,7 +25,6 @@ namespace Evtero.Scene.V2.Builders.V3
     using Evtero.Scene.V2.Outputs;
     using Evtero.Scene.V2.Widgets;
     using Evtero.Utils;
-    using Evtero.Utils.Extensions;
 
     public sealed class SceneBuilder
     {
