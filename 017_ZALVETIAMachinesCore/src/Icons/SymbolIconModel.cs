@@ -202,5 +202,13 @@ namespace ZALVETIA.Machines.Core.Icons {
             _sounds.TryGetValue(iconIndex, out result);
             return result;
         }
+
+        // The reels engine's icon model hands out its nodes as components and its sounds wrapped.
+        Evtero.Components.GameComponent IIconModel.Icon(int iconIndex, bool animated, int reelIndex) => Icon(iconIndex, animated, reelIndex);
+
+        ReelsEngine.V2ToV3Migration.ISoundPlayerWrapper IIconModel.GetIconSound(int iconIndex) {
+            var sound = GetIconSound(iconIndex);
+            return sound != null ? ReelsEngine.V2ToV3Migration.SoundPlayerWrapperBuilder.ToSoundWrapper(sound) : null;
+        }
     }
 }
