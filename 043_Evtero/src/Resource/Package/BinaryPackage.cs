@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Evtero.Images;
 using Evtero.Resource.BitmapFont;
+using Evtero.Resource.Scene.V3;
 using Evtero.Resource.Sprite;
 using Evtero.Resource.Texture;
 using Evtero.Utils;
@@ -18,9 +19,9 @@ namespace Evtero.Resource.Package
     /// Each section is an id, a byte size, an element count and the elements, read in place by
     /// SectionFetcher. Strings are (length, offset) pairs into the byte section, int arrays
     /// (count, offset) pairs into the int section, and the named records refer to both by index.
-    /// The whole package is held in one unmanaged block for its lifetime.
+    /// The whole package is held in one unmanaged block for its lifetime. Scenes: BinaryPackage.Scene.cs.
     /// </summary>
-    public unsafe class BinaryPackage : Package
+    public unsafe partial class BinaryPackage : Package
     {
         private readonly PackageFile _file;
         private readonly SectionFetcher _fetcher;
@@ -56,6 +57,7 @@ namespace Evtero.Resource.Package
             AddEntries<SpriteResource, SpriteSheetData>(SectionFetcher.SpriteSheetSection, d => d.NameIndex);
             AddEntries<BitmapFontResource, GlyphMapData>(SectionFetcher.GlyphMapSection, d => d.NameIndex);
             AddEntries<TextureOptionResource, TextureOptionData>(SectionFetcher.TextureOptionSection, d => d.NameIndex);
+            AddEntries<SceneV3Resource, SceneData2>(SectionFetcher.SceneV31Section, d => d.NameIndex);
         }
 
         /// <summary>
@@ -87,6 +89,8 @@ namespace Evtero.Resource.Package
                 return ReadBitmapFont(index, name);
             if (type == typeof(TextureOptionResource))
                 return ReadTextureOption(index);
+            if (type == typeof(SceneV3Resource))
+                return ReadSceneV3(index);
             return null;
         }
 
