@@ -10,7 +10,7 @@ namespace ReelsEngine
 	/// </summary>
 	public class Awaiter
 	{
-		private readonly TaskCompletionSource<bool> _tcs = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+		private readonly TaskCompletionSource<bool> _tcs = new TaskCompletionSource<bool>();
 
 		private int _counter;
 

@@ -69,6 +69,12 @@ namespace ReelsEngine.Systems
 			entity.Remove(Components.FinalPosition);
 			entity.Remove(Components.FinalEnumerationIndex);
 
+			// The symbol leaves the slot it was entered under before.
+			for (int slot = -Config.LineCount; slot < 2 * Config.LineCount; slot++)
+			{
+				if (slot != line && EntityCache.TryGet(reel, slot, out var cached) && cached == entity)
+					EntityCache.Remove(reel, slot);
+			}
 			EntityCache[reel, line] = entity;
 			entity.Add(Components.Cached, new Tuple<int, int>(reel, line));
 

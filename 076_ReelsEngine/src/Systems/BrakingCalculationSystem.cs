@@ -46,8 +46,9 @@ namespace ReelsEngine.Systems
 			var speed = info.Velocity.Y;
 			var direction = speed < 0 ? -1 : 1;
 
-			// Distance to the next slot boundary in the direction of travel, plus a whole turn.
-			var y = info.Position.Y - Config.Offset.Y;
+			// Distance to the next slot boundary in the direction of travel, plus a whole turn. Slots
+			// lie at whole symbol heights, where the entity factory places the symbols.
+			var y = info.Position.Y;
 			var toBoundary = direction > 0 ? symbolHeight - Mod(y, symbolHeight) : Mod(y, symbolHeight);
 			if (toBoundary >= symbolHeight - 0.001f)
 				toBoundary = 0;
@@ -70,8 +71,8 @@ namespace ReelsEngine.Systems
 				enumerationIndex -= (uint)Config.LineCount;
 			}
 
-			var line = (int)Math.Round((finalY - Config.Offset.Y) / symbolHeight);
-			var finalPosition = new Vector2D(info.Position.X, line * symbolHeight + Config.Offset.Y);
+			var line = (int)Math.Round(finalY / symbolHeight);
+			var finalPosition = new Vector2D(info.Position.X, line * symbolHeight);
 			if (line >= 0 && line < Config.VisibleLineCount)
 				Enumerator.SetMappedWinIndex(reel, line, enumerationIndex);
 
