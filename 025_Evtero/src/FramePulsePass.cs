@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace Evtero
 {
 	/// <summary>
-	/// Pulses every registered frame pulse once a frame with the frame's step in seconds.
+	/// Pulses every registered frame pulse once a frame with the frame's step in milliseconds.
 	/// </summary>
 	public class FramePulsePass : AbstractPass
 	{
@@ -22,9 +22,9 @@ namespace Evtero
 		{
 			// A pulse may add or remove pulses; the frame runs over the list as it was.
 			_snapshot.AddRange(_pulses);
-			float seconds = time.ElapsedSeconds;
+			float milliseconds = time.ElapsedMilliseconds;
 			for (int i = 0; i < _snapshot.Count; i++)
-				_snapshot[i].Pulsate(time.FrameId, seconds);
+				_snapshot[i].Pulsate(time.FrameId, milliseconds);
 			_snapshot.Clear();
 		}
 	}

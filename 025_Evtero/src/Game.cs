@@ -32,7 +32,7 @@ namespace Evtero
 		public readonly XorshiftRandom XorshiftRandom;
 
 		/// <summary>
-		/// Pulsed at the start of each update with the frame step.
+		/// Pulsed at the start of each update with the frame step in milliseconds.
 		/// </summary>
 		public readonly ManualFramePulse FramePulse;
 		/// <summary>
@@ -199,7 +199,7 @@ namespace Evtero
 			GameTime = time;
 			_updatePass.Do(time);
 			_renderPass.Do(time);
-			EndFramePulse.Pulsate(time.FrameId, time.ElapsedSeconds);
+			EndFramePulse.Pulsate(time.FrameId, time.ElapsedMilliseconds);
 		}
 
 		/// <summary>
@@ -209,7 +209,7 @@ namespace Evtero
 		public virtual void Update(GameTime time)
 		{
 			NextFrameActionPass.Do(time);
-			FramePulse.Pulsate(time.FrameId, time.ElapsedSeconds);
+			FramePulse.Pulsate(time.FrameId, time.ElapsedMilliseconds);
 			PulserPass.Do(time);
 
 			ref Components<GameComponent> active = ref _sortedChildren.ActiveComponents;

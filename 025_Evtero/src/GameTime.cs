@@ -19,9 +19,12 @@ namespace Evtero
 			ElapsedTime = elapsedTime;
 		}
 
-		/// <summary>
-		/// The step in seconds, as frame pulses take it.
-		/// </summary>
 		public float ElapsedSeconds => (float)ElapsedTime.TotalSeconds;
+
+		/// <summary>
+		/// The step in milliseconds, the unit frame pulses carry (actions count their durations
+		/// in it).
+		/// </summary>
+		public float ElapsedMilliseconds => (float)ElapsedTime.TotalMilliseconds;
 	}
 }

@@ -336,7 +336,7 @@ namespace Evtero.Scene.V2
 			ColorCorrectionModel.CalculateWorldParams(colorModel);
 			ProcessedCustomModels = ProcessCustomModels(customModels);
 
-			_pulser?.Pulsate(time.FrameId, time.ElapsedSeconds);
+			_pulser?.Pulsate(time.FrameId, time.ElapsedMilliseconds);
 
 			ref Components<SceneObject> active = ref SortedChildren.ActiveComponents;
 			var items = active.Collection;
