@@ -149,6 +149,75 @@ namespace Evtero.Resource.Package
             return scene;
         }
 
+        /// <summary>
+        /// The same scene record for the V2 scene builder, which takes the tables it knows.
+        /// </summary>
+        private SceneV2Resource ReadSceneV2(int index)
+        {
+            var v3 = ReadSceneV3(index);
+            return new SceneV2Resource
+            {
+                NodeTypes = v3.NodeTypes,
+                Strings = v3.Strings,
+                NodesIndices = v3.NodesIndices,
+                Nodes = v3.Nodes,
+                OutputsIndices = v3.OutputsIndices,
+                Outputs = v3.Outputs,
+                ActionIndices = v3.ActionIndices,
+                Actions = v3.Actions,
+                ConnectionIndices = v3.ConnectionIndices,
+                Connections = v3.Connections,
+                StatesIndices = v3.StatesIndices,
+                States = v3.States,
+                RulesIndices = v3.RulesIndices,
+                Rules = v3.Rules,
+                StateBindingsIndices = v3.StateBindingsIndices,
+                StateBindings = v3.StateBindings,
+                OnEnterConnectionIndices = v3.OnEnterConnectionIndices,
+                OnEnterConnections = v3.OnEnterConnections,
+                OnTransitionConnectionIndices = v3.OnTransitionConnectionIndices,
+                OnTransitionConnections = v3.OnTransitionConnections,
+                ActionBindingIndices = v3.ActionBindingIndices,
+                ActionBindings = v3.ActionBindings,
+                TransitionIndices = v3.TransitionIndices,
+                Transitions = v3.Transitions,
+                NodeSignalTranslatorIndices = v3.NodeSignalTranslatorIndices,
+                NodeSignalTranslators = v3.NodeSignalTranslators,
+                StateSignalTranslatorIndices = v3.StateSignalTranslatorIndices,
+                StateSignalTranslators = v3.StateSignalTranslators,
+                BlendIndices = v3.BlendIndices,
+                BlendDescriptions = v3.BlendDescriptions,
+                BlendBindingIndices = v3.BlendBindingIndices,
+                BlendStateBindingResources = v3.BlendStateBindingResources,
+                EffectIndices = v3.EffectIndices,
+                EffectResources = v3.EffectResources,
+                ParentModelBindingIndices = v3.ParentModelBindingIndices,
+                ParentModelBindingResources = v3.ParentModelBindingResources,
+                SamplerIndices = v3.SamplerIndices,
+                SamplerDescriptions = v3.SamplerDescriptions,
+                SamplerBindingIndices = v3.SamplerBindingIndices,
+                SamplerStateBindingResources = v3.SamplerStateBindingResources,
+                RasterizerIndices = v3.RasterizerIndices,
+                RasterizerContextDescriptions = v3.RasterizerContextDescriptions,
+                RasterizerBindingIndices = v3.RasterizerBindingIndices,
+                RasterizerStateBindingResources = v3.RasterizerStateBindingResources,
+                StencilIndices = v3.StencilIndices,
+                DepthStencilDescriptions = v3.StencilDescriptions,
+                StencilBindingIndices = v3.StencilBindingIndices,
+                StencilStateBindingResources = v3.StencilStateBindingResources,
+                ProjectionIndices = v3.ProjectionIndices,
+                ProjectionDescriptions = v3.ProjectionDescriptions,
+                ProjectionBindingIndices = v3.ProjectionBindingIndices,
+                ProjectionStateBindingResources = v3.ProjectionStateBindingResources,
+                LayoutElementBindingIndices = v3.LayoutElementBindingIndices,
+                LayoutElementBindingResources = v3.LayoutElementBindingResources,
+                LayoutContentBindingIndices = v3.LayoutContentBindingIndices,
+                LayoutContentBindingResources = v3.LayoutContentBindingResources,
+                TextEditorBindingIndices = v3.TextEditorBindingIndices,
+                TextEditorBindingResources = v3.TextEditorBindingResources,
+            };
+        }
+
         private PhysicsWorldResource ReadPhysicsWorld(UnsafeArray<int> worlds, UnsafeArray<int> bodies, UnsafeArray<int> joints)
         {
             return new PhysicsWorldResource

@@ -58,6 +58,7 @@ namespace Evtero.Resource.Package
             AddEntries<BitmapFontResource, GlyphMapData>(SectionFetcher.GlyphMapSection, d => d.NameIndex);
             AddEntries<TextureOptionResource, TextureOptionData>(SectionFetcher.TextureOptionSection, d => d.NameIndex);
             AddEntries<SceneV3Resource, SceneData2>(SectionFetcher.SceneV31Section, d => d.NameIndex);
+            AddEntries<SceneV2Resource, SceneData2>(SectionFetcher.SceneV31Section, d => d.NameIndex);
         }
 
         /// <summary>
@@ -91,6 +92,8 @@ namespace Evtero.Resource.Package
                 return ReadTextureOption(index);
             if (type == typeof(SceneV3Resource))
                 return ReadSceneV3(index);
+            if (type == typeof(SceneV2Resource))
+                return ReadSceneV2(index);
             return null;
         }
 
