@@ -1,0 +1,216 @@
+using System;
+using System.Collections.Concurrent;
+using Evtero.Audio;
+using Evtero.Audio.Generation;
+using Evtero.Audio.NullAudio;
+using Evtero.Audio.VolumeBasedMixVoices;
+using Evtero.AudioPlayers;
+using Evtero.Threading;
+using Xunit;
+
+namespace EngineSystems.Tests
+{
+	public class AudioTests
+	{
+		/// <summary> Runs marshalled work when the test pumps it, as the game thread would. </summary>
+		private sealed class QueueMarshaller : IMarshaller
+		{
+			private readonly ConcurrentQueue<Action> _queue = new ConcurrentQueue<Action>();
+
+			public void Marshal(Action action) => action();
+
+			public void Marshal<T>(Action<T> action, T state) => action(state);
+
+			public void MarshalAsync(Action action) => _queue.Enqueue(action);
+
+			public void MarshalAsync<T>(Action<T> action, T state) => _queue.Enqueue(() => action(state));
+
+			public bool PumpUntil(Func<bool> done, int milliseconds = 3000)
+			{
+				var deadline = DateTime.UtcNow.AddMilliseconds(milliseconds);
+				while (!done() && DateTime.UtcNow < deadline)
+				{
+					while (_queue.TryDequeue(out Action action))
+					{
+						action();
+					}
+					System.Threading.Thread.Sleep(2);
+				}
+				return done();
+			}
+		}
+
+		private sealed class Sine : IChannelStream
+		{
+			public float ReadSample(int sample) => (float)Math.Sin(sample * 0.1);
+		}
+
+		/// <summary> A decoder over PCM bytes in memory. </summary>
+		private sealed class MemoryDecoder : IAudioDecoder
+		{
+			private readonly byte[] _data;
+			private int _position;
+
+			public MemoryDecoder(PcmFormat format, byte[] data)
+			{
+				Format = format;
+				_data = data;
+			}
+
+			public PcmFormat Format { get; }
+			public long PcmLength => _data.Length;
+			public float PositionTime => (float)_position / Format.BytesPerSecond;
+			public float Duration => (float)_data.Length / Format.BytesPerSecond;
+			public int Reads;
+
+			public int Read(byte[] buffer, int offset, int length)
+			{
+				Reads++;
+				int count = Math.Min(length, _data.Length - _position);
+				Array.Copy(_data, _position, buffer, offset, count);
+				_position += count;
+				return count;
+			}
+
+			public bool CanSeek() => true;
+
+			public long Seek(long offset) => _position = (int)offset;
+
+			public void SeekTime(float time) => _position = (int)(time * Format.BytesPerSecond);
+
+			public void Dispose() { }
+		}
+
+		private static readonly PcmFormat Mono16 = new PcmFormat(8000, 16, 1);
+
+		private static SoundResource GeneratedSound(IAudioDevice device, float seconds)
+		{
+			byte[] pcm = PcmGenerator.Generate(new SoundDescription { Format = Mono16, Duration = seconds, LeftMonoChannel = new Sine() });
+			AudioBuffer buffer = device.CreateAudioBuffer(pcm.Length);
+			buffer.SetData(Mono16, pcm);
+			return new SoundResource(device, Mono16, buffer);
+		}
+
+		[Fact]
+		public void SoundPlayerPlaysAGeneratedToneToItsEnd()
+		{
+			var device = new NullAudioDevice();
+			var support = new AudioSupport(device);
+			var marshaller = new QueueMarshaller();
+			var player = new SoundPlayer(support, marshaller) { SoundResource = GeneratedSound(device, 0.05f) };
+			bool finished = false;
+			player.PlayingFinished += () => finished = true;
+
+			Assert.True(player.Play());
+			Assert.Equal(PlayerState.Playing, player.State);
+			Assert.True(marshaller.PumpUntil(() => finished));
+
+			Assert.Equal(PlayerState.Stopped, player.State);
+			Assert.Equal(1, support.VoiceManager.FreeCount);
+			player.Dispose();
+			support.Dispose();
+			device.Dispose();
+		}
+
+		[Fact]
+		public void LoopingSoundKeepsPlayingUntilStopped()
+		{
+			var device = new NullAudioDevice();
+			var support = new AudioSupport(device);
+			var marshaller = new QueueMarshaller();
+			var player = new SoundPlayer(support, marshaller) { SoundResource = GeneratedSound(device, 0.02f), Looping = true };
+			bool finished = false;
+			player.PlayingFinished += () => finished = true;
+
+			player.Play();
+			Assert.False(marshaller.PumpUntil(() => finished, 150));
+			Assert.Equal(PlayerState.Playing, player.State);
+
+			player.Stop();
+			Assert.Equal(PlayerState.Stopped, player.State);
+			Assert.False(finished);
+			support.Dispose();
+			device.Dispose();
+		}
+
+		[Fact]
+		public void StreamingPlayerReadsTheDecoderThroughItsBuffers()
+		{
+			var device = new NullAudioDevice();
+			var support = new AudioSupport(device);
+			var marshaller = new QueueMarshaller();
+			var decoder = new MemoryDecoder(Mono16, new byte[Mono16.BytesPerSecond / 10]);
+			var player = new StreamingPlayer(support, marshaller, 2, 400) { Decoder = decoder };
+			bool finished = false;
+			player.PlayingFinished += () => finished = true;
+
+			Assert.True(player.Play());
+			Assert.True(marshaller.PumpUntil(() => finished));
+
+			Assert.True(decoder.Reads >= 1600 / 400, "every chunk of the data went through a buffer");
+			Assert.Equal(0.0f, decoder.PositionTime);
+			player.Dispose();
+			support.Dispose();
+			device.Dispose();
+		}
+
+		[Fact]
+		public void PlayerWithoutSoundDoesNotStart()
+		{
+			var device = new NullAudioDevice();
+			var support = new AudioSupport(device);
+			var player = new SoundPlayer(support, new QueueMarshaller());
+
+			Assert.False(player.Play());
+			Assert.Equal(PlayerState.Stopped, player.State);
+			support.Dispose();
+		}
+
+		private sealed class VolumeProbe : VolumeBasedSourceVoice
+		{
+			public float Applied = -1.0f;
+
+			public VolumeProbe(IAudioDevice device) : base(device, Mono16) { }
+
+			protected override void SetVolumeToSource(float volume) => Applied = volume;
+			protected override void DoEnqueBuffer(AudioBuffer buffer) { }
+			protected override void DoPlay() { }
+			protected override void DoPause() { }
+			protected override void DoResume() { }
+			protected override void DoStop() { }
+		}
+
+		[Fact]
+		public void VolumeBasedVoicesPlayAtTheirVolumeTimesTheirSubmix()
+		{
+			var device = new NullAudioDevice();
+			var submixes = new SubmixVoiceManager(device);
+			SubmixVoice music = submixes.GetVoice(VoiceCategory.Music);
+			var voice = new VolumeProbe(device);
+
+			voice.OutputVoice = music;
+			voice.Volume = 0.5f;
+			music.Volume = 0.5f;
+			Assert.Equal(0.25f, voice.Applied, 4);
+
+			voice.OutputVoice = null;
+			Assert.Equal(0.5f, voice.Applied, 4);
+			music.Volume = 0.1f;
+			Assert.Equal(0.5f, voice.Applied, 4);
+
+			Assert.Same(music, submixes.GetVoice(VoiceCategory.Music));
+			Assert.Null(submixes.GetVoice(VoiceCategory.None));
+		}
+
+		[Fact]
+		public void BuffersRefuseMoreDataThanTheyHold()
+		{
+			var device = new NullAudioDevice();
+			AudioBuffer buffer = device.CreateAudioBuffer(16);
+
+			Assert.Throws<ArgumentOutOfRangeException>(() => buffer.SetData(Mono16, new byte[32]));
+			Assert.Equal(1600, PcmFormat.SizeInBytes(Mono16, 0.1f));
+			Assert.Equal(PcmFormat.SizeInBytes(Mono16, 0.25f), PcmGenerator.Generate(new SoundDescription { Format = Mono16, Duration = 0.25f, LeftMonoChannel = new Sine() }).Length);
+		}
+	}
+}

@@ -1,0 +1,110 @@
+using System.Linq;
+using Evtero;
+using Evtero.Particles.Emotion;
+using Xunit;
+
+namespace EngineSystems.Tests
+{
+	public class ParticleTests
+	{
+		private const float Frame = 1.0f / 60.0f;
+
+		private static KeyFrame2[] KeyFrames()
+		{
+			var frames = new KeyFrame2[2];
+			frames[0].StartTimePercent = 0.0f;
+			frames[0].Size = new Vector2D(8.0f, 8.0f);
+			frames[0].Color = new ColorF(1.0f, 1.0f, 1.0f, 1.0f);
+			frames[1].StartTimePercent = 1.0f;
+			frames[1].Size = new Vector2D(2.0f, 2.0f);
+			frames[1].Color = new ColorF(1.0f, 0.5f, 0.0f, 0.0f);
+			return frames;
+		}
+
+		private static EmotionParticleSystem System(float emissionRate, float duration, float lifeTime, int limit, int initial = 0)
+		{
+			var emitter = new EmitterResource
+			{
+				EmissionRate = emissionRate,
+				Duration = duration,
+				LifeTime = lifeTime,
+				ParticleLimit = limit,
+				InitialParticleCount = initial,
+				EmitProbability = 1.0f,
+				StartEmitTimePercent = 0.0f,
+				EndEmitTimePercent = 1.0f,
+				Speed = 100.0f,
+				Angle = 90.0f,
+				AngleVariance = 30.0f,
+				EmitterFunction = 0,
+				Gravity = new Vector2D(0.0f, -50.0f)
+			};
+			var layer = new EmotionParticleLayer(emitter, KeyFrames(), null, null, null, ParticlesFlags.Default, 256, -1, -1);
+			var system = new EmotionParticleSystem(1234)
+			{
+				RootLayer = ParticleLayerBuilder.BuildLayers(new EmotionParticle(new[] { layer }), 1)
+			};
+			system.Begin();
+			return system;
+		}
+
+		private static void Run(EmotionParticleSystem system, int frames)
+		{
+			Vector2D position = new Vector2D(100.0f, 100.0f);
+			Vector2D origin = Vector2D.Zero;
+			Matrix2D transform = Matrix2D.Identity;
+			for (int i = 0; i < frames; i++)
+			{
+				system.Update(ref position, ref origin, ref transform, Frame);
+			}
+		}
+
+		[Fact]
+		public void EmitterSpawnsParticlesThatMove()
+		{
+			EmotionParticleSystem system = System(emissionRate: 100.0f, duration: -1.0f, lifeTime: 10.0f, limit: 200);
+
+			Run(system, 30);
+			int count = system.RootLayer.ParticlesCount;
+			Assert.InRange(count, 40, 60);
+
+			byte[] before = (byte[])system.RootLayer.ParticlesData.Clone();
+			Run(system, 1);
+			Assert.False(before.Take(system.RootLayer.Updater.ParticleSize).SequenceEqual(
+				system.RootLayer.ParticlesData.Take(system.RootLayer.Updater.ParticleSize)), "the first particle moved");
+		}
+
+		[Fact]
+		public void ParticlesDieAfterTheirLifeTimeAndEmissionStopsAfterTheDuration()
+		{
+			EmotionParticleSystem system = System(emissionRate: 100.0f, duration: 0.25f, lifeTime: 0.25f, limit: 200);
+
+			Run(system, 10);
+			Assert.True(system.RootLayer.ParticlesCount > 0);
+
+			Run(system, 60);
+			Assert.Equal(0, system.RootLayer.ParticlesCount);
+		}
+
+		[Fact]
+		public void ParticleLimitCapsTheLiveParticles()
+		{
+			EmotionParticleSystem system = System(emissionRate: 1000.0f, duration: -1.0f, lifeTime: 10.0f, limit: 5, initial: 20);
+
+			Run(system, 20);
+
+			Assert.Equal(5, system.RootLayer.ParticlesCount);
+		}
+
+		[Fact]
+		public void GeneratedUpdatersAreRegisteredUnderTheFlagsTheyAreNamedAfter()
+		{
+			Assert.NotEmpty(EmotionParticlesFactory.Updaters);
+			foreach (var pair in EmotionParticlesFactory.Updaters)
+			{
+				Assert.Equal("LayerUpdater" + (ulong)pair.Key, pair.Value.GetType().Name);
+				Assert.Equal(pair.Key, pair.Key & ParticlesFlags.SystemAffectFlagsMask);
+			}
+		}
+	}
+}

@@ -1,0 +1,103 @@
+using System.Collections.Generic;
+using Evtero;
+using Evtero.Glyph;
+using Evtero.Renderers;
+using Evtero.Text;
+using Xunit;
+
+namespace EngineSystems.Tests
+{
+	public class TextTests
+	{
+		/// <summary> 'A' 10 wide, 'V' 12 wide, space 5; the pair A-V kerns by -3; lines 20 high. </summary>
+		private static BitmapGlyphMap Map()
+		{
+			var glyphs = new[]
+			{
+				new Glyph('A', new Rectangle(0, 0, 9, 14), new Point(1, 2), new Size(10, 16), 1.0f / 64, 1.0f / 64),
+				new Glyph('V', new Rectangle(10, 0, 11, 14), new Point(0, 2), new Size(12, 16), 1.0f / 64, 1.0f / 64),
+				new Glyph(' ', new Rectangle(0, 0, 0, 0), new Point(0, 0), new Size(5, 16), 1.0f / 64, 1.0f / 64),
+			};
+			var indices = new Dictionary<int, int> { { 'A', 0 }, { 'V', 1 }, { ' ', 2 } };
+			var kernings = new Dictionary<uint, int> { { ((uint)'A' << 16) | 'V', -3 } };
+			return new BitmapGlyphMap(null, indices, glyphs, new SubGlyph[0, 3], kernings, 15, 20);
+		}
+
+		[Fact]
+		public void LineOfTextIsLaidOutWithAdvancesKerningAndSpacing()
+		{
+			var provider = new GlyphLineProvider { GlyphMap = Map(), Text = "AVA V", UseKerning = true, LetterSpacing = 1.0f };
+
+			GlyphLine line = provider.GetGlyphLine();
+
+			Assert.Equal(5, line.Count);
+			Assert.Equal(10 - 3 + 1, line.Advance[0].X);
+			Assert.Equal(12 + 1, line.Advance[1].X);
+			Assert.Equal(10 + 1, line.Advance[2].X);
+			Assert.Equal(12, line.Advance[4].X);
+			Assert.Equal(8 + 13 + 11 + 6 + 12, line.Bounds.Width);
+			Assert.Equal(20, line.Bounds.Height);
+		}
+
+		[Fact]
+		public void ChangingTheTextOrKerningLaysTheLineOutAgain()
+		{
+			var provider = new GlyphLineProvider { GlyphMap = Map(), Text = "AV" };
+			Assert.Equal(22, provider.GetGlyphLine().Bounds.Width);
+
+			provider.UseKerning = true;
+			Assert.Equal(19, provider.GetGlyphLine().Bounds.Width);
+
+			provider.Text = "A?A";
+			Assert.Equal(2, provider.GetGlyphLine().Count);
+		}
+
+		[Fact]
+		public void RenderLineIsAlignedInItsBoxAndClipped()
+		{
+			var glyphLine = new GlyphLineProvider { GlyphMap = Map(), Text = "AV" };
+			var render = new RenderGlyphLineProvider(glyphLine)
+			{
+				Size = new Size(100, 40),
+				HorizontalAlignment = HAlignment.Center,
+				VerticalAlignment = VAlignment.Bottom
+			};
+
+			RenderGlyphLine line = render.GetRenderGlyphLine();
+
+			Assert.Equal(2, line.Count);
+			Assert.Equal((100 - 22) / 2.0f + 1, line.RenderGlyphs[0].X1);
+			Assert.Equal(40 - 20 + 2, line.RenderGlyphs[0].Y1);
+			Assert.Equal(line.RenderGlyphs[0].X1 + 9, line.RenderGlyphs[0].X2);
+
+			render.HorizontalAlignment = HAlignment.Right;
+			render.Size = new Size(20, 40);
+			render.HorizontalClip = true;
+			line = render.GetRenderGlyphLine();
+			Assert.Equal(1, line.Count);
+		}
+
+		[Fact]
+		public void FormattedLineShowsWatermarkFormattedNumberAndCutsLongText()
+		{
+			var line = new FormattedTextLine { Watermark = "type here" };
+			string shown = null;
+			line.VisualTextChanged += t => shown = t;
+
+			line.Text = "";
+			Assert.True(line.IsWaterMarked);
+			Assert.Equal("type here", line.VisualText);
+
+			line.MaxLength = 3;
+			line.Text = "abcdef";
+			Assert.Equal("abc", line.Text);
+			Assert.Equal("abc", shown);
+
+			line.Format = "x{0}";
+			line.Number = 7;
+			line.EnableFormatter = true;
+			Assert.Equal("x7", shown);
+			Assert.False(line.IsWaterMarked);
+		}
+	}
+}
