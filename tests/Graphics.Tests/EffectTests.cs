@@ -95,6 +95,30 @@ namespace Graphics.Tests
             Assert.InRange(platform.View.ReadPixel(9, 0)[0], 0, 1);
         }
 
+        [Fact]
+        public void MaskKeepsOnlyWhereItsTextureIsOpaque()
+        {
+            using var platform = new GlTestPlatform(16, 16);
+            using var game = new Game(platform);
+            var texture = CreateTexture(game.GraphicsDevice, 8, 8, (x, y) => 0xFF0000FFu);
+            // Opaque on the left half, clear on the right, placed over the quad and scaled two
+            // times: a mask texel covers two pixels, sampled without filtering.
+            var maskTexture = CreateTexture(game.GraphicsDevice, 4, 4, (x, y) => x < 2 ? 0xFFFFFFFFu : 0u);
+            var mask = new Mask(game.RenderSupport) { MaskFlags = MaskFlags.Enable | MaskFlags.Nearest };
+            var source = Vector2D.Zero;
+            var placement = TransformOrigin2D.Identity;
+            Matrix2D.CreateScale(2, 2, out placement.Transform);
+            mask.SetMaskParameters(maskTexture, ref source, ref placement);
+            game.AddChild(new TextureComponent(game, texture) { Effect = mask });
+
+            game.RunOneFrame();
+
+            Assert.Equal(new byte[] { 255, 0, 0, 255 }, platform.View.ReadPixel(1, 4));
+            Assert.Equal(new byte[] { 255, 0, 0, 255 }, platform.View.ReadPixel(3, 4));
+            Assert.Equal(new byte[] { 0, 0, 0, 255 }, platform.View.ReadPixel(5, 4));
+            Assert.Equal(new byte[] { 0, 0, 0, 255 }, platform.View.ReadPixel(7, 4));
+        }
+
         /// <summary>
         /// Fills the top half of its target red over green, before the frame.
         /// </summary>

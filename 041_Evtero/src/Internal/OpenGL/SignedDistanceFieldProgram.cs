@@ -90,6 +90,28 @@ namespace Evtero.Internal.OpenGL
             if ((Defines & (1ul << 36)) != 0)
                 capsList.Add("TEXTURING4");
         }
+        /// <summary>
+        /// data is an SdfParameters; each layer's uniforms are left out of the variants without
+        /// that layer and come back as -1, which GL ignores.
+        /// </summary>
+        public override unsafe void SetData(System.IntPtr data, int count)
+        {
+            var p = (Graphics.SdfParameters*)data;
+            OpenTK.Graphics.ES20.GL.Uniform1(_faceContrastLocation, p->FaceContrast);
+            OpenTK.Graphics.ES20.GL.Uniform1(_faceDilateLocation, p->FaceDilate);
+            OpenTK.Graphics.ES20.GL.Uniform1(_faceDissolveLocation, p->FaceDissolve);
+            OpenTK.Graphics.ES20.GL.Uniform4(_faceColorLocation, p->FaceColor.R, p->FaceColor.G, p->FaceColor.B, p->FaceColor.A);
+            OpenTK.Graphics.ES20.GL.Uniform1(_outlineContrastLocation, p->OutlineContrast);
+            OpenTK.Graphics.ES20.GL.Uniform1(_outlineDilateLocation, p->OutlineDilate);
+            OpenTK.Graphics.ES20.GL.Uniform1(_outlineDissolveLocation, p->OutlineDissolve);
+            OpenTK.Graphics.ES20.GL.Uniform4(_outlineColorLocation, p->OutlineColor.R, p->OutlineColor.G, p->OutlineColor.B, p->OutlineColor.A);
+            OpenTK.Graphics.ES20.GL.Uniform1(_underLayerContrastLocation, p->UnderLayerContrast);
+            OpenTK.Graphics.ES20.GL.Uniform1(_underLayerDilateLocation, p->UnderLayerDilate);
+            OpenTK.Graphics.ES20.GL.Uniform1(_underLayerDissolveLocation, p->UnderLayerDissolve);
+            OpenTK.Graphics.ES20.GL.Uniform2(_underLayerOffsetLocation, p->UnderLayerOffset.X, p->UnderLayerOffset.Y);
+            OpenTK.Graphics.ES20.GL.Uniform4(_underLayerColorLocation, p->UnderLayerColor.R, p->UnderLayerColor.G, p->UnderLayerColor.B, p->UnderLayerColor.A);
+        }
+
         public override string VertexProgramName => "SdfVertexShader.glsl";
         public override string FragmentProgramName => "SdfPixelShader.glsl";
     }

@@ -1,5 +1,10 @@
 // Vertex stage of the 2D programs (base, uber and colour effects), GLSL ES 1.00. The program
 // puts a "#define NAME" line in front for each feature of its variant.
+#if !defined(TEXTURING) && (defined(YUVTEXTURING) || defined(YUVBIPLANARTEXTURING) || defined(TEXTURING2) || defined(TEXTURING3) || defined(TEXTURING4))
+// These read the texture coordinates of the first texture too.
+#define TEXTURING
+#endif
+
 uniform mat4 uv_Projection;
 
 #ifdef POSITION3D
@@ -18,6 +23,12 @@ attribute vec4 av_Color;
 varying vec4 vv_Color;
 #endif
 
+#if defined(MASK) || defined(MULTIMASK1) || defined(MULTIMASK2) || defined(MULTIMASK3) || defined(MULTIMASK4) || defined(EDGEMASK) || defined(DISPLACEMENT)
+#define WORLDPOSITION
+// The drawn point before projection, in the coordinates masks are placed in.
+varying vec2 vv_WorldPos;
+#endif
+
 #ifdef INSTANCING
 // One quad per instance: the unit quad of av_Pos is scaled to the instance's size, moved by
 // its origin, transformed by its 2x2 matrix and placed at its position.
@@ -32,11 +43,13 @@ void main()
 #ifdef INSTANCING
     vec2 local = av_Pos.xy * av_PosInstance.zw - av_Origin;
     mat2 transform = mat2(av_Transform.x, av_Transform.z, av_Transform.y, av_Transform.w);
-    gl_Position = uv_Projection * vec4(transform * local + av_PosInstance.xy, 0.0, 1.0);
+    vec2 world = transform * local + av_PosInstance.xy;
+    gl_Position = uv_Projection * vec4(world, 0.0, 1.0);
 #ifdef TEXTURING
     vv_TexCoord = av_TexInstance.xy + av_TexCoord * av_TexInstance.zw;
 #endif
 #else
+    vec2 world = av_Pos.xy;
 #ifdef POSITION3D
     gl_Position = uv_Projection * vec4(av_Pos, 1.0);
 #else
@@ -56,5 +69,8 @@ void main()
 
 #ifdef COLORING
     vv_Color = av_Color;
+#endif
+#ifdef WORLDPOSITION
+    vv_WorldPos = world;
 #endif
 }
