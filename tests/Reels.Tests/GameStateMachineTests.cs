@@ -1,0 +1,78 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Evtero;
+using ReelsEngine.BaseGame.ReelNetAPI;
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
+using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
+using SpinResponse = ZALVETIA.Machines.Core.ReelNetAPI.SpinResponse;
+
+namespace Reels.Tests
+{
+    public class GameStateMachineTests
+    {
+        private class Requestor : ISpinRequestor<SpinResponse>
+        {
+            public readonly Queue<SpinResponse> Responses = new Queue<SpinResponse>();
+            public int Requests;
+
+            public Task<SpinResponse> DoRequest()
+            {
+                Requests++;
+                return Task.FromResult(Responses.Dequeue());
+            }
+        }
+
+        private static SpinResponse Response(int freeSpins = 0, bool begin = false)
+        {
+            return new SpinResponse { FreeSpins = new FreeSpin { Count = freeSpins, IsBegin = begin } };
+        }
+
+        private static GenericGameStateMachine<SpinResponse> Create(Requestor requestor)
+        {
+            var holder = new ResponseHolder<SpinResponse>();
+            return new GenericGameStateMachine<SpinResponse>(new ManualFramePulse(), holder, new StateMachineStateHolder(),
+                new StateMachineTransitionHolder(), new IStateMachineBehavior[] { new CoreGameStateMachineBehavior<SpinResponse>(requestor, holder) });
+        }
+
+        [Fact]
+        public void A_regular_spin_goes_from_idle_through_the_request_and_the_stop_back_to_idle()
+        {
+            var requestor = new Requestor();
+            requestor.Responses.Enqueue(Response());
+            var machine = Create(requestor);
+
+            machine.DoStart(Response());
+            Assert.True(machine.ActiveStateIs("Idle"));
+
+            machine.DoSpin();
+            Assert.Equal(1, requestor.Requests);
+            Assert.True(machine.ActiveStateIs("Stop"));
+
+            // The reels have stopped: the response is handed on again.
+            machine.Resume();
+            Assert.True(machine.ActiveStateIs("Idle"));
+        }
+
+        [Fact]
+        public void A_response_that_begins_free_spins_stops_into_them_and_the_next_spin_requests_at_once()
+        {
+            var requestor = new Requestor();
+            requestor.Responses.Enqueue(Response(3, begin: true));
+            requestor.Responses.Enqueue(Response(2));
+            var machine = Create(requestor);
+
+            machine.DoStart(Response());
+            machine.DoSpin();
+            Assert.True(machine.ActiveStateIs("Stop"));
+
+            machine.Resume();
+            Assert.True(machine.ActiveStateIs("BeginFreeSpins"));
+
+            // Once the free spins are announced, a spin is handed on: the first free spin is
+            // requested without input.
+            machine.Resume();
+            Assert.Equal(2, requestor.Requests);
+            Assert.True(machine.ActiveStateIs("Stop"));
+        }
+    }
+}

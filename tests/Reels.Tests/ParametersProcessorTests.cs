@@ -1,0 +1,48 @@
+using MinigameEngine.Core.Messaging;
+using MinigameEngine.Infrastructure.Configuration;
+using MinigameEngine.Infrastructure.Parameters;
+
+namespace Reels.Tests
+{
+    public class ParametersProcessorTests
+    {
+        [Fact]
+        public void Parameters_are_worked_out_from_the_message_and_a_rounds_own_replaces_the_templates()
+        {
+            var processor = new ParametersProcessor(new[]
+            {
+                new ParameterConfiguration("win", "{TotalWin}"),
+                new ParameterConfiguration("title", "template"),
+            });
+            processor.Add(new[] { new ParameterConfiguration("title", "round {Picks}") });
+            var message = new RoundMessage { TotalWin = 1500, Picks = 3 };
+
+            processor.ProceedMessage(message);
+
+            Assert.Equal(1500L, message.GetPropertyValue("win"));
+            Assert.Equal("round 3", message.GetPropertyValue("title"));
+        }
+
+        [Fact]
+        public void A_parameter_naming_a_value_the_message_lacks_is_left_unset()
+        {
+            var processor = new ParametersProcessor(new[] { new ParameterConfiguration("bonus", "{BonusWin}") });
+            var message = new RoundMessage();
+
+            processor.ProceedMessage(message);
+
+            Assert.Null(message.GetPropertyValue("bonus"));
+        }
+
+        [Fact]
+        public void A_data_format_writes_the_value_as_configured()
+        {
+            var processor = new ParametersProcessor(new[] { new ParameterConfiguration("win", "{TotalWin}", "N0") });
+            var message = new RoundMessage { TotalWin = 1234567 };
+
+            processor.ProceedMessage(message);
+
+            Assert.Equal("1,234,567", message.GetPropertyValue("win"));
+        }
+    }
+}
