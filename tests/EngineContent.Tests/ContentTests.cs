@@ -1,0 +1,116 @@
+using System;
+using System.IO;
+using System.Text;
+using Evtero;
+using Evtero.Content;
+using Evtero.Platform.Null;
+using Evtero.Polyline;
+using Evtero.Resource.Package;
+using Evtero.Storage;
+using Evtero.Utils;
+using Xunit;
+
+namespace EngineContent.Tests
+{
+    /// <summary>
+    /// A game on the null platform over a temporary asset folder.
+    /// </summary>
+    internal sealed class TestGame : IDisposable
+    {
+        public readonly string Folder;
+        public readonly NullPlatform Platform;
+        public readonly DefaultGame Game;
+
+        public TestGame()
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "content-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Folder);
+            Platform = new NullPlatform(new NullPlatformOptions { CurrentDirectory = Folder });
+            Game = new DefaultGame(Platform, 1);
+        }
+
+        public void Write(string name, string text) => Write(name, Encoding.UTF8.GetBytes(text));
+
+        public void Write(string name, byte[] bytes)
+        {
+            var path = Path.Combine(Folder, name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, bytes);
+        }
+
+        public void Dispose()
+        {
+            Game.Dispose();
+            Platform.Dispose();
+            Directory.Delete(Folder, true);
+        }
+    }
+
+    public class ContentTests
+    {
+        private const string Sheet = "{\"lines\":[{\"points\":[{\"point\":{\"x\":3,\"y\":4},\"color\":{\"r\":255,\"g\":0,\"b\":0,\"a\":255}}," +
+                                     "{\"point\":{\"x\":-1,\"y\":7},\"color\":{\"r\":0,\"g\":0,\"b\":255,\"a\":128}}]}]}";
+
+        [Fact]
+        public void GameContentManagerReadsAnAssetOnceUntilUnloaded()
+        {
+            using var t = new TestGame();
+            t.Write("lines/sheet.json", Sheet);
+
+            var sheet = t.Game.ContentManager.Load<PolylineSheet>("lines/sheet.json");
+
+            Assert.Single(sheet.Lines);
+            Assert.Same(sheet, t.Game.ContentManager.Load<PolylineSheet>("lines/sheet.json"));
+            t.Game.ContentManager.UnLoad();
+            Assert.NotSame(sheet, t.Game.ContentManager.Load<PolylineSheet>("lines/sheet.json"));
+            Assert.Null(t.Game.ContentManager.Load<PolylineSheet>("lines/missing.json"));
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task AsyncLoadGoesThroughTheSameReaderAndCache()
+        {
+            using var t = new TestGame();
+            t.Write("data.bin", new byte[] { 1, 2, 3 });
+
+            var bytes = await t.Game.ContentManager.LoadAsync<byte[]>("data.bin");
+
+            Assert.Equal(new byte[] { 1, 2, 3 }, bytes);
+            Assert.Same(bytes, t.Game.ContentManager.Load<byte[]>("data.bin"));
+        }
+
+        [Fact]
+        public void ChildManagerFindsWhatOnlyItsParentHolds()
+        {
+            using var t = new TestGame();
+            t.Write("root/shared.bin", new byte[] { 9 });
+            t.Write("level/own.bin", new byte[] { 7 });
+            using var root = new HierarchicContentManager(null, new ContentManager(t.Game, new FileStorage(Path.Combine(t.Folder, "root"))));
+            using var level = new HierarchicContentManager(root, new ContentManager(t.Game, new FileStorage(Path.Combine(t.Folder, "level"))));
+
+            Assert.Equal(new byte[] { 9 }, level.Load<byte[]>("shared.bin"));
+            Assert.Equal(new byte[] { 7 }, level.Load<byte[]>("own.bin"));
+            Assert.Null(root.Load<byte[]>("own.bin"));
+        }
+
+        [Fact]
+        public void PackageContentManagerOpensPackedFilesStoredAndCompressed()
+        {
+            using var t = new TestGame();
+            var writer = new PackageWriter();
+            writer.File("texts/a.txt", Encoding.UTF8.GetBytes("stored"));
+            writer.File("texts/b.txt", Encoding.UTF8.GetBytes(new string('z', 5000)), compressed: true);
+            t.Write("assets.pkg", writer.ToArray(compressSections: true));
+
+            using var storage = new FileStorage(t.Folder);
+            using var source = storage.CreateBinaryPackage("assets.pkg", true);
+            using var manager = new PackageContentManager(t.Game, source);
+
+            using (var a = manager.OpenStream("texts/a.txt"))
+                Assert.Equal("stored", new StreamReader(a).ReadToEnd());
+            using (var b = manager.OpenStream("texts/b.txt"))
+                Assert.Equal(new string('z', 5000), new StreamReader(b).ReadToEnd());
+            Assert.Null(manager.OpenStream("texts/c.txt"));
+            Assert.Equal(new byte[] { (byte)'s', (byte)'t' }, manager.Load<byte[]>("texts/a.txt")[..2]);
+        }
+    }
+}
