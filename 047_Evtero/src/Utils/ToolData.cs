@@ -1,6 +1,5 @@
 using Evtero.Actions;
 using Evtero.Components;
-using Evtero.Locations;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
