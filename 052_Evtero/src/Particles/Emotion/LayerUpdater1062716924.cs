@@ -246,8 +246,8 @@ public class LayerUpdater1062716924 : LayerUpdater
 
     protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
     {
-        Vector2D.Multiply(in scale, in environment.Gravity, &context->Gravity);
-        Vector2D.Multiply(in scale, in environment.Wind, &context->Wind);
+        Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+        Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
     }
 
     protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle5750856* particle, float timeInSeconds)

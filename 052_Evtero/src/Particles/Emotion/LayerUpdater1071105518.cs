@@ -81,7 +81,7 @@ namespace Evtero.Particles.Emotion
             ptr += ix + iy * emitter.ColorMaskImageSize.Width;
 
             Color color = *(Color*)ptr;
-            ColorF colorMask = color;
+            ColorF colorMask = new ColorF(color);
 
             randomValue = 1 - random.NextFloat() * 2;
             particle->ColorR = layer.KeyFrames[0].Color.R;

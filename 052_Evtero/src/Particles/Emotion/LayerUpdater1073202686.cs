@@ -483,16 +483,16 @@
 
                     // (y, -x) is the radial direction rotated by 90 degrees, which gives the
                     // tangential axis.
-                    Vector2D tmp = new Vector2D(normalized.Y, -normalized.X);
+                    Vector2D tangent = new Vector2D(normalized.Y, -normalized.X);
 
                     normalized.X *= particle->RadialAccel;
                     normalized.Y *= particle->RadialAccel;
 
-                    tmp.X *= particle->TangentialAccel;
-                    tmp.Y *= particle->TangentialAccel;
+                    tangent.X *= particle->TangentialAccel;
+                    tangent.Y *= particle->TangentialAccel;
 
-                    acceleration.X = normalized.X + tmp.X;
-                    acceleration.Y = normalized.Y + tmp.Y;
+                    acceleration.X = normalized.X + tangent.X;
+                    acceleration.Y = normalized.Y + tangent.Y;
                 }
 
                 acceleration.X += context->Gravity.X;

@@ -52,7 +52,7 @@ namespace Evtero.Particles.Emotion
             particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
 
             variance = 1f - random.NextFloat() * 2f;
-            MathHelper.CosSin(rotation: MathHelper.ToRadians(emitter.Angle + emitter.AngleVariance * variance),
+            MathHelper.CosSin(radians: MathHelper.ToRadians(emitter.Angle + emitter.AngleVariance * variance),
                 cos: out float cos, sin: out float sin);
             particle->Direction.X = transform.A * cos + transform.B * sin;
             particle->Direction.Y = transform.C * cos + transform.D * sin;

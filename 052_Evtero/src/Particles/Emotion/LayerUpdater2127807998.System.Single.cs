@@ -71,7 +71,7 @@ namespace Evtero.Particles.Emotion
             int colorMaskY = (int)(texcoord.Y * (emitter.ColorMaskImageSize.Height - 1));
             var pixels = (uint*)emitter.ColorMaskImage;
             pixels += colorMaskX + (colorMaskY * emitter.ColorMaskImageSize.Width);
-            Color rgba = *pixels;
+            Color rgba = new Color(*pixels);
             ColorF base4;
             base4.R = rgba.R * (1f / 255f);
             base4.G = rgba.G * (1f / 255f);

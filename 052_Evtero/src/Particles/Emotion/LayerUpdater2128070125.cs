@@ -390,8 +390,8 @@ namespace Evtero.Particles.Emotion
 		protected void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
 		{
 			// Gravity and wind are scaled once per frame, not per particle.
-			Vector2D.Multiply(scale, environment.Gravity, context->Gravity);
-			Vector2D.Multiply(scale, environment.Wind, context->Wind);
+			Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
+			Vector2D.Multiply(in scale, in environment.Wind, out context->Wind);
 		}
 
 		protected void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle14139464* particle, float timeInSeconds)

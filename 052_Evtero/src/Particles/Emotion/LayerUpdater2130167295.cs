@@ -368,7 +368,7 @@ namespace Evtero.Particles.Emotion
             Vector2D pAccel = Vector2D.Zero;
             // A particle at its emit point has no direction from the origin, so radial and
             // tangential acceleration are skipped to avoid normalizing a zero vector.
-            if (!particle->Position.IsZero())
+            if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
                 Vector2D.Normalize(in particle->Position, out Vector2D normal);
                 // Rotating the radial unit vector by 90 degrees gives the tangential direction.

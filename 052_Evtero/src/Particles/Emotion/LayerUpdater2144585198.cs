@@ -384,7 +384,7 @@ namespace Evtero.Particles.Emotion
 
 			// Pulls the render position towards BlendPosition as the particle ages.
 			float blendAlpha = particle->ElapsedTime / particle->LifeTime * physicsEnvironment.BlendAlphaMultiplier;
-			Vector2D.Mix(r: particle->RenderPosition, t: physicsEnvironment.BlendPosition, value: blendAlpha, result: out particle->RenderPosition);
+			Vector2D.Mix(in particle->RenderPosition, in physicsEnvironment.BlendPosition, blendAlpha, out particle->RenderPosition);
 			
 
 			float t = particle->ElapsedTime / particle->LifeTime;

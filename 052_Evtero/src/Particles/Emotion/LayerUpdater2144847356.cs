@@ -189,7 +189,7 @@ namespace Evtero.Particles.Emotion
                 TransformPhysicsParameters(layer.PhysicsEnvironment, scale, physicsEnvironmentContext);
 
                 // Update particles
-                uint i, particlesCount = layer.ParticlesCount;
+                uint i, particlesCount = (uint)layer.ParticlesCount;
                 for (i = 0; i < particlesCount; i++)
                 {
                     // While the particle is still before the start of its target keyframe, it is
@@ -205,7 +205,7 @@ namespace Evtero.Particles.Emotion
                         if (!NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[i]))
                         {
                             particlesCount--;
-                            layer.ParticlesCount = particlesCount;
+                            layer.ParticlesCount = (int)particlesCount;
                             particles[i] = particles[particlesCount];
                         }
 
@@ -226,7 +226,7 @@ namespace Evtero.Particles.Emotion
                 if (emitMaxParticles > layer.Capacity)
                     emitMaxParticles = layer.Capacity;
 
-                uint emittersCount = layer.EmittersCount;
+                uint emittersCount = (uint)layer.EmittersCount;
                 for (i = 0; i < emittersCount; i++)
                 {
                     ref var emitterContext = ref emitterContextsSpan[(int)i];
@@ -244,7 +244,7 @@ namespace Evtero.Particles.Emotion
                         // Set the current keyFrame index.
                         NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[particlesCount]);
 
-                        layer.ParticlesCount = ++particlesCount;
+                        layer.ParticlesCount = (int)++particlesCount;
                         emitterContext.EmitParticleCount--;
                     }
                 }
@@ -296,7 +296,7 @@ namespace Evtero.Particles.Emotion
                                     StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext,
                                         &particles[particlesCount], newDelta);
                                     particlesCount++;
-                                    layer.ParticlesCount = particlesCount;
+                                    layer.ParticlesCount = (int)particlesCount;
                                 }
                             }
                             

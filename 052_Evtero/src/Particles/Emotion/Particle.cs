@@ -126,8 +126,8 @@ namespace Evtero.Particles.Emotion
             int part = particleLayer.ParticlesCount;
             // The color is converted once to float form. localColor is a working copy whose RGB
             // stays the layer color, and only its A is rewritten per particle.
-            var renderColor = new Evtero.Graphics.ColorF(color);
-            Evtero.Graphics.ColorF localColor = renderColor;
+            var renderColor = new Evtero.ColorF(color);
+            Evtero.ColorF localColor = renderColor;
             Evtero.Graphics.Batching.IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(
                 ((Evtero.Utils.AbstractItem)Evtero.Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
 
@@ -223,8 +223,8 @@ namespace Evtero.Particles.Emotion
             if (frameSheet is null) return;
             Evtero.Graphics.Texture2D texture = frameSheet.Texture;
             int part = particleLayer.ParticlesCount;
-            var renderColor = new Evtero.Graphics.ColorF(color);
-            Evtero.Graphics.ColorF localColor = renderColor;
+            var renderColor = new Evtero.ColorF(color);
+            Evtero.ColorF localColor = renderColor;
             Evtero.Graphics.Batching.IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(
                 ((Evtero.Utils.AbstractItem)Evtero.Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
 
@@ -556,8 +556,8 @@ namespace Evtero.Particles.Emotion
             if (frameSheet is null) return;
             Evtero.Graphics.Texture2D texture = frameSheet.Texture;
             int part = particleLayer.ParticlesCount;
-            var renderColor = new Evtero.Graphics.ColorF(color);
-            Evtero.Graphics.ColorF localColor = renderColor;
+            var renderColor = new Evtero.ColorF(color);
+            Evtero.ColorF localColor = renderColor;
             Evtero.Graphics.Batching.IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(
                 ((Evtero.Utils.AbstractItem)Evtero.Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
 
@@ -644,8 +644,8 @@ namespace Evtero.Particles.Emotion
             if (frameSheet is null) return;
             Evtero.Graphics.Texture2D texture = frameSheet.Texture;
             int part = particleLayer.ParticlesCount;
-            var renderColor = new Evtero.Graphics.ColorF(color);
-            Evtero.Graphics.ColorF localColor = renderColor;
+            var renderColor = new Evtero.ColorF(color);
+            Evtero.ColorF localColor = renderColor;
             Evtero.Graphics.Batching.IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(
                 ((Evtero.Utils.AbstractItem)Evtero.Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
 
