@@ -1,5 +1,6 @@
 using System;
 using Evtero.Glyph;
+using Evtero.Graphics.Batching;
 using Evtero.Text;
 
 namespace Evtero.Renderers
@@ -223,6 +224,20 @@ namespace Evtero.Renderers
         {
             get => _glyphLineProviders[layer].GlyphMap;
             set => _glyphLineProviders[layer].GlyphMap = value;
+        }
+
+        /// <summary>
+        /// Draws each layer's line in turn, layer 0 first, so later layers lie on top.
+        /// </summary>
+        public void Draw(Vector2D position, Vector2D origin, Matrix2D transform, Color color, IQuadBatch quadBatch)
+        {
+            for (var i = 0; i < _renderGlyphLineProviders.Length; i++)
+            {
+                ref readonly RenderGlyphLine renderGlyphLine = ref _renderGlyphLineProviders[i].GetRenderGlyphLine();
+                int subLayersCount = renderGlyphLine.RenderSubGlyphs?.GetLength(0) ?? 0;
+                RenderGlyphLineRenderer.Render(in renderGlyphLine, 0, renderGlyphLine.Count, subLayersCount,
+                    ref position, ref origin, ref transform, ref color, quadBatch);
+            }
         }
 
         /// <summary>

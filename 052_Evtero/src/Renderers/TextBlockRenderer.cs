@@ -1,4 +1,5 @@
 using Evtero.Glyph;
+using Evtero.Graphics.Batching;
 using Evtero.Text;
 using System;
 
@@ -101,6 +102,18 @@ namespace Evtero.Renderers
             size.Width = (int) (size.Width * scale.X + 0.5f);
             size.Height = (int) (size.Height * scale.Y + 0.5f);
         }
+        /// <summary>
+        /// Draws the laid-out block, its style sub layers under its glyphs.
+        /// </summary>
+        public void Draw(Vector2D position, Vector2D origin, Matrix2D transform, Color color, IQuadBatch quadBatch)
+        {
+            ref readonly RenderGlyphBlock renderGlyphBlock = ref _renderGlyphBlockProvider.GetRenderGlyphBlock();
+            var lines = renderGlyphBlock.RenderGlyphLines;
+            int subLayersCount = lines != null && lines.Length > 0 ? lines[0].RenderSubGlyphs?.GetLength(0) ?? 0 : 0;
+            RenderGlyphBlockRenderer.Render(in renderGlyphBlock, subLayersCount, ref position, ref origin,
+                ref transform, ref color, quadBatch);
+        }
+
         /// <summary>
         /// This gives the same scale that GetDrawingSize applies, without the second rounding step.
         /// </summary>

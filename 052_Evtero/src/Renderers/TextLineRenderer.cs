@@ -1,4 +1,5 @@
 using Evtero.Glyph;
+using Evtero.Graphics.Batching;
 using Evtero.Text;
 using System;
 
@@ -65,6 +66,18 @@ namespace Evtero.Renderers
         public RenderGlyphLineProvider RenderGlyphLineProvider { get { return _renderGlyphLineProvider; } }
 
         public IRenderGlyphLineRenderer RenderGlyphLineRenderer { get; set; }
+
+        /// <summary>
+        /// Draws the laid-out line, its style sub layers under its glyphs, through the line
+        /// renderer.
+        /// </summary>
+        public void Draw(Vector2D position, Vector2D origin, Matrix2D transform, Color color, IQuadBatch quadBatch)
+        {
+            ref readonly RenderGlyphLine renderGlyphLine = ref _renderGlyphLineProvider.GetRenderGlyphLine();
+            int subLayersCount = renderGlyphLine.RenderSubGlyphs?.GetLength(0) ?? 0;
+            RenderGlyphLineRenderer.Render(in renderGlyphLine, 0, renderGlyphLine.Count, subLayersCount,
+                ref position, ref origin, ref transform, ref color, quadBatch);
+        }
 
         /// <summary>
         /// Rounds the text bounds to pixels, then scales them into Size by the stretch settings,
