@@ -35,10 +35,10 @@ namespace Evtero.Particles.Emotion
             Vector2D emitterDelta = default;
             // EmitPosition = Position + (PrevPosition-Position)*delta, which interpolates the
             // emitter position for particles emitted partway through a frame.
-            Evtero.Core.Math.Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterDelta);
-            Evtero.Core.Math.Vector2D.Multiply(in emitterDelta, delta, out emitterDelta);
+            Evtero.Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out emitterDelta);
+            Evtero.Vector2D.Multiply(in emitterDelta, delta, out emitterDelta);
 
-            Evtero.Core.Math.Vector2D.Add(in emitterContext.Position, in emitterDelta, out (*particle).EmitPosition);
+            Evtero.Vector2D.Add(in emitterContext.Position, in emitterDelta, out (*particle).EmitPosition);
 
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out position);
 
@@ -66,7 +66,7 @@ namespace Evtero.Particles.Emotion
             // leaves the direction zero, so speed adds no velocity.
             if (position.X != 0.0f || position.Y != 0.0f)
             {
-                Evtero.Core.Math.Vector2D.Normalize(in position, out position);
+                Evtero.Vector2D.Normalize(in position, out position);
             }
 
             (*particle).Direction.X = transform.A * position.X + transform.B * position.Y;
@@ -289,8 +289,8 @@ namespace Evtero.Particles.Emotion
         protected unsafe void TransformPhysicsParameters(in PhysicsEnvironment environment, 
             in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            Evtero.Core.Math.Vector2D.Multiply(in scale, in environment.Gravity, out (*context).Gravity);
-            Evtero.Core.Math.Vector2D.Multiply(in scale, in environment.Wind, out (*context).Wind);
+            Evtero.Vector2D.Multiply(in scale, in environment.Gravity, out (*context).Gravity);
+            Evtero.Vector2D.Multiply(in scale, in environment.Wind, out (*context).Wind);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, 

@@ -40,7 +40,7 @@ namespace Evtero.Particles.Emotion
             Vector2D.Add(in emitterContext.Position, in delta_position, out (*particle).EmitPosition);
 
             // Initialize position
-            global::Evtero.Particles.Emotion.Vector2D position;
+            global::Evtero.Vector2D position;
             // The shape offset comes from the layer's emitter function, then gets per-axis
             // variance and the emitter offset relative to origin.
             layer.EmitterFunction.Emit(random, in layer.EmitterFunctionParameters, out position);
@@ -391,17 +391,17 @@ namespace Evtero.Particles.Emotion
             (*particle).Frame += timeInSeconds * (*particle).FrameSpeed;
 
             // Physics
-            global::Evtero.Particles.Emotion.Vector2D acceleration = global::Evtero.Particles.Emotion.Vector2D.Zero;
+            global::Evtero.Vector2D acceleration = global::Evtero.Vector2D.Zero;
             // Normalizing a zero vector is undefined, so radial and tangential forces are skipped
             // at the emit point.
             if ((*particle).Position.X != 0.0f ||
                 (*particle).Position.Y != 0.0f)
             {
-                global::Evtero.Particles.Emotion.Vector2D direction = new Vector2D();
+                global::Evtero.Vector2D direction = new Vector2D();
                 Vector2D.Normalize(in (*particle).Position, out direction);
-                global::Evtero.Particles.Emotion.Vector2D directionRadialAccelleration = direction;
+                global::Evtero.Vector2D directionRadialAccelleration = direction;
                 // Perpendicular to the radial direction, rotated a quarter turn.
-                global::Evtero.Particles.Emotion.Vector2D directionTangentialAccelleration = new Vector2D(direction.Y, -direction.X);
+                global::Evtero.Vector2D directionTangentialAccelleration = new Vector2D(direction.Y, -direction.X);
                 directionRadialAccelleration.X *= (*particle).RadialAccel;
                 directionRadialAccelleration.Y *= (*particle).RadialAccel;
                 directionTangentialAccelleration.X *= (*particle).TangentialAccel;
@@ -411,7 +411,7 @@ namespace Evtero.Particles.Emotion
             }
             acceleration.X += (*context).Gravity.X;
             acceleration.Y += (*context).Gravity.Y;
-            global::Evtero.Particles.Emotion.Vector2D emitToParticle;
+            global::Evtero.Vector2D emitToParticle;
             // Pull toward MagneticPoint, proportional to distance from the particle's unblended
             // position.
             emitToParticle.X = physicsEnvironment.MagneticPoint.X - (*particle).EmitPosition.X - (*particle).Position.X;
@@ -419,7 +419,7 @@ namespace Evtero.Particles.Emotion
             emitToParticle.X *= physicsEnvironment.MagneticForce;
             emitToParticle.Y *= physicsEnvironment.MagneticForce;
             Vector2D.Add(in acceleration, in emitToParticle, out acceleration);
-            global::Evtero.Particles.Emotion.Vector2D airResistance;
+            global::Evtero.Vector2D airResistance;
             // Drag is proportional to the current velocity.
             airResistance.X = -(*particle).Direction.X * physicsEnvironment.AirResistance;
             airResistance.Y = -(*particle).Direction.Y * physicsEnvironment.AirResistance;
@@ -444,7 +444,7 @@ namespace Evtero.Particles.Emotion
             global::System.Single lifetime = (*particle).ElapsedTime / (*particle).LifeTime;
             // Adds a Bezier offset sampled at the particle's life fraction, 0 at birth and 1 at
             // end of life.
-            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, lifetime, out global::Evtero.Particles.Emotion.Vector2D result);
+            Vector2D.CubicBezierInterpolation(in physicsEnvironment.StartPoint, in physicsEnvironment.CPoint1, in physicsEnvironment.CPoint2, in physicsEnvironment.EndPoint, lifetime, out global::Evtero.Vector2D result);
             Vector2D.Add(in (*particle).RenderPosition, in result, out (*particle).RenderPosition);
 
             // Compute coordinates
@@ -479,7 +479,7 @@ namespace Evtero.Particles.Emotion
             // Maps byte 0..255 to -1..1. For example 255 gives 1 and 0 gives -1.
             Vector2D.Multiply(in path, 2.0f / 255.0f, out path);
             Vector2D.Subtract(in path, 1.0f, out path);
-            Vector2D.Multiply(in path, physicsEnvironment.TurbulenceAffectPosition * alpha, out global::Evtero.Particles.Emotion.Vector2D affectPosition);
+            Vector2D.Multiply(in path, physicsEnvironment.TurbulenceAffectPosition * alpha, out global::Evtero.Vector2D affectPosition);
             Vector2D.Add(in (*particle).RenderPosition, in affectPosition, out (*particle).RenderPosition);
             global::System.Single affectSize = physicsEnvironment.TurbulenceAffectSize * alpha;
             (*particle).RenderSizeX += path.X *affectSize;
