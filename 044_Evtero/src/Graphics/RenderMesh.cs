@@ -16,7 +16,7 @@ namespace Evtero.Graphics
         None = Unknown, Color = Rgba8888, Bgr32 = Rgba8888, Bgra32 = Bgra8888, Bgra8UNorm = Bgra8888,
         Bgr565 = Rgb565, Bgra4444 = Rgba4444, Bgra5551 = Rgba5551, Luminance8 = Luminance, Alpha8 = Alpha,
         Rg8 = Rg88, Depth24Stencil8 = D24S8, DepthStencil = D24S8, Depth16 = D16, Depth = D16,
-        PvrAlpha2 = RgbaPvrtc2, Dxt3 = DxtAlpha234, Rgba = Rgba8888, Bgra = Bgra8888
+        PvrAlpha2 = RgbaPvrtc2, Dxt3 = DxtAlpha234, Rgba = Rgba8888, Bgra = Bgra8888, Rgba32 = Rgba8888
     }
 
     public struct RenderPassDescription
