@@ -1,8 +1,13 @@
 // Stand-in for Android.App.Activity and the host's activity manager: starting an intent that
 // names an activity class makes the activity on the main looper and runs OnCreate, OnStart and
-// OnResume; Finish runs OnPause, OnStop and OnDestroy and hands the result back to the starter.
+// OnResume, then shows its window (its content is attached) and gives it the focus; Finish takes
+// the focus, runs OnPause, OnStop and OnDestroy, removes the window and hands the result back to
+// the starter. The activity's window fills the stand-in device's screen; it is never in
+// multi-window mode.
 using System;
 using Android.Content;
+using Android.Content.PM;
+using Android.Content.Res;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
@@ -31,6 +36,12 @@ namespace Android.App
         public bool IsFinishing { get; private set; }
         public bool IsDestroyed { get; private set; }
         public Application Application => Application.Context as Application;
+        public bool IsInMultiWindowMode => false;
+        public ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
+        public IWindowManager WindowManager => Android.Views.WindowManager.Device;
+        public Window Window => window ??= new Window(this);
+        Window window;
+        bool takesKeyEvents;
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
@@ -39,6 +50,31 @@ namespace Android.App
         protected virtual void OnStop() { }
         protected virtual void OnDestroy() { }
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
+        protected virtual void OnSaveInstanceState(Bundle outState) { }
+        public virtual void OnWindowFocusChanged(bool hasFocus) { }
+        public virtual void OnMultiWindowModeChanged(bool isInMultiWindowMode, Configuration newConfig) { }
+        public virtual bool OnTouchEvent(MotionEvent e) => false;
+        public virtual bool OnGenericMotionEvent(MotionEvent e) => false;
+
+        /// <summary>Asks for the key events that no view of the window takes.</summary>
+        public void TakeKeyEvents(bool get) => takesKeyEvents = get;
+
+        /// <summary>Hands a key event to the window's content as the host does, then to the
+        /// activity if it takes key events (Back finishes it).</summary>
+        public virtual bool DispatchKeyEvent(KeyEvent e)
+        {
+            if (ContentView != null && ContentView.DispatchKeyEvent(e))
+                return true;
+            if (takesKeyEvents && e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Up) {
+                Finish();
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>Hands a touch to the activity as the host's window does when no view takes it.</summary>
+        public virtual bool DispatchTouchEvent(MotionEvent e) => OnTouchEvent(e);
+        public virtual bool DispatchGenericMotionEvent(MotionEvent e) => OnGenericMotionEvent(e);
 
         /// <summary>The activity's content view, sized to the stand-in device's screen.</summary>
         public View ContentView { get; private set; }
@@ -46,10 +82,13 @@ namespace Android.App
         public void SetContentView(View view)
         {
             var metrics = Resources.DisplayMetrics;
-            view.Width = metrics.WidthPixels;
-            view.Height = metrics.HeightPixels;
+            var decor = (ViewGroup)Window.DecorView;
+            decor.Width = view.Width = metrics.WidthPixels;
+            decor.Height = view.Height = metrics.HeightPixels;
+            if (ContentView != null)
+                decor.RemoveView(ContentView);
             ContentView = view;
-            view.RequestLayout();
+            decor.AddView(view);
         }
 
         public T FindViewById<T>(int id) where T : View => ContentView?.FindViewById<T>(id);
@@ -77,10 +116,12 @@ namespace Android.App
                 return;
             IsFinishing = true;
             Looper.MainLooper.Enqueue(() => {
+                OnWindowFocusChanged(false);
                 OnPause();
                 OnStop();
                 OnDestroy();
                 IsDestroyed = true;
+                ((Window.DecorViewGroup)Window.DecorView).Detach();
                 if (caller != null && requestCode >= 0)
                     caller.OnActivityResult(requestCode, resultCode, resultData);
             });
@@ -94,6 +135,8 @@ namespace Android.App
             OnCreate(null);
             OnStart();
             OnResume();
+            ((Window.DecorViewGroup)Window.DecorView).Attach();
+            OnWindowFocusChanged(true);
         }
     }
 

@@ -1,6 +1,7 @@
 // Stand-in for Android.Content.Context and ContextWrapper on a host with no Android OS: the
 // package name is the entry assembly's, preferences live in this process, system services are
 // those of a plain stand-in device, and starting an activity runs its lifecycle on the main looper.
+// The app's files live under the host user's local application data, in the package's folder.
 using System;
 using System.Reflection;
 using Android.App;
@@ -21,6 +22,11 @@ namespace Android.Content
     {
         public const string ConnectivityService = "connectivity";
         public const string TelephonyService = "phone";
+        public const string ActivityService = "activity";
+        public const string AudioService = "audio";
+        public const string ClipboardService = "clipboard";
+        public const string SensorService = "sensor";
+        public const string VibratorService = "vibrator";
 
         static readonly string packageName = (Assembly.GetEntryAssembly()?.GetName().Name ?? "app").ToLowerInvariant();
 
@@ -31,6 +37,17 @@ namespace Android.Content
         public virtual Context ApplicationContext => Application.Context;
         public virtual ContentResolver ContentResolver => ContentResolver.Device;
         public virtual Android.Content.Res.Resources Resources => Android.Content.Res.Resources.Device;
+        public virtual Android.Content.PM.PackageManager PackageManager => Android.Content.PM.PackageManager.Device;
+
+        public virtual Java.IO.File FilesDir
+        {
+            get {
+                var root = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
+                var path = System.IO.Path.Combine(root.Length > 0 ? root : System.IO.Path.GetTempPath(), PackageName, "files");
+                System.IO.Directory.CreateDirectory(path);
+                return new Java.IO.File(path);
+            }
+        }
 
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Open(name);
 
@@ -39,6 +56,11 @@ namespace Android.Content
             switch (name) {
                 case TelephonyService: return TelephonyManager.Device;
                 case ConnectivityService: return ConnectivityManager.Device;
+                case ActivityService: return ActivityManager.Device;
+                case AudioService: return Android.Media.AudioManager.Device;
+                case ClipboardService: return ClipboardManager.Device;
+                case SensorService: return Android.Hardware.SensorManager.Device;
+                case VibratorService: return Android.OS.Vibrator.Device;
                 default: return null;
             }
         }
@@ -51,6 +73,9 @@ namespace Android.Content
     {
         public ContextWrapper() { }
         protected ContextWrapper(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        /// <summary>The context this one wraps: on this host each wrapper is its own base.</summary>
+        public Context BaseContext => this;
     }
 
     [Register("android/content/ActivityNotFoundException", DoNotGenerateAcw = true)]
@@ -71,5 +96,45 @@ namespace Android.Content
             Settings["android_id"] = Guid.NewGuid().ToString("N").Substring(0, 16);
             Settings["device_name"] = Environment.MachineName;
         }
+    }
+}
+
+namespace Android.Content
+{
+    /// <summary>The stand-in device's clipboard: one text for every app of the process.</summary>
+    [Register("android/content/ClipboardManager", DoNotGenerateAcw = true)]
+    public class ClipboardManager : Java.Lang.Object
+    {
+        internal static readonly ClipboardManager Device = new ClipboardManager();
+        public string Text { get; set; }
+    }
+}
+
+namespace Android.App
+{
+    [Register("android/app/ActivityManager", DoNotGenerateAcw = true)]
+    public class ActivityManager : Java.Lang.Object
+    {
+        internal static readonly ActivityManager Device = new ActivityManager();
+    }
+}
+
+namespace Android.Hardware
+{
+    /// <summary>The sensors of the stand-in device: it has none.</summary>
+    [Register("android/hardware/SensorManager", DoNotGenerateAcw = true)]
+    public class SensorManager : Java.Lang.Object
+    {
+        internal static readonly SensorManager Device = new SensorManager();
+    }
+}
+
+namespace Android.OS
+{
+    /// <summary>The vibrator of the stand-in device: it has none.</summary>
+    [Register("android/os/Vibrator", DoNotGenerateAcw = true)]
+    public class Vibrator : Java.Lang.Object
+    {
+        internal static readonly Vibrator Device = new Vibrator();
     }
 }

@@ -82,6 +82,8 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        JellyBean = 16,
+        Kitkat = 19,
         Lollipop = 21,
         M = 23,
         N = 24,

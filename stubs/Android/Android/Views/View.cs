@@ -1,5 +1,6 @@
 // Stand-in for Android.Views: a view tree without a screen. Views keep their ids, children, layout
-// parameters and size; layout passes run the global-layout listeners, as on a device.
+// parameters and size; layout passes run the global-layout listeners, as on a device. A view is
+// attached to the window when it becomes an activity's content, and detached when it leaves it.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -58,6 +59,99 @@ namespace Android.Views
         }
 
         public void RequestLayout() => RootView.observer?.DispatchGlobalLayout();
+
+        public bool Focusable { get; set; }
+        public bool FocusableInTouchMode { get; set; }
+        public bool IsFocused { get; private set; }
+        public bool IsAttachedToWindow { get; private set; }
+        public int MeasuredWidth { get; private set; }
+        public int MeasuredHeight { get; private set; }
+        public SystemUiFlags SystemUiVisibility { get; set; }
+        public virtual IWindowInsetsController WindowInsetsController => (RootView as Window.DecorViewGroup)?.Window.InsetsController;
+
+        /// <summary>Takes the focus if the view can hold it; the focused view gets the key events.</summary>
+        public bool RequestFocus()
+        {
+            if (!Focusable)
+                return false;
+            IsFocused = true;
+            return true;
+        }
+
+        public void Measure(int widthMeasureSpec, int heightMeasureSpec) => OnMeasure(widthMeasureSpec, heightMeasureSpec);
+
+        protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) => SetMeasuredDimension(widthMeasureSpec, heightMeasureSpec);
+
+        protected void SetMeasuredDimension(int measuredWidth, int measuredHeight)
+        {
+            MeasuredWidth = measuredWidth;
+            MeasuredHeight = measuredHeight;
+        }
+
+        public void Layout(int l, int t, int r, int b)
+        {
+            Width = r - l;
+            Height = b - t;
+            RequestLayout();
+        }
+
+        protected virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig) { }
+        internal void DispatchConfigurationChanged(Android.Content.Res.Configuration newConfig) => OnConfigurationChanged(newConfig);
+
+        public virtual bool OnKeyDown([GeneratedEnum] Keycode keyCode, KeyEvent e) => false;
+        public virtual bool OnKeyUp([GeneratedEnum] Keycode keyCode, KeyEvent e) => false;
+        public virtual bool OnKeyPreIme([GeneratedEnum] Keycode keyCode, KeyEvent e) => false;
+
+        /// <summary>Hands a key event to the view as the window does: first before the input method, then down or up.</summary>
+        public bool DispatchKeyEvent(KeyEvent e)
+        {
+            if (OnKeyPreIme(e.KeyCode, e))
+                return true;
+            return e.Action == KeyEventActions.Down ? OnKeyDown(e.KeyCode, e) : OnKeyUp(e.KeyCode, e);
+        }
+
+        public virtual Android.Views.InputMethods.IInputConnection OnCreateInputConnection(Android.Views.InputMethods.EditorInfo outAttrs) => null;
+
+        IOnApplyWindowInsetsListener insetsListener;
+        IOnSystemUiVisibilityChangeListener visibilityListener;
+
+        public void SetOnApplyWindowInsetsListener(IOnApplyWindowInsetsListener listener) => insetsListener = listener;
+        public void SetOnSystemUiVisibilityChangeListener(IOnSystemUiVisibilityChangeListener listener) => visibilityListener = listener;
+
+        public virtual WindowInsets OnApplyWindowInsets(WindowInsets insets) => insets;
+
+        /// <summary>Hands the window insets to the listener if one is set, else to OnApplyWindowInsets.</summary>
+        public WindowInsets DispatchApplyWindowInsets(WindowInsets insets)
+            => insetsListener != null ? insetsListener.OnApplyWindowInsets(this, insets) : OnApplyWindowInsets(insets);
+
+        internal void DispatchSystemUiVisibilityChanged(StatusBarVisibility visibility) => visibilityListener?.OnSystemUiVisibilityChange(visibility);
+
+        protected virtual void OnAttachedToWindow() { }
+        protected virtual void OnDetachedFromWindow() { }
+
+        internal virtual void DispatchAttachedToWindow()
+        {
+            IsAttachedToWindow = true;
+            OnAttachedToWindow();
+        }
+
+        internal virtual void DispatchDetachedFromWindow()
+        {
+            IsAttachedToWindow = false;
+            OnDetachedFromWindow();
+        }
+
+        [Register("android/view/View$OnApplyWindowInsetsListener", DoNotGenerateAcw = true)]
+        public interface IOnApplyWindowInsetsListener : IJavaObject
+        {
+            WindowInsets OnApplyWindowInsets(View v, WindowInsets insets);
+        }
+
+        [Register("android/view/View$OnSystemUiVisibilityChangeListener", DoNotGenerateAcw = true)]
+        public interface IOnSystemUiVisibilityChangeListener : IJavaObject
+        {
+            void OnSystemUiVisibilityChange([GeneratedEnum] StatusBarVisibility visibility);
+        }
     }
 
     [Register("android/view/ViewGroup", DoNotGenerateAcw = true)]
@@ -75,7 +169,35 @@ namespace Android.Views
             child.LayoutParameters = layoutParams;
             child.Parent = this;
             children.Add(child);
+            if (IsAttachedToWindow)
+                child.DispatchAttachedToWindow();
             RequestLayout();
+        }
+
+        public void AddView(View child) => AddView(child, new LayoutParams(LayoutParams.MatchParent, LayoutParams.MatchParent));
+
+        public void RemoveView(View view)
+        {
+            if (!children.Remove(view))
+                return;
+            view.Parent = null;
+            if (view.IsAttachedToWindow)
+                view.DispatchDetachedFromWindow();
+            RequestLayout();
+        }
+
+        internal override void DispatchAttachedToWindow()
+        {
+            base.DispatchAttachedToWindow();
+            foreach (var child in children.ToArray())
+                child.DispatchAttachedToWindow();
+        }
+
+        internal override void DispatchDetachedFromWindow()
+        {
+            foreach (var child in children.ToArray())
+                child.DispatchDetachedFromWindow();
+            base.DispatchDetachedFromWindow();
         }
 
         internal override View FindView(int id)
@@ -116,7 +238,24 @@ namespace Android.Views
     [Register("android/view/ViewTreeObserver", DoNotGenerateAcw = true)]
     public sealed class ViewTreeObserver : Java.Lang.Object
     {
+        readonly List<IOnGlobalLayoutListener> listeners = new List<IOnGlobalLayoutListener>();
+
         public event EventHandler GlobalLayout;
-        internal void DispatchGlobalLayout() => GlobalLayout?.Invoke(this, EventArgs.Empty);
+
+        public void AddOnGlobalLayoutListener(IOnGlobalLayoutListener listener) => listeners.Add(listener);
+        public void RemoveOnGlobalLayoutListener(IOnGlobalLayoutListener listener) => listeners.Remove(listener);
+
+        internal void DispatchGlobalLayout()
+        {
+            GlobalLayout?.Invoke(this, EventArgs.Empty);
+            foreach (var listener in listeners.ToArray())
+                listener.OnGlobalLayout();
+        }
+
+        [Register("android/view/ViewTreeObserver$OnGlobalLayoutListener", DoNotGenerateAcw = true)]
+        public interface IOnGlobalLayoutListener : IJavaObject
+        {
+            void OnGlobalLayout();
+        }
     }
 }

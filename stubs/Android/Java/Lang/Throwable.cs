@@ -77,4 +77,16 @@ namespace Java.Lang
     {
         public IllegalStateException(string message) : base(message) { }
     }
+
+    [Register("java/lang/IndexOutOfBoundsException", DoNotGenerateAcw = true)]
+    public class IndexOutOfBoundsException : RuntimeException
+    {
+        public IndexOutOfBoundsException(string message) : base(message) { }
+    }
+
+    [Register("java/lang/NullPointerException", DoNotGenerateAcw = true)]
+    public class NullPointerException : RuntimeException
+    {
+        public NullPointerException(string message) : base(message) { }
+    }
 }

@@ -1,5 +1,4 @@
-// Stand-in for java.util.UUID, java.io.File, android.util.Pair and android.graphics.Bitmap as the
-// bindings pass them.
+// Stand-in for java.util.UUID and android.util.Pair as the bindings pass them.
 using System;
 using Android.Runtime;
 
@@ -11,26 +10,10 @@ namespace Java.Util
     }
 }
 
-namespace Java.IO
-{
-    [Register("java/io/File", DoNotGenerateAcw = true)]
-    public class File : Java.Lang.Object
-    {
-    }
-}
-
 namespace Android.Util
 {
     [Register("android/util/Pair", DoNotGenerateAcw = true)]
     public class Pair : Java.Lang.Object
-    {
-    }
-}
-
-namespace Android.Graphics
-{
-    [Register("android/graphics/Bitmap", DoNotGenerateAcw = true)]
-    public sealed class Bitmap : Java.Lang.Object
     {
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for Android.Content.Res.Resources and Android.Util.DisplayMetrics: the stand-in
-// device's full-HD landscape screen.
+// Stand-in for Android.Content.Res.Resources, Configuration and Android.Util.DisplayMetrics: the
+// stand-in device's full-HD landscape screen, and no hardware keyboard.
 using Android.Runtime;
 using Android.Util;
 
@@ -10,6 +10,21 @@ namespace Android.Content.Res
     {
         internal static readonly Resources Device = new Resources();
         public DisplayMetrics DisplayMetrics { get; } = new DisplayMetrics { WidthPixels = 1920, HeightPixels = 1080, Density = 2f };
+        public Configuration Configuration { get; } = new Configuration { Keyboard = KeyboardType.Nokeys };
+    }
+
+    public enum KeyboardType
+    {
+        Undefined = 0,
+        Nokeys = 1,
+        Qwerty = 2,
+        Twelvekey = 3,
+    }
+
+    [Register("android/content/res/Configuration", DoNotGenerateAcw = true)]
+    public class Configuration : Java.Lang.Object
+    {
+        public KeyboardType Keyboard { get; set; }
     }
 }
 

@@ -1,0 +1,68 @@
+// Stand-in for Android.Content.PM: the package manager of the stand-in device and the screen
+// orientations an activity can ask for. The installed package is the app's build output: its
+// package file is base.apk in the app's base folder, as the host keeps it.
+using System;
+using System.IO;
+using Android.Runtime;
+
+namespace Android.Content.PM
+{
+    public enum ScreenOrientation
+    {
+        Unspecified = -1,
+        Landscape = 0,
+        Portrait = 1,
+        User = 2,
+        Behind = 3,
+        Sensor = 4,
+        Nosensor = 5,
+        SensorLandscape = 6,
+        SensorPortrait = 7,
+        ReverseLandscape = 8,
+        ReversePortrait = 9,
+    }
+
+    [Flags]
+    public enum PackageInfoFlags
+    {
+        Activities = 1,
+        MetaData = 128,
+        Configurations = 16384,
+    }
+
+    [Register("android/content/pm/PackageManager", DoNotGenerateAcw = true)]
+    public class PackageManager : Java.Lang.Object
+    {
+        internal static readonly PackageManager Device = new PackageManager();
+
+        /// <summary>The package installed for this process; other names are not installed.</summary>
+        public PackageInfo GetPackageInfo(string packageName, [GeneratedEnum] PackageInfoFlags flags)
+        {
+            if (packageName != Android.App.Application.Context.PackageName)
+                throw new NameNotFoundException(packageName);
+            return new PackageInfo {
+                PackageName = packageName,
+                ApplicationInfo = new ApplicationInfo { SourceDir = Path.Combine(AppContext.BaseDirectory, "base.apk") },
+            };
+        }
+
+        [Register("android/content/pm/PackageManager$NameNotFoundException", DoNotGenerateAcw = true)]
+        public class NameNotFoundException : Java.Lang.Exception
+        {
+            public NameNotFoundException(string name) : base(name) { }
+        }
+    }
+
+    [Register("android/content/pm/PackageInfo", DoNotGenerateAcw = true)]
+    public class PackageInfo : Java.Lang.Object
+    {
+        public string PackageName { get; set; }
+        public ApplicationInfo ApplicationInfo { get; set; }
+    }
+
+    [Register("android/content/pm/ApplicationInfo", DoNotGenerateAcw = true)]
+    public class ApplicationInfo : Java.Lang.Object
+    {
+        public string SourceDir { get; set; }
+    }
+}
