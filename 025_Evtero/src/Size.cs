@@ -17,6 +17,12 @@ namespace Evtero {
 			Height = height;
 		}
 
+		/// <summary>
+		/// The whole parts of a fractional size.
+		/// </summary>
+		public Size(SizeF size) : this((int)size.Width, (int)size.Height) {
+		}
+
 		public static bool IsValueZero(in Size size) => size.Width == 0 && size.Height == 0;
 
 		public static void ToSizeF(in Size size, out SizeF result) {

@@ -23,6 +23,17 @@ namespace Evtero.Layouts
             set => SetFlagsBits(value, (uint)TextFlagsBits.CollapseEmptyText);
         }
 
+        /// <summary>
+        /// The given preferred size; none when the text is empty and collapses.
+        /// </summary>
+        protected override void GetPrefferedSize(out SizeF sizeF)
+        {
+            if (CollapseEmptyText && (TextBlockRenderer == null || string.IsNullOrEmpty(TextBlockRenderer.Text)))
+                sizeF = SizeF.Empty;
+            else
+                Evtero.Size.ToSizeF(in PrefferedSize, out sizeF);
+        }
+
         protected override void OnElementRectChanged()
         {
             base.OnElementRectChanged();

@@ -20,6 +20,17 @@ namespace Evtero.Layouts
             set => SetFlagsBits(value, (uint)TextFlagsBits.CollapseEmptyText);
         }
 
+        /// <summary>
+        /// The bounds of the text as laid out; none when the text is empty and collapses.
+        /// </summary>
+        protected override void GetPrefferedSize(out SizeF sizeF)
+        {
+            if (TextRenderer == null || (CollapseEmptyText && string.IsNullOrEmpty(TextRenderer.Text)))
+                sizeF = SizeF.Empty;
+            else
+                sizeF = TextRenderer.TextBounds;
+        }
+
         protected override void OnElementRectChanged()
         {
             base.OnElementRectChanged();
