@@ -1,5 +1,4 @@
 using Evtero.Images;
-using Evtero.Media.Internal;
 using Evtero.Platform;
 using Evtero.Video;
 using System;
