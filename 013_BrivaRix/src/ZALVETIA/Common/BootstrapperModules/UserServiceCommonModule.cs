@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using ClientLibraries.Common.Logger;
@@ -24,7 +23,6 @@ using UserService.Authorization;
 using UserService.Connect;
 using UserService.Login;
 using UserService.Login.Consents;
-using UserService.Login.Consents.Models;
 using UserService.Login.LoginOverRegistration;
 using UserService.Login.LoginOverRegistration.Registration;
 using UserService.Login.RefreshLastSession;
@@ -96,8 +94,10 @@ namespace ZALVETIA.Common.BootstrapperModules
             builder.Register(c => new ExternalUserRegistrationApiService(BaseUrl(c), c.Resolve<AuthorizedHttpServiceDecorator>(), c.Resolve<IHttpService>(), c.Resolve<IDtoFormatter>()))
                 .As<IExternalUserRegistrationApiService>().SingleInstance();
 
-            // A required consent is answered with no data until the game asks the player for it.
-            builder.Register(c => new UserInfoProvider((first, consent, token) => Task.FromResult<IDictionary<string, object>>(new Dictionary<string, object>())))
+            // Only the player answers a required consent: with no one to ask it, the login stops
+            // there and nothing is answered on the player's behalf.
+            builder.Register(c => new UserInfoProvider((first, consent, token) =>
+                    Task.FromException<IDictionary<string, object>>(new InvalidOperationException("The consent needs the player's answer"))))
                 .As<IUserInfoProvider>().SingleInstance();
             builder.RegisterType<UserConsentModelValidator>().As<IUserConsentModelValidator>().SingleInstance();
             builder.RegisterType<UserConsentManager>().As<IUserConsentManager>().SingleInstance();
