@@ -117,7 +117,7 @@ namespace Evtero.Layouts.Elements
             }
 
             Evtero.Layouts.Segments.AbstractStrategy linearStrategy =
-                StrategyCollection.DefaultStrategyCollection[StrategyCollection.LinearStrategy];
+                Evtero.Layouts.Segments.StrategyCollection.DefaultStrategyCollection[Evtero.Layouts.Segments.StrategyCollection.LinearStrategy];
 
 
             Evtero.Layouts.Segments.StrategyParameters segmentParameters = new Evtero.Layouts.Segments.StrategyParameters()
