@@ -16,7 +16,7 @@ using Evtero.Storage;
 using Evtero.Threading;
 using Evtero.Utils;
 using System;
-using ActivityState = Evtero.Platform.Android.IAndroidView.ActivityState;
+using ActivityState = Evtero.Platform.Android.ActivityState;
 
 namespace Evtero.Platform.Android {
 	/// <summary>

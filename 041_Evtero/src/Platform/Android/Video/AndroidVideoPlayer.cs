@@ -6,7 +6,7 @@ using Evtero.Platform.Android.Video.ExoPlayer;
 using Evtero.Utils;
 using Evtero.Video;
 using Object = Java.Lang.Object;
-using ActivityState = Evtero.Platform.Android.IAndroidView.ActivityState;
+using ActivityState = Evtero.Platform.Android.ActivityState;
 
 namespace Evtero.Platform.Android.Video {
 	/// <summary>
@@ -20,6 +20,7 @@ namespace Evtero.Platform.Android.Video {
 		private readonly AndroidVideoTextureManager _textureManager;
 		private readonly PlayerEventListener _playerEventListener;
 		private readonly Handler _handler;
+		private AndroidVideoPlayerDataSource _dataSource;
 		private MediaSourceListener _mediaSourceEventListener;
 		private bool _playerState;
 

@@ -11,9 +11,9 @@ namespace Evtero.Platform.Android.Graphics.OpenGL {
     internal class AndroidVideoTexture : OpenGlVideoTexture {
         private OpenGlSamplerState _samplerState;
 
-        public override TextureTarget TextureTarget => TextureTarget.TextureExternalOes;
+        public override TextureTarget TextureTarget => (TextureTarget)All.TextureExternalOes;
 
-        public override GetPName TextureBinding => GetPName.TextureBindingExternalOes;
+        public override GetPName TextureBinding => (GetPName)All.TextureBindingExternalOes;
 
         public AndroidVideoTexture(
             IGraphicsDevice device,
@@ -36,7 +36,7 @@ namespace Evtero.Platform.Android.Graphics.OpenGL {
                 // External textures are always clamped to the edge on both axes, whatever wrap
                 // mode the sampler state requests.
                 OpenGlTextureHelper.TextureParameters(
-                    TextureTarget.TextureExternalOes,
+                    (TextureTarget)All.TextureExternalOes,
                     _samplerState.MinFilter,
                     _samplerState.MagFilter,
                     TextureWrapMode.ClampToEdge,

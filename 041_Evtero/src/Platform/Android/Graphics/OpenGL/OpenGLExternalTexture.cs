@@ -8,8 +8,8 @@ namespace Evtero.Platform.Android.Graphics.OpenGL {
 	/// video into; it holds no pixel data of its own.
 	/// </summary>
 	internal class OpenGLExternalTexture : Texture2D, IOpenGlTexture {	
-		private const global::OpenTK.Graphics.ES20.GetPName TextureBindingInternal = global::OpenTK.Graphics.ES20.GetPName.TextureBindingExternalOes;
-		private const global::OpenTK.Graphics.ES20.TextureTarget TextureTargetInternal = global::OpenTK.Graphics.ES20.TextureTarget.TextureExternalOes;
+		private const global::OpenTK.Graphics.ES20.GetPName TextureBindingInternal = (global::OpenTK.Graphics.ES20.GetPName)global::OpenTK.Graphics.ES20.All.TextureBindingExternalOes;
+		private const global::OpenTK.Graphics.ES20.TextureTarget TextureTargetInternal = (global::OpenTK.Graphics.ES20.TextureTarget)global::OpenTK.Graphics.ES20.All.TextureExternalOes;
 
 		internal OpenglTextureContext _context;
 		private OpenGlSamplerState _samplerState;
