@@ -283,6 +283,40 @@ namespace Evtero.Graphics {
                 _dirty = DirtyFlags.All;
             }
         }
+
+        /// <summary>
+        /// The mesh with its positions and texture coordinates blended between the chosen
+        /// frames; only the channels marked dirty are worked out again. A frame index below 0
+        /// means no offsets.
+        /// </summary>
+        public RenderMesh<TIndex, TVertex> GetRenderMesh() {
+            if (_dirty != DirtyFlags.None) {
+                Mesh<TIndex, TVertex> primitive = _mesh.Primitive;
+                if ((_dirty & DirtyFlags.Mesh) != 0) {
+                    _renderMesh = new RenderMesh<TIndex, TVertex> {
+                        PrimitiveType = primitive.PrimitiveType,
+                        Indices = primitive.Indices,
+                        Vertices = (TVertex[]) primitive.Vertices.Clone()
+                    };
+                }
+
+                if ((_dirty & DirtyFlags.Position) != 0 && _posInterpolator.Interpolator) {
+                    Vector2D[] from = _startPosition < 0 ? ZeroVectorsArray : _mesh.PositionFrames[_startPosition];
+                    Vector2D[] to = _endPosition < 0 ? ZeroVectorsArray : _mesh.PositionFrames[_endPosition];
+                    _posInterpolator.Interpolate(primitive.Vertices, _renderMesh.Vertices, from, to, _amountPosition);
+                }
+
+                if ((_dirty & DirtyFlags.TextureCoordinates) != 0 && _uvInterpolator.Interpolator) {
+                    Vector2D[] from = _startUv < 0 ? ZeroVectorsArray : _mesh.UvFrames[_startUv];
+                    Vector2D[] to = _endUv < 0 ? ZeroVectorsArray : _mesh.UvFrames[_endUv];
+                    _uvInterpolator.Interpolate(primitive.Vertices, _renderMesh.Vertices, from, to, _amountUv);
+                }
+
+                _dirty = DirtyFlags.None;
+            }
+
+            return _renderMesh;
+        }
     }
 
     public struct SkinnedPositionInterpolator : ISkinnedVertexInterpolator {
@@ -368,6 +402,49 @@ namespace Evtero.Graphics {
 
                 _dirty = DirtyFlags.All;
             }
+        }
+
+        /// <summary>
+        /// As SkinnedMeshInterpolator's: the bone vertices moved and the texture coordinates
+        /// shifted by the blend of the chosen frames, through the two interpolators; a channel
+        /// whose interpolator does nothing keeps the mesh's own values.
+        /// </summary>
+        public RenderSkinnedMesh GetRenderMesh() {
+            if (_dirty != DirtyFlags.None) {
+                BoneVertex[] boneVertices = _mesh.BoneVertices;
+                SkinnedVertex[] skinnedVertices = _mesh.SkinnedVertices;
+
+                if ((_dirty & DirtyFlags.Mesh) != 0) {
+                    _renderMesh = new RenderSkinnedMesh {
+                        PrimitiveType = _mesh.PrimitiveType,
+                        Indices = _mesh.Indices,
+                        Positions = new Vector2D[boneVertices.Length],
+                        TextureCoordinates = new Vector2D[skinnedVertices.Length],
+                        BoneVertices = boneVertices,
+                        SkinnedVertices = skinnedVertices
+                    };
+                    for (int i = 0; i < boneVertices.Length; i++)
+                        _renderMesh.Positions[i] = boneVertices[i].Position;
+                    for (int i = 0; i < skinnedVertices.Length; i++)
+                        _renderMesh.TextureCoordinates[i] = skinnedVertices[i].Uv;
+                }
+
+                if ((_dirty & DirtyFlags.Position) != 0 && _posInterpolator.Interpolator) {
+                    Vector2D[] from = _startPosition < 0 ? ZeroVectorsArray : _mesh.PositionFrames[_startPosition];
+                    Vector2D[] to = _endPosition < 0 ? ZeroVectorsArray : _mesh.PositionFrames[_endPosition];
+                    _posInterpolator.Interpolate(boneVertices, skinnedVertices, _renderMesh.Positions, from, to, _amountPosition);
+                }
+
+                if ((_dirty & DirtyFlags.TextureCoordinates) != 0 && _uvInterpolator.Interpolator) {
+                    Vector2D[] from = _startUv < 0 ? ZeroVectorsArray : _mesh.UvFrames[_startUv];
+                    Vector2D[] to = _endUv < 0 ? ZeroVectorsArray : _mesh.UvFrames[_endUv];
+                    _uvInterpolator.Interpolate(boneVertices, skinnedVertices, _renderMesh.TextureCoordinates, from, to, _amountUv);
+                }
+
+                _dirty = DirtyFlags.None;
+            }
+
+            return _renderMesh;
         }
     }
 }

@@ -1,4 +1,5 @@
 using Evtero.Graphics;
+using Evtero.Graphics.Batching;
 
 namespace Evtero.Renderers
 {
@@ -22,6 +23,33 @@ namespace Evtero.Renderers
             // Both interpolator type arguments must be structs implementing IVertexInterpolator
             // for TVertex.
             MeshInterpolator = new MeshInterpolator<TIndex, TVertex, TPosInterpolator, TUvInterpolator>();
+        }
+
+        /// <summary>
+        /// Draws the interpolated mesh through the mesh batch, when TRenderer is an
+        /// IMeshRenderer; nothing before a mesh is set.
+        /// </summary>
+        public void Draw(ref Vector2D position, ref Vector2D origin, ref Matrix2D transform, ref Color color, IMeshBatch meshBatch)
+        {
+            if (MeshInterpolator.Mesh == null || !(Renderer is IMeshRenderer<TIndex, TVertex>))
+                return;
+            var mesh = MeshInterpolator.GetRenderMesh();
+            meshBatch.BeginBatch(mesh.PrimitiveType, Texture, mesh.Indices.Length, mesh.Vertices.Length);
+            ((IMeshRenderer<TIndex, TVertex>)Renderer).Render(meshBatch, mesh.Indices, mesh.Vertices, ref position, ref origin, ref transform, ref color);
+        }
+
+        /// <summary>
+        /// Draws the interpolated mesh, four vertices a quad, through the quad batch, when
+        /// TRenderer is an IQuadMeshRenderer; nothing before a mesh is set.
+        /// </summary>
+        public void Draw(Vector2D position, Vector2D origin, Matrix2D transform, Color color, QuadBatch quadBatch)
+        {
+            if (MeshInterpolator.Mesh == null || !(Renderer is IQuadMeshRenderer<TVertex>))
+                return;
+            var mesh = MeshInterpolator.GetRenderMesh();
+            int quadsCount = mesh.Vertices.Length / 4;
+            quadBatch.BeginBatch(Texture, quadsCount);
+            ((IQuadMeshRenderer<TVertex>)Renderer).Render(quadBatch, mesh.Vertices, quadsCount, ref position, ref origin, ref transform, ref color);
         }
     }
 }
