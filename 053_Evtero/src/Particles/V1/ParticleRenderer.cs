@@ -3,6 +3,7 @@ using Evtero.Graphics;
 using Evtero.Graphics.Batching;
 using Evtero.Sprite;
 using Evtero.Utils;
+using VertexLayout = Evtero.Graphics.VertexLayout;
 
 namespace Evtero.Particles.V1
 {
