@@ -8,7 +8,7 @@ namespace Evtero {
 		public int Width;
 		public int Height;
 
-		public static readonly Size Empty = new Size(0, 0);
+		public static Size Empty = new Size(0, 0);
 
 		public static readonly Func<Size, Size, float, Size> LinearInterpolationDelegate = LinearInterpolation;
 

@@ -14,7 +14,7 @@ namespace Evtero {
 
 		public static readonly Vector3D Zero = new Vector3D(0f, 0f, 0f);
 		public static readonly Vector3D One = new Vector3D(1f, 1f, 1f);
-		public static readonly Vector3D Up = new Vector3D(0f, 1f, 0f);
+		public static Vector3D Up = new Vector3D(0f, 1f, 0f);
 		/// <summary>
 		/// Towards the viewer, +Z, as in a right-handed view space.
 		/// </summary>

@@ -9,6 +9,10 @@ namespace Evtero.Components
 
 		Deinitialize,
 
-		Dispose
+		Dispose,
+
+		// The names the state machine and the scroll view caches use: taken out as it is.
+		Immediate = Remove,
+		RemoveCache = Remove
 	}
 }

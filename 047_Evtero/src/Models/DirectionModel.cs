@@ -31,7 +31,7 @@ namespace Evtero.Models
             if (Dirty || _cameraModel._transform3DModel.WorldDirty != 0)
             {
                 Vector3D cameraUp = default;
-                Matrix4D.Rotate(ref Vector3D.Up, ref _cameraModel._transform3DModel.worldTransform, ref cameraUp);
+                Matrix4D.Rotate(ref Vector3D.Up, ref _cameraModel._transform3DModel.worldTransform, out cameraUp);
                 if (!Vector3D.Equals(ref cameraUp, ref _cameraModel.up))
                 {
                     _cameraModel.Up = cameraUp;

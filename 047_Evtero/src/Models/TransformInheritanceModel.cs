@@ -63,14 +63,14 @@ namespace Evtero.Models
                         // Rotation only: the parent matrix is divided by its own extracted scale,
                         // so a zero parent scale gives infinities.
                         case TransformInheritance.Rotate:
-                            Matrix2D.ExtractScale(ref parentModel.WorldTransform.Transform, out var parentTransformInverseScale);
+                            Matrix2D.ExtractScale(ref parentModel.WorldTransform.Transform, out Matrix2D parentTransformInverseScale);
                             Matrix2D.Scale(ref parentModel.WorldTransform.Transform, 1.0f / parentTransformInverseScale.A, 1.0f / parentTransformInverseScale.D, out parentTransformInverseScale);
                             Matrix2D.Multiply(ref parentTransformInverseScale, ref transform, out WorldTransform.Transform);
                             break;
 
                         // Scale only: just the extracted parent scale matrix is used.
                         case TransformInheritance.Scale:
-                            Matrix2D.ExtractScale(ref parentModel.WorldTransform.Transform, out var parentTransformScale);
+                            Matrix2D.ExtractScale(ref parentModel.WorldTransform.Transform, out Matrix2D parentTransformScale);
                             Matrix2D.Multiply(ref parentTransformScale, ref transform, out WorldTransform.Transform);
                             break;
 
