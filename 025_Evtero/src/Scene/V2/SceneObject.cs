@@ -482,6 +482,23 @@ namespace Evtero.Scene.V2
 				children[i].CollectById(id, result);
 		}
 
+		/// <summary>
+		/// The first object with the id that is of type T, parents before children.
+		/// </summary>
+		public T FindById<T>(string id) where T : class
+		{
+			if (Id == id && this is T self)
+				return self;
+			var children = _components.All;
+			for (int i = 0; i < children.Count; i++)
+			{
+				var found = children[i].FindById<T>(id);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+
 		public SceneObject FindById(string id)
 		{
 			if (Id == id)

@@ -33,7 +33,7 @@ namespace Evtero.Scene.V2.Builders.V2
 				AbstractIntervalAction action;
 				// Depth-first pre-order: the parent's action is added before its children's, and a
 				// null action stored under the name is ignored.
-				if (sceneObject.HaveActions && sceneObject.Actions.TryGetValue(actionName, out action) && action != null)
+				if (sceneObject.HaveActions && sceneObject.Actions.TryGetValue(actionName, out var found) && (action = found as AbstractIntervalAction) != null)
 				{
 					result.Add(action);
 				}

@@ -340,7 +340,7 @@ namespace Evtero.Scene.V2.Builders.V2
                 sources = _rootScene.FindAllById<object>(atr.ObjectId);
             } else if (!string.IsNullOrEmpty(atr.StateId)) {
                 // search among states
-                sources = sm.FindAllStatesById<object>(atr.StateId);
+                sources = new List<object>(sm.FindAllStatesById<object>(atr.StateId));
             } else {
                 // subscribing to our own action
                 sources = new List<object>{so};
