@@ -18,7 +18,9 @@ namespace Evtero.Resource.Pod
         Min = 0x8007,
         Max = 0x8008,
         Subtract = 0x800A,
-        ReverseSubtract = 0x800B
+        ReverseSubtract = 0x800B,
+        // The same value under the name the Pod builder uses.
+        BlendEquationEXT = Add
     }
 
     [Flags]
@@ -33,7 +35,9 @@ namespace Evtero.Resource.Pod
         DstAlpha = 0x304,
         OneMinusDstAlpha = 0x305,
         DstColor = 0x306,
-        OneMinusDstColor = 0x307
+        OneMinusDstColor = 0x307,
+        // The same value under the name the Pod builder uses.
+        SrcColor = ScrColor
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -49,6 +53,9 @@ namespace Evtero.Resource.Pod
         Float = 1,
         UnsignedShort = 3,
         Argb = 5,
+        // The names the Pod builder uses: 32-bit floats, and half floats (type 19 of the format).
+        Float32 = Float,
+        Float16 = 19,
     }
 
     internal struct EntityIterator
@@ -64,19 +71,25 @@ namespace Evtero.Resource.Pod
         Point = 0,
         Directional = 1,
         Spot = 2,
-        None = 0xff
+        None = 0xff,
+        // The Pod builder's name for the point light, which it lights the whole model with.
+        Ambient = Point
     }
 
     [Flags]
     public enum MaterialFlags
     {
         None = 0,
-        BlendEnabled = 1
+        BlendEnabled = 1,
+        // The same flag under the name the Pod builder uses.
+        Blending = BlendEnabled
     }
 
     public enum MeshType
     {
-        Triangles = 0
+        Triangles = 0,
+        // The same value under the name the Pod builder uses.
+        Faces = Triangles
     }
 
     [StructLayout(LayoutKind.Sequential, Pack=1)]
