@@ -1,0 +1,20 @@
+using Evtero;
+
+namespace Slots.Common.Screen
+{
+    /// <summary>
+    /// The screen's coordinate system: the rectangle of scene space that the screen shows.
+    /// </summary>
+    public interface IScreenManager
+    {
+        Rectangle CoordinateSystem { get; }
+    }
+
+    /// <summary>
+    /// Keeps the screen's coordinate system; the host sets it as the display mode changes.
+    /// </summary>
+    public class ScreenManager : IScreenManager
+    {
+        public Rectangle CoordinateSystem { get; set; }
+    }
+}
