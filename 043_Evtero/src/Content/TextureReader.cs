@@ -167,7 +167,7 @@ namespace Evtero.Content
             return instance;
         }
 
-        public static Texture2D ReadTexture(Stream stream, IImageProvider provider, IPlatform platform, string label, ImageOption options = default(ImageOption), GenerateMipsPass generateMipsPass = null)
+        public static Texture2D ReadTexture(Stream stream, IImageProvider provider, IPlatform platform, string label = "", ImageOption options = default(ImageOption), GenerateMipsPass generateMipsPass = null)
         {
             if (provider != null)
             {
