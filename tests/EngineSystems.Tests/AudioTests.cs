@@ -4,6 +4,7 @@ using Evtero.Audio;
 using Evtero.Audio.Generation;
 using Evtero.Audio.NullAudio;
 using Evtero.Audio.VolumeBasedMixVoices;
+using Evtero.Audio.Wav;
 using Evtero.AudioPlayers;
 using Evtero.Threading;
 using Xunit;
@@ -211,6 +212,60 @@ namespace EngineSystems.Tests
 			Assert.Throws<ArgumentOutOfRangeException>(() => buffer.SetData(Mono16, new byte[32]));
 			Assert.Equal(1600, PcmFormat.SizeInBytes(Mono16, 0.1f));
 			Assert.Equal(PcmFormat.SizeInBytes(Mono16, 0.25f), PcmGenerator.Generate(new SoundDescription { Format = Mono16, Duration = 0.25f, LeftMonoChannel = new Sine() }).Length);
+		}
+
+		private static System.IO.MemoryStream Wav(PcmFormat format, byte[] pcm)
+		{
+			var stream = new System.IO.MemoryStream();
+			var writer = new System.IO.BinaryWriter(stream);
+			writer.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
+			writer.Write(36 + 8 + 4 + pcm.Length);
+			writer.Write(System.Text.Encoding.ASCII.GetBytes("WAVE"));
+			writer.Write(System.Text.Encoding.ASCII.GetBytes("LIST"));
+			writer.Write(4);
+			writer.Write(System.Text.Encoding.ASCII.GetBytes("INFO"));
+			writer.Write(System.Text.Encoding.ASCII.GetBytes("fmt "));
+			writer.Write(16);
+			writer.Write((short)1);
+			writer.Write((short)format.Channels);
+			writer.Write(format.SampleRate);
+			writer.Write(format.BytesPerSecond);
+			writer.Write((short)format.BlockAlign);
+			writer.Write((short)format.Bits);
+			writer.Write(System.Text.Encoding.ASCII.GetBytes("data"));
+			writer.Write(pcm.Length);
+			writer.Write(pcm);
+			writer.Flush();
+			stream.Position = 0;
+			return stream;
+		}
+
+		[Fact]
+		public void WavDecoderReadsTheDataChunkAfterOtherChunks()
+		{
+			var stereo = new PcmFormat(22050, 16, 2);
+			var pcm = new byte[400];
+			for (int i = 0; i < pcm.Length; i++)
+			{
+				pcm[i] = (byte)i;
+			}
+			System.IO.MemoryStream stream = Wav(stereo, pcm);
+			Assert.True(WavAudioDecoder.IsCompatible(stream));
+			stream.Position = 0;
+
+			var decoder = new WavAudioDecoder(stream);
+			Assert.Equal(stereo, decoder.Format);
+			Assert.Equal(400, decoder.PcmLength);
+
+			var buffer = new byte[1000];
+			Assert.Equal(400, decoder.Read(buffer, 0, buffer.Length));
+			Assert.Equal(pcm, buffer.AsSpan(0, 400).ToArray());
+			Assert.Equal(0, decoder.Read(buffer, 0, buffer.Length));
+
+			Assert.Equal(100, decoder.Seek(102));
+			Assert.Equal(4, decoder.Read(buffer, 0, 4));
+			Assert.Equal((byte)100, buffer[0]);
+			Assert.Throws<System.IO.InvalidDataException>(() => new WavAudioDecoder(new System.IO.MemoryStream(System.Text.Encoding.ASCII.GetBytes("RIFF\0\0\0\0WAVEdata\0\0\0\0"))));
 		}
 	}
 }
