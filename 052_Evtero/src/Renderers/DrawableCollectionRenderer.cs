@@ -44,11 +44,10 @@ namespace Evtero.Renderers
 
         public Rectangle CoordinateSystem
         {
-            set => CoordinateSystemF = new RectangleF(value);
+            set => CoordinateSystemF = Rectangle.ToRectangleF(in value);
             get
             {
-                RectangleF.ToRectangle(ref _renderStates.ProjectionState.Description.Planes, out var rectangle);
-                return rectangle;
+                return RectangleF.ToRectangle(in _renderStates.ProjectionState.Description.Planes);
             }
         }
 

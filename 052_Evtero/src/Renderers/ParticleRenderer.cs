@@ -42,7 +42,7 @@ namespace Evtero.Renderers
 
                     // Frame is truncated to an integer and wrapped by the frame count, so a frame
                     // speed above zero makes the animation loop.
-                    var frameIndex = MathHelper.Mod((int)particle.Frame, frameCounnt, inverseFrameCount);
+                    var frameIndex = MathHelper.Mod((int)particle.Frame, frameCounnt, (float)inverseFrameCount);
 
                     // A negative frame leaves a negative remainder; adding the count maps it into
                     // range, e.g. -1 with 8 frames becomes 7.

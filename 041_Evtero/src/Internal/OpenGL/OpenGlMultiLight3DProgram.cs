@@ -29,13 +29,19 @@ namespace Evtero.Internal.OpenGL
 
 
         /// <summary>
-        /// data is a Default3DMultiLightParameters.
+        /// data is a Default3DMultiLightParameters. The model-view effect sends only a
+        /// Default3DParameters (shorter, other field order after the MVE part): from such data
+        /// only the MVE part is read.
         /// </summary>
         public override unsafe void SetData(System.IntPtr data, int count)
         {
             var p = (Graphics.Default3DMultiLightParameters*)data;
+            if (count < sizeof(Graphics.MveParameters))
+                return;
             OpenTK.Graphics.ES20.GL.UniformMatrix4(_modelMatrixLocation, 1, false, (float*)&p->MveParameters.Model);
             OpenTK.Graphics.ES20.GL.Uniform3(_eyePositionLocation, p->MveParameters.EyePosition.X, p->MveParameters.EyePosition.Y, p->MveParameters.EyePosition.Z);
+            if (count < sizeof(Graphics.Default3DMultiLightParameters))
+                return;
             OpenTK.Graphics.ES20.GL.Uniform3(_lightPosition1Location, p->Position1.X, p->Position1.Y, p->Position1.Z);
             OpenTK.Graphics.ES20.GL.Uniform3(_lightPosition2Location, p->Position2.X, p->Position2.Y, p->Position2.Z);
             OpenTK.Graphics.ES20.GL.Uniform3(_lightPosition3Location, p->Position3.X, p->Position3.Y, p->Position3.Z);
