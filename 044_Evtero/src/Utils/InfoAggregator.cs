@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Evtero.Graphics;
-using Evtero.Maths;
 
 namespace Evtero.Utils
 {
