@@ -41,15 +41,11 @@ namespace Com.Google.Android.Exoplayer2
     [Register("com/google/android/exoplayer2/PlaybackParameters", DoNotGenerateAcw = true)]
     public sealed class PlaybackParameters : Java.Lang.Object
     {
-        public static readonly PlaybackParameters Default = new PlaybackParameters(1f);
-        public PlaybackParameters(float speed) { Speed = speed; }
-        public float Speed { get; }
     }
 
     [Register("com/google/android/exoplayer2/Timeline", DoNotGenerateAcw = true)]
     public sealed class Timeline : Java.Lang.Object
     {
-        public static readonly Timeline Empty = new Timeline();
     }
 
     [Register("com/google/android/exoplayer2/ExoPlaybackException", DoNotGenerateAcw = true)]
@@ -91,21 +87,18 @@ namespace Com.Google.Android.Exoplayer2
         bool playWhenReady;
         long position;
 
-        SimpleExoPlayer(Looper looper, DefaultTrackSelector trackSelector)
+        SimpleExoPlayer(Looper looper)
         {
             ApplicationLooper = looper;
             handler = new Handler(looper);
-            TrackSelector = trackSelector;
         }
 
         public Looper ApplicationLooper { get; }
-        public DefaultTrackSelector TrackSelector { get; }
         public int PlaybackState { get; private set; } = Player.StateIdle;
         public Format VideoFormat => null;
         public float Volume { get; set; } = 1f;
         public long Duration { get; private set; } = C.TimeUnset;
         public long CurrentPosition => position;
-        public Surface VideoSurface { get; private set; }
 
         public bool PlayWhenReady
         {
@@ -114,7 +107,8 @@ namespace Com.Google.Android.Exoplayer2
                 if (playWhenReady == value)
                     return;
                 playWhenReady = value;
-                Tell(l => l.OnPlayerStateChanged(playWhenReady, PlaybackState));
+                var state = PlaybackState;
+                Tell(l => l.OnPlayerStateChanged(value, state));
                 if (playWhenReady && PlaybackState == Player.StateReady)
                     SetState(Player.StateEnded);
             }
@@ -122,7 +116,8 @@ namespace Com.Google.Android.Exoplayer2
 
         public void AddListener(IPlayerEventListener listener) => listeners.Add(listener);
 
-        public void SetVideoSurface(Surface surface) => VideoSurface = surface;
+        /// <summary>No decoder draws into the surface on this host.</summary>
+        public void SetVideoSurface(Surface surface) { }
 
         public void SeekTo(long positionMs)
         {
@@ -175,18 +170,12 @@ namespace Com.Google.Android.Exoplayer2
         [Register("com/google/android/exoplayer2/SimpleExoPlayer$Builder", DoNotGenerateAcw = true)]
         public sealed class Builder : Java.Lang.Object
         {
-            DefaultTrackSelector trackSelector;
-
             public Builder(Context context) { }
 
-            public Builder SetTrackSelector(DefaultTrackSelector trackSelector)
-            {
-                this.trackSelector = trackSelector;
-                return this;
-            }
+            public Builder SetTrackSelector(DefaultTrackSelector trackSelector) => this;
 
             /// <summary>The player is bound to the calling thread's looper, else to the main looper.</summary>
-            public SimpleExoPlayer Build() => new SimpleExoPlayer(Looper.MyLooper() ?? Looper.MainLooper, trackSelector);
+            public SimpleExoPlayer Build() => new SimpleExoPlayer(Looper.MyLooper() ?? Looper.MainLooper);
         }
     }
 }
@@ -217,6 +206,5 @@ namespace Com.Google.Android.Exoplayer2.Trackselection
     [Register("com/google/android/exoplayer2/trackselection/TrackSelectionArray", DoNotGenerateAcw = true)]
     public sealed class TrackSelectionArray : Java.Lang.Object
     {
-        public int Length => 0;
     }
 }

@@ -62,8 +62,6 @@ namespace Com.Google.Android.Exoplayer2.Source
     [Register("com/google/android/exoplayer2/source/TrackGroupArray", DoNotGenerateAcw = true)]
     public sealed class TrackGroupArray : Java.Lang.Object
     {
-        public static readonly TrackGroupArray Empty = new TrackGroupArray();
-        public int Length => 0;
     }
 
     /// <summary>A source whose media is read from one URI through a data source.</summary>

@@ -118,7 +118,7 @@ namespace Android.Opengl
             base.OnAttachedToWindow();
             if (renderer != null && thread == null)
                 StartThread();
-            Signal(() => sizeChanged = true);
+            Signal(() => { });
         }
 
         protected override void OnDetachedFromWindow()
@@ -144,6 +144,7 @@ namespace Android.Opengl
         void StartThread()
         {
             exiting = false;
+            sizeChanged = true;
             thread = new Thread(GuardedRun) { Name = "GLThread", IsBackground = true };
             thread.Start();
         }
