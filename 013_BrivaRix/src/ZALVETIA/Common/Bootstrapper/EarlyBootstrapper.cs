@@ -122,7 +122,8 @@ namespace ZALVETIA.Common.Bootstrapper
             builder.RegisterInstance(DeviceInfo).As<ILantavexDeviceInfo>().ExternallyOwned();
             builder.RegisterInstance(Settings).As<IKeyValueStorage>().ExternallyOwned();
             builder.RegisterInstance(VersionUpdateStatus).ExternallyOwned();
-            builder.RegisterInstance(dynamicConfig).As<IDynamicConfig>().ExternallyOwned();
+            // Services take the config by its interface or by its own class.
+            builder.RegisterInstance(dynamicConfig).As(typeof(IDynamicConfig), dynamicConfig.GetType()).ExternallyOwned();
             if (_deepLinkHandler != null)
             {
                 builder.RegisterInstance(_deepLinkHandler).As<IDeepLinkHandler>().ExternallyOwned();
