@@ -3,6 +3,8 @@ using Evtero;
 using Evtero.Glyph;
 using Evtero.Renderers;
 using Evtero.Text;
+using Evtero.TtfFont;
+using Evtero.Internal.NativeBindings;
 using Xunit;
 
 namespace EngineSystems.Tests
@@ -98,6 +100,34 @@ namespace EngineSystems.Tests
 			line.EnableFormatter = true;
 			Assert.Equal("x7", shown);
 			Assert.False(line.IsWaterMarked);
+		}
+
+		[Fact]
+		public void TrueTypeFontLaysOutALineOfText()
+		{
+			NativeInitializer.Initialize();
+			var resource = FreeTypeResource.FromStream(System.IO.File.OpenRead("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf"));
+			TtfGlyphMap map = new TtfGlyphMapSource(resource, null).GetGlyphMap(true);
+			map.Context.Size = 20;
+			var provider = new GlyphLineProvider { GlyphMap = map, Text = "Hill" };
+
+			GlyphLine line = provider.GetGlyphLine();
+
+			Assert.Equal(4, line.Count);
+			Assert.Equal(new[] { 'H', 'i', 'l', 'l' }, new[] { (char)line.Glyphs[0].Id, (char)line.Glyphs[1].Id, (char)line.Glyphs[2].Id, (char)line.Glyphs[3].Id });
+			Assert.True(line.Advance[0].X > line.Advance[1].X, "H is wider than i");
+			Assert.Equal(line.Advance[2].X, line.Advance[3].X);
+			Assert.Equal(line.Advance[0].X + line.Advance[1].X + line.Advance[2].X + line.Advance[3].X, line.Bounds.Width);
+			Assert.Equal(map.LineHeight, line.Bounds.Height);
+			Assert.InRange(map.LineHeight, 20, 26);
+			Glyph h = line.Glyphs[0];
+			Assert.True(h.SourceWidth > 0 && h.SourceHeight > 0);
+			Assert.True(h.U1 >= 0 && h.U2 <= 1 && h.U1 < h.U2 && h.V1 < h.V2);
+			Assert.InRange(h.Offset.Y, 0, map.BaseOffset);
+
+			map.Context.Size = 40;
+			Assert.True(provider.GetGlyphLine().Bounds.Width > line.Bounds.Width * 1.8f, "a bigger size lays out wider");
+			map.Dispose();
 		}
 	}
 }

@@ -42,6 +42,9 @@ namespace Evtero.Internal.NativeBindings.FreeType
 
         [DllImport(FreetypeDll, CallingConvention = CallingConvention.Cdecl)]
         unsafe static internal extern void FT_EX_Done_GlyphBatch(GlyphBitmapDescription* bitmapDescription);
+        /// <summary> Set once the engine's FT_EX_* batch calls turn out missing from the loaded FreeType. </summary>
+        private static bool _managedBatch;
+
         public override Error InitFreeType(out IntPtr library)
         {
             return FT_Init_FreeType(out library);
@@ -81,18 +84,42 @@ namespace Evtero.Internal.NativeBindings.FreeType
         public override unsafe Error ExGetGlyphBatch(IntPtr face, GlyphBitmapDescription* bitmapDescription, GlyphDescription* glyphDescription,
             int glyphCount, int maxFreeSizeW, int maxFreeSizeH)
         {
-            return FT_EX_Get_GlyphBatch(face, bitmapDescription, glyphDescription, glyphCount, maxFreeSizeW, maxFreeSizeH);
+            if (_managedBatch)
+                return FreeTypeGlyphBatch.Render(face, bitmapDescription, glyphDescription, glyphCount, maxFreeSizeW, maxFreeSizeH);
+            try
+            {
+                return FT_EX_Get_GlyphBatch(face, bitmapDescription, glyphDescription, glyphCount, maxFreeSizeW, maxFreeSizeH);
+            }
+            catch (EntryPointNotFoundException)
+            {
+                // A stock FreeType: the engine's batch extension is not in it.
+                _managedBatch = true;
+                return FreeTypeGlyphBatch.Render(face, bitmapDescription, glyphDescription, glyphCount, maxFreeSizeW, maxFreeSizeH);
+            }
         }
 
         public override unsafe Error ExGetGlyphBatchStroke(IntPtr library, IntPtr face, GlyphBitmapDescription* bitmapDescription, GlyphDescription* glyphDescription,
             int glyphCount, int maxFreeSizeW, int maxFreeSizeH, int strokeType, float radius)
         {
-            return FT_EX_Get_GlyphBatchStroke(library, face, bitmapDescription, glyphDescription, glyphCount, maxFreeSizeW, maxFreeSizeH, strokeType, radius);
+            if (_managedBatch)
+                return FreeTypeGlyphBatch.Render(face, bitmapDescription, glyphDescription, glyphCount, maxFreeSizeW, maxFreeSizeH);
+            try
+            {
+                return FT_EX_Get_GlyphBatchStroke(library, face, bitmapDescription, glyphDescription, glyphCount, maxFreeSizeW, maxFreeSizeH, strokeType, radius);
+            }
+            catch (EntryPointNotFoundException)
+            {
+                _managedBatch = true;
+                return FreeTypeGlyphBatch.Render(face, bitmapDescription, glyphDescription, glyphCount, maxFreeSizeW, maxFreeSizeH);
+            }
         }
 
         public override unsafe void ExDoneGlyphBatch(GlyphBitmapDescription* bitmapDescription)
         {
-            FT_EX_Done_GlyphBatch(bitmapDescription);
+            if (_managedBatch)
+                FreeTypeGlyphBatch.Done(bitmapDescription);
+            else
+                FT_EX_Done_GlyphBatch(bitmapDescription);
         }
 
         public override unsafe void GetMetrics(IntPtr face, out FontMetrics fontMetrics)
