@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Evtero.Images;
 using Evtero.Resource.BitmapFont;
+using Evtero.Resource.Particles;
 using Evtero.Resource.Scene.V3;
 using Evtero.Resource.Sprite;
 using Evtero.Resource.Texture;
@@ -19,7 +20,7 @@ namespace Evtero.Resource.Package
     /// Each section is an id, a byte size, an element count and the elements, read in place by
     /// SectionFetcher. Strings are (length, offset) pairs into the byte section, int arrays
     /// (count, offset) pairs into the int section, and the named records refer to both by index.
-    /// The whole package is held in one unmanaged block for its lifetime. Scenes: BinaryPackage.Scene.cs.
+    /// The whole package is held in one unmanaged block for its lifetime. Scenes: BinaryPackage.Scene.cs; particles: BinaryPackage.Particles.cs.
     /// </summary>
     public unsafe partial class BinaryPackage : Package
     {
@@ -59,6 +60,7 @@ namespace Evtero.Resource.Package
             AddEntries<TextureOptionResource, TextureOptionData>(SectionFetcher.TextureOptionSection, d => d.NameIndex);
             AddEntries<SceneV3Resource, SceneData2>(SectionFetcher.SceneV31Section, d => d.NameIndex);
             AddEntries<SceneV2Resource, SceneData2>(SectionFetcher.SceneV31Section, d => d.NameIndex);
+            AddEntries<ParticlesResource, ParticlesData>(SectionFetcher.ParticlesSection, d => d.NameIndex);
         }
 
         /// <summary>
@@ -94,6 +96,8 @@ namespace Evtero.Resource.Package
                 return ReadSceneV3(index);
             if (type == typeof(SceneV2Resource))
                 return ReadSceneV2(index);
+            if (type == typeof(ParticlesResource))
+                return ReadParticles(index);
             return null;
         }
 
