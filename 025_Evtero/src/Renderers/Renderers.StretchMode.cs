@@ -19,6 +19,9 @@ namespace Evtero.Renderers
 		Uniform = Outside,
 		UniformToFill = Outside,
 		BestFill = Outside,
+		// The video player's names: the frame resized to fit inside its bounds, keeping its aspect.
+		Resize = Fit,
+		Bound = Fit,
 		Outside = 4,	// Drawables are resized to cover the control.
 	}
 }

@@ -6,7 +6,9 @@ namespace Evtero.Graphics.States
     /// </summary>
     public class ProjectionState
     {
-        public readonly ProjectionDescription Description;
+        // Not readonly: the scene nodes read its planes through ref locals (writing them would not
+        // rebuild Projection).
+        public ProjectionDescription Description;
         public Matrix4D Projection;
         public ProjectionState()
         {

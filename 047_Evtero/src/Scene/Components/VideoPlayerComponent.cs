@@ -92,8 +92,8 @@
                 // is 0 by 0.
                 if (!Size.IsValueZero(ref frame.Resolution))
                 {
-                    Stretch.CalculateScale(StretchMode.Resize, StretchDirection.Both,
-                        ref frame.Bounds, ref frame.Resolution, ref scale);
+                    scale = Stretch.CalculateScale(StretchMode.Resize, StretchDirection.Both,
+                        in frame.Bounds, in frame.Resolution);
                 }
 
                 // The product is truncated toward zero; for example 1920 * 0.5 gives 960 and 333 *
