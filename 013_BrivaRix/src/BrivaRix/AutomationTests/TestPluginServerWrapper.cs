@@ -22,8 +22,13 @@ namespace BrivaRix.AutomationTests
         [System.Diagnostics.Conditional("DEV_BUILD")]
         public void Initialize(GameV3 game, IContainer container, HostingPlatform hostingPlatform, int port)
         {
-            // The communicator plugin drives the game; the container adds any plugin registered in it.
-            var plugins = new List<ITestPlugin> { new CommunicationPlugin(game) };
+            // The communicator plugin drives a V3 game; the container adds any plugin registered in it.
+            var plugins = new List<ITestPlugin>();
+            if (game != null)
+            {
+                plugins.Add(new CommunicationPlugin(game));
+            }
+
             plugins.AddRange(container.Resolve<IEnumerable<ITestPlugin>>());
 
             _server = new TestPluginServer(
