@@ -4,8 +4,10 @@ using System.IO;
 using System.IO.Compression;
 using System.Runtime.InteropServices;
 using System.Text;
+using Evtero.Graphics;
 using Evtero.Images;
 using Evtero.Resource.BitmapFont;
+using Evtero.Resource.Mesh;
 using Evtero.Resource.Particles;
 using Evtero.Resource.Scene.V3;
 using Evtero.Resource.Sprite;
@@ -20,7 +22,7 @@ namespace Evtero.Resource.Package
     /// Each section is an id, a byte size, an element count and the elements, read in place by
     /// SectionFetcher. Strings are (length, offset) pairs into the byte section, int arrays
     /// (count, offset) pairs into the int section, and the named records refer to both by index.
-    /// The whole package is held in one unmanaged block for its lifetime. Scenes: BinaryPackage.Scene.cs; particles: BinaryPackage.Particles.cs.
+    /// The whole package is held in one unmanaged block for its lifetime. Scenes: BinaryPackage.Scene.cs; particles: BinaryPackage.Particles.cs; meshes: BinaryPackage.Mesh.cs.
     /// </summary>
     public unsafe partial class BinaryPackage : Package
     {
@@ -61,6 +63,8 @@ namespace Evtero.Resource.Package
             AddEntries<SceneV3Resource, SceneData2>(SectionFetcher.SceneV31Section, d => d.NameIndex);
             AddEntries<SceneV2Resource, SceneData2>(SectionFetcher.SceneV31Section, d => d.NameIndex);
             AddEntries<ParticlesResource, ParticlesData>(SectionFetcher.ParticlesSection, d => d.NameIndex);
+            AddEntries<MeshFrames<ushort, VertexPosition2DTexture>, MeshData>(SectionFetcher.MeshSection, d => d.NameIndex);
+            AddEntries<TexturedMeshResource<ushort, VertexPosition2DTexture>, MeshData>(SectionFetcher.MeshSection, d => d.NameIndex);
         }
 
         /// <summary>
@@ -98,6 +102,10 @@ namespace Evtero.Resource.Package
                 return ReadSceneV2(index);
             if (type == typeof(ParticlesResource))
                 return ReadParticles(index);
+            if (type == typeof(MeshFrames<ushort, VertexPosition2DTexture>))
+                return ReadMeshFrames(index);
+            if (type == typeof(TexturedMeshResource<ushort, VertexPosition2DTexture>))
+                return ReadTexturedMesh(index);
             return null;
         }
 
