@@ -39,7 +39,7 @@ namespace Evtero.Scene.V3
 			map.Register<Text3DRendererNode, bool>("UseAdvance", (o, v) => o.TextRenderer.UseAdvance = v, o => o.TextRenderer.UseAdvance, true);
 			// Enums go through int; the casts do no range check, so any int is stored as is.
 			map.Register<Text3DRendererNode, int>("StretchMode", (o, v) => o.TextRenderer.StretchMode = (StretchMode)v, o => (int)o.TextRenderer.StretchMode, (int)StretchMode.None);
-			map.Register<Text3DRendererNode, int>("StretchDirection", (o, v) => o.TextRenderer.StretchDirection = (StretchDirection)v, o => (int)o.TextRenderer.StretchDirection, (int)StretchDirection.Horizontal);
+			map.Register<Text3DRendererNode, int>("StretchDirection", (o, v) => o.TextRenderer.StretchDirection = (StretchDirection)v, o => (int)o.TextRenderer.StretchDirection, (int)StretchDirection.Both);
 			map.Register<Text3DRendererNode, int>("HAlignment", (o, v) => o.TextRenderer.HorizontalAlignment = (HAlignment)v, o => (int)o.TextRenderer.HorizontalAlignment, (int)HAlignment.LEFT);
 			map.Register<Text3DRendererNode, int>("VAlignment", (o, v) => o.TextRenderer.VerticalAlignment = (VAlignment)v, o => (int)o.TextRenderer.VerticalAlignment, (int)VAlignment.TOP);
 			// FormattedText

@@ -8,6 +8,10 @@ namespace Evtero.Renderers
 		None,
 		Left,
 		Center,
-		Right
+		Right,
+		// Upper-case names other versions use.
+		LEFT = Left,
+		CENTER = Center,
+		RIGHT = Right
 	}
 }

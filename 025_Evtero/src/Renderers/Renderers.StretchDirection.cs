@@ -16,6 +16,8 @@ namespace Evtero.Renderers
 		/// <summary>
 		/// The texture may grow but never shrinks below its current size.
 		/// </summary>
-		UpOnly      // Текстура может быть растянута только вверх, не ниже текущего размера.
+		UpOnly,     // Текстура может быть растянута только вверх, не ниже текущего размера.
+		// The lower-case name the scroll bar nodes use.
+		both = Both
 	}
 }

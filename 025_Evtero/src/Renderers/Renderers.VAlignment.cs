@@ -8,6 +8,9 @@ namespace Evtero.Renderers
 		None,
 		Top,
 		Center,
-		Bottom
+		Bottom,
+		// Upper-case names other versions use.
+		TOP = Top,
+		BOTTOM = Bottom
 	}
 }

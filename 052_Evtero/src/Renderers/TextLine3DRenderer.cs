@@ -1,4 +1,5 @@
 using Evtero.Glyph;
+using Evtero.Graphics;
 using Evtero.Graphics.Batching;
 
 namespace Evtero.Renderers
@@ -44,5 +45,49 @@ namespace Evtero.Renderers
         public SizeF TextBounds { get { return _glyphLineProvider.GetGlyphLine().Bounds; } }
         public GlyphLineProvider GlyphLineProvider { get { return _glyphLineProvider; } }
         public RenderGlyphLineProvider RenderGlyphLineProvider { get { return _renderGlyphLineProvider; } }
+
+        /// <summary>
+        /// As many glyphs as one batch of the 2D line renderer holds, across all layers.
+        /// </summary>
+        private const int MaxGlyphsInOneBatchCount = 65532 / 6;
+
+        /// <summary>
+        /// Draws the laid-out line in 3D space: the line's stretch scale acts before the
+        /// transform, style sub layers (unscaled, as the 2D renderer draws them) go under the
+        /// glyphs, all in one colour.
+        /// </summary>
+        public void Draw(Matrix4D transform, Color color, QuadBatch3D quadBatch)
+        {
+            ref readonly RenderGlyphLine renderGlyphLine = ref _renderGlyphLineProvider.GetRenderGlyphLine();
+            int count = renderGlyphLine.Count;
+            if (count <= 0)
+                return;
+
+            Matrix4D scaledTransform = transform;
+            Vector2D scale = renderGlyphLine.Scale;
+            if (!Vector2D.Equals(scale, Vector2D.One))
+                Matrix4D.Scale(in transform, scale.X, scale.Y, 1f, out scaledTransform);
+
+            RenderQuad[,] subGlyphs = renderGlyphLine.RenderSubGlyphs;
+            int subLayersCount = subGlyphs?.GetLength(0) ?? 0;
+            int layersCount = subLayersCount + 1;
+            int maxGlyphsPerLayerInBatch = MaxGlyphsInOneBatchCount / layersCount;
+
+            int offset = 0;
+            while (offset < count)
+            {
+                int chunk = count - offset > maxGlyphsPerLayerInBatch ? maxGlyphsPerLayerInBatch : count - offset;
+                quadBatch.BeginBatch(renderGlyphLine.Texture, chunk * layersCount);
+
+                for (int layer = 0; layer < subLayersCount; layer++)
+                {
+                    for (int i = offset; i < offset + chunk; i++)
+                        quadBatch.AddQuad(subGlyphs[layer, i], transform, color);
+                }
+
+                quadBatch.AddGlyphs(renderGlyphLine.RenderGlyphs, offset, chunk, scaledTransform, color);
+                offset += chunk;
+            }
+        }
     }
 }
