@@ -27,6 +27,9 @@ namespace EngineContent.Tests
             Directory.CreateDirectory(Folder);
             Platform = new NullPlatform(new NullPlatformOptions { CurrentDirectory = Folder });
             Game = new DefaultGame(Platform, 1);
+            // The null platform installs its game-loop context on this thread; no loop runs here, so
+            // awaits go back to the thread pool.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
         }
 
         public void Write(string name, string text) => Write(name, Encoding.UTF8.GetBytes(text));
