@@ -27,7 +27,7 @@ namespace Evtero.Particles.Emotion
 			var colorF = new ColorF(color);
 			var colorU = colorF;
 
-			var builder = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType)!;
+			var builder = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType)!;
 
 			// ParticlesData is pinned for the whole draw so raw pointers into it stay valid. The
 			// array must hold at least ParticlesCount records of the cast struct.
@@ -152,7 +152,7 @@ namespace Evtero.Particles.Emotion
 			var colorF = new ColorF(color);
 			var colorU = colorF;
 
-			var builder = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType)!;
+			var builder = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType)!;
 
 			fixed (byte* particlesData = particleLayer.ParticlesData)
 			{
@@ -264,7 +264,7 @@ namespace Evtero.Particles.Emotion
 			var colorF = new ColorF(color);
 			var colorU = colorF;
 
-			var builder = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType)!;
+			var builder = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType)!;
 
 			fixed (byte* particlesData = particleLayer.ParticlesData)
 			{
@@ -360,7 +360,7 @@ namespace Evtero.Particles.Emotion
 			var colorF = new ColorF(color);
 			var colorU = colorF;
 
-			var builder = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType)!;
+			var builder = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType)!;
 
 			fixed (byte* particlesData = particleLayer.ParticlesData)
 			{
@@ -454,7 +454,7 @@ namespace Evtero.Particles.Emotion
 			var colorF = new ColorF(color);
 			var colorU = colorF;
 
-			var builder = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType)!;
+			var builder = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType)!;
 
 			fixed (byte* particlesData = particleLayer.ParticlesData)
 			{
@@ -547,7 +547,7 @@ namespace Evtero.Particles.Emotion
 			var colorF = new ColorF(color);
 			var colorU = colorF;
 
-			var builder = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType)!;
+			var builder = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType)!;
 
 			var rd_n = default(Vector2D);
 
@@ -659,7 +659,7 @@ namespace Evtero.Particles.Emotion
 			var colorF = new ColorF(color);
 			var colorU = colorF;
 
-			var builder = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType)!;
+			var builder = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType)!;
 
 			var rd_n = default(Vector2D);
 

@@ -27,7 +27,7 @@ namespace Evtero.Particles.Emotion
             var colorDefaultF = new ColorF(color);
             var colorF = colorDefaultF;
             // The layout requested here must match the vertex type pDest is cast to below.
-            var buffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+            var buffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
             // The fixed block pins the array while the pointer is in use. ParticlesData must hold
             // ParticlesCount packed Particle5341192 records, because the pointer reads are not
             // bounds-checked.
@@ -133,7 +133,7 @@ namespace Evtero.Particles.Emotion
             // The colour is kept as Color rather than ColorF to match VertexPosition2DColorTexture
             // and the layout requested below.
             var colorDefaultF = color;
-            var buffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorTexture.Description.IntType);
+            var buffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorTexture.Description.IntType);
             fixed (byte* pParticlesData = particleLayer.ParticlesData)
             {
                 // ParticlesData must hold ParticlesCount packed Particle5505096 records.
@@ -214,7 +214,7 @@ namespace Evtero.Particles.Emotion
             var count = particleLayer.ParticlesCount;
             var colorDefaultF = new ColorF(color);
             var colorF = colorDefaultF;
-            var buffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+            var buffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
             fixed (byte* pParticlesData = particleLayer.ParticlesData)
             {
                 var currentParticlePtr = (Particle1179648*)pParticlesData;
@@ -289,7 +289,7 @@ namespace Evtero.Particles.Emotion
             var count = particleLayer.ParticlesCount;
             var colorDefaultF = new ColorF(color);
             var colorF = colorDefaultF;
-            var buffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+            var buffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
             fixed (byte* pParticlesData = particleLayer.ParticlesData)
             {
                 var currentParticlePtr = (Particle1146880*)pParticlesData;
@@ -362,7 +362,7 @@ namespace Evtero.Particles.Emotion
             var count = particleLayer.ParticlesCount;
             var colorDefaultF = new ColorF(color);
             var colorF = colorDefaultF;
-            var buffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+            var buffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
             fixed (byte* pParticlesData = particleLayer.ParticlesData)
             {
                 var currentParticlePtr = (Particle5488712*)pParticlesData;
@@ -445,7 +445,7 @@ namespace Evtero.Particles.Emotion
             var count = particleLayer.ParticlesCount;
             var colorDefaultF = new ColorF(color);
             var colorF = colorDefaultF;
-            var buffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+            var buffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
             fixed (byte* pParticlesData = particleLayer.ParticlesData)
             {
                 var currentParticlePtr = (Particle5373960*)pParticlesData;
@@ -520,7 +520,7 @@ namespace Evtero.Particles.Emotion
             var count = particleLayer.ParticlesCount;
             var colorDefaultF = new ColorF(color);
             var colorF = colorDefaultF;
-            var buffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+            var buffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
             fixed (byte* pParticlesData = particleLayer.ParticlesData)
             {
                 var currentParticlePtr = (Particle5455880*)pParticlesData;

@@ -29,7 +29,7 @@ namespace Evtero.Particles.Emotion
 			var baseColor = new ColorF( color );
 			var colorBuffer = baseColor;
 
-			var renderBuffer = batchStateManager.UseQuadRenderBuffer( VertexLayout.LayoutPosition2DColorFTexture.Description.IntType );
+			var renderBuffer = batchStateManager.UseQuadRenderBuffer( Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType );
 
 			fixed ( byte* particleData = particleLayer.ParticlesData )
 			{
@@ -161,7 +161,7 @@ namespace Evtero.Particles.Emotion
 			var baseColor = new ColorF( color );
 			var colorBuffer = baseColor;
 
-			var renderBuffer = batchStateManager.UseQuadRenderBuffer( VertexLayout.LayoutPosition2DColorFTexture.Description.IntType );
+			var renderBuffer = batchStateManager.UseQuadRenderBuffer( Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType );
 
 			fixed ( byte* particleData = particleLayer.ParticlesData )
 			{
@@ -274,7 +274,7 @@ namespace Evtero.Particles.Emotion
 			var baseColor = new ColorF( color );
 			var colorBuffer = baseColor;
 
-			var renderBuffer = batchStateManager.UseQuadRenderBuffer( VertexLayout.LayoutPosition2DColorFTexture.Description.IntType );
+			var renderBuffer = batchStateManager.UseQuadRenderBuffer( Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType );
 
 			fixed ( byte* particleData = particleLayer.ParticlesData )
 			{
@@ -390,7 +390,7 @@ namespace Evtero.Particles.Emotion
 			var baseColor = new ColorF( color );
 			var colorBuffer = baseColor;
 
-			var renderBuffer = batchStateManager.UseQuadRenderBuffer( VertexLayout.LayoutPosition2DColorFTexture.Description.IntType );
+			var renderBuffer = batchStateManager.UseQuadRenderBuffer( Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType );
 
 			fixed ( byte* particleData = particleLayer.ParticlesData )
 			{

@@ -31,7 +31,7 @@ namespace Evtero.Particles.Emotion
             int particleCount = particleLayer.ParticlesCount;
             ColorF vertexColor = ColorF.White;
 
-            int quadRenderBufferIntType = VertexLayout.LayoutPosition2DColorFTexture.Description.IntType;
+            int quadRenderBufferIntType = Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType;
             IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(quadRenderBufferIntType);
 
             fixed (byte* lParticlesData = particleLayer.ParticlesData) {

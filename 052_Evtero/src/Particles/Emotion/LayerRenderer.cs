@@ -40,7 +40,7 @@ namespace Evtero.Particles.Emotion
 
             var texture = sprite.Texture;
 
-            var vertexLayoutIntType = VertexLayout.LayoutPosition2DColorFTexture.Description.IntType;
+            var vertexLayoutIntType = Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType;
             int particleCount = particleLayer.ParticlesCount;
             var wColor = new ColorF(color);
             var renderBuffer = batchStateManager.UseQuadRenderBuffer(vertexLayoutIntType);

@@ -25,7 +25,7 @@ namespace Evtero.Particles.Emotion
 			int numberOfParticles = particleLayer.ParticlesCount;
 			// One color is shared by every vertex, so the byte-color vertex layout is used here.
 			Color colorCurrent = color;
-			IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorTexture.Description.IntType);
+			IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorTexture.Description.IntType);
 			// The pin keeps ParticlesData in place while it is read through pointers.
 			fixed (byte* p = particleLayer.ParticlesData)
 			{

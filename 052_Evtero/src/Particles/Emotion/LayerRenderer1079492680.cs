@@ -24,7 +24,7 @@ namespace Evtero.Particles.Emotion
             int particles = particleLayer.ParticlesCount;
             var basedColor = new ColorF(color);
             ColorF temporaryColor = basedColor;
-            IQuadRenderBuffer currentBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+            IQuadRenderBuffer currentBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
             // store values
             fixed (byte* particleArray = particleLayer.ParticlesData)
             {

@@ -21,7 +21,7 @@ namespace Evtero.Particles.Emotion
             ColorF color2 = new ColorF(color);
             ColorF color3 = color2;
             // The layout must match the VertexPosition2DColorFTexture cast below.
-            IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(((AbstractItem)VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
+            IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
             // The pinned bytes are read as packed structs, at least ParticlesCount of them.
             fixed (byte* particlesData = particleLayer.ParticlesData)
             {

@@ -27,7 +27,7 @@ namespace Evtero.Particles.Emotion
 			// stays at the base.
 			ColorF colorStart = new ColorF(color);
 			ColorF colorCurrent = colorStart;
-			IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+			IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 			// Pinned so the byte array cannot move while it is read as particle structs.
 			fixed (byte* p = particleLayer.ParticlesData)
 			{

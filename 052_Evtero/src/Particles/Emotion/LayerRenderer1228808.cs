@@ -33,7 +33,7 @@ ColorF colorOrigin = new ColorF(color);
 // Only R, G and A are overwritten per particle, so B always keeps the layer color's value.
 ColorF colorNew = colorOrigin;
 
-var renderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+var renderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 fixed (byte* particlesDataPtr = particleLayer.ParticlesData) {
     // The pinned bytes are read as consecutive Particle1228808 records.
     var particlesData = (Particle1228808*)particlesDataPtr;

@@ -28,7 +28,7 @@ namespace Evtero.Particles.Emotion
 			// red and green always stay at the caller's value.
 			ColorF colorStart = new ColorF(color);
 			ColorF colorCurrent = colorStart;
-			IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+			IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 			// Pins the packed particle bytes so the raw pointers stay valid while the quads are
 			// written.
 			fixed (byte* p = particleLayer.ParticlesData)

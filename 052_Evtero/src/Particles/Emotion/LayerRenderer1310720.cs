@@ -21,7 +21,7 @@ namespace Evtero.Particles.Emotion
             Color color2 = color;
             // This byte-colour layout must match the VertexPosition2DColorTexture cast on
             // AllocBuffer's result.
-            IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(((AbstractItem)VertexLayout.LayoutPosition2DColorTexture.Description).IntType);
+            IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorTexture.Description.IntType);
             // The pinned array must hold at least ParticlesCount packed structs.
             fixed (byte* particlesData = particleLayer.ParticlesData)
             {

@@ -24,7 +24,7 @@ namespace Evtero.Particles.Emotion
             var colorF = new ColorF(color);
             var colorOut = colorF;
 
-            var renderBuffer = batchStateManager.UseQuadRenderBuffer(((AbstractItem)VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
+            var renderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
             // The byte array is read as Particle1359880 records and must hold ParticlesCount of
             // them.
             fixed (byte* particleDataPtr = particleLayer.ParticlesData)

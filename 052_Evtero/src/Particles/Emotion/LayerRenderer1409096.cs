@@ -27,7 +27,7 @@ namespace Evtero.Particles.Emotion
             // R and A are never written below, so every particle keeps the layer colour's R and A.
             var renderColor = colorf;
 
-            var renderBuffer = batchStateManager.UseQuadRenderBuffer((int)VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+            var renderBuffer = batchStateManager.UseQuadRenderBuffer((int)Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 
             fixed (byte* bytesPtr = particleLayer.ParticlesData)
             {

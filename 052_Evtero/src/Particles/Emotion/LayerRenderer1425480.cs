@@ -33,7 +33,7 @@ ColorF colorOrigin = new ColorF(color);
 // Alpha is never taken from the particle; every quad gets the layer color's A.
 ColorF colorNew = colorOrigin;
 
-var renderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+var renderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 fixed (byte* particlesDataPtr = particleLayer.ParticlesData) {
     // ParticlesCount must not exceed the Particle1425480 records that fit in the pinned bytes.
     var particlesData = (Particle1425480*)particlesDataPtr;

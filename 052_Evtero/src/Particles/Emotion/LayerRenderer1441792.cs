@@ -27,7 +27,7 @@ namespace Evtero.Particles.Emotion
 			// for every quad.
 			ColorF colorStart = new ColorF(color);
 			ColorF colorCurrent = colorStart;
-			IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+			IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 			// Pins the particle bytes for the duration of the pointer reads.
 			fixed (byte* p = particleLayer.ParticlesData)
 			{

@@ -25,7 +25,7 @@ namespace Evtero.Particles.Emotion
             var count = particleLayer.ParticlesCount;
             var colorDefaultF = new ColorF(color);
             var colorF = colorDefaultF;
-            var buffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+            var buffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
             // ParticlesData must hold ParticlesCount packed Particle1458184 records, because the
             // pointer reads are not bounds-checked.
             fixed (byte* pParticlesData = particleLayer.ParticlesData)

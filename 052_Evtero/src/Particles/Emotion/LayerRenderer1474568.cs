@@ -33,7 +33,7 @@ ColorF colorOrigin = new ColorF(color);
 // Only G and A are overwritten per particle, so R and B always keep the layer color.
 ColorF colorNew = colorOrigin;
 
-var renderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+var renderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 fixed (byte* particlesDataPtr = particleLayer.ParticlesData) {
     var particlesData = (Particle1474568*)particlesDataPtr;
     int particleIndex = default;

@@ -33,7 +33,7 @@ ColorF colorOrigin = new ColorF(color);
 // Only R, G and A are overwritten per particle, so B always keeps the layer color's B.
 ColorF colorNew = colorOrigin;
 
-var renderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+var renderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 fixed (byte* particlesDataPtr = particleLayer.ParticlesData) {
     // ParticlesCount must not exceed the Particle1490952 records that fit in the pinned bytes.
     var particlesData = (Particle1490952*)particlesDataPtr;

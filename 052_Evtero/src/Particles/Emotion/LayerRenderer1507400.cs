@@ -18,7 +18,7 @@ namespace Evtero.Particles.Emotion {
 			int localCount = particleLayer.ParticlesCount;
 			ColorF colorFilter = new ColorF(color);
 			ColorF colorRender = colorFilter;
-			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 			// ParticlesData stays pinned while pointers read it. It must contain ParticlesCount
 			// records of this layout.
 			fixed (byte* particlePtrBase = particleLayer.ParticlesData) {

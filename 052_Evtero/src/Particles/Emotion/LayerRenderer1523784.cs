@@ -23,7 +23,7 @@ namespace Evtero.Particles.Emotion
             ColorF color3 = color2;
             // This layout must match the VertexPosition2DColorFTexture cast on AllocBuffer's
             // result.
-            IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(((AbstractItem)VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
+            IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
             // The pinned array is read as packed structs and must hold at least ParticlesCount of
             // them.
             fixed (byte* particlesData = particleLayer.ParticlesData)

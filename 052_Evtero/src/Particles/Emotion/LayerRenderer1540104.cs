@@ -33,7 +33,7 @@ ColorF colorOrigin = new ColorF(color);
 // Only G, B and A are overwritten per particle, so R always keeps the layer color's value.
 ColorF colorNew = colorOrigin;
 
-var renderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+var renderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 fixed (byte* particlesDataPtr = particleLayer.ParticlesData) {
     var particlesData = (Particle1540104*)particlesDataPtr;
     int particleIndex = default;

@@ -18,7 +18,7 @@ namespace Evtero.Particles.Emotion {
 			int localCount = particleLayer.ParticlesCount;
 			ColorF colorFilter = new ColorF(color);
 			ColorF colorRender = colorFilter;
-			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 			// The pin keeps the particle bytes fixed while pointers read them. The array must hold
 			// ParticlesCount records.
 			fixed (byte* particlePtrBase = particleLayer.ParticlesData) {

@@ -27,7 +27,7 @@ namespace Evtero.Particles.Emotion
 			// colorStart.
 			ColorF colorStart = new ColorF(color);
 			ColorF colorCurrent = colorStart;
-			IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+			IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 			// Pins ParticlesData while it is reinterpreted as particle structs.
 			fixed (byte* p = particleLayer.ParticlesData)
 			{

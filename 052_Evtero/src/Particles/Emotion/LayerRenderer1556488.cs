@@ -25,7 +25,7 @@ namespace Evtero.Particles.Emotion
             var colorF = new ColorF(color);
             var colorOut = colorF;
 
-            var renderBuffer = batchStateManager.UseQuadRenderBuffer(((AbstractItem)VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
+            var renderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
             // ParticlesData is pinned and read as Particle1556488 records, so it must hold at
             // least ParticlesCount of them.
             fixed (byte* particleDataPtr = particleLayer.ParticlesData)

@@ -32,7 +32,7 @@ namespace Evtero.Particles.Emotion
                     // Records are read as Particle5750856, so the layer's buffer must have been
                     // filled with that layout.
                     Particle5750856* layerParticlesPointer = (Particle5750856*)particlesDataPointer;
-                    quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+                    quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
                     int chunkParticlesCount;
                     while (particlesCount > 0)
                     {

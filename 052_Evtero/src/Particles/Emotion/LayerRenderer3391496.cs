@@ -28,7 +28,7 @@ namespace Evtero.Particles.Emotion
             // particle to the next.
             var renderColor = colorf;
 
-            var renderBuffer = batchStateManager.UseQuadRenderBuffer((int)VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+            var renderBuffer = batchStateManager.UseQuadRenderBuffer((int)Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 
             fixed (byte* bytesPtr = particleLayer.ParticlesData)
             {

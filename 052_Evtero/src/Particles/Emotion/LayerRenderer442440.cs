@@ -33,7 +33,7 @@ ColorF colorOrigin = new ColorF(color);
 // Only R, G and A are overwritten per particle, so B stays the layer color's B.
 ColorF colorNew = colorOrigin;
 
-var renderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+var renderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 fixed (byte* particlesDataPtr = particleLayer.ParticlesData) {
     var particlesData = (Particle442440*)particlesDataPtr;
     int particleIndex = default;

@@ -25,7 +25,7 @@ namespace Evtero.Particles.Emotion
 			Texture2D texture = spriteFrameSheet.Texture;
 			int numberOfParticles = particleLayer.ParticlesCount;
 			Color colorCurrent = color;
-			IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorTexture.Description.IntType);
+			IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorTexture.Description.IntType);
 			// Pins the particle bytes for the pointer reads and walks them in batches.
 			fixed (byte* p = particleLayer.ParticlesData)
 			{

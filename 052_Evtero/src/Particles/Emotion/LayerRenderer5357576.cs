@@ -22,7 +22,7 @@ namespace Evtero.Particles.Emotion
             ColorF color3 = color2;
             // The layout must match the VertexPosition2DColorFTexture cast on AllocBuffer's
             // result.
-            IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(((AbstractItem)VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
+            IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
             // The pinned array must hold at least ParticlesCount packed structs.
             fixed (byte* particlesData = particleLayer.ParticlesData)
             {

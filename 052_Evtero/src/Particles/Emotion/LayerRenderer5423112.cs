@@ -19,7 +19,7 @@ namespace Evtero.Particles.Emotion {
 			int localCount = particleLayer.ParticlesCount;
 			ColorF colorFilter = new ColorF(color);
 			ColorF colorRender = colorFilter;
-			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 			// Pinning keeps ParticlesData in place while raw pointers into it are live. It must
 			// hold ParticlesCount records of this layout.
 			fixed (byte* particlePtrBase = particleLayer.ParticlesData) {

@@ -25,7 +25,7 @@ namespace Evtero.Particles.Emotion
 			int numberOfParticles = particleLayer.ParticlesCount;
 			// The byte color is shared by every vertex because there is no per-particle tint.
 			Color colorCurrent = color;
-			IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorTexture.Description.IntType);
+			IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorTexture.Description.IntType);
 			// The pin holds the particle array in place for the duration of the pointer walk.
 			fixed (byte* p = particleLayer.ParticlesData)
 			{

@@ -24,7 +24,7 @@ namespace Evtero.Particles.Emotion
             var colorF = new ColorF(color);
             var colorOut = colorF;
 
-            var renderBuffer = batchStateManager.UseQuadRenderBuffer(((AbstractItem)VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
+            var renderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
             // ParticlesData is read as Particle5619784 records and must cover ParticlesCount of
             // them.
             fixed (byte* particleDataPtr = particleLayer.ParticlesData)

@@ -35,7 +35,7 @@ ColorF colorOrigin = new ColorF(color);
 // Only A is overwritten per particle; R, G and B always keep the layer color.
 ColorF colorNew = colorOrigin;
 
-var renderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+var renderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 fixed (byte* particlesDataPtr = particleLayer.ParticlesData) {
     var particlesData = (Particle5636168*)particlesDataPtr;
     int particleIndex = default;

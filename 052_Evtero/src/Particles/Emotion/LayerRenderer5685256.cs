@@ -35,7 +35,7 @@ ColorF colorOrigin = new ColorF(color);
 // Only R, G and A are overwritten per particle, so B keeps the layer color's B.
 ColorF colorNew = colorOrigin;
 
-var renderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+var renderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 fixed (byte* particlesDataPtr = particleLayer.ParticlesData) {
     var particlesData = (Particle5685256*)particlesDataPtr;
     int particleIndex = default;

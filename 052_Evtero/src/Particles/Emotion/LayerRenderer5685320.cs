@@ -21,7 +21,7 @@ namespace Evtero.Particles.Emotion
             ColorF color2 = new ColorF(color);
             ColorF color3 = color2;
             // Must match the VertexPosition2DColorFTexture cast on AllocBuffer's result.
-            IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(((AbstractItem)VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
+            IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
             // The array stays pinned for the whole draw and must hold at least ParticlesCount
             // packed structs.
             fixed (byte* particlesData = particleLayer.ParticlesData)

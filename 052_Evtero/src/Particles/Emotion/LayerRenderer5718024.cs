@@ -30,7 +30,7 @@ namespace Evtero.Particles.Emotion
 
             // All quads in this method share the position, float colour and texture-coordinate
             // vertex layout that is cast to below.
-            var renderBuffer = batchStateManager.UseQuadRenderBuffer((int)VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+            var renderBuffer = batchStateManager.UseQuadRenderBuffer((int)Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 
             fixed (byte* bytesPtr = particleLayer.ParticlesData)
             {

@@ -28,7 +28,7 @@ namespace Evtero.Particles.Emotion
 			// channels, so nothing carries over between particles.
 			ColorF colorStart = new ColorF(color);
 			ColorF colorCurrent = colorStart;
-			IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+			IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 			// The pointers stay valid only inside this fixed block.
 			fixed (byte* p = particleLayer.ParticlesData)
 			{

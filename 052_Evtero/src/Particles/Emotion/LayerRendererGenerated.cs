@@ -29,7 +29,7 @@ namespace Evtero.Particles.Emotion
 			// The same working color is reused for every particle. Only alpha is overwritten per
 			// particle, so R, G and B always stay at the base color.
 			ColorF particleColor = baseColor;
-			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 			// Pinning keeps the particle bytes from moving while raw pointers into them are in
 			// use. With a count of zero the loop below never runs, so no buffer is prepared.
 			fixed (byte* data = particleLayer.ParticlesData)
@@ -143,7 +143,7 @@ namespace Evtero.Particles.Emotion
 			int remaining = particleLayer.ParticlesCount;
 			ColorF baseColor = new ColorF(in color);
 			ColorF particleColor = baseColor;
-			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 			fixed (byte* data = particleLayer.ParticlesData)
 			{
 				Particle1212424* particles = (Particle1212424*)data;
@@ -227,7 +227,7 @@ namespace Evtero.Particles.Emotion
 			int remaining = particleLayer.ParticlesCount;
 			ColorF baseColor = new ColorF(in color);
 			ColorF particleColor = baseColor;
-			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 			fixed (byte* data = particleLayer.ParticlesData)
 			{
 				Particle5701640* particles = (Particle5701640*)data;
@@ -320,7 +320,7 @@ namespace Evtero.Particles.Emotion
 			int remaining = particleLayer.ParticlesCount;
 			ColorF baseColor = new ColorF(in color);
 			ColorF particleColor = baseColor;
-			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 			fixed (byte* data = particleLayer.ParticlesData)
 			{
 				Particle1163272* particles = (Particle1163272*)data;
@@ -405,7 +405,7 @@ namespace Evtero.Particles.Emotion
 			int remaining = particleLayer.ParticlesCount;
 			ColorF baseColor = new ColorF(in color);
 			ColorF particleColor = baseColor;
-			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 			fixed (byte* data = particleLayer.ParticlesData)
 			{
 				Particle1278024* particles = (Particle1278024*)data;
@@ -488,7 +488,7 @@ namespace Evtero.Particles.Emotion
 			int remaining = particleLayer.ParticlesCount;
 			ColorF baseColor = new ColorF(in color);
 			ColorF particleColor = baseColor;
-			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 			fixed (byte* data = particleLayer.ParticlesData)
 			{
 				// The data is read as Particle1277960, so the layer must have been filled with
@@ -570,7 +570,7 @@ namespace Evtero.Particles.Emotion
 			int remaining = particleLayer.ParticlesCount;
 			ColorF baseColor = new ColorF(in color);
 			ColorF particleColor = baseColor;
-			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 			fixed (byte* data = particleLayer.ParticlesData)
 			{
 				Particle5374024* particles = (Particle5374024*)data;
@@ -660,7 +660,7 @@ namespace Evtero.Particles.Emotion
 			int remaining = particleLayer.ParticlesCount;
 			ColorF baseColor = new ColorF(in color);
 			ColorF particleColor = baseColor;
-			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
+			IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 			fixed (byte* data = particleLayer.ParticlesData)
 			{
 				Particle1261576* particles = (Particle1261576*)data;

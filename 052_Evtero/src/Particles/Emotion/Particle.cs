@@ -18,7 +18,7 @@ namespace Evtero.Particles.Emotion
             int part = particleLayer.ParticlesCount;
             Evtero.Color renderColor = color;
             Evtero.Graphics.Batching.IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(
-                ((Evtero.Utils.AbstractItem)Evtero.Graphics.VertexLayout.LayoutPosition2DColorTexture.Description).IntType);
+                Evtero.Graphics.VertexLayout.LayoutPosition2DColorTexture.Description.IntType);
 
             // Pinning keeps ParticlesData from moving while raw pointers into it are in use. The
             // bytes are read as ParticlesCount consecutive particle structs of this kind.
@@ -129,7 +129,7 @@ namespace Evtero.Particles.Emotion
             var renderColor = new Evtero.ColorF(color);
             Evtero.ColorF localColor = renderColor;
             Evtero.Graphics.Batching.IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(
-                ((Evtero.Utils.AbstractItem)Evtero.Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
+                Evtero.Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 
             fixed (byte * ptrParticles = particleLayer.ParticlesData)
             {
@@ -226,7 +226,7 @@ namespace Evtero.Particles.Emotion
             var renderColor = new Evtero.ColorF(color);
             Evtero.ColorF localColor = renderColor;
             Evtero.Graphics.Batching.IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(
-                ((Evtero.Utils.AbstractItem)Evtero.Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
+                Evtero.Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 
             fixed (byte * ptrParticles = particleLayer.ParticlesData)
             {
@@ -308,7 +308,7 @@ namespace Evtero.Particles.Emotion
             int part = particleLayer.ParticlesCount;
             Evtero.Color renderColor = color;
             Evtero.Graphics.Batching.IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(
-                ((Evtero.Utils.AbstractItem)Evtero.Graphics.VertexLayout.LayoutPosition2DColorTexture.Description).IntType);
+                Evtero.Graphics.VertexLayout.LayoutPosition2DColorTexture.Description.IntType);
 
             fixed (byte * ptrParticles = particleLayer.ParticlesData)
             {
@@ -395,7 +395,7 @@ namespace Evtero.Particles.Emotion
             int part = particleLayer.ParticlesCount;
             Evtero.Color renderColor = color;
             Evtero.Graphics.Batching.IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(
-                ((Evtero.Utils.AbstractItem)Evtero.Graphics.VertexLayout.LayoutPosition2DColorTexture.Description).IntType);
+                Evtero.Graphics.VertexLayout.LayoutPosition2DColorTexture.Description.IntType);
 
             fixed (byte * ptrParticles = particleLayer.ParticlesData)
             {
@@ -479,7 +479,7 @@ namespace Evtero.Particles.Emotion
             int part = particleLayer.ParticlesCount;
             Evtero.Color renderColor = color;
             Evtero.Graphics.Batching.IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(
-                ((Evtero.Utils.AbstractItem)Evtero.Graphics.VertexLayout.LayoutPosition2DColorTexture.Description).IntType);
+                Evtero.Graphics.VertexLayout.LayoutPosition2DColorTexture.Description.IntType);
 
             fixed (byte * ptrParticles = particleLayer.ParticlesData)
             {
@@ -559,7 +559,7 @@ namespace Evtero.Particles.Emotion
             var renderColor = new Evtero.ColorF(color);
             Evtero.ColorF localColor = renderColor;
             Evtero.Graphics.Batching.IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(
-                ((Evtero.Utils.AbstractItem)Evtero.Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
+                Evtero.Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 
             fixed (byte * ptrParticles = particleLayer.ParticlesData)
             {
@@ -647,7 +647,7 @@ namespace Evtero.Particles.Emotion
             var renderColor = new Evtero.ColorF(color);
             Evtero.ColorF localColor = renderColor;
             Evtero.Graphics.Batching.IQuadRenderBuffer renderBuffer = batchStateManager.UseQuadRenderBuffer(
-                ((Evtero.Utils.AbstractItem)Evtero.Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
+                Evtero.Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 
             fixed (byte * ptrParticles = particleLayer.ParticlesData)
             {

@@ -64,7 +64,7 @@ public class LayerRenderer1556552 : LayerRenderer
 		var colorF = new ColorF(color);
 		var localColor = colorF;
 		var renderBuffer = batchStateManager.UseQuadRenderBuffer(
-			((AbstractItem)VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
+			Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 		// Pinning keeps the particle array from moving while it is read through a raw pointer.
 		fixed(void* bufferPtr = particleLayer.ParticlesData){
 			var particles = (Particle1556552*)bufferPtr;
@@ -170,7 +170,7 @@ public class LayerRenderer1294344 : LayerRenderer
 		var colorF = new ColorF(color);
 		var localColor = colorF;
 		var renderBuffer = batchStateManager.UseQuadRenderBuffer(
-			((AbstractItem)VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
+			Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 		fixed(void* bufferPtr = particleLayer.ParticlesData){
 			var particles = (Particle1294344*)bufferPtr;
 			int i = 0;
@@ -253,7 +253,7 @@ public class LayerRenderer1130504 : LayerRenderer
 		var colorF = new ColorF(color);
 		var localColor = colorF;
 		var renderBuffer = batchStateManager.UseQuadRenderBuffer(
-			((AbstractItem)VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
+			Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 		fixed(void* bufferPtr = particleLayer.ParticlesData){
 			var particles = (Particle1130504*)bufferPtr;
 			int i = 0;
@@ -332,7 +332,7 @@ public class LayerRenderer1294336 : LayerRenderer
 		var colorF = new ColorF(color);
 		var localColor = colorF;
 		var renderBuffer = batchStateManager.UseQuadRenderBuffer(
-			((AbstractItem)VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
+			Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 		fixed(void* bufferPtr = particleLayer.ParticlesData){
 			var particles = (Particle1294336*)bufferPtr;
 			int i = 0;
@@ -414,7 +414,7 @@ public class LayerRenderer5439496 : LayerRenderer
 		var colorF = new ColorF(color);
 		var localColor = colorF;
 		var renderBuffer = batchStateManager.UseQuadRenderBuffer(
-			((AbstractItem)VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
+			Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 		fixed(void* bufferPtr = particleLayer.ParticlesData){
 			var particles = (Particle5439496*)bufferPtr;
 			int i = 0;
@@ -502,7 +502,7 @@ public class LayerRenderer5439560 : LayerRenderer
 		var colorF = new ColorF(color);
 		var localColor = colorF;
 		var renderBuffer = batchStateManager.UseQuadRenderBuffer(
-			((AbstractItem)VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
+			Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 		fixed(void* bufferPtr = particleLayer.ParticlesData){
 			var particles = (Particle5439560*)bufferPtr;
 			int i = 0;
@@ -587,7 +587,7 @@ public class LayerRenderer1294408 : LayerRenderer
 		var colorF = new ColorF(color);
 		var localColor = colorF;
 		var renderBuffer = batchStateManager.UseQuadRenderBuffer(
-			((AbstractItem)VertexLayout.LayoutPosition2DColorFTexture.Description).IntType);
+			Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType);
 		fixed(void* bufferPtr = particleLayer.ParticlesData){
 			var particles = (Particle1294408*)bufferPtr;
 			int i = 0;
