@@ -67,5 +67,12 @@ namespace Evtero.Graphics.VertexLayout
             Step = step;
             Elements = elements;
         }
+
+        /// <summary>
+        /// A slot read per vertex (step 0), the form the model builders use.
+        /// </summary>
+        public SlotDescription(int stride, VertexElement[] elements) : this(stride, 0, elements)
+        {
+        }
     }
 }

@@ -62,7 +62,8 @@ namespace Evtero.Scene.V2.Layout
 		/// </summary>
 		protected override void DrawSelf(RenderContext renderContext)
 		{
-			DebugDrawLayoutBounds(renderContext.QuadBatch);
+			// The vertex-based batch: the outline is added as ready vertices.
+			DebugDrawLayoutBounds(renderContext.VertexBasedQuadBatch);
 		}
 
 		/// <summary>
