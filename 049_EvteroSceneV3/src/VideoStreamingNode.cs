@@ -184,7 +184,7 @@ namespace Evtero.Scene.V3
                 if (VideoFrame != null)
                 {
                     // Frame numbers start at zero, so a video of 300 frames ends at frame 299.
-                    if (VideoFrame.FrameNumber == VideoDescription.TotalFrames - 1)
+                    if (VideoFrame is Evtero.Video.VideoFrame decoded && decoded.FrameNumber == VideoDescription.TotalFrames - 1)
                     {
                         lastFrame = true;
                     }
