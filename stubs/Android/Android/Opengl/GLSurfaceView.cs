@@ -2,8 +2,9 @@
 // GL thread once it has a renderer: the thread runs queued events first, and while the view is
 // attached to a window and not paused it makes the EGL context through the config chooser and
 // context factory, then calls the renderer's OnSurfaceCreated, OnSurfaceChanged on each size
-// change and OnDrawFrame once a frame of the stand-in display (60 Hz). Pausing drops the window
-// surface, and the context too unless it is to be kept; detaching ends the thread.
+// change and OnDrawFrame once a frame of the stand-in display (60 Hz), on the host's EGL (Mesa,
+// off-screen). Pausing drops the window surface, and the context too unless it is to be kept;
+// detaching ends the thread.
 using System;
 using System.Collections.Generic;
 using System.Threading;
