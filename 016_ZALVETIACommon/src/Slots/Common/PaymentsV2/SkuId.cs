@@ -1,7 +1,7 @@
 namespace Slots.Common.PaymentsV2
 {
     /// <summary>
-    /// The products rewards and offers give, by the ids the server gives them.
+    /// The products that rewards and offers give.
     /// </summary>
     public enum SkuId
     {
