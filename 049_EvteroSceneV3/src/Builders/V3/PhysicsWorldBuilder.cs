@@ -8,7 +8,7 @@ namespace Evtero.Scene.V3.Builders.V3
     using Evtero.Utils;
     using System;
 
-    public sealed class PhysicsWorldBuilder
+    public sealed partial class PhysicsWorldBuilder
     {
         /// <summary>
         /// Dispatch table indexed by (int)JointType; a joint type whose slot is empty here makes

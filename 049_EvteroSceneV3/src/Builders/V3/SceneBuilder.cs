@@ -57,9 +57,9 @@ namespace Evtero.Scene.V3.Builders.V3
 		/// <summary>
 		/// These three hooks are optional and static, so one assignment affects every SceneBuilder.
 		/// Each is invoked only when it is non-null, after all node, state and layout bindings and
-		/// before actions are connected.
+		/// before actions are connected. The physics hook starts as PhysicsWorldBuilder.Bind.
 		/// </summary>
-		public static Action<GameComponent[], PhysicsWorldResource> PhysicsWorldBuilder;
+		public static Action<GameComponent[], PhysicsWorldResource> PhysicsWorldBuilder = global::Evtero.Scene.V3.Builders.V3.PhysicsWorldBuilder.Bind;
 
 		public static Action<GameComponent[], SceneV3Resource> Node3DBinder;
 
