@@ -126,6 +126,9 @@ namespace Android.Views
 
         internal void DispatchSystemUiVisibilityChanged(StatusBarVisibility visibility) => visibilityListener?.OnSystemUiVisibilityChange(visibility);
 
+        /// <summary>Hands the window's insets to this view and, in a group, to each child.</summary>
+        internal virtual void DispatchInsetsToTree(WindowInsets insets) => DispatchApplyWindowInsets(insets);
+
         protected virtual void OnAttachedToWindow() { }
         protected virtual void OnDetachedFromWindow() { }
 
@@ -191,6 +194,13 @@ namespace Android.Views
             base.DispatchAttachedToWindow();
             foreach (var child in children.ToArray())
                 child.DispatchAttachedToWindow();
+        }
+
+        internal override void DispatchInsetsToTree(WindowInsets insets)
+        {
+            base.DispatchInsetsToTree(insets);
+            foreach (var child in children.ToArray())
+                child.DispatchInsetsToTree(insets);
         }
 
         internal override void DispatchDetachedFromWindow()

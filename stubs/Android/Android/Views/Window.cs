@@ -82,7 +82,12 @@ namespace Android.Views
         {
             public DecorViewGroup(Android.Content.Context context, Window window) : base(context) { Window = window; }
             public Window Window { get; }
-            internal void Attach() => DispatchAttachedToWindow();
+            /// <summary>Attaches the views, then hands them the insets of the stand-in screen (no bars, no cutout).</summary>
+            internal void Attach()
+            {
+                DispatchAttachedToWindow();
+                DispatchInsetsToTree(new WindowInsets(null));
+            }
             internal void Detach() => DispatchDetachedFromWindow();
         }
     }
