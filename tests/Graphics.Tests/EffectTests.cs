@@ -119,6 +119,36 @@ namespace Graphics.Tests
             Assert.Equal(new byte[] { 0, 0, 0, 255 }, platform.View.ReadPixel(7, 4));
         }
 
+        [Theory]
+        [InlineData(true, 96, 192)]
+        [InlineData(false, 64, 160)]
+        public void DisplacementMovesWhereTheTextureIsSampledByItsMap(bool enable, int atTwo, int atFive)
+        {
+            using var platform = new GlTestPlatform(16, 16);
+            using var game = new Game(platform);
+            // Columns of red 0, 32, 64, ... drawn one pixel a texel.
+            var texture = CreateTexture(game.GraphicsDevice, 8, 8, (x, y) => (uint)(x * 32) | 0xFF000000u);
+            // Red three quarters and green one half: a shift of a quarter times the strength to
+            // the right, none down; strength one half moves the samples by about one texel.
+            var map = CreateTexture(game.GraphicsDevice, 2, 2, (x, y) => 191u | 128u << 8 | 0xFF000000u);
+            var effect = (Displacement)game.RenderSupport.EffectFactory.CreateEffect(Displacement.InterfaceMask);
+            effect.Enable = enable;
+            effect.Strength = 0.5f;
+            effect.SetTexture(map);
+            var placement = TransformOrigin2D.Identity;
+            effect.SetParameters(ref placement);
+            game.AddChild(new TextureComponent(game, texture)
+            {
+                Effect = effect,
+                SamplerState = game.RenderSupport.SamplerStatesManager.NearestClamp
+            });
+
+            game.RunOneFrame();
+
+            Assert.Equal(atTwo, platform.View.ReadPixel(2, 4)[0]);
+            Assert.Equal(atFive, platform.View.ReadPixel(5, 4)[0]);
+        }
+
         /// <summary>
         /// Fills the top half of its target red over green, before the frame.
         /// </summary>

@@ -120,8 +120,9 @@ void main()
 #if defined(TEXTURING) || defined(YUVTEXTURING) || defined(YUVBIPLANARTEXTURING)
     vec2 coord = vv_TexCoord;
 #ifdef DISPLACEMENT
-    // The fourth mask's red and green, centred on 0.5, move the sampled point by factor.
-    vec2 shift = texture2D(us_3, maskCoord(mMask4Position, mMask4Origin, mMask4Transform, mMask4InvTex)).rg - 0.5;
+    // The fourth mask's red and green, centred on 0.5, move the sampled point by factor. The
+    // displacement variant takes smoothStep as the map's scroll along both its axes.
+    vec2 shift = texture2D(us_3, maskCoord(mMask4Position, mMask4Origin, mMask4Transform, mMask4InvTex) + vec2(smoothStep)).rg - 0.5;
     coord += shift * factor;
 #endif
 #endif

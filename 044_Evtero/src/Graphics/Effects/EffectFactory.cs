@@ -39,6 +39,8 @@ namespace Evtero.Graphics.Effects
                 { OesConversion.InterfaceMask, rs => new OesConversion(rs) },
                 { Yuv420BiPlanar.InterfaceMask, rs => new Yuv420BiPlanar(rs) },
                 { Yuv420BiPlanarConversion.InterfaceMask, rs => new Yuv420BiPlanarConversion(rs) },
+                { EdgeMask.InterfaceMask, rs => new EdgeMask(rs) },
+                { Displacement.InterfaceMask, rs => new Displacement(rs) },
             };
         }
 
