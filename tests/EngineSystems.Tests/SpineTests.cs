@@ -1,0 +1,102 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using Evtero.Scene.V3.Spine4;
+using Evtero.Spine4.Tools;
+using Spine;
+using Xunit;
+
+namespace EngineSystems.Tests
+{
+	public class SpineTests
+	{
+		private sealed class Files : IStreamSource
+		{
+			public readonly Dictionary<string, string> Contents = new Dictionary<string, string>();
+
+			public Stream Open(string name) => new MemoryStream(Encoding.UTF8.GetBytes(Contents[name]));
+		}
+
+		private static AnimationStateHolder Hero(out Skeleton skeleton)
+		{
+			var files = new Files();
+			files.Contents["hero.atlas"] = "hero.png\nsize: 64, 64\nfilter: Linear, Linear\narm\n  bounds: 0, 0, 20, 40\n";
+			files.Contents["hero.json"] =
+				"{\"skeleton\":{\"width\":100,\"height\":200}," +
+				"\"bones\":[{\"name\":\"root\"},{\"name\":\"arm\",\"parent\":\"root\",\"length\":50,\"x\":10}]," +
+				"\"slots\":[{\"name\":\"arm\",\"bone\":\"arm\",\"attachment\":\"arm\"}]," +
+				"\"skins\":[{\"name\":\"default\",\"attachments\":{\"arm\":{\"arm\":{\"width\":20,\"height\":40}}}}]," +
+				"\"animations\":{\"wave\":{\"bones\":{\"arm\":{\"rotate\":[{\"time\":0,\"value\":0},{\"time\":0.5,\"value\":90}]}}}," +
+				"\"nod\":{\"bones\":{\"arm\":{\"translate\":[{\"time\":0},{\"time\":1,\"y\":10}]}}}}}";
+			var atlas = new Atlas("hero.atlas", files, null);
+			SkeletonData data = new Spine4SkeletonJsonDataProvider().ReadData(atlas, "hero", files);
+			skeleton = new Skeleton(data);
+			var holder = new AnimationStateHolder();
+			holder.SetAnimationState(new AnimationState(new AnimationStateData(data)));
+			return holder;
+		}
+
+		private static int StepUntilDone(Evtero.Actions.AbstractAction action, Skeleton skeleton, AnimationStateHolder holder, int maxSteps)
+		{
+			for (int i = 1; i <= maxSteps; i++)
+			{
+				bool done = action.Step(100.0f);
+				holder.AnimationState.Apply(skeleton);
+				if (done)
+				{
+					return i;
+				}
+			}
+			return -1;
+		}
+
+		[Fact]
+		public void SetAnimationActionPlaysTheAnimationToItsEnd()
+		{
+			AnimationStateHolder holder = Hero(out Skeleton skeleton);
+			var action = new SpineSetAnimationAction { Name = "wave", TrackIndex = 0 };
+			action.SetAnimationStateHolder(holder);
+
+			action.Begin();
+			Assert.InRange(StepUntilDone(action, skeleton, holder, 20), 5, 6);
+			Assert.Equal(90.0f, skeleton.FindBone("arm").Rotation, 3);
+		}
+
+		[Fact]
+		public void AddedAnimationStartsWhenTheCurrentOneEnds()
+		{
+			AnimationStateHolder holder = Hero(out Skeleton skeleton);
+			var wave = new SpineSetAnimationAction { Name = "wave", TrackIndex = 0 };
+			wave.SetAnimationStateHolder(holder);
+			var nod = new SpineAddAnimationAction { Name = "nod", TrackIndex = 0 };
+			nod.SetAnimationStateHolder(holder);
+
+			wave.Begin();
+			nod.Begin();
+			for (int i = 0; i < 8; i++)
+			{
+				nod.Step(100.0f);
+				holder.AnimationState.Apply(skeleton);
+			}
+
+			Assert.Equal("nod", holder.AnimationState.GetCurrent(0).Animation.Name);
+			Assert.Equal(3.0f, skeleton.FindBone("arm").Y, 3);
+		}
+
+		[Fact]
+		public void LoopingAnimationActionEndsOnlyWhenReplaced()
+		{
+			AnimationStateHolder holder = Hero(out Skeleton skeleton);
+			var looping = new SpineSetAnimationAction { Name = "wave", TrackIndex = 0, Loop = true };
+			looping.SetAnimationStateHolder(holder);
+			looping.Begin();
+			Assert.Equal(-1, StepUntilDone(looping, skeleton, holder, 20));
+
+			var replacing = new SpineSetAnimationAction { Name = "nod", TrackIndex = 0 };
+			replacing.SetAnimationStateHolder(holder);
+			replacing.Begin();
+
+			Assert.Equal(1, StepUntilDone(looping, skeleton, holder, 5));
+		}
+	}
+}
