@@ -1,4 +1,4 @@
-using ZALVETIA.Common.UI.Model.BenefitIcons.IconStateModels;
+using ZALVETIA.Common.Model.BenefitIcons;
 
 namespace ZALVETIA.Common.Model.BenefitIcons.IconStateModels
 {

@@ -13,13 +13,6 @@ namespace Slots.Common.Scene
     }
 
     /// <summary>
-    /// A screen shown as a whole (a lobby, a plugin's screen).
-    /// </summary>
-    public interface IScreen : ISceneObjectHolder, System.IDisposable
-    {
-    }
-
-    /// <summary>
     /// Base of the V2 scene items: holds the game and the content manager the item loads from,
     /// and is disposed with its scene object.
     /// </summary>

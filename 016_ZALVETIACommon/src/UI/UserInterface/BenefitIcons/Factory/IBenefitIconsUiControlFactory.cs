@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Slots.Common.Screen;
+using ZALVETIA.Common.UserInterface.Popups.Buy.Coins;
 
 namespace ZALVETIA.Common.UI.UserInterface.BenefitIcons.Factory
 {

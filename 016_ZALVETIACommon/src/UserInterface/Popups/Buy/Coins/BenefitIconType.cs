@@ -1,4 +1,4 @@
-namespace ZALVETIA.Common.UI.UserInterface.BenefitIcons.Factory
+namespace ZALVETIA.Common.UserInterface.Popups.Buy.Coins
 {
     /// <summary>
     /// The kinds of benefit a reward shows an icon for.
