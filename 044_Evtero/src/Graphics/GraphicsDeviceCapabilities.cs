@@ -19,6 +19,9 @@ namespace Evtero.Graphics
         TextureLodBias = 1 << 7,
         DebugLabel = 1 << 8,
         User = 1 << 9,
+        // Framebuffer contents may be discarded after a frame (a platform may take it away on
+        // devices where that misbehaves); nothing in this version's OpenGL device asks for it.
+        InvalidateFramebuffer = 1 << 10,
 
         // The names the OpenGL code uses.
         VertexBufferInstanceing = Instancing,
