@@ -38,5 +38,7 @@ namespace Evtero.Glyph
 		public RenderQuadInfo[][] RenderQuadsInfo;
 		public Vector2D Scale;
 		public SizeF Bounds;
+		/// <summary> Where the first line starts: the vertical alignment's offset in the box. </summary>
+		public float OffsetY;
 	}
 }

@@ -18,6 +18,8 @@ namespace Evtero.Glyph
 
 		public event Action<VisualCursorParameters> ParametersChanged;
 
+		public VisualCursorParameters Parameters => _parameters;
+
 
 		public TextCursor TextCursor
 		{

@@ -117,6 +117,16 @@ namespace Evtero.Glyph
 	/// <summary> Measuring of glyph runs. </summary>
 	public static class TextUtils
 	{
+		/// <summary>
+		/// A fixed label ready to draw: the text's glyphs from the map laid out from the origin with
+		/// their advances, unaligned and unscaled.
+		/// </summary>
+		public static RenderGlyphLine StringToRenderGlyphLine(string text, AbstractGlyphMap glyphMap)
+		{
+			var provider = new GlyphLineProvider { GlyphMap = glyphMap, Text = text };
+			return new RenderGlyphLineProvider(provider).GetRenderGlyphLine();
+		}
+
 		public const int DefaultLineCapacity = 64;
 
 		/// <summary>

@@ -26,6 +26,7 @@ namespace Evtero.Glyph
 			float boxHeight = box.Height > 0 ? box.Height / _renderGlyphBlock.Scale.Y : bounds.Height;
 			float y = _parameters.VAlignment == VAlignment.Center ? (boxHeight - bounds.Height) * 0.5f
 				: _parameters.VAlignment == VAlignment.Bottom ? boxHeight - bounds.Height : 0.0f;
+			_renderGlyphBlock.OffsetY = y;
 
 			var renderLines = new RenderGlyphBlockLine[lines.Length];
 			var batches = new List<RenderGlyphBatch>();

@@ -38,7 +38,7 @@ namespace Evtero.Glyph
         }
 
         /// <summary> The line at the y position (clamped to the block) and the glyph its first glyph is. </summary>
-        private void CalculateLine(float y, out GlyphPosition position)
+        public void CalculateLine(float y, out GlyphPosition position)
         {
             ref readonly GlyphBlock block = ref _glyphProvider.GetGlyphBlock();
             GlyphBlockLine[] lines = block.GlyphsLines;
@@ -58,7 +58,7 @@ namespace Evtero.Glyph
         }
 
         /// <summary> Moves the text cursor to the glyph nearest x on the given line. </summary>
-        private void SetVisualPosition(float x, in GlyphPosition position)
+        public void SetVisualPosition(float x, in GlyphPosition position)
         {
             int glyphPosition = GlyphPos(x, position, in _glyphProvider.GetGlyphBlock());
             if (_textCursor != null)
