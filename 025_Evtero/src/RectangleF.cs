@@ -121,6 +121,11 @@ namespace Evtero {
 		public static void BoundingRectangle(in Vector2D position, in Vector2D origin, in Rectangle rectangle, in Matrix2D transform, out RectangleF result) =>
 			BoundingRectangle(in position, in origin, Rectangle.ToRectangleF(in rectangle), in transform, out result);
 
+		public static RectangleF BoundingRectangle(in Vector2D position, in Vector2D origin, in Rectangle rectangle, in Matrix2D transform) {
+			BoundingRectangle(in position, in origin, in rectangle, in transform, out var result);
+			return result;
+		}
+
 		public static bool Equals(in RectangleF value1, in RectangleF value2) =>
 			value1.X == value2.X && value1.Y == value2.Y && value1.Width == value2.Width && value1.Height == value2.Height;
 

@@ -42,14 +42,20 @@ namespace Evtero {
 		}
 
 		public static TransformOrigin2D LinearInterpolation(TransformOrigin2D value1, TransformOrigin2D value2, float amount) {
-			TransformOrigin2D result;
+			LinearInterpolation(in value1, in value2, amount, out var result);
+			return result;
+		}
+
+		/// <summary>
+		/// Mixes position, origin and each matrix entry on its own; amount 0 gives value1, 1 gives value2.
+		/// </summary>
+		public static void LinearInterpolation(in TransformOrigin2D value1, in TransformOrigin2D value2, float amount, out TransformOrigin2D result) {
 			Vector2D.Mix(in value1.Position, in value2.Position, amount, out result.Position);
 			Vector2D.Mix(in value1.Origin, in value2.Origin, amount, out result.Origin);
 			result.Transform.A = value1.Transform.A + (value2.Transform.A - value1.Transform.A) * amount;
 			result.Transform.B = value1.Transform.B + (value2.Transform.B - value1.Transform.B) * amount;
 			result.Transform.C = value1.Transform.C + (value2.Transform.C - value1.Transform.C) * amount;
 			result.Transform.D = value1.Transform.D + (value2.Transform.D - value1.Transform.D) * amount;
-			return result;
 		}
 	}
 }

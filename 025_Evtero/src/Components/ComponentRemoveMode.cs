@@ -13,6 +13,10 @@ namespace Evtero.Components
 
 		// The names the state machine and the scroll view caches use: taken out as it is.
 		Immediate = Remove,
-		RemoveCache = Remove
+		RemoveCache = Remove,
+		// A scroll item's view given back to the binding's cache: taken out, kept alive.
+		Release = Remove,
+		// A layout element's content replaced for good.
+		Destroy = Dispose
 	}
 }

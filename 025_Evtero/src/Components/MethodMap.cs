@@ -26,22 +26,26 @@ public class MethodMap
   
   public IReadOnlyDictionary<string, IMethodHolder> MethodHolders => _dictionary;
   
-  public void Register<T>(string name, Action<T> method) 
+  // Each Register returns the map, so registrations can be chained.
+  public MethodMap Register<T>(string name, Action<T> method) 
     where T : IReflectComponent
   {
     // Throws on a duplicate name, whatever the arity.
     _dictionary.Add(name, new MethodHolder<T>(method));
+    return this;
   }
   
-  public void Register<T, P1>(string name, Action<T, P1> method) 
+  public MethodMap Register<T, P1>(string name, Action<T, P1> method) 
     where T : IReflectComponent
   {
     _dictionary.Add(name, new MethodHolder<T, P1>(method));
+    return this;
   }
   
-  public void Register<T, P1, P2>(string name, Action<T, P1, P2> method) 
+  public MethodMap Register<T, P1, P2>(string name, Action<T, P1, P2> method) 
     where T : IReflectComponent
   {
     _dictionary.Add(name, new MethodHolder<T, P1, P2>(method));
+    return this;
   }
 }

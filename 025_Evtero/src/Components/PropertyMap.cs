@@ -31,11 +31,25 @@ public class PropertyMap
   
   public IReadOnlyDictionary<string, IPropertyHolder> PropertyHolders => _dictionary;
   
-  public void Register<T, U>(string name, Action<T, U> setter, Func<T, U> getter,
+  public PropertyMap Register<T, U>(string name, Action<T, U> setter, Func<T, U> getter,
     U defaultValue = default) 
     where T : IReflectComponent
   {
     // Dictionary.Add throws if the name is already registered.
     _dictionary.Add(name, new PropertyHolder<T, U>(setter, getter, defaultValue));
+    // Returned so registrations can be chained.
+    return this;
+  }
+
+  /// <summary>
+  /// Same as the other Register, for callers that give the default as a nullable value; a null
+  /// default stands for the type's default.
+  /// </summary>
+  public PropertyMap Register<T, U>(string name, Action<T, U> setter, Func<T, U> getter,
+    U? defaultValue)
+    where T : IReflectComponent
+    where U : struct
+  {
+    return Register(name, setter, getter, defaultValue.GetValueOrDefault());
   }
 }

@@ -11,6 +11,11 @@ namespace Evtero.Threading
     public static class SwitchContext
     {
         public static ThreadEnvironmentAwaitable To(IThreadEnvironment environment, bool forceAsync = false) => new ThreadEnvironmentAwaitable(environment, forceAsync);
+
+        /// <summary>
+        /// `await environment.ToAndReturn()`: the same switch written on the environment itself.
+        /// </summary>
+        public static ThreadEnvironmentAwaitable ToAndReturn(this IThreadEnvironment environment, bool forceAsync = false) => To(environment, forceAsync);
     }
 
     public readonly struct ThreadEnvironmentAwaitable

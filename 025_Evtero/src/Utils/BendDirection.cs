@@ -6,6 +6,8 @@ namespace Evtero.Utils
 	public enum BendDirection
 	{
 		Positive = 1,
-		Negative = -1
+		Negative = -1,
+		// The name the IK bone setup uses for the positive bend.
+		Right = Positive
 	}
 }

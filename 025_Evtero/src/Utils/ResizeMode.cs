@@ -10,6 +10,8 @@ namespace Evtero.Utils
 		// A table line that shares out the space left by the others.
 		Stretch,
 		// A table line the user may resize.
-		Interactive
+		Interactive,
+		// A table line sized to fit its content.
+		Automatic = Content
 	}
 }

@@ -26,5 +26,10 @@ namespace Evtero.Events
         Hide = Cancel,
         Forward = NextLine,
         Back = PreviousLine,
+        // The names the V3 text editors use; Show is the approved input that closes the
+        // keyboard's editing step.
+        Show = Done,
+        Down = NextLine,
+        Up = PreviousLine,
     }
 }

@@ -2,6 +2,8 @@ namespace Evtero.Input
 {
     public enum PointerType
     {
-        Arrow, Hand
+        Arrow, Hand,
+        // Nothing hovered: the platform shows its own default pointer.
+        None
     }
 }

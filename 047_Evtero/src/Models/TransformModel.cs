@@ -22,6 +22,11 @@ namespace Evtero.Models
         }
 
         /// <summary>
+        /// The Transform dirty bit under the name the IK bone code tests.
+        /// </summary>
+        public const byte FlagTransform = DirtyFlags.Transform;
+
+        /// <summary>
         /// Shared root-style parent; it is computed once with its flags cleared, so children under
         /// it recompute only when they are dirty themselves.
         /// </summary>

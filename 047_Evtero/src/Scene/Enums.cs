@@ -7,7 +7,10 @@ namespace Evtero.Scene
     {
         Auto, DependsContent, AlwaysVisible, Hidden,
         // The name the V2 scroll bar uses.
-        Always = AlwaysVisible
+        Always = AlwaysVisible,
+        // The names the V3 scroll bar nodes use: shown while there is content to scroll, or always.
+        AutoHide = DependsContent,
+        Permanent = AlwaysVisible
     }
 
     public enum SizeMode

@@ -163,7 +163,8 @@ namespace Evtero.Scene.V3.Widgets
                 // E.g. 5 visible items at scale 0.9 give an order of 450.
                 var order = (int)(visibleIndexes.Count * DefaultDrawOrderMultiplier * scale);
                 var item = CurrentVisibleItems.First(it => it.Index == visualIndex.Index);
-                foreach (var view in item.ScrollItem.Views)
+                // Scroll item views of V3 tables are nodes.
+                foreach (AbstractNode view in item.ScrollItem.Views)
                 {
                     view.TransformModel.Scale = scaleVector;
                     view.TransformModel.Position = position;

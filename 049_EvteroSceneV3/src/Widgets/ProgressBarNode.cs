@@ -21,15 +21,15 @@ namespace Evtero.Scene.V3.Widgets
         protected static PropertyMap RegisterProperties(PropertyMap map)
         {
             // ActionId defaults to null, which leaves the bar without a driven action.
-            map.Register(nameof(ActionId),
+            map.Register<ProgressBarNode, string>(nameof(ActionId),
                 (o, v) => o.ActionId = v,
                 o => o.ActionId, default(string));
-            map.Register(nameof(Numeric.Min), (o, v) => o.Numeric.Min = v,
+            map.Register<ProgressBarNode, float>(nameof(Numeric.Min), (o, v) => o.Numeric.Min = v,
                 o => o.Numeric.Min, 0f);
-            map.Register(nameof(Numeric.Value), (o, v) => o.Numeric.Value = v,
+            map.Register<ProgressBarNode, float>(nameof(Numeric.Value), (o, v) => o.Numeric.Value = v,
                 o => o.Numeric.Value, 0f);
             // Max defaults to 1 to match the constructor, so a fresh bar spans 0..1.
-            map.Register(nameof(Numeric.Max), (o, v) => o.Numeric.Max = v,
+            map.Register<ProgressBarNode, float>(nameof(Numeric.Max), (o, v) => o.Numeric.Max = v,
                 o => o.Numeric.Max, 1f);
 
             return AbstractNode.RegisterProperties(map);

@@ -42,15 +42,15 @@ namespace Evtero.Scene.V3.Widgets
 
         protected static PropertyMap RegisterProperties(PropertyMap map)
         {
-            map.Register("ViewPortSize",
+            map.Register<ScrollAreaNode, Size>("ViewPortSize",
                 (o, v) => o.ViewportSize = v,
                 o => o.ViewportSize, default(Size));
 
-            map.Register(nameof(ContentSize),
+            map.Register<ScrollAreaNode, Size>(nameof(ContentSize),
                 (o, v) => o.ContentSize = v,
                 o => o.ContentSize, default(Size));
 
-            map.Register(nameof(ContentOffset),
+            map.Register<ScrollAreaNode, Vector2D>(nameof(ContentOffset),
                 (o, v) => o.ContentOffset = v,
                 o => o.ContentOffset, default(Vector2D));
 

@@ -30,12 +30,12 @@ namespace Evtero.Scene.V3.Widgets
         protected static PropertyMap RegisterProperties(PropertyMap map)
         {
             // Enum values are stored as ints in the property map and cast back on set.
-            map.Register("BackgroundStretchMode",
+            map.Register<SpriteRendererScrollBarNode2, int>("BackgroundStretchMode",
                 (o, v) => o.SpriteRenderer.StretchMode = (StretchMode) v,
                 o => (int)o.SpriteRenderer.StretchMode,
                 (int)StretchMode.none);
 
-            map.Register("BackgroundStretchDirection",
+            map.Register<SpriteRendererScrollBarNode2, int>("BackgroundStretchDirection",
                 (o, v) => o.SpriteRenderer.StretchDirection = (StretchDirection) v,
                 o => (int)o.SpriteRenderer.StretchDirection,
                 (int)StretchDirection.both);

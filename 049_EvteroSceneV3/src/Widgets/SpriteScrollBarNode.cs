@@ -15,12 +15,12 @@ namespace Evtero.Scene.V3.Widgets
 
         protected static PropertyMap RegisterProperties(PropertyMap map)
         {
-            map.Register(nameof(SpriteRenderer.StretchMode),
+            map.Register<SpriteScrollBarNode, int>(nameof(SpriteRenderer.StretchMode),
                 (o, v) => o.SpriteRenderer.StretchMode = (StretchMode) v,
                 o => (int) o.SpriteRenderer.StretchMode,
                 (int) StretchMode.none);
 
-            map.Register(nameof(SpriteRenderer.StretchDirection),
+            map.Register<SpriteScrollBarNode, int>(nameof(SpriteRenderer.StretchDirection),
                 (o, v) => o.SpriteRenderer.StretchDirection = (StretchDirection) v,
                 o => (int) o.SpriteRenderer.StretchDirection,
                 (int) StretchDirection.both);

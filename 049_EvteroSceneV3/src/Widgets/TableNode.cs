@@ -357,7 +357,7 @@ namespace Evtero.Scene.V3.Widgets
             if (IsInitialized)
             {
                 UpdateGeometry();
-                UpdateContent();
+                UpdateContent(true);
             }
         }
         protected override void UpdateGeometry()

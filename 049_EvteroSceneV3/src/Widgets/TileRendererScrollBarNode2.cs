@@ -28,7 +28,7 @@ namespace Evtero.Scene.V3.Widgets
         protected static new PropertyMap RegisterProperties(PropertyMap map)
         {
             map.Register<TileRendererScrollBarNode2, Vector2D>(
-                nameof(BackgroundOffset),
+                "BackgroundOffset",
                 (o, v) => o.TileRenderer.Offset = v,
                 o => o.TileRenderer.Offset,
                 new Vector2D()

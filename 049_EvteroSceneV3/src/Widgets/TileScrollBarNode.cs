@@ -25,7 +25,7 @@ namespace Evtero.Scene.V3.Widgets
         {
             map.Register<TileScrollBarNode, Vector2D>
                 (
-                    nameof(Offset),
+                    "Offset",
                     (o, v) => o.SpriteRenderer.Offset = v,
                     o => o.SpriteRenderer.Offset,
                     new Vector2D()

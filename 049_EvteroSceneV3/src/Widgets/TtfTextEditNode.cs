@@ -28,14 +28,14 @@ namespace Evtero.Scene.V3.Widgets
         protected static new PropertyMap RegisterProperties(PropertyMap map)
         {
             map.Register<TtfTextEditNode, string>(
-                nameof(FontName),
+                "FontName",
                 (o, v) => o.TtfGlyphMapComponent.FontName = v,
                 o => o.TtfGlyphMapComponent.FontName
             );
             // FontSize goes to the component's context; setting it after initialization is not
             // seen to rebuild the glyph map here.
             map.Register<TtfTextEditNode, int>(
-                nameof(FontSize),
+                "FontSize",
                 (o, v) => o.TtfGlyphMapComponent.Context.Size = v,
                 o => o.TtfGlyphMapComponent.Context.Size
             );

@@ -11,6 +11,7 @@ namespace Evtero.Scene.V3.Widgets
         Normal = 0x00,
         Disabled = 0x01,
         Hover = 0x02,
-        Checked = 0x04
+        Checked = 0x04,
+        Focused = 0x08
     }
 }

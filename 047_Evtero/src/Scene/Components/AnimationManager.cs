@@ -219,8 +219,8 @@ namespace Evtero.Scene.Components
                     ((Target.WorldDirty | Bone1.WorldDirty) & TransformModel.FlagTransform) != 0)
                 {
                     TransformOrigin2D.LinearInterpolation(
-                        ref _transform,
-                        ref Target.WorldTransform,
+                        in _transform,
+                        in Target.WorldTransform,
                         Amount,
                         out Bone1.WorldTransform);
                     // Marks the result as changed for later readers.
