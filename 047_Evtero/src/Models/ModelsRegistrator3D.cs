@@ -13,6 +13,10 @@ namespace Evtero.Models
         public readonly int PointLightModelIntType;
         public readonly int DirectionLightModelIntType;
         public readonly int MultiLightModelTypeInt;
+        // The single-light models' and material's ids (registered after the others, so those
+        // keep their numbers).
+        public readonly int SpotLightModelIntType;
+        public readonly int MaterialModelTypeInt;
 
         protected readonly Type2Int
             Type2Int = new Type2Int();
@@ -24,6 +28,8 @@ namespace Evtero.Models
             PointLightModelIntType = Type2Int.RegisterType<PointLightModel>();
             DirectionLightModelIntType = Type2Int.RegisterType<DirectionLightModel>();
             MultiLightModelTypeInt = Type2Int.RegisterType<MultiLightModel>();
+            SpotLightModelIntType = Type2Int.RegisterType<SpotLightModel>();
+            MaterialModelTypeInt = Type2Int.RegisterType<MaterialModel>();
         }
 
         public int ModelsCount
