@@ -37,21 +37,23 @@ namespace Evtero.AudioPlayers
             _voice.Play();
         }
 
+        /// <summary>
+        /// Runs on the device's thread. It takes no player lock: Stop holds that lock while it
+        /// waits for the device to let go of the voice.
+        /// </summary>
         private void OnBufferEnd(SourceVoice voice)
         {
-            lock (StateLock)
+            CancellationToken token = _token;
+            if (token.IsCancellationRequested || voice != _voice)
             {
-                if (_token.IsCancellationRequested || voice != _voice)
-                {
-                    return;
-                }
-                if (Looping)
-                {
-                    voice.EnqueueBuffer(SoundResource.Buffer);
-                    return;
-                }
+                return;
             }
-            DoPlayingFinish(_token);
+            if (Looping)
+            {
+                voice.EnqueueBuffer(SoundResource.Buffer);
+                return;
+            }
+            DoPlayingFinish(token);
         }
 
         protected override void DoStop()

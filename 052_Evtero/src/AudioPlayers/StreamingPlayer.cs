@@ -16,6 +16,7 @@ namespace Evtero.AudioPlayers
         private readonly int _bufferSize;
         private readonly byte[] _data;
         private readonly Queue<AudioBuffer> _queued = new Queue<AudioBuffer>();
+        private readonly object _bufferLock = new object();
         private AudioBuffer[] _buffers;
         private SourceVoice _voice;
         private CancellationToken _token;
@@ -52,19 +53,24 @@ namespace Evtero.AudioPlayers
         protected override void DoPlay(CancellationToken token)
         {
             _token = token;
-            _endOfData = false;
-            _queued.Clear();
-            _voice.BufferEnd += OnBufferEnd;
-            foreach (AudioBuffer buffer in _buffers)
+            bool empty;
+            lock (_bufferLock)
             {
-                if (!Fill(buffer))
+                _endOfData = false;
+                _queued.Clear();
+                _voice.BufferEnd += OnBufferEnd;
+                foreach (AudioBuffer buffer in _buffers)
                 {
-                    break;
+                    if (!Fill(buffer))
+                    {
+                        break;
+                    }
+                    _queued.Enqueue(buffer);
+                    _voice.EnqueueBuffer(buffer);
                 }
-                _queued.Enqueue(buffer);
-                _voice.EnqueueBuffer(buffer);
+                empty = _queued.Count == 0;
             }
-            if (_queued.Count == 0)
+            if (empty)
             {
                 DoPlayingFinish(token);
                 return;
@@ -109,10 +115,14 @@ namespace Evtero.AudioPlayers
             return total;
         }
 
+        /// <summary>
+        /// Runs on the device's thread, under the buffer lock only: Stop holds the player lock while
+        /// it waits for the device to let go of the voice.
+        /// </summary>
         private void OnBufferEnd(SourceVoice voice)
         {
             bool finished = false;
-            lock (StateLock)
+            lock (_bufferLock)
             {
                 if (_token.IsCancellationRequested || voice != _voice || _queued.Count == 0)
                 {
@@ -136,11 +146,14 @@ namespace Evtero.AudioPlayers
         {
             SourceVoice voice = _voice;
             _voice = null;
-            _queued.Clear();
             if (voice != null)
             {
                 voice.BufferEnd -= OnBufferEnd;
                 VoiceManager.ReleaseVoice(voice);
+            }
+            lock (_bufferLock)
+            {
+                _queued.Clear();
             }
             if (Decoder != null && Decoder.CanSeek())
             {
