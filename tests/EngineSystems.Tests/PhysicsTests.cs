@@ -5,6 +5,8 @@ using Evtero.Physics.Collision.Shapes;
 using Evtero.Physics.Dynamics;
 using Evtero.Physics.Dynamics.Contacts;
 using Evtero.Physics.Dynamics.Joints;
+using Evtero.Models;
+using Evtero.Scene.Components;
 using Xunit;
 
 namespace EngineSystems.Tests
@@ -316,6 +318,34 @@ namespace EngineSystems.Tests
 			public void PreSolve(Contact contact, ref Manifold oldManifold) { }
 
 			public void PostSolve(Contact contact, ref ContactImpulse impulse) { }
+		}
+
+		[Fact]
+		public void WorldComponentStepsWithTheFrameTimeAndBodiesMoveTheirTransforms()
+		{
+			World world = WorldWithGround(out _);
+			Body ball = DynamicBody(world, new Vector2D(1.0f, 5.0f), new CircleShape { Radius = 0.5f });
+			var worldComponent = new PhysicsWorldComponent(new TransformModel(), world);
+			worldComponent.WorldScale.Scale = new Vector2D(10.0f, -10.0f);
+			var bodyTransform = new TransformModel();
+			var bodyComponent = new PhysicsBodyComponent(bodyTransform, worldComponent.WorldScale, ball);
+			var frame = new GameTime(1, System.TimeSpan.Zero, System.TimeSpan.FromMilliseconds(16));
+
+			worldComponent.TimeScale = 0.0f;
+			worldComponent.Update(frame);
+			Assert.Equal(5.0f, ball.GetPosition().Y);
+
+			worldComponent.TimeScale = 1.0f;
+			for (int i = 0; i < 30; i++)
+			{
+				worldComponent.Update(frame);
+			}
+			Assert.True(ball.GetPosition().Y < 4.0f);
+
+			bodyComponent.Update();
+			Assert.Equal(ball.GetPosition().X * 10.0f, bodyTransform.Position.X, 3);
+			Assert.Equal(ball.GetPosition().Y * -10.0f, bodyTransform.Position.Y, 3);
+			worldComponent.Dispose();
 		}
 	}
 }
