@@ -10,7 +10,11 @@ using Evtero.Resource.Package;
 using Evtero.Resource.Scene.V3;
 using Evtero.Resource.Sprite;
 using Evtero.Resource.Texture;
+using Evtero.Graphics;
 using Evtero.Images;
+using Evtero.Particles.Emotion;
+using Evtero.Resource.Mesh;
+using Evtero.Resource.Particles;
 using Xunit;
 
 namespace EngineContent.Tests
@@ -108,6 +112,45 @@ namespace EngineContent.Tests
             Assert.Equal((0.5f, 250), ((float)discrete.Value, discrete.Duration));
             Assert.Equal(ActionResource.SequenceAction, scene.Actions[1].ActionType);
             Assert.Equal(0, scene.SamplerIndices.Length);
+        }
+
+        [Fact]
+        public void PackageMeshFramesAndParticleLayersFollowTheirIndexArrays()
+        {
+            var w = new PackageWriter();
+            w.Add(SectionFetcher.MeshVertexSection, new VertexPosition2DTexture(new Vector2D(0, 0), new Vector2D(0, 0)));
+            w.Add(SectionFetcher.MeshVertexSection, new VertexPosition2DTexture(new Vector2D(4, 0), new Vector2D(1, 0)));
+            w.Add(SectionFetcher.MeshVertexSection, new VertexPosition2DTexture(new Vector2D(0, 4), new Vector2D(0, 1)));
+            for (int i = 0; i < 4; i++)
+                w.Add(SectionFetcher.Vector2DSection, new Vector2D(i, 10 * i));
+            w.Add(SectionFetcher.MeshSection, new MeshData
+            {
+                NameIndex = w.String("meshes/flag"),
+                TextureNameIndex = w.String("meshes/flag.png"),
+                PrimitiveType = (int)PrimitiveType.TriangleList,
+                IndicesIndex = w.IntArray(2, 1, 0),
+                VertexIndicesIndex = w.IntArray(2, 1, 0),
+                PositionFramesIndicesIndex = w.IntArray((int)w.IntArray(0, 1, 2), (int)w.IntArray(3, 2, 1)),
+                UvFramesIndicesIndex = w.IntArray(),
+            });
+            w.Add(SectionFetcher.ParticleKeyFrame2Section, new KeyFrame2 { StartTimePercent = 0 });
+            w.Add(SectionFetcher.ParticleKeyFrame2Section, new KeyFrame2 { StartTimePercent = 1 });
+            w.Add(SectionFetcher.ParticleEmitter2Section, new EmitterData2 { ParticleLimit = 50, SpriteNameIndex = (int)w.String("fx/spark"), ColorMaskNameIndex = -1, TurbulenceMapNameIndex = -1, TurbulenceAreaIndex = -1 });
+            w.Add(SectionFetcher.ParticleLayer2Section, new ParticleLayerData2 { EmitterIndex = 0, Capacity = 64, KeyFramesIndicesIndex = (int)w.IntArray(1, 0), IndicesArrayIndex = w.IntArray() });
+            w.Add(SectionFetcher.ParticlesSection, new ParticlesData { NameIndex = w.String("fx/sparks"), LayersIndicesIndex = w.IntArray(0) });
+
+            using var package = new BinaryPackage(new MemoryStream(w.ToArray()));
+
+            var textured = package.ReadResource<TexturedMeshResource<ushort, VertexPosition2DTexture>>("meshes/flag");
+            Assert.Equal("meshes/flag.png", textured.TextureName);
+            Assert.Equal(new ushort[] { 2, 1, 0 }, textured.Mesh.Primitive.Indices);
+            Assert.Equal(new Vector2D(0, 4), textured.Mesh.Primitive.Vertices[0].Position);
+            Assert.Equal(new[] { new Vector2D(3, 30), new Vector2D(2, 20), new Vector2D(1, 10) }, textured.Mesh.PositionFrames[1]);
+
+            var layer = Assert.Single(package.ReadResource<ParticlesResource>("fx/sparks").Layers);
+            Assert.Equal((64u, 50), (layer.Capacity, layer.EmitterResource.ParticleLimit));
+            Assert.Equal(("fx/spark", null), (layer.EmitterResource.SpriteName, layer.EmitterResource.ColorMaskName));
+            Assert.Equal(new[] { 1f, 0f }, new[] { layer.KeyFrames[0].StartTimePercent, layer.KeyFrames[1].StartTimePercent });
         }
 
         [Fact]
