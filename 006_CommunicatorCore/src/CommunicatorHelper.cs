@@ -86,7 +86,7 @@ namespace Communicator.Core
                     node.Children.Add(ParseStateMachine(child));
             }
 
-            node.State = stateMachine.Status;
+            node.State = (StateMachineStatus)stateMachine.Status;
             // Active states are given as indexes into this state's own Children list. A state not
             // found there gives -1. Note that GetActiveStates is called even when Children is
             // null.

@@ -16,5 +16,6 @@ namespace Communicator.Core
         StateMachine = 2,
         Children = 4,
         All = 7,
+        Hierarchy = Children,
     }
 }

@@ -48,5 +48,7 @@ namespace Communicator.Core.Responses
     {
         Repeat = 0,
         Cancel = 1,
+        Inject = Repeat,
+        Eject = Cancel,
     }
 }

@@ -84,7 +84,7 @@ namespace AutomationApi.V2.API.Ext
         {
             var rectangle = SizeResolverUtils.GetSizeResolver(scene);
 
-            if (rectangle.IsEmpty)
+            if (rectangle.IsEmpty())
                 return scene.Children.SelectMany(GetCornerPoints).ToArray();
 
             return scene.CalculateCornerPointsInWorld(Rectangle.ToRectangleF(rectangle));
@@ -95,7 +95,7 @@ namespace AutomationApi.V2.API.Ext
 
             // A node is touchable only when its flag is set, its touch area is non-empty, no event
             // blocking applies to it or any ancestor, and it and all ancestors are visible.
-            return scene.IsTouchable && !scene.TouchableArea.IsEmpty && !(scene.BlockEvents || scene.AreEventsBlockedByParents()) && scene.IsVisible() ;
+            return scene.IsTouchable && !scene.TouchableArea.IsEmpty() && !(scene.BlockEvents || scene.AreEventsBlockedByParents()) && scene.IsVisible() ;
         }
 
         public static bool IsVisible(this SceneObject scene)
@@ -117,7 +117,7 @@ namespace AutomationApi.V2.API.Ext
             {
                 var resolved = SizeResolversV2[i].Resolve(scene);
 
-                if (!resolved.IsEmpty)
+                if (!resolved.IsEmpty())
                     return resolved;
             }
 
@@ -147,7 +147,7 @@ namespace AutomationApi.V2.API.Ext
                 var size = property.SourceDimension;
 
                 // A zero source dimension falls back to the full texture size.
-                if (size.IsZero && property.Texture != null)
+                if (Size.IsValueZero(in size) && property.Texture != null)
                 {
                     size.Width = property.Texture.Width;
                     size.Height = property.Texture.Height;

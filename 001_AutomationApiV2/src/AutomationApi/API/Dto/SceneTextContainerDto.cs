@@ -1,0 +1,7 @@
+namespace AutomationApi.API.Dto
+{
+    public class SceneTextContainerDto : SceneContainerDto
+    {
+        public string text;
+    }
+}

@@ -1,0 +1,7 @@
+namespace AutomationApi.API.Dto
+{
+    public class SceneTextDto : SceneDto
+    {
+        public string text;
+    }
+}

@@ -1,0 +1,9 @@
+namespace SmartContent.Common.Layouts
+{
+    /// <summary>
+    /// A layout that an ISmartContentLayoutProvider builds for its Type.
+    /// </summary>
+    public interface ISmartContentLayout
+    {
+    }
+}

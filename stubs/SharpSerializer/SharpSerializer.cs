@@ -1,0 +1,67 @@
+// Stands in for the SharpSerializer library's serializer: writes an object graph with the type names of its
+// objects and reads it back as the same types. Binary mode writes BSON, text mode JSON; both through Newtonsoft.Json.
+using System.IO;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Bson;
+
+namespace Polenter.Serialization
+{
+    public sealed class SharpSerializer
+    {
+        private readonly bool _binarySerialization;
+        private readonly JsonSerializer _serializer = JsonSerializer.Create(new JsonSerializerSettings
+        {
+            TypeNameHandling = TypeNameHandling.All,
+            TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple,
+        });
+
+        public SharpSerializer(bool binarySerialization)
+        {
+            _binarySerialization = binarySerialization;
+        }
+
+        /// <summary>
+        /// Writes the object into the stream, which is left open.
+        /// </summary>
+        public void Serialize(object obj, Stream stream)
+        {
+            using (var writer = CreateWriter(stream))
+            {
+                // A document holds one object, so any value, a plain number too, travels in an envelope.
+                _serializer.Serialize(writer, new Envelope { Value = obj });
+            }
+        }
+
+        /// <summary>
+        /// Reads an object that Serialize wrote from the stream, which is left open.
+        /// </summary>
+        public object Deserialize(Stream stream)
+        {
+            using (var reader = CreateReader(stream))
+            {
+                return _serializer.Deserialize<Envelope>(reader)?.Value;
+            }
+        }
+
+        private JsonWriter CreateWriter(Stream stream)
+        {
+            if (_binarySerialization)
+                return new BsonDataWriter(stream) { CloseOutput = false };
+
+            return new JsonTextWriter(new StreamWriter(stream, new System.Text.UTF8Encoding(false), 1024, true));
+        }
+
+        private JsonReader CreateReader(Stream stream)
+        {
+            if (_binarySerialization)
+                return new BsonDataReader(stream) { CloseInput = false };
+
+            return new JsonTextReader(new StreamReader(stream, System.Text.Encoding.UTF8, false, 1024, true));
+        }
+
+        private sealed class Envelope
+        {
+            public object Value { get; set; }
+        }
+    }
+}
