@@ -15,6 +15,12 @@ namespace Evtero.Models
         public Vector3D Position;
 
         /// <summary>
+        /// Colour and attenuation for effects that take a full point light; Position above is what
+        /// the multi-light effect reads.
+        /// </summary>
+        public Graphics.Effects.PointLightParameters Parameters;
+
+        /// <summary>
         /// IntType here is the static field of this class, evaluated before the base constructor.
         /// </summary>
         public PointLightModel() : base(IntType)

@@ -256,8 +256,10 @@ namespace Evtero.Models
                 }
             }
 
-            if (multiLightModel.DirectionLightModel == null) return;
-            lightEffect.SetDirection(ref multiLightModel.DirectionLightModel.Direction);
+            if (multiLightModel.DirectionLightModel != null)
+                lightEffect.SetDirection(ref multiLightModel.DirectionLightModel.Direction);
+            else if (multiLightModel.DirectionalLightModel != null)
+                lightEffect.SetDirection(ref multiLightModel.DirectionalLightModel.Parameters.Direction);
         }
 
         /// <summary>

@@ -27,5 +27,31 @@ namespace Evtero.Models
         {
             DirectionLightModel = lightModel;
         }
+
+        /// <summary>
+        /// The directional light of a pod scene; used when no DirectionLightModel is set.
+        /// </summary>
+        public DirectionalLightModel DirectionalLightModel;
+
+        /// <summary>
+        /// Spot lights of a pod scene, kept for effects that take them; the multi-light effect has
+        /// no spot lights.
+        /// </summary>
+        public readonly SpotLightModel[] SpotLightModels = new SpotLightModel[MaxLightModels];
+        public int SpotModelsCount;
+
+        public void Add(PointLightModel lightModel) => AddPointLight(lightModel);
+
+        public void Add(DirectionalLightModel lightModel)
+        {
+            DirectionalLightModel = lightModel;
+        }
+
+        public void Add(SpotLightModel lightModel)
+        {
+            if (SpotModelsCount >= MaxLightModels)
+                return;
+            SpotLightModels[SpotModelsCount++] = lightModel;
+        }
     }
 }

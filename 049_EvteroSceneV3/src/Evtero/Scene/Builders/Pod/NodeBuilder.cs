@@ -8,6 +8,7 @@ namespace Evtero.Scene.Builders.Pod
     using Evtero.Scene.Components;
     using Evtero.Scene.V3._3D;
     using Node = Evtero.Resource.Pod.Node;
+    using MaterialDescription = Evtero.Scene.Components.MaterialDescription;
 
     /// <summary>
     /// Creates one engine node per scene-file node, keeping the file's index for each so parent and
