@@ -78,5 +78,27 @@ namespace Evtero.Scene.V3.Widgets
             var point = moveEvent.MoveTouch.Location;
             UpdateVisualPosition(point);
         }
+
+        /// <summary>
+        /// Picks the line under the point, then the glyph on it (as TextBlockEditor does); without
+        /// a view nothing happens.
+        /// </summary>
+        private void UpdateVisualPosition(Point point)
+        {
+            if (_textView == null)
+                return;
+            ref readonly RenderGlyphBlock block = ref _textView.TextBlockRenderer.RenderGlyphBlockProvider.GetRenderGlyphBlock();
+            RenderGlyphBlockLine[] lines = block.RenderGlyphLines;
+
+            var p = new Vector2D(point);
+            TransformOrigin2D.InvertTransformVector(in TransformModel.WorldTransform, in p, out var local);
+            Vector2D.Divide(in local, in block.Scale, out local);
+
+            // Y is measured from the top of the first line.
+            VisualCursor.CalculateLine(local.Y - block.OffsetY - _offsetY, out GlyphPosition position);
+            if (position.Line < lines.Length)
+                local.X -= lines[position.Line].OffsetX;
+            VisualCursor.SetVisualPosition(local.X, in position);
+        }
     }
 }

@@ -55,5 +55,15 @@ namespace Evtero.Scene.V3.Widgets
             var point = moveEvent.MoveTouch.Location;
             UpdateVisualPosition(point);
         }
+        /// <summary>
+        /// Moves the text cursor to the glyph under the point; without a view nothing happens.
+        /// </summary>
+        private void UpdateVisualPosition(Point point)
+        {
+            if (_textView == null)
+                return;
+            VisualCursor.SetVisualPosition(TextEditorGeometry.LineX(_textView.TextLineRenderer.RenderGlyphLineProvider,
+                in TransformModel.WorldTransform, point, _offsetX));
+        }
     }
 }
