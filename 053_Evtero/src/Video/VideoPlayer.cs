@@ -243,7 +243,7 @@ namespace Evtero.Video
 				// Turns the start frame into elapsed time, e.g. frame 15 at 0.03 gives 500.
 				_totalTime = (double)frameNumber / _msFrameRate;
 				// The last lambda is how the handler unsubscribes itself from the pulse.
-				_eventHandler = WeakEventHandler.Make(_pulse, this, (c, p) => c.OnUpdate(p), (s, e) => s.FramePulsate -= e);
+				_eventHandler = WeakEventHandler.Make<IFramePulse, VideoPlayer, float>(_pulse, this, (c, p) => c.OnUpdate(p), (s, e) => s.FramePulsate -= e);
 				_pulse.FramePulsate += _eventHandler;
 				_ps = PlayerState.Playing;
 
@@ -264,7 +264,7 @@ namespace Evtero.Video
 				_totalTime += time;
 				// Wraps the elapsed frame count into the clip length, e.g. 105 in a 100-frame clip
 				// gives 5.
-				int frame = MathHelper.Mod((int) (_totalTime * _msFrameRate), _totalFrames, _inverseTotalFrames);
+				int frame = MathHelper.Mod((int) (_totalTime * _msFrameRate), _totalFrames, (float) _inverseTotalFrames);
 				if (frame != _currentFrameNumber)
 				{
 					// The end is detected either on the last frame or when the wrap moved the

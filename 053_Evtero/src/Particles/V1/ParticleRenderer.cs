@@ -57,7 +57,7 @@ namespace Evtero.Particles.V1
 			{
 				var particle = objectParticles[i];
 
-				int frameNumber = MathHelper.Mod((int) particle.Frame, particleFramesCount, inverseFrameCount);
+				int frameNumber = MathHelper.Mod((int) particle.Frame, particleFramesCount, (float) inverseFrameCount);
 
                 // C# negative modulo
                 if (frameNumber < 0)
