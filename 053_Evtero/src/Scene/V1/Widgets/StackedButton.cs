@@ -51,7 +51,7 @@ namespace Evtero.Scene.V1.Widgets
             SceneObject Widget = component as SceneObject;
             if (Widget != null)
             {
-                AbstractIntervalAction action = null;
+                AbstractAction action = null;
                 // With no action id bound to the state, the child's own Id is used as the action
                 // key. If neither key matches, the activator receives null.
                 if (string.IsNullOrEmpty(actionId))

@@ -50,7 +50,7 @@ namespace Evtero.Scene.V1.Widgets
             SceneObject Widget = component as SceneObject;
             if (Widget != null)
             {
-                AbstractIntervalAction action = null;
+                AbstractAction action = null;
                 // An empty action id falls back to the child's Id as the key. A failed lookup
                 // passes null to the activator.
                 if (string.IsNullOrEmpty(actionId))
