@@ -1,8 +1,11 @@
 // Stands in for the SharpSerializer library's serializer: writes an object graph with the type names of its
 // objects and reads it back as the same types. Binary mode writes BSON, text mode JSON; both through Newtonsoft.Json.
+// Every public property that has a setter travels, whatever its JSON attributes say, and so do public fields.
 using System.IO;
+using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;
+using Newtonsoft.Json.Serialization;
 
 namespace Polenter.Serialization
 {
@@ -13,6 +16,7 @@ namespace Polenter.Serialization
         {
             TypeNameHandling = TypeNameHandling.All,
             TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple,
+            ContractResolver = new AllPropertiesResolver(),
         });
 
         public SharpSerializer(bool binarySerialization)
@@ -57,6 +61,25 @@ namespace Polenter.Serialization
                 return new BsonDataReader(stream) { CloseInput = false };
 
             return new JsonTextReader(new StreamReader(stream, System.Text.Encoding.UTF8, false, 1024, true));
+        }
+
+        /// <summary>
+        /// Properties with a setter of any access are written and read; JSON attributes don't apply.
+        /// </summary>
+        private sealed class AllPropertiesResolver : DefaultContractResolver
+        {
+            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+            {
+                var property = base.CreateProperty(member, memberSerialization);
+                if (member is PropertyInfo info && info.GetGetMethod() != null && info.SetMethod != null)
+                {
+                    property.Ignored = false;
+                    property.Readable = true;
+                    property.Writable = true;
+                }
+
+                return property;
+            }
         }
 
         private sealed class Envelope

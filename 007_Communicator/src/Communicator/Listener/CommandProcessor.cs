@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -19,6 +20,7 @@ using Evtero.Resource.Scene.V3;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Builders.V3;
 using Evtero.Scene.V3.Widgets;
+using Evtero.Storage;
 
 namespace Communicator.Listener
 {
@@ -106,6 +108,65 @@ namespace Communicator.Listener
             }
 
             return Task.FromResult<object>(new AckResponse());
+        }
+
+        /// <summary>
+        /// Loads the scene from the command's zip and adds it Times times under the selected
+        /// container; the injection is kept so that it can be repeated or cancelled later.
+        /// </summary>
+        [CommandHandler(typeof(InjectScenePartCommand))]
+        protected async Task<object> HandleCommand(InjectScenePartCommand cmd)
+        {
+            if (!(CommunicatorHelper.GetObject(_game, cmd.Selector) is ContainerNode parent))
+            {
+                return new AckResponse(-1, "No such container");
+            }
+
+            var response = new InjectResponse();
+            var contentManager = new ContentManager(_game, new ZipStorage(new Evtero.Zip.ZipArchive(new ByteArrayStreamSource(cmd.ZipData)), string.Empty));
+            var scenes = new List<AbstractNode>();
+            for (var i = 0; i < cmd.Times; i++)
+            {
+                var scene = await Task.Run(() =>
+                {
+                    var watch = Stopwatch.StartNew();
+                    var resource = contentManager.Load<SceneV3Resource>(cmd.SceneName);
+                    response.LoadTime += watch.ElapsedMilliseconds;
+
+                    watch.Restart();
+                    var elem = new SceneBuilder(_game, contentManager).BuildScene<AbstractNode>(resource);
+                    response.BuildTime += watch.ElapsedMilliseconds;
+
+                    watch.Restart();
+                    elem.Initialize();
+                    response.InitTime += watch.ElapsedMilliseconds;
+                    return elem;
+                });
+                parent.AddChild(scene);
+                scenes.Add(scene);
+            }
+
+            _injections.Add(new InjectionState(cmd.Entity, contentManager, scenes, parent, cmd.SceneName));
+            return response;
+        }
+
+        /// <summary>
+        /// The injected zip, held in memory.
+        /// </summary>
+        private sealed class ByteArrayStreamSource : Evtero.Utils.IStreamSource
+        {
+            private readonly byte[] _data;
+
+            public ByteArrayStreamSource(byte[] data)
+            {
+                _data = data;
+            }
+
+            public Stream OpenStream() => new MemoryStream(_data, false);
+
+            public void Dispose()
+            {
+            }
         }
 
         [CommandHandler(typeof(InjectionOperationCommand))]
