@@ -425,7 +425,7 @@ namespace Evtero.Particles.Emotion
 
 			// Maps 0..255 to -1..1.
 			turbulenceSample *= 2.0f / 255.0f;
-			turbulenceSample -= 1;
+			turbulenceSample -= Vector2D.One;
 
 			Vector2D.Multiply(turbulenceSample, physicsEnvironment.TurbulenceAffectPosition * fadein, out Vector2D offsetPosition);
 

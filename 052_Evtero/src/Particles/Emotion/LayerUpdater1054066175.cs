@@ -31,7 +31,7 @@ namespace Evtero.Particles.Emotion
             particle->ElapsedTime = 0.0f;
 
             // Setup previous particle position.
-            Vector2D previousPosition = Vector2D.Subtract(emitterContext.PrevPosition, emitterContext.Position) * delta + emitterContext.Position;
+            Vector2D previousPosition = (emitterContext.PrevPosition - emitterContext.Position) * delta + emitterContext.Position;
             particle->EmitPosition = previousPosition;
 
             // Particle position setup.

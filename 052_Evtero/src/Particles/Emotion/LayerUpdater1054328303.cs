@@ -414,7 +414,7 @@ namespace Evtero.Particles.Emotion
 			Vector2D.Add(radialAcceleration, direction, out radialAcceleration);
 			
 			// Air Resistance
-			Vector2D.Multiply(-1.0f, (*particle).Direction, out var airResistance);
+			Vector2D.Multiply(in (*particle).Direction, -1.0f, out var airResistance);
 			
 			Vector2D.Multiply(airResistance, physicsEnvironment.AirResistance, out airResistance);
 			Vector2D airForce;

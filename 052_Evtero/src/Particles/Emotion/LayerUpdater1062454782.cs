@@ -376,7 +376,7 @@ namespace Evtero.Particles.Emotion {
 
                 // Maps a byte 0..255 to about -1..1.
                 turbulence *= 1f / 255f * 2f;
-                turbulence -= 1;
+                turbulence -= Vector2D.One;
 
                 var offset = turbulence * (physicsEnvironment.TurbulenceAffectPosition * fade);
 

@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using Evtero.Utils;
 using Evtero.Graphics;
 
-using Fragment = Evtero.Graphics.Fragment2;
 
 namespace Evtero.Particles.Emotion
 {

@@ -21,9 +21,9 @@ public unsafe class LayerUpdater1071105516 : LayerUpdater
         particle->ElapsedTime = 0f;
         // The offset from the current to the previous position is scaled by delta, so particles
         // emitted during one frame are spread along the path the emitter moved.
-        Vector2D value = Vector2D.Subtract(emitterContext.PrevPosition, emitterContext.Position);
-        Vector2D value2 = Vector2D.Multiply(value, delta);
-        particle->EmitPosition = Vector2D.Add(emitterContext.Position, value2);
+        Vector2D value = emitterContext.PrevPosition - emitterContext.Position;
+        Vector2D value2 = value * delta;
+        particle->EmitPosition = emitterContext.Position + value2;
         layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out var value3);
         Vector2D vector2D = default;
         // The two random values are kept so they also pick the colour-mask pixel. This ties the
@@ -228,8 +228,8 @@ public unsafe class LayerUpdater1071105516 : LayerUpdater
 
     protected void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
     {
-        context->Gravity = Vector2D.Multiply(scale, (Vector2D)environment.Gravity);
-        context->Wind = Vector2D.Multiply(scale, (Vector2D)environment.Wind);
+        context->Gravity = scale * environment.Gravity;
+        context->Wind = scale * environment.Wind;
     }
 
     protected void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context, Particle14139464* particle, float timeInSeconds)
@@ -305,10 +305,10 @@ public unsafe class LayerUpdater1071105516 : LayerUpdater
         // sample from one single-channel map.
         vector2D2.Y = turbulenceMapImage[num5 + (physicsEnvironment.TurbulenceMapImageSize.Height - 1 - num6) * physicsEnvironment.TurbulenceMapImageSize.Width];
         // Maps a byte 0..255 to about -1..1: 255 * (2 / 255) - 1 = 1 and 0 maps to -1.
-        vector2D2 = Vector2D.Multiply(vector2D2, 0.007843138f);
-        vector2D2 = Vector2D.Subtract(vector2D2, 1f);
-        vector2D2 = Vector2D.Multiply(vector2D2, physicsEnvironment.TurbulenceAffectPosition * num7);
-        particle->RenderPosition = Vector2D.Add(particle->RenderPosition, vector2D2);
+        vector2D2 = vector2D2 * 0.007843138f;
+        vector2D2 = new Vector2D(vector2D2.X - 1f, vector2D2.Y - 1f);
+        vector2D2 = vector2D2 * (physicsEnvironment.TurbulenceAffectPosition * num7);
+        particle->RenderPosition = particle->RenderPosition + vector2D2;
         float num8 = physicsEnvironment.TurbulenceAffectSize * num7;
         particle->RenderSizeX += vector2D2.X * num8;
         // Turbulence can push the size negative, so it is clamped at zero.

@@ -263,7 +263,7 @@ namespace Evtero.Particles.Emotion
 
         protected void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            scale.Multiply(in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
 
         /// <summary>
@@ -292,7 +292,7 @@ namespace Evtero.Particles.Emotion
             // there is no direction to pull along, so only gravity applies.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                particle->Position.Normalize(ref temp);
+                Vector2D.Normalize(in particle->Position, out temp);
 
                 ref var radial = ref temp;
                 // Tangential is the radial unit vector turned a quarter turn, so tangential pull

@@ -385,13 +385,12 @@ namespace Evtero.Particles.Emotion
             pAccel.X += context->Gravity.X;
             pAccel.Y += context->Gravity.Y;
 
-            Vector2D.Multiply(physicsEnvironment.MagneticForce,
-                new Vector2D(physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X, physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y),
-                out Vector2D magForce);
+            Vector2D.Multiply(new Vector2D(physicsEnvironment.MagneticPoint.X - particle->EmitPosition.X - particle->Position.X, physicsEnvironment.MagneticPoint.Y - particle->EmitPosition.Y - particle->Position.Y),
+                physicsEnvironment.MagneticForce, out Vector2D magForce);
             Vector2D.Add(in pAccel, in magForce, out pAccel);
 
             // Drag is proportional to velocity, opposing it.
-            Vector2D.Multiply(physicsEnvironment.AirResistance, -particle->Direction, out Vector2D airForce);
+            Vector2D.Multiply(-particle->Direction, physicsEnvironment.AirResistance, out Vector2D airForce);
             Vector2D.Add(in pAccel, in airForce, out pAccel);
 
             particle->Direction.X += pAccel.X * timeInSeconds;

@@ -221,7 +221,7 @@ namespace Evtero.Particles.Emotion
 
         protected void TransformPhysicsParameters(in PhysicsEnvironment environment, in Vector2D scale, PhysicsEnvironmentContext* context)
         {
-            scale.Multiply(in environment.Gravity, out context->Gravity);
+            Vector2D.Multiply(in scale, in environment.Gravity, out context->Gravity);
         }
 
         protected unsafe void StepParticle(in PhysicsEnvironment physicsEnvironment, PhysicsEnvironmentContext* context,
@@ -245,7 +245,7 @@ namespace Evtero.Particles.Emotion
             // the particle sits exactly on it.
             if (particle->Position.X != 0 || particle->Position.Y != 0)
             {
-                particle->Position.Normalize(ref temp);
+                Vector2D.Normalize(in particle->Position, out temp);
 
                 ref var radial = ref temp;
                 var tangential = new Vector2D(temp.Y, -temp.X);
