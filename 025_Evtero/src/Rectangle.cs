@@ -26,6 +26,12 @@ namespace Evtero {
 		public Rectangle(Size size) : this(0, 0, size.Width, size.Height) {
 		}
 
+		/// <summary>
+		/// The position's coordinates are cut to whole units.
+		/// </summary>
+		public Rectangle(Vector2D position, Size size) : this((int)position.X, (int)position.Y, size.Width, size.Height) {
+		}
+
 		public static bool IsValueZero(in Rectangle rectangle) => rectangle.X == 0 && rectangle.Y == 0 && rectangle.Width == 0 && rectangle.Height == 0;
 
 		public static bool IsValueEmpty(in Rectangle rectangle) => rectangle.Width <= 0 || rectangle.Height <= 0;

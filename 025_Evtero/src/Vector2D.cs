@@ -60,6 +60,8 @@ namespace Evtero {
 			result.Y = point.Y;
 		}
 
+		public static Vector2D Add(Vector2D value1, Vector2D value2) => new Vector2D(value1.X + value2.X, value1.Y + value2.Y);
+
 		public static void Add(in Vector2D value1, in Vector2D value2, out Vector2D result) {
 			result.X = value1.X + value2.X;
 			result.Y = value1.Y + value2.Y;

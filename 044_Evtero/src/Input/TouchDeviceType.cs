@@ -8,6 +8,9 @@ namespace Evtero.Input
 
         Pen,
 
-        Unknown
+        Unknown,
+
+        // The name the automation communicator uses.
+        TouchScreen = Touch
     }
 }

@@ -360,6 +360,15 @@ namespace Evtero.Scene.V2
 		}
 
 		/// <summary>
+		/// A local point of this object in world units, through its world model worked out afresh.
+		/// </summary>
+		public Vector2D CalculateLocalToWorld(Vector2D local)
+		{
+			TransformOrigin2D.TransformVector(in CalculateTransformModel().WorldTransform, in local, out var world);
+			return world;
+		}
+
+		/// <summary>
 		/// A world point in this object's local units.
 		/// </summary>
 		public Vector2D TransformWorldToLocal(Vector2D world)

@@ -143,6 +143,15 @@ namespace Evtero.Scene.V3
 			return TransformModel;
 		}
 
+		/// <summary>
+		/// A local point of this node in world units, through its world model worked out afresh.
+		/// </summary>
+		public Vector2D CalculateLocalToWorld(Vector2D local)
+		{
+			TransformOrigin2D.TransformVector(in CalculateTransformModel().WorldTransform, in local, out var world);
+			return world;
+		}
+
 		public override void Draw(RenderContext renderContext)
 		{
 			var children = Children;
