@@ -2,6 +2,7 @@ using Evtero.Graphics;
 using Evtero.Graphics.Buffers;
 using Evtero.Graphics.VertexLayout;
 using Evtero.Resource.Mesh;
+using Evtero.Resource.SkinnedMesh;
 using Evtero.Utils;
 
 namespace Evtero.Resource.Package
@@ -9,7 +10,8 @@ namespace Evtero.Resource.Package
     /// <summary>
     /// Textured 2D meshes of a package: a MeshData record lists its 16-bit indices, its vertices
     /// (records of the vertex section) and its animation frames, each frame an int array of the
-    /// positions (or texture coordinates) of every vertex in the vector section.
+    /// positions (or texture coordinates) of every vertex in the vector section. Skinned meshes
+    /// list their skinned and bone vertices the same way.
     /// </summary>
     public unsafe partial class BinaryPackage
     {
@@ -30,6 +32,36 @@ namespace Evtero.Resource.Package
         {
             var data = Section<MeshData>(SectionFetcher.MeshSection)[index];
             return new TexturedMeshResource<ushort, VertexPosition2DTexture>(_strings[data.TextureNameIndex], ReadMeshFrames(index));
+        }
+
+        private Graphics.SkinnedMesh ReadSkinnedMesh(int index)
+        {
+            var data = Section<SkinnedMeshData>(SectionFetcher.SkinnedMeshSection)[index];
+            return new Graphics.SkinnedMesh
+            {
+                PrimitiveType = (PrimitiveType)data.PrimitiveType,
+                Indices = GetIntArray(data.IndicesIndex).ToShortArray(),
+                SkinnedVertices = Records<SkinnedVertex>(SectionFetcher.SkinnedVertexSection, data.SkinnedVertexIndicesIndex),
+                BoneVertices = Records<BoneVertex>(SectionFetcher.BoneVertexSection, data.BoneVertexIndicesIndex),
+                PositionFrames = ReadFrames(data.PositionFramesIndicesIndex),
+                UvFrames = ReadFrames(data.UvFramesIndicesIndex),
+            };
+        }
+
+        private TexturedSkinnedMeshResource ReadTexturedSkinnedMesh(int index)
+        {
+            var data = Section<SkinnedMeshData>(SectionFetcher.SkinnedMeshSection)[index];
+            return new TexturedSkinnedMeshResource(_strings[data.TextureNameIndex], ReadSkinnedMesh(index));
+        }
+
+        private T[] Records<T>(int section, uint indicesIndex) where T : struct
+        {
+            var indices = GetIntArray(indicesIndex);
+            var records = Section<T>(section);
+            var result = new T[indices.Length];
+            for (int i = 0; i < result.Length; i++)
+                result[i] = records[indices[i]];
+            return result;
         }
 
         private Vector2D[][] ReadFrames(uint framesIndex)

@@ -10,6 +10,7 @@ using Evtero.Resource.BitmapFont;
 using Evtero.Resource.Mesh;
 using Evtero.Resource.Particles;
 using Evtero.Resource.Scene.V3;
+using Evtero.Resource.SkinnedMesh;
 using Evtero.Resource.Sprite;
 using Evtero.Resource.Texture;
 using Evtero.Utils;
@@ -65,6 +66,8 @@ namespace Evtero.Resource.Package
             AddEntries<ParticlesResource, ParticlesData>(SectionFetcher.ParticlesSection, d => d.NameIndex);
             AddEntries<MeshFrames<ushort, VertexPosition2DTexture>, MeshData>(SectionFetcher.MeshSection, d => d.NameIndex);
             AddEntries<TexturedMeshResource<ushort, VertexPosition2DTexture>, MeshData>(SectionFetcher.MeshSection, d => d.NameIndex);
+            AddEntries<Graphics.SkinnedMesh, SkinnedMeshData>(SectionFetcher.SkinnedMeshSection, d => d.NameIndex);
+            AddEntries<TexturedSkinnedMeshResource, SkinnedMeshData>(SectionFetcher.SkinnedMeshSection, d => d.NameIndex);
         }
 
         /// <summary>
@@ -106,6 +109,10 @@ namespace Evtero.Resource.Package
                 return ReadMeshFrames(index);
             if (type == typeof(TexturedMeshResource<ushort, VertexPosition2DTexture>))
                 return ReadTexturedMesh(index);
+            if (type == typeof(Graphics.SkinnedMesh))
+                return ReadSkinnedMesh(index);
+            if (type == typeof(TexturedSkinnedMeshResource))
+                return ReadTexturedSkinnedMesh(index);
             return null;
         }
 
