@@ -109,7 +109,25 @@ namespace Evtero.Glyph
 		private Texture2D _texture;
 		private bool _dirty;
 
-		public readonly TtfGlyphMapContext Context = new TtfGlyphMapContext();
+		private TtfGlyphMapContext _context = new TtfGlyphMapContext();
+
+		/// <summary>
+		/// The size, mode and stroke settings the glyphs are rendered with. A text component hands
+		/// in its own context, so its settings reach the map: the glyphs are then rendered again.
+		/// </summary>
+		public TtfGlyphMapContext Context
+		{
+			get => _context;
+			set
+			{
+				if (value == null || value == _context)
+					return;
+				_context.Changed -= OnContextChanged;
+				_context = value;
+				_context.Changed += OnContextChanged;
+				OnContextChanged();
+			}
+		}
 
 		public TtfGlyphMap(ITtfFont font, IGraphicsDevice device, bool premultAlpha)
 		{
