@@ -49,6 +49,22 @@ namespace Evtero.Graphics
         /// </summary>
         public ProjectionState DefaultProjectionState { get; set; }
 
+        private Deferred.SharedPools _sharedPools;
+
+        /// <summary>
+        /// The pools that deferred contexts record into and their executor frees to; made on first
+        /// use, as only deferred rendering needs them.
+        /// </summary>
+        public Deferred.SharedPools SharedPools
+        {
+            get
+            {
+                if (_sharedPools == null)
+                    System.Threading.Interlocked.CompareExchange(ref _sharedPools, new Deferred.SharedPools(), null);
+                return _sharedPools;
+            }
+        }
+
         public RenderSupport(Game game)
         {
             GraphicsDevice = game.GraphicsDevice;
@@ -98,6 +114,7 @@ namespace Evtero.Graphics
             SamplerStatesManager.Dispose();
             BlendStatesManager.Dispose();
             ProgramManager.Dispose();
+            _sharedPools?.Dispose();
         }
 
         public class LayoutList

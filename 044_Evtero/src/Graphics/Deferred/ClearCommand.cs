@@ -66,9 +66,12 @@ namespace Evtero.Graphics.Deferred
 
         private readonly ObjectPool<MapCommand, MapCreator> _mapPool;
         private readonly ObjectPool<SetProgramDataCommand, SetProgramDataCreator> _setProgramDataPool;
+        private readonly ObjectPool<TextureDataCommand, TextureDataCreator> _textureDataPool;
+        private readonly ObjectPool<TextureSubDataCommand, TextureSubDataCreator> _textureSubDataPool;
+        private readonly ObjectPool<GenerateMipsCommand, GenerateMipsCreator> _generateMipsPool;
 
         /// <summary>
-        /// Each of the eight pools is given the same capacity.
+        /// Each pool, one a command type, is given the same capacity.
         /// </summary>
         public CommandPool(int capacity)
         {
@@ -80,6 +83,9 @@ namespace Evtero.Graphics.Deferred
             _drawIndexedInstancedPool = new ObjectPool<DrawIndexedInstancedCommand, DrawIndexedInstancedCreator>(capacity);
             _mapPool = new ObjectPool<MapCommand, MapCreator>(capacity);
             _setProgramDataPool = new ObjectPool<SetProgramDataCommand, SetProgramDataCreator>(capacity);
+            _textureDataPool = new ObjectPool<TextureDataCommand, TextureDataCreator>(capacity);
+            _textureSubDataPool = new ObjectPool<TextureSubDataCommand, TextureSubDataCreator>(capacity);
+            _generateMipsPool = new ObjectPool<GenerateMipsCommand, GenerateMipsCreator>(capacity);
         }
 
         public ClearCommand AllocClear() => _clearPool.Alloc();
@@ -114,11 +120,23 @@ namespace Evtero.Graphics.Deferred
         public SetProgramDataCommand AllocSetProgramData() => _setProgramDataPool.Alloc();
 
         public void FreeSetProgramData(SetProgramDataCommand command) => _setProgramDataPool.Free(command);
+
+        public TextureDataCommand AllocTextureData() => _textureDataPool.Alloc();
+
+        public void FreeTextureData(TextureDataCommand command) => _textureDataPool.Free(command);
+
+        public TextureSubDataCommand AllocTextureSubData() => _textureSubDataPool.Alloc();
+
+        public void FreeTextureSubData(TextureSubDataCommand command) => _textureSubDataPool.Free(command);
+
+        public GenerateMipsCommand AllocGenerateMips() => _generateMipsPool.Alloc();
+
+        public void FreeGenerateMips(GenerateMipsCommand command) => _generateMipsPool.Free(command);
     }
 
     /// <summary>
     /// The integer type picks the executor and free delegates by array index, so it must stay
-    /// within 0 to 7 and match the tables in CommandsExecutor.
+    /// below CommandType.Count and match the tables in CommandsExecutor.
     /// </summary>
     public abstract class AbstractCommand : AbstractItem
     {

@@ -22,9 +22,15 @@ namespace Evtero.Graphics.Deferred
 
         public const int SetProgramData = Map + 1;
 
+        public const int TextureData = SetProgramData + 1;
+
+        public const int TextureSubData = TextureData + 1;
+
+        public const int GenerateMips = TextureSubData + 1;
+
         /// <summary>
-        /// With SetProgramData at 7, Count comes to 8.
+        /// With GenerateMips at 10, Count comes to 11.
         /// </summary>
-        public const int Count = SetProgramData + 1;
+        public const int Count = GenerateMips + 1;
     }
 }

@@ -29,7 +29,7 @@ namespace Evtero.Graphics.Deferred
 
             // Slot order must match the type numbers passed to each command constructor, because
             // dispatch indexes these arrays by IntType.
-            _commandsExecutors = new Action<IDeviceContext, AbstractCommand>[8];
+            _commandsExecutors = new Action<IDeviceContext, AbstractCommand>[CommandType.Count];
             _commandsExecutors[0] = ExecuteClear;
             _commandsExecutors[1] = ExecuteSetData;
             _commandsExecutors[2] = ExecuteSetSubData;
@@ -38,8 +38,11 @@ namespace Evtero.Graphics.Deferred
             _commandsExecutors[5] = ExecuteDrawIndexedInstanced;
             _commandsExecutors[6] = ExecuteMap;
             _commandsExecutors[7] = ExecuteSetProgramData;
+            _commandsExecutors[CommandType.TextureData] = ExecuteTextureData;
+            _commandsExecutors[CommandType.TextureSubData] = ExecuteTextureSubData;
+            _commandsExecutors[CommandType.GenerateMips] = ExecuteGenerateMips;
 
-            _commandsFree = new Action<AbstractCommand>[8];
+            _commandsFree = new Action<AbstractCommand>[CommandType.Count];
             _commandsFree[0] = FreeClear;
             _commandsFree[1] = FreeSetData;
             _commandsFree[2] = FreeSetSubData;
@@ -48,6 +51,9 @@ namespace Evtero.Graphics.Deferred
             _commandsFree[5] = FreeDrawIndexedInstanced;
             _commandsFree[6] = FreeMap;
             _commandsFree[7] = FreeSetProgramData;
+            _commandsFree[CommandType.TextureData] = FreeTextureData;
+            _commandsFree[CommandType.TextureSubData] = FreeTextureSubData;
+            _commandsFree[CommandType.GenerateMips] = FreeGenerateMips;
         }
 
         /// <summary>
@@ -109,6 +115,33 @@ namespace Evtero.Graphics.Deferred
             _commandPool.FreeSetProgramData(setDataCommand);
         }
 
+        private void FreeTextureData(AbstractCommand command)
+        {
+            TextureDataCommand textureDataCommand = (TextureDataCommand) command;
+            // A level made without data took no memory.
+            if (textureDataCommand.BufferHandle.Pointer != IntPtr.Zero)
+                _bufferPool.Free(ref textureDataCommand.BufferHandle);
+            textureDataCommand.BufferHandle = default;
+            textureDataCommand.Texture2D = null;
+            textureDataCommand.TextureCube = null;
+            _commandPool.FreeTextureData(textureDataCommand);
+        }
+
+        private void FreeTextureSubData(AbstractCommand command)
+        {
+            TextureSubDataCommand textureSubDataCommand = (TextureSubDataCommand) command;
+            _bufferPool.Free(ref textureSubDataCommand.BufferHandle);
+            textureSubDataCommand.Texture2D = null;
+            _commandPool.FreeTextureSubData(textureSubDataCommand);
+        }
+
+        private void FreeGenerateMips(AbstractCommand command)
+        {
+            GenerateMipsCommand generateMipsCommand = (GenerateMipsCommand) command;
+            generateMipsCommand.Texture = null;
+            _commandPool.FreeGenerateMips(generateMipsCommand);
+        }
+
         private void FreeMap(AbstractCommand command)
         {
             MapCommand mapCommand = (MapCommand) command;
@@ -165,6 +198,30 @@ namespace Evtero.Graphics.Deferred
             SetProgramDataCommand setProgramDataCommand = (SetProgramDataCommand) command;
             context.SetData(setProgramDataCommand.Program, setProgramDataCommand.Count,
                 setProgramDataCommand.BufferHandle.Pointer);
+        }
+
+        private void ExecuteTextureData(IDeviceContext context, AbstractCommand command)
+        {
+            TextureDataCommand textureDataCommand = (TextureDataCommand) command;
+            if (textureDataCommand.TextureCube != null)
+                context.SetData(textureDataCommand.TextureCube, textureDataCommand.BufferHandle.Pointer,
+                    textureDataCommand.Face, textureDataCommand.Level);
+            else
+                context.SetData(textureDataCommand.Texture2D, textureDataCommand.BufferHandle.Pointer,
+                    textureDataCommand.Level);
+        }
+
+        private void ExecuteTextureSubData(IDeviceContext context, AbstractCommand command)
+        {
+            TextureSubDataCommand textureSubDataCommand = (TextureSubDataCommand) command;
+            context.SetSubData(textureSubDataCommand.Texture2D, textureSubDataCommand.BufferHandle.Pointer,
+                textureSubDataCommand.Level, textureSubDataCommand.X, textureSubDataCommand.Y,
+                textureSubDataCommand.Width, textureSubDataCommand.Height);
+        }
+
+        private void ExecuteGenerateMips(IDeviceContext context, AbstractCommand command)
+        {
+            context.GenerateMips(((GenerateMipsCommand) command).Texture);
         }
 
         private void ExecuteMap(IDeviceContext context, AbstractCommand command)

@@ -186,6 +186,66 @@ namespace Evtero.Graphics.Deferred
         }
 
         /// <summary>
+        /// Texture uploads are copied at once like buffer data: the level's size comes from the
+        /// texture's format and the level's dimensions. Null data makes the level's storage only.
+        /// </summary>
+        public void SetData(Texture2D texture, IntPtr data, int level)
+        {
+            TextureDataCommand command = _commandPool.AllocTextureData();
+            command.Texture2D = texture;
+            command.TextureCube = null;
+            command.Level = level;
+            LevelDescription levelDescription = texture.LevelDescriptions[level];
+            CopyData(command, data, Texture.SurfaceSize(texture.Format, levelDescription.Width, levelDescription.Height));
+            _currentCommandList.AddCommand(command);
+        }
+
+        public void SetData(TextureCube texture, IntPtr data, CubeMapFace face, int level = 0)
+        {
+            TextureDataCommand command = _commandPool.AllocTextureData();
+            command.Texture2D = null;
+            command.TextureCube = texture;
+            command.Face = face;
+            command.Level = level;
+            LevelDescription levelDescription = texture.LevelDescriptions[level];
+            CopyData(command, data, Texture.SurfaceSize(texture.Format, levelDescription.Width, levelDescription.Height));
+            _currentCommandList.AddCommand(command);
+        }
+
+        public void SetSubData(Texture2D texture, IntPtr data, int level, int xOffset, int yOffset, int width, int height)
+        {
+            TextureSubDataCommand command = _commandPool.AllocTextureSubData();
+            command.Texture2D = texture;
+            command.Level = level;
+            command.X = xOffset;
+            command.Y = yOffset;
+            command.Width = width;
+            command.Height = height;
+            CopyData(command, data, Texture.SurfaceSize(texture.Format, width, height));
+            _currentCommandList.AddCommand(command);
+        }
+
+        public void GenerateMips(Texture texture)
+        {
+            GenerateMipsCommand command = _commandPool.AllocGenerateMips();
+            command.Texture = texture;
+            _currentCommandList.AddCommand(command);
+        }
+
+        private unsafe void CopyData(AbstractDataCommand command, IntPtr data, int count)
+        {
+            if (data == IntPtr.Zero || count <= 0)
+            {
+                command.BufferHandle = default;
+                command.Count = 0;
+                return;
+            }
+            _bufferPool.Alloc(count, out command.BufferHandle);
+            System.Runtime.CompilerServices.Unsafe.CopyBlock(command.BufferHandle.Pointer.ToPointer(), data.ToPointer(), (uint) count);
+            command.Count = count;
+        }
+
+        /// <summary>
         /// Setting null goes back to the game view and the draw pass list. Any other target routes
         /// later commands to the render target pass list.
         /// </summary>
