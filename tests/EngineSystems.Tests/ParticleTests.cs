@@ -7,7 +7,8 @@ namespace EngineSystems.Tests
 {
 	public class ParticleTests
 	{
-		private const float Frame = 1.0f / 60.0f;
+		// The scene objects hand the particle system the frame time in milliseconds.
+		private const float Frame = 1000.0f / 60.0f;
 
 		private static KeyFrame2[] KeyFrames()
 		{
@@ -21,6 +22,7 @@ namespace EngineSystems.Tests
 			return frames;
 		}
 
+		// emissionRate is the updaters' EmissionRate: seconds between two particles.
 		private static EmotionParticleSystem System(float emissionRate, float duration, float lifeTime, int limit, int initial = 0)
 		{
 			var emitter = new EmitterResource
@@ -62,7 +64,7 @@ namespace EngineSystems.Tests
 		[Fact]
 		public void EmitterSpawnsParticlesThatMove()
 		{
-			EmotionParticleSystem system = System(emissionRate: 100.0f, duration: -1.0f, lifeTime: 10.0f, limit: 200);
+			EmotionParticleSystem system = System(emissionRate: 0.01f, duration: -1.0f, lifeTime: 10.0f, limit: 200);
 
 			Run(system, 30);
 			int count = system.RootLayer.ParticlesCount;
@@ -77,7 +79,7 @@ namespace EngineSystems.Tests
 		[Fact]
 		public void ParticlesDieAfterTheirLifeTimeAndEmissionStopsAfterTheDuration()
 		{
-			EmotionParticleSystem system = System(emissionRate: 100.0f, duration: 0.25f, lifeTime: 0.25f, limit: 200);
+			EmotionParticleSystem system = System(emissionRate: 0.01f, duration: 0.25f, lifeTime: 0.25f, limit: 200);
 
 			Run(system, 10);
 			Assert.True(system.RootLayer.ParticlesCount > 0);
@@ -89,7 +91,7 @@ namespace EngineSystems.Tests
 		[Fact]
 		public void ParticleLimitCapsTheLiveParticles()
 		{
-			EmotionParticleSystem system = System(emissionRate: 1000.0f, duration: -1.0f, lifeTime: 10.0f, limit: 5, initial: 20);
+			EmotionParticleSystem system = System(emissionRate: 0.001f, duration: -1.0f, lifeTime: 10.0f, limit: 5);
 
 			Run(system, 20);
 
