@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Events;
-using ZALVETIA.Machines.Slot.SlotCommon.LoadContext;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ContentSystem.Scenes;
 using Evtero.Components;

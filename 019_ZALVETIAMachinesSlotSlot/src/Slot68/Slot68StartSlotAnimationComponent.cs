@@ -25,7 +25,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot68
 
         public Slot68StartSlotAnimationComponent(string animStateName = "anim", bool isPopup = true) : base(animStateName, isPopup) { }
 
-        public override void Load(SlotCommon.LoadContext.LoadContext context)
+        public override void Load(SlotCommon.LoadContext context)
         {
             base.Load(context);
             _reelsGame = context.ReelsGame;
@@ -48,7 +48,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot68
                 _reelsGame.GameLogic.MakeRequest.Entering += OnSpin;
         }
 
-        public override void Unload(SlotCommon.LoadContext.LoadContext context)
+        public override void Unload(SlotCommon.LoadContext context)
         {
             base.Unload(context);
             if (_reelsGame != null && _reelsGame.GameLogic != null)

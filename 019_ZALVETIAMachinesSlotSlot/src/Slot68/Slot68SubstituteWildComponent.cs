@@ -22,7 +22,6 @@ using ZALVETIA.Machines.Slot.Components;
 using ReelsEngine;
 using ReelsEngine.V2ToV3Migration;
 using static ZALVETIA.Machines.Slot.SlotSchemas.Exceptions;
-using ZALVETIA.Machines.Slot.SlotCommon.LoadContext;
 using XLog;
 using ReelsEngine.Exceptions;
 using ReelsEngine.Geometry;

@@ -6,7 +6,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot158.ProgressPanel
 
     using ZALVETIA.Machines.Shared.Slot.ScatterGameSelector.Popup.Abstract.V2;
     using ZALVETIA.Machines.Slot.ScatterGameSelector;
-    using ZALVETIA.Machines.Slot.SlotCommon.LoadContext;
+    using ZALVETIA.Machines.Slot.SlotCommon;
 
     using Evtero.Components;
     using Evtero.Ext;

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Shared.Slot.ScatterGameSelector.Popup.Abstract.V3;
-using ZALVETIA.Machines.Slot.SlotCommon.LoadContext;
+using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.ScatterGameSelector;
 using Evtero;
 using Evtero.Ext;

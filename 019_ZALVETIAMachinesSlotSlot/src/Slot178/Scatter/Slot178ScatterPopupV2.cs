@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Shared.Slot.ScatterGameSelector.Popup.Abstract.V2;
 using ZALVETIA.Machines.Slot.ScatterGameSelector;
-using ZALVETIA.Machines.Slot.SlotCommon.LoadContext;
+using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero;
 using Evtero.Components;
 using Evtero.Ext;

@@ -7,7 +7,7 @@ using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.ScatterGameSelector;
-using ZALVETIA.Machines.Slot.SlotCommon.LoadContext;
+using ZALVETIA.Machines.Slot.SlotCommon;
 using ContentSystem.Scenes;
 using Evtero.Ext;
 using ReelsEngine;

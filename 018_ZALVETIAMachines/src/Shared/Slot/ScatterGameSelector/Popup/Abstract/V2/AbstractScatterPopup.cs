@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Slot.ScatterGameSelector;
-using ZALVETIA.Machines.Slot.SlotCommon.LoadContext;
+using ZALVETIA.Machines.Slot.SlotCommon;
 using ContentSystem.Scenes;
 using Evtero.Components;
 using ReelsEngine.BaseGame.ReelNetAPI;

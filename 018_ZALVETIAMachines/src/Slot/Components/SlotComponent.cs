@@ -1,0 +1,88 @@
+using System.Threading;
+using System.Threading.Tasks;
+using Evtero;
+using Evtero.Components;
+using ReelsEngine.BaseGame.GameStateMachine;
+using ReelsEngine.BaseGame.ReelNetAPI;
+using Slots.Common.API.Model.Machine;
+using ZALVETIA.Machines.Slot.EnvironmentComponents;
+using ZALVETIA.Machines.Slot.SlotCommon;
+
+namespace ZALVETIA.Machines.Slot.Components
+{
+    /// <summary>
+    /// Base of the slot game's parts: it keeps the machine environment and the load context it is given and
+    /// the game state machine it asks for; every step of the life cycle does nothing unless overridden.
+    /// </summary>
+    public abstract class SlotComponent : ISlotComponent
+    {
+        /// <summary>The machine environment, set by the game before Load.</summary>
+        protected MachineEnvironment MachineEnvironment { get; private set; }
+
+        /// <summary>The context the component was loaded with.</summary>
+        protected LoadContext LoadContext { get; private set; }
+
+        /// <summary>The game state machine, known after InitializeStateMachine.</summary>
+        protected GameStateMachine<SpinResponse> StateMachine { get; private set; }
+
+        protected Game Game => MachineEnvironment?.Game;
+
+        /// <summary>The server's last spin result.</summary>
+        protected SpinResult SpinResult => MachineEnvironment?.ResponseWrapper?.SpinResult;
+
+        public virtual void SetGameEnvironment(MachineEnvironment environment)
+        {
+            MachineEnvironment = environment;
+        }
+
+        public virtual void Load(LoadContext context)
+        {
+            LoadContext = context;
+        }
+
+        public void InitializeStateMachine()
+        {
+            StateMachine = GetStateMachineInternal();
+        }
+
+        /// <summary>The state machine this component listens to; components of other machines override it.</summary>
+        protected virtual GameStateMachine<SpinResponse> GetStateMachineInternal()
+        {
+            return MachineEnvironment?.GetGameStateMachine<GameStateMachine<SpinResponse>>();
+        }
+
+        public virtual void OnGameSceneLoaded(GameComponent scene)
+        {
+        }
+
+        public virtual void Subscribe()
+        {
+        }
+
+        public virtual void Initialize()
+        {
+        }
+
+        public virtual Task InitializeAsync(CancellationToken token)
+        {
+            Initialize();
+            return Task.CompletedTask;
+        }
+
+        public virtual void Unsubscribe()
+        {
+        }
+
+        public virtual void Deinitialize()
+        {
+        }
+
+        public virtual void Unload(LoadContext context)
+        {
+        }
+
+        public virtual void Dispose()
+        {
+        }
+    }
+}

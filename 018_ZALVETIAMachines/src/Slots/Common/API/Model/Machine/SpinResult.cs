@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ReelsEngine.BaseGame;
+using ReelsEngine.BaseGame.ReelNetAPI;
+
+namespace Slots.Common.API.Model.Machine
+{
+    /// <summary>
+    /// The server's result of one spin: the icons shown (viewReels[reel][row]), the winning lines, the bet,
+    /// and the free spins, respins, scatter, bonus and progressives it brings.
+    /// </summary>
+    public class SpinResult
+    {
+        public List<List<int>> viewReels;
+        public List<WinLineResult> winLines;
+        public long winAmount;
+        public int linesCount;
+        public GameFeature bet;
+        public GameFeature betMultiplier;
+        public List<FeatureMessage> features;
+
+        public int freeSpins;
+        public int totalFreeSpins;
+        public long freeSpinsAmount;
+        public int freeSpinsMultiplier;
+        public int freeSpinModeId;
+        public bool randomFreeSpins;
+
+        public int reSpinCount;
+        public int totalReSpins;
+        public int reSpinModeId;
+
+        public bool scatter;
+        public string scatterType;
+        public int lastScatterChoose;
+
+        public bool bonus;
+        public int bonusChoosenRoom;
+        public int minigameId;
+        public double minigamePoolSize;
+        public BonusLobbyInfo bonusLobbyInfo;
+
+        public int gameStage;
+        public long randomEventMultiplier;
+        public List<ProgressiveState> progressiveStates;
+        public WildIconInfo wildIconInfo;
+        /// <summary>Flat cell indexes (row by row) of the icons a restored game keeps.</summary>
+        public List<int> restoredIconsIndexes;
+        public List<List<int>> extraIconsStatus;
+
+        /// <summary>The cells showing one of the icons.</summary>
+        public List<IconIndex> FindIcons(List<int> iconIds)
+        {
+            return FindIcons(iconIds.Contains);
+        }
+
+        public List<IconIndex> FindIcons(int iconId)
+        {
+            return FindIcons(id => id == iconId);
+        }
+
+        /// <summary>The cells whose icon matches.</summary>
+        public List<IconIndex> FindIcons(Func<int, bool> match)
+        {
+            var result = new List<IconIndex>();
+            if (viewReels == null)
+            {
+                return result;
+            }
+            for (var reel = 0; reel < viewReels.Count; reel++)
+            {
+                var column = viewReels[reel];
+                for (var line = 0; line < column.Count; line++)
+                {
+                    if (match(column[line]))
+                    {
+                        result.Add(new IconIndex(reel, line, column[line]));
+                    }
+                }
+            }
+            return result;
+        }
+
+        /// <summary>The cells of the restored icons (all, or those showing one of the icons); null when nothing is restored.</summary>
+        public List<IconIndex> FindRestoredIcons(List<int> iconIds = null)
+        {
+            if (restoredIconsIndexes == null || viewReels == null || viewReels.Count == 0)
+            {
+                return null;
+            }
+            var columns = viewReels.Count;
+            var result = new List<IconIndex>();
+            foreach (var index in restoredIconsIndexes)
+            {
+                var reel = index % columns;
+                var line = index / columns;
+                var icon = viewReels[reel][line];
+                if (iconIds == null || iconIds.Contains(icon))
+                {
+                    result.Add(new IconIndex(reel, line, icon));
+                }
+            }
+            return result;
+        }
+
+        /// <summary>The result as the reels engine reads it.</summary>
+        public SpinResponse ToSpinResponse()
+        {
+            return new SpinResponse
+            {
+                Features = features,
+                ViewReels = viewReels,
+                WinLines = winLines?.Select(l => new Line { LineIndex = l.lineId, IconsIndexes = l.icons, WinAmount = l.winAmount }).ToList(),
+                WinAmount = winAmount,
+                LinesCount = linesCount,
+                Bet = bet == null ? default(Bet) : new Bet { Id = bet.id, Value = (int)bet.value },
+                BetMultiplier = betMultiplier == null ? null : new GameFeatureModel { Id = betMultiplier.id, LevelId = betMultiplier.levelId, Value = betMultiplier.value },
+                CurrentFreeSpins = freeSpins,
+                TotalFreeSpins = totalFreeSpins,
+                // A scatter that brings free spins begins them.
+                FreeSpins = new FreeSpin { Count = freeSpins, IsBegin = scatter && freeSpins > 0 },
+                FreeSpinsAmount = freeSpinsAmount,
+                FreeSpinsMultiplier = freeSpinsMultiplier,
+                freeSpinModeId = freeSpinModeId,
+                ReSpinCount = reSpinCount,
+                IsScatter = scatter,
+                ScatterType = scatterType,
+                lastScatterChoose = lastScatterChoose,
+                IsBonus = bonus,
+                BonusRoom = bonusChoosenRoom,
+                miniGameId = minigameId,
+                MiniGamePoolSize = minigamePoolSize,
+                BonusLobbyInfo = bonusLobbyInfo,
+                GameStage = gameStage,
+                RandomEventMultiplier = randomEventMultiplier,
+                ProgressiveStates = progressiveStates,
+                StickyIndexes = restoredIconsIndexes
+            };
+        }
+    }
+}

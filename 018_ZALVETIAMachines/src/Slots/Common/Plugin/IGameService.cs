@@ -1,0 +1,21 @@
+using System.Threading.Tasks;
+using Slots.Common.API.Model.Machine;
+using Slots.Common.Network.ApiRequests;
+using Slots.Common.Plugin.Model;
+
+namespace Slots.Common.Plugin
+{
+    /// <summary>The server's game calls a machine makes; the host hands in its implementation.</summary>
+    public interface IGameService
+    {
+        /// <summary>The game's saved state (its last spin and bonus progress).</summary>
+        Task<StartGameResponse> StateAsync(int subGameId);
+
+        /// <summary>One step of a bonus game: the selection made in it and what to do.</summary>
+        Task<T> BonusAsync<T>(int selection, int subGameId, BonusAction action = BonusAction.Select,
+            ApiRequest.Cheat cheat = ApiRequest.Cheat.None);
+
+        /// <summary>Drops the bonus left unfinished so that it is not offered for restoring again.</summary>
+        Task CancelBonusRestore(int subGameId);
+    }
+}
