@@ -1,0 +1,118 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Communicator.Core;
+using Communicator.Core.Commands;
+using Communicator.Core.Responses;
+using Communicator.Core.Selectors;
+using Communicator.Core.Selectors.Predicates;
+using Communicator.Listener;
+using CommunicatorPlugin;
+using Evtero;
+using Evtero.Scene.V3;
+using HttpListener;
+using HttpServer.AutomationApi;
+using Polenter.Serialization;
+using Xunit;
+
+namespace Automation.Tests
+{
+    public class CommunicatorTests
+    {
+        /// <summary>root(a, b(c)) under the game.</summary>
+        private static void BuildScene(GameV3 game)
+        {
+            var root = new ContainerNode(game) { Id = "root" };
+            var b = new ContainerNode(game) { Id = "b" };
+            b.AddChild(new ContainerNode(game) { Id = "c" });
+            root.AddChild(new ContainerNode(game) { Id = "a" });
+            root.AddChild(b);
+            game.AddChild(root);
+        }
+
+        private static NodeSelector ById(string id) => new NodeSelectorByPredicate(new NodePredicateById { NodeId = id });
+
+        private static async Task<object> PostCommand(int port, object command)
+        {
+            var serializer = new SharpSerializer(binarySerialization: true);
+            var request = new MemoryStream();
+            serializer.Serialize(command, request);
+
+            var response = await Net.Send(port, HttpMethod.Post, "/communicator/processCommand?commandName=" + command.GetType().Name, new ByteArrayContent(request.ToArray()));
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+
+            return serializer.Deserialize(new MemoryStream(await response.Content.ReadAsByteArrayAsync()));
+        }
+
+        [Fact]
+        public async Task CommandsOverHttpFindANodeAndListTheHierarchy()
+        {
+            using var host = new GameHost(BuildScene);
+            var port = Net.FreePort();
+            var server = new TestPluginServer(new HttpListenerDefaultFactory(), HostingPlatform.Win32LocalHost, port, new JsonConverter(), new CommunicationPlugin(host.Game));
+            server.Start();
+            try
+            {
+                var node = Assert.IsType<SceneNode>(await PostCommand(port, new GetObjectCommand { Selector = ById("c"), State = ObjectState.None }));
+                Assert.Equal(new short[] { 0, 1, 0 }, node.Path.Steps);
+                Assert.Equal(nameof(ContainerNode), node.Type);
+
+                var hierarchy = Assert.IsType<SceneHierarchy>(await PostCommand(port, new GetSceneHierarchyCommand()));
+                var root = Assert.Single(hierarchy.Root.Children);
+                Assert.Equal(new[] { "0,0", "0,1" }, root.Children.Select(child => child.Path.ToString()));
+                Assert.Equal("0,1,0", Assert.Single(root.Children[1].Children).Path.ToString());
+                Assert.Null(root.Properties);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public async Task UnsupportedCommandsAndFailingHandlersAnswerMinusOne()
+        {
+            using var host = new GameHost(BuildScene);
+            var processor = new CommandProcessor(host.Game);
+
+            var unsupported = Assert.IsType<AckResponse>(await processor.Process(new DeleteCookiesCommand()));
+            Assert.Equal(-1, unsupported.Result);
+            Assert.Contains(nameof(DeleteCookiesCommand), unsupported.Message);
+
+            // Nothing matches the selector, so the handler fails on the missing node.
+            var failed = Assert.IsType<AckResponse>(await processor.Process(new SendStateMachineEventCommand { Selector = ById("missing"), EventName = "go" }));
+            Assert.Equal(-1, failed.Result);
+
+            var removed = Assert.IsType<AckResponse>(await processor.Process(new RemoveScenePartCommand { Selector = ById("b"), WithSelf = false }));
+            Assert.True(removed.IsOk);
+            Assert.Null(host.Game.GetObject(ById("c")));
+        }
+
+        [Fact]
+        public void SelectorsKeepToTheirScopeLimitAndBaseTypes()
+        {
+            using var host = new GameHost(BuildScene);
+            var game = host.Game;
+            var any = new NodeSelectorByPredicate(NodePredicateConst.ConstTrue);
+
+            Assert.Equal(4, game.GetObjects(any).Count());
+            Assert.Equal(2, game.GetObjects(any, 2).Count());
+
+            var underB = new NodeSelectorByPredicate(NodePredicateConst.ConstTrue) { StartFrom = ById("b") };
+            Assert.Equal(new[] { "b", "c" }, game.GetObjects(underB).Select(o => o.Id).OrderBy(id => id));
+
+            var byPath = new NodeSelectorByPath(new NodePath().WithStep(0).WithStep(1));
+            Assert.Equal("b", game.GetObject(byPath).Id);
+            byPath.StartFrom = ById("b");
+            Assert.Throws<InvalidOperationException>(() => game.GetObjects(byPath).ToList());
+
+            var byBaseType = new NodeSelectorByPredicate(new NodePredicateByType { Type = nameof(AbstractNode), CheckBaseTypes = true });
+            Assert.Equal(4, game.GetObjects(byBaseType).Count());
+            var byOwnType = new NodeSelectorByPredicate(new NodePredicateByType { Type = nameof(AbstractNode) });
+            Assert.Empty(game.GetObjects(byOwnType));
+        }
+    }
+}

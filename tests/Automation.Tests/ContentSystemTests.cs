@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using System.Text;
+using ContentSystem;
+using Evtero;
+using Evtero.Content;
+using Evtero.Platform.Null;
+using Evtero.Storage;
+using Xunit;
+
+namespace Automation.Tests
+{
+    public class ContentSystemTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "content-" + Guid.NewGuid().ToString("N"));
+        private readonly NullPlatform _platform;
+        private readonly DefaultGame _game;
+
+        public ContentSystemTests()
+        {
+            _platform = new NullPlatform(new NullPlatformOptions { CurrentDirectory = _folder });
+            _game = new DefaultGame(_platform, 1);
+        }
+
+        public void Dispose()
+        {
+            _game.Dispose();
+            _platform.Dispose();
+            if (Directory.Exists(_folder))
+                Directory.Delete(_folder, true);
+        }
+
+        /// <summary>A folder holds content when it has a file named "content".</summary>
+        private sealed class MarkerContentBuilder : IContentBuilder
+        {
+            private readonly Game _game;
+
+            public MarkerContentBuilder(Game game)
+            {
+                _game = game;
+            }
+
+            public IHierarchicContentManager Build(IFileStorage storage, string rootPath)
+            {
+                return File.Exists(Path.Combine(storage.RootDirectory, "content"))
+                    ? new HierarchicContentManager(null, new ContentManager(_game, storage))
+                    : null;
+            }
+
+            public IHierarchicContentManager BuildZip(IFileStorage storage, string rootPath, string zipPath) => throw new NotSupportedException();
+
+            public IHierarchicContentManager BuildBinary(IFileStorage storage, string rootPath, string bipPath) => throw new NotSupportedException();
+        }
+
+        private void AddFolder(string path, bool withContent)
+        {
+            var full = Path.Combine(_folder, path);
+            Directory.CreateDirectory(full);
+            if (withContent)
+                File.WriteAllText(Path.Combine(full, "content"), path);
+        }
+
+        /// <summary>Folders a (content), a/b (content), c (none), c/d (content).</summary>
+        private ContentProvider BuildProvider()
+        {
+            AddFolder("a", true);
+            AddFolder(Path.Combine("a", "b"), true);
+            AddFolder("c", false);
+            AddFolder(Path.Combine("c", "d"), true);
+
+            var root = new ContentHierarchyBuilder(new MarkerContentBuilder(_game)).Build(new FileStorage(_folder));
+            return new ContentProvider(new ContentHierarchy(root, null));
+        }
+
+        [Fact]
+        public void FoldersWithContentBecomeNodesKeyedByTheirRelativePath()
+        {
+            using var provider = BuildProvider();
+
+            Assert.True(provider.Contains(""));
+            Assert.False(provider.Contains("c"));
+            using (var b = provider.Get("a/b"))
+            {
+                Assert.Equal("a", b.Parent.Key);
+                Assert.Equal("a/b", Encoding.UTF8.GetString(b.ContentManager.Load<byte[]>("content")));
+            }
+            // A folder without content hands its subfolders to the node above it.
+            using (var d = provider.Get("c/d"))
+                Assert.Equal("", d.Parent.Key);
+
+            Assert.Throws<ContentException>(() => provider.Get("c"));
+        }
+
+        [Fact]
+        public void RunTimeContentHangsUnderTheNearestFolderAndCannotBeRegisteredTwice()
+        {
+            var provider = new DynamicContentProvider(BuildProvider());
+            var manager = new HierarchicContentManager(null, new ContentManager(_game, new FileStorage(_folder)));
+
+            provider.RegisterContent("a/b/extra", manager);
+            Assert.True(provider.Contains("a/b/extra"));
+            using (var extra = provider.Get("a/b/extra"))
+                Assert.Equal("a/b", extra.Parent.Key);
+
+            Assert.Throws<ContentException>(() => provider.RegisterContent("a/b/extra", manager));
+            Assert.Throws<ContentException>(() => provider.RegisterContent("a", manager));
+            Assert.Throws<ContentException>(() => provider.UnregisterContent("a", false));
+
+            provider.UnregisterContent("a/b/extra", false);
+            Assert.False(provider.Contains("a/b/extra"));
+        }
+    }
+}
