@@ -1,5 +1,6 @@
 using System;
 using Evtero.Scene.V3;
+using Slots.Common.Navigation;
 using Slots.Common.Screen;
 
 namespace ZALVETIA.Common.UserInterface.Popups
@@ -8,7 +9,7 @@ namespace ZALVETIA.Common.UserInterface.Popups
     /// Base of the V3 popups: the control is its own content; Open reports the popup shown, and
     /// Close(result) hands the result to OnClosed once.
     /// </summary>
-    public abstract class PopupV3Base<T> : UiControl, IPopupV3<T>
+    public abstract class PopupV3Base<T> : UiControl, IPopupV3<T>, INavigationBackSupport
     {
         private bool _closed;
 
@@ -24,6 +25,20 @@ namespace ZALVETIA.Common.UserInterface.Popups
         public ContainerNode Content => this;
 
         public bool IsOpened { get; private set; }
+
+        /// <summary>
+        /// How the popup shows while the device is held upright: turned with it, or kept landscape.
+        /// </summary>
+        public virtual OrientationInPortrait OrientationInPortrait => OrientationInPortrait.Portrait;
+
+        /// <summary>
+        /// The back button closes the popup (with the result's default value).
+        /// </summary>
+        public virtual bool OnNavigateBack()
+        {
+            Close();
+            return true;
+        }
 
         public virtual void Open()
         {
