@@ -117,7 +117,8 @@ namespace Evtero.Internal.OpenGL
 
 
             // Textures for us_1, us_2 and us_A must be bound to units 5, 6 and 3, matching the
-            // values set here.
+            // values set here: the multi-light effect puts the normal map in slot 5, the specular
+            // colour map in 6 and the reflection cube map in 3, and the sources read them so.
             var envMapLocation = OpenTK.Graphics.ES20.GL.GetUniformLocation(Id, "us_1");
             OpenTK.Graphics.ES20.GL.Uniform1(envMapLocation, 5);
 

@@ -1,7 +1,8 @@
 // Fragment stage of the lit 3D program, GLSL ES 1.00: Lambert diffuse and Phong specular from up
 // to five point lights and one directional light, over the ambient colour; the diffuse texture
-// (us_0), the specular colour map (us_2), the normal map (us_A) and the reflection cube map (us_1)
-// each join when their define is set. The result is premultiplied by alpha.
+// (us_0, unit 0), the normal map (us_1, unit 5), the specular colour map (us_2, unit 6) and the
+// reflection cube map (us_A, unit 3) - the units the multi-light effect binds them to - each join
+// when their define is set. The result is premultiplied by alpha.
 precision mediump float;
 
 uniform sampler2D us_0;
@@ -35,10 +36,10 @@ varying vec3 vv_Tangent;
 uniform sampler2D us_2;
 #endif
 #ifdef NORMALMAP
-uniform sampler2D us_A;
+uniform sampler2D us_1;
 #endif
 #ifdef REFLECTIONMAP
-uniform samplerCube us_1;
+uniform samplerCube us_A;
 #endif
 
 vec3 normal;
@@ -66,7 +67,7 @@ void main()
 #if defined(NORMALMAP) && defined(TANGENT) && defined(UV)
     vec3 tangent = normalize(vv_Tangent);
     vec3 bitangent = cross(normal, tangent);
-    vec3 bump = texture2D(us_A, vv_TexCoord).xyz * 2.0 - 1.0;
+    vec3 bump = texture2D(us_1, vv_TexCoord).xyz * 2.0 - 1.0;
     normal = normalize(mat3(tangent, bitangent, normal) * bump);
 #endif
     toEye = normalize(eyePosition - vv_WorldPos);
@@ -121,7 +122,7 @@ void main()
     color += specular * specularSum * base.a;
 #endif
 #ifdef REFLECTIONMAP
-    color += textureCube(us_1, reflect(-toEye, normal)).rgb * base.a * 0.5;
+    color += textureCube(us_A, reflect(-toEye, normal)).rgb * base.a * 0.5;
 #endif
     gl_FragColor = vec4(color, base.a);
 }
