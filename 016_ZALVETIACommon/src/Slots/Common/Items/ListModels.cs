@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Evtero.MVC;
+using Index = Evtero.MVC.Index;
 using ZALVETIA.Common.UI.UserInterface.Popups;
 
 namespace Slots.Common.Items
