@@ -1,6 +1,7 @@
 // Stands in for the SharpSerializer library's serializer: writes an object graph with the type names of its
 // objects and reads it back as the same types. Binary mode writes BSON, text mode JSON; both through Newtonsoft.Json.
-// Every public property that has a setter travels, whatever its JSON attributes say, and so do public fields.
+// Every public property that has a setter travels, whatever its JSON attributes say, and so do public fields;
+// properties without a setter are left out.
 using System.IO;
 using System.Reflection;
 using Newtonsoft.Json;
@@ -64,18 +65,20 @@ namespace Polenter.Serialization
         }
 
         /// <summary>
-        /// Properties with a setter of any access are written and read; JSON attributes don't apply.
+        /// Properties with a setter of any access are written and read, those without one are not;
+        /// JSON attributes don't apply.
         /// </summary>
         private sealed class AllPropertiesResolver : DefaultContractResolver
         {
             protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
             {
                 var property = base.CreateProperty(member, memberSerialization);
-                if (member is PropertyInfo info && info.GetGetMethod() != null && info.SetMethod != null)
+                if (member is PropertyInfo info)
                 {
-                    property.Ignored = false;
-                    property.Readable = true;
-                    property.Writable = true;
+                    var travels = info.GetGetMethod() != null && info.SetMethod != null;
+                    property.Ignored = !travels;
+                    property.Readable = travels;
+                    property.Writable = travels;
                 }
 
                 return property;
