@@ -129,5 +129,30 @@ namespace EngineSystems.Tests
 			Assert.True(provider.GetGlyphLine().Bounds.Width > line.Bounds.Width * 1.8f, "a bigger size lays out wider");
 			map.Dispose();
 		}
+
+		[Fact]
+		public void StrokedTrueTypeGlyphsGrowByTheStrokeRadius()
+		{
+			NativeInitializer.Initialize();
+			var resource = FreeTypeResource.FromStream(System.IO.File.OpenRead("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf"));
+			TtfGlyphMap plainMap = new TtfGlyphMapSource(resource, null).GetGlyphMap(true);
+			plainMap.Context.Size = 20;
+			Glyph plain = new GlyphLineProvider { GlyphMap = plainMap, Text = "H" }.GetGlyphLine().Glyphs[0];
+			int plainWidth = plain.SourceWidth, plainHeight = plain.SourceHeight, plainX = plain.Offset.X;
+			plainMap.Dispose();
+
+			TtfGlyphMap strokedMap = new TtfGlyphMapSource(resource, null).GetGlyphMap(true);
+			strokedMap.Context.Size = 20;
+			strokedMap.Context.Mode = TtfMode.Stroke;
+			strokedMap.Context.StrokeType = StrokeType.OutLine;
+			strokedMap.Context.StrokeRadius = 2.0f;
+			Glyph stroked = new GlyphLineProvider { GlyphMap = strokedMap, Text = "H" }.GetGlyphLine().Glyphs[0];
+
+			// The stroke reaches the radius beyond the outline on each side, and starts that much further left.
+			Assert.InRange(stroked.SourceWidth - plainWidth, 3, 5);
+			Assert.InRange(stroked.SourceHeight - plainHeight, 3, 5);
+			Assert.InRange(plainX - stroked.Offset.X, 1, 3);
+			strokedMap.Dispose();
+		}
 	}
 }

@@ -7,15 +7,64 @@ namespace Evtero.Internal.NativeBindings.FreeType
 	/// <summary>
 	/// The engine's glyph batch, for FreeType builds that lack its FT_EX_* entry points: each glyph
 	/// is rendered with FT_Load_Glyph into an 8-bit coverage bitmap, and the bitmaps are packed in
-	/// rows into one atlas no wider than maxFreeSizeW. Stroked batches are rendered plain.
+	/// rows into one atlas no wider than maxFreeSizeW; stroked batches go through FreeType's stroker.
 	/// </summary>
 	internal static unsafe class FreeTypeGlyphBatch
 	{
 		private const int LoadRender = 1 << 2;
+		private const int LoadNoBitmap = 1 << 3;
+		private const int RenderModeNormal = 0;
+		private const int StrokerLineCapRound = 1;
+		private const int StrokerLineJoinRound = 0;
 		private const int Padding = 1;
 
 		[DllImport("libfreetype.so", CallingConvention = CallingConvention.Cdecl)]
 		private static extern Error FT_Load_Glyph(IntPtr face, uint glyphIndex, int loadFlags);
+
+		[DllImport("libfreetype.so", CallingConvention = CallingConvention.Cdecl)]
+		private static extern Error FT_Get_Glyph(IntPtr slot, out IntPtr glyph);
+
+		[DllImport("libfreetype.so", CallingConvention = CallingConvention.Cdecl)]
+		private static extern void FT_Done_Glyph(IntPtr glyph);
+
+		[DllImport("libfreetype.so", CallingConvention = CallingConvention.Cdecl)]
+		private static extern Error FT_Glyph_To_Bitmap(ref IntPtr glyph, int renderMode, IntPtr origin, byte destroy);
+
+		[DllImport("libfreetype.so", CallingConvention = CallingConvention.Cdecl)]
+		private static extern Error FT_Stroker_New(IntPtr library, out IntPtr stroker);
+
+		[DllImport("libfreetype.so", CallingConvention = CallingConvention.Cdecl)]
+		private static extern void FT_Stroker_Set(IntPtr stroker, nint radius, int lineCap, int lineJoin, nint miterLimit);
+
+		[DllImport("libfreetype.so", CallingConvention = CallingConvention.Cdecl)]
+		private static extern void FT_Stroker_Done(IntPtr stroker);
+
+		[DllImport("libfreetype.so", CallingConvention = CallingConvention.Cdecl)]
+		private static extern Error FT_Glyph_Stroke(ref IntPtr glyph, IntPtr stroker, byte destroy);
+
+		[DllImport("libfreetype.so", CallingConvention = CallingConvention.Cdecl)]
+		private static extern Error FT_Glyph_StrokeBorder(ref IntPtr glyph, IntPtr stroker, byte inside, byte destroy);
+
+		/// <summary>FT_BitmapGlyphRec: the glyph record (library, class, format, advance), left, top, then the FT_Bitmap.</summary>
+		[StructLayout(LayoutKind.Sequential)]
+		private struct BitmapGlyphRec
+		{
+			public IntPtr library;
+			public IntPtr clazz;
+			public int format;
+			public nint advance_x;
+			public nint advance_y;
+			public int left;
+			public int top;
+			public uint rows;
+			public uint width;
+			public int pitch;
+			public IntPtr buffer;
+			public ushort num_grays;
+			public byte pixel_mode;
+			public byte palette_mode;
+			public IntPtr palette;
+		}
 
 		[StructLayout(LayoutKind.Sequential)]
 		private struct GlyphSlotRec
@@ -48,39 +97,75 @@ namespace Evtero.Internal.NativeBindings.FreeType
 			public int bitmap_top;
 		}
 
+		/// <summary>
+		/// The batch of the plain glyphs.
+		/// </summary>
 		public static Error Render(IntPtr face, GlyphBitmapDescription* bitmapDescription, GlyphDescription* glyphs, int glyphCount, int maxWidth, int maxHeight)
+			=> Render(IntPtr.Zero, face, bitmapDescription, glyphs, glyphCount, maxWidth, maxHeight, 0, 0f);
+
+		/// <summary>
+		/// The batch of the stroked glyphs: each outline goes through FreeType's stroker with the radius
+		/// in pixels, its outer border for OutSide, inner border for Inside, both for the other types.
+		/// </summary>
+		public static Error RenderStroke(IntPtr library, IntPtr face, GlyphBitmapDescription* bitmapDescription, GlyphDescription* glyphs, int glyphCount,
+			int maxWidth, int maxHeight, int strokeType, float radius)
+			=> Render(library, face, bitmapDescription, glyphs, glyphCount, maxWidth, maxHeight, strokeType, radius);
+
+		private static Error Render(IntPtr library, IntPtr face, GlyphBitmapDescription* bitmapDescription, GlyphDescription* glyphs, int glyphCount,
+			int maxWidth, int maxHeight, int strokeType, float radius)
 		{
 			var faceRec = (FaceRec*)face;
 			var size = (SizeRec*)faceRec->size;
 			int baseLine = (int)Math.Round(((long)size->metrics.height + (long)size->metrics.descender) / 64.0);
 			int lineHeight = (int)Math.Round((long)size->metrics.height / 64.0);
 
-			// First pass: metrics and places in the atlas.
-			int x = Padding, y = Padding, rowHeight = 0, width = 0;
-			for (int i = 0; i < glyphCount; i++)
+			IntPtr stroker = IntPtr.Zero;
+			if (library != IntPtr.Zero)
 			{
-				GlyphDescription* g = glyphs + i;
-				Error error = FT_Load_Glyph(face, (uint)g->CharIndex, 0);
-				if (error != Error.Ok)
+				Error strokerError = FT_Stroker_New(library, out stroker);
+				if (strokerError != Error.Ok)
 				{
-					return error;
+					return strokerError;
 				}
-				var slot = (GlyphSlotRec*)faceRec->glyph;
-				int w = (int)((long)slot->metrics_width >> 6) + 2;
-				int h = (int)((long)slot->metrics_height >> 6) + 2;
-				if (x + w + Padding > maxWidth && x > Padding)
+				FT_Stroker_Set(stroker, (nint)Math.Round(radius * 64.0f), StrokerLineCapRound, StrokerLineJoinRound, 0);
+			}
+
+			// First pass: each glyph's coverage bitmap, and its place in the atlas.
+			var images = new GlyphImage[glyphCount];
+			int x = Padding, y = Padding, rowHeight = 0, width = 0;
+			try
+			{
+				for (int i = 0; i < glyphCount; i++)
 				{
-					x = Padding;
-					y += rowHeight + Padding;
-					rowHeight = 0;
+					GlyphDescription* g = glyphs + i;
+					Error error = stroker == IntPtr.Zero
+						? RenderPlain(face, (uint)g->CharIndex, out images[i])
+						: RenderStroked(face, (uint)g->CharIndex, stroker, strokeType, out images[i]);
+					if (error != Error.Ok)
+					{
+						return error;
+					}
+					int w = images[i].Width;
+					int h = images[i].Rows;
+					if (x + w + Padding > maxWidth && x > Padding)
+					{
+						x = Padding;
+						y += rowHeight + Padding;
+						rowHeight = 0;
+					}
+					g->OffsetInBitmapX = x;
+					g->OffsetInBitmapY = y;
+					x += w + Padding;
+					rowHeight = Math.Max(rowHeight, h);
+					width = Math.Max(width, x);
 				}
-				g->OffsetInBitmapX = x;
-				g->OffsetInBitmapY = y;
-				g->GlyphSizeWidth = w;
-				g->GlyphSizeHeight = h;
-				x += w + Padding;
-				rowHeight = Math.Max(rowHeight, h);
-				width = Math.Max(width, x);
+			}
+			finally
+			{
+				if (stroker != IntPtr.Zero)
+				{
+					FT_Stroker_Done(stroker);
+				}
 			}
 			int height = Math.Min(y + rowHeight + Padding, Math.Max(maxHeight, 1));
 			width = Math.Max(Math.Min(width, maxWidth), 1);
@@ -88,33 +173,23 @@ namespace Evtero.Internal.NativeBindings.FreeType
 			byte* atlas = (byte*)Marshal.AllocHGlobal(width * height);
 			new Span<byte>(atlas, width * height).Clear();
 
-			// Second pass: render and copy each glyph where the first pass put it.
+			// Second pass: copy each bitmap where the first pass put it.
 			for (int i = 0; i < glyphCount; i++)
 			{
 				GlyphDescription* g = glyphs + i;
-				Error error = FT_Load_Glyph(face, (uint)g->CharIndex, LoadRender);
-				if (error != Error.Ok)
-				{
-					Marshal.FreeHGlobal((IntPtr)atlas);
-					return error;
-				}
-				var slot = (GlyphSlotRec*)faceRec->glyph;
-				int rows = (int)Math.Min(slot->bitmap_rows, (uint)g->GlyphSizeHeight);
-				int cols = (int)Math.Min(slot->bitmap_width, (uint)g->GlyphSizeWidth);
-				g->GlyphSizeWidth = cols;
-				g->GlyphSizeHeight = rows;
-				g->GlyphOffsetX = slot->bitmap_left;
-				g->GlyphOffsetY = baseLine - slot->bitmap_top;
-				g->GlyphDimensionWidth = (int)((long)slot->advance_x >> 6);
+				GlyphImage image = images[i];
+				g->GlyphSizeWidth = image.Width;
+				g->GlyphSizeHeight = image.Rows;
+				g->GlyphOffsetX = image.Left;
+				g->GlyphOffsetY = baseLine - image.Top;
+				g->GlyphDimensionWidth = image.Advance;
 				g->GlyphDimensionHeight = lineHeight;
-				var source = (byte*)slot->bitmap_buffer;
-				for (int row = 0; row < rows && g->OffsetInBitmapY + row < height; row++)
+				for (int row = 0; row < image.Rows && g->OffsetInBitmapY + row < height; row++)
 				{
-					byte* from = source + row * slot->bitmap_pitch;
 					byte* to = atlas + (g->OffsetInBitmapY + row) * width + g->OffsetInBitmapX;
-					for (int col = 0; col < cols && g->OffsetInBitmapX + col < width; col++)
+					for (int col = 0; col < image.Width && g->OffsetInBitmapX + col < width; col++)
 					{
-						to[col] = from[col];
+						to[col] = image.Pixels[row * image.Width + col];
 					}
 				}
 			}
@@ -124,6 +199,86 @@ namespace Evtero.Internal.NativeBindings.FreeType
 			bitmapDescription->Pitch = width;
 			bitmapDescription->Buffer = (IntPtr)atlas;
 			return Error.Ok;
+		}
+
+		private struct GlyphImage
+		{
+			public byte[] Pixels;
+			public int Width, Rows, Left, Top, Advance;
+		}
+
+		private static GlyphImage Copy(byte* buffer, uint rows, uint width, int pitch, int left, int top, int advance)
+		{
+			var image = new GlyphImage
+			{
+				Width = (int)width, Rows = (int)rows, Left = left, Top = top, Advance = advance,
+				Pixels = new byte[(int)width * (int)rows]
+			};
+			for (int row = 0; row < image.Rows; row++)
+			{
+				// A negative pitch means the rows are stored bottom up: row 0 is still the top one.
+				byte* from = pitch >= 0 ? buffer + row * pitch : buffer + (image.Rows - 1 - row) * -pitch;
+				for (int col = 0; col < image.Width; col++)
+				{
+					image.Pixels[row * image.Width + col] = from[col];
+				}
+			}
+			return image;
+		}
+
+		private static Error RenderPlain(IntPtr face, uint glyphIndex, out GlyphImage image)
+		{
+			image = default;
+			Error error = FT_Load_Glyph(face, glyphIndex, LoadRender);
+			if (error != Error.Ok)
+			{
+				return error;
+			}
+			var slot = (GlyphSlotRec*)((FaceRec*)face)->glyph;
+			image = Copy((byte*)slot->bitmap_buffer, slot->bitmap_rows, slot->bitmap_width, slot->bitmap_pitch,
+				slot->bitmap_left, slot->bitmap_top, (int)((long)slot->advance_x >> 6));
+			return Error.Ok;
+		}
+
+		private static Error RenderStroked(IntPtr face, uint glyphIndex, IntPtr stroker, int strokeType, out GlyphImage image)
+		{
+			image = default;
+			Error error = FT_Load_Glyph(face, glyphIndex, LoadNoBitmap);
+			if (error != Error.Ok)
+			{
+				return error;
+			}
+			var slot = (GlyphSlotRec*)((FaceRec*)face)->glyph;
+			int advance = (int)((long)slot->advance_x >> 6);
+			error = FT_Get_Glyph((IntPtr)slot, out IntPtr glyph);
+			if (error != Error.Ok)
+			{
+				return error;
+			}
+			switch ((StrokeType)strokeType)
+			{
+				case StrokeType.Inside:
+					error = FT_Glyph_StrokeBorder(ref glyph, stroker, 1, 1);
+					break;
+				case StrokeType.OutSide:
+					error = FT_Glyph_StrokeBorder(ref glyph, stroker, 0, 1);
+					break;
+				default:
+					error = FT_Glyph_Stroke(ref glyph, stroker, 1);
+					break;
+			}
+			if (error == Error.Ok)
+			{
+				error = FT_Glyph_To_Bitmap(ref glyph, RenderModeNormal, IntPtr.Zero, 1);
+			}
+			if (error == Error.Ok)
+			{
+				var bitmapGlyph = (BitmapGlyphRec*)glyph;
+				image = Copy((byte*)bitmapGlyph->buffer, bitmapGlyph->rows, bitmapGlyph->width, bitmapGlyph->pitch,
+					bitmapGlyph->left, bitmapGlyph->top, advance);
+			}
+			FT_Done_Glyph(glyph);
+			return error;
 		}
 
 		public static void Done(GlyphBitmapDescription* bitmapDescription)

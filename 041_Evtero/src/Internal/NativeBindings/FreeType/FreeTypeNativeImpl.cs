@@ -102,7 +102,7 @@ namespace Evtero.Internal.NativeBindings.FreeType
             int glyphCount, int maxFreeSizeW, int maxFreeSizeH, int strokeType, float radius)
         {
             if (_managedBatch)
-                return FreeTypeGlyphBatch.Render(face, bitmapDescription, glyphDescription, glyphCount, maxFreeSizeW, maxFreeSizeH);
+                return FreeTypeGlyphBatch.RenderStroke(library, face, bitmapDescription, glyphDescription, glyphCount, maxFreeSizeW, maxFreeSizeH, strokeType, radius);
             try
             {
                 return FT_EX_Get_GlyphBatchStroke(library, face, bitmapDescription, glyphDescription, glyphCount, maxFreeSizeW, maxFreeSizeH, strokeType, radius);
@@ -110,7 +110,7 @@ namespace Evtero.Internal.NativeBindings.FreeType
             catch (EntryPointNotFoundException)
             {
                 _managedBatch = true;
-                return FreeTypeGlyphBatch.Render(face, bitmapDescription, glyphDescription, glyphCount, maxFreeSizeW, maxFreeSizeH);
+                return FreeTypeGlyphBatch.RenderStroke(library, face, bitmapDescription, glyphDescription, glyphCount, maxFreeSizeW, maxFreeSizeH, strokeType, radius);
             }
         }
 
