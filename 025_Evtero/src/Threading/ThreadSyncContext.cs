@@ -31,6 +31,11 @@ namespace Evtero.Threading
 
         public int PendingCount => _queue.Count;
 
+        /// <summary>
+        /// Makes the calling thread the loop thread before its first Process, so a Send from it runs at once.
+        /// </summary>
+        public void AssignThread() => _loopThreadId = Environment.CurrentManagedThreadId;
+
         public override void Post(SendOrPostCallback d, object state) => _queue.Enqueue(new WorkItem(d, state, null));
 
         public override void Send(SendOrPostCallback d, object state)

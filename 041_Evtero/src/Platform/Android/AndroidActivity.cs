@@ -222,7 +222,7 @@ namespace Evtero.Platform.Android
                 Destroying();
 
             // Wrap the call into a Task to ensure switching context complete before actually destroying
-            if (_platform.Options.ProcessPauseResumeAsynchronously)
+            if (((AndroidPlatformOptions)_platform.Options).ProcessPauseResumeAsynchronously)
             {
                 // Switch to the render context before disposing so GL resources are released on
                 // the thread that owns them.

@@ -40,5 +40,12 @@ namespace Evtero.Platform.Android {
 		public static AndroidViewAwaiter GetAwaiter(this AndroidViewAwaiterDescription description) {
 			return new AndroidViewAwaiter(description.View, description.ForceAsync);
 		}
+
+		/// <summary>`await view` continues on the view's game thread, as `await To(view)` does.</summary>
+		public static AndroidViewAwaiter GetAwaiter(this AndroidView view) => new AndroidViewAwaiter(view, false);
+
+		/// <summary>`await environment` continues on the environment's thread, as `await Evtero.Threading.SwitchContext.To(environment)` does.</summary>
+		public static Evtero.Threading.ThreadEnvironmentAwaiter GetAwaiter(this Evtero.Threading.IThreadEnvironment environment) =>
+			new Evtero.Threading.ThreadEnvironmentAwaiter(environment, false);
 	}
 }

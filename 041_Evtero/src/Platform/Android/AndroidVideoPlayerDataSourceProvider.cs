@@ -52,12 +52,12 @@ namespace Evtero.Platform.Android {
 			switch (description.Protocol) {
 				case VideoSourceProtocol.Hls:
 				case VideoSourceProtocol.Dash:
-				case VideoSourceProtocol.File:
+				case VideoSourceProtocol.Uri:
 					// Network and local file URIs share the default factory; the string is the
 					// user agent and the bandwidth meter gathers transfer statistics.
 					sourceFactory = new DefaultDataSourceFactory(_platform.Activity, "AndroidVideoPlayerDataSource", bandwidthMeter);
 					break;
-				case VideoSourceProtocol.Asset:
+				case VideoSourceProtocol.AssetFile:
 					// Asset URIs are read from the package asset store rather than through the
 					// default factory.
 					sourceFactory = new ExoPlayerAssetDataSourceFactory(_platform.FileSystem.AssetStorage);
@@ -78,8 +78,8 @@ namespace Evtero.Platform.Android {
 					break;
 				// File and Asset are both progressive sources; only their data source factories
 				// differ.
-				case VideoSourceProtocol.File:
-				case VideoSourceProtocol.Asset:
+				case VideoSourceProtocol.Uri:
+				case VideoSourceProtocol.AssetFile:
 					CreateFileSource(nativeUri, sourceFactory, out mediaSource);
 					break;
 				default:

@@ -154,19 +154,19 @@ namespace Evtero.Platform.Android
                 case ScreenOrientation.LandscapeRight:
                     androidOrientation = global::Android.Content.PM.ScreenOrientation.ReverseLandscape;
                     break;
-                case ScreenOrientation.SensorLandscape:
+                case ScreenOrientation.LandscapeSensor:
                     androidOrientation = global::Android.Content.PM.ScreenOrientation.SensorLandscape;
                     break;
-                case ScreenOrientation.Portrait:
+                case ScreenOrientation.PortraitUp:
                     androidOrientation = global::Android.Content.PM.ScreenOrientation.Portrait;
                     break;
-                case ScreenOrientation.PortraitUpsideDown:
+                case ScreenOrientation.PortraitDown:
                     androidOrientation = global::Android.Content.PM.ScreenOrientation.ReversePortrait;
                     break;
-                case ScreenOrientation.SensorPortrait:
+                case ScreenOrientation.PortraitSensor:
                     androidOrientation = global::Android.Content.PM.ScreenOrientation.SensorPortrait;
                     break;
-                case ScreenOrientation.Sensor:
+                case ScreenOrientation.All:
                     androidOrientation = global::Android.Content.PM.ScreenOrientation.Sensor;
                     break;
             }
@@ -336,13 +336,13 @@ namespace Evtero.Platform.Android
                     evteroOrientation = ScreenOrientation.LandscapeRight;
                     break;
                 case SurfaceOrientation.Rotation0:
-                    evteroOrientation = ScreenOrientation.Portrait;
+                    evteroOrientation = ScreenOrientation.PortraitUp;
                     break;
                 case SurfaceOrientation.Rotation270:
                     evteroOrientation = ScreenOrientation.LandscapeLeft;
                     break;
                 case SurfaceOrientation.Rotation180:
-                    evteroOrientation = ScreenOrientation.PortraitUpsideDown;
+                    evteroOrientation = ScreenOrientation.PortraitDown;
                     break;
             }
 

@@ -41,11 +41,11 @@ namespace Evtero.Platform.Android {
 
 		public string GetFolderPath(SpecialFolder folder) {
 			switch (folder) {
-				case SpecialFolder.Assets:
+				case SpecialFolder.Asset:
 					return AssetsDirectory;
 				case SpecialFolder.Fonts:
 					return "/system/fonts";
-				case SpecialFolder.Documents:
+				case SpecialFolder.AppStorage:
 					return _appStorageDir;
 			}
 			// Folders not listed give an empty path, not null.

@@ -15,6 +15,7 @@ using Com.Google.Android.Exoplayer2.Upstream;
 using Evtero.Storage;
 using Evtero.Threading;
 using Evtero.Utils;
+using Evtero.Video;
 using System;
 using ActivityState = Evtero.Platform.Android.ActivityState;
 

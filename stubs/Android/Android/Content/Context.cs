@@ -27,6 +27,7 @@ namespace Android.Content
         public const string ClipboardService = "clipboard";
         public const string SensorService = "sensor";
         public const string VibratorService = "vibrator";
+        public const string InputMethodService = "input_method";
 
         static readonly string packageName = (Assembly.GetEntryAssembly()?.GetName().Name ?? "app").ToLowerInvariant();
 
@@ -61,6 +62,7 @@ namespace Android.Content
                 case ClipboardService: return ClipboardManager.Device;
                 case SensorService: return Android.Hardware.SensorManager.Device;
                 case VibratorService: return Android.OS.Vibrator.Device;
+                case InputMethodService: return Android.Views.InputMethods.InputMethodManager.Device;
                 default: return null;
             }
         }
@@ -112,29 +114,56 @@ namespace Android.Content
 
 namespace Android.App
 {
+    /// <summary>The memory of the stand-in device is the host's, as the runtime sees it.</summary>
     [Register("android/app/ActivityManager", DoNotGenerateAcw = true)]
     public class ActivityManager : Java.Lang.Object
     {
         internal static readonly ActivityManager Device = new ActivityManager();
+
+        public void GetMemoryInfo(MemoryInfo outInfo)
+        {
+            var info = GC.GetGCMemoryInfo();
+            outInfo.TotalMem = info.TotalAvailableMemoryBytes;
+            outInfo.AvailMem = Math.Max(0, info.TotalAvailableMemoryBytes - info.MemoryLoadBytes);
+        }
+
+        [Register("android/app/ActivityManager$MemoryInfo", DoNotGenerateAcw = true)]
+        public class MemoryInfo : Java.Lang.Object
+        {
+            public long TotalMem { get; set; }
+            public long AvailMem { get; set; }
+        }
     }
 }
 
 namespace Android.Hardware
 {
-    /// <summary>The sensors of the stand-in device: it has none.</summary>
+    /// <summary>The sensors of the stand-in device: it has none, so no listener is ever registered.</summary>
     [Register("android/hardware/SensorManager", DoNotGenerateAcw = true)]
     public class SensorManager : Java.Lang.Object
     {
         internal static readonly SensorManager Device = new SensorManager();
+
+        public Sensor GetDefaultSensor(SensorType type) => null;
+
+        public bool RegisterListener(ISensorEventListener listener, Sensor sensor, SensorDelay samplingPeriodUs) => false;
+
+        public void UnregisterListener(ISensorEventListener listener) { }
     }
 }
 
 namespace Android.OS
 {
-    /// <summary>The vibrator of the stand-in device: it has none.</summary>
+    /// <summary>The vibrator of the stand-in device: it has none, so vibrating does nothing.</summary>
     [Register("android/os/Vibrator", DoNotGenerateAcw = true)]
     public class Vibrator : Java.Lang.Object
     {
         internal static readonly Vibrator Device = new Vibrator();
+
+        public bool HasVibrator => false;
+
+        public void Vibrate(long milliseconds) { }
+
+        public void Cancel() { }
     }
 }

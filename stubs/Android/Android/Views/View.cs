@@ -64,6 +64,9 @@ namespace Android.Views
         public bool FocusableInTouchMode { get; set; }
         public bool IsFocused { get; private set; }
         public bool IsAttachedToWindow { get; private set; }
+        /// <summary>The token of the window the view is attached to (its root's), or null while detached.</summary>
+        public Android.OS.IBinder WindowToken => IsAttachedToWindow ? RootView.windowToken ??= new Android.OS.Binder() : null;
+        Android.OS.IBinder windowToken;
         public int MeasuredWidth { get; private set; }
         public int MeasuredHeight { get; private set; }
         public SystemUiFlags SystemUiVisibility { get; set; }

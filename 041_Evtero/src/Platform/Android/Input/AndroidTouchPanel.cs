@@ -204,11 +204,11 @@ namespace Evtero.Platform.Android.Input
 
 					case InputSourceType.Stylus:
 					case InputSourceType.BluetoothStylus:
-						return TouchDeviceType.Stylus;
+						return TouchDeviceType.Pen;
 				}
 			}
 
-			return TouchDeviceType.Custom;
+			return TouchDeviceType.Unknown;
 		}
 
 		protected override void Dispose(bool disposing)

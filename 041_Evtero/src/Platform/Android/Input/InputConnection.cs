@@ -118,7 +118,7 @@ namespace Evtero.Platform.Android.Input
 					// Without a named action, single-line fields show Done and multiline fields
 					// show no action, so Enter can insert a newline.
 					return ImeFlags.NoExtractUi
-						| (_inputType != SoftInputType.MultiLineText ? (ImeFlags)ImeAction.Done : (ImeFlags)ImeAction.None);
+						| (_inputType != SoftInputType.MultiLine ? (ImeFlags)ImeAction.Done : (ImeFlags)ImeAction.None);
 			}
 		}
 
@@ -239,7 +239,7 @@ namespace Evtero.Platform.Android.Input
 			{
 				if (e.KeyCode == Keycode.Enter)
 				{
-					if (_inputType == SoftInputType.MultiLineText)
+					if (_inputType == SoftInputType.MultiLine)
 					{
 						_editable.Insert(cursorPosition, "\n");
 					}
@@ -283,9 +283,9 @@ namespace Evtero.Platform.Android.Input
 			return inputType switch
 			{
 				SoftInputType.Number => global::Android.Text.InputTypes.ClassNumber,
-				SoftInputType.Email => global::Android.Text.InputTypes.ClassText | global::Android.Text.InputTypes.TextVariationEmailAddress,
+				SoftInputType.EmailAddress => global::Android.Text.InputTypes.ClassText | global::Android.Text.InputTypes.TextVariationEmailAddress,
 				SoftInputType.Password => global::Android.Text.InputTypes.ClassText | global::Android.Text.InputTypes.TextVariationPassword,
-				SoftInputType.MultiLineText => global::Android.Text.InputTypes.ClassText | global::Android.Text.InputTypes.TextFlagMultiLine,
+				SoftInputType.MultiLine => global::Android.Text.InputTypes.ClassText | global::Android.Text.InputTypes.TextFlagMultiLine,
 				_ => global::Android.Text.InputTypes.ClassText,
 			};
 		}

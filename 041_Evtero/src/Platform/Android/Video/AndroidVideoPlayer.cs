@@ -54,7 +54,7 @@ namespace Evtero.Platform.Android.Video {
 			}
 		}
 
-		public override VideoFrameFormat FrameFormat => VideoFrameFormat.TextureOes;
+		public override VideoFrameFormat FrameFormat => VideoFrameFormat.ExternalRgb;
 
 		public override int IncomingBitrate {
 			get {

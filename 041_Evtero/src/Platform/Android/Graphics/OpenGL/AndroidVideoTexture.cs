@@ -54,6 +54,9 @@ namespace Evtero.Platform.Android.Graphics.OpenGL {
             GL.GenTextures(1, out _context.TextureId);
         }
 
+        protected override void SetDebugLabelInternal(string label) =>
+            OpenGlTextureHelper.SetDebugLabel(GraphicsDevice, _context.TextureId, label);
+
         protected override void OnDeInit() {
             OpenGlTextureHelper.DeleteTexture(
                 TextureBinding,

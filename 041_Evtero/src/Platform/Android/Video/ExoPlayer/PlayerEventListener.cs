@@ -39,13 +39,13 @@ namespace Evtero.Platform.Android.Video.ExoPlayer
 			switch (error.Type)
 			{
 				case ExoPlaybackException.TypeSource:
-					OnPlayerErrorRaised?.Invoke(VideoPlayerError.UnableToPrepareMedia);
+					OnPlayerErrorRaised?.Invoke(VideoPlayerError.SourceError);
 					break;
 				case ExoPlaybackException.TypeRenderer:
-					OnPlayerErrorRaised?.Invoke(VideoPlayerError.RendererOperationFailed);
+					OnPlayerErrorRaised?.Invoke(VideoPlayerError.RendererError);
 					break;
 				default:
-					OnPlayerErrorRaised?.Invoke(VideoPlayerError.PlayerErrorUnspecified);
+					OnPlayerErrorRaised?.Invoke(VideoPlayerError.Unknown);
 					break;
 			}
 		}
