@@ -67,6 +67,14 @@ namespace Evtero {
 			result.Y = value1.Y + value2.Y;
 		}
 
+		/// <summary>
+		/// Takes amount off both coordinates.
+		/// </summary>
+		public static void Subtract(in Vector2D value, float amount, out Vector2D result) {
+			result.X = value.X - amount;
+			result.Y = value.Y - amount;
+		}
+
 		public static void Subtract(in Vector2D value1, in Vector2D value2, out Vector2D result) {
 			result.X = value1.X - value2.X;
 			result.Y = value1.Y - value2.Y;

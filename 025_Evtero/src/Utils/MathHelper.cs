@@ -55,9 +55,10 @@ namespace Evtero.Utils
         }
 
         /// <summary>
-        /// value modulo count, given 1 / count; negative values wrap to the top.
+        /// value modulo count, given 1 / count (frame sheets keep it as a double); negative values
+        /// wrap to the top.
         /// </summary>
-        public static int Mod(int value, int count, float inverseCount)
+        public static int Mod(int value, int count, double inverseCount)
         {
             int result = value - (int)(value * inverseCount) * count;
             if (result >= count) result -= count;

@@ -28,7 +28,9 @@ namespace Evtero
 			GameView.KeepScreenOn = true;
 			GameView.DisplayModeChange += GameView_DisplayModeChange;
 
-			RenderSupport.DefaultRasterizerContext = new RasterizerContext(RenderSupport.RasterizerStatesManager.ScissorDisableViewPortEnable);
+			// The default context (read by every render buffer) takes the state with the viewport on;
+			// the display mode handler sets its viewport.
+			RenderSupport.DefaultRasterizerContext.State = RenderSupport.RasterizerStatesManager.ScissorDisableViewPortEnable;
 
 			EventPropagator = new EventPropagator(null);
 			// Starts with empty bounds; the call at the end of the constructor gives it real ones.

@@ -397,7 +397,7 @@ namespace Evtero.Scene.V3.Widgets
 					value = DebugOptions.DefaultTouchAreaColor;
 				}
 				IQuadBatch quadBatch = renderContext.QuadBatch;
-				quadBatch.BeginBatch();
+				quadBatch.BeginBatch(null);
 				quadBatch.AddQuad(ref dest, 0f, 0f, 1f, 1f, ref TransformModel.WorldTransform.Origin, ref TransformModel.WorldTransform.Transform, ref value);
 			}
 		}

@@ -1,17 +1,22 @@
 using System;
+using Evtero.Graphics;
+using Evtero.Graphics.States;
 using Evtero.Models;
 
 namespace Evtero.Scene.V3._3D
 {
 	/// <summary>
 	/// The root of a 3D view: its ViewModel (camera and ambient colour) goes down with the custom
-	/// models, and the camera's aspect follows the current display mode.
+	/// models, the camera's aspect follows the current display mode, and what is below it draws
+	/// under the camera's view and projection.
 	/// </summary>
 	public class ViewNode : Container3DNode
 	{
 		public readonly ViewModel ViewModel = new ViewModel();
 
 		private AbstractModel[] _customModels = Array.Empty<AbstractModel>();
+
+		private readonly ProjectionState _projectionState = new ProjectionState();
 
 		public ViewNode(Game game, int capacity = 0) : base(game, capacity)
 		{
@@ -38,6 +43,19 @@ namespace Evtero.Scene.V3._3D
 			Array.Copy(customModels, _customModels, customModels.Length);
 			_customModels[ViewModel.IntType] = ViewModel;
 			base.Update(time, transformModel, _customModels);
+		}
+
+		public override void Draw(RenderContext renderContext)
+		{
+			if (ViewModel.CameraModel == null)
+			{
+				base.Draw(renderContext);
+				return;
+			}
+			ViewModel.CalculateProjection(out _projectionState.Projection);
+			renderContext.BatchStateManager.PushStates(null, null, null, null, _projectionState, null);
+			base.Draw(renderContext);
+			renderContext.BatchStateManager.PopStates();
 		}
 	}
 }
