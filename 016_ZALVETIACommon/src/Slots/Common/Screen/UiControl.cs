@@ -34,6 +34,11 @@ namespace Slots.Common.Screen
         /// </summary>
         public AbstractNode SceneObject => _sceneObject;
 
+        /// <summary>
+        /// The node that stands for the control where it is placed: the control itself.
+        /// </summary>
+        public AbstractNode Root => this;
+
         protected override void OnInitialize()
         {
             InitializeComponents();
