@@ -18,7 +18,7 @@ namespace Evtero.Scene.V2ToV3Migration
 		public readonly SceneObject SceneObject;
 
 		public Node2SceneObject(Game game, SceneObject sceneObject)
-		: base(game, AddingMethod.Parallel)
+		: base(game)
 		{
 			// Sized by the default registrator's model count so the incoming custom-model array
 			// can be copied into it on every update.
