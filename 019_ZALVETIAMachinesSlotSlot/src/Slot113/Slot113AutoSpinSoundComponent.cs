@@ -3,7 +3,7 @@ using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.Slot.Slot113;
 using Evtero.Ext;
 using Evtero.Scene.V2;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 

@@ -15,7 +15,7 @@ using Slots.Common.Helpers;
 using ZALVETIA.Machines.Slot;
 using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot113
 {

@@ -39,7 +39,7 @@ using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.BaseGame.ReelsScene;
 using ReelsEngine.BaseGame.Serialize;
 using ReelsEngine.BaseGame.Serialize.Attributes;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;

@@ -4,7 +4,7 @@ using Evtero.Components;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.GameStateMachine.States;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using Evtero.Ext;

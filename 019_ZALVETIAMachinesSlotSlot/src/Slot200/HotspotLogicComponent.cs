@@ -10,7 +10,7 @@ using Evtero.Scene.V3;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 

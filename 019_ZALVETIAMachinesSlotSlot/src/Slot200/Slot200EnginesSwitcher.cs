@@ -10,7 +10,7 @@ using ReelsEngine;
 using ReelsEngine.BaseGame.GameStateMachine;
 using ReelsEngine.BaseGame.GameStateMachine.States;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Utils;

@@ -7,7 +7,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 using ReelsEngine;
 using ReelsEngine.BaseGame.GameStateMachine.States;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 using Slots.Common;
 using Slots.Common.SlotUi.Footer;
 

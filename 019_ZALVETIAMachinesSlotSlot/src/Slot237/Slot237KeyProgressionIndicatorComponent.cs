@@ -1,6 +1,6 @@
 using System.Linq;
 using ReelsEngine.BaseGame;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 using ReelsEngine.Extensions;
 using ReelsEngine.V2ToV3Migration;
 using Evtero;

@@ -6,7 +6,7 @@ using Evtero.Components;
 using Evtero.Ext;
 using Evtero.Scene.V3;
 using Evtero.Utils;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 using ReelsEngine.Exceptions;
 using Slots.Common;
 using Slots.Common.Machines;

@@ -10,7 +10,7 @@ using Evtero.Scene.V2;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.Contracts;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using Slots.Common.Machines;

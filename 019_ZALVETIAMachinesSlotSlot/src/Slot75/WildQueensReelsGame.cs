@@ -1,7 +1,7 @@
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.Config;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot75
 {

@@ -5,7 +5,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.Components;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot75
 {

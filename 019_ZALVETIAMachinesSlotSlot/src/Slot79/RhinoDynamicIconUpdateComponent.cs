@@ -4,7 +4,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.Components;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 using ReelsEngine.Machines;
 using Slots.Common;
 using Evtero.Entities;

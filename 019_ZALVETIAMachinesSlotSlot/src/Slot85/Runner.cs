@@ -17,7 +17,7 @@ using Evtero.Scene.V3;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.Components;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using Slots.Common.Utils;

@@ -10,7 +10,7 @@ using Evtero.Ext;
 using Evtero.Fsm;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
-using ReelsEngine.EventArgs.ReSpins;
+using static ReelsEngine.EventArgs.ReSpins;
 using Slots.Common.API;
 using System.Collections.Generic;
 

@@ -2,7 +2,7 @@ using System.Threading.Tasks;
 using ReelsEngine.BaseGame;
 using Slots.Common.API.Model.Machine;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 using Slots.Common;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot94

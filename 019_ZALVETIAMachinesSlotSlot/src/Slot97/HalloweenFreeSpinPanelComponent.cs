@@ -1,5 +1,5 @@
 using ZALVETIA.Machines.Slot.Components.ProgressPanel;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 using Slots.Common;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot97

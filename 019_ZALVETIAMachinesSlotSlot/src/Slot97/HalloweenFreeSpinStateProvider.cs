@@ -1,7 +1,7 @@
 using ZALVETIA.Machines.Slot.Components;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.Scatter;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 using ReelsEngine.GameStateMachines;
 using ReelsEngine.Helpers;
 using Slots.Common;

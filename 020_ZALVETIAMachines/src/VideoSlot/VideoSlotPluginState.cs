@@ -9,6 +9,7 @@ namespace ZALVETIA.Machines.VideoSlot
 		Spin,
 		FreeSpin,
 		None,
-		AutoSpin
+		AutoSpin,
+		Initialization
 	}
 }

@@ -10,6 +10,7 @@ using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using Slots.Common.Plugin.Model;
 using Slots.Common.Screen;
+using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Shared.ServiceFacade;
 using ZALVETIA.Machines.Shared.Slot.Common;

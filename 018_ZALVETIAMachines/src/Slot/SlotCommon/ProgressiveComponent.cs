@@ -27,7 +27,7 @@ using ReelsEngine;
 using ReelsEngine.AbstractGameBuilder;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 using ReelsEngine.EventArgs.NetApi;
 using ReelsEngine.Fsm;
 using ReelsEngine.Helpers;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Plugin;
+using ZALVETIA.Machines.Managers;
 using ReStartGameResponse = ReelsEngine.BaseGame.ReelNetAPI.StartGameResponse;
 
 namespace ZALVETIA.Machines.Slot.SlotCommon

@@ -8,7 +8,7 @@ using Evtero.Ext;
 using ReelsEngine;
 using ReelsEngine.BaseGame.GameStateMachine.States;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 using ReelsEngine.ReelsEngine.GameStateMachine.Transitions;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;

@@ -4,7 +4,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 using ReelsEngine;
 using ReelsEngine.BaseGame.GameStateMachine.States;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 using ReelsEngine.Slot.Sticky.Animation;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;

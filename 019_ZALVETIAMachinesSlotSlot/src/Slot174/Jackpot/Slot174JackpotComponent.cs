@@ -21,7 +21,7 @@ using Evtero.Ext;
 using Evtero.Renderers;
 using Evtero.Scene.V3;
 using ReelsEngine;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.ReelsSceneObjects;

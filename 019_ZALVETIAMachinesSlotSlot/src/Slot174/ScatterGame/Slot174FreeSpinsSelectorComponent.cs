@@ -5,7 +5,7 @@ using ZALVETIA.Machines.Slot.ScatterGameSelector;
 using Evtero.Components;
 using ReelsEngine;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot174.ScatterGame
 {

@@ -15,7 +15,7 @@ using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common;
 using ZALVETIA.Machines.Slot.ReelEngineExtentions;
 using Evtero.Utils;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 using ZALVETIA.Machines.Slot.Events;
 using ReelsEngine.Components;
 

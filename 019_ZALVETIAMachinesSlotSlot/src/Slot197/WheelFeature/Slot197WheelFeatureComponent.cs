@@ -15,7 +15,7 @@ using Evtero.Ext;
 using ReelsEngine;
 using ReelsEngine.BaseGame.GameStateMachine;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using RandomFeatureType = Slots.Common.API.Model.Machine.RandomFeatureType;

@@ -3,7 +3,7 @@ using ZALVETIA.Machines.Shared.Slot.Common;
 using ZALVETIA.Machines.Slot.Components.BoardGame;
 using ZALVETIA.Machines.Slot.Components.ProgressPanel;
 using ReelsEngine;
-using ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
 using Evtero.Events;
 using Slots.Common;
 

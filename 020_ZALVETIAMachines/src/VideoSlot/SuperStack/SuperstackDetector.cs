@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using ZALVETIA.Machines.Slot.Actions.NoWinLines;
 using ZALVETIA.Machines.Slot.Common.SuperStack;
 using Evtero;
 using Slots.Common.API.Model.Machine;

@@ -3,7 +3,7 @@ namespace ZALVETIA.Machines.Slot.Actions.NoWinLines
     /// <summary>
     /// Locates one icon on the board by reel, row and ordinal number.
     /// </summary>
-    internal struct IconInfo
+    public struct IconInfo
     {
         public int IconId;
         public int ReelId;

@@ -18,6 +18,7 @@ using XLog;
 using ZALVETIA.Machines.Slot.Common.Sound;
 using ZALVETIA.Machines.VideoSlot.SuperStack;
 using GameConfigurator;
+using ZALVETIA.Machines.Slot.Actions.NoWinLines;
 using ZALVETIA.Machines.Slot.Common.SuperStack;
 using ZALVETIA.Machines.VideoSlot.Utils;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;

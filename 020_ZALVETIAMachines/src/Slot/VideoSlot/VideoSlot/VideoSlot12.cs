@@ -1,4 +1,5 @@
 using ZALVETIA.Machines.Shared;
+using ZALVETIA.Machines.VideoSlot;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;
 using Evtero;
 using Evtero.Actions;

@@ -1,4 +1,5 @@
 using ZALVETIA.Machines.Minigame.MiniGame14;
+using ZALVETIA.Machines.VideoSlot;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;
 using Evtero.Actions;
 using Evtero.Actions.Interval;

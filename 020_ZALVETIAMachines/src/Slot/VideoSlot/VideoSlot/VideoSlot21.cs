@@ -16,6 +16,7 @@ using Slots.Common.API.Model.Machine;
 using Slots.Common.DeviceInfo;
 using Slots.Common.Plugin;
 using Slots.Common.Screen;
+using ZALVETIA.Machines.VideoSlot;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;
 
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot

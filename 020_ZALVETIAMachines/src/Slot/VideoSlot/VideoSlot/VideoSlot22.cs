@@ -13,6 +13,7 @@ using Slots.Common.Screen;
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Slot.VideoSlot;
 using ZALVETIA.Machines.Sound;
+using ZALVETIA.Machines.VideoSlot;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;
 
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot

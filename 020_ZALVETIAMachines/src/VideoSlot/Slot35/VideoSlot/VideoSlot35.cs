@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Minigame;
 using ZALVETIA.Machines.VideoSlot.Slot35.Slots;
+using ZALVETIA.Machines.VideoSlot;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;
 using Evtero;
 using Evtero.Events;

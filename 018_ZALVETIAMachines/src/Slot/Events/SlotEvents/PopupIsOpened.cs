@@ -1,0 +1,7 @@
+namespace ZALVETIA.Machines.Slot.Events.SlotEvents
+{
+    /// <summary>A slot popup opened over the reels.</summary>
+    public class PopupIsOpened
+    {
+    }
+}

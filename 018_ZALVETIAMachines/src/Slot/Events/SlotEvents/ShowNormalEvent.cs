@@ -1,0 +1,22 @@
+using System.Threading.Tasks;
+using Evtero.Components;
+
+namespace ZALVETIA.Machines.Slot.Events.SlotEvents
+{
+    /// <summary>Asks for a slot popup's scene to be shown (over a background when asked); the source completes when it is shown.</summary>
+    public class ShowNormalEvent
+    {
+        public ShowNormalEvent(GameComponent sceneObject, TaskCompletionSource<bool> showCompletionSource, bool withBackground = false)
+        {
+            SceneObject = sceneObject;
+            ShowCompletionSource = showCompletionSource;
+            WithBackground = withBackground;
+        }
+
+        public GameComponent SceneObject { get; }
+
+        public TaskCompletionSource<bool> ShowCompletionSource { get; }
+
+        public bool WithBackground { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZALVETIA.Machines.Slot.Events.SlotEvents
+{
+    /// <summary>The player leaves the slot.</summary>
+    public class SlotClosed
+    {
+    }
+}
