@@ -8,7 +8,7 @@ namespace Evtero.Graphics.Effects
     public class Blur : Effect, IBlur
     {
         public static readonly uint InterfaceMask = EffectRegistrator.DefaultEffectRegistrator.BlurInterface;
-        public static readonly int IntType = EffectRegistrator.DefaultEffectRegistrator.BlurIntType;
+        public static readonly new int IntType = EffectRegistrator.DefaultEffectRegistrator.BlurIntType;
 
         /// <summary>
         /// The blur program has taps for radii 1 to 7.

@@ -6,7 +6,7 @@ namespace Evtero.Graphics.Effects
     public class Brightness : Effect, IBrightness
     {
         public static readonly uint InterfaceMask = EffectRegistrator.DefaultEffectRegistrator.BrightnessInterface;
-        public static readonly int IntType = EffectRegistrator.DefaultEffectRegistrator.BrightnessIntType;
+        public static readonly new int IntType = EffectRegistrator.DefaultEffectRegistrator.BrightnessIntType;
 
         private float _brightnessFactor;
 

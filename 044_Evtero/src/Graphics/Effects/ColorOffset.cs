@@ -6,7 +6,7 @@ namespace Evtero.Graphics.Effects
     public class ColorOffset : Effect, IColorOffset
     {
         public static readonly uint InterfaceMask = EffectRegistrator.DefaultEffectRegistrator.ColorOffsetInterface;
-        public static readonly int IntType = EffectRegistrator.DefaultEffectRegistrator.ColorOffsetIntType;
+        public static readonly new int IntType = EffectRegistrator.DefaultEffectRegistrator.ColorOffsetIntType;
 
         private DefaultProgramParams _parameters;
 

@@ -6,7 +6,7 @@ namespace Evtero.Graphics.Effects
     public class Contrast : Effect, IContrast
     {
         public static readonly uint InterfaceMask = EffectRegistrator.DefaultEffectRegistrator.ContrastInterface;
-        public static readonly int IntType = EffectRegistrator.DefaultEffectRegistrator.ContrastIntType;
+        public static readonly new int IntType = EffectRegistrator.DefaultEffectRegistrator.ContrastIntType;
 
         private float _contrastScale;
 

@@ -11,7 +11,7 @@ namespace Evtero.Graphics.Effects
     public class Displacement : Effect, IDisplacement
     {
         public static readonly uint InterfaceMask = EffectRegistrator.DefaultEffectRegistrator.DisplacementInterface;
-        public static readonly int IntType = EffectRegistrator.DefaultEffectRegistrator.DisplacementIntType;
+        public static readonly new int IntType = EffectRegistrator.DefaultEffectRegistrator.DisplacementIntType;
 
         private Texture2D _texture;
         private DefaultProgramParams _parameters;
@@ -93,7 +93,7 @@ namespace Evtero.Graphics.Effects
         {
             _parameters.MaskUnit4.Position = transform.Position;
             _parameters.MaskUnit4.Origin = transform.Origin;
-            Matrix2D.Invert(ref transform.Transform, out _parameters.MaskUnit4.Transform);
+            Matrix2D.Invert(in transform.Transform, out _parameters.MaskUnit4.Transform);
         }
 
         public override AbstractProgram Begin(IDeviceContext context, ulong defs)
