@@ -1,5 +1,6 @@
 // Stand-in for Android.OS.Looper and Handler: a looper is a thread that runs posted work in order;
-// the main looper is the host's UI thread, started on first use.
+// the main looper is the host's UI thread, started on first use, whose synchronization context
+// posts to it.
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -21,7 +22,12 @@ namespace Android.OS
         static Looper Start(string name)
         {
             var looper = new Looper();
-            looper.Thread = new Thread(looper.Run) { Name = name, IsBackground = true };
+            // As the Android runtime does, the main thread runs with a synchronization context
+            // that posts to its looper.
+            looper.Thread = new Thread(() => {
+                SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(looper));
+                looper.Run();
+            }) { Name = name, IsBackground = true };
             looper.Thread.Start();
             return looper;
         }
@@ -51,6 +57,30 @@ namespace Android.OS
             foreach (var action in queue.GetConsumingEnumerable())
                 action();
         }
+    }
+
+    /// <summary>The main thread's synchronization context: a post goes to the looper; a send from another thread waits until the looper has run it.</summary>
+    sealed class LooperSynchronizationContext : SynchronizationContext
+    {
+        readonly Looper looper;
+
+        public LooperSynchronizationContext(Looper looper) { this.looper = looper; }
+
+        public override void Post(SendOrPostCallback d, object state) => looper.Enqueue(() => d(state));
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            if (looper.IsCurrentThread) {
+                d(state);
+                return;
+            }
+            using (var done = new ManualResetEventSlim()) {
+                looper.Enqueue(() => { try { d(state); } finally { done.Set(); } });
+                done.Wait();
+            }
+        }
+
+        public override SynchronizationContext CreateCopy() => this;
     }
 
     [Register("android/os/Handler", DoNotGenerateAcw = true)]

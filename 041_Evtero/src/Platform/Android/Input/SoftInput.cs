@@ -34,7 +34,8 @@ namespace Evtero.Platform.Android.Input
 			_inputMethodManager = (InputMethodManager)activity.GetSystemService(Context.InputMethodService);
 			_layoutListener = new GlobalLayoutListener();
 			_layoutListener.GlobalLayoutChanged += OnGlobalLayoutChanged;
-			_view.ViewTreeObserver.AddOnGlobalLayoutListener(_layoutListener);
+			// The platform is made on the GL thread; the view tree belongs to the main thread.
+			_view.MainThreadEnvironment.MarshalAsync(() => _view.ViewTreeObserver.AddOnGlobalLayoutListener(_layoutListener));
 		}
 
 		protected override void ShowImpl(SoftInputData data, bool receiverChange)
