@@ -8,6 +8,13 @@ namespace Slots.Common.Plugin
     /// <summary>The server's game calls a machine makes; the host hands in its implementation.</summary>
     public interface IGameService
     {
+        /// <summary>Starts the game: its bets, pay table and the state to restore.</summary>
+        Task<StartGameResponse> StartGameAsync(int subGameId);
+
+        /// <summary>One spin on the bet (bet id and value per line), lines and bet multiplier given; the result is read as a TSpinResult.</summary>
+        Task<SpinGameResponse> SpinAsync<TSpinResult>(int subGameId, int betId, long betValue, int linesCount,
+            MultiplierData multiplierData, ApiRequest.Cheat cheat) where TSpinResult : SpinResult;
+
         /// <summary>The game's saved state (its last spin and bonus progress).</summary>
         Task<StartGameResponse> StateAsync(int subGameId);
 

@@ -5,6 +5,7 @@ namespace Slots.Common.API.Model.Machine
     {
         public SpinResult spinResult;
         public string winType;
+        public double experienceMultiplier;
         public object rewards;
         public object boostLevelUpInfo;
         public RateStatus RateStatusEnum;
