@@ -36,8 +36,9 @@ namespace Graphics.Tests
             var capabilities = GraphicsDeviceCapabilities.MapBufferRange | GraphicsDeviceCapabilities.Instancing
                 | GraphicsDeviceCapabilities.Vao | GraphicsDeviceCapabilities.BlendMinMax;
             _graphicsDevice = new OpenGlGraphicsDevice(_gameView, new OpenGlDeviceSpecificProviderExt(_deviceInfo, 2, capabilities));
+            // The program sources the engine assembly carries, as the platforms load them.
             _programFactory = new OpenGlProgramFactory(new ShaderSourceProvider(
-                EmbeddedResource.CreateAssemblyResource(typeof(GlTestPlatform).Assembly, "ShaderSource.GLSL")));
+                EmbeddedResource.CreateAssemblyResource(typeof(OpenGlProgramFactory).Assembly, "ShaderSource.GLSL")));
         }
 
         public GlTestGameView View => _gameView;
