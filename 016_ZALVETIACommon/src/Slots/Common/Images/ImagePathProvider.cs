@@ -1,0 +1,37 @@
+using System;
+
+namespace Slots.Common.Images
+{
+    /// <summary>
+    /// Makes the full addresses of the images the server names by their path within a folder of
+    /// the images' host (Initialize names the folder).
+    /// </summary>
+    public class ImagePathProvider
+    {
+        private readonly string _baseUrl;
+        private string _folder = string.Empty;
+
+        public ImagePathProvider(string baseUrl)
+        {
+            _baseUrl = baseUrl?.TrimEnd('/') ?? string.Empty;
+        }
+
+        public void Initialize(string folder)
+        {
+            _folder = folder?.Trim('/') ?? string.Empty;
+        }
+
+        /// <summary>
+        /// The image's full address; an address that is already absolute is kept as it is.
+        /// </summary>
+        public string GetFullImagePath(string path)
+        {
+            if (string.IsNullOrEmpty(path) || Uri.TryCreate(path, UriKind.Absolute, out _))
+            {
+                return path;
+            }
+            string folder = _folder.Length > 0 ? _folder + "/" : string.Empty;
+            return _baseUrl + "/" + folder + path.TrimStart('/');
+        }
+    }
+}
