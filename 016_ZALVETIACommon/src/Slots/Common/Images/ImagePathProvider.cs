@@ -22,11 +22,12 @@ namespace Slots.Common.Images
         }
 
         /// <summary>
-        /// The image's full address; an address that is already absolute is kept as it is.
+        /// The image's full address; a web address that is already absolute is kept as it is.
         /// </summary>
         public string GetFullImagePath(string path)
         {
-            if (string.IsNullOrEmpty(path) || Uri.TryCreate(path, UriKind.Absolute, out _))
+            if (string.IsNullOrEmpty(path)
+                || (Uri.TryCreate(path, UriKind.Absolute, out Uri uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)))
             {
                 return path;
             }
