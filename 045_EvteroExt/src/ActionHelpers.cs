@@ -1,13 +1,15 @@
 using Evtero.Actions;
 using Evtero.Ext.Actions;
 using Evtero.Scene;
-using Evtero.SceneV2.Widgets;
 using Evtero.Ext.Scene.Transition;
 
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Evtero.Actions.Interval;
+using Evtero.Scene.V2;
+using Evtero.Scene.V2.Widgets;
 
 namespace Evtero.Ext
 {

@@ -7,8 +7,9 @@ using Evtero.Events;
 using Evtero.Ext.Actions;
 using Evtero.Ext.Scene;
 using Evtero.Scene;
-using Evtero.States;
-using ActionHelpers = Evtero.Actions.ActionHelpers;
+using ActionHelpers = Evtero.Ext.ActionHelpers;
+using Evtero.Actions.Interval;
+using Evtero.Scene.V2;
 
 namespace Evtero.Ext
 {

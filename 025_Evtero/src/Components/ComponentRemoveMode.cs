@@ -17,6 +17,12 @@ namespace Evtero.Components
 		// A scroll item's view given back to the binding's cache: taken out, kept alive.
 		Release = Remove,
 		// A layout element's content replaced for good.
-		Destroy = Dispose
+		Destroy = Dispose,
+		// The names the extension helpers (045) use: taken out only; taken out and disposed; taken
+		// out with its subtree deinitialized (RemoveChild's usual mode).
+		NoDisposeNoUnload = Remove,
+		DisposeAndRemoveFromParent = Dispose,
+		DestroyOrRecycle = Dispose,
+		WithChildren = Deinitialize
 	}
 }

@@ -1,3 +1,4 @@
+using Evtero.Scene.V2;
 namespace Evtero.Ext.Actions
 {
     using System;

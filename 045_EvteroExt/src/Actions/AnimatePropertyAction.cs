@@ -3,11 +3,12 @@ using System.Collections.Generic;
 
 using Evtero.Actions;
 using Evtero.Scene;
-using Evtero.SceneV2.Widgets;
 
 using System.Linq;
 using Evtero.Ext.Scene.Transition;
 using System.Globalization;
+using Evtero.Actions.Interval;
+using Evtero.Scene.V2.Widgets;
 
 namespace Evtero.Ext.Actions
 {

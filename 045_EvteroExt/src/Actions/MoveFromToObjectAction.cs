@@ -1,5 +1,6 @@
 using Evtero.Actions;
 using Evtero.Scene;
+using Evtero.Scene.V2;
 
 namespace Evtero.Ext.Actions
 {

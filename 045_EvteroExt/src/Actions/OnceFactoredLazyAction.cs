@@ -1,5 +1,6 @@
 using System;
 using Evtero.Actions;
+using Evtero.Actions.Interval;
 
 namespace Evtero.Ext.Actions
 {

@@ -1,4 +1,5 @@
 using Evtero.Scene;
+using Evtero.Scene.V2;
 
 namespace Evtero.Ext.Actions
 {

@@ -2,7 +2,10 @@ using System;
 using Evtero.Actions;
 using Evtero.Graphics;
 using Evtero.Scene;
-using Tweeners;
+using static Evtero.Utils.Tweeners;
+using Evtero.Actions.Interval;
+using Evtero.Graphics.Effects;
+using Evtero.Scene.V2;
 
 namespace Evtero.Ext.Actions
 {

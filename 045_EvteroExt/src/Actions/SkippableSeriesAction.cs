@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Evtero.Actions;
-using ActionHelpers = Evtero.Actions.ActionHelpers;
+using ActionHelpers = Evtero.Ext.ActionHelpers;
+using Evtero.Actions.Interval;
 
 namespace Evtero.Ext.Actions
 {

@@ -2,7 +2,7 @@ using Evtero.Graphics;
 
 namespace Evtero.Ext.Debugging
 {
-    public class PointChart : Evtero.Scene.SceneObject
+    public class PointChart : Evtero.Scene.V2.SceneObject
     {
         private readonly Series[] _series;
         private VertexPosition2DTexture[] _boundsVertexData;

@@ -2,6 +2,7 @@ using Evtero.Content;
 using Evtero.Events;
 using Evtero.Graphics;
 using Evtero.Scene;
+using Evtero.Scene.V2;
 
 namespace Evtero.Ext.Scene
 {

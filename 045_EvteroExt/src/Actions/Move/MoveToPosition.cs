@@ -1,6 +1,5 @@
 using Evtero.Actions.Interval;
 using Evtero.Scene.V3;
-using Evtero.Utils.Buckets;
 
 namespace Evtero.Ext.Actions.Move
 {

@@ -4,6 +4,7 @@ using Evtero.Scene;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Evtero.Scene.V2;
 
 namespace Evtero.Ext.Scene.Transition
 {

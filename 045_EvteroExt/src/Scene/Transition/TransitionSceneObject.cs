@@ -1,6 +1,7 @@
 using Evtero.Content;
 using Evtero.Scene;
 using System.Collections.Generic;
+using Evtero.Scene.V2;
 
 namespace Evtero.Ext.Scene.Transition
 {

@@ -1,3 +1,4 @@
+using Evtero.Threading;
 namespace Evtero.Src.Utils
 {
     using System;
