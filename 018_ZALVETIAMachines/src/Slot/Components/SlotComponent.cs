@@ -23,7 +23,13 @@ namespace ZALVETIA.Machines.Slot.Components
         protected LoadContext LoadContext { get; private set; }
 
         /// <summary>The game state machine, known after InitializeStateMachine.</summary>
-        protected GameStateMachine<SpinResponse> StateMachine { get; private set; }
+        protected GameStateMachine<SpinResponse> GameStateMachine { get; private set; }
+
+        /// <summary>The spin response the state machine holds (the last one asked for).</summary>
+        protected SpinResponse CurrentResponse => GameStateMachine?.MakeRequest.CurrentResponse;
+
+        /// <summary>The spin response before it.</summary>
+        protected SpinResponse PreviousResponse => GameStateMachine?.MakeRequest.PreviousResponse;
 
         protected Game Game => MachineEnvironment?.Game;
 
@@ -42,7 +48,7 @@ namespace ZALVETIA.Machines.Slot.Components
 
         public void InitializeStateMachine()
         {
-            StateMachine = GetStateMachineInternal();
+            GameStateMachine = GetStateMachineInternal();
         }
 
         /// <summary>The state machine this component listens to; components of other machines override it.</summary>
