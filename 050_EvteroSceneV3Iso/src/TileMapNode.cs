@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Evtero.Models;
 
 namespace Evtero.Scene.V3.Iso
 {
@@ -75,6 +76,16 @@ namespace Evtero.Scene.V3.Iso
         {
             Characters.Remove(character);
             ((ContainerNode)character.View.Parent)?.RemoveChild(character.View);
+        }
+
+        /// <summary>
+        /// Each frame the characters are moved into the layers of the tiles they stand on, before
+        /// the layers update.
+        /// </summary>
+        public override void Update(GameTime time, TransformModel transformModel, AbstractModel[] customModels)
+        {
+            UpdateCharacters();
+            base.Update(time, transformModel, customModels);
         }
 
         private void UpdateCharacters()
