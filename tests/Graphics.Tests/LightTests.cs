@@ -55,5 +55,22 @@ namespace Graphics.Tests
             Assert.Equal(pixel[0], pixel[2]);
             Assert.Equal(new byte[] { 0, 0, 0, 255 }, platform.View.ReadPixel(12, 12));
         }
+
+        [Fact]
+        public void ModelViewEffectDrawsUnlit()
+        {
+            using var platform = new GlTestPlatform(16, 16);
+            using var game = new Game(platform);
+            var modelView = new ModelView(game.RenderSupport);
+            var model = Matrix4D.Identity;
+            var view = Matrix4D.Identity;
+            modelView.SetModelView(ref model, ref view);
+            game.AddChild(new QuadComponent(game) { Effect = modelView });
+
+            game.RunOneFrame();
+
+            Assert.Equal(new byte[] { 255, 255, 255, 255 }, platform.View.ReadPixel(4, 4));
+            Assert.Equal(new byte[] { 0, 0, 0, 255 }, platform.View.ReadPixel(12, 12));
+        }
     }
 }

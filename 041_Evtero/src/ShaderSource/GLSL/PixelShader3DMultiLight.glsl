@@ -1,5 +1,5 @@
 // Fragment stage of the lit 3D program, GLSL ES 1.00: Lambert diffuse and Phong specular from up
-// to five point lights and one directional light, over the ambient colour; the diffuse texture
+// to five point lights and one directional light, over the ambient colour (with no light, unlit); the diffuse texture
 // (us_0, unit 0), the normal map (us_1, unit 5), the specular colour map (us_2, unit 6) and the
 // reflection cube map (us_A, unit 3) - the units the multi-light effect binds them to - each join
 // when their define is set. The result is premultiplied by alpha.
@@ -90,6 +90,11 @@ void main()
 #endif
 #ifdef DIRECTIONLIGHT
     addLight(-lightDirection);
+#endif
+#if !defined(POINTLIGHT1) && !defined(POINTLIGHT2) && !defined(POINTLIGHT3) && !defined(POINTLIGHT4) && !defined(POINTLIGHT5) && !defined(DIRECTIONLIGHT)
+    // No light at all (the model-view effect's unlit meshes, or a scene without lights): the
+    // surface shows unlit rather than black.
+    diffuseSum = vec3(1.0);
 #endif
 
 #if defined(TEXTURING) && defined(UV)
