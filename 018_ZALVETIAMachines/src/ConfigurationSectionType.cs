@@ -28,6 +28,25 @@ namespace ZALVETIA.Machines
         /// <summary>
         /// Define Bonus
         /// </summary>
-        Bonus
+        Bonus,
+
+        // The sections other versions of the machines read.
+        None,
+        BaseConfiguration,
+        COMMON,
+        CommonGame,
+        Font,
+        Glb,
+        IconsPaytable,
+        Machine,
+        MachineSpecific,
+        Mechanics,
+        Resource,
+        Scatter,
+        Scene,
+        Slot,
+        ThimbleGameValues,
+        VideoSlots,
+        video
     }
 }
