@@ -1,5 +1,3 @@
-using ZALVETIA.Common.Model.BenefitIcons;
-
 namespace ZALVETIA.Common.Model.BenefitIcons.IconStateModels
 {
     /// <summary>

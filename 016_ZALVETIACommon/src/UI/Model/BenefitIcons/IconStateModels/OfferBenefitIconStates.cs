@@ -1,4 +1,4 @@
-using ZALVETIA.Common.Model.BenefitIcons;
+using ZALVETIA.Common.Model.BenefitIcons.IconStateModels;
 
 namespace ZALVETIA.Common.UI.Model.BenefitIcons.IconStateModels
 {

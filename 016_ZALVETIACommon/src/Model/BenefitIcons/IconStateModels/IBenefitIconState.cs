@@ -1,4 +1,4 @@
-namespace ZALVETIA.Common.Model.BenefitIcons
+namespace ZALVETIA.Common.Model.BenefitIcons.IconStateModels
 {
     /// <summary>
     /// The state of a benefit's icon, as offers list their benefits.
