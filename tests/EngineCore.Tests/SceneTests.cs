@@ -1,0 +1,56 @@
+using System;
+using Evtero;
+using Evtero.Models;
+using Evtero.Platform.Null;
+using Evtero.Scene.V2;
+
+namespace EngineCore.Tests
+{
+	public class SceneTests
+	{
+		private static Game NewGame() => new Game(new NullPlatform(new NullPlatformOptions()), 1);
+
+		private static GameTime Frame(uint id) => new GameTime(id, TimeSpan.FromMilliseconds(16 * id), TimeSpan.FromMilliseconds(16));
+
+		[Fact]
+		public void AChildsLocalPointReachesTheWorldThroughItsParentsPlaceAndScale()
+		{
+			using var game = NewGame();
+			var parent = new SceneObject(game);
+			var child = new SceneObject(game);
+			parent.AddChild(child);
+			parent.TransformModel.Position = new Vector2D(100, 50);
+			parent.TransformModel.Scale = new Vector2D(2, 3);
+			child.TransformModel.Position = new Vector2D(10, 10);
+
+			parent.Update(Frame(1));
+			Vector2D world = child.CalculateLocalToWorld(new Vector2D(1, 1));
+
+			Assert.Equal(100 + 2 * (10 + 1), world.X);
+			Assert.Equal(50 + 3 * (10 + 1), world.Y);
+		}
+
+		[Fact]
+		public void MasksStackDownTheTreeOwnMaskFirstAndALoneMaskStandsAlone()
+		{
+			using var game = NewGame();
+			var outer = new MultiMaskTextureSceneObject(game, null);
+			var inner = new MultiMaskTextureSceneObject(game, null);
+			outer.AddChild(inner);
+
+			outer.Update(Frame(1));
+
+			var outerMasks = (MultiMaskModel)outer.ProcessedCustomModels[MultiMaskModel.IntType];
+			var innerMasks = (MultiMaskModel)inner.ProcessedCustomModels[MultiMaskModel.IntType];
+			Assert.Equal(1, outerMasks.ModelsCount);
+			Assert.Equal(2, innerMasks.ModelsCount);
+			Assert.Same(inner.MaskModel, innerMasks.MaskModels[0]);
+			Assert.Same(outer.MaskModel, innerMasks.MaskModels[1]);
+
+			// Taken out of the outer object, the inner one is back to its own mask alone.
+			outer.RemoveChild(inner);
+			inner.Update(Frame(2));
+			Assert.Equal(1, innerMasks.ModelsCount);
+		}
+	}
+}
