@@ -35,8 +35,9 @@ namespace Evtero.Scene.Builders.Pod
                 elementsCount++;
             }
             var elements = new VertexElement[elementsCount];
-            // The position bit is always set; each present attribute ORs in its own bit below.
-            ulong defines = 0x0000000040;
+            // The position bit is always set; each present attribute ORs in its own bit below
+            // (the common define bits the 3D programs read).
+            ulong defines = Graphics.CommonDefines.Position3D;
             elements[0] = new VertexElement(
                 (int)mesh.Vertices.DataArray[0],
                 Format(mesh.Vertices),
@@ -47,7 +48,7 @@ namespace Evtero.Scene.Builders.Pod
             if (mesh.Normals.NumComponents > 0)
             {
                 // SceneBuilder.SetEffects tests this normal bit to choose the lit effect.
-                defines |= 0x0000000100;
+                defines |= Graphics.CommonDefines.Normals;
                 elements[elementsCount++] = new VertexElement(
                     (int)mesh.Normals.DataArray[0],
                     Format(mesh.Normals),
@@ -56,7 +57,7 @@ namespace Evtero.Scene.Builders.Pod
             }
             if (mesh.Tangent.NumComponents > 0)
             {
-                defines |= 0x0000000200;
+                defines |= Graphics.CommonDefines.Tangent;
                 elements[elementsCount++] = new VertexElement(
                                                  (int)mesh.Tangent.DataArray[0],
                                                  Format(mesh.Tangent),
@@ -65,7 +66,7 @@ namespace Evtero.Scene.Builders.Pod
             }
             if (mesh.Colors.NumComponents > 0)
             {
-                defines |= 0x0000000400;
+                defines |= Graphics.CommonDefines.Color;
                 elements[elementsCount++] = new VertexElement(
                              (int)mesh.Colors.DataArray[0],
                              Format(mesh.Colors),
@@ -74,7 +75,7 @@ namespace Evtero.Scene.Builders.Pod
             }
             if (mesh.Uvw.NumComponents > 0)
             {
-                defines |= 0x0000000080;
+                defines |= Graphics.CommonDefines.Uv;
                 // Uvw is last, so its index is never advanced afterwards.
                 elements[elementsCount] = new VertexElement(
                                                (int)mesh.Uvw.DataArray[0],

@@ -216,7 +216,7 @@ namespace Evtero.Scene.Builders.Pod
             {
                 var meshNode = (MeshNode)nodes[i];
                 Evtero.Graphics.Effects.Effect effect;
-                if ((meshNode.Mesh.LayoutDescription.Defines & 0x0000000100) != 0)
+                if ((meshNode.Mesh.LayoutDescription.Defines & Graphics.CommonDefines.Normals) != 0)
                 {
                     effect = new MultiLight(this._game.RenderSupport);
                 }
