@@ -8,5 +8,10 @@ namespace Slots.Common.DeviceInfo
         bool Contains(string key);
 
         void Put<T>(string key, T value);
+
+        /// <summary>
+        /// The value kept under the key, or the default given where there is none.
+        /// </summary>
+        T Get<T>(string key, T defaultValue);
     }
 }
