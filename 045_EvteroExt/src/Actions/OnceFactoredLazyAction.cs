@@ -34,13 +34,14 @@ namespace Evtero.Ext.Actions
             base.End();
         }
 
-        protected override void Update(float elapsedtime, float lastupdatetime)
+        protected override bool Update(float elapsedtime, float lastupdatetime)
         {
             // The inner action is stepped with the frame delta, not the total elapsed time.
             _action.Step(lastupdatetime);
+            return Finished();
         }
 
-        protected override bool Finished()
+        private bool Finished()
         {
             return _action.IsDone;
         }

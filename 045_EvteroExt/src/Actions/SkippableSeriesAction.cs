@@ -67,7 +67,7 @@ namespace Evtero.Ext.Actions
         /// <summary>
         /// Не используйте этот метод
         /// </summary>
-        protected override void Update(float elapsedtime, float lastupdatetime)
+        protected override bool Update(float elapsedtime, float lastupdatetime)
         {
             var current = _actions[_index];
             current.Step(lastupdatetime);
@@ -81,12 +81,13 @@ namespace Evtero.Ext.Actions
                 current = _actions[_index];
                 current.Begin();
             }
+            return Finished();
         }
 
         /// <summary>
         /// Не используйте этот метод
         /// </summary>
-        protected override bool Finished()
+        private bool Finished()
         {
             return _index == _actions.Count - 1 && _actions[_index].IsDone;
         }
