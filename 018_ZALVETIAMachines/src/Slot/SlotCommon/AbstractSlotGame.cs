@@ -1,0 +1,34 @@
+using System.Threading;
+using System.Threading.Tasks;
+using Evtero.Scene.V2;
+using ReelsEngine.BaseGame;
+using Slots.Common;
+using ZALVETIA.Machines.Slot.Preloader;
+
+namespace ZALVETIA.Machines.Slot.SlotCommon
+{
+    /// <summary>
+    /// Base of a slot game: the scene object a reels game is played in, with the token its loading and requests
+    /// are cancelled with when the slot is left.
+    /// </summary>
+    public abstract class AbstractSlotGame<TReelsGame> : SceneObject, IAbstractSlotGame where TReelsGame : BaseReelsGame
+    {
+        protected AbstractSlotGame(SlotsGame game, TReelsGame reelsGame) : base(game)
+        {
+            ReelsGame = reelsGame;
+        }
+
+        public TReelsGame ReelsGame { get; }
+
+        public CancellationTokenSource CancellationTokenSource { get; } = new CancellationTokenSource();
+
+        public abstract AbstractPreloaderControl GetPreloader();
+
+        public Task LoadAsync(CancellationToken cancellationToken)
+        {
+            return LoadScene(cancellationToken);
+        }
+
+        protected abstract Task LoadScene(CancellationToken cancellationToken);
+    }
+}
