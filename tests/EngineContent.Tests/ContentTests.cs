@@ -6,6 +6,8 @@ using Evtero.Content;
 using Evtero.Platform.Null;
 using Evtero.Polyline;
 using Evtero.Resource.Package;
+using Evtero.Resource.Scene.V3;
+using Evtero.Scene.V3;
 using Evtero.Storage;
 using Evtero.Utils;
 using Xunit;
@@ -21,12 +23,12 @@ namespace EngineContent.Tests
         public readonly NullPlatform Platform;
         public readonly DefaultGame Game;
 
-        public TestGame()
+        public TestGame(Func<NullPlatform, DefaultGame> create = null)
         {
             Folder = Path.Combine(Path.GetTempPath(), "content-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
             Platform = new NullPlatform(new NullPlatformOptions { CurrentDirectory = Folder });
-            Game = new DefaultGame(Platform, 1);
+            Game = create != null ? create(Platform) : new DefaultGame(Platform, 1);
             // The null platform installs its game-loop context on this thread; no loop runs here, so
             // awaits go back to the thread pool.
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
@@ -93,6 +95,38 @@ namespace EngineContent.Tests
             Assert.Equal(new byte[] { 9 }, level.Load<byte[]>("shared.bin"));
             Assert.Equal(new byte[] { 7 }, level.Load<byte[]>("own.bin"));
             Assert.Null(root.Load<byte[]>("own.bin"));
+        }
+
+        [Fact]
+        public void SceneInAPackageIsBuiltIntoNodesThroughTheGamesSceneReader()
+        {
+            using var t = new TestGame(p => new GameV3(p, 1));
+            var w = new PackageWriter();
+            w.Add(SectionFetcher.PropertySection, new PropertyData { NameIndex = w.String("Position"), ValueType = PropertyTypeResource.Vector2D });
+            w.Add(SectionFetcher.NodeTypeSection, new NodeTypeData { NodeType = NodeTypeResource.ContainerNode, PropertiesIndicesIndex = w.IntArray(), MethodsIndicesIndex = w.IntArray() });
+            w.Add(SectionFetcher.NodeTypeSection, new NodeTypeData { NodeType = NodeTypeResource.AbstractNode, PropertiesIndicesIndex = w.IntArray(0), MethodsIndicesIndex = w.IntArray() });
+            w.Add(SectionFetcher.Vector2DSection, new Vector2D(12, 34));
+            w.Add(SectionFetcher.ContainerSection, new ContainerNodeData
+            {
+                NodeData = new NodeData { NodeTypeIndex = 0, PropertiesIndicesIndex = w.IntArray(), ValuesIndicesIndex = w.IntArray() },
+                ChildrenIndicesIndex = w.IntArray(1),
+            });
+            w.Add(SectionFetcher.NodeSection, new NodeData { NodeTypeIndex = 1, PropertiesIndicesIndex = w.IntArray(0), ValuesIndicesIndex = w.IntArray(0) });
+            var lists = new int[SceneData2.SpineActionBindingIndices + 1];
+            Array.Fill(lists, (int)w.IntArray());
+            // Children come before their parents: the root is the last node of the scene.
+            lists[SceneData2.NodeIndices] = (int)w.IntArray(1, 0);
+            w.Add(SectionFetcher.SceneV31Section, new SceneData2 { NameIndex = w.String("lobby/scene.object"), IndicesArrayIndex = w.IntArray(lists) });
+            t.Write("lobby.pkg", w.ToArray());
+
+            using var storage = new FileStorage(t.Folder);
+            using var manager = new PackageContentManager(t.Game, storage.CreateBinaryPackage("lobby.pkg", true));
+            var root = manager.Load<AbstractNode>("lobby/scene.object");
+
+            var container = Assert.IsType<ContainerNode>(root);
+            var child = Assert.Single(container.Children);
+            Assert.Equal(new Vector2D(12, 34), ((AbstractNode)child).TransformModel.Position);
+            Assert.NotSame(root, manager.Load<AbstractNode>("lobby/scene.object"));
         }
 
         [Fact]
