@@ -29,10 +29,18 @@ namespace Evtero.Ext
 
         protected override bool Update(float elapsedtime, float lastupdatetime)
         {
-            // Re-read each update to follow the destination. Converted into the source parent's
-            // space, so the source needs a Parent.
-            base.EndValue = this._source.Parent.TransformWorldToLocal(this._dest.TransformModel.WorldPosition);
+            // Re-read each update to follow the destination.
+            SetEndValue();
             return base.Update(elapsedtime, lastupdatetime);
+        }
+
+        /// <summary>
+        /// The destination's world position in the source parent's space, so the source needs a
+        /// Parent; subclasses aim elsewhere (MoveToObjectCenterV3: the destination's centre).
+        /// </summary>
+        protected virtual void SetEndValue()
+        {
+            base.EndValue = this._source.Parent.TransformWorldToLocal(this._dest.TransformModel.WorldPosition);
         }
     }
 }

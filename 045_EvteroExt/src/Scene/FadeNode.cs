@@ -55,27 +55,30 @@ namespace Evtero.Ext.Scene
             }
         }
 
-        public override void Draw(GameTime time, RenderSupport renderSupport)
+        public override void Draw(RenderContext renderContext)
         {
             if (FadeEnabled)
             {
-                var batchStates = renderSupport.BatchStateManager.PeekStates();
+                var batchStates = renderContext.BatchStateManager.PeekStates();
                 batchStates.BlendState = RenderSupport.BlendStatesManager.AlphaBlend;
                 batchStates.Effect = null;
                 // The blend state is pushed and popped around the quad, so later drawing gets the
                 // previous states back.
-                renderSupport.BatchStateManager.PushStates(batchStates);
+                renderContext.BatchStateManager.PushStates(batchStates);
 
-                var batch = renderSupport.QuadBatch;
+                var batch = renderContext.QuadBatch;
                 batch.BeginBatch(null, 1);
-                batch.AddQuad(FadeRectangle, 0f, 0f, 0f, 0f, TransformModel.Origin, TransformModel.Transform,
-                            new Color((byte)0, (byte)0, (byte)0, (byte)(255 * Fade)));
+                var rectangle = FadeRectangle;
+                var origin = TransformModel.Origin;
+                var transform = TransformModel.Transform;
+                var color = new Color((byte)0, (byte)0, (byte)0, (byte)(255 * Fade));
+                batch.AddQuad(ref rectangle, 0f, 0f, 0f, 0f, ref origin, ref transform, ref color);
 
-                renderSupport.BatchStateManager.PopStates();
+                renderContext.BatchStateManager.PopStates();
             }
 
             // Children draw after the overlay, so they appear on top of it.
-            base.Draw(time, renderSupport);
+            base.Draw(renderContext);
         }
 
         private void OnTouchEvent(AbstractTouchEvent e)
