@@ -15,7 +15,7 @@ namespace Evtero.Ext
         {
         }
 
-        public override void Draw(GameTime time, RenderSupport renderSupport)
+        public override void Draw(RenderContext renderContext)
         {
             Components<SceneObject> visibleComponents = base.SortedChildren.VisibleComponents;
             int count = visibleComponents.Count;
@@ -33,7 +33,7 @@ namespace Evtero.Ext
                     RectangleF.BoundingRectangle(item.TransformModel.WorldPosition, item.TransformModel.Origin, item.BoundingRect, item.TransformModel.WorldTransform, out innerRect);
                     if (RectangleF.Intersecting(ref outerRect, ref innerRect))
                     {
-                        item.Draw(time, renderSupport);
+                        item.Draw(renderContext);
                     }
                 }
             }
