@@ -1,0 +1,390 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using ContentSystem;
+using ContentSystem.Scenes;
+using Evtero.Ext.Scene;
+using ZALVETIA.Machines.Content;
+using Evtero.Components;
+using Evtero.Content;
+using Evtero.Scene.V2;
+using Evtero.Scene.V3;
+using MinigameEngine.Core;
+using MinigameEngine.Core.Configuration;
+using MinigameEngine.Core.Messaging;
+using MinigameEngine.Infrastructure.Configuration;
+using MinigameEngine.Infrastructure.Interface;
+using MinigameEngine.Infrastructure.Messaging;
+using Slots.Common;
+using Slots.Common.API.Model.Machine;
+using Slots.Common.Machines;
+using Slots.Common.Plugin;
+using ZALVETIA.Machines.Slot.Config;
+using ZALVETIA.Machines.VideoSlot.VideoSlot;
+
+namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
+{
+    /// <summary>
+    /// A mini game driven by the mini-game engine (040): its rounds come from the XML
+    /// configuration in the game's bonus package, the server's answers are turned into round
+    /// messages by the game (ConvertResponseToMessage) and the players' picks go back to the
+    /// server as bonus selections.
+    /// </summary>
+    public class MiniGamePluginV3 : MiniGamePluginV3<BonusLevelResponse>
+    {
+        public MiniGamePluginV3(int gameId, int subGameId, IGameService gameService, MinigameStartParams startParams, SlotsGame game)
+            : base(gameId, subGameId, gameService, startParams, game)
+        {
+        }
+    }
+
+    /// <summary>A mini game of the engine with the slot's custom configuration (ReelsEngineConfigManager's).</summary>
+    public class MiniGamePluginV3<TResponse, TConfig> : MiniGamePluginV3<TResponse>
+        where TResponse : BonusLevelResponse, new()
+        where TConfig : ICustomGameConfig, new()
+    {
+        public MiniGamePluginV3(int gameId, int subGameId, IGameService gameService, MinigameStartParams startParams, SlotsGame game)
+            : base(gameId, subGameId, gameService, startParams, game)
+        {
+            CustomConfig = ReelsEngineConfigManager.GetCustomConfig<TConfig>(subGameId);
+        }
+
+        protected TConfig CustomConfig { get; private set; }
+    }
+
+    public class MiniGamePluginV3<TResponse> : IBonusGamePlugin, IDisposable where TResponse : BonusLevelResponse, new()
+    {
+        private const string DefaultConfigFileName = "bonus/config.xml";
+
+        protected static readonly XLog.Logger Log = XLog.LogManager.Default.GetLogger("MiniGamePluginV3", null);
+
+        private readonly int _gameId;
+        private readonly int _subGameId;
+        private readonly IGameService _gameService;
+        private readonly MinigameStartParams _startParams;
+        private readonly IContentManager _contentManager;
+        private CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
+        private IRequestFacade _requestFacade;
+        private INextRoundMessage _startMessage;
+        private bool _isMessagesQueueStopped;
+        private double _totalWin;
+
+        public MiniGamePluginV3(int gameId, int subGameId, IGameService gameService, MinigameStartParams startParams, SlotsGame game)
+        {
+            _gameId = gameId;
+            _subGameId = subGameId;
+            _gameService = gameService;
+            _startParams = startParams;
+            SlotsGame = game;
+            RestoreMessages = new List<IMessageCore>();
+            // Version 2 games build their rounds as scene objects, the others as V3 nodes.
+            Scene = startParams != null && startParams.SceneVersion == SceneVersion.V2 ? (GameComponent)new SceneObject(game) : new ContainerNode(game);
+            _contentManager = CompositeContentManager.Build(game, null, string.Format("game{0}", subGameId), true);
+            ResourceManager = new MinigameResourceManager(game, _contentManager);
+        }
+
+        public event EventHandler<CloseRequestEventArgs> CloseRequest;
+
+        public event EventHandler<CountChangedEventArgs> PointsChanged;
+
+        public int Id => _gameId;
+
+        public int SubGameId => _subGameId;
+
+        public GameComponent Scene { get; private set; }
+
+        public bool IsDisposed { get; private set; }
+
+        public double ResultingWin { get; protected set; }
+
+        protected long ShareTotalWin { get; set; }
+
+        protected SlotsGame SlotsGame { get; private set; }
+
+        protected IMiniGame MiniGameEngine { get; set; }
+
+        protected MinigameResourceManager ResourceManager { get; private set; }
+
+        protected FadeElement FadeElement { get; private set; }
+
+        protected IEventAggregator EventAggregator { get; private set; }
+
+        protected BonusState BonusGameState { get; set; }
+
+        protected TResponse StartBonusGameMessage { get; private set; }
+
+        /// <summary>Messages played after the start (or restore) message, before the player's first pick.</summary>
+        protected List<IMessageCore> RestoreMessages { get; private set; }
+
+        protected CancellationToken CancellationToken => _cancellationTokenSource.Token;
+
+        /// <summary>
+        /// Asks the server for the bonus (restored from its saved state or started), reads the
+        /// rounds' configuration and loads the first round.
+        /// </summary>
+        public async Task CreateAsync(CancellationToken token, IRequestFacade requestFacade, IEventAggregator eventAggregator)
+        {
+            _requestFacade = requestFacade;
+            EventAggregator = eventAggregator;
+            var response = await _requestFacade.SafeCall(() => StartRequestAsync(_startParams.StartRound), CancellationToken);
+            token.ThrowIfCancellationRequested();
+            StartBonusGameMessage = response;
+            BonusGameState = _startParams.IsRestored ? BonusState.Restore : response.GetBonusState();
+            await Task.Run(() => CreateCore(response, ReadConfiguration()));
+        }
+
+        protected virtual Task<TResponse> StartRequestAsync(int bonusId)
+        {
+            var action = _startParams.IsRestored || _startParams.IsReplayBonusGame ? Slots.Common.Plugin.Model.BonusAction.Play : Slots.Common.Plugin.Model.BonusAction.Start;
+            return _gameService.BonusAsync<TResponse>(bonusId, _subGameId, action);
+        }
+
+        private MiniGameConfiguration ReadConfiguration()
+        {
+            MiniGameConfiguration config;
+            using (Stream stream = _contentManager.OpenStream(GetConfigFileName()))
+            using (var reader = new XmlMiniGameConfigurationReader(stream))
+            {
+                config = reader.Read();
+            }
+            FixConfig(config);
+            return config;
+        }
+
+        protected virtual string GetConfigFileName()
+        {
+            return DefaultConfigFileName;
+        }
+
+        /// <summary>Lets a game change its rounds' configuration before the engine is made.</summary>
+        protected virtual void FixConfig(MiniGameConfiguration config)
+        {
+        }
+
+        /// <summary>
+        /// Makes the engine over the game's scene and loads the first round: the one the restore
+        /// messages name for a restored game, else the initial round with the start message.
+        /// </summary>
+        protected virtual void CreateCore(TResponse startGameMessage, MiniGameConfiguration gameConfig, int initialRoundId = 0)
+        {
+            FadeElement = new FadeElement(SlotsGame, _startParams.SceneVersion);
+            var engine = new MiniGameEngine(Scene as ContainerNode, gameConfig, FadeElement.SceneElement as FadeWidgetNode, new UtilsService(), ResourceManager);
+            MiniGameEngine = engine;
+            engine.OnRoundReady += OnRoundReady;
+            engine.OnRoundLoaded += OnRoundLoaded;
+            engine.OnUserSelection += OnUserSelection;
+            engine.OnGameEnded += OnMiniGameEnded;
+
+            if (BonusGameState == BonusState.Restore)
+            {
+                _startMessage = CreateRestoreMessages(startGameMessage);
+            }
+            else
+            {
+                var initMessage = new RoundMessage(MessageResult.InitRound);
+                InitializeStartMessage(initMessage, startGameMessage);
+                _startMessage = new NextRoundMessage(initialRoundId, initMessage) { PlayStartAnimation = true };
+            }
+            engine.LoadRound(_startMessage, true).GetAwaiter().GetResult();
+        }
+
+        /// <summary>The start message of a new game: the win so far.</summary>
+        protected virtual void InitializeStartMessage(IRoundMessage initMessage, TResponse response)
+        {
+            initMessage.TotalWin = response.amount;
+        }
+
+        /// <summary>
+        /// The round a restored game goes on in and its message; the picks made before go to
+        /// RestoreMessages. By default the game goes on in its first round.
+        /// </summary>
+        protected virtual INextRoundMessage CreateRestoreMessages(TResponse response)
+        {
+            var message = new RoundMessage(MessageResult.Restore) { IsRestore = true, TotalWin = response.amount };
+            return new NextRoundMessage(0, message);
+        }
+
+        /// <summary>The messages that show the server's answer to a pick.</summary>
+        protected virtual IEnumerable<IMessageCore> ConvertResponseToMessage(TResponse response, int localSelection)
+        {
+            yield return GetRoundMessage(response.amount, 0, (int)response.levelAmount, localSelection);
+        }
+
+        protected virtual IRoundMessage GetRoundMessage(long totalWin, int picks, int selectedValue, int selectionIndex)
+        {
+            return new RoundMessage(selectedValue > 0 ? MessageResult.Win : MessageResult.Lose)
+            {
+                TotalWin = totalWin,
+                Picks = picks,
+                SelectedValue = selectedValue,
+                SelectionArgs = GetSelectionArgs(selectionIndex)
+            };
+        }
+
+        /// <summary>The last round's message: the total win and the formula that makes it.</summary>
+        protected virtual IRoundMessage GetFinishMessage(TResponse response, string formula = null)
+        {
+            var message = new RoundMessage(MessageResult.Finish) { TotalWin = (long)response.totalWin };
+            message.SetValue("totalWin", response.totalWin);
+            if (formula != null)
+            {
+                message.SetValue("formula", formula);
+            }
+            return message;
+        }
+
+        protected SelectionEventArgs GetSelectionArgs(int selection)
+        {
+            return new SelectionEventArgs(selection);
+        }
+
+        /// <summary>While stopped, the player's picks are not sent to the server (the game is decided).</summary>
+        protected void StopMessagesQueue(bool stop)
+        {
+            _isMessagesQueueStopped = stop;
+        }
+
+        /// <summary>Drops the messages not played yet.</summary>
+        protected void ClearMessagesQuery()
+        {
+            RestoreMessages.Clear();
+        }
+
+        protected virtual void OnRoundReady(object sender, RoundReadyEventArgs e)
+        {
+        }
+
+        protected virtual void OnRoundLoaded(object sender, EventArgs e)
+        {
+        }
+
+        /// <summary>A pick that carries a value for the server is sent to it.</summary>
+        protected virtual void OnUserSelection(object sender, SelectionEventArgs e)
+        {
+            if (IsDisposed || _isMessagesQueueStopped || e.ValueToServer == -1)
+            {
+                return;
+            }
+            SendSelectionRequestAsync(e.ValueToServer);
+        }
+
+        protected async void SendSelectionRequestAsync(int selection)
+        {
+            try
+            {
+                var response = await _requestFacade.CallAndRepeatWhileFails(
+                    () => _gameService.BonusAsync<TResponse>(selection, _subGameId, Slots.Common.Plugin.Model.BonusAction.Select), CancellationToken);
+                if (!IsDisposed)
+                {
+                    OnResponse(response, selection);
+                }
+            }
+            catch (OperationCanceledException)
+            {
+            }
+        }
+
+        protected virtual void OnResponse(TResponse response, int selection)
+        {
+            if (MiniGameEngine == null)
+            {
+                return;
+            }
+            // The state is read before the conversion, which checks it.
+            BonusGameState = response.GetBonusState();
+            UpdateWinInfo(response);
+            foreach (var message in ConvertResponseToMessage(response, selection))
+            {
+                MiniGameEngine.ProceedMessage(message);
+            }
+        }
+
+        protected virtual void UpdateWinInfo(TResponse response)
+        {
+            ShareTotalWin = response.amount;
+        }
+
+        /// <summary>The game is over: its win is kept for Stop and the host is asked to close it.</summary>
+        protected virtual void OnMiniGameEnded(object sender, IGameMessage message)
+        {
+            if (message?.RoundMessage != null)
+            {
+                _totalWin = message.RoundMessage.TotalWin;
+                ResultingWin = _totalWin;
+            }
+            CloseRequest?.Invoke(this, new CloseRequestEventArgs(null));
+        }
+
+        /// <summary>Tells the slot that the progressive bonus is won (its counter starts over).</summary>
+        protected void SendProgressiveCompletedEvent()
+        {
+            EventAggregator?.SendMessageAsync(new ZALVETIA.Machines.Slot.Events.SlotEvents.ProgressiveBonusCompleted(null));
+        }
+
+        public virtual void CreateLoadingScreen()
+        {
+        }
+
+        protected virtual KeyValuePair<string, ContentNode>? CreateIPadFooterBorder(IContentProvider contentProvider)
+        {
+            return null;
+        }
+
+        public virtual void Initialize()
+        {
+        }
+
+        public virtual void Deinitialize()
+        {
+            IsDisposed = true;
+        }
+
+        public virtual void Start()
+        {
+            MiniGameEngine?.Start(_startMessage, RestoreMessages);
+        }
+
+        /// <summary>The win is reported to the host once.</summary>
+        public virtual void Stop()
+        {
+            MiniGameEngine?.Stop();
+            if (_totalWin > 0)
+            {
+                PointsChanged?.Invoke(this, new CountChangedEventArgs(_totalWin, false));
+                _totalWin = 0;
+            }
+        }
+
+        public void Pause(bool pause)
+        {
+            MiniGameEngine?.Pause(pause);
+            Scene.Active = !pause;
+        }
+
+        public bool OnNavigateBack()
+        {
+            CloseRequest?.Invoke(this, new CloseRequestEventArgs(null) { IsForceClose = true });
+            return true;
+        }
+
+        public virtual void Dispose()
+        {
+            if (_cancellationTokenSource == null)
+            {
+                return;
+            }
+            IsDisposed = true;
+            _cancellationTokenSource.Cancel();
+            _cancellationTokenSource.Dispose();
+            _cancellationTokenSource = null;
+            MiniGameEngine?.Dispose();
+            MiniGameEngine = null;
+            FadeElement?.Dispose();
+            ResourceManager.Dispose();
+            _contentManager.Dispose();
+            Scene.Dispose();
+        }
+    }
+}

@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using MinigameEngine.Core.Messaging;
+using MinigameEngine.Infrastructure.Messaging;
+using Slots.Common;
+using Slots.Common.API.Model.Machine;
+using Slots.Common.Machines;
+using Slots.Common.Plugin;
+using ZALVETIA.Machines.Slot.Config;
+
+namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
+{
+    public class MiniGamePluginWithIdleTimer : MiniGamePluginWithIdleTimer<BonusLevelResponse>
+    {
+        public MiniGamePluginWithIdleTimer(int gameId, int subGameId, IGameService gameService, MinigameStartParams startParams, int itemsCount, SlotsGame game)
+            : base(gameId, subGameId, gameService, startParams, itemsCount, game)
+        {
+        }
+    }
+
+    public class MiniGamePluginWithIdleTimer<TResponse, TConfig> : MiniGamePluginWithIdleTimer<TResponse>
+        where TResponse : BonusLevelResponse, new()
+        where TConfig : ICustomGameConfig, new()
+    {
+        public MiniGamePluginWithIdleTimer(int gameId, int subGameId, IGameService gameService, MinigameStartParams startParams, int itemsCount, SlotsGame game)
+            : base(gameId, subGameId, gameService, startParams, itemsCount, game)
+        {
+            CustomConfig = ZALVETIA.Machines.VideoSlot.VideoSlot.ReelsEngineConfigManager.GetCustomConfig<TConfig>(subGameId);
+        }
+
+        protected TConfig CustomConfig { get; private set; }
+    }
+
+    /// <summary>
+    /// A pick game whose items not picked yet play an idle animation, one at a time, after the
+    /// player has done nothing for a while (a random time between the min and max intervals).
+    /// </summary>
+    public class MiniGamePluginWithIdleTimer<TResponse> : MiniGamePluginV3<TResponse> where TResponse : BonusLevelResponse, new()
+    {
+        public const string IdleItemKey = "selectedIndex";
+        public const string IdleAnimationKey = "idleAnimation";
+
+        /// <summary>The items that can still be picked, by index.</summary>
+        protected readonly List<int> _notSelectedItems;
+
+        private readonly Random _random = new Random();
+        private SlotsGame _timerGame;
+        private int _timerVersion;
+
+        public MiniGamePluginWithIdleTimer(int gameId, int subGameId, IGameService gameService, MinigameStartParams startParams, int itemsCount, SlotsGame game)
+            : base(gameId, subGameId, gameService, startParams, game)
+        {
+            _notSelectedItems = Enumerable.Range(0, itemsCount).ToList();
+        }
+
+        protected virtual int IdleAnimationMinInterval => 5000;
+
+        protected virtual int IdleAnimationMaxInterval => 8000;
+
+        /// <summary>The ids of the idle animations an item may play.</summary>
+        protected virtual string[] IdleAnimationsIds()
+        {
+            return new[] { "idle" };
+        }
+
+        /// <summary>Starts counting the player's idle time on the game's clock.</summary>
+        protected void CreateIdleTimer(SlotsGame game)
+        {
+            _timerGame = game;
+        }
+
+        public override void Start()
+        {
+            base.Start();
+            if (_timerGame == null)
+            {
+                CreateIdleTimer(SlotsGame);
+            }
+            RestartTimer();
+        }
+
+        protected override void OnUserSelection(object sender, SelectionEventArgs e)
+        {
+            RestartTimer();
+            base.OnUserSelection(sender, e);
+        }
+
+        /// <summary>No idle animation plays any more.</summary>
+        protected void StopTimer()
+        {
+            _timerVersion++;
+            _timerGame = null;
+        }
+
+        private async void RestartTimer()
+        {
+            if (_timerGame == null)
+            {
+                return;
+            }
+            int version = ++_timerVersion;
+            int min = IdleAnimationMinInterval;
+            int delay = _random.Next(min, Math.Max(min, IdleAnimationMaxInterval) + 1);
+            await Task.Delay(delay);
+            if (version != _timerVersion || IsDisposed)
+            {
+                return;
+            }
+            RunIdleAnimation();
+            RestartTimer();
+        }
+
+        /// <summary>One item not picked yet plays one of the idle animations.</summary>
+        protected virtual void RunIdleAnimation()
+        {
+            var ids = IdleAnimationsIds();
+            if (MiniGameEngine == null || MiniGameEngine.IsBusy || _notSelectedItems.Count == 0 || ids.Length == 0)
+            {
+                return;
+            }
+            var message = new RoundMessage(MessageResult.CustomIdle) { Force = true };
+            message.SetValue(IdleItemKey, _notSelectedItems[_random.Next(_notSelectedItems.Count)]);
+            message.SetValue(IdleAnimationKey, ids[_random.Next(ids.Length)]);
+            MiniGameEngine.ProceedMessage(message);
+        }
+
+        public override void Dispose()
+        {
+            StopTimer();
+            base.Dispose();
+        }
+    }
+}
