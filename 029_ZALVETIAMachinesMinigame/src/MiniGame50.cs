@@ -19,7 +19,7 @@ namespace ZALVETIA.Machines.Minigame
     /// Multi-round pick game. Round 0 sets the pick count; later rounds reveal prizes, the key
     /// (value 0) or the safe (values[0]). Completion goes to round index 4.
     /// </summary>
-    public class MiniGame50 : MiniGamePluginV3
+    public class MiniGame50 : MiniGamePluginV3.MiniGamePluginV3
     {
         private int _picks;
         private bool _isSafeFound;

@@ -18,7 +18,7 @@ namespace ZALVETIA.Machines.Minigame
     /// Collect-three game. Each pick reveals one of four items (index 0 to 3, matching _templates).
     /// Three of a free-spin item awards free spins.
     /// </summary>
-    public class MiniGame51 : MiniGamePluginV3
+    public class MiniGame51 : MiniGamePluginV3.MiniGamePluginV3
     {
         private readonly List<int> _winCombination;
         private readonly List<string> _templates;

@@ -29,7 +29,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame164
     /// pick and, on the final pick, reveals the remaining tiles and ends with the winning set's
     /// prize.
     /// </summary>
-    public class MiniGame164Part1 : MiniGamePluginV3
+    public class MiniGame164Part1 : MiniGamePluginV3.MiniGamePluginV3
     {
         private const int FlyingDuration = 500;
         private const int IdleAnimationInterval = 2000;

@@ -241,7 +241,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
         }
 
         /// <summary>While stopped, the player's picks are not sent to the server (the game is decided).</summary>
-        protected void StopMessagesQueue(bool stop)
+        protected void StopMessagesQueue(bool stop = true)
         {
             _isMessagesQueueStopped = stop;
         }

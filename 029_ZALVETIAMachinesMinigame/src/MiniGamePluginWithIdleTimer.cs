@@ -9,8 +9,9 @@ using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using ZALVETIA.Machines.Slot.Config;
+using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 
-namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
+namespace ZALVETIA.Machines.Minigame
 {
     public class MiniGamePluginWithIdleTimer : MiniGamePluginWithIdleTimer<BonusLevelResponse>
     {
