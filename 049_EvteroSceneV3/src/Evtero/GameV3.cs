@@ -14,6 +14,8 @@ namespace Evtero
 			// them again.
 			PackageTypeReaderManager.DefaultManager.AddReader(new PackageSceneV3Reader());
 			PackageTypeReaderManager.DefaultManager.AddReader(new PackageSceneV3ContainerReader());
+			// 3D scenes come as POD files, read by the stream readers.
+			ContentTypeReaderManager.DefaultManager.AddReader(new Container3DReader());
 		}
 		public GameV3(Platform.IPlatform platform) : this(platform, System.Environment.TickCount) { }
 	}
