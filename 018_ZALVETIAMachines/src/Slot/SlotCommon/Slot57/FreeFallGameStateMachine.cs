@@ -2,7 +2,6 @@ using Evtero;
 using Evtero.Events;
 using Evtero.Actions;
 using Evtero.Components;
-using Evtero.Muxer;
 using Evtero.Fsm;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
@@ -11,8 +10,6 @@ using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.BaseGame.GameStateMachine.States;
 using ReelsEngine.BaseGame.GameStateMachine.Transitions.Infra;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot57.Transitions;
-using ReelsEngine.BaseGame.ReelNetAPI.Win;
-using ReelsEngine.CollapsingReels;
 using Evtero.Utils;
 
 namespace ZALVETIA.Machines.Slot.SlotCommon.Slot57

@@ -6,7 +6,6 @@ using Evtero.Fsm;
 using ReelsEngine.BaseGame.GameStateMachine.Transitions;
 using ReelsEngine.BaseGame.GameStateMachine.Transitions.Infra;
 using ReelsEngine.BaseGame.GameStateMachine.Events;
-using ReelsEngine.BaseGame.ReelNetAPI.Win;
 using ReelsEngine.BaseGame.ReelNetAPI;
 namespace ZALVETIA.Machines.Slot.SlotCommon.Slot57.Transitions
 {

@@ -1,0 +1,22 @@
+using Evtero.Fsm;
+using ReelsEngine.BaseGame.GameStateMachine;
+using ReelsEngine.BaseGame.GameStateMachine.Events;
+using ReelsEngine.BaseGame.GameStateMachine.Transitions.Infra;
+using ReelsEngine.BaseGame.ReelNetAPI;
+
+namespace ZALVETIA.Machines.Slot.SlotCommon.Slot57.Transitions
+{
+    /// <summary>The free spins restored stopped in the middle of falls.</summary>
+    class FreespinRecoveryToRespinRecovery<TResponse> : ResponseTransition<TResponse> where TResponse : SpinResponse
+    {
+        public FreespinRecoveryToRespinRecovery(AbstractState targetState, ResponseHolder<TResponse> responseHolder)
+            : base(targetState, responseHolder)
+        {
+        }
+
+        protected override bool ResponseEventTest(ResponseEvent<TResponse> re)
+        {
+            return re.Response.ProceedEvaluation;
+        }
+    }
+}
