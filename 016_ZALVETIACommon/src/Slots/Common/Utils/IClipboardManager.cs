@@ -1,0 +1,10 @@
+namespace Slots.Common.Utils
+{
+    /// <summary>
+    /// The device's clipboard.
+    /// </summary>
+    public interface IClipboardManager
+    {
+        void CopyText(string text);
+    }
+}
