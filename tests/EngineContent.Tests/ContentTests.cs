@@ -130,18 +130,23 @@ namespace EngineContent.Tests
         }
 
         [Fact]
-        public void JsonSceneIsBuiltIntoSceneObjectsWithTheActionsItNames()
+        public void JsonSceneIsBuiltIntoSceneObjectsWithTheActionsAndStateMachineItNames()
         {
             using var t = new TestGame(p => new GameV2(p, 1));
-            t.Write("ui/scene.json", "{\"root\": {\"type\": \"scene\", \"animation\": \"actions.json\", \"children\": [" +
+            t.Write("ui/scene.json", "{\"root\": {\"type\": \"scene\", \"animation\": \"actions.json\", \"statemachine\": \"states.json\", \"children\": [" +
                                      "{\"type\": \"sceneObject\", \"properties\": {\"Position\": {\"x\": 3, \"y\": 4.5}}}]}}");
             t.Write("ui/actions.json", "{\"show\": {\"type\": \"Discrete\", \"property\": \"PositionX\", \"value\": 5, \"duration\": 0.5, \"operation\": \"Set\"}}");
+            t.Write("ui/states.json", "{\"mode\": \"Exclusive\", \"initial\": \"idle\", \"states\": {" +
+                                      "\"idle\": {\"type\": \"state\", \"onEnter\": \"show\"}, \"over\": {\"type\": \"finalState\"}}}");
 
             var root = t.Game.ContentManager.Load<Evtero.Scene.V2.SceneObject>("ui/scene.json");
 
             var child = Assert.Single(root.Children);
             Assert.Equal(new Vector2D(3, 4.5f), ((Evtero.Scene.V2.SceneObject)child).TransformModel.Position);
             Assert.True(root.Actions.ContainsKey("show"));
+            var machine = Assert.IsType<Evtero.Fsm.ExclusiveState>(root.StateMachine);
+            Assert.Equal("idle", machine.InitialState.Id);
+            Assert.Equal(2, machine.Children.Count);
         }
 
         [Fact]
