@@ -9,7 +9,7 @@ using ZALVETIA.Machines.Core.Sounds;
 using ZALVETIA.Machines.Shared.Slot.AwardZone.Controller;
 using ZALVETIA.Machines.Shared.Slot.AwardZone.Factory;
 using ZALVETIA.Machines.Shared.Slot.ReelEngineInfra;
-using ZALVETIA.Machines.Shared.Utils;
+using static ZALVETIA.Machines.Shared.Utils;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Scene;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Configs;

@@ -8,7 +8,7 @@ using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.SceneObjects;
 using ZALVETIA.Machines.Core.Sounds;
-using ZALVETIA.Machines.Shared.Utils;
+using static ZALVETIA.Machines.Shared.Utils;
 using ZALVETIA.Machines.Slot.Scene;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Api.Dto.Spin;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Features.BowlMilestone.Providers;

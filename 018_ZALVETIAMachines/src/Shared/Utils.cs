@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using ContentSystem.Scenes;
+using Evtero.Components;
+using Evtero.Ext.Utils;
+using Evtero.Scene.V2;
+using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
+using Slots.Common.Machines;
+
+namespace ZALVETIA.Machines.Shared
+{
+    /// <summary>The machines' small helpers: loading a scene of either version, finding, showing and sounding its parts.</summary>
+    public static class Utils
+    {
+        /// <summary>Loads a scene file as a V3 node tree or a V2 scene object, as the slot's scene version says.</summary>
+        public static GameComponent Load(IResourceFactory resourceFactory, string path, SceneVersion sceneVersion)
+        {
+            return sceneVersion == SceneVersion.V3
+                ? (GameComponent)resourceFactory.Load<AbstractNode>(path)
+                : resourceFactory.Load<SceneObject>(path);
+        }
+
+        public static void SetVisibility(GameComponent component, bool visible)
+        {
+            if (component != null)
+            {
+                component.Visible = visible;
+            }
+        }
+
+        /// <summary>The parts whose ids the pattern gives with 0, 1, 2... from the first index, up to the first one missing.</summary>
+        public static List<GameComponent> FindAllByPattern(GameComponent parent, string pattern, int firstIndex)
+        {
+            var result = new List<GameComponent>();
+            for (var i = firstIndex; ; i++)
+            {
+                var part = parent.BfSearch(string.Format(pattern, i));
+                if (part == null)
+                {
+                    return result;
+                }
+                result.Add(part);
+            }
+        }
+
+        /// <summary>The sound player of a sound object (of either scene version), or null when it holds none.</summary>
+        public static ISoundPlayerWrapper GetSoundWrapper(GameComponent sound)
+        {
+            return sound != null && SoundPlayerWrapperBuilder.IsValideComponent(sound)
+                ? SoundPlayerWrapperBuilder.ToSoundWrapper(sound)
+                : null;
+        }
+
+        public static void PlaySound(GameComponent sound)
+        {
+            GetSoundWrapper(sound)?.Play();
+        }
+
+        public static void SubscribeFireOnceEvent(Action<Action> subscribe, Action<Action> unsubscribe, Action perform)
+        {
+            EventUtils.SubscribeFireOnceEvent(subscribe, unsubscribe, perform);
+        }
+
+        /// <summary>Runs the action after the delay (in milliseconds) on the given context (the game thread's).</summary>
+        public static void BuildDelayedAction(Action action, int delay, SynchronizationContext context, object owner)
+        {
+            Task.Delay(delay).ContinueWith(_ => context.Post(__ => action(), owner));
+        }
+
+        /// <summary>Whole power, for counts (reels ^ lines).</summary>
+        public static int Pow(int value, int power)
+        {
+            var result = 1;
+            for (var i = 0; i < power; i++)
+            {
+                result *= value;
+            }
+            return result;
+        }
+
+        public static string ToString<T>(IEnumerable<T> items)
+        {
+            return items == null ? "null" : "[" + string.Join(", ", items) + "]";
+        }
+    }
+}
