@@ -120,6 +120,9 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
 
         protected CancellationToken CancellationToken => _cancellationTokenSource.Token;
 
+        /// <summary>Cancelled when the game is disposed.</summary>
+        protected CancellationTokenSource CancellationTokenSource => _cancellationTokenSource;
+
         /// <summary>
         /// Asks the server for the bonus (restored from its saved state or started), reads the
         /// rounds' configuration and loads the first round.
