@@ -108,5 +108,42 @@ namespace EngineSystems.Tests
 				Assert.Equal(pair.Key, pair.Key & ParticlesFlags.SystemAffectFlagsMask);
 			}
 		}
+
+		[Fact]
+		public unsafe void FlagsWithoutAGeneratedUpdaterRunOnTheUniversalOneAndWindCarriesTheParticles()
+		{
+			ParticlesFlags flags = ParticlesFlags.Default | ParticlesFlags.Wind;
+			EmotionParticlesFactory.GetProcessors(flags, out ParticleProcessors processors);
+			Assert.IsType<UniversalLayerUpdater>(processors.Updater);
+
+			var emitter = new EmitterResource
+			{
+				EmissionRate = 0.5f,
+				Duration = -1.0f,
+				LifeTime = 10.0f,
+				ParticleLimit = 1,
+				EmitProbability = 1.0f,
+				EndEmitTimePercent = 1.0f,
+				Wind = new Vector2D(60.0f, 0.0f)
+			};
+			var layer = new EmotionParticleLayer(emitter, KeyFrames(), null, null, null, flags, 4, -1, -1);
+			var system = new EmotionParticleSystem(99)
+			{
+				RootLayer = ParticleLayerBuilder.BuildLayers(new EmotionParticle(new[] { layer }), 1)
+			};
+			system.Begin();
+
+			// The first particle is born after half a second, then drifts with the wind for one more.
+			Run(system, 90);
+
+			Assert.Equal(1, system.RootLayer.ParticlesCount);
+			fixed (byte* data = system.RootLayer.ParticlesData)
+			{
+				Particle* particle = (Particle*)data;
+				Assert.InRange(particle->Position.X, 55.0f, 65.0f);
+				Assert.Equal(0.0f, particle->Position.Y);
+				Assert.Equal(new Vector2D(100.0f, 100.0f), particle->EmitPosition);
+			}
+		}
 	}
 }
