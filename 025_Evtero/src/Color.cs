@@ -20,6 +20,7 @@ namespace Evtero {
 		public static readonly Color White = new Color(255, 255, 255, 255);
 		public static readonly Color Black = new Color(0, 0, 0, 255);
 		public static readonly Color Red = new Color(255, 0, 0, 255);
+		public static readonly Color Yellow = new Color(255, 255, 0, 255);
 		public static readonly Color Transparent = new Color(0, 0, 0, 0);
 
 		public static readonly Func<Color, Color, float, Color> LinearInterpolationDelegate = LinearInterpolation;

@@ -107,6 +107,15 @@ namespace Evtero
 		/// </summary>
 		public GameTime GameTime { get; private set; }
 
+		/// <summary>
+		/// How fast game time runs against real time (1 = real time, 0 = frozen).
+		/// </summary>
+		public float TimeScale
+		{
+			get => _timeCalculator.TimeScale;
+			set => _timeCalculator.TimeScale = value;
+		}
+
 		public TimeSpan TotalTime => GameTime.TotalTime;
 
 		public GameState GameState => _state;

@@ -23,6 +23,9 @@ namespace Evtero.Components
 		NoDisposeNoUnload = Remove,
 		DisposeAndRemoveFromParent = Dispose,
 		DestroyOrRecycle = Dispose,
-		WithChildren = Deinitialize
+		WithChildren = Deinitialize,
+		// The names the reels and mini-game helpers use: taken out and disposed; taken out only.
+		RemoveAndDispose = Dispose,
+		RemoveFromUpdate = Remove
 	}
 }

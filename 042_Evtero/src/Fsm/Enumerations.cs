@@ -13,6 +13,11 @@ namespace Evtero.Fsm
     {
         Exited,
         Entering, 
-        Entered
+        Entered,
+        // The names the machines' state observers and the mini-game executor use.
+        Finished,
+        Unknown,
+        ACTIVATED,
+        DEACTIVATED
     }
 }

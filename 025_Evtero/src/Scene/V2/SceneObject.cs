@@ -417,12 +417,21 @@ namespace Evtero.Scene.V2
 		{
 			if (BlockEvents)
 				return;
+			// The first active filter that takes the event stops it for the children and this object.
+			for (int i = 0; i < EventFilters.Count; i++)
+			{
+				var filter = EventFilters[i];
+				if (filter.Active && filter.FilterEvent(this, e))
+					return;
+			}
 			ProceedToChildren(e);
 			if (!e.IsAccepted)
 				ProcessEvent(e);
 		}
 
 		public virtual void ProcessEvent(Event e) => DispatchEvent(e);
+
+		public readonly Evtero.Scene.V3.EventFiltersCollection EventFilters = new Evtero.Scene.V3.EventFiltersCollection();
 
 		/// <summary>
 		/// Whether a world point falls in TouchableArea once mapped into the object's local units;
@@ -525,16 +534,20 @@ namespace Evtero.Scene.V2
 		/// <summary>
 		/// This object and all below it that are of type T, parents before children.
 		/// </summary>
-		public IEnumerable<T> FindByType<T>() where T : class
+		public List<T> FindByType<T>() where T : class
+		{
+			var result = new List<T>();
+			CollectByType(result);
+			return result;
+		}
+
+		private void CollectByType<T>(List<T> result) where T : class
 		{
 			if (this is T self)
-				yield return self;
+				result.Add(self);
 			var children = _components.All;
 			for (int i = 0; i < children.Count; i++)
-			{
-				foreach (var found in children[i].FindByType<T>())
-					yield return found;
-			}
+				children[i].CollectByType(result);
 		}
 
 		protected override void Dispose(bool disposing)

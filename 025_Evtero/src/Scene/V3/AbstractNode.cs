@@ -221,5 +221,60 @@ namespace Evtero.Scene.V3
 			}
 			return null;
 		}
+
+		/// <summary>
+		/// The first node with the id that is of type T, parents before children.
+		/// </summary>
+		public T FindById<T>(string id) where T : class
+		{
+			if (Id == id && this is T self)
+				return self;
+			var children = Children;
+			for (int i = 0; i < children.Count; i++)
+			{
+				var found = children[i].FindById<T>(id);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// This node and all below it with the id that are of type T, parents before children.
+		/// </summary>
+		public List<T> FindAllById<T>(string id) where T : class
+		{
+			var result = new List<T>();
+			CollectById(id, result);
+			return result;
+		}
+
+		private void CollectById<T>(string id, List<T> result) where T : class
+		{
+			if (Id == id && this is T self)
+				result.Add(self);
+			var children = Children;
+			for (int i = 0; i < children.Count; i++)
+				children[i].CollectById(id, result);
+		}
+
+		/// <summary>
+		/// This node and all below it that are of type T, parents before children.
+		/// </summary>
+		public List<T> FindByType<T>() where T : class
+		{
+			var result = new List<T>();
+			CollectByType(result);
+			return result;
+		}
+
+		private void CollectByType<T>(List<T> result) where T : class
+		{
+			if (this is T self)
+				result.Add(self);
+			var children = Children;
+			for (int i = 0; i < children.Count; i++)
+				children[i].CollectByType(result);
+		}
 	}
 }

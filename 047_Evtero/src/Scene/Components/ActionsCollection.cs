@@ -46,5 +46,10 @@ namespace Evtero.Scene.Components
         {
             return _actions.TryGetValue(name, out action);
         }
+
+        public Dictionary<string, AbstractAction>.Enumerator GetEnumerator()
+        {
+            return _actions.GetEnumerator();
+        }
     }
 }
