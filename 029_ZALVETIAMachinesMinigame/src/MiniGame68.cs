@@ -7,7 +7,6 @@ using MinigameEngine.Infrastructure.Messaging;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
-using Component = Evtero.Components.Component;
 
 namespace ZALVETIA.Machines.Minigame
 {

@@ -21,7 +21,6 @@ using ZALVETIA.Machines.Shared.Utils;
 using ZALVETIA.Machines;
 using ZALVETIA.Machines.Sound;
 
-using ISound = Evtero.Sound.ISound;
 
 namespace ZALVETIA.Machines.Minigame.MiniGame
 {

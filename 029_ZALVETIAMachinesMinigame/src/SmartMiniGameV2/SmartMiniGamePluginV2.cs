@@ -21,7 +21,6 @@ using DrawType = Evtero.Render.DrawEventType;
 using RenderState = Evtero.Render.RenderState;
 using PixelFormat = Evtero.Render.PixelFormat;
 #else
-using DrawType = Evtero.DrawType;
 #endif
 
 namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2

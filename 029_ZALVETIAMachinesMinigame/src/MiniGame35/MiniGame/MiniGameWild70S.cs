@@ -12,7 +12,6 @@ using Slots.Common.JazzMessages;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
 
-using Logger = Slots.Common.Logging.Logger;
 
 
 namespace ZALVETIA.Machines.Minigame.MiniGame35.MiniGame

@@ -14,7 +14,6 @@ using Slots.Common.API.Model.Machine;
 using Slots.Common.API.Model.Machine.Gambles;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
-using Logger = Slots.Common.Logging.Logger;
 using Evtero.Components;
 using Evtero.Xml;
 using System;

@@ -17,7 +17,6 @@ using Evtero.Scene.V2;
 using Evtero.Scene.V2.Builders.V2;
 using Evtero.Xml;
 using ReelsEngine.V2ToV3Migration;
-using IState = Evtero.Fsm.IState;
 
 namespace ZALVETIA.Machines.Minigame.Minigame.Minigame26
 {

@@ -14,7 +14,6 @@ using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
-using Logger = Slots.Common.Logging.Logger;
 
 using SceneObject = Evtero.Scene.V2.SceneObject;
 using Evtero.Resource.Scene.V2;
