@@ -4,6 +4,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using Evtero;
 using Evtero.Platform.Null;
+using Evtero.Utils;
 using Evtero.Video;
 using Xunit;
 
@@ -118,6 +119,83 @@ namespace EngineSystems.Tests
 			Assert.Equal(1, done);
 			Assert.Equal(PlayerState.Stopped, player.PlayerState);
 			Assert.Equal(9, player.CurrentFrame.FrameNumber);
+		}
+
+		/// <summary>
+		/// A source that hands out its bytes a few at a time, slower than the reader takes them.
+		/// </summary>
+		private sealed class TrickleStream : MemoryStream
+		{
+			public TrickleStream(byte[] data) : base(data) { }
+
+			public override int Read(byte[] buffer, int offset, int count)
+			{
+				System.Threading.Thread.Sleep(1);
+				return base.Read(buffer, offset, Math.Min(count, 7));
+			}
+		}
+
+		[Fact]
+		public void BufferedStreamingHandsOnTheWholeSourceThroughTheCircularBuffer()
+		{
+			var data = new byte[5000];
+			new Random(5).NextBytes(data);
+			var buffer = new WaitableCircularBuffer(256);
+			var stream = new PrecacheBufferedStream(16, 64, buffer);
+			var states = new List<BufferState>();
+			int ended = 0;
+			stream.BufferStateChanged += states.Add;
+			stream.StreamEnded += s => ended++;
+
+			byte[] copy;
+			using (new CircularBufferPumper(32, new TrickleStream(data), buffer))
+			{
+				var output = new MemoryStream();
+				stream.CopyTo(output, 100);
+				copy = output.ToArray();
+			}
+
+			Assert.Equal(data, copy);
+			Assert.Equal(data.Length, stream.Position);
+			Assert.Equal(1, ended);
+			// The reader outran the source, so it waited for the buffer to fill past the edge.
+			Assert.Contains(BufferState.Empty, states);
+			Assert.Equal(BufferState.AboveEdge, states[states.IndexOf(BufferState.Empty) + 1]);
+			Assert.Equal(0, stream.Read(new byte[4], 0, 4));
+		}
+
+		[Fact]
+		public void BufferedStreamingEndsWithTheErrorOfTheSource()
+		{
+			var buffer = new WaitableCircularBuffer(64);
+			var stream = new PrecacheBufferedStream(1, 1, buffer);
+			Exception error = null;
+			stream.ExceptionOccured += (s, e) => error = e;
+
+			using (new CircularBufferPumper(8, new FailingStream(), buffer))
+			{
+				var output = new MemoryStream();
+				stream.CopyTo(output);
+				Assert.Equal(new byte[] { 1, 2, 3 }, output.ToArray());
+			}
+
+			Assert.IsType<InvalidDataException>(error);
+		}
+
+		private sealed class FailingStream : MemoryStream
+		{
+			private bool _sent;
+
+			public override int Read(byte[] buffer, int offset, int count)
+			{
+				if (_sent)
+					throw new InvalidDataException("broken source");
+				_sent = true;
+				buffer[offset] = 1;
+				buffer[offset + 1] = 2;
+				buffer[offset + 2] = 3;
+				return 3;
+			}
 		}
 	}
 }
