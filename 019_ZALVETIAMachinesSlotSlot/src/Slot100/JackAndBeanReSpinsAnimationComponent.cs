@@ -1,6 +1,6 @@
 namespace ZALVETIA.Machines.Slot.Slot.Slot100
 {
-    using ZALVETIA.Machines.Slot.Events.SlotEvents;
+    using static ZALVETIA.Machines.Slot.Events.SlotEvents;
     using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
     using ZALVETIA.Machines.Slot.RespinsSlot;
     using ReelsEngine.BaseGame;

@@ -10,7 +10,7 @@ using Evtero.Actions.Interval;
 using Evtero.Ext;
 using Evtero.Tools;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using Slots.Common;
 using MonoSoundFramework;
 using ReelsEngine.Sounds;

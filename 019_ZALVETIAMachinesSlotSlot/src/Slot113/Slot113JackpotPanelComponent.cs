@@ -17,7 +17,7 @@ using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
 using ZALVETIA.Machines.Slot.Events.FooterEvents;
 using ZALVETIA.Machines.Slot.Events.ReelsEvents;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.Models.Config;
 using ZALVETIA.Machines.Slot.Evtero.Scene;
 using ZALVETIA.Machines.Slot.SlotCommon;

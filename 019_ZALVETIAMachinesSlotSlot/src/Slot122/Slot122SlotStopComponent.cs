@@ -18,7 +18,7 @@ using Evtero.Entities;
 using System.Collections.ObjectModel;
 using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.Events.ReelsEvents;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using Evtero.Scene.V3;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot122

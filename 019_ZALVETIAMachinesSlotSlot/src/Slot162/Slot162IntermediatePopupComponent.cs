@@ -6,7 +6,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot162
     using ZALVETIA.Machines.Slot.Components.PopupsComponents;
     using ZALVETIA.Machines.Slot.Components.PopupsComponents.AutoplaySettingsComponents;
     using ZALVETIA.Machines.Slot.Events;
-    using ZALVETIA.Machines.Slot.Events.SlotEvents;
+    using static ZALVETIA.Machines.Slot.Events.SlotEvents;
     using ZALVETIA.Machines.Slot.Ext;
     using ZALVETIA.Machines.Slot.SlotCommon.Slot162;
     using Evtero.Components;

@@ -7,7 +7,7 @@ using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Components.InnerTickableJackpot;
 using ZALVETIA.Machines.Slot.Components.PopupsComponents;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Ext;

@@ -1,6 +1,6 @@
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Events;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.Slot.Slot129.Components;
 using System;
 using System.Threading.Tasks;

@@ -13,7 +13,7 @@ using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
 using ZALVETIA.Machines.Slot.Events.ControlEvents;
 using ZALVETIA.Machines.Slot.Events.ReelsEvents;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.Events.SoundEvents;
 using ZALVETIA.Machines.Slot.Slot.Slot125;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot237;

@@ -11,7 +11,7 @@ using ReelsEngine;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using ZALVETIA.Machines.Shared;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ControlNode = Evtero.Scene.V3.ControlNode;
 

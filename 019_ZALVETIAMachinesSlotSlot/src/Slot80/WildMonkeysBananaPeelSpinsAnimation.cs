@@ -3,7 +3,7 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V3;
 using System.Collections.Generic;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ReelsEngine;
 using ReelsEngine.BaseGame.GameStateMachine;

@@ -1,5 +1,5 @@
 using ZALVETIA.Machines.Slot.Components;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.SlotEventSenders;
 using ReelsEngine.BaseGame.GameStateMachine.States;

@@ -1,6 +1,6 @@
 using System;
 using ZALVETIA.Machines.Slot.Events.FooterEvents;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.Factory;
 using ZALVETIA.Machines.Slot.SlotCommon;

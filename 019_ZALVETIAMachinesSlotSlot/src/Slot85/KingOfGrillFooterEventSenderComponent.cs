@@ -1,4 +1,4 @@
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.SlotEventSenders;
 using ReelsEngine.BaseGame.ReelNetAPI;
 

@@ -1,5 +1,5 @@
 using ZALVETIA.Machines.Slot.Events;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.SlotCommon;
 

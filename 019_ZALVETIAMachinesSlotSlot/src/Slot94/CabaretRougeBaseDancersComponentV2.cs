@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero;
 using Evtero.Actions;

@@ -11,7 +11,7 @@ using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
 using ZALVETIA.Machines.Slot.Events.ReelsEvents;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.Factory.Components;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.MoveToEvteroOrHelpers;

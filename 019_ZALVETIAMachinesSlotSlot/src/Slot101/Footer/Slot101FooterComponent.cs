@@ -1,5 +1,5 @@
 using System.Linq;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.SlotEventSenders;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common;

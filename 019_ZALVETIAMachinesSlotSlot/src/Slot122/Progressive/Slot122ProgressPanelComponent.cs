@@ -3,7 +3,7 @@ using ZALVETIA.Machines.Minigame.Messages;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.Events.SkipEvents;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.Scene;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Slot.Slot122.ReferenceObjects;

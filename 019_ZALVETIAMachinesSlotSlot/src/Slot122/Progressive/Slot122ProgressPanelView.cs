@@ -3,7 +3,7 @@ using ZALVETIA.Machines.Slot.Components.ProgressPanel;
 using ZALVETIA.Machines.Slot.Components.Symbol;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Events.SkipEvents;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Scene;
 using ZALVETIA.Machines.Slot.Slot.Configs;

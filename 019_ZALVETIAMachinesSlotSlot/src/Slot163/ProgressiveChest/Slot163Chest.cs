@@ -4,7 +4,7 @@ using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Slot.Common.Denomination;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.Extensions;
 using ZALVETIA.Machines.Slot.ReelNetAPI.Event;
 using ZALVETIA.Machines.Slot.Slot.Slot125;

@@ -13,7 +13,7 @@ using Slots.Common.API.Model.Machine;
 using System.Collections.Generic;
 using System.Linq;
 using Slots.Common;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ProgressiveCheckpoint = Slots.Common.API.Model.Machine.ProgressiveCheckpoint;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot163.ProgressiveChest

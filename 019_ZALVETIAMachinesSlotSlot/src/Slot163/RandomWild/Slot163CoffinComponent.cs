@@ -6,7 +6,7 @@ using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.Events.ReelsEvents;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.ReelEngineExtentions;
 using ZALVETIA.Machines.Slot.SlotCommon;

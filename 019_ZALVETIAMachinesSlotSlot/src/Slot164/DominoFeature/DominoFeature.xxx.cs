@@ -11,7 +11,7 @@ using ReelsEngine;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common.API.Model.Machine;
 using ZALVETIA.Machines.Slot.Components.PopupsComponents;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot164.DominoFeature
 {

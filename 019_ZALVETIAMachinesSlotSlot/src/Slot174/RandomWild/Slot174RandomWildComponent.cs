@@ -23,7 +23,7 @@ using ZALVETIA.Machines.Slot.Actions;
 
 
 using ZALVETIA.Machines.Slot.Events.ReelsEvents;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;

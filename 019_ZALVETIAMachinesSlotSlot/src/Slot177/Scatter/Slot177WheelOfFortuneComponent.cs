@@ -4,7 +4,7 @@ using ZALVETIA.Machines.Slot.SlotCommon.GamblePopup;
 using ZALVETIA.Machines.Slot.Slot.Slot134.Scatter;
 using ZALVETIA.Machines.Slot.Components.ProgressPanel;
 using ZALVETIA.Machines.Slot.Events.BonusEndEvents;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.State;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot177.Scatter

@@ -9,7 +9,7 @@ using ZALVETIA.Machines.Slot.SlotCommon.Slot106;
 using ZALVETIA.Machines.Slot.SlotCommon.GamblePopup;
 using ZALVETIA.Machines.Slot.Slot.Slot134.Scatter;
 using ZALVETIA.Machines.Slot.Components.PopupsComponents;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot177.Scatter
 {

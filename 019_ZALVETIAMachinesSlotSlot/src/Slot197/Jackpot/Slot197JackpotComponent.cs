@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Slot.Correction;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.Resources;
 using ZALVETIA.Machines.Slot.Slot.Slot134.Jackpot;
 using ZALVETIA.Machines.Slot.Slot.Slot197.Minigame;

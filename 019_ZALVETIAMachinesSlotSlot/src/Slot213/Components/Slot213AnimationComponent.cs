@@ -7,7 +7,7 @@ using ZALVETIA.Machines.Minigame.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot213;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Slot.Slot125;
 using ZALVETIA.Machines.Slot.Slot.Slot199.Controllers;

@@ -2,7 +2,7 @@ using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Events.AutoSpinEvents;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
 using ZALVETIA.Machines.Slot.Events.ReelsEvents;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Slot.Slot.Slot213.Events;
 using ZALVETIA.Machines.Slot.Slot.Slot213.Models;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Components;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.ReelEngineExtentions;
 using ZALVETIA.Machines.Slot.ReelNetAPI.Providers;
 using ZALVETIA.Machines.Slot.Slot.Slot125;

@@ -16,7 +16,7 @@ using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
 using ZALVETIA.Machines.Slot.Events.FooterEvents;
 using ZALVETIA.Machines.Slot.Events.ReelsEvents;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.ExtraWinsComponents;
 using ZALVETIA.Machines.Slot.Factory;
 using ZALVETIA.Machines.Slot.Footer.AutoSpin;

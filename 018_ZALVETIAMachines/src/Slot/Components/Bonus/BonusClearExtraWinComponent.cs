@@ -1,5 +1,6 @@
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.Events;
+using ZALVETIA.Machines.Slot.Events;
 using Slots.Common;
 using System;
 

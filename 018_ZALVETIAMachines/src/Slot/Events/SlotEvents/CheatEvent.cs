@@ -1,15 +1,18 @@
 using Slots.Common.Network.ApiRequests;
 
-namespace ZALVETIA.Machines.Slot.Events.SlotEvents
+namespace ZALVETIA.Machines.Slot.Events
 {
-    /// <summary>A test build asks the next spin to be made with this cheat.</summary>
-    public class CheatEvent
+    public static partial class SlotEvents
     {
-        public CheatEvent(ApiRequest.Cheat cheat)
+        /// <summary>A test build asks the next spin to be made with this cheat.</summary>
+        public class CheatEvent
         {
-            Cheat = cheat;
-        }
+            public CheatEvent(ApiRequest.Cheat cheat)
+            {
+                Cheat = cheat;
+            }
 
-        public ApiRequest.Cheat Cheat { get; }
+            public ApiRequest.Cheat Cheat { get; }
+        }
     }
 }

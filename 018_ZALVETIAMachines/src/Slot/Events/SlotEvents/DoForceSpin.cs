@@ -1,7 +1,10 @@
-namespace ZALVETIA.Machines.Slot.Events.SlotEvents
+namespace ZALVETIA.Machines.Slot.Events
 {
-    /// <summary>Spins as if the spin button was pressed.</summary>
-    public class DoForceSpin
+    public static partial class SlotEvents
     {
+        /// <summary>Spins as if the spin button was pressed.</summary>
+        public class DoForceSpin
+        {
+        }
     }
 }

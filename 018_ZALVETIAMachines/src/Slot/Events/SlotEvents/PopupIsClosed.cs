@@ -1,7 +1,10 @@
-namespace ZALVETIA.Machines.Slot.Events.SlotEvents
+namespace ZALVETIA.Machines.Slot.Events
 {
-    /// <summary>The slot popup closed.</summary>
-    public class PopupIsClosed
+    public static partial class SlotEvents
     {
+        /// <summary>The slot popup closed.</summary>
+        public class PopupIsClosed
+        {
+        }
     }
 }

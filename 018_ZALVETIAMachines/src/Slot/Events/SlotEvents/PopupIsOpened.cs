@@ -1,7 +1,10 @@
-namespace ZALVETIA.Machines.Slot.Events.SlotEvents
+namespace ZALVETIA.Machines.Slot.Events
 {
-    /// <summary>A slot popup opened over the reels.</summary>
-    public class PopupIsOpened
+    public static partial class SlotEvents
     {
+        /// <summary>A slot popup opened over the reels.</summary>
+        public class PopupIsOpened
+        {
+        }
     }
 }

@@ -1,22 +1,25 @@
 using System.Threading.Tasks;
 using Evtero.Components;
 
-namespace ZALVETIA.Machines.Slot.Events.SlotEvents
+namespace ZALVETIA.Machines.Slot.Events
 {
-    /// <summary>Asks for a slot popup's scene to be shown (over a background when asked); the source completes when it is shown.</summary>
-    public class ShowNormalEvent
+    public static partial class SlotEvents
     {
-        public ShowNormalEvent(GameComponent sceneObject, TaskCompletionSource<bool> showCompletionSource, bool withBackground = false)
+        /// <summary>Asks for a slot popup's scene to be shown (over a background when asked); the source completes when it is shown.</summary>
+        public class ShowNormalEvent
         {
-            SceneObject = sceneObject;
-            ShowCompletionSource = showCompletionSource;
-            WithBackground = withBackground;
+            public ShowNormalEvent(GameComponent sceneObject, TaskCompletionSource<bool> showCompletionSource, bool withBackground = false)
+            {
+                SceneObject = sceneObject;
+                ShowCompletionSource = showCompletionSource;
+                WithBackground = withBackground;
+            }
+
+            public GameComponent SceneObject { get; }
+
+            public TaskCompletionSource<bool> ShowCompletionSource { get; }
+
+            public bool WithBackground { get; }
         }
-
-        public GameComponent SceneObject { get; }
-
-        public TaskCompletionSource<bool> ShowCompletionSource { get; }
-
-        public bool WithBackground { get; }
     }
 }

@@ -1,7 +1,10 @@
-namespace ZALVETIA.Machines.Slot.Events.SlotEvents
+namespace ZALVETIA.Machines.Slot.Events
 {
-    /// <summary>The player leaves the slot.</summary>
-    public class SlotClosed
+    public static partial class SlotEvents
     {
+        /// <summary>The player leaves the slot.</summary>
+        public class SlotClosed
+        {
+        }
     }
 }

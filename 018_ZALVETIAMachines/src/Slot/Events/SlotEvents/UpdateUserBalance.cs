@@ -1,16 +1,19 @@
-namespace ZALVETIA.Machines.Slot.Events.SlotEvents
+namespace ZALVETIA.Machines.Slot.Events
 {
-    /// <summary>Coins to add to the player's balance outside a spin's win (a feature's prize).</summary>
-    public class UpdateUserBalance
+    public static partial class SlotEvents
     {
-        public UpdateUserBalance(long count, double freeSpinsAmount = 0)
+        /// <summary>Coins to add to the player's balance outside a spin's win (a feature's prize).</summary>
+        public class UpdateUserBalance
         {
-            Count = count;
-            FreeSpinsAmount = freeSpinsAmount;
+            public UpdateUserBalance(long count, double freeSpinsAmount = 0)
+            {
+                Count = count;
+                FreeSpinsAmount = freeSpinsAmount;
+            }
+
+            public long Count { get; }
+
+            public double FreeSpinsAmount { get; }
         }
-
-        public long Count { get; }
-
-        public double FreeSpinsAmount { get; }
     }
 }

@@ -4,7 +4,7 @@ using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Shared.Slot.ScatterGameSelector.Popup.Abstract;
 using ZALVETIA.Machines.Slot;
 using ZALVETIA.Machines.Slot.Components;
-using ZALVETIA.Machines.Slot.Events.SlotEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.ScatterGameSelector;
 using ZALVETIA.Machines.Slot.SlotCommon;
