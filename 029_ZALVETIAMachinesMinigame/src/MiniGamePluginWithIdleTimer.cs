@@ -31,6 +31,12 @@ namespace ZALVETIA.Machines.Minigame
             CustomConfig = ZALVETIA.Machines.VideoSlot.VideoSlot.ReelsEngineConfigManager.GetCustomConfig<TConfig>(subGameId);
         }
 
+        /// <summary>The game id is the first (1), as most games give it.</summary>
+        public MiniGamePluginWithIdleTimer(int subGameId, IGameService gameService, MinigameStartParams startParams, int itemsCount, SlotsGame game)
+            : this(1, subGameId, gameService, startParams, itemsCount, game)
+        {
+        }
+
         protected TConfig CustomConfig { get; private set; }
     }
 
@@ -40,7 +46,7 @@ namespace ZALVETIA.Machines.Minigame
     /// </summary>
     public class MiniGamePluginWithIdleTimer<TResponse> : MiniGamePluginV3<TResponse> where TResponse : BonusLevelResponse, new()
     {
-        public const string IdleItemKey = "selectedIndex";
+        public const string IdleItemKey = "IdleId";
         public const string IdleAnimationKey = "idleAnimation";
 
         /// <summary>The items that can still be picked, by index.</summary>
@@ -116,15 +122,27 @@ namespace ZALVETIA.Machines.Minigame
         /// <summary>One item not picked yet plays one of the idle animations.</summary>
         protected virtual void RunIdleAnimation()
         {
-            var ids = IdleAnimationsIds();
-            if (MiniGameEngine == null || MiniGameEngine.IsBusy || _notSelectedItems.Count == 0 || ids.Length == 0)
+            ProceedIdleMessage();
+        }
+
+        /// <summary>
+        /// The idle message: skipped while the engine is busy or once every item is picked; it
+        /// names a random item not picked yet (IdleId) and one of the idle animations.
+        /// </summary>
+        protected virtual void ProceedIdleMessage()
+        {
+            if (MiniGameEngine == null || MiniGameEngine.IsBusy || _notSelectedItems.Count == 0)
             {
                 return;
             }
-            var message = new RoundMessage(MessageResult.CustomIdle) { Force = true };
+            var message = new RoundMessage(MessageResult.IdleReelAnimation) { Picks = _notSelectedItems.Count };
             message.SetValue(IdleItemKey, _notSelectedItems[_random.Next(_notSelectedItems.Count)]);
-            message.SetValue(IdleAnimationKey, ids[_random.Next(ids.Length)]);
-            MiniGameEngine.ProceedMessage(message);
+            var ids = IdleAnimationsIds();
+            if (ids.Length > 0)
+            {
+                message.SetValue(IdleAnimationKey, ids[_random.Next(ids.Length)]);
+            }
+            MiniGameEngine.ProceedMessage(message, false);
         }
 
         public override void Dispose()

@@ -38,6 +38,12 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
             : base(gameId, subGameId, gameService, startParams, game)
         {
         }
+
+        /// <summary>The game id is the first (1), as most games give it.</summary>
+        public MiniGamePluginV3(int subGameId, IGameService gameService, MinigameStartParams startParams, SlotsGame game)
+            : this(1, subGameId, gameService, startParams, game)
+        {
+        }
     }
 
     /// <summary>A mini game of the engine with the slot's custom configuration (ReelsEngineConfigManager's).</summary>

@@ -59,10 +59,10 @@ namespace ZALVETIA.Machines.Minigame.Minigame
             base.OnUserSelection(sender, e);
         }
 
-        protected override async Task CreateCore(Slot231BonusResponse startGameMessage, MiniGameConfiguration gameConfig,
+        protected override void CreateCore(Slot231BonusResponse startGameMessage, MiniGameConfiguration gameConfig,
             int initialRoundId = 0)
         {
-            await base.CreateCore(startGameMessage, gameConfig, initialRoundId);
+            base.CreateCore(startGameMessage, gameConfig, initialRoundId);
 
             // This relies on CreateCore in the base class having already called
             // InitializeStartMessage or CreateRestoreMessages, which set _currentBonus; otherwise
