@@ -613,7 +613,7 @@ namespace ReelsEngine.BaseGame
                         // Alpha is reset before removal because blinking leaves lines at whatever
                         // alpha the last step set, and the same line objects may be drawn again
                         // later.
-                        line.Color = new Evtero.Color(color.R, color.G, color.B, 255);
+                        line.Color = new Evtero.Color(color.R, color.G, color.B, (byte)255);
                     }
 
                     renderer.DrawableLines.Clear();

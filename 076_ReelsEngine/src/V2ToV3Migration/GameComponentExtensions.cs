@@ -250,7 +250,7 @@ namespace ReelsEngine.V2ToV3Migration
         /// </summary>
         /// <param name="gameComponent">The game component.</param>
         /// <returns>Event filters.</returns>
-        public static List<AbstractEventFilter> GetEventFilters(this GameComponent gameComponent)
+        public static EventFiltersCollection GetEventFilters(this GameComponent gameComponent)
         {
             // V2 objects keep their filters on the SceneObject. V3 keeps them on ContainerNode, so
             // V3 nodes that are not containers throw.
@@ -601,9 +601,9 @@ namespace ReelsEngine.V2ToV3Migration
             switch (gameComponent)
             {
                 case SceneObject @object:
-                    return @object.BoundingRect.Size;
+                    return @object.BoundingRect.Size();
                 case AbstractNode node:
-                    return node.BoundingRect.Size;
+                    return node.BoundingRect.Size();
                 default:
                     throw new ArgumentException($"Can not cast.{ gameComponent } in 'GetSize' { (gameComponent == null ? " Component is null" : string.Empty) }");
             }
@@ -617,21 +617,17 @@ namespace ReelsEngine.V2ToV3Migration
         /// <returns>Actions.</returns>
         public static IReadOnlyDictionary<string, AbstractIntervalAction> GetActions(this GameComponent gameComponent)
         {
-            // The V2 dictionary is returned directly, so the caller sees later changes to it.
-            if (gameComponent is SceneObject)
-            {
-                return ((SceneObject) gameComponent).Actions;
-            }
             // The null-conditional also covers a ControlNode whose Actions is null. That case
             // throws below instead of returning an empty map.
-            if ((gameComponent as ControlNode)?.Actions != null)
+            var actions = (gameComponent as SceneObject)?.Actions ?? (gameComponent as ControlNode)?.Actions;
+            if (actions != null)
             {
-                // V3 stores actions as the more general AbstractAction type, so a new dictionary
-                // is built for the interval-typed view. The result is a snapshot and will not
-                // reflect later changes.
+                // Both versions store actions as the more general AbstractAction type, so a new
+                // dictionary is built for the interval-typed view. The result is a snapshot and will
+                // not reflect later changes.
                 var res = new Dictionary<string, AbstractIntervalAction>();
 
-                foreach (var action in ((ControlNode) gameComponent).Actions)
+                foreach (var action in actions)
                 {
                     // This is a hard cast. A stored action that is not an AbstractIntervalAction
                     // throws InvalidCastException here.
@@ -1322,7 +1318,7 @@ namespace ReelsEngine.V2ToV3Migration
             }
             if (gameComponent is AbstractNode)
             {
-                return ActionHelpers.StartActionAsync((AbstractNode) gameComponent, (AbstractAction) abstractAction);
+                return ActionExtensions.StartActionAsync((AbstractNode) gameComponent, (AbstractAction) abstractAction);
             }
             throw new ArgumentException($"Can not cast.{ gameComponent } in 'StartActionAsync' { (gameComponent == null ? " Component is null" : string.Empty) }");
         }
@@ -1409,7 +1405,7 @@ namespace ReelsEngine.V2ToV3Migration
             // side.
             if (gameComponent is AbstractNode)
             {
-                ActionHelpers.StartAction((AbstractNode) gameComponent, abstractAction);
+                ActionExtensions.StartAction((AbstractNode) gameComponent, abstractAction);
                 return;
             }
             if (gameComponent is SceneObject)
@@ -1454,7 +1450,7 @@ namespace ReelsEngine.V2ToV3Migration
             {
                 // The "as" cast yields a null placeholder when the versions differ. The mismatch
                 // is passed to the action rather than reported here.
-                return new MoveToObject((SceneObject) obj, placeholder as SceneObject);
+                return new Evtero.Ext.MoveToObject((SceneObject) obj, placeholder as SceneObject);
             }
             if (obj is AbstractNode)
             {
@@ -1713,7 +1709,7 @@ namespace ReelsEngine.V2ToV3Migration
             if (gameComponent is ContainerNode)
             {
                 // The same rules apply on the V3 side, and the target must be a ContainerNode.
-                NodeExtensions.SetSingleChild((ContainerNode) gameComponent, child as AbstractNode, ComponentRemoveMode.Remove, default(Vector2D));
+                CommonNodeExtensions.SetSingleChild((ContainerNode) gameComponent, child as AbstractNode, ComponentRemoveMode.Remove, default(Vector2D));
                 return;
             }
             throw new ArgumentException($"Can not cast.{ gameComponent } in 'SetSingleChild'");

@@ -1,3 +1,4 @@
+using Evtero.Fsm;
 using ReelsEngine.BaseGame.GameStateMachine.Transitions.Infra;
 using ReelsEngine.BaseGame.GameStateMachine.Events;
 
