@@ -19,7 +19,7 @@ namespace ZALVETIA.Machines
         End,
         EndUserInteraction,
         ExtraPicked,
-        FINAL,
+        FINAL_LEVEL_COMPLETED,
         Finish,
         Finished,
         Free,

@@ -22,7 +22,7 @@ namespace ZALVETIA.Machines.Minigame
     }
 
     public class MiniGamePluginWithIdleTimer<TResponse, TConfig> : MiniGamePluginWithIdleTimer<TResponse>
-        where TResponse : BonusLevelResponse, new()
+        where TResponse : BonusLevelResponse
         where TConfig : ICustomGameConfig, new()
     {
         public MiniGamePluginWithIdleTimer(int gameId, int subGameId, IGameService gameService, MinigameStartParams startParams, int itemsCount, SlotsGame game)
@@ -44,7 +44,7 @@ namespace ZALVETIA.Machines.Minigame
     /// A pick game whose items not picked yet play an idle animation, one at a time, after the
     /// player has done nothing for a while (a random time between the min and max intervals).
     /// </summary>
-    public class MiniGamePluginWithIdleTimer<TResponse> : MiniGamePluginV3<TResponse> where TResponse : BonusLevelResponse, new()
+    public class MiniGamePluginWithIdleTimer<TResponse> : MiniGamePluginV3<TResponse> where TResponse : BonusLevelResponse
     {
         public const string IdleItemKey = "IdleId";
         public const string IdleAnimationKey = "idleAnimation";

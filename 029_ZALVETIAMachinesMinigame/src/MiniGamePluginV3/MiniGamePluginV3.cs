@@ -48,7 +48,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
 
     /// <summary>A mini game of the engine with the slot's custom configuration (ReelsEngineConfigManager's).</summary>
     public class MiniGamePluginV3<TResponse, TConfig> : MiniGamePluginV3<TResponse>
-        where TResponse : BonusLevelResponse, new()
+        where TResponse : BonusLevelResponse
         where TConfig : ICustomGameConfig, new()
     {
         public MiniGamePluginV3(int gameId, int subGameId, IGameService gameService, MinigameStartParams startParams, SlotsGame game)
@@ -60,7 +60,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
         protected TConfig CustomConfig { get; private set; }
     }
 
-    public class MiniGamePluginV3<TResponse> : IBonusGamePlugin, IDisposable where TResponse : BonusLevelResponse, new()
+    public class MiniGamePluginV3<TResponse> : IBonusGamePlugin, IDisposable where TResponse : BonusLevelResponse
     {
         private const string DefaultConfigFileName = "bonus/config.xml";
 

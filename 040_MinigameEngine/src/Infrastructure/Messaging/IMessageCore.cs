@@ -249,7 +249,11 @@ namespace MinigameEngine.Infrastructure.Messaging
         init,
         lost,
         start,
-        win
+        win,
+        AddWin,
+        DealWin,
+        ShowPopup,
+        ShowState
     }
 
     public interface IMessageCore
