@@ -1,0 +1,97 @@
+using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
+using ReelsEngine.BaseGame.GameStateMachine;
+using ReelsEngine.BaseGame.GameStateMachine.Events;
+using ReelsEngine.BaseGame.ReelNetAPI;
+using ZALVETIA.Machines.Shared.Slot.Common;
+using ZALVETIA.Machines.Slot.Common.Infra;
+using ZALVETIA.Machines.Slot.Components.LandingAnimator;
+using ZALVETIA.Machines.Slot.RespinsSlot.Transitions;
+using ZALVETIA.Machines.VideoSlot.NRE.Config.Config;
+
+namespace Machines.Tests
+{
+    public class SlotFrameworkTests
+    {
+        [Fact]
+        public void SlotStateTellsRegularFreeSpinsAndAutoSpinsInOrder()
+        {
+            var state = new SlotStateProvider();
+            var told = new List<string>();
+            state.StartGeneralFreeSpins += r => told.Add("start general");
+            state.StartFreeSpins += r => told.Add("start");
+            state.BeforeStopFreeSpins += r => told.Add("before stop");
+            state.StopFreeSpins += r => told.Add("stop");
+            state.StopGeneralFreeSpins += r => told.Add("stop general");
+            state.StartAutospins += () => told.Add("auto");
+            state.StopAutospins += () => told.Add("auto end");
+
+            state.BeginFreeSpins(null, true);
+            Assert.True(state.IsRegularFreespins);
+            state.EndFreeSpins(null);
+            state.EndFreeSpins(null);
+            state.BeginFreeSpins(null, false);
+            state.EndFreeSpins(null);
+            state.SetAutospins(true);
+            state.SetAutospins(true);
+            state.SetAutospins(false);
+
+            Assert.Equal(new[] { "start general", "start", "before stop", "stop", "stop general",
+                "start general", "stop general", "auto", "auto end" }, told);
+            Assert.False(state.IsFreespins);
+        }
+
+        [Fact]
+        public void RespinTransitionsTellBeginningGoingOnAndEnd()
+        {
+            var holder = new ResponseHolder<SpinResponse>();
+            var begin = new StopToBeginRespins<SpinResponse>(null, holder);
+            var goOn = new MakeRequestToStopRespins<SpinResponse>(null, holder);
+            var end = new StopToEndRespins<SpinResponse>(null, holder);
+
+            holder.PreviousResponse = Response(0);
+            var first = new ResponseEvent<SpinResponse>(Response(3));
+            Assert.True(begin.EventTest(first));
+            Assert.False(goOn.EventTest(first));
+
+            holder.PreviousResponse = Response(3);
+            var next = new ResponseEvent<SpinResponse>(Response(2));
+            Assert.False(begin.EventTest(next));
+            Assert.True(goOn.EventTest(next));
+            Assert.False(end.EventTest(next));
+
+            holder.PreviousResponse = Response(1);
+            Assert.True(end.EventTest(new ResponseEvent<SpinResponse>(Response(0))));
+            Assert.False(begin.EventTest(new ResponseEvent<SpinResponse>(Response(3, scatter: true))));
+        }
+
+        [Fact]
+        public void ConditionsStandByKeyAndTheLastRegisteredWins()
+        {
+            var provider = new ConditionProvider();
+            provider.RegisterCondition("free", new ValueCondition(false));
+            provider.RegisterCondition("free", new ValueCondition(true));
+
+            Assert.True(provider.GetCondition<ICondition>("free").IsSatisfied());
+            Assert.Throws<KeyNotFoundException>(() => provider.GetCondition<ICondition>("none"));
+        }
+
+        [Fact]
+        public void ConfigValuesFallBackToTheirDefaults()
+        {
+            var json = JObject.Parse("{\"reels\":5,\"delay\":null,\"icons\":[1,2],\"LandingIcons\":{\"Wild\":[0,2]}}");
+
+            Assert.Equal(5, JsonUtils.ReadInt(json, "reels", 3));
+            Assert.Equal(2.5f, JsonUtils.ReadFloat(json, "delay", 2.5f));
+            Assert.Equal(new[] { 1, 2 }, JsonUtils.ReadArray<int>(json, "icons"));
+            Assert.Null(JsonUtils.ReadArray<int>(json, "missing"));
+            Assert.Equal(new[] { 7 }, JsonUtils.ReadArray(json, "missing", () => new[] { 7 }));
+            Assert.Equal(new[] { 0, 2 }, JsonUtils.ReadDictionary<LandingIconType, IList<int>>(json, "LandingIcons")[LandingIconType.Wild]);
+        }
+
+        private static SpinResponse Response(int respins, bool scatter = false)
+        {
+            return new SpinResponse { ReSpinCount = respins, IsScatter = scatter, FreeSpins = new FreeSpin() };
+        }
+    }
+}
