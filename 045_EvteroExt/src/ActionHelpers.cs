@@ -10,6 +10,8 @@ using System.Threading.Tasks;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V2;
 using Evtero.Scene.V2.Widgets;
+using Evtero.Components;
+using Evtero.Utils;
 
 namespace Evtero.Ext
 {
@@ -67,9 +69,9 @@ namespace Evtero.Ext
             Rectangle coords = default(Rectangle);
             // The coordinate system is read through Game.Marshal and copied into a local before it
             // is used below.
-            sceneObject.Game.Marshal(() => coords = sceneObject.Game.GraphicsDevice.CoordinateSystem);
+            sceneObject.Game.Marshal(() => coords = RectangleF.ToRectangle(sceneObject.Game.GetCurrentProjection()));
 
-            Vector2D position = new Vector2D(coords.Left, coords.Top);
+            Vector2D position = new Vector2D(coords.X, coords.Y);
             Size size = new Size(coords.Width, coords.Height);
 
             float startRadius = 0;
@@ -144,9 +146,9 @@ namespace Evtero.Ext
         /// Every TextSceneObject under obj is animated together, and the first one found supplies
         /// the start value.
         /// </summary>
-        private static AbstractAction GetAnimateTextLabelDigitAction(this ComplexGameComponent obj, long to, float duration)
+        private static AbstractAction GetAnimateTextLabelDigitAction(this SceneObject obj, long to, float duration)
         {
-            var sceneObjects = obj.FindByType<TextSceneObject>();
+            var sceneObjects = obj.FindByType<TextRendererSceneObject>();
             var action = new AnimateTextLabelLongValueAction(sceneObjects, to, duration);
             return action;
         }

@@ -8,7 +8,7 @@ namespace Evtero.Ext
     {
         public static RectangleF GetCurrentProjection(this Game game)
         {
-            return game.RenderSupport.DefaultProjectionState.Description.ParallelProjection;
+            return game.RenderSupport.DefaultProjectionState.Description.Planes;
         }
 
         public static ViewPort GetCurrentViewPort(this Game game)

@@ -51,7 +51,8 @@ namespace Evtero.Ext
         /// A ControlNode uses its own pulse. A ContainerNode reuses or creates a child ControlNode
         /// with a fixed Id, so repeated calls share one pulse. Other node types throw.
         /// </summary>
-        public static IFramePulse GetFramePulse(this AbstractNode node)
+        // A plain static method: CommonNodeExtensions holds the extension form that callers bind to.
+        public static IFramePulse GetFramePulse(AbstractNode node)
         {
             if (node is ControlNode)
             {
@@ -72,7 +73,8 @@ namespace Evtero.Ext
             return controlNode.FramePulse;
         }
 
-        public static void PostStateMachineEvent(this ControlNode node, string eventId)
+        // A plain static method: CommonNodeExtensions holds the extension form that callers bind to.
+        public static void PostStateMachineEvent(ControlNode node, string eventId)
         {
             node.StateMachine.SendEvent(new ParamEvent<string>(eventId));
         }

@@ -10,6 +10,8 @@ using Evtero.Scene;
 using ActionHelpers = Evtero.Ext.ActionHelpers;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V2;
+using Evtero.Components;
+using Evtero.Fsm;
 
 namespace Evtero.Ext
 {
@@ -29,7 +31,7 @@ namespace Evtero.Ext
             // parent's world transform, then moved by its world position. The object must have a
             // scene parent.
             localPos = Vector2D.Subtract(localPos, model.Origin);
-            localPos = Matrix2D.Multiply(model.WorldTransform, localPos);
+            localPos = Matrix2D.Multiply(model.WorldTransform.Transform, localPos);
             localPos = Vector2D.Add(localPos, model.WorldPosition);
             return localPos;
         }
@@ -56,7 +58,7 @@ namespace Evtero.Ext
         {
             // This returns the first component of any kind, cast to T. It throws if there are no
             // components or the first one is not a T.
-            return (T) sceneObject.Components.All.First();
+            return (T) (GameComponent) sceneObject.Children.First();
         }
 
         public static IList<T> GetAllChildByPattern<T>(this SceneObject obj, string pattern, int startIndex = 0)
@@ -82,7 +84,7 @@ namespace Evtero.Ext
 
         public static List<SceneObject> WrapChilds(this SceneObject sceneObject)
         {
-            var childs = sceneObject.Components.All.Cast<SceneObject>().ToList();
+            var childs = sceneObject.Children.ToList();
 
             // Children are detached before being re-parented, so each one belongs to exactly one
             // wrapper. Every component must be a SceneObject.
@@ -100,24 +102,24 @@ namespace Evtero.Ext
 
         }
 
-        public static void PostStateMachineEvent(this SceneObject obj, FastString eventId)
+        public static void PostStateMachineEvent(this SceneObject obj, string eventId)
         {
-            obj.StateMachine.PostEvent(new ParamEvent<FastString>(eventId));
+            obj.PostToStateMachine(new ParamEvent<string>(eventId));
         }
-        public static float FindStateDuration(this SceneObject obj, FastString eventId)
+        public static float FindStateDuration(this SceneObject obj, string eventId)
         {
-            return obj.StateMachine.FindStateById(eventId).EnterAction.Duration;
+            return obj.StateMachine.FindStateById(eventId).EnterAction.DurationInMilliseconds;
         }
-        public static AbstractIntervalAction GetStateMachineAction (this SceneObject obj, FastString eventId)
+        public static AbstractIntervalAction GetStateMachineAction (this SceneObject obj, string eventId)
         {
-            var state = obj.StateMachine.FindStateById(eventId.String);
+            var state = obj.StateMachine.FindStateById(eventId);
             return state != null  ? state.EnterAction : null;
         }
 
-        public static Task PostStateMachineEventAsync(this SceneObject obj, FastString eventId)
+        public static Task PostStateMachineEventAsync(this SceneObject obj, string eventId)
         {
             var taskSource = new TaskCompletionSource<Unit>();
-            var state = obj.StateMachine.FindStateById(eventId.String);
+            var state = obj.StateMachine.FindStateById(eventId);
             if (state != null)
             {
                 var action = state.EnterAction;
@@ -137,7 +139,7 @@ namespace Evtero.Ext
                     action.Done += lambda;
                 }
             }
-            obj.StateMachine.PostEvent(new ParamEvent<FastString>(eventId));
+            obj.PostToStateMachine(new ParamEvent<string>(eventId));
             // When there is no state or no enter action, the task completes at once.
             if (state == null || state.EnterAction == null)
             {
@@ -146,7 +148,7 @@ namespace Evtero.Ext
             return taskSource.Task;
         }
 
-        public static void SetTrimmedText(this BaseTextLabel scene, string text, int margin = 0)
+        public static void SetTrimmedText(this TextRendererSceneObject scene, string text, int margin = 0)
         {
             scene.Text = text;
             if (string.IsNullOrEmpty(text)) return;
@@ -177,7 +179,7 @@ namespace Evtero.Ext
             }
         }
 
-        public static SceneObject GetParentWithRequiredState(this SceneObject so, FastString stateName)
+        public static SceneObject GetParentWithRequiredState(this SceneObject so, string stateName)
         {
             var i = 0;
             var parentSceneObject = so.Parent as SceneObject;
@@ -198,20 +200,20 @@ namespace Evtero.Ext
         {
             return ActionHelpers.StartActionAsync(obj, GetAnimateDoubleValueAction(obj, to, duration));
         }
-        public static AbstractAction GetAnimateDoubleValueAction(this ComplexGameComponent obj, double to, float duration)
+        public static AbstractAction GetAnimateDoubleValueAction(this SceneObject obj, double to, float duration)
         {
-            var texts = obj.FindByType<TextSceneObject>();
+            var texts = obj.FindByType<TextRendererSceneObject>();
             var result = new AnimateTextLabelDoubleValueAction(texts, to, duration);
             return result;
         }
 
-        public static AbstractAction GetAnimateDoubleValueAction(this IEnumerable<TextSceneObject> objs, double to, float duration)
+        public static AbstractAction GetAnimateDoubleValueAction(this IEnumerable<TextRendererSceneObject> objs, double to, float duration)
         {
             var result = new AnimateTextLabelDoubleValueAction(objs, to, duration);
             return result;
         }
 
-        public static AbstractAction GetAnimateLongValueAction(this IEnumerable<TextSceneObject> objs, long to, float duration)
+        public static AbstractAction GetAnimateLongValueAction(this IEnumerable<TextRendererSceneObject> objs, long to, float duration)
         {
             var result = new AnimateTextLabelLongValueAction(objs, to, duration);
             return result;

@@ -15,7 +15,7 @@ namespace Evtero.Ext.Actions
         protected AbstractBezierMoveAction(SceneObject objToMove, float duration, params Vector2D[] points)
         {
             _objToMove = objToMove;
-            Duration = duration;
+            DurationInMilliseconds = duration;
             Points = points;
         }
 

@@ -9,6 +9,7 @@ using Evtero.Ext.Scene.Transition;
 using System.Globalization;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V2.Widgets;
+using Evtero.Scene.V2;
 
 namespace Evtero.Ext.Actions
 {
@@ -30,7 +31,7 @@ namespace Evtero.Ext.Actions
 
         public T EndValue { get; protected set; }
 
-        protected override void Update(float elapsedtime, float lastupdatetime)
+        protected override bool Update(float elapsedtime, float lastupdatetime)
         {
             var newVal = GetNewValue(elapsedtime);
             var compareResult = Compare(newVal, EndValue);
@@ -40,19 +41,21 @@ namespace Evtero.Ext.Actions
             if (!IsDecrementing && compareResult <= 0 || IsDecrementing && compareResult >= 0)
             {
                 SetValue(newVal);
-                return;
+                return Finished();
             }
 
             // On overshoot the exact end value is applied, so the last frame lands on EndValue
             // rather than past it.
             SetValue(EndValue);
             IsAnimationDone = true;
+            // End has finished the action and raised Done, so the step does not report it again.
             End();
+            return false;
         }
 
-        protected override bool Finished()
+        private bool Finished()
         {
-            return base.Finished() || IsAnimationDone;
+            return DurationInMilliseconds >= 0 && ElapsedTime >= DurationInMilliseconds || IsAnimationDone;
         }
 
         protected abstract int Compare(T v1, T v2);
@@ -77,13 +80,13 @@ namespace Evtero.Ext.Actions
             EndValue = end;
             Delta = EndValue - StartValue;
             IsDecrementing = Delta < 0;
-            Duration = duration;
+            DurationInMilliseconds = duration;
         }
 
         protected override float GetNewValue(float elapsedtime)
         {
             // Linear in elapsed time. For start 0, end 100 and duration 2, elapsed 0.5 gives 25.
-            var newVal = StartValue + ((Delta * elapsedtime) / Duration);
+            var newVal = StartValue + ((Delta * elapsedtime) / DurationInMilliseconds);
             return newVal;
         }
 
@@ -100,14 +103,14 @@ namespace Evtero.Ext.Actions
 
     public class AnimateTextLabelDoubleValueAction : AnimatePropertyAction<double>
     {
-        private readonly List<BaseTextLabel> _textSceneObjects;
+        private readonly List<TextRendererSceneObject> _textSceneObjects;
         private readonly bool _startFromCurrent;
 
-        public AnimateTextLabelDoubleValueAction(IEnumerable<BaseTextLabel> texts, double end, float duration)
+        public AnimateTextLabelDoubleValueAction(IEnumerable<TextRendererSceneObject> texts, double end, float duration)
         {
             EndValue = end;
-            Duration = duration;
-            _textSceneObjects = new List<BaseTextLabel>();
+            DurationInMilliseconds = duration;
+            _textSceneObjects = new List<TextRendererSceneObject>();
             // Always true here, so Begin always replaces StartValue with the value parsed from the
             // label.
             _startFromCurrent = true;
@@ -146,7 +149,7 @@ namespace Evtero.Ext.Actions
         protected override double GetNewValue(float elapsedtime)
         {
             // Rounded to two decimals to match the N2 display.
-            var newVal = Math.Round(StartValue + (Delta * elapsedtime) / Duration, 2);
+            var newVal = Math.Round(StartValue + (Delta * elapsedtime) / DurationInMilliseconds, 2);
             return newVal;
         }
 
@@ -168,14 +171,14 @@ namespace Evtero.Ext.Actions
 
     public class AnimateTextLabelLongValueAction : AnimatePropertyAction<long>
     {
-        private readonly List<BaseTextLabel> _textSceneObjects;
+        private readonly List<TextRendererSceneObject> _textSceneObjects;
         private readonly bool _startFromCurrent;
 
-        public AnimateTextLabelLongValueAction(IEnumerable<BaseTextLabel> texts, long end, float duration)
+        public AnimateTextLabelLongValueAction(IEnumerable<TextRendererSceneObject> texts, long end, float duration)
         {
             EndValue = end;
-            Duration = duration;
-            _textSceneObjects = new List<BaseTextLabel>();
+            DurationInMilliseconds = duration;
+            _textSceneObjects = new List<TextRendererSceneObject>();
             _startFromCurrent = true;
 
             _textSceneObjects.AddRange(texts);
@@ -208,7 +211,7 @@ namespace Evtero.Ext.Actions
 
         protected override long GetNewValue(float elapsedtime)
         {
-            var newVal = Math.Round(StartValue + (Delta * elapsedtime) / Duration, 2);
+            var newVal = Math.Round(StartValue + (Delta * elapsedtime) / DurationInMilliseconds, 2);
             // The cast to long truncates any fraction left after rounding.
             return (long)newVal;
         }
@@ -241,12 +244,12 @@ namespace Evtero.Ext.Actions
             EndValue = toRadius;
             Delta = EndValue - StartValue;
             IsDecrementing = Delta < 0;
-            Duration = duration;
+            DurationInMilliseconds = duration;
         }
 
         protected override float GetNewValue(float elapsedtime)
         {
-            var newVal = StartValue + ((Delta*elapsedtime)/Duration);
+            var newVal = StartValue + ((Delta*elapsedtime)/DurationInMilliseconds);
             return newVal;
         }
 

@@ -12,9 +12,9 @@ namespace Evtero.Ext.Actions
 
         protected override Vector2D GetNewValue(float elapsedtime)
         {
-            // Normalized time from 0 to 1 across Duration drives the curve through the three
+            // Normalized time from 0 to 1 across DurationInMilliseconds drives the curve through the three
             // control points.
-            return BezierInterpolations.Quadratic.CalculateBezierPoint(elapsedtime/Duration, Points[0], Points[1], Points[2]);
+            return BezierInterpolations.Quadratic.CalculateBezierPoint(elapsedtime/DurationInMilliseconds, Points[0], Points[1], Points[2]);
         }
     }
 }

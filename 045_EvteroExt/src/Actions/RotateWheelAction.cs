@@ -38,8 +38,8 @@ namespace Evtero.Ext.Actions
                	        // saved effect is put back on braking or stop.
                	        if (_useBlur)
 	                    {
-	                        _savedEffect = _objToRotate.Effect;
-                            _objToRotate.Effect = new Blur(_objToRotate.RenderSupport);
+	                        _savedEffect = _objToRotate.RenderStates.Effect;
+                            _objToRotate.RenderStates.Effect = new Blur(_objToRotate.Game.RenderSupport);
                         }
 	                    break;
                     case RotationPhase.Braking:
@@ -65,13 +65,13 @@ namespace Evtero.Ext.Actions
                         // exact when the start angle is within one turn.
                         _brakeDelta = _endValue - angleDelta;
                         if (_useBlur)
-                            _objToRotate.Effect = _savedEffect;
+                            _objToRotate.RenderStates.Effect = _savedEffect;
 	                    break;
                     case RotationPhase.Stop:
 	                    if (_onFullyStopped != null) 
                             _onFullyStopped(_objToRotate);
 	                    if (_useBlur) 
-                            _objToRotate.Effect = _savedEffect;
+                            _objToRotate.RenderStates.Effect = _savedEffect;
                         // Reaching Stop ends the action, and End sets the phase to Stop again. The
                         // equality guard in the setter keeps this from recursing.
                         End();
@@ -151,11 +151,11 @@ namespace Evtero.Ext.Actions
 			_rotationSpeed = rotationSpeed;
 			_isDecrementing = _rotationSpeed < 0;
 
-            // Duration uses the raw times, not the clamped ones.
-            Duration = accelerationTime + brakingTime + rotationTime;
+            // DurationInMilliseconds uses the raw times, not the clamped ones.
+            DurationInMilliseconds = accelerationTime + brakingTime + rotationTime;
         }
 
-		protected override void Update(float elapsedtime, float lastupdatetime)
+		protected override bool Update(float elapsedtime, float lastupdatetime)
 		{
 			if (_accelerationTime > 1e-05f && elapsedtime <= _accelerationTime)
 			    CurrentPhase = RotationPhase.Acceleration;
@@ -167,6 +167,8 @@ namespace Evtero.Ext.Actions
                 CurrentPhase = RotationPhase.Stop;
 
             SetValue(GetNewValue(elapsedtime, lastupdatetime));
+            // Reaching Stop has ended the action through End, which raised Done already.
+            return !IsDone && Finished();
 		}
 
 		private float GetNewValue(float elapsedtime, float lastupdatetime)
@@ -177,7 +179,7 @@ namespace Evtero.Ext.Actions
 		        case RotationPhase.Acceleration:
 		            // The speed is eased in over the acceleration window and then integrated as
 		            // speed times the frame time.
-		            delta = _rotationSpeed * Quad.EaseInOnUnitInterval(elapsedtime / _accelerationTime, 0, lastupdatetime);
+		            delta = _rotationSpeed * Quad.EaseInOnUnitInterval(elapsedtime / _accelerationTime);
                     return _objToRotate.Model.Angle + delta * lastupdatetime;
 		        case RotationPhase.Rotation:
                     return  _objToRotate.Model.Angle + _rotationSpeed * lastupdatetime;
@@ -217,11 +219,11 @@ namespace Evtero.Ext.Actions
 			_objToRotate.Model.Angle = value;
 		}
 
-		protected override bool Finished()
+		private bool Finished()
 		{
 			// Finishing through End, for example when braking completes, counts as done even
 			// before the duration runs out.
-			return base.Finished() || _isRotationDone;
+			return DurationInMilliseconds >= 0 && ElapsedTime >= DurationInMilliseconds || _isRotationDone;
 		}
 	}
 }

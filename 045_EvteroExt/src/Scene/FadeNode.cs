@@ -31,7 +31,7 @@ namespace Evtero.Ext.Scene
         {
             Fade = fade;
             FadeEnabled = true;
-            TouchEvent += OnTouchEvent;
+            TouchEvent += (node, e) => OnTouchEvent(e);
         }
 
         public RectangleF FadeRectangle

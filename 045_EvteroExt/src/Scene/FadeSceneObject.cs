@@ -23,9 +23,7 @@ namespace Evtero.Ext.Scene
             : base(game, manager)
         {
             Fade = fade;
-            _rectangle = new RectangleF(Game.GraphicsDevice.CoordinateSystem.Left,
-                Game.GraphicsDevice.CoordinateSystem.Top, Game.GraphicsDevice.CoordinateSystem.Width,
-                Game.GraphicsDevice.CoordinateSystem.Height);
+            _rectangle = Game.GetCurrentProjection();
 
             // The overlay covers the whole coordinate space and accepts every touch, which blocks
             // input to whatever lies beneath it.
@@ -52,7 +50,7 @@ namespace Evtero.Ext.Scene
             var rectangle = _rectangle;
             var origin = Vector2D.Zero;
             var transform = Matrix2D.Identity;
-            var color = new Color(0, 0, 0, (byte)(255 * Fade));
+            var color = new Color(0, 0, 0, (int)(255 * Fade));
             var quadBatch = renderContext.QuadBatch;
             quadBatch.BeginBatch(null);
             quadBatch.AddQuad(ref rectangle, 0f, 0f, 1f, 1f, ref origin, ref transform, ref color);

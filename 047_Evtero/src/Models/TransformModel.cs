@@ -44,6 +44,7 @@ namespace Evtero.Models
         /// World values are valid only after a CalculateWorldParams call.
         /// </summary>
         public TransformOrigin2D WorldTransform;
+        public Vector2D WorldPosition => WorldTransform.Position;
         public Color WorldColor;
         /// <summary>
         /// Dirty holds this model's own pending changes; WorldDirty holds what changed in world

@@ -72,6 +72,7 @@ namespace Evtero.Scene.V2
 		}
 
 		public readonly TransformModel TransformModel;
+		public TransformModel Model => TransformModel;
 		public readonly ColorCorrectionModel ColorCorrectionModel;
 		public readonly ActionsCollection Actions;
 
@@ -457,13 +458,18 @@ namespace Evtero.Scene.V2
 		}
 
 		/// <summary>
-		/// Touch events go to OnTouch.
+		/// Touch events go to the TouchEvent handlers, then OnTouch.
 		/// </summary>
 		public virtual void DispatchEvent(Event e)
 		{
 			if (e is AbstractTouchEvent touchEvent)
+			{
+				TouchEvent?.Invoke(this, touchEvent);
 				OnTouch(touchEvent);
+			}
 		}
+
+		public event Action<SceneObject, AbstractTouchEvent> TouchEvent;
 
 		protected virtual void OnTouch(AbstractTouchEvent e)
 		{

@@ -146,6 +146,12 @@ namespace Evtero.Scene.V2
             return SceneObject.RegisterProperties(map);
         }
 
+        public string Text
+        {
+            get => TextRenderer.Text;
+            set => TextRenderer.Text = value;
+        }
+
         public AbstractTextRendererSceneObject(Game game, ITextRenderer renderer)
             : base(game)
         {
