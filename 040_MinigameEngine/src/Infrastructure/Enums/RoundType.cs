@@ -17,6 +17,10 @@ namespace MinigameEngine.Infrastructure.Enums
 		/// <summary>
 		/// Specify that scene of round must be display as popup
 		/// </summary>
-		Popup
+		Popup,
+		/// <summary>
+		/// A round whose touches go to the game as selections (the older engine's rounds)
+		/// </summary>
+		Selection
 	}
 }

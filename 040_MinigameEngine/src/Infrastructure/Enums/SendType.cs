@@ -29,6 +29,14 @@ namespace MinigameEngine.Infrastructure.Enums
 		/// <summary>
 		/// Sending signal to go on to the next round
 		/// </summary>
-		GoToNextRound
+		GoToNextRound,
+		/// <summary>
+		/// A selection the game makes by itself (the other version's name), nothing to send for it
+		/// </summary>
+		Auto,
+		/// <summary>
+		/// A selection the game maps to its own value before sending (the other version's name)
+		/// </summary>
+		Local
 	}
 }

@@ -16,5 +16,10 @@ namespace MinigameEngine.Infrastructure.Messaging
 		public int RoundIndex { get; private set; }
 
 		public IRoundMessage RoundMessage { get; private set; }
+
+		/// <summary>
+		/// The round's message under the other version's name.
+		/// </summary>
+		public IRoundMessage RoundContext => RoundMessage;
 	}
 }
