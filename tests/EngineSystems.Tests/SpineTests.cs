@@ -98,5 +98,47 @@ namespace EngineSystems.Tests
 
 			Assert.Equal(1, StepUntilDone(looping, skeleton, holder, 5));
 		}
+
+		[Fact]
+		public void SpineNodeLoadsItsSkeletonAndAtlasThroughTheGamesContent()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "spine-" + System.Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(folder, "characters"));
+			try
+			{
+				// The page image: the null platform does not decode it, so its bytes do not matter.
+				File.WriteAllBytes(Path.Combine(folder, "characters", "hero.png"), new byte[] { 0x89, 0x50, 0x4E, 0x47 });
+				File.WriteAllText(Path.Combine(folder, "characters", "hero.atlas"), "hero.png\nsize: 72, 27\nfilter: Linear, Linear\narm\n  bounds: 0, 0, 20, 20\n");
+				File.WriteAllText(Path.Combine(folder, "characters", "hero.json"),
+					"{\"bones\":[{\"name\":\"root\"}],\"slots\":[{\"name\":\"arm\",\"bone\":\"root\",\"attachment\":\"arm\"}]," +
+					"\"skins\":[{\"name\":\"default\",\"attachments\":{\"arm\":{\"arm\":{\"width\":20,\"height\":20}}}}]," +
+					"\"animations\":{\"idle\":{}}}");
+				using var platform = new Evtero.Platform.Null.NullPlatform(new Evtero.Platform.Null.NullPlatformOptions { CurrentDirectory = folder });
+				using var game = new Evtero.DefaultGame(platform, 1);
+				System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+				using var content = new Evtero.Content.ContentManager(game, new Evtero.Storage.FileStorage(folder));
+				var node = new SpineNode(game, content, new Spine4SkeletonJsonDataProvider())
+				{
+					SkeletonName = "characters/hero",
+					AtlasName = "characters/hero.atlas"
+				};
+
+				node.Initialize();
+
+				Assert.Equal("hero", node.SkeletonRenderer.Skeleton.Data.Name);
+				AtlasPage page = Assert.Single(node.Atlas.Pages);
+				Assert.Equal(72, page.Width);
+				Assert.Equal(27, page.Height);
+				Assert.Equal("arm", node.Atlas.FindRegion("arm").Name);
+				// The null platform decodes no images: the page stays without a texture and is not drawn.
+				Assert.Null(page.RendererObject);
+				Assert.NotNull(node.AnimationStateHolder.AnimationState);
+				Assert.NotNull(node.SkeletonRenderer.Skeleton.Data.FindAnimation("idle"));
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
 	}
 }

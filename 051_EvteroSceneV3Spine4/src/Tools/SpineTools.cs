@@ -66,6 +66,11 @@ namespace Evtero.Spine4.Tools
 
 		private static void SetTexture(AtlasPage page, Texture2D texture)
 		{
+			// A page whose image the platform can't decode stays without a texture: its regions are not drawn.
+			if (texture == null)
+			{
+				return;
+			}
 			texture.AddReference();
 			page.RendererObject = texture;
 			if (page.Width == 0 || page.Height == 0)
