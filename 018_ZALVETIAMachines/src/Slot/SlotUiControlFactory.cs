@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using ContentSystem.Resources;
 using Evtero.Scene.V3;
-using Slots.Common.Machines;
 using Slots.Common.Machines.Resources;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
@@ -10,28 +12,24 @@ using Slots.Common.Screen;
 namespace ZALVETIA.Machines.Slot
 {
     /// <summary>
-    /// Builds a slot control: loads the scene its SlotResource (or SceneResource) attribute names through the
-    /// machine's resource factory, makes the control over the scene's root and initializes it.
+    /// Builds a slot control: loads the scene its SlotResource (or SceneResource) attribute names from the slot's
+    /// content (its own package first, then the common ones, as the game hands them in), makes the control over the
+    /// scene's root and initializes it.
     /// </summary>
     public class SlotUiControlFactory : ISlotUiControlFactory
     {
-        private readonly IResourceFactory _resourceFactory;
+        private List<ResourceFactory> _resourceFactories = new List<ResourceFactory>();
 
-        public SlotUiControlFactory(IResourceFactory resourceFactory)
+        public void Initialize(IEnumerable<ResourceFactory> resourceFactories)
         {
-            _resourceFactory = resourceFactory;
+            _resourceFactories = resourceFactories.ToList();
         }
 
         public T CreateAndInitialize<T>(params object[] args) where T : UiControl
         {
             var attribute = typeof(T).GetCustomAttribute<SceneResourceAttribute>(false)
                             ?? throw new InvalidOperationException($"{typeof(T).Name} names no scene resource");
-            var root = _resourceFactory.Load<AbstractNode>(attribute.GetResourceName(args));
-            if (root == null)
-            {
-                throw new InvalidOperationException($"No scene {attribute.GetResourceName(args)} for {typeof(T).Name}");
-            }
-            var control = (T)Activator.CreateInstance(typeof(T), root);
+            var control = (T)Activator.CreateInstance(typeof(T), Load(attribute.GetResourceName(args)));
             control.Initialize();
             return control;
         }
@@ -39,6 +37,27 @@ namespace ZALVETIA.Machines.Slot
         public Task<T> CreateAndInitializeAsync<T>(params object[] args) where T : UiControl
         {
             return Task.FromResult(CreateAndInitialize<T>(args));
+        }
+
+        private AbstractNode Load(string name)
+        {
+            Exception missing = null;
+            foreach (var factory in _resourceFactories)
+            {
+                try
+                {
+                    var root = factory.Load<AbstractNode>(name);
+                    if (root != null)
+                    {
+                        return root;
+                    }
+                }
+                catch (Exception e)
+                {
+                    missing = e;
+                }
+            }
+            throw new InvalidOperationException($"No scene {name} in the slot's content", missing);
         }
     }
 }
