@@ -61,6 +61,7 @@ namespace Evtero {
 		}
 
 		public static Vector2D Add(Vector2D value1, Vector2D value2) => new Vector2D(value1.X + value2.X, value1.Y + value2.Y);
+		public static Vector2D Subtract(Vector2D value1, Vector2D value2) => new Vector2D(value1.X - value2.X, value1.Y - value2.Y);
 
 		public static void Add(in Vector2D value1, in Vector2D value2, out Vector2D result) {
 			result.X = value1.X + value2.X;

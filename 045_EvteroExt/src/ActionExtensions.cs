@@ -29,7 +29,7 @@ namespace Evtero.Ext
         public static AbstractIntervalAction GetAnimateTextLabelDigitActionV3(this AbstractNode obj, long to,
             int duration, string template = null)
         {
-            return new AnimateTextLabelLongValueAction(obj.FindByType<TextRendererNode>(), to, duration, template);
+            return new AnimateTextLabelLongValueActionV3(obj.FindByType<TextRendererNode>(), to, duration, template);
         }
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace Evtero.Ext
         /// </summary>
         public static Task QuadraticBezierMoveAsync(this AbstractNode obj, int duration, Vector2D p0, Vector2D p1, Vector2D p2)
         {
-            var action = new QuadraticBezierMoveAction(obj, duration, p0, p1, p2);
+            var action = new QuadraticBezierMoveActionV3(obj, duration, p0, p1, p2);
 
             return obj.StartActionAsync(action);
         }
@@ -47,7 +47,7 @@ namespace Evtero.Ext
         {
             // With no explicit start node the action starts from the moving node itself, so Begin
             // copies its own position back onto it.
-            var moveAction = new MoveFromToObjectAction(obj, from ?? obj, to)
+            var moveAction = new MoveFromToObjectActionV3(obj, from ?? obj, to)
                 .WithInterpolateFunction((a, b, c) => a + (b - a) * c);
 
             return moveAction.WithDuration(duration);
@@ -55,7 +55,7 @@ namespace Evtero.Ext
 
         public static AbstractAction GetAnimateProgressBarValueAction(this ProgressBarNode progressBar, float from, float to, int duration)
         {
-            return new AnimateProgressBarValueAction(progressBar, from, to, duration);
+            return new AnimateProgressBarValueActionV3(progressBar, from, to, duration);
         }
 
         /// <summary>

@@ -12,6 +12,7 @@ using Evtero.Scene.V2;
 using Evtero.Scene.V2.Widgets;
 using Evtero.Components;
 using Evtero.Utils;
+using Core.Utils;
 
 namespace Evtero.Ext
 {
@@ -43,7 +44,7 @@ namespace Evtero.Ext
         {
             var actions = new List<AbstractIntervalAction>
             {
-                new FuncAction(
+                new FuncIntervalAction(
                         () =>
                         {
                             obj.Visible = true;
@@ -52,7 +53,7 @@ namespace Evtero.Ext
             };
 
             if (isNeedRemove)
-                actions.Add(new FuncAction(
+                actions.Add(new FuncIntervalAction(
                         () =>
                         {
                             obj.SceneParent.RemoveChild(obj, ComponentRemoveMode.Dispose);
@@ -181,7 +182,7 @@ namespace Evtero.Ext
 
         public static AbstractIntervalAction GetScaleAction(this SceneObject obj, Vector2D to, int duration = 0)
         {
-            var scaleAction = new InterpolateAction<Vector2D>();
+            var scaleAction = new InterpolateIntervalAction<Vector2D>();
             scaleAction.ValueChange += scale =>
             {
                 obj.Model.Scale = scale;
@@ -230,7 +231,7 @@ namespace Evtero.Ext
 
         public static Task StartSequenceAsync(this SceneObject obj, params AbstractIntervalAction[] actions)
         {
-            return obj.StartActionAsync(new SequenceAction(actions));
+            return obj.StartActionAsync(new SeriesAction(actions));
         }
 
         public static async Task StartActionAsync(this SceneObject obj, AbstractAction abstractAction)

@@ -20,5 +20,20 @@ namespace Evtero.Ext
                 return p;
             }
         }
+
+        public static class Cubic
+        {
+            public static Vector2D CalculateBezierPoint(float t, Vector2D p0, Vector2D p1, Vector2D p2, Vector2D p3)
+            {
+                // The cubic Bezier: (1-t)³·p0 + 3(1-t)²t·p1 + 3(1-t)t²·p2 + t³·p3.
+                float u = 1 - t;
+                var p = p0 * (u * u * u);
+                p += p1 * (3 * u * u * t);
+                p += p2 * (3 * u * t * t);
+                p += p3 * (t * t * t);
+
+                return p;
+            }
+        }
     }
 }

@@ -30,7 +30,7 @@ namespace Evtero.Ext
                     RectangleF innerRect;
                     // Bounds include origin and world transform, so rotated or scaled children are
                     // culled by their real extent.
-                    RectangleF.BoundingRectangle(item.TransformModel.WorldPosition, item.TransformModel.Origin, item.BoundingRect, item.TransformModel.WorldTransform, out innerRect);
+                    RectangleF.BoundingRectangle(item.TransformModel.WorldPosition, item.TransformModel.Origin, item.BoundingRect, item.TransformModel.WorldTransform.Transform, out innerRect);
                     if (RectangleF.Intersecting(ref outerRect, ref innerRect))
                     {
                         item.Draw(renderContext);

@@ -30,7 +30,11 @@ namespace Evtero.Ext
 
       public static void PostStateMachineEvent(this GameComponent gameComponent, string eventId)
       {
-         SceneObjectExtensions.PostStateMachineEvent(gameComponent.BuildWrapper(), eventId);
+         // A V2 object posts to its own state machine; anything else must be a control node.
+         if (gameComponent is SceneObject v2)
+            SceneObjectExtensions.PostStateMachineEvent(v2, eventId);
+         else
+            CommonNodeExtensions.PostStateMachineEvent((ControlNode) gameComponent, eventId);
       }
 
       /// <summary>
@@ -150,7 +154,7 @@ namespace Evtero.Ext
          }
 
          // A component that is not a ControlNode is passed on as null.
-         return NodeExtensions.CollectParallelAction(gameComponent as ControlNode, actionName);
+         return CommonNodeExtensions.CollectParallelAction(gameComponent as ControlNode, actionName);
       }
 
       public static TransformModel GetTransformModel(this GameComponent gameComponent)

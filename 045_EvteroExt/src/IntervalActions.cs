@@ -26,7 +26,7 @@ namespace Evtero.Ext
       {
          // Bounds are recalculated first so the centre uses the destination's current geometry
          // rather than stale bounds.
-         _dest.CalculateBounds(BoundsCalculateOption.Geometry);
+         _dest.CalculateBounds(BoundsCalculateOption.None);
          var worldCoordinates = _dest.CalculateLocalToWorld(new Vector2D(_dest.BoundingRect.Width * 0.5f, _dest.BoundingRect.Height * 0.5f));
          // The mover must have a parent here, since the world point is converted through the
          // parent's transform.

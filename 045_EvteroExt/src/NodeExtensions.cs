@@ -150,8 +150,6 @@ namespace Evtero.Ext
             switch (node.TextLineRenderer.HorizontalAlignment)
             {
                 case HAlignment.Left:
-                // Justified is treated as left-aligned.
-                case HAlignment.Justified:
                     num = 0f;
                     break;
 
@@ -163,18 +161,18 @@ namespace Evtero.Ext
                     num = node.TextLineRenderer.Size.Width - node.TextLineRenderer.TextBounds.Width;
                     break;
             }
-            var glyphLine = node.TextLineRenderer.GlyphLine;
+            var glyphLine = node.TextLineRenderer.GlyphLineProvider.GetGlyphLine();
             for (int i = 0; i < charIndex; i++)
             {
-                num += glyphLine.Glyphs[i].Advance;
+                num += glyphLine.Advance[i].X;
             }
-            num += glyphLine.Glyphs[charIndex].Advance / 2f;
+            num += glyphLine.Advance[charIndex].X / 2f;
             return num;
         }
 
         /// <summary>
-        /// Vertical alignment offset plus half the text height. Example: Middle, height 50, text 30
-        /// gives 10+15 = 25. Top and Baseline use no offset.
+        /// Vertical alignment offset plus half the text height. Example: Center, height 50, text 30
+        /// gives 10+15 = 25. Top uses no offset.
         /// </summary>
         private static float GetYCharOffset(BitmapTextNode node, int charIndex)
         {
@@ -182,11 +180,10 @@ namespace Evtero.Ext
             switch (node.TextLineRenderer.VerticalAlignment)
             {
                 case VAlignment.Top:
-                case VAlignment.Baseline:
                     num = 0f;
                     break;
 
-                case VAlignment.Middle:
+                case VAlignment.Center:
                     num = (node.TextLineRenderer.Size.Height - node.TextLineRenderer.TextBounds.Height) / 2f;
                     break;
 

@@ -152,7 +152,7 @@ namespace Evtero.Ext
         {
             scene.Text = text;
             if (string.IsNullOrEmpty(text)) return;
-            var width = scene.Model.Size.Width - margin;
+            var width = scene.Size.Width - margin;
             // One character is dropped per pass until the text with an ellipsis fits. If nothing
             // fits, the label ends up as just "...".
             while (width < scene.TextLineRenderer.TextBounds.Width && text.Length > 0)

@@ -17,8 +17,8 @@ namespace Evtero.Ext
             {
                 return new SwipeEvent(@event.Touch, direction);
             }
-            Matrix2D transform = transformModel.WorldTransform;
-            float det = transform.Determinant();
+            Matrix2D transform = transformModel.WorldTransform.Transform;
+            float det = Matrix2D.Determinant(in transform);
             // A singular transform cannot be inverted, so the direction is kept unchanged.
             if (det == 0f)
             {
@@ -45,10 +45,10 @@ namespace Evtero.Ext
                     break;
             }
             Vector2D xd = new Vector2D(num2, num3);
-            Matrix2D xd2 = transformModel.WorldTransform;
+            Matrix2D xd2 = transformModel.WorldTransform.Transform;
             Matrix2D xd3 = default(Matrix2D);
             // Example: a world transform mirrored on X turns Right into Left.
-            Matrix2D.Invert(det, ref xd2, ref xd3);
+            Matrix2D.Invert(det, in xd2, out xd3);
             Matrix2D.Multiply(ref xd3, ref xd, out xd);
             float num4 = (xd.X < 0f) ? -xd.X : xd.X;
             float num5 = (xd.Y < 0f) ? -xd.Y : xd.Y;

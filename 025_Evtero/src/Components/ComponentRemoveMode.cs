@@ -16,6 +16,8 @@ namespace Evtero.Components
 		RemoveCache = Remove,
 		// A scroll item's view given back to the binding's cache: taken out, kept alive.
 		Release = Remove,
+		// Taken out of its parent, kept alive for another one.
+		RemoveFromParent = Remove,
 		// A layout element's content replaced for good.
 		Destroy = Dispose,
 		// The names the extension helpers (045) use: taken out only; taken out and disposed; taken

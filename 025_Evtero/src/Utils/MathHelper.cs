@@ -82,6 +82,8 @@ namespace Evtero.Utils
 
         public static int LinearInterpolation(int value1, int value2, float amount) => (int)Math.Round(value1 + (value2 - value1) * amount);
 
+        public static double LinearInterpolation(double value1, double value2, float amount) => value1 + (value2 - value1) * amount;
+
         /// <summary>
         /// Cubic Bezier from value1 to value4 with the control values value2 and value3.
         /// </summary>

@@ -35,7 +35,7 @@ namespace Evtero.Ext.Actions
             long start;
             // A failed parse leaves start at 0, so unreadable text counts from zero. Thousands
             // separators are accepted, so "1,500" parses as 1500.
-            long.TryParse(_useTemplate ? first.EditedLine.Text.GetSubstringFromSingleTemplate(Template) : first.EditedLine.Text, System.Globalization.NumberStyles.Integer | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out start);
+            long.TryParse(_useTemplate ? first.TextRenderer.Text.GetSubstringFromSingleTemplate(Template) : first.TextRenderer.Text, System.Globalization.NumberStyles.Integer | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out start);
             UpdateStartValue(start, EndValue);
             // The direction is set before base.Begin so comparisons against the end value go the
             // right way.
@@ -66,7 +66,7 @@ namespace Evtero.Ext.Actions
             foreach (var textNode in _textNodes)
             {
                 // Every label gets the same formatted value.
-                textNode.EditedLine.Text = GetFormattedText(value);
+                textNode.TextRenderer.Text = GetFormattedText(value);
             }
         }
 

@@ -70,7 +70,7 @@ namespace Evtero.Ext.Scene
                 batch.BeginBatch(null, 1);
                 var rectangle = FadeRectangle;
                 var origin = TransformModel.Origin;
-                var transform = TransformModel.Transform;
+                var transform = TransformModel.WorldTransform.Transform;
                 var color = new Color((byte)0, (byte)0, (byte)0, (byte)(255 * Fade));
                 batch.AddQuad(ref rectangle, 0f, 0f, 0f, 0f, ref origin, ref transform, ref color);
 

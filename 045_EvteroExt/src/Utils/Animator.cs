@@ -1,5 +1,7 @@
+using Evtero.Utils;
 using System;
 using Evtero.Actions;
+using Evtero.Actions.Interval;
 namespace Evtero.Ext.Utils{
     /// <summary>
     /// Runs one interpolation at a time on a single activator; each call replaces the action set by
@@ -16,9 +18,9 @@ namespace Evtero.Ext.Utils{
 
         public void LinearInterpolation(float time, float from, float to, Action<float> action, Func<float, float, float, float> timeFunc=null)
         {
-            var a = new InterpolateAction<float>().WithParameters(time, from, to,
+            var a = new InterpolateIntervalAction<float>().WithParameters(time, from, to,
                 MathHelper.LinearInterpolation);
-            if (timeFunc != null) { a.WithTimeFunction(timeFunc); }
+            if (timeFunc != null) { a.WithTimeFunction(r => timeFunc(r, 0, 1)); }
             a.ValueChange += action;
             // Assigning a new action here takes the place of any action still running, so only the
             // latest call drives values.
@@ -29,9 +31,9 @@ namespace Evtero.Ext.Utils{
         public void LinearInterpolationWithDone(float time, float from, float to, Action<float> action, Func<float, float, float, float> timeFunc=null,
             Action onDone = null)
         {
-            var a = new InterpolateAction<float>().WithParameters(time, from, to,
+            var a = new InterpolateIntervalAction<float>().WithParameters(time, from, to,
                 MathHelper.LinearInterpolation);
-            if (timeFunc != null) { a.WithTimeFunction(timeFunc); }
+            if (timeFunc != null) { a.WithTimeFunction(r => timeFunc(r, 0, 1)); }
             a.ValueChange += action;
             // Done is always subscribed, so a null onDone is checked at completion rather than
             // here.
@@ -50,8 +52,8 @@ namespace Evtero.Ext.Utils{
             Func<T, T, float, T> interpolationFunc, Func<float, float, float, float> timeFunc = null)
             where T : IEquatable<T>
         {
-            var a = new InterpolateAction<T>().WithParameters(time, from, to, interpolationFunc);
-            if (timeFunc != null) { a.WithTimeFunction(timeFunc); }
+            var a = new InterpolateIntervalAction<T>().WithParameters(time, from, to, interpolationFunc);
+            if (timeFunc != null) { a.WithTimeFunction(r => timeFunc(r, 0, 1)); }
             a.ValueChange += action;
             _activator.Action = a;
             _activator.Start();

@@ -1,3 +1,4 @@
+using Evtero.Utils;
 using System;
 
 namespace Evtero.Ext.Utils{

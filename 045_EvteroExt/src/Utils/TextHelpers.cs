@@ -20,7 +20,7 @@ namespace Evtero.Ext.Utils
         {
             foreach (var component in obj.FindByType<BitmapTextNode>())
             {
-                component.EditedLine.Text = value;
+                component.TextRenderer.Text = value;
             }
             foreach (var component in obj.FindByType<MultilineBitmapTextNode>())
             {
@@ -101,7 +101,7 @@ namespace Evtero.Ext.Utils
         /// for "START PLAY" input parameters like ("START PLAY", "START{ }PLAY") output will be " "
         /// </summary>
         /// <param name="template"> template in brackets</param>
-        public static string GetSubstringFromSingleTemplate(string str, string template)
+        public static string GetSubstringFromSingleTemplate(this string str, string template)
         {
             // Returns an empty string, never null, when either input is null or empty.
             if (string.IsNullOrEmpty(str) || string.IsNullOrEmpty(template))

@@ -152,6 +152,15 @@ namespace Evtero.Scene.V3
 			return world;
 		}
 
+		/// <summary>
+		/// A world point in this node's local units.
+		/// </summary>
+		public Vector2D TransformWorldToLocal(Vector2D world)
+		{
+			TransformOrigin2D.InvertTransformVector(in TransformModel.WorldTransform, in world, out var local);
+			return local;
+		}
+
 		public override void Draw(RenderContext renderContext)
 		{
 			var children = Children;

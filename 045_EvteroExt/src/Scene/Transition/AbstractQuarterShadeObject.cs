@@ -48,13 +48,13 @@ namespace Evtero.Ext.Scene.Transition
             });
         }
 
-        protected override bool DrawSelf(GameTime time, SpriteBatchManager manager)
+        protected override void DrawSelf(RenderContext renderContext)
         {
+            var manager = new SpriteBatchManager(renderContext);
             // The arc and the vertices are rebuilt on every draw from the current radius.
             var circlePoints = GetCirclePoints(_center, CircleRadius, _angleStepRad);
             var vertices = CalculateVertices(_origin, _maxCoords, circlePoints).ToList();
             manager.Draw(_texture, Model.WorldPosition, vertices.ToArray(), vertices.Count, _origin, Matrix2D.Identity, _solidBlack);
-            return true;
         }
 
         protected abstract IEnumerable<Vector2D> GetCirclePoints(Vector2D circleCenter, float radius, float angleStepRad);

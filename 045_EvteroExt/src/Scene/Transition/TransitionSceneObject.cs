@@ -45,10 +45,10 @@ namespace Evtero.Ext.Scene.Transition
             _quarters = new List<AbstractQuarterShadeObject>();
         }
 
-        public override void Initialize()
+        protected override void OnInitialize()
         {
-            base.Initialize();
-            // The quarters are created here and not in the constructor, so each call to Initialize
+            base.OnInitialize();
+            // The quarters are created here and not in the constructor, so each initialization
             // adds another four.
             _quarters.Add(new DownLeftQuarterShadeObject(Game, ContentManager, _origin, _shadeSize, CircleRadius, _angleStepRad, _circlePosition));
             _quarters.Add(new UpLeftQuarterShadeObject(Game, ContentManager, _origin, _shadeSize, CircleRadius, _angleStepRad, _circlePosition));
