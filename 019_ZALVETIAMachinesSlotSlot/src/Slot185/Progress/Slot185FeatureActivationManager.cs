@@ -1,4 +1,5 @@
 using ZALVETIA.Machines.Core.ReelNetAPI;
+using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Shared.Managers;
 using ZALVETIA.Machines.Shared.Slot.Components.PuzzleFeature;
 

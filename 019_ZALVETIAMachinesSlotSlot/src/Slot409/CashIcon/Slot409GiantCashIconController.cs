@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using ZALVETIA.Machines.Core.ReelNetAPI;
+using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Shared.Managers;
 using ZALVETIA.Machines.Shared.Slot.Components.CashIcons;
 using ZALVETIA.Machines.Slot.Slot.Slot409.Configs;

@@ -9,6 +9,7 @@ using ZALVETIA.Machines.Shared.BootstrapperModules;
 using ZALVETIA.Machines.Shared.Maas.Modules;
 using ZALVETIA.Machines.Shared.Maas.Providers;
 using ZALVETIA.Machines.Shared.Maas.Request.DtoConfiguration;
+using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Shared.Managers;
 using ZALVETIA.Machines.Shared.Popups.Paytable;
 using ZALVETIA.Machines.Shared.Popups.StartSlot.DynamicClose.Data;

@@ -2,6 +2,7 @@ using System;
 using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
 using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
+using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Shared.Managers;
 using ZALVETIA.Machines.Shared.Slot.AverageBet;
 using ZALVETIA.Machines.Slot.Events.BetEvents;

@@ -2,6 +2,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Workers
 {
 using System.Threading;
 using System.Threading.Tasks;
+using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Shared.Managers;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Panel;

@@ -1,5 +1,6 @@
 using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
 using ZALVETIA.Machines.Core.Conditions;
+using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Shared.Managers;
 using ZALVETIA.Machines.Shared.Slot.FastSpin.Controllers;
 using ZALVETIA.Machines.Shared.Slot.FastSpin.Provider;

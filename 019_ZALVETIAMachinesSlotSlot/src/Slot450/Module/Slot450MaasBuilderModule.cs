@@ -24,6 +24,7 @@ using ZALVETIA.Machines.Shared.Maas.Modules;
 using ZALVETIA.Machines.Shared.Maas.Providers;
 using ZALVETIA.Machines.Shared.Maas.Request.DtoConfiguration;
 using ZALVETIA.Machines.Shared.Maas.SlotBuilder.Configs;
+using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Shared.Managers;
 using ZALVETIA.Machines.Shared.MultiEngine;
 using ZALVETIA.Machines.Shared.Networking;

@@ -1,5 +1,6 @@
 using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
+using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Shared.Managers;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Model;

@@ -1,3 +1,4 @@
+using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Shared.Managers;
 using ZALVETIA.Machines.Shared.Maas.Request.Builder;
 using ZALVETIA.Machines.Shared.Maas.Request.DtoConfiguration;

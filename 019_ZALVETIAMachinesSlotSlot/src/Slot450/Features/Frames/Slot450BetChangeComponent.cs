@@ -1,5 +1,6 @@
 using System;
 using ZALVETIA.Machines.Core.Conditions;
+using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Shared.Managers;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Events.BetEvents;

@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Shared.Managers;
 
 namespace ZALVETIA.Machines.Shared.SharedSlot.Environment.Legacy

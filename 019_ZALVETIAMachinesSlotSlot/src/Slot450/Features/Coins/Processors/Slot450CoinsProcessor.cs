@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
+using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Shared.Managers;
 using ZALVETIA.Machines.Shared.Slot.Components.StickyIcons;
 using ZALVETIA.Machines.Shared.Slot.Footer;

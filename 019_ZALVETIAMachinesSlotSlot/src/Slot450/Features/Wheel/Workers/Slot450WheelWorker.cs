@@ -1,6 +1,7 @@
 using System.Threading;
 using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
+using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Shared.Managers;
 using ZALVETIA.Machines.Shared.SharedServices;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;

@@ -1,4 +1,5 @@
 using ZALVETIA.Machines.Core.ReelNetAPI;
+using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Shared.Managers;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Features.Frames.Sticky.Controllers;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Model;
