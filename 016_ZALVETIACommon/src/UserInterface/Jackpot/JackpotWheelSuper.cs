@@ -1,5 +1,4 @@
 namespace ZALVETIA.Common.UserInterface.Jackpot {
-	using global::Common.Json;
 
 	using Evtero.Fsm;
 	using Evtero.Scene.V3;

@@ -11,7 +11,7 @@ using Evtero.Ext;
 using Evtero.Renderers;
 using Evtero.Scene.V3;
 using Evtero.Utils;
-using Evtero.Utils.Tweeners;
+using static Evtero.Utils.Tweeners;
 
 using Slots.Common.Images;
 

@@ -1,6 +1,7 @@
 using Evtero;
 using Evtero.Ext.Scene;
 using Evtero.Scene.V3;
+using Evtero.Components;
 
 namespace ZALVETIA.Common.UserInterface.ShowingProcessors
 {

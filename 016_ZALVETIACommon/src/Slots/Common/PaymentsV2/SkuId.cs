@@ -10,7 +10,10 @@ namespace Slots.Common.PaymentsV2
         BoostMeReward,
         ExpressBonus,
         MegaBonus,
-        DoubleCoinsGift
+        DoubleCoinsGift,
+        Cashback,
+        Collectibles,
+        ColumbusStrikeShot
     }
 
     /// <summary>

@@ -14,6 +14,7 @@ using Slots.Common.Models;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
 using Slots.Common.StagesBase;
+using ZALVETIA.Common.UserInterface;
 
 namespace ZALVETIA.Common.UI.UserInterface.Challenges2
 {

@@ -1,4 +1,5 @@
 using Evtero.Scene.V3;
+using Slots.Common.Scene.Resources;
 using ZALVETIA.Common.UI.UserInterface.Popups;
 
 namespace ZALVETIA.Common.UI.UserInterface.ColumbusStrike

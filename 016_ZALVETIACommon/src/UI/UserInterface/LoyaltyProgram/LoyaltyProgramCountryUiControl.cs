@@ -2,6 +2,7 @@ using Evtero;
 using Evtero.Graphics;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
+using Evtero.Scene.V3.Layout;
 using Slots.Analytics;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;

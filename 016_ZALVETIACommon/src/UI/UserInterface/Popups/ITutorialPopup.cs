@@ -1,6 +1,7 @@
 using System.Threading;
 using System.Threading.Tasks;
 using Slots.Common.StagesBase;
+using ZALVETIA.Common.UserInterface;
 
 namespace ZALVETIA.Common.UI.UserInterface.Popups
 {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Evtero.MVC;
+using Index = Evtero.MVC.Index;
 
 namespace ZALVETIA.Common.UI.UserInterface.Popups
 {

@@ -1,6 +1,7 @@
 using System;
 using Evtero;
 using Evtero.MVC;
+using Index = Evtero.MVC.Index;
 using Evtero.Scene.V3;
 using Slots.Common.Models;
 using Slots.Common.Scene;

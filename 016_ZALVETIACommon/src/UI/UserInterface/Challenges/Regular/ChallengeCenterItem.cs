@@ -27,6 +27,7 @@ using Nito.AsyncEx;
 using Slots.Common.Screen;
 using ZALVETIA.Common.UserInterface.CachedTranslations;
 using Evtero.Ext;
+using Size = Evtero.Size;
 
 namespace ZALVETIA.Common.UI.UserInterface.Challenges.Regular
 {

@@ -6,6 +6,7 @@ using ZALVETIA.Common.UI.UserInterface.BenefitIcons.Factory;
 using ZALVETIA.Common.UI.UserInterface.Challenges;
 using ZALVETIA.Common.UI.UserInterface.CollectiblesCommon;
 using ZALVETIA.Common.UI.UserInterface.Popups.Buy.Coins;
+using ZALVETIA.Common.UserInterface.Popups.Buy.Coins;
 using ZALVETIA.Common.UserInterface;
 using ZALVETIA.Common.UserInterface.Challenges;
 using ZALVETIA.Common.UserInterface.Cashout;

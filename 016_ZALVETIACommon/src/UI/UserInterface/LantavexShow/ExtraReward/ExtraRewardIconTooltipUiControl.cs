@@ -10,7 +10,6 @@ using Evtero.Scene.V3.Layout;
 using Evtero.Scene.V3.Render.Lpf2;
 using Evtero.Scene.V3.Render.Ogl;
 using Evtero.Scene.V3.Fx;
-using Srend;
 using Evtero.Scene.V3.Core;
 using Evtero.Migration.V3.Core;
 using System.Collections.Generic;

@@ -157,7 +157,7 @@ namespace ZALVETIA.Common.UI.UserInterface.OctopusTreasure.BoardUI
             return Task.CompletedTask;
         }
 
-        public override Task InitializeRewardAsync(Model.Challenges.Infinity.InfinityReward infinityReward, List<AlbumSpecialItemBadgeUiControl> itemBadgeUiControls, bool isGrandReward = false)
+        public override Task InitializeRewardAsync(ZALVETIA.Common.Model.Challenges.Infinity.InfinityReward infinityReward, List<AlbumSpecialItemBadgeUiControl> itemBadgeUiControls, bool isGrandReward = false)
         {
             foreach (var item in itemBadgeUiControls)
             {

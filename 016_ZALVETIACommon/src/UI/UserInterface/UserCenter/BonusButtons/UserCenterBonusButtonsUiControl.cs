@@ -2,6 +2,7 @@ using ZALVETIA.Common.UserInterface.Widgets.SwipeTable;
 using Evtero;
 using Evtero.Components;
 using Evtero.MVC;
+using Index = Evtero.MVC.Index;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Layout;
 using Evtero.Scene.V3.Widgets;

@@ -10,6 +10,8 @@ using System.Threading.Tasks;
 using System.Threading;
 using ZALVETIA.Common.Model.SubscriptionAppStore;
 using ZALVETIA.Common.UI.Model.Collectibles.Models;
+using ZALVETIA.Common.Model.Collectibles.Models;
+using ZALVETIA.Common.Model.Crafting.Models;
 using ZALVETIA.Common.UI.Model.PromotionWheel;
 using ZALVETIA.Common.UI.UserInterface.BenefitIcons;
 using ZALVETIA.Common.UI.UserInterface.Popups.StampCard;
