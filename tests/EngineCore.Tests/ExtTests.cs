@@ -1,0 +1,41 @@
+using System;
+using Evtero;
+using Evtero.Ext;
+using Evtero.Platform.Null;
+using Evtero.Renderers;
+using Evtero.Scene.V3;
+
+namespace EngineCore.Tests
+{
+	public class ExtTests
+	{
+		[Fact]
+		public void ACounterOfTextNodesCountsFromItsShownValueToTheEndAndIsDoneOnce()
+		{
+			using var game = new Game(new NullPlatform(new NullPlatformOptions()), 1);
+			var panel = new ContainerNode(game);
+			var first = new TextRendererNode(game, new TextLineRenderer());
+			var second = new TextRendererNode(game, new TextLineRenderer());
+			panel.AddChild(first);
+			panel.AddChild(second);
+			first.TextRenderer.Text = "1,000";
+
+			var counter = panel.GetAnimateTextLabelDigitActionV3(1500, 500);
+			int done = 0;
+			counter.Done += () => done++;
+			counter.Begin();
+
+			counter.Step(250);
+			Assert.Equal("1,250", first.TextRenderer.Text);
+			Assert.Equal("1,250", second.TextRenderer.Text);
+
+			// A step past the end lands on the end value, not beyond it.
+			counter.Step(300);
+			counter.Step(16);
+			Assert.True(counter.IsDone);
+			Assert.Equal("1,500", first.TextRenderer.Text);
+			Assert.Equal("1,500", second.TextRenderer.Text);
+			Assert.Equal(1, done);
+		}
+	}
+}
