@@ -102,6 +102,18 @@ namespace Evtero.Ext
 
         }
 
+        /// <summary>
+        /// The V2 twin of CommonNodeExtensions.SetSingleChild: the child, placed at pos, takes the place of
+        /// all the object's children and is in its world place at once.
+        /// </summary>
+        public static void SetSingleChild(this SceneObject obj, SceneObject child, ComponentRemoveMode mode = ComponentRemoveMode.NoDisposeNoUnload, Vector2D pos = default)
+        {
+            child.TransformModel.Position = pos;
+            obj.RemoveAllChildren(mode);
+            obj.AddChild(child);
+            child.TransformModel.CalculateWorldParams(obj.TransformModel);
+        }
+
         public static void PostStateMachineEvent(this SceneObject obj, string eventId)
         {
             obj.PostToStateMachine(new ParamEvent<string>(eventId));
