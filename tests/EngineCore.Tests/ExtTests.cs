@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using Evtero;
 using Evtero.Ext;
 using Evtero.Platform.Null;
@@ -36,6 +38,25 @@ namespace EngineCore.Tests
 			Assert.Equal("1,500", first.TextRenderer.Text);
 			Assert.Equal("1,500", second.TextRenderer.Text);
 			Assert.Equal(1, done);
+		}
+
+		[Fact]
+		public void AGameTimerWaitEndsOnThePulsesGameTimeAndACancelledOneNever()
+		{
+			var pulse = new ManualFramePulse { TimeScale = 0.5f };
+			Task wait = GameTimer.Wait(100, pulse);
+			using var cancel = new CancellationTokenSource();
+			Task cancelled = GameTimer.Wait(100, pulse, cancel.Token);
+
+			// Half speed: four 40 ms frames are 80 ms of game time.
+			for (uint frame = 1; frame <= 4; frame++)
+				pulse.Pulsate(frame, 40);
+			Assert.False(wait.IsCompleted);
+
+			cancel.Cancel();
+			pulse.Pulsate(5, 40);
+			Assert.True(wait.IsCompletedSuccessfully);
+			Assert.True(cancelled.IsCanceled);
 		}
 	}
 }
