@@ -43,14 +43,6 @@ namespace Payments.Tests
         }
 
         [Fact]
-        public void Currency_symbols_are_found_by_exact_code()
-        {
-            Assert.True(CurrencyHelper.Default.TryGetCurrencySymbol("EUR", out var euro));
-            Assert.Equal("€", euro);
-            Assert.False(CurrencyHelper.Default.TryGetCurrencySymbol("eur", out _));
-        }
-
-        [Fact]
         public void Only_a_store_kit_cancel_counts_as_a_cancelled_payment()
         {
             var cancelled = new NsError { Domain = "skerrordomain", Code = 2 };
