@@ -234,6 +234,25 @@ namespace Evtero.Ext
             return obj.StartActionAsync(new SeriesAction(actions));
         }
 
+        /// <summary>
+        /// The V3 forms the UI and slot parts call through this class: one text node counting up to a value, a progress
+        /// bar node moving between two values, and an action run on a node's frame pulse.
+        /// </summary>
+        public static AbstractIntervalAction GetAnimateTextLabelDigitAction(Evtero.Scene.V3.TextRendererNode label, long to, int duration)
+        {
+            return new AnimateTextLabelLongValueActionV3(new[] { label }, to, duration);
+        }
+
+        public static AbstractAction GetAnimateProgressBarValueAction(Evtero.Scene.V3.Widgets.ProgressBarNode bar, float from, float to, int duration)
+        {
+            return ActionExtensions.GetAnimateProgressBarValueAction(bar, from, to, duration);
+        }
+
+        public static Task StartActionAsync(Evtero.Scene.V3.AbstractNode node, AbstractAction abstractAction)
+        {
+            return ActionExtensions.StartActionAsync(node, abstractAction);
+        }
+
         public static async Task StartActionAsync(this SceneObject obj, AbstractAction abstractAction)
         {
             var activator = new ActionActivator(obj.FramePulse, abstractAction);
