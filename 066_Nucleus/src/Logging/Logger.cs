@@ -18,21 +18,8 @@ namespace Nucleus.Logging
         public override string ToString() => Name;
     }
 
-    public enum LogLevel
-    {
-        Debug,
-        Info,
-        Warn,
-        Error
-    }
-
     public static class LogManager
     {
-        /// <summary>
-        /// Where log lines go; by default the trace listeners of the process.
-        /// </summary>
-        public static Action<LogLevel, string> Sink { get; set; } = (level, line) => Trace.WriteLine(line);
-
         public static Logger GetLogger(string tag)
         {
             return new Logger(tag);
@@ -48,14 +35,17 @@ namespace Nucleus.Logging
 
         public string Tag { get; }
 
-        public void Debug(LogContext context, string message, Exception ex = null) => Write(LogLevel.Debug, context, message, ex);
-        public void Info(LogContext context, string message, Exception ex = null) => Write(LogLevel.Info, context, message, ex);
-        public void Warn(LogContext context, string message, Exception ex = null) => Write(LogLevel.Warn, context, message, ex);
-        public void Error(LogContext context, string message, Exception ex = null) => Write(LogLevel.Error, context, message, ex);
+        public void Debug(LogContext context, string message, Exception ex = null) => Write("Debug", context, message, ex);
+        public void Info(LogContext context, string message, Exception ex = null) => Write("Info", context, message, ex);
+        public void Warn(LogContext context, string message, Exception ex = null) => Write("Warn", context, message, ex);
+        public void Error(LogContext context, string message, Exception ex = null) => Write("Error", context, message, ex);
 
-        private void Write(LogLevel level, LogContext context, string message, Exception ex)
+        /// <summary>
+        /// Log lines go to the trace listeners of the process.
+        /// </summary>
+        private void Write(string level, LogContext context, string message, Exception ex)
         {
-            LogManager.Sink?.Invoke(level, $"{level} [{context}] {Tag}: {message}" + (ex != null ? Environment.NewLine + ex : string.Empty));
+            Trace.WriteLine($"{level} [{context}] {Tag}: {message}" + (ex != null ? Environment.NewLine + ex : string.Empty));
         }
     }
 }
