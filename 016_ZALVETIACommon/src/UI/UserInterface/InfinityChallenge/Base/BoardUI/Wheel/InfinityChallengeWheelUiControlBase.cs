@@ -14,7 +14,7 @@ namespace ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.Wheel
     /// Wheel control that turns a controller-driven rotation into segment-change and stop events
     /// using an id-to-angle map.
     /// </summary>
-    public abstract class InfinityChallengeWheelUiControlBase : UiControl
+    public abstract class InfinityChallengeWheelUiControlBase : Slots.Common.Screen.UiControl
     {
         private WheelController _wheelController;
 
