@@ -5,11 +5,114 @@ using System.Threading.Tasks;
 namespace Evtero
 {
 	/// <summary>
-	/// Waits measured in game time: the milliseconds a frame pulse carries, so a paused or slowed
-	/// pulse holds the wait back. With no pulse the wait runs on the clock.
+	/// Waits and timers measured in game time: the milliseconds a frame pulse carries, so a paused or
+	/// slowed pulse holds them back. With no pulse they run on the clock, and a timer raises Elapsed
+	/// through the synchronization context it was started on (the game thread's, when started there).
 	/// </summary>
-	public class GameTimer
+	public class GameTimer : IDisposable
 	{
+		public enum TimerMode
+		{
+			// Elapsed once, then the timer stops.
+			Single,
+			Countdown = Single,
+			// Elapsed every interval until stopped.
+			Loop
+		}
+
+		private readonly IFramePulse _pulse;
+		private readonly TimerMode _mode;
+		private int _interval;
+		private float _elapsed;
+		private bool _running;
+		private Timer _clock;
+		private SynchronizationContext _context;
+
+		public event Action Elapsed;
+
+		public GameTimer(int milliseconds) : this(milliseconds, null, TimerMode.Single)
+		{
+		}
+
+		public GameTimer(int milliseconds, TimerMode mode) : this(milliseconds, null, mode)
+		{
+		}
+
+		public GameTimer(int milliseconds, IFramePulse pulse, TimerMode mode = TimerMode.Single)
+		{
+			_interval = milliseconds;
+			_pulse = pulse;
+			_mode = mode;
+		}
+
+		/// <summary>
+		/// Counts from 0; a running timer goes on as it is.
+		/// </summary>
+		public void Start()
+		{
+			if (_running)
+				return;
+			_running = true;
+			_elapsed = 0;
+			if (_pulse != null)
+			{
+				_pulse.FramePulsate += OnPulse;
+				return;
+			}
+			_context = SynchronizationContext.Current;
+			int period = _mode == TimerMode.Loop ? Math.Max(_interval, 1) : Timeout.Infinite;
+			_clock = new Timer(_ => OnClock(), null, Math.Max(_interval, 0), period);
+		}
+
+		public void Stop()
+		{
+			if (!_running)
+				return;
+			_running = false;
+			if (_pulse != null)
+				_pulse.FramePulsate -= OnPulse;
+			_clock?.Dispose();
+			_clock = null;
+		}
+
+		/// <summary>
+		/// A new interval, counted again from 0 when the timer runs.
+		/// </summary>
+		public void ResetTo(int milliseconds)
+		{
+			bool running = _running;
+			Stop();
+			_interval = milliseconds;
+			if (running)
+				Start();
+		}
+
+		public void Reset() => ResetTo(_interval);
+
+		public void Dispose() => Stop();
+
+		private void OnPulse(float frameTime)
+		{
+			_elapsed += frameTime;
+			if (_elapsed < _interval)
+				return;
+			if (_mode == TimerMode.Loop)
+				_elapsed -= _interval;
+			else
+				Stop();
+			Elapsed?.Invoke();
+		}
+
+		private void OnClock()
+		{
+			if (_mode != TimerMode.Loop)
+				Stop();
+			if (_context != null)
+				_context.Post(_ => Elapsed?.Invoke(), null);
+			else
+				Elapsed?.Invoke();
+		}
+
 		public static Task Wait(int milliseconds, IFramePulse pulse = null, CancellationToken token = default)
 		{
 			if (pulse == null)

@@ -58,5 +58,27 @@ namespace EngineCore.Tests
 			Assert.True(wait.IsCompletedSuccessfully);
 			Assert.True(cancelled.IsCanceled);
 		}
+	
+		[Fact]
+		public void ASingleTimerFiresOnceALoopEveryIntervalUntilStopped()
+		{
+			var pulse = new ManualFramePulse();
+			var single = new GameTimer(100, pulse, GameTimer.TimerMode.Single);
+			var loop = new GameTimer(100, pulse, GameTimer.TimerMode.Loop);
+			int singles = 0, loops = 0;
+			single.Elapsed += () => singles++;
+			loop.Elapsed += () => loops++;
+			single.Start();
+			loop.Start();
+
+			for (uint frame = 1; frame <= 6; frame++)
+				pulse.Pulsate(frame, 50);
+			Assert.Equal(1, singles);
+			Assert.Equal(3, loops);
+
+			loop.Stop();
+			pulse.Pulsate(7, 200);
+			Assert.Equal(3, loops);
+		}
 	}
 }
