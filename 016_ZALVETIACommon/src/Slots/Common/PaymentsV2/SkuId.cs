@@ -22,6 +22,8 @@ namespace Slots.Common.PaymentsV2
     public enum ProductType
     {
         ColumbusStrikeMegaBombs,
-        ColumbusStrikeTimerDecrease
+        ColumbusStrikeTimerDecrease,
+        TtbSpins,
+        TtbCoins
     }
 }
