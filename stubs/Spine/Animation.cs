@@ -170,25 +170,15 @@ namespace Spine
 		}
 	}
 
-	/// <summary> Crossfade durations between pairs of animations, and the default. </summary>
+	/// <summary> The crossfade duration between animations: the default for every pair. </summary>
 	public class AnimationStateData
 	{
-		private readonly Dictionary<(Animation, Animation), float> _mix = new Dictionary<(Animation, Animation), float>();
-
 		public readonly SkeletonData SkeletonData;
 		public float DefaultMix;
 
 		public AnimationStateData(SkeletonData skeletonData) => SkeletonData = skeletonData;
 
-		public void SetMix(string from, string to, float duration)
-		{
-			_mix[(SkeletonData.FindAnimation(from), SkeletonData.FindAnimation(to))] = duration;
-		}
-
-		public float GetMix(Animation from, Animation to)
-		{
-			return _mix.TryGetValue((from, to), out float duration) ? duration : DefaultMix;
-		}
+		public float GetMix(Animation from, Animation to) => DefaultMix;
 	}
 
 	/// <summary>
@@ -300,20 +290,6 @@ namespace Spine
 			TrackEntry entry = AddAnimation(trackIndex, EmptyAnimation, false, delay <= 0 ? delay - mixDuration : delay);
 			entry.MixDuration = mixDuration;
 			return entry;
-		}
-
-		public void ClearTracks()
-		{
-			for (int i = 0; i < _tracks.Count; i++)
-			{
-				if (_tracks[i] != null)
-				{
-					DisposeQueue(_tracks[i].Next);
-					_tracks[i].MixingFrom?.Dispose();
-					_tracks[i].Dispose();
-					_tracks[i] = null;
-				}
-			}
 		}
 
 		/// <summary> Advances every track: delays, track times, crossfades and queued entries. </summary>
