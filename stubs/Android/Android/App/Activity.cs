@@ -72,10 +72,6 @@ namespace Android.App
             return false;
         }
 
-        /// <summary>Hands a touch to the activity as the host's window does when no view takes it.</summary>
-        public virtual bool DispatchTouchEvent(MotionEvent e) => OnTouchEvent(e);
-        public virtual bool DispatchGenericMotionEvent(MotionEvent e) => OnGenericMotionEvent(e);
-
         /// <summary>The activity's content view, sized to the stand-in device's screen.</summary>
         public View ContentView { get; private set; }
 

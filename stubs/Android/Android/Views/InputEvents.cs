@@ -153,7 +153,6 @@ namespace Android.Views
         }
 
         public MotionEventActions Action { get; }
-        public MotionEventActions ActionMasked => Action & MotionEventActions.Mask;
         public int ActionIndex => ((int)Action & (int)MotionEventActions.PointerIndexMask) >> (int)MotionEventActions.PointerIndexShift;
         public long EventTime { get; }
         public InputDevice Device { get; }
