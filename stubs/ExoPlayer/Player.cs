@@ -53,7 +53,6 @@ namespace Com.Google.Android.Exoplayer2
     {
         public const int TypeSource = 0;
         public const int TypeRenderer = 1;
-        public const int TypeUnexpected = 2;
 
         ExoPlaybackException(int type, Java.Lang.Throwable cause) : base(cause) { Type = type; }
 
