@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -14,6 +15,8 @@ namespace Melretix.Threading.Tasks
 
         ConfiguredTaskAwaitable<TResult> ConfigureAwait<TResult>(Task<TResult> task, bool continueOnCapturedContext);
 
+        Task ContinueWith(Task task, Action<Task> continuationAction);
+        Task<TResult> ContinueWith<TResult>(Task task, Func<Task, TResult> continuationFunction, TaskContinuationOptions continuationOptions);
         Task Delay(int millisecondsDelay);
 
         Task Delay(int millisecondsDelay, CancellationToken cancellationToken);

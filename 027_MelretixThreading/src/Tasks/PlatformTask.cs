@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -23,6 +24,16 @@ namespace Melretix.Threading.Tasks
         public static ConfiguredTaskAwaitable<TResult> ConfigureAwaitSafe<TResult>(this Task<TResult> task, bool continueOnCapturedContext = true)
         {
             return PlatformTaskImpl.ConfigureAwait(task, continueOnCapturedContext);
+        }
+
+        public static Task ContinueWithSafe(this Task task, Action<Task> continuationAction)
+        {
+            return PlatformTaskImpl.ContinueWith(task, continuationAction);
+        }
+
+        public static Task<TResult> ContinueWithSafe<TResult>(this Task task, Func<Task, TResult> continuationFunction, TaskContinuationOptions continuationOptions)
+        {
+            return PlatformTaskImpl.ContinueWith(task, continuationFunction, continuationOptions);
         }
 
         public static Task Delay(int millisecondsDelay)
