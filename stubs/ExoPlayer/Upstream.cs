@@ -1,6 +1,6 @@
 // Stand-in for Com.Google.Android.Exoplayer2.Upstream: data sources and their factories, the data
 // spec of a read and the bandwidth meter. The default data source reads files and http(s) URLs of
-// the host (through .NET's file and HTTP classes); the meter counts the bytes its transfers move.
+// the host (through .NET's file and HTTP classes); the meter keeps the initial bitrate estimate.
 using System;
 using System.IO;
 using System.Net.Http;
@@ -52,17 +52,12 @@ namespace Com.Google.Android.Exoplayer2.Upstream
     [Register("com/google/android/exoplayer2/upstream/DefaultBandwidthMeter", DoNotGenerateAcw = true)]
     public sealed class DefaultBandwidthMeter : Java.Lang.Object, ITransferListener
     {
-        long bytes;
-
         DefaultBandwidthMeter(long initialBitrateEstimate) { BitrateEstimate = initialBitrateEstimate; }
 
         public long BitrateEstimate { get; }
-        internal long TotalBytesTransferred => bytes;
 
         public void OnBytesTransferred(IDataSource source, DataSpec dataSpec, bool isNetwork, int bytesTransferred)
         {
-            if (isNetwork)
-                System.Threading.Interlocked.Add(ref bytes, bytesTransferred);
         }
 
         [Register("com/google/android/exoplayer2/upstream/DefaultBandwidthMeter$Builder", DoNotGenerateAcw = true)]
