@@ -70,7 +70,7 @@ namespace Evtero
 			Random = new Random(seed);
 			// Xorshift never leaves zero, so a zero seed is moved to 1.
 			XorshiftRandom = new XorshiftRandom(seed == 0 ? 1 : seed);
-			MediaProviders = new PlatformMediaProviders(platform);
+			MediaProviders = new Evtero.Media.DefaultMediaProviders(platform);
 			RenderSupport = new RenderSupport(this);
 			AudioSupport = new AudioSupport(AudioDevice);
 
@@ -316,38 +316,6 @@ namespace Evtero
 			_renderContext?.Dispose();
 			RenderSupport.Dispose();
 			AudioSupport.Dispose();
-		}
-
-		/// <summary>
-		/// Providers registered on the game first, then the platform's own.
-		/// </summary>
-		private sealed class PlatformMediaProviders : MediaProviders
-		{
-			private readonly IPlatform _platform;
-			private readonly Dictionary<Type, object> _providers = new Dictionary<Type, object>();
-
-			public PlatformMediaProviders(IPlatform platform)
-			{
-				_platform = platform;
-			}
-
-			protected override object GetproviderByType(Type type)
-			{
-				lock (_providers)
-				{
-					if (_providers.TryGetValue(type, out var provider))
-						return provider;
-				}
-				return _platform.GetMediaProvider(type);
-			}
-
-			public override void AddProvider(Type type, object provider)
-			{
-				lock (_providers)
-				{
-					_providers[type] = provider;
-				}
-			}
 		}
 	}
 }

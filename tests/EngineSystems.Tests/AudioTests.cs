@@ -267,5 +267,36 @@ namespace EngineSystems.Tests
 			Assert.Equal((byte)100, buffer[0]);
 			Assert.Throws<System.IO.InvalidDataException>(() => new WavAudioDecoder(new System.IO.MemoryStream(System.Text.Encoding.ASCII.GetBytes("RIFF\0\0\0\0WAVEdata\0\0\0\0"))));
 		}
+			[Fact]
+		public void WavSoundFromTheGamesContentPlaysOnTheGamesAudio()
+		{
+			string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sound-" + Guid.NewGuid().ToString("N"));
+			System.IO.Directory.CreateDirectory(folder);
+			try
+			{
+				byte[] pcm = PcmGenerator.Generate(new SoundDescription { Format = Mono16, Duration = 0.05f, LeftMonoChannel = new Sine() });
+				System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, "beep.wav"), Wav(Mono16, pcm).ToArray());
+				using var platform = new Evtero.Platform.Null.NullPlatform(new Evtero.Platform.Null.NullPlatformOptions { CurrentDirectory = folder });
+				using var game = new Evtero.DefaultGame(platform, 1);
+				System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+				using var content = new Evtero.Content.ContentManager(game, new Evtero.Storage.FileStorage(folder));
+
+				SoundResource sound = content.Load<SoundResource>("beep.wav");
+
+				Assert.Equal(Mono16, sound.Format);
+				var marshaller = new QueueMarshaller();
+				var player = new SoundPlayer(game.AudioSupport, marshaller) { SoundResource = sound };
+				bool finished = false;
+				player.PlayingFinished += () => finished = true;
+				Assert.True(player.Play());
+				Assert.True(marshaller.PumpUntil(() => finished));
+				Assert.Equal(PlayerState.Stopped, player.State);
+				player.Dispose();
+			}
+			finally
+			{
+				System.IO.Directory.Delete(folder, true);
+			}
+		}
 	}
 }
