@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using SignIn.Tests;
+using StandIns;
+using UserService.Authenticators;
+
+namespace Servers.Tests
+{
+    public class SignInTests
+    {
+        [Fact]
+        public async Task TheFacadeSignsInAsAGuestAndARestartedClientRefreshesItsSession()
+        {
+            await using var server = await UserServiceServer.StartAsync(0);
+            var folder = UserServiceHost.NewFolder();
+            var host = new UserServiceHost(server.Url, folder);
+
+            Assert.True(await host.Facade.LoginAsync(new InstallationTokenOrDeviceId(UserServiceHost.ClientType), CancellationToken.None));
+            Assert.Null(await host.Tracked.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+            var user = await host.Facade.GetUserInfoAsync(CancellationToken.None);
+            Assert.StartsWith("user-", user.userId);
+            Assert.Single(server.TrackedLogins);
+
+            var restarted = new UserServiceHost(server.Url, folder);
+            await restarted.Facade.ReloginAsync(CancellationToken.None);
+            Assert.NotEqual(host.SessionTokens[0], Assert.Single(restarted.SessionTokens));
+            Assert.Equal(user.userId, (await restarted.Facade.GetUserInfoAsync(CancellationToken.None)).userId);
+        }
+
+        [Fact]
+        public async Task TheElleZoWidgetSignsInAndARestartedClientRefreshesTheSession()
+        {
+            await using var server = await ElleZoServer.StartAsync(0);
+            var folder = UserServiceHost.NewFolder();
+            var first = await new ElleZoHost(server.Url, folder).ElleZo.Authenticate();
+
+            var restarted = new ElleZoHost(server.Url, folder, refreshOnEachSilentAuthentication: true);
+            var refreshed = await restarted.ElleZo.Authenticate();
+            Assert.NotEqual(first.Token, refreshed.Token);
+            Assert.Equal(0, restarted.Browser.DialogsOpened);
+            Assert.Contains(refreshed.Token, File.ReadAllText(restarted.SessionFile));
+        }
+    }
+}
