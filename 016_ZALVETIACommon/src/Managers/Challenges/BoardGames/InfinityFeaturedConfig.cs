@@ -1,12 +1,8 @@
 namespace ZALVETIA.Common.Managers.Challenges.BoardGames
 {
     using System.Collections.ObjectModel;
-    using ZALVETIA.Common.ChallengesConfigRemote;
-    using ZALVETIA.Common.Managers.RemoteConfigManager;
     using ZALVETIA.Common.Model.Challenges.Infinity;
-    using ZALVETIA.Common.SLA;
     using Slots.Common.FeatureChecker;
-    using Slots.Common.RemoteConfig.Model.ChallengesConfig;
     using Slots.Common.RemoteResource.Assets.Model;
     using Slots.Common.API.Model.Challenges;
 

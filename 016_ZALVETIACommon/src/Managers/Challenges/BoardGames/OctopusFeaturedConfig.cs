@@ -1,11 +1,7 @@
 namespace ZALVETIA.Common.Managers.Challenges.BoardGames
 {
-    using ZALVETIA.Common.ChallengesConfigRemote;
-    using ZALVETIA.Common.Managers.RemoteConfigManager;
     using ZALVETIA.Common.Model.Challenges.Infinity;
-    using ZALVETIA.Common.SLA;
     using Slots.Common.FeatureChecker;
-    using Slots.Common.RemoteConfig.Model.ChallengesConfig;
     using Slots.Common.RemoteResource.Assets.Model;
     using System.Collections.ObjectModel;
     using Slots.Common.API.Model.Challenges;

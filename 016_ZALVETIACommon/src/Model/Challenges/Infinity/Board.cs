@@ -30,9 +30,9 @@ namespace ZALVETIA.Common.Model.Challenges.Infinity
             SpotCount = boardInfo.SpotCount;
             SegmentCount = boardInfo.SegmentCount;
             Spots = boardInfo.Spots;
-            // The board type is the board id cast to the enum, falling back to Unknown for ids
+            // The board type is the board id cast to the enum, falling back to Undefined for ids
             // with no member.
-            BoardType = Enum.IsDefined(typeof(InfinityChallengeBoardType), boardInfo.Id) ? (InfinityChallengeBoardType)boardInfo.Id : InfinityChallengeBoardType.Unknown;
+            BoardType = Enum.IsDefined(typeof(InfinityChallengeBoardType), boardInfo.Id) ? (InfinityChallengeBoardType)boardInfo.Id : InfinityChallengeBoardType.Undefined;
             Reward = null;
             Progress = null;
         }

@@ -1,6 +1,5 @@
 using Evtero.Ext;
 using Newtonsoft.Json.Linq;
-using Slots.Common.API.Model.Bundle;
 using Slots.Common.API.Model.Collectibles;
 using Slots.Common.API.Model.InfinityChallenge;
 using Slots.Common.API.Model.LotteryTickets;

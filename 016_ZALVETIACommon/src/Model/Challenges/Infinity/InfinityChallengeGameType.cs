@@ -3,10 +3,18 @@ using Evtero.Ext;
 namespace ZALVETIA.Common.Model.Challenges.Infinity
 {
     /// <summary>
-    /// There is no zero member, so a default instance holds 0, which matches no named game.
+    /// Zero (Undefined) is what a type the server names and no member matches falls back to.
     /// </summary>
     public enum InfinityChallengeGameType
     {
+        Undefined = 0,
+
+        /// <summary>
+        /// A challenge chase's summary.
+        /// </summary>
+        [Value("chase")]
+        Chase = 5,
+
         /// <summary>
         /// Christmas
         /// </summary>

@@ -23,8 +23,8 @@ namespace ZALVETIA.Common.Model.Challenges.Infinity
         {
             Id = locationInfo.Id;
             // The location type is the id itself cast to the enum; ids with no matching member map
-            // to Unknown instead of an undefined enum value.
-            LocationType = Enum.IsDefined(typeof(InfinityChallengeLocationType), locationInfo.Id) ? (InfinityChallengeLocationType)locationInfo.Id : InfinityChallengeLocationType.Unknown;
+            // to Undefined instead of a number with no member.
+            LocationType = Enum.IsDefined(typeof(InfinityChallengeLocationType), locationInfo.Id) ? (InfinityChallengeLocationType)locationInfo.Id : InfinityChallengeLocationType.Undefined;
             Name = locationInfo.Name;
             // Status stays null until the first progress update arrives, so null means progress
             // was never loaded.

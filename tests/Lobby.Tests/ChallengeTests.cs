@@ -1,0 +1,109 @@
+using System.Collections.Generic;
+using System.Linq;
+using Evtero;
+using Evtero.Ext;
+using Evtero.Fsm;
+using Evtero.Platform.Null;
+using Evtero.Rules;
+using Evtero.Scene.V3;
+using Evtero.Scene.V3.Widgets;
+using Slots.Common.API.Model.InfinityChallenge;
+using Xunit;
+using ZALVETIA.Common.Managers.Challenges.BoardGames;
+using ZALVETIA.Common.Model.Challenges.Infinity;
+using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.InfinityGame.Map.Locations;
+
+namespace Lobby.Tests
+{
+    /// <summary>
+    /// Blank placeholder scenes: engine nodes with the ids a control looks up, each state machine
+    /// moving to the state an event names.
+    /// </summary>
+    internal static class BlankScene
+    {
+        public static T Node<T>(T node, string id, params AbstractNode[] children) where T : ContainerNode
+        {
+            node.Id = id;
+            foreach (var child in children)
+            {
+                node.AddChild(child);
+            }
+            return node;
+        }
+
+        public static T WithStates<T>(T node, params string[] states) where T : ControlNode
+        {
+            var machine = new ExclusiveState();
+            var all = states.Select(s => new ExclusiveState(machine) { Id = s }).ToList();
+            foreach (var from in all)
+            {
+                foreach (var to in all)
+                {
+                    new RuleTransition(to, from) { Rule = new ParameterRule<string>(to.Id) };
+                }
+            }
+            node.StateMachine = machine;
+            machine.Start();
+            return node;
+        }
+    }
+
+    public class ChallengeTests
+    {
+        [Fact]
+        public void InfinityMapShowsTheBoardsProgressFromTheServersDtos()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new DefaultGame(platform, 1);
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+
+            var config = new InfinityFeaturedConfig();
+            var buttons = Enumerable.Range(0, 6)
+                .Select(i => BlankScene.WithStates(BlankScene.Node(new ButtonNode(game), "boardButton_" + i), "init", "dis", "up", "completed"))
+                .ToList();
+            var scene = BlankScene.Node(new ContainerNode(game), "root",
+                BlankScene.Node(new ControlNode(game), "main_scene",
+                    Enumerable.Range(0, 6).Select(i => (AbstractNode)BlankScene.Node(new ControlNode(game), "loc_" + i, buttons[i])).ToArray()));
+            var map = new LocationUiControl(scene, config);
+            map.Initialize();
+
+            var gameDto = new InfinityChallengeGames
+            {
+                Id = 1,
+                Type = "four_elements_infinity",
+                Locations = new List<LocationInfo>
+                {
+                    new LocationInfo { Id = 18, Boards = config.BoardTypesCollection.Select(b => new BoardInfo { Id = (int)b }).ToList() }
+                }
+            };
+            var challenge = new InfinityChallengeGame(gameDto);
+            Assert.Equal(InfinityChallengeGameType.FourElementsInfinity, challenge.Type);
+
+            challenge.UpdateProgressInfo(new InfinityChallengeGamesProgressResponse
+            {
+                Locations = new List<LocationProgressInfoResponse>
+                {
+                    new LocationProgressInfoResponse
+                    {
+                        Id = 18,
+                        Status = "IN_PROGRESS",
+                        Boards = new List<BoardProgressInfoResponse>
+                        {
+                            new BoardProgressInfoResponse { Id = (int)config.BoardTypesCollection[0], Status = "COMPLETED", RewardInfo = new BoardRewardInfoResponse() },
+                            new BoardProgressInfoResponse { Id = (int)config.BoardTypesCollection[1], Status = "IN_PROGRESS", Option = "MISSION", RewardInfo = new BoardRewardInfoResponse() }
+                        }
+                    }
+                }
+            });
+            var location = challenge.Locations.Single();
+            Assert.Equal(InfinityChallengeStatus.InProgress, location.Status);
+
+            map.InitializeData(location);
+
+            Assert.True(buttons[0].IsInState("completed"));
+            Assert.True(buttons[1].IsInState("up"));
+            Assert.True(buttons[2].IsInState("dis"));
+            Assert.True(buttons[5].IsInState("dis"));
+        }
+    }
+}
