@@ -1,6 +1,5 @@
 using Evtero.Scene.V3;
 using Evtero.Ext;
-using Slots.Common.Widgets;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

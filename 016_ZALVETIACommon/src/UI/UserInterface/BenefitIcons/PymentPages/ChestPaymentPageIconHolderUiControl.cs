@@ -2,11 +2,10 @@ using Evtero.Ext;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Layout;
-using Evtero.Scene.V3.Texts;
 using Slots.Common.RewardsCommon;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
-using Slots.Common.Session.PeriodicEvents.Types.Quests;
+using LayoutElementUiControlBase = Slots.Common.Screen.LayoutElementUiControl;
 
 namespace ZALVETIA.Common.UI.UserInterface.BenefitIcons.PymentPages
 {
