@@ -5,8 +5,9 @@ namespace ZALVETIA.Common.UserInterface
 {
     /// <summary>
     /// A screen shown as a whole (a lobby, a plugin's screen, a toast).
+    /// It handles the back button while shown.
     /// </summary>
-    public interface IScreen : ISceneObjectHolder, IDisposable
+    public interface IScreen : ISceneObjectHolder, INavigationBackSupport, IDisposable
     {
     }
 }

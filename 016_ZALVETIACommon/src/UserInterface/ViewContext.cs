@@ -1,8 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using ZALVETIA.Common.Model.Utils;
-using ZALVETIA.Common.UserInterface.Navigation;
 using ZALVETIA.Common.UserInterface.Popups;
 using ZALVETIA.Common.UserInterface.ShowingProcessors;
 using Evtero;
@@ -10,7 +10,6 @@ using Evtero.Components;
 using Evtero.Content;
 using Evtero.Ext.Scene;
 using Evtero.Models;
-using Evtero.Scene.Common;
 using Evtero.Scene.V2;
 using Evtero.Scene.V2ToV3Migration;
 using Evtero.Scene.V3;
@@ -355,7 +354,7 @@ namespace ZALVETIA.Common.UserInterface
 			sceneObject.Game.Platform.GameThreadEnvironment.Marshal(delegate
 			{
 				// The mode name is stored as the container's tag.
-				fadeSceneObject.Tag = mode.ToString();
+				fadeSceneObject.Tags = new Dictionary<string, object> { { "Tag", mode.ToString() } };
 				_componentManager.Add(fadeSceneObject, new ComponentOption
 				{
 					Mode = mode

@@ -27,7 +27,7 @@ namespace ZALVETIA.Common.Model.Utils
 
 			// Farthest offset the content can scroll to; e.g. content 1000 wide in a 400-wide area
 			// gives 600.
-			var ultimatePosition = new Vector2D(scrollArea.ContentSize.Size.Width - scrollArea.Size.Width, scrollArea.ContentSize.Size.Height - scrollArea.Size.Height);
+			var ultimatePosition = new Vector2D(scrollArea.ContentSize.Size().Width - scrollArea.Size.Width, scrollArea.ContentSize.Size().Height - scrollArea.Size.Height);
 			var initialPosition = Vector2D.Zero;
 
 			// Both axes step together, so the loop stops as soon as either axis passes its limit;

@@ -1,5 +1,6 @@
 using Evtero;
 using Evtero.Platform;
+using Slots.Common.Utils;
 
 namespace Slots.Common
 {
@@ -12,5 +13,10 @@ namespace Slots.Common
             : base(platform)
         {
         }
+
+        /// <summary>
+        /// The screen that the lobby and its popups lay out on.
+        /// </summary>
+        public DeviceScreen DeviceScreen { get; } = new DeviceScreen();
     }
 }

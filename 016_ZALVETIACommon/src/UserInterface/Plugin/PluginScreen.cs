@@ -1,17 +1,12 @@
 using System;
 using System.Threading.Tasks;
 using ZALVETIA.Common.UserInterface.Contests;
-using ZALVETIA.Common.UserInterface.Navigation.Mouse;
 using Evtero;
 using Evtero.Scene.V2;
 using Slots.Common;
 using Slots.Common.Machines;
-using Slots.Common.Machines.Managers.States;
 using Slots.Common.Navigation;
 using Slots.Common.Scene.Components;
-using Slots.Common.Stores;
-using Slots.Common.UserInterface;
-using Messenger = Slots.Common.Messenger;
 
 namespace ZALVETIA.Common.UserInterface.Plugin
 {

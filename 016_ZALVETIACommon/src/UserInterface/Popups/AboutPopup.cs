@@ -1,9 +1,9 @@
 using ZALVETIA.Common.Model.CustomerSupport;
 using Evtero;
 using Evtero.Ext;
+using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
-using Evtero.Utils.Tools;
 using Slots.Common;
 using Slots.Common.Config;
 using Slots.Common.Machines;

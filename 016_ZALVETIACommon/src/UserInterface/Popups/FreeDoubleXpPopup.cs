@@ -1,9 +1,10 @@
 using ZALVETIA.Common.UserInterface.Popups.TotalRewardSocial;
 using Evtero;
 using Evtero.Ext;
+using Evtero.Utils;
+using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
-using Evtero.Utils.Tools;
 using Slots.Common.Managers.TotalRewardSocial;
 using Slots.Common.Scene.Resources;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Core.Utils;
 using Evtero;
 using Evtero.Scene.V2;
-using Evtero.Utils.Tools;
 using Slots.Common.Exceptions;
 using Slots.Common.Machines;
 using Slots.Common.Scene.Resources;

@@ -1,8 +1,8 @@
 using Evtero;
 using Evtero.Ext;
+using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
-using Evtero.Utils.Tools;
 using Slots.Common.Scene.Resources;
 using System;
 

@@ -4,7 +4,6 @@ using Evtero;
 using Evtero.Ext;
 using Slots.Common;
 using Evtero.Content;
-using Evtero.Logging;
 using Evtero.Scene.V2;
 
 namespace ZALVETIA.Common.UserInterface.Popups

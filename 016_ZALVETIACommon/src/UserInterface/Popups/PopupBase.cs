@@ -1,4 +1,5 @@
 using System;
+using Evtero;
 using Evtero.Content;
 using Evtero.Scene.V2;
 using Slots.Common;
@@ -68,6 +69,22 @@ namespace ZALVETIA.Common.UserInterface.Popups
 
         protected virtual void CenterPopup(bool force = false)
         {
+        }
+
+        /// <summary>
+        /// On a portrait screen, a popup whose scene is wider than the screen is scaled down about
+        /// its origin (where CenterPopup put it) to the screen's width.
+        /// </summary>
+        protected void CenterForPortrait(SceneObject sceneObject)
+        {
+            RectangleF screen = Game.DeviceScreen.LobbyCoordinateSystem;
+            float width = _sceneObject.Size.Width;
+            if (screen.Height <= screen.Width || width <= screen.Width)
+            {
+                return;
+            }
+            float scale = screen.Width / width;
+            sceneObject.TransformModel.Scale = new Vector2D(scale, scale);
         }
 
         protected virtual void OnInitialized()

@@ -8,8 +8,6 @@ using Evtero.Ext;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
-using Evtero.Scene.V3.Xml;
-using Evtero.Scene.Common;
 using ZALVETIA.Common.UserInterface.Factory;
 
 namespace ZALVETIA.Common.UserInterface.Popups

@@ -1,5 +1,4 @@
 using Evtero;
-using Evtero.Ext.Extensions;
 using Evtero.Ext.Scene;
 using Evtero.Ext.Utils;
 using Evtero.Scene.V2;

@@ -1,5 +1,6 @@
 using Evtero;
 using Evtero.Ext.Scene;
+using Evtero.Components;
 using Evtero.Scene.V3;
 using Evtero.Utils;
 

@@ -1,5 +1,4 @@
 using Evtero;
-using Evtero.Ext.Extensions;
 using Evtero.Ext.Utils;
 using Evtero.Scene.V2;
 using Evtero.Scene.V3;
