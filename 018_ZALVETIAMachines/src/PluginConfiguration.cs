@@ -1,15 +1,12 @@
 using ZALVETIA.Common.UI;
 using Evtero;
 using Evtero.Content;
-using Evtero.Serialization;
-using Evtero.Serialization.Format;
 using Evtero.Storage;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Slots.Common;
 using Slots.Common.DeviceInfo;
 using Slots.Common.Machines;
-using Slots.Common.XmlFileDataManager;
 using System.Collections.Generic;
 using System.IO;
 using Evtero.Xml;

@@ -1,14 +1,8 @@
-using ZALVETIA.Machines.BigWinEffect;
-using ZALVETIA.Machines.Content;
 using ZALVETIA.Machines.Shared;
-using ZALVETIA.Machines.SlotBackground;
 using ContentSystem;
 using ReelsEngine.V2ToV3Migration;
-using ReelsEngine.V2ToV3Migration.GameComponents;
-using ReelsEngine.V2ToV3Migration.Interfaces;
 using Slots.Common.Machines;
 using Evtero.Audio;
-using Evtero.Audio.Sound3D;
 using Evtero.Platform;
 using System.Collections.Generic;
 using Evtero.Scene.V2;

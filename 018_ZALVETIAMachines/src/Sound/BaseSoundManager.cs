@@ -13,8 +13,6 @@ using Evtero.Storage;
 using Evtero.Threading;
 using Evtero.Xml;
 using Slots.Common.DeviceInfo;
-using Evtero.Threading.CrossThreadManager;
-using Evtero.Storage.V1;
 using Slots.Common.Utils;
 
 namespace ZALVETIA.Machines.Sound

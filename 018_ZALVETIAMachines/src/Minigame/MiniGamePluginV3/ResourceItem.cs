@@ -6,7 +6,6 @@ using Evtero.Content;
 using Evtero.Resource.Scene.V2;
 using Evtero.Utils;
 
-using ZALVETIA.Machines.Content;
 using System;
 
 namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3

@@ -6,7 +6,6 @@ using Slots.Common.API.Model.Machine;
 using ReelsEngine.V2ToV3Migration;
 using Evtero.Events;
 using Evtero.Fsm;
-using Evtero.Fsm.V2.Actions;
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Sound;
 using Evtero.Models;

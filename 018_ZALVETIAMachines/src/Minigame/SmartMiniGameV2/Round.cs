@@ -14,7 +14,6 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
     using Evtero.Resource.Scene.V2;
     using Evtero.Scene.V2.Builders.V2;
     using Evtero.Xml;
-    using Evtero.Components.Animations;
 
     using ReelsEngine;
     using ReelsEngine.V2ToV3Migration;
@@ -28,7 +27,6 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
     using Evtero.Scene.V2;
     using Evtero.Ext.Utils;
     using Evtero.Ext;
-    using Evtero.Resource.Shared.V3;
 
     /// <summary>
     /// Описывает раунд применимый в бонус-игре.

@@ -15,7 +15,6 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
 	using ReelsEngine;
 	using ReelsEngine.V2ToV3Migration;
 	using XLog;
-	using Evtero.Scene.V2.Extensions;
 	using Slots.Common.Utils;
 
     /// <summary>

@@ -12,9 +12,6 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
     using ReelsEngine;
     using ReelsEngine.V2ToV3Migration;
     using XLog;
-    using Evtero.Scene.V2.Extensions;
-    using ReelsEngine.V2ToV3Migration.SettingsConverter;
-    using Evtero.Domain;
 
     /// <summary>
     /// Содержит состояния итемов.

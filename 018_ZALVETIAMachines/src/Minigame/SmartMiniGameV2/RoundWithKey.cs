@@ -12,9 +12,6 @@ using Evtero.Xml;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
-using Slots.Common.Scene.V2;
-using ZALVETIA.Common.UI.Window;
-using Slots.Common.Minigames.V2.Action;
 
 namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
 {

@@ -8,8 +8,6 @@ using Evtero.Content;
 using Evtero.Events;
 using Evtero.Scene.V2;
 using Slots.Common.Machines;
-using Slots.Common.Machines.V2;
-using Slots.Common.Minigames.V2;
 using System;
 
 namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2

@@ -3,7 +3,6 @@ using System.Linq;
 using Evtero.Components;
 using Evtero.Content;
 using Evtero.Scene.V2;
-using Evtero.Scene.V2.Builders.Factories;
 using Evtero.Xml;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;

@@ -5,7 +5,6 @@ using Evtero.Scene.V2.Builders.V2;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
-using Slots.Common.API.Model.Messages;
 using Slots.Common.Machines;
 
 namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2

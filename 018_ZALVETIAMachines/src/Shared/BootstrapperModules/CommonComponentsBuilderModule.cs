@@ -7,7 +7,6 @@ using ZALVETIA.Machines.Slot.Factory.Components;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.ReelNetAPI;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ZALVETIA.Machines.Slot.SoundsComponents;
 using Evtero;
 using ReelsEngine;
 using ReelsEngine.BaseGame.ReelNetAPI;

@@ -1,5 +1,4 @@
 using System;
-using ZALVETIA.Machines.Shared.Managers.BetsData;
 
 namespace ZALVETIA.Machines.Shared.Managers
 {

@@ -1,7 +1,5 @@
 using System.Threading;
 using System.Threading.Tasks;
-using Slots.Common.BlockingAction;
-using Slots.Common.Controllers;
 
 namespace ZALVETIA.Machines.Shared.Popups
 {

@@ -6,7 +6,6 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
-using Evtero.V1.Actions;
 using ReelsEngine.BaseGame.ActionPlans;
 using ReelsEngine.V2ToV3Migration;
 

@@ -1,5 +1,4 @@
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
-using ZALVETIA.Machines.Slot.Machine;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ReelsEngine.V2ToV3Migration;
 

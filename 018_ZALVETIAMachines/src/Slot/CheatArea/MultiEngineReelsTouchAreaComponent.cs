@@ -1,7 +1,5 @@
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
-using ZALVETIA.Machines.Slot.Machine;
 using ZALVETIA.Machines.Slot.MultiEngine;
-using ZALVETIA.Machines.Slot.MultiEngine.Lines;
 using Evtero.Input;
 
 namespace ZALVETIA.Machines.Slot.CheatArea

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
-using ZALVETIA.Machines.Slot.Events.FeatureBlastEvents;
 using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.MultiEngine.ActivityDetectors.FreeSpins;
 using ReelsEngine;
@@ -10,7 +9,6 @@ using ReelsEngine.BaseGame.GameStateMachine.States;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
-using Slots.Common.SlotUi.FeatureBlast;
 using Slots.Common.Utils;
 using Evtero.Components;
 

@@ -2,8 +2,6 @@ using Slots.Common;
 using Slots.Common.FeatureChecker;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
-using Slots.Common.SlotUi.Footer;
-using Slots.Common.SpinSkin;
 using ZALVETIA.Machines.Slot.Factory;
 using ZALVETIA.Machines.Slot.SlotCommon;
 

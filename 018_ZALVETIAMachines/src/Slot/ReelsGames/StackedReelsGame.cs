@@ -2,7 +2,6 @@ using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.Config;
 using ReelsEngine.BaseGame.GameStateMachine;
-using ReelsEngine.BaseGame.GameStateMachine.ProcessStates;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Evtero;
 using Evtero.Actions;

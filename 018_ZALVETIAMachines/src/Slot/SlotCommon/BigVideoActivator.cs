@@ -5,7 +5,6 @@ using Evtero.Components;
 using Evtero.Ext;
 using Evtero.Fsm;
 using Evtero.Events;
-using Evtero.Scene.Common;
 
 using Evtero.Scene.V2;
 using Evtero.Scene.V3;

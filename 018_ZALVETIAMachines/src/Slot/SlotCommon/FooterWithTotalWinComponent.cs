@@ -3,7 +3,6 @@ using Slots.Common;
 using Slots.Common.FeatureChecker;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
-using Slots.Common.SpinSkin;
 
 namespace ZALVETIA.Machines.Slot.SlotCommon
 {

@@ -1,7 +1,5 @@
 using ZALVETIA.Machines.Slot.Footer;
 using Evtero.Scene.V3;
-using Slots.Common.SlotUi.Footer;
-using Slots.Common.SlotUi.Footer.Portrait;
 
 namespace ZALVETIA.Machines.Slot.SlotCommon
 {

@@ -1,6 +1,3 @@
-using ZALVETIA.Machines.Slot.Chests;
-using ZALVETIA.Machines.Slot.Extensions;
-using ZALVETIA.Machines.Slot.Scatter;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.V2ToV3Migration;
 using Evtero;
@@ -10,10 +7,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Slots.Common.Machines;
-using ZALVETIA.Machines.Shared.Slot.Scatter;
 using Slots.Common.Utils;
 using ContentSystem.Scenes;
-using Evtero.Scene.Common;
 
 namespace ZALVETIA.Machines.Slot.SlotCommon
 {

@@ -2,7 +2,6 @@ using ZALVETIA.Machines.Slot.Footer;
 using Slots.Common.Scene.Resources;
 using Slots.Common;
 using Slots.Common.StagesBase;
-using ZALVETIA.Machines.Shared.Slot.RespinsSlot;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;

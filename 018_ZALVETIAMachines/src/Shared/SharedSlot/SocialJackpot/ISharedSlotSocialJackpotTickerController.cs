@@ -1,5 +1,4 @@
 using System;
-using Slots.Common.Controllers;
 
 namespace ZALVETIA.Machines.Shared.SharedSlot.SocialJackpot
 {

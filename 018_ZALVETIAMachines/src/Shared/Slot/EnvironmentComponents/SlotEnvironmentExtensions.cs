@@ -1,4 +1,3 @@
-using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Slot.Factory.Components;
 
 namespace ZALVETIA.Machines.Shared.Slot.EnvironmentComponents

@@ -3,7 +3,6 @@ using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Actions.Lines;
 using ZALVETIA.Machines.Slot.Actions.Sounds;
 using Evtero.Actions;
-using Evtero.Actions.Extensions;
 using Evtero.Actions.Interval;
 using ReelsEngine.BaseGame.Config;
 using ReelsEngine.BaseGame.ReelNetAPI;

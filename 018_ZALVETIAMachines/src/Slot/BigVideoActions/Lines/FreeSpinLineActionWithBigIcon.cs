@@ -4,7 +4,6 @@ using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Actions.Lines;
 using ZALVETIA.Machines.Slot.Actions.Sounds;
 using ZALVETIA.Machines.Slot.LineAllocator;
-using Evtero.Colors;
 using ReelsEngine.BaseGame.Config;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.Lines;
@@ -14,7 +13,6 @@ using ReelsEngine.V2ToV3Migration;
 namespace ZALVETIA.Machines.Slot.BigVideoActions.Lines
 {
     using ReelsEngine;
-    using ReelsEngine.ReelsSceneObjects.Items;
 
     /// <summary>
     /// Free spin win: like auto spin, but lines blink with the colouring taken from the line lists.

@@ -1,8 +1,6 @@
-using ZALVETIA.Machines.Slot.LineAllocator.Builders;
 using Evtero.Components;
 using Evtero.Polyline;
 using ReelsEngine.Lines;
-using ReelsEngine.SWFModels.Lines;
 using Slots.Common.Machines;
 
 namespace ZALVETIA.Machines.Slot.Common.LineModel

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using ZALVETIA.Machines.Shared.Slot.Common.Extensions;
 using Slots.Common.API.Model.Machine;
 
 namespace ZALVETIA.Machines.Slot.Components.BoardGame

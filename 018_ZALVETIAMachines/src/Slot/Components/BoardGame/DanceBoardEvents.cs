@@ -1,4 +1,3 @@
-using ZALVETIA.Machines.Shared.Slot.Common.Events;
 
 namespace ZALVETIA.Machines.Slot.Components.BoardGame
 {

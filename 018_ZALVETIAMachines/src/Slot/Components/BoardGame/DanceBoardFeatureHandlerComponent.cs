@@ -1,13 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ZALVETIA.Machines.Shared.Slot.Common.Events;
 using ZALVETIA.Machines.Shared.Slot.Events.FeatureEvents;
-using ZALVETIA.Machines.Slot.Components.BoardGame.Interactions;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common;
-using Slots.Common.Components;
 
 namespace ZALVETIA.Machines.Slot.Components.BoardGame
 {

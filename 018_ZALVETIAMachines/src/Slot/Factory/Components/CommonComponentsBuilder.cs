@@ -4,11 +4,9 @@ using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.ExtraWinsComponents;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ZALVETIA.Machines.Slot.SoundsComponents;
 using ZALVETIA.Machines.VideoSlot;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
 using System.Collections.Generic;
-using ZALVETIA.Machines.Slot.CustomCheat;
 using Evtero;
 
 namespace ZALVETIA.Machines.Slot.Factory.Components

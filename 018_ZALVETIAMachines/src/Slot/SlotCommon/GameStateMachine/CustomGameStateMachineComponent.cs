@@ -2,7 +2,6 @@ using System;
 using ReelsEngine.BaseGame.GameStateMachine;
 using ReelsEngine.BaseGame.GameStateMachine.States;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.Softlaunch.GameStateMachine.States;
 
 namespace ZALVETIA.Machines.Slot.SlotCommon.GameStateMachine
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using ZALVETIA.Machines.Slot.Actions.Stop;
 using Evtero;
 using Evtero.Actions.Interval;
 using ReelsEngine;

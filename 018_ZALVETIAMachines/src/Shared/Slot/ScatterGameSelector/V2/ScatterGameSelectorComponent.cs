@@ -14,7 +14,6 @@ using ReelsEngine;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.EventArgs.FreeSpins;
 using ReelsEngine.EventArgs.ReSpins;
-using ReelsEngine.Migrations.ComponentsV3.SpinStop;
 using Slots.Common;
 using Slots.Common.Machines;
 

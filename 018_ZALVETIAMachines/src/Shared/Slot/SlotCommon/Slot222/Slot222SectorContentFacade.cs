@@ -2,8 +2,6 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot222
 {
     using System;
     using System.Threading.Tasks;
-    using Machines.Slot.Wheel;
-    using Machines.Slot.Wheel.SectorContent;
     using Minigames.Common;
     using Evtero.Ext;
     using Evtero.Scene.V3;

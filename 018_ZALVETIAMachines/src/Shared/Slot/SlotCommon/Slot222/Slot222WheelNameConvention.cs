@@ -1,4 +1,3 @@
-using ZALVETIA.Machines.Slot.Wheel;
 
 namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot222 {
     public class Slot222WheelNameConvention : IWheelNameConvention {

@@ -1,9 +1,6 @@
 namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot222
 {
     using System.Collections.Generic;
-    using Machines.Slot.Wheel;
-    using Machines.Slot.Wheel.WheelStates;
-    using Machines.Slot.Wheel.WheelStates.Builder;
     using Evtero.Utils;
     using Evtero.Utils.Tweeners;
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 using ZALVETIA.Machines.Slot.Common.SuperStack;
 using Evtero.Actions.Interval;
 using ReelsEngine.BaseGame.Config;

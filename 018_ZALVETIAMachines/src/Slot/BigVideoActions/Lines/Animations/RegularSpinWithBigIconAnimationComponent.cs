@@ -1,4 +1,3 @@
-using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 using ZALVETIA.Machines.Slot.Common.SuperStack;
 using Evtero.Actions.Interval;
 using ReelsEngine;

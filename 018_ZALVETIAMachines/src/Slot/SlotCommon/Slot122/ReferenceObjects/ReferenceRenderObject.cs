@@ -7,7 +7,6 @@ using Evtero.Ext;
 using Evtero.Graphics;
 using Evtero.Scene.V3;
 using ReelsEngine.V2ToV3Migration;
-using Slots.Common.Utils.AnimatePropertyActions;
 using System.Collections.Generic;
 using System.Linq;
 

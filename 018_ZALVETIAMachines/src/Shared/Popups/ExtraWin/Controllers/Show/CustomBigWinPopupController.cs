@@ -1,11 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
-using ZALVETIA.Common.UI.CacheUtil;
-using ZALVETIA.Common.UI.Core;
-using ZALVETIA.Common.UI.UserInterface.Popups.ExtraWin.BigWin;
 using ZALVETIA.Machines.Core.ReelNetAPI;
-using ZALVETIA.Machines.Shared.Popups.ExtraWin.Controllers.Popup;
-using Slots.Common.BlockingAction;
 using Slots.Common.FeatureChecker;
 using Evtero;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot218;
 
 namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot222.Config
 {

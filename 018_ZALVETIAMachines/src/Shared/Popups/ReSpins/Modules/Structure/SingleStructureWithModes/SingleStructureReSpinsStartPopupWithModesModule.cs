@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Autofac;
-using ZALVETIA.Machines.Shared.Popups.ReSpins.Controllers;
-using ZALVETIA.Machines.Shared.Popups.ReSpins.Controllers.SingleStructure;
-using ZALVETIA.Machines.Shared.Popups.ReSpins.Structures.SingleStructureWithModes.Start;
 
 namespace ZALVETIA.Machines.Shared.Popups.ReSpins.Modules.Structure.SingleStructureWithModes;
 

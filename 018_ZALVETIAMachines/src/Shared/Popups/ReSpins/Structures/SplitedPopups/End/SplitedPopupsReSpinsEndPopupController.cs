@@ -1,5 +1,4 @@
 using ZALVETIA.Common.UI.UserInterface.Popups.ReSpin.SplitedPopups.End;
-using ZALVETIA.Machines.Shared.Popups.ReSpins.Data.End;
 using Slots.Common.Machines.Resources;
 using Slots.Common.StagesBase;
 

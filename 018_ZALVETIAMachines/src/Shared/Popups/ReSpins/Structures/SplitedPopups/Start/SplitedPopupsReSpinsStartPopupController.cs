@@ -1,5 +1,4 @@
 using ZALVETIA.Common.UI.UserInterface.Popups.ReSpin.SplitedPopups.Start;
-using ZALVETIA.Machines.Shared.Popups.ReSpins.Data.Start;
 using Slots.Common.Machines.Resources;
 using Slots.Common.StagesBase;
 
