@@ -1,4 +1,5 @@
 using Evtero.Ext;
+using Evtero.Utils;
 
 namespace ZALVETIA.Machines
 {

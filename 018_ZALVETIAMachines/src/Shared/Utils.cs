@@ -1,14 +1,19 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using ContentSystem.Scenes;
 using Evtero.Components;
 using Evtero.Ext.Utils;
+using Evtero.Platform;
+using Evtero.Storage;
+using Evtero.Utils;
 using Evtero.Scene.V2;
 using Evtero.Scene.V3;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Machines;
+using Slots.Common.Utils;
 
 namespace ZALVETIA.Machines.Shared
 {
@@ -79,6 +84,31 @@ namespace ZALVETIA.Machines.Shared
                 result *= value;
             }
             return result;
+        }
+
+        /// <summary>A machine's package (a zip that was downloaded to the app's storage or ships with the assets) opened as a
+        /// storage; its value is null when neither holds it.</summary>
+        public static DisposableValueSource<IStorage> GetPackageStorage(IPlatform platform, string packageName)
+        {
+            // Fresh storages: the archive's stream source releases (and so disposes) the one it was opened from.
+            foreach (var create in new Func<string, IFileStorage>[] { platform.FileSystem.CreateAppStorage, platform.FileSystem.CreateAssetStorage })
+            {
+                var storage = create(string.Empty);
+                if (storage != null && storage.StreamExists(packageName))
+                {
+                    return new DisposableValueSource<IStorage>(new ZipStorage(storage.CreateZipArchive(packageName), string.Empty));
+                }
+                storage?.Dispose();
+            }
+            return new DisposableValueSource<IStorage>(null);
+        }
+
+        /// <summary>One file of a machine's package; its value is null when the package or the file is missing.</summary>
+        public static DisposableValueSource<Stream> GetPackageStorageStream(IPlatform platform, string packageName, string path)
+        {
+            var package = GetPackageStorage(platform, packageName);
+            var stream = package.Value != null && package.Value.StreamExists(path) ? package.Value.OpenStream(path) : null;
+            return new DisposableValueSource<Stream>(stream, package);
         }
 
         public static string ToString<T>(IEnumerable<T> items)

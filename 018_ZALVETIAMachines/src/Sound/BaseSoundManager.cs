@@ -68,7 +68,7 @@ namespace ZALVETIA.Machines.Sound
                 // ContextMarshaller before the new manager is added.
                 if (m_soundManagers.ContainsKey(currenStateType))
                 {
-                    ContextMarshaller.Marshal(game, ClearPluginSounds);
+                    ContextMarshaller.MarshalAsync(game, ClearPluginSounds);
                 }
                 m_soundManagers.Add(currenStateType, manager);
             }
@@ -193,7 +193,7 @@ namespace ZALVETIA.Machines.Sound
                 return null;
             }
             var player = new StreamingPlayer(Game.AudioSupport, Game.Platform.GameThreadEnvironment);
-            player.Decoder = OggVorbisDecoder.CreateOggVorbisDecoder(stream);
+            player.Decoder = OggVorbisDecoder.CreateOggVorbisDecoder(stream, 2048);
             return player;
         }
 

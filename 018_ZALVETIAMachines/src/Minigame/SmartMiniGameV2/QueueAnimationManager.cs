@@ -6,16 +6,6 @@ using Evtero.Ext.Utils;
 
 namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
 {
-    /// <summary>
-    /// Тип врехнего исполнителя анимации
-    /// </summary>
-    public enum ActionType
-    {
-        None,
-        ExecuterMachine,
-        Manageable
-    }
-
     public class QueueAnimationManager
     {
         private readonly StateMachineExecute m_stateMachineExecute;

@@ -17,7 +17,7 @@ namespace ZALVETIA.Machines.Slot.MoveToEvteroOrHelpers
         public TickableObject(Game game)
             : base(game)
         {
-            _components = new ComponentCollection<GameComponent>();
+            _components = new ComponentCollection<GameComponent>(0);
 
             // Subscribed here and removed in Dispose; without Dispose the frame pulse keeps this
             // object alive.
@@ -46,7 +46,7 @@ namespace ZALVETIA.Machines.Slot.MoveToEvteroOrHelpers
         {
             // Wraps the pulse's delta, taken as milliseconds, in a GameTime so children get the
             // usual update signature.
-            var time = new GameTime(Game.TotalTime, TimeSpan.FromMilliseconds(dt));
+            var time = new GameTime(Game.GameTime.FrameId, Game.TotalTime, TimeSpan.FromMilliseconds(dt));
             Update(time);
         }
 
