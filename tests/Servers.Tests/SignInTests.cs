@@ -1,8 +1,11 @@
 using System;
 using System.IO;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using SignIn.Tests;
+using Slots.Common.Config;
 using StandIns;
 using UserService.Authenticators;
 
@@ -11,11 +14,15 @@ namespace Servers.Tests
     public class SignInTests
     {
         [Fact]
-        public async Task TheFacadeSignsInAsAGuestAndARestartedClientRefreshesItsSession()
+        public async Task TheFacadeSignsInAsAGuestAtTheConfiguredUserServiceAndARestartedClientRefreshesItsSession()
         {
-            await using var server = await UserServiceServer.StartAsync(0);
             var folder = UserServiceHost.NewFolder();
-            var host = new UserServiceHost(server.Url, folder);
+            await using var servers = await StandInServers.StartAsync(0, folder);
+            var server = servers.UserService;
+            using var http = new HttpClient();
+            var config = new DynamicConfig(JObject.Parse(await http.GetStringAsync(servers.ConfigUrl)), StandInServers.Stage);
+            var url = config.GetValue<string>("servers:user_service_url");
+            var host = new UserServiceHost(url, folder);
 
             Assert.True(await host.Facade.LoginAsync(new InstallationTokenOrDeviceId(UserServiceHost.ClientType), CancellationToken.None));
             Assert.Null(await host.Tracked.Task.WaitAsync(TimeSpan.FromSeconds(10)));
@@ -23,7 +30,7 @@ namespace Servers.Tests
             Assert.StartsWith("user-", user.userId);
             Assert.Single(server.TrackedLogins);
 
-            var restarted = new UserServiceHost(server.Url, folder);
+            var restarted = new UserServiceHost(url, folder);
             await restarted.Facade.ReloginAsync(CancellationToken.None);
             Assert.NotEqual(host.SessionTokens[0], Assert.Single(restarted.SessionTokens));
             Assert.Equal(user.userId, (await restarted.Facade.GetUserInfoAsync(CancellationToken.None)).userId);
