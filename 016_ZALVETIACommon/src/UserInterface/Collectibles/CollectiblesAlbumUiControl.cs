@@ -79,7 +79,7 @@ namespace ZALVETIA.Common.UserInterface.Collectibles {
         /// shown before and are not already wired, so calling this twice never adds a second
         /// handler.
         /// </summary>
-        public void Initialize(List<CollectiblesGroupInfo> groupsInfo, bool albumArrowsWasShown) {
+        public void Initialize(List<CollectedGroupInfo> groupsInfo, bool albumArrowsWasShown) {
             SetMachinePartCollectedStates(groupsInfo);
             if (!albumArrowsWasShown && !_isSubscribedOnArrowsClick) {
                 SubscribeOnNavigationArrows();
@@ -167,7 +167,7 @@ namespace ZALVETIA.Common.UserInterface.Collectibles {
         /// SetId is i + 1, so index 0 takes SetId 1 and index 14 takes SetId 15. Groups with SetId
         /// outside 1..15 are ignored.
         /// </summary>
-        private void SetMachinePartCollectedStates(List<CollectiblesGroupInfo> groupsInfo) {
+        private void SetMachinePartCollectedStates(List<CollectedGroupInfo> groupsInfo) {
             for (var i = 0; i < _machinePartList.Count; i++) {
                 // A missing group or one not yet collected sends nothing, so a part keeps whatever
                 // state it already has; this method only ever moves parts to collected and never

@@ -3,10 +3,8 @@ using System.Threading.Tasks;
 using Evtero.Ext;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
-using Evtero.Tools.Attributes;
 using Evtero.Fsm;
 using Slots.Common.Scene.Resources;
-using Slots.Common.UI;
 
 namespace ZALVETIA.Common.UserInterface.Collectibles.AlbumPages
 {

@@ -1,9 +1,7 @@
 using System.Threading.Tasks;
 using Evtero;
 using Evtero.Ext;
-using Evtero.ObjectWrapper;
 using Evtero.Scene.V3;
-using Evtero.Scene.V3.Effects;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
 using Evtero.Fsm;

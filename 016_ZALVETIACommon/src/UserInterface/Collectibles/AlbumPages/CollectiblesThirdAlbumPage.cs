@@ -4,9 +4,6 @@ using Evtero.Ext;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
-using Slots.Common.Content.Metadata.Type;
-using Slots.Common.Content.Metadata.Type.Collectibles;
-using Slots.Common.Extension;
 using Slots.Common.Scene.Resources;
 using System.Collections.Generic;
 

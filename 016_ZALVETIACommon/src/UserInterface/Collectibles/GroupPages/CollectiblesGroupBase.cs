@@ -5,7 +5,6 @@ using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Helpers;
 using Slots.Common.Images;
-using Slots.Common.Login;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
 using System;

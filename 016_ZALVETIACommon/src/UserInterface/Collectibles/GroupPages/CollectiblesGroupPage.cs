@@ -1,7 +1,6 @@
 using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Slots.Common.Images;
-using Slots.Common.Login;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
 using Evtero.Scene.V3.Widgets;

@@ -2,17 +2,11 @@ using Evtero.Ext;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Slots.Common.Images;
-using Slots.Common.Login;
 using Slots.Common.Scene.Resources;
 using System.Threading.Tasks;
 using Slots.Common.Screen;
 using Evtero.Scene.V3.Widgets;
-using Slots.Common.Notifications.Snackbars;
-using Slots.Common.Popups;
 using Evtero.Components;
-using Slots.Common.Services.Popup;
-using ZALVETIA.Common.View.Sets.BookStand;
-using Slots.Common.Simulation;
 
 namespace ZALVETIA.Common.UserInterface.Collectibles.GroupPages
 {

@@ -1,3 +1,4 @@
+using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using ZALVETIA.Common.Model.Collectibles.Models;
