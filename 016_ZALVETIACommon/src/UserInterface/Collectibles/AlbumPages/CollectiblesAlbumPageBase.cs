@@ -42,8 +42,13 @@ namespace ZALVETIA.Common.UserInterface.Collectibles.AlbumPages
 		/// </summary>
 		public event Action<int> GroupClicked;
 
+		/// <summary>
+		/// The page's nodes are looked up as it is built: the pages fill the group lists from them
+		/// before this base initializes.
+		/// </summary>
 		protected CollectiblesAlbumPageBase(AbstractNode node) : base(node)
 		{
+			InitializeComponents();
 		}
 
 		/// <summary>
