@@ -135,16 +135,4 @@ namespace Android.App
             OnWindowFocusChanged(true);
         }
     }
-
-    /// <summary>The host's activity manager: only intents that name an activity class resolve.</summary>
-    static class ActivityThread
-    {
-        internal static void Start(Context context, Intent intent, Activity caller, int requestCode)
-        {
-            var type = intent.ComponentType;
-            if (type == null || !typeof(Activity).IsAssignableFrom(type))
-                throw new ActivityNotFoundException("No Activity found to handle Intent { act=" + intent.Action + " dat=" + intent.Data + " }");
-            Looper.MainLooper.Enqueue(() => ((Activity)Activator.CreateInstance(type)).Launch(intent, caller, requestCode));
-        }
-    }
 }

@@ -22,8 +22,31 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
     public sealed class ActivityAttribute : Attribute
     {
+        public string Name { get; set; }
+        public bool MainLauncher { get; set; }
+        public string Icon { get; set; }
         public string Label { get; set; }
         public string Theme { get; set; }
         public bool Exported { get; set; }
+    }
+}
+
+namespace Android.App
+{
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
+    public sealed class ApplicationAttribute : Attribute
+    {
+        public string Name { get; set; }
+        public string Label { get; set; }
+        public string Icon { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class MetaDataAttribute : Attribute
+    {
+        public MetaDataAttribute(string name) { Name = name; }
+        public string Name { get; }
+        public string Value { get; set; }
+        public string Resource { get; set; }
     }
 }

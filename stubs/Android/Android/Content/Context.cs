@@ -28,8 +28,10 @@ namespace Android.Content
         public const string SensorService = "sensor";
         public const string VibratorService = "vibrator";
         public const string InputMethodService = "input_method";
+        public const string AlarmService = "alarm";
+        public const string NotificationService = "notification";
 
-        static readonly string packageName = (Assembly.GetEntryAssembly()?.GetName().Name ?? "app").ToLowerInvariant();
+        internal static string packageName = (Assembly.GetEntryAssembly()?.GetName().Name ?? "app").ToLowerInvariant();
 
         protected Context() { }
         protected Context(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
@@ -63,11 +65,24 @@ namespace Android.Content
                 case SensorService: return Android.Hardware.SensorManager.Device;
                 case VibratorService: return Android.OS.Vibrator.Device;
                 case InputMethodService: return Android.Views.InputMethods.InputMethodManager.Device;
+                case AlarmService: return AlarmManager.Device;
+                case NotificationService: return NotificationManager.Device;
                 default: return null;
             }
         }
 
         public virtual void StartActivity(Intent intent) => ActivityThread.Start(this, intent, null, -1);
+
+        /// <summary>Registers a receiver for the broadcasts whose action the filter has; no broadcast is sticky here.</summary>
+        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+        {
+            Broadcasts.Register(this, receiver, filter);
+            return null;
+        }
+
+        public virtual void UnregisterReceiver(BroadcastReceiver receiver) => Broadcasts.Unregister(receiver);
+
+        public virtual void SendBroadcast(Intent intent) => Broadcasts.Send(this, intent);
     }
 
     [Register("android/content/ContextWrapper", DoNotGenerateAcw = true)]

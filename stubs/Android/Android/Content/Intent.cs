@@ -37,9 +37,20 @@ namespace Android.Content
         public ActivityFlags Flags { get; private set; }
         public Bundle Extras { get; private set; }
         public ICollection<string> Categories => categories;
-        internal Type ComponentType { get; }
+        internal Type ComponentType { get; private set; }
+        internal string ClassName { get; private set; }
 
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
+        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
+        public bool HasCategory(string category) => categories.Contains(category);
+
+        /// <summary>Names the component by its class name, as the manifest names it.</summary>
+        public Intent SetClassName(Context packageContext, string className)
+        {
+            ClassName = className;
+            ComponentType = Android.App.ActivityThread.FindType(className);
+            return this;
+        }
         public Intent AddCategory(string category) { categories.Add(category); return this; }
         public Intent SetType(string type) { Type = type; return this; }
         public Intent SetData(Android.Net.Uri data) { Data = data; return this; }

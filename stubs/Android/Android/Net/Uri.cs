@@ -26,12 +26,4 @@ namespace Android.Net
         public override bool Equals(object obj) => obj is Uri other && other.text == text;
         public override int GetHashCode() => text.GetHashCode();
     }
-
-    [Register("android/net/ConnectivityManager", DoNotGenerateAcw = true)]
-    public class ConnectivityManager : Java.Lang.Object
-    {
-        internal static readonly ConnectivityManager Device = new ConnectivityManager();
-        /// <summary>The stand-in device is on an unmetered, wired connection.</summary>
-        public bool IsActiveNetworkMetered => false;
-    }
 }

@@ -4,7 +4,8 @@
 // context factory, then calls the renderer's OnSurfaceCreated, OnSurfaceChanged on each size
 // change and OnDrawFrame once a frame of the stand-in display (60 Hz), on the host's EGL (Mesa,
 // off-screen). Pausing drops the window surface, and the context too unless it is to be kept;
-// detaching ends the thread.
+// detaching ends the thread. The view last attached is the one the screen shows: a screen capture
+// reads the next frame it draws (before the swap) into a PNG file.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -64,6 +65,9 @@ namespace Android.Opengl
         IEGLContextFactory contextFactory;
         Thread thread;
         bool exiting, paused, sizeChanged = true;
+        static GLSurfaceView shown;
+        string capturePath;
+        System.Threading.Tasks.TaskCompletionSource<bool> captured;
 
         public GLSurfaceView(Context context) : base(context) { }
 
@@ -114,9 +118,37 @@ namespace Android.Opengl
 
         internal override void OnSurfaceSizeChanged() => Signal(() => sizeChanged = true);
 
+        /// <summary>Writes the next frame that the shown GL view draws to a PNG file; false if none is drawn in time.</summary>
+        internal static bool CaptureShown(string path, TimeSpan timeout)
+        {
+            var view = shown;
+            if (view == null)
+                return false;
+            var done = new System.Threading.Tasks.TaskCompletionSource<bool>(System.Threading.Tasks.TaskCreationOptions.RunContinuationsAsynchronously);
+            view.Signal(() => { view.capturePath = path; view.captured = done; });
+            return done.Task.Wait(timeout) && done.Task.Result;
+        }
+
+        static void WritePng(string path, int width, int height)
+        {
+            var pixels = new byte[width * height * 4];
+            OpenTK.Graphics.ES20.GL.ReadPixels(0, 0, width, height, OpenTK.Graphics.ES20.PixelFormat.Rgba, OpenTK.Graphics.ES20.PixelType.UnsignedByte, pixels);
+            using (var bitmap = new SkiaSharp.SKBitmap(new SkiaSharp.SKImageInfo(width, height, SkiaSharp.SKColorType.Rgba8888, SkiaSharp.SKAlphaType.Unpremul))) {
+                // GL's rows run bottom-up; a picture's run top-down.
+                var row = width * 4;
+                var top = new byte[pixels.Length];
+                for (int y = 0; y < height; y++)
+                    Buffer.BlockCopy(pixels, (height - 1 - y) * row, top, y * row, row);
+                System.Runtime.InteropServices.Marshal.Copy(top, 0, bitmap.GetPixels(), top.Length);
+                using (var file = System.IO.File.Create(path))
+                    bitmap.Encode(file, SkiaSharp.SKEncodedImageFormat.Png, 100);
+            }
+        }
+
         protected override void OnAttachedToWindow()
         {
             base.OnAttachedToWindow();
+            shown = this;
             if (renderer != null && thread == null)
                 StartThread();
             Signal(() => { });
@@ -124,6 +156,7 @@ namespace Android.Opengl
 
         protected override void OnDetachedFromWindow()
         {
+            Interlocked.CompareExchange(ref shown, null, this);
             StopThread();
             base.OnDetachedFromWindow();
         }
@@ -228,6 +261,18 @@ namespace Android.Opengl
                     if (changed)
                         renderer.OnSurfaceChanged(gl, width, height);
                     renderer.OnDrawFrame(gl);
+                    string path;
+                    System.Threading.Tasks.TaskCompletionSource<bool> done;
+                    lock (sync) {
+                        path = capturePath;
+                        done = captured;
+                        capturePath = null;
+                        captured = null;
+                    }
+                    if (done != null) {
+                        try { WritePng(path, width, height); done.SetResult(true); }
+                        catch (Exception e) { done.SetException(e); }
+                    }
                     egl.EglSwapBuffers(display, surface);
                     nextFrame = DateTime.UtcNow.AddMilliseconds(FrameMilliseconds);
                 }

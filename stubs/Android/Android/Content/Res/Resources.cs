@@ -1,5 +1,8 @@
 // Stand-in for Android.Content.Res.Resources, Configuration and Android.Util.DisplayMetrics: the
 // stand-in device's full-HD landscape screen, and no hardware keyboard.
+using System;
+using System.Linq;
+using System.Reflection;
 using Android.Runtime;
 using Android.Util;
 
@@ -11,6 +14,19 @@ namespace Android.Content.Res
         internal static readonly Resources Device = new Resources();
         public DisplayMetrics DisplayMetrics { get; } = new DisplayMetrics { WidthPixels = 1920, HeightPixels = 1080, Density = 2f };
         public Configuration Configuration { get; } = new Configuration { Keyboard = KeyboardType.Nokeys };
+
+        /// <summary>A resource's id by name and type, from the ids that aapt gave the app's
+        /// resources (the parts' Resource classes); 0 where none has that name.</summary>
+        public int GetIdentifier(string name, string defType, string defPackage)
+        {
+            var nested = defType == "attr" ? "Attribute" : char.ToUpperInvariant(defType[0]) + defType.Substring(1);
+            var field = AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => !a.IsDynamic)
+                .SelectMany(a => a.GetTypes().Where(t => t.Name == "Resource" && !t.IsNested))
+                .Select(t => t.GetNestedType(nested)?.GetField(name, BindingFlags.Public | BindingFlags.Static))
+                .FirstOrDefault(f => f != null);
+            return field == null ? 0 : (int)field.GetValue(null);
+        }
     }
 
     public enum KeyboardType
