@@ -1,14 +1,9 @@
 using Evtero.Scene.V3;
-using Evtero.Scene.V3.Animations;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
 using Evtero.Scene.V3.Widgets;
 using Evtero.Components;
 using Evtero.Fsm;
-using Evtero.Scene.V3.Controls;
-using Evtero.Core;
-using ZALVETIA.Common.Tournament;
-using ZALVETIA.Common.Services;
 
 namespace ZALVETIA.Common.UserInterface.Lobby.Items.Xmas
 {
