@@ -1,0 +1,50 @@
+// Stand-in for a device that runs the app (it stands in for no library): it starts the stand-in
+// servers on 127.0.0.1 (the dynamic config's address is printed), then the app installed beside
+// it (base.apk and its assemblies) through ActivityThread.Main, as a device starts an app from its
+// launcher; after the given seconds it writes the shown frame to a PNG file, as a screen capture
+// does, and ends, else it runs until the activity finishes.
+//   dotnet run --project stubs/AndroidHost -p:App=../../PART/PART.csproj -- [--port FIRST] [--resources DIR] [--seconds N --screencap FILE.png]
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Android.App;
+using StandIns;
+
+namespace AndroidHost
+{
+    public static class Program
+    {
+        public static async Task<int> Main(string[] args)
+        {
+            int port = 0, seconds = 0;
+            string resources = Path.Combine(AppContext.BaseDirectory, "resources"), screencap = null;
+            for (var i = 0; i + 1 < args.Length; i += 2)
+            {
+                switch (args[i])
+                {
+                    case "--port": port = int.Parse(args[i + 1]); break;
+                    case "--resources": resources = args[i + 1]; break;
+                    case "--seconds": seconds = int.Parse(args[i + 1]); break;
+                    case "--screencap": screencap = args[i + 1]; break;
+                    default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
+                }
+            }
+            Directory.CreateDirectory(resources);
+            await using var servers = await StandInServers.StartAsync(port, resources);
+            Console.WriteLine("stand-in servers up; dynamic config at " + servers.ConfigUrl);
+            var activity = ActivityThread.Main();
+            Console.WriteLine("started " + activity.GetType().FullName);
+            if (screencap == null)
+            {
+                while (!activity.IsDestroyed)
+                    await Task.Delay(500);
+                return 0;
+            }
+            await Task.Delay(TimeSpan.FromSeconds(seconds));
+            var shot = ActivityThread.Screencap(Path.GetFullPath(screencap), TimeSpan.FromSeconds(30));
+            Console.WriteLine(shot ? "frame written to " + Path.GetFullPath(screencap) : "no frame was drawn");
+            activity.Finish();
+            return shot ? 0 : 1;
+        }
+    }
+}
