@@ -8,6 +8,11 @@ namespace Evtero
 	/// </summary>
 	public class GameTime
 	{
+		/// <summary>
+		/// The first frame, with no time gone: an update that moves nothing on.
+		/// </summary>
+		public static readonly GameTime Zero = new GameTime(0, TimeSpan.Zero, TimeSpan.Zero);
+
 		public readonly uint FrameId;
 		public readonly TimeSpan TotalTime;
 		public readonly TimeSpan ElapsedTime;

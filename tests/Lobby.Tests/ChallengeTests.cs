@@ -21,12 +21,12 @@ namespace Lobby.Tests
     /// </summary>
     internal static class BlankScene
     {
-        public static T Node<T>(T node, string id, params AbstractNode[] children) where T : ContainerNode
+        public static T Node<T>(T node, string id, params AbstractNode[] children) where T : AbstractNode
         {
             node.Id = id;
             foreach (var child in children)
             {
-                node.AddChild(child);
+                ((ContainerNode)(AbstractNode)node).AddChild(child);
             }
             return node;
         }

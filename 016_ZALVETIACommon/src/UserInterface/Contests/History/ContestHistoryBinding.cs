@@ -2,9 +2,7 @@ using ZALVETIA.Common.UserInterface.Contests.Data;
 using ZALVETIA.Common.UserInterface.Popups;
 using Evtero.MVC;
 using Slots.Common;
-using Slots.Common.Cache;
 using Slots.Common.Scene.Resources;
-using Slots.Common.Scene.V3.Utils;
 using Slots.Common.Screen;
 using Slots.Common.Utils;
 

@@ -30,10 +30,18 @@ namespace Slots.Common.API.Model.Contests
     }
 
     /// <summary>
-    /// The details of a contest the user takes part in.
+    /// The details of a contest the user takes part in: its players, its prize pool, its length and
+    /// the time left (seconds).
     /// </summary>
     public class ContestInfoResponse
     {
+        public int PlayersCount { get; set; }
+
+        public double PrizePool { get; set; }
+
+        public long Duration { get; set; }
+
+        public double TimeToFinish { get; set; }
     }
 
     /// <summary>
