@@ -1,3 +1,4 @@
+using ZALVETIA.Machines.Content;
 using ZALVETIA.Machines.Shared;
 using ContentSystem;
 using ReelsEngine.V2ToV3Migration;

@@ -4,9 +4,12 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using ContentSystem.Scenes;
+using Evtero;
 using Evtero.Components;
+using Evtero.Ext;
 using Evtero.Ext.Utils;
 using Evtero.Platform;
+using Evtero.Renderers;
 using Evtero.Storage;
 using Evtero.Utils;
 using Evtero.Scene.V2;
@@ -88,7 +91,7 @@ namespace ZALVETIA.Machines.Shared
 
         /// <summary>A machine's package (a zip that was downloaded to the app's storage or ships with the assets) opened as a
         /// storage; its value is null when neither holds it.</summary>
-        public static DisposableValueSource<IStorage> GetPackageStorage(IPlatform platform, string packageName)
+        public static DisposableValueSource<IStorage> GetPackageStorage(IPlatform platform, string packageName, bool caseSensitive = false)
         {
             // Fresh storages: the archive's stream source releases (and so disposes) the one it was opened from.
             foreach (var create in new Func<string, IFileStorage>[] { platform.FileSystem.CreateAppStorage, platform.FileSystem.CreateAssetStorage })
@@ -96,7 +99,7 @@ namespace ZALVETIA.Machines.Shared
                 var storage = create(string.Empty);
                 if (storage != null && storage.StreamExists(packageName))
                 {
-                    return new DisposableValueSource<IStorage>(new ZipStorage(storage.CreateZipArchive(packageName), string.Empty));
+                    return new DisposableValueSource<IStorage>(new ZipStorage(storage.CreateZipArchive(packageName, caseSensitive), string.Empty));
                 }
                 storage?.Dispose();
             }
@@ -109,6 +112,41 @@ namespace ZALVETIA.Machines.Shared
             var package = GetPackageStorage(platform, packageName);
             var stream = package.Value != null && package.Value.StreamExists(path) ? package.Value.OpenStream(path) : null;
             return new DisposableValueSource<Stream>(stream, package);
+        }
+
+        /// <summary>The space the machines' scenes are laid out in (1024x768 as they were drawn); the host widens it to
+        /// the device's screen, its X and Y then lying outside the drawn part.</summary>
+        public static Rectangle CoordinateSystem { get; set; } = new Rectangle(0, 0, 1024, 768);
+
+        /// <summary>Set by the host on a tablet that takes the iPad layout (a footer border, popups kept on top).</summary>
+        public static bool IsIPad { get; set; }
+
+        /// <summary>Puts the scene's middle on the middle of the coordinate system's drawn part.</summary>
+        public static void CenterScene(this GameComponent scene, Game game)
+        {
+            var size = scene.GetSize();
+            scene.GetTransformModel().Position = new Vector2D((CoordinateSystem.Width - size.Width) * 0.5f,
+                (CoordinateSystem.Height - size.Height) * 0.5f);
+        }
+
+        /// <summary>Moves a scene laid out from the drawn part's corner to the coordinate system's corner.</summary>
+        public static void FixSlotCoordinateSystemPosition(this GameComponent scene)
+        {
+            var model = scene.GetTransformModel();
+            model.Position = new Vector2D(model.Position.X + CoordinateSystem.X, model.Position.Y + CoordinateSystem.Y);
+        }
+
+        /// <summary>Shrinks the text to its box when it is longer (never grows it).</summary>
+        public static void FixTextScale(TextRendererSceneObject text)
+        {
+            text.TextRenderer.StretchMode = StretchMode.Fit;
+            text.TextRenderer.StretchDirection = StretchDirection.DownOnly;
+        }
+
+        public static void SetTextScaled(string value, TextRendererSceneObject text)
+        {
+            text.TextRenderer.Text = value;
+            FixTextScale(text);
         }
 
         public static string ToString<T>(IEnumerable<T> items)

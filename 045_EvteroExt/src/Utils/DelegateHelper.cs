@@ -6,14 +6,14 @@ namespace Evtero.Ext.Utils
     /// <summary>
     /// Additional helper for delegate processing.
     /// </summary>
-    public class DelegateHelper
+    public static class DelegateHelper
     {
         /// <summary>
         /// Filter event type T, calling callback in this case and accept event.
         /// </summary>
         /// <typeparam name="T">Event type to filter</typeparam>
         /// <param name="e">Event to be filtered</param>
-        public static void FilterEvent<T>(Event e, Action callback)
+        public static void FilterEvent<T>(this Event e, Action callback)
           where T : Event
         {
             // Only events of type T are handled; any other event is left unaccepted, so it can
@@ -32,7 +32,7 @@ namespace Evtero.Ext.Utils
         /// </summary>
         /// <typeparam name="T">Event type to filter</typeparam>
         /// <param name="e">Event to be filtered</param>
-        public static void FilterEvent<T>(Event e, Action<T> callback)
+        public static void FilterEvent<T>(this Event e, Action<T> callback)
           where T : Event
         {
             if (e is T)

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 
+using ZALVETIA.Machines.Content;
 using Evtero;
 using Evtero.Components;
 using Evtero.Content;

@@ -62,7 +62,7 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
             m_scene = m_roundBuilder.BuildSceneObject<SceneObject>("root", m_sceneResource);
 
             var itemRoundObject = Scene.FindById<GameComponent>(itemId);
-            itemRoundObject.GetParent().RemoveChild(itemRoundObject, Evtero.Components.ComponentRemoveMode.Permanently);
+            itemRoundObject.GetParent().RemoveChild(itemRoundObject, Evtero.Components.ComponentRemoveMode.Remove);
             itemRoundObject.Initialize();
 
             // The upper bound is exclusive, so any default state can be chosen. With no default

@@ -7,6 +7,7 @@ using Evtero.Components;
 using Evtero.Content;
 using Evtero.Events;
 using Evtero.Ext;
+using Evtero.Ext.Scene;
 using Evtero.Ext.Utils;
 using Evtero.Fsm;
 using Evtero.Resource.Scene.V2;

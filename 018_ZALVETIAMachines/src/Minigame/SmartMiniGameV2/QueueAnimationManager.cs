@@ -25,7 +25,7 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
             m_stateMachineExecute = stateMachineExecute;
         }
 
-        public void AddToQueue(Action action, ActionType actionType)
+        public void AddToQueue(Action action, ActionType actionType = ActionType.Default)
         {
             m_queue.Enqueue(new Tuple<Action, AbstractAction, ActionType>(action, null, actionType));
             Start();
@@ -83,7 +83,7 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
                     actionInfo.Item1();
                     break;
                 default:
-                    // None entries have no end signal and advance immediately.
+                    // Default entries have no end signal and advance immediately.
                     actionInfo.Item1();
                     Dequeue();
                     break;

@@ -568,11 +568,11 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
             // A parentless object is removed from the root scene instead.
             if (obj.GetParent() != null)
             {
-                obj.GetParent().RemoveChild(obj, ComponentRemoveMode.Safely);
+                obj.GetParent().RemoveChild(obj, ComponentRemoveMode.Remove);
             }
             else
             {
-                Scene.RemoveChild(obj, ComponentRemoveMode.Safely);
+                Scene.RemoveChild(obj, ComponentRemoveMode.Remove);
             }
 
             if (dispose)

@@ -9,6 +9,7 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
 	using Evtero.Components;
 	using Evtero.Events;
 	using Evtero.Ext;
+	using Evtero.Ext.Utils;
 	using Evtero.Fsm;
 	using Evtero.Scene.V2;
 	using Evtero.Scene.V2.Widgets;

@@ -78,7 +78,7 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
             // For example, RoundId 2 plays "round2_bg_music".
             SoundManager.Play("round" + RoundId + "_bg_music");
 
-            SetRoundTouchable(enable: true);
+            SetRoundTouchable(true);
         }
 
         private void OnLastSelectionCompleted(object sender, EventArgs e)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using ZALVETIA.Machines.Content;
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Slot.Actions.Lines;
 using ZALVETIA.Machines.Slot.Actions.Sounds;
