@@ -3,9 +3,7 @@ namespace ZALVETIA.Common.DragonRun
     using System;
     using Evtero;
     using Evtero.Actions;
-    using Evtero.Actions.Additional;
     using Evtero.Actions.Interval;
-    using Evtero.Extension;
     using Evtero.Ext;
     using Evtero.Scene.V3;
     using XLog;

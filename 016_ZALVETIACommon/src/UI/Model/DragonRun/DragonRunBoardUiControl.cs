@@ -1,5 +1,4 @@
 using ZALVETIA.Common.UI.Model.DragonRun.Tiles;
-using Evtero.Core;
 using Evtero.Scene.V2;
 using Evtero.Scene.V3;
 using Evtero.Utils;

@@ -22,6 +22,7 @@ namespace ZALVETIA.Common.UI.Model.Trail {
 		/// MegaBonus is 9 here but 10 in InfinityChallengeRewardType, so never cast a number from
 		/// one enum to the other.
 		/// </summary>
-		[Value("MEGA_BONUS")] MegaBonus = 9
+		[Value("MEGA_BONUS")] MegaBonus = 9,
+		[Value("DOUBLE_XP")] DoubleXp = 10
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using Evtero;
 using Evtero.Ext;
+using Evtero.Utils;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;

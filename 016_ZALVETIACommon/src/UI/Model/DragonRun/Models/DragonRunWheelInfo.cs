@@ -12,10 +12,10 @@ namespace ZALVETIA.Common.UI.Model.DragonRun.Models
 
         public DragonRunWheelInfo(DragonRunWheelInfoResponse response)
         {
-            // Paid wheels map to Treasure and all others to Basic.
+            // Paid wheels map to Extra and all others to Normal.
             WheelType = response.PaidWheel
-                ? DragonRunWheelType.Treasure
-                : DragonRunWheelType.Basic;
+                ? DragonRunWheelType.Extra
+                : DragonRunWheelType.Normal;
             // Deferred query sorted by WedgeId, so callers see wedges in id order whatever order
             // the server used; it is rebuilt on each enumeration.
             Wedges = from x in response.Wedges
@@ -50,6 +50,6 @@ namespace ZALVETIA.Common.UI.Model.DragonRun.Models
 
         public int WedgeValue { get; set; }
 
-        public DragonRunWheelShieldUiControl WedgeRewardIconUiControl { get; set; }
+        public DragonRunWheelShieldItemUiControl WedgeRewardIconUiControl { get; set; }
     }
 }

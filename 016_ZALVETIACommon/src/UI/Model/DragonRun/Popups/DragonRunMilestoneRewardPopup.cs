@@ -1,7 +1,6 @@
 using ZALVETIA.Common.UI.UserInterface.Popups;
 using JetBrains.Annotations;
 using Evtero;
-using Evtero.Core;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Layout;
@@ -9,6 +8,8 @@ using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
 using Evtero.Ext;
+using Evtero.Utils;
+using Slots.Common.Utils;
 
 namespace ZALVETIA.Common.UI.Model.DragonRun.Popups
 {

@@ -4,7 +4,6 @@ using Evtero.Ext;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Layout;
-using Evtero.Scene.V3.SceneObjects;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
 using ZALVETIA.Common.UI.UserInterface.Popups;

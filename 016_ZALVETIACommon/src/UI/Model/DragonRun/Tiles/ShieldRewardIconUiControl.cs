@@ -5,7 +5,6 @@ using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
-using Slots.Common.Screen.Animation;
 using Evtero.Ext;
 
 namespace ZALVETIA.Common.UI.Model.DragonRun.Tiles
