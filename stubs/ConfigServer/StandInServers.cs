@@ -16,13 +16,17 @@ namespace StandIns
         public MessagingServer Messaging { get; private set; }
         public EventStreamingServer EventStreaming { get; private set; }
         public RemoteResourcesServer RemoteResources { get; private set; }
+        public GameServer Game { get; private set; }
         public ConfigServer Config { get; private set; }
 
         /// <summary>The dynamic config's address, for the program's start.</summary>
         public string ConfigUrl => Config.ConfigUrl(Stage);
 
-        /// <summary>Starts them all; the resources server serves the files under resourcesRoot.</summary>
-        public static async Task<StandInServers> StartAsync(int firstPort, string resourcesRoot)
+        /// <summary>
+        /// Starts them all; the resources server serves the files under resourcesRoot, the game server
+        /// offers the machines of machineIds.
+        /// </summary>
+        public static async Task<StandInServers> StartAsync(int firstPort, string resourcesRoot, params int[] machineIds)
         {
             int Port(int n) => firstPort == 0 ? 0 : firstPort + n;
             var servers = new StandInServers();
@@ -33,7 +37,8 @@ namespace StandIns
                 servers.Messaging = await MessagingServer.StartAsync(Port(2));
                 servers.EventStreaming = await EventStreamingServer.StartAsync(Port(3));
                 servers.RemoteResources = await RemoteResourcesServer.StartAsync(Port(4), resourcesRoot);
-                servers.Config = await ConfigServer.StartAsync(Port(5), servers.DynamicConfig());
+                servers.Game = await GameServer.StartAsync(Port(5), machineIds);
+                servers.Config = await ConfigServer.StartAsync(Port(6), servers.DynamicConfig());
                 return servers;
             }
             catch
@@ -55,7 +60,8 @@ namespace StandIns
                     ["base_path"] = RemoteResources.FilesUrl,
                     ["messaging_url"] = Messaging.MatchingUrl,
                     ["event_streaming_config_url"] = EventStreaming.ConfigUrl,
-                    ["remote_resources_url"] = RemoteResources.BundlesUrl
+                    ["remote_resources_url"] = RemoteResources.BundlesUrl,
+                    ["game_server_url"] = Game.Url
                 },
                 ["ellezo"] = new JObject
                 {
@@ -86,7 +92,7 @@ namespace StandIns
 
         public async ValueTask DisposeAsync()
         {
-            foreach (var server in new StandInServer[] { Config, RemoteResources, EventStreaming, Messaging, ElleZo, UserService })
+            foreach (var server in new StandInServer[] { Config, Game, RemoteResources, EventStreaming, Messaging, ElleZo, UserService })
             {
                 if (server != null)
                 {

@@ -1,0 +1,323 @@
+// Stand-in for the lobby and game server that the machines' game service (Slots.Common.Plugin.
+// GameService) and the lobby's games info call. Every answer is made from the request and the
+// machine's reel configuration (MachineConfiguration: given for a machine, or the server's own):
+//   GET  /lobby/games               the machines offered (games info);
+//   POST /games/ID/start, /state    the start-game response: bets, lines, pay table, reel strips,
+//                                    the last spin and the player's balance;
+//   POST /games/ID/spin             {betId, betValue, linesCount, betMultiplier, cheat}: random
+//                                    stops on the strips, line wins from the left by the pay table,
+//                                    scatters anywhere give free spins (a free spin costs nothing);
+//                                    a test build's cheat forces a line win, the scatters or a
+//                                    bonus;
+//   POST /games/ID/bonus            {selection, action}: the open bonus's pick, a random multiple
+//                                    of the last line bet; /games/ID/bonus/cancel drops it.
+// A refused request (unknown bet, too few coins) is 400 with {error}. One player; the state lives
+// in memory for the server's life.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Routing;
+using Newtonsoft.Json.Linq;
+
+namespace StandIns
+{
+    public sealed class GameServer : StandInServer
+    {
+        public const long StartingBalance = 1_000_000;
+
+        private readonly int[] _machineIds;
+        private readonly ConcurrentDictionary<int, MachineConfiguration> _configurations = new ConcurrentDictionary<int, MachineConfiguration>();
+        private readonly ConcurrentDictionary<int, MachineState> _states = new ConcurrentDictionary<int, MachineState>();
+        private readonly Random _random = new Random();
+        private readonly object _lock = new object();
+        private long _balance = StartingBalance;
+
+        private GameServer(int[] machineIds)
+        {
+            _machineIds = machineIds;
+        }
+
+        /// <summary>Offers the machines of these ids in the games info.</summary>
+        public static async Task<GameServer> StartAsync(int port, params int[] machineIds)
+        {
+            var server = new GameServer(machineIds);
+            await server.ListenAsync(port);
+            return server;
+        }
+
+        public long Balance
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    return _balance;
+                }
+            }
+        }
+
+        /// <summary>The reel configuration the server holds for the machine.</summary>
+        public MachineConfiguration Configuration(int machineId) => _configurations.GetOrAdd(machineId, MachineConfiguration.For);
+
+        protected override void Map(WebApplication app)
+        {
+            app.MapGet("/lobby/games", GamesInfo);
+            app.MapPost("/games/{id:int}/start", c => StartGame(c, GameId(c)));
+            app.MapPost("/games/{id:int}/state", c => StartGame(c, GameId(c)));
+            app.MapPost("/games/{id:int}/spin", Spin);
+            app.MapPost("/games/{id:int}/bonus", Bonus);
+            app.MapPost("/games/{id:int}/bonus/cancel", c =>
+            {
+                State(GameId(c)).BonusOpen = false;
+                return Task.CompletedTask;
+            });
+        }
+
+        private static int GameId(HttpContext context) => int.Parse((string)context.GetRouteValue("id"));
+
+        private MachineState State(int machineId) => _states.GetOrAdd(machineId, _ => new MachineState());
+
+        private Task GamesInfo(HttpContext context)
+        {
+            return WriteJson(context.Response, new JObject
+            {
+                ["gameType"] = new JObject
+                {
+                    ["gameSubTypes"] = new JArray(_machineIds.Select(id => new JObject { ["gameSubTypeId"] = id, ["assetId"] = id, ["levelTypeId"] = 1 }))
+                }
+            });
+        }
+
+        private Task StartGame(HttpContext context, int machineId)
+        {
+            var configuration = Configuration(machineId);
+            var state = State(machineId);
+            lock (_lock)
+            {
+                var bets = configuration.Bets.Select((bet, i) => Feature(i, bet, "Bet")).ToList();
+                var last = state.LastSpin ?? new JObject
+                {
+                    ["viewReels"] = View(configuration, configuration.Reels.Select(_ => 0).ToArray()),
+                    ["winLines"] = new JArray(),
+                    ["linesCount"] = configuration.Lines.Count,
+                    ["bet"] = bets[0],
+                    ["betMultiplier"] = Feature(0, 1, "Multiplier"),
+                    ["features"] = new JArray()
+                };
+                return WriteJson(context.Response, new JObject
+                {
+                    ["gameFeatures"] = new JArray(bets.Append(Feature(0, configuration.Lines.Count, "Line"))),
+                    ["typedBetValue"] = configuration.Bets[0],
+                    ["linesCount"] = configuration.Lines.Count,
+                    ["payTable"] = new JArray(configuration.Prizes.Select(p => new JObject
+                    {
+                        ["id"] = p.Key, ["name"] = "icon" + p.Key, ["prizes"] = new JArray(p.Value)
+                    })),
+                    ["reelsToSpin"] = JArray.FromObject(configuration.Reels),
+                    ["lastSpinResult"] = last,
+                    ["bonusGameCompleted"] = !state.BonusOpen,
+                    ["bonusLevel"] = state.BonusOpen ? 1 : 0,
+                    ["needToRestoreReplayBonus"] = false,
+                    ["userLevel"] = new JObject { ["Level"] = 1, ["NextLevelExperience"] = 1000, ["NextLevelReward"] = 1000 },
+                    ["userStatus"] = UserStatus()
+                });
+            }
+        }
+
+        private async Task Spin(HttpContext context)
+        {
+            var machineId = GameId(context);
+            var configuration = Configuration(machineId);
+            var request = await ReadJson(context.Request);
+            var betId = (int?)request["betId"] ?? -1;
+            var betValue = (long?)request["betValue"] ?? 0;
+            var linesCount = (int?)request["linesCount"] ?? configuration.Lines.Count;
+            var multiplier = Math.Max(1, (int?)(request["betMultiplier"] as JObject)?["betMultiplierValue"] ?? 1);
+            if (betId < 0 || betId >= configuration.Bets.Count || configuration.Bets[betId] != betValue || linesCount < 1 || linesCount > configuration.Lines.Count)
+            {
+                await WriteJson(context.Response, new JObject { ["error"] = "unknown bet or lines" }, 400);
+                return;
+            }
+
+            var state = State(machineId);
+            JObject result;
+            lock (_lock)
+            {
+                var free = state.FreeSpinsLeft > 0;
+                var cost = free ? 0 : betValue * linesCount * multiplier;
+                if (cost > _balance)
+                {
+                    result = null;
+                }
+                else
+                {
+                    _balance -= cost;
+                    result = Play(configuration, state, (string)request["cheat"], betId, betValue, linesCount, multiplier, free);
+                }
+            }
+
+            if (result == null)
+            {
+                await WriteJson(context.Response, new JObject { ["error"] = "not enough coins" }, 400);
+                return;
+            }
+
+            await WriteJson(context.Response, new JObject
+            {
+                ["spinResult"] = result,
+                ["winType"] = (long)result["winAmount"] > 0 ? "WIN" : "NONE",
+                ["experienceMultiplier"] = 1,
+                ["userStatus"] = UserStatus()
+            });
+        }
+
+        private JObject Play(MachineConfiguration configuration, MachineState state, string cheat, int betId, long betValue, int linesCount, int multiplier, bool free)
+        {
+            var reels = configuration.Reels.Count;
+            var stops = configuration.Reels.Select(strip => _random.Next(strip.Count)).ToArray();
+            var view = configuration.Reels.Select((strip, reel) => Enumerable.Range(0, configuration.Rows)
+                .Select(row => strip[(stops[reel] + row) % strip.Count]).ToList()).ToList();
+            if (cheat == "Line" || cheat == "NoLoss")
+            {
+                var icon = configuration.Prizes.Keys.Max();
+                for (var reel = 0; reel < reels; reel++)
+                {
+                    view[reel][configuration.Lines[0][reel]] = icon;
+                }
+            }
+            else if (cheat == "Scatter" || cheat == "FreeSpin")
+            {
+                for (var reel = 0; reel < configuration.ScattersForFreeSpins; reel++)
+                {
+                    view[reel][0] = configuration.ScatterIcon;
+                }
+            }
+
+            var lineBet = betValue * multiplier;
+            var winLines = new JArray();
+            long win = 0;
+            for (var line = 0; line < linesCount; line++)
+            {
+                var rows = configuration.Lines[line];
+                var first = view[0][rows[0]];
+                var count = 1;
+                while (count < reels && view[count][rows[count]] == first)
+                {
+                    count++;
+                }
+
+                if (first != configuration.ScatterIcon && configuration.Prizes.TryGetValue(first, out var prizes) && prizes[count - 1] > 0)
+                {
+                    var amount = prizes[count - 1] * lineBet;
+                    win += amount;
+                    winLines.Add(new JObject
+                    {
+                        ["lineId"] = line + 1,
+                        ["icons"] = new JArray(Enumerable.Range(0, count).Select(reel => rows[reel] * reels + reel)),
+                        ["winAmount"] = amount
+                    });
+                }
+            }
+
+            var scatters = Enumerable.Range(0, reels).SelectMany(reel => Enumerable.Range(0, configuration.Rows)
+                .Where(row => view[reel][row] == configuration.ScatterIcon).Select(row => row * reels + reel)).ToList();
+            var scatter = scatters.Count >= configuration.ScattersForFreeSpins;
+            if (scatter)
+            {
+                winLines.Add(new JObject { ["lineId"] = 0, ["icons"] = new JArray(scatters), ["winAmount"] = 0 });
+            }
+
+            if (free)
+            {
+                state.FreeSpinsLeft--;
+                state.FreeSpinsAmount += win;
+            }
+            else if (!scatter)
+            {
+                state.FreeSpinsTotal = 0;
+                state.FreeSpinsAmount = 0;
+            }
+
+            if (scatter)
+            {
+                state.FreeSpinsLeft += configuration.FreeSpinsWon;
+                state.FreeSpinsTotal = (free ? state.FreeSpinsTotal : 0) + configuration.FreeSpinsWon;
+                state.FreeSpinsAmount = free ? state.FreeSpinsAmount : 0;
+            }
+
+            _balance += win;
+            state.LastBet = lineBet;
+            state.BonusOpen |= cheat == "Bonus";
+            state.LastSpin = new JObject
+            {
+                ["viewReels"] = JArray.FromObject(view),
+                ["winLines"] = winLines,
+                ["winAmount"] = win,
+                ["linesCount"] = linesCount,
+                ["bet"] = Feature(betId, betValue, "Bet"),
+                ["betMultiplier"] = Feature(0, multiplier, "Multiplier"),
+                ["features"] = new JArray(),
+                ["freeSpins"] = state.FreeSpinsLeft,
+                ["totalFreeSpins"] = state.FreeSpinsTotal,
+                ["freeSpinsAmount"] = state.FreeSpinsAmount,
+                ["freeSpinsMultiplier"] = 1,
+                ["scatter"] = scatter,
+                ["bonus"] = state.BonusOpen
+            };
+            return state.LastSpin;
+        }
+
+        private async Task Bonus(HttpContext context)
+        {
+            var state = State(GameId(context));
+            var selection = (int?)(await ReadJson(context.Request))["selection"] ?? 0;
+            JObject answer = null;
+            lock (_lock)
+            {
+                if (state.BonusOpen)
+                {
+                    var values = Enumerable.Range(0, 3).Select(_ => _random.Next(1, 11) * Math.Max(1, state.LastBet)).ToList();
+                    var amount = values[Math.Clamp(selection, 0, values.Count - 1)];
+                    state.BonusOpen = false;
+                    _balance += amount;
+                    answer = new JObject
+                    {
+                        ["userSelection"] = selection,
+                        ["userChoices"] = new JArray(selection),
+                        ["values"] = new JArray(values),
+                        ["amount"] = amount,
+                        ["levelAmount"] = amount,
+                        ["totalWin"] = amount,
+                        ["bonusMaxLevel"] = 1
+                    };
+                }
+            }
+
+            await WriteJson(context.Response, answer ?? new JObject { ["error"] = "no bonus to play" }, answer == null ? 400 : 200);
+        }
+
+        private JObject UserStatus() => new JObject { ["BalanceInCoins"] = _balance, ["Experience"] = 0 };
+
+        private static JObject Feature(int id, double value, string type) => new JObject { ["id"] = id, ["levelId"] = 0, ["value"] = value, ["type"] = type };
+
+        private static JArray View(MachineConfiguration configuration, int[] stops)
+        {
+            return JArray.FromObject(configuration.Reels.Select((strip, reel) => Enumerable.Range(0, configuration.Rows)
+                .Select(row => strip[(stops[reel] + row) % strip.Count]).ToList()));
+        }
+
+        private sealed class MachineState
+        {
+            public JObject LastSpin;
+            public long LastBet;
+            public int FreeSpinsLeft;
+            public int FreeSpinsTotal;
+            public long FreeSpinsAmount;
+            public bool BonusOpen;
+        }
+    }
+}

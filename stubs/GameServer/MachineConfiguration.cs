@@ -1,0 +1,68 @@
+// Stand-in data of the game server: a machine's reel configuration (the server's own, which the
+// client learns from the start-game response): reel strips of icon ids, visible rows, paylines,
+// pay table, bets, the scatter icon and the free spins it gives.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace StandIns
+{
+    public sealed class MachineConfiguration
+    {
+        /// <summary>Each reel's strip of icon ids, read downwards and round.</summary>
+        public List<List<int>> Reels = new List<List<int>>();
+
+        public int Rows = 3;
+
+        /// <summary>Each payline as the row it takes on each reel.</summary>
+        public List<int[]> Lines = new List<int[]>();
+
+        /// <summary>Per icon id, the line bet's multiple for 1, 2, ... of a kind from the left.</summary>
+        public Dictionary<int, int[]> Prizes = new Dictionary<int, int[]>();
+
+        public List<long> Bets = new List<long>();
+
+        /// <summary>The icon that pays nothing on a line and gives free spins when this many or more show anywhere.</summary>
+        public int ScatterIcon;
+
+        public int ScattersForFreeSpins = 3;
+        public int FreeSpinsWon = 10;
+
+        /// <summary>
+        /// The configuration the server holds for a machine it has no other for: five reels of three
+        /// rows, nine icons and a scatter (10) on strips shuffled by the machine's id, 20 lines.
+        /// </summary>
+        public static MachineConfiguration For(int machineId)
+        {
+            var random = new Random(machineId);
+            var configuration = new MachineConfiguration { ScatterIcon = 10 };
+            for (var reel = 0; reel < 5; reel++)
+            {
+                var strip = Enumerable.Range(1, 9).SelectMany(icon => Enumerable.Repeat(icon, 11 - icon)).Append(10).ToList();
+                configuration.Reels.Add(strip.OrderBy(_ => random.Next()).ToList());
+            }
+
+            for (var first = 0; first < 3; first++)
+            {
+                configuration.Lines.Add(Enumerable.Repeat(first, 5).ToArray());
+            }
+
+            while (configuration.Lines.Count < 20)
+            {
+                var line = Enumerable.Range(0, 5).Select(_ => random.Next(3)).ToArray();
+                if (!configuration.Lines.Any(l => l.SequenceEqual(line)))
+                {
+                    configuration.Lines.Add(line);
+                }
+            }
+
+            for (var icon = 1; icon <= 9; icon++)
+            {
+                configuration.Prizes[icon] = new[] { 0, 0, 2 * icon, 5 * icon, 20 * icon };
+            }
+
+            configuration.Bets.AddRange(new long[] { 100, 200, 500, 1000, 2000 });
+            return configuration;
+        }
+    }
+}
