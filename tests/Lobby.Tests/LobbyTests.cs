@@ -1,12 +1,42 @@
 using System.Linq;
+using Evtero.Components;
+using Evtero.Platform.Null;
+using Evtero.Scene.V2;
 using Newtonsoft.Json;
+using Slots.Common;
 using Slots.Common.API.Model.LobbyService.Games;
+using Slots.Common.Machines;
 using ZALVETIA.Common.Model.Plugins;
+using ZALVETIA.Common.UserInterface.Plugin;
 
 namespace Lobby.Tests
 {
     public class LobbyTests
     {
+        /// <summary>
+        /// A machine as the machines' slot game factory hands it to the lobby: its scene, pausing
+        /// and the back button.
+        /// </summary>
+        private class Machine : IPlugin
+        {
+            public Machine(SlotsGame game, int subGameId)
+            {
+                SubGameId = subGameId;
+                Scene = new SceneObject(game);
+            }
+
+            public int SubGameId { get; }
+
+            public GameComponent Scene { get; }
+
+            public bool Paused { get; private set; }
+
+            public bool HandlesBack { get; set; }
+
+            public void Pause(bool pause) => Paused = pause;
+
+            public bool OnNavigateBack() => HandlesBack;
+        }
         private const string GamesInfoJson = @"{ ""gameType"": { ""gameSubTypes"": [
             { ""gameSubTypeId"": 101, ""assetId"": 5001, ""levelTypeId"": 1, ""featureGame"": true },
             { ""gameSubTypeId"": 102, ""assetId"": 5002, ""levelTypeId"": 12, ""newGame"": true },
@@ -34,6 +64,39 @@ namespace Lobby.Tests
             Assert.False(plugins.IsLocked(102));
             Assert.False(plugins.SetGamesInfo(new GetGamesInfoResponse()));
             Assert.Equal(4, plugins.Games.Count);
+        }
+
+        [Fact]
+        public void TheLobbyOpensAMachineOfTheGamesInfoInThePluginScreen()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var plugins = new PluginsManager { UserLevel = 5 };
+            plugins.SetGamesInfo(JsonConvert.DeserializeObject<GetGamesInfoResponse>(GamesInfoJson));
+            var chosen = plugins.Games.First(g => plugins.IsAvailable(g) && !plugins.IsLocked(g));
+
+            var machine = new Machine(game, chosen.gameSubTypeId);
+            var screen = new PluginScreen(null, game);
+            screen.Initialize(machine, null);
+
+            Assert.Equal(101, machine.SubGameId);
+            Assert.Same(machine.Scene, screen.SceneObject.Children.Single());
+            screen.TryPause();
+            Assert.True(machine.Paused);
+
+            // The back button goes to the machine first, then to the screen's own handler.
+            int backs = 0;
+            screen.HandleBack = () => backs++;
+            machine.HandlesBack = true;
+            Assert.True(screen.OnNavigateBack());
+            Assert.Equal(0, backs);
+            machine.HandlesBack = false;
+            Assert.True(screen.OnNavigateBack());
+            Assert.Equal(1, backs);
+
+            screen.Deinitialize();
+            Assert.Empty(screen.SceneObject.Children);
         }
     }
 }

@@ -23,7 +23,7 @@ namespace ZALVETIA.Common.Model.Rooms
 			RoomBuilder = roomBuilder;
 			RoomName = roomName;
 			// Later changes to the holder's bounds are not reflected here.
-			RoomSize = roomHolder.BoundingRect.Size;
+			RoomSize = roomHolder.BoundingRect.Size();
 		}
 	}
 }
