@@ -25,9 +25,12 @@ namespace ZALVETIA.Common.Model.Plugins
 			return Games.Find(g => g.featureGame);
 		}
 
+		/// <summary>
+		/// The games info marks no machine for a tall icon, so there is none.
+		/// </summary>
 		public GameSubType GetMachineWithTallIcon()
 		{
-			throw new NotSupportedException("The games info names no machine with a tall icon.");
+			return null;
 		}
 
 		public GameSubType GetGameInfo(int gameSubTypeId)
@@ -43,6 +46,9 @@ namespace ZALVETIA.Common.Model.Plugins
 			return Games.Find(g => g.vipEnabled);
 		}
 
+		/// <summary>
+		/// Nothing calls it, and the games info names no rooms.
+		/// </summary>
 		public int GetGoldenRoomLevel()
 		{
 			throw new NotSupportedException("The games info names no golden room level.");
@@ -61,6 +67,9 @@ namespace ZALVETIA.Common.Model.Plugins
 			return GetGameInfo(gameSubTypeId) != null;
 		}
 
+		/// <summary>
+		/// Nothing calls it, and the games info names no rooms.
+		/// </summary>
 		public int GetRoomIdForGame(int subGameId)
 		{
 			throw new NotSupportedException("The games info names no rooms.");
@@ -80,9 +89,12 @@ namespace ZALVETIA.Common.Model.Plugins
 			return gameInfo == null || IsLocked(gameInfo);
 		}
 
+		/// <summary>
+		/// The games info asks for no application version, so no machine needs an update.
+		/// </summary>
 		public bool NeedApplicationUpdate(GameSubType gameInfo)
 		{
-			throw new NotSupportedException("The games info names no application versions.");
+			return false;
 		}
 
 		public bool SetGamesInfo(GameType gamesInfo)
@@ -100,9 +112,12 @@ namespace ZALVETIA.Common.Model.Plugins
 			return SetGamesInfo(getGamesInfoResponse?.gameType);
 		}
 
+		/// <summary>
+		/// Contests show the machines of the games info that can be played.
+		/// </summary>
 		public bool ShowInContests(int gameSubTypeId)
 		{
-			throw new NotSupportedException("The games info names no contest machines.");
+			return IsAvailable(GetGameInfo(gameSubTypeId));
 		}
 	}
 }
