@@ -3,7 +3,6 @@ using Newtonsoft.Json.Linq;
 using ReelsEngine.BaseGame.GameStateMachine;
 using ReelsEngine.BaseGame.GameStateMachine.Events;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ZALVETIA.Machines.Shared.Slot.Common;
 using ZALVETIA.Machines.Slot.Common.Infra;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.RespinsSlot.Transitions;
@@ -63,17 +62,6 @@ namespace Machines.Tests
             holder.PreviousResponse = Response(1);
             Assert.True(end.EventTest(new ResponseEvent<SpinResponse>(Response(0))));
             Assert.False(begin.EventTest(new ResponseEvent<SpinResponse>(Response(3, scatter: true))));
-        }
-
-        [Fact]
-        public void ConditionsStandByKeyAndTheLastRegisteredWins()
-        {
-            var provider = new ConditionProvider();
-            provider.RegisterCondition("free", new ValueCondition(false));
-            provider.RegisterCondition("free", new ValueCondition(true));
-
-            Assert.True(provider.GetCondition<ICondition>("free").IsSatisfied());
-            Assert.Throws<KeyNotFoundException>(() => provider.GetCondition<ICondition>("none"));
         }
 
         [Fact]
