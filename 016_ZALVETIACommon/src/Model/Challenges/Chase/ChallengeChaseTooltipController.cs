@@ -4,7 +4,6 @@ using Evtero.Scene.V3;
 using ZALVETIA.Common.UI.UserInterface.Challenges.Chase;
 using ZALVETIA.Common.UserInterface.Tooltips.Abstract;
 using Slots.Common.Screen;
-using Evtero.Scene.V3.Tools;
 
 namespace ZALVETIA.Common.Model.Challenges.Chase
 {

@@ -8,7 +8,6 @@ using Slots.Common.Screen;
 using Size = Evtero.Size;
 using Slots.Common.Scene.Resources;
 using System.Threading;
-using ZALVETIA.Common.UI.UserInterface.MilestoneProgressBar;
 
 namespace ZALVETIA.Common.UI.UserInterface.Challenges2
 {

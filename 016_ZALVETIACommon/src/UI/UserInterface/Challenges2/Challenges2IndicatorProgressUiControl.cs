@@ -1,6 +1,5 @@
 using ZALVETIA.Common.UI.Model.Challenges2;
 using Evtero.Components;
-using Evtero.Ext.Tasks;
 using Evtero.Ext.Utils;
 using Evtero.Fsm;
 using Evtero.Scene.V3;

@@ -3,7 +3,6 @@ namespace ZALVETIA.Common.UI.UserInterface.Challenges2
    using System;
    using System.Threading;
    using System.Threading.Tasks;
-   using ZALVETIA.Common.UI.UserInterface.MilestoneProgressBar;
    using Evtero.Actions;
    using Evtero.Ext;
    using Evtero.Fsm;

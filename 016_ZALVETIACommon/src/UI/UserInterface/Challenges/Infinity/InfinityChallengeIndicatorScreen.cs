@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using JetBrains.Annotations;
 using Slots.Common.CoinsFormating;
-using ZALVETIA.Common.Managers.Challenges.Event;
 using ZALVETIA.Common.UserInterface.Challenges;
 using Evtero.Components;
 using Evtero.Ext;
@@ -13,9 +12,7 @@ using Evtero.Scene.V3;
 using Evtero.Scene.V3.Layout;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.API.Model.Challenges;
-using Slots.Common.Events.Challenges;
 using Slots.Common.Scene.Resources;
-using static Evtero.Ext.NodeExtensions;
 using static ZALVETIA.Common.UserInterface.Challenges.ChallengesHelper;
 
 namespace ZALVETIA.Common.UI.UserInterface.Challenges.Infinity

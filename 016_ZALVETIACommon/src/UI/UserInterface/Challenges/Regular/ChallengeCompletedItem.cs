@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZALVETIA.Common.Localization.TextFormatting;
 using ZALVETIA.Common.Model.Challenges;
 using ZALVETIA.Common.UI.UserInterface.BenefitIcons.Factory;
 using ZALVETIA.Common.UI.UserInterface.Challenges;
@@ -9,19 +8,13 @@ using ZALVETIA.Common.UI.UserInterface.Popups.Buy.Coins;
 using ZALVETIA.Common.UserInterface.Popups.Buy.Coins;
 using ZALVETIA.Common.UserInterface;
 using ZALVETIA.Common.UserInterface.Challenges;
-using ZALVETIA.Common.UserInterface.Cashout;
 using ZALVETIA.Common.UserInterface.LotteryTickets;
-using ZALVETIA.Common.UserInterface.Popups.Withdraw.Common.ValueProviders;
 using Slots.Common;
 using Slots.Common.API;
 using Slots.Common.API.Model.Challenges;
 using Slots.Common.API.Model.Collectibles;
 using Slots.Common.CoinsFormating;
-using Slots.Common.GamePlay;
-using Slots.Common.Playground;
 using Slots.Common.Scene.Resources;
-using Slots.Common.Sound;
-using Slots.Common.UserInterface.Cashout.Common;
 using Evtero;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
@@ -29,11 +22,7 @@ using Evtero.Scene.V3.Layout;
 using Evtero.Scene.V3.Widgets;
 using System.Threading;
 using System.Threading.Tasks;
-using Slots.Common.Remote.Collectibles;
-using Evtero.Experimental.Asynchrony;
 using Slots.Common.Screen;
-using Evtero.Extensions;
-using ZALVETIA.Common.CashOut.Core.Balance;
 using ZALVETIA.Common.UI.UserInterface.Bar.Benefit;
 
 namespace ZALVETIA.Common.UI.UserInterface.Challenges.Regular

@@ -1,14 +1,10 @@
 using ZALVETIA.Common.UI.UserInterface.Popups;
-using Evtero.Containers;
 using Evtero.Ext;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
-using Evtero.Scene.V3.Texts;
 using Evtero.Scene.V3.Widgets;
-using Slots.Common.LabelRenderers;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
-using Slots.Common.Session.PeriodicEvents.Types.Quests;
 
 namespace ZALVETIA.Common.UI.UserInterface.Challenges2.Swap
 {

@@ -5,7 +5,6 @@ using Evtero.Scene.V3.Layout;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
-using Slots.Common.Session.PeriodicEvents.Types.Quests;
 using System;
 
 namespace ZALVETIA.Common.UI.UserInterface.Challenges2.Teaser

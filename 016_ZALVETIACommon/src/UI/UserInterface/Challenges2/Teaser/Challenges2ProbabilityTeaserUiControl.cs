@@ -4,7 +4,6 @@ using Evtero.Scene.V3;
 using Evtero.Scene.V3.Layout;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
-using Slots.Common.Session.PeriodicEvents.Types.Quests;
 
 namespace ZALVETIA.Common.UI.UserInterface.Challenges2.Teaser
 {

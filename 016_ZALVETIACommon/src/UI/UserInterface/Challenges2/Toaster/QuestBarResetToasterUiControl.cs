@@ -1,7 +1,6 @@
 using Evtero.Ext;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
-using Evtero.Scene.V3.Texts;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;

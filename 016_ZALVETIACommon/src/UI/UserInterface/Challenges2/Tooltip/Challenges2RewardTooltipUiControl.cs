@@ -2,12 +2,9 @@ using Evtero.Ext;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
-using Slots.Common.LabelRenderers;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
-using Slots.Common.Session.PeriodicEvents.Types.Quests;
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace ZALVETIA.Common.UI.UserInterface.Challenges2.Tooltip

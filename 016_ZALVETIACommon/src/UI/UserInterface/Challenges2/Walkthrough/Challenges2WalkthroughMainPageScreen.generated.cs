@@ -6,7 +6,6 @@ using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
-using Slots.UserInterface;
 using Evtero.Renderers;
 using ZALVETIA.Common.UI.UserInterface.Popups;
 

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using ZALVETIA.Common.UI.UserInterface.Contests.MachineLeftSideInteractivePanel.PanelObjects;
 using ZALVETIA.Common.UI.UserInterface.Contests.Panels;
 using Slots.Common.Screen;
-using Slots.Common.Text;
 
 namespace ZALVETIA.Common.UI.UserInterface.Contests.MachineLeftSideInteractivePanel
 {

@@ -16,8 +16,6 @@ using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.SkipCardPu
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.Character;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.Map;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.Tutorial;
-using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Card;
-using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Event;
 using Evtero.Scene.V3;
 using Slots.Common.Screen;
 using InfinityChallengeBoardType = ZALVETIA.Common.Model.Challenges.Infinity.InfinityChallengeBoardType;

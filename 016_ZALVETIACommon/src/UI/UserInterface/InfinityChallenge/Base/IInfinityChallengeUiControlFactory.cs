@@ -7,7 +7,6 @@ using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.WelcomeBoard;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.Wheel;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.Map.Location;
-using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Card;
 using Slots.Common.Screen;
 
 namespace ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base

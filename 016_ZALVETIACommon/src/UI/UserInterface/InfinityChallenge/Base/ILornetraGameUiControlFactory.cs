@@ -4,14 +4,11 @@ using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI;
 using ZALVETIA.Common.UI.UserInterface.LornetraChallenge.Base;
 using Slots.Common.Screen;
 using ZALVETIA.Common.UI.UserInterface.OctopusTreasure.BoardUI;
-using ZALVETIA.Common.UI.UserInterface.LornetraChallenge.BoardUI.Lornetra;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.Wheel;
 using ZALVETIA.Common.Model.Challenges.Infinity;
 using ZALVETIA.Common.UI.UserInterface.BoardGames.Board.SpotItem;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.BoardComplete;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.Board;
-using ZALVETIA.Common.UI.UserInterface.LornetraChallenge.HolyWater;
-using ZALVETIA.Common.UI.UserInterface.LornetraChallenge.BoardUI.Dices;
 
 namespace ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base
 {

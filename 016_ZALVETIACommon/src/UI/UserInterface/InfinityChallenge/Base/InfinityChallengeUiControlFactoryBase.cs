@@ -11,7 +11,6 @@ using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.Wheel;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.Wheel.UiControl;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.WelcomeBoard;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.Map.Location;
-using ZALVETIA.Common.Utils;
 using Slots.Common;
 using Slots.Common.API;
 using Slots.Common.Screen;

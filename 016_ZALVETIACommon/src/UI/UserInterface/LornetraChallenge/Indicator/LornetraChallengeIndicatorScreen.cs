@@ -14,13 +14,11 @@ namespace ZALVETIA.Common.UI.UserInterface.LornetraChallenge.Indicator
 {
     using System.Threading;
     using System.Threading.Tasks;
-    using ZALVETIA.Common.Managers.Challenges.Event;
     using Evtero.Fsm;
     using Evtero.Scene.V3;
     using Evtero.Scene.V3.Layout;
     using Slots.Common;
     using Slots.Common.API.Model.Challenges;
-    using Slots.Common.Events.Challenges;
 
     [DynamicSceneResourceAttribute("{LornetraBoardGame}/Indicator/sceneIndicators.object", SceneAspect.Mobile43)]
     public class LornetraChallengeIndicatorScreen : ChallengeIndicatorScreenBase

@@ -6,11 +6,9 @@ using System.Threading.Tasks;
 using Evtero;
 using Evtero.Components;
 using Evtero.Content;
-using Evtero.Core.Scene;
 using Evtero.Ext;
 using Evtero.Scene.V3;
 using Evtero.Utils;
-using RemoteResources.Services.Utils;
 
 namespace ZALVETIA.Common.UI.UserInterface.Contests.Panels.ColumbusStrike
 {

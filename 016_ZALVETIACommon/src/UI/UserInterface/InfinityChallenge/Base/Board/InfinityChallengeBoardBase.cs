@@ -7,7 +7,6 @@ using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Screen;
 using Slots.Common.Scene.Resources;
-using Slots.Common.Sound;
 using Slots.Common.Utils;
 
 namespace ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.Board

@@ -4,7 +4,6 @@ using ZALVETIA.Common.Model.Challenges.Infinity;
 using ZALVETIA.Common.UI.UserInterface.BoardGames.Board.SpotItem;
 using Evtero;
 using Evtero.Ext;
-using Evtero.NodeComponents;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Utils;

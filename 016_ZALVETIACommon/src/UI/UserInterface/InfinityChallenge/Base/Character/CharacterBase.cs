@@ -8,7 +8,6 @@ using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Ext;
-using Evtero.NodeComponents;
 using Evtero.Scene.V3;
 using Evtero.Utils;
 using Nito.AsyncEx;

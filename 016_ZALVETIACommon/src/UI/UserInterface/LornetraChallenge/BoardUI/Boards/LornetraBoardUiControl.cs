@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using ZALVETIA.Common.Model.Challenges.Infinity;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.Board;
-using ZALVETIA.Common.UI.UserInterface.LornetraChallenge.BoardUI.Lornetra;
 using Evtero;
 using Evtero.Ext;
 using Evtero.Ext.Utils;

@@ -10,7 +10,6 @@ using Evtero.Ext;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
-using Slots.Common.Math;
 using Slots.Common.Models;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Utils;

@@ -1,10 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using ZALVETIA.Common.Model.Challenges.Infinity;
-using ZALVETIA.Common.Scene;
 using ZALVETIA.Common.UserInterface.Challenges;
 using ZALVETIA.Common.UserInterface.Popups;
-using ZALVETIA.Common.UserInterface.Popups.Animations;
 using Evtero;
 using Evtero.Components;
 using Evtero.Renderers;

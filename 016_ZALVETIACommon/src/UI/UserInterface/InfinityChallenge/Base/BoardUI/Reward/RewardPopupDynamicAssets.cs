@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using ZALVETIA.Common.API.Experiments;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.DynamicAssets;
 using Evtero;
 using Evtero.Ext;

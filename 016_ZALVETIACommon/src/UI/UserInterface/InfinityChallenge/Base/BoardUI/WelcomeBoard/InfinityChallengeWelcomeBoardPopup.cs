@@ -1,24 +1,14 @@
 namespace ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.WelcomeBoard
 {
-    using ZALVETIA.Common.CommonHelpers;
-    using ZALVETIA.Common.EventStreaming.Common;
-    using ZALVETIA.Common.EventStreaming.EventSystem;
     using ZALVETIA.Common.Model.Challenges.Infinity;
-    using ZALVETIA.Common.UserInterface.PopupServices;
     using ZALVETIA.Common.UserInterface.Popups;
     using Evtero;
     using Evtero.Ext;
     using Evtero.Fsm;
-    using Evtero.Scene.Ext;
     using Evtero.Scene.V3;
-    using Evtero.Scene.V3.Renderers;
     using Evtero.Scene.V3.Widgets;
-    using Evtero.Scene.V3.Widgets.ButtonStateMachine;
-    using Slots.Common.Audio;
     using Slots.Common.Models;
     using Slots.Common.Scene.Resources;
-    using Slots.Common.Share.Facebook;
-    using Task = System.Threading.Tasks.Task;
     using System.Threading.Tasks;
 
     /// <summary>

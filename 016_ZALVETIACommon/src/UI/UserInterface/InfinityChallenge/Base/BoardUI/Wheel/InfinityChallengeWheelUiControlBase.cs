@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZALVETIA.Common.UI.Scene.Objects;
 using Evtero.Scene.V3;
 using Evtero.Utils;
 using Slots.Common.Exceptions;
