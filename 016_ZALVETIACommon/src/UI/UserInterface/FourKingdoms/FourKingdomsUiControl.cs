@@ -4,18 +4,11 @@ using System.Threading;
 using Evtero;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Layout;
-using Evtero.Scene.V3.Panels;
 using Evtero.Scene.V3.Widgets;
-using Evtero.Scene.V3.Components;
-using Evtero.Scene.V3.AssetControllers;
 using Evtero.Fsm;
-using Evtero.Unity;
 using Evtero.Ext;
 using Slots.Common.Scene;
 using Slots.Common.Scene.Resources;
-using Slots.Common.Scene.V3.Animation;
-using Slots.Common.Scene.V3.Animation.Timeline;
-using Slots.Common.Scene.V3.SpriteLoader;
 using Evtero.Components;
 using ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.Album;
 

@@ -4,8 +4,6 @@ using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Layout;
 using Evtero.Scene.V3.Widgets;
-using Evtero.Scene.V3.Widgets.Controls.GestureRecognizers;
-using Evtero.Scene.V3.Widgets.TextRenderers;
 using System.Collections.Generic;
 using Slots.Common.Scene.Resources;
 using ZALVETIA.Common.UI.UserInterface.FourKingdoms;

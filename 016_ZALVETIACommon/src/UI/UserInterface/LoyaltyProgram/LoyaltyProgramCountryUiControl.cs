@@ -3,7 +3,6 @@ using Evtero.Graphics;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Evtero.Scene.V3.Layout;
-using Slots.Analytics;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
 using System;

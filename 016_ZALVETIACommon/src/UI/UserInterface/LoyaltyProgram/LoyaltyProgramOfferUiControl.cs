@@ -1,5 +1,4 @@
 using Evtero;
-using Evtero.Geometry;
 using Evtero.Graphics;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Layout;

@@ -3,10 +3,8 @@ using Evtero.Scene.V3;
 using Evtero.Scene.V3.Layout;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
-using ZALVETIA.Common.UI.UserInterface.LoyaltyProgram.ScrollArea;
 using ZALVETIA.Common.UI.UserInterface.Popups;
 using System.Collections.Generic;
-using ZALVETIA.Common.UI.Model.LoyaltyProgram;
 
 namespace ZALVETIA.Common.UI.UserInterface.LoyaltyProgram
 {

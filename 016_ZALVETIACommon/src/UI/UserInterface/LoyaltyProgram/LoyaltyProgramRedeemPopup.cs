@@ -4,7 +4,6 @@ using Evtero.Ext;
 using Evtero.Fsm;
 using Slots.Common.Helpers;
 using Slots.Common.Scene.Resources;
-using ZALVETIA.Common.UI.UserInterface.LoyaltyProgram.ScrollArea;
 using ZALVETIA.Common.UI.UserInterface.Popups;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Layout;

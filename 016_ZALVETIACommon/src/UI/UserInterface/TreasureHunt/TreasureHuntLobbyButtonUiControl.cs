@@ -2,7 +2,6 @@ using Evtero;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
-using Evtero.Unity;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
 using ZALVETIA.Common.UI.UserInterface.Lobby.Items;

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZALVETIA.Common.Model.UserCenter.UserProfile;
-using ZALVETIA.Common.UserInterface.UserCenter.UserProfile.Medals;
 using JetBrains.Annotations;
 using Evtero.Scene.V3;
 

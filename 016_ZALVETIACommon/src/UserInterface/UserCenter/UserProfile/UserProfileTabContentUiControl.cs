@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using ZALVETIA.Common.Model.UserCenter.UserProfile;
 using ZALVETIA.Common.Model.Utils;
-using ZALVETIA.Common.UserInterface.UserCenter.UserProfile.Badges;
-using ZALVETIA.Common.UserInterface.UserCenter.UserProfile.Medals;
-using ZALVETIA.Common.UserInterface.Utils;
 using Evtero;
 using Evtero.Ext;
 using Evtero.Fsm;

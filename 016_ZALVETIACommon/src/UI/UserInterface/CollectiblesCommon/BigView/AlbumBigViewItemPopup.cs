@@ -4,7 +4,6 @@ namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.BigView
     using Evtero;
     using Evtero.Scene.V3;
     using Evtero.Scene.V3.Widgets;
-    using Slots.Common.Layouts;
     using Slots.Common.Scene.Resources;
     using Slots.Common.Utils;
     using System;

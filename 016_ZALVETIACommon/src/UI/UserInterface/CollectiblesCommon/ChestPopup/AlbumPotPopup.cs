@@ -1,6 +1,5 @@
 using System;
 using ZALVETIA.Common.UI.UserInterface.BenefitIcons.Factory;
-using ZALVETIA.Common.Scene.Factories.Collectibles.Chest;
 using ZALVETIA.Common.UI.Model.Collectibles.Models;
 using ZALVETIA.Common.UserInterface.Collectibles.Chest;
 using ZALVETIA.Common.UserInterface.Widgets.SwipeTable;
@@ -9,7 +8,6 @@ using Evtero.Scene.V3;
 using Evtero.Scene.V3.Layout;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.API.Model.Collectibles;
-using Slots.Common.Log;
 using Slots.Common.Scene;
 using Slots.Common.Scene.Resources;
 using Evtero.Ext;

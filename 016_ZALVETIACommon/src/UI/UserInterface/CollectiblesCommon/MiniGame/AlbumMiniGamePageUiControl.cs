@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using ZALVETIA.Common.UI.Model.MonsterMiniGame;
-using ZALVETIA.Common.UI.UserInterface.MonsterMiniGame;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Components;

@@ -1,10 +1,8 @@
 using Evtero;
 using Evtero.Content;
-using Evtero.Progress;
 using Evtero.Scene;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
-using Evtero.Vfx;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
 using Evtero.Scene.V3.Layout;

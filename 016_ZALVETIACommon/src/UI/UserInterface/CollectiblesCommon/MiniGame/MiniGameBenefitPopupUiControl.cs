@@ -8,7 +8,6 @@ using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
 using Evtero.Ext;
 using Evtero.Scene.V3.Layout;
-using Evtero.Vfx;
 
 namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.MiniGame
 {

@@ -7,8 +7,6 @@ using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
 using Evtero.Scene.V3.Layout;
-using Evtero.Vfx;
-using Evtero.Data.Value;
 using Evtero.Ext;
 
 namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.MiniGame

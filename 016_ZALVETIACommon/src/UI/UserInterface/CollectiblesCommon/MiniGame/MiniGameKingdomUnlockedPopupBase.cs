@@ -1,4 +1,3 @@
-using ZALVETIA.Common.Services.Scaling;
 using ZALVETIA.Common.UI.UserInterface.Popups;
 using Evtero;
 using Evtero.Content;
@@ -6,7 +5,6 @@ using Evtero.Scene;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Layout;
 using Evtero.Scene.V3.Widgets;
-using Evtero.Vfx;
 using Slots.Common.Scene.Resources;
 using Autofac;
 using ZALVETIA.Common.UI.Model.MonsterMiniGame;

@@ -6,7 +6,6 @@ using Evtero.Scene;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Layout;
 using Evtero.Scene.V3.Widgets;
-using Evtero.Vfx;
 using Slots.Common.Scene.Resources;
 
 namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.MiniGame

@@ -11,8 +11,6 @@ using Evtero.Scene.V3.Layout;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
-using Slots.Common.UserInterface;
-using Slots.Common.Ext;
 
 namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.Path
 {

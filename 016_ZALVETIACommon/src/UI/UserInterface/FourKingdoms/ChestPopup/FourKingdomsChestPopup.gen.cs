@@ -11,7 +11,6 @@ namespace ZALVETIA.Common.UI.UserInterface.FourKingdoms.ChestPopup
     using ZALVETIA.Common.UserInterface.Widgets.SwipeTable;
     using ZALVETIA.Common.UserInterface.Widgets;
     using Evtero.Components;
-    using Evtero.Core;
     using Evtero.Events;
     using Evtero.Ext;
     using Evtero.Fsm;

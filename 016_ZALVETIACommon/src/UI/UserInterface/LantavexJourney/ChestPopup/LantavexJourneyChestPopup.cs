@@ -6,7 +6,6 @@ using ZALVETIA.Common.UI.UserInterface.CollectiblesCommon;
 using ZALVETIA.Common.UI.UserInterface.BenefitIcons.Factory;
 using ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.ChestPopup;
 using ZALVETIA.Common.UserInterface.Collectibles.Chest;
-using ZALVETIA.Common.UserInterface.Collectibles.ItemViews;
 using ZALVETIA.Common.UserInterface.Popups.Buy.Coins;
 using ZALVETIA.Common.UserInterface.Widgets.SwipeTable;
 using Evtero.Components;

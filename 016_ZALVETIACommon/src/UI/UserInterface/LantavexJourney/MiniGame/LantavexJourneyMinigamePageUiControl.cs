@@ -10,7 +10,6 @@ using Evtero.Actions.Interval;
 using Evtero.Fsm;
 using Evtero.Scene.V3.Widgets;
 using Evtero.Scene.V3.Layout;
-using ZALVETIA.Common.UI.UserInterface.MonsterMiniGame;
 
 namespace ZALVETIA.Common.UI.UserInterface.LantavexJourney.MiniGame
 {

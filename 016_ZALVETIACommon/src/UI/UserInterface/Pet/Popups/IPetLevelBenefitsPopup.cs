@@ -1,8 +1,6 @@
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Layout;
 using Evtero.Scene.V3.Widgets;
-using Slots.Common.Crafting;
-using Slots.Common.Crafting.UI;
 using Slots.Common.StagesBase;
 
 namespace ZALVETIA.Common.UI.UserInterface.Pet.Popups

@@ -1,4 +1,3 @@
-using Evtero.Ext.Primitive;
 using Slots.Common.StagesBase;
 using System;
 

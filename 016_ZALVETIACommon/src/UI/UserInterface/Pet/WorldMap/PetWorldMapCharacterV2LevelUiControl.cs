@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using ZALVETIA.Machines.Core.Pet.Info;
 using Slots.Common.API.Model.Pet;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;

@@ -3,7 +3,6 @@ using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Layout;
 using Evtero.Scene.V3.Widgets;
-using Evtero.Unity;
 using Slots.Common.Scene.Resources;
 
 namespace ZALVETIA.Common.UI.UserInterface.TreasureHunt.MiniGame

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZALVETIA.Common.UI.UserInterface.GoddessWheel;
 using Evtero;
 
 namespace ZALVETIA.Common.UI.UserInterface.UserCenter.BonusButtons

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZALVETIA.Common.UI.UserInterface.TimeTravelBonus.ButtonScene;
 using ZALVETIA.Common.UserInterface.AlwaysWinMachine;
 using Evtero;
 

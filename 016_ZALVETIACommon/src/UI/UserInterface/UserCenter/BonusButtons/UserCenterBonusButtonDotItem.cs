@@ -1,15 +1,7 @@
 using Evtero.Fsm;
 using Evtero.Scene.V3;
-using Evtero.Scene.V3.Controls;
 using Evtero.Scene.V3.Layout;
-using Evtero.Scene.V3.Services;
-using Evtero.Scene.V3.Utils;
-using Slots.Common.Scene.CanvasConstruction;
 using Slots.Common.Scene.Resources;
-using Slots.Common.Scene.Resources.SceneActivation;
-using Slots.Common.Scene.SceneConstruction;
-using Slots.Common.Scene.SceneConstruction.Ids;
-using Slots.Common.Scene.SceneConstruction.Views;
 using Slots.Common.Screen;
 
 namespace ZALVETIA.Common.UI.UserInterface.UserCenter.BonusButtons

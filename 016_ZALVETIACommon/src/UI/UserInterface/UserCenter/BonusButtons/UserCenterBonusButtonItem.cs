@@ -2,10 +2,6 @@ using Evtero.MVC;
 using Evtero.Scene.V3;
 using Slots.Common.Models;
 using Slots.Common.Scene;
-using Slots.Common.Scene.SceneConstruction.Ids;
-using Slots.Common.Scene.SceneConstruction.Views;
-using Slots.Common.Scene.ScrollView;
-using Slots.Common.Scene.Utils;
 
 namespace ZALVETIA.Common.UI.UserInterface.UserCenter.BonusButtons
 {

@@ -1,12 +1,7 @@
 using System.Collections.Generic;
 using ZALVETIA.Common.UI.UserInterface.Popups;
 using Evtero.Scene.V3;
-using Evtero.Scene.V3.Controls;
-using Evtero.Scene.V3.Timeline;
 using Slots.Common.Scene;
-using Slots.Common.Scene.CanvasConstruction;
-using Slots.Common.Scene.ScrollView;
-using Slots.Common.Scene.Services;
 using Slots.Common.Screen;
 
 namespace ZALVETIA.Common.UI.UserInterface.UserCenter.BonusButtons

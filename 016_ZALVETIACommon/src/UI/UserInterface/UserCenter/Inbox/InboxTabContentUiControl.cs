@@ -6,7 +6,6 @@ using ZALVETIA.Common.UI.Model.Inbox;
 using ZALVETIA.Common.Model.Utils;
 using ZALVETIA.Common.Model;
 using ZALVETIA.Common.UserInterface;
-using ZALVETIA.Common.UserInterface.Panels.Mca;
 using Evtero;
 using Evtero.Ext;
 using Evtero.Fsm;

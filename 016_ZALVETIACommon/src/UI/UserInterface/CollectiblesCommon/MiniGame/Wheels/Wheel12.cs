@@ -7,7 +7,6 @@ using Evtero.Scene.V3;
 
 using Slots.Common.Scene.Resources;
 using ZALVETIA.Common.UI.Model.MonsterMiniGame;
-using ZALVETIA.Common.UI.UserInterface.MonsterMiniGame;
 
 namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.MiniGame.Wheels
 {

@@ -3,7 +3,6 @@ namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.MiniGame.Wheels
     using System;
     using System.Collections.Generic;
     using ZALVETIA.Common.UI.Model.MonsterMiniGame;
-    using ZALVETIA.Common.UI.UserInterface.MonsterMiniGame;
     using Evtero.Ext;
     using Evtero.Fsm;
     using Evtero.Scene.V3;

@@ -1,5 +1,4 @@
 using ZALVETIA.Common.UI.Model.MonsterMiniGame;
-using ZALVETIA.Common.UI.UserInterface.MonsterMiniGame;
 using Evtero.Components;
 using Evtero.Ext;
 using Evtero.Fsm;

@@ -3,7 +3,6 @@ using Evtero.Fsm;
 using Evtero.Scene.V3;
 using ZALVETIA.Common.UI.UserInterface;
 using ZALVETIA.Common.UI.Model.MonsterMiniGame;
-using ZALVETIA.Common.UI.UserInterface.MonsterMiniGame;
 using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;

@@ -1,18 +1,10 @@
 using ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.StarConverter.Chest;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
-using Evtero.Fsm.Attributes;
 using Evtero.Ext;
-using Evtero.Animations.V3.Attributes;
-using Evtero.Animations.V3;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Evtero.Scene.V3.Layout;
-using Evtero.Scene.V3.Render.Lpf2;
-using Evtero.Scene.V3.Render.Ogl;
-using Evtero.Scene.V3.Fx;
-using Evtero.Scene.V3.Core;
-using Evtero.Migration.V3.Core;
 
 namespace ZALVETIA.Common.UI.UserInterface.LantavexShow.StarConverter.Chests
 {

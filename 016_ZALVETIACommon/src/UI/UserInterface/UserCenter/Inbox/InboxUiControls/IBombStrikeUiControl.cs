@@ -1,4 +1,3 @@
-using Slots.Common.API.Model.Bonus;
 
 namespace ZALVETIA.Common.UI.UserInterface.UserCenter.Inbox.InboxUiControls
 {
