@@ -24,6 +24,32 @@ namespace Slots.Common.Screen
             AddChild(root);
         }
 
+        private Evtero.ManualFramePulse _framePulse;
+
+        /// <summary>
+        /// The control's frame pulse, which its timers and animations run on: it beats with the
+        /// game's frames while the control is updated.
+        /// </summary>
+        public Evtero.IFramePulse FramePulse => _framePulse ??= new Evtero.ManualFramePulse();
+
+        public override void Update(Evtero.GameTime time, Evtero.Models.TransformModel transformModel, Evtero.Models.AbstractModel[] customModels)
+        {
+            base.Update(time, transformModel, customModels);
+            if (_framePulse != null)
+            {
+                Game.PulserPass.Add(_framePulse);
+            }
+        }
+
+        public override void SetInUpdateRenderLoop(bool flag)
+        {
+            base.SetInUpdateRenderLoop(flag);
+            if (!flag && _framePulse != null)
+            {
+                Game.PulserPass.Remove(_framePulse);
+            }
+        }
+
         /// <summary>
         /// The node that other controls are placed into; the scene's root unless a control names another.
         /// </summary>

@@ -9,6 +9,7 @@ using Evtero.Input;
 using Evtero.Renderers;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
+using Evtero.Utils;
 using Slots.Common;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;

@@ -8,6 +8,7 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Events.Filters;
 using Evtero.Ext;
+using Evtero.Fsm;
 using Evtero.Input;
 using Evtero.Renderers;
 using Evtero.Scene.V3;
