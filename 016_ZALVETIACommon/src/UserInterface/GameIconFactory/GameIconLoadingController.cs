@@ -6,7 +6,6 @@ using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Config;
 using Slots.Common.Images;
-using Slots.Common.Utils.Logging;
 using XLog;
 
 namespace ZALVETIA.Common.UserInterface.GameIconFactory
