@@ -77,7 +77,7 @@ namespace ZALVETIA.Common.Model.TimeTravelBonus
 				if (paymentInfo.Error == PaymentError.Exception)
 				{
 					var popup = await _screenFactory.CustomerSupportPopup();
-					await screen.ShowModalPopupV3Async<bool>(popup);
+					await screen.ShowModalPopupV3Async<bool>(popup, System.Threading.CancellationToken.None);
 				}
 			}
 			// Reached after any failure status, once the overlay is closed.

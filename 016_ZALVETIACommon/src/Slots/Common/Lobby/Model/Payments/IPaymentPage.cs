@@ -14,9 +14,22 @@ namespace Slots.Common.Lobby.Model.Payments
     }
 
     /// <summary>
+    /// An offer of a payment page, read from the page's option and its additional data: the page
+    /// attribute and store product a purchase names, and its price.
+    /// </summary>
+    public class CurrencyInfo
+    {
+        public long pageAttributeId;
+
+        public string mobileProductName;
+
+        public double cost;
+    }
+
+    /// <summary>
     /// A coins offer; mgapEnabled: a mini-game follows its purchase.
     /// </summary>
-    public class CoinsCurrencyInfo
+    public class CoinsCurrencyInfo : CurrencyInfo
     {
         public bool mgapEnabled { get; set; }
     }
@@ -24,7 +37,7 @@ namespace Slots.Common.Lobby.Model.Payments
     /// <summary>
     /// A time travel bonus offer (spins or coins).
     /// </summary>
-    public class TtbCurrencyInfo
+    public class TtbCurrencyInfo : CurrencyInfo
     {
     }
 }
