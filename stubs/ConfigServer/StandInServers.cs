@@ -17,6 +17,7 @@ namespace StandIns
         public EventStreamingServer EventStreaming { get; private set; }
         public RemoteResourcesServer RemoteResources { get; private set; }
         public GameServer Game { get; private set; }
+        public PaymentsServer Payments { get; private set; }
         public ConfigServer Config { get; private set; }
 
         /// <summary>The dynamic config's address, for the program's start.</summary>
@@ -38,7 +39,8 @@ namespace StandIns
                 servers.EventStreaming = await EventStreamingServer.StartAsync(Port(3));
                 servers.RemoteResources = await RemoteResourcesServer.StartAsync(Port(4), resourcesRoot);
                 servers.Game = await GameServer.StartAsync(Port(5), machineIds);
-                servers.Config = await ConfigServer.StartAsync(Port(6), servers.DynamicConfig());
+                servers.Payments = await PaymentsServer.StartAsync(Port(6));
+                servers.Config = await ConfigServer.StartAsync(Port(7), servers.DynamicConfig());
                 return servers;
             }
             catch
@@ -61,7 +63,8 @@ namespace StandIns
                     ["messaging_url"] = Messaging.MatchingUrl,
                     ["event_streaming_config_url"] = EventStreaming.ConfigUrl,
                     ["remote_resources_url"] = RemoteResources.BundlesUrl,
-                    ["game_server_url"] = Game.Url
+                    ["game_server_url"] = Game.Url,
+                    ["payments_gateway_url"] = Payments.Url
                 },
                 ["ellezo"] = new JObject
                 {
@@ -92,7 +95,7 @@ namespace StandIns
 
         public async ValueTask DisposeAsync()
         {
-            foreach (var server in new StandInServer[] { Config, Game, RemoteResources, EventStreaming, Messaging, ElleZo, UserService })
+            foreach (var server in new StandInServer[] { Config, Payments, Game, RemoteResources, EventStreaming, Messaging, ElleZo, UserService })
             {
                 if (server != null)
                 {
