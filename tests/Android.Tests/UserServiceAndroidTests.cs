@@ -41,7 +41,7 @@ namespace Android.Tests
             Assert.Equal(Build.Manufacturer, context.DeviceManufacturerName);
             // The model is reported without its manufacturer prefix.
             Assert.Equal(Build.Model.Substring(Build.Manufacturer.Length + 1), context.DeviceModelName);
-            Assert.Equal(Environment.MachineName, context.DeviceName);
+            Assert.Equal(System.Environment.MachineName, context.DeviceName);
             Assert.True(context.Wifi);
             Assert.Equal("", context.Carrier);
             Assert.Null(context.OpenUdid);

@@ -51,6 +51,10 @@ namespace Android.App
         protected virtual void OnDestroy() { }
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
         protected virtual void OnSaveInstanceState(Bundle outState) { }
+        public virtual void OnSaveInstanceState(Bundle outState, PersistableBundle outPersistentState) => OnSaveInstanceState(outState);
+        protected virtual void OnNewIntent(Intent intent) { }
+        public virtual void OnLowMemory() { }
+        public virtual void OnTrimMemory(TrimMemory level) { }
         public virtual void OnWindowFocusChanged(bool hasFocus) { }
         public virtual void OnMultiWindowModeChanged(bool isInMultiWindowMode, Configuration newConfig) { }
         public virtual bool OnTouchEvent(MotionEvent e) => false;

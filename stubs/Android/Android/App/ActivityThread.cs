@@ -22,7 +22,10 @@ namespace Android.App
 {
     public static class ActivityThread
     {
-        static readonly XNamespace AndroidNs = "http://schemas.android.com/apk/res/android";
+        internal static readonly XNamespace AndroidNs = "http://schemas.android.com/apk/res/android";
+
+        /// <summary>The started app's manifest (its package name, version).</summary>
+        internal static XElement Manifest { get; private set; }
 
         /// <summary>Starts the app installed in the base folder (base.apk); returns its launcher
         /// activity once resumed.</summary>
@@ -36,7 +39,7 @@ namespace Android.App
         /// <summary>Starts the app that the manifest describes; returns its launcher activity once resumed.</summary>
         public static Activity Main(XDocument manifest)
         {
-            var root = manifest.Root;
+            var root = Manifest = manifest.Root;
             Context.packageName = (string)root.Attribute("package") ?? Context.packageName;
             var application = root.Element("application");
             var applicationName = (string)application?.Attribute(AndroidNs + "name");

@@ -17,6 +17,9 @@ namespace Android.App
         public static Context Context => current ?? new Application();
 
         public virtual void OnCreate() { }
+
+        /// <summary>The process runs under the package's name, as the app's main process does.</summary>
+        public static string ProcessName => Context.PackageName;
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]

@@ -30,6 +30,7 @@ namespace Android.Content
         public const string InputMethodService = "input_method";
         public const string AlarmService = "alarm";
         public const string NotificationService = "notification";
+        public const string WifiService = "wifi";
 
         internal static string packageName = (Assembly.GetEntryAssembly()?.GetName().Name ?? "app").ToLowerInvariant();
 
@@ -67,6 +68,7 @@ namespace Android.Content
                 case InputMethodService: return Android.Views.InputMethods.InputMethodManager.Device;
                 case AlarmService: return AlarmManager.Device;
                 case NotificationService: return NotificationManager.Device;
+                case WifiService: return Android.Net.Wifi.WifiManager.Device;
                 default: return null;
             }
         }
@@ -83,6 +85,15 @@ namespace Android.Content
         public virtual void UnregisterReceiver(BroadcastReceiver receiver) => Broadcasts.Unregister(receiver);
 
         public virtual void SendBroadcast(Intent intent) => Broadcasts.Send(this, intent);
+
+        /// <summary>Starts the service class that the intent names and hands it the intent.</summary>
+        public virtual ComponentName StartService(Intent service)
+        {
+            if (service.ComponentType == null || !typeof(Service).IsAssignableFrom(service.ComponentType))
+                return null;
+            ((Service)Activator.CreateInstance(service.ComponentType)).Start(service);
+            return new ComponentName(this, service.ComponentType);
+        }
     }
 
     [Register("android/content/ContextWrapper", DoNotGenerateAcw = true)]
@@ -93,6 +104,16 @@ namespace Android.Content
 
         /// <summary>The context this one wraps: on this host each wrapper is its own base.</summary>
         public Context BaseContext => this;
+    }
+
+    [Register("android/content/ComponentName", DoNotGenerateAcw = true)]
+    public sealed class ComponentName : Java.Lang.Object
+    {
+        public ComponentName(Context context, Type type) { PackageName = context.PackageName; ClassName = type.FullName; }
+        public ComponentName(string packageName, string className) { PackageName = packageName; ClassName = className; }
+
+        public string PackageName { get; }
+        public string ClassName { get; }
     }
 
     [Register("android/content/ActivityNotFoundException", DoNotGenerateAcw = true)]
@@ -107,6 +128,32 @@ namespace Android.Content
     {
         internal static readonly ContentResolver Device = new ContentResolver();
         internal readonly System.Collections.Concurrent.ConcurrentDictionary<string, string> Settings = new System.Collections.Concurrent.ConcurrentDictionary<string, string>();
+
+        readonly System.Collections.Generic.List<(Android.Net.Uri uri, bool descendants, Android.Database.ContentObserver observer)> observers = new System.Collections.Generic.List<(Android.Net.Uri, bool, Android.Database.ContentObserver)>();
+
+        public void RegisterContentObserver(Android.Net.Uri uri, bool notifyForDescendants, Android.Database.ContentObserver observer)
+        {
+            lock (observers)
+                observers.Add((uri, notifyForDescendants, observer));
+        }
+
+        public void UnregisterContentObserver(Android.Database.ContentObserver observer)
+        {
+            lock (observers)
+                observers.RemoveAll(o => o.observer == observer);
+        }
+
+        /// <summary>Tells the observers of a URI, or of one above it that asked for descendants, that it changed.</summary>
+        public void NotifyChange(Android.Net.Uri uri, Android.Database.ContentObserver observer)
+        {
+            System.Collections.Generic.List<Android.Database.ContentObserver> told;
+            lock (observers)
+                told = observers.FindAll(o => o.uri.Equals(uri) || (o.descendants && uri.ToString().StartsWith(o.uri.ToString().TrimEnd('/') + "/")))
+                    .ConvertAll(o => o.observer);
+            foreach (var each in told)
+                if (each != observer || each.DeliverSelfNotifications())
+                    each.DispatchChange(each == observer);
+        }
 
         ContentResolver()
         {
@@ -131,7 +178,7 @@ namespace Android.App
 {
     /// <summary>The memory of the stand-in device is the host's, as the runtime sees it.</summary>
     [Register("android/app/ActivityManager", DoNotGenerateAcw = true)]
-    public class ActivityManager : Java.Lang.Object
+    public partial class ActivityManager : Java.Lang.Object
     {
         internal static readonly ActivityManager Device = new ActivityManager();
 

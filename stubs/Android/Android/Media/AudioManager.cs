@@ -1,7 +1,8 @@
 // Stand-in for Android.Media's AudioManager and its audio focus requests, as the host keeps them:
 // focus goes to the last app part that asked for it, the one that held it is told it lost it
 // (for good, or for a while when the new holder asked for transient focus), and when the holder
-// gives it up the one before gets it back.
+// gives it up the one before gets it back. Stream volumes are settings of the device: a change
+// is told to the observers of the system settings.
 using System;
 using System.Collections.Generic;
 using Android.Runtime;
@@ -58,6 +59,23 @@ namespace Android.Media
     {
         internal static readonly AudioManager Device = new AudioManager();
         readonly List<(IOnAudioFocusChangeListener listener, AudioFocus gain)> holders = new List<(IOnAudioFocusChangeListener, AudioFocus)>();
+        const int MaxVolume = 15;
+        readonly Dictionary<Stream, int> volumes = new Dictionary<Stream, int>();
+
+        public int GetStreamMaxVolume([GeneratedEnum] Stream streamType) => MaxVolume;
+
+        public int GetStreamVolume([GeneratedEnum] Stream streamType)
+        {
+            lock (volumes)
+                return volumes.TryGetValue(streamType, out var volume) ? volume : MaxVolume / 2;
+        }
+
+        public void SetStreamVolume([GeneratedEnum] Stream streamType, int index, int flags)
+        {
+            lock (volumes)
+                volumes[streamType] = Math.Clamp(index, 0, MaxVolume);
+            Android.Content.ContentResolver.Device.NotifyChange(Android.Provider.Settings.System.ContentUri, null);
+        }
 
         [Register("android/media/AudioManager$OnAudioFocusChangeListener", DoNotGenerateAcw = true)]
         public interface IOnAudioFocusChangeListener : IJavaObject

@@ -38,14 +38,6 @@ namespace Android.Widget
     }
 }
 
-namespace Android.Content
-{
-    [Register("android/content/DialogInterface$OnClickListener", DoNotGenerateAcw = true)]
-    public interface IDialogInterfaceOnClickListener : IJavaObject
-    {
-    }
-}
-
 namespace Android.Runtime
 {
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue, AllowMultiple = false)]

@@ -1,4 +1,5 @@
-// Stand-in for Android.OS.Looper and Handler: a looper is a thread that runs posted work in order;
+// Stand-in for Android.OS.Looper and Handler: a looper is a thread that runs posted work in order
+// (each piece timed for StrictMode's slow calls);
 // the main looper is the host's UI thread, started on first use, whose synchronization context
 // posts to it.
 using System;
@@ -55,7 +56,7 @@ namespace Android.OS
         {
             current = this;
             foreach (var action in queue.GetConsumingEnumerable())
-                action();
+                StrictMode.Time(action);
         }
     }
 
@@ -101,11 +102,20 @@ namespace Android.OS
     public static class Build
     {
         public static string Manufacturer => "Generic";
-        public static string Model => "Generic " + Environment.MachineName;
+        public static string Model => "Generic " + System.Environment.MachineName;
+        public static string Device => System.Environment.MachineName;
+        public static string Serial => "unknown";
+        /// <summary>The ABI of the host's processor, as Android names it.</summary>
+        public static string CpuAbi => System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture switch {
+            System.Runtime.InteropServices.Architecture.Arm64 => "arm64-v8a",
+            System.Runtime.InteropServices.Architecture.Arm => "armeabi-v7a",
+            System.Runtime.InteropServices.Architecture.X86 => "x86",
+            _ => "x86_64",
+        };
 
         public static class VERSION
         {
-            public static string Release => Environment.OSVersion.Version.ToString();
+            public static string Release => System.Environment.OSVersion.Version.ToString();
             public static BuildVersionCodes SdkInt => BuildVersionCodes.Tiramisu;
         }
     }

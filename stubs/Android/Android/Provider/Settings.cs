@@ -22,6 +22,7 @@ namespace Android.Provider
 
         public static class System
         {
+            public static Android.Net.Uri ContentUri { get; } = Android.Net.Uri.Parse("content://settings/system");
             public static string GetString(ContentResolver resolver, string name) => Read(resolver, name);
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for java.nio.ByteBuffer, java.lang.Class and the java.io types as the bindings pass them.
+// Stand-in for java.nio.ByteBuffer and the java.io types as the bindings pass them.
 using Android.Runtime;
 
 namespace Java.Nio
@@ -11,11 +11,6 @@ namespace Java.Nio
 
 namespace Java.Lang
 {
-    [Register("java/lang/Class", DoNotGenerateAcw = true)]
-    public sealed class Class : Object
-    {
-    }
-
     [Register("java/lang/Cloneable", DoNotGenerateAcw = true)]
     public interface ICloneable : IJavaObject
     {

@@ -38,6 +38,7 @@ namespace Java.Util.Concurrent
     [Register("java/util/concurrent/Executor", DoNotGenerateAcw = true)]
     public interface IExecutor : IJavaObject
     {
+        void Execute(Java.Lang.IRunnable command);
     }
 
     [Register("java/util/concurrent/ExecutorService", DoNotGenerateAcw = true)]

@@ -43,6 +43,8 @@ namespace Android.Content.PM
             return new PackageInfo {
                 PackageName = packageName,
                 ApplicationInfo = new ApplicationInfo { SourceDir = Path.Combine(AppContext.BaseDirectory, "base.apk") },
+                VersionName = (string)Android.App.ActivityThread.Manifest?.Attribute(Android.App.ActivityThread.AndroidNs + "versionName") ?? "1.0",
+                VersionCode = (int?)Android.App.ActivityThread.Manifest?.Attribute(Android.App.ActivityThread.AndroidNs + "versionCode") ?? 1,
             };
         }
 
@@ -58,6 +60,8 @@ namespace Android.Content.PM
     {
         public string PackageName { get; set; }
         public ApplicationInfo ApplicationInfo { get; set; }
+        public string VersionName { get; set; }
+        public int VersionCode { get; set; }
     }
 
     [Register("android/content/pm/ApplicationInfo", DoNotGenerateAcw = true)]
