@@ -9,8 +9,10 @@
 //                                    scatters anywhere give free spins (a free spin costs nothing);
 //                                    a test build's cheat forces a line win, the scatters or a
 //                                    bonus;
-//   POST /games/ID/bonus            {selection, action}: the open bonus's pick, a random multiple
-//                                    of the last line bet; /games/ID/bonus/cancel drops it.
+//   POST /games/ID/bonus            {selection, action}: the pick of the bonus or scatter game that
+//                                    the last spin opened (a bonus level's values, a scatter game's
+//                                    possible wins), a random multiple of the last line bet;
+//                                    /games/ID/bonus/cancel drops it.
 // A refused request (unknown bet, too few coins) is 400 with {error}. One player; the state lives
 // in memory for the server's life.
 using System;
@@ -251,7 +253,7 @@ namespace StandIns
 
             _balance += win;
             state.LastBet = lineBet;
-            state.BonusOpen |= cheat == "Bonus";
+            state.BonusOpen |= cheat == "Bonus" || scatter;
             state.LastSpin = new JObject
             {
                 ["viewReels"] = JArray.FromObject(view),
@@ -266,7 +268,7 @@ namespace StandIns
                 ["freeSpinsAmount"] = state.FreeSpinsAmount,
                 ["freeSpinsMultiplier"] = 1,
                 ["scatter"] = scatter,
-                ["bonus"] = state.BonusOpen
+                ["bonus"] = cheat == "Bonus"
             };
             return state.LastSpin;
         }
@@ -289,6 +291,8 @@ namespace StandIns
                         ["userSelection"] = selection,
                         ["userChoices"] = new JArray(selection),
                         ["values"] = new JArray(values),
+                        ["possibleWins"] = new JArray(values),
+                        ["fatures"] = new JArray(),
                         ["amount"] = amount,
                         ["levelAmount"] = amount,
                         ["totalWin"] = amount,

@@ -41,6 +41,8 @@ namespace Servers.Tests
             Assert.Equal(free.scatter ? 19 : 9, free.freeSpins);
             Assert.Equal(balance + free.winAmount, server.Balance);
             Assert.Equal(free.viewReels, (await game.StateAsync(101)).lastSpinResult.viewReels);
+            var pick = await game.BonusAsync<ScatterMiniGameMessage>(1, 101);
+            Assert.Equal(3, pick.possibleWins.Count);
         }
 
         [Fact]
