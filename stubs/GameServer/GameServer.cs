@@ -1,6 +1,6 @@
 // Stand-in for the lobby and game server that the machines' game service (Slots.Common.Plugin.
 // GameService) and the lobby's games info call. Every answer is made from the request and the
-// machine's reel configuration (MachineConfiguration: given for a machine, or the server's own):
+// machine's reel configuration (MachineConfiguration, the one the server holds for the machine):
 //   GET  /lobby/games               the machines offered (games info);
 //   POST /games/ID/start, /state    the start-game response: bets, lines, pay table, reel strips,
 //                                    the last spin and the player's balance;

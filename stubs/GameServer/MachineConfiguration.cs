@@ -29,8 +29,8 @@ namespace StandIns
         public int FreeSpinsWon = 10;
 
         /// <summary>
-        /// The configuration the server holds for a machine it has no other for: five reels of three
-        /// rows, nine icons and a scatter (10) on strips shuffled by the machine's id, 20 lines.
+        /// The configuration the server holds for a machine: five reels of three rows, nine icons and
+        /// a scatter (10) on strips shuffled by the machine's id, 20 lines.
         /// </summary>
         public static MachineConfiguration For(int machineId)
         {
