@@ -4,6 +4,7 @@
 // scaling resamples and Compress encodes.
 using System;
 using System.IO;
+using System.Linq;
 using Android.Runtime;
 using SkiaSharp;
 
@@ -109,6 +110,24 @@ namespace Android.Graphics
         }
 
         public static Bitmap DecodeStream(Stream @is) => DecodeStream(@is, null, null);
+
+        /// <summary>Decodes a drawable of the app's package (res/drawable*/NAME.* in base.apk); null
+        /// for an id that no resource has or a file Skia can't read.</summary>
+        public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id)
+        {
+            var name = res.Name(id);
+            var apk = Path.Combine(AppContext.BaseDirectory, "base.apk");
+            if (name == null || !File.Exists(apk))
+                return null;
+            using (var package = System.IO.Compression.ZipFile.OpenRead(apk)) {
+                var entry = package.Entries.FirstOrDefault(e => e.FullName.StartsWith("res/" + name.Value.type)
+                    && Path.GetFileNameWithoutExtension(e.Name) == name.Value.name);
+                if (entry == null)
+                    return null;
+                using (var stream = entry.Open())
+                    return DecodeStream(stream);
+            }
+        }
 
         /// <summary>Decodes the image the stream holds, or gives null (and -1 bounds) for what Skia
         /// can't read. With InJustDecodeBounds only the bounds are read; an InSampleSize above 1

@@ -25,6 +25,7 @@ namespace Android.OS
         public void PutFloat(string key, float value) => values[key] = value;
         public void PutDouble(string key, double value) => values[key] = value;
         public void PutBoolean(string key, bool value) => values[key] = value;
+        public void PutStringArray(string key, string[] value) => values[key] = value;
         public void PutAll(Bundle bundle) { foreach (var pair in bundle.values) values[pair.Key] = pair.Value; }
 
         T Get<T>(string key, T defaultValue) => values.TryGetValue(key, out var value) && value is T t ? t : defaultValue;
@@ -35,6 +36,7 @@ namespace Android.OS
         public float GetFloat(string key, float defaultValue = 0) => Get(key, defaultValue);
         public double GetDouble(string key, double defaultValue = 0) => Get(key, defaultValue);
         public bool GetBoolean(string key, bool defaultValue = false) => Get(key, defaultValue);
+        public string[] GetStringArray(string key) => Get<string[]>(key, null);
 
         static Java.Lang.Object ToJava(object value)
         {

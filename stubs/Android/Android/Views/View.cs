@@ -25,6 +25,14 @@ namespace Android.Views
         public ViewStates Visibility { get; set; }
         public event EventHandler Click;
 
+        /// <summary>Presses the view as a tap does; true if it has a click handler.</summary>
+        public bool PerformClick()
+        {
+            var click = Click;
+            click?.Invoke(this, EventArgs.Empty);
+            return click != null;
+        }
+
         public Context Context { get; }
         public int Id { get; set; }
         public ViewGroup Parent { get; internal set; }

@@ -20,13 +20,25 @@ namespace Android.Content.Res
         public int GetIdentifier(string name, string defType, string defPackage)
         {
             var nested = defType == "attr" ? "Attribute" : char.ToUpperInvariant(defType[0]) + defType.Substring(1);
-            var field = AppDomain.CurrentDomain.GetAssemblies()
-                .Where(a => !a.IsDynamic)
-                .SelectMany(a => a.GetTypes().Where(t => t.Name == "Resource" && !t.IsNested))
-                .Select(t => t.GetNestedType(nested)?.GetField(name, BindingFlags.Public | BindingFlags.Static))
+            var field = ResourceClasses().Select(t => t.GetNestedType(nested)?.GetField(name, BindingFlags.Public | BindingFlags.Static))
                 .FirstOrDefault(f => f != null);
             return field == null ? 0 : (int)field.GetValue(null);
         }
+
+        /// <summary>The type (drawable, layout...) and name of a resource id; null if no resource has it.</summary>
+        internal (string type, string name)? Name(int id)
+        {
+            foreach (var nested in ResourceClasses().SelectMany(t => t.GetNestedTypes()))
+                foreach (var field in nested.GetFields(BindingFlags.Public | BindingFlags.Static))
+                    if (field.IsLiteral && field.FieldType == typeof(int) && (int)field.GetValue(null) == id)
+                        return (nested.Name.ToLowerInvariant(), field.Name);
+            return null;
+        }
+
+        static System.Collections.Generic.IEnumerable<Type> ResourceClasses() =>
+            AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+                .Where(t => t.Name == "Resource" && !t.IsNested);
     }
 
     public enum KeyboardType
