@@ -2,8 +2,10 @@
 // installation-token registration, mobile login and refresh, the signed-in user, consents and
 // login tracking. Users, tokens and answers live in memory for the server's life: a registration
 // of a known device or installation token finds its user again, a login token is spent by its
-// login, and a session or refresh token is valid until it expires or is refreshed. Errors come as
-// the service's error body ({code, message, incidentId}) with the codes the clients map.
+// login, and a session or refresh token is valid until it expires or is refreshed. No consent is
+// asked for unless a test's own RequireConsent call names one: then a login waits (consent
+// required) until the user's answer, with every parameter the consent declares, is saved. Errors
+// come as the service's error body ({code, message, incidentId}) with the codes the clients map.
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
@@ -25,6 +27,7 @@ namespace StandIns
         private readonly ConcurrentDictionary<string, User> _loginTokens = new ConcurrentDictionary<string, User>();
         private readonly ConcurrentDictionary<string, Session> _sessions = new ConcurrentDictionary<string, Session>();
         private readonly ConcurrentDictionary<string, Session> _refreshTokens = new ConcurrentDictionary<string, Session>();
+        private readonly ConcurrentDictionary<string, (int Version, JArray Parameters)> _requiredConsents = new ConcurrentDictionary<string, (int, JArray)>();
         private int _userCount;
 
         /// <summary>The logins tracked, as "platform:device guid".</summary>
@@ -39,6 +42,12 @@ namespace StandIns
             var server = new UserServiceServer();
             await server.ListenAsync(port);
             return server;
+        }
+
+        /// <summary>Asks every user for the consent (its version and the parameters an answer fills) before a login.</summary>
+        public void RequireConsent(string consent, int versionId, params (string Name, string Type)[] parameters)
+        {
+            _requiredConsents[consent] = (versionId, new JArray(parameters.Select(p => new JObject { ["name"] = p.Name, ["type"] = p.Type })));
         }
 
         protected override void Map(WebApplication app)
@@ -109,12 +118,19 @@ namespace StandIns
         {
             var body = await ReadJson(context.Request);
             var token = (string)body["loginToken"];
-            if (token == null || !_loginTokens.TryRemove(token, out var user))
+            if (token == null || !_loginTokens.TryGetValue(token, out var user))
             {
                 await Error(context, 401, "10101");
                 return;
             }
 
+            if (_requiredConsents.Any(c => !user.Consents.TryGetValue(c.Key, out var version) || version < c.Value.Version))
+            {
+                await Error(context, 403, "10116");
+                return;
+            }
+
+            _loginTokens.TryRemove(token, out _);
             await NewSession(context, user);
         }
 
@@ -168,7 +184,7 @@ namespace StandIns
             });
         }
 
-        /// <summary>The statuses of the consents the user answered (none is asked for first).</summary>
+        /// <summary>The consents asked for (required until answered) and those the user answered.</summary>
         private async Task Consents(HttpContext context)
         {
             var user = FindUser(await ReadJson(context.Request));
@@ -178,13 +194,17 @@ namespace StandIns
                 return;
             }
 
-            await WriteJson(context.Response, new JObject
-            {
-                ["consents"] = new JArray(user.Consents.Select(c => new JObject
+            var consents = user.Consents.Where(c => !_requiredConsents.ContainsKey(c.Key))
+                .Select(c => new JObject { ["consent"] = c.Key, ["status"] = "accepted", ["priority"] = 0, ["versionId"] = c.Value })
+                .Concat(_requiredConsents.Select(c => new JObject
                 {
-                    ["consent"] = c.Key, ["status"] = "accepted", ["priority"] = 0, ["versionId"] = c.Value
-                }))
-            });
+                    ["consent"] = c.Key,
+                    ["status"] = user.Consents.TryGetValue(c.Key, out var version) && version >= c.Value.Version ? "accepted" : "required",
+                    ["priority"] = 0,
+                    ["versionId"] = c.Value.Version,
+                    ["parameters"] = c.Value.Parameters
+                }));
+            await WriteJson(context.Response, new JObject { ["consents"] = new JArray(consents) });
         }
 
         private async Task AnswerConsent(HttpContext context)
@@ -197,7 +217,16 @@ namespace StandIns
                 return;
             }
 
-            user.Consents[(string)context.GetRouteValue("type")] = (int?)body["versionId"] ?? 0;
+            var consent = (string)context.GetRouteValue("type");
+            var answer = body["parameters"] as JObject;
+            if (_requiredConsents.TryGetValue(consent, out var required)
+                && required.Parameters.Any(p => answer?[(string)p["name"]] == null))
+            {
+                await Error(context, 400, "10100");
+                return;
+            }
+
+            user.Consents[consent] = (int?)body["versionId"] ?? 0;
             context.Response.StatusCode = 200;
         }
 

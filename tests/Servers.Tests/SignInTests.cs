@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Threading;
@@ -34,6 +35,24 @@ namespace Servers.Tests
             await restarted.Facade.ReloginAsync(CancellationToken.None);
             Assert.NotEqual(host.SessionTokens[0], Assert.Single(restarted.SessionTokens));
             Assert.Equal(user.userId, (await restarted.Facade.GetUserInfoAsync(CancellationToken.None)).userId);
+        }
+
+        [Fact]
+        public async Task ARequiredConsentIsAnsweredWithItsParametersBeforeTheLogin()
+        {
+            await using var server = await UserServiceServer.StartAsync(0);
+            server.RequireConsent("terms", 2, ("age", "int"));
+            var asked = new List<string>();
+            var host = new UserServiceHost(server.Url, UserServiceHost.NewFolder(), (first, consent, token) =>
+            {
+                asked.Add(consent.ConsentType + (first ? " first" : ""));
+                return Task.FromResult<IDictionary<string, object>>(new Dictionary<string, object> { ["age"] = 30 });
+            });
+
+            Assert.True(await host.Facade.LoginAsync(new InstallationTokenOrDeviceId(UserServiceHost.ClientType), CancellationToken.None));
+
+            Assert.Equal(new[] { "terms first" }, asked);
+            Assert.Single(host.SessionTokens);
         }
 
         [Fact]
