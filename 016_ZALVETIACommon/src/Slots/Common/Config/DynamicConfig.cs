@@ -9,7 +9,7 @@ namespace Slots.Common.Config
     /// The configuration the server sends the client for its stage (environment): values named
     /// "section:key", read from the configuration's JSON.
     /// </summary>
-    public class DynamicConfig
+    public class DynamicConfig : IDynamicConfig
     {
         private readonly JObject _config;
 
