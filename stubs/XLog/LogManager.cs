@@ -14,6 +14,9 @@ namespace XLog
             return new Logger(tag, config ?? Config);
         }
 
+        /// <summary>A logger tagged with the type's name.</summary>
+        public Logger GetLogger<T>() => GetLogger(typeof(T).Name);
+
         public void Flush()
         {
             Config.Flush();

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Android.OS;
 using Android.OS.Strictmode;
 using Java.Util.Concurrent;
-using EventStream;
+using EventStreaming;
 using XLog;
 using Exception = System.Exception;
 using Slots.Common.Analytics.EventStreaming;
@@ -21,7 +21,7 @@ namespace ZALVETIA.Android.Common
         private static readonly XLog.Logger Log = LogManager.Default
             .GetLogger<StrictModeViolationListener>();
         public static IEventStream EventStream;
-        public static List<EventStream.Event> _cachedEvents = new();
+        public static List<ESEventBase> _cachedEvents = new();
                  
         /// <summary>
         /// Replays buffered events in the order they were raised, then empties the buffer so none

@@ -27,5 +27,30 @@ namespace Slots.Common.Analytics.EventStreaming.Events
                 this.description = description;
             }
         }
+
+        /// <summary>
+        /// A strict-mode violation that the platform reported: of the process ("vm") or of a thread.
+        /// </summary>
+        public static ESEventBase MonitoringStrictMode(string type, string violationClass, string violation, string stackTrace)
+        {
+            return new MonitoringStrictModeEvent(type, violationClass, violation, stackTrace);
+        }
+
+        private sealed class MonitoringStrictModeEvent : ESEventBase
+        {
+            public readonly string type;
+            public readonly string violation_class;
+            public readonly string violation;
+            public readonly string stack_trace;
+
+            public MonitoringStrictModeEvent(string type, string violationClass, string violation, string stackTrace)
+                : base("monitoring_strict_mode")
+            {
+                this.type = type;
+                violation_class = violationClass;
+                this.violation = violation;
+                stack_trace = stackTrace;
+            }
+        }
     }
 }
