@@ -25,6 +25,8 @@ namespace XLog
 
         public void Error(string message, Exception ex = null) => Log(LogLevel.Error, 0L, message, ex);
 
+        public void Error(Exception ex) => Log(LogLevel.Error, 0L, ex.Message, ex);
+
         public void Fatal(string message, Exception ex = null) => Log(LogLevel.Fatal, 0L, message, ex);
 
         public void Log(LogLevel level, string message, Exception ex = null) => Log(level, 0L, message, ex);

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Evtero.Utils;
 using System;
 using Evtero.Actions;
@@ -59,6 +60,22 @@ namespace Evtero.Ext.Utils{
             _activator.Start();
         }
         
+
+        /// <summary>
+        /// Interpolates with the given functions of value and time; the task ends when the
+        /// interpolation is done.
+        /// </summary>
+        public Task CustomInterpolationAsync(float time, float from, float to, Action<float> action,
+            Func<float, float, float, float> interpolationFunc, Func<float, float> timeFunc)
+        {
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var a = new InterpolateIntervalAction<float>().WithParameters(time, from, to, interpolationFunc).WithTimeFunction(timeFunc);
+            a.ValueChange += action;
+            a.Done += () => done.TrySetResult(true);
+            _activator.Action = a;
+            _activator.Start();
+            return done.Task;
+        }
 
         /// <summary>
         /// Stops the activator but keeps it, so later calls on this object still use it.

@@ -1,9 +1,11 @@
 using ZALVETIA.Common.Model.BenefitIcons.IconStateModels;
 using ZALVETIA.Common.UI.Model.BoostMode.Model;
 using ZALVETIA.Common.UI.UserInterface.BenefitIcons.Factory;
+using ZALVETIA.Common.UI.UserInterface.BenefitIcons.Icons;
 using ZALVETIA.Common.UserInterface.Popups.Buy.Coins;
 using Evtero.Events;
 using Evtero.Ext;
+using Evtero.Utils;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using Evtero;
 using Evtero.Components;
 using Evtero.Scene.V3;
 
@@ -58,14 +59,14 @@ namespace ZALVETIA.Common.UserInterface.Jackpot {
 		/// </summary>
 		private void CalculateOffset() {
 			if (!_winnersHolder.Children.Any()) {
-				_offsetX = _winnersHolder.BoundingRect.Size.Width;
+				_offsetX = _winnersHolder.BoundingRect.Size().Width;
 				return;
 			}
 			var lastChild = _winnersHolder.Children[ _winnersHolder.Children.Count - 1];
-			_offsetX = lastChild.TransformModel.Position.X + lastChild.BoundingRect.Size.Width;
+			_offsetX = lastChild.TransformModel.Position.X + lastChild.BoundingRect.Size().Width;
 
-			if (_offsetX < _winnersHolder.BoundingRect.Size.Width ) {
-				_offsetX = _winnersHolder.BoundingRect.Size.Width;
+			if (_offsetX < _winnersHolder.BoundingRect.Size().Width ) {
+				_offsetX = _winnersHolder.BoundingRect.Size().Width;
 			}
 		}
 

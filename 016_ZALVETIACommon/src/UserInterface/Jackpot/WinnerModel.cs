@@ -31,7 +31,7 @@ namespace ZALVETIA.Common.UserInterface.Jackpot {
 
 		public Vector2D Position => WinnerItem.TransformModel.Position;
 
-		public float Width => WinnerItem.BoundingRect.Size.Width;
+		public float Width => WinnerItem.BoundingRect.Size().Width;
 
 
 		public WinnerModel(JackpotRunningTickerUiControl winnerItem,
@@ -59,7 +59,7 @@ namespace ZALVETIA.Common.UserInterface.Jackpot {
 		}
 
 		public async Task TryToLoadUserImage(CancellationToken token) {
-			string url = _winnerInfo.GetAvatarUri(WinnerItem.WinnerIcon.BoundingRect.Size);
+			string url = _winnerInfo.GetAvatarUri(WinnerItem.WinnerIcon.BoundingRect.Size());
 			if (string.IsNullOrEmpty(url)) {
 				return;
 			}
@@ -79,13 +79,13 @@ namespace ZALVETIA.Common.UserInterface.Jackpot {
 			// placed right after it.
 			WinnerItem.MachineName.BoundingRect = new Rectangle(new Size(
 					(int) WinnerItem.MachineName.TextLineRenderer.TextBounds.Width,
-					WinnerItem.MachineName.BoundingRect.Size.Height));
+					WinnerItem.MachineName.BoundingRect.Size().Height));
 
 			WinnerItem.CoinsText.TextRenderer.Text = " " + _winnerInfo.Prize.ToCommaSeparatedString() + " ";
 
 			WinnerItem.CoinsText.BoundingRect = new Rectangle(new Size(
 				(int)WinnerItem.CoinsText.TextLineRenderer.TextBounds.Width,
-				WinnerItem.CoinsText.BoundingRect.Size.Height));
+				WinnerItem.CoinsText.BoundingRect.Size().Height));
 
 			WinnerItem.WinnerName.TextRenderer.Text =
 				string.Format(WinnerItem.WinnerName.TextRenderer.Text,
@@ -93,24 +93,24 @@ namespace ZALVETIA.Common.UserInterface.Jackpot {
 
 			WinnerItem.WinnerName.BoundingRect = new Rectangle(new Size(
 				(int)WinnerItem.WinnerName.TextLineRenderer.TextBounds.Width,
-				WinnerItem.WinnerName.BoundingRect.Size.Height));
+				WinnerItem.WinnerName.BoundingRect.Size().Height));
 
 			// Left to right the layout is name, coins, then machine. For example, a name at X 10
 			// with width 80 puts the coins at 90; coins 60 wide put the machine at 150.
 			WinnerItem.CoinsContainer.TransformModel.Position
 				= new Vector2D(WinnerItem.WinnerName.TransformModel.Position.X
-				               + WinnerItem.WinnerName.BoundingRect.Size.Width,
+				               + WinnerItem.WinnerName.BoundingRect.Size().Width,
 					WinnerItem.CoinsContainer.TransformModel.Position.Y);
 
 			WinnerItem.MachineName.TransformModel.Position = new Vector2D(WinnerItem.CoinsContainer.TransformModel.Position.X
-			                                                              + WinnerItem.CoinsText.BoundingRect.Size.Width,
+			                                                              + WinnerItem.CoinsText.BoundingRect.Size().Width,
 				WinnerItem.MachineName.TransformModel.Position.Y);
 
 			// The total width is the right edge of the machine label plus the icon width; the
 			// height of 0 is kept as it stands.
 			var totalWidth =
-				(int) WinnerItem.MachineName.TransformModel.Position.X + WinnerItem.MachineName.BoundingRect.Size.Width
-				       + WinnerItem.WinnerIcon.BoundingRect.Size.Width;
+				(int) WinnerItem.MachineName.TransformModel.Position.X + WinnerItem.MachineName.BoundingRect.Size().Width
+				       + WinnerItem.WinnerIcon.BoundingRect.Size().Width;
 
 			WinnerItem.BoundingRect = new Rectangle(new Size(totalWidth, 0));
 		}
@@ -127,9 +127,9 @@ namespace ZALVETIA.Common.UserInterface.Jackpot {
 				// moves from its current X to the holder X minus the holder width, which is fully
 				// off screen on the left.
 				await animator.CustomInterpolationAsync(
-					(_winnerHolder.BoundingRect.Size.Width + Position.X) * 10,
+					(_winnerHolder.BoundingRect.Size().Width + Position.X) * 10,
 					Position.X,
-					_winnerHolder.TransformModel.Position.X - _winnerHolder.BoundingRect.Size.Width,
+					_winnerHolder.TransformModel.Position.X - _winnerHolder.BoundingRect.Size().Width,
 					x => { WinnerItem.TransformModel.Position = new Vector2D(x, WinnerItem.TransformModel.Position.Y); },
 					MathHelper.LinearInterpolation,
 					Linear.LinearOnUnitInterval);

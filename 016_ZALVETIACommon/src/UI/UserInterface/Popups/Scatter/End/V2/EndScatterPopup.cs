@@ -1,6 +1,7 @@
 using System;
 using ZALVETIA.Common.UserInterface.Popups;
 using Evtero.Ext;
+using Evtero.Utils;
 using Evtero.Scene.V2;
 using Evtero.Scene.V2.Widgets;
 using Evtero;
