@@ -33,8 +33,8 @@ namespace StandIns
             var servers = new StandInServers();
             try
             {
-                servers.UserService = await UserServiceServer.StartAsync(Port(0));
                 servers.ElleZo = await ElleZoServer.StartAsync(Port(1));
+                servers.UserService = await UserServiceServer.StartAsync(Port(0), servers.ElleZo.AccountOf);
                 servers.Messaging = await MessagingServer.StartAsync(Port(2));
                 servers.EventStreaming = await EventStreamingServer.StartAsync(Port(3));
                 servers.RemoteResources = await RemoteResourcesServer.StartAsync(Port(4), resourcesRoot);

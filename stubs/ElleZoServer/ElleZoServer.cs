@@ -17,6 +17,7 @@ namespace StandIns
         public const int ExpiresInSeconds = 3600;
 
         private readonly ConcurrentDictionary<string, string> _refreshTokens = new ConcurrentDictionary<string, string>();
+        private readonly ConcurrentDictionary<string, string> _accessTokens = new ConcurrentDictionary<string, string>();
         private int _accounts;
 
         private ElleZoServer()
@@ -29,6 +30,9 @@ namespace StandIns
             await server.ListenAsync(port);
             return server;
         }
+
+        /// <summary>The account an access token was given to, or null: how the user service checks an ElleZo token.</summary>
+        public string AccountOf(string accessToken) => accessToken != null && _accessTokens.TryGetValue(accessToken, out var account) ? account : null;
 
         protected override void Map(WebApplication app)
         {
@@ -73,6 +77,7 @@ namespace StandIns
         {
             var access = NewToken("access");
             var refresh = NewToken("refresh");
+            _accessTokens[access] = account;
             _refreshTokens[refresh] = account;
             return new JObject { ["access_token"] = access, ["refresh_token"] = refresh, ["expires_in"] = ExpiresInSeconds, ["ocid"] = account };
         }

@@ -1,6 +1,7 @@
 // Stand-in for the user service that 065's REST calls and 082's facade talk to: device and
 // installation-token registration, mobile login and refresh, the signed-in user, consents and
-// login tracking. Users, tokens and answers live in memory for the server's life: a registration
+// login tracking, and registration with an ElleZo account (its access token checked with the
+// ElleZo service that the server is given). Users, tokens and answers live in memory for the server's life: a registration
 // of a known device or installation token finds its user again, a login token is spent by its
 // login, and a session or refresh token is valid until it expires or is refreshed. No consent is
 // asked for unless a test's own RequireConsent call names one: then a login waits (consent
@@ -33,13 +34,17 @@ namespace StandIns
         /// <summary>The logins tracked, as "platform:device guid".</summary>
         public readonly ConcurrentQueue<string> TrackedLogins = new ConcurrentQueue<string>();
 
-        private UserServiceServer()
+        private readonly Func<string, string> _elleZoAccount;
+
+        private UserServiceServer(Func<string, string> elleZoAccount)
         {
+            _elleZoAccount = elleZoAccount;
         }
 
-        public static async Task<UserServiceServer> StartAsync(int port)
+        /// <summary>elleZoAccount gives the ElleZo account of an access token, or null for one it did not give.</summary>
+        public static async Task<UserServiceServer> StartAsync(int port, Func<string, string> elleZoAccount = null)
         {
-            var server = new UserServiceServer();
+            var server = new UserServiceServer(elleZoAccount);
             await server.ListenAsync(port);
             return server;
         }
@@ -55,6 +60,7 @@ namespace StandIns
             app.MapPost("/mobile-user-registration-service/migration/registration/{platform}", RegisterDevice);
             app.MapPost("/installation-id-user-registration-service/public/v1/registration", c => Registered(c, NewUser("installation"), true, null));
             app.MapPost("/installation-id-user-registration-service/public/v1/registration/refresh", RefreshInstallationToken);
+            app.MapPost("/one-user-registration-service/registration", RegisterElleZo);
             app.MapPost("/login-service/v2/login/mobile", Login);
             app.MapPost("/login-service/v2/refresh/mobile", Refresh);
             app.MapGet("/login-service/me", Me);
@@ -88,6 +94,24 @@ namespace StandIns
                 return NewUser(platform);
             });
             await Registered(context, user, first, installationToken);
+        }
+
+        private async Task RegisterElleZo(HttpContext context)
+        {
+            var account = _elleZoAccount?.Invoke((string)(await ReadJson(context.Request))["accessToken"]);
+            if (account == null)
+            {
+                await Error(context, 401, "10101");
+                return;
+            }
+
+            var first = false;
+            var user = _usersByCredential.GetOrAdd("ellezo:" + account, _ =>
+            {
+                first = true;
+                return NewUser("ellezo");
+            });
+            await Registered(context, user, first, null);
         }
 
         private async Task RefreshInstallationToken(HttpContext context)

@@ -8,7 +8,11 @@ using Newtonsoft.Json.Linq;
 using SignIn.Tests;
 using Slots.Common.Config;
 using StandIns;
+using Telrania.Http;
+using Telrania.Serialization.NewtonsoftJson;
+using UserService.API.Registration.ElleZo;
 using UserService.Authenticators;
+using UserService.Registration.ElleZo;
 
 namespace Servers.Tests
 {
@@ -56,17 +60,24 @@ namespace Servers.Tests
         }
 
         [Fact]
-        public async Task TheElleZoWidgetSignsInAndARestartedClientRefreshesTheSession()
+        public async Task TheElleZoWidgetSignsInARestartedClientRefreshesAndTheAccountRegistersWithTheUserService()
         {
-            await using var server = await ElleZoServer.StartAsync(0);
             var folder = UserServiceHost.NewFolder();
-            var first = await new ElleZoHost(server.Url, folder).ElleZo.Authenticate();
+            await using var servers = await StandInServers.StartAsync(0, folder);
+            var first = await new ElleZoHost(servers.ElleZo.Url, folder).ElleZo.Authenticate();
 
-            var restarted = new ElleZoHost(server.Url, folder, refreshOnEachSilentAuthentication: true);
+            var restarted = new ElleZoHost(servers.ElleZo.Url, folder, refreshOnEachSilentAuthentication: true);
             var refreshed = await restarted.ElleZo.Authenticate();
             Assert.NotEqual(first.Token, refreshed.Token);
             Assert.Equal(0, restarted.Browser.DialogsOpened);
             Assert.Contains(refreshed.Token, File.ReadAllText(restarted.SessionFile));
+
+            var user = new UserServiceHost(servers.UserService.Url, folder);
+            var http = new NetHttpServiceBuilder().Build();
+            user.Registration.SetRegistrationStrategy<ElleZoAccessToken>(new ElleZoRegistrationStrategy(
+                new OneUserRegistrationServiceApi(servers.UserService.Url, http, http, new JsonDtoFormatter())));
+            Assert.True(await user.Facade.LoginAsync(new ElleZoAccessToken(UserServiceHost.ClientType, refreshed.Token), CancellationToken.None));
+            Assert.Equal("ellezo", (await user.Facade.GetUserInfoAsync(CancellationToken.None)).credentialType);
         }
     }
 }

@@ -48,6 +48,7 @@ namespace SignIn.Tests
         public readonly AuthorizationContextProvider Authorization;
         public readonly InstallationTokenProvider InstallationTokens;
         public readonly UserServiceFacade Facade;
+        public readonly RegistrationFacade Registration = new RegistrationFacade();
         public readonly List<string> SessionTokens = new List<string>();
         /// <summary>Completes with null when the login was tracked, or with the tracking error.</summary>
         public readonly TaskCompletionSource<Exception> Tracked = new TaskCompletionSource<Exception>();
@@ -78,7 +79,7 @@ namespace SignIn.Tests
 
             var device = new AndroidAuthenticationContextProvider(new DeviceGuidProvider(storage, config, logger), new TestDevice(), new TestDevice(), logger);
             InstallationTokens = new InstallationTokenProvider(new SharedPreferencesSecureStorage(Application.Context, folder), logger);
-            var registration = new RegistrationFacade();
+            var registration = Registration;
             registration.SetRegistrationStrategy<InstallationTokenOrDeviceId>(new AndroidUserRegistrationStrategy(
                 new MobileUserRegistrationServiceApi(serverUrl, authorizedHttp, http, formatter), device, InstallationTokens));
 
