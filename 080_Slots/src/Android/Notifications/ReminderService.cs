@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Content;
 using Android.OS;
-using BrivaRix.Common;
 using Slots.Android.Common.Badges;
 using Slots.Common.Notifications.Local;
 using System;
@@ -34,7 +33,7 @@ namespace Slots.Android.Notifications
             }
 
             var context = ApplicationContext;
-            var userSettings = new SettingsStorage(context, "UserSettings");
+            var userSettings = SettingsStorage.GetStorage(context);
 
             // Notifications stay off until the player's setting is explicitly true.
             var notificationsEnabled = userSettings.Get("NotificationsEnabled", false);

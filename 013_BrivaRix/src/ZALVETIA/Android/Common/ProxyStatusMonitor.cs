@@ -1,5 +1,4 @@
 using System;
-using System.Net;
 using Android.Content;
 using Core.Network;
 using Core.Threading;
@@ -7,16 +6,11 @@ using Core.Threading;
 namespace ZALVETIA.Android.Common
 {
     /// <summary>
-    /// Reads the device's HTTP proxy from the system settings, and again whenever the network
-    /// changes; a change is reported on the given thread.
+    /// Reads the device's HTTP proxy from the system properties that Android sets from its proxy
+    /// settings, and again whenever the network changes; a change is reported on the given thread.
     /// </summary>
     public class ProxyStatusMonitor : IProxyStatusMonitor
     {
-        /// <summary>
-        /// Only asked which proxy it would go through; never called.
-        /// </summary>
-        private static readonly Uri ProbeUri = new Uri("http://proxy-probe.invalid/");
-
         private readonly IThreadEnvironment _threadEnvironment;
 
         public ProxyStatusMonitor(Context context, IThreadEnvironment threadEnvironment, INetworkStatusMonitor networkStatusMonitor)
@@ -44,13 +38,13 @@ namespace ZALVETIA.Android.Common
 
         private static ProxyStatus ReadStatus()
         {
-            var proxy = WebRequest.GetSystemWebProxy()?.GetProxy(ProbeUri);
-            if (proxy == null || proxy == ProbeUri)
+            var host = Java.Lang.JavaSystem.GetProperty("http.proxyHost");
+            if (string.IsNullOrEmpty(host))
             {
                 return new ProxyStatus(string.Empty, -1);
             }
 
-            return new ProxyStatus(proxy.Host, proxy.Port);
+            return new ProxyStatus(host, int.TryParse(Java.Lang.JavaSystem.GetProperty("http.proxyPort"), out var port) ? port : 80);
         }
     }
 }
