@@ -10,7 +10,6 @@ using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using Evtero.Components;
 using Evtero.Scene.V2;
-using Evtero.Components.ComponentServices;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using MinigameEngine.Infrastructure.Messaging;

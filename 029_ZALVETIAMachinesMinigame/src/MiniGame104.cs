@@ -1,14 +1,11 @@
 using ZALVETIA.Machines.Minigame.Common;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
-using MinigameEngine.Core.Actions;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure;
-using MinigameEngine.Infrastructure.Context;
 using MinigameEngine.Infrastructure.Messaging;
 using ReelsEngine.BaseGame;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
-using Slots.Common.AgentProtocol.Context;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using Evtero.Scene.V2;

@@ -4,23 +4,19 @@ namespace ZALVETIA.Machines.Minigame
     using System.Collections.Generic;
     using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
     using ZALVETIA.Machines.Slot.Events;
-    using ZALVETIA.Machines.Slot.SlotCommon.Slot150.Events;
     using global::MinigameEngine.Core.Messaging;
     using global::MinigameEngine.Infrastructure.Messaging;
     using Evtero;
     using Evtero.Actions;
-    using Evtero.Actions.Extensions;
     using Evtero.Actions.Interval;
     using Evtero.Components;
     using Evtero.Ext;
-    using Evtero.Extensions;
     using ReelsEngine.V2ToV3Migration;
     using Slots.Common;
     using Slots.Common.API.Model.Machine;
     using Slots.Common.Machines;
     using Slots.Common.Plugin;
     using static ZALVETIA.Machines.Slot.Events.SlotEvents;
-    using static ZALVETIA.Machines.Slot.SlotCommon.SlotSounds.Events.SlotSoundEvents;
 
     public class MiniGame150 : MiniGamePluginV3.MiniGamePluginV3
     {

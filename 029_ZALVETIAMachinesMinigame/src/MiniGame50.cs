@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 using ZALVETIA.Machines.Shared;
-using ZALVETIA.Slots.Common.Exceptions;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure.Configuration;
 using MinigameEngine.Infrastructure.Messaging;

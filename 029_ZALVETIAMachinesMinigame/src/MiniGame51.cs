@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
-using ZALVETIA.Slots.Common.Exceptions;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure.Enums;
 using MinigameEngine.Infrastructure.Messaging;
 using Evtero;
-using Scene.Common.Macross;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;

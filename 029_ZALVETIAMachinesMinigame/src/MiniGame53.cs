@@ -4,7 +4,6 @@ using System.Linq;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 using ZALVETIA.Machines.Shared;
 using MinigameEngine.Core.Messaging;
-using MinigameEngine.Infrastructure.DataContainer;
 using MinigameEngine.Infrastructure.Enums;
 using MinigameEngine.Infrastructure.Messaging;
 using Slots.Common.API.Model.Machine;

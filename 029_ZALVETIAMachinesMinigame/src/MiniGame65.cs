@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZALVETIA.Machines.Minigame.MiniGameEngineV3;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 using ZALVETIA.Machines.Shared;
 using MinigameEngine.Core.Messaging;

@@ -9,7 +9,6 @@ using ReelsEngine.V2ToV3Migration;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
-using Component = Evtero.Components.Component;
 
 namespace ZALVETIA.Machines.Minigame
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
-using ZALVETIA.Machines.Slot.Events.TopPanelEvents;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure.Messaging;
 using Slots.Common;

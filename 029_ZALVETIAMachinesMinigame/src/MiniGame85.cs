@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Slot.Events;
-using Impl.Slots.Core;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure.Messaging;
 using Slots.Common;

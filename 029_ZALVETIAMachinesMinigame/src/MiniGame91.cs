@@ -11,7 +11,6 @@ namespace ZALVETIA.Machines.Minigame
 	using Slots.Common.API.Model.Machine;
 	using Slots.Common.Machines;
 	using Slots.Common.Plugin;
-	using ZALVETIA.Machines.Slot.Events.TopPanelEvents;
 	using Evtero.Scene.V2;
 	using Evtero.Actions;
 

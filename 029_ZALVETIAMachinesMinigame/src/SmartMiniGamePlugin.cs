@@ -2,6 +2,7 @@ using Evtero;
 using Evtero.Content;
 using Evtero.Xml;
 using Slots.Common;
+using Slots.Common.Screen;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;

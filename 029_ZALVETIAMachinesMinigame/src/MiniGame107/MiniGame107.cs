@@ -6,8 +6,6 @@ using MinigameEngine.Infrastructure.Messaging;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Slots.Common;
-using Evtero.Component.Extensions;
-using Evtero.Core.Extensions;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;

@@ -10,7 +10,6 @@ using Evtero.Models;
 using Evtero.Scene.V2;
 using Evtero.Scene.V3;
 using ReelsEngine.V2ToV3Migration;
-using static ReelsEngine.V2ToV3Migration.NodeExtensionsV2;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure.Messaging;
 using Slots.Common;

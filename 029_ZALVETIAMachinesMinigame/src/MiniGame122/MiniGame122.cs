@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using ZALVETIA.Machines;
 using ZALVETIA.Machines.Minigame;
-using ZALVETIA.Machines.Minigame.ReferenceMiniGame;
 using Evtero;
 using Evtero.Actions.Interval;
 using Evtero.Graphics;
 using Evtero.Scene.V3;
-using static ReelsEngine.V2ToV3Migration.NodeExtensionsV2;
 using MinigameEngine.Core;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure.Messaging;

@@ -2,7 +2,6 @@
 using System;
 using System.Linq;
 using Evtero.Content;
-using Evtero.Core;
 using Evtero.Fsm;
 using Evtero.Tools;
 using Evtero.Xml;

@@ -6,7 +6,6 @@ using CS_SHARED;
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
-using Evtero.Actions.Interval.Easing;
 using Evtero.Components;
 using Evtero.Content;
 using Evtero.Events;

@@ -16,8 +16,6 @@ using System.Collections.Generic;
 using Slots.Common;
 using Slots.Common.Machines;
 using Slots.Common.Utils;
-using Evtero.Anim;
-using Evtero.Texture;
 using Evtero.Scene.V1;
 using Evtero.Actions.Interval;
 using Evtero.Input;

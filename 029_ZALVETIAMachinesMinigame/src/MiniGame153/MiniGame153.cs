@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZALVETIA.Machines.Slot.SlotCommon.Slot106;
 using ContentSystem;
 using MinigameEngine.Infrastructure.Interface;
 using MinigameEngine.Infrastructure.Messaging;
@@ -20,7 +19,6 @@ using Slots.Common.API.Model.Machine;
 using Slots.Common.Plugin;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot153;
-using MinigameEngine.Core.Events.Args;
 using MinigameEngine.Core.Messaging;
 using Slots.Common.Machines;
 using Slots.Common.Utils;

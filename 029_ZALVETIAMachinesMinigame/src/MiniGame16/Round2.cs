@@ -17,7 +17,6 @@ using Evtero.Actions;
 using Evtero.Events;
 using Evtero.Fsm;
 using Evtero.Components;
-using Evtero.Debugging;
 using ReelsEngine.V2ToV3Migration;
 
 namespace ZALVETIA.Machines.Minigame.MiniGame16

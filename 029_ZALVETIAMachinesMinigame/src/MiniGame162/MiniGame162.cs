@@ -5,8 +5,6 @@ using System.Threading.Tasks;
 using ZALVETIA.Machines;
 using ZALVETIA.Machines.Minigame.Common;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot153;
-using ZALVETIA.Machines.Slot.SlotCommon.Slot159;
-using ZALVETIA.Machines.Slot.SlotCommon.Slot162;
 using ContentSystem;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure.Executor.Extensions;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ZALVETIA.Machines.Shared.SlotMachine;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Events;
@@ -9,8 +8,6 @@ using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
-using ZALVETIA.Machines.BitGames;
-using ZALVETIA.Machines.Slot.Events.Jackpot;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot166;
 
 namespace ZALVETIA.Machines.Minigame.MiniGame166

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 using Slots.Common.Utils;
-using Slots.Machines.MinigameHelpers;
 
 namespace ZALVETIA.Machines.Minigame.MiniGame166
 {

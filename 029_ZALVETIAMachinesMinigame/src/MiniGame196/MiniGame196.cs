@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZALVETIA.Machines.Slot.SlotCommon.Slot196;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure.Configuration;
 using MinigameEngine.Infrastructure.Messaging;
@@ -8,7 +7,6 @@ using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
-using Slots.Common.UI;
 
 namespace ZALVETIA.Machines.Minigame.MiniGame196
 {

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Threading;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 using ZALVETIA.Machines.Minigame.MiniGameProt;
-using ZALVETIA.Machines.Shared.SelectionServices;
-using ZALVETIA.Machines.Slot.Events.TopPanelEvents;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot163;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure.Messaging;
@@ -18,8 +16,6 @@ using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
-using Slots.Common.Services.WSServices;
-using Slots.Common.UI;
 using Slots.Common.Utils;
 
 namespace ZALVETIA.Machines.Minigame.MiniGame200

@@ -9,7 +9,6 @@ using Evtero.Scene.V2;
 using Evtero.Xml;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
-using Slots.Common.Context;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using System;

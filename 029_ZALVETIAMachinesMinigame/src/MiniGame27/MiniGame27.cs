@@ -9,6 +9,7 @@ using Evtero.Content;
 using Evtero.Scene.V2;
 using Evtero.Xml;
 using Slots.Common;
+using Slots.Common.Screen;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;

@@ -20,10 +20,8 @@ using Evtero;
 using Evtero.Components;
 using Evtero.Fsm;
 using Evtero.Resource.Scene.V2;
-using ZALVETIA.Machines.Minigame.SmartMiniGameV2.Components;
 using Evtero.Actions;
 using ZALVETIA.Machines;
-using Evtero.Actions.Executors;
 
 namespace ZALVETIA.Machines.Minigame.MiniGame31
 {

@@ -7,6 +7,7 @@ using ZALVETIA.Machines.Minigame.SmartMiniGameV2;
 using ZALVETIA.Machines.Shared;
 using Evtero.Ext;
 using Slots.Common;
+using Slots.Common.Screen;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;

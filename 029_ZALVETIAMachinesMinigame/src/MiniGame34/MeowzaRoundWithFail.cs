@@ -18,7 +18,6 @@ namespace ZALVETIA.Machines.Minigame.MiniGame34
     using Slots.Common;
     using Slots.Common.API.Model.Machine;
     using Slots.Common.Machines;
-    using Slots.Common.Machines.Minigames;
 
     /// <summary>
     /// Game round with fail icons

@@ -1,7 +1,6 @@
 namespace ZALVETIA.Machines.Minigame.MiniGame34
 {
     using System;
-    using ZALVETIA.Machines.Minigame.MiniGame.EventHandlers;
     using ZALVETIA.Machines.Minigame.MiniGame24;
     using ZALVETIA.Machines.Minigame.SmartMiniGameV2;
     using ZALVETIA.Machines.Shared;
@@ -12,6 +11,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame34
     using Evtero.Xml;
     using ReelsEngine.V2ToV3Migration;
     using Slots.Common;
+    using Slots.Common.Screen;
     using Slots.Common.API.Model.Machine;
     using Slots.Common.Machines;
     using Slots.Common.Plugin;

@@ -14,7 +14,6 @@ using Evtero.Ext;
 using Evtero.Ext.Utils;
 using Evtero.Scene.V2;
 using Evtero.Scene.V2.Widgets;
-using MinigameEngine.Contracts;
 using MinigameEngine.Core;
 using MinigameEngine.Infrastructure.Messaging;
 using MinigameEngine.Core.Messaging;

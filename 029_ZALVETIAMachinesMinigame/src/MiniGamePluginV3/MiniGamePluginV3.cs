@@ -22,7 +22,6 @@ using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using ZALVETIA.Machines.Slot.Config;
-using ZALVETIA.Machines.VideoSlot.VideoSlot;
 
 namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
 {

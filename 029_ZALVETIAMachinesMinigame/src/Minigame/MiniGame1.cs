@@ -3,11 +3,10 @@ using System.Collections.Generic;
 
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
-using Slots.Common.API.Server;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.API.Model;
-using Slots.Common.Utils.Extension;
 using Slots.Common;
+using Slots.Common.Screen;
 
 using Evtero;
 using Evtero.Content;

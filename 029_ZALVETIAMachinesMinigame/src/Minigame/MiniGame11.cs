@@ -15,14 +15,13 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
     using Evtero.Content;
     using Evtero.Scene;
     using Evtero.Scene.V2;
-    using Evtero.Scene.V3.Actions;
-    using Evtero.Scene.V1.SimpleScenes;
     using Evtero.Scene.V1.Widgets;
     using Evtero.Utils;
 
     using ReelsEngine.V2ToV3Migration;
 
     using Slots.Common;
+    using Slots.Common.Screen;
     using Slots.Common.API.Model.Machine;
     using Slots.Common.Machines;
     using Slots.Common.Plugin;

@@ -1,10 +1,9 @@
 using System;
 using Slots.Common;
+using Slots.Common.Screen;
 using System.Linq;
-using Slots.Common.Actions;
 using System.Collections;
 using System.Collections.Generic;
-using Slots.Common.API.Model.Base;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;

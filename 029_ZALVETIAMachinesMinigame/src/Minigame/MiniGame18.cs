@@ -7,6 +7,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
 	using Evtero.Utils;
 	using ReelsEngine.V2ToV3Migration;
 	using Slots.Common;
+	using Slots.Common.Screen;
 	using Slots.Common.Plugin;
 	using Slots.Common.API.Model.Machine;
 	using ZALVETIA.Machines.Minigame.SmartMiniGameV2;

@@ -15,6 +15,7 @@ using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using Slots.Common;
+using Slots.Common.Screen;
 using System;
 using System.Collections.Generic;
 

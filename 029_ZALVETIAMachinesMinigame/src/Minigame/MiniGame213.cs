@@ -9,7 +9,6 @@ using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using Slots.Common.Utils;
 using ZALVETIA.Machines.Minigame.Minigame.MiniGame184;
-using ZALVETIA.Machines.Minigame.Minigame.MinigameApi;
 
 namespace ZALVETIA.Machines.Minigame.Minigame
 {

@@ -5,7 +5,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame {
         /// Passes round index 1 and game number 22 to the base; the round index pairs with the
         /// round1 folder returned by GetRoundPath.
         /// </summary>
-        public MiniGame22(Slots.Common.Plugin.IGameService gameService, Slots.Common.Machines.MinigameStartParams startParams, Slots.Common.IDispatcher dispatcher, Slots.Common.SlotsGame game, Evtero.Content.IContentManager commonContentManager)
+        public MiniGame22(Slots.Common.Plugin.IGameService gameService, Slots.Common.Machines.MinigameStartParams startParams, Slots.Common.Screen.IDispatcher dispatcher, Slots.Common.SlotsGame game, Evtero.Content.IContentManager commonContentManager)
             : base(1, 22, gameService, startParams, dispatcher, game, commonContentManager){}
 
         /// <summary>

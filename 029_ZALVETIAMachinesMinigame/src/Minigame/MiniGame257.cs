@@ -11,11 +11,8 @@ using Evtero.Ext.Utils;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
-using Slots.Common.Slot;
 using ZALVETIA.Machines.Slot;
-using ZALVETIA.Machines.Slot.SlotCommon.Slot231.Slot231Events;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot231;
-using ZALVETIA.Machines.Slot.Events.TopPanelEvents;
 
 namespace ZALVETIA.Machines.Minigame.Minigame
 {

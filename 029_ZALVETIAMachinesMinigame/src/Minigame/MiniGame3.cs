@@ -1,13 +1,9 @@
 using ZALVETIA.Machines.Shared;
-using MinigameEngine.MinigamePlugin;
 using ReelsEngine;
-using ReelsEngine.Resource.Scene.V1;
-using ReelsEngine.Resource.Slot;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using ZALVETIA.Machines.Minigame.GamePlay;
 using Evtero;
 using ZALVETIA.Machines.Minigame;
 
@@ -17,7 +13,6 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Components;
 using Evtero.Content;
-using Evtero.Effect;
 using Evtero.Resource.Scene.V1;
 using Evtero.Scene.V1;
 using Evtero.Scene.V1.Builders.V1;
@@ -28,6 +23,7 @@ using Evtero.Utils;
 using Evtero.Video;
 
 using Slots.Common;
+using Slots.Common.Screen;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;

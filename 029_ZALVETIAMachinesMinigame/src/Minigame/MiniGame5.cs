@@ -10,6 +10,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
     using Evtero.Scene.V2;
     using ReelsEngine.V2ToV3Migration;
     using Slots.Common;
+    using Slots.Common.Screen;
     using Slots.Common.API.Model.Machine;
     using Slots.Common.Machines;
     using Slots.Common.Plugin;

@@ -13,6 +13,7 @@ using Evtero.Scene.V2;
 using Evtero.Utils;
 using Evtero.Video;
 using Slots.Common;
+using Slots.Common.Screen;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;

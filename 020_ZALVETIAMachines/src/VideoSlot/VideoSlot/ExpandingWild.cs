@@ -17,6 +17,7 @@ using Evtero.Shared;
 using Evtero.Shared.Video;
 using Evtero.Video;
 using Slots.Common;
+using Slots.Common.Screen;
 using Evtero.Graphics.Effects;
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.VideoSlot.VideoSlot.Sounds;

@@ -5,6 +5,7 @@ using System.Linq;
 using Evtero;
 using Evtero.Actions;
 using Slots.Common;
+using Slots.Common.Screen;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Network;
 using Slots.Common.Network.ApiRequests;

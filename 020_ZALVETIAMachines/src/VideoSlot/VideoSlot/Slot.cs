@@ -160,7 +160,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
         protected VideoPlayer[] m_videos;
         private int m_scatterLineAnimationCycles;
         protected IContentManager td = null;
-        protected readonly Slots.Common.IDispatcher _dispatcher;
+        protected readonly Slots.Common.Screen.IDispatcher _dispatcher;
         private ExpandingWild m_expandingWild;
         private int _gameSubTypeId;
 
@@ -171,7 +171,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
         private Rectangle m_slotArea;
         private bool m_linesActionActive = true;
         private bool m_controlsEnabled = true;
-        public Slot(Slots.Common.SlotsGame game, IContentManager commonContentManager, Slots.Common.IDispatcher dispatcher)
+        public Slot(Slots.Common.SlotsGame game, IContentManager commonContentManager, Slots.Common.Screen.IDispatcher dispatcher)
         {
             m_game = game;
             td = commonContentManager;

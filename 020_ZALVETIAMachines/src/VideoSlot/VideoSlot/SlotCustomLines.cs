@@ -1,5 +1,6 @@
 using Evtero.Content;
 using Slots.Common;
+using Slots.Common.Screen;
 
 namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 {

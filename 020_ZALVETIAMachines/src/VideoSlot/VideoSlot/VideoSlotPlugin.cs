@@ -70,7 +70,7 @@ using ReelsEngine.BaseGame.ReelsMachine;
 using ReelsEngine.V2ToV3Migration;
 
 using AutoSpinEvents = ZALVETIA.Machines.Slot.Events.AutoSpinEvents;
-using IDispatcher = Slots.Common.IDispatcher;
+using IDispatcher = Slots.Common.Screen.IDispatcher;
 using Rectangle = Evtero.Rectangle;
 using ReelTouch = ZALVETIA.Machines.Slot.Events.ReelsEvents.Touch;
 using RequestFailError = Slots.Common.Network.RequestFailError;

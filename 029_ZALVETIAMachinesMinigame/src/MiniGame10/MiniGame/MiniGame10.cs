@@ -34,7 +34,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame10.MiniGame
         /// </summary>
         private string[] m_flyStates = new string[] { "fly_state1", "fly_state2", "fly_state_dimmed1", "fly_state_dimmed2", "fly_state_win1", "fly_state_win2" };
 
-        public MiniGame10(Slots.Common.Plugin.IGameService gameService, Slots.Common.Machines.MinigameStartParams startParams, Slots.Common.IDispatcher dispatcher, Slots.Common.SlotsGame game, Evtero.Content.IContentManager commonContentManager) : base(1, 10, gameService, startParams, dispatcher, game, commonContentManager)
+        public MiniGame10(Slots.Common.Plugin.IGameService gameService, Slots.Common.Machines.MinigameStartParams startParams, Slots.Common.Screen.IDispatcher dispatcher, Slots.Common.SlotsGame game, Evtero.Content.IContentManager commonContentManager) : base(1, 10, gameService, startParams, dispatcher, game, commonContentManager)
         {
             // Each pick costs one, so the round ends at zero unless results add more picks.
             this.m_totalSelectionsAvailable = 3;

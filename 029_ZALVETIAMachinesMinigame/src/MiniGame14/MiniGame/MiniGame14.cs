@@ -1,4 +1,5 @@
 using System;
+using Slots.Common.Screen;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
@@ -22,7 +23,6 @@ using Slots.Common.Machines;
 using Slots.Common.Network.ApiRequests;
 using Slots.Common.Plugin;
 using Slots.Common.Plugin.Model;
-using Slots.Common.Sounds;
 using Slots.Common.Utils;
 using Color = Evtero.Color;
 

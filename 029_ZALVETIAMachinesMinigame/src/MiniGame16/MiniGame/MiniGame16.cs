@@ -11,6 +11,7 @@ using Evtero.Tools;
 using Evtero.Utils;
 using Evtero.Xml;
 using Slots.Common;
+using Slots.Common.Screen;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;

@@ -1,20 +1,15 @@
 using ZALVETIA.Machines.Minigame.MiniGameProt;
 using ZALVETIA.Machines.Minigame.SmartMiniGameV2;
-using ZALVETIA.Machines.Shared.SelectionServices;
 using MinigameEngine.Core.Messaging;
 using Evtero.Content;
 using Evtero.Events;
 using Evtero.Scene.V2;
 using Evtero.Xml;
-using ReelsEngine.Sound;
 using Slots.Common;
+using Slots.Common.Screen;
 using Slots.Common.API.Model.Machine;
-using Slots.Common.Game;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
-using Slots.Common.Reels;
-using Slots.Common.Services.WSServices;
-using Slots.Common.UI;
 using Evtero.Ext;
 using ReelsEngine.V2ToV3Migration;
 

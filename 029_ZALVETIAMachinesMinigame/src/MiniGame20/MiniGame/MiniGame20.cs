@@ -2,6 +2,7 @@ using System;
 using Evtero.Content;
 using Evtero.Scene.V2;
 using Slots.Common;
+using Slots.Common.Screen;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using ZALVETIA.Machines.Minigame.SmartMiniGameV2;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Evtero;
 using Evtero.Content;
-using Evtero.Enums;
 using Evtero.Events;
 using Evtero.Ext.Utils;
 using Evtero.Fsm;
@@ -11,24 +10,20 @@ using Evtero.Resource.Scene.V2;
 using Evtero.Scene.V2;
 using Evtero.Scene.V2.Builders;
 using Evtero.Scene.V2.Builders.V2;
-using Evtero.Scene.V2.Packagers;
 using Evtero.Tools;
 using Evtero.V1;
 using Evtero.Xml;
 using Slots.Common;
+using Slots.Common.Screen;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using ZALVETIA.Machines.Minigame;
-using ZALVETIA.Machines.Minigame.Bonus.Features.JackpotWheel.ContentLoader;
 using ZALVETIA.Machines.Minigame.SmartMiniGameV2;
-using ZALVETIA.Machines.Settings;
 using ZALVETIA.Machines.Sound;
 using Evtero.Actions.Interval;
-using Evtero.V1.Scene;
 using ZALVETIA.Machines.Shared;
 using Evtero.Actions;
-using Evtero.Ext.Reader.Object;
 
 namespace ZALVETIA.Machines.Minigame.MiniGame23.MiniGame
 {

@@ -1,10 +1,7 @@
 using Evtero;
 using Evtero.Content;
-using Evtero.Enums;
-using Evtero.Reader.Object;
 using Evtero.Scene.V2;
 using Evtero.Scene.V2.Builders;
-using Evtero.Scene.V2.Packagers;
 using Evtero.Xml;
 using System;
 using System.IO;
@@ -13,14 +10,11 @@ using Slots.Common.API;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Evtero.Actions;
-using Evtero.Actions.Ease;
 using Evtero.Actions.Interval;
 using Evtero.Ext.Utils;
 using Evtero.Fsm;
-using Evtero.Tools.Audio;
 using Evtero.V1;
 using ZALVETIA.Machines.Minigame.SmartMiniGameV2;
-using Evtero.Ext.Reader.Object;
 using Evtero.Events;
 using ReelsEngine.V2ToV3Migration;
 

@@ -6,10 +6,10 @@ using ZALVETIA.Machines.Sound;
 using Evtero;
 using Evtero.Content;
 using Slots.Common;
+using Slots.Common.Screen;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
-using ZALVETIA.Machines.Minigame.SmartMiniGameV2.ConfigReaders;
 using Evtero.Xml;
 using ReelsEngine.V2ToV3Migration;
 

@@ -5,13 +5,11 @@ using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Minigame.SmartMiniGameV2;
 using Evtero.Components;
 using Evtero.Content;
-using Evtero.DataStore;
 using Evtero.Scene.V2;
 using Evtero.Xml;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
-using Slots.Common.Messages;
 using Slots.Common.Plugin;
 using AbstractAction = Evtero.Actions.AbstractAction;
 

@@ -2,6 +2,7 @@ using ZALVETIA.Machines.Shared;
 using Evtero.Content;
 using Evtero.Ext;
 using Slots.Common;
+using Slots.Common.Screen;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
 

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using ZALVETIA.Machines.Minigame.SmartMiniGameV2;
 using Slots.Common;
+using Slots.Common.Screen;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;

@@ -2,13 +2,10 @@ using ContentSystem;
 using ZALVETIA.Machines.Minigame.SmartMiniGameV2;
 using ZALVETIA.Machines.Shared;
 using Evtero.Content;
-using Evtero.Render;
 using Evtero.Xml;
 using Slots.Common;
-using Slots.Common.API.Model.Account;
+using Slots.Common.Screen;
 using Slots.Common.API.Model.Machine;
-using Slots.Common.API.Model.Machine.Gambles;
-using Slots.Common.JazzMessages;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
 

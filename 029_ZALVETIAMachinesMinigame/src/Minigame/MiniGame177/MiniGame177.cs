@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
-using ZALVETIA.Machines.Slot.Events.BonusEndEvents;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure.Executor.CustomAction;
 using MinigameEngine.Infrastructure.Messaging;

@@ -4,7 +4,6 @@ using System.Linq;
 using ZALVETIA.Machines.Minigame.Minigame.MiniGame177;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot182;
-using ZALVETIA.Machines.Slot.Events.BonusEndEvents;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure.Executor.CustomAction;
 using MinigameEngine.Infrastructure.Messaging;

@@ -6,7 +6,6 @@ using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Shared.Utils;
 using ZALVETIA.Machines.Slot;
-using ZALVETIA.Machines.Slot.Utils;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure.Messaging;
 using Slots.Common;
@@ -15,7 +14,6 @@ using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using Slots.Common.Utils;
 using ZALVETIA.Machines.Slot.Events;
-using ZALVETIA.Machines.Slot.Events.TopPanelEvents;
 
 namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame184
 {

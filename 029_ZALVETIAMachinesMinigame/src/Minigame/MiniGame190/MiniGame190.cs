@@ -1,12 +1,8 @@
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
-using MinigameEngine.Core.Version3.Assets;
-using MinigameEngine.Core.Version3.PrefabCloner;
-using MinigameEngine.Core.Version3.Score;
 using Evtero.Components;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
-using Slots.Common.ContentSystem.Constants;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
 

@@ -2,12 +2,7 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame190
 {
     using System.Collections.Generic;
     using System.Linq;
-    using ZALVETIA.Machines.Shared.Slot.Wheel;
     using ZALVETIA.Machines.Slot.SlotCommon.Slot190;
-    using ZALVETIA.Machines.Slot.Wheel;
-    using ZALVETIA.Machines.Slot.Wheel.CustomConfig;
-    using ZALVETIA.Machines.Slot.Wheel.SectorContent;
-    using ZALVETIA.Machines.Slot.Wheel.WheelStates.Builder;
     using Evtero;
     using Evtero.Components;
     using Evtero.Ext;

@@ -12,7 +12,6 @@ using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
-using static Evtero.Ext.TypeExtensions;
 
 namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame212
 {

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using ZALVETIA.Machines.Slot.Events.TopPanelEvents;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot153;
 using Evtero;
 using Evtero.Ext;
@@ -16,7 +15,6 @@ using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using Slots.Common.Utils;
 using static System.Linq.Enumerable;
-using static Evtero.Ext.TypeExtensions;
 using IMessageCore = MinigameEngine.Infrastructure.Messaging.IMessageCore;
 
 namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame214

@@ -1,16 +1,12 @@
 using System.Collections.Generic;
-using ZALVETIA.Machines.Exceptions;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot231.Config;
-using ZALVETIA.Machines.Slot.Events.TopPanelEvents;
-using ZALVETIA.Machines.Slot.SlotCommon.Slot231.Slot231Events;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure;
 using MinigameEngine.Infrastructure.Configuration;
 using MinigameEngine.Infrastructure.Interface;
 using MinigameEngine.Infrastructure.Messaging;
 using Slots.Common.Machines;
-using Slots.Common.Message;
 using Slots.Common.Plugin;
 
 namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame231

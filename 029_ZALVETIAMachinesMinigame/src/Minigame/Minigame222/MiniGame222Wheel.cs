@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using ZALVETIA.Machines.Shared.Slot.Wheel;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot222;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot222.Config;
-using ZALVETIA.Machines.Slot.Wheel;
-using ZALVETIA.Machines.Slot.Wheel.SectorContent;
-using ZALVETIA.Machines.Slot.Wheel.WheelStates.Builder;
 using Evtero.Scene.V3;
 using Slots.Common.API.Model.Machine;
 

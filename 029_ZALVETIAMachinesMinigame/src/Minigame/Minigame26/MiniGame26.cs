@@ -2,11 +2,9 @@ using System;
 using System.Linq;
 using ContentSystem;
 using ZALVETIA.Machines;
-using ZALVETIA.Machines.Minigame.Minigame.Minigame25JungleAdventure;
 using ZALVETIA.Machines.Minigame.MiniGame;
 using ZALVETIA.Machines.Minigame.SmartMiniGameV2;
 using ZALVETIA.Machines.Shared;
-using ZALVETIA.Machines.Shared.Common;
 using ZALVETIA.Machines.Sound;
 using Evtero;
 using Evtero.Content;
@@ -31,7 +29,7 @@ namespace ZALVETIA.Machines.Minigame.Minigame.Minigame26
         private StateMachineExecute m_executorStates;
 
         public MiniGame26(Slots.Common.Plugin.IGameService gameService, Slots.Common.Machines.MinigameStartParams startParams,
-        Slots.Common.IDispatcher dispatcher, Slots.Common.SlotsGame game, IContentManager commonContentManager)
+        Slots.Common.Screen.IDispatcher dispatcher, Slots.Common.SlotsGame game, IContentManager commonContentManager)
             : base(1, 26, gameService, startParams, dispatcher, game, commonContentManager) { }
 
         private int m_drawOrderScene;

@@ -5,7 +5,6 @@ using Evtero.Fsm;
 using Evtero.Scene.V2;
 using Evtero.Scene.V2.Builders.V2;
 using Evtero.Xml;
-using ZALVETIA.Machines.Minigame.Minigame.Minigame25JungleAdventure;
 using ZALVETIA.Machines.Minigame.SmartMiniGameV2;
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Sound;

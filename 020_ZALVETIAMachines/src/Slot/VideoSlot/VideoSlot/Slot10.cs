@@ -7,6 +7,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 	using Evtero.Media;
 	using DeviceInfo;
 	using Slots.Common;
+	using Slots.Common.Screen;
 	using Evtero.Scene.V2;
 	using System;
 	using System.Collections.Generic;

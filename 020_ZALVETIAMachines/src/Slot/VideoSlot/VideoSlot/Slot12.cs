@@ -17,6 +17,7 @@ using Evtero.Scene.V2;
 using Evtero.Sprite;
 using Evtero.Video;
 using Slots.Common;
+using Slots.Common.Screen;
 using Slots.Common.API.Model.Machine;
 
 #endregion

@@ -7,6 +7,7 @@ using Evtero.Scene.V1.Builders.V1;
 using Evtero.Scene.V2;
 using Evtero.Video;
 using Slots.Common;
+using Slots.Common.Screen;
 using Slots.Common.API;
 using Slots.Common.API.Model.Machine;
 using System.Collections.Generic;

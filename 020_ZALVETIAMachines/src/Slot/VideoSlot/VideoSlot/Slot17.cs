@@ -16,6 +16,7 @@ using Evtero.Video;
 using ReelsEngine.Animation.VideoSlot;
 using ReelsEngine.Entities;
 using Slots.Common;
+using Slots.Common.Screen;
 using Slots.Common.API;
 using Slots.Common.API.Model.Machine;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Slots.Common.API.Model.Machine;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;
 using Slots.Common;
+using Slots.Common.Screen;
 using Evtero;
 using Evtero.Actions.Interval;
 using Evtero.Actions;

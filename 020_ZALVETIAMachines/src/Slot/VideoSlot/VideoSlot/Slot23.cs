@@ -11,6 +11,7 @@ using Evtero.Scene.V1;
 using Evtero.Scene.V2;
 using Evtero.Video;
 using Slots.Common;
+using Slots.Common.Screen;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Utils;
 using System;

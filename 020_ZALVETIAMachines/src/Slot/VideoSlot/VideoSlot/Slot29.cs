@@ -8,6 +8,7 @@ using Evtero.Content;
 using Evtero.Ext.Utils;
 using Evtero.Scene.V2;
 using Slots.Common;
+using Slots.Common.Screen;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Utils;
 using System;

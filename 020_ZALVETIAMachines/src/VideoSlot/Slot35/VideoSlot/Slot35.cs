@@ -11,7 +11,7 @@ namespace ZALVETIA.Machines.VideoSlot.Slot35.VideoSlot
     {
         private readonly IContentManager m_commonContentManager;
 
-        public Slot35(SlotsGame game, IContentManager commonContentManager, Slots.Common.IDispatcher dispatcher)
+        public Slot35(SlotsGame game, IContentManager commonContentManager, Slots.Common.Screen.IDispatcher dispatcher)
             : base(game, commonContentManager, dispatcher)
         {
             m_commonContentManager = commonContentManager;

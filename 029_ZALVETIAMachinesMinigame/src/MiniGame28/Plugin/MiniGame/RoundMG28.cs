@@ -22,7 +22,6 @@ using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Evtero.Content;
-using ZALVETIA.Machines.Minigame.SmartMiniGameV2.ConfigReaders;
 using Evtero.Xml;
 using ReelsEngine.V2ToV3Migration;
 
