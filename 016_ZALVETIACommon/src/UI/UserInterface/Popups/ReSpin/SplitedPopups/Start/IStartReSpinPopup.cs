@@ -1,4 +1,3 @@
-using Slots.Common.Viralhook;
 using System;
 
 namespace ZALVETIA.Common.UI.UserInterface.Popups.ReSpin.SplitedPopups.Start

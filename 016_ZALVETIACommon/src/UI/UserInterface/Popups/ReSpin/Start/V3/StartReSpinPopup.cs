@@ -4,6 +4,7 @@ using Evtero;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Events;
+using Evtero.Ext.Utils;
 using Evtero.Scene.V3.Widgets;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Scene.Resources.Slot;
