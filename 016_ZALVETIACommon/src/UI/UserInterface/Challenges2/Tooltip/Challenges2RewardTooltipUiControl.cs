@@ -5,6 +5,7 @@ using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace ZALVETIA.Common.UI.UserInterface.Challenges2.Tooltip
