@@ -130,7 +130,7 @@ namespace ZALVETIA.Common.UserInterface.Popups.PersonalOffers2.Benefits
             catch (Exception e)
             {
                 // Errors from listeners are logged and swallowed, so callers never see them.
-                Dev.Log.Error($"[BenefitsProvider] Exception in {nameof(AddBenefitAsync)}: {e}");
+                Evtero.Dev.Log.Error($"[BenefitsProvider] Exception in {nameof(AddBenefitAsync)}: {e}");
             }
         }
 
