@@ -7,6 +7,7 @@ using ContentSystem.Scenes;
 using Evtero;
 using Evtero.Components;
 using Evtero.Ext;
+using Evtero.Ext.Scene;
 using Evtero.Ext.Utils;
 using Evtero.Platform;
 using Evtero.Renderers;
@@ -147,6 +148,24 @@ namespace ZALVETIA.Machines.Shared
         {
             text.TextRenderer.Text = value;
             FixTextScale(text);
+        }
+
+        /// <summary>The fade of a dimming layer of either scene version (FadeSceneObject, FadeWidgetNode).</summary>
+        public static float GetFade(this GameComponent fadeLayer)
+        {
+            return fadeLayer is FadeSceneObject fadeObject ? fadeObject.Fade : ((FadeWidgetNode)fadeLayer).Fade;
+        }
+
+        public static void SetFade(this GameComponent fadeLayer, float fade)
+        {
+            if (fadeLayer is FadeSceneObject fadeObject)
+            {
+                fadeObject.Fade = fade;
+            }
+            else
+            {
+                ((FadeWidgetNode)fadeLayer).Fade = fade;
+            }
         }
 
         public static string ToString<T>(IEnumerable<T> items)
