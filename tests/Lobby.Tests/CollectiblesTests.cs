@@ -58,6 +58,24 @@ namespace Lobby.Tests
             var album = new CollectiblesAlbumUiControl(albumScene);
             album.Initialize();
 
+            // The album's screen holds the album page under the top panel; its close button only
+            // tells the screen's owner.
+            var sound = BlankScene.WithStates(BlankScene.Node(new ControlNode(game), "albumSound"), "sound_stop", "sound_play");
+            var closeButton = BlankScene.Node(new ButtonNode(game), "CloseBtn");
+            var screen = new CollectiblesScreen(BlankScene.Node(new ContainerNode(game), "root",
+                BlankScene.Node(new ControlNode(game), "collectiblesPageHolder"), BlankScene.Node(new ControlNode(game), "topPanelHolder"), sound, closeButton));
+            screen.Initialize();
+            var topPanel = new ControlNode(game);
+            screen.Initialize(topPanel);
+            screen.CollectiblesPageHolder.AddChild(album);
+            screen.PlayMusic();
+            int closes = 0;
+            screen.OnClose += () => closes++;
+            closeButton.DoClick();
+            Assert.Equal(1, closes);
+            Assert.True(sound.IsInState("sound_play"));
+            Assert.Same(topPanel.Parent, screen.SceneObject.FindById("topPanelHolder"));
+
             // Set 1 holds its five cards (the last one just arrived); set 2 two of five, one new.
             var sets = new List<CollectedGroupInfo>
             {
