@@ -19,6 +19,20 @@ namespace ZALVETIA.Common.UI.UserInterface.Popups.VideoPlayer
         /// </summary>
         float VideoDuration { get; }
 
+        /// <summary>
+        /// How long (seconds) the video plays, and plays again when replayed.
+        /// </summary>
+        int PlayLengthSeconds { get; }
+
+        int ReplayLengthSeconds { get; }
+
+        bool IsVideoPlaying { get; }
+
+        /// <summary>
+        /// The video is loaded and ready to play.
+        /// </summary>
+        bool Initialized { get; }
+
         event Action<string> OnVideoFailed;
 
         event Action OnVideoEnded;

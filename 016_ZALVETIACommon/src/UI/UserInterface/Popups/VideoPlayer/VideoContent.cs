@@ -1,14 +1,12 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using ZALVETIA.Common.Model.VideoStreaming;
 using Evtero;
 using Evtero.Ext;
-using Evtero.Rendering;
+using Evtero.Ext.Utils;
+using Evtero.Fsm;
 using Slots.Common.API.Model.LobbyService.InApp;
 using Slots.Common.DeviceInfo;
-using Slots.Common.Mono.Extensions;
-using Slots.Common.Mono.Rendering;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
 using Slots.Common.Utils;
