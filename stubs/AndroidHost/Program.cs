@@ -1,7 +1,7 @@
 // Stand-in for a device that runs the app (it stands in for no library): it starts the stand-in
 // servers on 127.0.0.1 (the dynamic config's address is printed), then the app installed beside
 // it (base.apk and its assemblies) through ActivityThread.Main, as a device starts an app from its
-// launcher; after the given seconds it writes the shown frame to a PNG file, as a screen capture
+// launcher, with the dynamic config's address as the launch intent's "config_url" extra; after the given seconds it writes the shown frame to a PNG file, as a screen capture
 // does, and ends, else it runs until the activity finishes.
 //   dotnet run --project stubs/AndroidHost -p:App=../../PART/PART.csproj -- [--port FIRST] [--resources DIR] [--seconds N --screencap FILE.png]
 using System;
@@ -32,7 +32,9 @@ namespace AndroidHost
             Directory.CreateDirectory(resources);
             await using var servers = await StandInServers.StartAsync(port, resources);
             Console.WriteLine("stand-in servers up; dynamic config at " + servers.ConfigUrl);
-            var activity = ActivityThread.Main();
+            var extras = new Android.OS.Bundle();
+            extras.PutString("config_url", servers.ConfigUrl);
+            var activity = ActivityThread.Main(extras);
             Console.WriteLine("started " + activity.GetType().FullName);
             if (screencap == null)
             {

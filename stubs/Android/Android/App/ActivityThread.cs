@@ -28,16 +28,17 @@ namespace Android.App
         internal static XElement Manifest { get; private set; }
 
         /// <summary>Starts the app installed in the base folder (base.apk); returns its launcher
-        /// activity once resumed.</summary>
-        public static Activity Main()
+        /// activity once resumed. The extras go with the launch intent, as a shell's start command
+        /// (am start -e) gives them.</summary>
+        public static Activity Main(Bundle launchExtras = null)
         {
             using (var apk = ZipFile.OpenRead(Path.Combine(AppContext.BaseDirectory, "base.apk")))
             using (var manifest = (apk.GetEntry("AndroidManifest.xml") ?? throw new FileNotFoundException("base.apk holds no AndroidManifest.xml")).Open())
-                return Main(XDocument.Load(manifest));
+                return Main(XDocument.Load(manifest), launchExtras);
         }
 
         /// <summary>Starts the app that the manifest describes; returns its launcher activity once resumed.</summary>
-        public static Activity Main(XDocument manifest)
+        public static Activity Main(XDocument manifest, Bundle launchExtras = null)
         {
             var root = Manifest = manifest.Root;
             Context.packageName = (string)root.Attribute("package") ?? Context.packageName;
@@ -58,6 +59,8 @@ namespace Android.App
                         app.OnCreate();
                         var intent = new Intent("android.intent.action.MAIN").AddCategory("android.intent.category.LAUNCHER");
                         intent.SetClassName(app, activityType.FullName);
+                        if (launchExtras != null)
+                            intent.PutExtras(launchExtras);
                         activity = Create<Activity>(activityType);
                         activity.Launch(intent, null, -1);
                     } catch (Exception e) {
