@@ -26,24 +26,35 @@ namespace Lobby.Tests
         private const int TtbSpinsPageType = 12;
 
         private readonly PaymentsServer _server = new PaymentsServer();
+        private readonly EPaymentsStore _store = new EPaymentsStore();
+        private readonly NullPlatform _platform = new NullPlatform(new NullPlatformOptions());
+        private readonly DefaultGame _game;
 
-        [Fact]
-        public async Task TimeTravelBonusPageListsItsOffersAndAnUnpaidPurchaseEndsCancelled()
+        public PaymentTests()
         {
-            using var platform = new NullPlatform(new NullPlatformOptions());
-            using var game = new DefaultGame(platform, 1);
+            _game = new DefaultGame(_platform, 1);
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             _server.Answer("/payments/page", TestServer.Reply(200, "{\"pageId\":31,\"pageTypeId\":12,\"options\":[" +
                 "{\"optionId\":1,\"cost\":1.99,\"mobileProductName\":\"ttb_spins_5\",\"pageAttributeId\":7,\"bundle\":[]}," +
                 "{\"optionId\":2,\"cost\":4.99,\"mobileProductName\":\"ttb_spins_15\",\"pageAttributeId\":8,\"bundle\":[],\"additionalData\":{\"mgapEnabled\":true}}]}"));
+        }
+
+        /// <summary>The time travel bonus payment flow as the lobby joins it: pages and purchases through the payments services.</summary>
+        private TtbPaymentFlow Flow()
+        {
             IHttpService http = new NetHttpServiceBuilder().Build();
             var formatter = new JsonDtoFormatter();
             var pages = new PaymentPageProvider(new PaymentPageApiService(_server.Url + "/payments", http, formatter),
                 new Dictionary<PaymentType, int> { { PaymentType.TtbSpinsPurchase, TtbSpinsPageType } }, null);
-            var store = new EPaymentsStore();
             var facade = new PaymentFacade(EPaymentsPaymentFlowService<EPaymentsPurchase>.CreateService(
-                store, _server.Url, http, formatter, () => Task.FromResult("session-1")));
-            var flow = new TtbPaymentFlow(facade, new LoadingOverlayController(game, new ComponentManager(game)), null, null, pages);
+                _store, _server.Url, http, formatter, () => Task.FromResult("session-1")));
+            return new TtbPaymentFlow(facade, new LoadingOverlayController(_game, new ComponentManager(_game)), null, null, pages);
+        }
+
+        [Fact]
+        public async Task TimeTravelBonusPageListsItsOffersAndAnUnpaidPurchaseEndsCancelled()
+        {
+            var flow = Flow();
 
             var info = await flow.GetPaymentPage(PaymentType.TtbSpinsPurchase);
 
@@ -62,6 +73,25 @@ namespace Lobby.Tests
             Assert.Single(_server.To("/payments/page"));
         }
 
-        public void Dispose() => _server.Dispose();
+        [Fact]
+        public async Task APaidPurchaseIsAcknowledgedAndAHeldOneCountsAsBought()
+        {
+            var flow = Flow();
+            _store.SetPaid("ttb_spins_5");
+
+            Assert.True(await flow.Buy(null, PaymentType.TtbSpinsPurchase, null));
+
+            await Eventually(() => _server.To("/transaction-service/public/transaction/42/client/acknowledge").Count == 1);
+            _store.SetPending("ttb_spins_15");
+            Assert.True(await flow.Buy(null, PaymentType.TtbSpinsPurchase, null, 1));
+            Assert.Equal(new[] { "7", "8" }, _server.To("/transaction-service/public/transaction/create").Select(r => Form(r.Body)["pageAttributeId"]));
+        }
+
+        public void Dispose()
+        {
+            _server.Dispose();
+            _game.Dispose();
+            _platform.Dispose();
+        }
     }
 }
