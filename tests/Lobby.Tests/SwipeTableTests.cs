@@ -6,6 +6,10 @@ using Evtero.Platform.Null;
 using Evtero.Scene.V3;
 using Slots.Common.Models;
 using Slots.Common.Scene;
+using Slots.Common.Screen;
+using ZALVETIA.Common.UI.Model.SceneBehaviors;
+using ZALVETIA.Common.UI.UserInterface.Popups;
+using ZALVETIA.Common.UserInterface.Popups;
 using ZALVETIA.Common.UserInterface.Widgets.SwipeTable;
 
 namespace Lobby.Tests
@@ -47,7 +51,7 @@ namespace Lobby.Tests
 
             var binding = new DataViewByIndexBinding();
             binding.Bind<object, Page>();
-            binding.RegisterViewFactory(index => new Page(BlankScene.Node(new ContainerNode(game), "page" + index.Column)));
+            binding.RegisterViewFactory<Page>(index => new Page(BlankScene.Node(new ContainerNode(game), "page" + index.Column)));
             var buttons = new Buttons();
             var pageStates = BlankScene.WithStates(new ControlNode(game), "page0", "page1", "page2");
             var aggregator = new ScrollControlsBehaviorAggregator(new RewindOneNavigationBehavior(buttons, 3),
@@ -88,6 +92,38 @@ namespace Lobby.Tests
             looped.CurrentIndex = 2;
             looped.CurrentIndex = 3;
             Assert.Equal(0, looped.CurrentIndex);
+        }
+
+        private class LandscapeTutorial : TutorialPopupLayout<ScrollItemUiControl, Unit>
+        {
+            public LandscapeTutorial(ContainerNode node, ScreenManager screenManager)
+                : base(node, screenManager, null)
+            {
+            }
+
+            public override OrientationInPortrait OrientationInPortrait => OrientationInPortrait.Landscape;
+        }
+
+        [Fact]
+        public void ATutorialPopupThatStaysLandscapeIsScaledCentredAndTurnedOnAPortraitScreen()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new DefaultGame(platform, 1);
+            var screen = new ScreenManager { CoordinateSystem = new Rectangle(0, 0, 600, 1000) };
+            var popup = new LandscapeTutorial(BlankScene.Node(new ContainerNode(game), "root"), screen);
+            popup.BoundingRect = new Rectangle(0, 0, 1200, 600);
+
+            popup.AttachBehavior(new ScalableLayoutBehavior(screen));
+            popup.AttachBehavior(new CenterOnScreenLayoutBehavior(screen));
+            popup.AttachBehavior(new ChangeOrientationLayoutBehavior(screen));
+
+            Assert.Equal(new Vector2D(0.5f, 0.5f), popup.TransformModel.Scale);
+            Assert.Equal(new Vector2D(0, 350), popup.TransformModel.Position);
+            Assert.Equal(90f, popup.TransformModel.Angle, 3);
+
+            screen.CoordinateSystem = new Rectangle(0, 0, 1000, 600);
+            popup.AttachBehavior(new ChangeOrientationLayoutBehavior(screen));
+            Assert.Equal(0f, popup.TransformModel.Angle);
         }
     }
 }

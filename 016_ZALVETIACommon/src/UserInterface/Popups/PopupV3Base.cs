@@ -9,7 +9,7 @@ namespace ZALVETIA.Common.UserInterface.Popups
     /// Base of the V3 popups: the control is its own content; Open reports the popup shown, and
     /// Close(result) hands the result to OnClosed once.
     /// </summary>
-    public abstract class PopupV3Base<T> : UiControl, IPopupV3<T>, INavigationBackSupport
+    public abstract class PopupV3Base<T> : UiControl, IPopupV3<T>, INavigationBackSupport, IChangeOrientationSupport
     {
         private bool _closed;
 

@@ -23,9 +23,9 @@ namespace Slots.Common.Models
             _setters[typeof(TView)] = (view, data) => ((TView)view).SetData((TData)data);
         }
 
-        public void RegisterViewFactory<TView>(Func<Index, TView> factory)
+        public void RegisterViewFactory<TView>(Func<Index, IScrollItem> factory)
         {
-            _factories[typeof(TView)] = index => (IScrollItem)factory(index);
+            _factories[typeof(TView)] = factory;
         }
 
         protected override Type DataTypeToItemType(Type type, Index index)
