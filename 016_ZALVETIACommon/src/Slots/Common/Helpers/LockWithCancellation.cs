@@ -22,7 +22,7 @@ namespace Slots.Common.Helpers
             {
                 await _semaphore.WaitAsync(linked.Token).ConfigureAwait(false);
             }
-            return new Releaser(_semaphore);
+            return new SemaphoreSlimExtensions.Releaser(_semaphore);
         }
 
         /// <summary>
@@ -31,21 +31,6 @@ namespace Slots.Common.Helpers
         public void Dispose()
         {
             _disposed.Cancel();
-        }
-
-        private sealed class Releaser : IDisposable
-        {
-            private SemaphoreSlim _semaphore;
-
-            public Releaser(SemaphoreSlim semaphore)
-            {
-                _semaphore = semaphore;
-            }
-
-            public void Dispose()
-            {
-                Interlocked.Exchange(ref _semaphore, null)?.Release();
-            }
         }
     }
 }
