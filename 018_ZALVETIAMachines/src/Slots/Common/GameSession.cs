@@ -1,0 +1,53 @@
+using System;
+using ReelsEngine.BaseGame.ReelNetAPI;
+
+namespace Slots.Common
+{
+    /// <summary>
+    /// The player's session: the coins shown while spinning, and the level and status that each start, spin or
+    /// collect answer brings; a footer hears of a new level through <see cref="LevelChanged"/>.
+    /// </summary>
+    public class GameSession : IGameSession
+    {
+        public long CurrentCoins { get; private set; }
+
+        public UserLevelModel UserLevel { get; private set; }
+
+        public UserStatusModel UserStatus { get; private set; }
+
+        public int CurrentLevel => UserLevel?.Level ?? 0;
+
+        public event Action<int> LevelChanged;
+
+        /// <summary>Takes the server's level and status (either may be absent from an answer) and the balance in them.</summary>
+        public void UpdateData(UserLevelModel userLevel, UserStatusModel userStatus)
+        {
+            if (userStatus != null)
+            {
+                UserStatus = userStatus;
+                CurrentCoins = (long)userStatus.BalanceInCoins;
+            }
+            if (userLevel == null)
+            {
+                return;
+            }
+            var previousLevel = CurrentLevel;
+            UserLevel = userLevel;
+            if (userLevel.Level != previousLevel)
+            {
+                LevelChanged?.Invoke(userLevel.Level);
+            }
+        }
+
+        public void AddToCoinsFromSlot(long amount) => AddToCoins(amount);
+
+        public void AddToCoins(long amount)
+        {
+            CurrentCoins += amount;
+            if (UserStatus != null)
+            {
+                UserStatus.BalanceInCoins = CurrentCoins;
+            }
+        }
+    }
+}

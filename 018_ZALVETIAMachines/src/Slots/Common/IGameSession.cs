@@ -1,0 +1,20 @@
+using ReelsEngine.BaseGame.ReelNetAPI;
+
+namespace Slots.Common
+{
+    /// <summary>The player's state while a machine runs: the coins, the level and the status the server last reported.</summary>
+    public interface IGameSession
+    {
+        long CurrentCoins { get; }
+
+        UserLevelModel UserLevel { get; }
+
+        UserStatusModel UserStatus { get; }
+
+        /// <summary>Adds a win that a machine pays (negative where a machine takes a bet back).</summary>
+        void AddToCoinsFromSlot(long amount);
+
+        /// <summary>Adds an award paid outside the reels (a prize bar, a jackpot).</summary>
+        void AddToCoins(long amount);
+    }
+}
