@@ -3,6 +3,7 @@ using Evtero;
 using Evtero.Ext;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
+using Evtero.Utils;
 using Slots.Common.Scene.Resources;
 
 namespace ZALVETIA.Common.UI.UserInterface.Maze.Popups
