@@ -11,7 +11,6 @@ namespace BrivaRix.Android
     using Slots.Common.DeviceInfo;
     using global::Java.Util;
     using Slots.Common;
-    using Slots.Common.Generics.Entities;
     using System;
     using global::Android.Content.PM;
     using global::Java.Security;

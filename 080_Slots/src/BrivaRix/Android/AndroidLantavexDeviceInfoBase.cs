@@ -5,7 +5,6 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Telephony;
 using Android.Widget;
-using Android.Bluetooth;
 using Android.Net.Wifi;
 using Android.Provider;
 using Evtero;
