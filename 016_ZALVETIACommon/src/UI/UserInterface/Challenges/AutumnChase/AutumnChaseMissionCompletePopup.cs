@@ -1,6 +1,8 @@
 using System;
 using System.Threading;
 using Evtero.Ext;
+using Evtero.Fsm;
+using Evtero.Utils;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
