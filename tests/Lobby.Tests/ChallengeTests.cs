@@ -10,7 +10,9 @@ using Evtero.Scene.V3.Widgets;
 using Slots.Common.API.Model.InfinityChallenge;
 using Xunit;
 using ZALVETIA.Common.Managers.Challenges.BoardGames;
+using ZALVETIA.Common.Model.Challenges;
 using ZALVETIA.Common.Model.Challenges.Infinity;
+using ZALVETIA.Common.UI.UserInterface.Challenges.AutumnChase;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.InfinityGame.Map.Locations;
 
 namespace Lobby.Tests
@@ -104,6 +106,42 @@ namespace Lobby.Tests
             Assert.True(buttons[1].IsInState("up"));
             Assert.True(buttons[2].IsInState("dis"));
             Assert.True(buttons[5].IsInState("dis"));
+        }
+
+        [Fact]
+        public void ChaseIndicatorShowsTheCurrentMissionsProgressAndCompletion()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new DefaultGame(platform, 1);
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+
+            var progressBar = BlankScene.Node(new ProgressBarNode(game), "ProgressBadge", BlankScene.Node(new ContainerNode(game), "IndicatorBg"));
+            var state = BlankScene.WithStates(BlankScene.Node(new ControlNode(game), "state"), "active", "completed");
+            var scene = BlankScene.Node(new ContainerNode(game), "root",
+                BlankScene.Node(new WidgetNode(game), "indicatorStates",
+                    BlankScene.Node(new ContainerNode(game), "Badges",
+                        BlankScene.Node(new ControlNode(game), "IndicatorMc",
+                            BlankScene.Node(new WidgetNode(game), "Indicator", progressBar, state)),
+                        BlankScene.Node(new ControlNode(game), "chestIndicator"),
+                        BlankScene.Node(new ButtonNode(game), "IndicatorButton"))));
+            var indicator = new AutumnChaseIndicatorScreen(scene);
+            indicator.Initialize();
+
+            var first = new ChallengeMission { Value = 10 };
+            first.UpdateProgress(10);
+            var second = new ChallengeMission { Value = 8 };
+            second.UpdateProgress(2);
+            var challenge = new ChallengeInfo { MissionsToComplete = 2, CompletedMissions = 1, Mission = { first, second } };
+            indicator.Initialize(challenge);
+
+            Assert.True(state.IsInState("active"));
+            Assert.Equal(0.25f, progressBar.Numeric.Value, 3);
+
+            challenge.CompletedMissions = 2;
+            indicator.Initialize(challenge);
+
+            Assert.True(state.IsInState("completed"));
+            Assert.Equal(1f, progressBar.Numeric.Value, 3);
         }
     }
 }
