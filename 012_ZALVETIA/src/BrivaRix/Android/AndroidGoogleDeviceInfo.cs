@@ -7,7 +7,7 @@ namespace BrivaRix.Android
   public class AndroidGoogleDeviceInfo : AndroidDeviceInfoBase
   {
     private GPService _gpService;
-    public AndroidGoogleDeviceInfo(Activity activity, IDeviceInfo deviceInfo) : base(activity, deviceInfo)
+    public AndroidGoogleDeviceInfo(Activity activity, Evtero.Device.IDeviceInfo deviceInfo) : base(activity, deviceInfo)
     {
       // The shared service instance is initialized with the application context, not the activity,
       // so it does not hold on to this activity.

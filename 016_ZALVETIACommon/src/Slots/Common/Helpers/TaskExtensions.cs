@@ -1,0 +1,21 @@
+using System.Threading.Tasks;
+using XLog;
+
+namespace Slots.Common.Helpers
+{
+    /// <summary>
+    /// A task that is not awaited still reports its error.
+    /// </summary>
+    public static class TaskExtensions
+    {
+        private static readonly Logger Log = LogManager.Default.GetLogger(nameof(TaskExtensions));
+
+        /// <summary>
+        /// Logs the task's exception if it fails; a cancelled or successful task logs nothing.
+        /// </summary>
+        public static void TrackError(this Task task)
+        {
+            task.ContinueWith(t => Log.Error("Unobserved task failed", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
+        }
+    }
+}
