@@ -6,6 +6,7 @@ using ZALVETIA.Common.UserInterface.Popups;
 using JetBrains.Annotations;
 using Evtero.Ext;
 using Evtero.Fsm;
+using Evtero.Utils;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;

@@ -1,3 +1,4 @@
+using Evtero.Fsm;
 using ZALVETIA.Common.UI.UserInterface.Challenges.Chase;
 using ZALVETIA.Common.UserInterface.Popups;
 using Evtero.Ext;

@@ -1,3 +1,4 @@
+using Evtero.Fsm;
 using ZALVETIA.Common.UI.UserInterface.Challenges.AztecDigChase;
 using ZALVETIA.Common.UI.UserInterface.Challenges.Chase;
 using Evtero.Ext;
