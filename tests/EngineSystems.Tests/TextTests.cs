@@ -5,6 +5,8 @@ using Evtero.Renderers;
 using Evtero.Text;
 using Evtero.TtfFont;
 using Evtero.Internal.NativeBindings;
+using Evtero.Platform.Null;
+using Evtero.Scene.V3;
 using Xunit;
 
 namespace EngineSystems.Tests
@@ -153,6 +155,40 @@ namespace EngineSystems.Tests
 			Assert.InRange(stroked.SourceHeight - plainHeight, 3, 5);
 			Assert.InRange(plainX - stroked.Offset.X, 1, 3);
 			strokedMap.Dispose();
+		}
+
+		[Fact]
+		public void TextBlockFromSceneDataBreaksItsLinesWrapsAtItsWidthAndTakesColourTags()
+		{
+			using var game = new Game(new NullPlatform(new NullPlatformOptions()), 1);
+			var node = new MultilineBitmapTextNode(game, null);
+			var properties = node.GetPropertyMap();
+			// As a scene's text block names them: the split tokenizer with markup tags (5), the split markup (1).
+			properties.GetPropertyHolder<int>("Tokenizer").Set(node, 5);
+			properties.GetPropertyHolder<int>("Markup").Set(node, 1);
+			properties.GetPropertyHolder<Size>("FormatBounds").Set(node, new Size(30, 100));
+			node.TextBlockRenderer.GlyphMap = Map();
+			properties.GetPropertyHolder<string>("Text").Set(node, "AV{#FF0000}A\r\nV A");
+
+			GlyphBlock block = node.TextBlockRenderer.GlyphBlockProvider.GetGlyphBlock();
+
+			// "AV" and "A" don't fit in 30 together; the break ends the second line.
+			Assert.Equal(3, block.GlyphsLines.Length);
+			Assert.Equal("AV", Chars(block.GlyphsLines[0]));
+			Assert.Equal("A", Chars(block.GlyphsLines[1]).TrimEnd('\r'));
+			Assert.Equal("V A", Chars(block.GlyphsLines[2]));
+			Assert.Equal(new Color(0xFFFF0000u), block.GlyphsLines[1].Colors[0]);
+			Assert.Equal(Color.White, block.GlyphsLines[0].Colors[0]);
+		}
+
+		private static string Chars(GlyphBlockLine line)
+		{
+			var chars = new char[line.Count];
+			for (int i = 0; i < line.Count; i++)
+			{
+				chars[i] = (char)line.Glyphs[i].Id;
+			}
+			return new string(chars);
 		}
 	}
 }

@@ -3,8 +3,8 @@ using Evtero.Utils;
 namespace Evtero.Text
 {
     /// <summary>
-    /// The tokenizers by their IntType: solid and split, each also with colour markup. Entries 4
-    /// and 5 (which the V3 text-block builders ask for) have no tokenizer in the code and stay empty.
+    /// The tokenizers by their IntType: solid and split, each also with colour markup, and with the
+    /// full markup (colour, font, size, stroke) that the V3 text-block builders ask for.
     /// </summary>
     public class TokenizerCollection : AbstractItemArray<AbstractTokenizer>
     {
@@ -12,6 +12,8 @@ namespace Evtero.Text
         public const int SplitTokenizer = 1;
         public const int SolidSpaceControlTokenizer = 2;
         public const int SplitSpaceControlTokenizer = 3;
+        public const int SolidMarkupTokenizer = 4;
+        public const int SplitMarkupTokenizer = 5;
 
         public TokenizerCollection(int size = 6) : base(size)
         {
@@ -19,6 +21,8 @@ namespace Evtero.Text
             Set(new Text.SplitTokenizer());
             Set(new Text.SolidSpaceControlTokenizer());
             Set(new Text.SplitSpaceControlTokenizer());
+            Set(new Text.SolidMarkupTokenizer());
+            Set(new Text.SplitMarkupTokenizer());
         }
 
         public static AbstractItemArray<AbstractTokenizer> DefaultTokenizer = new TokenizerCollection();
