@@ -76,6 +76,34 @@ namespace EngineContent.Tests
         }
 
         [Fact]
+        public void PackagePolylinesAndTextureSheetsFollowTheirIndexArrays()
+        {
+            var w = new PackageWriter();
+            int a = w.Add(SectionFetcher.Vector2DSection, new Vector2D(3, 4));
+            int b = w.Add(SectionFetcher.Vector2DSection, new Vector2D(-1, 7));
+            int red = w.Add(SectionFetcher.ColorFSection, new ColorF(1, 0, 0, 1));
+            int blue = w.Add(SectionFetcher.ColorFSection, new ColorF(0, 0, 1, 0.5f));
+            uint first = w.IntArray(a, red, b, blue), second = w.IntArray(b, red);
+            w.Add(SectionFetcher.PolylineSection, new PolylineData { NameIndex = w.String("slot/lines"), LinesIndicesIndex = w.IntArray((int)first, (int)second) });
+            int r0 = w.Add(SectionFetcher.RectangleSection, new Rectangle(0, 0, 16, 16));
+            int r1 = w.Add(SectionFetcher.RectangleSection, new Rectangle(16, 0, 8, 16));
+            w.Add(SectionFetcher.TextureSheetSection, w.IntArray((int)w.String("fx/coins"), (int)w.String("fx/coin1.png"), r1, (int)w.String("fx/coin2.png"), r0));
+
+            using var package = new BinaryPackage(new MemoryStream(w.ToArray()));
+
+            var lines = package.ReadResource<Evtero.Polyline.PolylineSheet>("slot/lines");
+            Assert.Equal(2, lines.Lines.Length);
+            Assert.Equal(new[] { new Vector2D(3, 4), new Vector2D(-1, 7) }, Array.ConvertAll(lines.Lines[0].Points, p => p.Point));
+            Assert.Equal(new Color(0, 0, 255, 128), lines.Lines[0].Points[1].Color);
+            Assert.Equal(new Color(255, 0, 0, 255), Assert.Single(lines.Lines[1].Points).Color);
+
+            var sheet = package.ReadResource<TextureSheetResource>("fx/coins");
+            Assert.Equal(new[] { "fx/coin1.png", "fx/coin2.png" }, Array.ConvertAll(sheet.TextureFrames, f => f.TextureName));
+            Assert.Equal(new Rectangle(16, 0, 8, 16), sheet.TextureFrames[0].SourceFrame);
+            Assert.Null(package.ReadResource<TextureSheetResource>("slot/lines"));
+        }
+
+        [Fact]
         public void PackageSceneDecodesNodeValuesByPropertyTypeAndNumbersNodesAcrossSections()
         {
             var w = new PackageWriter();

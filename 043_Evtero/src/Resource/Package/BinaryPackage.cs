@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Evtero.Graphics;
 using Evtero.Images;
+using Evtero.Polyline;
 using Evtero.Resource.BitmapFont;
 using Evtero.Resource.Mesh;
 using Evtero.Resource.Particles;
@@ -23,7 +24,7 @@ namespace Evtero.Resource.Package
     /// Each section is an id, a byte size, an element count and the elements, read in place by
     /// SectionFetcher. Strings are (length, offset) pairs into the byte section, int arrays
     /// (count, offset) pairs into the int section, and the named records refer to both by index.
-    /// The whole package is held in one unmanaged block for its lifetime. Scenes: BinaryPackage.Scene.cs; particles: BinaryPackage.Particles.cs; meshes: BinaryPackage.Mesh.cs.
+    /// The whole package is held in one unmanaged block for its lifetime. Scenes: BinaryPackage.Scene.cs; particles: BinaryPackage.Particles.cs; meshes: BinaryPackage.Mesh.cs; polylines and texture sheets: BinaryPackage.Sheets.cs.
     /// </summary>
     public unsafe partial class BinaryPackage : Package
     {
@@ -68,6 +69,8 @@ namespace Evtero.Resource.Package
             AddEntries<TexturedMeshResource<ushort, VertexPosition2DTexture>, MeshData>(SectionFetcher.MeshSection, d => d.NameIndex);
             AddEntries<Graphics.SkinnedMesh, SkinnedMeshData>(SectionFetcher.SkinnedMeshSection, d => d.NameIndex);
             AddEntries<TexturedSkinnedMeshResource, SkinnedMeshData>(SectionFetcher.SkinnedMeshSection, d => d.NameIndex);
+            AddEntries<PolylineSheet, PolylineData>(SectionFetcher.PolylineSection, d => d.NameIndex);
+            AddEntries<TextureSheetResource, uint>(SectionFetcher.TextureSheetSection, d => (uint)GetIntArray(d)[0]);
         }
 
         /// <summary>
@@ -113,6 +116,10 @@ namespace Evtero.Resource.Package
                 return ReadSkinnedMesh(index);
             if (type == typeof(TexturedSkinnedMeshResource))
                 return ReadTexturedSkinnedMesh(index);
+            if (type == typeof(PolylineSheet))
+                return ReadPolylineSheet(index);
+            if (type == typeof(TextureSheetResource))
+                return ReadTextureSheet(index);
             return null;
         }
 
