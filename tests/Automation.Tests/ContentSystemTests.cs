@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Text;
 using ContentSystem;
 using Evtero;
@@ -30,28 +31,6 @@ namespace Automation.Tests
                 Directory.Delete(_folder, true);
         }
 
-        /// <summary>A folder holds content when it has a file named "content".</summary>
-        private sealed class MarkerContentBuilder : IContentBuilder
-        {
-            private readonly Game _game;
-
-            public MarkerContentBuilder(Game game)
-            {
-                _game = game;
-            }
-
-            public IHierarchicContentManager Build(IFileStorage storage, string rootPath)
-            {
-                return File.Exists(Path.Combine(storage.RootDirectory, "content"))
-                    ? new HierarchicContentManager(null, new ContentManager(_game, storage))
-                    : null;
-            }
-
-            public IHierarchicContentManager BuildZip(IFileStorage storage, string rootPath, string zipPath) => throw new NotSupportedException();
-
-            public IHierarchicContentManager BuildBinary(IFileStorage storage, string rootPath, string bipPath) => throw new NotSupportedException();
-        }
-
         private void AddFolder(string path, bool withContent)
         {
             var full = Path.Combine(_folder, path);
@@ -60,15 +39,19 @@ namespace Automation.Tests
                 File.WriteAllText(Path.Combine(full, "content"), path);
         }
 
-        /// <summary>Folders a (content), a/b (content), c (none), c/d (content).</summary>
+        /// <summary>Folders a (content), a/b (content), c (none), c/d (content), z (a zip archive).</summary>
         private ContentProvider BuildProvider()
         {
             AddFolder("a", true);
             AddFolder(Path.Combine("a", "b"), true);
             AddFolder("c", false);
             AddFolder(Path.Combine("c", "d"), true);
+            AddFolder("z", false);
+            using (var zip = ZipFile.Open(Path.Combine(_folder, "z", "z.zip"), ZipArchiveMode.Create))
+            using (var entry = new StreamWriter(zip.CreateEntry("texts/in.txt", CompressionLevel.NoCompression).Open()))
+                entry.Write("zipped");
 
-            var root = new ContentHierarchyBuilder(new MarkerContentBuilder(_game)).Build(new FileStorage(_folder));
+            var root = new ContentHierarchyBuilder(new ContentBuilder(_game)).Build(new FileStorage(_folder));
             return new ContentProvider(new ContentHierarchy(root, null));
         }
 
@@ -89,6 +72,8 @@ namespace Automation.Tests
                 Assert.Equal("", d.Parent.Key);
 
             Assert.Throws<ContentException>(() => provider.Get("c"));
+            using (var z = provider.Get("z"))
+                Assert.Equal("zipped", Encoding.UTF8.GetString(z.ContentManager.Load<byte[]>("texts/in.txt")));
         }
 
         [Fact]
