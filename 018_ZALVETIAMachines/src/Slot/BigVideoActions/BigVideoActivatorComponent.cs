@@ -1,3 +1,4 @@
+using Evtero.Components;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Actions.Sounds;
 using ZALVETIA.Machines.Slot.Common.SuperStack;

@@ -3,6 +3,7 @@ using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.Config;
 using ReelsEngine.BaseGame.GameStateMachine;
 using ReelsEngine.BaseGame.ReelNetAPI;
+using ReelsEngine.BaseGame.SlotBehavior.Actions;
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;

@@ -18,8 +18,6 @@ using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.GameStateMachine;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.EventArgs.FreeSpins;
-using ReelsEngine.EventArgs.ReSpins;
 using ReelsEngine.Lines;
 using ReelsEngine.ReelsSceneObjects;
 using static ReelsEngine.V2ToV3Migration.GameComponentExtensions;

@@ -3,6 +3,7 @@ using Slots.Common.Scene.Resources;
 using Slots.Common;
 using Slots.Common.StagesBase;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
+using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions;

@@ -17,7 +17,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 	{
 		private static readonly Logger Log = LogManager.Default.GetLogger("StartSlotStateMachineAnimationComponent");
 
-		private Slots.Common.Utils.FadeSceneObject _fadeScene;
+		private Evtero.Ext.Scene.FadeSceneObject _fadeScene;
 		protected GameStateMachine<SpinResponse> _gameStateMachine;
 		protected bool _isResourceFree;
 
@@ -43,7 +43,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 				return;
 			Shared.Utils.CenterSceneFullPosition(_sceneObject);
 
-			_fadeScene = new Slots.Common.Utils.FadeSceneObject(_sceneObject.Game, 0.6f);
+			_fadeScene = new Evtero.Ext.Scene.FadeSceneObject(_sceneObject.Game, 0.6f);
 			_sceneObject.AddChild(_fadeScene);
 
 			// Only the first non-null child is used. It is stored so that FreeResources can remove

@@ -10,7 +10,7 @@ namespace ZALVETIA.Machines.Shared.Slot.Common
         {
             // Only Version3 gets an IconsNode; every other scene version falls back to
             // IconsSceneObject.
-            return sceneVersion == SceneVersion.Version3 ? (IReelsIconsObject)new IconsNode(game) : new IconsSceneObject(game);
+            return sceneVersion == SceneVersion.V3 ? (IReelsIconsObject)new IconsNode(game) : new IconsSceneObject(game);
         }
     }
 }

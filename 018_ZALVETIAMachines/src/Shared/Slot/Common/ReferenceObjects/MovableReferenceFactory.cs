@@ -15,16 +15,16 @@ namespace ZALVETIA.Machines.Shared.Slot.Common.ReferenceObjects
         /// The default is Version2. Only Version2 yields the scene-object renderer; every other
         /// version yields the node renderer.
         /// </summary>
-        public static IMovableReferenceRenderer CreateMovableReferenceObject(Game game, SceneVersion version = SceneVersion.Version2)
+        public static IMovableReferenceRenderer CreateMovableReferenceObject(Game game, SceneVersion version = SceneVersion.V2)
         {
-            return version == SceneVersion.Version2 ? (IMovableReferenceRenderer)new MovableReferenceRenderObject(game) : new MovableReferenceRenderNode(game);
+            return version == SceneVersion.V2 ? (IMovableReferenceRenderer)new MovableReferenceRenderObject(game) : new MovableReferenceRenderNode(game);
         }
 
-        public static GameComponent CreateReferenceModelObject(Game game, SceneVersion version = SceneVersion.Version2)
+        public static GameComponent CreateReferenceModelObject(Game game, SceneVersion version = SceneVersion.V2)
         {
             // Only Version2 yields ReferenceModelSceneObject; any other version yields a
             // ReferenceModelNode built with 0.
-            return version == SceneVersion.Version2 ? (GameComponent)new ReferenceModelSceneObject(game) : new ReferenceModelNode(game, 0);
+            return version == SceneVersion.V2 ? (GameComponent)new ReferenceModelSceneObject(game) : new ReferenceModelNode(game, 0);
         }
     }
 
