@@ -317,17 +317,4 @@ namespace Spine
 
 		protected override string RotateValueKey => "angle";
 	}
-
-	/// <summary> Binary skeleton exports, which this stand-in does not read. </summary>
-	public class SkeletonBinary
-	{
-		private readonly Atlas[] _atlases;
-
-		public SkeletonBinary(Atlas[] atlases) => _atlases = atlases;
-
-		public SkeletonData ReadSkeletonData(string name, ISpineFileSource source)
-		{
-			throw new NotSupportedException("The Spine stand-in reads JSON skeletons only; export " + name + " as JSON.");
-		}
-	}
 }

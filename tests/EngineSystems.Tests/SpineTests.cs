@@ -140,5 +140,101 @@ namespace EngineSystems.Tests
 				Directory.Delete(folder, true);
 			}
 		}
+
+		/// <summary> Spine 4's binary form: big-endian floats and ints, variable-length counts, strings as length + 1. </summary>
+		private sealed class SkelWriter
+		{
+			public readonly MemoryStream Stream = new MemoryStream();
+
+			public SkelWriter Count(params int[] values)
+			{
+				foreach (int value in values)
+				{
+					for (int v = value; ; v >>= 7)
+					{
+						Stream.WriteByte((byte)(v > 0x7F ? (v & 0x7F) | 0x80 : v));
+						if (v <= 0x7F) break;
+					}
+				}
+				return this;
+			}
+
+			public SkelWriter Float(params float[] values)
+			{
+				foreach (float value in values)
+				{
+					var bytes = new byte[4];
+					System.Buffers.Binary.BinaryPrimitives.WriteSingleBigEndian(bytes, value);
+					Stream.Write(bytes);
+				}
+				return this;
+			}
+
+			public SkelWriter Int(int value)
+			{
+				var bytes = new byte[4];
+				System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(bytes, value);
+				Stream.Write(bytes);
+				return this;
+			}
+
+			public SkelWriter String(string value)
+			{
+				byte[] bytes = Encoding.UTF8.GetBytes(value);
+				Count(bytes.Length + 1);
+				Stream.Write(bytes);
+				return this;
+			}
+		}
+
+		[Fact]
+		public void BinarySpineNodeLoadsItsSkeletonAndAnimatesIt()
+		{
+			var skel = new SkelWriter();
+			skel.Stream.Write(new byte[8]);
+			skel.String("4.0.64").Float(0, 0, 100, 200).Count(0); // no nonessential data
+			skel.Count(1).String("arm"); // the string table
+			skel.Count(2).String("root").Float(0, 0, 0, 1, 1, 0, 0, 0).Count(0, 0);
+			skel.String("arm").Count(0).Float(0, 10, 0, 1, 1, 0, 0, 50).Count(0, 0);
+			skel.Count(1).String("arm").Count(1).Int(-1).Int(-1).Count(1, 0); // slot arm on bone 1, showing "arm"
+			skel.Count(0, 0, 0); // no constraints
+			skel.Count(1, 0, 1, 1, 0, 0, 0).Float(0, 0, 0, 1, 1, 20, 40).Int(-1); // default skin: region arm
+			skel.Count(0, 0); // no other skins, no events
+			skel.Count(1).String("wave").Count(0); // no slot keys
+			skel.Count(1, 1, 1, 0, 2, 0).Float(0, 0).Float(0.5f, 90).Count(0); // bone arm rotates 0 to 90 in 0.5 s
+			skel.Count(0, 0, 0, 0, 0, 0);
+
+			string folder = Path.Combine(Path.GetTempPath(), "spine-" + System.Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(folder, "characters"));
+			try
+			{
+				File.WriteAllBytes(Path.Combine(folder, "characters", "hero.png"), new byte[] { 0x89, 0x50, 0x4E, 0x47 });
+				File.WriteAllText(Path.Combine(folder, "characters", "hero.atlas"), "hero.png\nsize: 64, 64\nfilter: Linear, Linear\narm\n  bounds: 0, 0, 20, 40\n");
+				File.WriteAllBytes(Path.Combine(folder, "characters", "hero.skel"), skel.Stream.ToArray());
+				using var platform = new Evtero.Platform.Null.NullPlatform(new Evtero.Platform.Null.NullPlatformOptions { CurrentDirectory = folder });
+				using var game = new Evtero.DefaultGame(platform, 1);
+				System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+				using var content = new Evtero.Content.ContentManager(game, new Evtero.Storage.FileStorage(folder));
+				// What a scene's Spine node of type 110 is built as.
+				var node = new SpineNode(game, content, new Spine4SkeletonBinDataProvider()) { SkeletonName = "characters/hero", AtlasName = "characters/hero.atlas" };
+
+				node.Initialize();
+
+				Skeleton skeleton = node.SkeletonRenderer.Skeleton;
+				Assert.Equal(new[] { "root", "arm" }, skeleton.Data.Bones.ConvertAll(b => b.Name));
+				Assert.Equal(10, skeleton.Data.FindBone("arm").X);
+				var region = Assert.IsType<RegionAttachment>(skeleton.Data.DefaultSkin.GetAttachment(0, "arm"));
+				Assert.Equal((20f, 40f), (region.Width, region.Height));
+				AnimationState state = node.AnimationStateHolder.AnimationState;
+				state.SetAnimation(0, "wave", false);
+				state.Update(0.25f);
+				state.Apply(skeleton);
+				Assert.Equal(45.0f, skeleton.FindBone("arm").Rotation, 3);
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
 	}
 }
