@@ -12,8 +12,8 @@ using ContentSystem.Scenes;
 using Evtero.Ext;
 using ReelsEngine;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.EventArgs.FreeSpins;
-using ReelsEngine.EventArgs.ReSpins;
+using static ReelsEngine.EventArgs.FreeSpins;
+using static ReelsEngine.EventArgs.ReSpins;
 using Slots.Common;
 using Slots.Common.Machines;
 

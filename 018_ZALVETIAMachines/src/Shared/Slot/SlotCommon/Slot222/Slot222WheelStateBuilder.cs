@@ -2,7 +2,7 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot222
 {
     using System.Collections.Generic;
     using Evtero.Utils;
-    using Evtero.Utils.Tweeners;
+    using static Evtero.Utils.Tweeners;
 
     /// <summary>
     /// Builds the four spin phases of the Slot222 bonus wheel. One RotationSpeed is shared by all

@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using Evtero.Scene.V3;
+
+namespace ZALVETIA.Machines.Shared.Slot.Components
+{
+    /// <summary>
+    /// A cash icon on the reels: its price, shown on its texts as the amount it pays at the current bet.
+    /// </summary>
+    public class CashIconItem
+    {
+        public CashIconItem(int iconId, IList<AbstractTextRendererNode> texts, double price, string prefix)
+        {
+            IconId = iconId;
+            Texts = texts;
+            Price = price;
+            Prefix = prefix;
+        }
+
+        public int IconId { get; }
+
+        public double Price { get; }
+
+        public string Prefix { get; }
+
+        protected IList<AbstractTextRendererNode> Texts { get; }
+
+        /// <summary>Shows the amount the icon pays at the given bet.</summary>
+        public virtual void UpdateBet(long bet)
+        {
+            var text = Prefix + (long)GetTotalPrice(bet);
+            foreach (var node in Texts)
+            {
+                node.Text = text;
+            }
+        }
+
+        /// <summary>The icon pays its price times the bet.</summary>
+        protected virtual double GetTotalPrice(double bet)
+        {
+            return Price * bet;
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+
+namespace Slots.Common.API.Model.Machine
+{
+    /// <summary>The dance board game of one bet as the server sends it: the chips on the board.</summary>
+    public class BetDanceBoardGameItem
+    {
+        public List<ChipItem> ChipDanceBoardGameMessages { get; set; } = new List<ChipItem>();
+    }
+
+    /// <summary>One chip (character) of the dance board: its position on the board, whether it may step, and its turn.</summary>
+    public class ChipItem
+    {
+        public int ChipId { get; set; }
+
+        public int currentPosition;
+
+        public bool availableStep;
+
+        public int Priority { get; set; }
+    }
+}
