@@ -1,5 +1,6 @@
 using System;
 using ReelsEngine.BaseGame.ReelNetAPI;
+using ZALVETIA.Machines;
 
 namespace Slots.Common
 {
@@ -19,6 +20,26 @@ namespace Slots.Common
 
         public event Action<int> LevelChanged;
 
+        public ServerBalance ServerBalance { get; } = new ServerBalance();
+
+        /// <summary>The host's experience bar, which a machine's spins feed.</summary>
+        public IExperienceController ExperienceController { get; set; }
+
+        /// <summary>The signed-in user's session; <see cref="SessionInfoUpdated"/> tells of each new one.</summary>
+        public SessionInfo SessionInfo
+        {
+            get => _sessionInfo;
+            set
+            {
+                _sessionInfo = value;
+                SessionInfoUpdated?.Invoke();
+            }
+        }
+
+        public event Action SessionInfoUpdated;
+
+        private SessionInfo _sessionInfo;
+
         /// <summary>Takes the server's level and status (either may be absent from an answer) and the balance in them.</summary>
         public void UpdateData(UserLevelModel userLevel, UserStatusModel userStatus)
         {
@@ -26,6 +47,7 @@ namespace Slots.Common
             {
                 UserStatus = userStatus;
                 CurrentCoins = (long)userStatus.BalanceInCoins;
+                ServerBalance.Update(CurrentCoins);
             }
             if (userLevel == null)
             {

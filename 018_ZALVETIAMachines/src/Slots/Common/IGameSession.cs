@@ -11,6 +11,13 @@ namespace Slots.Common
 
         UserStatusModel UserStatus { get; }
 
+        /// <summary>The balance the server last reported.</summary>
+        ServerBalance ServerBalance { get; }
+
+        SessionInfo SessionInfo { get; }
+
+        event System.Action SessionInfoUpdated;
+
         /// <summary>Adds a win that a machine pays (negative where a machine takes a bet back).</summary>
         void AddToCoinsFromSlot(long amount);
 
