@@ -77,6 +77,12 @@ namespace Evtero.Ext.Utils{
             return done.Task;
         }
 
+        /// <summary> A linear interpolation as a task that ends when it is done. </summary>
+        public Task LinearInterpolationAsync(float time, float from, float to, Action<float> action)
+        {
+            return CustomInterpolationAsync(time, from, to, action, MathHelper.LinearInterpolation, t => t);
+        }
+
         /// <summary>
         /// Stops the activator but keeps it, so later calls on this object still use it.
         /// </summary>

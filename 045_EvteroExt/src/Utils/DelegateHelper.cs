@@ -28,6 +28,22 @@ namespace Evtero.Ext.Utils
         }
 
         /// <summary>
+        /// Filter event type T, calling callback in this case; the event is accepted only when accept is true.
+        /// </summary>
+        public static void FilterEvent<T>(this Event e, Action callback, bool accept)
+          where T : Event
+        {
+            if (e is T)
+            {
+                callback();
+                if (accept)
+                {
+                    e.Accept();
+                }
+            }
+        }
+
+        /// <summary>
         /// Filter event type T and convert passed event to that type, calling callback in this case and passing event with new type, then accept event.
         /// </summary>
         /// <typeparam name="T">Event type to filter</typeparam>

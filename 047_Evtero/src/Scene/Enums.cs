@@ -10,7 +10,9 @@ namespace Evtero.Scene
         Always = AlwaysVisible,
         // The names the V3 scroll bar nodes use: shown while there is content to scroll, or always.
         AutoHide = DependsContent,
-        Permanent = AlwaysVisible
+        Permanent = AlwaysVisible,
+        // The name the lobby's reward popups use.
+        Show = AlwaysVisible
     }
 
     public enum SizeMode

@@ -35,7 +35,7 @@ namespace Evtero.Scene.V3.Widgets
                 );
             return AbstractScrollBarNode.RegisterProperties(map);
         }
-        public SpriteContentScrollBarNode(Game game, AbstractBarStrategy strategy, Direction direction, AbstractSpriteRenderer spriteRenderer, IContentManager manager) : base(game, strategy, direction, spriteRenderer)
+        public SpriteContentScrollBarNode(Game game, AbstractBarStrategy strategy, Direction direction, AbstractSpriteRenderer spriteRenderer, IContentManager manager = null) : base(game, strategy, direction, spriteRenderer)
         {
             this.ContentManager = manager;
         }
