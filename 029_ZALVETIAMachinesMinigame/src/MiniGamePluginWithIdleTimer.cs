@@ -21,25 +21,6 @@ namespace ZALVETIA.Machines.Minigame
         }
     }
 
-    public class MiniGamePluginWithIdleTimer<TResponse, TConfig> : MiniGamePluginWithIdleTimer<TResponse>
-        where TResponse : BonusLevelResponse
-        where TConfig : ICustomGameConfig, new()
-    {
-        public MiniGamePluginWithIdleTimer(int gameId, int subGameId, IGameService gameService, MinigameStartParams startParams, int itemsCount, SlotsGame game)
-            : base(gameId, subGameId, gameService, startParams, itemsCount, game)
-        {
-            CustomConfig = ZALVETIA.Machines.VideoSlot.VideoSlot.ReelsEngineConfigManager.GetCustomConfig<TConfig>(subGameId);
-        }
-
-        /// <summary>The game id is the first (1), as most games give it.</summary>
-        public MiniGamePluginWithIdleTimer(int subGameId, IGameService gameService, MinigameStartParams startParams, int itemsCount, SlotsGame game)
-            : this(1, subGameId, gameService, startParams, itemsCount, game)
-        {
-        }
-
-        protected TConfig CustomConfig { get; private set; }
-    }
-
     /// <summary>
     /// A pick game whose items not picked yet play an idle animation, one at a time, after the
     /// player has done nothing for a while (a random time between the min and max intervals).

@@ -2,7 +2,6 @@ using ZALVETIA.Machines.Minigame.MiniGame;
 using ZALVETIA.Machines.Minigame.MiniGame14.MiniGame;
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Sound;
-using CS_SHARED;
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;

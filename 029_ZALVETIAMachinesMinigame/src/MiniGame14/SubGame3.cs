@@ -22,6 +22,7 @@ using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Utils;
 using Size = Evtero.Size;
+using SoundManager = ZALVETIA.Machines.Sound.SoundManager;
 using v2 = Evtero.Vector2D;
 
 namespace ZALVETIA.Machines.Minigame.MiniGame14

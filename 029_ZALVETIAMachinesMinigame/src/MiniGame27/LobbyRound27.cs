@@ -6,6 +6,7 @@ using Evtero;
 using Evtero.Events;
 using Evtero.Scene;
 using Evtero.Scene.V2;
+using Evtero.Content;
 using Evtero.Xml;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;

@@ -45,20 +45,6 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
         }
     }
 
-    /// <summary>A mini game of the engine with the slot's custom configuration (ReelsEngineConfigManager's).</summary>
-    public class MiniGamePluginV3<TResponse, TConfig> : MiniGamePluginV3<TResponse>
-        where TResponse : BonusLevelResponse
-        where TConfig : ICustomGameConfig, new()
-    {
-        public MiniGamePluginV3(int gameId, int subGameId, IGameService gameService, MinigameStartParams startParams, SlotsGame game)
-            : base(gameId, subGameId, gameService, startParams, game)
-        {
-            CustomConfig = ReelsEngineConfigManager.GetCustomConfig<TConfig>(subGameId);
-        }
-
-        protected TConfig CustomConfig { get; private set; }
-    }
-
     public class MiniGamePluginV3<TResponse> : IBonusGamePlugin, IDisposable where TResponse : BonusLevelResponse
     {
         private const string DefaultConfigFileName = "bonus/config.xml";

@@ -16,7 +16,7 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Input;
 
-using ZALVETIA.Machines.Shared.Utils;
+using static ZALVETIA.Machines.Shared.Utils;
 using ZALVETIA.Machines;
 using ZALVETIA.Machines.Sound;
 

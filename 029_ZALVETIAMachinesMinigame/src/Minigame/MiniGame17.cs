@@ -22,6 +22,7 @@ using Slots.Common.Utils;
 using System;
 using System.Collections.Generic;
 using Evtero.Resource.Scene.V2;
+using Evtero.Ext.Scene;
 using static ZALVETIA.Machines.Shared.Utils;
 
 namespace ZALVETIA.Machines.Minigame.MiniGame

@@ -11,6 +11,7 @@ using Evtero.Ext.Utils;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
+using Slots.Common.Plugin;
 using ZALVETIA.Machines.Slot;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot231;
 

@@ -17,6 +17,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
     using System.Collections.Generic;
     using ZALVETIA.Machines.Shared;
     using System;
+    using ParticleSceneObject = Evtero.Scene.V1.ParticleSceneObject;
 
     /// <summary>
     /// Monograph "Penguin Tales"

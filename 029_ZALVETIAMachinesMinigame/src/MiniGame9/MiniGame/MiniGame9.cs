@@ -9,6 +9,7 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Resource.Scene.V1;
 using Evtero.Scene.V1.Builders.V1;
+using Evtero.Content;
 using Evtero.Scene.V2;
 using Slots.Common;
 using Slots.Common.Screen;

@@ -13,6 +13,7 @@ using Slots.Common;
 using Slots.Common.Screen;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
+using Slots.Common.Plugin;
 using Evtero.Ext;
 using Core;
 using ZALVETIA.Machines;

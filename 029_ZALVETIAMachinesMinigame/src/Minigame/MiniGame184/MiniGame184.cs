@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 using ZALVETIA.Machines.Shared;
-using ZALVETIA.Machines.Shared.Utils;
+using static ZALVETIA.Machines.Shared.Utils;
 using ZALVETIA.Machines.Slot;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure.Messaging;

@@ -7,6 +7,7 @@ using MinigameEngine.Infrastructure.Configuration;
 using MinigameEngine.Infrastructure.Interface;
 using MinigameEngine.Infrastructure.Messaging;
 using Slots.Common.Machines;
+using Slots.Common;
 using Slots.Common.Plugin;
 
 namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame231

@@ -11,5 +11,8 @@ namespace Slots.Common.Machines
         }
 
         public IPlugin NextPlugin { get; }
+
+        /// <summary>The plugin is closed before it is done (the player backs out), not after its end.</summary>
+        public bool IsForceClose { get; set; }
     }
 }

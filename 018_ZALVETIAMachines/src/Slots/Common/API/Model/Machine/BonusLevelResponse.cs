@@ -24,6 +24,27 @@ namespace Slots.Common.API.Model.Machine
         public double totalWin;
         public double multiplayer;
         public int bonusMaxLevel;
+        /// <summary>The bonus's state by the server's name for it (CLOSED once it is over); see <see cref="GetBonusState"/>.</summary>
+        public string bonusState;
+        public long totalbet;
+        public double averageBet;
+        public long bonusLevel;
+        public int bonusRound;
+        public int failsCount;
+        public int jackpot;
+        public double bonusWinSum;
+        public double[] bonusGamePrizes;
+        public int winningSet;
+        public int bonusFinishType;
+        /// <summary>The values of each level played so far, as a restored game replays them.</summary>
+        public List<List<int>> savedDataByLevels;
+
+        /// <summary>The bonus's state by its name; a state the server does not name (or names otherwise) is the first, Bonus.</summary>
+        public ZALVETIA.Machines.BonusState GetBonusState()
+        {
+            ZALVETIA.Machines.BonusState state;
+            return Enum.TryParse(bonusState, out state) ? state : default(ZALVETIA.Machines.BonusState);
+        }
 
         public T GetAdditionalValue<T>(string key)
         {
