@@ -4,6 +4,8 @@ using Evtero;
 using Newtonsoft.Json;
 using Slots.Common.API;
 using Slots.Common.Models;
+using Evtero.Scene.V3;
+using Evtero.Ext;
 
 namespace ZALVETIA.Common.Model.DynamicAssets
 {
@@ -63,6 +65,19 @@ namespace ZALVETIA.Common.Model.DynamicAssets
         {
             string value = GetTextAsset(name);
             return Task.FromResult(string.IsNullOrEmpty(value) ? default(T) : JsonConvert.DeserializeObject<T>(value));
+        }
+
+        /// <summary>
+        /// The asset's image as the holder's only child; an asset that is not configured (null)
+        /// leaves the holder as the scene lays it out.
+        /// </summary>
+        public void SetSingleChild(AbstractNode asset, ContainerNode holder)
+        {
+            if (asset == null || holder == null)
+            {
+                return;
+            }
+            holder.SetSingleChild(asset);
         }
     }
 }

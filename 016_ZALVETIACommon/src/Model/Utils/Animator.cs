@@ -66,6 +66,14 @@ namespace ZALVETIA.Common.Model.Utils
             }
         }
 
+        /// <summary>
+        /// A linear interpolation that calls onDone once the last value is set.
+        /// </summary>
+        public void LinearInterpolation(float time, float from, float to, Action<float> action, Action onDone)
+        {
+            LinearInterpolationWithDone(time, from, to, action, null, onDone);
+        }
+
         public new void Dispose()
         {
             _timer?.Dispose();

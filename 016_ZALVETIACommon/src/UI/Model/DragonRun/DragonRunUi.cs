@@ -17,6 +17,8 @@ using System;
 using System.Threading.Tasks;
 using ZALVETIA.Common.DragonRun;
 using Evtero.Ext;
+using Evtero.Utils;
+using Evtero.Fsm;
 
 namespace ZALVETIA.Common.UI.Model.DragonRun
 {

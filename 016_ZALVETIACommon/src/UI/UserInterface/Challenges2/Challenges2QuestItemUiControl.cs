@@ -15,6 +15,7 @@ using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
 using Slots.Common.StagesBase;
 using ZALVETIA.Common.UserInterface;
+using Slots.Common.Utils;
 
 namespace ZALVETIA.Common.UI.UserInterface.Challenges2
 {

@@ -5,6 +5,7 @@ using ZALVETIA.Common.UserInterface.Widgets.SwipeTable;
 using Slots.Common.Scene.Resources;
 using Evtero.Scene.V3.Widgets;
 using Evtero.Fsm;
+using Evtero;
 
 namespace ZALVETIA.Common.UserInterface.Collectibles.Tutorial
 {
@@ -97,7 +98,7 @@ namespace ZALVETIA.Common.UserInterface.Collectibles.Tutorial
 
             CreateTable<object, CollectiblesPageTutorialItem> (
                 scrollControlsBehaviorAggregator,
-                _pageHolder.BoundingRect.Size, 
+                _pageHolder.BoundingRect.Size(), 
                 _pageHolder,
                 pageCount);
 

@@ -5,6 +5,7 @@ using ZALVETIA.Common.UserInterface.Widgets.SwipeTable;
 using Slots.Common.Scene.Resources;
 using Evtero.Scene.V3.Widgets;
 using Evtero.Fsm;
+using Evtero;
 
 namespace ZALVETIA.Common.UserInterface.Collectibles.TutorialExtension
 {
@@ -93,7 +94,7 @@ namespace ZALVETIA.Common.UserInterface.Collectibles.TutorialExtension
 
             CreateTable<object, CollectiblesPageExtensionTutorialItem> (
                 scrollControlsBehaviorAggregator,
-                _pageHolder.BoundingRect.Size, 
+                _pageHolder.BoundingRect.Size(), 
                 _pageHolder,
                 pageCount);
 

@@ -2,6 +2,7 @@ using Evtero.Scene.V3;
 using Slots.Common.Scene.Resources;
 using Evtero.Fsm;
 using Evtero.Ext;
+using Evtero.Utils;
 
 namespace ZALVETIA.Common.UserInterface.Collectibles.TutorialExtension
 {

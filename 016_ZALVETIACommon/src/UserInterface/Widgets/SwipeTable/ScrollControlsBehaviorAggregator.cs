@@ -6,9 +6,10 @@ namespace ZALVETIA.Common.UserInterface.Widgets.SwipeTable
     /// Several controls behaviours on one table, and the table's current page for those who
     /// follow it.
     /// </summary>
-    public class ScrollControlsBehaviorAggregator : IScrollControlsBehavior
+    public class ScrollControlsBehaviorAggregator : IScrollControlsBehavior, IDisposable
     {
         private readonly IScrollControlsBehavior[] _behaviors;
+        private SwipeTable _table;
 
         public ScrollControlsBehaviorAggregator(params IScrollControlsBehavior[] behaviors)
         {
@@ -23,7 +24,26 @@ namespace ZALVETIA.Common.UserInterface.Widgets.SwipeTable
             {
                 behavior.Attach(table);
             }
-            table.CurrentIndexChanged += index => CurrentPageIndexChanged?.Invoke(index);
+            _table = table;
+            table.CurrentIndexChanged += OnCurrentIndexChanged;
         }
+
+        /// <summary>
+        /// Stops following the table's page and disposes the behaviours that hold anything.
+        /// </summary>
+        public void Dispose()
+        {
+            if (_table != null)
+            {
+                _table.CurrentIndexChanged -= OnCurrentIndexChanged;
+                _table = null;
+            }
+            foreach (IDisposable behavior in System.Linq.Enumerable.OfType<IDisposable>(_behaviors))
+            {
+                behavior.Dispose();
+            }
+        }
+
+        private void OnCurrentIndexChanged(int index) => CurrentPageIndexChanged?.Invoke(index);
     }
 }

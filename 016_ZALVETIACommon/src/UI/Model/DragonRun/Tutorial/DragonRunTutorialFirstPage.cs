@@ -1,6 +1,7 @@
 using Evtero.Ext;
 using Evtero.Scene.V3;
 using Slots.Common.Scene.Resources;
+using Evtero.Utils;
 
 namespace ZALVETIA.Common.UI.Model.DragonRun.Tutorial 
 {

@@ -84,7 +84,7 @@ namespace ZALVETIA.Common.UI.Model.DragonRun.Tutorial
             _behaviorAggregator = new ScrollControlsBehaviorAggregator(rewindOneNavigationBehavior, pageNavigationBehavior);
             _behaviorAggregator.CurrentPageIndexChanged += PageChanged;
 
-            CreateTable<object, DragonRunTutorialPage>(_behaviorAggregator, _pagesPlaceholder.BoundingRect.Size, _pagesPlaceholder, pagesCount);
+            CreateTable<object, DragonRunTutorialPage>(_behaviorAggregator, _pagesPlaceholder.BoundingRect.Size(), _pagesPlaceholder, pagesCount);
             
             SetSwipeDuration(SwipeDuration);
         }

@@ -84,7 +84,7 @@ namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.Tutorial
             _behaviorAggregator.CurrentPageIndexChanged += PageChanged;
 
             // The table is sized to the placeholder bounds and holds one row per page state.
-            this.CreateTable<object, AlbumTutorialPageItem>(_behaviorAggregator, _pagesPlaceholder.BoundingRect.Size, _pagesPlaceholder, pagesCount);
+            this.CreateTable<object, AlbumTutorialPageItem>(_behaviorAggregator, _pagesPlaceholder.BoundingRect.Size(), _pagesPlaceholder, pagesCount);
             SetSwipeDuration(SwipeDuration);
         }
 

@@ -6,6 +6,7 @@ using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Evtero.Scene.V3.Layout;
 using System;
+using Evtero.Utils;
 
 namespace ZALVETIA.Common.UI.UserInterface.LantavexShow.RecompletionPopup
 {

@@ -7,6 +7,7 @@ using Slots.Common.Screen;
 using Slots.Common.Scene.Resources;
 using ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.StarConverter;
 using Evtero.Ext;
+using Evtero.Utils;
 
 namespace ZALVETIA.Common.UI.UserInterface.LantavexShow.StarConverter {
 

@@ -40,7 +40,7 @@ namespace ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.Board
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            Spots.ForEach(spot => { spot.RemoveAllChildren(); });
+            foreach (ControlNode spot in Spots) { spot.RemoveAllChildren(); }
             
             base.Dispose(disposing);
         }

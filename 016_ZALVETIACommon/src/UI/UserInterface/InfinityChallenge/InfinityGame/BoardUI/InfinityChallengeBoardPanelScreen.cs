@@ -11,6 +11,8 @@ using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI;
 using Evtero.Ext;
+using Evtero.Utils;
+using Evtero.Fsm;
 
 namespace ZALVETIA.Common.UI.UserInterface.InfinityChallenge.InfinityGame.BoardUI
 {

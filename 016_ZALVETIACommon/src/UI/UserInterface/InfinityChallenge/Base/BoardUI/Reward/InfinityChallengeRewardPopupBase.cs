@@ -254,7 +254,7 @@ namespace ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.Reward
 
             _infoScrollArea = new ScrollAreaNode(Game, new Size(0, 0))
             {
-                TouchableArea = new Rectangle(InfoTextHolder.BoundingRect.Size)
+                TouchableArea = new Rectangle(InfoTextHolder.BoundingRect.Size())
             };
 
             _infoScrollArea.AddContent(InfoTextHolder);
@@ -286,12 +286,12 @@ namespace ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.Reward
             };
 
             parentNode.AddChild(_infoScrollBar);
-            _infoScrollBar.BoundingRect = new Rectangle(Scrollbar.BoundingRect.Size);
-            _infoScrollBar.Parent.BoundingRect = new Rectangle(parentNode.BoundingRect.Size);
+            _infoScrollBar.BoundingRect = new Rectangle(Scrollbar.BoundingRect.Size());
+            _infoScrollBar.Parent.BoundingRect = new Rectangle(parentNode.BoundingRect.Size());
 
             // Width 0 with the holder's height, so only vertical extent matters. This matches the
             // vertical-only scroll bar.
-            _infoScrollArea.BoundingRect = new Rectangle(new Size(0, InfoTextHolder.BoundingRect.Size.Height));
+            _infoScrollArea.BoundingRect = new Rectangle(new Size(0, InfoTextHolder.BoundingRect.Size().Height));
 
             _infoScrollArea.VerticalBar = _infoScrollBar;
         }
@@ -303,9 +303,9 @@ namespace ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.Reward
         /// </summary>
         private void ReinitializeInfoScroll()
         {
-            _infoScrollArea.ContentSize = new Size(0, InfoText.BoundingRect.Size.Height);
-            var viewSize = InfoTextHolder.BoundingRect.Size;
-            var contentSize = InfoText.BoundingRect.Size;
+            _infoScrollArea.ContentSize = new Size(0, InfoText.BoundingRect.Size().Height);
+            var viewSize = InfoTextHolder.BoundingRect.Size();
+            var contentSize = InfoText.BoundingRect.Size();
             _infoScrollArea.ScrollBehaviour.SetParams(ref viewSize, ref contentSize);
             _infoScrollBar.Hidden = false;
         }

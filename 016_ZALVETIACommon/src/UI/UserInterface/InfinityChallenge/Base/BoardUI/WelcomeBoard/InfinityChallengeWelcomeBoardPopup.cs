@@ -1,3 +1,4 @@
+using Evtero.Utils;
 namespace ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.WelcomeBoard
 {
     using ZALVETIA.Common.Model.Challenges.Infinity;
