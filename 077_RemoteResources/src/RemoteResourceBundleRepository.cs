@@ -34,5 +34,21 @@ namespace RemoteResources
 
             return new TBundle { Id = bundleId, Resources = resources };
         }
+
+        /// <summary>
+        /// How much of the bundle is stored, from 0 to 1: the stored bytes of its files over their
+        /// sizes; 0 while no file's size is known.
+        /// </summary>
+        public float GetProgress(TBundleId bundleId)
+        {
+            long size = 0, stored = 0;
+            foreach (var resource in Get<RemoteResourceBundle<TBundleId, TResource>>(bundleId).Resources)
+            {
+                size += resource.Size;
+                stored += Math.Min(resource.Offset, resource.Size);
+            }
+
+            return size == 0 ? 0f : (float)stored / size;
+        }
     }
 }

@@ -17,7 +17,7 @@ namespace Lobby.Tests
         /// A machine as the machines' slot game factory hands it to the lobby: its scene, pausing
         /// and the back button.
         /// </summary>
-        private class Machine : IPlugin
+        internal class Machine : IPlugin
         {
             public Machine(SlotsGame game, int subGameId)
             {

@@ -60,7 +60,7 @@ namespace ZALVETIA.Common.UserInterface.GameIconFactory.SceneItems
     /// <summary>
     /// The lock overlay of an icon, showing the level that unlocks the machine.
     /// </summary>
-    public interface ILobbyLockOverlayUiControl
+    public interface ILobbyLockOverlayUiControl : System.IDisposable
     {
         AbstractNode Node { get; }
 

@@ -1,0 +1,222 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Evtero;
+using Evtero.Platform.Null;
+using Evtero.Scene.V3;
+using Evtero.Scene.V3.Widgets;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using RemoteResources;
+using Slots.Common;
+using Slots.Common.API.Model.LobbyService.Games;
+using Slots.Common.Config;
+using Slots.Common.Events;
+using Slots.Common.Images;
+using Slots.Common.Machines;
+using Slots.Common.Models;
+using Slots.Common.RemoteResource.Machines.Model;
+using Slots.Common.Screen;
+using Xunit;
+using ZALVETIA.Common.Model.Plugins;
+using ZALVETIA.Common.UI.UserInterface.GameIconFactory;
+using ZALVETIA.Common.UI.UserInterface.GameIconFactory.SceneItems;
+using ZALVETIA.Common.UserInterface.GameIconFactory;
+using ZALVETIA.Common.UserInterface.GameIconFactory.SceneItems;
+using ZALVETIA.Common.UserInterface.Plugin;
+using static Lobby.Tests.BlankScene;
+
+namespace Lobby.Tests
+{
+    public class GameIconTests
+    {
+        private const string GamesInfoJson = @"{ ""gameType"": { ""gameSubTypes"": [
+            { ""gameSubTypeId"": 101, ""levelTypeId"": 1, ""featureGame"": true },
+            { ""gameSubTypeId"": 102, ""assetId"": 5002, ""levelTypeId"": 12, ""newGame"": true },
+            { ""gameSubTypeId"": 103, ""levelTypeId"": 1, ""upcomming"": true },
+            { ""gameSubTypeId"": 104, ""levelTypeId"": 3, ""maintenanceMode"": true, ""vipEnabled"": true } ] } }";
+
+        /// <summary>
+        /// The control factories and game-thread dispatcher that the lobby hands the icon factory:
+        /// blank placeholder scenes with the nodes the icons look up; the game's packaged icons are
+        /// those of the machines named.
+        /// </summary>
+        private sealed class Host : IGameIconUiControlFactory, IDispatcher
+        {
+            private readonly Game _game;
+            private readonly int[] _packaged;
+            public readonly List<object[]> Created = new List<object[]>();
+
+            public Host(Game game, params int[] packaged)
+            {
+                _game = game;
+                _packaged = packaged;
+            }
+
+            private AbstractNode Scene(Type type)
+            {
+                if (type == typeof(GameIconUiControl))
+                {
+                    return Node(new ButtonNode(_game), "Button", Node(new ContainerNode(_game), "DefaultSpr"),
+                        Node(new ContainerNode(_game), "IconSpr"), Node(new ControlNode(_game), "Loader"));
+                }
+                var overlays = new[] { "New", "Featured", "Elite", "Maintenance", "PayToUnlock", "Comingsoon", "DownloadIcon", "Lock", "Golden" };
+                return Node(new ContainerNode(_game), "root",
+                    overlays.Select(o => (AbstractNode)Node(new ContainerNode(_game), o)).Concat(new AbstractNode[]
+                    {
+                        Node(new ContainerNode(_game), "ButtonHolder"), Node(new ContainerNode(_game), "ProgressHolder"),
+                        Node(new BitmapTextNode(_game, null), "LockLevelText")
+                    }).ToArray());
+            }
+
+            public T CreateAndInitialize<T>(params object[] args) where T : UiControl
+            {
+                Created.Add(args);
+                var control = (T)Activator.CreateInstance(typeof(T), Scene(typeof(T)));
+                control.Initialize();
+                return control;
+            }
+
+            public Task<T> CreateAndInitializeAsync<T>(params object[] args) where T : UiControl => Task.FromResult(CreateAndInitialize<T>(args));
+
+            public T TryCreateAndInitialize<T>(params object[] args) where T : UiControl =>
+                _packaged.Contains(Convert.ToInt32(args[1])) ? CreateAndInitialize<T>(args) : null;
+
+            public Task ToGameThreadAsync(Action action)
+            {
+                action();
+                return Task.CompletedTask;
+            }
+        }
+
+        /// <summary>
+        /// A machine's files as the remote resources' definition names them, and how much of each
+        /// is stored.
+        /// </summary>
+        private sealed class MachineFiles : IRemoteResourceProvider<int, RemoteMachineResource>, IRemoteResourceSettings<int, RemoteMachineResource>
+        {
+            public readonly List<RemoteMachineResource> Remote = new List<RemoteMachineResource>();
+            public readonly List<RemoteMachineResource> Stored = new List<RemoteMachineResource>();
+
+            public bool Initialized => true;
+
+            public Task Initialize() => Task.CompletedTask;
+
+            public List<RemoteMachineResource> GetRemoteResources(int bundleId) => Remote.Where(r => r.BundleId == bundleId).Select(r => r.Clone()).ToList();
+
+            public List<RemoteMachineResource> Get(int bundleId) => Stored.Where(r => r.BundleId == bundleId).ToList();
+
+            public void Update(RemoteMachineResource resource) => Stored.Add(resource);
+        }
+
+        private sealed class Lobby : IDisposable
+        {
+            public readonly NullPlatform Platform = new NullPlatform(new NullPlatformOptions());
+            public readonly SlotsGame Game;
+            public readonly PluginsManager Plugins = new PluginsManager { UserLevel = 5 };
+            public readonly EventAggregator Events = new EventAggregator();
+            public readonly MachineFiles Files = new MachineFiles();
+            public readonly Host Host;
+            public readonly GameIconFactory Icons;
+
+            public Lobby()
+            {
+                Game = new SlotsGame(Platform);
+                System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+                SoundManager.DisableClickSound = true;
+                Host = new Host(Game, 101, 104);
+                Plugins.SetGamesInfo(JsonConvert.DeserializeObject<GetGamesInfoResponse>(GamesInfoJson));
+                var config = new DynamicConfig(JObject.Parse(@"{ ""servers"": { ""base_path"": ""http://127.0.0.1:1/"" },
+                    ""download_lobby_icons"": { ""icons_path"": ""icons/{0}/{1}.png"" } }"), "test");
+                var remote = new GameIconRemoteController(Host, new GameIconLoadingController(new LoadImageHelper(new WebImageLoader(Game)), config));
+                Icons = new GameIconFactory(Plugins, new SoundManager(Game, null, null), Host,
+                    new RemoteResourceBundleRepository<int, RemoteMachineResource>(Files, Files), Events, remote, Host, Host, null);
+                Icons.AddMachineIconsAssetsIds(Plugins.Games);
+            }
+
+            public void Dispose()
+            {
+                Icons.Dispose();
+                Game.Dispose();
+                Platform.Dispose();
+            }
+        }
+
+        private static bool Shows(ILobbyIconUiControl icon, string overlay) => ((UiControl)icon).SceneObject.FindById(overlay).Visible;
+
+        [Fact]
+        public void TheLobbyShowsTheGamesInfosMachinesWithTheirIconsAndAClickedOneOpensInThePluginScreen()
+        {
+            using var lobby = new Lobby();
+            var row = new ContainerNode(lobby.Game);
+
+            var icons = new Dictionary<int, ILobbyIconUiControl>();
+            foreach (var game in lobby.Plugins.Games)
+            {
+                var icon = lobby.Icons.CreateIcon(game.gameSubTypeId, default, false, withBatching: true);
+                if (icon != null)
+                {
+                    row.AddChild(icon.Node);
+                    icons[game.gameSubTypeId] = icon;
+                }
+            }
+
+            // 101 and 104 come packaged, 102 is the default icon its picture is downloaded into;
+            // 103 has neither.
+            Assert.Equal(new[] { 101, 102, 104 }, icons.Keys);
+            Assert.Contains(lobby.Host.Created, a => a.SequenceEqual(new object[] { "Normal", 101 }));
+            Assert.Contains(lobby.Host.Created, a => a.SequenceEqual(new object[] { "Normal", string.Empty }));
+            Assert.All(icons.Values, i => Assert.IsType<LobbyIconUiControl>(i));
+            Assert.True(Shows(icons[101], "Featured"));
+            Assert.False(Shows(icons[101], "Lock"));
+            Assert.True(Shows(icons[102], "New"));
+            Assert.True(Shows(icons[102], "Lock"));
+            Assert.Equal("12", ((UiControl)icons[102]).SceneObject.FindById<BitmapTextNode>("LockLevelText").TextRenderer.Text);
+            Assert.True(Shows(icons[104], "Maintenance"));
+            Assert.True(Shows(icons[104], "Elite"));
+
+            // The lobby's controller (the program's, which the lobby screen's GameClicked tells)
+            // opens the clicked machine in the plugin screen.
+            var screen = new PluginScreen(null, lobby.Game);
+            var machines = icons.Keys.ToDictionary(id => id, id => new LobbyTests.Machine(lobby.Game, id));
+            foreach (var pair in icons)
+            {
+                pair.Value.Button.Clicked += () => screen.Initialize(machines[pair.Key], null);
+            }
+            icons[104].Button.DoClick();
+
+            Assert.Same(machines[104].Scene, screen.SceneObject.Children.Single());
+        }
+
+        private static IReadOnlyList<AbstractNode> Bars(ILobbyIconUiControl icon) =>
+            ((UiControl)icon).SceneObject.FindById<ContainerNode>("ProgressHolder").Children.ToList();
+
+        [Fact]
+        public void AMachinesDownloadShowsABarOnItsUnlockedIconsFromTheStoredBytesUntilItFinishes()
+        {
+            using var lobby = new Lobby();
+            lobby.Files.Remote.Add(new RemoteMachineResource { BundleId = 101, FileName = "a.zip", Size = 300 });
+            lobby.Files.Remote.Add(new RemoteMachineResource { BundleId = 101, FileName = "b.zip", Size = 100 });
+            lobby.Files.Stored.Add(new RemoteMachineResource { BundleId = 101, FileName = "a.zip", Size = 300, Offset = 100 });
+            // Stored under another size: the file changed, so none of it counts.
+            lobby.Files.Stored.Add(new RemoteMachineResource { BundleId = 101, FileName = "b.zip", Size = 50, Offset = 50 });
+            var icon = lobby.Icons.CreateIcon(101, default, false);
+            var locked = lobby.Icons.CreateIcon(102, default, false, withBatching: true);
+
+            lobby.Events.SendMessage(new MachineDownloadStartEvent(101, 102));
+
+            Assert.Equal(0.25f, Bars(icon).Single().TransformModel.Scale.X, 3);
+            Assert.Empty(Bars(locked));
+            lobby.Events.SendMessage(new MachineDownloadProgressEvent(101, 0.5));
+            Assert.Equal(0.5f, Bars(icon).Single().TransformModel.Scale.X, 3);
+            var late = lobby.Icons.CreateIcon(101, default, false);
+            Assert.Single(Bars(late));
+
+            lobby.Events.SendMessage(new MachineDownloadFinishEvent(101));
+
+            Assert.Empty(Bars(icon));
+            Assert.Empty(Bars(late));
+        }
+    }
+}
