@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using ContentSystem.Scenes;
 using Evtero;
+using ZALVETIA.Machines.Minigame.MiniGame122;
 using Evtero.Components;
 using Evtero.Graphics;
 using Evtero.Models;

@@ -1,4 +1,5 @@
 using Evtero;
+using ZALVETIA.Machines.Minigame.MiniGame122;
 using Evtero.Components;
 
 namespace ZALVETIA.Machines.Shared.Slot.Common.ReferenceObjects

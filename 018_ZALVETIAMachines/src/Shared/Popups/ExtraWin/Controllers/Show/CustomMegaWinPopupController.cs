@@ -1,3 +1,4 @@
+using Slots.Common.BlockingAction;
 using System.Threading;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Core.ReelNetAPI;

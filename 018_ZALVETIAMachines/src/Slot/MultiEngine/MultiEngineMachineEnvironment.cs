@@ -1,0 +1,35 @@
+using System.Collections.ObjectModel;
+using System.Linq;
+using ContentSystem;
+using ReelsEngine;
+using ReelsEngine.BaseGame.ReelNetAPI;
+using Slots.Common;
+using Slots.Common.Screen;
+using ZALVETIA.Machines.Shared.ServiceFacade;
+using ZALVETIA.Machines.Slot.EnvironmentComponents;
+using ZALVETIA.Machines.Slot.SlotCommon;
+
+namespace ZALVETIA.Machines.Slot.MultiEngine
+{
+    /// <summary>
+    /// The environment of a machine that plays several reel engines side by side: what each engine
+    /// is made of, in the engines' order.
+    /// </summary>
+    public class MultiEngineMachineEnvironment : MachineEnvironment
+    {
+        public MultiEngineMachineEnvironment(LoadContext context, ResponseConverter respConverter, IDispatcher dispatcher,
+            IUiControlFactory uiFactory, SpinFacade spinFacade, IMachineServiceFacade serviceFacade,
+            SlotUiControlFactory slotUiControlFactory, IContentProvider contentProvider, MultiSlotParams multiSlotParams)
+            : base(context, respConverter, dispatcher, uiFactory, spinFacade, serviceFacade, slotUiControlFactory, contentProvider)
+        {
+            MultiSlotParams = multiSlotParams;
+            MultiReelsConfigs = new ReadOnlyCollection<IReelsConfig>(multiSlotParams.MultiReelConfigs.ToList());
+        }
+
+        public MultiSlotParams MultiSlotParams { get; }
+
+        public ReadOnlyCollection<IReelsConfig> MultiReelsConfigs { get; }
+
+        public int EnginesCount => MultiSlotParams.Params.Count;
+    }
+}
