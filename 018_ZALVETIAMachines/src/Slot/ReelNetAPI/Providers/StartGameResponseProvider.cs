@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using System.Linq;
+using ReelsEngine.BaseGame.ReelNetAPI;
+
+namespace ZALVETIA.Machines.Slot.ReelNetAPI.Providers
+{
+    /// <summary>
+    /// Turns the server's start answer into the reels engine's: the bets, lines and pay table, the icons
+    /// shown first (turned from row by row to reel by reel), the last spin to restore, an unfinished
+    /// bonus, and the player's level and status.
+    /// </summary>
+    public class StartGameResponseProvider : IStartGameProvider<Slots.Common.API.Model.Machine.StartGameResponse>
+    {
+        public virtual StartGameResponse ConvertObject(Slots.Common.API.Model.Machine.StartGameResponse obj)
+        {
+            var response = new StartGameResponse();
+            Map(obj, response);
+            return response;
+        }
+
+        public virtual void Map(Slots.Common.API.Model.Machine.StartGameResponse source, StartGameResponse target)
+        {
+            target.GameFeatures = (source.gameFeatures ?? new List<Slots.Common.API.Model.Machine.GameFeature>())
+                .Select(SpinResponseProvider.ToModel).ToList();
+            target.LinesCount = source.linesCount;
+            target.Paytable = (source.payTable ?? new List<Slots.Common.API.Model.Machine.PaytableItem>())
+                .ToDictionary(item => item.id, item => new PayTableItem(item.id, item.name, item.prizes));
+            target.InitialReels = source.reelsToSpin != null && source.reelsToSpin.Count > 0 ? ProviderHelper.FlipReels(source.reelsToSpin) : null;
+            target.SpinedReels = target.InitialReels;
+            if (source.lastSpinResult != null)
+            {
+                target.SpinResponse = source.lastSpinResult.ToSpinResponse();
+                target.CurrentFreeSpins = source.lastSpinResult.freeSpins;
+            }
+            target.ViewReels = target.SpinResponse?.ViewReels ?? target.InitialReels;
+            target.HasBonus = !source.bonusGameCompleted;
+            target.BonusNumber = source.bonusLevel;
+            target.UserLevelModel = source.userLevel;
+            target.UserStatusModel = source.userStatus;
+        }
+    }
+}
