@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
+using Evtero.Components;
 using Evtero.Scene.V2;
 using ReelsEngine.BaseGame;
 using Slots.Common;
@@ -21,6 +22,22 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         public TReelsGame ReelsGame { get; }
 
         public CancellationTokenSource CancellationTokenSource { get; } = new CancellationTokenSource();
+
+        public abstract int SubGameId { get; }
+
+        /// <summary>The scene the plugin screen shows: the slot game itself.</summary>
+        public GameComponent Scene => this;
+
+        /// <summary>A paused slot is inactive while something covers it.</summary>
+        public virtual void Pause(bool pause)
+        {
+            Active = !pause;
+        }
+
+        public virtual bool OnNavigateBack()
+        {
+            return false;
+        }
 
         public abstract AbstractPreloaderControl GetPreloader();
 

@@ -434,6 +434,8 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             ReelsGame.StartGame(_gameEnviroment, gameResp);
         }
 
+        public override int SubGameId => _gameInfo.gameSubTypeId;
+
         protected override void OnActiveChanged()
         {
             base.OnActiveChanged();

@@ -1,0 +1,54 @@
+using System;
+using System.Linq;
+using Autofac;
+using Autofac.Core;
+using ReelsEngine.BaseGame;
+using Slots.Common;
+using Slots.Common.API.Model.LobbyService.Games;
+using Slots.Common.Plugin.Model;
+using ZALVETIA.Machines.Slot.Factory.Components;
+using ZALVETIA.Machines.Slot.SlotCommon;
+using ZALVETIA.Machines.VideoSlot.VideoSlot;
+
+namespace ZALVETIA.Machines.Slot.Factory
+{
+    /// <summary>
+    /// The machines' plug-in factory: a machine's game is built by the builder that the builders'
+    /// module registers for its id (each builder as its own type, so it is found by its name), in a
+    /// lifetime scope of its own, over a reels game on the machine's reels engine config.
+    /// </summary>
+    public class SlotGameFactory : ISlotGameFactory
+    {
+        private readonly ILifetimeScope _scope;
+        private readonly Func<GraphicsSlotGameParams> _hostParameters;
+
+        /// <param name="scope">The container the builders' module and the components' modules are registered in.</param>
+        /// <param name="hostParameters">What the host hands each game: the game, its services and session.</param>
+        public SlotGameFactory(ILifetimeScope scope, Func<GraphicsSlotGameParams> hostParameters)
+        {
+            _scope = scope;
+            _hostParameters = hostParameters;
+        }
+
+        public IAbstractSlotGame CreateSlotGame(GameSubType gameInfo, IRequestFacade requestFacade)
+        {
+            var parameters = _hostParameters();
+            var machineScope = _scope.BeginLifetimeScope();
+            parameters.ComponentsBuilder = (ICommonComponentsBuilder)machineScope.Resolve(BuilderType(gameInfo.gameSubTypeId),
+                new TypedParameter(typeof(SlotBootstrapper), new SlotBootstrapper(machineScope)));
+            parameters.GameInfo = new GameInfo { gameSubTypeId = gameInfo.gameSubTypeId };
+            parameters.RequestFacade = requestFacade;
+            parameters.ReelsGame = new BaseReelsGame(ReelsEngineConfigManager.GetConfig(parameters.SlotsGame, gameInfo.gameSubTypeId));
+            return new GraphicsSlotGame<BaseReelsGame>(parameters);
+        }
+
+        /// <summary>The builder type registered for the machine (SlotNNNBuilder); a machine with none throws.</summary>
+        public Type BuilderType(int gameSubTypeId)
+        {
+            var name = $"Slot{gameSubTypeId}Builder";
+            return _scope.ComponentRegistry.Registrations.SelectMany(r => r.Services).OfType<TypedService>()
+                .Select(s => s.ServiceType).FirstOrDefault(t => t.Name == name)
+                ?? throw new InvalidOperationException($"No builder is registered for machine {gameSubTypeId}.");
+        }
+    }
+}
