@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Evtero;
 using Evtero.Content;
@@ -168,6 +169,32 @@ namespace EngineContent.Tests
                 Assert.Equal(new string('z', 5000), new StreamReader(b).ReadToEnd());
             Assert.Null(manager.OpenStream("texts/c.txt"));
             Assert.Equal(new byte[] { (byte)'s', (byte)'t' }, manager.Load<byte[]>("texts/a.txt")[..2]);
+        }
+
+        [Fact]
+        public void XmlResourceIsParsedIntoElementsAttributesAndText()
+        {
+            Evtero.Internal.NativeBindings.NativeInitializer.Initialize();
+            using var t = new TestGame();
+            t.Write("games/config.xml", "<?xml version=\"1.0\"?>\n<minigame id=\"7\"><!-- rounds --><rounds>" +
+                                        "<round n=\"1\">pick &amp; win</round><bonus/><round n='2'><![CDATA[<none>]]></round></rounds></minigame>");
+
+            using var stream = t.Game.ContentManager.OpenStream("games/config.xml");
+            using var xml = Evtero.Xml.Xml.Load(stream);
+
+            Assert.Equal("minigame", xml.Root.Name);
+            Assert.Equal("7", xml.Root.Attribute("id"));
+            Assert.Null(xml.Root.Attribute("size"));
+            var rounds = xml.Root.Element("rounds").Elements("round").ToArray();
+            Assert.Equal(new[] { "1", "2" }, rounds.Select(r => r.Attribute("n")));
+            Assert.Equal(new[] { "pick & win", "<none>" }, rounds.Select(r => r.Text));
+            Assert.Equal(new[] { "round", "bonus", "round" }, xml.Root.Element("rounds").Elements().Select(e => e.Name));
+
+            // A node made in code, as the mini games build their data.
+            var data = new Evtero.Xml.XmlNode("data");
+            data.AddAtrribute("value", "5");
+            xml.Root.InsertChild(data, 0);
+            Assert.Equal("5", xml.Root.Element("data").Attribute("value"));
         }
     }
 }

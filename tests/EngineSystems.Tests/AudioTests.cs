@@ -298,5 +298,64 @@ namespace EngineSystems.Tests
 				System.IO.Directory.Delete(folder, true);
 			}
 		}
+
+		/// <summary> Silent MPEG-1 layer III frames: 128 kbit/s, 44.1 kHz, mono, no CRC; all-zero side info and data. </summary>
+		private static byte[] SilentMp3(int frames)
+		{
+			var data = new byte[frames * 417];
+			for (int i = 0; i < frames; i++)
+			{
+				data[i * 417] = 0xFF;
+				data[i * 417 + 1] = 0xFB;
+				data[i * 417 + 2] = 0x90;
+				data[i * 417 + 3] = 0xC0;
+			}
+			return data;
+		}
+
+		[Theory]
+		[InlineData("beep.ogg", 8000)]
+		[InlineData("beep.mp3", 44100)]
+		public void CompressedSoundFromTheGamesContentPlaysOnTheGamesAudio(string name, int rate)
+		{
+			Evtero.Internal.NativeBindings.NativeInitializer.Initialize();
+			string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sound-" + Guid.NewGuid().ToString("N"));
+			System.IO.Directory.CreateDirectory(folder);
+			try
+			{
+				if (name.EndsWith(".ogg"))
+				{
+					// Encoded from a tone with Vorbis' encoder (vorbis-tools).
+					byte[] pcm = PcmGenerator.Generate(new SoundDescription { Format = Mono16, Duration = 0.3f, LeftMonoChannel = new Sine() });
+					System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, "beep.wav"), Wav(Mono16, pcm).ToArray());
+					using var encoder = System.Diagnostics.Process.Start("oggenc", new[] { "-Q", "-o", System.IO.Path.Combine(folder, name), System.IO.Path.Combine(folder, "beep.wav") });
+					encoder.WaitForExit();
+				}
+				else
+				{
+					System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, name), SilentMp3(20));
+				}
+				using var platform = new Evtero.Platform.Null.NullPlatform(new Evtero.Platform.Null.NullPlatformOptions { CurrentDirectory = folder });
+				using var game = new Evtero.DefaultGame(platform, 1);
+				System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+				using var content = new Evtero.Content.ContentManager(game, new Evtero.Storage.FileStorage(folder));
+
+				SoundResource sound = content.Load<SoundResource>(name);
+
+				Assert.Equal(new PcmFormat(rate, 16, 1), sound.Format);
+				Assert.InRange(sound.Buffer.Size, rate * 2 / 5, rate * 2);
+				var marshaller = new QueueMarshaller();
+				var player = new SoundPlayer(game.AudioSupport, marshaller) { SoundResource = sound };
+				bool finished = false;
+				player.PlayingFinished += () => finished = true;
+				Assert.True(player.Play());
+				Assert.True(marshaller.PumpUntil(() => finished));
+				player.Dispose();
+			}
+			finally
+			{
+				System.IO.Directory.Delete(folder, true);
+			}
+		}
 	}
 }

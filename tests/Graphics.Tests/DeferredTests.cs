@@ -13,7 +13,7 @@ namespace Graphics.Tests
     /// </summary>
     public class DeferredTests
     {
-        private sealed class TextureComponent : GameComponent
+        internal sealed class TextureComponent : GameComponent
         {
             private readonly TextureRenderer _renderer = new TextureRenderer();
 

@@ -98,5 +98,63 @@ namespace Graphics.Tests
 
             Assert.Equal(new byte[] { 4, 5, 6, 7 }, Bytes(image.GetData() + 4, 4));
         }
+
+        [System.Runtime.InteropServices.DllImport("libwebp")]
+        private static extern unsafe UIntPtr WebPEncodeLosslessRGBA(byte* rgba, int width, int height, int stride, out IntPtr output);
+
+        [System.Runtime.InteropServices.DllImport("libwebp")]
+        private static extern void WebPFree(IntPtr data);
+
+        /// <summary> 8x4, the left half red and the right half blue, losslessly encoded by libwebp. </summary>
+        private static unsafe byte[] WebP()
+        {
+            var rgba = new byte[8 * 4 * 4];
+            for (int i = 0; i < 8 * 4; i++)
+            {
+                bool left = i % 8 < 4;
+                rgba[i * 4] = left ? (byte)255 : (byte)0;
+                rgba[i * 4 + 2] = left ? (byte)0 : (byte)255;
+                rgba[i * 4 + 3] = 255;
+            }
+            fixed (byte* data = rgba)
+            {
+                int size = (int)WebPEncodeLosslessRGBA(data, 8, 4, 8 * 4, out IntPtr output);
+                byte[] encoded = Bytes(output, size);
+                WebPFree(output);
+                return encoded;
+            }
+        }
+
+        [Xunit.Theory]
+        [Xunit.InlineData("picture.webp")]
+        [Xunit.InlineData("picture.svg")]
+        public void WebPAndSvgImagesLoadFromContentAsTextures(string name)
+        {
+            Evtero.Internal.NativeBindings.NativeInitializer.Initialize();
+            string folder = Path.Combine(Path.GetTempPath(), "images-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                File.WriteAllBytes(Path.Combine(folder, name), name.EndsWith(".webp") ? WebP() : System.Text.Encoding.UTF8.GetBytes(
+                    "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"8\" height=\"4\"><rect width=\"4\" height=\"4\" fill=\"#ff0000\"/>" +
+                    "<rect x=\"4\" width=\"4\" height=\"4\" fill=\"#0000ff\"/></svg>"));
+                using var platform = new GlTestPlatform(16, 16);
+                using var game = new Game(platform);
+                using var content = new Evtero.Content.ContentManager(game, new Evtero.Storage.FileStorage(folder));
+
+                var texture = content.Load<Texture2D>(name);
+
+                Xunit.Assert.Equal((8, 4), (texture.Width, texture.Height));
+                game.AddChild(new DeferredTests.TextureComponent(game, texture));
+                game.RunOneFrame();
+                Xunit.Assert.Equal(new byte[] { 255, 0, 0, 255 }, platform.View.ReadPixel(1, 1));
+                Xunit.Assert.Equal(new byte[] { 0, 0, 255, 255 }, platform.View.ReadPixel(6, 2));
+                Xunit.Assert.Equal(new byte[] { 0, 0, 0, 255 }, platform.View.ReadPixel(12, 12));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }

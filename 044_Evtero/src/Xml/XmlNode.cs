@@ -128,7 +128,8 @@ namespace Evtero.Xml
 
     private byte[] ConvertStringToByte(string data)
     {
-      return System.Text.Encoding.UTF8.GetBytes(data);
+      // A C string: the library reads up to its terminator.
+      return System.Text.Encoding.UTF8.GetBytes(data + "\0");
     }
   }
 }
