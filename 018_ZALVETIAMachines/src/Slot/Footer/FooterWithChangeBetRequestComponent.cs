@@ -2,6 +2,7 @@ using Slots.Common;
 using Slots.Common.FeatureChecker;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
+using Slots.Common.SlotUi.Footer;
 using ZALVETIA.Machines.Slot.Factory;
 using ZALVETIA.Machines.Slot.SlotCommon;
 

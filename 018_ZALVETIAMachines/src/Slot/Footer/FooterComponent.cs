@@ -1,0 +1,171 @@
+using Slots.Common;
+using Slots.Common.FeatureChecker;
+using Slots.Common.Scene.Resources;
+using Slots.Common.Screen;
+using Slots.Common.SlotUi.Footer;
+using Slots.Common.SlotUi.Footer.Landscape;
+using ZALVETIA.Machines.Slot.Events;
+using ZALVETIA.Machines.Slot.Events.BetEvents;
+using ZALVETIA.Machines.Slot.Factory;
+using ZALVETIA.Machines.Slot.SlotCommon;
+using ZALVETIA.Machines.Managers;
+using ZALVETIA.Machines.Shared.Managers;
+
+namespace ZALVETIA.Machines.Slot.Footer
+{
+    /// <summary>
+    /// Puts the footer under the slot: makes its scene and its model when the slot loads, shows the bet as it changes
+    /// and each win, and turns the footer's bet buttons into changes of the slot's bet. Made by the components builder
+    /// (its services then come from the slot's environment) or by the container with them.
+    /// </summary>
+    public class FooterComponent : BaseFooterComponent, IListener<SlotEvents.Win>, IListener<BetChanged>
+    {
+        protected IEventAggregator _eventAggregator;
+        protected IUiControlFactory _controlFactory;
+        protected readonly IFaceliftFeatureChecker _faceliftFeatureChecker;
+        protected IGameSession _gameSession;
+        protected readonly IFeaturesChecker _featuresChecker;
+        protected readonly ISkinableUnitKeeper _skinableUnitKeeper;
+        protected IGraphicsSlotParams _slotParams;
+        protected ResponseWrapper _responseWrapper;
+
+        public FooterComponent()
+        {
+        }
+
+        public FooterComponent(
+            IEventAggregator eventAggregator,
+            IUiControlFactory controlFactory,
+            IFaceliftFeatureChecker faceliftFeatureChecker,
+            IGameSession gameSession,
+            IFeaturesChecker featuresChecker,
+            ISkinableUnitKeeper skinableUnitKeeper,
+            IGraphicsSlotParams slotParams)
+        {
+            _eventAggregator = eventAggregator;
+            _controlFactory = controlFactory;
+            _faceliftFeatureChecker = faceliftFeatureChecker;
+            _gameSession = gameSession;
+            _featuresChecker = featuresChecker;
+            _skinableUnitKeeper = skinableUnitKeeper;
+            _slotParams = slotParams;
+        }
+
+        public override void Load(LoadContext context)
+        {
+            base.Load(context);
+            _eventAggregator = _eventAggregator ?? context.EventAggregator;
+            _controlFactory = _controlFactory ?? MachineEnvironment.UiFactory;
+            _gameSession = _gameSession ?? context.GameSession;
+            _slotParams = _slotParams ?? context.SlotParams;
+            _responseWrapper = context.ResponseWrapper;
+
+            var footerScene = CreateFooterScene();
+            _footer = CreateFooter(context, footerScene);
+            MachineEnvironment.Footer = _footer;
+            if (footerScene.RootComponent != null)
+            {
+                context.Tickable.AddChild(footerScene.RootComponent);
+            }
+        }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            var betManager = MachineEnvironment.BetManager;
+            if (betManager != null)
+            {
+                _footer.SetBet(betManager.FeatureValue);
+                _footer.SetTotalBet(betManager.TotalFeatureValue);
+                _footer.SetLinesCount(betManager.LinesCount);
+            }
+        }
+
+        public override void Subscribe()
+        {
+            base.Subscribe();
+            _eventAggregator.AddListener(this);
+            _footer.BetIncreasePressed += OnBetIncreasePressed;
+            _footer.BetDecreasePressed += OnBetDecreasePressed;
+            _footer.BetIncreaseMaxPressed += OnBetIncreaseMaxPressed;
+            _footer.BetDecreaseMaxPressed += OnBetDecreaseMaxPressed;
+        }
+
+        public override void Unsubscribe()
+        {
+            _footer.BetIncreasePressed -= OnBetIncreasePressed;
+            _footer.BetDecreasePressed -= OnBetDecreasePressed;
+            _footer.BetIncreaseMaxPressed -= OnBetIncreaseMaxPressed;
+            _footer.BetDecreaseMaxPressed -= OnBetDecreaseMaxPressed;
+            _eventAggregator.RemoveListener(this);
+            base.Unsubscribe();
+        }
+
+        public override void Unload(LoadContext context)
+        {
+            if (_footer?.SlotFooter?.RootComponent != null)
+            {
+                context.Tickable.RemoveChild(_footer.SlotFooter.RootComponent);
+            }
+            base.Unload(context);
+        }
+
+        /// <summary>The footer's scene: the landscape footer unless a slot makes another.</summary>
+        protected virtual ISlotFooter CreateFooterScene()
+        {
+            return _controlFactory.CreateAndInitialize<FooterUiControl>(GetPathAttributes(true));
+        }
+
+        /// <summary>The footer's model over its scene.</summary>
+        protected virtual SpinStopFooter CreateFooter(LoadContext context, ISlotFooter footerScene)
+        {
+            return PostConstructionFactory.Create(() => new SpinStopFooter(IsAutoSpinsEnabled, _eventAggregator), footerScene);
+        }
+
+        /// <summary>The scene path of the slot's footer type, landscape or portrait.</summary>
+        protected string GetPathAttributes(bool isLandscape)
+        {
+            return string.Format(isLandscape ? "Footer/{0}/sceneFooter.object" : "Footer/Portrait/{0}/sceneFooter.object",
+                _slotParams?.FooterType ?? FooterType.Simple);
+        }
+
+        /// <summary>Whether the slot offers auto spins (read when asked).</summary>
+        protected bool IsAutoSpinsEnabled()
+        {
+            return _responseWrapper != null && _responseWrapper.AutoSpinEnabled;
+        }
+
+        public virtual void Handle(SlotEvents.Win message)
+        {
+            _footer.SetWin(message.Count, message.FreeSpinsAmount);
+        }
+
+        public virtual void Handle(BetChanged message)
+        {
+            _footer.SetBet(message.Count);
+            _footer.SetTotalBet(message.TotalBet);
+        }
+
+        private void OnBetIncreasePressed() => ChangeBet(manager => manager.IncreaseFeature());
+
+        private void OnBetDecreasePressed() => ChangeBet(manager => manager.DecreaseFeature());
+
+        private void OnBetIncreaseMaxPressed() => ChangeBet(manager => manager.SetMaxFeature());
+
+        private void OnBetDecreaseMaxPressed() => ChangeBet(manager => manager.SetFeatureValue((int)manager.MinFeature));
+
+        /// <summary>Changes the slot's bet (kept to what the player's level unlocks) and tells the slot of it.</summary>
+        private void ChangeBet(System.Action<GameFeatureManager> change)
+        {
+            var manager = MachineEnvironment.BetManager;
+            if (manager == null || !_footer.ControlsEnabled)
+            {
+                return;
+            }
+            change(manager);
+            manager.FixFeature();
+            _eventAggregator.SendMessage(new BetChanged(manager.FeatureValue, manager.TotalFeatureValue,
+                BetUpdateSource.Settings, false));
+        }
+    }
+}

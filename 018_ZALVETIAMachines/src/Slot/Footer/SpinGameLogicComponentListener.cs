@@ -1,0 +1,136 @@
+using System.Threading;
+using System.Threading.Tasks;
+using ReelsEngine.BaseGame;
+using Slots.Common;
+using ZALVETIA.Machines.Managers;
+using ZALVETIA.Machines.Slot.Components;
+using ZALVETIA.Machines.Slot.Events.FooterEvents;
+using ZALVETIA.Machines.Slot.SlotCommon;
+
+namespace ZALVETIA.Machines.Slot.Footer
+{
+    /// <summary>
+    /// Plays the footer's spin, stop and max-lines buttons on the slot: a spin pressed while the slot is idle takes the
+    /// total bet from the balance (when the player can pay it) and starts the reels; stop stops them; max lines sets
+    /// every line at the highest bet and spins.
+    /// </summary>
+    public class SpinGameLogicComponentListener : SlotComponent, IListener<SpinPressed>, IListener<StopPressed>,
+        IListener<MaxLinesPressed>
+    {
+        protected readonly FooterComponent _footerComponent;
+        private readonly IGameSession _gameSession;
+        protected BaseReelsGame _reelsGame;
+        protected ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<ReelsEngine.BaseGame.ReelNetAPI.SpinResponse> _gameStateMachine;
+        protected BaseActionPlanBuilder _actionPlanBuilder;
+
+        public SpinGameLogicComponentListener(FooterComponent footerComponent)
+        {
+            _footerComponent = footerComponent;
+        }
+
+        public SpinGameLogicComponentListener(FooterComponent footerComponent, IGameSession gameSession)
+            : this(footerComponent)
+        {
+            _gameSession = gameSession;
+        }
+
+        protected IGameSession GameSession => _gameSession ?? MachineEnvironment.GameSession;
+
+        protected GameFeatureManager GameFeatureManager => MachineEnvironment.BetManager;
+
+        /// <summary>Whether the player may change the bet (and so pays each spin's bet here).</summary>
+        protected virtual bool IsAllowedToChangeBet => true;
+
+        public override void Load(LoadContext context)
+        {
+            base.Load(context);
+            _reelsGame = context.ReelsGame;
+        }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            _gameStateMachine = GameStateMachine;
+            _actionPlanBuilder = MachineEnvironment.GetActionPlanBuilder<BaseActionPlanBuilder>();
+        }
+
+        public override void Subscribe()
+        {
+            base.Subscribe();
+            MachineEnvironment.EventAggregator.AddListener(this);
+        }
+
+        public override void Unsubscribe()
+        {
+            MachineEnvironment.EventAggregator.RemoveListener(this);
+            base.Unsubscribe();
+        }
+
+        public virtual void Handle(SpinPressed message)
+        {
+            _ = OnSpinAsync(MachineEnvironment.CancellationTokenSource?.Token ?? CancellationToken.None);
+        }
+
+        public virtual void Handle(StopPressed message)
+        {
+            if (_reelsGame != null)
+                _reelsGame.DoStop();
+            else
+                _gameStateMachine?.DoStop();
+        }
+
+        public virtual void Handle(MaxLinesPressed message)
+        {
+            if (!IsIdle() || GameFeatureManager == null)
+            {
+                return;
+            }
+            GameFeatureManager.SetMaxLines();
+            GameFeatureManager.SetMaxFeature();
+            GameFeatureManager.FixFeature();
+            MachineEnvironment.EventAggregator.SendMessage(new Events.BetEvents.BetChanged(
+                GameFeatureManager.FeatureValue, GameFeatureManager.TotalFeatureValue));
+            Handle(new SpinPressed());
+        }
+
+        /// <summary>A spin is asked for: it runs only while the slot is idle.</summary>
+        protected virtual async Task OnSpinAsync(CancellationToken token)
+        {
+            if (IsIdle())
+            {
+                await DoSpinAsync(token);
+            }
+        }
+
+        /// <summary>Pays the bet (when the player may change it and can pay it) and starts the reels.</summary>
+        protected virtual async Task DoSpinAsync(CancellationToken token)
+        {
+            if (IsAllowedToChangeBet)
+            {
+                if (!await IsBalanceEnoughAsync(token, true))
+                    return;
+                GameSession.AddToCoinsFromSlot(-GameFeatureManager.TotalFeatureValue);
+            }
+
+            if (_reelsGame != null)
+                _reelsGame.DoSpin();
+            else
+                _gameStateMachine?.DoSpin();
+        }
+
+        /// <summary>Whether the player can pay the total bet; when not, the footer's controls are left as they are.</summary>
+        protected virtual Task<bool> IsBalanceEnoughAsync(CancellationToken token, bool takeBet)
+        {
+            if (token.IsCancellationRequested || GameFeatureManager == null)
+                return Task.FromResult(false);
+            return Task.FromResult(GameFeatureManager.ValidateBet());
+        }
+
+        protected bool IsIdle()
+        {
+            if (_reelsGame?.GameLogic != null)
+                return ReelsStates.ActiveStateIs(_reelsGame.GameLogic, ReelsStates.Idle);
+            return _gameStateMachine == null || _gameStateMachine.ActiveStateIs(_gameStateMachine.Idle.Id);
+        }
+    }
+}

@@ -1,0 +1,266 @@
+using System;
+using Evtero.Scene.V3;
+using Evtero.Utils;
+using Slots.Common;
+using Slots.Common.SlotUi.Footer;
+using ZALVETIA.Machines.Slot.Events.FooterEvents;
+using ZALVETIA.Machines.Slot.Factory;
+
+namespace ZALVETIA.Machines.Slot.Footer
+{
+    /// <summary>
+    /// The footer's model over its scene: it shows the bet, the total bet, the win and the free spins left, switches
+    /// the spin button between spin and stop as a spin runs, and turns the player's clicks into the footer's messages
+    /// (spin, stop, max lines, upgrade) or its bet events (increase, decrease, the highest and the lowest bet).
+    /// </summary>
+    public class SpinStopFooter : IPostConstructable<ISlotFooter>
+    {
+        protected readonly IEventAggregator _eventAggregator;
+        private readonly Func<bool> _isAutoSpinEnabled;
+
+        /// <summary>Whether a spin runs (from its start until the footer is idle again).</summary>
+        protected bool _isSpin;
+
+        public SpinStopFooter(bool autoSpinEnabled, IEventAggregator eventAggregator)
+            : this(() => autoSpinEnabled, eventAggregator)
+        {
+        }
+
+        /// <summary>The auto-spin state is read on each use, so a footer follows it while the slot runs.</summary>
+        public SpinStopFooter(Func<bool> isAutoSpinEnabled, IEventAggregator eventAggregator)
+        {
+            _isAutoSpinEnabled = isAutoSpinEnabled;
+            _eventAggregator = eventAggregator;
+        }
+
+        public ISlotFooter SlotFooter { get; private set; }
+
+        public bool IsAutoSpinEnabled => _isAutoSpinEnabled();
+
+        public long Bet { get; private set; }
+
+        public long TotalBet { get; private set; }
+
+        public int LinesCount { get; private set; }
+
+        /// <summary>The win shown now.</summary>
+        public long WinAmount { get; private set; }
+
+        public bool IsFreeSpins { get; private set; }
+
+        public bool IsReSpins { get; private set; }
+
+        public bool IsAutoSpins { get; private set; }
+
+        public bool ControlsEnabled { get; private set; } = true;
+
+        /// <summary>Raised when the bet buttons are enabled or disabled.</summary>
+        public event Action<bool> OnBigButtonsEnableChanged;
+
+        public event Action BetIncreasePressed;
+
+        public event Action BetDecreasePressed;
+
+        public event Action BetIncreaseMaxPressed;
+
+        public event Action BetDecreaseMaxPressed;
+
+        public event Action PaytablePressed;
+
+        public virtual void PostConstruction(ISlotFooter scene)
+        {
+            SlotFooter = scene;
+            Subscribe(scene.SpinButton, OnSpinClicked);
+            Subscribe(scene.StopButton, OnStopClicked);
+            Subscribe(scene.IncreaseButton, OnIncreaseClicked);
+            Subscribe(scene.DecreaseButton, OnDecreaseClicked);
+            Subscribe(scene.MaxLinesButton, OnMaxLinesClicked);
+            Subscribe(scene.PaytableButton, OnPaytableClicked);
+            Subscribe(scene.UpgradeButton, OnUpgradeButtonClicked);
+            ToIdleSpin();
+        }
+
+        private static void Subscribe(Evtero.Scene.V3.Widgets.ButtonNode button, Action onClick)
+        {
+            if (button != null)
+            {
+                button.Clicked += onClick;
+            }
+        }
+
+        public virtual void SetBet(long bet)
+        {
+            Bet = bet;
+        }
+
+        public virtual void SetTotalBet(long totalBet)
+        {
+            TotalBet = totalBet;
+            SetText(SlotFooter?.TotalBetText, totalBet);
+        }
+
+        public virtual void SetLinesCount(int linesCount)
+        {
+            LinesCount = linesCount;
+        }
+
+        /// <summary>Shows a spin's win (and is told the free spins' total so far).</summary>
+        public virtual void SetWin(long win, double freeSpinsWin = 0)
+        {
+            WinAmount = win;
+            SetText(SlotFooter?.WinText, win);
+        }
+
+        public virtual void ResetWin()
+        {
+            WinAmount = 0;
+            SetText(SlotFooter?.WinText, 0);
+        }
+
+        public virtual void SetFreeSpinMode(bool isFreeSpins)
+        {
+            IsFreeSpins = isFreeSpins;
+            UpdateControls();
+        }
+
+        public virtual void SetReSpinMode(bool isReSpins)
+        {
+            IsReSpins = isReSpins;
+            UpdateControls();
+        }
+
+        public virtual void SetAutoSpinMode(bool isAutoSpins)
+        {
+            IsAutoSpins = isAutoSpins;
+            UpdateControls();
+        }
+
+        public virtual void SetFreeSpinsCounter(int freeSpinsLeft)
+        {
+            SetText(SlotFooter?.FreeSpinsText, freeSpinsLeft);
+        }
+
+        /// <summary>No spin runs: the spin button is shown and enabled.</summary>
+        public virtual void ToIdleSpin()
+        {
+            _isSpin = false;
+            ShowSpin(true);
+            UpdateControls();
+        }
+
+        /// <summary>A spin starts: the spin button is shown but disabled until the reels can be stopped.</summary>
+        public virtual void ToBusySpin()
+        {
+            _isSpin = true;
+            ShowSpin(false);
+            EnableControls(false);
+        }
+
+        /// <summary>The reels spin and may be stopped: the stop button is shown and enabled.</summary>
+        public virtual void ToBusyStop()
+        {
+            _isSpin = true;
+            ShowStop(true);
+            EnableControls(false);
+        }
+
+        /// <summary>The reels are stopping: the stop button is shown but disabled.</summary>
+        public virtual void ToIdleStop()
+        {
+            ShowStop(false);
+            EnableControls(false);
+        }
+
+        public void ShowSpin(bool enabled)
+        {
+            SetButton(SlotFooter?.StopButton, false, false);
+            SetButton(SlotFooter?.SpinButton, true, enabled);
+        }
+
+        public void ShowStop(bool enabled)
+        {
+            SetButton(SlotFooter?.SpinButton, false, false);
+            SetButton(SlotFooter?.StopButton, true, enabled);
+        }
+
+        /// <summary>Enables or disables the bet buttons (never while free spins, re-spins or auto spins run).</summary>
+        public virtual void EnableControls(bool enabled)
+        {
+            ControlsEnabled = enabled;
+            SetButton(SlotFooter?.IncreaseButton, true, enabled);
+            SetButton(SlotFooter?.DecreaseButton, true, enabled);
+            SetButton(SlotFooter?.MaxLinesButton, true, enabled);
+            OnBigButtonsEnableChanged?.Invoke(enabled);
+        }
+
+        private void UpdateControls()
+        {
+            EnableControls(!_isSpin && !IsFreeSpins && !IsReSpins && !IsAutoSpins);
+        }
+
+        protected virtual void OnSpinClicked()
+        {
+            if (!_isSpin)
+            {
+                _eventAggregator.SendMessage(new SpinPressed());
+            }
+        }
+
+        protected virtual void OnStopClicked()
+        {
+            _eventAggregator.SendMessage(IsAutoSpins ? (object)new StopAutoSpinPressed() : new StopPressed());
+        }
+
+        protected virtual void OnIncreaseClicked()
+        {
+            BetIncreasePressed?.Invoke();
+        }
+
+        protected virtual void OnDecreaseClicked()
+        {
+            BetDecreasePressed?.Invoke();
+        }
+
+        protected virtual void OnBetIncreaseMaxPressed()
+        {
+            BetIncreaseMaxPressed?.Invoke();
+        }
+
+        protected virtual void OnBetDecreasedMaxPressed()
+        {
+            BetDecreaseMaxPressed?.Invoke();
+        }
+
+        protected virtual void OnMaxLinesClicked()
+        {
+            _eventAggregator.SendMessage(new MaxLinesPressed());
+        }
+
+        protected virtual void OnPaytableClicked()
+        {
+            PaytablePressed?.Invoke();
+        }
+
+        protected virtual void OnUpgradeButtonClicked()
+        {
+            _eventAggregator.SendMessage(new UpgradeButtonPressed());
+        }
+
+        protected static void SetText(BitmapTextNode text, long value)
+        {
+            if (text != null)
+            {
+                text.TextRenderer.Text = value.ToCommaSeparatedString();
+            }
+        }
+
+        private static void SetButton(Evtero.Scene.V3.Widgets.ButtonNode button, bool visible, bool enabled)
+        {
+            if (button != null)
+            {
+                button.Visible = visible;
+                button.Disabled = !enabled;
+            }
+        }
+    }
+}

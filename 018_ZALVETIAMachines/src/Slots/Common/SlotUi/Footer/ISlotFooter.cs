@@ -1,0 +1,48 @@
+using Evtero.Scene.V3;
+using Evtero.Scene.V3.Widgets;
+
+namespace Slots.Common.SlotUi.Footer
+{
+    /// <summary>
+    /// The footer's scene under a slot: its buttons, the texts that show the bet and the win, and the holders that
+    /// other parts (collectibles, the upgrade button's tooltip, flying wins) are put into. A node the scene lacks is null.
+    /// </summary>
+    public interface ISlotFooter
+    {
+        /// <summary>The node that stands for the footer where it is placed.</summary>
+        AbstractNode RootComponent { get; }
+
+        /// <summary>The footer scene's root node.</summary>
+        AbstractNode SceneObject { get; }
+
+        BitmapTextNode WinText { get; }
+
+        BitmapTextNode TotalBetText { get; }
+
+        BitmapTextNode FreeSpinsText { get; }
+
+        ControlNode WinHolder { get; }
+
+        ControlNode FreeSpinHolder { get; }
+
+        ControlNode BorderIndicator { get; }
+
+        ControlNode CollectiblesHolder { get; }
+
+        ControlNode UpgradeBtnInfoTooltipHolder { get; }
+
+        ButtonNode SpinButton { get; }
+
+        ButtonNode StopButton { get; }
+
+        ButtonNode IncreaseButton { get; }
+
+        ButtonNode DecreaseButton { get; }
+
+        ButtonNode MaxLinesButton { get; }
+
+        ButtonNode PaytableButton { get; }
+
+        ButtonNode UpgradeButton { get; }
+    }
+}
