@@ -7,7 +7,8 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
-using ReelsEngine.BaseGame.ActionPlans;
+using Evtero.Components;
+using static ReelsEngine.BaseGame.ActionPlans;
 using ReelsEngine.V2ToV3Migration;
 
 namespace ZALVETIA.Machines.Slot.BigVideoActions

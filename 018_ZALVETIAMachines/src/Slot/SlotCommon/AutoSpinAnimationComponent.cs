@@ -1,3 +1,6 @@
+using Slots.Common;
+using Slots.Common.Scene.Resources;
+using Slots.Common.StagesBase;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot57;
 
@@ -9,6 +12,12 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
     internal class AutoSpinAnimationComponent : AutoSpinGameLogicComponentListener
     {
         public AutoSpinAnimationComponent(FooterComponent footerComponent) : base(footerComponent)
+        {
+        }
+
+        public AutoSpinAnimationComponent(FooterComponent footerComponent, IFaceliftFeatureChecker faceliftFeatureChecker,
+            IGameSession gameSession, IStageHolder stageHolder)
+            : base(footerComponent, faceliftFeatureChecker, gameSession, stageHolder)
         {
         }
 

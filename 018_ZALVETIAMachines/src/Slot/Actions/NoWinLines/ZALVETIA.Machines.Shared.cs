@@ -11,6 +11,7 @@ using ZALVETIA.Machines.VideoSlot.NRE.Config.Config;
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
+using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 using Evtero.Content;
 using Evtero.Ext.Actions;
 using Newtonsoft.Json;

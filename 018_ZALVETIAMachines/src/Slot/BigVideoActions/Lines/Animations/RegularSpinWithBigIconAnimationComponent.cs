@@ -1,5 +1,6 @@
 using ZALVETIA.Machines.Slot.Common.SuperStack;
 using Evtero.Actions.Interval;
+using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 using ReelsEngine;
 using ReelsEngine.BaseGame.ReelNetAPI;
 

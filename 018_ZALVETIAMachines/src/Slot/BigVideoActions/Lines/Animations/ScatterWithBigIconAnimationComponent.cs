@@ -1,6 +1,7 @@
 using System.Linq;
 using ZALVETIA.Machines.Slot.Common.SuperStack;
 using Evtero.Actions.Interval;
+using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 using ReelsEngine.BaseGame.ReelNetAPI;
 
 namespace ZALVETIA.Machines.Slot.BigVideoActions.Lines.Animations

@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using Evtero.Actions.Interval;
+using ReelsEngine.BaseGame.Config;
+using ReelsEngine.BaseGame.ReelNetAPI;
+
+namespace ZALVETIA.Machines.Slot.Actions.Lines.Animations
+{
+    /// <summary>
+    /// Free spins' animations: the scatter win that begins them, each free spin's start (with the free spins' sounds),
+    /// stop and win lines, and the last one's win before they end.
+    /// </summary>
+    public class FreeSpinAnimationComponent : SpinAnimationComponentBase
+    {
+        protected ISpinConfig FreeSpinConfig => MachineEnvironment.GameConfig.FreeSpinConfig;
+
+        protected override void CreateAnimations()
+        {
+            GameStateMachine.MakeRequestToStopBeginFreeSpin.SetLazyAnimation(r => CreateSlotStopAction(r));
+            GameStateMachine.StopToBeginFreeSpin.SetLazyAnimation(r => CreateScatterAnimation(r));
+            GameStateMachine.FreeSpinToMakeRequest.SetLazyAnimation(() =>
+                ActionPlanBuilder.BuildStartSpinPlan(FreeSpinConfig, MachineEnvironment.FreeSpinSoundModel, MachineEnvironment.GameConfig.AnticipationConfig));
+            GameStateMachine.MakeRequestToStopFreeSpin.SetLazyAnimation(r =>
+                CreateSlotStopAction(r, FreeSpinConfig, MachineEnvironment.FreeSpinSoundModel));
+            GameStateMachine.StopToFreeSpin.SetLazyAnimation(r => BuildFreeSpinLineAction(r, FreeSpinConfig));
+            GameStateMachine.StopToEndFreeSpin.SetLazyAnimation(r => BuildFreeSpinLineAction(r, FreeSpinConfig));
+        }
+
+        protected virtual AbstractIntervalAction BuildFreeSpinLineAction(SpinResponse response, ISpinConfig spinConfig)
+        {
+            return new FreeSpinLineAction(MachineEnvironment.ReelEngine, response.WinLines, MachineEnvironment.LineModel,
+                MachineEnvironment.LineRenderObject, spinConfig, MachineEnvironment.FreeSpinSoundModel.GetWinSound());
+        }
+
+        /// <summary>The scatter win that gives the free spins.</summary>
+        protected virtual AbstractIntervalAction CreateScatterAnimation(SpinResponse response)
+        {
+            return new ScatterLineAction(MachineEnvironment.ReelEngine, response.ViewReels, response.WinLines,
+                MachineEnvironment.LineModel, MachineEnvironment.LineRenderObject, FreeSpinConfig, "repeated",
+                GetRegularSoundModel().GetWinSound(), GetRegularSoundModel().GetStartSpinSound(), _scatterIconsIndexes);
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using Evtero.Actions.Interval;
+using ReelsEngine;
+using ReelsEngine.BaseGame.ReelNetAPI;
+
+namespace ZALVETIA.Machines.Slot.Actions.Lines.Animations
+{
+    /// <summary>
+    /// A regular spin's animations: the reels start when a spin is asked for, stop on the response, and its win lines
+    /// show (once and quickly while auto spins run, so the next spin follows).
+    /// </summary>
+    public class RegularSpinAnimationComponent : SpinAnimationComponentBase
+    {
+        protected override void CreateAnimations()
+        {
+            GameStateMachine.IdleToMakeRequest.SetLazyAnimation(CreateStartSpinAnimation);
+            GameStateMachine.MakeRequestToStopRegularSpin.SetLazyAnimation(r => CreateSlotStopAction(r));
+            GameStateMachine.RegularSpinToIdle.SetLazyAnimation(r => _slotState != null && _slotState.IsAutospins
+                ? CreateAutoSpinsLineAnimation(r, GetRegularSoundModel())
+                : CreateLineAnimation(r, GetRegularSoundModel()));
+        }
+
+        protected virtual AbstractIntervalAction CreateLineAnimation(SpinResponse response, IReelSoundModel soundModelFactory)
+        {
+            return new RegularSpinLineAction(MachineEnvironment.ReelEngine, response.ViewReels, response.WinLines,
+                MachineEnvironment.LineModel, MachineEnvironment.LineRenderObject, GetRegularSpinConfig(), "repeated",
+                _wildsIconsIndexes, _bonusIconsIndexes, _scatterIconsIndexes, soundModelFactory.GetWinSound());
+        }
+
+        protected virtual AbstractIntervalAction CreateAutoSpinsLineAnimation(SpinResponse response, IReelSoundModel soundModelFactory)
+        {
+            return new AutoSpinLineAction(MachineEnvironment.ReelEngine, response.WinLines, MachineEnvironment.LineModel,
+                MachineEnvironment.LineRenderObject, MachineEnvironment.GameConfig.FreeSpinConfig, soundModelFactory.GetWinSound());
+        }
+    }
+}

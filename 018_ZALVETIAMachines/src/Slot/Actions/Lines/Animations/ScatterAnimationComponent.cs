@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using Evtero.Actions.Interval;
+using ReelsEngine.BaseGame.ReelNetAPI;
+
+namespace ZALVETIA.Machines.Slot.Actions.Lines.Animations
+{
+    /// <summary>A scatter spin's animations: the reels stop on the response, then the scatter win shows.</summary>
+    public class ScatterAnimationComponent : SpinAnimationComponentBase
+    {
+        protected override void CreateAnimations()
+        {
+            GameStateMachine.MakeRequestToStopScatter.SetLazyAnimation(r => CreateSlotStopAction(r));
+            GameStateMachine.StopToScatter.SetLazyAnimation(r => BuildScatterLineAnimation(r));
+        }
+
+        protected virtual AbstractIntervalAction BuildScatterLineAnimation(SpinResponse response)
+        {
+            return new ScatterLineAction(MachineEnvironment.ReelEngine, response.ViewReels, response.WinLines,
+                MachineEnvironment.LineModel, MachineEnvironment.LineRenderObject, MachineEnvironment.GameConfig.FreeSpinConfig,
+                "repeated", GetRegularSoundModel().GetWinSound(), GetRegularSoundModel().GetStartSpinSound(), _scatterIconsIndexes);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Evtero.Actions.Interval;
+
+namespace ZALVETIA.Machines.Slot.Actions.Lines
+{
+    /// <summary>Waits the given milliseconds.</summary>
+    public class DelayAction : EmptyIntervalAction
+    {
+        public DelayAction(float durationInMilliseconds) : base(durationInMilliseconds)
+        {
+        }
+    }
+}

@@ -1,0 +1,85 @@
+using Slots.Common;
+using Slots.Common.Scene.Resources;
+using Slots.Common.StagesBase;
+using ZALVETIA.Machines.Slot.Events.AutoSpinEvents;
+using ZALVETIA.Machines.Slot.Events.FooterEvents;
+
+namespace ZALVETIA.Machines.Slot.Footer
+{
+    /// <summary>
+    /// Adds auto spins to the spin listener: a start of auto spins runs that many spins on the reels game (which counts
+    /// them down and ends them), the footer is in auto-spin mode while they run, and its stop ends them. While they run
+    /// the slot plays the auto spins' win animation, and the regular one again once they end.
+    /// </summary>
+    public class AutoSpinGameLogicComponentListener : SpinGameLogicComponentListener, IListener<Start>, IListener<End>,
+        IListener<StopAutoSpinPressed>
+    {
+        protected readonly IStageHolder _stageHolder;
+
+        public AutoSpinGameLogicComponentListener(FooterComponent footerComponent) : base(footerComponent)
+        {
+        }
+
+        public AutoSpinGameLogicComponentListener(FooterComponent footerComponent, IFaceliftFeatureChecker faceliftFeatureChecker,
+            IGameSession gameSession, IStageHolder stageHolder)
+            : base(footerComponent, gameSession)
+        {
+            _stageHolder = stageHolder;
+        }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            if (_gameStateMachine != null && _actionPlanBuilder != null)
+            {
+                CreateRegularSpinAnimation();
+            }
+        }
+
+        public void Handle(Start message)
+        {
+            if (_gameStateMachine != null && _actionPlanBuilder != null)
+            {
+                CreateAutoSpinAnimation();
+            }
+            _footerComponent.Footer?.SetAutoSpinMode(true);
+            _reelsGame?.StartAutoSpin(message.Count);
+        }
+
+        public void Handle(End message)
+        {
+            _footerComponent.Footer?.SetAutoSpinMode(false);
+            if (_gameStateMachine != null && _actionPlanBuilder != null)
+            {
+                CreateRegularSpinAnimation();
+            }
+        }
+
+        public void Handle(StopAutoSpinPressed message)
+        {
+            _reelsGame?.StopAutoSpin();
+        }
+
+        /// <summary>The auto spins' start and win animations on the state machine's spin transitions.</summary>
+        protected virtual void CreateAutoSpinAnimation()
+        {
+            var config = _reelsGame.GameConfig;
+            var sounds = _reelsGame.GameEnvironment.RegularSpinSoundModel;
+            _gameStateMachine.IdleToMakeRequest.SetLazyAnimation(() =>
+                _actionPlanBuilder.BuildStartSpinPlan(config.RegularSpinConfig, sounds, config.AnticipationConfig));
+            _gameStateMachine.RegularSpinToIdle.SetLazyAnimation(r =>
+                _actionPlanBuilder.BuildAutoSpinsLineAnimation(r.WinLines, r.ViewReels, config.FreeSpinConfig, sounds));
+        }
+
+        /// <summary>The regular spins' start and win animations on the state machine's spin transitions.</summary>
+        protected virtual void CreateRegularSpinAnimation()
+        {
+            var config = _reelsGame.GameConfig;
+            var sounds = _reelsGame.GameEnvironment.RegularSpinSoundModel;
+            _gameStateMachine.IdleToMakeRequest.SetLazyAnimation(() =>
+                _actionPlanBuilder.BuildStartSpinPlan(config.RegularSpinConfig, sounds, config.AnticipationConfig));
+            _gameStateMachine.RegularSpinToIdle.SetLazyAnimation(r =>
+                _actionPlanBuilder.BuildRegularLineAnimation(r.WinLines, r.ViewReels, config.RegularSpinConfig, sounds));
+        }
+    }
+}
