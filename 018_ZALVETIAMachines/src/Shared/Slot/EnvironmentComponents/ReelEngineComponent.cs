@@ -1,0 +1,75 @@
+using System;
+using ReelsEngine;
+using ZALVETIA.Machines.Slot.EnvironmentComponents;
+
+namespace ZALVETIA.Machines.Shared.Slot.EnvironmentComponents
+{
+    /// <summary>
+    /// The reels' engine: made once the environment holds the icon layers, the icon model, the reels' config and the
+    /// icon enumerator, initialized, handed to the environment and updated with the slot; disposed with it.
+    /// </summary>
+    public abstract class ReelEngineComponentBase : EnvironmentComponent
+    {
+        protected readonly bool FixFirstLineShift;
+
+        protected ReelEngineComponentBase(bool fixFirstLineShift)
+        {
+            FixFirstLineShift = fixFirstLineShift;
+        }
+
+        protected ReelEngine Engine { get; private set; }
+
+        public override void ProcessEnvironment()
+        {
+            base.ProcessEnvironment();
+            Engine = CreateReelEngine().Initialize();
+            MachineEnvironment.ReelEngine = Engine;
+        }
+
+        protected abstract ReelEngine CreateReelEngine();
+
+        public override void Dispose()
+        {
+            Engine?.Dispose();
+            Engine = null;
+            base.Dispose();
+        }
+    }
+
+    /// <summary>The reels' engine of a machine's own engine type, made with the environment's parts.</summary>
+    public class ReelEngineComponent<TReelEngine> : ReelEngineComponentBase where TReelEngine : ReelEngine
+    {
+        public ReelEngineComponent() : this(false)
+        {
+        }
+
+        public ReelEngineComponent(bool fixFirstLineShift) : base(fixFirstLineShift)
+        {
+        }
+
+        protected override ReelEngine CreateReelEngine()
+        {
+            return CreatEngine();
+        }
+
+        /// <summary>The engine type's constructor is given the game, the icon layers, the icon model, the reels' config, the enumerator and the first line's shift.</summary>
+        public virtual ReelEngine CreatEngine()
+        {
+            return (TReelEngine)Activator.CreateInstance(typeof(TReelEngine), MachineEnvironment.Game,
+                MachineEnvironment.IconRenderObject, MachineEnvironment.AnimIconRenderObject, MachineEnvironment.IconModel,
+                MachineEnvironment.ReelConfig, MachineEnvironment.IconEnumerator, FixFirstLineShift);
+        }
+    }
+
+    /// <summary>The reels engine's own engine.</summary>
+    public class ReelEngineComponent : ReelEngineComponent<ReelEngine>
+    {
+        public ReelEngineComponent()
+        {
+        }
+
+        public ReelEngineComponent(bool fixFirstLineShift) : base(fixFirstLineShift)
+        {
+        }
+    }
+}

@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+using System.Linq;
+using Evtero.Components;
+using ReelsEngine;
+using ReelsEngine.BaseGame;
+using ReelsEngine.V2ToV3Migration;
+
+namespace ZALVETIA.Machines.Slot.EnvironmentComponents
+{
+    /// <summary>
+    /// The wilds' animations over the reels: for each reel that may hold a wild (all unless the machine names them),
+    /// as many wild animations as a reel may show at once, loaded from the package, played in the animated icons
+    /// holder where a wild icon lands; handed to the environment.
+    /// </summary>
+    public class CommonWildActivatorComponent : EnvironmentComponent
+    {
+        /// <summary>The wild's animation in the machine's package.</summary>
+        public const string WildSceneName = "slot/wild.object";
+
+        protected readonly int _slotColumns;
+        protected readonly IEnumerable<IconDescr> _wildIndexes;
+        protected readonly int _maxWildsPerReel;
+        protected readonly List<int> _wildReelsIndexes;
+
+        private GameComponent _animIconHolder;
+
+        public CommonWildActivatorComponent(int slotColumns, IEnumerable<IconDescr> wildIndexes, int maxWildsPerReel = 2,
+            List<int> wildReelsIndexes = null)
+        {
+            _slotColumns = slotColumns;
+            _wildIndexes = wildIndexes ?? Enumerable.Empty<IconDescr>();
+            _maxWildsPerReel = maxWildsPerReel;
+            _wildReelsIndexes = wildReelsIndexes;
+        }
+
+        public override void OnGameSceneLoaded(GameComponent scene)
+        {
+            base.OnGameSceneLoaded(scene);
+            _animIconHolder = scene.BfSearch<GameComponent>(MachineEnvironment.SlotParams.ResourceConvention.AnimIconHolderName) ?? scene;
+        }
+
+        public override void ProcessEnvironment()
+        {
+            base.ProcessEnvironment();
+            if (!_wildIndexes.Any())
+            {
+                return;
+            }
+
+            var wilds = new GameComponent[_slotColumns][];
+            for (var reel = 0; reel < _slotColumns; reel++)
+            {
+                wilds[reel] = new GameComponent[_wildReelsIndexes == null || _wildReelsIndexes.Contains(reel) ? _maxWildsPerReel : 0];
+                for (var i = 0; i < wilds[reel].Length; i++)
+                {
+                    wilds[reel][i] = ZALVETIA.Machines.Shared.Utils.Load(MachineEnvironment.ResourceFactory, WildSceneName,
+                        MachineEnvironment.SlotParams.SceneVersion);
+                }
+            }
+            MachineEnvironment.WildActivator = CreateWildActivator(MachineEnvironment, wilds, _animIconHolder);
+        }
+
+        protected virtual IReelAnimationActivator CreateWildActivator(GameEnvironment gameEnvironment, GameComponent[][] wilds,
+            GameComponent animIconHolder, IReelAnimationNameConvention nameConvention = null)
+        {
+            return new AdvancedWildActivator(wilds, gameEnvironment.ReelConfig.SymbolSize, animIconHolder, _wildIndexes,
+                nameConvention ?? new WildNameConvention());
+        }
+    }
+}
