@@ -16,6 +16,7 @@ namespace Evtero
 			// Elapsed once, then the timer stops.
 			Single,
 			Countdown = Single,
+			OneTime = Single,
 			// Elapsed every interval until stopped.
 			Loop
 		}
@@ -35,6 +36,11 @@ namespace Evtero
 		}
 
 		public GameTimer(int milliseconds, TimerMode mode) : this(milliseconds, null, mode)
+		{
+		}
+
+		/// <summary> An interval given in fractional milliseconds, taken whole. </summary>
+		public GameTimer(float milliseconds, TimerMode mode) : this((int)milliseconds, null, mode)
 		{
 		}
 

@@ -32,6 +32,8 @@ namespace Evtero.Components
 		// The names the lobby's challenges use: a machine icon's parts released; a badge holder's
 		// children taken out with their subtrees deinitialized.
 		ClearMaterial = Dispose,
-		NextFrame = Deinitialize
+		NextFrame = Deinitialize,
+		// The challenge center's tab buttons, taken out as they are to be laid in again.
+		DisableMonoInitialize = Remove
 	}
 }

@@ -74,7 +74,7 @@ namespace Evtero.Ext.Layouts.V3
          return _childs[i].BoundingRect.Size();
       }
 
-      public LinearLayout(Game game, Direction direction) : base(game, 0)
+      public LinearLayout(Game game, Direction direction = Direction.Horizontal) : base(game, 0)
       {
          _direction = direction;
          _childs = new List<AbstractNode>();
