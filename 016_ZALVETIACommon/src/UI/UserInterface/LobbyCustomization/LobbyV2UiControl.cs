@@ -16,6 +16,7 @@ namespace ZALVETIA.Common.UI.UserInterface.LobbyCustomization {
   using Slots.Common.StatesApplierSystem;
   using Slots.Common.StatesApplierSystem.StateAppliers;
   using Slots.Common.Utils;
+  using ZALVETIA.Common.UserInterface;
   using System;
   using System.Collections.Generic;
   using System.Linq;
