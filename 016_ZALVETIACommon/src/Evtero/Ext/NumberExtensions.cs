@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 
 namespace Evtero.Ext
@@ -33,6 +34,15 @@ namespace Evtero.Ext
         public static string ToCommaSeparatedStringWithFractional(this double value)
         {
             return value.ToString("#,0.00", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Two doubles equal to within a millionth, as amounts computed in different ways are
+        /// compared (0.1 + 0.2 equals 0.3).
+        /// </summary>
+        public static bool IsDoubleEquals(this double value, double other)
+        {
+            return Math.Abs(value - other) < 1e-6;
         }
     }
 }

@@ -15,6 +15,7 @@ using Slots.Common.API.Model.Challenges;
 using Slots.Common.FeatureChecker;
 using Slots.Common.Screen;
 using Slots.Common.Utils;
+using Evtero.Ext.Utils;
 
 namespace ZALVETIA.Common.UserInterface.Challenges
 {
@@ -97,7 +98,7 @@ namespace ZALVETIA.Common.UserInterface.Challenges
             _lockButtonInfo = lockButtonInfo;
             _touchHook = new WidgetNode(Root.Game, 0)
             {
-                TouchableArea = new Rectangle(_sceneObject.BoundingRect.Size),
+                TouchableArea = new Rectangle(_sceneObject.BoundingRect.Size()),
                 Disabled = false,
                 DrawOrder = _sceneObject.DrawOrder + 1
             };
@@ -125,7 +126,7 @@ namespace ZALVETIA.Common.UserInterface.Challenges
             // after another.
             if (_touchHook.Parent == null)
             {
-                Root.Parent.AddChild(_touchHook);
+                ((ContainerNode)Root.Parent).AddChild(_touchHook);
             }
         }
 
@@ -133,7 +134,7 @@ namespace ZALVETIA.Common.UserInterface.Challenges
         {
             if (_touchHook != null && _touchHook.Parent != null)
             {
-                Root.Parent.RemoveChild(_touchHook);
+                ((ContainerNode)Root.Parent).RemoveChild(_touchHook);
             }
         }
 

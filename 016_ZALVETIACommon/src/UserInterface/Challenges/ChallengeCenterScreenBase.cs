@@ -155,7 +155,7 @@ namespace ZALVETIA.Common.UserInterface.Challenges
         /// </summary>
         private void CenteredChallengeItem()
         {
-            var sceneSize = _challengeSceneHolderNode.BoundingRect.Size;
+            var sceneSize = _challengeSceneHolderNode.BoundingRect.Size();
             foreach (var item in _challengeCenterItems)
             {
                 var centeredXPosition = (sceneSize.Width - item.Value.SceneSize.Width) * 0.5;

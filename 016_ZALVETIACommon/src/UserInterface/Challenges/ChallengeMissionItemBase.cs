@@ -13,6 +13,7 @@ using Slots.Common.Events;
 using Slots.Common.Images;
 using Slots.Common.Screen;
 using Slots.Common.Utils;
+using Evtero.Utils;
 
 namespace ZALVETIA.Common.UserInterface.Challenges
 {
@@ -206,15 +207,15 @@ namespace ZALVETIA.Common.UserInterface.Challenges
 
 		private Vector2D GetMoreInfoTooltipPosition()
 		{
-			var x = Mission.BoundingRect.Size.Width;
+			var x = Mission.BoundingRect.Size().Width;
 			if (_positionX >= MiddleIndex)
 			{
 				// Right-hand tiles shift the tooltip by two further tile widths, e.g. width 200
 				// gives x 600 instead of 200.
-				x += Mission.BoundingRect.Size.Width * 2;
+				x += Mission.BoundingRect.Size().Width * 2;
 			}
 
-			return new Vector2D(x, Mission.BoundingRect.Size.Height);
+			return new Vector2D(x, Mission.BoundingRect.Size().Height);
 		}
 
 		private void SetDescription(string description)

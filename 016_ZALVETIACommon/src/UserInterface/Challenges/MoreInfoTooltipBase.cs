@@ -73,7 +73,7 @@ namespace ZALVETIA.Common.UserInterface.Challenges
 			Name.TextRenderer.Text = name;
 			Description.TextRenderer.Text = description;
 			// Replaces any earlier icon so only the current mission's badge is shown.
-			NodeExtensions.SetSingleChild(BadgePlaceholder, icon);
+			CommonNodeExtensions.SetSingleChild(BadgePlaceholder, icon);
 		}
 
 		protected override void Dispose(bool disposing)

@@ -19,6 +19,7 @@ using Evtero.Scene.V2;
 using Nito.AsyncEx;
 using Slots.Common.Screen;
 using Evtero.Ext;
+using Evtero;
 using Size = Evtero.Size;
 
 namespace ZALVETIA.Common.UI.UserInterface.Challenges.Regular
@@ -81,7 +82,7 @@ namespace ZALVETIA.Common.UI.UserInterface.Challenges.Regular
         public override BitmapTextNode Timer => _timer;
         public ContainerNode SpecialItemTooltipHolder => _chestReward?.PegasusIconTooltip;
 
-        public override Size SceneSize => _sceneObject.BoundingRect.Size;
+        public override Size SceneSize => _sceneObject.BoundingRect.Size();
 
         protected override void OnInitialize()
         {

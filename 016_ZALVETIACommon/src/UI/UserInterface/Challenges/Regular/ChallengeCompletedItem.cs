@@ -4,7 +4,6 @@ using ZALVETIA.Common.Model.Challenges;
 using ZALVETIA.Common.UI.UserInterface.BenefitIcons.Factory;
 using ZALVETIA.Common.UI.UserInterface.Challenges;
 using ZALVETIA.Common.UI.UserInterface.CollectiblesCommon;
-using ZALVETIA.Common.UI.UserInterface.Popups.Buy.Coins;
 using ZALVETIA.Common.UserInterface.Popups.Buy.Coins;
 using ZALVETIA.Common.UserInterface;
 using ZALVETIA.Common.UserInterface.Challenges;
@@ -24,6 +23,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Slots.Common.Screen;
 using ZALVETIA.Common.UI.UserInterface.Bar.Benefit;
+using ZALVETIA.Common.UserInterface.LotteryTickets.Models;
 
 namespace ZALVETIA.Common.UI.UserInterface.Challenges.Regular
 {
@@ -55,7 +55,7 @@ namespace ZALVETIA.Common.UI.UserInterface.Challenges.Regular
 
         protected override BitmapTextNode Timer => _timerContainerTimer;
         public override AbstractNode Scene => this;
-        public override Size SceneSize => _sceneObject.BoundingRect.Size;
+        public override Size SceneSize => _sceneObject.BoundingRect.Size();
 
         private readonly IUiControlFactory _uiControlFactory;
         private readonly IUserCenterTicketsDataProvider _ticketsDataProvider;
