@@ -1,4 +1,5 @@
 using Slots.Common.BlockingAction;
+using Slots.Common.Controllers;
 using System.Threading;
 using System.Threading.Tasks;
 

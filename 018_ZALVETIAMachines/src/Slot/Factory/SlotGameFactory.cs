@@ -5,6 +5,7 @@ using Autofac.Core;
 using ReelsEngine.BaseGame;
 using Slots.Common;
 using Slots.Common.API.Model.LobbyService.Games;
+using Slots.Common.Machines;
 using Slots.Common.Plugin.Model;
 using ZALVETIA.Machines.Slot.Factory.Components;
 using ZALVETIA.Machines.Slot.SlotCommon;

@@ -28,6 +28,9 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         /// <summary>The last spin result (at start, the one the start response restores).</summary>
         public SpinResult SpinResult { get; set; }
 
+        /// <summary>The last spin's whole answer: its result with the rewards and rate status it brings.</summary>
+        public SpinGameResponse SpinGameResponse { get; set; }
+
         /// <summary>Set when a spin result changed the bets the player may choose, so they are sent again after the spin.</summary>
         public bool IsNeedUpdateBets { get; set; }
 

@@ -63,6 +63,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             if (_responseWrapper != null)
             {
                 _responseWrapper.SpinResult = response.spinResult;
+                _responseWrapper.SpinGameResponse = response;
             }
             return _converter.Convert<SpinGameResponse, SpinResponse>(response);
         }
