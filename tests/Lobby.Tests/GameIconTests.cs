@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Evtero;
+using Evtero.Layouts.Segments;
 using Evtero.Platform.Null;
 using Evtero.Scene.V3;
+using Evtero.Scene.V3.Layout;
 using Evtero.Scene.V3.Widgets;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -22,6 +24,8 @@ using Xunit;
 using ZALVETIA.Common.Model.Plugins;
 using ZALVETIA.Common.UI.UserInterface.GameIconFactory;
 using ZALVETIA.Common.UI.UserInterface.GameIconFactory.SceneItems;
+using ZALVETIA.Common.UI.UserInterface.LobbyCustomization;
+using ZALVETIA.Common.UI.UserInterface.LobbyCustomization.ScrollArea;
 using ZALVETIA.Common.UserInterface.GameIconFactory;
 using ZALVETIA.Common.UserInterface.GameIconFactory.SceneItems;
 using ZALVETIA.Common.UserInterface.Plugin;
@@ -66,7 +70,9 @@ namespace Lobby.Tests
                     overlays.Select(o => (AbstractNode)Node(new ContainerNode(_game), o)).Concat(new AbstractNode[]
                     {
                         Node(new ContainerNode(_game), "ButtonHolder"), Node(new ContainerNode(_game), "ProgressHolder"),
-                        Node(new BitmapTextNode(_game, null), "LockLevelText")
+                        Node(new BitmapTextNode(_game, null), "LockLevelText"),
+                        // The icon's blank frame, 250 wide.
+                        new BoneNode(_game) { Id = "Frame", BoundingRect = new Rectangle(0, 0, 250, 300) }
                     }).ToArray());
             }
 
@@ -145,22 +151,52 @@ namespace Lobby.Tests
 
         private static bool Shows(ILobbyIconUiControl icon, string overlay) => ((UiControl)icon).SceneObject.FindById(overlay).Visible;
 
+        /// <summary>
+        /// The lobby screen's blank placeholder scene: the nodes the lobby looks up, its three rows
+        /// laid out from left to right.
+        /// </summary>
+        private static AbstractNode LobbyStructure(Game game)
+        {
+            ContainerNode Container(string id, params AbstractNode[] children) => Node(new ContainerNode(game), id, children);
+            ControlNode Control(string id, params AbstractNode[] children) => Node(new ControlNode(game), id, children);
+            LinearLayoutGroupNode Row(string id) => Node(new LinearLayoutGroupNode(game, StrategyCollection.DefaultStrategyCollection[2], StrategyCollection.DefaultStrategyCollection[1]), id);
+            BoundsLayoutElementNode Bottom(string id) => Node(new BoundsLayoutElementNode(game), id, Row(id.Replace("Holder", "Container")));
+
+            return Container("root", Control("BackgroundHolder"),
+                Control("centerStates", Control("centerTabStates", Row("HighRollerHolder"), Row("spotlightHolder"), Row("allSlotsHolder")), Container("lobbySound")),
+                Bottom("bottomRightHolder"), Bottom("bottomCenterHolder"), Bottom("bottomLeftHolder"),
+                Control("LobbyBtnStates", Node(new ButtonNode(game), "LobbyBtn")), Control("scrollStates", Container("allSlotsScrollBarHolder")),
+                Row("TopHolder"), Control("sortingStates", Control("overlayStates"), Container("sortByHolder")),
+                Container("bonusCenterPopupHolder"), Container("extraFunPopupHolder"));
+        }
+
         [Fact]
         public void TheLobbyShowsTheGamesInfosMachinesWithTheirIconsAndAClickedOneOpensInThePluginScreen()
         {
             using var lobby = new Lobby();
-            var row = new ContainerNode(lobby.Game);
+            var screen = new LobbyV2UiControl(LobbyStructure(lobby.Game));
+            screen.Initialize();
+            screen.InitializeScrollAreas(500);
+            var viewed = new List<int>();
+            screen.SlotViewed += v => viewed.Add(v.SlotId);
+            var scrolled = new List<string>();
+            screen.OnScroll += (row, offset) => scrolled.Add(row + " " + offset.X);
 
+            // The lobby puts each machine's icon in the all-slots row, a machine holder each.
             var icons = new Dictionary<int, ILobbyIconUiControl>();
             foreach (var game in lobby.Plugins.Games)
             {
                 var icon = lobby.Icons.CreateIcon(game.gameSubTypeId, default, false, withBatching: true);
                 if (icon != null)
                 {
-                    row.AddChild(icon.Node);
+                    var holder = Node(new ContainerNode(lobby.Game), "Game" + game.gameSubTypeId, icon.Node);
+                    holder.TransformModel.Position = new Vector2D(300 * icons.Count, 0);
+                    screen.AllSlotsHolder.AddChild(holder);
                     icons[game.gameSubTypeId] = icon;
                 }
             }
+            screen.CalculateScrollAreas();
+            screen.CalculatePositions();
 
             // 101 and 104 come packaged, 102 is the default icon its picture is downloaded into;
             // 103 has neither.
@@ -176,17 +212,26 @@ namespace Lobby.Tests
             Assert.True(Shows(icons[104], "Maintenance"));
             Assert.True(Shows(icons[104], "Elite"));
 
+            // The row is as wide as its machines; those in its viewport are reported as viewed, the
+            // others once they are scrolled into it.
+            Assert.Equal(850, screen.AllSlotsScrollArea is LobbyCenterScrollArea area ? area.ContentSize.Width : 0);
+            Assert.Equal(new[] { 101, 102 }, viewed);
+            screen.ScrollTo("allSlotsHolder", 850);
+            screen.ScrollTo("allSlotsHolder", 450);
+            Assert.Equal(new[] { 101, 102, 104 }, viewed);
+            Assert.Equal(new[] { "allSlotsHolder 450" }, scrolled);
+
             // The lobby's controller (the program's, which the lobby screen's GameClicked tells)
             // opens the clicked machine in the plugin screen.
-            var screen = new PluginScreen(null, lobby.Game);
+            var pluginScreen = new PluginScreen(null, lobby.Game);
             var machines = icons.Keys.ToDictionary(id => id, id => new LobbyTests.Machine(lobby.Game, id));
             foreach (var pair in icons)
             {
-                pair.Value.Button.Clicked += () => screen.Initialize(machines[pair.Key], null);
+                pair.Value.Button.Clicked += () => pluginScreen.Initialize(machines[pair.Key], null);
             }
             icons[104].Button.DoClick();
 
-            Assert.Same(machines[104].Scene, screen.SceneObject.Children.Single());
+            Assert.Same(machines[104].Scene, pluginScreen.SceneObject.Children.Single());
         }
 
         private static IReadOnlyList<AbstractNode> Bars(ILobbyIconUiControl icon) =>
