@@ -260,7 +260,7 @@ namespace ZALVETIA.Machines.Minigame
         /// <summary>
         /// Returns null when there is no scene; callers check for null before use.
         /// </summary>
-        private RotationController CreateRotationController(SceneObject scene, int wheelIndex)
+        private RotationController CreateRotationController(GameComponent scene, int wheelIndex)
         {
             if (scene == null)
             {
@@ -268,7 +268,7 @@ namespace ZALVETIA.Machines.Minigame
             }
 
             return new RotationController(
-                new SceneObjectRotateableAdapter(scene.FindById<SceneObject>(string.Format(WHEEL_PATTERN, wheelIndex + 1))),
+                new SceneObjectRotateableAdapter(scene.FindById<GameComponent>(string.Format(WHEEL_PATTERN, wheelIndex + 1))),
                 null,
                 WLEEL_SECTORS_COUNT[wheelIndex],
                 LUG_OFFSET_ANGLE[wheelIndex],
@@ -292,14 +292,14 @@ namespace ZALVETIA.Machines.Minigame
 
             // Replaces the controller used by frame updates and by the next stop; the previous one
             // is not disposed here.
-            _currentRotationController = CreateRotationController(scene as SceneObject, wheelIndex);
+            _currentRotationController = CreateRotationController(scene, wheelIndex);
             if (_currentRotationController != null)
             {
                 _currentRotationController.Start(1000f);
             }
 
-            scene.BfSearch<SceneObject>(BG_SOUND).PostStateMachineEvent(string.Format(BG_SOUND_STATE_PATTERN, wheelIndex + 1));
-            scene.BfSearch<SceneObject>(WHEEL_SPIN_SOUND).PostStateMachineEvent(string.Format(SPIN_STATE_PATTERN, wheelIndex + 1));
+            scene.BfSearch<GameComponent>(BG_SOUND).PostStateMachineEvent(string.Format(BG_SOUND_STATE_PATTERN, wheelIndex + 1));
+            scene.BfSearch<GameComponent>(WHEEL_SPIN_SOUND).PostStateMachineEvent(string.Format(SPIN_STATE_PATTERN, wheelIndex + 1));
         }
 
         private AbstractAction RestoreWheel(List<int> userChoices)
@@ -312,7 +312,7 @@ namespace ZALVETIA.Machines.Minigame
                  // sector; these controllers are not kept.
                  foreach (var sectorIndex in userChoices)
                  {
-                     var restoreRotationController = CreateRotationController(MiniGameEngine.CurrentRound.Scene as SceneObject, wheelIndex++);
+                     var restoreRotationController = CreateRotationController(MiniGameEngine.CurrentRound.Scene, wheelIndex++);
                      if (restoreRotationController != null)
                      {
                          restoreRotationController.SetStoppedSector(sectorIndex);
@@ -377,7 +377,7 @@ namespace ZALVETIA.Machines.Minigame
         {
             if (MiniGameEngine.CurrentRound != null)
             {
-                var sound = MiniGameEngine.CurrentRound.Scene.BfSearch<SceneObject>(WHEEL_SPIN_SOUND);
+                var sound = MiniGameEngine.CurrentRound.Scene.BfSearch<GameComponent>(WHEEL_SPIN_SOUND);
                 string state = string.Format(STOP_STATE_PATTERN, wheelIndex + 1);
                 // Delays the stop sound so it ends when the wheel settles, e.g. a 2 s stopping
                 // time and a 0.5 s sound start it after 1.5 s.

@@ -9,10 +9,13 @@
 //                                    scatters anywhere give free spins (a free spin costs nothing);
 //                                    a test build's cheat forces a line win, the scatters or a
 //                                    bonus;
-//   POST /games/ID/bonus            {selection, action}: the pick of the bonus or scatter game that
-//                                    the last spin opened (a bonus level's values, a scatter game's
-//                                    possible wins), a random multiple of the last line bet;
-//                                    /games/ID/bonus/cancel drops it.
+//   POST /games/ID/bonus            {selection, action}: the bonus or scatter game that the last
+//                                    spin opened: its prizes (a bonus level's values, a scatter
+//                                    game's possible wins) are random multiples of the last line
+//                                    bet; action Start (or Play) tells it as it stands, any other
+//                                    picks the selection's prize; after the machine's bonus picks
+//                                    its state is Finished and it closes; /games/ID/bonus/cancel
+//                                    drops it.
 // A refused request (unknown bet, too few coins) is 400 with {error}. One player; the state lives
 // in memory for the server's life.
 using System;
@@ -74,7 +77,9 @@ namespace StandIns
             app.MapPost("/games/{id:int}/bonus", Bonus);
             app.MapPost("/games/{id:int}/bonus/cancel", c =>
             {
-                State(GameId(c)).BonusOpen = false;
+                var state = State(GameId(c));
+                state.BonusOpen = false;
+                state.BonusValues = null;
                 return Task.CompletedTask;
             });
         }
@@ -275,29 +280,57 @@ namespace StandIns
 
         private async Task Bonus(HttpContext context)
         {
+            var configuration = Configuration(GameId(context));
             var state = State(GameId(context));
-            var selection = (int?)(await ReadJson(context.Request))["selection"] ?? 0;
+            var request = await ReadJson(context.Request);
+            var selection = (int?)request["selection"] ?? 0;
+            var action = (string)request["action"];
             JObject answer = null;
             lock (_lock)
             {
                 if (state.BonusOpen)
                 {
-                    var values = Enumerable.Range(0, 3).Select(_ => _random.Next(1, 11) * Math.Max(1, state.LastBet)).ToList();
-                    var amount = values[Math.Clamp(selection, 0, values.Count - 1)];
-                    state.BonusOpen = false;
-                    _balance += amount;
+                    if (state.BonusValues == null)
+                    {
+                        // The bonus's prizes are drawn when it is first asked for, one per item to pick.
+                        state.BonusValues = Enumerable.Range(0, Math.Max(3, configuration.BonusPicks))
+                            .Select(_ => _random.Next(1, 11) * Math.Max(1, state.LastBet)).ToList();
+                        state.BonusPicksLeft = configuration.BonusPicks;
+                        state.BonusAmount = 0;
+                    }
+
+                    long levelAmount = 0;
+                    // Start (or Play, a restore) tells the bonus as it stands; a selection picks.
+                    if (action != "Start" && action != "Play")
+                    {
+                        levelAmount = state.BonusValues[Math.Clamp(selection, 0, state.BonusValues.Count - 1)];
+                        state.BonusAmount += levelAmount;
+                        _balance += levelAmount;
+                        state.BonusPicksLeft--;
+                    }
+
+                    var values = state.BonusValues;
+                    var finished = state.BonusPicksLeft <= 0;
                     answer = new JObject
                     {
                         ["userSelection"] = selection,
                         ["userChoices"] = new JArray(selection),
                         ["values"] = new JArray(values),
                         ["possibleWins"] = new JArray(values),
+                        ["zIcons"] = new JArray(values.Select((v, i) => new JObject { ["position"] = i, ["value"] = v })),
                         ["fatures"] = new JArray(),
-                        ["amount"] = amount,
-                        ["levelAmount"] = amount,
-                        ["totalWin"] = amount,
-                        ["bonusMaxLevel"] = 1
+                        ["amount"] = state.BonusAmount,
+                        ["levelAmount"] = levelAmount,
+                        ["totalWin"] = state.BonusAmount,
+                        ["totalbet"] = state.LastBet,
+                        ["bonusMaxLevel"] = configuration.BonusPicks,
+                        ["bonusState"] = finished ? "Finished" : "Bonus"
                     };
+                    if (finished)
+                    {
+                        state.BonusOpen = false;
+                        state.BonusValues = null;
+                    }
                 }
             }
 
@@ -322,6 +355,9 @@ namespace StandIns
             public int FreeSpinsTotal;
             public long FreeSpinsAmount;
             public bool BonusOpen;
+            public List<long> BonusValues;
+            public int BonusPicksLeft;
+            public long BonusAmount;
         }
     }
 }

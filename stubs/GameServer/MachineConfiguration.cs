@@ -28,6 +28,9 @@ namespace StandIns
         public int ScattersForFreeSpins = 3;
         public int FreeSpinsWon = 10;
 
+        /// <summary>The picks a bonus game gives before it closes.</summary>
+        public int BonusPicks = 1;
+
         /// <summary>
         /// The configuration the server holds for a machine: five reels of three rows, nine icons and
         /// a scatter (10) on strips shuffled by the machine's id, 20 lines.

@@ -15,7 +15,7 @@ using Slots.Common.Plugin;
 using Vector2D = Evtero.Vector2D;
 using Evtero.Scene.V3.Widgets;
 using Evtero.Ext;
-using ReelsEngine;
+using ZALVETIA.Machines.Minigame.ReferenceMiniGame;
 
 namespace ZALVETIA.Machines.Minigame.MiniGame122
 {

@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using Evtero;
+using Evtero.Content;
+using Evtero.Platform.Null;
+using Evtero.Scene.V3;
+using Evtero.Scene.V3.Widgets;
+using Evtero.Threading;
+using MinigameEngine.Infrastructure.Executor.Extensions;
+using Slots.Common;
+using Slots.Common.API.Model.Machine;
+using Slots.Common.Machines;
+using Slots.Common.Network.ApiRequests;
+using Slots.Common.Plugin;
+using StandIns;
+
+namespace Machines.Tests
+{
+    /// <summary>
+    /// What the slot hands a mini game, on the engine's null platform: the game, its loop (the
+    /// test thread runs it), the stand-in game server with a bonus opened by a spin, and the
+    /// mini game's package (its config and blank placeholder scenes that hold only the nodes the
+    /// game looks up: a scene file names one node a line, "button ID" or "node ID").
+    /// </summary>
+    public sealed class MiniGameHost : IDisposable
+    {
+        private readonly string _folder = Directory.CreateTempSubdirectory("minigame").FullName;
+        private readonly NullPlatform _platform;
+        private readonly ThreadSyncContext _loop;
+
+        static MiniGameHost()
+        {
+            ContentTypeReaderManager.DefaultManager.AddReader<AbstractNode>(new PlaceholderSceneReader());
+        }
+
+        public MiniGameHost()
+        {
+            _platform = new NullPlatform(new NullPlatformOptions { CurrentDirectory = _folder });
+            _loop = (ThreadSyncContext)SynchronizationContext.Current;
+            Game = new SlotsGame(_platform);
+            SynchronizationContext.SetSynchronizationContext(null);
+        }
+
+        public SlotsGame Game { get; }
+
+        public GameServer Server { get; private set; }
+
+        public IGameService GameService { get; private set; }
+
+        public IRequestFacade Requests { get; } = new RequestFacade();
+
+        /// <summary>The machine's package: its files by their paths.</summary>
+        public void WritePackage(int subGameId, IDictionary<string, string> files)
+        {
+            using var zip = ZipFile.Open(Path.Combine(_folder, $"game{subGameId}.zip"), ZipArchiveMode.Create);
+            foreach (var file in files)
+            {
+                using var writer = new StreamWriter(zip.CreateEntry(file.Key, CompressionLevel.NoCompression).Open());
+                writer.Write(file.Value);
+            }
+        }
+
+        /// <summary>Starts the game server and wins the machine's bonus with a spin.</summary>
+        public async Task OpenBonusAsync(int subGameId, int picks)
+        {
+            Server = await GameServer.StartAsync(0, subGameId);
+            Server.Configuration(subGameId).BonusPicks = picks;
+            GameService = new GameService(Server.Url, () => new HttpClient());
+            var start = await GameService.StartGameAsync(subGameId);
+            var bet = start.gameFeatures.First(f => f.type == "Bet");
+            await GameService.SpinAsync<SpinResult>(subGameId, bet.id, (long)bet.value, 1, null, ApiRequest.Cheat.Bonus);
+        }
+
+        /// <summary>Runs the game loop (what other threads hand to the game thread, and frames) until done.</summary>
+        public void RunUntil(Func<bool> done, string what)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(20);
+            while (!done())
+            {
+                Assert.True(DateTime.UtcNow < deadline, "timed out waiting until " + what);
+                _loop.Process();
+                Game.Update(new GameTime(1, TimeSpan.FromMilliseconds(50), TimeSpan.FromMilliseconds(16)));
+                System.Threading.Thread.Sleep(5);
+            }
+        }
+
+        /// <summary>Clicks the button once the round has enabled it.</summary>
+        public void Click(Func<ContainerNode> scene, string id)
+        {
+            ButtonNode button = null;
+            RunUntil(() => (button = scene()?.FindByUniqueId(id, '.') as ButtonNode) != null && !button.Disabled, id + " can be clicked");
+            button.DoClick();
+        }
+
+        public void Dispose()
+        {
+            Server?.DisposeAsync().AsTask().Wait();
+            Game.Dispose();
+            _platform.Dispose();
+            Directory.Delete(_folder, true);
+        }
+
+        /// <summary>The host's request facade: a failed call is tried again.</summary>
+        private sealed class RequestFacade : IRequestFacade
+        {
+            public async Task<T> CallAndRepeatWhileFails<T>(Func<Task<T>> call, CancellationToken token = default)
+            {
+                for (var attempt = 1; ; attempt++)
+                {
+                    try
+                    {
+                        return await call();
+                    }
+                    catch (HttpRequestException) when (attempt < 3 && !token.IsCancellationRequested)
+                    {
+                    }
+                }
+            }
+
+            public Task<T> SafeCall<T>(Func<Task<T>> call, CancellationToken token = default) => call();
+        }
+
+        /// <summary>Builds a placeholder scene: a container holding the nodes its file names.</summary>
+        private sealed class PlaceholderSceneReader : IContentTypeReader<AbstractNode>
+        {
+            public object ReadObject(TypeReaderContext context, object instance) => ReadType(context, instance);
+
+            public AbstractNode ReadType(TypeReaderContext context, object instance)
+            {
+                var game = context.Support.Game;
+                var root = new ContainerNode(game) { Id = "root" };
+                foreach (var line in new StreamReader(context.Stream).ReadToEnd().Split('\n').Select(l => l.Trim().Split(' ')).Where(l => l.Length == 2))
+                {
+                    AbstractNode node = line[0] == "button" ? new ButtonNode(game) : new ContainerNode(game);
+                    node.Id = line[1];
+                    root.AddChild(node);
+                }
+                return root;
+            }
+        }
+    }
+}

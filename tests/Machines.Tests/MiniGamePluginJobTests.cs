@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using System.Linq;
+using Evtero.Scene.V3;
+using Slots.Common;
+using Slots.Common.Machines;
+using ZALVETIA.Machines.Minigame;
+
+namespace Machines.Tests
+{
+    public class MiniGamePluginJobTests
+    {
+        private const string Config =
+            "<MiniGame name=\"cats\"><Rounds>" +
+            "<Round name=\"intro\" scene=\"bonus/intro.object\"><Components><Component type=\"ButtonSet\" sendValue=\"GoToNextRound\"><Template value=\"start\" count=\"1\"/></Component></Components></Round>" +
+            "<Round name=\"cats\" scene=\"bonus/cats.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"cat_{0}\" count=\"3\"/></Component></Components></Round>" +
+            "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"collect\" count=\"1\"/></Component></Components></Round>" +
+            "</Rounds></MiniGame>";
+
+        [Fact]
+        public void AMiniGameStartsFromTheBonusPlaysItsRoundsOnTheServersAnswersAndReportsItsWin()
+        {
+            using var host = new MiniGameHost();
+            host.WritePackage(39, new Dictionary<string, string>
+            {
+                ["bonus/config.xml"] = Config,
+                ["bonus/intro.object"] = "button start",
+                ["bonus/cats.object"] = "button cat_0\nbutton cat_1\nbutton cat_2",
+                ["bonus/win.object"] = "button collect"
+            });
+            host.OpenBonusAsync(39, picks: 3).Wait();
+            var balance = host.Server.Balance;
+
+            var game = new MiniGame39(host.GameService, new MinigameStartParams { SubGameId = 39, SceneVersion = ContentSystem.Scenes.SceneVersion.V3 }, host.Game);
+            var closed = 0;
+            var reported = new List<double>();
+            game.CloseRequest += (s, e) => closed++;
+            game.PointsChanged += (s, e) => reported.Add(e.Count);
+            var created = game.CreateAsync(default, host.Requests, new EventAggregator());
+            host.RunUntil(() => created.IsCompleted, "the game is made");
+            created.Wait();
+            game.Start();
+
+            ContainerNode Round() => (ContainerNode)((ContainerNode)game.Scene).Children.LastOrDefault();
+            host.Click(Round, "start");
+            foreach (var cat in new[] { "cat_2", "cat_0", "cat_1" })
+            {
+                host.Click(Round, cat);
+            }
+            host.Click(Round, "collect");
+            host.RunUntil(() => closed == 1, "the game asks to close");
+            game.Stop();
+
+            var won = host.Server.Balance - balance;
+            Assert.True(won > 0);
+            Assert.Equal(won, game.ResultingWin);
+            Assert.Equal(new[] { (double)won }, reported);
+            game.Dispose();
+        }
+    }
+}
