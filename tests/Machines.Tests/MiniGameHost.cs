@@ -36,6 +36,8 @@ namespace Machines.Tests
 
         static MiniGameHost()
         {
+            // The device's native libraries as the platform binds them at its start (the XML reader's among them).
+            Evtero.Internal.NativeBindings.NativeInitializer.Initialize();
             ContentTypeReaderManager.DefaultManager.AddReader<AbstractNode>(new PlaceholderSceneReader());
         }
 

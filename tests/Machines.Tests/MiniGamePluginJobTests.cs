@@ -42,9 +42,15 @@ namespace Machines.Tests
 
             ContainerNode Round() => (ContainerNode)((ContainerNode)game.Scene).Children.LastOrDefault();
             host.Click(Round, "start");
+            var picked = balance;
             foreach (var cat in new[] { "cat_2", "cat_0", "cat_1" })
             {
                 host.Click(Round, cat);
+                // The player picks again once the pick's prize is shown.
+                host.RunUntil(() => host.Server.Balance > picked, cat + " is answered");
+                picked = host.Server.Balance;
+                var shown = System.DateTime.UtcNow.AddMilliseconds(300);
+                host.RunUntil(() => System.DateTime.UtcNow > shown, cat + "'s prize is shown");
             }
             host.Click(Round, "collect");
             host.RunUntil(() => closed == 1, "the game asks to close");
