@@ -130,6 +130,26 @@ namespace ZALVETIA.Machines.Shared
                 (CoordinateSystem.Height - size.Height) * 0.5f);
         }
 
+        /// <summary>Puts the scene's middle on the middle of the whole coordinate system, its part outside the drawn one included.</summary>
+        public static void CenterSceneFullPosition(GameComponent scene)
+        {
+            var size = scene.GetSize();
+            scene.GetTransformModel().Position = new Vector2D(CoordinateSystem.X + (CoordinateSystem.Width - size.Width) * 0.5f,
+                CoordinateSystem.Y + (CoordinateSystem.Height - size.Height) * 0.5f);
+        }
+
+        /// <summary>On the iPad layout, scales a popup laid out for the drawn 768 rows to the coordinate system's height.</summary>
+        public static void AddIpadScale(this Evtero.Models.TransformModel model)
+        {
+            if (!IsIPad)
+            {
+                return;
+            }
+
+            var scale = CoordinateSystem.Height / 768f;
+            model.Scale = new Vector2D(model.Scale.X * scale, model.Scale.Y * scale);
+        }
+
         /// <summary>Moves a scene laid out from the drawn part's corner to the coordinate system's corner.</summary>
         public static void FixSlotCoordinateSystemPosition(this GameComponent scene)
         {

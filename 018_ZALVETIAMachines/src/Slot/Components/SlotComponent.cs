@@ -31,6 +31,9 @@ namespace ZALVETIA.Machines.Slot.Components
         /// <summary>The spin response before it.</summary>
         protected SpinResponse PreviousResponse => GameStateMachine?.MakeRequest.PreviousResponse;
 
+        /// <summary>The last spin the slot shows: the current response, else (before the first spin) the start response's spin.</summary>
+        protected SpinResponse LastResponse => CurrentResponse ?? MachineEnvironment?.ResponseWrapper?.REStartGameResponse?.SpinResponse;
+
         protected Game Game => MachineEnvironment?.Game;
 
         /// <summary>The server's last spin result.</summary>

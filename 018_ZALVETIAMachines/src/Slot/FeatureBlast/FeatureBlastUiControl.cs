@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Evtero.Ext;
+using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;

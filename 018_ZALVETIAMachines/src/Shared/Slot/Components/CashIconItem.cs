@@ -30,7 +30,7 @@ namespace ZALVETIA.Machines.Shared.Slot.Components
             var text = Prefix + (long)GetTotalPrice(bet);
             foreach (var node in Texts)
             {
-                node.Text = text;
+                node.TextRenderer.Text = text;
             }
         }
 

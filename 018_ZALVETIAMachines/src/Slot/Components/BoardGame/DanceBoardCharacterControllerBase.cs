@@ -47,7 +47,7 @@ namespace ZALVETIA.Machines.Slot.Components.BoardGame
         /// <summary>Plays the win of the point the character stands on.</summary>
         public virtual Task WinAsync()
         {
-            return CharacterObject.StartActionAsync(CurrentPosition.GetWinAction());
+            return ActionExtensions.StartActionAsync(CharacterObject, CurrentPosition.GetWinAction());
         }
 
         /// <summary>The character's walk animation for one step, forward or back along the board.</summary>

@@ -42,7 +42,7 @@ namespace ZALVETIA.Machines.Slot.Components.Bonus
         {
             // Writes to whatever response is current when the event arrives; it assumes one exists
             // at that moment.
-            _spinResponseProvider.Current.WinType = ExtraWinType.NONE;
+            _spinResponseProvider.Current.WinType = "NONE";
         }
     }
 }

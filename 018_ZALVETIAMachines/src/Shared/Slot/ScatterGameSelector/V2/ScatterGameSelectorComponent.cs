@@ -193,7 +193,7 @@ namespace ZALVETIA.Machines.Shared.Slot.ScatterGameSelector.V2
             response.FreeSpins.Count = totalSpins;
             response.FreeSpins.IsBegin = true;
             MachineEnvironment.EventAggregator.SendMessageAsync(new UpdateCount(totalSpins, totalSpins));
-            MachineEnvironment.EventAggregator.SendMessageAsync(new Recovery(totalSpins, totalSpins, 0, gameSelected.SelectedInfo.Id));
+            MachineEnvironment.EventAggregator.SendMessageAsync(new ReelsEngine.EventArgs.FreeSpins.Recovery(totalSpins, totalSpins, 0, gameSelected.SelectedInfo.Id));
             GameStateMachine.DoStart(response);
         }
 
@@ -203,7 +203,7 @@ namespace ZALVETIA.Machines.Shared.Slot.ScatterGameSelector.V2
         /// </summary>
         protected virtual void StartRespins(GameSelected gameSelected, SpinResponse response)
         {
-            MachineEnvironment.EventAggregator.SendMessageAsync(new Start(new Awaiter(), response.ReSpinCount, response.ReSpinCount));
+            MachineEnvironment.EventAggregator.SendMessageAsync(new ReelsEngine.EventArgs.ReSpins.Start(new Awaiter(), response.ReSpinCount, response.ReSpinCount));
             GameStateMachine.Resume();
         }
     }
