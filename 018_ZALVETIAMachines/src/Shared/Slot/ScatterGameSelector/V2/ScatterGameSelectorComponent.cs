@@ -193,7 +193,7 @@ namespace ZALVETIA.Machines.Shared.Slot.ScatterGameSelector.V2
             response.FreeSpins.Count = totalSpins;
             response.FreeSpins.IsBegin = true;
             MachineEnvironment.EventAggregator.SendMessageAsync(new UpdateCount(totalSpins, totalSpins));
-            MachineEnvironment.EventAggregator.SendMessageAsync(new ReelsEngine.EventArgs.FreeSpins.Recovery(totalSpins, totalSpins, 0, gameSelected.SelectedInfo.Id));
+            MachineEnvironment.EventAggregator.SendMessageAsync(new ReelsEngine.EventArgs.FreeSpins.Recovery(totalSpins, totalSpins, 0, gameSelected.SelectedInfo.Id, response.IncreasingFreeSpinMultiplier));
             GameStateMachine.DoStart(response);
         }
 
