@@ -1,4 +1,8 @@
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
 using ReelsEngine.BaseGame.ReelNetAPI;
+using Slots.Common.API.Model.Machine;
 
 namespace ZALVETIA.Machines.Slot
 {
@@ -12,6 +16,14 @@ namespace ZALVETIA.Machines.Slot
         public static bool IsScatterTypeMinigame(this SpinResponse response)
         {
             return response.IsScatter && response.ScatterType == MiniGameScatterType;
+        }
+
+        /// <summary>The progressives' states the response carries (as the server's objects or as read from its JSON).</summary>
+        public static List<ProgressiveState> ProgressiveStates(SpinResponse response)
+        {
+            return response.ProgressiveStates?.Cast<object>()
+                .Select(state => state as ProgressiveState ?? JObject.FromObject(state).ToObject<ProgressiveState>())
+                .ToList() ?? new List<ProgressiveState>();
         }
     }
 }

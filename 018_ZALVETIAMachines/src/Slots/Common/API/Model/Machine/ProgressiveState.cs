@@ -11,6 +11,13 @@ namespace Slots.Common.API.Model.Machine
 
         public int id;
         public bool active;
+
+        /// <summary>The slot's progress bar reads the active flag under this name.</summary>
+        public bool isActive
+        {
+            get => active;
+            set => active = value;
+        }
         public int currentProgress;
         public int progressiveSize;
         public double coinsPrizePool;
