@@ -107,6 +107,20 @@ namespace ZALVETIA.Machines.Shared
             return new DisposableValueSource<IStorage>(null);
         }
 
+        /// <summary>A machine's package (see GetPackageStorage; named with or without ".zip") as content: each of its folders
+        /// that holds files is a node keyed by its path ("slot", "slot/popups"), built by the content system; null when no
+        /// storage holds the package.</summary>
+        public static ContentSystem.IContentProvider GetContentProvider(this Game game, string packageName)
+        {
+            var package = GetPackageStorage(game.Platform, packageName.EndsWith(".zip") ? packageName : packageName + ".zip");
+            if (package.Value == null)
+            {
+                return null;
+            }
+            var root = new ContentSystem.ContentHierarchyBuilder(new ContentSystem.ContentBuilder(game)).Build((IFileStorage)package.Value);
+            return new ContentSystem.ContentProvider(new ContentSystem.ContentHierarchy(root, package.Dispose));
+        }
+
         /// <summary>One file of a machine's package; its value is null when the package or the file is missing.</summary>
         public static DisposableValueSource<Stream> GetPackageStorageStream(IPlatform platform, string packageName, string path)
         {
