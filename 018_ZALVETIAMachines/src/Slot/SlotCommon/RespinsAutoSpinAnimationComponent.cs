@@ -4,9 +4,9 @@ using Slots.Common;
 using Slots.Common.StagesBase;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
-using ZALVETIA.Machines.Core.ReelNetAPI;
-using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
-using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions;
+using ReelsEngine.BaseGame.GameStateMachine;
+using ReelsEngine.BaseGame.ReelNetAPI;
+using ZALVETIA.Machines.Slot.RespinsSlot;
 
 namespace ZALVETIA.Machines.Slot.SlotCommon
 {
@@ -16,7 +16,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
     /// </summary>
     internal class RespinsAutoSpinAnimationComponent : AutoSpinAnimationComponent
     {
-        private IRespinsStateMachine<SpinResponse> _stateMachine;
+        private RespinsStateMachine<SpinResponse> _stateMachine;
 
         public RespinsAutoSpinAnimationComponent(FooterComponent footerComponent, IFaceliftFeatureChecker faceliftFeatureChecker, IGameSession gameSession, IStageHolder stageHolder)
             : base(footerComponent, faceliftFeatureChecker, gameSession, stageHolder)
@@ -27,9 +27,9 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         /// Caches the respin state machine so the Create overrides can reach EndRespinsToIdle; they
         /// depend on this having run first.
         /// </summary>
-        protected override IGameStateMachine<SpinResponse> GetStateMachineInternal()
+        protected override GameStateMachine<SpinResponse> GetStateMachineInternal()
         {
-            return _stateMachine = MachineEnvironment.GetGameStateMachine<IRespinsStateMachine<SpinResponse>>();
+            return _stateMachine = MachineEnvironment.GetGameStateMachine<RespinsStateMachine<SpinResponse>>();
         }
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         protected override void CreateAutoSpinAnimation()
         {
             base.CreateAutoSpinAnimation();
-            ((ITransition)_stateMachine.EndRespinsToIdle).TransitionAction = ((ITransition)_gameStateMachine.RegularSpinToIdle).TransitionAction;
+            _stateMachine.EndRespinsToIdle.Action = _gameStateMachine.RegularSpinToIdle.Action;
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         protected override void CreateRegularSpinAnimation()
         {
             base.CreateRegularSpinAnimation();
-            ((ITransition)_stateMachine.EndRespinsToIdle).TransitionAction = ((ITransition)_gameStateMachine.RegularSpinToIdle).TransitionAction;
+            _stateMachine.EndRespinsToIdle.Action = _gameStateMachine.RegularSpinToIdle.Action;
         }
     }
 }

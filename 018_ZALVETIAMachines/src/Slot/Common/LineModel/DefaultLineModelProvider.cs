@@ -2,6 +2,7 @@ using Evtero.Components;
 using Evtero.Polyline;
 using Evtero.Scene.V2;
 using ReelsEngine.Lines;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Machines;
 
 namespace ZALVETIA.Machines.Slot.Common.LineModel

@@ -1,6 +1,6 @@
 using Evtero.Actions.Interval;
 
-namespace ZALVETIA.Machines.Slot.Actions.Lines
+namespace ZALVETIA.Machines.Slot.Actions
 {
     /// <summary>Waits the given milliseconds.</summary>
     public class DelayAction : EmptyIntervalAction
