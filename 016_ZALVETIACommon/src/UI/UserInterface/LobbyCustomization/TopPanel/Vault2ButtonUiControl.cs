@@ -1,4 +1,5 @@
 using Evtero.Ext;
+using Evtero.Utils;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
