@@ -44,6 +44,10 @@ namespace Evtero
 		{
 		}
 
+		public GameTimer(float milliseconds, IFramePulse pulse, TimerMode mode) : this((int)milliseconds, pulse, mode)
+		{
+		}
+
 		public GameTimer(int milliseconds, IFramePulse pulse, TimerMode mode = TimerMode.Single)
 		{
 			_interval = milliseconds;
