@@ -22,7 +22,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
                     // Column-major cell index: row + column * SlotRows. With 3 rows, column 2 and
                     // row 1 give 7.
                     int index = j + (i * slotParams.SlotRows);
-                    var iconComponent = icons.FindById(nameConvention.GetName(23));
+                    var iconComponent = icons.FindById(nameConvention.GetName(23, false));
                     // If the icon is not found, that cell is skipped and its key is never added to
                     // animIcons.
                     if (iconComponent != null)

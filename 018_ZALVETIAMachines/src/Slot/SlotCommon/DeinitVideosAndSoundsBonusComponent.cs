@@ -109,7 +109,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 
         private void AddIcon(IIconModel iconModel, int iconIndex)
         {
-            var icon = iconModel.Icon(iconIndex);
+            var icon = iconModel.Icon(iconIndex, true);
             if (icon == null)
                 return;
 

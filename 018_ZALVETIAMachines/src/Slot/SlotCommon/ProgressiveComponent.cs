@@ -424,7 +424,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             var specialIconSample = Shared.Utils.Load(_resourceFactory, _flyObjSceneName, _sceneVersion);
             if (specialIconSample != null)
             {
-                if (_sceneVersion == SceneVersion.Legacy)
+                if (_sceneVersion == SceneVersion.V2)
                 {
                     _gameScene.AddChild(specialIconSample);
                 }

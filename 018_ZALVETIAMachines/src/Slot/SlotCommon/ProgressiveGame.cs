@@ -9,6 +9,7 @@ using System.Linq;
 using Slots.Common.Machines;
 using Slots.Common.Utils;
 using ContentSystem.Scenes;
+using Evtero.Ext.Scene;
 
 namespace ZALVETIA.Machines.Slot.SlotCommon
 {
@@ -45,7 +46,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         {
             Scene = Shared.Utils.Load(resourceFactory, nameScene, version);
             // Legacy scenes use a fade object at 0.8 opacity, and other versions use a fader node.
-            _sceneFade = version == SceneVersion.Legacy ? (GameComponent) new FadeSceneObject(Scene.Game, 0.8f) : new FaderSceneNode(Scene.Game);
+            _sceneFade = version == SceneVersion.V2 ? (GameComponent) new FadeSceneObject(Scene.Game, 0.8f) : new FadeNode(Scene.Game, 0.8f);
             Scene.AddChild(_sceneFade);
 
             _totalWin = Scene.FindById<GameComponent>("totalwin");

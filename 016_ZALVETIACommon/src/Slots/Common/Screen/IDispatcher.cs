@@ -9,5 +9,13 @@ namespace Slots.Common.Screen
     public interface IDispatcher
     {
         Task ToGameThreadAsync(Action action);
+
+        /// <summary>Runs the function on the game's thread and hands back what it returned.</summary>
+        async Task<T> ToGameThreadAsync<T>(Func<T> function)
+        {
+            var result = default(T);
+            await ToGameThreadAsync(() => { result = function(); });
+            return result;
+        }
     }
 }
