@@ -9,6 +9,9 @@ namespace ZALVETIA.Machines.Slot
     /// <summary>What a spin's response tells beside its fields.</summary>
     public static class SpinResponseExtensions
     {
+        /// <summary>The trigger type of the feature that lists a slot's denominations (bet ids).</summary>
+        public const string DenominationFeatureType = "DENOMINATION";
+
         /// <summary>The server's scatter type of a scatter that opens a mini game.</summary>
         public const string MiniGameScatterType = "MINI_GAME";
 
@@ -24,6 +27,13 @@ namespace ZALVETIA.Machines.Slot
             return response.ProgressiveStates?.Cast<object>()
                 .Select(state => state as ProgressiveState ?? JObject.FromObject(state).ToObject<ProgressiveState>())
                 .ToList() ?? new List<ProgressiveState>();
+        }
+
+        /// <summary>The bet ids of the response's denomination feature, in its order; none where it has no such feature.</summary>
+        public static List<int> GetDenominationFeature(this SpinResponse response)
+        {
+            return response.Features?.FirstOrDefault(f => f.TriggerType == DenominationFeatureType)?.Values?
+                .Select(System.Convert.ToInt32).ToList() ?? new List<int>();
         }
     }
 }

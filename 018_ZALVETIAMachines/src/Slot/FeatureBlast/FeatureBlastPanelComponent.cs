@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
+using ZALVETIA.Machines.Slot.Events.FeatureBlastEvents;
 using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.MultiEngine.ActivityDetectors.FreeSpins;
 using ReelsEngine;
