@@ -10,8 +10,9 @@ namespace ContentSystem
     {
         /// <summary>
         /// The part of the longer path past the shorter one, whichever is given first, without
-        /// leading separators; e.g. ("/a/b/c", "/a") and ("/a", "/a/b/c") both give "b/c", and a
-        /// path with itself gives "". A path outside the other is returned as it is.
+        /// leading or trailing separators; e.g. ("/a/b/c/", "/a") and ("/a", "/a/b/c") both give "b/c"
+        /// (an archive's folders end in one), and a path with itself gives "". A path outside the
+        /// other is returned as it is.
         /// </summary>
         public static string GetSubPath(string path, string other)
         {
@@ -21,7 +22,7 @@ namespace ContentSystem
             if (!NormalizeSlashes(longer).StartsWith(NormalizeSlashes(shorter).TrimEnd('/'), StringComparison.Ordinal))
                 return longer;
 
-            return longer.Substring(shorter.Length).TrimStart('/', '\\');
+            return longer.Substring(shorter.Length).Trim('/', '\\');
         }
 
         public static string NormalizeSlashes(string path)

@@ -94,5 +94,40 @@ namespace Automation.Tests
             provider.UnregisterContent("a/b/extra", false);
             Assert.False(provider.Contains("a/b/extra"));
         }
+
+        private sealed class Bytes : Evtero.Utils.IStreamSource
+        {
+            private readonly byte[] _data;
+
+            public Bytes(byte[] data) => _data = data;
+
+            public Stream OpenStream() => new MemoryStream(_data, false);
+
+            public void Dispose() { }
+        }
+
+        [Fact]
+        public void APackagesFoldersBecomeNodesKeyedByTheirPathInTheArchive()
+        {
+            var zipped = new MemoryStream();
+            using (var zip = new ZipArchive(zipped, ZipArchiveMode.Create, true))
+            {
+                foreach (var name in new[] { "icon.txt", "slot/scene.txt", "slot/popups/win.txt", "sounds/only/beep.txt" })
+                    using (var entry = new StreamWriter(zip.CreateEntry(name, CompressionLevel.NoCompression).Open()))
+                        entry.Write(name);
+            }
+            using var package = new ZipStorage(new Evtero.Zip.ZipArchive(new Bytes(zipped.ToArray())), string.Empty);
+
+            using var provider = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(new ContentBuilder(_game)).Build(package), null));
+
+            using (var popups = provider.Get("slot/popups"))
+            {
+                Assert.Equal("slot", popups.Parent.Key);
+                Assert.Equal("", popups.Parent.Parent.Key);
+                Assert.Equal("slot/popups/win.txt", Encoding.UTF8.GetString(popups.ContentManager.Load<byte[]>("win.txt")));
+            }
+            Assert.False(provider.Contains("sounds"));
+            Assert.True(provider.Contains("sounds/only"));
+        }
     }
 }
