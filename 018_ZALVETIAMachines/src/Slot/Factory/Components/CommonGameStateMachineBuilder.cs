@@ -1,0 +1,51 @@
+using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
+using ZALVETIA.Machines.Slot.Footer;
+using ZALVETIA.Machines.Slot.SlotCommon;
+using ZALVETIA.Machines.Slot.SlotCommon.GameStateMachine;
+
+namespace ZALVETIA.Machines.Slot.Factory.Components
+{
+    /// <summary>
+    /// The component set of a machine played on the game state machine: the state machine that requests the spins
+    /// in place of the base game logic, the animations of its regular, scatter, free spins and bonus spins on its
+    /// transitions, auto spins heard from the footer, the slot's start animation, and the hooks for a machine's
+    /// experience and event senders.
+    /// </summary>
+    public class CommonGameStateMachineBuilder : CommonComponentsBuilder
+    {
+        protected override void BuildGameLogicComponent()
+        {
+            _components.Add(new NewGameStateMachineComponent());
+            _components.Add(new RegularSpinAnimationComponent());
+            _components.Add(new ScatterAnimationComponent());
+            _components.Add(new FreeSpinAnimationComponent());
+            _components.Add(new BonusAnimationComponent());
+        }
+
+        protected override void BuildGameLogicComponentListener()
+        {
+            _components.Add(new AutoSpinGameLogicComponentListener(FooterComponent));
+        }
+
+        protected override void BuildStartSlotAnimationComponent()
+        {
+            _components.Add(new StartSlotStateMachineAnimationComponent());
+        }
+
+        protected override void BuildExperienceAndEvenSendersComponents()
+        {
+            BuildExperienceComponent();
+            BuildEventSenders();
+        }
+
+        /// <summary>The machine's experience component; none unless it adds one.</summary>
+        protected virtual void BuildExperienceComponent()
+        {
+        }
+
+        /// <summary>The machine's senders of footer and popup events; none unless it adds them.</summary>
+        protected virtual void BuildEventSenders()
+        {
+        }
+    }
+}
