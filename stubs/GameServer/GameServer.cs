@@ -13,7 +13,8 @@
 //                                    spin opened: its prizes (a bonus level's values, a scatter
 //                                    game's possible wins) are random multiples of the last line
 //                                    bet; action Start (or Play) tells it as it stands, any other
-//                                    picks the selection's prize; after the machine's bonus picks
+//                                    picks the selection's prize (or one the server draws, a
+//                                    wheel's stop); after the machine's bonus picks
 //                                    its state is Finished and it closes; /games/ID/bonus/cancel
 //                                    drops it.
 // A refused request (unknown bet, too few coins) is 400 with {error}. One player; the state lives
@@ -293,7 +294,7 @@ namespace StandIns
                     if (state.BonusValues == null)
                     {
                         // The bonus's prizes are drawn when it is first asked for, one per item to pick.
-                        state.BonusValues = Enumerable.Range(0, Math.Max(3, configuration.BonusPicks))
+                        state.BonusValues = Enumerable.Range(0, Math.Max(configuration.BonusPrizes, configuration.BonusPicks))
                             .Select(_ => _random.Next(1, 11) * Math.Max(1, state.LastBet)).ToList();
                         state.BonusPicksLeft = configuration.BonusPicks;
                         state.BonusAmount = 0;
@@ -303,6 +304,11 @@ namespace StandIns
                     // Start (or Play, a restore) tells the bonus as it stands; a selection picks.
                     if (action != "Start" && action != "Play")
                     {
+                        if (configuration.BonusDrawnFrom > 0)
+                        {
+                            selection = _random.Next(Math.Min(configuration.BonusDrawnFrom, state.BonusValues.Count));
+                        }
+
                         levelAmount = state.BonusValues[Math.Clamp(selection, 0, state.BonusValues.Count - 1)];
                         state.BonusAmount += levelAmount;
                         _balance += levelAmount;
@@ -317,6 +323,7 @@ namespace StandIns
                         ["userChoices"] = new JArray(selection),
                         ["values"] = new JArray(values),
                         ["possibleWins"] = new JArray(values),
+                        ["icons"] = new JArray(values),
                         ["zIcons"] = new JArray(values.Select((v, i) => new JObject { ["position"] = i, ["value"] = v })),
                         ["fatures"] = new JArray(),
                         ["amount"] = state.BonusAmount,

@@ -31,6 +31,15 @@ namespace StandIns
         /// <summary>The picks a bonus game gives before it closes.</summary>
         public int BonusPicks = 1;
 
+        /// <summary>The prizes a bonus game holds (at least three, and one for each pick).</summary>
+        public int BonusPrizes = 3;
+
+        /// <summary>
+        /// When not 0, the server draws the prize a pick wins from this many first prizes (a wheel's
+        /// stop: the sector it names as the pick) instead of giving the prize the player picked.
+        /// </summary>
+        public int BonusDrawnFrom;
+
         /// <summary>
         /// The configuration the server holds for a machine: five reels of three rows, nine icons and
         /// a scatter (10) on strips shuffled by the machine's id, 20 lines.

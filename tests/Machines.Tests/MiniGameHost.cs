@@ -7,7 +7,9 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Evtero;
+using Evtero.Actions.Interval;
 using Evtero.Content;
+using Evtero.Fsm;
 using Evtero.Platform.Null;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
@@ -26,13 +28,15 @@ namespace Machines.Tests
     /// What the slot hands a mini game, on the engine's null platform: the game, its loop (the
     /// test thread runs it), the stand-in game server with a bonus opened by a spin, and the
     /// mini game's package (its config and blank placeholder scenes that hold only the nodes the
-    /// game looks up: a scene file names one node a line, "button ID" or "node ID").
+    /// game looks up: a scene file names one node a line, "button ID", "node ID" or "control ID"
+    /// with the states its state machine goes to).
     /// </summary>
     public sealed class MiniGameHost : IDisposable
     {
         private readonly string _folder = Directory.CreateTempSubdirectory("minigame").FullName;
         private readonly NullPlatform _platform;
         private readonly ThreadSyncContext _loop;
+        private uint _frame;
 
         static MiniGameHost()
         {
@@ -87,7 +91,8 @@ namespace Machines.Tests
             {
                 Assert.True(DateTime.UtcNow < deadline, "timed out waiting until " + what);
                 _loop.Process();
-                Game.Update(new GameTime(1, TimeSpan.FromMilliseconds(50), TimeSpan.FromMilliseconds(16)));
+                _frame++;
+                Game.Update(new GameTime(_frame, TimeSpan.FromMilliseconds(16 * _frame), TimeSpan.FromMilliseconds(16)));
                 System.Threading.Thread.Sleep(5);
             }
         }
@@ -137,10 +142,19 @@ namespace Machines.Tests
             {
                 var game = context.Support.Game;
                 var root = new ContainerNode(game) { Id = "root" };
-                foreach (var line in new StreamReader(context.Stream).ReadToEnd().Split('\n').Select(l => l.Trim().Split(' ')).Where(l => l.Length == 2))
+                foreach (var line in new StreamReader(context.Stream).ReadToEnd().Split('\n').Select(l => l.Trim().Split(' ')).Where(l => l.Length >= 2))
                 {
-                    AbstractNode node = line[0] == "button" ? new ButtonNode(game) : new ContainerNode(game);
+                    AbstractNode node = line[0] == "button" ? new ButtonNode(game) : line[0] == "control" ? new ControlNode(game) : new ContainerNode(game);
                     node.Id = line[1];
+                    if (node is ControlNode control && !(node is ButtonNode))
+                    {
+                        var states = new ExclusiveState();
+                        foreach (var id in line.Skip(2))
+                        {
+                            new ExclusiveState(states) { Id = id, EnterAction = new EmptyIntervalAction(100) };
+                        }
+                        control.StateMachine = states;
+                    }
                     root.AddChild(node);
                 }
                 return root;

@@ -126,7 +126,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
             token.ThrowIfCancellationRequested();
             StartBonusGameMessage = response;
             BonusGameState = _startParams.IsRestored ? BonusState.Restore : response.GetBonusState();
-            await Task.Run(() => CreateCore(response, ReadConfiguration()));
+            await Task.Run(() => ReadConfiguration(config => CreateCore(response, config)));
         }
 
         protected virtual Task<TResponse> StartRequestAsync(int bonusId)
@@ -135,16 +135,19 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
             return _gameService.BonusAsync<TResponse>(bonusId, _subGameId, action);
         }
 
-        private MiniGameConfiguration ReadConfiguration()
+        /// <summary>
+        /// Reads the rounds' configuration and makes the game with it while the XML stays open: the
+        /// configuration's sections are nodes of that document, read when the rounds are made.
+        /// </summary>
+        private void ReadConfiguration(Action<MiniGameConfiguration> create)
         {
-            MiniGameConfiguration config;
             using (Stream stream = _contentManager.OpenStream(GetConfigFileName()))
             using (var reader = new XmlMiniGameConfigurationReader(stream))
             {
-                config = reader.Read();
+                var config = reader.Read();
+                FixConfig(config);
+                create(config);
             }
-            FixConfig(config);
-            return config;
         }
 
         protected virtual string GetConfigFileName()
