@@ -84,6 +84,7 @@ namespace StandIns
                 ["download_lobby_icons"] = new JObject { ["icons_path"] = "icons/{0}/{1}.png" },
                 ["download_lobby_icons_cids"] = new JObject { ["icons_cid"] = 1 },
                 ["telemetry"] = new JObject { ["ram_enabled"] = false },
+                ["anr"] = new JObject { ["time_to_wait_ms"] = 5000, ["use_daemon_thread"] = true, ["attach_client_logs"] = true, ["attached_client_logs_max_symbols"] = 4000 },
                 ["other"] = new JObject
                 {
                     ["appboy_sdk_key_fcm"] = "local-appboy-key", ["appboy_sender_id"] = "local-sender",

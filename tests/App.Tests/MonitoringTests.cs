@@ -4,8 +4,13 @@ using System.Threading;
 using Android.OS;
 using EventStreaming;
 using Newtonsoft.Json.Linq;
+using Slots.Common;
+using Slots.Common.Config;
+using Slots.Common.FeatureChecker;
 using Slots.Common.Analytics.EventStreaming;
 using ZALVETIA.Android.Common;
+using ZALVETIA.Android.Common.ANRs;
+using ZALVETIA.Common.Analytics.ANRs.Settings;
 
 namespace App.Tests
 {
@@ -16,6 +21,11 @@ namespace App.Tests
             public readonly BlockingCollection<ESEventBase> Events = new BlockingCollection<ESEventBase>();
 
             public void Write(ESEventBase e) => Events.Add(e);
+        }
+
+        private sealed class FirstLobby : ILobbyV2Checker
+        {
+            public bool IsLobbyV2Enabled() => false;
         }
 
         [Fact]
@@ -34,6 +44,31 @@ namespace App.Tests
             Assert.Equal("monitoring_strict_mode", (string)json["event_type"]);
             Assert.Equal("thread", (string)json["type"]);
             Assert.Equal("CustomViolation", (string)json["violation_class"]);
+        }
+
+        [Fact]
+        public void AnrMonitoringStoresAMainThreadStallAndTheNextSessionReportsIt()
+        {
+            var settings = new AnrReportingSettings(new DynamicConfig(JObject.Parse("{anr: {time_to_wait_ms: 200}}"), "local"));
+            var mainThread = new Handler(Looper.MainLooper);
+            var session = new AnrMonitoringLifecycle(new RecordingEventStream(), settings, new EventAggregator(), new FirstLobby());
+            session.OnCreate();
+            session.OnStart();
+            session.OnResume();
+
+            var stalled = new ManualResetEventSlim();
+            mainThread.Post(() => Thread.Sleep(1000));
+            mainThread.Post(stalled.Set);
+            Assert.True(stalled.Wait(TimeSpan.FromSeconds(10)));
+            session.OnDestroy();
+
+            var eventStream = new RecordingEventStream();
+            new AnrMonitoringLifecycle(eventStream, settings, new EventAggregator(), new FirstLobby()).OnCreate();
+            Assert.True(eventStream.Events.TryTake(out var written, TimeSpan.FromSeconds(10)));
+            var json = JObject.FromObject(written);
+            Assert.Equal("monitoring_anr", (string)json["event_type"]);
+            Assert.Equal("OnResume", (string)json["activity_state"]);
+            Assert.True((double)json["not_responding_ms"] >= 200);
         }
     }
 }

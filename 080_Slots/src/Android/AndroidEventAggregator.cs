@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.Threading;
 using Core.Events;
 using Slots.Common;
+using Activity = Android.App.Activity;
 
 namespace Slots.Android
 {
