@@ -8,6 +8,7 @@ using Slots.Common;
 using Slots.Common.Config;
 using Slots.Common.DeepLinks;
 using Slots.Common.DeviceInfo;
+using Slots.Common.Sentry;
 using XLog;
 using XLog.Categories;
 using XLog.Formatters;
@@ -37,6 +38,11 @@ namespace ZALVETIA.Common.Bootstrapper
         public ILantavexDeviceInfo DeviceInfo { get; }
 
         /// <summary>
+        /// Where the dynamic config is read from (the launch's config_url).
+        /// </summary>
+        public string DynamicConfigUrl { get; set; }
+
+        /// <summary>
         /// The user settings kept on the device.
         /// </summary>
         public IKeyValueStorage Settings { get; }
@@ -54,7 +60,7 @@ namespace ZALVETIA.Common.Bootstrapper
         /// <summary>
         /// Crash reporting, when the platform has set one up.
         /// </summary>
-        protected SentryHandler SentryHandler { get; set; }
+        protected ISentryHandler SentryHandler { get; set; }
 
         public abstract Func<HttpClient> EarlyHttpClientFactory { get; }
 

@@ -1,0 +1,113 @@
+using System;
+using System.Net.Http;
+using Autofac;
+using Evtero;
+using HttpServer.AutomationApi.Plugins;
+using Newtonsoft.Json.Linq;
+using Slots.Common.Config;
+using Slots.Common.DeviceInfo;
+using XLog;
+using ZALVETIA.Common.BootstrapperModules;
+using ZALVETIA.Common.Utils;
+
+namespace ZALVETIA.Common.Bootstrapper
+{
+    /// <summary>
+    /// Builds the program's container when the game has initialized: the dynamic config (read from
+    /// the address the early bootstrapper was given), the early services, the program's and the
+    /// platform's services and modules; then creates the services that live from the start.
+    /// </summary>
+    public abstract class BootstrapperBase : IDisposable
+    {
+        protected static readonly Logger Log = LogManager.Default.GetLogger(nameof(BootstrapperBase));
+
+        protected readonly EarlyBootstrapper _earlyBootstrapper;
+
+        protected BootstrapperBase(EarlyBootstrapper earlyBootstrapper)
+        {
+            _earlyBootstrapper = earlyBootstrapper;
+        }
+
+        public IContainer Container { get; private set; }
+
+        public IDynamicConfig DynamicConfig { get; private set; }
+
+        protected ILantavexDeviceInfo DeviceInfo => _earlyBootstrapper.DeviceInfo;
+
+        protected abstract PlatformType GetPlatformType();
+
+        public void Run(BrivaRixGame game)
+        {
+            DynamicConfig = LoadDynamicConfig();
+            var builder = new ContainerBuilder();
+            _earlyBootstrapper.RegisterEarlyPlatformServices(builder, game, DynamicConfig);
+            RegisterPlatformServices(builder, game);
+            RegisterPlatformModules(builder, game);
+            Container = builder.Build();
+            CreateGlobalServices(Container, game);
+            Log.Info($"Container built for {GetPlatformType()} on stage {DynamicConfig.StageName}");
+        }
+
+        /// <summary>
+        /// The config of the stage that the address names last ("…/config/local").
+        /// </summary>
+        private IDynamicConfig LoadDynamicConfig()
+        {
+            var url = _earlyBootstrapper.DynamicConfigUrl;
+            if (string.IsNullOrEmpty(url))
+            {
+                Log.Warn("No dynamic config address given; the config is empty.");
+                return new DynamicConfig(null, null);
+            }
+
+            using (HttpClient client = _earlyBootstrapper.EarlyHttpClientFactory())
+            {
+                var json = client.GetStringAsync(url).ConfigureAwait(false).GetAwaiter().GetResult();
+                return new DynamicConfig(JObject.Parse(json), new Uri(url).Segments[^1].TrimEnd('/'));
+            }
+        }
+
+        /// <summary>
+        /// The game, how the player leaves it, and the automation plug-ins that a development build's
+        /// test server takes from the container.
+        /// </summary>
+        protected virtual void RegisterPlatformServices(ContainerBuilder builder, Game game)
+        {
+            builder.RegisterInstance(game).As<Game>().AsSelf().ExternallyOwned();
+            if (game is BrivaRixGame brivaRixGame && brivaRixGame.ApplicationExit != null)
+            {
+                builder.RegisterInstance(brivaRixGame.ApplicationExit).As<IApplicationExit>().ExternallyOwned();
+            }
+
+            builder.Register(c => new AutomationApi.V2.Plugins.EvteroTestPluginV2(c.Resolve<Game>())).As<ITestPlugin>();
+        }
+
+        /// <summary>
+        /// The program's modules; a platform adds its own after them (and its form of a module
+        /// replaces the common one's registrations).
+        /// </summary>
+        protected virtual void RegisterPlatformModules(ContainerBuilder builder, BrivaRixGame game)
+        {
+            builder.RegisterModule<TelraniaHttpModule>();
+        }
+
+        protected virtual void CreateGlobalServices(IContainer container, BrivaRixGame game)
+        {
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                Container?.Dispose();
+                Container = null;
+            }
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using Evtero;
+using Evtero.Platform;
+using ZALVETIA.Common.Utils;
+
+namespace ZALVETIA.Common.Bootstrapper
+{
+    /// <summary>
+    /// The game: once the engine has initialized it, the bootstrapper builds the program's
+    /// container (before the game's other listeners hear it is initialized); when the game exits,
+    /// the container goes with it.
+    /// </summary>
+    public class BrivaRixGame : GameV3
+    {
+        private readonly BootstrapperBase _bootstrapper;
+
+        public BrivaRixGame(IPlatform platform, BootstrapperBase bootstrapper, IApplicationExit applicationExit)
+            : base(platform)
+        {
+            _bootstrapper = bootstrapper;
+            ApplicationExit = applicationExit;
+            Initialized += () => _bootstrapper.Run(this);
+            Exited += OnTerminate;
+        }
+
+        /// <summary>
+        /// How the player leaves the game (registered in the container).
+        /// </summary>
+        public IApplicationExit ApplicationExit { get; }
+
+        protected virtual void OnTerminate()
+        {
+            _bootstrapper.Dispose();
+        }
+    }
+}
