@@ -134,6 +134,11 @@ namespace Android.Webkit
     }
 
     [Register("android/webkit/WebView", DoNotGenerateAcw = true)]
+    public class WebSettings : Java.Lang.Object
+    {
+        public string UserAgentString { get; set; } = "Mozilla/5.0 (Linux; Android 13) AppleWebKit/537.36 (KHTML, like Gecko) Mobile";
+    }
+
     public class WebView : ViewGroup
     {
         const int MaxRedirects = 20;
@@ -151,6 +156,9 @@ namespace Android.Webkit
 
         public string Url { get; private set; }
 
+        /// <summary>The view's settings; its user agent goes with each page it loads.</summary>
+        public WebSettings Settings { get; } = new WebSettings();
+
         public void SetWebViewClient(WebViewClient client) => this.client = client ?? new WebViewClient();
         public void SetWebChromeClient(WebChromeClient client) => WebChromeClient = client;
         public WebChromeClient WebChromeClient { get; private set; }
@@ -165,7 +173,9 @@ namespace Android.Webkit
             var request = new WebResourceRequest(url, isRedirect);
             Task.Run(async () => {
                 try {
-                    var response = await http.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
+                    using var message = new HttpRequestMessage(HttpMethod.Get, url);
+                    message.Headers.TryAddWithoutValidation("User-Agent", Settings.UserAgentString);
+                    var response = await http.SendAsync(message, HttpCompletionOption.ResponseHeadersRead);
                     main.Post(() => Loaded(request, response, load, redirects));
                 } catch (Exception e) when (e is HttpRequestException || e is InvalidOperationException || e is TaskCanceledException || e is UriFormatException) {
                     var code = e is TaskCanceledException ? ClientError.Timeout
