@@ -52,5 +52,24 @@ namespace EngineCore.Tests
 			inner.Update(Frame(2));
 			Assert.Equal(1, innerMasks.ModelsCount);
 		}
+
+		[Fact]
+		public void BreadthFirstSearchFindsTheNearestMatchOfTheType()
+		{
+			using var game = NewGame();
+			var root = new SceneObject(game) { Id = "root" };
+			var deep = new SceneObject(game);
+			var deeper = new SceneObject(game) { Id = "sound" };
+			var near = new SceneObject(game) { Id = "sound" };
+			root.AddChild(deep);
+			deep.AddChild(deeper);
+			root.AddChild(near);
+
+			// A depth-first walk would meet the deeper one first.
+			Assert.Same(near, root.BfSearch<SceneObject>("sound"));
+			Assert.Same(root, root.BfSearch<SceneObject>("root"));
+			Assert.Null(root.BfSearch<string>("sound"));
+			Assert.Null(deep.BfSearch<SceneObject>("none"));
+		}
 	}
 }

@@ -507,6 +507,26 @@ namespace Evtero.Scene.V2
 		}
 
 		/// <summary>
+		/// The nearest object with the id that is of type T: this one, then the tree below it level
+		/// by level.
+		/// </summary>
+		public T BfSearch<T>(string id) where T : class
+		{
+			var queue = new Queue<SceneObject>();
+			queue.Enqueue(this);
+			while (queue.Count > 0)
+			{
+				var sceneObject = queue.Dequeue();
+				if (sceneObject.Id == id && sceneObject is T found)
+					return found;
+				var children = sceneObject._components.All;
+				for (int i = 0; i < children.Count; i++)
+					queue.Enqueue(children[i]);
+			}
+			return null;
+		}
+
+		/// <summary>
 		/// The first object with the id that is of type T, parents before children.
 		/// </summary>
 		public T FindById<T>(string id) where T : class

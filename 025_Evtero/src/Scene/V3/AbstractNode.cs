@@ -232,6 +232,26 @@ namespace Evtero.Scene.V3
 		}
 
 		/// <summary>
+		/// The nearest node with the id that is of type T: this one, then the tree below it level
+		/// by level.
+		/// </summary>
+		public T BfSearch<T>(string id) where T : class
+		{
+			var queue = new Queue<AbstractNode>();
+			queue.Enqueue(this);
+			while (queue.Count > 0)
+			{
+				var node = queue.Dequeue();
+				if (node.Id == id && node is T found)
+					return found;
+				var children = node.Children;
+				for (int i = 0; i < children.Count; i++)
+					queue.Enqueue(children[i]);
+			}
+			return null;
+		}
+
+		/// <summary>
 		/// The first node with the id that is of type T, parents before children.
 		/// </summary>
 		public T FindById<T>(string id) where T : class
