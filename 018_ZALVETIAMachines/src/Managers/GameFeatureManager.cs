@@ -69,9 +69,9 @@ namespace ZALVETIA.Machines.Managers
             Feature = AvailableBets.FirstOrDefault();
         }
 
-        public double GetBetValue(int betId)
+        public long GetBetValue(int betId)
         {
-            return _bets.FirstOrDefault(b => b.Id == betId)?.Value ?? 0;
+            return (long)(_bets.FirstOrDefault(b => b.Id == betId)?.Value ?? 0);
         }
 
         public void SetFeatureId(int betId)

@@ -32,6 +32,14 @@ namespace ZALVETIA.Machines.Shared
                 : resourceFactory.Load<SceneObject>(path);
         }
 
+        /// <summary>Loads a scene file of the slot's scene version, owned by the given owner.</summary>
+        public static GameComponent Load(IResourceFactory resourceFactory, string path, object owner, SceneVersion sceneVersion)
+        {
+            return sceneVersion == SceneVersion.V3
+                ? (GameComponent)resourceFactory.Load<AbstractNode>(path, owner)
+                : resourceFactory.Load<SceneObject>(path, owner);
+        }
+
         public static void SetVisibility(GameComponent component, bool visible)
         {
             if (component != null)

@@ -57,6 +57,26 @@ namespace ZALVETIA.Machines.Slot.CheatArea
         /// </summary>
         protected abstract int GetReelIndex(int engine, Touch touch);
 
+        /// <summary>
+        /// A swipe or a long touch is told to the listeners; a tap picks the outcome of the touched
+        /// reel column.
+        /// </summary>
+        protected void ProcessTouch(int engine, AbstractTouchEvent e)
+        {
+            switch (e)
+            {
+                case SwipeEvent _:
+                    Swipe();
+                    break;
+                case LongTouchEvent _:
+                    LongTouch();
+                    break;
+                case TapEvent tap:
+                    OnActivateCheat(engine, tap.Touch);
+                    break;
+            }
+        }
+
         private void OnActivateCheat(int engine, Touch touch)
         {
             LastCheat = GetCheat(GetReelIndex(engine, touch));

@@ -9,6 +9,7 @@ using ZALVETIA.Machines.Slot.Common.Infra;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
+using ZALVETIA.Machines.Slot.Events.ReelsEvents;
 using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.Factory.Components;
 using ZALVETIA.Machines.Slot.Footer;

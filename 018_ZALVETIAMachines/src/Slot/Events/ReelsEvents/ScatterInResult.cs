@@ -1,0 +1,7 @@
+namespace ZALVETIA.Machines.Slot.Events.ReelsEvents
+{
+    /// <summary>The spin's answer brings a scatter.</summary>
+    public class ScatterInResult
+    {
+    }
+}
