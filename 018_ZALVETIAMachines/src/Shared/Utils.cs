@@ -40,6 +40,15 @@ namespace ZALVETIA.Machines.Shared
                 : resourceFactory.Load<SceneObject>(path, owner);
         }
 
+        /// <summary>An object's flight to another's position, on scene objects or on nodes as the slot's scene version is.</summary>
+        public static Evtero.Actions.Interval.InterpolateIntervalAction<Vector2D> CreateMoveToObject(GameComponent source, GameComponent target,
+            SceneVersion sceneVersion)
+        {
+            return sceneVersion == SceneVersion.V3
+                ? new MoveToObjectV3((AbstractNode)source, (AbstractNode)target)
+                : (Evtero.Actions.Interval.InterpolateIntervalAction<Vector2D>)new Evtero.Ext.MoveToObject((SceneObject)source, (SceneObject)target);
+        }
+
         public static void SetVisibility(GameComponent component, bool visible)
         {
             if (component != null)
