@@ -9,6 +9,7 @@ using Slots.Common.Screen;
 using Evtero.Scene.V3.Layout;
 using Evtero.Scene.V3.Widgets;
 using Evtero.MVC;
+using Evtero.Utils;
 
 namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.Walkthrough
 {

@@ -15,6 +15,12 @@ namespace ZALVETIA.Common.UI.UserInterface.UserCenter.BonusButtons
         GwActive = 1 << 2,
         TtbGwActive = TtbActive | GwActive,
         AwmGwActive = AwmActive | GwActive,
-        AllActive = TtbAwmActive | GwActive
+        AllActive = TtbAwmActive | GwActive,
+        // The names the behaviour factory uses: the time travel bonus owned (active) or offered
+        // free, the always-win machine, the goddess wheel.
+        TtbOwning = TtbActive,
+        Awm = AwmActive,
+        Gw = GwActive,
+        TtbFree = 1 << 3
     }
 }

@@ -13,6 +13,8 @@ using Slots.Common.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Evtero.Fsm;
+using Evtero.Ext;
 using static ZALVETIA.Common.UI.UserInterface.UserCenter.BonusButtons.UserCenterBonusButtonsUiControl.States;
 
 namespace ZALVETIA.Common.UI.UserInterface.UserCenter.BonusButtons
@@ -71,7 +73,7 @@ namespace ZALVETIA.Common.UI.UserInterface.UserCenter.BonusButtons
 
             // Each page is sized to the holder's bounding rect, so one button fills the visible
             // area at a time.
-            CreateTable<object, UserCenterBonusButtonItem>(behaviorAggregator, _bonusButtonsHolder.BoundingRect.Size, _bonusButtonsHolder, ButtonsCount);
+            CreateTable<object, UserCenterBonusButtonItem>(behaviorAggregator, _bonusButtonsHolder.BoundingRect.Size(), _bonusButtonsHolder, ButtonsCount);
 
             UpdateDots();
         }
