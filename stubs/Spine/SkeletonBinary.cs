@@ -1,4 +1,4 @@
-// Stand-in for the Spine runtime: skeleton data read from Spine 4's binary export.
+// Stand-in for the Spine runtime: skeleton data read from Spine 4.0's binary export.
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
