@@ -34,6 +34,11 @@ namespace Evtero.Components
 		ClearMaterial = Dispose,
 		NextFrame = Deinitialize,
 		// The challenge center's tab buttons, taken out as they are to be laid in again.
-		DisableMonoInitialize = Remove
+		DisableMonoInitialize = Remove,
+		// The names the slot core uses: a big video's scene detached to be loaded again; a fade
+		// scene taken out as it is (the two are combined there).
+		Detach_ButDoNotDestroy = Remove,
+		LeaveChildren = Remove,
+		ClearIdx = Remove
 	}
 }
