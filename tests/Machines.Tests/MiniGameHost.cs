@@ -10,6 +10,7 @@ using Evtero;
 using Evtero.Actions.Interval;
 using Evtero.Content;
 using Evtero.Fsm;
+using Evtero.Rules;
 using Evtero.Platform.Null;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
@@ -28,8 +29,8 @@ namespace Machines.Tests
     /// What the slot hands a mini game, on the engine's null platform: the game, its loop (the
     /// test thread runs it), the stand-in game server with a bonus opened by a spin, and the
     /// mini game's package (its config and blank placeholder scenes that hold only the nodes the
-    /// game looks up: a scene file names one node a line, "button ID", "node ID" or "control ID"
-    /// with the states its state machine goes to).
+    /// game looks up: a scene file names one node a line, "button ID", "node ID" or "control ID",
+    /// then the states its state machine goes to).
     /// </summary>
     public sealed class MiniGameHost : IDisposable
     {
@@ -146,14 +147,20 @@ namespace Machines.Tests
                 {
                     AbstractNode node = line[0] == "button" ? new ButtonNode(game) : line[0] == "control" ? new ControlNode(game) : new ContainerNode(game);
                     node.Id = line[1];
-                    if (node is ControlNode control && !(node is ButtonNode))
+                    if (node is ControlNode control && line.Length > 2 || node is ControlNode && !(node is ButtonNode))
                     {
+                        // It rests in "idle" and goes to each named state on its event.
                         var states = new ExclusiveState();
-                        foreach (var id in line.Skip(2))
+                        var all = line.Skip(2).Prepend("idle").Select(id => new ExclusiveState(states) { Id = id, EnterAction = new EmptyIntervalAction(100) }).ToList();
+                        foreach (var from in all)
                         {
-                            new ExclusiveState(states) { Id = id, EnterAction = new EmptyIntervalAction(100) };
+                            foreach (var to in all)
+                            {
+                                new RuleTransition(to, from) { Rule = new ParameterRule<string>(to.Id) };
+                            }
                         }
-                        control.StateMachine = states;
+                        ((ControlNode)node).StateMachine = states;
+                        states.Start();
                     }
                     root.AddChild(node);
                 }
