@@ -25,6 +25,8 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
 
         private GameComponent _loadingScene;
 
+        private IGraphicsSlotParams _defaultParameters;
+
         protected IEventAggregator EventAggregator { get; private set; }
 
         public FooterComponent FooterComponent { get; protected set; }
@@ -39,9 +41,10 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         {
         }
 
+        /// <summary>The slot's parameters: a plain slot's, the same ones each time (the game corrects their scene version).</summary>
         public virtual IGraphicsSlotParams GetSlotParameters()
         {
-            return new DefaultGraphicsSlotParams();
+            return _defaultParameters ??= new DefaultGraphicsSlotParams();
         }
 
         public abstract void BuildComponents();
