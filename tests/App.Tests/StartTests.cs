@@ -1,19 +1,30 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
+using Android.Content;
+using Autofac;
 using BrivaRix.Android;
+using BrivaRix.Android.CompositionModules;
 using BrivaRix.AutomationTests;
 using Evtero;
 using Evtero.Platform;
 using Evtero.Platform.Null;
 using Newtonsoft.Json.Linq;
+using SecureStorage;
+using SecureStorage.Android;
 using Slots.Android;
 using Slots.Common.DeviceInfo;
+using StandIns;
+using UserService;
+using UserService.Authenticators;
+using UserService.Registration;
+using UserService.Registration.Standalone.Android;
 using XLog;
 using XLog.Categories;
 using XLog.Formatters;
@@ -58,12 +69,38 @@ namespace App.Tests
             }
 
             protected override PlatformType GetPlatformType() => PlatformType.Android;
+
+            /// <summary>The device's secure storage and context, as the Android bootstrapper registers them.</summary>
+            protected override void RegisterPlatformServices(ContainerBuilder builder, Game game)
+            {
+                base.RegisterPlatformServices(builder, game);
+                builder.RegisterInstance(Activity).As<Context>().ExternallyOwned();
+                builder.RegisterType<SharedPreferencesSecureStorage>().As<ISecureStorage>().ExternallyOwned();
+            }
+
+            /// <summary>The program's modules and the Android user service's, as the Android bootstrapper adds it.</summary>
+            protected override void RegisterPlatformModules(ContainerBuilder builder, BrivaRixGame game)
+            {
+                base.RegisterPlatformModules(builder, game);
+                builder.RegisterModule(new AndroidUserServiceModule(Activity));
+            }
+
+            /// <summary>The registration strategies set on the user service, as the Android bootstrapper does.</summary>
+            protected override void CreateGlobalServices(IContainer container, BrivaRixGame game)
+            {
+                base.CreateGlobalServices(container, game);
+                container.Resolve<StandaloneRegistrationModuleActivator<AndroidUserRegistrationStrategy, AndroidDeleteAccountStrategy>>();
+            }
+
+            public Activity Activity { get; set; }
         }
 
         private sealed class StayingExit : IApplicationExit
         {
             public Task<bool> PromptExit() => Task.FromResult(false);
         }
+
+        private static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
 
         private static int FreePort()
         {
@@ -74,31 +111,65 @@ namespace App.Tests
             return port;
         }
 
+        /// <summary>
+        /// The game on a thread of its own, as the activity starts it; the action runs once the game
+        /// has initialized (and the container is built), as the activity's does.
+        /// </summary>
+        private static (BrivaRixGame, Thread, HostBootstrapper) StartGame(string configUrl, Action<BrivaRixGame, HostBootstrapper> initialized)
+        {
+            using var started = new ManualResetEventSlim();
+            BrivaRixGame game = null;
+            HostBootstrapper bootstrapper = null;
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                var platform = new NullPlatform(new NullPlatformOptions { DisplayMode = new DisplayMode(800, 600, ScreenOrientation.Unsupported) });
+                var activity = new Activity();
+                var earlyBootstrapper = new HostEarlyBootstrapper(activity, platform) { DynamicConfigUrl = configUrl };
+                earlyBootstrapper.Initialize(null);
+                bootstrapper = new HostBootstrapper(earlyBootstrapper) { Activity = activity };
+                game = new BrivaRixGame(platform, bootstrapper, new StayingExit());
+                game.Initialized += () =>
+                {
+                    try
+                    {
+                        initialized(game, bootstrapper);
+                    }
+                    catch (Exception e)
+                    {
+                        error = e;
+                    }
+
+                    started.Set();
+                };
+                try
+                {
+                    game.Run();
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                    started.Set();
+                }
+            }) { IsBackground = true };
+            thread.Start();
+            Assert.True(started.Wait(TimeSpan.FromSeconds(30)));
+            if (error != null)
+                throw error;
+            return (game, thread, bootstrapper);
+        }
+
         [Fact]
         public async Task TheAutomationServerAnswersASceneQueryWhileTheGameRuns()
         {
             var port = FreePort();
             var testPlugin = new TestPluginServerWrapper();
-            using var started = new ManualResetEventSlim();
-            BrivaRixGame game = null;
-            var thread = new Thread(() =>
+            await using var servers = await StandInServers.StartAsync(0, NewFolder());
+            var (game, thread, _) = StartGame(servers.ConfigUrl, (g, bootstrapper) =>
             {
-                var platform = new NullPlatform(new NullPlatformOptions { DisplayMode = new DisplayMode(800, 600, ScreenOrientation.Unsupported) });
-                var earlyBootstrapper = new HostEarlyBootstrapper(new Activity(), platform);
-                earlyBootstrapper.Initialize(null);
-                var bootstrapper = new HostBootstrapper(earlyBootstrapper);
-                game = new BrivaRixGame(platform, bootstrapper, new StayingExit());
-                // As the activity does once the game has initialized.
-                game.Initialized += () =>
-                {
-                    testPlugin.Initialize(game, bootstrapper.Container, HostingPlatform.Android, port);
-                    testPlugin.Start();
-                    started.Set();
-                };
-                game.Run();
-            }) { IsBackground = true };
-            thread.Start();
-            Assert.True(started.Wait(TimeSpan.FromSeconds(20)));
+                testPlugin.Initialize(g, bootstrapper.Container, HostingPlatform.Android, port);
+                testPlugin.Start();
+            });
             try
             {
                 using var client = new HttpClient();
@@ -108,6 +179,27 @@ namespace App.Tests
             finally
             {
                 testPlugin.Stop();
+                game.Exit();
+                thread.Join(TimeSpan.FromSeconds(5));
+            }
+        }
+
+        [Fact]
+        public async Task TheGameReadsItsConfigAndSignsInAsAGuestAtItsUserService()
+        {
+            await using var servers = await StandInServers.StartAsync(0, NewFolder());
+            var (game, thread, bootstrapper) = StartGame(servers.ConfigUrl, (_, _) => { });
+            try
+            {
+                Assert.Equal(StandInServers.Stage, bootstrapper.DynamicConfig.StageName);
+                var container = bootstrapper.Container;
+                var deviceInfo = (AndroidGoogleLantavexDeviceInfo)container.Resolve<ILantavexDeviceInfo>();
+                var facade = container.Resolve<IUserServiceFacade>();
+                Assert.True(await facade.LoginAsync(new StandaloneUserAuthenticator(deviceInfo.StandaloneClientType.ToString()), CancellationToken.None));
+                Assert.StartsWith("user-", (await facade.GetUserInfoAsync(CancellationToken.None)).userId);
+            }
+            finally
+            {
                 game.Exit();
                 thread.Join(TimeSpan.FromSeconds(5));
             }

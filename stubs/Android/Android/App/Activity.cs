@@ -58,6 +58,16 @@ namespace Android.App
         public virtual void OnWindowFocusChanged(bool hasFocus) { }
         public virtual void OnMultiWindowModeChanged(bool isInMultiWindowMode, Configuration newConfig) { }
         public virtual bool OnTouchEvent(MotionEvent e) => false;
+
+        /// <summary>
+        /// Runtime permissions: the stand-in device grants none, and no user answers a request, so
+        /// each request ends denied (on the main looper, as the system's dialog answers).
+        /// </summary>
+        public Permission CheckSelfPermission(string permission) => Permission.Denied;
+        public bool ShouldShowRequestPermissionRationale(string permission) => false;
+        public void RequestPermissions(string[] permissions, int requestCode) =>
+            new Handler(Looper.MainLooper).Post(() => OnRequestPermissionsResult(requestCode, permissions, Array.ConvertAll(permissions, _ => Permission.Denied)));
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
         public virtual bool OnGenericMotionEvent(MotionEvent e) => false;
 
         /// <summary>Asks for the key events that no view of the window takes.</summary>

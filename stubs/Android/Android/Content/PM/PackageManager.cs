@@ -30,10 +30,19 @@ namespace Android.Content.PM
         Configurations = 16384,
     }
 
+    public enum Permission
+    {
+        Denied = -1,
+        Granted = 0
+    }
+
     [Register("android/content/pm/PackageManager", DoNotGenerateAcw = true)]
     public class PackageManager : Java.Lang.Object
     {
         internal static readonly PackageManager Device = new PackageManager();
+
+        /// <summary>Who installed a package: no store installed the stand-in's app (its host did).</summary>
+        public string GetInstallerPackageName(string packageName) => null;
 
         /// <summary>The package installed for this process; other names are not installed.</summary>
         public PackageInfo GetPackageInfo(string packageName, [GeneratedEnum] PackageInfoFlags flags)

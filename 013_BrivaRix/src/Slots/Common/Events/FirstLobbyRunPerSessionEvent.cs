@@ -1,0 +1,9 @@
+namespace Slots.Common.Events
+{
+    /// <summary>
+    /// The lobby is shown for the first time in this session.
+    /// </summary>
+    public class FirstLobbyRunPerSessionEvent
+    {
+    }
+}
