@@ -6,8 +6,7 @@ namespace ZALVETIA.Machines.Slot.ReelNetAPI.Providers
 {
     /// <summary>
     /// Turns the server's start answer into the reels engine's: the bets, lines and pay table, the icons
-    /// shown first (turned from row by row to reel by reel), the last spin to restore, an unfinished
-    /// bonus, and the player's level and status.
+    /// shown first, the last spin to restore, an unfinished bonus, and the player's level and status.
     /// </summary>
     public class StartGameResponseProvider : IStartGameProvider<Slots.Common.API.Model.Machine.StartGameResponse>
     {
@@ -25,14 +24,15 @@ namespace ZALVETIA.Machines.Slot.ReelNetAPI.Providers
             target.LinesCount = source.linesCount;
             target.Paytable = (source.payTable ?? new List<Slots.Common.API.Model.Machine.PaytableItem>())
                 .ToDictionary(item => item.id, item => new PayTableItem(item.id, item.name, item.prizes));
-            target.InitialReels = source.reelsToSpin != null && source.reelsToSpin.Count > 0 ? ProviderHelper.FlipReels(source.reelsToSpin) : null;
-            target.SpinedReels = target.InitialReels;
+            // The first reels stay row by row, as the server sends them (a machine's provider flips them to reels to
+            // change them).
+            target.InitialReels = source.reelsToSpin;
             if (source.lastSpinResult != null)
             {
                 target.SpinResponse = source.lastSpinResult.ToSpinResponse();
                 target.CurrentFreeSpins = source.lastSpinResult.freeSpins;
             }
-            target.ViewReels = target.SpinResponse?.ViewReels ?? target.InitialReels;
+            target.ViewReels = target.SpinResponse?.ViewReels;
             target.HasBonus = !source.bonusGameCompleted;
             target.BonusNumber = source.bonusLevel;
             target.UserLevelModel = source.userLevel;
