@@ -1,3 +1,4 @@
+using System.Threading;
 using System.Threading.Tasks;
 using XLog;
 
@@ -16,6 +17,16 @@ namespace Slots.Common.Helpers
         public static void TrackError(this Task task)
         {
             task.ContinueWith(t => Log.Error("Unobserved task failed", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
+        }
+
+        /// <summary>
+        /// Waits for the task, or only until the token is cancelled (then throws
+        /// OperationCanceledException while the task runs on).
+        /// </summary>
+        public static async Task WithCancellation(this Task task, CancellationToken cancellationToken)
+        {
+            await task.ContinueWith(_ => { }, cancellationToken, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default).ConfigureAwait(false);
+            await task.ConfigureAwait(false);
         }
     }
 }

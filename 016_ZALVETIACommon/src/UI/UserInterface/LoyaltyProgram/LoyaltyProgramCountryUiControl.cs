@@ -6,6 +6,8 @@ using Evtero.Scene.V3.Layout;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
 using System;
+using Evtero.Fsm;
+using Evtero.Ext;
 
 namespace ZALVETIA.Common.UI.UserInterface.LoyaltyProgram
 {

@@ -4,6 +4,7 @@ using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
 using ZALVETIA.Common.UI.UserInterface.Popups;
+using Evtero.Fsm;
 
 namespace ZALVETIA.Common.UI.UserInterface.LoyaltyProgram
 {

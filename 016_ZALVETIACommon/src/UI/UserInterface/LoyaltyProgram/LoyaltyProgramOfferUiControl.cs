@@ -6,6 +6,9 @@ using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
 using System;
+using Evtero.Fsm;
+using Evtero.Utils;
+using Evtero.Ext;
 
 namespace ZALVETIA.Common.UI.UserInterface.LoyaltyProgram
 {

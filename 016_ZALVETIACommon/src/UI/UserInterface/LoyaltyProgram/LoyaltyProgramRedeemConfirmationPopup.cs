@@ -5,6 +5,8 @@ using ZALVETIA.Common.UI.UserInterface.Popups;
 using System.Threading.Tasks;
 using System.Threading;
 using Evtero;
+using Evtero.Fsm;
+using Evtero.Ext;
 
 namespace ZALVETIA.Common.UI.UserInterface.LoyaltyProgram
 {

@@ -5,6 +5,7 @@ using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
 using ZALVETIA.Common.UI.UserInterface.Popups;
 using System.Collections.Generic;
+using Evtero.Fsm;
 
 namespace ZALVETIA.Common.UI.UserInterface.LoyaltyProgram
 {

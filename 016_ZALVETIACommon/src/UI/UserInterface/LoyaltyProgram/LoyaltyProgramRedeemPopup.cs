@@ -8,6 +8,7 @@ using ZALVETIA.Common.UI.UserInterface.Popups;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Layout;
 using Evtero.Scene.V3.Widgets;
+using Evtero.Utils;
 
 namespace ZALVETIA.Common.UI.UserInterface.LoyaltyProgram
 {
