@@ -59,6 +59,8 @@ namespace Evtero {
 
 		public static RectangleF ToRectangleF(in Rectangle rectangle) => new RectangleF(rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
 
+		public static void ToRectangleF(ref Rectangle rectangle, ref RectangleF result) => result = ToRectangleF(in rectangle);
+
 		/// <summary>
 		/// Left and top edges are inside, right and bottom edges are not.
 		/// </summary>

@@ -9,6 +9,11 @@ namespace Evtero.Scene.V3
         /// <summary>
         /// Flag values combine bitwise; None requests no extra bounds behaviour.
         /// </summary>
-        IncludeNonEmpty = 1
+        IncludeNonEmpty = 1,
+        /// <summary>
+        /// The name the lobby's offers use; the nodes here work their bounds out in their own units
+        /// with it as with None.
+        /// </summary>
+        WorldScale = 2
     }
 }
