@@ -13,7 +13,7 @@ namespace ZALVETIA.Machines.Slot.Footer
     /// the spin button between spin and stop as a spin runs, and turns the player's clicks into the footer's messages
     /// (spin, stop, max lines, upgrade) or its bet events (increase, decrease, the highest and the lowest bet).
     /// </summary>
-    public class SpinStopFooter : IPostConstructable<ISlotFooter>
+    public class SpinStopFooter : IPostConstructable<ISlotFooter>, ISpinStopFooter
     {
         protected readonly IEventAggregator _eventAggregator;
         private readonly Func<bool> _isAutoSpinEnabled;

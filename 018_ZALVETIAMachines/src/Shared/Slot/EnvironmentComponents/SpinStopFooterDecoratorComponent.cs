@@ -1,0 +1,18 @@
+using Slots.Common.SlotUi.Footer;
+using ZALVETIA.Machines.Slot.Components;
+using ZALVETIA.Machines.Slot.Footer;
+
+namespace ZALVETIA.Machines.Shared.Slot.EnvironmentComponents
+{
+    /// <summary>Passes the slot's footer (put in by the footer component) on as ISpinStopFooter.</summary>
+    public class SpinStopFooterDecoratorComponent : SlotComponent, ISpinStopFooter
+    {
+        public ISlotFooter SlotFooter => MachineEnvironment.Footer.SlotFooter;
+
+        public void ToIdleSpin() => MachineEnvironment.Footer.ToIdleSpin();
+
+        public void ToBusySpin() => MachineEnvironment.Footer.ToBusySpin();
+
+        public void ToBusyStop() => MachineEnvironment.Footer.ToBusyStop();
+    }
+}
