@@ -1,5 +1,6 @@
 using Evtero;
 using Evtero.Platform;
+using Slots.Common.Screen;
 using Slots.Common.Utils;
 
 namespace Slots.Common
@@ -18,5 +19,8 @@ namespace Slots.Common
         /// The screen that the lobby and its popups lay out on.
         /// </summary>
         public DeviceScreen DeviceScreen { get; } = new DeviceScreen();
+
+        /// <summary>The host's screens, which a machine turns to its orientation.</summary>
+        public ScreenManager ScreenManager { get; set; }
     }
 }

@@ -16,5 +16,8 @@ namespace Slots.Common.Screen
     public class ScreenManager : IScreenManager
     {
         public Rectangle CoordinateSystem { get; set; }
+
+        /// <summary>The orientation the shown game asks for (Default: the lobby's own).</summary>
+        public GameOrientation Orientation { get; set; }
     }
 }
