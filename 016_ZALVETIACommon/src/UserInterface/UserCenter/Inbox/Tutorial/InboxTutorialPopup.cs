@@ -3,6 +3,7 @@ using ZALVETIA.Common.UI.UserInterface.Popups;
 using ZALVETIA.Common.UserInterface.Popups;
 using ZALVETIA.Common.UserInterface.Widgets.SwipeTable;
 using Evtero;
+using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
@@ -54,7 +55,7 @@ namespace ZALVETIA.Common.UserInterface.UserCenter.Inbox.Tutorial
             // already be resolved by InitializeComponents.
             CreateTable<object, InboxTutorialPageUiControl>(
                 navigationBehavior,
-                new Size(_pagesPlaceholder.BoundingRect.Width, _pagesPlaceholder.BoundingRect.Size.Height),
+                new Size(_pagesPlaceholder.BoundingRect.Width, _pagesPlaceholder.BoundingRect.Size().Height),
                 _pagesPlaceholder,
                 pageCount);
         }
