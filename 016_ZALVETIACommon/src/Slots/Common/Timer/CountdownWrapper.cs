@@ -23,6 +23,14 @@ namespace Slots.Common.Timer
             }
         }
 
+        /// <summary>
+        /// Counts down to the given moment (UTC).
+        /// </summary>
+        public void Initialize(Action<TimeSpan> onTick, DateTime endTime, Action onFinished = null)
+        {
+            Initialize(onTick, endTime - DateTime.UtcNow, onFinished);
+        }
+
         public void Initialize(Action<TimeSpan> onTick, TimeSpan? remaining, Action onFinished = null)
         {
             lock (_sync)

@@ -281,6 +281,15 @@ namespace ZALVETIA.Common.UI.Model.ColumbusStrike
         /// A null response gives a shot on target 0 with 0 health, which also reads as defeated,
         /// and empty reward lists.
         /// </summary>
+        /// <summary>
+        /// A shot with no server response, as a ship sunk on its own reports it (its target set
+        /// by the caller).
+        /// </summary>
+        public BombStrikeShotInfo()
+            : this(null)
+        {
+        }
+
         public BombStrikeShotInfo(BombStrikeShotResponse response)
         {
             TargetId = response?.TargetId ?? 0;

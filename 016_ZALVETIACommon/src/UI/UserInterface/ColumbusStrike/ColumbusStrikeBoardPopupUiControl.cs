@@ -14,6 +14,7 @@ using System.Threading.Tasks;
 using System;
 using Evtero.Ext;
 using ZALVETIA.Common.UI.Model.Reward;
+using Evtero.Utils;
 
 namespace ZALVETIA.Common.UI.UserInterface.ColumbusStrike
 {

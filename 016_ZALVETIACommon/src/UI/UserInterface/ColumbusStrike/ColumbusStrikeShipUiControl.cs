@@ -14,6 +14,7 @@ using Slots.Common.Screen;
 using Slots.Common.Timer;
 using Slots.Common.Utils;
 using ZALVETIA.Common.UserInterface.Challenges;
+using Evtero.Ext.Utils;
 
 namespace ZALVETIA.Common.UI.UserInterface.ColumbusStrike
 {
