@@ -9,5 +9,11 @@ namespace ZALVETIA.Machines.Slot.Footer
         public SpinStopFooter Footer => _footer;
 
         protected SpinStopFooter _footer;
+
+        /// <summary>Puts the footer in free spins mode or out of it.</summary>
+        public void SetFreeSpinsMode(bool isFreeSpins)
+        {
+            _footer?.SetFreeSpinMode(isFreeSpins);
+        }
     }
 }

@@ -8,14 +8,12 @@ using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
 using ZALVETIA.Machines.Slot.Factory;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ZALVETIA.Machines.Managers;
-using ZALVETIA.Machines.Shared.Managers;
 
 namespace ZALVETIA.Machines.Slot.Footer
 {
     /// <summary>
     /// Puts the footer under the slot: makes its scene and its model when the slot loads, shows the bet as it changes
-    /// and each win, and turns the footer's bet buttons into changes of the slot's bet. Made by the components builder
+    /// and each win. Made by the components builder
     /// (its services then come from the slot's environment) or by the container with them.
     /// </summary>
     public class FooterComponent : BaseFooterComponent, IListener<SlotEvents.Win>, IListener<BetChanged>
@@ -85,18 +83,10 @@ namespace ZALVETIA.Machines.Slot.Footer
         {
             base.Subscribe();
             _eventAggregator.AddListener(this);
-            _footer.BetIncreasePressed += OnBetIncreasePressed;
-            _footer.BetDecreasePressed += OnBetDecreasePressed;
-            _footer.BetIncreaseMaxPressed += OnBetIncreaseMaxPressed;
-            _footer.BetDecreaseMaxPressed += OnBetDecreaseMaxPressed;
         }
 
         public override void Unsubscribe()
         {
-            _footer.BetIncreasePressed -= OnBetIncreasePressed;
-            _footer.BetDecreasePressed -= OnBetDecreasePressed;
-            _footer.BetIncreaseMaxPressed -= OnBetIncreaseMaxPressed;
-            _footer.BetDecreaseMaxPressed -= OnBetDecreaseMaxPressed;
             _eventAggregator.RemoveListener(this);
             base.Unsubscribe();
         }
@@ -144,28 +134,6 @@ namespace ZALVETIA.Machines.Slot.Footer
         {
             _footer.SetBet(message.Count);
             _footer.SetTotalBet(message.TotalBet);
-        }
-
-        private void OnBetIncreasePressed() => ChangeBet(manager => manager.IncreaseFeature());
-
-        private void OnBetDecreasePressed() => ChangeBet(manager => manager.DecreaseFeature());
-
-        private void OnBetIncreaseMaxPressed() => ChangeBet(manager => manager.SetMaxFeature());
-
-        private void OnBetDecreaseMaxPressed() => ChangeBet(manager => manager.SetFeatureValue((int)manager.MinFeature));
-
-        /// <summary>Changes the slot's bet (kept to what the player's level unlocks) and tells the slot of it.</summary>
-        private void ChangeBet(System.Action<GameFeatureManager> change)
-        {
-            var manager = MachineEnvironment.BetManager;
-            if (manager == null || !_footer.ControlsEnabled)
-            {
-                return;
-            }
-            change(manager);
-            manager.FixFeature();
-            _eventAggregator.SendMessage(new BetChanged(manager.FeatureValue, manager.TotalFeatureValue,
-                BetUpdateSource.Settings, false));
         }
     }
 }

@@ -11,7 +11,7 @@ namespace ZALVETIA.Machines.Slot.Footer
     /// <summary>
     /// The footer's model over its scene: it shows the bet, the total bet, the win and the free spins left, switches
     /// the spin button between spin and stop as a spin runs, and turns the player's clicks into the footer's messages
-    /// (spin, stop, max lines, upgrade) or its bet events (increase, decrease, the highest and the lowest bet).
+    /// (spin, stop, max lines, upgrade, and the bet's increase, decrease, highest and lowest).
     /// </summary>
     public class SpinStopFooter : IPostConstructable<ISlotFooter>, ISpinStopFooter
     {
@@ -52,20 +52,8 @@ namespace ZALVETIA.Machines.Slot.Footer
 
         public bool IsAutoSpins { get; private set; }
 
-        public bool ControlsEnabled { get; private set; } = true;
-
         /// <summary>Raised when the bet buttons are enabled or disabled.</summary>
         public event Action<bool> OnBigButtonsEnableChanged;
-
-        public event Action BetIncreasePressed;
-
-        public event Action BetDecreasePressed;
-
-        public event Action BetIncreaseMaxPressed;
-
-        public event Action BetDecreaseMaxPressed;
-
-        public event Action PaytablePressed;
 
         public virtual void PostConstruction(ISlotFooter scene)
         {
@@ -75,7 +63,6 @@ namespace ZALVETIA.Machines.Slot.Footer
             Subscribe(scene.IncreaseButton, OnIncreaseClicked);
             Subscribe(scene.DecreaseButton, OnDecreaseClicked);
             Subscribe(scene.MaxLinesButton, OnMaxLinesClicked);
-            Subscribe(scene.PaytableButton, OnPaytableClicked);
             Subscribe(scene.UpgradeButton, OnUpgradeButtonClicked);
             ToIdleSpin();
         }
@@ -186,7 +173,6 @@ namespace ZALVETIA.Machines.Slot.Footer
         /// <summary>Enables or disables the bet buttons (never while free spins, re-spins or auto spins run).</summary>
         public virtual void EnableControls(bool enabled)
         {
-            ControlsEnabled = enabled;
             SetButton(SlotFooter?.IncreaseButton, true, enabled);
             SetButton(SlotFooter?.DecreaseButton, true, enabled);
             SetButton(SlotFooter?.MaxLinesButton, true, enabled);
@@ -213,32 +199,27 @@ namespace ZALVETIA.Machines.Slot.Footer
 
         protected virtual void OnIncreaseClicked()
         {
-            BetIncreasePressed?.Invoke();
+            _eventAggregator.SendMessage(new BetIncreasePressed());
         }
 
         protected virtual void OnDecreaseClicked()
         {
-            BetDecreasePressed?.Invoke();
+            _eventAggregator.SendMessage(new BetDecreasePressed());
         }
 
         protected virtual void OnBetIncreaseMaxPressed()
         {
-            BetIncreaseMaxPressed?.Invoke();
+            _eventAggregator.SendMessage(new BetIncreaseMaxPressed());
         }
 
         protected virtual void OnBetDecreasedMaxPressed()
         {
-            BetDecreaseMaxPressed?.Invoke();
+            _eventAggregator.SendMessage(new BetDecreaseMaxPressed());
         }
 
         protected virtual void OnMaxLinesClicked()
         {
             _eventAggregator.SendMessage(new MaxLinesPressed());
-        }
-
-        protected virtual void OnPaytableClicked()
-        {
-            PaytablePressed?.Invoke();
         }
 
         protected virtual void OnUpgradeButtonClicked()
