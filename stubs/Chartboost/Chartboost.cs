@@ -37,6 +37,9 @@ namespace Com.Chartboost.Sdk
 
         public void StartSession() => SessionStarted = true;
 
+        /// <summary>Shows a loaded interstitial; none is ever loaded here, so nothing is shown.</summary>
+        public void ShowInterstitial() { }
+
         /// <summary>True if Back closed a shown impression; none is ever shown here.</summary>
         public bool OnBackPressed() => false;
     }
