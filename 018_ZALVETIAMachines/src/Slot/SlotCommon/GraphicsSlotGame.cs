@@ -10,6 +10,7 @@ using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
 using ZALVETIA.Machines.Slot.Events.ReelsEvents;
+using ZALVETIA.Machines.Slot.ExtraWinsComponents;
 using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.Factory.Components;
 using ZALVETIA.Machines.Slot.Footer;
@@ -51,7 +52,8 @@ using SceneSize = Evtero.Size;
 namespace ZALVETIA.Machines.Slot.SlotCommon
 {
     public class GraphicsSlotGame<TReelsGame> : AbstractSlotGame<TReelsGame>, IListener<LinesChanged>, IListener<Win>,
-        IListener<UpdateUserBalance>, IListener<SlotClosed>
+        IListener<UpdateUserBalance>, IListener<SlotClosed>, IListener<ExtraWinEvents.ExtraWinGained>,
+        IListener<ExtraWinEvents.LevelChanged>, IListener<ExtraWinEvents.FreeXpBigWinReceived>
         where TReelsGame : BaseReelsGame
     {
         protected static readonly Logger Log = LogManager.Default.GetLogger(typeof(GraphicsSlotGame<TReelsGame>).Name);
@@ -938,6 +940,34 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         public void Handle(Win message)
         {
             OnUpdateBalance(message.Count);
+        }
+
+        /// <summary>
+        /// A win the host shows after a spin (big, mega win...): its listener releases the awaiter when
+        /// done; with none, it is released at once so the slot goes on.
+        /// </summary>
+        public void Handle(ExtraWinEvents.ExtraWinGained message)
+        {
+            if (ExtraWinGained != null)
+                ExtraWinGained(message.Awaiter, message.WinType, message.Args);
+            else
+                message.Awaiter?.Release();
+        }
+
+        public void Handle(ExtraWinEvents.LevelChanged message)
+        {
+            if (LevelChanged != null)
+                LevelChanged(message.Awaiter, message.Args);
+            else
+                message.Awaiter?.Release();
+        }
+
+        public void Handle(ExtraWinEvents.FreeXpBigWinReceived message)
+        {
+            if (FreeXpBigWinReceived != null)
+                FreeXpBigWinReceived(message.Awaiter);
+            else
+                message.Awaiter?.Release();
         }
 
         public void Handle(SlotClosed message)
