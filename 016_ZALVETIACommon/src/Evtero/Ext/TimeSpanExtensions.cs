@@ -10,6 +10,11 @@ namespace Evtero.Ext
     {
         public static string ToTimeString(this TimeSpan timeSpan)
         {
+            return ToTimeWithTotalHoursString(timeSpan);
+        }
+
+        public static string ToTimeWithTotalHoursString(this TimeSpan timeSpan)
+        {
             return string.Format("{0:D2}:{1:D2}:{2:D2}", (int)timeSpan.TotalHours, timeSpan.Minutes, timeSpan.Seconds);
         }
     }
