@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Evtero.MVC;
 using Slots.Common.Entities.Inbox;
 using ZALVETIA.Common.UI.Model.Inbox;
+using ZALVETIA.Common.UI.UserInterface.UserCenter.Inbox.InboxUiControls;
 using Index = Evtero.MVC.Index;
 
 namespace ZALVETIA.Common.UserInterface.UserCenter.Inbox
@@ -10,7 +11,7 @@ namespace ZALVETIA.Common.UserInterface.UserCenter.Inbox
     /// <summary>
     /// Makes the inbox list's cells: the mapping names and makes the control for each entity's
     /// type, and each shown entity gets its handling strategy from the factory, which the cell's
-    /// clicks hand on. An entity keeps its strategy while the list shows it.
+    /// clicks hand on (the cells' own click events are handed on as the binding's). An entity keeps its strategy while the list shows it.
     /// </summary>
     public class InboxBinding : DataViewBinding
     {
@@ -80,7 +81,13 @@ namespace ZALVETIA.Common.UserInterface.UserCenter.Inbox
 
         protected override IScrollItem CreateItemByType(Type type)
         {
-            return _uiControlsMapping.CreateUiControl(type);
+            var item = _uiControlsMapping.CreateUiControl(type);
+            if (item is IXmasMapRewardBonusUiControl xmasBonus)
+            {
+                xmasBonus.OnCollectXmasBonusButtonClicked += strategy => OnCollectXmasBonusButtonClicked?.Invoke(strategy);
+            }
+
+            return item;
         }
 
         protected override void SetDataInternal(IScrollItem item, Index index, object data, int role)
