@@ -2,6 +2,7 @@ namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.BigView
 {
     using JetBrains.Annotations;
     using Evtero;
+    using Evtero.Fsm;
     using Evtero.Scene.V3;
     using Evtero.Scene.V3.Widgets;
     using Slots.Common.Scene.Resources;
