@@ -1,0 +1,70 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Evtero;
+using Evtero.Platform.Null;
+using Evtero.Scene.V3;
+using Evtero.Scene.V3.Widgets;
+using Slots.Common;
+using Slots.Common.Screen;
+using ZALVETIA.Machines.Slot.EnvironmentComponents;
+using ZALVETIA.Machines.Slot.Events;
+using ZALVETIA.Machines.Slot.Events.BetEvents;
+using ZALVETIA.Machines.Slot.Footer;
+using ZALVETIA.Machines.Slot.MoveToEvteroOrHelpers;
+using ZALVETIA.Machines.Slot.SlotCommon;
+
+namespace Machines.Tests
+{
+    public class FooterTests
+    {
+        /// <summary>The slot's control factory: each control over a blank footer scene with the texts it shows.</summary>
+        private sealed class BlankSceneFactory : IUiControlFactory
+        {
+            private readonly Game _game;
+
+            public BlankSceneFactory(Game game) => _game = game;
+
+            public T CreateAndInitialize<T>(params object[] args) where T : UiControl
+            {
+                var root = new ContainerNode(_game) { Id = "root" };
+                root.AddChild(new BitmapTextNode(_game, null) { Id = "win_text" });
+                root.AddChild(new BitmapTextNode(_game, null) { Id = "total_bet_text" });
+                root.AddChild(new ButtonNode(_game) { Id = "spin_button" });
+                var control = (T)Activator.CreateInstance(typeof(T), root);
+                control.Initialize();
+                return control;
+            }
+
+            public Task<T> CreateAndInitializeAsync<T>(params object[] args) where T : UiControl => Task.FromResult(CreateAndInitialize<T>(args));
+
+            public T TryCreateAndInitialize<T>(params object[] args) where T : UiControl => CreateAndInitialize<T>(args);
+        }
+
+        [Fact]
+        public void FooterShowsTheBetAndASpinsWin()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            SynchronizationContext.SetSynchronizationContext(null);
+            var messenger = new EventAggregator();
+            var context = new LoadContext(null, null, null, null, null, game, null, null, new TickableObject(game), null,
+                null, null, null, null, null, default, null, null, null, null, messenger, null);
+            var environment = new MachineEnvironment(context, null, null, new BlankSceneFactory(game), null, null, null, null);
+            var component = new FooterComponent();
+            component.SetGameEnvironment(environment);
+            component.Load(context);
+            component.Initialize();
+            component.Subscribe();
+
+            messenger.SendMessage(new BetChanged(500, 12500));
+            messenger.SendMessage(new SlotEvents.Win(40000));
+
+            var footer = environment.Footer;
+            Assert.Same(component.Footer, footer);
+            Assert.Equal(500, footer.Bet);
+            Assert.Equal("12,500", footer.SlotFooter.TotalBetText.TextRenderer.Text);
+            Assert.Equal("40,000", footer.SlotFooter.WinText.TextRenderer.Text);
+        }
+    }
+}
