@@ -5,11 +5,15 @@ using Evtero;
 using Evtero.Platform.Null;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
+using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common;
 using Slots.Common.Screen;
+using ZALVETIA.Machines.Managers;
+using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
+using ZALVETIA.Machines.Slot.Events.FooterEvents;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.MoveToEvteroOrHelpers;
 using ZALVETIA.Machines.Slot.SlotCommon;
@@ -65,6 +69,39 @@ namespace Machines.Tests
             Assert.Equal(500, footer.Bet);
             Assert.Equal("12,500", footer.SlotFooter.TotalBetText.TextRenderer.Text);
             Assert.Equal("40,000", footer.SlotFooter.WinText.TextRenderer.Text);
+        }
+
+        [Fact]
+        public void ABetButtonChangesTheBetTheFooterShows()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            SynchronizationContext.SetSynchronizationContext(null);
+            var messenger = new EventAggregator();
+            var context = new LoadContext(null, null, null, null, null, game, null, null, new TickableObject(game), null,
+                null, null, null, null, null, default, null, null, null, null, messenger, null);
+            var environment = new MachineEnvironment(context, null, null, new BlankSceneFactory(game), null, null, null, null);
+            var betManager = new GameFeatureManager(1, new GameSession(), messenger);
+            betManager.PostConstruction(new StartGameResponse
+            {
+                LinesCount = 25,
+                GameFeatures = new() { new GameFeatureModel { Id = 1, Value = 100, Type = GameFeatureType.Bet }, new GameFeatureModel { Id = 2, Value = 500, Type = GameFeatureType.Bet } }
+            });
+            environment.BetManager = betManager;
+            var footer = new FooterComponent();
+            var bets = new BetManagerComponent();
+            foreach (var component in new SlotComponent[] { footer, bets })
+            {
+                component.SetGameEnvironment(environment);
+                component.Load(context);
+                component.Initialize();
+                component.Subscribe();
+            }
+
+            messenger.SendMessage(new BetIncreasePressed());
+
+            Assert.Equal(500, footer.Footer.Bet);
+            Assert.Equal("12,500", footer.Footer.SlotFooter.TotalBetText.TextRenderer.Text);
         }
     }
 }
