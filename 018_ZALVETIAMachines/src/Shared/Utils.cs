@@ -219,6 +219,13 @@ namespace ZALVETIA.Machines.Shared
             }
         }
 
+        /// <summary>A colour written in hex as RRGGBB or AARRGGBB, with or without a leading '#'.</summary>
+        public static Color color(string hex)
+        {
+            var value = Convert.ToUInt32(hex.TrimStart('#'), 16);
+            return new Color(hex.TrimStart('#').Length <= 6 ? value | 0xFF000000 : value);
+        }
+
         public static string ToString<T>(IEnumerable<T> items)
         {
             return items == null ? "null" : "[" + string.Join(", ", items) + "]";

@@ -72,8 +72,8 @@ namespace ZALVETIA.Machines.VideoSlot.LinesEngine {
                         float halfWidth = m_width * 0.5f;
                         for (int i = 1; i < m_points.Count; i++)
                         {
-                            Vector2D p1 = new Vector2D(m_points[i]);
-                            Vector2D p0 = new Vector2D(m_points[i - 1]);
+                            Vector2D p1 = m_points[i];
+                            Vector2D p0 = m_points[i - 1];
 
                             // (tx, ty) is the perpendicular offset. For a segment along +X with
                             // width 10, angle is 0, tx is 0 and ty is 5, so the edges run at y−5
@@ -97,8 +97,8 @@ namespace ZALVETIA.Machines.VideoSlot.LinesEngine {
                         float halfWidth = m_width * 0.5f;
                         for (int i = 1; i < m_points.Count; i++)
                         {
-                            Vector2D p1 = (new Vector2D(m_points[i]));
-                            Vector2D p0 = (new Vector2D(m_points[i - 1]));
+                            Vector2D p1 = (m_points[i]);
+                            Vector2D p0 = (m_points[i - 1]);
 
                             float angle = (float)Math.Atan2(p1.Y - p0.Y, p1.X - p0.X);
 
@@ -139,8 +139,8 @@ namespace ZALVETIA.Machines.VideoSlot.LinesEngine {
                         float halfWidth = m_width * 0.5f;
                         for (int i = 1; i < m_points.Count; i++)
                         {
-                            Vector2D p1 = new Vector2D(m_points[i]);
-                            Vector2D p0 = new Vector2D(m_points[i - 1]);
+                            Vector2D p1 = m_points[i];
+                            Vector2D p0 = m_points[i - 1];
                             float angle = (float)Math.Atan2(p1.Y - p0.Y, p1.X - p0.X);
                             float tx = (float)Math.Sin(angle) * halfWidth;
                             float ty = (float)Math.Cos(angle) * halfWidth;
@@ -233,7 +233,8 @@ namespace ZALVETIA.Machines.VideoSlot.LinesEngine {
                 m_dirty = false;
             }
 
-            Matrix2D.Scale(Matrix2D.CreateRotation(relative.Angle), relative.Scale);
+            Matrix2D.CreateRotation(relative.Angle, out var rotation);
+            Matrix2D.Scale(rotation, relative.Scale, out _);
             {
                 var points = new System.Collections.Generic.List<PolylinePoint>();
 

@@ -135,7 +135,7 @@ namespace ZALVETIA.Machines.VideoSlot.LinesEngine {
 			}
 
 			if(DEBUG) {
-				Log.Debug("cells=" + Utils.ToString(cells));
+				Log.Debug("cells=" + Utils.ToString(cells.Cast<Cell>()));
 			}
 
 			// lines processing

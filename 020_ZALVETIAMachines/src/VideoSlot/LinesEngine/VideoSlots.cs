@@ -315,7 +315,8 @@ namespace ZALVETIA.Machines.VideoSlot.LinesEngine {
 			var spriteFrameSheet = m_sprite.SpriteFrameSheet;
 			// Only rotation and scale go in here. Position and origin are passed to AddQuads
 			// separately.
-			var worldTransform = Matrix2D.Scale (Matrix2D.CreateRotation (relative.Angle), relative.Scale);
+			Matrix2D.CreateRotation (relative.Angle, out var rotation);
+			Matrix2D.Scale (rotation, relative.Scale, out var worldTransform);
 
 			var texture = spriteFrameSheet.Texture;
 
