@@ -28,6 +28,7 @@ using ZALVETIA.Common.UI.UserInterface.LobbyCustomization;
 using ZALVETIA.Common.UI.UserInterface.LobbyCustomization.ScrollArea;
 using ZALVETIA.Common.UserInterface.GameIconFactory;
 using ZALVETIA.Common.UserInterface.GameIconFactory.SceneItems;
+using ZALVETIA.Common.UserInterface.Lobby;
 using ZALVETIA.Common.UserInterface.Plugin;
 using static Lobby.Tests.BlankScene;
 
@@ -63,7 +64,7 @@ namespace Lobby.Tests
                 if (type == typeof(GameIconUiControl))
                 {
                     return Node(new ButtonNode(_game), "Button", Node(new ContainerNode(_game), "DefaultSpr"),
-                        Node(new ContainerNode(_game), "IconSpr"), Node(new ControlNode(_game), "Loader"));
+                        Node(new ContainerNode(_game), "IconSpr"), WithStates(Node(new ControlNode(_game), "Loader"), "show", "hide"));
                 }
                 var overlays = new[] { "New", "Featured", "Elite", "Maintenance", "PayToUnlock", "Comingsoon", "DownloadIcon", "Lock", "Golden" };
                 return Node(new ContainerNode(_game), "root",
@@ -182,21 +183,14 @@ namespace Lobby.Tests
             var scrolled = new List<string>();
             screen.OnScroll += (row, offset) => scrolled.Add(row + " " + offset.X);
 
-            // The lobby puts each machine's icon in the all-slots row, a machine holder each.
-            var icons = new Dictionary<int, ILobbyIconUiControl>();
-            foreach (var game in lobby.Plugins.Games)
-            {
-                var icon = lobby.Icons.CreateIcon(game.gameSubTypeId, default, false, withBatching: true);
-                if (icon != null)
-                {
-                    var holder = Node(new ContainerNode(lobby.Game), "Game" + game.gameSubTypeId, icon.Node);
-                    holder.TransformModel.Position = new Vector2D(300 * icons.Count, 0);
-                    screen.AllSlotsHolder.AddChild(holder);
-                    icons[game.gameSubTypeId] = icon;
-                }
-            }
-            screen.CalculateScrollAreas();
-            screen.CalculatePositions();
+            // The lobby's controller puts each machine's icon in the all-slots row, a machine holder each.
+            var pluginScreen = new PluginScreen(null, lobby.Game);
+            var opened = new List<int>();
+            using var controller = new LobbyController(screen, lobby.Plugins, lobby.Icons, pluginScreen,
+                g => { opened.Add(g.gameSubTypeId); return new LobbyTests.Machine(lobby.Game, g.gameSubTypeId); }, lobby.Events);
+            controller.ShowMachines();
+            var icons = screen.AllSlotsHolder.Children.ToDictionary(h => int.Parse(h.Id.Substring(4)),
+                h => (ILobbyIconUiControl)h.Children.OfType<BaseLobbyIconUiControl>().Single());
 
             // 101 and 104 come packaged, 102 is the default icon its picture is downloaded into;
             // 103 has neither.
@@ -214,24 +208,28 @@ namespace Lobby.Tests
 
             // The row is as wide as its machines; those in its viewport are reported as viewed, the
             // others once they are scrolled into it.
-            Assert.Equal(850, screen.AllSlotsScrollArea is LobbyCenterScrollArea area ? area.ContentSize.Width : 0);
+            Assert.Equal(750, screen.AllSlotsScrollArea is LobbyCenterScrollArea area ? area.ContentSize.Width : 0);
             Assert.Equal(new[] { 101, 102 }, viewed);
             screen.ScrollTo("allSlotsHolder", 850);
             screen.ScrollTo("allSlotsHolder", 450);
             Assert.Equal(new[] { 101, 102, 104 }, viewed);
             Assert.Equal(new[] { "allSlotsHolder 450" }, scrolled);
 
-            // The lobby's controller (the program's, which the lobby screen's GameClicked tells)
-            // opens the clicked machine in the plugin screen.
-            var pluginScreen = new PluginScreen(null, lobby.Game);
-            var machines = icons.Keys.ToDictionary(id => id, id => new LobbyTests.Machine(lobby.Game, id));
-            foreach (var pair in icons)
-            {
-                pair.Value.Button.Clicked += () => pluginScreen.Initialize(machines[pair.Key], null);
-            }
-            icons[104].Button.DoClick();
+            // A click on an unlocked machine opens it in the plugin screen, a locked one stays
+            // closed; the plugin screen's back takes the player back to the lobby.
+            icons[102].Button.DoClick();
+            Assert.Null(controller.OpenedMachine);
+            icons[101].Button.DoClick();
+            Assert.Same(controller.OpenedMachine.Scene, pluginScreen.SceneObject.Children.Single());
+            Assert.Equal(101, controller.OpenedMachine.SubGameId);
+            Assert.True(pluginScreen.OnNavigateBack());
+            Assert.Null(controller.OpenedMachine);
+            Assert.Empty(pluginScreen.SceneObject.Children);
 
-            Assert.Same(machines[104].Scene, pluginScreen.SceneObject.Children.Single());
+            // A challenge's mission asks for its machine by a message.
+            lobby.Events.SendMessage(new OpenMachineEvent(101, true));
+            Assert.Equal(new[] { 101, 101 }, opened);
+            Assert.Single(pluginScreen.SceneObject.Children);
         }
 
         private static IReadOnlyList<AbstractNode> Bars(ILobbyIconUiControl icon) =>
