@@ -8,12 +8,10 @@ using Evtero.Scene.V2ToV3Migration;
 
 using ReelsEngine;
 using ReelsEngine.BaseGame;
-using ReelsEngine.Scenes;
 using ReelsEngine.V2ToV3Migration;
 
 using Slots.Common;
 using Slots.Common.Machines;
-using Slots.Common.Protocol.Requests;
 
 using ZALVETIA.Machines;
 using ZALVETIA.Machines.Slot.SlotCommon;
@@ -99,7 +97,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot54
         private AbstractNode _moon;
         private ControlNode _moonSunAnim;
 
-        public Slot54ProgressiveGameComponent(IResourceFactory resourceFactory, GameComponent gameScene, LoadContext.ScatterGameRequestAsync miniGameRequestAsync, int prizesQuantity, IEventAggregator eventAggregator, SceneVersion version)
+        public Slot54ProgressiveGameComponent(IResourceFactory resourceFactory, GameComponent gameScene, ScatterGameRequestAsync miniGameRequestAsync, int prizesQuantity, IEventAggregator eventAggregator, SceneVersion version)
             : base(resourceFactory, gameScene, miniGameRequestAsync, prizesQuantity, eventAggregator, version)
         {
         }
