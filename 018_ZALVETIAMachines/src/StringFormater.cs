@@ -6,14 +6,14 @@ namespace ZALVETIA.Machines
     /// <summary>
     /// Thin wrappers over ToCommaSeparatedString for int and double values.
     /// </summary>
-    public class StringFormater
+    public static class StringFormater
     {
-        public static string StringSeparatedByCommaFromNumber(int v)
+        public static string StringSeparatedByCommaFromNumber(this int v)
         {
             return v.ToCommaSeparatedString();
         }
 
-        public static string StringSeparatedByCommaFromNumber(double v)
+        public static string StringSeparatedByCommaFromNumber(this double v)
         {
             return v.ToCommaSeparatedString();
         }

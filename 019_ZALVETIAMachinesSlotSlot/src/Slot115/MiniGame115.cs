@@ -10,6 +10,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot115
     using Slots.Common.API.Model.Machine;
     using Slots.Common.Machines;
     using Slots.Common.Plugin;
+    using Slots.Common.Utils;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -102,7 +103,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot115
         protected override IRoundMessage GetFinishMessage(BonusLevelResponse response, string formula = null)
         {
             var message = base.GetFinishMessage(response, formula);
-            Math.Round(response.amount);
+            Math.Round((double)response.amount);
             // Formula shown as base X multiplier = total. For example, a total of 3,000 with a
             // multiplier of 3 reads "1,000 X 3 = 3,000". A zero multiplier would make the division
             // produce infinity or NaN.

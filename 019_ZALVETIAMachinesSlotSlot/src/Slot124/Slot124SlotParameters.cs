@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ZALVETIA.Machines.Slot.SlotCommon.Loader;
 using ContentSystem.Scenes;
 using ReelsEngine;
 
@@ -19,18 +18,18 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot124
             // Each super symbol covers four rows in one column, matching SlotRows.
             SuperSymbols = new List<Symbol>()
             {
-                new Symbol(c: 2, r: 4, i: 1),
-                new Symbol(c: 14, r: 4, i: 1),
-                new Symbol(c: 15, r: 4, i: 1),
-                new Symbol(c: 16, r: 4, i: 1),
-                new Symbol(c: 17, r: 4, i: 1),
-                new Symbol(c: 18, r: 4, i: 1),
-                new Symbol(c: 19, r: 4, i: 1),
+                new Symbol(2, 4, 1),
+                new Symbol(14, 4, 1),
+                new Symbol(15, 4, 1),
+                new Symbol(16, 4, 1),
+                new Symbol(17, 4, 1),
+                new Symbol(18, 4, 1),
+                new Symbol(19, 4, 1),
             };
             // The wild list repeats the super symbol ids, so every tall symbol counts as wild.
             WildIcons = new List<IconDescr>()
             {
-                new IconDescr(c: 2, r: 4),
+                new IconDescr(2, 4),
                 new IconDescr(14, 4),
                 new IconDescr(15, 4),
                 new IconDescr(16, 4),
