@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using ReelsEngine.BaseGame.ReelNetAPI;
+
+namespace ZALVETIA.Machines.Shared.Maas.Model
+{
+    /// <summary>
+    /// A route's model with its winning lines.
+    /// </summary>
+    public interface IWinLinesResponse
+    {
+        List<Line> WinLines { get; }
+    }
+}
