@@ -65,10 +65,26 @@ namespace Slots.Common.Screen
         /// </summary>
         public AbstractNode Root => this;
 
+        private bool _componentsInitialized;
+
         protected override void OnInitialize()
         {
-            InitializeComponents();
+            InitializeComponentsOnce();
             base.OnInitialize();
+        }
+
+        /// <summary>
+        /// Looks up the control's nodes once: the control factory does so before it initializes a
+        /// control, since many controls initialize themselves without the base.
+        /// </summary>
+        internal void InitializeComponentsOnce()
+        {
+            if (_componentsInitialized)
+            {
+                return;
+            }
+            _componentsInitialized = true;
+            InitializeComponents();
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace ZALVETIA.Common.UserInterface.Collectibles.AlbumPages
 		/// </summary>
 		protected CollectiblesAlbumPageBase(AbstractNode node) : base(node)
 		{
-			InitializeComponents();
+			InitializeComponentsOnce();
 		}
 
 		/// <summary>
