@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using ReelsEngine.BaseGame.ReelNetAPI;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Shared.Maas.Model
 {

@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ZALVETIA.Machines.Core.BaseGame;
+
+namespace ZALVETIA.Machines.Slot
+{
+    /// <summary>
+    /// Helpers on a reels' view (a list of columns of icon ids): turn rows into columns, find and
+    /// replace icons, visit each cell, and make a view of a given size.
+    /// </summary>
+    public static class ViewReelsExtensions
+    {
+        private static readonly Random Random = new Random();
+
+        /// <summary>
+        /// Rows become columns: the view's [i][j] is the result's [j][i]. An empty view stays empty.
+        /// </summary>
+        public static List<List<int>> Transpose(this List<List<int>> viewReels)
+        {
+            var result = new List<List<int>>();
+            if (viewReels == null || viewReels.Count == 0)
+            {
+                return result;
+            }
+
+            for (var j = 0; j < viewReels[0].Count; j++)
+            {
+                result.Add(viewReels.Select(row => row[j]).ToList());
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// The cells (reel, line) that hold one of the icons.
+        /// </summary>
+        public static IEnumerable<IconIndex> Find(this List<List<int>> viewReels, IEnumerable<int> iconIds)
+        {
+            var ids = new HashSet<int>(iconIds);
+            for (var reel = 0; reel < viewReels.Count; reel++)
+            {
+                for (var line = 0; line < viewReels[reel].Count; line++)
+                {
+                    if (ids.Contains(viewReels[reel][line]))
+                    {
+                        yield return new IconIndex(reel, line, viewReels[reel][line]);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Puts the icon in each cell that holds one of the icons.
+        /// </summary>
+        public static void ReplaceIcons(this List<List<int>> viewReels, IEnumerable<int> iconIds, int icon)
+        {
+            var ids = new HashSet<int>(iconIds);
+            viewReels.For((reels, reel, line) =>
+            {
+                if (ids.Contains(reels[reel][line]))
+                {
+                    reels[reel][line] = icon;
+                }
+            });
+        }
+
+        /// <summary>
+        /// Calls the action with the view, the reel and the line of each cell.
+        /// </summary>
+        public static void For(this List<List<int>> viewReels, Action<List<List<int>>, int, int> action)
+        {
+            for (var reel = 0; reel < viewReels.Count; reel++)
+            {
+                for (var line = 0; line < viewReels[reel].Count; line++)
+                {
+                    action(viewReels, reel, line);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A view of the size with the icon in each cell.
+        /// </summary>
+        public static List<List<int>> CreateViewReels(int iconId, int reelCount, int lineCount)
+        {
+            return Enumerable.Range(0, reelCount).Select(_ => Enumerable.Repeat(iconId, lineCount).ToList()).ToList();
+        }
+
+        /// <summary>
+        /// A view of the size with the first icon (0) in each cell.
+        /// </summary>
+        public static List<List<int>> Generate(int reelCount, int lineCount)
+        {
+            return CreateViewReels(0, reelCount, lineCount);
+        }
+
+        /// <summary>
+        /// A view of the size with an icon drawn from the icons in each cell.
+        /// </summary>
+        public static List<List<int>> RandomizeAndWrapInViewReels(IList<int> icons, int reelCount, int lineCount)
+        {
+            return Enumerable.Range(0, reelCount)
+                .Select(_ => Enumerable.Range(0, lineCount).Select(__ => icons[Random.Next(icons.Count)]).ToList())
+                .ToList();
+        }
+    }
+}
