@@ -5,6 +5,7 @@ using Core.Http;
 using Core.Network;
 using Core.Storage;
 using Core.Threading;
+using ZALVETIA.Common.Bootstrapper;
 using BrivaRix.Android.CompositionModules;
 using BrivaRix.Android.Common.CompositionModules;
 using Facebook.XA;

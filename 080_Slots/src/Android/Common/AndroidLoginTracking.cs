@@ -4,6 +4,7 @@ using Slots.Common.Analytics.EventStreaming;
 using Slots.Common.Analytics.EventStreaming.Events;
 using Slots.Common.Analytics.SoundVolume;
 using Slots.Common.Authentication.Flow;
+using Slots.Common.Authentication.Model;
 using Slots.Common.DeviceInfo;
 
 namespace Slots.Android.Common

@@ -44,6 +44,22 @@ namespace Core.Events
             });
         }
 
+        public void Subscribe(Action<T> handler)
+        {
+            lock (Sync)
+            {
+                _handlers.Add(handler);
+            }
+        }
+
+        public void Unsubscribe(Action<T> handler)
+        {
+            lock (Sync)
+            {
+                _handlers.Remove(handler);
+            }
+        }
+
         public virtual void Dispose()
         {
             lock (Sync)

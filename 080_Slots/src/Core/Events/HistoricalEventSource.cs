@@ -38,6 +38,14 @@ namespace Core.Events
             base.SubscribeWithCancellation(handler, cancellationToken);
         }
 
+        /// <summary>
+        /// The handler hears the earlier values first, then each new one.
+        /// </summary>
+        public void SubscribeWithReplay(Action<T> handler)
+        {
+            SubscribeWithCancellation(handler, CancellationToken.None);
+        }
+
         public override void Dispose()
         {
             lock (Sync)

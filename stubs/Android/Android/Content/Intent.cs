@@ -33,6 +33,7 @@ namespace Android.Content
 
         public string Action { get; set; }
         public Android.Net.Uri Data { get; set; }
+        public string DataString => Data?.ToString();
         public string Type { get; private set; }
         public ActivityFlags Flags { get; private set; }
         public Bundle Extras { get; private set; }

@@ -9,6 +9,7 @@ using Slots.Common;
 using Slots.Common.Analytics.EventStreaming;
 using Slots.Common.Analytics.EventStreaming.Events;
 using Slots.Common.Helpers;
+using Slots.Common.Screen;
 using Slots.Common.Utils;
 using XLog;
 

@@ -52,5 +52,72 @@ namespace Slots.Common.Analytics.EventStreaming.Events
                 stack_trace = stackTrace;
             }
         }
+
+        /// <summary>
+        /// The system told the game that memory runs low (its level's name).
+        /// </summary>
+        public static ESEventBase LowMemory(string state)
+        {
+            return new LowMemoryEvent(state);
+        }
+
+        private sealed class LowMemoryEvent : ESEventBase
+        {
+            public readonly string state;
+
+            public LowMemoryEvent(string state)
+                : base("low_memory")
+            {
+                this.state = state;
+            }
+        }
+
+        /// <summary>
+        /// The player changed the device's media volume.
+        /// </summary>
+        public static ESEventBase UserAudioVolumeChange(float volume)
+        {
+            return new UserAudioVolumeChangeEvent(volume);
+        }
+
+        private sealed class UserAudioVolumeChangeEvent : ESEventBase
+        {
+            public readonly float volume;
+
+            public UserAudioVolumeChangeEvent(float volume)
+                : base("user_audio_volume_change")
+            {
+                this.volume = volume;
+            }
+        }
+
+        /// <summary>
+        /// A sign-in step on Android: the link it came from, the credential, the device's ids and
+        /// the seconds since the game was reloaded and resumed, the media volume.
+        /// </summary>
+        public static ESEventBase LoginTrackingAndroid(string funnelId, string linkType, string url, string credentialType,
+            string credentialValue, string carrier, string userAgent, string appsFlyerId, string deviceId, string advertisingId,
+            string serial, string reloadElapsed, string resumeElapsed, float volume)
+        {
+            return new LoginTrackingAndroidEvent
+            {
+                funnel_id = funnelId, link_type = linkType, url = url, credential_type = credentialType,
+                credential_value = credentialValue, carrier = carrier, user_agent = userAgent, appsflyer_id = appsFlyerId,
+                device_id = deviceId, advertising_id = advertisingId, serial = serial, reload_elapsed = reloadElapsed,
+                resume_elapsed = resumeElapsed, volume = volume
+            };
+        }
+
+        private sealed class LoginTrackingAndroidEvent : ESEventBase
+        {
+            public string funnel_id, link_type, url, credential_type, credential_value, carrier, user_agent, appsflyer_id,
+                device_id, advertising_id, serial, reload_elapsed, resume_elapsed;
+            public float volume;
+
+            public LoginTrackingAndroidEvent()
+                : base("login_tracking")
+            {
+            }
+        }
     }
 }
