@@ -17,8 +17,10 @@ using ReelsEngine.V2ToV3Migration;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Events;
+using ReelsEvents = ZALVETIA.Machines.Slot.Events.ReelsEvents;
+using ReelsEngine.BaseGame.SlotBehavior.Actions;
+using Evtero.Fsm;
 
-using Slots.Common.Machines.TypeSerialization;
 
 using Evtero.Scene.V3;
 

@@ -8,10 +8,10 @@ using Evtero.Components;
 using Evtero.Scene.V2ToV3Migration;
 
 using ReelsEngine;
-using ReelsEngine.Scenes;
 using ReelsEngine.BaseGame;
+using ReelsEngine.BaseGame.SlotBehavior.Actions;
 using ReelsEngine.V2ToV3Migration;
-using ReelsEngine.BaseGame.ActionPlans;
+using static ReelsEngine.BaseGame.ActionPlans;
 
 using ZALVETIA.Machines.Slot;
 using ZALVETIA.Machines.Slot.SlotCommon;

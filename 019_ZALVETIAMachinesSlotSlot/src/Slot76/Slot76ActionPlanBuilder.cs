@@ -3,12 +3,12 @@ using Evtero.Actions.Interval;
 using Evtero.Scene.V2;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
-using ReelsEngine.BaseGame.ActionPlans;
-using ReelsEngine.BaseGame.ActionPlans.MachineActions.ReelLineActivation;
+using static ReelsEngine.BaseGame.ActionPlans;
 using ReelsEngine.BaseGame.Config;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.Lines;
 using ReelsEngine.ReelsSceneObjects;
+using ReelsEngine.V2ToV3Migration;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -486,10 +486,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot76
                 {
                     if (iconInfo.IsAnimated)
                     {
-                        var icon = engine.IconModel.Icon(iconInfo.DrawableIndex) as SceneObject;
+                        var icon = engine.IconModel.Icon(iconInfo.DrawableIndex, true, iconInfo.Reel);
                         AbstractIntervalAction action;
 
-                        if (icon != null && icon.Actions.TryGetValue(animation, out action)
+                        if (icon != null && icon.GetActions().TryGetValue(animation, out action)
                             && action.DurationInMilliseconds > animDuration)
                         {
                             animDuration = action.DurationInMilliseconds;
