@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.Helpers;
 using Evtero.Events.Filters;
 using Evtero.Ext;
+using Evtero.Utils;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;

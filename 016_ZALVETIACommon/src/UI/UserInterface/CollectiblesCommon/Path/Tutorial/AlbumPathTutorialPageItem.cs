@@ -1,6 +1,5 @@
 using Evtero.Scene.V3;
 using Slots.Common.Models;
-using Slots.Common.Ext;
 using Slots.Common.Scene;
 using Slots.Common.Scene.Resources;
 

@@ -7,7 +7,6 @@ using Evtero.Scene.V3.Layout;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
-using Slots.Common.UserInterface;
 using ZALVETIA.Common.UI.UserInterface.Popups;
 using ZALVETIA.Common.UserInterface.Popups;
 using ZALVETIA.Common.UserInterface.Widgets.SwipeTable;
@@ -81,7 +80,7 @@ namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.Path.Tutorial
             _behaviorAggregator.CurrentPageIndexChanged += PageChanged;
             // Pages are sized to the holder's bounds as they are right now, so the layout must be
             // resolved before OnInitialize runs.
-            CreateTable<object, AlbumPathTutorialPageItem>(_behaviorAggregator, new Size(_pageHolder.BoundingRect.Size.Width, _pageHolder.BoundingRect.Size.Height), _pageHolder, 4);
+            CreateTable<object, AlbumPathTutorialPageItem>(_behaviorAggregator, new Size(_pageHolder.BoundingRect.Size().Width, _pageHolder.BoundingRect.Size().Height), _pageHolder, 4);
             SetSwipeDuration(SwipeDuration);
         }
 

@@ -1,9 +1,7 @@
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
-using Slots.Common.Ext;
 using Slots.Common.Scene;
 using Slots.Common.Scene.Resources;
-using Slots.Common.UserInterface.Widgets;
 
 namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.Path.Tutorial
 {
