@@ -1,0 +1,149 @@
+using System;
+using System.Threading.Tasks;
+using Autofac;
+using ZALVETIA.Machines.Core.ReelNetAPI;
+using ZALVETIA.Machines.Shared.Maas.Request.Configuration;
+using Slots.Common;
+using XLog;
+using CommonStartGameResponse = Slots.Common.API.Model.Machine.StartGameResponse;
+using StartGameResponse = ReelsEngine.BaseGame.ReelNetAPI.StartGameResponse;
+
+namespace ZALVETIA.Machines.Shared.Maas.Request.Builder
+{
+    /// <summary>
+    /// Builds a route's request: the server's answer becomes the route's model (through the
+    /// providers the machine registers) and is kept as the current model; the steps added decide
+    /// what else happens: the guid is let go after an answer, the model is adapted to the engine's
+    /// spin or start response, sent to the listeners, and a failure is logged.
+    /// </summary>
+    public class MaasRequestBuilder<TModel, TResponse, TDto> where TModel : class
+    {
+        private static readonly Logger Logger = LogManager.Default.GetLogger("MaasRequest");
+
+        private readonly string _route;
+        private readonly Func<TDto, Task<TResponse>> _request;
+        private readonly IProviderFactory _providerFactory;
+        private readonly IComponentContext _context;
+        private readonly IEventAggregator _eventAggregator;
+        private readonly IRequestGuidManager _requestGuidManager;
+        private bool _clearGuid;
+        private bool _sendMessage;
+        private bool _logExceptions;
+        private Func<TModel, object> _adapt = model => model;
+
+        public MaasRequestBuilder(string route, Func<TDto, Task<TResponse>> request, IProviderFactory providerFactory,
+            IComponentContext context, IEventAggregator eventAggregator, IRequestGuidManager requestGuidManager)
+        {
+            _route = route;
+            _request = request;
+            _providerFactory = providerFactory;
+            _context = context;
+            _eventAggregator = eventAggregator;
+            _requestGuidManager = requestGuidManager;
+        }
+
+        /// <summary>
+        /// The route's guid is kept until the server answers, so a repeated request is the same one.
+        /// </summary>
+        public MaasRequestBuilder<TModel, TResponse, TDto> WithCommonDecorators()
+        {
+            _clearGuid = true;
+            return this;
+        }
+
+        /// <summary>
+        /// The route hands back the model as the engine's spin response.
+        /// </summary>
+        public MaasRequestBuilder<TModel, TResponse, TDto> WithSpinAdapt()
+        {
+            _adapt = model => _providerFactory.GetProvider<TModel, SpinResponse>().ConvertObject(model);
+            return this;
+        }
+
+        /// <summary>
+        /// The route hands back the model as the engine's start response (through the common start
+        /// response the machine's providers make).
+        /// </summary>
+        public MaasRequestBuilder<TModel, TResponse, TDto> WithStartGameAdapt()
+        {
+            _adapt = model =>
+            {
+                var common = _providerFactory.GetProvider<TModel, CommonStartGameResponse>().ConvertObject(model);
+                return _providerFactory.GetProvider<CommonStartGameResponse, StartGameResponse>().ConvertObject(common);
+            };
+            return this;
+        }
+
+        /// <summary>
+        /// The route's model is sent to its listeners.
+        /// </summary>
+        public MaasRequestBuilder<TModel, TResponse, TDto> WithEventAggregatorMessage()
+        {
+            _sendMessage = true;
+            return this;
+        }
+
+        /// <summary>
+        /// A failed request is logged with its route before it goes on to the caller.
+        /// </summary>
+        public MaasRequestBuilder<TModel, TResponse, TDto> WithCommonExceptionsHandlers()
+        {
+            _logExceptions = true;
+            return this;
+        }
+
+        public IMaasRequest Build()
+        {
+            return new MaasRequest(this);
+        }
+
+        public void BuildAndRegister(MaasRequestRouteConfiguration configuration)
+        {
+            configuration.Register(Build());
+        }
+
+        private async Task<object> ExecuteAsync(object dto)
+        {
+            try
+            {
+                var response = await _request(dto is TDto typed ? typed : default).ConfigureAwait(false);
+                if (_clearGuid)
+                {
+                    _requestGuidManager.Clear(_route);
+                }
+
+                var model = _providerFactory.GetProvider<TResponse, TModel>().ConvertObject(response);
+                if (_context.TryResolve<IWritableResponseProvider<TModel>>(out var models))
+                {
+                    models.PushNext(model);
+                }
+
+                if (_sendMessage)
+                {
+                    _eventAggregator.SendMessage(model);
+                }
+
+                return _adapt(model);
+            }
+            catch (Exception e) when (_logExceptions)
+            {
+                Logger.Error("The request of the route " + _route + " failed", e);
+                throw;
+            }
+        }
+
+        private class MaasRequest : IMaasRequest
+        {
+            private readonly MaasRequestBuilder<TModel, TResponse, TDto> _builder;
+
+            public MaasRequest(MaasRequestBuilder<TModel, TResponse, TDto> builder)
+            {
+                _builder = builder;
+            }
+
+            public string Route => _builder._route;
+
+            public Task<object> ExecuteAsync(object dto) => _builder.ExecuteAsync(dto);
+        }
+    }
+}

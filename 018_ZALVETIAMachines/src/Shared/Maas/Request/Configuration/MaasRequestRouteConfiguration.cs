@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using ZALVETIA.Machines.Shared.Maas.Request.Builder;
+
+namespace ZALVETIA.Machines.Shared.Maas.Request.Configuration
+{
+    /// <summary>
+    /// A machine's routes: each machine's configuration names its routes with Request and registers
+    /// what each builds.
+    /// </summary>
+    public abstract class MaasRequestRouteConfiguration : IMaasRequestRouteConfiguration
+    {
+        private readonly MaasRequestBuilderFactory _builderFactory;
+        private readonly Dictionary<string, IMaasRequest> _requests = new Dictionary<string, IMaasRequest>();
+
+        protected MaasRequestRouteConfiguration(MaasRequestBuilderFactory builderFactory)
+        {
+            _builderFactory = builderFactory;
+        }
+
+        public bool HasRoute(string route)
+        {
+            return route != null && _requests.ContainsKey(route);
+        }
+
+        public Task<object> ExecuteAsync(string route, object dto)
+        {
+            if (!HasRoute(route))
+            {
+                throw new InvalidOperationException("No request is configured for the route " + route);
+            }
+
+            return _requests[route].ExecuteAsync(dto);
+        }
+
+        public void Register(IMaasRequest request)
+        {
+            _requests[request.Route] = request;
+        }
+
+        /// <summary>
+        /// A route whose request has no body.
+        /// </summary>
+        protected MaasRequestBuilder<TModel, TResponse, object> Request<TModel, TResponse>(string route, Func<Task<TResponse>> request)
+            where TModel : class
+        {
+            return _builderFactory.Create<TModel, TResponse, object>(route, _ => request());
+        }
+
+        /// <summary>
+        /// A route whose request sends the body the machine's DTO configuration builds.
+        /// </summary>
+        protected MaasRequestBuilder<TModel, TResponse, TDto> Request<TModel, TResponse, TDto>(string route, Func<TDto, Task<TResponse>> request)
+            where TModel : class
+        {
+            return _builderFactory.Create<TModel, TResponse, TDto>(route, request);
+        }
+    }
+}
