@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Autofac;
 using ZALVETIA.Machines.Core.ReelNetAPI;
+using ZALVETIA.Machines.Shared.Maas.Model;
 using ZALVETIA.Machines.Shared.Maas.Request.Configuration;
 using Slots.Common;
 using XLog;
@@ -30,6 +31,7 @@ namespace ZALVETIA.Machines.Shared.Maas.Request.Builder
         private bool _sendMessage;
         private bool _logExceptions;
         private Func<TModel, object> _adapt = model => model;
+        private string _nextRoute;
 
         public MaasRequestBuilder(string route, Func<TDto, Task<TResponse>> request, IProviderFactory providerFactory,
             IComponentContext context, IEventAggregator eventAggregator, IRequestGuidManager requestGuidManager)
@@ -113,6 +115,7 @@ namespace ZALVETIA.Machines.Shared.Maas.Request.Builder
                 }
 
                 var model = _providerFactory.GetProvider<TResponse, TModel>().ConvertObject(response);
+                _nextRoute = (model as IRouteResponse)?.NextRoute;
                 if (_context.TryResolve<IWritableResponseProvider<TModel>>(out var models))
                 {
                     models.PushNext(model);
@@ -142,6 +145,8 @@ namespace ZALVETIA.Machines.Shared.Maas.Request.Builder
             }
 
             public string Route => _builder._route;
+
+            public string NextRoute => _builder._nextRoute;
 
             public Task<object> ExecuteAsync(object dto) => _builder.ExecuteAsync(dto);
         }

@@ -10,6 +10,11 @@ namespace ZALVETIA.Machines.Shared.Maas.Request.Configuration
     {
         string Route { get; }
 
+        /// <summary>
+        /// The route the server named next in this route's last answer (null before one).
+        /// </summary>
+        string NextRoute { get; }
+
         Task<object> ExecuteAsync(object dto);
     }
 }

@@ -7,6 +7,11 @@ namespace ZALVETIA.Machines.Shared.Maas.Request.Configuration
     /// </summary>
     public interface IMaasRequestRouteConfiguration
     {
+        /// <summary>
+        /// The route the server named next in the last answer of any route (null before one).
+        /// </summary>
+        string NextRoute { get; }
+
         bool HasRoute(string route);
 
         Task<object> ExecuteAsync(string route, object dto);

@@ -19,6 +19,8 @@ namespace ZALVETIA.Machines.Shared.Maas.Request.Configuration
             _builderFactory = builderFactory;
         }
 
+        public string NextRoute { get; private set; }
+
         public bool HasRoute(string route)
         {
             return route != null && _requests.ContainsKey(route);
@@ -31,7 +33,14 @@ namespace ZALVETIA.Machines.Shared.Maas.Request.Configuration
                 throw new InvalidOperationException("No request is configured for the route " + route);
             }
 
-            return _requests[route].ExecuteAsync(dto);
+            return ExecuteRequestAsync(_requests[route], dto);
+        }
+
+        private async Task<object> ExecuteRequestAsync(IMaasRequest request, object dto)
+        {
+            var result = await request.ExecuteAsync(dto).ConfigureAwait(false);
+            NextRoute = request.NextRoute ?? NextRoute;
+            return result;
         }
 
         public void Register(IMaasRequest request)

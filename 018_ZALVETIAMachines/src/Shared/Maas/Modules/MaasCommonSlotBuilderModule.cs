@@ -1,0 +1,25 @@
+using Autofac;
+using ZALVETIA.Machines.Shared.Maas.Providers;
+using ZALVETIA.Machines.Shared.Maas.Request;
+using ZALVETIA.Machines.Shared.Maas.Request.Builder;
+
+namespace ZALVETIA.Machines.Shared.Maas.Modules
+{
+    /// <summary>
+    /// What every MAAS machine's module takes in: the routes' request and body builders' factories,
+    /// the requests' guids, the field's and combinations' converters.
+    /// </summary>
+    public class MaasCommonSlotBuilderModule : Module
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            base.Load(builder);
+            builder.RegisterType<RequestGuidManager>().As<IRequestGuidManager>().InstancePerLifetimeScope();
+            builder.RegisterType<MaasRequestBuilderFactory>().InstancePerLifetimeScope();
+            builder.RegisterType<MaasRequestDtoBuilderFactory>().InstancePerLifetimeScope();
+            builder.RegisterType<ViewReelsProvider>().InstancePerLifetimeScope();
+            builder.RegisterType<WinLinesBuilder>().As<IWinLinesBuilder>().InstancePerDependency();
+            builder.RegisterType<WinLinesProvider>().InstancePerLifetimeScope();
+        }
+    }
+}
