@@ -23,7 +23,7 @@ namespace ZALVETIA.Machines.Slot.EnvironmentComponents
             MachineEnvironment.AbstractActionPlanBuilder = new BaseActionPlanBuilder(MachineEnvironment.ReelEngine,
                 MachineEnvironment.LineModel, MachineEnvironment.LineRenderObject, MachineEnvironment.AnimationName,
                 MachineEnvironment.AnticipatorActivator, MachineEnvironment.WildActivator,
-                MachineEnvironment.FeatureActivator, _graphicsSlotParams.WildIcons, null);
+                MachineEnvironment.FeatureActivator, _graphicsSlotParams.WildIcons, _graphicsSlotParams.WildEnumerator);
         }
     }
 }

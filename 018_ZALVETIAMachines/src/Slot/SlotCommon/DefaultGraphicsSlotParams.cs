@@ -31,6 +31,9 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 
         protected DefaultLineModelProvider _lineModelProvider;
 
+        /// <summary>The kind of slot a machine's builder says it is.</summary>
+        public SlotType SlotType { get; set; }
+
         public int ReelCount { get; set; } = 5;
 
         public int LineCount { get; set; } = 3;
@@ -56,6 +59,8 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         public List<IconDescr> BonusIcons { get; set; } = new List<IconDescr>();
 
         public List<IconDescr> LongIcons { get; set; } = new List<IconDescr>();
+
+        public IWildEnumerator WildEnumerator { get; set; }
 
         public List<Symbol> SuperSymbols { get; set; } = new List<Symbol>();
 

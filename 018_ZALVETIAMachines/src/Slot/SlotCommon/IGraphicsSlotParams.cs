@@ -33,6 +33,9 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 
         List<IconDescr> LongIcons { get; }
 
+        /// <summary>Where a wild's cells lie on the reels, for the win lines' wild animations; none by default.</summary>
+        IWildEnumerator WildEnumerator { get; }
+
         List<Symbol> SuperSymbols { get; }
 
         IResourceNameConvention ResourceConvention { get; }

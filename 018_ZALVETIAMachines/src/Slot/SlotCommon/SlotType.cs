@@ -12,5 +12,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         Regular = 0,
         ExpandingWild = 2,
         Double = 16,
+        Halves,
+        MainSlot,
     }
 }

@@ -1,0 +1,17 @@
+using ZALVETIA.Machines.Slot.Slot.Slot240;
+
+namespace ZALVETIA.Machines.Slot.Factory.Components
+{
+    /// <summary>
+    /// Builder for Slot240 game components: the default set, with big and mega wins that wait for the end of free
+    /// spins to celebrate their last spin once.
+    /// </summary>
+    public class Slot240Builder : CommonComponentsBuilder
+    {
+        protected override void BuildMegaBigWinComponents()
+        {
+            _components.Add(new Slot240MegaWinComponent());
+            _components.Add(new Slot240BigWinComponent());
+        }
+    }
+}
