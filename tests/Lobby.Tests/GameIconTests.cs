@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using System.Threading.Tasks;
+using ContentSystem;
+using Evtero.Content;
+using Evtero.Storage;
 using Evtero;
 using Evtero.Layouts.Segments;
 using Evtero.Platform.Null;
@@ -43,28 +47,32 @@ namespace Lobby.Tests
             { ""gameSubTypeId"": 104, ""levelTypeId"": 3, ""maintenanceMode"": true, ""vipEnabled"": true } ] } }";
 
         /// <summary>
-        /// The control factories and game-thread dispatcher that the lobby hands the icon factory:
-        /// blank placeholder scenes with the nodes the icons look up; the game's packaged icons are
-        /// those of the machines named.
+        /// The game's packaged content as the program's control factories read it: blank placeholder
+        /// scenes with the nodes the icons look up, in the folders their scene resources name; the
+        /// game's packaged icons are those of the machines named.
         /// </summary>
-        private sealed class Host : IGameIconUiControlFactory, IDispatcher
+        private sealed class PackagedScenes : IContentBuilder, IDispatcher
         {
             private readonly Game _game;
             private readonly int[] _packaged;
-            public readonly List<object[]> Created = new List<object[]>();
+            public readonly List<string> Loaded = new List<string>();
 
-            public Host(Game game, params int[] packaged)
+            public PackagedScenes(Game game, params int[] packaged)
             {
                 _game = game;
                 _packaged = packaged;
             }
 
-            private AbstractNode Scene(Type type)
+            private AbstractNode Scene(string name)
             {
-                if (type == typeof(GameIconUiControl))
+                if (name == "Lobby/GameIcons/Normal/icon.object" || _packaged.Any(id => name == $"Lobby/GameIcons/Normal/icon{id}.object"))
                 {
                     return Node(new ButtonNode(_game), "Button", Node(new ContainerNode(_game), "DefaultSpr"),
                         Node(new ContainerNode(_game), "IconSpr"), WithStates(Node(new ControlNode(_game), "Loader"), "show", "hide"));
+                }
+                if (name != "Lobby/GameIcons/sceneIcon.object")
+                {
+                    return null;
                 }
                 var overlays = new[] { "New", "Featured", "Elite", "Maintenance", "PayToUnlock", "Comingsoon", "DownloadIcon", "Lock", "Golden" };
                 return Node(new ContainerNode(_game), "root",
@@ -77,18 +85,41 @@ namespace Lobby.Tests
                     }).ToArray());
             }
 
-            public T CreateAndInitialize<T>(params object[] args) where T : UiControl
+            private sealed class Folder : AbstractHierarchicContentManager
             {
-                Created.Add(args);
-                var control = (T)Activator.CreateInstance(typeof(T), Scene(typeof(T)));
-                control.Initialize();
-                return control;
+                private readonly PackagedScenes _scenes;
+                private readonly string _path;
+
+                public Folder(PackagedScenes scenes, string path) : base(null)
+                {
+                    _scenes = scenes;
+                    _path = path;
+                }
+
+                protected override Stream OpenContentStream(string name) => null;
+
+                protected override Task<Stream> OpenContentStreamAsync(string name) => Task.FromResult<Stream>(null);
+
+                protected override object ContentLoad(ResourceInfo resourceInfo)
+                {
+                    var name = _path + "/" + resourceInfo.Name;
+                    _scenes.Loaded.Add(name);
+                    return _scenes.Scene(name);
+                }
+
+                protected override Task<object> ContentLoadAsync(ResourceInfo resourceInfo) => Task.FromResult(ContentLoad(resourceInfo));
+
+                public override void UnLoad()
+                {
+                }
             }
 
-            public Task<T> CreateAndInitializeAsync<T>(params object[] args) where T : UiControl => Task.FromResult(CreateAndInitialize<T>(args));
+            public IHierarchicContentManager Build(IFileStorage storage, string rootPath) =>
+                new Folder(this, PathUtils.NormalizeSlashes(PathUtils.GetSubPath(storage.RootDirectory, rootPath)));
 
-            public T TryCreateAndInitialize<T>(params object[] args) where T : UiControl =>
-                _packaged.Contains(Convert.ToInt32(args[1])) ? CreateAndInitialize<T>(args) : null;
+            public IHierarchicContentManager BuildZip(IFileStorage storage, string rootPath, string zipPath) => null;
+
+            public IHierarchicContentManager BuildBinary(IFileStorage storage, string rootPath, string bipPath) => null;
 
             public Task ToGameThreadAsync(Action action)
             {
@@ -124,27 +155,37 @@ namespace Lobby.Tests
             public readonly PluginsManager Plugins = new PluginsManager { UserLevel = 5 };
             public readonly EventAggregator Events = new EventAggregator();
             public readonly MachineFiles Files = new MachineFiles();
-            public readonly Host Host;
+            public readonly PackagedScenes Host;
             public readonly GameIconFactory Icons;
+            private readonly string _folder = Path.Combine(Path.GetTempPath(), "lobby-content-" + Guid.NewGuid());
+            private readonly FileStorage _storage;
+            private readonly ContentProvider _content;
 
             public Lobby()
             {
                 Game = new SlotsGame(Platform);
                 System.Threading.SynchronizationContext.SetSynchronizationContext(null);
                 SoundManager.DisableClickSound = true;
-                Host = new Host(Game, 101, 104);
+                Host = new PackagedScenes(Game, 101, 104);
+                Directory.CreateDirectory(Path.Combine(_folder, "Lobby", "GameIcons", "Normal"));
+                _storage = new FileStorage(_folder);
+                _content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(Host).Build(_storage), null));
+                var controls = new GameIconUiControlFactory(_content);
                 Plugins.SetGamesInfo(JsonConvert.DeserializeObject<GetGamesInfoResponse>(GamesInfoJson));
                 var config = new DynamicConfig(JObject.Parse(@"{ ""servers"": { ""base_path"": ""http://127.0.0.1:1/"" },
                     ""download_lobby_icons"": { ""icons_path"": ""icons/{0}/{1}.png"" } }"), "test");
-                var remote = new GameIconRemoteController(Host, new GameIconLoadingController(new LoadImageHelper(new WebImageLoader(Game)), config));
+                var remote = new GameIconRemoteController(controls, new GameIconLoadingController(new LoadImageHelper(new WebImageLoader(Game)), config));
                 Icons = new GameIconFactory(Plugins, new SoundManager(Game, null, null), Host,
-                    new RemoteResourceBundleRepository<int, RemoteMachineResource>(Files, Files), Events, remote, Host, Host, null);
+                    new RemoteResourceBundleRepository<int, RemoteMachineResource>(Files, Files), Events, remote, controls, controls, null);
                 Icons.AddMachineIconsAssetsIds(Plugins.Games);
             }
 
             public void Dispose()
             {
                 Icons.Dispose();
+                _content.Dispose();
+                _storage.Dispose();
+                Directory.Delete(_folder, true);
                 Game.Dispose();
                 Platform.Dispose();
             }
@@ -195,8 +236,9 @@ namespace Lobby.Tests
             // 101 and 104 come packaged, 102 is the default icon its picture is downloaded into;
             // 103 has neither.
             Assert.Equal(new[] { 101, 102, 104 }, icons.Keys);
-            Assert.Contains(lobby.Host.Created, a => a.SequenceEqual(new object[] { "Normal", 101 }));
-            Assert.Contains(lobby.Host.Created, a => a.SequenceEqual(new object[] { "Normal", string.Empty }));
+            Assert.Contains("Lobby/GameIcons/Normal/icon101.object", lobby.Host.Loaded);
+            Assert.Contains("Lobby/GameIcons/Normal/icon102.object", lobby.Host.Loaded);
+            Assert.Contains("Lobby/GameIcons/Normal/icon.object", lobby.Host.Loaded);
             Assert.All(icons.Values, i => Assert.IsType<LobbyIconUiControl>(i));
             Assert.True(Shows(icons[101], "Featured"));
             Assert.False(Shows(icons[101], "Lock"));
