@@ -60,6 +60,7 @@ namespace Android.App
         public NotificationDefaults Defaults { get; set; }
         public RemoteViews ContentView { get; set; }
         public RemoteViews BigContentView { get; set; }
+        public Bitmap LargeIcon { get; set; }
         public Style NotificationStyle { get; set; }
 
         public void SetLatestEventInfo(Context context, string contentTitle, string contentText, PendingIntent contentIntent)
@@ -106,6 +107,8 @@ namespace Android.App
             public Builder SetChannelId(string channelId) { notification.ChannelId = channelId; return this; }
             public Builder SetCustomContentView(RemoteViews views) { notification.ContentView = views; return this; }
             public Builder SetCustomBigContentView(RemoteViews views) { notification.BigContentView = views; return this; }
+            public Builder SetTicker(string tickerText) { notification.TickerText = tickerText; return this; }
+            public Builder SetLargeIcon(Bitmap icon) { notification.LargeIcon = icon; return this; }
 
             public Builder SetAutoCancel(bool autoCancel)
             {

@@ -7,6 +7,7 @@ namespace Android.Graphics
     {
         public Color(int argb) { ToArgb = argb; }
         public int ToArgb { get; }
+        public static implicit operator int(Color color) => color.ToArgb;
         public static Color White => new Color(unchecked((int)0xFFFFFFFF));
 
         public static Color Argb(int alpha, int red, int green, int blue) => new Color(alpha << 24 | red << 16 | green << 8 | blue);
