@@ -8,7 +8,10 @@ using Evtero;
 using Evtero.Components;
 using Evtero.Ext;
 using Evtero.Ext.Scene;
+using Evtero.Events;
 using Evtero.Ext.Utils;
+using Evtero.Graphics;
+using Evtero.Graphics.Effects;
 using Evtero.Platform;
 using Evtero.Renderers;
 using Evtero.Storage;
@@ -179,6 +182,40 @@ namespace ZALVETIA.Machines.Shared
 
             var scale = CoordinateSystem.Height / 768f;
             model.Scale = new Vector2D(model.Scale.X * scale, model.Scale.Y * scale);
+        }
+
+        /// <summary>Lets the scene be tinted: its drawables' colour modulates their texture.</summary>
+        public static void AddColorModulateEffect(SceneObject scene, Game game)
+        {
+            scene.RenderStates.Effect = new VertexColor(game.RenderSupport) { TextureFunction = TextureFunction.Modulate };
+        }
+
+        /// <summary>Makes the object a button: touchable, running the action when a touch ends on it (accepted, when
+        /// asked, so that nothing beneath takes it too).</summary>
+        public static SceneObject BuildButton(this SceneObject button, Action action = null, bool acceptTouch = false)
+        {
+            button.IsTouchable = true;
+            if (action != null)
+            {
+                button.TouchEvent += (o, e) =>
+                {
+                    if (e is UpEvent)
+                    {
+                        if (acceptTouch)
+                        {
+                            e.Accept();
+                        }
+                        action();
+                    }
+                };
+            }
+            return button;
+        }
+
+        /// <summary>The scene's object of that id made a button (see the form above).</summary>
+        public static SceneObject BuildButton(string id, SceneObject scene, Action action = null, bool acceptTouch = false)
+        {
+            return scene.FindById<SceneObject>(id).BuildButton(action, acceptTouch);
         }
 
         /// <summary>Moves a scene laid out from the drawn part's corner to the coordinate system's corner.</summary>

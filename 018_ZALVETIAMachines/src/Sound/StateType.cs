@@ -14,5 +14,21 @@ namespace ZALVETIA.Machines.Sound
         /// This machine is a video slot with a minigame
         /// </summary>
         MiniGame = 1,
+
+        // The other states the plug-ins and their rounds make a manager for (made, not tracked).
+        Restorable,
+        StateGame,
+        Bonus,
+        BonusClassic,
+        WhenBonusLive,
+        PlayState,
+        None,
+        Restore,
+        Free,
+        FPL,
+        Normal,
+        SceneMusic,
+        BackGround,
+        Online,
     }
 }

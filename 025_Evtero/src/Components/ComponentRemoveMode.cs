@@ -39,6 +39,8 @@ namespace Evtero.Components
 		// scene taken out as it is (the two are combined there).
 		Detach_ButDoNotDestroy = Remove,
 		LeaveChildren = Remove,
-		ClearIdx = Remove
+		ClearIdx = Remove,
+		// The name the mini games' plug-ins use: a scene taken out of its parent, disposed (or not) by the caller.
+		Detach = Remove
 	}
 }

@@ -22,6 +22,8 @@ namespace Evtero.Renderers
 		// The video player's names: the frame resized to fit inside its bounds, keeping its aspect.
 		Resize = Fit,
 		Bound = Fit,
+		// The full-screen videos' name: the frame stretched to the control's size.
+		Stretch = Fill,
 		// The lower-case name the scroll bar nodes use.
 		none = None,
 		Outside = 4,	// Drawables are resized to cover the control.

@@ -13,6 +13,7 @@ using Evtero.Actions;
 using Evtero.Components;
 using Evtero.Content;
 using Evtero.Ext;
+using Evtero.Ext.Scene;
 using Evtero.Input;
 using Evtero.Resource.Scene.V1;
 using Evtero.Scene.V1.Builders.V1;

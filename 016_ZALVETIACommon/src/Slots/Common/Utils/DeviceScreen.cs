@@ -9,5 +9,8 @@ namespace Slots.Common.Utils
     public class DeviceScreen
     {
         public RectangleF LobbyCoordinateSystem { get; set; }
+
+        /// <summary>The rectangle of scene space the machines show (their scenes were drawn for 1024x768).</summary>
+        public RectangleF SlotCoordinateSystem { get; set; } = new RectangleF(0, 0, 1024, 768);
     }
 }
