@@ -14,6 +14,11 @@ namespace Evtero.Scene.V3
         /// The name the lobby's offers use; the nodes here work their bounds out in their own units
         /// with it as with None.
         /// </summary>
-        WorldScale = 2
+        WorldScale = 2,
+        /// <summary>
+        /// The name the dragon run's progress bar uses, the bounds in the root's units; the nodes
+        /// here work their bounds out in their own units with it as with None.
+        /// </summary>
+        ToRoot = 4
     }
 }

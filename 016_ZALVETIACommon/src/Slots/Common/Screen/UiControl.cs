@@ -8,9 +8,10 @@ namespace Slots.Common.Screen
     /// <summary>
     /// A piece of UI built from one scene resource (named by the class's SceneResource attribute):
     /// the control holds the scene's root node as its child, looks up its nodes in
-    /// InitializeComponents and drives them through their state machines.
+    /// InitializeComponents and drives them through their state machines; as a control node it has
+    /// its own frame pulse, which its timers and animations run on.
     /// </summary>
-    public class UiControl : ContainerNode
+    public class UiControl : ControlNode
     {
         /// <summary>
         /// The root node of the control's scene.
@@ -22,32 +23,6 @@ namespace Slots.Common.Screen
         {
             _sceneObject = root;
             AddChild(root);
-        }
-
-        private Evtero.ManualFramePulse _framePulse;
-
-        /// <summary>
-        /// The control's frame pulse, which its timers and animations run on: it beats with the
-        /// game's frames while the control is updated.
-        /// </summary>
-        public Evtero.IFramePulse FramePulse => _framePulse ??= new Evtero.ManualFramePulse();
-
-        public override void Update(Evtero.GameTime time, Evtero.Models.TransformModel transformModel, Evtero.Models.AbstractModel[] customModels)
-        {
-            base.Update(time, transformModel, customModels);
-            if (_framePulse != null)
-            {
-                Game.PulserPass.Add(_framePulse);
-            }
-        }
-
-        public override void SetInUpdateRenderLoop(bool flag)
-        {
-            base.SetInUpdateRenderLoop(flag);
-            if (!flag && _framePulse != null)
-            {
-                Game.PulserPass.Remove(_framePulse);
-            }
         }
 
         /// <summary>

@@ -209,7 +209,7 @@ namespace ZALVETIA.Common.UI.Model.DragonRun
     {
       // The wait is tied to the game's frame pulse. With the default TimeSpan of zero, the tooltip
       // shows without delay.
-      await GameTimer.Wait(showDelay, Game.FramePulse);
+      await GameTimer.Wait((int)showDelay.TotalMilliseconds, Game.FramePulse);
 
       // The amount is shortened to four significant characters with rounding away from zero, the
       // same format used by the milestone points.
