@@ -1,11 +1,9 @@
 using Evtero;
 using Evtero.Content;
 using Evtero.Graphics;
-using Evtero.Lib;
 using Evtero.Renderers;
 using Evtero.Scene.V1;
 using Evtero.Scene.V2;
-using Evtero.Timer;
 using Slots.Common;
 using System.Collections.Generic;
 using MonoRectangle = Evtero.Rectangle;

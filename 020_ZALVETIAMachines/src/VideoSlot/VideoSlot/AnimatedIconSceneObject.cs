@@ -9,7 +9,6 @@ using System.Collections.Generic;
 
 using ZALVETIA.Machines.VideoSlot.LinesEngine;
 
-using Setting = Evtero.Components.Game;
 using Color = Evtero.Color;
 
 namespace ZALVETIA.Machines.VideoSlot.VideoSlot

@@ -3,32 +3,24 @@ using System.Collections.Generic;
 using System.Linq;
 using Evtero;
 using Evtero.Actions;
-using Evtero.Actions.Ease;
 using Evtero.Actions.Interval;
 using Evtero.Components;
 using Evtero.Content;
 using Evtero.Events;
-using Evtero.Graphics.Shaders;
 using Evtero.Media;
 using Evtero.Scene;
 using Evtero.Scene.V1;
 using Evtero.Scene.V2;
-using Evtero.Shared.Video;
 using Evtero.Video;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using XLog;
-using ZALVETIA.Machines.Extensions;
 
-using Evtero.Shared.Messaging;
-using Evtero.Shared.Messaging.Messages;
 using Evtero.Scene.V3;
-using Slots.Common.Messages;
 
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 using ApiResult = Slots.Common.API.Model.Machine.SpinResult;
 using ZALVETIA.Machines.Shared;
-using Evtero.Output;
 using ReelsEngine;
 
 namespace ZALVETIA.Machines.VideoSlot.VideoSlot

@@ -5,22 +5,17 @@ using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Content;
-using Evtero.Graphics.Shaders;
 using Evtero.Media;
 
-using Evtero.Output;
 using Evtero.Scene;
 using Evtero.Scene.V1;
 using Evtero.Scene.V2;
 using Evtero.Scene.V3;
-using Evtero.Shared;
-using Evtero.Shared.Video;
 using Evtero.Video;
 using Slots.Common;
 using Slots.Common.Screen;
 using Evtero.Graphics.Effects;
 using ZALVETIA.Machines.Shared;
-using ZALVETIA.Machines.VideoSlot.VideoSlot.Sounds;
 using ReelsEngine;
 using Evtero.Events;
 

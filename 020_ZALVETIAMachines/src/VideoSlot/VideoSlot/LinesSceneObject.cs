@@ -10,10 +10,8 @@ using System.Collections.Generic;
 
 using ZALVETIA.Machines.VideoSlot.LinesEngine;
 
-using Setting = Evtero.Components.Game;
 using Color = Evtero.Color;
 
-using VideoSlotSelectionLine = System.Tuple<System.Collections.Generic.List<ZALVETIA.Machines.VideoSlot.LinesEngine.Icon>, ZALVETIA.Machines.VideoSlot.WinLine>;
 
 namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 {

@@ -16,7 +16,6 @@ using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using Slots.Common.Utils;
 using SceneNode = Evtero.Scene.V3.AbstractNode;
-using Transform3 = Evtero.Scene.V3.TransformModel;
 
 namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 {

@@ -11,7 +11,6 @@ using ZALVETIA.Machines;
 
 using Slots.Common;
 
-using Setting = Evtero.Components.Game;
 
 namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 {

@@ -8,7 +8,6 @@ using Evtero.Renderers;
 using Evtero.Scene.V1;
 using Evtero.Scene.V2;
 
-using Setting = Evtero.Components.Game;
 using Color = Evtero.Color;
 
 namespace ZALVETIA.Machines.VideoSlot.VideoSlot

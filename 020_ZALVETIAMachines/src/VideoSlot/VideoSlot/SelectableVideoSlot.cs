@@ -71,7 +71,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
     {
     }
 
-    protected override Machines.VideoSlot.Slot CreateSlot(SlotsGame game, IContentManager commonContentManager)
+    protected override Slot CreateSlot(SlotsGame game, IContentManager commonContentManager)
     {
       return new TouchableSlot(game, commonContentManager, _dispatcher);
     }

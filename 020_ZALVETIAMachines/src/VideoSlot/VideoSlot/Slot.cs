@@ -20,10 +20,7 @@ using ZALVETIA.Machines.VideoSlot.NRE.Config;
 using ZALVETIA.Machines.VideoSlot.NRE;
 using Evtero.Ext.Utils;
 using Slots.Common.API.Model.Machine;
-using ZALVETIA.Machines.VideoSlot.NRE.UiBlocks.ErrorPopup;
-using ZALVETIA.Machines.VideoSlot.NRE.UiBlocks.Common.Actions;
 using Slots.Common;
-using ZALVETIA.Machines.VideoSlot.NRE.Anticipation;
 using MUtils = Evtero.Ext.Utils;
 
 namespace ZALVETIA.Machines.VideoSlot.VideoSlot

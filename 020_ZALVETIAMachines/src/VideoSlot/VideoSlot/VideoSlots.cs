@@ -1,7 +1,5 @@
 using System;
 using Evtero;
-using Evtero.Actions.Item;
-using Evtero.Actions.Instant;
 using Evtero.Content;
 using Evtero.Ext;
 using Evtero.Graphics;
@@ -9,7 +7,6 @@ using Evtero.Models;
 using Evtero.Renderers;
 using Evtero.Scene.V2;
 using Slots.Common;
-using Evtero.Actions.Item.CompoundEasers;
 using Evtero.Tools;
 
 using Evtero.Graphics.States;

@@ -45,6 +45,9 @@ namespace Slots.Common.SlotUi.Footer.Landscape
 
         public ButtonNode UpgradeButton { get; private set; }
 
+        /// <summary>The line the video slots write the scatter's info in.</summary>
+        public BitmapTextNode InfoText { get; private set; }
+
         protected override void InitializeComponents()
         {
             WinText = _sceneObject.FindById<BitmapTextNode>("win_text");
@@ -62,6 +65,7 @@ namespace Slots.Common.SlotUi.Footer.Landscape
             MaxLinesButton = _sceneObject.FindById<ButtonNode>("max_lines_button");
             PaytableButton = _sceneObject.FindById<ButtonNode>("paytable_button");
             UpgradeButton = _sceneObject.FindById<ButtonNode>("upgrade_button");
+            InfoText = _sceneObject.FindById<BitmapTextNode>("info_text");
             base.InitializeComponents();
         }
     }
