@@ -135,7 +135,7 @@ namespace ZALVETIA.Machines.Managers
             SetLinesCount(MaxLinesCount);
         }
 
-        public void IncreaseLines()
+        public virtual void IncreaseLines()
         {
             var next = AvailableLines.FirstOrDefault(l => l.Value > LinesCount);
             if (next != null)
@@ -144,7 +144,7 @@ namespace ZALVETIA.Machines.Managers
             }
         }
 
-        public void DecreaseLines()
+        public virtual void DecreaseLines()
         {
             var previous = AvailableLines.LastOrDefault(l => l.Value < LinesCount);
             if (previous != null)

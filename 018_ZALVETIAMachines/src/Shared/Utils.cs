@@ -52,7 +52,7 @@ namespace ZALVETIA.Machines.Shared
                 : (Evtero.Actions.Interval.InterpolateIntervalAction<Vector2D>)new Evtero.Ext.MoveToObject((SceneObject)source, (SceneObject)target);
         }
 
-        public static void SetVisibility(GameComponent component, bool visible)
+        public static void SetVisibility(this GameComponent component, bool visible)
         {
             if (component != null)
             {

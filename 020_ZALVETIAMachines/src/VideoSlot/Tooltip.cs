@@ -182,7 +182,7 @@ namespace ZALVETIA.Machines.VideoSlot
                 pad = value;
                 // The area is rebuilt only once one exists. For example, a 200x60 sprite with
                 // padding 10 on every side gives (10, 10, 180, 40).
-                if (!TextArea.IsEmpty)
+                if (!TextArea.IsEmpty())
                 {
                     TextArea = new Rectangle(pad.Left, pad.Top, spriteSize.Width - pad.Left - pad.Right, spriteSize.Height - pad.Top - pad.Bottom);
                 }
@@ -194,7 +194,7 @@ namespace ZALVETIA.Machines.VideoSlot
         /// </summary>
         private void OnPaddingChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (!TextArea.IsEmpty)
+            if (!TextArea.IsEmpty())
             {
                 TextArea = new Rectangle(pad.Left, pad.Top, spriteSize.Width - pad.Left - pad.Right, spriteSize.Height - pad.Top - pad.Bottom);
             }
@@ -276,8 +276,8 @@ namespace ZALVETIA.Machines.VideoSlot
                         font.TextLineRenderer.VerticalAlignment = VAlignment.Center;
                         font.TransformModel.Position = new MonoVector2(xOffset, 0f);
                         break;
-                    case VAlignment.Middle:
-                        font.TextLineRenderer.VerticalAlignment = VAlignment.Middle;
+                    case VAlignment.Center:
+                        font.TextLineRenderer.VerticalAlignment = VAlignment.Center;
                         font.TransformModel.Position = new MonoVector2(xOffset, textArea.Height / 2);
                         break;
                     case VAlignment.Bottom:
@@ -309,8 +309,8 @@ namespace ZALVETIA.Machines.VideoSlot
                         font.TextLineRenderer.HorizontalAlignment = HAlignment.Center;
                         font.TransformModel.Position = new MonoVector2(0f, yOffset);
                         break;
-                    case HAlignment.Middle:
-                        font.TextLineRenderer.HorizontalAlignment = HAlignment.Middle;
+                    case HAlignment.Center:
+                        font.TextLineRenderer.HorizontalAlignment = HAlignment.Center;
                         font.TransformModel.Position = new MonoVector2(textArea.Width / 2, yOffset);
                         break;
                     case HAlignment.Right:
@@ -397,7 +397,7 @@ namespace ZALVETIA.Machines.VideoSlot
             pad.PropertyChanged += OnPaddingChanged;
 
             // A TextArea set explicitly before initialization is kept as it is.
-            if (textArea.IsEmpty)
+            if (textArea.IsEmpty())
             {
                 TextArea = new Rectangle(pad.Left, pad.Top, spriteSize.Width - pad.Left - pad.Right, spriteSize.Height - pad.Top - pad.Bottom);
             }
@@ -480,7 +480,7 @@ namespace ZALVETIA.Machines.VideoSlot
             // Text is set before alignment so Middle and the horizontal alignment are measured
             // against the scaled text.
             tooltip.Text = textMessage;
-            tooltip.TextVAlign = VAlignment.Middle;
+            tooltip.TextVAlign = VAlignment.Center;
             tooltip.TextHAlign = align;
             tooltip.Show();
             return tooltip;

@@ -10,6 +10,7 @@ using Evtero.Renderers;
 using Evtero.Resource.Scene.V1;
 using Evtero.Scene.V1.Builders.V1;
 using Evtero.Scene.V2;
+using Evtero.Utils;
 using ReelsEngine;
 
 namespace ZALVETIA.Machines.VideoSlot.NRE {
@@ -302,7 +303,7 @@ namespace ZALVETIA.Machines.VideoSlot.NRE {
 					// drawn with an x scale of 120 / lineWidth.
 					float graphicWidth = (graphic.time / maxTime) * width;
 					if (graphicWidth > 0) {
-						Matrix2D transform = Matrix2D.Scale (Matrix2D.Identity, new Vector2D (graphicWidth / lineWidth, 0.5f));
+						Matrix2D.Scale (Matrix2D.Identity, new Vector2D (graphicWidth / lineWidth, 0.5f), out Matrix2D transform);
 
 						m_lineSprite.Draw (position, Vector2D.Zero, transform, StatesColors[(int)graphic.state], renderContext.QuadBatch);
 

@@ -55,10 +55,10 @@ namespace ZALVETIA.Machines.VideoSlot.SuperStack
             // With Loop off, Done is raised at the end of play, which hides the overlay.
             video.VideoPlayer.Loop = false;
 
-            video.TextureRenderer.StretchMode = StretchMode.FillAspectRatio;
+            video.TextureRenderer.StretchMode = StretchMode.Fit;
             video.Size = size;
-            video.TextureRenderer.VerticalAlignment = VAlignment.Middle;
-            video.TextureRenderer.HorizontalAlignment = HAlignment.Middle;
+            video.TextureRenderer.VerticalAlignment = VAlignment.Center;
+            video.TextureRenderer.HorizontalAlignment = HAlignment.Center;
             
             video.VideoPlayer.Started += Start;
             video.VideoPlayer.Done += Done;

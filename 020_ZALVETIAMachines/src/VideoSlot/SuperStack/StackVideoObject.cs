@@ -57,7 +57,7 @@ namespace ZALVETIA.Machines.VideoSlot.SuperStack
 
             video.VideoPlayer.Loop = false;
 
-            video.TextureRenderer.StretchMode = StretchMode.FillAspectRatio;
+            video.TextureRenderer.StretchMode = StretchMode.Fit;
             video.Size = parent.Size;
 
             if (alignByCenter)
@@ -129,7 +129,7 @@ namespace ZALVETIA.Machines.VideoSlot.SuperStack
             RemoveChild(mainVideoContainer, ComponentRemoveMode.RemoveAndDispose);
             mainVideoContainer.RemoveAllChildren(ComponentRemoveMode.RemoveAndDispose);
             // Extra videos are detached without being disposed.
-            AdditionalVideos.ForEach(p => RemoveChild(p, ComponentRemoveMode.RemoveOnly));
+            AdditionalVideos.ForEach(p => RemoveChild(p, ComponentRemoveMode.Remove));
             AdditionalVideos.Clear();
             MainVideo.VideoPlayer?.Dispose();
             MainVideo.Dispose();

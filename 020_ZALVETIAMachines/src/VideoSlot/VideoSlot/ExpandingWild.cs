@@ -121,8 +121,8 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
         {
             foreach (KeyValuePair<int, WildVideos> wild in m_wildVideosCached)
             {
-                m_wildContainers[wild.Key].RemoveChild(wild.Value.firstWild, ComponentRemoveMode.DisposeWithChildren);
-                m_wildContainers[wild.Key].RemoveChild(wild.Value.secondWild, ComponentRemoveMode.DisposeWithChildren);
+                m_wildContainers[wild.Key].RemoveChild(wild.Value.firstWild, Evtero.Components.ComponentRemoveMode.Dispose);
+                m_wildContainers[wild.Key].RemoveChild(wild.Value.secondWild, Evtero.Components.ComponentRemoveMode.Dispose);
                 wild.Value.Visible(false);
                 wild.Value.Stop();
                 wild.Value.Dispose();
@@ -281,7 +281,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
             SceneObject wildContainer = m_wildContainers[reel];
             // The container's world position minus its origin, plus half its scaled size, gives
             // its center.
-            Vector2D posit = (wildContainer.TransformModel.WorldTransform.Position - new Vector2D(wildContainer.TransformModel.Origin) + new Vector2D((wildContainer.Size.Width * 0.5f) * m_scale.X, (wildContainer.Size.Height * 0.5f) * m_scale.Y));
+            Vector2D posit = (wildContainer.TransformModel.WorldTransform.Position - new Vector2D(wildContainer.TransformModel.Origin.X, wildContainer.TransformModel.Origin.Y) + new Vector2D((wildContainer.Size.Width * 0.5f) * m_scale.X, (wildContainer.Size.Height * 0.5f) * m_scale.Y));
 
             // The first reelId recorded for a reel wins. It later picks that reel's full wild
             // video.

@@ -42,7 +42,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
         public SpinButtons.SpinButtonStateIds SpinButtonStates { get; set; }
 
         /// <summary>The auto spins left, as the footer was last told.</summary>
-        public int AutoSpinCount { get; private set; }
+        public long AutoSpinCount { get; private set; }
 
         public SlotsGame Game { get; private set; }
 
@@ -95,7 +95,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
             }
         }
 
-        public void SetAutoSpinCount(int count)
+        public void SetAutoSpinCount(long count)
         {
             AutoSpinCount = count;
         }

@@ -62,7 +62,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
         public void Start()
         {
             // Skipped while already playing, so repeated calls leave the running playback alone.
-            if (m_player.PlayerState != PlayerState.Play)
+            if (m_player.PlayerState != PlayerState.Playing)
             {
                 m_player.Start();
             }

@@ -197,7 +197,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
         protected override void OnTouch( Evtero.Events.AbstractTouchEvent e )
         {
             if( e is Evtero.Events.TouchEvent )
-                DoTouchEvent( e );
+                base.OnTouch( e );
         }
 
         protected override void DrawSelf( RenderContext renderContext )
@@ -258,7 +258,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
                         origin.X = (int)(dim.Width  / 2);
                         origin.Y = (int)(dim.Height / 2);
 
-                        extra.Draw( position, origin, TransformModel.WorldTransform.Transform, drawColor: Color.White, quadBatch: renderContext.QuadBatch );
+                        extra.Draw( position, origin, TransformModel.WorldTransform.Transform, color: Color.White, quadBatch: renderContext.QuadBatch );
                     }
                 }
 
@@ -277,7 +277,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
                         origin.X = (int)(repldim.Width / 2);
                         origin.Y = (int)(repldim.Height / 2);
 
-                        replacedSprite.Draw(position, origin, TransformModel.WorldTransform.Transform, drawColor: Color.White, quadBatch: renderContext.QuadBatch);
+                        replacedSprite.Draw(position, origin, TransformModel.WorldTransform.Transform, color: Color.White, quadBatch: renderContext.QuadBatch);
                     }
                 }
                 else if( icon.SpriteFrameSheet != null )
@@ -286,7 +286,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
                     origin.X = (int)(dim.Width  / 2);
                     origin.Y = (int)(dim.Height / 2);
                     
-                    icon.Draw( position, origin, TransformModel.WorldTransform.Transform, drawColor: Color.White, quadBatch: renderContext.QuadBatch  );
+                    icon.Draw( position, origin, TransformModel.WorldTransform.Transform, color: Color.White, quadBatch: renderContext.QuadBatch  );
                 }
             }
         }

@@ -302,7 +302,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
         // A "totalwin" configuration value overrides the element id.
         BitmapTextSceneObject winText = m_popupScene.FindById<BitmapTextSceneObject>(TouchableSlot.Configuration.GetValue(ConfigurationSectionType.None, "totalwin") ?? "totalwin.text");
         winText.TextRenderer.Text = StringFormater.StringSeparatedByCommaFromNumber(e.WinAmount);
-        winText.FixTextScale();
+        Utils.FixTextScale(winText);
         FirePointsChanged(e.WinAmount);
         m_footer.SetWin(e.WinAmount);
 

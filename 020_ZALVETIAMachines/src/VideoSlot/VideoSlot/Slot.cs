@@ -1578,7 +1578,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
                 lastPlaceholderPosition.Y = (int)lastPlaceholderPosition.Y;
                 Size firstPlaceholderSize = iconPlaceholders[0].Size;
 
-                reel.TransformModel.Position = new Vector2D(firstPlaceholderPosition);
+                reel.TransformModel.Position = new Vector2D(firstPlaceholderPosition.X, firstPlaceholderPosition.Y);
                 // The height runs from the first placeholder to the end of the last. Example: Y
                 // 100 and 300 with height 100 give 300. Positions are truncated to int first.
                 reel.Size =

@@ -229,7 +229,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
             // Centre of the placeholder in its parent: position minus origin plus half the size.
             // For a 160x140 placeholder at (100, 200) with origin (0, 0), the centre is (180,
             // 270).
-            var tmpPos = model.Position - new Vector2D(model.Origin) + new Vector2D(thisIcon.Size.Width / 2f, thisIcon.Size.Height / 2f);
+            var tmpPos = model.Position - new Vector2D(model.Origin.X, model.Origin.Y) + new Vector2D(thisIcon.Size.Width / 2f, thisIcon.Size.Height / 2f);
 
             // Only the first icon's video initializes the player; later ones are handed the
             // existing m_chooseScatterVideo and share it.
@@ -648,15 +648,15 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
                 textSceneObject = new BitmapTextSceneObject(m_game, m_scatterContentMngr) { FontName = freespinsFont ?? "slot/scatter/free_spins.fnt" };
             }
             
-            textSceneObject.TextLineRenderer.HorizontalAlignment = HAlignment.Middle;
-            textSceneObject.TextLineRenderer.VerticalAlignment = VAlignment.Middle;
+            textSceneObject.TextLineRenderer.HorizontalAlignment = HAlignment.Center;
+            textSceneObject.TextLineRenderer.VerticalAlignment = VAlignment.Center;
             textSceneObject.TextRenderer.Text = text;
             textSceneObject.TransformModel.Scale = GetScale(text);
             // The wrapper is placed at the symbol centre and the text is centred in it. It stays
             // hidden until the appear animation begins.
             var winTextWrapper = new SceneObject(m_game) { DrawOrder = 2147483547 };
             
-            winTextWrapper.TransformModel.Position = new Vector2D(refCenter);
+            winTextWrapper.TransformModel.Position = new Vector2D(refCenter.X, refCenter.Y);
             winTextWrapper.AddChild(textSceneObject);
             winTextWrapper.SetVisibility(false);
             // Registered here so that ScatterFinished removes and disposes the text along with the
@@ -664,7 +664,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
             m_scatterObjectsToHide.Add(winTextWrapper);
             components.AddChild(winTextWrapper);
 
-            AbstractIntervalAction textAppear = winTextWrapper.BuildAction(animAppear, m_actionBuilder, m_game);
+            AbstractIntervalAction textAppear = m_actionBuilder.BuildAction(winTextWrapper, animAppear);
             textAppear.Beginning += () => winTextWrapper.SetVisibility(true);
 
             return textAppear;
@@ -743,11 +743,11 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
             {
                 if (obj.Parent != null)
                 {
-                    obj.Parent.RemoveChild(obj, ComponentRemoveMode.One);
+                    obj.Parent.RemoveChild(obj, ComponentRemoveMode.Remove);
                 }
                 else
                 {
-                    Scene.RemoveChild(obj, ComponentRemoveMode.One);
+                    Scene.RemoveChild(obj, ComponentRemoveMode.Remove);
                 }
 
                 if (dispose)

@@ -10,6 +10,7 @@ using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Content;
 using ZALVETIA.Machines.Loading;
 using ZALVETIA.Machines.Managers;
+using ZALVETIA.Machines.Managers.VideoSlot;
 using ZALVETIA.Machines.Slot;
 using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
@@ -18,6 +19,7 @@ using ZALVETIA.Machines.Slot.Events.ReelsEvents;
 using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.ExtraWinsComponents;
 using ZALVETIA.Machines.Slot.Factory;
+using ZALVETIA.Machines.Slot.Footer.AutoSpin;
 using ZALVETIA.Machines.Slot.MoveToEvteroOrHelpers;
 using ZALVETIA.Machines.Slot.ReelNetAPI.Providers;
 using ZALVETIA.Machines.Slot.SlotCommon;
@@ -34,6 +36,7 @@ using Evtero.Events;
 using Evtero.Events.Filters;
 using Evtero.Ext;
 using Evtero.Ext.Utils;
+using Evtero.Ext.Scene;
 using Evtero.Fsm;
 using Evtero.Input;
 using Evtero.Models;
@@ -549,7 +552,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 			                                        new Vector2D(ContestSceneObject.Size.Width, 0);
 			Utils.FixSlotCoordinateSystemPosition(SlotContainer);
 
-			SlotContainer.Size = new Size(CoordinateSystem.Width - ContestSceneObject.Size.Width + CoordinateSystem.Left * 2,
+			SlotContainer.Size = new Size(CoordinateSystem.Width - ContestSceneObject.Size.Width + CoordinateSystem.X * 2,
 				CoordinateSystem.Height);
 
 			SlotContainer.AddChild(slotScene);
@@ -727,7 +730,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 		private void OnPulsate(float dt)
 		{
 			// The frame delta is taken in milliseconds. Nothing is updated while paused.
-			var gameTime = new GameTime(m_game.TotalTime, TimeSpan.FromMilliseconds(dt));
+			var gameTime = new GameTime(m_game.GameTime.FrameId, m_game.TotalTime, TimeSpan.FromMilliseconds(dt));
 			if (!m_isPaused)
 			{
 				m_slot.Update(gameTime);
@@ -1025,7 +1028,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 
 		protected virtual string GetFooterPath()
 		{
-			if (CoordinateSystem.Left != 0)
+			if (CoordinateSystem.X != 0)
 			{
 				return "slot/footer/scene.object";
 			}
@@ -1242,13 +1245,13 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 
 					PlaySpinSpund();
 
-					StartSpin(SpinType.FIXED);
+					StartSpin(SpinType.Regular);
 					break;
 				case VideoSlotPluginState.AutoSpin:
 					FirePointsChanged(-GameFeatureManager.TotalFeatureValue);
 					FireExpierenceChanged(GameFeatureManager.TotalFeatureValue);
 
-					StartSpin(SpinType.FREE);
+					StartSpin(SpinType.FreeSpin);
 					PlayFreeSpinsSound();
 					break;
 				case VideoSlotPluginState.FreeSpin:
@@ -1286,7 +1289,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 
 		protected virtual void StartFreeSpin()
 		{
-			StartSpin(SpinType.FREE);
+			StartSpin(SpinType.FreeSpin);
 			_eventAggregator.SendMessage(new OldMachineFreeSpin(true));
 		}
 
@@ -2486,7 +2489,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 
 						var transform = popupScene.GetTransformModel();
 						transform.Origin = new Vector2D(
-							-(CoordinateSystem.Left + (CoordinateSystem.Width - w) * 0.5f),
+							-(CoordinateSystem.X + (CoordinateSystem.Width - w) * 0.5f),
 							transform.Origin.Y);
 					}
 				}

@@ -101,7 +101,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 				// This first pass writes only the stencil under each frame, with no colour, so the
 				// line drawn next is hidden behind the frames.
 				renderContext.BatchStateManager.PushStates(renderSupport.BlendStatesManager.DisabledWriteMaskNone, null, null, renderSupport.DepthStencilStatesManager.StencilAlwaysReplace, null, null);
-				this.m_sprite.StretchMode = StretchMode.Complete;
+				this.m_sprite.StretchMode = StretchMode.Fill;
 				for (int i = 0; i < this.m_squares.Length; i++)
 				{
 					Square item = this.m_squares[i];

@@ -26,6 +26,8 @@ namespace Slots.Common.API.Model.Machine
         public int freeSpinsMultiplier;
         public int freeSpinModeId;
         public bool randomFreeSpins;
+        /// <summary>The spin brings random wilds (the reels stop on them without a stop button).</summary>
+        public bool randomWilds;
 
         public int reSpinCount;
         public int totalReSpins;
