@@ -3,7 +3,6 @@ using ZALVETIA.Machines.Shared.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using Slots.Common.API.Model.BaseAttributes;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Network.ApiRequests;
 

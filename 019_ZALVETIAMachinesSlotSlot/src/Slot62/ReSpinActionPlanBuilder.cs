@@ -12,7 +12,8 @@ using ReelsEngine.ReelsSceneObjects;
 using Slots.Common;
 using System;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ZALVETIA.Machines.SplashSystem;
+using ReelsEngine.Lines;
+using AutoSpinEvents = ZALVETIA.Machines.Slot.Events.AutoSpinEvents;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot62
 {
