@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Autofac;
+using Slots.Common;
+using ZALVETIA.Machines.Core.ReelNetAPI;
+using ZALVETIA.Machines.Shared.Maas.Api.Dto;
+using ZALVETIA.Machines.Shared.Maas.Common;
+using ZALVETIA.Machines.Shared.Maas.Model;
+using ZALVETIA.Machines.Shared.Maas.Modules;
+using ZALVETIA.Machines.Shared.Maas.Providers;
+using ZALVETIA.Machines.Shared.Maas.Request.Builder;
+using ZALVETIA.Machines.Shared.Maas.Request.Configuration;
+using ZALVETIA.Machines.Shared.Maas.Request.DtoConfiguration;
+using ZALVETIA.Machines.Slot;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
+
+namespace Machines.Tests
+{
+    /// <summary>
+    /// A MAAS machine's spin as its modules join it: the route's body from the machine's DTO
+    /// configuration, the server's answer turned into the route's model by the machine's providers
+    /// (the field's and the combinations' converters), kept as the current model and handed back as
+    /// the engine's spin response; the route the server names next is asked next.
+    /// </summary>
+    public class MaasRequestTests
+    {
+        [Fact]
+        public async Task ASpinAsksTheRouteTheServerNamedWithItsBodyAndAnswersTheEnginesSpinResponse()
+        {
+            var server = new RouteServer();
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<MaasCommonSlotBuilderModule>();
+            builder.RegisterType<EventAggregator>().As<IEventAggregator>().SingleInstance();
+            builder.RegisterType<TestProviderFactory>().As<IProviderFactory>().SingleInstance();
+            builder.RegisterType<WritableResponseProvider<SpinModel>>()
+                .As<IWritableResponseProvider<SpinModel>>().As<IResponseProvider<SpinModel>>().SingleInstance();
+            builder.RegisterInstance(server);
+            builder.RegisterType<RouteConfiguration>().As<IMaasRequestRouteConfiguration>().SingleInstance();
+            builder.RegisterType<DtoConfiguration>().As<IMaasRequestDtoConfiguration>().SingleInstance();
+            builder.RegisterType<MaasSpinRequestor>();
+            await using var container = builder.Build();
+            var providers = container.Resolve<IProviderFactory>();
+            providers.Register(new SpinRouteProvider(container.Resolve<ViewReelsProvider>(), container.Resolve<WinLinesProvider>()));
+            providers.Register(new SpinResponseProvider());
+            var requestor = container.Resolve<MaasSpinRequestor>();
+
+            var spin = await requestor.DoRequest();
+
+            Assert.Equal("spin", server.Requests[0].Route);
+            Assert.Equal(25, server.Requests[0].Body.SpinBet);
+            Assert.True(Guid.TryParse(server.Requests[0].Body.RequestGuid, out _));
+            // The server's rows become the engine's reels, the payload's "line,reel" positions its
+            // flat icon indexes (line * reels + reel).
+            Assert.Equal(new List<List<int>> { new() { 1, 4 }, new() { 2, 5 }, new() { 3, 6 } }, spin.ViewReels);
+            var line = Assert.Single(spin.WinLines);
+            Assert.Equal(2, line.LineIndex);
+            Assert.Equal(40, line.WinAmount);
+            Assert.Equal(new List<int> { 0, 4 }, line.IconsIndexes);
+            Assert.Equal(40, spin.WinAmount);
+            Assert.Same(container.Resolve<IResponseProvider<SpinModel>>().Current.ViewReels, spin.ViewReels);
+
+            var freeSpin = await requestor.DoRequest();
+
+            Assert.Equal("freeSpin", server.Requests[1].Route);
+            Assert.NotEqual(server.Requests[0].Body.RequestGuid, server.Requests[1].Body.RequestGuid);
+            Assert.Empty(freeSpin.WinLines);
+        }
+
+        private class SpinBody : IGuidRequestDto
+        {
+            public long SpinBet { get; set; }
+
+            public string RequestGuid { get; set; }
+        }
+
+        private class SpinAnswer
+        {
+            public NextRouteModel Route { get; set; }
+
+            public GameField GameField { get; set; }
+
+            public Combinations Combinations { get; set; }
+
+            public long WinAmount { get; set; }
+        }
+
+        public class SpinModel : IRouteResponse
+        {
+            public string NextRoute { get; set; }
+
+            public List<List<int>> ViewReels { get; set; }
+
+            public List<Line> WinLines { get; set; }
+
+            public long WinAmount { get; set; }
+        }
+
+        /// <summary>
+        /// Answers a spin with a win on line 2 and free spins next, and a free spin with nothing.
+        /// </summary>
+        private class RouteServer
+        {
+            public List<(string Route, SpinBody Body)> Requests { get; } = new();
+
+            public Task<SpinAnswer> AnswerAsync(string route, SpinBody body)
+            {
+                Requests.Add((route, body));
+                var won = route == "spin";
+                return Task.FromResult(new SpinAnswer
+                {
+                    Route = new NextRouteModel { Next = won ? "freeSpin" : "spin" },
+                    GameField = new GameField { Reels = new List<List<int>> { new() { 1, 2, 3 }, new() { 4, 5, 6 } } },
+                    Combinations = won
+                        ? new Combinations { Payload = new WinLinesPayload { WinLines = new Dictionary<string, List<string>> { ["2:40"] = new() { "0,0", "1,1" } } } }
+                        : null,
+                    WinAmount = won ? 40 : 0
+                });
+            }
+        }
+
+        private class RouteConfiguration : MaasRequestRouteConfiguration
+        {
+            public RouteConfiguration(MaasRequestBuilderFactory builderFactory, RouteServer server) : base(builderFactory)
+            {
+                foreach (var route in new[] { "spin", "freeSpin" })
+                {
+                    Request<SpinModel, SpinAnswer, SpinBody>(route, body => server.AnswerAsync(route, body))
+                        .WithCommonDecorators()
+                        .WithSpinAdapt()
+                        .WithEventAggregatorMessage()
+                        .WithCommonExceptionsHandlers()
+                        .BuildAndRegister(this);
+                }
+            }
+        }
+
+        private class DtoConfiguration : MaasRequestDtoConfiguration
+        {
+            public DtoConfiguration(MaasRequestDtoBuilderFactory builderFactory) : base(builderFactory)
+            {
+                DtoForRoute<SpinBody>("spin", b => b.Set(dto => dto.SpinBet = 25).SetAutoGuid());
+                DtoForRoute<SpinBody>("freeSpin", b => b.SetAutoGuid());
+            }
+        }
+
+        private class SpinRouteProvider : IProvider<SpinAnswer, SpinModel>
+        {
+            private readonly ViewReelsProvider _reels;
+            private readonly WinLinesProvider _lines;
+
+            public SpinRouteProvider(ViewReelsProvider reels, WinLinesProvider lines)
+            {
+                _reels = reels;
+                _lines = lines;
+            }
+
+            public SpinModel ConvertObject(SpinAnswer obj)
+            {
+                var model = new SpinModel();
+                Map(obj, model);
+                return model;
+            }
+
+            public void Map(SpinAnswer source, SpinModel target)
+            {
+                target.NextRoute = source.Route.Next;
+                target.ViewReels = _reels.ConvertObject(source.GameField).Transpose();
+                if (source.Combinations != null)
+                {
+                    source.Combinations.ReelCount = target.ViewReels.Count;
+                }
+
+                target.WinLines = _lines.ConvertObject(source.Combinations);
+                target.WinAmount = source.WinAmount;
+            }
+        }
+
+        private class SpinResponseProvider : IProvider<SpinModel, SpinResponse>
+        {
+            public SpinResponse ConvertObject(SpinModel obj)
+            {
+                var response = new SpinResponse();
+                Map(obj, response);
+                return response;
+            }
+
+            public void Map(SpinModel source, SpinResponse target)
+            {
+                target.ViewReels = source.ViewReels;
+                target.WinLines = source.WinLines;
+                target.WinAmount = source.WinAmount;
+            }
+        }
+
+        /// <summary>
+        /// The machines' providers by their input and output types.
+        /// </summary>
+        private class TestProviderFactory : IProviderFactory
+        {
+            private readonly Dictionary<(Type, Type), IProvider> _providers = new();
+
+            public void Register<TIn, TOut>(IProvider<TIn, TOut> provider) => _providers[(typeof(TIn), typeof(TOut))] = provider;
+
+            public IProvider<TIn, TOut> GetProvider<TIn, TOut>() => (IProvider<TIn, TOut>)_providers[(typeof(TIn), typeof(TOut))];
+
+            public void Clear() => _providers.Clear();
+        }
+    }
+}
