@@ -468,7 +468,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame31
                 var tempMessage = new BonusLevelResponse
                 {
                     amount = list[winIndex],
-                    values = new List<int>(1) { mBonusStartGameMessage.additionalIcons[i] }
+                    values = new List<int>(1) { (int)mBonusStartGameMessage.additionalIcons[i] }
                 };
                 abstractIntervalAction = AddActionToQueue((int)mBonusStartGameMessage.icons[i], tempMessage);
             }

@@ -7,6 +7,7 @@ using ZALVETIA.Machines.Minigame.Fluent.Core.Data;
 using ZALVETIA.Machines.Minigame.Fluent.Core.Definition;
 using ZALVETIA.Machines.Minigame.Fluent.Core.Engine;
 using Evtero.Ext;
+using Evtero.Utils;
 using Slots.Common.API.Model.Machine;
 
 namespace ZALVETIA.Machines.Minigame.MiniGame33

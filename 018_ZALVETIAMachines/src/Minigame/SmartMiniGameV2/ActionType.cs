@@ -16,6 +16,13 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
         /// <summary>
         /// Actions without conditions (only states).
         /// </summary>
-        Manageable
+        Manageable,
+
+        /// <summary>
+        /// The names the rounds of some games give an entry that, like Default, ends as it starts.
+        /// </summary>
+        Empty = Default,
+        Extra = Default,
+        STANDALONE = Default
     }
 }

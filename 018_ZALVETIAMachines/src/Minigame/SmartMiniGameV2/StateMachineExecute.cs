@@ -66,7 +66,7 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
         /// or a null scene leaves nothing running and raises no end event. The end event carries
         /// element, or methodName when element is null.
         /// </summary>
-        public void Execute(GameComponent scene, string methodName, object[] parameters, Dictionary<string, AbstractAction> dynamicActions, object element = null)
+        public void Execute(GameComponent scene, string methodName, object[] parameters, Dictionary<string, AbstractAction> dynamicActions = null, object element = null)
         {
             CleanUp();
             if (_data.ContainsKey(methodName) && scene != null)

@@ -75,14 +75,14 @@ namespace ZALVETIA.Machines.Minigame.MiniGame10.MiniGame
             {
                 foreach (SceneObject obj3 in obj2.FindByType<SceneObject>())
                 {
-                    Dictionary<string, AbstractIntervalAction>.Enumerator enumerator = obj3.Actions.GetEnumerator();
+                    var enumerator = obj3.Actions.GetEnumerator();
                     while (enumerator.MoveNext())
                     {
                         // Keys must match exactly. A missing object or name leaves the list empty,
                         // so that state becomes an empty ParallelInterval.
                         if (enumerator.Current.Key.Equals(animation))
                         {
-                            list.Add(enumerator.Current.Value);
+                            list.Add((AbstractIntervalAction)enumerator.Current.Value);
                         }
                     }
                 }

@@ -15,6 +15,7 @@ using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Evtero.Ext;
+using MoveToObject = Evtero.Ext.MoveToObject;
 using Evtero.Ext.Utils;
 using ReelsEngine.V2ToV3Migration;
 

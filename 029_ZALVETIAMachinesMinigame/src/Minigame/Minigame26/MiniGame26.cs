@@ -165,7 +165,7 @@ namespace ZALVETIA.Machines.Minigame.Minigame.Minigame26
             double bet = m_response.amount;
             // Swaps the two amounts in m_response before the round reads them. The rounds show
             // amount as the running total and levelAmount as the prize of one pick.
-            m_response.amount = m_response.levelAmount;
+            m_response.amount = (long)m_response.levelAmount;
             m_response.levelAmount = bet;
 
             // Sets the name to "Round<n>Selected", for example Round0Selected. It does nothing for
