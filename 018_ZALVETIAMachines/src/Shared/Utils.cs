@@ -156,6 +156,15 @@ namespace ZALVETIA.Machines.Shared
         /// <summary>Set by the host on a tablet that takes the iPad layout (a footer border, popups kept on top).</summary>
         public static bool IsIPad { get; set; }
 
+        /// <summary>Whether the machines' scenes are moved into the coordinate system (set with it by the host).</summary>
+        public static bool NeedFixPosition { get; set; }
+
+        /// <summary>Whether the game's screen cuts the machines' scenes at their sides.</summary>
+        public static bool NeedToCutBorders(Game game)
+        {
+            return (game as Slots.Common.SlotsGame)?.DeviceScreen?.NeedToCutBorders ?? false;
+        }
+
         /// <summary>Puts the scene's middle on the middle of the coordinate system's drawn part.</summary>
         public static void CenterScene(this GameComponent scene, Game game)
         {

@@ -274,10 +274,6 @@ namespace ZALVETIA.Machines.VideoSlot
                         break;
                     case VAlignment.Center:
                         font.TextLineRenderer.VerticalAlignment = VAlignment.Center;
-                        font.TransformModel.Position = new MonoVector2(xOffset, 0f);
-                        break;
-                    case VAlignment.Center:
-                        font.TextLineRenderer.VerticalAlignment = VAlignment.Center;
                         font.TransformModel.Position = new MonoVector2(xOffset, textArea.Height / 2);
                         break;
                     case VAlignment.Bottom:
@@ -303,10 +299,6 @@ namespace ZALVETIA.Machines.VideoSlot
                 {
                     case HAlignment.Left:
                         font.TextLineRenderer.HorizontalAlignment = HAlignment.Left;
-                        font.TransformModel.Position = new MonoVector2(0f, yOffset);
-                        break;
-                    case HAlignment.Center:
-                        font.TextLineRenderer.HorizontalAlignment = HAlignment.Center;
                         font.TransformModel.Position = new MonoVector2(0f, yOffset);
                         break;
                     case HAlignment.Center:

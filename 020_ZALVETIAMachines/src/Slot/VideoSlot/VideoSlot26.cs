@@ -1,21 +1,13 @@
 using ZALVETIA.Machines.VideoSlot.VideoSlot;
 using Evtero;
-using Evtero.Components.Common;
-using Evtero.Components.Common.Handlers;
 using Evtero.Content;
-using Evtero.Drawing.UI;
-using Evtero.Scene.Common;
 using Slots.Common;
-using Slots.Common.Info;
 using Slots.Common.Plugin;
 using Slots.Common.Screen;
-using Slots.Common.Sounds;
 using ZALVETIA.Machines.Sound;
-using ZALVETIA.Machines.Utils;
 using Slots.Common.Machines;
 using Slots.Common.DeviceInfo;
 using ZALVETIA.Machines.VideoSlot;
-using ZALVETIA.Machines.Plugins;
 
 namespace ZALVETIA.Machines.Slot.VideoSlot
 {

@@ -1,26 +1,17 @@
-using ZALVETIA.Machines.Minigame.FreespinRush;
-using ZALVETIA.Machines.Minigame.FreespinRush.Data;
 using ZALVETIA.Machines.Shared;
-using ZALVETIA.Machines.Shared.MinigameCreator;
-using ZALVETIA.Machines.Slot.Common.VideoSlot;
-using ZALVETIA.Machines.Slot.Common.VideoSlot.Slot;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;
-using ZALVETIA.Machines.Shared.Views.SlotView.LoadingScreen;
 
 using Evtero;
 using Evtero.Components;
 using Evtero.Content;
 using Evtero.Scene.V3;
 using Evtero.Tools;
-using Evtero.Tools.Generic;
 
 using Slots.Common;
-using Slots.Common.API.Model.Results;
 using Slots.Common.DeviceInfo;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using Slots.Common.Screen;
-using Slots.Common.SkinSystem;
 using Slots.Common.Utils;
 
 using SceneObject = Evtero.Scene.V2.SceneObject;
@@ -28,7 +19,6 @@ using CSSlot = ZALVETIA.Machines.VideoSlot.VideoSlot.Slot;
 using CSSceneSlot = ZALVETIA.Machines.VideoSlot.VideoSlot.SceneSlot;
 using ZALVETIA.Machines.Slot.VideoSlot.VideoSlot;
 using ContentSystem;
-using Evtero.Scene.Common;
 using ZALVETIA.Machines.Sound;
 using ZALVETIA.Machines.VideoSlot;
 

@@ -1,16 +1,12 @@
 using ZALVETIA.Machines.Shared;
-using ZALVETIA.Machines.Shared.MinigameCreator;
-using ZALVETIA.Machines.Slot.Common.VideoSlot;
 using ZALVETIA.Machines.Slot.VideoSlot.VideoSlot;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;
 
 using Evtero;
 using Evtero.Content;
-using Evtero.Tools.Generic;
 
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
-using Slots.Common.API.Model.Results;
 using Slots.Common.DeviceInfo;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using ZALVETIA.Machines.Minigame.PayTableResultScreen;
 using ZALVETIA.Machines.Slot.Factory;
 using ZALVETIA.Machines.VideoSlot;
 using ZALVETIA.Machines.Sound;

@@ -260,7 +260,8 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
                 OnSelectionScatterSlot(selection);
             };
 
-            videoChoose.BuildButton(selectionDelegate, false);
+            Utils.BuildButton(videoChoose, null, false);
+            videoChoose.TouchEvent += selectionDelegate;
             
             // Stored side by side so Unsubscribe can detach this delegate from this control once
             // any symbol is tapped.

@@ -5,7 +5,6 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 	using Evtero.Scene.V1;
 	using Evtero.Video;
 	using Evtero.Media;
-	using DeviceInfo;
 	using Slots.Common;
 	using Slots.Common.Screen;
 	using Evtero.Scene.V2;
@@ -13,10 +12,8 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 	using System.Collections.Generic;
 	using System.IO;
 	using SpinGameResponse = ReelsEngine.BaseGame.ReelNetAPI.SpinGameResponse;
-	using Slots.Common.Storage;
 	using ZALVETIA.Machines.VideoSlot.VideoSlot;
 	using Slots.Common.Plugin;
-	using Slots.Common.API.Model.Machine.ServerLog;
 	using Slots.Common.API.Model.Machine;
 
 	public class Slot10 : TouchableSlot

@@ -13,8 +13,6 @@ using Evtero.Ext;
 using Evtero.Renderers;
 using Evtero.Utils;
 using Evtero.Video;
-using ReelsEngine.Animation.VideoSlot;
-using ReelsEngine.Entities;
 using Slots.Common;
 using Slots.Common.Screen;
 using Slots.Common.API;

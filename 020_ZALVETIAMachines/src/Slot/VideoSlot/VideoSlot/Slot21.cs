@@ -14,14 +14,10 @@ using Evtero.Video;
 using Slots.Common;
 using Slots.Common.Screen;
 using Slots.Common.API.Model.Machine;
-using Slots.Common.API.Networkings.Retrofit.Models;
 using XLog;
-using ZALVETIA.Machines.Slot.Common.Sound;
 using ZALVETIA.Machines.VideoSlot.SuperStack;
-using GameConfigurator;
 using ZALVETIA.Machines.Slot.Actions.NoWinLines;
 using ZALVETIA.Machines.Slot.Common.SuperStack;
-using ZALVETIA.Machines.VideoSlot.Utils;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;
 
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot

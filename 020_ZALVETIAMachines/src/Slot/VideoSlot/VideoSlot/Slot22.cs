@@ -14,7 +14,6 @@ using Evtero.Scene.V2;
 using Evtero.Content;
 using Evtero.Utils;
 using Evtero.Video;
-using GameConfigurator;
 using XLog;
 
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot

@@ -1,7 +1,6 @@
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
-using Evtero.Actions.Tweens;
 using Evtero.AudioPlayers;
 using Evtero.Components;
 using Evtero.Content;
@@ -9,8 +8,6 @@ using Evtero.Events;
 using Evtero.Events.Filters;
 using Evtero.Fsm;
 using Evtero.Resource.Scene.V2;
-using Evtero.Resource.Video;
-using Evtero.Resource.VideoDescription;
 using Evtero.Scene.V1;
 using Evtero.Scene.V2;
 using Evtero.Scene.V2.Builders.V2;

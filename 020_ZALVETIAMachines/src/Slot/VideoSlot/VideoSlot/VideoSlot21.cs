@@ -8,7 +8,6 @@ using ZALVETIA.Machines.VideoSlot.NRE;
 using Evtero;
 using Evtero.AudioPlayers;
 using Evtero.Content;
-using Evtero.Resource.Video;
 using Evtero.Scene.V1;
 using Evtero.Scene.V2;
 using Slots.Common;

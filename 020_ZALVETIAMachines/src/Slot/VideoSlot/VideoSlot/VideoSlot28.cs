@@ -2,7 +2,6 @@ using Evtero;
 using Evtero.AudioPlayers;
 using Evtero.Components;
 using Evtero.Content;
-using Evtero.Render.Bitmap;
 using Evtero.Scene.V1;
 using Evtero.Scene.V2;
 using Evtero.Scene.V2.Builders.V2;

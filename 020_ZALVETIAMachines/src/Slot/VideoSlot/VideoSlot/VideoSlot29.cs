@@ -1,7 +1,6 @@
 using System;
 using Evtero.Input;
 
-using ZALVETIA.Machines.Slot.VideoSlot.VideoSlot29;
 using Evtero.Content;
 using Slots.Common;
 using Slots.Common.Plugin;
@@ -16,33 +15,14 @@ using Slots.Common.Helpers;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;
 using Evtero;
 using Slots.Common.API.Model.Machine;
-using Slots.Common.Wallets;
 using Slots.Common.Network.ApiRequests;
 using ZALVETIA.Machines.Sound;
 using ZALVETIA.Machines.Shared;
-using Evtero.Scene.V1.Effects;
-using Slots.Common.Commands;
-using ZALVETIA.Machines.Minigame.Basket.Commands;
 using ZALVETIA.Machines.VideoSlot;
 using Evtero.Scene.V2;
 using Evtero.AudioPlayers;
-using Slots.Common.Macro;
-using ZALVETIA.Machines.Minigame.Roulette.Commands;
-using Slots.Common.Dispatcher;
-using Slots.Common.ExternalResources.Actions;
 using Slots.Common.Screen;
-using Slots.Common.Rng;
-using Evtero.Core.Utils;
-using Slots.Common.Gamble;
-using Slots.Common.Helpers.HashPool;
-using ZALVETIA.Machines.Slot10.VideoSlot;
-using Slots.Common.Statistics;
-using Slots.Common.Stream;
-using Evtero.Resource.Anim.RE12;
-using Evtero.Scene.Common.SpriteSheets;
 using Slots.Common.Utils;
-using Slots.Common.Wallets.Model;
-using Evtero.Resource.Text;
 using XLog;
 
 // ReSharper disable once CheckNamespace

@@ -1,16 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZALVETIA.Machines.Minigame.AdditionalMinigame;
-using ZALVETIA.Machines.Minigame.Helpers;
 using ZALVETIA.Machines.Sound;
 using ZALVETIA.Machines.Shared;
-using ZALVETIA.Machines.Shared.UnifiedMoney;
-using ZALVETIA.Machines.Slot.VideoSlot.VideoSlot3;
 using ZALVETIA.Machines.VideoSlot;
 using Evtero;
 using Evtero.Content;
-using Evtero.Scene.Common;
 using Evtero.Scene.V1.Builders.V1;
 using Evtero.Scene.V1.Widgets;
 using Evtero.Input;
@@ -27,21 +22,12 @@ using ZALVETIA.Machines.Slot.VideoSlot;
 using Slots.Common;
 using Slots.Common.Plugin;
 using Slots.Common.DeviceInfo;
-using Slots.Common.Net;
 using Evtero.Resource.Scene.V1;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;
 using Slots.Common.Network.ApiRequests;
 using Slots.Common.Machines;
-using Evtero.Scene.V2.QuantumExtension;
-using Evtero.Utils.Unique;
-using Evtero.Scene.V1.Effects;
-using ZALVETIA.Machines.Minigame.Roulette.Commands;
 using Slots.Common.Screen;
-using Slots.Common.Rng;
-using Slots.Common.Wallets;
-using Evtero.Resource.Text;
 using Slots.Common.API;
-using Slots.Common.API.Sender;
 
 // ReSharper disable once CheckNamespace
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot

@@ -2,7 +2,6 @@ using Evtero.Input;
 using ZALVETIA.Machines.VideoSlot;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;
 using Evtero.Resource.Scene.V1;
-using ZALVETIA.Machines.Slot.VideoSlot.VideoSlot30;
 using Evtero.Content;
 using Slots.Common;
 using Slots.Common.Plugin;
@@ -15,12 +14,10 @@ using Evtero.Scene.V2;
 using Evtero.Components;
 using Slots.Common.Utils;
 using ZALVETIA.Machines.Shared;
-using ZALVETIA.Machines.ScatterAction;
 using Slots.Common.Screen;
 using Slots.Common.Network.ApiRequests;
 using Evtero;
 using Evtero.Scene.V1;
-using Evtero.Resource.Anim.RE12;
 
 // ReSharper disable once CheckNamespace
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot

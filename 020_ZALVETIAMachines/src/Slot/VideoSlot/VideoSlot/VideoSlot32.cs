@@ -2,7 +2,6 @@ using Evtero.Input;
 using ZALVETIA.Machines.VideoSlot;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;
 using Evtero.Resource.Scene.V1;
-using ZALVETIA.Machines.Slot.VideoSlot.VideoSlot32;
 using Evtero.Content;
 using Slots.Common;
 using Slots.Common.Plugin;
@@ -14,9 +13,7 @@ using Evtero.Scene.V2;
 using Evtero.Components;
 using Slots.Common.Utils;
 using ZALVETIA.Machines.Shared;
-using ZALVETIA.Machines.ScatterAction;
 using Evtero;
-using Evtero.Coroutines;
 using Slots.Common.Screen;
 
 // ReSharper disable once CheckNamespace

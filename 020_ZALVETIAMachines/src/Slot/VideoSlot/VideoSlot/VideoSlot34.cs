@@ -17,13 +17,9 @@ using Evtero.Scene.V2;
 using Evtero.Components;
 using Evtero.Content;
 using ZALVETIA.Machines.Shared;
-using Evtero.Scene.V1.Effects;
 using Slots.Common.Network.ApiRequests;
 using Slots.Common.Machines;
-using ZALVETIA.Machines.Minigame.Roulette.Commands;
 using Slots.Common.Screen;
-using ZALVETIA.Machines.Slot.VideoSlot.VideoSlot34;
-using Slots.Common.Dispatcher;
 
 // ReSharper disable once CheckNamespace
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot

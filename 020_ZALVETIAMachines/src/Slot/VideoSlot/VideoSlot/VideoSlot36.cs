@@ -10,14 +10,11 @@ using Slots.Common.Utils;
 using Slots.Common.DeviceInfo;
 using Slots.Common.API.Model.Machine;
 using ZALVETIA.Machines.Sound;
-using ZALVETIA.Machines.Slot.VideoSlot.VideoSlot36;
 using Evtero.Content;
 using Evtero.Scene.V2;
 using Evtero.Components;
 using ZALVETIA.Machines.Shared;
-using ZALVETIA.Machines.Minigame.Roulette.Commands;
 using Slots.Common.Screen;
-using Slots.Common.Dispatcher;
 
 // ReSharper disable once CheckNamespace
 

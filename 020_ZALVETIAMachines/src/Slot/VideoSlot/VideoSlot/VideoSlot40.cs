@@ -1,30 +1,14 @@
-using ZALVETIA.Machines.Config;
 using ZALVETIA.Machines.Content;
-using ZALVETIA.Machines.PluginComponents.Slots;
 using ZALVETIA.Machines.Shared;
-using ZALVETIA.Machines.Shared.Atlas;
-using ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.Assets;
 using ZALVETIA.Machines.Sound;
-using ZALVETIA.Machines.Utils;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;
-using ZALVETIA.Machines.VideoSlot.VideoSlot.Assets;
 using Slots.Common;
 using Evtero.Actions;
 using Evtero.AudioPlayers;
 using Evtero.Content;
-using Evtero.Core;
-using Evtero.Design.Renderer;
-using Evtero.Design.Renderer.Utils;
-using Evtero.Design.Scene.Controls;
-using Evtero.Design.Text;
 using Evtero.Ext;
 using Evtero.Ext.Utils;
 using Evtero.Fsm;
-using Evtero.Parsers;
-using Evtero.Renderer;
-using Evtero.Scene.V2.FilterEffect;
-using Evtero.Core.Animations;
-using Evtero.Tweens;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.DeviceInfo;
@@ -33,40 +17,25 @@ using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using Slots.Common.Screen;
 using Slots.Common.Utils;
-using SlotResources;
 using Message = ZALVETIA.Machines.VideoSlot.VideoSlot.Assets.Message;
-using ZALVETIA.Machines.Content.Packages;
-using Evtero.FontEngine.TextRenderer.Models.RichTextModel.Alignment;
 using Evtero.Input;
-using Evtero.Parsers.Slot;
-using Evtero.Parsers.Slot.Models.Animation;
-using Evtero.Parsers.Slot.Models.Bitmap;
-using Evtero.Parsers.Slot.Models.Scene;
 using AbstractAnimation = Evtero.Core.Animations.AbstractAnimation;
 
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 {
     using ZALVETIA.Machines.Content;
 	using ZALVETIA.Machines.Minigame;
-	using ZALVETIA.Machines.PluginComponents.Slots;
 	using ZALVETIA.Machines.Shared;
-	using ZALVETIA.Machines.Shared.Atlas;
-	using ZALVETIA.Machines.Shared.ReelsMachine;
 	using Evtero;
-	using Evtero.Core;
 	using Evtero.Content;
 	using Evtero.Scene.V2;
 	using Evtero.Scene.V2.Builders.V2;
 	using Evtero.Ext.Utils;
     using Evtero.Actions;
-    using Evtero.Math;
     using Slots.Common.Helpers;
     using Evtero.Fsm;
     using Evtero.Tools;
     using Evtero.AudioPlayers;
-    using Evtero.Content.Extentions;
-    using Evtero.FontEngine.TextRenderer.Models.RichTextModel.Alignment;
-    using Evtero.Scene.V2.Effect.Light;
 
     /// <summary>
     /// Machine 40 puts an intro popup over the reels at creation and removes it after the popup's

@@ -1,50 +1,35 @@
 using ZALVETIA.Machines.Content;
-using ZALVETIA.Machines.PluginComponents.Slots;
 using ZALVETIA.Machines.Shared;
-using ZALVETIA.Machines.Shared.Atlas;
-using ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.Assets;
 using ZALVETIA.Machines.Sound;
-using ZALVETIA.Machines.Utils;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;
-using ZALVETIA.Machines.VideoSlot.VideoSlot.Assets;
 using Slots.Common;
 using Evtero.Actions;
 using Evtero.AudioPlayers;
 using Evtero.Content;
-using Evtero.Core;
 using Evtero.Ext;
 using Evtero.Ext.Utils;
 using Evtero.Tools;
-using Evtero.Parsers;
-using Evtero.Renderer;
 using Evtero.Scene;
-using Evtero.Core.Animations;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common.DeviceInfo;
 using Slots.Common.Helpers;
 using Slots.Common.Plugin;
 using Slots.Common.Screen;
 using Slots.Common.Utils;
-using SlotResources;
 using Message = ZALVETIA.Machines.VideoSlot.VideoSlot.Assets.Message;
-using ZALVETIA.Machines.Content.Packages;
 using Evtero.Scene.V2;
-using Evtero.FontEngine.TextRenderer.Models.RichTextModel.Alignment;
 using AbstractAnimation = Evtero.Core.Animations.AbstractAnimation;
 
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 {
 	using ZALVETIA.Machines.Content;
-	using ZALVETIA.Machines.PluginComponents.Slots;
 	using ZALVETIA.Machines.Shared;
 	using Evtero;
 	using Evtero.Actions;
 	using Evtero.AudioPlayers;
 	using Evtero.Content;
-	using Evtero.Core;
     using Evtero.Scene.V2;
     using Evtero.Ext;
-    using Evtero.Tweens;
 
     /// <summary>
     /// Machine 56 only changes how the slot is placed on iPad.

@@ -1,10 +1,8 @@
 using System.Linq;
 using ZALVETIA.Machines.Shared;
-using ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.Configuration;
 using ZALVETIA.Machines.Sound;
 using ZALVETIA.Machines.VideoSlot;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;
-using ReelsEngine.Matrix;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;

@@ -6,7 +6,6 @@ using Slots.Common.Screen;
 using Evtero.Actions;
 using Evtero.Content;
 using Evtero.Scene.V2;
-using ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.Configuration;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;
 
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
