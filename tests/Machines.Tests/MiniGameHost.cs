@@ -29,7 +29,7 @@ namespace Machines.Tests
     /// What the slot hands a mini game, on the engine's null platform: the game, its loop (the
     /// test thread runs it), the stand-in game server with a bonus opened by a spin, and the
     /// mini game's package (its config and blank placeholder scenes that hold only the nodes the
-    /// game looks up: a scene file names one node a line, "button ID", "node ID" or "control ID",
+    /// game looks up: a scene file names one node a line, "button ID", "node ID", "text ID" or "control ID",
     /// then the states its state machine goes to).
     /// </summary>
     public sealed class MiniGameHost : IDisposable
@@ -63,9 +63,12 @@ namespace Machines.Tests
         public IRequestFacade Requests { get; } = new RequestFacade();
 
         /// <summary>The machine's package: its files by their paths.</summary>
-        public void WritePackage(int subGameId, IDictionary<string, string> files)
+        public void WritePackage(int subGameId, IDictionary<string, string> files) => WritePackage($"game{subGameId}", files);
+
+        /// <summary>A package by its name ("game_common": the games' shared content).</summary>
+        public void WritePackage(string name, IDictionary<string, string> files)
         {
-            using var zip = ZipFile.Open(Path.Combine(_folder, $"game{subGameId}.zip"), ZipArchiveMode.Create);
+            using var zip = ZipFile.Open(Path.Combine(_folder, name + ".zip"), ZipArchiveMode.Create);
             foreach (var file in files)
             {
                 using var writer = new StreamWriter(zip.CreateEntry(file.Key, CompressionLevel.NoCompression).Open());
@@ -145,7 +148,8 @@ namespace Machines.Tests
                 var root = new ContainerNode(game) { Id = "root" };
                 foreach (var line in new StreamReader(context.Stream).ReadToEnd().Split('\n').Select(l => l.Trim().Split(' ')).Where(l => l.Length >= 2))
                 {
-                    AbstractNode node = line[0] == "button" ? new ButtonNode(game) : line[0] == "control" ? new ControlNode(game) : new ContainerNode(game);
+                    AbstractNode node = line[0] == "button" ? new ButtonNode(game) : line[0] == "control" ? new ControlNode(game)
+                        : line[0] == "text" ? new BitmapTextNode(game, null) : new ContainerNode(game);
                     node.Id = line[1];
                     if (node is ControlNode control && line.Length > 2 || node is ControlNode && !(node is ButtonNode))
                     {

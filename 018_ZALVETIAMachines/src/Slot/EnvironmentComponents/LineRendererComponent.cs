@@ -12,7 +12,15 @@ namespace ZALVETIA.Machines.Slot.EnvironmentComponents
             base.OnGameSceneLoaded(scene);
             var lines = new LinesSceneObject(MachineEnvironment.Game);
             var holder = scene.BfSearch<GameComponent>(MachineEnvironment.SlotParams.ResourceConvention.AnimIconHolderName) ?? scene;
-            holder.AddChild(lines);
+            if (holder is Evtero.Scene.V3.ContainerNode node)
+            {
+                // A V3 scene holds the lines' layer in the adapter.
+                node.AddChild(new Evtero.Scene.V2ToV3Migration.Node2SceneObject(MachineEnvironment.Game, lines));
+            }
+            else
+            {
+                holder.AddChild(lines);
+            }
             MachineEnvironment.LineRenderObject = lines;
         }
     }

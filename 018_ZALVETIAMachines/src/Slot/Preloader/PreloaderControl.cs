@@ -1,5 +1,6 @@
 using Evtero;
 using Evtero.Components;
+using Evtero.Scene.V2ToV3Migration;
 using ReelsEngine.V2ToV3Migration;
 
 namespace ZALVETIA.Machines.Slot.Preloader
@@ -14,7 +15,12 @@ namespace ZALVETIA.Machines.Slot.Preloader
         public PreloaderControl(Game game, GameComponent scene) : base(game)
         {
             _scene = scene;
-            if (scene != null)
+            if (scene is Evtero.Scene.V3.AbstractNode node)
+            {
+                // A V3 loading scene stands under the control in the adapter, as the slot's own scene does.
+                AddChild(new SceneObject2Node(game, node));
+            }
+            else if (scene != null)
             {
                 this.AddChild(scene);
             }

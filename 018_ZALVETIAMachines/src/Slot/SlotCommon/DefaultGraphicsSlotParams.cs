@@ -80,10 +80,11 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 
         public bool UseGlobalProviderFactory { get; set; }
 
+        /// <summary>The spins' behaviours, among those the reels engine's behaviour factory holds.</summary>
         public SlotBehaviorDescriptionProvider BehaviorDescriptionProvider { get; set; } = new SlotBehaviorDescriptionProvider
         {
-            RegularSpinBehaviorDescription = SlotBehaviorDescription.RegularSpinNormalWild,
-            FreeSpinBehaviorDescription = SlotBehaviorDescription.FreeSpinNormalWild,
+            RegularSpinBehaviorDescription = SlotBehaviorDescription.RegularSpinExpandingWild,
+            FreeSpinBehaviorDescription = SlotBehaviorDescription.FreeSpinExpandingWild,
             ReSpinBehaviorDescription = SlotBehaviorDescription.ReSpinNormalWild,
             AutoSpinBehaviorDescription = SlotBehaviorDescription.AutoSpinExpandingWild,
             ScatterBehaviorDescription = SlotBehaviorDescription.Scatter,

@@ -9,6 +9,13 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         {
             base.ProcessEnvironment();
             MachineEnvironment.IconEnumerator ??= MachineEnvironment.SlotParams.CreateIconEnumerator();
+            // The reels' engine lays its cells out over the strips when it starts, before the game starts on them:
+            // the start response's strips until the game sets those it spins with.
+            var strips = MachineEnvironment.ResponseWrapper?.REStartGameResponse?.SpinedReels;
+            if (strips != null)
+            {
+                MachineEnvironment.IconEnumerator.SetSpinedReels(strips);
+            }
         }
     }
 }

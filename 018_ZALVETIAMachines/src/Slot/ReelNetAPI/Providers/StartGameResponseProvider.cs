@@ -27,6 +27,8 @@ namespace ZALVETIA.Machines.Slot.ReelNetAPI.Providers
             // The first reels stay row by row, as the server sends them (a machine's provider flips them to reels to
             // change them).
             target.InitialReels = source.reelsToSpin;
+            // They are the strips the reels spin on too, where the machine's config names none.
+            target.SpinedReels = source.reelsToSpin;
             if (source.lastSpinResult != null)
             {
                 target.SpinResponse = source.lastSpinResult.ToSpinResponse();

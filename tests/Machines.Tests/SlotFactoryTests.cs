@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using Autofac;
+using ReelsEngine.BaseGame.ReelNetAPI;
+using Slots.Common;
+using Slots.Common.API.Model.LobbyService.Games;
+using Slots.Common.Machines;
+using Slots.Common.Plugin;
+using Slots.Common.Screen;
+using Slots.Common.UpgradeButton;
+using Evtero.Media;
+using Evtero.Scene.V3;
+using StandIns;
+using ZALVETIA.Machines.Shared.BootstrapperModules;
+using ZALVETIA.Machines.Shared.ServiceFacade;
+using ZALVETIA.Machines.Slot;
+using ZALVETIA.Machines.Slot.Factory;
+using ZALVETIA.Machines.Slot.Factory.Components;
+using ZALVETIA.Machines.Slot.SlotCommon;
+
+namespace Machines.Tests
+{
+    public class SlotFactoryTests
+    {
+        /// <summary>What the host hands the machines that it hosts, beside the game and the server.</summary>
+        private sealed class Host : IDispatcher, IMachineRequestProviderFactory, IMachineServiceFacade, IUiControlFactory,
+            IUpgradeButtonUiControllerCreator
+        {
+            /// <summary>The slot's own control factory: its controls' scenes come from the machine's package.</summary>
+            public readonly SlotUiControlFactory Controls = new SlotUiControlFactory();
+
+            public T CreateAndInitialize<T>(params object[] args) where T : UiControl => Controls.CreateAndInitialize<T>(args);
+
+            public Task<T> CreateAndInitializeAsync<T>(params object[] args) where T : UiControl => Controls.CreateAndInitializeAsync<T>(args);
+
+            public T TryCreateAndInitialize<T>(params object[] args) where T : UiControl => Controls.CreateAndInitialize<T>(args);
+
+            public Task InitializeAsync(int subGameId, ControlNode collectiblesHolder, ControlNode upgradeBtnInfoTooltipHolder) => Task.CompletedTask;
+
+            public Task ToGameThreadAsync(Action action)
+            {
+                action();
+                return Task.CompletedTask;
+            }
+
+            public void SetRequestFacade(IRequestFacade requestFacade)
+            {
+            }
+
+            public Task<TResponse> GetScatterAsync<TMessage, TResponse>(ScatterRequestParams requestParams, CancellationToken token)
+            {
+                throw new NotSupportedException();
+            }
+        }
+
+        /// <summary>A line sheet of that many lines, each straight across the five reels.</summary>
+        private static string Lines(int count)
+        {
+            var lines = Enumerable.Range(0, count).Select(line => "{\"points\":[" + string.Join(",", Enumerable.Range(0, 5)
+                .Select(reel => $"{{\"point\":{{\"x\":{reel * 100},\"y\":{line * 10}}},\"color\":{{\"r\":255,\"g\":255,\"b\":255,\"a\":255}}}}")) + "]}");
+            return "{\"lines\":[" + string.Join(",", lines) + "]}";
+        }
+
+        [Fact]
+        public async Task A_machine_built_by_its_builder_through_the_factory_starts_against_the_game_server()
+        {
+            const int machine = 51;
+            using var host = new MiniGameHost();
+            host.Game.ScreenManager = new ScreenManager();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            // The reels' engine configs: the one every machine starts from and the machine's own (their defaults).
+            host.WritePackage("game_common", new Dictionary<string, string>
+            {
+                ["slot/nre/default_config.json"] = "{}",
+                [$"slot/nre/game_config_{machine}.json"] = "{}",
+            });
+            host.WritePackage(machine, new Dictionary<string, string>
+            {
+                ["loading/scene.object"] = "",
+                ["slot/sounds.object"] = "",
+                ["slot/scene.object"] = "node icons_holder",
+                ["slot/frame_lines.polyline"] = Lines(20),
+                ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 10).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win")),
+                ["Footer/sceneFooter.object"] = "text win_text\ntext total_bet_text\ntext freespins_text\ncontrol win_holder\ncontrol freespin_holder\n"
+                    + "control collectibles_holder\ncontrol upgrade_btn_info_tooltip_holder\nbutton spin_button\nbutton stop_button\n"
+                    + "button increase_button\nbutton decrease_button",
+            });
+            await using var server = await GameServer.StartAsync(0, machine);
+            var containerBuilder = new ContainerBuilder();
+            containerBuilder.RegisterModule<CommonComponentsBuilderModule>();
+            // As the builders' module registers each builder: as its own type.
+            containerBuilder.RegisterType<Slot51Builder>().ExternallyOwned();
+            using var container = containerBuilder.Build();
+            var services = new Host();
+            var aggregator = new EventAggregator();
+            var gameService = new GameService(server.Url, () => new HttpClient());
+            var factory = new SlotGameFactory(container, () => new GraphicsSlotGameParams
+            {
+                SlotsGame = host.Game,
+                Dispatcher = services,
+                EventAggregator = aggregator,
+                GameSession = new GameSession(),
+                GameService = gameService,
+                ServiceFacade = services,
+                RequestProviderFactory = services,
+                ProviderFactory = new ProviderFactory(),
+                UiControlFactory = services.Controls,
+            });
+
+            var game = (GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>)factory.CreateSlotGame(new GameSubType { gameSubTypeId = machine }, host.Requests);
+            game.SetParameters(new PluginFeatures(), null, null, services, default, services);
+            game.GetPreloader();
+            await game.LoadAsync(CancellationToken.None);
+        }
+    }
+}
