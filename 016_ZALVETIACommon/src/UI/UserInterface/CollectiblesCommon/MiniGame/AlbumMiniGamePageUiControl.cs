@@ -380,7 +380,7 @@ namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.MiniGame
                     // on every frame pulse during the count-down.
                     animator.LinearInterpolation(
                         _coinsCollectAction.DurationInMilliseconds*0.5f,
-                        MonsterGameInfo.ActiveMonsterData.MonsterData.CoinReward,
+                        (float)MonsterGameInfo.ActiveMonsterData.MonsterData.CoinReward,
                         0, f => { _gatekeeperActiveUIrewardTxt.TextRenderer.Text = ((double)f).ToShortenedString(4, 1, "#,0", default(Slots.Common.Utils.TypeExtensions.RoundingMode)); });
                 }, true),
                 _coinsCollectAction,
@@ -400,7 +400,7 @@ namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.MiniGame
             for (var i = 0; i < shotsCount; i++)
             {
                 actions[i] = new SequenceInterval(new ParallelInterval(_gryphonHit,
-                        new FuncIntervalAction(() => { OnHitAction?.Invoke(_gryphonHit.DurationInMilliseconds); }, true),
+                        new FuncIntervalAction(() => { OnHitAction?.Invoke((int)_gryphonHit.DurationInMilliseconds); }, true),
                         _hitControlHit, _monsterHit),
                     _hitControlHit0);
             }
@@ -419,7 +419,7 @@ namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.MiniGame
             {
                 actions[i] = new ParallelInterval(new AnimateProgressBarValueActionV3(_gatekeeperProgressBar,
                     _gatekeeperProgressBar.Numeric.Value + damage * i,
-                    _gatekeeperProgressBar.Numeric.Value + damage * i + damage, _hitControlHit.DurationInMilliseconds));
+                    _gatekeeperProgressBar.Numeric.Value + damage * i + damage, (int)_hitControlHit.DurationInMilliseconds));
             }
             
 

@@ -6,6 +6,7 @@ using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
 using Evtero.Scene.V3.Layout;
+using Evtero.Fsm;
 
 namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.MiniGame
 {

@@ -8,6 +8,8 @@ using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
 using Evtero.Scene.V3.Layout;
 using Evtero.Ext;
+using Evtero.Fsm;
+using Evtero.Utils;
 
 namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.MiniGame
 {

@@ -8,6 +8,7 @@ using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
 using Autofac;
 using ZALVETIA.Common.UI.Model.MonsterMiniGame;
+using Evtero.Fsm;
 
 namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.MiniGame
 {

@@ -7,6 +7,7 @@ using Evtero.Scene.V3;
 using Evtero.Scene.V3.Layout;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
+using Evtero.Utils;
 
 namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.MiniGame
 {

@@ -650,7 +650,7 @@ namespace ZALVETIA.Common.UI.UserInterface.LantavexJourney.MiniGame
                 // plays.
                 intervalActions[i] = new SequenceInterval
                 (
-                    new ParallelInterval(_gryphonHit, _gryphonHitEffectsHit, new FuncIntervalAction(()=> OnHitAction?.Invoke(_gryphonHit.DurationInMilliseconds), true), _hitControlHit),
+                    new ParallelInterval(_gryphonHit, _gryphonHitEffectsHit, new FuncIntervalAction(()=> OnHitAction?.Invoke((int)_gryphonHit.DurationInMilliseconds), true), _hitControlHit),
                     _gryphonHitEffectsHit0,
                     _hitControlHit0
                 );
