@@ -23,16 +23,69 @@ namespace Com.Braze
         Notification CreateNotification(BrazeConfigurationProvider configProvider, Context context, Bundle notificationExtras, Bundle brazeExtras);
     }
 
+    /// <summary>The SDK's instance: its configuration, the user and the device's push token it
+    /// holds for its server (with no server here, a flush sends nothing).</summary>
     [Register("com/braze/Braze", DoNotGenerateAcw = true)]
     public class Braze : Java.Lang.Object
     {
+        static readonly Braze instance = new Braze();
+
         /// <summary>The app's factory of push notifications, or null for the SDK's own.</summary>
         public static IBrazeNotificationFactory CustomBrazeNotificationFactory { get; set; }
+
+        public static Braze GetInstance(Context context) => instance;
+
+        /// <summary>Takes the configuration; false without an API key.</summary>
+        public static bool Configure(Context context, Configuration.BrazeConfig config)
+        {
+            instance.Config = config;
+            return !string.IsNullOrEmpty(config.ApiKey);
+        }
+
+        public Configuration.BrazeConfig Config { get; private set; }
+
+        public string UserId { get; private set; }
+
+        public string RegisteredPushToken { get; set; }
+
+        /// <summary>Whether an activity of the app is in front (a session is open).</summary>
+        public bool SessionOpen { get; internal set; }
+
+        public void ChangeUser(string userId) => UserId = userId;
+
+        public void RequestImmediateDataFlush() { }
+    }
+
+    /// <summary>Opens the SDK's session while an activity of the app is in front.</summary>
+    public class BrazeActivityLifecycleCallbackListener : Java.Lang.Object, Application.IActivityLifecycleCallbacks
+    {
+        public void OnActivityResumed(Activity activity) => Braze.GetInstance(activity).SessionOpen = true;
+
+        public void OnActivityPaused(Activity activity) => Braze.GetInstance(activity).SessionOpen = false;
     }
 }
 
 namespace Com.Braze.Configuration
 {
+    [Register("com/braze/configuration/BrazeConfig", DoNotGenerateAcw = true)]
+    public class BrazeConfig : Java.Lang.Object
+    {
+        public string ApiKey { get; private set; }
+
+        public bool IsFirebaseCloudMessagingRegistrationEnabled { get; private set; }
+
+        public class Builder : Java.Lang.Object
+        {
+            readonly BrazeConfig config = new BrazeConfig();
+
+            public Builder SetApiKey(string apiKey) { config.ApiKey = apiKey; return this; }
+
+            public Builder SetIsFirebaseCloudMessagingRegistrationEnabled(bool enabled) { config.IsFirebaseCloudMessagingRegistrationEnabled = enabled; return this; }
+
+            public BrazeConfig Build() => config;
+        }
+    }
+
     [Register("com/braze/configuration/BrazeConfigurationProvider", DoNotGenerateAcw = true)]
     public class BrazeConfigurationProvider : Java.Lang.Object
     {

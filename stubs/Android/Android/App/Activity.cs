@@ -128,6 +128,7 @@ namespace Android.App
             Looper.MainLooper.Enqueue(() => {
                 OnWindowFocusChanged(false);
                 OnPause();
+                Application.TellActivityLifecycle(this, false);
                 OnStop();
                 OnDestroy();
                 IsDestroyed = true;
@@ -145,6 +146,7 @@ namespace Android.App
             OnCreate(null);
             OnStart();
             OnResume();
+            Application.TellActivityLifecycle(this, true);
             ((Window.DecorViewGroup)Window.DecorView).Attach();
             OnWindowFocusChanged(true);
         }

@@ -20,6 +20,36 @@ namespace Android.App
 
         /// <summary>The process runs under the package's name, as the app's main process does.</summary>
         public static string ProcessName => Context.PackageName;
+
+        static readonly System.Collections.Generic.List<IActivityLifecycleCallbacks> lifecycleCallbacks = new System.Collections.Generic.List<IActivityLifecycleCallbacks>();
+
+        /// <summary>The callbacks hear each activity of the app resume and pause.</summary>
+        public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback)
+        {
+            lock (lifecycleCallbacks)
+                lifecycleCallbacks.Add(callback);
+        }
+
+        internal static void TellActivityLifecycle(Activity activity, bool resumed)
+        {
+            IActivityLifecycleCallbacks[] callbacks;
+            lock (lifecycleCallbacks)
+                callbacks = lifecycleCallbacks.ToArray();
+            foreach (var callback in callbacks)
+            {
+                if (resumed)
+                    callback.OnActivityResumed(activity);
+                else
+                    callback.OnActivityPaused(activity);
+            }
+        }
+
+        [Register("android/app/Application$ActivityLifecycleCallbacks", DoNotGenerateAcw = true)]
+        public interface IActivityLifecycleCallbacks : IJavaObject
+        {
+            void OnActivityResumed(Activity activity);
+            void OnActivityPaused(Activity activity);
+        }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]

@@ -70,7 +70,7 @@ namespace BrivaRix.Android.Common.CompositionModules
         protected virtual void RegisterSettings(ContainerBuilder builder)
         {
             builder
-                .RegisterType<AppBoyNotificationSettings>()
+                .RegisterType<Notifications.AndroidAppBoyNotificationSettings>()
                 .As<PushNotificationSettings>()
                 .SingleInstance();
         }
