@@ -70,7 +70,7 @@ namespace ZALVETIA.Machines.Minigame
                 .Select(x => new BonusLevelResponse
                 {
                     userSelection = (int) x.Selection,
-                    values = new List<int> {x.Value}
+                    values = new List<int> {(int)x.Value}
                 });
 
             foreach (var roomEnter in roomEnters)

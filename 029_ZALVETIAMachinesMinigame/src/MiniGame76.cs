@@ -111,7 +111,7 @@ namespace ZALVETIA.Machines.Minigame
                 // response, which rebuilds _step, _fails and _selectedItems. Zip stops at the
                 // shorter list.
                 foreach (var bm in bonusMessage.icons.Zip(bonusMessage.additionalIcons, (s, v) => new { Selection = s, Value = v })
-                    .Select(x => new BonusLevelResponse { userSelection = (int)x.Selection, values = new List<int> { x.Value } }))
+                    .Select(x => new BonusLevelResponse { userSelection = (int)x.Selection, values = new List<int> { (int)x.Value } }))
                 {
                     RestoreMessages.AddRange(Converter(bm));
                 }

@@ -113,7 +113,7 @@ namespace ZALVETIA.Machines.Minigame
                         // running total. Example: 50, ghost, 30 gives amount 80.
                         amount += message.levelAmount;
                     }
-                    message.amount = amount;
+                    message.amount = (long)amount;
                     // Zero counts as a fail only when the previous pick was not a ghost. Example:
                     // 0, ghost, 0 gives failsCount 1.
                     if ((int) message.levelAmount == 0)

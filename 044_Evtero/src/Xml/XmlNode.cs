@@ -86,7 +86,7 @@ namespace Evtero.Xml
       return node != null ? new XmlNode(node) : null;
     }
 
-    public void InsertChild(XmlNode node, uint position)
+    public void InsertChild(XmlNode node, uint position = uint.MaxValue)
     {
       uint off = 0;
       var children = Elements().ToList();
