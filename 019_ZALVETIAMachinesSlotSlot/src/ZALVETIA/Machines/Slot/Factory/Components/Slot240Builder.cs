@@ -3,10 +3,10 @@ using ZALVETIA.Machines.Slot.Slot.Slot240;
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
-    /// Builder for Slot240 game components: the default set, with big and mega wins that wait for the end of free
+    /// Builder for Slot240 game components: the game state machine's set, with big and mega wins that wait for its end of free
     /// spins to celebrate their last spin once.
     /// </summary>
-    public class Slot240Builder : CommonComponentsBuilder
+    public class Slot240Builder : CommonGameStateMachineBuilder
     {
         protected override void BuildMegaBigWinComponents()
         {
