@@ -48,7 +48,8 @@ namespace ReelsEngine.Systems
 
 			// Distance to the next slot boundary in the direction of travel, plus a whole turn. Slots
 			// lie at whole symbol heights, where the entity factory places the symbols.
-			var y = info.Position.Y;
+			// Slots lie on the grid shifted by the entity's offset (a reel of a rhombus slot sits off the grid).
+			var y = info.Position.Y - info.Offset.Y;
 			var toBoundary = direction > 0 ? symbolHeight - Mod(y, symbolHeight) : Mod(y, symbolHeight);
 			if (toBoundary >= symbolHeight - 0.001f)
 				toBoundary = 0;
@@ -56,7 +57,7 @@ namespace ReelsEngine.Systems
 
 			// Follows the portal: wrapping past the bottom edge moves a symbol a turn up and its
 			// strip index a turn on, and the other way round.
-			var finalY = info.Position.Y + distance * direction;
+			var finalY = y + distance * direction;
 			var enumerationIndex = entity.Get(Components.EnumerationIndex);
 			var top = Config.SlotSize.Y + Config.Offset.Y;
 			var bottom = -symbolHeight + Config.Offset.Y;
@@ -72,7 +73,7 @@ namespace ReelsEngine.Systems
 			}
 
 			var line = (int)Math.Round(finalY / symbolHeight);
-			var finalPosition = new Vector2D(info.Position.X, line * symbolHeight);
+			var finalPosition = new Vector2D(info.Position.X, line * symbolHeight + info.Offset.Y);
 			if (line >= 0 && line < Config.VisibleLineCount)
 				Enumerator.SetMappedWinIndex(reel, line, enumerationIndex);
 
