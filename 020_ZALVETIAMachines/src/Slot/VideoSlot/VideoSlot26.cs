@@ -11,6 +11,7 @@ using ZALVETIA.Machines.VideoSlot;
 
 namespace ZALVETIA.Machines.Slot.VideoSlot
 {
+    using Slot = ZALVETIA.Machines.VideoSlot.VideoSlot.Slot;
     public class VideoSlot26 : SelectableVideoSlot
     {
         public VideoSlot26(SlotsGame game, IGameService gameService, UserSettings userSettings, GameSession gameSession, IDispatcher dispatcher, IUiControlFactory uiFactory) : base(game, 26, gameService, userSettings, gameSession, dispatcher, uiFactory, true)

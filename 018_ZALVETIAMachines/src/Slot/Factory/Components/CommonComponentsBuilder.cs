@@ -198,7 +198,7 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
 
         protected T GetCustomGameConfig<T>(int subGameId) where T : ICustomGameConfig, new()
         {
-            return VideoSlot.VideoSlot.ReelsEngineConfigManager.GetCustomConfig<T>(subGameId);
+            return ZALVETIA.Machines.VideoSlot.VideoSlot.ReelsEngineConfigManager.GetCustomConfig<T>(subGameId);
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 	using System;
 	using System.Collections.Generic;
 	using System.IO;
-	using SpinGameResponse = ReelsEngine.BaseGame.ReelNetAPI.SpinGameResponse;
+	using SpinGameResponse = Slots.Common.API.Model.Machine.SpinGameResponse;
 	using ZALVETIA.Machines.VideoSlot.VideoSlot;
 	using Slots.Common.Plugin;
 	using Slots.Common.API.Model.Machine;

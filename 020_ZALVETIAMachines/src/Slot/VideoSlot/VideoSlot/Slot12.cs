@@ -118,7 +118,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
             var sceneContainer = new SceneObject(m_game);
             // The wrapper copies the slot parent's position and size, so the free-spins scene
             // lines up with the reels when it is added to the root scene.
-            sceneContainer.TransformModel.Position = new Vector2D(parentTransformModel.Position);
+            sceneContainer.TransformModel.Position = new Vector2D(parentTransformModel.Position.X, parentTransformModel.Position.Y);
             sceneContainer.Size = new Size(Scene.Parent.Size.Width, Scene.Parent.Size.Height);
             sceneContainer.AddChild(childScene);
             // From here on m_freeSpinsScene is the wrapper, not the built scene, so adding or
@@ -691,7 +691,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
                         var placeholderTM = specialIcon.TransformModel;
                         // Centre of the placeholder: its position minus its origin, plus half its
                         // size.
-                        var videoPos = placeholderTM.Position - new Vector2D(placeholderTM.Origin);
+                        var videoPos = placeholderTM.Position - new Vector2D(placeholderTM.Origin.X, placeholderTM.Origin.Y);
                         videoPos += new Vector2D(specialIcon.Size.Width*0.5f, specialIcon.Size.Height*0.5f);
                         var showDown = new VideoAction(m_freeSpinsBlastVideo.VideoPlayer);
                         showDown.Beginning += () =>

@@ -150,11 +150,11 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 	                break;
                 case 2:
 	                spr.SpriteRenderer.HorizontalAlignment = Evtero.Renderers.HAlignment.LEFT;
-	                spr.SpriteRenderer.VerticalAlignment = Evtero.Renderers.VAlignment.MIDDLE;
+	                spr.SpriteRenderer.VerticalAlignment = Evtero.Renderers.VAlignment.Center;
 	                break;
                 case 3:
 	                spr.SpriteRenderer.HorizontalAlignment = Evtero.Renderers.HAlignment.RIGHT;
-	                spr.SpriteRenderer.VerticalAlignment = Evtero.Renderers.VAlignment.MIDDLE;
+	                spr.SpriteRenderer.VerticalAlignment = Evtero.Renderers.VAlignment.Center;
 	                break;
 	        }
 	        spr.SetVisibility(false);

@@ -108,7 +108,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
             var iconPlaceholder = GetIconPlaceholder(col, row);
             var transform = iconPlaceholder.TransformModel;
             // Centre of the icon placeholder: its position, minus its origin, plus half its size.
-            var position = (Vector2D)transform.Position - new Vector2D(transform.Origin) + new Vector2D { X = iconPlaceholder.Size.Width / 2f, Y = iconPlaceholder.Size.Height / 2f };
+            var position = (Vector2D)transform.Position - new Vector2D(transform.Origin.X, transform.Origin.Y) + new Vector2D { X = iconPlaceholder.Size.Width / 2f, Y = iconPlaceholder.Size.Height / 2f };
 
             var video = new VideoSceneObject(m_game, m_scatterContentMngr, null);
             video.VideoName = Configuration.GetValue(ConfigurationSectionType.video, "scatter_video");
@@ -136,7 +136,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
             };
             winText.TransformModel.Position = position;
             winText.TextLineRenderer.HorizontalAlignment = HAlignment.CENTER;
-            winText.TextLineRenderer.VerticalAlignment = VAlignment.MIDDLE;
+            winText.TextLineRenderer.VerticalAlignment = VAlignment.Center;
             winText.DrawOrder = int.MaxValue;
             winText.Visible = false;
             m_container.AddChild(winText);
@@ -264,7 +264,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
                     for (var i = 0; i < reel.DisplayedIcons.Count; i++)
                     {
                         var iconTransformSceneObjectTransform = reel.GetIconPlaceholder(i).FindById<SceneObject>("wolfTranform");
-                        reel.GetIconPlaceholder(i).RemoveChild(iconTransformSceneObjectTransform, ComponentRemoveMode.DISPOSE);
+                        reel.GetIconPlaceholder(i).RemoveChild(iconTransformSceneObjectTransform, ComponentRemoveMode.Dispose);
                     }
                 };
 

@@ -193,7 +193,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
             SceneObject madePlacehldr = Scene.FindById<SceneObject>(string.Format("slot{0}{1}.placeholder", icon.RowId + 1, icon.ReelId + 1));
             // This is the cell centre. For a placeholder whose top-left is (100,200) and size
             // 150x120, the centre is (175,260).
-            Vector2D videoPos = (madePlacehldr.TransformModel.Position - new Vector2D(madePlacehldr.TransformModel.Origin)) + new Vector2D(madePlacehldr.Size.Width * 0.5f, madePlacehldr.Size.Height * 0.5f);
+            Vector2D videoPos = (madePlacehldr.TransformModel.Position - new Vector2D(madePlacehldr.TransformModel.Origin.X, madePlacehldr.TransformModel.Origin.Y)) + new Vector2D(madePlacehldr.Size.Width * 0.5f, madePlacehldr.Size.Height * 0.5f);
             // A 200x160 frame is centred there at (75,180) before the per-icon offset is added.
             additionalVideo.TransformModel.Position = new Vector2D(videoPos.X - videoWidth * 0.5f, videoPos.Y - videoHeight * 0.5f) + IconsOffsets[icon.IconId];
             // подключаем смесь альфа каналов
@@ -208,7 +208,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
             addVideo.VideoName = videoFilePath;
             addVideo.Initialize();
             addVideo.VideoPlayer.Loop = false;
-            addVideo.TextureRenderer.StretchMode = StretchMode.Cover;
+            addVideo.TextureRenderer.StretchMode = StretchMode.Outside;
             // qa exception workaround
             if (addVideo.VideoPlayer.VideoDescription == null || madePlacehldr == null) 
             {

@@ -112,7 +112,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
             int slotPosY = iconIndexInReel / Slot22.ReelsCount;
             int slotPosX = iconIndexInReel % Slot22.ReelsCount;
             SceneObject madePlacehldr = GetIconPlaceholder(slotPosX, slotPosY);
-            Vector2D videoPos = (madePlacehldr.TransformModel.Position - new Vector2D(madePlacehldr.TransformModel.Origin)) + new Vector2D(madePlacehldr.Size.Width * 0.5f, madePlacehldr.Size.Height * 0.5f);
+            Vector2D videoPos = (madePlacehldr.TransformModel.Position - new Vector2D(madePlacehldr.TransformModel.Origin.X, madePlacehldr.TransformModel.Origin.Y)) + new Vector2D(madePlacehldr.Size.Width * 0.5f, madePlacehldr.Size.Height * 0.5f);
 
             // Add scatter to animation
             VideoSceneObject videoScatter = new VideoSceneObject(m_game, m_scatterContentMngr);

@@ -123,7 +123,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
             // Centre is position minus origin plus half the size. Position (100,50), origin (0,0)
             // and size 200x160 give (200,130).
             var placeHolderCenter = slotPlaceholderObject.TransformModel.Position
-                                    - new Vector2D(slotPlaceholderObject.TransformModel.Origin)
+                                    - new Vector2D(slotPlaceholderObject.TransformModel.Origin.X, slotPlaceholderObject.TransformModel.Origin.Y)
                                     + new Vector2D(slotPlaceholderObject.Size.Width * 0.5f, slotPlaceholderObject.Size.Height * 0.5f);
 
             var videoObject = new VideoSceneObject(m_game, m_scatterContentMngr)

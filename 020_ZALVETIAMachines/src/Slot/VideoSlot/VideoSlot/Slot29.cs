@@ -1,3 +1,4 @@
+using ReelsEngine.V2ToV3Migration;
 using ZALVETIA.Machines.Slot.Common.SuperStack;
 using ZALVETIA.Machines.VideoSlot;
 using ZALVETIA.Machines.VideoSlot.SuperStack;
@@ -15,7 +16,6 @@ using System;
 using System.Collections.Generic;
 using Evtero.Components;
 
-using ScatterAction = ZALVETIA.Machines.VideoSlot.VideoSlot.ScatterAction;
 
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 {
@@ -274,7 +274,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
             {
                 return;
             }
-            Scene.RemoveChild(StackVideo, ComponentRemoveMode.FromParent);
+            Scene.RemoveChild(StackVideo, ComponentRemoveMode.Remove);
             if (StackVideo.MainVideo != null)
             {
                 StackVideo.MainVideo.RemoveFromParentAndDispose();

@@ -29,6 +29,7 @@ using XLog;
 
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 {
+  using Slot = ZALVETIA.Machines.VideoSlot.VideoSlot.Slot;
   /// <summary>
   /// Adds a streamed sound for each additional reel video, and holds back line animations and the
   /// end of free spins until that video has finished.

@@ -32,6 +32,7 @@ using Slots.Common.API;
 // ReSharper disable once CheckNamespace
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 {
+  using Slot = ZALVETIA.Machines.VideoSlot.VideoSlot.Slot;
   /// <summary>
   /// Adds respins (random free spins) with their own intro background, and a scatter bonus whose
   /// prize comes from a server mini-game call.

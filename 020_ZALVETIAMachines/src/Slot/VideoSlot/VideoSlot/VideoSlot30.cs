@@ -22,6 +22,7 @@ using Evtero.Scene.V1;
 // ReSharper disable once CheckNamespace
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 {
+  using Slot = ZALVETIA.Machines.VideoSlot.VideoSlot.Slot;
   /// <summary>
   /// Adds a selectable scatter bonus with its own music, plus wild-aware matching of the icon on
   /// win lines.

@@ -22,6 +22,7 @@ using Slots.Common.Network.ApiRequests;
 // ReSharper disable once CheckNamespace
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 {
+  using Slot = ZALVETIA.Machines.VideoSlot.VideoSlot.Slot;
   public class VideoSlot31 : VideoSlotPlugin
   {
     public VideoSlot31(SlotsGame game,

@@ -19,6 +19,7 @@ using Slots.Common.Screen;
 // ReSharper disable once CheckNamespace
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 {
+  using Slot = ZALVETIA.Machines.VideoSlot.VideoSlot.Slot;
   /// <summary>
   /// Forces a dimmed free-spin intro and shifts the layout on iPad.
   /// </summary>

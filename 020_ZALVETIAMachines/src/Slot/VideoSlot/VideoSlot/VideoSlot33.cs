@@ -5,6 +5,7 @@ using Evtero.Resource.Scene.V1;
 using Evtero.Content;
 using Slots.Common;
 using Slots.Common.Plugin;
+using StartGameResponse = Slots.Common.API.Model.Machine.StartGameResponse;
 using Evtero.Scene.V1.Widgets;
 using Evtero.Events;
 using Slots.Common.DeviceInfo;
@@ -20,6 +21,7 @@ using Slots.Common.Screen;
 // ReSharper disable once CheckNamespace
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 {
+  using Slot = ZALVETIA.Machines.VideoSlot.VideoSlot.Slot;
   public class VideoSlot33 : VideoSlotPlugin
   {
     public VideoSlot33(SlotsGame game,

@@ -20,6 +20,7 @@ using Slots.Common.Screen;
 
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 {
+  using Slot = ZALVETIA.Machines.VideoSlot.VideoSlot.Slot;
   /// <summary>
   /// Shows an undimmed intro only for free spins awarded without a scatter, and mutes the
   /// stop-pressed sound.

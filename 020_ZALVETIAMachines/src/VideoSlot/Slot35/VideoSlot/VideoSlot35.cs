@@ -27,6 +27,7 @@ using Evtero.Actions;
 
 
 namespace ZALVETIA.Machines.VideoSlot.Slot35.VideoSlot {
+  using Slot = ZALVETIA.Machines.VideoSlot.VideoSlot.Slot;
 
 
     /// <summary>
