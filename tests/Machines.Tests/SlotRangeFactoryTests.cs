@@ -33,6 +33,7 @@ namespace Machines.Tests
         /// <summary>The compiled builders of the range, by machine.</summary>
         private static readonly Dictionary<int, Type> Builders = new Dictionary<int, Type>
         {
+            [4] = typeof(Slot4Builder),
             [45] = typeof(Slot45Builder),
             [51] = typeof(Slot51Builder),
             [73] = typeof(Slot73Builder),

@@ -4,7 +4,7 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
-using ReelsEngine.BaseGame.ActionPlans;
+using static ReelsEngine.BaseGame.ActionPlans;
 using ReelsEngine.BaseGame.Config;
 using ReelsEngine.Lines;
 using ReelsEngine.ReelsSceneObjects;
@@ -14,10 +14,8 @@ using Evtero.Scene.V3.Widgets;
 using ReelsEngine.V2ToV3Migration;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
-using ZALVETIA.Machines.Slot.Extensions;
 using ZALVETIA.Machines.Slot.Footer;
 using Evtero.Ext;
-using Evtero.Log;
 using Slots.Common;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot4

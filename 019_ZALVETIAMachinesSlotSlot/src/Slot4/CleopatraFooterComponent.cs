@@ -14,6 +14,7 @@ using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using Slots.Common.SlotUi.Footer;
 using Slots.Common.Utils;
+using Evtero.Ext.Utils;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot4
 {

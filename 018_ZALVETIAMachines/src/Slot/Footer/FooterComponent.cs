@@ -16,7 +16,8 @@ namespace ZALVETIA.Machines.Slot.Footer
     /// and each win. Made by the components builder
     /// (its services then come from the slot's environment) or by the container with them.
     /// </summary>
-    public class FooterComponent : BaseFooterComponent, IListener<SlotEvents.Win>, IListener<BetChanged>
+    public class FooterComponent : BaseFooterComponent, IListener<SlotEvents.Win>, IListener<BetChanged>,
+        IListener<LinesChanged>
     {
         protected IEventAggregator _eventAggregator;
         protected IUiControlFactory _controlFactory;
@@ -133,6 +134,12 @@ namespace ZALVETIA.Machines.Slot.Footer
         public virtual void Handle(BetChanged message)
         {
             _footer.SetBet(message.Count);
+            _footer.SetTotalBet(message.TotalBet);
+        }
+
+        public virtual void Handle(LinesChanged message)
+        {
+            _footer.SetLinesCount((int)message.Count);
             _footer.SetTotalBet(message.TotalBet);
         }
     }

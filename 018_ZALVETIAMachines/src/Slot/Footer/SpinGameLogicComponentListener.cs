@@ -15,7 +15,7 @@ namespace ZALVETIA.Machines.Slot.Footer
     /// every line at the highest bet and spins.
     /// </summary>
     public class SpinGameLogicComponentListener : SlotComponent, IListener<SpinPressed>, IListener<StopPressed>,
-        IListener<MaxLinesPressed>
+        IListener<MaxLinesPressed>, IListener<LinesSetPressed>
     {
         protected readonly FooterComponent _footerComponent;
         private readonly IGameSession _gameSession;
@@ -91,6 +91,18 @@ namespace ZALVETIA.Machines.Slot.Footer
             MachineEnvironment.EventAggregator.SendMessage(new Events.BetEvents.BetChanged(
                 GameFeatureManager.FeatureValue, GameFeatureManager.TotalFeatureValue));
             Handle(new SpinPressed());
+        }
+
+        /// <summary>A line button pressed while the slot is idle plays that many lines.</summary>
+        public virtual void Handle(LinesSetPressed message)
+        {
+            if (!IsIdle() || GameFeatureManager == null)
+            {
+                return;
+            }
+            GameFeatureManager.SetLinesCount(message.Count);
+            MachineEnvironment.EventAggregator.SendMessage(new Events.BetEvents.LinesChanged(
+                GameFeatureManager.LinesCount, GameFeatureManager.TotalFeatureValue));
         }
 
         /// <summary>A spin is asked for: it runs only while the slot is idle.</summary>

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Evtero.Scene.V3.Widgets;
 using Evtero.Scene.V3;
 using Evtero.Utils;
 using Slots.Common;
@@ -16,6 +18,9 @@ namespace ZALVETIA.Machines.Slot.Footer
     public class SpinStopFooter : IPostConstructable<ISlotFooter>, ISpinStopFooter
     {
         protected readonly IEventAggregator _eventAggregator;
+
+        /// <summary>A footer's own controls, enabled and disabled with the bet buttons.</summary>
+        protected readonly List<WidgetNode> _controls = new List<WidgetNode>();
         private readonly Func<bool> _isAutoSpinEnabled;
 
         /// <summary>Whether a spin runs (from its start until the footer is idle again).</summary>
@@ -176,6 +181,10 @@ namespace ZALVETIA.Machines.Slot.Footer
             SetButton(SlotFooter?.IncreaseButton, true, enabled);
             SetButton(SlotFooter?.DecreaseButton, true, enabled);
             SetButton(SlotFooter?.MaxLinesButton, true, enabled);
+            foreach (var control in _controls)
+            {
+                control.Disabled = !enabled;
+            }
             OnBigButtonsEnableChanged?.Invoke(enabled);
         }
 
