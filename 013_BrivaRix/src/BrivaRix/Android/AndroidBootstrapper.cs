@@ -45,7 +45,6 @@ namespace BrivaRix.Android
 {
     using ZALVETIA.Android.Common;
     using ZALVETIA.Common.Bootstrapper;
-    using ZALVETIA.Common.Config;
     using Evtero;
     using System;
 

@@ -16,6 +16,7 @@ using Facebook.XA;
 using Evtero;
 using Evtero.Platform;
 using Evtero.Platform.Android;
+using Evtero.Src.Utils;
 using XLog;
 using Slots.Android;
 using Slots.Android.Common.Badges;
@@ -286,7 +287,7 @@ namespace BrivaRix.Android
         {
             // Records the main and game thread ids before any game object is created, so later
             // thread checks have something to compare against.
-            Guard.Initialize(platform.MainThreadEnvironment.ManagedThreadId, platform.GameThreadEnvironment.ManagedThreadId);
+            Guard.Initialize(platform.MainThreadEnvironment, platform.GameThreadEnvironment);
             platform.GameView.Fullscreen = true;
             var exitHandle = new ApplicationExitWithoutBackButton();
             var game = new AndroidSlotsGame(Platform, Bootstrapper, exitHandle, KillApplication);

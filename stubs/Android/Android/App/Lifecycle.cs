@@ -70,6 +70,19 @@ namespace Android.App
     {
         /// <summary>The host keeps no record of the app's past process exits.</summary>
         public IList<ApplicationExitInfo> GetHistoricalProcessExitReasons(string packageName, int pid, int maxNum) => new List<ApplicationExitInfo>();
+
+        /// <summary>The app runs in one process, under its package's name.</summary>
+        public IList<RunningAppProcessInfo> RunningAppProcesses => new List<RunningAppProcessInfo>
+        {
+            new RunningAppProcessInfo { Pid = Android.OS.Process.MyPid(), ProcessName = Application.Context.PackageName }
+        };
+
+        [Register("android/app/ActivityManager$RunningAppProcessInfo", DoNotGenerateAcw = true)]
+        public sealed class RunningAppProcessInfo : Java.Lang.Object
+        {
+            public int Pid { get; set; }
+            public string ProcessName { get; set; }
+        }
     }
 }
 

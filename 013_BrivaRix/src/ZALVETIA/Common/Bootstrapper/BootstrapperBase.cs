@@ -6,6 +6,7 @@ using HttpServer.AutomationApi.Plugins;
 using Newtonsoft.Json.Linq;
 using Slots.Common.Config;
 using Slots.Common.DeviceInfo;
+using Slots.Common.Utils.Http;
 using XLog;
 using ZALVETIA.Common.BootstrapperModules;
 using ZALVETIA.Common.Utils;
@@ -33,6 +34,11 @@ namespace ZALVETIA.Common.Bootstrapper
         public IDynamicConfig DynamicConfig { get; private set; }
 
         protected ILantavexDeviceInfo DeviceInfo => _earlyBootstrapper.DeviceInfo;
+
+        /// <summary>
+        /// The device's user agent, as the platform provides it.
+        /// </summary>
+        protected IUserAgentProvider UserAgentProvider { get; set; }
 
         protected abstract PlatformType GetPlatformType();
 

@@ -20,6 +20,15 @@ namespace Slots.Common.Helpers
         }
 
         /// <summary>
+        /// Logs the named operation's exception if the task fails, and hands the task on.
+        /// </summary>
+        public static Task TrackError(this Task task, string operationName)
+        {
+            task.ContinueWith(t => Log.Error($"{operationName} failed", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
+            return task;
+        }
+
+        /// <summary>
         /// Waits for the task, or only until the token is cancelled (then throws
         /// OperationCanceledException while the task runs on).
         /// </summary>

@@ -10,6 +10,9 @@ namespace Slots.Common.Screen
     {
         Task ToGameThreadAsync(Action action);
 
+        /// <summary>Runs the named operation on the game's thread (the name tells it in logs).</summary>
+        Task ToGameThreadAsync(Action action, string operationName) => ToGameThreadAsync(action);
+
         /// <summary>Runs the function on the game's thread and hands back what it returned.</summary>
         async Task<T> ToGameThreadAsync<T>(Func<T> function)
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
+using Evtero.Ext;
 using BrivaRix.Android;
 using ZALVETIA.Common.Analytics.Telemetry.Core;
 using Sentry;
@@ -84,7 +85,7 @@ namespace ZALVETIA.Android.Common.Monitoring
 
             _eventStream?.Write(EsEvents.LowMemory(state));
             _eventDispatched = true;
-            SentrySdk.AddBreadcrumb($"Low memory event: {state}", "memory", null, null, BreadcrumbLevel.Critical);
+            SentrySdk.AddBreadcrumb($"Low memory event: {state}", "memory", null, null, BreadcrumbLevel.Fatal);
         }
 
         /// <summary>
