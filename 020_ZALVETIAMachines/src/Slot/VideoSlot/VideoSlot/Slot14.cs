@@ -158,7 +158,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 	                break;
 	        }
 	        spr.SetVisibility(false);
-	        action = spr.BuildAction(anim, actionBuilder, game);
+	        action = actionBuilder.BuildAction(spr, anim);
 	        action.Beginning += () => spr.SetVisibility(true);
 	        action.Done += () => spr.SetVisibility(false);
 	        return spr;

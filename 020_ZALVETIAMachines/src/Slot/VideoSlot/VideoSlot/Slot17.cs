@@ -186,7 +186,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
             // the videos play. The old order and colour are put back in Done.
             m_background.DrawOrder = 900;
             m_currentColor = m_background.TransformModel.Color;
-            m_background.TransformModel.Color = new Evtero.Color(m_currentColor.R, m_currentColor.G, m_currentColor.B, 220);
+            m_background.TransformModel.Color = new Evtero.Color(m_currentColor.R, m_currentColor.G, m_currentColor.B, (byte)220);
 
             // All scatter sequences run together, each with its own delay, then there is a
             // 2-second hold before the result is reported.

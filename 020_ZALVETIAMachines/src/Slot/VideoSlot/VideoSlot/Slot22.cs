@@ -116,12 +116,12 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 
             // Add scatter to animation
             VideoSceneObject videoScatter = new VideoSceneObject(m_game, m_scatterContentMngr);
-            videoScatter.VideoName = Configuration.GetValue<string>(ConfigurationSectionType.CommonGame, "scatter_video");
+            videoScatter.VideoName = Configuration.GetValue(ConfigurationSectionType.CommonGame, "scatter_video");
             videoScatter.Initialize();
             videoScatter.VideoPlayer.Loop = false;
 
             VideoSceneObject videoScatterLooped = new VideoSceneObject(m_game, m_scatterContentMngr);
-            videoScatterLooped.VideoName = Configuration.GetValue<string>(ConfigurationSectionType.CommonGame, "scatter_video_looped");
+            videoScatterLooped.VideoName = Configuration.GetValue(ConfigurationSectionType.CommonGame, "scatter_video_looped");
             videoScatterLooped.Initialize();
             videoScatterLooped.VideoPlayer.Loop = true;
 
@@ -152,7 +152,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 
             // Create text of winning
             var winText = new BitmapTextSceneObject(m_game, m_scatterContentMngr);
-            winText.FontName = Configuration.GetValue<string>(ConfigurationSectionType.CommonGame, "scatterSpinsFont");
+            winText.FontName = Configuration.GetValue(ConfigurationSectionType.CommonGame, "scatterSpinsFont");
             winText.TransformModel.Position = videoPos;
 
             winText.TextLineRenderer.HorizontalAlignment = HAlignment.Center;

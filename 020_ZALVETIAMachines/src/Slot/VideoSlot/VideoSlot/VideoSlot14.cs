@@ -55,8 +55,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
               userSettings,
               gameSession,
               dispatcher,
-              uiFactory,
-              storeResultHistory: false)
+              uiFactory)
         { }
 
         #endregion
@@ -152,7 +151,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
                 {
                     foreach (var action in minigameSceneObject.Actions)
                     {
-                        toAction.Add(action);
+                        toAction.Add(new KeyValuePair<string, AbstractIntervalAction>(action.Key, (AbstractIntervalAction)action.Value));
                     }
                 }
 

@@ -44,8 +44,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
               userSettings,
               gameSession,
               dispatcher,
-              uiFactory,
-              storeResultHistory: false)
+              uiFactory)
         { }
         #endregion
 

@@ -33,8 +33,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
               userSettings,
               gameSession,
               dispatcher,
-              uiFactory,
-              storeResultHistory: false)
+              uiFactory)
         { }
         #endregion
 
