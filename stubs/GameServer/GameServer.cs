@@ -177,7 +177,7 @@ namespace StandIns
             await WriteJson(context.Response, new JObject
             {
                 ["spinResult"] = result,
-                ["winType"] = (long)result["winAmount"] > 0 ? "WIN" : "NONE",
+                ["winType"] = WinType((long)result["winAmount"], betValue * linesCount * multiplier),
                 ["experienceMultiplier"] = 1,
                 ["userStatus"] = UserStatus()
             });
@@ -342,6 +342,15 @@ namespace StandIns
             }
 
             await WriteJson(context.Response, answer ?? new JObject { ["error"] = "no bonus to play" }, answer == null ? 400 : 200);
+        }
+
+        /// <summary>
+        /// The win's kind by the names the client reads: none, a normal win, a big win from ten times the total bet,
+        /// a mega win from twenty-five times.
+        /// </summary>
+        private static string WinType(long win, long totalBet)
+        {
+            return win <= 0 ? "NONE" : win >= 25 * totalBet ? "MEGA_WIN" : win >= 10 * totalBet ? "BIGWIN" : "NORMAL";
         }
 
         private JObject UserStatus() => new JObject { ["BalanceInCoins"] = _balance, ["Experience"] = 0 };
