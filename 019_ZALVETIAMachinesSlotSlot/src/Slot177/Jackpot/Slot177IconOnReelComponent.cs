@@ -5,7 +5,6 @@ using Evtero.Ext;
 using Evtero.Scene.V2;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Events.ReelsEvents;
-using ZALVETIA.Machines.Slot.Machines;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot177.Jackpot
 {
