@@ -30,6 +30,11 @@ namespace Evtero {
 			Y = point.Y;
 		}
 
+		public Vector2D(Vector2D vector) {
+			X = vector.X;
+			Y = vector.Y;
+		}
+
 		public Vector2D(float value) {
 			X = value;
 			Y = value;

@@ -370,6 +370,16 @@ namespace Evtero.Scene.V2
 		}
 
 		/// <summary>
+		/// A world point in this object's local units, through its world model worked out afresh
+		/// (the point as a child of this object stands).
+		/// </summary>
+		public Vector2D CalculateWorldToLocal(Vector2D world)
+		{
+			TransformOrigin2D.InvertTransformVector(in CalculateTransformModel().WorldTransform, in world, out var local);
+			return local;
+		}
+
+		/// <summary>
 		/// A world point in this object's local units.
 		/// </summary>
 		public Vector2D TransformWorldToLocal(Vector2D world)

@@ -153,6 +153,16 @@ namespace Evtero.Scene.V3
 		}
 
 		/// <summary>
+		/// A world point in this node's local units, through its world model worked out afresh
+		/// (the point as a child of this node stands).
+		/// </summary>
+		public Vector2D CalculateWorldToLocal(Vector2D world)
+		{
+			TransformOrigin2D.InvertTransformVector(in CalculateTransformModel().WorldTransform, in world, out var local);
+			return local;
+		}
+
+		/// <summary>
 		/// A world point in this node's local units.
 		/// </summary>
 		public Vector2D TransformWorldToLocal(Vector2D world)
