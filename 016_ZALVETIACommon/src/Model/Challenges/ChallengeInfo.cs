@@ -61,6 +61,11 @@ namespace ZALVETIA.Common.Model.Challenges
         public string BadgeUrlLarge { get; set; }
 
         public BarBenefitStatus BarReward { get; set; }
+
+        /// <summary>
+        /// The album chest that finishing the challenge gives; null where it gives none.
+        /// </summary>
+        public Slots.Common.API.Model.Collectibles.ChestInfo ChestInfo { get; set; }
     }
 
     /// <summary>

@@ -21,6 +21,7 @@ namespace ZALVETIA.Common.UI.UserInterface.Challenges.Infinity
     public class InfinityChallengeIndicatorScreen : ChallengeIndicatorScreenBase
     {
         public override Slots.Common.CoinsFormating.IChallengesCoinsFormatStrategyFactory CoinsFormatStrategyFactory { get; } = new Slots.Common.CoinsFormating.ChallengesCoinsFormatStrategyFactory();
+        public override ChallengesGroup ChallengesGroup => ChallengesGroup.FourElementsInfinityFeaturedGame;
 
         public InfinityChallengeIndicatorScreen([NotNull] ContainerNode node) : base(node) { }
 

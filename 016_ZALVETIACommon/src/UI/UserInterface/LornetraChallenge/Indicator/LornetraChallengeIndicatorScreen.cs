@@ -59,6 +59,7 @@ namespace ZALVETIA.Common.UI.UserInterface.LornetraChallenge.Indicator
 		}
 
 		public override IChallengesCoinsFormatStrategyFactory CoinsFormatStrategyFactory { get; } = new ChallengesCoinsFormatStrategyFactory();
+		public override ChallengesGroup ChallengesGroup => ChallengesGroup.LornetraFeaturedGame;
 
 		#region SceneObjects
 		protected WidgetNode _indicatorStates;
