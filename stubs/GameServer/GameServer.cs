@@ -331,7 +331,7 @@ namespace StandIns
                         ["totalWin"] = state.BonusAmount,
                         ["totalbet"] = state.LastBet,
                         ["bonusMaxLevel"] = configuration.BonusPicks,
-                        ["bonusState"] = finished ? "Finished" : "Bonus"
+                        ["bonusState"] = finished ? configuration.BonusFinishedState : "Bonus"
                     };
                     if (finished)
                     {

@@ -31,6 +31,9 @@ namespace StandIns
         /// <summary>The picks a bonus game gives before it closes.</summary>
         public int BonusPicks = 1;
 
+        /// <summary>The name the machine's server gives a bonus that is over.</summary>
+        public string BonusFinishedState = "Finished";
+
         /// <summary>The prizes a bonus game holds (at least three, and one for each pick).</summary>
         public int BonusPrizes = 3;
 

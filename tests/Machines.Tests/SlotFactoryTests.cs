@@ -78,6 +78,9 @@ namespace Machines.Tests
                 ["slot/nre/default_config.json"] = "{}",
                 [$"slot/nre/game_config_{machine}.json"] = "{}",
             });
+            // The machine's own config read from this game's content (the reels' config manager keeps the first
+            // game's shared content).
+            host.WritePackage($"game{machine}_common", new Dictionary<string, string> { ["slot/game_config.json"] = "{}" });
             host.WritePackage(machine, new Dictionary<string, string>
             {
                 ["loading/scene.object"] = "",

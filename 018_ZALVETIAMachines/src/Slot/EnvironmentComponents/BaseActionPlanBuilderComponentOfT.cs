@@ -16,7 +16,7 @@ namespace ZALVETIA.Machines.Slot.EnvironmentComponents
             MachineEnvironment.AbstractActionPlanBuilder = (TBuilder)Activator.CreateInstance(typeof(TBuilder),
                 MachineEnvironment.ReelEngine, MachineEnvironment.LineModel, MachineEnvironment.LineRenderObject,
                 MachineEnvironment.AnimationName, MachineEnvironment.AnticipatorActivator, MachineEnvironment.WildActivator,
-                MachineEnvironment.FeatureActivator, _graphicsSlotParams.WildIcons, null);
+                MachineEnvironment.FeatureActivator, _graphicsSlotParams.WildIcons, _graphicsSlotParams.WildEnumerator);
         }
     }
 }

@@ -7,6 +7,8 @@ using Slots.Common;
 using Slots.Common.API.Model.LobbyService.Games;
 using Slots.Common.Machines;
 using Slots.Common.Plugin.Model;
+using ZALVETIA.Machines.Shared.SharedServices;
+using ZALVETIA.Machines.Shared.Slot;
 using ZALVETIA.Machines.Slot.Factory.Components;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;
@@ -34,7 +36,12 @@ namespace ZALVETIA.Machines.Slot.Factory
         public IAbstractSlotGame CreateSlotGame(GameSubType gameInfo, IRequestFacade requestFacade)
         {
             var parameters = _hostParameters();
-            var machineScope = _scope.BeginLifetimeScope();
+            // The machine's own services: its id and the data its parts share.
+            var machineScope = _scope.BeginLifetimeScope(builder =>
+            {
+                builder.RegisterInstance(new CurrentSlotIdStorage(gameInfo.gameSubTypeId)).As<ICurrentSlotIdStorage>();
+                builder.RegisterType<SlotSharedDataStorage>().As<ISlotSharedDataStorage>().InstancePerLifetimeScope();
+            });
             parameters.ComponentsBuilder = (ICommonComponentsBuilder)machineScope.Resolve(BuilderType(gameInfo.gameSubTypeId),
                 new TypedParameter(typeof(SlotBootstrapper), new SlotBootstrapper(machineScope)));
             parameters.GameInfo = new GameInfo { gameSubTypeId = gameInfo.gameSubTypeId };
