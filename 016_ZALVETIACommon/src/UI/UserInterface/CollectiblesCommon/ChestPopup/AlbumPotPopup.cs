@@ -11,6 +11,7 @@ using Slots.Common.API.Model.Collectibles;
 using Slots.Common.Scene;
 using Slots.Common.Scene.Resources;
 using Evtero.Ext;
+using Evtero.Utils;
 using Evtero.Fsm;
 using Slots.Common.Screen;
 namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.ChestPopup
@@ -267,7 +268,7 @@ namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.ChestPopup
             var rewindOneStrategy = new RewindOneNavigationBehavior(this, summaryPageCount);
             var behavior = new ScrollControlsBehaviorAggregator(new IScrollControlsBehavior[] {rewindOneStrategy});
 
-            CreateTable<object, AlbumPotSummaryUiControl>(behavior, _scenePotPopup.BoundingRect.Size,
+            CreateTable<object, AlbumPotSummaryUiControl>(behavior, _scenePotPopup.BoundingRect.ToSize(),
                 _itemsPagePlaceholder, summaryPageCount);
         }
 

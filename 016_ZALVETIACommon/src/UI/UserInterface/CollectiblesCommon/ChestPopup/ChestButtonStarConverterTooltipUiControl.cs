@@ -1,6 +1,7 @@
 namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.ChestPopup
 {
     using JetBrains.Annotations;
+    using Evtero.Fsm;
     using Evtero.Scene.V3;
     using Slots.Common.Scene.Resources;
     using Slots.Common.Screen;
