@@ -13,14 +13,23 @@ namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.ChestPopup
     /// </summary>
     public abstract class BaseAlbumPotPopup : CollectiblesChestPopupBase<AlbumPotSummaryUiControl, ChestCloseResult>
     {
-        protected readonly IBenefitIconsUiControlFactory _benefitIconsUiControlFactory;
         protected bool _isTutorialPot;
 
         protected BaseAlbumPotPopup(ContainerNode node, ScreenManager screenManager, CollectibleChestPageFactory pageFactory,
             IBenefitIconsUiControlFactory benefitIconsUiControlFactory) : base(node, screenManager, pageFactory)
         {
-            _benefitIconsUiControlFactory = benefitIconsUiControlFactory;
+            BenefitIconsUiControlFactory = benefitIconsUiControlFactory;
         }
+
+        /// <summary>
+        /// Makes the benefit icons the popup shows (the star converter's chest).
+        /// </summary>
+        protected IBenefitIconsUiControlFactory BenefitIconsUiControlFactory { get; }
+
+        /// <summary>
+        /// Whether the chest holds an ace card, which keeps the popup open against back navigation.
+        /// </summary>
+        public bool AceCardExists { get; set; }
 
         /// <summary>
         /// The scene's buttons get their handlers once the nodes are found.

@@ -341,7 +341,7 @@ namespace ZALVETIA.Common.UI.UserInterface.FourKingdoms.ChestPopup
             var behaviorAggregator = new ScrollControlsBehaviorAggregator(rewindOneBehavior);
             CreateTable<object, AlbumPotSummaryUiControl>(
                 behaviorAggregator,
-                _scenePotPopup.BoundingRect.Size,
+                _scenePotPopup.BoundingRect.ToSize(),
                 _itemsPagePlaceholder,
                 summaryPageCount);
         }

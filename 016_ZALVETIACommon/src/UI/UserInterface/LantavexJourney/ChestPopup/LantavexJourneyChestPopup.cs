@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Evtero.Ext;
+using Evtero.Utils;
 using ZALVETIA.Common.UI.Model.Collectibles.Models;
 using ZALVETIA.Common.UI.UserInterface.CollectiblesCommon;
 using ZALVETIA.Common.UI.UserInterface.BenefitIcons.Factory;
@@ -195,7 +196,7 @@ namespace ZALVETIA.Common.UI.UserInterface.LantavexJourney.ChestPopup
             // itemsPagePlaceholder, which sits under itemsMask.
             CreateTable<object, AlbumPotSummaryUiControl>(
                 aggregator,
-                _scenePotPopup.BoundingRect.Size,
+                _scenePotPopup.BoundingRect.ToSize(),
                 _itemsPagePlaceholder,
                 summaryPageCount);
         }
