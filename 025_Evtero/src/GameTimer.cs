@@ -18,7 +18,10 @@ namespace Evtero
 			Countdown = Single,
 			OneTime = Single,
 			// Elapsed every interval until stopped.
-			Loop
+			Loop,
+			// The mini games' names for the same.
+			Continuous = Loop,
+			Repeat = Loop
 		}
 
 		private readonly IFramePulse _pulse;

@@ -38,6 +38,11 @@ namespace Evtero {
 
 		public static bool IsValueInvalid(in Rectangle rectangle) => rectangle.Width < 0 || rectangle.Height < 0;
 
+		// The edges by the names the machines use (the slot coordinate system's left and top).
+		public int Left => X;
+
+		public int Top => Y;
+
 		public static int GetRight(in Rectangle rectangle) => rectangle.X + rectangle.Width;
 
 		public static int GetBottom(in Rectangle rectangle) => rectangle.Y + rectangle.Height;

@@ -1,3 +1,4 @@
+using Evtero.Utils;
 using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Minigame;
