@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using Evtero.Events;
 using Evtero.Events.Filters;
@@ -35,7 +36,7 @@ namespace ZALVETIA.Common.UserInterface.Tooltips.Abstract
     /// where asked, hides it once that state is over. While it shows, a tap on the parent scene
     /// closes it.
     /// </summary>
-    public abstract class TooltipControllerWithAutoCloseBase<T> where T : AbstractNode
+    public abstract class TooltipControllerWithAutoCloseBase<T> : IDisposable where T : AbstractNode
     {
         private readonly TapCloseFilter _tapFilter;
         private T _tooltipScene;
@@ -112,6 +113,18 @@ namespace ZALVETIA.Common.UserInterface.Tooltips.Abstract
 
         protected virtual void OnHide()
         {
+        }
+
+        /// <summary>
+        /// Lets the parent scene's taps go and forgets the tooltip's scene; a show still running
+        /// no longer closes it.
+        /// </summary>
+        public void Dispose()
+        {
+            _showing++;
+            State = TooltipState.Hidden;
+            ParentScene?.EventFilters.Remove(_tapFilter);
+            _tooltipScene = null;
         }
 
         private sealed class TapCloseFilter : AbstractEventFilter
