@@ -4,7 +4,6 @@ using Evtero.Components;
 using Evtero.Entities;
 using Evtero.Graphics;
 using ReelsEngine;
-using ReelsEngine.Configuration;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Slot.Slot54;
 using ZALVETIA.Machines.Slot;
