@@ -1,0 +1,40 @@
+using Autofac;
+using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
+using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
+using ZALVETIA.Machines.Slot.Components;
+using ZALVETIA.Machines.Slot.EnvironmentComponents;
+using ZALVETIA.Machines.Slot.Footer;
+using ZALVETIA.Machines.Slot.Scene;
+using ZALVETIA.Machines.Slot.SlotCommon;
+using ZALVETIA.Machines.Slot.SlotCommon.GameStateMachine;
+
+namespace ZALVETIA.Machines.Shared.BootstrapperModules
+{
+    /// <summary>
+    /// The components of a machine played on the game state machine, for the container-built builders: the
+    /// common set, with the state machine in place of the base game logic, auto spins heard from the footer,
+    /// the spin animations, the slot's start animation, the footer's sounds and the slot's scene.
+    /// </summary>
+    public class DynamicGameStateMachineBuilderModule : CommonComponentsBuilderModule
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            base.Load(builder);
+
+            // A plain slot's parameters unless the machine's module registers its own.
+            builder.Register(c => new DefaultGraphicsSlotParams()).As<IGraphicsSlotParams>().InstancePerLifetimeScope();
+            builder.Register(c => new CommonWildActivatorComponent(5, c.Resolve<IGraphicsSlotParams>().WildIcons, 2))
+                .InstancePerLifetimeScope();
+            builder.RegisterType<NewGameStateMachineComponent>().InstancePerLifetimeScope();
+            builder.Register(c => new AutoSpinGameLogicComponentListener(c.Resolve<FooterComponent>()))
+                .As<SpinGameLogicComponentListener>().InstancePerLifetimeScope();
+            builder.Register(c => new StartSlotStateMachineAnimationComponent()).InstancePerLifetimeScope();
+            builder.RegisterType<FooterSoundComponent>().InstancePerLifetimeScope();
+            builder.RegisterType<SlotSceneProviderDecoratorComponent>().AsSelf().As<ISlotSceneProvider>().InstancePerLifetimeScope();
+            builder.RegisterType<RegularSpinAnimationComponent>().InstancePerLifetimeScope();
+            builder.RegisterType<ScatterAnimationComponent>().InstancePerLifetimeScope();
+            builder.RegisterType<FreeSpinAnimationComponent>().InstancePerLifetimeScope();
+            builder.RegisterType<BonusAnimationComponent>().InstancePerLifetimeScope();
+        }
+    }
+}

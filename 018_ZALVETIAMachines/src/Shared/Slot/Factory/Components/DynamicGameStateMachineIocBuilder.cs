@@ -1,0 +1,116 @@
+using System.Linq;
+using Autofac;
+using Slots.Common;
+using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
+using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
+using ZALVETIA.Machines.Slot.Components;
+using ZALVETIA.Machines.Slot.EnvironmentComponents;
+using ZALVETIA.Machines.Slot.ExtraWinsComponents;
+using ZALVETIA.Machines.Slot.Factory.Components;
+using ZALVETIA.Machines.Slot.Footer;
+using ZALVETIA.Machines.Slot.ReelNetAPI;
+using ZALVETIA.Machines.Slot.SlotCommon;
+using ZALVETIA.Machines.Slot.SlotCommon.GameStateMachine;
+using ReelsEngine.BaseGame.ReelNetAPI;
+
+namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
+{
+    /// <summary>
+    /// A machine's builder whose components come from the container: the machine's module (TModule) is loaded
+    /// into a lifetime scope of its own under the machine's, the builder lists the component types in their
+    /// order (the game state machine's set, which a machine changes in AddComponentsInternal), and each is
+    /// resolved from that scope, so a module's registration of a type (or of another type as it) decides
+    /// what the slot gets.
+    /// </summary>
+    public class DynamicGameStateMachineIocBuilder<TModule> : CommonComponentsBuilderBase where TModule : Module, new()
+    {
+        private ISlotComponent[] _components;
+
+        public DynamicGameStateMachineIocBuilder(SlotBootstrapper bootstrapper)
+        {
+            Bootstrapper = new SlotBootstrapper(bootstrapper.Scope.BeginLifetimeScope(builder =>
+            {
+                builder.RegisterModule(new TModule());
+                // The game's event aggregator, once the game has handed it on.
+                builder.Register(c => EventAggregator).As<IEventAggregator>().ExternallyOwned();
+            }));
+        }
+
+        /// <summary>The machine's components in their order, resolved from the machine module's scope.</summary>
+        protected SlotBootstrapper Bootstrapper { get; }
+
+        /// <summary>The parameters the machine's module registers, else a plain slot's.</summary>
+        public override IGraphicsSlotParams GetSlotParameters()
+        {
+            return Bootstrapper.Scope.ResolveOptional<IGraphicsSlotParams>() ?? base.GetSlotParameters();
+        }
+
+        public override IProviderRegistrar BuildProviderRegistrar()
+        {
+            return Bootstrapper.Scope.ResolveOptional<IProviderRegistrar>() ?? base.BuildProviderRegistrar();
+        }
+
+        public override IProviderFactory BuildResponseProviderFactory()
+        {
+            return Bootstrapper.Scope.ResolveOptional<IProviderFactory>() ?? base.BuildResponseProviderFactory();
+        }
+
+        public override void BuildComponents()
+        {
+            AddComponentsInternal();
+            _components = Bootstrapper.BuildComponents();
+            FooterComponent = _components.OfType<FooterComponent>().FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The game state machine's set, the footer first; the spin animations last, so that they get what the
+        /// machine adds before them.
+        /// </summary>
+        protected virtual void AddComponentsInternal()
+        {
+            Bootstrapper
+                .AddComponent<FooterComponent>()
+                .AddComponent<SlotSceneProviderDecoratorComponent>()
+                .AddComponent<IconRenderObjectComponent>()
+                .AddComponent<AnimRenderObjectComponent>()
+                .AddComponent<LineRendererComponent>()
+                .AddComponent<NewGameStateMachineComponent>()
+                .AddComponent<IconEnumeratorComponent>()
+                .AddComponent<SpinSoundModelsComponent>()
+                .AddComponent<SpinGameLogicComponentListener>()
+                .AddComponent<AnticipatorsActivatorComponent>()
+                .AddComponent<DefaultIconModelComponent>()
+                .AddComponent<ReelEngineComponentBase>()
+                .AddComponent<SlotCenteringComponent>()
+                .AddComponent<ScaleComponent>()
+                .AddComponent<CommonWildActivatorComponent>()
+                .AddComponent<MegaWinComponent>()
+                .AddComponent<BigWinComponent>()
+                .AddComponent<RateUsComponent>()
+                .AddComponent<LevelUpComponent>()
+                .AddComponent<FreeDoubleXpComponent>()
+                .AddComponent<BaseActionPlanBuilderComponent>()
+                .AddComponent<StartSlotStateMachineAnimationComponent>()
+                .AddComponent<LineCountComponent>()
+                .AddComponent<StartBonusComponent>()
+                .AddComponent<ReelsTouchAreaComponent>()
+                .AddComponent<FooterSoundComponent>()
+                .AddComponent<RegularSpinAnimationComponent>()
+                .AddComponent<ScatterAnimationComponent>()
+                .AddComponent<FreeSpinAnimationComponent>()
+                .AddComponent<BonusAnimationComponent>();
+        }
+
+        public override ISlotComponent[] GetComponents()
+        {
+            return _components ?? new ISlotComponent[0];
+        }
+
+        /// <summary>The scope owns the components it made: disposing it disposes them.</summary>
+        public override void Dispose()
+        {
+            _components = null;
+            Bootstrapper.Scope.Dispose();
+        }
+    }
+}
