@@ -14,8 +14,6 @@ using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Utils;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero;
-using ReelsEngine.Sounds;
-using MonoSoundFramework;
 using Evtero.Actions;
 using Evtero.Graphics;
 using Evtero.Entities;
@@ -48,7 +46,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot105
         private IIconModel _iconModel;
         private ReelEngine _reelEngine;
         private BaseReelsGame _reelsGame;
-        private Index _drawableIndex;
+        private Evtero.Entities.Index _drawableIndex;
         private ControlNode _featureHolder;
 
         private AbstractNode _videoScene;
