@@ -84,6 +84,8 @@ namespace Evtero.Utils
 
         public static double LinearInterpolation(double value1, double value2, float amount) => value1 + (value2 - value1) * amount;
 
+        public static long LinearInterpolation(long value1, long value2, float amount) => (long)Math.Round(value1 + (value2 - value1) * (double)amount);
+
         /// <summary>
         /// Cubic Bezier from value1 to value4 with the control values value2 and value3.
         /// </summary>

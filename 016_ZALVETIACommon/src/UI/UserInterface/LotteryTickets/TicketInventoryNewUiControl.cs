@@ -31,7 +31,7 @@ namespace ZALVETIA.Common.UI.UserInterface.LotteryTickets
         /// <summary>
         /// Duration of the spendTickets state as defined in the scene.
         /// </summary>
-        public int SpendTicketsDuration => _tickets.FindStateDuration(States.SpendTickets);
+        public int SpendTicketsDuration => (int)_tickets.FindStateDuration(States.SpendTickets);
         
         public TicketInventoryNewUiControl(AbstractNode rootNode)
             : base(rootNode)
