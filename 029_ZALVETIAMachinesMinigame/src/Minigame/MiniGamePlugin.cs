@@ -121,6 +121,12 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
 			this._startParams = startParams;
 			this._dispatcher = dispatcher;
 			this._game = game;
+			// The game reads the V1 scenes (the loading screen, the popups) and the V2 rounds through these, as a V2 game registers them.
+			Evtero.V1.SceneV1Support.AddSupport(game);
+			game.MediaProviders.AddProvider(typeof(Evtero.Media.ISceneV2ResourceProvider), new Evtero.Media.SceneV2ResourceProvider());
+			ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.SceneResourceReader());
+			ContentTypeReaderManager.DefaultManager.AddReader(new ActionsResourceReader());
+			ContentTypeReaderManager.DefaultManager.AddReader(new StateMachineResourceReader());
 			this._globalContentManager = commonContentManager;
 			this.ResConfig = new MiniGamePlugin.MiniGameResConfig();
 			this._roundContentManager = this.CreateManagedContentManager(this._game.Platform, this._globalContentManager, this.GetPackageName());

@@ -468,21 +468,24 @@ namespace Evtero.Scene.V2
 		}
 
 		/// <summary>
-		/// Touch events go to the TouchEvent handlers, then OnTouch.
+		/// Touch events go to OnTouch (a widget's own dispatch hands it only the touches it holds).
 		/// </summary>
 		public virtual void DispatchEvent(Event e)
 		{
 			if (e is AbstractTouchEvent touchEvent)
 			{
-				TouchEvent?.Invoke(this, touchEvent);
 				OnTouch(touchEvent);
 			}
 		}
 
 		public event Action<SceneObject, AbstractTouchEvent> TouchEvent;
 
+		/// <summary>
+		/// Raises TouchEvent; the widgets call it after their own handling of the touch.
+		/// </summary>
 		protected virtual void OnTouch(AbstractTouchEvent e)
 		{
+			TouchEvent?.Invoke(this, e);
 		}
 
 		public virtual void SendToStateMachine(Event e) => _stateMachine?.SendEvent(e);
