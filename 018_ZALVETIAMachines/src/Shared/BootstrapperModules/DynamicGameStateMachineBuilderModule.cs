@@ -7,13 +7,14 @@ using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.Scene;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.SlotCommon.GameStateMachine;
+using ZALVETIA.Machines.Slot.SlotEventSenders;
 
 namespace ZALVETIA.Machines.Shared.BootstrapperModules
 {
     /// <summary>
     /// The components of a machine played on the game state machine, for the container-built builders: the
     /// common set, with the state machine in place of the base game logic, auto spins heard from the footer,
-    /// the spin animations, the slot's start animation, the footer's sounds and the slot's scene.
+    /// the spin animations, the slot's start animation, the footer's sounds and events and the slot's scene.
     /// </summary>
     public class DynamicGameStateMachineBuilderModule : CommonComponentsBuilderModule
     {
@@ -30,6 +31,7 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
                 .As<SpinGameLogicComponentListener>().InstancePerLifetimeScope();
             builder.Register(c => new StartSlotStateMachineAnimationComponent()).InstancePerLifetimeScope();
             builder.RegisterType<FooterSoundComponent>().InstancePerLifetimeScope();
+            builder.RegisterType<FooterEventSenderComponent>().InstancePerLifetimeScope();
             builder.RegisterType<SlotSceneProviderDecoratorComponent>().AsSelf().As<ISlotSceneProvider>().InstancePerLifetimeScope();
             builder.RegisterType<RegularSpinAnimationComponent>().InstancePerLifetimeScope();
             builder.RegisterType<ScatterAnimationComponent>().InstancePerLifetimeScope();

@@ -11,6 +11,7 @@ using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.ReelNetAPI;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.SlotCommon.GameStateMachine;
+using ZALVETIA.Machines.Slot.SlotEventSenders;
 using ReelsEngine.BaseGame.ReelNetAPI;
 
 namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
@@ -89,6 +90,7 @@ namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
                 .AddComponent<RateUsComponent>()
                 .AddComponent<LevelUpComponent>()
                 .AddComponent<FreeDoubleXpComponent>()
+                .AddComponent<FooterEventSenderComponent>()
                 .AddComponent<BaseActionPlanBuilderComponent>()
                 .AddComponent<StartSlotStateMachineAnimationComponent>()
                 .AddComponent<LineCountComponent>()
