@@ -31,7 +31,7 @@ using Newtonsoft.Json.Linq;
 
 namespace StandIns
 {
-    public sealed class GameServer : StandInServer
+    public sealed partial class GameServer : StandInServer
     {
         public const long StartingBalance = 1_000_000;
 
@@ -76,6 +76,7 @@ namespace StandIns
             app.MapPost("/games/{id:int}/state", c => StartGame(c, GameId(c)));
             app.MapPost("/games/{id:int}/spin", Spin);
             app.MapPost("/games/{id:int}/bonus", Bonus);
+            MapMaas(app);
             app.MapPost("/games/{id:int}/bonus/cancel", c =>
             {
                 var state = State(GameId(c));
@@ -366,6 +367,8 @@ namespace StandIns
         private sealed class MachineState
         {
             public JObject LastSpin;
+            public string MaasRequestGuid;
+            public JObject MaasAnswer;
             public long LastBet;
             public int FreeSpinsLeft;
             public int FreeSpinsTotal;

@@ -1,0 +1,129 @@
+// The game server's MAAS routes (the machines whose API posts to SLOTID/ROUTE), on the same
+// machine configuration, balance and spin play as the classic routes:
+//   POST /ID/bets        the bets, each under its token: {Bets: {TOKEN: {Value, Mode}}, LastBet,
+//                         HigherMaxBet, OriginalMaxBet};
+//   POST /ID/startGame   the field of the last spin (or of the strips' tops), the balance, the
+//                         last bet and the route the client asks next (spin, or freeSpin while
+//                         free spins are left);
+//   POST /ID/spin        {betToken, requestGUID}: a paid spin at the token's bet on all lines;
+//   POST /ID/freeSpin    {requestGUID}: one of the free spins left.
+// A spin answers {GameField: {Reels}, Combinations: {Payload, ReelCount}, WinInfo: {WinAmount},
+// WinType: {WinType}, Route: {Next}, Bet, UserBalance}; the payload's keys are "lineIndex:win"
+// (the line's id as the classic routes number it, 0 for the scatters) and its positions
+// "line,reel" (the icon's row and reel); the scatters that give free spins are in
+// FreeSpinTrigger. A request's GUID sent again gets the same answer and plays nothing.
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Newtonsoft.Json.Linq;
+
+namespace StandIns
+{
+    public sealed partial class GameServer
+    {
+        private void MapMaas(WebApplication app)
+        {
+            app.MapPost("/{id:int}/bets", c => WriteJson(c.Response, MaasBets(Configuration(GameId(c)), State(GameId(c)))));
+            app.MapPost("/{id:int}/startGame", MaasStartGame);
+            app.MapPost("/{id:int}/spin", c => MaasSpin(c, false));
+            app.MapPost("/{id:int}/freeSpin", c => MaasSpin(c, true));
+        }
+
+        private static JObject MaasBets(MachineConfiguration configuration, MachineState state)
+        {
+            return new JObject
+            {
+                ["Bets"] = new JObject(configuration.Bets.Select((bet, i) => new JProperty("bet" + i, MaasBet(bet)))),
+                ["LastBet"] = state.LastBet > 0 ? state.LastBet : configuration.Bets[0],
+                ["HigherMaxBet"] = false,
+                ["OriginalMaxBet"] = configuration.Bets.Max()
+            };
+        }
+
+        private static JObject MaasBet(long value) => new JObject { ["Value"] = value, ["Mode"] = "Regular" };
+
+        private Task MaasStartGame(HttpContext context)
+        {
+            var configuration = Configuration(GameId(context));
+            var state = State(GameId(context));
+            lock (_lock)
+            {
+                var balance = new JObject { ["BalanceInCoins"] = _balance };
+                return WriteJson(context.Response, new JObject
+                {
+                    ["GameField"] = new JObject { ["Reels"] = state.LastSpin?["viewReels"] ?? View(configuration, configuration.Reels.Select(_ => 0).ToArray()) },
+                    ["UserStatus"] = balance,
+                    ["UserBalance"] = balance,
+                    ["Bet"] = MaasBet(state.LastBet > 0 ? state.LastBet : configuration.Bets[0]),
+                    ["Route"] = new JObject { ["Next"] = state.FreeSpinsLeft > 0 ? "freeSpin" : "spin" }
+                });
+            }
+        }
+
+        private async Task MaasSpin(HttpContext context, bool free)
+        {
+            var machineId = GameId(context);
+            var configuration = Configuration(machineId);
+            var state = State(machineId);
+            var request = await ReadJson(context.Request);
+            var guid = (string)request["requestGUID"];
+            JObject answer;
+            string error = null;
+            lock (_lock)
+            {
+                if (guid != null && guid == state.MaasRequestGuid)
+                {
+                    answer = state.MaasAnswer;
+                }
+                else
+                {
+                    var token = (string)request["betToken"];
+                    var betId = free ? configuration.Bets.IndexOf(state.LastBet) : Enumerable.Range(0, configuration.Bets.Count).FirstOrDefault(i => "bet" + i == token, -1);
+                    var cost = free || betId < 0 ? 0 : configuration.Bets[betId] * configuration.Lines.Count;
+                    answer = null;
+                    if (free != state.FreeSpinsLeft > 0)
+                    {
+                        error = free ? "no free spins to play" : "free spins to play first";
+                    }
+                    else if (betId < 0 || cost > _balance)
+                    {
+                        error = betId < 0 ? "unknown bet token" : "not enough coins";
+                    }
+                    else
+                    {
+                        _balance -= cost;
+                        answer = MaasSpinAnswer(configuration, Play(configuration, state, null, betId, configuration.Bets[betId], configuration.Lines.Count, 1, free), state);
+                        state.MaasRequestGuid = guid;
+                        state.MaasAnswer = answer;
+                    }
+                }
+            }
+
+            await WriteJson(context.Response, answer ?? new JObject { ["error"] = error }, answer == null ? 400 : 200);
+        }
+
+        private JObject MaasSpinAnswer(MachineConfiguration configuration, JObject spin, MachineState state)
+        {
+            var reels = configuration.Reels.Count;
+            JObject Payload(bool scatters) => new JObject(spin["winLines"].Where(line => ((int)line["lineId"] == 0) == scatters)
+                .Select(line => new JProperty($"{line["lineId"]}:{line["winAmount"]}",
+                    new JArray(line["icons"].Select(icon => $"{(int)icon / reels},{(int)icon % reels}")))));
+            var win = (long)spin["winAmount"];
+            return new JObject
+            {
+                ["GameField"] = new JObject { ["Reels"] = spin["viewReels"] },
+                ["Combinations"] = new JObject
+                {
+                    ["Payload"] = new JObject { ["WinLines"] = Payload(false), ["FreeSpinTrigger"] = Payload(true) },
+                    ["ReelCount"] = reels
+                },
+                ["WinInfo"] = new JObject { ["WinAmount"] = win },
+                ["WinType"] = new JObject { ["WinType"] = WinType(win, state.LastBet * configuration.Lines.Count) },
+                ["Route"] = new JObject { ["Next"] = state.FreeSpinsLeft > 0 ? "freeSpin" : "spin" },
+                ["Bet"] = MaasBet(state.LastBet),
+                ["UserBalance"] = new JObject { ["BalanceInCoins"] = _balance }
+            };
+        }
+    }
+}
