@@ -17,6 +17,7 @@ namespace Evtero
 			Single,
 			Countdown = Single,
 			OneTime = Single,
+			OneShot = Single,
 			// Elapsed every interval until stopped.
 			Loop,
 			// The mini games' names for the same.
