@@ -20,6 +20,7 @@ namespace Slots.Common.FeatureChecker
         FourElementsInfinityFeaturedGame,
         OctopusTreasureFeaturedGame,
         LornetraFeaturedGame,
-        SetInStoneFeatureType
+        SetInStoneFeatureType,
+        ANR_DEBUGGER_ADDITIONAL_DATA
     }
 }

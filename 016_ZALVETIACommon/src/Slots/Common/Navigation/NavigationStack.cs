@@ -21,7 +21,7 @@ namespace Slots.Common.Navigation
     /// <summary>
     /// The views shown one over another that handle the back button, the last shown first.
     /// </summary>
-    public class NavigationStack
+    public class NavigationStack : INavigationStackService
     {
         private readonly object _sync = new object();
         private readonly List<KeyValuePair<INavigationBackSupport, NavigationMode>> _views = new List<KeyValuePair<INavigationBackSupport, NavigationMode>>();
@@ -70,6 +70,33 @@ namespace Slots.Common.Navigation
                 }
             }
             return false;
+        }
+
+        public string TopViewName
+        {
+            get
+            {
+                lock (_sync)
+                {
+                    return _views.Count > 0 ? _views[_views.Count - 1].Key.GetType().Name : "-";
+                }
+            }
+        }
+
+        /// <summary>
+        /// The views from the top down, each with its mode.
+        /// </summary>
+        public override string ToString()
+        {
+            lock (_sync)
+            {
+                var names = new List<string>();
+                for (int i = _views.Count - 1; i >= 0; i--)
+                {
+                    names.Add($"{_views[i].Key.GetType().Name} ({_views[i].Value})");
+                }
+                return string.Join(System.Environment.NewLine, names);
+            }
         }
     }
 }

@@ -29,6 +29,32 @@ namespace Slots.Common.Analytics.EventStreaming.Events
         }
 
         /// <summary>
+        /// Input seemed stuck: the diagnostic snapshot, the top stage, the blocking action that ran
+        /// and the top view of the navigation stack.
+        /// </summary>
+        public static ESEventBase InputTimeout(string data, string stageName, string command, string navigationStack)
+        {
+            return new InputTimeoutEvent(data, stageName, command, navigationStack);
+        }
+
+        private sealed class InputTimeoutEvent : ESEventBase
+        {
+            public readonly string data;
+            public readonly string stage_name;
+            public readonly string command;
+            public readonly string navigation_stack;
+
+            public InputTimeoutEvent(string data, string stageName, string command, string navigationStack)
+                : base("input_timeout")
+            {
+                this.data = data;
+                stage_name = stageName;
+                this.command = command;
+                navigation_stack = navigationStack;
+            }
+        }
+
+        /// <summary>
         /// A strict-mode violation that the platform reported: of the process ("vm") or of a thread.
         /// </summary>
         public static ESEventBase MonitoringStrictMode(string type, string violationClass, string violation, string stackTrace)
