@@ -1,3 +1,4 @@
+using ZALVETIA.Machines.Slot.Events.TopPanelEvents;
 using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Slot.Events;

@@ -1,3 +1,4 @@
+using ZALVETIA.Machines.Slot.Events.TopPanelEvents;
 namespace ZALVETIA.Machines.Minigame
 {
 	using MinigameEngine.Infrastructure.Messaging;

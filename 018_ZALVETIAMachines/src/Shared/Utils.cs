@@ -199,6 +199,39 @@ namespace ZALVETIA.Machines.Shared
             scene.RenderStates.Effect = new VertexColor(game.RenderSupport) { TextureFunction = TextureFunction.Modulate };
         }
 
+        /// <summary>The animation (V1) as an action on the object; the effects it animates (colour, colour
+        /// correction) joined to the object's own.</summary>
+        public static Evtero.Actions.Interval.AbstractIntervalAction BuildAction(this SceneObject sceneObject, Evtero.Resource.Scene.V1.Animation animation,
+            Evtero.Scene.V1.Builders.V1.ActionBuilder actionBuilder, Game game)
+        {
+            var built = actionBuilder.BuildActionAndEffectTypes(sceneObject, animation);
+            if (built.Item2 != null)
+            {
+                sceneObject.RenderStates.Effect = game.RenderSupport.EffectFactory.ComposeEffect(sceneObject.RenderStates.Effect, built.Item2.ImplementedInterfacesMask);
+            }
+            return built.Item1;
+        }
+
+        /// <summary>The actions of that name that the object and the objects under it hold.</summary>
+        public static List<Evtero.Actions.Interval.AbstractIntervalAction> GetObjectActions(this SceneObject sceneObject, string name)
+        {
+            var actions = new List<Evtero.Actions.Interval.AbstractIntervalAction>();
+            foreach (var part in sceneObject.FindByType<SceneObject>())
+            {
+                if (part.Actions.TryGetValue(name, out var action))
+                {
+                    actions.Add((Evtero.Actions.Interval.AbstractIntervalAction)action);
+                }
+            }
+            return actions;
+        }
+
+        /// <summary>The actions of that name under the scene's object of that id (none where it has no such object).</summary>
+        public static List<Evtero.Actions.Interval.AbstractIntervalAction> BuildItemActions(SceneObject scene, string id, string name)
+        {
+            return scene.FindById<SceneObject>(id)?.GetObjectActions(name) ?? new List<Evtero.Actions.Interval.AbstractIntervalAction>();
+        }
+
         /// <summary>Makes the object a button: touchable, running the action when a touch ends on it (accepted, when
         /// asked, so that nothing beneath takes it too).</summary>
         public static SceneObject BuildButton(this SceneObject button, Action action = null, bool acceptTouch = false)

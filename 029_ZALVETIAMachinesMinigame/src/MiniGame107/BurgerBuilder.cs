@@ -14,6 +14,7 @@ using Evtero.Content;
 using Evtero.Ext;
 using Evtero.Scene.V2;
 using ReelsEngine;
+using ReelsEngine.BaseGame.SlotBehavior.Actions;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common.API.Model.Machine;
 

@@ -1,4 +1,5 @@
 using ReelsEngine;
+using ReelsEngine.BaseGame.SlotBehavior.Actions;
 using Evtero;
 using Evtero.Actions;
 using Evtero.Components;

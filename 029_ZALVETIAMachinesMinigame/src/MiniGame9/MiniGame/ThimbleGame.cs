@@ -466,7 +466,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame9.MiniGame
                 texts.AddRange(cupScene.FindByType<BitmapTextSceneObject>());
             }
 
-            private static void AddAction(Dictionary<string, List<AbstractIntervalAction>> parsedActions, Dictionary<string, AbstractIntervalAction>.Enumerator en)
+            private static void AddAction(Dictionary<string, List<AbstractIntervalAction>> parsedActions, Dictionary<string, Evtero.Actions.AbstractAction>.Enumerator en)
             {
                 List<AbstractIntervalAction> list;
 
@@ -478,7 +478,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame9.MiniGame
                     parsedActions.Add(en.Current.Key, list);
                 }
 
-                list.Add(en.Current.Value);
+                list.Add((AbstractIntervalAction)en.Current.Value);
             }
 
             public StackedButton Button { get; private set; }

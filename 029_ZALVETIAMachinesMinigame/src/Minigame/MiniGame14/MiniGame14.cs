@@ -1,3 +1,4 @@
+using ZALVETIA.Machines.Slot.Events.TopPanelEvents;
 using System;
 using System.Collections.Generic;
 using System.Linq;
