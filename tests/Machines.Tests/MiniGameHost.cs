@@ -30,7 +30,7 @@ namespace Machines.Tests
     /// test thread runs it), the stand-in game server with a bonus opened by a spin, and the
     /// mini game's package (its config and blank placeholder scenes that hold only the nodes the
     /// game looks up: a scene file names one node a line, "button ID", "node ID", "text ID" or "control ID",
-    /// then the states its state machine goes to).
+    /// then the states its state machine goes to, or a node's size as WIDTHxHEIGHT).
     /// </summary>
     public sealed class MiniGameHost : IDisposable
     {
@@ -96,8 +96,25 @@ namespace Machines.Tests
                 Assert.True(DateTime.UtcNow < deadline, "timed out waiting until " + what);
                 _loop.Process();
                 _frame++;
-                Game.Update(new GameTime(_frame, TimeSpan.FromMilliseconds(16 * _frame), TimeSpan.FromMilliseconds(16)));
+                OnGameThread(() => Game.Update(new GameTime(_frame, TimeSpan.FromMilliseconds(16 * _frame), TimeSpan.FromMilliseconds(16))));
                 System.Threading.Thread.Sleep(5);
+            }
+        }
+
+        /// <summary>
+        /// Runs the action as the device's game thread runs frames and touches: with the loop as the
+        /// thread's context, so what it awaits goes on in the loop.
+        /// </summary>
+        public void OnGameThread(Action action)
+        {
+            SynchronizationContext.SetSynchronizationContext(_loop);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(null);
             }
         }
 
@@ -106,7 +123,7 @@ namespace Machines.Tests
         {
             ButtonNode button = null;
             RunUntil(() => (button = scene()?.FindByUniqueId(id, '.') as ButtonNode) != null && !button.Disabled, id + " can be clicked");
-            button.DoClick();
+            OnGameThread(button.DoClick);
         }
 
         public void Dispose()
@@ -151,6 +168,12 @@ namespace Machines.Tests
                     AbstractNode node = line[0] == "button" ? new ButtonNode(game) : line[0] == "control" ? new ControlNode(game)
                         : line[0] == "text" ? new BitmapTextNode(game, null) : new ContainerNode(game);
                     node.Id = line[1];
+                    if (line.Length > 2 && line[0] == "node")
+                    {
+                        // "node ID WIDTHxHEIGHT": a holder that the code lays its content out in.
+                        var size = line[2].Split('x').Select(int.Parse).ToArray();
+                        node.BoundingRect = new Rectangle(0, 0, size[0], size[1]);
+                    }
                     if (node is ControlNode control && line.Length > 2 || node is ControlNode && !(node is ButtonNode))
                     {
                         // It rests in "idle" and goes to each named state on its event.

@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
+using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common;
 using Slots.Common.API.Model.LobbyService.Games;
@@ -12,9 +13,13 @@ using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using Slots.Common.Screen;
 using Slots.Common.UpgradeButton;
+using Evtero;
+using Evtero.Events;
+using Evtero.Input;
 using Evtero.Media;
 using Evtero.Scene.V3;
 using StandIns;
+using ZALVETIA.Machines;
 using ZALVETIA.Machines.Shared.BootstrapperModules;
 using ZALVETIA.Machines.Shared.ServiceFacade;
 using ZALVETIA.Machines.Slot;
@@ -28,8 +33,16 @@ namespace Machines.Tests
     {
         /// <summary>What the host hands the machines that it hosts, beside the game and the server.</summary>
         private sealed class Host : IDispatcher, IMachineRequestProviderFactory, IMachineServiceFacade, IUiControlFactory,
-            IUpgradeButtonUiControllerCreator
+            IUpgradeButtonUiControllerCreator, IExperienceController
         {
+            public void Add(double bet, double multiplier)
+            {
+            }
+
+            public void AnimateIndicator()
+            {
+            }
+
             /// <summary>The slot's own control factory: its controls' scenes come from the machine's package.</summary>
             public readonly SlotUiControlFactory Controls = new SlotUiControlFactory();
 
@@ -66,7 +79,7 @@ namespace Machines.Tests
         }
 
         [Fact]
-        public async Task A_machine_built_by_its_builder_through_the_factory_starts_against_the_game_server()
+        public async Task A_machine_built_by_its_builder_through_the_factory_starts_and_spins_against_the_game_server()
         {
             const int machine = 51;
             using var host = new MiniGameHost();
@@ -81,11 +94,13 @@ namespace Machines.Tests
             // The machine's own config read from this game's content (the reels' config manager keeps the first
             // game's shared content).
             host.WritePackage($"game{machine}_common", new Dictionary<string, string> { ["slot/game_config.json"] = "{}" });
+            // The games' shared content (nothing of it is looked up here).
+            host.WritePackage("game", new Dictionary<string, string>());
             host.WritePackage(machine, new Dictionary<string, string>
             {
                 ["loading/scene.object"] = "",
                 ["slot/sounds.object"] = "",
-                ["slot/scene.object"] = "node icons_holder",
+                ["slot/scene.object"] = "node icons_holder 500x300",
                 ["slot/frame_lines.polyline"] = Lines(20),
                 ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 10).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win")),
                 ["Footer/sceneFooter.object"] = "text win_text\ntext total_bet_text\ntext freespins_text\ncontrol win_holder\ncontrol freespin_holder\n"
@@ -106,7 +121,7 @@ namespace Machines.Tests
                 SlotsGame = host.Game,
                 Dispatcher = services,
                 EventAggregator = aggregator,
-                GameSession = new GameSession(),
+                GameSession = new GameSession { ExperienceController = services },
                 GameService = gameService,
                 ServiceFacade = services,
                 RequestProviderFactory = services,
@@ -118,6 +133,29 @@ namespace Machines.Tests
             game.SetParameters(new PluginFeatures(), null, null, services, default, services);
             game.GetPreloader();
             await game.LoadAsync(CancellationToken.None);
+            // The plugin screen shows the game's scene, which the game's frames then update.
+            host.Game.AddChild(game);
+            game.Pause(false);
+
+            // A test build's cheat: a tap on the first reel asks the server for a line win.
+            var reel = new Touch(TouchDeviceType.Touch, true, 0, new Point(10, 10), 0);
+            host.OnGameThread(() => game.SendEvent(new TapEvent(reel)));
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)
+                && game.ReelsGame.ReelEngine.GetStopedEntity(0, 0) != null, "the reels stop after a spin");
+
+            var result = game.ResponseWrapper.SpinResult;
+            Assert.True(result.winAmount > 0);
+            Assert.Equal(GameServer.StartingBalance - 100 * 20 + result.winAmount, server.Balance);
+            for (var stopped = 0; stopped < 5; stopped++)
+            {
+                for (var row = 0; row < 3; row++)
+                {
+                    Assert.Equal(result.viewReels[stopped][row], game.ReelsGame.ReelEngine.GetStopedIconIndex(stopped, row));
+                }
+            }
+
+            Assert.Equal(result.winAmount.ToString("N0"), game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text);
         }
     }
 }
