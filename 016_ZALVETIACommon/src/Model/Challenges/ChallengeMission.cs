@@ -25,6 +25,11 @@ namespace ZALVETIA.Common.Model.Challenges
 
         public double LegacyPoint { get; set; }
 
+        /// <summary>
+        /// The bundle that the mission pays besides its coins; 0 where it pays none.
+        /// </summary>
+        public int BundleId { get; set; }
+
         public bool IsCompleted => Value > 0 && Progress >= Value;
 
         /// <summary>

@@ -6,7 +6,10 @@ using ZALVETIA.Common.Model.Challenges.Chase;
 using ZALVETIA.Common.UI.UserInterface.Challenges.Chase;
 using ZALVETIA.Common.UserInterface.LotteryTickets.Models;
 using ZALVETIA.Common.UserInterface.Popups;
+using Evtero.Ext;
 using Evtero.Ext.Layouts.V3;
+using LinearLayout = Evtero.Ext.Layouts.V3.LinearLayout;
+using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.API.Model.Collectibles;
@@ -367,7 +370,7 @@ namespace ZALVETIA.Common.UserInterface.Challenges.July4
                         // The first cell (1,1) is always a star, so rect takes the star size
                         // before any spacer is created. Every spacer then gets the same bounds as
                         // a star, which keeps the columns aligned.
-                        if (rect.IsZero)
+                        if (rect.IsZero())
                             rect = starItems[cuur].Root.BoundingRect;
                         
                         colLayout.Add(starItems[cuur].Root);

@@ -6,6 +6,7 @@ using Evtero.Ext;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
+using Evtero.Utils;
 using Slots.Common.Scene.Resources;
 
 namespace ZALVETIA.Common.UI.UserInterface.Challenges.PinkPantherChase

@@ -19,6 +19,7 @@ using Evtero.Ext;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
+using Evtero.Utils;
 using Slots.Common.API.Model.Collectibles;
 using Slots.Common.API.Model.LotteryTickets;
 using Slots.Common.DeviceInfo;

@@ -17,6 +17,7 @@ using Slots.Common.API.Model.LotteryTickets;
 using Slots.Common.DeviceInfo;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Timer;
+using Slots.Common.Utils;
 using ZALVETIA.Common.UI.UserInterface.Challenges.Chase;
 
 namespace ZALVETIA.Common.UI.UserInterface.Challenges.StPatrickChase

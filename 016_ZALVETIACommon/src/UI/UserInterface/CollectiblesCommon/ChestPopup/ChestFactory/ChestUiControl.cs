@@ -10,7 +10,7 @@ namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.ChestPopup.ChestFa
     /// ChestTypeFactory): one animation node that the chest plays when it opens, as the star
     /// converter's chests do.
     /// </summary>
-    [SceneResource("Collectibles/ChestPopup/Chests/chest{0}.object")]
+    [SceneResource("Collectibles/ChestPopup/Chests/chest{1}.object")]
     public class ChestUiControl : UiControl, IBaseChest
     {
         public static class States
