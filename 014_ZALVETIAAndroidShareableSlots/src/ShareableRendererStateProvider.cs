@@ -4,6 +4,7 @@ using Evtero;
 using Evtero.Graphics;
 using Evtero.Internal.OpenGL;
 using Slots.Common;
+using OpenGlTarget = OpenTK.Graphics.ES20.BufferTarget;
 
 namespace ZALVETIA.Android.ShareableSlots
 {

@@ -11,8 +11,8 @@ namespace Evtero.Internal.OpenGL
     public class OpenGlDataBuffer : DataBuffer
     {
         internal readonly OpenTK.Graphics.ES20.BufferUsage Usage;
-        internal readonly BufferTarget BufferTarget;
-        internal int BufferId;
+        public readonly BufferTarget BufferTarget;
+        public int BufferId;
 
         public OpenGlDataBuffer(OpenGlGraphicsDevice device, int size, BufferType bufferType, Evtero.Graphics.Buffers.BufferUsage bufferUsage, IntPtr data)
             : base(device, size, bufferType, bufferUsage)

@@ -148,6 +148,11 @@ namespace Evtero.Internal.OpenGL
         {
             _statistic.EndFrame();
         }
+        /// <summary>
+        /// The buffers bound now (one a target; null where none is).
+        /// </summary>
+        public OpenGlDataBuffer[] CurDataBuffers => _curDataBuffers;
+
         public void BindBuffer(OpenGlDataBuffer dataBuffer)
         {
             BufferTarget target = dataBuffer.BufferTarget;

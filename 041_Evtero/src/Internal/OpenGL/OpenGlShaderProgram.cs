@@ -69,7 +69,7 @@ namespace Evtero.Internal.OpenGL
         private string _fragmentShaderSource;
         private int _projectionLocation;
         internal int biasLocation;
-        internal int Id;
+        public int Id;
 
         protected abstract void InitializeAttributeLocations();
         protected abstract void InitializeUniformLocations();

@@ -18,9 +18,22 @@ namespace Evtero.Internal.OpenGL
             Location = location;
         }
 
-        public void Enable() => GL.EnableVertexAttribArray(Location);
+        /// <summary>
+        /// Whether the attribute's array was last enabled (and not disabled since).
+        /// </summary>
+        public bool IsEnabled { get; private set; }
 
-        public void Disable() => GL.DisableVertexAttribArray(Location);
+        public void Enable()
+        {
+            GL.EnableVertexAttribArray(Location);
+            IsEnabled = true;
+        }
+
+        public void Disable()
+        {
+            GL.DisableVertexAttribArray(Location);
+            IsEnabled = false;
+        }
     }
 
     internal class OpenGlVertexAttribute : OpenGlAbstractVertexAttribute

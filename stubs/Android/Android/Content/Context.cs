@@ -41,6 +41,7 @@ namespace Android.Content
         public virtual Context ApplicationContext => Application.Context;
         public virtual ContentResolver ContentResolver => ContentResolver.Device;
         public virtual Android.Content.Res.Resources Resources => Android.Content.Res.Resources.Device;
+        public virtual Android.Content.Res.AssetManager Assets => Android.Content.Res.AssetManager.Device;
         public virtual Android.Content.PM.PackageManager PackageManager => Android.Content.PM.PackageManager.Device;
 
         public virtual Java.IO.File FilesDir

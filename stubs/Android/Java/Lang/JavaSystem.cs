@@ -21,6 +21,16 @@ namespace Java.Lang
             return found;
         }
 
+        /// <summary>Loads the app's native library lib{name}.so (from its folder or the system's);
+        /// one that the device lacks fails as Java's UnsatisfiedLinkError does.</summary>
+        public static void LoadLibrary(string name)
+        {
+            var file = "lib" + name + ".so";
+            if (!System.Runtime.InteropServices.NativeLibrary.TryLoad(System.IO.Path.Combine(AppContext.BaseDirectory, file), out _)
+                && !System.Runtime.InteropServices.NativeLibrary.TryLoad(file, out _))
+                throw new DllNotFoundException("dlopen failed: library \"" + file + "\" not found");
+        }
+
         public static string GetProperty(string key) => properties.TryGetValue(key, out var value) ? value : null;
 
         public static string SetProperty(string key, string value)

@@ -23,6 +23,8 @@ namespace Java.Lang
         }
 
         public IntPtr Handle => handle;
+        /// <summary>The object's Java class.</summary>
+        public Class Class => new Class(GetType());
         public JniObjectReference PeerReference => new JniObjectReference(handle);
         public virtual JniPeerMembers JniPeerMembers => _members;
         protected virtual IntPtr ThresholdClass => JniPeerMembers.JniPeerType.PeerReference.Handle;
