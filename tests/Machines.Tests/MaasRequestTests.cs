@@ -13,6 +13,7 @@ using ZALVETIA.Machines.Shared.Maas.Providers;
 using ZALVETIA.Machines.Shared.Maas.Request.Builder;
 using ZALVETIA.Machines.Shared.Maas.Request.Configuration;
 using ZALVETIA.Machines.Shared.Maas.Request.DtoConfiguration;
+using ZALVETIA.Machines.Shared.Maas.Response.Processing;
 using ZALVETIA.Machines.Slot;
 using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
@@ -66,6 +67,12 @@ namespace Machines.Tests
             Assert.Equal("freeSpin", server.Requests[1].Route);
             Assert.NotEqual(server.Requests[0].Body.RequestGuid, server.Requests[1].Body.RequestGuid);
             Assert.Empty(freeSpin.WinLines);
+
+            // A wheel's answer, got outside the routes' requests, names the route asked next.
+            container.Resolve<IRawResponseProcessor>().ProcessResponse("freeSpin", new { Route = new NextRouteModel { Next = "freeSpin" } });
+            await requestor.DoRequest();
+
+            Assert.Equal("freeSpin", server.Requests[2].Route);
         }
 
         private class SpinBody : IGuidRequestDto

@@ -2,12 +2,15 @@ using Autofac;
 using ZALVETIA.Machines.Shared.Maas.Providers;
 using ZALVETIA.Machines.Shared.Maas.Request;
 using ZALVETIA.Machines.Shared.Maas.Request.Builder;
+using ZALVETIA.Machines.Shared.Maas.Request.Configuration;
+using ZALVETIA.Machines.Shared.Maas.Response.Processing;
 
 namespace ZALVETIA.Machines.Shared.Maas.Modules
 {
     /// <summary>
     /// What every MAAS machine's module takes in: the routes' request and body builders' factories,
-    /// the requests' guids, the field's and combinations' converters.
+    /// the requests' guids, the field's and combinations' converters, the routes' handling of an answer got
+    /// outside their requests (IRawResponseProcessor, the machine's route configuration).
     /// </summary>
     public class MaasCommonSlotBuilderModule : Module
     {
@@ -20,6 +23,7 @@ namespace ZALVETIA.Machines.Shared.Maas.Modules
             builder.RegisterType<ViewReelsProvider>().InstancePerLifetimeScope();
             builder.RegisterType<WinLinesBuilder>().As<IWinLinesBuilder>().InstancePerDependency();
             builder.RegisterType<WinLinesProvider>().InstancePerLifetimeScope();
+            builder.Register(c => (IRawResponseProcessor)c.Resolve<IMaasRequestRouteConfiguration>()).As<IRawResponseProcessor>().InstancePerLifetimeScope();
         }
     }
 }

@@ -114,25 +114,31 @@ namespace ZALVETIA.Machines.Shared.Maas.Request.Builder
                     _requestGuidManager.Clear(_route);
                 }
 
-                var model = _providerFactory.GetProvider<TResponse, TModel>().ConvertObject(response);
-                _nextRoute = (model as IRouteResponse)?.NextRoute;
-                if (_context.TryResolve<IWritableResponseProvider<TModel>>(out var models))
-                {
-                    models.PushNext(model);
-                }
-
-                if (_sendMessage)
-                {
-                    _eventAggregator.SendMessage(model);
-                }
-
-                return _adapt(model);
+                return Process(response);
             }
             catch (Exception e) when (_logExceptions)
             {
                 Logger.Error("The request of the route " + _route + " failed", e);
                 throw;
             }
+        }
+
+        /// <summary>The route's answer as its model: kept as the current one, sent on where asked, adapted.</summary>
+        private object Process(TResponse response)
+        {
+            var model = _providerFactory.GetProvider<TResponse, TModel>().ConvertObject(response);
+            _nextRoute = (model as IRouteResponse)?.NextRoute;
+            if (_context.TryResolve<IWritableResponseProvider<TModel>>(out var models))
+            {
+                models.PushNext(model);
+            }
+
+            if (_sendMessage)
+            {
+                _eventAggregator.SendMessage(model);
+            }
+
+            return _adapt(model);
         }
 
         private class MaasRequest : IMaasRequest
@@ -149,6 +155,12 @@ namespace ZALVETIA.Machines.Shared.Maas.Request.Builder
             public string NextRoute => _builder._nextRoute;
 
             public Task<object> ExecuteAsync(object dto) => _builder.ExecuteAsync(dto);
+
+            public bool TryProcess(object response, out object result)
+            {
+                result = response is TResponse typed ? _builder.Process(typed) : null;
+                return response is TResponse;
+            }
         }
     }
 }

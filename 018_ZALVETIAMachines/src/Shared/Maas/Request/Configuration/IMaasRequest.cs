@@ -16,5 +16,8 @@ namespace ZALVETIA.Machines.Shared.Maas.Request.Configuration
         string NextRoute { get; }
 
         Task<object> ExecuteAsync(object dto);
+
+        /// <summary>An answer of this route's kind got outside its request, handled as its own answer.</summary>
+        bool TryProcess(object response, out object result);
     }
 }

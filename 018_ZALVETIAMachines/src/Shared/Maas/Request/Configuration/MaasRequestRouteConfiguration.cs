@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Shared.Maas.Request.Builder;
+using ZALVETIA.Machines.Shared.Maas.Response.Processing;
 
 namespace ZALVETIA.Machines.Shared.Maas.Request.Configuration
 {
@@ -9,7 +10,7 @@ namespace ZALVETIA.Machines.Shared.Maas.Request.Configuration
     /// A machine's routes: each machine's configuration names its routes with Request and registers
     /// what each builds.
     /// </summary>
-    public abstract class MaasRequestRouteConfiguration : IMaasRequestRouteConfiguration
+    public abstract class MaasRequestRouteConfiguration : IMaasRequestRouteConfiguration, IRawResponseProcessor
     {
         private readonly MaasRequestBuilderFactory _builderFactory;
         private readonly Dictionary<string, IMaasRequest> _requests = new Dictionary<string, IMaasRequest>();
@@ -41,6 +42,21 @@ namespace ZALVETIA.Machines.Shared.Maas.Request.Configuration
             var result = await request.ExecuteAsync(dto).ConfigureAwait(false);
             NextRoute = request.NextRoute ?? NextRoute;
             return result;
+        }
+
+        /// <summary>
+        /// An answer got outside a route's request (a wheel's spin): the route named handles it where it
+        /// answers that kind and may name the next route; else the route named is the one asked next.
+        /// </summary>
+        public void ProcessResponse(string route, object response)
+        {
+            if (HasRoute(route) && _requests[route].TryProcess(response, out _))
+            {
+                NextRoute = _requests[route].NextRoute ?? route;
+                return;
+            }
+
+            NextRoute = route;
         }
 
         public void Register(IMaasRequest request)
