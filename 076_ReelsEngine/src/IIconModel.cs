@@ -6,7 +6,7 @@ namespace ReelsEngine
 	public interface IIconModel
 	{
 		int IconCount(int reelIndex);
-		GameComponent Icon(int iconIndex, bool animated, int reelIndex = 0);
+		GameComponent Icon(int iconIndex, bool animated = true, int reelIndex = 0);
 		ISoundPlayerWrapper GetIconSound(int iconIndex);
 	}
 }

@@ -36,6 +36,7 @@ namespace Machines.Tests
             [4] = typeof(Slot4Builder),
             [45] = typeof(Slot45Builder),
             [51] = typeof(Slot51Builder),
+            [58] = typeof(Slot58Builder),
             [73] = typeof(Slot73Builder),
             [91] = typeof(Slot91Builder),
             [240] = typeof(Slot240Builder),
@@ -103,6 +104,7 @@ namespace Machines.Tests
             {
                 ["loading/scene.object"] = "",
                 ["slot/sounds.object"] = "",
+                ["slot/start_slot.object"] = "control start_slot anim",
                 ["slot/scene.object"] = "node icons_holder",
                 ["slot/frame_lines.polyline"] = Lines(20),
                 ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win")),

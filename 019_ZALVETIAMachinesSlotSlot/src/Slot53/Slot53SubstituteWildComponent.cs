@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ZALVETIA.Machines.Minigame.MachineComponents.CustomActions;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Events.ReelsEvents;
 using ZALVETIA.Machines.Slot.ReelEngineExtentions;
@@ -10,7 +9,7 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Components;
 using Evtero.Events;
-using Evtero.Intevals;
+using Evtero.Ext.Scene;
 using Evtero.Scene.V2;
 using ReelsEngine;
 using ReelsEngine.BaseGame;

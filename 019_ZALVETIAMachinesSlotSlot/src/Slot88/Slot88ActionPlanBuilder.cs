@@ -10,6 +10,7 @@ using ReelsEngine.Lines;
 using System.Linq;
 using Evtero.Graphics.Primitives;
 using AbstractIntervalAction = Evtero.Actions.Interval.AbstractIntervalAction;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot88
 {

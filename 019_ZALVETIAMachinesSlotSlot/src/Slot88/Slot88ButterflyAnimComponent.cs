@@ -13,8 +13,10 @@ using Evtero.Ext;
 using Evtero.Scene.V2;
 using Evtero.Scene.V3;
 using ReelsEngine;
+using ReelsEngine.BaseGame;
 using ReelsEngine.Components;
 using ReelsEngine.V2ToV3Migration;
+using Index = Evtero.Entities.Index;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot88
 {

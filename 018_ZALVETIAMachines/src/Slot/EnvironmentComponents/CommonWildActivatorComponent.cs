@@ -4,6 +4,7 @@ using Evtero.Components;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.V2ToV3Migration;
+using ZALVETIA.Machines.Slot.SlotCommon;
 
 namespace ZALVETIA.Machines.Slot.EnvironmentComponents
 {
@@ -22,6 +23,9 @@ namespace ZALVETIA.Machines.Slot.EnvironmentComponents
         protected readonly int _maxWildsPerReel;
         protected readonly List<int> _wildReelsIndexes;
 
+        /// <summary>The slot's scene.</summary>
+        protected GameComponent _scene;
+
         private GameComponent _animIconHolder;
 
         public CommonWildActivatorComponent(int slotColumns, IEnumerable<IconDescr> wildIndexes, int maxWildsPerReel = 2,
@@ -31,6 +35,12 @@ namespace ZALVETIA.Machines.Slot.EnvironmentComponents
             _wildIndexes = wildIndexes ?? Enumerable.Empty<IconDescr>();
             _maxWildsPerReel = maxWildsPerReel;
             _wildReelsIndexes = wildReelsIndexes;
+        }
+
+        public override void Load(LoadContext context)
+        {
+            base.Load(context);
+            _scene = context.Scene;
         }
 
         public override void OnGameSceneLoaded(GameComponent scene)
