@@ -1,3 +1,4 @@
+using Evtero.Utils;
 namespace ZALVETIA.Machines.Minigame
 {
     using System;

@@ -1,3 +1,4 @@
+using static MinigameEngine.Infrastructure.Messaging.MessageResult;
 using ZALVETIA.Machines.Slot.Events.TopPanelEvents;
 namespace ZALVETIA.Machines.Minigame
 {

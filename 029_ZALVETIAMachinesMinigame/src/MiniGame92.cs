@@ -1,3 +1,4 @@
+using static MinigameEngine.Infrastructure.Messaging.MessageResult;
 namespace ZALVETIA.Machines.Minigame
 {
 	using MinigameEngine.Infrastructure.Messaging;

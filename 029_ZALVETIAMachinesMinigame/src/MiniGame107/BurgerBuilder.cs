@@ -1,3 +1,4 @@
+using Evtero.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;

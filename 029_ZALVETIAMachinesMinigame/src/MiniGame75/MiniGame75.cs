@@ -1,3 +1,4 @@
+using Evtero.Utils;
 #region using directives
 
 using System;

@@ -94,6 +94,12 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
 
         protected SlotsGame SlotsGame { get; private set; }
 
+        /// <summary>The lines the slot played when the bonus opened (the finish formula's bet is the line bet times these).</summary>
+        protected int InitialLines => _startParams.LinesCount;
+
+        /// <summary>The free spins the bonus won (none until a game sets them).</summary>
+        protected int FreeSpinsCount { get; set; }
+
         protected IMiniGame MiniGameEngine { get; set; }
 
         protected MinigameResourceManager ResourceManager { get; private set; }

@@ -1,3 +1,5 @@
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
+using Evtero.Utils;
 using ZALVETIA.Machines.Slot.Events.TopPanelEvents;
 using System;
 using System.Collections.Generic;
