@@ -86,7 +86,7 @@ namespace ZALVETIA.Machines.Slot.Components.LandingAnimator
         {
         }
 
-        public BaseLandingAnimationComponent(List<int> engineIndices, bool playLandingAfterStopPressed, params int[] iconsIds)
+        public BaseLandingAnimationComponent(IEnumerable<int> engineIndices, bool playLandingAfterStopPressed, params int[] iconsIds)
             : base(engineIndices, playLandingAfterStopPressed, iconsIds)
         {
         }

@@ -19,6 +19,14 @@ namespace ZALVETIA.Machines.Slot.Components.LandingAnimator
             _maxIconsOnReels = maxIconsOnReels;
         }
 
+        public ParametricLandingAnimationComponent(IEnumerable<int> engineIndices, bool playLandingAfterStopPressed,
+            int minimumLandingIconsToWin, int[] maxIconsOnReels, params int[] iconsIds)
+            : base(engineIndices, playLandingAfterStopPressed, iconsIds)
+        {
+            _minimumLandingIconsToWin = minimumLandingIconsToWin;
+            _maxIconsOnReels = maxIconsOnReels;
+        }
+
         protected override object[] GetParameters(ReelEngine reelEngine, int engineIndex, int gameSubTypeId,
             Func<List<List<int>>> viewReelsGetter, GameComponent soundsScene, IIconModel iconModel,
             bool playLandingAfterStopPressed, int[] iconsIds)
