@@ -34,7 +34,7 @@ namespace Machines.Tests
             var builder = new ContainerBuilder();
             builder.RegisterModule<MaasCommonSlotBuilderModule>();
             builder.RegisterType<EventAggregator>().As<IEventAggregator>().SingleInstance();
-            builder.RegisterType<TestProviderFactory>().As<IProviderFactory>().SingleInstance();
+            builder.RegisterType<ZALVETIA.Machines.Slot.ReelNetAPI.NetAPIProviderFactory>().As<IProviderFactory>().SingleInstance();
             builder.RegisterType<WritableResponseProvider<SpinModel>>()
                 .As<IWritableResponseProvider<SpinModel>>().As<IResponseProvider<SpinModel>>().SingleInstance();
             builder.RegisterInstance(server);
@@ -199,20 +199,6 @@ namespace Machines.Tests
                 target.WinLines = source.WinLines;
                 target.WinAmount = source.WinAmount;
             }
-        }
-
-        /// <summary>
-        /// The machines' providers by their input and output types.
-        /// </summary>
-        private class TestProviderFactory : IProviderFactory
-        {
-            private readonly Dictionary<(Type, Type), IProvider> _providers = new();
-
-            public void Register<TIn, TOut>(IProvider<TIn, TOut> provider) => _providers[(typeof(TIn), typeof(TOut))] = provider;
-
-            public IProvider<TIn, TOut> GetProvider<TIn, TOut>() => (IProvider<TIn, TOut>)_providers[(typeof(TIn), typeof(TOut))];
-
-            public void Clear() => _providers.Clear();
         }
     }
 }

@@ -1,13 +1,13 @@
 namespace ZALVETIA.Machines.Core.ReelNetAPI
 {
-    public interface IProvider<Tin, Tout> : IProvider
+    public interface IProvider<Tin, Tout> : IProvider, ReelsEngine.BaseGame.ReelNetAPI.IProvider<Tin, Tout>
     {
-        Tout ConvertObject(Tin obj);
+        new Tout ConvertObject(Tin obj);
 
         /// <summary>
         /// Map fills an existing target, while ConvertObject creates a new result.
         /// </summary>
-        void Map(Tin source, Tout target);
+        new void Map(Tin source, Tout target);
     }
 
     /// <summary>
@@ -29,6 +29,6 @@ namespace ZALVETIA.Machines.Core.ReelNetAPI
 
     public interface IStartGameProvider<T> : IProvider<T, StartGameResponse>
     {
-        StartGameResponse ConvertObject(T obj);
+        new StartGameResponse ConvertObject(T obj);
     }
 }

@@ -3,11 +3,11 @@ namespace ZALVETIA.Machines.Core.ReelNetAPI
     /// <summary>
     /// Keeps one converter for each input and output type pair.
     /// </summary>
-    public interface IProviderFactory
+    public interface IProviderFactory : ReelsEngine.BaseGame.ReelNetAPI.IProviderFactory
     {
         void Register<TIn, TOut>(IProvider<TIn, TOut> provider);
-        IProvider<Tin, Tout> GetProvider<Tin, Tout>();
+        new IProvider<Tin, Tout> GetProvider<Tin, Tout>();
 
-        void Clear();
+        new void Clear();
     }
 }

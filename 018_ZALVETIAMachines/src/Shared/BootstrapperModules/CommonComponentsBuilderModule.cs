@@ -54,9 +54,9 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
             builder.RegisterType<ReelsTouchAreaComponent>().InstancePerLifetimeScope();
             builder.RegisterType<SpinGameLogicComponentListener>().InstancePerLifetimeScope();
             builder.RegisterType<CommonWildActivatorComponent>().InstancePerLifetimeScope();
-            // Consumers must ask for IProviderFactory; the concrete NetAPIProviderFactory type is
+            // Consumers must ask for IProviderFactory (the reels engine's or the core's); the concrete NetAPIProviderFactory type is
             // not exposed by this registration.
-            builder.RegisterType<NetAPIProviderFactory>().As<IProviderFactory>().InstancePerLifetimeScope();
+            builder.RegisterType<NetAPIProviderFactory>().As<IProviderFactory>().As<ZALVETIA.Machines.Core.ReelNetAPI.IProviderFactory>().InstancePerLifetimeScope();
             // Resolved through IProviderRegistrar only, with one registrar per lifetime scope.
             builder.RegisterType<CommonProviderRegistrar>().As<IProviderRegistrar>().InstancePerLifetimeScope();
         }
