@@ -44,6 +44,7 @@ namespace Machines.Tests
             // The device's native libraries as the platform binds them at its start (the XML reader's among them).
             Evtero.Internal.NativeBindings.NativeInitializer.Initialize();
             ContentTypeReaderManager.DefaultManager.AddReader<AbstractNode>(new PlaceholderSceneReader());
+            ContentTypeReaderManager.DefaultManager.AddReader<Evtero.Scene.V2.SceneObject>(new PlaceholderSceneV2Reader());
         }
 
         public MiniGameHost()

@@ -25,7 +25,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace Machines.Tests
 {
     /// <summary>
-    /// The machines 4 to 99 and 200 to 399 whose builders compile, each built by its builder through the slot game
+    /// The machines 4 to 399 whose builders compile, each built by its builder through the slot game
     /// factory (as the factory job test builds one) and started against the stand-in game server.
     /// </summary>
     public class SlotRangeFactoryTests
@@ -39,7 +39,14 @@ namespace Machines.Tests
             [58] = typeof(Slot58Builder),
             [73] = typeof(Slot73Builder),
             [91] = typeof(Slot91Builder),
+            [124] = typeof(Slot124Builder),
             [240] = typeof(Slot240Builder),
+        };
+
+        /// <summary>The reels and rows of the machines whose grid is not the stand-in server's five reels of three rows.</summary>
+        private static readonly Dictionary<int, (int Reels, int Rows)> Grids = new Dictionary<int, (int Reels, int Rows)>
+        {
+            [124] = (6, 4),
         };
 
         /// <summary>What the host hands the machines that it hosts, beside the game and the server.</summary>
@@ -113,6 +120,12 @@ namespace Machines.Tests
                     + "button increase_button\nbutton decrease_button",
             });
             await using var server = await GameServer.StartAsync(0, machine);
+            if (Grids.TryGetValue(machine, out var grid))
+            {
+                var configuration = server.Configuration(machine);
+                configuration.Rows = grid.Rows;
+                configuration.Reels.AddRange(configuration.Reels.Take(grid.Reels - configuration.Reels.Count).ToList());
+            }
             var containerBuilder = new ContainerBuilder();
             containerBuilder.RegisterModule<CommonComponentsBuilderModule>();
             containerBuilder.RegisterType(builder).ExternallyOwned();

@@ -1,0 +1,49 @@
+using System.IO;
+using System.Linq;
+using Evtero.Actions.Interval;
+using Evtero.Content;
+using Evtero.Fsm;
+using Evtero.Rules;
+using Evtero.Scene.V2;
+using Evtero.Scene.V2.Widgets;
+
+namespace Machines.Tests
+{
+    /// <summary>
+    /// Builds a placeholder scene of the older scene form (the machines whose scenes are V2): a scene object holding the
+    /// objects its file names, in the form the V3 placeholder reader takes ("button ID", "node ID", "text ID" or
+    /// "control ID", then the states its state machine goes to).
+    /// </summary>
+    internal sealed class PlaceholderSceneV2Reader : IContentTypeReader<SceneObject>
+    {
+        public object ReadObject(TypeReaderContext context, object instance) => ReadType(context, instance);
+
+        public SceneObject ReadType(TypeReaderContext context, object instance)
+        {
+            var game = context.Support.Game;
+            var root = new SceneObject(game) { Id = "root" };
+            foreach (var line in new StreamReader(context.Stream).ReadToEnd().Split('\n').Select(l => l.Trim().Split(' ')).Where(l => l.Length >= 2))
+            {
+                var node = line[0] == "button" ? new Button(game) : line[0] == "text" ? new BitmapTextSceneObject(game, null) : new SceneObject(game);
+                node.Id = line[1];
+                if (line[0] == "control")
+                {
+                    // It rests in "idle" and goes to each named state on its event.
+                    var states = new ExclusiveState();
+                    var all = line.Skip(2).Prepend("idle").Select(id => new ExclusiveState(states) { Id = id, EnterAction = new EmptyIntervalAction(100) }).ToList();
+                    foreach (var from in all)
+                    {
+                        foreach (var to in all)
+                        {
+                            new RuleTransition(to, from) { Rule = new ParameterRule<string>(to.Id) };
+                        }
+                    }
+                    node.StateMachine = states;
+                    states.Start();
+                }
+                root.AddChild(node);
+            }
+            return root;
+        }
+    }
+}
