@@ -126,7 +126,7 @@ namespace ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.Welcom
             // The benefit and no-benefit layouts each have their own rewardTxt node, so the coin
             // text is written only into the one being shown. For example, 1500000 coins is shown
             // as 1,500,000.
-            if (reward.BenefitType == SkipBenefitType.None)
+            if (reward.BenefitType == BenefitType.Unknown)
             {
                 RewardLine_NoBenefit();
                 _noBenefitsrewardTxt.TextLineRenderer.Text = reward.Coins.ToCommaSeparatedString();
