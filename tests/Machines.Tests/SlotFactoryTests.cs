@@ -81,8 +81,61 @@ namespace Machines.Tests
         [Fact]
         public async Task A_machine_built_by_its_builder_through_the_factory_starts_and_spins_against_the_game_server()
         {
-            const int machine = 51;
             using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, 51);
+            var game = await StartAsync(host, server, 51, typeof(Slot51Builder), new EventAggregator());
+
+            // A test build's cheat: a tap on the first reel asks the server for a line win.
+            var reel = new Touch(TouchDeviceType.Touch, true, 0, new Point(10, 10), 0);
+            host.OnGameThread(() => game.SendEvent(new TapEvent(reel)));
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)
+                && game.ReelsGame.ReelEngine.GetStopedEntity(0, 0) != null, "the reels stop after a spin");
+
+            var result = game.ResponseWrapper.SpinResult;
+            Assert.True(result.winAmount > 0);
+            Assert.Equal(GameServer.StartingBalance - 100 * 20 + result.winAmount, server.Balance);
+            for (var stopped = 0; stopped < 5; stopped++)
+            {
+                for (var row = 0; row < 3; row++)
+                {
+                    Assert.Equal(result.viewReels[stopped][row], game.ReelsGame.ReelEngine.GetStopedIconIndex(stopped, row));
+                }
+            }
+
+            Assert.Equal(result.winAmount.ToString("N0"), game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text);
+        }
+
+        [Fact]
+        public async Task Auto_spins_run_the_given_number_of_spins_and_stop()
+        {
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, 4);
+            var aggregator = new EventAggregator();
+            var game = await StartAsync(host, server, 4, typeof(Slot4Builder), aggregator);
+            var spins = 0;
+            game.ReelsGame.OnSlotStop += () => spins++;
+            var ended = false;
+            game.ReelsGame.AutoSpinsFinished += _ => ended = true;
+
+            // The auto spins' panel sends the number chosen.
+            host.OnGameThread(() => aggregator.SendMessage(new ZALVETIA.Machines.Slot.Events.AutoSpinEvents.Start(3)));
+            host.RunUntil(() => ended && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the auto spins end");
+            var balance = server.Balance;
+            var later = DateTime.UtcNow.AddSeconds(1);
+            host.RunUntil(() => DateTime.UtcNow > later, "a second has passed");
+
+            Assert.Equal(3, spins);
+            Assert.Equal(balance, server.Balance);
+        }
+
+        /// <summary>
+        /// Builds the machine through the factory from its package and the game server, loads it and shows it as the
+        /// plugin screen does.
+        /// </summary>
+        private static async Task<GraphicsSlotGame<BaseReelsGame>> StartAsync(MiniGameHost host, GameServer server, int machine, Type builder,
+            EventAggregator aggregator)
+        {
             host.Game.ScreenManager = new ScreenManager();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
             // The reels' engine configs: the one every machine starts from and the machine's own (their defaults).
@@ -107,14 +160,13 @@ namespace Machines.Tests
                     + "control collectibles_holder\ncontrol upgrade_btn_info_tooltip_holder\nbutton spin_button\nbutton stop_button\n"
                     + "button increase_button\nbutton decrease_button",
             });
-            await using var server = await GameServer.StartAsync(0, machine);
             var containerBuilder = new ContainerBuilder();
             containerBuilder.RegisterModule<CommonComponentsBuilderModule>();
             // As the builders' module registers each builder: as its own type.
-            containerBuilder.RegisterType<Slot51Builder>().ExternallyOwned();
-            using var container = containerBuilder.Build();
+            containerBuilder.RegisterType(builder).ExternallyOwned();
+            // The container lives as long as the game that its scopes serve.
+            var container = containerBuilder.Build();
             var services = new Host();
-            var aggregator = new EventAggregator();
             var gameService = new GameService(server.Url, () => new HttpClient());
             var factory = new SlotGameFactory(container, () => new GraphicsSlotGameParams
             {
@@ -129,33 +181,14 @@ namespace Machines.Tests
                 UiControlFactory = services.Controls,
             });
 
-            var game = (GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>)factory.CreateSlotGame(new GameSubType { gameSubTypeId = machine }, host.Requests);
+            var game = (GraphicsSlotGame<BaseReelsGame>)factory.CreateSlotGame(new GameSubType { gameSubTypeId = machine }, host.Requests);
             game.SetParameters(new PluginFeatures(), null, null, services, default, services);
             game.GetPreloader();
             await game.LoadAsync(CancellationToken.None);
             // The plugin screen shows the game's scene, which the game's frames then update.
             host.Game.AddChild(game);
             game.Pause(false);
-
-            // A test build's cheat: a tap on the first reel asks the server for a line win.
-            var reel = new Touch(TouchDeviceType.Touch, true, 0, new Point(10, 10), 0);
-            host.OnGameThread(() => game.SendEvent(new TapEvent(reel)));
-            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)
-                && game.ReelsGame.ReelEngine.GetStopedEntity(0, 0) != null, "the reels stop after a spin");
-
-            var result = game.ResponseWrapper.SpinResult;
-            Assert.True(result.winAmount > 0);
-            Assert.Equal(GameServer.StartingBalance - 100 * 20 + result.winAmount, server.Balance);
-            for (var stopped = 0; stopped < 5; stopped++)
-            {
-                for (var row = 0; row < 3; row++)
-                {
-                    Assert.Equal(result.viewReels[stopped][row], game.ReelsGame.ReelEngine.GetStopedIconIndex(stopped, row));
-                }
-            }
-
-            Assert.Equal(result.winAmount.ToString("N0"), game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text);
+            return game;
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Threading;
 using Slots.Common;
 using Slots.Common.Scene.Resources;
 using Slots.Common.StagesBase;
@@ -8,11 +9,11 @@ namespace ZALVETIA.Machines.Slot.Footer
 {
     /// <summary>
     /// Adds auto spins to the spin listener: a start of auto spins runs that many spins on the reels game (which counts
-    /// them down and ends them), the footer is in auto-spin mode while they run, and its stop ends them. While they run
-    /// the slot plays the auto spins' win animation, and the regular one again once they end.
+    /// them down, each counted one played here, and ends them), the footer is in auto-spin mode while they run, and its
+    /// stop ends them. While they run the slot plays the auto spins' win animation, and the regular one again once they end.
     /// </summary>
     public class AutoSpinGameLogicComponentListener : SpinGameLogicComponentListener, IListener<Start>, IListener<End>,
-        IListener<StopAutoSpinPressed>
+        IListener<StopAutoSpinPressed>, IListener<CountUpdate>
     {
         protected readonly IStageHolder _stageHolder;
 
@@ -58,6 +59,12 @@ namespace ZALVETIA.Machines.Slot.Footer
         public void Handle(StopAutoSpinPressed message)
         {
             _reelsGame?.StopAutoSpin();
+        }
+
+        /// <summary>The reels game counted an auto spin: it is played as a pressed spin is.</summary>
+        public void Handle(CountUpdate message)
+        {
+            _ = DoSpinAsync(MachineEnvironment.CancellationTokenSource?.Token ?? CancellationToken.None);
         }
 
         /// <summary>The auto spins' start and win animations on the state machine's spin transitions.</summary>
