@@ -9,10 +9,12 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Components;
 using Evtero.Events;
+using Slots.Common.Utils.AnimatePropertyActions;
 using Evtero.Ext.Scene;
 using Evtero.Scene.V2;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
+using ReelsEngine.BaseGame.SlotBehavior.Actions;
 using Slots.Common;
 using Slots.Common.Utils;
 
@@ -46,7 +48,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot53
             // The flying scene is wrapped in a fade object drawn at int.MinValue draw order, so it
             // draws before everything else.
             _fadeObject = new FadeSceneObject(_flyingScene.Game,0.4f);
-            ((IDrawable) _fadeObject).DrawOrder = int.MinValue;
+            _fadeObject.DrawOrder = int.MinValue;
             _fadeObject.AddChild(_flyingScene);
             // The loaded position is where every flight starts and ends.
             _startPosition = _flyingScene.TransformModel.Position;
@@ -112,7 +114,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot53
                     if (icon >= 12)
                     {
                         var pos = _iconRendererObject.TransformModel.Position + new Vector2D(_reelConfig.SymbolSize.X * j, _reelConfig.SymbolSize.Y * i);
-                        var interval = new MoveToPosition(_flyingScene, pos)
+                        var interval = new MoveToPositionAction(_flyingScene, pos, FlyDuration)
                         {
                             DurationInMilliseconds = FlyDuration,
                             
@@ -134,7 +136,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot53
             if (actions.Count > 1)
             {
                 actions.Insert(0, BuildStartFlyingAction());
-                var mainInterval = new MoveToPosition(_flyingScene, _startPosition)
+                var mainInterval = new MoveToPositionAction(_flyingScene, _startPosition, FlyDuration)
                 {
                     DurationInMilliseconds = FlyDuration,
                 }

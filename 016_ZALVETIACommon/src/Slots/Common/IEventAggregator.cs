@@ -5,12 +5,18 @@ namespace Slots.Common
     /// <summary>
     /// Delivers messages to the listeners registered for their type (IListener&lt;T&gt;).
     /// </summary>
-    public interface IEventAggregator
+    public interface IEventAggregator : IEventPublisher
     {
         void AddListener(object listener);
 
         void RemoveListener(object listener);
+    }
 
+    /// <summary>
+    /// The sending half of an event aggregator: what a part that only sends messages is handed.
+    /// </summary>
+    public interface IEventPublisher
+    {
         void SendMessage<T>(T message);
 
         void SendMessage<T>() where T : new();
