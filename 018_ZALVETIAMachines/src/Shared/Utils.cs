@@ -93,6 +93,24 @@ namespace ZALVETIA.Machines.Shared
             EventUtils.SubscribeFireOnceEvent(subscribe, unsubscribe, perform);
         }
 
+        /// <summary>The same on an action's event (the form the games call on the action).</summary>
+        public static void SubscribeFireOnceEvent(this Evtero.Actions.Interval.AbstractIntervalAction action, Action<Action> subscribe, Action<Action> unsubscribe, Action perform)
+        {
+            EventUtils.SubscribeFireOnceEvent(subscribe, unsubscribe, perform);
+        }
+
+        /// <summary>The component as that type (null where it is not one).</summary>
+        public static T As<T>(this GameComponent component) where T : class
+        {
+            return component as T;
+        }
+
+        /// <summary>The component cast to that type.</summary>
+        public static T CastTo<T>(this GameComponent component) where T : GameComponent
+        {
+            return (T)component;
+        }
+
         /// <summary>Runs the action after the delay (in milliseconds) on the given context (the game thread's).</summary>
         public static void BuildDelayedAction(Action action, int delay, SynchronizationContext context, object owner)
         {
@@ -200,14 +218,14 @@ namespace ZALVETIA.Machines.Shared
         }
 
         /// <summary>The animation (V1) as an action on the object; the effects it animates (colour, colour
-        /// correction) joined to the object's own.</summary>
+        /// correction) joined to the given effect, or else to the object's own.</summary>
         public static Evtero.Actions.Interval.AbstractIntervalAction BuildAction(this SceneObject sceneObject, Evtero.Resource.Scene.V1.Animation animation,
-            Evtero.Scene.V1.Builders.V1.ActionBuilder actionBuilder, Game game)
+            Evtero.Scene.V1.Builders.V1.ActionBuilder actionBuilder, Game game, Effect effect = null)
         {
             var built = actionBuilder.BuildActionAndEffectTypes(sceneObject, animation);
             if (built.Item2 != null)
             {
-                sceneObject.RenderStates.Effect = game.RenderSupport.EffectFactory.ComposeEffect(sceneObject.RenderStates.Effect, built.Item2.ImplementedInterfacesMask);
+                sceneObject.RenderStates.Effect = game.RenderSupport.EffectFactory.ComposeEffect(effect ?? sceneObject.RenderStates.Effect, built.Item2.ImplementedInterfacesMask);
             }
             return built.Item1;
         }

@@ -41,6 +41,15 @@ namespace Evtero.Components
 		LeaveChildren = Remove,
 		ClearIdx = Remove,
 		// The name the mini games' plug-ins use: a scene taken out of its parent, disposed (or not) by the caller.
-		Detach = Remove
+		Detach = Remove,
+		// The older mini games' names: a scene taken out whose caller disposes it (SelfOnly, Pop,
+		// Layered); taken out and disposed with its subtree (DisposeRecursively, FROM_PARENT_AND_DISPOSE,
+		// DestroyLater: a picked item's container gone for good).
+		SelfOnly = Remove,
+		Pop = Remove,
+		Layered = Remove,
+		DisposeRecursively = Dispose,
+		FROM_PARENT_AND_DISPOSE = Dispose,
+		DestroyLater = Dispose
 	}
 }

@@ -17,6 +17,7 @@ using Evtero.Scene.V2;
 using Evtero.Utils;
 using Evtero.Video;
 using ReelsEngine;
+using ReelsEngine.V2ToV3Migration;
 using ReelsEngine.BaseGame.SlotBehavior.Actions;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;

@@ -18,6 +18,7 @@ using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Size = Evtero.Size;
+using ParticleSceneObject = Evtero.Scene.V1.ParticleSceneObject;
 using StringFormater = ZALVETIA.Machines.StringFormater;
 using XLog;
 
@@ -221,9 +222,9 @@ namespace ZALVETIA.Machines.Minigame.MiniGame9
             List<AbstractIntervalAction> parall = new List<AbstractIntervalAction>();
             foreach (var sObjs in scene.FindByType<SceneObject>())
             {
-                foreach (KeyValuePair<string, AbstractIntervalAction> pair in sObjs.Actions)
+                foreach (var pair in sObjs.Actions)
                 {
-                    actions.Add(pair);
+                    actions.Add(new KeyValuePair<string, AbstractIntervalAction>(pair.Key, (AbstractIntervalAction)pair.Value));
                 }
 
             }

@@ -639,7 +639,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
 
     SceneObject BuildMainSceneObject()
     {
-      _roundContentManager = CreateManagedContentManager(_game.Platform, _roundContentManager, GetPackageName());
+      _roundContentManager = CreateManagedContentManager(_game.Platform, _roundContentManager, this.GetPackageName());
       var builder = new SceneBuilder(_game, _roundContentManager);
       var sceneResource = _roundContentManager.Load<SceneResource>(GetRoundPath() + "scene.object");
       var scene = builder.BuildSceneObject<SceneObject>("root", sceneResource);

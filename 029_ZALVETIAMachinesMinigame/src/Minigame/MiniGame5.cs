@@ -2,6 +2,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
 {
     using Evtero;
     using Evtero.Actions;
+    using Evtero.Components;
     using Evtero.Actions.Interval;
     using Evtero.Content;
     using Evtero.Resource.Scene.V1;

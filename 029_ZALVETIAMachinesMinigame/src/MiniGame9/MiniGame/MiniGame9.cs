@@ -21,6 +21,7 @@ using Slots.Common.Plugin.Model;
 using Evtero;
 using XLog;
 using Evtero.Ext.Utils;
+using ReelsEngine.V2ToV3Migration;
 
 #endregion
 
