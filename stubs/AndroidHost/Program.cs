@@ -46,6 +46,11 @@ namespace AndroidHost
             var shot = ActivityThread.Screencap(Path.GetFullPath(screencap), TimeSpan.FromSeconds(30));
             Console.WriteLine(shot ? "frame written to " + Path.GetFullPath(screencap) : "no frame was drawn");
             activity.Finish();
+            for (var i = 0; i < 20 && !activity.IsDestroyed; i++)
+                await Task.Delay(250);
+            // The app's process ends with its activity, as the device's activity manager ends it
+            // (threads that the app left running, such as its audio device's, end with it).
+            Environment.Exit(shot ? 0 : 1);
             return shot ? 0 : 1;
         }
     }

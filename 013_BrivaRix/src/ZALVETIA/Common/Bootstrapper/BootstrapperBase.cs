@@ -4,8 +4,15 @@ using Autofac;
 using Evtero;
 using HttpServer.AutomationApi.Plugins;
 using Newtonsoft.Json.Linq;
+using EventStreaming;
+using Slots.Common;
+using Slots.Common.Analytics.EventStreaming;
+using Slots.Common.FeatureChecker;
+using Slots.Common.Screen;
+using ZALVETIA.Common.Analytics.ANRs.Settings;
 using Slots.Common.Config;
 using Slots.Common.DeviceInfo;
+using ZALVETIA.Machines.Sound;
 using Slots.Common.Utils.Http;
 using XLog;
 using ZALVETIA.Common.BootstrapperModules;
@@ -80,6 +87,17 @@ namespace ZALVETIA.Common.Bootstrapper
         protected virtual void RegisterPlatformServices(ContainerBuilder builder, Game game)
         {
             builder.RegisterInstance(game).As<Game>().AsSelf().ExternallyOwned();
+            builder.RegisterType<RootEventAggregator>().SingleInstance();
+            builder.RegisterType<EventAggregator>().As<IEventAggregator>().SingleInstance();
+            builder.RegisterType<GameThreadDispatcher>().As<IDispatcher>().SingleInstance();
+            builder.RegisterType<UserSettings>().SingleInstance();
+            builder.RegisterType<LobbyV2Checker>().As<ILobbyV2Checker>().SingleInstance();
+            builder.RegisterType<AnrReportingSettings>().As<IAnrReportingSettings>().SingleInstance();
+            // The event stream sends through the event streaming service, configured from the
+            // dynamic config's address (servers:event_streaming_config_url) once the container is built.
+            builder.Register(c => new EventStreamingService(new EventDispatcher(new HttpEventSender(_earlyBootstrapper.EarlyHttpClientFactory), new EventModelFormatter(), null)))
+                .As<IEventStreaming>().AsSelf().SingleInstance();
+            builder.RegisterType<EventStream>().As<IEventStream>().SingleInstance();
             if (game is BrivaRixGame brivaRixGame && brivaRixGame.ApplicationExit != null)
             {
                 builder.RegisterInstance(brivaRixGame.ApplicationExit).As<IApplicationExit>().ExternallyOwned();
@@ -99,6 +117,13 @@ namespace ZALVETIA.Common.Bootstrapper
 
         protected virtual void CreateGlobalServices(IContainer container, BrivaRixGame game)
         {
+            // The machines' and mini games' sound managers follow the player's sound settings.
+            BaseSoundManager.SubscribeToUserSettings(container.Resolve<UserSettings>());
+            var eventStreamingConfigUrl = DynamicConfig.GetValueSafe<string>("servers:event_streaming_config_url");
+            if (!string.IsNullOrEmpty(eventStreamingConfigUrl))
+            {
+                _ = container.Resolve<EventStreamingService>().Configure(eventStreamingConfigUrl, null, _earlyBootstrapper.EarlyHttpClientFactory);
+            }
         }
 
         public void Dispose()
