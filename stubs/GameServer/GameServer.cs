@@ -263,7 +263,7 @@ namespace StandIns
             state.BonusOpen |= cheat == "Bonus" || scatter;
             state.LastSpin = new JObject
             {
-                ["viewReels"] = JArray.FromObject(view),
+                ["viewReels"] = Rows(configuration, view),
                 ["winLines"] = winLines,
                 ["winAmount"] = win,
                 ["linesCount"] = linesCount,
@@ -360,8 +360,14 @@ namespace StandIns
 
         private static JArray View(MachineConfiguration configuration, int[] stops)
         {
-            return JArray.FromObject(configuration.Reels.Select((strip, reel) => Enumerable.Range(0, configuration.Rows)
-                .Select(row => strip[(stops[reel] + row) % strip.Count]).ToList()));
+            return Rows(configuration, configuration.Reels.Select((strip, reel) => Enumerable.Range(0, configuration.Rows)
+                .Select(row => strip[(stops[reel] + row) % strip.Count]).ToList()).ToList());
+        }
+
+        /// <summary>The icons shown as the client reads them: row by row (viewReels[row][reel]).</summary>
+        private static JArray Rows(MachineConfiguration configuration, List<List<int>> view)
+        {
+            return JArray.FromObject(Enumerable.Range(0, configuration.Rows).Select(row => view.Select(reel => reel[row])));
         }
 
         private sealed class MachineState

@@ -43,6 +43,9 @@ namespace StandIns
 
         private static JObject MaasBet(long value) => new JObject { ["Value"] = value, ["Mode"] = "Regular" };
 
+        /// <summary>The field reel by reel, from the classic routes' rows.</summary>
+        private static JArray Reels(JToken rows) => JArray.FromObject(Enumerable.Range(0, rows[0].Count()).Select(reel => rows.Select(row => (int)row[reel])));
+
         private Task MaasStartGame(HttpContext context)
         {
             var configuration = Configuration(GameId(context));
@@ -52,7 +55,7 @@ namespace StandIns
                 var balance = new JObject { ["BalanceInCoins"] = _balance };
                 return WriteJson(context.Response, new JObject
                 {
-                    ["GameField"] = new JObject { ["Reels"] = state.LastSpin?["viewReels"] ?? View(configuration, configuration.Reels.Select(_ => 0).ToArray()) },
+                    ["GameField"] = new JObject { ["Reels"] = Reels(state.LastSpin?["viewReels"] ?? View(configuration, configuration.Reels.Select(_ => 0).ToArray())) },
                     ["UserStatus"] = balance,
                     ["UserBalance"] = balance,
                     ["Bet"] = MaasBet(state.LastBet > 0 ? state.LastBet : configuration.Bets[0]),
@@ -112,7 +115,7 @@ namespace StandIns
             var win = (long)spin["winAmount"];
             return new JObject
             {
-                ["GameField"] = new JObject { ["Reels"] = spin["viewReels"] },
+                ["GameField"] = new JObject { ["Reels"] = Reels(spin["viewReels"]) },
                 ["Combinations"] = new JObject
                 {
                     ["Payload"] = new JObject { ["WinLines"] = Payload(false), ["FreeSpinTrigger"] = Payload(true) },

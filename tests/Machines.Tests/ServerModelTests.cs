@@ -25,17 +25,17 @@ namespace Machines.Tests
         [Fact]
         public void SpinResultFindsIconsByCellAndRestoredIconsRowByRow()
         {
-            // viewReels[reel][row]: 3 reels of 2 rows.
+            // viewReels[row][reel]: 3 reels of 2 rows.
             var result = new SpinResult
             {
-                viewReels = new List<List<int>> { new List<int> { 1, 9 }, new List<int> { 9, 2 }, new List<int> { 3, 4 } },
+                viewReels = new List<List<int>> { new List<int> { 1, 9, 3 }, new List<int> { 9, 2, 4 } },
                 restoredIconsIndexes = new List<int> { 1, 5 }
             };
 
             var nines = result.FindIcons(new List<int> { 9 });
             Assert.Equal(2, nines.Count);
-            Assert.Equal((0, 1), (nines[0].Reel, nines[0].Line));
-            Assert.Equal((1, 0), (nines[1].Reel, nines[1].Line));
+            Assert.Equal((1, 0), (nines[0].Reel, nines[0].Line));
+            Assert.Equal((0, 1), (nines[1].Reel, nines[1].Line));
 
             // Flat index 1 is reel 1 of row 0 (icon 9), index 5 reel 2 of row 1 (icon 4).
             var restored = result.FindRestoredIcons();

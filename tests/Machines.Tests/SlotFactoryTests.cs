@@ -99,7 +99,7 @@ namespace Machines.Tests
             {
                 for (var row = 0; row < 3; row++)
                 {
-                    Assert.Equal(result.viewReels[stopped][row], game.ReelsGame.ReelEngine.GetStopedIconIndex(stopped, row));
+                    Assert.Equal(result.viewReels[row][stopped], game.ReelsGame.ReelEngine.GetStopedIconIndex(stopped, row));
                 }
             }
 

@@ -3,11 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.ReelNetAPI;
+using ZALVETIA.Machines.Slot.ReelNetAPI.Providers;
 
 namespace Slots.Common.API.Model.Machine
 {
     /// <summary>
-    /// The server's result of one spin: the icons shown (viewReels[reel][row]), the winning lines, the bet,
+    /// The server's result of one spin: the icons shown, row by row (viewReels[row][reel]), the winning lines, the bet,
     /// and the free spins, respins, scatter, bonus and progressives it brings.
     /// </summary>
     public class SpinResult
@@ -70,14 +71,14 @@ namespace Slots.Common.API.Model.Machine
             {
                 return result;
             }
-            for (var reel = 0; reel < viewReels.Count; reel++)
+            for (var line = 0; line < viewReels.Count; line++)
             {
-                var column = viewReels[reel];
-                for (var line = 0; line < column.Count; line++)
+                var row = viewReels[line];
+                for (var reel = 0; reel < row.Count; reel++)
                 {
-                    if (match(column[line]))
+                    if (match(row[reel]))
                     {
-                        result.Add(new IconIndex(reel, line, column[line]));
+                        result.Add(new IconIndex(reel, line, row[reel]));
                     }
                 }
             }
@@ -91,13 +92,13 @@ namespace Slots.Common.API.Model.Machine
             {
                 return null;
             }
-            var columns = viewReels.Count;
+            var columns = viewReels[0].Count;
             var result = new List<IconIndex>();
             foreach (var index in restoredIconsIndexes)
             {
                 var reel = index % columns;
                 var line = index / columns;
-                var icon = viewReels[reel][line];
+                var icon = viewReels[line][reel];
                 if (iconIds == null || iconIds.Contains(icon))
                 {
                     result.Add(new IconIndex(reel, line, icon));
@@ -112,7 +113,8 @@ namespace Slots.Common.API.Model.Machine
             return new SpinResponse
             {
                 Features = features,
-                ViewReels = viewReels,
+                // The reels engine reads the icons reel by reel.
+                ViewReels = viewReels == null || viewReels.Count == 0 ? viewReels : ProviderHelper.FlipReels(viewReels),
                 WinLines = winLines?.Select(l => new Line { LineIndex = l.lineId, IconsIndexes = l.icons, WinAmount = l.winAmount }).ToList(),
                 WinAmount = winAmount,
                 LinesCount = linesCount,
