@@ -28,6 +28,14 @@ namespace Slots.Common.Models
             _factories[typeof(TView)] = factory;
         }
 
+        /// <summary>
+        /// As above, with a factory that gives the view by its own type (a scroll item as well).
+        /// </summary>
+        public void RegisterViewFactory<TView>(Func<Index, TView> factory) where TView : class
+        {
+            _factories[typeof(TView)] = index => (IScrollItem)factory(index);
+        }
+
         protected override Type DataTypeToItemType(Type type, Index index)
         {
             _currentIndex = index;

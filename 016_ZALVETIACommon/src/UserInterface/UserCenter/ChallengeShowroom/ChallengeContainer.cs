@@ -2,6 +2,7 @@ using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
+using Evtero.Fsm;
 
 namespace ZALVETIA.Common.UserInterface.UserCenter.ChallengeShowroom
 {

@@ -84,6 +84,14 @@ namespace ZALVETIA.Common.UserInterface.Widgets.SwipeTable
             _controlsBehavior?.Attach(this);
         }
 
+        /// <summary>
+        /// Hands the current page to the controls behaviours again (after they were paused).
+        /// </summary>
+        public void UpdateScrollControls()
+        {
+            CurrentIndexChanged?.Invoke(_currentIndex);
+        }
+
         public void SetSwipeDuration(int durationInMilliseconds)
         {
             _swipeDuration = durationInMilliseconds;

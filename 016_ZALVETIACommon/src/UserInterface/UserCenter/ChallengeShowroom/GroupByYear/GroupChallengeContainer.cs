@@ -9,6 +9,8 @@ using Evtero.Scene.V3.Widgets;
 using Slots.Common.Models;
 using Slots.Common.Utils;
 using XLog;
+using Evtero;
+using Evtero.Ext;
 
 namespace ZALVETIA.Common.UserInterface.UserCenter.ChallengeShowroom.GroupByYear
 {
@@ -114,7 +116,7 @@ namespace ZALVETIA.Common.UserInterface.UserCenter.ChallengeShowroom.GroupByYear
             _yearBinding.RegisterViewFactory<IDataView<object>>(index =>  _years[index.Row]);
 
             _yearTable = new YearSwipeTable(Game, _yearBinding, _navigationBehavior,
-                new Evtero.Size(_yearHolder.BoundingRect.Size.Width, _yearHolder.BoundingRect.Size.Height),
+                new Evtero.Size(_yearHolder.BoundingRect.Size().Width, _yearHolder.BoundingRect.Size().Height),
                 _years.Count,
                 true);
 

@@ -7,6 +7,7 @@ using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
+using Evtero.Fsm;
 
 namespace ZALVETIA.Common.UserInterface.UserCenter.ChallengeShowroom.GroupByYear
 {
@@ -80,8 +81,8 @@ namespace ZALVETIA.Common.UserInterface.UserCenter.ChallengeShowroom.GroupByYear
         {
             switch (swipeEvent.Direction)
             {
-                case SwipeDirection.SwipeLeft:
-                case SwipeDirection.SwipeRight:
+                case SwipeDirection.Left:
+                case SwipeDirection.Right:
                     SwipeContent?.Invoke(swipeEvent.Direction);
 
                     return true;

@@ -1,6 +1,7 @@
 using Slots.Common.Scene.Resources;
 using Evtero.Scene.V3;
 using Slots.Common.Screen;
+using Evtero.Fsm;
 
 namespace ZALVETIA.Common.UserInterface.UserCenter.ChallengeShowroom.Messages
 {
