@@ -6,9 +6,11 @@ using ReelsEngine.BaseGame.GameStateMachine;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common;
 using Slots.Common.Plugin;
+using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.SlotCommon.GameStateMachine;
+using ZALVETIA.Machines.Slot.SlotEventSenders;
 
 namespace Machines.Tests
 {
@@ -45,6 +47,17 @@ namespace Machines.Tests
             component.SetGameEnvironment(environment);
             component.Load(context);
             var machine = environment.GetGameStateMachine<GameStateMachine<SpinResponse>>();
+            // The slot's state hears the free spins' start and end from the popups' event sender.
+            var state = new SlotStateListener();
+            var sender = new PopupEventSenderComponent();
+            foreach (var part in new SlotComponent[] { state, sender })
+            {
+                part.SetGameEnvironment(environment);
+                part.Load(context);
+                part.InitializeStateMachine();
+                part.Subscribe();
+            }
+
             component.Responses.Enqueue(Response(2, begin: true));
             component.Responses.Enqueue(Response(1));
             component.Responses.Enqueue(Response(0));
@@ -52,12 +65,14 @@ namespace Machines.Tests
             machine.DoStart(Response(0));
             Assert.True(machine.ActiveStateIs("Idle"));
             var visited = new List<string>();
+            var inFreeSpins = false;
             machine.DoSpin();
             for (var step = 0; step < 12 && !(visited.Count > 1 && machine.ActiveStateIs("Idle")); step++)
             {
                 visited.Add(machine.ActiveStateIs("Stop") ? "Stop" : machine.ActiveStateIs("BeginFreeSpins") ? "BeginFreeSpins"
                     : machine.ActiveStateIs("FreeSpin") ? "FreeSpin" : machine.ActiveStateIs("EndOfFreeSpins") ? "EndOfFreeSpins"
                     : machine.ActiveStateIs("Idle") ? "Idle" : "other");
+                inFreeSpins |= state.IsFreeSpins;
                 machine.Resume();
             }
 
@@ -65,6 +80,8 @@ namespace Machines.Tests
             Assert.Contains("BeginFreeSpins", visited);
             Assert.Contains("EndOfFreeSpins", visited);
             Assert.True(machine.ActiveStateIs("Idle"));
+            Assert.True(inFreeSpins);
+            Assert.False(state.IsFreeSpins);
         }
     }
 }

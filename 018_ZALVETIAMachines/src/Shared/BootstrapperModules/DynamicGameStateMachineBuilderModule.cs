@@ -14,7 +14,7 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
     /// <summary>
     /// The components of a machine played on the game state machine, for the container-built builders: the
     /// common set, with the state machine in place of the base game logic, auto spins heard from the footer,
-    /// the spin animations, the slot's start animation, the footer's sounds and events and the slot's scene.
+    /// the spin animations, the slot's start animation, the footer's sounds and events, the free spins' start and end and the slot's scene.
     /// </summary>
     public class DynamicGameStateMachineBuilderModule : CommonComponentsBuilderModule
     {
@@ -32,6 +32,7 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
             builder.Register(c => new StartSlotStateMachineAnimationComponent()).InstancePerLifetimeScope();
             builder.RegisterType<FooterSoundComponent>().InstancePerLifetimeScope();
             builder.RegisterType<FooterEventSenderComponent>().InstancePerLifetimeScope();
+            builder.RegisterType<PopupEventSenderComponent>().InstancePerLifetimeScope();
             builder.RegisterType<SlotSceneProviderDecoratorComponent>().AsSelf().As<ISlotSceneProvider>().InstancePerLifetimeScope();
             builder.RegisterType<RegularSpinAnimationComponent>().InstancePerLifetimeScope();
             builder.RegisterType<ScatterAnimationComponent>().InstancePerLifetimeScope();

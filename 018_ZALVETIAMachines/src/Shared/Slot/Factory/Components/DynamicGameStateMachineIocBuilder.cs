@@ -91,6 +91,7 @@ namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
                 .AddComponent<LevelUpComponent>()
                 .AddComponent<FreeDoubleXpComponent>()
                 .AddComponent<FooterEventSenderComponent>()
+                .AddComponent<PopupEventSenderComponent>()
                 .AddComponent<BaseActionPlanBuilderComponent>()
                 .AddComponent<StartSlotStateMachineAnimationComponent>()
                 .AddComponent<LineCountComponent>()

@@ -1,0 +1,61 @@
+using System;
+using ReelsEngine;
+using ReelsEngine.BaseGame.ReelNetAPI;
+using ReelsEngine.EventArgs;
+using ZALVETIA.Machines.Slot.Components;
+
+namespace ZALVETIA.Machines.Slot.SlotEventSenders
+{
+    /// <summary>
+    /// Tells the slot's popups and its state (free spins or not) where the game state machine's free spins
+    /// begin and end: their start as it enters the free spins' beginning, their end (with the win they
+    /// brought) as it enters their end. A machine whose free spins start from its scatter sends the start
+    /// from there.
+    /// </summary>
+    public class PopupEventSenderComponent : SlotComponent
+    {
+        public override void Subscribe()
+        {
+            base.Subscribe();
+            if (GameStateMachine == null)
+            {
+                return;
+            }
+
+            GameStateMachine.Scatter.ParamedEntered += ScatterOnParamedEntered;
+            GameStateMachine.BeginFreeSpins.ParamedEntered += OnStartFreeSpinPopup;
+            GameStateMachine.EndOfFreeSpins.ParamedEntered += OnEndFreeSpinPopup;
+        }
+
+        public override void Unsubscribe()
+        {
+            if (GameStateMachine != null)
+            {
+                GameStateMachine.Scatter.ParamedEntered -= ScatterOnParamedEntered;
+                GameStateMachine.BeginFreeSpins.ParamedEntered -= OnStartFreeSpinPopup;
+                GameStateMachine.EndOfFreeSpins.ParamedEntered -= OnEndFreeSpinPopup;
+            }
+
+            base.Unsubscribe();
+        }
+
+        /// <summary>A scatter's own game shows its popups: nothing is sent unless a machine says so.</summary>
+        protected virtual void ScatterOnParamedEntered(SpinResponse current, SpinResponse previous)
+        {
+        }
+
+        /// <summary>The free spins start: as many as the spin added to those left before it.</summary>
+        protected virtual void OnStartFreeSpinPopup(SpinResponse current, SpinResponse previous)
+        {
+            var previousCount = previous?.CurrentFreeSpins ?? 0;
+            MachineEnvironment.EventAggregator.SendMessage(new FreeSpins.Start(new Awaiter(), previousCount,
+                current.TotalFreeSpins, Math.Max(0, current.CurrentFreeSpins - previousCount), current.freeSpinModeId));
+        }
+
+        protected virtual void OnEndFreeSpinPopup(SpinResponse current, SpinResponse previous)
+        {
+            MachineEnvironment.EventAggregator.SendMessage(new FreeSpins.End(new Awaiter(), current.FreeSpinsAmount,
+                current.TotalFreeSpins, current.freeSpinModeId));
+        }
+    }
+}
