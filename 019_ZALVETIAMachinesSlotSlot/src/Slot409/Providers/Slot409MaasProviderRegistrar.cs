@@ -1,6 +1,7 @@
 using ZALVETIA.Machines.Slot.ReelNetAPI;
 using ZALVETIA.Machines.Slot.ReelNetAPI.Providers;
 using ZALVETIA.Machines.Core.ReelNetAPI;
+using IProviderFactory = ReelsEngine.BaseGame.ReelNetAPI.IProviderFactory;
 using ZALVETIA.Machines.Slot.Slot.Slot409.Api.Dto.FreeSpin;
 using ZALVETIA.Machines.Slot.Slot.Slot409.Api.Dto.ReSpins;
 using ZALVETIA.Machines.Slot.Slot.Slot409.Api.Dto.Spin;

@@ -1,6 +1,7 @@
 namespace ZALVETIA.Machines.Slot.Slot.Slot417.Providers
 {
     using ZALVETIA.Machines.Core.ReelNetAPI;
+    using IProviderFactory = ReelsEngine.BaseGame.ReelNetAPI.IProviderFactory;
     using ZALVETIA.Machines.Slot.ReelNetAPI;
     using ZALVETIA.Machines.Slot.Slot.Slot417.Model;
     using ZALVETIA.Machines.Slot.Slot.Slot417.Providers.FreeSpins;

@@ -1,4 +1,5 @@
 using ZALVETIA.Machines.Core.ReelNetAPI;
+using IProviderFactory = ReelsEngine.BaseGame.ReelNetAPI.IProviderFactory;
 using ZALVETIA.Machines.Slot.ReelNetAPI;
 using ZALVETIA.Machines.Slot.ReelNetAPI.Providers;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Api.Dto.FreeSpins;

@@ -1,4 +1,5 @@
 using ZALVETIA.Machines.Core.ReelNetAPI;
+using IProviderFactory = ReelsEngine.BaseGame.ReelNetAPI.IProviderFactory;
 using ZALVETIA.Machines.Shared.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.Features;
 using ZALVETIA.Machines.Slot.ReelNetAPI;

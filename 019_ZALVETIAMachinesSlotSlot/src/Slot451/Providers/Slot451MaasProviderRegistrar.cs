@@ -1,4 +1,5 @@
 using ZALVETIA.Machines.Core.ReelNetAPI;
+using IProviderFactory = ReelsEngine.BaseGame.ReelNetAPI.IProviderFactory;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Api.Dto.FreeSpins;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Api.Dto.MiniGame;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Api.Dto.ReSpin;
