@@ -224,7 +224,7 @@ namespace ZALVETIA.Machines.Minigame
         /// </summary>
         private AbstractAction ShowUnselectedItems(List<int> indexes)
         {
-            var scene = MiniGameEngine.CurrentRound.OriginalScene as ContainerNode;
+            var scene = MiniGameEngine.CurrentRound.Scene;
             
             // Returns a zero-length action when there is no scene or nothing to reveal.
             if (scene == null || indexes == null || indexes.Count == 0)
