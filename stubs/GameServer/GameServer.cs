@@ -2,7 +2,7 @@
 // GameService) and the lobby's games info call. Every answer is made from the request and the
 // machine's reel configuration (MachineConfiguration, the one the server holds for the machine):
 //   GET  /lobby/games               the machines offered (games info);
-//   POST /games/ID/start, /state    the start-game response: bets, lines, pay table, reel strips,
+//   POST /games/ID/start, /state    the start-game response: bets, lines, pay table, reel strips (row by row),
 //                                    the last spin and the player's balance;
 //   POST /games/ID/spin             {betId, betValue, linesCount, betMultiplier, cheat}: random
 //                                    stops on the strips, line wins from the left by the pay table,
@@ -126,7 +126,8 @@ namespace StandIns
                     {
                         ["id"] = p.Key, ["name"] = "icon" + p.Key, ["prizes"] = new JArray(p.Value)
                     })),
-                    ["reelsToSpin"] = JArray.FromObject(configuration.Reels),
+                    ["reelsToSpin"] = JArray.FromObject(Enumerable.Range(0, configuration.Reels.Min(strip => strip.Count))
+                        .Select(position => configuration.Reels.Select(strip => strip[position]))),
                     ["lastSpinResult"] = last,
                     ["bonusGameCompleted"] = !state.BonusOpen,
                     ["bonusLevel"] = state.BonusOpen ? 1 : 0,

@@ -24,7 +24,7 @@ namespace Servers.Tests
 
             IGameService game = new GameService(server.Url, () => new HttpClient());
             var start = await game.StartGameAsync(101);
-            Assert.Equal(server.Configuration(101).Reels, start.reelsToSpin);
+            Assert.Equal(server.Configuration(101).Reels, Enumerable.Range(0, 5).Select(reel => start.reelsToSpin.Select(row => row[reel]).ToList()));
             var bet = start.gameFeatures.First(f => f.type == "Bet");
 
             var won = (await game.SpinAsync<SpinResult>(101, bet.id, (long)bet.value, start.linesCount, null, ApiRequest.Cheat.Line)).spinResult.ToSpinResponse();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ContentSystem.Scenes;
 using Evtero;
 using Evtero.Components;
@@ -126,14 +127,14 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             return _lineModelProvider.Create(slotScene, resourceFactory, ResourceConvention);
         }
 
-        /// <summary>The reels the response restores must be the slot's reels: one list of icons for each of them.</summary>
+        /// <summary>The reels the response restores must be the slot's reels: row by row, an icon for each of them.</summary>
         public virtual void ValidateStartGameResponse(StartGameResponse response, IGameConfig gameConfig)
         {
-            var reels = response?.InitialReels;
-            if (reels != null && reels.Count != ReelCount)
+            var rows = response?.InitialReels;
+            if (rows != null && rows.Any(row => row.Count != ReelCount))
             {
                 throw new InvalidOperationException(
-                    $"The start game response holds {reels.Count} reels, the slot {ReelCount}");
+                    $"The start game response holds rows of {rows.First(row => row.Count != ReelCount).Count} reels, the slot {ReelCount}");
             }
         }
 
