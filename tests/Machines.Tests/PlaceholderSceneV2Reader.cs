@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Evtero;
 using Evtero.Actions.Interval;
 using Evtero.Content;
 using Evtero.Fsm;
@@ -26,6 +27,12 @@ namespace Machines.Tests
             {
                 var node = line[0] == "button" ? new Button(game) : line[0] == "text" ? new BitmapTextSceneObject(game, null) : new SceneObject(game);
                 node.Id = line[1];
+                if (line.Length > 2 && line[0] == "node")
+                {
+                    // "node ID WIDTHxHEIGHT": a holder that the code lays its content out in.
+                    var size = line[2].Split('x').Select(int.Parse).ToArray();
+                    node.BoundingRect = new Rectangle(0, 0, size[0], size[1]);
+                }
                 if (line[0] == "control")
                 {
                     // It rests in "idle" and goes to each named state on its event.

@@ -5,7 +5,11 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
+using Evtero;
+using Evtero.Events;
+using Evtero.Input;
 using Evtero.Media;
+using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Evtero.Scene.V3;
 using Slots.Common;
@@ -15,6 +19,7 @@ using Slots.Common.Plugin;
 using Slots.Common.Screen;
 using Slots.Common.UpgradeButton;
 using StandIns;
+using ZALVETIA.Machines;
 using ZALVETIA.Machines.Shared.BootstrapperModules;
 using ZALVETIA.Machines.Shared.ServiceFacade;
 using ZALVETIA.Machines.Slot;
@@ -26,7 +31,7 @@ namespace Machines.Tests
 {
     /// <summary>
     /// The machines 4 to 399 whose builders compile, each built by its builder through the slot game
-    /// factory (as the factory job test builds one) and started against the stand-in game server.
+    /// factory (as the factory job test builds one), started and spun against the stand-in game server.
     /// </summary>
     public class SlotRangeFactoryTests
     {
@@ -43,16 +48,18 @@ namespace Machines.Tests
             [240] = typeof(Slot240Builder),
         };
 
-        /// <summary>The reels and rows of the machines whose grid is not the stand-in server's five reels of three rows.</summary>
-        private static readonly Dictionary<int, (int Reels, int Rows)> Grids = new Dictionary<int, (int Reels, int Rows)>
-        {
-            [124] = (6, 4),
-        };
-
         /// <summary>What the host hands the machines that it hosts, beside the game and the server.</summary>
         private sealed class Host : IDispatcher, IMachineRequestProviderFactory, IMachineServiceFacade, IUiControlFactory,
-            IUpgradeButtonUiControllerCreator
+            IUpgradeButtonUiControllerCreator, IExperienceController
         {
+            public void Add(double bet, double multiplier)
+            {
+            }
+
+            public void AnimateIndicator()
+            {
+            }
+
             public readonly SlotUiControlFactory Controls = new SlotUiControlFactory();
 
             public T CreateAndInitialize<T>(params object[] args) where T : UiControl => Controls.CreateAndInitialize<T>(args);
@@ -80,7 +87,7 @@ namespace Machines.Tests
         }
 
         [Fact]
-        public async Task Each_machine_of_the_range_built_through_the_factory_starts_against_the_game_server()
+        public async Task Each_machine_of_the_range_built_through_the_factory_starts_and_spins_against_the_game_server()
         {
             // One game opens the machines in turn, as the program does (the reels engine's configs are read once from
             // the game's common package).
@@ -93,17 +100,20 @@ namespace Machines.Tests
                 common[$"slot/nre/game_config_{machine}.json"] = "{}";
             }
             host.WritePackage("game_common", common);
+            // The games' shared content (nothing of it is looked up here).
+            host.WritePackage("game", new Dictionary<string, string>());
 
             foreach (var (machine, builder) in Builders)
             {
-                var game = await StartAsync(host, machine, builder);
-                // The machine's footer shows the bet the start response offers.
-                Assert.True(game.FooterComponent.Footer.TotalBet > 0, $"machine {machine} shows no bet");
+                await StartAndSpinAsync(host, machine, builder);
             }
         }
 
-        /// <summary>Builds the machine through the factory from its package and the game server, and loads it.</summary>
-        private static async Task<GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>> StartAsync(MiniGameHost host, int machine, Type builder)
+        /// <summary>
+        /// Builds the machine through the factory from its package and the game server, loads it and spins once: the
+        /// reels stop, the balance the server keeps is the bet less and the win more, and the footer shows the win.
+        /// </summary>
+        private static async Task StartAndSpinAsync(MiniGameHost host, int machine, Type builder)
         {
             // The machine's reels engine config in its own common package (read from the game that opens it).
             host.WritePackage($"game{machine}_common", new Dictionary<string, string> { ["slot/game_config.json"] = "{}" });
@@ -112,7 +122,7 @@ namespace Machines.Tests
                 ["loading/scene.object"] = "",
                 ["slot/sounds.object"] = "",
                 ["slot/start_slot.object"] = "control start_slot anim",
-                ["slot/scene.object"] = "node icons_holder",
+                ["slot/scene.object"] = "node icons_holder 500x300",
                 ["slot/frame_lines.polyline"] = Lines(20),
                 ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win")),
                 ["Footer/sceneFooter.object"] = "text win_text\ntext total_bet_text\ntext freespins_text\ncontrol win_holder\ncontrol freespin_holder\n"
@@ -120,23 +130,28 @@ namespace Machines.Tests
                     + "button increase_button\nbutton decrease_button",
             });
             await using var server = await GameServer.StartAsync(0, machine);
-            if (Grids.TryGetValue(machine, out var grid))
-            {
-                var configuration = server.Configuration(machine);
-                configuration.Rows = grid.Rows;
-                configuration.Reels.AddRange(configuration.Reels.Take(grid.Reels - configuration.Reels.Count).ToList());
-            }
             var containerBuilder = new ContainerBuilder();
             containerBuilder.RegisterModule<CommonComponentsBuilderModule>();
             containerBuilder.RegisterType(builder).ExternallyOwned();
             using var container = containerBuilder.Build();
+            // The stand-in deals the machine's reels and rows (its strips repeated for more than its five reels).
+            var grid = ((ICommonComponentsBuilder)container.Resolve(builder)).GetSlotParameters();
+            var configuration = server.Configuration(machine);
+            configuration.Rows = grid.SlotRows;
+            configuration.Reels.AddRange(configuration.Reels.Take(grid.SlotColumns - configuration.Reels.Count).ToList());
+            // Its lines run across all its reels (on their last row after the fifth) and its icons pay for every length.
+            configuration.Lines = configuration.Lines.Select(line => Enumerable.Range(0, grid.SlotColumns).Select(reel => line[Math.Min(reel, 4)]).ToArray()).ToList();
+            foreach (var (icon, prizes) in configuration.Prizes.ToList())
+            {
+                configuration.Prizes[icon] = Enumerable.Range(0, grid.SlotColumns).Select(count => prizes[Math.Min(count, 4)]).ToArray();
+            }
             var services = new Host();
             var factory = new SlotGameFactory(container, () => new GraphicsSlotGameParams
             {
                 SlotsGame = host.Game,
                 Dispatcher = services,
                 EventAggregator = new EventAggregator(),
-                GameSession = new GameSession(),
+                GameSession = new GameSession { ExperienceController = services },
                 GameService = new GameService(server.Url, () => new HttpClient()),
                 ServiceFacade = services,
                 RequestProviderFactory = services,
@@ -148,7 +163,31 @@ namespace Machines.Tests
             game.SetParameters(new PluginFeatures(), null, null, services, default, services);
             game.GetPreloader();
             await game.LoadAsync(CancellationToken.None);
-            return game;
+            // The machine's footer shows the bet the start response offers.
+            var bet = game.FooterComponent.Footer.TotalBet;
+            Assert.True(bet > 0, $"machine {machine} shows no bet");
+
+            // The plugin screen shows the game's scene, which the game's frames then update.
+            host.Game.AddChild(game);
+            game.Pause(false);
+            try
+            {
+                // A test build's cheat: a tap on the first reel asks the server for a line win.
+                host.OnGameThread(() => game.SendEvent(new TapEvent(new Touch(TouchDeviceType.Touch, true, 0, new Point(10, 10), 0))));
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)
+                    && game.ReelsGame.ReelEngine.GetStopedEntity(0, 0) != null, $"machine {machine}'s reels stop after a spin");
+
+                var result = game.ResponseWrapper.SpinResult;
+                Assert.Equal(GameServer.StartingBalance - bet + result.winAmount, server.Balance);
+                // The footer shows the spin's win (the machines' long and super symbols redraw the server's view, so the
+                // reels are not compared cell by cell).
+                Assert.Equal(result.winAmount.ToString("N0"), game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text);
+            }
+            finally
+            {
+                host.Game.RemoveChild(game);
+            }
         }
 
         /// <summary>A line sheet of that many lines, each straight across the five reels.</summary>
