@@ -1,4 +1,5 @@
 using Autofac;
+using ZALVETIA.Machines.Shared.Slot.CheatArea.AreaHolder;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 using ZALVETIA.Machines.Slot.Components;
@@ -33,6 +34,8 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
             builder.RegisterType<FooterSoundComponent>().InstancePerLifetimeScope();
             builder.RegisterType<FooterEventSenderComponent>().InstancePerLifetimeScope();
             builder.RegisterType<PopupEventSenderComponent>().InstancePerLifetimeScope();
+            // The reels' touch area the machine's module registers (a machine's own as it) gives the cheat area.
+            builder.Register(c => c.Resolve<ReelsTouchAreaComponent>()).As<ITouchAreaProvider>().InstancePerLifetimeScope();
             builder.RegisterType<SlotSceneProviderDecoratorComponent>().AsSelf().As<ISlotSceneProvider>().InstancePerLifetimeScope();
             builder.RegisterType<RegularSpinAnimationComponent>().InstancePerLifetimeScope();
             builder.RegisterType<ScatterAnimationComponent>().InstancePerLifetimeScope();
