@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
@@ -30,6 +31,10 @@ using XLog.Categories;
 using XLog.Formatters;
 using ZALVETIA.Common.Bootstrapper;
 using ZALVETIA.Common.Utils;
+
+// The tests share one stand-in device (its preferences, looper and the app's process-wide state),
+// as one device runs one app at a time: they run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace App.Tests
 {
@@ -184,15 +189,30 @@ namespace App.Tests
             }
         }
 
+        /// <summary>The container that the activity's bootstrapper built, once the activity has set the
+        /// initialized game going (its ANR monitoring is the last it starts); null before.</summary>
+        private static IContainer ContainerOf(Activity activity)
+        {
+            const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+            if (typeof(MainActivity).GetField("_anrMonitoringLifecycle", Hidden).GetValue(activity) == null)
+                return null;
+            return ((AndroidBootstrapper)typeof(MainActivity).GetProperty("Bootstrapper", Hidden).GetValue(activity)).Container;
+        }
+
         [Fact]
-        public async Task TheGameReadsItsConfigAndSignsInAsAGuestAtItsUserService()
+        public async Task TheAppStartsFromItsManifestAndSignsInAsAGuestAtItsUserService()
         {
             await using var servers = await StandInServers.StartAsync(0, NewFolder());
-            var (game, thread, bootstrapper) = StartGame(servers.ConfigUrl, (_, _) => { });
+            var extras = new Android.OS.Bundle();
+            extras.PutString("config_url", servers.ConfigUrl);
+            var activity = ActivityThread.Main(extras);
             try
             {
-                Assert.Equal(StandInServers.Stage, bootstrapper.DynamicConfig.StageName);
-                var container = bootstrapper.Container;
+                Assert.IsType<GoogleMainActivity>(activity);
+                IContainer container = null;
+                for (var i = 0; i < 300 && (container = ContainerOf(activity)) == null; i++)
+                    await Task.Delay(100);
+                Assert.NotNull(container);
                 var deviceInfo = (AndroidGoogleLantavexDeviceInfo)container.Resolve<ILantavexDeviceInfo>();
                 var facade = container.Resolve<IUserServiceFacade>();
                 Assert.True(await facade.LoginAsync(new StandaloneUserAuthenticator(deviceInfo.StandaloneClientType.ToString()), CancellationToken.None));
@@ -200,8 +220,7 @@ namespace App.Tests
             }
             finally
             {
-                game.Exit();
-                thread.Join(TimeSpan.FromSeconds(5));
+                activity.Finish();
             }
         }
     }

@@ -11,6 +11,7 @@ using Slots.Common.FeatureChecker;
 using Slots.Common.Screen;
 using ZALVETIA.Common.Analytics.ANRs.Settings;
 using Slots.Common.Config;
+using Slots.Common.Events;
 using Slots.Common.DeviceInfo;
 using ZALVETIA.Machines.Sound;
 using Slots.Common.Utils.Http;
@@ -119,6 +120,10 @@ namespace ZALVETIA.Common.Bootstrapper
         {
             // The machines' and mini games' sound managers follow the player's sound settings.
             BaseSoundManager.SubscribeToUserSettings(container.Resolve<UserSettings>());
+            // The program's parts hear the game go to the background and come back.
+            var eventAggregator = container.Resolve<IEventAggregator>();
+            game.Paused += () => eventAggregator.SendMessage<GamePausedEvent>();
+            game.Resumed += () => eventAggregator.SendMessage<GameResumedEvent>();
             var eventStreamingConfigUrl = DynamicConfig.GetValueSafe<string>("servers:event_streaming_config_url");
             if (!string.IsNullOrEmpty(eventStreamingConfigUrl))
             {
