@@ -239,11 +239,11 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame177
 
         private AbstractIntervalAction FlyPrizeParticleAction(int selection, int freeSpinsId)
         {
-            var start = Scene.FindById($"item_{selection}");
-            var finish = Scene.FindById($"fs_land_{freeSpinsId}");
-            var mainParticle = Scene.FindById("part_free_spins");
+            var start = Scene.FindById<Evtero.Scene.V3.AbstractNode>($"item_{selection}");
+            var finish = Scene.FindById<Evtero.Scene.V3.AbstractNode>($"fs_land_{freeSpinsId}");
+            var mainParticle = Scene.FindById<Evtero.Scene.V3.AbstractNode>("part_free_spins");
             
-            var action = new MoveFromToObject(mainParticle, start, finish)
+            var action = new Evtero.Ext.Actions.Move.MoveFromToObjectAction(mainParticle, start, finish)
             {
                 TimeFunction = t => t,
                 InterpolateFunction = (a, b, t) => a + (b - a) * t,
