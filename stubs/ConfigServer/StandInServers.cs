@@ -84,6 +84,12 @@ namespace StandIns
                 ["download_lobby_icons"] = new JObject { ["icons_path"] = "icons/{0}/{1}.png" },
                 ["download_lobby_icons_cids"] = new JObject { ["icons_cid"] = 1 },
                 ["telemetry"] = new JObject { ["ram_enabled"] = false },
+                ["facebook"] = new JObject
+                {
+                    ["app_id"] = "local-facebook-app", ["app_namespace"] = "local-namespace", ["api_version"] = "v18.0",
+                    ["timeout_seconds"] = 30, ["friends_limit"] = 100, ["client_token"] = "local-client-token", ["enforce_session_checking"] = false
+                },
+                ["lobby"] = new JObject { ["v2_enabled"] = false },
                 ["anr"] = new JObject { ["time_to_wait_ms"] = 5000, ["use_daemon_thread"] = true, ["attach_client_logs"] = true, ["attached_client_logs_max_symbols"] = 4000 },
                 ["other"] = new JObject
                 {
