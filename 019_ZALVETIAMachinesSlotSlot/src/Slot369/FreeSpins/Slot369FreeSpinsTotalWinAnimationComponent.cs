@@ -5,8 +5,10 @@ using ZALVETIA.Machines.Slot.Common.Infra;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Footer;
 using Evtero.Ext;
+using Evtero.Utils;
 using Slots.Common.Scene.Resources;
 using Slots.Common.StagesBase;
+using SpinResponse = ReelsEngine.BaseGame.ReelNetAPI.SpinResponse;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot369.FreeSpins
 {
