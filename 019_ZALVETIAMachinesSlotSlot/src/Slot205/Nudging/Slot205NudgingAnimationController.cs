@@ -3,7 +3,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot205.Nudging
     using ZALVETIA.Machines.Slot.SlotCommon;
     using Evtero.Components;
     using Evtero.Ext;
-    using Evtero.Scene.V3.Serialization;
     using ReelsEngine.V2ToV3Migration;
 
     internal class Slot205NudgingAnimationController
