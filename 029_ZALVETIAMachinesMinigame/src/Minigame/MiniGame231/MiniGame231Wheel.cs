@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot231;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot231.Config;
+using ZALVETIA.Machines.Shared.Slot.Wheel;
 using ZALVETIA.Machines.Minigame.MiniGame153;
 using ZALVETIA.Machines.Minigame.MiniGame196;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;

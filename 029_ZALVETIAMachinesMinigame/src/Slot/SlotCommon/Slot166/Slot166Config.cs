@@ -1,5 +1,6 @@
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using ZALVETIA.Machines.Shared.Slot.Wheel;
 using ZALVETIA.Machines.Slot.Config;
 
 namespace ZALVETIA.Machines.Slot.SlotCommon.Slot166

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using ZALVETIA.Machines.Shared.Slot.Wheel;
 using ZALVETIA.Machines.Slot.Config;
 
 namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot231.Config
