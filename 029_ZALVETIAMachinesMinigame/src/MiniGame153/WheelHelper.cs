@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using ZALVETIA.Machines.Slot.Actions;
+using ZALVETIA.Machines.Slot.SlotCommon.Slot106;
 using MinigameEngine.Infrastructure.Interface;
 using Evtero.Actions;
 using Evtero.Actions.Interval;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 using ZALVETIA.Machines.Slot.Actions;
+using ZALVETIA.Machines.Slot.SlotCommon.Slot106;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot166;
 using Evtero;
 using Evtero.Actions;
