@@ -44,6 +44,7 @@ namespace Machines.Tests
             [58] = typeof(Slot58Builder),
             [73] = typeof(Slot73Builder),
             [91] = typeof(Slot91Builder),
+            [123] = typeof(Slot123Builder),
             [124] = typeof(Slot124Builder),
             [240] = typeof(Slot240Builder),
         };
