@@ -51,6 +51,7 @@ namespace ZALVETIA.Machines.Slot.BootstrapperModules
             builder.RegisterType<Slot112Builder>().ExternallyOwned();
             builder.RegisterType<Slot114Builder>().ExternallyOwned();
             builder.RegisterType<Slot118Builder>().ExternallyOwned();
+            builder.RegisterType<Slot121Builder>().ExternallyOwned();
             builder.RegisterType<Slot124Builder>().ExternallyOwned();
             builder.RegisterType<Slot125Builder>().ExternallyOwned();
             builder.RegisterType<Slot126Builder>().ExternallyOwned();
