@@ -9,6 +9,10 @@ using Slots.Common;
 using Slots.Common.Analytics.EventStreaming;
 using Slots.Common.FeatureChecker;
 using Slots.Common.Screen;
+using Slots.Common.Scene.Components;
+using ZALVETIA.Common.Managers;
+using ZALVETIA.Common.Model.Plugins;
+using ZALVETIA.Common.UserInterface.Overlay;
 using ZALVETIA.Common.Analytics.ANRs.Settings;
 using Slots.Common.Config;
 using Slots.Common.Events;
@@ -88,6 +92,17 @@ namespace ZALVETIA.Common.Bootstrapper
         protected virtual void RegisterPlatformServices(ContainerBuilder builder, Game game)
         {
             builder.RegisterInstance(game).As<Game>().AsSelf().ExternallyOwned();
+            if (game is SlotsGame slotsGame)
+            {
+                // The lobby's screens and the machines take the game as a slots game.
+                builder.RegisterInstance(slotsGame).ExternallyOwned();
+            }
+            // The lobby's services that stand: the screens' components, the global loading overlay,
+            // the machines of the games info, the pushes' cool-down.
+            builder.RegisterType<ComponentManager>().As<IComponentManager>().SingleInstance();
+            builder.RegisterType<LoadingOverlayController>().As<ILoadingOverlayController>().SingleInstance();
+            builder.RegisterType<PluginsManager>().As<IPluginsManager>().SingleInstance();
+            builder.RegisterType<PushCoolDown>().SingleInstance();
             builder.RegisterType<RootEventAggregator>().SingleInstance();
             builder.RegisterType<EventAggregator>().As<IEventAggregator>().SingleInstance();
             builder.RegisterType<GameThreadDispatcher>().As<IDispatcher>().SingleInstance();

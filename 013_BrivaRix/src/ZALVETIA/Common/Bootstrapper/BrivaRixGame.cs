@@ -1,5 +1,6 @@
 using Evtero;
 using Evtero.Platform;
+using Slots.Common;
 using ZALVETIA.Common.Utils;
 
 namespace ZALVETIA.Common.Bootstrapper
@@ -9,7 +10,7 @@ namespace ZALVETIA.Common.Bootstrapper
     /// container (before the game's other listeners hear it is initialized); when the game exits,
     /// the container goes with it.
     /// </summary>
-    public class BrivaRixGame : GameV3
+    public class BrivaRixGame : SlotsGame
     {
         private readonly BootstrapperBase _bootstrapper;
 
