@@ -126,6 +126,8 @@ namespace Machines.Tests
                 ["slot/scene.object"] = "node icons_holder 500x300",
                 ["slot/frame_lines.polyline"] = Lines(20),
                 ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win")),
+                // The wild activator's objects (a win line's wild plays its animation in them).
+                ["slot/wild.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"control icon_{icon} wild0 wild1 wild2 cycle")),
                 ["Footer/sceneFooter.object"] = "text win_text\ntext total_bet_text\ntext freespins_text\ncontrol win_holder\ncontrol freespin_holder\n"
                     + "control collectibles_holder\ncontrol upgrade_btn_info_tooltip_holder\nbutton spin_button\nbutton stop_button\n"
                     + "button increase_button\nbutton decrease_button",
