@@ -86,9 +86,8 @@ namespace ZALVETIA.Machines
         }
 
         /// <summary>
-        /// Returns null when the key is absent. Types without a case, including anything for the
-        /// bonus section, throw ArgumentOutOfRangeException; bonus values are read through
-        /// BonusConfiguration.
+        /// Returns null when the key is absent. Types without a case throw ArgumentOutOfRangeException;
+        /// the bonus section's values are also read through BonusConfiguration.
         /// </summary>
         public string GetValue(ConfigurationSectionType type, string key)
         {
@@ -96,6 +95,14 @@ namespace ZALVETIA.Machines
             switch (type)
             {
                 case ConfigurationSectionType.MachineMap:
+                // The older video slot reads the machine's settings under the names of its sections.
+                case ConfigurationSectionType.Glb:
+                case ConfigurationSectionType.BaseConfiguration:
+                case ConfigurationSectionType.Machine:
+                case ConfigurationSectionType.Scene:
+                case ConfigurationSectionType.Slot:
+                case ConfigurationSectionType.VideoSlots:
+                case ConfigurationSectionType.video:
                     {
                         m_machineMap.TryGetValue(key, out keyNum);
                         break;
@@ -113,6 +120,11 @@ namespace ZALVETIA.Machines
                 case ConfigurationSectionType.PaytableMap:
                     {
                         m_paytableMap.TryGetValue(key, out keyNum);
+                        break;
+                    }
+                case ConfigurationSectionType.Bonus:
+                    {
+                        m_bonusConfiguration.TryGetValue(key, out keyNum);
                         break;
                     }
                 default: throw new System.ArgumentOutOfRangeException("type");

@@ -874,11 +874,19 @@ namespace ReelsEngine.V2ToV3Migration
             var node = gameComponent as ContainerNode;
             var abstractNode = child as AbstractNode;
 
-            // The case where both are V3. A V3 child under a V2 parent, or under a
-            // SceneObject2Node, fits none of these cases and throws.
+            // The case where both are V3. A V3 child under a SceneObject2Node fits none of these
+            // cases and throws.
             if (node != null && abstractNode != null)
             {
                 node.RemoveChild(abstractNode, mode);
+                return;
+            }
+
+            // A V3 child under a V2 parent is taken out with the adapter that holds it.
+            var holder = @object1?.Children.OfType<SceneObject2Node>().FirstOrDefault(a => a.Node == abstractNode);
+            if (holder != null)
+            {
+                @object1.RemoveChild(holder, mode);
                 return;
             }
             // The message names 'AddContent', not RemoveChild.
@@ -980,6 +988,13 @@ namespace ReelsEngine.V2ToV3Migration
             if (adapter != null && node3 != null)
             {
                 adapter.Node.AddChild(node3);
+                return;
+            }
+
+            // A V3 child under a V2 parent goes in through an adapter that holds it.
+            if (@object1 != null && abstractNode != null)
+            {
+                @object1.AddChild(new SceneObject2Node(@object1.Game, abstractNode));
                 return;
             }
             throw new ArgumentException($"Can not cast.{ gameComponent } in 'AddChild' { (gameComponent == null ? " Component is null" : string.Empty) }");

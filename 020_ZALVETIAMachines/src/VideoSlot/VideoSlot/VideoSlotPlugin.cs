@@ -240,6 +240,9 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 			_uiFactory = uiFactory;
 
 			m_freeSpinsDescrReusable = new FreeSpinsDescr();
+			// The slot reads its V1 scenes and its JSON configs through these.
+			SceneV1Support.AddSupport(game);
+			ContentTypeReaderManager.DefaultManager.AddReader(new JObjectReader());
 		}
 
 		/// <summary>
