@@ -183,6 +183,8 @@ namespace Machines.Tests
 
                 var result = game.ResponseWrapper.SpinResult;
                 Assert.Equal(GameServer.StartingBalance - bet + result.winAmount, server.Balance);
+                // The reels stop on the server's view, read row by row (viewReels[row][reel]): its first row.
+                Assert.Equal(result.viewReels[0], Enumerable.Range(0, grid.SlotColumns).Select(reel => game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, 0)).ToList());
                 // The footer shows the spin's win (the machines' long and super symbols redraw the server's view, so the
                 // reels are not compared cell by cell).
                 Assert.Equal(result.winAmount.ToString("N0"), game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text);
