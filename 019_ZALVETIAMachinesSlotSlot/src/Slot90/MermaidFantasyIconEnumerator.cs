@@ -5,6 +5,7 @@ using ReelsEngine;
 using ReelsEngine.Systems;
 
 using ZALVETIA.Machines.Shared;
+using ZALVETIA.Machines.Core.Icons;
 using ZALVETIA.Machines.Slot.LongIcons;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot90
