@@ -163,7 +163,7 @@ namespace Slots.Common
         {
             foreach (var sound in _sounds.Values)
             {
-                sound.Stop();
+                sound?.Stop();
             }
             foreach (var song in _songs.Keys.Where(song => song != name).ToList())
             {
@@ -182,11 +182,11 @@ namespace Slots.Common
             {
                 if (pause)
                 {
-                    player.Pause();
+                    player?.Pause();
                 }
                 else
                 {
-                    player.Resume();
+                    player?.Resume();
                 }
             }
         }
@@ -201,6 +201,7 @@ namespace Slots.Common
             _sounds.Clear();
         }
 
+        /// <summary>The named effect's player, kept once made; null (kept as well) when the game has no such sound.</summary>
         private SoundPlayer GetSound(string name)
         {
             if (!_sounds.TryGetValue(name, out var player))

@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using Evtero;
+using Evtero.Media;
+using Evtero.Scene.V3;
+using Newtonsoft.Json.Linq;
+using Slots.Common;
+using Slots.Common.Machines;
+using Slots.Common.Plugin;
+using Slots.Common.Screen;
+using StandIns;
+using ZALVETIA.Machines.VideoSlot.VideoSlot;
+
+namespace Machines.Tests
+{
+    /// <summary>
+    /// The older video slot: nothing in the program creates its plug-in, so the test creates it as the plugin screen's
+    /// host would (the game, the game server's service, the player's settings and session, the game thread's
+    /// dispatcher, the program's control factory).
+    /// </summary>
+    public class VideoSlotPluginTests
+    {
+        private const int Machine = 1;
+
+        [Fact]
+        public async Task A_video_slot_starts_spins_against_the_game_server_and_shows_its_win()
+        {
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            await using var server = await GameServer.StartAsync(0, Machine);
+            var lines = server.Configuration(Machine).Lines.Count;
+            // The video slot draws an icon a pay table item, by the icon's id from 0: the stand-in's pay table starts there.
+            server.Configuration(Machine).Prizes[0] = new int[5];
+            host.WritePackage("game", new Dictionary<string, string>());
+            // The reels engine's configs: the default one in the games' common package, the machine's strips in its own.
+            host.WritePackage("game_common", new Dictionary<string, string> { ["slot/nre/default_config.json"] = "{}" });
+            host.WritePackage($"game{Machine}_common", new Dictionary<string, string>
+            {
+                ["slot/game_config.json"] = new JObject { ["staticConfig"] = new JObject
+                {
+                    ["reels"] = JArray.FromObject(server.Configuration(Machine).Reels), ["reelsHeight"] = new JArray(3, 3, 3, 3, 3)
+                }, ["stopConfig"] = new JObject() }.ToString()
+            });
+            host.WritePackage(Machine, new Dictionary<string, string>
+            {
+                ["loading/scene.object"] = "",
+                ["Footer/sceneFooter.object"] = "text win_text\ntext total_bet_text\ntext freespins_text\ncontrol win_holder\ncontrol freespin_holder\n"
+                    + "control collectibles_holder\ncontrol upgrade_btn_info_tooltip_holder\nbutton spin_button\nbutton stop_button\n"
+                    + "button increase_button\nbutton decrease_button",
+                // The V1 scene: its background first, the container, a placeholder a cell (slot{row}{reel}) and a button a line.
+                ["slot/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {"
+                    + "\"bg.sprite\": {\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {\"w\": 800, \"h\": 600}}, "
+                    + "\"container\": {\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {\"w\": 1024, \"h\": 768}}, "
+                    + string.Join(", ", Enumerable.Range(1, 3).SelectMany(row => Enumerable.Range(1, 5).Select(reel =>
+                        $"\"slot{row}{reel}.placeholder\": {{\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {{\"w\": 100, \"h\": 100}}, "
+                        + $"\"position\": {{\"x\": {reel * 100}, \"y\": {row * 100}}}}}")))
+                    + string.Concat(Enumerable.Range(1, lines).Select(line =>
+                        $", \"linebtn{line}.button\": {{\"type\": \"button\", \"parent\": \"root\", \"size\": {{\"w\": 20, \"h\": 20}}}}"))
+                    + "}}",
+                ["slot/slot.json"] = "{\"lineWidth\": 6}",
+                ["slot/icons.json"] = "{\"offsets\": []}",
+                // The lines as the plug-in draws them, straight across the reels.
+                ["slot/calculated_lines.json"] = "{\"lines\": [" + string.Join(", ", Enumerable.Range(1, lines).Select(line =>
+                    $"{{\"number\": {line}, \"color\": \"ffffffff\", \"refractions\": [{{\"x\": 100, \"y\": {line * 10}}}, {{\"x\": 600, \"y\": {line * 10}}}]}}")) + "]}",
+            });
+
+            // What the app has done before a machine opens: a frame drawn.
+            host.Game.Render();
+            var services = new Host();
+            var plugin = new VideoSlotPlugin(host.Game, Machine, new GameService(server.Url, () => new HttpClient()),
+                new Slots.Common.DeviceInfo.UserSettings(new Settings()), new GameSession { SessionInfo = new SessionInfo() }, services,
+                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{Machine}")));
+            var reported = new List<double>();
+            plugin.PointsChanged += (s, e) => reported.Add(e.Count);
+            // The host shows a big win's popup itself.
+            var bigWins = new List<ZALVETIA.Machines.ExtraWinType>();
+            plugin.ExtraWinGained += (type, levels) => bigWins.Add(type);
+            var events = new EventAggregator();
+            plugin.CreateLoadingScreen();
+            var created = plugin.CreateAsync(new ContainerNode(host.Game), new Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true },
+                CancellationToken.None, host.Requests, null, events);
+            host.RunUntil(() => created.IsCompleted, "the plug-in is made");
+            await created;
+            host.OnGameThread(plugin.Start);
+            var bet = plugin.Footer.TotalBet;
+            Assert.True(bet > 0);
+
+            // A test build's cheat asks the server for a line win on the next spin.
+            events.SendMessage(new ZALVETIA.Machines.Slot.Events.SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line));
+            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            // The plug-in reports the bet taken as the spin starts, then the win once the reels stop.
+            host.RunUntil(() => reported.Count == 2, "the reels stop after a spin");
+            var won = server.Balance - GameServer.StartingBalance + bet;
+            Assert.True(won > 0);
+            Assert.Equal(new[] { -bet, (double)won }, reported);
+            Assert.Equal(won.ToString("N0"), plugin.Footer.SlotFooter.WinText.TextRenderer.Text);
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
+        /// <summary>The game thread's dispatcher (the test runs the game thread).</summary>
+        private sealed class Host : IDispatcher
+        {
+            public Task ToGameThreadAsync(Action action)
+            {
+                action();
+                return Task.CompletedTask;
+            }
+        }
+
+        private sealed class Settings : Slots.Common.DeviceInfo.IKeyValueStorage
+        {
+            private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+
+            public bool Contains(string key) => _values.ContainsKey(key);
+
+            public void Put<T>(string key, T value) => _values[key] = value;
+
+            public T Get<T>(string key, T defaultValue) => _values.TryGetValue(key, out var value) ? (T)value : defaultValue;
+        }
+    }
+}
