@@ -23,6 +23,10 @@ using Slots.Common.Network.ApiRequests;
 using Slots.Common.Plugin;
 using StandIns;
 
+// The games share the engine's default reader managers and the machines' static configs (reels engine config,
+// lines), as the device runs one game at a time: one test at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Machines.Tests
 {
     /// <summary>
