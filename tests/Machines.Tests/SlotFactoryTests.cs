@@ -111,6 +111,14 @@ namespace Machines.Tests
         {
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, 4);
+            // Plain spins only: a random win's popup or free spins would hold the series (not what this checks).
+            var configuration = server.Configuration(4);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            foreach (var icon in configuration.Prizes.Keys.ToList())
+            {
+                configuration.Prizes[icon] = new int[5];
+            }
+
             var aggregator = new EventAggregator();
             var game = await StartAsync(host, server, 4, typeof(Slot4Builder), aggregator);
             var spins = 0;
