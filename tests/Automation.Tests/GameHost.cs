@@ -10,6 +10,10 @@ using Evtero.Platform.Null;
 using HttpServer.Response;
 using Newtonsoft.Json;
 
+// Each game registers its scene readers in the engine's shared default reader managers, which two games made
+// at once break: one test at a time, as the device runs one game.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Automation.Tests
 {
     /// <summary>

@@ -9,6 +9,10 @@ using Slots.Common.Machines;
 using ZALVETIA.Common.Model.Plugins;
 using ZALVETIA.Common.UserInterface.Plugin;
 
+// Each game registers its scene readers in the engine's shared default reader managers, which two games made
+// at once break: one test at a time, as the device runs one game.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Lobby.Tests
 {
     public class LobbyTests
