@@ -83,6 +83,9 @@ namespace ZALVETIA.Machines.Slot.EnvironmentComponents
 
         public Size TopPanelSize => _context.TopPanelSize;
 
+        /// <summary>Sends a scatter (mini game) pick to the game server.</summary>
+        public ScatterGameRequestAsync DoScatterRequestAsync => _context.DoScatterRequestAsync;
+
         public IDispatcher Dispatcher { get; }
 
         public IUiControlFactory UiFactory { get; }

@@ -1,0 +1,18 @@
+using ReelsEngine.BaseGame.ReelNetAPI;
+
+namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
+{
+    /// <summary>What a bonus brought: the scatter pick it ended on and its progressive prize.</summary>
+    public class SlotBonusResult
+    {
+        public ScatterInfo ScatterInfo { get; set; }
+
+        public double ProgressivePrize { get; set; }
+    }
+
+    /// <summary>What a progress panel's update found: whether the panel filled and its bonus is due.</summary>
+    public class ProgressResult
+    {
+        public bool IsBonus { get; set; }
+    }
+}
