@@ -1,8 +1,11 @@
+using ZALVETIA.Machines.Slot.Wheel;
+using ZALVETIA.Machines.Slot.Wheel.SectorContent;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Minigame.Minigame.Minigame222;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
+using ZALVETIA.Machines.Slot;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot222;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot222.Config;
 using MinigameEngine.Core.Messaging;

@@ -1,5 +1,9 @@
 namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame190
 {
+    using ZALVETIA.Machines.Shared.Slot.Wheel;
+    using ZALVETIA.Machines.Slot.Wheel;
+    using ZALVETIA.Machines.Slot.Wheel.SectorContent;
+    using ZALVETIA.Machines.Slot.Wheel.WheelStates.Builder;
     using System.Collections.Generic;
     using System.Linq;
     using ZALVETIA.Machines.Slot.SlotCommon.Slot190;

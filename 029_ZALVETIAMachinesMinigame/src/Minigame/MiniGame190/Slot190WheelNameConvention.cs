@@ -1,5 +1,6 @@
 namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame190
 {
+    using ZALVETIA.Machines.Slot.Wheel;
 
     /// <summary>
     /// Соглашение по именам нейминга объектов для колеса бонусов джекпота.

@@ -1,3 +1,5 @@
+using ZALVETIA.Machines.Slot.Wheel;
+using ZALVETIA.Machines.Slot.Wheel.SectorContent;
 using System;
 using System.Collections.Generic;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot222;

@@ -1,5 +1,6 @@
 namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot222
 {
+    using ZALVETIA.Machines.Slot.Wheel.SectorContent;
     using System;
     using System.Threading.Tasks;
     using Minigames.Common;

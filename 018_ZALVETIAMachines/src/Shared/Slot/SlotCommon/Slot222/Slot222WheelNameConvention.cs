@@ -1,5 +1,6 @@
 
 namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot222 {
+    using ZALVETIA.Machines.Slot.Wheel;
     public class Slot222WheelNameConvention : IWheelNameConvention {
         private readonly int _index;
 

@@ -1,5 +1,8 @@
 namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot222
 {
+    using ZALVETIA.Machines.Slot.Wheel;
+    using ZALVETIA.Machines.Slot.Wheel.WheelStates;
+    using ZALVETIA.Machines.Slot.Wheel.WheelStates.Builder;
     using System.Collections.Generic;
     using Evtero.Utils;
     using static Evtero.Utils.Tweeners;

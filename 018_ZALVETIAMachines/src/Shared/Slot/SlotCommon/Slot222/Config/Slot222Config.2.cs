@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot218;
 
 namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot222.Config
 {
