@@ -51,7 +51,7 @@ namespace Lobby.Tests
         /// scenes with the nodes the icons look up, in the folders their scene resources name; the
         /// game's packaged icons are those of the machines named.
         /// </summary>
-        private sealed class PackagedScenes : IContentBuilder, IDispatcher
+        internal class PackagedScenes : IContentBuilder, IDispatcher
         {
             private readonly Game _game;
             private readonly int[] _packaged;
@@ -63,7 +63,7 @@ namespace Lobby.Tests
                 _packaged = packaged;
             }
 
-            private AbstractNode Scene(string name)
+            protected virtual AbstractNode Scene(string name)
             {
                 if (name == "Lobby/GameIcons/Normal/icon.object" || _packaged.Any(id => name == $"Lobby/GameIcons/Normal/icon{id}.object"))
                 {

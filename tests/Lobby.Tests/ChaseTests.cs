@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using Autofac;
+using ContentSystem;
+using Evtero;
+using Evtero.Platform.Null;
+using Evtero.Scene.V3;
+using Evtero.Scene.V3.Widgets;
+using Evtero.Storage;
+using Slots.Common;
+using Slots.Common.API.Model.Challenges;
+using Slots.Common.FeatureChecker;
+using Slots.Common.Scene.Components;
+using Slots.Common.Screen;
+using Slots.Common.Timer;
+using Xunit;
+using ZALVETIA.Common.Model.Challenges;
+using ZALVETIA.Common.UI.UserInterface.Challenges.AutumnChase;
+using ZALVETIA.Common.UI.UserInterface.Challenges.Chase.Factory;
+using ZALVETIA.Common.UI.UserInterface.CollectiblesCommon;
+using ZALVETIA.Common.UserInterface.Overlay;
+using static Lobby.Tests.BlankScene;
+
+namespace Lobby.Tests
+{
+    public class ChaseTests
+    {
+        /// <summary>
+        /// The autumn chase popup's and its info tooltip's blank placeholder scenes.
+        /// </summary>
+        private sealed class ChaseScenes : GameIconTests.PackagedScenes
+        {
+            private readonly Game _game;
+
+            public ChaseScenes(Game game) : base(game)
+            {
+                _game = game;
+            }
+
+            protected override AbstractNode Scene(string name)
+            {
+                switch (name)
+                {
+                    case "AutumnChase/AutumnChasePopup/sceneMain.object":
+                        return Node(new ContainerNode(_game), "root",
+                            Node(new ControlNode(_game), "rootStm",
+                                Node(new ContainerNode(_game), "topPanelHolder"),
+                                Node(new ContainerNode(_game), "tooltipsPlaceholder"),
+                                WithStates(Node(new ControlNode(_game), "progressStates",
+                                    Node(new ProgressBarNode(_game), "progressBar"),
+                                    Node(new BitmapTextNode(_game, null), "progressValueTxt"),
+                                    Node(new BitmapTextNode(_game, null), "totalValueTxt")), "progress", "complete"),
+                                Node(new BitmapTextNode(_game, null), "timerTxt"),
+                                Node(new ButtonNode(_game), "closeBtn"),
+                                Node(new ButtonNode(_game), "info")));
+                    case "AutumnChase/AutumnChasePopup/infoTooltip.object":
+                        return Node(new ContainerNode(_game), "root",
+                            WithStates(Node(new ControlNode(_game), "tooltipAnimStates",
+                                Node(new BitmapTextNode(_game, null), "dailyMissionsCompleteTxt0"),
+                                Node(new BitmapTextNode(_game, null), "explorerMissionsCompleteTxt0"),
+                                Node(new BitmapTextNode(_game, null), "powerMissionsCompleteTxt0"),
+                                Node(new BitmapTextNode(_game, null), "masterMissionsCompleteTxt0")), "hideInfo", "showInfo"));
+                }
+                return null;
+            }
+        }
+
+        /// <summary>The running chase, as the program's availability provider would report it.</summary>
+        private sealed class RunningChase : IChaseAvailabilityProvider
+        {
+            public ChaseType Current = ChaseType.Autumn;
+
+            public event Action ChasePrepared;
+
+            public ChaseType GetCurrentChase() => Current;
+
+            public ChaseType GetFinishedChase() => ChaseType.None;
+
+            public bool ChaseWithProgress() => true;
+
+            public bool ShowInboxChallenge() => false;
+
+            public bool ChaseReady() => true;
+
+            public Task<bool> ChaseSummaryReady() => Task.FromResult(false);
+        }
+
+        private sealed class NoFeatures : IFeaturesChecker, IResourceManager
+        {
+            public event Action OnFeaturesStatusUpdated;
+
+            public bool IsEnabled(FeatureType feature) => false;
+        }
+
+        [Fact]
+        public async Task TheRunningChasesPopupOpensThroughTheContainersChaseFactory()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var folder = Path.Combine(Path.GetTempPath(), "lobby-chase-" + Guid.NewGuid());
+            Directory.CreateDirectory(Path.Combine(folder, "AutumnChase", "AutumnChasePopup"));
+            var scenes = new ChaseScenes(game);
+            using var storage = new FileStorage(folder);
+            using var content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(scenes).Build(storage), null));
+            var chase = new RunningChase();
+            var features = new NoFeatures();
+
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<ChallengeChaseModule>();
+            builder.RegisterInstance(game).As<SlotsGame>().As<Game>();
+            builder.RegisterInstance(scenes).As<IDispatcher>();
+            builder.RegisterType<EventAggregator>().As<IEventAggregator>().SingleInstance();
+            builder.RegisterType<ComponentManager>().As<IComponentManager>().SingleInstance();
+            builder.RegisterType<LoadingOverlayController>().As<ILoadingOverlayController>().SingleInstance();
+            builder.RegisterInstance(new UiControlFactory(content)).As<IUiControlFactory>();
+            builder.RegisterInstance(chase).As<IChaseAvailabilityProvider>();
+            builder.RegisterInstance(features).As<IFeaturesChecker>().As<IResourceManager>();
+            // The indicators' image manager and the albums' badges: no popup asks for them.
+            builder.Register<IChallengesImageManager>(c => throw new InvalidOperationException());
+            builder.Register<IAlbumSpecialItemBadgeFactory>(c => throw new InvalidOperationException());
+            using var container = builder.Build();
+
+            var factory = container.Resolve<IChallengeChaseScreenFactory>();
+            var popup = Assert.IsType<AutumnChasePopup>(await factory.CreateChasePopupAsync());
+
+            var best = new ChallengeMission { Value = 400 };
+            best.UpdateProgress(150);
+            var challenge = new ChallengeInfo { Mission = { best, new ChallengeMission { Value = 100 } },
+                ScoresData = new List<ChallengeScoresData> { new ChallengeScoresData { Type = ChallengeType.Power, Score = 1200 } } };
+            popup.InitializeData(challenge, new CountdownWrapper(), null, null, 0, false);
+            popup.Open();
+
+            Assert.True(popup.IsOpened);
+            Assert.Equal("150", popup.SceneObject.FindById<BitmapTextNode>("progressValueTxt").TextRenderer.Text);
+            Assert.Equal("400", popup.SceneObject.FindById<BitmapTextNode>("totalValueTxt").TextRenderer.Text);
+
+            // The info button shows the chase's scores in the tooltip the container's controller builds.
+            popup.SceneObject.FindById<ButtonNode>("info").DoClick();
+            var tooltip = Assert.IsType<AutumnChaseTooltipUiControl>(Assert.Single(popup.SceneObject.FindById<ContainerNode>("tooltipsPlaceholder").Children));
+            Assert.Equal("1,200", tooltip.SceneObject.FindById<BitmapTextNode>("powerMissionsCompleteTxt0").TextRenderer.Text);
+
+            // Another chase running: the same factory builds that chase's screens.
+            chase.Current = ChaseType.None;
+            Assert.Null(await factory.CreateLobbyButtonAsync());
+            popup.Dispose();
+            Directory.Delete(folder, true);
+        }
+    }
+}
