@@ -75,6 +75,24 @@ namespace ZALVETIA.Machines.Shared
             }
         }
 
+        /// <summary>The sound player in a part (of either scene version): the part itself or the first one below it; null when none.</summary>
+        public static GameComponent GetSound(GameComponent part)
+        {
+            if (part == null || SoundPlayerWrapperBuilder.IsValideComponent(part))
+            {
+                return part;
+            }
+            foreach (var child in part.GetChildren())
+            {
+                var sound = GetSound(child);
+                if (sound != null)
+                {
+                    return sound;
+                }
+            }
+            return null;
+        }
+
         /// <summary>The sound player of a sound object (of either scene version), or null when it holds none.</summary>
         public static ISoundPlayerWrapper GetSoundWrapper(GameComponent sound)
         {

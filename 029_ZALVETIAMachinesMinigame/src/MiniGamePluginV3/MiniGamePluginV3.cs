@@ -97,6 +97,9 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
         /// <summary>The lines the slot played when the bonus opened (the finish formula's bet is the line bet times these).</summary>
         protected int InitialLines => _startParams.LinesCount;
 
+        /// <summary>The id of the bonus the game was started on (the start request's bonus id).</summary>
+        protected int ProgressBonusId => _startParams.StartRound;
+
         /// <summary>The free spins the bonus won (none until a game sets them).</summary>
         protected int FreeSpinsCount { get; set; }
 

@@ -6,6 +6,7 @@ using System.Linq;
 using ZALVETIA.Machines.Minigame.Minigame.Minigame222;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 using ZALVETIA.Machines.Slot;
+using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot218;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot222;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot222.Config;
 using MinigameEngine.Core.Messaging;
@@ -21,6 +22,7 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Components;
 using Evtero.Ext;
+using Evtero.Utils;
 using Evtero.Scene.V3;
 namespace ZALVETIA.Machines.Minigame.Minigame222
 {
@@ -327,7 +329,7 @@ namespace ZALVETIA.Machines.Minigame.Minigame222
     private AbstractIntervalAction UpdateTopPanel(bool needToPlaySound = false)
     {
       // A zero multiplier is treated as 1 so the division above is defined.
-      int num = _bonusResponse.multiplayer != 0 ? _bonusResponse.multiplayer : 1;
+      int num = _bonusResponse.multiplayer != 0 ? (int)_bonusResponse.multiplayer : 1;
       // Once finished, the amount already includes the multiplier, so the panel shows the base win
       // beside it. For example, amount 300 with multiplier 3 shows 300 / 3 = 100 and x3.
       double winAmount = BonusGameState == BonusState.Finished ? _bonusResponse.amount / num : _bonusResponse.amount;

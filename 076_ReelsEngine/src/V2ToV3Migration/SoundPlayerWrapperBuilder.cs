@@ -17,7 +17,7 @@ namespace ReelsEngine.V2ToV3Migration
 			return component is SoundPlayerSceneObject || component is SoundPlayerNode;
 		}
 
-		public static ISoundPlayerWrapper ToSoundWrapper(GameComponent component)
+		public static ISoundPlayerWrapper ToSoundWrapper(this GameComponent component)
 		{
 			if (component is SoundPlayerSceneObject sceneObject)
 				return new SoundPlayerWrapper(component, sceneObject.Player, sceneObject.Play, sceneObject.Stop,

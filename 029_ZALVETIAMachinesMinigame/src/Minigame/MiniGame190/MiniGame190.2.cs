@@ -9,6 +9,7 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame190
     using MiniGamePluginV3;
     using Evtero.Components;
     using Evtero.Ext;
+    using Evtero.Utils;
     using ReelsEngine.V2ToV3Migration;
     using Slots.Common;
     using Slots.Common.API.Model.Machine;

@@ -4,6 +4,7 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame190
     using Evtero.Actions;
     using Evtero.Actions.Interval;
     using Evtero.Ext;
+    using Evtero.Utils;
     using Evtero.Scene.V3;
 
     /// <summary>

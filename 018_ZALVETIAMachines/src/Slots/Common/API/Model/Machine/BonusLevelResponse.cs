@@ -46,6 +46,12 @@ namespace Slots.Common.API.Model.Machine
             return Enum.TryParse(bonusState, out state) ? state : default(ZALVETIA.Machines.BonusState);
         }
 
+        /// <summary>The bonus's last answer: the server has finished it.</summary>
+        public bool IsLast()
+        {
+            return GetBonusState() == ZALVETIA.Machines.BonusState.Finished;
+        }
+
         public T GetAdditionalValue<T>(string key)
         {
             return GetAdditionalValue(key, default(T));
