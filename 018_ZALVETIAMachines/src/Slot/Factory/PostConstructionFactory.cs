@@ -17,6 +17,11 @@ namespace ZALVETIA.Machines.Slot.Factory
     /// <summary>Makes an object and runs its post construction before handing it out.</summary>
     public static class PostConstructionFactory
     {
+        public static T Create<T>() where T : IPostConstructable, new()
+        {
+            return Create(() => new T());
+        }
+
         public static T Create<T>(Func<T> create) where T : IPostConstructable
         {
             var result = create();

@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using System.Linq;
 using ContentSystem;
 using ReelsEngine;
 using ReelsEngine.BaseGame.ReelNetAPI;
@@ -19,16 +18,16 @@ namespace ZALVETIA.Machines.Slot.MultiEngine
     {
         public MultiEngineMachineEnvironment(LoadContext context, ResponseConverter respConverter, IDispatcher dispatcher,
             IUiControlFactory uiFactory, SpinFacade spinFacade, IMachineServiceFacade serviceFacade,
-            SlotUiControlFactory slotUiControlFactory, IContentProvider contentProvider, MultiSlotParams multiSlotParams)
+            SlotUiControlFactory slotUiControlFactory, IContentProvider contentProvider, MultiEngineSlotParams multiSlotParams)
             : base(context, respConverter, dispatcher, uiFactory, spinFacade, serviceFacade, slotUiControlFactory, contentProvider)
         {
             MultiSlotParams = multiSlotParams;
-            MultiReelsConfigs = new ReadOnlyCollection<IReelsConfig>(multiSlotParams.MultiReelConfigs.ToList());
         }
 
-        public MultiSlotParams MultiSlotParams { get; }
+        public MultiEngineSlotParams MultiSlotParams { get; }
 
-        public ReadOnlyCollection<IReelsConfig> MultiReelsConfigs { get; }
+        /// <summary>Each engine's reels config, once the slot's reels config is made.</summary>
+        public ReadOnlyCollection<IReelsConfig> MultiReelsConfigs => MultiSlotParams.MultiReelConfigs.AsReadOnly();
 
         public int EnginesCount => MultiSlotParams.Params.Count;
     }

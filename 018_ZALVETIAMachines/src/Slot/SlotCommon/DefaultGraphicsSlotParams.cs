@@ -71,11 +71,11 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             set => _resourceConvention = value;
         }
 
-        public SceneVersion SceneVersion { get; set; } = SceneVersion.V3;
+        public virtual SceneVersion SceneVersion { get; set; } = SceneVersion.V3;
 
         public FooterType FooterType { get; set; } = FooterType.Simple;
 
-        public GameOrientation InitialSlotOrientation { get; set; } = GameOrientation.Default;
+        public virtual GameOrientation InitialSlotOrientation { get; set; } = GameOrientation.Default;
 
         public bool ShowFooterInMiniGame { get; set; }
 
@@ -138,7 +138,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             }
         }
 
-        private static Vector2D PositionOf(GameComponent node)
+        protected static Vector2D PositionOf(GameComponent node)
         {
             switch (node)
             {
