@@ -25,7 +25,8 @@ namespace Machines.Tests
             var root = new SceneObject(game) { Id = "root" };
             foreach (var line in new StreamReader(context.Stream).ReadToEnd().Split('\n').Select(l => l.Trim().Split(' ')).Where(l => l.Length >= 2))
             {
-                var node = line[0] == "button" ? new Button(game) : line[0] == "text" ? new BitmapTextSceneObject(game, null) : new SceneObject(game);
+                // "control root ...": the scene's root itself.
+                var node = line[1] == root.Id ? root : line[0] == "button" ? new Button(game) : line[0] == "text" ? new BitmapTextSceneObject(game, null) : new SceneObject(game);
                 node.Id = line[1];
                 if (line.Length > 2 && line[0] == "node")
                 {
@@ -48,7 +49,10 @@ namespace Machines.Tests
                     node.StateMachine = states;
                     states.Start();
                 }
-                root.AddChild(node);
+                if (node != root)
+                {
+                    root.AddChild(node);
+                }
             }
             return root;
         }

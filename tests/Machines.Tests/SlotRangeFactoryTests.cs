@@ -41,12 +41,20 @@ namespace Machines.Tests
             [4] = typeof(Slot4Builder),
             [45] = typeof(Slot45Builder),
             [51] = typeof(Slot51Builder),
+            [53] = typeof(Slot53Builder),
             [58] = typeof(Slot58Builder),
             [73] = typeof(Slot73Builder),
             [91] = typeof(Slot91Builder),
             [123] = typeof(Slot123Builder),
             [124] = typeof(Slot124Builder),
             [240] = typeof(Slot240Builder),
+        };
+
+        /// <summary>The files a machine loads beside those all the machines load, by machine.</summary>
+        private static readonly Dictionary<int, Dictionary<string, string>> OwnFiles = new Dictionary<int, Dictionary<string, string>>
+        {
+            // The magnifier that flies over the substituted icons (an older scene: its root's states).
+            [53] = new Dictionary<string, string> { ["slot/lupa.object"] = "control root default show hide" },
         };
 
         /// <summary>What the host hands the machines that it hosts, beside the game and the server.</summary>
@@ -118,7 +126,7 @@ namespace Machines.Tests
         {
             // The machine's reels engine config in its own common package (read from the game that opens it).
             host.WritePackage($"game{machine}_common", new Dictionary<string, string> { ["slot/game_config.json"] = "{}" });
-            host.WritePackage(machine, new Dictionary<string, string>
+            var files = new Dictionary<string, string>
             {
                 ["loading/scene.object"] = "",
                 ["slot/sounds.object"] = "",
@@ -131,7 +139,12 @@ namespace Machines.Tests
                 ["Footer/sceneFooter.object"] = "text win_text\ntext total_bet_text\ntext freespins_text\ncontrol win_holder\ncontrol freespin_holder\n"
                     + "control collectibles_holder\ncontrol upgrade_btn_info_tooltip_holder\nbutton spin_button\nbutton stop_button\n"
                     + "button increase_button\nbutton decrease_button",
-            });
+            };
+            foreach (var (file, text) in OwnFiles.GetValueOrDefault(machine) ?? new Dictionary<string, string>())
+            {
+                files[file] = text;
+            }
+            host.WritePackage(machine, files);
             await using var server = await GameServer.StartAsync(0, machine);
             var containerBuilder = new ContainerBuilder();
             containerBuilder.RegisterModule<CommonComponentsBuilderModule>();

@@ -31,7 +31,9 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         {
             return new DefaultGraphicsSlotParams
             {
-                SlotRows = 4
+                SlotRows = 4,
+                // Its layers are of the older scene form (its substitute wild flies in the animated icons' scene object).
+                SceneVersion = SceneVersion.V2
             };
         }
 
