@@ -1,11 +1,28 @@
+using Autofac;
+using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
+using ZALVETIA.Machines.Shared.Slot.MultiEngine;
+using ZALVETIA.Machines.Slot.EnvironmentComponents;
+using ZALVETIA.Machines.Slot.MultiEngine;
+using ZALVETIA.Machines.Slot.SlotCommon;
+
 namespace ZALVETIA.Machines.Shared.BootstrapperModules
 {
     /// <summary>
     /// The components of a machine with several reel engines, for the container-built builders: the game
-    /// state machine's set, whose reel engine, icon model and spin animations the machine's own module
-    /// registers in their multi-engine forms.
+    /// state machine's set with the multi-engine reel engines and icon models; the machine's parameters (a
+    /// multi-engine slot's, which the machine's module registers as its slot parameters) also as the engines'
+    /// parameters and their places on the view. The machine's own module registers what differs after this.
     /// </summary>
     public class MultiEngineComponentsBuilderModule : DynamicGameStateMachineBuilderModule
     {
+        protected override void Load(ContainerBuilder builder)
+        {
+            base.Load(builder);
+            builder.Register(c => (IMultiEngineSlotParams)c.Resolve<IGraphicsSlotParams>()).InstancePerLifetimeScope();
+            builder.Register(c => (IMultiEngineReelMapping)c.Resolve<IGraphicsSlotParams>()).InstancePerLifetimeScope();
+            builder.Register(c => new MultiEngineReelEngineComponent()).As<ReelEngineComponentBase>().InstancePerLifetimeScope();
+            builder.RegisterType<MultiEngineIconModelComponent>().As<DefaultIconModelComponent>().InstancePerLifetimeScope();
+            builder.RegisterType<MultiEngineDefaultReelEngineComponent>().InstancePerLifetimeScope();
+        }
     }
 }

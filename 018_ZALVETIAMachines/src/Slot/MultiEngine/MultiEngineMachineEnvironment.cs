@@ -30,5 +30,14 @@ namespace ZALVETIA.Machines.Slot.MultiEngine
         public ReadOnlyCollection<IReelsConfig> MultiReelsConfigs => MultiSlotParams.MultiReelConfigs.AsReadOnly();
 
         public int EnginesCount => MultiSlotParams.Params.Count;
+
+        /// <summary>The engines, once the multi-engine reel engine component made them.</summary>
+        public MultiReelEngines MultiReelEngines { get; set; }
+
+        /// <summary>Each engine's icon model, where the machine's icon model component made them.</summary>
+        public ReadOnlyCollection<IIconModel> MultiIconModels { get; set; }
+
+        /// <summary>Each engine's icon enumerator, where a component made them.</summary>
+        public ReadOnlyCollection<IIconEnumerator> MultiIconEnumerators { get; set; }
     }
 }

@@ -428,8 +428,12 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 
         protected virtual void CreateMachineEnviroment()
         {
-            _gameEnviroment = new MachineEnvironment(_loadContext, _respConverter, _dispatcher, _uiFactory,
-                SpinFacade, ServiceFacade, SlotUiControlFactory, _featureContentProvider);
+            // A slot of several reel engines gets the environment that holds them.
+            _gameEnviroment = _graphicsSlotParams is MultiEngine.MultiEngineSlotParams multiSlotParams
+                ? new MultiEngine.MultiEngineMachineEnvironment(_loadContext, _respConverter, _dispatcher, _uiFactory,
+                    SpinFacade, ServiceFacade, SlotUiControlFactory, _featureContentProvider, multiSlotParams)
+                : new MachineEnvironment(_loadContext, _respConverter, _dispatcher, _uiFactory,
+                    SpinFacade, ServiceFacade, SlotUiControlFactory, _featureContentProvider);
         }
 
         private void StartGame(StartGameResponse gameResp)

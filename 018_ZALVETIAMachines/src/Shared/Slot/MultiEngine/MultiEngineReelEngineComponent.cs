@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using ContentSystem.Scenes;
+using Evtero;
+using Evtero.Components;
+using Evtero.Scene.V2;
+using Evtero.Scene.V3;
+using ReelsEngine;
+using ReelsEngine.ReelsSceneObjects;
+using ReelsEngine.V2ToV3Migration;
+using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
+using ZALVETIA.Machines.Slot.MultiEngine;
+using ZALVETIA.Machines.Slot.SlotCommon;
+
+namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
+{
+    /// <summary>
+    /// The reel engines of a multi-engine slot: each engine's icons drawn in its own holders (the engine's
+    /// convention's names with its index), its engine made from its reels config, icon model and enumerator
+    /// (the slot's where the machine makes none of its own), all kept in the environment's
+    /// <see cref="MultiEngineMachineEnvironment.MultiReelEngines"/>; the first is the slot's engine until a
+    /// default engine component picks another. The engines the reels game does not update are updated on the
+    /// frame's pulse.
+    /// </summary>
+    public class MultiEngineReelEngineComponent : ReelEngineComponentBase
+    {
+        private readonly List<IReelsIconsObject> _iconRenderObjects = new List<IReelsIconsObject>();
+        private readonly List<IReelsIconsObject> _animIconRenderObjects = new List<IReelsIconsObject>();
+
+        public MultiEngineReelEngineComponent(bool allowSecondWildPerEngine = false) : base(false)
+        {
+            AllowSecondWildPerEngine = allowSecondWildPerEngine;
+        }
+
+        /// <summary>Whether each engine may show a wild of its own beside the slot's.</summary>
+        protected bool AllowSecondWildPerEngine { get; }
+
+        protected Game Game => MachineEnvironment.Game;
+
+        public override void OnGameSceneLoaded(GameComponent scene)
+        {
+            base.OnGameSceneLoaded(scene);
+            var environment = (MultiEngineMachineEnvironment)MachineEnvironment;
+            _iconRenderObjects.Clear();
+            _animIconRenderObjects.Clear();
+            for (var i = 0; i < environment.EnginesCount; i++)
+            {
+                var convention = environment.MultiSlotParams.Params[i].ResourceConvention;
+                _iconRenderObjects.Add(CreateRenderObject(scene, string.Format(convention.IconsHolderName, i)));
+                _animIconRenderObjects.Add(CreateRenderObject(scene, string.Format(convention.AnimIconHolderName, i)));
+            }
+        }
+
+        protected override ReelEngine CreateReelEngine()
+        {
+            var environment = (MultiEngineMachineEnvironment)MachineEnvironment;
+            environment.MultiIconEnumerators ??= new ReadOnlyCollection<IIconEnumerator>(environment.MultiSlotParams.CreateIconEnumerators());
+            var engines = new List<ReelEngine>(environment.EnginesCount);
+            for (var i = 0; i < environment.EnginesCount; i++)
+            {
+                engines.Add(CreateReelEngine(i, environment));
+            }
+
+            environment.MultiReelEngines = new MultiReelEngines(engines);
+            Game.FramePulse.FramePulsate += OnPulsate;
+            return engines[0];
+        }
+
+        /// <summary>An engine made and initialized from its parts.</summary>
+        protected virtual ReelEngine CreateReelEngine(int index, MultiEngineMachineEnvironment environment)
+        {
+            return new ReelEngine(Game, _iconRenderObjects[index], _animIconRenderObjects[index],
+                environment.MultiIconModels?[index] ?? environment.IconModel, environment.MultiReelsConfigs[index],
+                environment.MultiIconEnumerators[index], FixFirstLineShift).Initialize();
+        }
+
+        private IReelsIconsObject CreateRenderObject(GameComponent scene, string holderName)
+        {
+            var holder = scene.BfSearch<GameComponent>(holderName) ?? scene;
+            var start = holder.BfSearch<GameComponent>(DefaultGraphicsSlotParams.SlotStartName);
+            if (MachineEnvironment.SlotParams.SceneVersion == SceneVersion.V3)
+            {
+                var node = new IconsNode(Game);
+                if (start is AbstractNode startNode)
+                    node.TransformModel.Position = startNode.TransformModel.Position;
+                holder.AddChild(node);
+                return node;
+            }
+
+            var sceneObject = new IconsSceneObject(Game);
+            if (start is SceneObject startObject)
+                sceneObject.TransformModel.Position = startObject.TransformModel.Position;
+            holder.AddChild(sceneObject);
+            return sceneObject;
+        }
+
+        /// <summary>The engines other than the slot's (which the reels game updates), with the frame.</summary>
+        private void OnPulsate(float dt)
+        {
+            var engines = ((MultiEngineMachineEnvironment)MachineEnvironment).MultiReelEngines;
+            if (engines == null)
+                return;
+            var time = new GameTime(Game.GameTime.FrameId, Game.TotalTime, TimeSpan.FromMilliseconds(dt));
+            foreach (var engine in engines.ReelEngines)
+            {
+                if (engine != MachineEnvironment.ReelEngine)
+                    engine.Update(time);
+            }
+        }
+
+        public override void Dispose()
+        {
+            if (MachineEnvironment is MultiEngineMachineEnvironment environment && environment.MultiReelEngines != null)
+            {
+                Game.FramePulse.FramePulsate -= OnPulsate;
+                var engines = environment.MultiReelEngines;
+                environment.MultiReelEngines = null;
+                engines.Dispose();
+                // The first engine is the base's to dispose.
+                for (var i = 1; i < engines.ReelEngines.Count; i++)
+                    engines.ReelEngines[i].Dispose();
+            }
+
+            base.Dispose();
+        }
+    }
+}
