@@ -1854,7 +1854,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 					case ExtraWinType.MegaWin:
 						// For big and mega wins, the subscriber shows its own presentation. Win
 						// lines are then shown only after the next unpause; see Pause.
-						ExtraWinGained(_extraWinType, levelChangedEventArgs);
+						ExtraWinGained?.Invoke(_extraWinType, levelChangedEventArgs);
 						_isWinLinesAfterPopup = true;
 						break;
 				}
