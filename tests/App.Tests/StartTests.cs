@@ -191,7 +191,7 @@ namespace App.Tests
 
         /// <summary>The container that the activity's bootstrapper built, once the activity has set the
         /// initialized game going (its ANR monitoring is the last it starts); null before.</summary>
-        private static IContainer ContainerOf(Activity activity)
+        internal static IContainer ContainerOf(Activity activity)
         {
             const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Instance;
             if (typeof(MainActivity).GetField("_anrMonitoringLifecycle", Hidden).GetValue(activity) == null)

@@ -96,6 +96,8 @@ namespace ZALVETIA.Common.Bootstrapper
             {
                 // The lobby's screens and the machines take the game as a slots game.
                 builder.RegisterInstance(slotsGame).ExternallyOwned();
+                // The host's screens, which a machine turns to its orientation.
+                builder.RegisterInstance(slotsGame.ScreenManager ??= new ScreenManager()).As<IScreenManager>().AsSelf();
             }
             // The lobby's services that stand: the screens' components, the global loading overlay,
             // the machines of the games info, the pushes' cool-down.
@@ -129,6 +131,7 @@ namespace ZALVETIA.Common.Bootstrapper
         protected virtual void RegisterPlatformModules(ContainerBuilder builder, BrivaRixGame game)
         {
             builder.RegisterModule<TelraniaHttpModule>();
+            builder.RegisterModule(new MachinesModule(_earlyBootstrapper.EarlyHttpClientFactory));
         }
 
         protected virtual void CreateGlobalServices(IContainer container, BrivaRixGame game)

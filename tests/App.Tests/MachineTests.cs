@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Threading.Tasks;
+using Android.App;
+using Autofac;
+using Evtero.Storage;
+using ReelsEngine.BaseGame;
+using Slots.Common;
+using Slots.Common.API.Model.LobbyService.Games;
+using Slots.Common.Machines;
+using Slots.Common.Screen;
+using StandIns;
+using ZALVETIA.Machines.Slot.Footer;
+using ZALVETIA.Machines.Slot.SlotCommon;
+
+namespace App.Tests
+{
+    public class MachineTests
+    {
+        /// <summary>A machine's package as the device keeps a downloaded one: a zip in the app's storage.</summary>
+        private static void WritePackage(string folder, string name, IDictionary<string, string> files)
+        {
+            var path = Path.Combine(folder, name + ".zip");
+            File.Delete(path);
+            using var zip = ZipFile.Open(path, ZipArchiveMode.Create);
+            foreach (var file in files)
+            {
+                using var writer = new StreamWriter(zip.CreateEntry(file.Key, CompressionLevel.NoCompression).Open());
+                writer.Write(file.Value);
+            }
+        }
+
+        [Fact]
+        public async Task The_apps_container_builds_a_machine_for_the_lobby_through_the_machines_factory()
+        {
+            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, 51);
+            var extras = new Android.OS.Bundle();
+            extras.PutString("config_url", servers.ConfigUrl);
+            var activity = ActivityThread.Main(extras);
+            try
+            {
+                IContainer container = null;
+                for (var i = 0; i < 300 && (container = StartTests.ContainerOf(activity)) == null; i++)
+                    await Task.Delay(100);
+                Assert.NotNull(container);
+                var game = container.Resolve<SlotsGame>();
+                var storage = game.Platform.FileSystem.GetFolderPath(SpecialFolder.AppStorage);
+                Directory.CreateDirectory(storage);
+                WritePackage(storage, "game_common", new Dictionary<string, string>
+                {
+                    ["slot/nre/default_config.json"] = "{}",
+                    ["slot/nre/game_config_51.json"] = "{}",
+                });
+                WritePackage(storage, "game51", new Dictionary<string, string>());
+
+                // What the lobby opens a machine with (LobbyController's createMachine).
+                var createMachine = container.Resolve<Func<GameSubType, IPlugin>>();
+                var machine = await container.Resolve<IDispatcher>().ToGameThreadAsync(() => createMachine(new GameSubType { gameSubTypeId = 51 }));
+
+                var slot = Assert.IsType<GraphicsSlotGame<BaseReelsGame>>(machine);
+                // Slot51's own builder made it: its footer shows a multiplier.
+                Assert.IsType<FooterWithMultiplierComponent>(slot.FooterComponent);
+            }
+            finally
+            {
+                activity.Finish();
+            }
+        }
+    }
+}
