@@ -16,6 +16,8 @@ using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.Lines;
 using ReelsEngine.ReelsSceneObjects;
 using ReelsEngine.V2ToV3Migration;
+using Index = Evtero.Entities.Index;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot90
 {
@@ -160,7 +162,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot90
             if (viewReel.All(ri => ri == icon.DrawableIndex))
             {
                 var stopedEntity = engine.GetStopedEntity(icon.Reel, icon.Line);
-                var v = stopedEntity.Get(_drawableIndex);
+                var v = stopedEntity.Get<int>(_drawableIndex);
                 return icon.Line - (v - LongIconLineUtils.GetLongIconIndex(icon.DrawableIndex));
             }
 

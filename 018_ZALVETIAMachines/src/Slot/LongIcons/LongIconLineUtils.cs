@@ -5,7 +5,7 @@ namespace ZALVETIA.Machines.Slot.LongIcons
     /// <summary>
     /// Helpers for icons that span several rows of one reel.
     /// </summary>
-    internal class LongIconLineUtils
+    internal static class LongIconLineUtils
     {
         /// <param name="iconIndex">Icon index</param>
         /// <param name="rowIndex">First row where we found icon</param>
@@ -49,7 +49,7 @@ namespace ZALVETIA.Machines.Slot.LongIcons
             return startCorrectIndex <= 0 ? realIconLength - iconLength : startCorrectIndex;
         }
 
-        public static int GetLongIconIndex(int iconIndex)
+        public static int GetLongIconIndex(this int iconIndex)
         {
             // Key of the first segment of a long icon, e.g. icon 5 gives 501; it matches the keys
             // built in LongIconModel.
