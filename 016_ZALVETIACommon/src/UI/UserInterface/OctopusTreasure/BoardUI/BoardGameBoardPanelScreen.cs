@@ -3,6 +3,7 @@ using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI;
 using ZALVETIA.Common.UI.UserInterface.LornetraChallenge.BoardUI.InfoTooltip;
 using ZALVETIA.Common.UI.UserInterface.LornetraChallenge.Base;
 using Evtero.Components;
+using Evtero.Fsm;
 using Evtero.Ext;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Layout;

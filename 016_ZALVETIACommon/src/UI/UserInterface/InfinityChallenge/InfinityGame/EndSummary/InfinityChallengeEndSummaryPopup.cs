@@ -7,6 +7,7 @@ using ZALVETIA.Common.UI.UserInterface.Popups;
 using ZALVETIA.Common.UserInterface.Popups;
 using Evtero.Ext;
 using Evtero.Fsm;
+using Evtero.Utils;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common;

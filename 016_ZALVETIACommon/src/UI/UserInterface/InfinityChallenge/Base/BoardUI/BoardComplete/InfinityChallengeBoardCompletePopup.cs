@@ -8,6 +8,7 @@ using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.DynamicAssets;
 using ZALVETIA.Common.UserInterface.Popups;
 using Evtero.Ext;
 using Evtero.Fsm;
+using Evtero.Utils;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Models;
