@@ -13,6 +13,7 @@ using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using ZALVETIA.Machines.Slot;
+using ZALVETIA.Machines.Slot.Events.TopPanelEvents;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot231;
 
 namespace ZALVETIA.Machines.Minigame.Minigame

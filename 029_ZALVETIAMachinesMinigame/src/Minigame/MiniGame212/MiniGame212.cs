@@ -6,6 +6,7 @@ using MinigameEngine.Infrastructure.Messaging;
 using System.Collections.Generic;
 using System.Linq;
 using Evtero.Ext;
+using Evtero.Utils;
 using Evtero.Scene.V3;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;

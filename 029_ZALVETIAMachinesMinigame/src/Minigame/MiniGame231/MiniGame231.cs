@@ -9,6 +9,7 @@ using MinigameEngine.Infrastructure.Messaging;
 using Slots.Common.Machines;
 using Slots.Common;
 using Slots.Common.Plugin;
+using ZALVETIA.Machines.Slot.Events.TopPanelEvents;
 
 namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame231
 {
@@ -133,7 +134,7 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame231
             // The end is delayed until the next round is ready, so the final round finishes
             // showing before the minigame closes.
             if (_endGame)
-                OnMiniGameEnded(this, new GameMessage(base.Id));
+                OnMiniGameEnded(this, new GameMessage());
         }
 
         private void OnStartFreeSpins(int freeSpinsMode, int freeSpinsCount, int currentProgress)

@@ -76,7 +76,7 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame231
             _fsCounter = scene.FindById<AbstractTextRendererNode>("freespin_text");
             // response.multiplayer is used as the starting free spin count.
             _fsCounter.TextRenderer.Text= response.multiplayer.ToString();
-            _currentFs = response.multiplayer;
+            _currentFs = (int)response.multiplayer;
 
             _progressBar = scene.FindById<ProgressBarNode>(Progress);
             _progressBar.Numeric.Value = GetCurrentProgressBarValue(response.winningSet);
@@ -173,8 +173,8 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame231
                         {
                             _progressBar.Numeric.Value = GetCurrentProgressBarValue(winningSet);
                             _pointsText.TextRenderer.Text = RenderProgressLabel(winningSet);
-                        }, runImmediately: true)
-                : new FuncIntervalAction(() => { }, runImmediately: true);
+                        }, doActionOnEnd: false)
+                : new FuncIntervalAction(() => { }, doActionOnEnd: false);
 
             roundMessage.DynamicActions.Add(UpdateProgressKey, progressSequence);
             roundMessage.SetValue(ProgressStateKey, isProgressWin ? $"fly_{userSelection}" : "default");
