@@ -175,6 +175,7 @@ namespace InAppPurchases
             if (payment.Error != PaymentError.None)
             {
                 PurchaseFailed(payment);
+                _paymentObserver.OnPaymentResult(payment);
                 return;
             }
 
@@ -183,6 +184,7 @@ namespace InAppPurchases
             if (payment.Purchase == null || payment.Purchase.Status != PurchaseStatus.Purchased)
             {
                 PurchaseFailed(payment);
+                _paymentObserver.OnPaymentResult(payment);
                 return;
             }
 

@@ -50,6 +50,7 @@ namespace BrivaRix.Android
         {
             builder.RegisterType<GooglePlayExtraProvider>().As<IGooglePlayExtraProvider<PaymentExtra>>().SingleInstance();
             builder.RegisterType<GooglePlayPurchaseObserver>().As<IGooglePlayPurchaseObserver>().SingleInstance();
+            builder.RegisterModule(new GooglePlayPaymentsModule(_activity));
         }
     }
 }

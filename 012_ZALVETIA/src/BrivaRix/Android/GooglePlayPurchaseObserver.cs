@@ -5,8 +5,8 @@ using Slots.Common.PaymentsV2.NPS;
 namespace BrivaRix.Android
 {
   /// <summary>
-  /// Receives every purchase flow callback; all handlers do nothing, so purchase events have no
-  /// effect at this level.
+  /// Receives every purchase flow callback; a payment's result is told on as a canceled or failed
+  /// purchase, and the handlers themselves do nothing, so purchase events have no effect at this level.
   /// </summary>
   public class GooglePlayPurchaseObserver : IGooglePlayPurchaseObserver
   {
@@ -64,6 +64,11 @@ namespace BrivaRix.Android
 
     public void OnPaymentResult(Payment<GooglePlayPurchase, PaymentExtra> payment)
     {
+      // A purchase that did not end paid is told as canceled by the buyer or as failed.
+      if (payment.Purchase?.Status == PurchaseStatus.UserCanceled)
+        OnPurchaseCanceled(payment.Purchase.PurchaseOriginalJson);
+      else if (payment.Error != PaymentError.None)
+        OnPurchaseFailed(payment.Purchase?.PurchaseOriginalJson, payment.ErrorDescription);
     }
   }
 }
