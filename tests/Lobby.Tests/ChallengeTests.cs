@@ -13,6 +13,7 @@ using ZALVETIA.Common.Managers.Challenges.BoardGames;
 using ZALVETIA.Common.Model.Challenges;
 using ZALVETIA.Common.Model.Challenges.Infinity;
 using ZALVETIA.Common.UI.UserInterface.Challenges.AutumnChase;
+using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.Wheel.UiControl;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.InfinityGame.Map.Locations;
 
 namespace Lobby.Tests
@@ -142,6 +143,52 @@ namespace Lobby.Tests
 
             Assert.True(state.IsInState("completed"));
             Assert.Equal(1f, progressBar.Numeric.Value, 3);
+        }
+
+        [Fact]
+        public void TheInfinityWheelSpinsAndStopsWithTheSegmentItIsToldUnderThePointer()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new DefaultGame(platform, 1);
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+
+            // Wedge i rests at (i - 1) * 22.5 degrees.
+            var wedges = Enumerable.Range(1, 16).Select(i =>
+            {
+                var wedge = BlankScene.Node(new ControlNode(game), "wedge_" + i);
+                wedge.TransformModel.Angle = (i - 1) * 22.5f;
+                return (AbstractNode)wedge;
+            }).ToArray();
+            var scene = BlankScene.Node(new ContainerNode(game), "root",
+                BlankScene.Node(new ControlNode(game), "wheel", wedges),
+                BlankScene.WithStates(BlankScene.Node(new ControlNode(game), "wheelSound"), "init", "play"));
+            var wheel = new Wedge16WheelUiControl(scene);
+            wheel.Initialize();
+            var segments = new List<int>();
+            wheel.WheelSegmentChanged += segments.Add;
+            int stops = 0;
+            wheel.WheelRotationStopped += () => stops++;
+
+            uint frame = 0;
+            wheel.SpinWheel();
+            for (int i = 0; i < 60; i++)
+            {
+                game.FramePulse.Pulsate(++frame, 16f);
+            }
+            Assert.Equal(0, stops);
+            Assert.NotEmpty(segments);
+
+            wheel.StopWheel(5, false);
+            for (int i = 0; i < 3000 && stops == 0; i++)
+            {
+                game.FramePulse.Pulsate(++frame, 16f);
+            }
+
+            Assert.Equal(1, stops);
+            // Wedge 5 (at 90) under the pointer: the wheel stands at 270, and the last segment told is 5.
+            Assert.Equal(270f, ((scene.TransformModel.Angle % 360f) + 360f) % 360f, 1);
+            Assert.Equal(5, segments.Last());
+            Assert.All(segments, s => Assert.InRange(s, 1, 16));
         }
     }
 }
