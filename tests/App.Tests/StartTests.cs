@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -18,18 +19,18 @@ using Evtero.Platform;
 using Evtero.Platform.Null;
 using Newtonsoft.Json.Linq;
 using SecureStorage;
+using Slots.Common.DeviceInfo;
 using SecureStorage.Android;
 using Slots.Android;
-using Slots.Common.DeviceInfo;
 using StandIns;
 using UserService;
-using UserService.Authenticators;
 using UserService.Registration;
 using UserService.Registration.Standalone.Android;
 using XLog;
 using XLog.Categories;
 using XLog.Formatters;
 using ZALVETIA.Common.Bootstrapper;
+using ZALVETIA.Common.Model.Plugins;
 using ZALVETIA.Common.Utils;
 
 // The tests share one stand-in device (its preferences, looper and the app's process-wide state),
@@ -200,9 +201,9 @@ namespace App.Tests
         }
 
         [Fact]
-        public async Task TheAppStartsFromItsManifestAndSignsInAsAGuestAtItsUserService()
+        public async Task TheAppStartsFromItsManifestSignsInAsAGuestAndKnowsTheLobbysMachines()
         {
-            await using var servers = await StandInServers.StartAsync(0, NewFolder());
+            await using var servers = await StandInServers.StartAsync(0, NewFolder(), 51, 4);
             var extras = new Android.OS.Bundle();
             extras.PutString("config_url", servers.ConfigUrl);
             var activity = ActivityThread.Main(extras);
@@ -213,10 +214,12 @@ namespace App.Tests
                 for (var i = 0; i < 300 && (container = ContainerOf(activity)) == null; i++)
                     await Task.Delay(100);
                 Assert.NotNull(container);
-                var deviceInfo = (AndroidGoogleLantavexDeviceInfo)container.Resolve<ILantavexDeviceInfo>();
-                var facade = container.Resolve<IUserServiceFacade>();
-                Assert.True(await facade.LoginAsync(new StandaloneUserAuthenticator(deviceInfo.StandaloneClientType.ToString()), CancellationToken.None));
-                Assert.StartsWith("user-", (await facade.GetUserInfoAsync(CancellationToken.None)).userId);
+
+                // The start signs the guest in, then reads the game server's games info.
+                var bootstrapper = (AndroidBootstrapper)typeof(MainActivity).GetProperty("Bootstrapper", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(activity);
+                Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
+                Assert.Equal(new[] { 51, 4 }, container.Resolve<IPluginsManager>().Games.Select(g => g.gameSubTypeId));
+                Assert.StartsWith("user-", (await container.Resolve<IUserServiceFacade>().GetUserInfoAsync(CancellationToken.None)).userId);
             }
             finally
             {

@@ -32,7 +32,9 @@ using Slots.Common.Content;
 using Slots.Common.DeviceInfo;
 using Slots.Common.Share;
 using Slots.Common.Utils.Http;
+using UserService;
 using UserService.Android;
+using UserService.Authenticators;
 using UserService.Authentication.Android;
 using UserService.Registration;
 using UserService.Registration.Standalone.Android;
@@ -73,6 +75,16 @@ namespace BrivaRix.Android
         protected override PlatformType GetPlatformType()
         {
             return PlatformType.Android;
+        }
+
+        /// <summary>
+        /// The guest signs in with the edition's standalone client type.
+        /// </summary>
+        protected override IAuthenticator CreateGuestAuthenticator()
+        {
+            return DeviceInfo is AndroidLantavexDeviceInfoBase deviceInfo
+                ? new StandaloneUserAuthenticator(deviceInfo.StandaloneClientType.ToString())
+                : null;
         }
 
         /// <summary>

@@ -1,8 +1,11 @@
 using System;
 using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
 using Autofac;
 using Evtero;
 using HttpServer.AutomationApi.Plugins;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EventStreaming;
 using Slots.Common;
@@ -16,12 +19,14 @@ using ZALVETIA.Common.UserInterface.Overlay;
 using ZALVETIA.Common.Analytics.ANRs.Settings;
 using Slots.Common.Config;
 using Slots.Common.Events;
+using Slots.Common.API.Model.LobbyService.Games;
 using Slots.Common.DeviceInfo;
 using ZALVETIA.Machines.Sound;
 using Slots.Common.Utils.Http;
 using XLog;
 using ZALVETIA.Common.BootstrapperModules;
 using ZALVETIA.Common.Utils;
+using UserService;
 
 namespace ZALVETIA.Common.Bootstrapper
 {
@@ -54,6 +59,17 @@ namespace ZALVETIA.Common.Bootstrapper
 
         protected abstract PlatformType GetPlatformType();
 
+        /// <summary>
+        /// How the player signs in as a guest at the platform's user service; null where the
+        /// platform has none (then the start signs no one in).
+        /// </summary>
+        protected virtual IAuthenticator CreateGuestAuthenticator() => null;
+
+        /// <summary>
+        /// The start once the container is built and its global services are made: it ends when the player is signed in and the lobby's machines are known.
+        /// </summary>
+        public Task Started { get; private set; } = Task.CompletedTask;
+
         public void Run(BrivaRixGame game)
         {
             DynamicConfig = LoadDynamicConfig();
@@ -64,6 +80,7 @@ namespace ZALVETIA.Common.Bootstrapper
             Container = builder.Build();
             CreateGlobalServices(Container, game);
             Log.Info($"Container built for {GetPlatformType()} on stage {DynamicConfig.StageName}");
+            Started = StartAsync(Container);
         }
 
         /// <summary>
@@ -146,6 +163,38 @@ namespace ZALVETIA.Common.Bootstrapper
             if (!string.IsNullOrEmpty(eventStreamingConfigUrl))
             {
                 _ = container.Resolve<EventStreamingService>().Configure(eventStreamingConfigUrl, null, _earlyBootstrapper.EarlyHttpClientFactory);
+            }
+        }
+
+        /// <summary>
+        /// The player signs in as a guest, then the lobby's machines are read from the game
+        /// server's games info (servers:game_server_url). A failure is logged, and the program
+        /// goes on without them.
+        /// </summary>
+        private async Task StartAsync(IContainer container)
+        {
+            var authenticator = CreateGuestAuthenticator();
+            if (authenticator == null)
+            {
+                return;
+            }
+            try
+            {
+                if (!await container.Resolve<IUserServiceFacade>().LoginAsync(authenticator, CancellationToken.None))
+                {
+                    Log.Warn("The guest's sign-in was refused.");
+                    return;
+                }
+                var gameServerUrl = DynamicConfig.GetValueSafe<string>("servers:game_server_url");
+                using (HttpClient client = _earlyBootstrapper.EarlyHttpClientFactory())
+                {
+                    var json = await client.GetStringAsync(gameServerUrl.TrimEnd('/') + "/lobby/games");
+                    container.Resolve<IPluginsManager>().SetGamesInfo(JsonConvert.DeserializeObject<GetGamesInfoResponse>(json));
+                }
+            }
+            catch (Exception e)
+            {
+                Log.Error("The start stopped before the lobby's machines were known.", e);
             }
         }
 
