@@ -1,6 +1,6 @@
 // Stand-in for a device that runs the app (it stands in for no library): it starts the stand-in
 // servers on 127.0.0.1 (the dynamic config's address is printed), then the app installed beside
-// it (base.apk and its assemblies) through ActivityThread.Main, as a device starts an app from its
+// it (base.apk and its assemblies; the game server offers the machines whose builders stand) through ActivityThread.Main, as a device starts an app from its
 // launcher, with the dynamic config's address as the launch intent's "config_url" extra; after the given seconds it writes the shown frame to a PNG file, as a screen capture
 // does, and ends, else it runs until the activity finishes.
 //   dotnet run --project stubs/AndroidHost -p:App=../../PART/PART.csproj -- [--port FIRST] [--resources DIR] [--seconds N --screencap FILE.png]
@@ -14,6 +14,9 @@ namespace AndroidHost
 {
     public static class Program
     {
+        /// <summary>The machines the game server offers: those whose builders stand.</summary>
+        private static readonly int[] Machines = { 4, 45, 51, 53, 58, 73, 91, 123, 124, 240 };
+
         public static async Task<int> Main(string[] args)
         {
             int port = 0, seconds = 0;
@@ -30,7 +33,7 @@ namespace AndroidHost
                 }
             }
             Directory.CreateDirectory(resources);
-            await using var servers = await StandInServers.StartAsync(port, resources);
+            await using var servers = await StandInServers.StartAsync(port, resources, Machines);
             Console.WriteLine("stand-in servers up; dynamic config at " + servers.ConfigUrl);
             var extras = new Android.OS.Bundle();
             extras.PutString("config_url", servers.ConfigUrl);

@@ -3,6 +3,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
+using ContentSystem;
 using Evtero;
 using HttpServer.AutomationApi.Plugins;
 using Newtonsoft.Json;
@@ -14,6 +15,8 @@ using Slots.Common.FeatureChecker;
 using Slots.Common.Screen;
 using Slots.Common.Scene.Components;
 using ZALVETIA.Common.Managers;
+using ZALVETIA.Common.UI.UserInterface.Challenges.Chase.Factory;
+using ZALVETIA.Common.UI.UserInterface.LobbyCustomization;
 using ZALVETIA.Common.Model.Plugins;
 using ZALVETIA.Common.UserInterface.Overlay;
 using ZALVETIA.Common.Analytics.ANRs.Settings;
@@ -128,6 +131,12 @@ namespace ZALVETIA.Common.Bootstrapper
             builder.RegisterType<UserSettings>().SingleInstance();
             builder.RegisterType<LobbyV2Checker>().As<ILobbyV2Checker>().SingleInstance();
             builder.RegisterType<AnrReportingSettings>().As<IAnrReportingSettings>().SingleInstance();
+            // The lobby's content: the game's packaged content (the package's assets), a content node
+            // a folder; the program's controls are made from its scenes.
+            builder.Register(c => new ContentProvider(new ContentHierarchy(
+                    new ContentHierarchyBuilder(new ContentBuilder(game)).Build(game.Platform.FileSystem.AssetStorage), null)))
+                .As<IContentProvider>().SingleInstance();
+            builder.RegisterType<UiControlFactory>().As<IUiControlFactory>().SingleInstance();
             // The event stream sends through the event streaming service, configured from the
             // dynamic config's address (servers:event_streaming_config_url) once the container is built.
             builder.Register(c => new EventStreamingService(new EventDispatcher(new HttpEventSender(_earlyBootstrapper.EarlyHttpClientFactory), new EventModelFormatter(), null)))
@@ -149,6 +158,7 @@ namespace ZALVETIA.Common.Bootstrapper
         {
             builder.RegisterModule<TelraniaHttpModule>();
             builder.RegisterModule(new MachinesModule(_earlyBootstrapper.EarlyHttpClientFactory));
+            builder.RegisterModule<ChallengeChaseModule>();
         }
 
         protected virtual void CreateGlobalServices(IContainer container, BrivaRixGame game)
@@ -190,6 +200,11 @@ namespace ZALVETIA.Common.Bootstrapper
                 {
                     var json = await client.GetStringAsync(gameServerUrl.TrimEnd('/') + "/lobby/games");
                     container.Resolve<IPluginsManager>().SetGamesInfo(JsonConvert.DeserializeObject<GetGamesInfoResponse>(json));
+                }
+                // The lobby's screen, from its scene in the lobby's content.
+                if (container.Resolve<IUiControlFactory>().TryCreateAndInitialize<LobbyV2UiControl>() == null)
+                {
+                    Log.Warn("The lobby's scene is not in the game's content: the lobby is not shown.");
                 }
             }
             catch (Exception e)
