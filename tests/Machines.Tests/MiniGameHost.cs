@@ -167,15 +167,20 @@ namespace Machines.Tests
             public AbstractNode ReadType(TypeReaderContext context, object instance)
             {
                 var game = context.Support.Game;
-                var root = new ContainerNode(game) { Id = "root" };
-                foreach (var line in new StreamReader(context.Stream).ReadToEnd().Split('\n').Select(l => l.Trim().Split(' ')).Where(l => l.Length >= 2))
+                var lines = new StreamReader(context.Stream).ReadToEnd().Split('\n').Select(l => l.Trim().Split(' ')).Where(l => l.Length >= 2).ToList();
+                // "control root STATES...": the scene's root itself goes to those states.
+                var root = lines.Any(l => l[0] == "control" && l[1] == "root") ? new ControlNode(game) : new ContainerNode(game);
+                root.Id = "root";
+                foreach (var line in lines)
                 {
-                    AbstractNode node = line[0] == "button" ? new ButtonNode(game) : line[0] == "control" ? new ControlNode(game)
+                    AbstractNode node = line[1] == root.Id ? root : line[0] == "button" ? new ButtonNode(game) : line[0] == "control" ? new ControlNode(game)
                         : line[0] == "text" ? new BitmapTextNode(game, null) : new ContainerNode(game);
                     node.Id = line[1];
-                    if (line.Length > 2 && line[0] == "node")
+                    // "node ID WIDTHxHEIGHT" (or "control ID WIDTHxHEIGHT STATES..."): a holder that the code lays its
+                    // content out in.
+                    var sized = line.Length > 2 && System.Text.RegularExpressions.Regex.IsMatch(line[2], @"^\d+x\d+$");
+                    if (sized)
                     {
-                        // "node ID WIDTHxHEIGHT": a holder that the code lays its content out in.
                         var size = line[2].Split('x').Select(int.Parse).ToArray();
                         node.BoundingRect = new Rectangle(0, 0, size[0], size[1]);
                     }
@@ -183,7 +188,7 @@ namespace Machines.Tests
                     {
                         // It rests in "idle" and goes to each named state on its event.
                         var states = new ExclusiveState();
-                        var all = line.Skip(2).Prepend("idle").Select(id => new ExclusiveState(states) { Id = id, EnterAction = new EmptyIntervalAction(100) }).ToList();
+                        var all = line.Skip(sized ? 3 : 2).Prepend("idle").Select(id => new ExclusiveState(states) { Id = id, EnterAction = new EmptyIntervalAction(100) }).ToList();
                         foreach (var from in all)
                         {
                             foreach (var to in all)
@@ -194,7 +199,10 @@ namespace Machines.Tests
                         ((ControlNode)node).StateMachine = states;
                         states.Start();
                     }
-                    root.AddChild(node);
+                    if (node != root)
+                    {
+                        root.AddChild(node);
+                    }
                 }
                 return root;
             }

@@ -44,6 +44,7 @@ namespace Machines.Tests
             [53] = typeof(Slot53Builder),
             [58] = typeof(Slot58Builder),
             [73] = typeof(Slot73Builder),
+            [90] = typeof(Slot90Builder),
             [91] = typeof(Slot91Builder),
             [123] = typeof(Slot123Builder),
             [124] = typeof(Slot124Builder),
@@ -55,6 +56,13 @@ namespace Machines.Tests
         {
             // The magnifier that flies over the substituted icons (an older scene: its root's states).
             [53] = new Dictionary<string, string> { ["slot/lupa.object"] = "control root default show hide" },
+            // The holders its action plan and short reels' wilds look up, and the wilds' scene.
+            [90] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "control icons_holder 500x300\ncontrol anim_icons_holder\ncontrol lines_holder\ncontrol indicator_holder\n"
+                    + "control wild_holder_0\ncontrol wild_holder_1\ncontrol wild_holder_2\ncontrol blackout default show",
+                ["slot/wild/wild.object"] = "control root default anim\ncontrol child_1 default wild_1 wild_3 wild_4 wild_5 wild_8 wild_9",
+            },
         };
 
         /// <summary>What the host hands the machines that it hosts, beside the game and the server.</summary>

@@ -29,7 +29,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot90
                 new IconDescr(MermaidFantasyConstats.FRESPINS_WILD_INDEX, 1)
             };
 
-            SceneVersion = SceneVersion.V2;
+            SceneVersion = SceneVersion.V3;
         }
 
         public override IIconEnumerator CreateIconEnumerator()
