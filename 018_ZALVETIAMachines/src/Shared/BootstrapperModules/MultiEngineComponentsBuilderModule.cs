@@ -11,7 +11,7 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
     /// The components of a machine with several reel engines, for the container-built builders: the game
     /// state machine's set with the multi-engine reel engines and icon models; the machine's parameters (a
     /// multi-engine slot's, which the machine's module registers as its slot parameters) also as the engines'
-    /// parameters and their places on the view. The machine's own module registers what differs after this.
+    /// parameters and their places on the view, and the response split over the engines. The machine's own module registers what differs after this.
     /// </summary>
     public class MultiEngineComponentsBuilderModule : DynamicGameStateMachineBuilderModule
     {
@@ -20,6 +20,8 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
             base.Load(builder);
             builder.Register(c => (IMultiEngineSlotParams)c.Resolve<IGraphicsSlotParams>()).InstancePerLifetimeScope();
             builder.Register(c => (IMultiEngineReelMapping)c.Resolve<IGraphicsSlotParams>()).InstancePerLifetimeScope();
+            builder.Register(c => new MultiEngineResponseHolder(c.Resolve<IMultiEngineSlotParams>().Params.Count))
+                .As<IMultiEngineResponseHolder>().InstancePerLifetimeScope();
             builder.Register(c => new MultiEngineReelEngineComponent()).As<ReelEngineComponentBase>().InstancePerLifetimeScope();
             builder.RegisterType<MultiEngineIconModelComponent>().As<DefaultIconModelComponent>().InstancePerLifetimeScope();
             builder.RegisterType<MultiEngineDefaultReelEngineComponent>().InstancePerLifetimeScope();

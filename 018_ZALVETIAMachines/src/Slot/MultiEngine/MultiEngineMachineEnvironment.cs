@@ -22,6 +22,7 @@ namespace ZALVETIA.Machines.Slot.MultiEngine
             : base(context, respConverter, dispatcher, uiFactory, spinFacade, serviceFacade, slotUiControlFactory, contentProvider)
         {
             MultiSlotParams = multiSlotParams;
+            MultiResponseHolder = new MultiEngineResponseHolder(multiSlotParams.Params.Count);
         }
 
         public MultiEngineSlotParams MultiSlotParams { get; }
@@ -30,6 +31,9 @@ namespace ZALVETIA.Machines.Slot.MultiEngine
         public ReadOnlyCollection<IReelsConfig> MultiReelsConfigs => MultiSlotParams.MultiReelConfigs.AsReadOnly();
 
         public int EnginesCount => MultiSlotParams.Params.Count;
+
+        /// <summary>The response split over the engines.</summary>
+        public MultiEngineResponseHolder MultiResponseHolder { get; }
 
         /// <summary>The engines, once the multi-engine reel engine component made them.</summary>
         public MultiReelEngines MultiReelEngines { get; set; }
