@@ -49,9 +49,13 @@ namespace ZALVETIA.Common.BootstrapperModules
             builder.RegisterType<XLogAdapter>().As<ClientLibraries.Common.Logger.ILogger>().SingleInstance();
             builder.RegisterType<StandardTimeZoneFormatter>().As<ITimeZoneFormatter>().SingleInstance();
             // The session and the device guid are kept in files under the application's data folder.
-            builder.Register(c => new NetFrameworkPersistentStorage(
-                    Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "UserService"),
-                    c.Resolve<IDtoFormatter>()))
+            builder.Register(c =>
+                {
+                    var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "UserService");
+                    // The storage writes its files into the folder as it finds it.
+                    Directory.CreateDirectory(folder);
+                    return new NetFrameworkPersistentStorage(folder, c.Resolve<IDtoFormatter>());
+                })
                 .As<IPersistentStorage>()
                 .SingleInstance();
 
