@@ -9,7 +9,7 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
 {
     /// <summary>
     /// The components of a machine with several reel engines, for the container-built builders: the game
-    /// state machine's set with the multi-engine reel engines and icon models; the machine's parameters (a
+    /// state machine's set with the multi-engine reel engines (the slot's IMultiReelEngine) and icon models; the machine's parameters (a
     /// multi-engine slot's, which the machine's module registers as its slot parameters) also as the engines'
     /// parameters and their places on the view, and the response split over the engines. The machine's own module registers what differs after this.
     /// </summary>
@@ -23,6 +23,7 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
             builder.Register(c => new MultiEngineResponseHolder(c.Resolve<IMultiEngineSlotParams>().Params.Count))
                 .As<IMultiEngineResponseHolder>().InstancePerLifetimeScope();
             builder.Register(c => new MultiEngineReelEngineComponent()).As<ReelEngineComponentBase>().InstancePerLifetimeScope();
+            builder.Register(c => (IMultiReelEngine)c.Resolve<ReelEngineComponentBase>()).InstancePerLifetimeScope();
             builder.RegisterType<MultiEngineIconModelComponent>().As<DefaultIconModelComponent>().InstancePerLifetimeScope();
             builder.RegisterType<MultiEngineDefaultReelEngineComponent>().InstancePerLifetimeScope();
         }

@@ -1,10 +1,11 @@
 using System.Collections.Generic;
 using ReelsEngine;
+using ZALVETIA.Machines.Shared.Slot.Common.Environment;
 
 namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
 {
-    /// <summary>The reel engines of a machine that plays several side by side, in the engines' order.</summary>
-    public interface IMultiReelEngine
+    /// <summary>The reel engines of a machine that plays several side by side, in the engines' order, updated with the frame.</summary>
+    public interface IMultiReelEngine : IUpdatable
     {
         /// <summary>The engines, by their index.</summary>
         List<ReelEngine> ReelEngines { get; }

@@ -21,9 +21,9 @@ namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
     /// (the slot's where the machine makes none of its own), all kept in the environment's
     /// <see cref="MultiEngineMachineEnvironment.MultiReelEngines"/>; the first is the slot's engine until a
     /// default engine component picks another. The engines the reels game does not update are updated on the
-    /// frame's pulse.
+    /// frame's pulse. It is the slot's <see cref="IMultiReelEngine"/> (the machines' modules resolve it so).
     /// </summary>
-    public class MultiEngineReelEngineComponent : ReelEngineComponentBase
+    public class MultiEngineReelEngineComponent : ReelEngineComponentBase, IMultiReelEngine
     {
         private readonly List<IReelsIconsObject> _iconRenderObjects = new List<IReelsIconsObject>();
         private readonly List<IReelsIconsObject> _animIconRenderObjects = new List<IReelsIconsObject>();
@@ -37,6 +37,28 @@ namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
         protected bool AllowSecondWildPerEngine { get; }
 
         protected Game Game => MachineEnvironment.Game;
+
+        public List<ReelEngine> ReelEngines => Engines?.ReelEngines;
+
+        private MultiReelEngines Engines => (MachineEnvironment as MultiEngineMachineEnvironment)?.MultiReelEngines;
+
+        public int GetActiveEngineIndex()
+        {
+            return Engines?.ActiveEngineIndex ?? 0;
+        }
+
+        /// <summary>The engines other than the slot's (which the reels game updates).</summary>
+        public void Update(GameTime gameTime)
+        {
+            var engines = Engines;
+            if (engines == null)
+                return;
+            foreach (var engine in engines.ReelEngines)
+            {
+                if (engine != MachineEnvironment.ReelEngine)
+                    engine.Update(gameTime);
+            }
+        }
 
         public override void OnGameSceneLoaded(GameComponent scene)
         {
@@ -95,18 +117,9 @@ namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
             return sceneObject;
         }
 
-        /// <summary>The engines other than the slot's (which the reels game updates), with the frame.</summary>
         private void OnPulsate(float dt)
         {
-            var engines = ((MultiEngineMachineEnvironment)MachineEnvironment).MultiReelEngines;
-            if (engines == null)
-                return;
-            var time = new GameTime(Game.GameTime.FrameId, Game.TotalTime, TimeSpan.FromMilliseconds(dt));
-            foreach (var engine in engines.ReelEngines)
-            {
-                if (engine != MachineEnvironment.ReelEngine)
-                    engine.Update(time);
-            }
+            Update(new GameTime(Game.GameTime.FrameId, Game.TotalTime, TimeSpan.FromMilliseconds(dt)));
         }
 
         public override void Dispose()
