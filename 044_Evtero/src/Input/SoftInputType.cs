@@ -4,6 +4,8 @@ namespace Evtero.Input
     {
         Default, Number, EmailAddress, Password, MultiLine,
         // The name the V2 text block editor uses.
-        Multiline = MultiLine
+        Multiline = MultiLine,
+        // The name the lobby's e-mail field uses.
+        Email = EmailAddress
     }
 }
