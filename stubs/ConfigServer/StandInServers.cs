@@ -90,6 +90,7 @@ namespace StandIns
                     ["timeout_seconds"] = 30, ["friends_limit"] = 100, ["client_token"] = "local-client-token", ["enforce_session_checking"] = false
                 },
                 ["lobby"] = new JObject { ["v2_enabled"] = false },
+                ["event_streaming"] = new JObject { ["dispatch_period"] = "00:01.000", ["dispatch_size"] = 20 },
                 ["anr"] = new JObject { ["time_to_wait_ms"] = 5000, ["use_daemon_thread"] = true, ["attach_client_logs"] = true, ["attached_client_logs_max_symbols"] = 4000 },
                 ["other"] = new JObject
                 {

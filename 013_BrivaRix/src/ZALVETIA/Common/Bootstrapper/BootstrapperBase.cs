@@ -169,6 +169,11 @@ namespace ZALVETIA.Common.Bootstrapper
             var eventAggregator = container.Resolve<IEventAggregator>();
             game.Paused += () => eventAggregator.SendMessage<GamePausedEvent>();
             game.Resumed += () => eventAggregator.SendMessage<GameResumedEvent>();
+            // The event stream sends its events every dispatch period and as soon as a batch is full (none
+            // set, nothing is sent), as the dynamic config's event_streaming section says.
+            var eventStreaming = container.Resolve<EventStreamingService>();
+            eventStreaming.DispatchPeriod = DynamicConfig.TryGetTimeSpan("event_streaming:dispatch_period", @"mm\:ss\.fff") ?? TimeSpan.Zero;
+            eventStreaming.DispatchSize = DynamicConfig.GetValueSafe<int>("event_streaming:dispatch_size");
             var eventStreamingConfigUrl = DynamicConfig.GetValueSafe<string>("servers:event_streaming_config_url");
             if (!string.IsNullOrEmpty(eventStreamingConfigUrl))
             {

@@ -5,6 +5,7 @@ using Autofac;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common;
 using Slots.Common.API.Model.LobbyService.Games;
+using Slots.Common.API.RequestConveyor;
 using Slots.Common.Config;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
@@ -42,6 +43,9 @@ namespace ZALVETIA.Common.BootstrapperModules
                 .ExternallyOwned();
             builder.Register(c => new GameService(c.Resolve<IDynamicConfig>().GetValueSafe<string>("servers:game_server_url"), _createHttpClient))
                 .As<IGameService>().SingleInstance();
+            // The MAAS machines' server calls go through the session's request conveyor on the same server.
+            builder.Register(c => new RequestConveyorWithSessionCheck(c.Resolve<IDynamicConfig>().GetValueSafe<string>("servers:game_server_url"), _createHttpClient))
+                .As<IRequestConveyorWithSessionCheck>().SingleInstance();
             builder.RegisterType<RequestFacade>().As<IRequestFacade>().SingleInstance();
             builder.RegisterType<GameSession>().SingleInstance();
             builder.Register(c =>
