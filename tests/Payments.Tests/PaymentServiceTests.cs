@@ -9,7 +9,8 @@ namespace Payments.Tests
 {
     /// <summary>The payment service with the verifier, storage and factory that its caller hands in.</summary>
     public class PaymentServiceTests : IPaymentFactory<EPaymentsPurchase, PaymentServiceTests.Extra>,
-        IPaymentStorage<EPaymentsPurchase, PaymentServiceTests.Extra>, IPaymentVerifier<EPaymentsPurchase, PaymentServiceTests.Extra>
+        IPaymentStorage<EPaymentsPurchase, PaymentServiceTests.Extra>, IPaymentVerifier<EPaymentsPurchase, PaymentServiceTests.Extra>,
+        IPaymentObserver<EPaymentsPurchase, PaymentServiceTests.Extra>
     {
         public class Extra
         {
@@ -18,11 +19,11 @@ namespace Payments.Tests
         private readonly List<Payment<EPaymentsPurchase, Extra>> _stored = new List<Payment<EPaymentsPurchase, Extra>>();
         private VerifyStatus _verdict = VerifyStatus.Verified;
         private readonly List<string> _events = new List<string>();
+        private readonly List<VerifyStatus> _told = new List<VerifyStatus>();
 
         private PaymentService<EPaymentsPurchase, Extra> Service(EPaymentsStore store)
         {
-            var service = new PaymentService<EPaymentsPurchase, Extra>(store, new PaymentContext<EPaymentsPurchase, Extra>(), this, this, this,
-                new PaymentObserverStub<EPaymentsPurchase, Extra>());
+            var service = new PaymentService<EPaymentsPurchase, Extra>(store, new PaymentContext<EPaymentsPurchase, Extra>(), this, this, this, this);
             service.Purchased += p => _events.Add("purchased");
             service.PurchaseFailed += p => _events.Add("failed");
             service.PurchaseRecovered += p => _events.Add("recovered");
@@ -63,6 +64,8 @@ namespace Payments.Tests
             Assert.Empty(_stored);
             Assert.Empty(await store.GetPurchases());
             Assert.Equal(new[] { "failed", "failed", "recovery requested", "failed", "recovered" }, _events);
+            // The observer hears each payment's end: unpaid, left for retry, refused as unfulfilled, recovered.
+            Assert.Equal(new[] { VerifyStatus.NotVerified, VerifyStatus.NeedRetry, VerifyStatus.NotVerified, VerifyStatus.Verified }, _told);
         }
 
         [Fact]
@@ -99,6 +102,12 @@ namespace Payments.Tests
             Assert.Equal(new[] { "failed", "purchased" }, _events);
             Assert.Empty(await fallbackStore.GetPurchases());
         }
+
+        public void OnPaymentInProcess(Payment<EPaymentsPurchase, Extra> payment)
+        {
+        }
+
+        public void OnPaymentResult(Payment<EPaymentsPurchase, Extra> payment) => _told.Add(payment.VerifyStatus);
 
         public Payment<EPaymentsPurchase, Extra> Create(string productName, Extra extra) => new Payment<EPaymentsPurchase, Extra>(productName, extra);
 
