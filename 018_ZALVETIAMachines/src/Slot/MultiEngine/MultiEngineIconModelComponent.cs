@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using ReelsEngine;
 using Slots.Common.Machines;
+using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 
 namespace ZALVETIA.Machines.Slot.MultiEngine
@@ -10,11 +11,13 @@ namespace ZALVETIA.Machines.Slot.MultiEngine
     /// The icon models of a multi-engine slot, one an engine, over the slot's icons scene (the slot's own model made
     /// first); a machine makes an engine's own model where it differs.
     /// </summary>
-    public class MultiEngineIconModelComponent : DefaultIconModelComponent
+    public class MultiEngineIconModelComponent : DefaultIconModelComponent, IMultiIconModel
     {
         protected IResourceNameConvention _resourceConvention;
 
         protected DefaultIconNameConvention _nameConvention;
+
+        public IReadOnlyList<IIconModel> IconModels => (MachineEnvironment as MultiEngineMachineEnvironment)?.MultiIconModels;
 
         public override void ProcessEnvironment()
         {

@@ -7,6 +7,7 @@ using ReelsEngine;
 using ReelsEngine.Lines;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Machines;
+using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Slot.Common.LineModel;
 using ZALVETIA.Machines.Slot.Factory;
 using ZALVETIA.Machines.Slot.SlotCommon;
@@ -19,7 +20,7 @@ namespace ZALVETIA.Machines.Slot.MultiEngine
     /// defined by the machine once it is made (its post construction); each engine's reels config, icon enumerator
     /// and line model. The slot's own reel and line counts are the view's where the machine gives none (-1).
     /// </summary>
-    public abstract class MultiEngineSlotParams : DefaultGraphicsSlotParams, IMultiEngineSlotParams, IMultiEngineReelMapping, IPostConstructable
+    public abstract class MultiEngineSlotParams : DefaultGraphicsSlotParams, IMultiEngineSlotParams, IMultiEngineReelMapping, IMultiReelsConfigs, IPostConstructable
     {
         protected MultiEngineSlotParams(int reelCount, int lineCount)
         {
@@ -33,6 +34,8 @@ namespace ZALVETIA.Machines.Slot.MultiEngine
 
         /// <summary>Each engine's reels config, made with the slot's reels config.</summary>
         public List<IReelsConfig> MultiReelConfigs { get; } = new List<IReelsConfig>();
+
+        public IReadOnlyList<IReelsConfig> ReelsConfigs => MultiReelConfigs;
 
         /// <summary>Each engine's line model, made with the slot's line model.</summary>
         public List<ILineModel> MultiLineModels { get; protected set; } = new List<ILineModel>();

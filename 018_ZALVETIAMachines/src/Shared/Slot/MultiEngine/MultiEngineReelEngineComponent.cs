@@ -10,6 +10,7 @@ using ReelsEngine;
 using ReelsEngine.ReelsSceneObjects;
 using ReelsEngine.V2ToV3Migration;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
+using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.SlotCommon;
 
@@ -23,7 +24,7 @@ namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
     /// default engine component picks another. The engines the reels game does not update are updated on the
     /// frame's pulse. It is the slot's <see cref="IMultiReelEngine"/> (the machines' modules resolve it so).
     /// </summary>
-    public class MultiEngineReelEngineComponent : ReelEngineComponentBase, IMultiReelEngine
+    public class MultiEngineReelEngineComponent : ReelEngineComponentBase, IMultiReelEngine, IMultiEngineIconEnumerators, IMultiEngineIconRenderObjects
     {
         private readonly List<IReelsIconsObject> _iconRenderObjects = new List<IReelsIconsObject>();
         private readonly List<IReelsIconsObject> _animIconRenderObjects = new List<IReelsIconsObject>();
@@ -39,6 +40,12 @@ namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
         protected Game Game => MachineEnvironment.Game;
 
         public List<ReelEngine> ReelEngines => Engines?.ReelEngines;
+
+        public IReadOnlyList<IIconEnumerator> IconEnumerators => (MachineEnvironment as MultiEngineMachineEnvironment)?.MultiIconEnumerators;
+
+        public IReadOnlyList<IReelsIconsObject> IconRenderObjects => _iconRenderObjects;
+
+        public IReadOnlyList<IReelsIconsObject> AnimIconRenderObjects => _animIconRenderObjects;
 
         private MultiReelEngines Engines => (MachineEnvironment as MultiEngineMachineEnvironment)?.MultiReelEngines;
 
