@@ -45,6 +45,7 @@ namespace Machines.Tests
             [53] = typeof(Slot53Builder),
             [58] = typeof(Slot58Builder),
             [73] = typeof(Slot73Builder),
+            [79] = typeof(Slot79Builder),
             [90] = typeof(Slot90Builder),
             [91] = typeof(Slot91Builder),
             [123] = typeof(Slot123Builder),

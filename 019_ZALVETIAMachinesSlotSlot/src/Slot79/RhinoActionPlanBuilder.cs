@@ -1,7 +1,6 @@
 using Evtero;
 using ReelsEngine;
 using ReelsEngine.BaseGame.Config;
-using Evtero.Actions.Flows;
 using ReelsEngine.BaseGame;
 using Evtero.Actions.Interval;
 using ReelsEngine.BaseGame.ReelNetAPI;

@@ -5,7 +5,6 @@ using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.Components;
 using static ReelsEngine.EventArgs.FreeSpins;
-using ReelsEngine.Machines;
 using Slots.Common;
 using Evtero.Entities;
 

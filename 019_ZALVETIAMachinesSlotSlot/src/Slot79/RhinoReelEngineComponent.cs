@@ -1,7 +1,5 @@
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
-using ZALVETIA.Machines.Shared.Slot.Environments;
 using ZALVETIA.Machines.Slot.Common.Infra;
-using ZALVETIA.Machines.Slot.Common.Logic.Components;
 using Evtero;
 using ReelsEngine;
 

@@ -28,7 +28,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot79
         /// </summary>
         public AbstractIntervalAction Build(List<Line> winLines, List<List<int>> viewReels)
         {
-            int maxConstDuration = 0;
+            float maxConstDuration = 0;
             var standartAnimationActions = new List<AbstractIntervalAction>();
             foreach (var line in winLines)
             {
