@@ -6,5 +6,9 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
     /// </summary>
     public class SeparatedResourceSlotParams : DefaultGraphicsSlotParams
     {
+        public override IResourceNameConvention CreateResourceConvention()
+        {
+            return new SeparatedResourceNameConvention();
+        }
     }
 }
