@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Autofac;
+using Evtero;
 using Slots.Common;
+using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto;
 using ZALVETIA.Machines.Shared.Maas.Common;
@@ -14,6 +16,7 @@ using ZALVETIA.Machines.Shared.Maas.Request.Builder;
 using ZALVETIA.Machines.Shared.Maas.Request.Configuration;
 using ZALVETIA.Machines.Shared.Maas.Request.DtoConfiguration;
 using ZALVETIA.Machines.Shared.Maas.Response.Processing;
+using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine;
 using ZALVETIA.Machines.Slot;
 using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
@@ -31,20 +34,7 @@ namespace Machines.Tests
         public async Task ASpinAsksTheRouteTheServerNamedWithItsBodyAndAnswersTheEnginesSpinResponse()
         {
             var server = new RouteServer();
-            var builder = new ContainerBuilder();
-            builder.RegisterModule<MaasCommonSlotBuilderModule>();
-            builder.RegisterType<EventAggregator>().As<IEventAggregator>().SingleInstance();
-            builder.RegisterType<ZALVETIA.Machines.Slot.ReelNetAPI.NetAPIProviderFactory>().As<IProviderFactory>().SingleInstance();
-            builder.RegisterType<WritableResponseProvider<SpinModel>>()
-                .As<IWritableResponseProvider<SpinModel>>().As<IResponseProvider<SpinModel>>().SingleInstance();
-            builder.RegisterInstance(server);
-            builder.RegisterType<RouteConfiguration>().As<IMaasRequestRouteConfiguration>().SingleInstance();
-            builder.RegisterType<DtoConfiguration>().As<IMaasRequestDtoConfiguration>().SingleInstance();
-            builder.RegisterType<MaasSpinRequestor>();
-            await using var container = builder.Build();
-            var providers = container.Resolve<IProviderFactory>();
-            providers.Register(new SpinRouteProvider(container.Resolve<ViewReelsProvider>(), container.Resolve<WinLinesProvider>()));
-            providers.Register(new SpinResponseProvider());
+            await using var container = Build(server);
             var requestor = container.Resolve<MaasSpinRequestor>();
 
             var spin = await requestor.DoRequest();
@@ -73,6 +63,50 @@ namespace Machines.Tests
             await requestor.DoRequest();
 
             Assert.Equal("freeSpin", server.Requests[2].Route);
+        }
+
+        /// <summary>
+        /// The game state machine that the common module makes: started on the start's answer it idles, a spin
+        /// asks the route the server named through MaasSpinRequestor and stops on its answer, and the reels'
+        /// stop hands it back to idle; its states stand in the holder that the workers' controllers attach to.
+        /// </summary>
+        [Fact]
+        public async Task TheCommonModulesGameStateMachineSpinsThroughTheRoutesAndStopsOnTheAnswer()
+        {
+            var server = new RouteServer();
+            await using var container = Build(server);
+            var machine = container.Resolve<IGameStateMachine<SpinResponse>>();
+
+            machine.DoStart(new SpinResponse { FreeSpins = new ReelsEngine.BaseGame.ReelNetAPI.FreeSpin() });
+            Assert.True(machine.ActiveStateIs("Idle"));
+            machine.DoSpin();
+
+            Assert.Equal("spin", Assert.Single(server.Requests).Route);
+            Assert.True(machine.ActiveStateIs("Stop"));
+            Assert.Equal(40, machine.GetStop().CurrentResponse.WinAmount);
+            Assert.Same(machine.GetMakeRequest(), container.Resolve<IStateMachineStateHolder>().GetState("MakeRequest"));
+            machine.Resume();
+            Assert.True(container.Resolve<IGameStateMachine>().ActiveStateIs("Idle"));
+        }
+
+        /// <summary>The machine's container as its modules and the host fill it.</summary>
+        private static IContainer Build(RouteServer server)
+        {
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<MaasCommonSlotBuilderModule>();
+            builder.RegisterType<EventAggregator>().As<IEventAggregator>().SingleInstance();
+            builder.RegisterType<ManualFramePulse>().As<IFramePulse>().SingleInstance();
+            builder.RegisterType<ZALVETIA.Machines.Slot.ReelNetAPI.NetAPIProviderFactory>().As<IProviderFactory>().SingleInstance();
+            builder.RegisterType<WritableResponseProvider<SpinModel>>()
+                .As<IWritableResponseProvider<SpinModel>>().As<IResponseProvider<SpinModel>>().SingleInstance();
+            builder.RegisterInstance(server);
+            builder.RegisterType<RouteConfiguration>().As<IMaasRequestRouteConfiguration>().SingleInstance();
+            builder.RegisterType<DtoConfiguration>().As<IMaasRequestDtoConfiguration>().SingleInstance();
+            var container = builder.Build();
+            var providers = container.Resolve<IProviderFactory>();
+            providers.Register(new SpinRouteProvider(container.Resolve<ViewReelsProvider>(), container.Resolve<WinLinesProvider>()));
+            providers.Register(new SpinResponseProvider());
+            return container;
         }
 
         private class SpinBody : IGuidRequestDto
@@ -198,6 +232,7 @@ namespace Machines.Tests
                 target.ViewReels = source.ViewReels;
                 target.WinLines = source.WinLines;
                 target.WinAmount = source.WinAmount;
+                target.FreeSpins = new ReelsEngine.BaseGame.ReelNetAPI.FreeSpin();
             }
         }
     }

@@ -14,7 +14,7 @@ namespace ZALVETIA.Machines.Core.BaseGame.GenericStateMachine
     /// Assembles the game flow from the supplied behaviors and exposes name-based lookup of their
     /// states and transitions.
     /// </summary>
-    public class GenericGameStateMachine<TResponse> : GameStateMachineBase<TResponse>
+    public class GenericGameStateMachine<TResponse> : GameStateMachineBase<TResponse>, IGameStateMachine<TResponse>
         where TResponse : SpinResponse
     {
         private readonly IStateMachineStateHolder _stateHolder;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Autofac;
 using Autofac.Core;
+using Evtero;
 using ReelsEngine.BaseGame;
 using Slots.Common;
 using Slots.Common.API.Model.LobbyService.Games;
@@ -36,9 +37,11 @@ namespace ZALVETIA.Machines.Slot.Factory
         public IAbstractSlotGame CreateSlotGame(GameSubType gameInfo, IRequestFacade requestFacade)
         {
             var parameters = _hostParameters();
-            // The machine's own services: its id and the data its parts share.
+            // The machine's own services: its id, the data its parts share and the game's frames (which drive the
+            // machines' game state machines).
             var machineScope = _scope.BeginLifetimeScope(builder =>
             {
+                builder.RegisterInstance(parameters.SlotsGame.FramePulse).As<IFramePulse>().ExternallyOwned();
                 builder.RegisterInstance(new CurrentSlotIdStorage(gameInfo.gameSubTypeId)).As<ICurrentSlotIdStorage>();
                 builder.RegisterType<SlotSharedDataStorage>().As<ISlotSharedDataStorage>().InstancePerLifetimeScope();
             });

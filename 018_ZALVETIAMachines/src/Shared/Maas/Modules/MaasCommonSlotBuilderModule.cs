@@ -1,4 +1,8 @@
 using Autofac;
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
+using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
+using ZALVETIA.Machines.Core.ReelNetAPI;
+using ZALVETIA.Machines.Shared.Maas.Common;
 using ZALVETIA.Machines.Shared.Maas.Providers;
 using ZALVETIA.Machines.Shared.Maas.Request;
 using ZALVETIA.Machines.Shared.Maas.Request.Builder;
@@ -12,7 +16,10 @@ namespace ZALVETIA.Machines.Shared.Maas.Modules
     /// What every MAAS machine's module takes in: the routes' request and body builders' factories,
     /// the requests' guids, the field's and combinations' converters, the routes' handling of an answer got
     /// outside their requests (IRawResponseProcessor, the machine's route configuration), the machine's bets
-    /// by their tokens (the session's request conveyor is the host's to register).
+    /// by their tokens (the session's request conveyor is the host's to register); the game state machine made
+    /// of the behaviors that the machine's modules register beside the core one, its states and transitions
+    /// kept in the holders that the workers' controllers attach to, its spins asked by MaasSpinRequestor (a
+    /// machine's module registers its own requestor after this one where it decorates it).
     /// </summary>
     public class MaasCommonSlotBuilderModule : Module
     {
@@ -26,6 +33,13 @@ namespace ZALVETIA.Machines.Shared.Maas.Modules
             builder.RegisterType<WinLinesBuilder>().As<IWinLinesBuilder>().InstancePerDependency();
             builder.RegisterType<WinLinesProvider>().InstancePerLifetimeScope();
             builder.RegisterType<MaasBetService>().As<IMaasBetService>().InstancePerLifetimeScope();
+            builder.RegisterType<ResponseHolder<SpinResponse>>().InstancePerLifetimeScope();
+            builder.RegisterType<StateMachineStateHolder>().As<IStateMachineStateHolder>().InstancePerLifetimeScope();
+            builder.RegisterType<StateMachineTransitionHolder>().As<IStateMachineTransitionHolder>().InstancePerLifetimeScope();
+            builder.RegisterType<CoreGameStateMachineBehavior<SpinResponse>>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
+            builder.RegisterType<MaasSpinRequestor>().AsSelf().As<ISpinRequestor<SpinResponse>>().InstancePerLifetimeScope();
+            builder.RegisterType<GenericGameStateMachine<SpinResponse>>().AsSelf().As<IGameStateMachine<SpinResponse>>()
+                .As<IGameStateMachine>().InstancePerLifetimeScope();
             builder.Register(c => (IRawResponseProcessor)c.Resolve<IMaasRequestRouteConfiguration>()).As<IRawResponseProcessor>().InstancePerLifetimeScope();
         }
     }

@@ -1,0 +1,34 @@
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.States;
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions;
+using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
+using ZALVETIA.Machines.Core.ReelNetAPI;
+
+namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
+{
+    /// <summary>
+    /// The game state machine's core states and transitions by the names its core behavior gives them
+    /// (CoreGameStateMachineBehavior), as the machines' parts subscribe to them.
+    /// </summary>
+    public static class GameStateMachineExtensions
+    {
+        public static ResponseState<SpinResponse> GetInitGame(this IGameStateMachine stateMachine) =>
+            stateMachine.GetState<ResponseState<SpinResponse>>("InitGame");
+
+        public static ResponseState<SpinResponse> GetIdle(this IGameStateMachine stateMachine) =>
+            stateMachine.GetState<ResponseState<SpinResponse>>("Idle");
+
+        public static MakeRequest<SpinResponse> GetMakeRequest(this IGameStateMachine stateMachine) =>
+            stateMachine.GetState<MakeRequest<SpinResponse>>("MakeRequest");
+
+        public static ResponseState<SpinResponse> GetBeginFreeSpins(this IGameStateMachine stateMachine) =>
+            stateMachine.GetState<ResponseState<SpinResponse>>("BeginFreeSpins");
+
+        public static StopState<SpinResponse> GetStop(this IGameStateMachine stateMachine) => stateMachine.GetStop<SpinResponse>();
+
+        public static StopState<T> GetStop<T>(this IGameStateMachine stateMachine) where T : SpinResponse =>
+            stateMachine.GetState<StopState<T>>("Stop");
+
+        public static InitToIdle<SpinResponse> GetInitToIdle(this IGameStateMachine stateMachine) =>
+            stateMachine.GetTransition<InitToIdle<SpinResponse>>("InitGame", "Idle");
+    }
+}
