@@ -17,7 +17,13 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot {
         [Value("grand")] Grand,
         [Value("maxi")]  Maxi,
         [Value("mega")]  Mega,
-        [Value("super")] Super
+        [Value("super")] Super,
+        [Value("social")] Social,
+
+        // The names other machines give the social jackpot (a machine's type mapping gives Social for the id
+        // that its popup then compares with SocialJackpot).
+        SocialJackpot = Social,
+        JackpotSocial = Social
     }
     // ReSharper restore InconsistentNaming
 }
