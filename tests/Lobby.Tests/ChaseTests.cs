@@ -20,6 +20,7 @@ using ZALVETIA.Common.Model.Challenges;
 using ZALVETIA.Common.UI.UserInterface.Challenges.AutumnChase;
 using ZALVETIA.Common.UI.UserInterface.Challenges.Chase.Factory;
 using ZALVETIA.Common.UI.UserInterface.CollectiblesCommon;
+using ZALVETIA.Common.UserInterface.LotteryTickets;
 using ZALVETIA.Common.UserInterface.Overlay;
 using static Lobby.Tests.BlankScene;
 
@@ -62,6 +63,17 @@ namespace Lobby.Tests
                                 Node(new BitmapTextNode(_game, null), "explorerMissionsCompleteTxt0"),
                                 Node(new BitmapTextNode(_game, null), "powerMissionsCompleteTxt0"),
                                 Node(new BitmapTextNode(_game, null), "masterMissionsCompleteTxt0")), "hideInfo", "showInfo"));
+                    case "Lottery/TopPanelTooltip/Tooltip.object":
+                        return Node(new ContainerNode(_game), "root",
+                            WithStates(Node(new ControlNode(_game), "tooltip",
+                                Node(new ControlNode(_game), "ballTxt"),
+                                Node(new ProgressBarNode(_game), "pBar",
+                                    Node(new ControlNode(_game), "Skin"),
+                                    Node(new ControlNode(_game), "txtRange", Node(new BitmapTextNode(_game, null), "rangeValue"))),
+                                Node(new ControlNode(_game), "balls"),
+                                Node(new ButtonNode(_game), "btnInfo"),
+                                Node(new BitmapTextNode(_game, null), "value"),
+                                Node(new ContainerNode(_game), "timerHolder")), "default", "show", "hide"));
                 }
                 return null;
             }
@@ -102,6 +114,7 @@ namespace Lobby.Tests
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             var folder = Path.Combine(Path.GetTempPath(), "lobby-chase-" + Guid.NewGuid());
             Directory.CreateDirectory(Path.Combine(folder, "AutumnChase", "AutumnChasePopup"));
+            Directory.CreateDirectory(Path.Combine(folder, "Lottery", "TopPanelTooltip"));
             var scenes = new ChaseScenes(game);
             using var storage = new FileStorage(folder);
             using var content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(scenes).Build(storage), null));
@@ -115,7 +128,8 @@ namespace Lobby.Tests
             builder.RegisterType<EventAggregator>().As<IEventAggregator>().SingleInstance();
             builder.RegisterType<ComponentManager>().As<IComponentManager>().SingleInstance();
             builder.RegisterType<LoadingOverlayController>().As<ILoadingOverlayController>().SingleInstance();
-            builder.RegisterInstance(new UiControlFactory(content)).As<IUiControlFactory>();
+            builder.RegisterInstance(content).As<IContentProvider>();
+            builder.RegisterType<UiControlFactory>().As<IUiControlFactory>().SingleInstance();
             builder.RegisterInstance(chase).As<IChaseAvailabilityProvider>();
             builder.RegisterInstance(features).As<IFeaturesChecker>().As<IResourceManager>();
             // The indicators' image manager and the albums' badges: no popup asks for them.
@@ -141,6 +155,11 @@ namespace Lobby.Tests
             popup.SceneObject.FindById<ButtonNode>("info").DoClick();
             var tooltip = Assert.IsType<AutumnChaseTooltipUiControl>(Assert.Single(popup.SceneObject.FindById<ContainerNode>("tooltipsPlaceholder").Children));
             Assert.Equal("1,200", tooltip.SceneObject.FindById<BitmapTextNode>("powerMissionsCompleteTxt0").TextRenderer.Text);
+
+            // A control whose constructor takes the program's services (the lottery's tooltip, the
+            // game) gets them from the container through the program's control factory.
+            var lotteryTooltip = container.Resolve<IUiControlFactory>().CreateAndInitialize<LotteryTopPanelTooltip>();
+            Assert.Equal("timerHolder", lotteryTooltip.TimerHolder.Id);
 
             // Another chase running: the same factory builds that chase's screens.
             chase.Current = ChaseType.None;
