@@ -14,6 +14,7 @@ using Slots.Common.Screen;
 using StandIns;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.SlotCommon;
+using ZALVETIA.Machines.Slot.VideoSlot.VideoSlot;
 
 namespace App.Tests
 {
@@ -33,7 +34,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public async Task The_apps_container_builds_a_machine_for_the_lobby_through_the_machines_factory()
+        public async Task The_apps_container_builds_the_lobbys_machines_through_the_machines_factory_or_as_older_video_slots()
         {
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, 51);
             var extras = new Android.OS.Bundle();
@@ -62,6 +63,11 @@ namespace App.Tests
                 var slot = Assert.IsType<GraphicsSlotGame<BaseReelsGame>>(machine);
                 // Slot51's own builder made it: its footer shows a multiplier.
                 Assert.IsType<FooterWithMultiplierComponent>(slot.FooterComponent);
+
+                // A machine with no builder is its older video slot, on its own package's controls.
+                WritePackage(storage, "game32", new Dictionary<string, string>());
+                var videoSlot = await container.Resolve<IDispatcher>().ToGameThreadAsync(() => createMachine(new GameSubType { gameSubTypeId = 32 }));
+                Assert.IsType<VideoSlot32>(videoSlot);
             }
             finally
             {

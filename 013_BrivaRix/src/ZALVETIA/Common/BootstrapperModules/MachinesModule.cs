@@ -1,7 +1,9 @@
 using System;
+using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using Autofac;
+using Autofac.Core;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common;
 using Slots.Common.API.Model.LobbyService.Games;
@@ -16,6 +18,7 @@ using ZALVETIA.Machines.Slot;
 using ZALVETIA.Machines.Slot.Factory;
 using ZALVETIA.Machines.Slot.Factory.Components;
 using ZALVETIA.Machines.Slot.SlotCommon;
+using ZALVETIA.Machines.VideoSlot.VideoSlot;
 
 namespace ZALVETIA.Common.BootstrapperModules
 {
@@ -41,6 +44,10 @@ namespace ZALVETIA.Common.BootstrapperModules
             builder.RegisterAssemblyTypes(typeof(SlotGameFactory).Assembly)
                 .Where(t => !t.IsAbstract && typeof(ICommonComponentsBuilder).IsAssignableFrom(t) && Regex.IsMatch(t.Name, @"^Slot\d+Builder$"))
                 .ExternallyOwned();
+            // The older video slots (VideoSlotNN), each made with the UI controls of its own package.
+            builder.RegisterAssemblyTypes(typeof(VideoSlotPlugin).Assembly)
+                .Where(t => !t.IsAbstract && typeof(VideoSlotPlugin).IsAssignableFrom(t) && Regex.IsMatch(t.Name, @"^VideoSlot\d+$"))
+                .ExternallyOwned();
             builder.Register(c => new GameService(c.Resolve<IDynamicConfig>().GetValueSafe<string>("servers:game_server_url"), _createHttpClient))
                 .As<IGameService>().SingleInstance();
             // The MAAS machines' server calls go through the session's request conveyor on the same server.
@@ -64,12 +71,30 @@ namespace ZALVETIA.Common.BootstrapperModules
                     UiControlFactory = new SlotUiControlFactory(),
                 });
             }).As<ISlotGameFactory>().SingleInstance();
+            // A machine with a builder is built by the machines' factory; one without, by its older video slot.
             builder.Register<Func<GameSubType, IPlugin>>(c =>
             {
+                var context = c.Resolve<IComponentContext>();
                 var factory = c.Resolve<ISlotGameFactory>();
                 var requests = c.Resolve<IRequestFacade>();
-                return game => factory.CreateSlotGame(game, requests);
+                return game =>
+                {
+                    var videoSlot = Registered(context, $"VideoSlot{game.gameSubTypeId}");
+                    if (Registered(context, $"Slot{game.gameSubTypeId}Builder") == null && videoSlot != null)
+                    {
+                        var content = ZALVETIA.Machines.Shared.Utils.GetContentProvider(context.Resolve<SlotsGame>(), $"game{game.gameSubTypeId}");
+                        return (IPlugin)context.Resolve(videoSlot, new TypedParameter(typeof(IUiControlFactory), new UiControlFactory(content)));
+                    }
+                    return factory.CreateSlotGame(game, requests);
+                };
             });
+        }
+
+        /// <summary>The type registered under that name; null where none is.</summary>
+        private static Type Registered(IComponentContext context, string name)
+        {
+            return context.ComponentRegistry.Registrations.SelectMany(r => r.Services).OfType<TypedService>()
+                .Select(s => s.ServiceType).FirstOrDefault(t => t.Name == name);
         }
     }
 }
