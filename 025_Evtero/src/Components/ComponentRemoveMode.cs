@@ -28,6 +28,7 @@ namespace Evtero.Components
 		WithChildren = Deinitialize,
 		// The names the reels and mini-game helpers use: taken out and disposed; taken out only.
 		RemoveAndDispose = Dispose,
+		DisposeRemove = Dispose,
 		RemoveFromUpdate = Remove,
 		// The names the lobby's challenges use: a machine icon's parts released; a badge holder's
 		// children taken out with their subtrees deinitialized.

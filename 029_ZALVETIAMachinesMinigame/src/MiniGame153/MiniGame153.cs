@@ -425,7 +425,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame153
 			// and counted up.
 			if (MiniGameEngine.CurrentRoundIndex >= MultiplierWinRoundIndex)
 			{
-				SlotsGame.DeviceScreen.CenterByBounds(SlotsGame.ScreenManager.Projection, MiniGameEngine.CurrentRound.Scene as SceneObject, "popup_bounds");
+				SlotsGame.DeviceScreen.CenterByBounds(SlotsGame.ScreenManager.Projection, MiniGameEngine.CurrentRound.Scene, "popup_bounds");
 				StartFinalPopupAnimation();
 			}
 		}

@@ -17,6 +17,9 @@ namespace Slots.Common.Screen
     {
         public Rectangle CoordinateSystem { get; set; }
 
+        /// <summary>The scene space the screen shows (its coordinate system), as the machines' popups centre in it.</summary>
+        public Rectangle Projection => CoordinateSystem;
+
         /// <summary>The orientation the shown game asks for (Default: the lobby's own).</summary>
         public GameOrientation Orientation { get; set; }
     }
