@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
-using EvteroFunc;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.Config;
@@ -12,7 +11,6 @@ using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.Lines;
 using ReelsEngine.ReelsSceneObjects;
 using Slots.Common.API.Model;
-using Evtero.Missions;
 using static ReelsEngine.BaseGame.ActionPlans;
 using LinePlans = ReelsEngine.BaseGame.ActionPlans.Line;
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
+using ZALVETIA.Machines.Slot.SlotCommon.Slot49;
 using Evtero.Components;
 using ReelsEngine;
 using Slots.Common.API.Model;

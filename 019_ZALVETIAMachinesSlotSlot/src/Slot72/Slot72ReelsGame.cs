@@ -2,10 +2,8 @@ using Evtero;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.Config;
-using ReelsEngine.BaseGame.Config.Secondary;
 using Slots.Common.API.Model;
 using static Evtero.Game;
-using EvteroTweeners = Evtero.V1.Tweeners.Tweeners;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot72
 {

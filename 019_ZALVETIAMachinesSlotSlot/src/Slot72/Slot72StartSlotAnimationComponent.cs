@@ -5,9 +5,8 @@ using Evtero.Scene.V3;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using Slots.Common.API.Model;
-using Slots.Common.Machine;
-using Slots.Common.UI;
 using Slots.Common.Utils;
+using Evtero.Ext.Scene;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot72
 {
