@@ -1,13 +1,10 @@
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto;
-using ZALVETIA.Machines.Shared.Maas.Api.Dto.PlayerProfile;
 using ZALVETIA.Machines.Shared.Maas.Model;
 using ZALVETIA.Machines.Shared.Maas.Features.SkuReward;
 using ZALVETIA.Machines.Shared.Maas.Model.Milestone.Milestone;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.FreeSpin;
-using ZALVETIA.Machines.Shared.Maas.Api.Dto.PlayFieldSetup;
-using ZALVETIA.Machines.Shared.Maas.Model.FreeSpinModifier;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Api.Dto.PrizeBar;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Api.Dto.Wheel;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Model.Nudge;
@@ -18,6 +15,7 @@ using ReelsEngine;
 using Slots.Common.API.Model.Machine;
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot421.Model
 {

@@ -1,14 +1,10 @@
 using System.Collections.Generic;
-using ZALVETIA.Common.UI.Windows.FreeSpins.FreeSpinsSelectSpinCounts;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.FreeSpin;
-using ZALVETIA.Machines.Shared.Maas.Api.Dto.PlayFieldSetup;
 using ZALVETIA.Machines.Shared.Maas.Model;
 using ZALVETIA.Machines.Shared.Maas.Model.Bet;
 using ZALVETIA.Machines.Shared.Maas.Model.Milestone.Milestone;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Model;
-using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.SocialJackpotModule.Logic.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Api.Dto.PrizeBar;
-using ZALVETIA.Machines.Slot.Slot.Slot421.Model.FreeSpinModifier;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Model.PrizeBar;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Providers.FreeSpins;
 using ZALVETIA.Machines.Slot.Slot.Slot421.WheelBonus.Models;

@@ -8,6 +8,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot421.Helpers;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Providers.PrizeBar;
 using Evtero.Ext;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot421.Providers.FreeSpins;
 

@@ -9,6 +9,7 @@ using ZALVETIA.Machines.Shared.Maas.Features.SkuReward;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Api.Dto.PrizeBar;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Api.Dto.FreeSpins;
 using ZALVETIA.Machines.Slot.Slot.PierreMaas.Api.Dto;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot421.Api.Dto.Wheel
 {
