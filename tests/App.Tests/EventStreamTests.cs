@@ -1,6 +1,5 @@
 using System.IO;
 using System.Threading.Tasks;
-using Android.App;
 using Autofac;
 using EventStreaming;
 using Slots.Common.Analytics.EventStreaming;
@@ -15,15 +14,9 @@ namespace App.Tests
         public async Task The_started_apps_event_stream_sends_its_events_to_the_event_streaming_server_in_its_dispatch_period()
         {
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName);
-            var extras = new Android.OS.Bundle();
-            extras.PutString("config_url", servers.ConfigUrl);
-            var activity = ActivityThread.Main(extras);
+            var (activity, container) = await StartedApp.StartAsync(servers);
             try
             {
-                IContainer container = null;
-                for (var i = 0; i < 300 && (container = StartTests.ContainerOf(activity)) == null; i++)
-                    await Task.Delay(100);
-                Assert.NotNull(container);
 
                 // Once the stream has its config from the server (events written before wait for the next one).
                 for (var i = 0; i < 100 && container.Resolve<IEventStreaming>().Config == null; i++)

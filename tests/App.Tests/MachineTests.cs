@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Threading.Tasks;
-using Android.App;
 using Autofac;
 using Evtero.Storage;
 using ReelsEngine.BaseGame;
@@ -37,15 +36,9 @@ namespace App.Tests
         public async Task The_apps_container_builds_the_lobbys_machines_through_the_machines_factory_or_as_older_video_slots()
         {
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, 51);
-            var extras = new Android.OS.Bundle();
-            extras.PutString("config_url", servers.ConfigUrl);
-            var activity = ActivityThread.Main(extras);
+            var (activity, container) = await StartedApp.StartAsync(servers);
             try
             {
-                IContainer container = null;
-                for (var i = 0; i < 300 && (container = StartTests.ContainerOf(activity)) == null; i++)
-                    await Task.Delay(100);
-                Assert.NotNull(container);
                 var game = container.Resolve<SlotsGame>();
                 var storage = game.Platform.FileSystem.GetFolderPath(SpecialFolder.AppStorage);
                 Directory.CreateDirectory(storage);

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using Android.App;
 using Android.BillingClient.Api;
 using Autofac;
 using InAppPurchases;
@@ -30,15 +29,9 @@ namespace App.Tests
         {
             PlayStore.AddProduct("coins_250", BillingClient.SkuType.Inapp, "$1.99", 1990000, "USD");
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName);
-            var extras = new Android.OS.Bundle();
-            extras.PutString("config_url", servers.ConfigUrl);
-            var activity = ActivityThread.Main(extras);
+            var (activity, container) = await StartedApp.StartAsync(servers);
             try
             {
-                IContainer container = null;
-                for (var i = 0; i < 300 && (container = StartTests.ContainerOf(activity)) == null; i++)
-                    await Task.Delay(100);
-                Assert.NotNull(container);
                 var observer = new Observer();
                 using var scope = container.BeginLifetimeScope(b => b.RegisterInstance(observer).As<IGooglePlayPurchaseObserver>());
                 var payments = scope.Resolve<IPaymentService<PaymentExtra>>();

@@ -1,0 +1,25 @@
+using System.Threading.Tasks;
+using Android.App;
+using Autofac;
+using StandIns;
+
+namespace App.Tests
+{
+    internal static class StartedApp
+    {
+        /// <summary>The app started from its manifest against the stand-in servers, once its container is built.</summary>
+        public static async Task<(Activity Activity, IContainer Container)> StartAsync(StandInServers servers)
+        {
+            var extras = new Android.OS.Bundle();
+            extras.PutString("config_url", servers.ConfigUrl);
+            var activity = ActivityThread.Main(extras);
+            IContainer container = null;
+            for (var i = 0; i < 300 && (container = StartTests.ContainerOf(activity)) == null; i++)
+                await Task.Delay(100);
+            if (container == null)
+                activity.Finish();
+            Assert.NotNull(container);
+            return (activity, container);
+        }
+    }
+}
