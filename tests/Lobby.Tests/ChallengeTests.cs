@@ -13,6 +13,8 @@ using ZALVETIA.Common.Managers.Challenges.BoardGames;
 using ZALVETIA.Common.Model.Challenges;
 using ZALVETIA.Common.Model.Challenges.Infinity;
 using ZALVETIA.Common.UI.UserInterface.Challenges.AutumnChase;
+using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.Mission;
+using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.Missions;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.Wheel.UiControl;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.InfinityGame.Map.Locations;
 
@@ -189,6 +191,56 @@ namespace Lobby.Tests
             Assert.Equal(270f, ((scene.TransformModel.Angle % 360f) + 360f) % 360f, 1);
             Assert.Equal(5, segments.Last());
             Assert.All(segments, s => Assert.InRange(s, 1, 16));
+        }
+
+        [Fact]
+        public void TheFillEmailMissionShowsItsMissionAndSavesNoHintAsTheAddress()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new DefaultGame(platform, 1);
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+
+            var submit = BlankScene.WithStates(BlankScene.Node(new ButtonNode(game), "submitBtn"), "up", "dis");
+            var start = BlankScene.Node(new ButtonNode(game), "startBtn");
+            var useSkipCard = BlankScene.Node(new ButtonNode(game), "useSkipCardBtn");
+            var email = BlankScene.Node(new BitmapTextEditNode(game, null, 0), "emailTextfield");
+            var content = BlankScene.WithStates(BlankScene.Node(new ControlNode(game), "content",
+                BlankScene.Node(new BitmapTextNode(game, null), "missionNameTxt"),
+                BlankScene.Node(new BitmapTextNode(game, null), "progressTxt"),
+                BlankScene.Node(new BitmapTextNode(game, null), "skipCardsCountTxt"),
+                BlankScene.Node(new BitmapTextNode(game, null), "skipCardsPriceTxt"),
+                BlankScene.WithStates(BlankScene.Node(new ControlNode(game), "tooltip"), "show", "hide"),
+                start, useSkipCard, BlankScene.Node(new ButtonNode(game), "buySkipCardBtn"), submit, email,
+                BlankScene.WithStates(BlankScene.Node(new WidgetNode(game), "emailAddress"), "text"),
+                BlankScene.WithStates(BlankScene.Node(new ControlNode(game), "errorMsg"), "show", "hide")),
+                "content", "skip", "buySkip", "email");
+            var scene = BlankScene.Node(new ContainerNode(game), "root",
+                BlankScene.WithStates(BlankScene.Node(new ControlNode(game), "card", content), "regular", "mega", "crumble"));
+            var popup = new FillEmailMissionPopup(scene, null);
+            popup.Initialize();
+            var saved = new List<string>();
+            popup.SaveButtonClicked += saved.Add;
+            InfinityChallengeMissionPopupCloseResult closed = null;
+            popup.OnClosed += r => closed = r;
+            popup.Open();
+
+            popup.InitializeData(new Slots.Common.API.Model.InfinityChallenge.MissionInfo { Name = "Fill your e-mail", Value = 1, Progress = 0 }, 0);
+
+            Assert.Equal("Fill your e-mail", content.FindById<BitmapTextNode>("missionNameTxt").TextRenderer.Text);
+            Assert.Equal("0/1", content.FindById<BitmapTextNode>("progressTxt").TextRenderer.Text);
+            Assert.True(useSkipCard.Disabled);
+            Assert.True(content.IsInState("email"));
+            Assert.True(submit.IsInState("dis"));
+
+            // Text typed while the field still shows its hint: the save button comes up, but the
+            // address saved is empty, never the hint's text.
+            email.TextLineRenderer.Text = "player@example.com";
+            Assert.True(submit.IsInState("up"));
+            submit.DoClick();
+            Assert.Equal(new[] { string.Empty }, saved);
+
+            start.DoClick();
+            Assert.Equal(InfinityChallengeMissionPopupCloseAction.StartMission, closed.Action);
         }
     }
 }
