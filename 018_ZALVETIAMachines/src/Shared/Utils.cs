@@ -210,7 +210,7 @@ namespace ZALVETIA.Machines.Shared
         }
 
         /// <summary>Puts the scene's middle on the middle of the whole coordinate system, its part outside the drawn one included.</summary>
-        public static void CenterSceneFullPosition(GameComponent scene, Game game = null)
+        public static void CenterSceneFullPosition(this GameComponent scene, Game game = null)
         {
             var size = scene.GetSize();
             scene.GetTransformModel().Position = new Vector2D(CoordinateSystem.X + (CoordinateSystem.Width - size.Width) * 0.5f,

@@ -166,7 +166,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot106
 
 			// The pause below lasts as long as the character icon's default action, so the sticky
 			// animation is stopped only after it has played once.
-			int characterSoundDuration = _context.ReelsGame.ReelEngine.IconModel.Icon(_parameters.Character, true/*in*/).GetActions()[string.Empty].DurationInMilliseconds;
+			int characterSoundDuration = (int)_context.ReelsGame.ReelEngine.IconModel.Icon(_parameters.Character, true/*in*/).GetActions()[string.Empty].DurationInMilliseconds;
 
 			// анимируем запуск респинов
 			return new SequenceInterval(
