@@ -5,7 +5,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot100
     using ZALVETIA.Machines.Slot.RespinsSlot;
     using Evtero.Actions.Interval;
     using ReelsEngine.BaseGame;
-    using ReelsEngine.BaseGame.ActionPlans;
+    using static ReelsEngine.BaseGame.ActionPlans;
     using ReelsEngine.BaseGame.ReelNetAPI;
 
     /// <summary>

@@ -46,12 +46,12 @@ namespace ZALVETIA.Machines.Slot.Components
             base.Unsubscribe();
         }
 
-        private async void OnBonus()
+        protected virtual async void OnBonus()
         {
             await StartBonusAsync(false);
         }
 
-        private async void OnBonusRecovery()
+        protected virtual async void OnBonusRecovery()
         {
             await StartBonusAsync(true);
         }
@@ -86,7 +86,7 @@ namespace ZALVETIA.Machines.Slot.Components
         }
 
         /// <summary>The reels leave the bonus for what comes after the spin; a bonus that ended the game leaves them where they are.</summary>
-        protected void ResumeSlot(bool isResume)
+        protected virtual void ResumeSlot(bool isResume)
         {
             if (isResume)
             {
