@@ -12,7 +12,10 @@ namespace ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.Wheel.
     [SceneResource("InfinityCommon/BoardCommon/sceneWheel16.object", SceneAspect.Resolution)]
     public class Wedge16WheelUiControl : InfinityChallengeWheelUiControlBase
     {
-        private const int WedgeCount = 16;
+        /// <summary>
+        /// The wedges the scene holds; the 22-wedge wheel is this one with more.
+        /// </summary>
+        protected virtual int WedgeCount => 16;
 
         protected ControlNode _wheel;
         protected ControlNode _wheelSound;

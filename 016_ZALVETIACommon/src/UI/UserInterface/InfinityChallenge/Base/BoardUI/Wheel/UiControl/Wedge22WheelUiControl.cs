@@ -1,53 +1,18 @@
 namespace ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.Wheel.UiControl
 {
-    using System.Collections.Generic;
-    using Evtero.Fsm;
     using Evtero.Scene.V3;
     using Slots.Common.Scene.Resources;
 
     /// <summary>
-    /// Binds to a 22-wedge wheel scene (wedge_1 to wedge_22 under its wheel node) and gives each
-    /// wedge's angle to the base class, keyed 1 to 22, as the 32-wedge wheel does.
+    /// The 22-wedge wheel: the 16-wedge wheel's form with wedge_1 to wedge_22, in its own scene.
     /// </summary>
     [SceneResource("InfinityCommon/BoardCommon/sceneWheel22.object", SceneAspect.Resolution)]
-    public class Wedge22WheelUiControl : InfinityChallengeWheelUiControlBase
+    public class Wedge22WheelUiControl : Wedge16WheelUiControl
     {
-        private const int WedgeCount = 22;
-
-        protected ControlNode _wheel;
-        protected ControlNode _wheelSound;
-        protected readonly List<ControlNode> _wedges = new List<ControlNode>();
-
-        public override AbstractNode RootNode => this;
-
-        protected override IDictionary<int, float> SegmentAngle { get; set; } = new Dictionary<int, float>();
+        protected override int WedgeCount => 22;
 
         public Wedge22WheelUiControl(AbstractNode node) : base(node)
         {
-        }
-
-        protected override void AddSegments()
-        {
-            for (int i = 1; i <= WedgeCount; i++)
-            {
-                SegmentAngle.Add(i, _wedges[i - 1].TransformModel.Angle);
-            }
-        }
-
-        protected override void PlayWheelSound()
-        {
-            _wheelSound.StateMachine.SendEvent("play");
-        }
-
-        protected override void InitializeComponents()
-        {
-            _wheel = _sceneObject.FindById<ControlNode>("wheel");
-            _wheelSound = _sceneObject.FindById<ControlNode>("wheelSound");
-            for (int i = 1; i <= WedgeCount; i++)
-            {
-                _wedges.Add(_wheel.FindById<ControlNode>("wedge_" + i));
-            }
-            base.InitializeComponents();
         }
     }
 }
