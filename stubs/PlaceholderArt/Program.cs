@@ -98,10 +98,11 @@ namespace PlaceholderArt
                 {
                     // Its one property, the type's first: the id, a string.
                     NodeData = new NodeData { NodeTypeIndex = types.IndexOf(type), PropertiesIndicesIndex = IntArray(0), ValuesIndicesIndex = IntArray((int)String(node.Id)) },
-                    ChildrenIndicesIndex = IntArray(children),
+                    // A child by its distance back from its parent in the scene's nodes.
+                    ChildrenIndicesIndex = IntArray(children.Select(c => order.Count - c).ToArray()),
                 }));
                 order.Add(nodes.Count - 1);
-                return nodes.Count - 1;
+                return order.Count - 1;
             }
             foreach (var (name, root) in scenes)
             {

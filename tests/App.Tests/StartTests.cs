@@ -201,7 +201,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public async Task TheAppStartsFromItsManifestSignsInAsAGuestAndKnowsTheLobbysMachines()
+        public async Task TheAppStartsFromItsManifestSignsInAsAGuestAndShowsTheLobby()
         {
             await using var servers = await StandInServers.StartAsync(0, NewFolder(), 51, 4);
             var extras = new Android.OS.Bundle();
@@ -220,6 +220,9 @@ namespace App.Tests
                 Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
                 Assert.Equal(new[] { 51, 4 }, container.Resolve<IPluginsManager>().Games.Select(g => g.gameSubTypeId));
                 Assert.StartsWith("user-", (await container.Resolve<IUserServiceFacade>().GetUserInfoAsync(CancellationToken.None)).userId);
+                // Then it shows the lobby's screen on the game, from its placeholder scene in base.apk's assets.
+                Assert.Contains(bootstrapper.Lobby, container.Resolve<Game>().Children);
+                Assert.NotNull(bootstrapper.Lobby.AllSlotsHolder);
             }
             finally
             {

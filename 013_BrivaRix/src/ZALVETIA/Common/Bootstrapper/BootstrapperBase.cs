@@ -73,6 +73,9 @@ namespace ZALVETIA.Common.Bootstrapper
         /// </summary>
         public Task Started { get; private set; } = Task.CompletedTask;
 
+        /// <summary>The lobby's screen on the game, once the start has shown it.</summary>
+        public LobbyV2UiControl Lobby { get; private set; }
+
         public void Run(BrivaRixGame game)
         {
             DynamicConfig = LoadDynamicConfig();
@@ -165,6 +168,9 @@ namespace ZALVETIA.Common.Bootstrapper
         {
             // The machines' and mini games' sound managers follow the player's sound settings.
             BaseSoundManager.SubscribeToUserSettings(container.Resolve<UserSettings>());
+            // The lobby locks the machines above the player's level, which the machines' answers bring.
+            var pluginsManager = (PluginsManager)container.Resolve<IPluginsManager>();
+            container.Resolve<GameSession>().LevelChanged += level => pluginsManager.UserLevel = level;
             // The program's parts hear the game go to the background and come back.
             var eventAggregator = container.Resolve<IEventAggregator>();
             game.Paused += () => eventAggregator.SendMessage<GamePausedEvent>();
@@ -206,11 +212,16 @@ namespace ZALVETIA.Common.Bootstrapper
                     var json = await client.GetStringAsync(gameServerUrl.TrimEnd('/') + "/lobby/games");
                     container.Resolve<IPluginsManager>().SetGamesInfo(JsonConvert.DeserializeObject<GetGamesInfoResponse>(json));
                 }
-                // The lobby's screen, from its scene in the lobby's content.
-                if (container.Resolve<IUiControlFactory>().TryCreateAndInitialize<LobbyV2UiControl>() == null)
+                // The lobby's screen, from its scene in the lobby's content, shown on the game; the
+                // session's first lobby is told (the permissions' request hears it).
+                Lobby = await container.Resolve<IDispatcher>().ToGameThreadAsync(() => container.Resolve<IUiControlFactory>().TryCreateAndInitialize<LobbyV2UiControl>());
+                if (Lobby == null)
                 {
                     Log.Warn("The lobby's scene is not in the game's content: the lobby is not shown.");
+                    return;
                 }
+                await container.Resolve<IDispatcher>().ToGameThreadAsync(() => container.Resolve<IComponentManager>().Add(Lobby, new ComponentOption()));
+                container.Resolve<IEventAggregator>().SendMessage<FirstLobbyRunPerSessionEvent>();
             }
             catch (Exception e)
             {
