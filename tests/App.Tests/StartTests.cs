@@ -222,7 +222,9 @@ namespace App.Tests
                 Assert.StartsWith("user-", (await container.Resolve<IUserServiceFacade>().GetUserInfoAsync(CancellationToken.None)).userId);
                 // Then it shows the lobby's screen on the game, from its placeholder scene in base.apk's assets.
                 Assert.Contains(bootstrapper.Lobby, container.Resolve<Game>().Children);
-                Assert.NotNull(bootstrapper.Lobby.AllSlotsHolder);
+                // The lobby's controller puts the machines' icons in its all-slots row, which scrolls.
+                Assert.NotNull(bootstrapper.Lobby.AllSlotsScrollArea);
+                Assert.Equal(new[] { "Game51", "Game4" }, bootstrapper.Lobby.AllSlotsHolder.Children.Select(h => h.Id));
             }
             finally
             {

@@ -17,6 +17,7 @@ using Slots.Common.Scene.Components;
 using ZALVETIA.Common.Managers;
 using ZALVETIA.Common.UI.UserInterface.Challenges.Chase.Factory;
 using ZALVETIA.Common.UI.UserInterface.LobbyCustomization;
+using ZALVETIA.Common.UserInterface.Lobby;
 using ZALVETIA.Common.Model.Plugins;
 using ZALVETIA.Common.UserInterface.Overlay;
 using ZALVETIA.Common.Analytics.ANRs.Settings;
@@ -162,6 +163,7 @@ namespace ZALVETIA.Common.Bootstrapper
             builder.RegisterModule<TelraniaHttpModule>();
             builder.RegisterModule(new MachinesModule(_earlyBootstrapper.EarlyHttpClientFactory));
             builder.RegisterModule<ChallengeChaseModule>();
+            builder.RegisterModule(new LobbyModule(_earlyBootstrapper.EarlyHttpClientFactory, _earlyBootstrapper.GetRemoteResourcesDir()));
         }
 
         protected virtual void CreateGlobalServices(IContainer container, BrivaRixGame game)
@@ -220,7 +222,13 @@ namespace ZALVETIA.Common.Bootstrapper
                     Log.Warn("The lobby's scene is not in the game's content: the lobby is not shown.");
                     return;
                 }
-                await container.Resolve<IDispatcher>().ToGameThreadAsync(() => container.Resolve<IComponentManager>().Add(Lobby, new ComponentOption()));
+                await container.Resolve<IDispatcher>().ToGameThreadAsync(() =>
+                {
+                    container.Resolve<IComponentManager>().Add(Lobby, new ComponentOption());
+                    // Its rows scroll over the game's view; the lobby's controller puts the machines' icons in them.
+                    Lobby.InitializeScrollAreas(Lobby.Game.GameView.CurrentDisplayMode.Width);
+                    container.Resolve<LobbyController>(new TypedParameter(typeof(LobbyV2UiControl), Lobby)).ShowMachines();
+                });
                 container.Resolve<IEventAggregator>().SendMessage<FirstLobbyRunPerSessionEvent>();
             }
             catch (Exception e)
