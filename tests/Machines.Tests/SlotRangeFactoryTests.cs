@@ -50,6 +50,7 @@ namespace Machines.Tests
             [91] = typeof(Slot91Builder),
             [123] = typeof(Slot123Builder),
             [124] = typeof(Slot124Builder),
+            [223] = typeof(Slot223Builder),
             [240] = typeof(Slot240Builder),
         };
 
