@@ -2,7 +2,10 @@ using Evtero;
 using Evtero.Entities;
 using Evtero.Utils;
 using ReelsEngine;
+using ReelsEngine.BaseGame;
 using ReelsEngine.Components;
+using ReelsEngine.EntityTools;
+using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
 
 namespace ZALVETIA.Machines.Slot.ReelEngineExtentions
 {
@@ -87,6 +90,14 @@ namespace ZALVETIA.Machines.Slot.ReelEngineExtentions
         {
             foreach (var entity in engine.GetEntities(engine.GetFilterByName(componentName)).Array)
                 entity.Unregister();
+        }
+
+        /// <summary>
+        /// Where the cell's icon stands on the reels: the position of the entity stopped on it.
+        /// </summary>
+        public static Vector2D GetIconPositionOnReels(this IReelEngine engine, IconIndex index)
+        {
+            return engine.GetStopedEntity(index.Reel, index.Line).Get(engine.EntityComponents.Position);
         }
 
         public static void StopAnimation(this ReelEngine engine, Entity entity)
