@@ -35,7 +35,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot221
 				if (currentSector.Index == previousSector.Index) {
 					distance += 360f;
 				}
-				distance += WheelUtils.GetDistance(currentSector.Segment.MedianAngle, previousSector.Segment.MedianAngle);
+				distance += WheelUtils.GetDistance(currentSector.Segment.MiddleAngle, previousSector.Segment.MiddleAngle);
 				step++;
 				selectedIndex = previousIndex;
 			}
@@ -47,7 +47,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot221
 			return new Slot221WheelSectorSelectionResult
 			{
 				Duration = duration,
-				AdjustDistanceAngle = adjustSector.Segment.MedianAngle,
+				AdjustDistanceAngle = adjustSector.Segment.MiddleAngle,
 				StopSector = stopSector
 			};
 		}

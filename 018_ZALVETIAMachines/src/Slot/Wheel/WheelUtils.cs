@@ -16,6 +16,18 @@ namespace ZALVETIA.Machines.Slot.Wheel
             return AsCircleAngle(toAngle - fromAngle);
         }
 
+        /// <summary>A speed in turns a second as turns a millisecond.</summary>
+        public static float ToRotationsPerMillisecond(float rotationsPerSecond)
+        {
+            return rotationsPerSecond / 1000f;
+        }
+
+        /// <summary>A speed in turns a millisecond as degrees a millisecond.</summary>
+        public static float ToAnglePerMillisecond(float rotationsPerMillisecond)
+        {
+            return rotationsPerMillisecond * 360f;
+        }
+
         /// <summary>+1 for a wheel turning right (its angle grows), -1 for one turning left.</summary>
         public static int GetSign(WheelDirection direction)
         {
