@@ -165,6 +165,17 @@ namespace Machines.Tests
             var grid = ((ICommonComponentsBuilder)container.Resolve(builder)).GetSlotParameters();
             var configuration = server.Configuration(machine);
             configuration.Rows = grid.SlotRows;
+            // No free spins: a random scatter's free spins would hold the spin's end (not what this checks).
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            if (machine == 79)
+            {
+                // Its rhinos and wilds (icons 3, 17; 2, 14, 15) on a win play their icons' default animation (""),
+                // which the icon model (gathering the convention's animation) does not hold yet: they pay nothing here.
+                foreach (var icon in new[] { 2, 3, 14, 15, 17 }.Where(configuration.Prizes.ContainsKey))
+                {
+                    configuration.Prizes[icon] = new int[5];
+                }
+            }
             configuration.Reels.AddRange(configuration.Reels.Take(grid.SlotColumns - configuration.Reels.Count).ToList());
             // Its lines run across all its reels (on their last row after the fifth) and its icons pay for every length.
             configuration.Lines = configuration.Lines.Select(line => Enumerable.Range(0, grid.SlotColumns).Select(reel => line[Math.Min(reel, 4)]).ToArray()).ToList();

@@ -61,7 +61,8 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 
         public List<IconDescr> LongIcons { get; set; } = new List<IconDescr>();
 
-        public IWildEnumerator WildEnumerator { get; set; }
+        /// <summary>One-cell wilds unless a machine names its own (the builders that list wilds name none).</summary>
+        public IWildEnumerator WildEnumerator { get; set; } = new BaseWildEnumerator(1);
 
         public List<Symbol> SuperSymbols { get; set; } = new List<Symbol>();
 
