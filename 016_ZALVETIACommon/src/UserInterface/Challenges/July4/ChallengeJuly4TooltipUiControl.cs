@@ -1,63 +1,18 @@
-using System.Threading.Tasks;
-using Evtero.Ext;
-using Evtero.Fsm;
+using ZALVETIA.Common.UI.UserInterface.Challenges.AutumnChase;
 using Evtero.Scene.V3;
-using Slots.Common.API.Model.Challenges;
 using Slots.Common.Scene.Resources;
-using ZALVETIA.Common.UI.UserInterface.Challenges.Chase;
 
 namespace ZALVETIA.Common.UserInterface.Challenges.July4
 {
     /// <summary>
-    /// The July 4th (Liberty) chase's info tooltip: the user's score in each challenge type,
-    /// shown and hidden by its animation states, as the Aztec dig chase's.
+    /// The July 4th (Liberty) chase's info tooltip: the autumn chase's tooltip (the user's score in each
+    /// challenge type) in the July 4th chase's scene.
     /// </summary>
     [SceneResource("ChallengesJuly4/ChallengesJuly4Popup/infoTooltip.object")]
-    public class ChallengeJuly4TooltipUiControl : ChallengeChaseTooltipUiControlBase
+    public class ChallengeJuly4TooltipUiControl : AutumnChaseTooltipUiControl
     {
-        public static class States
-        {
-            public const string HideInfo = "hideInfo";
-            public const string ShowInfo = "showInfo";
-        }
-
-        protected ControlNode _tooltipAnimStates;
-        protected BitmapTextNode _dailyMissionsCompleteTxt0;
-        protected BitmapTextNode _explorerMissionsCompleteTxt0;
-        protected BitmapTextNode _powerMissionsCompleteTxt0;
-        protected BitmapTextNode _masterMissionsCompleteTxt0;
-
         public ChallengeJuly4TooltipUiControl(AbstractNode root) : base(root)
         {
-        }
-
-        protected override void OnInitialize()
-        {
-            base.OnInitialize();
-            TooltipTextMap.Add(ChallengeType.Daily, _dailyMissionsCompleteTxt0);
-            TooltipTextMap.Add(ChallengeType.Power, _powerMissionsCompleteTxt0);
-            TooltipTextMap.Add(ChallengeType.Explorer, _explorerMissionsCompleteTxt0);
-            TooltipTextMap.Add(ChallengeType.Master, _masterMissionsCompleteTxt0);
-        }
-
-        protected override Task ShowInfoInternalAsync()
-        {
-            return _tooltipAnimStates.PostStateMachineEventAsync(States.ShowInfo);
-        }
-
-        public override void Hide()
-        {
-            _tooltipAnimStates.StateMachine.SendEvent(States.HideInfo);
-        }
-
-        protected override void InitializeComponents()
-        {
-            _tooltipAnimStates = _sceneObject.FindById<ControlNode>("tooltipAnimStates");
-            _dailyMissionsCompleteTxt0 = _tooltipAnimStates.FindById<BitmapTextNode>("dailyMissionsCompleteTxt0");
-            _explorerMissionsCompleteTxt0 = _tooltipAnimStates.FindById<BitmapTextNode>("explorerMissionsCompleteTxt0");
-            _powerMissionsCompleteTxt0 = _tooltipAnimStates.FindById<BitmapTextNode>("powerMissionsCompleteTxt0");
-            _masterMissionsCompleteTxt0 = _tooltipAnimStates.FindById<BitmapTextNode>("masterMissionsCompleteTxt0");
-            base.InitializeComponents();
         }
     }
 }
