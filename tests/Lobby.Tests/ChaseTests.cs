@@ -9,8 +9,10 @@ using Evtero.Platform.Null;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Evtero.Storage;
+using Newtonsoft.Json.Linq;
 using Slots.Common;
 using Slots.Common.API.Model.Challenges;
+using Slots.Common.Config;
 using Slots.Common.FeatureChecker;
 using Slots.Common.Scene.Components;
 using Slots.Common.Screen;
@@ -79,26 +81,6 @@ namespace Lobby.Tests
             }
         }
 
-        /// <summary>The running chase, as the program's availability provider would report it.</summary>
-        private sealed class RunningChase : IChaseAvailabilityProvider
-        {
-            public ChaseType Current = ChaseType.Autumn;
-
-            public event Action ChasePrepared;
-
-            public ChaseType GetCurrentChase() => Current;
-
-            public ChaseType GetFinishedChase() => ChaseType.None;
-
-            public bool ChaseWithProgress() => true;
-
-            public bool ShowInboxChallenge() => false;
-
-            public bool ChaseReady() => true;
-
-            public Task<bool> ChaseSummaryReady() => Task.FromResult(false);
-        }
-
         private sealed class NoFeatures : IFeaturesChecker, IResourceManager
         {
             public event Action OnFeaturesStatusUpdated;
@@ -118,7 +100,8 @@ namespace Lobby.Tests
             var scenes = new ChaseScenes(game);
             using var storage = new FileStorage(folder);
             using var content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(scenes).Build(storage), null));
-            var chase = new RunningChase();
+            // The dynamic config names the running chase by its text form.
+            var config = new DynamicConfig(new JObject { ["challenges"] = new JObject { ["chase"] = "autumn" } }, "local");
             var features = new NoFeatures();
 
             var builder = new ContainerBuilder();
@@ -130,7 +113,7 @@ namespace Lobby.Tests
             builder.RegisterType<LoadingOverlayController>().As<ILoadingOverlayController>().SingleInstance();
             builder.RegisterInstance(content).As<IContentProvider>();
             builder.RegisterType<UiControlFactory>().As<IUiControlFactory>().SingleInstance();
-            builder.RegisterInstance(chase).As<IChaseAvailabilityProvider>();
+            builder.RegisterInstance(config).As<IDynamicConfig>();
             builder.RegisterInstance(features).As<IFeaturesChecker>().As<IResourceManager>();
             // The indicators' image manager and the albums' badges: no popup asks for them.
             builder.Register<IChallengesImageManager>(c => throw new InvalidOperationException());
@@ -161,9 +144,8 @@ namespace Lobby.Tests
             var lotteryTooltip = container.Resolve<IUiControlFactory>().CreateAndInitialize<LotteryTopPanelTooltip>();
             Assert.Equal("timerHolder", lotteryTooltip.TimerHolder.Id);
 
-            // Another chase running: the same factory builds that chase's screens.
-            chase.Current = ChaseType.None;
-            Assert.Null(await factory.CreateLobbyButtonAsync());
+            // No finished chase named: no summary popup.
+            Assert.Null(await factory.CreateSummaryPopupAsync());
             popup.Dispose();
             Directory.Delete(folder, true);
         }
