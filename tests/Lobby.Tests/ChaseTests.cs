@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Autofac;
 using ContentSystem;
 using Evtero;
+using Evtero.Ext;
 using Evtero.Platform.Null;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
@@ -22,6 +23,7 @@ using ZALVETIA.Common.Model.Challenges;
 using ZALVETIA.Common.UI.UserInterface.Challenges.AutumnChase;
 using ZALVETIA.Common.UI.UserInterface.Challenges.Chase.Factory;
 using ZALVETIA.Common.UI.UserInterface.CollectiblesCommon;
+using ZALVETIA.Common.UI.UserInterface.Lobby.Items;
 using ZALVETIA.Common.UserInterface.LotteryTickets;
 using ZALVETIA.Common.UserInterface.Overlay;
 using static Lobby.Tests.BlankScene;
@@ -65,6 +67,11 @@ namespace Lobby.Tests
                                 Node(new BitmapTextNode(_game, null), "explorerMissionsCompleteTxt0"),
                                 Node(new BitmapTextNode(_game, null), "powerMissionsCompleteTxt0"),
                                 Node(new BitmapTextNode(_game, null), "masterMissionsCompleteTxt0")), "hideInfo", "showInfo"));
+                    case "ValentinePinkPantherChase/LobbyButton/scenePinkPantherChaseBtn.object":
+                        return Node(new ContainerNode(_game), "root",
+                            WithStates(Node(new ButtonNode(_game), "btn"), "up", "completed"),
+                            Node(new ControlNode(_game), "maintenanceBadge"), Node(new ControlNode(_game), "lockBadge"),
+                            Node(new ControlNode(_game), "loadingBadge"));
                     case "Lottery/TopPanelTooltip/Tooltip.object":
                         return Node(new ContainerNode(_game), "root",
                             WithStates(Node(new ControlNode(_game), "tooltip",
@@ -88,20 +95,13 @@ namespace Lobby.Tests
             public bool IsEnabled(FeatureType feature) => false;
         }
 
-        [Fact]
-        public async Task TheRunningChasesPopupOpensThroughTheContainersChaseFactory()
+        /// <summary>
+        /// The chase's services as the program registers them, the dynamic config naming the
+        /// running chase by its text form.
+        /// </summary>
+        private static IContainer Container(SlotsGame game, ChaseScenes scenes, ContentProvider content, string chase)
         {
-            using var platform = new NullPlatform(new NullPlatformOptions());
-            using var game = new SlotsGame(platform);
-            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
-            var folder = Path.Combine(Path.GetTempPath(), "lobby-chase-" + Guid.NewGuid());
-            Directory.CreateDirectory(Path.Combine(folder, "AutumnChase", "AutumnChasePopup"));
-            Directory.CreateDirectory(Path.Combine(folder, "Lottery", "TopPanelTooltip"));
-            var scenes = new ChaseScenes(game);
-            using var storage = new FileStorage(folder);
-            using var content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(scenes).Build(storage), null));
-            // The dynamic config names the running chase by its text form.
-            var config = new DynamicConfig(new JObject { ["challenges"] = new JObject { ["chase"] = "autumn" } }, "local");
+            var config = new DynamicConfig(new JObject { ["challenges"] = new JObject { ["chase"] = chase } }, "local");
             var features = new NoFeatures();
 
             var builder = new ContainerBuilder();
@@ -118,7 +118,22 @@ namespace Lobby.Tests
             // The indicators' image manager and the albums' badges: no popup asks for them.
             builder.Register<IChallengesImageManager>(c => throw new InvalidOperationException());
             builder.Register<IAlbumSpecialItemBadgeFactory>(c => throw new InvalidOperationException());
-            using var container = builder.Build();
+            return builder.Build();
+        }
+
+        [Fact]
+        public async Task TheRunningChasesPopupOpensThroughTheContainersChaseFactory()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var folder = Path.Combine(Path.GetTempPath(), "lobby-chase-" + Guid.NewGuid());
+            Directory.CreateDirectory(Path.Combine(folder, "AutumnChase", "AutumnChasePopup"));
+            Directory.CreateDirectory(Path.Combine(folder, "Lottery", "TopPanelTooltip"));
+            var scenes = new ChaseScenes(game);
+            using var storage = new FileStorage(folder);
+            using var content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(scenes).Build(storage), null));
+            using var container = Container(game, scenes, content, "autumn");
 
             var factory = container.Resolve<IChallengeChaseScreenFactory>();
             var popup = Assert.IsType<AutumnChasePopup>(await factory.CreateChasePopupAsync());
@@ -147,6 +162,28 @@ namespace Lobby.Tests
             // No finished chase named: no summary popup.
             Assert.Null(await factory.CreateSummaryPopupAsync());
             popup.Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public async Task TheValentineChasesLobbyButtonComesFromItsVariantsScene()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var folder = Path.Combine(Path.GetTempPath(), "lobby-chase-" + Guid.NewGuid());
+            Directory.CreateDirectory(Path.Combine(folder, "ValentinePinkPantherChase", "LobbyButton"));
+            var scenes = new ChaseScenes(game);
+            using var storage = new FileStorage(folder);
+            using var content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(scenes).Build(storage), null));
+            using var container = Container(game, scenes, content, "valentinePanther");
+
+            // The button's scene name holds the variant's placeholder ({PinkPantherChase}), which
+            // the factory fills with the Valentine variant's base path.
+            var button = Assert.IsType<LobbyPinkPantherChaseButton>(await container.Resolve<IChallengeChaseScreenFactory>().CreateLobbyButtonAsync());
+            button.SetCompleteState();
+            Assert.True(button.Button.IsInState(LobbyAutumnChaseButton.States.Completed));
+            button.Dispose();
             Directory.Delete(folder, true);
         }
     }

@@ -68,9 +68,7 @@ namespace Slots.Common.Screen
             var attribute = typeof(T).GetCustomAttribute<SceneResourceAttribute>(true)
                             ?? throw new InvalidOperationException($"{typeof(T).Name} names no scene resource");
             object[] names = args.Where(a => !(a is ContainerNode) && !(a is CancellationToken)).ToArray();
-            string name = attribute.GetResourceName(names);
-            string bundle = (attribute as DynamicSceneResourceAttribute)?.BundleName;
-            return bundle == null ? name : bundle + "/" + name;
+            return attribute.GetResourceName(names);
         }
 
         private AbstractNode LoadScene(string name)

@@ -5,12 +5,13 @@ namespace Slots.Common.Scene.Resources
 {
     /// <summary>
     /// A scene resource that comes with the remote assets: "{Bundle}/path.object" names the bundle
-    /// the path is found in; numbered placeholders are filled as for SceneResourceAttribute.
+    /// the path is found in (the first argument, as the placeholders are filled for
+    /// SceneResourceAttribute; with none, the bundle that the placeholder names).
     /// </summary>
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public class DynamicSceneResourceAttribute : SceneResourceAttribute
     {
-        private static readonly Regex BundlePattern = new Regex(@"^\{([A-Za-z_]\w*)\}/");
+        private static readonly Regex BundlePattern = new Regex(@"^\{([^{}]*)\}/");
 
         public DynamicSceneResourceAttribute(string rootResourceName, SceneAspect aspect = SceneAspect.Default)
             : base(rootResourceName, aspect)
@@ -23,23 +24,11 @@ namespace Slots.Common.Scene.Resources
         }
 
         /// <summary>
-        /// The remote bundle named at the start of the path, or null where there is none.
-        /// </summary>
-        public string BundleName
-        {
-            get
-            {
-                Match match = BundlePattern.Match(RootResourceName);
-                return match.Success ? match.Groups[1].Value : null;
-            }
-        }
-
-        /// <summary>
-        /// The path inside the bundle, with the numbered placeholders filled.
+        /// The bundle's folder and the path inside it, with the placeholders filled.
         /// </summary>
         public override string GetResourceName(params object[] args)
         {
-            return BundlePattern.Replace(base.GetResourceName(args), string.Empty);
+            return BundlePattern.Replace(base.GetResourceName(args), "$1/");
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 namespace Slots.Common.Scene.Resources
 {
@@ -8,6 +9,8 @@ namespace Slots.Common.Scene.Resources
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public class SceneResourceAttribute : Attribute
     {
+        private static readonly Regex Placeholder = new Regex(@"\{[^{}]*\}");
+
         public string RootResourceName { get; }
 
         public SceneAspect Aspect { get; }
@@ -36,20 +39,16 @@ namespace Slots.Common.Scene.Resources
         }
 
         /// <summary>
-        /// The resource name with its placeholders ({1}, {2}, ...) filled from the arguments in order.
+        /// The resource name with its placeholders filled from the arguments in order: each
+        /// placeholder, numbered ({1}, {2}, ...) or named ({InfinityCommon}, {Coin}), takes the next
+        /// argument; one that no argument is left for stays.
         /// </summary>
         public virtual string GetResourceName(params object[] args)
         {
-            string name = RootResourceName;
-            if (args == null)
-            {
-                return name;
-            }
-            for (int i = 0; i < args.Length; i++)
-            {
-                name = name.Replace("{" + (i + 1) + "}", Convert.ToString(args[i], System.Globalization.CultureInfo.InvariantCulture));
-            }
-            return name;
+            int next = 0;
+            return Placeholder.Replace(RootResourceName, match => args != null && next < args.Length
+                ? Convert.ToString(args[next++], System.Globalization.CultureInfo.InvariantCulture)
+                : match.Value);
         }
     }
 }
