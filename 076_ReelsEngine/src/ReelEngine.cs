@@ -75,6 +75,9 @@ namespace ReelsEngine
 
 		private bool _active;
 
+		/// <summary>Whether every reel started has stopped.</summary>
+		public bool IsStopped => _reelStopMask == 0;
+
 		public bool Active
 		{
 			get

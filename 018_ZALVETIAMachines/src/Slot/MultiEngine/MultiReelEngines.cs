@@ -15,7 +15,7 @@ namespace ZALVETIA.Machines.Slot.MultiEngine
     {
         private readonly List<Action<int>> _reelStoppedHandlers = new List<Action<int>>();
 
-        public MultiReelEngines(List<ReelEngine> reelEngines)
+        public MultiReelEngines(List<ZALVETIA.Machines.Core.ReelEngine> reelEngines)
         {
             ReelEngines = reelEngines;
             for (var i = 0; i < reelEngines.Count; i++)
@@ -30,7 +30,7 @@ namespace ZALVETIA.Machines.Slot.MultiEngine
         /// <summary>A reel of an engine stopped: the engine, the reel's index.</summary>
         public event Action<EngineInfo, int> ReelStopped;
 
-        public List<ReelEngine> ReelEngines { get; }
+        public List<ZALVETIA.Machines.Core.ReelEngine> ReelEngines { get; }
 
         public int EnginesCount => ReelEngines.Count;
 

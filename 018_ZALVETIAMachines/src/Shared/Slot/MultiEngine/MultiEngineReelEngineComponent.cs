@@ -39,7 +39,7 @@ namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
 
         protected Game Game => MachineEnvironment.Game;
 
-        public List<ReelEngine> ReelEngines => Engines?.ReelEngines;
+        public List<ZALVETIA.Machines.Core.ReelEngine> ReelEngines => Engines?.ReelEngines;
 
         public IReadOnlyList<IIconEnumerator> IconEnumerators => (MachineEnvironment as MultiEngineMachineEnvironment)?.MultiIconEnumerators;
 
@@ -85,7 +85,7 @@ namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
         {
             var environment = (MultiEngineMachineEnvironment)MachineEnvironment;
             environment.MultiIconEnumerators ??= new ReadOnlyCollection<IIconEnumerator>(environment.MultiSlotParams.CreateIconEnumerators());
-            var engines = new List<ReelEngine>(environment.EnginesCount);
+            var engines = new List<ZALVETIA.Machines.Core.ReelEngine>(environment.EnginesCount);
             for (var i = 0; i < environment.EnginesCount; i++)
             {
                 engines.Add(CreateReelEngine(i, environment));
@@ -96,10 +96,10 @@ namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
             return engines[0];
         }
 
-        /// <summary>An engine made and initialized from its parts.</summary>
-        protected virtual ReelEngine CreateReelEngine(int index, MultiEngineMachineEnvironment environment)
+        /// <summary>An engine made and initialized from its parts (the machines' core engine, as the MAAS machines make theirs).</summary>
+        protected virtual ZALVETIA.Machines.Core.ReelEngine CreateReelEngine(int index, MultiEngineMachineEnvironment environment)
         {
-            return new ReelEngine(Game, _iconRenderObjects[index], _animIconRenderObjects[index],
+            return new ZALVETIA.Machines.Core.ReelEngine(Game, _iconRenderObjects[index], _animIconRenderObjects[index],
                 environment.MultiIconModels?[index] ?? environment.IconModel, environment.MultiReelsConfigs[index],
                 environment.MultiIconEnumerators[index], FixFirstLineShift).Initialize();
         }
