@@ -50,8 +50,12 @@ namespace Machines.Tests
             [91] = typeof(Slot91Builder),
             [123] = typeof(Slot123Builder),
             [124] = typeof(Slot124Builder),
+            [210] = typeof(Slot210Builder),
+            [221] = typeof(Slot221Builder),
             [223] = typeof(Slot223Builder),
+            [236] = typeof(Slot236Builder),
             [240] = typeof(Slot240Builder),
+            [243] = typeof(Slot243Builder),
         };
 
         /// <summary>The files a machine loads beside those all the machines load, by machine.</summary>
@@ -162,7 +166,9 @@ namespace Machines.Tests
             containerBuilder.RegisterType(builder).ExternallyOwned();
             using var container = containerBuilder.Build();
             // The stand-in deals the machine's reels and rows (its strips repeated for more than its five reels).
-            var grid = ((ICommonComponentsBuilder)container.Resolve(builder)).GetSlotParameters();
+            // (A container-built builder takes the machine's scope as the factory hands it.)
+            var grid = ((ICommonComponentsBuilder)container.Resolve(builder, new TypedParameter(typeof(SlotBootstrapper), new SlotBootstrapper(container))))
+                .GetSlotParameters();
             var configuration = server.Configuration(machine);
             configuration.Rows = grid.SlotRows;
             // No free spins: a random scatter's free spins would hold the spin's end (not what this checks).

@@ -59,6 +59,8 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
             builder.RegisterType<NetAPIProviderFactory>().As<IProviderFactory>().As<ZALVETIA.Machines.Core.ReelNetAPI.IProviderFactory>().InstancePerLifetimeScope();
             // Resolved through IProviderRegistrar only, with one registrar per lifetime scope.
             builder.RegisterType<CommonProviderRegistrar>().As<IProviderRegistrar>().InstancePerLifetimeScope();
+            // The machines' custom configs (their builders and modules load them for a machine's id).
+            builder.RegisterType<ZALVETIA.Machines.VideoSlot.VideoSlot.ReelsEngineConfigManager>().As<ISlotConfigManager>().SingleInstance();
         }
     }
 }

@@ -19,7 +19,7 @@ namespace ZALVETIA.Machines.Slot.Components
 
         private BaseReelsGame _reelsGame;
 
-        public StartBonusComponent(bool isClearScreen)
+        public StartBonusComponent(bool isClearScreen = true)
         {
             _isClearScreen = isClearScreen;
         }
