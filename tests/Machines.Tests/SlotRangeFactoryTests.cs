@@ -43,6 +43,7 @@ namespace Machines.Tests
             [49] = typeof(Slot49Builder),
             [51] = typeof(Slot51Builder),
             [53] = typeof(Slot53Builder),
+            [55] = typeof(Slot55Builder),
             [58] = typeof(Slot58Builder),
             [73] = typeof(Slot73Builder),
             [79] = typeof(Slot79Builder),
@@ -63,6 +64,12 @@ namespace Machines.Tests
         {
             // The magnifier that flies over the substituted icons (an older scene: its root's states).
             [53] = new Dictionary<string, string> { ["slot/lupa.object"] = "control root default show hide" },
+            // The mammoth over the game and the slot's sides that shake, on a spin that brings wilds.
+            [55] = new Dictionary<string, string>
+            {
+                ["slot/mammoth.object"] = "control root default show anim",
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol slot_side_shake shake\ncontrol slot_bot_shake shake",
+            },
             // The holders its action plan and short reels' wilds look up, and the wilds' scene.
             [90] = new Dictionary<string, string>
             {
