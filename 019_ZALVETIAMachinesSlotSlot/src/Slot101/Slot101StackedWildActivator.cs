@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using ZALVETIA.Machines.Slot.Reels;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Entities;
+using Index = Evtero.Entities.Index;
 using Evtero.Scene.V2;
 using ReelsEngine;
 using ReelsEngine.BaseGame;

@@ -3,7 +3,6 @@ using Evtero;
 using Evtero.Components;
 using Evtero.Entities;
 using ReelsEngine;
-using ReelsEngine.BaseGame.ReelAnimations;
 using ReelsEngine.Components;
 using ReelsEngine.ReelsSceneObjects;
 using ReelsEngine.V2ToV3Migration;

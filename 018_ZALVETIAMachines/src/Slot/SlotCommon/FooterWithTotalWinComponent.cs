@@ -13,6 +13,11 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
     class FooterWithTotalWinComponent<TFooter> : FooterWithGameStateMachine<TFooter>
         where TFooter : SpinStopFooter
     {
+        /// <summary>Made by a builder: the footer's services come from the slot it loads in.</summary>
+        public FooterWithTotalWinComponent()
+        {
+        }
+
         public FooterWithTotalWinComponent(
             IEventAggregator eventAggregator,
             IUiControlFactory controlFactory,
@@ -31,6 +36,10 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
     /// </summary>
     class FooterWithTotalWinComponent : FooterWithTotalWinComponent<FooterWithTotalWinWithoutLines>
     {
+        public FooterWithTotalWinComponent()
+        {
+        }
+
         /// <summary>
         /// Takes the same dependencies as the generic form and passes them on unchanged, in the
         /// same order.

@@ -14,7 +14,6 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
     using ZALVETIA.Machines.Slot.SlotEventSenders;
     using ReelsEngine.BaseGame;
     using ReelsEngine.BaseGame.ReelNetAPI;
-    using ReelsEngine.Dom.ContentManager;
     using Slots.Common;
 
     /// <summary>

@@ -13,7 +13,6 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
     using ZALVETIA.Machines.Slot.SlotCommon;
     using ZALVETIA.Machines.Slot.SlotCommon.Slot102;
     using ReelsEngine.BaseGame;
-    using ReelsEngine.Dom.ContentManager;
     using Slots.Common;
 
     /// <summary>

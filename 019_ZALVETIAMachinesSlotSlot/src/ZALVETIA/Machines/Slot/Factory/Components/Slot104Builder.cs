@@ -18,7 +18,6 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
     using ReelsEngine;
     using ReelsEngine.BaseGame;
     using ReelsEngine.BaseGame.ReelNetAPI;
-    using ReelsEngine.Dom.ContentManager;
     using Slots.Common;
 
     /// <summary>
