@@ -54,6 +54,7 @@ namespace Machines.Tests
             [210] = typeof(Slot210Builder),
             [221] = typeof(Slot221Builder),
             [223] = typeof(Slot223Builder),
+            [235] = typeof(Slot235Builder),
             [236] = typeof(Slot236Builder),
             [240] = typeof(Slot240Builder),
             [243] = typeof(Slot243Builder),
