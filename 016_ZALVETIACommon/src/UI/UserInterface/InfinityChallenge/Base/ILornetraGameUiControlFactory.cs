@@ -9,6 +9,9 @@ using ZALVETIA.Common.Model.Challenges.Infinity;
 using ZALVETIA.Common.UI.UserInterface.BoardGames.Board.SpotItem;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.BoardComplete;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.Board;
+using ZALVETIA.Common.UI.UserInterface.LornetraChallenge.BoardUI.Lornetra;
+using ZALVETIA.Common.UI.UserInterface.LornetraChallenge.HolyWater;
+using ZALVETIA.Common.UI.UserInterface.LornetraChallenge.BoardUI.Dices;
 
 namespace ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base
 {

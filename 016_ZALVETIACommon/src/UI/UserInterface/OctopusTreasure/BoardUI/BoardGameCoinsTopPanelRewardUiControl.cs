@@ -26,6 +26,11 @@ namespace ZALVETIA.Common.UI.UserInterface.OctopusTreasure.BoardUI
             _boardRewardAmount.TextLineRenderer.Text = coinsAmountTxt;
         }
 
+        /// <summary>
+        /// The welcome and complete popups' coins, as their factory sets them.
+        /// </summary>
+        public void SetCoinsRewardText(string formattedCoinsReward) => SetCoinsAmount(formattedCoinsReward);
+
         protected override void InitializeComponents()
         {
             // Filled before the base call, so it is already set during base initialization.
