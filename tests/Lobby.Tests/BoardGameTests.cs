@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Autofac;
+using ContentSystem;
+using Evtero;
+using Evtero.Ext;
+using Evtero.Platform.Null;
+using Evtero.Scene.V3;
+using Evtero.Scene.V3.Layout;
+using Evtero.Scene.V3.Widgets;
+using Evtero.Storage;
+using Slots.Common;
+using Slots.Common.API;
+using Slots.Common.FeatureChecker;
+using Slots.Common.Models;
+using Slots.Common.Screen;
+using Xunit;
+using ZALVETIA.Common.Model;
+using ZALVETIA.Common.Model.Challenges;
+using ZALVETIA.Common.UI.UserInterface.BenefitIcons.Factory;
+using ZALVETIA.Common.UI.UserInterface.BenefitIcons.SpecialItems;
+using ZALVETIA.Common.UI.UserInterface.CollectiblesCommon;
+using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base;
+using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.InfinityGame;
+using ZALVETIA.Common.UI.UserInterface.LornetraChallenge.Base;
+using ZALVETIA.Common.UI.UserInterface.OctopusTreasure.Base;
+using ZALVETIA.Common.UI.UserInterface.SetInStone.Base;
+using ZALVETIA.Common.UserInterface.Popups.Buy.Coins;
+using static Lobby.Tests.BlankScene;
+
+namespace Lobby.Tests
+{
+    public class BoardGameTests
+    {
+        /// <summary>
+        /// The set in stone game's welcome popup and its coins reward, blank placeholder scenes.
+        /// </summary>
+        private sealed class BoardScenes : GameIconTests.PackagedScenes
+        {
+            private readonly Game _game;
+
+            public BoardScenes(Game game) : base(game)
+            {
+                _game = game;
+            }
+
+            protected override AbstractNode Scene(string name)
+            {
+                switch (name)
+                {
+                    case "SetInStone/WelcomePopup/sceneWelcomePopup.object":
+                        var benefits = Node(new ContainerNode(_game), "benefits",
+                            Node(new ContainerNode(_game), "benefitHolder"), Node(new BitmapTextNode(_game, null), "rewardTxt"));
+                        var noBenefits = Node(new ContainerNode(_game), "noBenefits", Node(new BitmapTextNode(_game, null), "rewardTxt"));
+                        return Node(new ContainerNode(_game), "root",
+                            WithStates(Node(new ControlNode(_game), "sceneWelcomePopupRoot",
+                                Node(new ContainerNode(_game), "bgHolder"), Node(new ContainerNode(_game), "logoHolder"),
+                                WithStates(Node(new ControlNode(_game), "skipCardBar", Node(new ContainerNode(_game), "skipParticlesStartHolder")), "off", "on"),
+                                Node(new ButtonNode(_game), "OkBtn", Node(new BitmapTextNode(_game, null), "OkBtnTxt")),
+                                WithStates(Node(new ControlNode(_game), "rewardLine", benefits, noBenefits), "no_benefit", "benefit"),
+                                Node(new LayeredBitmap2TextNode(_game, null), "secondLineTxt"),
+                                Node(new BitmapTextNode(_game, null), "boardNameTxt"),
+                                Node(new ButtonNode(_game), "CloseBtn")), "show", "hide"));
+                    case "SetInStone/WelcomePopup/coins.object":
+                        return Node(new TextLayoutElementNode(_game), "root", Node(new BitmapTextNode(_game, null), "boardRewardAmount"));
+                }
+                return null;
+            }
+        }
+
+        /// <summary>The features the server turns on, told as they change.</summary>
+        private sealed class Features : IFeaturesChecker, IResourceManager
+        {
+            private readonly HashSet<FeatureType> _enabled = new HashSet<FeatureType>();
+
+            public event Action OnFeaturesStatusUpdated;
+
+            public bool IsEnabled(FeatureType feature) => _enabled.Contains(feature);
+
+            public void Enable(FeatureType feature)
+            {
+                _enabled.Add(feature);
+                OnFeaturesStatusUpdated?.Invoke();
+            }
+        }
+
+        /// <summary>The remote assets, badges and benefit icons: the welcome popup asks for none.</summary>
+        private sealed class Unused : IDynamicAssetsService, IAlbumSpecialItemBadgeFactory, IBenefitIconsUiControlFactory
+        {
+            public WebImageLoader ImageLoader => throw new NotSupportedException();
+
+            public Task<IDictionary<string, string>> GetAssetsAsync(int assetsId, IEnumerable<string> names, CancellationToken token = default) => throw new NotSupportedException();
+
+            public Task<AlbumSpecialItemBadgeUiControl> GetSpecialItem(SpecialItemBadgeSize badgeSize = SpecialItemBadgeSize.Regular, CancellationToken token = default) => throw new NotSupportedException();
+
+            public Task<LayoutElementUiControl> GetBenefitIconUiControl(BenefitIconType type, int value, BenefitIconUiControlSize size) => throw new NotSupportedException();
+
+            public Task<LayoutElementUiControl> GetContestIconUiControl() => throw new NotSupportedException();
+        }
+
+        [Fact]
+        public async Task TheRunningBoardGamesWelcomePopupShowsItsRewardFromItsOwnScenes()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            SynchronizationContext.SetSynchronizationContext(null);
+            var folder = Path.Combine(Path.GetTempPath(), "lobby-board-" + Guid.NewGuid());
+            Directory.CreateDirectory(Path.Combine(folder, "SetInStone", "WelcomePopup"));
+            var scenes = new BoardScenes(game);
+            using var storage = new FileStorage(folder);
+            using var content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(scenes).Build(storage), null));
+            var features = new Features();
+            var unused = new Unused();
+
+            var builder = new ContainerBuilder();
+            builder.RegisterInstance(game).As<SlotsGame>().As<Game>();
+            builder.RegisterInstance(scenes).As<IDispatcher>();
+            builder.RegisterType<EventAggregator>().As<IEventAggregator>().SingleInstance();
+            builder.RegisterInstance(content).As<IContentProvider>();
+            builder.RegisterType<UiControlFactory>().As<IUiControlFactory>().SingleInstance();
+            builder.RegisterInstance(features).As<IFeaturesChecker>();
+            builder.RegisterInstance(unused).As<IDynamicAssetsService>().As<IAlbumSpecialItemBadgeFactory>().As<IBenefitIconsUiControlFactory>();
+            builder.Register<IUserAvatarProvider>(c => throw new InvalidOperationException());
+            builder.Register<IChallengesImageManager>(c => throw new InvalidOperationException());
+            builder.RegisterType<InfinityChallengeUiControlFactory>();
+            builder.RegisterType<LornetraBoardGameUiControlFactory>();
+            builder.RegisterType<OctopusTreasureUiControlFactory>();
+            builder.RegisterType<SetInStoneUiControlFactory>();
+            builder.RegisterType<BoardGameUiControlFactoryResolver>().SingleInstance();
+            using var container = builder.Build();
+
+            var resolver = container.Resolve<BoardGameUiControlFactoryResolver>();
+            Assert.Null(resolver.InfinityUiControlFactory);
+
+            // The server turns the set in stone game on: its factory makes the board games'
+            // controls in its own scenes (its feature fills their names' placeholder).
+            features.Enable(FeatureType.BoardGameSetInStone);
+            var factory = Assert.IsType<SetInStoneUiControlFactory>(resolver.InfinityUiControlFactory);
+            var welcome = await factory.WelcomeBoardPopupAsync();
+            Assert.True(welcome.IsRewardLineEmpty);
+
+            var coins = await factory.WelcomeBoardPopupCoinsRewardAsync("1,500,000");
+            welcome.AttachBenefit(coins);
+
+            Assert.False(welcome.IsRewardLineEmpty);
+            Assert.Equal("1,500,000", coins.SceneObject.FindById<BitmapTextNode>("boardRewardAmount").TextLineRenderer.Text);
+            Assert.True(((UiControl)welcome).SceneObject.FindById<ControlNode>("rewardLine").IsInState("benefit"));
+            welcome.Dispose();
+            Directory.Delete(folder, true);
+        }
+    }
+}
