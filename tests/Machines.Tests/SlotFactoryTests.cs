@@ -141,8 +141,8 @@ namespace Machines.Tests
         /// Builds the machine through the factory from its package and the game server, loads it and shows it as the
         /// plugin screen does.
         /// </summary>
-        private static async Task<GraphicsSlotGame<BaseReelsGame>> StartAsync(MiniGameHost host, GameServer server, int machine, Type builder,
-            EventAggregator aggregator)
+        internal static async Task<GraphicsSlotGame<BaseReelsGame>> StartAsync(MiniGameHost host, GameServer server, int machine, Type builder,
+            EventAggregator aggregator, IDictionary<string, string> files = null, Action<ContainerBuilder> register = null)
         {
             host.Game.ScreenManager = new ScreenManager();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -157,7 +157,7 @@ namespace Machines.Tests
             host.WritePackage($"game{machine}_common", new Dictionary<string, string> { ["slot/game_config.json"] = "{}" });
             // The games' shared content (nothing of it is looked up here).
             host.WritePackage("game", new Dictionary<string, string>());
-            host.WritePackage(machine, new Dictionary<string, string>
+            host.WritePackage(machine, new Dictionary<string, string>(files ?? new Dictionary<string, string>())
             {
                 ["loading/scene.object"] = "",
                 ["slot/sounds.object"] = "",
@@ -172,6 +172,7 @@ namespace Machines.Tests
             containerBuilder.RegisterModule<CommonComponentsBuilderModule>();
             // As the builders' module registers each builder: as its own type.
             containerBuilder.RegisterType(builder).ExternallyOwned();
+            register?.Invoke(containerBuilder);
             // The container lives as long as the game that its scopes serve.
             var container = containerBuilder.Build();
             var services = new Host();

@@ -70,11 +70,12 @@ namespace ZALVETIA.Machines.Slot.Components
             ResumeSlot(awaiter.Result);
         }
 
-        /// <summary>The bonus starts at the room the spin chose (the given one where a machine picks it), with the lines and bet played.</summary>
+        /// <summary>The machine's bonus starts at the room the spin chose (the given one where a machine picks it), with the lines and bet played.</summary>
         protected virtual MinigameStartParams GetStartParams(bool isRestored, int bonusId = -1)
         {
             return new MinigameStartParams
             {
+                SubGameId = MachineEnvironment.GameInfo.gameSubTypeId,
                 IsRestored = isRestored,
                 ClearScreen = _isClearScreen,
                 StartRound = bonusId >= 0 ? bonusId : SpinResult?.bonusChoosenRoom ?? 0,

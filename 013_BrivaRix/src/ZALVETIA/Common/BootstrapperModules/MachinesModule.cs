@@ -27,7 +27,7 @@ namespace ZALVETIA.Common.BootstrapperModules
     /// type (as 019's SlotBuildersModule registers them; that module stays out of the build until the
     /// builders it names stand), the game service on the server that servers:game_server_url names,
     /// and the machines' factory, which the lobby takes as a function of the game that builds the
-    /// game's machine for the plugin screen.
+    /// game's machine for the plugin screen, and the mini games that a machine's bonus opens.
     /// </summary>
     public class MachinesModule : Module
     {
@@ -41,6 +41,8 @@ namespace ZALVETIA.Common.BootstrapperModules
         protected override void Load(ContainerBuilder builder)
         {
             builder.RegisterModule<CommonComponentsBuilderModule>();
+            // The machines' mini games and the host that plays a machine's on its bonus.
+            builder.RegisterModule<ZALVETIA.Machines.Minigame.MiniGamesModule>();
             builder.RegisterAssemblyTypes(typeof(SlotGameFactory).Assembly)
                 .Where(t => !t.IsAbstract && typeof(ICommonComponentsBuilder).IsAssignableFrom(t) && Regex.IsMatch(t.Name, @"^Slot\d+Builder$"))
                 .ExternallyOwned();

@@ -1,0 +1,102 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Autofac;
+using Autofac.Core;
+using Slots.Common;
+using Slots.Common.Machines;
+using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
+using ZALVETIA.Machines.Slot.Events;
+
+namespace ZALVETIA.Machines.Minigame
+{
+    /// <summary>
+    /// The host's side of a machine's bonus game: as a machine asks for its bonus (SlotEvents.OnBonus, with the
+    /// machine's id in its start parameters), makes the machine's mini game (MiniGame{id}, registered as its own type
+    /// by MiniGamesModule), asks the server for the bonus, puts the game's scene on the game and plays it until it
+    /// asks to close. Its win goes to the slot's balance (UpdateUserBalance), then the machine's awaiter is released
+    /// and the slot goes on. A machine whose mini game no file holds goes on at once.
+    /// </summary>
+    public class BonusGameHost : IListener<SlotEvents.OnBonus>, IDisposable
+    {
+        private static readonly XLog.Logger Log = XLog.LogManager.Default.GetLogger(nameof(BonusGameHost), null);
+
+        private readonly ILifetimeScope _scope;
+        private readonly SlotsGame _game;
+        private readonly IRequestFacade _requestFacade;
+        private readonly IEventAggregator _eventAggregator;
+
+        public BonusGameHost(ILifetimeScope scope, SlotsGame game, IRequestFacade requestFacade, IEventAggregator eventAggregator)
+        {
+            _scope = scope;
+            _game = game;
+            _requestFacade = requestFacade;
+            _eventAggregator = eventAggregator;
+            _eventAggregator.AddListener(this);
+        }
+
+        /// <summary>The mini game being played; null between bonuses.</summary>
+        public IBonusGamePlugin MiniGame { get; private set; }
+
+        public async void Handle(SlotEvents.OnBonus message)
+        {
+            try
+            {
+                var type = MiniGameType(message.StartParams.SubGameId);
+                if (type == null)
+                {
+                    Log.Error("No mini game for machine " + message.StartParams.SubGameId);
+                    return;
+                }
+                MiniGame = (IBonusGamePlugin)_scope.Resolve(type, new TypedParameter(typeof(MinigameStartParams), message.StartParams));
+                await PlayAsync((dynamic)MiniGame);
+            }
+            catch (Exception e)
+            {
+                Log.Error("The bonus game failed", e);
+            }
+            finally
+            {
+                MiniGame = null;
+                message.Awaiter.Release();
+            }
+        }
+
+        /// <summary>Loads the game on the server's bonus, shows and starts it, and takes it away once it asks to close.</summary>
+        private async Task PlayAsync<TResponse>(MiniGamePluginV3<TResponse> miniGame) where TResponse : Slots.Common.API.Model.Machine.BonusLevelResponse
+        {
+            var closed = new TaskCompletionSource<bool>();
+            miniGame.CloseRequest += (s, e) => closed.TrySetResult(true);
+            miniGame.PointsChanged += (s, e) => _eventAggregator.SendMessage(new SlotEvents.UpdateUserBalance((long)e.Count));
+            try
+            {
+                await miniGame.CreateAsync(CancellationToken.None, _requestFacade, _eventAggregator);
+                miniGame.Initialize();
+                _game.AddChild(miniGame.Scene);
+                miniGame.Start();
+                await closed.Task;
+                miniGame.Stop();
+                _game.RemoveChild(miniGame.Scene);
+                miniGame.Deinitialize();
+            }
+            finally
+            {
+                miniGame.Dispose();
+            }
+        }
+
+        /// <summary>The mini game registered for the machine (MiniGame{id}); null where none is.</summary>
+        private Type MiniGameType(int subGameId)
+        {
+            var name = "MiniGame" + subGameId;
+            return _scope.ComponentRegistry.Registrations.SelectMany(r => r.Services).OfType<TypedService>()
+                .Select(s => s.ServiceType).FirstOrDefault(t => t.Name == name);
+        }
+
+        public void Dispose()
+        {
+            _eventAggregator.RemoveListener(this);
+        }
+    }
+}
