@@ -18,6 +18,8 @@ using ZALVETIA.Machines.Shared.Maas.Request.DtoConfiguration;
 using ZALVETIA.Machines.Shared.Maas.Response.Processing;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine;
 using ZALVETIA.Machines.Slot;
+using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
+using CommonStartGameResponse = Slots.Common.API.Model.Machine.StartGameResponse;
 using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace Machines.Tests
@@ -66,6 +68,28 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// The start route, asked by MaasStartGameRequestor: its answer as the server's common start response
+        /// (the machine's provider makes it of the route's model) and as the engine's, both kept for the
+        /// machine's parts by the start game response provider.
+        /// </summary>
+        [Fact]
+        public async Task TheStartAsksTheStartRouteAndKeepsItsAnswerInBothForms()
+        {
+            var server = new RouteServer();
+            await using var container = Build(server);
+
+            var common = await container.Resolve<MaasStartGameRequestor>().DoRequest();
+
+            Assert.Equal("start", Assert.Single(server.Requests).Route);
+            var starts = container.Resolve<IStartGameResponseProvider>();
+            Assert.Same(common, starts.Current);
+            Assert.Equal(new List<List<int>> { new() { 1, 2, 3 }, new() { 4, 5, 6 } }, common.reelsToSpin);
+            Assert.Equal(common.reelsToSpin, starts.Response.InitialReels);
+            Assert.Equal(new List<int> { 5, 10 }, starts.Response.Paytable[7].Prizes);
+            Assert.Equal("spin", container.Resolve<IMaasRequestRouteConfiguration>().NextRoute);
+        }
+
+        /// <summary>
         /// The game state machine that the common module makes: started on the start's answer it idles, a spin
         /// asks the route the server named through MaasSpinRequestor and stops on its answer, and the reels'
         /// stop hands it back to idle; its states stand in the holder that the workers' controllers attach to.
@@ -106,6 +130,7 @@ namespace Machines.Tests
             var providers = container.Resolve<IProviderFactory>();
             providers.Register(new SpinRouteProvider(container.Resolve<ViewReelsProvider>(), container.Resolve<WinLinesProvider>()));
             providers.Register(new SpinResponseProvider());
+            providers.Register(new CommonStartProvider());
             return container;
         }
 
@@ -174,6 +199,11 @@ namespace Machines.Tests
                         .WithCommonExceptionsHandlers()
                         .BuildAndRegister(this);
                 }
+
+                Request<SpinModel, SpinAnswer>("start", () => server.AnswerAsync("start", null))
+                    .WithCommonDecorators()
+                    .WithStartGameAdapt()
+                    .BuildAndRegister(this);
             }
         }
 
@@ -215,6 +245,23 @@ namespace Machines.Tests
 
                 target.WinLines = _lines.ConvertObject(source.Combinations);
                 target.WinAmount = source.WinAmount;
+            }
+        }
+
+        /// <summary>The start route's model as the server's common start response (rows as the server sends them).</summary>
+        private class CommonStartProvider : IProvider<SpinModel, CommonStartGameResponse>
+        {
+            public CommonStartGameResponse ConvertObject(SpinModel obj)
+            {
+                var response = new CommonStartGameResponse();
+                Map(obj, response);
+                return response;
+            }
+
+            public void Map(SpinModel source, CommonStartGameResponse target)
+            {
+                target.reelsToSpin = source.ViewReels.Transpose();
+                target.payTable = new List<Slots.Common.API.Model.Machine.PaytableItem> { new Slots.Common.API.Model.Machine.PaytableItem { id = 7, name = "seven", prizes = new List<int> { 5, 10 } } };
             }
         }
 

@@ -9,6 +9,7 @@ using ZALVETIA.Machines.Shared.Maas.Request.Builder;
 using ZALVETIA.Machines.Shared.Maas.Request.Configuration;
 using ZALVETIA.Machines.Shared.Maas.Response.Processing;
 using ZALVETIA.Machines.Shared.Maas.Services;
+using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 
 namespace ZALVETIA.Machines.Shared.Maas.Modules
 {
@@ -19,7 +20,8 @@ namespace ZALVETIA.Machines.Shared.Maas.Modules
     /// by their tokens (the session's request conveyor is the host's to register); the game state machine made
     /// of the behaviors that the machine's modules register beside the core one, its states and transitions
     /// kept in the holders that the workers' controllers attach to, its spins asked by MaasSpinRequestor (a
-    /// machine's module registers its own requestor after this one where it decorates it).
+    /// machine's module registers its own requestor after this one where it decorates it); its start asked by
+    /// MaasStartGameRequestor on the start route, the answer kept by the start game response provider.
     /// </summary>
     public class MaasCommonSlotBuilderModule : Module
     {
@@ -38,6 +40,8 @@ namespace ZALVETIA.Machines.Shared.Maas.Modules
             builder.RegisterType<StateMachineTransitionHolder>().As<IStateMachineTransitionHolder>().InstancePerLifetimeScope();
             builder.RegisterType<CoreGameStateMachineBehavior<SpinResponse>>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
             builder.RegisterType<MaasSpinRequestor>().AsSelf().As<ISpinRequestor<SpinResponse>>().InstancePerLifetimeScope();
+            builder.RegisterType<DefaultStartGameResponseProvider>().AsSelf().As<IStartGameResponseProvider>().InstancePerLifetimeScope();
+            builder.RegisterType<MaasStartGameRequestor>().InstancePerLifetimeScope();
             builder.RegisterType<GenericGameStateMachine<SpinResponse>>().AsSelf().As<IGameStateMachine<SpinResponse>>()
                 .As<IGameStateMachine>().InstancePerLifetimeScope();
             builder.Register(c => (IRawResponseProcessor)c.Resolve<IMaasRequestRouteConfiguration>()).As<IRawResponseProcessor>().InstancePerLifetimeScope();

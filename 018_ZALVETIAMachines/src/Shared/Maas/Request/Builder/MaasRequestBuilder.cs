@@ -4,6 +4,7 @@ using Autofac;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Maas.Model;
 using ZALVETIA.Machines.Shared.Maas.Request.Configuration;
+using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using Slots.Common;
 using XLog;
 using CommonStartGameResponse = Slots.Common.API.Model.Machine.StartGameResponse;
@@ -64,14 +65,20 @@ namespace ZALVETIA.Machines.Shared.Maas.Request.Builder
 
         /// <summary>
         /// The route hands back the model as the engine's start response (through the common start
-        /// response the machine's providers make).
+        /// response the machine's providers make); both forms are kept by the start game response provider.
         /// </summary>
         public MaasRequestBuilder<TModel, TResponse, TDto> WithStartGameAdapt()
         {
             _adapt = model =>
             {
                 var common = _providerFactory.GetProvider<TModel, CommonStartGameResponse>().ConvertObject(model);
-                return _providerFactory.GetProvider<CommonStartGameResponse, StartGameResponse>().ConvertObject(common);
+                var response = _providerFactory.GetProvider<CommonStartGameResponse, StartGameResponse>().ConvertObject(common);
+                if (_context.TryResolve<DefaultStartGameResponseProvider>(out var starts))
+                {
+                    starts.PushNext(common, response);
+                }
+
+                return response;
             };
             return this;
         }

@@ -1,0 +1,35 @@
+using System.Threading.Tasks;
+using ZALVETIA.Machines.Shared.Maas.Request.Configuration;
+using ZALVETIA.Machines.Shared.Maas.Request.DtoConfiguration;
+using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
+using CommonStartGameResponse = Slots.Common.API.Model.Machine.StartGameResponse;
+
+namespace ZALVETIA.Machines.Shared.Maas.Common
+{
+    /// <summary>
+    /// A MAAS machine's start game: its start route, answered as the server's common start response (the
+    /// one the slot game reads its user level, status and features from; the engine's form stays with the
+    /// start game response provider).
+    /// </summary>
+    public class MaasStartGameRequestor
+    {
+        private readonly IMaasRequestRouteConfiguration _routeConfiguration;
+        private readonly IMaasRequestDtoConfiguration _dtoConfiguration;
+        private readonly IStartGameResponseProvider _startGameResponses;
+
+        public MaasStartGameRequestor(IMaasRequestRouteConfiguration routeConfiguration, IMaasRequestDtoConfiguration dtoConfiguration,
+            IStartGameResponseProvider startGameResponses)
+        {
+            _routeConfiguration = routeConfiguration;
+            _dtoConfiguration = dtoConfiguration;
+            _startGameResponses = startGameResponses;
+        }
+
+        public async Task<CommonStartGameResponse> DoRequest()
+        {
+            var route = MaasSpinRequestor.StartRoute;
+            await _routeConfiguration.ExecuteAsync(route, _dtoConfiguration.CreateDto(route)).ConfigureAwait(false);
+            return _startGameResponses.Current;
+        }
+    }
+}
