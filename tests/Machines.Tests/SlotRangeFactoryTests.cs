@@ -41,6 +41,7 @@ namespace Machines.Tests
             [4] = typeof(Slot4Builder),
             [45] = typeof(Slot45Builder),
             [49] = typeof(Slot49Builder),
+            [50] = typeof(Slot50Builder),
             [51] = typeof(Slot51Builder),
             [53] = typeof(Slot53Builder),
             [55] = typeof(Slot55Builder),
