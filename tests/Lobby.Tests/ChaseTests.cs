@@ -68,6 +68,7 @@ namespace Lobby.Tests
                                 Node(new BitmapTextNode(_game, null), "powerMissionsCompleteTxt0"),
                                 Node(new BitmapTextNode(_game, null), "masterMissionsCompleteTxt0")), "hideInfo", "showInfo"));
                     case "ValentinePinkPantherChase/LobbyButton/scenePinkPantherChaseBtn.object":
+                    case "FeaturesIcons/AutumnChaseIcon/sceneAutumnChaseHalloweenBtn.object":
                         return Node(new ContainerNode(_game), "root",
                             WithStates(Node(new ButtonNode(_game), "btn"), "up", "completed"),
                             Node(new ControlNode(_game), "maintenanceBadge"), Node(new ControlNode(_game), "lockBadge"),
@@ -88,21 +89,13 @@ namespace Lobby.Tests
             }
         }
 
-        private sealed class NoFeatures : IFeaturesChecker, IResourceManager
-        {
-            public event Action OnFeaturesStatusUpdated;
-
-            public bool IsEnabled(FeatureType feature) => false;
-        }
-
         /// <summary>
         /// The chase's services as the program registers them, the dynamic config naming the
-        /// running chase by its text form.
+        /// running chase by its text form and the features it turns on.
         /// </summary>
-        private static IContainer Container(SlotsGame game, ChaseScenes scenes, ContentProvider content, string chase)
+        private static IContainer Container(SlotsGame game, ChaseScenes scenes, ContentProvider content, string chase, JObject features = null)
         {
-            var config = new DynamicConfig(new JObject { ["challenges"] = new JObject { ["chase"] = chase } }, "local");
-            var features = new NoFeatures();
+            var config = new DynamicConfig(new JObject { ["challenges"] = new JObject { ["chase"] = chase }, ["features"] = features ?? new JObject() }, "local");
 
             var builder = new ContainerBuilder();
             builder.RegisterModule<ChallengeChaseModule>();
@@ -114,7 +107,6 @@ namespace Lobby.Tests
             builder.RegisterInstance(content).As<IContentProvider>();
             builder.RegisterType<UiControlFactory>().As<IUiControlFactory>().SingleInstance();
             builder.RegisterInstance(config).As<IDynamicConfig>();
-            builder.RegisterInstance(features).As<IFeaturesChecker>().As<IResourceManager>();
             // The indicators' image manager and the albums' badges: no popup asks for them.
             builder.Register<IChallengesImageManager>(c => throw new InvalidOperationException());
             builder.Register<IAlbumSpecialItemBadgeFactory>(c => throw new InvalidOperationException());
@@ -130,10 +122,11 @@ namespace Lobby.Tests
             var folder = Path.Combine(Path.GetTempPath(), "lobby-chase-" + Guid.NewGuid());
             Directory.CreateDirectory(Path.Combine(folder, "AutumnChase", "AutumnChasePopup"));
             Directory.CreateDirectory(Path.Combine(folder, "Lottery", "TopPanelTooltip"));
+            Directory.CreateDirectory(Path.Combine(folder, "FeaturesIcons", "AutumnChaseIcon"));
             var scenes = new ChaseScenes(game);
             using var storage = new FileStorage(folder);
             using var content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(scenes).Build(storage), null));
-            using var container = Container(game, scenes, content, "autumn");
+            using var container = Container(game, scenes, content, "autumn", new JObject { ["HalloweenLobbyButton"] = true });
 
             var factory = container.Resolve<IChallengeChaseScreenFactory>();
             var popup = Assert.IsType<AutumnChasePopup>(await factory.CreateChasePopupAsync());
@@ -158,6 +151,9 @@ namespace Lobby.Tests
             // game) gets them from the container through the program's control factory.
             var lotteryTooltip = container.Resolve<IUiControlFactory>().CreateAndInitialize<LotteryTopPanelTooltip>();
             Assert.Equal("timerHolder", lotteryTooltip.TimerHolder.Id);
+
+            // The Halloween button stands for the autumn chase's while the config turns it on.
+            Assert.IsType<LobbyAutumnChaseHalloweenButton>(await factory.CreateLobbyButtonAsync());
 
             // No finished chase named: no summary popup.
             Assert.Null(await factory.CreateSummaryPopupAsync());

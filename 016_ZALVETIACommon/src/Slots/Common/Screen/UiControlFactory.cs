@@ -17,9 +17,10 @@ namespace Slots.Common.Screen
     /// control over the scene's root, looks up its nodes and initializes it. The arguments that are
     /// neither a container nor a cancellation token fill the name's numbered placeholders in order;
     /// a container among them receives the new control as its child. A control whose constructor
-    /// takes services after its root node gets them from the program's container.
+    /// takes services after its root node gets them from the program's container. It is the screen
+    /// factories' resource manager.
     /// </summary>
-    public class UiControlFactory : IUiControlFactory
+    public class UiControlFactory : IUiControlFactory, IResourceManager
     {
         private static readonly Logger Log = LogManager.Default.GetLogger(nameof(UiControlFactory));
 

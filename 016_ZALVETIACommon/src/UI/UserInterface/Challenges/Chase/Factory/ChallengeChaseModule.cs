@@ -1,4 +1,7 @@
 using Autofac;
+using Slots.Common;
+using Slots.Common.FeatureChecker;
+using Slots.Common.Screen;
 using ZALVETIA.Common.Model.Challenges.Chase;
 
 namespace ZALVETIA.Common.UI.UserInterface.Challenges.Chase.Factory
@@ -7,7 +10,8 @@ namespace ZALVETIA.Common.UI.UserInterface.Challenges.Chase.Factory
     /// The chase's screens in the program's container: its screen factory, its progress screens'
     /// factory, and a tooltip controller of each chase's tooltip that the factory asks for (by a
     /// Func, a new one each popup). The running chase comes from the dynamic config
-    /// (ChaseAvailabilityProvider).
+    /// (ChaseAvailabilityProvider). The factories check the features (FeaturesChecker, from the
+    /// dynamic config) and take the program's control factory as their resource manager.
     /// </summary>
     public class ChallengeChaseModule : Module
     {
@@ -17,6 +21,8 @@ namespace ZALVETIA.Common.UI.UserInterface.Challenges.Chase.Factory
             builder.RegisterType<ChaseProgressScreenFactory>().As<IChaseProgressScreenFactory>().SingleInstance();
             builder.RegisterGeneric(typeof(ChallengeChaseTooltipController<>));
             builder.RegisterType<ChaseAvailabilityProvider>().As<IChaseAvailabilityProvider>().SingleInstance();
+            builder.RegisterType<FeaturesChecker>().As<IFeaturesChecker>().SingleInstance();
+            builder.Register(c => (IResourceManager)c.Resolve<IUiControlFactory>()).SingleInstance();
         }
     }
 }
