@@ -90,13 +90,15 @@ namespace StandIns
 
         private MachineState State(int machineId) => _states.GetOrAdd(machineId, _ => new MachineState());
 
+        /// <summary>The machines offered, each open from level 0: the program learns the player's level only from a
+        /// machine's answers, so a new player's lobby opens them.</summary>
         private Task GamesInfo(HttpContext context)
         {
             return WriteJson(context.Response, new JObject
             {
                 ["gameType"] = new JObject
                 {
-                    ["gameSubTypes"] = new JArray(_machineIds.Select(id => new JObject { ["gameSubTypeId"] = id, ["assetId"] = id, ["levelTypeId"] = 1 }))
+                    ["gameSubTypes"] = new JArray(_machineIds.Select(id => new JObject { ["gameSubTypeId"] = id, ["assetId"] = id, ["levelTypeId"] = 0 }))
                 }
             });
         }

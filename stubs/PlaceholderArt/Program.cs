@@ -5,8 +5,11 @@
 // assets.
 //
 // The list: "scene FOLDER/NAME.object" starts a scene; each following line is a node, "TYPE ID"
-// (TYPE a node type of NodeTypeResource), its depth by its indent (two spaces a level); the first
-// node is the scene's root; "#" starts a comment.
+// (TYPE a node type of NodeTypeResource) or "TYPE ID WIDTHxHEIGHT" (a holder's bounds, which the
+// code lays its content out in), its depth by its indent (two spaces a level); the first
+// node is the scene's root; "sound PATH" writes a blank (silent) sound at that path; "polyline
+// FOLDER/NAME COUNT" packs, beside the folder's scenes, a sheet of COUNT straight lines across five
+// points (a machine's win lines); "#" starts a comment.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,19 +21,21 @@ using Evtero.Resource.Scene.V3;
 
 namespace PlaceholderArt
 {
-    internal static class Program
+    public static class Program
     {
         private sealed class Node
         {
             public string Type;
             public string Id;
+            public Evtero.Rectangle? Bounds;
             public readonly List<Node> Children = new List<Node>();
         }
 
         /// <summary>PlaceholderArt LIST OUTPUT: writes OUTPUT/FOLDER/placeholder.bip a folder of the list's scenes.</summary>
-        private static int Main(string[] args)
+        public static int Main(string[] args)
         {
             var scenes = new List<(string Path, Node Root)>();
+            var polylines = new List<(string Path, int Count)>();
             var path = new List<Node>();
             foreach (var raw in File.ReadAllLines(args[0]))
             {
@@ -39,7 +44,22 @@ namespace PlaceholderArt
                     continue;
                 var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 var depth = (line.Length - line.TrimStart().Length) / 2;
+                if (words[0] == "sound")
+                {
+                    Write(Path.Combine(args[1], words[1]), SilentWav());
+                    continue;
+                }
+                if (words[0] == "polyline")
+                {
+                    polylines.Add((words[1], int.Parse(words[2])));
+                    continue;
+                }
                 var node = new Node { Type = words[0], Id = words[1] };
+                if (words.Length > 2)
+                {
+                    var size = words[2].Split('x').Select(int.Parse).ToArray();
+                    node.Bounds = new Evtero.Rectangle(0, 0, size[0], size[1]);
+                }
                 if (words[0] == "scene")
                     scenes.Add((words[1], null));
                 else if (depth == 0)
@@ -50,17 +70,44 @@ namespace PlaceholderArt
                 path.Add(node);
             }
 
-            var folders = scenes.GroupBy(s => s.Path.Substring(0, s.Path.LastIndexOf('/')), s => (Path.GetFileName(s.Path), s.Root));
-            foreach (var pair in folders)
+            static string Folder(string path) => path.Substring(0, path.LastIndexOf('/'));
+            foreach (var folder in scenes.Select(s => Folder(s.Path)).Concat(polylines.Select(p => Folder(p.Path))).Distinct())
             {
-                var file = Path.Combine(args[1], pair.Key, "placeholder.bip");
-                var bytes = Package(pair.ToList());
-                Directory.CreateDirectory(Path.GetDirectoryName(file));
-                // An unchanged package keeps its time, so the app's package is not made again.
-                if (!File.Exists(file) || !File.ReadAllBytes(file).AsSpan().SequenceEqual(bytes))
-                    File.WriteAllBytes(file, bytes);
+                Write(Path.Combine(args[1], folder, "placeholder.bip"), Package(
+                    scenes.Where(s => Folder(s.Path) == folder).Select(s => (Path.GetFileName(s.Path), s.Root)).ToList(),
+                    polylines.Where(p => Folder(p.Path) == folder).Select(p => (Path.GetFileName(p.Path), p.Count)).ToList()));
             }
             return 0;
+        }
+
+        private static void Write(string file, byte[] bytes)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            // An unchanged file keeps its time, so the app's package is not made again.
+            if (!File.Exists(file) || !File.ReadAllBytes(file).AsSpan().SequenceEqual(bytes))
+                File.WriteAllBytes(file, bytes);
+        }
+
+        /// <summary>A tenth of a second of silence as a WAV file (mono, 16-bit PCM at 22050 Hz).</summary>
+        private static byte[] SilentWav()
+        {
+            const int Rate = 22050, DataSize = Rate / 10 * 2;
+            var file = new MemoryStream();
+            var w = new BinaryWriter(file);
+            w.Write(Encoding.ASCII.GetBytes("RIFF"));
+            w.Write(36 + DataSize);
+            w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
+            w.Write(16);
+            w.Write((short)1);
+            w.Write((short)1);
+            w.Write(Rate);
+            w.Write(Rate * 2);
+            w.Write((short)2);
+            w.Write((short)16);
+            w.Write(Encoding.ASCII.GetBytes("data"));
+            w.Write(DataSize);
+            w.Write(new byte[DataSize]);
+            return file.ToArray();
         }
 
         /// <summary>
@@ -68,9 +115,9 @@ namespace PlaceholderArt
         /// count, the records). Every node is a container record (a leaf has no children), written
         /// children first; each scene lists its nodes in that order, its root last.
         /// </summary>
-        private static byte[] Package(List<(string Name, Node Root)> scenes)
+        private static byte[] Package(List<(string Name, Node Root)> scenes, List<(string Name, int Count)> polylines)
         {
-            var strings = new List<string> { "Id" };
+            var strings = new List<string> { "Id", "BoundingRect" };
             var ints = new List<int>();
             var arrays = new List<ArrayData>();
             var types = new List<int>();
@@ -81,6 +128,12 @@ namespace PlaceholderArt
                 arrays.Add(new ArrayData { Count = values.Length, Offset = ints.Count });
                 ints.AddRange(values);
                 return (uint)(arrays.Count - 1);
+            }
+            var rectangles = new List<byte[]>();
+            int Rectangle(Evtero.Rectangle rectangle)
+            {
+                rectangles.Add(Bytes(rectangle));
+                return rectangles.Count - 1;
             }
             uint String(string s)
             {
@@ -97,7 +150,10 @@ namespace PlaceholderArt
                 nodes.Add(Bytes(new ContainerNodeData
                 {
                     // Its one property, the type's first: the id, a string.
-                    NodeData = new NodeData { NodeTypeIndex = types.IndexOf(type), PropertiesIndicesIndex = IntArray(0), ValuesIndicesIndex = IntArray((int)String(node.Id)) },
+                    // Its id (the types' first property, a string), and its bounds where it has them (the second).
+                    NodeData = node.Bounds is { } bounds
+                        ? new NodeData { NodeTypeIndex = types.IndexOf(type), PropertiesIndicesIndex = IntArray(0, 1), ValuesIndicesIndex = IntArray((int)String(node.Id), Rectangle(bounds)) }
+                        : new NodeData { NodeTypeIndex = types.IndexOf(type), PropertiesIndicesIndex = IntArray(0), ValuesIndicesIndex = IntArray((int)String(node.Id)) },
                     // A child by its distance back from its parent in the scene's nodes.
                     ChildrenIndicesIndex = IntArray(children.Select(c => order.Count - c).ToArray()),
                 }));
@@ -111,10 +167,28 @@ namespace PlaceholderArt
                 sceneRecords.Add(Bytes(new SceneData2 { NameIndex = String(name), IndicesArrayIndex = IntArray(new[] { (int)IntArray(order.ToArray()) }) }));
             }
 
+            // Each line's points by their vector and colour (all white), a point's pair after the other.
+            var vectors = new List<byte[]>();
+            var polylineRecords = new List<byte[]>();
+            foreach (var (name, count) in polylines)
+            {
+                var lines = Enumerable.Range(0, count).Select(line => (int)IntArray(Enumerable.Range(0, 5).SelectMany(point =>
+                {
+                    vectors.Add(Bytes(new Evtero.Vector2D(point * 100, line * 10)));
+                    return new[] { vectors.Count - 1, 0 };
+                }).ToArray())).ToArray();
+                polylineRecords.Add(Bytes(new PolylineData { NameIndex = String(name), LinesIndicesIndex = IntArray(lines) }));
+            }
+
             var sections = new List<(int Id, List<byte[]> Records)>
             {
-                (SectionFetcher.PropertySection, new List<byte[]> { Bytes(new PropertyData { NameIndex = 0, ValueType = PropertyTypeResource.String }) }),
-                (SectionFetcher.NodeTypeSection, types.ConvertAll(t => Bytes(new NodeTypeData { NodeType = t, PropertiesIndicesIndex = IntArray(0), MethodsIndicesIndex = IntArray() }))),
+                (SectionFetcher.PropertySection, new List<byte[]>
+                {
+                    Bytes(new PropertyData { NameIndex = 0, ValueType = PropertyTypeResource.String }),
+                    Bytes(new PropertyData { NameIndex = 1, ValueType = PropertyTypeResource.Rectangle }),
+                }),
+                (SectionFetcher.NodeTypeSection, types.ConvertAll(t => Bytes(new NodeTypeData { NodeType = t, PropertiesIndicesIndex = IntArray(0, 1), MethodsIndicesIndex = IntArray() }))),
+                (SectionFetcher.RectangleSection, rectangles),
                 (SectionFetcher.ContainerSection, nodes),
                 (SectionFetcher.SceneV31Section, sceneRecords),
             };
@@ -125,6 +199,12 @@ namespace PlaceholderArt
                 var utf8 = Encoding.UTF8.GetBytes(s);
                 stringRecords.Add(Bytes(new StringData { Length = utf8.Length, Offset = (int)text.Length }));
                 text.Write(utf8);
+            }
+            if (polylineRecords.Count > 0)
+            {
+                sections.Add((SectionFetcher.Vector2DSection, vectors));
+                sections.Add((SectionFetcher.ColorFSection, new List<byte[]> { Bytes(Evtero.ColorF.White) }));
+                sections.Add((SectionFetcher.PolylineSection, polylineRecords));
             }
             sections.Add((SectionFetcher.StringSection, stringRecords));
             sections.Add((SectionFetcher.ByteSection, text.ToArray().Select(b => new[] { b }).ToList()));

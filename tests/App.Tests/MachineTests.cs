@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Threading.Tasks;
 using Autofac;
+using Evtero.Scene.V3;
+using Evtero.Scene.V3.Widgets;
 using Evtero.Storage;
 using ReelsEngine.BaseGame;
 using Slots.Common;
@@ -11,6 +14,9 @@ using Slots.Common.API.Model.LobbyService.Games;
 using Slots.Common.Machines;
 using Slots.Common.Screen;
 using StandIns;
+using ZALVETIA.Common.UserInterface.Lobby;
+using ZALVETIA.Common.UserInterface.Plugin;
+using ZALVETIA.Machines;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.VideoSlot.VideoSlot;
@@ -29,6 +35,83 @@ namespace App.Tests
             {
                 using var writer = new StreamWriter(zip.CreateEntry(file.Key, CompressionLevel.NoCompression).Open());
                 writer.Write(file.Value);
+            }
+        }
+
+        /// <summary>
+        /// A machine's package with its scenes and win lines as blank placeholders (stubs/PlaceholderArt's list: "scene
+        /// PATH", then the nodes that the machine looks up; "polyline PATH COUNT").
+        /// </summary>
+        private static void WritePlaceholderPackage(string folder, string name, string scenes)
+        {
+            var content = Directory.CreateTempSubdirectory("package").FullName;
+            var list = Path.Combine(content, "scenes.txt");
+            File.WriteAllText(list, scenes);
+            Assert.Equal(0, PlaceholderArt.Program.Main(new[] { list, Path.Combine(content, "package") }));
+            File.Delete(Path.Combine(folder, name + ".zip"));
+            ZipFile.CreateFromDirectory(Path.Combine(content, "package"), Path.Combine(folder, name + ".zip"));
+        }
+
+        /// <summary>The running game's wait for a condition (it runs on the game's own thread).</summary>
+        private static async Task WaitUntil(Func<bool> done, string what)
+        {
+            for (var i = 0; i < 300 && !done(); i++)
+                await Task.Delay(100);
+            Assert.True(done(), "timed out waiting until " + what);
+        }
+
+        [Fact]
+        public async Task A_machine_opened_from_the_started_lobby_loads_in_the_plugin_screen_and_spins_against_the_game_server()
+        {
+            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, 51);
+            // Plain spins: no line pays and no scatter gives free spins (no win's animation to wait for).
+            var configuration = servers.Game.Configuration(51);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            foreach (var icon in configuration.Prizes.Keys.ToList())
+                configuration.Prizes[icon] = new int[5];
+            var (activity, container) = await StartedApp.StartAsync(servers);
+            try
+            {
+                var game = container.Resolve<SlotsGame>();
+                var storage = game.Platform.FileSystem.GetFolderPath(SpecialFolder.AppStorage);
+                Directory.CreateDirectory(storage);
+                WritePackage(storage, "game_common", new Dictionary<string, string>
+                {
+                    ["slot/nre/default_config.json"] = "{}",
+                    ["slot/nre/game_config_51.json"] = "{}",
+                });
+                WritePackage(storage, "game51_common", new Dictionary<string, string> { ["slot/game_config.json"] = "{}" });
+                WritePackage(storage, "game", new Dictionary<string, string>());
+                WritePlaceholderPackage(storage, "game51",
+                    "scene loading/scene.object\nContainerNode root\n"
+                    + "scene slot/sounds.object\nContainerNode root\n"
+                    + "scene slot/scene.object\nContainerNode root\n  ContainerNode icons_holder 500x300\npolyline slot/frame_lines.polyline 20\n"
+                    + "scene slot/icons.object\nContainerNode root\n" + string.Concat(Enumerable.Range(1, 10).Select(icon => $"  ContainerNode icon_{icon}\n  ControlNode icon_{icon}_anim\n"))
+                    + "scene Footer/sceneFooter.object\nContainerNode root\n" + string.Concat(new[] { "win_text", "total_bet_text", "freespins_text" }.Select(id => $"  BitmapTextNode {id}\n"))
+                    + string.Concat(new[] { "win_holder", "freespin_holder", "collectibles_holder", "upgrade_btn_info_tooltip_holder" }.Select(id => $"  ControlNode {id}\n"))
+                    + string.Concat(new[] { "spin_button", "stop_button", "increase_button", "decrease_button" }.Select(id => $"  ButtonNode {id}\n")));
+
+                // The lobby's start has put the machine's icon in its all-slots row: a click on it opens the machine.
+                var bootstrapper = StartedApp.Bootstrapper(activity);
+                Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
+                var dispatcher = container.Resolve<IDispatcher>();
+                var icon = bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == "Game51").FindById<ButtonNode>("Button");
+                await dispatcher.ToGameThreadAsync(icon.DoClick);
+                var slot = Assert.IsType<GraphicsSlotGame<BaseReelsGame>>(container.Resolve<LobbyController>().OpenedMachine);
+                Assert.Contains(slot, container.Resolve<PluginScreen>().SceneObject.Children);
+                Assert.Contains(container.Resolve<PluginScreen>().SceneObject, game.Children);
+                await WaitUntil(() => slot.Active && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle), "the machine has started");
+
+                await dispatcher.ToGameThreadAsync(slot.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                await WaitUntil(() => servers.Game.Balance < GameServer.StartingBalance && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle),
+                    "the reels stop after a spin");
+                var bet = GameServer.StartingBalance - servers.Game.Balance;
+                // The spin's bet times the answer's experience multiplier is the player's experience.
+                Assert.Equal(bet, container.Resolve<ExperienceController>().Experience);
+            }
+            finally
+            {
+                activity.Finish();
             }
         }
 

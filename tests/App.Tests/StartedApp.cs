@@ -21,5 +21,12 @@ namespace App.Tests
             Assert.NotNull(container);
             return (activity, container);
         }
+
+        /// <summary>The activity's bootstrapper: the start's lobby and its end.</summary>
+        public static BrivaRix.Android.AndroidBootstrapper Bootstrapper(Activity activity)
+        {
+            return (BrivaRix.Android.AndroidBootstrapper)typeof(BrivaRix.Android.MainActivity)
+                .GetProperty("Bootstrapper", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(activity);
+        }
     }
 }

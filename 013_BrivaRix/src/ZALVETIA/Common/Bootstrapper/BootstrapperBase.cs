@@ -18,6 +18,7 @@ using ZALVETIA.Common.Managers;
 using ZALVETIA.Common.UI.UserInterface.Challenges.Chase.Factory;
 using ZALVETIA.Common.UI.UserInterface.LobbyCustomization;
 using ZALVETIA.Common.UserInterface.Lobby;
+using ZALVETIA.Common.UserInterface.Plugin;
 using ZALVETIA.Common.Model.Plugins;
 using ZALVETIA.Common.UserInterface.Overlay;
 using ZALVETIA.Common.Analytics.ANRs.Settings;
@@ -228,6 +229,8 @@ namespace ZALVETIA.Common.Bootstrapper
                     // Its rows scroll over the game's view; the lobby's controller puts the machines' icons in them.
                     Lobby.InitializeScrollAreas(Lobby.Game.GameView.CurrentDisplayMode.Width);
                     container.Resolve<LobbyController>(new TypedParameter(typeof(LobbyV2UiControl), Lobby)).ShowMachines();
+                    // The plugin screen over the lobby, where the lobby's controller opens a machine.
+                    container.Resolve<IComponentManager>().Add(container.Resolve<PluginScreen>().SceneObject, new ComponentOption());
                 });
                 container.Resolve<IEventAggregator>().SendMessage<FirstLobbyRunPerSessionEvent>();
             }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using Autofac;
+using Evtero.Content;
 using Newtonsoft.Json;
 using RemoteResources;
 using Slots.Common;
@@ -46,7 +47,8 @@ namespace ZALVETIA.Common.BootstrapperModules
                         json => JsonConvert.DeserializeObject<Dictionary<int, List<RemoteMachineResource>>>(json) ?? new Dictionary<int, List<RemoteMachineResource>>()),
                     new FileRemoteResourceSettings<int, RemoteMachineResource>(Path.Combine(_remoteResourcesDir, "machines.json"))))
                 .SingleInstance();
-            builder.Register(c => new SoundManager(c.Resolve<SlotsGame>(), null, c.Resolve<UserSettings>())).SingleInstance();
+            // The lobby's sounds (its buttons' click) from the package's assets.
+            builder.Register(c => new SoundManager(c.Resolve<SlotsGame>(), new ContentManager(c.Resolve<SlotsGame>()), c.Resolve<UserSettings>())).SingleInstance();
             builder.RegisterType<GameIconFactory>().As<IGameIconFactory>().SingleInstance();
             builder.RegisterType<PluginScreen>().SingleInstance();
             builder.RegisterType<LobbyController>().SingleInstance();

@@ -2,8 +2,11 @@ using System;
 using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
 using Autofac;
 using Autofac.Core;
+using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common;
 using Slots.Common.API.Model.LobbyService.Games;
@@ -12,6 +15,10 @@ using Slots.Common.Config;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using Slots.Common.Screen;
+using Slots.Common.DeviceInfo;
+using Slots.Common.UpgradeButton;
+using XLog;
+using ZALVETIA.Machines;
 using ZALVETIA.Machines.Shared.BootstrapperModules;
 using ZALVETIA.Machines.Shared.ServiceFacade;
 using ZALVETIA.Machines.Slot;
@@ -27,10 +34,14 @@ namespace ZALVETIA.Common.BootstrapperModules
     /// type (as 019's SlotBuildersModule registers them; that module stays out of the build until the
     /// builders it names stand), the game service on the server that servers:game_server_url names,
     /// and the machines' factory, which the lobby takes as a function of the game that builds the
-    /// game's machine for the plugin screen, and the mini games that a machine's bonus opens.
+    /// game's machine for the plugin screen and sets it loading, the mini games that a machine's bonus
+    /// opens, and the player's experience that the machines' spins feed (the game session's experience
+    /// controller).
     /// </summary>
     public class MachinesModule : Module
     {
+        private static readonly Logger Log = LogManager.Default.GetLogger(nameof(MachinesModule));
+
         private readonly Func<HttpClient> _createHttpClient;
 
         public MachinesModule(Func<HttpClient> createHttpClient)
@@ -56,7 +67,8 @@ namespace ZALVETIA.Common.BootstrapperModules
             builder.Register(c => new RequestConveyorWithSessionCheck(c.Resolve<IDynamicConfig>().GetValueSafe<string>("servers:game_server_url"), _createHttpClient))
                 .As<IRequestConveyorWithSessionCheck>().SingleInstance();
             builder.RegisterType<RequestFacade>().As<IRequestFacade>().SingleInstance();
-            builder.RegisterType<GameSession>().SingleInstance();
+            builder.RegisterType<ExperienceController>().As<IExperienceController>().AsSelf().SingleInstance();
+            builder.Register(c => new GameSession { ExperienceController = c.Resolve<IExperienceController>() }).SingleInstance();
             builder.Register(c =>
             {
                 var context = c.Resolve<IComponentContext>();
@@ -84,12 +96,46 @@ namespace ZALVETIA.Common.BootstrapperModules
                     var videoSlot = Registered(context, $"VideoSlot{game.gameSubTypeId}");
                     if (Registered(context, $"Slot{game.gameSubTypeId}Builder") == null && videoSlot != null)
                     {
-                        var content = ZALVETIA.Machines.Shared.Utils.GetContentProvider(context.Resolve<SlotsGame>(), $"game{game.gameSubTypeId}");
-                        return (IPlugin)context.Resolve(videoSlot, new TypedParameter(typeof(IUiControlFactory), new UiControlFactory(content)));
+                        return (IPlugin)context.Resolve(videoSlot, new TypedParameter(typeof(IUiControlFactory), PackageControls(context, game.gameSubTypeId)));
                     }
-                    return factory.CreateSlotGame(game, requests);
+                    return Open(factory.CreateSlotGame(game, requests), context);
                 };
             });
+        }
+
+        /// <summary>The UI controls of a machine's own package (its scenes).</summary>
+        private static UiControlFactory PackageControls(IComponentContext context, int gameSubTypeId)
+        {
+            return new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(context.Resolve<SlotsGame>(), $"game{gameSubTypeId}"));
+        }
+
+        /// <summary>
+        /// The host's part of opening a slot game: what it hands the game (its features, the device's
+        /// storage, the controls of its package, the footer's upgrade button), its preloader, then its
+        /// loading and start against the game server; it stays paused until it has started.
+        /// </summary>
+        private static IPlugin Open(IAbstractSlotGame slot, IComponentContext context)
+        {
+            var graphicsSlot = slot as GraphicsSlotGame<BaseReelsGame>;
+            graphicsSlot?.SetParameters(new PluginFeatures(), null, context.Resolve<IKeyValueStorage>(), PackageControls(context, slot.SubGameId),
+                default, new UpgradeButtonUiControllerCreator());
+            slot.Pause(true);
+            slot.GetPreloader();
+            _ = LoadAsync(slot, graphicsSlot?.CancellationTokenSource.Token ?? CancellationToken.None, context.Resolve<IDispatcher>());
+            return slot;
+        }
+
+        private static async Task LoadAsync(IAbstractSlotGame slot, CancellationToken cancellationToken, IDispatcher dispatcher)
+        {
+            try
+            {
+                await slot.LoadAsync(cancellationToken);
+                await dispatcher.ToGameThreadAsync(() => slot.Pause(false));
+            }
+            catch (Exception e)
+            {
+                Log.Error($"Machine {slot.SubGameId} did not start.", e);
+            }
         }
 
         /// <summary>The type registered under that name; null where none is.</summary>
