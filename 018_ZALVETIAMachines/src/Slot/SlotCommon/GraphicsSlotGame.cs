@@ -34,6 +34,7 @@ using Slots.Common.Screen;
 using Slots.Common.UpgradeButton;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using XLog;
@@ -708,6 +709,10 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 
         protected virtual async Task<SpinResponse> DoSpinRequestAsync()
         {
+            // A machine whose game state machine asks for its spins itself (a MAAS machine's routes) is answered by it.
+            var requestor = _slotComponents.OfType<ZALVETIA.Machines.Core.BaseGame.GameStateMachine.ISpinRequestor<ZALVETIA.Machines.Core.ReelNetAPI.SpinResponse>>().FirstOrDefault();
+            if (requestor != null)
+                return await requestor.DoRequest();
             SpinResponse spinResponse =
                 await SpinFacade.SpinAsync(GameFeatureManager, _gameInfo.gameSubTypeId, _gameEnviroment.CheatArea, null, CancellationTokenSource.Token);
             // A cheat applies to a single spin and is cleared as soon as the response arrives.

@@ -10,6 +10,7 @@ using ZALVETIA.Machines.Shared.Maas.Request.Configuration;
 using ZALVETIA.Machines.Shared.Maas.Response.Processing;
 using ZALVETIA.Machines.Shared.Maas.Services;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
+using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine;
 
 namespace ZALVETIA.Machines.Shared.Maas.Modules
 {
@@ -20,7 +21,8 @@ namespace ZALVETIA.Machines.Shared.Maas.Modules
     /// by their tokens (the session's request conveyor is the host's to register); the game state machine made
     /// of the behaviors that the machine's modules register beside the core one, its states and transitions
     /// kept in the holders that the workers' controllers attach to, its spins asked by MaasSpinRequestor (a
-    /// machine's module registers its own requestor after this one where it decorates it); its start asked by
+    /// machine's module registers its own requestor after this one where it decorates it), joined to the slot game by
+    /// GenericGameStateMachineComponent (the builders add it with ConfigureMaasComponents); its start asked by
     /// MaasStartGameRequestor on the start route, the answer kept by the start game response provider.
     /// </summary>
     public class MaasCommonSlotBuilderModule : Module
@@ -44,6 +46,7 @@ namespace ZALVETIA.Machines.Shared.Maas.Modules
             builder.RegisterType<MaasStartGameRequestor>().InstancePerLifetimeScope();
             builder.RegisterType<GenericGameStateMachine<SpinResponse>>().AsSelf().As<IGameStateMachine<SpinResponse>>()
                 .As<IGameStateMachine>().InstancePerLifetimeScope();
+            builder.RegisterType<GenericGameStateMachineComponent>().InstancePerLifetimeScope();
             builder.Register(c => (IRawResponseProcessor)c.Resolve<IMaasRequestRouteConfiguration>()).As<IRawResponseProcessor>().InstancePerLifetimeScope();
         }
     }

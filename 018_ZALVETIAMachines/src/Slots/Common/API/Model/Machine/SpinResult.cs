@@ -107,10 +107,11 @@ namespace Slots.Common.API.Model.Machine
             return result;
         }
 
-        /// <summary>The result as the reels engine reads it.</summary>
+        /// <summary>The result as the reels engine reads it (the machines' core response, which the generic game state
+        /// machines take too).</summary>
         public SpinResponse ToSpinResponse()
         {
-            return new SpinResponse
+            return new ZALVETIA.Machines.Core.ReelNetAPI.SpinResponse
             {
                 Features = features,
                 // The reels engine reads the icons reel by reel.

@@ -1,0 +1,18 @@
+using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine;
+using ZALVETIA.Machines.Slot.Factory.Components;
+
+namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
+{
+    /// <summary>The components every MAAS machine's builder adds last, after its own.</summary>
+    public static class MaasComponentsExtensions
+    {
+        /// <summary>
+        /// The machine's game state machine (the generic one its modules make, its spins asked on its routes)
+        /// joined to the slot game (MaasCommonSlotBuilderModule registers it).
+        /// </summary>
+        public static SlotBootstrapper ConfigureMaasComponents(this SlotBootstrapper bootstrapper)
+        {
+            return bootstrapper.AddComponent<GenericGameStateMachineComponent>();
+        }
+    }
+}

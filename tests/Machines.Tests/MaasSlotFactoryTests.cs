@@ -1,0 +1,236 @@
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Autofac;
+using Newtonsoft.Json;
+using ReelsEngine.BaseGame;
+using Slots.Common;
+using Slots.Common.API.Abstract;
+using Slots.Common.API.Infra.Communicators;
+using Slots.Common.API.RequestConveyor;
+using Slots.Common.Network;
+using StandIns;
+using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
+using ZALVETIA.Machines.Core.ReelNetAPI;
+using ZALVETIA.Machines.Shared.Maas.Api.Dto;
+using ZALVETIA.Machines.Shared.Maas.Model;
+using ZALVETIA.Machines.Shared.Maas.Modules;
+using ZALVETIA.Machines.Shared.Maas.Providers;
+using ZALVETIA.Machines.Shared.Maas.Request.Builder;
+using ZALVETIA.Machines.Shared.Maas.Request.Configuration;
+using ZALVETIA.Machines.Shared.Maas.Request.DtoConfiguration;
+using ZALVETIA.Machines.Shared.Maas.Services;
+using ZALVETIA.Machines.Shared.Slot;
+using ZALVETIA.Machines.Shared.Slot.Factory.Components;
+using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine;
+using ZALVETIA.Machines.Slot;
+using ZALVETIA.Machines.Slot.Components;
+using ZALVETIA.Machines.Slot.EnvironmentComponents;
+using ZALVETIA.Machines.Slot.SlotCommon;
+using ZALVETIA.Machines.Slot.Factory.Components;
+using ZALVETIA.Machines.Slot.ReelNetAPI;
+using Evtero;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
+
+namespace Machines.Tests
+{
+    /// <summary>
+    /// A MAAS machine (its builder on the container's set with the MAAS components, its module on the MAAS common
+    /// module, its spin route on the game server's MAAS routes) built through the slot factory: the slot game starts
+    /// its generic game state machine, and a spin goes through it and the route to the reels, which stop on the
+    /// route's answer.
+    /// </summary>
+    public class MaasSlotFactoryTests
+    {
+        private const int Machine = 9000;
+
+        [Fact]
+        public async Task A_MAAS_machine_built_through_the_factory_starts_and_spins_through_its_generic_state_machine()
+        {
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, Machine);
+            server.Configuration(Machine).ScattersForFreeSpins = int.MaxValue;
+            var machineScope = new MachineScope();
+            var game = await SlotFactoryTests.StartAsync(host, server, Machine, typeof(Slot9000Builder), new EventAggregator(), register: builder =>
+            {
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterInstance(machineScope);
+            });
+            var machine = machineScope.Scope.Resolve<IGameStateMachine<SpinResponse>>();
+            Assert.True(machine.ActiveStateIs("Idle"));
+
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
+                && game.ReelsGame.ReelEngine.GetStopedEntity(0, 0) != null, "the reels stop after a spin");
+
+            var spin = machine.GetStop().CurrentResponse;
+            Assert.NotSame(game.ResponseWrapper.REStartGameResponse.SpinResponse, spin);
+            Assert.Equal(GameServer.StartingBalance - 100 * 20 + spin.WinAmount, server.Balance);
+            for (var reel = 0; reel < 5; reel++)
+            {
+                for (var row = 0; row < 3; row++)
+                {
+                    Assert.Equal(spin.ViewReels[reel][row], game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, row));
+                }
+            }
+        }
+
+        public class Slot9000Builder : DynamicGameStateMachineIocBuilder<Module>
+        {
+            public Slot9000Builder(SlotBootstrapper bootstrapper) : base(bootstrapper)
+            {
+            }
+
+            protected override void AddComponentsInternal()
+            {
+                // As the MAAS machines' builders do.
+                base.AddComponentsInternal();
+                Bootstrapper
+                    .RemoveComponent<CommonWildActivatorComponent>()
+                    .RemoveComponent<AnticipatorsActivatorComponent>()
+                    .RemoveComponent<StartBonusComponent>()
+                    .ConfigureMaasComponents();
+            }
+        }
+
+        /// <summary>The machine module's scope, as the test looks into it.</summary>
+        private sealed class MachineScope
+        {
+            public ILifetimeScope Scope { get; set; }
+        }
+
+        /// <summary>The machine's module: the MAAS common module, its spin route and its answer's converters.</summary>
+        public class Module : Autofac.Module
+        {
+            protected override void Load(ContainerBuilder builder)
+            {
+                builder.RegisterModule<MaasCommonSlotBuilderModule>();
+                builder.RegisterBuildCallback(scope => scope.Resolve<MachineScope>().Scope = scope);
+                builder.RegisterType<NetAPIProviderFactory>().As<IProviderFactory>().InstancePerLifetimeScope().OnActivated(e =>
+                {
+                    e.Instance.Register(new SpinRouteProvider(e.Context.Resolve<ViewReelsProvider>(), e.Context.Resolve<WinLinesProvider>()));
+                    e.Instance.Register(new SpinResponseProvider());
+                });
+                builder.RegisterType<WritableResponseProvider<SpinModel>>()
+                    .As<IWritableResponseProvider<SpinModel>>().As<IResponseProvider<SpinModel>>().InstancePerLifetimeScope();
+                builder.RegisterType<RouteConfiguration>().As<IMaasRequestRouteConfiguration>().InstancePerLifetimeScope();
+                builder.RegisterType<DtoConfiguration>().As<IMaasRequestDtoConfiguration>().InstancePerLifetimeScope();
+            }
+        }
+
+        private class SpinBody : IGuidRequestDto
+        {
+            public string RequestGuid { get; set; }
+        }
+
+        private class SpinAnswer
+        {
+            public NextRouteModel Route { get; set; }
+
+            public GameField GameField { get; set; }
+
+            public Combinations Combinations { get; set; }
+
+            public WinInfo WinInfo { get; set; }
+        }
+
+        private class WinInfo
+        {
+            public long WinAmount { get; set; }
+        }
+
+        public class SpinModel : IRouteResponse
+        {
+            public string NextRoute { get; set; }
+
+            public List<List<int>> ViewReels { get; set; }
+
+            public List<Line> WinLines { get; set; }
+
+            public long WinAmount { get; set; }
+        }
+
+        /// <summary>The spin route: a spin at the first bet's token, posted to the server's MAAS route.</summary>
+        private class RouteConfiguration : MaasRequestRouteConfiguration
+        {
+            public RouteConfiguration(MaasRequestBuilderFactory builderFactory, IRequestConveyorWithSessionCheck conveyor,
+                ICurrentSlotIdStorage slot, IMaasBetService bets) : base(builderFactory)
+            {
+                var api = new SpinApi(conveyor, slot.CurrentSlotId);
+                Request<SpinModel, SpinAnswer, SpinBody>("spin", async body => await api.SpinAsync(await bets.GetBetTokenAsync(100), body.RequestGuid))
+                    .WithCommonDecorators()
+                    .WithSpinAdapt()
+                    .BuildAndRegister(this);
+            }
+        }
+
+        private class DtoConfiguration : MaasRequestDtoConfiguration
+        {
+            public DtoConfiguration(MaasRequestDtoBuilderFactory builderFactory) : base(builderFactory)
+            {
+                DtoForRoute<SpinBody>("spin", b => b.SetAutoGuid());
+            }
+        }
+
+        private sealed class SpinApi : ApiBaseWithSessionCheck
+        {
+            private readonly ApiCommunication.Network.RpcAddress _spin;
+
+            public SpinApi(IRequestConveyorWithSessionCheck requestConveyor, int slotId)
+                : base(requestConveyor, new EmptyServerCommunicator(ServerType.Maas))
+            {
+                _spin = CreateAddressPost($"{slotId}/spin");
+            }
+
+            public Task<SpinAnswer> SpinAsync(string betToken, string requestGuid) =>
+                RequestConveyor.MakeRequestAsync<SpinAnswer>(_spin, () => new DefaultMaasSpinRequest { betToken = betToken, requestGUID = requestGuid },
+                    JsonConvert.SerializeObject, "application/json");
+        }
+
+        private class SpinRouteProvider : IProvider<SpinAnswer, SpinModel>
+        {
+            private readonly ViewReelsProvider _reels;
+            private readonly WinLinesProvider _lines;
+
+            public SpinRouteProvider(ViewReelsProvider reels, WinLinesProvider lines)
+            {
+                _reels = reels;
+                _lines = lines;
+            }
+
+            public SpinModel ConvertObject(SpinAnswer obj)
+            {
+                var model = new SpinModel();
+                Map(obj, model);
+                return model;
+            }
+
+            /// <summary>The server's field reel by reel, its combinations' positions on that many reels.</summary>
+            public void Map(SpinAnswer source, SpinModel target)
+            {
+                target.NextRoute = source.Route.Next;
+                target.ViewReels = _reels.ConvertObject(source.GameField);
+                target.WinLines = _lines.ConvertObject(source.Combinations);
+                target.WinAmount = source.WinInfo.WinAmount;
+            }
+        }
+
+        private class SpinResponseProvider : IProvider<SpinModel, SpinResponse>
+        {
+            public SpinResponse ConvertObject(SpinModel obj)
+            {
+                var response = new SpinResponse();
+                Map(obj, response);
+                return response;
+            }
+
+            public void Map(SpinModel source, SpinResponse target)
+            {
+                target.ViewReels = source.ViewReels;
+                target.WinLines = source.WinLines;
+                target.WinAmount = source.WinAmount;
+                target.FreeSpins = new ReelsEngine.BaseGame.ReelNetAPI.FreeSpin();
+            }
+        }
+    }
+}
