@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
@@ -14,12 +15,15 @@ using Evtero.Scene.V3.Widgets;
 using Evtero.Storage;
 using Slots.Common;
 using Slots.Common.API;
+using Slots.Common.API.Model.InfinityChallenge;
 using Slots.Common.FeatureChecker;
 using Slots.Common.Models;
 using Slots.Common.Screen;
 using Xunit;
 using ZALVETIA.Common.Model;
+using ZALVETIA.Common.Managers.Challenges.BoardGames;
 using ZALVETIA.Common.Model.Challenges;
+using ZALVETIA.Common.Model.Challenges.Infinity;
 using ZALVETIA.Common.UI.UserInterface.BenefitIcons.Factory;
 using ZALVETIA.Common.UI.UserInterface.BenefitIcons.SpecialItems;
 using ZALVETIA.Common.UI.UserInterface.CollectiblesCommon;
@@ -66,6 +70,16 @@ namespace Lobby.Tests
                                 Node(new ButtonNode(_game), "CloseBtn")), "show", "hide"));
                     case "SetInStone/WelcomePopup/coins.object":
                         return Node(new TextLayoutElementNode(_game), "root", Node(new BitmapTextNode(_game, null), "boardRewardAmount"));
+                    case "FourElementsInfinity/Map/sceneMap.object":
+                        return Node(new ContainerNode(_game), "root",
+                            Node(new ContainerNode(_game), "locationHolder"), Node(new BitmapTextNode(_game, null), "timerTxt"),
+                            Node(new BitmapTextNode(_game, null), "rewardTxt"), Node(new ContainerNode(_game), "badgesHolder"),
+                            Node(new ButtonNode(_game), "closeBtn"), Node(new ButtonNode(_game), "tutorialBtn"),
+                            WithStates(Node(new ControlNode(_game), "bgSound"), "play", "mute"));
+                    case "FourElementsInfinity/Map/page0Item.object":
+                        return Node(new ContainerNode(_game), "root", Node(new ControlNode(_game), "main_scene",
+                            Enumerable.Range(0, 6).Select(i => (AbstractNode)Node(new ControlNode(_game), "loc_" + i,
+                                WithStates(Node(new ButtonNode(_game), "boardButton_" + i), "init", "dis", "up", "completed"))).ToArray()));
                 }
                 return null;
             }
@@ -101,20 +115,12 @@ namespace Lobby.Tests
             public Task<LayoutElementUiControl> GetContestIconUiControl() => throw new NotSupportedException();
         }
 
-        [Fact]
-        public async Task TheRunningBoardGamesWelcomePopupShowsItsRewardFromItsOwnScenes()
+        /// <summary>
+        /// The board games' factories and their resolver as the program would register them.
+        /// </summary>
+        private static IContainer Container(SlotsGame game, BoardScenes scenes, ContentProvider content, Features features)
         {
-            using var platform = new NullPlatform(new NullPlatformOptions());
-            using var game = new SlotsGame(platform);
-            SynchronizationContext.SetSynchronizationContext(null);
-            var folder = Path.Combine(Path.GetTempPath(), "lobby-board-" + Guid.NewGuid());
-            Directory.CreateDirectory(Path.Combine(folder, "SetInStone", "WelcomePopup"));
-            var scenes = new BoardScenes(game);
-            using var storage = new FileStorage(folder);
-            using var content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(scenes).Build(storage), null));
-            var features = new Features();
             var unused = new Unused();
-
             var builder = new ContainerBuilder();
             builder.RegisterInstance(game).As<SlotsGame>().As<Game>();
             builder.RegisterInstance(scenes).As<IDispatcher>();
@@ -130,7 +136,23 @@ namespace Lobby.Tests
             builder.RegisterType<OctopusTreasureUiControlFactory>();
             builder.RegisterType<SetInStoneUiControlFactory>();
             builder.RegisterType<BoardGameUiControlFactoryResolver>().SingleInstance();
-            using var container = builder.Build();
+            builder.RegisterType<InfinityFeaturedConfig>();
+            return builder.Build();
+        }
+
+        [Fact]
+        public async Task TheRunningBoardGamesWelcomePopupShowsItsRewardFromItsOwnScenes()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            SynchronizationContext.SetSynchronizationContext(null);
+            var folder = Path.Combine(Path.GetTempPath(), "lobby-board-" + Guid.NewGuid());
+            Directory.CreateDirectory(Path.Combine(folder, "SetInStone", "WelcomePopup"));
+            var scenes = new BoardScenes(game);
+            using var storage = new FileStorage(folder);
+            using var content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(scenes).Build(storage), null));
+            var features = new Features();
+            using var container = Container(game, scenes, content, features);
 
             var resolver = container.Resolve<BoardGameUiControlFactoryResolver>();
             Assert.Null(resolver.InfinityUiControlFactory);
@@ -149,6 +171,66 @@ namespace Lobby.Tests
             Assert.Equal("1,500,000", coins.SceneObject.FindById<BitmapTextNode>("boardRewardAmount").TextLineRenderer.Text);
             Assert.True(((UiControl)welcome).SceneObject.FindById<ControlNode>("rewardLine").IsInState("benefit"));
             welcome.Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public async Task TheInfinityMapShowsTheLocationBeingPlayedWithItsBoardsProgress()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            SynchronizationContext.SetSynchronizationContext(null);
+            var folder = Path.Combine(Path.GetTempPath(), "lobby-board-" + Guid.NewGuid());
+            Directory.CreateDirectory(Path.Combine(folder, "FourElementsInfinity", "Map"));
+            var scenes = new BoardScenes(game);
+            using var storage = new FileStorage(folder);
+            using var content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(scenes).Build(storage), null));
+            var features = new Features();
+            using var container = Container(game, scenes, content, features);
+            var resolver = container.Resolve<BoardGameUiControlFactoryResolver>();
+            features.Enable(FeatureType.BoardGameInfinity);
+            var factory = Assert.IsType<InfinityChallengeUiControlFactory>(resolver.InfinityUiControlFactory);
+
+            // The server's games: the first location done, the second played on its second board.
+            var boards = new InfinityFeaturedConfig().BoardTypesCollection;
+            var challenge = new InfinityChallengeGame(new InfinityChallengeGames
+            {
+                Id = 1,
+                Type = "four_elements_infinity",
+                Locations = new List<LocationInfo>
+                {
+                    new LocationInfo { Id = 17, Boards = boards.Select(b => new BoardInfo { Id = (int)b }).ToList() },
+                    new LocationInfo { Id = 18, Boards = boards.Select(b => new BoardInfo { Id = (int)b }).ToList() }
+                }
+            });
+            challenge.UpdateProgressInfo(new InfinityChallengeGamesProgressResponse
+            {
+                Locations = new List<LocationProgressInfoResponse>
+                {
+                    new LocationProgressInfoResponse { Id = 17, Status = "COMPLETED", Boards = new List<BoardProgressInfoResponse>() },
+                    new LocationProgressInfoResponse
+                    {
+                        Id = 18,
+                        Status = "IN_PROGRESS",
+                        Boards = new List<BoardProgressInfoResponse>
+                        {
+                            new BoardProgressInfoResponse { Id = (int)boards[0], Status = "COMPLETED", RewardInfo = new BoardRewardInfoResponse() },
+                            new BoardProgressInfoResponse { Id = (int)boards[1], Status = "IN_PROGRESS", Option = "MISSION", RewardInfo = new BoardRewardInfoResponse() }
+                        }
+                    }
+                }
+            });
+
+            var map = await factory.InfinityChallengeMapScreenAsync();
+            await map.InitializeAsync(DateTime.UtcNow.AddHours(5), challenge.Locations);
+
+            var played = map.GetBoardButton();
+            Assert.Equal("boardButton_1", played.Id);
+            Assert.True(played.IsInState("up"));
+            Assert.True(map.GetBoardButton(boards[0]).IsInState("completed"));
+            Assert.True(map.GetBoardButton(boards[2]).IsInState("dis"));
+            Assert.StartsWith("0:04:59:", ((UiControl)map).SceneObject.FindById<BitmapTextNode>("timerTxt").TextRenderer.Text);
+            ((UiControl)map).Dispose();
             Directory.Delete(folder, true);
         }
     }
