@@ -5,6 +5,7 @@ using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
+using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.MultiEngine.SlotSwitch;
 using Evtero.Ext;
 

@@ -4,7 +4,6 @@ using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.ReponseModifiers;
-using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine.SpinRequestor;
 using ZALVETIA.Machines.Slot.MultiEngine;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot349.Modifiers
