@@ -170,6 +170,13 @@ namespace Lobby.Tests
             Assert.False(welcome.IsRewardLineEmpty);
             Assert.Equal("1,500,000", coins.SceneObject.FindById<BitmapTextNode>("boardRewardAmount").TextLineRenderer.Text);
             Assert.True(((UiControl)welcome).SceneObject.FindById<ControlNode>("rewardLine").IsInState("benefit"));
+
+            // The Lornetra game goes before the others once it is on too; an update that changes
+            // nothing keeps the factory made.
+            features.Enable(FeatureType.BoardGameLornetra);
+            var lornetra = Assert.IsType<LornetraBoardGameUiControlFactory>(resolver.InfinityUiControlFactory);
+            features.Enable(FeatureType.BoardGameInfinity);
+            Assert.Same(lornetra, resolver.InfinityUiControlFactory);
             welcome.Dispose();
             Directory.Delete(folder, true);
         }
