@@ -2,9 +2,11 @@ using System.IO;
 using System.Linq;
 using Evtero;
 using Evtero.Actions.Interval;
+using Evtero.AudioPlayers;
 using Evtero.Content;
 using Evtero.Fsm;
 using Evtero.Rules;
+using Evtero.Scene;
 using Evtero.Scene.V2;
 using Evtero.Scene.V2.Widgets;
 
@@ -12,7 +14,7 @@ namespace Machines.Tests
 {
     /// <summary>
     /// Builds a placeholder scene of the older scene form (the machines whose scenes are V2): a scene object holding the
-    /// objects its file names, in the form the V3 placeholder reader takes ("button ID", "node ID", "text ID" or
+    /// objects its file names, in the form the V3 placeholder reader takes ("button ID", "node ID", "text ID", "sound ID PARENT" or
     /// "control ID", then the states its state machine goes to).
     /// </summary>
     internal sealed class PlaceholderSceneV2Reader : IContentTypeReader<SceneObject>
@@ -26,7 +28,8 @@ namespace Machines.Tests
             foreach (var line in new StreamReader(context.Stream).ReadToEnd().Split('\n').Select(l => l.Trim().Split(' ')).Where(l => l.Length >= 2))
             {
                 // "control root ...": the scene's root itself.
-                var node = line[1] == root.Id ? root : line[0] == "button" ? new Button(game) : line[0] == "text" ? new BitmapTextSceneObject(game, null) : new SceneObject(game);
+                var node = line[1] == root.Id ? root : line[0] == "button" ? new Button(game) : line[0] == "text" ? new BitmapTextSceneObject(game, null)
+                    : line[0] == "sound" ? new SilentSoundSceneObject(game) : new SceneObject(game);
                 node.Id = line[1];
                 if (line.Length > 2 && line[0] == "node")
                 {
@@ -49,12 +52,26 @@ namespace Machines.Tests
                     node.StateMachine = states;
                     states.Start();
                 }
-                if (node != root)
+                if (line[0] == "sound" && line.Length > 2)
+                {
+                    // "sound ID PARENT": a sound player (of no sound) in the node PARENT.
+                    root.FindById<SceneObject>(line[2]).AddChild(node);
+                }
+                else if (node != root)
                 {
                     root.AddChild(node);
                 }
             }
             return root;
+        }
+
+        /// <summary>A sound player with no sound: it plays and stops silently.</summary>
+        private sealed class SilentSoundSceneObject : SoundPlayerSceneObject
+        {
+            public SilentSoundSceneObject(Game game)
+                : base(game, new SoundPlayer(game.AudioSupport, game.Platform.GameThreadEnvironment), ComponentLifeMode.Default)
+            {
+            }
         }
     }
 }

@@ -51,6 +51,7 @@ namespace Machines.Tests
             [90] = typeof(Slot90Builder),
             [91] = typeof(Slot91Builder),
             [123] = typeof(Slot123Builder),
+            [106] = typeof(Slot106Builder),
             [124] = typeof(Slot124Builder),
             [210] = typeof(Slot210Builder),
             [221] = typeof(Slot221Builder),
@@ -71,6 +72,14 @@ namespace Machines.Tests
             {
                 ["slot/mammoth.object"] = "control root default show anim",
                 ["slot/scene.object"] = "node icons_holder 500x300\ncontrol slot_side_shake shake\ncontrol slot_bot_shake shake",
+            },
+            // The respins' sounds (a player in each), big video holder and info its respins' parts look up.
+            [106] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol respins_stop\nsound respins_stop_player respins_stop\ncontrol respin_bg_sound\n"
+                    + "sound respin_bg_player respin_bg_sound\ncontrol big_video_collapse\nsound big_video_collapse_player big_video_collapse\n"
+                    + "node big_video_placeholder\ncontrol respin_feature respin_1 respin_2_idle hide_1 hide_2",
+                ["popups/start_slot.object"] = "control root start",
             },
             // The holders its action plan and short reels' wilds look up, and the wilds' scene.
             [90] = new Dictionary<string, string>
@@ -192,6 +201,13 @@ namespace Machines.Tests
                 }
             }
             configuration.Reels.AddRange(configuration.Reels.Take(grid.SlotColumns - configuration.Reels.Count).ToList());
+            if (machine == 106)
+            {
+                // Its enumerator reads the start's reels (the strips the server deals) as its rows: strips as long as its rows.
+                // No bonus icons (1): on every reel they start the reels' anticipation, which the empty game config has none of.
+                configuration.Reels = configuration.Reels.Select(strip => strip.Where(icon => icon != 1).ToList())
+                    .Select(strip => Enumerable.Range(0, grid.SlotRows).Select(row => strip[row % strip.Count]).ToList()).ToList();
+            }
             // Its lines run across all its reels (on their last row after the fifth) and its icons pay for every length.
             configuration.Lines = configuration.Lines.Select(line => Enumerable.Range(0, grid.SlotColumns).Select(reel => line[Math.Min(reel, 4)]).ToArray()).ToList();
             foreach (var (icon, prizes) in configuration.Prizes.ToList())

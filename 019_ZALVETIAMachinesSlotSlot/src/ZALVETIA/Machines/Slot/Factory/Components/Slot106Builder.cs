@@ -14,6 +14,7 @@ using ReelsEngine;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common;
 using System.Collections.Generic;
+using ContentSystem.Scenes;
 
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
@@ -60,6 +61,8 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
             // be set first.
             _slotParameters = new RobinHoodSlotParams(_reelParameters)
             {
+                // Its parts look their scenes up in the older form (V2 scene objects).
+                SceneVersion = SceneVersion.V2,
                 SlotRows = 6,
                 SlotColumns = 6,
                 SuperSymbols = new List<Symbol>() { new Symbol(1, 2, 1) },
