@@ -203,7 +203,7 @@ namespace App.Tests
         [Fact]
         public async Task TheAppStartsFromItsManifestSignsInAsAGuestAndShowsTheLobby()
         {
-            await using var servers = await StandInServers.StartAsync(0, NewFolder(), 51, 4);
+            await using var servers = await StandInServers.StartAsync(0, NewFolder(), 51, 4, 52);
             var extras = new Android.OS.Bundle();
             extras.PutString("config_url", servers.ConfigUrl);
             var activity = ActivityThread.Main(extras);
@@ -218,13 +218,14 @@ namespace App.Tests
                 // The start signs the guest in, then reads the game server's games info.
                 var bootstrapper = (AndroidBootstrapper)typeof(MainActivity).GetProperty("Bootstrapper", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(activity);
                 Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
-                Assert.Equal(new[] { 51, 4 }, container.Resolve<IPluginsManager>().Games.Select(g => g.gameSubTypeId));
+                Assert.Equal(new[] { 51, 4, 52 }, container.Resolve<IPluginsManager>().Games.Select(g => g.gameSubTypeId));
                 Assert.StartsWith("user-", (await container.Resolve<IUserServiceFacade>().GetUserInfoAsync(CancellationToken.None)).userId);
                 // Then it shows the lobby's screen on the game, from its placeholder scene in base.apk's assets.
                 Assert.Contains(bootstrapper.Lobby, container.Resolve<Game>().Children);
                 // The lobby's controller puts the machines' icons in its all-slots row, which scrolls.
                 Assert.NotNull(bootstrapper.Lobby.AllSlotsScrollArea);
-                Assert.Equal(new[] { "Game51", "Game4" }, bootstrapper.Lobby.AllSlotsHolder.Children.Select(h => h.Id));
+                // Machine 52 has no packaged icon: it shows the default icon that its remote picture is downloaded into.
+                Assert.Equal(new[] { "Game51", "Game4", "Game52" }, bootstrapper.Lobby.AllSlotsHolder.Children.Select(h => h.Id));
             }
             finally
             {

@@ -17,6 +17,7 @@ using Slots.Common.Scene.Components;
 using ZALVETIA.Common.Managers;
 using ZALVETIA.Common.UI.UserInterface.Challenges.Chase.Factory;
 using ZALVETIA.Common.UI.UserInterface.LobbyCustomization;
+using ZALVETIA.Common.UserInterface.GameIconFactory;
 using ZALVETIA.Common.UserInterface.Lobby;
 using ZALVETIA.Common.UserInterface.Plugin;
 using ZALVETIA.Common.Model.Plugins;
@@ -215,6 +216,8 @@ namespace ZALVETIA.Common.Bootstrapper
                     var json = await client.GetStringAsync(gameServerUrl.TrimEnd('/') + "/lobby/games");
                     container.Resolve<IPluginsManager>().SetGamesInfo(JsonConvert.DeserializeObject<GetGamesInfoResponse>(json));
                 }
+                // A machine with no packaged icon shows its remote one, by its asset id.
+                container.Resolve<IGameIconFactory>().AddMachineIconsAssetsIds(container.Resolve<IPluginsManager>().Games);
                 // The lobby's screen, from its scene in the lobby's content, shown on the game; the
                 // session's first lobby is told (the permissions' request hears it).
                 Lobby = await container.Resolve<IDispatcher>().ToGameThreadAsync(() => container.Resolve<IUiControlFactory>().TryCreateAndInitialize<LobbyV2UiControl>());
