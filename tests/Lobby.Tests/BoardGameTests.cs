@@ -30,6 +30,7 @@ using ZALVETIA.Common.UI.UserInterface.CollectiblesCommon;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.InfinityGame;
 using ZALVETIA.Common.UI.UserInterface.LornetraChallenge.Base;
+using ZALVETIA.Common.UI.UserInterface.LornetraChallenge.BoardUI.Boards;
 using ZALVETIA.Common.UI.UserInterface.OctopusTreasure.Base;
 using ZALVETIA.Common.UI.UserInterface.SetInStone.Base;
 using ZALVETIA.Common.UserInterface.Popups.Buy.Coins;
@@ -76,6 +77,23 @@ namespace Lobby.Tests
                             Node(new BitmapTextNode(_game, null), "rewardTxt"), Node(new ContainerNode(_game), "badgesHolder"),
                             Node(new ButtonNode(_game), "closeBtn"), Node(new ButtonNode(_game), "tutorialBtn"),
                             WithStates(Node(new ControlNode(_game), "bgSound"), "play", "mute"));
+                    case "LornetraBoardGame/Boards/sceneBoard_1.object":
+                        return Node(new ContainerNode(_game), "root",
+                            Enumerable.Range(0, 28).Select(i => (AbstractNode)Node(new ControlNode(_game), "spot_" + i)).Concat(new AbstractNode[]
+                            {
+                                Node(new ControlNode(_game), "lornetra_placeholder"),
+                                WithStates(Node(new ControlNode(_game), "progress",
+                                    Node(new ProgressBarNode(_game), "missionProgress",
+                                        WithStates(Node(new ControlNode(_game), "glow"), "default", "start_glow", "hide_glow")),
+                                    Node(new RenderStatesNode(_game), "gdfgda")), "progressDecrease", "progressIncrease"),
+                                Node(new ControlNode(_game), "dices", Node(new ControlNode(_game), "dicesContainer", Node(new ControlNode(_game), "dicesHolder"))),
+                                Node(new ControlNode(_game), "startSpotAnim", Node(new ControlNode(_game), "playerHolder")),
+                                Node(new ControlNode(_game), "cardWinVideo"), Node(new ControlNode(_game), "missionCardHolder"),
+                                Node(new ControlNode(_game), "bgSound")
+                            }).ToArray());
+                    case "LornetraBoardGame/Lornetra/sceneLornetra.object":
+                        return Node(new ContainerNode(_game), "root",
+                            WithStates(Node(new ControlNode(_game), "character"), "idle", "hit", "flyOut", "out"));
                     case "FourElementsInfinity/Map/page0Item.object":
                         return Node(new ContainerNode(_game), "root", Node(new ControlNode(_game), "main_scene",
                             Enumerable.Range(0, 6).Select(i => (AbstractNode)Node(new ControlNode(_game), "loc_" + i,
@@ -238,6 +256,60 @@ namespace Lobby.Tests
             Assert.True(map.GetBoardButton(boards[2]).IsInState("dis"));
             Assert.StartsWith("0:04:59:", ((UiControl)map).SceneObject.FindById<BitmapTextNode>("timerTxt").TextRenderer.Text);
             ((UiControl)map).Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public async Task TheLornetraBoardDrainsItsBarAsTheCharacterIsHit()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            SynchronizationContext.SetSynchronizationContext(null);
+            var folder = Path.Combine(Path.GetTempPath(), "lobby-board-" + Guid.NewGuid());
+            Directory.CreateDirectory(Path.Combine(folder, "LornetraBoardGame", "Boards"));
+            Directory.CreateDirectory(Path.Combine(folder, "LornetraBoardGame", "Lornetra"));
+            var scenes = new BoardScenes(game);
+            using var storage = new FileStorage(folder);
+            using var content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(scenes).Build(storage), null));
+            var features = new Features();
+            using var container = Container(game, scenes, content, features);
+            var resolver = container.Resolve<BoardGameUiControlFactoryResolver>();
+            features.Enable(FeatureType.BoardGameLornetra);
+            var factory = Assert.IsType<LornetraBoardGameUiControlFactory>(resolver.InfinityUiControlFactory);
+
+            // The second board's scene: its number fills the name after the game's feature.
+            var board = Assert.IsType<LornetraBoardUiControl>(await factory.InfinityChallengeBoardScreenAsync(InfinityChallengeBoardType.LornetraSecondBoard));
+            var character = await factory.MainCharacterAsync();
+            board.AttachLornetraCharacter(character);
+            var bar = board.SceneObject.FindById<ProgressBarNode>("missionProgress");
+            var standing = character.SceneObject.FindById<ControlNode>("character");
+
+            await board.SetUserProgress(10, 10);
+            Assert.Equal(0, bar.Numeric.Value);
+            Assert.True(standing.IsInState("idle"));
+
+            // A hit drains the bar on the game's frames from the damage dealt to the new damage.
+            uint frame = 0;
+            var hit = board.SetUserProgress(6, 10);
+            for (int i = 0; i < 200 && !hit.IsCompleted; i++)
+            {
+                game.FramePulse.Pulsate(++frame, 16f);
+            }
+            await hit;
+            Assert.Equal(4, bar.Numeric.Value, 3);
+            Assert.Equal(6, board.LornetraHealth);
+            Assert.True(standing.IsInState("idle"));
+
+            // The last hit: she flies out and is gone.
+            var last = board.SetUserProgress(0, 10);
+            for (int i = 0; i < 200 && !last.IsCompleted; i++)
+            {
+                game.FramePulse.Pulsate(++frame, 16f);
+            }
+            await last;
+            Assert.Equal(10, bar.Numeric.Value, 3);
+            Assert.True(standing.IsInState("out"));
+            board.Dispose();
             Directory.Delete(folder, true);
         }
     }

@@ -28,16 +28,27 @@ namespace ZALVETIA.Common.UI.UserInterface.LornetraChallenge.BoardUI.Lornetra
         public Action OnLornetraHitted { get; set; }
 
         /// <summary>
-        /// Plays the hit, tells it, then shows the health left.
+        /// Plays the hit and tells it; she stands idle again while health is left (with none, the
+        /// board flies her out).
         /// </summary>
         public async Task UpdateHealthAsync(int remaining, int initial)
         {
             await _character.PostStateMachineEventAsync(States.Hit);
             OnLornetraHitted?.Invoke();
-            UpdateHealth(remaining, initial);
+            if (remaining > 0)
+            {
+                UpdateHealth(remaining, initial);
+            }
         }
 
-        public Task FlyOutAnimAsync() => _character.PostStateMachineEventAsync(States.FlyOut);
+        /// <summary>
+        /// She flies out, then is gone.
+        /// </summary>
+        public async Task FlyOutAnimAsync()
+        {
+            await _character.PostStateMachineEventAsync(States.FlyOut);
+            _character.StateMachine.SendEvent(States.Out);
+        }
 
         /// <summary>
         /// She stands idle while health is left; with none she is gone.
