@@ -55,7 +55,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame13
         {
             base.Create(contentManager, response, soundManager, startParams);
 
-            m_roundMultyplayer = response.multiplayer;
+            m_roundMultyplayer = (int)response.multiplayer;
         }
 
         /// <summary>
@@ -82,11 +82,11 @@ namespace ZALVETIA.Machines.Minigame.MiniGame13
                             GetItemByIndex(i).OnStateEntered += OnLastSelectionCompleted;
                             isLastSelectionCompleted = true;
                         }
-                        StartSelectedAnimation(i, response.icons[i], (int)response.amount, selection, response.multiplayer, false);
+                        StartSelectedAnimation(i, response.icons[i], (int)response.amount, selection, (int)response.multiplayer, false);
                     }
                 }
             };
-            StartSelectedAnimation(selection, response.icons[selection], (int)response.amount, selection, response.multiplayer);
+            StartSelectedAnimation(selection, response.icons[selection], (int)response.amount, selection, (int)response.multiplayer);
         }
 
         /// <summary>
@@ -96,13 +96,28 @@ namespace ZALVETIA.Machines.Minigame.MiniGame13
         {
         }
 
+        /// <summary>
+        /// A restored round shows the picks made before it was left: each item picked (userChoices) in the state of
+        /// its win (icons, in the same order), no longer touchable, the fails among them counted again.
+        /// </summary>
+        public override void Restore(BonusLevelResponse mBonusStartGameMessage)
+        {
+            for (var i = 0; i < mBonusStartGameMessage.userChoices.Count; i++)
+            {
+                var selection = mBonusStartGameMessage.userChoices[i];
+                GetItemByIndex(selection).IsTouchable = false;
+                StartSelectedAnimation(selection, mBonusStartGameMessage.icons[i], (int)mBonusStartGameMessage.amount,
+                    mBonusStartGameMessage.values.ElementAtOrDefault(i), (int)mBonusStartGameMessage.multiplayer);
+            }
+        }
+
         public override void StartSelectedAnimation(int selection, BonusLevelResponse response, bool isMinigameFinished = false)
         {
             // The win is the last non-negative icon, or 0 when there is none.
             var responseWinAmount = response.icons.LastOrDefault(t => t >= 0);
             // Falls back to 0 when values is empty.
             var responseSelection = response.values.LastOrDefault();
-            StartSelectedAnimation(selection, responseWinAmount, (int)response.amount, responseSelection, response.multiplayer);
+            StartSelectedAnimation(selection, responseWinAmount, (int)response.amount, responseSelection, (int)response.multiplayer);
         }
 
         private void StartSelectedAnimation(int selection, long responseWinAmount, int totalWin, int responseSelection, int multiplayer, bool isSuccess = true)

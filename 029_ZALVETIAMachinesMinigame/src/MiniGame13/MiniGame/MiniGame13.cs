@@ -173,7 +173,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame13.MiniGame
                 {
                     if (action.Key == actionKey)
                     {
-                        actions.Add(action.Value);
+                        actions.Add((AbstractIntervalAction)action.Value);
                     }
                 }
             }
@@ -319,7 +319,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame13.MiniGame
                         {
                             if (action.Key.Equals("enabled"))
                             {
-                                enabledActions.Add(action.Value);
+                                enabledActions.Add((AbstractIntervalAction)action.Value);
                             }
                         }
                         var enabledInterval = new ParallelInterval(enabledActions);
