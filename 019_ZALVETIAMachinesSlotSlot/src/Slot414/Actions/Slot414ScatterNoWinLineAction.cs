@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Core.BaseGame;
-using ZALVETIA.Machines.Core.BaseGame.Config;
+using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Core.Lines;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
@@ -17,6 +17,7 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V3;
 using Slots.Common.Utils;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot414.Actions
 {

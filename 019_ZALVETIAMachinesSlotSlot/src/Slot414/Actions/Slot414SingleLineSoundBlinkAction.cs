@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Core.BaseGame;
-using ZALVETIA.Machines.Core.BaseGame.Config;
+using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Core.Lines;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
@@ -11,6 +11,7 @@ using ZALVETIA.Machines.Slot.Actions.Sounds;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Slots.Common.Utils;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot414.Actions
 {

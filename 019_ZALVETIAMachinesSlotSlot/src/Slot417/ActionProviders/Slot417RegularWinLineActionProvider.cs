@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
-using ZALVETIA.Machines.Core.BaseGame.Config;
+using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;

@@ -3,12 +3,13 @@ using ZALVETIA.Machines.Slot.Slot.Slot355;
 using ZALVETIA.Machines.Slot.Slot.Slot384.Animations;
 using Evtero.Scene.V3;
 using System.Collections.Generic;
-using ZALVETIA.Machines.Core.BaseGame.Config;
+using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Core.Lines;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot417.Animations
 {

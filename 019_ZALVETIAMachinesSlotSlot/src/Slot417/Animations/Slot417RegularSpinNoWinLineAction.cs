@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Core.BaseGame;
-using ZALVETIA.Machines.Core.BaseGame.Config;
+using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Core.Lines;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
@@ -22,6 +22,7 @@ using Evtero.Ext.Actions;
 using Evtero.Scene.V3;
 using Slots.Common.Utils;
 using ZALVETIA.Machines.Slot.Actions;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot417.Animations
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Core.BaseGame;
-using ZALVETIA.Machines.Core.BaseGame.Config;
+using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Core.Lines;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
@@ -12,6 +12,7 @@ using ZALVETIA.Machines.Slot.Actions.Sounds;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V3;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot421.ActionProviders
 {

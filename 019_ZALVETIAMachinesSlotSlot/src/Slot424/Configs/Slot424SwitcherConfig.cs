@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.SlotSwitch;
+using ZALVETIA.Machines.Slot.Slot.Slot290.Config.Switcher;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.Configs
 {

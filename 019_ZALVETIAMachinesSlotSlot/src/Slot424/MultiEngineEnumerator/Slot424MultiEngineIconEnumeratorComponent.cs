@@ -2,7 +2,7 @@ using System.Linq;
 using ZALVETIA.Machines.Shared.Slot.MegaWays.Api;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Slot.Slot424.ReelEngine;
-using ZALVETIA.Machines.Core.BaseGame.Config;
+using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.DynamicReelEngines;
 using ZALVETIA.Machines.Slot.SlotCommon;

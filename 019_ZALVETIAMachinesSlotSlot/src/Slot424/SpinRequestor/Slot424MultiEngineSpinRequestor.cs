@@ -12,6 +12,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot424.DynamicReelEngines;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero.Ext;
 using Slots.Common.StagesBase;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.SpinRequestor
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using ZALVETIA.Machines.Core.BaseGame.Config;
+using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Actions.Sounds;

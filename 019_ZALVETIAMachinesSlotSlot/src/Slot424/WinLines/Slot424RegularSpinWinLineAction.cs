@@ -3,7 +3,7 @@ using System.Linq;
 using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Core.Actions;
 using ZALVETIA.Machines.Core.BaseGame;
-using ZALVETIA.Machines.Core.BaseGame.Config;
+using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Actions;

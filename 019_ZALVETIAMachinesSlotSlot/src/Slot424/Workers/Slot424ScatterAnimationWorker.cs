@@ -6,7 +6,7 @@ using Evtero.Ext;
 using ZALVETIA.Machines.Core.Sounds;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
-using ZALVETIA.Machines.Core.BaseGame.Config;
+using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Shared.Slot.Footer.FastStop;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;

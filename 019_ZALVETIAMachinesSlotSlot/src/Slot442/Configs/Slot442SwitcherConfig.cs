@@ -1,4 +1,5 @@
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.SlotSwitch;
+using ZALVETIA.Machines.Slot.Slot.Slot290.Config.Switcher;
 using System.Collections.Generic;
 using Evtero.Utils;
 

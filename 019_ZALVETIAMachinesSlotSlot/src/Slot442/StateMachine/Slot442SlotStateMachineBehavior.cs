@@ -1,6 +1,6 @@
 using Evtero;
 using ZALVETIA.Machines.Core;
-using ZALVETIA.Machines.Core.BaseGame.Config;
+using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions.ExtraWin;
 using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;

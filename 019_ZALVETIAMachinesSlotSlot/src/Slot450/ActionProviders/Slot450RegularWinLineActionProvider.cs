@@ -3,7 +3,7 @@ using Evtero.Actions.Interval;
 using Evtero.Scene.V3;
 using System.Linq;
 using ZALVETIA.Machines.Core;
-using ZALVETIA.Machines.Core.BaseGame.Config;
+using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;

@@ -1,5 +1,5 @@
 using Evtero.Actions.Interval;
-using ZALVETIA.Machines.Core.BaseGame.Config;
+using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
 using ZALVETIA.Machines.Core.Sounds;
 using ZALVETIA.Machines.Shared.Slot.Actions.ActionBuilders;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Core.BaseGame;
-using ZALVETIA.Machines.Core.BaseGame.Config;
+using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Core.Lines;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
@@ -11,6 +11,7 @@ using ZALVETIA.Machines.Slot.Actions.Sounds;
 using ZALVETIA.Machines.Slot.Slot.Slot384.Animations;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V3;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot450.WinLines
 {

@@ -23,7 +23,7 @@ using ZALVETIA.Machines.Core.Sounds;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Slots.Common;
-using ZALVETIA.Machines.Core.BaseGame.Config;
+using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Shared.Slot.Footer;
 using ZALVETIA.Machines.Shared.Slot.FastSpin;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Features.Wheel;

@@ -1,7 +1,7 @@
 using System;
 using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Core.Sounds;
-using ZALVETIA.Machines.Core.BaseGame.Config;
+using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;

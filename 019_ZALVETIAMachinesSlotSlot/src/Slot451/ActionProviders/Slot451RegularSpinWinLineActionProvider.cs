@@ -8,7 +8,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot377.Animations;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot451.WinLines;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ZALVETIA.Machines.Core.BaseGame.Config;
+using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
 using ZALVETIA.Machines.Core.Sounds;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;

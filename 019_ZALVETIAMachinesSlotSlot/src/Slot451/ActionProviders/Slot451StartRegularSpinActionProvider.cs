@@ -1,7 +1,7 @@
 using ZALVETIA.Machines.Shared.Slot.Actions.ActionBuilders;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Actions.Sounds;
-using ZALVETIA.Machines.Core.BaseGame.Config;
+using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
 using ZALVETIA.Machines.Core.Sounds;
 using ZALVETIA.Machines.Shared.Slot.FastSpin;

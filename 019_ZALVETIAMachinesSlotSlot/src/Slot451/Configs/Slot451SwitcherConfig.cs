@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.SlotSwitch;
+using ZALVETIA.Machines.Slot.Slot.Slot290.Config.Switcher;
 using ZALVETIA.Machines.Slot.MultiEngine.SlotSwitch;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Configs

@@ -12,6 +12,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot332.Api.Dto;
 using ZALVETIA.Machines.Slot.Slot.Slot379.Api.Dto.SocialJackpot;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Api.Dto.ReSpin;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Api.Dto.Spin;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Model
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.SlotSwitch;
+using ZALVETIA.Machines.Slot.Slot.Slot290.Config.Switcher;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot455.Configs
 {

@@ -7,7 +7,7 @@ namespace ZALVETIA.Machines.Slot.Common.Infra
     /// Whether the slot is in free spins (and whether they came from regular play) or auto spins, told to
     /// the components as it changes. The slot's state listener moves it.
     /// </summary>
-    public class SlotStateProvider
+    public class SlotStateProvider : ISlotStateProvider
     {
         /// <summary>Any free spins begin.</summary>
         public event Action<SpinResponse> StartGeneralFreeSpins;

@@ -1,5 +1,5 @@
 using ZALVETIA.Machines.Core;
-using ZALVETIA.Machines.Core.BaseGame.Config;
+using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.Sounds;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
