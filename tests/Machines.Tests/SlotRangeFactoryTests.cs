@@ -191,15 +191,6 @@ namespace Machines.Tests
             configuration.Rows = grid.SlotRows;
             // No free spins: a random scatter's free spins would hold the spin's end (not what this checks).
             configuration.ScattersForFreeSpins = int.MaxValue;
-            if (machine == 79)
-            {
-                // Its rhinos and wilds (icons 3, 17; 2, 14, 15) on a win play their icons' default animation (""),
-                // which the icon model (gathering the convention's animation) does not hold yet: they pay nothing here.
-                foreach (var icon in new[] { 2, 3, 14, 15, 17 }.Where(configuration.Prizes.ContainsKey))
-                {
-                    configuration.Prizes[icon] = new int[5];
-                }
-            }
             configuration.Reels.AddRange(configuration.Reels.Take(grid.SlotColumns - configuration.Reels.Count).ToList());
             if (machine == 106)
             {

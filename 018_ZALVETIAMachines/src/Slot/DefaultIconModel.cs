@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Evtero.Components;
 using ReelsEngine;
 using ReelsEngine.V2ToV3Migration;
@@ -7,7 +8,7 @@ namespace ZALVETIA.Machines.Slot
 {
     /// <summary>
     /// A slot's icons from its icons scene: for each icon (numbered from 1 in the scene's names, kept from 0) its
-    /// static and animated graphic, wrapped to be drawn on the reels, with the named animations gathered, and its
+    /// static and animated graphic, wrapped to be drawn on the reels, with the named and default animations gathered, and its
     /// sound from the sounds scene. Long icons are kept for the models that draw them.
     /// </summary>
     public class DefaultIconModel : IconModelBase, IIconModel
@@ -48,7 +49,8 @@ namespace ZALVETIA.Machines.Slot
             if (animated != null)
             {
                 var wrapper = WrapIcon(animated);
-                foreach (var name in animationNames)
+                // The icon's default animation ("") too, which machines start by that name (Slot79's rhinos and wilds).
+                foreach (var name in animationNames.Append(string.Empty).Distinct())
                 {
                     CollectActions(wrapper, name, index - 1);
                 }
