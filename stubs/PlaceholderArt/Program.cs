@@ -140,16 +140,18 @@ namespace PlaceholderArt
                 strings.Add(s);
                 return (uint)(strings.Count - 1);
             }
-            int Write(Node node, List<int> order)
+            // A control node's state machine: one state of its id, with no states under it (no art's states to go to).
+            var states = new List<byte[]>();
+            var stateBindings = new List<byte[]>();
+            int Write(Node node, List<int> order, List<int> sceneStates, List<int> sceneBindings)
             {
-                var children = node.Children.Select(c => Write(c, order)).ToArray();
+                var children = node.Children.Select(c => Write(c, order, sceneStates, sceneBindings)).ToArray();
                 var type = (int)(typeof(NodeTypeResource).GetField(node.Type)?.GetRawConstantValue()
                                  ?? throw new InvalidDataException($"No node type {node.Type}"));
                 if (!types.Contains(type))
                     types.Add(type);
                 nodes.Add(Bytes(new ContainerNodeData
                 {
-                    // Its one property, the type's first: the id, a string.
                     // Its id (the types' first property, a string), and its bounds where it has them (the second).
                     NodeData = node.Bounds is { } bounds
                         ? new NodeData { NodeTypeIndex = types.IndexOf(type), PropertiesIndicesIndex = IntArray(0, 1), ValuesIndicesIndex = IntArray((int)String(node.Id), Rectangle(bounds)) }
@@ -158,13 +160,25 @@ namespace PlaceholderArt
                     ChildrenIndicesIndex = IntArray(children.Select(c => order.Count - c).ToArray()),
                 }));
                 order.Add(nodes.Count - 1);
+                if (node.Type == nameof(NodeTypeResource.ControlNode))
+                {
+                    states.Add(Bytes(new StateData { StateType = 0, IdIndex = String(node.Id), ChildrenIndicesIndex = IntArray() }));
+                    sceneStates.Add(states.Count - 1);
+                    stateBindings.Add(Bytes(new StateBindingData { NodeIndex = (uint)(order.Count - 1), StateIndex = (uint)(sceneStates.Count - 1) }));
+                    sceneBindings.Add(stateBindings.Count - 1);
+                }
                 return order.Count - 1;
             }
             foreach (var (name, root) in scenes)
             {
                 var order = new List<int>();
-                Write(root, order);
-                sceneRecords.Add(Bytes(new SceneData2 { NameIndex = String(name), IndicesArrayIndex = IntArray(new[] { (int)IntArray(order.ToArray()) }) }));
+                var sceneStates = new List<int>();
+                var sceneBindings = new List<int>();
+                Write(root, order, sceneStates, sceneBindings);
+                // The scene's lists by their slots (SceneData2): its nodes, none of the slots between, its states and their bindings.
+                var lists = new[] { (int)IntArray(order.ToArray()) }.Concat(Enumerable.Range(1, 6).Select(_ => (int)IntArray()))
+                    .Append((int)IntArray(sceneStates.ToArray())).Append((int)IntArray(sceneBindings.ToArray())).ToArray();
+                sceneRecords.Add(Bytes(new SceneData2 { NameIndex = String(name), IndicesArrayIndex = IntArray(lists) }));
             }
 
             // Each line's points by their vector and colour (all white), a point's pair after the other.
@@ -189,6 +203,8 @@ namespace PlaceholderArt
                 }),
                 (SectionFetcher.NodeTypeSection, types.ConvertAll(t => Bytes(new NodeTypeData { NodeType = t, PropertiesIndicesIndex = IntArray(0, 1), MethodsIndicesIndex = IntArray() }))),
                 (SectionFetcher.RectangleSection, rectangles),
+                (SectionFetcher.StateSection, states),
+                (SectionFetcher.StateBindingSection, stateBindings),
                 (SectionFetcher.ContainerSection, nodes),
                 (SectionFetcher.SceneV31Section, sceneRecords),
             };
