@@ -16,7 +16,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424
     /// Clears the stop-pressed state and any sticky icons left over from the last spin before the
     /// new spin starts.
     /// </summary>
-    public class Slot424SpinGameLogicComponentListener : AutoSpinAnimationComponent
+    internal class Slot424SpinGameLogicComponentListener : AutoSpinAnimationComponent
     {
         private readonly Game _game;
         private readonly DefaultSlotStopPressedProvider _stopPressedProvider;

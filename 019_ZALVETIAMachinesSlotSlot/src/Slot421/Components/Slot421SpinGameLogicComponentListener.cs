@@ -15,7 +15,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Components
     /// Spin entry point for this slot. It charges the stake on the client only when bet changes are
     /// allowed, then starts the reels or the state machine.
     /// </summary>
-    public class Slot421SpinGameLogicComponentListener : AutoSpinAnimationComponent
+    internal class Slot421SpinGameLogicComponentListener : AutoSpinAnimationComponent
     {
         private readonly ICondition _changeBetEnabledCondition;
         private readonly Slot421ScatterIconAnimationTokenProvider _scatterIconAnimationTokenProvider;

@@ -11,7 +11,7 @@ using Evtero.Actions.Interval;
 using Evtero.Ext;
 using Evtero.Ext.Actions.Move;
 using Evtero.Utils;
-using Evtero.Utils.Tweeners;
+using static Evtero.Utils.Tweeners;
 using Slots.Common.Helpers;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot421.PrizeBar

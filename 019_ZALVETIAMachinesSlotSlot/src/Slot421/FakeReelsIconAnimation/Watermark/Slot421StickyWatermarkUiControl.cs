@@ -1,4 +1,4 @@
-using Evtero.JetBrains.Annotations;
+using JetBrains.Annotations;
 using Evtero.Scene.V3;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Scene.Resources.Slot;

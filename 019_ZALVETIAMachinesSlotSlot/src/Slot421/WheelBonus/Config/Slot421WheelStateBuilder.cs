@@ -5,7 +5,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot421.WheelBonus.Rotation;
 using ZALVETIA.Machines.Slot.Wheel;
 using ZALVETIA.Machines.Slot.Wheel.WheelStates;
 using ZALVETIA.Machines.Slot.Wheel.WheelStates.Builder;
-using Evtero.Utils.Tweeners;
+using static Evtero.Utils.Tweeners;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot421.WheelBonus.Config
 {
