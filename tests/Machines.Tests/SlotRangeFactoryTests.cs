@@ -43,6 +43,7 @@ namespace Machines.Tests
             [49] = typeof(Slot49Builder),
             [50] = typeof(Slot50Builder),
             [51] = typeof(Slot51Builder),
+            [52] = typeof(Slot52Builder),
             [53] = typeof(Slot53Builder),
             [55] = typeof(Slot55Builder),
             [58] = typeof(Slot58Builder),

@@ -7,7 +7,6 @@ using Evtero.Ext;
 using Evtero.Scene.V3;
 using Evtero.Utils;
 using static ReelsEngine.EventArgs.FreeSpins;
-using ReelsEngine.Exceptions;
 using Slots.Common;
 using Slots.Common.Machines;
 using GameComponentExtensions = ReelsEngine.V2ToV3Migration.GameComponentExtensions;

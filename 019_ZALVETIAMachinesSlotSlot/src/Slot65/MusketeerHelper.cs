@@ -23,7 +23,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot65
 		public static readonly string CURTAIN_DOWN_STATE_NAME = "blind_down";
 		public static readonly string CURTAIN_UP_STATE_NAME = "blind_up";
 		public static readonly string SHOW_STATE_NAME = "show";
-		public static readonly string EMPTY_STATE_NAME = "";
+		public const string EMPTY_STATE_NAME = "";
 		public static readonly string DEFAULT_STATE_NAME = "default";
 		public static readonly string SPEAK_STATE_NAME = "speak";
 		/// <summary>

@@ -5,7 +5,6 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Components;
-using Evtero.Contract;
 using Evtero.Ext;
 using Evtero.Ext.Utils;
 using Evtero.Scene.V3;
@@ -214,7 +213,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot65
             awaiter.AddRef();
             var action = CreateAnimationActions(reelIDx);
             GetActionActivator(action).Start();
-            EventUtils.SubscribeFireOnceEvent<System.Action>(a => action.Done += a, a => action.Done -= a, () =>
+            EventUtils.SubscribeFireOnceEvent(a => action.Done += a, a => action.Done -= a, () =>
             {
                 awaiter.Release();
             });

@@ -6,7 +6,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Components;
-using Evtero.PropertyModification;
+using Evtero.Ext;
 using Evtero.Scene.V2;
 using Evtero.Scene.V3;
 using ReelsEngine;

@@ -233,7 +233,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot65
                 }
 
                 _musketeerComponent.OnMusketeerRemoved(GetMusketeerType());
-                RemoveSubstitutedIcons();
+                RemoveSubstitutes();
                 ShowAllEntities();
             }
         }

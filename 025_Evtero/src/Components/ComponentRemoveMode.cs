@@ -16,6 +16,9 @@ namespace Evtero.Components
 		RemoveCache = Remove,
 		// A scroll item's view given back to the binding's cache: taken out, kept alive.
 		Release = Remove,
+		// The names some machines use for a holder's children taken out in the components' loop: taken out as it is.
+		INCOMPONENTS_LOOPMODE = Remove,
+		INCOMPONENTS_WITH_EXECUTOR_MODE = Remove,
 		// Taken out of its parent, kept alive for another one.
 		RemoveFromParent = Remove,
 		// A layout element's content replaced for good.

@@ -53,7 +53,13 @@ namespace ZALVETIA.Machines.Slot.Scatter
             var win = wins != null && selection < wins.Count ? wins[selection] : 0;
             MachineEnvironment.EventAggregator.SendMessageAsync<SlotEvents.PopupIsClosed>();
             MachineEnvironment.EventAggregator.SendMessageAsync(new SlotEvents.Win(win));
+            OnScatterFinished();
             MachineEnvironment.GameLogic.GoTo(ReelsStates.NextProcess);
+        }
+
+        /// <summary>The scatter game is over, before the reels go on.</summary>
+        protected virtual void OnScatterFinished()
+        {
         }
     }
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ZALVETIA.Machines.Events;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.ReelNetAPI.Providers;
