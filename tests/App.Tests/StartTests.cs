@@ -226,6 +226,8 @@ namespace App.Tests
                 Assert.NotNull(bootstrapper.Lobby.AllSlotsScrollArea);
                 // Machine 52 has no packaged icon: it shows the default icon that its remote picture is downloaded into.
                 Assert.Equal(new[] { "Game51", "Game4", "Game52" }, bootstrapper.Lobby.AllSlotsHolder.Children.Select(h => h.Id));
+                // Over it, the plugin screen where a machine opens.
+                Assert.Contains(container.Resolve<ZALVETIA.Common.UserInterface.Plugin.PluginScreen>().SceneObject, container.Resolve<Game>().Children);
             }
             finally
             {
