@@ -6,6 +6,7 @@ using Evtero.Entities;
 using Evtero.Utils;
 using ReelsEngine;
 using ReelsEngine.Components;
+using ReelsSceneObjects = ReelsEngine.ReelsSceneObjects;
 using ReelsEngine.Systems;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot75
@@ -34,14 +35,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot75
                 for (var lineIndex = InternalConfig.LineCount - 1; lineIndex >= 0; lineIndex--)
                 {
                     var reel = new Entity(EntitiesEngine);
-                    reel
-                        .AddComponent(ComponentNames.Position, new Vector2D((float)Math.Ceiling(reelIndex * InternalConfig.SymbolSize.X + InternalConfig.Offset.X), yPos - InternalConfig.SymbolSize.Y))
-                        .AddComponent(ComponentNames.DrawableIndex, (uint)(InternalConfig.LineCount - lineIndex - 1) < ReelConfig.LineCount ? IconEnumerator.GetInitial(reelIndex, (uint)(InternalConfig.LineCount - lineIndex - 1)) : IconEnumerator.GetNext(reelIndex, (uint)(InternalConfig.LineCount - lineIndex - 1)))
-                        .AddComponent(ComponentNames.ReelIndex, reelIndex)
-                        .AddComponent(ComponentNames.LineIndex, lineIndex)
-                        .AddComponent(ComponentNames.EnumerationIndex, (uint)(InternalConfig.LineCount - lineIndex - 1))
-                        .AddComponent(ComponentNames.Visible, true)
-                        .Register();
+                    reel.AddComponent(ComponentNames.Position, new Vector2D((float)Math.Ceiling(reelIndex * InternalConfig.SymbolSize.X + InternalConfig.Offset.X), yPos - InternalConfig.SymbolSize.Y));
+                    reel.AddComponent(ComponentNames.DrawableIndex, (uint)(InternalConfig.LineCount - lineIndex - 1) < ReelConfig.LineCount ? IconEnumerator.GetInitial(reelIndex, (uint)(InternalConfig.LineCount - lineIndex - 1)) : IconEnumerator.GetNext(reelIndex, (uint)(InternalConfig.LineCount - lineIndex - 1)));
+                    reel.AddComponent(ComponentNames.ReelIndex, reelIndex);
+                    reel.AddComponent(ComponentNames.LineIndex, lineIndex);
+                    reel.AddComponent(ComponentNames.EnumerationIndex, (uint)(InternalConfig.LineCount - lineIndex - 1));
+                    reel.AddComponent(ComponentNames.Visible, true);
+                    reel.Register();
                     // The after-braking system looks entities up by reel and line, so every cell
                     // must be filled here.
                     AfterBrakingSystem.EntityCache[reelIndex, lineIndex] = reel;
@@ -51,9 +51,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot75
 
             // One shared entity carries the running animation set that the engine processes.
             var animations = new Entity(EntitiesEngine);
-            animations
-                .AddComponent(ComponentNames.ProcessAnimation, new SetArray<AbstractIntervalAction>())
-                .Register();
+            animations.AddComponent(ComponentNames.ProcessAnimation, new SetArray<AbstractIntervalAction>());
+            animations.Register();
         }
 
         public override void Start(int reelIndex, Vector2D velocity, float time)

@@ -1,5 +1,4 @@
 using Evtero.Events;
-using Evtero.Extensions;
 using Evtero.Scene.V2;
 using ReelsEngine;
 
