@@ -105,6 +105,19 @@ namespace ZALVETIA.Common.UI.UserInterface.LobbyCustomization.ScrollArea
                 }
             }
         }
+
+        /// <summary>
+        /// The lobby disposes its rows itself: a disposed row leaves the scene (in its holder's place), which
+        /// then does not dispose it again.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && Parent is ContainerNode parent)
+            {
+                parent.RemoveChild(this, ComponentRemoveMode.Remove);
+            }
+            base.Dispose(disposing);
+        }
     }
 
     /// <summary>
