@@ -52,6 +52,7 @@ namespace Machines.Tests
             [90] = typeof(Slot90Builder),
             [91] = typeof(Slot91Builder),
             [123] = typeof(Slot123Builder),
+            [100] = typeof(Slot100Builder),
             [106] = typeof(Slot106Builder),
             [124] = typeof(Slot124Builder),
             [210] = typeof(Slot210Builder),
@@ -73,6 +74,11 @@ namespace Machines.Tests
             {
                 ["slot/mammoth.object"] = "control root default show anim",
                 ["slot/scene.object"] = "node icons_holder 500x300\ncontrol slot_side_shake shake\ncontrol slot_bot_shake shake",
+            },
+            // The respins' info (its fade put beside it), free spins' background and growing sound its respins' parts look up.
+            [100] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol wild_respins\ncontrol fs_bg\ncontrol growing_feature_sound",
             },
             // The respins' sounds (a player in each), big video holder and info its respins' parts look up.
             [106] = new Dictionary<string, string>

@@ -75,6 +75,21 @@ namespace ZALVETIA.Machines.Shared
             }
         }
 
+        /// <summary>The parts of that type whose ids the pattern gives with 0, 1, 2... from the first index, up to the first one missing.</summary>
+        public static List<T> FindAllByPattern<T>(this GameComponent parent, string pattern, int firstIndex = 0) where T : GameComponent
+        {
+            var result = new List<T>();
+            for (var i = firstIndex; ; i++)
+            {
+                var part = parent.BfSearch<T>(string.Format(pattern, i));
+                if (part == null)
+                {
+                    return result;
+                }
+                result.Add(part);
+            }
+        }
+
         /// <summary>The sound player in a part (of either scene version): the part itself or the first one below it; null when none.</summary>
         public static GameComponent GetSound(GameComponent part)
         {

@@ -21,7 +21,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot100
         {
             // Throws if the result has no GROWING_ICON_FEATURE entry. Positions are row-major, so
             // with 5 reels, position 12 gives reel 2 and line 2.
-            return result.features.First(x => x.triggerType == "GROWING_ICON_FEATURE").values.Cast<GrowingIconInfo>()
+            return result.features.First(x => x.TriggerType == "GROWING_ICON_FEATURE").Values.Cast<GrowingIconInfo>()
                          .Select(x => new IconIndex(x.iconPosition % _config.ReelCount, x.iconPosition / _config.ReelCount, x.iconId, true))
                          .ToList();
         }

@@ -8,6 +8,7 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Components;
 using Evtero.Entities;
+using Index = Evtero.Entities.Index;
 using Evtero.Ext;
 using Evtero.Ext.Actions;
 using Evtero.Ext.Scene;
@@ -42,7 +43,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot100
             {
                 DrawOrder = _info.DrawOrder - 1,
                 Visible = false,
-                TransformModel = { Scale = Vector2D.Divide(Vector2D.One, scene.GetTransformModel().Scale) }
+                TransformModel = { Scale = Vector2D.One / scene.GetTransformModel().Scale }
             };
             _info.Parent.AddChild(_fade);
         }
@@ -64,7 +65,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot100
             ISoundPlayerWrapper sound = reelEngine.IconModel.GetIconSound(icon.DrawableIndex);
             // Time left in the icon animation after the 800 ms lead and the 1000 ms fly, minus 1
             // ms so the stop runs before the animation ends.
-            int beanstalkAnimDuration = reelEngine.IconModel.Icon(icon.DrawableIndex).GetActions()[string.Empty].DurationInMilliseconds - 800 - 1000 - 1;
+            int beanstalkAnimDuration = (int)reelEngine.IconModel.Icon(icon.DrawableIndex).GetActions()[string.Empty].DurationInMilliseconds - 800 - 1000 - 1;
 
             return new SequenceInterval(
                 new FuncIntervalAction(() =>
@@ -178,9 +179,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot100
                 Index lineIdx = reelEngine.EntitiesEngine.GetComponentIndex(ComponentNames.LineIndex);
                 foreach (Evtero.Entities.Entity entity in reelEngine.GetStickyEntities(reelEngine.EntitiesEngine).Array)
                 {
-                    int drawableIndex = entity.Get(drawIdx);
-                    int reelIndex = entity.Get(reelIdx);
-                    int lineIndex = entity.Get(lineIdx);
+                    int drawableIndex = entity.Get<int>(drawIdx);
+                    int reelIndex = entity.Get<int>(reelIdx);
+                    int lineIndex = entity.Get<int>(lineIdx);
 
                     Evtero.Entities.Entity stoppedEntity = reelEngine.GetStopedEntity(reelIndex, lineIndex);
                     // The stopped icon under each sticky wild switches to the respin animation,
@@ -205,9 +206,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot100
             Index lineIdx = reelEngine.EntitiesEngine.GetComponentIndex(ComponentNames.LineIndex);
             foreach (Evtero.Entities.Entity entity in reelEngine.GetStickyEntities(reelEngine.EntitiesEngine).Array)
             {
-                int drawableIndex = entity.Get(drawIdx);
-                int reelIndex = entity.Get(reelIdx);
-                int lineIndex = entity.Get(lineIdx);
+                int drawableIndex = entity.Get<int>(drawIdx);
+                int reelIndex = entity.Get<int>(reelIdx);
+                int lineIndex = entity.Get<int>(lineIdx);
 
                 reelEngine.GetStopedEntity(reelIndex, lineIndex)?.Set(drawIdx, drawableIndex - _parameters.RespinStaticOffset);
                 entity.Unregister();

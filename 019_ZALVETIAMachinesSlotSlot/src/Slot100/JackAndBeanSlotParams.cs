@@ -34,7 +34,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot100
             BonusIcons = new List<int> { 6, 14, 15 };
             // Icon 2 is also RespinIconId, so the respin trigger counts as a wild.
             WildIcons = new List<IconDescr> { new IconDescr(0), new IconDescr(2), new IconDescr(17), new IconDescr(21) };
-            SceneVersion = SceneVersion.v2015;
+            SceneVersion = SceneVersion.V3;
             ShowFooterInMiniGame = false;
         }
 

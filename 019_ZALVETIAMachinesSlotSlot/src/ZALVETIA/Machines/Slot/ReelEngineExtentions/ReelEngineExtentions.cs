@@ -100,6 +100,21 @@ namespace ZALVETIA.Machines.Slot.ReelEngineExtentions
             return engine.GetStopedEntity(index.Reel, index.Line).Get(engine.EntityComponents.Position);
         }
 
+        /// <summary>
+        /// The middle of the cell's icon on the reels: the position of the entity stopped on it and half a symbol.
+        /// </summary>
+        public static Vector2D GetIconMiddlePosition(this ReelEngine engine, IconIndex index)
+        {
+            return engine.GetIconMiddlePosition(engine.GetStopedEntity(index.Reel, index.Line));
+        }
+
+        /// <summary>The middle of the entity's icon on the reels.</summary>
+        public static Vector2D GetIconMiddlePosition(this ReelEngine engine, Entity entity)
+        {
+            var position = entity.Get<Vector2D>(engine.EntitiesEngine.GetComponentIndex(ComponentNames.Position));
+            return position + engine.ReelConfig.SymbolSize / 2f;
+        }
+
         public static void StopAnimation(this ReelEngine engine, Entity entity)
         {
             engine.StopAnimation(entity, string.Empty);
