@@ -7,6 +7,7 @@ using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
+using ZALVETIA.Machines.Slot.SlotCommon.Slot196;
 
 namespace ZALVETIA.Machines.Minigame.MiniGame196
 {

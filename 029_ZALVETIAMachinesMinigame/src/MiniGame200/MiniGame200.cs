@@ -11,6 +11,7 @@ using MinigameEngine.Infrastructure.Messaging;
 using Evtero.Components;
 using Evtero.Events;
 using Evtero.Ext;
+using Evtero.Scene.V3;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
