@@ -20,6 +20,7 @@ using ZALVETIA.Machines.Shared.Maas.Request.Builder;
 using ZALVETIA.Machines.Shared.Maas.Request.Configuration;
 using ZALVETIA.Machines.Shared.Maas.Request.DtoConfiguration;
 using ZALVETIA.Machines.Shared.Maas.Services;
+using ZALVETIA.Machines.Shared.BootstrapperModules;
 using ZALVETIA.Machines.Shared.Slot;
 using ZALVETIA.Machines.Shared.Slot.Factory.Components;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine;
@@ -99,11 +100,13 @@ namespace Machines.Tests
             public ILifetimeScope Scope { get; set; }
         }
 
-        /// <summary>The machine's module: the MAAS common module, its spin route and its answer's converters.</summary>
-        public class Module : Autofac.Module
+        /// <summary>The machine's module (as the MAAS machines' modules: the game state machine's set): the MAAS common module,
+        /// its spin route and its answer's converters.</summary>
+        public class Module : DynamicGameStateMachineBuilderModule
         {
             protected override void Load(ContainerBuilder builder)
             {
+                base.Load(builder);
                 builder.RegisterModule<MaasCommonSlotBuilderModule>();
                 builder.RegisterBuildCallback(scope => scope.Resolve<MachineScope>().Scope = scope);
                 builder.RegisterType<NetAPIProviderFactory>().As<IProviderFactory>().InstancePerLifetimeScope().OnActivated(e =>

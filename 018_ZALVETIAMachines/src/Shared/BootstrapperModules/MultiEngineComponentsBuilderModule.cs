@@ -12,7 +12,7 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
     /// The components of a machine with several reel engines, for the container-built builders: the game
     /// state machine's set with the multi-engine reel engines (the slot's IMultiReelEngine) and icon models; the machine's parameters (a
     /// multi-engine slot's, which the machine's module registers as its slot parameters) also as the engines'
-    /// parameters and their places on the view, the response split over the engines, and each engine's reels config, icon enumerator, icon model and icon layers as the machines' parts take them. The machine's own module registers what differs after this.
+    /// parameters and their places on the view, the response split over the engines, and each engine's reels config, game config, icon enumerator, icon model and icon layers as the machines' parts take them. The machine's own module registers what differs after this.
     /// </summary>
     public class MultiEngineComponentsBuilderModule : DynamicGameStateMachineBuilderModule
     {
@@ -26,6 +26,7 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
             builder.Register(c => new MultiEngineReelEngineComponent()).As<ReelEngineComponentBase>().InstancePerLifetimeScope();
             builder.Register(c => (IMultiReelsConfigs)c.Resolve<IGraphicsSlotParams>()).InstancePerLifetimeScope();
             builder.Register(c => (IMultiReelEngine)c.Resolve<ReelEngineComponentBase>()).InstancePerLifetimeScope();
+            builder.RegisterType<MultiGameConfig>().As<IMultiGameConfig>().InstancePerLifetimeScope();
             builder.Register(c => (IMultiEngineIconEnumerators)c.Resolve<ReelEngineComponentBase>()).InstancePerLifetimeScope();
             builder.Register(c => (IMultiEngineIconRenderObjects)c.Resolve<ReelEngineComponentBase>()).InstancePerLifetimeScope();
             builder.Register(c => (IMultiIconModel)c.Resolve<DefaultIconModelComponent>()).InstancePerLifetimeScope();

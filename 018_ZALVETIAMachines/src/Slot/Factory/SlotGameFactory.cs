@@ -4,6 +4,7 @@ using Autofac;
 using Autofac.Core;
 using Evtero;
 using ReelsEngine.BaseGame;
+using ReelsEngine.BaseGame.Config;
 using Slots.Common;
 using Slots.Common.API.Model.LobbyService.Games;
 using Slots.Common.Machines;
@@ -37,19 +38,21 @@ namespace ZALVETIA.Machines.Slot.Factory
         public IAbstractSlotGame CreateSlotGame(GameSubType gameInfo, IRequestFacade requestFacade)
         {
             var parameters = _hostParameters();
-            // The machine's own services: its id, the data its parts share and the game's frames (which drive the
-            // machines' game state machines).
+            var gameConfig = ReelsEngineConfigManager.GetConfig(parameters.SlotsGame, gameInfo.gameSubTypeId);
+            // The machine's own services: its id, its game config, the data its parts share and the game's frames (which
+            // drive the machines' game state machines).
             var machineScope = _scope.BeginLifetimeScope(builder =>
             {
                 builder.RegisterInstance(parameters.SlotsGame.FramePulse).As<IFramePulse>().ExternallyOwned();
                 builder.RegisterInstance(new CurrentSlotIdStorage(gameInfo.gameSubTypeId)).As<ICurrentSlotIdStorage>();
+                builder.RegisterInstance(gameConfig).As<IGameConfig>().ExternallyOwned();
                 builder.RegisterType<SlotSharedDataStorage>().As<ISlotSharedDataStorage>().InstancePerLifetimeScope();
             });
             parameters.ComponentsBuilder = (ICommonComponentsBuilder)machineScope.Resolve(BuilderType(gameInfo.gameSubTypeId),
                 new TypedParameter(typeof(SlotBootstrapper), new SlotBootstrapper(machineScope)));
             parameters.GameInfo = new GameInfo { gameSubTypeId = gameInfo.gameSubTypeId };
             parameters.RequestFacade = requestFacade;
-            parameters.ReelsGame = new BaseReelsGame(ReelsEngineConfigManager.GetConfig(parameters.SlotsGame, gameInfo.gameSubTypeId));
+            parameters.ReelsGame = new BaseReelsGame(gameConfig);
             return new GraphicsSlotGame<BaseReelsGame>(parameters);
         }
 

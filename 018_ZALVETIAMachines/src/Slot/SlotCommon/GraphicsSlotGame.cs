@@ -692,7 +692,9 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
                 // The server call starts before endLoad is awaited, so the network round trip
                 // overlaps loading. Each retry of CallAndRepeatWhileFails runs the whole lambda
                 // again, but by then endLoad has already completed.
-                var miniGameTask = SpinFacade.StartGameAsync(_gameInfo.gameSubTypeId);
+                // A machine that asks for its start itself (a MAAS machine's start route) is answered by it.
+                var miniGameTask = _slotComponents.OfType<IStartGameRequestor>().FirstOrDefault()?.DoRequest()
+                    ?? SpinFacade.StartGameAsync(_gameInfo.gameSubTypeId);
                 await endLoad;
                 return await miniGameTask;
             }, cancellationToken);

@@ -1,6 +1,5 @@
 using System.Linq;
 using Autofac;
-using Autofac.Features.ResolveAnything;
 using Slots.Common;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
@@ -32,9 +31,6 @@ namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
         {
             Bootstrapper = new SlotBootstrapper(bootstrapper.Scope.BeginLifetimeScope(builder =>
             {
-                // A slot component the machine lists and no module registers is made as itself, one a scope.
-                builder.RegisterSource(new AnyConcreteTypeNotAlreadyRegisteredSource(t => typeof(ISlotComponent).IsAssignableFrom(t))
-                    .WithRegistrationsAs(r => r.InstancePerLifetimeScope()));
                 builder.RegisterModule(new TModule());
                 // The game's event aggregator, once the game has handed it on.
                 builder.Register(c => EventAggregator).As<IEventAggregator>().ExternallyOwned();
