@@ -55,6 +55,7 @@ namespace Machines.Tests
             [100] = typeof(Slot100Builder),
             [106] = typeof(Slot106Builder),
             [124] = typeof(Slot124Builder),
+            [135] = typeof(Slot135Builder),
             [210] = typeof(Slot210Builder),
             [221] = typeof(Slot221Builder),
             [223] = typeof(Slot223Builder),
