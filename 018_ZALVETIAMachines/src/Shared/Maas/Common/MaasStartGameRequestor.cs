@@ -2,16 +2,19 @@ using System.Threading.Tasks;
 using ZALVETIA.Machines.Shared.Maas.Request.Configuration;
 using ZALVETIA.Machines.Shared.Maas.Request.DtoConfiguration;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
+using ZALVETIA.Machines.Slot.Components;
+using ZALVETIA.Machines.Slot.SlotCommon;
 using CommonStartGameResponse = Slots.Common.API.Model.Machine.StartGameResponse;
 
 namespace ZALVETIA.Machines.Shared.Maas.Common
 {
     /// <summary>
-    /// A MAAS machine's start game: its start route, answered as the server's common start response (the
-    /// one the slot game reads its user level, status and features from; the engine's form stays with the
-    /// start game response provider).
+    /// A MAAS machine's start game, the slot component the slot game asks for its start: the machine's start
+    /// route, answered as the server's common start response (the one the slot game reads its user level,
+    /// status and features from; the engine's form stays with the start game response provider). A machine
+    /// that names no start route asks none (no task), so the slot game asks the server's start.
     /// </summary>
-    public class MaasStartGameRequestor
+    public class MaasStartGameRequestor : SlotComponent, IStartGameRequestor
     {
         private readonly IMaasRequestRouteConfiguration _routeConfiguration;
         private readonly IMaasRequestDtoConfiguration _dtoConfiguration;
@@ -25,7 +28,12 @@ namespace ZALVETIA.Machines.Shared.Maas.Common
             _startGameResponses = startGameResponses;
         }
 
-        public async Task<CommonStartGameResponse> DoRequest()
+        public Task<CommonStartGameResponse> DoRequest()
+        {
+            return _routeConfiguration.HasRoute(MaasSpinRequestor.StartRoute) ? RequestAsync() : null;
+        }
+
+        private async Task<CommonStartGameResponse> RequestAsync()
         {
             var route = MaasSpinRequestor.StartRoute;
             await _routeConfiguration.ExecuteAsync(route, _dtoConfiguration.CreateDto(route)).ConfigureAwait(false);

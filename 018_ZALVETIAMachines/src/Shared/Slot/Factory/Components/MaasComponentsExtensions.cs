@@ -1,3 +1,4 @@
+using ZALVETIA.Machines.Shared.Maas.Common;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine;
 using ZALVETIA.Machines.Slot.Factory.Components;
 
@@ -8,11 +9,14 @@ namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
     {
         /// <summary>
         /// The machine's game state machine (the generic one its modules make, its spins asked on its routes)
-        /// joined to the slot game (MaasCommonSlotBuilderModule registers it).
+        /// joined to the slot game, and its start asked on its start route (MaasCommonSlotBuilderModule
+        /// registers both).
         /// </summary>
         public static SlotBootstrapper ConfigureMaasComponents(this SlotBootstrapper bootstrapper)
         {
-            return bootstrapper.AddComponent<GenericGameStateMachineComponent>();
+            return bootstrapper
+                .AddComponent<GenericGameStateMachineComponent>()
+                .AddComponent<MaasStartGameRequestor>();
         }
     }
 }
