@@ -22,6 +22,7 @@ using ZALVETIA.Machines.Shared.Maas.Request.DtoConfiguration;
 using ZALVETIA.Machines.Shared.Maas.Services;
 using ZALVETIA.Machines.Shared.BootstrapperModules;
 using ZALVETIA.Machines.Shared.Slot;
+using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Shared.Slot.Factory.Components;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine;
 using ZALVETIA.Machines.Slot;
@@ -32,6 +33,7 @@ using ZALVETIA.Machines.Slot.Factory.Components;
 using ZALVETIA.Machines.Slot.ReelNetAPI;
 using Evtero;
 using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
+using UserStatusModel = ReelsEngine.BaseGame.ReelNetAPI.UserStatusModel;
 
 namespace Machines.Tests
 {
@@ -59,6 +61,10 @@ namespace Machines.Tests
             });
             var machine = machineScope.Scope.Resolve<IGameStateMachine<SpinResponse>>();
             Assert.True(machine.ActiveStateIs("Idle"));
+            // The start came on the machine's start route: its field is the game's first reels and last spin.
+            var start = machineScope.Scope.Resolve<IStartGameResponseProvider>();
+            Assert.Same(start.Current.reelsToSpin, game.ResponseWrapper.REStartGameResponse.InitialReels);
+            Assert.Equal(GameServer.StartingBalance, start.Current.userStatus.BalanceInCoins);
 
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
@@ -113,6 +119,9 @@ namespace Machines.Tests
                 {
                     e.Instance.Register(new SpinRouteProvider(e.Context.Resolve<ViewReelsProvider>(), e.Context.Resolve<WinLinesProvider>()));
                     e.Instance.Register(new SpinResponseProvider());
+                    var start = new StartRouteProvider(e.Context.Resolve<ViewReelsProvider>());
+                    e.Instance.Register<StartAnswer, StartModel>(start);
+                    e.Instance.Register<StartModel, Slots.Common.API.Model.Machine.StartGameResponse>(start);
                 });
                 builder.RegisterType<WritableResponseProvider<SpinModel>>()
                     .As<IWritableResponseProvider<SpinModel>>().As<IResponseProvider<SpinModel>>().InstancePerLifetimeScope();
@@ -164,6 +173,10 @@ namespace Machines.Tests
                     .WithCommonDecorators()
                     .WithSpinAdapt()
                     .BuildAndRegister(this);
+                Request<StartModel, StartAnswer>("start", api.StartAsync)
+                    .WithCommonDecorators()
+                    .WithStartGameAdapt()
+                    .BuildAndRegister(this);
             }
         }
 
@@ -178,12 +191,17 @@ namespace Machines.Tests
         private sealed class SpinApi : ApiBaseWithSessionCheck
         {
             private readonly ApiCommunication.Network.RpcAddress _spin;
+            private readonly ApiCommunication.Network.RpcAddress _start;
 
             public SpinApi(IRequestConveyorWithSessionCheck requestConveyor, int slotId)
                 : base(requestConveyor, new EmptyServerCommunicator(ServerType.Maas))
             {
                 _spin = CreateAddressPost($"{slotId}/spin");
+                _start = CreateAddressPost($"{slotId}/startGame");
             }
+
+            public Task<StartAnswer> StartAsync() =>
+                RequestConveyor.MakeRequestAsync<StartAnswer>(_start, () => new object(), JsonConvert.SerializeObject, "application/json");
 
             public Task<SpinAnswer> SpinAsync(string betToken, string requestGuid) =>
                 RequestConveyor.MakeRequestAsync<SpinAnswer>(_spin, () => new DefaultMaasSpinRequest { betToken = betToken, requestGUID = requestGuid },
@@ -215,6 +233,61 @@ namespace Machines.Tests
                 target.ViewReels = _reels.ConvertObject(source.GameField);
                 target.WinLines = _lines.ConvertObject(source.Combinations);
                 target.WinAmount = source.WinInfo.WinAmount;
+            }
+        }
+
+        private class StartAnswer
+        {
+            public NextRouteModel Route { get; set; }
+
+            public GameField GameField { get; set; }
+
+            public UserStatusModel UserStatus { get; set; }
+        }
+
+        public class StartModel : IRouteResponse
+        {
+            public string NextRoute { get; set; }
+
+            public List<List<int>> ViewReels { get; set; }
+
+            public UserStatusModel UserStatus { get; set; }
+        }
+
+        /// <summary>The start's field reel by reel, and as the server's common start its rows and the player's status.</summary>
+        private class StartRouteProvider : IProvider<StartAnswer, StartModel>, IProvider<StartModel, Slots.Common.API.Model.Machine.StartGameResponse>
+        {
+            private readonly ViewReelsProvider _reels;
+
+            public StartRouteProvider(ViewReelsProvider reels) => _reels = reels;
+
+            public StartModel ConvertObject(StartAnswer obj)
+            {
+                var model = new StartModel();
+                Map(obj, model);
+                return model;
+            }
+
+            public void Map(StartAnswer source, StartModel target)
+            {
+                target.NextRoute = source.Route.Next;
+                target.ViewReels = _reels.ConvertObject(source.GameField);
+                target.UserStatus = source.UserStatus;
+            }
+
+            public Slots.Common.API.Model.Machine.StartGameResponse ConvertObject(StartModel obj)
+            {
+                var response = new Slots.Common.API.Model.Machine.StartGameResponse();
+                Map(obj, response);
+                return response;
+            }
+
+            public void Map(StartModel source, Slots.Common.API.Model.Machine.StartGameResponse target)
+            {
+                target.reelsToSpin = source.ViewReels.Transpose();
+                target.lastSpinResult = new Slots.Common.API.Model.Machine.SpinResult { viewReels = target.reelsToSpin, winLines = new() };
+                target.userStatus = source.UserStatus;
+                target.bonusGameCompleted = true;
             }
         }
 
