@@ -67,6 +67,10 @@ namespace Evtero {
 
 		public static Vector2D Add(Vector2D value1, Vector2D value2) => new Vector2D(value1.X + value2.X, value1.Y + value2.Y);
 		public static Vector2D Subtract(Vector2D value1, Vector2D value2) => new Vector2D(value1.X - value2.X, value1.Y - value2.Y);
+		public static Vector2D Multiply(Vector2D value1, Vector2D value2) => new Vector2D(value1.X * value2.X, value1.Y * value2.Y);
+		public static Vector2D Multiply(Vector2D value, float scale) => new Vector2D(value.X * scale, value.Y * scale);
+		public static Vector2D Divide(Vector2D value1, Vector2D value2) => new Vector2D(value1.X / value2.X, value1.Y / value2.Y);
+		public static Vector2D Divide(Vector2D value, float divider) => new Vector2D(value.X / divider, value.Y / divider);
 
 		public static void Add(in Vector2D value1, in Vector2D value2, out Vector2D result) {
 			result.X = value1.X + value2.X;

@@ -43,7 +43,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot100
             {
                 DrawOrder = _info.DrawOrder - 1,
                 Visible = false,
-                TransformModel = { Scale = Vector2D.One / scene.GetTransformModel().Scale }
+                TransformModel = { Scale = Vector2D.Divide(Vector2D.One, scene.GetTransformModel().Scale) }
             };
             _info.Parent.AddChild(_fade);
         }

@@ -5,6 +5,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Entities;
+using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.V2ToV3Migration;
 

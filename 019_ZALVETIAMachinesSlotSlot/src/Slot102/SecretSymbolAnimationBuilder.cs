@@ -7,12 +7,10 @@ using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Entities;
-using Evtero.Global;
 using Evtero.V1;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.Components;
-using ReelsEngine.V1;
 using ReelsEngine.V2ToV3Migration;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot102

@@ -24,5 +24,13 @@ namespace Slots.Common.Utils
             sceneObject.AddChild(new SceneObject2Node(sceneObject.Game, bridge));
             return bridge;
         }
+
+        /// <summary>A scene object of the older version to put scene objects into where the newer node is, hosted in it.</summary>
+        public static SceneObject CreatePlaceholderBridge(this ControlNode placeholder)
+        {
+            var bridge = new SceneObject(placeholder.Game);
+            placeholder.AddChild(new Node2SceneObject(placeholder.Game, bridge));
+            return bridge;
+        }
     }
 }
