@@ -1,5 +1,6 @@
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using Evtero.Ext;
+using Evtero.Scene.V3;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot343.Progress
 {
@@ -36,7 +37,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot343.Progress
         {
             // Only the first reel engine's icon model is used; Children[0] must exist or this line
             // throws.
-            var iconNode = _multiReelEngine.ReelEngines[0].IconModel.Icon(iconId).Children[0];
+            var iconNode = ((AbstractNode)_multiReelEngine.ReelEngines[0].IconModel.Icon(iconId)).Children[0];
             iconNode?.PostStateMachineEvent(state);
         }
     }
