@@ -12,5 +12,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame200
         public double Multiplier { get; set; }
 
         public double CoinsPrize { get; set; }
+
+        public int PicksNumber { get; set; }
     }
 }

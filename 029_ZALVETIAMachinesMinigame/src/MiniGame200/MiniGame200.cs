@@ -6,6 +6,7 @@ using System.Threading;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 using ZALVETIA.Machines.Minigame.MiniGameProt;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot163;
+using ZALVETIA.Machines.Slot.Events.TopPanelEvents;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure.Messaging;
 using Evtero.Components;
@@ -18,6 +19,7 @@ using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using Slots.Common.Utils;
+using GameMessageResult = MinigameEngine.Infrastructure.Messaging.MessageResult;
 
 namespace ZALVETIA.Machines.Minigame.MiniGame200
 {

@@ -253,7 +253,12 @@ namespace MinigameEngine.Infrastructure.Messaging
         AddWin,
         DealWin,
         ShowPopup,
-        ShowState
+        ShowState,
+        StartQueue,
+        ResponseProcessed,
+        StartBonusFinish,
+        CompleteInSelected,
+        MessageProgressive
     }
 
     public interface IMessageCore
