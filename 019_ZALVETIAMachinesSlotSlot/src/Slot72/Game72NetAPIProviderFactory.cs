@@ -11,7 +11,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot72 {
         public Game72NetAPIProviderFactory() {
             // Spin replies use a game-specific provider, while start and scatter replies use
             // shared ones.
-            Register<Slots.Common.API.Model.Machine.SpinGameResponse, SpinResponse>(new Game72SpinResponseProvider());
+            Register<Slots.Common.API.Model.Machine.SpinGameResponse, SpinResponse>(new SpinResponseProvider());
             Register<Slots.Common.API.Model.Machine.StartGameResponse, StartGameResponse>(new StartGameResponseProvider());
             Register<Slots.Common.API.Model.Machine.ScatterMiniGameMessage, ScatterResponse>(new ScatterGameResponseProvider());
         }

@@ -29,7 +29,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot72
             // the whole reel stop.
             return new SequenceInterval(new List<AbstractIntervalAction>
             {
-                Slot72ActionPlans.Spin.AnticipationSpinStop(engine, viewReels, config, spinConfig, anticipatorActivator, sounds),
+                ActionPlans.Spin.AnticipationSpinStop(engine, viewReels, config, spinConfig, anticipatorActivator, sounds),
                 Sounds.FadeStop(sounds.GetStartSpinSound()),
             });
         }
