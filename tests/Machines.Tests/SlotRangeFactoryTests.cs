@@ -53,6 +53,7 @@ namespace Machines.Tests
             [91] = typeof(Slot91Builder),
             [123] = typeof(Slot123Builder),
             [100] = typeof(Slot100Builder),
+            [102] = typeof(Slot102Builder),
             [106] = typeof(Slot106Builder),
             [124] = typeof(Slot124Builder),
             [135] = typeof(Slot135Builder),
@@ -80,6 +81,12 @@ namespace Machines.Tests
             [100] = new Dictionary<string, string>
             {
                 ["slot/scene.object"] = "node icons_holder 500x300\ncontrol wild_respins\ncontrol fs_bg\ncontrol growing_feature_sound",
+            },
+            // The scatter's "+1" that flies to the footer, its sound and the scatter's sound (a player in each).
+            [102] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol plus_one anim fly particles default",
+                ["slot/sounds.object"] = "control plus_one_sound\nsound plus_one_sound_player plus_one_sound\ncontrol scatter_sound\nsound scatter_sound_player scatter_sound",
             },
             // The respins' sounds (a player in each), big video holder and info its respins' parts look up.
             [106] = new Dictionary<string, string>
@@ -179,7 +186,7 @@ namespace Machines.Tests
                 ["slot/wild.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"control icon_{icon} wild0 wild1 wild2 cycle")),
                 ["Footer/sceneFooter.object"] = "text win_text\ntext total_bet_text\ntext freespins_text\ncontrol win_holder\ncontrol freespin_holder\n"
                     + "control collectibles_holder\ncontrol upgrade_btn_info_tooltip_holder\nbutton spin_button\nbutton stop_button\n"
-                    + "button increase_button\nbutton decrease_button",
+                    + "button increase_button\nbutton decrease_button\ncontrol border_indicator",
             };
             foreach (var (file, text) in OwnFiles.GetValueOrDefault(machine) ?? new Dictionary<string, string>())
             {

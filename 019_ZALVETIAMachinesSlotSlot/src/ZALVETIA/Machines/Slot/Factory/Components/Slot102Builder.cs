@@ -27,6 +27,8 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         {
             _parameters = new MoonlightSantaSlotParameters
             {
+                // Its parts look their scenes up in the older form (V2 scene objects).
+                SceneVersion = ContentSystem.Scenes.SceneVersion.V2,
                 SlotRows = 4,
                 SecretIconId = 13,
                 SecretIconsEntry = 17,
