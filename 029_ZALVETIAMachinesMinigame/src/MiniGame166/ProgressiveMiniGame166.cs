@@ -10,6 +10,7 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Components;
 using Evtero.Ext;
+using Evtero.Ext.Scene;
 using Evtero.Ext.Utils;
 using Evtero.Scene.V2;
 using Evtero.Scene.V3;
@@ -343,7 +344,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame166
                 IsTouchable = false,
                 Id = "Fade"
             });
-            sceneObject.AddSceneAsChild(adapter);
+            ((ContainerNode) sceneObject).AddSceneAsChild((AbstractNode) adapter);
             return adapter;
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Evtero.Ext;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 using Slots.Common.Utils;
 
