@@ -1,5 +1,5 @@
 using ZALVETIA.Machines.Slot.Config;
-using ZALVETIA.Machines.VideoSlot.SYDENOR.Config.Config;
+using ZALVETIA.Machines.VideoSlot.NRE.Config.Config;
 using Newtonsoft.Json.Linq;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot151.Config
