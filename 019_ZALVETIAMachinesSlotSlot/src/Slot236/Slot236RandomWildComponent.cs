@@ -5,9 +5,9 @@ using ZALVETIA.Machines.Slot.Components;
 namespace ZALVETIA.Machines.Slot.Slot.Slot236
 {
     /// <summary>
-    /// Slot236's random wilds for the slot's life: as the reels stop, a wild on each cell of the spin's wild
-    /// positions (flat indexes row by row, as the responses give them), kept by the controller until the reels
-    /// speed up again.
+    /// Slot236's random wilds for the slot's life: as the reels stop, a wild on each cell of the spin's wild icons
+    /// (the server's wild ids, flat cell indexes row by row, as the machines read them), kept by the controller until
+    /// the reels speed up again.
     /// </summary>
     public class Slot236RandomWildComponent : SlotComponent
     {
@@ -31,13 +31,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot236
 
         private void OnSlotsStopped()
         {
-            var response = CurrentResponse;
-            if (response?.WildPositions == null)
+            var wildIds = SpinResult?.wildIconInfo?.wildIds;
+            if (wildIds == null)
             {
                 return;
             }
-            var reelCount = response.ViewReels.Count;
-            foreach (var position in response.WildPositions)
+            var reelCount = MachineEnvironment.SlotParams.SlotColumns;
+            foreach (var position in wildIds)
             {
                 _controller.Register(new IconIndex(position % reelCount, position / reelCount, _config.RandomWildIconId));
             }
