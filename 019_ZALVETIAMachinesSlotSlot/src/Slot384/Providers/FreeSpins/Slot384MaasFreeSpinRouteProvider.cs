@@ -1,4 +1,3 @@
-using ZALVETIA.Machines.Core.Payline;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Maas.Providers;
 using ZALVETIA.Machines.Slot.Slot.Slot384.Api.Dto.FreeSpins;
