@@ -57,6 +57,7 @@ namespace Machines.Tests
             [106] = typeof(Slot106Builder),
             [124] = typeof(Slot124Builder),
             [135] = typeof(Slot135Builder),
+            [165] = typeof(Slot165Builder),
             [210] = typeof(Slot210Builder),
             [221] = typeof(Slot221Builder),
             [223] = typeof(Slot223Builder),

@@ -14,7 +14,7 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         /// </summary>
         public Slot165Builder()
         {
-            ((DefaultGraphicsSlotParams)_params).SceneVersion = SceneVersion.Common;
+            ((DefaultGraphicsSlotParams)_params).SceneVersion = SceneVersion.V2;
         }
     }
 }
