@@ -121,6 +121,18 @@ namespace ZALVETIA.Machines.Shared
             GetSoundWrapper(sound)?.Play();
         }
 
+        /// <summary>An action that plays the sound when it runs.</summary>
+        public static Evtero.Actions.Interval.AbstractIntervalAction GetPlaySoundAnimation(ISoundPlayerWrapper sound)
+        {
+            return new Evtero.Actions.FuncIntervalAction(() => sound.Play());
+        }
+
+        /// <summary>An action that plays the sound player (of either scene version) when it runs.</summary>
+        public static Evtero.Actions.Interval.AbstractIntervalAction GetPlaySoundAnimation(GameComponent sound)
+        {
+            return GetPlaySoundAnimation(sound.ToSoundWrapper());
+        }
+
         public static void SubscribeFireOnceEvent(Action<Action> subscribe, Action<Action> unsubscribe, Action perform)
         {
             EventUtils.SubscribeFireOnceEvent(subscribe, unsubscribe, perform);

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Evtero;
 using Evtero.Components;
 using ReelsEngine.BaseGame.GameStateMachine;
+using ReelsEngine.BaseGame.GameStateMachine.States;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common.API.Model.Machine;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
@@ -24,6 +25,9 @@ namespace ZALVETIA.Machines.Slot.Components
 
         /// <summary>The game state machine, known after InitializeStateMachine.</summary>
         protected GameStateMachine<SpinResponse> GameStateMachine { get; private set; }
+
+        /// <summary>The state machine's request state (the spin asked of the server); known once the state machine is.</summary>
+        protected MakeRequest<SpinResponse> MakeRequestState => GameStateMachine.MakeRequest;
 
         /// <summary>The spin response the state machine holds (the last one asked for).</summary>
         protected SpinResponse CurrentResponse => GameStateMachine?.MakeRequest.CurrentResponse;

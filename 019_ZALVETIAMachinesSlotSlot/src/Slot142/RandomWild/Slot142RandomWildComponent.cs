@@ -11,6 +11,7 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Components;
 using Evtero.Entities;
+using Index = Evtero.Entities.Index;
 using Evtero.Ext;
 using Evtero.Ext.Utils;
 using Evtero.Fsm;
