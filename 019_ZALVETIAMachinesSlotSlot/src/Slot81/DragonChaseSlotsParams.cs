@@ -10,8 +10,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot81
     {
         public DragonChaseSlotsParams()
         {
-            // Four rows with the 5x4 243 scene version; the column count comes from the base
-            // class.
+            // Four rows on the V3 scene form its components look up (nodes); the column count
+            // comes from the base class.
             SlotRows = 4;
 
             WildIcons = new List<IconDescr>
@@ -19,7 +19,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot81
                 new IconDescr(2, 1) { Props = new[] { "wild" } },
             };
 
-            SceneVersion = SceneVersion.Slot_5x4_243;
+            SceneVersion = SceneVersion.V3;
             ShowFooterInMiniGame = false;
         }
 

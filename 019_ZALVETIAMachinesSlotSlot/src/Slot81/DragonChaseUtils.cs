@@ -2,13 +2,6 @@ using Slots.Common.API.Model.Machine;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot81
 {
-    internal enum DragonsFreeSpinsMode
-    {
-        None = 0,
-        One,
-        Double,
-    }
-
     internal class DragonChaseUtils
     {
         /// <summary>
