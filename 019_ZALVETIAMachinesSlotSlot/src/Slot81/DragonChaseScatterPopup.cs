@@ -6,7 +6,6 @@ using Evtero.Ext;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.Bonus;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot81
 {

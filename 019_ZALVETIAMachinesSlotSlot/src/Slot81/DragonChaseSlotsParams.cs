@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ReelsEngine;
 using ContentSystem.Scenes;
-using ZALVETIA.Machines.Slot.DefaultGameSlot;
 using ZALVETIA.Machines.Slot.SlotCommon;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot81
