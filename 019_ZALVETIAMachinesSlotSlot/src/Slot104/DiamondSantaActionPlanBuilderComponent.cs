@@ -1,13 +1,10 @@
 using System.Linq;
 using Evtero.Actions;
 using Evtero.Components;
-using Evtero.Gamble;
 using Evtero.Scene.V2;
-using ReelsEngine.AnticipationSystem;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.Config;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.MultiSymbol;
 using ReelsEngine.ReelsSceneObjects;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;

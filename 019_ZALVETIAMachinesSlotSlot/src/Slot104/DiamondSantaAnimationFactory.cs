@@ -12,8 +12,6 @@ using Evtero.Tools;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using Slots.Common;
-using MonoSoundFramework;
-using ReelsEngine.Sounds;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot104
 {
@@ -50,7 +48,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot104
                 return;
             }
 
-            _eventAggregator.SendMessageAsync(new PopupIsOpened(), null);
+            _eventAggregator.SendMessageAsync(new PopupIsOpened());
             // Restored flat indexes are reduced to reels, one icon per reel at line 0; e.g. with 5
             // columns, 3 and 8 both give reel 3.
             var icons = restoredIndexes.Select(x => x % _parameters.SlotColumns)
@@ -127,7 +125,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot104
             }
 
             var actions = new List<AbstractIntervalAction>();
-            actions.Add(new FuncIntervalAction(() => _eventAggregator.SendMessageAsync(new PopupIsOpened(), null)));
+            actions.Add(new FuncIntervalAction(() => _eventAggregator.SendMessageAsync(new PopupIsOpened())));
             // Running wild animations stop before new ones expand.
             actions.Add(_wildActivator.StopWilds());
             actions.Add(_wildActivator.ExpandWilds(wildIcons));

@@ -1,5 +1,4 @@
 using ReelsEngine;
-using ReelsEngine.AnticipationSystem;
 using ReelsEngine.V2ToV3Migration;
 using Evtero.Scene.V2;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;

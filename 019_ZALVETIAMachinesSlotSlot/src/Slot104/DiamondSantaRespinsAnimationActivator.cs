@@ -3,7 +3,8 @@ using Evtero.Actions.Interval;
 using Evtero.Ext;
 using Evtero.Scene.V2;
 using ReelsEngine.ReelsSceneObjects;
-using Slots.Common.Api.Resource;
+using Evtero.Ext.Scene;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Utils;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot104

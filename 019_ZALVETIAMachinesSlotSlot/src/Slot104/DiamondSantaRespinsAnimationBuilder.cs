@@ -1,5 +1,5 @@
 using Evtero.Actions.Interval;
-using ReelsEngine.BaseGame.ActionPlans;
+using static ReelsEngine.BaseGame.ActionPlans;
 using ReelsEngine.BaseGame.ReelNetAPI;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot104

@@ -9,9 +9,11 @@ using Evtero.Graphics.Primitives;
 using Evtero.Scene.V2;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
-using ReelsEngine.BaseGame.ActionPlans;
+using static ReelsEngine.BaseGame.ActionPlans;
+using Line = ReelsEngine.BaseGame.ActionPlans.Line;
 using ReelsEngine.ReelsSceneObjects;
 using ReelsEngine.V2ToV3Migration;
+using Slots.Common.Utils.AnimatePropertyActions;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot104
 {
@@ -177,7 +179,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot104
                     : _linesMap.GetPosition(reelNumber, line);
 
                 actions.Add(
-                    new MinigameEngine.Infrastructure.Executor.CustomAction.MoveToPosition(_flame, position)
+                    new MoveToPositionAction(_flame, position, 0)
                     {
                         DurationInMilliseconds =
                             (int) Math.Round(i == 0 ? fastSplitDuration / 2 : fastSplitDuration)
@@ -195,8 +197,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot104
                 }
             }
 
-            actions.Add(new MinigameEngine.Infrastructure.Executor.CustomAction.MoveToPosition(_flame,
-                    _linesMap.GetEndPosition(line, isLeftToRight))
+            actions.Add(new MoveToPositionAction(_flame,
+                    _linesMap.GetEndPosition(line, isLeftToRight), 0)
                 {
                     DurationInMilliseconds = (int) Math.Round(fastSplitDuration / 2)
                 }

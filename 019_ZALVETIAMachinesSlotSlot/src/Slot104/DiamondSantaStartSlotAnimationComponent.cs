@@ -8,7 +8,7 @@ using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ReelsEngine.V2ToV3Migration;
-using Slots.Common.Api.Resource;
+using Evtero.Ext.Scene;
 using Slots.Common.Utils;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot104

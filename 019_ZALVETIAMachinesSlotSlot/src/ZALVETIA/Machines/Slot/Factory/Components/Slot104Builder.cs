@@ -100,7 +100,7 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
             _components.Add(new UpperOrderedIconsDrawOrderComponent(_parameters.UpperIconsOrder));
             // The first two arguments are the play and stop animation names, and the third is the
             // free-spin background sound.
-            _components.Add(new RespinsFreeSpinsBgSoundComponent("play", "stop", "fs_bg_sound"));
+            _components.Add(new RespinsFreeSpinsBgSoundComponent("play", "stop", new [] { "fs_bg_sound" }));
             _components.Add(new RandomSlotSoundsComponent());
         }
 
