@@ -5,11 +5,6 @@ namespace Slots.Android
     using global::Android.OS;
     using Slots.Common;
     using Slots.Common.Analytics;
-    using Slots.Common.Client.ClientCommand;
-    using Slots.Common.ElleZo;
-    using Slots.SocialNetworkGame.Common;
-    using Slots.SocialNetworkGame.Common.Persistent;
-    using Slots.SocialNetworkGame.Common.Persistent.PersistentGameInfo;
 
     /// <summary>
     /// Store access; subclasses give a format template with {0} for the package name.

@@ -43,6 +43,7 @@ namespace Android.Content
         public virtual Android.Content.Res.Resources Resources => Android.Content.Res.Resources.Device;
         public virtual Android.Content.Res.AssetManager Assets => Android.Content.Res.AssetManager.Device;
         public virtual Android.Content.PM.PackageManager PackageManager => Android.Content.PM.PackageManager.Device;
+        public virtual Android.Content.PM.ApplicationInfo ApplicationInfo => PackageManager.GetPackageInfo(PackageName, 0).ApplicationInfo;
 
         public virtual Java.IO.File FilesDir
         {

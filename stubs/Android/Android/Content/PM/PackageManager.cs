@@ -26,6 +26,7 @@ namespace Android.Content.PM
     public enum PackageInfoFlags
     {
         Activities = 1,
+        Signatures = 64,
         MetaData = 128,
         Configurations = 16384,
     }
@@ -44,6 +45,10 @@ namespace Android.Content.PM
         /// <summary>Who installed a package: no store installed the stand-in's app (its host did).</summary>
         public string GetInstallerPackageName(string packageName) => null;
 
+        /// <summary>The packages installed on the stand-in device: this process's alone.</summary>
+        public System.Collections.Generic.IList<PackageInfo> GetInstalledPackages(int flags) =>
+            new[] { GetPackageInfo(Android.App.Application.Context.PackageName, (PackageInfoFlags)flags) };
+
         /// <summary>The package installed for this process; other names are not installed.</summary>
         public PackageInfo GetPackageInfo(string packageName, [GeneratedEnum] PackageInfoFlags flags)
         {
@@ -51,9 +56,11 @@ namespace Android.Content.PM
                 throw new NameNotFoundException(packageName);
             return new PackageInfo {
                 PackageName = packageName,
-                ApplicationInfo = new ApplicationInfo { SourceDir = Path.Combine(AppContext.BaseDirectory, "base.apk") },
+                ApplicationInfo = new ApplicationInfo { PackageName = packageName, SourceDir = Path.Combine(AppContext.BaseDirectory, "base.apk") },
                 VersionName = (string)Android.App.ActivityThread.Manifest?.Attribute(Android.App.ActivityThread.AndroidNs + "versionName") ?? "1.0",
                 VersionCode = (int?)Android.App.ActivityThread.Manifest?.Attribute(Android.App.ActivityThread.AndroidNs + "versionCode") ?? 1,
+                // The host installs the build output unsigned: its package has no signing certificates.
+                Signatures = new Signature[0],
             };
         }
 
@@ -71,11 +78,23 @@ namespace Android.Content.PM
         public ApplicationInfo ApplicationInfo { get; set; }
         public string VersionName { get; set; }
         public int VersionCode { get; set; }
+        public Signature[] Signatures { get; set; }
+    }
+
+    [Register("android/content/pm/Signature", DoNotGenerateAcw = true)]
+    public class Signature : Java.Lang.Object
+    {
+        private readonly byte[] _certificate;
+
+        public Signature(byte[] certificate) { _certificate = certificate; }
+
+        public byte[] ToByteArray() => (byte[])_certificate.Clone();
     }
 
     [Register("android/content/pm/ApplicationInfo", DoNotGenerateAcw = true)]
     public class ApplicationInfo : Java.Lang.Object
     {
+        public string PackageName { get; set; }
         public string SourceDir { get; set; }
     }
 }
