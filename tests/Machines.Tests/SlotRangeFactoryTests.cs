@@ -54,6 +54,7 @@ namespace Machines.Tests
             [123] = typeof(Slot123Builder),
             [100] = typeof(Slot100Builder),
             [102] = typeof(Slot102Builder),
+            [104] = typeof(Slot104Builder),
             [106] = typeof(Slot106Builder),
             [124] = typeof(Slot124Builder),
             [135] = typeof(Slot135Builder),
@@ -88,6 +89,16 @@ namespace Machines.Tests
             {
                 ["slot/scene.object"] = "node icons_holder 500x300\ncontrol plus_one anim fly particles default",
                 ["slot/sounds.object"] = "control plus_one_sound\nsound plus_one_sound_player plus_one_sound\ncontrol scatter_sound\nsound scatter_sound_player scatter_sound",
+            },
+            // The line splash's flame and splash, the respins' info and sounds (a player in each), the expanding wilds and their sounds.
+            [104] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol lines_flame default\ncontrol splash default play\ncontrol wild_respins show\n"
+                    + "control respin_bg_sound\nsound respin_bg_player respin_bg_sound\ncontrol reels_spin_1\nsound reels_spin_player reels_spin_1",
+                ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win"))
+                    + "\ncontrol icon_expanding\ncontrol loop_expanding\ncontrol icon_big_expanding\ncontrol loop_big_expanding\ncontrol anim_big_expanding",
+                ["slot/sounds.object"] = "control expanding_sound\nsound expanding_player expanding_sound\ncontrol big_expanding_sound\nsound big_expanding_player big_expanding_sound",
+                ["slot/popups/start-slot/scene.object"] = "control root anim",
             },
             // The respins' sounds (a player in each), big video holder and info its respins' parts look up.
             [106] = new Dictionary<string, string>

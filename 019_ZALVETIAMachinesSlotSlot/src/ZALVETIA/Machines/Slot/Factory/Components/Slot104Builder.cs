@@ -39,6 +39,8 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
             // drawing, and they are also listed in the upper draw order.
             _parameters = new DiamondSantaSlotParameters
             {
+                // Its parts look their scenes up in the older form (V2 scene objects).
+                SceneVersion = ContentSystem.Scenes.SceneVersion.V2,
                 SlotRows = 4,
                 WildIcons = new List<IconDescr> { new IconDescr(2), new IconDescr(12) },
                 ExpandedWildId = 12,
