@@ -71,6 +71,11 @@ namespace ZALVETIA.Machines.Shared.Slot.ScatterGameSelector.V2
             _gameFeatureManager = MachineEnvironment.BetManager;
         }
 
+        protected virtual void InitializePopup(IScatterPopup popup)
+        {
+            popup.Initialize();
+        }
+
         protected virtual void PrepareSlot()
         {
             
@@ -108,7 +113,7 @@ namespace ZALVETIA.Machines.Shared.Slot.ScatterGameSelector.V2
                 PrepareSlot();
 
                 var popup = CreateScatterPopup();
-                popup.Initialize();
+                InitializePopup(popup);
                 // Finished must be attached before the popup is shown, or a fast click would
                 // complete into the default no-op delegate.
                 popup.Finished += OnFinished;
