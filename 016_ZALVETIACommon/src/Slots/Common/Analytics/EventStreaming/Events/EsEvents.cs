@@ -29,6 +29,30 @@ namespace Slots.Common.Analytics.EventStreaming.Events
         }
 
         /// <summary>
+        /// The install's attribution data came from AppsFlyer: the device's AppsFlyer id, the data's
+        /// fields one a line, and the way it came (such as "install_sync", a deep link's result).
+        /// </summary>
+        public static ESEventBase AppsflyerInstallConvertionDataLoaded(string appsFlyerId, string data, string source)
+        {
+            return new AppsflyerInstallConvertionDataLoadedEvent(appsFlyerId, data, source);
+        }
+
+        private sealed class AppsflyerInstallConvertionDataLoadedEvent : ESEventBase
+        {
+            public readonly string appsflyer_id;
+            public readonly string data;
+            public readonly string source;
+
+            public AppsflyerInstallConvertionDataLoadedEvent(string appsFlyerId, string data, string source)
+                : base("appsflyer_install_convertion_data_loaded")
+            {
+                appsflyer_id = appsFlyerId;
+                this.data = data;
+                this.source = source;
+            }
+        }
+
+        /// <summary>
         /// Input seemed stuck: the diagnostic snapshot, the top stage, the blocking action that ran
         /// and the top view of the navigation stack.
         /// </summary>
