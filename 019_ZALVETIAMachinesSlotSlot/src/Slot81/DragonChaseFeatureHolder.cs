@@ -31,7 +31,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot81
             _placeholder.AddChild(child);
         }
 
-        public void RemoveChild(AbstractNode child, ComponentRemoveMode mode)
+        public void RemoveChild(AbstractNode child, ComponentRemoveMode mode = ComponentRemoveMode.Remove)
         {
             _placeholder.RemoveChild(child , mode );
         }

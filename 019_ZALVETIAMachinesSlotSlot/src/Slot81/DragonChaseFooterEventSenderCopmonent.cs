@@ -26,7 +26,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot81
             DragonChaseUtils dragonUtils = DragonChaseUtils.Create();
 
             dragonUtils.CheckForWilds(_responseWrapper.SpinResult);
-            if (dragonUtils.DragonMode == DragonChaseUtils.Mode.Classic && !dragonUtils.IsStartFreeDragon)
+            if (dragonUtils.DragonMode == DragonsFreeSpinsMode.None && !dragonUtils.IsStartFreeDragon)
             {
                 MachineEnvironment.EventAggregator.SendMessageAsync<Decelerate>();
             }

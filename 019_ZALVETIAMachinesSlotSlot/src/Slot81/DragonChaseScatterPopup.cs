@@ -3,6 +3,7 @@ using ZALVETIA.Machines.Shared.Slot.ScatterGameSelector.Popup;
 using ZALVETIA.Machines.Slot.ScatterGameSelector;
 using Evtero;
 using Evtero.Ext;
+using Evtero.Utils;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using ReelsEngine.BaseGame.ReelNetAPI;

@@ -213,7 +213,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot81
         {
             var baseWildIcons = _iconModel.Icon(20, true);
             var activationAction = baseWildIcons.CollectParallelAction();
-            var activationDuration = activationAction.DurationInMilliseconds;
+            var activationDuration = (int)activationAction.DurationInMilliseconds;
             var spriteNode = baseWildIcons.GetChildren().First().GetChildren()[0] as VideoSpriteNode;
             var videoName = spriteNode.VideoName;
              
@@ -514,7 +514,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot81
         {
             // Duration is taken from the "anim" state's enter action; the scene must define that
             // state.
-            return loadedScene.StateMachine.FindStateById<AbstractState>("anim").EnterAction.DurationInMilliseconds;
+            return (int)loadedScene.StateMachine.FindStateById<AbstractState>("anim").EnterAction.DurationInMilliseconds;
         }
 
         private void PlayDragonGrowSound(bool isPlayNextSound)
