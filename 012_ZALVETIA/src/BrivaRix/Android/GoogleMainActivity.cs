@@ -1,6 +1,10 @@
 using Android.App;
 using Autofac;
 using Evtero;
+using Slots.Android.Google;
+using Slots.Android.Google.Payments;
+using Slots.Common;
+using Slots.Common.PaymentsV2;
 using Slots.Common.PaymentsV2.NPS;
 using InAppPurchases.GooglePlay;
 using ZALVETIA.Common.Bootstrapper;
@@ -37,7 +41,8 @@ namespace BrivaRix.Android
     }
 
     /// <summary>
-    /// The Google Play edition's services: its purchases' developer payload and observer.
+    /// The Google Play edition's services: its store page, its purchases' developer payload, observer
+    /// and transaction update.
     /// </summary>
     public class AndroidGoogleBootstrapper : AndroidBootstrapper
     {
@@ -50,6 +55,8 @@ namespace BrivaRix.Android
         {
             builder.RegisterType<GooglePlayExtraProvider>().As<IGooglePlayExtraProvider<PaymentExtra>>().SingleInstance();
             builder.RegisterType<GooglePlayPurchaseObserver>().As<IGooglePlayPurchaseObserver>().SingleInstance();
+            builder.Register(c => new AndroidGoogleApplicationMarketplace(_activity)).As<IApplicationMarketplace>().SingleInstance();
+            builder.RegisterType<GoogleUpdateTransactionRequestProvider>().As<IUpdateTransactionRequestProvider>().SingleInstance();
             builder.RegisterModule(new GooglePlayPaymentsModule(_activity));
         }
     }
