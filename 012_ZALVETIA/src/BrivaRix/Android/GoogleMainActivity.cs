@@ -41,7 +41,7 @@ namespace BrivaRix.Android
     }
 
     /// <summary>
-    /// The Google Play edition's services: its store page, its purchases' developer payload, observer
+    /// The Google Play edition's services: its store page, Facebook Messenger's opener, its purchases' developer payload, observer
     /// and transaction update.
     /// </summary>
     public class AndroidGoogleBootstrapper : AndroidBootstrapper
@@ -57,6 +57,7 @@ namespace BrivaRix.Android
             builder.RegisterType<GooglePlayPurchaseObserver>().As<IGooglePlayPurchaseObserver>().SingleInstance();
             builder.Register(c => new AndroidGoogleApplicationMarketplace(_activity)).As<IApplicationMarketplace>().SingleInstance();
             builder.RegisterType<GoogleUpdateTransactionRequestProvider>().As<IUpdateTransactionRequestProvider>().SingleInstance();
+            builder.RegisterType<AndroidFacebookMessengerController>().As<IFacebookMessengerController>().SingleInstance();
             builder.RegisterModule(new GooglePlayPaymentsModule(_activity));
         }
     }

@@ -49,6 +49,11 @@ namespace Android.Content.PM
         public System.Collections.Generic.IList<PackageInfo> GetInstalledPackages(int flags) =>
             new[] { GetPackageInfo(Android.App.Application.Context.PackageName, (PackageInfoFlags)flags) };
 
+        /// <summary>The launch intent of an installed package: no other app is installed on the stand-in device, and
+        /// its own app is started by the host's launcher from the manifest.</summary>
+        public Android.Content.Intent GetLaunchIntentForPackage(string packageName) =>
+            packageName == Android.App.Application.Context.PackageName ? new Android.Content.Intent("android.intent.action.MAIN") : null;
+
         /// <summary>The package installed for this process; other names are not installed.</summary>
         public PackageInfo GetPackageInfo(string packageName, [GeneratedEnum] PackageInfoFlags flags)
         {
