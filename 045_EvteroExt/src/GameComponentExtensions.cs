@@ -144,7 +144,7 @@ namespace Evtero.Ext
          return 0;
       }
 
-      public static AbstractIntervalAction CollectParallelAction(this GameComponent gameComponent, string actionName)
+      public static AbstractIntervalAction CollectParallelAction(this GameComponent gameComponent, string actionName = "")
       {
          var v2 = gameComponent as SceneObject;
 
