@@ -60,6 +60,7 @@ namespace Machines.Tests
             [135] = typeof(Slot135Builder),
             [165] = typeof(Slot165Builder),
             [210] = typeof(Slot210Builder),
+            [211] = typeof(Slot211Builder),
             [221] = typeof(Slot221Builder),
             [223] = typeof(Slot223Builder),
             [235] = typeof(Slot235Builder),
