@@ -18,6 +18,7 @@ using Slots.Common.API;
 using Slots.Common.API.Model.InfinityChallenge;
 using Slots.Common.FeatureChecker;
 using Slots.Common.Models;
+using Slots.Common.Scene.Components;
 using Slots.Common.Screen;
 using Xunit;
 using ZALVETIA.Common.Model;
@@ -28,11 +29,14 @@ using ZALVETIA.Common.UI.UserInterface.BenefitIcons.Factory;
 using ZALVETIA.Common.UI.UserInterface.BenefitIcons.SpecialItems;
 using ZALVETIA.Common.UI.UserInterface.CollectiblesCommon;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base;
+using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.Wheel.UiControl;
 using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.InfinityGame;
+using ZALVETIA.Common.UI.UserInterface.InfinityChallenge.InfinityGame.Boards;
 using ZALVETIA.Common.UI.UserInterface.LornetraChallenge.Base;
 using ZALVETIA.Common.UI.UserInterface.LornetraChallenge.BoardUI.Boards;
 using ZALVETIA.Common.UI.UserInterface.OctopusTreasure.Base;
 using ZALVETIA.Common.UI.UserInterface.SetInStone.Base;
+using ZALVETIA.Common.UserInterface.Challenges;
 using ZALVETIA.Common.UserInterface.Popups.Buy.Coins;
 using static Lobby.Tests.BlankScene;
 
@@ -94,6 +98,22 @@ namespace Lobby.Tests
                     case "LornetraBoardGame/Lornetra/sceneLornetra.object":
                         return Node(new ContainerNode(_game), "root",
                             WithStates(Node(new ControlNode(_game), "character"), "idle", "hit", "flyOut", "out"));
+                    case "FourElementsInfinity/Boards/sceneBoard_3.object":
+                        return Node(new ContainerNode(_game), "root", WithStates(Node(new ControlNode(_game), "bgSound"), "play", "mute"),
+                            Node(new ControlNode(_game), "startSpotAnim", Node(new ControlNode(_game), "playerHolder")));
+                    case "InfinityCommon/BoardCommon/sceneWheel16.object":
+                        return Node(new ContainerNode(_game), "root", Node(new ControlNode(_game), "wheelSound"),
+                            Node(new ControlNode(_game), "wheel", Enumerable.Range(1, 16).Select(i => (AbstractNode)Node(new ControlNode(_game), "wedge_" + i)).ToArray()));
+                    case "FourElementsInfinity/BoardCommon/scene.object":
+                        return Node(new ContainerNode(_game), "root", Node(new ControlNode(_game), "PuzzleInfinityBoardCommon",
+                            Node(new BoundsLayoutElementNode(_game), "contentScale", Node(new ControlNode(_game), "boardHolder")),
+                            Node(new ControlNode(_game), "wheelContainer", Node(new ContainerNode(_game), "wheelHolder"), Node(new ControlNode(_game), "wedgeValue"),
+                                WithStates(Node(new ControlNode(_game), "getToFinishArrow"), "on", "off")),
+                            Node(new ControlNode(_game), "wheelButton", Node(new ButtonNode(_game), "spinButton"), Node(new ButtonNode(_game), "stopButton")),
+                            Node(new ButtonNode(_game), "CloseBtn"), Node(new ButtonNode(_game), "mapButton"),
+                            Node(new ButtonNode(_game), "skipMissionButton", Node(new ControlNode(_game), "skipPriceRibbon"), Node(new ControlNode(_game), "tooltip_skip"),
+                                Node(new ControlNode(_game), "commonSkipNotification", Node(new BitmapTextNode(_game, null), "commonSkipNotificationTxt"))),
+                            WithStates(Node(new ControlNode(_game), "prizePanel", WithStates(Node(new ControlNode(_game), "boardRewardTitle"), "AirRealm", "FireRealm")), "anim")));
                     case "FourElementsInfinity/Map/page0Item.object":
                         return Node(new ContainerNode(_game), "root", Node(new ControlNode(_game), "main_scene",
                             Enumerable.Range(0, 6).Select(i => (AbstractNode)Node(new ControlNode(_game), "loc_" + i,
@@ -155,6 +175,8 @@ namespace Lobby.Tests
             builder.RegisterType<SetInStoneUiControlFactory>();
             builder.RegisterType<BoardGameUiControlFactoryResolver>().SingleInstance();
             builder.RegisterType<InfinityFeaturedConfig>();
+            builder.RegisterType<ComponentManager>().As<IComponentManager>();
+            builder.RegisterType<InfinityChallengeFeatureController>();
             return builder.Build();
         }
 
@@ -256,6 +278,80 @@ namespace Lobby.Tests
             Assert.True(map.GetBoardButton(boards[2]).IsInState("dis"));
             Assert.StartsWith("0:04:59:", ((UiControl)map).SceneObject.FindById<BitmapTextNode>("timerTxt").TextRenderer.Text);
             ((UiControl)map).Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void TheIndicatorsEventOpensTheMapAndTheBoardBeingPlayedUntilTheFeatureCloses()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            SynchronizationContext.SetSynchronizationContext(null);
+            var folder = Path.Combine(Path.GetTempPath(), "lobby-board-" + Guid.NewGuid());
+            foreach (var scenesFolder in new[] { "FourElementsInfinity/Map", "FourElementsInfinity/Boards", "FourElementsInfinity/BoardCommon", "InfinityCommon/BoardCommon" })
+            {
+                Directory.CreateDirectory(Path.Combine(folder, scenesFolder));
+            }
+            var scenes = new BoardScenes(game);
+            using var storage = new FileStorage(folder);
+            using var content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(scenes).Build(storage), null));
+            var features = new Features();
+            using var container = Container(game, scenes, content, features);
+            var controller = container.Resolve<InfinityChallengeFeatureController>();
+            var events = container.Resolve<IEventAggregator>();
+
+            // No board game on: the indicator's ask opens nothing.
+            events.SendMessage(new OpenInfinityChallengeFeatureEvent { OpenActiveBoard = true });
+            Assert.Null(controller.Map);
+
+            // The four elements' game, its second location played on the air realm (board 3).
+            features.Enable(FeatureType.BoardGameInfinity);
+            var boards = new InfinityFeaturedConfig().BoardTypesCollection;
+            controller.Game = new InfinityChallengeGame(new InfinityChallengeGames
+            {
+                Id = 1,
+                RemainingTime = 3600,
+                Locations = new List<LocationInfo> { new LocationInfo { Id = 18, Boards = boards.Select(b => new BoardInfo { Id = (int)b, SegmentCount = 16 }).ToList() } }
+            });
+            controller.Game.UpdateProgressInfo(new InfinityChallengeGamesProgressResponse
+            {
+                Locations = new List<LocationProgressInfoResponse>
+                {
+                    new LocationProgressInfoResponse
+                    {
+                        Id = 18,
+                        Status = "IN_PROGRESS",
+                        Boards = boards.Select((b, i) => new BoardProgressInfoResponse { Id = (int)b, Status = i < 3 ? "COMPLETED" : i == 3 ? "IN_PROGRESS" : "LOCKED", RewardInfo = new BoardRewardInfoResponse() }).ToList()
+                    }
+                }
+            });
+
+            events.SendMessage(new OpenInfinityChallengeFeatureEvent { OpenActiveBoard = true });
+            var map = (UiControl)controller.Map;
+            var panel = (UiControl)controller.BoardPanel;
+            Assert.Contains(map, game.Children);
+            Assert.Contains(panel, game.Children);
+            Assert.IsType<InfinityGameBoard3UiControl>(Assert.Single(panel.SceneObject.FindById<ControlNode>("boardHolder").Children));
+            Assert.IsType<Wedge16WheelUiControl>(Assert.Single(panel.SceneObject.FindById<ContainerNode>("wheelHolder").Children));
+            Assert.True(panel.SceneObject.FindById<ControlNode>("boardRewardTitle").IsInState("AirRealm"));
+            Assert.True(map.SceneObject.FindById<ControlNode>("bgSound").IsInState("mute"));
+
+            // The panel's map button goes back to the map; the map's board opens it again.
+            panel.SceneObject.FindById<ButtonNode>("mapButton").DoClick();
+            Assert.Null(controller.BoardPanel);
+            Assert.DoesNotContain(panel, game.Children);
+            Assert.True(map.SceneObject.FindById<ControlNode>("bgSound").IsInState("play"));
+            controller.Map.GetBoardButton().DoClick();
+            panel = (UiControl)controller.BoardPanel;
+            Assert.Contains(panel, game.Children);
+
+            // The map's close button closes the feature, its board first.
+            map.SceneObject.FindById<ButtonNode>("closeBtn").DoClick();
+            Assert.Null(controller.Map);
+            Assert.Null(controller.BoardPanel);
+            Assert.DoesNotContain(map, game.Children);
+            Assert.DoesNotContain(panel, game.Children);
+            controller.Dispose();
             Directory.Delete(folder, true);
         }
 
