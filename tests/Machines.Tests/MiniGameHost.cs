@@ -174,7 +174,9 @@ namespace Machines.Tests
                 foreach (var line in lines)
                 {
                     AbstractNode node = line[1] == root.Id ? root : line[0] == "button" ? new ButtonNode(game) : line[0] == "control" ? new ControlNode(game)
-                        : line[0] == "text" ? new BitmapTextNode(game, null) : new ContainerNode(game);
+                        : line[0] == "text" ? new BitmapTextNode(game, null)
+                        : line[0] == "sound" ? new SoundPlayerNode(game, new Evtero.AudioPlayers.SoundPlayer(game.AudioSupport, game.Platform.GameThreadEnvironment), Evtero.Scene.ComponentLifeMode.Default)
+                        : new ContainerNode(game);
                     node.Id = line[1];
                     // "node ID WIDTHxHEIGHT" (or "control ID WIDTHxHEIGHT STATES..."): a holder that the code lays its
                     // content out in.

@@ -48,6 +48,7 @@ namespace Machines.Tests
             [55] = typeof(Slot55Builder),
             [58] = typeof(Slot58Builder),
             [73] = typeof(Slot73Builder),
+            [74] = typeof(Slot74Builder),
             [79] = typeof(Slot79Builder),
             [90] = typeof(Slot90Builder),
             [91] = typeof(Slot91Builder),
@@ -108,6 +109,12 @@ namespace Machines.Tests
                     + "sound respin_bg_player respin_bg_sound\ncontrol big_video_collapse\nsound big_video_collapse_player big_video_collapse\n"
                     + "node big_video_placeholder\ncontrol respin_feature respin_1 respin_2_idle hide_1 hide_2",
                 ["popups/start_slot.object"] = "control root start",
+            },
+            // The big princess over a reel of wilds and the respins' sound.
+            [74] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol princess default anim",
+                ["slot/sounds.object"] = "sound respin_sound",
             },
             // The holders its action plan and short reels' wilds look up, and the wilds' scene.
             [90] = new Dictionary<string, string>

@@ -3,7 +3,6 @@ using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
-using Evtero.Core;
 using Evtero.Scene.V3;
 using Evtero.Tools;
 using ReelsEngine;
