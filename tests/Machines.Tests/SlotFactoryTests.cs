@@ -142,7 +142,7 @@ namespace Machines.Tests
         /// plugin screen does.
         /// </summary>
         internal static async Task<GraphicsSlotGame<BaseReelsGame>> StartAsync(MiniGameHost host, GameServer server, int machine, Type builder,
-            EventAggregator aggregator, IDictionary<string, string> files = null, Action<ContainerBuilder> register = null)
+            EventAggregator aggregator, IDictionary<string, string> files = null, Action<ContainerBuilder> register = null, GameSession session = null)
         {
             host.Game.ScreenManager = new ScreenManager();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -176,13 +176,15 @@ namespace Machines.Tests
             // The container lives as long as the game that its scopes serve.
             var container = containerBuilder.Build();
             var services = new Host();
+            session ??= new GameSession();
+            session.ExperienceController = services;
             var gameService = new GameService(server.Url, () => new HttpClient());
             var factory = new SlotGameFactory(container, () => new GraphicsSlotGameParams
             {
                 SlotsGame = host.Game,
                 Dispatcher = services,
                 EventAggregator = aggregator,
-                GameSession = new GameSession { ExperienceController = services },
+                GameSession = session,
                 GameService = gameService,
                 ServiceFacade = services,
                 RequestProviderFactory = services,

@@ -12,7 +12,7 @@ using Slots.Common.Screen;
 namespace ZALVETIA.Machines.Slot
 {
     /// <summary>
-    /// Builds a slot control: loads the scene its SlotResource (or SceneResource) attribute names from the slot's
+    /// Builds a slot control: loads the scene its SlotResource (or SceneResource) attribute (or its base class's) names from the slot's
     /// content (its own package first, then the common ones, as the game hands them in), makes the control over the
     /// scene's root and initializes it.
     /// </summary>
@@ -27,8 +27,12 @@ namespace ZALVETIA.Machines.Slot
 
         public T CreateAndInitialize<T>(params object[] args) where T : UiControl
         {
-            var attribute = typeof(T).GetCustomAttribute<SceneResourceAttribute>(false)
-                            ?? throw new InvalidOperationException($"{typeof(T).Name} names no scene resource");
+            // A control that names none is built from the scene its base names (a machine's popup over the shared one).
+            SceneResourceAttribute attribute = null;
+            for (var type = typeof(T); attribute == null && type != null; type = type.BaseType)
+                attribute = type.GetCustomAttribute<SceneResourceAttribute>(false);
+            if (attribute == null)
+                throw new InvalidOperationException($"{typeof(T).Name} names no scene resource");
             var control = (T)Activator.CreateInstance(typeof(T), Load(attribute.GetResourceName(args)));
             control.Initialize();
             return control;

@@ -1,4 +1,5 @@
 using Autofac;
+using ZALVETIA.Machines.Shared.OutOfcoins;
 using ZALVETIA.Machines.Shared.Slot.CheatArea.AreaHolder;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
@@ -41,6 +42,7 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
             builder.RegisterType<ScatterAnimationComponent>().InstancePerLifetimeScope();
             builder.RegisterType<FreeSpinAnimationComponent>().InstancePerLifetimeScope();
             builder.RegisterType<BonusAnimationComponent>().InstancePerLifetimeScope();
+            builder.RegisterType<OutOfCoinsComponent>().InstancePerLifetimeScope();
         }
     }
 }

@@ -1,9 +1,11 @@
 using System.Threading;
 using System.Threading.Tasks;
+using ReelsEngine;
 using ReelsEngine.BaseGame;
 using Slots.Common;
 using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Slot.Components;
+using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.Events.FooterEvents;
 using ZALVETIA.Machines.Slot.SlotCommon;
 
@@ -130,12 +132,24 @@ namespace ZALVETIA.Machines.Slot.Footer
                 _gameStateMachine?.DoSpin();
         }
 
-        /// <summary>Whether the player can pay the total bet; when not, the footer's controls are left as they are.</summary>
-        protected virtual Task<bool> IsBalanceEnoughAsync(CancellationToken token, bool takeBet)
+        /// <summary>
+        /// Whether the player can pay the total bet; when not, the out-of-coins popup opens (as the feature blast's
+        /// does) and the bet is checked again once it closes, the coins the player may have got counted.
+        /// </summary>
+        protected virtual async Task<bool> IsBalanceEnoughAsync(CancellationToken token, bool takeBet)
         {
             if (token.IsCancellationRequested || GameFeatureManager == null)
-                return Task.FromResult(false);
-            return Task.FromResult(GameFeatureManager.ValidateBet());
+                return false;
+            if (GameFeatureManager.ValidateBet())
+                return true;
+
+            var popupAwaiter = new Awaiter();
+            popupAwaiter.AddRef();
+            MachineEnvironment.EventAggregator.SendMessage(new SlotEvents.OutOfCoinsPopup(popupAwaiter));
+            MachineEnvironment.EventAggregator.SendMessage<SlotEvents.PopupIsOpened>();
+            await popupAwaiter;
+            MachineEnvironment.EventAggregator.SendMessage<SlotEvents.PopupIsClosed>();
+            return !token.IsCancellationRequested && GameFeatureManager.ValidateBet();
         }
 
         protected bool IsIdle()

@@ -1,7 +1,9 @@
+using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Evtero.Components;
 using Evtero.Scene.V2;
+using ReelsEngine;
 using ReelsEngine.BaseGame;
 using Slots.Common;
 using ZALVETIA.Machines.Slot.Preloader;
@@ -37,6 +39,18 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         public virtual bool OnNavigateBack()
         {
             return false;
+        }
+
+        /// <summary>The player can't pay what the slot asks: the host shows its out-of-coins popup and releases the awaiter when it closes.</summary>
+        public event Action<Awaiter> OutOfCoins;
+
+        /// <summary>Hands the slot's out-of-coins popup to the host; with no host listening, the slot goes on at once.</summary>
+        public void ShowOutOfCoins(Awaiter awaiter)
+        {
+            if (OutOfCoins != null)
+                OutOfCoins(awaiter);
+            else
+                awaiter?.Release();
         }
 
         public abstract AbstractPreloaderControl GetPreloader();

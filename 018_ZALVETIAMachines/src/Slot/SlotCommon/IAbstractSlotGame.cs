@@ -1,5 +1,7 @@
+using System;
 using System.Threading;
 using System.Threading.Tasks;
+using ReelsEngine;
 using Slots.Common.Machines;
 using ZALVETIA.Machines.Slot.Preloader;
 
@@ -14,5 +16,10 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         AbstractPreloaderControl GetPreloader();
 
         Task LoadAsync(CancellationToken cancellationToken);
+
+        /// <summary>The slot's out-of-coins popup: the host shows it and releases the awaiter when it closes.</summary>
+        event Action<Awaiter> OutOfCoins;
+
+        void ShowOutOfCoins(Awaiter awaiter);
     }
 }

@@ -9,6 +9,7 @@ using Evtero.Ext;
 using Evtero.Scene.V3;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.V2ToV3Migration;
+using Slots.Common.Scene.Resources.Slot;
 using Slots.Common.Screen;
 
 namespace ZALVETIA.Machines.Shared.Slot.ScatterGameSelector.Popup
@@ -16,8 +17,10 @@ namespace ZALVETIA.Machines.Shared.Slot.ScatterGameSelector.Popup
     /// <summary>
     /// The pick popup on the V3 scene form, a control over its scene's nodes: a picked button asks
     /// the server for its item and animates, the final animation reveals the prizes, and the start
-    /// button hands the choice on through Finished.
+    /// button hands the choice on through Finished. Its scene is the machine's scatter popup, as the V3 scatter popups
+    /// of the other machines name it.
     /// </summary>
+    [SlotResource("slot/popups/scatter/scene.object")]
     public class ScatterGameSelectorPopup : UiControl, IScatterPopup
     {
         private ScatterGameRequestAsync _scatterGameRequest;

@@ -1,0 +1,87 @@
+using System.Threading.Tasks;
+using ReelsEngine;
+using ReelsEngine.BaseGame;
+using Slots.Common;
+using StandIns;
+using Xunit;
+using ZALVETIA.Machines.Shared.BootstrapperModules;
+using Evtero.Scene.V3;
+using ZALVETIA.Machines.Shared.OutOfcoins;
+using ZALVETIA.Machines.Shared.Slot.ScatterGameSelector.Popup;
+using ZALVETIA.Machines.Shared.Slot.Factory.Components;
+using ZALVETIA.Machines.Slot.Factory.Components;
+
+namespace Machines.Tests
+{
+    public class FrameworkJoinsTests
+    {
+        /// <summary>A machine (the factory finds its builder by its number) on the game state machine's set with the out-of-coins popup, as the MAAS machines' builders add it.</summary>
+        public class Slot9001Builder : DynamicGameStateMachineIocBuilder<DynamicGameStateMachineBuilderModule>
+        {
+            public Slot9001Builder(SlotBootstrapper bootstrapper) : base(bootstrapper)
+            {
+            }
+
+            protected override void AddComponentsInternal()
+            {
+                base.AddComponentsInternal();
+                Bootstrapper.AddComponent<OutOfCoinsComponent>();
+            }
+        }
+
+        [Fact]
+        public async Task A_spin_the_coins_cannot_pay_opens_the_out_of_coins_popup_and_spins_once_the_player_has_coins()
+        {
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, 9001);
+            var session = new GameSession();
+            var game = await SlotFactoryTests.StartAsync(host, server, 9001, typeof(Slot9001Builder), new EventAggregator(), session: session);
+            Awaiter popup = null;
+            var opened = 0;
+            game.OutOfCoins += awaiter =>
+            {
+                popup = awaiter;
+                opened++;
+            };
+            var spins = 0;
+            game.ReelsGame.OnSlotStop += () => spins++;
+
+            host.OnGameThread(() => session.AddToCoins(-session.CurrentCoins));
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => popup != null, "the out-of-coins popup opens");
+            Assert.Equal(GameServer.StartingBalance, server.Balance);
+
+            // The host's popup closes once the player has coins again: the spin goes ahead.
+            host.OnGameThread(() =>
+            {
+                session.AddToCoins(GameServer.StartingBalance);
+                popup.Release();
+            });
+            host.RunUntil(() => spins == 1 && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the spin ends");
+            Assert.Equal(1, opened);
+            Assert.Equal(GameServer.StartingBalance - 100 * 20 + game.ResponseWrapper.SpinResult.winAmount, server.Balance);
+        }
+    
+        /// <summary>A machine's pick popup that names no scene of its own, as machines 81, 83 and 93 write theirs.</summary>
+        private class MachinePickPopup : ScatterGameSelectorPopup
+        {
+            public MachinePickPopup(ContainerNode node) : base(node)
+            {
+            }
+        }
+
+        [Fact]
+        public async Task A_machine_popup_naming_no_scene_is_built_from_the_scene_its_base_names()
+        {
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, 9001);
+            var game = await SlotFactoryTests.StartAsync(host, server, 9001, typeof(Slot9001Builder), new EventAggregator(),
+                new System.Collections.Generic.Dictionary<string, string> { ["slot/popups/scatter/scene.object"] = "control item_0\nbutton start_button" });
+
+            MachinePickPopup popup = null;
+            host.OnGameThread(() => popup = game.SlotUiControlFactory.CreateAndInitialize<MachinePickPopup>());
+
+            Assert.NotNull(popup.SceneObject.BfSearch<AbstractNode>("start_button"));
+        }
+    }
+}
