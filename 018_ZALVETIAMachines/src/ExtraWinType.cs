@@ -18,6 +18,11 @@ namespace ZALVETIA.Machines
         /// <summary>
         /// Mega win type 
         /// </summary>
-        MegaWin
+        MegaWin,
+
+        /// <summary>
+        /// A win with no extra win (the MAAS wheel's answer without a win type)
+        /// </summary>
+        Regular
     }
 }

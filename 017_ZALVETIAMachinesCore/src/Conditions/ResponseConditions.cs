@@ -45,6 +45,72 @@ namespace ZALVETIA.Machines.Core.Conditions
         }
     }
 
+    /// <summary>
+    /// The current response lands a scatter.
+    /// </summary>
+    public class IsScatter<TResponse> : IResponseCondition<TResponse> where TResponse : SpinResponse
+    {
+        public bool IsSatisfied(TResponse current, TResponse previous)
+        {
+            return current != null && current.IsScatter;
+        }
+    }
+
+    /// <summary>
+    /// The current response starts a bonus game.
+    /// </summary>
+    public class IsBonus<TResponse> : IResponseCondition<TResponse> where TResponse : SpinResponse
+    {
+        public bool IsSatisfied(TResponse current, TResponse previous)
+        {
+            return current != null && current.IsBonus;
+        }
+    }
+
+    /// <summary>
+    /// The current response begins free spins (as the game state machine's stop to begin-free-spins transition reads it).
+    /// </summary>
+    public class IsFreeSpinsStart<TResponse> : IResponseCondition<TResponse> where TResponse : SpinResponse
+    {
+        public bool IsSatisfied(TResponse current, TResponse previous)
+        {
+            return current?.FreeSpins != null && current.FreeSpins.IsBegin;
+        }
+    }
+
+    /// <summary>
+    /// The previous response had free spins and the current one has none left: the last free spin was played.
+    /// </summary>
+    public class IsFreeSpinsEnd<TResponse> : IResponseCondition<TResponse> where TResponse : SpinResponse
+    {
+        public bool IsSatisfied(TResponse current, TResponse previous)
+        {
+            return current != null && previous != null && previous.FreeSpins.Count > 0 && current.FreeSpins.Count == 0;
+        }
+    }
+
+    /// <summary>
+    /// The current response holds re-spins and the previous one (if any) held none.
+    /// </summary>
+    public class IsReSpinsStart<TResponse> : IResponseCondition<TResponse> where TResponse : SpinResponse
+    {
+        public bool IsSatisfied(TResponse current, TResponse previous)
+        {
+            return current != null && current.ReSpinCount > 0 && (previous == null || previous.ReSpinCount == 0);
+        }
+    }
+
+    /// <summary>
+    /// The previous response held re-spins and the current one holds none: the last re-spin was played.
+    /// </summary>
+    public class IsReSpinsEnd<TResponse> : IResponseCondition<TResponse> where TResponse : SpinResponse
+    {
+        public bool IsSatisfied(TResponse current, TResponse previous)
+        {
+            return current != null && current.ReSpinCount == 0 && previous != null && previous.ReSpinCount > 0;
+        }
+    }
+
     public static class ResponseConditionExtensions
     {
         /// <summary>

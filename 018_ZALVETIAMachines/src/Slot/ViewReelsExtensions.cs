@@ -51,6 +51,11 @@ namespace ZALVETIA.Machines.Slot
         }
 
         /// <summary>
+        /// The cells (reel, line) that hold the icon.
+        /// </summary>
+        public static IEnumerable<IconIndex> Find(this List<List<int>> viewReels, int iconId) => viewReels.Find(new[] { iconId });
+
+        /// <summary>
         /// Puts the icon in each cell that holds one of the icons.
         /// </summary>
         public static void ReplaceIcons(this List<List<int>> viewReels, IEnumerable<int> iconIds, int icon)

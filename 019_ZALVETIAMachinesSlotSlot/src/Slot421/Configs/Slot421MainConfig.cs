@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using ZALVETIA.Machines.Shared.Slot.Config;
-using ZALVETIA.Machines.Shared.Slot.Config.NRE;
+using ZALVETIA.Machines.Slot.Config;
+using ZALVETIA.Machines.VideoSlot.NRE.Config.Config;
 using ZALVETIA.Machines.Slot.Slot.Slot421.SuperFreeSpinsMeter;
 using ZALVETIA.Machines.Slot.Slot.Slot421.WheelBonus.Config;
 using Newtonsoft.Json.Linq;

@@ -4,7 +4,6 @@ using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.Milestone.Milestone;
 using ZALVETIA.Machines.Shared.Maas.Providers;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Api.Dto.FreeSpins;
-using ZALVETIA.Machines.Slot.Slot.Slot421.Helpers;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Providers.PrizeBar;
 using Evtero.Ext;

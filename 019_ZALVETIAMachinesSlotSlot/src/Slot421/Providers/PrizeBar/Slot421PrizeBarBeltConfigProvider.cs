@@ -5,7 +5,6 @@ using ZALVETIA.Machines.Core.Conditions;
 using Autofac;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Api.Dto.PrizeBar;
-using ZALVETIA.Machines.Slot.Slot.Slot421.Helpers;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Model.PrizeBar;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Providers.FreeSpins;

@@ -86,7 +86,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Providers.Spin
 
             target.MilestonesModel = _milestoneProvider.ConvertObject(new Shared.Maas.Api.Dto.Milestone.Milestone.MilestonesDto
             {
-                Milestones = source.Milestones ?? new()
+                Milestones = source.Milestones ?? new System.Collections.Generic.Dictionary<string, Shared.Maas.Api.Dto.Milestone.Milestone.MilestoneItem>()
             });
         }
     }

@@ -105,7 +105,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Providers.StartGame
 
             target.MilestonesModel = _milestoneProvider.ConvertObject(new MilestonesDto
             {
-                Milestones = source.Milestones ?? new()
+                Milestones = source.Milestones ?? new Dictionary<string, MilestoneItem>()
             });
             target.MilestonesConfigurationModel = _milestoneConfigurationProvider.ConvertObject(new MilestonesConfigurationDto
             {

@@ -80,7 +80,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Providers.Wheel
             // receives a collection.
             target.MilestonesModel = _milestoneProvider.ConvertObject(new Shared.Maas.Api.Dto.Milestone.Milestone.MilestonesDto
             {
-                Milestones = source.Milestones ?? new()
+                Milestones = source.Milestones ?? new System.Collections.Generic.Dictionary<string, Shared.Maas.Api.Dto.Milestone.Milestone.MilestoneItem>()
             });
 
             target.NextSkuReward = source.NextSkuReward;

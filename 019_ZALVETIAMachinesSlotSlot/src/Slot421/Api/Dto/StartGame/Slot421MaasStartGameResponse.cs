@@ -9,7 +9,6 @@ using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot332.Api.Dto;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Api.Dto.FreeSpins;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Api.Dto.Wheel;
-using Slots.Common.API.Model.Machine.Features;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Api.Dto.PrizeBar;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot421.Api.Dto.StartGame

@@ -1,0 +1,11 @@
+namespace ZALVETIA.Machines.Shared.Slot.Precog
+{
+    /// <summary>
+    /// A machine's precog settings (its config's "PrecogConfig" section).
+    /// </summary>
+    public interface IPrecogConfig
+    {
+        /// <summary>The precog plays on a win above the bet times this.</summary>
+        int WinMultiplier { get; }
+    }
+}
