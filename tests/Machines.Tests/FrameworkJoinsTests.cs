@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
+using Autofac;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using Slots.Common;
@@ -7,6 +10,7 @@ using Xunit;
 using ZALVETIA.Machines.Shared.BootstrapperModules;
 using Evtero.Scene.V3;
 using ZALVETIA.Machines.Shared.OutOfcoins;
+using ZALVETIA.Machines.Shared.Popups.StartSlot;
 using ZALVETIA.Machines.Shared.Slot.ScatterGameSelector.Popup;
 using ZALVETIA.Machines.Shared.Slot.Factory.Components;
 using ZALVETIA.Machines.Slot.Factory.Components;
@@ -76,12 +80,67 @@ namespace Machines.Tests
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, 9001);
             var game = await SlotFactoryTests.StartAsync(host, server, 9001, typeof(Slot9001Builder), new EventAggregator(),
-                new System.Collections.Generic.Dictionary<string, string> { ["slot/popups/scatter/scene.object"] = "control item_0\nbutton start_button" });
+                new Dictionary<string, string> { ["slot/popups/scatter/scene.object"] = "control item_0\nbutton start_button" });
 
             MachinePickPopup popup = null;
             host.OnGameThread(() => popup = game.SlotUiControlFactory.CreateAndInitialize<MachinePickPopup>());
 
             Assert.NotNull(popup.SceneObject.BfSearch<AbstractNode>("start_button"));
+        }
+    
+        /// <summary>A machine whose start runs the steps its modules register, as the MAAS machines' builders add it.</summary>
+        public class Slot9002Builder : DynamicGameStateMachineIocBuilder<DynamicGameStateMachineBuilderModule>
+        {
+            public Slot9002Builder(SlotBootstrapper bootstrapper) : base(bootstrapper)
+            {
+            }
+
+            protected override void AddComponentsInternal()
+            {
+                base.AddComponentsInternal();
+                Bootstrapper.AddComponent<StartSlotComponent>();
+            }
+        }
+
+        private sealed class StartStep : IStartSlotController
+        {
+            private readonly List<string> _steps;
+            private readonly string _name;
+            private readonly Task _until;
+
+            public StartStep(List<string> steps, string name, Task until)
+            {
+                _steps = steps;
+                _name = name;
+                _until = until;
+            }
+
+            public async Task StartAsync(CancellationToken token)
+            {
+                _steps.Add(_name);
+                await _until;
+            }
+        }
+
+        [Fact]
+        public async Task The_slot_start_runs_the_machine_start_steps_one_after_the_other()
+        {
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, 9002);
+            var steps = new List<string>();
+            var choice = new TaskCompletionSource<bool>();
+            await SlotFactoryTests.StartAsync(host, server, 9002, typeof(Slot9002Builder), new EventAggregator(), register: builder =>
+            {
+                builder.RegisterModule<StartSlotPopupModule>();
+                builder.RegisterInstance(new StartStep(steps, "choice", choice.Task)).As<IStartSlotController>();
+                builder.RegisterInstance(new StartStep(steps, "popup", Task.CompletedTask)).As<IStartSlotController>();
+            });
+
+            host.RunUntil(() => steps.Count > 0, "the start's first step runs");
+            Assert.Equal(new[] { "choice" }, steps);
+            choice.SetResult(true);
+            host.RunUntil(() => steps.Count > 1, "the next step runs once the first has ended");
+            Assert.Equal(new[] { "choice", "popup" }, steps);
         }
     }
 }
