@@ -17,6 +17,7 @@ using Evtero.Ext;
 using Evtero.Ext.Scene;
 using Evtero.Scene.V2;
 using Evtero.Scene.V2.Widgets;
+using Evtero.Scene.V3;
 using Evtero.Utils;
 using ReelsEngine;
 using ReelsEngine.V2ToV3Migration;
@@ -76,7 +77,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame162
             // The fade layer gets draw order 0 so that it sits beneath the other round content.
             _fade = new FadeSceneObject(round.Game, 0.75f);
             _fade.DrawOrder = 0;
-            round.AddSceneAsChild(_fade);
+            round.AddSceneAsChild((AbstractNode) round.CreateAdapter(_fade));
         }
 
         protected override KeyValuePair<string, ContentNode>? CreateIPadFooterBorder(IContentProvider contentProvider)
@@ -493,7 +494,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame162
             {
                 SlotsGame.DeviceScreen.CenterByBounds(
                     SlotsGame.ScreenManager.Projection,
-                    MiniGameEngine.CurrentRound.Scene as SceneObject,
+                    MiniGameEngine.CurrentRound.Scene,
                     "popup_bounds");
                 StartFinalPopupAnimation();
             }
@@ -515,7 +516,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame162
                     {
                         var sectorAnimDur = sectorAnim.FindStateDuration(key);
                         var soundDur = winSound.FindStateDuration(key);
-                        _winningStateDurations.Add(key, Math.Max(sectorAnimDur, soundDur));
+                        _winningStateDurations.Add(key, (int) Math.Max(sectorAnimDur, soundDur));
                     }
                 }
             }
