@@ -5,7 +5,10 @@ using System.Threading.Tasks;
 using Autofac;
 using Autofac.Core;
 using Slots.Common;
+using Evtero.Content;
 using Slots.Common.Machines;
+using ZALVETIA.Machines.Content;
+using ZALVETIA.Machines.Minigame.MiniGame;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 using ZALVETIA.Machines.Slot.Events;
 
@@ -16,7 +19,8 @@ namespace ZALVETIA.Machines.Minigame
     /// machine's id in its start parameters), makes the machine's mini game (MiniGame{id}, registered as its own type
     /// by MiniGamesModule), asks the server for the bonus, puts the game's scene on the game and plays it until it
     /// asks to close. Its win goes to the slot's balance (UpdateUserBalance), then the machine's awaiter is released
-    /// and the slot goes on. A machine whose mini game no file holds goes on at once.
+    /// and the slot goes on. A machine whose mini game no file holds goes on at once. The older video slots ask
+    /// through their plug-in's StartBonusGameRequest (Attach) and hear MinigameFinished.
     /// </summary>
     public class BonusGameHost : IListener<SlotEvents.OnBonus>, IDisposable
     {
@@ -43,13 +47,40 @@ namespace ZALVETIA.Machines.Minigame
         {
             try
             {
-                var type = MiniGameType(message.StartParams.SubGameId);
+                await OpenAsync(message.StartParams.SubGameId, message.StartParams);
+            }
+            finally
+            {
+                message.Awaiter.Release();
+            }
+        }
+
+        /// <summary>
+        /// An older video slot asks its host for its bonus with StartBonusGameRequest: its mini game plays as a
+        /// machine's bonus does, then the slot hears MinigameFinished and goes on.
+        /// </summary>
+        public void Attach(ISlotPlugin slot)
+        {
+            slot.StartBonusGameRequest += async (s, e) =>
+            {
+                await OpenAsync(slot.SubGameId, e.StartParams);
+                slot.MinigameFinished();
+            };
+        }
+
+        /// <summary>Makes the machine's mini game (the older ones on the games' common package) and plays it.</summary>
+        private async Task OpenAsync(int subGameId, MinigameStartParams startParams)
+        {
+            try
+            {
+                var type = MiniGameType(subGameId);
                 if (type == null)
                 {
-                    Log.Error("No mini game for machine " + message.StartParams.SubGameId);
+                    Log.Error("No mini game for machine " + subGameId);
                     return;
                 }
-                MiniGame = (IBonusGamePlugin)_scope.Resolve(type, new TypedParameter(typeof(MinigameStartParams), message.StartParams));
+                MiniGame = (IBonusGamePlugin)_scope.Resolve(type, new TypedParameter(typeof(MinigameStartParams), startParams),
+                    new ResolvedParameter((p, c) => p.ParameterType == typeof(IContentManager), (p, c) => CompositeContentManager.Build(_game, "game_common")));
                 await PlayAsync((dynamic)MiniGame);
             }
             catch (Exception e)
@@ -59,7 +90,6 @@ namespace ZALVETIA.Machines.Minigame
             finally
             {
                 MiniGame = null;
-                message.Awaiter.Release();
             }
         }
 
@@ -83,6 +113,38 @@ namespace ZALVETIA.Machines.Minigame
             finally
             {
                 miniGame.Dispose();
+            }
+        }
+
+        /// <summary>The older plug-ins (V1, V2): their loading screen on the game while they load, then played as the V3 games.</summary>
+        private async Task PlayAsync(MiniGamePlugin miniGame)
+        {
+            var closed = new TaskCompletionSource<bool>();
+            miniGame.CloseRequest += (s, e) => closed.TrySetResult(true);
+            miniGame.PointsChanged += (s, e) => _eventAggregator.SendMessage(new SlotEvents.UpdateUserBalance((long)e.Count));
+            try
+            {
+                miniGame.CreateLoadingScreen();
+                _game.AddChild(miniGame.LoadingScene);
+                try
+                {
+                    await miniGame.CreateAsync(null, default, null, CancellationToken.None, _requestFacade, null, _eventAggregator);
+                }
+                finally
+                {
+                    _game.RemoveChild(miniGame.LoadingScene);
+                    miniGame.DestroyLoadingScreen();
+                }
+                _game.AddChild(miniGame.Scene);
+                miniGame.Start();
+                await closed.Task;
+                miniGame.Stop();
+                _game.RemoveChild(miniGame.Scene);
+                miniGame.Deinitialize();
+            }
+            finally
+            {
+                miniGame.Destroy();
             }
         }
 

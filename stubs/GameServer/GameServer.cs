@@ -8,7 +8,7 @@
 //                                    stops on the strips, line wins from the left by the pay table,
 //                                    scatters anywhere give free spins (a free spin costs nothing);
 //                                    a test build's cheat forces a line win, the scatters or a
-//                                    bonus;
+//                                    bonus (also named as a win line);
 //   POST /games/ID/bonus            {selection, action}: the bonus or scatter game that the last
 //                                    spin opened: its prizes (a bonus level's values, a scatter
 //                                    game's possible wins) are random multiples of the last line
@@ -241,6 +241,12 @@ namespace StandIns
             if (scatter)
             {
                 winLines.Add(new JObject { ["lineId"] = 0, ["icons"] = new JArray(scatters), ["winAmount"] = 0 });
+            }
+
+            if (cheat == "Bonus")
+            {
+                // The bonus named as a win line too, as the older video slots read it.
+                winLines.Add(new JObject { ["lineId"] = 0, ["icons"] = new JArray(), ["winAmount"] = 0, ["bonus"] = true });
             }
 
             if (free)

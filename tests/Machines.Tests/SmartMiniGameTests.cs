@@ -30,29 +30,35 @@ namespace Machines.Tests
 
         private const string Round = "bonus/round1/";
 
+        /// <summary>MiniGame18's config in its machine's common package: a round of three items, one pick.</summary>
+        internal static readonly Dictionary<string, string> Config = new Dictionary<string, string>
+        {
+            ["bonus/config.xml"] = "<bonus><round1>" +
+                "<item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/><item name=\"PicksAvailable\" value=\"1\"/>" +
+                "</round1></bonus>"
+        };
+
+        /// <summary>MiniGame18's scenes in its machine's package: its loading screen, the round and the win.</summary>
+        internal static Dictionary<string, string> Package() => new Dictionary<string, string>
+        {
+            // The loading screen's scene (V1): empty.
+            ["loading/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}",
+            ["bonus/round1/scene.object"] = Scene(Object(Round, "button", "item0", "item"), Object(Round, "button", "item1", "item"), Object(Round, "button", "item2", "item"),
+                Object(Round, "sceneObject", "characters", "characters"), Object(Round, "sceneObject", "title", "title")),
+            ["bonus/round1/item.json"] = StateMachine("static", "result", "result_key", "dim", "result_key_dim"),
+            ["bonus/round1/characters.json"] = StateMachine("item0", "item1", "item2"),
+            ["bonus/round1/title.json"] = StateMachine("round", "key", "win", "lose"),
+            ["bonus/win/scene.object"] = Scene(Object("bonus/win/", "button", "back.button")),
+            ["bonus/round1/actions.json"] = Actions,
+            ["bonus/win/actions.json"] = Actions,
+        };
+
         [Fact]
         public void ASmartMiniGameStartsFromTheBonusFindsTheKeyAndReportsItsWinWhenTheServerClosesIt()
         {
             using var host = new MiniGameHost();
-            host.WritePackage("game18_common", new Dictionary<string, string>
-            {
-                ["bonus/config.xml"] = "<bonus><round1>" +
-                    "<item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/><item name=\"PicksAvailable\" value=\"1\"/>" +
-                    "</round1></bonus>"
-            });
-            var package = new Dictionary<string, string>
-            {
-                // The loading screen's scene (V1): empty.
-                ["loading/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}",
-                ["bonus/round1/scene.object"] = Scene(Object(Round, "button", "item0", "item"), Object(Round, "button", "item1", "item"), Object(Round, "button", "item2", "item"),
-                    Object(Round, "sceneObject", "characters", "characters"), Object(Round, "sceneObject", "title", "title")),
-                ["bonus/round1/item.json"] = StateMachine("static", "result", "result_key", "dim", "result_key_dim"),
-                ["bonus/round1/characters.json"] = StateMachine("item0", "item1", "item2"),
-                ["bonus/round1/title.json"] = StateMachine("round", "key", "win", "lose"),
-                ["bonus/win/scene.object"] = Scene(Object("bonus/win/", "button", "back.button")),
-                ["bonus/round1/actions.json"] = Actions,
-                ["bonus/win/actions.json"] = Actions,
-            };
+            host.WritePackage("game18_common", Config);
+            var package = Package();
             host.WritePackage(18, package);
             host.OpenBonusAsync(18, picks: 1).Wait();
             // The V1 and V2 games end on their last state.
@@ -87,7 +93,7 @@ namespace Machines.Tests
             game.Destroy();
         }
 
-        private sealed class Settings : Slots.Common.DeviceInfo.IKeyValueStorage
+        internal sealed class Settings : Slots.Common.DeviceInfo.IKeyValueStorage
         {
             private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 
@@ -102,7 +108,7 @@ namespace Machines.Tests
         /// Taps the object once the game lets it be touched: a press and its release on it, sent into the game's scene
         /// (the blank placeholder gets the touchable area its art gives it in the program).
         /// </summary>
-        private static void Tap(MiniGameHost host, SceneObject scene, string id)
+        internal static void Tap(MiniGameHost host, SceneObject scene, string id)
         {
             SceneObject target = null;
             host.RunUntil(() => (target = scene.FindById<SceneObject>(id)) != null && target.IsTouchable, id + " can be touched");

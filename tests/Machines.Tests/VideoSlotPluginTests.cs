@@ -32,41 +32,7 @@ namespace Machines.Tests
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
             await using var server = await GameServer.StartAsync(0, Machine);
-            var lines = server.Configuration(Machine).Lines.Count;
-            // The video slot draws an icon a pay table item, by the icon's id from 0: the stand-in's pay table starts there.
-            server.Configuration(Machine).Prizes[0] = new int[5];
-            host.WritePackage("game", new Dictionary<string, string>());
-            // The reels engine's configs: the default one in the games' common package, the machine's strips in its own.
-            host.WritePackage("game_common", new Dictionary<string, string> { ["slot/nre/default_config.json"] = "{}" });
-            host.WritePackage($"game{Machine}_common", new Dictionary<string, string>
-            {
-                ["slot/game_config.json"] = new JObject { ["staticConfig"] = new JObject
-                {
-                    ["reels"] = JArray.FromObject(server.Configuration(Machine).Reels), ["reelsHeight"] = new JArray(3, 3, 3, 3, 3)
-                }, ["stopConfig"] = new JObject() }.ToString()
-            });
-            host.WritePackage(Machine, new Dictionary<string, string>
-            {
-                ["loading/scene.object"] = "",
-                ["Footer/sceneFooter.object"] = "text win_text\ntext total_bet_text\ntext freespins_text\ncontrol win_holder\ncontrol freespin_holder\n"
-                    + "control collectibles_holder\ncontrol upgrade_btn_info_tooltip_holder\nbutton spin_button\nbutton stop_button\n"
-                    + "button increase_button\nbutton decrease_button",
-                // The V1 scene: its background first, the container, a placeholder a cell (slot{row}{reel}) and a button a line.
-                ["slot/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {"
-                    + "\"bg.sprite\": {\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {\"w\": 800, \"h\": 600}}, "
-                    + "\"container\": {\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {\"w\": 1024, \"h\": 768}}, "
-                    + string.Join(", ", Enumerable.Range(1, 3).SelectMany(row => Enumerable.Range(1, 5).Select(reel =>
-                        $"\"slot{row}{reel}.placeholder\": {{\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {{\"w\": 100, \"h\": 100}}, "
-                        + $"\"position\": {{\"x\": {reel * 100}, \"y\": {row * 100}}}}}")))
-                    + string.Concat(Enumerable.Range(1, lines).Select(line =>
-                        $", \"linebtn{line}.button\": {{\"type\": \"button\", \"parent\": \"root\", \"size\": {{\"w\": 20, \"h\": 20}}}}"))
-                    + "}}",
-                ["slot/slot.json"] = "{\"lineWidth\": 6}",
-                ["slot/icons.json"] = "{\"offsets\": []}",
-                // The lines as the plug-in draws them, straight across the reels.
-                ["slot/calculated_lines.json"] = "{\"lines\": [" + string.Join(", ", Enumerable.Range(1, lines).Select(line =>
-                    $"{{\"number\": {line}, \"color\": \"ffffffff\", \"refractions\": [{{\"x\": 100, \"y\": {line * 10}}}, {{\"x\": 600, \"y\": {line * 10}}}]}}")) + "]}",
-            });
+            WritePackages(host, server, Machine);
 
             // What the app has done before a machine opens: a frame drawn.
             host.Game.Render();
@@ -102,8 +68,56 @@ namespace Machines.Tests
             host.OnGameThread(plugin.Destroy);
         }
 
+        /// <summary>
+        /// The video slot's packages (the games' common one, the machine's common and own ones), with more of the
+        /// machine's own and common files where a test adds them.
+        /// </summary>
+        internal static void WritePackages(MiniGameHost host, GameServer server, int machine, IDictionary<string, string> files = null, IDictionary<string, string> common = null)
+        {
+            var lines = server.Configuration(machine).Lines.Count;
+            // The video slot draws an icon a pay table item, by the icon's id from 0: the stand-in's pay table starts there.
+            server.Configuration(machine).Prizes[0] = new int[5];
+            host.WritePackage("game", new Dictionary<string, string>());
+            // The reels engine's configs: the default one in the games' common package, the machine's strips in its own.
+            host.WritePackage("game_common", new Dictionary<string, string> { ["slot/nre/default_config.json"] = "{}" });
+            host.WritePackage($"game{machine}_common", new Dictionary<string, string>(common ?? new Dictionary<string, string>())
+            {
+                ["slot/game_config.json"] = new JObject { ["staticConfig"] = new JObject
+                {
+                    ["reels"] = JArray.FromObject(server.Configuration(machine).Reels), ["reelsHeight"] = new JArray(3, 3, 3, 3, 3)
+                }, ["stopConfig"] = new JObject() }.ToString()
+            });
+            var own = new Dictionary<string, string>
+            {
+                ["loading/scene.object"] = "",
+                ["Footer/sceneFooter.object"] = "text win_text\ntext total_bet_text\ntext freespins_text\ncontrol win_holder\ncontrol freespin_holder\n"
+                    + "control collectibles_holder\ncontrol upgrade_btn_info_tooltip_holder\nbutton spin_button\nbutton stop_button\n"
+                    + "button increase_button\nbutton decrease_button",
+                // The V1 scene: its background first, the container, a placeholder a cell (slot{row}{reel}) and a button a line.
+                ["slot/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {"
+                    + "\"bg.sprite\": {\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {\"w\": 800, \"h\": 600}}, "
+                    + "\"container\": {\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {\"w\": 1024, \"h\": 768}}, "
+                    + string.Join(", ", Enumerable.Range(1, 3).SelectMany(row => Enumerable.Range(1, 5).Select(reel =>
+                        $"\"slot{row}{reel}.placeholder\": {{\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {{\"w\": 100, \"h\": 100}}, "
+                        + $"\"position\": {{\"x\": {reel * 100}, \"y\": {row * 100}}}}}")))
+                    + string.Concat(Enumerable.Range(1, lines).Select(line =>
+                        $", \"linebtn{line}.button\": {{\"type\": \"button\", \"parent\": \"root\", \"size\": {{\"w\": 20, \"h\": 20}}}}"))
+                    + "}}",
+                ["slot/slot.json"] = "{\"lineWidth\": 6}",
+                ["slot/icons.json"] = "{\"offsets\": []}",
+                // The lines as the plug-in draws them, straight across the reels.
+                ["slot/calculated_lines.json"] = "{\"lines\": [" + string.Join(", ", Enumerable.Range(1, lines).Select(line =>
+                    $"{{\"number\": {line}, \"color\": \"ffffffff\", \"refractions\": [{{\"x\": 100, \"y\": {line * 10}}}, {{\"x\": 600, \"y\": {line * 10}}}]}}")) + "]}",
+            };
+            foreach (var file in files ?? new Dictionary<string, string>())
+            {
+                own[file.Key] = file.Value;
+            }
+            host.WritePackage(machine, own);
+        }
+
         /// <summary>The game thread's dispatcher (the test runs the game thread).</summary>
-        private sealed class Host : IDispatcher
+        internal sealed class Host : IDispatcher
         {
             public Task ToGameThreadAsync(Action action)
             {
@@ -112,7 +126,7 @@ namespace Machines.Tests
             }
         }
 
-        private sealed class Settings : Slots.Common.DeviceInfo.IKeyValueStorage
+        internal sealed class Settings : Slots.Common.DeviceInfo.IKeyValueStorage
         {
             private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 
