@@ -38,7 +38,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200
             _rightBox = MachineEnvironment.SlotScene.FindById<AbstractNode>("hotspot_right");
             // Highlight length is the longer of the two loop states, so the delay covers both
             // spots.
-            _effectLengthMls = Math.Max(_leftBox.FindStateDuration(LandedStateName), _rightBox.FindStateDuration(LandedStateName));
+            _effectLengthMls = (int)Math.Max(_leftBox.FindStateDuration(LandedStateName), _rightBox.FindStateDuration(LandedStateName));
             _leftBox.PostStateMachineEvent("static");
             _rightBox.PostStateMachineEvent("static");
             // Base draw orders are saved before any change, so Put*Bottom can restore them
@@ -117,11 +117,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200
         {
             var icon = _reelEngine.GetForceStopedEntity(reelIndex, lineIndex);
             _reelEngine.StartAnimation(icon, "anim", null);
-            Index idx = _reelEngine.EntitiesEngine.GetComponentIndex(ComponentNames.DrawableIndex);
+            Evtero.Entities.Index idx = _reelEngine.EntitiesEngine.GetComponentIndex(ComponentNames.DrawableIndex);
             var noderef = icon.Get<int>(idx);
             // The delay equals the length of the "anim" state on the first child of this icon's
             // model node.
-            return Task.Delay(ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetChildren(((ReelsEngine.BaseGame.GameEnvironment)MachineEnvironment).IconModel.Icon(noderef, true, 0))[0].FindStateDuration("anim"));
+            return Task.Delay((int)ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetChildren(((ReelsEngine.BaseGame.GameEnvironment)MachineEnvironment).IconModel.Icon(noderef, true, 0))[0].FindStateDuration("anim"));
         }
     }
 }

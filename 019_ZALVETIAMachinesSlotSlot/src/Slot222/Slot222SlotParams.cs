@@ -13,7 +13,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot222
     /// </summary>
     internal class Slot222SlotParams : MultiEngineSlotParams
     {
-        public override SceneVersion SceneVersion => SceneVersion.Max;
+        public override SceneVersion SceneVersion => SceneVersion.V3;
         protected override Size ViewReelsSize => new Size(5, 3);
 
         public Slot222SlotParams() : base(-1, -1) 

@@ -1,6 +1,5 @@
 namespace ZALVETIA.Machines.Slot.Slot.Slot200.Monopoly
 {
-    using Evtero.Components.Extensions;
     using Evtero.Ext;
     using Evtero.Scene.V3;
     using ReelsEngine.V2ToV3Migration;

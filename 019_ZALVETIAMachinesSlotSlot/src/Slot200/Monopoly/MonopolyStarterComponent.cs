@@ -1,7 +1,6 @@
 using ZALVETIA.Machines.Slot.Components;
 using Evtero.Components;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.BaseGame.Reels;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common.API.Model.Machine;
 

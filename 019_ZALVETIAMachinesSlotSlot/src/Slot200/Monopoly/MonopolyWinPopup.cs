@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using ZALVETIA.Common.UI.UserInterface.Popups;
 using Evtero.Ext;
+using Evtero.Utils;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 

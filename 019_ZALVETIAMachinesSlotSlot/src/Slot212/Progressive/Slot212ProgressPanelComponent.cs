@@ -3,6 +3,7 @@ using ZALVETIA.Machines.Shared.Slot.Common;
 using ZALVETIA.Machines.Slot.Components.BoardGame;
 using ZALVETIA.Machines.Slot.Components.ProgressPanel;
 using ReelsEngine;
+using ReelsEngine.V2ToV3Migration;
 using static ReelsEngine.EventArgs.FreeSpins;
 using Evtero.Events;
 using Slots.Common;
