@@ -57,6 +57,8 @@ namespace Machines.Tests
             [102] = typeof(Slot102Builder),
             [104] = typeof(Slot104Builder),
             [106] = typeof(Slot106Builder),
+            [114] = typeof(Slot114Builder),
+            [131] = typeof(Slot131Builder),
             [124] = typeof(Slot124Builder),
             [135] = typeof(Slot135Builder),
             [165] = typeof(Slot165Builder),

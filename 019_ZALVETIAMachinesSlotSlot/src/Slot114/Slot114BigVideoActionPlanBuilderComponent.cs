@@ -1,13 +1,9 @@
 using System.Linq;
-using ZALVETIA.Common.Api;
-using ZALVETIA.Hardware.DeviceSystem;
 using ZALVETIA.Machines.Slot.Common.SuperStack;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Slot.Slot114;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using Evtero.Scene.V3.SceneObject;
 using ReelsEngine;
-using ReelsEngine.BaseGame.BonusGame.Stack;
 using ReelsEngine.BaseGame.Config;
 using ReelsEngine.BaseGame.ReelNetAPI;
 

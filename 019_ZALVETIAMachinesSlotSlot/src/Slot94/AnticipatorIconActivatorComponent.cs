@@ -6,6 +6,7 @@ using ReelsEngine.BaseGame;
 using ReelsEngine.V2ToV3Migration;
 using System.Linq;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
+using ZALVETIA.Machines.Slot.SlotCommon;
 using ReelsEngine.BaseGame.Config;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot94

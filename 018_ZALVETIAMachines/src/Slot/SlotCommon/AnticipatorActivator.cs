@@ -52,22 +52,26 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         }
     }
 
-    /// <summary>Several reel animations played together as one: a reel's frame and its video, say.</summary>
+    /// <summary>
+    /// Several reel animations played together as one: a reel's frame and its video, say; a machine's component may
+    /// add its own (an anticipating icon's animation) to those it wraps.
+    /// </summary>
     public class CompositeReelAnimationActivator : IReelAnimationActivator
     {
-        private readonly IReelAnimationActivator[] _activators;
-
         public CompositeReelAnimationActivator(params IReelAnimationActivator[] activators)
         {
-            _activators = activators;
+            WrapedActivators = new List<IReelAnimationActivator>(activators);
         }
+
+        /// <summary>The animations it plays together.</summary>
+        public List<IReelAnimationActivator> WrapedActivators { get; }
 
         public ReelEngine Engine
         {
-            get => _activators.Length > 0 ? _activators[0].Engine : null;
+            get => WrapedActivators.Count > 0 ? WrapedActivators[0].Engine : null;
             set
             {
-                foreach (var activator in _activators)
+                foreach (var activator in WrapedActivators)
                 {
                     activator.Engine = value;
                 }
@@ -76,7 +80,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 
         public void Deinitialize()
         {
-            foreach (var activator in _activators)
+            foreach (var activator in WrapedActivators)
             {
                 activator.Deinitialize();
             }
@@ -84,7 +88,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 
         public void Start(int reelNumber, int iconPosition, int iconIndex, int animationNumber)
         {
-            foreach (var activator in _activators)
+            foreach (var activator in WrapedActivators)
             {
                 activator.Start(reelNumber, iconPosition, iconIndex, animationNumber);
             }
@@ -92,7 +96,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 
         public void Stop(int reelNumber, int iconPosition, int iconIndex, int animationNumber)
         {
-            foreach (var activator in _activators)
+            foreach (var activator in WrapedActivators)
             {
                 activator.Stop(reelNumber, iconPosition, iconIndex, animationNumber);
             }
@@ -102,7 +106,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         public float AnimationDuration(int reelNumber, int iconPosition, int iconIndex, int animationNumber)
         {
             var duration = 0f;
-            foreach (var activator in _activators)
+            foreach (var activator in WrapedActivators)
             {
                 duration = System.Math.Max(duration, activator.AnimationDuration(reelNumber, iconPosition, iconIndex, animationNumber));
             }
