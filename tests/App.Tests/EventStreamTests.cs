@@ -1,7 +1,10 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Autofac;
 using EventStreaming;
+using Newtonsoft.Json.Linq;
 using Slots.Common.Analytics.EventStreaming;
 using Slots.Common.Analytics.EventStreaming.Events;
 using StandIns;
@@ -23,15 +26,39 @@ namespace App.Tests
                     await Task.Delay(100);
                 container.Resolve<IEventStream>().Write(EsEvents.VideoFail("intro.mp4", "no decoder"));
 
-                for (var i = 0; i < 100 && servers.EventStreaming.Events.IsEmpty; i++)
+                for (var i = 0; i < 100 && !Sent(servers, "video_fail").Any(); i++)
                     await Task.Delay(100);
-                var sent = Assert.Single(servers.EventStreaming.Events);
+                var sent = Assert.Single(Sent(servers, "video_fail"));
                 Assert.Equal("intro.mp4", (string)sent["url"]);
             }
             finally
             {
                 activity.Finish();
             }
+        }
+
+        [Fact]
+        public async Task AppsFlyers_install_tracking_started_by_the_app_reports_its_failed_conversion_data_as_an_affiliate_error()
+        {
+            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName);
+            var (activity, _) = await StartedApp.StartAsync(servers);
+            try
+            {
+                for (var i = 0; i < 150 && !Sent(servers, "application_error").Any(); i++)
+                    await Task.Delay(100);
+                var error = Assert.Single(Sent(servers, "application_error"));
+                Assert.Equal("Affiliate", (string)error["type"]);
+                Assert.Equal("Error on ConversionDataFail", (string)error["error"]);
+            }
+            finally
+            {
+                activity.Finish();
+            }
+        }
+
+        private static IEnumerable<JObject> Sent(StandInServers servers, string eventType)
+        {
+            return servers.EventStreaming.Events.Where(e => (string)e["event_type"] == eventType).ToList();
         }
     }
 }

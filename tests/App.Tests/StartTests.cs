@@ -18,6 +18,8 @@ using Evtero;
 using Evtero.Platform;
 using Evtero.Platform.Null;
 using Newtonsoft.Json.Linq;
+using RemoteResources;
+using Slots.Common.RemoteResource.Machines.Model;
 using SecureStorage;
 using Slots.Common.DeviceInfo;
 using SecureStorage.Android;
@@ -203,7 +205,10 @@ namespace App.Tests
         [Fact]
         public async Task TheAppStartsFromItsManifestSignsInAsAGuestAndShowsTheLobby()
         {
-            await using var servers = await StandInServers.StartAsync(0, NewFolder(), 51, 4, 52);
+            var resources = NewFolder();
+            Directory.CreateDirectory(Path.Combine(resources, "bundles", "machine52"));
+            File.WriteAllText(Path.Combine(resources, "bundles", "machine52", "icon.png"), "icon");
+            await using var servers = await StandInServers.StartAsync(0, resources, 51, 4, 52);
             var extras = new Android.OS.Bundle();
             extras.PutString("config_url", servers.ConfigUrl);
             var activity = ActivityThread.Main(extras);
@@ -220,6 +225,8 @@ namespace App.Tests
                 Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
                 Assert.Equal(new[] { 51, 4, 52 }, container.Resolve<IPluginsManager>().Games.Select(g => g.gameSubTypeId));
                 Assert.StartsWith("user-", (await container.Resolve<IUserServiceFacade>().GetUserInfoAsync(CancellationToken.None)).userId);
+                // The machines' remote files are read from the remote resources server's list.
+                Assert.Equal("machine52.zip", Assert.Single(container.Resolve<IRemoteResourceProvider<int, RemoteMachineResource>>().GetRemoteResources(1)).FileName);
                 // Then it shows the lobby's screen on the game, from its placeholder scene in base.apk's assets.
                 Assert.Contains(bootstrapper.Lobby, container.Resolve<Game>().Children);
                 // The lobby's controller puts the machines' icons in its all-slots row, which scrolls.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Android.App;
 using Android.Content;
-using AppsFlyerBinding.Android;
 using Slots.Common.AppsFlyer;
 using XLog;
 using Java.Lang;

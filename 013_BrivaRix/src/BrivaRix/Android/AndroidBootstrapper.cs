@@ -136,7 +136,7 @@ namespace BrivaRix.Android
             builder.RegisterType<FacebookParamsFiller>().As<IParamsFiller>();
             builder.RegisterType<AndroidLoginTracking>().As<IPlatformLoginTracking>().SingleInstance();
             builder.RegisterType<AndroidAudioVolumeTracker>().As<Slots.Common.Analytics.SoundVolume.IPlatformAudioVolumeTracker>().SingleInstance();
-            builder.RegisterType<AndroidErrorEventStream>().SingleInstance();
+            builder.RegisterType<AndroidErrorEventStream>().AsSelf().As<IFeaturesErrorsEventStream>().SingleInstance();
             builder.Register(c => new AndroidShareCommunicator(_activity)).As<IShareCommunicator>().SingleInstance();
             // Not a singleton: every resolve creates a new storage object, and the container never
             // disposes it.

@@ -8,6 +8,7 @@ using Evtero;
 using HttpServer.AutomationApi.Plugins;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using RemoteResources;
 using EventStreaming;
 using Slots.Common;
 using Slots.Common.Analytics.EventStreaming;
@@ -27,6 +28,7 @@ using Slots.Common.Config;
 using Slots.Common.Events;
 using Slots.Common.API.Model.LobbyService.Games;
 using Slots.Common.DeviceInfo;
+using Slots.Common.RemoteResource.Machines.Model;
 using ZALVETIA.Machines.Sound;
 using Slots.Common.Utils.Http;
 using XLog;
@@ -216,6 +218,8 @@ namespace ZALVETIA.Common.Bootstrapper
                     var json = await client.GetStringAsync(gameServerUrl.TrimEnd('/') + "/lobby/games");
                     container.Resolve<IPluginsManager>().SetGamesInfo(JsonConvert.DeserializeObject<GetGamesInfoResponse>(json));
                 }
+                // The machines' remote files are listed before their icons show how much of them is stored.
+                await container.Resolve<IRemoteResourceProvider<int, RemoteMachineResource>>().Initialize();
                 // A machine with no packaged icon shows its remote one, by its asset id.
                 container.Resolve<IGameIconFactory>().AddMachineIconsAssetsIds(container.Resolve<IPluginsManager>().Games);
                 // The lobby's screen, from its scene in the lobby's content, shown on the game; the

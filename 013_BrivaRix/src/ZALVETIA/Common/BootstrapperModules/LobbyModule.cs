@@ -42,9 +42,10 @@ namespace ZALVETIA.Common.BootstrapperModules
             builder.Register(c => new GameIconLoadingController(new LoadImageHelper(new WebImageLoader(c.Resolve<SlotsGame>())), (DynamicConfig)c.Resolve<IDynamicConfig>()))
                 .SingleInstance();
             builder.RegisterType<GameIconRemoteController>().SingleInstance();
+            builder.Register(c => new MachineResourceProvider(_createHttpClient, c.Resolve<IDynamicConfig>().GetValueSafe<string>("servers:remote_resources_url")))
+                .As<IRemoteResourceProvider<int, RemoteMachineResource>>().SingleInstance();
             builder.Register(c => new RemoteResourceBundleRepository<int, RemoteMachineResource>(
-                    new RemoteResourceProvider<int, RemoteMachineResource>(_createHttpClient,
-                        json => JsonConvert.DeserializeObject<Dictionary<int, List<RemoteMachineResource>>>(json) ?? new Dictionary<int, List<RemoteMachineResource>>()),
+                    c.Resolve<IRemoteResourceProvider<int, RemoteMachineResource>>(),
                     new FileRemoteResourceSettings<int, RemoteMachineResource>(Path.Combine(_remoteResourcesDir, "machines.json"))))
                 .SingleInstance();
             // The lobby's sounds (its buttons' click) from the package's assets.
@@ -52,6 +53,21 @@ namespace ZALVETIA.Common.BootstrapperModules
             builder.RegisterType<GameIconFactory>().As<IGameIconFactory>().SingleInstance();
             builder.RegisterType<PluginScreen>().SingleInstance();
             builder.RegisterType<LobbyController>().SingleInstance();
+        }
+
+        /// <summary>
+        /// The machines' remote files, bundle by machine, as the remote resources server lists them
+        /// (servers:remote_resources_url); read once the start initializes it.
+        /// </summary>
+        private sealed class MachineResourceProvider : RemoteResourceProvider<int, RemoteMachineResource>
+        {
+            public MachineResourceProvider(Func<HttpClient> createHttpClient, string url)
+                : base(createHttpClient, json => JsonConvert.DeserializeObject<Dictionary<int, List<RemoteMachineResource>>>(json) ?? new Dictionary<int, List<RemoteMachineResource>>())
+            {
+                RemoteResourcesUrl = url;
+            }
+
+            public override string RemoteResourcesUrl { get; }
         }
     }
 }

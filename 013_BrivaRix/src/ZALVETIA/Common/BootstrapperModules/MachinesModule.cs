@@ -82,6 +82,7 @@ namespace ZALVETIA.Common.BootstrapperModules
                     GameService = context.Resolve<IGameService>(),
                     RequestProviderFactory = new MachineRequestProviderFactory(),
                     ProviderFactory = providers,
+                    ServiceFacade = new MachineServiceFacade(context.Resolve<IGameService>(), context.Resolve<IRequestFacade>(), providers),
                     UiControlFactory = new SlotUiControlFactory(),
                 });
             }).As<ISlotGameFactory>().SingleInstance();

@@ -21,6 +21,7 @@ namespace Slots.Common.FeatureChecker
         OctopusTreasureFeaturedGame,
         LornetraFeaturedGame,
         SetInStoneFeatureType,
-        ANR_DEBUGGER_ADDITIONAL_DATA
+        ANR_DEBUGGER_ADDITIONAL_DATA,
+        DeeplinksTracking
     }
 }
