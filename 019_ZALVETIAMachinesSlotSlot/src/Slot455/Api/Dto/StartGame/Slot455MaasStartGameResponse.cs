@@ -8,7 +8,6 @@ using ZALVETIA.Machines.Slot.Slot.Slot332.Api.Dto;
 using ZALVETIA.Machines.Slot.Slot.Slot355.Api.Dto.FreeSpins;
 using ZALVETIA.Machines.Slot.Slot.Slot455.Api.Dto.ReSpin;
 using ZALVETIA.Machines.Slot.Slot.Slot336.Api.Dto.StartGame;
-using Slots.Common.API.Model.Machine.Features;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot455.Api.Dto.StartGame
 {
