@@ -2,7 +2,6 @@ using System.Linq;
 using ZALVETIA.Machines.Slot.Common.Infra;
 using ZALVETIA.Machines.Slot.Common.SuperStack;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
-using ZALVETIA.Machines.Slot.NoWinLineTooltips;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero.Scene.V2;
 using ReelsEngine;

@@ -1,6 +1,5 @@
 using ZALVETIA.Machines.Slot.Common.Infra;
 using ZALVETIA.Machines.Slot.Components.ProgressPanel;
-using ZALVETIA.Machines.Slot.Data;
 using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.Events.SkipEvents;
 using ZALVETIA.Machines.Slot.SlotCommon;
