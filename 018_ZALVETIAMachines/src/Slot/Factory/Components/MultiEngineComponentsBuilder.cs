@@ -25,5 +25,20 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         {
             _components.Add(new MultiEngineFreeSpinAnimationComponent());
         }
+
+        protected override void BuildRegularSpinAnimationComponent()
+        {
+            _components.Add(new MultiEngineRegularSpinAnimationComponent());
+        }
+
+        protected override void BuildScatterAnimationComponent()
+        {
+            _components.Add(new MultiEngineScatterAnimationComponent());
+        }
+
+        protected override void BuildBonusSpinAnimationComponent()
+        {
+            _components.Add(new MultiEngineBonusAnimationComponent());
+        }
     }
 }

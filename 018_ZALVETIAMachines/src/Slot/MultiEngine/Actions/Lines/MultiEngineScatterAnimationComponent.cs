@@ -1,0 +1,22 @@
+using System.Linq;
+using Evtero.Actions.Interval;
+using ReelsEngine.BaseGame.ReelNetAPI;
+using ZALVETIA.Machines.Slot.Actions.Lines;
+using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
+
+namespace ZALVETIA.Machines.Slot.MultiEngine.Actions.Lines
+{
+    /// <summary>A scatter spin of a multi-engine slot: each engine that plays shows its own scatter win, all at once.</summary>
+    public class MultiEngineScatterAnimationComponent : ScatterAnimationComponent
+    {
+        protected override AbstractIntervalAction BuildScatterLineAnimation(SpinResponse response)
+        {
+            if (_reelEngines == null)
+                return base.BuildScatterLineAnimation(response);
+            return _reelEngines.CreateAllEnginesParallelAction(i => new ScatterLineAction(_reelEngines[i], _responseHolder.SubViewReels[i],
+                _responseHolder.SubWinLines[i], _slotParams.MultiLineModels[i], _linesRenderObjects[i], _gameConfigs[i].FreeSpinConfig,
+                "repeated", GetRegularSoundModel().GetWinSound(), GetRegularSoundModel().GetStartSpinSound(),
+                _slotParams.Params[i].ScatterIcons.Select(icon => icon.IconIndex).ToList()));
+        }
+    }
+}
