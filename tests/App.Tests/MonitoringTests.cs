@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Concurrent;
+using System.IO;
+using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using Android.OS;
 using EventStreaming;
 using Newtonsoft.Json.Linq;
@@ -8,9 +11,12 @@ using Slots.Common;
 using Slots.Common.Config;
 using Slots.Common.FeatureChecker;
 using Slots.Common.Analytics.EventStreaming;
+using Slots.Common.Sentry;
+using StandIns;
 using ZALVETIA.Android.Common;
 using ZALVETIA.Android.Common.ANRs;
 using ZALVETIA.Common.Analytics.ANRs.Settings;
+using ZALVETIA.Common.Bootstrapper;
 
 namespace App.Tests
 {
@@ -69,6 +75,31 @@ namespace App.Tests
             Assert.Equal("monitoring_anr", (string)json["event_type"]);
             Assert.Equal("OnResume", (string)json["activity_state"]);
             Assert.True((double)json["not_responding_ms"] >= 200);
+        }
+
+        [Fact]
+        public async Task TheEditionsCrashReportsGoToSentryAtTheAddressTheLaunchGives()
+        {
+            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName);
+            await using var sentry = await SentryServer.StartAsync(0);
+            var (activity, _) = await StartedApp.StartAsync(servers, sentry.Dsn);
+            try
+            {
+                // The crash reports that the early bootstrapper set up before the game's start.
+                var early = typeof(BrivaRix.Android.MainActivity).GetField("_earlyBootstrapper", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                var handler = (ISentryHandler)typeof(EarlyBootstrapper).GetProperty("SentryHandler", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(early);
+                handler.CaptureException(new InvalidOperationException("a crash"));
+
+                for (var i = 0; i < 100 && sentry.Events.Count == 0; i++)
+                    await Task.Delay(100);
+                var report = Assert.Single(sentry.Events);
+                Assert.Equal("a crash", (string)report.SelectToken("exception.values[0].value"));
+                Assert.Equal("managed", (string)report.SelectToken("tags.crash"));
+            }
+            finally
+            {
+                activity.Finish();
+            }
         }
     }
 }

@@ -7,11 +7,12 @@ namespace App.Tests
 {
     internal static class StartedApp
     {
-        /// <summary>The app started from its manifest against the stand-in servers, once its container is built.</summary>
-        public static async Task<(Activity Activity, IContainer Container)> StartAsync(StandInServers servers)
+        /// <summary>The app started from its manifest against the stand-in servers (and Sentry's, where a DSN is given), once its container is built.</summary>
+        public static async Task<(Activity Activity, IContainer Container)> StartAsync(StandInServers servers, string sentryDsn = null)
         {
             var extras = new Android.OS.Bundle();
             extras.PutString("config_url", servers.ConfigUrl);
+            extras.PutString("sentry_dsn", sentryDsn);
             var activity = ActivityThread.Main(extras);
             IContainer container = null;
             for (var i = 0; i < 300 && (container = StartTests.ContainerOf(activity)) == null; i++)
