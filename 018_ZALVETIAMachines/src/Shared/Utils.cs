@@ -27,6 +27,27 @@ namespace ZALVETIA.Machines.Shared
     /// <summary>The machines' small helpers: loading a scene of either version, finding, showing and sounding its parts.</summary>
     public static class Utils
     {
+        /// <summary>Where the scene object stands now, to put it back later with RestoreState.</summary>
+        public static GeometricState BackupState(SceneObject sceneObject)
+        {
+            var transform = sceneObject.TransformModel;
+            return new GeometricState
+            {
+                Position = transform.Position, Origin = transform.Origin, Scale = transform.Scale, Angle = transform.Angle, Skew = transform.Skew
+            };
+        }
+
+        /// <summary>Puts the scene object back where BackupState found it.</summary>
+        public static void RestoreState(SceneObject sceneObject, GeometricState state)
+        {
+            var transform = sceneObject.TransformModel;
+            transform.Position = state.Position;
+            transform.Origin = state.Origin;
+            transform.Scale = state.Scale;
+            transform.Angle = state.Angle;
+            transform.Skew = state.Skew;
+        }
+
         /// <summary>Loads a scene file as a V3 node tree or a V2 scene object, as the slot's scene version says.</summary>
         public static GameComponent Load(IResourceFactory resourceFactory, string path, SceneVersion sceneVersion)
         {
