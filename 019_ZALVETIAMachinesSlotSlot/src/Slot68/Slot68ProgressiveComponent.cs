@@ -1,14 +1,15 @@
 using static ZALVETIA.Machines.Slot.Events.SlotEvents;
+using ZALVETIA.Machines.Slot.Events.ReelsEvents;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
-using Evtero.Core;
-using Evtero.Event;
+using Evtero.Components;
+using Evtero.Ext;
+using MoveToObject = Evtero.Actions.Interval.MoveToObject;
 using Evtero.Fsm;
 using Evtero.Scene.V2;
 using ReelsEngine.BaseGame;
-using ReelsEngine.BaseGame.Contracts;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using static ReelsEngine.EventArgs.FreeSpins;
 using ReelsEngine.V2ToV3Migration;

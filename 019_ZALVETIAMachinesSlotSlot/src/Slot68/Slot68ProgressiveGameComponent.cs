@@ -8,7 +8,6 @@ using Evtero.Events;
 using Evtero.Scene.V2;
 using ReelsEngine;
 using ReelsEngine.V2ToV3Migration;
-using Socket.Data.Model;
 using Slots.Common;
 using Slots.Common.Machines;
 using Evtero.Ext;
@@ -80,7 +79,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot68
             var taskCompletionSource = new TaskCompletionSource<bool>();
 
             _eventAggregator.SendMessageAsync(new SlotEvents.PopupIsOpened());
-            _eventAggregator.SendMessageAsync(new SlotEvents.ShowNormalEvent(_progressiveGame.Scene, taskCompletionSource, true), null);
+            _eventAggregator.SendMessageAsync(new SlotEvents.ShowNormalEvent(_progressiveGame.Scene, taskCompletionSource, true));
 
             // Subscribed before Start, so the ShowNormalEvent handler's task completes even if the
             // game ends during Start.

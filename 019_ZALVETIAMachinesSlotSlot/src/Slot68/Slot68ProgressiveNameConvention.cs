@@ -1,11 +1,7 @@
 using Evtero.Utils;
 using System.Xml.Serialization;
-using Socket.Data.Model;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ReelsEngine.Utils;
-using ReelsEngine.MathCore.Descriptions.Utils;
 using XLog;
-using ReelsEngine.MathCore.VisualRepresentation;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot68
 {

@@ -1,13 +1,11 @@
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using Evtero.Builders.Animation;
 using Evtero.Components;
 using Evtero.Events;
 using Evtero.Fsm;
 using Evtero.Scene.V2;
 using ReelsEngine;
 using ReelsEngine.V2ToV3Migration;
-using ReelsEngine.Logging;
 using Evtero.Ext;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot68

@@ -1,15 +1,10 @@
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
-using ZALVETIA.Machines.Slot.ErrorHandling;
 using ZALVETIA.Machines.Slot.Footer;
-using ZALVETIA.Machines.Slot.Report;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ZALVETIA.Machines.Slot.States.Progressives;
-using ZALVETIA.Machines.Slot.Threads;
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Components;
-using Evtero.Content.Resource;
 using Evtero.Utils;
 
 using static ZALVETIA.Machines.Slot.SlotCommon.ScatterPayProcessorBase;

@@ -3,7 +3,6 @@ using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.Scene;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero;
-using Evtero.AssetManagement;
 using Evtero.Scene.V1;
 using Evtero.Scene.V2;
 using ReelsEngine;

@@ -3,17 +3,11 @@ using System.Linq;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.Config;
-using ReelsEngine.MathCore.Providers;
 using Evtero;
 using Evtero.Actions.Interval;
-using Evtero.AssetManagement;
 using Evtero.Content;
 using Evtero.Fsm;
 using Evtero.Xml;
-using ReelsEngine.MathCore.Descriptions;
-using ReelsEngine.MathCore.Lines;
-using ReelsEngine.MathCore.Math;
-using ReelsEngine.MathCore.VisualRepresentation;
 using Evtero.Scene.V1;
 using Evtero.Scene.V2;
 using Evtero.Actions;
@@ -21,21 +15,13 @@ using Evtero.Events;
 using ZALVETIA.Machines.Slot.Components;
 using ReelsEngine;
 using ReelsEngine.V2ToV3Migration;
-using static ZALVETIA.Machines.Slot.SlotSchemas.Exceptions;
 using XLog;
-using ReelsEngine.Exceptions;
-using ReelsEngine.Geometry;
 using ZALVETIA.Machines.Slot.ReelEngineExtentions;
 using Evtero.Components;
-using ReelsEngine.Animation;
 using System;
-using MinigameEngine.Infrastructure.Executor.CustomAction;
+using Slots.Common.Utils.AnimatePropertyActions;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
-using ReelsEngine.MathCore.Descriptions.Utils;
-using ReelsEngine.Utils;
 using Slots.Common.Machines;
-using XMLExtensions;
-using XmlRealisation;
 
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot68
@@ -216,7 +202,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot68
                 // Inner index times symbol width and outer index times symbol height. For example,
                 // Position (1, 3) with 200x160 symbols adds (600, 160) to the start point.
                 var pos = startPos + new Evtero.Vector2D(_reelConfig.SymbolSize.X * _wildIcons[i].Position.Item2, _reelConfig.SymbolSize.Y * _wildIcons[i].Position.Item1);
-                var action = new MoveToPosition(_flyingScene, pos);
+                var action = new MoveToPositionAction(_flyingScene, pos, 0);
                 action.DurationInMilliseconds = FLY_DURATION;
 
                 // Linear interpolation: normTime 0.5 lands halfway between a and b.

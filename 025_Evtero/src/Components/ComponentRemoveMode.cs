@@ -54,6 +54,8 @@ namespace Evtero.Components
 		Layered = Remove,
 		DisposeRecursively = Dispose,
 		FROM_PARENT_AND_DISPOSE = Dispose,
-		DestroyLater = Dispose
+		DestroyLater = Dispose,
+		// The name machine 68 uses: a finished animation, whose holder lets it go, taken out and disposed.
+		Deffered = Dispose
 	}
 }
