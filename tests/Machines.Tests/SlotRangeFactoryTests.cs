@@ -68,6 +68,7 @@ namespace Machines.Tests
             [223] = typeof(Slot223Builder),
             [235] = typeof(Slot235Builder),
             [236] = typeof(Slot236Builder),
+            [237] = typeof(Slot237Builder),
             [240] = typeof(Slot240Builder),
             [243] = typeof(Slot243Builder),
         };

@@ -4,7 +4,7 @@ using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.MultiEngine.ActivityDetectors;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ReelsEngine;
-using IResourceNameConvention = ZALVETIA.Machines.Slot.SlotCommon.IResourceNameConvention;
+using IResourceNameConvention = ZALVETIA.Machines.Slot.IResourceNameConvention;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot213
 {

@@ -1,14 +1,13 @@
 using ZALVETIA.Machines.Slot.Slot.Slot240;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot142;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot237;
-using ZALVETIA.Machines.Slot.SlotCommon.Slot237.Slot237Events;
+using static ZALVETIA.Machines.Slot.SlotCommon.Slot237.Slot237Events;
 using Evtero;
 using Evtero.Events;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.GameStateMachine.States;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.Extensions;
 using Slots.Common;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot237

@@ -1,0 +1,15 @@
+namespace ZALVETIA.Machines.Slot.SlotCommon.Slot237
+{
+    /// <summary>Machine 237's own events.</summary>
+    public static class Slot237Events
+    {
+        /// <summary>
+        /// Its bonus ended: the win type of what it won, which its big and mega win components check as the slot
+        /// leaves its bonus.
+        /// </summary>
+        public class BonusEnded
+        {
+            public string WinType { get; set; }
+        }
+    }
+}
