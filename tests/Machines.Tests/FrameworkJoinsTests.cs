@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Linq;
 using Autofac;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
@@ -13,7 +14,10 @@ using ZALVETIA.Machines.Shared.OutOfcoins;
 using ZALVETIA.Machines.Shared.Popups.StartSlot;
 using ZALVETIA.Machines.Shared.Slot.ScatterGameSelector.Popup;
 using ZALVETIA.Machines.Shared.Slot.Factory.Components;
+using ZALVETIA.Machines.Slot.Factory;
 using ZALVETIA.Machines.Slot.Factory.Components;
+using ZALVETIA.Machines.Slot.MultiEngine;
+using ZALVETIA.Machines.Slot.SlotCommon;
 
 namespace Machines.Tests
 {
@@ -141,6 +145,58 @@ namespace Machines.Tests
             choice.SetResult(true);
             host.RunUntil(() => steps.Count > 1, "the next step runs once the first has ended");
             Assert.Equal(new[] { "choice", "popup" }, steps);
+        }
+    
+        /// <summary>A slot of two reel engines side by side over the answer's five reels: three and two.</summary>
+        private sealed class TwoEnginesParams : MultiEngineSlotParams
+        {
+            public TwoEnginesParams() : base(-1, -1)
+            {
+                ResourceConvention = new MultiEngineResourceNameConvention();
+            }
+
+            protected override Evtero.Size ViewReelsSize => new Evtero.Size(5, 3);
+
+            protected override void DefineSlotParams()
+            {
+                Params.Add(new DefaultGraphicsSlotParams { SlotColumns = 3, SlotRows = 3, ResourceConvention = ResourceConvention, SceneVersion = SceneVersion });
+                Params.Add(new DefaultGraphicsSlotParams { SlotColumns = 2, SlotRows = 3, ResourceConvention = ResourceConvention, SceneVersion = SceneVersion });
+            }
+
+            protected override void DefineMapReels()
+            {
+                ReelMappings.Add(new MultiEngineReelMapping(new Evtero.Rectangle(0, 0, 3, 3), ViewReelsSize));
+                ReelMappings.Add(new MultiEngineReelMapping(new Evtero.Rectangle(3, 0, 2, 3), ViewReelsSize));
+            }
+        }
+
+        /// <summary>A multi-engine machine on the multi-engine builder, as the machines of several engines build theirs.</summary>
+        public class Slot9003Builder : MultiEngineComponentsBuilder
+        {
+            /// <summary>The builder the factory made last (the test looks at the engines its components made).</summary>
+            internal static Slot9003Builder Last;
+
+            public Slot9003Builder() => Last = this;
+
+            public override IGraphicsSlotParams GetSlotParameters() => PostConstructionFactory.Create(() => new TwoEnginesParams());
+        }
+
+        [Fact]
+        public async Task A_multi_engine_machine_starts_with_an_engine_laid_over_each_part_of_its_view()
+        {
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, 9003);
+            await SlotFactoryTests.StartAsync(host, server, 9003, typeof(Slot9003Builder), new EventAggregator(),
+                new Dictionary<string, string>
+                {
+                    ["slot/scene.object"] = "node icons_holder_0 300x300\nnode anim_icons_holder_0 300x300\nnode icons_holder_1 200x300\nnode anim_icons_holder_1 200x300",
+                    ["slot/frame_lines_0.polyline"] = "{\"lines\":[]}",
+                    ["slot/frame_lines_1.polyline"] = "{\"lines\":[]}",
+                });
+            var engines = Slot9003Builder.Last.GetComponents().OfType<ZALVETIA.Machines.Shared.Slot.MultiEngine.MultiEngineReelEngineComponent>().Single().ReelEngines;
+
+            Assert.Equal(new[] { 3, 2 }, engines.Select(engine => engine.ReelConfig.ReelCount));
+            Assert.All(engines, engine => Assert.NotNull(engine.GetStopedEntity(engine.ReelConfig.ReelCount - 1, 2)));
         }
     }
 }

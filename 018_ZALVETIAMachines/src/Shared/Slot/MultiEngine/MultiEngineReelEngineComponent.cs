@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -99,6 +100,13 @@ namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
         /// <summary>An engine made and initialized from its parts (the machines' core engine, as the MAAS machines make theirs).</summary>
         protected virtual ZALVETIA.Machines.Core.ReelEngine CreateReelEngine(int index, MultiEngineMachineEnvironment environment)
         {
+            // As the slot's enumerator: the engine lays its cells out over its reels' strips of the start response.
+            var strips = MachineEnvironment.ResponseWrapper?.REStartGameResponse?.SpinedReels;
+            if (strips != null)
+            {
+                var bounds = environment.MultiSlotParams.ReelMappings[index].Bounds;
+                environment.MultiIconEnumerators[index].SetSpinedReels(strips.Skip(bounds.X).Take(bounds.Width).ToList());
+            }
             return new ZALVETIA.Machines.Core.ReelEngine(Game, _iconRenderObjects[index], _animIconRenderObjects[index],
                 environment.MultiIconModels?[index] ?? environment.IconModel, environment.MultiReelsConfigs[index],
                 environment.MultiIconEnumerators[index], FixFirstLineShift).Initialize();

@@ -6,11 +6,17 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
     /// The builder of a slot with several reel engines (its parameters a multi-engine slot's): the game state
-    /// machine's components with an icon model an engine, the engines (the first the slot's unless the machine
+    /// machine's components (its answers split over the engines) with an icon model an engine, the engines (the first the slot's unless the machine
     /// picks another) and the free spins that go on into other features; the machine adds or replaces the rest.
     /// </summary>
     public class MultiEngineComponentsBuilder : DynamicGameStateMachineBuilder
     {
+        /// <summary>The game state machine whose answers are split over the engines before it takes them.</summary>
+        protected override void BuildGameLogicComponent()
+        {
+            _components.Add(new MultiEngineGameStateMachineComponent());
+        }
+
         public override void BuildIconModelComponent()
         {
             _components.Add(new MultiEngineIconModelComponent());
