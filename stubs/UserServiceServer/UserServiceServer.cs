@@ -31,7 +31,7 @@ namespace StandIns
         private readonly ConcurrentDictionary<string, (int Version, JArray Parameters)> _requiredConsents = new ConcurrentDictionary<string, (int, JArray)>();
         private int _userCount;
 
-        /// <summary>The logins tracked, as "platform:device guid".</summary>
+        /// <summary>The logins tracked, as "platform:device guid:AppsFlyer id".</summary>
         public readonly ConcurrentQueue<string> TrackedLogins = new ConcurrentQueue<string>();
 
         private readonly Func<string, string> _elleZoAccount;
@@ -263,7 +263,7 @@ namespace StandIns
                 return;
             }
 
-            TrackedLogins.Enqueue(context.GetRouteValue("platform") + ":" + body["guid"]);
+            TrackedLogins.Enqueue(context.GetRouteValue("platform") + ":" + body["guid"] + ":" + body["appsflyerId"]);
             context.Response.StatusCode = 200;
         }
 

@@ -225,6 +225,9 @@ namespace App.Tests
                 Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
                 Assert.Equal(new[] { 51, 4, 52 }, container.Resolve<IPluginsManager>().Games.Select(g => g.gameSubTypeId));
                 Assert.StartsWith("user-", (await container.Resolve<IUserServiceFacade>().GetUserInfoAsync(CancellationToken.None)).userId);
+                // The sign-in's login tracking carries the install's AppsFlyer id.
+                var appsFlyerId = Com.Appsflyer.AppsFlyerLib.Instance.GetAppsFlyerUID(activity);
+                Assert.Contains(servers.UserService.TrackedLogins, login => login.EndsWith(":" + appsFlyerId));
                 // The machines' remote files are read from the remote resources server's list.
                 Assert.Equal("machine52.zip", Assert.Single(container.Resolve<IRemoteResourceProvider<int, RemoteMachineResource>>().GetRemoteResources(1)).FileName);
                 // Then it shows the lobby's screen on the game, from its placeholder scene in base.apk's assets.

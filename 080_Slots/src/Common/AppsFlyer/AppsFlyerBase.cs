@@ -43,6 +43,13 @@ namespace Slots.Common.AppsFlyer
 
         protected abstract string GetSdkVersion();
 
+        /// <summary>The install's AppsFlyer id, once the SDK is initialized.</summary>
+        public async Task<string> GetAppsFlyerIdAsync()
+        {
+            await Initialize();
+            return _appsFlyerId;
+        }
+
         protected void SetAppsflyerId()
         {
             _appsFlyerId = GetAppsflyerId();

@@ -7,6 +7,7 @@ using Autofac;
 using ClientLibraries.Common.Logger;
 using ClientLibraries.Common.PersistentStorage;
 using ClientLibraries.Common.TimeZoneFormatter;
+using Slots.Common.AppsFlyer;
 using Slots.Common.Config;
 using Slots.Common.DeviceInfo;
 using Telrania.Http;
@@ -62,7 +63,9 @@ namespace ZALVETIA.Common.BootstrapperModules
             builder.Register(c =>
                 {
                     var deviceInfo = c.Resolve<ILantavexDeviceInfo>();
-                    return new ClientInfo(() => Task.FromResult<string>(null))
+                    // The install's AppsFlyer id, once the edition's AppsFlyer has read it (none without one).
+                    var appsFlyer = c.ResolveOptional<AppsFlyerBase>();
+                    return new ClientInfo(async () => appsFlyer == null ? null : await appsFlyer.GetAppsFlyerIdAsync())
                     {
                         ClientVersion = deviceInfo.ApplicationVersion,
                         ClientLanguage = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName,
