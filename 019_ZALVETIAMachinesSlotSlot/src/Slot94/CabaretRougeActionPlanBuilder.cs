@@ -10,6 +10,7 @@ using Slots.Common;
 using System;
 using System.Collections.Generic;
 using ZALVETIA.Machines.Slot.Events.FooterEvents;
+using ZALVETIA.Machines.Slot.SlotCommon;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot94
 {

@@ -12,6 +12,7 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Components;
 using Evtero.Entities;
+using Index = Evtero.Entities.Index;
 using Evtero.Events;
 using Evtero.Ext;
 using Evtero.Fsm;

@@ -1,5 +1,3 @@
-using ZALVETIA.Machines.Question;
-using ZALVETIA.Machines.Question.GoesExcite;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot94
 {

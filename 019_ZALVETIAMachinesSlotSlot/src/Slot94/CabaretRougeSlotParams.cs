@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
-using ContentSystem.Reels;
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ContentSystem.Scenes;

@@ -6,7 +6,6 @@ using Evtero.Ext;
 using Evtero.Scene.V3;
 using ReelsEngine;
 using ReelsEngine.V2ToV3Migration;
-using Script;
 using Slots.Common;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot94

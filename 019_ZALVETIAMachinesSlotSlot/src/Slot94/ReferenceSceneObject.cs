@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using Evtero.Components;
-using Evtero.Components.Models;
-using Evtero.Scene.Common.Models;
 using Evtero.Scene.V2;
 using Evtero.Graphics;
-using Evtero.Scene.V2.Controls;
 using ZALVETIA.Machines.Shared;
 using Evtero;
 using Slots.Common;

@@ -1,7 +1,6 @@
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using Slots.Common.API.Model.Machine;
-using Slots.Common.API.Model.ServerAPI.Response.Common.SpinGameResponse;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot94
 {

@@ -46,6 +46,8 @@ namespace Evtero.Components
 		ClearIdx = Remove,
 		// The name the mini games' plug-ins use: a scene taken out of its parent, disposed (or not) by the caller.
 		Detach = Remove,
+		// Machine 94's free spins' dancer taken out of its scene to be put in a higher holder: taken out as it is.
+		WithoutState = Remove,
 		// The older mini games' names: a scene taken out whose caller disposes it (SelfOnly, Pop,
 		// Layered); taken out and disposed with its subtree (DisposeRecursively, FROM_PARENT_AND_DISPOSE,
 		// DestroyLater: a picked item's container gone for good).
