@@ -1,23 +1,29 @@
+using Evtero.Ext;
+
 namespace ZALVETIA.Machines
 {
     /// <summary>
-    /// Provide type of extra machine win
+    /// Provide type of extra machine win (with the text the server's answers and the spin response write
+    /// for it)
     /// </summary>
     public enum ExtraWinType
     {
         /// <summary>
         /// No extra win
         /// </summary>
+        [Value("NONE")]
         None,
 
         /// <summary>
         /// Big win type 
         /// </summary>
+        [Value("BIGWIN")]
         BigWin,
 
         /// <summary>
         /// Mega win type 
         /// </summary>
+        [Value("MEGA_WIN")]
         MegaWin,
 
         /// <summary>

@@ -14,12 +14,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Configs
         /// </summary>
         public AnticipationCalculatorConfig AnticipationCalculatorConfig { get; private set; } = new AnticipationCalculatorConfig
         {
-            IconCountLimit = new ZALVETIA.Machines.Range(0, 0)
+            IconCountLimit = new Range(0, 0)
             {
                 Min = 5,
                 Max = 15
             },
-            ReelIndexLimit = new ZALVETIA.Machines.Range(0, 0)
+            ReelIndexLimit = new Range(0, 0)
             {
                 Min = 0,
                 Max = 4

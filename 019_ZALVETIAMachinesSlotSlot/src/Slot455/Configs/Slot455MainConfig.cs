@@ -1,5 +1,5 @@
-using ZALVETIA.Machines.Shared.Slot.Config;
-using ZALVETIA.Machines.Shared.Slot.Config.NRE;
+using ZALVETIA.Machines.Slot.Config;
+using ZALVETIA.Machines.VideoSlot.NRE.Config.Config;
 using ZALVETIA.Machines.Slot.Slot.Slot455.Features.Respins.StickyIcons;
 using Newtonsoft.Json.Linq;
 

@@ -67,7 +67,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Providers
       providerFactory.Register<Slot455MaasStartGameModel, Slots.Common.API.Model.Machine.StartGameResponse>(_startGameResponseProvider);
       // This third step converts the common StartGameResponse into the ReelNetAPI one, so the
       // start-game chain only completes if this registration is present.
-      providerFactory.Register<Slots.Common.API.Model.Machine.StartGameResponse, Core.ReelNetAPI.StartGameResponse>(_regularStartGameProvider);
+      providerFactory.Register<Slots.Common.API.Model.Machine.StartGameResponse, ReelsEngine.BaseGame.ReelNetAPI.StartGameResponse>(_regularStartGameProvider);
 
       providerFactory.Register<Slot455MaasSpinResponse, Slot455MaasSpinModel>(_spinRouteProvider);
       providerFactory.Register<Slot455MaasSpinModel, SpinResponse>(_spinResponseProvider);

@@ -101,6 +101,10 @@ namespace ReelsEngine.BaseGame.ReelNetAPI
 
         public int ReSpinCount;
 
+        public int TotalReSpins;
+
+        public int ReSpinModeId;
+
         public double FreeSpinsMultiplier;
 
         public long RandomEventMultiplier;

@@ -1,11 +1,11 @@
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Shared.Maas.Providers;
-using ZALVETIA.Machines.Shared.Slot.ViewReels;
 using ZALVETIA.Machines.Slot.Slot.Slot455.Api.Dto.FreeSpins;
 using ZALVETIA.Machines.Slot.Slot.Slot455.Model;
 using Evtero.Ext;
 using System.Collections.Generic;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 #nullable disable
 namespace ZALVETIA.Machines.Slot.Slot.Slot455.Providers.FreeSpins;

@@ -1,13 +1,13 @@
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Shared.Maas.Providers;
-using ZALVETIA.Machines.Shared.Slot.ViewReels;
 using ZALVETIA.Machines.Slot.Slot.Slot355.Providers.Sticky;
 using ZALVETIA.Machines.Slot.Slot.Slot455.Api.Dto.ReSpin;
 using ZALVETIA.Machines.Slot.Slot.Slot455.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot455.Providers.FreeSpins;
 using Evtero.Ext;
 using System.Collections.Generic;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 #nullable disable
 namespace ZALVETIA.Machines.Slot.Slot.Slot455.Providers.Respins;

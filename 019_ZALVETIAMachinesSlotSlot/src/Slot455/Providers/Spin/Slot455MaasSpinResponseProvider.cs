@@ -5,6 +5,10 @@ using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Provider;
 using ZALVETIA.Machines.Slot.Slot.Slot455.Api.Dto.ReSpin;
 using ZALVETIA.Machines.Slot.Slot.Slot455.Model;
+using Evtero.Ext;
+using Bet = ReelsEngine.BaseGame.ReelNetAPI.Bet;
+using FeatureMessage = ReelsEngine.BaseGame.ReelNetAPI.FeatureMessage;
+using FreeSpin = ReelsEngine.BaseGame.ReelNetAPI.FreeSpin;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot455.Providers.Spin
 {
@@ -35,13 +39,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Providers.Spin
         ExtraWin = false,
       };
       target.ViewReels = source.ViewReels;
-      target.WinType = source.WinType;
+      target.WinType = source.WinType.String();
       target.WinLines = source.WinLines;
       target.WinAmount = source.WinAmount;
       target.CollapsingWinAmount = source.CollapsingWinAmount;
       target.Bet = new Bet()
       {
-        Value = source.Bet
+        Value = (int)source.Bet
       };
       target.CurrentFreeSpins = source.CurrentFreeSpinCount;
       target.TotalFreeSpins = source.TotalFreeSpinCount;

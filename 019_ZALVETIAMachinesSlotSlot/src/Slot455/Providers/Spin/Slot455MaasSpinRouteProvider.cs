@@ -66,7 +66,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Providers.Spin
       // WinInfo, WinType and UserBalance are dereferenced without null checks, so a reply missing
       // any of them throws.
       target.WinAmount = source.WinInfo.WinAmount;
-      target.WinType = source.WinType.WinType.ParseValuedEnum(ExtraWinType.NONE, true);
+      target.WinType = source.WinType.WinType.ParseValuedEnum(ExtraWinType.None, true);
       target.BalanceInCoins = source.UserBalance.BalanceInCoins;
       target.Bet = source.Bet;
       target.CurrentFreeSpinCount = source.FreeSpins?.CurrentFreeSpinAmount ?? 0;

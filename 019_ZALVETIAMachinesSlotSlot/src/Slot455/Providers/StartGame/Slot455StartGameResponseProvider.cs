@@ -7,7 +7,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot455.Model;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.API.Model.Machine.Jackpot;
-using Slots.Common.API.Model.SmartBet;
+using FeatureMessage = ReelsEngine.BaseGame.ReelNetAPI.FeatureMessage;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot455.Providers.StartGame
 {
@@ -38,7 +38,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Providers.StartGame
       // Bet ids follow list order starting at 0, so for bets [100, 200, 500] the ids are 0, 1, 2.
       int betId = 0;
       target.gameFeatures =
-        source.Bets.Select(b => new GameFeature { value = b, id = betId++, type = GameFeatureType.BET.ToString() })
+        source.Bets.Select(b => new GameFeature { value = b, id = betId++, type = GameFeatureType.Bet.ToString() })
           .ToList();
       target.linesCount = 1;
       target.bonusGameCompleted = true;
@@ -72,8 +72,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Providers.StartGame
       {
         result.features.Add(new FeatureMessage
         {
-          triggerType = "DYNAMIC_MAX_BETS",
-          values = new List<object>() { new DynamicMaxBetInfo(true, source.DynamicMaxBet.OriginalMaxBet) }
+          TriggerType = "DYNAMIC_MAX_BETS",
+          Values = new List<object>() { new DynamicMaxBetInfo(true, source.DynamicMaxBet.OriginalMaxBet) }
         });
       }
 
@@ -81,13 +81,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Providers.StartGame
       // null; how null is handled is up to JackpotFeatureProvider.
       result.features.Add(new FeatureMessage
       {
-        triggerType = "JACKPOTS",
-        values = _jackpotFeatureProvider.ConvertJackpotToFeature(source.Jackpots)
+        TriggerType = "JACKPOTS",
+        Values = _jackpotFeatureProvider.ConvertJackpotToFeature(source.Jackpots)
       });
       result.features.Add(new FeatureMessage
       {
-        triggerType = "PERSONAL_JACKPOTS_PRIZE_POOLS",
-        values = _jackpotFeatureProvider.ConvertPersonalJackpotPrizePoolsToFeature(source.PrizePools)
+        TriggerType = "PERSONAL_JACKPOTS_PRIZE_POOLS",
+        Values = _jackpotFeatureProvider.ConvertPersonalJackpotPrizePoolsToFeature(source.PrizePools)
       });
     }
 
@@ -115,8 +115,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Providers.StartGame
     {
       spin.features.Add(new FeatureMessage()
       {
-        triggerType = "JACKPOTS",
-        values = new List<object>() { jackpot }
+        TriggerType = "JACKPOTS",
+        Values = new List<object>() { jackpot }
       });
     }
   }

@@ -7,6 +7,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot336.Api.Dto.StartGame
     {
         public int JackpotId { get; set; }
 
-        public double Multiplier { get; set; }
+        public long Multiplier { get; set; }
     }
 }

@@ -1,0 +1,20 @@
+using Evtero;
+
+namespace ZALVETIA.Machines.Shared.Slot.Helpers
+{
+    /// <summary>
+    /// Positions on the field as the MAAS answers write them: "row,reel", as their combinations'
+    /// positions are.
+    /// </summary>
+    public static class SlotHelpers
+    {
+        /// <summary>
+        /// The position as a point: X the reel, Y the row.
+        /// </summary>
+        public static Point ConvertToPoint(this string position)
+        {
+            var parts = position.Split(',');
+            return new Point(int.Parse(parts[1]), int.Parse(parts[0]));
+        }
+    }
+}
