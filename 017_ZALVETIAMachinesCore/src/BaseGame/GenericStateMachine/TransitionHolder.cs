@@ -71,6 +71,32 @@ namespace ZALVETIA.Machines.Core.BaseGame.GenericStateMachine
         FrenzyCollect,
         BuyBonus,
         MiniGame,
-        Custom
+        Custom,
+
+        // The kinds the machines' own behaviours name (each a behaviour of its own, or one that another requires).
+        Slot,
+        Sound,
+        Game,
+        Base,
+        SlotBase,
+        CommonSlotBehavior,
+        Respin,
+        ReSpinDecorator,
+        FreeSpin,
+        FreeSpins,
+        Bonus,
+        BonusGame2,
+        Winlines,
+        LineGame,
+        Turbo,
+        ToBeContinued,
+        MajorGamble,
+        GeneralFsm,
+        JackpotFsm,
+        HoldNWinFsm,
+        Slot409,
+        Slot424,
+        Slot451,
+        Slot455SlotBehavior
     }
 }

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using ZALVETIA.Machines.Core.Nudging;
+using ReelsEngine.Nudging;
 using ZALVETIA.Machines.Slot.Slot.Slot221;
 using ReelsEngine;
 using ReelsEngine.ReelsSceneObjects;

@@ -32,7 +32,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.ReelEngine
             _reelEngineStateProvider = reelEngineStateProvider;
         }
 
-        public override ZALVETIA.Machines.Core.ReelEngine CreateEngine()
+        public override ZALVETIA.Machines.Core.ReelEngine CreatEngine()
         {
             // The engine is built by reflection, so TReelEngine must have a public constructor
             // taking exactly these eleven arguments in this order; a mismatch fails only at run

@@ -5,7 +5,7 @@ using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Shared.Managers;
 using ZALVETIA.Machines.Shared.SharedServices;
 using ZALVETIA.Machines.Shared.Slot.Components.CustomFreeSpinsIndicator;
-using ZALVETIA.Machines.Shared.Slot.Events.SlotEvents;
+using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
 using ZALVETIA.Machines.Slot.Footer;
