@@ -11,6 +11,7 @@ using Xunit;
 using ZALVETIA.Machines.Shared.BootstrapperModules;
 using Evtero.Scene.V3;
 using ZALVETIA.Machines.Shared.OutOfcoins;
+using ZALVETIA.Machines.Shared.Popups.Paytable;
 using ZALVETIA.Machines.Shared.Popups.StartSlot;
 using ZALVETIA.Machines.Shared.Slot.ScatterGameSelector.Popup;
 using ZALVETIA.Machines.Shared.Slot.Factory.Components;
@@ -197,6 +198,44 @@ namespace Machines.Tests
 
             Assert.Equal(new[] { 3, 2 }, engines.Select(engine => engine.ReelConfig.ReelCount));
             Assert.All(engines, engine => Assert.NotNull(engine.GetStopedEntity(engine.ReelConfig.ReelCount - 1, 2)));
+        }
+    
+        /// <summary>A machine with the footer's paytable, as the MAAS machines' builders add it.</summary>
+        public class Slot9004Builder : DynamicGameStateMachineIocBuilder<DynamicGameStateMachineBuilderModule>
+        {
+            public Slot9004Builder(SlotBootstrapper bootstrapper) : base(bootstrapper)
+            {
+            }
+
+            protected override void AddComponentsInternal()
+            {
+                base.AddComponentsInternal();
+                Bootstrapper.AddComponent<PaytablePopupComponent>();
+            }
+        }
+
+        [Fact]
+        public async Task The_footer_paytable_button_opens_the_paytable_over_the_game_until_back_to_game()
+        {
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, 9004);
+            var game = await SlotFactoryTests.StartAsync(host, server, 9004, typeof(Slot9004Builder), new EventAggregator(),
+                new Dictionary<string, string>
+                {
+                    ["slot/paytable/scene.object"] = "button backtogame.button",
+                    ["Footer/sceneFooter.object"] = "text win_text\ntext total_bet_text\ntext freespins_text\ncontrol win_holder\ncontrol freespin_holder\n"
+                        + "control collectibles_holder\ncontrol upgrade_btn_info_tooltip_holder\nbutton spin_button\nbutton stop_button\n"
+                        + "button increase_button\nbutton decrease_button\nbutton paytable_button",
+                }, builder => builder.RegisterModule<PaytableModule>());
+            // The paytable's scene put over the game (a node of the newer form held by its bridge to the older scene).
+            Evtero.Scene.V3.Widgets.ButtonNode Back() => game.Children.OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>()
+                .Select(popup => popup.Node.BfSearch<Evtero.Scene.V3.Widgets.ButtonNode>(PaytablePopupController.CloseButtonName))
+                .FirstOrDefault(button => button != null);
+
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.PaytableButton.DoClick);
+            host.RunUntil(() => Back() != null, "the paytable opens over the game");
+            host.OnGameThread(() => Back().DoClick());
+            host.RunUntil(() => Back() == null, "the paytable closes");
         }
     }
 }

@@ -157,7 +157,8 @@ namespace Machines.Tests
             host.WritePackage($"game{machine}_common", new Dictionary<string, string> { ["slot/game_config.json"] = "{}" });
             // The games' shared content (nothing of it is looked up here).
             host.WritePackage("game", new Dictionary<string, string>());
-            host.WritePackage(machine, new Dictionary<string, string>(files ?? new Dictionary<string, string>())
+            // The machine's package: the files all the machines load, the given ones in their place.
+            var package = new Dictionary<string, string>
             {
                 ["loading/scene.object"] = "",
                 ["slot/sounds.object"] = "",
@@ -167,7 +168,12 @@ namespace Machines.Tests
                 ["Footer/sceneFooter.object"] = "text win_text\ntext total_bet_text\ntext freespins_text\ncontrol win_holder\ncontrol freespin_holder\n"
                     + "control collectibles_holder\ncontrol upgrade_btn_info_tooltip_holder\nbutton spin_button\nbutton stop_button\n"
                     + "button increase_button\nbutton decrease_button",
-            });
+            };
+            foreach (var file in files ?? new Dictionary<string, string>())
+            {
+                package[file.Key] = file.Value;
+            }
+            host.WritePackage(machine, package);
             var containerBuilder = new ContainerBuilder();
             containerBuilder.RegisterModule<CommonComponentsBuilderModule>();
             // As the builders' module registers each builder: as its own type.
