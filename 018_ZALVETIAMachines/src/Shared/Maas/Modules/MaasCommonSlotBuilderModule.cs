@@ -38,6 +38,15 @@ namespace ZALVETIA.Machines.Shared.Maas.Modules
             builder.RegisterType<WinLinesProvider>().InstancePerLifetimeScope();
             builder.RegisterType<MaasBetService>().As<IMaasBetService>().InstancePerLifetimeScope();
             builder.RegisterType<ResponseHolder<SpinResponse>>().InstancePerLifetimeScope();
+            // The machine's conditions, by key, as its registrars give them when the provider is first asked for.
+            builder.RegisterType<Shared.Slot.Common.ConditionProvider>().As<Core.Conditions.IConditionProvider>().InstancePerLifetimeScope()
+                .OnActivated(e =>
+                {
+                    foreach (var registrar in e.Context.Resolve<System.Collections.Generic.IEnumerable<Core.Conditions.IConditionRegistrar>>())
+                    {
+                        registrar.RegisterConditions(e.Instance);
+                    }
+                });
             builder.RegisterType<StateMachineStateHolder>().As<IStateMachineStateHolder>().InstancePerLifetimeScope();
             builder.RegisterType<StateMachineTransitionHolder>().As<IStateMachineTransitionHolder>().InstancePerLifetimeScope();
             builder.RegisterType<CoreGameStateMachineBehavior<SpinResponse>>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
