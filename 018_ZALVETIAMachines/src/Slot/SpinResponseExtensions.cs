@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common.API.Model.Machine;
 
@@ -34,6 +35,30 @@ namespace ZALVETIA.Machines.Slot
         {
             return response.Features?.FirstOrDefault(f => f.TriggerType == DenominationFeatureType)?.Values?
                 .Select(System.Convert.ToInt32).ToList() ?? new List<int>();
+        }
+
+        /// <summary>The cells (reel, line) of the response's view that hold one of the icons, reel by reel.</summary>
+        public static List<IconIndex> FindIcons(this SpinResponse response, IEnumerable<int> iconIds)
+        {
+            var ids = new HashSet<int>(iconIds);
+            var result = new List<IconIndex>();
+            var viewReels = response.ViewReels ?? new List<List<int>>();
+            for (var reel = 0; reel < viewReels.Count; reel++)
+            {
+                for (var line = 0; line < viewReels[reel].Count; line++)
+                {
+                    if (ids.Contains(viewReels[reel][line]))
+                    {
+                        result.Add(new IconIndex(reel, line, viewReels[reel][line]));
+                    }
+                }
+            }
+            return result;
+        }
+
+        public static List<IconIndex> FindIcons(this SpinResponse response, params int[] iconIds)
+        {
+            return response.FindIcons((IEnumerable<int>)iconIds);
         }
     }
 }
