@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZALVETIA.Machines.Slot.Slot.Slot77.Config;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
-using ReelsEngine.BaseGame.ActionPlans;
+using static ReelsEngine.BaseGame.ActionPlans;
 using ReelsEngine.BaseGame.Config;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot103
@@ -55,7 +54,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot103
 				// The index is kept so the delay before this reel stops can be swapped for the
 				// longer anticipation delay after the loop has added more steps.
 				var fixDelayIndex = intervals.Count;
-				intervals.Add(GameActionPlanHelper.Delay((float) spinConfig.SpinStopDelay));
+				intervals.Add(ActionPlans.Delay((float) spinConfig.SpinStopDelay));
 
 				intervals.Add(
 					new FuncIntervalAction(() => { engine.Stop(closureReel, viewReels[closureReel]); }, true));
@@ -77,7 +76,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot103
 					// of this anticipator waits ContinueDurationAnticipating before it stops.
 					if (anticipatorsIconCount[closureAnticipator] >= config.MinIconsForWin[0] - 1)
 						intervals[fixDelayIndex] =
-							GameActionPlanHelper.Delay((float) config.ContinueDurationAnticipating);
+							ActionPlans.Delay((float) config.ContinueDurationAnticipating);
 
 					// Additional icons count only when that array has an entry for this
 					// anticipator; a null array or a short one is treated as no match.
