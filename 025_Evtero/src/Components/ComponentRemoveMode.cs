@@ -58,6 +58,11 @@ namespace Evtero.Components
 		FROM_PARENT_AND_DISPOSE = Dispose,
 		DestroyLater = Dispose,
 		// The name machine 68 uses: a finished animation, whose holder lets it go, taken out and disposed.
-		Deffered = Dispose
+		Deffered = Dispose,
+		// The names machine 67 uses: an icon's blur marker taken out quietly, its glow particle taken out to be laid
+		// under the footer's win holder (both kept alive); its intro's fade node taken out and disposed.
+		Silent = Remove,
+		Delayed = Remove,
+		Disposable = Dispose
 	}
 }

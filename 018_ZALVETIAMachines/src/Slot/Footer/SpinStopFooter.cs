@@ -127,6 +127,18 @@ namespace ZALVETIA.Machines.Slot.Footer
             UpdateControls();
         }
 
+        /// <summary>
+        /// Shows or hides the footer's pays-both-ways mark (its border indicator), as machine 67 does between spins;
+        /// a spin hides it at once (<paramref name="immediately"/>), which a V3 footer does either way.
+        /// </summary>
+        public virtual void SetPaysBothWaysEnable(bool enabled, bool immediately = false)
+        {
+            if (SlotFooter?.BorderIndicator != null)
+            {
+                SlotFooter.BorderIndicator.Visible = enabled;
+            }
+        }
+
         public virtual void SetFreeSpinsCounter(int freeSpinsLeft)
         {
             SetText(SlotFooter?.FreeSpinsText, freeSpinsLeft);
