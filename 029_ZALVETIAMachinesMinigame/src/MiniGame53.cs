@@ -134,14 +134,14 @@ namespace ZALVETIA.Machines.Minigame
 			if (MiniGameEngine.CurrentRoundIndex == 1)
 			{
 				var guiltyIndex = response.additionalIcons != null ? response.additionalIcons[0] : DefaultGuiltyIndex;
-				foreach (var message in GetFirstRoundMessages(totalPicks, totalWin, response.userSelection, response.failsCount, guiltyIndex, response.values, response.icons, response.multiplayer))
+				foreach (var message in GetFirstRoundMessages(totalPicks, totalWin, response.userSelection, response.failsCount, guiltyIndex, response.values, response.icons, (int)response.multiplayer))
 				{
 					yield return message;
 				}
 			}
 			else
 			{
-				foreach (var message in GetSecondRoundMessages(totalPicks, response.multiplayer,response.values, response.userSelection))
+				foreach (var message in GetSecondRoundMessages(totalPicks, (int)response.multiplayer,response.values, response.userSelection))
 				{
 					yield return message;
 				}

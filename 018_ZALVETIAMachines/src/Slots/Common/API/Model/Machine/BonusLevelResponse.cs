@@ -17,7 +17,7 @@ namespace Slots.Common.API.Model.Machine
         public List<long> icons;
         public List<int> values;
         public List<Icon> zIcons;
-        public List<long> additionalIcons;
+        public List<int> additionalIcons;
         public Dictionary<string, object> additionalValues;
         public long amount;
         public double levelAmount;
