@@ -34,7 +34,7 @@ public class Slot455StickyIconsProvider : ISlot455StickyIconsProvider
             return GetStickyIconsAsIconIndexes();
         }
 
-        return GetViewReelsModel().Find(_iconsConfig.ScatterIcons.ToList());
+        return GetViewReelsModel().Find(_iconsConfig.ScatterIcons.ToList()).ToList();
     }
 
     public IconIndex GetStickyIcon(int reelIndex, int lineIndex)
