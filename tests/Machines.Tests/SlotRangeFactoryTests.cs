@@ -57,6 +57,7 @@ namespace Machines.Tests
             [102] = typeof(Slot102Builder),
             [104] = typeof(Slot104Builder),
             [106] = typeof(Slot106Builder),
+            [110] = typeof(OlderScenesSlot110Builder),
             [114] = typeof(Slot114Builder),
             [131] = typeof(Slot131Builder),
             [124] = typeof(Slot124Builder),
@@ -113,6 +114,12 @@ namespace Machines.Tests
                     + "node big_video_placeholder\ncontrol respin_feature respin_1 respin_2_idle hide_1 hide_2",
                 ["popups/start_slot.object"] = "control root start",
             },
+            // The reels' stop sound its regular stop plays on each reel, and its start popup.
+            [110] = new Dictionary<string, string>
+            {
+                ["slot/sounds.object"] = "sound stop_reel",
+                ["slot/popups/start-slot/scene.object"] = "control root start",
+            },
             // The big princess over a reel of wilds and the respins' sound.
             [74] = new Dictionary<string, string>
             {
@@ -127,6 +134,20 @@ namespace Machines.Tests
                 ["slot/wild/wild.object"] = "control root default anim\ncontrol child_1 default wild_1 wild_3 wild_4 wild_5 wild_8 wild_9",
             },
         };
+
+        /// <summary>
+        /// Machine 110's builder on its package's older scenes (V2), which the program finds from the loading scene it
+        /// reads (the host's placeholders are of the form the slot asks for).
+        /// </summary>
+        public sealed class OlderScenesSlot110Builder : Slot110Builder
+        {
+            public override IGraphicsSlotParams GetSlotParameters()
+            {
+                var parameters = base.GetSlotParameters();
+                parameters.SceneVersion = ContentSystem.Scenes.SceneVersion.V2;
+                return parameters;
+            }
+        }
 
         /// <summary>What the host hands the machines that it hosts, beside the game and the server.</summary>
         private sealed class Host : IDispatcher, IMachineRequestProviderFactory, IMachineServiceFacade, IUiControlFactory,
@@ -196,7 +217,11 @@ namespace Machines.Tests
         private static async Task StartAndSpinAsync(MiniGameHost host, int machine, Type builder)
         {
             // The machine's reels engine config in its own common package (read from the game that opens it).
-            host.WritePackage($"game{machine}_common", new Dictionary<string, string> { ["slot/game_config.json"] = "{}" });
+            // (Machine 110's anticipated stop reads its config's anticipation icons, which an empty config has none of.)
+            host.WritePackage($"game{machine}_common", new Dictionary<string, string>
+            {
+                ["slot/game_config.json"] = machine == 110 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}}" : "{}",
+            });
             var files = new Dictionary<string, string>
             {
                 ["loading/scene.object"] = "",
@@ -219,7 +244,12 @@ namespace Machines.Tests
             await using var server = await GameServer.StartAsync(0, machine);
             var containerBuilder = new ContainerBuilder();
             containerBuilder.RegisterModule<CommonComponentsBuilderModule>();
-            containerBuilder.RegisterType(builder).ExternallyOwned();
+            var registration = containerBuilder.RegisterType(builder).AsSelf().ExternallyOwned();
+            if (builder.DeclaringType == typeof(SlotRangeFactoryTests))
+            {
+                // A machine's builder on this test's scenes: the factory finds it under the machine's builder.
+                registration.As(builder.BaseType);
+            }
             using var container = containerBuilder.Build();
             // The stand-in deals the machine's reels and rows (its strips repeated for more than its five reels).
             // (A container-built builder takes the machine's scope as the factory hands it.)

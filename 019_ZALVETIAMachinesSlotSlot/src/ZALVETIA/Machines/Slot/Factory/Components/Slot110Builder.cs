@@ -72,11 +72,11 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
             base.BuildExperienceAndEvenSendersComponents();
             _components.Add(new DefaultIconsDrawOrderComponent());
             _components.Add(new ElvisMaxLinesManagerComponent());
-            // The progress panel follows icon 13 and starts the bonus with id 2. The wrapper gets
-            // id 1, and view animations are skipped.
-            _components.Add(new ProgressPanelComponent<IProgressPanel, ISlotBonus>(new ElvisProgressPanelComponent(
+            // The progress panel follows icon 13 and starts the bonus with id 2. The component gets
+            // id 1, and view animations may be skipped.
+            _components.Add(new ElvisProgressPanelComponent(
                 new ProgressPanel(new ElvisProgressPanelView(this.EventAggregator).WithSkipAnimation(),  new System.Collections.Generic.List<int>() { 13 }),
-                new ElvisProgressBonus(this.EventAggregator).WithBonusId(2)))
+                new ElvisProgressBonus(this.EventAggregator).WithBonusId(2))
                 .WithId(1));
             _components.Add(new RandomSlotSoundsComponent());
         }
