@@ -41,9 +41,13 @@ namespace App.Tests
         public async Task AppsFlyers_install_tracking_started_by_the_app_reports_its_failed_conversion_data_as_an_affiliate_error()
         {
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName);
-            var (activity, _) = await StartedApp.StartAsync(servers);
+            var (activity, container) = await StartedApp.StartAsync(servers);
             try
             {
+                // An event written before the stream has its config goes with the next one written after it.
+                for (var i = 0; i < 100 && container.Resolve<IEventStreaming>().Config == null; i++)
+                    await Task.Delay(100);
+                container.Resolve<IEventStream>().Write(EsEvents.VideoFail("intro.mp4", "no decoder"));
                 for (var i = 0; i < 150 && !Sent(servers, "application_error").Any(); i++)
                     await Task.Delay(100);
                 var error = Assert.Single(Sent(servers, "application_error"));
