@@ -4,6 +4,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Features.Respins
     using System.Threading;
     using System.Threading.Tasks;
     using ZALVETIA.Machines.Slot.Scene;
+    using ReelsEngine.V2ToV3Migration;
     using Evtero.Ext;
     using Evtero.Scene.V3;
     using Slots.Common.Helpers;

@@ -1,6 +1,7 @@
 using System;
 using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Slot.Scene;
+using ReelsEngine.V2ToV3Migration;
 using Evtero.Ext;
 using Evtero.Scene.V3;
 

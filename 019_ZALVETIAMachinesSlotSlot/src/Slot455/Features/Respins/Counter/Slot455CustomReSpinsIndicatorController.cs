@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.Components.CustomReSpinsIndicator;
 using ZALVETIA.Machines.Slot.Scene;
+using ReelsEngine.V2ToV3Migration;
 using ZALVETIA.Machines.Slot.Slot.Slot455.Configs;
 using Evtero.Ext;
 using Evtero.Scene.V3;
