@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ZALVETIA.Machines.Core.Icons;
 using ZALVETIA.Machines.Slot.LongIcons;
 using ReelsEngine;
 using ReelsEngine.BaseGame.ReelNetAPI;

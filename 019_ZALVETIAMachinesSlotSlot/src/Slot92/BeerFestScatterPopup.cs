@@ -5,6 +5,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 using ContentSystem.Scenes;
 using Evtero;
 using Evtero.Ext;
+using Evtero.Utils;
 using Evtero.Scene.V2;
 using Slots.Common.Machines;
 using Evtero.Components;
@@ -20,7 +21,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot92
 
         private readonly SceneObject _instruction;
 
-        public BeerFestScatterPopup(LoadContext.ScatterGameRequestAsync scatterGameRequest, 
+        public BeerFestScatterPopup(ScatterGameRequestAsync scatterGameRequest, 
                                     IResourceFactory resourceFactory, 
                                     long totalBet, 
                                     ScatterPopupConfigurationDto dto,

@@ -61,7 +61,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot92.Wilds
             _drawIdx = _reelEngine.EntitiesEngine.GetComponentIndex(ComponentNames.DrawableIndex);
             // The wild's animation length is read from the icon's action keyed by the empty
             // string, so TransformationIcon waits exactly as long as that animation plays.
-            _duration = _gameEnvironment.IconModel.Icon(WildIndex).GetActions()[string.Empty].DurationInMilliseconds;
+            _duration = (int) _gameEnvironment.IconModel.Icon(WildIndex).GetActions()[string.Empty].DurationInMilliseconds;
             _iconSound = _gameEnvironment.IconModel.GetIconSound(OrdinaryIconIndex);
         }
 
@@ -95,7 +95,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot92.Wilds
             if (_cancellationTokenSource.Token.IsCancellationRequested) return;
 
             var response = GameStateMachine.Stop.CurrentResponse;
-            var currentFreeSpinsType = response.GetFreeSpinsType();
+            var currentFreeSpinsType = BeerFestUtils.GetFreeSpinsType(response);
 
             if (IsRun(currentFreeSpinsType))
             {
@@ -160,14 +160,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot92.Wilds
             foreach (var entity in entities)
             {
                 entity.Set(_drawIdx, WildIndex.GetLongIconIndex());
-                _reelEngine.StartAnimation(entity);
+                _reelEngine.StartAnimation(entity, string.Empty);
             }
 
             await GameTimer.Wait(_duration);
 
             foreach (var entity in entities)
             {
-                _reelEngine.StopAnimation(entity);
+                _reelEngine.StopAnimation(entity, string.Empty);
             }
         }
 

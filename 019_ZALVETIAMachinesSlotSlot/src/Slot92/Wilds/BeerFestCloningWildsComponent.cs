@@ -20,7 +20,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot92.Wilds
         public override void Initialize()
         {
             base.Initialize();
-            _wildsTransformationDuration = _gameEnvironment.IconModel.Icon(TRANSFORMATION_TO_WILD_INDEX).GetActions()[string.Empty].DurationInMilliseconds;
+            _wildsTransformationDuration = (int) _gameEnvironment.IconModel.Icon(TRANSFORMATION_TO_WILD_INDEX).GetActions()[string.Empty].DurationInMilliseconds;
             _additionalSound = (_sounds.BfSearch<SceneObject>("ingrid").Children[0] as SoundPlayerSceneObject);
         }
 
@@ -39,7 +39,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot92.Wilds
             {
                 // Unlike the wilds, this index is set directly, without GetLongIconIndex.
                 entity.Set(_drawIdx, TRANSFORMATION_TO_WILD_INDEX);
-                _reelEngine.StartAnimation(entity);
+                _reelEngine.StartAnimation(entity, string.Empty);
             }
             if (_cancellationTokenSource.Token.IsCancellationRequested) return;
 
@@ -47,7 +47,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot92.Wilds
 
             foreach (var entity in entitiesToWild)
             {
-                _reelEngine.StopAnimation(entity);
+                _reelEngine.StopAnimation(entity, string.Empty);
             }
         }
 

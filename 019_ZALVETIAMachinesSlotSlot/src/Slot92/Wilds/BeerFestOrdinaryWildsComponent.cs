@@ -48,7 +48,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot92.Wilds
                 foreach (var entity in entities)
                 {
                     entity.Set(_drawIdx, WildIndex.GetLongIconIndex());
-                    _reelEngine.StartAnimation(entity);
+                    _reelEngine.StartAnimation(entity, string.Empty);
                 }
             }));
             // This empty interval holds the sequence for the wild animation's length before the
@@ -59,7 +59,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot92.Wilds
             {
                 foreach (var entity in entities)
                 {
-                    _reelEngine.StopAnimation(entity);
+                    _reelEngine.StopAnimation(entity, string.Empty);
                 }
 
                 IsWin = false;

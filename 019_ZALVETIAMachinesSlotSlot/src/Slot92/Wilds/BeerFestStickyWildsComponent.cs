@@ -40,7 +40,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot92.Wilds
         private ResponseWrapper _responseWrapper;
         private IGraphicsSlotParams _slotParams;
 
-        private Index _visibleIdx;
+        private Evtero.Entities.Index _visibleIdx;
 
 
         public override void Load(LoadContext context)
@@ -140,7 +140,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot92.Wilds
                 return;
             }
 
-            var drawableIndex = stopedEntity.Get(_drawIdx);
+            var drawableIndex = stopedEntity.Get<int>(_drawIdx);
             // A value one above the long wild index marks the lower half of a long wild, so the
             // upper cell at j - 1 holds the anchor to transform.
             if (drawableIndex == LongIconLineUtils.GetLongIconIndex(WildIndex) + 1)
@@ -151,7 +151,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot92.Wilds
                     return;
                 }
 
-                drawableIndex = stopedEntity.Get(_drawIdx);
+                drawableIndex = stopedEntity.Get<int>(_drawIdx);
             }
 
             if (drawableIndex == LongIconLineUtils.GetLongIconIndex(WildIndex))
@@ -166,7 +166,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot92.Wilds
 
             // The transformation wait equals the length of the sticky icon's default (empty-named)
             // action, so it tracks the art.
-            _stickyTransformationDuration = _gameEnvironment.IconModel.Icon(StickyWildIconIndex, true)
+            _stickyTransformationDuration = (int) _gameEnvironment.IconModel.Icon(StickyWildIconIndex, true)
                 .GetActions()[string.Empty].DurationInMilliseconds;
 
             // Both systems share update order 101 and, once registered, act on acceleration and
