@@ -61,7 +61,7 @@ namespace ZALVETIA.Machines.Slot.Components.BoardGame
             actions.Add(new FuncIntervalAction(()=>
             {
                 CurrentPosition.IsUpgraded = false;
-            }, isInterruptable:true));
+            }, doActionOnEnd: false));
 
             var currentPoint = CurrentPosition;
             for (int i = 1; i < path.Count; i++)
@@ -108,13 +108,13 @@ namespace ZALVETIA.Machines.Slot.Components.BoardGame
           // move, position update and highlight off for one step.
           return new ParallelInterval(moveAction, 
               new SequenceInterval(
-                new FuncIntervalAction(PlayMoveSound, isInterruptable:true),
+                new FuncIntervalAction(PlayMoveSound, doActionOnEnd: false),
                 nextPoint.GetHighlightAction(true),
                   positionAction,
                   new FuncIntervalAction(() =>
                   {
                       CurrentPosition = nextPoint;
-                  }, isInterruptable:true), 
+                  }, doActionOnEnd: false), 
                   nextPoint.GetHighlightAction(false)));
         }
 
