@@ -37,5 +37,14 @@ namespace Slots.Common.Helpers
             await task.ContinueWith(_ => { }, cancellationToken, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default).ConfigureAwait(false);
             await task.ConfigureAwait(false);
         }
+
+        /// <summary>
+        /// The task's result, or OperationCanceledException once the token is cancelled first.
+        /// </summary>
+        public static async Task<T> WithCancellation<T>(this Task<T> task, CancellationToken cancellationToken)
+        {
+            await ((Task)task).WithCancellation(cancellationToken).ConfigureAwait(false);
+            return task.Result;
+        }
     }
 }

@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Shared.Slot.Components.CustomFreeSpinsIndicator;
 using ZALVETIA.Machines.Slot.Scene;
+using ReelsEngine.V2ToV3Migration;
 using Evtero.Ext;
 using Evtero.Scene.V3;
 using Slots.Common.Helpers;

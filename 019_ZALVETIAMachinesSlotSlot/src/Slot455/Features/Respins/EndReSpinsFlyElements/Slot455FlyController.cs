@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Slot.Scene;
+using ReelsEngine.V2ToV3Migration;
 using ZALVETIA.Machines.Slot.Slot.Slot455.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot455.Model.Respins;
 using Evtero;

@@ -1,3 +1,4 @@
+using Evtero.Ext;
 using Evtero.Scene.V3;
 using Slots.Common.Scene.Resources.Slot;
 using Slots.Common.Screen;
