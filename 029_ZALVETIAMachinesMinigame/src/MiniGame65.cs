@@ -12,6 +12,7 @@ using ReelsEngine.V2ToV3Migration;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
+using RESULT = MinigameEngine.Infrastructure.Messaging.MessageResult;
 
 namespace ZALVETIA.Machines.Minigame
 {

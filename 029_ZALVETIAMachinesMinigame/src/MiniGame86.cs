@@ -11,6 +11,7 @@ using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using System.Collections.Generic;
 using System.Linq;
+using BonusGameMessageResult = MinigameEngine.Infrastructure.Messaging.MessageResult;
 
 namespace ZALVETIA.Machines.Minigame
 {

@@ -23,7 +23,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame16
         private List<long> m_icons;
 
         public Round1(SlotsGame game, string path, XmlNode config, int n)
-			: base(game, path, config, 0, n, ConfigReaderType.DataFromServerSupervisedByNTransitionRule)
+			: base(game, path, config, 0, n, ConfigReaderType.RoundWithNCoiseWithoutUserSelection)
 		{
 		}
 

@@ -34,7 +34,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame16
         private string m_position;
         private object m_win;
 
-        public Round2(SlotsGame game, string path, XmlNode config) : base(game, path, config, 1, ConfigReaderType.Old) { }
+        public Round2(SlotsGame game, string path, XmlNode config) : base(game, path, config, 1, ConfigReaderType.Default) { }
 
         public override void Create(IContentManager contentManager, BonusLevelResponse response, ISoundManager soundManager, MinigameStartParams startParams)
         {

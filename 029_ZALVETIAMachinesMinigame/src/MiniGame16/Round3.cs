@@ -23,7 +23,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame16
         private bool m_isMinigameFinished;
         private bool m_isCoinsRemoved;
 
-        public Round3(SlotsGame game, string path, XmlNode config, int n) : base(game, path, config, 2, n, ConfigReaderType.Type4) { }
+        public Round3(SlotsGame game, string path, XmlNode config, int n) : base(game, path, config, 2, n, ConfigReaderType.RoundWithNCoiseWithoutUserSelection) { }
 
         /// <summary>
         /// Clicking an item only marks it as the current pick; the spin starts from the send button

@@ -55,7 +55,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame20
         #endregion
 
         public RoundMG20(SlotsGame game, string path, Evtero.Xml.XmlNode config)
-            : base(game, path, config, 1, ConfigReaderType.ConfigReaderMG2X)
+            : base(game, path, config, 1, ConfigReaderType.Default)
         {
         }
 

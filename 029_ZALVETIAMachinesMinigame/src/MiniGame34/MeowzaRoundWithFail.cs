@@ -63,7 +63,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame34
         /// <param name="path">Path to round data</param>
         /// <param name="config">Round configuration</param>
         public MeowzaRoundWithFail(SlotsGame game, string path, XmlNode config)
-            : base(game, path, config, 1, ConfigReaderType.Special)
+            : base(game, path, config, 1, ConfigReaderType.Default)
         {
         }
 

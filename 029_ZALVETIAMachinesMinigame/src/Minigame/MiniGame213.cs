@@ -166,7 +166,7 @@ namespace ZALVETIA.Machines.Minigame.Minigame
 
         protected override string[] IdleAnimationsIds() => new[] {"jump"};
 
-        private string FormatWinValue(double win) => win.ToShortenedStringEx();
+        private string FormatWinValue(double win) => win.ToShortenedString();
 
         private IMessageCore GetFinalMessage(BonusLevelResponse<Slot184BonusPrizeMessage> bonusMessage) {
             var types = new List<int>();

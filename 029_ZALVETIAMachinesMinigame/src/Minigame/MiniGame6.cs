@@ -1200,7 +1200,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
                 SpriteSceneObject pic = _mainScene.FindById<SpriteSceneObject>(string.Format(SELECTION_PIC_SPRITE_PATTERN, i + 1));
                 if (pic != null)
                 {
-                    pic.SpriteRenderer.StretchMode = StretchMode.Uniform;
+                    pic.NormalSpriteRenderer.StretchMode = StretchMode.Uniform;
                 }
 
                 VideoSceneObject vid = _mainScene.FindById<VideoSceneObject>(string.Format(PULSE_VIDEO_PATTERN, i + 1));

@@ -23,6 +23,7 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
         /// </summary>
         Empty = Default,
         Extra = Default,
-        STANDALONE = Default
+        STANDALONE = Default,
+        Instant = Default
     }
 }

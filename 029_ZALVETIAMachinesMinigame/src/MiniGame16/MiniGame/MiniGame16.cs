@@ -117,7 +117,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame16.MiniGame
             }
             else
             {
-                FireCloseRequest(new CloseRequestEventArgs());
+                FireCloseRequest(new CloseRequestEventArgs(null));
             }
         }
 

@@ -214,7 +214,7 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame184
 
       private string FormatWinValue(double win)
       {
-         return win.ToShortenedStringEx();
+         return win.ToShortenedString();
       }
 
       private double GetJackpot(BonusLevelResponse<Slot184BonusPrizeMessage> bonusMessage)

@@ -258,7 +258,18 @@ namespace MinigameEngine.Infrastructure.Messaging
         ResponseProcessed,
         StartBonusFinish,
         CompleteInSelected,
-        MessageProgressive
+        MessageProgressive,
+        PLAYER_END_ROUND,
+        Default,
+        IntroductionGame,
+        BonusGameIntroductionShown,
+        MatchActivation,
+        MatchActivationLuckyUp,
+        MatchActivationLuckyDown,
+        MatchActivationBoost,
+        MatchesDimming,
+        PathUp,
+        RestoreState_Garden
     }
 
     public interface IMessageCore

@@ -130,7 +130,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame28.Plugin.MiniGame
         /// <param name="config">configuration</param>
         /// <param name="roundId">roundId</param>
         public RoundMG28(SlotsGame game, string path, XmlNode config, int roundId = 1)
-            : base(game, path, config, roundId, ConfigReaderType.Json)
+            : base(game, path, config, roundId, ConfigReaderType.Default)
         {
         }
 
@@ -207,7 +207,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame28.Plugin.MiniGame
                 }
                 m_currentRow = level;
 
-                Scene.FindById("rounds").StateMachine.SendEvent(new ParamEvent<string>("round" + globalRound));
+                Scene.FindById<SceneObject>("rounds").StateMachine.SendEvent(new ParamEvent<string>("round" + globalRound));
                 // Selection -1 and context 6 build the recovery parameters. isUserSelection is
                 // false, so the level text shows the restored level rather than the next one.
                 var restoreStartParams = CreateParametrs(-1, 6, false); // Restore default state
@@ -229,7 +229,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame28.Plugin.MiniGame
         /// </summary>
         private void BuildJackpotAnimation()
         {
-            m_placeholder = Scene.FindById("dollarsl_placeholder");
+            m_placeholder = Scene.FindById<SceneObject>("dollarsl_placeholder");
             SceneResource jackResource = m_contentManager.Load<SceneResource>("bonus/round/scene2.object");
             var builder = new SceneBuilder(Game, m_contentManager);
             m_sceneJackPot = builder.BuildSceneObject<SceneObject>("root", jackResource);
@@ -334,7 +334,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame28.Plugin.MiniGame
 
             //disable round numbers
             for (int i = 1; i < m_currentLevel + 1; i++)
-                Scene.FindById("number" + i).StateMachine.SendEvent(new ParamEvent<string>("win"));
+                Scene.FindById<SceneObject>("number" + i).StateMachine.SendEvent(new ParamEvent<string>("win"));
 
             // The last icon entry is the clicked column. It is taken out so the loop below marks
             // only the earlier picks, and the click itself is replayed through
@@ -360,7 +360,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame28.Plugin.MiniGame
                 SetItemsInRowToucheble(i, false);
 
                 //show line
-                Scene.FindById("line" + i).StateMachine.SendEvent(new ParamEvent<string>("show"));
+                Scene.FindById<SceneObject>("line" + i).StateMachine.SendEvent(new ParamEvent<string>("show"));
 
                 var generalValues = GetList<int>(icons[i]);
                 var currentValues = GetList<int>(values[i]);
@@ -610,7 +610,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame28.Plugin.MiniGame
                 // The fall scene and the video are built on the first fall and reused after that.
                 if (m_videoPlaceholder == null)
                 {
-                    m_videoPlaceholder = Scene.FindById("video_placeholder");
+                    m_videoPlaceholder = Scene.FindById<SceneObject>("video_placeholder");
                     SceneResource fallDownResource = m_contentManager.Load<SceneResource>("bonus/round/scene1.object");
                     var builder = new SceneBuilder(Game, m_contentManager);
                     m_sceneFallDown = builder.BuildSceneObject<SceneObject>("root", fallDownResource);
@@ -715,7 +715,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame28.Plugin.MiniGame
         {
             if (Scene != null)
             {
-                var falled = Scene.FindById("tramplin_" + index);
+                var falled = Scene.FindById<SceneObject>("tramplin_" + index);
                 // Tramplin ids that are not in the scene are ignored.
                 if (falled != null)
                     falled.StateMachine.SendEvent(new ParamEvent<string>("dim"));
