@@ -60,5 +60,25 @@ namespace ZALVETIA.Machines.Slot
         {
             return response.FindIcons((IEnumerable<int>)iconIds);
         }
+
+        /// <summary>The cells (reel, line) of the response's sticky icons: the server counts its sticky indexes line by
+        /// line, reelsCount cells a line.</summary>
+        public static List<IconIndex> FromStickyIndexes(this SpinResponse response, int reelsCount)
+        {
+            var result = new List<IconIndex>();
+            foreach (var index in response.StickyIndexes ?? new List<int>())
+            {
+                var reel = index % reelsCount;
+                var line = index / reelsCount;
+                result.Add(new IconIndex(reel, line, response.ViewReels[reel][line]));
+            }
+            return result;
+        }
+
+        /// <summary>The cells of the response's sticky icons on its view's reels.</summary>
+        public static List<IconIndex> FromStickyIndexes(this SpinResponse response)
+        {
+            return response.FromStickyIndexes(response.ViewReels.Count);
+        }
     }
 }

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using ZALVETIA.Machines.Core.ReelNetAPI;
+using ReelsEngine.BaseGame.ReelNetAPI;
 using ZALVETIA.Machines.Slot.MultiEngine.ActivityDetectors;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot204
