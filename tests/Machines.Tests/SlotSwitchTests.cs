@@ -44,6 +44,8 @@ namespace Machines.Tests
         private sealed class Scene : ISlotSceneProvider
         {
             public GameComponent SlotScene { get; set; }
+
+            public GameComponent SoundScene { get; set; }
         }
 
         private static ControlNode SlotNode(Game game, string id)

@@ -6,5 +6,8 @@ namespace ZALVETIA.Machines.Slot.Scene
     public interface ISlotSceneProvider
     {
         GameComponent SlotScene { get; }
+
+        /// <summary>The slot's sounds scene (where its parts look up their sound players).</summary>
+        GameComponent SoundScene { get; }
     }
 }

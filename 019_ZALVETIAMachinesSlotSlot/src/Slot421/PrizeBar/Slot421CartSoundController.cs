@@ -2,6 +2,7 @@ using ZALVETIA.Machines.Slot.Scene;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Configs;
 using Evtero.Ext;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using System;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot421.PrizeBar

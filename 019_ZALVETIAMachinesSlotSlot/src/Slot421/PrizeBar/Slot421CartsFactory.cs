@@ -8,6 +8,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot421.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Model.PrizeBar;
 using Evtero.Ext;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Machines.Resources;
 using Slots.Common.Screen;
 using Slots.Common.Utils;

@@ -4,6 +4,7 @@ using System.Linq;
 using ZALVETIA.Machines.Slot.Scene;
 using Evtero;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot421.PrizeBar
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Evtero.Entities;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
 using ZALVETIA.Machines.Shared.Slot;
@@ -64,11 +65,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.ReelEngine
 
             var iconObj = new IconsNode(MachineEnvironment.Game);
             // Throws if the scene has no "slot_start" node.
-            iconObj.Node.TransformModel.Position = startReelsNode.TransformModel.Position;
+            iconObj.TransformModel.Position = startReelsNode.TransformModel.Position;
 
             // Without a "nudge_holder" node the layer is still returned but never joins the scene,
             // so icons sent to it are not shown.
-            nudgingContainerNode?.AddChild(iconObj.Node);
+            nudgingContainerNode?.AddChild(iconObj);
             return iconObj;
         }
     }

@@ -5,6 +5,7 @@ using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Slot.Scene;
 using Evtero.Ext;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Helpers;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot421.SuperFreeSpinsMeter

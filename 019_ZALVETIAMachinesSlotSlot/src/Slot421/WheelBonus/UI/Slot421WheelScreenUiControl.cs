@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using ZALVETIA.Machines.Slot.Scene;
 using Evtero.Ext;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Helpers;
 
