@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Evtero;
+using Evtero.Fsm;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
 using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
@@ -73,6 +75,41 @@ namespace Reels.Tests
             machine.Resume();
             Assert.Equal(2, requestor.Requests);
             Assert.True(machine.ActiveStateIs("Stop"));
+        }
+
+        /// <summary>A machine's behaviour that needs a kind (its sounds') which no behaviour it is given has.</summary>
+        private class WheelBehavior : StateMachineBehaviorBase<SpinResponse>
+        {
+            public WheelBehavior(ResponseHolder<SpinResponse> holder) : base(holder)
+            {
+            }
+
+            public override StateMachineBehavior BehaviorType => StateMachineBehavior.Slot;
+
+            protected override IEnumerable<StateMachineBehavior> GetRequiredBehavior()
+            {
+                yield return StateMachineBehavior.Sound;
+            }
+
+            protected override void ConfigureStates(IStateMachineBehaviorBuilder builder, ExclusiveState stm)
+            {
+                builder.AddResponseState("Wheel");
+            }
+
+            protected override void ConfigureTransitions(IStateMachineBehaviorBuilder builder)
+            {
+            }
+        }
+
+        [Fact]
+        public void A_behaviour_that_needs_a_kind_no_behaviour_has_is_applied_after_the_core()
+        {
+            var holder = new ResponseHolder<SpinResponse>();
+            var made = Task.Run(() => new GenericGameStateMachine<SpinResponse>(new ManualFramePulse(), holder, new StateMachineStateHolder(),
+                new StateMachineTransitionHolder(), new IStateMachineBehavior[] { new WheelBehavior(holder), new CoreGameStateMachineBehavior<SpinResponse>(new Requestor(), holder) }));
+
+            Assert.True(made.Wait(TimeSpan.FromSeconds(10)), "the machine is made");
+            Assert.True(made.Result.HasState("Wheel"));
         }
     }
 }

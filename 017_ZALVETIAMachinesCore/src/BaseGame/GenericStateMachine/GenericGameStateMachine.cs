@@ -49,12 +49,14 @@ namespace ZALVETIA.Machines.Core.BaseGame.GenericStateMachine
             appliedBehaviorList.Add(regularBehavior.BehaviorType);
 
             // Each pass applies every behavior whose required types are already applied, so
-            // requirements come before dependents in dependency order.
+            // requirements come before dependents in dependency order. A required type that no
+            // behavior left to apply has is not waited for (else the passes would never end).
             while (behaviorList.Count > 0)
             {
                 // ToList copies the matching set before the loop body removes items from
                 // behaviorList, since modifying a list while enumerating it throws.
-                foreach (var behavior in behaviorList.Where(x => x.RequiredBehavior.All(y => appliedBehaviorList.Contains(y))).ToList())
+                foreach (var behavior in behaviorList.Where(x => x.RequiredBehavior.All(y => appliedBehaviorList.Contains(y)
+                             || behaviorList.All(b => b.BehaviorType != y))).ToList())
                 {
                     ApplyBehavior(behavior);
                     appliedBehaviorList.Add(behavior.BehaviorType);

@@ -2,7 +2,7 @@ using Slots.Common.SlotUi.Footer;
 
 namespace ZALVETIA.Machines.Slot.Footer
 {
-    /// <summary>The footer as the slot's workers drive it: its scene and its spin button's states.</summary>
+    /// <summary>The footer as the slot's workers drive it: its scene, its spin button's states and the bet it shows.</summary>
     public interface ISpinStopFooter
     {
         ISlotFooter SlotFooter { get; }
@@ -12,5 +12,9 @@ namespace ZALVETIA.Machines.Slot.Footer
         void ToBusySpin();
 
         void ToBusyStop();
+
+        void SetBet(long bet);
+
+        void SetTotalBet(long totalBet);
     }
 }

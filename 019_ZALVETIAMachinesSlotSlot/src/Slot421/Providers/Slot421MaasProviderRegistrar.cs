@@ -53,7 +53,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Providers
             // Both Slots.Common and Core define a StartGameResponse, so the types are named in
             // full to tell them apart.
             providerFactory.Register<Slot421MaasStartGameModel, Slots.Common.API.Model.Machine.StartGameResponse>(_startGameResponseProvider);
-            providerFactory.Register<Slots.Common.API.Model.Machine.StartGameResponse, ZALVETIA.Machines.Core.ReelNetAPI.StartGameResponse>(_regularStartGameProvider);
+            providerFactory.Register<Slots.Common.API.Model.Machine.StartGameResponse, ReelsEngine.BaseGame.ReelNetAPI.StartGameResponse>(_regularStartGameProvider);
             // Spin, free spin and wheel spin responses all become Slot421MaasSpinModel, so one
             // converter to SpinResponse serves all three.
             providerFactory.Register<Slot421MaasSpinResponse, Slot421MaasSpinModel>(_spinRouteProvider);

@@ -70,7 +70,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Workers
             // as a single Win.
             var win = _responseProvider.Current.FreeSpinAccumulatedWin;
             _gameSession.AddToCoinsFromSlot(win);
-            _eventAggregator.SendMessage(new Win(win, win));
+            _eventAggregator.SendMessage(new SlotEvents.Win(win, win));
 
             return Task.CompletedTask;
         }

@@ -14,5 +14,9 @@ namespace ZALVETIA.Machines.Shared.Slot.EnvironmentComponents
         public void ToBusySpin() => MachineEnvironment.Footer.ToBusySpin();
 
         public void ToBusyStop() => MachineEnvironment.Footer.ToBusyStop();
+
+        public void SetBet(long bet) => MachineEnvironment.Footer.SetBet(bet);
+
+        public void SetTotalBet(long totalBet) => MachineEnvironment.Footer.SetTotalBet(totalBet);
     }
 }

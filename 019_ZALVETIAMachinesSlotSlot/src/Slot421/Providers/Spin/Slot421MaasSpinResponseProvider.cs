@@ -2,6 +2,9 @@ using System.Collections.Generic;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Model;
+using Evtero.Ext;
+using FeatureMessage = ReelsEngine.BaseGame.ReelNetAPI.FeatureMessage;
+using FreeSpin = ReelsEngine.BaseGame.ReelNetAPI.FreeSpin;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot421.Providers.Spin
 {
@@ -27,12 +30,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Providers.Spin
             }; 
             
             target.ViewReels = source.ViewReels;
-            target.WinType = source.WinType;
+            target.WinType = source.WinType.String();
             target.WinLines = source.WinLines;
             target.WinAmount = source.WinAmount;
             // The collapsing win is the same as the plain win amount.
             target.CollapsingWinAmount = source.WinAmount;
-            target.Bet = new ZALVETIA.Machines.Core.ReelNetAPI.Model.Bet { Value = source.Bet};
+            target.Bet = new ReelsEngine.BaseGame.ReelNetAPI.Bet { Value = (int)source.Bet };
             target.CurrentFreeSpins = source.CurrentFreeSpinCount;
             target.TotalFreeSpins = source.TotalFreeSpinCount;
             target.FreeSpinsAmount = source.FreeSpinAccumulatedWin;

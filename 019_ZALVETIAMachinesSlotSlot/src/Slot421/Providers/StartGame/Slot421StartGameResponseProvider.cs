@@ -5,7 +5,7 @@ using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Provider;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Model;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
-using Slots.Common.API.Model.SmartBet;
+using FeatureMessage = ReelsEngine.BaseGame.ReelNetAPI.FeatureMessage;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot421.Providers.StartGame
 {
@@ -36,7 +36,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Providers.StartGame
             // become ids 0 and 1.
             var betId = 0;
             target.gameFeatures = source.Bets
-                .Select(b => new GameFeature { value = b, id = betId++, type = GameFeatureType.Coin.ToString() })
+                .Select(b => new GameFeature { value = b, id = betId++, type = GameFeatureType.Bet.ToString() })
                 .ToList();
             target.linesCount = 1;
             target.bonusGameCompleted = true;
@@ -71,8 +71,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Providers.StartGame
             {
                 spin.features.Add(new FeatureMessage
                 {
-                    triggerType = "JACKPOTS",
-                    values = _jackpotFeatureProvider.ConvertJackpotToFeature(source.Jackpots),
+                    TriggerType = "JACKPOTS",
+                    Values = _jackpotFeatureProvider.ConvertJackpotToFeature(source.Jackpots),
                 });
             }
         }

@@ -13,6 +13,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot421.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Providers.PrizeBar;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Providers.Wheel;
 using Evtero.Ext;
+using Slots.Common.API.Model.Machine;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot421.Providers.StartGame
 {
@@ -109,7 +110,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Providers.StartGame
             });
             target.MilestonesConfigurationModel = _milestoneConfigurationProvider.ConvertObject(new MilestonesConfigurationDto
             {
-                MilestonesConfiguration = source.MilestonesConfiguration ?? new()
+                MilestonesConfiguration = source.MilestonesConfiguration ?? new Dictionary<string, List<MilestoneConfigurationItem>>()
             });
         }
     }
