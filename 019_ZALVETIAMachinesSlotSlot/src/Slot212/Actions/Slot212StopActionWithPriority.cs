@@ -73,13 +73,13 @@ internal class Slot212StopActionWithPriority : SequentialAnticipatedSlotStopActi
             priorityReelsActions.Add(new SequenceInterval([
                 new FuncIntervalAction(
                     () => AnticipatorActivators.Start(reelIndex, 0, FakeIconId, 0),
-                    runImmediately: true),
+                    doActionOnEnd: true),
                 new EmptyIntervalAction(PriorityReelsDelay),
                 CreateReelStopAction(reelIndex, reelStopParams),
                 new EmptyIntervalAction(PriorityReelsDelay),
                 new FuncIntervalAction(
                     () => AnticipatorActivators.Stop(reelIndex, 0, FakeIconId, 0),
-                    runImmediately: true),
+                    doActionOnEnd: true),
             ]));
         }
 
