@@ -14,9 +14,7 @@ using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common;
 using Slots.Common.Scene.Resources.Slot;
 using Slots.Common.Utils;
-using Evtero.Iterators;
 using ReelsEngine.V2ToV3Migration;
-using ZALVETIA.Common.UserInterface.Scene;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot125.Popups
