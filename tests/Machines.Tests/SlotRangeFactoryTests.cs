@@ -58,6 +58,7 @@ namespace Machines.Tests
             [104] = typeof(Slot104Builder),
             [106] = typeof(Slot106Builder),
             [110] = typeof(OlderScenesSlot110Builder),
+            [111] = typeof(Slot111Builder),
             [114] = typeof(Slot114Builder),
             [131] = typeof(Slot131Builder),
             [124] = typeof(Slot124Builder),
@@ -120,6 +121,8 @@ namespace Machines.Tests
                 ["slot/sounds.object"] = "sound stop_reel",
                 ["slot/popups/start-slot/scene.object"] = "control root start",
             },
+            // The reels' stop sound its regular stop plays on each reel.
+            [111] = new Dictionary<string, string> { ["slot/sounds.object"] = "sound stop_reel" },
             // The big princess over a reel of wilds and the respins' sound.
             [74] = new Dictionary<string, string>
             {
@@ -217,10 +220,10 @@ namespace Machines.Tests
         private static async Task StartAndSpinAsync(MiniGameHost host, int machine, Type builder)
         {
             // The machine's reels engine config in its own common package (read from the game that opens it).
-            // (Machine 110's anticipated stop reads its config's anticipation icons, which an empty config has none of.)
+            // (Machine 110's and 111's anticipated stops read their config's anticipation icons, which an empty config has none of.)
             host.WritePackage($"game{machine}_common", new Dictionary<string, string>
             {
-                ["slot/game_config.json"] = machine == 110 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}}" : "{}",
+                ["slot/game_config.json"] = machine == 110 || machine == 111 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}}" : "{}",
             });
             var files = new Dictionary<string, string>
             {

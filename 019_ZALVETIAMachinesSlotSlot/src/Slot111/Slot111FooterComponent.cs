@@ -1,5 +1,4 @@
 using ZALVETIA.Machines.Slot.Footer;
-using ZALVETIA.Machines.Slot.Slot.Slot240.Footer;
 using ZALVETIA.Machines.Slot.SlotCommon;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot111 {

@@ -1,7 +1,5 @@
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
-using NetApi.SocketClasses;
-using NetApi.Socketnet;
 using ReelsEngine.BaseGame;
 using Slots.Common.API.Model.Machine;
 using Slots.Common;

@@ -13,11 +13,13 @@ namespace ZALVETIA.Machines.Slot.Footer
 {
     /// <summary>
     /// Puts the footer under the slot: makes its scene and its model when the slot loads, shows the bet as it changes
-    /// and each win. Made by the components builder
+    /// and each win, and follows the reels (busy as they accelerate, stoppable as they decelerate, idle once they
+    /// have stopped). Made by the components builder
     /// (its services then come from the slot's environment) or by the container with them.
     /// </summary>
     public class FooterComponent : BaseFooterComponent, IListener<SlotEvents.Win>, IListener<BetChanged>,
-        IListener<LinesChanged>
+        IListener<LinesChanged>, IListener<Events.ReelsEvents.Accelerate>, IListener<Events.ReelsEvents.Decelerate>,
+        IListener<Events.ReelsEvents.Stop>
     {
         protected IEventAggregator _eventAggregator;
         protected IUiControlFactory _controlFactory;
@@ -27,6 +29,9 @@ namespace ZALVETIA.Machines.Slot.Footer
         protected readonly ISkinableUnitKeeper _skinableUnitKeeper;
         protected IGraphicsSlotParams _slotParams;
         protected ResponseWrapper _responseWrapper;
+
+        /// <summary>The last spin's result (none before the first answer).</summary>
+        protected Slots.Common.API.Model.Machine.SpinResult SpinResult => _responseWrapper?.SpinResult;
 
         public FooterComponent()
         {
@@ -141,6 +146,29 @@ namespace ZALVETIA.Machines.Slot.Footer
         {
             _footer.SetLinesCount((int)message.Count);
             _footer.SetTotalBet(message.TotalBet);
+        }
+
+        /// <summary>The reels accelerate: the win is cleared (kept in free spins) and the footer is busy.</summary>
+        public virtual void Handle(Events.ReelsEvents.Accelerate message)
+        {
+            if (!_footer.IsFreeSpins)
+            {
+                _footer.ResetWin();
+            }
+            _footer.ToBusySpin();
+            _footer.OnReelsAccelerate();
+        }
+
+        /// <summary>The answer is in and the reels decelerate: they may be stopped.</summary>
+        public virtual void Handle(Events.ReelsEvents.Decelerate message)
+        {
+            _footer.ToBusyStop();
+        }
+
+        /// <summary>The reels have stopped: the footer is idle again.</summary>
+        public virtual void Handle(Events.ReelsEvents.Stop message)
+        {
+            _footer.ToIdleSpin();
         }
     }
 }

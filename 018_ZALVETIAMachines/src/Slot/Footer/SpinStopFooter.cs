@@ -139,6 +139,12 @@ namespace ZALVETIA.Machines.Slot.Footer
             }
         }
 
+        /// <summary>The reels accelerate: the pays-both-ways mark is hidden at once, as a spin hides it.</summary>
+        public virtual void OnReelsAccelerate()
+        {
+            SetPaysBothWaysEnable(false, true);
+        }
+
         public virtual void SetFreeSpinsCounter(int freeSpinsLeft)
         {
             SetText(SlotFooter?.FreeSpinsText, freeSpinsLeft);

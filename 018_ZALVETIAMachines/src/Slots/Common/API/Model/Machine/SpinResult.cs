@@ -46,6 +46,8 @@ namespace Slots.Common.API.Model.Machine
 
         public int gameStage;
         public long randomEventMultiplier;
+        /// <summary>The kind of the spin's random event (machine 111 shows no win of kind 6 that multiplies one).</summary>
+        public int surpriseType;
         public List<ProgressiveState> progressiveStates;
         public WildIconInfo wildIconInfo;
         /// <summary>Flat cell indexes (row by row) of the icons a restored game keeps.</summary>
