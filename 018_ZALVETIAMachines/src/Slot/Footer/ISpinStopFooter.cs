@@ -2,7 +2,7 @@ using Slots.Common.SlotUi.Footer;
 
 namespace ZALVETIA.Machines.Slot.Footer
 {
-    /// <summary>The footer as the slot's workers drive it: its scene, its spin button's states and the bet it shows.</summary>
+    /// <summary>The footer as the slot's workers drive it: its scene, its spin button's states the bet and the win it shows.</summary>
     public interface ISpinStopFooter
     {
         ISlotFooter SlotFooter { get; }
@@ -16,5 +16,7 @@ namespace ZALVETIA.Machines.Slot.Footer
         void SetBet(long bet);
 
         void SetTotalBet(long totalBet);
+
+        void ResetWin();
     }
 }

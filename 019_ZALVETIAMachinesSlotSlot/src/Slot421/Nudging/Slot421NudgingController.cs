@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.Sounds;
-using ZALVETIA.Machines.Shared.Actions.Interval;
 using ZALVETIA.Machines.Shared.Slot.Actions.Icons;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Actions.Sounds;
@@ -19,6 +18,7 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Ext;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Helpers;
 using Slots.Common.StagesBase;
 
@@ -92,7 +92,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Nudging
                     nudgeActions.Add(new ParallelInterval(
                         new SeriesAction(
                             StopSounds(),
-                            new PlaySoundAction(GetNudgeSound(i, currentViewReel, direction)?.ExtractSound())
+                            new PlaySoundAction(GetNudgeSound(i, currentViewReel, direction)?.ExtractSound()?.ToSoundWrapper())
                         ),
                         NudgeStep(reelToNudge.ReelId, (uint)_nudgeConfig.OffsetStep, currentViewReel, velocity, direction)
                     ));
@@ -153,8 +153,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Nudging
                 ));
 
         private AbstractIntervalAction StopSounds() => new SeriesAction(
-            new StopSoundAction(_nudgeWithScatterSound.Value?.ExtractSound()),
-            new StopSoundAction(_nudgeSound.Value?.ExtractSound()));
+            new StopSoundAction(_nudgeWithScatterSound.Value?.ExtractSound()?.ToSoundWrapper()),
+            new StopSoundAction(_nudgeSound.Value?.ExtractSound()?.ToSoundWrapper()));
 
         private AbstractIntervalAction GetIconAnimations(int reelId, List<int> winTape)
         {

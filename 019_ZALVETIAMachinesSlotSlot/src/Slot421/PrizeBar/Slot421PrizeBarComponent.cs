@@ -6,7 +6,6 @@ using ZALVETIA.Machines.Slot.Slot.Slot421.Providers;
 using Evtero.Ext;
 using Evtero.Fsm;
 using Slots.Common.StagesBase;
-using Slots.Common.Personalization;
 using System.Threading;
 using System.Threading.Tasks;
 using XLog;

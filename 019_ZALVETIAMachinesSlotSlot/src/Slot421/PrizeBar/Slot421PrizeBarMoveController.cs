@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using ZALVETIA.Machines.Shared.Actions.Interval;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Model.PrizeBar;

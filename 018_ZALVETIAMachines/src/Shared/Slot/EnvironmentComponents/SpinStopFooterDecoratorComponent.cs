@@ -18,5 +18,7 @@ namespace ZALVETIA.Machines.Shared.Slot.EnvironmentComponents
         public void SetBet(long bet) => MachineEnvironment.Footer.SetBet(bet);
 
         public void SetTotalBet(long totalBet) => MachineEnvironment.Footer.SetTotalBet(totalBet);
+
+        public void ResetWin() => MachineEnvironment.Footer.ResetWin();
     }
 }

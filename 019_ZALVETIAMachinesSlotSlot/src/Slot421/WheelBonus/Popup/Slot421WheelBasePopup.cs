@@ -15,7 +15,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.WheelBonus.Popup;
 [DynamicSlotResource("slot/popups/bonus_wheel/{0}.object")]
 public class Slot421WheelBasePopup : PopupV3Layout<Evtero.Unit>, ISlot421WheelPopup
 {
-    protected readonly ControlNode Node;
+    protected readonly ContainerNode Node;
 
     public Slot421WheelBasePopup(ContainerNode node) : base(node)
     {

@@ -2,6 +2,7 @@ using System;
 using Evtero.Ext;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
+using Evtero.Utils;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot421.WheelBonus.Popup;
 
