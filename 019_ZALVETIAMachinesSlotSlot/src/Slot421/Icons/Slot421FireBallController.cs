@@ -9,10 +9,9 @@ using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using System;
 using System.Collections.Generic;
-using ZALVETIA.Machines.Shared.Slot.Scene.FS.Milestone.Base.Providers;
-using ZALVETIA.Machines.Slot.Slot.Slot421.Model.Milestone;
 using Evtero.Ext;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot421.Icons

@@ -21,10 +21,8 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Ext;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
-using ZALVETIA.Machines.Shared.Slot.Scene.FS.Milestone.Base.Providers;
-using ZALVETIA.Machines.Slot.Slot.Slot421.Model.Milestone;
-using ZALVETIA.Machines.Slot.Slot.Slot421.Providers.Milestone;
 using Slots.Common.Helpers;
 using Slots.Common.StagesBase;
 using Slots.Common.Utils;
@@ -194,7 +192,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Icons
             {
                 // The sound is null-conditional, so the action still runs if the sound node is
                 // missing.
-                var scatterSound = _scatterSound.Value?.ExtractSound();
+                var scatterSound = _scatterSound.Value?.ExtractSound()?.ToSoundWrapper();
                 var scatterAnimation = new SeriesAction(
                     new StopSoundAction(scatterSound),
                     _iconAnimationProvider.GetAnimationOnIcon(scatterIcon.Reel,scatterIcon.Line,ScatterAward),
