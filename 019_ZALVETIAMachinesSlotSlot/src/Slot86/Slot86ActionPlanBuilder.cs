@@ -9,9 +9,10 @@ using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.Config;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.Lines;
+using static ReelsEngine.BaseGame.ActionPlans;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 using ReelsEngine.ReelsSceneObjects;
 
-using ReelsEngine.BaseGame.ActionPlans;
 
 using ZALVETIA.Machines.Slot.SlotCommon;
 
@@ -40,7 +41,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot86
             return new SequenceInterval(
                 BuildStopWildPlan(),
                 BuildStopAnticipatorAnimations(anticipatorConfig),
-                Line.ClearLines(lineRenderer),
+                ActionPlans.Line.ClearLines(lineRenderer),
                 fadeStopPlan,
                 Spin.SpinStart(engine, config.SpinStartDelay, new Vector2D(0, config.SpinSpeed), config.AccelerationDuration)
                 );
@@ -147,14 +148,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot86
         public static AbstractIntervalAction StartLineAnimations(ReelEngine engine, IReelsLinesObject renderer, AnimationLinesData animationData, string animation, float blinkDuration, int blinkIterations, List<IconDescr> wildIcons, IWildEnumerator wildEnumerator, List<List<int>> viewReels, IReelAnimationActivator wildActivator = null)
         {
             var stateDuration = 0f;
-            var blinkPlan = Line.Blink(renderer, blinkDuration, blinkIterations);
+            var blinkPlan = ActionPlans.Line.Blink(renderer, blinkDuration, blinkIterations);
             var actionBatch = new List<AbstractIntervalAction>();
 
             // Stage 0 shows all winning lines together. Its wilds are started here in cycle mode,
             // and the later stages switch between individual lines.
             if (animationData[0].LinesBatch.Count > 0)
             {
-                actionBatch.Add(Line.AddLinesToDraw(renderer, animationData[0].LinesBatch));
+                actionBatch.Add(ActionPlans.Line.AddLinesToDraw(renderer, animationData[0].LinesBatch));
 
                 if (wildActivator != null && animationData[0].Wilds.Count > 0)
                 {
@@ -306,9 +307,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot86
                         if (icon.IsAnimated)
                         {
                             var view = engine.IconModel.Icon(icon.DrawableIndex, true, icon.Reel) as SceneObject;
-                            AbstractIntervalAction action;
-                            if (view != null && view.Actions.TryGetValue(animation, out action) && action.DurationInMilliseconds > stateDuration)
-                                stateDuration = action.DurationInMilliseconds;
+                            AbstractAction action;
+                            if (view != null && view.Actions.TryGetValue(animation, out action) && action is AbstractIntervalAction interval && interval.DurationInMilliseconds > stateDuration)
+                                stateDuration = interval.DurationInMilliseconds;
 
                             if (animationData[ctr].Wilds.Count > 0 && wildActivator != null)
                             {
@@ -319,7 +320,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot86
                                 if (wildActivatedIcon != null)
                                     stateDuration = wildActivator.AnimationDuration(icon.Reel, wildActivatedIcon.Line, wildActivatedIcon.DrawableIndex, WildActivator.CycleAnimation);
                             }
-                            actionBatch.Add(Line.StartAnimationOnIcon(engine, icon.Reel, icon.Line, "repeated"));
+                            actionBatch.Add(ActionPlans.Line.StartAnimationOnIcon(engine, icon.Reel, icon.Line, "repeated"));
                         }
                         else
                         {
@@ -332,7 +333,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot86
 
                 //end this stage of sequence regardless any animation already is done or not.
                 //we are no longer interested
-                actionBatch.Add(Line.AddLinesToDraw(renderer, animationData[ctr].LinesBatch));
+                actionBatch.Add(ActionPlans.Line.AddLinesToDraw(renderer, animationData[ctr].LinesBatch));
                 // TimedIntervalAction stretches or cuts the blink to stateDuration; with no
                 // duration the plain blink length is used.
                 actionBatch.Add(
@@ -344,10 +345,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot86
                 foreach (var icon in animationData[ctr].IconsBatch)
                 {
                     if (IsWild(icon.DrawableIndex) == false)
-                        actionBatch.Add(Line.StopAnimationOnIcon(engine, icon.Reel, icon.Line, "repeated"));
+                        actionBatch.Add(ActionPlans.Line.StopAnimationOnIcon(engine, icon.Reel, icon.Line, "repeated"));
                 }
 
-                actionBatch.Add(Line.ClearLines(renderer));
+                actionBatch.Add(ActionPlans.Line.ClearLines(renderer));
             }
 
             if (actionBatch.Count > 0)
@@ -364,7 +365,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot86
             var actionBatch = new List<AbstractIntervalAction>();
             if (animationData[0].LinesBatch.Count != 0)
             {
-                var duration = Line.Blink(null, blinkDuration, blinkIterations).DurationInMilliseconds;
+                var duration = ActionPlans.Line.Blink(null, blinkDuration, blinkIterations).DurationInMilliseconds;
 
                 if (wildActivator != null && animationData[0].Wilds.Count > 0)
                 {
@@ -390,9 +391,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot86
                     if (IsWild(icon.DrawableIndex) == false && icon.IsAnimated)
                     {
                         var view = engine.IconModel.Icon(icon.DrawableIndex, true, icon.Reel) as SceneObject;
-                        AbstractIntervalAction action;
-                        if (view != null && view.Actions.TryGetValue(animation, out action) && action.DurationInMilliseconds > iconDuration)
-                            iconDuration = action.DurationInMilliseconds;
+                        AbstractAction action;
+                        if (view != null && view.Actions.TryGetValue(animation, out action) && action is AbstractIntervalAction interval && interval.DurationInMilliseconds > iconDuration)
+                            iconDuration = interval.DurationInMilliseconds;
 
                         if (animationData[ctr].Wilds.Count > 0 && wildActivator != null)
                         {

@@ -1,5 +1,4 @@
 using ReelsEngine.BaseGame;
-using ReelsEngine.Factory;
 
 using ZALVETIA.Machines.Slot.SlotCommon;
 

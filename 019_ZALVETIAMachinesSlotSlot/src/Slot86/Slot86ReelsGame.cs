@@ -7,6 +7,7 @@ using Evtero.Ext.Utils;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.Config;
+using ReelsEngine.BaseGame.SlotBehavior.Actions;
 using static ReelsEngine.EventArgs.ReSpins;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;

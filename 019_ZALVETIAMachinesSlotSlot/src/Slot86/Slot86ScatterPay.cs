@@ -8,6 +8,7 @@ using Evtero.Components;
 using Evtero.Events;
 using Evtero.Ext;
 using Evtero.Ext.Utils;
+using Evtero.Ext.Actions.Move;
 using Evtero.Scene.V2;
 using ReelsEngine.BaseGame;
 using ReelsEngine.V2ToV3Migration;

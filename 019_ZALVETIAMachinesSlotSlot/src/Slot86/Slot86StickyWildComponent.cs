@@ -2,7 +2,6 @@ using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.ReelEngineExtentions;
-using ZALVETIA.Machines.Slot.ReelEngineExtentions.ReelEngineWildIconExtentions;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero.Actions;
 using Evtero.Actions.Interval;

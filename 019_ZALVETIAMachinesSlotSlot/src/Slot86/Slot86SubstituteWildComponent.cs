@@ -1,6 +1,7 @@
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.ReelEngineExtentions;
 using ZALVETIA.Machines.Slot.SlotCommon;
+using ZALVETIA.Machines.Slot.Slot.Slot65;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Ext;
@@ -13,7 +14,6 @@ using Slots.Common.Machines;
 using Evtero.Ext.Utils;
 using System.Collections.Generic;
 using Evtero.Fsm;
-using ZALVETIA.Machines.Slot.ReelEngineExtentions.ReelEngineWildIconExtentions;
 using Evtero.Entities;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot86

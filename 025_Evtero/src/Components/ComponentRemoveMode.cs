@@ -63,6 +63,10 @@ namespace Evtero.Components
 		// under the footer's win holder (both kept alive); its intro's fade node taken out and disposed.
 		Silent = Remove,
 		Delayed = Remove,
-		Disposable = Dispose
+		Disposable = Dispose,
+		// The names machine 86 uses: its scatter taken out to be laid under the footer's win holder (kept alive), then
+		// taken out of it and disposed.
+		RemoveOnly = Remove,
+		RemoveAndDestroy = Dispose
 	}
 }

@@ -1,14 +1,14 @@
 using Evtero.Actions.Interval;
-using Evtero.Scene.V3;
+using Evtero.Components;
 
 namespace Evtero.Ext.Actions.Move
 {
     public class MoveToPosition : InterpolateIntervalAction<Vector2D>
     {
-        private readonly AbstractNode _source;
+        private readonly GameComponent _source;
         private readonly Vector2D _dest;
 
-        public MoveToPosition(AbstractNode source, Vector2D dest, float duration = 0f)
+        public MoveToPosition(GameComponent source, Vector2D dest, float duration = 0f)
         {
             _source = source;
             _dest = dest;
@@ -16,13 +16,13 @@ namespace Evtero.Ext.Actions.Move
 
             ValueChange += value =>
             {
-                _source.TransformModel.Position = value;
+                _source.GetTransformModel().Position = value;
             };
         }
 
         public override void Begin()
         {
-            StartValue = _source.TransformModel.Position;
+            StartValue = _source.GetTransformModel().Position;
 
             base.Begin();
         }
