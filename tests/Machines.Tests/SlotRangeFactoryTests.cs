@@ -39,6 +39,7 @@ namespace Machines.Tests
         private static readonly Dictionary<int, Type> Builders = new Dictionary<int, Type>
         {
             [4] = typeof(Slot4Builder),
+            [42] = typeof(Slot42Builder),
             [45] = typeof(Slot45Builder),
             [49] = typeof(Slot49Builder),
             [50] = typeof(Slot50Builder),

@@ -1,12 +1,9 @@
 using ZALVETIA.Machines.Shared.OutOfcoins;
 using ZALVETIA.Machines.Shared.Popups.Paytable;
-using ZALVETIA.Machines.Shared.Slot.AverageBet.AverageBetInfo;
 using ZALVETIA.Machines.Shared.Slot.Components.CustomFreeSpinsIndicator;
 using ZALVETIA.Machines.Shared.Slot.Components.InfoTooltip;
 using ZALVETIA.Machines.Shared.Slot.Factory.Components;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
-using ZALVETIA.Machines.Shared.Slot.SlotControllerBaseInfra;
-using ZALVETIA.Machines.Shared.Slot.Watermarks;
 using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 using ZALVETIA.Machines.Slot.BootstrapperModules;
 using ZALVETIA.Machines.Slot.Components;
