@@ -18,6 +18,7 @@ namespace Evtero
 			Countdown = Single,
 			OneTime = Single,
 			OneShot = Single,
+			Oneshot = Single,
 			// Elapsed every interval until stopped.
 			Loop,
 			// The mini games' names for the same.

@@ -1,5 +1,4 @@
 using ZALVETIA.Machines.Slot.Footer;
-using ContentSystem.IconOverride;
 using Evtero.Components;
 using Evtero.Actions;
 using Evtero.Actions.Interval;

@@ -6,7 +6,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot83
     using System.Threading;
     using System.Threading.Tasks;
 
-    using ZALVETIA.Machines.Shared.Slot.Common.Events;
     using ZALVETIA.Machines.Slot.CheatArea;
     using ZALVETIA.Machines.Slot.Components;
     using ZALVETIA.Machines.Slot.Components.Praise;
@@ -69,8 +68,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot83
         private Components.ControlNode _flyItem;
         private Components.ControlNode _boomObject;
         private Components.ControlNode _glowBg;
-        private Index _positionIndex;
-        private Index _drawIdx;
+        private Evtero.Entities.Index _positionIndex;
+        private Evtero.Entities.Index _drawIdx;
         private int _cloningAnimIconDuration;
         private int _drop0Duration;
         private int _drop1Duration;
@@ -156,15 +155,15 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot83
             this._reelEngine = this._reelsGame.ReelEngine;
             var manIcon = this._iconModel.Icon(15) as Components.ControlNode;
             this._manOffset = manIcon.BfSearch<Components.ControlNode>("drop_man_placeholder").TransformModel.Position;
-            this._drop0Duration = ((AbstractIntervalAction)manIcon.Actions["drop_0"]).DurationInMilliseconds;
+            this._drop0Duration = (int)((AbstractIntervalAction)manIcon.Actions["drop_0"]).DurationInMilliseconds;
             // "drop_2" is read on purpose: the flying copy is thrown during that phase.
-            this._drop1Duration = ((AbstractIntervalAction)manIcon.Actions["drop_2"]).DurationInMilliseconds;
-            this._finalManDuration = ((AbstractIntervalAction)manIcon.Actions["final_anim"]).DurationInMilliseconds;
+            this._drop1Duration = (int)((AbstractIntervalAction)manIcon.Actions["drop_2"]).DurationInMilliseconds;
+            this._finalManDuration = (int)((AbstractIntervalAction)manIcon.Actions["final_anim"]).DurationInMilliseconds;
 
             var clonedIcon = this._iconModel.Icon(3) as Components.ControlNode;
             // Icon 3's unnamed action is the cloning animation; its length sets how long
             // StartCloningAnimation waits.
-            this._cloningAnimIconDuration = (clonedIcon.Actions[string.Empty] as AbstractIntervalAction).DurationInMilliseconds;
+            this._cloningAnimIconDuration = (int)(clonedIcon.Actions[string.Empty] as AbstractIntervalAction).DurationInMilliseconds;
 
             var iconsHolder = this._slotScene.BfSearch<Components.ControlNode>("icons_holder");
             this._iconsOffset = iconsHolder.TransformModel.Position;
@@ -279,7 +278,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot83
                     // flight arcs toward the top of the scene.
                     var middlePosition = new Vector2D((startPosition.X + endPosition.X) * 0.5f, 0f);
 
-                    await GameTimer.Wait(this._drop0Duration, cancellationToken: this._cancellationTokenSource.Token);
+                    await GameTimer.Wait(this._drop0Duration, token: this._cancellationTokenSource.Token);
                     token = this._cancellationTokenSource.Token;
                     if (token.IsCancellationRequested)
                     {
@@ -288,7 +287,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot83
 
                     // Started before the flight so the man's throw animation and the flying copy
                     // run at the same time.
-                    var manAnimation = GameTimer.Wait(this._drop1Duration, cancellationToken: this._cancellationTokenSource.Token);
+                    var manAnimation = GameTimer.Wait(this._drop1Duration, token: this._cancellationTokenSource.Token);
 
                     this._reelEngine.StopAnimation(manEntity, "drop_0");
                     this._reelEngine.StartAnimation(manEntity, "drop_2", null);
@@ -519,7 +518,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot83
                 flyIconAnimation += "_flip";
             }
 
-            var duration = this._flyItem.FindStateDuration(flyIconAnimation);
+            var duration = (int)this._flyItem.FindStateDuration(flyIconAnimation);
 
             this._flyItem.PostStateMachineEvent("default");
 

@@ -44,7 +44,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot83
 
             // Twink length is read from icon 15's own "twink" action, so the wait matches the
             // animation's configured duration.
-            _twinkDuration = ((_gameEnvironment.IconModel.Icon(15, true) as ControlNode).Actions["twink"] as AbstractIntervalAction).DurationInMilliseconds;
+            _twinkDuration = (int)((_gameEnvironment.IconModel.Icon(15, true) as ControlNode).Actions["twink"] as AbstractIntervalAction).DurationInMilliseconds;
             _utils = MagicShowUtils.Create();
         }
 

@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Managers;
-using ZALVETIA.Machines.Slot.ReplaceWithCommonClasses;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
+using Slots.Common.Plugin.Model;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot83
 {

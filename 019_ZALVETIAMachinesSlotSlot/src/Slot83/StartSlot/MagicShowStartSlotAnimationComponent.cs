@@ -1,11 +1,8 @@
 using System;
 using System.Threading.Tasks;
-using ZALVETIA.Machines.Algorithms;
 using ZALVETIA.Machines.Shared;
-using ZALVETIA.Machines.Shared.Slot.Common.Events;
 using ZALVETIA.Machines.Slot.Components;
-using ZALVETIA.Machines.Slot.Components.Praise;
-using ZALVETIA.Machines.Slot.Components.Praise.PraiseEvents;
+using static ZALVETIA.Machines.Slot.Components.Praise.PraiseEvents;
 using ZALVETIA.Machines.Slot.Components.StartSlot;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero;
