@@ -1,7 +1,6 @@
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ReelsEngine;
-using ReelsEngine.ReelsSceneObjects.DisplayObjects;
 using Evtero.Components;
 using Evtero.Scene.V2ToV3Migration;
 using Evtero.Scene.V3;

@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using ReelsEngine;
 using ReelsEngine.Components;
-using ReelsEngine.IconsRender.Animation;
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
-using Evtero.Actions.Misc;
 using Evtero.Components;
 using Evtero.Ext;
-using Evtero.Render;
 using Evtero.Scene.V3;
 using ReelsEngine.BaseGame;
 

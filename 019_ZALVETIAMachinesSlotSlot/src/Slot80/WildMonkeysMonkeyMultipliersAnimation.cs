@@ -14,7 +14,6 @@ using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Scene.Resources.Slot;
 using Slots.Common.Utils;
-using Slots.Common.Utils.ASync;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot80
 {

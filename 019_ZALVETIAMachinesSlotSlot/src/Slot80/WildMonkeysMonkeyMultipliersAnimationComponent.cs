@@ -3,7 +3,6 @@ using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ReelsEngine;
-using ReelsEngine.Utils;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot80
 {

@@ -7,6 +7,7 @@ using ZALVETIA.Machines.Slot.ScatterGameSelector;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero;
 using Evtero.Ext;
+using Evtero.Utils;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using ReelsEngine;
@@ -37,7 +38,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot80
         {
         }
 
-        public override void PostInitialize(LoadContext.ScatterGameRequestAsync scatterGameRequest, ScatterPopupConfigurationDto dto)
+        public override void PostInitialize(ScatterGameRequestAsync scatterGameRequest, ScatterPopupConfigurationDto dto)
         {
             base.PostInitialize(scatterGameRequest, dto);
             // Buttons stay untouchable until the welcome animation ends so no pick is made during

@@ -15,7 +15,6 @@ using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.Components;
 using ReelsEngine.ReelsSceneObjects;
-using ReelsEngine.Utils;
 using ReelsEngine.V2ToV3Migration;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot80

@@ -12,7 +12,6 @@ using Evtero.Entities;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
 using ReelsEngine.ReelsSceneObjects;
-using ZALVETIA.Machines.Common.Events;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Slot.Components;

@@ -2,7 +2,6 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.Config;
-using ReelsEngine.BaseGame.RenderConfig;
 using ReelsEngine.ReelsSceneObjects;
 using System.Collections.Generic;
 

@@ -15,6 +15,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Slot.ReelEngineExtentions;
+using ZALVETIA.Machines.Slot.SlotCommon;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot80
 {
@@ -37,7 +38,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot80
 		ReelEngine _reelEngine;
 		IIconModel _iconModel;
 		BaseReelsGame _reelsGame;
-		Index _drawableIndex;
+		Evtero.Entities.Index _drawableIndex;
 
 		SoundPlayerNode _transformSound;
 
@@ -78,7 +79,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot80
 
 						// The substitution is timed from the length of the icon's default
 						// animation; durations shorter than the offset give a negative delay.
-						int duration = _iconModel.Icon(iconIndex, true).GetActions()[string.Empty].DurationInMilliseconds;
+						int duration = (int)_iconModel.Icon(iconIndex, true).GetActions()[string.Empty].DurationInMilliseconds;
 
 						// Stop before Play restarts the sound for each surprise icon, even though
 						// all of them run in parallel.

@@ -3,7 +3,6 @@ using Evtero;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.BaseGame.RenderConfig;
 using System;
 using System.Linq;
 using ReelsEngine.BaseGame.Config;
@@ -12,7 +11,6 @@ using ReelsEngine.EntityTools;
 using ReelsEngine.Components;
 using ReelsEngine.Systems;
 using ReelsEngine.Lines;
-using ZALVETIA.Machines.Common.Events;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.Components;
 

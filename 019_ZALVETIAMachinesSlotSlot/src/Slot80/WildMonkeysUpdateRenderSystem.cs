@@ -7,7 +7,6 @@ using ReelsEngine.EntityTools;
 using ReelsEngine.ReelsSceneObjects;
 using ReelsEngine.Systems;
 using Evtero.Actions.Interval;
-using Evtero.Render;
 using Evtero.Utils;
 using System;
 using Evtero.Scene;

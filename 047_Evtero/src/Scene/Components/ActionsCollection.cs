@@ -32,6 +32,11 @@ namespace Evtero.Scene.Components
             _actions.Add(name, action);
         }
 
+        public void Clear()
+        {
+            _actions.Clear();
+        }
+
         public void Remove(string name)
         {
             _actions.Remove(name);

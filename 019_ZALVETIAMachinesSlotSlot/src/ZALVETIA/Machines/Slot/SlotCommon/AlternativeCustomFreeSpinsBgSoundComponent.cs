@@ -64,8 +64,14 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             base.Unsubscribe();
         }
 
+        /// <summary>Plays the free spins' background sound of the index (in the order of the ids).</summary>
+        public void PlayFreeSpinsBgSound(int soundIndex)
+        {
+            PlayFreeSpinsBgSound(_playState, soundIndex);
+        }
+
         /// <summary>Puts the free spins' background sound of the index (in the order of the ids) in the state.</summary>
-        protected void PlayFreeSpinsBgSound(string state, int soundIndex = 0)
+        public void PlayFreeSpinsBgSound(string state, int soundIndex = 0)
         {
             var sound = soundIndex < _sounds.Length ? _sounds[soundIndex] : null;
             if (sound != null)
