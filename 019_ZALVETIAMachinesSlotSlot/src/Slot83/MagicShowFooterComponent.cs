@@ -14,7 +14,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot83 {
         /// While cloning runs, reel-stop events are dropped entirely, so the base footer never
         /// handles those stops.
         /// </summary>
-        public override void Handle(ReelsEvents.Stop message) {
+        public override void Handle(Events.ReelsEvents.Stop message) {
             if (!_utils.IsRunCloning) {
                 base.Handle(message);
             }
