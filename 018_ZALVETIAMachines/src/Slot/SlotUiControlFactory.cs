@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using ContentSystem.Resources;
 using Evtero.Scene.V3;
@@ -33,7 +34,9 @@ namespace ZALVETIA.Machines.Slot
                 attribute = type.GetCustomAttribute<SceneResourceAttribute>(false);
             if (attribute == null)
                 throw new InvalidOperationException($"{typeof(T).Name} names no scene resource");
-            var control = (T)Activator.CreateInstance(typeof(T), Load(attribute.GetResourceName(args)));
+            // A cancellation token handed with the names fills no placeholder.
+            var names = args.Where(a => !(a is CancellationToken)).ToArray();
+            var control = (T)Activator.CreateInstance(typeof(T), Load(attribute.GetResourceName(names)));
             control.Initialize();
             return control;
         }

@@ -17,6 +17,8 @@ namespace ZALVETIA.Machines.Slot.Footer
 
         void SetTotalBet(long totalBet);
 
+        void SetReSpinMode(bool isReSpins);
+
         void ResetWin();
     }
 }
