@@ -52,4 +52,19 @@ namespace ZALVETIA.Machines.Core.Conditions
         {
         }
     }
+
+    /// <summary>
+    /// A condition that always answers the value it was made with, whatever it is asked of.
+    /// </summary>
+    public class ValueCondition<T1, T2> : ICondition<T1, T2>
+    {
+        private readonly bool _value;
+
+        public ValueCondition(bool value)
+        {
+            _value = value;
+        }
+
+        public bool IsSatisfied(T1 arg1, T2 arg2) => _value;
+    }
 }

@@ -9,5 +9,8 @@ namespace ZALVETIA.Machines.Core.ReelNetAPI
     public class SpinResponse : ReelsEngine.BaseGame.ReelNetAPI.SpinResponse
     {
         public AsyncFlowModel AsyncFlows { get; set; }
+
+        /// <summary>The re-spins round's win so far, as a MAAS machine's answer gives it.</summary>
+        public long ReSpinAccumulatedWinAmount { get; set; }
     }
 }

@@ -6,6 +6,7 @@ using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Slot.Slot.Slot455.BonusGame;
 using Evtero.Fsm;
+using GameStateMachine = ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot455.StateMachine
 {

@@ -73,6 +73,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Providers.Spin
         target.ReSpinCount = source.Respins.Counters[0].CurrentAmount;
         target.TotalReSpins = source.Respins.Counters[0].TotalAmount;
       }
+      target.ReSpinAccumulatedWinAmount = source.ReSpinAccumulatedWin?.Value ?? 0;
 
       // Prize pools are only added as a feature when present, unlike start game, where the feature
       // is always added.

@@ -14,9 +14,9 @@ using ReelNetAPI;
 /// </summary>
 public class ConditionalResponseTransition<TResponse> : RepostResponseTransition<TResponse> where TResponse : SpinResponse
 {
-    private readonly IResponseCondition<TResponse> _condition;
+    private readonly ICondition<TResponse, TResponse> _condition;
 
-    public ConditionalResponseTransition(AbstractState targetState, ResponseHolder<TResponse> responseHolder, IResponseCondition<TResponse> condition)
+    public ConditionalResponseTransition(AbstractState targetState, ResponseHolder<TResponse> responseHolder, ICondition<TResponse, TResponse> condition)
         : base(targetState, responseHolder)
     {
         _condition = condition;
