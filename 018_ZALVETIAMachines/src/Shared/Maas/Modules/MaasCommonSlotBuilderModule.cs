@@ -36,6 +36,7 @@ namespace ZALVETIA.Machines.Shared.Maas.Modules
             builder.RegisterType<ViewReelsProvider>().InstancePerLifetimeScope();
             builder.RegisterType<WinLinesBuilder>().As<IWinLinesBuilder>().InstancePerDependency();
             builder.RegisterType<WinLinesProvider>().InstancePerLifetimeScope();
+            builder.RegisterType<ZALVETIA.Machines.Slot.Actions.Lines.WinLineActionFactory>().InstancePerLifetimeScope();
             builder.RegisterType<MaasBetService>().As<IMaasBetService>().InstancePerLifetimeScope();
             builder.RegisterType<ResponseHolder<SpinResponse>>().InstancePerLifetimeScope();
             // The machine's conditions, by key, as its registrars give them when the provider is first asked for.
