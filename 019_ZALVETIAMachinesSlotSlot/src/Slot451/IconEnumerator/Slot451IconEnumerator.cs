@@ -1,9 +1,6 @@
 using ZALVETIA.Machines.Slot.Slot.Slot451.Configs;
 using Evtero.Ext.Utils;
 using ReelsEngine;
-using ReelsEngine.Components.ReelsEnumerator;
-using ReelsEngine.Components.ScatterConfiguration;
-using ReelsEngine.Processors.IconBehaviour.ScatterConfiguration;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.IconEnumerator
 {

@@ -9,7 +9,6 @@ using ZALVETIA.Machines.Shared.Maas.Model.Milestone.MilestoneConfiguration;
 using ZALVETIA.Machines.Shared.Maas.Model.Milestone.MilestoneUpdate;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Model;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.PersonalJackpotModule.Model;
-using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.SocialJackpotModule.Logic.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot332.Api.Dto;
 using ZALVETIA.Machines.Slot.Slot.Slot355.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Api.Dto.ReSpin;

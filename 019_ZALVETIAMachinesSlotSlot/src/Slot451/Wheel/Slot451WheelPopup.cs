@@ -1,9 +1,6 @@
 using System.Threading; 
 using System.Threading.Tasks; 
 using ZALVETIA.Common.UI.UserInterface.Popups; 
-using ZALVETIA.Machines.Slot.Slot.Slot451.Popups.RespinPayTable; 
-using ZALVETIA.Machines.Slot.Slot.Slot451.Popups.ScatterMap; 
-using ZALVETIA.Machines.Slot.Slot.Slot451.Popups.TutorialPayTable; 
 using Evtero; 
 using Evtero.Ext; 
 using Evtero.Scene.V3; 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using ZALVETIA.Machines.Core.BaseGame.Spin;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;

@@ -11,7 +11,6 @@ using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.PersonalJackpotMo
 using ZALVETIA.Machines.Slot.Slot.Slot332.Api.Dto;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Api.Dto.ReSpin;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Api.Dto.Spin;
-using Slots.Common.API.Model.Machine.Features;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Api.Dto.StartGame
 {
