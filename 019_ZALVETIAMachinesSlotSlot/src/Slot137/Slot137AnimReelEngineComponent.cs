@@ -11,6 +11,7 @@ using ReelsEngine;
 using ReelsEngine.BaseGame.GameStateMachine.States;
 using Slots.Common.API.Model.Machine;
 using ReelsEngine.Components;
+using Index = Evtero.Entities.Index;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot137
 {
@@ -40,7 +41,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot137
             // The drawable component index comes from the main reel engine and is assumed to apply
             // to every engine.
             this._drawIndex = MachineEnvironment.ReelEngine.EntitiesEngine.GetComponentIndex(ComponentNames.DrawableIndex);
-            this.ReelEngines = multiEngineMachineEnvironment.MultiReelEngines.ReelEngines;
+            this.ReelEngines = multiEngineMachineEnvironment.MultiReelEngines.ReelEngines.Cast<ReelEngine>().ToList().AsReadOnly();
         }
 
         public virtual AbstractIntervalAction DisableAnimEngine
