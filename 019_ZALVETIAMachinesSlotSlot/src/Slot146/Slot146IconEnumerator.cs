@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Slot.Slot.Slot146.ExpandableReel;
-using ZALVETIA.Machines.Slot.Slot.Slot146.ExpandableReel.Layout;
 using ReelsEngine;
 using ReelsEngine.BaseGame.Config;
 

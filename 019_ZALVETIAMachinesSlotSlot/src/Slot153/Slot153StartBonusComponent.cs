@@ -1,5 +1,4 @@
 using ZALVETIA.Machines.Slot.Components;
-using ZALVETIA.Machines.Slot.EventHandlers;
 using ZALVETIA.Machines.Slot.Events;
 using Evtero;
 using ReelsEngine.BaseGame;

@@ -1,7 +1,6 @@
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.BaseGame.GameStateMachine.Events;
-using ReelsEngine.BaseGame.Lines.StopedWinAnimations;
 using Evtero.Actions.Interval;
 using ZALVETIA.Machines.Slot.Actions.Lines;
 using ZALVETIA.Machines.Slot.Actions.Lines.Animations;

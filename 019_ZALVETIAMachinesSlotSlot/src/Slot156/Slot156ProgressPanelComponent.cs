@@ -1,5 +1,4 @@
 using ZALVETIA.Machines.Slot.Components.ProgressPanel;
-using ZALVETIA.Machines.Slot.Components.Win.WinEmitter;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Evtero.Components;
 using ReelsEngine.V2ToV3Migration;
