@@ -35,6 +35,7 @@ namespace Machines.Tests
                 root.AddChild(new BitmapTextNode(_game, null) { Id = "win_text" });
                 root.AddChild(new BitmapTextNode(_game, null) { Id = "total_bet_text" });
                 root.AddChild(new ButtonNode(_game) { Id = "spin_button" });
+                root.AddChild(new ButtonNode(_game) { Id = "stop_button" });
                 var control = (T)Activator.CreateInstance(typeof(T), root);
                 control.Initialize();
                 return control;
@@ -69,6 +70,41 @@ namespace Machines.Tests
             Assert.Equal(500, footer.Bet);
             Assert.Equal("12,500", footer.SlotFooter.TotalBetText.TextRenderer.Text);
             Assert.Equal("40,000", footer.SlotFooter.WinText.TextRenderer.Text);
+        }
+
+        private sealed class Presses : IListener<ZALVETIA.Machines.Slot.Events.SkipEvents.Triggered>, IListener<StopPressed>
+        {
+            public int Skips;
+            public int Stops;
+
+            public void Handle(ZALVETIA.Machines.Slot.Events.SkipEvents.Triggered message) => Skips++;
+
+            public void Handle(StopPressed message) => Stops++;
+        }
+
+        /// <summary>In its skip state (94's respins) the footer's stop button skips the win's animations once, then stops.</summary>
+        [Fact]
+        public void TheStopButtonSkipsTheWinsAnimationsInTheSkipState()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            SynchronizationContext.SetSynchronizationContext(null);
+            var messenger = new EventAggregator();
+            var context = new LoadContext(null, null, null, null, null, game, null, null, new TickableObject(game), null,
+                null, null, null, null, null, default, null, null, null, null, messenger, null);
+            var environment = new MachineEnvironment(context, null, null, new BlankSceneFactory(game), null, null, null, null);
+            var component = new FooterComponent();
+            component.SetGameEnvironment(environment);
+            component.Load(context);
+            var presses = new Presses();
+            messenger.AddListener(presses);
+
+            component.Footer.ToSkip();
+            component.Footer.SlotFooter.StopButton.DoClick();
+            component.Footer.SlotFooter.StopButton.DoClick();
+
+            Assert.Equal(1, presses.Skips);
+            Assert.Equal(1, presses.Stops);
         }
 
         [Fact]

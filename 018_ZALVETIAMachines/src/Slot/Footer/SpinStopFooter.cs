@@ -25,6 +25,8 @@ namespace ZALVETIA.Machines.Slot.Footer
 
         /// <summary>Whether a spin runs (from its start until the footer is idle again).</summary>
         protected bool _isSpin;
+        /// <summary>The win's animations may be skipped: a press on the stop button skips them.</summary>
+        protected bool _isSkip;
 
         public SpinStopFooter(bool autoSpinEnabled, IEventAggregator eventAggregator)
             : this(() => autoSpinEnabled, eventAggregator)
@@ -153,6 +155,7 @@ namespace ZALVETIA.Machines.Slot.Footer
         /// <summary>No spin runs: the spin button is shown and enabled.</summary>
         public virtual void ToIdleSpin()
         {
+            _isSkip = false;
             _isSpin = false;
             ShowSpin(true);
             UpdateControls();
@@ -161,6 +164,7 @@ namespace ZALVETIA.Machines.Slot.Footer
         /// <summary>A spin starts: the spin button is shown but disabled until the reels can be stopped.</summary>
         public virtual void ToBusySpin()
         {
+            _isSkip = false;
             _isSpin = true;
             ShowSpin(false);
             EnableControls(false);
@@ -172,6 +176,16 @@ namespace ZALVETIA.Machines.Slot.Footer
             _isSpin = true;
             ShowStop(true);
             EnableControls(false);
+        }
+
+        /// <summary>
+        /// The win's animations may be skipped (94's respins): the stop button is shown and enabled, and a press on it
+        /// then tells the slot's parts to end them (SkipEvents.Triggered) in place of a stop.
+        /// </summary>
+        public virtual void ToSkip()
+        {
+            _isSkip = true;
+            ShowStop(true);
         }
 
         /// <summary>The reels are stopping: the stop button is shown but disabled.</summary>
@@ -221,7 +235,21 @@ namespace ZALVETIA.Machines.Slot.Footer
 
         protected virtual void OnStopClicked()
         {
-            _eventAggregator.SendMessage(IsAutoSpins ? (object)new StopAutoSpinPressed() : new StopPressed());
+            if (_isSkip)
+            {
+                _isSkip = false;
+                _eventAggregator.SendMessage(new ZALVETIA.Machines.Slot.Events.SkipEvents.Triggered());
+                return;
+            }
+            // Each press is sent as its own type, as its listeners hear it.
+            if (IsAutoSpins)
+            {
+                _eventAggregator.SendMessage(new StopAutoSpinPressed());
+            }
+            else
+            {
+                _eventAggregator.SendMessage(new StopPressed());
+            }
         }
 
         protected virtual void OnIncreaseClicked()
