@@ -36,7 +36,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot85
         public override void ToIdleStop()
         {
             _isSpin = false;
-            _spinButton.ToEnabledStop();
+            ShowStop(true);
             EnableControls(false);
         }
     }

@@ -7,6 +7,7 @@ using ReelsEngine.V2ToV3Migration;
 using Evtero;
 using Evtero.Actions.Interval;
 using Evtero.Ext;
+using Evtero.Utils;
 using Evtero.Scene.V3;
 using Slots.Common.Scene.Resources.Slot;
 using Slots.Common.Utils;
@@ -33,7 +34,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot85
         {
         }
 
-        public override void PostInitialize(LoadContext.ScatterGameRequestAsync scatterGameRequest, ScatterPopupConfigurationDto dto)
+        public override void PostInitialize(ScatterGameRequestAsync scatterGameRequest, ScatterPopupConfigurationDto dto)
         {
             // The loop below indexes these arrays by Buttons, so Buttons.Length must not exceed
             // dto.ButtonCount.
@@ -79,7 +80,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot85
             // State names come from the picked prize id, so id 3 posts win_3.
             _skins[index].PostStateMachineEvent(string.Format(ItemState, GameSelected.ScatterInfos[index].Id));
             _winTexts[index].PostStateMachineEvent(string.Format(ItemState, GameSelected.ScatterInfos[index].Id));
-            SetTotalWin(_winTexts[index], GameSelected.TotalWin);
+            SetTotalWin(_winTexts[index], (long)GameSelected.TotalWin);
             Buttons[index].PostStateMachineEvent("win");
             _additionObjects[index].PostStateMachineEvent("win");
             _hank.PostStateMachineEvent("win");
