@@ -46,21 +46,28 @@ namespace Machines.Tests
             public T TryCreateAndInitialize<T>(params object[] args) where T : UiControl => CreateAndInitialize<T>(args);
         }
 
-        [Fact]
-        public void FooterShowsTheBetAndASpinsWin()
+        /// <summary>A footer component loaded on a blank footer scene, hearing the messenger.</summary>
+        private static FooterComponent LoadFooter(SlotsGame game, EventAggregator messenger, out MachineEnvironment environment)
         {
-            using var platform = new NullPlatform(new NullPlatformOptions());
-            using var game = new SlotsGame(platform);
             SynchronizationContext.SetSynchronizationContext(null);
-            var messenger = new EventAggregator();
             var context = new LoadContext(null, null, null, null, null, game, null, null, new TickableObject(game), null,
                 null, null, null, null, null, default, null, null, null, null, messenger, null);
-            var environment = new MachineEnvironment(context, null, null, new BlankSceneFactory(game), null, null, null, null);
+            environment = new MachineEnvironment(context, null, null, new BlankSceneFactory(game), null, null, null, null);
             var component = new FooterComponent();
             component.SetGameEnvironment(environment);
             component.Load(context);
             component.Initialize();
             component.Subscribe();
+            return component;
+        }
+
+        [Fact]
+        public void FooterShowsTheBetAndASpinsWin()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            var messenger = new EventAggregator();
+            var component = LoadFooter(game, messenger, out var environment);
 
             messenger.SendMessage(new BetChanged(500, 12500));
             messenger.SendMessage(new SlotEvents.Win(40000));
@@ -105,6 +112,23 @@ namespace Machines.Tests
 
             Assert.Equal(1, presses.Skips);
             Assert.Equal(1, presses.Stops);
+        }
+
+        [Fact]
+        public void TheSpinButtonIsBusyWhileTheReelsSpinAndIdleOnceTheyStop()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            var messenger = new EventAggregator();
+            var footer = LoadFooter(game, messenger, out _).Footer;
+            messenger.SendMessage(new SlotEvents.Win(40000));
+
+            messenger.SendMessage<ZALVETIA.Machines.Slot.Events.ReelsEvents.Accelerate>();
+            Assert.Equal("0", footer.SlotFooter.WinText.TextRenderer.Text);
+            Assert.True(footer.SlotFooter.SpinButton.Disabled);
+
+            messenger.SendMessage<ZALVETIA.Machines.Slot.Events.ReelsEvents.Stop>();
+            Assert.False(footer.SlotFooter.SpinButton.Disabled);
         }
 
         [Fact]
