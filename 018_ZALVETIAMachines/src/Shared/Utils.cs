@@ -178,7 +178,7 @@ namespace ZALVETIA.Machines.Shared
         }
 
         /// <summary>Runs the action after the delay (in milliseconds) on the given context (the game thread's).</summary>
-        public static void BuildDelayedAction(Action action, int delay, SynchronizationContext context, object owner)
+        public static void BuildDelayedAction(Action action, int delay, SynchronizationContext context, object owner = null)
         {
             Task.Delay(delay).ContinueWith(_ => context.Post(__ => action(), owner));
         }

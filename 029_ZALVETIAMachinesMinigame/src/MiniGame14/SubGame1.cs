@@ -221,7 +221,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame14
             m_pinkometer.VideoPlayer.PresentFrame(0);
             if (m_startVideo != null)
             {
-                m_startVideo.VideoPlayer.Start((object)0);
+                m_startVideo.VideoPlayer.Start(0);
                 // Cleared after starting, so GetStartVideo returns null once Start has run.
                 m_startVideo = null;
             }
@@ -507,7 +507,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame14
                 };
             }
 
-            video.VideoPlayer.Start((object)0);
+            video.VideoPlayer.Start(0);
         }
 
         /// <summary>
@@ -553,8 +553,8 @@ namespace ZALVETIA.Machines.Minigame.MiniGame14
             pan.VideoPlayer.Loop = true;
             scene.FindById<SceneObject>(@"panther1.placeholder").AddChild(pan);
 
-            man.VideoPlayer.Start((object)0);
-            pan.VideoPlayer.Start((object)0);
+            man.VideoPlayer.Start(0);
+            pan.VideoPlayer.Start(0);
 
             m_soundManager.Stop(@"bg_music");
             m_soundManager.Play(@"general_win", true);
@@ -697,7 +697,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame14
         private void SetPinkometer(int division)
         {
             m_pinkometerTargetFrame = division < PinkometerFrames.Length ? PinkometerFrames[division] : (int)m_pinkometer.VideoPlayer.VideoDescription.TotalFrames;
-            m_pinkometer.VideoPlayer.Start((object)(m_pinkometer.VideoPlayer.CurrentFrame?.FrameNumber ?? 0));
+            m_pinkometer.VideoPlayer.Start(m_pinkometer.VideoPlayer.CurrentFrame?.FrameNumber ?? 0);
         }
 
         public void Destroy()

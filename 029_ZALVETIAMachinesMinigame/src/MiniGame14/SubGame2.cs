@@ -9,6 +9,7 @@ using Evtero.Resource.Scene.V1;
 using Evtero.Scene.V1.Widgets;
 using Evtero.Scene.V1.Builders.V1;
 using Evtero.Scene.V2;
+using ReelsEngine.V2ToV3Migration;
 using Evtero.V1;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Helpers;
@@ -230,7 +231,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame14
                 var btnById = m_scene.FindById<StackedButton>(string.Format(ButtonMask, m_currentRound + 1, i + 1));
                 // Подсветка должна быть выключена
                 // (иначе она отображается в момент показа результатов)
-                btnById.Layout.CurrentState = StackedButton.State.Down;
+                btnById.Layout.CurrentState = (int) AbstractButtonExtension.States.Pressed;
 
                 // The long value is truncated to int for display.
                 int value = (int) values[i];
@@ -495,7 +496,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame14
                 // held.
                 if (m_videoBlinking == null)
                 {
-                    var statePressed = ((StackedButton) (object) fence).Layout.GetComponent((int) StackedButton.State.Pressed);
+                    var statePressed = ((StackedButton) (object) fence).Layout.GetComponent((int) (AbstractButtonExtension.States.Pressed | AbstractButtonExtension.States.Enable));
                     var colorOld = statePressed.TransformModel.Color.Argb;
                     var action = m_actionBuilder.BuildAction(statePressed, m_highlightAnimation);
                     action.Beginning += () => Shared.Utils.SetVisibility(statePressed, true);

@@ -10,6 +10,8 @@ using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Utils;
+using Slots.Common.Utils.AnimatePropertyActions;
+using ResultMessageType = MinigameEngine.Infrastructure.Messaging.MessageResult;
 using MinigameEngine.Infrastructure.Messaging;
 using Evtero.Content;
 using Evtero.Scene.V3;

@@ -49,7 +49,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame27
       base.Create(contentManager, response, soundManager, startParams);
       this.m_light = this.m_scene.FindById<SceneObject>("light");
       ActionsResource action = this.m_contentManager.Load<ActionsResource>("bonus/round1/lightMove.anim");
-      new SceneBuilder((Evtero.Game) this.m_game, this.m_contentManager).LoadActions((GameComponent) this.m_light, action);
+      new SceneBuilder((Evtero.Game) this.m_game, this.m_contentManager).LoadActions(this.m_light, action);
       this.m_light.StateMachine.SendEvent((Event) new ParamEvent<string>("default"));
     }
 
@@ -63,7 +63,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame27
       double amount = response.levelAmount;
       if (isMinigameFinished)
         this.SetRoundTouchable(false);
-      AbstractState loseState = (AbstractState) ((AbstractStateMachine) this.m_scene.FindById<SceneObject>("loseAnim").StateMachine).FindStateById("loseAnim_state");
+      AbstractState loseState = (AbstractState) this.m_scene.FindById<SceneObject>("loseAnim").StateMachine.FindStateById("loseAnim_state");
       // The icons list is copied here because the private overload reads its last element as the
       // prize shown for this pick.
       this.m_queueAnimationManager.AddToQueue((Action) (() => this.StartSelectedAnimation(response.icons.ToList<long>(), response.icons, selection, amount, response.amount)), loseState.EnterAction);
@@ -145,7 +145,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame27
     /// </summary>
     private ParallelInterval GetCorrectLightActions(int prevSelection, int curSelection, List<long> icons, double amount, double totalAmount)
     {
-      SequenceInterval lightSequence = (SequenceInterval) this.m_light.Actions.Values.First<AbstractIntervalAction>();
+      SequenceInterval lightSequence = (SequenceInterval) this.m_light.Actions.Values.First();
       InterpolateIntervalAction<Vector2D> moveAction = (InterpolateIntervalAction<Vector2D>) lightSequence.ChildActions[0];
       DiscreteIntervalAction<Vector2D> placeAction = (DiscreteIntervalAction<Vector2D>) lightSequence.ChildActions[1];
       Vector2D startPosition = this.GetPlaceHolderPosition(prevSelection < 0 ? curSelection : prevSelection);
@@ -174,7 +174,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame27
         this.m_holeAction.ValueChange -= this.holeDelegateValueChanged;
         hole.StateMachine.SendEvent((Event) new ParamEvent<string>("default"));
         BonusLevelResponse bonusLevelResponse = new BonusLevelResponse();
-        bonusLevelResponse.amount = totalAmount;
+        bonusLevelResponse.amount = (long) totalAmount;
         this.UpdateTotalWin(bonusLevelResponse);
         if (amount == 0.0)
           this.SetDimmedFish(icons, curSelection);
@@ -326,7 +326,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame27
       }
       this.UpdateTotalWin(new BonusLevelResponse()
       {
-        amount = totalAmount
+        amount = (long) totalAmount
       });
       if (!userChoiceInNewLevel)
         --picksCount;
@@ -342,7 +342,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame27
         // otherwise.
         long icon = userChoiceInNewLevel ? bonusIcons[i] : bonusIcons[selectedIndex];
         selectedIndexes.Add((object) selectedIndex);
-        AbstractState loseState = (AbstractState) ((AbstractStateMachine) this.m_scene.FindById<SceneObject>("loseAnim").StateMachine).FindStateById("loseAnim_state");
+        AbstractState loseState = (AbstractState) this.m_scene.FindById<SceneObject>("loseAnim").StateMachine.FindStateById("loseAnim_state");
         this.m_queueAnimationManager.AddToQueue((Action) (() =>
         {
           double iconAmount = double.Parse(icon.ToString());

@@ -171,7 +171,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame27
                 hole.StateMachine.SendEvent(new ParamEvent<string>("default"));
 
                 var res = new BonusLevelResponse();
-                res.amount = totalAmount;
+                res.amount = (long) totalAmount;
                 UpdateTotalWin(res);
             };
 
@@ -312,7 +312,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame27
                 }
             }
            
-            UpdateTotalWin(new BonusLevelResponse {amount = sum});
+            UpdateTotalWin(new BonusLevelResponse {amount = (long) sum});
             if (!isNewBonusLevel) picksCount--;
 
             // отключаем открытые карточки

@@ -378,18 +378,18 @@ namespace ZALVETIA.Machines.Minigame.MiniGame75
             // before the score popup is placed there. The left and top checks compare against the
             // edge minus the half size, so they only fire when the card lies further out than that
             // margin.
-            if (position.X + _winScoreSize.Width > cs.Right)
+            if (position.X + _winScoreSize.Width > cs.Right())
             {
-                position.X = cs.Right - _winScoreSize.Width;
+                position.X = cs.Right() - _winScoreSize.Width;
             }
             if (cs.Left - _winScoreSize.Width > position.X)
             {
                 position.X = cs.Left + _winScoreSize.Width;
             }
 
-            if (position.Y + _winScoreSize.Height > cs.Bottom)
+            if (position.Y + _winScoreSize.Height > cs.Bottom())
             {
-                position.Y = cs.Bottom - _winScoreSize.Height;
+                position.Y = cs.Bottom() - _winScoreSize.Height;
             }
             if (cs.Top - _winScoreSize.Height > position.Y)
             {
@@ -475,7 +475,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame75
                             {
                                 // A card leaving the coordinate system is marked NotVisible, so
                                 // the next pass over the start placeholder re-deals it.
-                                if (Utils.CoordinateSystem.Left <= position.X && position.X <= Utils.CoordinateSystem.Right && Utils.CoordinateSystem.Top <= position.Y && position.Y <= Utils.CoordinateSystem.Bottom)
+                                if (Utils.CoordinateSystem.Left <= position.X && position.X <= Utils.CoordinateSystem.Right() && Utils.CoordinateSystem.Top <= position.Y && position.Y <= Utils.CoordinateSystem.Bottom())
                                 {
                                     continue;
                                 }
@@ -546,7 +546,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame75
             // This is linear interpolation over 2250 ms toward the total-win panel. Each card
             // index has its own activator, so a new pick on the same card replaces that card's
             // running flight.
-            var flyAction = new MoveToObject(animationItem, _totalWinPanel) { DurationInMilliseconds = 2250 }.WithInterpolateFunction((a, b, c) => a + (b - a)*c);
+            var flyAction = new Evtero.Actions.Interval.MoveToObject(animationItem, _totalWinPanel) { DurationInMilliseconds = 2250 }.WithInterpolateFunction((a, b, c) => a + (b - a)*c);
             EventUtils.SubscribeFireOnceEvent(a => flyAction.Beginning += a, a => flyAction.Beginning -= a, () => animationItem.PostStateMachineEvent("move"));
             EventUtils.SubscribeFireOnceEvent(a => flyAction.Done += a, a => flyAction.Done -= a, async () =>
             {

@@ -123,7 +123,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
         var originalSystemScreen = CoordinateSystem;
         if (IsIPad)
         {
-          if (roundScene.Size.IsZero)
+          if (Size.IsValueZero(roundScene.Size))
           {
             roundScene.TransformModel.Position = new Vector2D(roundScene.TransformModel.Position.X -
                                                               (854 - originalSystemScreen.Width) / 2f,
@@ -195,7 +195,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
 
           // The offset is applied only when the container reports a zero size; away from iPad it
           // also adds the coordinate system's left edge.
-          if (startScContainer.Size.IsZero)
+          if (Size.IsValueZero(startScContainer.Size))
           {
             float xpos = startScContainer.TransformModel.Position.X -
                          (854 - originalSystemScreen.Width) / 2f +
@@ -216,7 +216,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
     {
       if (IsIPad)
       {
-        var originalSystemScreen = _game.RenderContext.DeviceContext.ProjectionState.Description.Planes.ToRectangle();
+        var originalSystemScreen = RectangleF.ToRectangle(_game.RenderContext.DeviceContext.ProjectionState.Description.Planes);
         startScene.TransformModel.Position = new Vector2D(originalSystemScreen.Left + (originalSystemScreen.Width - mainScene.Size.Width) * 0.5f, startScene.TransformModel.Position.Y);
       }
     }
@@ -533,7 +533,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
           }
           else
           {
-            if (newScene.Size.IsZero)
+            if (Size.IsValueZero(newScene.Size))
             {
               centrRound(newScene, originalSystemScreen);
             }
@@ -570,7 +570,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
           if (IsDisposed)
             return;
           PerformRoundTransition (localSelection, prevScene, newScene);
-        }, 1000-elapsed, _game.Platform.GameThreadEnvironment.SynchronizationContext, null);
+        }, (int)(1000-elapsed), _game.Platform.GameThreadEnvironment.SynchronizationContext, null);
       }
     }
 
@@ -676,7 +676,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
       _rootScene.AddChild(finishScene);
       var originalSystemScreen = CoordinateSystem;
       // The root offset is applied only when the root reports a zero size.
-      if (_rootScene.Size.IsZero)
+      if (Size.IsValueZero(_rootScene.Size))
       {
         float xpos = _rootScene.TransformModel.Position.X -
                      (854 - originalSystemScreen.Width) / 2f +

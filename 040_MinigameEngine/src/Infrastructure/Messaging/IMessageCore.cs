@@ -269,7 +269,13 @@ namespace MinigameEngine.Infrastructure.Messaging
         MatchActivationBoost,
         MatchesDimming,
         PathUp,
-        RestoreState_Garden
+        RestoreState_Garden,
+        PickMessage,
+        PickAnimationMessage,
+        ScorePickMessage,
+        AutoPickMessage,
+        SimpleRestoreMessage,
+        BonusBoomAnimation
     }
 
     public interface IMessageCore

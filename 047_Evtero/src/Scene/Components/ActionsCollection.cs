@@ -16,6 +16,8 @@ namespace Evtero.Scene.Components
         /// </summary>
         public IReadOnlyList<string> Keys => _actions.Keys.ToList();
 
+        public IEnumerable<AbstractAction> Values => _actions.Values;
+
         public ActionsCollection()
         {
             _actions = new Dictionary<string, AbstractAction>();
