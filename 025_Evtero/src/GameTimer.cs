@@ -19,6 +19,7 @@ namespace Evtero
 			OneTime = Single,
 			OneShot = Single,
 			Oneshot = Single,
+			Delayed = Single,
 			// Elapsed every interval until stopped.
 			Loop,
 			// The mini games' names for the same.
@@ -29,6 +30,7 @@ namespace Evtero
 		private readonly IFramePulse _pulse;
 		private readonly TimerMode _mode;
 		private int _interval;
+		private int? _firstInterval;
 		private float _elapsed;
 		private bool _running;
 		private Timer _clock;
@@ -53,6 +55,12 @@ namespace Evtero
 		{
 		}
 
+		/// <summary> A loop whose first elapse comes after the first interval, the next ones after the interval. </summary>
+		public GameTimer(int firstMilliseconds, int milliseconds, IFramePulse pulse) : this(milliseconds, pulse, TimerMode.Loop)
+		{
+			_firstInterval = firstMilliseconds;
+		}
+
 		public GameTimer(int milliseconds, IFramePulse pulse, TimerMode mode = TimerMode.Single)
 		{
 			_interval = milliseconds;
@@ -68,7 +76,7 @@ namespace Evtero
 			if (_running)
 				return;
 			_running = true;
-			_elapsed = 0;
+			_elapsed = _interval - (_firstInterval ?? _interval);
 			if (_pulse != null)
 			{
 				_pulse.FramePulsate += OnPulse;
@@ -76,7 +84,7 @@ namespace Evtero
 			}
 			_context = SynchronizationContext.Current;
 			int period = _mode == TimerMode.Loop ? Math.Max(_interval, 1) : Timeout.Infinite;
-			_clock = new Timer(_ => OnClock(), null, Math.Max(_interval, 0), period);
+			_clock = new Timer(_ => OnClock(), null, Math.Max(_firstInterval ?? _interval, 0), period);
 		}
 
 		public void Stop()

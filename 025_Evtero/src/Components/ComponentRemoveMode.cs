@@ -67,6 +67,8 @@ namespace Evtero.Components
 		// The names machine 86 uses: its scatter taken out to be laid under the footer's win holder (kept alive), then
 		// taken out of it and disposed.
 		RemoveOnly = Remove,
-		RemoveAndDestroy = Dispose
+		RemoveAndDestroy = Dispose,
+		// Machine 1's mini game's previous round's scene, taken out and disposed.
+		DetachAndDispose = Dispose
 	}
 }

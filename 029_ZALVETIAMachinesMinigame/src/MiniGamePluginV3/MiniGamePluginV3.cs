@@ -49,6 +49,13 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
     {
         private const string DefaultConfigFileName = "bonus/config.xml";
 
+        /// <summary>A selection's value to the server where the rounds take no pick (as the rounds' own default).</summary>
+        protected const int NO_SELECTION = -1;
+
+        /// <summary>A restored bonus's additional values: the picks made before and the icons they showed.</summary>
+        protected const string ADDITIONAL_PARAM_USER_CHOISE_IN_NEW_LEWEL = "USER_CHOISE_IN_NEW_LEWEL";
+        protected const string ADDITIONAL_PARAM_RESTORE_ICONS = "RESTORE_ICONS";
+
         protected static readonly XLog.Logger Log = XLog.LogManager.Default.GetLogger("MiniGamePluginV3", null);
 
         private readonly int _gameId;
@@ -136,6 +143,12 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
             StartBonusGameMessage = response;
             BonusGameState = _startParams.IsRestored ? BonusState.Restore : response.GetBonusState();
             await Task.Run(() => ReadConfiguration(config => CreateCore(response, config)));
+        }
+
+        /// <summary>The machine's game as the server holds it (its last spin and progressives).</summary>
+        protected Task<StartGameResponse> GetStateAsync()
+        {
+            return _gameService.StateAsync(_subGameId);
         }
 
         protected virtual Task<TResponse> StartRequestAsync(int bonusId)

@@ -12,6 +12,9 @@ using Evtero;
 using Evtero.Content;
 using Evtero.Scene.V1.Widgets;
 using Evtero.Scene.V2;
+using Evtero.Scene.V2.Builders.V2;
+using Evtero.Components;
+using Evtero.Utils;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Input;
@@ -265,7 +268,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
 				};
 
 				// highlighting
-				var stateHighlighted = btnSelection.Layout.GetComponent(StackedButtonState.Highlighted);
+				var stateHighlighted = ((StackedButton) btnSelection).Layout.GetComponent((int) (AbstractButtonExtension.States.Pressed | AbstractButtonExtension.States.Enable));
 				var action = new ParallelInterval(scene.FindById<SceneObject>("item" + i).GetObjectActions("blinking"));
 				action.Done += () =>
 				{

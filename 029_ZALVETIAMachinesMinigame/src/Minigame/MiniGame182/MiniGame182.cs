@@ -175,8 +175,8 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame182
             _bugs[bugId].StateMachine.Restart();
             _bugs[bugId].PostStateMachineEvent("up");
             var startState = Scene.FindById<SceneObject>($"bug_start_{bugId}");
-            var finish = Scene.FindById($"bug_finish_{bugId}");
-            var action = new MoveFromToObject(_bugs[bugId], startState, finish)
+            var finish = Scene.FindById<SceneObject>($"bug_finish_{bugId}");
+            var action = new MoveFromToObjectAction(_bugs[bugId], startState, finish)
                 {
                     TimeFunction = t => t,
                     InterpolateFunction = Vector2D.LinearInterpolationDelegate,

@@ -72,7 +72,7 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame184
       {
          // The restore message replays the earlier picks as one batch before the regular bonus
          // message.
-         var strMsg = new RoundMessage(RoundType.None) {Result = MessageResult.BestChoice};
+         var strMsg = new RoundMessage() {Result = MessageResult.BestChoice};
 
          var userSelections = bonusMessage.GetAdditionalValueList<int>(ADDITIONAL_PARAM_USER_CHOISE_IN_NEW_LEWEL);
          var restoreItems = bonusMessage.GetAdditionalValueList<int>(ADDITIONAL_PARAM_RESTORE_ICONS);
@@ -106,7 +106,7 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame184
             RestoreMessages.Add(strMsg);
          }
 
-         var msg = new RoundMessage(RoundType.None) {Result = MessageResult.BonusMessage};
+         var msg = new RoundMessage() {Result = MessageResult.BonusMessage};
          msg.Picks = _notSelectedItems.Count;
          msg.SetValue(JackpotKey, GetJackpot(bonusMessage));
          msg.SetValue(PicksKey, bonusMessage.bonusMaxLevel);
@@ -145,7 +145,7 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame184
          winningSets.Add(bonusMessage.winningSet);
          _notSelectedItems.Remove(bonusMessage.userSelection);
 
-         var msg = new RoundMessage(RoundType.None) {Result = MessageResult.SelectObject};
+         var msg = new RoundMessage() {Result = MessageResult.SelectObject};
          msg.SetValue(ItemIdKey, bonusMessage.userSelection);
          msg.SetValue(WinTypeKey, winType);
          msg.SetValue(WinCoinsKey, winCoins);
@@ -226,7 +226,7 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame184
 
       private IMessageCore GetFinalMessage(BonusLevelResponse<Slot184BonusPrizeMessage> bonusMessage)
       {
-         var msg = new RoundMessage(RoundType.None) {Result = MessageResult.BonusResult};
+         var msg = new RoundMessage() {Result = MessageResult.BonusResult};
 
          var winTypes = new List<int>();
          var winCoins = new List<string>();

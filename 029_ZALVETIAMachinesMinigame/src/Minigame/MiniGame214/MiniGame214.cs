@@ -9,6 +9,8 @@ using System.Linq;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot153;
 using Evtero;
 using Evtero.Ext;
+using Evtero.Utils;
+using ZALVETIA.Machines.Slot.Events.TopPanelEvents;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;

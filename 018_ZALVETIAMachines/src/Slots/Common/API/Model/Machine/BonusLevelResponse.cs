@@ -67,6 +67,12 @@ namespace Slots.Common.API.Model.Machine
             return ConvertValue<T>(value);
         }
 
+        /// <summary>A restored bonus's picks made before (USER_CHOISE_IN_NEW_LEWEL); null when it holds none.</summary>
+        public List<int> GetNewLevelChoice() => GetAdditionalValueList<int>("USER_CHOISE_IN_NEW_LEWEL");
+
+        /// <summary>A restored bonus's icons its picks showed (RESTORE_ICONS); null when it holds none.</summary>
+        public List<int> GetRestoredIcons() => GetAdditionalValueList<int>("RESTORE_ICONS");
+
         /// <summary>The list stored under the key, each item converted to T; null when the key is absent.</summary>
         public List<T> GetAdditionalValueList<T>(string key)
         {
