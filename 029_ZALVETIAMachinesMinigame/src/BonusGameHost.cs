@@ -63,17 +63,17 @@ namespace ZALVETIA.Machines.Minigame
         {
             slot.StartBonusGameRequest += async (s, e) =>
             {
-                await OpenAsync(slot.SubGameId, e.StartParams);
+                await OpenAsync(slot.SubGameId, e.StartParams, older: true);
                 slot.MinigameFinished();
             };
         }
 
         /// <summary>Makes the machine's mini game (the older ones on the games' common package) and plays it.</summary>
-        private async Task OpenAsync(int subGameId, MinigameStartParams startParams)
+        private async Task OpenAsync(int subGameId, MinigameStartParams startParams, bool older = false)
         {
             try
             {
-                var type = MiniGameType(subGameId);
+                var type = MiniGameType(subGameId, older);
                 if (type == null)
                 {
                     Log.Error("No mini game for machine " + subGameId);
@@ -148,12 +148,16 @@ namespace ZALVETIA.Machines.Minigame
             }
         }
 
-        /// <summary>The mini game registered for the machine (MiniGame{id}); null where none is.</summary>
-        private Type MiniGameType(int subGameId)
+        /// <summary>
+        /// The mini game registered for the machine (MiniGame{id}); null where none is. Where a machine's id names
+        /// two (14: the older video slot's V1 game and the V3 one), an older video slot plays the older plug-in.
+        /// </summary>
+        private Type MiniGameType(int subGameId, bool older)
         {
             var name = "MiniGame" + subGameId;
             return _scope.ComponentRegistry.Registrations.SelectMany(r => r.Services).OfType<TypedService>()
-                .Select(s => s.ServiceType).FirstOrDefault(t => t.Name == name);
+                .Select(s => s.ServiceType).Where(t => t.Name == name)
+                .OrderBy(t => typeof(MiniGamePlugin).IsAssignableFrom(t) == older ? 0 : 1).FirstOrDefault();
         }
 
         public void Dispose()
