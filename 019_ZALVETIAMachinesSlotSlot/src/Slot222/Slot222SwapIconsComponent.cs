@@ -60,7 +60,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot222
             this._drawableIndex = this._reelEngine.EntitiesEngine.GetComponentIndex(ComponentNames.DrawableIndex);
             // Throws if the substitute icon has no "transition" action, so the icon model must
             // define it.
-            this._transformationActionDuration = this.MachineEnvironment.IconModel.Icon(this._substituteIconId).GetActions()["transition"].DurationInMilliseconds;
+            this._transformationActionDuration = (int)this.MachineEnvironment.IconModel.Icon(this._substituteIconId).GetActions()["transition"].DurationInMilliseconds;
         }
 
         public async void Run(Awaiter<bool> awaiter)

@@ -2,7 +2,6 @@ using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Factory;
 using Slots.Common;
 using ZALVETIA.Machines.Slot.Slot.Slot213.Events;
-using Evtero.Core;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot213.Components
 {
