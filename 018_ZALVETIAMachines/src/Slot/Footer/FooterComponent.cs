@@ -30,9 +30,6 @@ namespace ZALVETIA.Machines.Slot.Footer
         protected IGraphicsSlotParams _slotParams;
         protected ResponseWrapper _responseWrapper;
 
-        /// <summary>The last spin's result (none before the first answer).</summary>
-        protected Slots.Common.API.Model.Machine.SpinResult SpinResult => _responseWrapper?.SpinResult;
-
         public FooterComponent()
         {
         }
