@@ -48,6 +48,7 @@ namespace Machines.Tests
             Assert.Equal(server.Balance, spin.UserBalance.BalanceInCoins);
             var lines = new WinLinesProvider(new WinLinesBuilder()).ConvertObject(spin.Combinations);
             Assert.Equal(spin.WinInfo.WinAmount, lines.Sum(line => line.WinAmount));
+            Assert.Equal(spin.Combinations.Payload.FreeSpinTrigger?.Count ?? 0, lines.Count(line => line.IsScatter));
             Assert.All(lines.SelectMany(line => line.IconsIndexes), index => Assert.InRange(index, 0, configuration.Reels.Count * configuration.Rows - 1));
             Assert.Equal(JsonConvert.SerializeObject(spin), JsonConvert.SerializeObject(again));
             Assert.Equal(spin.UserBalance.BalanceInCoins, server.Balance);

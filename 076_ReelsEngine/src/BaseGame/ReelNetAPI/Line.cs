@@ -12,5 +12,8 @@ namespace ReelsEngine.BaseGame.ReelNetAPI
         public List<int> IconsIndexes;
 
         public long WinAmount;
+
+        /// <summary>A scatter's pay or trigger, not a line's: its icons lie anywhere on the reels.</summary>
+        public bool IsScatter;
     }
 }

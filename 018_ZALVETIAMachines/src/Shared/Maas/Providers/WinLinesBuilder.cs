@@ -7,7 +7,8 @@ namespace ZALVETIA.Machines.Shared.Maas.Providers
     /// <summary>
     /// Makes a line of each payload entry. An entry's key is the line's index, or "index:win" with the
     /// line's win in coins; its positions are "line,reel" and become the engine's flat icon indexes
-    /// (line * reelCount + reel). A key that is no number gives the index -1 (a scatter's win).
+    /// (line * reelCount + reel). A key that is no number gives the index -1 (a scatter's win); the scatters' pays
+    /// and the free spins' triggers are marked as scatters.
     /// </summary>
     public class WinLinesBuilder : IWinLinesBuilder
     {
@@ -21,13 +22,13 @@ namespace ZALVETIA.Machines.Shared.Maas.Providers
 
         public IWinLinesBuilder AddWinLines(Dictionary<string, List<string>> payload, int reelCount) => Add(payload, reelCount);
 
-        public IWinLinesBuilder AddScatterPay(Dictionary<string, List<string>> payload, int reelCount) => Add(payload, reelCount);
+        public IWinLinesBuilder AddScatterPay(Dictionary<string, List<string>> payload, int reelCount) => Add(payload, reelCount, true);
 
-        public IWinLinesBuilder AddAwardZoneScatterPay(Dictionary<string, List<string>> payload, int reelCount) => Add(payload, reelCount);
+        public IWinLinesBuilder AddAwardZoneScatterPay(Dictionary<string, List<string>> payload, int reelCount) => Add(payload, reelCount, true);
 
-        public IWinLinesBuilder AddFreeSpinTrigger(Dictionary<string, List<string>> payload, int reelCount) => Add(payload, reelCount);
+        public IWinLinesBuilder AddFreeSpinTrigger(Dictionary<string, List<string>> payload, int reelCount) => Add(payload, reelCount, true);
 
-        public IWinLinesBuilder AddFreeSpinReTrigger(Dictionary<string, List<string>> payload, int reelCount) => Add(payload, reelCount);
+        public IWinLinesBuilder AddFreeSpinReTrigger(Dictionary<string, List<string>> payload, int reelCount) => Add(payload, reelCount, true);
 
         public IWinLinesBuilder AddWildCounter(Dictionary<string, List<string>> payload, int reelCount) => Add(payload, reelCount);
 
@@ -40,7 +41,7 @@ namespace ZALVETIA.Machines.Shared.Maas.Providers
             return _lines.ToList();
         }
 
-        private IWinLinesBuilder Add(Dictionary<string, List<string>> payload, int reelCount)
+        private IWinLinesBuilder Add(Dictionary<string, List<string>> payload, int reelCount, bool isScatter = false)
         {
             if (payload == null)
             {
@@ -54,7 +55,8 @@ namespace ZALVETIA.Machines.Shared.Maas.Providers
                 {
                     LineIndex = int.TryParse(key[0], out var index) ? index : -1,
                     WinAmount = key.Length > 1 && long.TryParse(key[1], out var win) ? win : 0,
-                    IconsIndexes = entry.Value.Select(position => ToIconIndex(position, reelCount)).ToList()
+                    IconsIndexes = entry.Value.Select(position => ToIconIndex(position, reelCount)).ToList(),
+                    IsScatter = isScatter
                 });
             }
 

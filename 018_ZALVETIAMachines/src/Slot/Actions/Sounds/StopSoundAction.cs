@@ -1,3 +1,4 @@
+using Evtero.Scene.V3;
 using ReelsEngine.V2ToV3Migration;
 
 namespace ZALVETIA.Machines.Slot.Actions.Sounds
@@ -6,6 +7,12 @@ namespace ZALVETIA.Machines.Slot.Actions.Sounds
     public class StopSoundAction : BaseSoundAction
     {
         public StopSoundAction(ISoundPlayerWrapper sound, bool executeOnEnd = true) : base(sound, executeOnEnd)
+        {
+        }
+
+        /// <summary>A V3 scene's sound node, as the MAAS machines hand their sounds on.</summary>
+        public StopSoundAction(SoundPlayerNode sound, bool executeOnEnd = true)
+            : this(ZALVETIA.Machines.Shared.Utils.GetSoundWrapper(sound), executeOnEnd)
         {
         }
 
