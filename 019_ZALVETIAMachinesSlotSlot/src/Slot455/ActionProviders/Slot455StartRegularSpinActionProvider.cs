@@ -10,7 +10,6 @@ using ZALVETIA.Machines.Slot.Actions.Sounds;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ZALVETIA.Machines.Slot.SpinnerStates;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Ext;

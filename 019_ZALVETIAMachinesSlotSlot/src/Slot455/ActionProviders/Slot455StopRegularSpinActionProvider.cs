@@ -4,7 +4,6 @@ using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Shared.Slot.FastSpin;
 using ZALVETIA.Machines.Slot.Actions;
-using ZALVETIA.Machines.Slot.Actions.Interruptions;
 using ZALVETIA.Machines.Slot.Common.Infra;
 using ZALVETIA.Machines.Slot.Slot.Slot455.Configs;
 using Evtero.Actions;

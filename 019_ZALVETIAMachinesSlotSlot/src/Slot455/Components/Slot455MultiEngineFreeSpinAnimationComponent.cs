@@ -53,7 +53,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Components
 
 		protected override AbstractIntervalAction CreateStartSpinAnimation(ISpinConfig spinConfig)
 		{
-			return new SlotStartActionBuilder(_multiReelEngine.ReelEngines.First<ReelEngine>(), _soundModel, _linesObject.MultiLinesRenderObjects.First(), _gameConfig.FreeSpinConfig, BuildType.Simple)
+			return new SlotStartActionBuilder(_multiReelEngine.ReelEngines.First(), _soundModel, _linesObject.MultiLinesRenderObjects.First(), _gameConfig.FreeSpinConfig, BuildType.Simple)
 				.AddCustom(new FuncIntervalAction(delegate
 				{
 					// Stops every engine's running animations, not just the first one's, so
@@ -72,9 +72,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Components
 				.Build();
 		}
 
-		protected override AbstractIntervalAction CreateSlotStopAction(SpinResponse response, ISpinConfig spinConfig, IReelSoundModel soundModel)
+		protected override AbstractIntervalAction CreateSlotStopAction(ReelsEngine.BaseGame.ReelNetAPI.SpinResponse response, ISpinConfig spinConfig, ReelsEngine.IReelSoundModel soundModel)
 		{
-			return new SlotStopActionBuilder(_multiReelEngine.ReelEngines.First<ReelEngine>(), _soundModel, BuildType.Detailed)
+			return new SlotStopActionBuilder(_multiReelEngine.ReelEngines.First(), _soundModel, BuildType.Detailed)
 				.AddReelStopSound()
 				.AddReelStopAction(delegate(SingleReelStopActionBuilder rb, int reelIndex)
 				{

@@ -34,13 +34,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Components
 			_fastSpinConditionProvider = fastSpinConditionProvider;
 		}
 
-		protected override AbstractIntervalAction BuildScatterLineAnimation(SpinResponse response)
+		protected override AbstractIntervalAction BuildScatterLineAnimation(ReelsEngine.BaseGame.ReelNetAPI.SpinResponse response)
 		{
 			// The zero-length action means the scatter win is not shown as a line animation.
 			return new EmptyIntervalAction(0);
 		}
 
-		protected override AbstractIntervalAction CreateSlotStopAction(SpinResponse response)
+		protected override AbstractIntervalAction CreateSlotStopAction(ReelsEngine.BaseGame.ReelNetAPI.SpinResponse response)
 		{
 			SlotStopActionBuilder builder = new SlotStopActionBuilder(_multiReelEngine.ReelEngines.First(), _soundModel, BuildType.Detailed)
 				.AddReelStopSound()

@@ -111,10 +111,10 @@ namespace ZALVETIA.Machines.Shared.Slot.Actions.ActionBuilders
             }, true));
         }
 
-        /// <summary>The reel starts after the delay between reels times its place, as the engine's plan starts reels one after another.</summary>
-        public SingleReelStartActionBuilder AddStartSpinWithDelayBetweenReels(float accelerationDuration, float speed, float delayBetweenReels)
+        /// <summary>The reel starts (in the direction, as AddStartSpin takes it) after the delay between reels times its place, as the engine's plan starts reels one after another.</summary>
+        public SingleReelStartActionBuilder AddStartSpinWithDelayBetweenReels(float accelerationDuration, float speed, float delayBetweenReels, int direction = 1)
         {
-            return AddDelay(delayBetweenReels * _reel).AddStartSpin(accelerationDuration, speed);
+            return AddDelay(delayBetweenReels * _reel).AddStartSpin(accelerationDuration, speed, direction);
         }
 
         /// <summary>Waits until the reel told to start spins at speed.</summary>

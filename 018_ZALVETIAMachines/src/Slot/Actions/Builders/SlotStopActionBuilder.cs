@@ -8,6 +8,7 @@ using ReelsEngine.V2ToV3Migration;
 using ZALVETIA.Machines.Core.Actions;
 using ZALVETIA.Machines.Core.Sounds;
 using ZALVETIA.Machines.Shared.Slot.Anticipation;
+using ZALVETIA.Machines.Slot.Actions.Sounds;
 using ZALVETIA.Machines.Slot.Actions.Stop;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using IReelEngine = ZALVETIA.Machines.Core.IReelEngine;
@@ -69,6 +70,13 @@ namespace ZALVETIA.Machines.Slot.Actions
         public SlotStopActionBuilder AddWaitSlotStop()
         {
             return AddCustom(new WaitForSlotStop(_engine));
+        }
+
+        /// <summary>The spin's looping sound fades out, as the slot's stop ends it.</summary>
+        public SlotStopActionBuilder AddFadeSlotStopSound()
+        {
+            var sound = _sounds?.GetStartSpinSound();
+            return AddCustom(new FadeStopSoundAction(sound?.ToSoundWrapper()));
         }
 
         /// <summary>The anticipations the reels' builders started end.</summary>
