@@ -58,6 +58,11 @@ namespace ZALVETIA.Machines.Slot.Components
             ShowBackground(_regularBackground);
         }
 
+        protected void ShowRespinBackground()
+        {
+            ShowBackground(_respinBackground);
+        }
+
         private void ShowBackground(string state)
         {
             MachineEnvironment.SlotScene.FindById(_backgroundId)?.PostStateMachineEvent(state);

@@ -162,10 +162,16 @@ namespace ZALVETIA.Machines.Slot.Footer
             _footer.ToBusyStop();
         }
 
-        /// <summary>The reels have stopped: the footer is idle again.</summary>
+        /// <summary>The reels have stopped: the footer is idle again, unless its idle is skipped for now.</summary>
         public virtual void Handle(Events.ReelsEvents.Stop message)
         {
-            _footer.ToIdleSpin();
+            if (!SkipIdle)
+            {
+                _footer.ToIdleSpin();
+            }
         }
+
+        /// <summary>While set (a feature of the machine runs), the footer does not go idle at a spin's end.</summary>
+        protected virtual bool SkipIdle { get; set; }
     }
 }

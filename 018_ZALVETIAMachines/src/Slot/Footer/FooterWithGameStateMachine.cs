@@ -88,7 +88,10 @@ namespace ZALVETIA.Machines.Slot.Footer
 
         protected virtual void OnIdle(SpinResponse current, SpinResponse previous)
         {
-            _footer.ToIdleSpin();
+            if (!SkipIdle)
+            {
+                _footer.ToIdleSpin();
+            }
         }
 
         protected virtual void OnFreeSpins(SpinResponse current, SpinResponse previous)

@@ -19,10 +19,15 @@ namespace ZALVETIA.Machines.Slot.Actions.Lines.Animations
             GameStateMachine.StopToBeginFreeSpin.SetLazyAnimation(r => CreateScatterAnimation(r));
             GameStateMachine.FreeSpinToMakeRequest.SetLazyAnimation(() =>
                 ActionPlanBuilder.BuildStartSpinPlan(FreeSpinConfig, MachineEnvironment.FreeSpinSoundModel, MachineEnvironment.GameConfig.AnticipationConfig));
-            GameStateMachine.MakeRequestToStopFreeSpin.SetLazyAnimation(r =>
-                CreateSlotStopAction(r, FreeSpinConfig, MachineEnvironment.FreeSpinSoundModel));
+            GameStateMachine.MakeRequestToStopFreeSpin.SetLazyAnimation(MakeRequestToStopFreeSpinsAnimation);
             GameStateMachine.StopToFreeSpin.SetLazyAnimation(r => BuildFreeSpinLineAction(r, FreeSpinConfig));
             GameStateMachine.StopToEndFreeSpin.SetLazyAnimation(r => BuildFreeSpinLineAction(r, FreeSpinConfig));
+        }
+
+        /// <summary>A free spin's stop.</summary>
+        protected virtual AbstractIntervalAction MakeRequestToStopFreeSpinsAnimation(SpinResponse current, SpinResponse previous)
+        {
+            return CreateSlotStopAction(current, FreeSpinConfig, MachineEnvironment.FreeSpinSoundModel);
         }
 
         protected virtual AbstractIntervalAction BuildFreeSpinLineAction(SpinResponse response, ISpinConfig spinConfig)
