@@ -42,12 +42,17 @@ namespace App.Tests
         /// A machine's package with its scenes and win lines as blank placeholders (stubs/PlaceholderArt's list: "scene
         /// PATH", then the nodes that the machine looks up; "polyline PATH COUNT").
         /// </summary>
-        private static void WritePlaceholderPackage(string folder, string name, string scenes)
+        private static void WritePlaceholderPackage(string folder, string name, string scenes, IDictionary<string, string> files = null)
         {
             var content = Directory.CreateTempSubdirectory("package").FullName;
             var list = Path.Combine(content, "scenes.txt");
             File.WriteAllText(list, scenes);
             Assert.Equal(0, PlaceholderArt.Program.Main(new[] { list, Path.Combine(content, "package") }));
+            foreach (var file in files ?? new Dictionary<string, string>())
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(content, "package", file.Key)));
+                File.WriteAllText(Path.Combine(content, "package", file.Key), file.Value);
+            }
             File.Delete(Path.Combine(folder, name + ".zip"));
             ZipFile.CreateFromDirectory(Path.Combine(content, "package"), Path.Combine(folder, name + ".zip"));
         }
@@ -116,7 +121,78 @@ namespace App.Tests
         }
 
         [Fact]
-        public async Task The_apps_container_builds_the_lobbys_machines_through_the_machines_factory_or_as_older_video_slots()
+        public async Task A_machine_with_no_builder_opens_from_the_lobby_as_its_older_video_slot_loads_and_spins()
+        {
+            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, 32);
+            // Plain spins; the video slot draws an icon a pay table item by its id: the pay table names each, 0 to the scatter.
+            var configuration = servers.Game.Configuration(32);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            for (var icon = 0; icon <= configuration.ScatterIcon; icon++)
+                configuration.Prizes[icon] = new int[5];
+            var (activity, container) = await StartedApp.StartAsync(servers);
+            try
+            {
+                var game = container.Resolve<SlotsGame>();
+                var storage = game.Platform.FileSystem.GetFolderPath(SpecialFolder.AppStorage);
+                Directory.CreateDirectory(storage);
+                WritePackage(storage, "game_common", new Dictionary<string, string> { ["slot/nre/default_config.json"] = "{}" });
+                WritePackage(storage, "game", new Dictionary<string, string>());
+                WritePackage(storage, "game32_common", new Dictionary<string, string>
+                {
+                    ["slot/game_config.json"] = "{\"staticConfig\": {\"reels\": " + Newtonsoft.Json.JsonConvert.SerializeObject(configuration.Reels)
+                        + ", \"reelsHeight\": [3, 3, 3, 3, 3]}, \"stopConfig\": {}}",
+                });
+                // Its loading scene (the older scene form, V2) and slot scene (V1: its background, the container, a placeholder a cell) beside the footer's placeholder.
+                WritePlaceholderPackage(storage, "game32", "scene Footer/sceneFooter.object\nContainerNode root\n"
+                    + string.Concat(new[] { "win_text", "total_bet_text", "freespins_text" }.Select(id => $"  BitmapTextNode {id}\n"))
+                    + string.Concat(new[] { "win_holder", "freespin_holder", "collectibles_holder", "upgrade_btn_info_tooltip_holder" }.Select(id => $"  ControlNode {id}\n"))
+                    + string.Concat(new[] { "spin_button", "stop_button", "increase_button", "decrease_button" }.Select(id => $"  ButtonNode {id}\n")),
+                    new Dictionary<string, string>
+                    {
+                        ["loading/scene.object"] = "{\"root\": {\"type\": \"sceneObject\"}}",
+                        ["slot/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {\"bg.sprite\": {\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {\"w\": 800, \"h\": 600}}, \"container\": {\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {\"w\": 1024, \"h\": 768}}"
+                            + string.Concat(Enumerable.Range(1, 3).SelectMany(row => Enumerable.Range(1, 5).Select(reel =>
+                                $", \"slot{row}{reel}.placeholder\": {{\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {{\"w\": 100, \"h\": 100}}}}")))
+                            + string.Concat(Enumerable.Range(1, configuration.Lines.Count).Select(line =>
+                                $", \"linebtn{line}.button\": {{\"type\": \"button\", \"parent\": \"root\", \"size\": {{\"w\": 20, \"h\": 20}}}}")) + "}}",
+                        ["slot/slot.json"] = "{\"lineWidth\": 6}",
+                        ["slot/icons.json"] = "{\"offsets\": []}",
+                        ["slot/calculated_lines.json"] = "{\"lines\": [" + string.Join(", ", Enumerable.Range(1, configuration.Lines.Count).Select(line =>
+                            $"{{\"number\": {line}, \"color\": \"ffffffff\", \"refractions\": [{{\"x\": 100, \"y\": {line * 10}}}, {{\"x\": 600, \"y\": {line * 10}}}]}}")) + "]}",
+                    });
+
+                var bootstrapper = StartedApp.Bootstrapper(activity);
+                Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
+                var dispatcher = container.Resolve<IDispatcher>();
+                var icon = bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == "Game32").FindById<ButtonNode>("Button");
+                var screen = container.Resolve<PluginScreen>().SceneObject;
+                var loading = false;
+                await dispatcher.ToGameThreadAsync(() =>
+                {
+                    icon.DoClick();
+                    loading = screen.Children.Contains(((VideoSlot32)container.Resolve<LobbyController>().OpenedMachine).LoadingScene);
+                });
+                var plugin = Assert.IsType<VideoSlot32>(container.Resolve<LobbyController>().OpenedMachine);
+                // Its loading screen shows on the plugin screen until its scene takes its place and it starts.
+                Assert.True(loading);
+                await WaitUntil(() => plugin.IsStarted, "the video slot has started");
+                Assert.Same(plugin.Scene, Assert.Single(screen.Children));
+
+                var reported = new List<double>();
+                plugin.PointsChanged += (s, e) => reported.Add(e.Count);
+                await dispatcher.ToGameThreadAsync(plugin.Footer.SlotFooter.SpinButton.DoClick);
+                // The bet taken as the spin starts, then the win (none) once the reels stop.
+                await WaitUntil(() => reported.Count == 2, "the reels stop after a spin");
+                Assert.Equal(new[] { -(double)(GameServer.StartingBalance - servers.Game.Balance), 0 }, reported);
+            }
+            finally
+            {
+                activity.Finish();
+            }
+        }
+
+        [Fact]
+        public async Task The_apps_container_builds_the_lobbys_machines_through_the_machines_factory()
         {
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, 51);
             var (activity, container) = await StartedApp.StartAsync(servers);
@@ -140,10 +216,6 @@ namespace App.Tests
                 // Slot51's own builder made it: its footer shows a multiplier.
                 Assert.IsType<FooterWithMultiplierComponent>(slot.FooterComponent);
 
-                // A machine with no builder is its older video slot, on its own package's controls.
-                WritePackage(storage, "game32", new Dictionary<string, string>());
-                var videoSlot = await container.Resolve<IDispatcher>().ToGameThreadAsync(() => createMachine(new GameSubType { gameSubTypeId = 32 }));
-                Assert.IsType<VideoSlot32>(videoSlot);
             }
             finally
             {

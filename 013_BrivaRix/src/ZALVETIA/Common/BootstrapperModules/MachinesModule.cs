@@ -6,6 +6,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using Autofac.Core;
+using Evtero;
+using Evtero.Scene.V2;
+using Evtero.Scene.V3;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common;
@@ -18,6 +21,7 @@ using Slots.Common.Screen;
 using Slots.Common.DeviceInfo;
 using Slots.Common.UpgradeButton;
 using XLog;
+using ZALVETIA.Common.UserInterface.Plugin;
 using ZALVETIA.Machines;
 using ZALVETIA.Machines.Shared.BootstrapperModules;
 using ZALVETIA.Machines.Shared.ServiceFacade;
@@ -68,7 +72,9 @@ namespace ZALVETIA.Common.BootstrapperModules
                 .As<IRequestConveyorWithSessionCheck>().SingleInstance();
             builder.RegisterType<RequestFacade>().As<IRequestFacade>().SingleInstance();
             builder.RegisterType<ExperienceController>().As<IExperienceController>().AsSelf().SingleInstance();
-            builder.Register(c => new GameSession { ExperienceController = c.Resolve<IExperienceController>() }).SingleInstance();
+            // The signed-in user's session: no answer that the program reads gives the user's database id (the user
+            // service's user id is a text), so it stays 0, one user for the older video slots' remembered bets.
+            builder.Register(c => new GameSession { ExperienceController = c.Resolve<IExperienceController>(), SessionInfo = new SessionInfo() }).SingleInstance();
             builder.Register(c =>
             {
                 var context = c.Resolve<IComponentContext>();
@@ -92,12 +98,17 @@ namespace ZALVETIA.Common.BootstrapperModules
                 var context = c.Resolve<IComponentContext>();
                 var factory = c.Resolve<ISlotGameFactory>();
                 var requests = c.Resolve<IRequestFacade>();
+                // The machines of the older scene form and the older video slots' loading screens read V2 scenes: the
+                // app's game (a V3 game) reads them with the provider and readers that a V2 game registers.
+                c.Resolve<SlotsGame>().MediaProviders.AddProvider(typeof(Evtero.Media.ISceneV2ResourceProvider), new Evtero.Media.SceneV2ResourceProvider());
+                Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.SceneObjectReader());
+                Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.SceneResourceReader());
                 return game =>
                 {
                     var videoSlot = Registered(context, $"VideoSlot{game.gameSubTypeId}");
                     if (Registered(context, $"Slot{game.gameSubTypeId}Builder") == null && videoSlot != null)
                     {
-                        return (IPlugin)context.Resolve(videoSlot, new TypedParameter(typeof(IUiControlFactory), PackageControls(context, game.gameSubTypeId)));
+                        return OpenVideoSlot((VideoSlotPlugin)context.Resolve(videoSlot, new TypedParameter(typeof(IUiControlFactory), PackageControls(context, game.gameSubTypeId))), context);
                     }
                     return Open(factory.CreateSlotGame(game, requests), context);
                 };
@@ -124,6 +135,44 @@ namespace ZALVETIA.Common.BootstrapperModules
             slot.GetPreloader();
             _ = LoadAsync(slot, graphicsSlot?.CancellationTokenSource.Token ?? CancellationToken.None, context.Resolve<IDispatcher>());
             return slot;
+        }
+
+        /// <summary>
+        /// The host's part of opening an older video slot (an ISlotPlugin): its loading screen on the plugin screen
+        /// while it is made (its scenes, its start answer from the game server), then its scene in the loading
+        /// screen's place, and its start.
+        /// </summary>
+        private static IPlugin OpenVideoSlot(VideoSlotPlugin plugin, IComponentContext context)
+        {
+            var screen = context.Resolve<PluginScreen>().SceneObject;
+            var game = context.Resolve<SlotsGame>();
+            var dispatcher = context.Resolve<IDispatcher>();
+            plugin.CreateLoadingScreen();
+            var loading = (SceneObject)plugin.LoadingScene;
+            screen.AddChild(loading);
+            _ = CreateAsync(plugin, new ContainerNode(game), context.Resolve<IRequestFacade>(), context.Resolve<IEventAggregator>(), dispatcher, () =>
+            {
+                screen.RemoveChild(loading);
+                plugin.DestroyLoadingScreen();
+                screen.AddChild((SceneObject)plugin.Scene);
+                plugin.Start();
+            });
+            return plugin;
+        }
+
+        private static async Task CreateAsync(VideoSlotPlugin plugin, ContainerNode contestHolder, IRequestFacade requests,
+            IEventAggregator eventAggregator, IDispatcher dispatcher, Action shown)
+        {
+            try
+            {
+                // No contest panel stands beside the machine.
+                await plugin.CreateAsync(contestHolder, new Size(0, 0), new PluginFeatures(), CancellationToken.None, requests, null, eventAggregator);
+                await dispatcher.ToGameThreadAsync(shown);
+            }
+            catch (Exception e)
+            {
+                Log.Error($"Machine {plugin.SubGameId} did not start.", e);
+            }
         }
 
         private static async Task LoadAsync(IAbstractSlotGame slot, CancellationToken cancellationToken, IDispatcher dispatcher)
