@@ -29,6 +29,11 @@ namespace ZALVETIA.Machines
         /// <summary>
         /// A win with no extra win (the MAAS wheel's answer without a win type)
         /// </summary>
-        Regular
+        Regular,
+
+        /// <summary>
+        /// Regular as 409's answers' readers name it
+        /// </summary>
+        REGULAR = Regular
     }
 }

@@ -9,5 +9,10 @@ namespace ZALVETIA.Machines.Core.ReelNetAPI
         Bet,
         Line,
         Multiplier,
+
+        /// <summary>
+        /// Bet as 409's start-game answer names its bets
+        /// </summary>
+        TotalBet = Bet,
     }
 }

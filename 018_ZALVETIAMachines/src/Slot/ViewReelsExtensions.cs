@@ -109,5 +109,22 @@ namespace ZALVETIA.Machines.Slot
                 .Select(_ => Enumerable.Range(0, lineCount).Select(__ => icons[Random.Next(icons.Count)]).ToList())
                 .ToList();
         }
+
+        /// <summary>
+        /// Puts the icon in the index's cell (its reel and line).
+        /// </summary>
+        public static void ReplaceIcon(this List<List<int>> viewReels, IconIndex index, int icon)
+        {
+            viewReels[index.Reel][index.Line] = icon;
+        }
+
+        /// <summary>
+        /// The view laid out over a number of game fields side by side: its reels repeated that many
+        /// times, each field a copy.
+        /// </summary>
+        public static List<List<int>> ExtendGameFields(this List<List<int>> viewReels, int fieldCount)
+        {
+            return Enumerable.Range(0, fieldCount).SelectMany(_ => viewReels.Select(reel => reel.ToList())).ToList();
+        }
     }
 }

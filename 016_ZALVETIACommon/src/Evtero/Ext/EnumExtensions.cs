@@ -23,6 +23,11 @@ namespace Evtero.Ext
         }
 
         /// <summary>
+        /// The member's text, as the machines that read it by this name call it (String).
+        /// </summary>
+        public static string Value(this Enum value) => value.String();
+
+        /// <summary>
         /// The member whose text is the given one; defaultValue where none is.
         /// </summary>
         public static T ParseValuedEnum<T>(this string value, T defaultValue = default(T), bool ignoreCase = false)

@@ -53,7 +53,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Providers
 		{
 			// Start game chain: core response to common response, common response to the slot
 			// start model, start model to the route response.
-			providerFactory.Register<StartGameResponse, ZALVETIA.Machines.Core.ReelNetAPI.StartGameResponse>(_regularStartGameProvider);
+			providerFactory.Register<StartGameResponse, ReelsEngine.BaseGame.ReelNetAPI.StartGameResponse>(_regularStartGameProvider);
 			providerFactory.Register<Slot409MaasStartGameModel, StartGameResponse>(_startGameResponseProvider);
 			providerFactory.Register<Slot409MaasStartGameResponse, Slot409MaasStartGameModel>(_startGameRouteProvider);
 			// Spin, free spin and respin responses all map to the one spin model, so counters and

@@ -3,6 +3,7 @@ using ZALVETIA.Machines.Slot.Scene;
 using Slots.Common.Utils.Machines;
 using Evtero.Ext;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot409.Sound;
 

@@ -8,6 +8,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot409.Features.ViewReels;
 using ZALVETIA.Machines.Slot.Slot.Slot409.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot409.Providers.Convertors;
 using Evtero.Ext;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot409.Providers.ReSpins
 {

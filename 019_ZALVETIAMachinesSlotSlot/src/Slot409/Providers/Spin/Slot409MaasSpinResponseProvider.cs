@@ -2,7 +2,10 @@ using System.Collections.Generic;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot409.Model;
+using Evtero.Ext;
 using SpinResponse = ZALVETIA.Machines.Core.ReelNetAPI.SpinResponse;
+using Bet = ReelsEngine.BaseGame.ReelNetAPI.Bet;
+using FeatureMessage = ReelsEngine.BaseGame.ReelNetAPI.FeatureMessage;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot409.Providers.Spin
 {
@@ -26,16 +29,16 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Providers.Spin
                 ExtraWin = false,
             };
             target.ViewReels = source.ViewReels;
-            target.WinType = source.WinType;
+            target.WinType = source.WinType.String();
             target.WinLines = source.WinLines;
             target.WinAmount = source.WinAmount;
             // The collapsing win repeats the plain win amount.
             target.CollapsingWinAmount = source.WinAmount;
-            target.Bet = new Bet { Value = source.Bet };
+            target.Bet = new Bet { Value = (int)source.Bet };
             target.CurrentFreeSpins = source.CurrentFreeSpinCount;
             target.TotalFreeSpins = source.TotalFreeSpinCount;
             target.FreeSpinsAmount = source.ReSpinsFreeSpinsWinAmount;
-            target.FreeSpins = new FreeSpin
+            target.FreeSpins = new ReelsEngine.BaseGame.ReelNetAPI.FreeSpin
             {
                 Count = source.CurrentFreeSpinCount,
                 IsBegin = source.IsAnyFreeSpins && (source.CurrentFreeSpinCount == source.TotalFreeSpinCount ||

@@ -7,6 +7,7 @@ using Evtero.Ext;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using StartGameResponse = Slots.Common.API.Model.Machine.StartGameResponse;
+using FeatureMessage = ReelsEngine.BaseGame.ReelNetAPI.FeatureMessage;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot409.Providers.StartGame
 {
@@ -80,8 +81,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Providers.StartGame
             {
                 spinResult.features.Add(new FeatureMessage
                 {
-                    triggerType = "DYNAMIC_MAX_BETS",
-                    values = new List<object> {
+                    TriggerType = "DYNAMIC_MAX_BETS",
+                    Values = new List<object> {
                         new DynamicMaxBetInfo(true, source.DynamicMaxBet.OriginalMaxBet)
                     },
                 });

@@ -6,6 +6,7 @@ using ZALVETIA.Machines.Slot.Scene;
 using ZALVETIA.Machines.Slot.Slot.Slot409.Model.Chest;
 using Evtero.Ext;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Helpers;
 using Slots.Common.Utils;
 using TypeExtensions = Slots.Common.Utils.TypeExtensions;

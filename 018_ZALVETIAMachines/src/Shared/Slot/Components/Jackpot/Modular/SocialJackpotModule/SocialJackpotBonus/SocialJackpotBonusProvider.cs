@@ -8,7 +8,7 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.SocialJackpot
     /// <summary>
     /// The start answer's communal jackpots' bonus as the model keeps it.
     /// </summary>
-    public class SocialJackpotBonusProvider : IProvider<CommunalJackpotsBonusMessage, CommunalJackpotsBonusModel>
+    public class SocialJackpotBonusProvider : ISocialJackpotBonusConvertor
     {
         public CommunalJackpotsBonusModel ConvertObject(CommunalJackpotsBonusMessage obj)
         {
