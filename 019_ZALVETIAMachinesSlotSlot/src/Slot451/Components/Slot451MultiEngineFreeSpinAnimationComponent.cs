@@ -73,8 +73,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Components
                 .Build();
         }
 
-        protected override AbstractIntervalAction CreateSlotStopAction(SpinResponse response, ISpinConfig spinConfig,
-            IReelSoundModel soundModel)
+        protected override AbstractIntervalAction CreateSlotStopAction(ReelsEngine.BaseGame.ReelNetAPI.SpinResponse response, ISpinConfig spinConfig,
+            ReelsEngine.IReelSoundModel soundModel)
         {
             return new SlotStopActionBuilder(_multiReelEngine.ReelEngines[0], _soundModel)
                 .AddReelStopSound()

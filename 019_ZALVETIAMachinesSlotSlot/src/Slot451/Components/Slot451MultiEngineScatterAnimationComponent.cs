@@ -34,13 +34,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Components
 			_isDoubleFreeSpinMode = conditionProvider.GetCondition<IResponseCondition<SpinResponse>>("IsDoubleFreeSpinMode").WrapWithProvider(_responseProvider);
 		}
 
-		protected override AbstractIntervalAction BuildScatterLineAnimation(SpinResponse response)
+		protected override AbstractIntervalAction BuildScatterLineAnimation(ReelsEngine.BaseGame.ReelNetAPI.SpinResponse response)
 		{
 			// Scatter wins get no line animation in this game.
 			return new EmptyIntervalAction(0);
 		}
 
-		protected override AbstractIntervalAction CreateSlotStopAction(SpinResponse response)
+		protected override AbstractIntervalAction CreateSlotStopAction(ReelsEngine.BaseGame.ReelNetAPI.SpinResponse response)
 		{
 			// Landing animators have to process the current and previous responses before the stop
 			// action is built, because the stop delays read from them.

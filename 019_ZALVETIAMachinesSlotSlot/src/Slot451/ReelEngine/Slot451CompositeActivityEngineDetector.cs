@@ -1,4 +1,4 @@
-using ZALVETIA.Machines.Core.ReelNetAPI;
+using SpinResponse = ReelsEngine.BaseGame.ReelNetAPI.SpinResponse;
 using ZALVETIA.Machines.Slot.MultiEngine.ActivityDetectors;
 using System.Collections.Generic;
 using System.Linq;

@@ -12,19 +12,19 @@ namespace ZALVETIA.Machines.Slot.Components.LandingAnimator
         private readonly int[] _maxIconsOnReels;
 
         public ParametricLandingAnimationComponent(int engineIndex, bool playLandingAfterStopPressed,
-            int minimumLandingIconsToWin, int[] maxIconsOnReels, params int[] iconsIds)
+            int numberOfSymbols, int[] numberOfSymbolsInColumns, params int[] iconsIds)
             : base(engineIndex, playLandingAfterStopPressed, iconsIds)
         {
-            _minimumLandingIconsToWin = minimumLandingIconsToWin;
-            _maxIconsOnReels = maxIconsOnReels;
+            _minimumLandingIconsToWin = numberOfSymbols;
+            _maxIconsOnReels = numberOfSymbolsInColumns;
         }
 
         public ParametricLandingAnimationComponent(IEnumerable<int> engineIndices, bool playLandingAfterStopPressed,
-            int minimumLandingIconsToWin, int[] maxIconsOnReels, params int[] iconsIds)
+            int numberOfSymbols, int[] numberOfSymbolsInColumns, params int[] iconsIds)
             : base(engineIndices, playLandingAfterStopPressed, iconsIds)
         {
-            _minimumLandingIconsToWin = minimumLandingIconsToWin;
-            _maxIconsOnReels = maxIconsOnReels;
+            _minimumLandingIconsToWin = numberOfSymbols;
+            _maxIconsOnReels = numberOfSymbolsInColumns;
         }
 
         protected override object[] GetParameters(ReelEngine reelEngine, int engineIndex, int gameSubTypeId,

@@ -19,6 +19,7 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot {
         [Value("mega")]  Mega,
         [Value("super")] Super,
         [Value("social")] Social,
+        SocialBooster,
 
         // The names other machines give the social jackpot (a machine's type mapping gives Social for the id
         // that its popup then compares with SocialJackpot).
