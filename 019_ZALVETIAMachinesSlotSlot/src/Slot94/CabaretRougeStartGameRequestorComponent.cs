@@ -13,7 +13,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot94
 		/// Fires and forgets: the restart is awaited only inside this async void, so the caller
 		/// does not wait for the Restored message.
 		/// </summary>
-		protected override async void OnEndFreeSpins(ReelNetAPI.SpinResponse current, ReelNetAPI.SpinResponse previous)
+		protected override async void OnEndFreeSpins(ReelsEngine.BaseGame.ReelNetAPI.SpinResponse current, ReelsEngine.BaseGame.ReelNetAPI.SpinResponse previous)
 		{
 			await RestartSlot();
 		}

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Shared;
+using Evtero.Components;
 using Evtero.Events;
 using Evtero.Ext;
 using Evtero.Scene.V3;
