@@ -1,5 +1,6 @@
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Events;
+using AutoSpinEvents = ZALVETIA.Machines.Slot.Events.AutoSpinEvents;
 using ZALVETIA.Machines.Slot.Slot.Slot113;
 using Evtero.Ext;
 using Evtero.Scene.V2;

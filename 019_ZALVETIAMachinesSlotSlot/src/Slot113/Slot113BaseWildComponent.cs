@@ -1,6 +1,7 @@
 using System.Linq;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Events;
+using ReelsEvents = ZALVETIA.Machines.Slot.Events.ReelsEvents;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.Slot.Slot113;
 using Evtero;

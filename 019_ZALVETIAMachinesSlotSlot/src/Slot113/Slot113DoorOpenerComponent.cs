@@ -6,14 +6,17 @@ using Evtero.Actions.Interval;
 using Evtero.Components;
 using Evtero.Ext;
 using Evtero.Scene.V2;
+using Evtero.Scene.V2.Compatibility;
 using Evtero.Threading;
 using ReelsEngine.BaseGame;
-using ReelsEngine.BaseGame.ActionPlans;
+using static ReelsEngine.BaseGame.ActionPlans;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using Slots.Common.Helpers;
 using ZALVETIA.Machines.Slot;
 using ZALVETIA.Machines.Slot.Events;
+using AutoSpinEvents = ZALVETIA.Machines.Slot.Events.AutoSpinEvents;
+using ZALVETIA.Machines.Slot.Actions.Sounds;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using static ReelsEngine.EventArgs.FreeSpins;
 
@@ -154,7 +157,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot113
         public AbstractIntervalAction GetMuteSoundAnimation()
         {
             // Stops the regular spin start sound first, then sends the auto-spin stop.
-            var muteSpinSoundAction = (MachineEnvironment as GameEnvironment).RegularSpinSoundModel.GetStartSpinSound().Stop();
+            var muteSpinSoundAction = new StopSoundAction((MachineEnvironment as GameEnvironment).RegularSpinSoundModel.GetStartSpinSound());
 
             var muteBonusSpinSoundAction = new FuncIntervalAction(() => MuteSound(), true);
 

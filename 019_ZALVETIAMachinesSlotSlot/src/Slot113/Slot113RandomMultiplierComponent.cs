@@ -1,4 +1,5 @@
 using ZALVETIA.Machines.Slot.Footer;
+using ZALVETIA.Machines.Slot.Actions.Sounds;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero;
 using Evtero.Actions;
@@ -6,7 +7,7 @@ using Evtero.Actions.Interval;
 using Evtero.Ext.Utils;
 using Evtero.Utils;
 using ReelsEngine;
-using ReelsEngine.BaseGame.ActionPlans;
+using static ReelsEngine.BaseGame.ActionPlans;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.V2ToV3Migration;
 
@@ -272,7 +273,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot113
             }
             result.Add(GetHeadBoomAnimation());
             result.Add(GetDoorCloseAnimation());
-            result.Add(_bgSound.ToSoundWrapper().Stop());
+            result.Add(new StopSoundAction(_bgSound.ToSoundWrapper()));
             result.Add(GetHideFadeAnimation());
             result.Add(baseAnimation);
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
+using ZALVETIA.Machines.Slot.Actions.Sounds;
 using ZALVETIA.Machines.Slot.SlotCommon;
 
 using Evtero;
@@ -9,7 +10,7 @@ using Evtero.Actions.Interval;
 using Evtero.Scene.V2;
 
 using ReelsEngine;
-using ReelsEngine.BaseGame.ActionPlans;
+using static ReelsEngine.BaseGame.ActionPlans;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.Components;
 using ReelsEngine.ReelsSceneObjects;
@@ -330,7 +331,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot113
 
             result.Add(GetDoorCloseAnimation());
             result.Add(GetHideFadeAnimation());
-            result.Add(_bgSound.ToSoundWrapper().Stop());
+            result.Add(new StopSoundAction(_bgSound.ToSoundWrapper()));
             result.Add(GetPlaySoundAnimation());
             result.Add(_enableControllsAction);
             result.Add(baseAnimation);

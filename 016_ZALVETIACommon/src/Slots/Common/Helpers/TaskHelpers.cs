@@ -39,5 +39,12 @@ namespace Slots.Common.Helpers
             }
             return completion.Task;
         }
+
+        /// <summary>The same for an event without a value (an action's Done).</summary>
+        public static Task FromEvent(Action<Action> subscribe, Action<Action> unsubscribe, CancellationToken token = default)
+        {
+            Action plain = null;
+            return FromEvent<bool>(handler => subscribe(plain = () => handler(true)), handler => unsubscribe(plain), token);
+        }
     }
 }
