@@ -69,6 +69,10 @@ namespace Evtero.Components
 		RemoveOnly = Remove,
 		RemoveAndDestroy = Dispose,
 		// Machine 1's mini game's previous round's scene, taken out and disposed.
-		DetachAndDispose = Dispose
+		DetachAndDispose = Dispose,
+		// The older video slots' names: a scene (18's free spins' scene, 19's clouds and full-screen video) taken out
+		// for good and disposed.
+		Unload = Dispose,
+		DisposeOnRemove = Dispose
 	}
 }

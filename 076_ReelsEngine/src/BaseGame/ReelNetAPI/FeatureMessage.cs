@@ -14,5 +14,10 @@ namespace ReelsEngine.BaseGame.ReelNetAPI
         public string TriggerType;
 
         public int WinType;
+
+        /// <summary>A scatter choice's free spins and their multiplier, as the older video slots read them (18).</summary>
+        public int freeSpins;
+
+        public int freeSpinsMultiplier;
     }
 }

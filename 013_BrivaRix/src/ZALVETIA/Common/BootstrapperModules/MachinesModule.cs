@@ -63,7 +63,7 @@ namespace ZALVETIA.Common.BootstrapperModules
                 .ExternallyOwned();
             // The older video slots (VideoSlotNN), each made with the UI controls of its own package.
             builder.RegisterAssemblyTypes(typeof(VideoSlotPlugin).Assembly)
-                .Where(t => !t.IsAbstract && typeof(VideoSlotPlugin).IsAssignableFrom(t) && Regex.IsMatch(t.Name, @"^VideoSlot\d+$"))
+                .Where(t => !t.IsAbstract && typeof(VideoSlotPlugin).IsAssignableFrom(t) && Regex.IsMatch(t.Name, @"^VideoSlot\d+[A-Za-z]*$"))
                 .ExternallyOwned();
             builder.Register(c => new GameService(c.Resolve<IDynamicConfig>().GetValueSafe<string>("servers:game_server_url"), _createHttpClient))
                 .As<IGameService>().SingleInstance();
@@ -105,8 +105,9 @@ namespace ZALVETIA.Common.BootstrapperModules
                 Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.SceneResourceReader());
                 return game =>
                 {
-                    var videoSlot = Registered(context, $"VideoSlot{game.gameSubTypeId}");
-                    if (Registered(context, $"Slot{game.gameSubTypeId}Builder") == null && videoSlot != null)
+                    // A video slot's class may name its machine after its number (VideoSlot56Hockey).
+                    var videoSlot = Registered(context, $"^VideoSlot{game.gameSubTypeId}[A-Za-z]*$");
+                    if (Registered(context, $"^Slot{game.gameSubTypeId}Builder$") == null && videoSlot != null)
                     {
                         return OpenVideoSlot((VideoSlotPlugin)context.Resolve(videoSlot, new TypedParameter(typeof(IUiControlFactory), PackageControls(context, game.gameSubTypeId))), context);
                     }
@@ -188,11 +189,11 @@ namespace ZALVETIA.Common.BootstrapperModules
             }
         }
 
-        /// <summary>The type registered under that name; null where none is.</summary>
-        private static Type Registered(IComponentContext context, string name)
+        /// <summary>The type registered under a name that the pattern matches; null where none is.</summary>
+        private static Type Registered(IComponentContext context, string pattern)
         {
             return context.ComponentRegistry.Registrations.SelectMany(r => r.Services).OfType<TypedService>()
-                .Select(s => s.ServiceType).FirstOrDefault(t => t.Name == name);
+                .Select(s => s.ServiceType).FirstOrDefault(t => Regex.IsMatch(t.Name, pattern));
         }
     }
 }

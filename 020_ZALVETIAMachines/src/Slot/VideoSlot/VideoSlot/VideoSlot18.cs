@@ -302,7 +302,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
                 // Cancellation is swallowed, so no result is shown.
                 var scatterResp = await _requestFacade.CallAndRepeatWhileFails(() =>
                     _gameService.BonusAsync<ScatterMiniGameMessage>(item, m_subGameId,
-                        BonusAction.Bonus, ApiRequest.Cheat.FALSE), CancellationToken);
+                        Slots.Common.Plugin.Model.BonusAction.Bonus, ApiRequest.Cheat.FALSE), CancellationToken);
 
                 OnFreeSpinsSelectionResult(item, scatterResp);
             }
@@ -635,7 +635,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
                 if (Math.Abs(m_spinResult.freeSpinsMultiplier) > 0)
                     SetFreespinsWin(
                         StringFormater.StringSeparatedByCommaFromNumber(
-                            Math.Round(m_spinResult.winAmount/m_spinResult.freeSpinsMultiplier)));
+                            Math.Round((double)m_spinResult.winAmount/m_spinResult.freeSpinsMultiplier)));
                 else
                     SetFreespinsWin(StringFormater.StringSeparatedByCommaFromNumber(m_spinResult.winAmount));
                 // Controls stay disabled between free spins.

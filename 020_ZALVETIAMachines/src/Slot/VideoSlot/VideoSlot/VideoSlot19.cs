@@ -6,6 +6,7 @@ using Evtero.Components;
 using Evtero.Content;
 using Evtero.Events;
 using Evtero.Events.Filters;
+using Evtero.Ext.Scene;
 using Evtero.Fsm;
 using Evtero.Resource.Scene.V2;
 using Evtero.Scene.V1;
@@ -178,7 +179,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 
 			// While the full-screen video is still playing, controls stay disabled; its Done path
 			// re-enables them.
-			if (m_fullScreenVideo != null && m_fullScreenVideo.VideoPlayer.PlayerState == PlayerState.Active) 
+			if (m_fullScreenVideo != null && m_fullScreenVideo.VideoPlayer.PlayerState == Evtero.Video.PlayerState.Playing) 
 			{
 				return;
 			}

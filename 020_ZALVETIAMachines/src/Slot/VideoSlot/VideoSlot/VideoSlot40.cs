@@ -17,9 +17,8 @@ using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using Slots.Common.Screen;
 using Slots.Common.Utils;
-using Message = ZALVETIA.Machines.VideoSlot.VideoSlot.Assets.Message;
 using Evtero.Input;
-using AbstractAnimation = Evtero.Core.Animations.AbstractAnimation;
+using Evtero.Ext.Scene;
 
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 {

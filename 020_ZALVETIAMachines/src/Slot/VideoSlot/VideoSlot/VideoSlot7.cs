@@ -11,7 +11,6 @@ using Evtero.Ext.Utils;
 using Evtero.Scene.V2;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common.API.Model.Machine;
-using Slots.Common.Content;
 using Slots.Common.DeviceInfo;
 using Slots.Common.Plugin;
 using Slots.Common.Screen;

@@ -10,7 +10,7 @@ namespace Slots.Common.SlotUi.Footer
     public interface ISlotFooter
     {
         /// <summary>The node that stands for the footer where it is placed.</summary>
-        AbstractNode RootComponent { get; }
+        ContainerNode RootComponent { get; }
 
         /// <summary>The footer scene's root node.</summary>
         AbstractNode SceneObject { get; }

@@ -13,7 +13,7 @@ namespace Slots.Common.SlotUi.Footer.Landscape
         {
         }
 
-        public AbstractNode RootComponent => this;
+        public ContainerNode RootComponent => this;
 
         public BitmapTextNode WinText { get; private set; }
 
