@@ -111,6 +111,14 @@ namespace ZALVETIA.Machines.Slot
         }
 
         /// <summary>
+        /// Whether the icons hold any of the other icons.
+        /// </summary>
+        public static bool HasIntersection(this IEnumerable<int> icons, IEnumerable<int> others)
+        {
+            return icons.Intersect(others).Any();
+        }
+
+        /// <summary>
         /// Puts the icon in the index's cell (its reel and line).
         /// </summary>
         public static void ReplaceIcon(this List<List<int>> viewReels, IconIndex index, int icon)

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
-using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.LoadState.Infra;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions.ExtraWin;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions.Infra;

@@ -9,9 +9,9 @@ using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Scene;
 using Evtero;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Helpers;
 using Slots.Common.Machines.Resources;
-using Slots.Common.Screen.Factory;
 using Slots.Common.Utils;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot409.Features.Anticipation

@@ -7,7 +7,6 @@ using ZALVETIA.Machines.Shared.Slot.Components.MovableIcons;
 using Evtero;
 using Evtero.Ext;
 using Evtero.Scene.V3;
-using Slots.Common.Custom;
 using Slots.Common.Helpers;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Scene.Resources.Slot;

@@ -5,6 +5,7 @@ using ZALVETIA.Machines.Shared.Managers;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Slot.Slot.Slot409.Model;
 using ZALVETIA.Machines.Core.BaseGame;
+using PayTableItem = ReelsEngine.BaseGame.ReelNetAPI.PayTableItem;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Sticky
 {
