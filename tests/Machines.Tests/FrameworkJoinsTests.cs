@@ -52,8 +52,10 @@ namespace Machines.Tests
                 popup = awaiter;
                 opened++;
             };
+            // The machine spins on its game state machine.
+            var machine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<ReelsEngine.BaseGame.ReelNetAPI.SpinResponse>>();
             var spins = 0;
-            game.ReelsGame.OnSlotStop += () => spins++;
+            machine.Stop.Entered += () => spins++;
 
             host.OnGameThread(() => session.AddToCoins(-session.CurrentCoins));
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
@@ -66,7 +68,7 @@ namespace Machines.Tests
                 session.AddToCoins(GameServer.StartingBalance);
                 popup.Release();
             });
-            host.RunUntil(() => spins == 1 && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the spin ends");
+            host.RunUntil(() => spins == 1 && machine.ActiveStateIs(machine.Idle.Id), "the spin ends");
             Assert.Equal(1, opened);
             Assert.Equal(GameServer.StartingBalance - 100 * 20 + game.ResponseWrapper.SpinResult.winAmount, server.Balance);
         }

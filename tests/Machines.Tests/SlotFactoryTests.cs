@@ -121,20 +121,29 @@ namespace Machines.Tests
 
             var aggregator = new EventAggregator();
             var game = await StartAsync(host, server, 4, typeof(Slot4Builder), aggregator);
+            // The machine plays on its game state machine: its spins stop there.
+            var machine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
             var spins = 0;
-            game.ReelsGame.OnSlotStop += () => spins++;
-            var ended = false;
-            game.ReelsGame.AutoSpinsFinished += _ => ended = true;
+            machine.Stop.Entered += () => spins++;
+            var end = new AutoSpinsEnd();
+            aggregator.AddListener(end);
 
             // The auto spins' panel sends the number chosen.
             host.OnGameThread(() => aggregator.SendMessage(new ZALVETIA.Machines.Slot.Events.AutoSpinEvents.Start(3)));
-            host.RunUntil(() => ended && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the auto spins end");
+            host.RunUntil(() => end.Ended && machine.ActiveStateIs(machine.Idle.Id), "the auto spins end");
             var balance = server.Balance;
             var later = DateTime.UtcNow.AddSeconds(1);
             host.RunUntil(() => DateTime.UtcNow > later, "a second has passed");
 
             Assert.Equal(3, spins);
             Assert.Equal(balance, server.Balance);
+        }
+
+        private sealed class AutoSpinsEnd : IListener<ZALVETIA.Machines.Slot.Events.AutoSpinEvents.End>
+        {
+            public bool Ended;
+
+            public void Handle(ZALVETIA.Machines.Slot.Events.AutoSpinEvents.End message) => Ended = true;
         }
 
         /// <summary>

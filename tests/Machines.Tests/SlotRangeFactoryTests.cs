@@ -81,6 +81,8 @@ namespace Machines.Tests
         {
             // The magnifier that flies over the substituted icons (an older scene: its root's states).
             [53] = new Dictionary<string, string> { ["slot/lupa.object"] = "control root default show hide" },
+            // The phoenix over the last reel, which its wild's spin shows and each spin empties.
+            [58] = new Dictionary<string, string> { ["slot/scene.object"] = "node icons_holder 500x300\ncontrol wild_phoenix empty anim" },
             // The mammoth over the game and the slot's sides that shake, on a spin that brings wilds.
             [55] = new Dictionary<string, string>
             {
@@ -307,16 +309,21 @@ namespace Machines.Tests
                 // A test build's cheat: a tap on the first reel asks the server for a line win.
                 host.OnGameThread(() => game.SendEvent(new TapEvent(new Touch(TouchDeviceType.Touch, true, 0, new Point(10, 10), 0))));
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-                host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)
+                // A machine on a game state machine spins through it, another on its reels game.
+                var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                host.RunUntil(() => (stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle))
                     && game.ReelsGame.ReelEngine.GetStopedEntity(0, 0) != null, $"machine {machine}'s reels stop after a spin");
 
                 var result = game.ResponseWrapper.SpinResult;
                 Assert.Equal(GameServer.StartingBalance - bet + result.winAmount, server.Balance);
-                // The reels stop on the server's view, read row by row (viewReels[row][reel]): its first row.
-                Assert.Equal(result.viewReels[0], Enumerable.Range(0, grid.SlotColumns).Select(reel => game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, 0)).ToList());
+                // The reels stop on the server's view, read row by row (viewReels[row][reel]): its first row (machine 210's
+                // last: its short reels' first cell is no real position, where its spin request puts a filler icon).
+                var row = machine == 210 ? grid.SlotRows - 1 : 0;
+                Assert.Equal(result.viewReels[row], Enumerable.Range(0, grid.SlotColumns).Select(reel => game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, row)).ToList());
                 // The footer shows the spin's win (the machines' long and super symbols redraw the server's view, so the
-                // reels are not compared cell by cell).
-                Assert.Equal(result.winAmount.ToString("N0"), game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text);
+                // reels are not compared cell by cell), told apart from the spin (the state machine's senders send it so).
+                host.RunUntil(() => result.winAmount.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text,
+                    $"machine {machine}'s footer shows the win");
             }
             finally
             {

@@ -11,11 +11,15 @@ namespace ZALVETIA.Machines.Slot.Footer
     /// Adds auto spins to the spin listener: a start of auto spins runs that many spins on the reels game (which counts
     /// them down, each counted one played here, and ends them), the footer is in auto-spin mode while they run, and its
     /// stop ends them. While they run the slot plays the auto spins' win animation, and the regular one again once they end.
+    /// On a game state machine the series is counted here: each time it is idle again the next spin is told (as the
+    /// reels game tells it) and played, and after the last, or once stopped, their end.
     /// </summary>
     public class AutoSpinGameLogicComponentListener : SpinGameLogicComponentListener, IListener<Start>, IListener<End>,
         IListener<StopAutoSpinPressed>, IListener<CountUpdate>
     {
         protected readonly IStageHolder _stageHolder;
+        private long _autoSpinsLeft;
+        private bool _isAutoSpinning;
 
         public AutoSpinGameLogicComponentListener(FooterComponent footerComponent) : base(footerComponent)
         {
@@ -44,7 +48,17 @@ namespace ZALVETIA.Machines.Slot.Footer
                 CreateAutoSpinAnimation();
             }
             _footerComponent.Footer?.SetAutoSpinMode(true);
-            _reelsGame?.StartAutoSpin(message.Count);
+            if (!IsOnGameStateMachine)
+            {
+                _reelsGame?.StartAutoSpin(message.Count);
+                return;
+            }
+            _autoSpinsLeft = message.Count;
+            _isAutoSpinning = true;
+            if (IsIdle())
+            {
+                OnIdle(null, null);
+            }
         }
 
         public void Handle(End message)
@@ -58,7 +72,50 @@ namespace ZALVETIA.Machines.Slot.Footer
 
         public void Handle(StopAutoSpinPressed message)
         {
-            _reelsGame?.StopAutoSpin();
+            if (!IsOnGameStateMachine)
+            {
+                _reelsGame?.StopAutoSpin();
+                return;
+            }
+            _autoSpinsLeft = 0;
+            if (IsIdle())
+            {
+                OnIdle(null, null);
+            }
+        }
+
+        public override void Subscribe()
+        {
+            base.Subscribe();
+            if (GameStateMachine != null)
+            {
+                GameStateMachine.Idle.ParamedEntered += OnIdle;
+            }
+        }
+
+        public override void Unsubscribe()
+        {
+            if (GameStateMachine != null)
+            {
+                GameStateMachine.Idle.ParamedEntered -= OnIdle;
+            }
+            base.Unsubscribe();
+        }
+
+        /// <summary>The state machine is idle during auto spins: the next one is told and played, or they end.</summary>
+        private void OnIdle(ReelsEngine.BaseGame.ReelNetAPI.SpinResponse current, ReelsEngine.BaseGame.ReelNetAPI.SpinResponse previous)
+        {
+            if (!_isAutoSpinning)
+            {
+                return;
+            }
+            if (_autoSpinsLeft > 0)
+            {
+                MachineEnvironment.EventAggregator.SendMessage(new CountUpdate(_autoSpinsLeft--));
+                return;
+            }
+            _isAutoSpinning = false;
+            MachineEnvironment.EventAggregator.SendMessage(new End(_autoSpinsLeft));
         }
 
         /// <summary>The reels game counted an auto spin: it is played as a pressed spin is.</summary>
@@ -78,13 +135,21 @@ namespace ZALVETIA.Machines.Slot.Footer
                 _actionPlanBuilder.BuildAutoSpinsLineAnimation(r.WinLines, r.ViewReels, config.FreeSpinConfig, sounds));
         }
 
-        /// <summary>The regular spins' start and win animations on the state machine's spin transitions.</summary>
+        /// <summary>
+        /// The regular spins' start, stop (where no spin animation component has put one) and win animations on the
+        /// state machine's spin transitions.
+        /// </summary>
         protected virtual void CreateRegularSpinAnimation()
         {
             var config = _reelsGame.GameConfig;
             var sounds = _reelsGame.GameEnvironment.RegularSpinSoundModel;
             _gameStateMachine.IdleToMakeRequest.SetLazyAnimation(() =>
                 _actionPlanBuilder.BuildStartSpinPlan(config.RegularSpinConfig, sounds, config.AnticipationConfig));
+            if (_gameStateMachine.MakeRequestToStopRegularSpin.Action == null)
+            {
+                _gameStateMachine.MakeRequestToStopRegularSpin.SetLazyAnimation(r =>
+                    _actionPlanBuilder.CheckAnticipationsBehavior(r.ViewReels, config.AnticipationConfig, config.RegularSpinConfig, sounds));
+            }
             _gameStateMachine.RegularSpinToIdle.SetLazyAnimation(r =>
                 _actionPlanBuilder.BuildRegularLineAnimation(r.WinLines, r.ViewReels, config.RegularSpinConfig, sounds));
         }

@@ -14,7 +14,8 @@ namespace ZALVETIA.Machines.Slot.Footer
     /// <summary>
     /// Plays the footer's spin, stop and max-lines buttons on the slot: a spin pressed while the slot is idle takes the
     /// total bet from the balance (when the player can pay it) and starts the reels; stop stops them; max lines sets
-    /// every line at the highest bet and spins.
+    /// every line at the highest bet and spins. A slot on a game state machine spins and stops through it (which asks
+    /// for the spin, plays the animations on its transitions and is idle again once they end); another on its reels game.
     /// </summary>
     public class SpinGameLogicComponentListener : SlotComponent, IListener<SpinPressed>, IListener<StopPressed>,
         IListener<MaxLinesPressed>, IListener<LinesSetPressed>
@@ -39,6 +40,12 @@ namespace ZALVETIA.Machines.Slot.Footer
         protected IGameSession GameSession => _gameSession ?? MachineEnvironment.GameSession;
 
         protected GameFeatureManager GameFeatureManager => MachineEnvironment.BetManager;
+
+        /// <summary>
+        /// Whether the slot plays on its game state machine: the slot game starts it unless the machine's generic state
+        /// machine asks for the spins (a MAAS machine's, on the reels game).
+        /// </summary>
+        protected bool IsOnGameStateMachine => _gameStateMachine?.GetActiveState() != null;
 
         /// <summary>Whether the player may change the bet (and so pays each spin's bet here).</summary>
         protected virtual bool IsAllowedToChangeBet => true;
@@ -75,10 +82,10 @@ namespace ZALVETIA.Machines.Slot.Footer
 
         public virtual void Handle(StopPressed message)
         {
-            if (_reelsGame != null)
-                _reelsGame.DoStop();
+            if (IsOnGameStateMachine)
+                _gameStateMachine.DoStop();
             else
-                _gameStateMachine?.DoStop();
+                _reelsGame?.DoStop();
         }
 
         public virtual void Handle(MaxLinesPressed message)
@@ -126,10 +133,10 @@ namespace ZALVETIA.Machines.Slot.Footer
                 GameSession.AddToCoinsFromSlot(-GameFeatureManager.TotalFeatureValue);
             }
 
-            if (_reelsGame != null)
-                _reelsGame.DoSpin();
+            if (IsOnGameStateMachine)
+                _gameStateMachine.DoSpin();
             else
-                _gameStateMachine?.DoSpin();
+                _reelsGame?.DoSpin();
         }
 
         /// <summary>
@@ -154,9 +161,9 @@ namespace ZALVETIA.Machines.Slot.Footer
 
         protected bool IsIdle()
         {
-            if (_reelsGame?.GameLogic != null)
-                return ReelsStates.ActiveStateIs(_reelsGame.GameLogic, ReelsStates.Idle);
-            return _gameStateMachine == null || _gameStateMachine.ActiveStateIs(_gameStateMachine.Idle.Id);
+            if (IsOnGameStateMachine)
+                return _gameStateMachine.ActiveStateIs(_gameStateMachine.Idle.Id);
+            return _reelsGame?.GameLogic == null || ReelsStates.ActiveStateIs(_reelsGame.GameLogic, ReelsStates.Idle);
         }
     }
 }

@@ -414,6 +414,13 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             _gameEnviroment.BetManager = GameFeatureManager;
 
             await _dispatcher.ToGameThreadAsync(InitializeComponents);
+            // A machine on the game state machine plays its spins through it, from the start's spin (its components
+            // have put their animations on its transitions as they initialized); one whose generic state machine asks
+            // for its spins (a MAAS machine's) plays them on its reels game.
+            if (!_slotComponents.OfType<ZALVETIA.Machines.Core.BaseGame.GameStateMachine.ISpinRequestor<ZALVETIA.Machines.Core.ReelNetAPI.SpinResponse>>().Any())
+            {
+                _gameEnviroment.GetGameStateMachine<GameStateMachine<SpinResponse>>()?.DoStart(_gameResp.SpinResponse);
+            }
         }
 
         private Task InitializeUpgradeButtonAsync()
@@ -643,6 +650,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             if (stateMachine != null)
             {
                 stateMachine.Stop.Entered += OnGameStateMachineStop;
+                stateMachine.MakeRequest.Entering += OnMakeRequestStart;
             }
             ReelsGame.EndSpin += OnFinishSpin;
             // StartMakeRequest has two handlers: one sends Accelerate and this one records the
@@ -668,6 +676,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
                 if (stateMachine != null)
                 {
                     stateMachine.Stop.Entered -= OnGameStateMachineStop;
+                    stateMachine.MakeRequest.Entering -= OnMakeRequestStart;
                 }
             }
             if (ReelsGame != null)

@@ -7,7 +7,7 @@ namespace ZALVETIA.Machines.Slot.SlotEventSenders
 {
     /// <summary>
     /// Tells the footer (and the slot, which adds a win to the balance) what the game state machine does with a
-    /// spin: the reels decelerate once the response is in, the spin's win as its reels stop, and that they
+    /// spin: the reels accelerate as it is asked for, decelerate once the response is in, the spin's win as its reels stop, and that they
     /// have stopped.
     /// </summary>
     public class FooterEventSenderComponent : SlotComponent
@@ -20,6 +20,7 @@ namespace ZALVETIA.Machines.Slot.SlotEventSenders
                 return;
             }
 
+            GameStateMachine.MakeRequest.ParamedEntering += OnRequest;
             GameStateMachine.MakeRequest.ParamedExited += OnResponse;
             GameStateMachine.Stop.ParamedExited += OnStopped;
             SubscribeWinAmount();
@@ -29,6 +30,7 @@ namespace ZALVETIA.Machines.Slot.SlotEventSenders
         {
             if (GameStateMachine != null)
             {
+                GameStateMachine.MakeRequest.ParamedEntering -= OnRequest;
                 GameStateMachine.MakeRequest.ParamedExited -= OnResponse;
                 GameStateMachine.Stop.ParamedExited -= OnStopped;
                 UnSubscribeWinAmount();
@@ -61,6 +63,11 @@ namespace ZALVETIA.Machines.Slot.SlotEventSenders
         protected virtual void SendStopMessage()
         {
             MachineEnvironment.EventAggregator.SendMessageAsync<Stop>();
+        }
+
+        private void OnRequest(SpinResponse current, SpinResponse previous)
+        {
+            MachineEnvironment.EventAggregator.SendMessageAsync<Accelerate>();
         }
 
         private void OnResponse(SpinResponse current, SpinResponse previous)

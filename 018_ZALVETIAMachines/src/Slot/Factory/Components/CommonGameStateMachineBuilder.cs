@@ -2,6 +2,7 @@ using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.SlotCommon.GameStateMachine;
+using ZALVETIA.Machines.Slot.SlotEventSenders;
 
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
@@ -43,9 +44,14 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         {
         }
 
-        /// <summary>The machine's senders of footer and popup events; none unless it adds them.</summary>
+        /// <summary>
+        /// The senders of the footer's and the popups' events from the state machine's states (the machines that send
+        /// their own put theirs in place of both).
+        /// </summary>
         protected virtual void BuildEventSenders()
         {
+            _components.Add(new FooterEventSenderComponent());
+            _components.Add(new PopupEventSenderComponent());
         }
     }
 }
