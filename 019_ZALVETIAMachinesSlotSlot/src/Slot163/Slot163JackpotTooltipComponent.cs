@@ -1,3 +1,4 @@
+using Evtero.Ext;
 using ZALVETIA.Machines.Slot.Components.JackpotTooltip;
 using ZALVETIA.Machines.Slot.Slot.Slot137.Jackpot;
 using ReelsEngine.BaseGame;

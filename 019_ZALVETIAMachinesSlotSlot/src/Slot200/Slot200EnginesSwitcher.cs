@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Evtero.Ext;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Slot.Components;
 using static ZALVETIA.Machines.Slot.Events.SlotEvents;

@@ -11,6 +11,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot158.ProgressPanel
     using Evtero.Components;
     using Evtero.Ext;
     using Evtero.Scene.V2;
+    using Evtero.Utils;
 
     using ReelsEngine.BaseGame.ReelNetAPI;
     using ReelsEngine.V2ToV3Migration;

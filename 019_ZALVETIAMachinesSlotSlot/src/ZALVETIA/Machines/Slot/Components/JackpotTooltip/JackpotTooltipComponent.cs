@@ -15,6 +15,7 @@ namespace ZALVETIA.Machines.Slot.Components.JackpotTooltip
         protected GameComponent _button;
         protected GameComponent _scene;
         protected JackpotTooltip _tooltip;
+        private bool _isEnabled = true;
 
         public JackpotTooltipComponent(string buttonId)
         {
@@ -59,9 +60,25 @@ namespace ZALVETIA.Machines.Slot.Components.JackpotTooltip
             _tooltip?.Close();
         }
 
+        /// <summary>The button shows the tooltip again (the machines call it as the reels come to rest).</summary>
+        protected void EnableTooltip()
+        {
+            _isEnabled = true;
+        }
+
+        /// <summary>The button shows no tooltip and a shown one closes (while the reels spin).</summary>
+        protected void DisableTooltip()
+        {
+            _isEnabled = false;
+            _tooltip?.Close();
+        }
+
         private void OnButtonClicked()
         {
-            _tooltip.ShowTooltip();
+            if (_isEnabled)
+            {
+                _tooltip.ShowTooltip();
+            }
         }
     }
 }
