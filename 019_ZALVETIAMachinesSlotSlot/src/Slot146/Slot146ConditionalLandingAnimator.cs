@@ -1,5 +1,4 @@
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
-using ZALVETIA.Machines.Slot.Slot.Slot134.ExtendableReel;
 using ReelsEngine;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot146

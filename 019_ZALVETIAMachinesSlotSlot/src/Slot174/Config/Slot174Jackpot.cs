@@ -1,5 +1,3 @@
-using ReelsEngine.BaseGame.Config.FreeGames;
-using ReelsEngine.BaseGame.Config.Symbols;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot174.Config
 {

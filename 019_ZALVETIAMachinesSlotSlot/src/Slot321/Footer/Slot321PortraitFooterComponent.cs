@@ -6,7 +6,6 @@ using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
 using Slots.Common.SlotUi.Footer;
 using Slots.Common.SlotUi.Footer.Portrait;
-using Slots.Common.SpinSkin;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot321.Footer
 {
