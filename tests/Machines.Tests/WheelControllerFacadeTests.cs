@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Evtero;
+using Evtero.Components;
 using Evtero.Scene.V3;
 using Newtonsoft.Json.Linq;
 using ZALVETIA.Machines.Minigame.Minigame.MiniGame190;
@@ -8,6 +9,12 @@ using ZALVETIA.Machines.Minigame.Minigame.Minigame222;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot222;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot222.Config;
 using ZALVETIA.Machines.Shared.Slot.Wheel;
+using ZALVETIA.Machines.Core.ReelNetAPI;
+using ZALVETIA.Machines.Slot.Scene;
+using ZALVETIA.Machines.Slot.Slot.Slot421.Model;
+using ZALVETIA.Machines.Slot.Slot.Slot421.WheelBonus;
+using ZALVETIA.Machines.Slot.Slot.Slot421.WheelBonus.Config;
+using ZALVETIA.Machines.Slot.Slot.Slot421.WheelBonus.Models;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot190;
 using ZALVETIA.Machines.Slot.Wheel;
 using ZALVETIA.Machines.Slot.Wheel.SectorContent;
@@ -77,6 +84,63 @@ namespace Machines.Tests
             // At least a whole turn (the stop distance) once told: every sector passed at least once.
             Assert.True(passed >= sectors.Count);
             facade.Dispose();
+        }
+
+        [Fact]
+        public void Slot421sWheelIdlesUntilToldItsWedgeThenSlowsDownOntoThatWedgesStart()
+        {
+            using var host = new MiniGameHost();
+            var scene = new ContainerNode(host.Game) { Id = "root" };
+            var wheel = new ContainerNode(host.Game) { Id = "wheel" };
+            scene.AddChild(wheel);
+            var config = new Slot421WheelConfig
+            {
+                PreIdleAccelerateDuration = 200, IdleRotationsPerSecond = 0.5f, AccelerateDuration = 200, RotationsPerSecond = 2f,
+                RotationDuration = 300, DecelerateDuration = 300, StoppingPhase1PerSecond = 1.5f, Stopping1To2Duration = 200,
+                StoppingPhase2PerSecond = 1f, Stopping2To3Duration = 200, StoppingPhase3PerSecond = 0.8f,
+                Stopping3ToAnticipationDuration = 200, AnticipationPerSecond = 0.5f, MinAngle = 20, MaxAngle = 40, StopDuration = 400,
+                WheelSectors = Enumerable.Range(0, 8).Select(i => new Slot421WheelSectorItem { ServerId = 10 + i }).ToList(),
+            };
+            var start = new WritableResponseProvider<Slot421MaasStartGameModel>();
+            start.PushNext(new Slot421MaasStartGameModel
+            {
+                Wheel = new Slot421WheelModel
+                {
+                    Wedges = config.WheelSectors.Select(s => new Slot421WheelWedgeModel
+                        { WedgeId = s.ServerId, Prize = new Slot421WheelPrizeModel { PrizeType = Slot421PrizeTypeEnum.Jackpot } }).ToList(),
+                },
+            });
+            var pulse = new ManualFramePulse();
+            var facade = new Slot421WheelControllerFacade(config, pulse, start, new WritableResponseProvider<Slot421MaasSpinModel>(), null,
+                new Scene { SlotScene = scene }) { WheelScene = scene };
+            facade.Initialize();
+            IWheelSector stopped = null;
+            facade.WheelStopped += s => stopped = s;
+
+            facade.StartIdleRotating();
+            uint frame = 1;
+            for (; frame < 200; frame++)
+            {
+                pulse.Pulsate(frame, 16f);
+            }
+            Assert.Null(stopped);
+            Assert.True(facade.WheelController.IsRotating);
+
+            facade.StopRotating(15);
+            for (; stopped == null && frame < 3000; frame++)
+            {
+                pulse.Pulsate(frame, 16f);
+            }
+            Assert.Equal(5, stopped.Index);
+            Assert.Equal(facade.Sectors[5].Segment.StartAngle, wheel.TransformModel.Angle, 0.01f);
+            facade.Dispose();
+        }
+
+        private sealed class Scene : ISlotSceneProvider
+        {
+            public GameComponent SlotScene { get; set; }
+
+            public GameComponent SoundScene { get; set; }
         }
 
         private static IWheelSector Spin(WheelControllerFacadeBase facade, IWheelSector stopSector, ManualFramePulse pulse, System.Action onFrame)

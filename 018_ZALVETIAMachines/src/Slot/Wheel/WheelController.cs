@@ -48,10 +48,10 @@ namespace ZALVETIA.Machines.Slot.Wheel
 
         public bool IsRotating => _stateIndex >= 0;
 
-        /// <summary>Sets the wheel at rest on the sector's middle.</summary>
-        public void SetSector(IWheelSector sector)
+        /// <summary>Sets the wheel at rest on the sector's middle (on its start angle for a Left segment type).</summary>
+        public void SetSector(IWheelSector sector, WheelSegmentType segmentType = WheelSegmentType.Unique)
         {
-            SetAngle(sector.Segment.MiddleAngle);
+            SetAngle(segmentType == WheelSegmentType.Left ? sector.Segment.StartAngle : sector.Segment.MiddleAngle);
         }
 
         /// <summary>Spins the wheel from its angle through all its states onto the sector.</summary>

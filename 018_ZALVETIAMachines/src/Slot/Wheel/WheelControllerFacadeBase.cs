@@ -15,13 +15,15 @@ namespace ZALVETIA.Machines.Slot.Wheel
         private readonly IFramePulse _framePulse;
         private readonly IWheelSectorChangedSoundHandler _sectorChangedSoundHandler;
         private readonly int _startSectorIndex;
+        private readonly WheelSegmentType _segmentType;
 
         protected WheelControllerFacadeBase(IFramePulse framePulse, IWheelSectorChangedSoundHandler sectorChangedSoundHandler,
-            int startSectorIndex)
+            int startSectorIndex, WheelSegmentType segmentType = WheelSegmentType.Unique)
         {
             _framePulse = framePulse;
             _sectorChangedSoundHandler = sectorChangedSoundHandler;
             _startSectorIndex = startSectorIndex;
+            _segmentType = segmentType;
         }
 
         /// <summary>The wheel stands on the sector it was told.</summary>
@@ -35,7 +37,7 @@ namespace ZALVETIA.Machines.Slot.Wheel
         {
             WheelController = new WheelController(_framePulse, GetWheelTransform(), CreateSectors(), CreateStates(),
                 CreateSectorDetector(), _sectorChangedSoundHandler);
-            WheelController.SetSector(WheelController.Sectors[_startSectorIndex]);
+            WheelController.SetSector(WheelController.Sectors[_startSectorIndex], _segmentType);
             WheelController.AngleChanged += OnAngleChanged;
             WheelController.Stopped += OnWheelStopped;
         }

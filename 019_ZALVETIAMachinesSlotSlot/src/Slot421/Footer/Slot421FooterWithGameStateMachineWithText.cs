@@ -3,22 +3,19 @@ using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
 using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Shared.Slot.Events;
 using ZALVETIA.Machines.Shared.Slot.Footer;
-using ZALVETIA.Machines.Shared.Slot.Footer.BaseBet;
-using ZALVETIA.Machines.Shared.Slot.Slot.Footer;
 using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.Factory;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using Evtero.Scene.V3.Common;
 using Slots.Common;
 using Slots.Common.Events;
 using Slots.Common.FeatureChecker;
 using Slots.Common.Scene.Resources;
-using Slots.Common.Slot.Scene;
 using Slots.Common.Screen;
 using Slots.Common.SlotUi.Footer;
-using Slots.Common.SpinSkin;
 using Slots.Common.StagesBase;
+using BetEvents = ZALVETIA.Machines.Slot.Events.BetEvents;
+using ReelsEvents = ZALVETIA.Machines.Slot.Events.ReelsEvents;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot421.Footer
 {

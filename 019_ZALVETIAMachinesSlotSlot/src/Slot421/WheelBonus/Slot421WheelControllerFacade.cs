@@ -14,6 +14,7 @@ using Evtero.Ext;
 using Evtero.Models;
 using Evtero.Scene.V3;
 using Slots.Common.Helpers;
+using ReelsEngine.V2ToV3Migration;
 using ZALVETIA.Machines.Slot.Wheel;
 using ZALVETIA.Machines.Slot.Wheel.SectorContent;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Model;
@@ -168,7 +169,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.WheelBonus
             var prizes = _prizes.ToDictionary(i => i.WedgeId, i => i.Prize);
             foreach (var sector in _wheelConfig.WheelSectors)
             {
-                if (prizes[sector.ServerId].PrizeType == Slot421WheelPrizeType.Coins)
+                if (prizes[sector.ServerId].PrizeType == Slot421PrizeTypeEnum.Coins)
                 {
                     var text = GetTextNode(sector.ServerId);
                     if (text != null)

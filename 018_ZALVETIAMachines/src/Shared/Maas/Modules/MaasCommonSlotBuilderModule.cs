@@ -57,6 +57,7 @@ namespace ZALVETIA.Machines.Shared.Maas.Modules
             builder.RegisterType<GenericGameStateMachine<SpinResponse>>().AsSelf().As<IGameStateMachine<SpinResponse>>()
                 .As<IGameStateMachine>().InstancePerLifetimeScope();
             builder.RegisterType<GenericGameStateMachineComponent>().InstancePerLifetimeScope();
+            builder.RegisterType<Shared.Slot.SlotCommon.SlotStateListenerComponent>().InstancePerLifetimeScope();
             builder.Register(c => (IRawResponseProcessor)c.Resolve<IMaasRequestRouteConfiguration>()).As<IRawResponseProcessor>().InstancePerLifetimeScope();
         }
     }

@@ -8,7 +8,8 @@ namespace ZALVETIA.Machines.Slot.Wheel.WheelStates
     {
         private int _decelerateDuration;
 
-        protected override float StopDistanceAngle => GetAccelerateDistance(_decelerateDuration);
+        protected override float StopDistanceAngle =>
+            GetAccelerateDistance(_decelerateDuration) - WheelUtils.GetSign(Direction) * StopSector.Segment.MiddleAngle;
 
         public RelativeRotationAdjustState WithDecelerateDuration(int decelerateDuration)
         {

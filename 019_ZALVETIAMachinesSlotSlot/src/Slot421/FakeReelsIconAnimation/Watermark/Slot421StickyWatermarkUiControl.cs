@@ -3,10 +3,8 @@ using Evtero.Scene.V3;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Scene.Resources.Slot;
 using Slots.Common.Screen;
-using Evtero.Scene.V3.Common;
 using Evtero;
 using ZALVETIA.Machines.Shared.Slot.Components.MovableIcons;
-using Slots.Common.Animation.AnimControl;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot421.FakeReelsIconAnimation.Watermark
 {

@@ -2,6 +2,7 @@ using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Shared.Slot.Watermarks;
 using ZALVETIA.Machines.Slot.Scene;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot421.FakeReelsIconAnimation.Watermark
 {

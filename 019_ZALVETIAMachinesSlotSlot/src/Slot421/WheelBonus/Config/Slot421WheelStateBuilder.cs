@@ -27,10 +27,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.WheelBonus.Config
 
             // Eases in from rest up to idle speed over PreIdleAccelerateDuration.
             var state1 = new AccelerateState().WithIndex(0).WithDirection(config.Direction).WithDuration(config.PreIdleAccelerateDuration)
-                .WithRotationSpeed(idleSpeed).WithEasing(t => Cubic.EaseIn(t, StartValue: 0, EndValue: 1));
+                .WithRotationSpeed(idleSpeed).WithEasing(t => Cubic.EaseIn(t, 0, 1));
             var state2 = new InfinityRotationState().WithIndex(1).WithDirection(config.Direction).WithDuration(idleRotationDuration).WithRotationSpeed(idleSpeed);
             var state3 = new ChangeSpeedRotationState().WithTargetSpeed(tickSpeed).WithRotationSpeed(idleSpeed)
-                .WithIndex(2).WithDirection(config.Direction).WithDuration(config.AccelerateDuration).WithEasing(t => Cubic.EaseIn(t, StartValue: 0, EndValue: 1));
+                .WithIndex(2).WithDirection(config.Direction).WithDuration(config.AccelerateDuration).WithEasing(t => Cubic.EaseIn(t, 0, 1));
             var state4 = new RotationState().WithIndex(3).WithDirection(config.Direction).WithDuration(config.RotationDuration).WithRotationSpeed(tickSpeed);
             var state6 = new ChangeSpeedLinearRotationWithCalculationState()
                 .WithTargetSpeed(stopSpeed1).WithRotationSpeed(tickSpeed)
