@@ -8,8 +8,8 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Provid
 {
     /// <summary>
     /// The values of the jackpot features a MAAS machine's responses carry: the JACKPOTS feature (a
-    /// jackpot message with the machine's jackpots by id) and the PERSONAL_JACKPOTS_PRIZE_POOLS feature
-    /// (the prize pools). An answer without them gives a feature with no values.
+    /// jackpot message with each of the machine's jackpots' id and value, its multiplier of the bet) and the
+    /// PERSONAL_JACKPOTS_PRIZE_POOLS feature (the prize pools). An answer without them gives a feature with no values.
     /// </summary>
     public class JackpotFeatureProvider
     {
@@ -24,7 +24,11 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Provid
             {
                 new JackpotMessage
                 {
-                    Jackpots = jackpots.Jackpots.Select(jackpot => new JackpotItemMessage { Id = jackpot.Value }).ToList()
+                    Jackpots = jackpots.Jackpots.Select(jackpot => new JackpotItemMessage
+                    {
+                        Id = int.Parse(jackpot.Key, System.Globalization.CultureInfo.InvariantCulture),
+                        Value = jackpot.Value,
+                    }).ToList()
                 }
             };
         }
