@@ -14,6 +14,7 @@ using ZALVETIA.Machines.Shared.OutOfcoins;
 using ZALVETIA.Machines.Shared.Popups.Paytable;
 using ZALVETIA.Machines.Shared.Popups.StartSlot;
 using ZALVETIA.Machines.Shared.Slot.ScatterGameSelector.Popup;
+using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Shared.Slot.Factory.Components;
 using ZALVETIA.Machines.Slot.Factory;
 using ZALVETIA.Machines.Slot.Factory.Components;
@@ -238,6 +239,29 @@ namespace Machines.Tests
             host.RunUntil(() => Back() != null, "the paytable opens over the game");
             host.OnGameThread(() => Back().DoClick());
             host.RunUntil(() => Back() == null, "the paytable closes");
+        }
+
+        /// <summary>A machine on the game state machine's set, its components kept for the test.</summary>
+        public class Slot9005Builder : DynamicGameStateMachineIocBuilder<DynamicGameStateMachineBuilderModule>
+        {
+            public static Slot9005Builder Last;
+
+            public Slot9005Builder(SlotBootstrapper bootstrapper) : base(bootstrapper) => Last = this;
+        }
+
+        [Fact]
+        public async Task The_win_lines_reach_the_machines_line_actions_in_their_core_form()
+        {
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, 9005);
+            var game = await SlotFactoryTests.StartAsync(host, server, 9005, typeof(Slot9005Builder), new EventAggregator());
+            var lines = Slot9005Builder.Last.GetComponents().OfType<LinesDecoratorComponent>().Single();
+            var environment = game.ReelsGame.GameEnvironment;
+
+            ZALVETIA.Machines.Core.Lines.ILineModel model = ((ILineModelProvider)lines).LineModel;
+            Assert.Equal(20, model.LineCount);
+            Assert.Same(environment.LineModel.GetLine(3), model.GetLine(3));
+            Assert.Same(environment.LineRenderObject.DrawableLines, ((ZALVETIA.Machines.Core.ReelsSceneObjects.IReelsLinesObject)lines).DrawableLines);
         }
     }
 }

@@ -2,6 +2,7 @@ using Autofac;
 using ZALVETIA.Machines.Shared.OutOfcoins;
 using ZALVETIA.Machines.Shared.Slot.CheatArea.AreaHolder;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
+using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
@@ -16,7 +17,7 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
     /// <summary>
     /// The components of a machine played on the game state machine, for the container-built builders: the
     /// common set, with the state machine in place of the base game logic, auto spins heard from the footer,
-    /// the spin animations, the slot's start animation, the footer's sounds and events, the free spins' start and end and the slot's scene.
+    /// the spin animations, the slot's start animation, the footer's sounds and events, the free spins' start and end, the slot's scene and its win lines.
     /// </summary>
     public class DynamicGameStateMachineBuilderModule : CommonComponentsBuilderModule
     {
@@ -38,6 +39,8 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
             // The reels' touch area the machine's module registers (a machine's own as it) gives the cheat area.
             builder.Register(c => c.Resolve<ReelsTouchAreaComponent>()).As<ITouchAreaProvider>().InstancePerLifetimeScope();
             builder.RegisterType<SlotSceneProviderDecoratorComponent>().AsSelf().As<ISlotSceneProvider>().InstancePerLifetimeScope();
+            builder.RegisterType<LinesDecoratorComponent>().AsSelf().As<ILineModelProvider>()
+                .As<Core.ReelsSceneObjects.IReelsLinesObject>().InstancePerLifetimeScope();
             builder.RegisterType<RegularSpinAnimationComponent>().InstancePerLifetimeScope();
             builder.RegisterType<ScatterAnimationComponent>().InstancePerLifetimeScope();
             builder.RegisterType<FreeSpinAnimationComponent>().InstancePerLifetimeScope();

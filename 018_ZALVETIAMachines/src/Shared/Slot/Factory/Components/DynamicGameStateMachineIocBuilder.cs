@@ -2,6 +2,7 @@ using System.Linq;
 using Autofac;
 using Slots.Common;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
+using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
@@ -75,6 +76,7 @@ namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
                 .AddComponent<IconRenderObjectComponent>()
                 .AddComponent<AnimRenderObjectComponent>()
                 .AddComponent<LineRendererComponent>()
+                .AddComponent<LinesDecoratorComponent>()
                 .AddComponent<NewGameStateMachineComponent>()
                 .AddComponent<IconEnumeratorComponent>()
                 .AddComponent<SpinSoundModelsComponent>()
