@@ -4,7 +4,7 @@ using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Utils;
-using ZALVETIA.Common.Api;
+using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.Slot.Slot94;
 using ReelsEngine;
 using ReelsEngine.BaseGame;

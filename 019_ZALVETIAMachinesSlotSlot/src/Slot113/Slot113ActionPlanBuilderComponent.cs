@@ -1,4 +1,4 @@
-using ZALVETIA.Common.Api;
+using ZALVETIA.Machines.Slot.SlotCommon;
 using ReelsEngine.BaseGame;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot113

@@ -2,48 +2,33 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ZALVETIA.Common.UI.Popups;
 using ZALVETIA.Machines.Minigame;
 using ZALVETIA.Machines.Shared.Slot.Components.PopupsComponents.InnerJackpot;
 using ZALVETIA.Machines.Slot.Components;
-using ZALVETIA.Machines.Slot.Components.GameStateMachines;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.Components.PopupsComponents;
-using ZALVETIA.Machines.Slot.Components.ScatterFeatures;
-using ZALVETIA.Machines.Slot.Constants;
-using ZALVETIA.Machines.Slot.Engine;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
 using ZALVETIA.Machines.Slot.Events.FooterEvents;
 using ZALVETIA.Machines.Slot.Events.ReelsEvents;
 using static ZALVETIA.Machines.Slot.Events.SlotEvents;
-using ZALVETIA.Machines.Slot.Models.Config;
-using ZALVETIA.Machines.Slot.Evtero.Scene;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ZALVETIA.Machines.Slot.Slot.Components.ScatterFeatures;
-using ZALVETIA.Machines.Slot.Slot.Slot113.Components.GameStateMachines.HoldSpins;
-using ZALVETIA.Machines.Slot.Slot.Slot113.Drum;
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Components;
 using Evtero.Entities;
 using Evtero.Ext;
-using Evtero.Migration.V3;
 using Evtero.Scene.V2;
 using Evtero.Utils;
 using ReelsEngine;
 using ReelsEngine.BaseGame.GameStateMachine.States;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.BaseGame.ReelsScene;
-using ReelsEngine.BaseGame.Serialize;
-using ReelsEngine.BaseGame.Serialize.Attributes;
 using static ReelsEngine.EventArgs.FreeSpins;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
-using Slots.Common.EventAggregator;
 using Slots.Common.Utils;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot113
@@ -223,7 +208,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot113
 
             var jackpotIcon = MachineEnvironment.IconModel.Icon(13);
             // The extra 500 ms lets the win animation finish before the popup opens.
-            _jackpotIconsWinAnimationTime = jackpotIcon.GetActions()[JACKPOT_ICON_WIN_PATTERN].DurationInMilliseconds + 500;
+            _jackpotIconsWinAnimationTime = (int)jackpotIcon.GetActions()[JACKPOT_ICON_WIN_PATTERN].DurationInMilliseconds + 500;
 
             ParseProgressiveStates(current, true);
             UpdateJackpots(false);

@@ -1,8 +1,6 @@
 using ZALVETIA.Machines.Shared.Slot.Components.PopupsComponents.InnerJackpot;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
-using ZALVETIA.Machines.Slot.Evtero.Scene;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using Evtero.Migration.V3;
 using Evtero.Scene.V2;
 using ReelsEngine.V2ToV3Migration;
 

@@ -3,6 +3,7 @@ using System.Linq;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.Slot.Slot113;
 using ZALVETIA.Machines.Slot.Events;
+using SoundEvents = ZALVETIA.Machines.Slot.Events.SoundEvents;
 using ZALVETIA.Machines.Slot.ReelEngineExtentions;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero;

@@ -1,4 +1,3 @@
-using ZALVETIA.Machines.Common.Slot;
 using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Managers.VideoSlot;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
