@@ -20,6 +20,7 @@ using ZALVETIA.Machines;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.VideoSlot.VideoSlot;
+using ZALVETIA.Machines.VideoSlot.VideoSlot;
 
 namespace App.Tests
 {
@@ -120,12 +121,20 @@ namespace App.Tests
             }
         }
 
-        [Fact]
-        public async Task A_machine_with_no_builder_opens_from_the_lobby_as_its_older_video_slot_loads_and_spins()
+        /// <summary>The loading screen's scenes: the older scene form (V2), or V1 where a video slot asks for it.</summary>
+        private const string V2Loading = "{\"root\": {\"type\": \"sceneObject\"}}", V1Loading = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}";
+
+        [Theory]
+        [InlineData(32, V2Loading)]
+        // Its class names the machine after its number (VideoSlot56Hockey).
+        [InlineData(56, V2Loading)]
+        // Its loading screen on V1, its slot with its own lines' file.
+        [InlineData(7, V1Loading)]
+        public async Task A_machine_with_no_builder_opens_from_the_lobby_as_its_older_video_slot_loads_and_spins(int machine, string loadingScene)
         {
-            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, 32);
+            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
             // Plain spins; the video slot draws an icon a pay table item by its id: the pay table names each, 0 to the scatter.
-            var configuration = servers.Game.Configuration(32);
+            var configuration = servers.Game.Configuration(machine);
             configuration.ScattersForFreeSpins = int.MaxValue;
             for (var icon = 0; icon <= configuration.ScatterIcon; icon++)
                 configuration.Prizes[icon] = new int[5];
@@ -137,19 +146,19 @@ namespace App.Tests
                 Directory.CreateDirectory(storage);
                 WritePackage(storage, "game_common", new Dictionary<string, string> { ["slot/nre/default_config.json"] = "{}" });
                 WritePackage(storage, "game", new Dictionary<string, string>());
-                WritePackage(storage, "game32_common", new Dictionary<string, string>
+                WritePackage(storage, $"game{machine}_common", new Dictionary<string, string>
                 {
                     ["slot/game_config.json"] = "{\"staticConfig\": {\"reels\": " + Newtonsoft.Json.JsonConvert.SerializeObject(configuration.Reels)
                         + ", \"reelsHeight\": [3, 3, 3, 3, 3]}, \"stopConfig\": {}}",
                 });
                 // Its loading scene (the older scene form, V2) and slot scene (V1: its background, the container, a placeholder a cell) beside the footer's placeholder.
-                WritePlaceholderPackage(storage, "game32", "scene Footer/sceneFooter.object\nContainerNode root\n"
+                WritePlaceholderPackage(storage, $"game{machine}", "scene Footer/sceneFooter.object\nContainerNode root\n"
                     + string.Concat(new[] { "win_text", "total_bet_text", "freespins_text" }.Select(id => $"  BitmapTextNode {id}\n"))
                     + string.Concat(new[] { "win_holder", "freespin_holder", "collectibles_holder", "upgrade_btn_info_tooltip_holder" }.Select(id => $"  ControlNode {id}\n"))
                     + string.Concat(new[] { "spin_button", "stop_button", "increase_button", "decrease_button" }.Select(id => $"  ButtonNode {id}\n")),
                     new Dictionary<string, string>
                     {
-                        ["loading/scene.object"] = "{\"root\": {\"type\": \"sceneObject\"}}",
+                        ["loading/scene.object"] = loadingScene,
                         ["slot/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {\"bg.sprite\": {\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {\"w\": 800, \"h\": 600}}, \"container\": {\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {\"w\": 1024, \"h\": 768}}"
                             + string.Concat(Enumerable.Range(1, 3).SelectMany(row => Enumerable.Range(1, 5).Select(reel =>
                                 $", \"slot{row}{reel}.placeholder\": {{\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {{\"w\": 100, \"h\": 100}}}}")))
@@ -164,15 +173,16 @@ namespace App.Tests
                 var bootstrapper = StartedApp.Bootstrapper(activity);
                 Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
                 var dispatcher = container.Resolve<IDispatcher>();
-                var icon = bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == "Game32").FindById<ButtonNode>("Button");
+                var icon = bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == $"Game{machine}").FindById<ButtonNode>("Button");
                 var screen = container.Resolve<PluginScreen>().SceneObject;
                 var loading = false;
                 await dispatcher.ToGameThreadAsync(() =>
                 {
                     icon.DoClick();
-                    loading = screen.Children.Contains(((VideoSlot32)container.Resolve<LobbyController>().OpenedMachine).LoadingScene);
+                    loading = screen.Children.Contains(((VideoSlotPlugin)container.Resolve<LobbyController>().OpenedMachine).LoadingScene);
                 });
-                var plugin = Assert.IsType<VideoSlot32>(container.Resolve<LobbyController>().OpenedMachine);
+                var plugin = Assert.IsAssignableFrom<VideoSlotPlugin>(container.Resolve<LobbyController>().OpenedMachine);
+                Assert.StartsWith($"VideoSlot{machine}", plugin.GetType().Name);
                 // Its loading screen shows on the plugin screen until its scene takes its place and it starts.
                 Assert.True(loading);
                 await WaitUntil(() => plugin.IsStarted, "the video slot has started");
