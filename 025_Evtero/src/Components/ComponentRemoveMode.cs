@@ -70,9 +70,10 @@ namespace Evtero.Components
 		RemoveAndDestroy = Dispose,
 		// Machine 1's mini game's previous round's scene, taken out and disposed.
 		DetachAndDispose = Dispose,
-		// The older video slots' names: a scene (18's free spins' scene, 19's clouds and full-screen video) taken out
-		// for good and disposed.
+		// The older video slots' names: a scene (18's free spins' scene, 19's clouds and full-screen video, 21's free
+		// spins' intro video) taken out for good and disposed.
 		Unload = Dispose,
-		DisposeOnRemove = Dispose
+		DisposeOnRemove = Dispose,
+		Forever = Dispose
 	}
 }

@@ -22,6 +22,11 @@ namespace Slots.Common
 
         public ServerBalance ServerBalance { get; } = new ServerBalance();
 
+        /// <summary>
+        /// The experience multiplier of the last spin's answer, as an older video slot tells its host (1 before any).
+        /// </summary>
+        public double XpMultiplierValue { get; set; } = 1;
+
         /// <summary>The host's experience bar, which a machine's spins feed.</summary>
         public IExperienceController ExperienceController { get; set; }
 

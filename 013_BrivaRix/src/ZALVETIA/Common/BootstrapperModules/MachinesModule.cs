@@ -148,6 +148,9 @@ namespace ZALVETIA.Common.BootstrapperModules
             var screen = context.Resolve<PluginScreen>().SceneObject;
             var game = context.Resolve<SlotsGame>();
             var dispatcher = context.Resolve<IDispatcher>();
+            // The experience multiplier of each spin's answer, which the session keeps.
+            var session = context.Resolve<GameSession>();
+            plugin.ExperienceMultiplierChanged += (sender, e) => session.XpMultiplierValue = e.Count;
             plugin.CreateLoadingScreen();
             var loading = (SceneObject)plugin.LoadingScene;
             screen.AddChild(loading);

@@ -7,6 +7,7 @@ using ZALVETIA.Machines.Sound;
 using ZALVETIA.Machines.VideoSlot.NRE;
 using Evtero;
 using Evtero.AudioPlayers;
+using Evtero.Components;
 using Evtero.Content;
 using Evtero.Scene.V1;
 using Evtero.Scene.V2;
