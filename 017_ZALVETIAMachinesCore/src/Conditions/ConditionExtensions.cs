@@ -47,6 +47,15 @@ namespace ZALVETIA.Machines.Core.Conditions
             return condition as IResponseCondition<TResponse> ?? new CompositeResponseCondition<TResponse>(true, condition);
         }
 
+        /// <summary>
+        /// A condition without arguments as a response condition: it holds on any responses while the condition holds.
+        /// </summary>
+        public static IResponseCondition<TResponse> WrapForResponse<TResponse>(this ICondition condition)
+            where TResponse : SpinResponse
+        {
+            return new ResponseFuncCondition<TResponse>((current, previous) => condition.IsSatisfied());
+        }
+
         private sealed class ProvidedResponseCondition<TResponse> : ICondition, IResponseCondition<TResponse> where TResponse : SpinResponse
         {
             private readonly ICondition<TResponse, TResponse> _condition;

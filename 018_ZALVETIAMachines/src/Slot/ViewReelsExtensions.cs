@@ -35,25 +35,28 @@ namespace ZALVETIA.Machines.Slot
         /// <summary>
         /// The cells (reel, line) that hold one of the icons.
         /// </summary>
-        public static IEnumerable<IconIndex> Find(this List<List<int>> viewReels, IEnumerable<int> iconIds)
+        public static IList<IconIndex> Find(this List<List<int>> viewReels, IEnumerable<int> iconIds)
         {
             var ids = new HashSet<int>(iconIds);
+            var found = new List<IconIndex>();
             for (var reel = 0; reel < viewReels.Count; reel++)
             {
                 for (var line = 0; line < viewReels[reel].Count; line++)
                 {
                     if (ids.Contains(viewReels[reel][line]))
                     {
-                        yield return new IconIndex(reel, line, viewReels[reel][line]);
+                        found.Add(new IconIndex(reel, line, viewReels[reel][line]));
                     }
                 }
             }
+
+            return found;
         }
 
         /// <summary>
         /// The cells (reel, line) that hold the icon.
         /// </summary>
-        public static IEnumerable<IconIndex> Find(this List<List<int>> viewReels, int iconId) => viewReels.Find(new[] { iconId });
+        public static IList<IconIndex> Find(this List<List<int>> viewReels, int iconId) => viewReels.Find(new[] { iconId });
 
         /// <summary>
         /// Puts the icon in each cell that holds one of the icons.

@@ -62,7 +62,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Providers
         {
             providerFactory.Register<Slot451MaasStartGameResponse, Slot451MaasStartGameModel>(_startGameRouteProvider);
             providerFactory.Register<Slot451MaasStartGameModel, Slots.Common.API.Model.Machine.StartGameResponse>(_startGameResponseProvider);
-            providerFactory.Register<Slots.Common.API.Model.Machine.StartGameResponse, Core.ReelNetAPI.StartGameResponse>(_regularStartGameProvider);
+            providerFactory.Register<Slots.Common.API.Model.Machine.StartGameResponse, ReelsEngine.BaseGame.ReelNetAPI.StartGameResponse>(_regularStartGameProvider);
             // The spin, free-spin, re-spin and mini-game responses all end up as the one
             // Slot451MaasSpinModel. Only that model is registered onward to SpinResponse, so every
             // round type shares one path into the core.

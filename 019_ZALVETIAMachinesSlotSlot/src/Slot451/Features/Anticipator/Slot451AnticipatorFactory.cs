@@ -12,6 +12,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot451.Features.Anticipator.Ui;
 using ZALVETIA.Machines.Slot.Scene;
 using Evtero;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Helpers;
 using Slots.Common.Machines.Resources;
 using Slots.Common.Utils.Machines;

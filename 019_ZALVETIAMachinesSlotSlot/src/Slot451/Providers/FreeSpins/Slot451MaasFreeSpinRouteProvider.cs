@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Maas;
@@ -71,7 +72,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Providers.FreeSpins
             // This dereferences AccumulatedWin without a null check, unlike the fallback applied
             // to FreeSpinAccumulatedWin below.
             target.WinAmount           = source.AccumulatedWin.Value;
-            target.WinType             = source.WinType.WinType.ParseValuedEnum(ExtraWinType.NONE);
+            target.WinType             = source.WinType.WinType.ParseValuedEnum(ExtraWinType.None);
 
             // A missing FreeSpins block yields zero counts rather than failing.
             target.CurrentFreeSpinCount = source.FreeSpins?.CurrentFreeSpinAmount ?? 0;
@@ -103,8 +104,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Providers.FreeSpins
             target.RespinsWon = source.RespinsWon;
             // Null milestone lists are replaced with empty ones so the converters always receive a
             // collection.
-            target.MilestonesModel       = _milestoneProvider.ConvertObject(new MilestonesDto { Milestones = source.Milestones ?? new() });
-            target.MilestonesUpdateModel = _milestoneUpdateProvider.ConvertObject(new MilestonesUpdateDto { MilestonesUpdate = source.MilestonesUpdate ?? new () });
+            target.MilestonesModel       = _milestoneProvider.ConvertObject(new MilestonesDto { Milestones = source.Milestones ?? new Dictionary<string, MilestoneItem>() });
+            target.MilestonesUpdateModel = _milestoneUpdateProvider.ConvertObject(new MilestonesUpdateDto { MilestonesUpdate = source.MilestonesUpdate ?? new Dictionary<string, MilestoneUpdateDto>() });
             target.PersonalJackpot       = _personalJackpotProvider.ConvertObject(source.PersonalJackpot);
         }
     }

@@ -1,4 +1,5 @@
 using System.Linq;
+using Evtero.Ext;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Model;
@@ -26,13 +27,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Providers.Spin
                 ExtraWin = false,
             };
             target.ViewReels = source.ViewReels;
-            target.WinType = source.WinType;
+            target.WinType = source.WinType.String();
             target.WinLines = source.WinLines;
             target.WinAmount = source.WinAmount;
             target.CollapsingWinAmount = source.CollapsingWinAmount;
             target.Bet = new()
             {
-                Value = source.Bet,
+                Value = (int)source.Bet,
             };
             target.CurrentFreeSpins = source.CurrentFreeSpinCount;
             target.TotalFreeSpins = source.TotalFreeSpinCount;

@@ -5,6 +5,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot451.Model;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using System.Linq;
+using FeatureMessage = ReelsEngine.BaseGame.ReelNetAPI.FeatureMessage;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Providers.StartGame
 {
@@ -42,7 +43,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Providers.StartGame
                         {
                             value = b,
                             id = id++,
-                            type = GameFeatureType.bet.ToString()
+                            type = GameFeatureType.Bet.ToString()
                         }).ToList();
             target.linesCount = 1;
             target.bonusGameCompleted = true;
@@ -75,8 +76,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Providers.StartGame
             {
                 lastSpinResult.features.Add(new FeatureMessage()
                 {
-                    triggerType = "DYNAMIC_MAX_BETS",
-                    values = new() {new DynamicMaxBetInfo(true, source.DynamicMaxBet.OriginalMaxBet)}
+                    TriggerType = "DYNAMIC_MAX_BETS",
+                    Values = new() {new DynamicMaxBetInfo(true, source.DynamicMaxBet.OriginalMaxBet)}
                 });
             }
 
@@ -84,14 +85,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Providers.StartGame
             // throws at runtime.
             lastSpinResult.features.Add(new FeatureMessage()
             {
-                triggerType = "JACKPOTS",
-                values = (List<object>)_jackpotFeatureProvider.ConvertJackpotToFeature(source.Jackpots)
+                TriggerType = "JACKPOTS",
+                Values = (List<object>)_jackpotFeatureProvider.ConvertJackpotToFeature(source.Jackpots)
             });
 
             lastSpinResult.features.Add(new FeatureMessage()
             {
-                triggerType = "PERSONAL_JACKPOTS_PRIZE_POOLS",
-                values = (List<object>)_jackpotFeatureProvider.ConvertPersonalJackpotPrizePoolsToFeature(source.PrizePools)
+                TriggerType = "PERSONAL_JACKPOTS_PRIZE_POOLS",
+                Values = (List<object>)_jackpotFeatureProvider.ConvertPersonalJackpotPrizePoolsToFeature(source.PrizePools)
             });
         }
     }
