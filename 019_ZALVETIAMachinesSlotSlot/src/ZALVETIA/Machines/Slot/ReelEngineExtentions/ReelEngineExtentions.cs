@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Evtero;
 using Evtero.Entities;
 using Evtero.Utils;
@@ -76,6 +77,25 @@ namespace ZALVETIA.Machines.Slot.ReelEngineExtentions
         public static IArrayHolder<Entity> GetStickyEntities(this ReelEngine reelEngine, Engine engine)
         {
             return engine.GetStickyEntities();
+        }
+
+        /// <summary>
+        /// Shows the view on the engine's reels at once, reel by reel (a row beyond the visible ones where the view
+        /// gives one): each icon entity on a cell that the view holds takes the view's icon.
+        /// </summary>
+        public static void ForceUpdateNew(this ReelEngine engine, List<List<int>> viewReels)
+        {
+            var components = engine.EntityComponents;
+            var entities = engine.EntitiesEngine.GetEntities(engine.EntitiesEngine.GetFilterByIndex(components.ReelIndex)).Array;
+            foreach (var entity in entities)
+            {
+                var reel = components.ReelIndex.Get(entity);
+                var line = components.LineIndex.Get(entity);
+                if (reel >= 0 && reel < viewReels.Count && line >= 0 && line < viewReels[reel].Count)
+                {
+                    components.DrawableIndex.Set(entity, viewReels[reel][line]);
+                }
+            }
         }
 
         public static void RemoveAllStickyIconEntities(this Engine engine)
