@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Evtero.Scene.V3;
 
-namespace ZALVETIA.Machines.Shared.Slot.Components
+namespace ZALVETIA.Machines.Shared.Slot.Components.CashIcons
 {
     /// <summary>
     /// A cash icon on the reels: its price, shown on its texts as the amount it pays at the current bet.
@@ -25,7 +25,7 @@ namespace ZALVETIA.Machines.Shared.Slot.Components
         protected IList<AbstractTextRendererNode> Texts { get; }
 
         /// <summary>Shows the amount the icon pays at the given bet.</summary>
-        public virtual void UpdateBet(long bet)
+        public virtual void UpdateBet(double bet)
         {
             var text = Prefix + (long)GetTotalPrice(bet);
             foreach (var node in Texts)

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using ReelsEngine;
 using ReelsEngine.BaseGame.ReelNetAPI;
 
-namespace ZALVETIA.Machines.Shared.Slot.Components
+namespace ZALVETIA.Machines.Shared.Slot.Components.CashIcons
 {
 	/// <summary>
 	/// Определяет поведение контроллера иконок с фомовым выриантом
@@ -20,7 +20,7 @@ namespace ZALVETIA.Machines.Shared.Slot.Components
 		/// <summary>
 		/// Обновляет состояние текущей ставки
 		/// </summary>
-		void UpdateBet(long bet);
+		void UpdateBet(double bet);
 	}
 
 	/// <summary>
