@@ -114,6 +114,14 @@ namespace ZALVETIA.Machines.Slot
         }
 
         /// <summary>
+        /// A cell's place on the view counted row by row (its line times the reels, plus its reel).
+        /// </summary>
+        public static int GetPosition(this List<List<int>> viewReels, int reel, int line)
+        {
+            return line * viewReels.Count + reel;
+        }
+
+        /// <summary>
         /// Whether the icons hold any of the other icons.
         /// </summary>
         public static bool HasIntersection(this IEnumerable<int> icons, IEnumerable<int> others)

@@ -6,6 +6,7 @@ using ZALVETIA.Machines.Shared.Slot.Anticipation.Config;
 using ZALVETIA.Machines.Slot.Scene;
 using ZALVETIA.Machines.Slot.Slot.Slot408.Providers;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using ZALVETIA.Machines.Shared.Slot.Anticipation.ReelAnticipator;
 using Slots.Common.Utils;
 using Slots.Common.Utils.Machines;

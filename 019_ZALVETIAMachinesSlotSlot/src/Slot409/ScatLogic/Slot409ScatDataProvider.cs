@@ -1,10 +1,8 @@
 using System.Collections.Generic;
-using Log;
 using ZALVETIA.Machines.Core.BaseGame;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Slot.Slot.Slot409.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot409.Model;
-using Evtero.Logging;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot409.ScatLogic
 {

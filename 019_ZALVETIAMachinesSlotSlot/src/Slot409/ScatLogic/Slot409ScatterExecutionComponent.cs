@@ -1,7 +1,6 @@
 using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Slot.Components;
-using ZALVETIA.Machines.Slot.Slot.Slot409.Events;
 using Evtero.Events;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot409.ScatLogic

@@ -2,6 +2,7 @@ using System;
 using ZALVETIA.Machines.Slot.Scene;
 using Evtero.Ext;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot417.Features.Respins.Background
 {
