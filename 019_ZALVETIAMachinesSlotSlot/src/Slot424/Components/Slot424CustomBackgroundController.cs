@@ -1,3 +1,4 @@
+using ReelsEngine.V2ToV3Migration;
 using ZALVETIA.Machines.Slot.Scene;
 using Evtero.Ext;
 using Evtero.Scene.V3;

@@ -1,3 +1,4 @@
+using ReelsEngine.V2ToV3Migration;
 using System;
 using ZALVETIA.Machines.Slot.Scene;
 using Evtero.Scene.V3;

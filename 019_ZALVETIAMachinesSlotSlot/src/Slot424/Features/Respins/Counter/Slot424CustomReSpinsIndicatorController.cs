@@ -1,3 +1,4 @@
+using ReelsEngine.V2ToV3Migration;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
