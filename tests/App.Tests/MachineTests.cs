@@ -194,6 +194,11 @@ namespace App.Tests
                 // The bet taken as the spin starts, then the win (none) once the reels stop.
                 await WaitUntil(() => reported.Count == 2, "the reels stop after a spin");
                 Assert.Equal(new[] { -(double)(GameServer.StartingBalance - servers.Game.Balance), 0 }, reported);
+
+                // Back to the lobby: the machine is taken off the plugin screen and destroyed.
+                await dispatcher.ToGameThreadAsync(container.Resolve<LobbyController>().CloseMachine);
+                Assert.True(plugin.IsDisposed);
+                Assert.Empty(screen.Children);
             }
             finally
             {

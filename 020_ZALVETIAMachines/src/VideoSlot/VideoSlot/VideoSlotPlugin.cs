@@ -82,7 +82,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 {
 	public class VideoSlotPlugin : ISlotPlugin, IListener<AutoSpinEvents.Start>, IListener<BetAndLinesChanged>,
 		IListener<UpgradeButtonHideEvent>, IListener<ShowChestTooltip>, IListener<CheatEvent>,
-		IListener<DoForceSpin>
+		IListener<DoForceSpin>, IDisposable
 	{
 		#region Fields
 
@@ -782,6 +782,14 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 		}
 
 		#endregion
+
+		/// <summary>The host's close (the lobby's back): stopped where it has started, then destroyed.</summary>
+		public void Dispose()
+		{
+			if (IsStarted)
+				Stop();
+			Destroy();
+		}
 
 		public bool IsDisposed
 		{
