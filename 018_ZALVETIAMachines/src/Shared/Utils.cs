@@ -82,7 +82,7 @@ namespace ZALVETIA.Machines.Shared
         }
 
         /// <summary>The parts whose ids the pattern gives with 0, 1, 2... from the first index, up to the first one missing.</summary>
-        public static List<GameComponent> FindAllByPattern(GameComponent parent, string pattern, int firstIndex = 0)
+        public static List<GameComponent> FindAllByPattern(this GameComponent parent, string pattern, int firstIndex = 0)
         {
             var result = new List<GameComponent>();
             for (var i = firstIndex; ; i++)

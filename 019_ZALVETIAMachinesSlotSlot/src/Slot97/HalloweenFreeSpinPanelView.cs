@@ -138,7 +138,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot97
                     actions.Add(new FuncIntervalAction(() => _magicBall.PostStateMachineEvent("show")));
 
                     // The orb flies for 625 ms straight to the step it fills.
-                    actions.Add(new MoveToObject(_magicBall, _steps[step]) { DurationInMilliseconds = 625 }.WithInterpolateFunction(Vector2D.LinearInterpolation));
+                    actions.Add(new Evtero.Ext.MoveToObject(_magicBall, _steps[step]) { DurationInMilliseconds = 625 }.WithInterpolateFunction(Vector2D.LinearInterpolation));
 
                     actions.Add(new FuncIntervalAction(() =>
                     {

@@ -1,9 +1,6 @@
 using ZALVETIA.Machines.Slot.Components;
 using ReelsEngine.BaseGame;
-using ReelsEngine.BaseGame.Scatter;
 using static ReelsEngine.EventArgs.FreeSpins;
-using ReelsEngine.GameStateMachines;
-using ReelsEngine.Helpers;
 using Slots.Common;
 using System;
 
@@ -35,7 +32,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot97
             EndFreeSpin();
         }
 
-        private bool IsMagicOrb(ReelNetAPI.SpinResponse current)
+        private bool IsMagicOrb(ReelsEngine.BaseGame.ReelNetAPI.SpinResponse current)
         {
             // Free-spin mode id 2 marks the magic orb mode.
             return current.freeSpinModeId == 2;

@@ -8,6 +8,7 @@ using Evtero.Actions.Interval;
 using Evtero.Ext;
 using Evtero.Scene.V2;
 using ReelsEngine.BaseGame;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Utils;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot97

@@ -55,7 +55,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot97
         public override void Initialize()
         {
             // Conversion waits as long as the ordinary wild's default animation.
-            _animationDuration =
+            _animationDuration = (int)
                 _gameEnvironment.IconModel.Icon(ORDINARY_WILD_INDEX)
                     .GetActions()[string.Empty].DurationInMilliseconds;
         }
