@@ -15,7 +15,7 @@ namespace Machines.Tests
     /// <summary>
     /// Builds a placeholder scene of the older scene form (the machines whose scenes are V2): a scene object holding the
     /// objects its file names, in the form the V3 placeholder reader takes ("button ID", "node ID", "text ID", "sound ID PARENT" or
-    /// "control ID", then the states its state machine goes to).
+    /// "control ID", then the states its state machine goes to; "@PARENT" last puts it in the node PARENT).
     /// </summary>
     internal sealed class PlaceholderSceneV2Reader : IContentTypeReader<SceneObject>
     {
@@ -25,8 +25,11 @@ namespace Machines.Tests
         {
             var game = context.Support.Game;
             var root = new SceneObject(game) { Id = "root" };
-            foreach (var line in new StreamReader(context.Stream).ReadToEnd().Split('\n').Select(l => l.Trim().Split(' ')).Where(l => l.Length >= 2))
+            foreach (var words in new StreamReader(context.Stream).ReadToEnd().Split('\n').Select(l => l.Trim().Split(' ')).Where(l => l.Length >= 2))
             {
+                // "... @PARENT" last: the object stands in the node PARENT.
+                var parent = words[^1].StartsWith('@') ? root.FindById<SceneObject>(words[^1].Substring(1)) : null;
+                var line = parent == null ? words : words[..^1];
                 // "control root ...": the scene's root itself.
                 var node = line[1] == root.Id ? root : line[0] == "button" ? new Button(game) : line[0] == "text" ? new BitmapTextSceneObject(game, null)
                     : line[0] == "sound" ? new SilentSoundSceneObject(game) : new SceneObject(game);
@@ -59,7 +62,7 @@ namespace Machines.Tests
                 }
                 else if (node != root)
                 {
-                    root.AddChild(node);
+                    (parent ?? root).AddChild(node);
                 }
             }
             return root;

@@ -60,6 +60,7 @@ namespace Machines.Tests
             [106] = typeof(Slot106Builder),
             [110] = typeof(OlderScenesSlot110Builder),
             [111] = typeof(Slot111Builder),
+            [113] = typeof(OlderScenesSlot113Builder),
             [114] = typeof(Slot114Builder),
             [131] = typeof(Slot131Builder),
             [124] = typeof(Slot124Builder),
@@ -124,6 +125,18 @@ namespace Machines.Tests
                 ["slot/sounds.object"] = "sound stop_reel",
                 ["slot/popups/start-slot/scene.object"] = "control root start",
             },
+            // The holders, door, five jackpots' counters and the features' objects its components look up, the jackpot
+            // icons' anticipation sound on each reel and its features' sounds (a player in each).
+            [113] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol sticky_holder\ncontrol sticky_holder_fs\ncontrol door\ncontrol jackpot\n"
+                    + string.Join("\n", Enumerable.Range(0, 5).Select(jackpot => $"control any_jackpot_{jackpot} @jackpot\ntext digital_txt @any_jackpot_{jackpot}"))
+                    + "\ncontrol jackpot_darkness fs empty\ncontrol random_multiplier\ncontrol multiplier_fly\ncontrol pink_panther\ncontrol fs_wild_reels\n"
+                    + "control background\ncontrol fs_darkness",
+                ["slot/sounds.object"] = string.Join("\n", Enumerable.Range(0, 5).Select(reel => $"control anticipationSound_13_{reel}\nsound player_{reel} anticipationSound_13_{reel}"))
+                    + "\ncontrol crab_bg\nsound crab_bg_player crab_bg\ncontrol pulling_rope\nsound pulling_rope_player pulling_rope\ncontrol reels_spin_auto sound fade_out\nsound stop_reel",
+                ["slot/popups/start-slot/scene.object"] = "control root start",
+            },
             // The reels' stop sound its regular stop plays on each reel.
             [111] = new Dictionary<string, string> { ["slot/sounds.object"] = "sound stop_reel" },
             // The big princess over a reel of wilds and the respins' sound.
@@ -146,6 +159,17 @@ namespace Machines.Tests
         /// reads (the host's placeholders are of the form the slot asks for).
         /// </summary>
         public sealed class OlderScenesSlot110Builder : Slot110Builder
+        {
+            public override IGraphicsSlotParams GetSlotParameters()
+            {
+                var parameters = base.GetSlotParameters();
+                parameters.SceneVersion = ContentSystem.Scenes.SceneVersion.V2;
+                return parameters;
+            }
+        }
+
+        /// <summary>Machine 113's builder on the older scenes (V2) that its components read.</summary>
+        public sealed class OlderScenesSlot113Builder : Slot113Builder
         {
             public override IGraphicsSlotParams GetSlotParameters()
             {
@@ -223,10 +247,14 @@ namespace Machines.Tests
         private static async Task StartAndSpinAsync(MiniGameHost host, int machine, Type builder)
         {
             // The machine's reels engine config in its own common package (read from the game that opens it).
-            // (Machine 110's and 111's anticipated stops read their config's anticipation icons, which an empty config has none of.)
+            // (Machine 110's and 111's anticipated stops read their config's anticipation icons, which an empty config has none of;
+            // 113's jackpot icon's anticipation stands on its config's first anticipation.)
             host.WritePackage($"game{machine}_common", new Dictionary<string, string>
             {
-                ["slot/game_config.json"] = machine == 110 || machine == 111 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}}" : "{}",
+                ["slot/game_config.json"] = machine == 110 || machine == 111 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}}"
+                    : machine == 113 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}, \"anticipationConfig\": {\"anticipationIcons\": [13], \"anticipationReels\": [[0, 1, 2, 3, 4]]}}" : "{}",
+                // Its own settings (a machine's custom config, as 113's jackpots' landing limits: their defaults).
+                ["slot/custom_config.json"] = "{}",
             });
             var files = new Dictionary<string, string>
             {
