@@ -14,6 +14,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot451.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot451.WinLines;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.ActionProviders
 {

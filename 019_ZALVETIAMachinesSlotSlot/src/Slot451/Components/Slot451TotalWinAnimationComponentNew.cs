@@ -5,6 +5,7 @@ using ZALVETIA.Machines.Shared.Slot.Footer;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero.Ext;
+using Evtero.Utils;
 using Slots.Common.Scene.Resources;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Components

@@ -6,6 +6,7 @@ using Evtero.Actions.Interval;
 using Evtero;
 using Evtero.Ext;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Scene;
 using Evtero.Actions;

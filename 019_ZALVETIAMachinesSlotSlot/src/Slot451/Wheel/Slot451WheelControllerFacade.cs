@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Slot.Wheel;
 using ZALVETIA.Machines.Slot.Wheel.SectorContent;
-using ZALVETIA.Machines.Slot.Wheel.States;
 using ZALVETIA.Machines.Slot.Wheel.WheelStates.Builder;
 using Evtero;
 using Evtero.Ext;
