@@ -1,5 +1,7 @@
 using ZALVETIA.Machines.Shared.Slot.Config;
 using ZALVETIA.Machines.Shared.Slot.Config.NRE;
+using ZALVETIA.Machines.Slot.Config;
+using ZALVETIA.Machines.VideoSlot.NRE.Config.Config;
 using Newtonsoft.Json.Linq;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot417.Configs

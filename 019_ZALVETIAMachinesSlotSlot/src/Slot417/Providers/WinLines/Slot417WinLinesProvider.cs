@@ -4,6 +4,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Providers.WinLines
     using ZALVETIA.Machines.Core.ReelNetAPI.Model;
     using ZALVETIA.Machines.Shared.Maas.Api.Dto;
     using ZALVETIA.Machines.Shared.Maas.Providers;
+    using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
     public class Slot417WinLinesProvider : WinLinesProvider
     {
