@@ -148,8 +148,11 @@ namespace StandIns
             var betId = (int?)request["betId"] ?? -1;
             var betValue = (long?)request["betValue"] ?? 0;
             var linesCount = (int?)request["linesCount"] ?? configuration.Lines.Count;
-            var multiplier = Math.Max(1, (int?)(request["betMultiplier"] as JObject)?["betMultiplierValue"] ?? 1);
-            if (betId < 0 || betId >= configuration.Bets.Count || configuration.Bets[betId] != betValue || linesCount < 1 || linesCount > configuration.Lines.Count)
+            // The bet multiplier is the offered one that the request names by its id: this stand-in offers one, id 0, x1
+            // (the value the machines send beside it is their line bet, not a multiplier).
+            var multiplierId = (int?)(request["betMultiplier"] as JObject)?["betMultiplierId"] ?? 0;
+            const int multiplier = 1;
+            if (multiplierId != 0 || betId < 0 || betId >= configuration.Bets.Count || configuration.Bets[betId] != betValue || linesCount < 1 || linesCount > configuration.Lines.Count)
             {
                 await WriteJson(context.Response, new JObject { ["error"] = "unknown bet or lines" }, 400);
                 return;

@@ -77,6 +77,13 @@ namespace Machines.Tests
             [243] = typeof(Slot243Builder),
         };
 
+        /// <summary>The machines whose folder holds their own slot game, which the factory makes for them.</summary>
+        private static readonly Dictionary<int, Type> OwnGames = new Dictionary<int, Type>
+        {
+            [49] = typeof(ZALVETIA.Machines.Slot.Slot.Slot49.MultiplierSlotGame<ReelsEngine.BaseGame.BaseReelsGame>),
+            [111] = typeof(ZALVETIA.Machines.Slot.Slot.Slot111.Slot111SlotGame<ReelsEngine.BaseGame.BaseReelsGame>),
+        };
+
         /// <summary>The files a machine loads beside those all the machines load, by machine.</summary>
         private static readonly Dictionary<int, Dictionary<string, string>> OwnFiles = new Dictionary<int, Dictionary<string, string>>
         {
@@ -322,6 +329,7 @@ namespace Machines.Tests
             });
 
             var game = (GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>)factory.CreateSlotGame(new GameSubType { gameSubTypeId = machine }, host.Requests);
+            Assert.Equal(OwnGames.GetValueOrDefault(machine, typeof(GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>)), game.GetType());
             game.SetParameters(new PluginFeatures(), null, null, services, default, services);
             game.GetPreloader();
             await game.LoadAsync(CancellationToken.None);

@@ -20,7 +20,8 @@ namespace ZALVETIA.Machines.Slot.Factory
     /// <summary>
     /// The machines' plug-in factory: a machine's game is built by the builder that the builders'
     /// module registers for its id (each builder as its own type, so it is found by its name), in a
-    /// lifetime scope of its own, over a reels game on the machine's reels engine config.
+    /// lifetime scope of its own, over a reels game on the machine's reels engine config. The game is
+    /// the machine's own slot game where its folder holds one (49's, 111's, 128's, 182's), else the common one.
     /// </summary>
     public class SlotGameFactory : ISlotGameFactory
     {
@@ -48,12 +49,26 @@ namespace ZALVETIA.Machines.Slot.Factory
                 builder.RegisterInstance(gameConfig).As<IGameConfig>().ExternallyOwned();
                 builder.RegisterType<SlotSharedDataStorage>().As<ISlotSharedDataStorage>().InstancePerLifetimeScope();
             });
-            parameters.ComponentsBuilder = (ICommonComponentsBuilder)machineScope.Resolve(BuilderType(gameInfo.gameSubTypeId),
+            var builderType = BuilderType(gameInfo.gameSubTypeId);
+            parameters.ComponentsBuilder = (ICommonComponentsBuilder)machineScope.Resolve(builderType,
                 new TypedParameter(typeof(SlotBootstrapper), new SlotBootstrapper(machineScope)));
             parameters.GameInfo = new GameInfo { gameSubTypeId = gameInfo.gameSubTypeId };
             parameters.RequestFacade = requestFacade;
             parameters.ReelsGame = new BaseReelsGame(gameConfig);
-            return new GraphicsSlotGame<BaseReelsGame>(parameters);
+            return (IAbstractSlotGame)Activator.CreateInstance(SlotGameType(builderType.Assembly, gameInfo.gameSubTypeId), parameters);
+        }
+
+        /// <summary>
+        /// The slot game of the machine's folder (a GraphicsSlotGame in its namespace, ZALVETIA.Machines.Slot.Slot.SlotNNN),
+        /// else the common one, on the reels game.
+        /// </summary>
+        public static Type SlotGameType(System.Reflection.Assembly machines, int gameSubTypeId)
+        {
+            bool IsSlotGame(Type type) => type != null && (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(GraphicsSlotGame<>)
+                || IsSlotGame(type.BaseType));
+            var own = machines.GetTypes().FirstOrDefault(type => type.IsGenericTypeDefinition && !type.IsAbstract
+                && type.GetGenericArguments().Length == 1 && type.Namespace == $"ZALVETIA.Machines.Slot.Slot.Slot{gameSubTypeId}" && IsSlotGame(type.BaseType));
+            return (own ?? typeof(GraphicsSlotGame<>)).MakeGenericType(typeof(BaseReelsGame));
         }
 
         /// <summary>The builder type registered for the machine (SlotNNNBuilder); a machine with none throws.</summary>
