@@ -82,6 +82,8 @@ namespace Messaging.Tests
 
             await client.PingAsync(new ArraySegment<byte>(new byte[] {7})).WaitAsync(Wait);
             Assert.Equal(new byte[] {7}, (await pong.Task.WaitAsync(Wait)).Payload.ToArray());
+            // the pong is told before its latency is kept (HandlePong): wait for it
+            for (var i = 0; client.Latency == null && i < 100; i++) await Task.Delay(10);
             Assert.NotNull(client.Latency);
 
             var disconnecting = client.DisconnectAsync(WebSocketCloseStatus.Normal);
