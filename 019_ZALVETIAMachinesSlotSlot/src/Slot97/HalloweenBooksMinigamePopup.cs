@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Evtero;
+using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Components;
 using Evtero.Ext;
@@ -13,6 +14,8 @@ using MigrationExt = ReelsEngine.V2ToV3Migration.GameComponentExtensions;
 using V2ToV3Migration = ReelsEngine.V2ToV3Migration;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using SceneObject = Evtero.Scene.V2.SceneObject;
+using MoveToObject = Evtero.Actions.Interval.MoveToObject;
+using Evtero.Utils;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot97
 {

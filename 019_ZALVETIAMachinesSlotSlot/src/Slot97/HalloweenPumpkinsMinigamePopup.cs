@@ -15,6 +15,7 @@ using Slots.Common.API.Model.Machine;
 using SpinResult = Slots.Common.API.Model.Machine.SpinResult;
 
 using ReelsEngine.V2ToV3Migration;
+using MoveToObject = Evtero.Actions.Interval.MoveToObject;
 namespace ZALVETIA.Machines.Slot.Slot.Slot97
 {
     public class HalloweenPumpkinsMinigamePopup : ScatterMinigamePopup
