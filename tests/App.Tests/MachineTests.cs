@@ -130,6 +130,17 @@ namespace App.Tests
         [InlineData(56, V2Loading)]
         // Its loading screen on V1, its slot with its own lines' file.
         [InlineData(7, V1Loading)]
+        // Their slots are the common slot (9, 31, 36, 43) or the touchable one (6, 8, 26, 30, 41, 48), no file holding their own.
+        [InlineData(9, V2Loading)]
+        [InlineData(31, V2Loading)]
+        [InlineData(36, V2Loading)]
+        [InlineData(43, V2Loading)]
+        [InlineData(6, V1Loading)]
+        [InlineData(8, V2Loading)]
+        [InlineData(26, V2Loading)]
+        [InlineData(30, V2Loading)]
+        [InlineData(41, V2Loading)]
+        [InlineData(48, V2Loading)]
         public async Task A_machine_with_no_builder_opens_from_the_lobby_as_its_older_video_slot_loads_and_spins(int machine, string loadingScene)
         {
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
@@ -160,6 +171,8 @@ namespace App.Tests
                     {
                         ["loading/scene.object"] = loadingScene,
                         ["slot/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {\"bg.sprite\": {\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {\"w\": 800, \"h\": 600}}, \"container\": {\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {\"w\": 1024, \"h\": 768}}"
+                            // The scatter's dim placeholder of the selectable slots (48's is darkscatter).
+                            + string.Concat(new[] { "scatter", "darkscatter" }.Select(id => $", \"{id}.placeholder\": {{\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {{\"w\": 1024, \"h\": 768}}}}"))
                             + string.Concat(Enumerable.Range(1, 3).SelectMany(row => Enumerable.Range(1, 5).Select(reel =>
                                 $", \"slot{row}{reel}.placeholder\": {{\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {{\"w\": 100, \"h\": 100}}}}")))
                             + string.Concat(Enumerable.Range(1, configuration.Lines.Count).Select(line =>

@@ -74,6 +74,10 @@ namespace Evtero.Components
 		// spins' intro video) taken out for good and disposed.
 		Unload = Dispose,
 		DisposeOnRemove = Dispose,
-		Forever = Dispose
+		Forever = Dispose,
+		// The older video slots' names: 41's scatter placeholder deleted for good (disposed); 48's videos, sticky wilds and
+		// goblin taken out, their caller disposing them.
+		DELETE = Dispose,
+		DontDisposeImmediately = Remove
 	}
 }

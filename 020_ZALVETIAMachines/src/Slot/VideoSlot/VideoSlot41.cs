@@ -3,6 +3,7 @@ using ZALVETIA.Machines.VideoSlot.VideoSlot;
 
 using Evtero;
 using Evtero.Components;
+using Evtero.Ext.Scene;
 using Evtero.Content;
 using Evtero.Scene.V3;
 using Evtero.Tools;
@@ -16,7 +17,6 @@ using Slots.Common.Utils;
 
 using SceneObject = Evtero.Scene.V2.SceneObject;
 using CSSlot = ZALVETIA.Machines.VideoSlot.VideoSlot.Slot;
-using CSSceneSlot = ZALVETIA.Machines.VideoSlot.VideoSlot.SceneSlot;
 using ZALVETIA.Machines.Slot.VideoSlot.VideoSlot;
 using ContentSystem;
 using ZALVETIA.Machines.Sound;
@@ -35,7 +35,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot
     }
 
     public VideoSlot41(SlotsGame game, IGameService gameService, UserSettings userSettings, GameSession gameSession, IDispatcher dispatcher, IUiControlFactory uiFactory)
-      : base(game, 41, gameService, userSettings, gameSession, dispatcher, uiFactory, hasSurroundingGlow: true)
+      : base(game, 41, gameService, userSettings, gameSession, dispatcher, uiFactory)
     {
     }
 
@@ -82,7 +82,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot
       // The add popup is used when free spins are already running.
       if (SpinResultHelper.IsFreeSpinsWithoutScatter(this, m_spinResult))
       {
-        ShowFreeSpinIntroPopup(action, bonusScatter: true, lastPopuptName: AreFreeSpinsRunning() ? "freespins_add" : "freespins");
+        ShowFreeSpinIntroPopup(action, true, AreFreeSpinsRunning() ? "freespins_add" : "freespins");
       }
       else
       {

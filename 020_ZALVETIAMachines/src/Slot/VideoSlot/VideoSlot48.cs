@@ -11,6 +11,7 @@ using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Components;
+using Evtero.Ext.Scene;
 using Evtero.Content;
 using Evtero.Events;
 using Evtero.Events.Filters;

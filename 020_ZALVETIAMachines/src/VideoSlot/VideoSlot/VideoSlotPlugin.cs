@@ -133,6 +133,8 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 		protected bool vj = false;
 		private SpinGameResponse m_pendingResponse;
 		protected global::Slots.Common.SlotsGame m_game;
+		/// <summary>The game the plug-in runs in, as machines 3 and 30 name it.</summary>
+		protected global::Slots.Common.SlotsGame Game => m_game;
 		private Popup m_popup;
 		protected int? m_restoreMiniGameFromRound;
 		private bool m_setMaxLines = true;

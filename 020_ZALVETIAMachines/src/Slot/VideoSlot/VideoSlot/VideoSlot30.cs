@@ -12,6 +12,7 @@ using Slots.Common.API.Model.Machine;
 using ZALVETIA.Machines.Sound;
 using Evtero.Scene.V2;
 using Evtero.Components;
+using Evtero.Ext.Scene;
 using Slots.Common.Utils;
 using ZALVETIA.Machines.Shared;
 using Slots.Common.Screen;

@@ -1,4 +1,5 @@
 using Evtero.Input;
+using ZALVETIA.Machines.VideoSlot;
 using ZALVETIA.Machines.Slot.VideoSlot.VideoSlot;
 using Evtero.Resource.Scene.V1;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;

@@ -16,9 +16,7 @@ using Slots.Common.DeviceInfo;
 using Slots.Common.Plugin;
 using Slots.Common.Screen;
 using Slots.Common.Utils;
-using Message = ZALVETIA.Machines.VideoSlot.VideoSlot.Assets.Message;
 using Evtero.Scene.V2;
-using AbstractAnimation = Evtero.Core.Animations.AbstractAnimation;
 
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 {

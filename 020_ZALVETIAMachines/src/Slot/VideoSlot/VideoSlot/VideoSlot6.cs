@@ -13,7 +13,6 @@ using Evtero.Fsm;
 using Evtero.Scene.V2;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common.API.Model.Machine;
-using Slots.Common.Content;
 using Slots.Common.DeviceInfo;
 using Slots.Common.Helpers;
 using Slots.Common.Machines;
@@ -21,7 +20,6 @@ using Slots.Common.Plugin;
 using Slots.Common.Screen;
 using Slots.Common.Utils;
 using Evtero.Input;
-using AbstractAnimation = Evtero.Core.Animations.AbstractAnimation;
 
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 {
@@ -39,7 +37,6 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 	using ZALVETIA.Machines.Sound;
 	using Evtero.Input;
 	using Slots.Common.Plugin;
-	using Message = ZALVETIA.Machines.VideoSlot.VideoSlot.Assets.Message;
 	using Evtero.Resource.Scene.V2;
 	using Slots.Common.Machines;
 

@@ -100,7 +100,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 			var machine = m_scene.FindById<SceneObject>("machine.sprite");
 			m_currentDrawOrder = machine.DrawOrder;
 			m_currentColor = machine.TransformModel.Color;
-			machine.TransformModel.Color = new Color(m_currentColor.R, m_currentColor.G, m_currentColor.B, 200);
+			machine.TransformModel.Color = new Color(m_currentColor.R, m_currentColor.G, m_currentColor.B, (byte)200);
 			machine.DrawOrder = 40;
 
 			isScatterStarted = true;
