@@ -9,6 +9,8 @@
 //                                    scatters anywhere give free spins (a free spin costs nothing);
 //                                    a test build's cheat forces a line win, the scatters or a
 //                                    bonus (also named as a win line);
+//                                    a win with a machine's cloning icon (MachineConfiguration.CloningIcon)
+//                                    makes the next spin its re-spin: the same view with clones, free;
 //   POST /games/ID/bonus            {selection, action}: the bonus or scatter game that the last
 //                                    spin opened: its prizes (a bonus level's values, a scatter
 //                                    game's possible wins) are random multiples of the last line
@@ -163,7 +165,7 @@ namespace StandIns
             lock (_lock)
             {
                 var free = state.FreeSpinsLeft > 0;
-                var cost = free ? 0 : betValue * linesCount * multiplier;
+                var cost = free || state.CloningWin != null ? 0 : betValue * linesCount * multiplier;
                 if (cost > _balance)
                 {
                     result = null;
@@ -171,7 +173,8 @@ namespace StandIns
                 else
                 {
                     _balance -= cost;
-                    result = Play(configuration, state, (string)request["cheat"], betId, betValue, linesCount, multiplier, free);
+                    result = state.CloningWin != null ? Clone(configuration, state, linesCount, free)
+                        : Play(configuration, state, (string)request["cheat"], betId, betValue, linesCount, multiplier, free);
                 }
             }
 
@@ -213,8 +216,68 @@ namespace StandIns
             }
 
             var lineBet = betValue * multiplier;
+            var winLines = LineWins(configuration, view, linesCount, lineBet, out var win);
+            var scatter = AddScatters(configuration, view, winLines);
+
+            if (cheat == "Bonus")
+            {
+                // The bonus named as a win line too, as the older video slots read it.
+                winLines.Add(new JObject { ["lineId"] = 0, ["icons"] = new JArray(), ["winAmount"] = 0, ["bonus"] = true });
+            }
+
+            // The cloning icon on its reel with a win: the magician's re-spin is the spin asked next.
+            state.CloningWin = configuration.CloningIcon != 0 && winLines.Count > 0 && view[configuration.CloningReel].Contains(configuration.CloningIcon)
+                ? win : null;
+            state.LastView = view;
+            state.LastLines = winLines;
+            return Result(configuration, state, view, winLines, win, 0, scatter, cheat == "Bonus", betId, betValue, linesCount, multiplier, free);
+        }
+
+        /// <summary>
+        /// The magician's re-spin of the last spin: its view with up to Clones cells (off the cloning reel and the last
+        /// spin's wins, of other icons, no scatter), drawn at random, turned into copies of the first win line's icon, and
+        /// the cloning icon shown as the magician; it pays the new view's line wins, of which the last spin paid its own.
+        /// </summary>
+        private JObject Clone(MachineConfiguration configuration, MachineState state, int linesCount, bool free)
+        {
+            var reels = configuration.Reels.Count;
+            var view = state.LastView.Select(reel => reel.ToList()).ToList();
+            var won = state.LastLines.SelectMany(line => line["icons"].Select(icon => (int)icon)).ToHashSet();
+            var line = state.LastLines.FirstOrDefault(l => (int)l["lineId"] > 0);
+            if (line != null)
+            {
+                var first = (int)line["icons"][0];
+                var copy = view[first % reels][first / reels];
+                var cells = Enumerable.Range(0, reels).Where(reel => reel != configuration.CloningReel)
+                    .SelectMany(reel => Enumerable.Range(0, configuration.Rows).Select(row => (reel, row)))
+                    .Where(cell => !won.Contains(cell.row * reels + cell.reel) && view[cell.reel][cell.row] != copy
+                        && view[cell.reel][cell.row] != configuration.ScatterIcon)
+                    .OrderBy(_ => _random.Next()).Take(configuration.Clones).ToList();
+                foreach (var (reel, row) in cells)
+                {
+                    view[reel][row] = copy;
+                }
+            }
+
+            var winLines = LineWins(configuration, view, linesCount, state.LastBet, out var win);
+            var cloning = view[configuration.CloningReel];
+            for (var row = 0; row < cloning.Count; row++)
+            {
+                cloning[row] = cloning[row] == configuration.CloningIcon ? configuration.CloningMagician : cloning[row];
+            }
+
+            var paid = state.CloningWin.Value;
+            state.CloningWin = null;
+            var bet = (JObject)state.LastSpin["bet"];
+            return Result(configuration, state, view, winLines, win, paid, false, false, (int)bet["id"], (long)bet["value"], linesCount, 1, free);
+        }
+
+        /// <summary>The lines' wins from the left by the pay table (the scatter pays nothing on a line).</summary>
+        private static JArray LineWins(MachineConfiguration configuration, List<List<int>> view, int linesCount, long lineBet, out long win)
+        {
+            var reels = configuration.Reels.Count;
             var winLines = new JArray();
-            long win = 0;
+            win = 0;
             for (var line = 0; line < linesCount; line++)
             {
                 var rows = configuration.Lines[line];
@@ -238,6 +301,13 @@ namespace StandIns
                 }
             }
 
+            return winLines;
+        }
+
+        /// <summary>The scatters anywhere, named as a win line when there are enough for free spins.</summary>
+        private static bool AddScatters(MachineConfiguration configuration, List<List<int>> view, JArray winLines)
+        {
+            var reels = configuration.Reels.Count;
             var scatters = Enumerable.Range(0, reels).SelectMany(reel => Enumerable.Range(0, configuration.Rows)
                 .Where(row => view[reel][row] == configuration.ScatterIcon).Select(row => row * reels + reel)).ToList();
             var scatter = scatters.Count >= configuration.ScattersForFreeSpins;
@@ -246,16 +316,18 @@ namespace StandIns
                 winLines.Add(new JObject { ["lineId"] = 0, ["icons"] = new JArray(scatters), ["winAmount"] = 0 });
             }
 
-            if (cheat == "Bonus")
-            {
-                // The bonus named as a win line too, as the older video slots read it.
-                winLines.Add(new JObject { ["lineId"] = 0, ["icons"] = new JArray(), ["winAmount"] = 0, ["bonus"] = true });
-            }
+            return scatter;
+        }
 
+        /// <summary>The spin's result as the client reads it; the free spins and the balance counted (less what is paid already).</summary>
+        private JObject Result(MachineConfiguration configuration, MachineState state, List<List<int>> view, JArray winLines, long win,
+            long paid, bool scatter, bool bonus, int betId, long betValue, int linesCount, int multiplier, bool free)
+        {
+            var lineBet = betValue * multiplier;
             if (free)
             {
                 state.FreeSpinsLeft--;
-                state.FreeSpinsAmount += win;
+                state.FreeSpinsAmount += win - paid;
             }
             else if (!scatter)
             {
@@ -270,9 +342,9 @@ namespace StandIns
                 state.FreeSpinsAmount = free ? state.FreeSpinsAmount : 0;
             }
 
-            _balance += win;
+            _balance += win - paid;
             state.LastBet = lineBet;
-            state.BonusOpen |= cheat == "Bonus" || scatter;
+            state.BonusOpen |= bonus || scatter;
             state.LastSpin = new JObject
             {
                 ["viewReels"] = Rows(configuration, view),
@@ -287,7 +359,7 @@ namespace StandIns
                 ["freeSpinsAmount"] = state.FreeSpinsAmount,
                 ["freeSpinsMultiplier"] = 1,
                 ["scatter"] = scatter,
-                ["bonus"] = cheat == "Bonus"
+                ["bonus"] = bonus
             };
             return state.LastSpin;
         }
@@ -385,6 +457,10 @@ namespace StandIns
         private sealed class MachineState
         {
             public JObject LastSpin;
+            public List<List<int>> LastView;
+            public JArray LastLines;
+            /// <summary>What the last spin paid, while its cloning re-spin is owed.</summary>
+            public long? CloningWin;
             public string MaasRequestGuid;
             public JObject MaasAnswer;
             public long LastBet;

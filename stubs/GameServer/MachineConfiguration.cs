@@ -44,6 +44,17 @@ namespace StandIns
         public int BonusDrawnFrom;
 
         /// <summary>
+        /// When not 0: a win with this icon on the cloning reel is followed by the magician's re-spin, the spin asked
+        /// next (free): the spin's view again, that icon turned into the magician and Clones cells into copies of the
+        /// first win line's icon, paid as a whole (machine 83's magician).
+        /// </summary>
+        public int CloningIcon;
+
+        public int CloningReel;
+        public int CloningMagician;
+        public int Clones;
+
+        /// <summary>
         /// The configuration the server holds for a machine: five reels of three rows, nine icons and
         /// a scatter (10) on strips shuffled by the machine's id, 20 lines.
         /// </summary>
@@ -77,6 +88,15 @@ namespace StandIns
             }
 
             configuration.Bets.AddRange(new long[] { 100, 200, 500, 1000, 2000 });
+            if (machineId == 83)
+            {
+                // Its cloning wild (3) on the middle reel and its magician (15), as its client reads them; three clones (invented).
+                configuration.CloningIcon = 3;
+                configuration.CloningReel = 2;
+                configuration.CloningMagician = 15;
+                configuration.Clones = 3;
+            }
+
             return configuration;
         }
     }

@@ -171,8 +171,12 @@ namespace Machines.Tests
                 // "control root STATES...": the scene's root itself goes to those states.
                 var root = lines.Any(l => l[0] == "control" && l[1] == "root") ? new ControlNode(game) : new ContainerNode(game);
                 root.Id = "root";
-                foreach (var line in lines)
+                var parents = new Dictionary<string, ContainerNode>();
+                foreach (var words in lines)
                 {
+                    // "... @PARENT": the node goes into the node of that id named before it, not into the root.
+                    var parent = words[^1].StartsWith('@') ? parents[words[^1].Substring(1)] : root;
+                    var line = parent == root ? words : words[..^1];
                     AbstractNode node = line[1] == root.Id ? root : line[0] == "button" ? new ButtonNode(game) : line[0] == "control" ? new ControlNode(game)
                         : line[0] == "text" ? new BitmapTextNode(game, null)
                         : line[0] == "sound" ? new SoundPlayerNode(game, new Evtero.AudioPlayers.SoundPlayer(game.AudioSupport, game.Platform.GameThreadEnvironment), Evtero.Scene.ComponentLifeMode.Default)
@@ -203,7 +207,11 @@ namespace Machines.Tests
                     }
                     if (node != root)
                     {
-                        root.AddChild(node);
+                        parent.AddChild(node);
+                        if (node is ContainerNode container)
+                        {
+                            parents[node.Id] = container;
+                        }
                     }
                 }
                 return root;

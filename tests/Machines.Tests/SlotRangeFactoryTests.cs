@@ -51,6 +51,7 @@ namespace Machines.Tests
             [73] = typeof(Slot73Builder),
             [74] = typeof(Slot74Builder),
             [79] = typeof(Slot79Builder),
+            [83] = typeof(Slot83Builder),
             [90] = typeof(Slot90Builder),
             [91] = typeof(Slot91Builder),
             [123] = typeof(Slot123Builder),
@@ -151,6 +152,20 @@ namespace Machines.Tests
             {
                 ["slot/scene.object"] = "node icons_holder 500x300\ncontrol princess default anim",
                 ["slot/sounds.object"] = "sound respin_sound",
+            },
+            // The magician's cloning: the cell its icons holder lays out, the flying copy's and the boom's skins (and their mirrored
+            // variants), the glow, the start and praise scenes, its sounds and the magician's drop placeholder (icon 15, the 16th).
+            [83] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "control icons_holder 500x300\ncontrol slot_start 100x100 @icons_holder\ncontrol glow_bg show default\n"
+                    + "control start_animation_placeholder\ncontrol mag_icon_stop default on\ncontrol fly_object default "
+                    + string.Join(" ", new[] { 0 }.Concat(Enumerable.Range(5, 11)).SelectMany(skin => new[] { $"fly_{skin}", $"fly_{skin}_flip" }))
+                    + "\ncontrol final_boom default " + string.Join(" ", new[] { 0 }.Concat(Enumerable.Range(5, 11)).Select(skin => $"boom_{skin}")),
+                ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win"))
+                    + "\ncontrol drop_man_placeholder @icon_16_anim",
+                ["slot/sounds.object"] = "control mgsh_bg_sound default on\ncontrol throw_icon_sound default on\ncontrol icon_transf default on\ncontrol fs_sound default on",
+                ["slot/start_slot.object"] = "control start_slot on",
+                ["slot/praise.object"] = "control root anim",
             },
             // The holders its action plan and short reels' wilds look up, and the wilds' scene.
             [90] = new Dictionary<string, string>
@@ -308,6 +323,11 @@ namespace Machines.Tests
                 configuration.Reels = configuration.Reels.Select(strip => strip.Where(icon => icon != 1).ToList())
                     .Select(strip => Enumerable.Range(0, grid.SlotRows).Select(row => strip[row % strip.Count]).ToList()).ToList();
             }
+            if (machine == 83)
+            {
+                // Its cloning wild (3) under the line win on the middle reel: the win is followed by the magician's re-spin.
+                configuration.Reels[2] = Enumerable.Repeat(3, 3).ToList();
+            }
             // Its lines run across all its reels (on their last row after the fifth) and its icons pay for every length.
             configuration.Lines = configuration.Lines.Select(line => Enumerable.Range(0, grid.SlotColumns).Select(reel => line[Math.Min(reel, 4)]).ToArray()).ToList();
             foreach (var (icon, prizes) in configuration.Prizes.ToList())
@@ -351,14 +371,25 @@ namespace Machines.Tests
                     && game.ReelsGame.ReelEngine.GetStopedEntity(0, 0) != null, $"machine {machine}'s reels stop after a spin");
 
                 var result = game.ResponseWrapper.SpinResult;
-                Assert.Equal(GameServer.StartingBalance - bet + result.winAmount, server.Balance);
+                // (Machine 83's win is its magician's re-spin's, which its show puts on the stop's answer: the spin's and the clones'.)
+                var win = machine == 83 ? (long)stateMachine.Stop.CurrentResponse.WinAmount : result.winAmount;
+                Assert.Equal(GameServer.StartingBalance - bet + win, server.Balance);
                 // The reels stop on the server's view, read row by row (viewReels[row][reel]): its first row (machine 210's
                 // last: its short reels' first cell is no real position, where its spin request puts a filler icon).
                 var row = machine == 210 ? grid.SlotRows - 1 : 0;
                 Assert.Equal(result.viewReels[row], Enumerable.Range(0, grid.SlotColumns).Select(reel => game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, row)).ToList());
+                if (machine == 83)
+                {
+                    // The magician threw copies of the line's icon (the cheat's, 9) onto cells of the spin that showed others.
+                    var engine = game.ReelsGame.ReelEngine;
+                    var clones = Enumerable.Range(0, grid.SlotColumns).SelectMany(reel => Enumerable.Range(0, grid.SlotRows)
+                        .Where(line => engine.GetStopedIconIndex(reel, line) != result.viewReels[line][reel]).Select(line => engine.GetStopedIconIndex(reel, line))).ToList();
+                    Assert.NotEmpty(clones);
+                    Assert.All(clones, icon => Assert.Equal(9, icon));
+                }
                 // The footer shows the spin's win (the machines' long and super symbols redraw the server's view, so the
                 // reels are not compared cell by cell), told apart from the spin (the state machine's senders send it so).
-                host.RunUntil(() => result.winAmount.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text,
+                host.RunUntil(() => win.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text,
                     $"machine {machine}'s footer shows the win");
             }
             finally

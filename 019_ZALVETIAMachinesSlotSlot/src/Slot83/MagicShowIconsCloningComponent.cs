@@ -570,6 +570,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot83
             this._cloningPositions.Clear();
 
             var plan = this._actionPlanBuilder.BuildCustomLinesAnimation(currentResponse.WinLines, currentResponse.ViewReels);
+            // The show starts once the respin's answer is in: it clones from it.
+            var respinAnswered = new WaitAction();
 
             List<AbstractIntervalAction> items = new List<AbstractIntervalAction>
             {
@@ -588,6 +590,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot83
                     }
 
                     await this.RespinRequest();
+                    respinAnswered.Skip = true;
 
                     if (this._cancellationTokenSource.Token.IsCancellationRequested)
                     {
@@ -613,6 +616,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot83
                         }
                     }
                 }),
+                respinAnswered,
                 this._currentAnimation
             };
 
