@@ -1,3 +1,4 @@
+using ZALVETIA.Machines.Core.BaseGame;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 
 namespace ZALVETIA.Machines.Core.ReelNetAPI
@@ -12,5 +13,16 @@ namespace ZALVETIA.Machines.Core.ReelNetAPI
 
         /// <summary>The re-spins round's win so far, as a MAAS machine's answer gives it.</summary>
         public long ReSpinAccumulatedWinAmount { get; set; }
+
+        /// <summary>
+        /// The view's cell at the place, counted row by row (its line times the reels, plus its reel), with its
+        /// icon: on a slot that plays one engine a cell, the cell of the engine at that place.
+        /// </summary>
+        public IconIndex GetIconIndex(int position)
+        {
+            var reel = position % ViewReels.Count;
+            var line = position / ViewReels.Count;
+            return new IconIndex(reel, line, ViewReels[reel][line]);
+        }
     }
 }

@@ -22,6 +22,7 @@ namespace Slots.Common.FeatureChecker
         LornetraFeaturedGame,
         SetInStoneFeatureType,
         ANR_DEBUGGER_ADDITIONAL_DATA,
-        DeeplinksTracking
+        DeeplinksTracking,
+        FastSpin
     }
 }

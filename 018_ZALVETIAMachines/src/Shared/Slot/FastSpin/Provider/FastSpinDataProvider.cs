@@ -1,0 +1,34 @@
+using Slots.Common;
+using Slots.Common.FastSpin.Configuration;
+using Slots.Common.FeatureChecker;
+using ZALVETIA.Machines.Shared.SharedServices;
+using ZALVETIA.Machines.Shared.Slot.SlotFeatures;
+
+namespace ZALVETIA.Machines.Shared.Slot.FastSpin.Provider
+{
+    /// <summary>
+    /// Whether the slot's spins play fast: the player's choice, kept in the slot's shared data under
+    /// <see cref="FastSpinEnabledTag"/>, while the server turns the fast spin feature on (a machine names its own
+    /// feature by overriding <see cref="IsFastSpinFeatureEnabled"/>).
+    /// </summary>
+    public class FastSpinDataProvider
+    {
+        /// <summary>The shared data's tag of the player's choice (an invented name).</summary>
+        public const string FastSpinEnabledTag = "IsFastSpinEnabled";
+
+        protected readonly bool _isFastSpinEnabled;
+
+        private readonly IFeaturesChecker _featuresChecker;
+
+        public FastSpinDataProvider(ISlotSharedDataStorage sharedDataStorage, IEventAggregator eventAggregator,
+            IFeaturesChecker featuresChecker, ICurrentSlotIdStorage currentSlotIdStorage,
+            IFastSpinConfigurationProvider configurationProvider)
+        {
+            _isFastSpinEnabled = sharedDataStorage.Get(FastSpinEnabledTag, false);
+            _featuresChecker = featuresChecker;
+        }
+
+        public virtual bool IsFastSpinFeatureEnabled =>
+            _isFastSpinEnabled && _featuresChecker.IsEnabled(SlotFeaturesDependencyConstantsProvider.FastSpinFeatureType);
+    }
+}
