@@ -95,7 +95,7 @@ namespace StandIns
                 ["other"] = new JObject
                 {
                     ["appboy_sdk_key_fcm"] = "local-appboy-key", ["appboy_sender_id"] = "local-sender",
-                    ["lorvodor_app_id"] = "local-lorvodor-app", ["soomla_app_key"] = "local-soomla-key",
+                    ["lorvodor_app_id"] = "local-lorvodor-app", ["soomla_app_key"] = "local-soomla-key", ["perion_enabled"] = true,
                     ["adwords_payment_label_Android"] = "local-payment-label", ["adwords_conversion_id"] = "local-conversion",
                     ["appsflyer_dev_key"] = "local-appsflyer-key"
                 }

@@ -64,6 +64,7 @@ namespace BrivaRix.Android
             builder.RegisterType<GoogleUpdateTransactionRequestProvider>().As<IUpdateTransactionRequestProvider>().SingleInstance();
             builder.RegisterType<AndroidFacebookMessengerController>().As<IFacebookMessengerController>().SingleInstance();
             builder.RegisterModule(new GooglePlayPaymentsModule(_activity));
+            builder.Register<Slots.Common.DeviceInfo.IDeviceInfo>(c => new AndroidGoogleDeviceInfo(_activity, game.Platform.DeviceInfo)).SingleInstance();
             builder.RegisterType<AppsFlyerGoogleService>().As<AppsFlyerBase>().WithParameter(new TypedParameter(typeof(Activity), _activity)).SingleInstance();
         }
 

@@ -30,6 +30,9 @@ using Slots.Common.Analytics.SoundVolume;
 using Slots.Common.Common;
 using Slots.Common.Content;
 using Slots.Common.DeviceInfo;
+using Slots.Common.AdExchange;
+using Slots.Common.Config;
+using ZALVETIA.Common.AdvertisingAnalytics;
 using Slots.Common.Share;
 using Slots.Common.Utils.Http;
 using UserService;
@@ -164,6 +167,10 @@ namespace BrivaRix.Android
 
             builder.RegisterType<FpsConsoleInstrumentationService>().SingleInstance();
 
+            builder.RegisterType<GlobalClientSettings>().SingleInstance();
+            builder.Register<PerionServiceBase>(c => new AndroidPerionService(_activity, c.Resolve<IKeyValueStorage>(), c.Resolve<IDeviceInfo>(),
+                c.Resolve<UserSettings>(), c.Resolve<DynamicConfig>(), c.Resolve<GlobalClientSettings>())).SingleInstance();
+
             builder.Register(c => new AndroidNetworkConnectionManager(_activity.ApplicationContext, c.Resolve<INetworkStatusMonitor>())).As<IPlatformNetworkConnectionManager>().SingleInstance();
 
             builder.RegisterModule<AndroidShareableNativeSdkModule>();
@@ -182,6 +189,9 @@ namespace BrivaRix.Android
 
             container.Resolve<FpsConsoleInstrumentationService>();
             container.Resolve<MemoryListener>();
+            // The ad-analytics manager configures its service at the next session; the ad exchange starts now.
+            container.Resolve<IAdvertisingAnalyticsManager>();
+            container.Resolve<PerionServiceBase>().Initialize();
         }
 
         protected override void RegisterPlatformModules(ContainerBuilder builder, BrivaRixGame game)
@@ -195,6 +205,7 @@ namespace BrivaRix.Android
             builder.RegisterModule(new AndroidUserServiceModule(_activity));
             builder.RegisterModule<AndroidTelraniaHttpModule>();
             builder.RegisterModule<WebSocketsModule>();
+            builder.RegisterModule(new AndroidAdvertisingAnalyticsModule(_activity));
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using Com.Lorvodor.Mediationsdk.Logger;
 using Com.Lorvodor.Mediationsdk.Model;
 using Com.Lorvodor.Mediationsdk.Sdk;
 using Slots.Common;
+using Slots.Common.Screen;
 
 namespace ZALVETIA.Android.Advertising
 {

@@ -3,6 +3,7 @@ using Com.Soomla.Traceback.Advertising;
 using System;
 using Android.Runtime;
 using Slots.Common;
+using Slots.Common.Screen;
 using ZALVETIA.Common.AdvertisingAnalytics;
 using ZALVETIA.Common.AdvertisingAnalytics.Models;
 

@@ -74,7 +74,7 @@ namespace ZALVETIA.Common.BootstrapperModules
             builder.RegisterType<ExperienceController>().As<IExperienceController>().AsSelf().SingleInstance();
             // The signed-in user's session: no answer that the program reads gives the user's database id (the user
             // service's user id is a text), so it stays 0, one user for the older video slots' remembered bets.
-            builder.Register(c => new GameSession { ExperienceController = c.Resolve<IExperienceController>(), SessionInfo = new SessionInfo() }).SingleInstance();
+            builder.Register(c => new GameSession { ExperienceController = c.Resolve<IExperienceController>(), SessionInfo = new SessionInfo() }).AsSelf().As<IGameSession>().SingleInstance();
             builder.Register(c =>
             {
                 var context = c.Resolve<IComponentContext>();
