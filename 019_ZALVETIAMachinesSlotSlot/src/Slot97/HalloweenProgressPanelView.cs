@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Evtero;
+using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Components;
 using Evtero.Entities;

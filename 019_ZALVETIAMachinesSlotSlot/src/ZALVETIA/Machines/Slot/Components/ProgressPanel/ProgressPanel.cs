@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using ReelsEngine.BaseGame;
 using Slots.Common.API.Model.Machine;
@@ -41,6 +42,12 @@ namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
         /// <summary>The progress shown.</summary>
         protected int Current { get; set; }
 
+        /// <summary>
+        /// Whether a spin that fills the bar leaves out its first icons, as many as the progress it starts
+        /// the next bar with (Slot156's panels read it so; a panel whose every icon flies says false).
+        /// </summary>
+        protected virtual bool IsNeedSkipNextIcon => true;
+
         public virtual void Initialize(ProgressiveState progressiveState, MachineEnvironment machineEnvironment)
         {
             _view.Initialize(new ProgressPanelViewParameters(machineEnvironment));
@@ -59,8 +66,13 @@ namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
             var result = new ProgressResult { IsBonus = Current > next };
             Current = result.IsBonus ? progressiveState.progressiveSize : next;
 
-            await _view.IncrementProgress(Current, progressiveState.progressiveSize, progressiveState.coinsPrizePool,
-                FindProgressIcons(spinResult));
+            var icons = FindProgressIcons(spinResult);
+            if (result.IsBonus && IsNeedSkipNextIcon)
+            {
+                icons = icons.Skip(next).ToList();
+            }
+
+            await _view.IncrementProgress(Current, progressiveState.progressiveSize, progressiveState.coinsPrizePool, icons);
 
             // A full bar starts over once shown.
             if (result.IsBonus)
