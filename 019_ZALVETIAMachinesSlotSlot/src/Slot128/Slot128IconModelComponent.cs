@@ -1,5 +1,4 @@
 using Evtero.Scene.V2;
-using Evtero.Scene.V2.Resources.Model;
 using ReelsEngine;
 using ZALVETIA.Machines.Slot.SlotCommon;
 

@@ -1,6 +1,5 @@
 using Evtero.Scene.V2;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ZALVETIA.Machines.Slot.SlotCommon.Loader;
 using ContentSystem.Scenes;
 using ReelsEngine;
 using ZALVETIA.Machines.Slot.Slot.Slot66;
