@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Evtero.Scene.V3;
+using MinigameEngine.Infrastructure.Executor.Extensions;
 using Slots.Common;
 using Slots.Common.Machines;
 using ZALVETIA.Machines.Minigame;
@@ -60,6 +61,31 @@ namespace Machines.Tests
             Assert.True(won > 0);
             Assert.Equal(won, game.ResultingWin);
             Assert.Equal(new[] { (double)won }, reported);
+            game.Dispose();
+        }
+
+        [Fact]
+        public void TheBurgerGameStartsFromTheBonusWithItsItemsToPick()
+        {
+            using var host = new MiniGameHost();
+            host.WritePackage(107, new Dictionary<string, string>
+            {
+                ["bonus/config.xml"] = "<MiniGame name=\"burger\"><Rounds><Round name=\"burger\" scene=\"bonus/round/burger.object\"><Components>"
+                    + "<Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"item_{0}\" count=\"25\"/></Component></Components></Round></Rounds></MiniGame>",
+                ["bonus/round/burger.object"] = "node dish\nnode dish_holder\nnode holder\n" + string.Join("\n", Enumerable.Range(0, 25).Select(i => $"button item_{i}"))
+            });
+            host.OpenBonusAsync(107, picks: 25).Wait();
+
+            // Its burger's builder reads the prizes from the package's bonus/round folder.
+            var game = new ZALVETIA.Machines.Minigame.MiniGame107.MiniGame107(host.GameService,
+                new MinigameStartParams { SubGameId = 107, SceneVersion = ContentSystem.Scenes.SceneVersion.V3 }, host.Game);
+            var created = game.CreateAsync(default, host.Requests, new EventAggregator());
+            host.RunUntil(() => created.IsCompleted, "the game is made");
+            created.Wait();
+            game.Start();
+
+            ContainerNode Round() => (ContainerNode)((ContainerNode)game.Scene).Children.LastOrDefault();
+            host.RunUntil(() => Round()?.FindByUniqueId("item_24", '.') is Evtero.Scene.V3.Widgets.ButtonNode item && !item.Disabled, "its items can be picked");
             game.Dispose();
         }
     }

@@ -23,12 +23,13 @@ namespace ZALVETIA.Machines.Content
             _parent = parent;
         }
 
-        /// <summary>The package's content over the parent's (none when null); the parent stays its owner's.</summary>
-        public static CompositeContentManager Build(Game game, IContentManager parent, string packageName, bool caseSensitive = false)
+        /// <summary>The package's content (under a folder of it, where one is given) over the parent's (none when null); the
+        /// parent stays its owner's.</summary>
+        public static CompositeContentManager Build(Game game, IContentManager parent, string packageName, bool caseSensitive = false, string rootDirectory = "")
         {
             var zipName = packageName.EndsWith(".zip") ? packageName : packageName + ".zip";
             // The source holds the storage alone: the manager takes it over and disposes it with itself.
-            var package = Utils.GetPackageStorage(game.Platform, zipName, caseSensitive).Value;
+            var package = Utils.GetPackageStorage(game.Platform, zipName, caseSensitive, rootDirectory).Value;
             return new CompositeContentManager(game, package, parent);
         }
 

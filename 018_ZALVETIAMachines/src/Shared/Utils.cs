@@ -195,8 +195,8 @@ namespace ZALVETIA.Machines.Shared
         }
 
         /// <summary>A machine's package (a zip that was downloaded to the app's storage or ships with the assets) opened as a
-        /// storage; its value is null when neither holds it.</summary>
-        public static DisposableValueSource<IStorage> GetPackageStorage(IPlatform platform, string packageName, bool caseSensitive = false)
+        /// storage, its names taken under the root folder given (the whole package by default); its value is null when neither holds it.</summary>
+        public static DisposableValueSource<IStorage> GetPackageStorage(IPlatform platform, string packageName, bool caseSensitive = false, string rootDirectory = "")
         {
             // Fresh storages: the archive's stream source releases (and so disposes) the one it was opened from.
             foreach (var create in new Func<string, IFileStorage>[] { platform.FileSystem.CreateAppStorage, platform.FileSystem.CreateAssetStorage })
@@ -204,7 +204,7 @@ namespace ZALVETIA.Machines.Shared
                 var storage = create(string.Empty);
                 if (storage != null && storage.StreamExists(packageName))
                 {
-                    return new DisposableValueSource<IStorage>(new ZipStorage(storage.CreateZipArchive(packageName, caseSensitive), string.Empty));
+                    return new DisposableValueSource<IStorage>(new ZipStorage(storage.CreateZipArchive(packageName, caseSensitive), rootDirectory));
                 }
                 storage?.Dispose();
             }

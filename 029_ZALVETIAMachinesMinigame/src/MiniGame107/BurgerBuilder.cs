@@ -13,7 +13,10 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Content;
 using Evtero.Ext;
-using Evtero.Scene.V2;
+using Evtero.Ext.Actions.Move;
+// The rounds of 040's engine hold V3 nodes: the round's scene and the prizes loaded into it are containers.
+using SceneObject = Evtero.Scene.V3.ContainerNode;
+using BitmapTextSceneObject = Evtero.Scene.V3.BitmapTextNode;
 using ReelsEngine;
 using ReelsEngine.BaseGame.SlotBehavior.Actions;
 using ReelsEngine.V2ToV3Migration;
@@ -148,7 +151,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame107
 				TotalWin = (long)bonusMessage.bonusWinSum,
 				Picks = MaxPicks
 			};
-			result.SetValue(START_SOUND_STATE);
+			result.SetValue(START_SOUND_STATE, "sound");
 			result.DynamicActions.Add(CUSTOM_ACTIONS_KEY, BuildRestoredBurger(types));
 
 			_previousTotalWin = bonusMessage.bonusWinSum;
@@ -234,7 +237,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame107
             // dropped.
             var prizes = restoredPrizes.SkipWhile(i => i != Bun).ToList(); // removes unnecessary ingredients on level restore
             var dish = scene.FindById<SceneObject>(DishId);
-            var holderHeight = scene.FindById<SceneObject>(DishHolderId).Size.Height;
+            var holderHeight = scene.FindById<SceneObject>(DishHolderId).GetSize().Height;
             var y = 0;
             for (var i = 0; i < prizes.Count; i++)
             {
@@ -251,7 +254,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame107
                     prize.PostStateMachineEvent(StaticState);
                     // Each ingredient is parented to the holder of the one before it, which forms
                     // a chain that grows upward.
-                    scene.FindByUniqueId(_lastHolder).AddSceneAsChild(prize);
+                    ((SceneObject)scene.FindByUniqueId(_lastHolder)).AddSceneAsChild(prize);
                     _lastHolder = string.Format(HolderPattern, _lastIngredientId);
                 }
             }
@@ -419,7 +422,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame107
                     : new LazyAction(() =>
                     {
                         var dish = round.Scene.FindById<SceneObject>(DishId);
-                        var holderHeight = round.Scene.FindById<SceneObject>(DishHolderId).Size.Height;
+                        var holderHeight = round.Scene.FindById<SceneObject>(DishHolderId).GetSize().Height;
                         var animCustomAction = new MoveToPosition(dish,
                             new Vector2D(dish.TransformModel.Position.X, dish.TransformModel.Position.Y + holderHeight)) 
                             {
@@ -438,7 +441,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame107
             if (round == null) return new EmptyIntervalAction(0);
 
             var anim = new SequenceInterval(
-                new FuncIntervalAction(() => round.Scene.FindByUniqueId(elementId).As<SceneObject>().PostStateMachineEvent(state)),
+                new FuncIntervalAction(() => ((SceneObject)round.Scene.FindByUniqueId(elementId)).PostStateMachineEvent(state)),
                 new FuncIntervalAction(() => round.Scene.BfSearch<SceneObject>(string.Format(ItemPattern, userSelection)).BfSearch<BitmapTextSceneObject>(WinTxtId).TextRenderer.Text = amount.ToCommaSeparatedString()),
                 new FuncIntervalAction(() => round.Scene.BfSearch<SceneObject>(BaconSoundId).PostStateMachineEvent(string.Format(BaconPattern, index % MaxBacons))));
             return anim;
@@ -449,7 +452,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame107
             // This has a side effect: it stores the new multiplier, so a second call with the same
             // response returns false.
             if (_multiplier == response.multiplayer) return false;
-            _multiplier = response.multiplayer;
+            _multiplier = (int)response.multiplayer;
             return true;
         }
 

@@ -145,6 +145,13 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
             await Task.Run(() => ReadConfiguration(config => CreateCore(response, config)));
         }
 
+        /// <summary>The content of a folder of the game's package, its names taken under the folder (107's burger's prizes);
+        /// the caller owns it.</summary>
+        protected IContentManager GetContentManager(string folder)
+        {
+            return CompositeContentManager.Build(SlotsGame, null, string.Format("game{0}", _subGameId), true, folder);
+        }
+
         /// <summary>The machine's game as the server holds it (its last spin and progressives).</summary>
         protected Task<StartGameResponse> GetStateAsync()
         {

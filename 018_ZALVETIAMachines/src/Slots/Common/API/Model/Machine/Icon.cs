@@ -5,5 +5,7 @@ namespace Slots.Common.API.Model.Machine
     {
         public int position;
         public int value;
+        /// <summary>The item's kind (107's ingredient), where the bonus names one.</summary>
+        public int type;
     }
 }
