@@ -74,7 +74,7 @@ namespace ZALVETIA.Common.UserInterface.Popups.AgeGate
         public Task Initialize(Func<Task<TextScrollNode>> ageItemFactory)
         {
             return 
-                _reelScroll.InitializeReelScroll(ageItemFactory, _agePlaceholder.BoundingRect.Size);
+                _reelScroll.InitializeReelScroll(ageItemFactory, _agePlaceholder.BoundingRect.Size());
         }
 
         private void TryAgainButtonOnClicked()
