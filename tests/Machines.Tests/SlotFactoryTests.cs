@@ -151,7 +151,8 @@ namespace Machines.Tests
         /// plugin screen does.
         /// </summary>
         internal static async Task<GraphicsSlotGame<BaseReelsGame>> StartAsync(MiniGameHost host, GameServer server, int machine, Type builder,
-            EventAggregator aggregator, IDictionary<string, string> files = null, Action<ContainerBuilder> register = null, GameSession session = null)
+            EventAggregator aggregator, IDictionary<string, string> files = null, Action<ContainerBuilder> register = null, GameSession session = null,
+            string customConfig = null)
         {
             host.Game.ScreenManager = new ScreenManager();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -163,7 +164,12 @@ namespace Machines.Tests
             });
             // The machine's own config read from this game's content (the reels' config manager keeps the first
             // game's shared content).
-            host.WritePackage($"game{machine}_common", new Dictionary<string, string> { ["slot/game_config.json"] = "{}" });
+            host.WritePackage($"game{machine}_common", new Dictionary<string, string>
+            {
+                ["slot/game_config.json"] = "{}",
+                // Its own settings (a MAAS machine's custom config), where the test gives them.
+                ["slot/custom_config.json"] = customConfig ?? "{}",
+            });
             // The games' shared content (nothing of it is looked up here).
             host.WritePackage("game", new Dictionary<string, string>());
             // The machine's package: the files all the machines load, the given ones in their place.
@@ -187,11 +193,13 @@ namespace Machines.Tests
             containerBuilder.RegisterModule<CommonComponentsBuilderModule>();
             // As the builders' module registers each builder: as its own type.
             containerBuilder.RegisterType(builder).ExternallyOwned();
+            session ??= new GameSession();
+            // As the program's machines module registers the session.
+            containerBuilder.RegisterInstance(session).AsSelf().As<IGameSession>();
             register?.Invoke(containerBuilder);
             // The container lives as long as the game that its scopes serve.
             var container = containerBuilder.Build();
             var services = new Host();
-            session ??= new GameSession();
             session.ExperienceController = services;
             var gameService = new GameService(server.Url, () => new HttpClient());
             var factory = new SlotGameFactory(container, () => new GraphicsSlotGameParams

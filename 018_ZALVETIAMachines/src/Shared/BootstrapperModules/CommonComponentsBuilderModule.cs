@@ -61,6 +61,8 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
             builder.RegisterType<CommonProviderRegistrar>().As<IProviderRegistrar>().InstancePerLifetimeScope();
             // The machines' custom configs (their builders and modules load them for a machine's id).
             builder.RegisterType<ZALVETIA.Machines.VideoSlot.VideoSlot.ReelsEngineConfigManager>().As<ISlotConfigManager>().SingleInstance();
+            // The machines' popups, opened by their flows' workers and controllers.
+            builder.RegisterType<ZALVETIA.Machines.Shared.Popups.MachineOpenPopupManager>().As<ZALVETIA.Machines.Shared.Popups.IMachineOpenPopupManager>().InstancePerLifetimeScope();
         }
     }
 }

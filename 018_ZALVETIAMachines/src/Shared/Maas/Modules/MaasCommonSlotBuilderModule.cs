@@ -39,6 +39,15 @@ namespace ZALVETIA.Machines.Shared.Maas.Modules
             builder.RegisterType<ZALVETIA.Machines.Slot.Actions.Lines.WinLineActionFactory>().InstancePerLifetimeScope();
             builder.RegisterType<MaasBetService>().As<IMaasBetService>().InstancePerLifetimeScope();
             builder.RegisterType<ResponseHolder<SpinResponse>>().InstancePerLifetimeScope();
+            builder.RegisterType<ResponseHolderProvider<SpinResponse>>().As<IResponseProvider<SpinResponse>>().InstancePerLifetimeScope();
+            // The common start's converter, which the machines' provider registrars hand on beside their own.
+            builder.RegisterType<ZALVETIA.Machines.Slot.ReelNetAPI.Providers.StartGameResponseProvider>().InstancePerLifetimeScope();
+            // The routes' social and personal jackpots, which the machines' route providers read from the answers.
+            builder.RegisterType<Shared.Slot.Components.Jackpot.Modular.SocialJackpotModule.SocialJackpotBonus.SocialJackpotBonusProvider>().InstancePerLifetimeScope();
+            builder.RegisterType<Shared.Slot.Components.Jackpot.Modular.PersonalJackpotModule.Providers.PersonalJackpotPrizePoolProvider>().InstancePerLifetimeScope();
+            builder.RegisterType<Shared.Slot.Components.Jackpot.Modular.PersonalJackpotModule.Providers.PersonalJackpotConfigsProvider>().InstancePerLifetimeScope();
+            builder.RegisterType<Shared.Slot.Components.Jackpot.Modular.PersonalJackpotModule.Providers.PersonalJackpotProvider>().InstancePerLifetimeScope();
+            builder.RegisterType<Shared.Slot.Components.Jackpot.Modular.Common.Provider.JackpotFeatureProvider>().InstancePerLifetimeScope();
             // The machine's conditions, by key, as its registrars give them when the provider is first asked for.
             builder.RegisterType<Shared.Slot.Common.ConditionProvider>().As<Core.Conditions.IConditionProvider>().InstancePerLifetimeScope()
                 .OnActivated(e =>

@@ -27,11 +27,17 @@ namespace ZALVETIA.Machines.Shared.Popups.Paytable
             _popup.Initialize();
             var closed = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             _popup.BfSearch<GameComponent>(CloseButtonName)?.SubscribeOnClicked(() => closed.TrySetResult(true));
+            OnLoaded(context, _popup);
             _gameScene.AddChild(_popup);
             using (token.Register(() => closed.TrySetResult(false)))
             {
                 await closed.Task;
             }
+        }
+
+        /// <summary>The popup's scene is loaded, before it is shown.</summary>
+        protected virtual void OnLoaded(LoadContext context, GameComponent popup)
+        {
         }
 
         public void Dispose()

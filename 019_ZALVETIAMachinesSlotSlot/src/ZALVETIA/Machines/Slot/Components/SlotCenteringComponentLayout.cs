@@ -5,8 +5,8 @@ using ReelsEngine.V2ToV3Migration;
 
 namespace ZALVETIA.Machines.Slot.Components
 {
-    /// <summary>Centres the slot's scene on the screen the game draws on, across and up and down.</summary>
-    public class SlotCenteringComponentLayout : SlotComponent
+    /// <summary>Centres the slot's scene on the screen the game draws on, across and up and down (the machines register it as their slot centering).</summary>
+    public class SlotCenteringComponentLayout : ZALVETIA.Machines.Slot.SlotCommon.SlotCenteringComponent
     {
         public override void OnGameSceneLoaded(GameComponent scene)
         {
