@@ -186,21 +186,33 @@ namespace Machines.Tests
         }
 
         [Fact]
-        public async Task A_multi_engine_machine_starts_with_an_engine_laid_over_each_part_of_its_view()
+        public async Task A_multi_engine_machine_starts_with_an_engine_laid_over_each_part_of_its_view_and_spins_them_all()
         {
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, 9003);
-            await SlotFactoryTests.StartAsync(host, server, 9003, typeof(Slot9003Builder), new EventAggregator(),
+            var game = await SlotFactoryTests.StartAsync(host, server, 9003, typeof(Slot9003Builder), new EventAggregator(),
                 new Dictionary<string, string>
                 {
                     ["slot/scene.object"] = "node icons_holder_0 300x300\nnode anim_icons_holder_0 300x300\nnode icons_holder_1 200x300\nnode anim_icons_holder_1 200x300",
                     ["slot/frame_lines_0.polyline"] = "{\"lines\":[]}",
                     ["slot/frame_lines_1.polyline"] = "{\"lines\":[]}",
+                    // The reels' stop sound each engine's regular stop plays on each reel.
+                    ["slot/sounds.object"] = "sound stop_reel",
                 });
             var engines = Slot9003Builder.Last.GetComponents().OfType<ZALVETIA.Machines.Shared.Slot.MultiEngine.MultiEngineReelEngineComponent>().Single().ReelEngines;
 
             Assert.Equal(new[] { 3, 2 }, engines.Select(engine => engine.ReelConfig.ReelCount));
             Assert.All(engines, engine => Assert.NotNull(engine.GetStopedEntity(engine.ReelConfig.ReelCount - 1, 2)));
+
+            // A spin through its game state machine stops each engine on its part of the answer's view.
+            var machine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<ReelsEngine.BaseGame.ReelNetAPI.SpinResponse>>();
+            var spins = 0;
+            machine.Stop.Entered += () => spins++;
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => spins == 1 && machine.ActiveStateIs(machine.Idle.Id)
+                && engines.All(engine => engine.GetStopedEntity(engine.ReelConfig.ReelCount - 1, 0) != null), "the spin ends and the reels stop");
+            var view = game.ResponseWrapper.SpinResult.viewReels;
+            Assert.Equal(view[0], Enumerable.Range(0, 5).Select(reel => engines[reel / 3].GetStopedIconIndex(reel % 3, 0)));
         }
     
         /// <summary>A machine with the footer's paytable, as the MAAS machines' builders add it.</summary>

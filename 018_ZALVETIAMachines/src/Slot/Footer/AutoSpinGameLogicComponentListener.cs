@@ -1,4 +1,5 @@
 using System.Threading;
+using Evtero.Actions.Interval;
 using Slots.Common;
 using Slots.Common.Scene.Resources;
 using Slots.Common.StagesBase;
@@ -18,6 +19,8 @@ namespace ZALVETIA.Machines.Slot.Footer
         IListener<StopAutoSpinPressed>, IListener<CountUpdate>
     {
         protected readonly IStageHolder _stageHolder;
+        private AbstractIntervalAction _regularStart;
+        private AbstractIntervalAction _regularWins;
         private long _autoSpinsLeft;
         private bool _isAutoSpinning;
 
@@ -45,6 +48,10 @@ namespace ZALVETIA.Machines.Slot.Footer
         {
             if (_gameStateMachine != null && _actionPlanBuilder != null)
             {
+                // The regular spins' start and wins as they stand (the spin animation components' where they set any),
+                // put back once the auto spins end.
+                _regularStart ??= _gameStateMachine.IdleToMakeRequest.Action;
+                _regularWins ??= _gameStateMachine.RegularSpinToIdle.Action;
                 CreateAutoSpinAnimation();
             }
             _footerComponent.Footer?.SetAutoSpinMode(true);
@@ -136,22 +143,36 @@ namespace ZALVETIA.Machines.Slot.Footer
         }
 
         /// <summary>
-        /// The regular spins' start, stop (where no spin animation component has put one) and win animations on the
-        /// state machine's spin transitions.
+        /// The regular spins' start, stop and win animations on the state machine's spin transitions: those that stood
+        /// before the auto spins, else these where no spin animation component has put any.
         /// </summary>
         protected virtual void CreateRegularSpinAnimation()
         {
             var config = _reelsGame.GameConfig;
             var sounds = _reelsGame.GameEnvironment.RegularSpinSoundModel;
-            _gameStateMachine.IdleToMakeRequest.SetLazyAnimation(() =>
-                _actionPlanBuilder.BuildStartSpinPlan(config.RegularSpinConfig, sounds, config.AnticipationConfig));
+            if (_regularStart != null)
+            {
+                _gameStateMachine.IdleToMakeRequest.Action = _regularStart;
+            }
+            else if (_gameStateMachine.IdleToMakeRequest.Action == null)
+            {
+                _gameStateMachine.IdleToMakeRequest.SetLazyAnimation(() =>
+                    _actionPlanBuilder.BuildStartSpinPlan(config.RegularSpinConfig, sounds, config.AnticipationConfig));
+            }
             if (_gameStateMachine.MakeRequestToStopRegularSpin.Action == null)
             {
                 _gameStateMachine.MakeRequestToStopRegularSpin.SetLazyAnimation(r =>
                     _actionPlanBuilder.CheckAnticipationsBehavior(r.ViewReels, config.AnticipationConfig, config.RegularSpinConfig, sounds));
             }
-            _gameStateMachine.RegularSpinToIdle.SetLazyAnimation(r =>
-                _actionPlanBuilder.BuildRegularLineAnimation(r.WinLines, r.ViewReels, config.RegularSpinConfig, sounds));
+            if (_regularWins != null)
+            {
+                _gameStateMachine.RegularSpinToIdle.Action = _regularWins;
+            }
+            else if (_gameStateMachine.RegularSpinToIdle.Action == null)
+            {
+                _gameStateMachine.RegularSpinToIdle.SetLazyAnimation(r =>
+                    _actionPlanBuilder.BuildRegularLineAnimation(r.WinLines, r.ViewReels, config.RegularSpinConfig, sounds));
+            }
         }
     }
 }

@@ -97,7 +97,10 @@ namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
             return engines[0];
         }
 
-        /// <summary>An engine made and initialized from its parts (the machines' core engine, as the MAAS machines make theirs).</summary>
+        /// <summary>
+        /// An engine made and initialized from its parts (the machines' core engine, as the MAAS machines make theirs), then
+        /// playing (active: the engines' actions are made for the active ones; a machine's switcher rests some), as 424's is.
+        /// </summary>
         protected virtual ZALVETIA.Machines.Core.ReelEngine CreateReelEngine(int index, MultiEngineMachineEnvironment environment)
         {
             // As the slot's enumerator: the engine lays its cells out over its reels' strips of the start response.
@@ -107,9 +110,11 @@ namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
                 var bounds = environment.MultiSlotParams.ReelMappings[index].Bounds;
                 environment.MultiIconEnumerators[index].SetSpinedReels(strips.Skip(bounds.X).Take(bounds.Width).ToList());
             }
-            return new ZALVETIA.Machines.Core.ReelEngine(Game, _iconRenderObjects[index], _animIconRenderObjects[index],
+            var engine = new ZALVETIA.Machines.Core.ReelEngine(Game, _iconRenderObjects[index], _animIconRenderObjects[index],
                 environment.MultiIconModels?[index] ?? environment.IconModel, environment.MultiReelsConfigs[index],
                 environment.MultiIconEnumerators[index], FixFirstLineShift).Initialize();
+            engine.Active = true;
+            return engine;
         }
 
         private IReelsIconsObject CreateRenderObject(GameComponent scene, string holderName)
