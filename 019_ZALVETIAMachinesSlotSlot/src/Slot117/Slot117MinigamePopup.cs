@@ -10,6 +10,7 @@ using Evtero.Scene.V3.Widgets;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common.API.Model.Machine;
 using Evtero.Ext;
+using Evtero.Utils;
 using Slots.Common.Screen;
 using System;
 using Slots.Common.Utils.AnimatePropertyActions;

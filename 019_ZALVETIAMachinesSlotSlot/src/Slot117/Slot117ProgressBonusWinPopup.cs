@@ -1,5 +1,6 @@
 using ZALVETIA.Machines.Shared.Slot.Components.ProgressPanel.Popup.Win.V3;
 using Evtero.Ext;
+using Evtero.Utils;
 using Evtero.Scene.V3;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot117

@@ -13,6 +13,7 @@ using Evtero.Actions.Interval;
 using Evtero.Components;
 using Evtero.Entities;
 using Evtero.Ext;
+using Evtero.Utils;
 using Evtero.Scene.V3;
 
 using ReelsEngine.BaseGame;
@@ -103,7 +104,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot117
 
             _stateMachine = _machineEnvironment.GetGameStateMachine<GameStateMachine<SpinResponse>>();
 
-            var icon17 = _machineEnvironment.IconModel.Icon(17, isSelected: true);
+            var icon17 = _machineEnvironment.IconModel.Icon(17, true);
             _girlOffset = icon17.BfSearch<ContainerNode>("stars_placeholder").TransformModel.Position;
 
             var icon17Actions = icon17.GetActions();
@@ -111,11 +112,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot117
             // together with its stars anchor.
             for (int i = 0; i < 3; i++)
             {
-                _wildDuration[i] = icon17Actions[string.Format("wild{0}", i)].DurationInMilliseconds;
-                _collapseDuration[i] = icon17Actions[string.Format("collapse_{0}", i)].DurationInMilliseconds;
+                _wildDuration[i] = (int)icon17Actions[string.Format("wild{0}", i)].DurationInMilliseconds;
+                _collapseDuration[i] = (int)icon17Actions[string.Format("collapse_{0}", i)].DurationInMilliseconds;
             }
 
-            _landDuration = icon17Actions["land"].DurationInMilliseconds;
+            _landDuration = (int)icon17Actions["land"].DurationInMilliseconds;
 
             _progressBalls = new List<ControlNode>();
             // Collects fly_object_1, fly_object_2 and so on up to the first id that is missing.

@@ -25,6 +25,12 @@ namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
                 new EmptyIntervalAction(duration));
         }
 
+        /// <summary>The icon's default animation (as GetStartIconAction starts it) stopped.</summary>
+        public static AbstractIntervalAction StopIconAction(GameEnvironment environment, Entity entity)
+        {
+            return new FuncIntervalAction(() => environment.ReelEngine.StopAnimation(entity, string.Empty));
+        }
+
         /// <summary>Every anticipation stopped on every reel (each anticipator with its own index, as the reels' stop plan stops them).</summary>
         public static void StopAnticipators(GameEnvironment environment)
         {
