@@ -22,10 +22,22 @@ namespace ZALVETIA.Machines.Shared.Slot.IconsSetter
 
         public abstract void SetEmptyIconByPosition(IconIndex iconIndex);
 
+        /// <summary>Every cell of the mode's engines shows the empty icon (the re-spins' grid as they begin).</summary>
+        public void SetEmptyReSpinsIcons()
+        {
+            foreach (var engine in ModeEnginesProvider.ReelEngines)
+            {
+                for (var reel = 0; reel < engine.InternalConfig.ReelCount; reel++)
+                {
+                    SetIconForEngine(engine, reel, EmptyIconId);
+                }
+            }
+        }
+
         /// <summary>The icon the engine's reel stopped on (its one row) becomes the one given.</summary>
         protected void SetIconForEngine(IReelEngine engine, int reel, int iconId)
         {
-            var entity = engine.GetStopedEntity(reel, 0);
+            var entity = engine.GetStopedEntity(reel);
             if (entity != null)
             {
                 engine.EntityComponents.DrawableIndex.Set(entity, iconId);

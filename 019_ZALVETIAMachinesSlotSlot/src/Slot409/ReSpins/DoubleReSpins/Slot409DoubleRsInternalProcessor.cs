@@ -21,6 +21,7 @@ using ZALVETIA.Machines.Shared.Popups.FreeSpins.Controllers;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Panel.Switcher;
 using ZALVETIA.Machines.Shared.Slot.RespinsSlot.ReSpinsWithModes;
 using ZALVETIA.Machines.Slot.Events;
+using RespinEvents = ZALVETIA.Machines.Slot.Events.RespinEvents;
 using Evtero;
 using Slots.Common;
 using Slots.Common.Helpers;

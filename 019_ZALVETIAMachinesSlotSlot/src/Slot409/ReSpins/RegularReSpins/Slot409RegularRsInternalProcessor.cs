@@ -2,23 +2,19 @@ using System.Threading.Tasks;
 using System.Threading;
 using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
-using ZALVETIA.Machines.Shared.FreeSpins.Controllers.EndPopup;
-using ZALVETIA.Machines.Shared.Popups.FreeSpins.Commands;
 using ZALVETIA.Machines.Shared.Popups.FreeSpins.Controllers;
 using ZALVETIA.Machines.Shared.Slot.Components.CustomFreeSpinsIndicator;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Panel.Switcher;
-using ZALVETIA.Machines.Shared.Slot.Components.JackpotWin;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Shared.Slot.Footer.WinAmount;
 using ZALVETIA.Machines.Shared.Popups.ReSpins.Controllers;
-using ZALVETIA.Machines.Shared.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.Events.RespinEvents;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.MultiEngine.SlotSwitch;
 using ZALVETIA.Machines.Slot.Slot.Slot409.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot409.Features.FreeSpins;
 using ZALVETIA.Machines.Slot.Slot.Slot409.Features.ViewReels;
-using ZALVETIA.Machines.Slot.Slot.Slot409.Message.Responses;
 using ZALVETIA.Machines.Slot.Slot.Slot409.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot409.Progressive;
 using ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Counter;
@@ -27,7 +23,6 @@ using ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.SocialJackpot;
 using ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Sticky;
 using ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Sticky.GiantReSpins;
 using Evtero;
-using Evtero.General;
 using Slots.Common;
 using Slots.Common.Helpers;
 
@@ -119,8 +114,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.RegularReSpins
             _winAmountController = winAmountController;
             // The condition keys must match the names registered with the condition provider.
             // "IsEndOfRsAndAndOfFs" must be kept exactly as spelled.
-            _isFreeSpins = conditionProvider.GetCondition("IsFreeSpinsActive");
-            _isEndOfRsEndOfFs = conditionProvider.GetCondition("IsEndOfRsAndAndOfFs");
+            _isFreeSpins = conditionProvider.GetCondition<ICondition>("IsFreeSpinsActive");
+            _isEndOfRsEndOfFs = conditionProvider.GetCondition<ICondition>("IsEndOfRsAndAndOfFs");
         }
 
         public async Task BeginRsProcessAsync(CancellationToken token)

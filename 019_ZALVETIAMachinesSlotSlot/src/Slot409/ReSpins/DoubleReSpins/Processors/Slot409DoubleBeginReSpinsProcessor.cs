@@ -6,6 +6,7 @@ using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Panel.Swit
 using ZALVETIA.Machines.Shared.Slot.Footer.WinAmount;
 using ZALVETIA.Machines.Shared.Slot.RespinsSlot.ReSpinsWithModes;
 using ZALVETIA.Machines.Slot.Events;
+using RespinEvents = ZALVETIA.Machines.Slot.Events.RespinEvents;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.MultiEngine.SlotSwitch;
 using ZALVETIA.Machines.Slot.Slot.Slot409.Configs;

@@ -75,7 +75,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Feature.DoubleRs
 			_soundController.PlayRsWinSound();
 			// All scatters of the grid play their win animation together; the wait also ends when
 			// the token is cancelled.
-			await TaskHelpers.WithCancellation(Task.WhenAll(scatters.Select(c => c.WinAsync(token))), token);
+			await Slots.Common.Helpers.TaskExtensions.WithCancellation(Task.WhenAll(scatters.Select(c => c.WinAsync(token))), token);
 			_soundController.StopRsWinSound();
 
 			_reSpinsPanelAggregationController.Highlight(tag, Slot409ChestType.Black);
@@ -126,7 +126,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Feature.DoubleRs
 				// The grid panel and the white panel animate together; the wait also ends when the
 				// token is cancelled.
 				await _chestFlowPostProcessor.PostProcessAsync(blackChest, token);
-				await TaskHelpers.WithCancellation(Task.WhenAll(
+				await Slots.Common.Helpers.TaskExtensions.WithCancellation(Task.WhenAll(
 					UpdatePanelAsync(slotTag, blackChest.CoinsValue, Slot409ChestType.Black, token),
 					UpdatePanelAsync("GRID_2", Slot409ChestType.White, blackChest.CoinsValue, token)), token);
 			}
@@ -147,7 +147,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Feature.DoubleRs
 				}
 				brownChest.Idle();
 				await _chestFlowPostProcessor.PostProcessAsync(brownChest, token);
-				await TaskHelpers.WithCancellation(Task.WhenAll(
+				await Slots.Common.Helpers.TaskExtensions.WithCancellation(Task.WhenAll(
 					UpdatePanelAsync(slotTag, brownChest.CoinsValue, Slot409ChestType.Black, token),
 					UpdatePanelAsync("GRID_2", Slot409ChestType.White, brownChest.CoinsValue, token)), token);
 			}

@@ -6,7 +6,6 @@ using Evtero;
 using Evtero.Ext;
 using Evtero.Scene.V3;
 using Slots.Common.Helpers;
-using Slots.Common.Scene.Attributes.Pooling;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Scene.Resources.Slot;
 using Slots.Common.Screen;

@@ -3,7 +3,6 @@ using ZALVETIA.Machines.Shared.Slot.Components.MovableIcons;
 using Evtero;
 using Evtero.Ext;
 using Evtero.Scene.V3;
-using Slots.Common.Custom;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Scene.Resources.Slot;
 using Slots.Common.Screen;
