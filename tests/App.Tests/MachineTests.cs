@@ -141,6 +141,8 @@ namespace App.Tests
         [InlineData(30, V2Loading)]
         [InlineData(41, V2Loading)]
         [InlineData(48, V2Loading)]
+        // Its plug-in reads its flipping wilds' executor (the test's holds no element).
+        [InlineData(35, V2Loading)]
         public async Task A_machine_with_no_builder_opens_from_the_lobby_as_its_older_video_slot_loads_and_spins(int machine, string loadingScene)
         {
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
@@ -178,6 +180,7 @@ namespace App.Tests
                             + string.Concat(Enumerable.Range(1, configuration.Lines.Count).Select(line =>
                                 $", \"linebtn{line}.button\": {{\"type\": \"button\", \"parent\": \"root\", \"size\": {{\"w\": 20, \"h\": 20}}}}")) + "}}",
                         ["slot/slot.json"] = "{\"lineWidth\": 6}",
+                        ["slot/stateMachineExecutor.xml"] = "<Execute/>",
                         ["slot/icons.json"] = "{\"offsets\": []}",
                         ["slot/calculated_lines.json"] = "{\"lines\": [" + string.Join(", ", Enumerable.Range(1, configuration.Lines.Count).Select(line =>
                             $"{{\"number\": {line}, \"color\": \"ffffffff\", \"refractions\": [{{\"x\": 100, \"y\": {line * 10}}}, {{\"x\": 600, \"y\": {line * 10}}}]}}")) + "]}",

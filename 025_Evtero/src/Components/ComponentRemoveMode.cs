@@ -78,6 +78,8 @@ namespace Evtero.Components
 		// The older video slots' names: 41's scatter placeholder deleted for good (disposed); 48's videos, sticky wilds and
 		// goblin taken out, their caller disposing them.
 		DELETE = Dispose,
-		DontDisposeImmediately = Remove
+		DontDisposeImmediately = Remove,
+		// 35's free spins' background taken out of its placeholder, then disposed by the caller.
+		JustRemove = Remove
 	}
 }

@@ -83,7 +83,7 @@ namespace ZALVETIA.Machines.VideoSlot.Slot35.VideoSlot {
         public override void Create(SlotsGame game, IContentManager commonContentManager)
         {
             base.Create(game, commonContentManager);
-            m_executor = new MiniGameExecute(m_contentManager.OpenStream("slot/stateMachineExecutor.xml"));
+            m_executor = new MiniGameExecute(Evtero.Xml.Xml.Load(m_contentManager.OpenStream("slot/stateMachineExecutor.xml")).Root);
         }
 
         protected override void FixSlotPositionForIpad(Slot slot)
@@ -97,7 +97,7 @@ namespace ZALVETIA.Machines.VideoSlot.Slot35.VideoSlot {
 
         protected override Slot CreateSlot(SlotsGame game, IContentManager commonContentManager)
         {
-            return new ZALVETIA.Machines.VideoSlot.Slot35.Slots.Slot35(game, commonContentManager, _dispatcher);
+            return new Slot35(game, commonContentManager, _dispatcher);
         }
 
         /// <summary>
@@ -218,7 +218,7 @@ namespace ZALVETIA.Machines.VideoSlot.Slot35.VideoSlot {
                     base.StopSpin(spinResult, force);
                 };
                 // Started after the end handler is attached, so the end event cannot be missed.
-                m_executor.Execute(m_fogScene, "flippingWildAnim", msg);
+                m_executor.Execute(new Evtero.Scene.V2ToV3Migration.Node2SceneObject(m_game, m_fogScene), "flippingWildAnim", msg);
 
                 // Resumed in OnSlotStopped when the smoke is reset.
                 if (_freeSpinsLoopingSong != null)
@@ -307,7 +307,7 @@ namespace ZALVETIA.Machines.VideoSlot.Slot35.VideoSlot {
             var placeholder = m_scene.FindById<SceneObject>("freespins.placeholder");
             // Relies on OnFreeSpinsStarted having set m_freeSpinsBgScene. It is detached first,
             // then disposed explicitly.
-            placeholder.RemoveChild(m_freeSpinsBgScene, ComponentRemoveMode.JustRemove);
+            placeholder.RemoveChild(m_freeSpinsBgScene, Evtero.Components.ComponentRemoveMode.JustRemove);
             m_freeSpinsBgScene.Dispose();
             base.OnFreeSpinsFinished();
         }
