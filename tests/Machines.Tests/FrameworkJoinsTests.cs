@@ -275,5 +275,33 @@ namespace Machines.Tests
             Assert.Same(environment.LineModel.GetLine(3), model.GetLine(3));
             Assert.Same(environment.LineRenderObject.DrawableLines, ((ZALVETIA.Machines.Core.ReelsSceneObjects.IReelsLinesObject)lines).DrawableLines);
         }
+
+        /// <summary>A popup a machine shows through the slot's popup controller, as 113's and 213's jackpot popups.</summary>
+        private sealed class ScenePopup : ZALVETIA.Machines.Slot.Components.PopupsComponents.ISlotPopup
+        {
+            public ScenePopup(Evtero.Components.GameComponent sceneObject) => SceneObject = sceneObject;
+
+            public Evtero.Components.GameComponent SceneObject { get; }
+
+            public TaskCompletionSource<bool> ShowCompletionSource { get; } = new TaskCompletionSource<bool>();
+        }
+
+        [Fact]
+        public async Task A_slot_popup_shows_its_scene_over_the_game_until_it_has_finished()
+        {
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, 9005);
+            var aggregator = new EventAggregator();
+            var game = await SlotFactoryTests.StartAsync(host, server, 9005, typeof(Slot9005Builder), aggregator);
+            var popup = new ScenePopup(new ControlNode(host.Game) { Id = "popup" });
+            bool Over() => game.Children.OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Any(bridge => bridge.Node == popup.SceneObject);
+
+            Task shown = null;
+            host.OnGameThread(() => shown = new ZALVETIA.Machines.Slot.Components.PopupsComponents.SlotPopupController(aggregator).ShowAsync(popup));
+            host.RunUntil(Over, "the popup shows over the game");
+            Assert.False(shown.IsCompleted);
+            host.OnGameThread(() => popup.ShowCompletionSource.SetResult(true));
+            host.RunUntil(() => !Over() && shown.IsCompleted, "the popup goes once it has finished");
+        }
     }
 }

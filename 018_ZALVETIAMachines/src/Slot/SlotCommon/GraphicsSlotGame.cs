@@ -54,7 +54,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 {
     public class GraphicsSlotGame<TReelsGame> : AbstractSlotGame<TReelsGame>, IListener<LinesChanged>, IListener<Win>,
         IListener<UpdateUserBalance>, IListener<SlotClosed>, IListener<ExtraWinEvents.ExtraWinGained>,
-        IListener<ExtraWinEvents.LevelChanged>, IListener<ExtraWinEvents.FreeXpBigWinReceived>
+        IListener<ExtraWinEvents.LevelChanged>, IListener<ExtraWinEvents.FreeXpBigWinReceived>, IListener<ShowNormalEvent>
         where TReelsGame : BaseReelsGame
     {
         protected static readonly Logger Log = LogManager.Default.GetLogger(typeof(GraphicsSlotGame<TReelsGame>).Name);
@@ -988,6 +988,27 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
                 FreeXpBigWinReceived(message.Awaiter);
             else
                 message.Awaiter?.Release();
+        }
+
+        /// <summary>
+        /// A slot popup's scene shown over the game (one of the newer form through its bridge) until its sender
+        /// completes the event's source (the popup finished), then taken away; the sender disposes it.
+        /// </summary>
+        public async void Handle(ShowNormalEvent message)
+        {
+            var popup = message.SceneObject is AbstractNode node ? new SceneObject2Node(Game, node) : (SceneObject)message.SceneObject;
+            AddChild(popup);
+            try
+            {
+                await message.ShowCompletionSource.Task;
+            }
+            catch (OperationCanceledException)
+            {
+            }
+            finally
+            {
+                RemoveChild(popup);
+            }
         }
 
         public void Handle(SlotClosed message)
