@@ -61,6 +61,12 @@ namespace Evtero.Ext
             return (T) (GameComponent) sceneObject.Children.First();
         }
 
+        /// <summary>The objects named by the pattern with consecutive indices from startIndex, as GetAllChildByPattern finds them.</summary>
+        public static IList<SceneObject> FindAllByPattern(this SceneObject obj, string pattern, int startIndex = 0)
+        {
+            return obj.GetAllChildByPattern<SceneObject>(pattern, startIndex);
+        }
+
         public static IList<T> GetAllChildByPattern<T>(this SceneObject obj, string pattern, int startIndex = 0)
             where T : GameComponent
         {

@@ -119,7 +119,7 @@ namespace StandIns
                     ["linesCount"] = configuration.Lines.Count,
                     ["bet"] = bets[0],
                     ["betMultiplier"] = Feature(0, 1, "Multiplier"),
-                    ["features"] = new JArray()
+                    ["features"] = Features(configuration)
                 };
                 return WriteJson(context.Response, new JObject
                 {
@@ -353,7 +353,7 @@ namespace StandIns
                 ["linesCount"] = linesCount,
                 ["bet"] = Feature(betId, betValue, "Bet"),
                 ["betMultiplier"] = Feature(0, multiplier, "Multiplier"),
-                ["features"] = new JArray(),
+                ["features"] = Features(configuration),
                 ["freeSpins"] = state.FreeSpinsLeft,
                 ["totalFreeSpins"] = state.FreeSpinsTotal,
                 ["freeSpinsAmount"] = state.FreeSpinsAmount,
@@ -439,6 +439,9 @@ namespace StandIns
         }
 
         private JObject UserStatus() => new JObject { ["BalanceInCoins"] = _balance, ["Experience"] = 0 };
+
+        private static JArray Features(MachineConfiguration configuration) => new JArray(configuration.Features.Select(feature =>
+            new JObject { ["triggerType"] = feature.Key, ["values"] = JArray.FromObject(feature.Value) }));
 
         private static JObject Feature(int id, double value, string type) => new JObject { ["id"] = id, ["levelId"] = 0, ["value"] = value, ["type"] = type };
 

@@ -28,6 +28,9 @@ namespace StandIns
         public int ScattersForFreeSpins = 3;
         public int FreeSpinsWon = 10;
 
+        /// <summary>The features the server tells beside each result, by trigger type (a denomination's bet ids, DENOMINATION).</summary>
+        public Dictionary<string, List<object>> Features = new Dictionary<string, List<object>>();
+
         /// <summary>The picks a bonus game gives before it closes.</summary>
         public int BonusPicks = 1;
 

@@ -67,6 +67,7 @@ namespace Machines.Tests
             [124] = typeof(Slot124Builder),
             [135] = typeof(Slot135Builder),
             [165] = typeof(Slot165Builder),
+            [182] = typeof(OlderScenesSlot182Builder),
             [210] = typeof(Slot210Builder),
             [211] = typeof(Slot211Builder),
             [221] = typeof(Slot221Builder),
@@ -83,6 +84,7 @@ namespace Machines.Tests
         {
             [49] = typeof(ZALVETIA.Machines.Slot.Slot.Slot49.MultiplierSlotGame<ReelsEngine.BaseGame.BaseReelsGame>),
             [111] = typeof(ZALVETIA.Machines.Slot.Slot.Slot111.Slot111SlotGame<ReelsEngine.BaseGame.BaseReelsGame>),
+            [182] = typeof(ZALVETIA.Machines.Slot.Slot.Slot182.Slot182GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>),
         };
 
         /// <summary>The files a machine loads beside those all the machines load, by machine.</summary>
@@ -145,6 +147,18 @@ namespace Machines.Tests
                     + "\ncontrol crab_bg\nsound crab_bg_player crab_bg\ncontrol pulling_rope\nsound pulling_rope_player pulling_rope\ncontrol reels_spin_auto sound fade_out\nsound stop_reel",
                 ["slot/popups/start-slot/scene.object"] = "control root start",
             },
+            // The bugs over the cells (row by row), the first row's leaving bugs, the lighter's flying bugs and their nests;
+            // the feature blast's panel and its holder.
+            [182] = new Dictionary<string, string>
+            {
+                ["Slot/featureBlast.object"] = "control featureBlastContainer start active inactive\nbutton featureBlastButton up disable\n"
+                    + "button featureBlastLogo\ncontrol featureBlastTooltip show hide",
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol featureBlastHolder\ncontrol bugs_holder\ncontrol bug_sound fly play @bugs_holder\n"
+                    + "control lighter_start_point\n"
+                    + string.Join("\n", Enumerable.Range(0, 20).Select(cell => $"control bug_{cell} default restore fly change explosion @bugs_holder\n"
+                        + $"control fly_{cell} show hide\ncontrol nest_{cell}"))
+                    + "\n" + string.Join("\n", Enumerable.Range(0, 5).Select(reel => $"control bug_off_{reel} fly @bugs_holder")),
+            },
             // The reels' stop sound its regular stop plays on each reel.
             [111] = new Dictionary<string, string> { ["slot/sounds.object"] = "sound stop_reel" },
             // The big princess over a reel of wilds and the respins' sound.
@@ -193,6 +207,21 @@ namespace Machines.Tests
         /// <summary>Machine 113's builder on the older scenes (V2) that its components read.</summary>
         public sealed class OlderScenesSlot113Builder : Slot113Builder
         {
+            public override IGraphicsSlotParams GetSlotParameters()
+            {
+                var parameters = base.GetSlotParameters();
+                parameters.SceneVersion = ContentSystem.Scenes.SceneVersion.V2;
+                return parameters;
+            }
+        }
+
+        /// <summary>Machine 182's builder on the older scenes (V2) that its bugs read.</summary>
+        public sealed class OlderScenesSlot182Builder : Slot182Builder
+        {
+            public OlderScenesSlot182Builder(ZALVETIA.Machines.Shared.ISlotConfigManager slotConfigManager) : base(slotConfigManager)
+            {
+            }
+
             public override IGraphicsSlotParams GetSlotParameters()
             {
                 var parameters = base.GetSlotParameters();
@@ -316,6 +345,11 @@ namespace Machines.Tests
             // No free spins: a random scatter's free spins would hold the spin's end (not what this checks).
             configuration.ScattersForFreeSpins = int.MaxValue;
             configuration.Reels.AddRange(configuration.Reels.Take(grid.SlotColumns - configuration.Reels.Count).ToList());
+            if (machine == 182)
+            {
+                // Its feature blast's bets (the second, bet 1, is the blast's).
+                configuration.Features["DENOMINATION"] = new List<object> { 0, 1 };
+            }
             if (machine == 106)
             {
                 // Its enumerator reads the start's reels (the strips the server deals) as its rows: strips as long as its rows.

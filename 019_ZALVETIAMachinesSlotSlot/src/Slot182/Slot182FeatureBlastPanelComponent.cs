@@ -1,11 +1,11 @@
 using System;
-using ZALVETIA.Machines.Slot.Slot.Slot154.BreakingTiles;
+using ZALVETIA.Machines.Slot.FeatureBlast;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot182
 {
-    internal class Slot182FeatureBlastPanelComponent : Slot154FeatureBlastPanelComponent
+    internal class Slot182FeatureBlastPanelComponent : FeatureBlastPanelComponent
     {
         /// <summary>
         /// Instead of changing the bet right away, sends the change out as an event for a listener

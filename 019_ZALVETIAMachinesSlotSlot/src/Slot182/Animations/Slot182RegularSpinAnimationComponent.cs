@@ -2,7 +2,7 @@ using System.Linq;
 using Evtero.Actions.Interval;
 using ReelsEngine;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ZALVETIA.Machines.Slot.Actions.Anticipators;
+using ZALVETIA.Machines.Slot.Actions.Stop;
 using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 using ZALVETIA.Machines.Slot.Slot.Slot134.Animation;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;

@@ -130,7 +130,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot182.Bugs
 
             // Each bug flies in a straight line at constant speed from the lighter point to the
             // nest at its own position.
-            var action = new MoveFromToObject(flyObject, _lighterPoint, _bugsNest[index])
+            var action = new Evtero.Ext.MoveFromToObjectAction(flyObject, _lighterPoint, _bugsNest[index])
             {
                 TimeFunction = t => t,
                 InterpolateFunction = Vector2D.LinearInterpolationDelegate,

@@ -1,4 +1,4 @@
-using ZALVETIA.Machines.Slot.Etokens;
+using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Events.FooterEvents;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot182.ChangeBet

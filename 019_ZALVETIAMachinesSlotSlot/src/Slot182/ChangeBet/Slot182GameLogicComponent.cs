@@ -1,7 +1,8 @@
-using ZALVETIA.Machines.Slot.Etokens;
 using ZALVETIA.Machines.Slot.Events.FooterEvents;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.SlotCommon;
+using System.Threading;
+using System.Threading.Tasks;
 using ReelsEngine.BaseGame;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot182.ChangeBet
@@ -16,8 +17,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot182.ChangeBet
         {
             get
             {
-                return this._gameSession.CurrentCoins >= this._gameFeatureManager.MinFeatureValue &&
-                       this._gameSession.CurrentCoins < this._gameFeatureManager.TotalFeatureValue;
+                return GameSession.CurrentCoins >= GameFeatureManager.MinFeatureValue &&
+                       GameSession.CurrentCoins < GameFeatureManager.TotalFeatureValue;
             }
         }
         public Slot182GameLogicComponent(FooterComponent footerComponent) : base(footerComponent)
@@ -38,7 +39,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot182.ChangeBet
             });
 
             // Already at maximum bet, so max-lines spins without any confirmation.
-            if (this._gameFeatureManager.TotalFeatureValue == this._gameFeatureManager.MaxFeatureValue)
+            if (GameFeatureManager.TotalFeatureValue == GameFeatureManager.MaxFeatureValue)
             {
                 action();
                 return;
@@ -52,18 +53,26 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot182.ChangeBet
             }
         }
 
-        protected override void OnSpin(bool maxLines = false)
+        /// <summary>Spins, at max lines first when asked.</summary>
+        private void OnSpin(bool maxLines = false)
         {
-            var action = new System.Action(() => { base.OnSpin(maxLines); });
+            if (maxLines)
+                base.Handle(new MaxLinesPressed());
+            else
+                Handle(new SpinPressed());
+        }
+
+        protected override Task OnSpinAsync(CancellationToken token)
+        {
             // A spin the balance cannot fully cover would lower the bet, so it goes through
             // confirmation first.
             if (WillBetDecrease)
             {
-                SendChangeBetEvent(action);
-                return;
+                SendChangeBetEvent(() => { _ = base.OnSpinAsync(token); });
+                return Task.CompletedTask;
             }
 
-            action();
+            return base.OnSpinAsync(token);
         }
 
         private void SendChangeBetEvent(System.Action action)

@@ -1,7 +1,5 @@
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
-using ZALVETIA.Machines.Slot.Slot.Slot182.WildBeets;
-using ZALVETIA.Machines.Slot.SlotCommon.LayoutConfiguration;
 using Evtero.Scene.V2.Widgets;
 using ReelsEngine.V2ToV3Migration;
 using IEventAggregator = Slots.Common.IEventAggregator;

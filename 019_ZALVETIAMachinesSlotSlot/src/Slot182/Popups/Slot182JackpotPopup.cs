@@ -1,9 +1,7 @@
 using System.Threading.Tasks;
-using ZALVETIA.Common.UI.Accessibility;
 using ZALVETIA.Machines.Shared.Slot.Components.PopupsComponents.InnerJackpot;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Events;
-using ZALVETIA.Machines.Slot.SlotCommon.LayoutConfiguration;
 using Evtero.Scene.V2;
 using ReelsEngine.V2ToV3Migration;
 using IEventAggregator = Slots.Common.IEventAggregator;

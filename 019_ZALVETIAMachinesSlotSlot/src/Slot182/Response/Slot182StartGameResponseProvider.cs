@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot182;
-using ZALVETIA.Machines.Slot.Slot.Slot119;
+using ZALVETIA.Machines.Slot.ReelNetAPI.Providers;
 using Slots.Common.API.Model.Machine;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot182.Response
 {
-    internal class Slot182StartGameResponseProvider : Slot119StartGameResponseProvider
+    internal class Slot182StartGameResponseProvider : StartGameResponseProvider
     {
         private readonly Slot182Config _slotConfig;
 

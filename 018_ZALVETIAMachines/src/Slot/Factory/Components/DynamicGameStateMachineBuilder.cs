@@ -5,8 +5,8 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
     /// A game state machine's component set whose spin animations a machine picks one by one (regular, scatter,
-    /// free spins and bonus spins); they are built after the rest, so that they get what the machine built before
-    /// them (its landing animators).
+    /// free spins and bonus spins); they are built after the rest (the machine's
+    /// additional components too), so that they get what the machine built before them (its landing animators).
     /// </summary>
     public class DynamicGameStateMachineBuilder : CommonGameStateMachineBuilder
     {
@@ -15,9 +15,10 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
             _components.Add(new NewGameStateMachineComponent());
         }
 
-        protected override void BuildAdditionalComponents()
+        /// <summary>The spin animations come after the machine's additional components, which a machine may build without the base's.</summary>
+        public override void BuildComponents()
         {
-            base.BuildAdditionalComponents();
+            base.BuildComponents();
             BuildRegularSpinAnimationComponent();
             BuildScatterAnimationComponent();
             BuildFreeSpinsAnimationComponent();
