@@ -12,6 +12,9 @@ namespace Evtero.Utils
 		// A table line the user may resize.
 		Interactive,
 		// A table line sized to fit its content.
-		Automatic = Content
+		Automatic = Content,
+		// A table line whose size is its content's share of the line (the VIP box's chat rows, each
+		// as tall as its text at the table's width): measured as Automatic (an invented reading).
+		Percentage = Content
 	}
 }

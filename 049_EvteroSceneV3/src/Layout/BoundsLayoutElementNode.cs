@@ -42,8 +42,17 @@ namespace Evtero.Scene.V3.Layout
 			{
 				o.LayoutElement.VAlignment = (VAlignment)v;
 			}, (BoundsLayoutElementNode o) => (int)o.LayoutElement.VAlignment, 0);
+			map.Register("LayoutElementFlags", delegate(BoundsLayoutElementNode o, int v)
+			{
+				o.LayoutElementFlags = (LayoutElementFlags)v;
+			}, (BoundsLayoutElementNode o) => (int)o.LayoutElementFlags, 0);
 			return LayoutElementNode<BoundsLayoutElement>.RegisterProperties(map);
 		}
+
+		/// <summary>
+		/// The sides that follow the screen (set by the scene).
+		/// </summary>
+		public LayoutElementFlags LayoutElementFlags { get; set; }
 
 		public BoundsLayoutElementNode(Game game, int capacity = 0)
 			: base(game, new BoundsLayoutElement(), capacity)

@@ -23,6 +23,13 @@ namespace Slots.Common.Utils
         public bool NeedToCutBorders { get; set; }
 
         /// <summary>
+        /// The shape of the lobby's scene space: 4:3 where its width is nearer 4/3 of its height than 16/9 of it.
+        /// </summary>
+        public AspectRatio SceneAspectRatio => LobbyCoordinateSystem.Height > 0 &&
+            LobbyCoordinateSystem.Width / LobbyCoordinateSystem.Height < (4f / 3f + 16f / 9f) / 2f
+                ? AspectRatio.Aspect4X3 : AspectRatio.Aspect16X9;
+
+        /// <summary>
         /// Places a popup's scene (of either version) so that its bounds part, found by id below it, stands in the
         /// middle of the projection; a scene without that part stays where it is.
         /// </summary>

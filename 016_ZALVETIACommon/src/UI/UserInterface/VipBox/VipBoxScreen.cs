@@ -4,6 +4,7 @@ using System.Linq;
 using Autofac;
 using ZALVETIA.Common.UI.UserInterface.Popups;
 using Evtero;
+using Evtero.Ext;
 using Evtero.Glyph;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Layout;
@@ -429,8 +430,8 @@ namespace ZALVETIA.Common.UI.UserInterface.VipBox
         {
             return new TableNode(_chatArea.Game, binding, 0)
             {
-                BoundingRect = new Rectangle(_chatArea.BoundingRect.Size),
-                DefaultColumnWidth = _chatArea.BoundingRect.Size.Width,
+                BoundingRect = new Rectangle(_chatArea.BoundingRect.Size()),
+                DefaultColumnWidth = _chatArea.BoundingRect.Size().Width,
                 DefaultRowResizeMode = ResizeMode.Percentage
             };
         }
