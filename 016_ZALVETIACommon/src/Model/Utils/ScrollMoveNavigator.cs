@@ -127,6 +127,8 @@ namespace ZALVETIA.Common.Model.Utils
 	{
 		None = 0,
 		LittleStep = 1,
+		// One page a move (the profile's badge pages).
+		One = LittleStep,
 		BigStep = 3,
 		ToEnd = 128
 	}

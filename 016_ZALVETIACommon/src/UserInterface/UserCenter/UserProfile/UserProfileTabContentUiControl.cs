@@ -52,11 +52,11 @@ namespace ZALVETIA.Common.UserInterface.UserCenter.UserProfile
             _scrollWrapper = new UserProfileBadgesScrollWrapper(_badgesPages,
                                                                 _badgesHolders,
                                                                 Game,
-                                                                new Size(_badgesPages.Sum(x => x.BoundingRect.Size.Width), 0), this);
+                                                                new Size(_badgesPages.Sum(x => x.BoundingRect.Size().Width), 0), this);
 
             // Paging steps by the size of the first page, one page per move. All pages are assumed
             // to share that width, and at least one page is required, or indexing page 0 throws.
-            var scrollMoveNavigator = new ScrollPagesMoveNavigatorV3(this, _scrollWrapper.ScrollArea, _badgesPages[0].BoundingRect.Size, ScrollMoveType.One);
+            var scrollMoveNavigator = new ScrollPagesMoveNavigatorV3(this, _scrollWrapper.ScrollArea, _badgesPages[0].BoundingRect.Size(), ScrollMoveType.One);
 
             var legacyMedalView = new UserLegacyMedalView(_legacyMedalProgress, 
                                                           _legacyMedalValueTxt, 
