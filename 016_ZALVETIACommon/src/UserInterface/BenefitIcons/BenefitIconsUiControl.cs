@@ -1,0 +1,15 @@
+using Evtero.Scene.V3;
+using Slots.Common.Screen;
+
+namespace ZALVETIA.Common.UserInterface.BenefitIcons
+{
+    /// <summary>
+    /// A row of benefit icons that a payment page takes in; nothing in the first commit calls a member of it.
+    /// </summary>
+    public class BenefitIconsUiControl : UiControl
+    {
+        public BenefitIconsUiControl(ContainerNode root) : base(root)
+        {
+        }
+    }
+}
