@@ -10,6 +10,7 @@ using ZALVETIA.Machines.Slot.Actions.Sounds;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V3;
+using ColoringLine = ReelsEngine.Lines.ColoringLine;
 using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot384.Animations
@@ -67,12 +68,24 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot384.Animations
         }
 
         /// <summary>The line blink: this action colours no line, so it is over at once.</summary>
+        /// <summary>The win lines drawn while the winning icons play (their coloured lines in the renderer's drawn lines).</summary>
         protected virtual AbstractIntervalAction AllLineBlinkAction(bool isRepeating)
         {
-            return new EmptyIntervalAction(0);
+            var lines = GetColoringLines().ToList();
+            if (lines.Count == 0)
+                return new EmptyIntervalAction(0);
+
+            return new SequenceInterval(new FuncIntervalAction(() => LineRenderer.DrawableLines.AddRange(lines), true),
+                new EmptyIntervalAction(AnimationDuration), new FuncIntervalAction(() => LineRenderer.DrawableLines.Clear(), true));
         }
 
-        private AbstractIntervalAction IconsAction(AbstractIntervalAction blink)
+        /// <summary>The win lines' coloured lines (the line model's, scatter pays having none).</summary>
+        protected virtual IEnumerable<ColoringLine> GetColoringLines()
+        {
+            return WinLines.Where(line => !line.IsScatter).Select(line => LineModel.GetLine(line.LineIndex));
+        }
+
+        protected AbstractIntervalAction IconsAction(AbstractIntervalAction blink)
         {
             var actions = new List<AbstractIntervalAction>();
             foreach (var icon in GetAnimationData().IconsBatch)

@@ -10,6 +10,7 @@ using ZALVETIA.Machines.Slot.Actions.Lines;
 using ZALVETIA.Machines.Slot.Actions.NoWinLines;
 using ColoringLine = ReelsEngine.Lines.ColoringLine;
 using ZALVETIA.Machines.Slot.Actions.Sounds;
+using ZALVETIA.Machines.Slot.Slot.Slot384.Animations;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V3;
@@ -21,7 +22,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.ActionProviders
     /// No-win-line action for auto spins and free spins: on a win it animates each winning icon for
     /// a fixed time alongside the base line blink.
     /// </summary>
-    internal class Slot421AutoSpinNoWinLineAction : AutoSpinNoWinLineAction
+    internal class Slot421AutoSpinNoWinLineAction : Slot384AutoSpinNoWinLineAction
     {
         /// <summary>
         /// Length of each icon animation, passed to EmptyIntervalAction alongside the base blink.

@@ -14,6 +14,8 @@ namespace ReelsEngine.BaseGame.Config {
         int SpinStopDelay { get; }
         int ContinueDuration { get; }
         int NoWinDelay { get; }
+        /// <summary>The shorter wait after an auto spin that wins nothing (the MAAS machines take the smaller of the two).</summary>
+        int AutoSpinsSmallDelay { get; }
         float BlinkDuration { get; }
         int BlinkIterations { get; }
         int[] SymbolReels { get; }

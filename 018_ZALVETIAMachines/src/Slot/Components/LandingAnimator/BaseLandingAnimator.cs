@@ -55,6 +55,13 @@ namespace ZALVETIA.Machines.Slot.Components.LandingAnimator
             ProcessResponse(state.CurrentResponse, state.PreviousResponse, landingAnimators);
         }
 
+        /// <summary>Hands the generic game state machine's stop state's response to each animator.</summary>
+        public static void ProcessResponse<T>(ZALVETIA.Machines.Core.BaseGame.GameStateMachine.States.IState<T> state,
+            IEnumerable<ILandingAnimator> landingAnimators) where T : ZALVETIA.Machines.Core.ReelNetAPI.SpinResponse
+        {
+            ProcessResponse(state.CurrentResponse, state.PreviousResponse, landingAnimators);
+        }
+
         public static void ProcessResponse<T>(T current, T previous, IEnumerable<ILandingAnimator> landingAnimators) where T : SpinResponse
         {
             foreach (var landingAnimator in landingAnimators)

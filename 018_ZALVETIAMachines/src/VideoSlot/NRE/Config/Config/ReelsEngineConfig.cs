@@ -130,6 +130,7 @@ namespace ZALVETIA.Machines.VideoSlot.NRE.Config.Config
             public int spinStopDelay = 300;
             public int continueDuration = 1000;
             public int noWinDelay;
+            public int autoSpinsSmallDelay;
             public float blinkDuration = 500;
             public int blinkIterations = 2;
             public int[] symbolReels;
@@ -146,6 +147,7 @@ namespace ZALVETIA.Machines.VideoSlot.NRE.Config.Config
             int ISpinConfig.SpinStopDelay => spinStopDelay;
             int ISpinConfig.ContinueDuration => continueDuration;
             int ISpinConfig.NoWinDelay => noWinDelay;
+            int ISpinConfig.AutoSpinsSmallDelay => autoSpinsSmallDelay;
             float ISpinConfig.BlinkDuration => blinkDuration;
             int ISpinConfig.BlinkIterations => blinkIterations;
             int[] ISpinConfig.SymbolReels => symbolReels;
