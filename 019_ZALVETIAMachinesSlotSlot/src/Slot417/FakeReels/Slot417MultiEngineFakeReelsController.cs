@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Shared.SharedServices;
 using ZALVETIA.Machines.Slot.Slot.Slot355.Features.FakeReels;
-using ZALVETIA.Machines.Slot.SlotAutofac;
 using Evtero.Ext.Utils;
 using Slots.Common.Helpers;
 
