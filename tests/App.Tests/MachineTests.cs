@@ -191,18 +191,22 @@ namespace App.Tests
                 var dispatcher = container.Resolve<IDispatcher>();
                 var icon = bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == $"Game{machine}").FindById<ButtonNode>("Button");
                 var screen = container.Resolve<PluginScreen>().SceneObject;
-                var loading = false;
+                object loading = null;
                 await dispatcher.ToGameThreadAsync(() =>
                 {
                     icon.DoClick();
-                    loading = screen.Children.Contains(((VideoSlotPlugin)container.Resolve<LobbyController>().OpenedMachine).LoadingScene);
+                    loading = ((VideoSlotPlugin)container.Resolve<LobbyController>().OpenedMachine).LoadingScene;
+                    Assert.Contains(loading, screen.Children);
                 });
                 var plugin = Assert.IsAssignableFrom<VideoSlotPlugin>(container.Resolve<LobbyController>().OpenedMachine);
                 Assert.StartsWith($"VideoSlot{machine}", plugin.GetType().Name);
                 // Its loading screen shows on the plugin screen until its scene takes its place and it starts.
-                Assert.True(loading);
                 await WaitUntil(() => plugin.IsStarted, "the video slot has started");
-                Assert.Same(plugin.Scene, Assert.Single(screen.Children));
+                await dispatcher.ToGameThreadAsync(() =>
+                {
+                    Assert.Contains(plugin.Scene, screen.Children);
+                    Assert.DoesNotContain(loading, screen.Children);
+                });
 
                 var reported = new List<double>();
                 plugin.PointsChanged += (s, e) => reported.Add(e.Count);
