@@ -1,7 +1,6 @@
 using System.Linq;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.CommonTypes;
 using Evtero.Actions.Interval;
 using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 
