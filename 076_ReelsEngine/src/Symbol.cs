@@ -19,7 +19,7 @@ namespace ReelsEngine
 		/// </summary>
 		public int ComplexIndex { get; }
 
-		public Symbol(int index, int height, int width)
+		public Symbol(int index, int height, int width = 1)
 		{
 			Index = index;
 			Height = height;

@@ -154,6 +154,12 @@ namespace ZALVETIA.Machines.Shared
             return GetPlaySoundAnimation(sound.ToSoundWrapper());
         }
 
+        /// <summary>The sound plays (from its start), as the machines' feature controllers start their sounds.</summary>
+        public static void PlaySound(this Evtero.Scene.V3.SoundPlayerNode sound)
+        {
+            sound.Play();
+        }
+
         public static void SubscribeFireOnceEvent(Action<Action> subscribe, Action<Action> unsubscribe, Action perform)
         {
             EventUtils.SubscribeFireOnceEvent(subscribe, unsubscribe, perform);
@@ -392,6 +398,12 @@ namespace ZALVETIA.Machines.Shared
         public static string ToString<T>(IEnumerable<T> items)
         {
             return items == null ? "null" : "[" + string.Join(", ", items) + "]";
+        }
+
+        /// <summary>The items, or none where there is no list (442's cash icons read an answer's optional values so).</summary>
+        public static IEnumerable<T> EmptyIfNull<T>(this IEnumerable<T> items)
+        {
+            return items ?? Array.Empty<T>();
         }
     }
 }

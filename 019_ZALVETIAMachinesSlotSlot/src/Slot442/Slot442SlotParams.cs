@@ -10,6 +10,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot442.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot442.ReelEngine;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero;
+using Evtero.Ext;
 using ReelsEngine;
 using Slots.Common.Utils;
 using Symbol = ReelsEngine.Symbol;

@@ -6,6 +6,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot442.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Model;
 using ZALVETIA.Machines.Shared;
 using Slots.Common.API.Model.Machine;
+using PayTableItem = ReelsEngine.BaseGame.ReelNetAPI.PayTableItem;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.Components
 {

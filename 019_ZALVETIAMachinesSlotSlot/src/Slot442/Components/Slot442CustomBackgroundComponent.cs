@@ -1,7 +1,6 @@
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.States;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
-using ZALVETIA.Machines.Slot.Actions.ActionBuilders;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Model;
 using static ZALVETIA.Machines.Shared.Utils;

@@ -1,5 +1,6 @@
 using Newtonsoft.Json.Linq;
-using ZALVETIA.Machines.Slot.Components.Base;
+using ZALVETIA.Machines.Slot.Config;
+using ZALVETIA.Machines.VideoSlot.NRE.Config.Config;
 using ZALVETIA.Machines.Shared.Slot.Config.NRE;
 using ZALVETIA.Machines.Shared.Slot.Config;
 

@@ -48,7 +48,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.FakeReels
             foreach (var engineIndex in engineIndexes)
             {
                 var iconEnumerator   = _iconEnumerators.IconEnumerators[engineIndex];
-                var engineFakeReels  = _fakeReelsProvider.GetFakeReels(engineIndex);
+                var engineFakeReels  = _fakeReelsProvider.GetFakeReels(engineIndex, false);
 				
                 // The provider's lists are edited in place, so mystery ids replaced here are gone
                 // from whatever the provider hands out next.

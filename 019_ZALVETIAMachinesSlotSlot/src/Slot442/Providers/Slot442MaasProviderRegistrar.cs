@@ -1,10 +1,7 @@
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using IProviderFactory = ReelsEngine.BaseGame.ReelNetAPI.IProviderFactory;
-using ZALVETIA.Machines.Shared.ReelNetAPI;
-using ZALVETIA.Machines.Shared.Slot.Features;
 using ZALVETIA.Machines.Slot.ReelNetAPI;
 using ZALVETIA.Machines.Slot.ReelNetAPI.Providers;
-using ZALVETIA.Machines.Slot.Slot.Slot355.Providers.Features;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Api.Dto.FreeSpins;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Api.Dto.ReSpin;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Api.Dto.Spin;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using ZALVETIA.Machines.Core.ReelNetAPI;
+using SpinResponse = ReelsEngine.BaseGame.ReelNetAPI.SpinResponse;
 using ZALVETIA.Machines.Slot.MultiEngine.ActivityDetectors;
 using System.Linq;
 
@@ -24,7 +24,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.ReelEngine
         /// <summary>
         /// Returns this so it can be chained after the constructor.
         /// </summary>
-        public Slot442CompositeActivityEngineDetector ActiveOnAny(bool onAny)
+        public Slot442CompositeActivityEngineDetector ActiveOnAny(bool onAny = true)
         {
             _isActiveOnAny = onAny;
             return this;

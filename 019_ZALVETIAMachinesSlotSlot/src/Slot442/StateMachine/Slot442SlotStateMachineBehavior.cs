@@ -30,7 +30,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.StateMachine
             yield return StateMachineBehavior.FreeSpins;
         }
         
-        protected override void ConfigureStates(IStateMachineBehaviorBuilder builder, Fsm.ExclusiveState stm)
+        protected override void ConfigureStates(IStateMachineBehaviorBuilder builder, Evtero.Fsm.ExclusiveState stm)
         {
             // Entering Scatter sends the response event right away.
             builder.OnState("Scatter")

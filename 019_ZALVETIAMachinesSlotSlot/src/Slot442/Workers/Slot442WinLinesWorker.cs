@@ -5,6 +5,7 @@ using Evtero;
 using Evtero.Ext;
 using System.Threading;
 using System.Threading.Tasks;
+using Slots.Common.Helpers;
 using static Slots.Common.Helpers.TaskHelpers;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.Workers

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using Evtero;
+using ZALVETIA.Machines.Core.BaseGame;
 
 namespace ZALVETIA.Machines.Shared.Slot.Helpers
 {
@@ -15,6 +17,15 @@ namespace ZALVETIA.Machines.Shared.Slot.Helpers
         {
             var parts = position.Split(',');
             return new Point(int.Parse(parts[1]), int.Parse(parts[0]));
+        }
+
+        /// <summary>
+        /// The position as the icon that stands there in the view (a list of reels of icon ids).
+        /// </summary>
+        public static IconIndex ConvertToIconIndex(this string position, List<List<int>> viewReels)
+        {
+            var point = position.ConvertToPoint();
+            return new IconIndex(point.X, point.Y, viewReels[point.X][point.Y]);
         }
     }
 }

@@ -26,5 +26,15 @@ namespace ZALVETIA.Machines.Shared.Slot.ReelEngineInfra
                 reelEngine.EntityComponents.DrawableIndex.Set(entity, iconId);
             }
         }
+
+        /// <summary>
+        /// The top left corner of the cell (X the reel, Y the line) on the slot: the slot's place and the cells before it,
+        /// as 156's progress panel counts it.
+        /// </summary>
+        public static Evtero.Vector2D GetIconTopLeftPosition(this IReelEngine reelEngine, Evtero.Point cell)
+        {
+            var config = reelEngine.ReelConfig;
+            return config.SlotPosition + new Evtero.Vector2D(cell.X * config.SymbolSize.X, cell.Y * config.SymbolSize.Y);
+        }
     }
 }

@@ -1,3 +1,4 @@
+using ReelsEngine.V2ToV3Migration;
 using System.Collections.Generic;
 using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Shared.Slot.Anticipation;
@@ -16,7 +17,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Slots.Common.Helpers;
 using Slots.Common.Machines.Resources;
-using Slots.Common.Slot.Configs;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.Features.Anticipator
 {

@@ -1,5 +1,6 @@
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.Features.Meter
 {
+	using global::ReelsEngine.V2ToV3Migration;
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
-using ZALVETIA.Machines.Shared.Maas.Dto.Spins;
 using ZALVETIA.Machines.Shared.Maas.Providers;
 using ZALVETIA.Machines.Slot.Slot.Slot355.Providers.Sticky;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Api.Dto.FreeSpins;

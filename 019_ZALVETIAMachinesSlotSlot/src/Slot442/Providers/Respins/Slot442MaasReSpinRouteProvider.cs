@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
-using ZALVETIA.Machines.Shared.Maas.Dto.Spins;
 using ZALVETIA.Machines.Shared.Maas.Providers;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.IconEnumerator;
 using ZALVETIA.Machines.Shared.Slot.Components.MultiEngineHelper;
@@ -10,7 +9,6 @@ using ZALVETIA.Machines.Slot.Slot.Slot442.Api.Dto.ReSpin;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Model;
-using ZALVETIA.Machines.Slot.Slot.Slot442.Util;
 using Evtero.Ext;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.Providers.Respins
@@ -85,6 +83,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Providers.Respins
             // A missing accumulated win maps to 0, so a respin round outside free spins still gets
             // a value.
             target.FreeSpinAccumulatedWin = source.AccumulatedWin?.Value ?? 0;
+            // The re-spins' end popup reads the round's win under this name.
+            target.ReSpinAccumulatedWin = source.AccumulatedWin;
             target.WinType = source.WinType.WinType.ParseValuedEnum(ExtraWinType.None, true);
 
             target.WinLines = new List<Line>();

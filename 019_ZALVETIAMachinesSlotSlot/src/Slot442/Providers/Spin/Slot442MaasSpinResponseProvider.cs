@@ -2,6 +2,9 @@ using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Model;
 using System.Linq;
+using Evtero.Ext;
+using FeatureMessage = ReelsEngine.BaseGame.ReelNetAPI.FeatureMessage;
+using FreeSpin = ReelsEngine.BaseGame.ReelNetAPI.FreeSpin;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.Providers.Spin
 {
@@ -22,11 +25,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Providers.Spin
         {
             target.AsyncFlows = new AsyncFlowModel { LevelExperience = true, ExtraWin = false };
             target.ViewReels = source.ViewReels;
-            target.WinType = source.WinType;
+            target.WinType = source.WinType.String();
             target.WinLines = source.WinLines;
             target.WinAmount = source.WinAmount;
             target.CollapsingWinAmount = source.CollapsingWinAmount;
-            target.Bet = new Bet { Value = source.Bet };
+            target.Bet = new ReelsEngine.BaseGame.ReelNetAPI.Bet { Value = (int)source.Bet };
             target.CurrentFreeSpins = source.CurrentFreeSpinCount;
             target.TotalFreeSpins = source.TotalFreeSpinCount;
             target.FreeSpinsAmount = source.FreeSpinAccumulatedWin;

@@ -4,6 +4,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot442.Model;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using StartGameResponse = Slots.Common.API.Model.Machine.StartGameResponse;
+using FeatureMessage = ReelsEngine.BaseGame.ReelNetAPI.FeatureMessage;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.Providers.StartGame
 {
@@ -45,7 +46,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Providers.StartGame
             var betId = 0;
             target.gameFeatures = source.Bets.Select(b =>
             {
-                var f = new GameFeature { value = b, id = betId++, type = GameFeatureType.BET.ToString() };
+                var f = new GameFeature { value = b, id = betId++, type = GameFeatureType.Bet.ToString() };
                 return f;
             })
                 .ToList();
@@ -82,8 +83,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Providers.StartGame
             {
                 last.features.Add(new FeatureMessage
                 {
-                    triggerType = "DYNAMIC_MAX_BETS",
-                    values = new System.Collections.Generic.List<object>(new[]
+                    TriggerType = "DYNAMIC_MAX_BETS",
+                    Values = new System.Collections.Generic.List<object>(new[]
                     {
                         new DynamicMaxBetInfo(
                             true,

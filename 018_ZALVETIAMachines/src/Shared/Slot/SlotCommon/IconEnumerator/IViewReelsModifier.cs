@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Evtero.Ext.Utils;
+using ZALVETIA.Machines.Core.BaseGame;
 
 namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.IconEnumerator
 {
@@ -50,6 +51,58 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.IconEnumerator
                         reel[line] = _icons.RandomElement();
                     }
                 }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Each reel that holds the icon becomes one tall symbol: its top cell the tall symbol, the cells below it
+    /// the empty icon (as 442's sticky tall wild draws a reel of its wild).
+    /// </summary>
+    public class IconToTallSymbolViewReelModifier : IViewReelsModifier
+    {
+        private readonly int _icon;
+        private readonly int _tallSymbol;
+        private readonly int _noIcon;
+
+        public IconToTallSymbolViewReelModifier(int icon, int tallSymbol, int noIcon)
+        {
+            _icon = icon;
+            _tallSymbol = tallSymbol;
+            _noIcon = noIcon;
+        }
+
+        public void Modify(List<List<int>> viewReels)
+        {
+            foreach (var reel in viewReels.Where(reel => reel.Contains(_icon)))
+            {
+                for (var line = 0; line < reel.Count; line++)
+                {
+                    reel[line] = line == 0 ? _tallSymbol : _noIcon;
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Each of the cells named (by reel and line) becomes one of the icons, drawn at random cell by cell.
+    /// </summary>
+    public class ReplacePoolIconIndexesWithRandomIconViewReelsModifier : IViewReelsModifier
+    {
+        private readonly IEnumerable<IconIndex> _cells;
+        private readonly IList<int> _icons;
+
+        public ReplacePoolIconIndexesWithRandomIconViewReelsModifier(IEnumerable<IconIndex> cells, IList<int> icons)
+        {
+            _cells = cells;
+            _icons = icons;
+        }
+
+        public void Modify(List<List<int>> viewReels)
+        {
+            foreach (var cell in _cells)
+            {
+                viewReels[cell.Reel][cell.Line] = _icons.RandomElement();
             }
         }
     }

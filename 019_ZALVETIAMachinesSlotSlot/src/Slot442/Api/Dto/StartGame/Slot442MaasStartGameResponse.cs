@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ZALVETIA.Machines.Shared.Slot.AverageBet.AverageBetInfo;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.FreeSpin;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.UserStatus;

@@ -1,3 +1,4 @@
+using ReelsEngine.V2ToV3Migration;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,7 +7,6 @@ using System.Threading.Tasks;
 using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
-using ZALVETIA.Machines.Core.SceneObjects;
 using ZALVETIA.Machines.Core.Sounds;
 using static ZALVETIA.Machines.Shared.Utils;
 using ZALVETIA.Machines.Slot.Scene;

@@ -1,5 +1,6 @@
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.Features.FlyingGem.Controller
 {
+    using global::ReelsEngine.V2ToV3Migration;
     using Actions;
     using ZALVETIA.Machines.Core;
     using ZALVETIA.Machines.Core.BaseGame;

@@ -1,5 +1,6 @@
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins.Background
 {
+	using global::ReelsEngine.V2ToV3Migration;
 	using System;
 	using ZALVETIA.Machines.Core.Conditions;
 	using ZALVETIA.Machines.Slot.Scene;

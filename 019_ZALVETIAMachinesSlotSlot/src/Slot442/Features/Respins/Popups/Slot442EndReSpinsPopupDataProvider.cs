@@ -2,6 +2,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins.Popups
 {
 	using ZALVETIA.Machines.Core.ReelNetAPI;
 	using ZALVETIA.Machines.Shared.Popups.ReSpins.Data.End;
+	using Evtero.Ext;
 	
 	using ZALVETIA.Machines.Slot.Slot.Slot442.Model;
 
@@ -30,7 +31,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins.Popups
 			return new EndReSpinPopupDto(
 				_responseProvider.Current.ReSpinAccumulatedWin.Value,
 				0,
-				_responseProvider.Current.WinType);
+				_responseProvider.Current.WinType.String());
 		}
 	}
 }

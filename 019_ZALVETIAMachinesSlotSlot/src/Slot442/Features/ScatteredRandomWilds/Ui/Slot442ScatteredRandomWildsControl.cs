@@ -1,4 +1,3 @@
-using ZALVETIA.Machines.Shared.AssetRequirements;
 using ZALVETIA.Machines.Slot.Actions;
 using Evtero.Actions;
 using Evtero.Actions.Interval;

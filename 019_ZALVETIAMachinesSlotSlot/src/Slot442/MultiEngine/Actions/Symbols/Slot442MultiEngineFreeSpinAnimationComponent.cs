@@ -10,7 +10,6 @@ using ZALVETIA.Machines.Core.Sounds;
 using ZALVETIA.Machines.Shared.Slot.Actions.ActionBuilders;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Actions;
-using ZALVETIA.Machines.Slot.Actions.ActionBuilders;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.MultiEngine.Actions.Lines;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Features.DoublePayingSymbols.Controller;
