@@ -24,7 +24,9 @@ namespace Evtero
 			Loop,
 			// The mini games' names for the same.
 			Continuous = Loop,
-			Repeat = Loop
+			Repeat = Loop,
+			// 450's character's idle animation's name for the same.
+			Repeatedly = Loop
 		}
 
 		private readonly IFramePulse _pulse;

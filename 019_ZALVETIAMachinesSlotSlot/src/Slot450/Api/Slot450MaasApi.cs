@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto;
-using ZALVETIA.Machines.Shared.Maas.Api.Dto.Spin;
-using ZALVETIA.Machines.Shared.Maas.Api.Dto.Spin.EswSpecial;
 using ZALVETIA.Machines.Shared.SharedServices;
 using ZALVETIA.Machines.Shared.Slot;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Api.Dto.FreeSpins;

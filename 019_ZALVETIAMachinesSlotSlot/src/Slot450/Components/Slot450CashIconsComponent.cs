@@ -1,7 +1,5 @@
 using System.Linq;
-using ZALVETIA.Machines.Core.BaseGame.Common;
-using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Controllers.Interface;
-using ZALVETIA.Machines.Core.BaseGame.IconsOptimizaton;
+using PayTableItem = ReelsEngine.BaseGame.ReelNetAPI.PayTableItem;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.Components.CashIcons;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Model;

@@ -1,4 +1,6 @@
 using ZALVETIA.Machines.Shared.Slot.Config;
+using ZALVETIA.Machines.Slot.Config;
+using ZALVETIA.Machines.VideoSlot.NRE.Config.Config;
 using ZALVETIA.Machines.Shared.Slot.Config.NRE;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Features.Character;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Model.Wheel;

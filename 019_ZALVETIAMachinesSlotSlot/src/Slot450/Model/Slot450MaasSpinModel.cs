@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
-using ZALVETIA.Machines.Slot.Slot.Shared.Content.Model;
-using ZALVETIA.Machines.Slot.Slot.Slot450.Features.Frames.Corners.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Model.Ante;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Model.Coins;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Model.Collector;

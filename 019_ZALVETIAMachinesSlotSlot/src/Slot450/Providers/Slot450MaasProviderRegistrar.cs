@@ -60,7 +60,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Providers
             // type, so changing one type pair breaks the following step.
             providerFactory.Register<Slot450MaasStartGameResponse, Slot450MaasStartGameModel>(_startGameRouteProvider);
             providerFactory.Register<Slot450MaasStartGameModel, StartGameResponse>(_startGameResponseProvider);
-            providerFactory.Register<StartGameResponse, Core.ReelNetAPI.StartGameResponse>(_regularStartGameProvider);
+            providerFactory.Register<StartGameResponse, ReelsEngine.BaseGame.ReelNetAPI.StartGameResponse>(_regularStartGameProvider);
             
             providerFactory.Register<Slot450MaasSpinResponse, Slot450MaasSpinModel>(_spinRouteProvider);
             // Only the regular spin model has a converter onward to SpinResponse; free spin and

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using ZALVETIA.Machines.Core.ReelNetAPI;
+using SpinResponse = ReelsEngine.BaseGame.ReelNetAPI.SpinResponse;
 using ZALVETIA.Machines.Slot.MultiEngine.ActivityDetectors;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot450.ReelEngine;

@@ -10,6 +10,7 @@ using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Scene;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Features.Anticipator.Ui;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using Evtero.Ext;
 using Slots.Common.Helpers;
 using Slots.Common.Machines.Resources;

@@ -1,4 +1,5 @@
 using System;
+using ReelsEngine.V2ToV3Migration;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;

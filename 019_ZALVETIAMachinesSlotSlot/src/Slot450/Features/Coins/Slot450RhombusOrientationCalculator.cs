@@ -1,6 +1,7 @@
 using ZALVETIA.Machines.Shared.Slot;
 using Evtero;
 using Evtero.Ext;
+using Direction = ZALVETIA.Machines.Shared.Slot.Direction;
 using System;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Coins;

@@ -1,6 +1,5 @@
 using System.Linq;
 using ZALVETIA.Machines.Core.ReelNetAPI;
-using ZALVETIA.Machines.Shared.Container;
 using ZALVETIA.Machines.Shared.Managers;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Model;

@@ -2,6 +2,9 @@ using System.Collections.Generic;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Model;
+using Evtero.Ext;
+using FeatureMessage = ReelsEngine.BaseGame.ReelNetAPI.FeatureMessage;
+using FreeSpin = ReelsEngine.BaseGame.ReelNetAPI.FreeSpin;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot450.Providers.Spin;
 
@@ -28,13 +31,13 @@ public class Slot450MaasSpinResponseProvider : IProvider<Slot450MaasSpinModel, S
         };
 
         target.ViewReels = source.ViewReels;
-        target.WinType = source.WinType;
+        target.WinType = source.WinType.String();
         target.WinLines = source.WinLines;
         target.WinAmount = source.WinAmount;
         target.CollapsingWinAmount = source.CollapsingWinAmount;
-        target.Bet = new Bet
+        target.Bet = new ReelsEngine.BaseGame.ReelNetAPI.Bet
         {
-            Value = source.Bet
+            Value = (int)source.Bet
         };
 
         target.CurrentFreeSpins = source.CurrentFreeSpinCount;

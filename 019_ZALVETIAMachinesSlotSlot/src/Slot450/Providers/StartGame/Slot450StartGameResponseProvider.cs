@@ -6,6 +6,7 @@ using Slots.Common.API.Model.Machine;
 using Slots.Common.API.Model.Machine.Jackpot;
 using System.Linq;
 using StartGameResponse = Slots.Common.API.Model.Machine.StartGameResponse;
+using FeatureMessage = ReelsEngine.BaseGame.ReelNetAPI.FeatureMessage;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot450.Providers.StartGame
 {
@@ -37,7 +38,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Providers.StartGame
             target.gameFeatures = source.Bets.Select(x => new GameFeature
             {
                 id = betId++,
-                type = GameFeatureType.BET.ToString(),
+                type = GameFeatureType.Bet.ToString(),
                 value = x
             }).ToList();
             target.linesCount = 1;
@@ -69,8 +70,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Providers.StartGame
             {
                 spin.features.Add(new FeatureMessage
                 {
-                    triggerType = "DYNAMIC_MAX_BETS",
-                    values = new()
+                    TriggerType = "DYNAMIC_MAX_BETS",
+                    Values = new()
                     {
                         new DynamicMaxBetInfo(true, source.DynamicMaxBet.OriginalMaxBet)
                     }
@@ -105,8 +106,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Providers.StartGame
         {
             spin.features.Add(new FeatureMessage
             {
-                triggerType = "JACKPOTS",
-                values = new()
+                TriggerType = "JACKPOTS",
+                Values = new()
                 {
                     jackpot
                 }

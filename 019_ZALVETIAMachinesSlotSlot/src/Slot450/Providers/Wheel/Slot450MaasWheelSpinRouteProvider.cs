@@ -1,6 +1,5 @@
 using Evtero.Ext;
 using ZALVETIA.Machines.Core.ReelNetAPI;
-using ZALVETIA.Machines.Shared.Providers;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Api.Dto.Wheel;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Providers.Frames;
@@ -45,7 +44,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Providers.Wheel
             // A missing win type becomes NONE; an unrecognised name becomes the enum default.
             target.WinType = source.WinType != null
                 ? source.WinType.WinType.ParseValuedEnum(default(ExtraWinType), true)
-                : ExtraWinType.NONE;
+                : ExtraWinType.None;
             // A wheel reply carries no reels, so an empty list is set to spare readers a null.
             target.ViewReels = new();
 

@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto;
-using ZALVETIA.Machines.Shared.Maas.Api.Dto.Bonus;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.FreeSpin;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.Milestone.Milestone;
-using ZALVETIA.Machines.Shared.Maas.Api.Dto.Spin.EswSpecial;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.UserStatus;
-using ZALVETIA.Machines.Shared.Maas.Features.FsResolver;
 using ZALVETIA.Machines.Shared.Maas.Features.FsSku;
 using ZALVETIA.Machines.Shared.Maas.Features.SkuReward;
 using ZALVETIA.Machines.Shared.Maas.Model.Bet;

@@ -1,14 +1,9 @@
 using System.Collections.Generic;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.FreeSpin;
-using ZALVETIA.Machines.Shared.Maas.Api.Dto.Jackpots;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.Milestone;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.Milestone.Milestone;
-using ZALVETIA.Machines.Shared.Maas.Api.Dto.ScatterMultiply;
-using ZALVETIA.Machines.Shared.Maas.Api.Dto.Spin;
-using ZALVETIA.Machines.Shared.Maas.Api.Dto.Spin.EswSpecial;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.UserStatus;
-using ZALVETIA.Machines.Shared.Maas.Features.FsResolver;
 using ZALVETIA.Machines.Shared.Maas.Features.FsSku;
 using ZALVETIA.Machines.Shared.Maas.Model.Bet;
 using ZALVETIA.Machines.Slot.Slot.Slot332.Api.Dto;

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto;
-using ZALVETIA.Machines.Shared.Maas.Api.Dto.Bonus;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.FreeSpin;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.Milestone;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.Milestone.Milestone;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.Milestone.MilestoneConfiguration;
-using ZALVETIA.Machines.Shared.Maas.Api.Dto.ScatterMultiply;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.UserStatus;
 using ZALVETIA.Machines.Shared.Maas.Features.FsSku;
 using ZALVETIA.Machines.Shared.Maas.Model.Bet;
