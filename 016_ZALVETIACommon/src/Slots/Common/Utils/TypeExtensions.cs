@@ -46,6 +46,12 @@ namespace Slots.Common.Utils
             return ToShortenedString((double)value, maxDigits, decimals, format, outRounding);
         }
 
+        /// <summary>The number shortened with the slots' default digits, decimals and format (450's coins' prices).</summary>
+        public static string ToShortenedStringDefaultSlotValues(this long value)
+        {
+            return value.ToShortenedString();
+        }
+
         public static string ToShortenedString(this int value, int maxDigits = 4, int decimals = 1, string format = "#,0",
             RoundingMode outRounding = default)
         {

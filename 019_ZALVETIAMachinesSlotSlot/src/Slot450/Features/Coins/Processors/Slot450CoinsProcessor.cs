@@ -20,7 +20,6 @@ using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Ext;
-using SlotMachine.Scripts.Slot450.Rhombus;
 using Slots.Common;
 using Slots.Common.StagesBase;
 using static Core.Utils.TaskExtensions;

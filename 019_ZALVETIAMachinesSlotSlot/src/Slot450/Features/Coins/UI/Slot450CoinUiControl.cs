@@ -22,7 +22,7 @@ public class Slot450CoinUiControl: UiControl, IMovableIcon
     private const string StaticPrizeAnimationId = "static_prize";
 
     public AbstractNode Node => this;
-    public Point CurrentPosition { get; set; } = null!;
+    public Point CurrentPosition { get; set; }
 
     private ControlNode _sceneNode = null!;
     private MultilineBitmapTextNode _priceTextNode = null!;
