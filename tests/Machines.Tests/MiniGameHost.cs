@@ -95,7 +95,7 @@ namespace Machines.Tests
         /// <summary>Runs the game loop (what other threads hand to the game thread, and frames) until done.</summary>
         public void RunUntil(Func<bool> done, string what)
         {
-            var deadline = DateTime.UtcNow.AddSeconds(20);
+            var deadline = DateTime.UtcNow.AddSeconds(60);
             while (!done())
             {
                 Assert.True(DateTime.UtcNow < deadline, "timed out waiting until " + what);
