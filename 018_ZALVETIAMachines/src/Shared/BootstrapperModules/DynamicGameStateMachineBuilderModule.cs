@@ -35,6 +35,9 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
             builder.Register(c => new StartSlotStateMachineAnimationComponent()).InstancePerLifetimeScope();
             builder.RegisterType<FooterSoundComponent>().InstancePerLifetimeScope();
             builder.RegisterType<FooterEventSenderComponent>().InstancePerLifetimeScope();
+            // The free spins' total win on the footer, as the machines' footers, total win components and workers take it.
+            builder.RegisterType<Slot.Footer.FooterFreeSpinsTotalWinController>().As<Slot.Footer.IFooterFreeSpinsTotalWinController>()
+                .As<IFooterWithTotalWin>().InstancePerLifetimeScope();
             builder.RegisterType<PopupEventSenderComponent>().InstancePerLifetimeScope();
             // The reels' touch area the machine's module registers (a machine's own as it) gives the cheat area.
             builder.Register(c => c.Resolve<ReelsTouchAreaComponent>()).As<ITouchAreaProvider>().InstancePerLifetimeScope();
