@@ -57,6 +57,7 @@ namespace Machines.Tests
             [123] = typeof(Slot123Builder),
             [100] = typeof(Slot100Builder),
             [102] = typeof(Slot102Builder),
+            [103] = typeof(Slot103Builder),
             [104] = typeof(Slot104Builder),
             [106] = typeof(Slot106Builder),
             [110] = typeof(OlderScenesSlot110Builder),

@@ -6,6 +6,8 @@ namespace ContentSystem.Scenes
 	public enum SceneVersion
 	{
 		V2,
-		V3
+		V3,
+		/// <summary>The 2012 scenes that 103's builder names: the older form, V2 (an invented reading).</summary>
+		v2012 = V2
 	}
 }
