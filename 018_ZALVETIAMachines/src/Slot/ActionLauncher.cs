@@ -20,6 +20,7 @@ namespace ZALVETIA.Machines.Slot
         private readonly Dictionary<ActionActivator, TaskCompletionSource<bool>> _running =
             new Dictionary<ActionActivator, TaskCompletionSource<bool>>();
         private CancellationTokenRegistration _registration;
+        private bool _pause;
 
         public ActionLauncher(IFramePulse pulse, CancellationTokenSource cancellationTokenSource = null)
         {
@@ -31,6 +32,23 @@ namespace ZALVETIA.Machines.Slot
             }
         }
 
+        /// <summary>Whether an action is playing.</summary>
+        public bool Started => _running.Count > 0;
+
+        /// <summary>Holds the running actions, and the ones started while it holds, where they stand.</summary>
+        public bool Pause
+        {
+            get => _pause;
+            set
+            {
+                _pause = value;
+                foreach (var activator in _running.Keys)
+                {
+                    activator.Pause = value;
+                }
+            }
+        }
+
         /// <summary>Plays the action; the task ends with it.</summary>
         public Task StartActionAsync(AbstractIntervalAction action)
         {
@@ -39,7 +57,7 @@ namespace ZALVETIA.Machines.Slot
                 return Task.FromCanceled(_cancellationTokenSource.Token);
             }
             var completion = new TaskCompletionSource<bool>();
-            var activator = new ActionActivator(_pulse, action);
+            var activator = new ActionActivator(_pulse, action) { Pause = _pause };
             activator.Ended += () =>
             {
                 _running.Remove(activator);

@@ -2,7 +2,6 @@ using ZALVETIA.Machines.Slot.Events.RespinEvents;
 using ZALVETIA.Machines.Slot.MultiEngine.ActivityDetectors;
 using ZALVETIA.Machines.Slot.MultiEngine.ActivityDetectors.FreeSpins;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ZALVETIA.Machines.Slot.SlotCommon.AlternativeFreeSpinEngine;
 using Evtero.Components;
 using Evtero.Ext;
 using ReelsEngine.BaseGame.ReelNetAPI;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ZALVETIA.Machines.Slot.Components.ProgressComponent;
 using ZALVETIA.Machines.Slot.Slot.Slot134.SubstituteWild;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot156

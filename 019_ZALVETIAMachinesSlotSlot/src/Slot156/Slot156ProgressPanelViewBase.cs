@@ -11,6 +11,7 @@ using Evtero.Actions.Interval;
 using Evtero.Components;
 using Evtero.Ext;
 using Evtero.Scene.V2;
+using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
@@ -63,12 +64,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot156
             // Durations are read from the first step and the first fuse, so at least one of each
             // must exist and all are assumed to share timing.
             _steps = ZALVETIA.Machines.Shared.Utils.FindAllByPattern(_panel, @"step_{0}", 0).Cast<SceneObject>().ToArray();
-            _explodeStateDuration = _steps[0].FindStateDuration(ExplodeState);
+            _explodeStateDuration = (int)_steps[0].FindStateDuration(ExplodeState);
             _fuses = ZALVETIA.Machines.Shared.Utils.FindAllByPattern(_panel, @"fuse_{0}", 1).Cast<SceneObject>().ToArray();
-            _fuseBurnDuration = _fuses[0].FindStateDuration(BurnState);
+            _fuseBurnDuration = (int)_fuses[0].FindStateDuration(BurnState);
             _dinamites = ZALVETIA.Machines.Shared.Utils.FindAllByPattern(_panel, @"dinamit_{0}", 0).Cast<SceneObject>().ToArray();
             _progressBall = gameScene.FindById<SceneObject>("fly");
-            _progressBallDuration = _progressBall.FindStateDuration("show");
+            _progressBallDuration = (int)_progressBall.FindStateDuration("show");
             _machineEnvironment = parameters.MachineEnvironment;
             _actionLauncher = new ActionLauncher(parameters.FramePulse);
             _reelEngine = parameters.MachineEnvironment.ReelEngine;

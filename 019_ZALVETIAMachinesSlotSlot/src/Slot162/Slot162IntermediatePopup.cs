@@ -2,9 +2,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot162
 {
     using ZALVETIA.Machines.Shared.Slot.Components.PopupsComponents.InnerJackpot;
     using ZALVETIA.Machines.Slot.EnvironmentComponents;
-    using ZALVETIA.Machines.Slot.Ext;
     using Evtero.Ext;
+    using Evtero.Utils;
     using Evtero.Scene.V2;
+    using ReelsEngine.V2ToV3Migration;
 
     internal class Slot162IntermediatePopup : InnerJackpotPopupWithSkip
     {

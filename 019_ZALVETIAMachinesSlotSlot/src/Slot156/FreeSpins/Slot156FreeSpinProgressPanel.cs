@@ -7,6 +7,7 @@ using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.ReelEngineExtentions;
 using ZALVETIA.Machines.Slot.Slot.Slot134.SubstituteWild;
 using ZALVETIA.Machines.Shared;
+using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Entities;
 using ReelsEngine.BaseGame;
@@ -110,7 +111,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot156.FreeSpins
         {
             base.Initialize(progressiveState, machineEnvironment);
             // Duration of icon 28's default animation, waited after each sticky wild appears.
-            _explodingAnimationDuration = machineEnvironment.IconModel.Icon(28, true).GetActions()[string.Empty].DurationInMilliseconds;
+            _explodingAnimationDuration = (int)machineEnvironment.IconModel.Icon(28, true).GetActions()[string.Empty].DurationInMilliseconds;
         }
     }
 }

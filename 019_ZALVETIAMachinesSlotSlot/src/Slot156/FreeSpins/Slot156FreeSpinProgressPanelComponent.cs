@@ -1,7 +1,7 @@
 using ZALVETIA.Machines.Slot.Components.ProgressPanel;
-using ZALVETIA.Machines.Slot.Components.Win.WinEmitter;
 using ZALVETIA.Machines.Shared;
 using Evtero.Events;
+using Evtero.Ext;
 using Evtero.Fsm;
 using Evtero.Scene.V2;
 using ReelsEngine.BaseGame.GameStateMachine;

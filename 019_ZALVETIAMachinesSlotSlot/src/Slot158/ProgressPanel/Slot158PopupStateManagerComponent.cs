@@ -7,9 +7,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot158.ProgressPanel
     using Evtero.Actions.Interval;
 
     using ReelsEngine.BaseGame;
+    using ReelsEngine.V2ToV3Migration;
 
     using Slots.Common;
-    using Slots.Common.UI.V2;
     
     using System.Threading.Tasks;
     using Evtero.Components;

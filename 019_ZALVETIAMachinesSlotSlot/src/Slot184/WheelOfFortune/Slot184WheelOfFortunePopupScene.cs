@@ -9,8 +9,9 @@ using Evtero.Scene.V2;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
-using Slots.Common.ProjectLogica.API.ExtensionMethods;
 using Slots.Common.Utils;
+using Evtero.Utils;
+using ReelsEngine.V2ToV3Migration;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot184.WheelOfFortune
 {
