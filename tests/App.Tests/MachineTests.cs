@@ -143,6 +143,8 @@ namespace App.Tests
         [InlineData(48, V2Loading)]
         // Its plug-in reads its flipping wilds' executor (the test's holds no element).
         [InlineData(35, V2Loading)]
+        // Its own slot (free spins' scene with a cannon a reel) and footer (Footer12).
+        [InlineData(12, V2Loading)]
         public async Task A_machine_with_no_builder_opens_from_the_lobby_as_its_older_video_slot_loads_and_spins(int machine, string loadingScene)
         {
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
@@ -184,6 +186,10 @@ namespace App.Tests
                         ["slot/icons.json"] = "{\"offsets\": []}",
                         ["slot/calculated_lines.json"] = "{\"lines\": [" + string.Join(", ", Enumerable.Range(1, configuration.Lines.Count).Select(line =>
                             $"{{\"number\": {line}, \"color\": \"ffffffff\", \"refractions\": [{{\"x\": 100, \"y\": {line * 10}}}, {{\"x\": 600, \"y\": {line * 10}}}]}}")) + "]}",
+                        // 12's free spins' scene (V1): its size, a cannon a reel with its shot's video.
+                        ["slot/free-spins/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {\"scene.object\": {\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {\"w\": 1024, \"h\": 768}}"
+                            + string.Concat(Enumerable.Range(0, 5).Select(reel => $", \"cannon_{reel}\": {{\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {{\"w\": 100, \"h\": 100}}}}"
+                                + $", \"gun{reel}\": {{\"type\": \"video\", \"parent\": \"cannon_{reel}\", \"video\": \"slot/free-spins/gun.bik\", \"size\": {{\"w\": 100, \"h\": 100}}}}")) + "}}",
                     });
 
                 var bootstrapper = StartedApp.Bootstrapper(activity);

@@ -38,7 +38,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot
     private Action afterAdditionalVideoAction;
     
     public VideoSlot42(SlotsGame game, IGameService gameService, UserSettings userSettings, GameSession gameSession, IDispatcher dispatcher, IUiControlFactory uiFactory)
-      : base(game, 42, gameService, userSettings, gameSession, dispatcher, uiFactory, hasSurroundingGlow: true)
+      : base(game, 42, gameService, userSettings, gameSession, dispatcher, uiFactory)
     {
     }
 

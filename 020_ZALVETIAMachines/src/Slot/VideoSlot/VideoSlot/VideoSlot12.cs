@@ -61,8 +61,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
               userSettings,
               gameSession,
               dispatcher,
-              uiFactory,
-              storeResultHistory: false)
+              uiFactory)
         { }
         #endregion
 
@@ -90,7 +89,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
         {
             return new Slot12(game, commonContentManager, _dispatcher);
         }
-        protected override Footer CreateFooter(SlotsGame game)
+        protected override Machines.VideoSlot.VideoSlot.Footer CreateFooter(SlotsGame game)
         {
             // Prepare footer.
             var landscapeFooterUiControl = _uiFactory.CreateAndInitialize<FooterUiControl>();
