@@ -1,5 +1,6 @@
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot;
 using Evtero.Ext;
+using Evtero.Utils;
 using Evtero.Scene.V3;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot212

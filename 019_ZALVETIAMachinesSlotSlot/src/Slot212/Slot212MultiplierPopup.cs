@@ -12,7 +12,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot212
     using Evtero.Ext;
     using Evtero.Scene.V3;
 
-    using Slots.Common.Api.V2ToV3Migration.Resources.Common.Scene.XmlConfigs;
     using Slots.Common.Scene.Resources.Slot;
     using Slots.Common.Utils.Machines;
 
@@ -61,8 +60,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot212
             
             // The first scene child is drawn one above the fade (order 1 over 0), so the dimming
             // sits behind the popup content.
-            this._sceneObject.GetFirstChild<AbstractNode>().DrawOrder = this._fade.DrawOrder + 1;
-            this._sceneObject.AddChild(this._fade);
+            ((ContainerNode)this._sceneObject).GetFirstChild<AbstractNode>().DrawOrder = this._fade.DrawOrder + 1;
+            ((ContainerNode)this._sceneObject).AddChild(this._fade);
 
             this.Reset();
         }

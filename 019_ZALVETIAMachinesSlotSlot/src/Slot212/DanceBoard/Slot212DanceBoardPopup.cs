@@ -7,10 +7,11 @@ using ZALVETIA.Machines.Slot.Components.BoardGame;
 using Evtero;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V3;
+using Evtero.Ext;
 using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Resources.Slot;
 using static Evtero.Ext.NodeExtensions;
-using static Evtero.Ext.TypeExtensions;
+using static Evtero.Utils.TypeExtensions;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot212.DanceBoard
 {

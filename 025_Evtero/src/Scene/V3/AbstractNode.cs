@@ -227,6 +227,11 @@ namespace Evtero.Scene.V3
 		{
 		}
 
+		/// <summary>
+		/// The node of this id at or under this one, as FindById.
+		/// </summary>
+		public AbstractNode this[string id] => FindById(id);
+
 		public AbstractNode FindById(string id)
 		{
 			if (Id == id)

@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Slot.Scene;
 using Evtero;
+using ReelsEngine.V2ToV3Migration;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot376.Features.WildProgressByBet
 {
