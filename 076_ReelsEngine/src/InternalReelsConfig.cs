@@ -51,8 +51,8 @@ namespace ReelsEngine
 			SlotSize = new Vector2D(config.SlotSize.X, (LineCount - 1) * config.SymbolSize.Y);
 		}
 
-		public Func<float, float, float, float> GetStartEasing(int reelIndex) => ReelsConfig.GetStartEasing(reelIndex);
+		public virtual Func<float, float, float, float> GetStartEasing(int reelIndex) => ReelsConfig.GetStartEasing(reelIndex);
 
-		public Func<float, float, float, float> GetStopEasing(int reelIndex) => ReelsConfig.GetStopEasing(reelIndex);
+		public virtual Func<float, float, float, float> GetStopEasing(int reelIndex) => ReelsConfig.GetStopEasing(reelIndex);
 	}
 }

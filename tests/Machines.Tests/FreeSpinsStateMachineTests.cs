@@ -8,6 +8,7 @@ using Slots.Common;
 using Slots.Common.Plugin;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
+using ZALVETIA.Machines.Slot.Events.SoundEvents;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.SlotCommon.GameStateMachine;
 using ZALVETIA.Machines.Slot.SlotEventSenders;
@@ -27,6 +28,22 @@ namespace Machines.Tests
                 Requests++;
                 return Task.FromResult(Responses.Dequeue());
             }
+        }
+
+        /// <summary>The free spins' start popup: shown on their start, it holds them until the player closes it.</summary>
+        private class StartPopup : IListener<ReelsEngine.EventArgs.FreeSpins.Start>, IListener<StartFreeSpinsClose>
+        {
+            public readonly List<string> Heard = new List<string>();
+            public ReelsEngine.Awaiter Shown;
+
+            public void Handle(ReelsEngine.EventArgs.FreeSpins.Start message)
+            {
+                Heard.Add("start");
+                Shown = message.Awaiter;
+                Shown.AddRef();
+            }
+
+            public void Handle(StartFreeSpinsClose message) => Heard.Add("close");
         }
 
         private static SpinResponse Response(int freeSpins, bool begin = false)
@@ -58,6 +75,8 @@ namespace Machines.Tests
                 part.Subscribe();
             }
 
+            var popup = new StartPopup();
+            context.EventAggregator.AddListener(popup);
             component.Responses.Enqueue(Response(2, begin: true));
             component.Responses.Enqueue(Response(1));
             component.Responses.Enqueue(Response(0));
@@ -82,6 +101,11 @@ namespace Machines.Tests
             Assert.True(machine.ActiveStateIs("Idle"));
             Assert.True(inFreeSpins);
             Assert.False(state.IsFreeSpins);
+            // The free spins' own scene shows once their start's popup has closed.
+            Assert.Equal(new[] { "start" }, popup.Heard);
+            popup.Shown.Release();
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => popup.Heard.Count == 2, 5000));
+            Assert.Equal(new[] { "start", "close" }, popup.Heard);
         }
     }
 }

@@ -3,6 +3,7 @@ using ReelsEngine;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.EventArgs;
 using ZALVETIA.Machines.Slot.Components;
+using ZALVETIA.Machines.Slot.Events.SoundEvents;
 
 namespace ZALVETIA.Machines.Slot.SlotEventSenders
 {
@@ -44,12 +45,18 @@ namespace ZALVETIA.Machines.Slot.SlotEventSenders
         {
         }
 
-        /// <summary>The free spins start: as many as the spin added to those left before it.</summary>
-        protected virtual void OnStartFreeSpinPopup(SpinResponse current, SpinResponse previous)
+        /// <summary>
+        /// The free spins start: as many as the spin added to those left before it. Once the start's popup has
+        /// closed (whoever shows it holds the start's awaiter), the free spins' own scene can show.
+        /// </summary>
+        protected virtual async void OnStartFreeSpinPopup(SpinResponse current, SpinResponse previous)
         {
             var previousCount = previous?.CurrentFreeSpins ?? 0;
-            MachineEnvironment.EventAggregator.SendMessage(new FreeSpins.Start(new Awaiter(), previousCount,
+            var popup = new Awaiter();
+            MachineEnvironment.EventAggregator.SendMessage(new FreeSpins.Start(popup, previousCount,
                 current.TotalFreeSpins, Math.Max(0, current.CurrentFreeSpins - previousCount), current.freeSpinModeId));
+            await popup;
+            MachineEnvironment.EventAggregator.SendMessage<StartFreeSpinsClose>();
         }
 
         protected virtual void OnEndFreeSpinPopup(SpinResponse current, SpinResponse previous)

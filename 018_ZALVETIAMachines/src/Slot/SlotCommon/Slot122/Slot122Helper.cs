@@ -5,6 +5,7 @@ using Evtero;
 using Evtero.Actions.Interval;
 using ReelsEngine;
 using ReelsEngine.BaseGame.Config;
+using ZALVETIA.Machines.Slot.Actions.Stop;
 
 namespace ZALVETIA.Machines.Slot.SlotCommon.Slot122
 {

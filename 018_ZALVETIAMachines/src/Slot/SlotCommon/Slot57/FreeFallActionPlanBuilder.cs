@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using ModuleConfigsModels.Extensions;
 using XLog;
 using Evtero;
 using Evtero.Actions;
@@ -22,7 +21,6 @@ using ColoringLine = ReelsEngine.Lines.ColoringLine;
 using IconIndex = ReelsEngine.BaseGame.IconIndex;
 using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 using Sounds = ReelsEngine.BaseGame.ActionPlans.Sounds;
-using SpinState = ReelsEngine.BaseGame.SpinState;
 using V2ToV3AbstractAction = Evtero.Actions.AbstractAction;
 
 namespace ZALVETIA.Machines.Slot.SlotCommon.Slot57
@@ -307,7 +305,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon.Slot57
 
                     var lineId = tracker[i].Array[j];
 
-                    var animTime = 0;
+                    var animTime = 0f;
                     var animationParalelsActions = new List<AbstractIntervalAction>();
 
                     // When the icon has no bang animation, animTime stays 0 and the stop follows

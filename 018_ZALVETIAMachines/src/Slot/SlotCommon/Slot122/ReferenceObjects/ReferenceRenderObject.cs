@@ -4,6 +4,7 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Components;
 using Evtero.Ext;
+using Evtero.Ext.Actions;
 using Evtero.Graphics;
 using Evtero.Scene.V3;
 using ReelsEngine.V2ToV3Migration;
@@ -32,6 +33,13 @@ namespace ZALVETIA.Machines.Slot.SlotCommon.Slot122.ReferenceObjects
     
     internal class ReferenceScaleAction : InterpolateIntervalAction<Vector2D>
     {
+        public ReferenceScaleAction(Vector2D start, Vector2D end, float duration)
+        {
+            StartValue = start;
+            EndValue = end;
+            DurationInMilliseconds = duration;
+        }
+
         protected override bool Update(float elapsedtime, float lastupdatetime)
         {
             return base.Update(elapsedtime, lastupdatetime);
