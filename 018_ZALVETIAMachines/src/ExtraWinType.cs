@@ -34,6 +34,11 @@ namespace ZALVETIA.Machines
         /// <summary>
         /// Regular as 409's answers' readers name it
         /// </summary>
-        REGULAR = Regular
+        REGULAR = Regular,
+
+        /// <summary>
+        /// Regular as 442's and 417's spin answers' readers name it
+        /// </summary>
+        Normal = Regular
     }
 }

@@ -1,17 +1,26 @@
 using System.Collections.Generic;
+using System.Linq;
+using Evtero;
+using Newtonsoft.Json.Linq;
+using ZALVETIA.Machines.Shared.Slot.Components.MultiEngineHelper;
+using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Api.Dto.ReSpin;
+using ZALVETIA.Machines.Slot.Slot.Slot442.Configs;
+using ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Providers.Spin;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Model.Wheel;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Providers.Spin;
 using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
+using ReelEngine = ZALVETIA.Machines.Core.ReelEngine;
 
 namespace Machines.Tests
 {
     /// <summary>
     /// The MAAS machines' spin models as the spin responses the reels play: the re-spins running win over the ones an
-    /// answer awards, free spins begin when their counter is full or more are won, and 450's wheel is a bonus.
+    /// answer awards, free spins begin when their counter is full or more are won, and 450's wheel is a bonus; 442's
+    /// sticky icons are drawn by the engines of their cells.
     /// </summary>
     public class MaasSpinModelTests
     {
@@ -42,6 +51,37 @@ namespace Machines.Tests
 
             model.NewFreeSpinCount = 5;
             Assert.True(provider.ConvertObject(model).FreeSpins.IsBegin);
+        }
+
+        [Fact]
+        public void Slot442sStickyIconsAndTheirValuesAreDrawnByTheirCellsEngines()
+        {
+            // Its engines: the whole area's, then one a cell (5 reels, 3 lines), row by row.
+            var engines = new Engines();
+            engines.ReelEngines.AddRange(new ReelEngine[16]);
+            var helper = new DefaultMultiReelEngineHelper(engines, 5, 3);
+            var config = new Slot442MainConfig();
+            config.Load(JObject.Parse("{\"StickyConfig\": {\"StickyIconsReplacement\": {\"12\": 100}}}"));
+            var reels = Enumerable.Range(0, 5).Select(reel => new List<int> { 1, 1, 1 }).ToList();
+            reels[2][1] = 12;
+
+            var values = new Slot442IconValuesProvider(helper, config).CreateModel(new List<Slot442IconValueDto>
+            {
+                new Slot442IconValueDto { Position = "cell_2_1", Value = 5 },
+                new Slot442IconValueDto { Position = "cell_0_0", Value = 2 },
+            }, reels);
+            new Slot442RespinViewReelsModifier(config.StickyConfig.StickyIconsReplacement, helper).Modify(reels);
+
+            // Reel 2, line 1 is the 8th cell's engine (after the area's): its sticky icon is 8 + 100.
+            Assert.Equal(108, reels[2][1]);
+            Assert.Equal(new[] { 108, 1 }, values.Select(value => value.IconIndex.DrawableIndex));
+        }
+
+        private sealed class Engines : IMultiReelEngine
+        {
+            public List<ReelEngine> ReelEngines { get; } = new List<ReelEngine>();
+            public int GetActiveEngineIndex() => 0;
+            public void Update(GameTime gameTime) { }
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 
 namespace ZALVETIA.Machines.Core.Conditions
@@ -37,6 +38,15 @@ namespace ZALVETIA.Machines.Core.Conditions
 
         public static ICondition<T1, T2> And<T1, T2>(this ICondition<T1, T2> condition, ICondition<T1, T2> other) =>
             new CompositeCondition<T1, T2>(false, condition, other);
+
+        public static ICondition<T1, T2> GetInverted<T1, T2>(this ICondition<T1, T2> condition) =>
+            new FuncCondition<T1, T2>((arg1, arg2) => !condition.IsSatisfied(arg1, arg2));
+
+        /// <summary>
+        /// A condition on two arguments as a condition on one, each argument taken from it.
+        /// </summary>
+        public static ICondition<T> Reduce<T1, T2, T>(this ICondition<T1, T2> condition, Func<T, T1> first, Func<T, T2> second) =>
+            new FuncCondition<T>(arg => condition.IsSatisfied(first(arg), second(arg)));
 
         /// <summary>
         /// A condition on two responses as a response condition.

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto;
 using ZALVETIA.Machines.Shared.Maas.Model;
+using ZALVETIA.Machines.Shared.Slot.AverageBet.AverageBetInfo;
 using ZALVETIA.Machines.Slot.Slot.PierreMaas.Api.Dto;
 using ZALVETIA.Machines.Slot.Slot.Slot355.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Api.Dto.ReSpin;
@@ -16,7 +17,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Model
     /// The model its spin, free spin and re-spin answers are read into; the spin response the
     /// machine plays is made from it.
     /// </summary>
-    public class Slot442MaasSpinModel : IBaseMaasResponse, IExtraWinResponse, IUserBalanceResponse
+    public class Slot442MaasSpinModel : IBaseMaasResponse, IExtraWinResponse, IUserBalanceResponse, ISpinAverageBetInfoModel
     {
         public string NextRoute { get; set; }
 

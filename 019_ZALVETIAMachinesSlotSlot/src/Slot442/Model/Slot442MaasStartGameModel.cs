@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.FreeSpin;
 using ZALVETIA.Machines.Shared.Maas.Model;
+using ZALVETIA.Machines.Shared.Slot.AverageBet.AverageBetInfo;
 using ZALVETIA.Machines.Shared.Maas.Model.Bet;
 using ZALVETIA.Machines.Slot.Slot.Slot355.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Api.Dto.ReSpin;
@@ -14,7 +15,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Model
     /// The model its start-game answer is read into: bets, the field, the free spins and re-spins
     /// running, the icons' values, the linked icons and the sticky icons to restore.
     /// </summary>
-    public class Slot442MaasStartGameModel : IUserBalanceResponse, IStartGameRoutResponse
+    public class Slot442MaasStartGameModel : IUserBalanceResponse, IStartGameRoutResponse, IStartGameAverageBetInfoModel
     {
         public string NextRoute { get; set; }
 

@@ -65,7 +65,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Providers
             // This stage reuses the general start-game provider rather than a Slot442 one, so
             // everything specific to this machine must already be set on the common
             // StartGameResponse before it gets here.
-            providerFactory.Register<StartGameResponse, Core.ReelNetAPI.StartGameResponse>(_regularStartGameProvider);
+            providerFactory.Register<StartGameResponse, ReelsEngine.BaseGame.ReelNetAPI.StartGameResponse>(_regularStartGameProvider);
             providerFactory.Register<Slot442MaasSpinResponse, Slot442MaasSpinModel>(_spinRouteProvider);
             providerFactory.Register<Slot442MaasSpinModel, Core.ReelNetAPI.SpinResponse>(_spinResponseProvider);
             // Free-spin and respin responses map to the same model as a normal spin, so

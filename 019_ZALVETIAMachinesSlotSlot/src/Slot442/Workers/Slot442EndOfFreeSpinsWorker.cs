@@ -2,6 +2,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.Events;
+using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins.Background;

@@ -19,6 +19,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot377.Animations;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot450.WinLines;
 using ZALVETIA.Machines.Slot.SlotCommon;
+using ReelsEngine.V2ToV3Migration;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot450.ActionProviders
 {

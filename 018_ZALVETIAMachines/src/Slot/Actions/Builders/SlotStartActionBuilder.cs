@@ -111,8 +111,9 @@ namespace ZALVETIA.Machines.Shared.Slot.Actions.ActionBuilders
             }, true));
         }
 
-        /// <summary>The reel starts (in the direction, as AddStartSpin takes it) after the delay between reels times its place, as the engine's plan starts reels one after another.</summary>
-        public SingleReelStartActionBuilder AddStartSpinWithDelayBetweenReels(float accelerationDuration, float speed, float delayBetweenReels, int direction = 1)
+        /// <summary>The reel starts (in the direction, as AddStartSpin takes it) after the delay between reels times its place, as the engine's plan starts reels one after another
+        /// (with no delay, as 450's start names none, all at once).</summary>
+        public SingleReelStartActionBuilder AddStartSpinWithDelayBetweenReels(float accelerationDuration, float speed, float delayBetweenReels = 0, int direction = 1)
         {
             return AddDelay(delayBetweenReels * _reel).AddStartSpin(accelerationDuration, speed, direction);
         }

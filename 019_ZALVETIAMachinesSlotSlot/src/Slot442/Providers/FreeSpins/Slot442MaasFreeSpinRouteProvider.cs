@@ -11,6 +11,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Features.ScatteredRandomWilds;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Model;
 using Evtero.Ext;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.Providers.FreeSpins
 {
@@ -81,11 +82,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Providers.FreeSpins
             }
 
             target.RespinsWon = source.RespinsWon;
-            // With no respins won, the mode is Red. If the first reward's mode id does not parse,
+            // With no respins won, there is no mode (None, as the spin's and start's routes read it). If the first reward's mode id does not parse,
             // the mode is Green. First() requires at least one reward whenever RespinsWon is
             // present.
             target.RespinMode = source.RespinsWon?.Rewards.First().ModeId.ToString()
-                .ParseValuedEnum(Slot442ReSpinMode.Green, true) ?? Slot442ReSpinMode.Red;
+                .ParseValuedEnum(Slot442ReSpinMode.Green, true) ?? Slot442ReSpinMode.None;
 
             target.IconValues = _iconValuesProvider.CreateModel(source.IconValues ?? new List<Slot442IconValueDto>(), target.ViewReels);
             target.InitialIconValues = _iconValuesProvider.CreateModel(source.InitialIconValues ?? new List<Slot442IconValueDto>(), target.ViewReels);

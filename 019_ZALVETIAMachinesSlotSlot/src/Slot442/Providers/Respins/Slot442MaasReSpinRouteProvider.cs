@@ -10,6 +10,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot442.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Model;
 using Evtero.Ext;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.Providers.Respins
 {

@@ -7,7 +7,8 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
 {
     /// <summary>
     /// The game state machine's core states and transitions by the names its core behavior gives them
-    /// (CoreGameStateMachineBehavior), as the machines' parts subscribe to them.
+    /// (CoreGameStateMachineBehavior; the re-spins' states by the names the machines' re-spins modules give them), as the
+    /// machines' parts subscribe to them.
     /// </summary>
     public static class GameStateMachineExtensions
     {
@@ -22,6 +23,12 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
 
         public static ResponseState<SpinResponse> GetBeginFreeSpins(this IGameStateMachine stateMachine) =>
             stateMachine.GetState<ResponseState<SpinResponse>>("BeginFreeSpins");
+
+        public static ResponseState<SpinResponse> GetBeginReSpins(this IGameStateMachine stateMachine) =>
+            stateMachine.GetState<ResponseState<SpinResponse>>("BeginRespins");
+
+        public static ResponseState<SpinResponse> GetReSpinsRecovery(this IGameStateMachine stateMachine) =>
+            stateMachine.GetState<ResponseState<SpinResponse>>("RespinsRecovery");
 
         public static StopState<SpinResponse> GetStop(this IGameStateMachine stateMachine) => stateMachine.GetStop<SpinResponse>();
 

@@ -128,7 +128,7 @@ public class Slot450FrameIconAnimationController
     {
         return iconsToAnimate
             .Select(icon => _reelEngines.ReelEngines[_config.ParamsConfig.RegularEngineIndex].IconModel.GetIconSound(
-                icon.DrawableIndex))
+                icon.DrawableIndex)?.Root as SoundPlayerNode)
             .FirstOrDefault(sound => sound != null);
     }
 }
