@@ -30,13 +30,16 @@ namespace ReelsEngine
 
 		/// <summary>
 		/// Gathers every action named animName in the icon's tree into one parallel action stored
-		/// on the icon under that name. The index of the icon is there for overrides.
+		/// on the icon under that name, and its default (unnamed) ones likewise. The index of the icon is there for overrides.
 		/// </summary>
 		protected virtual void CollectActions(GameComponent icon, string animName, int index = -1)
 		{
 			var action = icon.CollectParallelAction(animName);
 			icon.RemoveAction(animName);
 			icon.AddAction(animName, action);
+			// The icon's default (unnamed) animation stands on the wrapper too (kept where it stands already): the machines
+			// read its length and play it.
+			icon.AddAction(string.Empty, icon.CollectParallelAction(string.Empty));
 		}
 	}
 }

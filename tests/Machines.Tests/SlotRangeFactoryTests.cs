@@ -67,6 +67,7 @@ namespace Machines.Tests
             [131] = typeof(Slot131Builder),
             [124] = typeof(Slot124Builder),
             [135] = typeof(Slot135Builder),
+            [156] = typeof(OlderScenesSlot156Builder),
             [165] = typeof(Slot165Builder),
             [182] = typeof(OlderScenesSlot182Builder),
             [210] = typeof(Slot210Builder),
@@ -160,6 +161,17 @@ namespace Machines.Tests
                         + $"control fly_{cell} show hide\ncontrol nest_{cell}"))
                     + "\n" + string.Join("\n", Enumerable.Range(0, 5).Select(reel => $"control bug_off_{reel} fly @bugs_holder")),
             },
+            // The base game's and free spins' step bars (steps, fuses, dynamites) in their holder, the ball that flies to them,
+            // the last free spin's tooltip and its icons up to the free spins' exploding wild (28).
+            [156] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder 500x300\nnode progress_bar_holder\ncontrol fly show\ncontrol last_fs_tooltip show",
+                ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 30).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win")),
+                ["slot/pb.object"] = "control progress_bar show hide\ncontrol step_0 on off explode appear @progress_bar\n"
+                    + "control fuse_1 on off burn anim @progress_bar\ncontrol dinamit_0 on off @progress_bar",
+                ["slot/pb_fs.object"] = "control progress_bar_fs show hide\ncontrol step_0 on off explode appear @progress_bar_fs\n"
+                    + "control fuse_1 on off burn anim @progress_bar_fs\ncontrol dinamit_0 on off @progress_bar_fs",
+            },
             // The reels' stop sound its regular stop plays on each reel.
             [111] = new Dictionary<string, string> { ["slot/sounds.object"] = "sound stop_reel" },
             // The big princess over a reel of wilds and the respins' sound.
@@ -223,6 +235,17 @@ namespace Machines.Tests
             {
             }
 
+            public override IGraphicsSlotParams GetSlotParameters()
+            {
+                var parameters = base.GetSlotParameters();
+                parameters.SceneVersion = ContentSystem.Scenes.SceneVersion.V2;
+                return parameters;
+            }
+        }
+
+        /// <summary>Machine 156's builder on the older scenes (V2) that its step bars read.</summary>
+        public sealed class OlderScenesSlot156Builder : Slot156Builder
+        {
             public override IGraphicsSlotParams GetSlotParameters()
             {
                 var parameters = base.GetSlotParameters();

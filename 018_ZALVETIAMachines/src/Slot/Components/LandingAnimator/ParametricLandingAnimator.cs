@@ -4,7 +4,7 @@ using ReelsEngine;
 
 namespace ZALVETIA.Machines.Slot.Components.LandingAnimator
 {
-    /// <summary>A conditional landing whose minimum to win and caps per reel are given.</summary>
+    /// <summary>A conditional landing whose minimum to win and caps per reel (one a reel when none are given) are given.</summary>
     public class ParametricLandingAnimator : ConditionalLandingAnimator
     {
         private readonly int _minimumLandingIconsToWin;
@@ -21,9 +21,10 @@ namespace ZALVETIA.Machines.Slot.Components.LandingAnimator
 
         protected override int MinimumLandingIconsToWin => _minimumLandingIconsToWin;
 
+        /// <summary>The caps given, else one a reel.</summary>
         protected override int[] CreateMaxIconsOnReels(int reelCount)
         {
-            return _maxIconsOnReels;
+            return _maxIconsOnReels ?? base.CreateMaxIconsOnReels(reelCount);
         }
     }
 }
