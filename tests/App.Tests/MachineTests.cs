@@ -145,6 +145,8 @@ namespace App.Tests
         [InlineData(35, V2Loading)]
         // Its own slot (free spins' scene with a cannon a reel) and footer (Footer12).
         [InlineData(12, V2Loading)]
+        // Its own slot (Slot3: respins' background, scatter show) on V1's loading screen.
+        [InlineData(3, V1Loading)]
         public async Task A_machine_with_no_builder_opens_from_the_lobby_as_its_older_video_slot_loads_and_spins(int machine, string loadingScene)
         {
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);

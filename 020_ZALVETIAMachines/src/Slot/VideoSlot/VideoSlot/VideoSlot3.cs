@@ -28,6 +28,7 @@ using Slots.Common.Network.ApiRequests;
 using Slots.Common.Machines;
 using Slots.Common.Screen;
 using Slots.Common.API;
+using ReelsEngine.V2ToV3Migration;
 
 // ReSharper disable once CheckNamespace
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
