@@ -1,6 +1,7 @@
 // The game server's MAAS routes (the machines whose API posts to SLOTID/ROUTE), on the same
 // machine configuration, balance and spin play as the classic routes:
-//   POST /ID/bets        the bets, each under its token: {Bets: {TOKEN: {Value, Mode}}, LastBet,
+//   POST /ID/bets        the bets, each under its token (the bet's value, as the machines read the
+//                         tokens as their bets): {Bets: {TOKEN: {Value, Mode}}, LastBet,
 //                         HigherMaxBet, OriginalMaxBet};
 //   POST /ID/startGame   the field of the last spin (or of the strips' tops), the balance, the
 //                         last bet and the route the client asks next (spin, or freeSpin while
@@ -8,7 +9,7 @@
 //   POST /ID/spin        {betToken, requestGUID}: a paid spin at the token's bet on all lines;
 //   POST /ID/freeSpin    {requestGUID}: one of the free spins left.
 // A spin answers {GameField: {Reels}, Combinations: {Payload, ReelCount}, WinInfo: {WinAmount},
-// WinType: {WinType}, Route: {Next}, Bet, UserBalance}; the payload's keys are "lineIndex:win"
+// WinType: {WinType}, Route: {Next}, Bet (its value), UserBalance}; the payload's keys are "lineIndex:win"
 // (the line's id as the classic routes number it, 0 for the scatters) and its positions
 // "line,reel" (the icon's row and reel); the scatters that give free spins are in
 // FreeSpinTrigger. A request's GUID sent again gets the same answer and plays nothing.
@@ -34,7 +35,7 @@ namespace StandIns
         {
             return new JObject
             {
-                ["Bets"] = new JObject(configuration.Bets.Select((bet, i) => new JProperty("bet" + i, MaasBet(bet)))),
+                ["Bets"] = new JObject(configuration.Bets.Select((bet, i) => new JProperty(bet.ToString(), MaasBet(bet)))),
                 ["LastBet"] = state.LastBet > 0 ? state.LastBet : configuration.Bets[0],
                 ["HigherMaxBet"] = false,
                 ["OriginalMaxBet"] = configuration.Bets.Max()
@@ -82,7 +83,7 @@ namespace StandIns
                 else
                 {
                     var token = (string)request["betToken"];
-                    var betId = free ? configuration.Bets.IndexOf(state.LastBet) : Enumerable.Range(0, configuration.Bets.Count).FirstOrDefault(i => "bet" + i == token, -1);
+                    var betId = free ? configuration.Bets.IndexOf(state.LastBet) : Enumerable.Range(0, configuration.Bets.Count).FirstOrDefault(i => configuration.Bets[i].ToString() == token, -1);
                     var cost = free || betId < 0 ? 0 : configuration.Bets[betId] * configuration.Lines.Count;
                     answer = null;
                     if (free != state.FreeSpinsLeft > 0)
@@ -124,7 +125,7 @@ namespace StandIns
                 ["WinInfo"] = new JObject { ["WinAmount"] = win },
                 ["WinType"] = new JObject { ["WinType"] = WinType(win, state.LastBet * configuration.Lines.Count) },
                 ["Route"] = new JObject { ["Next"] = state.FreeSpinsLeft > 0 ? "freeSpin" : "spin" },
-                ["Bet"] = MaasBet(state.LastBet),
+                ["Bet"] = state.LastBet,
                 ["UserBalance"] = new JObject { ["BalanceInCoins"] = _balance }
             };
         }

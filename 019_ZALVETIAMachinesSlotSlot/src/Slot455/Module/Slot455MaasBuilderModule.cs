@@ -93,6 +93,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Module
 
             builder.RegisterModule<MaasCommonSlotBuilderModule>();
 
+            // The machine's API, service and routes (nothing else registers them).
+            builder.RegisterModule<Slot455MaasModule>();
+
             builder.RegisterModule<PaytableModule>();
 
             builder.RegisterModule<Slot455StateMachineModule>();

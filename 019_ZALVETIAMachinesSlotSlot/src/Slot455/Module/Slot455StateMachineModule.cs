@@ -8,7 +8,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Module
 {
     /// <summary>
     /// The machine's game state machine's behaviours, as the other MAAS machines' state machine modules register
-    /// theirs: the free spins' recovery, the resume after free spins and the machine's own (its bonus game's states).
+    /// theirs: the free spins' recovery, the resume after free spins, the extra win and the machine's own (its bonus game's states).
     /// </summary>
     public class Slot455StateMachineModule : Autofac.Module
     {
@@ -16,6 +16,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Module
         {
             builder.RegisterType<PierreMaassFsRecoveryBehavior<SpinResponse>>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
             builder.RegisterType<EndOfFreeSpinsResumeStateMachineBehavior>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
+            // The extra win's state, which the machine's own behaviour leads into after free spins.
+            builder.RegisterType<ExtraWinStateMachineBehavior<SpinResponse>>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
             builder.RegisterType<Slot455SlotStateMachineBehavior<SpinResponse>>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
         }
     }

@@ -1,3 +1,4 @@
+using System.Linq;
 using Autofac;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
 using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
@@ -27,6 +28,9 @@ namespace ZALVETIA.Machines.Shared.Maas.Modules
     /// </summary>
     public class MaasCommonSlotBuilderModule : Module
     {
+        /// <summary>The win types of the extra wins (the big win's popups): big, mega, super, epic and ultimate.</summary>
+        private static readonly string[] ExtraWinTypes = { "BIGWIN", "BIGWIN_AND_DUST", "MEGA_WIN", "SUPER_WIN", "EPIC_WIN", "ULTIMATE_WIN" };
+
         protected override void Load(ContainerBuilder builder)
         {
             base.Load(builder);
@@ -52,6 +56,11 @@ namespace ZALVETIA.Machines.Shared.Maas.Modules
             builder.RegisterType<Shared.Slot.Common.ConditionProvider>().As<Core.Conditions.IConditionProvider>().InstancePerLifetimeScope()
                 .OnActivated(e =>
                 {
+                    // A spin of a big win or above (by its win type), as the machines' behaviours and workers ask for it;
+                    // a machine's registrar may give its own.
+                    var responses = e.Context.Resolve<IResponseProvider<SpinResponse>>();
+                    ((Core.Conditions.IConditionProvider)e.Instance).RegisterCondition(Core.Conditions.ConditionConstants.IsExtraWin,
+                        new Core.Conditions.FuncCondition(() => ExtraWinTypes.Contains(responses.Current?.WinType)));
                     foreach (var registrar in e.Context.Resolve<System.Collections.Generic.IEnumerable<Core.Conditions.IConditionRegistrar>>())
                     {
                         registrar.RegisterConditions(e.Instance);

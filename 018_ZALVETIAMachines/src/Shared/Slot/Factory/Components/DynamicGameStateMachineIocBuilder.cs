@@ -1,6 +1,7 @@
 using System.Linq;
 using Autofac;
 using Slots.Common;
+using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
@@ -35,7 +36,22 @@ namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
                 builder.RegisterModule(new TModule());
                 // The game's event aggregator, once the game has handed it on.
                 builder.Register(c => EventAggregator).As<IEventAggregator>().ExternallyOwned();
+                // The game's bet manager, which the machine's parts take: its module's (a MAAS machine's bet manager as
+                // it), else the plain one for the machine's id; it takes the start's bets when the game has started.
+                // (The game's session where the game hands it, else the program's.)
+                builder.Register((c, p) => new GameFeatureManager(c.Resolve<ICurrentSlotIdStorage>().CurrentSlotId,
+                    p.OfType<TypedParameter>().Select(t => t.Value).OfType<GameSession>().FirstOrDefault() ?? c.Resolve<GameSession>(),
+                    c.Resolve<IEventAggregator>())).InstancePerLifetimeScope().PreserveExistingDefaults();
             }));
+        }
+
+        /// <summary>The bet manager of the machine's scope (the one its parts took), given the start's bets.</summary>
+        public override GameFeatureManager BuildFeatureManager(int gameSubTypeId, ReelsEngine.BaseGame.ReelNetAPI.StartGameResponse startGame,
+            GameSession gameSession)
+        {
+            var manager = Bootstrapper.Scope.Resolve<GameFeatureManager>(TypedParameter.From(gameSession));
+            manager.PostConstruction(startGame);
+            return manager;
         }
 
         /// <summary>The machine's components in their order, resolved from the machine module's scope.</summary>
