@@ -65,6 +65,13 @@ namespace ZALVETIA.Common.UserInterface
         Task<T> ShowPopupV3Async<T>(IContentViewWithResult<T> popup, CancellationToken cancellationToken,
             INodeShowingProcessorsBuilder builder = null);
 
+        /// <summary>
+        /// A modal popup over a still picture of what it covers, as the machines' wheels and choices show theirs: the
+        /// renderer's picture is the engine's; here it is the modal popup over the screen as it stands.
+        /// </summary>
+        Task<T> ShowModalSnapshotPopupV3Async<T>(IContentViewWithResult<T> popup, CancellationToken cancellationToken,
+            INodeShowingProcessorsBuilder builder = null) => ShowModalPopupV3Async(popup, cancellationToken, builder);
+
         Task<T> ShowModalScreenV3Async<T>(IContentViewWithResult<T> popup, CancellationToken cancellationToken,
             INodeShowingProcessorsBuilder builder = null);
 

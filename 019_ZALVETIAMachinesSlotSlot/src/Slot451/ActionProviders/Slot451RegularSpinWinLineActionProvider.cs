@@ -15,6 +15,7 @@ using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using static ZALVETIA.Machines.Core.Sounds.SoundExtensions;
 using System;
 using System.Linq;

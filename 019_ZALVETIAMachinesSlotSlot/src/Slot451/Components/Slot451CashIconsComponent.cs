@@ -3,6 +3,7 @@ using System.Linq;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.Components.CashIcons;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Model;
+using PayTableItem = ReelsEngine.BaseGame.ReelNetAPI.PayTableItem;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Components
 {

@@ -18,7 +18,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Conditions
         /// Falls back to the start-game spin when no spin has been received yet, so mode checks
         /// also work while the game is being restored.
         /// </summary>
-        private SpinResponse Response => _responseProvider.Current ?? _startGameResponseProvider.Response.SpinResponse;
+        private SpinResponse Response => _responseProvider.Current ?? (SpinResponse)_startGameResponseProvider.Response.SpinResponse;
 
         public Slot451ConditionRegistrar(IResponseProvider<SpinResponse> responseProvider, Slot451WheelDataProvider wheelDataProvider, IStartGameResponseProvider startGameResponseProvider)
         {

@@ -2,16 +2,11 @@ using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Core.BaseGame;
 using ZALVETIA.Machines.Shared.Slot.Config;
 using ZALVETIA.Machines.Shared.Slot.IconsSetter;
-using ZALVETIA.Machines.Shared.Slot.ReSpins.Model;
 using ZALVETIA.Machines.Shared.Slot.SlotMode;
-using ZALVETIA.Machines.Shared.Slot.Tools;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Model;
-using ZALVETIA.Machines.Slot.Slot.SlotWithScat.ScatLogic;
 using Evtero.Entities;
 using Evtero.Ext.Utils;
-using ReelsEngine.Components.ScatterConfiguration;
-using ReelsEngine.Processors;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.IconsSetter
 {

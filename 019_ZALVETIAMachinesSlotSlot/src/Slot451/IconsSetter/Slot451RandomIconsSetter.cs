@@ -2,7 +2,6 @@ using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Shared.Slot.SlotMode;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Configs;
 using Evtero.Ext.Utils;
-using ReelsEngine.Components.ScatterConfiguration;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.IconsSetter
 {

@@ -11,7 +11,6 @@ using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;
 using ZALVETIA.Machines.Slot.Common.Infra;
 using ZALVETIA.Machines.Slot.Slot.Slot377.Animations;
-using ZALVETIA.Machines.Slot.Slot.Slot451.Model.Icons;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero;
 using Evtero.Ext;
