@@ -5,7 +5,6 @@ using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Slot.Slot200.Quests;
-using ZALVETIA.Machines.Slot.Slot.Slot200.UiInterface;
 using Evtero.Scene.V3;
 using ReelsEngine;
 using ReelsEngine.BaseGame;

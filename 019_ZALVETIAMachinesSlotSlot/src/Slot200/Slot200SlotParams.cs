@@ -1,6 +1,5 @@
 using ContentSystem.Scenes;
 using ZALVETIA.Machines.Slot.MultiEngine;
-using ZALVETIA.Machines.Slot.MultiEngine.DoubleGame;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero;
 using ReelsEngine;
@@ -44,7 +43,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200
 		{
 			// Engine 0 covers the whole 5x3 grid with line mapping (1, 50) and is inactive during
 			// respins.
-			ReelMappings.Add(new MultiEngineReelMapping(new Rectangle(0, 0, 5, 3), base.ViewReelsSize, new WinLinesMapping(1, 50), new MultiEngine.ActivityDetectors.ReSpins.ReSpinsInactivityEngineDetector()));
+			ReelMappings.Add(new MultiEngineReelMapping(new Rectangle(0, 0, 5, 3), ViewReelsSize, new WinLinesMapping(1, 50), new MultiEngine.ActivityDetectors.ReSpins.ReSpinsInactivityEngineDetector()));
 			Size size = new Size(5, 1);
 			// Each respin engine maps one row of the main grid (rows 0, 1, 2) with no win lines
 			// and is active only during respins.

@@ -1,6 +1,8 @@
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot384.Model;
+using Evtero.Ext;
+using FreeSpin = ReelsEngine.BaseGame.ReelNetAPI.FreeSpin;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot384.Providers.Spin
 {
@@ -28,14 +30,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot384.Providers.Spin
             };
 
             target.ViewReels = source.ViewReels;
-            target.WinType = source.WinType;
+            target.WinType = source.WinType.String();
             target.WinLines = source.WinLines;
             target.WinAmount = source.WinAmount;
             // The collapsing win starts equal to the plain spin win.
             target.CollapsingWinAmount = source.WinAmount;
-            target.Bet = new Bet
+            target.Bet = new ReelsEngine.BaseGame.ReelNetAPI.Bet
             {
-            Value = source.Bet,
+            Value = (int)source.Bet,
             };
 
             target.CurrentFreeSpins = source.CurrentFreeSpinCount;
