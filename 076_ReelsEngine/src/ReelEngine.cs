@@ -253,6 +253,14 @@ namespace ReelsEngine
 			return AfterBrakingSystem.EntityCache[reelIndex, lineIndex];
 		}
 
+		/// <summary>
+		/// A one-line engine's force-stopped entity on a reel (its only line).
+		/// </summary>
+		public Entity GetForceStopedEntity( int reelIndex )
+		{
+			return GetForceStopedEntity( reelIndex, 0 );
+		}
+
 		public int GetStopedIconIndex( int reelIndex, int lineIndex )
 		{
 			var entity = GetStopedEntity( reelIndex, lineIndex );
