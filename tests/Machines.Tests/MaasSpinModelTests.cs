@@ -1,12 +1,20 @@
 using System.Collections.Generic;
 using System.Linq;
 using Evtero;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using ZALVETIA.Machines.Shared.Maas.Providers;
 using ZALVETIA.Machines.Shared.Slot.Components.MultiEngineHelper;
+using ZALVETIA.Machines.Shared.Slot.MegaWays.Api;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
+using ZALVETIA.Machines.Slot.Slot.Slot355.Providers.Sticky;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Api.Dto.ReSpin;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins;
+using ZALVETIA.Machines.Slot.Slot.Slot424.Api.Dto.Spin;
+using ZALVETIA.Machines.Slot.Slot.Slot424.Providers.BoostFeature;
+using ZALVETIA.Machines.Slot.Slot.Slot424.Providers.Spin;
+using ZALVETIA.Machines.Slot.Slot.Slot424.Respins;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Providers.Spin;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Model;
@@ -20,7 +28,7 @@ namespace Machines.Tests
     /// <summary>
     /// The MAAS machines' spin models as the spin responses the reels play: the re-spins running win over the ones an
     /// answer awards, free spins begin when their counter is full or more are won, and 450's wheel is a bonus; 442's
-    /// sticky icons are drawn by the engines of their cells.
+    /// sticky icons are drawn by the engines of their cells; 424's spin answer gives its ways, boost and sticky icons.
     /// </summary>
     public class MaasSpinModelTests
     {
@@ -75,6 +83,34 @@ namespace Machines.Tests
             // Reel 2, line 1 is the 8th cell's engine (after the area's): its sticky icon is 8 + 100.
             Assert.Equal(108, reels[2][1]);
             Assert.Equal(new[] { 108, 1 }, values.Select(value => value.IconIndex.DrawableIndex));
+        }
+
+        [Fact]
+        public void Slot424sSpinAnswerGivesItsWaysBoostAndStickyIconsAndItsReSpinsRunOnTheResponse()
+        {
+            var holder = new Slot424RespinStickyIconsHolder();
+            var route = new Slot424MaasSpinRouteProvider(new WaysCountConvertor(), new ViewReelsProvider(), new MilestoneStateProvider(),
+                new Slot424MultiplierConvertor(), new WinLinesProvider(new WinLinesBuilder()), new Slot355NewStickyIconsProvider(), holder,
+                new MilestoneUpdateProvider());
+            // Its field row by row (two rows of three reels), as the server deals it.
+            var answer = JsonConvert.DeserializeObject<Slot424MaasSpinResponse>("{\"GameField\": {\"Reels\": [[1, 2, 3], [4, 5, 6]]},"
+                + " \"WinInfo\": {\"WinAmount\": 40}, \"WinType\": {\"WinType\": \"NONE\"}, \"Route\": {\"Next\": \"reSpin\"},"
+                + " \"UserBalance\": {\"BalanceInCoins\": 900}, \"ReSpins\": {\"Counters\": [{\"CurrentAmount\": 3, \"TotalAmount\": 3}]},"
+                + " \"NewStickyIcons\": {\"Positions\": [\"1,2\"]}, \"BoostFeature\": {\"Multipliers\": [{\"Position\": \"x_2_1\", \"Value\": 3}]},"
+                + " \"WayCountsInfo\": {\"IconsCountByReelPosition\": {\"0\": 2, \"1\": 2, \"2\": 4}}}");
+
+            var model = route.ConvertObject(answer);
+            var response = new Slot424MaasSpinResponseProvider().ConvertObject(model);
+
+            Assert.Equal(new List<int> { 4, 5, 6 }, model.ViewReels.Select(reel => reel[1]).ToList());
+            Assert.Equal(4, model.WaysCountInfoModel.IconsCountByReelPosition[2]);
+            // The boost's multiplier stands on reel 2, line 1 (icon 6).
+            var multiplier = model.BoostFeatureModel.MultiplierItems.Single();
+            Assert.Equal((2, 1, 6, 3), (multiplier.IconIndex.Reel, multiplier.IconIndex.Line, multiplier.IconIndex.DrawableIndex, multiplier.Value));
+            Assert.Single(holder.GetStickyIcons());
+            Assert.Equal(3, response.ReSpinCount);
+            Assert.Equal(3, response.TotalReSpins);
+            Assert.Equal(40, response.WinAmount);
         }
 
         private sealed class Engines : IMultiReelEngine

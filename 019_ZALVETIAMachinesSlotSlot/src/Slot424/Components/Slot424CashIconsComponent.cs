@@ -3,6 +3,7 @@ using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.Components.CashIcons;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Model;
 using System.Collections.Generic;
+using PayTableItem = ReelsEngine.BaseGame.ReelNetAPI.PayTableItem;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.Components
 {

@@ -1,4 +1,6 @@
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
+using ZALVETIA.Machines.Slot.Config;
+using ZALVETIA.Machines.VideoSlot.NRE.Config.Config;
 using ZALVETIA.Machines.Shared.Slot.Config;
 using ZALVETIA.Machines.Shared.Slot.Config.NRE;
 using ZALVETIA.Machines.Shared.Slot.Precog;

@@ -66,7 +66,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Providers
         {
             providerFactory.Register<Slot424MaasStartGameResponse, Slot424MaasStartGameModel>(_startGameRouteProvider);
             providerFactory.Register<Slot424MaasStartGameModel, StartGameResponse>(_startGameResponseProvider);
-            providerFactory.Register<StartGameResponse, Core.ReelNetAPI.StartGameResponse>(_regularStartGameProvider);
+            providerFactory.Register<StartGameResponse, ReelsEngine.BaseGame.ReelNetAPI.StartGameResponse>(_regularStartGameProvider);
 
             providerFactory.Register<Slot424MaasSpinResponse, Slot424MaasSpinModel>(_spinRouteProvider);
             providerFactory.Register<Slot424MaasSpinModel, Core.ReelNetAPI.SpinResponse>(_spinResponseProvider);

@@ -5,6 +5,7 @@ using ZALVETIA.Machines.Slot.Scene;
 using Evtero.Actions.Interval;
 using Evtero.Ext;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.Scat
 {

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using ZALVETIA.Machines.Core.MachineCore.MachineConfig;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.Milestone.Milestone;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.Milestone.MilestoneUpdate;
-using ZALVETIA.Machines.Shared.Maas.Models.Milestone.Milestone;
-using ZALVETIA.Machines.Shared.Maas.Models.Milestone.MilestoneUpdate;
 using ZALVETIA.Machines.Shared.Maas.Providers;
 using ZALVETIA.Machines.Shared.Slot.MegaWays.Api;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Api.Dto.FreeSpins;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using ZALVETIA.Machines.Core.MachineCore.MachineConfig;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Shared.Maas.Providers;

@@ -6,7 +6,8 @@ using ZALVETIA.Machines.Slot.Slot.Slot424.Api.Dto.Spin;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Providers.FreeSpins;
 using Evtero.Ext;
-using FeatureMessage = ZALVETIA.Machines.Core.ReelNetAPI.Model.FeatureMessage;
+using FeatureMessage = ReelsEngine.BaseGame.ReelNetAPI.FeatureMessage;
+using FreeSpin = ReelsEngine.BaseGame.ReelNetAPI.FreeSpin;
 using SpinResponse = ZALVETIA.Machines.Core.ReelNetAPI.SpinResponse;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.Providers.Spin
@@ -31,12 +32,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Providers.Spin
             };
             
             target.ViewReels = source.ViewReels;
-            target.WinType = source.WinType;
+            target.WinType = source.WinType.String();
             target.WinLines = source.WinLines;
             target.WinAmount = source.WinAmount;
             target.CollapsingWinAmount = source.CollapsingWinAmount;
             
-            target.Bet = new Bet {Value = source.Bet};
+            target.Bet = new ReelsEngine.BaseGame.ReelNetAPI.Bet { Value = (int)source.Bet };
             
             target.CurrentFreeSpins = source.CurrentFreeSpinCount;
             target.TotalFreeSpins = source.TotalFreeSpinCount;

@@ -7,6 +7,7 @@ using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.API.Model.Machine.Jackpot;
 using StartGameResponse = Slots.Common.API.Model.Machine.StartGameResponse;
+using FeatureMessage = ReelsEngine.BaseGame.ReelNetAPI.FeatureMessage;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.Providers.StartGame
 {
@@ -40,7 +41,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Providers.StartGame
                 .Select(b => new GameFeature
                 {
                     id = betId++,
-                    type = GameFeatureType.BET.ToString(),
+                    type = GameFeatureType.Bet.ToString(),
                     value = b
                 })
                 .ToList();
@@ -79,8 +80,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Providers.StartGame
             {
                 spinInfo.features.Add(new FeatureMessage
                 {
-                    triggerType = "DYNAMIC_MAX_BETS",
-                    values = new List<object>
+                    TriggerType = "DYNAMIC_MAX_BETS",
+                    Values = new List<object>
                     {
                         new DynamicMaxBetInfo(true, source.DynamicMaxBet.OriginalMaxBet)
                     }
@@ -117,8 +118,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Providers.StartGame
         {
             spin.features.Add(new FeatureMessage
             {
-                triggerType = "JACKPOTS",
-                values = new List<object>
+                TriggerType = "JACKPOTS",
+                Values = new List<object>
                 {
                     jackpot,
                 },

@@ -10,7 +10,6 @@ using ZALVETIA.Machines.Shared.Maas.Model;
 using ZALVETIA.Machines.Shared.Maas.Providers;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.SocialJackpotModule.SocialJackpotBonus;
 using ZALVETIA.Machines.Shared.Slot.MegaWays.Api;
-using ZALVETIA.Machines.Shared.Slot.MegaWays.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot336.Api.Dto.StartGame;
 using ZALVETIA.Machines.Slot.Slot.Slot355.Providers.Sticky;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Api.Dto.StartGame;

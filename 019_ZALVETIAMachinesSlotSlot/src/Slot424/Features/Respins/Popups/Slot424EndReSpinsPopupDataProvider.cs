@@ -1,3 +1,4 @@
+using Evtero.Ext;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Popups.ReSpins.Data.End;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Model;
@@ -21,7 +22,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Features.Respins.Popups
         {
             // The second argument is always 0 here.
             return new EndReSpinPopupDto((double) _responseProvider.Current.WinAmount, 0,
-                _responseProvider.Current.WinType);
+                _responseProvider.Current.WinType.String());
         }
     }
 }

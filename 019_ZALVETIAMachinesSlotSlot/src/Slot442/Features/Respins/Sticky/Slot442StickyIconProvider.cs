@@ -3,13 +3,9 @@ using System.Linq;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Model;
-using ZALVETIA.Machines.Shared.Slot.Api.Model;
-using ZALVETIA.Machines.Shared.Slot.Api.Model.Maas;
 using ZALVETIA.Machines.Core.BaseGame;
 using ZALVETIA.Machines.Shared.Slot.Components.MultiEngineHelper;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.IconEnumerator;
-using ZALVETIA.Machines.Shared.Slot.SlotMachineCore.Processing.Common;
-using ZALVETIA.Machines.Core.Extensions;
 using Evtero;
 using Newtonsoft.Json;
 
