@@ -29,7 +29,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot151
         protected readonly CancellationTokenSource _cancellationToken;
 
         public Slot151ScatterPopup(
-             LoadContext.ScatterGameRequestAsync scatterGameRequest,
+             ScatterGameRequestAsync scatterGameRequest,
              IResourceFactory resourceFactory,
              long totalBet,
              ScatterPopupConfigurationDto dto,

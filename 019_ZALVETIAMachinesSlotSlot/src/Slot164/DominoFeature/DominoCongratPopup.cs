@@ -4,6 +4,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot164.DominoFeature
     using Components.PopupsComponents;
     using EnvironmentComponents;
     using Machines;
+    using Slots.Common.Machines;
     using Evtero;
     using Evtero.Ext;
     using ReelsEngine.V2ToV3Migration;
