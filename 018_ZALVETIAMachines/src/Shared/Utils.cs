@@ -400,6 +400,18 @@ namespace ZALVETIA.Machines.Shared
             return items == null ? "null" : "[" + string.Join(", ", items) + "]";
         }
 
+        /// <summary>Whether the array holds the item.</summary>
+        public static bool Contains<T>(T[] items, T item)
+        {
+            return Array.IndexOf(items, item) >= 0;
+        }
+
+        /// <summary>The name cut to its first maxLength characters with the suffix after them, where it is longer.</summary>
+        public static string GetShortName(this string name, int maxLength, string suffix)
+        {
+            return name.Length > maxLength ? name.Substring(0, maxLength) + suffix : name;
+        }
+
         /// <summary>The items, or none where there is no list (442's cash icons read an answer's optional values so).</summary>
         public static IEnumerable<T> EmptyIfNull<T>(this IEnumerable<T> items)
         {

@@ -156,16 +156,16 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
                     //* SOCSLOT2-6345 BR Minigames_011_Reel Action_The Reel Action Minigame First Round Intro Animation lacks both music and sound effects
                     var startVideo = CreateFullScreenVideo(GetRoundPath() + "movie1.bik", _game, _roundContentManager);
                     AddStartVideoHandlers(startVideo);
-                    startVideo.VideoPlayer.Started += () => _soundManager.Play("video_clip" + 1, loop: true);
+                    startVideo.VideoPlayer.Started += () => _soundManager.Play("video_clip" + 1, looped: true);
                     startVideo.VideoPlayer.Stopped += () =>
                     {
                         _soundManager.Stop("video_clip" + 1);
-                        _soundManager.Play("bg_music" + _currRound, loop: true);
+                        _soundManager.Play("bg_music" + _currRound, looped: true);
                     };
                     startVideo.VideoPlayer.Done += () =>
                     {
                         _soundManager.Stop("video_clip" + 1);
-                        _soundManager.Play("bg_music" + _currRound, loop: true);
+                        _soundManager.Play("bg_music" + _currRound, looped: true);
                     };
 
                     AddFullScreenVideo(startVideo, _rootScene);
@@ -310,13 +310,13 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
             if (_startParams.IsRestored && _currRound != 1)
             {
                 // Same track rule as GotoNextRound: a game restored in round 2 plays bg_music1.
-                _soundManager.Play("bg_music" + ((_currRound == 2) ? 1 : _currRound), loop: true);
+                _soundManager.Play("bg_music" + ((_currRound == 2) ? 1 : _currRound), looped: true);
             }
             else
                 if (_currRound == 1
                      && (_bonusStartGameMessage != null && _bonusStartGameMessage.bonusLevel != 0))
                 {
-                    _soundManager.Play("bg_music" + 1, loop: true);
+                    _soundManager.Play("bg_music" + 1, looped: true);
                 }
         }
 
@@ -505,7 +505,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
                 playerCompnts.button.AddChild(playerCompnts.spriteHighlightedBtn);
                 MiniGamePlugin.SetVisibility(playerCompnts.spriteHighlightedBtn, false);
 
-                var statePressed = playerCompnts.button.Layout.GetComponent(3);
+                var statePressed = ((StackedButton)playerCompnts.button).Layout.GetComponent(3);
                 var colorOld = statePressed.TransformModel.Color.Argb;
                 var highlightAction = m_actionBuilder.BuildAction(statePressed, animHighlightButtons);
                 playerCompnts.highlightAction = highlightAction;
@@ -771,7 +771,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
             refPlayerComponents.username.TextRenderer.Text = _gameSession.UserInfo.FirstName.GetShortName(8, ".");
             refPlayerComponents.username.TransformModel.Color = Color.Black;
             MiniGamePlugin.SetVisibility(refPlayerComponents.username, true);
-            m_userpicSprite.SpriteRenderer.StretchMode = StretchMode.Uniform;
+            m_userpicSprite.NormalSpriteRenderer.StretchMode = StretchMode.Uniform;
             m_userpicSprite.Size = refPlayerComponents.userpic.Size;
             refPlayerComponents.userpic.AddChild(m_userpicSprite);
             LoadUserpic();
@@ -842,20 +842,20 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
                     // The round 4 track stops only once the video starts. Round 5 music and the
                     // seat pulse wait until the clip stops or finishes.
                     _soundManager.Stop("bg_music" + (currentRound - 1));
-                    _soundManager.Play("video_clip" + 2, loop: false);
+                    _soundManager.Play("video_clip" + 2, looped: false);
                 };
                 // Stopped and Done do the same thing, so either way the clip ends, the round
                 // resumes.
                 video.VideoPlayer.Stopped += () =>
                 {
                     _soundManager.Stop("video_clip" + 2);
-                    _soundManager.Play("bg_music" + currentRound, loop: true);
+                    _soundManager.Play("bg_music" + currentRound, looped: true);
                     HighlightButtons();
                 };
                 video.VideoPlayer.Done += () =>
                 {
                     _soundManager.Stop("video_clip" + 2);
-                    _soundManager.Play("bg_music" + currentRound, loop: true);
+                    _soundManager.Play("bg_music" + currentRound, looped: true);
                     HighlightButtons();
                 };
                 AddFullScreenVideo(video, _rootScene);
@@ -875,7 +875,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
                     // track 2, and from round 4 on the previous round's track is stopped. Round 5
                     // switches tracks in the video handlers instead.
                     _soundManager.Stop("bg_music" + (currentRound - offset));
-                    _soundManager.Play("bg_music" + currentRound, loop: true);
+                    _soundManager.Play("bg_music" + currentRound, looped: true);
                 }
             }
 
@@ -1308,7 +1308,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
                             {
                                 var blowPlace = m_mainSceneContainer.FindById<SceneObject>(string.Format("fireworks{0}.placeholder", i + 1));
                                 var blowPos = new Vector2D(blowPlace.Size.Width / 2.0f, blowPlace.Size.Height / 2.0f);
-                                var particles = new ParticleSceneObject(_game, _roundContentManager, textureFolder + string.Format("fireorks{0}.pex", i + 1));
+                                var particles = new Evtero.Scene.V1.ParticleSceneObject(_game, _roundContentManager, textureFolder + string.Format("fireorks{0}.pex", i + 1));
                                 blowPlace.AddChild(particles);
                                 particles.ParticleSystem.EmitterPosition = blowPos;
                                 list.Add(new RepeatInterval(new ParticlesAction(particles.ParticleSystem), 0));

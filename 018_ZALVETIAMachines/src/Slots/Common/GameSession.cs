@@ -43,6 +43,9 @@ namespace Slots.Common
 
         public event Action SessionInfoUpdated;
 
+        /// <summary>The signed-in user as the games show them (MiniGame7 seats the player by their first name).</summary>
+        public UserInfo UserInfo { get; set; } = new UserInfo();
+
         private SessionInfo _sessionInfo;
 
         /// <summary>Takes the server's level and status (either may be absent from an answer) and the balance in them.</summary>
