@@ -11,7 +11,7 @@ using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.Lines;
 using ReelsEngine.ReelsSceneObjects;
 
-using ZALVETIA.Machines.Slot.SlotCommon.Components.Configs;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot117;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot117

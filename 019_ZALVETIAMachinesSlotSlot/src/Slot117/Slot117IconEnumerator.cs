@@ -3,7 +3,6 @@ using System.Linq;
 
 using Evtero.Scene.V3;
 
-using ZALVETIA.Machines.Slot.Mocks;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot117;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot117

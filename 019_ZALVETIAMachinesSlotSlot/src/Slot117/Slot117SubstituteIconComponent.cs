@@ -20,6 +20,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot117
     using System;
     using System.Collections.Generic;
     using System.Threading;
+    using Index = Evtero.Entities.Index;
 
     /// <summary>
     /// Компонент замены иконок
@@ -137,15 +138,15 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot117
             // row index picks the variant later, so it must stay in 0..2.
             for (int i = 0; i < 3; i++)
             {
-                _wildDuration[i] = actions[$"wild{i}"].DurationInMilliseconds;
-                _collapseDuration[i] = actions[$"collapse_{i}"].DurationInMilliseconds;
+                _wildDuration[i] = (int)actions[$"wild{i}"].DurationInMilliseconds;
+                _collapseDuration[i] = (int)actions[$"collapse_{i}"].DurationInMilliseconds;
             }
 
-            _lipsDuration = actions["lips"].DurationInMilliseconds;
+            _lipsDuration = (int)actions["lips"].DurationInMilliseconds;
             // The action with the empty name is the landing animation; Run starts it with
             // string.Empty and waits this long.
-            _landDuration = actions[string.Empty].DurationInMilliseconds;
-            _transformDuration = actions["transform"].DurationInMilliseconds;
+            _landDuration = (int)actions[string.Empty].DurationInMilliseconds;
+            _transformDuration = (int)actions["transform"].DurationInMilliseconds;
 
             _flyItem = MachineEnvironment.SlotScene.BfSearch<ControlNode>("fly_object_1");
             _boomObject = MachineEnvironment.SlotScene.BfSearch<ControlNode>("transform_explosion");
@@ -154,7 +155,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot117
 
             _iconsOffset = iconsHolder.TransformModel.Position;
 
-            var symbolSize = iconsHolder.BfSearch<ControlNode>("slot_start").BoundingRect.Size;
+            var symbolSize = iconsHolder.BfSearch<ControlNode>("slot_start").BoundingRect.Size();
 
             // Half a symbol cell, added to a cell's top-left corner to reach its centre. For
             // example, a 200x180 cell gives (100, 90).
