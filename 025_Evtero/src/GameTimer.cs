@@ -138,6 +138,12 @@ namespace Evtero
 				Elapsed?.Invoke();
 		}
 
+		/// <summary>The same wait with its token named as 117's and 311's callers name it.</summary>
+		public static Task Wait(int milliseconds, CancellationToken cancellationToken, IFramePulse pulse = null)
+		{
+			return Wait(milliseconds, pulse, cancellationToken);
+		}
+
 		public static Task Wait(int milliseconds, IFramePulse pulse = null, CancellationToken token = default)
 		{
 			if (pulse == null)

@@ -64,6 +64,7 @@ namespace Machines.Tests
             [111] = typeof(Slot111Builder),
             [113] = typeof(OlderScenesSlot113Builder),
             [114] = typeof(Slot114Builder),
+            [117] = typeof(Slot117Builder),
             [131] = typeof(Slot131Builder),
             [124] = typeof(Slot124Builder),
             [135] = typeof(Slot135Builder),
@@ -171,6 +172,19 @@ namespace Machines.Tests
                     + "control fuse_1 on off burn anim @progress_bar\ncontrol dinamit_0 on off @progress_bar",
                 ["slot/pb_fs.object"] = "control progress_bar_fs show hide\ncontrol step_0 on off explode appear @progress_bar_fs\n"
                     + "control fuse_1 on off burn anim @progress_bar_fs\ncontrol dinamit_0 on off @progress_bar_fs",
+            },
+            // The wheel lady's lips and the progress stars' anchors in its super wilds (16, 17: the 17th and 18th), the holders, flying star and
+            // transformation its substitute icons and progress panel look up, and the progress panel's bar, prize and stars.
+            [117] = new Dictionary<string, string>
+            {
+                ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win"))
+                    + "\nnode lips_placeholder @icon_17_anim\nnode stars_placeholder @icon_18_anim",
+                ["slot/scene.object"] = "control icons_holder 500x300\ncontrol slot_start 100x100 @icons_holder\ncontrol fly_object_1\n"
+                    + "control transform_explosion\ncontrol progress_bar_holder on off\ncontrol box_pb default win @progress_bar_holder\n"
+                    + "control star_land default play @progress_bar_holder\ncontrol Coin anim @progress_bar_holder\ntext value_txt @progress_bar_holder\n"
+                    + "text prizeCoins @progress_bar_holder\ncontrol star_progress default anim @progress_bar_holder\n"
+                    + "control star_progress_win default anim @progress_bar_holder\n"
+                    + string.Join("\n", Enumerable.Range(1, 10).Select(star => $"control star_{star} star_on star_off star_add")),
             },
             // The reels' stop sound its regular stop plays on each reel.
             [111] = new Dictionary<string, string> { ["slot/sounds.object"] = "sound stop_reel" },

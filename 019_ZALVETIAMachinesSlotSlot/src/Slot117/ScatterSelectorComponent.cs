@@ -10,7 +10,6 @@ using ReelsEngine.BaseGame.ReelNetAPI;
 using ZALVETIA.Machines.Slot.Components.ProgressPanel;
 using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.Scatter;
-using ZALVETIA.Machines.Slot.SlotCommon.Components.ProgressPanel;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot117;
 
 using Evtero.Ext;
@@ -49,8 +48,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot117
             var actions = MachineEnvironment.IconModel.Icon(1).GetActions();
             for (int i = 0; i < 3; i++)
             {
-                _wildDuration[i] = actions[string.Format("wild{0}", i)].DurationInMilliseconds;
-                _collapseDuration[i] = actions[string.Format("collapse_{0}", i)].DurationInMilliseconds;
+                _wildDuration[i] = (int)actions[string.Format("wild{0}", i)].DurationInMilliseconds;
+                _collapseDuration[i] = (int)actions[string.Format("collapse_{0}", i)].DurationInMilliseconds;
             }
             _cancellationTokenSource = MachineEnvironment.CancellationTokenSource;
         }

@@ -20,8 +20,8 @@ namespace ZALVETIA.Machines.Slot.EnvironmentComponents
 
         protected readonly int _slotColumns;
         protected readonly IEnumerable<IconDescr> _wildIndexes;
-        protected readonly int _maxWildsPerReel;
-        protected readonly List<int> _wildReelsIndexes;
+        protected int _maxWildsPerReel;
+        protected List<int> _wildReelsIndexes;
 
         /// <summary>The slot's scene.</summary>
         protected GameComponent _scene;
@@ -33,6 +33,13 @@ namespace ZALVETIA.Machines.Slot.EnvironmentComponents
         {
             _slotColumns = slotColumns;
             _wildIndexes = wildIndexes ?? Enumerable.Empty<IconDescr>();
+            _maxWildsPerReel = maxWildsPerReel;
+            _wildReelsIndexes = wildReelsIndexes;
+        }
+
+        /// <summary>That many wild animations on each of the reels given, none on the others (117's builder sets them).</summary>
+        public void SetWildsOnReels(int maxWildsPerReel, List<int> wildReelsIndexes)
+        {
             _maxWildsPerReel = maxWildsPerReel;
             _wildReelsIndexes = wildReelsIndexes;
         }

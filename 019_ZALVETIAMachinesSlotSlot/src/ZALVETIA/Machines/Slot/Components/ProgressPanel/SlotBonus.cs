@@ -43,6 +43,13 @@ namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
             return this;
         }
 
+        /// <summary>Adds the mini game ids that start this bonus.</summary>
+        public SlotBonus WithIds(IEnumerable<int> bonusIds)
+        {
+            BonusIds.AddRange(bonusIds);
+            return this;
+        }
+
         public virtual void Initialize(MachineEnvironment machineEnvironment)
         {
             _game = machineEnvironment.Game;

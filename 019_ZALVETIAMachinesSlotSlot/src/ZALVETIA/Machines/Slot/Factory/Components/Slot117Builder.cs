@@ -1,18 +1,15 @@
 using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Managers.VideoSlot;
 using ZALVETIA.Machines.Slot.Components;
-using ZALVETIA.Machines.Slot.Components.PopupLayer;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.ExtraWinsComponents;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.Slot.Slot117;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.SlotEventSenders;
-using ZALVETIA.Machines.Slot.SlotSound;
 using ReelsEngine;
 using System.Collections.Generic;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ZALVETIA.Machines.Slot.Slot.Slot121;
 using Evtero;
 
 namespace ZALVETIA.Machines.Slot.Factory.Components
