@@ -5,6 +5,7 @@ using ZALVETIA.Machines.Slot.MultiEngine.SlotSwitch;
 using ZALVETIA.Machines.Slot.Scene;
 using ZALVETIA.Machines.Slot.Slot.Slot290.Config.Switcher;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Utils;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot290.Slot

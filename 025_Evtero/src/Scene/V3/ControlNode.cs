@@ -44,6 +44,9 @@ namespace Evtero.Scene.V3
 
 		public ActionsCollection ActionsCollection => Actions;
 
+		/// <summary>The node as a one-node array (a mode's slot objects, where a mode has one node).</summary>
+		public ControlNode[] GetArray() => new[] { this };
+
 		public BaseState StateMachine
 		{
 			get => _stateMachine;

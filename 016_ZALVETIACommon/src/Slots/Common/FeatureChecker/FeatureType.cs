@@ -23,6 +23,7 @@ namespace Slots.Common.FeatureChecker
         SetInStoneFeatureType,
         ANR_DEBUGGER_ADDITIONAL_DATA,
         DeeplinksTracking,
-        FastSpin
+        FastSpin,
+        Slot426
     }
 }
