@@ -21,6 +21,11 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.CashIcons
 		/// Обновляет состояние текущей ставки
 		/// </summary>
 		void UpdateBet(double bet);
+
+		/// <summary>
+		/// Shows the given icons' amounts at the bet times the multiplier (until the bet is updated again).
+		/// </summary>
+		void ApplyMultiplier(IList<int> iconIds, double bet, int multiplier);
 	}
 
 	/// <summary>

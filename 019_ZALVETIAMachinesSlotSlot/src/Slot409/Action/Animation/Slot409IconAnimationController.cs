@@ -5,6 +5,8 @@ using System.Threading.Tasks;
 using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
+using ReelsEngine.V2ToV3Migration;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Actions.Sounds;
@@ -82,7 +84,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Action.Animation
 
 			// Only the first icon that has a sound is heard; if none has one, the icons play
 			// silently.
-			SoundPlayerNode sound = GetSound(iconsToAnimate);
+			ISoundPlayerWrapper sound = GetSound(iconsToAnimate);
 			if (sound != null)
 			{
 				animationActions.Add(new PlaySoundAction(sound));
@@ -119,7 +121,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Action.Animation
 				{
 					engine.StartAnimation(entity, "repeated");
 				}
-			}, force: true);
+			}, doActionOnEnd: true);
 		}
 
 		private AbstractIntervalAction StopAnimationOnIcon(int reel, int line)
@@ -132,7 +134,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Action.Animation
 				{
 					engine.StopAnimation(entity, "repeated");
 				}
-			}, force: true);
+			}, doActionOnEnd: true);
 		}
 
 		/// <summary>
@@ -152,7 +154,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Action.Animation
 			return _reelEngines.ReelEngines[3];
 		}
 
-		private SoundPlayerNode GetSound(List<Slot409IconModel> iconsToAnimate)
+		private ISoundPlayerWrapper GetSound(List<Slot409IconModel> iconsToAnimate)
 		{
 			return iconsToAnimate
 				.Select(icon => GetReelEngineByReel(icon.Reel).IconModel.GetIconSound(icon.Id))

@@ -51,7 +51,18 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.CashIcons
             }
         }
 
-        protected bool IsIconExists(IIconModel iconModel, int iconId)
+        public void ApplyMultiplier(IList<int> iconIds, double bet, int multiplier)
+        {
+            foreach (var iconId in iconIds)
+            {
+                if (IconsById.TryGetValue(iconId, out var item))
+                {
+                    item.UpdateBet(bet * multiplier);
+                }
+            }
+        }
+
+                protected bool IsIconExists(IIconModel iconModel, int iconId)
         {
             return IconsById.ContainsKey(iconId);
         }

@@ -2,6 +2,7 @@ using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.States;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions;
 using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
 using ZALVETIA.Machines.Core.ReelNetAPI;
+using ZALVETIA.Machines.Slot.RespinsSlot.Transitions;
 
 namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
 {
@@ -37,5 +38,13 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
 
         public static InitToIdle<SpinResponse> GetInitToIdle(this IGameStateMachine stateMachine) =>
             stateMachine.GetTransition<InitToIdle<SpinResponse>>("InitGame", "Idle");
+
+        /// <summary>A re-spin's stop (its request answered), on the re-spins' state machine.</summary>
+        public static MakeRequestToStopRespins<SpinResponse> GetMakeRequestToStopRespins(this IGameStateMachine stateMachine) =>
+            stateMachine.GetTransition<MakeRequestToStopRespins<SpinResponse>>("MakeRequest", "Stop");
+
+        /// <summary>The re-spins' end, by the name the slot state listener hears it under.</summary>
+        public static ResponseState<SpinResponse> GetEndOfReSpins(this IGameStateMachine stateMachine) =>
+            stateMachine.GetState<ResponseState<SpinResponse>>("EndOfRespins");
     }
 }

@@ -2,6 +2,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Panel.Switcher;
 using ZALVETIA.Machines.Slot.Events;
+using RespinEvents = ZALVETIA.Machines.Slot.Events.RespinEvents;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.MultiEngine.SlotSwitch;
 using ZALVETIA.Machines.Slot.Slot.Slot409.Configs;

@@ -14,7 +14,6 @@ using ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Counter;
 using ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.IconsSetter;
 using ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.RegularReSpins;
 using ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Sticky.MultiplierReSpins;
-using Evtero.General;
 using Slots.Common;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.RegularRsWithMultiplier.Processors

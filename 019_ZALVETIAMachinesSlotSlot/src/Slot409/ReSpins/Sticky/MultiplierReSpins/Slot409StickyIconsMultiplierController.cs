@@ -12,7 +12,6 @@ using Evtero;
 using Evtero.Ext;
 using Slots.Common;
 using Slots.Common.Helpers;
-using Slots.Common.Scene.Attributes.Pooling;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Scene.Resources.Slot;
 
