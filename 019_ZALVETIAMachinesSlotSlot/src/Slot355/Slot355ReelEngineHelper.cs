@@ -42,5 +42,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot355
         {
             return line * _paramsConfig.ReelCount + reel;
         }
+
+        public bool HasEngines => _multiReelEngine.ReelEngines?.Count > 0;
     }
 }

@@ -1,4 +1,3 @@
-using ZALVETIA.Machines.Shared.Slot.Components.Sound.StateListener;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.Events.RespinEvents;
 using Slots.Common;

@@ -1,6 +1,4 @@
 using Evtero.Actions.Interval;
-using Evtero.Sound.V3.Music;
-using ZALVETIA.Machines.Shared.Slot.SlotCommon.GenericSoundListener;
 using ZALVETIA.Machines.Slot.MultiEngine.Actions.Lines;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot417.Components

@@ -1,10 +1,8 @@
 using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Shared.Slot.Footer;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine;
-using ZALVETIA.Machines.Shared.Slot.SlotCommon.ObjectPool;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ZALVETIA.Machines.Slot.SlotCommon.ObjectPool;
 using Slots.Common;
 using Slots.Common.Scene.Resources;
 

@@ -14,7 +14,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Model
     /// The model its spin, free spin and re-spin answers are read into; the spin response the
     /// machine plays is made from it.
     /// </summary>
-    public class Slot417MaasSpinModel : IBaseMaasResponse, IExtraWinResponse, IUserBalanceResponse
+    public class Slot417MaasSpinModel : IBaseMaasResponse, IExtraWinResponse, IUserBalanceResponse, ISpinAwardZoneResponse
     {
         public string NextRoute { get; set; }
 

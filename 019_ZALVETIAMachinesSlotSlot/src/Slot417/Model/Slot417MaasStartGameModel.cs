@@ -14,7 +14,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Model
     /// The model its start-game answer is read into: bets, the field, the free spins and re-spins
     /// running, the award zone, jackpots and the first-time feature.
     /// </summary>
-    public class Slot417MaasStartGameModel : IUserBalanceResponse, IStartGameRoutResponse
+    public class Slot417MaasStartGameModel : IUserBalanceResponse, IStartGameRoutResponse, IStartGameAwardZoneResponse
     {
         public string NextRoute { get; set; }
 

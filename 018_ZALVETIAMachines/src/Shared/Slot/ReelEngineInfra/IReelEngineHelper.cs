@@ -19,5 +19,8 @@ namespace ZALVETIA.Machines.Shared.Slot.ReelEngineInfra
 
         /// <summary>The cell's place on the view, counted row by row.</summary>
         int GetPosition(int reel, int line);
+
+        /// <summary>Whether the slot's engines are made (none before the game starts or after it closes).</summary>
+        bool HasEngines { get; }
     }
 }

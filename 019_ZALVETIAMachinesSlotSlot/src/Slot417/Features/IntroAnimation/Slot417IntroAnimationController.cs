@@ -2,6 +2,7 @@ using System;
 using Evtero.Actions.Interval;
 using Evtero.Ext;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using ZALVETIA.Machines.Slot.Scene;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot417.Features.IntroAnimation

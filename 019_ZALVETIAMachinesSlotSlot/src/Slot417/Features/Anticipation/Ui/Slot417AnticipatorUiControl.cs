@@ -1,9 +1,6 @@
 using ZALVETIA.Machines.Shared.Slot.Anticipation;
-using ZALVETIA.Machines.Slot.SlotAutofac;
-using ZALVETIA.Machines.Slot.SlotCommon.UiControls;
 using Evtero.Ext;
 using Evtero.Scene.V3;
-using Slots.Common.Machines.Helpers;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Scene.Resources.Slot;
 using Slots.Common.Screen;

@@ -9,7 +9,6 @@ using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Shared.Slot.ReelEngineInfra;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine;
 using ZALVETIA.Machines.Shared.SharedServices;
-using ZALVETIA.Machines.Slot.SlotAutofac;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero.Fsm;
 using ReelsEngine;
