@@ -39,6 +39,11 @@ namespace ZALVETIA.Machines
         /// <summary>
         /// Regular as 442's and 417's spin answers' readers name it
         /// </summary>
-        Normal = Regular
+        Normal = Regular,
+
+        /// <summary>
+        /// None as 417's spin answer's reader names it
+        /// </summary>
+        NONE = None
     }
 }

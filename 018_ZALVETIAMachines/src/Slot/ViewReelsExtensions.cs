@@ -122,6 +122,15 @@ namespace ZALVETIA.Machines.Slot
         }
 
         /// <summary>
+        /// A cell's position as the MAAS answers write it ("row,reel") as a location: X its line, Y its reel.
+        /// </summary>
+        public static Evtero.Point ToPointLocation(this string position)
+        {
+            var parts = position.Split(',');
+            return new Evtero.Point(int.Parse(parts[0]), int.Parse(parts[1]));
+        }
+
+        /// <summary>
         /// Whether the icons hold any of the other icons.
         /// </summary>
         public static bool HasIntersection(this IEnumerable<int> icons, IEnumerable<int> others)

@@ -17,6 +17,8 @@ namespace ZALVETIA.Machines.Slot.Footer
 
         void SetTotalBet(long totalBet);
 
+        void SetFreeSpinMode(bool isFreeSpins);
+
         void SetReSpinMode(bool isReSpins);
 
         void ResetWin();

@@ -1,10 +1,8 @@
 using Autofac;
-using ZALVETIA.Machines.Core.Extension;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Maas.Model;
 using ZALVETIA.Machines.Shared.Maas.Request.Configuration;
 using ZALVETIA.Machines.Shared.Slot.AwardZone.Model;
-using ZALVETIA.Machines.Shared.Slot.Domain;
 using ZALVETIA.Machines.Slot.Slot.PierreMaas.Service;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Api;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Api.ApiService;

@@ -3,16 +3,16 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Providers
     using ZALVETIA.Machines.Core.ReelNetAPI;
     using IProviderFactory = ReelsEngine.BaseGame.ReelNetAPI.IProviderFactory;
     using ZALVETIA.Machines.Slot.ReelNetAPI;
+    using ZALVETIA.Machines.Slot.Slot.Slot417.Api.Dto.FreeSpins;
+    using ZALVETIA.Machines.Slot.Slot.Slot417.Api.Dto.ReSpin;
+    using ZALVETIA.Machines.Slot.Slot.Slot417.Api.Dto.Spin;
+    using ZALVETIA.Machines.Slot.Slot.Slot417.Api.Dto.StartGame;
     using ZALVETIA.Machines.Slot.Slot.Slot417.Model;
     using ZALVETIA.Machines.Slot.Slot.Slot417.Providers.FreeSpins;
     using ZALVETIA.Machines.Slot.Slot.Slot417.Providers.ReSpins;
     using ZALVETIA.Machines.Slot.Slot.Slot417.Providers.Spin;
     using ZALVETIA.Machines.Slot.Slot.Slot417.Providers.StartGame;
     using global::Slots.Common.API.Model.Machine;
-    using Slot417.Api.Dto.FreeSpins;
-    using Slot417.Api.Dto.ReSpin;
-    using Slot417.Api.Dto.Spin;
-    using Slot417.Api.Dto.StartGame;
     using ZALVETIA.Machines.Slot.ReelNetAPI.Providers;
     using StartGameResponse = global::Slots.Common.API.Model.Machine.StartGameResponse;
 
@@ -55,7 +55,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Providers
         {
             providerFactory.Register<Slot417MaasStartGameResponse, Slot417MaasStartGameModel>(_startGameRouteProvider);
             providerFactory.Register<Slot417MaasStartGameModel, StartGameResponse>(_startGameResponseProvider);
-            providerFactory.Register<StartGameResponse, Core.ReelNetAPI.StartGameResponse>(_regularStartGameProvider);
+            providerFactory.Register<StartGameResponse, global::ReelsEngine.BaseGame.ReelNetAPI.StartGameResponse>(_regularStartGameProvider);
 
             providerFactory.Register<Slot417MaasSpinResponse, Slot417MaasSpinModel>(_spinRouteProvider);
             providerFactory.Register<Slot417MaasSpinModel, SpinResponse>(_spinResponseProvider);

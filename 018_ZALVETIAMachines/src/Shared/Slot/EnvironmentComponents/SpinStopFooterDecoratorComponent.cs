@@ -19,6 +19,8 @@ namespace ZALVETIA.Machines.Shared.Slot.EnvironmentComponents
 
         public void SetTotalBet(long totalBet) => MachineEnvironment.Footer.SetTotalBet(totalBet);
 
+        public void SetFreeSpinMode(bool isFreeSpins) => MachineEnvironment.Footer.SetFreeSpinMode(isFreeSpins);
+
         public void SetReSpinMode(bool isReSpins) => MachineEnvironment.Footer.SetReSpinMode(isReSpins);
 
         public void ResetWin() => MachineEnvironment.Footer.ResetWin();

@@ -22,6 +22,7 @@ using Evtero.Actions.Interval;
 using Evtero.Entities;
 using Evtero.Ext;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Helpers;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot417.Features.IntroAnimation
@@ -85,7 +86,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Features.IntroAnimation
         /// </summary>
         public Task GetBeginIntroAsync(CancellationToken token)
         {
-            Core.BaseGame.IconIndex jokerPosition =
+            var jokerPosition =
                 _spinResponse.Current.FindIcons(_mainConfig.Icons.Joker).FirstOrDefault();
             
             if (jokerPosition == null)

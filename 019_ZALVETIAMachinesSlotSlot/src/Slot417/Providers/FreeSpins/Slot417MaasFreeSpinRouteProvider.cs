@@ -7,6 +7,7 @@ using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.PersonalJackpotMo
 using ZALVETIA.Machines.Slot.Slot.Slot417.Api.Dto.FreeSpins;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Model;
 using Evtero.Ext;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot417.Providers.FreeSpins;
 

@@ -11,6 +11,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot417.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Features.AwardZone.Icons;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Model;
 using Evtero.Ext;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot417.Providers.ReSpins;
 

@@ -5,6 +5,9 @@ using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Provider;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Api.Dto.ReSpin;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Model;
+using Evtero.Ext;
+using FeatureMessage = ReelsEngine.BaseGame.ReelNetAPI.FeatureMessage;
+using FreeSpin = ReelsEngine.BaseGame.ReelNetAPI.FreeSpin;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot417.Providers.Spin
 {
@@ -40,12 +43,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Providers.Spin
             };
             
             target.ViewReels = source.ViewReels;
-            target.WinType = source.WinType;
+            target.WinType = source.WinType.String();
             target.WinLines = source.WinLines;
             target.WinAmount = source.WinAmount;
             // CollapsingWinAmount is given the same value as WinAmount.
             target.CollapsingWinAmount = source.WinAmount;
-            target.Bet = new Bet {Value = source.Bet};
+            target.Bet = new ReelsEngine.BaseGame.ReelNetAPI.Bet {Value = (int)source.Bet};
             target.CurrentFreeSpins = source.CurrentFreeSpinCount;
             target.TotalFreeSpins = source.TotalFreeSpinCount;
             target.FreeSpinsAmount = source.FreeSpinAccumulatedWin;

@@ -9,6 +9,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Providers.StartGame
     using global::Slots.Common.API.Model.Machine;
     using SpinResult = global::Slots.Common.API.Model.Machine.SpinResult;
     using StartGameResponse = global::Slots.Common.API.Model.Machine.StartGameResponse;
+    using FeatureMessage = global::ReelsEngine.BaseGame.ReelNetAPI.FeatureMessage;
 
     public class Slot417StartGameResponseProvider : IProvider<Slot417MaasStartGameModel, StartGameResponse>
     {
@@ -74,14 +75,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Providers.StartGame
             // data is empty. The casts assume the provider returns a List<object>.
             spinResult.features.Add(new FeatureMessage()
             {
-                triggerType = "JACKPOTS",
-                values = (List<object>)_jackpotFeatureProvider.ConvertJackpotToFeature(source.Jackpots)
+                TriggerType = "JACKPOTS",
+                Values = (List<object>)_jackpotFeatureProvider.ConvertJackpotToFeature(source.Jackpots)
             });
 
             spinResult.features.Add(new FeatureMessage()
             {
-                triggerType = "PERSONAL_JACKPOTS_PRIZE_POOLS",
-                values = (List<object>)_jackpotFeatureProvider.ConvertPersonalJackpotPrizePoolsToFeature(source.PrizePools)
+                TriggerType = "PERSONAL_JACKPOTS_PRIZE_POOLS",
+                Values = (List<object>)_jackpotFeatureProvider.ConvertPersonalJackpotPrizePoolsToFeature(source.PrizePools)
             });
 
             // The dynamic max bet feature is added only when the server sends one.
@@ -89,8 +90,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Providers.StartGame
             {
                 spinResult.features.Add(new FeatureMessage
                 {
-                    triggerType = "DYNAMIC_MAX_BETS",
-                    values = new()
+                    TriggerType = "DYNAMIC_MAX_BETS",
+                    Values = new()
                     {
                         new DynamicMaxBetInfo(true, source.DynamicMaxBet.OriginalMaxBet)
                     }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.IconEnumerator;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Configs;
-using ZALVETIA.Machines.Slot.SlotAutofac;
 using Evtero;
 using Slots.Common.Helpers;
 
