@@ -20,6 +20,10 @@ using ZALVETIA.Machines.Slot.Slot.Slot442.Providers.Spin;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Model.Wheel;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Providers.Spin;
+using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Provider;
+using ZALVETIA.Machines.Slot.Slot.Slot417.Api.Dto.ReSpin;
+using ZALVETIA.Machines.Slot.Slot.Slot417.Model;
+using ZALVETIA.Machines.Slot.Slot.Slot417.Providers.Spin;
 using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 using ReelEngine = ZALVETIA.Machines.Core.ReelEngine;
 
@@ -28,7 +32,8 @@ namespace Machines.Tests
     /// <summary>
     /// The MAAS machines' spin models as the spin responses the reels play: the re-spins running win over the ones an
     /// answer awards, free spins begin when their counter is full or more are won, and 450's wheel is a bonus; 442's
-    /// sticky icons are drawn by the engines of their cells; 424's spin answer gives its ways, boost and sticky icons.
+    /// sticky icons are drawn by the engines of their cells; 424's spin answer gives its ways, boost and sticky icons;
+    /// 417's free spins that begin on its last re-spin wait for the re-spins' end as a scatter.
     /// </summary>
     public class MaasSpinModelTests
     {
@@ -59,6 +64,28 @@ namespace Machines.Tests
 
             model.NewFreeSpinCount = 5;
             Assert.True(provider.ConvertObject(model).FreeSpins.IsBegin);
+        }
+
+        [Fact]
+        public void Slot417sFreeSpinsBegunOnTheLastReSpinAreAScatter()
+        {
+            var provider = new Slot417MaasSpinResponseProvider(new JackpotFeatureProvider());
+            var model = new Slot417MaasSpinModel
+            {
+                ViewReels = new List<List<int>>(),
+                WinLines = new List<Line>(),
+                IsAnyFreeSpins = true,
+                CurrentFreeSpinCount = 8,
+                TotalFreeSpinCount = 8,
+                Respins = new Slot417RespinsCounterDto { Counters = new List<Slot417CounterInfo> { new Slot417CounterInfo { Id = 1, CurrentAmount = 1, TotalAmount = 3 } } },
+            };
+
+            Assert.False(provider.ConvertObject(model).IsScatter);
+
+            model.Respins.Counters[0].CurrentAmount = 0;
+            var last = provider.ConvertObject(model);
+            Assert.Equal((1, 0, 3), (last.ReSpinModeId, last.ReSpinCount, last.TotalReSpins));
+            Assert.True(last.IsScatter);
         }
 
         [Fact]
