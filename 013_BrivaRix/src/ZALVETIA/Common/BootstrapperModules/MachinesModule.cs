@@ -17,6 +17,7 @@ using Slots.Common.API.RequestConveyor;
 using Slots.Common.Config;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
+using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
 using Slots.Common.DeviceInfo;
 using Slots.Common.UpgradeButton;
@@ -58,6 +59,9 @@ namespace ZALVETIA.Common.BootstrapperModules
             builder.RegisterModule<CommonComponentsBuilderModule>();
             // The machines' mini games and the host that plays a machine's on its bonus.
             builder.RegisterModule<ZALVETIA.Machines.Minigame.MiniGamesModule>();
+            // What the machines' footers take of the host: the facelift checker and the skinable parts' keeper.
+            builder.RegisterType<FaceliftFeatureChecker>().As<IFaceliftFeatureChecker>().SingleInstance();
+            builder.RegisterType<SkinableUnitKeeper>().As<ISkinableUnitKeeper>().SingleInstance();
             builder.RegisterAssemblyTypes(typeof(SlotGameFactory).Assembly)
                 .Where(t => !t.IsAbstract && typeof(ICommonComponentsBuilder).IsAssignableFrom(t) && Regex.IsMatch(t.Name, @"^Slot\d+Builder$"))
                 .ExternallyOwned();
