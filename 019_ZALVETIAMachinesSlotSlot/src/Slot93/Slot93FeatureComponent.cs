@@ -4,17 +4,14 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero;
 using Evtero.Components;
 using Evtero.Scene.V3;
-using Evtero.Scene.V3.Extensions.UIPxlFx;
-using Evtero.Scene.UIPxlFx;
 using Evtero.Actions.Interval;
 using Evtero.Actions;
 using Evtero.Ext;
+using Evtero.Utils;
 using ReelsEngine.BaseGame;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using Slots.Common.Machines;
-using Slots.Common.StateMachine.Conditions.Machine;
-using Slots.Common.StateMachine.Events.Scene;
 using System;
 using System.Linq;
 using System.Collections.Generic;
@@ -24,7 +21,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot93
 {
     using Slots.Common.API.Model.Machine;
 
-    using Assets;
 
     /// <summary>
     ///     Slot 93 feature component.

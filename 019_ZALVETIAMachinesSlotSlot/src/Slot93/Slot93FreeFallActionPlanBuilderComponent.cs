@@ -1,6 +1,7 @@
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot57;
 using ZALVETIA.Machines.Slot.SlotCommon;
+using ZALVETIA.Machines.Slot.SlotCommon.Slot57;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.Config;
 

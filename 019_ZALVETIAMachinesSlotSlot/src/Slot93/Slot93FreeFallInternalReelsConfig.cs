@@ -1,6 +1,6 @@
 using System;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot57;
-using Evtero.Utils.Tweeners;
+using static Evtero.Utils.Tweeners;
 using ReelsEngine;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot93

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using ReelsEngine;
+using ZALVETIA.Machines.Core.Icons;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot93
 {

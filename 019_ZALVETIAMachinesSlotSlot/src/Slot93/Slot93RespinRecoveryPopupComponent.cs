@@ -1,15 +1,9 @@
-using ZALVETIA.Common.UI.Loader;
 using ZALVETIA.Common.UI.Model;
-using ZALVETIA.Machines.Slot.PopupFlow.Default;
-using ZALVETIA.Machines.Slot.PopupFlow.Model;
-using ZALVETIA.Machines.Slot.ReelNetAPI.Response;
 using ZALVETIA.Machines.Slot.Slot.Slot57;
 using ContentSystem.Scenes;
 using Evtero.Scene.V3;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
-using ReelsEngine.BaseGame.RespinReason;
-using ReelsEngine.BaseGame.Sound;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot93
 {

@@ -1,8 +1,6 @@
 // ReSharper disable once RedundantUsingDirective
-using ZALVETIA.Machines.Slot.ReelNetAPI.Response;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using Slots.Common.API.Model.Common;
 using Slots.Common.API.Model.Machine;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot93
