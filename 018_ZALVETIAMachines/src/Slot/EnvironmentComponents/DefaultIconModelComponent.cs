@@ -51,10 +51,16 @@ namespace ZALVETIA.Machines.Slot.EnvironmentComponents
             _icons?.Initialize();
         }
 
-        public override void Unload(LoadContext context)
+        /// <summary>Frees the icons scene (taken back by ProcessEnvironment).</summary>
+        public void ReleaseIcons()
         {
             _icons?.Dispose();
             _icons = null;
+        }
+
+        public override void Unload(LoadContext context)
+        {
+            ReleaseIcons();
             base.Unload(context);
         }
     }

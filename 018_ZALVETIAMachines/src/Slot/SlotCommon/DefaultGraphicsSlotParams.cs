@@ -35,6 +35,9 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         /// <summary>The kind of slot a machine's builder says it is.</summary>
         public SlotType SlotType { get; set; }
 
+        /// <summary>Whether the machine's spin button is the narrow one (set by Slot54's builder; read by no file).</summary>
+        public bool IsSpinButtonNarrow { get; set; }
+
         public int ReelCount { get; set; } = 5;
 
         public int LineCount { get; set; } = 3;

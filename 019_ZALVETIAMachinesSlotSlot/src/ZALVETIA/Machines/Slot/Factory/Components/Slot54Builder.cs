@@ -9,7 +9,6 @@ using ZALVETIA.Machines.Slot.Slot.Slot54;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero;
 using ReelsEngine;
-using IconModel = ZALVETIA.Machines.Slot.Slot.Slot54.IconModel;
 
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
