@@ -34,7 +34,7 @@ internal class Slot442MultiEngineScatterAnimationComponent : MultiEngineScatterA
 	/// Scatter lines get no animation of their own in this slot; a zero-length action keeps the
 	/// base sequence running without a pause.
 	/// </summary>
-	protected override AbstractIntervalAction BuildScatterLineAnimation(SpinResponse response)
+	protected override AbstractIntervalAction BuildScatterLineAnimation(ReelsEngine.BaseGame.ReelNetAPI.SpinResponse response)
 	{
 		return new EmptyIntervalAction(0f);
 	}
@@ -43,7 +43,7 @@ internal class Slot442MultiEngineScatterAnimationComponent : MultiEngineScatterA
 	/// Landing animators are primed from the current and previous response before the reels stop,
 	/// so their delays are ready when each reel lands.
 	/// </summary>
-	protected override AbstractIntervalAction CreateSlotStopAction(SpinResponse response)
+	protected override AbstractIntervalAction CreateSlotStopAction(ReelsEngine.BaseGame.ReelNetAPI.SpinResponse response)
 	{
 		// Only the first reel engine is driven. Reels stop asynchronously, each one waiting for
 		// the summed landing delay of every animator unless fast spin is on.

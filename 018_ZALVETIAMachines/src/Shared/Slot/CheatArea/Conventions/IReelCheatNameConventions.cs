@@ -1,11 +1,13 @@
+using System.Collections.Generic;
+
 namespace ZALVETIA.Machines.Shared.Slot.CheatArea.Conventions
 {
     public interface IReelCheatNameConventions
     {
         /// <summary>
-        /// Maps a reel index to its cheat name. The valid index range is left to the
+        /// Maps a reel index to its cheat names. The valid index range is left to the
         /// implementation.
         /// </summary>
-        string GetCheatForReel(int reelIndex);
+        List<string> GetCheatsForReel(int reelIndex);
     }
 }

@@ -24,5 +24,16 @@ namespace Slots.Common.Network.ApiRequests
             SubBonus,
             SubFreeSpins
         }
+
+        /// <summary>
+        /// The cheats a MAAS machine's reels may ask for (their names as the machine's cheats config lists them): the
+        /// default one, the re-spin one as the config names it, and the one sent while re-spins are left.
+        /// </summary>
+        public enum MaasCheat
+        {
+            Default,
+            ReSpin,
+            ReSpinCheat
+        }
     }
 }

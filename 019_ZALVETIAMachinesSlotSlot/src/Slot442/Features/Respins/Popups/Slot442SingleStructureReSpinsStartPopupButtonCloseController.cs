@@ -6,7 +6,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins.Popups
 	using System.Threading;
 	using System.Threading.Tasks;
 	
-	using ZALVETIA.Common.UI.UserInterface.Popups.ReSpin.SeparatePopups.Base;
 	using ZALVETIA.Machines.Core.ReelNetAPI;
 	using ZALVETIA.Machines.Shared.Popups.ReSpins.Data.Start;
 	using ZALVETIA.Machines.Shared.Popups.ReSpins.Structures.SingleStructure.Base;
@@ -15,7 +14,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins.Popups
 	using Evtero.Ext;
 	using Slots.Common.Machines.Resources;
 	using Slots.Common.StagesBase;
-	using Slots.Common.Utils.Extensions;
 	using Slots.Common.Helpers;
 	
 	#endregion
@@ -55,7 +53,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins.Popups
                 // which start popup variant loads.
                 Popup = await _slotUiControlFactory.CreateAndInitializeAsync<Slot442StartReSpinsPopup>(
                     token,
-                    _responseProvider.Current.RespinMode.Value<Slot442ReSpinMode>());
+                    _responseProvider.Current.RespinMode.Value());
                 InitializePopup(Popup);
             }
             catch (OperationCanceledException)
@@ -74,7 +72,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins.Popups
                 // player need not press.
                 await Task.WhenAny(
                     Popup.IdleAsync(token),
-                    TaskUtils.FromEvent(e => Popup.StartButtonPressed += e, e => Popup.StartButtonPressed -= e, token));
+                    TaskHelpers.FromEvent(e => Popup.StartButtonPressed += e, e => Popup.StartButtonPressed -= e, token));
 
                 await Popup.HideAsync(token);
             }

@@ -72,8 +72,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.MultiEngine.Actions.Symbols
                     // The reels start one after another, separated by SpinStartDelay, and use the
                     // free-spin config timings.
                     b.AddStartSpinWithDelayBetweenReels(_gameConfig.FreeSpinConfig.AccelerationDuration, 
-                        _gameConfig.FreeSpinConfig.SpinSpeed, _gameConfig.FreeSpinConfig.SpinStartDelay,
-                        stopMode: ReelRotationStopMode.Stop);
+                        _gameConfig.FreeSpinConfig.SpinSpeed, _gameConfig.FreeSpinConfig.SpinStartDelay);
                     // Each reel waits to reach full speed before the start action completes.
                     b.AddWaitReelAccelerated();
                 }, BuildType.Async)
@@ -81,7 +80,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.MultiEngine.Actions.Symbols
                 .Build();
         }
 
-        protected override AbstractIntervalAction CreateSlotStopAction(SpinResponse response, ISpinConfig spinConfig, IReelSoundModel soundModel)
+        protected override AbstractIntervalAction CreateSlotStopAction(ReelsEngine.BaseGame.ReelNetAPI.SpinResponse response, ISpinConfig spinConfig, ReelsEngine.IReelSoundModel soundModel)
         {
             // Uses the injected sound model, not the soundModel parameter.
             return new SlotStopActionBuilder(_multiReelEngine.ReelEngines[0], _soundModel, BuildType.Sync)
