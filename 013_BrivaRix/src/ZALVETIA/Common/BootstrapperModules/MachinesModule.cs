@@ -40,7 +40,7 @@ namespace ZALVETIA.Common.BootstrapperModules
     /// builders it names stand), the game service on the server that servers:game_server_url names,
     /// and the machines' factory, which the lobby takes as a function of the game that builds the
     /// game's machine for the plugin screen and sets it loading, the mini games that a machine's bonus
-    /// opens, and the player's experience that the machines' spins feed (the game session's experience
+    /// opens (and the player's picture that they show), and the player's experience that the machines' spins feed (the game session's experience
     /// controller).
     /// </summary>
     public class MachinesModule : Module
@@ -79,6 +79,8 @@ namespace ZALVETIA.Common.BootstrapperModules
             // The signed-in user's session: no answer that the program reads gives the user's database id (the user
             // service's user id is a text), so it stays 0, one user for the older video slots' remembered bets.
             builder.Register(c => new GameSession { ExperienceController = c.Resolve<IExperienceController>(), SessionInfo = new SessionInfo() }).AsSelf().As<IGameSession>().SingleInstance();
+            // The player's picture as the mini games show it (one loader a game: the game disposes it).
+            builder.RegisterType<ZALVETIA.Machines.Minigame.MiniGame.UserAvatarLoader>().As<ZALVETIA.Machines.Minigame.MiniGame.IUserAvatarLoader>();
             builder.Register(c =>
             {
                 var context = c.Resolve<IComponentContext>();
