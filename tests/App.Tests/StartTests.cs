@@ -238,6 +238,8 @@ namespace App.Tests
                 Assert.Equal(new[] { "Game51", "Game4", "Game52" }, bootstrapper.Lobby.AllSlotsHolder.Children.Select(h => h.Id));
                 // Over it, the plugin screen where a machine opens.
                 Assert.Contains(container.Resolve<ZALVETIA.Common.UserInterface.Plugin.PluginScreen>().SceneObject, container.Resolve<Game>().Children);
+                // The scenes' Spine 4 nodes are built by their builder.
+                Assert.NotNull(Evtero.Scene.V3.Builders.V3.NodeFunctions.DefaultFunctions.BuildFunctions[109]);
             }
             finally
             {

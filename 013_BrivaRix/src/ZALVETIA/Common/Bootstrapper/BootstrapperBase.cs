@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Autofac;
 using ContentSystem;
 using Evtero;
+using Evtero.Scene.V3.Spine4;
 using HttpServer.AutomationApi.Plugins;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -172,6 +173,8 @@ namespace ZALVETIA.Common.Bootstrapper
 
         protected virtual void CreateGlobalServices(IContainer container, BrivaRixGame game)
         {
+            // The scenes' Spine nodes (node types 108-110) are built by 051's builders.
+            SpineNodeBuilder.RegisterBuilder();
             // The machines' and mini games' sound managers follow the player's sound settings.
             BaseSoundManager.SubscribeToUserSettings(container.Resolve<UserSettings>());
             // The lobby locks the machines above the player's level, which the machines' answers bring.
