@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Shared.Slot.Common.Environment;
+using ZALVETIA.Machines.Shared.Slot.Scene.Reel;
 using Evtero;
 using Evtero.Entities;
 using ReelsEngine;
@@ -11,10 +12,10 @@ namespace ZALVETIA.Machines.Core
 	/// <summary>
 	/// The reels engine's ReelEngine (which the slot's environment, its reels game and the machines' components
 	/// run) with what the machines' core adds to it: symbols that braking left outside the strip wrapped back
-	/// (AfterBreakingPortalSystem), an animation awaited as a task, the core's IReelEngine and IUpdatable. The
+	/// (AfterBreakingPortalSystem), an animation awaited as a task, the core's IReelEngine, IUpdatable and IReelStop. The
 	/// rest of it, the same class, stands in the reels engine (076) once.
 	/// </summary>
-	public class ReelEngine : ReelsEngine.ReelEngine, IReelEngine, IUpdatable
+	public class ReelEngine : ReelsEngine.ReelEngine, IReelEngine, IUpdatable, IReelStop
 	{
 		protected AfterBreakingPortalSystem AfterBreakingPortalSystem;
 

@@ -22,6 +22,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot450.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Features.Character;
 using Slots.Common.StagesBase;
 using Slots.Common.Utils;
+using IAnticipationConfig = ZALVETIA.Machines.Shared.Slot.Anticipation.Config.IAnticipationConfig;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot450.ActionProviders
 {

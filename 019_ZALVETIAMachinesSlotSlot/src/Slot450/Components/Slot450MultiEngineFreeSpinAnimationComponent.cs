@@ -77,8 +77,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Components
         /// Each reel stops on the symbols of the current response rather than the response
         /// argument, so the provider must already hold this spin's result.
         /// </summary>
-        protected override AbstractIntervalAction CreateSlotStopAction(SpinResponse response,
-            ISpinConfig spinConfig, IReelSoundModel soundModel)
+        protected override AbstractIntervalAction CreateSlotStopAction(ReelsEngine.BaseGame.ReelNetAPI.SpinResponse response,
+            ISpinConfig spinConfig, ReelsEngine.IReelSoundModel soundModel)
         {
             // After each reel stops, the config stop delay plus the landing delays summed over all
             // animators for engine 0 are added, so each added animator lengthens the stop.

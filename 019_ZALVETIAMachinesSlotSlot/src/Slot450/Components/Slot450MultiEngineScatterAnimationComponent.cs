@@ -40,7 +40,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Components
         /// <summary>
         /// No scatter line animation is played for this machine.
         /// </summary>
-        protected override AbstractIntervalAction BuildScatterLineAnimation(SpinResponse response)
+        protected override AbstractIntervalAction BuildScatterLineAnimation(ReelsEngine.BaseGame.ReelNetAPI.SpinResponse response)
         {
             return new EmptyIntervalAction();
         }
@@ -49,7 +49,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Components
         /// The landing step runs first in the series, so animators get the current and previous
         /// responses before any reel stops.
         /// </summary>
-        protected override AbstractIntervalAction CreateSlotStopAction(SpinResponse response)
+        protected override AbstractIntervalAction CreateSlotStopAction(ReelsEngine.BaseGame.ReelNetAPI.SpinResponse response)
         {
             var actionBuilder = new SlotStopActionBuilder(_multiReelEngine.ReelEngines[0], _soundModel, BuildType.Main)
                 .AddReelStopSound()

@@ -1,5 +1,4 @@
 using System.Linq;
-using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.GameMachineConditions;
 using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Configs;

@@ -65,5 +65,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Model
 
         [JsonProperty("CoinCollector")]
         public Slot450CoinCollectorModel CoinCollectorModel { get; set; }
+
+        /// <summary>The social jackpot's battle a wheel's answer carries (its jackpot popup reads its win).</summary>
+        public ZALVETIA.Machines.Slot.Slot.Slot379.Api.Dto.SocialJackpot.Slot379SocialJackpotDto SocialJackpot { get; set; }
     }
 }

@@ -36,7 +36,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Module
             builder.RegisterType<Slot450AnticipatorFactory>()
                 .WithParameter((p, c) => p.ParameterType == typeof(System.Collections.Generic.IList<int>),
                     (p, c) => c.Resolve<Slot450IconsConfig>().ScatterIcons)
-                .As<ReelAnticipator.IReelAnticipatorFactory>().InstancePerLifetimeScope();
+                .As<IReelAnticipatorFactory>().InstancePerLifetimeScope();
         }
     }
 }

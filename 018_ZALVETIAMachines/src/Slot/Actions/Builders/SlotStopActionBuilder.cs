@@ -8,6 +8,7 @@ using ReelsEngine.V2ToV3Migration;
 using ZALVETIA.Machines.Core.Actions;
 using ZALVETIA.Machines.Core.Sounds;
 using ZALVETIA.Machines.Shared.Slot.Anticipation;
+using ZALVETIA.Machines.Shared.Slot.Scene.Reel;
 using ZALVETIA.Machines.Slot.Actions.Sounds;
 using ZALVETIA.Machines.Slot.Actions.Stop;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
@@ -93,12 +94,12 @@ namespace ZALVETIA.Machines.Slot.Actions
     /// </summary>
     public class SingleReelStopActionBuilder : ActionBuilder<SingleReelStopActionBuilder>
     {
-        private readonly ReelEngine _engine;
+        private readonly IReelStop _engine;
         private readonly int _reel;
         private readonly List<IReelAnticipator> _anticipators;
         private bool _stopped;
 
-        public SingleReelStopActionBuilder(ReelEngine engine, int reel, List<IReelAnticipator> anticipators)
+        public SingleReelStopActionBuilder(IReelStop engine, int reel, List<IReelAnticipator> anticipators)
             : base(BuildType.Series)
         {
             _engine = engine;

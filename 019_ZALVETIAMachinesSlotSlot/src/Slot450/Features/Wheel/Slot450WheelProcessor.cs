@@ -102,7 +102,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Wheel
                     isSuperWheel,
                     _responseProvider.Current?.Wheel ??
                     _startGameResponseProvider.Current.Wheel,
-                    isIdle: true
+                    isFirstSpin: true
                     );
                 
                 _soundController.PlayBackgroundSound(isSuperWheel);
@@ -182,7 +182,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Wheel
                     isSuperWheel,
                     _responseProvider.Current.PlayedWheel
                         .Wheel,
-                    isIdle: false
+                    isFirstSpin: false
                     );
                 _wheelScreenUiController.IdleWheel(isSuperWheel);
                 await WheelFlowAsync(isSuperWheel);

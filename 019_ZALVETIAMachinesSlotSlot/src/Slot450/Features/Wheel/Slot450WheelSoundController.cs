@@ -5,9 +5,8 @@ using ZALVETIA.Machines.Slot.Scene;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Configs;
 using Evtero.Ext;
 using Evtero.Scene.V3;
-using Slots.Common.CommonSound;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Helpers;
-using Slots.Common.SoundsHandlerBase;
 
 using TaskHelpers = Slots.Common.Helpers.TaskHelpers;
 

@@ -74,6 +74,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Providers.Wheel
             target.MilestonesModel = _milestoneProvider.ConvertObject(dto);
             
             target.NextSkuReward = source.NextSkuReward;
+            target.SocialJackpot = source.SocialJackpot;
 
             if (source.FramesByBetInfo != null)
             {

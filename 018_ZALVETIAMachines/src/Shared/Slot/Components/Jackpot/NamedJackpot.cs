@@ -20,6 +20,9 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot {
         [Value("super")] Super,
         [Value("social")] Social,
         SocialBooster,
+        // The social jackpot's battles (Slot450's wheel wins them: their amount comes with the spin's answer).
+        BATTLE,
+        FULL_BATTLE,
 
         // The names other machines give the social jackpot (a machine's type mapping gives Social for the id
         // that its popup then compares with SocialJackpot).

@@ -40,6 +40,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Api.Dto.Wheel
         public ZALVETIA.Machines.Shared.Maas.Features.SkuReward.SkuRewardData NextSkuReward { get; set; }
         public ZALVETIA.Machines.Shared.Maas.Features.SkuReward.SkuRewardData FinishedSkuReward { get; set; }
         public List<Dto.Frames.Slot450FramesByBetInfo> FramesByBetInfo { get; set; }
+        public ZALVETIA.Machines.Slot.Slot.Slot379.Api.Dto.SocialJackpot.Slot379SocialJackpotDto SocialJackpot { get; set; }
     }
 
     /// <summary>

@@ -1,9 +1,9 @@
 using System;
 using ZALVETIA.Machines.Shared.Popups;
-using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.JackpotMultsDisplayModule.Model.UI;
 using Evtero.Ext;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
+using Evtero.Utils;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Wheel.Popup
 {
@@ -20,6 +20,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Wheel.Popup
 
         public Slot450WheelEndPopup(ContainerNode node) : base(node)
         {
+        }
+
+        protected override void InitializeComponents()
+        {
+            _totalWinText = _sceneObject.FindById<BitmapTextNode>(TotalWinTextId);
+            _backButton = _sceneObject.FindById<ButtonNode>(BackButtonId);
         }
 
         /// <summary>

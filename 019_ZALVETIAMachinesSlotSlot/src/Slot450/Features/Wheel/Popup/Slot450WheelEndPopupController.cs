@@ -1,5 +1,3 @@
-using ZALVETIA.Machines.Core.Psd.Node;
-using ZALVETIA.Machines.Core.ResourceLoading;
 using ZALVETIA.Machines.Shared.Popups;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Providers.Wheel;
 using Slots.Common.Machines.Resources;

@@ -13,7 +13,6 @@ using ZALVETIA.Machines.Slot.Slot.Slot450.Providers;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Providers.Wheel;
 using Slots.Common;
 using Slots.Common.BlockingAction;
-using Slots.Common.Events.Footer;
 using XLog;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Wheel.Workers

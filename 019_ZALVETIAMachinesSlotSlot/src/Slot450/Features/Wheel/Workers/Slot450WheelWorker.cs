@@ -13,7 +13,6 @@ using ZALVETIA.Machines.Slot.Slot.Slot450.Providers;
 using Newtonsoft.Json.Linq;
 using Slots.Common;
 using Slots.Common.BlockingAction;
-using Slots.Common.Events.Footer;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Wheel.Workers
 {

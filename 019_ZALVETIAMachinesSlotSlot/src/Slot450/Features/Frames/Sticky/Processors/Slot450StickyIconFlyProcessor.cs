@@ -11,7 +11,7 @@ using Evtero.Actions.Interval;
 using Evtero.Ext;
 using Evtero.Ext.Actions.Move;
 using Evtero.Scene.V3;
-using Evtero.Utils.Tweeners;
+using static Evtero.Utils.Tweeners;
 using Slots.Common.Helpers;
 using System.Threading;
 using System.Threading.Tasks;
