@@ -69,6 +69,7 @@ namespace Machines.Tests
             [124] = typeof(Slot124Builder),
             [135] = typeof(Slot135Builder),
             [156] = typeof(OlderScenesSlot156Builder),
+            [151] = typeof(OlderScenesSlot151Builder),
             [165] = typeof(Slot165Builder),
             [182] = typeof(OlderScenesSlot182Builder),
             [210] = typeof(Slot210Builder),
@@ -186,6 +187,17 @@ namespace Machines.Tests
                     + "control star_progress_win default anim @progress_bar_holder\n"
                     + string.Join("\n", Enumerable.Range(1, 10).Select(star => $"control star_{star} star_on star_off star_add")),
             },
+            // The jackpot panel's five jackpots (counters and wins) and the free spins' multiplier panel in its slot scene, its
+            // jackpot button and tooltip, and the feature blast's panel and its holder.
+            [151] = new Dictionary<string, string>
+            {
+                ["Slot/featureBlast.object"] = "control featureBlastContainer start active inactive\nbutton featureBlastButton up disable\n"
+                    + "button featureBlastLogo\ncontrol featureBlastTooltip show hide",
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol featureBlastHolder\ncontrol jackpot show hide\n"
+                    + string.Join("\n", Enumerable.Range(1, 5).Select(jackpot => $"control jackpot_{jackpot} @jackpot\ntext text @jackpot_{jackpot}\n"
+                        + $"control jackpot_{jackpot}_win default show @jackpot\ncontrol jackpot_{jackpot}_darkness default show @jackpot"))
+                    + "\ncontrol freeSpinsPanel empty hide show hidden\ntext multiplierLabel\nbutton btn_jackpot\ncontrol tooltip show hide",
+            },
             // The reels' stop sound its regular stop plays on each reel.
             [111] = new Dictionary<string, string> { ["slot/sounds.object"] = "sound stop_reel" },
             // The big princess over a reel of wilds and the respins' sound.
@@ -258,6 +270,21 @@ namespace Machines.Tests
         }
 
         /// <summary>Machine 156's builder on the older scenes (V2) that its step bars read.</summary>
+        /// <summary>Machine 151's builder on the older scenes (V2) that its panels read.</summary>
+        public sealed class OlderScenesSlot151Builder : Slot151Builder
+        {
+            public OlderScenesSlot151Builder(ZALVETIA.Machines.Shared.ISlotConfigManager slotConfigManager) : base(slotConfigManager)
+            {
+            }
+
+            public override IGraphicsSlotParams GetSlotParameters()
+            {
+                var parameters = base.GetSlotParameters();
+                parameters.SceneVersion = ContentSystem.Scenes.SceneVersion.V2;
+                return parameters;
+            }
+        }
+
         public sealed class OlderScenesSlot156Builder : Slot156Builder
         {
             public override IGraphicsSlotParams GetSlotParameters()
@@ -383,7 +410,7 @@ namespace Machines.Tests
             // No free spins: a random scatter's free spins would hold the spin's end (not what this checks).
             configuration.ScattersForFreeSpins = int.MaxValue;
             configuration.Reels.AddRange(configuration.Reels.Take(grid.SlotColumns - configuration.Reels.Count).ToList());
-            if (machine == 182)
+            if (machine == 182 || machine == 151)
             {
                 // Its feature blast's bets (the second, bet 1, is the blast's).
                 configuration.Features["DENOMINATION"] = new List<object> { 0, 1 };

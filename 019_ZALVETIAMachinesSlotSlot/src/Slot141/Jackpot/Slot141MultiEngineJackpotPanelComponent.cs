@@ -7,6 +7,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot134.Jackpot;
 using ZALVETIA.Machines.Slot.Slot.Slot141.Engine;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero.Entities;
+using Evtero.Ext;
 using ReelsEngine.BaseGame.GameStateMachine.States;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.V2ToV3Migration;
@@ -115,7 +116,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot141.Jackpot
         {
             // The jackpot icon's "anim" length plus a 500 ms margin, e.g. a 1500 ms animation
             // gives 2000.
-            return MachineEnvironment.IconModel.Icon(_jackpotHelper.JackpotIconIds[0])
+            return (int)MachineEnvironment.IconModel.Icon(_jackpotHelper.JackpotIconIds[0])
                             .GetActions()["anim"]
                             .DurationInMilliseconds + 500;
         }

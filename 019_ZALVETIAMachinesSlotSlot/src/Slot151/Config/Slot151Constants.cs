@@ -27,6 +27,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot151.Config
         /// These ids must match the literals used by the popup and multiplier component, which do
         /// not reference these constants.
         /// </summary>
+        /// <summary>The mystery icon whose landing the slot animates (read as the mystery wild).</summary>
+        public const int EggsDragonsMajorMysteryIndex = WildIconMysteryId;
+
+        /// <summary>The scatter icons' landing animations (their names invented: no file names them).</summary>
+        public const string Leopard = "leopard";
+        public const string ScatterJackpotWild = "scatter_jackpot_wild";
+
         public const string BoostObjectId = "boostOpen";
         public const string FreeSpinsLabel = "fs_num";
         public const string BoostNumPattern = "boost_num{0}";

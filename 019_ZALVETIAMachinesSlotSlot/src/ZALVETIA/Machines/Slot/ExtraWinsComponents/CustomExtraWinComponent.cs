@@ -15,7 +15,7 @@ namespace ZALVETIA.Machines.Slot.ExtraWinsComponents
     /// <summary>
     /// The machine's own big and mega win popups in place of the host's: after a spin the server calls a big win
     /// (BIGWIN, BIGWIN_AND_DUST) or a mega win (MEGA_WIN), where the host enables it, the popup's scene (its path in
-    /// the machine's package) is put over the game at the given scale (the scale's meaning is invented), played
+    /// the machine's package) is put over the game at the given scale (unscaled where a machine gives none; the scale's meaning is invented), played
     /// through its animation state and taken away; the slot waits until it has played.
     /// </summary>
     public class CustomExtraWinComponent : SlotComponent, IRunnerComponent
@@ -29,7 +29,7 @@ namespace ZALVETIA.Machines.Slot.ExtraWinsComponents
         private readonly float _scale;
 
         public CustomExtraWinComponent(string bigWinScene, string bigWinAnimation, string megaWinScene, string megaWinAnimation,
-            float scale)
+            float scale = 1f)
         {
             _bigWinScene = bigWinScene;
             _bigWinAnimation = bigWinAnimation;
