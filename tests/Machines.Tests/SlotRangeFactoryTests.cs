@@ -46,6 +46,7 @@ namespace Machines.Tests
             [51] = typeof(Slot51Builder),
             [52] = typeof(Slot52Builder),
             [53] = typeof(Slot53Builder),
+            [54] = typeof(Slot54Builder),
             [55] = typeof(Slot55Builder),
             [58] = typeof(Slot58Builder),
             [73] = typeof(Slot73Builder),

@@ -12,6 +12,7 @@ using Slots.Common.Plugin.Model;
 using ZALVETIA.Machines.Shared.SharedServices;
 using ZALVETIA.Machines.Shared.Slot;
 using ZALVETIA.Machines.Slot.Factory.Components;
+using ZALVETIA.Machines.Slot.ReelsGames;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;
 
@@ -21,7 +22,8 @@ namespace ZALVETIA.Machines.Slot.Factory
     /// The machines' plug-in factory: a machine's game is built by the builder that the builders'
     /// module registers for its id (each builder as its own type, so it is found by its name), in a
     /// lifetime scope of its own, over a reels game on the machine's reels engine config. The game is
-    /// the machine's own slot game where its folder holds one (49's, 111's, 128's, 182's), else the common one.
+    /// the machine's own slot game where its folder holds one (49's, 111's, 128's, 182's), else the common one; the reels
+    /// game a progressive one where its folder holds a progressive component (54's).
     /// </summary>
     public class SlotGameFactory : ISlotGameFactory
     {
@@ -54,7 +56,7 @@ namespace ZALVETIA.Machines.Slot.Factory
                 new TypedParameter(typeof(SlotBootstrapper), new SlotBootstrapper(machineScope)));
             parameters.GameInfo = new GameInfo { gameSubTypeId = gameInfo.gameSubTypeId };
             parameters.RequestFacade = requestFacade;
-            parameters.ReelsGame = new BaseReelsGame(gameConfig);
+            parameters.ReelsGame = ReelsGame(builderType.Assembly, gameInfo.gameSubTypeId, gameConfig);
             return (IAbstractSlotGame)Activator.CreateInstance(SlotGameType(builderType.Assembly, gameInfo.gameSubTypeId), parameters);
         }
 
@@ -69,6 +71,20 @@ namespace ZALVETIA.Machines.Slot.Factory
             var own = machines.GetTypes().FirstOrDefault(type => type.IsGenericTypeDefinition && !type.IsAbstract
                 && type.GetGenericArguments().Length == 1 && type.Namespace == $"ZALVETIA.Machines.Slot.Slot.Slot{gameSubTypeId}" && IsSlotGame(type.BaseType));
             return (own ?? typeof(GraphicsSlotGame<>)).MakeGenericType(typeof(BaseReelsGame));
+        }
+
+        /// <summary>
+        /// The machine's reels game: a progressive one where its folder holds a progressive component (which runs on
+        /// it), over the progressive mini-game (2, the id the progressive component resumes a pending bonus by), else the
+        /// common one.
+        /// </summary>
+        public static BaseReelsGame ReelsGame(System.Reflection.Assembly machines, int gameSubTypeId, IGameConfig gameConfig)
+        {
+            var folder = $"ZALVETIA.Machines.Slot.Slot.Slot{gameSubTypeId}";
+            return machines.GetTypes().Any(type => typeof(ProgressiveComponent).IsAssignableFrom(type)
+                    && (type.Namespace == folder || type.Namespace?.StartsWith(folder + ".") == true))
+                ? new ProgressiveReelsGame(gameConfig, 2)
+                : new BaseReelsGame(gameConfig);
         }
 
         /// <summary>The builder type registered for the machine (SlotNNNBuilder); a machine with none throws.</summary>
