@@ -49,6 +49,7 @@ namespace Machines.Tests
             [54] = typeof(Slot54Builder),
             [55] = typeof(Slot55Builder),
             [58] = typeof(Slot58Builder),
+            [60] = typeof(Slot60Builder),
             [73] = typeof(Slot73Builder),
             [74] = typeof(Slot74Builder),
             [79] = typeof(Slot79Builder),
