@@ -26,6 +26,7 @@ namespace StandIns
         private readonly ConcurrentDictionary<string, string> _accessTokens = new ConcurrentDictionary<string, string>();
         private readonly ConcurrentDictionary<string, string> _socketSessions = new ConcurrentDictionary<string, string>();
         private readonly ConcurrentDictionary<StompSession, bool> _live = new ConcurrentDictionary<StompSession, bool>();
+        private CancellationToken _stopping;
         private int _players;
         private int _messages;
 
@@ -42,6 +43,9 @@ namespace StandIns
             await server.ListenAsync(port);
             return server;
         }
+
+        /// <summary>The clients connected now (their STOMP sessions).</summary>
+        public int Connections => _live.Count;
 
         /// <summary>The url a client's match request goes to.</summary>
         public string MatchingUrl => Url + "/match";
@@ -78,6 +82,7 @@ namespace StandIns
         protected override void Map(WebApplication app)
         {
             app.UseWebSockets();
+            _stopping = app.Lifetime.ApplicationStopping;
             app.MapPost("/match", Match);
             app.MapPost("/auth", Authorize);
             app.Map("/", Connect);
@@ -120,6 +125,8 @@ namespace StandIns
             }
 
             using var socket = await context.WebSockets.AcceptWebSocketAsync(context.WebSockets.WebSocketRequestedProtocols.FirstOrDefault());
+            // A client still connected when the server stops is cut off, as the server goes away.
+            using var stopped = _stopping.Register(socket.Abort);
             var stomp = new StompSession(socket);
             try
             {

@@ -238,6 +238,10 @@ namespace App.Tests
                 Assert.Equal(new[] { "Game51", "Game4", "Game52" }, bootstrapper.Lobby.AllSlotsHolder.Children.Select(h => h.Id));
                 // Over it, the plugin screen where a machine opens.
                 Assert.Contains(container.Resolve<ZALVETIA.Common.UserInterface.Plugin.PluginScreen>().SceneObject, container.Resolve<Game>().Children);
+                // The signed-in player's messaging client connects to the messaging cluster.
+                for (var i = 0; i < 100 && servers.Messaging.Connections == 0; i++)
+                    await Task.Delay(100);
+                Assert.Equal(1, servers.Messaging.Connections);
                 // The scenes' Spine 4 nodes are built by their builder.
                 Assert.NotNull(Evtero.Scene.V3.Builders.V3.NodeFunctions.DefaultFunctions.BuildFunctions[109]);
             }

@@ -27,6 +27,7 @@ using ZALVETIA.Common.UserInterface.Overlay;
 using ZALVETIA.Common.Analytics.ANRs.Settings;
 using Slots.Common.Config;
 using Slots.Common.Events;
+using Slots.Common.Messaging;
 using Slots.Common.API.Model.LobbyService.Games;
 using Slots.Common.DeviceInfo;
 using Slots.Common.RemoteResource.Machines.Model;
@@ -151,6 +152,9 @@ namespace ZALVETIA.Common.Bootstrapper
             builder.Register(c => new EventStreamingService(new EventDispatcher(new HttpEventSender(_earlyBootstrapper.EarlyHttpClientFactory), new EventModelFormatter(), null)))
                 .As<IEventStreaming>().AsSelf().SingleInstance();
             builder.RegisterType<EventStream>().As<IEventStream>().SingleInstance();
+            builder.Register(c => new LantavexMessagingService(c.Resolve<IUserServiceFacade>(),
+                DynamicConfig.GetValueSafe<string>("servers:messaging_url"), _earlyBootstrapper.EarlyHttpClientFactory))
+                .As<ILantavexMessagingService>().AsSelf().SingleInstance();
             if (game is BrivaRixGame brivaRixGame && brivaRixGame.ApplicationExit != null)
             {
                 builder.RegisterInstance(brivaRixGame.ApplicationExit).As<IApplicationExit>().ExternallyOwned();
@@ -214,6 +218,13 @@ namespace ZALVETIA.Common.Bootstrapper
                 {
                     Log.Warn("The guest's sign-in was refused.");
                     return;
+                }
+                // The lobby's messaging connects the player's queue on the messaging cluster that
+                // servers:messaging_url names; the start does not wait for it, and a failure is logged.
+                if (!string.IsNullOrEmpty(DynamicConfig.GetValueSafe<string>("servers:messaging_url")))
+                {
+                    _ = container.Resolve<LantavexMessagingService>().StartAsync().ContinueWith(
+                        t => Log.Error("The lobby's messaging did not start.", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
                 }
                 var gameServerUrl = DynamicConfig.GetValueSafe<string>("servers:game_server_url");
                 using (HttpClient client = _earlyBootstrapper.EarlyHttpClientFactory())
