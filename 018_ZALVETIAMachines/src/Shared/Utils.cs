@@ -364,6 +364,12 @@ namespace ZALVETIA.Machines.Shared
             text.TextRenderer.StretchDirection = StretchDirection.DownOnly;
         }
 
+        public static void FixTextScale(AbstractTextRendererNode text)
+        {
+            text.TextRenderer.StretchMode = StretchMode.Fit;
+            text.TextRenderer.StretchDirection = StretchDirection.DownOnly;
+        }
+
         public static void SetTextScaled(string value, TextRendererSceneObject text)
         {
             text.TextRenderer.Text = value;

@@ -1,7 +1,6 @@
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Events;
 using static ZALVETIA.Machines.Slot.Events.SlotEvents;
-using ZALVETIA.Machines.Slot.Slot.Slot129.Components;
 using System;
 using System.Threading.Tasks;
 using Evtero.Actions;
@@ -166,7 +165,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200
 		public Task UpdateCountAsync(int respinsCount, bool increasing)
 		{
 			string text = (increasing ? "recycle" : "spend");
-			int halfDuration = ((GameComponent)_respinPanel).FindStateDuration(text) / 2;
+			int halfDuration = (int)((GameComponent)_respinPanel).FindStateDuration(text) / 2;
 			((GameComponent)_respinPanel).PostStateMachineEvent(text);
 			SequenceInterval animation = new SequenceInterval(new EmptyIntervalAction(halfDuration), new FuncIntervalAction(delegate
 			{

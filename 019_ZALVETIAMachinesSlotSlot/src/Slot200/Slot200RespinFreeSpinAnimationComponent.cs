@@ -6,7 +6,6 @@ using Evtero.Actions.Interval;
 using ReelsEngine;
 using ReelsEngine.BaseGame.Config;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.Environment;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot200
 {

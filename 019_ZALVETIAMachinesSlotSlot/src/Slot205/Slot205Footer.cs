@@ -17,12 +17,12 @@ internal class Slot205Footer : Slot144Footer
     {
     }
 
-    public override void SetWin(long win, long freeSpinsAmount = 0)
+    public override void SetWin(long win, double freeSpinsAmount = 0)
     {
         this.SetActiveFreeSpinsTexts(this.IsFreeSpins);
         // Outside free spins the ordinary spin win is shown.
         this.SlotFooter.WinText.TextRenderer.Text =
-            StringSeparatedByCommaFromNumber(this.IsFreeSpins ? freeSpinsAmount : win);
+            StringFormater.StringSeparatedByCommaFromNumber(this.IsFreeSpins ? freeSpinsAmount : win);
         Utils.FixTextScale(this.SlotFooter.WinText);
     }
 
@@ -32,7 +32,7 @@ internal class Slot205Footer : Slot144Footer
         // restores the normal display.
         var totalFeatureBet = this._averageBet > 0 ? this._averageBet : totalBet;
         this.SlotFooter.TotalBetText.TextRenderer.Text =
-            StringSeparatedByCommaFromNumber(totalFeatureBet);
+            StringFormater.StringSeparatedByCommaFromNumber(totalFeatureBet);
     }
 
     public void SetAverageBet(double averageBet) => this._averageBet = averageBet;

@@ -38,6 +38,9 @@ namespace ZALVETIA.Machines.Slot.Components
         /// <summary>The last spin the slot shows: the current response, else (before the first spin) the start response's spin.</summary>
         protected SpinResponse LastResponse => CurrentResponse ?? MachineEnvironment?.ResponseWrapper?.REStartGameResponse?.SpinResponse;
 
+        /// <summary>The start response's spin (what the slot opened on).</summary>
+        protected SpinResponse StartGameResponse => MachineEnvironment?.ResponseWrapper?.REStartGameResponse?.SpinResponse;
+
         protected Game Game => MachineEnvironment?.Game;
 
         /// <summary>The server's last spin result.</summary>

@@ -59,6 +59,8 @@ namespace ZALVETIA.Machines.Slot.Footer
 
         public bool IsAutoSpins { get; private set; }
 
+        public bool IsScatter { get; private set; }
+
         /// <summary>Raised when the bet buttons are enabled or disabled.</summary>
         public event Action<bool> OnBigButtonsEnableChanged;
 
@@ -120,6 +122,13 @@ namespace ZALVETIA.Machines.Slot.Footer
         public virtual void SetReSpinMode(bool isReSpins)
         {
             IsReSpins = isReSpins;
+            UpdateControls();
+        }
+
+        /// <summary>A scatter's feature plays: the controls are off while it does, as in the other modes.</summary>
+        public virtual void SetScatterMode(bool isScatter)
+        {
+            IsScatter = isScatter;
             UpdateControls();
         }
 
@@ -222,7 +231,7 @@ namespace ZALVETIA.Machines.Slot.Footer
 
         private void UpdateControls()
         {
-            EnableControls(!_isSpin && !IsFreeSpins && !IsReSpins && !IsAutoSpins);
+            EnableControls(!_isSpin && !IsFreeSpins && !IsReSpins && !IsAutoSpins && !IsScatter);
         }
 
         protected virtual void OnSpinClicked()

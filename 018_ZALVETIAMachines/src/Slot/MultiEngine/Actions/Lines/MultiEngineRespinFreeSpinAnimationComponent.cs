@@ -148,4 +148,10 @@ namespace ZALVETIA.Machines.Slot.MultiEngine.Actions.Lines
             return BuildReSpinLineAction(current, ReSpinConfig);
         }
     }
+
+    /// <summary>The same on the machine's respins state machine as it stands (no subclass of it).</summary>
+    internal class MultiEngineRespinFreeSpinAnimationComponent :
+        MultiEngineRespinFreeSpinAnimationComponent<RespinsStateMachine<SpinResponse>>
+    {
+    }
 }

@@ -39,9 +39,6 @@ namespace ZALVETIA.Machines.Slot.Components.StartSlot
         /// <summary>The start animation hosted in the game scene.</summary>
         protected SceneObject2Node AnimationV2Adapter { get; private set; }
 
-        /// <summary>The last spin that the start response restores.</summary>
-        protected SpinResponse StartGameResponse => MachineEnvironment?.ResponseWrapper?.REStartGameResponse?.SpinResponse;
-
         public override void Load(LoadContext context)
         {
             base.Load(context);
