@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
@@ -118,6 +119,151 @@ namespace Machines.Tests
             Assert.False(host.Game.HasComponent(scene));
             host.OnGameThread(plugin.Stop);
             host.OnGameThread(plugin.Destroy);
+        }
+
+        [Fact]
+        public void The_cards_games_bonus_opens_it_and_the_player_takes_a_seat_with_their_name_and_picture()
+        {
+            using var host = new MiniGameHost();
+            // What the device's host gives the older (V1) games: its sprite sheets' reader, its pictures and its videos (blank).
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.IImageProvider), new BlankPictures());
+            host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.IVideoDecoderProvider), new BlankVideos());
+            host.WritePackage(7, CardsGamePackage());
+            host.WritePackage("game7_common", new Dictionary<string, string>());
+            host.OpenBonusAsync(7, picks: 5).Wait();
+            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
+            host.Game.Render();
+            var balance = host.Server.Balance;
+
+            var aggregator = new EventAggregator();
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<MiniGamesModule>();
+            // The player's picture, as the program's machines' module registers it.
+            builder.RegisterType<UserAvatarLoader>().As<IUserAvatarLoader>();
+            builder.RegisterInstance(host.Game);
+            builder.RegisterInstance(host.Requests);
+            builder.RegisterInstance(aggregator).As<IEventAggregator>();
+            builder.RegisterInstance(host.GameService);
+            builder.RegisterInstance(new VideoSlotPluginTests.Host()).As<IDispatcher>();
+            var session = new GameSession { SessionInfo = new SessionInfo() };
+            session.UserInfo.FirstName = "Alexandrina";
+            builder.RegisterInstance(session);
+            using var container = builder.Build();
+            var bonusHost = container.Resolve<BonusGameHost>();
+
+            // The machine asks for its bonus: the cards game opens on the game.
+            host.OnGameThread(() => aggregator.SendMessage(new SlotEvents.OnBonus(new ReelsEngine.Awaiter<bool>(true), new MinigameStartParams { SubGameId = 7 })));
+            host.RunUntil(() => bonusHost.MiniGame is MiniGame7 && host.Game.HasComponent(bonusHost.MiniGame.Scene), "the bonus opens the cards game on the game");
+            var scene = (SceneObject)bonusHost.MiniGame.Scene;
+            Press(host, scene, "start.button");
+
+            // The player takes the third seat: their short name and picture (none given: the no-avatar sprite) show there, and the server answers.
+            Press(host, scene, "player3.button");
+            Assert.Equal("Alexandr.", scene.FindById<BitmapTextSceneObject>("name3.text").TextRenderer.Text);
+            Assert.Single(scene.FindById<SceneObject>("user3.placeholder").Children);
+            host.RunUntil(() => host.Server.Balance > balance, "the seat is answered");
+
+            host.OnGameThread(() => ((Slots.Common.Navigation.INavigationBackSupport)bonusHost.MiniGame).OnNavigateBack());
+            host.RunUntil(() => bonusHost.MiniGame == null, "the game closes");
+            Assert.False(host.Game.HasComponent(scene));
+        }
+
+        /// <summary>A press and its release on the button once it can be touched (the device's touch lands on it).</summary>
+        private static void Press(MiniGameHost host, SceneObject scene, string id)
+        {
+            Evtero.Scene.V1.Widgets.Button button = null;
+            host.RunUntil(() => (button = scene.FindById<Evtero.Scene.V1.Widgets.Button>(id)) != null && button.IsTouchable && button.Enable, id + " can be touched");
+            var touch = new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Evtero.Point(0, 0), 0);
+            host.OnGameThread(() =>
+            {
+                button.SendEvent(new Evtero.Events.TouchEvent(touch));
+                button.SendEvent(new Evtero.Events.UpEvent(touch, touch));
+            });
+        }
+
+        /// <summary>
+        /// MiniGame7's package: its loading screen, its intro and its table (V1 scenes: the objects it looks up), blank
+        /// sprites for its cards, seats and places, its tweens (a short visible step each) and its intro's video.
+        /// </summary>
+        private static Dictionary<string, string> CardsGamePackage()
+        {
+            static string Scene(IEnumerable<string> objects) => "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {" + string.Join(", ", objects) + "}}";
+            static string Object(string id, string type = "placeholder", string parent = "root", string more = "") =>
+                $"\"{id}\": {{\"type\": \"{type}\", \"parent\": \"{parent}\", \"size\": {{\"w\": 100, \"h\": 100}}{more}}}";
+            var table = new List<string> { Object("container"), Object("round.text", "text"), Object("total.text", "text"), Object("next.button", "button") };
+            table.AddRange(new[] { "next.textsprite", "running.placeholder", "choose.sprite", "choose.textsprite", "money.sprite" }.Select(id => Object(id)));
+            table.AddRange(Enumerable.Range(2, 4).Select(round => Object($"{round}roundline.textsprite")));
+            table.AddRange(Enumerable.Range(1, 17).SelectMany(card => new[] { Object($"glow{card}.sprite"), Object($"cart{card}.placeholder") }));
+            foreach (var seat in Enumerable.Range(1, 6))
+            {
+                // A seat's button shows one child a state: up, pressed, disabled, pressed and disabled.
+                var states = new[] { "up", "down", "off", "offdown" }.Select(state => state + seat).ToArray();
+                table.Add(Object($"player{seat}.button", "stackedButton", more: $", \"enabledId\": \"{states[0]}\", \"pressedEnabledId\": \"{states[1]}\", \"disabledId\": \"{states[2]}\", \"pressedDisabledId\": \"{states[3]}\""));
+                table.AddRange(states.Select(state => Object(state, parent: $"player{seat}.button")));
+                table.AddRange(new[] { "win", "comb", "suit", "name" }.Select(text => Object($"{text}{seat}.text", "text")));
+                table.AddRange(new[] { "win", "youwin", "lose", "nowin", "sithere" }.Select(sprite => Object($"{sprite}{seat}.textsprite")));
+                table.AddRange(new[] { "place", "user" }.Select(holder => Object($"{holder}{seat}.placeholder")));
+            }
+            const string Round = "bonus/round/";
+            var files = new Dictionary<string, string>
+            {
+                ["loading/scene.object"] = Scene(new string[0]),
+                ["bonus/intro/scene.object"] = Scene(new[] { Object("start.button", "button") }),
+                [Round + "scene.object"] = Scene(table),
+                [Round + "blank.png"] = "",
+                [Round + "movie1.bik"] = "",
+            };
+            var ranks = Enumerable.Range(2, 9).Select(rank => rank.ToString()).Concat(new[] { "j", "q", "k", "a" });
+            var sprites = new[] { "noavatar", "shirt", "win", "last", "lose" }.Concat(Enumerable.Range(1, 5).SelectMany(i => new[] { "user" + i, "place" + i }))
+                .Concat(new[] { "t", "p", "b", "ch" }.SelectMany(suit => ranks.Select(rank => suit + rank)));
+            foreach (var sprite in sprites)
+            {
+                files[$"{Round}_i_{sprite}.spr"] = "{\"meta\": {\"image\": \"blank.png\"}, \"frames\": [{\"frame\": {\"x\": 0, \"y\": 0, \"w\": 8, \"h\": 8}, "
+                    + "\"spriteSourceSize\": {\"x\": 0, \"y\": 0}, \"sourceSize\": {\"w\": 8, \"h\": 8}}]}";
+            }
+            foreach (var tween in new[] { "card_appear", "card_back_rotate", "card_rotate", "card_slide", "card_highlight", "appear", "disappear", "infopanel_appear", "infotext_running", "highlight_selections" })
+            {
+                files[$"{Round}{tween}.tween"] = "{\"header\": {\"type\": \"Animation\"}, \"resource\": {\"step\": {\"iterations\": 1, \"visible\": {\"frames\": [{\"time\": 0, \"value\": true}, {\"time\": 0.05, \"value\": true}]}}}}";
+            }
+            return files;
+        }
+
+        /// <summary>The device's pictures, blank: any picture decodes as an 8x8 one.</summary>
+        private sealed class BlankPictures : Evtero.Media.IImageProvider
+        {
+            public Evtero.Images.Image Decode(Stream stream, Evtero.Images.ImageOption option) => Decode(stream);
+
+            public Task<Evtero.Images.Image> DecodeAsync(Stream stream, Evtero.Images.ImageOption option) => Task.FromResult(Decode(stream));
+
+            public Evtero.Images.Image Decode(Stream stream) => new Evtero.Images.BitmapImage(Evtero.Graphics.SurfaceFormat.Rgba8888, 8, 8, true);
+
+            public Task<Evtero.Images.Image> DecodeAsync(Stream stream) => Task.FromResult(Decode(stream));
+
+            public bool CanEncode(Evtero.Images.BitmapImage image, Evtero.Media.ImageFormat format) => false;
+
+            public void Encode(Stream st, Evtero.Images.BitmapImage bitmapImage, Evtero.Media.ImageFormat format) => throw new System.NotSupportedException();
+
+            public Task EncodeAsync(Stream st, Evtero.Images.BitmapImage bitmapImage, Evtero.Media.ImageFormat format) => throw new System.NotSupportedException();
+        }
+
+        /// <summary>The device's video decoder, blank: any video is one 8x8 frame, shown for a tenth of a second.</summary>
+        private sealed class BlankVideos : Evtero.Media.IVideoDecoderProvider
+        {
+            public Evtero.Video.IVideoDecoder GetVideoDecoder(Stream stream) => new Video();
+
+            public Evtero.Video.IAudioSyncedVideoDecoder GetAudioSyncedVideoDecoder(Stream stream, Evtero.Audio.SubmixVoice voice) => null;
+
+            private sealed class Video : Evtero.Video.IVideoDecoder
+            {
+                public Evtero.Video.VideoDescription Description { get; } = new Evtero.Video.VideoDescription { FrameWidth = 8, FrameHeight = 8, TotalFrames = 1, FrameRate = 10 };
+
+                public Evtero.Video.VideoFrameRaw DecodeFrame(int frameNumber) => null;
+
+                public void Dispose()
+                {
+                }
+            }
         }
 
         private sealed class Finished : IListener<SlotEvents.BonusFinished>

@@ -11,7 +11,7 @@ namespace Evtero.Json.Legacy
 	/// Type. A member marked JSONValue takes the value found along its Name's path ("a:b" is
 	/// member "b" of object "a"); a missing required value throws. A member marked JSONKey takes
 	/// the key the object was listed under. Arrays, lists and string-keyed dictionaries are
-	/// filled element by element, enums are read from their names.
+	/// filled element by element (an array also from objects listed by key), enums are read from their names.
 	/// </summary>
 	public class JSONSerializer
 	{
@@ -48,6 +48,16 @@ namespace Evtero.Json.Legacy
 				var array = Array.CreateInstance(elementType, items.Length);
 				for (int i = 0; i < items.Length; i++)
 					array.SetValue(Create(elementType, items[i], null), i);
+				return array;
+			}
+			if (type.IsArray && json is Dictionary<string, object> keyed)
+			{
+				// Objects listed under their keys (a V1 animation file's animations by name): each takes its key.
+				var elementType = type.GetElementType();
+				var array = Array.CreateInstance(elementType, keyed.Count);
+				int index = 0;
+				foreach (var pair in keyed)
+					array.SetValue(Create(elementType, pair.Value, pair.Key), index++);
 				return array;
 			}
 			if (type.IsGenericType && json is object[] listItems && typeof(IList).IsAssignableFrom(type))
