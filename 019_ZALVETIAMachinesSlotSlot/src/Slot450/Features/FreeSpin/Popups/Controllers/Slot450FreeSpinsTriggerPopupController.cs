@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using ZALVETIA.Common.UI.UserInterface.Popups.FreeSpins.SeparatePopups.Base;
 using ZALVETIA.Machines.Shared.Popups.FreeSpins.Structures.SeparatePopups.Base;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Features.FreeSpin.Popups.Data;
-using ZALVETIA.Machines.Slot.Slot.Slot450.Features.FreeSpin.UI.Controls;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Features.FreeSpin.UI.Popups;
 using Evtero.Scene.V3;
 using Slots.Common.Helpers;
