@@ -139,7 +139,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424
                 for (var j = _config.IconsConfig.MaxIconsOnReel; j >= _config.IconsConfig.MinIconsOnReel; j--)
                 {
                     var reelSize = new Size(1, j);
-                    ReelMappings.Add(new MultiEngineReelMapping(new Rectangle(new Point(i, 0), reelSize), reelSize, WinLinesMapping.Wrong, new Slot424CompositeActivityEngineDetector(i, reelSize.Height, _featuresErrorsEventStream, _eventAggregator, _startModel, _spinModel, respins, mainActivityConditionEngineAdapter, freespinsActivityConditionEngineAdapter)));
+                    ReelMappings.Add(new MultiEngineReelMapping(new Rectangle(new Vector2D(i, 0), reelSize), reelSize, WinLinesMapping.Wrong, new Slot424CompositeActivityEngineDetector(i, reelSize.Height, _featuresErrorsEventStream, _eventAggregator, _startModel, _spinModel, respins, mainActivityConditionEngineAdapter, freespinsActivityConditionEngineAdapter)));
                 }
             }
 

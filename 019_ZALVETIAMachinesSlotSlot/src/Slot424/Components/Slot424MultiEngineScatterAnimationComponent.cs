@@ -1,20 +1,14 @@
 using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Core;
-using ZALVETIA.Machines.Core.Reels;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.Sounds;
-using ZALVETIA.Machines.Shared.SharedServices.Analytics;
 using ZALVETIA.Machines.Shared.Slot.FastSpin;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.MultiEngine.Actions.Lines;
-using ZALVETIA.Machines.Slot.MultiEngine.MultiReels;
-using ZALVETIA.Machines.Slot.Reels;
-using ZALVETIA.Machines.Slot.Reels.MultiEngine;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Api.Dto.Spin;
-using ZALVETIA.Machines.Slot.Sounds;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 
@@ -50,12 +44,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Components
         /// Returns an empty zero-length action, so no scatter line animation ever plays for this
         /// machine.
         /// </summary>
-        protected override AbstractIntervalAction BuildScatterLineAnimation(SpinResponse response)
+        protected override AbstractIntervalAction BuildScatterLineAnimation(ReelsEngine.BaseGame.ReelNetAPI.SpinResponse response)
         {
             return new EmptyIntervalAction(0f);
         }
 
-        protected override AbstractIntervalAction CreateSlotStopAction(SpinResponse response)
+        protected override AbstractIntervalAction CreateSlotStopAction(ReelsEngine.BaseGame.ReelNetAPI.SpinResponse response)
         {
             // Only the first reel engine drives the stop sequence; reels stop one after another,
             // each showing the current response's ViewReels entry for its index.

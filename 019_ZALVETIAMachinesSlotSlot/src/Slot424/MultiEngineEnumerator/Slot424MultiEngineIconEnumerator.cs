@@ -4,10 +4,10 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero.Ext.Utils;
 using ReelsEngine;
 using ZALVETIA.Machines.Shared.Slot.DynamicReelEngines;
-using ZALVETIA.Machines.Shared.Slot.Events.SlotEvents;
 using Slots.Common;
 using Slots.Common.Analytics.EventStreaming;
 
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.MultiEngineEnumerator
 {
     /// <summary>

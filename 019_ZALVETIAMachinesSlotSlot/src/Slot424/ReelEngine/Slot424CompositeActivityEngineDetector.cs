@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.DynamicReelEngines;
-using ZALVETIA.Machines.Shared.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.MultiEngine.ActivityDetectors;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Model;
 using Slots.Common.Analytics.EventStreaming;
 
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.ReelEngine
 {
     /// <summary>
@@ -49,7 +49,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.ReelEngine
             return this;
         }
 
-        public bool IsActive(List<List<int>> viewReels, SpinResponse current, SpinResponse previous)
+        public bool IsActive(List<List<int>> viewReels, ReelsEngine.BaseGame.ReelNetAPI.SpinResponse current, ReelsEngine.BaseGame.ReelNetAPI.SpinResponse previous)
         {
             try
             {

@@ -6,20 +6,21 @@ using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Scene;
-using ZALVETIA.Machines.Slot.Slot.Slot242;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Respins;
 using Evtero;
 using Evtero.Entities;
 using Evtero.Ext;
-using Evtero.Scene.Common.Iterators;
 using Evtero.Scene.V3;
 using ReelsEngine.Components;
 using Slots.Common;
 using Slots.Common.Analytics.EventStreaming;
 using XLog;
 
+using ReelsEngine.V2ToV3Migration;
+using ZALVETIA.Machines.Slot.Slot.Slot242;
+using Index = Evtero.Entities.Index;
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.ReelEngine
 {
     /// <summary>

@@ -23,7 +23,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.ReelEngine
             _slot424EngineActivator = slot424EngineActivator;
         }
 
-        public bool IsActive(List<List<int>> viewReels, SpinResponse current, SpinResponse previous)
+        public bool IsActive(List<List<int>> viewReels, ReelsEngine.BaseGame.ReelNetAPI.SpinResponse current, ReelsEngine.BaseGame.ReelNetAPI.SpinResponse previous)
         {
             return _reSpinDetector.IsActive(viewReels, current, previous) &&
                    _slot424EngineActivator.ActiveReSpinEngineIndexes.ContainsKey(_engineIndex);

@@ -16,6 +16,7 @@ using Slots.Common.Machines.Resources;
 using Evtero;
 using Evtero.Scene.V3;
 
+using ReelsEngine.V2ToV3Migration;
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.Features.Anticipator
 {
     /// <summary>
@@ -47,7 +48,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Features.Anticipator
                 () => slotSceneProvider.SlotScene.FindById<ContainerNode>(AnticipationContainerId)
             );
             _anticipationSound = new Lazy<SoundPlayerNode>(() =>
-                UtilsV3.GetSound(slotSceneProvider.SoundScene.FindById<ControlNode>("anticipationStart"))
+                slotSceneProvider.SoundScene.FindById<ControlNode>("anticipationStart").GetSound()
             );
         }
 

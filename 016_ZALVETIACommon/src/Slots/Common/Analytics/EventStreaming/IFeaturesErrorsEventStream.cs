@@ -7,7 +7,14 @@ namespace Slots.Common.Analytics.EventStreaming
     {
         Financial,
         Affiliate,
-        AppsflyerDeeplinkError
+        AppsflyerDeeplinkError,
+
+        // The machines' failures (Slot424 reports them).
+        Unknown,
+        SlotUnknownError,
+        BonusGameLogicError,
+        Slot_Feature_Error_Base_Game,
+        RespinsRecoveryWorkerException
     }
 
     /// <summary>
