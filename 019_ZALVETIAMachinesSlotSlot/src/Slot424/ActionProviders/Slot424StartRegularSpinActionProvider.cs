@@ -8,7 +8,6 @@ using ZALVETIA.Machines.Shared.Slot.FastSpin;
 using ZALVETIA.Machines.Shared.Slot.FastSpin.Actions;
 using ZALVETIA.Machines.Shared.Slot.FastSpin.Provider;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
-using ZALVETIA.Machines.Shared.Slot.Spin.Actions;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Actions.Sounds;
 using ZALVETIA.Machines.Slot.MultiEngine;

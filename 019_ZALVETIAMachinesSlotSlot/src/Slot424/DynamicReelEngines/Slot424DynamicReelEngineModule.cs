@@ -6,7 +6,7 @@ using ZALVETIA.Machines.Slot.Actions;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.DynamicReelEngines
 {
-    public class Slot424DynamicReelEngineModule : Module
+    public class Slot424DynamicReelEngineModule : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {

@@ -10,7 +10,6 @@ using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine;
 using System.Threading;
 using ZALVETIA.Machines.Core;
-using ZALVETIA.Machines.Slot.Slot.Slot355.ReelEngine;
 using Evtero;
 using Evtero.Actions.Interval;
 using Evtero.Components;
@@ -92,7 +91,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.DynamicReelEngines
                 var toStop = prevReelEnginesIds.Except(newReelEnginesIds).ToArray();
                 
                 // Old engines are hidden before their stop actions run, so they stop out of view.
-                toStop.ForEach(i => { prevReelEngines[i].IconRenderObject.Node.Visible = false; });
+                toStop.ForEach(i => { prevReelEngines[i].IconRenderObject.GameComponent.Visible = false; });
                 
                 await _framePulse.StartActionAsync(new ParallelInterval(stopActions), token)
                     .WithCancellation(token);
