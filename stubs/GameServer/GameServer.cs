@@ -469,6 +469,8 @@ namespace StandIns
             public long LastBet;
             public int FreeSpinsLeft;
             public int FreeSpinsTotal;
+            public int ReSpinsLeft;
+            public int ReSpinsTotal;
             public long FreeSpinsAmount;
             public bool BonusOpen;
             public List<long> BonusValues;

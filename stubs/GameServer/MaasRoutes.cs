@@ -7,9 +7,11 @@
 //                         last bet and the route the client asks next (spin, or freeSpin while
 //                         free spins are left);
 //   POST /ID/spin        {betToken, requestGUID}: a paid spin at the token's bet on all lines;
-//   POST /ID/freeSpin    {requestGUID}: one of the free spins left.
+//   POST /ID/freeSpin    {requestGUID}: one of the free spins left;
+//   POST /ID/reSpin      {requestGUID}: one of the re-spins left (a paid spin that shows ReSpinsForIcons or
+//                         more of the configuration's ReSpinsIcon gives ReSpinsWon of them, played first).
 // A spin answers {GameField: {Reels}, Combinations: {Payload, ReelCount}, WinInfo: {WinAmount},
-// WinType: {WinType}, Route: {Next}, Bet (its value), UserBalance}; the payload's keys are "lineIndex:win"
+// WinType: {WinType}, Route: {Next}, Bet (its value), UserBalance, ReSpins: {Left, Total}}; the payload's keys are "lineIndex:win"
 // (the line's id as the classic routes number it, 0 for the scatters) and its positions
 // "line,reel" (the icon's row and reel); the scatters that give free spins are in
 // FreeSpinTrigger. A request's GUID sent again gets the same answer and plays nothing.
@@ -29,6 +31,7 @@ namespace StandIns
             app.MapPost("/{id:int}/startGame", MaasStartGame);
             app.MapPost("/{id:int}/spin", c => MaasSpin(c, false));
             app.MapPost("/{id:int}/freeSpin", c => MaasSpin(c, true));
+            app.MapPost("/{id:int}/reSpin", c => MaasSpin(c, false, true));
         }
 
         private static JObject MaasBets(MachineConfiguration configuration, MachineState state)
@@ -60,12 +63,14 @@ namespace StandIns
                     ["UserStatus"] = balance,
                     ["UserBalance"] = balance,
                     ["Bet"] = MaasBet(state.LastBet > 0 ? state.LastBet : configuration.Bets[0]),
-                    ["Route"] = new JObject { ["Next"] = state.FreeSpinsLeft > 0 ? "freeSpin" : "spin" }
+                    ["Route"] = new JObject { ["Next"] = NextRoute(state) }
                 });
             }
         }
 
-        private async Task MaasSpin(HttpContext context, bool free)
+        private static string NextRoute(MachineState state) => state.ReSpinsLeft > 0 ? "reSpin" : state.FreeSpinsLeft > 0 ? "freeSpin" : "spin";
+
+        private async Task MaasSpin(HttpContext context, bool free, bool reSpin = false)
         {
             var machineId = GameId(context);
             var configuration = Configuration(machineId);
@@ -83,10 +88,14 @@ namespace StandIns
                 else
                 {
                     var token = (string)request["betToken"];
-                    var betId = free ? configuration.Bets.IndexOf(state.LastBet) : Enumerable.Range(0, configuration.Bets.Count).FirstOrDefault(i => configuration.Bets[i].ToString() == token, -1);
-                    var cost = free || betId < 0 ? 0 : configuration.Bets[betId] * configuration.Lines.Count;
+                    var betId = free || reSpin ? configuration.Bets.IndexOf(state.LastBet) : Enumerable.Range(0, configuration.Bets.Count).FirstOrDefault(i => configuration.Bets[i].ToString() == token, -1);
+                    var cost = free || reSpin || betId < 0 ? 0 : configuration.Bets[betId] * configuration.Lines.Count;
                     answer = null;
-                    if (free != state.FreeSpinsLeft > 0)
+                    if (reSpin != state.ReSpinsLeft > 0)
+                    {
+                        error = reSpin ? "no re-spins to play" : "re-spins to play first";
+                    }
+                    else if (!reSpin && free != state.FreeSpinsLeft > 0)
                     {
                         error = free ? "no free spins to play" : "free spins to play first";
                     }
@@ -97,7 +106,17 @@ namespace StandIns
                     else
                     {
                         _balance -= cost;
-                        answer = MaasSpinAnswer(configuration, Play(configuration, state, null, betId, configuration.Bets[betId], configuration.Lines.Count, 1, free), state);
+                        var spin = Play(configuration, state, null, betId, configuration.Bets[betId], configuration.Lines.Count, 1, free);
+                        if (reSpin)
+                        {
+                            state.ReSpinsLeft--;
+                        }
+                        else if (!free && spin["viewReels"].SelectMany(row => row).Count(icon => (int)icon == configuration.ReSpinsIcon) >= configuration.ReSpinsForIcons)
+                        {
+                            state.ReSpinsLeft = state.ReSpinsTotal = configuration.ReSpinsWon;
+                        }
+
+                        answer = MaasSpinAnswer(configuration, spin, state);
                         state.MaasRequestGuid = guid;
                         state.MaasAnswer = answer;
                     }
@@ -124,8 +143,9 @@ namespace StandIns
                 },
                 ["WinInfo"] = new JObject { ["WinAmount"] = win },
                 ["WinType"] = new JObject { ["WinType"] = WinType(win, state.LastBet * configuration.Lines.Count) },
-                ["Route"] = new JObject { ["Next"] = state.FreeSpinsLeft > 0 ? "freeSpin" : "spin" },
+                ["Route"] = new JObject { ["Next"] = NextRoute(state) },
                 ["Bet"] = state.LastBet,
+                ["ReSpins"] = new JObject { ["Left"] = state.ReSpinsLeft, ["Total"] = state.ReSpinsTotal },
                 ["UserBalance"] = new JObject { ["BalanceInCoins"] = _balance }
             };
         }

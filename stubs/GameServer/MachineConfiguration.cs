@@ -28,6 +28,11 @@ namespace StandIns
         public int ScattersForFreeSpins = 3;
         public int FreeSpinsWon = 10;
 
+        /// <summary>A MAAS machine's re-spins: a paid spin that shows this many or more of the icon gives that many re-spins.</summary>
+        public int ReSpinsIcon;
+        public int ReSpinsForIcons = int.MaxValue;
+        public int ReSpinsWon = 3;
+
         /// <summary>The features the server tells beside each result, by trigger type (a denomination's bet ids, DENOMINATION).</summary>
         public Dictionary<string, List<object>> Features = new Dictionary<string, List<object>>();
 

@@ -24,6 +24,7 @@ using ZALVETIA.Machines.Shared.BootstrapperModules;
 using ZALVETIA.Machines.Shared.Slot;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Shared.Slot.Factory.Components;
+using ZALVETIA.Machines.Shared.Slot.RespinsSlot.StateMachine;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine;
 using ZALVETIA.Machines.Slot;
 using ZALVETIA.Machines.Slot.Components;
@@ -82,6 +83,43 @@ namespace Machines.Tests
             }
         }
 
+        [Fact]
+        public async Task A_spin_that_gives_re_spins_plays_them_through_the_re_spins_states_to_their_end()
+        {
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, Machine);
+            server.Configuration(Machine).ScattersForFreeSpins = int.MaxValue;
+            // Every paid spin gives three re-spins.
+            server.Configuration(Machine).ReSpinsForIcons = 0;
+            var machineScope = new MachineScope();
+            var game = await SlotFactoryTests.StartAsync(host, server, Machine, typeof(Slot9000Builder), new EventAggregator(), register: builder =>
+            {
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterInstance(machineScope);
+            });
+            var machine = machineScope.Scope.Resolve<IRespinsStateMachine<SpinResponse>>();
+            var visited = new List<string>();
+            foreach (var state in new[] { "Stop", "BeginRespins", "Respins", "EndOfRespins" })
+            {
+                machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
+            }
+
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            // The reels play the player's spin; a re-spin's reels are its machine's workers' (none here), so each re-spin's
+            // stop is told as the reels' stop tells it.
+            for (var stops = 2; stops <= 4; stops++)
+            {
+                host.RunUntil(() => visited.FindAll(s => s == "Stop").Count == stops && machine.ActiveStateIs("Stop"), "re-spin " + (stops - 1) + " stops");
+                host.OnGameThread(machine.Resume);
+            }
+
+            host.RunUntil(() => machine.ActiveStateIs("Idle"), "the re-spins end in idle");
+            Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins" }, visited);
+            Assert.Equal(0, machine.GetStop().CurrentResponse.ReSpinCount);
+            Assert.Equal(3, machine.GetStop().CurrentResponse.TotalReSpins);
+            Assert.Equal("spin", machineScope.Scope.Resolve<IMaasRequestRouteConfiguration>().NextRoute);
+        }
+
         public class Slot9000Builder : DynamicGameStateMachineIocBuilder<Module>
         {
             public Slot9000Builder(SlotBootstrapper bootstrapper) : base(bootstrapper)
@@ -114,6 +152,11 @@ namespace Machines.Tests
             {
                 base.Load(builder);
                 builder.RegisterModule<MaasCommonSlotBuilderModule>();
+                // The re-spins' behaviours and the re-spins state machine, as the machines' state machine modules register them.
+                builder.RegisterType<ReSpinGameStateMachineBehavior<SpinResponse>>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
+                builder.RegisterType<ReSpinsFixStateMachineBehavior<SpinResponse>>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
+                builder.RegisterType<RespinsGenericGameStateMachineAdapter<SpinResponse>>().AsSelf().As<IRespinsStateMachine<SpinResponse>>()
+                    .As<IGameStateMachine<SpinResponse>>().InstancePerLifetimeScope();
                 builder.RegisterBuildCallback(scope => scope.Resolve<MachineScope>().Scope = scope);
                 builder.RegisterType<NetAPIProviderFactory>().As<IProviderFactory>().InstancePerLifetimeScope().OnActivated(e =>
                 {
@@ -144,6 +187,15 @@ namespace Machines.Tests
             public Combinations Combinations { get; set; }
 
             public WinInfo WinInfo { get; set; }
+
+            public ReSpins ReSpins { get; set; }
+        }
+
+        private class ReSpins
+        {
+            public int Left { get; set; }
+
+            public int Total { get; set; }
         }
 
         private class WinInfo
@@ -160,6 +212,10 @@ namespace Machines.Tests
             public List<Line> WinLines { get; set; }
 
             public long WinAmount { get; set; }
+
+            public int ReSpinsLeft { get; set; }
+
+            public int TotalReSpins { get; set; }
         }
 
         /// <summary>The spin route: a spin at the first bet's token, posted to the server's MAAS route.</summary>
@@ -170,6 +226,10 @@ namespace Machines.Tests
             {
                 var api = new SpinApi(conveyor, slot.CurrentSlotId);
                 Request<SpinModel, SpinAnswer, SpinBody>("spin", async body => await api.SpinAsync(await bets.GetBetTokenAsync(100), body.RequestGuid))
+                    .WithCommonDecorators()
+                    .WithSpinAdapt()
+                    .BuildAndRegister(this);
+                Request<SpinModel, SpinAnswer, SpinBody>("reSpin", body => api.ReSpinAsync(body.RequestGuid))
                     .WithCommonDecorators()
                     .WithSpinAdapt()
                     .BuildAndRegister(this);
@@ -185,6 +245,7 @@ namespace Machines.Tests
             public DtoConfiguration(MaasRequestDtoBuilderFactory builderFactory) : base(builderFactory)
             {
                 DtoForRoute<SpinBody>("spin", b => b.SetAutoGuid());
+                DtoForRoute<SpinBody>("reSpin", b => b.SetAutoGuid());
             }
         }
 
@@ -192,12 +253,14 @@ namespace Machines.Tests
         {
             private readonly ApiCommunication.Network.RpcAddress _spin;
             private readonly ApiCommunication.Network.RpcAddress _start;
+            private readonly ApiCommunication.Network.RpcAddress _reSpin;
 
             public SpinApi(IRequestConveyorWithSessionCheck requestConveyor, int slotId)
                 : base(requestConveyor, new EmptyServerCommunicator(ServerType.Maas))
             {
                 _spin = CreateAddressPost($"{slotId}/spin");
                 _start = CreateAddressPost($"{slotId}/startGame");
+                _reSpin = CreateAddressPost($"{slotId}/reSpin");
             }
 
             public Task<StartAnswer> StartAsync() =>
@@ -205,6 +268,10 @@ namespace Machines.Tests
 
             public Task<SpinAnswer> SpinAsync(string betToken, string requestGuid) =>
                 RequestConveyor.MakeRequestAsync<SpinAnswer>(_spin, () => new DefaultMaasSpinRequest { betToken = betToken, requestGUID = requestGuid },
+                    JsonConvert.SerializeObject, "application/json");
+
+            public Task<SpinAnswer> ReSpinAsync(string requestGuid) =>
+                RequestConveyor.MakeRequestAsync<SpinAnswer>(_reSpin, () => new DefaultMaasSpinRequest { requestGUID = requestGuid },
                     JsonConvert.SerializeObject, "application/json");
         }
 
@@ -233,6 +300,8 @@ namespace Machines.Tests
                 target.ViewReels = _reels.ConvertObject(source.GameField);
                 target.WinLines = _lines.ConvertObject(source.Combinations);
                 target.WinAmount = source.WinInfo.WinAmount;
+                target.ReSpinsLeft = source.ReSpins?.Left ?? 0;
+                target.TotalReSpins = source.ReSpins?.Total ?? 0;
             }
         }
 
@@ -305,6 +374,8 @@ namespace Machines.Tests
                 target.ViewReels = source.ViewReels;
                 target.WinLines = source.WinLines;
                 target.WinAmount = source.WinAmount;
+                target.ReSpinCount = source.ReSpinsLeft;
+                target.TotalReSpins = source.TotalReSpins;
                 target.FreeSpins = new ReelsEngine.BaseGame.ReelNetAPI.FreeSpin();
             }
         }

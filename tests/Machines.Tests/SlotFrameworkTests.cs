@@ -5,7 +5,7 @@ using ReelsEngine.BaseGame.GameStateMachine.Events;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ZALVETIA.Machines.Slot.Common.Infra;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
-using ZALVETIA.Machines.Slot.RespinsSlot.Transitions;
+using ZALVETIA.Machines.Slot.RespinsSlot;
 using ZALVETIA.Machines.VideoSlot.NRE.Config.Config;
 
 namespace Machines.Tests

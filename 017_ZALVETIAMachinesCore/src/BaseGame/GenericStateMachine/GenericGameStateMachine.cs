@@ -49,14 +49,21 @@ namespace ZALVETIA.Machines.Core.BaseGame.GenericStateMachine
             appliedBehaviorList.Add(regularBehavior.BehaviorType);
 
             // Each pass applies every behavior whose required types are already applied, so
-            // requirements come before dependents in dependency order. A required type that no
-            // behavior left to apply has is not waited for (else the passes would never end).
+            // requirements come before dependents in dependency order. A behavior that requires a
+            // type no behavior left to apply has is applied after the others (once no pass finds a
+            // behavior whose requirements are all applied) instead of being waited for.
             while (behaviorList.Count > 0)
             {
                 // ToList copies the matching set before the loop body removes items from
                 // behaviorList, since modifying a list while enumerating it throws.
-                foreach (var behavior in behaviorList.Where(x => x.RequiredBehavior.All(y => appliedBehaviorList.Contains(y)
-                             || behaviorList.All(b => b.BehaviorType != y))).ToList())
+                var ready = behaviorList.Where(x => x.RequiredBehavior.All(y => appliedBehaviorList.Contains(y))).ToList();
+                if (ready.Count == 0)
+                {
+                    ready = behaviorList.Where(x => x.RequiredBehavior.All(y => appliedBehaviorList.Contains(y)
+                        || behaviorList.All(b => b.BehaviorType != y))).ToList();
+                }
+
+                foreach (var behavior in ready)
                 {
                     ApplyBehavior(behavior);
                     appliedBehaviorList.Add(behavior.BehaviorType);

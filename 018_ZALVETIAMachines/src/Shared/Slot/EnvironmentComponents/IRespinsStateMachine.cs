@@ -1,5 +1,5 @@
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ZALVETIA.Machines.Slot.RespinsSlot.Transitions;
+using ZALVETIA.Machines.Slot.RespinsSlot;
 
 namespace ZALVETIA.Machines.Shared.Slot.EnvironmentComponents
 {

@@ -1,22 +1,21 @@
+namespace ZALVETIA.Machines.Slot.RespinsSlot.Transitions;
+
 using Evtero.Fsm;
-using ReelsEngine.BaseGame.GameStateMachine;
-using ReelsEngine.BaseGame.GameStateMachine.Events;
-using ReelsEngine.BaseGame.GameStateMachine.Transitions.Infra;
-using ReelsEngine.BaseGame.ReelNetAPI;
 
-namespace ZALVETIA.Machines.Slot.RespinsSlot.Transitions
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Events;
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions.Infra;
+using ZALVETIA.Machines.Core.ReelNetAPI;
+
+/// <summary>Free spins begun on a spin that leaves re-spins to play: their recovery.</summary>
+public class BeginFreeSpinToRespinRecovery<TResponse> : ResponseTransition<TResponse> where TResponse : SpinResponse
 {
-    /// <summary>Free spins began with respins left.</summary>
-    public class BeginFreeSpinToRespinRecovery<TResponse> : ResponseTransition<TResponse> where TResponse : SpinResponse
+    public BeginFreeSpinToRespinRecovery(AbstractState targetState, ResponseHolder<TResponse> responseHolder) : base(targetState, responseHolder)
     {
-        public BeginFreeSpinToRespinRecovery(AbstractState targetState, ResponseHolder<TResponse> responseHolder)
-            : base(targetState, responseHolder)
-        {
-        }
+    }
 
-        protected override bool ResponseEventTest(ResponseEvent<TResponse> re)
-        {
-            return re.Response.ReSpinCount > 0;
-        }
+    protected override bool ResponseEventTest(ResponseEvent<TResponse> re)
+    {
+        return re.Response.ReSpinCount > 0;
     }
 }

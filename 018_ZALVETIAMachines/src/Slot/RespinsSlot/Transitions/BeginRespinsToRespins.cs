@@ -1,30 +1,26 @@
+namespace ZALVETIA.Machines.Slot.RespinsSlot.Transitions;
+
 using Evtero.Fsm;
-using ReelsEngine.BaseGame.GameStateMachine;
-using ReelsEngine.BaseGame.GameStateMachine.Events;
-using ReelsEngine.BaseGame.GameStateMachine.Transitions.Infra;
-using ReelsEngine.BaseGame.ReelNetAPI;
 
-namespace ZALVETIA.Machines.Slot.RespinsSlot.Transitions
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Events;
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions.Infra;
+using ZALVETIA.Machines.Core.ReelNetAPI;
+
+/// <summary>Re-spins begun: the first re-spin is spun. A spin is posted, so the re-spin starts without input.</summary>
+public class BeginRespinsToRespins<TResponse> : RepostResponseTransition<TResponse> where TResponse : SpinResponse
 {
-    /// <summary>Respins begun: the first respin is spun.</summary>
-    public class BeginRespinsToRespins<TResponse> : RepostResponseTransition<TResponse> where TResponse : SpinResponse
+    public BeginRespinsToRespins(AbstractState targetState, ResponseHolder<TResponse> responseHolder) : base(targetState, responseHolder)
     {
-        private readonly GameStateMachine<TResponse> _stateMachine;
+    }
 
-        public BeginRespinsToRespins(AbstractState targetState, ResponseHolder<TResponse> responseHolder, GameStateMachine<TResponse> stateMachine)
-            : base(targetState, responseHolder)
-        {
-            _stateMachine = stateMachine;
-        }
+    protected override void RepostEvent()
+    {
+        ((BaseState)SourceState.Root).SendEvent(new SpinEvent());
+    }
 
-        protected override void RepostEvent()
-        {
-            _stateMachine.DoSpin();
-        }
-
-        protected override bool ResponseEventTest(ResponseEvent<TResponse> re)
-        {
-            return re.Response.ReSpinCount > 0;
-        }
+    protected override bool ResponseEventTest(ResponseEvent<TResponse> re)
+    {
+        return re.Response.ReSpinCount > 0;
     }
 }

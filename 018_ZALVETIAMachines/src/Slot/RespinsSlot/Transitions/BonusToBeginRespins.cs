@@ -1,25 +1,21 @@
+namespace ZALVETIA.Machines.Slot.RespinsSlot.Transitions;
+
 using Evtero.Fsm;
-using ReelsEngine.BaseGame.GameStateMachine;
-using ReelsEngine.BaseGame.GameStateMachine.Events;
-using ReelsEngine.BaseGame.GameStateMachine.Transitions.Infra;
-using ReelsEngine.BaseGame.ReelNetAPI;
 
-namespace ZALVETIA.Machines.Slot.RespinsSlot.Transitions
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Events;
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions.Infra;
+using ZALVETIA.Machines.Core.ReelNetAPI;
+
+/// <summary>A bonus that began re-spins.</summary>
+public class BonusToBeginRespins<TResponse> : RepostResponseTransition<TResponse> where TResponse : SpinResponse
 {
-    /// <summary>The bonus began respins.</summary>
-    public class BonusToBeginRespins<TResponse> : RepostResponseTransition<TResponse> where TResponse : SpinResponse
+    public BonusToBeginRespins(AbstractState targetState, ResponseHolder<TResponse> responseHolder) : base(targetState, responseHolder)
     {
-        private readonly GameStateMachine<TResponse> _stateMachine;
+    }
 
-        public BonusToBeginRespins(AbstractState targetState, ResponseHolder<TResponse> responseHolder, GameStateMachine<TResponse> stateMachine)
-            : base(targetState, responseHolder)
-        {
-            _stateMachine = stateMachine;
-        }
-
-        protected override bool ResponseEventTest(ResponseEvent<TResponse> re)
-        {
-            return !re.Response.IsScatter && re.Response.ReSpinCount > 0 && (PreviousResponse == null || PreviousResponse.ReSpinCount == 0);
-        }
+    protected override bool ResponseEventTest(ResponseEvent<TResponse> re)
+    {
+        return !re.Response.IsScatter && re.Response.ReSpinCount > 0 && (PreviousResponse == null || PreviousResponse.ReSpinCount == 0);
     }
 }

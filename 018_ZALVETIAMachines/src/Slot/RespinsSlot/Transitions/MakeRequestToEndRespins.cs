@@ -1,22 +1,21 @@
+namespace ZALVETIA.Machines.Slot.RespinsSlot.Transitions;
+
 using Evtero.Fsm;
-using ReelsEngine.BaseGame.GameStateMachine;
-using ReelsEngine.BaseGame.GameStateMachine.Events;
-using ReelsEngine.BaseGame.GameStateMachine.Transitions.Infra;
-using ReelsEngine.BaseGame.ReelNetAPI;
 
-namespace ZALVETIA.Machines.Slot.RespinsSlot.Transitions
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Events;
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions.Infra;
+using ZALVETIA.Machines.Core.ReelNetAPI;
+
+/// <summary>The answer is the last re-spin.</summary>
+public class MakeRequestToEndRespins<TResponse> : ResponseTransition<TResponse> where TResponse : SpinResponse
 {
-    /// <summary>The answer ends the respins (none left after some).</summary>
-    public class MakeRequestToEndRespins<TResponse> : ResponseTransition<TResponse> where TResponse : SpinResponse
+    public MakeRequestToEndRespins(AbstractState targetState, ResponseHolder<TResponse> responseHolder) : base(targetState, responseHolder)
     {
-        public MakeRequestToEndRespins(AbstractState targetState, ResponseHolder<TResponse> responseHolder)
-            : base(targetState, responseHolder)
-        {
-        }
+    }
 
-        protected override bool ResponseEventTest(ResponseEvent<TResponse> re)
-        {
-            return !re.Response.IsBonus && !re.Response.IsScatter && re.Response.ReSpinCount == 0 && PreviousResponse != null && PreviousResponse.ReSpinCount > 0;
-        }
+    protected override bool ResponseEventTest(ResponseEvent<TResponse> re)
+    {
+        return !re.Response.IsBonus && !re.Response.IsScatter && re.Response.ReSpinCount == 0 && PreviousResponse != null && PreviousResponse.ReSpinCount > 0;
     }
 }

@@ -1,20 +1,20 @@
+namespace ZALVETIA.Machines.Slot.RespinsSlot.Transitions;
+
 using Evtero.Events;
 using Evtero.Fsm;
-using ReelsEngine.BaseGame.GameStateMachine.Events;
 
-namespace ZALVETIA.Machines.Slot.RespinsSlot.Transitions
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Events;
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions.Infra;
+
+/// <summary>In re-spins, a spin asks the server for the next re-spin.</summary>
+public class RespinsToMakeRequest : TransitionBase
 {
-    /// <summary>In respins, a spin asks the server for the next respin.</summary>
-    public class RespinsToMakeRequest : AbstractTransition
+    public RespinsToMakeRequest(AbstractState targetState) : base(targetState)
     {
-        public RespinsToMakeRequest(AbstractState targetState)
-            : base(targetState, null)
-        {
-        }
+    }
 
-        public override bool EventTest(Event e)
-        {
-            return e is SpinEvent;
-        }
+    public override bool EventTest(Event e)
+    {
+        return e is SpinEvent;
     }
 }

@@ -7,7 +7,6 @@ using ReelsEngine.BaseGame.GameStateMachine;
 using ReelsEngine.BaseGame.GameStateMachine.Transitions;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ZALVETIA.Machines.Slot.RespinsSlot;
-using ZALVETIA.Machines.Slot.RespinsSlot.Transitions;
 
 namespace ZALVETIA.Machines.Slot.MultiEngine.Actions.Lines
 {

@@ -1,0 +1,22 @@
+using Evtero.Fsm;
+using ReelsEngine.BaseGame.GameStateMachine;
+using ReelsEngine.BaseGame.GameStateMachine.Events;
+using ReelsEngine.BaseGame.GameStateMachine.Transitions.Infra;
+using ReelsEngine.BaseGame.ReelNetAPI;
+
+namespace ZALVETIA.Machines.Slot.RespinsSlot
+{
+    /// <summary>The stopped spin was the last respin.</summary>
+    public class StopToEndRespins<TResponse> : ResponseTransition<TResponse> where TResponse : SpinResponse
+    {
+        public StopToEndRespins(AbstractState targetState, ResponseHolder<TResponse> responseHolder)
+            : base(targetState, responseHolder)
+        {
+        }
+
+        protected override bool ResponseEventTest(ResponseEvent<TResponse> re)
+        {
+            return !re.Response.IsBonus && !re.Response.IsScatter && re.Response.ReSpinCount == 0 && PreviousResponse != null && PreviousResponse.ReSpinCount > 0;
+        }
+    }
+}

@@ -1,0 +1,21 @@
+namespace ZALVETIA.Machines.Slot.RespinsSlot.Transitions;
+
+using Evtero.Fsm;
+
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Events;
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions.Infra;
+using ZALVETIA.Machines.Core.ReelNetAPI;
+
+/// <summary>A scatter's spin that began re-spins.</summary>
+public class ScatterToBeginRespins<TResponse> : ResponseTransition<TResponse> where TResponse : SpinResponse
+{
+    public ScatterToBeginRespins(AbstractState targetState, ResponseHolder<TResponse> responseHolder) : base(targetState, responseHolder)
+    {
+    }
+
+    protected override bool ResponseEventTest(ResponseEvent<TResponse> re)
+    {
+        return !re.Response.IsBonus && re.Response.ReSpinCount > 0 && (PreviousResponse == null || PreviousResponse.ReSpinCount == 0);
+    }
+}
