@@ -74,6 +74,11 @@ public class StateMachineTransitionsBuilder : IStateMachineTransitionsBuilder
         return new StateMachineTransitionBuilder<T>(this, _transitionHolder, transition);
     }
 
+    public IStateMachineTransitionsBuilder From(string name)
+    {
+        return new StateMachineTransitionsBuilder(_stateHolder.GetState(name), _transitionHolder, _stateHolder);
+    }
+
     private T RemoveTransitionInternal<T>(string targetState) where T : AbstractTransition
     {
         var index = TransitionIndex.FromType<T>(_state.Id, targetState);

@@ -47,6 +47,11 @@ namespace ZALVETIA.Machines.Core.BaseGame.GenericStateMachine
         /// Gives access to an existing transition to the target state for further configuration.
         /// </summary>
         IStateMachineTransitionBuilder<T> OnTransition<T>(string targetState) where T : AbstractTransition;
+
+        /// <summary>
+        /// Goes on with the transitions out of another state, so one chain can configure several sources.
+        /// </summary>
+        IStateMachineTransitionsBuilder From(string name);
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
+using ReelsEngine.V2ToV3Migration;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.Sounds;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
@@ -66,12 +67,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.ActionProviders
                 // engines in a column land together. Max throws on an empty engine list or an
                 // empty animator list. For example, delays 0 and 300 give 300 for every engine in
                 // the column.
-                var delay = engines.Max(x => _landingAnimators.Max(l => l.GetDelayForReel(x, ReelSpinStates.StopProcessing)));
+                var delay = engines.Max(x => _landingAnimators.Max(l => l.GetDelayForReel(x, 0)));
                 actions.Add(GetStopReelsAction(engines, delay));
             }
 
             if (!_slotStateProvider.IsAutospins || !_slotStateProvider.IsFreespins)
-                actions.Add(new FadeStopSoundAction(_soundModel.GetStartSpinSound()));
+                actions.Add(new FadeStopSoundAction(_soundModel.GetStartSpinSound().ToSoundWrapper()));
 
             // With ReelCount of 0 and no sound step, a zero-length series is still returned, never
             // null.

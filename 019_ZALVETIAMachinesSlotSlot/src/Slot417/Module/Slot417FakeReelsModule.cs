@@ -3,14 +3,13 @@ using ZALVETIA.Machines.Shared.Slot.FakeReels;
 using ZALVETIA.Machines.Slot.Slot.Slot311.FakeReels.Component;
 using ZALVETIA.Machines.Slot.Slot.Slot355.Features.FakeReels;
 using ZALVETIA.Machines.Slot.Slot.Slot417.FakeReels;
-using Module = Autofac.Module;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot417.Module;
 
 /// <summary>
 /// Wires the fake-reel and mystery-icon parts, mostly reusing types from other games.
 /// </summary>
-public class Slot417FakeReelsModule : Module
+public class Slot417FakeReelsModule : Autofac.Module
 {
     protected override void Load(ContainerBuilder builder)
     {

@@ -13,7 +13,6 @@ using ZALVETIA.Machines.Shared.Slot.TopTapesReplacer;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.StateMachine;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;
 using ZALVETIA.Machines.Slot.Actions;
-using ZALVETIA.Machines.Slot.Slot.Slot191.StateMachine;
 using ZALVETIA.Machines.Slot.Slot.Slot417.ActionProviders;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Features.Respins.Popups;

@@ -8,7 +8,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.StateMachine
     using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
     using ZALVETIA.Machines.Core.Conditions;
     using ZALVETIA.Machines.Core.ReelNetAPI;
-    using ZALVETIA.Machines.Slot.Slot.Slot191.StateMachine;
     using ZALVETIA.Machines.Slot.Slot.Slot417.StateMachine.Transitions;
 
     /// <summary>

@@ -1,19 +1,17 @@
 using System.Threading;
 using System.Threading.Tasks;
-using ZALVETIA.Machines.Shared.Actions;
+using ZALVETIA.Machines.Core.Actions;
 using ZALVETIA.Machines.Shared.Slot.Actions;
 using ZALVETIA.Machines.Shared.Slot.Actions.ActionBuilders;
 using ZALVETIA.Machines.Shared.Slot.Anticipation;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Features.Anticipation.Ui;
-using ZALVETIA.Machines.Slot.SlotAutofac;
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V3;
 using Slots.Common.Helpers;
-using Slots.Common.Scene.Audio;
 using Slots.Common.StagesBase;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot417.Features.Anticipation
