@@ -1,11 +1,8 @@
-using Audio.Common;
 using Autofac;
 using Autofac.Core;
-using ZALVETIA.Machines.Shared.Popups.Jackpot.Autoclose;
 using ZALVETIA.Machines.Shared.Popups.Jackpot.Controllers.Popup;
 using ZALVETIA.Machines.Shared.Popups.Jackpot.Controllers.Show;
 using ZALVETIA.Machines.Shared.Popups.Jackpot.Factory;
-using ZALVETIA.Machines.Shared.Popups.Jackpot.WithoutPopup;
 using Evtero;
 using Slots.Common.Screen;
 

@@ -2,7 +2,6 @@ using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.Components.CustomFreeSpinsIndicator;
 using ZALVETIA.Machines.Shared.Slot.FreeSpinsSlot.FreeSpinsWithModes;
 using ZALVETIA.Machines.Slot.MultiEngine.SlotSwitch;
-using ZALVETIA.Machines.Slot.Slot.Slot424.Footer;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Features.Respins.Background;
 using ZALVETIA.Machines.Slot.Slot.Slot451.IconsSetter;

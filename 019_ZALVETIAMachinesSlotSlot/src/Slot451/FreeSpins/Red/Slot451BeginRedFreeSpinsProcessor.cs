@@ -1,26 +1,14 @@
 using System.Threading;
 using System.Threading.Tasks;
-using AppHelpers.ContentLoader;
 using Autofac.Features.Indexed;
 using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Core.BaseGame;
 using ZALVETIA.Machines.Core.ReelNetAPI;
-using ZALVETIA.Machines.Core.Utility;
-using ZALVETIA.Machines.Slot.OldSlotEngine.Logic.SlotSwitch;
 using ZALVETIA.Machines.Shared.Popups.FreeSpins.Controllers;
-using ZALVETIA.Machines.Shared.Popups.Infographic;
 using ZALVETIA.Machines.Shared.Popups.Jackpot.Controllers;
-using ZALVETIA.Machines.Shared.Popups.JackpotWon.Controllers;
-using ZALVETIA.Machines.Shared.Popups.PersonalJackpot.Controller;
-using ZALVETIA.Machines.Shared.Popups.PersonalJackpot.Model;
 using ZALVETIA.Machines.Shared.Slot.Components.CustomFreeSpinsIndicator;
-using ZALVETIA.Machines.Shared.Slot.Componentsr.AutoSpin;
 using ZALVETIA.Machines.Shared.Slot.Footer.WinAmount;
 using ZALVETIA.Machines.Shared.Slot.FreeSpinsSlot.FreeSpinsWithModes;
-using ZALVETIA.Machines.Shared.Slot.GameFieldDebugs;
-using ZALVETIA.Machines.Shared.Slot.StartSlotController;
-using ZALVETIA.Machines.Slot.IconReelStripActivator;
-using ZALVETIA.Machines.Slot.Logic;
 using ZALVETIA.Machines.Slot.MultiEngine.SlotSwitch;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Features.Respins.Background;
@@ -28,19 +16,8 @@ using ZALVETIA.Machines.Slot.Slot.Slot451.FreeSpins;
 using ZALVETIA.Machines.Slot.Slot.Slot451.IconsSetter;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Jackpot;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Model;
-using ZALVETIA.Machines.Slot.Slot.Slot451.MultiEngine;
-using ZALVETIA.Machines.Slot.Slot.Slot451.Settings;
 using ZALVETIA.Machines.Slot.Wheel;
-using ZALVETIA.Machines.Slot.Wheel.CalculationProcessor;
-using Evtero.Utils.UnityTimers;
 using Newtonsoft.Json;
-using ReelsEngine.Components.ScatterConfiguration;
-using AwesomeTables;
-using ZALVETIA.Machines.Shared.Slot.Footer.StandartFooter;
-using ZALVETIA.Machines.Shared.Slot.FreeSpinsPostProcessor;
-using ZALVETIA.Machines.Shared.Slot.FreeSpinsSlot.FreeSpinsWithModeSwitchersData;
-using ZALVETIA.Machines.Shared.Slot.Tools;
-using ZALVETIA.Machines.Slot.Slot.Slot424.Footer;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.FreeSpins.Red
 {

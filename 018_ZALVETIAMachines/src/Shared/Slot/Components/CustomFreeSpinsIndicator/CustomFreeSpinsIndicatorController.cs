@@ -43,6 +43,8 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.CustomFreeSpinsIndicator
 
         public void PlayExtraSpinsWon() => SetState(_config.CounterAnimState);
 
+        public void CustomState(string state) => SetState(state);
+
         private void SetState(string state)
         {
             if (_container.Value != null && !string.IsNullOrEmpty(state))

@@ -9,5 +9,7 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.CustomFreeSpinsIndicator
         /// Returns nothing to await, unlike the re-spins controller's cancellable async version.
         /// </summary>
         void PlayExtraSpinsWon();
+        /// <summary>Plays the counter's state of that name (a machine's own, such as a doubled game's).</summary>
+        void CustomState(string state);
     }
 }
