@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.MultiEngine;
+using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero.Actions.Interval;
 using Evtero.Components;
 using Evtero.Ext;

@@ -21,7 +21,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122
             // set.
             var scene = gameEnv.SoundsScene;
             var reelProgressiveSound = Utils.GetSound(scene.FindById<AbstractNode>("stop_click_progr")).ToSoundWrapper();
-            int anticipatorIcon = gameEnv.MultiGameConfigs[0].AnticipationConfig.AnticipationIcons[0];
+            int anticipatorIcon = gameEnv.GameConfig.AnticipationConfig.AnticipationIcons[0];
             var columnAnticipator = new Dictionary<int, ISoundPlayerWrapper>();
             // Reels without an "anticipation_scatter_N" node get no entry and use the default
             // sound.

@@ -1,7 +1,6 @@
 using ZALVETIA.Machines.Slot.Actions.Stop;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.MultiEngine;
-using ZALVETIA.Machines.Slot.MultiEngine.ReferenceAnticipators;
 using ZALVETIA.Machines.Slot.Slot.Slot122.ReferenceObjects;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot122;
 using Evtero.Actions;

@@ -9,7 +9,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot158
     /// <summary>
     /// Builds the activation controller for each field mode from scene objects and engine indexes.
     /// </summary>
-    public class Slot158SlotSwitcher : SlotSwitcherBase
+    public class Slot158SlotSwitcher : MultiModeSlotSwitcherBase
     {
         private readonly MultiReelEngines _multiReelEngines;
         private readonly SceneObject _scene;

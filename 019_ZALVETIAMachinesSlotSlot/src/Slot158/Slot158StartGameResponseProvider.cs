@@ -1,5 +1,5 @@
 using System;
-using ZALVETIA.Machines.Slot.Slot.Slot119;
+using ZALVETIA.Machines.Slot.ReelNetAPI.Providers;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +10,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot158
     /// <summary>
     /// Replaces initial reel symbols that are outside the icon set of the current mode.
     /// </summary>
-    internal class Slot158StartGameResponseProvider : Slot119StartGameResponseProvider
+    internal class Slot158StartGameResponseProvider : StartGameResponseProvider
     {
         public override ReelsEngine.BaseGame.ReelNetAPI.StartGameResponse ConvertObject(Slots.Common.API.Model.Machine.StartGameResponse gameResponse)
         {

@@ -1,11 +1,8 @@
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
-using Evtero.Constants;
 using ReelsEngine;
-using ReelsEngine.Assets;
 using ReelsEngine.BaseGame;
-using ReelsEngine.BaseGame.Engine;
 using ReelsEngine.ReelsSceneObjects;
 using ReelsEngine.V2ToV3Migration;
 using System;
@@ -18,7 +15,6 @@ using ZALVETIA.Machines.Slot.Actions.Lines;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.BaseGame.Config;
 using ReelsEngine.Lines;
-using ReelsEngine.Scene;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot122.Actions
 {

@@ -1,5 +1,4 @@
 using Autofac;
-using ZALVETIA.Machines.Minigame.Messages;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.Events.SkipEvents;
@@ -21,11 +20,9 @@ using Slots.Common.API.Model.Machine;
 using System.Linq;
 using ZALVETIA.Machines.Slot.Components.ProgressPanel;
 using Evtero.Actions;
-using Evtero.Actions.Animations;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
-using Evtero.Sio2D;
 using System;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot122.Progressive
@@ -183,7 +180,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Progressive
             var data = message.StartGame.SpinResponse;
             // The bonus response carries the fresh state, which is used to reset the bar size and
             // prize texts.
-            var state = data.ProgressiveStates().First(x => x.id == ProgressId);
+            var state = data.ProgressiveStates.First(x => x.id == ProgressId);
 
             _progressPanel.Reset(state.progressiveSize);
             _progressPanel.View.InitProgress(state.currentProgress, state.progressiveSize, state.coinsPrizePool);

@@ -2,7 +2,6 @@ using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.MoveToEvteroOrHelpers;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.ReferenceAnticipators;
-using ZALVETIA.Machines.Shared.Slot.ReferenceAnticipators;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.V2ToV3Migration;

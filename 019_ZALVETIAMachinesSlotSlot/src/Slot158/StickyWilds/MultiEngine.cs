@@ -35,7 +35,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot158.StickyWilds
         {
             base.Initialize();
 
-            ReadOnlyCollection<ReelEngine> engines = MultiEnviroment.MultiReelEngines.ReelEngines;
+            var engines = MultiEnviroment.MultiReelEngines.ReelEngines;
 
             // Entries whose EngineId is outside 0..Count-1 are never matched and so never placed.
             for (int engineId = 0; engineId < engines.Count; ++engineId)

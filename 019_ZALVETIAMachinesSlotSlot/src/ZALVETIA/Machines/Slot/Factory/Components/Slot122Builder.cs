@@ -1,11 +1,8 @@
-using ZALVETIA.Common.UI.Events;
 using ZALVETIA.Machines.Slot.CheatArea;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.MultiEngine;
-using ZALVETIA.Machines.Slot.Slot.Slot119;
-using ZALVETIA.Machines.Slot.Slot.Slot121;
 using ZALVETIA.Machines.Slot.Slot.Slot122;
 using ZALVETIA.Machines.Slot.Slot.Slot122.Animations;
 using ZALVETIA.Machines.Slot.Slot.Slot122.Progressive;
