@@ -5,6 +5,7 @@ using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Popups.FreeSpins.Controllers;
 using ZALVETIA.Machines.Shared.Slot.BowlProgression;
 using ZALVETIA.Machines.Shared.Slot.Events;
+using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Shared.Slot.Footer.WinAmount;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Components;

@@ -8,7 +8,6 @@ using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
 using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ZALVETIA.Machines.Shared.Slot.Footer.FastStop;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;

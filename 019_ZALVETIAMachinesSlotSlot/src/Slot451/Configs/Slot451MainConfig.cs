@@ -1,5 +1,7 @@
 using ZALVETIA.Machines.Shared.Slot.BowlProgression;
 using ZALVETIA.Machines.Shared.Slot.Config;
+using ZALVETIA.Machines.Slot.Config;
+using ZALVETIA.Machines.VideoSlot.NRE.Config.Config;
 using ZALVETIA.Machines.Shared.Slot.Config.NRE;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Configs;
 using Newtonsoft.Json;

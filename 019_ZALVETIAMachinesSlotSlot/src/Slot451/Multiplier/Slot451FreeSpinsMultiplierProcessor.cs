@@ -1,4 +1,3 @@
-using ZALVETIA.Machines.Shared.Maas.Enum;
 using ZALVETIA.Machines.Shared.Slot.BowlProgression;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Multiplier

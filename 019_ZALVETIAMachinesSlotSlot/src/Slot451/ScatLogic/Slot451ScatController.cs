@@ -6,7 +6,7 @@ using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Model;
 using Evtero.Actions;
-using Evtero.ECS;
+using Evtero.Actions.Interval;
 using Evtero.Entities;
 using Evtero.Ext;
 using ReelsEngine.Components;
