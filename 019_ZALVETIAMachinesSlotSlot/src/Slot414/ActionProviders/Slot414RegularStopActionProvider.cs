@@ -11,7 +11,6 @@ using ZALVETIA.Machines.Slot.Actions.Stop;
 using ZALVETIA.Machines.Slot.Common.Infra;
 using ZALVETIA.Machines.Slot.Slot.Slot414.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot414.Features.Precog;
-using ZALVETIA.Machines.Slot.Stages;
 using Evtero.Actions.Interval;
 using Slots.Common.StagesBase;
 

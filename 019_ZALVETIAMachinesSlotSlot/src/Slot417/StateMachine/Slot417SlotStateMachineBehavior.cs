@@ -8,6 +8,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.StateMachine
     using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
     using ZALVETIA.Machines.Core.Conditions;
     using ZALVETIA.Machines.Core.ReelNetAPI;
+    using ZALVETIA.Machines.Slot.RespinsSlot.Transitions;
     using ZALVETIA.Machines.Slot.Slot.Slot417.StateMachine.Transitions;
 
     /// <summary>

@@ -5,6 +5,7 @@ using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Shared.Managers;
 using ZALVETIA.Machines.Slot.Scene;
 using ZALVETIA.Machines.Slot.Slot.Slot414.Configs;
+using ReelsEngine.V2ToV3Migration;
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;

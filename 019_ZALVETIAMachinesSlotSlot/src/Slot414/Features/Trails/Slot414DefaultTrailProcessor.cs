@@ -9,6 +9,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot367.Features.Enums;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Features.Respins.Sticky;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot414.Configs;
+using ReelsEngine.V2ToV3Migration;
 using Evtero;
 using Evtero.Ext;
 using Evtero.Scene.V3;

@@ -6,6 +6,7 @@ using ZALVETIA.Machines.Core.BaseGame;
 using ZALVETIA.Machines.Slot.Scene;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Features.Enums;
 using ZALVETIA.Machines.Slot.Slot.Slot414.Configs;
+using ReelsEngine.V2ToV3Migration;
 using Evtero;
 using Evtero.Ext;
 using Evtero.Scene.V3;

@@ -3,6 +3,7 @@ using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.Scene;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Features.Enums;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Conditions;
+using ReelsEngine.V2ToV3Migration;
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;

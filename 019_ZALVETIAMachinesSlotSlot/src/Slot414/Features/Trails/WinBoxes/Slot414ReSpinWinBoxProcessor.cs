@@ -2,6 +2,7 @@ using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Core.Sounds;
 using ZALVETIA.Machines.Slot.Scene;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Features.Enums;
+using ReelsEngine.V2ToV3Migration;
 using Evtero;
 using Evtero.Ext;
 using Evtero.Scene.V3;

@@ -1,0 +1,14 @@
+using ZALVETIA.Machines.Slot.Slot.Slot367.Features.Enums;
+
+namespace ZALVETIA.Machines.Slot.Slot.Slot367.Model
+{
+    /// <summary>
+    /// The machine's start-game answer as its readers take it (no file holds the machine's API: the fields are those
+    /// they read).
+    /// </summary>
+    public class Slot367MaasStartGameModel
+    {
+        /// <summary>The re-spins the last spin left going.</summary>
+        public Slot367RespinMode RespinMode { get; set; }
+    }
+}
