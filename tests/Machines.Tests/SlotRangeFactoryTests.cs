@@ -72,6 +72,7 @@ namespace Machines.Tests
             [135] = typeof(Slot135Builder),
             [156] = typeof(OlderScenesSlot156Builder),
             [151] = typeof(OlderScenesSlot151Builder),
+            [146] = typeof(OlderScenesSlot146Builder),
             [165] = typeof(Slot165Builder),
             [182] = typeof(OlderScenesSlot182Builder),
             [210] = typeof(Slot210Builder),
@@ -200,6 +201,14 @@ namespace Machines.Tests
                         + $"control jackpot_{jackpot}_win default show @jackpot\ncontrol jackpot_{jackpot}_darkness default show @jackpot"))
                     + "\ncontrol freeSpinsPanel empty hide show hidden\ntext multiplierLabel\nbutton btn_jackpot\ncontrol tooltip show hide",
             },
+            // The scene's two scalable parts, the reels' frames and top masks its expanding reels scale, and the flying
+            // hippo and its holder.
+            [146] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol ScalableScene_0\ncontrol ScalableScene_1\n"
+                    + string.Join("\n", Enumerable.Range(1, 5).Select(reel => $"control reel_{reel}\ncontrol topMask{reel}"))
+                    + "\ncontrol exp_fly_holder\ncontrol exp_fly default start @exp_fly_holder\ncontrol hippo @exp_fly",
+            },
             // The reels' stop sound its regular stop plays on each reel.
             [111] = new Dictionary<string, string> { ["slot/sounds.object"] = "sound stop_reel" },
             // The big princess over a reel of wilds and the respins' sound.
@@ -279,6 +288,17 @@ namespace Machines.Tests
             {
             }
 
+            public override IGraphicsSlotParams GetSlotParameters()
+            {
+                var parameters = base.GetSlotParameters();
+                parameters.SceneVersion = ContentSystem.Scenes.SceneVersion.V2;
+                return parameters;
+            }
+        }
+
+        /// <summary>Machine 146's builder on the older scenes (V2) that its expanding reels read.</summary>
+        public sealed class OlderScenesSlot146Builder : Slot146Builder
+        {
             public override IGraphicsSlotParams GetSlotParameters()
             {
                 var parameters = base.GetSlotParameters();

@@ -4,6 +4,15 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot146
 {
 	internal static class Slot146Constants
     {
+        /// <summary>
+        /// The scatter's landing animations, named by the builder's landed icons (their names invented: no file
+        /// names them).
+        /// </summary>
+        public const string LeopardResource = "leopard";
+        public const string MoveToAnti = "move_to_anti";
+
+        public const int ScatterIconId = 1;
+
         public const int SimpleLineCount = 4;
 
         /// <summary>

@@ -1,7 +1,5 @@
 using System;
 using ZALVETIA.Machines.Slot.Components.PopupsComponents;
-using ZALVETIA.Machines.Slot.Slot.Slot134.ExtendableReel;
-using ZALVETIA.Machines.Slot.Slot.Slot176;
 using ContentSystem.Scenes;
 using Evtero;
 using Evtero.Actions;

@@ -4,7 +4,6 @@ using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Components.PopupsComponents;
 using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.Footer;
-using ZALVETIA.Machines.Slot.LogicComponents.Decoration.PickPorker.Animation;
 using ZALVETIA.Machines.Shared;
 using Evtero;
 using Evtero.Ext;
@@ -61,7 +60,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot146
         {
             base.Initialize();
             _actionLauncher = new ActionLauncher(MachineEnvironment.Game.FramePulse);
-            var halfOfTextSize = _footer.Footer.SlotFooter.WinText.BoundingRect.GetMidpoint();
+            var textBounds = _footer.Footer.SlotFooter.WinText.BoundingRect;
+            var halfOfTextSize = new Vector2D(textBounds.X + textBounds.Width / 2f, textBounds.Y + textBounds.Height / 2f);
             // The target is the world-space centre of the footer win text, where the popup's
             // multiplier flies.
             _targetPosition = new Vector2D(_footer.Footer.SlotFooter.WinText.CalculateLocalToWorld(_footer.Footer.SlotFooter.WinText.TransformModel.WorldTransform.Position)) + halfOfTextSize;
@@ -95,7 +95,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot146
             awaiter.AddRef();
             await GetPopupAsync();
             // Counts from the divided amount the footer shows up to the full win.
-            var countCoinsAction = _footer.Footer.SlotFooter.WinText.GetAnimateTextLabelDigitAction(MachineEnvironment.ResponseWrapper.SpinResult.winAmount, CountCoinsDuration);
+            var countCoinsAction = _footer.Footer.SlotFooter.WinText.GetAnimateTextLabelDigitActionV3(MachineEnvironment.ResponseWrapper.SpinResult.winAmount, CountCoinsDuration);
             countCoinsAction.Done += () =>
             {
                 // The flag is cleared after the Win message is sent. The message is async, so if

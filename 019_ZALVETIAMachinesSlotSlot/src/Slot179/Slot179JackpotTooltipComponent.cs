@@ -6,6 +6,7 @@ using Evtero.Ext;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using System.Threading.Tasks;
+using ReelsEngine.BaseGame;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot179
 {

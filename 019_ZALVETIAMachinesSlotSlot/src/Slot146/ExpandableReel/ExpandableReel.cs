@@ -6,7 +6,6 @@ using ZALVETIA.Machines.Slot.Actions.Lines;
 using ZALVETIA.Machines.Slot.Actions.NoWinLines.Animations;
 using ZALVETIA.Machines.Slot.Actions.Stop;
 using ZALVETIA.Machines.Slot.Components;
-using ZALVETIA.Machines.Slot.Components.Cameras;
 using ZALVETIA.Machines.Slot.Components.ReelsEffects;
 using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
@@ -105,7 +104,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot146.ExpandableReel
             _reelOffset = reelOffset;
         }
 
-        public override ReelEngine CreatEngine()
+        protected override ReelEngine CreateReelEngine()
         {
             return new ExpandableReelReelEngine(Game,
                 MachineEnvironment.IconRenderObject,

@@ -100,22 +100,22 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
 
         protected override void BuildReelEngineComponent()
         {
-            this._components.Add(new ExpandableReelReelEngineComponent(this._operation));
+            this._components.Add(new ExpandableReelReelEngineComponent(this._operation, Slot146Constants.SimpleLineCount, Slot146Constants.ReelOffset, false));
         }
 
         protected override void BuildRegularSpinAnimationComponent()
         {
-            this._components.Add(new Slot146RegularSpinAnimationComponent(this._landingAnimators, this._scale, this._animation, this._operation, this._shakeBg));
+            this._components.Add(new Slot146RegularSpinAnimationComponent(this._landingAnimators, this._scale, this._animation, this._operation, this._shakeBg, Slot146Constants.SimpleLineCount, Slot146Constants.FakeIconId, Slot146Constants.TimeBeforeScale, Slot146Constants.TimeBetweenScale, Slot146Constants.ReelOffset));
         }
 
         protected override void BuildScatterAnimationComponent()
         {
-            this._components.Add(new Slot146ScatterAnimationComponent(this._landingAnimators, this._scale, this._animation, this._operation, this._shakeBg));
+            this._components.Add(new Slot146ScatterAnimationComponent(this._landingAnimators, this._scale, this._animation, this._operation, this._shakeBg, Slot146Constants.SimpleLineCount, Slot146Constants.FakeIconId, Slot146Constants.TimeBeforeScale, Slot146Constants.TimeBetweenScale, Slot146Constants.ReelOffset));
         }
 
         protected override void BuildFreeSpinsAnimationComponent()
         {
-            this._components.Add(new Slot146FreeSpinsAnimationComponent(this._landingAnimators, this._scale, this._animation, this._operation, this._shakeBg));
+            this._components.Add(new Slot146FreeSpinsAnimationComponent(this._landingAnimators, this._scale, this._animation, this._operation, this._shakeBg, Slot146Constants.SimpleLineCount, Slot146Constants.FakeIconId, Slot146Constants.TimeBeforeScale, Slot146Constants.TimeBetweenScale, Slot146Constants.ReelOffset));
         }
 
         protected override void BuildLandingAnimators()
