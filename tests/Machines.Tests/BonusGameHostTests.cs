@@ -125,10 +125,10 @@ namespace Machines.Tests
         public void The_cards_games_bonus_opens_it_and_the_player_takes_a_seat_with_their_name_and_picture()
         {
             using var host = new MiniGameHost();
-            // What the device's host gives the older (V1) games: its sprite sheets' reader, its pictures and its videos (blank).
+            // What the device's host gives the older (V1) games: its sprite sheets' reader, its pictures (blank) and its videos (the engine's Bink decoders, on the stand-in library).
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
             host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.IImageProvider), new BlankPictures());
-            host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.IVideoDecoderProvider), new BlankVideos());
+            host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.IVideoDecoderProvider), new DefaultVideoDecoderProvider(5 * 1024));
             host.WritePackage(7, CardsGamePackage());
             host.WritePackage("game7_common", new Dictionary<string, string>());
             host.OpenBonusAsync(7, picks: 5).Wait();
@@ -184,7 +184,8 @@ namespace Machines.Tests
 
         /// <summary>
         /// MiniGame7's package: its loading screen, its intro and its table (V1 scenes: the objects it looks up), blank
-        /// sprites for its cards, seats and places, its tweens (a short visible step each) and its intro's video.
+        /// sprites for its cards, seats and places, its tweens (a short visible step each) and its intro's video (a Bink
+        /// header: two 8x8 frames at 10 a second).
         /// </summary>
         private static Dictionary<string, string> CardsGamePackage()
         {
@@ -212,7 +213,7 @@ namespace Machines.Tests
                 ["bonus/intro/scene.object"] = Scene(new[] { Object("start.button", "button") }),
                 [Round + "scene.object"] = Scene(table),
                 [Round + "blank.png"] = "",
-                [Round + "movie1.bik"] = "",
+                [Round + "movie1.bik"] = "BIKi" + string.Concat(new[] { 36, 2, 0, 2, 8, 8, 10, 1, 0, 0 }.Select(value => $"{(char)value}\0\0\0")),
             };
             var ranks = Enumerable.Range(2, 9).Select(rank => rank.ToString()).Concat(new[] { "j", "q", "k", "a" });
             var sprites = new[] { "noavatar", "shirt", "win", "last", "lose" }.Concat(Enumerable.Range(1, 5).SelectMany(i => new[] { "user" + i, "place" + i }))
@@ -245,25 +246,6 @@ namespace Machines.Tests
             public void Encode(Stream st, Evtero.Images.BitmapImage bitmapImage, Evtero.Media.ImageFormat format) => throw new System.NotSupportedException();
 
             public Task EncodeAsync(Stream st, Evtero.Images.BitmapImage bitmapImage, Evtero.Media.ImageFormat format) => throw new System.NotSupportedException();
-        }
-
-        /// <summary>The device's video decoder, blank: any video is one 8x8 frame, shown for a tenth of a second.</summary>
-        private sealed class BlankVideos : Evtero.Media.IVideoDecoderProvider
-        {
-            public Evtero.Video.IVideoDecoder GetVideoDecoder(Stream stream) => new Video();
-
-            public Evtero.Video.IAudioSyncedVideoDecoder GetAudioSyncedVideoDecoder(Stream stream, Evtero.Audio.SubmixVoice voice) => null;
-
-            private sealed class Video : Evtero.Video.IVideoDecoder
-            {
-                public Evtero.Video.VideoDescription Description { get; } = new Evtero.Video.VideoDescription { FrameWidth = 8, FrameHeight = 8, TotalFrames = 1, FrameRate = 10 };
-
-                public Evtero.Video.VideoFrameRaw DecodeFrame(int frameNumber) => null;
-
-                public void Dispose()
-                {
-                }
-            }
         }
 
         private sealed class Finished : IListener<SlotEvents.BonusFinished>
