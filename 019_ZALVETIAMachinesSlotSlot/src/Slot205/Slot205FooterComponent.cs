@@ -13,7 +13,7 @@ using Slots.Common.SlotUi.Footer;
 
 [SuppressMessage("Usage", "CA2213:Disposable fields should be disposed", Justification = "Reviewed.")]
 internal class Slot205FooterComponent : FooterWithGameStateMachine<Slot205Footer>,
-    IListener<Slot205Events.AnimationOnSpinStarted>
+    IListener<Slot205Events.AnimationOnSpinStarted>, IListener<Recovery>, IListener<End>
 {
     private bool _isFeatureActive;
     private Slot205Footer _footerWithAverageBet;
@@ -85,19 +85,16 @@ internal class Slot205FooterComponent : FooterWithGameStateMachine<Slot205Footer
         base.Handle(message);
     }
 
-    public override void Handle(Recovery message)
+    public void Handle(Recovery message)
     {
-        base.Handle(message);
         // After recovery the bet display is rebuilt from the restored response.
         this.SetFooterBet(this.CurrentResponse);
     }
 
-    public override void Handle(End message)
+    public void Handle(End message)
     {
-        // Cleared before the base handler runs so that any bet refresh at the end shows the
-        // regular bet again.
+        // Cleared so that any bet refresh after the free spins shows the regular bet again.
         this._footerWithAverageBet.SetAverageBet(0);
-        base.Handle(message);
     }
 
     private void SetFooterBet(SpinResponse response)
@@ -105,7 +102,7 @@ internal class Slot205FooterComponent : FooterWithGameStateMachine<Slot205Footer
         // The average bet per line times the line count gives the total. For example, an average
         // of 2.5 on 20 lines shows 50.
         var featureBet = this.IsFreeSpins
-            ? response.GetAverageBet() * response.LinesCount
+            ? response.AverageBet * response.LinesCount
             : 0;
         var totalBet = featureBet > 0 ?  featureBet: this.MachineEnvironment.BetManager.TotalFeatureValue;
 

@@ -1,8 +1,7 @@
 using ZALVETIA.Machines.Slot.Slot.Slot213.AnimationProviders;
 using ZALVETIA.Machines.Slot.Slot.Slot213.Models;
-using MinigameEngine.Infrastructure.Executor.CustomAction;
+using MoveToObject = Evtero.Ext.Actions.Move.MoveToObject;
 using Evtero.Actions.Interval;
-using ReelsEngine.BaseGame.GameStateMachine.TransitionAction;
 using Evtero;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot222

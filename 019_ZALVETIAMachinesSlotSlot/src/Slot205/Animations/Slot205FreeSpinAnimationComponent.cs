@@ -2,9 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 using ZALVETIA.Machines.Slot.Actions.Stop;
-using ZALVETIA.Machines.Slot.Components.BaseGameStateMachine;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using Evtero.Actions.Interval;
+using ReelsEngine;
+using ReelsEngine.BaseGame.Config;
+using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot205.Animations
@@ -36,7 +38,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot205.Animations
             MachineEnvironment.EventAggregator.RemoveListener(this);
         }
 
-        protected override AbstractIntervalAction CreateSlotStopAction(ZALVETIA.Machines.Core.ReelNetAPI.SpinResponse response, ZALVETIA.Machines.Core.BaseGame.Config.ISpinConfig spinConfig, ZALVETIA.Machines.Core.Sounds.IReelSoundModel soundModel)
+        protected override AbstractIntervalAction CreateSlotStopAction(SpinResponse response, ISpinConfig spinConfig, IReelSoundModel soundModel)
         {
             // Landing animators see the response before the stop action that uses them is built.
             BaseLandingAnimator.ProcessResponse(GameStateMachine.Stop, _landingAnimators);

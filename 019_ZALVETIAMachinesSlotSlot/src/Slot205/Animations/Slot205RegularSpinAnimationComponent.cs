@@ -2,9 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 using ZALVETIA.Machines.Slot.Actions.Stop;
-using ZALVETIA.Machines.Slot.Components.BaseGameStateMachine;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using Evtero.Actions.Interval;
+using ReelsEngine;
+using ReelsEngine.BaseGame.Config;
+using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot205.Animations
@@ -38,7 +40,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot205.Animations
         /// <summary>
         /// Landing animators are given the response before the stop action is created.
         /// </summary>
-        protected override AbstractIntervalAction CreateSlotStopAction(ZALVETIA.Machines.Core.ReelNetAPI.SpinResponse response)
+        protected override AbstractIntervalAction CreateSlotStopAction(SpinResponse response)
         {
             BaseLandingAnimator.ProcessResponse(GameStateMachine.Stop, _landingAnimators);
 

@@ -2,9 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 using ZALVETIA.Machines.Slot.Actions.Stop;
-using ZALVETIA.Machines.Slot.Components.BaseGameStateMachine;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using Evtero.Actions.Interval;
+using ReelsEngine;
+using ReelsEngine.BaseGame.Config;
+using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot205.Animations
@@ -37,7 +39,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot205.Animations
         /// <summary>
         /// Same order as the other components: process landing first, then build the stop.
         /// </summary>
-        protected override AbstractIntervalAction CreateSlotStopAction(ZALVETIA.Machines.Core.ReelNetAPI.SpinResponse response)
+        protected override AbstractIntervalAction CreateSlotStopAction(SpinResponse response)
         {
             BaseLandingAnimator.ProcessResponse(GameStateMachine.Stop, _landingAnimators);
 

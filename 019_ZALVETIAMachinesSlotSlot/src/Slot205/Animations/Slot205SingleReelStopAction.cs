@@ -1,15 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
-using ZALVETIA.Machines.Core;
-using ZALVETIA.Machines.Core.AnimationActivators;
-using ZALVETIA.Machines.Core.BaseGame.Config;
-using ZALVETIA.Machines.Core.Sounds;
-using ZALVETIA.Machines.Slot.Actions.Anticipators;
 using ZALVETIA.Machines.Slot.Actions.Sounds;
 using ZALVETIA.Machines.Slot.Actions.Stop;
-using MinigameEngine.Sound;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
+using ReelsEngine;
+using ReelsEngine.BaseGame.Config;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot205.Animations
 {
@@ -21,7 +17,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot205.Animations
     {
         public Slot205SingleReelStopAction(
             int reelId,
-            IReelEngine engine,
+            ReelEngine engine,
             IList<int> iconsOnReel,
             IAnticipationConfig config,
             int stopDelay,

@@ -1,13 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
-using ZALVETIA.Machines.Core;
-using ZALVETIA.Machines.Core.AnimationActivators;
-using ZALVETIA.Machines.Core.BaseGame.Config;
-using ZALVETIA.Machines.Core.Sounds;
 using ZALVETIA.Machines.Slot.Actions.Stop;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.Slot.Slot144;
 using Evtero.Actions.Interval;
+using ReelsEngine;
+using ReelsEngine.BaseGame.Config;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot205.Animations
 {
@@ -110,7 +108,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot205.Animations
             return hasReel && 
                    AnticipationConfig.AnticipationReels[index].Length - AllAttempts[index] 
                    + successAttempts[index] 
-                   + ViewReels[reel].CountIcons(AnticipationConfig.AnticipationIcons) < AnticipationConfig.MinIconsForWin[index];
+                   + ViewReels[reel].Count(AnticipationConfig.AnticipationIcons.Contains) < AnticipationConfig.MinIconsForWin[index];
         }
         
         protected override void IncrementSuccessAttempts(int[] successAttempts, int iconIndex, int reelIndex)
@@ -119,13 +117,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot205.Animations
             // per icon.
             for (var i = 0; i < AnticipationConfig.AnticipationIcons.Length; i++)
             {
-                successAttempts[i] += ViewReels[reelIndex].CountIcons(AnticipationConfig.AnticipationIcons);
+                successAttempts[i] += ViewReels[reelIndex].Count(AnticipationConfig.AnticipationIcons.Contains);
             }
         }
 
         private bool HasOneIconOnReel(int reel)
         {
-            return ViewReels[reel].CountIcons(AnticipationConfig.AnticipationIcons) == 1;
+            return ViewReels[reel].Count(AnticipationConfig.AnticipationIcons.Contains) == 1;
         }
     }
 }

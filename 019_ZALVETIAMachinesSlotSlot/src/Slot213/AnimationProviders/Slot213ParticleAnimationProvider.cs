@@ -1,4 +1,4 @@
-using MinigameEngine.Infrastructure.Executor.CustomAction;
+using MoveToObject = Evtero.Ext.Actions.Move.MoveToObject;
 using ZALVETIA.Machines.Slot.Slot.Slot213.Models;
 using Evtero;
 using Evtero.Actions.Interval;
