@@ -122,6 +122,16 @@ namespace ZALVETIA.Machines.Slot
         }
 
         /// <summary>
+        /// The cell at a place on the view counted row by row (as GetPosition counts it), with its icon.
+        /// </summary>
+        public static IconIndex GetIndex(this List<List<int>> viewReels, int position)
+        {
+            var reel = position % viewReels.Count;
+            var line = position / viewReels.Count;
+            return new IconIndex(reel, line, viewReels[reel][line]);
+        }
+
+        /// <summary>
         /// A cell's position as the MAAS answers write it ("row,reel") as a location: X its line, Y its reel.
         /// </summary>
         public static Evtero.Point ToPointLocation(this string position)

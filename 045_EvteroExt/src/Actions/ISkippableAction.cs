@@ -2,7 +2,7 @@ namespace Evtero.Ext.Actions{
     /// <summary>
     /// Lets an action be jumped straight to its final state.
     /// </summary>
-    internal interface ISkippableAction{
+    public interface ISkippableAction{
         /// <summary>
         /// Skips this action to its ending state immediately
         /// </summary>

@@ -14,6 +14,7 @@ using ZALVETIA.Machines.Slot.Scene;
 using ZALVETIA.Machines.Slot.Slot.Slot424.WinLines;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.ActionProviders;
 
@@ -26,6 +27,7 @@ public class Slot424RegularWinLineActionProvider : ISlotActionProvider<WinLineAc
     public WinLineActionType ActionType => WinLineActionType.Line;
 
     private const string IconSoundId = "icon_11_sound";
+    private const string WinAnimation = "repeated";
     private readonly Lazy<SoundPlayerNode> _scatterSound;
     
     private readonly IMultiReelEngine _reelEngines;
@@ -96,7 +98,8 @@ public class Slot424RegularWinLineActionProvider : ISlotActionProvider<WinLineAc
             _spinResponseProvider.Current.ViewReels,
             _responseHolder,
             _reelsLinesObject,
-            GetWinSound(soundModelFactory));
+            GetWinSound(soundModelFactory),
+            WinAnimation);
         
         return regularSpinWinLineAction;
     }
@@ -116,7 +119,8 @@ public class Slot424RegularWinLineActionProvider : ISlotActionProvider<WinLineAc
             _spinResponseProvider.Current.ViewReels,
             _responseHolder,
             _reelsLinesObject,
-            GetWinSound(soundModelFactory));
+            GetWinSound(soundModelFactory),
+            WinAnimation);
         return winLineAction;
     }
 

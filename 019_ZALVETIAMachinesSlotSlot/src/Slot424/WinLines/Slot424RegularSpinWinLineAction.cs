@@ -17,6 +17,7 @@ using Evtero.Ext;
 using Evtero.Ext.Actions;
 using Evtero.Scene.V3;
 using Slots.Common.Utils;
+using ReelsEngine.V2ToV3Migration;
 using TimedIntervalAction = Evtero.Actions.Interval.TimedIntervalAction;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.WinLines;
@@ -64,8 +65,8 @@ public class Slot424RegularSpinWinLineAction : BaseAction, ISkippableAction
             new StopSoundAction(BlinkSound));
 
         return new ParallelInterval(
-            new SkippableSeriesAction(soundAndDelay),
-            new SkippableSeriesAction(new ParallelInterval(repeatableLines)));
+            new SkippableSeriesAction(new AbstractIntervalAction[] { soundAndDelay }),
+            new SkippableSeriesAction(new AbstractIntervalAction[] { new ParallelInterval(repeatableLines) }));
     }
 
     /// <summary>
@@ -132,7 +133,7 @@ public class Slot424RegularSpinWinLineAction : BaseAction, ISkippableAction
         {
             var stopedIcon = reelEngine.GetStopedEntity(0, lineIndex);
             reelEngine.StartAnimation(stopedIcon, _animation);
-        }, isInstAction: true);
+        });
     }
     
     protected virtual AbstractIntervalAction StopAnimationOnIcon(IReelEngine reelEngine, int reelIndex, int lineIndex)
@@ -141,6 +142,6 @@ public class Slot424RegularSpinWinLineAction : BaseAction, ISkippableAction
         {
             var stopedIcon = reelEngine.GetStopedEntity(0, lineIndex);
             reelEngine.StopAnimation(stopedIcon, _animation);
-        }, isInstAction: true);
+        });
     }
 }
