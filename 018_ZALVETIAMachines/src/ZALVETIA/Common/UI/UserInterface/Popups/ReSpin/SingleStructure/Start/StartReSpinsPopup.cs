@@ -7,13 +7,15 @@ using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
 using Evtero.Utils;
 using Slots.Common.Helpers;
+using Slots.Common.Scene.Resources.Slot;
 
 namespace ZALVETIA.Common.UI.UserInterface.Popups.ReSpin.SingleStructure.Start
 {
     /// <summary>
     /// The re-spins' start popup of the single structure (one scene a machine's mode names): its re-spins text, its
-    /// start button, and its show, idle and hide states.
+    /// start button, and its show, idle and hide states; its scene by its id, where a machine's own form names none.
     /// </summary>
+    [DynamicSlotResource("slot/popups/{0}/scene.object")]
     public class StartReSpinsPopup : PopupV3Layout<Evtero.Unit>
     {
         private const string ReSpinsTextId = "respin_text";
