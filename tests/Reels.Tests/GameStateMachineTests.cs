@@ -5,6 +5,7 @@ using Evtero;
 using Evtero.Fsm;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions;
 using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
 using SpinResponse = ZALVETIA.Machines.Core.ReelNetAPI.SpinResponse;
 
@@ -77,7 +78,10 @@ namespace Reels.Tests
             Assert.True(machine.ActiveStateIs("Stop"));
         }
 
-        /// <summary>A machine's behaviour that needs a kind (its sounds') which no behaviour it is given has.</summary>
+        /// <summary>
+        /// A machine's behaviour that needs a kind (its sounds') which no behaviour it is given has, and leads out of a
+        /// state another behaviour adds.
+        /// </summary>
         private class WheelBehavior : StateMachineBehaviorBase<SpinResponse>
         {
             public WheelBehavior(ResponseHolder<SpinResponse> holder) : base(holder)
@@ -98,15 +102,41 @@ namespace Reels.Tests
 
             protected override void ConfigureTransitions(IStateMachineBehaviorBuilder builder)
             {
+                builder.From("Pick").MakeTransitionTo("Wheel", t => new BonusToRegularSpin<SpinResponse>(t, ResponseHolder));
+            }
+        }
+
+        /// <summary>A behaviour of a kind that needs the core's only: it adds the state the wheel leads out of.</summary>
+        private class PickBehavior : StateMachineBehaviorBase<SpinResponse>
+        {
+            public PickBehavior(ResponseHolder<SpinResponse> holder) : base(holder)
+            {
+            }
+
+            public override StateMachineBehavior BehaviorType => StateMachineBehavior.BonusGame;
+
+            protected override IEnumerable<StateMachineBehavior> GetRequiredBehavior()
+            {
+                yield return StateMachineBehavior.Regular;
+            }
+
+            protected override void ConfigureStates(IStateMachineBehaviorBuilder builder, ExclusiveState stm)
+            {
+                builder.AddResponseState("Pick");
+            }
+
+            protected override void ConfigureTransitions(IStateMachineBehaviorBuilder builder)
+            {
             }
         }
 
         [Fact]
-        public void A_behaviour_that_needs_a_kind_no_behaviour_has_is_applied_after_the_core()
+        public void A_behaviour_that_needs_a_kind_no_behaviour_has_is_applied_after_the_others()
         {
             var holder = new ResponseHolder<SpinResponse>();
             var made = Task.Run(() => new GenericGameStateMachine<SpinResponse>(new ManualFramePulse(), holder, new StateMachineStateHolder(),
-                new StateMachineTransitionHolder(), new IStateMachineBehavior[] { new WheelBehavior(holder), new CoreGameStateMachineBehavior<SpinResponse>(new Requestor(), holder) }));
+                new StateMachineTransitionHolder(), new IStateMachineBehavior[] { new WheelBehavior(holder), new CoreGameStateMachineBehavior<SpinResponse>(new Requestor(), holder),
+                    new PickBehavior(holder) }));
 
             Assert.True(made.Wait(TimeSpan.FromSeconds(10)), "the machine is made");
             Assert.True(made.Result.HasState("Wheel"));

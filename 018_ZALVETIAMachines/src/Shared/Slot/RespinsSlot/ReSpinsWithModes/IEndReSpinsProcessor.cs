@@ -1,14 +1,7 @@
-using System.Threading;
-using System.Threading.Tasks;
-
 namespace ZALVETIA.Machines.Shared.Slot.RespinsSlot.ReSpinsWithModes
 {
     /// <summary>What a kind of re-spins does as they end (a machine with several kinds of re-spins registers one per kind).</summary>
-    public interface IEndReSpinsProcessor
+    public interface IEndReSpinsProcessor : IReSpinsTypeProcessor
     {
-        /// <summary>The kind of re-spins it serves.</summary>
-        string ReSpinsType { get; }
-
-        Task ProcessAsync(CancellationToken token);
     }
 }
