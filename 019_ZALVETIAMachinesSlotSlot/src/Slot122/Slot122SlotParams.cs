@@ -55,16 +55,16 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122
 
             result.WildIcons = new List<IconDescr>
             {
-                new IconDescr(2,(int) SlotUtils.LinkIcons.Wild),
-                new IconDescr(25, (int) SlotUtils.LinkIcons.Wild)
+                new IconDescr(2),
+                new IconDescr(25)
             };
 
             result.ScatterIcons = new List<IconDescr>{
             {
-                new IconDescr(1, (int) SlotUtils.LinkIcons.Scatter)
+                new IconDescr(1)
             },
             {
-                new IconDescr(26, (int) SlotUtils.LinkIcons.Scatter)
+                new IconDescr(26)
             }};
 
 
@@ -88,15 +88,15 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122
 
             result.WildIcons = new List<IconDescr>
             {
-                new IconDescr(14, (int) SlotUtils.LinkIcons.Wild)
+                new IconDescr(14)
             };
 
             result.ScatterIcons = new List<IconDescr>{
             {
-                new IconDescr(13, (int) SlotUtils.LinkIcons.Scatter)
+                new IconDescr(13)
             },
             {
-                new IconDescr(27, (int) SlotUtils.LinkIcons.Scatter)
+                new IconDescr(27)
             }};
 
 

@@ -30,7 +30,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122
     {
         private const string ANTICIPATION_PATTERN = "anticipation";
 
-        private ReadOnlyCollection<ReelEngine> _reelEngines;
+        private IReadOnlyList<ReelEngine> _reelEngines;
         private MultiEngineResponseHolder _responseHolder;
         private ReadOnlyCollection<IGameConfig> _gameConfigs;
         private MultiEngineSlotParams _slotParams;
@@ -74,9 +74,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122
             var env = MachineEnvironment as MultiEngineMachineEnvironment;
             _reelEngines = env.MultiReelEngines.ReelEngines;
             _responseHolder = env.MultiResponseHolder;
-            _gameConfigs = env.MultiGameConfigs;
+            // The slot's game config and lines drawn for each engine, as the spin animations take them.
+            _gameConfigs = Enumerable.Repeat(MachineEnvironment.GameConfig, _reelEngines.Count).ToList().AsReadOnly();
             _slotParams = env.MultiSlotParams;
-            _linesRenderObjects = env.MultiLinesRenderObjects;
+            _linesRenderObjects = Enumerable.Repeat(MachineEnvironment.LineRenderObject, _reelEngines.Count).ToList().AsReadOnly();
 
             InitSounds();
         }

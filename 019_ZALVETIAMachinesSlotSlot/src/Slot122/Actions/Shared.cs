@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using ReelSlotsActions = ZALVETIA.Machines.Slot.Actions;
+using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.Actions.Lines;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.BaseGame.Config;
@@ -38,7 +39,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Actions
             var animationLinesData = new AnimationLinesDataItem();
             var reelCount = Engine.ReelConfig.ReelCount;
 
-            var line = GetScatterLine(reelCount);
+            var line = WinLines.FirstOrDefault(winLine => winLine.LineIndex == 0);
             // With no scatter line or no icon positions, an empty item is returned, so nothing is
             // highlighted.
             if (line?.IconsIndexes == null)

@@ -156,14 +156,16 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Actions
 
         protected AbstractIntervalAction GetSingleLineWithoutSoundAction(Line line, int engineIndex)
         {
-            return new SingleLineBlinkAction(
+            return new SingleLineSoundBlinkAction(
                 _engines[engineIndex],
                 _winLines[engineIndex],
+                GetAnimationItem(line, engineIndex),
+                null,
+                null,
                 _lineModels[engineIndex],
                 _lineRenderers[engineIndex],
                 _configs[engineIndex],
-                _animation,
-                GetAnimationItem(line, engineIndex));
+                _animation);
         }
 
         protected AbstractIntervalAction GetSingleLineWithSoundAction(Line line, int engineIndex)

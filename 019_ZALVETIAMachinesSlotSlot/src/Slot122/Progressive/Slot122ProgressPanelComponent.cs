@@ -180,7 +180,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Progressive
             var data = message.StartGame.SpinResponse;
             // The bonus response carries the fresh state, which is used to reset the bar size and
             // prize texts.
-            var state = data.ProgressiveStates.First(x => x.id == ProgressId);
+            var state = data.ProgressiveStates.Cast<ProgressiveState>().First(x => x.id == ProgressId);
 
             _progressPanel.Reset(state.progressiveSize);
             _progressPanel.View.InitProgress(state.currentProgress, state.progressiveSize, state.coinsPrizePool);

@@ -65,6 +65,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Progressive
 
         private List<VideoSpriteNode> _videos;
 
+        private bool _isSkipEnabled;
+
         protected override string PrizeName => "prize_frame";
 
         protected override string CoinsTextName => "totalwin_txt_top";
@@ -85,6 +87,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Progressive
             _progressIcons = progressIcons;
             _emptyIcons = emptyIcons;
         }
+        /// <summary>A skip may cut the growth's animation short (the skip events sent around it), as 117's panel does.</summary>
+        public Slot122ProgressPanelView WithSkipAnimation()
+        {
+            _isSkipEnabled = true;
+            return this;
+        }
+
         public override void Initialize(ProgressPanelViewParameters parameters)
         {
             base.Initialize(parameters);
@@ -284,7 +293,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Progressive
                 var iconId = entity.Get<int>(drawableIndex);
                 var engineId = GetEngineIndex(iconId);
                 _environment.MultiReelEngines.ReelEngines[engineId].IconModel.GetIconSound(iconId)?.Stop();
-                _environment.MultiReelEngines.ReelEngines[engineId].StopAnimation(entity);
+                _environment.MultiReelEngines.ReelEngines[engineId].StopAnimation(entity, string.Empty);
             });
         }
         private AbstractIntervalAction GetFlyBallAction(ReelEngine engine, IconIndex icon, int engineId)
@@ -340,7 +349,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Progressive
                 _animEntities.Add(entity);
                 var duration = _environment.MultiIconModels[engineId]
                     .Icon(iconData.DrawableIndex)
-                    .GetActions()[AnimationNames.Idle]
+                    .GetActions()[string.Empty]
                     .DurationInMilliseconds;
                 // The component index is taken from engine 0 and used for entities of every
                 // engine.
@@ -349,12 +358,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Progressive
                     {
                         new FuncIntervalAction(() =>
                         {
-                            _environment.MultiReelEngines.ReelEngines[engineId].StartAnimation(entity);
+                            _environment.MultiReelEngines.ReelEngines[engineId].StartAnimation(entity, string.Empty);
                         }),
                         new EmptyIntervalAction(duration),
                         new FuncIntervalAction(() =>
                         {
-                            _environment.MultiReelEngines.ReelEngines[engineId].StopAnimation(entity);
+                            _environment.MultiReelEngines.ReelEngines[engineId].StopAnimation(entity, string.Empty);
                         }),
                         new FuncIntervalAction(() =>
                         {

@@ -2,6 +2,7 @@ using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.MoveToEvteroOrHelpers;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.ReferenceAnticipators;
+using ZALVETIA.Machines.Slot.SlotCommon;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.V2ToV3Migration;
@@ -35,7 +36,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.ReferenceObjects
         private const string FullWildAnimationId = "wild_4x1";
         private const string ActivatorsContainerId =  "exp_wild_holder";
 
-        private ReadOnlyCollection<ReelEngine> _reelEngines;
+        private IReadOnlyList<ReelEngine> _reelEngines;
 
         private IList<IReelAnimationActivator> _activator; 
 
@@ -98,7 +99,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.ReferenceObjects
                 activator
             };
 
-            var refernceActivators = new List<IReelAnimationActivator> { new CompositeReelAnimationActivator(activators) };
+            var refernceActivators = new List<IReelAnimationActivator> { new CompositeReelAnimationActivator(activators.ToArray()) };
 
             return refernceActivators;
         }

@@ -28,25 +28,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot197.Scoops
 
     using Events = Slots.Common.Events;
 
-    /// <summary>
-    /// Records an ice-cream icon falling from cell PostionFrom to cell PostionTo during a respin.
-    /// </summary>
-    internal class Slot197FallenIcon
-    {
-        public Slot197FallenIcon(int iconId, int from, int to)
-        {
-            IconId = iconId;
-            PostionFrom = from;
-            PostionTo = to;
-        }
-
-        public int PostionFrom { get; }
-
-        public int PostionTo { get; }
-
-        public int IconId { get; set; }
-    }
-
     internal class Slot197ScoopsComponent : ListenerSlotComponent, IRunnerComponent, Slots.Common.IListener<Slot197Events.IconsReplaced>, IUpdatableComponent
     {
         private readonly List<Slot197FallenIcon> _fallenIcons = new List<Slot197FallenIcon>();

@@ -68,7 +68,7 @@ namespace ZALVETIA.Machines.Slot.Actions.Lines
         }
 
         /// <summary>All the paying lines blink once through the configured iterations.</summary>
-        protected AbstractIntervalAction AllLinesBlinkAction()
+        protected virtual AbstractIntervalAction AllLinesBlinkAction()
         {
             return new AllLinesBlinkAction(Engine, GetColoringLines(), LineRenderer, Config);
         }
@@ -94,7 +94,7 @@ namespace ZALVETIA.Machines.Slot.Actions.Lines
         }
 
         /// <summary>The icons that pay without a line (index 0), each framed.</summary>
-        protected AnimationLinesDataItem CreateAnimationItem()
+        protected virtual AnimationLinesDataItem CreateAnimationItem()
         {
             var item = new AnimationLinesDataItem();
             foreach (var line in WinLines.Where(line => line.LineIndex == 0))
