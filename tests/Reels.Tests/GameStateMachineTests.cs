@@ -6,6 +6,7 @@ using Evtero.Fsm;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions;
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions.Infra;
 using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
 using SpinResponse = ZALVETIA.Machines.Core.ReelNetAPI.SpinResponse;
 
@@ -140,6 +141,68 @@ namespace Reels.Tests
 
             Assert.True(made.Wait(TimeSpan.FromSeconds(10)), "the machine is made");
             Assert.True(made.Result.HasState("Wheel"));
+        }
+
+        /// <summary>After a regular spin's stop, a wheel, then idle: its transitions chained from both source states.</summary>
+        private class WheelAfterStopBehavior : StateMachineBehaviorBase<SpinResponse>
+        {
+            public int WheelsEntered;
+
+            public WheelAfterStopBehavior(ResponseHolder<SpinResponse> holder) : base(holder)
+            {
+            }
+
+            public override StateMachineBehavior BehaviorType => StateMachineBehavior.Slot;
+
+            protected override IEnumerable<StateMachineBehavior> GetRequiredBehavior()
+            {
+                yield return StateMachineBehavior.Regular;
+            }
+
+            protected override void ConfigureStates(IStateMachineBehaviorBuilder builder, ExclusiveState stm)
+            {
+                builder.AddResponseState("Wheel").SubscribeOnEntered(() =>
+                {
+                    WheelsEntered++;
+                    SendResponseEvent(stm);
+                });
+            }
+
+            protected override void ConfigureTransitions(IStateMachineBehaviorBuilder builder)
+            {
+                builder.From("Stop")
+                    .RemoveTransitionTo<StopToRegularSpin<SpinResponse>>("RegularSpin")
+                    .MakeTransitionTo<Always>("Wheel", t => new Always(t, ResponseHolder))
+                    .From("Wheel")
+                    .MakeTransitionTo<Always>("Idle", t => new Always(t, ResponseHolder));
+            }
+        }
+
+        private class Always : ResponseTransition<SpinResponse>
+        {
+            public Always(AbstractState targetState, ResponseHolder<SpinResponse> holder) : base(targetState, holder)
+            {
+            }
+
+            protected override bool ResponseEventTest(ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Events.ResponseEvent<SpinResponse> re) => true;
+        }
+
+        [Fact]
+        public void Transitions_chained_from_several_states_leave_each_from_its_own()
+        {
+            var requestor = new Requestor();
+            requestor.Responses.Enqueue(Response());
+            var holder = new ResponseHolder<SpinResponse>();
+            var wheel = new WheelAfterStopBehavior(holder);
+            var machine = new GenericGameStateMachine<SpinResponse>(new ManualFramePulse(), holder, new StateMachineStateHolder(),
+                new StateMachineTransitionHolder(), new IStateMachineBehavior[] { new CoreGameStateMachineBehavior<SpinResponse>(requestor, holder), wheel });
+
+            machine.DoStart(Response());
+            machine.DoSpin();
+            machine.Resume();
+
+            Assert.Equal(1, wheel.WheelsEntered);
+            Assert.True(machine.ActiveStateIs("Idle"));
         }
     }
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using ZALVETIA.Machines.Shared.Maas.Model.Progress;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Features.Enums;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot367.Model
@@ -8,6 +10,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot367.Model
     /// </summary>
     public class Slot367MaasSpinModel
     {
+        /// <summary>The board, reel by reel.</summary>
+        public List<List<int>> ViewReels { get; set; }
+
         /// <summary>The re-spins the spin began or plays.</summary>
         public Slot367RespinMode RespinMode { get; set; }
 
@@ -16,5 +21,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot367.Model
 
         /// <summary>The free spins' win so far.</summary>
         public long FreeSpinAccumulatedWin { get; set; }
+
+        /// <summary>The bowls' progress the spin made.</summary>
+        public MaasProgressUpdateModel ProgressUpdate { get; set; }
     }
 }

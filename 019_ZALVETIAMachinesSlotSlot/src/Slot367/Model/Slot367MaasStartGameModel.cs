@@ -1,3 +1,4 @@
+using ZALVETIA.Machines.Shared.Maas.Model.Progress;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Features.Enums;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot367.Model
@@ -10,5 +11,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot367.Model
     {
         /// <summary>The re-spins the last spin left going.</summary>
         public Slot367RespinMode RespinMode { get; set; }
+
+        /// <summary>The bowls' progress at the start.</summary>
+        public MaasProgressStateModel ProgressState { get; set; }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Evtero;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.SlotSwitch;
 using ZALVETIA.Machines.Slot.Slot.Slot290.Config.Switcher;
@@ -22,5 +23,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Configs
         public Dictionary<int, Point> EngineToSlotPositionMapping { get; set; } = new Dictionary<int, Point>();
 
         public IList<SlotSwitcherConfig> SlotSwitchers { get; set; }
+
+        /// <summary>The engines of a mode, as the machine's readers take them (a list).</summary>
+        public List<int> GetModeEngineIndexes(int mode) => SlotSwitchers.First(s => s.GameMode == mode).EngineIndexes.ToList();
     }
 }

@@ -22,6 +22,7 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Ext;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using Scene;
 
 /// <summary>
@@ -407,7 +408,7 @@ public class Slot414PotsController : ISlot414PotController
             // free-spins flag.
             var lionWakeUpAction = _lionsProcessors[isFreeSpins].LionWakeUp(lionKey);
             var potTransitionsAction = GetPotTransitionAction(pot, idleTransition, idleState);
-            var bothLionsRoar = _lionsProcessors[isFreeSpins].BothLionsRoar(rsTrigger: true);
+            var bothLionsRoar = _lionsProcessors[isFreeSpins].BothLionsRoar(isReSpin: true);
 
             // The order is pot fills, then the lion wakes up, then both lions roar, with the roar
             // held for at least DelayTransitionAction.
@@ -450,7 +451,7 @@ public class Slot414PotsController : ISlot414PotController
                         new DelayAction(DelayTransitionAction),
                         _lionsProcessors[isFreeSpins].LionRoar(
                             bowlKey,
-                            rsTrigger: false
+                            isReSpin: false
                         )
                     )
                 );
