@@ -120,6 +120,51 @@ namespace Machines.Tests
             Assert.Equal("spin", machineScope.Scope.Resolve<IMaasRequestRouteConfiguration>().NextRoute);
         }
 
+        [Fact]
+        public async Task Slot455_built_by_its_builder_through_the_factory_starts_on_its_start_route()
+        {
+            const int slot455 = 455;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot455);
+            ILifetimeScope machineScope = null;
+            var game = await SlotFactoryTests.StartAsync(host, server, slot455, typeof(Slot455Builder), new EventAggregator(), register: builder =>
+            {
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                // As the program's machines module registers them.
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                // The machine's module's scope, under the machine's.
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, customConfig: "{IconsConfig: {ScatterIcons: [10], RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], WildIcons: [], BonusIcon: 11, PriorityIconIds: []}, "
+                + "ReSpinFakeReelsConfig: {ReSpinsFakeReels: {0: [[1, 2, 3, 4, 5, 6], [2, 3, 4, 5, 6, 7], [3, 4, 5, 6, 7, 8], [4, 5, 6, 7, 8, 9], [5, 6, 7, 8, 9, 1]]}}}");
+
+            // Its generic state machine (with its re-spins' and bonus game's states) rests at idle on the start its route
+            // answered: the stand-in's field, row by row as the reels take it.
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            Assert.True(machine.ActiveStateIs("Idle"));
+            var start = game.ResponseWrapper.REStartGameResponse;
+            Assert.Equal(3, start.InitialReels.Count);
+            Assert.Equal(start.ViewReels, start.InitialReels);
+        }
+
+        /// <summary>What the program's machines module registers for the machines: no facelift, no lobby V2, no feature on.</summary>
+        private sealed class AppServices : Slots.Common.Scene.Resources.IFaceliftFeatureChecker, Slots.Common.Scene.Resources.ISkinableUnitKeeper,
+            Slots.Common.FeatureChecker.IFeaturesChecker
+        {
+            public event System.Action OnFeaturesStatusUpdated
+            {
+                add => value?.Invoke();
+                remove { }
+            }
+
+            public bool FaceliftEnabled() => false;
+
+            public bool IsLobbyV2Enabled() => false;
+
+            public bool IsEnabled(Slots.Common.FeatureChecker.FeatureType feature) => false;
+        }
+
         public class Slot9000Builder : DynamicGameStateMachineIocBuilder<Module>
         {
             public Slot9000Builder(SlotBootstrapper bootstrapper) : base(bootstrapper)

@@ -196,10 +196,12 @@ namespace Machines.Tests
             session ??= new GameSession();
             // As the program's machines module registers the session.
             containerBuilder.RegisterInstance(session).AsSelf().As<IGameSession>();
+            var services = new Host();
+            // As the program's bootstrapper registers its control factory.
+            containerBuilder.RegisterInstance(services).As<IUiControlFactory>();
             register?.Invoke(containerBuilder);
             // The container lives as long as the game that its scopes serve.
             var container = containerBuilder.Build();
-            var services = new Host();
             session.ExperienceController = services;
             var gameService = new GameService(server.Url, () => new HttpClient());
             var factory = new SlotGameFactory(container, () => new GraphicsSlotGameParams

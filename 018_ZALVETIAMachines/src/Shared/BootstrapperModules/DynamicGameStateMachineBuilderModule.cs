@@ -42,8 +42,13 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
             // The reels' touch area the machine's module registers (a machine's own as it) gives the cheat area.
             builder.Register(c => c.Resolve<ReelsTouchAreaComponent>()).As<ITouchAreaProvider>().InstancePerLifetimeScope();
             builder.RegisterType<SlotSceneProviderDecoratorComponent>().AsSelf().As<ISlotSceneProvider>().InstancePerLifetimeScope();
+            // The reels' sounds of regular spins and of free spins, by the names the machines' modules resolve them by.
+            builder.Register(c => new SceneReelSoundModel(c.Resolve<ISlotSceneProvider>(), string.Empty))
+                .Named<Core.Sounds.IReelSoundModel>("RegularSounds").InstancePerLifetimeScope();
+            builder.Register(c => new SceneReelSoundModel(c.Resolve<ISlotSceneProvider>(), SpinSoundModelsComponent.FreeSpinPrefix))
+                .Named<Core.Sounds.IReelSoundModel>("FreeSpinsSounds").InstancePerLifetimeScope();
             builder.RegisterType<LinesDecoratorComponent>().AsSelf().As<ILineModelProvider>()
-                .As<Core.ReelsSceneObjects.IReelsLinesObject>().InstancePerLifetimeScope();
+                .As<Core.ReelsSceneObjects.IReelsLinesObject>().As<Core.ReelsSceneObjects.IMultiEngineReelsLinesObject>().InstancePerLifetimeScope();
             builder.RegisterType<RegularSpinAnimationComponent>().InstancePerLifetimeScope();
             builder.RegisterType<ScatterAnimationComponent>().InstancePerLifetimeScope();
             builder.RegisterType<FreeSpinAnimationComponent>().InstancePerLifetimeScope();

@@ -1,3 +1,4 @@
+using Slots.Common.Machines.Resources;
 using System;
 using System.Linq;
 using Autofac;
@@ -42,11 +43,13 @@ namespace ZALVETIA.Machines.Slot.Factory
         {
             var parameters = _hostParameters();
             var gameConfig = ReelsEngineConfigManager.GetConfig(parameters.SlotsGame, gameInfo.gameSubTypeId);
-            // The machine's own services: its id, its game config, the data its parts share and the game's frames (which
-            // drive the machines' game state machines).
+            // The machine's own services: its id, its game config, the data its parts share, the game's frames (which
+            // drive the machines' game state machines) and its controls' factory (of its popups and overlays).
             var machineScope = _scope.BeginLifetimeScope(builder =>
             {
                 builder.RegisterInstance(parameters.SlotsGame.FramePulse).As<IFramePulse>().ExternallyOwned();
+                if (parameters.UiControlFactory != null)
+                    builder.RegisterInstance(parameters.UiControlFactory).As<ISlotUiControlFactory>().ExternallyOwned();
                 builder.RegisterInstance(new CurrentSlotIdStorage(gameInfo.gameSubTypeId)).As<ICurrentSlotIdStorage>();
                 builder.RegisterInstance(gameConfig).As<IGameConfig>().ExternallyOwned();
                 builder.RegisterType<SlotSharedDataStorage>().As<ISlotSharedDataStorage>().InstancePerLifetimeScope();

@@ -8,7 +8,7 @@ using Slots.Common.Screen;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Jackpot
 {
-    public class Slot451JackpotPopupModule : Module
+    public class Slot451JackpotPopupModule : Autofac.Module
     {
         private readonly string _jackpotTypeKey;
 

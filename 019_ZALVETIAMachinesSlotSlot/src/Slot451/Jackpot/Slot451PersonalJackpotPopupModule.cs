@@ -11,7 +11,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Jackpot
     /// Autofac module that registers the shared jackpot popup pieces once, then one popup module
     /// per name given to the constructor.
     /// </summary>
-    public class Slot451PersonalJackpotPopupModule : Module
+    public class Slot451PersonalJackpotPopupModule : Autofac.Module
     {
         private readonly List<string> _jackpotPopupNames;
 

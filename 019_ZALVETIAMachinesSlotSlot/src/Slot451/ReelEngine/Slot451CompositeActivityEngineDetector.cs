@@ -26,7 +26,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.ReelEngine
         /// <summary>
         /// False, the default, means every inner detector must agree. True means one is enough.
         /// </summary>
-        public Slot451CompositeActivityEngineDetector ActiveOnAny(bool onAny)
+        public Slot451CompositeActivityEngineDetector ActiveOnAny(bool onAny = true)
         {
             _isActiveOnAny = onAny;
             return this;

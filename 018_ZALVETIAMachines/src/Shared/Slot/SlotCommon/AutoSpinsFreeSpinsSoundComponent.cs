@@ -32,6 +32,12 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon
 
         protected bool IsFreeSpins => _stateListener.IsFreeSpins;
 
+        public override void SetGameEnvironment(ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment environment)
+        {
+            base.SetGameEnvironment(environment);
+            _stateListener.SetGameEnvironment(environment);
+        }
+
         public override void Load(LoadContext context)
         {
             base.Load(context);

@@ -26,12 +26,16 @@ namespace ZALVETIA.Machines.Slot.ReelNetAPI.Providers
                 .ToDictionary(item => item.id, item => new PayTableItem(item.id, item.name, item.prizes));
             // The first reels stay row by row, as the server sends them (a machine's provider flips them to reels to
             // change them).
-            target.InitialReels = source.reelsToSpin;
+            // A MAAS start sends none: its field, the view of its last spin (reel by reel, as its providers read it), stands
+            // for them, row by row.
+            target.InitialReels = source.reelsToSpin ?? source.lastSpinResult?.viewReels?.Transpose();
             // They are the strips the reels spin on too, where the machine's config names none.
-            target.SpinedReels = source.reelsToSpin;
+            target.SpinedReels = target.InitialReels;
             if (source.lastSpinResult != null)
             {
                 target.SpinResponse = source.lastSpinResult.ToSpinResponse();
+                // A start that tells no lines of its last spin (a MAAS start's) won none.
+                target.SpinResponse.WinLines ??= new List<Line>();
                 target.CurrentFreeSpins = source.lastSpinResult.freeSpins;
             }
             target.ViewReels = target.SpinResponse?.ViewReels;

@@ -1,8 +1,11 @@
 using System.Collections.Generic;
+using System.Linq;
 using Evtero.Polyline;
 using ZALVETIA.Machines.Core.Lines;
 using ZALVETIA.Machines.Slot.Components;
+using ZALVETIA.Machines.Slot.MultiEngine;
 using ColoringLine = ReelsEngine.Lines.ColoringLine;
+using IMultiEngineReelsLinesObject = ZALVETIA.Machines.Core.ReelsSceneObjects.IMultiEngineReelsLinesObject;
 using IReelsLinesObject = ZALVETIA.Machines.Core.ReelsSceneObjects.IReelsLinesObject;
 
 namespace ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators
@@ -10,9 +13,10 @@ namespace ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators
     /// <summary>
     /// Passes the slot's line model and the layer its win lines are drawn on (made as the slot loads, in the reels
     /// engine's form) on in the machines' core form, as ILineModelProvider and IReelsLinesObject: the same lines, the
-    /// same drawn list.
+    /// same drawn list; on several engines, as IMultiEngineReelsLinesObject, that layer for each engine (the engines
+    /// draw their lines on the slot's one layer, as the spin animations hand it to each).
     /// </summary>
-    public class LinesDecoratorComponent : SlotComponent, ILineModelProvider, IReelsLinesObject
+    public class LinesDecoratorComponent : SlotComponent, ILineModelProvider, IReelsLinesObject, IMultiEngineReelsLinesObject
     {
         private CoreLineModel _lineModel;
 
@@ -30,6 +34,9 @@ namespace ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators
         }
 
         public List<ColoringLine> DrawableLines => MachineEnvironment?.LineRenderObject?.DrawableLines;
+
+        public IReadOnlyList<IReelsLinesObject> MultiLinesRenderObjects =>
+            Enumerable.Repeat<IReelsLinesObject>(this, (MachineEnvironment as MultiEngineMachineEnvironment)?.EnginesCount ?? 1).ToList();
 
         private sealed class CoreLineModel : ILineModel
         {

@@ -63,9 +63,60 @@ namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
             return Bootstrapper.Scope.ResolveOptional<IGraphicsSlotParams>() ?? base.GetSlotParameters();
         }
 
+        /// <summary>
+        /// The registrar the machine's module registers, else the plain one; the machine's converters go into the game's
+        /// provider factory and into its scope's, which its routes (the MAAS requests) convert their answers with.
+        /// </summary>
         public override IProviderRegistrar BuildProviderRegistrar()
         {
-            return Bootstrapper.Scope.ResolveOptional<IProviderRegistrar>() ?? base.BuildProviderRegistrar();
+            var registrar = Bootstrapper.Scope.ResolveOptional<IProviderRegistrar>();
+            return registrar == null ? base.BuildProviderRegistrar() : new ScopeProviderRegistrar(registrar, Bootstrapper.Scope.Resolve<IProviderFactory>());
+        }
+
+        private sealed class ScopeProviderRegistrar : IProviderRegistrar
+        {
+            private readonly IProviderRegistrar _registrar;
+            private readonly IProviderFactory _scopeFactory;
+
+            public ScopeProviderRegistrar(IProviderRegistrar registrar, IProviderFactory scopeFactory)
+            {
+                _registrar = registrar;
+                _scopeFactory = scopeFactory;
+            }
+
+            public void RegisterProviders(IProviderFactory providerFactory)
+            {
+                _registrar.RegisterProviders(providerFactory);
+                if (_scopeFactory != providerFactory)
+                    _registrar.RegisterProviders(new MissingProviders(_scopeFactory));
+            }
+        }
+
+        /// <summary>A provider factory given only the converters it lacks (the scope's keeps its common ones).</summary>
+        private sealed class MissingProviders : IProviderFactory
+        {
+            private readonly IProviderFactory _factory;
+
+            public MissingProviders(IProviderFactory factory)
+            {
+                _factory = factory;
+            }
+
+            public void Register<TIn, TOut>(IProvider<TIn, TOut> provider)
+            {
+                try
+                {
+                    _factory.GetProvider<TIn, TOut>();
+                }
+                catch (System.Collections.Generic.KeyNotFoundException)
+                {
+                    _factory.Register(provider);
+                }
+            }
+
+            public IProvider<TIn, TOut> GetProvider<TIn, TOut>() => _factory.GetProvider<TIn, TOut>();
+
+            public void Clear() => _factory.Clear();
         }
 
         public override IProviderFactory BuildResponseProviderFactory()
