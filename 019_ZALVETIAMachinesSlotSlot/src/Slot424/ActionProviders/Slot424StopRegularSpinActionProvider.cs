@@ -11,18 +11,20 @@ using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Shared.Slot.FastSpin;
 using ZALVETIA.Machines.Shared.Slot.MegaWays;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
-using ZALVETIA.Machines.Shared.Slot.Spin.Actions;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Actions.Sounds;
 using ZALVETIA.Machines.Slot.Common.Infra;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common.StagesBase;
 using Slots.Common.Utils;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.ActionProviders
 {
+    using ReelEngine = ZALVETIA.Machines.Core.ReelEngine;
+
     /// <summary>
     /// Builds the reel stop sequence: per-engine stops with cumulative delays for landing
     /// animations and anticipation, then the sound fade and a reset of the MegaWays data.
@@ -111,7 +113,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.ActionProviders
                 // divide by zero.
                 var reelIndex = index / (_paramsConfig.ReelCount - 1);
 
-                var delayForReel = _landingAnimators.Sum(l => l.GetDelayForReel(index));
+                var delayForReel = _landingAnimators.Sum(l => l.GetDelayForReel(index, reelIndex));
                 // A reel with anticipation adds its duration plus 500; any other reel adds only
                 // the acceleration duration.
                 delayForReel += _anticipationProvider.HasAnticipation(reelIndex)
@@ -226,7 +228,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.ActionProviders
             // The start sound fades unless autospins and free spins are both active; in that case
             // it keeps playing.
             var result = (!_slotStateProvider.IsAutospins || !_slotStateProvider.IsFreespins)
-                ? (AbstractIntervalAction) new FadeStopSoundAction(_soundModel.GetStartSpinSound())
+                ? (AbstractIntervalAction) new FadeStopSoundAction(_soundModel.GetStartSpinSound().ToSoundWrapper())
                 : new EmptyIntervalAction(0);
             return result;
         }
