@@ -5,6 +5,7 @@ using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.MultiEngine.Actions.Lines;
 using ZALVETIA.Machines.Slot.Slot.Slot212.Actions;
 using Evtero.Actions.Interval;
+using ReelsEngine;
 using ReelsEngine.BaseGame.Config;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.V2ToV3Migration;
