@@ -80,6 +80,8 @@ namespace Evtero.Components
 		DELETE = Dispose,
 		DontDisposeImmediately = Remove,
 		// 35's free spins' background taken out of its placeholder, then disposed by the caller.
-		JustRemove = Remove
+		JustRemove = Remove,
+		// Machine 212's sticky overlay icons taken out of their holder as the re-spins end (the holder drawn anew).
+		SetDirty = Remove
 	}
 }
