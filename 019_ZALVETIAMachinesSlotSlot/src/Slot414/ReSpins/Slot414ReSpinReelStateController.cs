@@ -3,6 +3,7 @@ using System.Linq;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.ReelEngineInfra;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Configs;
+using ZALVETIA.Machines.Slot.MultiEngine.SlotSwitch;
 using ZALVETIA.Machines.Slot.Slot.Slot414.Configs;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot414.ReSpins
@@ -29,10 +30,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.ReSpins
         /// </summary>
         public void CleanReels()
         {
-            IEnumerable<int> engineIndexes = _switcherConfig.GetModeEngineIndexes(_switcherConfig.ReSpinsEngineIndex);
+            // The modes' engines are the switcher config's interface's (a default member, not the class's).
+            ISlotSwitcherEngineConfig modes = _switcherConfig;
+            IEnumerable<int> engineIndexes = modes.GetModeEngineIndexes(_switcherConfig.ReSpinsEngineIndex);
             // Union drops engine indexes shared by the normal and extended respin modes, so each
             // engine is cleared only once.
-            engineIndexes = engineIndexes.Union(_switcherConfig.GetModeEngineIndexes(_switcherConfig.ExtendedReSpinsEngineIndex));
+            engineIndexes = engineIndexes.Union(modes.GetModeEngineIndexes(_switcherConfig.ExtendedReSpinsEngineIndex));
             foreach (var engineIndex in engineIndexes)
             {
                 var reelEngine = _multiReelEngine.ReelEngines[engineIndex];
