@@ -13,7 +13,6 @@ using Evtero.Scene.V2;
 using Evtero.Entities;
 using ReelsEngine.Components;
 using ReelsEngine.V2ToV3Migration;
-using ReelsEngine.ContentStorage;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot107
 {

@@ -1,5 +1,5 @@
 using System.Linq;
-using ZALVETIA.Machines.Slot.Actions.Anticipators;
+using ZALVETIA.Machines.Slot.Actions.Stop;
 using ZALVETIA.Machines.Slot.Actions.Lines;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.MultiEngine.Actions.Lines;

@@ -30,11 +30,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot107.Animations
             var reelEngines = ((MultiEngineMachineEnvironment)MachineEnvironment).MultiReelEngines.ReelEngines;
             // Excludes the animation engine by index. This must happen before base.Initialize,
             // which may read RotationReelEngines.
-            _rotationEngines = new ReadOnlyCollection<ReelEngine>(reelEngines.Where((t, i) => i != CheeseBurgerHelper.ANIM_ENGINE_INDEX).ToList());
+            _rotationEngines = new ReadOnlyCollection<ReelEngine>(reelEngines.Where((t, i) => i != CheeseBurgerHelper.ANIM_ENGINE_INDEX).ToList<ReelEngine>());
             base.Initialize();
         }
 
-        protected override ReadOnlyCollection<ReelEngine> RotationReelEngines
+        protected ReadOnlyCollection<ReelEngine> RotationReelEngines
         {
             get
             {
