@@ -123,13 +123,13 @@ namespace ZALVETIA.Machines.Slot.Actions.Lines
                 Config, Animation, WinSound);
         }
 
-        protected AbstractIntervalAction GetSingleLineWithSoundAction(Line line)
+        protected virtual AbstractIntervalAction GetSingleLineWithSoundAction(Line line)
         {
             return new SingleLineSoundBlinkAction(Engine, WinLines, GetAnimationItem(line), new int[0], null, LineModel,
                 LineRenderer, Config, Animation, WinSound);
         }
 
-        protected AbstractIntervalAction GetSingleLineWithoutSoundAction(Line line)
+        protected virtual AbstractIntervalAction GetSingleLineWithoutSoundAction(Line line)
         {
             return new SingleLineSoundBlinkAction(Engine, WinLines, GetAnimationItem(line), new int[0], null, LineModel,
                 LineRenderer, Config, Animation, null);
