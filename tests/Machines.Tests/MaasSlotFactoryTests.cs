@@ -146,6 +146,8 @@ namespace Machines.Tests
             var start = game.ResponseWrapper.REStartGameResponse;
             Assert.Equal(3, start.InitialReels.Count);
             Assert.Equal(start.ViewReels, start.InitialReels);
+            // The start's balance is the session's: the player can pay the bet.
+            Assert.True(game.GameFeatureManager.ValidateBet());
         }
 
         /// <summary>What the program's machines module registers for the machines: no facelift, no lobby V2, no feature on.</summary>

@@ -72,6 +72,15 @@ namespace ZALVETIA.Machines.Shared.Maas.Request.Builder
             _adapt = model =>
             {
                 var common = _providerFactory.GetProvider<TModel, CommonStartGameResponse>().ConvertObject(model);
+                // The start's balance is the user's status the slot game takes from a start (a machine's start
+                // provider hands on the session's, which no MAAS start has set yet).
+                if (model is IUserBalanceResponse balance)
+                {
+                    common.userStatus = new ReelsEngine.BaseGame.ReelNetAPI.UserStatusModel
+                    {
+                        BalanceInCoins = balance.BalanceInCoins, Experience = common.userStatus?.Experience ?? 0,
+                    };
+                }
                 var response = _providerFactory.GetProvider<CommonStartGameResponse, StartGameResponse>().ConvertObject(common);
                 if (_context.TryResolve<DefaultStartGameResponseProvider>(out var starts))
                 {
