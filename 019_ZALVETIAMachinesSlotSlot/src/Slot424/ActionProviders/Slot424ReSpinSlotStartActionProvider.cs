@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ZALVETIA.Machines.Core.BaseGame.Config.Reels;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
 using ZALVETIA.Machines.Core.Sounds;
@@ -16,8 +15,6 @@ using ZALVETIA.Machines.Slot.Slot.Slot424.Respins;
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
-using Absorb = ZALVETIA.Machines.Shared.Slot.Actions.ActionBuilders.Absorb;
-using Collapse = ZALVETIA.Machines.Shared.Slot.Actions.ActionBuilders.Collapse;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.ActionProviders;
 
@@ -27,6 +24,7 @@ public partial class Slot424ReSpinSlotStartActionProvider : ISlotActionProvider
     private const int MaxReSpinCount = 3;
     private const int Delay = 500;
     private const int SmallDelay = 50;
+    private const int GridCells = 20;
     
     private readonly IMultiReelEngine _multiReelEngine;
     private readonly IReelSoundModel _soundModel;
@@ -126,6 +124,22 @@ public partial class Slot424ReSpinSlotStartActionProvider : ISlotActionProvider
         var action = slotStartActionBuilder.Build();
         
         return new ParallelInterval(action); 
+    }
+
+    /// <summary>
+    /// The social jackpot's panel starts its anticipation as a re-spin starts with the sticky icons one short of the
+    /// 20 cells of the grid (engines 0 to 19); the end of the re-spins turns it off. The threshold is invented, one
+    /// short of the grid as 409's panel counts.
+    /// </summary>
+    private AbstractIntervalAction GetJackpotPanelAnticipationAction()
+    {
+        return new FuncIntervalAction(() =>
+        {
+            if (_stickyIconsHolder.GetStickyIcons().Count == GridCells - 1)
+            {
+                _socialJackpotController.Enable();
+            }
+        }, true);
     }
 
     /// <summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ZALVETIA.Machines.Core.BaseGame.Config.Reels;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.Sounds;
 using ZALVETIA.Machines.Shared.Slot.Components.CustomReSpinsIndicator;

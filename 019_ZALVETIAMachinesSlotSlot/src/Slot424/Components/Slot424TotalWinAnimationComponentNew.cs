@@ -1,19 +1,14 @@
 using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Core.Conditions;
-using ZALVETIA.Machines.Shared.Common.Facade;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
-using ZALVETIA.Machines.Shared.Slot.MultiEngine.TotalWin;
-using ZALVETIA.Machines.Slot.Common.Common;
-using ZALVETIA.Machines.Slot.Components.TotalWin;
-using ZALVETIA.Machines.Slot.Footer.Facade;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.Footer;
 using Evtero.Actions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.Footer;
-using ZALVETIA.Machines.Shared.SharedServices.Facades;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Api.Dto.Spin;
 using Evtero.Ext;
+using Evtero.Utils;
 using Slots.Common.Scene.Resources;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.Components

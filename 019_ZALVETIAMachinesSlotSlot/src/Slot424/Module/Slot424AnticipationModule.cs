@@ -6,7 +6,6 @@ using ZALVETIA.Machines.Shared.Slot.Anticipation.Calculator;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Anticipation;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Features.Anticipator;
-using ZALVETIA.Machines.Slot.Slot.Slot424.Lines;
 using ZALVETIA.Machines.Shared.Slot.Anticipation.ReelAnticipator;
 using As = Autofac.Module;
 

@@ -1,6 +1,7 @@
 using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
+using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Slot.Slot355.Features.ReelEngine;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.ReelEngine

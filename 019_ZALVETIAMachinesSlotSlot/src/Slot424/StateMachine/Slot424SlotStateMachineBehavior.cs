@@ -47,7 +47,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.StateMachine
         {
             // Instant win only counts on a spin that is not a scatter spin, even if the provider's
             // condition is true.
-            var isInstantWin = _conditionProvider.GetCondition<ICondition>("IsInstantWinTriggered").WrapForResponse().And(new ResponseFuncCondition<TResponse>((c, p) => !c.IsScatter).ToResponseCondition());
+            var isInstantWin = _conditionProvider.GetCondition<ICondition>("IsInstantWinTriggered").WrapForResponse<TResponse>().And(new ResponseFuncCondition<TResponse>((c, p) => !c.IsScatter).ToResponseCondition());
             var isFreeSpins = new IsFreeSpins<TResponse>();
             var isReSpins = new IsReSpins<TResponse>();
             // A regular spin is one that is neither a free spin nor a re-spin; the composite is

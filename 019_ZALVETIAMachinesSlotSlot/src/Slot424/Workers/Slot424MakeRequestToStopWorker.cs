@@ -61,7 +61,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Workers
                     BaseLandingAnimator.ProcessResponse(_responseProvider.Current, 
                              _responseProvider.Previous, _landingAnimators);
 
-                    await _precogAnimationProvider.ProcessActionAsync(token);
+                    await _framePulse.StartActionSafeAsync(_precogAnimationProvider.GetAction(), token).WithCancellation(token);
                 }
                 
                 await _framePulse.StartActionSafeAsync(_slotActionProvider.GetAction(), token).WithCancellation(token);
