@@ -1,10 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Autofac;
 using Evtero.Components;
 using Evtero.Scene.V3;
 using Slots.Common;
+using Slots.Common.BlockingAction;
+using Slots.Common.Controllers;
+using ZALVETIA.Machines.Core.ReelNetAPI;
+using ZALVETIA.Machines.Shared.Popups;
+using ZALVETIA.Machines.Shared.Popups.Jackpot.Data;
+using ZALVETIA.Machines.Shared.SharedServices;
 using ZALVETIA.Machines.Core.Conditions;
 using ConditionProvider = ZALVETIA.Machines.Shared.Slot.Common.ConditionProvider;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot;
@@ -17,8 +25,12 @@ using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.JackpotModule.Con
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.JackpotModule.Module;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Slot.Scene;
+using ZALVETIA.Machines.Slot.Slot.Slot421.Api.Dto.Wheel;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Jackpots;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Model;
+using ZALVETIA.Machines.Slot.Slot.Slot421.Module;
+using ZALVETIA.Machines.Slot.Slot.Slot421.Providers.Wheel;
+using ZALVETIA.Machines.Slot.Slot.Slot421.WheelBonus.Popup;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Providers;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Providers.StartGame;
 
@@ -72,6 +84,76 @@ namespace Machines.Tests
             container.Resolve<IJackpotPanelController>().Update();
 
             Assert.Equal(new[] { "10,000", "200,000" }, texts.Select(text => text.TextRenderer.Text));
+        }
+
+        [Fact]
+        public async Task Slot421sSocialJackpotShowsItsPoolAndAWheelsWonSocialJackpotShowsTheSpinsWinInThePanelThenItsPopup()
+        {
+            using var host = new MiniGameHost();
+            var start = new Slot421StartGameResponseProvider(new GameSession(), new JackpotFeatureProvider()).ConvertObject(new Slot421MaasStartGameModel
+            {
+                Bets = new List<long> { 200 },
+                LastBet = 200,
+                Jackpots = new MaasJackpots { Jackpots = { ["5"] = 50, ["4"] = 100, ["3"] = 200, ["2"] = 1000, ["1"] = 7000 } },
+            });
+            var starts = new DefaultStartGameResponseProvider();
+            starts.PushNext(start, null);
+            IConditionProvider conditions = new ConditionProvider();
+            conditions.RegisterCondition("IsFreeSpinsEnd", new FuncCondition(() => false));
+            var scene = new ContainerNode(host.Game) { Id = "root" };
+            var panel = new ContainerNode(host.Game) { Id = "jp_panel" };
+            var texts = new[] { "mini", "social" }.Select(name => new BitmapTextNode(host.Game, null) { Id = "jackpot_" + name }).ToList();
+            scene.AddChild(panel);
+            texts.ForEach(panel.AddChild);
+            var spins = new WritableResponseProvider<Slot421MaasSpinModel>();
+            var popups = new Popups();
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<Slot421JackpotModule>();
+            builder.RegisterInstance(starts).As<IStartGameResponseProvider>();
+            builder.RegisterInstance(conditions);
+            builder.RegisterInstance(new Bet()).As<ISlot421BetProvider>();
+            builder.RegisterInstance(new Scene { SlotScene = scene }).As<ISlotSceneProvider>();
+            builder.RegisterInstance(spins).As<IResponseProvider<Slot421MaasSpinModel>>();
+            builder.RegisterInstance(new Wheel()).As<ISlot421WheelDataProvider>();
+            builder.RegisterInstance(popups).As<IMachineOpenPopupManager>();
+            builder.RegisterType<SlotSharedDataStorage>().As<ISlotSharedDataStorage>();
+            using var container = builder.Build();
+
+            // The panel: the mini's amount is the bet times its multiplier, the social jackpot's its pool as the start gives it.
+            container.Resolve<IJackpotPanelController>().Update();
+            Assert.Equal(new[] { "10,000", "7,000" }, texts.Select(text => text.TextRenderer.Text));
+
+            // The wheel wins the social jackpot (id 1): the spin's win is shown in its item, then its popup opens with it.
+            spins.PushNext(new Slot421MaasSpinModel { SocialJackpot = new Slot421SocialJackpot { JackpotWin = 123456 } });
+            await container.Resolve<Slot421JackpotPopupController>().AddJackpotPopupAsync(CancellationToken.None);
+
+            Assert.Equal("123,456", texts[1].TextRenderer.Text);
+            var popup = Assert.IsType<JackpotPopupDto>(Assert.Single(popups.Opened));
+            Assert.Equal((1, 123456L), (popup.JackpotId, popup.WinAmount));
+        }
+
+        private sealed class Wheel : ISlot421WheelDataProvider
+        {
+            public int GetCurrentCounter() => 0;
+
+            public long GetTotalWin() => 0;
+
+            public int GetWonJackpotId() => 1;
+        }
+
+        /// <summary>The machine's popups as the host opens them (the popups' scenes are not loaded here).</summary>
+        private sealed class Popups : IMachineOpenPopupManager
+        {
+            public List<object> Opened { get; } = new List<object>();
+
+            public Task<TResult> OpenPopupAsync<TController, TParameters, TResult>(TParameters parameters, CancellationToken token,
+                BlockingActionCommandType commandType, bool isUnique, BlockingActionSource source, bool storeExitInHistory, bool hideGameLogo,
+                BlockingActionSource closingSource, BlockingActionCommandType sourceButtonCommand, BlockingActionCommandType blockActionCommandType,
+                bool shouldBlock) where TController : ControllerWithResultBase<TResult>
+            {
+                Opened.Add(parameters);
+                return Task.FromResult(default(TResult));
+            }
         }
 
         private sealed class Scene : ISlotSceneProvider

@@ -23,11 +23,21 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot {
         // The social jackpot's battles (Slot450's wheel wins them: their amount comes with the spin's answer).
         BATTLE,
         FULL_BATTLE,
+        // Slot450's fifth tier, above its grand.
+        ULTIMATE,
 
         // The names other machines give the social jackpot (a machine's type mapping gives Social for the id
         // that its popup then compares with SocialJackpot).
-        SocialJackpot = Social,
-        JackpotSocial = Social
+        [Value("social")] SocialJackpot = Social,
+        [Value("social")] JackpotSocial = Social,
+
+        // The tiers as the social jackpots' machines (369, 450) spell them (an alias's text is its tier's, whichever
+        // name the runtime gives the value).
+        [Value("mini")]  MINI = Mini,
+        [Value("minor")] MINOR = Minor,
+        [Value("major")] MAJOR = Major,
+        [Value("grand")] GRAND = Grand,
+        [Value("mega")]  MEGA = Mega
     }
     // ReSharper restore InconsistentNaming
 }

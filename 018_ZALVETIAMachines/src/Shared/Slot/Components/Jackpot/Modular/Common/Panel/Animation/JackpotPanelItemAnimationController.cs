@@ -12,7 +12,7 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Panel.
     /// <summary>
     /// Plays a jackpot's item of the machine's jackpot panel (the panels' nodes' "Default" layout, the element its pattern
     /// names with the jackpot's name): its win state for a won jackpot's id (the machine's type-to-id mapping), or a state
-    /// of that name. The states' names are invented (no file names them); an item the scene lacks plays nothing.
+    /// of that name, and its text. The states' names are invented (no file names them); an item the scene lacks plays nothing.
     /// </summary>
     public class JackpotPanelItemAnimationController
     {
@@ -38,12 +38,22 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Panel.
                 Play(jackpot.Value, WinState);
         }
 
-        public void Play(NamedJackpot jackpot, string state)
+        public void Play(NamedJackpot jackpot, string state) => Find<ControlNode>(jackpot)?.PostStateMachineEvent(state);
+
+        /// <summary>The text of the jackpot's item (a social jackpot's pool or won amount).</summary>
+        public void SetText(NamedJackpot jackpot, string text)
+        {
+            var node = Find<AbstractTextRendererNode>(jackpot);
+            if (node != null)
+                node.TextRenderer.Text = text;
+        }
+
+        private T Find<T>(NamedJackpot jackpot) where T : AbstractNode
         {
             if (_nodes.Panels == null || !_nodes.Panels.TryGetValue(DefaultPanel, out var panel))
-                return;
+                return null;
             var root = _sceneProvider.SlotScene?.FindById<AbstractNode>(panel.RootJackpotPanel);
-            root?.FindById<ControlNode>(string.Format(panel.JackpotElementPattern, jackpot.Value()))?.PostStateMachineEvent(state);
+            return root?.FindById<T>(string.Format(panel.JackpotElementPattern, jackpot.Value()));
         }
     }
 }

@@ -1,0 +1,38 @@
+using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
+using ZALVETIA.Machines.Core.ReelNetAPI;
+using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Panel.Controller;
+using ZALVETIA.Machines.Slot.Components;
+
+namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Component
+{
+    /// <summary>The machine's jackpot panel shown as the game starts and again each time its game state machine comes back to Idle.</summary>
+    public class JackpotPanelComponent : SlotComponent
+    {
+        private readonly IJackpotPanelController _panel;
+        private readonly IGameStateMachine<SpinResponse> _gameStateMachine;
+
+        public JackpotPanelComponent(IJackpotPanelController panel, IGameStateMachine<SpinResponse> gameStateMachine)
+        {
+            _panel = panel;
+            _gameStateMachine = gameStateMachine;
+        }
+
+        public override void Subscribe()
+        {
+            base.Subscribe();
+            _gameStateMachine.GetState<Evtero.Fsm.BaseState>("Idle").Entered += _panel.Update;
+        }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            _panel.Update();
+        }
+
+        public override void Unsubscribe()
+        {
+            _gameStateMachine.GetState<Evtero.Fsm.BaseState>("Idle").Entered -= _panel.Update;
+            base.Unsubscribe();
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using Autofac;
+using Slots.Common.API.Model.SocialJackpot;
+using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Controller;
+using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Data;
+using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Item.Factory;
+using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.SocialJackpotModule.Data;
+
+namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.JackpotModule.Module
+{
+    /// <summary>
+    /// One jackpot of a machine's panel. Its amount is the machine's calculator's for it (a local, MAAS or slot data
+    /// source: the machine's module registers it), or the social jackpots' pool for it (the social data source, made
+    /// here). The panel shows every item as it is updated, whatever the item's structure or update behaviour.
+    /// </summary>
+    public class JackpotPanelItemModule : Autofac.Module
+    {
+        private readonly NamedJackpot _type;
+        private readonly JackpotDataSource _dataSource;
+
+        public JackpotPanelItemModule(NamedJackpot type, JackpotDataSource dataSource, JackpotItemStructureType jackpotItemType = JackpotItemStructureType.Safe,
+            JackpotUpdateBehavior jackpotUpdateBehavior = JackpotUpdateBehavior.Default)
+        {
+            _type = type;
+            _dataSource = dataSource;
+        }
+
+        protected override void Load(ContainerBuilder builder)
+        {
+            if (_dataSource == JackpotDataSource.SocialJackpot)
+            {
+                builder.Register(c => new SocialJackpotElementDataCalculator(_type, c.Resolve<ISocialJackpotDataProvider>()))
+                    .As<IJackpotElementDataCalculator>().InstancePerLifetimeScope();
+            }
+        }
+    }
+}
