@@ -89,36 +89,58 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot377.Animations
     internal class Slot377RegularSpinNoWinLineAction : Slot384AutoSpinNoWinLineAction
     {
         private readonly string _animation;
+        protected readonly List<int> _wildIndexes;
+        private readonly IList<int> _excludeIndexes;
 
         public Slot377RegularSpinNoWinLineAction(IReelEngine engine, List<List<int>> viewReels, IEnumerable<Line> winLines,
             ILineModel lineModel, IReelsLinesObject lineRenderer, ISpinConfig config, string animation, List<int> wildIcons,
-            List<int> bonusIcons, List<int> scatterIcons, SoundPlayerNode winSound)
+            List<int> bonusIcons, List<int> scatterIcons, SoundPlayerNode winSound, IList<int> excludeIndexes = null)
             : base(engine, viewReels, winLines, lineModel, lineRenderer, config, winSound, winSound)
         {
             _animation = animation;
+            _wildIndexes = wildIcons ?? new List<int>();
+            _excludeIndexes = excludeIndexes ?? new List<int>();
         }
+
+        protected string Animation => _animation;
 
         protected override AbstractIntervalAction Build()
         {
             if (WinLines.Length == 0)
                 return new EmptyIntervalAction(0);
 
-            var singleLines = WinLines.Where(line => !line.IsScatter).Select(SingleLineAction).ToList();
+            var singleLines = WinLines.Where(line => !line.IsScatter && !_excludeIndexes.Contains(line.LineIndex))
+                .Select(line => GetSingleLineWithSoundAction(line, GetSingleLineWithoutSoundAction(line))).ToList();
             return new SequenceInterval(base.Build(), new SequenceInterval(singleLines.Count > 0 ? singleLines
                 : new List<AbstractIntervalAction> { new EmptyIntervalAction(0) }));
         }
 
-        private AbstractIntervalAction SingleLineAction(Line line)
+        /// <summary>A paying line alone: drawn while its icons play for the spin config's blink (its duration times its iterations).</summary>
+        protected virtual AbstractIntervalAction GetSingleLineWithoutSoundAction(Line line)
         {
             var duration = (int)(Config.BlinkDuration * System.Math.Max(1, Config.BlinkIterations));
-            var icons = line.IconsIndexes.Select(GetIconInfo).ToList();
-            var coloured = LineModel.GetLine(line.LineIndex);
+            var item = GetAnimationItem(line);
             return new SequenceInterval(
-                new FuncIntervalAction(() => LineRenderer.DrawableLines.Add(coloured), true),
-                new ParallelInterval(icons.Select(icon => (AbstractIntervalAction)new SequenceInterval(
+                new FuncIntervalAction(() => LineRenderer.DrawableLines.AddRange(item.LinesBatch), true),
+                new ParallelInterval(item.IconsBatch.Select(icon => (AbstractIntervalAction)new SequenceInterval(
                     StartAnimationOnIcon(icon.Reel, icon.Line), new EmptyIntervalAction(duration), StopAnimationOnIcon(icon.Reel, icon.Line)))
                     .Append(new EmptyIntervalAction(duration)).ToList()),
-                new FuncIntervalAction(() => LineRenderer.DrawableLines.Remove(coloured), true));
+                new FuncIntervalAction(() => item.LinesBatch.ForEach(coloured => LineRenderer.DrawableLines.Remove(coloured)), true));
+        }
+
+        /// <summary>The line alone with its sound: the line's single action (these lines have no sound of their own).</summary>
+        protected virtual AbstractIntervalAction GetSingleLineWithSoundAction(Line line, AbstractIntervalAction noSoundAction) =>
+            noSoundAction;
+
+        protected AnimationLinesDataItem GetAnimationItem(Line line) => CreateAnimationItem(line);
+
+        /// <summary>The line's icons and its coloured line.</summary>
+        protected virtual AnimationLinesDataItem CreateAnimationItem(Line line, int wildIconIndex = -1)
+        {
+            var item = new AnimationLinesDataItem();
+            item.IconsBatch.AddRange(line.IconsIndexes.Select(GetIconInfo));
+            item.LinesBatch.Add(LineModel.GetLine(line.LineIndex));
+            return item;
         }
 
         protected override AbstractIntervalAction StartAnimationOnIcon(int reelIndex, int lineIndex)

@@ -20,6 +20,7 @@ using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine.Transitions;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.StateMachine;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;
 using ZALVETIA.Machines.Shared.SharedSlot.Environment;
+using ZALVETIA.Machines.Shared.Scene.Environments.EventStreams;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.MultiEngine.SlotSwitch;
 using ZALVETIA.Machines.Slot.RespinsSlot.Transitions;

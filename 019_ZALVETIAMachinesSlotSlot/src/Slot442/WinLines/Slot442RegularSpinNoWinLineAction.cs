@@ -12,6 +12,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot442.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Features.DoublePayingSymbols.Controller;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Utils;
 using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 

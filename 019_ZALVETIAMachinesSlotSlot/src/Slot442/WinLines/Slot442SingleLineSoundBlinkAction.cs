@@ -5,7 +5,6 @@ using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Core.Lines;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
-using ZALVETIA.Machines.Slot.Actions.Lines;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V3;
 using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;

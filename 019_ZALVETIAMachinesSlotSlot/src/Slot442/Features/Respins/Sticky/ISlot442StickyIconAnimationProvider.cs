@@ -13,7 +13,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins.Sticky
     {
         void SetStatic(Slot442StickyIconUiControl uiControl, IconIndex iconIndex);
         void SetCreditValue(Slot442StickyIconUiControl stickyIconUiControl, long value);
-        Task SetLinkedAsync(Slot442StickyIconUiControl stickyIconUiControl, bool playAnimation, CancellationToken token);
+        Task SetLinkedAsync(Slot442StickyIconUiControl stickyIconUiControl, bool isPlayAnimation, CancellationToken token);
         AbstractIntervalAction UpgradeAction(Slot442StickyIconUiControl stickyIconUiControl);
         /// <summary>
         /// This animates an icon upgraded by a neighbour. upgradedCreditIconIndex is the source

@@ -9,15 +9,12 @@ using ZALVETIA.Machines.Shared.Actions;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Model;
-using ZALVETIA.Machines.Shared.Slot.Api.Model;
-using ZALVETIA.Machines.Shared.Slot.Api.Model.Maas;
 using ZALVETIA.Machines.Core.BaseGame;
 using ZALVETIA.Machines.Shared.Slot;
 using ZALVETIA.Machines.Shared.Slot.Components.CustomReSpinsIndicator;
 using ZALVETIA.Machines.Shared.Slot.Components.MultiEngineHelper;
 using ZALVETIA.Machines.Shared.Slot.Components.StickyIcons;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.IconEnumerator;
-using ZALVETIA.Machines.Shared.Slot.SlotMachineCore.Processing.Common;
 using ZALVETIA.Machines.Slot.Scene;
 using ZALVETIA.Machines.Core.Sounds;
 using ZALVETIA.Machines.Core;
@@ -28,6 +25,7 @@ using Evtero.Ext;
 using Evtero.Scene.V3;
 using Newtonsoft.Json;
 using ReelsEngine.Components;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Helpers;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins.Sticky
