@@ -2,7 +2,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
-using ZALVETIA.Machines.Shared.Actions;
+using ZALVETIA.Machines.Core.Actions;
 using ZALVETIA.Machines.Shared.Slot.Footer;
 using ZALVETIA.Machines.Shared.Slot.Footer.WinAmount;
 using ZALVETIA.Machines.Shared.Slot.FastSpin;

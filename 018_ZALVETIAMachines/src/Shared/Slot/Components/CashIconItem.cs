@@ -24,10 +24,14 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.CashIcons
 
         protected IList<AbstractTextRendererNode> Texts { get; }
 
+        /// <summary>The amount the icon pays at the bet last shown.</summary>
+        public long TotalWin { get; private set; }
+
         /// <summary>Shows the amount the icon pays at the given bet.</summary>
         public virtual void UpdateBet(double bet)
         {
-            var text = Prefix + (long)GetTotalPrice(bet);
+            TotalWin = (long)GetTotalPrice(bet);
+            var text = Prefix + TotalWin;
             foreach (var node in Texts)
             {
                 node.TextRenderer.Text = text;

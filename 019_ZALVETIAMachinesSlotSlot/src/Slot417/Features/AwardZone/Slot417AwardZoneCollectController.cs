@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using ZALVETIA.Machines.Core.BaseGame;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.Sounds;
-using ZALVETIA.Machines.Shared.Actions;
+using ZALVETIA.Machines.Core.Actions;
 using ZALVETIA.Machines.Shared.Popups.Jackpot.Controllers;
 using ZALVETIA.Machines.Shared.Slot.AwardZone.Controller;
 using ZALVETIA.Machines.Shared.Slot.AwardZone.Model;
@@ -25,6 +25,7 @@ using Evtero.Actions.Interval;
 using Evtero.Ext;
 using Evtero.Scene.V3;
 using ReelsEngine.Components;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Helpers;
 using Slots.Common.StagesBase;
 using Slots.Common.Utils;
@@ -161,7 +162,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Features.AwardZone
 			}
 
 			var winBoxAnimationAction = extraRespinsPositionsToCollect.Any()
-				? new ParallelInterval(new FuncIntervalAction(() => _customReSpinsIndicatorController.PlayExtraSpinsWon(), true), new DelayAction(CounterWinAnimationDuration))
+				? new ParallelInterval(new FuncIntervalAction(() => _customReSpinsIndicatorController.PlayExtraSpinsWonAsync(token), true), new DelayAction(CounterWinAnimationDuration))
 				: new ParallelInterval(new EmptyIntervalAction());
 			// Order: resize (at least ResizeDuration), then all icon collects together with the
 			// win sound, stop the sound, then the respins counter animation.

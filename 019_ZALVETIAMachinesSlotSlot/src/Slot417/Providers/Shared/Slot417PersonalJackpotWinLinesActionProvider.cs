@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
-using ZALVETIA.Machines.Shared.Actions;
+using ZALVETIA.Machines.Core.Actions;
 using ZALVETIA.Machines.Shared.Popups.ExtraWin.Controllers;
 using ZALVETIA.Machines.Shared.Popups.Jackpot.Controllers;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot;
