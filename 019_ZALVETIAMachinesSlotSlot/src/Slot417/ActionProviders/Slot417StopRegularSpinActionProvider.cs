@@ -1,41 +1,36 @@
 using System.Collections.Generic;
 using System.Linq;
-using ZALVETIA.Machines.Core.Builders;
 using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.Sounds;
-using ZALVETIA.Machines.Core.Solutions.AnticipationBeforeReel;
 using ZALVETIA.Machines.Shared.Slot.AwardZone.Controller;
 using ZALVETIA.Machines.Shared.Slot.AwardZone.Providers;
 using ZALVETIA.Machines.Shared.Slot.ReelEngineInfra;
 using ZALVETIA.Machines.Shared.Slot.Actions;
 using ZALVETIA.Machines.Shared.Slot.Anticipation.Config;
-using ZALVETIA.Machines.Shared.Slot.Features.Anticipation.Controllers.AbstractAwardZone;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Common.Infra;
-using ZALVETIA.Machines.Slot.Actions.ActionBuilders;
 using ZALVETIA.Machines.Slot.Actions.Sounds;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Scene;
-using ZALVETIA.Machines.Slot.Src.REM.Components.BackHintsView;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Features.Anticipation;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using ReelsEngine;
+using ReelsEngine.V2ToV3Migration;
 using static ZALVETIA.Machines.Slot.Actions.ActionBuilder<ZALVETIA.Machines.Slot.Actions.SlotStopActionBuilder>;
 using System;
 using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
 using ZALVETIA.Machines.Shared;
-using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Components.ReelsLines;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Shared.Slot.FastSpin;
 using Evtero;
-using Evtero.Actions.Extensions;
 using Evtero.Scene.V3;
+using IReelSoundModel = ZALVETIA.Machines.Core.Sounds.IReelSoundModel;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot417.ActionProviders
 {
@@ -150,14 +145,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.ActionProviders
 			// active and neither a free-spin start nor a re-spin start is pending.
 			if (CanStopBgSpinSound())
 			{
-				actions.Add(new FadeStopSoundAction(_soundModel.GetStartSpinSound()));
+				actions.Add(new FadeStopSoundAction(_soundModel.GetStartSpinSound().ToSoundWrapper()));
 			}
 			
 			// Undoes the joker anticipation: its sound fades out and the award zone returns to
 			// idle after every reel has stopped.
 			if (hasAnticipation)
 			{
-				var anticipationStop = new ParallelInterval(new FadeStopSoundAction(_anticipationRsSoundNode.Value),
+				var anticipationStop = new ParallelInterval(new FadeStopSoundAction(_anticipationRsSoundNode.Value.ToSoundWrapper()),
 												   new FuncIntervalAction(() =>
 													   _awardZoneController.IdleState(_awardZoneDataProvider.GetSpinAwardZone())));
 				actions.Add(anticipationStop);

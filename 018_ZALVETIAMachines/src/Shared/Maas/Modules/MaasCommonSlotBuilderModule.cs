@@ -52,6 +52,7 @@ namespace ZALVETIA.Machines.Shared.Maas.Modules
             builder.RegisterType<Shared.Slot.Components.Jackpot.Modular.PersonalJackpotModule.Providers.PersonalJackpotConfigsProvider>().InstancePerLifetimeScope();
             builder.RegisterType<Shared.Slot.Components.Jackpot.Modular.PersonalJackpotModule.Providers.PersonalJackpotProvider>().InstancePerLifetimeScope();
             builder.RegisterType<Shared.Slot.Components.Jackpot.Modular.Common.Provider.JackpotFeatureProvider>().InstancePerLifetimeScope();
+            builder.RegisterType<Shared.Popups.ExtraWin.Controllers.ExtraWinController>().As<Shared.Popups.ExtraWin.Controllers.IExtraWinController>().InstancePerLifetimeScope();
             // The machine's conditions, by key, as its registrars give them when the provider is first asked for.
             builder.RegisterType<Shared.Slot.Common.ConditionProvider>().As<Core.Conditions.IConditionProvider>().InstancePerLifetimeScope()
                 .OnActivated(e =>

@@ -13,6 +13,7 @@ using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Footer;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
+using Evtero.Ext;
 using Evtero.Ext.Actions;
 using Slots.Common.StagesBase;
 
@@ -64,8 +65,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Providers.Shared
             _responseProvider = responseProvider;
             // Only NONE and NORMAL count as normal wins; any other win type plays the extra-win
             // display after the jackpot popups.
-            _isNormalWin = new FuncCondition(() => _responseProvider.Current.WinType == ExtraWinType.NONE || _responseProvider.Current.WinType == ExtraWinType.NORMAL);
+            _isNormalWin = new FuncCondition(() => WinType == ExtraWinType.NONE || WinType == ExtraWinType.Normal);
         }
+
+        /// <summary>The spin's win type, as its response writes it in text.</summary>
+        private ExtraWinType WinType => _responseProvider.Current.WinType.ParseValuedEnum(ExtraWinType.NONE);
         
         public AbstractIntervalAction ShowAllJackpotPopupsFromWinlines(PersonalJackpotModel personalJackpot)
         {
@@ -94,7 +98,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Providers.Shared
             if (!_isNormalWin.IsSatisfied())
             {
                 seriesActions.Add(new LazyTaskAction(
-                    ct => _extraWinController.ProcessExtraWinAsync(_responseProvider.Current.WinType, ct),
+                    ct => _extraWinController.ProcessExtraWinAsync(WinType, ct),
                     _stageHolder.CurrentStage.StageCancellationToken));
             }
             
