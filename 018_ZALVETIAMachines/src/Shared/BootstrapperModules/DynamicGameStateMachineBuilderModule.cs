@@ -35,6 +35,7 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
             builder.Register(c => new StartSlotStateMachineAnimationComponent()).InstancePerLifetimeScope();
             builder.RegisterType<FooterSoundComponent>().InstancePerLifetimeScope();
             builder.RegisterType<FooterEventSenderComponent>().InstancePerLifetimeScope();
+            builder.RegisterType<ZALVETIA.Machines.Shared.Slot.SlotControllerBaseInfra.ControllerBaseLauncherComponent>().InstancePerLifetimeScope();
             // The free spins' total win on the footer, as the machines' footers, total win components and workers take it.
             builder.RegisterType<Slot.Footer.FooterFreeSpinsTotalWinController>().As<Slot.Footer.IFooterFreeSpinsTotalWinController>()
                 .As<IFooterWithTotalWin>().InstancePerLifetimeScope();

@@ -24,7 +24,7 @@ using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Shared.Slot.ErrorHandling;
 using ZALVETIA.Machines.Shared.Slot.Precog;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
-using ZALVETIA.Machines.Shared.Slot.SlotEventSenders;
+using ZALVETIA.Machines.Slot.SlotEventSenders;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
@@ -209,7 +209,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Module
         private void RegisterReelEngine(ContainerBuilder builder) {
             // Re-exposes whatever IReelEngine resolves to as IUpdatable. SingleInstance captures
             // the engine resolved the first time, so later scopes get that same object.
-            builder.Register(c => c.Resolve<IReelEngine>()).As<IUpdatable>().SingleInstance();
+            builder.Register(c => c.Resolve<ZALVETIA.Machines.Core.IReelEngine>()).As<IUpdatable>().SingleInstance();
             // Only the wild icons are passed here; the regular icons are not given to the reel
             // engine component.
             builder.Register(c => new Slot421ReelEngineComponent<Slot421ReelEngine>(

@@ -39,6 +39,13 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
             return this;
         }
 
+        /// <summary>Adds T at the end of the list, resolved by the name the machine's module registers it under.</summary>
+        public SlotBootstrapper AddNamedComponent<T>(string name)
+        {
+            _registrations.Add(new Registration(typeof(T), new object[0], null, name));
+            return this;
+        }
+
         public SlotBootstrapper RemoveComponent<T>()
         {
             _registrations.RemoveAll(r => r.Type == typeof(T));
@@ -82,7 +89,8 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
             var features = _registrations.Any(r => r.Condition != null) ? Scope.Resolve<IFeaturesChecker>() : null;
             return _registrations
                 .Where(r => r.Condition == null || r.Condition(features))
-                .Select(r => (ISlotComponent)Scope.Resolve(r.Type, r.Arguments.Select(a => (Parameter)new TypedParameter(a.GetType(), a))))
+                .Select(r => (ISlotComponent)(r.Name != null ? Scope.ResolveNamed(r.Name, r.Type)
+                    : Scope.Resolve(r.Type, r.Arguments.Select(a => (Parameter)new TypedParameter(a.GetType(), a)))))
                 .ToArray();
         }
 
@@ -96,12 +104,15 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
 
         private sealed class Registration
         {
-            public Registration(Type type, object[] arguments, Func<IFeaturesChecker, bool> condition)
+            public Registration(Type type, object[] arguments, Func<IFeaturesChecker, bool> condition, string name = null)
             {
                 Type = type;
                 Arguments = arguments;
                 Condition = condition;
+                Name = name;
             }
+
+            public string Name { get; }
 
             public Type Type { get; }
 

@@ -3,7 +3,7 @@ using Autofac;
 namespace ZALVETIA.Machines.Shared.Slot.Components.CustomFreeSpinsIndicator
 {
     /// <summary>
-    /// The free spins counter of the slot's scene: its controller, over the counter's config (a machine registers
+    /// The free spins counter of the slot's scene: its controller and component, over the counter's config (a machine registers
     /// its own ids; the default names none, so no counter is found).
     /// </summary>
     public class CustomFreeSpinsIndicatorModule : Module
@@ -12,6 +12,7 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.CustomFreeSpinsIndicator
         {
             builder.RegisterType<DefaultCustomFreeSpinsIndicatorConfig>().AsSelf().As<ICustomFreeSpinsIndicatorConfig>().InstancePerLifetimeScope();
             builder.RegisterType<CustomFreeSpinsIndicatorController>().As<ICustomFreeSpinsIndicatorController>().InstancePerLifetimeScope();
+            builder.RegisterType<CustomFreeSpinsIndicatorComponent>().InstancePerLifetimeScope();
         }
     }
 }

@@ -16,6 +16,8 @@ using ZALVETIA.Machines.Slot.SlotCommon.GameStateMachine;
 using ZALVETIA.Machines.Slot.SlotEventSenders;
 using ReelsEngine.BaseGame.ReelNetAPI;
 
+using ZALVETIA.Machines.Shared.Slot.SlotControllerBaseInfra;
+
 namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
 {
     /// <summary>
@@ -139,6 +141,7 @@ namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
         {
             Bootstrapper
                 .AddComponent<FooterComponent>()
+                .AddComponent<ControllerBaseLauncherComponent>()
                 .AddComponent<SlotSceneProviderDecoratorComponent>()
                 .AddComponent<IconRenderObjectComponent>()
                 .AddComponent<AnimRenderObjectComponent>()
