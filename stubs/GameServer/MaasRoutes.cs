@@ -11,7 +11,8 @@
 //   POST /ID/reSpin      {requestGUID}: one of the re-spins left (a paid spin that shows ReSpinsForIcons or
 //                         more of the configuration's ReSpinsIcon gives ReSpinsWon of them, played first).
 // A spin answers {GameField: {Reels}, Combinations: {Payload, ReelCount}, WinInfo: {WinAmount},
-// WinType: {WinType}, Route: {Next}, Bet (its value), UserBalance, ReSpins: {Left, Total}}; the payload's keys are "lineIndex:win"
+// WinType: {WinType}, Route: {Next}, Bet (its value), UserBalance, ReSpins: {Left, Total}}; the field is row by row, as
+// the classic routes' view (the machines' route providers turn it reel by reel); the payload's keys are "lineIndex:win"
 // (the line's id as the classic routes number it, 0 for the scatters) and its positions
 // "line,reel" (the icon's row and reel); the scatters that give free spins are in
 // FreeSpinTrigger. A request's GUID sent again gets the same answer and plays nothing.
@@ -47,9 +48,6 @@ namespace StandIns
 
         private static JObject MaasBet(long value) => new JObject { ["Value"] = value, ["Mode"] = "Regular" };
 
-        /// <summary>The field reel by reel, from the classic routes' rows.</summary>
-        private static JArray Reels(JToken rows) => JArray.FromObject(Enumerable.Range(0, rows[0].Count()).Select(reel => rows.Select(row => (int)row[reel])));
-
         private Task MaasStartGame(HttpContext context)
         {
             var configuration = Configuration(GameId(context));
@@ -59,7 +57,7 @@ namespace StandIns
                 var balance = new JObject { ["BalanceInCoins"] = _balance };
                 return WriteJson(context.Response, new JObject
                 {
-                    ["GameField"] = new JObject { ["Reels"] = Reels(state.LastSpin?["viewReels"] ?? View(configuration, configuration.Reels.Select(_ => 0).ToArray())) },
+                    ["GameField"] = new JObject { ["Reels"] = state.LastSpin?["viewReels"] ?? View(configuration, configuration.Reels.Select(_ => 0).ToArray()) },
                     ["UserStatus"] = balance,
                     ["UserBalance"] = balance,
                     ["Bet"] = MaasBet(state.LastBet > 0 ? state.LastBet : configuration.Bets[0]),
@@ -135,7 +133,7 @@ namespace StandIns
             var win = (long)spin["winAmount"];
             return new JObject
             {
-                ["GameField"] = new JObject { ["Reels"] = Reels(spin["viewReels"]) },
+                ["GameField"] = new JObject { ["Reels"] = spin["viewReels"] },
                 ["Combinations"] = new JObject
                 {
                     ["Payload"] = new JObject { ["WinLines"] = Payload(false), ["FreeSpinTrigger"] = Payload(true) },

@@ -43,7 +43,7 @@ namespace Machines.Tests
             var again = await api.SpinAsync(token, guid);
 
             Assert.Equal("spin", start.Route.Next);
-            Assert.Equal(configuration.Reels.Count, spin.GameField.Reels.Count);
+            Assert.Equal(configuration.Rows, spin.GameField.Reels.Count);
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[1] * configuration.Lines.Count + spin.WinInfo.WinAmount, server.Balance);
             Assert.Equal(server.Balance, spin.UserBalance.BalanceInCoins);
             var lines = new WinLinesProvider(new WinLinesBuilder()).ConvertObject(spin.Combinations);

@@ -121,13 +121,21 @@ namespace Machines.Tests
         }
 
         [Fact]
-        public async Task Slot455_built_by_its_builder_through_the_factory_starts_on_its_start_route()
+        public async Task Slot455_built_by_its_builder_through_the_factory_starts_on_its_start_route_and_plays_a_spin_to_its_end()
         {
             const int slot455 = 455;
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot455);
+            server.Configuration(slot455).ScattersForFreeSpins = int.MaxValue;
             ILifetimeScope machineScope = null;
-            var game = await SlotFactoryTests.StartAsync(host, server, slot455, typeof(Slot455Builder), new EventAggregator(), register: builder =>
+            // Its engines' icon holders (the multi-engine convention's names): the regular and free spins' engines over the
+            // view, the re-spins' a row each.
+            var scene = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder_0 500x300\nnode icons_holder_1 500x300\nnode icons_holder_2 500x100\n"
+                    + "node icons_holder_3 500x100\nnode icons_holder_4 500x100",
+            };
+            var game = await SlotFactoryTests.StartAsync(host, server, slot455, typeof(Slot455Builder), new EventAggregator(), scene, builder =>
             {
                 builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
                 // As the program's machines module registers them.
@@ -145,9 +153,25 @@ namespace Machines.Tests
             Assert.True(machine.ActiveStateIs("Idle"));
             var start = game.ResponseWrapper.REStartGameResponse;
             Assert.Equal(3, start.InitialReels.Count);
-            Assert.Equal(start.ViewReels, start.InitialReels);
+            Assert.Equal(start.InitialReels, start.ViewReels.Transpose());
             // The start's balance is the session's: the player can pay the bet.
             Assert.True(game.GameFeatureManager.ValidateBet());
+
+            // A spin's answer comes on its route, its field turned reel by reel; the reels stop on it and the machine is idle
+            // again, the server's balance less the bet and plus the win.
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle"), "the spin ends");
+            var spin = machine.GetStop().CurrentResponse;
+            Assert.NotSame(start.SpinResponse, spin);
+            for (var reel = 0; reel < 5; reel++)
+            {
+                for (var row = 0; row < 3; row++)
+                {
+                    Assert.Equal(spin.ViewReels[reel][row], game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, row));
+                }
+            }
+            var configuration = server.Configuration(slot455);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
         }
 
         /// <summary>What the program's machines module registers for the machines: no facelift, no lobby V2, no feature on.</summary>
@@ -340,11 +364,11 @@ namespace Machines.Tests
                 return model;
             }
 
-            /// <summary>The server's field reel by reel, its combinations' positions on that many reels.</summary>
+            /// <summary>The server's field turned reel by reel, its combinations' positions on that many reels.</summary>
             public void Map(SpinAnswer source, SpinModel target)
             {
                 target.NextRoute = source.Route.Next;
-                target.ViewReels = _reels.ConvertObject(source.GameField);
+                target.ViewReels = _reels.ConvertObject(source.GameField).Transpose();
                 target.WinLines = _lines.ConvertObject(source.Combinations);
                 target.WinAmount = source.WinInfo.WinAmount;
                 target.ReSpinsLeft = source.ReSpins?.Left ?? 0;
@@ -370,7 +394,7 @@ namespace Machines.Tests
             public UserStatusModel UserStatus { get; set; }
         }
 
-        /// <summary>The start's field reel by reel, and as the server's common start its rows and the player's status.</summary>
+        /// <summary>The start's field as the server deals it (row by row), and as the server's common start its rows and the player's status.</summary>
         private class StartRouteProvider : IProvider<StartAnswer, StartModel>, IProvider<StartModel, Slots.Common.API.Model.Machine.StartGameResponse>
         {
             private readonly ViewReelsProvider _reels;
@@ -400,7 +424,7 @@ namespace Machines.Tests
 
             public void Map(StartModel source, Slots.Common.API.Model.Machine.StartGameResponse target)
             {
-                target.reelsToSpin = source.ViewReels.Transpose();
+                target.reelsToSpin = source.ViewReels;
                 target.lastSpinResult = new Slots.Common.API.Model.Machine.SpinResult { viewReels = target.reelsToSpin, winLines = new() };
                 target.userStatus = source.UserStatus;
                 target.bonusGameCompleted = true;

@@ -103,12 +103,13 @@ namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
         /// </summary>
         protected virtual ZALVETIA.Machines.Core.ReelEngine CreateReelEngine(int index, MultiEngineMachineEnvironment environment)
         {
-            // As the slot's enumerator: the engine lays its cells out over its reels' strips of the start response.
+            // As the slot's enumerator: the engine lays its cells out over its reels' strips of the start response (row by
+            // row: each row cut to the engine's reels).
             var strips = MachineEnvironment.ResponseWrapper?.REStartGameResponse?.SpinedReels;
             if (strips != null)
             {
                 var bounds = environment.MultiSlotParams.ReelMappings[index].Bounds;
-                environment.MultiIconEnumerators[index].SetSpinedReels(strips.Skip(bounds.X).Take(bounds.Width).ToList());
+                environment.MultiIconEnumerators[index].SetSpinedReels(strips.Select(row => row.Skip(bounds.X).Take(bounds.Width).ToList()).ToList());
             }
             var engine = new ZALVETIA.Machines.Core.ReelEngine(Game, _iconRenderObjects[index], _animIconRenderObjects[index],
                 environment.MultiIconModels?[index] ?? environment.IconModel, environment.MultiReelsConfigs[index],

@@ -26,9 +26,9 @@ namespace ZALVETIA.Machines.Slot.ReelNetAPI.Providers
                 .ToDictionary(item => item.id, item => new PayTableItem(item.id, item.name, item.prizes));
             // The first reels stay row by row, as the server sends them (a machine's provider flips them to reels to
             // change them).
-            // A MAAS start sends none: its field, the view of its last spin (reel by reel, as its providers read it), stands
-            // for them, row by row.
-            target.InitialReels = source.reelsToSpin ?? source.lastSpinResult?.viewReels?.Transpose();
+            // A MAAS start sends none: its field, the view of its last spin (row by row, as the server deals it), stands
+            // for them.
+            target.InitialReels = source.reelsToSpin ?? source.lastSpinResult?.viewReels;
             // They are the strips the reels spin on too, where the machine's config names none.
             target.SpinedReels = target.InitialReels;
             if (source.lastSpinResult != null)
