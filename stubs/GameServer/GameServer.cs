@@ -119,7 +119,8 @@ namespace StandIns
                     ["linesCount"] = configuration.Lines.Count,
                     ["bet"] = bets[0],
                     ["betMultiplier"] = Feature(0, 1, "Multiplier"),
-                    ["features"] = Features(configuration)
+                    ["features"] = Features(configuration),
+                    ["progressiveStates"] = Progressives(configuration, state)
                 };
                 return WriteJson(context.Response, new JObject
                 {
@@ -344,6 +345,7 @@ namespace StandIns
 
             _balance += win - paid;
             state.LastBet = lineBet;
+            state.Progress += view.Sum(reel => reel.Count(icon => configuration.ProgressiveIcons.Contains(icon)));
             state.BonusOpen |= bonus || scatter;
             state.LastSpin = new JObject
             {
@@ -354,6 +356,7 @@ namespace StandIns
                 ["bet"] = Feature(betId, betValue, "Bet"),
                 ["betMultiplier"] = Feature(0, multiplier, "Multiplier"),
                 ["features"] = Features(configuration),
+                ["progressiveStates"] = Progressives(configuration, state),
                 ["freeSpins"] = state.FreeSpinsLeft,
                 ["totalFreeSpins"] = state.FreeSpinsTotal,
                 ["freeSpinsAmount"] = state.FreeSpinsAmount,
@@ -443,6 +446,15 @@ namespace StandIns
         private static JArray Features(MachineConfiguration configuration) => new JArray(configuration.Features.Select(feature =>
             new JObject { ["triggerType"] = feature.Key, ["values"] = JArray.FromObject(feature.Value) }));
 
+        /// <summary>The machine's progressive as it stands (none where it has no progressive icons).</summary>
+        private static JToken Progressives(MachineConfiguration configuration, MachineState state) => configuration.ProgressiveIcons.Count == 0
+            ? JValue.CreateNull()
+            : new JArray(new JObject
+            {
+                ["id"] = 0, ["active"] = true, ["currentProgress"] = state.Progress % configuration.ProgressiveSize,
+                ["progressiveSize"] = configuration.ProgressiveSize, ["coinsPrizePool"] = state.Progress % configuration.ProgressiveSize * state.LastBet
+            });
+
         private static JObject Feature(int id, double value, string type) => new JObject { ["id"] = id, ["levelId"] = 0, ["value"] = value, ["type"] = type };
 
         private static JArray View(MachineConfiguration configuration, int[] stops)
@@ -467,6 +479,8 @@ namespace StandIns
             public string MaasRequestGuid;
             public JObject MaasAnswer;
             public long LastBet;
+            /// <summary>The progressive's steps made (its icons shown) since the machine opened.</summary>
+            public int Progress;
             public int FreeSpinsLeft;
             public int FreeSpinsTotal;
             public int ReSpinsLeft;

@@ -36,6 +36,13 @@ namespace StandIns
         /// <summary>The features the server tells beside each result, by trigger type (a denomination's bet ids, DENOMINATION).</summary>
         public Dictionary<string, List<object>> Features = new Dictionary<string, List<object>>();
 
+        /// <summary>
+        /// A progressive (id 0) that the server tells beside each result, where icons are given: each of them that a spin
+        /// shows moves it on by one, round its size; its prize pool is the line bet for each step made.
+        /// </summary>
+        public List<int> ProgressiveIcons = new List<int>();
+        public int ProgressiveSize = 10;
+
         /// <summary>The picks a bonus game gives before it closes.</summary>
         public int BonusPicks = 1;
 

@@ -33,7 +33,7 @@ namespace Machines.Tests
     /// What the slot hands a mini game, on the engine's null platform: the game, its loop (the
     /// test thread runs it), the stand-in game server with a bonus opened by a spin, and the
     /// mini game's package (its config and blank placeholder scenes that hold only the nodes the
-    /// game looks up: a scene file names one node a line, "button ID", "node ID", "text ID" or "control ID",
+    /// game looks up: a scene file names one node a line, "button ID", "node ID", "text ID", "render ID" (a render states node), "progress ID" (a progress bar) or "control ID",
     /// then the states its state machine goes to, or a node's size as WIDTHxHEIGHT).
     /// </summary>
     public sealed class MiniGameHost : IDisposable
@@ -178,7 +178,7 @@ namespace Machines.Tests
                     var parent = words[^1].StartsWith('@') ? parents[words[^1].Substring(1)] : root;
                     var line = parent == root ? words : words[..^1];
                     AbstractNode node = line[1] == root.Id ? root : line[0] == "button" ? new ButtonNode(game) : line[0] == "control" ? new ControlNode(game)
-                        : line[0] == "text" ? new BitmapTextNode(game, null)
+                        : line[0] == "text" ? new BitmapTextNode(game, null) : line[0] == "render" ? new RenderStatesNode(game) : line[0] == "progress" ? new ProgressBarNode(game)
                         : line[0] == "sound" ? new SoundPlayerNode(game, new Evtero.AudioPlayers.SoundPlayer(game.AudioSupport, game.Platform.GameThreadEnvironment), Evtero.Scene.ComponentLifeMode.Default)
                         : new ContainerNode(game);
                     node.Id = line[1];

@@ -84,6 +84,7 @@ namespace Machines.Tests
             [237] = typeof(Slot237Builder),
             [240] = typeof(Slot240Builder),
             [243] = typeof(Slot243Builder),
+            [122] = typeof(Slot122Builder),
         };
 
         /// <summary>The machines whose folder holds their own slot game, which the factory makes for them.</summary>
@@ -230,6 +231,19 @@ namespace Machines.Tests
                 ["slot/sounds.object"] = "control mgsh_bg_sound default on\ncontrol throw_icon_sound default on\ncontrol icon_transf default on\ncontrol fs_sound default on",
                 ["slot/start_slot.object"] = "control start_slot on",
                 ["slot/praise.object"] = "control root anim",
+            },
+            // Its two engines' holders and lines, its progress panel and the sounds its stop, anticipation and feature play.
+            [122] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder_0 500x400\nnode icons_holder_1 500x900\nnode slot_0\nnode slot_1\ncontrol exp_fly\nrender exp_fly_anim @exp_fly\n"
+                    + "control exp_fly_holder\ncontrol flying_bat\nrender flying_bat_anim @flying_bat\ncontrol flying_bat_holder\ncontrol exp_wild_holder\ncontrol fs_bg_1\n"
+                    + "control progress_bar_holder\nprogress progress_box @progress_bar_holder\ncontrol prize_frame @progress_bar_holder\n"
+                    + "text totalwin_txt_top @progress_bar_holder\ntext totalwin_txt_bot @progress_bar_holder\ncontrol bat_circle @progress_bar_holder\n"
+                    + "control tooltip show hide\nbutton progr_tooltip_btn",
+                ["slot/frame_lines_0.polyline"] = Lines(25),
+                ["slot/frame_lines_1.polyline"] = Lines(50),
+                ["slot/sounds.object"] = string.Join("\n", new[] { "anticipationSound_2", "wild_transfer_pre", "wild_transfer_post", "wild_transfer", "nudging_wild",
+                    "progression_symbol", "progression_flight" }.Select(sound => $"control {sound}\nsound {sound}_player @{sound}")) + "\nsound stop_click_progr\nsound stop_reel",
             },
             // The holders its action plan and short reels' wilds look up, and the wilds' scene.
             [90] = new Dictionary<string, string>
@@ -390,6 +404,8 @@ namespace Machines.Tests
             host.WritePackage($"game{machine}_common", new Dictionary<string, string>
             {
                 ["slot/game_config.json"] = machine == 110 || machine == 111 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}}"
+                    // (122's anticipation counts its two scatters on the reels 0, 2 and 4 of both its engines.)
+                    : machine == 122 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 26], \"anticipationReels\": [[0, 2, 4], [0, 2, 4]], \"minIconsForWin\": [3]}}"
                     : machine == 113 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}, \"anticipationConfig\": {\"anticipationIcons\": [13], \"anticipationReels\": [[0, 1, 2, 3, 4]]}}" : "{}",
                 // Its own settings (a machine's custom config, as 113's jackpots' landing limits: their defaults).
                 ["slot/custom_config.json"] = "{}",
@@ -428,10 +444,13 @@ namespace Machines.Tests
             var grid = ((ICommonComponentsBuilder)container.Resolve(builder, new TypedParameter(typeof(SlotBootstrapper), new SlotBootstrapper(container))))
                 .GetSlotParameters();
             var configuration = server.Configuration(machine);
-            configuration.Rows = grid.SlotRows;
+            // A multi-engine slot's engines share one view, each reading its part of it (122's: 10 reels by 9 rows).
+            var engines = grid as ZALVETIA.Machines.Slot.MultiEngine.IMultiEngineReelMapping;
+            var columns = engines?.ReelMappings[0].ViewReelsSize.Width ?? grid.SlotColumns;
+            configuration.Rows = engines?.ReelMappings[0].ViewReelsSize.Height ?? grid.SlotRows;
             // No free spins: a random scatter's free spins would hold the spin's end (not what this checks).
             configuration.ScattersForFreeSpins = int.MaxValue;
-            configuration.Reels.AddRange(configuration.Reels.Take(grid.SlotColumns - configuration.Reels.Count).ToList());
+            configuration.Reels.AddRange(configuration.Reels.Take(columns - configuration.Reels.Count).ToList());
             if (machine == 182 || machine == 151)
             {
                 // Its feature blast's bets (the second, bet 1, is the blast's).
@@ -444,16 +463,21 @@ namespace Machines.Tests
                 configuration.Reels = configuration.Reels.Select(strip => strip.Where(icon => icon != 1).ToList())
                     .Select(strip => Enumerable.Range(0, grid.SlotRows).Select(row => strip[row % strip.Count]).ToList()).ToList();
             }
+            if (machine == 122)
+            {
+                // Its progress panel's progressive: its left and right panels' bats (its helper's progressive icons).
+                configuration.ProgressiveIcons = new List<int> { 32, 33, 34, 35, 39, 40, 41, 42 };
+            }
             if (machine == 83)
             {
                 // Its cloning wild (3) under the line win on the middle reel: the win is followed by the magician's re-spin.
                 configuration.Reels[2] = Enumerable.Repeat(3, 3).ToList();
             }
             // Its lines run across all its reels (on their last row after the fifth) and its icons pay for every length.
-            configuration.Lines = configuration.Lines.Select(line => Enumerable.Range(0, grid.SlotColumns).Select(reel => line[Math.Min(reel, 4)]).ToArray()).ToList();
+            configuration.Lines = configuration.Lines.Select(line => Enumerable.Range(0, columns).Select(reel => line[Math.Min(reel, 4)]).ToArray()).ToList();
             foreach (var (icon, prizes) in configuration.Prizes.ToList())
             {
-                configuration.Prizes[icon] = Enumerable.Range(0, grid.SlotColumns).Select(count => prizes[Math.Min(count, 4)]).ToArray();
+                configuration.Prizes[icon] = Enumerable.Range(0, columns).Select(count => prizes[Math.Min(count, 4)]).ToArray();
             }
             var services = new Host();
             var factory = new SlotGameFactory(container, () => new GraphicsSlotGameParams
@@ -498,7 +522,9 @@ namespace Machines.Tests
                 // The reels stop on the server's view, read row by row (viewReels[row][reel]): its first row (machine 210's
                 // last: its short reels' first cell is no real position, where its spin request puts a filler icon).
                 var row = machine == 210 ? grid.SlotRows - 1 : 0;
-                Assert.Equal(result.viewReels[row], Enumerable.Range(0, grid.SlotColumns).Select(reel => game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, row)).ToList());
+                // (A multi-engine slot's engines redraw their parts of the view with their tall symbols: not compared.)
+                if (engines == null)
+                    Assert.Equal(result.viewReels[row], Enumerable.Range(0, grid.SlotColumns).Select(reel => game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, row)).ToList());
                 if (machine == 83)
                 {
                     // The magician threw copies of the line's icon (the cheat's, 9) onto cells of the spin that showed others.

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Evtero;
 using Evtero.Components;
 using Evtero.Scene.V2;
@@ -61,6 +62,17 @@ namespace ZALVETIA.Machines.Slot.MultiEngine
 
         /// <summary>Adds each engine's place on the view to <see cref="ReelMappings"/>, in the order of <see cref="Params"/>.</summary>
         protected abstract void DefineMapReels();
+
+        /// <summary>The start's reels are the view the engines share: a row holds the view's reels.</summary>
+        public override void ValidateStartGameResponse(ReelsEngine.BaseGame.ReelNetAPI.StartGameResponse response, ReelsEngine.BaseGame.Config.IGameConfig gameConfig)
+        {
+            var rows = response?.InitialReels;
+            if (rows != null && rows.Any(row => row.Count != ViewReelsSize.Width))
+            {
+                throw new System.InvalidOperationException(
+                    $"The start game response holds rows of {rows.First(row => row.Count != ViewReelsSize.Width).Count} reels, the view {ViewReelsSize.Width}");
+            }
+        }
 
         /// <summary>
         /// Each engine's reels fill its icons holder (the engine's convention's holder name with its index); the

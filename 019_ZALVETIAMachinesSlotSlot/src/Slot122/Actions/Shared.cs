@@ -151,8 +151,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Actions
             if(_iconAnticipate)
             {
                 // The symbol sound and animation must wait for the reel to land, because they play
-                // on the final symbols.
-                actions.Add(new ReelSlotsActions.Stop.WaitForReelStop(_engine, _reelId));
+                // on the final symbols (landed already where the anticipation waited for it: a second
+                // wait would hear no landing).
+                if (!_showAnticipation)
+                    actions.Add(new ReelSlotsActions.Stop.WaitForReelStop(_engine, _reelId));
                 actions.Add(new ReelSlotsActions.Sounds.PlaySoundAction(_sounds.GetAnticipatorSound(_reelId, GetAnticipationIconIndex())));
                 actions.Add(new FuncIntervalAction(() => {
                     StartIconActivator();

@@ -22,12 +22,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Actions
     /// </summary>
     internal class Slot122RegularSpinLineAction : BaseAction
     {
-        protected readonly IList<ReelEngine> _engines;
-        private readonly List<List<int>>[] _viewReels;
-        protected readonly List<Line>[] _winLines;
-        private readonly IList<ILineModel> _lineModels;
-        protected readonly IList<IReelsLinesObject> _lineRenderers;
-        private readonly IList<ISpinConfig> _configs;
+        protected readonly IReadOnlyList<ReelEngine> _engines;
+        private readonly IReadOnlyList<List<List<int>>> _viewReels;
+        protected readonly IReadOnlyList<List<Line>> _winLines;
+        private readonly IReadOnlyList<ILineModel> _lineModels;
+        protected readonly IReadOnlyList<IReelsLinesObject> _lineRenderers;
+        private readonly IReadOnlyList<ISpinConfig> _configs;
         private readonly string _animation;
         private readonly IList<List<int>> _wildIndexes;
         private readonly IList<List<int>> _bonusIndexes;
@@ -38,12 +38,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Actions
         public Dictionary<Line, AnimationLinesDataItem> AnimationItems { get; private set; }
 
         public Slot122RegularSpinLineAction(
-            IList<ReelEngine> engines,
-            List<List<int>>[] viewReels,
-            List<Line>[] winLines,
-            IList<ILineModel> lineModels,
-            IList<IReelsLinesObject> lineRenderers,
-            IList<ISpinConfig> configs,
+            IReadOnlyList<ReelEngine> engines,
+            IReadOnlyList<List<List<int>>> viewReels,
+            IReadOnlyList<List<Line>> winLines,
+            IReadOnlyList<ILineModel> lineModels,
+            IReadOnlyList<IReelsLinesObject> lineRenderers,
+            IReadOnlyList<ISpinConfig> configs,
             string animation,
             IList<List<int>> wildIndexes,
             IList<List<int>> bonusIndexes,

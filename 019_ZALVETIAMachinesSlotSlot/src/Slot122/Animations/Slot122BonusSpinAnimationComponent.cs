@@ -40,7 +40,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Animations
                         MachineEnvironment.AnticipatorActivator[i],
                         anticipationParameter,
                         forceStopReelsIds,
-                        MachineEnvironment.MultiSlotParams.Params[i].WildIcons,
+                        _slotParams.Params[i].WildIcons,
                         MachineEnvironment.SlotState.IsRegularFreespins));
 
             // Only engine 0's view and wild icons decide whether the feature stop is used, even

@@ -60,7 +60,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Animations
                         MachineEnvironment.AnticipatorActivator[i],
                         anticipationParameter,
                         forceStopReelsIds,
-                        MachineEnvironment.MultiSlotParams.Params[i].WildIcons,
+                        _slotParams.Params[i].WildIcons,
                         MachineEnvironment.SlotState.IsRegularFreespins));
 
             // The feature check reads engine 0 only. If it fails, the plain anticipation series is

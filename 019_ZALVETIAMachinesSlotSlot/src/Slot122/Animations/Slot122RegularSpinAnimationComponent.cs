@@ -3,6 +3,7 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
+using ReelsEngine.BaseGame.Config;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ZALVETIA.Machines.Slot.MultiEngine.Actions.Lines;
 using ZALVETIA.Machines.Slot.MultiEngine;
@@ -87,7 +88,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Animations
                         MachineEnvironment.AnticipatorActivator[i],
                         anticipationParameter,
                         forceStopReelsIds,
-                        MachineEnvironment.MultiSlotParams.Params[i].WildIcons,
+                        _slotParams.Params[i].WildIcons,
                         MachineEnvironment.SlotState.IsRegularFreespins));
 
             // Engine 0 alone decides the feature path for all engines.

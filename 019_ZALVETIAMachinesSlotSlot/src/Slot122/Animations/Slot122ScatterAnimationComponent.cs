@@ -58,7 +58,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Animations
                         MachineEnvironment.AnticipatorActivator[i],
                         anticipationParameter,
                         forceStopReelsIds,
-                        MachineEnvironment.MultiSlotParams.Params[i].WildIcons,
+                        _slotParams.Params[i].WildIcons,
                         MachineEnvironment.SlotState.IsRegularFreespins));
 
             // If engine 0 has no feature, the anticipation series is used as is.

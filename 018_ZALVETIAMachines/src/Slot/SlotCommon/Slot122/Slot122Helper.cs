@@ -121,7 +121,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon.Slot122
             return reel[reel.Count - 1] == iconId ? 1 : 0;
         }
 
-        internal static AbstractIntervalAction CreateActicipationAllEnginesSeriesAction(IReadOnlyList<ReelEngine> engines, ReadOnlyCollection<IGameConfig> gameConfigs, System.Func<int, Slot122AnticipationParameter, List<int>, AbstractIntervalAction>  singleEngineFunc)
+        internal static Evtero.Actions.SeriesAction CreateActicipationAllEnginesSeriesAction(IReadOnlyList<ReelEngine> engines, ReadOnlyCollection<IGameConfig> gameConfigs, System.Func<int, Slot122AnticipationParameter, List<int>, AbstractIntervalAction>  singleEngineFunc)
         {
             // Sized by the engine with the most anticipation icons so every engine's index fits.
             var slot122AnticipationParameter = new Slot122AnticipationParameter(gameConfigs.Select(gameConfig => gameConfig.AnticipationConfig.AnticipationIcons.Length).Max());
@@ -142,9 +142,10 @@ namespace ZALVETIA.Machines.Slot.SlotCommon.Slot122
                 }
             }
 
+            // With no engine active, a series of one empty action (its callers take the series' children).
             if (enganeActionsCollection.Count <= 0)
             {
-                return new EmptyIntervalAction(0);
+                return new Evtero.Actions.SeriesAction(new EmptyIntervalAction(0));
             }
             // Engines run one after another, so earlier engines record attempts before later ones
             // check them.

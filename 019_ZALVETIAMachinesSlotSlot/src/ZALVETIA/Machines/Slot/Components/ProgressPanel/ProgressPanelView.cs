@@ -23,7 +23,7 @@ namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
     /// </summary>
     public abstract class ProgressPanelView : IProgressPanelView
     {
-        public const string PanelName = "progress_bar_holder";
+        public string PanelName { get; private set; } = "progress_bar_holder";
         public const string ProgressName = "progress_box";
 
         protected readonly IEventAggregator _eventAggregator;
@@ -58,11 +58,18 @@ namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
 
         protected GameComponent ValueIcon { get; private set; }
 
+        /// <summary>The panel under another name than its default.</summary>
+        public ProgressPanelView WithName(string name)
+        {
+            PanelName = name;
+            return this;
+        }
+
         public virtual void Initialize(ProgressPanelViewParameters parameters)
         {
             MachineEnvironment = parameters.MachineEnvironment;
             ActionLauncher = new ActionLauncher(parameters.FramePulse);
-            Panel = parameters.GameScene.BfSearch<GameComponent>(PanelName);
+            Panel = parameters.GameScene.FindById<GameComponent>(PanelName);
             Progress = Panel?.BfSearch<GameComponent>(ProgressName);
             Prize = Panel?.BfSearch<GameComponent>(PrizeName);
             CoinsTxt = Panel?.BfSearch<GameComponent>(CoinsTextName);

@@ -10,6 +10,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot122.ReferenceObjects;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot102;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot122;
+using ZALVETIA.Machines.Slot.Slot.Slot119;
 using Evtero;
 using System.Collections.Generic;
 using System.Linq;
