@@ -6,6 +6,7 @@ using ZALVETIA.Machines.Shared.Slot.Footer.FastStop;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.Slot.Slot424.InstantWin;
 using ZALVETIA.Machines.Slot.Footer;
+using ZALVETIA.Machines.Slot.SlotCommon;
 using Slots.Common;
 using Slots.Common.Scene.Resources;
 using Slots.Common.StagesBase;
@@ -36,13 +37,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424
             _stickyIconsController = stickyIconsController;
         }
 
-        protected override async Task OnSpinAsync(CancellationToken token, bool isMaxLinesPressed = false)
+        protected override async Task OnSpinAsync(CancellationToken token)
         {
             _stopPressedProvider.HasStopPressed = false;
             _stickyIconsController.RemoveAllIcons();
             // Waits one frame after removing the icons and before the base spin logic runs.
             await _game.NextFrameActionPass;
-            await base.OnSpinAsync(token, isMaxLinesPressed);
+            await base.OnSpinAsync(token);
         }
     }
 }

@@ -28,6 +28,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot424.Features.SocialJackpot;
 using ZALVETIA.Machines.Slot.Slot.Slot424.ReelEngine;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Respins;
 using Slots.Common;
+using ZALVETIA.Machines.Shared.Scene.Environments.EventStreams;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.Module
 {

@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using ZALVETIA.Machines.Core.Actions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
-using ZALVETIA.Machines.Shared.Actions;
 using ZALVETIA.Machines.Shared.Popups.Jackpot.Controllers;
 using ZALVETIA.Machines.Shared.Popups.Jackpot.Data;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.SocialJackpotModule.Animation.Anticipation;
@@ -66,6 +66,20 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Respins
             _jackpotMapping.Add("mini", 0);
             _jackpotMapping.Add("minor", 1);
             _jackpotMapping.Add("major", 2);
+        }
+
+        /// <summary>
+        /// The re-spins' win at their end: the social jackpot's flow where the round won one, then the footer's win
+        /// counter runs to the round's win (no answer field gives a sticky icon's own amount).
+        /// </summary>
+        public async Task ProcessWinAsync(CancellationToken token)
+        {
+            if (_responseProvider.Current.SocialJackpot?.SocialJackpots?.Count > 0)
+            {
+                await _framePulse.StartActionSafeAsync(SocialJackpotWinFlow(token), token);
+            }
+
+            await ForceUpdateWinBox(_responseProvider.Current.WinAmount, token);
         }
 
         /// <summary>

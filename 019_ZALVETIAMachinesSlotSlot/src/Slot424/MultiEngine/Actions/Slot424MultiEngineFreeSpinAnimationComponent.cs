@@ -64,7 +64,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.MultiEngine.Actions
                 _startRegularSpinActionProvider.GetAction());
         }
 
-        protected override AbstractIntervalAction CreateSlotStopAction(SpinResponse response, ISpinConfig spinConfig, IReelSoundModel soundModel)
+        protected override AbstractIntervalAction CreateSlotStopAction(ReelsEngine.BaseGame.ReelNetAPI.SpinResponse response, ISpinConfig spinConfig, ReelsEngine.IReelSoundModel soundModel)
         {
             // Only the first reel engine is driven, and the sound model from the constructor is
             // used instead of the soundModel parameter.

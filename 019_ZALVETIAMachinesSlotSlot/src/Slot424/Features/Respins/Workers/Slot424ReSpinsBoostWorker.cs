@@ -7,6 +7,7 @@ using ZALVETIA.Machines.Shared.Popups.SomethingWentWrong;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;
 using ZALVETIA.Machines.Slot.Slot.Slot424.InstantWin;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Respins;
+using Evtero;
 using Slots.Common;
 using Slots.Common.Analytics.EventStreaming;
 using Slots.Common.BlockingAction;

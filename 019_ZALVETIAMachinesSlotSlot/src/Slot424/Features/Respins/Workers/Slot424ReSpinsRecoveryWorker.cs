@@ -15,6 +15,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot424.InstantWin;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot424.ReelEngine;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Respins;
+using Evtero;
 using Slots.Common;
 using Slots.Common.Analytics.EventStreaming;
 using Slots.Common.BlockingAction;
