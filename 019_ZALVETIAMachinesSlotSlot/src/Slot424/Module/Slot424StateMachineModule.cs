@@ -1,13 +1,16 @@
 using Autofac;
 using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
 using ZALVETIA.Machines.Core.ReelNetAPI;
+using ZALVETIA.Machines.Shared.Slot.RespinsSlot.ExtraWin;
+using ZALVETIA.Machines.Shared.Slot.RespinsSlot.StateMachine;
 using ZALVETIA.Machines.Slot.Slot.Slot424.StateMachine;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.Module
 {
     /// <summary>
-    /// The machine's own state machine behaviour (the instant win's state after a stop) on the game state machine, as
-    /// the MAAS machines' state machine modules add theirs.
+    /// The machine's behaviours on the game state machine, as 409's state machine module adds its own: its instant win's
+    /// state after a stop, the re-spins' states and the extra win's way into them (its re-spins' module joins workers to their
+    /// transitions, the extra win's to the begin of the re-spins among them), and the re-spins' adapter of the machine.
     /// </summary>
     public class Slot424StateMachineModule : Autofac.Module
     {
@@ -16,6 +19,23 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Module
             builder
                 .RegisterType<Slot424SlotStateMachineBehavior<SpinResponse>>()
                 .As<IStateMachineBehavior>()
+                .InstancePerLifetimeScope();
+
+            builder
+                .RegisterType<ReSpinGameStateMachineBehavior<SpinResponse>>()
+                .As<IStateMachineBehavior>()
+                .InstancePerLifetimeScope();
+
+            builder
+                .RegisterType<ReSpinExtraWinStateMachineBehavior<SpinResponse>>()
+                .As<IStateMachineBehavior>()
+                .InstancePerLifetimeScope();
+
+            builder
+                .RegisterType<RespinsGenericGameStateMachineAdapter<SpinResponse>>()
+                .AsSelf()
+                .As<IRespinsStateMachine<SpinResponse>>()
+                .As<IGameStateMachine<SpinResponse>>()
                 .InstancePerLifetimeScope();
         }
     }
