@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Autofac;
@@ -33,6 +34,15 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.Factory.Components;
 using ZALVETIA.Machines.Slot.ReelNetAPI;
 using Evtero;
+using Evtero.Scene.V3;
+using Evtero.Scene.V3.Widgets;
+using Slots.Common.Scene.Components;
+using ZALVETIA.Common.UserInterface.Plugin;
+using ZALVETIA.Machines.Shared.Slot.FastSpin;
+using ZALVETIA.Machines.Shared.Slot.FastSpin.Controllers;
+using ZALVETIA.Machines.Shared.Slot.FastSpin.Module;
+using ZALVETIA.Machines.Shared.Slot.FastSpin.UI;
+using ZALVETIA.Machines.Shared.Slot.SlotFeatures;
 using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 using UserStatusModel = ReelsEngine.BaseGame.ReelNetAPI.UserStatusModel;
 
@@ -81,6 +91,95 @@ namespace Machines.Tests
                     Assert.Equal(spin.ViewReels[reel][row], game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, row));
                 }
             }
+        }
+
+        [Fact]
+        public async Task The_fast_spin_button_turns_fast_spins_on_once_confirmed_and_the_next_spin_stops_at_once()
+        {
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, Machine);
+            server.Configuration(Machine).ScattersForFreeSpins = int.MaxValue;
+            var machineScope = new MachineScope();
+            var game = await SlotFactoryTests.StartAsync(host, server, Machine, typeof(FastSpinSlot9000.Slot9000Builder), new EventAggregator(),
+                new Dictionary<string, string>
+                {
+                    ["slot/scene.object"] = "node icons_holder 500x300\nnode fastspin_holder 100x50",
+                    ["FastSpin/sceneFastSpinButton.object"] = "button fast_spin_button\ncontrol fast_spin_anim active spin disabled\nnode highlight",
+                    ["slot/popups/fast_spin_confirmation/scene.object"] = "button confirm_button\nbutton cancel_button",
+                }, builder =>
+                {
+                    builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                    builder.RegisterInstance(machineScope);
+                    // As the program registers them: its game, the plugin screen that shows the machine, the user's features.
+                    builder.RegisterInstance(host.Game).As<Game>();
+                    builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
+                    builder.RegisterInstance(new FastSpinFeature()).As<Slots.Common.FeatureChecker.IFeaturesChecker>();
+                });
+            var machine = machineScope.Scope.Resolve<IGameStateMachine<SpinResponse>>();
+            var button = machineScope.Scope.Resolve<FastSpinButtonController>();
+            Assert.True(button.ResourcesInitialized);
+            Assert.False(machineScope.Scope.Resolve<ISlotFastSpinConditionProvider>().IsFastSpinEnabled());
+
+            // The confirmation popup over the game (a node of the newer form held by its bridge to the older scene).
+            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
+            ButtonNode Confirm() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
+                .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node.BfSearch<ButtonNode>("confirm_button"))
+                .FirstOrDefault(confirm => confirm != null);
+            // The touches as the game loop handles them (the popup's show and close go on on the game thread).
+            void Touch(System.Action click) => host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => click(), null));
+            Touch(button.ButtonScene.SceneObject.FindById<ButtonNode>("fast_spin_button").DoClick);
+            host.RunUntil(() => Confirm() != null, "the confirmation opens");
+            Touch(Confirm().DoClick);
+            host.RunUntil(() => machineScope.Scope.Resolve<ISlotFastSpinConditionProvider>().IsFastSpinEnabled(), "fast spins are on");
+            Assert.Equal(FastSpinButtonScene.ActiveState, button.ButtonScene.State);
+
+            var stoppedAtOnce = false;
+            machine.GetState<Evtero.Fsm.BaseState>("ImmediatelyStop").Entering += () => stoppedAtOnce = true;
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => stoppedAtOnce && machine.ActiveStateIs("Idle"), "the fast spin stops at once and ends");
+        }
+
+        /// <summary>The test machine with the fast spin (its module's fast spin module, its builder's components).</summary>
+        public static class FastSpinSlot9000
+        {
+            public class Slot9000Builder : DynamicGameStateMachineIocBuilder<FastSpinModule>
+            {
+                public Slot9000Builder(SlotBootstrapper bootstrapper) : base(bootstrapper)
+                {
+                }
+
+                protected override void AddComponentsInternal()
+                {
+                    base.AddComponentsInternal();
+                    Bootstrapper
+                        .RemoveComponent<CommonWildActivatorComponent>()
+                        .RemoveComponent<AnticipatorsActivatorComponent>()
+                        .RemoveComponent<StartBonusComponent>()
+                        .ConfigureMaasComponents()
+                        .AddDefaultFastSpinComponents(SlotFeaturesDependencyConstantsProvider.FastSpinFeatureType);
+                }
+            }
+
+            public class FastSpinModule : Module
+            {
+                protected override void Load(ContainerBuilder builder)
+                {
+                    base.Load(builder);
+                    builder.RegisterModule<FastSpinMaasModule>();
+                }
+            }
+        }
+
+        /// <summary>The user's features: the fast spin on.</summary>
+        private sealed class FastSpinFeature : Slots.Common.FeatureChecker.IFeaturesChecker
+        {
+            public event System.Action OnFeaturesStatusUpdated
+            {
+                add { }
+                remove { }
+            }
+
+            public bool IsEnabled(Slots.Common.FeatureChecker.FeatureType feature) => feature == Slots.Common.FeatureChecker.FeatureType.FastSpin;
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
     /// <summary>
     /// The components of a machine played on the game state machine, for the container-built builders: the
     /// common set, with the state machine in place of the base game logic, auto spins heard from the footer,
-    /// the spin animations, the slot's start animation, the footer's sounds and events, the free spins' start and end, the slot's scene and its win lines.
+    /// the spin animations, the slot's start animation, the footer's sounds and events, the free spins' start and end, the slot's scene, its state and stage, and its win lines.
     /// </summary>
     public class DynamicGameStateMachineBuilderModule : CommonComponentsBuilderModule
     {
@@ -43,6 +43,11 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
             // The reels' touch area the machine's module registers (a machine's own as it) gives the cheat area.
             builder.Register(c => c.Resolve<ReelsTouchAreaComponent>()).As<ITouchAreaProvider>().InstancePerLifetimeScope();
             builder.RegisterType<SlotSceneProviderDecoratorComponent>().AsSelf().As<ISlotSceneProvider>().InstancePerLifetimeScope();
+            builder.RegisterType<SlotStateProviderDecoratorComponent>().AsSelf().As<ZALVETIA.Machines.Slot.Common.Infra.ISlotStateProvider>()
+                .InstancePerLifetimeScope();
+            // The machine's stage: the host's plugin screen that shows it, cancelled as the machine's scope ends.
+            builder.Register(c => new Slots.Common.StagesBase.MachineStageHolder(c.ResolveOptional<ZALVETIA.Common.UserInterface.Plugin.PluginScreen>()))
+                .As<Slots.Common.StagesBase.IStageHolder>().InstancePerLifetimeScope();
             // The reels' sounds of regular spins and of free spins, by the names the machines' modules resolve them by.
             builder.Register(c => new SceneReelSoundModel(c.Resolve<ISlotSceneProvider>(), string.Empty))
                 .Named<Core.Sounds.IReelSoundModel>("RegularSounds").InstancePerLifetimeScope();

@@ -28,6 +28,7 @@ using ZALVETIA.Machines.Shared.Slot.Footer;
 using ZALVETIA.Machines.Shared.Slot.FastSpin;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Features.Wheel;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Model.Wheel;
+using IReelSoundModel = ZALVETIA.Machines.Core.Sounds.IReelSoundModel;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot450.Workers
 {

@@ -143,6 +143,7 @@ namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
                 .AddComponent<FooterComponent>()
                 .AddComponent<ControllerBaseLauncherComponent>()
                 .AddComponent<SlotSceneProviderDecoratorComponent>()
+                .AddComponent<SlotStateProviderDecoratorComponent>()
                 .AddComponent<IconRenderObjectComponent>()
                 .AddComponent<AnimRenderObjectComponent>()
                 .AddComponent<LineRendererComponent>()
