@@ -6,13 +6,13 @@ using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Core.Lines;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
-using ZALVETIA.Machines.Slot.Actions.Lines;
 using ZALVETIA.Machines.Slot.Slot.Slot355;
 using ZALVETIA.Machines.Slot.Slot.Slot355.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot379.ActionProviders.WinLines;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V3;
+using ColoringLine = ReelsEngine.Lines.ColoringLine;
 using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot417.Animations

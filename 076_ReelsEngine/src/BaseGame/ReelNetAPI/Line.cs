@@ -15,5 +15,8 @@ namespace ReelsEngine.BaseGame.ReelNetAPI
 
         /// <summary>A scatter's pay or trigger, not a line's: its icons lie anywhere on the reels.</summary>
         public bool IsScatter;
+
+        /// <summary>The award zone's scatter pay (its coins and scatters in the zone), as 417's answers send it.</summary>
+        public bool IsAwardZone;
     }
 }

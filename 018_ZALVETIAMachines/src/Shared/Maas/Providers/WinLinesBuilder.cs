@@ -24,7 +24,7 @@ namespace ZALVETIA.Machines.Shared.Maas.Providers
 
         public IWinLinesBuilder AddScatterPay(Dictionary<string, List<string>> payload, int reelCount) => Add(payload, reelCount, true);
 
-        public IWinLinesBuilder AddAwardZoneScatterPay(Dictionary<string, List<string>> payload, int reelCount) => Add(payload, reelCount, true);
+        public IWinLinesBuilder AddAwardZoneScatterPay(Dictionary<string, List<string>> payload, int reelCount) => Add(payload, reelCount, true, true);
 
         public IWinLinesBuilder AddFreeSpinTrigger(Dictionary<string, List<string>> payload, int reelCount) => Add(payload, reelCount, true);
 
@@ -41,7 +41,7 @@ namespace ZALVETIA.Machines.Shared.Maas.Providers
             return _lines.ToList();
         }
 
-        private IWinLinesBuilder Add(Dictionary<string, List<string>> payload, int reelCount, bool isScatter = false)
+        private IWinLinesBuilder Add(Dictionary<string, List<string>> payload, int reelCount, bool isScatter = false, bool isAwardZone = false)
         {
             if (payload == null)
             {
@@ -56,7 +56,8 @@ namespace ZALVETIA.Machines.Shared.Maas.Providers
                     LineIndex = int.TryParse(key[0], out var index) ? index : -1,
                     WinAmount = key.Length > 1 && long.TryParse(key[1], out var win) ? win : 0,
                     IconsIndexes = entry.Value.Select(position => ToIconIndex(position, reelCount)).ToList(),
-                    IsScatter = isScatter
+                    IsScatter = isScatter,
+                    IsAwardZone = isAwardZone
                 });
             }
 

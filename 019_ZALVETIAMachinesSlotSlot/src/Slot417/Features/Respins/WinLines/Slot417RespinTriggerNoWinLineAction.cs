@@ -8,7 +8,6 @@ using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
 using ZALVETIA.Machines.Shared.Slot.AwardZone.Controller;
 using ZALVETIA.Machines.Shared.Slot.AwardZone.Providers;
-using ZALVETIA.Machines.Shared.Slot.WinLinesSoundController;
 using ZALVETIA.Machines.Slot.Slot.Slot355;
 using ZALVETIA.Machines.Slot.Slot.Slot355.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Animations;
