@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using Evtero;
 
@@ -12,9 +13,16 @@ namespace Slots.Common.Controllers
     {
         private readonly TaskCompletionSource<TResult> _result =
             new TaskCompletionSource<TResult>(TaskCreationOptions.RunContinuationsAsynchronously);
+        private readonly CancellationTokenSource _disposed = new CancellationTokenSource();
 
         /// <summary>Completes with the controller's result.</summary>
         public Task<TResult> ResultTask => _result.Task;
+
+        /// <summary>The controller's result, under the name Slot455's bonus controllers read it by.</summary>
+        public Task<TResult> Result => _result.Task;
+
+        /// <summary>Cancelled when the controller is disposed: its run's work stops with it.</summary>
+        protected CancellationToken DisposeToken => _disposed.Token;
 
         public bool IsStarted { get; private set; }
 
@@ -27,6 +35,7 @@ namespace Slots.Common.Controllers
         {
             IsStarted = true;
             OnStart();
+            OnRun();
         }
 
         public void Stop()
@@ -38,6 +47,7 @@ namespace Slots.Common.Controllers
         public void Dispose()
         {
             OnDispose();
+            _disposed.Cancel();
             _result.TrySetCanceled();
         }
 
@@ -47,9 +57,27 @@ namespace Slots.Common.Controllers
         {
         }
 
+        /// <summary>The controller's run, once it has started (the form Slot455's bonus controller overrides).</summary>
+        protected virtual void OnRun()
+        {
+        }
+
         protected abstract void OnStop();
 
         protected abstract void OnDispose();
+
+        /// <summary>
+        /// Lets a child controller go: stopped, its result cancelled, and disposed where asked (the second argument, as
+        /// Slot455's bonus controller passes it, is read so); none is nothing.
+        /// </summary>
+        protected static void RemoveController<T>(ControllerWithResultBase<T> controller, bool dispose)
+        {
+            if (controller == null)
+                return;
+            controller.Stop();
+            if (dispose)
+                controller.Dispose();
+        }
 
         /// <summary>Ends the controller's run with its result (only the first one counts).</summary>
         protected void Complete(TResult result)

@@ -1,4 +1,5 @@
 using ZALVETIA.Common.UI.UserInterface.ExternalBonusGame;
+using ZALVETIA.Common.UserInterface.Popups;
 using ZALVETIA.Machines.Slot.Slot.Slot455.BonusGame.Events;
 using Slots.Common;
 using Slots.Common.Controllers;
