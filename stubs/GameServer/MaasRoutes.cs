@@ -144,6 +144,8 @@ namespace StandIns
                 ["Route"] = new JObject { ["Next"] = NextRoute(state) },
                 ["Bet"] = state.LastBet,
                 ["ReSpins"] = new JObject { ["Left"] = state.ReSpinsLeft, ["Total"] = state.ReSpinsTotal },
+                // The stand-in plays no random feature (442's spin route reads the answer's: 0, none).
+                ["RandomFeature"] = new JObject { ["FeatureId"] = 0 },
                 ["UserBalance"] = new JObject { ["BalanceInCoins"] = _balance }
             };
         }

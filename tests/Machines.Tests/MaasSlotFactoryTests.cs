@@ -273,6 +273,82 @@ namespace Machines.Tests
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
         }
 
+        [Fact]
+        public async Task Slot442_built_by_its_builder_through_the_factory_starts_and_spins()
+        {
+            const int slot442 = 442;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot442);
+            // Its field: 6 reels of 5 rows (its regular engine's), its lines across the 6 reels, no free spins.
+            var configuration = server.Configuration(slot442);
+            configuration.Rows = 5;
+            configuration.Reels.Add(new List<int>(configuration.Reels[0]));
+            configuration.Lines = configuration.Lines.ConvertAll(line => new[] { line[0], line[1], line[2], line[3], line[4], line[4] });
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            ILifetimeScope machineScope = null;
+            var game = await SlotFactoryTests.StartAsync(host, server, slot442, typeof(Slot442Builder), new EventAggregator(), register: builder =>
+            {
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: Slot442Files(), customConfig: Slot442Config, gameConfig: Slot442GameConfig);
+
+            // Its generic state machine rests at idle on the start its route answered.
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            Assert.True(machine.ActiveStateIs("Idle"));
+            var start = game.ResponseWrapper.REStartGameResponse;
+
+            // A spin goes through its start and stop actions to its regular engine's reels, which stop on the answer; the
+            // machine is idle again, the server's balance less the bet and plus the win.
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
+                && machine.GetStop().CurrentResponse != start.SpinResponse, "the spin ends");
+            var spin = machine.GetStop().CurrentResponse;
+            for (var reel = 0; reel < 6; reel++)
+            {
+                for (var row = 0; row < 5; row++)
+                {
+                    Assert.Equal(spin.ViewReels[reel][row], game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, row));
+                }
+            }
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+        }
+
+        /// <summary>442's files: its scene (its regular engine's and its cells' engines' icon holders, its info button and tooltip,
+        /// its sticky icons' holder) and its engines' frame lines.</summary>
+        private static Dictionary<string, string> Slot442Files()
+        {
+            var files = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder_0 500x300\n" + string.Join("\n", System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(1, 30), engine => $"node icons_holder_{engine} 100x100"))
+                    + "\nnode sticky_holder 500x300\nbutton btn_info\ncontrol tooltip show hide\nbutton tooltip_btn",
+                ["slot/frame_lines_0.polyline"] = Slot442Lines(20, 6),
+            };
+            for (var engine = 1; engine <= 30; engine++)
+                files[$"slot/frame_lines_{engine}.polyline"] = Slot442Lines(1, 2);
+            return files;
+        }
+
+        /// <summary>An engine's frame lines (the multi-engine convention's files): its lines across its reels.</summary>
+        private static string Slot442Lines(int lines, int reels) => "{\"lines\":[" + string.Join(",", System.Linq.Enumerable.Select(
+            System.Linq.Enumerable.Range(0, lines), line => "{\"points\":[" + string.Join(",", System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, reels),
+                reel => $"{{\"point\":{{\"x\":{reel * 100},\"y\":{line * 10}}},\"color\":{{\"r\":255,\"g\":255,\"b\":255,\"a\":255}}}}")) + "]}")) + "]}";
+
+        /// <summary>442's reels' config: its strips (the stand-in's icons) for its regular, free and re-spins.</summary>
+        private static readonly string Slot442GameConfig = "{" + string.Join(", ", System.Linq.Enumerable.Select(new[] { "regularSpinConfig", "freeSpinConfig", "reSpinConfig" },
+            section => $"\"{section}\": {{\"spinedReels\": [" + string.Join(", ", System.Linq.Enumerable.Repeat("[1, 2, 3, 4, 5, 6, 7, 8, 9, 10]", 6)) + "]}")) + "}";
+
+        /// <summary>442's settings: its view of 6 reels of 5 rows (its regular engine's), one engine a cell for its
+        /// re-spins, its icons as the stand-in's reels hold them (invented ids for its own icons).</summary>
+        private static readonly string Slot442Config = "{IconsConfig: {EmptyIconId: 0, TallWildSymbol: 12, NoIcon: 13, CreditIcon: 14, UpgradeIcon: 15, "
+            + "WildIcons: [11], RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], LowIcons: [1, 2, 3], MediumIcons: [4, 5, 6], HighIcons: [7, 8, 9], "
+            + "FreeSpinSymbols: [10], ScatterIcons: [10], PriorityIconIds: [], CreditIcons: [14], UpgradeIcons: [15], RespinPlusIcons: []}, "
+            + "ParamsConfig: {ReelCount: 6, LineCount: 5, RegularEngineIndex: 0}, StickyConfig: {Holder: \"sticky_holder\"}, "
+            + "SwitcherConfig: {BaseGameMode: 0, ReSpinMode: 1, SlotSwitchers: [{GameMode: 0, EngineIndexes: [0]}, "
+            + "{GameMode: 1, EngineIndexes: [" + string.Join(", ", System.Linq.Enumerable.Range(1, 30)) + "]}]}}";
+
         /// <summary>What the program's machines module registers for the machines: no facelift, no lobby V2, no feature on.</summary>
         private sealed class AppServices : Slots.Common.Scene.Resources.IFaceliftFeatureChecker, Slots.Common.Scene.Resources.ISkinableUnitKeeper,
             Slots.Common.FeatureChecker.IFeaturesChecker

@@ -152,7 +152,7 @@ namespace Machines.Tests
         /// </summary>
         internal static async Task<GraphicsSlotGame<BaseReelsGame>> StartAsync(MiniGameHost host, GameServer server, int machine, Type builder,
             EventAggregator aggregator, IDictionary<string, string> files = null, Action<ContainerBuilder> register = null, GameSession session = null,
-            string customConfig = null)
+            string customConfig = null, string gameConfig = null)
         {
             host.Game.ScreenManager = new ScreenManager();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -166,7 +166,7 @@ namespace Machines.Tests
             // game's shared content).
             host.WritePackage($"game{machine}_common", new Dictionary<string, string>
             {
-                ["slot/game_config.json"] = "{}",
+                ["slot/game_config.json"] = gameConfig ?? "{}",
                 // Its own settings (a MAAS machine's custom config), where the test gives them.
                 ["slot/custom_config.json"] = customConfig ?? "{}",
             });

@@ -102,6 +102,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Module
             // register for the same interface is overridden by the more specific registration
             // further down.
             builder.RegisterModule<MaasCommonSlotBuilderModule>();
+            builder.RegisterModule<Slot442MaasModule>();
             builder.RegisterModule<PaytableModule>();
             builder.RegisterModule<Slot442FakeReelsModule>();
             builder.RegisterModule<Slot442StateMachineModule>();

@@ -9,14 +9,19 @@ namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
     public class MultiGameConfig : IMultiGameConfig
     {
         private readonly IMultiReelEngine _reelEngine;
+        private readonly IGameConfig _gameConfig;
+        private readonly IMultiReelsConfigs _reelsConfigs;
 
         public MultiGameConfig(IGameConfig gameConfig, IMultiReelsConfigs reelsConfigs, IMultiReelEngine reelEngine)
         {
             _reelEngine = reelEngine;
-            GameConfigs = Enumerable.Repeat(gameConfig, reelsConfigs.ReelsConfigs.Count).ToList();
+            _gameConfig = gameConfig;
+            _reelsConfigs = reelsConfigs;
         }
 
-        public IReadOnlyList<IGameConfig> GameConfigs { get; }
+        /// <summary>The game config of each engine, counted from the reels' configs as they stand when asked (the slot
+        /// parameters fill them after this config may be made).</summary>
+        public IReadOnlyList<IGameConfig> GameConfigs => Enumerable.Repeat(_gameConfig, _reelsConfigs.ReelsConfigs.Count).ToList();
 
         public IGameConfig CurrentConfig => GameConfigs[_reelEngine.GetActiveEngineIndex()];
     }

@@ -59,9 +59,15 @@ namespace ZALVETIA.Machines.Slot.Components.LandingAnimator
         /// <summary>The animator of an engine.</summary>
         protected abstract BaseLandingAnimator CreateAnimator(int engineIndex);
 
-        /// <summary>The reel engine of an engine's index: the slot's one.</summary>
+        /// <summary>The reel engine of an engine's index: a multi-engine slot's engine of that index, else the slot's one.</summary>
         protected virtual ReelEngine GetReelEngine(int engineIndex)
         {
+            var engines = (MachineEnvironment as ZALVETIA.Machines.Slot.MultiEngine.MultiEngineMachineEnvironment)?.MultiReelEngines?.ReelEngines;
+            if (engines != null && engineIndex < engines.Count)
+            {
+                return engines[engineIndex];
+            }
+
             if (engineIndex != 0)
             {
                 throw new InvalidOperationException($"The slot has one reel engine; there is no engine {engineIndex}.");

@@ -42,18 +42,30 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.InfoTooltip
             _tooltipNode = context.Scene.FindById<ControlNode>(TooltipId);
         }
 
-        public override async Task InitializeAsync(CancellationToken token)
+        /// <summary>The tooltip made as the game initializes its components (the game calls Initialize).</summary>
+        public override void Initialize()
         {
-            Initialize();
+            base.Initialize();
+            _ = CreateAsync();
+        }
+
+        private async Task CreateAsync()
+        {
             _tooltip = await CreateTooltipAsync(_button, _tooltipNode);
             _button.Clicked += OnButtonClicked;
+            OnTooltipCreated();
+        }
+
+        /// <summary>Once the tooltip is made.</summary>
+        protected virtual void OnTooltipCreated()
+        {
         }
 
         public override void OnSlotStarted()
         {
             if (ShowOnStartCondition)
             {
-                _tooltip.ShowTooltip();
+                _tooltip?.ShowTooltip();
             }
         }
 

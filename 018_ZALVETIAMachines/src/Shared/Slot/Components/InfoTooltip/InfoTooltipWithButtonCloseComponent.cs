@@ -1,5 +1,3 @@
-using System.Threading;
-using System.Threading.Tasks;
 using Evtero.Scene.V3.Widgets;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
@@ -34,9 +32,8 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.InfoTooltip
             _closeButton = _tooltipNode?.FindById<AbstractButtonNode>(_closeButtonId);
         }
 
-        public override async Task InitializeAsync(CancellationToken token)
+        protected override void OnTooltipCreated()
         {
-            await base.InitializeAsync(token);
             if (_closeButton != null)
                 _closeButton.Clicked += OnCloseClicked;
         }

@@ -1,9 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using ReelsEngine.ReelsSceneObjects;
+using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.SlotCommon;
 
-namespace ZALVETIA.Machines.Slot.MultiEngine
+namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
 {
     /// <summary>
     /// The draw order of a slot of several reel engines with priority icons (written from 442's module): on each
