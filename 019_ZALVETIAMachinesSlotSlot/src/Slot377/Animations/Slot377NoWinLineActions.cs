@@ -90,7 +90,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot377.Animations
     {
         private readonly string _animation;
         protected readonly List<int> _wildIndexes;
-        private readonly IList<int> _excludeIndexes;
+        protected readonly IList<int> _excludeIndexes;
 
         public Slot377RegularSpinNoWinLineAction(IReelEngine engine, List<List<int>> viewReels, IEnumerable<Line> winLines,
             ILineModel lineModel, IReelsLinesObject lineRenderer, ISpinConfig config, string animation, List<int> wildIcons,
@@ -132,7 +132,23 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot377.Animations
         protected virtual AbstractIntervalAction GetSingleLineWithSoundAction(Line line, AbstractIntervalAction noSoundAction) =>
             noSoundAction;
 
+        /// <summary>The line alone with its sound, made on its silent action.</summary>
+        protected virtual AbstractIntervalAction GetSingleLineWithSoundAction(Line line) =>
+            GetSingleLineWithSoundAction(line, GetSingleLineWithoutSoundAction(line));
+
         protected AnimationLinesDataItem GetAnimationItem(Line line) => CreateAnimationItem(line);
+
+        /// <summary>The cells of the win lines' icons, each once, by their places on the view counted row by row.</summary>
+        protected Dictionary<int, ZALVETIA.Machines.Slot.Actions.NoWinLines.IconInfo> CreateIconInfo(IEnumerable<Line> winLines, IReadOnlyList<List<int>> viewReels)
+        {
+            var reelCount = Engine.ReelConfig.ReelCount;
+            return winLines.SelectMany(line => line.IconsIndexes).Distinct().ToDictionary(position => position,
+                position => new ZALVETIA.Machines.Slot.Actions.NoWinLines.IconInfo
+                {
+                    OrdinalNumber = position, ReelId = position % reelCount, RowId = position / reelCount,
+                    IconId = viewReels[position % reelCount][position / reelCount]
+                });
+        }
 
         /// <summary>The line's icons and its coloured line.</summary>
         protected virtual AnimationLinesDataItem CreateAnimationItem(Line line, int wildIconIndex = -1)

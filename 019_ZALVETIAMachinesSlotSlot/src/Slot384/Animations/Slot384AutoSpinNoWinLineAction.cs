@@ -69,7 +69,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot384.Animations
 
         /// <summary>The line blink: this action colours no line, so it is over at once.</summary>
         /// <summary>The win lines drawn while the winning icons play (their coloured lines in the renderer's drawn lines).</summary>
-        protected virtual AbstractIntervalAction AllLineBlinkAction(bool isRepeating)
+        protected virtual AbstractIntervalAction AllLineBlinkAction(bool isRepeating = true)
         {
             var lines = GetColoringLines().ToList();
             if (lines.Count == 0)

@@ -19,6 +19,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot417.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Providers.Shared;
 using ZALVETIA.Machines.Slot.SlotCommon;
+using IReelSoundModel = ZALVETIA.Machines.Core.Sounds.IReelSoundModel;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot417.ActionProviders
 {

@@ -7,10 +7,8 @@ using ZALVETIA.Machines.Core.Lines;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
-using ZALVETIA.Machines.Slot.Actions.Lines;
-using ZALVETIA.Machines.Slot.Actions.NoWinLines.Actions;
+using ZALVETIA.Machines.Slot.Slot.Slot377.Animations;
 using ZALVETIA.Machines.Slot.Actions.Sounds;
-using ZALVETIA.Machines.Slot.NoWinLineTooltips;
 using ZALVETIA.Machines.Slot.Slot.Slot355;
 using ZALVETIA.Machines.Slot.Slot.Slot355.Animations;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Model;
@@ -20,8 +18,10 @@ using Evtero.Actions.Interval;
 using Evtero.Entities;
 using Evtero.Ext.Actions;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Utils;
 using ZALVETIA.Machines.Slot.Actions;
+using ColoringLine = ReelsEngine.Lines.ColoringLine;
 using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot417.Animations
@@ -31,7 +31,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Animations
     /// jackpot popups, then each line once with sound, then an endless loop of an all-line blink
     /// followed by every line without sound.
     /// </summary>
-    internal class Slot417RegularSpinNoWinLineAction : RegularSpinNoWinLineAction
+    internal class Slot417RegularSpinNoWinLineAction : Slot377RegularSpinNoWinLineAction
     {
         private readonly Slot417PersonalJackpotWinLinesActionProvider _personalJackpotWinLinesActionProvider;
         private readonly IResponseProvider<Slot417MaasSpinModel> _maasSpinResponseProvider;
@@ -162,7 +162,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Animations
                 var drawableIdx = animationsData.IconsBatch[drawableIdxId];
                 if (drawableIdx.IsAnimated)
                 {
-                    var animation = Engine.IconModel.Icon(drawableIdx.DrawableIndex)?.GetAnimation();
+                    var animation = Engine.IconModel.Icon(drawableIdx.DrawableIndex)?.GetAnimation(Animation);
                     // The hold time is the icon's clip length. With no icon or clip it is 0, and
                     // the animation is started and stopped at once.
                     var actionDuration = animation?.DurationInMilliseconds ?? 0;
