@@ -6,7 +6,6 @@ using Slots.Common.API.Model.Machine;
 using Slots.Common.StagesBase;
 using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
 using ZALVETIA.Machines.Core.Conditions;
-using ZALVETIA.Machines.Shared.Slot.Spinning;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Scene;
 
