@@ -4,8 +4,8 @@
 //                         tokens as their bets): {Bets: {TOKEN: {Value, Mode}}, LastBet,
 //                         HigherMaxBet, OriginalMaxBet};
 //   POST /ID/startGame   the field of the last spin (or of the strips' tops), the balance, the
-//                         last bet and the route the client asks next (spin, or freeSpin while
-//                         free spins are left);
+//                         bets (under Bets, as /bets answers them), the last bet and the route the
+//                         client asks next (spin, or freeSpin while free spins are left);
 //   POST /ID/spin        {betToken, requestGUID}: a paid spin at the token's bet on all lines;
 //   POST /ID/freeSpin    {requestGUID}: one of the free spins left;
 //   POST /ID/reSpin      {requestGUID}: one of the re-spins left (a paid spin that shows ReSpinsForIcons or
@@ -60,6 +60,7 @@ namespace StandIns
                     ["GameField"] = new JObject { ["Reels"] = state.LastSpin?["viewReels"] ?? View(configuration, configuration.Reels.Select(_ => 0).ToArray()) },
                     ["UserStatus"] = balance,
                     ["UserBalance"] = balance,
+                    ["Bets"] = MaasBets(configuration, state),
                     ["Bet"] = MaasBet(state.LastBet > 0 ? state.LastBet : configuration.Bets[0]),
                     ["Route"] = new JObject { ["Next"] = NextRoute(state) }
                 });

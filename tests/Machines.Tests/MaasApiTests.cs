@@ -43,6 +43,8 @@ namespace Machines.Tests
             var again = await api.SpinAsync(token, guid);
 
             Assert.Equal("spin", start.Route.Next);
+            // The start answers the bets as the bets route does (the machines' starts read them there).
+            Assert.Equal(configuration.Bets, start.Bets.Bets.Keys.Select(long.Parse));
             Assert.Equal(configuration.Rows, spin.GameField.Reels.Count);
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[1] * configuration.Lines.Count + spin.WinInfo.WinAmount, server.Balance);
             Assert.Equal(server.Balance, spin.UserBalance.BalanceInCoins);
@@ -82,6 +84,7 @@ namespace Machines.Tests
             public WinInfo WinInfo { get; set; }
             public NextRouteModel Route { get; set; }
             public MaasUserStatus UserBalance { get; set; }
+            public MaasBetDto Bets { get; set; }
         }
     }
 }
