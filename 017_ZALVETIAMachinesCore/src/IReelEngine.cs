@@ -9,9 +9,9 @@ namespace ZALVETIA.Machines.Core
 {
 	/// <summary>
 	/// A set of reels as the machines drive them: spin events, the symbols at rest and their
-	/// animations.
+	/// animations; it is updated each frame (a machine's module hands it on as its updatable).
 	/// </summary>
-	public interface IReelEngine : IEntityCacheProvider, IDisposable
+	public interface IReelEngine : IEntityCacheProvider, IDisposable, ZALVETIA.Machines.Shared.Slot.Common.Environment.IUpdatable
 	{
 		event Action<int> ReelStoped;
 		event Action SlotsAccelerated;

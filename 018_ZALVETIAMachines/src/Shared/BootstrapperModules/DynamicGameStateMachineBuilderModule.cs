@@ -36,6 +36,7 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
             builder.RegisterType<FooterSoundComponent>().InstancePerLifetimeScope();
             builder.RegisterType<FooterEventSenderComponent>().InstancePerLifetimeScope();
             builder.RegisterType<ZALVETIA.Machines.Shared.Slot.SlotControllerBaseInfra.ControllerBaseLauncherComponent>().InstancePerLifetimeScope();
+            builder.RegisterType<ReelEngineDecoratorComponent>().AsSelf().As<ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.IReelEngine>().As<ZALVETIA.Machines.Core.IReelEngine>().InstancePerLifetimeScope();
             // The free spins' total win on the footer, as the machines' footers, total win components and workers take it.
             builder.RegisterType<Slot.Footer.FooterFreeSpinsTotalWinController>().As<Slot.Footer.IFooterFreeSpinsTotalWinController>()
                 .As<IFooterWithTotalWin>().InstancePerLifetimeScope();

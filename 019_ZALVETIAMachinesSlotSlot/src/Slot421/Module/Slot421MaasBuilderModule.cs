@@ -78,6 +78,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Module
             builder.RegisterType<InfoTooltipComponent>().InstancePerLifetimeScope().WithParameter(TypedParameter.From("btn_info"));
             builder.RegisterModule(new DynamicCloseStartSlotPopupModule(StartSlotClosingStructureType.InfinityTransitions));
             builder.RegisterModule<MaasCommonSlotBuilderModule>();
+            builder.RegisterModule<Slot421MaasModule>();
             builder.RegisterModule<PaytableModule>();
             // ExternallyOwned means the container never disposes these popup controllers; whoever
             // opens them must release them.

@@ -26,6 +26,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Module
                 .As<IStateMachineBehavior>()
                 .InstancePerLifetimeScope();
             
+            // The extra win's states, whose transitions from EndOfFreeSpins, Stop and Bonus its own behaviour removes.
+            builder
+                .RegisterType<ExtraWinStateMachineBehavior<SpinResponse>>()
+                .As<IStateMachineBehavior>()
+                .InstancePerLifetimeScope();
             builder
                 .RegisterType<Slot421SlotStateMachineBehavior<SpinResponse>>()
                 .As<IStateMachineBehavior>()

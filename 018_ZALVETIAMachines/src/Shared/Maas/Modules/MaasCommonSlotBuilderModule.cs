@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Autofac;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
@@ -53,9 +54,10 @@ namespace ZALVETIA.Machines.Shared.Maas.Modules
             builder.RegisterType<Shared.Slot.Components.Jackpot.Modular.PersonalJackpotModule.Providers.PersonalJackpotProvider>().InstancePerLifetimeScope();
             builder.RegisterType<Shared.Slot.Components.Jackpot.Modular.Common.Provider.JackpotFeatureProvider>().InstancePerLifetimeScope();
             builder.RegisterType<Shared.Popups.ExtraWin.Controllers.ExtraWinController>().As<Shared.Popups.ExtraWin.Controllers.IExtraWinController>().InstancePerLifetimeScope();
-            // The machine's conditions, by key, as its registrars give them when the provider is first asked for.
+            // The machine's conditions, by key, as its registrars give them when the provider is first asked for (before
+            // it is handed on: a part made in the same resolve, such as a state machine's behaviour, asks for them).
             builder.RegisterType<Shared.Slot.Common.ConditionProvider>().As<Core.Conditions.IConditionProvider>().InstancePerLifetimeScope()
-                .OnActivated(e =>
+                .OnActivating(e =>
                 {
                     // A spin of a big win or above (by its win type), as the machines' behaviours and workers ask for it;
                     // a machine's registrar may give its own.
@@ -77,7 +79,19 @@ namespace ZALVETIA.Machines.Shared.Maas.Modules
                 .As<IGameStateMachine>().InstancePerLifetimeScope();
             builder.RegisterType<GenericGameStateMachineComponent>().InstancePerLifetimeScope();
             builder.RegisterType<Shared.Slot.SlotCommon.SlotStateListenerComponent>().InstancePerLifetimeScope();
-            builder.Register(c => (IRawResponseProcessor)c.Resolve<IMaasRequestRouteConfiguration>()).As<IRawResponseProcessor>().InstancePerLifetimeScope();
+            // The routes' configuration at its first use: a machine's service that hands it its answers is made for it.
+            builder.Register(c => new RouteResponseProcessor(c.Resolve<Lazy<IMaasRequestRouteConfiguration>>())).As<IRawResponseProcessor>()
+                .InstancePerLifetimeScope();
+        }
+
+        /// <summary>The routes' configuration as the processor of a raw answer, asked for when the first answer comes.</summary>
+        private sealed class RouteResponseProcessor : IRawResponseProcessor
+        {
+            private readonly Lazy<IMaasRequestRouteConfiguration> _routes;
+
+            public RouteResponseProcessor(Lazy<IMaasRequestRouteConfiguration> routes) => _routes = routes;
+
+            public void ProcessResponse(string route, object response) => ((IRawResponseProcessor)_routes.Value).ProcessResponse(route, response);
         }
     }
 }

@@ -10,10 +10,10 @@ using ZALVETIA.Machines.Slot.Components;
 namespace ZALVETIA.Machines.Shared.Slot.EnvironmentComponents
 {
     /// <summary>
-    /// Passes the slot's reel engine on as IReelEngine. Every member forwards to the engine the environment holds at
+    /// Passes the slot's reel engine on as IReelEngine (018's and the core's). Every member forwards to the engine the environment holds at
     /// that moment (the events too: a handler is added to and removed from that engine).
     /// </summary>
-    public class ReelEngineDecoratorComponent : SlotComponent, IReelEngine
+    public class ReelEngineDecoratorComponent : SlotComponent, IReelEngine, ZALVETIA.Machines.Core.IReelEngine
     {
         private ReelEngine Engine => MachineEnvironment.ReelEngine;
 

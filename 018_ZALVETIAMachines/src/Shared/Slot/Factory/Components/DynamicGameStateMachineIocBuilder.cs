@@ -144,6 +144,7 @@ namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
                 .AddComponent<ControllerBaseLauncherComponent>()
                 .AddComponent<SlotSceneProviderDecoratorComponent>()
                 .AddComponent<SlotStateProviderDecoratorComponent>()
+                .AddComponent<ReelEngineDecoratorComponent>()
                 .AddComponent<IconRenderObjectComponent>()
                 .AddComponent<AnimRenderObjectComponent>()
                 .AddComponent<LineRendererComponent>()
