@@ -1,8 +1,6 @@
-using ZALVETIA.Machines.Shared.IFastSpin;
 using ZALVETIA.Machines.Shared.SharedServices;
 using ZALVETIA.Machines.Shared.Slot;
 using ZALVETIA.Machines.Shared.Slot.FastSpin.Provider;
-using ZALVETIA.Machines.Shared.Slot.FastSpin.SlamStop.Provider;
 using Slots.Common;
 using Slots.Common.FastSpin.Configuration;
 using Slots.Common.FeatureChecker;

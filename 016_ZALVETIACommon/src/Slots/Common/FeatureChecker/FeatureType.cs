@@ -24,6 +24,7 @@ namespace Slots.Common.FeatureChecker
         ANR_DEBUGGER_ADDITIONAL_DATA,
         DeeplinksTracking,
         FastSpin,
-        Slot426
+        Slot426,
+        Slot424FastSpin
     }
 }
