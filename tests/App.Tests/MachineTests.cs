@@ -249,6 +249,9 @@ namespace App.Tests
                     ["slot/nre/default_config.json"] = "{}",
                     ["slot/nre/game_config_51.json"] = "{}",
                 });
+                // Its own config package: the reels engine's configs are cached for the process, read from the game_common of
+                // the first game that asked (another test's), so each test hands its machine's config in its own package.
+                WritePackage(storage, "game51_common", new Dictionary<string, string> { ["slot/game_config.json"] = "{}" });
                 WritePackage(storage, "game51", new Dictionary<string, string>());
 
                 // What the lobby opens a machine with (LobbyController's createMachine).
