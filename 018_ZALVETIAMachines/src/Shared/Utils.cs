@@ -130,7 +130,7 @@ namespace ZALVETIA.Machines.Shared
         }
 
         /// <summary>The sound player of a sound object (of either scene version), or null when it holds none.</summary>
-        public static ISoundPlayerWrapper GetSoundWrapper(GameComponent sound)
+        public static ISoundPlayerWrapper GetSoundWrapper(this GameComponent sound)
         {
             return sound != null && SoundPlayerWrapperBuilder.IsValideComponent(sound)
                 ? SoundPlayerWrapperBuilder.ToSoundWrapper(sound)

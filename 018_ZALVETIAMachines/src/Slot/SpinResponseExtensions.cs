@@ -13,6 +13,12 @@ namespace ZALVETIA.Machines.Slot
         /// <summary>The trigger type of the feature that lists a slot's denominations (bet ids).</summary>
         public const string DenominationFeatureType = "DENOMINATION";
 
+        /// <summary>The trigger type of the feature that lists a wheel feature's prizes (invented: no file names it).</summary>
+        public const string WheelFeatureType = "WHEEL";
+
+        /// <summary>The trigger type of the feature that lists the cells of a spin's moving icons (invented: no file names it).</summary>
+        public const string DynamicIconsFeatureType = "DYNAMIC_ICONS";
+
         /// <summary>The server's scatter type of a scatter that opens a mini game.</summary>
         public const string MiniGameScatterType = "MINI_GAME";
 
@@ -35,6 +41,24 @@ namespace ZALVETIA.Machines.Slot
         {
             return response.Features?.FirstOrDefault(f => f.TriggerType == DenominationFeatureType)?.Values?
                 .Select(System.Convert.ToInt32).ToList() ?? new List<int>();
+        }
+
+        /// <summary>The prizes of the response's wheel feature, in its order (as the server's objects or as read from
+        /// its JSON); none where it has no such feature.</summary>
+        public static List<WheelPrize> GetWheelFeature(this SpinResponse response)
+        {
+            return response.Features?.FirstOrDefault(f => f.TriggerType == WheelFeatureType)?.Values?
+                .Select(prize => prize as WheelPrize ?? JObject.FromObject(prize).ToObject<WheelPrize>())
+                .ToList() ?? new List<WheelPrize>();
+        }
+
+        /// <summary>The response's moving icons (as 197's falling ones): each its cell (counted line by line) and icon; none
+        /// where it has no such feature.</summary>
+        public static List<Icon> GetDynamicIcons(this SpinResponse response)
+        {
+            return response.Features?.FirstOrDefault(f => f.TriggerType == DynamicIconsFeatureType)?.Values?
+                .Select(icon => icon as Icon ?? JObject.FromObject(icon).ToObject<Icon>())
+                .ToList() ?? new List<Icon>();
         }
 
         /// <summary>The cells (reel, line) of the response's view that hold one of the icons, reel by reel.</summary>

@@ -1,6 +1,4 @@
 using System;
-using ZALVETIA.Machines.Slot.Machine.Wheel.APIHandlers.Prize;
-using ZALVETIA.Machines.Slot.Machine.Wheel.APIHandlers.Prize.RandomFeatures;
 using ZALVETIA.Machines.Slot.Slot.Slot197.Minigame;
 using Slots.Common.API.Model.Machine;
 

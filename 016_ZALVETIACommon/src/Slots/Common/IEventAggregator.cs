@@ -5,7 +5,14 @@ namespace Slots.Common
     /// <summary>
     /// Delivers messages to the listeners registered for their type (IListener&lt;T&gt;).
     /// </summary>
-    public interface IEventAggregator : IEventPublisher
+    public interface IEventAggregator : IEventPublisher, IEventSubscriptionManager
+    {
+    }
+
+    /// <summary>
+    /// The listening half of an event aggregator: registers and removes the listeners of its messages.
+    /// </summary>
+    public interface IEventSubscriptionManager
     {
         void AddListener(object listener);
 

@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Slot.Components;
-using ZALVETIA.Machines.Slot.Events.BonusEndEvents;
+using static ZALVETIA.Machines.Slot.Events.BonusEndEvents;
 using ZALVETIA.Machines.Slot.Slot.Slot197.WheelFeature;
 using Evtero.Ext;
-using Evtero.Scene.V3.Ext;
 using ReelsEngine;
 using Slots.Common.API.Model.Machine;
 
@@ -34,7 +33,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot197.Minigame
         public override void Initialize()
         {
             base.Initialize();
-            _gameController = new Slot197AutoPlayMiniGameController(MachineEnvironment.SlotScene, new Slot197MiniGameNameConvention(),
+            _gameController = new Slot197AutoPlayMiniGameController(MachineEnvironment.SlotScene as Evtero.Scene.V2.SceneObject, new Slot197MiniGameNameConvention(),
                 _config);
             _gameController.Initialize();
         }

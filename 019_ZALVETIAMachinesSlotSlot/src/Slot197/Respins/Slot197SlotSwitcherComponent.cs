@@ -1,11 +1,10 @@
 using System.Runtime.CompilerServices;
 using ZALVETIA.Machines.Slot.Components;
-using ZALVETIA.Machines.Slot.Events;
+using RespinEvents = ZALVETIA.Machines.Slot.Events.RespinEvents;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.MultiEngine.ActivityDetectors;
 using ZALVETIA.Machines.Slot.MultiEngine.SlotSwitch;
 using Evtero.Scene.V2;
-using ReelsEngine.BaseGame.ReelsState;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 

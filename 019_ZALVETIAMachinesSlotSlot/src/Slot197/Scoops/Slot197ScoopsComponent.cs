@@ -9,7 +9,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot197.Scoops
     using Evtero.Scene.V2;
 
     using ReelsEngine;
-    using ReelsEngine.Common;
     using ReelsEngine.Components;
 
     using Shared.Slot.SlotCommon;
@@ -25,6 +24,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot197.Scoops
     using WheelFeature;
 
     using Slots.Common.API.Model.Machine;
+    using Slots.Common.Utils;
 
     using Events = Slots.Common.Events;
 

@@ -10,6 +10,7 @@ using Evtero.Actions.Interval;
 using Evtero.Ext;
 using Evtero.Scene.V2;
 using Slots.Common.Utils;
+using MoveToObject = Evtero.Actions.Interval.MoveToObject;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot197.Scoops
 {

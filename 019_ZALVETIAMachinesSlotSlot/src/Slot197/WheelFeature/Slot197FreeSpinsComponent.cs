@@ -4,7 +4,6 @@ using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Slot.Slot197.Minigame;
 using ReelsEngine;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.GameRenderer;
 using Slots.Common.API.Model.Machine;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot197.WheelFeature

@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using ZALVETIA.Machines.Slot.Events.BonusEndEvents;
+using ZALVETIA.Machines.Slot.Events;
 using Slots.Common.API.Model.Machine;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot197.WheelFeature

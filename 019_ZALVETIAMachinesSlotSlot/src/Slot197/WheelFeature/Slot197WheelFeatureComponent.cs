@@ -9,7 +9,6 @@ using ZALVETIA.Machines.Slot.Components.RandomFeature;
 using ZALVETIA.Machines.Slot.Components.RandomFeature.Holder;
 using ZALVETIA.Machines.Slot.Components.RandomFeature.Panel;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
-using ZALVETIA.Machines.Slot.Events.SharedWheelBonusEvents;
 using ZALVETIA.Machines.Slot.Events.SoundEvents;
 using Evtero.Ext;
 using ReelsEngine;

@@ -8,7 +8,6 @@ using Evtero.Actions.Interval;
 using Evtero.Components;
 using Evtero.Ext;
 using Evtero.Scene.V2;
-using ReelsEngine.GameRenderer;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;

@@ -52,6 +52,13 @@ namespace Slots.Common.Utils
             return value.ToShortenedString();
         }
 
+        /// <summary>The number shortened with the slots' rounding, towards zero (197's jackpots' values; invented: no file
+        /// gives its rounding).</summary>
+        public static string ToShortenedStringEx(this double value)
+        {
+            return value.ToShortenedString(outRounding: RoundingMode.Slots);
+        }
+
         public static string ToShortenedString(this int value, int maxDigits = 4, int decimals = 1, string format = "#,0",
             RoundingMode outRounding = default)
         {

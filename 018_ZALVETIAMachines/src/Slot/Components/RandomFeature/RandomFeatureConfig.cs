@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace ZALVETIA.Machines.Slot.Components.RandomFeature
 {
@@ -17,7 +18,7 @@ namespace ZALVETIA.Machines.Slot.Components.RandomFeature
             PrizeMoveDuration = prizeMoveDuration;
             PrizeAnimDuration = prizeAnimDuration;
             MoveOffset = moveOffset;
-            Features = iconMapping;
+            Features = iconMapping.Select(mapping => mapping.Feature).ToList();
         }
 
         public int IconChecksum { get; }
@@ -28,11 +29,18 @@ namespace ZALVETIA.Machines.Slot.Components.RandomFeature
 
         public int PrizeMoveDuration { get; }
 
+        /// <summary>How long a holder takes to pass one cell (the prize move's duration).</summary>
+        public int SingleMoveDuration => PrizeMoveDuration;
+
+        /// <summary>How many features enter the panel each spin (invented: no file gives it; the panel moves one cell a spin).</summary>
+        public int EverySpinTurnoverCount => 1;
+
         public int PrizeAnimDuration { get; }
 
         public int MoveOffset { get; }
 
-        public IList<RandomFeatureIconMapping<TFeatureItem>> Features { get; }
+        /// <summary>The panel's features, in the mapping's order.</summary>
+        public IList<TFeatureItem> Features { get; }
     }
 
     /// <summary>One feature of the random feature panel.</summary>

@@ -35,6 +35,20 @@ namespace ZALVETIA.Machines.Slot.MultiEngine.SlotSwitch
             InactiveState = inactiveState;
         }
 
+        /// <summary>A mode shown by one scene part.</summary>
+        public SlotActivationController(int mode, GameComponent sceneObject, IList<ReelEngine> engines,
+            string activeState, string inactiveState)
+            : this(mode, new[] { sceneObject }, engines.ToList(), activeState, inactiveState)
+        {
+        }
+
+        /// <summary>A mode of one scene part and one reel engine.</summary>
+        public SlotActivationController(int mode, GameComponent sceneObject, ReelEngine engine, string activeState,
+            string inactiveState)
+            : this(mode, new[] { sceneObject }, new[] { engine }, activeState, inactiveState)
+        {
+        }
+
         public virtual void Activate() => SetActive(true);
 
         public virtual void Deactivate() => SetActive(false);

@@ -6,6 +6,10 @@ namespace Slots.Common.API.Model.Machine
         Undefined,
         WinCoins,
         Multiplyer,
-        Jackpot
+        Jackpot,
+        /// <summary>Coins times the bet (a wheel feature's prize; Cash is its other name).</summary>
+        Coins,
+        FreeSpins,
+        Cash = Coins
     }
 }

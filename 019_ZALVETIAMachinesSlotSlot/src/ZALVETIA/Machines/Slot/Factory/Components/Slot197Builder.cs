@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using ZALVETIA.Machines.Services;
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Slot.CheatArea;
 using ZALVETIA.Machines.Slot.Components;
