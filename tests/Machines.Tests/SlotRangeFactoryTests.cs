@@ -85,6 +85,7 @@ namespace Machines.Tests
             [240] = typeof(Slot240Builder),
             [243] = typeof(Slot243Builder),
             [122] = typeof(Slot122Builder),
+            [142] = typeof(Slot142Builder),
         };
 
         /// <summary>The machines whose folder holds their own slot game, which the factory makes for them.</summary>
@@ -244,6 +245,16 @@ namespace Machines.Tests
                 ["slot/frame_lines_1.polyline"] = Lines(50),
                 ["slot/sounds.object"] = string.Join("\n", new[] { "anticipationSound_2", "wild_transfer_pre", "wild_transfer_post", "wild_transfer", "nudging_wild",
                     "progression_symbol", "progression_flight" }.Select(sound => $"control {sound}\nsound {sound}_player @{sound}")) + "\nsound stop_click_progr\nsound stop_reel",
+            },
+            // Its engine's holder and lines, its random wild's holder and frog, its jackpot panel's four counters (holder and
+            // sample text) and its jackpot button.
+            [142] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder_0 500x300\ncontrol coins_random_wild_icon_holder\ncontrol frog\ncontrol jackpot\n"
+                    + string.Join("\n", Enumerable.Range(0, 4).Select(jackpot => $"control jackpot_{jackpot} @jackpot\nnode symbol_holder 300x40 @jackpot_{jackpot}\n"
+                        + $"text symbol_txt @jackpot_{jackpot}")) + "\nbutton btn_jackpot",
+                ["slot/frame_lines_0.polyline"] = Lines(30),
+                ["slot/sounds.object"] = "control falling_coins_sound",
             },
             // The holders its action plan and short reels' wilds look up, and the wilds' scene.
             [90] = new Dictionary<string, string>
@@ -406,6 +417,8 @@ namespace Machines.Tests
                 ["slot/game_config.json"] = machine == 110 || machine == 111 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}}"
                     // (122's anticipation counts its two scatters on the reels 0, 2 and 4 of both its engines.)
                     : machine == 122 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 26], \"anticipationReels\": [[0, 2, 4], [0, 2, 4]], \"minIconsForWin\": [3]}}"
+                    // (142's stop takes its engine's anticipator from the config's first anticipation: its scatters.)
+                    : machine == 142 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 14], \"anticipationReels\": [[0, 1, 2, 3, 4], [0, 1, 2, 3, 4]], \"minIconsForWin\": [3, 3]}}"
                     : machine == 113 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}, \"anticipationConfig\": {\"anticipationIcons\": [13], \"anticipationReels\": [[0, 1, 2, 3, 4]]}}" : "{}",
                 // Its own settings (a machine's custom config, as 113's jackpots' landing limits: their defaults).
                 ["slot/custom_config.json"] = "{}",

@@ -3,7 +3,6 @@
 using ZALVETIA.Machines.Slot.Slot.Slot125.Jackpot;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot125.Config;
 using JetBrains.Annotations;
-using Evtero.Common.Assets;
 using Slots.Common.ShiftedCounter;
 
 #endregion

@@ -1,11 +1,11 @@
 using System.Linq;
-using ZALVETIA.Machines.Shared.V2ToV3Migration.SoundPlayerWrapperExtentions;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.MultiEngine.Actions.Lines;
 using ZALVETIA.Machines.Slot.ReelEngineExtentions;
-using ZALVETIA.Machines.Slot.Slot.Slot142.Animations.Actions;
+using ZALVETIA.Machines.Slot.Actions.Lines;
+using ZALVETIA.Machines.Slot.Actions.Stop;
 using Evtero.Actions.Interval;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
@@ -30,7 +30,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot142.Animations
         {
             // One bonus line action per engine runs in parallel, using that engine's view reels,
             // win lines and bonus icon ids.
-            return _reelEngines.CreateAllEnginesParallelAction(i=> new Slot142BonusLineAction(_reelEngines[i],
+            return _reelEngines.CreateAllEnginesParallelAction(i=> new BonusLineAction(_reelEngines[i],
                 _responseHolder.SubViewReels[i],
                 _responseHolder.SubWinLines[i],
                 _slotParams.MultiLineModels[i],
@@ -48,7 +48,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot142.Animations
             BaseLandingAnimator.ProcessResponse(GameStateMachine.Stop,_landingAnimators);
             // Engines stop one after another, in series, with anticipation from each engine's
             // config.
-            return _reelEngines.CreateAnticipationAllEnginesSeriesAction(_gameConfigs, i=> new Slot142SlotStopAction(i,
+            return _reelEngines.CreateAnticipationAllEnginesSeriesAction(_gameConfigs, i=> new SequentialAnticipatedSlotStopActionWithLandingAnimation(i,
                 _reelEngines[i],
                 _responseHolder.SubViewReels[i],
                 _slotState.GetSpinConfig(_gameConfigs[i]),

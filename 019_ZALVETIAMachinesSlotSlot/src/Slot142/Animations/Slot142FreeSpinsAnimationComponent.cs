@@ -1,11 +1,11 @@
 using System.Linq;
 using Evtero.Actions.Interval;
-using ZALVETIA.Machines.Shared.V2ToV3Migration.SoundPlayerWrapperExtentions;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.MultiEngine.Actions.Lines;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.ReelEngineExtentions;
-using ZALVETIA.Machines.Slot.Slot.Slot142.Animations.Actions;
+using ZALVETIA.Machines.Slot.Actions.Lines;
+using ZALVETIA.Machines.Slot.Actions.Stop;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.Config;
@@ -30,7 +30,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot142.Animations
         {
             // Line wins use the free-spin sound model, while the scatter animation below uses the
             // regular one.
-            return _reelEngines.CreateAllEnginesParallelAction(i=> new Slot142FreeSpinLineAction(
+            return _reelEngines.CreateAllEnginesParallelAction(i=> new FreeSpinLineAction(
                 _reelEngines[i],
                 _responseHolder.SubWinLines[i],
                 _slotParams.MultiLineModels[i],
@@ -43,7 +43,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot142.Animations
         {
             // Scatter ids come from each engine's params; it also gets the regular start-spin
             // sound.
-            return _reelEngines.CreateAllEnginesParallelAction(i=> new Slot142ScatterLineAction(
+            return _reelEngines.CreateAllEnginesParallelAction(i=> new ScatterLineAction(
                 _reelEngines[i],
                 _responseHolder.SubViewReels[i],
                 _responseHolder.SubWinLines[i],
@@ -62,7 +62,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot142.Animations
             // stop actions that use them.
             BaseLandingAnimator.ProcessResponse(GameStateMachine.Stop,_landingAnimators);
             // The caller's sound model is used, and no anticipator sound is passed.
-            return _reelEngines.CreateAnticipationAllEnginesSeriesAction(_gameConfigs, i=> new Slot142SlotStopAction(i,
+            return _reelEngines.CreateAnticipationAllEnginesSeriesAction(_gameConfigs, i=> new SequentialAnticipatedSlotStopActionWithLandingAnimation(i,
                 _reelEngines[i],
                 _responseHolder.SubViewReels[i],
                 _gameConfigs[i].FreeSpinConfig,
