@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Autofac;
+using ZALVETIA.Machines.Shared.Popups.ReSpins.Controllers;
+using ZALVETIA.Machines.Shared.Popups.ReSpins.Controllers.SingleStructure;
+using ZALVETIA.Machines.Shared.Popups.ReSpins.Structures.SingleStructureWithModes;
 
 namespace ZALVETIA.Machines.Shared.Popups.ReSpins.Modules.Structure.SingleStructureWithModes;
 
@@ -22,7 +25,9 @@ public class SingleStructureReSpinsStartPopupWithModesModule : Module
         {
             { PopupClosingStructureType.ButtonClose, RegisterButtonCloseStructure },
             { PopupClosingStructureType.AutoClose, RegisterAutoCloseStructure },
-            { PopupClosingStructureType.AutoCloseWithButton, RegisterAutoButtonCloseStructure }
+            { PopupClosingStructureType.AutoCloseWithButton, RegisterAutoButtonCloseStructure },
+            // Where the machine uses no closing structure (Slot409's re-spins), the popup closes by itself.
+            { PopupClosingStructureType.NotUsed, RegisterAutoCloseStructure }
         };
     }
 
