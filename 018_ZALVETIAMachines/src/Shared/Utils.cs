@@ -364,7 +364,7 @@ namespace ZALVETIA.Machines.Shared
             text.TextRenderer.StretchDirection = StretchDirection.DownOnly;
         }
 
-        public static void FixTextScale(AbstractTextRendererNode text)
+        public static void FixTextScale(this AbstractTextRendererNode text)
         {
             text.TextRenderer.StretchMode = StretchMode.Fit;
             text.TextRenderer.StretchDirection = StretchDirection.DownOnly;

@@ -3,7 +3,6 @@ using System.Linq;
 using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.ActivityDetectors;
-using ZALVETIA.Machines.Slot.Actions.ReelSounds;
 using ZALVETIA.Machines.Slot.Common.LineModel;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Configs;

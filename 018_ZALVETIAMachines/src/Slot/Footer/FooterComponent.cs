@@ -100,6 +100,7 @@ namespace ZALVETIA.Machines.Slot.Footer
             {
                 context.Tickable.RemoveChild(_footer.SlotFooter.RootComponent);
             }
+            _footer?.Dispose();
             base.Unload(context);
         }
 

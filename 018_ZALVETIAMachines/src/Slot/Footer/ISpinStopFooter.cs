@@ -7,6 +7,9 @@ namespace ZALVETIA.Machines.Slot.Footer
     {
         ISlotFooter SlotFooter { get; }
 
+        /// <summary>Whether the footer's component has unloaded it.</summary>
+        bool IsDisposed { get; }
+
         void ToIdleSpin();
 
         void ToBusySpin();

@@ -61,6 +61,8 @@ namespace ZALVETIA.Machines.Slot.Footer
 
         public bool IsScatter { get; private set; }
 
+        public bool IsDisposed { get; private set; }
+
         /// <summary>Raised when the bet buttons are enabled or disabled.</summary>
         public event Action<bool> OnBigButtonsEnableChanged;
 
@@ -83,6 +85,9 @@ namespace ZALVETIA.Machines.Slot.Footer
                 button.Clicked += onClick;
             }
         }
+
+        /// <summary>The footer's component unloads it.</summary>
+        public void Dispose() => IsDisposed = true;
 
         public virtual void SetBet(long bet)
         {

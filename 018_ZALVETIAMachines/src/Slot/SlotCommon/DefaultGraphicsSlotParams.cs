@@ -85,6 +85,9 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 
         public bool UseGlobalProviderFactory { get; set; }
 
+        /// <summary>What the slot hands the global provider factory when it uses it.</summary>
+        public SlotGlobalProviderFactoryTemplate GlobalProviderFactoryTemplate { get; set; }
+
         /// <summary>The spins' behaviours, among those the reels engine's behaviour factory holds.</summary>
         public SlotBehaviorDescriptionProvider BehaviorDescriptionProvider { get; set; } = new SlotBehaviorDescriptionProvider
         {

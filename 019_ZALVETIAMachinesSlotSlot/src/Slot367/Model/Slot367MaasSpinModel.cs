@@ -16,6 +16,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot367.Model
         /// <summary>The re-spins the spin began or plays.</summary>
         public Slot367RespinMode RespinMode { get; set; }
 
+        /// <summary>The re-spins left.</summary>
+        public int ReSpinCount { get; set; }
+
         /// <summary>Whether the re-spins were begun by a free spin.</summary>
         public bool IsReSpinFromFreeSpin { get; set; }
 

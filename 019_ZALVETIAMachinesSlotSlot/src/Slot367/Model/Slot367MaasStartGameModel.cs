@@ -12,6 +12,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot367.Model
         /// <summary>The re-spins the last spin left going.</summary>
         public Slot367RespinMode RespinMode { get; set; }
 
+        /// <summary>The re-spins left.</summary>
+        public int ReSpinCount { get; set; }
+
         /// <summary>The bowls' progress at the start.</summary>
         public MaasProgressStateModel ProgressState { get; set; }
     }

@@ -111,5 +111,22 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.ActionProviders
         }
         
         private bool IsStickied(Point point) => _stickyIconController.IsExists(point);
+
+        /// <summary>
+        /// The social jackpot's panel starts its anticipation as a re-spin starts with one cell of the re-spins' board
+        /// (the cells the switcher config maps the re-spin engines to) left without a sticky icon; the end of the
+        /// re-spins turns it off. The threshold is invented, one short of the board as 424's panel counts.
+        /// </summary>
+        private AbstractIntervalAction GetJackpotPanelAnticipationAction()
+        {
+            return new FuncIntervalAction(() =>
+            {
+                var freeCells = _mainConfig.SwitcherConfig.EngineToSlotPositionMapping.Values.Distinct().Count(cell => !IsStickied(cell));
+                if (freeCells == 1)
+                {
+                    _socialJackpotController.Enable();
+                }
+            }, true);
+        }
     }
 }

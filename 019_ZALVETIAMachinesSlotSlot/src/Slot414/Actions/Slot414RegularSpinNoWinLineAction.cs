@@ -6,13 +6,12 @@ using ZALVETIA.Machines.Core.Lines;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
 using ZALVETIA.Machines.Slot.Actions.Lines;
-using ZALVETIA.Machines.Slot.Actions.NoWinLines.Actions;
-using ZALVETIA.Machines.Slot.Actions.NoWinLines.Actions.Switcher;
 using ZALVETIA.Machines.Slot.Actions.Sounds;
-using ZALVETIA.Machines.Slot.Slot.Slot354.WinLines;
+using ZALVETIA.Machines.Slot.Slot.Slot377.Animations;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Utils;
 using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
@@ -22,7 +21,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Actions
     /// Win presentation for a regular spin: all winning icons animate together, then single lines
     /// are shown through the Slot414 blink actions with or without sound.
     /// </summary>
-    internal class Slot414RegularSpinNoWinLineAction : RegularSpinNoWinLineAction
+    internal class Slot414RegularSpinNoWinLineAction : Slot377RegularSpinNoWinLineAction
     {
         public Slot414RegularSpinNoWinLineAction(
             IReelEngine engine,

@@ -9,15 +9,15 @@ using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
 using ZALVETIA.Machines.Slot.Actions.Lines;
 using ZALVETIA.Machines.Slot.Actions.NoWinLines;
-using ZALVETIA.Machines.Slot.Actions.NoWinLines.Actions;
-using ZALVETIA.Machines.Slot.Actions.NoWinLines.Actions.Switcher;
 using ZALVETIA.Machines.Slot.Actions.Sounds;
 using ZALVETIA.Machines.Slot.Slot.Slot354.WinLines;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Utils;
 using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
+using ColoringLine = ReelsEngine.Lines.ColoringLine;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot414.Actions
 {

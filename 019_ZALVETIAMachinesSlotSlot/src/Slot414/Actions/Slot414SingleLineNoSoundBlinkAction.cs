@@ -6,12 +6,13 @@ using ZALVETIA.Machines.Core.Lines;
 using ZALVETIA.Machines.Core.ReelNetAPI.Model;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
 using ZALVETIA.Machines.Slot.Actions.Lines;
-using ZALVETIA.Machines.Slot.Actions.NoWinLines.Actions.Switcher;
 using ZALVETIA.Machines.Slot.Actions.Sounds;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Utils;
 using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
+using SingleLineBlinkAction = ZALVETIA.Machines.Core.Lines.SingleLineBlinkAction;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot414.Actions
 {

@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
+using ZALVETIA.Machines.Shared.Slot.Components.Jackpot;
+using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.JackpotModule.Config.Data.Type;
 using ZALVETIA.Machines.Slot.Config;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Configs;
 using ZALVETIA.Machines.VideoSlot.NRE.Config.Config;
@@ -25,6 +28,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Configs
 
         public Slot414PrecogConfig PrecogConfig { get; private set; }
 
+        /// <summary>The server's id of each jackpot.</summary>
+        public JackpotTypeToIdMappingConfig JackpotConfig { get; private set; }
+
         public void Load(JObject json)
         {
             Icons = json.ReadObject("IconsConfig", () => new Slot367IconsConfig());
@@ -34,6 +40,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Configs
             GeneralConfig = json.ReadObject("GeneralConfig", () => new Slot414GeneralConfig());
             ExtendedConfig = json.ReadObject("ExtendedConfig", () => new Slot414ExtendedConfig());
             PrecogConfig = json.ReadObject("PrecogConfig", () => new Slot414PrecogConfig());
+            JackpotConfig = json.ReadObject("JackpotConfig",
+                () => new JackpotTypeToIdMappingConfig { TypeToIdMapping = new Dictionary<NamedJackpot, int>() });
         }
     }
 }

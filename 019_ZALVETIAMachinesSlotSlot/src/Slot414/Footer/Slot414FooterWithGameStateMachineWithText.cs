@@ -10,7 +10,6 @@ using Slots.Common.FeatureChecker;
 using Slots.Common.Scene.Resources;
 using Slots.Common.SlotUi.Footer;
 using Slots.Common.Screen;
-using Slots.Common.SpinSkin;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot414.Footer
 {

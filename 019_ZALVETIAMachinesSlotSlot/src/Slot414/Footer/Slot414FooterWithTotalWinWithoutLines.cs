@@ -3,6 +3,7 @@ using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Shared.Slot.Footer;
 using ZALVETIA.Machines.Slot.Footer;
 using Evtero.Ext;
+using Evtero.Utils;
 using Evtero.Scene.V3;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;

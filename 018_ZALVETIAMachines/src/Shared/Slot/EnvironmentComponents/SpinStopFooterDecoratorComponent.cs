@@ -9,6 +9,8 @@ namespace ZALVETIA.Machines.Shared.Slot.EnvironmentComponents
     {
         public ISlotFooter SlotFooter => MachineEnvironment.Footer.SlotFooter;
 
+        public bool IsDisposed => MachineEnvironment.Footer?.IsDisposed ?? true;
+
         public void ToIdleSpin() => MachineEnvironment.Footer.ToIdleSpin();
 
         public void ToBusySpin() => MachineEnvironment.Footer.ToBusySpin();

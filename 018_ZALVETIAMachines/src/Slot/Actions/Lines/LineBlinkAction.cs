@@ -15,17 +15,21 @@ namespace ZALVETIA.Machines.Slot.Actions.Lines
         private readonly LinesObject _lineRenderer;
         private readonly float _blinkDuration;
         private readonly int _iterations;
+        private readonly bool _untilStopped;
 
-        public LineBlinkAction(LinesObject lineRenderer, float blinkDuration, int iterations)
+        /// <param name="untilStopped">Whether the lines blink on until the action that holds this one ends (the
+        /// iterations then not counted).</param>
+        public LineBlinkAction(LinesObject lineRenderer, float blinkDuration, int iterations, bool untilStopped = false)
         {
             _lineRenderer = lineRenderer;
             _blinkDuration = blinkDuration;
             _iterations = iterations;
+            _untilStopped = untilStopped;
         }
 
         protected override AbstractIntervalAction Build()
         {
-            return ActionPlans.Line.Blink(new EngineLinesObject(_lineRenderer), _blinkDuration, _iterations);
+            return ActionPlans.Line.Blink(new EngineLinesObject(_lineRenderer), _blinkDuration, _untilStopped ? int.MaxValue : _iterations);
         }
 
         /// <summary>The machine's line object as the reels engine's.</summary>

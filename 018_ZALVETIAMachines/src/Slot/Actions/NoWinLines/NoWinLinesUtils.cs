@@ -29,6 +29,17 @@ namespace ZALVETIA.Machines.Slot.Actions.NoWinLines
                 .ToList();
         }
 
+        /// <summary>The same frames on the machines' own engine and line model (as Slot414's scatter line takes them).</summary>
+        public static IEnumerable<ColoringLine> GetColoringLines(this IEnumerable<Line> winLines, IReadOnlyList<List<int>> viewReels,
+            ZALVETIA.Machines.Core.IReelEngine engine, ZALVETIA.Machines.Core.Lines.ILineModel lineModel)
+        {
+            var reelCount = engine.ReelConfig.ReelCount;
+            return winLines.SelectMany(line => line.IconsIndexes).Distinct()
+                .Select(p => new ColoringLine(lineModel.LineCount > 0 ? lineModel.GetLine(viewReels[p % reelCount][p / reelCount] % lineModel.LineCount).Color : Color.White,
+                    lineModel.GetSymbolBoundLine(p).Line))
+                .ToList();
+        }
+
         public static bool IsWildOnWinLines(IEnumerable<Line> winLines, IReadOnlyList<List<int>> viewReels, IEnumerable<int> wildIndexes)
         {
             var reelCount = viewReels.Count;

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Actions;
+using ZALVETIA.Machines.Slot.Actions;
 using Core;
 using Core.BaseGame;
 using ZALVETIA.Machines.Core.Conditions;
