@@ -43,6 +43,9 @@ namespace StandIns
         public List<int> ProgressiveIcons = new List<int>();
         public int ProgressiveSize = 10;
 
+        /// <summary>The ids the progressive is told under (one state each, all of them as it stands).</summary>
+        public List<int> ProgressiveIds = new List<int> { 0 };
+
         /// <summary>The picks a bonus game gives before it closes.</summary>
         public int BonusPicks = 1;
 

@@ -86,6 +86,7 @@ namespace Machines.Tests
             [243] = typeof(Slot243Builder),
             [122] = typeof(Slot122Builder),
             [142] = typeof(Slot142Builder),
+            [158] = typeof(OlderScenesSlot158Builder),
         };
 
         /// <summary>The machines whose folder holds their own slot game, which the factory makes for them.</summary>
@@ -256,6 +257,19 @@ namespace Machines.Tests
                 ["slot/frame_lines_0.polyline"] = Lines(30),
                 ["slot/sounds.object"] = "control falling_coins_sound",
             },
+            // Its seven engines' holders, fields and lines, its progress panel's steps and holders, its jackpot button and
+            // tooltip's items, its fields' background and the free spins' welcome and anticipation sounds.
+            [158] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = string.Join("\n", Enumerable.Range(0, 7).Select(engine => $"node icons_holder_{engine} 500x300\nnode slot_{engine}"))
+                    + "\ncontrol free_spins_slot1 show2 default\ncontrol free_spins_slot2 show2 default\ncontrol reel_bg_0 default fs respin\nnode fly_holder\n"
+                    + string.Join("\n", Enumerable.Range(0, 3).Select(step => $"control progress_step{step} active win default"))
+                    + "\ncontrol progress_bar_holder show hide\nbutton btn_jackpot\n"
+                    + string.Join("\n", new[] { 2, 4 }.Select(count => $"control sound_fs_welcome_{count}\nsound sound_fs_welcome_{count}_player sound_fs_welcome_{count}")),
+                ["slot/sounds.object"] = "sound anticipationStart\nsound stop_reel",
+            }
+            .Concat(Enumerable.Range(0, 7).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(40))))
+            .ToDictionary(file => file.Key, file => file.Value),
             // The holders its action plan and short reels' wilds look up, and the wilds' scene.
             [90] = new Dictionary<string, string>
             {
@@ -297,6 +311,17 @@ namespace Machines.Tests
             {
             }
 
+            public override IGraphicsSlotParams GetSlotParameters()
+            {
+                var parameters = base.GetSlotParameters();
+                parameters.SceneVersion = ContentSystem.Scenes.SceneVersion.V2;
+                return parameters;
+            }
+        }
+
+        /// <summary>Machine 158's builder on the older scenes (V2) that its fields, panel and sounds read.</summary>
+        public sealed class OlderScenesSlot158Builder : Slot158Builder
+        {
             public override IGraphicsSlotParams GetSlotParameters()
             {
                 var parameters = base.GetSlotParameters();
@@ -419,6 +444,8 @@ namespace Machines.Tests
                     : machine == 122 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 26], \"anticipationReels\": [[0, 2, 4], [0, 2, 4]], \"minIconsForWin\": [3]}}"
                     // (142's stop takes its engine's anticipator from the config's first anticipation: its scatters.)
                     : machine == 142 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 14], \"anticipationReels\": [[0, 1, 2, 3, 4], [0, 1, 2, 3, 4]], \"minIconsForWin\": [3, 3]}}"
+                    // (158's anticipation counts its sevens, 1 and 13, on its reels 0, 2 and 4.)
+                    : machine == 158 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 13], \"anticipationReels\": [[0, 2, 4], [0, 2, 4]], \"minIconsForWin\": [3]}}"
                     : machine == 113 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}, \"anticipationConfig\": {\"anticipationIcons\": [13], \"anticipationReels\": [[0, 1, 2, 3, 4]]}}" : "{}",
                 // Its own settings (a machine's custom config, as 113's jackpots' landing limits: their defaults).
                 ["slot/custom_config.json"] = "{}",
@@ -480,6 +507,12 @@ namespace Machines.Tests
             {
                 // Its progress panel's progressive: its left and right panels' bats (its helper's progressive icons).
                 configuration.ProgressiveIcons = new List<int> { 32, 33, 34, 35, 39, 40, 41, 42 };
+            }
+            if (machine == 158)
+            {
+                // Its progression's three states (the panel's, its loop's and its main one), moved on by its progress icon.
+                configuration.ProgressiveIds = new List<int> { 0, 1, 2 };
+                configuration.ProgressiveIcons = new List<int> { 16 };
             }
             if (machine == 83)
             {

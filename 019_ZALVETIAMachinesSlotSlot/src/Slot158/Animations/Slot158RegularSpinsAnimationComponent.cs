@@ -1,4 +1,3 @@
-using ZALVETIA.Machines.Slot.EnvironmentComponents.Interfaces;
 using ZALVETIA.Machines.Slot.Slot.Slot119.Animations;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ReelsEngine.BaseGame.ReelNetAPI;

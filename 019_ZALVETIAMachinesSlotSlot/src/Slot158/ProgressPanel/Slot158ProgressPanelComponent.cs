@@ -3,31 +3,17 @@ using System.Linq;
 using System.Threading.Tasks;
 using Evtero;
 using Evtero.Components;
-using Evtero.Transform;
-using Box.Core.Statistic;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common.API.Model.Machine;
 using Evtero.Ext;
-using ZALVETIA.Machines.Slot.Actions.Prize.Holders;
-using ZALVETIA.Machines.Slot.Components.FeatureSelection;
-using ZALVETIA.Machines.Slot.Components.HeaderMessagePanel;
-using ZALVETIA.Machines.Slot.Components.ProgressComponent;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
-using ZALVETIA.Machines.Slot.PlayLogicGames.CollectBonus;
 using ZALVETIA.Machines.Slot.Slot.Slot129.ProgressPanel;
-using Evtero.Components.Collider;
 using Evtero.Scene.V2;
 using ReelsEngine.BaseGame.GameStateMachine.Events;
-using ReelsEngine.BaseGame.SlotState;
 using XLog;
-using Evtero.Resources;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
-using ReelsEngine.SlotState;
-using ZALVETIA.Machines.Slot.EnvironmentComponents.Interfaces;
-using ZALVETIA.Machines.Shared.Analytics;
-using MinigameEngine.Model.Definition.Primitives;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot158.ProgressPanel
 {

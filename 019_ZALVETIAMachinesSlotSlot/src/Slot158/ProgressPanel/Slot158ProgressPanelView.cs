@@ -12,13 +12,13 @@ using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Components.ProgressPanel;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using SceneObject = Evtero.Scene.V2.SceneObject;
+using Index = Evtero.Entities.Index;
+using MoveToObject = Evtero.Ext.MoveToObject;
 using ZALVETIA.Machines.Slot.MultiEngine;
-using ZALVETIA.Machines.Slot.EnvironmentComponents.Interfaces;
 using ZALVETIA.Machines.Slot.ReelEngineExtentions;
 using ZALVETIA.Machines.Slot.Slot.Slot129.ProgressPanel;
 using Slots.Common;
 using static ReelsEngine.V2ToV3Migration.GameComponentExtensions;
-using static ZALVETIA.Machines.Slot.ReelEngineExtentions.ReelEngineExtensions;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot158.ProgressPanel
 {

@@ -14,5 +14,8 @@ namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
         void Initialize(MachineEnvironment machineEnvironment);
 
         Task<SlotBonusResult> Run(SpinResult spinResult);
+
+        /// <summary>Lets go of what the bonus holds of the machine (its panel's component unsubscribing).</summary>
+        void Unload();
     }
 }

@@ -59,6 +59,8 @@ namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
             {
                 GameStateMachine.InitToIdle.Triggered -= OnInitToIdle;
             }
+
+            _progressBonus.Unload();
         }
 
         public virtual async void Run(Awaiter<bool> awaiter)

@@ -6,6 +6,7 @@ using ReelsEngine.BaseGame;
 using ReelsEngine.Components;
 using ReelsEngine.V2ToV3Migration;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
+using ZALVETIA.Machines.Slot.MultiEngine;
 
 namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
 {
@@ -15,13 +16,24 @@ namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
         /// <summary>The stopped icon's sound and default animation, waited out for that animation's length.</summary>
         public static AbstractIntervalAction GetStartIconAction(GameEnvironment environment, Entity entity)
         {
-            var drawableIndex = environment.ReelEngine.EntitiesEngine.GetComponentIndex(ComponentNames.DrawableIndex);
+            return GetStartIconAction(environment, environment.ReelEngine, entity);
+        }
+
+        /// <summary>As GetStartIconAction, for the icon stopped on the engine of that index (a slot of several engines).</summary>
+        public static AbstractIntervalAction GetStartIconAction(MultiEngineMachineEnvironment environment, int engineIndex, Entity entity)
+        {
+            return GetStartIconAction(environment, environment.MultiReelEngines.ReelEngines[engineIndex], entity);
+        }
+
+        private static AbstractIntervalAction GetStartIconAction(GameEnvironment environment, ReelEngine reelEngine, Entity entity)
+        {
+            var drawableIndex = reelEngine.EntitiesEngine.GetComponentIndex(ComponentNames.DrawableIndex);
             var icon = entity.Get<int>(drawableIndex);
             var duration = environment.IconModel.Icon(icon, true).GetActions()[string.Empty].DurationInMilliseconds;
             var sound = environment.IconModel.GetIconSound(icon);
             return new SequenceInterval(
                 new FuncIntervalAction(() => sound?.Play()),
-                new FuncIntervalAction(() => environment.ReelEngine.StartAnimation(entity, string.Empty)),
+                new FuncIntervalAction(() => reelEngine.StartAnimation(entity, string.Empty)),
                 new EmptyIntervalAction(duration));
         }
 

@@ -60,6 +60,11 @@ namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
         }
 
         public abstract Task<SlotBonusResult> Run(SpinResult spinResult);
+
+        /// <summary>A bonus holding nothing of the machine beside its environment's parts lets go of nothing.</summary>
+        public virtual void Unload()
+        {
+        }
     }
 
     /// <summary>A bonus that plays nothing: for panels whose filling starts no game of their own.</summary>

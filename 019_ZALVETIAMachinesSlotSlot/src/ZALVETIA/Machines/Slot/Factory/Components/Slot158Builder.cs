@@ -4,10 +4,7 @@ using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.Components.ProgressPanel;
-using ZALVETIA.Machines.Slot.Components.ProgressPanel.ButtonBlocker;
-using ZALVETIA.Machines.Slot.Components.ProgressPanel.TooltipPopup;
 using ZALVETIA.Machines.Slot.ExtraWinsComponents;
-using ZALVETIA.Machines.Slot.Factory.LuaTableParsers;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.MultiEngine.StateMachine;
@@ -19,7 +16,6 @@ using ZALVETIA.Machines.Slot.Slot.Slot158.ProgressPanel;
 using ZALVETIA.Machines.Slot.Slot.Slot158.StateMachine;
 using ZALVETIA.Machines.Slot.Slot.Slot158.StickyWilds;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ZALVETIA.Machines.Slot.SlotCommon.Components;
 using ReelsEngine.BaseGame.ReelNetAPI;
 
 namespace ZALVETIA.Machines.Slot.Factory.Components
