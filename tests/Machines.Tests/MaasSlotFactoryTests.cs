@@ -39,6 +39,7 @@ using Evtero.Scene.V3.Widgets;
 using Slots.Common.Scene.Components;
 using ZALVETIA.Common.UserInterface.Plugin;
 using ZALVETIA.Machines.Shared.Slot.FastSpin;
+using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.FastSpin.Controllers;
 using ZALVETIA.Machines.Shared.Slot.FastSpin.Module;
 using ZALVETIA.Machines.Shared.Slot.FastSpin.UI;
@@ -315,6 +316,70 @@ namespace Machines.Tests
             }
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
         }
+
+        [Fact]
+        public async Task Slot417_built_by_its_builder_through_the_factory_starts_and_spins()
+        {
+            const int slot417 = 417;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot417);
+            var configuration = server.Configuration(slot417);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            ILifetimeScope machineScope = null;
+            var game = await SlotFactoryTests.StartAsync(host, server, slot417, typeof(Slot417Builder), new EventAggregator(), register: builder =>
+            {
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: Slot417Files(), customConfig: Slot417Config, gameConfig: Slot442GameConfig);
+
+            // Its generic state machine rests at idle on the start its route answered.
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            Assert.True(machine.ActiveStateIs("Idle"));
+            var start = game.ResponseWrapper.REStartGameResponse;
+
+            // A spin's answer is split over its engines, one a cell of the view: each cell's engine stops on its icon; the
+            // machine is idle again, the server's balance less the bet and plus the win.
+            var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
+                && machine.GetStop().CurrentResponse != start.SpinResponse && engines.All(engine => engine.GetStopedIconIndex(0, 0) >= 0), "the spin ends");
+            var spin = machine.GetStop().CurrentResponse;
+            for (var reel = 0; reel < 5; reel++)
+            {
+                for (var row = 0; row < 3; row++)
+                {
+                    Assert.Equal(spin.ViewReels[reel][row], engines[row * 5 + reel].GetStopedIconIndex(0, 0));
+                }
+            }
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+        }
+
+        /// <summary>417's files: its scene (its cells' engines' and its animation engine's icon holders, its lines' holder, its
+        /// info button and tooltip) and its engines' frame lines.</summary>
+        private static Dictionary<string, string> Slot417Files()
+        {
+            var files = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = string.Join("\n", System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, 15), engine => $"node icons_holder_{engine} 100x100"))
+                    + "\nnode icons_holder_15 500x300\nnode lines_holder_0 500x300\nbutton btn_info\ncontrol tooltip show hide\nbutton tooltip_btn",
+                ["slot/frame_lines_15.polyline"] = Slot442Lines(20, 5),
+            };
+            for (var engine = 0; engine < 15; engine++)
+                files[$"slot/frame_lines_{engine}.polyline"] = Slot442Lines(1, 2);
+            return files;
+        }
+
+        /// <summary>417's settings: its view of 5 reels of 3 rows, a cell engine each (0 to 14) and its animation engine (15), its
+        /// icons as the stand-in's reels hold them (invented ids for its own icons).</summary>
+        private static readonly string Slot417Config = "{IconsConfig: {CoinIcon: 11, ScatIcon: 10, Joker: 12, BlankIcon: 0, MysteryIcon: 13, ExtraRespinIcon: 14, "
+            + "WildIcons: [12], DimmedWildIcons: [112], RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], DimmedRegularIcons: [], CoinIcons: [11], CashIcons: [15], "
+            + "DimmedCashIcons: [115], JackpotIcons: [], DimmedJackpotIcons: [], ScatIcons: [10], DimmedScatIcons: [110], ExtraRespinIcons: [14], PriorityIconIds: []}, "
+            + "ParamsConfig: {ReelCount: 5, LineCount: 3, AnimEngineIndex: 15, RegularEnginesIndexes: [" + string.Join(", ", System.Linq.Enumerable.Range(0, 15))
+            + "], RegularEngineCount: 15, IconIdColorToDimOffset: 100}, AnticipationConfig: {RegularScatWinAnticipationReel: 2, AnticipationConfiguration: {}, "
+            + "RegularScatWinAnticipationCalculatorConfig: {ReelIndexLimit: {Min: 2, Max: 4}, IconCountLimit: {Min: 2, Max: 2}}}}";
 
         /// <summary>442's files: its scene (its regular engine's and its cells' engines' icon holders, its info button and tooltip,
         /// its sticky icons' holder) and its engines' frame lines.</summary>

@@ -11,7 +11,7 @@ namespace ZALVETIA.Machines.Slot.EnvironmentComponents
         {
             base.OnGameSceneLoaded(scene);
             var lines = new LinesSceneObject(MachineEnvironment.Game);
-            var holder = scene.BfSearch<GameComponent>(MachineEnvironment.SlotParams.ResourceConvention.AnimIconHolderName) ?? scene;
+            var holder = scene.BfSearch<GameComponent>(HolderName) ?? scene;
             if (holder is Evtero.Scene.V3.ContainerNode node)
             {
                 // A V3 scene holds the lines' layer in the adapter.
@@ -23,5 +23,8 @@ namespace ZALVETIA.Machines.Slot.EnvironmentComponents
             }
             MachineEnvironment.LineRenderObject = lines;
         }
+
+        /// <summary>The scene's node the lines' layer goes into: the animated icons' holder.</summary>
+        protected virtual string HolderName => MachineEnvironment.SlotParams.ResourceConvention.AnimIconHolderName;
     }
 }

@@ -53,6 +53,8 @@ namespace ZALVETIA.Machines.Slot.Factory
                 builder.RegisterInstance(new CurrentSlotIdStorage(gameInfo.gameSubTypeId)).As<ICurrentSlotIdStorage>();
                 builder.RegisterInstance(gameConfig).As<IGameConfig>().ExternallyOwned();
                 builder.RegisterType<SlotSharedDataStorage>().As<ISlotSharedDataStorage>().InstancePerLifetimeScope();
+                if (parameters.EventAggregator != null)
+                    builder.RegisterInstance(parameters.EventAggregator).As<IEventAggregator>().ExternallyOwned();
             });
             var builderType = BuilderType(gameInfo.gameSubTypeId);
             parameters.ComponentsBuilder = (ICommonComponentsBuilder)machineScope.Resolve(builderType,

@@ -41,11 +41,9 @@ using ZALVETIA.Machines.Shared.Slot.FastSpin.Module;
 using ZALVETIA.Machines.Shared.Slot.Footer;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.IconModel;
-using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine.SpinRequestor;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine.State;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine.Transitions;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.IconEnumerator;
-using ZALVETIA.Machines.Shared.Slot.SlotEventSenders;
 using ZALVETIA.Machines.Shared.Slot.TopTapesReplacer;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.StateMachine;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;
@@ -63,7 +61,7 @@ using ZALVETIA.Machines.Slot.Scene;
 using ZALVETIA.Machines.Slot.Slot.Slot355;
 using ZALVETIA.Machines.Slot.Slot.Slot355.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot355.Features.ReelEngine;
-using ZALVETIA.Machines.Slot.Slot.Slot384.FastSpin;
+using ZALVETIA.Machines.Slot.Slot.Slot424.FastSpin;
 using ZALVETIA.Machines.Slot.Slot.Slot401.Footer;
 using ZALVETIA.Machines.Slot.Slot.Slot417.ActionProviders;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Api.ApiService;
@@ -90,6 +88,8 @@ using ZALVETIA.Machines.Slot.Slot.Slot417.ReelEngine;
 using ZALVETIA.Machines.Slot.Slot.Slot417.StateMachine.Transitions;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Workers;
 using ZALVETIA.Machines.Slot.SlotCommon;
+using ZALVETIA.Machines.Slot.SlotEventSenders;
+using ZALVETIA.Machines.Shared.Slot.SlotCommon;
 using Slots.Common;
 using Slots.Common.FastSpin.Configuration;
 
@@ -108,6 +108,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Module
             base.Load(builder);
 
             builder.RegisterModule<MaasCommonSlotBuilderModule>();
+            builder.RegisterModule<Slot417MaasModule>();
             builder.RegisterModule<Shared.Popups.Paytable.PaytableModule>();
             // ExternallyOwned means the lifetime scope never disposes this controller when it
             // ends. Whoever holds it is responsible for releasing it.
@@ -152,7 +153,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Module
             // the config after that point does not affect an instance that already exists.
             builder
                 .Register(
-                    c => new UpperOrderedMultiEngineIconsDrawOrderComponent(c.Resolve<Slot417IconsConfig>().PriorityIconIds))
+                    c => new MultiEnginePriorityUpperOrderedLeftToRightDrawOrderComponent(null, c.Resolve<Slot417IconsConfig>().PriorityIconIds.ToArray()))
                 .InstancePerLifetimeScope();
             builder.RegisterType<SlotErrorHandler>().InstancePerLifetimeScope();
 
@@ -184,7 +185,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Module
             builder.RegisterType<Slot417WinLinesProvider>().As<WinLinesProvider>().SingleInstance();
             // A single shared replacer. The top-tapes worker resolves this service in each scope
             // and so receives this same instance.
-            builder.RegisterType<MultiEngineIndividualReelsTopTapesReplacer>().As<IMultiEngineTopTapesReplacer>().SingleInstance();
+            builder.RegisterType<MultiEngineTopTapesReplacer>().As<IMultiEngineTopTapesReplacer>().SingleInstance();
         }
 
         /// <summary>
@@ -198,7 +199,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Module
                 .WithParameter(new TypedParameter(typeof(string), "IsFastSpinEnabled")).InstancePerLifetimeScope();
             // The fast spin configuration provider is shared with another slot's type; nothing
             // about it is specific to this game.
-            builder.RegisterType<Slot384FastSpinConfigurationProvider>().As<IFastSpinConfigurationProvider>().InstancePerLifetimeScope();
+            builder.RegisterType<Slot424FastSpinConfigurationProvider>().As<IFastSpinConfigurationProvider>().InstancePerLifetimeScope();
             // The button visibility component finds its holder under the name "fastspin_holder".
             // As above, every string parameter receives that value.
             builder.RegisterType<Slot417DefaultFastSpinButtonVisibilityComponent>().As<DefaultFastSpinButtonVisibilityComponent>()
@@ -685,13 +686,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Module
             // scopes created afterwards see the new config.
             builder.Register(c =>
                 c.Resolve<ISlotConfigManager>().LoadCustomConfig<Slot417MainConfig>(c.Resolve<ICurrentSlotIdStorage>().CurrentSlotId)).InstancePerLifetimeScope();
-            // PostConstruction runs through OnActivated, after the constructor and before the
-            // instance reaches anyone who resolves it.
+            // PostConstruction runs through OnActivating, after the constructor and before the
+            // instance reaches anyone who resolves it (OnActivated waits for the end of the whole
+            // resolve, which the award zone's auto-activated parts make one with the engines').
             builder
                 .RegisterType<Slot417SlotParams>()
                 .As<IGraphicsSlotParams>()
                 .InstancePerLifetimeScope()
-                .OnActivated(h => h.Instance.PostConstruction());
+                .OnActivating(h => h.Instance.PostConstruction());
 
             builder
                 .Register(c => c.Resolve<Slot417MainConfig>().Icons)
@@ -726,6 +728,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Module
             builder.RegisterType<Slot355ReelEngineHelper>()
                 .AsSelf()
                 .InstancePerLifetimeScope();
+
+            // The reels game's spin plays every cell's engine on its part of the view (the slot's engine is one cell).
+            builder.RegisterType<MultiEngineActionPlanBuilderComponent>().As<BaseActionPlanBuilderComponent>().InstancePerLifetimeScope();
 
             // The line renderer draws into the holder named "lines_holder_0". Every string
             // constructor parameter receives that value.
@@ -765,6 +770,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Module
             builder.RegisterType<Slot417MaasFreeSpinRouteProvider>().InstancePerLifetimeScope();
             builder.RegisterType<Slot417MaasReSpinRouteProvider>().InstancePerLifetimeScope();
             builder.RegisterType<AwardZoneProvider>().InstancePerLifetimeScope();
+            builder.RegisterType<AwardZoneCheckpointsProvider>().InstancePerLifetimeScope();
         }
     }
 }

@@ -25,6 +25,7 @@ namespace Slots.Common.FeatureChecker
         DeeplinksTracking,
         FastSpin,
         Slot426,
-        Slot424FastSpin
+        Slot424FastSpin,
+        WminRacingImi1281
     }
 }

@@ -111,11 +111,18 @@ namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
                 var bounds = environment.MultiSlotParams.ReelMappings[index].Bounds;
                 environment.MultiIconEnumerators[index].SetSpinedReels(strips.Select(row => row.Skip(bounds.X).Take(bounds.Width).ToList()).ToList());
             }
-            var engine = new ZALVETIA.Machines.Core.ReelEngine(Game, _iconRenderObjects[index], _animIconRenderObjects[index],
-                environment.MultiIconModels?[index] ?? environment.IconModel, environment.MultiReelsConfigs[index],
-                environment.MultiIconEnumerators[index], FixFirstLineShift).Initialize();
+            var engine = NewReelEngine(index, environment);
+            engine.Initialize();
             engine.Active = true;
             return engine;
+        }
+
+        /// <summary>An engine of the index from its parts, not yet initialized: the machines' core engine.</summary>
+        protected virtual ZALVETIA.Machines.Core.ReelEngine NewReelEngine(int index, MultiEngineMachineEnvironment environment)
+        {
+            return new ZALVETIA.Machines.Core.ReelEngine(Game, _iconRenderObjects[index], _animIconRenderObjects[index],
+                environment.MultiIconModels?[index] ?? environment.IconModel, environment.MultiReelsConfigs[index],
+                environment.MultiIconEnumerators[index], FixFirstLineShift);
         }
 
         private IReelsIconsObject CreateRenderObject(GameComponent scene, string holderName)

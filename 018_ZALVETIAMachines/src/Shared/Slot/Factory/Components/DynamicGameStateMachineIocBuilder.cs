@@ -36,8 +36,9 @@ namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
             Bootstrapper = new SlotBootstrapper(bootstrapper.Scope.BeginLifetimeScope(builder =>
             {
                 builder.RegisterModule(new TModule());
-                // The game's event aggregator, once the game has handed it on.
-                builder.Register(c => EventAggregator).As<IEventAggregator>().ExternallyOwned();
+                // The game's event aggregator, once the game has handed it on; before (the parts a module activates as the
+                // scope begins) the one the machine's scope holds, the host's that the game takes.
+                builder.Register(c => EventAggregator ?? bootstrapper.Scope.ResolveOptional<IEventAggregator>()).As<IEventAggregator>().ExternallyOwned();
                 // The game's bet manager, which the machine's parts take: its module's (a MAAS machine's bet manager as
                 // it), else the plain one for the machine's id; it takes the start's bets when the game has started.
                 // (The game's session where the game hands it, else the program's.)

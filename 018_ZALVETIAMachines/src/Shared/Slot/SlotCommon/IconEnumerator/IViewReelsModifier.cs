@@ -106,4 +106,21 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.IconEnumerator
             }
         }
     }
+
+    /// <summary>The view's lists in reverse order (written from 417's module: its start's rows as its engines take them).</summary>
+    public class ReverseViewReelsModifier : IViewReelsModifier
+    {
+        public void Modify(List<List<int>> viewReels)
+        {
+            viewReels.Reverse();
+        }
+    }
+
+    /// <summary>The view left as it is.</summary>
+    public class NullViewReelsModifier : IViewReelsModifier
+    {
+        public void Modify(List<List<int>> viewReels)
+        {
+        }
+    }
 }
