@@ -87,6 +87,7 @@ namespace Machines.Tests
             [122] = typeof(Slot122Builder),
             [142] = typeof(Slot142Builder),
             [158] = typeof(OlderScenesSlot158Builder),
+            [197] = typeof(OlderScenesSlot197Builder),
         };
 
         /// <summary>The machines whose folder holds their own slot game, which the factory makes for them.</summary>
@@ -234,6 +235,26 @@ namespace Machines.Tests
                 ["slot/start_slot.object"] = "control start_slot on",
                 ["slot/praise.object"] = "control root anim",
             },
+            // Its five engines' holders and lines, the regular and re-spin slots its switcher shows, the wheel feature's panel
+            // (six cells and six prizes with their value texts, its points and sounds), the scoops' holder, the mystery mini
+            // game, the three jackpots, the info panel, the lucky reel, the background and the sounds its spins play.
+            [197] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = string.Join("\n", Enumerable.Range(0, 5).Select(engine => $"node icons_holder_{engine} 500x400"))
+                    + "\ncontrol slot_0 default hide show\ncontrol slot_1 default hide show\ncontrol prize_panel\ncontrol start @prize_panel\n"
+                    + "control end @prize_panel\ncontrol rolling_sound play @prize_panel\ncontrol trigger_sound play @prize_panel\n"
+                    + string.Join("\n", Enumerable.Range(0, 6).Select(cell => $"control cell_{cell} @prize_panel\n"
+                        + $"control prize_{cell} default transition coins mystery freespins minor major grand @prize_panel\ntext prize_value_{cell} @prize_{cell}"))
+                    + "\ncontrol ice_cream_holder\ncontrol hit_sound stop play @ice_cream_holder\ncontrol fallen_sound play @ice_cream_holder\n"
+                    + "control scoops_sounds stop play @ice_cream_holder\ncontrol mystery_mini_game\ncontrol win_title @mystery_mini_game\n"
+                    + "control field show @mystery_mini_game\ncontrol jackpot\ncontrol jackpot_darkness\n"
+                    + string.Join("\n", Enumerable.Range(0, 3).Select(jackpot => $"control jackpot_{jackpot} @jackpot\ntext text @jackpot_{jackpot}"))
+                    + "\ncontrol info_panel free_spins last_spin\ntext fs_counter\ncontrol lucky show\ncontrol lucky_reel show\ncontrol background default fs respin"
+                    + "\nbutton btn_jackpot\ncontrol tooltip show hide",
+                ["slot/frame_lines_0.polyline"] = Lines(50),
+                ["slot/sounds.object"] = string.Join("\n", Enumerable.Range(0, 5).Select(voice => $"control random_{voice}\nsound random_{voice}_player @random_{voice}"))
+                    + "\nsound reels_spin_0\nsound respin_background\nsound stop_reel",
+            },
             // Its two engines' holders and lines, its progress panel and the sounds its stop, anticipation and feature play.
             [122] = new Dictionary<string, string>
             {
@@ -346,6 +367,21 @@ namespace Machines.Tests
             }
         }
 
+        /// <summary>Machine 197's builder on the older scenes (V2) that its wheel feature, scoops and mini game read.</summary>
+        public sealed class OlderScenesSlot197Builder : Slot197Builder
+        {
+            public OlderScenesSlot197Builder(ZALVETIA.Machines.Shared.ISlotConfigManager slotConfigManager) : base(slotConfigManager)
+            {
+            }
+
+            public override IGraphicsSlotParams GetSlotParameters()
+            {
+                var parameters = base.GetSlotParameters();
+                parameters.SceneVersion = ContentSystem.Scenes.SceneVersion.V2;
+                return parameters;
+            }
+        }
+
         /// <summary>Machine 146's builder on the older scenes (V2) that its expanding reels read.</summary>
         public sealed class OlderScenesSlot146Builder : Slot146Builder
         {
@@ -441,6 +477,8 @@ namespace Machines.Tests
             {
                 ["slot/game_config.json"] = machine == 110 || machine == 111 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}}"
                     // (122's anticipation counts its two scatters on the reels 0, 2 and 4 of both its engines.)
+                    // (197's stops take the anticipators of its ice cream (15), which its regular spin does not show.)
+                    : machine == 197 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}, \"anticipationConfig\": {\"anticipationIcons\": [15], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
                     : machine == 122 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 26], \"anticipationReels\": [[0, 2, 4], [0, 2, 4]], \"minIconsForWin\": [3]}}"
                     // (142's stop takes its engine's anticipator from the config's first anticipation: its scatters.)
                     : machine == 142 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 14], \"anticipationReels\": [[0, 1, 2, 3, 4], [0, 1, 2, 3, 4]], \"minIconsForWin\": [3, 3]}}"
@@ -513,6 +551,14 @@ namespace Machines.Tests
                 // Its progression's three states (the panel's, its loop's and its main one), moved on by its progress icon.
                 configuration.ProgressiveIds = new List<int> { 0, 1, 2 };
                 configuration.ProgressiveIcons = new List<int> { 16 };
+            }
+            if (machine == 197)
+            {
+                // Its wheel feature's six prizes (the leaving one and one a reel), none won: coins, free spins and a jackpot.
+                configuration.Features[SpinResponseExtensions.WheelFeatureType] = new List<object>
+                {
+                    Prize("Coins", 2), Prize("FreeSpins", 10), Prize("Coins", 5), Prize("Jackpot", 25), Prize("Coins", 3), Prize("Coins", 1),
+                };
             }
             if (machine == 83)
             {
@@ -590,6 +636,9 @@ namespace Machines.Tests
                 host.Game.RemoveChild(game);
             }
         }
+
+        /// <summary>A wheel feature's prize as the server sends it, not won.</summary>
+        private static object Prize(string type, double value) => new Dictionary<string, object> { ["Type"] = type, ["Value"] = value, ["Won"] = false, ["Mystery"] = false };
 
         /// <summary>A line sheet of that many lines, each straight across the five reels.</summary>
         private static string Lines(int count)

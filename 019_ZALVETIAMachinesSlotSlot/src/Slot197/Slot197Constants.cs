@@ -13,8 +13,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot197
         /// <summary>The icons of the regular game (invented: 0 to 13).</summary>
         public static readonly IList<int> NormalIconIds = Enumerable.Range(0, 14).ToList();
 
-        /// <summary>The ice creams the client draws (invented: 16 to 20).</summary>
-        public static readonly IList<int> IcecreamIconIds = Enumerable.Range(16, 5).ToList();
+        /// <summary>The ice creams the client draws (invented: 16 to 19).</summary>
+        public static readonly IList<int> IcecreamIconIds = Enumerable.Range(16, 4).ToList();
 
         /// <summary>The icons that start the re-spins' rows as ice creams: the server's ice cream and the drawn ones.</summary>
         public static readonly IList<int> SpecialIconIds = new[] { 15 }.Concat(IcecreamIconIds).ToList();

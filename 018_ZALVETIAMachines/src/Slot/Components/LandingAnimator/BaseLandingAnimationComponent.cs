@@ -11,14 +11,15 @@ namespace ZALVETIA.Machines.Slot.Components.LandingAnimator
 {
     /// <summary>
     /// A slot component that plays landings on one or more of the slot's reel engines, an animator each, made
-    /// once the slot is initialized; the spin's response and the stop button reach every animator.
+    /// once the slot is initialized (plain landing animators unless a subclass makes its own); the spin's response and
+    /// the stop button reach every animator.
     /// </summary>
-    public abstract class BaseLandingAnimationComponent : ListenerSlotComponent, ILandingAnimator, IListener<StopPressed>
+    public class BaseLandingAnimationComponent : ListenerSlotComponent, ILandingAnimator, IListener<StopPressed>
     {
         private readonly List<BaseLandingAnimator> _animators = new List<BaseLandingAnimator>();
         private SpinResponse _current;
 
-        protected BaseLandingAnimationComponent(IEnumerable<int> engineIndices, bool playLandingAfterStopPressed, int[] iconsIds)
+        public BaseLandingAnimationComponent(IEnumerable<int> engineIndices, bool playLandingAfterStopPressed, int[] iconsIds)
         {
             EngineIndices = engineIndices.ToList();
             PlayLandingAfterStopPressed = playLandingAfterStopPressed;
@@ -57,7 +58,11 @@ namespace ZALVETIA.Machines.Slot.Components.LandingAnimator
         }
 
         /// <summary>The animator of an engine.</summary>
-        protected abstract BaseLandingAnimator CreateAnimator(int engineIndex);
+        protected virtual BaseLandingAnimator CreateAnimator(int engineIndex)
+        {
+            return new BaseLandingAnimator(GetReelEngine(engineIndex), engineIndex, MachineEnvironment.GameInfo.gameSubTypeId,
+                () => ViewReels, PlayLandingAfterStopPressed, IconsIds);
+        }
 
         /// <summary>The reel engine of an engine's index: a multi-engine slot's engine of that index, else the slot's one.</summary>
         protected virtual ReelEngine GetReelEngine(int engineIndex)

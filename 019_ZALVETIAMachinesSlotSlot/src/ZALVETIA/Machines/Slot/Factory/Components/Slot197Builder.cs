@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Shared;
+using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.CheatArea;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
@@ -128,7 +129,7 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
 
         public override void BuildReelsTouchAreaComponent()
         {
-            _components.Add(new AnimEngineReelsTouchAreaComponent());
+            _components.Add(new AnimEngineReelsTouchAreaComponent(0));
         }
 
         /// <summary>
