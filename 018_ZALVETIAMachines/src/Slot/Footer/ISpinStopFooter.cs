@@ -24,6 +24,8 @@ namespace ZALVETIA.Machines.Slot.Footer
 
         void SetReSpinMode(bool isReSpins);
 
+        void SetWin(long win, double freeSpinsWin = 0);
+
         void ResetWin();
     }
 }

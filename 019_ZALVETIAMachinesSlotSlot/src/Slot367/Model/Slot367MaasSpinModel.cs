@@ -1,5 +1,8 @@
 using System.Collections.Generic;
 using ZALVETIA.Machines.Shared.Maas.Model.Progress;
+using ZALVETIA.Machines.Slot.Slot.Slot367.Api.Dto.ReSpin.Boost;
+using ZALVETIA.Machines.Slot.Slot.Slot367.Api.Dto.Spin;
+using ZALVETIA.Machines.Slot.Slot.Slot414.Models;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Features.Enums;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot367.Model
@@ -24,6 +27,32 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot367.Model
 
         /// <summary>The free spins' win so far.</summary>
         public long FreeSpinAccumulatedWin { get; set; }
+
+        /// <summary>The coins on the re-spins' board with their prizes by side.</summary>
+        public Slot367ScatValues ScatValues { get; set; }
+
+        /// <summary>The boosts the spin gave the coins.</summary>
+        public Slot367IconBoostUpgradesDto IconBoostUpgrades { get; set; }
+
+        /// <summary>The boosts' steps of the spin, side by side.</summary>
+        public List<Slot367StickyIconsUpgradeStepModel> StickyIconsUpgradeSteps { get; set; }
+
+        /// <summary>The spin's booster coins.</summary>
+        public List<Slot367BoostIconModel> BoostIconsModels { get; set; }
+
+        /// <summary>The social jackpot the re-spins won.</summary>
+        public Slot367SocialJackpotDto SocialJackpot { get; set; }
+
+        /// <summary>The free spins played and in all.</summary>
+        public int CurrentFreeSpinCount { get; set; }
+
+        public int TotalFreeSpinCount { get; set; }
+
+        /// <summary>The win of the feature so far (the free spins' with the re-spins').</summary>
+        public long AccumulatedWin { get; set; }
+
+        /// <summary>The collectors of the spin and what each gathers.</summary>
+        public List<Slot414CollectIconModel> CollectIcons { get; set; }
 
         /// <summary>The bowls' progress the spin made.</summary>
         public MaasProgressUpdateModel ProgressUpdate { get; set; }

@@ -15,6 +15,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot367.Model
         /// <summary>The re-spins left.</summary>
         public int ReSpinCount { get; set; }
 
+        /// <summary>The coins on the re-spins' board the last spin left.</summary>
+        public Slot367ScatValues ScatValues { get; set; }
+
+        /// <summary>The free spins in all and the feature's win so far.</summary>
+        public int TotalFreeSpinAmount { get; set; }
+
+        public long AccumulatedWin { get; set; }
+
         /// <summary>The bowls' progress at the start.</summary>
         public MaasProgressStateModel ProgressState { get; set; }
     }

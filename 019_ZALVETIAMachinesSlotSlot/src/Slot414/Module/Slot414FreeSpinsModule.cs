@@ -2,13 +2,13 @@ using Autofac;
 using ZALVETIA.Machines.Shared.Popups;
 using ZALVETIA.Machines.Shared.Popups.FreeSpins;
 using ZALVETIA.Machines.Shared.Popups.FreeSpins.Controllers;
+using ZALVETIA.Machines.Shared.Popups.FreeSpins.Controllers.SeparatePopups;
 using ZALVETIA.Machines.Shared.Popups.FreeSpins.Modules.Infra;
 using ZALVETIA.Machines.Shared.Popups.FreeSpins.Modules.Structure.SeparatePopups;
 using ZALVETIA.Machines.Shared.Slot.Components.CustomFreeSpinsIndicator;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Counter;
 using ZALVETIA.Machines.Slot.Slot.Slot367.FreeSpins;
-using ZALVETIA.Machines.Slot.Slot.Slot367.FreeSpins.Retrigger;
-using ZALVETIA.Machines.Slot.Slot.Slot367.FreeSpins.StartFreeSpins;
+using ZALVETIA.Machines.Slot.Slot.Slot421.FreeSpinsPopups;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot414.Module {
     /// <summary>
@@ -34,13 +34,15 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Module {
 
             builder.RegisterType<Slot357FreeSpinsMultiplierProvider>().InstancePerLifetimeScope();
 
+            // The family's start popup and its controller are the shared separate popups' (closed by the button or
+            // after the popup's idle), the re-trigger's are Slot421's of the same names: no file holds 367's.
             // Popup controllers are ExternallyOwned, so the container does not dispose them; the
             // per-scope controllers that use them own their lifetime.
-            builder.RegisterType<Slot367SeparatePopupsFreeSpinsStartPopupAutoCloseWithButtonController>().ExternallyOwned();
-            builder.RegisterType<Slot367FreeSpinsStartAutoCloseWithButtonController>().As<IFreeSpinStartPopupController>().InstancePerLifetimeScope();
+            builder.RegisterType<FreeSpinsSeparatePopupController>().ExternallyOwned();
+            builder.RegisterType<SeparatePopupsFreeSpinsStartAutoCloseWithButtonController>().As<IFreeSpinStartPopupController>().InstancePerLifetimeScope();
 
-            builder.RegisterType<Slot367FreeSpinsReTriggerAutoClosePopupController>().ExternallyOwned();
-            builder.RegisterType<Slot367FreeSpinsReTriggerAutoCloseController>().As<IFreeSpinReTriggerPopupController>().InstancePerLifetimeScope();
+            builder.RegisterType<Slot421FreeSpinsReTriggerAutoClosePopupController>().ExternallyOwned();
+            builder.RegisterType<Slot421FreeSpinsReTriggerAutoCloseController>().As<IFreeSpinReTriggerPopupController>().InstancePerLifetimeScope();
         }
     }
 }

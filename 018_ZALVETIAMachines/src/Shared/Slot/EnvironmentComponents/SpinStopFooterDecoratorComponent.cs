@@ -25,6 +25,8 @@ namespace ZALVETIA.Machines.Shared.Slot.EnvironmentComponents
 
         public void SetReSpinMode(bool isReSpins) => MachineEnvironment.Footer.SetReSpinMode(isReSpins);
 
+        public void SetWin(long win, double freeSpinsWin = 0) => MachineEnvironment.Footer.SetWin(win, freeSpinsWin);
+
         public void ResetWin() => MachineEnvironment.Footer.ResetWin();
     }
 }

@@ -17,6 +17,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot367.Providers.Respins;
 using Evtero;
 using Evtero.Ext;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 using ZALVETIA.Machines.Core.Sounds;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot367.Features.Respins

@@ -20,7 +20,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Features.Lions
         /// Call this before requesting any actions, so that the lions start in the pose that
         /// matches the mode being entered.
         /// </summary>
-        void InitializeStates(bool isReSpins);
+        void InitializeStates(bool isReSpins = true);
         /// <summary>
         /// The token comes before the optional flag, so existing calls can omit isReSpin and get
         /// false.

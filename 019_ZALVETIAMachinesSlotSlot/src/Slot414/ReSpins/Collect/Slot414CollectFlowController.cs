@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Core.ReelNetAPI;
-using ZALVETIA.Machines.Shared.Extensions;
 using ZALVETIA.Machines.Shared.Managers;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.JackpotModule.Config.Data.Type;
@@ -125,7 +124,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.ReSpins.Collect
 
             // This lookup throws if no processor was registered for the current mode.
             AbstractIntervalAction lionsAnimation = _lionsProcessors[isFreeSpins].LionPuffUp(
-                collectIcon.Side == Slot367ScatPrizeSide.Left ? _progressionConfig.LeftBowlKey : _progressionConfig.RightBowlKey, true);
+                collectIcon.Side == Slot367ScatPrizeSide.LeftPrize ? _progressionConfig.LeftBowlKey : _progressionConfig.RightBowlKey, true);
 
             // The lion animation runs alongside the whole chip series, not once per chip.
             ParallelInterval parallelInterval = new ParallelInterval(

@@ -17,7 +17,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot367.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot414.Features.Lions;
 using Evtero;
 using Evtero.Ext;
-using Evtero.Ext.Utils.RandomUtils;
+using static Evtero.Ext.Utils.RandomUtils;
 using Slots.Common.Helpers;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot414.ReSpins.Sticky

@@ -30,6 +30,7 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot {
         // that its popup then compares with SocialJackpot).
         [Value("social")] SocialJackpot = Social,
         [Value("social")] JackpotSocial = Social,
+        [Value("social")] Jackpot = Social,
 
         // The tiers as the social jackpots' machines (369, 450) spell them (an alias's text is its tier's, whichever
         // name the runtime gives the value).
