@@ -50,12 +50,14 @@ namespace Machines.Tests
             [55] = typeof(Slot55Builder),
             [58] = typeof(Slot58Builder),
             [60] = typeof(Slot60Builder),
+            [62] = typeof(Slot62Builder),
             [73] = typeof(Slot73Builder),
             [74] = typeof(Slot74Builder),
             [79] = typeof(Slot79Builder),
             [83] = typeof(Slot83Builder),
             [90] = typeof(Slot90Builder),
             [91] = typeof(Slot91Builder),
+            [99] = typeof(Slot99Builder),
             [123] = typeof(Slot123Builder),
             [100] = typeof(Slot100Builder),
             [102] = typeof(Slot102Builder),
@@ -476,6 +478,8 @@ namespace Machines.Tests
             host.WritePackage($"game{machine}_common", new Dictionary<string, string>
             {
                 ["slot/game_config.json"] = machine == 110 || machine == 111 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}}"
+                    // (62's stop, re-spin or not, stops its re-spins' anticipation of its first anticipated icon on each reel.)
+                    : machine == 62 ? "{\"anticipationConfig\": {\"anticipationIcons\": [10], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
                     // (122's anticipation counts its two scatters on the reels 0, 2 and 4 of both its engines.)
                     // (197's stops take the anticipators of its ice cream (15), which its regular spin does not show.)
                     : machine == 197 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}, \"anticipationConfig\": {\"anticipationIcons\": [15], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"

@@ -7,6 +7,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
+using Evtero.Ext;
 using Slots.Common;
 using Slots.Common.SlotUi.Footer;
 using Slots.Common.Utils;

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.Footer;
+using ZALVETIA.Machines.Slot.ReelEngineExtentions;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero;
 using Evtero.Actions;
@@ -14,6 +15,7 @@ using Evtero.Fsm;
 using Evtero.Renderers;
 using Evtero.Scene.V2ToV3Migration;
 using Evtero.Scene.V3;
+using Evtero.Utils;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.Components;
@@ -137,10 +139,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot85
 
             _positionIndex = ((AbstractReelsGame)reelsGame).GameEnvironment.ReelEngine.EntitiesEngine.GetComponentIndex(ComponentNames.Position);
             // Animation durations are read once here and reused for every spin.
-            _wildShowTransformDuraion = reelsGame.ReelEngine.IconModel.Icon(23, true).GetActions()[string.Empty].DurationInMilliseconds;
-            _fireItemDuration = reelsGame.ReelEngine.IconModel.Icon(24, true).GetActions()["rocket"].DurationInMilliseconds;
-            _sausageItemDuration = reelsGame.ReelEngine.IconModel.Icon(24, true).GetActions()["sausage"].DurationInMilliseconds;
-            _wildRegularTransformAnimationDuration = reelsGame.ReelEngine.IconModel.Icon(22, true).GetActions()[string.Empty].DurationInMilliseconds;
+            _wildShowTransformDuraion = (int)reelsGame.ReelEngine.IconModel.Icon(23, true).GetActions()[string.Empty].DurationInMilliseconds;
+            _fireItemDuration = (int)reelsGame.ReelEngine.IconModel.Icon(24, true).GetActions()["rocket"].DurationInMilliseconds;
+            _sausageItemDuration = (int)reelsGame.ReelEngine.IconModel.Icon(24, true).GetActions()["sausage"].DurationInMilliseconds;
+            _wildRegularTransformAnimationDuration = (int)reelsGame.ReelEngine.IconModel.Icon(22, true).GetActions()[string.Empty].DurationInMilliseconds;
 
             _flyTextTarget = _gameScene.FindById<AbstractNode>("fly_text_target");
         }
@@ -273,7 +275,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot85
 
                 // The footer total is updated only after the text reaches its target, so the new
                 // amount appears as it lands.
-                await _flyPoints.StartActionAsync(_flyPoints.GetMoveAction(_flyTextTarget, FINAL_DELAY));
+                await Evtero.Ext.ActionExtensions.StartActionAsync(_flyPoints, _flyPoints.GetMoveAction(_flyTextTarget, FINAL_DELAY));
 
                 _footer.TotalWinCenter.TextRenderer.Text = dto.WinAmount.ToCommaSeparatedString();
                 _flyPoints.PostStateMachineEvent(FlayTextStates.WIN_ANIMATION);
@@ -310,7 +312,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot85
 
                 PlaySound(wildCatchIndex);
 
-                await GameTimer.Wait(_reelEngine.IconModel.Icon(wildCatchIndex, true).GetActions()[string.Empty].DurationInMilliseconds);
+                await GameTimer.Wait((int)_reelEngine.IconModel.Icon(wildCatchIndex, true).GetActions()[string.Empty].DurationInMilliseconds);
                 entity.AddComponent(ComponentNames.DrawableIndex, wildIndex);
                 _reelEngine.StopAnimation(entity);
 

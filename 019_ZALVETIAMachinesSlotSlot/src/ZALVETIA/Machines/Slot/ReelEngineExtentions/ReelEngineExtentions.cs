@@ -135,6 +135,12 @@ namespace ZALVETIA.Machines.Slot.ReelEngineExtentions
             return position + engine.ReelConfig.SymbolSize / 2f;
         }
 
+        /// <summary>The entity's default animation started (the model's animation under the empty name).</summary>
+        public static void StartAnimation(this ReelEngine engine, Entity entity)
+        {
+            engine.StartAnimation(entity, string.Empty);
+        }
+
         public static void StopAnimation(this ReelEngine engine, Entity entity)
         {
             engine.StopAnimation(entity, string.Empty);
