@@ -39,7 +39,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot80
                     if (WildMonkeysConstants.BANANA_PEEL_WILD_INDEX == icon)
                     {
                         var reelIndex = i;
-                        bananaPeelWildActions.Add(new FuncIntervalAction(() => { wildActivator.Start(reelIndex, 0, WildMonkeysConstants.BANANA_PEEL_WILD_INDEX); }));
+                        bananaPeelWildActions.Add(new FuncIntervalAction(() => { wildActivator.Start(reelIndex, 0, WildMonkeysConstants.BANANA_PEEL_WILD_INDEX, 0); }));
                         // Only the first banana peel wild in a reel counts; one wild activation
                         // per reel at row 0.
                         break;

@@ -3,12 +3,14 @@ using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero; 
+using Evtero.Actions;
 using Evtero.Actions.Interval;
 using ReelsEngine;
 using ReelsEngine.BaseGame.GameStateMachine.Transitions.Infra;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common.Machines;
 using System.Collections.Generic;
+using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 
 // ReSharper disable once CheckNamespace
 namespace ZALVETIA.Machines.Slot.Slot.Slot80
@@ -27,7 +29,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot80
 
         public WildMonkeysBananaPeelSpinsAnimationComponent(FooterComponent footerComponent, int slotColumns,
             IEnumerable<IconDescr> wildIndexes, int maxWildsPerReel = 1)
-        : base(slotColumns, wildIndexes, maxWildsPerReel, null, null)
+        : base(slotColumns, wildIndexes, maxWildsPerReel)
         {
             _footerComponent = footerComponent;
         }
@@ -74,9 +76,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot80
 
         private void HideExpandedWilds()
         {
-            for (var i = 0; i < _wildReels.Count; i++)
+            for (var i = 0; i < _slotColumns; i++)
             {
-                _wildActivator?.Stop(i, 0, WildMonkeysConstants.BANANA_PEEL_WILD_INDEX);
+                _wildActivator?.Stop(i, 0, WildMonkeysConstants.BANANA_PEEL_WILD_INDEX, 0);
             }
         }
 

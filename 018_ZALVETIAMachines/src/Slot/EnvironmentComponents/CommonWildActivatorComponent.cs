@@ -1,9 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
+using ContentSystem.Scenes;
 using Evtero.Components;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.V2ToV3Migration;
+using Slots.Common.Machines;
 using ZALVETIA.Machines.Slot.SlotCommon;
 
 namespace ZALVETIA.Machines.Slot.EnvironmentComponents
@@ -64,17 +66,33 @@ namespace ZALVETIA.Machines.Slot.EnvironmentComponents
                 return;
             }
 
+            MachineEnvironment.WildActivator = CreateWildActivator(MachineEnvironment,
+                LoadWilds(MachineEnvironment.ResourceFactory, MachineEnvironment.SlotParams.SceneVersion), _animIconHolder);
+        }
+
+        /// <summary>
+        /// A wild activator of the component's own (the environment's is left as it is): its wild animations loaded from
+        /// the package and played in the scene given.
+        /// </summary>
+        protected IReelAnimationActivator CreateWildActivator(GameComponent scene, IResourceFactory resourceFactory,
+            GameEnvironment environment)
+        {
+            return CreateWildActivator(environment, LoadWilds(resourceFactory, MachineEnvironment.SlotParams.SceneVersion), scene);
+        }
+
+        /// <summary>As many wild animations on each reel as it may show at once.</summary>
+        private GameComponent[][] LoadWilds(IResourceFactory resourceFactory, SceneVersion sceneVersion)
+        {
             var wilds = new GameComponent[_slotColumns][];
             for (var reel = 0; reel < _slotColumns; reel++)
             {
                 wilds[reel] = new GameComponent[_wildReelsIndexes == null || _wildReelsIndexes.Contains(reel) ? _maxWildsPerReel : 0];
                 for (var i = 0; i < wilds[reel].Length; i++)
                 {
-                    wilds[reel][i] = ZALVETIA.Machines.Shared.Utils.Load(MachineEnvironment.ResourceFactory, WildSceneName,
-                        MachineEnvironment.SlotParams.SceneVersion);
+                    wilds[reel][i] = ZALVETIA.Machines.Shared.Utils.Load(resourceFactory, WildSceneName, sceneVersion);
                 }
             }
-            MachineEnvironment.WildActivator = CreateWildActivator(MachineEnvironment, wilds, _animIconHolder);
+            return wilds;
         }
 
         protected virtual IReelAnimationActivator CreateWildActivator(GameEnvironment gameEnvironment, GameComponent[][] wilds,
