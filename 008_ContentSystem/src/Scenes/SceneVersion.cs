@@ -8,6 +8,10 @@ namespace ContentSystem.Scenes
 		V2,
 		V3,
 		/// <summary>The 2012 scenes that 103's builder names: the older form, V2 (an invented reading).</summary>
-		v2012 = V2
+		v2012 = V2,
+		/// <summary>The usual (older) scenes that 163's parameters name: V2, as its sibling 142's are (a reading).</summary>
+		Normal = V2,
+		/// <summary>The third version's scenes that 174's fly activator names: V3.</summary>
+		Version3 = V3
 	}
 }

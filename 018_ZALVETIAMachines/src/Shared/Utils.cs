@@ -49,7 +49,7 @@ namespace ZALVETIA.Machines.Shared
         }
 
         /// <summary>Loads a scene file as a V3 node tree or a V2 scene object, as the slot's scene version says.</summary>
-        public static GameComponent Load(IResourceFactory resourceFactory, string path, SceneVersion sceneVersion)
+        public static GameComponent Load(this IResourceFactory resourceFactory, string path, SceneVersion sceneVersion)
         {
             return sceneVersion == SceneVersion.V3
                 ? (GameComponent)resourceFactory.Load<AbstractNode>(path)

@@ -1,7 +1,7 @@
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Slot.Slot142.Animations;
-using ZALVETIA.Machines.Slot.Slot.Slot147.Animations.Actions;
+using ZALVETIA.Machines.Slot.Actions.Stop;
 using Evtero.Actions.Interval;
 using ReelsEngine.BaseGame.ReelNetAPI;
 
@@ -23,7 +23,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot163.Animations
             BaseLandingAnimator.ProcessResponse(GameStateMachine.Stop, _landingAnimators);
 
             // The stop spin config comes from the current slot state for each engine's config.
-            return MultiEngineUtils.CreateAnticipationAllEnginesSeriesAction(_reelEngines, _gameConfigs, i => new Slot147SlotStopAction(
+            return MultiEngineUtils.CreateAnticipationAllEnginesSeriesAction(_reelEngines, _gameConfigs, i => new SequentialAnticipatedSlotStopActionWithLandingAnimation(
                 i, _reelEngines[i], _responseHolder.SubViewReels[i], _slotState.GetSpinConfig(_gameConfigs[i]), _gameConfigs[i].AnticipationConfig,
                 GetRegularSoundModel(), MachineEnvironment.AnticipatorActivator[i], _landingAnimators, true));
         }

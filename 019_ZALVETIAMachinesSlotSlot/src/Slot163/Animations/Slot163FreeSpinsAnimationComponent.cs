@@ -1,7 +1,7 @@
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Slot.Slot142.Animations;
-using ZALVETIA.Machines.Slot.Slot.Slot147.Animations.Actions;
+using ZALVETIA.Machines.Slot.Actions.Stop;
 using Evtero.Actions.Interval;
 using ReelsEngine;
 using ReelsEngine.BaseGame.Config;
@@ -26,7 +26,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot163.Animations
 
             // FreeSpinConfig is used in place of the spinConfig argument, so that argument has no
             // effect here.
-            return MultiEngineUtils.CreateAnticipationAllEnginesSeriesAction(_reelEngines, _gameConfigs, i => new Slot147SlotStopAction(
+            return MultiEngineUtils.CreateAnticipationAllEnginesSeriesAction(_reelEngines, _gameConfigs, i => new SequentialAnticipatedSlotStopActionWithLandingAnimation(
                 i, _reelEngines[i], _responseHolder.SubViewReels[i], _gameConfigs[i].FreeSpinConfig,
                 _gameConfigs[i].AnticipationConfig, soundModel, MachineEnvironment.AnticipatorActivator[i], _landingAnimators, true));
         }

@@ -3,7 +3,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot163.Animations
     using ZALVETIA.Machines.Slot.Components.LandingAnimator;
     using ZALVETIA.Machines.Slot.MultiEngine;
     using ZALVETIA.Machines.Slot.Slot.Slot142.Animations;
-    using ZALVETIA.Machines.Slot.Slot.Slot147.Animations.Actions;
+    using ZALVETIA.Machines.Slot.Actions.Stop;
     using Evtero.Actions.Interval;
     using ReelsEngine.BaseGame;
     using ReelsEngine.BaseGame.ReelNetAPI;
@@ -25,7 +25,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot163.Animations
 
             // Each engine index i gets its own stop action over that engine's sub-view reels, spin
             // config and anticipation config; the series runs engines in order with anticipation.
-            return _reelEngines.CreateAnticipationAllEnginesSeriesAction(_gameConfigs, (i) => new Slot147SlotStopAction(
+            return _reelEngines.CreateAnticipationAllEnginesSeriesAction(_gameConfigs, (i) => new SequentialAnticipatedSlotStopActionWithLandingAnimation(
                 i,
                 _reelEngines[i],
                 _responseHolder.SubViewReels[i],

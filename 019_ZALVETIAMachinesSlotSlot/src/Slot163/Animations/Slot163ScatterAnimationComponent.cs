@@ -1,14 +1,10 @@
 namespace ZALVETIA.Machines.Slot.Slot.Slot163.Animations
 {
-    using ZALVETIA.Machines.Slot.Actions.Interval;
     using ZALVETIA.Machines.Slot.Components.LandingAnimator;
     using ZALVETIA.Machines.Slot.MultiEngine;
     using ZALVETIA.Machines.Slot.Slot.Slot137.Jackpot;
-    using ZALVETIA.Machines.Slot.Slot.Slot138.Animations.Actions;
     using ZALVETIA.Machines.Slot.Slot.Slot142.Animations;
-    using ZALVETIA.Machines.Slot.Slot.Slot147.Animations.Actions;
-    using ZALVETIA.Machines.Slot.SlotCommon.Slot148;
-    using ZALVETIA.Machines.Slot.Utils;
+    using ZALVETIA.Machines.Slot.Actions.Stop;
     using Evtero.Actions.Interval;
     using Evtero.Ext;
     using ReelsEngine.BaseGame;
@@ -39,7 +35,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot163.Animations
         {
             BaseLandingAnimator.ProcessResponse(GameStateMachine.Stop, _landingAnimators);
 
-            return _reelEngines.CreateAnticipationAllEnginesSeriesAction(_gameConfigs, (i) => new Slot147SlotStopAction(
+            return _reelEngines.CreateAnticipationAllEnginesSeriesAction(_gameConfigs, (i) => new SequentialAnticipatedSlotStopActionWithLandingAnimation(
                 i,
                 _reelEngines[i],
                 _responseHolder.SubViewReels[i],
@@ -48,7 +44,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot163.Animations
                 GetRegularSoundModel(),
                 MachineEnvironment.AnticipatorActivator[i],
                 _landingAnimators,
-                anticipationSound: _anticipationSound));
+                startAnticipationSound: _anticipationSound));
         }
     }
 }

@@ -14,16 +14,20 @@ using ZALVETIA.Machines.Slot.SlotCommon.Slot163;
 using ZALVETIA.Machines.Slot.Slot.Slot125;
 using ZALVETIA.Machines.Slot.Slot.Slot142.RandomWild;
 using Evtero;
+using Evtero.Actions;
 using Evtero.Actions.Interval;
+using Evtero.Ext;
 using Evtero.Components;
 using Evtero.Entities;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.GameStateMachine;
+using ReelsEngine.BaseGame.GameStateMachine.Transitions.Infra;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.Components;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
+using Index = Evtero.Entities.Index;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot163.RandomWild
 {
@@ -70,8 +74,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot163.RandomWild
             _coffinHideWaitAction.Skip = true;
             // Sending PopupIsOpened locks the controls so the player cannot accelerate while icons
             // are being replaced.
-            _disableControllsAction = new FuncIntervalAction(() => MachineEnvironment.EventAggregator.SendMessage(new PopupIsOpened()), redo: true);
-            _enableControllsAction = new FuncIntervalAction(() => MachineEnvironment.EventAggregator.SendMessage(new Decelerate()), redo: true);
+            _disableControllsAction = new FuncIntervalAction(() => MachineEnvironment.EventAggregator.SendMessage(new PopupIsOpened()), doActionOnEnd: true);
+            _enableControllsAction = new FuncIntervalAction(() => MachineEnvironment.EventAggregator.SendMessage(new Decelerate()), doActionOnEnd: true);
         }
 
         public override void Unload(LoadContext context)
@@ -174,11 +178,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot163.RandomWild
                 // the substitute entity is removed.
                 _reelEngine.GetStopedEntity(icon.Reel, icon.Line).Set(_drawableIndex, wildIcon);
                 _substituteSound.Play();
-            }, redo: true);
+            }, doActionOnEnd: true);
             var substituteSequence = new SequenceInterval(
                 substituteAction,
                 new DelayAction(_config.RandomWild.SubstituteRemoveDelay),
-                new FuncIntervalAction(() => _reelEngine.EntitiesEngine.RemoveEntitiesByFilter(SubstituteSystem.SubstituteMarker), redo: true));
+                new FuncIntervalAction(() => _reelEngine.EntitiesEngine.RemoveEntitiesByFilter(SubstituteSystem.SubstituteMarker), doActionOnEnd: true));
             return substituteSequence;
         }
 
@@ -275,7 +279,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot163.RandomWild
         private AbstractIntervalAction GetCoffinShowAnimation(int reel)
         {
             return new SequenceInterval(
-                new FuncIntervalAction(() => SetCoffinPosition(reel), redo: true),
+                new FuncIntervalAction(() => SetCoffinPosition(reel), doActionOnEnd: true),
                 _coffin.GetAnimation("show")
                 );
         }
@@ -326,7 +330,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot163.RandomWild
                 // The show starts only when the sequence reaches this step, using the reel chosen
                 // for this result.
                 animationSequence.Add(new FuncIntervalAction(() => 
-                _actionActivatorProvider.StartAction(GetCoffinShowAnimation(_coffinReelIndex), onFinish: () => coffinShowWaitAction.Skip = true), redo: true));
+                _actionActivatorProvider.StartAction(GetCoffinShowAnimation(_coffinReelIndex), onFinish: () => coffinShowWaitAction.Skip = true), doActionOnEnd: true));
                 animationSequence.Add(coffinShowWaitAction);
             }
             if (animationSequence.Count > 0)

@@ -2,6 +2,7 @@ using ContentSystem.Scenes;
 using ZALVETIA.Machines.Slot.Slot.Slot125;
 using System.Collections.ObjectModel;
 using Slots.Common;
+using Slots.Common.Machines;
 using ReelsEngine;
 using ReelsEngine.V2ToV3Migration;
 using Evtero;
