@@ -82,7 +82,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot164.DominoFeature
             _dominoCounter = MachineEnvironment.SlotScene.FindById<SceneObject>("domino_counter");
 
             GameStateMachine.InitGame.ParamedEntering += InitGameOnParamedEntering;
-            _updateDominosCountActivator = new ActionActivator(GameEnvironment.Game.FramePulse);
+            _updateDominosCountActivator = new ActionActivator(MachineEnvironment.Game.FramePulse);
         }
 
         public override void Deinitialize()
