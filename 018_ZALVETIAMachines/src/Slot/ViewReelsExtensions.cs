@@ -13,6 +13,9 @@ namespace ZALVETIA.Machines.Slot
     {
         private static readonly Random Random = new Random();
 
+        /// <summary>A view reel by reel as its rows (the form an enumerator's initial reels take; 424's enumerator).</summary>
+        public static List<List<int>> ToLineReel(this List<List<int>> viewReels) => viewReels.Transpose();
+
         /// <summary>
         /// Rows become columns: the view's [i][j] is the result's [j][i]. An empty view stays empty.
         /// </summary>

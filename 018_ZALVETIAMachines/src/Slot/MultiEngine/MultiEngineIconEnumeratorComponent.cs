@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using ReelsEngine;
+using ReelsEngine.BaseGame.Config;
 using ZALVETIA.Machines.Slot.SlotCommon;
 
 namespace ZALVETIA.Machines.Slot.MultiEngine
@@ -10,23 +12,59 @@ namespace ZALVETIA.Machines.Slot.MultiEngine
     /// The icon enumerators of a slot with several reel engines, one an engine, put into the environment before the
     /// engines are made: each lays its engine's strips out as the slot's enumerator does, with the icons its engine's
     /// random function gives where the strips leave a cell to fill (the machines pick them by engine); the slot's own
-    /// enumerator is the first engine's.
+    /// enumerator is the first engine's. A machine may prepare each engine's strips from the engines' game configs
+    /// (before the slot's enumerator takes the start's strips) and set up each enumerator on the start (after it), the
+    /// steps 424's enumerator gives.
     /// </summary>
     public class MultiEngineIconEnumeratorComponent : IconEnumeratorComponent
     {
         protected readonly Random Random = new Random();
         protected MultiEngineMachineEnvironment _multiEnvironment;
+        protected MultiEngineSlotParams _multiSlotParams;
+        protected List<MultiEngineReelMapping> _reelMappings;
+        protected IReadOnlyList<IIconEnumerator> _iconEnumerators;
+        /// <summary>The engines' game configs: the machine's for each engine (as the multi-engine game config gives them).</summary>
+        protected IReadOnlyList<IGameConfig> _gameConfigs;
+        protected List<List<List<int>>> _multiRegularSpinReels;
+        protected List<List<List<int>>> _multiFreeSpinReels;
+        protected MultiEngineResponseHolder _responseHolder;
 
         public override void ProcessEnvironment()
         {
             _multiEnvironment = (MultiEngineMachineEnvironment)MachineEnvironment;
-            var parameters = _multiEnvironment.MultiSlotParams.Params;
+            _multiSlotParams = _multiEnvironment.MultiSlotParams;
+            _reelMappings = _multiSlotParams.ReelMappings;
+            _responseHolder = _multiEnvironment.MultiResponseHolder;
+            var parameters = _multiSlotParams.Params;
             _multiEnvironment.MultiIconEnumerators = new ReadOnlyCollection<IIconEnumerator>(Enumerable.Range(0, parameters.Count)
                 .Select(engine => (IIconEnumerator)new SymbolEnumerator(parameters[engine].SlotColumns, parameters[engine].SlotRows,
                     parameters[engine].SuperSymbols, GetIconsRandomFunc(engine)))
                 .ToList());
+            _iconEnumerators = _multiEnvironment.MultiIconEnumerators;
+            _gameConfigs = Enumerable.Repeat(MachineEnvironment.GameConfig, parameters.Count).ToList();
+            _multiRegularSpinReels = Enumerable.Repeat<List<List<int>>>(null, parameters.Count).ToList();
+            _multiFreeSpinReels = Enumerable.Repeat<List<List<int>>>(null, parameters.Count).ToList();
             MachineEnvironment.IconEnumerator = _multiEnvironment.MultiIconEnumerators[0];
+            PrepareReels();
             base.ProcessEnvironment();
+            PrepareEnumerator();
+        }
+
+        /// <summary>Each engine's regular and free spins' strips (none by default: the start's).</summary>
+        protected virtual void PrepareReels()
+        {
+        }
+
+        /// <summary>Each engine's enumerator set up on the start (nothing more by default).</summary>
+        protected virtual void PrepareEnumerator()
+        {
+        }
+
+        /// <summary>An engine's view of the size given, reel by reel, filled by its enumerator's random function.</summary>
+        protected virtual List<List<int>> CreateFakeInitialReels(int index, int width, int height)
+        {
+            var icons = GetIconsRandomFunc(index);
+            return Enumerable.Range(0, width).Select(reel => Enumerable.Range(0, height).Select(_ => icons(reel)).ToList()).ToList();
         }
 
         /// <summary>The icon an engine's enumerator fills a cell of a reel with: by default the slot parameters' (the reel's index).</summary>

@@ -7,10 +7,8 @@ using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.DynamicReelEngines;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Configs;
-using ZALVETIA.Machines.Core.BaseGame.Enums;
 using Slots.Common;
 using XLog;
-using ZALVETIA.Machines.Shared.Slot.Events.SlotEvents;
 using Slots.Common.Analytics.EventStreaming;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.MultiEngineEnumerator

@@ -26,6 +26,7 @@ namespace Slots.Common.FeatureChecker
         FastSpin,
         Slot426,
         Slot424FastSpin,
-        WminRacingImi1281
+        WminRacingImi1281,
+        MegaWaysProgressImi1291
     }
 }

@@ -1,0 +1,51 @@
+using Slots.Common;
+using Slots.Common.FeatureChecker;
+using Slots.Common.Scene.Resources;
+using Slots.Common.Screen;
+using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
+using ZALVETIA.Machines.Shared.Slot.Footer;
+using ZALVETIA.Machines.Slot.Footer;
+using ZALVETIA.Machines.Slot.SlotCommon;
+using ZALVETIA.Machines.Slot.Slot.Slot455.Footer;
+
+namespace ZALVETIA.Machines.Slot.Slot.Slot424.Footer
+{
+    /// <summary>
+    /// The machine's footer (written from its module): the game state machine's footer with the win box's texts whose
+    /// bet shown again waits for Idle, as 455's (417's and 442's are the same one).
+    /// </summary>
+    public class Slot424DefaultFooterWithGameStateMachineWithText<TFooter> : Slot455DefaultFooterWithGameStateMachineWithText<TFooter>
+        where TFooter : SpinStopFooter
+    {
+        public Slot424DefaultFooterWithGameStateMachineWithText(IEventAggregator eventAggregator,
+            IFooterFreeSpinsTotalWinController footerFreeSpinsTotalWinController, IUiControlFactory controlFactory,
+            IFaceliftFeatureChecker faceliftFeatureChecker, IGameSession gameSession, IFeaturesChecker featuresChecker,
+            ISkinableUnitKeeper skinableUnitKeeper, IGraphicsSlotParams slotParams, IGameStateMachine stateMachine)
+            : base(eventAggregator, footerFreeSpinsTotalWinController, controlFactory, faceliftFeatureChecker, gameSession,
+                featuresChecker, skinableUnitKeeper, slotParams, stateMachine)
+        {
+        }
+    }
+
+    /// <summary>
+    /// The machine's own footer: the total win in free spins, the win box's text while nothing is won, as 455's footer of
+    /// the same form shows them.
+    /// </summary>
+    public class Slot424DefaultFooterWithTotalWinWithoutLinesWithText : Slot455DefaultFooterWithTotalWinWithoutLinesWithText
+    {
+        public Slot424DefaultFooterWithTotalWinWithoutLinesWithText(bool autoSpinEnabled, IEventAggregator eventAggregator,
+            IFaceliftFeatureChecker faceliftFeatureChecker, IFooterFreeSpinsTotalWinController footerFreeSpinsTotalWinController,
+            string winBoxText, string noWinBoxText)
+            : base(autoSpinEnabled, eventAggregator, faceliftFeatureChecker, footerFreeSpinsTotalWinController, winBoxText, noWinBoxText)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Tells the footer what the game state machine does with a spin, but no win while the re-spins run (their win is
+    /// told as they end), as 455's sender does.
+    /// </summary>
+    public class Slot424FooterEventSenderComponent : Slot455FooterEventSenderComponent
+    {
+    }
+}
