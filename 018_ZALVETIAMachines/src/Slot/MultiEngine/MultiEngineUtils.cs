@@ -54,7 +54,7 @@ namespace ZALVETIA.Machines.Slot.MultiEngine
         }
 
         /// <summary>The engine's free spins' config while the slot plays free spins, else its regular spins'.</summary>
-        public static ISpinConfig GetSpinConfig(this SlotStateProvider slotState, IGameConfig gameConfig)
+        public static ISpinConfig GetSpinConfig(this ISlotStateProvider slotState, IGameConfig gameConfig)
         {
             return slotState != null && slotState.IsFreespins ? gameConfig.FreeSpinConfig : gameConfig.RegularSpinConfig;
         }

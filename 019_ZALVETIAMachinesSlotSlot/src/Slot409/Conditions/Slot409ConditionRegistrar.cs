@@ -34,8 +34,8 @@ internal class Slot409ConditionRegistrar(
     /// Before any spin has run in this session, both properties fall back to the start-game
     /// response, so a restored game is judged by its saved state.
     /// </summary>
-    private SpinResponse PrevSpinResponse => responseProvider.Previous ?? startGameResponseProvider.Response.SpinResponse;
-    private SpinResponse CurrentSpinResponse => responseProvider.Current ?? startGameResponseProvider.Response.SpinResponse;
+    private SpinResponse PrevSpinResponse => responseProvider.Previous ?? (SpinResponse)startGameResponseProvider.Response.SpinResponse;
+    private SpinResponse CurrentSpinResponse => responseProvider.Current ?? (SpinResponse)startGameResponseProvider.Response.SpinResponse;
 
     public void RegisterConditions(IConditionProvider conditionProvider)
     {

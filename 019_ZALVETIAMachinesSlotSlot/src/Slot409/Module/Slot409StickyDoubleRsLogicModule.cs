@@ -3,7 +3,6 @@ using Autofac;
 using Autofac.Core;
 using Autofac.Features.AttributeFilters;
 using ZALVETIA.Machines.Core.ReelNetAPI;
-using ZALVETIA.Machines.Shared.Core;
 using ZALVETIA.Machines.Shared.Popups;
 using ZALVETIA.Machines.Shared.Slot;
 using ZALVETIA.Machines.Shared.Slot.Components.MovableIcons;

@@ -3,6 +3,7 @@ using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Slot.MultiEngine.Actions.Scale;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
+using SpinResponse = ReelsEngine.BaseGame.ReelNetAPI.SpinResponse;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot409.Action.Animation
 {

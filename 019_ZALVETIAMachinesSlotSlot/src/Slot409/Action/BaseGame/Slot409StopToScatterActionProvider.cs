@@ -13,6 +13,7 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Scene;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot409.Action.BaseGame
 {

@@ -10,6 +10,8 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Scene;
 using Evtero.Scene.V3;
+using ReelsEngine.V2ToV3Migration;
+using IMultiEngineResponseHolder = ZALVETIA.Machines.Shared.Slot.MultiEngine.IMultiEngineResponseHolder;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot409.Action.BaseGame
 {
