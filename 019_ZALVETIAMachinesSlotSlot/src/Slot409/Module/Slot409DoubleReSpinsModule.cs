@@ -3,36 +3,19 @@ using Autofac.Core;
 using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.ReelsSceneObjects;
-using ZALVETIA.Machines.Core.Session;
 using ZALVETIA.Machines.Core.Sounds;
-using ZALVETIA.Machines.Shared.RespinsSlot.Mechanic;
-using ZALVETIA.Machines.Shared.RespinsSlot.Mechanic.Action;
 using ZALVETIA.Machines.Shared.Slot.Actions;
-using ZALVETIA.Machines.Shared.Slot.Components.ActionPlugins;
-using ZALVETIA.Machines.Shared.Slot.Components.Conditions;
 using ZALVETIA.Machines.Shared.Slot.Components.CustomFreeSpinsIndicator;
 using ZALVETIA.Machines.Shared.Slot.Components.StickyIcons;
-using ZALVETIA.Machines.Shared.Slot.Components.UIStateFacades;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Shared.Slot.IconsSetter;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
-using ZALVETIA.Machines.Shared.Slot.MultiEngine.ResponseProvider;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.SlotSwitch;
-using ZALVETIA.Machines.Shared.Slot.RespinsSlot.ReSpins;
 using ZALVETIA.Machines.Shared.Slot.RespinsSlot.ReSpinsWithModes;
-using ZALVETIA.Machines.Shared.Slot.ResponseProvider.Composition;
-using ZALVETIA.Machines.Shared.Slot.ResponseProvider.Composition.FreeSpins;
-using ZALVETIA.Machines.Shared.Slot.ResponseProvider.Composition.Regular;
-using ZALVETIA.Machines.Shared.Slot.ResponseProvider.Handlers;
-using ZALVETIA.Machines.Shared.Slot.ResponseProvider.Handlers.FreeSpins;
-using ZALVETIA.Machines.Shared.Slot.ResponseProvider.Handlers.Regular;
 using ZALVETIA.Machines.Shared.Slot.SlotMode;
-using ZALVETIA.Machines.Shared.Slot.Synchronization;
 using ZALVETIA.Machines.Slot.Actions;
-using ZALVETIA.Machines.Slot.Actions.ActionsProviders;
 using ZALVETIA.Machines.Slot.MultiEngine;
-using ZALVETIA.Machines.Slot.MultiEngine.ResponseProvider;
 using ZALVETIA.Machines.Slot.MultiEngine.SlotSwitch;
 using ZALVETIA.Machines.Slot.Scene;
 using ZALVETIA.Machines.Slot.Slot.Slot409.Action.DoubleReSpins;
@@ -51,7 +34,6 @@ using ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Sticky;
 using ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Sticky.GiantReSpins;
 using ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.StickyIcons;
 using ZALVETIA.Machines.Slot.Slot.Slot409.Sound;
-using ZALVETIA.Machines.Slot.Synchronization.Engines;
 using Evtero;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot409.Module
@@ -160,8 +142,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Module
                 .Register(c =>
                     new Slot409DoubleReSpinsCounterController(c.Resolve<Slot409DoubleRsCounterProvider>(),
                         c.Resolve<Slot409ReSpinsCounterAggregationController>(),
-                        "GRID_0", 
-                        "GRID_1"))
+                        new[] { "GRID_0", "GRID_1" }))
                 .InstancePerLifetimeScope();
             builder.RegisterType<Slot409DoubleReSpinsCounterController>()
                 .InstancePerLifetimeScope();

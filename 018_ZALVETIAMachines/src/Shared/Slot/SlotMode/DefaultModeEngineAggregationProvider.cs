@@ -9,7 +9,7 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotMode
     {
         private readonly IList<ISlotModeEnginesProvider> _providers;
 
-        public DefaultModeEngineAggregationProvider(IEnumerable<ISlotModeEnginesProvider> providers)
+        public DefaultModeEngineAggregationProvider(params ISlotModeEnginesProvider[] providers)
         {
             _providers = providers.ToList();
         }
