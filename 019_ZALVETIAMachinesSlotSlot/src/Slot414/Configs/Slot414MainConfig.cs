@@ -28,6 +28,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Configs
 
         public Slot414PrecogConfig PrecogConfig { get; private set; }
 
+        public Slot414StickyConfig StickyConfig { get; private set; }
+
         /// <summary>The server's id of each jackpot.</summary>
         public JackpotTypeToIdMappingConfig JackpotConfig { get; private set; }
 
@@ -40,6 +42,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Configs
             GeneralConfig = json.ReadObject("GeneralConfig", () => new Slot414GeneralConfig());
             ExtendedConfig = json.ReadObject("ExtendedConfig", () => new Slot414ExtendedConfig());
             PrecogConfig = json.ReadObject("PrecogConfig", () => new Slot414PrecogConfig());
+            StickyConfig = json.ReadObject("StickyConfig", () => new Slot414StickyConfig());
             JackpotConfig = json.ReadObject("JackpotConfig",
                 () => new JackpotTypeToIdMappingConfig { TypeToIdMapping = new Dictionary<NamedJackpot, int>() });
         }

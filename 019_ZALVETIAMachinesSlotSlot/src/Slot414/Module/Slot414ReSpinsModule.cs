@@ -11,6 +11,7 @@ using ZALVETIA.Machines.Shared.Popups.ReSpins.Controllers.SingleStructure;
 using ZALVETIA.Machines.Shared.Popups.ReSpins.Modules.Infra;
 using ZALVETIA.Machines.Shared.Popups.ReSpins.Modules.Structure.SingleStructure;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.SocialJackpotModule.Animation.Anticipation;
+using ZALVETIA.Machines.Shared.Slot.Components.CustomReSpinsIndicator;
 using ZALVETIA.Machines.Shared.Slot.Components.StickyIcons;
 using ZALVETIA.Machines.Shared.Slot.Footer.Worker;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.SlotSwitch;
@@ -187,7 +188,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Module
         {
             builder
                 .RegisterType<Slot367RespinCounterConfig>()
-                .As<ICustomRespinCounterConfig>()
+                .As<ICustomReSpinsIndicatorConfig>()
                 .InstancePerLifetimeScope();
 
             builder

@@ -1,0 +1,10 @@
+namespace ZALVETIA.Machines.Slot.Slot.Slot414.Configs
+{
+    /// <summary>The re-spins' held coins (written from the re-spins' module): the node they are held in and the empty icon left under them.</summary>
+    public class Slot414StickyConfig
+    {
+        public string Holder { get; set; }
+
+        public int EmptyIconId { get; set; }
+    }
+}
