@@ -90,6 +90,8 @@ namespace Machines.Tests
             [142] = typeof(Slot142Builder),
             [158] = typeof(OlderScenesSlot158Builder),
             [197] = typeof(OlderScenesSlot197Builder),
+            [144] = typeof(Slot144Builder),
+            [201] = typeof(Slot201Builder),
         };
 
         /// <summary>The machines whose folder holds their own slot game, which the factory makes for them.</summary>
