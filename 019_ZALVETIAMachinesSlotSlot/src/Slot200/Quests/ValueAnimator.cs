@@ -5,7 +5,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200.Quests
     using Evtero;
     using Evtero.Actions;
     using Evtero.Actions.Interval;
-    using Evtero.Components.Extensions;
     using Evtero.Ext.Actions;
     using Slots.Common;
     using Slots.Common.ShiftedCounter;
@@ -129,12 +128,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200.Quests
                     {
                         var result = new Evtero.Scene.V3.BitmapTextNode(sample.Game, sample.ContentManager
                         ) { FontName = sample.FontName };
-                        result.BoundingRect = new Evtero.Rectangle(result.BoundingRect.X, result.BoundingRect.Y, sample.BoundingRect.Size.Width, sample.BoundingRect.Size.Height);
+                        result.BoundingRect = new Evtero.Rectangle(result.BoundingRect.X, result.BoundingRect.Y, sample.BoundingRect.Size().Width, sample.BoundingRect.Size().Height);
                         holder.AddChild(result);
                         return result;
                     })
                 .ToList();
-            return new LineCells(holder.BoundingRect.Size, sample.BoundingRect.Size, ShiftDuration, cells, cellPropsProvider);
+            return new LineCells(holder.BoundingRect.Size(), sample.BoundingRect.Size(), ShiftDuration, cells, cellPropsProvider);
         }
 
         protected internal class ValueItem
