@@ -75,6 +75,7 @@ namespace Machines.Tests
             [156] = typeof(OlderScenesSlot156Builder),
             [151] = typeof(OlderScenesSlot151Builder),
             [146] = typeof(OlderScenesSlot146Builder),
+            [177] = typeof(Slot177Builder),
             [165] = typeof(Slot165Builder),
             [182] = typeof(OlderScenesSlot182Builder),
             [210] = typeof(Slot210Builder),

@@ -2,7 +2,9 @@ using System;
 using System.Threading.Tasks;
 using Evtero.Components;
 using Evtero.Ext;
+using Evtero.Utils;
 using Evtero.Scene.V2;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Utils;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot134.Scatter

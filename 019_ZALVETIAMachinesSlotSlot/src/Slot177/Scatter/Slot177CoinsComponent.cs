@@ -12,6 +12,8 @@ using ReelsEngine.V2ToV3Migration;
 using Evtero.Scene.V2.Widgets;
 using Evtero.Scene.V2;
 using Evtero.Ext;
+using Evtero.Utils;
+using Evtero.Ext.Scene;
 using MinigameEngine.Infrastructure.Executor.Extensions;
 
 using Slots.Common.Utils;

@@ -1,11 +1,9 @@
 using System.Linq;
 using Evtero.Ext;
-using ZALVETIA.Machines.Slot.SlotCommon.GamblePopup;
 using ZALVETIA.Machines.Slot.Slot.Slot134.Scatter;
 using ZALVETIA.Machines.Slot.Components.ProgressPanel;
-using ZALVETIA.Machines.Slot.Events.BonusEndEvents;
+using static ZALVETIA.Machines.Slot.Events.BonusEndEvents;
 using static ZALVETIA.Machines.Slot.Events.SlotEvents;
-using ZALVETIA.Machines.Slot.State;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot177.Scatter
 {

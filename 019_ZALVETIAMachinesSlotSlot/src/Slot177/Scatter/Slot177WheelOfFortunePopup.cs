@@ -1,12 +1,13 @@
 using System.Threading.Tasks;
 using Evtero;
+using Evtero.Ext;
+using Slots.Common.Machines;
 using ZALVETIA.Common.UI;
 using Evtero.Scene.V2;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.V2ToV3Migration;
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot106;
-using ZALVETIA.Machines.Slot.SlotCommon.GamblePopup;
 using ZALVETIA.Machines.Slot.Slot.Slot134.Scatter;
 using ZALVETIA.Machines.Slot.Components.PopupsComponents;
 using static ZALVETIA.Machines.Slot.Events.SlotEvents;

@@ -3,13 +3,12 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Linq;
 using Evtero.Ext;
+using Evtero.Utils;
 using ZALVETIA.Common.UI;
 using Evtero.Scene.V2;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.V2ToV3Migration;
-using ZALVETIA.Machines.Slot.SlotCommon.GamblePopup;
 using ZALVETIA.Machines.Slot.Slot.Slot134.Scatter;
-using ZALVETIA.Machines.Slot.Slot.Slot104.Scatter;
 using Slots.Common.Utils;
 using Evtero.Scene.V2.Widgets;
 

@@ -59,6 +59,11 @@ namespace Slots.Common.Utils
             return value.ToShortenedString(outRounding: RoundingMode.Slots);
         }
 
+        public static string ToShortenedStringEx(this long value)
+        {
+            return ((double)value).ToShortenedStringEx();
+        }
+
         public static string ToShortenedString(this int value, int maxDigits = 4, int decimals = 1, string format = "#,0",
             RoundingMode outRounding = default)
         {

@@ -122,6 +122,13 @@ namespace MinigameEngine.Infrastructure.Executor.Extensions
                 parent.AddChild(child), null);
         }
 
+        /// <summary>The same for an older scene (V2) object.</summary>
+        public static void AddSceneAsChild(this Evtero.Scene.V2.SceneObject parent, Evtero.Scene.V2.SceneObject child)
+        {
+            parent.Game.Platform.GameThreadEnvironment.SynchronizationContext.Send(e =>
+                parent.AddChild(child), null);
+        }
+
         public static void RemoveSceneInUiThread(this ContainerNode parent, AbstractNode child, ComponentRemoveMode mode = ComponentRemoveMode.RemoveFromUpdate)
         {
             parent.Game.Platform.GameThreadEnvironment.SynchronizationContext.Send(e => 

@@ -26,7 +26,7 @@ namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
             _eventAggregator = eventAggregator;
         }
 
-        public List<int> BonusIds { get; } = new List<int>();
+        public List<int> BonusIds { get; protected set; } = new List<int>();
 
         protected IResourceFactory ResourceFactory { get; private set; }
 

@@ -8,6 +8,9 @@ namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
         public ScatterInfo ScatterInfo { get; set; }
 
         public double ProgressivePrize { get; set; }
+
+        /// <summary>The bonus brought a jackpot (a wheel's jackpot sector).</summary>
+        public bool IsJackpotWon { get; set; }
     }
 
     /// <summary>What a progress panel's update found: whether the panel filled and its bonus is due.</summary>
