@@ -61,6 +61,15 @@ namespace ZALVETIA.Machines.Slot
                 .ToList() ?? new List<Icon>();
         }
 
+        /// <summary>The values of the response's feature of that trigger type, each as T (as the server's objects or as
+        /// read from its JSON); none where it has no such feature.</summary>
+        public static List<T> GetFeatureValues<T>(this SpinResponse response, string triggerType)
+        {
+            return response.Features?.FirstOrDefault(f => f.TriggerType == triggerType)?.Values?
+                .Select(value => value is T typed ? typed : JObject.FromObject(value).ToObject<T>())
+                .ToList() ?? new List<T>();
+        }
+
         /// <summary>The cells (reel, line) of the response's view that hold one of the icons, reel by reel.</summary>
         public static List<IconIndex> FindIcons(this SpinResponse response, IEnumerable<int> iconIds)
         {

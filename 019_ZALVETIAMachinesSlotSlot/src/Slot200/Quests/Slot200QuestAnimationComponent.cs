@@ -8,6 +8,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200.Quests
     using Evtero.Scene.V3;
     using ReelsEngine.V2ToV3Migration;
     using Slots.Common.Utils;
+    using Evtero.Utils;
 
     /// <summary>
     /// Finds the three quest panels, named progressive_prize_0 to progressive_prize_2, and shows

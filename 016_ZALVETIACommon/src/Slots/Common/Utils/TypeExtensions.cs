@@ -117,6 +117,12 @@ namespace Slots.Common.Utils
             return ToShortNotation((double)value, format);
         }
 
+        /// <summary>The short notation with the number's thousands separated by commas (past the last letter: "1,500T").</summary>
+        public static string ToShortNotationWithComma(this long value)
+        {
+            return ToShortNotation((double)value, "#,0.#");
+        }
+
         private static double Round(double value, int decimals, RoundingMode mode)
         {
             double scale = Math.Pow(10, decimals);

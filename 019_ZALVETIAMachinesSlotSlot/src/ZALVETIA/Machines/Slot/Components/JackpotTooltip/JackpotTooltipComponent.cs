@@ -22,6 +22,9 @@ namespace ZALVETIA.Machines.Slot.Components.JackpotTooltip
             _buttonId = buttonId;
         }
 
+        /// <summary>The button's node in the slot scene.</summary>
+        protected virtual string ButtonId => _buttonId;
+
         /// <summary>The tooltip's node in the slot scene.</summary>
         protected virtual string TooltipId => "tooltip";
 
@@ -31,7 +34,7 @@ namespace ZALVETIA.Machines.Slot.Components.JackpotTooltip
         public override void Load(LoadContext context)
         {
             base.Load(context);
-            _button = context.Scene.BfSearch<GameComponent>(_buttonId);
+            _button = context.Scene.BfSearch<GameComponent>(ButtonId);
             _scene = context.Scene.BfSearch<GameComponent>(TooltipId);
         }
 
