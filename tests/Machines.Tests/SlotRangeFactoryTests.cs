@@ -58,6 +58,9 @@ namespace Machines.Tests
             [90] = typeof(Slot90Builder),
             [91] = typeof(Slot91Builder),
             [99] = typeof(Slot99Builder),
+            [92] = typeof(OlderScenesSlot92Builder),
+            [95] = typeof(Slot95Builder),
+            [98] = typeof(Slot98Builder),
             [123] = typeof(Slot123Builder),
             [100] = typeof(Slot100Builder),
             [102] = typeof(Slot102Builder),
@@ -108,6 +111,13 @@ namespace Machines.Tests
         {
             // The magnifier that flies over the substituted icons (an older scene: its root's states).
             [53] = new Dictionary<string, string> { ["slot/lupa.object"] = "control root default show hide" },
+            // 92's icons up to its wilds (27), its bell, the animated icons' holder and top of the slot, and its wilds' sounds (a player in each).
+            [92] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol bell dis default anim\nnode anim_icons_holder\ncontrol top_slot in out",
+                ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 30).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win")),
+                ["slot/sounds.object"] = "control ingrid\nsound ingrid_player ingrid\ncontrol helga\nsound helga_player helga\ncontrol special_feature\nsound special_feature_player special_feature",
+            },
             // The phoenix over the last reel, which its wild's spin shows and each spin empties.
             [58] = new Dictionary<string, string> { ["slot/scene.object"] = "node icons_holder 500x300\ncontrol wild_phoenix empty anim" },
             // The mammoth over the game and the slot's sides that shake, on a spin that brings wilds.
@@ -389,6 +399,16 @@ namespace Machines.Tests
 
         /// <summary>Machine 146's builder on the older scenes (V2) that its expanding reels read.</summary>
         public sealed class OlderScenesSlot146Builder : Slot146Builder
+        {
+            public override IGraphicsSlotParams GetSlotParameters()
+            {
+                var parameters = base.GetSlotParameters();
+                parameters.SceneVersion = ContentSystem.Scenes.SceneVersion.V2;
+                return parameters;
+            }
+        }
+
+        public sealed class OlderScenesSlot92Builder : Slot92Builder
         {
             public override IGraphicsSlotParams GetSlotParameters()
             {

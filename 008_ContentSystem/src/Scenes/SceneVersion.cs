@@ -12,6 +12,8 @@ namespace ContentSystem.Scenes
 		/// <summary>The usual (older) scenes that 163's parameters name: V2, as its sibling 142's are (a reading).</summary>
 		Normal = V2,
 		/// <summary>The third version's scenes that 174's fly activator names: V3.</summary>
-		Version3 = V3
+		Version3 = V3,
+		/// <summary>The 4x3 scenes that 98's builder names: the older form, V2 (an invented reading, as v2012).</summary>
+		Scene4x3 = V2
 	}
 }
