@@ -2,7 +2,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot164.Scatter
 {
     using ZALVETIA.Machines.Slot.Components.ProgressPanel;
     using ZALVETIA.Machines.Slot.Components.PopupsComponents;
-    using ZALVETIA.Machines.Slot.Models;
     using ZALVETIA.Machines.Slot.MultiEngine;
     using Evtero;
     using Evtero.Components;

@@ -13,16 +13,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot164.Scatter
     using Evtero.Ext;
     using System.Collections.Generic;
     using ReelsEngine;
-    using Slots.Common.Machines.Dto;
     using ZALVETIA.Machines.Slot.SlotCommon.Slot106;
-    using Slots.Common.Machines.Dtos;
     using Evtero.Actions;
     using Evtero.Actions.Interval;
     using Evtero.Scene.V2;
     using MinigameEngine;
     using ZALVETIA.Machines.Slot.Slot.Slot134.Scatter;
     using Slots.Common.Utils.AnimatePropertyActions;
-    using ReelsEngine.BaseGame.Configuration;
 
     internal class Slot164WheelOfFortuneComponent: FreeSpinsOrMinigameScatterComponent
     {
