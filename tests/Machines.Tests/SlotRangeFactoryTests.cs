@@ -61,6 +61,9 @@ namespace Machines.Tests
             [92] = typeof(OlderScenesSlot92Builder),
             [95] = typeof(Slot95Builder),
             [98] = typeof(Slot98Builder),
+            [93] = typeof(Slot93Builder),
+            [94] = typeof(NewerScenesSlot94Builder),
+            [96] = typeof(NewerScenesSlot96Builder),
             [123] = typeof(Slot123Builder),
             [100] = typeof(Slot100Builder),
             [102] = typeof(Slot102Builder),
@@ -111,6 +114,24 @@ namespace Machines.Tests
         {
             // The magnifier that flies over the substituted icons (an older scene: its root's states).
             [53] = new Dictionary<string, string> { ["slot/lupa.object"] = "control root default show hide" },
+            // 93's fall sound (a player in its node).
+            [93] = new Dictionary<string, string> { ["slot/sounds.object"] = "control collapsing\nsound collapsing_player @collapsing" },
+            // 94's dancers' holders on its reels, their scenes (the ordinary one, 1, and the free spins', 2, with its show),
+            // the last reel's wild anticipation, the girl's sounds (a player in each) and the reels' stop sound.
+            [94] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder 500x300\n" + string.Join("\n", Enumerable.Range(0, 5).Select(reel => $"node wildHolder_reel{reel}"))
+                    + "\ncontrol wild_anticipation_reel4 default\ncontrol girl_stop\nsound girl_stop_player @girl_stop\ncontrol girl_show\nsound girl_show_player @girl_show",
+                ["slot/wild/wild1.object"] = "control wild walk static anim",
+                ["slot/wild/wild2.object"] = "control wild walk static anim\ncontrol wild_show default",
+                ["slot/sounds.object"] = "control girl_bg_anim\nsound girl_bg_anim_player @girl_bg_anim\ncontrol girl_dance\nsound girl_dance_player @girl_dance\nsound stop_reel",
+            },
+            // 96's doubles' blink, its info button and tooltip, and its reels' same-reel sounds.
+            [96] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol blink\nbutton btn_info\ncontrol tooltip",
+                ["slot/sounds.object"] = string.Join("\n", Enumerable.Range(0, 5).Select(reel => $"control sameReelsSound_{reel}\nsound sameReelsSound_{reel}_player @sameReelsSound_{reel}")),
+            },
             // 92's icons up to its wilds (27), its bell, the animated icons' holder and top of the slot, and its wilds' sounds (a player in each).
             [92] = new Dictionary<string, string>
             {
@@ -418,6 +439,26 @@ namespace Machines.Tests
             }
         }
 
+        public sealed class NewerScenesSlot94Builder : Slot94Builder
+        {
+            public override IGraphicsSlotParams GetSlotParameters()
+            {
+                var parameters = base.GetSlotParameters();
+                parameters.SceneVersion = ContentSystem.Scenes.SceneVersion.V3;
+                return parameters;
+            }
+        }
+
+        public sealed class NewerScenesSlot96Builder : Slot96Builder
+        {
+            public override IGraphicsSlotParams GetSlotParameters()
+            {
+                var parameters = base.GetSlotParameters();
+                parameters.SceneVersion = ContentSystem.Scenes.SceneVersion.V3;
+                return parameters;
+            }
+        }
+
         public sealed class OlderScenesSlot156Builder : Slot156Builder
         {
             public override IGraphicsSlotParams GetSlotParameters()
@@ -510,6 +551,10 @@ namespace Machines.Tests
                     // (142's stop takes its engine's anticipator from the config's first anticipation: its scatters.)
                     : machine == 142 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 14], \"anticipationReels\": [[0, 1, 2, 3, 4], [0, 1, 2, 3, 4]], \"minIconsForWin\": [3, 3]}}"
                     // (158's anticipation counts its sevens, 1 and 13, on its reels 0, 2 and 4.)
+                    // (94's and 96's anticipators are their config's, one for each anticipation icon: their scatters, 1; 94's
+                    // anticipated stop reads a composite first anticipator, which no component makes: no anticipated stops.)
+                    : machine == 94 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}, \"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
+                    : machine == 96 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
                     : machine == 158 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 13], \"anticipationReels\": [[0, 2, 4], [0, 2, 4]], \"minIconsForWin\": [3]}}"
                     : machine == 113 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}, \"anticipationConfig\": {\"anticipationIcons\": [13], \"anticipationReels\": [[0, 1, 2, 3, 4]]}}" : "{}",
                 // Its own settings (a machine's custom config, as 113's jackpots' landing limits: their defaults).
