@@ -21,5 +21,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot174.Config
         public int ReplaceFromStartId { get; set; }
 
         public int RandomWildSubstituteIconId { get; set; }
+
+        /// <summary>Milliseconds from the tip's animation to the first coin wild (the random wild component's delay).</summary>
+        public int DelayBeforeReplaceIcons { get; set; }
     }
 }

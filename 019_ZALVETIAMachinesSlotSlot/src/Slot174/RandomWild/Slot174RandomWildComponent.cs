@@ -6,6 +6,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot125;
 using ZALVETIA.Machines.Slot.Slot.Slot142.RandomWild;
 using ZALVETIA.Machines.Slot.Components;
 using ContentSystem;
+using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.GameStateMachine.Transitions.Infra;
 using ReelsEngine.BaseGame.ReelNetAPI;
@@ -170,7 +171,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot174.RandomWild
             var tipboxAnimation = _tipBox.GetAnimation("anim");
             // Coins must appear while the tip animation still plays, e.g. a 3000 ms tip with a
             // 1000 ms delay gives each coin a random offset from 0 to 1999 ms after the delay.
-            var objectsMaximumDelay = tipboxAnimation.DurationInMilliseconds - _config.RandomWild.DelayBeforeReplaceIcons;
+            var objectsMaximumDelay = (int)tipboxAnimation.DurationInMilliseconds - _config.RandomWild.DelayBeforeReplaceIcons;
 
             var delayAction = new DelayAction(_config.RandomWild.DelayBeforeReplaceIcons);
 
