@@ -1,7 +1,8 @@
 using ZALVETIA.Machines.Core;
 using ReelsEngine.BaseGame.Config;
-using ZALVETIA.Machines.Core.ReelNetAPI;
-using ZALVETIA.Machines.Core.Sounds;
+using ZALVETIA.Machines.Core.ReelsSceneObjects;
+using ReelsEngine;
+using ReelsEngine.BaseGame.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Shared.Slot.FastSpin.Actions;
 using ZALVETIA.Machines.Shared.Slot.FastSpin.Provider;
@@ -22,10 +23,16 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Action.Animation
 		MultiEngineScaleRegularSpinAnimationComponent
 	{
 		private readonly FastSpinDataProvider _fastSpinDataProvider;
+		// The fast spin start takes the core's engines, lines and sound: the slot's core lines and sound model.
+		private readonly IMultiEngineReelsLinesObject _coreLinesObject;
+		private readonly ZALVETIA.Machines.Core.Sounds.IReelSoundModel _coreSoundModel;
 
-		public Slot409MultiEngineRegularSpinAnimationComponent(FastSpinDataProvider fastSpinDataProvider)
+		public Slot409MultiEngineRegularSpinAnimationComponent(FastSpinDataProvider fastSpinDataProvider,
+			IMultiEngineReelsLinesObject coreLinesObject, ZALVETIA.Machines.Core.Sounds.IReelSoundModel coreSoundModel)
 		{
 			_fastSpinDataProvider = fastSpinDataProvider;
+			_coreLinesObject = coreLinesObject;
+			_coreSoundModel = coreSoundModel;
 		}
 
 		/// <summary>
@@ -52,9 +59,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Action.Animation
 			return MultiEngineUtils.CreateAllEnginesParallelAction(_reelEngines,
 				i => new StartFastSpinAction(
 					_fastSpinDataProvider,
-					_reelEngines[i],
-					_linesRenderObjects[i],
-					GetRegularSoundModel().GetStartSpinSound(),
+					(ZALVETIA.Machines.Core.ReelEngine)_reelEngines[i],
+					_coreLinesObject.MultiLinesRenderObjects[i],
+					_coreSoundModel.GetStartSpinSound(),
 					MultiEngineUtils.GetSpinConfig(_slotState, _gameConfigs[i])
 				));
 		}

@@ -2,12 +2,10 @@ using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Shared.OutOfcoins;
 using ZALVETIA.Machines.Shared.Popups.Paytable;
 using ZALVETIA.Machines.Shared.Slot.Anticipation;
-using ZALVETIA.Machines.Shared.Slot.AutostartSpins;
 using ZALVETIA.Machines.Shared.Slot.Components;
 using ZALVETIA.Machines.Shared.Slot.Components.CustomFreeSpinsIndicator;
 using ZALVETIA.Machines.Shared.Slot.Components.InfoTooltip;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot;
-using ZALVETIA.Machines.Shared.Slot.Components.ReelServiceTool;
 using ZALVETIA.Machines.Shared.Slot.Factory.Components;
 using ZALVETIA.Machines.Shared.Slot.Footer.FastStop;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
@@ -18,10 +16,7 @@ using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.MultiEngine;
-using ZALVETIA.Machines.Slot.Slot.Slot325.Landing.Animation;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Landing;
-using ZALVETIA.Machines.Slot.Slot.Slot367.Progress;
-using ZALVETIA.Machines.Slot.Slot.Slot377.CashIcon;
 using ZALVETIA.Machines.Slot.Slot.Slot409;
 using ZALVETIA.Machines.Slot.Slot.Slot409.CashIcon;
 using ZALVETIA.Machines.Slot.Slot.Slot409.FakeReels;
@@ -30,11 +25,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot409.Module;
 using ZALVETIA.Machines.Slot.Slot.Slot409.Progressive;
 using ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.SocialJackpot;
 using ZALVETIA.Machines.Slot.Slot.Slot409.ScatLogic;
-using ZALVETIA.Machines.Slot.Slot.Slot409.Switcher;
-using ZALVETIA.Machines.Slot.Slot.Slot412;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ZALVETIA.Machines.Slot.SlotMultipliers;
-using Evtero.Core;
 
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
