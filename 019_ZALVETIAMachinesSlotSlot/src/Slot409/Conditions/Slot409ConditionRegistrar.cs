@@ -25,8 +25,9 @@ internal class Slot409ConditionRegistrar(
     Slot409SwitcherConfig switcherConfig,
     IResponseProvider<SpinResponse> responseProvider,
     IStartGameResponseProvider startGameResponseProvider,
-    DefaultStickyIconsCompositeReelController compositeReelDoubleController,
-    DefaultStickyIconsCompositeReelController compositeReelSingleController,
+    // Lazy: the grids' sticky controllers are built from the slot's params, which read the conditions.
+    System.Lazy<DefaultStickyIconsCompositeReelController> compositeReelDoubleController,
+    System.Lazy<DefaultStickyIconsCompositeReelController> compositeReelSingleController,
     IMultiReelEngine multiReelEngine)
         : IConditionRegistrar
 {
@@ -180,7 +181,7 @@ internal class Slot409ConditionRegistrar(
     {
         // The cast throws InvalidCastException if the controller for this engine is not a
         // StickyIconController.
-        return ((StickyIconController)compositeReelSingleController.GetController(engineIndex)).IsExists(GetPosition(reelIndex, engineIndex));
+        return ((StickyIconController)compositeReelSingleController.Value.GetController(engineIndex)).IsExists(GetPosition(reelIndex, engineIndex));
     }
 
     /// <summary>
@@ -198,7 +199,7 @@ internal class Slot409ConditionRegistrar(
         // engine's line. With a ReelCount of 0, All returns true.
         return Enumerable
             .Range(0, multiReelEngine.ReelEngines[engineIndex].InternalConfig.ReelCount)
-            .All(i => ((StickyIconController)compositeReelSingleController.GetController(engineIndex))
+            .All(i => ((StickyIconController)compositeReelSingleController.Value.GetController(engineIndex))
                 .IsExists(GetPosition(i, engineIndex)));
     }
 
@@ -206,14 +207,14 @@ internal class Slot409ConditionRegistrar(
     {
         var point = GetPositionForDouble(reelIndex, engineIndex);
 
-        return ((StickyIconController)compositeReelDoubleController.GetController(engineIndex)).IsExists(point);
+        return ((StickyIconController)compositeReelDoubleController.Value.GetController(engineIndex)).IsExists(point);
     }
 
     private bool IsLineFullForDoubleRs(int engineIndex)
     {
         return Enumerable
             .Range(0, multiReelEngine.ReelEngines[engineIndex].InternalConfig.ReelCount)
-            .All(i => ((StickyIconController)compositeReelDoubleController.GetController(engineIndex))
+            .All(i => ((StickyIconController)compositeReelDoubleController.Value.GetController(engineIndex))
                 .IsExists(GetPositionForDouble(i, engineIndex)));
     }
 

@@ -1,3 +1,4 @@
+using ZALVETIA.Machines.Shared.Slot.FakeReels;
 using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
@@ -12,7 +13,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.FakeReels
     /// Supplies the symbols shown on spinning reels. Mystery symbols are swapped for random regular
     /// icons in the base game.
     /// </summary>
-    public class Slot409FakeReelsProvider : IMultiEngineFakeReelsProvider
+    public class Slot409FakeReelsProvider : IMultiEngineFakeReelsProvider, IFakeReelsProvider
     {
         private readonly IMultiGameConfig _multiGameConfigs;
         private readonly Slot409IconsConfig _iconsConfig;

@@ -31,6 +31,8 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot {
         [Value("social")] SocialJackpot = Social,
         [Value("social")] JackpotSocial = Social,
         [Value("social")] Jackpot = Social,
+        // 408's and 409's builders' name for it (409's jackpot module registers its one social jackpot item as Social's).
+        [Value("social")] MeowWheelJackpot = Social,
 
         // The tiers as the social jackpots' machines (369, 450) spell them (an alias's text is its tier's, whichever
         // name the runtime gives the value).
