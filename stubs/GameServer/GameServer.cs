@@ -446,13 +446,14 @@ namespace StandIns
         private static JArray Features(MachineConfiguration configuration) => new JArray(configuration.Features.Select(feature =>
             new JObject { ["triggerType"] = feature.Key, ["values"] = JArray.FromObject(feature.Value) }));
 
-        /// <summary>The machine's progressive as it stands, under each of its ids (none where it has no progressive icons).</summary>
+        /// <summary>The machine's progressive as it stands (no checkpoints on the way), under each of its ids (none where it has no progressive icons).</summary>
         private static JToken Progressives(MachineConfiguration configuration, MachineState state) => configuration.ProgressiveIcons.Count == 0
             ? JValue.CreateNull()
             : new JArray(configuration.ProgressiveIds.Select(id => new JObject
             {
                 ["id"] = id, ["active"] = true, ["currentProgress"] = state.Progress % configuration.ProgressiveSize,
-                ["progressiveSize"] = configuration.ProgressiveSize, ["coinsPrizePool"] = state.Progress % configuration.ProgressiveSize * state.LastBet
+                ["progressiveSize"] = configuration.ProgressiveSize, ["coinsPrizePool"] = state.Progress % configuration.ProgressiveSize * state.LastBet,
+                ["checkpoints"] = new JArray()
             }));
 
         private static JObject Feature(int id, double value, string type) => new JObject { ["id"] = id, ["levelId"] = 0, ["value"] = value, ["type"] = type };

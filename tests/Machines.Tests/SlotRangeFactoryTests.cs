@@ -99,6 +99,7 @@ namespace Machines.Tests
             [197] = typeof(OlderScenesSlot197Builder),
             [144] = typeof(Slot144Builder),
             [201] = typeof(Slot201Builder),
+            [163] = typeof(Slot163Builder),
         };
 
         /// <summary>The machines whose folder holds their own slot game, which the factory makes for them.</summary>
@@ -327,6 +328,21 @@ namespace Machines.Tests
             }
             .Concat(Enumerable.Range(0, 7).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(40))))
             .ToDictionary(file => file.Key, file => file.Value),
+            // Its engine's holder and lines, its jackpot panel's three counters and button, its two chests (a step each) with
+            // their holder, upgrade and key objects and sounds, its coffin and random wilds' holder, and its monster book's button.
+            [163] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder_0 500x300\ncontrol jackpot\n"
+                    + string.Join("\n", Enumerable.Range(0, 3).Select(jackpot => $"control jackpot_{jackpot} @jackpot\nnode symbol_holder 300x40 @jackpot_{jackpot}\n"
+                        + $"text symbol_txt @jackpot_{jackpot}")) + "\nbutton btn_jackpot\ncontrol tooltip show hide\n"
+                    + "control progressive_chest progressive_chest_4 progressive_chest_5\n"
+                    + string.Join("\n", new[] { 4, 5 }.Select(chest => $"control chest_{chest} step_0 @progressive_chest\n"
+                        + $"control step_0 win static update_key upgrade_chest dimmed @chest_{chest}"))
+                    + "\nbutton btn_upgrade\ncontrol chest_upgrade show\ncontrol key_update show hide\ntext gem_chest_txt\n"
+                    + "control coins_random_wild_icon_holder\ncontrol coffin show hide anim\nbutton btn_book\ncontrol tutorial_arrow show hide\ntext gems_count",
+                ["slot/frame_lines_0.polyline"] = Lines(40),
+                ["slot/sounds.object"] = "control chest_sounds\nsound step_0 @chest_sounds\nsound chest_win @chest_sounds\nsound change_icon_effect\nsound stop_reel",
+            },
             // The holders its action plan and short reels' wilds look up, and the wilds' scene.
             [90] = new Dictionary<string, string>
             {
@@ -335,6 +351,10 @@ namespace Machines.Tests
                 ["slot/wild/wild.object"] = "control root default anim\ncontrol child_1 default wild_1 wild_3 wild_4 wild_5 wild_8 wild_9",
             },
         };
+
+        /// <summary>Machine 163's icons (its scatters and progressive icon) and its jackpots' and chests' progressives.</summary>
+        private const string Slot163CustomConfig = "{\"icons\": {\"scatterIconId\": 1, \"freeSpinsScatterIconId\": 2, \"progressiveIconId\": 3}, "
+            + "\"progressive\": {\"jackpotProgressiveIds\": [1, 2, 3], \"chestProgressiveIds\": [4, 5]}}";
 
         /// <summary>
         /// Machine 110's builder on its package's older scenes (V2), which the program finds from the loading scene it
@@ -550,6 +570,8 @@ namespace Machines.Tests
                     : machine == 122 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 26], \"anticipationReels\": [[0, 2, 4], [0, 2, 4]], \"minIconsForWin\": [3]}}"
                     // (142's stop takes its engine's anticipator from the config's first anticipation: its scatters.)
                     : machine == 142 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 14], \"anticipationReels\": [[0, 1, 2, 3, 4], [0, 1, 2, 3, 4]], \"minIconsForWin\": [3, 3]}}"
+                    // (163's stop takes its engine's anticipator from the config's first anticipation: its scatters.)
+                    : machine == 163 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 2], \"anticipationReels\": [[0, 1, 2, 3, 4], [0, 1, 2, 3, 4]], \"minIconsForWin\": [3, 3]}}"
                     // (158's anticipation counts its sevens, 1 and 13, on its reels 0, 2 and 4.)
                     // (94's and 96's anticipators are their config's, one for each anticipation icon: their scatters, 1; 94's
                     // anticipated stop reads a composite first anticipator, which no component makes: no anticipated stops.)
@@ -558,7 +580,7 @@ namespace Machines.Tests
                     : machine == 158 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 13], \"anticipationReels\": [[0, 2, 4], [0, 2, 4]], \"minIconsForWin\": [3]}}"
                     : machine == 113 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}, \"anticipationConfig\": {\"anticipationIcons\": [13], \"anticipationReels\": [[0, 1, 2, 3, 4]]}}" : "{}",
                 // Its own settings (a machine's custom config, as 113's jackpots' landing limits: their defaults).
-                ["slot/custom_config.json"] = "{}",
+                ["slot/custom_config.json"] = machine == 163 ? Slot163CustomConfig : "{}",
             });
             var files = new Dictionary<string, string>
             {
@@ -591,8 +613,10 @@ namespace Machines.Tests
             using var container = containerBuilder.Build();
             // The stand-in deals the machine's reels and rows (its strips repeated for more than its five reels).
             // (A container-built builder takes the machine's scope as the factory hands it.)
-            var grid = ((ICommonComponentsBuilder)container.Resolve(builder, new TypedParameter(typeof(SlotBootstrapper), new SlotBootstrapper(container))))
-                .GetSlotParameters();
+            var gridBuilder = (ICommonComponentsBuilder)container.Resolve(builder, new TypedParameter(typeof(SlotBootstrapper), new SlotBootstrapper(container)));
+            if (machine == 163)
+                gridBuilder.BuildCustomGameConfig(machine); // (163's parameters read its config's icons)
+            var grid = gridBuilder.GetSlotParameters();
             var configuration = server.Configuration(machine);
             // A multi-engine slot's engines share one view, each reading its part of it (122's: 10 reels by 9 rows).
             var engines = grid as ZALVETIA.Machines.Slot.MultiEngine.IMultiEngineReelMapping;
@@ -604,6 +628,13 @@ namespace Machines.Tests
             if (machine == 182 || machine == 151)
             {
                 // Its feature blast's bets (the second, bet 1, is the blast's).
+                configuration.Features["DENOMINATION"] = new List<object> { 0, 1 };
+            }
+            if (machine == 163)
+            {
+                // Its jackpots' and chests' progressives, and its chests' bets (one a chest).
+                configuration.ProgressiveIds = new List<int> { 1, 2, 3, 4, 5 };
+                configuration.ProgressiveIcons = new List<int> { 3 };
                 configuration.Features["DENOMINATION"] = new List<object> { 0, 1 };
             }
             if (machine == 106)

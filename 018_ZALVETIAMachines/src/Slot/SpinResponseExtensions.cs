@@ -19,6 +19,12 @@ namespace ZALVETIA.Machines.Slot
         /// <summary>The trigger type of the feature that lists the cells of a spin's moving icons (invented: no file names it).</summary>
         public const string DynamicIconsFeatureType = "DYNAMIC_ICONS";
 
+        /// <summary>The trigger type of the feature that holds a slot market's book (invented: no file names it).</summary>
+        public const string BookFeatureType = "BOOK";
+
+        /// <summary>The trigger type of the feature that tells a slot market's gems held (invented: no file names it).</summary>
+        public const string AdditionalItemsFeatureType = "ADDITIONAL_ITEMS";
+
         /// <summary>The server's scatter type of a scatter that opens a mini game.</summary>
         public const string MiniGameScatterType = "MINI_GAME";
 
@@ -41,6 +47,21 @@ namespace ZALVETIA.Machines.Slot
         {
             return response.Features?.FirstOrDefault(f => f.TriggerType == DenominationFeatureType)?.Values?
                 .Select(System.Convert.ToInt32).ToList() ?? new List<int>();
+        }
+
+        /// <summary>The book of the response's book feature (as the server's object or as read from its JSON); an empty
+        /// book where it has no such feature.</summary>
+        public static BookItem GetBookFeature(this SpinResponse response)
+        {
+            var book = response.Features?.FirstOrDefault(f => f.TriggerType == BookFeatureType)?.Values?.FirstOrDefault();
+            return book == null ? new BookItem() : book as BookItem ?? JObject.FromObject(book).ToObject<BookItem>();
+        }
+
+        /// <summary>The gems held, the response's additional items feature tells; none where it has no such feature.</summary>
+        public static int GetAdditionalItemsFeature(this SpinResponse response)
+        {
+            var count = response.Features?.FirstOrDefault(f => f.TriggerType == AdditionalItemsFeatureType)?.Values?.FirstOrDefault();
+            return count == null ? 0 : System.Convert.ToInt32(count);
         }
 
         /// <summary>The prizes of the response's wheel feature, in its order (as the server's objects or as read from

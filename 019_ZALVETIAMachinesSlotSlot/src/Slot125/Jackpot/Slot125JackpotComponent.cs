@@ -70,6 +70,20 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot125.Jackpot
             GameStateMachine.InitGame.ParamedEntered += OnGameStart;
             GameStateMachine.MakeRequest.ParamedEntered += OnMakeRequest;
             MachineEnvironment.EventAggregator.AddListener(this);
+            InitializeFreeSpinsButtons();
+        }
+
+        /// <summary>
+        /// The hook for machine 125's free spins' buttons on the panel (163 and 200 have none); 125's buttons stand in no
+        /// file, so the panel sets up none.
+        /// </summary>
+        protected virtual void InitializeFreeSpinsButtons()
+        {
+        }
+
+        /// <summary>The hook for the panel's button (163 overrides it to do nothing); no file gives the panel a button.</summary>
+        protected virtual void OnJackpotPanelButtonClicked()
+        {
         }
 
         public override void Unsubscribe()

@@ -2,7 +2,7 @@ using Evtero.Components;
 using Evtero.Renderers;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common.UI.Store;
-using UiControlsComponents;
+using Evtero.Ext;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot163.MonsterBook
 {

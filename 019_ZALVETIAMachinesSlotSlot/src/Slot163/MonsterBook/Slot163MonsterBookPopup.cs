@@ -15,6 +15,7 @@ using ZALVETIA.Machines.Slot.SlotMarket;
 using Evtero;
 using Evtero.Actions.Interval;
 using Evtero.Components;
+using Evtero.Ext;
 using Evtero.Scene.V3;
 using ReelsEngine;
 using ReelsEngine.BaseGame.ReelNetAPI;
@@ -23,6 +24,8 @@ using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Scene.Resources.Slot;
 using Slots.Common.Utils;
+using Evtero.Utils;
+using StartGameResponse = ReelsEngine.BaseGame.ReelNetAPI.StartGameResponse;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot163.MonsterBook
 {
@@ -151,7 +154,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot163.MonsterBook
 
             MultiEngineMachineEnvironment env = (MultiEngineMachineEnvironment) machineEnvironment;
             _flyingObjectActivator = new Slot163FlyingObjectActivator(_bookRoot, machineEnvironment.Game,
-                machineEnvironment.ResourceFactory, env.MultiReelEngines.ReelEngines, FlyObjectName,
+                machineEnvironment.ResourceFactory, env.MultiReelEngines.ReelEngines.Cast<ReelEngine>().ToList().AsReadOnly(), FlyObjectName,
                 config, machineEnvironment.SlotParams.SceneVersion);
 
             _actionActivatorProvider = new Slot125ActionActivatorProvider(machineEnvironment.Game.FramePulse);
@@ -590,7 +593,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot163.MonsterBook
         {
             // Every balance change is broadcast so other listeners stay in sync with the popup.
             _gemsCount = count;
-            ((IEventPublisher)_eventAggregator).SendMessage(new Slot163Events.GemsCountChanged(count), null);
+            ((IEventPublisher)_eventAggregator).SendMessage(new Slot163Events.GemsCountChanged(count));
         }
 
         #endregion

@@ -5,8 +5,6 @@ using ZALVETIA.Machines.Slot.Common.Denomination;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
 using static ZALVETIA.Machines.Slot.Events.SlotEvents;
-using ZALVETIA.Machines.Slot.Extensions;
-using ZALVETIA.Machines.Slot.ReelNetAPI.Event;
 using ZALVETIA.Machines.Slot.Slot.Slot125;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot163;
 using Evtero.Actions;
@@ -109,8 +107,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot163.ProgressiveChest
             var upgradeAnimation = stepObject.GetAnimation("upgrade_chest");
             var dimmedAnimation = stepObject.GetAnimation("dimmed");
             var soundChest = soundScene.FindById("chest_sounds");
-            var activateSound = soundChest.FindById(string.Format(StepPattern, step)).GetSound();
-            var winSound = soundChest.FindById("chest_win").GetSound();
+            var activateSound = soundChest.FindById(string.Format(StepPattern, step));
+            var winSound = soundChest.FindById("chest_win");
             return new ChestStep
             {
                 Progress = progress,

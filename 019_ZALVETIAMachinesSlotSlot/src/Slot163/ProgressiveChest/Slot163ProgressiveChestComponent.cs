@@ -13,6 +13,7 @@ using Slots.Common.API.Model.Machine;
 using System.Collections.Generic;
 using System.Linq;
 using Slots.Common;
+using Evtero.Utils;
 using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ProgressiveCheckpoint = Slots.Common.API.Model.Machine.ProgressiveCheckpoint;
 

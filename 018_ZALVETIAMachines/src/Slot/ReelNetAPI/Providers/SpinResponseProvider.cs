@@ -28,6 +28,12 @@ namespace ZALVETIA.Machines.Slot.ReelNetAPI.Providers
             MapAnswer(source, target);
         }
 
+        /// <summary>A spin result the server tells beside its answers (a state's last spin) as the reels engine reads it.</summary>
+        public static SpinResponse ToInternalSpinRespone(SpinResult spinResult)
+        {
+            return spinResult.ToSpinResponse();
+        }
+
         /// <summary>What the answer adds to its spin result: the kind of win and the level rewards.</summary>
         private static void MapAnswer(SpinGameResponse source, SpinResponse target)
         {

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot125.Config;
 
@@ -63,6 +64,9 @@ namespace ZALVETIA.Machines.Slot.SlotCommon.Slot163
             public int DelayAfterAllCardsOpened { get; set; }
 
             public int DelayForFinishAnimations { get; set; }
+
+            /// <summary>Per page, the state of a bought card's side by the item it revealed.</summary>
+            public List<Dictionary<int, string>> CardStates { get; set; } = new List<Dictionary<int, string>>();
         }
 
         /// <summary>The progressives of its jackpots and of its chests.</summary>
