@@ -329,7 +329,7 @@ namespace Machines.Tests
             .Concat(Enumerable.Range(0, 7).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(40))))
             .ToDictionary(file => file.Key, file => file.Value),
             // Its engine's holder and lines, its jackpot panel's three counters and button, its two chests (a step each) with
-            // their holder, upgrade and key objects and sounds, its coffin and random wilds' holder, and its monster book's button.
+            // their holder, upgrade and key objects and sounds, its coffin and random wilds' holder, its monster book's button and its keys' fly holder and target.
             [163] = new Dictionary<string, string>
             {
                 ["slot/scene.object"] = "node icons_holder_0 500x300\ncontrol jackpot\n"
@@ -339,7 +339,8 @@ namespace Machines.Tests
                     + string.Join("\n", new[] { 4, 5 }.Select(chest => $"control chest_{chest} step_0 @progressive_chest\n"
                         + $"control step_0 win static update_key upgrade_chest dimmed @chest_{chest}"))
                     + "\nbutton btn_upgrade\ncontrol chest_upgrade show\ncontrol key_update show hide\ntext gem_chest_txt\n"
-                    + "control coins_random_wild_icon_holder\ncontrol coffin show hide anim\nbutton btn_book\ncontrol tutorial_arrow show hide\ntext gems_count",
+                    + "control coins_random_wild_icon_holder\ncontrol coffin show hide anim\nbutton btn_book\ncontrol tutorial_arrow show hide\ntext gems_count\n"
+                    + "node fly_wild_icon\nnode fly_target_wild_icon",
                 ["slot/frame_lines_0.polyline"] = Lines(40),
                 ["slot/sounds.object"] = "control chest_sounds\nsound step_0 @chest_sounds\nsound chest_win @chest_sounds\nsound change_icon_effect\nsound stop_reel",
             },
@@ -635,6 +636,9 @@ namespace Machines.Tests
                 // Its jackpots' and chests' progressives, and its chests' bets (one a chest).
                 configuration.ProgressiveIds = new List<int> { 1, 2, 3, 4, 5 };
                 configuration.ProgressiveIcons = new List<int> { 3 };
+                // No keys (its progressive icon, 3) on the reels: the host's loader hands one fly object to every key
+                // that lands, and the first key's end takes it from the others' flights.
+                configuration.Reels = configuration.Reels.Select(strip => strip.Where(icon => icon != 3).ToList()).ToList();
                 configuration.Features["DENOMINATION"] = new List<object> { 0, 1 };
             }
             if (machine == 106)
