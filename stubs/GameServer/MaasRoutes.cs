@@ -4,18 +4,19 @@
 //                         tokens as their bets): {Bets: {TOKEN: {Value, Mode}}, LastBet,
 //                         HigherMaxBet, OriginalMaxBet};
 //   POST /ID/startGame   the field of the last spin (or of the strips' tops), the balance, the
-//                         bets (under Bets, as /bets answers them), the last bet and the route the
+//                         bets (under Bets, as /bets answers them), the last bet, no jackpots and the route the
 //                         client asks next (spin, or freeSpin while free spins are left);
 //   POST /ID/spin        {betToken, requestGUID}: a paid spin at the token's bet on all lines;
 //   POST /ID/freeSpin    {requestGUID}: one of the free spins left;
 //   POST /ID/reSpin      {requestGUID}: one of the re-spins left (a paid spin that shows ReSpinsForIcons or
 //                         more of the configuration's ReSpinsIcon gives ReSpinsWon of them, played first).
 // A spin answers {GameField: {Reels}, Combinations: {Payload, ReelCount}, WinInfo: {WinAmount},
-// WinType: {WinType}, Route: {Next}, Bet (its value), UserBalance, ReSpins: {Left, Total}}; the field is row by row, as
+// WinType: {WinType}, Route: {Next}, Bet (its value), UserBalance, ReSpins: {Left, Total}, WayCountsInfo}; the field is row by row, as
 // the classic routes' view (the machines' route providers turn it reel by reel); the payload's keys are "lineIndex:win"
 // (the line's id as the classic routes number it, 0 for the scatters) and its positions
 // "line,reel" (the icon's row and reel); the scatters that give free spins are in
-// FreeSpinTrigger. A request's GUID sent again gets the same answer and plays nothing.
+// FreeSpinTrigger; WayCountsInfo (start and spin) tells each reel's icons count (all its rows, as the
+// megaways machines read their reels' heights). A request's GUID sent again gets the same answer and plays nothing.
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
@@ -62,10 +63,18 @@ namespace StandIns
                     ["UserBalance"] = balance,
                     ["Bets"] = MaasBets(configuration, state),
                     ["Bet"] = MaasBet(state.LastBet > 0 ? state.LastBet : configuration.Bets[0]),
-                    ["Route"] = new JObject { ["Next"] = NextRoute(state) }
+                    ["Route"] = new JObject { ["Next"] = NextRoute(state) },
+                    ["WayCountsInfo"] = WayCounts(configuration),
+                    // The stand-in holds no jackpots of its own (the machines that read them get an empty list).
+                    ["Jackpots"] = new JObject { ["JackpotsInfo"] = new JArray() }
                 });
             }
         }
+
+        private static JObject WayCounts(MachineConfiguration configuration) => new JObject
+        {
+            ["IconsCountByReelPosition"] = new JObject(configuration.Reels.Select((_, reel) => new JProperty(reel.ToString(), configuration.Rows)))
+        };
 
         private static string NextRoute(MachineState state) => state.ReSpinsLeft > 0 ? "reSpin" : state.FreeSpinsLeft > 0 ? "freeSpin" : "spin";
 
@@ -147,6 +156,7 @@ namespace StandIns
                 ["ReSpins"] = new JObject { ["Left"] = state.ReSpinsLeft, ["Total"] = state.ReSpinsTotal },
                 // The stand-in plays no random feature (442's spin route reads the answer's: 0, none).
                 ["RandomFeature"] = new JObject { ["FeatureId"] = 0 },
+                ["WayCountsInfo"] = WayCounts(configuration),
                 ["UserBalance"] = new JObject { ["BalanceInCoins"] = _balance }
             };
         }

@@ -357,6 +357,84 @@ namespace Machines.Tests
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
         }
 
+        [Fact]
+        public async Task Slot424_built_by_its_builder_through_the_factory_starts_and_spins()
+        {
+            const int slot424 = 424;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot424);
+            // Its field: 5 reels of 6 rows (each reel at its tallest), no free spins.
+            var configuration = server.Configuration(slot424);
+            configuration.Rows = 6;
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            ILifetimeScope machineScope = null;
+            var errors = new FeatureErrors();
+            var game = await SlotFactoryTests.StartAsync(host, server, slot424, typeof(Slot424Builder), new EventAggregator(), register: builder =>
+            {
+                // As the program's bootstrapper registers its game and its feature errors' stream.
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: Slot424Files(), customConfig: Slot424Config, gameConfig: Slot442GameConfig);
+
+            // Its generic state machine rests at idle on the start its route answered.
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            Assert.True(machine.ActiveStateIs("Idle"));
+            var start = game.ResponseWrapper.REStartGameResponse;
+
+            // A spin's answer is split over the engines of its reels' heights (each reel at 6 rows: engines 0, 4, 8, 12
+            // and 16): each stops on its reel; the machine is idle again, the server's balance less the bet and plus the win.
+            var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
+                && machine.GetStop().CurrentResponse != start.SpinResponse && engines.All(engine => engine.GetStopedIconIndex(0, 0) >= 0), "the spin ends");
+            var spin = machine.GetStop().CurrentResponse;
+            for (var reel = 0; reel < 5; reel++)
+            {
+                for (var row = 0; row < 6; row++)
+                {
+                    Assert.Equal(spin.ViewReels[reel][row], engines[reel * 4].GetStopedIconIndex(0, row));
+                }
+            }
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+            Assert.Empty(errors.Errors);
+        }
+
+        /// <summary>The program's feature errors' stream (its Android one): the errors the machine's features report.</summary>
+        private sealed class FeatureErrors : Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream
+        {
+            public readonly List<string> Errors = new List<string>();
+
+            public void LogFeatureError(Slots.Common.Analytics.EventStreaming.GameErrorsEventType type, string message, object error) => Errors.Add($"{type}: {message} {error}");
+        }
+
+        /// <summary>424's files: its scene (the icon holders of its reels' engines, one per reel and height, and of its re-spins'
+        /// cells, its lines' holder, its reels' background, its info button and tooltip) and its engines' frame lines.</summary>
+        private static Dictionary<string, string> Slot424Files()
+        {
+            var files = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = string.Join("\n", System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, 110), engine => $"node icons_holder_{engine} 100x100"))
+                    + "\nnode lines_holder_0 500x600\ncontrol reel_bg_0 show hide\nbutton btn_info\ncontrol tooltip show hide\nbutton tooltip_btn",
+            };
+            for (var engine = 0; engine < 110; engine++)
+                files[$"slot/frame_lines_{engine}.polyline"] = Slot442Lines(1, 1);
+            return files;
+        }
+
+        /// <summary>424's settings: its view of 5 reels of 6 rows, its reels 3 to 6 icons high, its icons as the stand-in's reels
+        /// hold them (invented ids for its own icons).</summary>
+        private static readonly string Slot424Config = "{ParamsConfig: {ReelCount: 5, LineCount: 6}, IconsConfig: {MaxIconsOnReel: 6, MinIconsOnReel: 3, "
+            + "IconCountOnReel: [3, 4, 5, 6], ScatterIcons: [10], FreeSpinSymbols: [10], RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], WildIcons: [11], "
+            + "PriorityIconIds: [], CashIcons: [15], NoIcon: 0, EmptyIconId: 0, MysteryIconId: 13, JackpotIconsMapping: {}, MysteryByIcons: {}, "
+            + "FirstReelMysteryByIcons: {}, IconsIdsByTag: {}, JackpotIconsByIconsCountOnReel: {}}, "
+            // Its re-spins' cells: each height's reels config (its base engine's), the cells a reel of each height takes, each reel's cells.
+            + "EngineToConfigMapping: {6: 0, 5: 1, 4: 2, 3: 3}, PossibleEngineRequests: [6, 5, 4, 3], RangeStarts: [20, 38, 56, 74, 92], RangeEnds: [37, 55, 73, 91, 109]}";
+
         /// <summary>417's files: its scene (its cells' engines' and its animation engine's icon holders, its lines' holder, its
         /// info button and tooltip) and its engines' frame lines.</summary>
         private static Dictionary<string, string> Slot417Files()

@@ -29,8 +29,7 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
             builder.Register(c => (IMultiReelsConfigs)c.Resolve<IGraphicsSlotParams>()).InstancePerLifetimeScope();
             builder.Register(c => (IMultiReelEngine)c.Resolve<ReelEngineComponentBase>()).InstancePerLifetimeScope();
             builder.RegisterType<MultiGameConfig>().As<IMultiGameConfig>().InstancePerLifetimeScope();
-            builder.Register(c => (IMultiEngineIconEnumerators)c.Resolve<ReelEngineComponentBase>()).InstancePerLifetimeScope();
-            builder.Register(c => (IMultiEngineIconRenderObjects)c.Resolve<ReelEngineComponentBase>()).InstancePerLifetimeScope();
+            builder.RegisterType<MultiEngineReelEngineParts>().As<IMultiEngineIconEnumerators>().As<IMultiEngineIconRenderObjects>().InstancePerLifetimeScope();
             builder.Register(c => (IMultiIconModel)c.Resolve<DefaultIconModelComponent>()).InstancePerLifetimeScope();
             builder.RegisterType<MultiEngineIconModelComponent>().As<DefaultIconModelComponent>().InstancePerLifetimeScope();
             builder.RegisterType<MultiEngineDefaultReelEngineComponent>().InstancePerLifetimeScope();

@@ -41,6 +41,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Module
             // same scoped instance as IFakeReelsController users.
             builder.RegisterType<Slot424MultiEngineFakeReelsController>()
                 .AsSelf()
+                .As<Slot355MultiEngineFakeReelsController>()
                 .As<IFakeReelsController>()
                 .InstancePerLifetimeScope();
 

@@ -98,6 +98,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Module
 			base.Load (builder);
 
 			builder.RegisterModule<MaasCommonSlotBuilderModule>( );
+			builder.RegisterModule<Slot424MaasModule>( );
 			builder.RegisterModule<PaytableModule>( );
 			builder.RegisterModule<Slot424FakeReelsModule>( );
 			builder.RegisterModule<Slot424StateMachineModule>( );
@@ -238,6 +239,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Module
 			// The literal true goes to the constructor's bool parameter, whichever one that is.
 			builder.RegisterType<Slot424MultiEngineReelEngineComponent>( ).As<ReelEngineComponentBase>( )
 				.WithParameter (new TypedParameter (typeof(bool), true))
+				.InstancePerLifetimeScope( );
+			// The reels game's spin plays every engine on its part of the view (the slot's engine is reel 0 at one height).
+			builder.RegisterType<MultiEngineActionPlanBuilderComponent>( ).As<BaseActionPlanBuilderComponent>( )
 				.InstancePerLifetimeScope( );
 		}
 

@@ -47,7 +47,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.ReelEngine
         private readonly IEventAggregator _eventAggregator;
         private readonly IResponseProvider<Slot424MaasStartGameModel> _startModel;
         private readonly IResponseProvider<Slot424MaasSpinModel> _spinModel;
-        private readonly IMultiReelEngine _multiReelEngine;
+        // Lazy: the engines are built on the slot's params, which take this activator for their re-spins' detectors.
+        private readonly Lazy<IMultiReelEngine> _multiReelEngine;
         private readonly Lazy<ControlNode> _reelSlotBg;
         private readonly Slot424ReelEngineHelper _reelEngineHelper;
         private readonly Slot424DefaultReSpinsConfig _reSpinsConfig;
@@ -66,7 +67,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.ReelEngine
 
         public Slot424EngineActivator(IFeaturesErrorsEventStream featuresErrorsEventStream, IEventAggregator eventAggregator,
             IResponseProvider<Slot424MaasStartGameModel> startModel, IResponseProvider<Slot424MaasSpinModel> spinModel,
-            IMultiReelEngine multiReelEngine, ISlotSceneProvider slotSceneProvider, Slot424ReelEngineHelper reelEngineHelper, 
+            Lazy<IMultiReelEngine> multiReelEngine, ISlotSceneProvider slotSceneProvider, Slot424ReelEngineHelper reelEngineHelper, 
             Slot424DefaultReSpinsConfig reSpinsConfig)
         {
             _featuresErrorsEventStream = featuresErrorsEventStream;
@@ -83,7 +84,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.ReelEngine
 
         public void DeactivateAllEngines()
         {
-            foreach (var reelEngine in _multiReelEngine.ReelEngines)
+            foreach (var reelEngine in _multiReelEngine.Value.ReelEngines)
             {
                 reelEngine.Active = false;
             }
@@ -153,9 +154,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.ReelEngine
                 // the larger groups before it.
                 foreach (var engineIndex in subsets.Last())
                 {
-                    _multiReelEngine.ReelEngines[engineIndex].Active = true;
+                    _multiReelEngine.Value.ReelEngines[engineIndex].Active = true;
                     ActiveReSpinEngineIndexes.Add(engineIndex, currentReelSize);
-                    ActiveReSpinEnginePosition.Add(new Point(_reelEngineHelper.GetReelIndexForEngine(engineIndex),_reelEngineHelper.GetLineIndexForEngine(engineIndex)), _multiReelEngine.ReelEngines[engineIndex]);
+                    ActiveReSpinEnginePosition.Add(new Point(_reelEngineHelper.GetReelIndexForEngine(engineIndex),_reelEngineHelper.GetLineIndexForEngine(engineIndex)), _multiReelEngine.Value.ReelEngines[engineIndex]);
                     _traces.AppendLine($"Activated engine {engineIndex} with size {currentReelSize}");
                 }
             
@@ -172,7 +173,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.ReelEngine
                 var reelSize = _currentReelSizeMapping[batchIndex];
                 // With size 4 on reel 2 the index is 4*2 + 6 - 4 = 10.
                 var globalReelIndex = BatchSize * batchIndex + MaxEngineSize - reelSize;
-                _multiReelEngine.ReelEngines[globalReelIndex].Active = true;
+                _multiReelEngine.Value.ReelEngines[globalReelIndex].Active = true;
                 SetCurrentIconsForEngine(globalReelIndex, _reSpinsConfig.EngineIconMapping[reelSize].ToList());
             }
 
@@ -181,7 +182,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.ReelEngine
 
         private void SetCurrentIconsForEngine(int reelEngineIndex, List<int> icons)
         {
-            var reel = _multiReelEngine.ReelEngines[reelEngineIndex];
+            var reel = _multiReelEngine.Value.ReelEngines[reelEngineIndex];
             Index iconIndex = reel.EntitiesEngine.GetComponentIndex(ComponentNames.DrawableIndex);
             for (int reelIndex = 0; reelIndex < reel.ReelConfig.ReelCount; reelIndex++)
             {
