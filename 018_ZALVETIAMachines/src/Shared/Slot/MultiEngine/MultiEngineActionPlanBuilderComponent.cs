@@ -47,9 +47,13 @@ namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
             {
                 get
                 {
+                    // The view: what the engines' parts cover together (a mapping's view size is the slot's for some machines,
+                    // the engine's own for others, as 424's).
                     var mappings = _environment.MultiSlotParams.ReelMappings;
+                    var width = mappings.Max(mapping => mapping.Bounds.X + mapping.Bounds.Width);
+                    var height = mappings.Max(mapping => mapping.Bounds.Y + mapping.Bounds.Height);
                     var whole = mappings.FindIndex(mapping => mapping.Bounds.X == 0 && mapping.Bounds.Y == 0
-                        && mapping.Bounds.Width == mapping.ViewReelsSize.Width && mapping.Bounds.Height == mapping.ViewReelsSize.Height);
+                        && mapping.Bounds.Width == width && mapping.Bounds.Height == height);
                     return whole < 0 ? null : new BaseActionPlanBuilder(Engines[whole], _environment.MultiSlotParams.MultiLineModels[whole],
                         lineRenderer, animationName, null, null, null, WildIcons, WildEnumerator);
                 }
