@@ -2,10 +2,7 @@ using Autofac;
 using Autofac.Core;
 using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
-using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Output;
-using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.SpinRequestor;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions;
-using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Workers;
 using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
 using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
@@ -13,28 +10,16 @@ using ZALVETIA.Machines.Core.Sounds;
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Shared.BootstrapperModules;
 using ZALVETIA.Machines.Shared.Maas.Common;
-using ZALVETIA.Machines.Shared.Maas.Components;
-using ZALVETIA.Machines.Shared.Maas.Components.Requirements;
-using ZALVETIA.Machines.Shared.Maas.Components.Spin;
-using ZALVETIA.Machines.Shared.Maas.Configs.MaasFeatures;
-using ZALVETIA.Machines.Shared.Maas.Configs.MaasMilestone;
-using ZALVETIA.Machines.Shared.Maas.Configs.MaasSpinButtonSettings;
-using ZALVETIA.Machines.Shared.Maas.Extensions;
 using ZALVETIA.Machines.Shared.Maas.Modules;
 using ZALVETIA.Machines.Shared.Maas.Providers;
 using ZALVETIA.Machines.Shared.Maas.Request.DtoConfiguration;
-using ZALVETIA.Machines.Shared.Maas.SlotBuilder.Configs;
 using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Shared.Managers;
-using ZALVETIA.Machines.Shared.MultiEngine;
-using ZALVETIA.Machines.Shared.Networking;
-using ZALVETIA.Machines.Shared.NRE;
 using ZALVETIA.Machines.Shared.Popups.Jackpot.Mapping;
 using ZALVETIA.Machines.Shared.Popups.Paytable;
 using ZALVETIA.Machines.Shared.Popups.StartSlot;
 using ZALVETIA.Machines.Shared.Popups.StartSlot.DynamicClose.Data;
 using ZALVETIA.Machines.Shared.Popups.StartSlot.DynamicClose.Module;
-using ZALVETIA.Machines.Shared.SceneLime;
 using ZALVETIA.Machines.Shared.Slot;
 using ZALVETIA.Machines.Shared.Slot.Anticipation;
 using ZALVETIA.Machines.Shared.Slot.Anticipation.Calculator;
@@ -51,23 +36,17 @@ using ZALVETIA.Machines.Shared.Slot.Config.NRE;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Shared.Slot.ErrorHandling;
-using ZALVETIA.Machines.Shared.Slot.Extensions;
 using ZALVETIA.Machines.Shared.Slot.MinimalSlotGame.Extras;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.IconModel;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.SlotSwitch;
 using ZALVETIA.Machines.Shared.Slot.ReelEngineInfra;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
-using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine.SlotGameConditions;
-using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine.SpinRequestor;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine.State;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine.Transitions;
-using ZALVETIA.Machines.Shared.Slot.SlotCommon.Workers;
-using ZALVETIA.Machines.Shared.Slot.SoundsComponents;
 using ZALVETIA.Machines.Shared.Slot.TopTapesReplacer;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.StateMachine;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;
-using ZALVETIA.Machines.Shared.XLogFormat;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Actions.Lines;
 using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
@@ -79,18 +58,15 @@ using ZALVETIA.Machines.Slot.ReelNetAPI;
 using ZALVETIA.Machines.Slot.Scene;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.Slot.Slot143;
-using ZALVETIA.Machines.Slot.Slot.Slot277.StartPopup;
-using ZALVETIA.Machines.Slot.Slot.Slot321.Config;
+using ZALVETIA.Machines.Slot.Slot.Slot278;
 using ZALVETIA.Machines.Slot.Slot.Slot321.ReelEngine;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Workers;
-using ZALVETIA.Machines.Slot.Slot.Slot450.Actions;
 using ZALVETIA.Machines.Slot.Slot.Slot450.ActionProviders;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Api.ApiService;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Components;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Conditions;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Features.Character;
-using ZALVETIA.Machines.Slot.Slot.Slot450.Features.Character.Layout;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Features.Character.Workers;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Features.Coins.Controllers;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Features.Coins.Processors;
@@ -100,7 +76,6 @@ using ZALVETIA.Machines.Slot.Slot.Slot450.Features.Frames.Controllers;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Features.Frames.Sticky.Controllers;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Features.Frames.Sticky.Processors;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Features.Frames.Workers;
-using ZALVETIA.Machines.Slot.Slot.Slot450.Features.FreeSpin.Controllers;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Features.FreeSpin.Workers;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Features.SuperWheelMeter;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Features.SuperWheelMeter.Workers;
@@ -110,7 +85,6 @@ using ZALVETIA.Machines.Slot.Slot.Slot450.Features.Wheel.UI;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Features.Wheel.Workers;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Footer;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Model;
-using ZALVETIA.Machines.Slot.Slot.Slot450.MultiEngine;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Providers;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Providers.Coins;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Providers.Frames;
@@ -120,8 +94,8 @@ using ZALVETIA.Machines.Slot.Slot.Slot450.Providers.StartGame;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Providers.Wheel;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Workers;
 using Evtero;
-using Evtero.Core;
 using System.Linq;
+using IReelEngine = ZALVETIA.Machines.Core.IReelEngine;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot450.Module
 {
@@ -156,6 +130,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Module
             // them or replaces them.
             base.Load(builder);
             builder.RegisterModule<MaasCommonSlotBuilderModule>();
+            builder.RegisterModule<Slot450MaasModule>();
             builder.RegisterModule<PaytableModule>();
             // The slot-specific modules are registered after the common slot module, so their
             // registrations of shared services take precedence.
@@ -457,7 +432,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Module
             // The welcome popup closes by the structure chosen here: with slot sounds, and either
             // once the game's essential data is in or on timeout.
             builder.RegisterModule(new DynamicCloseStartSlotPopupModule(StartSlotClosingStructureType.WithSlotSoundsAndWithGameEssentialDataOrTimeout));
-            builder.RegisterType<Slot277StartSlotPopupValidator>().As<IStartSlotPopupValidator>()
+            builder.RegisterType<Slot278StartSlotPopupValidator>().As<IStartSlotPopupValidator>()
                 .InstancePerLifetimeScope();
             builder.RegisterType<ConditionalWelcomeSoundComponent>().InstancePerLifetimeScope();
         }

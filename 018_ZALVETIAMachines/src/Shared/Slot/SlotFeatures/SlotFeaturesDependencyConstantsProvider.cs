@@ -18,6 +18,7 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotFeatures
             new Dictionary<NamedJackpot, JackpotDependencyConstantsProvider>
             {
                 [NamedJackpot.Social] = new JackpotDependencyConstantsProvider("SocialJackpot", "Social Jackpot"),
+                [NamedJackpot.Minor] = new JackpotDependencyConstantsProvider("MinorSocialJackpot", "Minor Social Jackpot"),
                 [NamedJackpot.Major] = new JackpotDependencyConstantsProvider("MajorSocialJackpot", "Major Social Jackpot"),
                 [NamedJackpot.Grand] = new JackpotDependencyConstantsProvider("GrandSocialJackpot", "Grand Social Jackpot"),
                 [NamedJackpot.Mega] = new JackpotDependencyConstantsProvider("MegaSocialJackpot", "Mega Social Jackpot"),
