@@ -91,6 +91,19 @@ namespace ZALVETIA.Machines.Slot
                 .ToList() ?? new List<T>();
         }
 
+        /// <summary>The quests of the response's quest feature (machine 200's), in its order.</summary>
+        public static List<QuestInfoResponse> GetQuestFeature(this SpinResponse response)
+        {
+            return response.GetFeatureValues<QuestInfoResponse>("QUEST_FEATURE");
+        }
+
+        /// <summary>The response's board game state (its monopoly feature, type invented: no file names it); no step and the
+        /// first field where it has no such feature.</summary>
+        public static MonopolyFeature GetMonopolyFeature(this SpinResponse response)
+        {
+            return response.GetFeatureValues<MonopolyFeature>("MONOPOLY").FirstOrDefault() ?? new MonopolyFeature { currentPosition = 1 };
+        }
+
         /// <summary>The cells (reel, line) of the response's view that hold one of the icons, reel by reel.</summary>
         public static List<IconIndex> FindIcons(this SpinResponse response, IEnumerable<int> iconIds)
         {

@@ -1,5 +1,4 @@
 using ZALVETIA.Machines.Slot.Slot.Slot125.Jackpot;
-using ZALVETIA.Machines.Slot.Slot.Slot125.Jackpot.View;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot125.Config;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot200 {

@@ -27,7 +27,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot125.Jackpot
     /// each spin's request. Scene names (a reading of the shifted counter's other user, 200's value animator): the holder
     /// "jackpot", in it each jackpot's "jackpot_N" (from 0) with its "symbol_holder" and sample "symbol_txt" (invented).
     /// </summary>
-    internal class Slot125JackpotComponent : SlotComponent, IListener<BetChanged>
+    internal class Slot125JackpotComponent : SlotComponent, IListener<BetChanged>, IListener<ReelsEngine.EventArgs.FreeSpins.Start>
     {
         private const int DigitsBufferSize = 50;
 
@@ -153,6 +153,16 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot125.Jackpot
         {
             UpdateJackpots(false);
             StartJackpotsAnimations(true);
+        }
+
+        public void Handle(ReelsEngine.EventArgs.FreeSpins.Start message)
+        {
+            OnFreeSpinsStarted(message.TotalFreeSpins);
+        }
+
+        /// <summary>The hook for machine 125's free spins' buttons as free spins start, with their count (200 has none).</summary>
+        protected virtual void OnFreeSpinsStarted(int count)
+        {
         }
 
         /// <summary>Each jackpot's prize pool and total bet multiplier from its progressive's state, where the response tells it.</summary>

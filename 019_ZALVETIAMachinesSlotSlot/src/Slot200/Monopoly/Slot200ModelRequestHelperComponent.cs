@@ -4,6 +4,7 @@ using ZALVETIA.Machines.Slot.SlotMarket;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common.API.Model.Machine;
 using XLog;
+using StartGameResponse = ReelsEngine.BaseGame.ReelNetAPI.StartGameResponse;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot200.Monopoly
 {

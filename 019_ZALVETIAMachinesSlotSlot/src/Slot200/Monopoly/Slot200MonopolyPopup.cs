@@ -14,6 +14,7 @@ using ReelsEngine.V2ToV3Migration;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Scene.Resources.Slot;
 using Slots.Common.Utils;
+using Evtero.Utils;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot200.Monopoly
 {

@@ -20,5 +20,7 @@ namespace Slots.Common.API.Model.Machine
         public List<int> selectedCardIndexes = new List<int>();
         public List<int> selectedCardIds = new List<int>();
         public List<int> maxBonusPrizes = new List<int>();
+        /// <summary>A board game's fields, in their order (machine 200's board: the first page's).</summary>
+        public List<BoardGameMessage> boardGameMessage = new List<BoardGameMessage>();
     }
 }
