@@ -155,6 +155,11 @@ namespace App.Tests
             configuration.ScattersForFreeSpins = int.MaxValue;
             for (var icon = 0; icon <= configuration.ScatterIcon; icon++)
                 configuration.Prizes[icon] = new int[5];
+            // 35 lays a stacked wild (its slot_addition scenes, none in the test's package) on a reel that shows three wilds (2): no strip holds three in a row.
+            foreach (var strip in configuration.Reels)
+                for (var i = 0; i < strip.Count; i++)
+                    if (strip[i] == 2 && strip[(i + 1) % strip.Count] == 2 && strip[(i + 2) % strip.Count] == 2)
+                        strip[i] = 1;
             var (activity, container) = await StartedApp.StartAsync(servers);
             try
             {

@@ -408,7 +408,6 @@ namespace Machines.Tests
             }
         }
 
-        /// <summary>Machine 156's builder on the older scenes (V2) that its step bars read.</summary>
         /// <summary>Machine 151's builder on the older scenes (V2) that its panels read.</summary>
         public sealed class OlderScenesSlot151Builder : Slot151Builder
         {
@@ -480,6 +479,7 @@ namespace Machines.Tests
             }
         }
 
+        /// <summary>Machine 156's builder on the older scenes (V2) that its step bars read.</summary>
         public sealed class OlderScenesSlot156Builder : Slot156Builder
         {
             public override IGraphicsSlotParams GetSlotParameters()
