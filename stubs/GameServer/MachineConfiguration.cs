@@ -72,6 +72,9 @@ namespace StandIns
         public int CloningMagician;
         public int Clones;
 
+        /// <summary>Whether the MAAS start tells the scatter's paytable as {ScatIcons: [{IconId, Value}]} (machine 409's start reads it so).</summary>
+        public bool ScatIconsPayTable;
+
         /// <summary>
         /// The configuration the server holds for a machine: five reels of three rows, nine icons and
         /// a scatter (10) on strips shuffled by the machine's id, 20 lines.
@@ -115,6 +118,7 @@ namespace StandIns
                 configuration.Clones = 3;
             }
 
+            configuration.ScatIconsPayTable = machineId == 409;
             return configuration;
         }
     }

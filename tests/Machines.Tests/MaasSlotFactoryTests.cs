@@ -435,6 +435,60 @@ namespace Machines.Tests
             // Its re-spins' cells: each height's reels config (its base engine's), the cells a reel of each height takes, each reel's cells.
             + "EngineToConfigMapping: {6: 0, 5: 1, 4: 2, 3: 3}, PossibleEngineRequests: [6, 5, 4, 3], RangeStarts: [20, 38, 56, 74, 92], RangeEnds: [37, 55, 73, 91, 109]}";
 
+        [Fact]
+        public async Task Slot409_built_by_its_builder_through_the_factory_starts_and_spins()
+        {
+            const int slot409 = 409;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot409);
+            var configuration = server.Configuration(slot409);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            ILifetimeScope machineScope = null;
+            var game = await SlotFactoryTests.StartAsync(host, server, slot409, typeof(Slot409Builder), new EventAggregator(), register: builder =>
+            {
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: Slot409Files(), gameConfig: Slot442GameConfig);
+
+            // Its generic state machine rests at idle on the start its route answered.
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            Assert.True(machine.ActiveStateIs("Idle"));
+            var start = game.ResponseWrapper.REStartGameResponse;
+
+            // A spin's answer lands on its base grid's engine (the first): its reels stop on the answer; the machine is
+            // idle again, the server's balance less the bet and plus the win.
+            var engine = machineScope.Resolve<IMultiReelEngine>().ReelEngines[0];
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
+                && machine.GetStop().CurrentResponse != start.SpinResponse, "the spin ends");
+            var spin = machine.GetStop().CurrentResponse;
+            for (var reel = 0; reel < 5; reel++)
+            {
+                for (var row = 0; row < 3; row++)
+                {
+                    Assert.Equal(spin.ViewReels[reel][row], engine.GetStopedIconIndex(reel, row));
+                }
+            }
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+        }
+
+        /// <summary>409's files: its scene (its engines' icon holders: the base grid, the free spins' side reels and giant
+        /// icon, the re-spins' rows; its info button) and its engines' frame lines.</summary>
+        private static Dictionary<string, string> Slot409Files()
+        {
+            var files = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = string.Join("\n", System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, 13), engine => $"node icons_holder_{engine} 500x300"))
+                    + "\nbutton btn_info",
+            };
+            for (var engine = 0; engine < 13; engine++)
+                files[$"slot/frame_lines_{engine}.polyline"] = Slot442Lines(engine == 0 ? 20 : 1, engine is 1 or 2 or 3 ? 2 : 5);
+            return files;
+        }
+
         /// <summary>417's files: its scene (its cells' engines' and its animation engine's icon holders, its lines' holder, its
         /// info button and tooltip) and its engines' frame lines.</summary>
         private static Dictionary<string, string> Slot417Files()

@@ -49,11 +49,11 @@ internal class Slot409SlotParams : MultiEngineSlotParams
     protected override ReelsEngine.IIconEnumerator CreateIconEnumerator(int engineIndex, int slotColumns, int slotRows)
     {
         // The free-spin big-icon engine gets the default enumerator. Every other engine uses the
-        // game's own enumerator, built from the icon config.
+        // game's own enumerator, built from the icon config. Each is of its own engine's reels and rows.
         if (engineIndex == _enginesConfig.FreeSpinBigIconEngineId)
-            return new DefaultIconEnumerator(_paramsConfig.ReelCount, _paramsConfig.LineCount);
+            return new DefaultIconEnumerator(slotColumns, slotRows);
 
-        return new Slot409IconEnumerator(_paramsConfig.ReelCount, _paramsConfig.LineCount, _iconsConfig);
+        return new Slot409IconEnumerator(slotColumns, slotRows, _iconsConfig);
     }
     
     /// <summary>

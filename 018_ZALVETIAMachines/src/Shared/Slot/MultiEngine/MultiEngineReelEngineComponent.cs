@@ -104,12 +104,14 @@ namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
         protected virtual ZALVETIA.Machines.Core.ReelEngine CreateReelEngine(int index, MultiEngineMachineEnvironment environment)
         {
             // As the slot's enumerator: the engine lays its cells out over its reels' strips of the start response (row by
-            // row: each row cut to the engine's reels).
+            // row: each row cut to the engine's reels; an engine whose reels lie past the start's field, as 409's double
+            // re-spin grid's right half, takes the field's rows as they are).
             var strips = MachineEnvironment.ResponseWrapper?.REStartGameResponse?.SpinedReels;
             if (strips != null)
             {
                 var bounds = environment.MultiSlotParams.ReelMappings[index].Bounds;
-                environment.MultiIconEnumerators[index].SetSpinedReels(strips.Select(row => row.Skip(bounds.X).Take(bounds.Width).ToList()).ToList());
+                var cut = strips.Select(row => row.Skip(bounds.X).Take(bounds.Width).ToList()).ToList();
+                environment.MultiIconEnumerators[index].SetSpinedReels(cut.Any(row => row.Count > 0) ? cut : strips);
             }
             var engine = NewReelEngine(index, environment);
             engine.Initialize();
