@@ -404,6 +404,53 @@ namespace Machines.Tests
             Assert.Empty(errors.Errors);
         }
 
+        [Fact]
+        public async Task Slot450_built_by_its_builder_through_the_factory_starts_and_spins()
+        {
+            const int slot450 = 450;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot450);
+            // Its field: 5 reels of 5 rows, no free spins.
+            var configuration = server.Configuration(slot450);
+            configuration.Rows = 5;
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            ILifetimeScope machineScope = null;
+            var errors = new FeatureErrors();
+            var game = await SlotFactoryTests.StartAsync(host, server, slot450, typeof(Slot450Builder), new EventAggregator(), register: builder =>
+            {
+                // As the program's bootstrapper registers its game and its feature errors' stream.
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: Slot450Files(), customConfig: Slot450Config, gameConfig: Slot442GameConfig);
+
+            // Its generic state machine rests at idle on the start its route answered.
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            Assert.True(machine.ActiveStateIs("Idle"));
+            var start = game.ResponseWrapper.REStartGameResponse;
+
+            // A spin's answer goes to its one engine, which stops on it; the machine is idle again, the server's balance
+            // less the bet and plus the win.
+            var engine = machineScope.Resolve<IMultiReelEngine>().ReelEngines[0];
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
+                && machine.GetStop().CurrentResponse != start.SpinResponse && engine.GetStopedIconIndex(0, 0) >= 0, "the spin ends");
+            var spin = machine.GetStop().CurrentResponse;
+            for (var reel = 0; reel < 5; reel++)
+            {
+                for (var row = 0; row < 5; row++)
+                {
+                    Assert.Equal(spin.ViewReels[reel][row], engine.GetStopedIconIndex(reel, row));
+                }
+            }
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+            Assert.Empty(errors.Errors);
+        }
+
         /// <summary>The program's feature errors' stream (its Android one): the errors the machine's features report.</summary>
         private sealed class FeatureErrors : Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream
         {
@@ -545,6 +592,24 @@ namespace Machines.Tests
             + "ParamsConfig: {ReelCount: 6, LineCount: 5, RegularEngineIndex: 0}, StickyConfig: {Holder: \"sticky_holder\"}, "
             + "SwitcherConfig: {BaseGameMode: 0, ReSpinMode: 1, SlotSwitchers: [{GameMode: 0, EngineIndexes: [0]}, "
             + "{GameMode: 1, EngineIndexes: [" + string.Join(", ", System.Linq.Enumerable.Range(1, 30)) + "]}]}}";
+
+        /// <summary>450's files: its scene (its engine's icon holder, its lines' holder, its info button and tooltip) and its
+        /// engine's frame lines.</summary>
+        private static Dictionary<string, string> Slot450Files() => new Dictionary<string, string>
+        {
+            ["slot/scene.object"] = "node icons_holder_0 500x500\nnode lines_holder_0 500x500\nnode frames_holder 500x500\nnode coins_holder 500x500\ncontrol character idle_0\nbutton btn_info\ncontrol tooltip show hide\nbutton tooltip_btn",
+            ["slot/frame_lines_0.polyline"] = Slot442Lines(20, 5),
+        };
+
+        /// <summary>450's settings: its view of 5 reels of 5 rows, its icons as the stand-in's reels hold them (invented ids
+        /// for its own icons).</summary>
+        private static readonly string Slot450Config = "{params: {ReelCount: 5, LineCount: 5, RegularEngineIndex: 0, WinLinesCount: 20, ReelsHeight: [5, 5, 5, 5, 5]}, "
+            + "icons: {ScatterIcons: [10], RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], WildIcons: [11], Coins: [12], MysteryIconId: 13, FrameIconId: 14, "
+            + "EmptyIconId: 0, JackpotIconsMapping: {}}, "
+            // Its character (idle animations far apart, past the test's end), its frames' and coins' holders.
+            + "character: {CharacterId: \"character\", CharacterIdleAnimationCount: 1, AnimationDuration: 1000, IdleAnimationMinInterval: 600000, "
+            + "IdleAnimationMaxInterval: 600000}, frames: {FramesHolder: \"frames_holder\", FramesUpgradeHolder: \"frames_holder\", "
+            + "FramesIconHolder: \"frames_holder\"}, coins: {CoinsHolder: \"coins_holder\"}}";
 
         /// <summary>What the program's machines module registers for the machines: no facelift, no lobby V2, no feature on.</summary>
         private sealed class AppServices : Slots.Common.Scene.Resources.IFaceliftFeatureChecker, Slots.Common.Scene.Resources.ISkinableUnitKeeper,

@@ -410,6 +410,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Module
             // The footer type is a generic wrapper around the total-win text footer and is exposed
             // as the base FooterComponent.
             builder.RegisterType<Slot450DefaultFooterWithGameStateMachineWithText<Slot450DefaultFooterWithTotalWinWithoutLinesWithText>>().As<FooterComponent>().InstancePerLifetimeScope();
+            // The footer as the bet change component and the wheel's workers take it (the builder lists the decorator).
+            builder.RegisterType<SpinStopFooterDecoratorComponent>().AsSelf().As<ISpinStopFooter>().InstancePerLifetimeScope();
 
         }
 

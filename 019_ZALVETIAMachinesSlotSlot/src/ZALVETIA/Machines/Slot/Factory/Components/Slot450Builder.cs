@@ -5,6 +5,7 @@ using ZALVETIA.Machines.Shared.Slot.AverageBet.AverageBetInfo;
 using ZALVETIA.Machines.Shared.Slot.Components.CustomFreeSpinsIndicator;
 using ZALVETIA.Machines.Shared.Slot.Components.InfoTooltip;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot;
+using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Shared.Slot.Factory.Components;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
@@ -64,6 +65,7 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
                 .AddComponent<Slot311FreeSpinsRecoveryFakeReelsUpdateComponent>()
                 .AddComponent<Slot311FakeReelsInitGameUpdateComponent>()
                 .AddComponent<AnticipationComponent>()
+                .AddComponent<SpinStopFooterDecoratorComponent>()
                 .AddComponent<Slot450BetChangeComponent>()
                 .AddComponent<Slot450CashIconsComponent>()
                 .AddComponent<Slot450CharacterIdleAnimationHandler>()
