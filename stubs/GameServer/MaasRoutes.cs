@@ -4,8 +4,8 @@
 //                         tokens as their bets): {Bets: {TOKEN: {Value, Mode}}, LastBet,
 //                         HigherMaxBet, OriginalMaxBet};
 //   POST /ID/startGame   the field of the last spin (or of the strips' tops), the balance, the
-//                         bets (under Bets, as /bets answers them), the last bet, the scatter's paytable (ScatIcons, where the
-//                         machine reads {ScatIcons: [{IconId, Value}]}), no jackpots and the route the
+//                         bets (under Bets, as /bets answers them), the last bet, the scatter's paytable (ScatIcons: [{IconId, Value}],
+//                         or {ScatIcons: [...]} where the machine reads that form), no jackpots and the route the
 //                         client asks next (spin, or freeSpin while free spins are left);
 //   POST /ID/spin        {betToken, requestGUID}: a paid spin at the token's bet on all lines;
 //   POST /ID/freeSpin    {requestGUID}: one of the free spins left;
@@ -66,15 +66,17 @@ namespace StandIns
                     ["Bet"] = MaasBet(state.LastBet > 0 ? state.LastBet : configuration.Bets[0]),
                     ["Route"] = new JObject { ["Next"] = NextRoute(state) },
                     ["WayCountsInfo"] = WayCounts(configuration),
-                    // The scatter's paytable where the machine reads it in this form (409's start): its icon and its top prize
-                    // (none: the stand-in pays scatters nothing).
-                    ["ScatIcons"] = configuration.ScatIconsPayTable ? new JObject { ["ScatIcons"] = new JArray(new JObject { ["IconId"] = configuration.ScatterIcon,
-                        ["Value"] = configuration.Prizes.TryGetValue(configuration.ScatterIcon, out var prizes) ? prizes.Max() : 0 }) } : null,
+                    // The scatter's paytable, in the form the machine reads (409's and 424's start: wrapped; 417's, 450's: the list):
+                    // its icon and its top prize (none: the stand-in pays scatters nothing).
+                    ["ScatIcons"] = configuration.ScatIconsPayTable ? new JObject { ["ScatIcons"] = ScatIcons(configuration) } : ScatIcons(configuration),
                     // The stand-in holds no jackpots of its own (the machines that read them get an empty list).
                     ["Jackpots"] = new JObject { ["JackpotsInfo"] = new JArray() }
                 });
             }
         }
+
+        private static JArray ScatIcons(MachineConfiguration configuration) => new JArray(new JObject { ["IconId"] = configuration.ScatterIcon,
+            ["Value"] = configuration.Prizes.TryGetValue(configuration.ScatterIcon, out var prizes) ? prizes.Max() : 0 });
 
         private static JObject WayCounts(MachineConfiguration configuration) => new JObject
         {

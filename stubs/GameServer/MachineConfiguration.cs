@@ -72,7 +72,7 @@ namespace StandIns
         public int CloningMagician;
         public int Clones;
 
-        /// <summary>Whether the MAAS start tells the scatter's paytable as {ScatIcons: [{IconId, Value}]} (machine 409's start reads it so).</summary>
+        /// <summary>Whether the MAAS start tells the scatter's paytable as {ScatIcons: [{IconId, Value}]} (machines 409's and 424's starts read it so; the others the bare list).</summary>
         public bool ScatIconsPayTable;
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace StandIns
                 configuration.Clones = 3;
             }
 
-            configuration.ScatIconsPayTable = machineId == 409;
+            configuration.ScatIconsPayTable = machineId is 409 or 424;
             return configuration;
         }
     }
