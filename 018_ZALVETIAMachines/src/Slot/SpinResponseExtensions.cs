@@ -42,6 +42,12 @@ namespace ZALVETIA.Machines.Slot
                 .ToList() ?? new List<ProgressiveState>();
         }
 
+        /// <summary>The state of the response's progressive of that id (null where it has none).</summary>
+        public static ProgressiveState GetProgressiveState(this SpinResponse response, int id)
+        {
+            return ProgressiveStates(response).FirstOrDefault(state => state.id == id);
+        }
+
         /// <summary>The bet ids of the response's denomination feature, in its order; none where it has no such feature.</summary>
         public static List<int> GetDenominationFeature(this SpinResponse response)
         {

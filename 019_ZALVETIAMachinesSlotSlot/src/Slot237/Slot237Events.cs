@@ -10,6 +10,9 @@ namespace ZALVETIA.Machines.Slot.SlotCommon.Slot237
         public class BonusEnded
         {
             public string WinType { get; set; }
+
+            /// <summary>What it won, which its chests add to the free spins' amount where the free spins end with it.</summary>
+            public double WinAmount { get; set; }
         }
     }
 }

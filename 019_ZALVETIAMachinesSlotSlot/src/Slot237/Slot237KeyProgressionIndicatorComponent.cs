@@ -1,7 +1,6 @@
 using System.Linq;
 using ReelsEngine.BaseGame;
 using static ReelsEngine.EventArgs.FreeSpins;
-using ReelsEngine.Extensions;
 using ReelsEngine.V2ToV3Migration;
 using Evtero;
 using Evtero.Events;
@@ -11,7 +10,6 @@ using Evtero.Scene.V3.Widgets;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
-using ZALVETIA.Machines.Slot.Events.ControlEvents;
 using ZALVETIA.Machines.Slot.Events.ReelsEvents;
 using static ZALVETIA.Machines.Slot.Events.SlotEvents;
 using ZALVETIA.Machines.Slot.Events.SoundEvents;
@@ -360,7 +358,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot237
 
         private void StartBubbleHideTimer(float interval)
         {
-            _bubbleHideTimer.ResetTo(interval);
+            _bubbleHideTimer.ResetTo((int)interval);
             _bubbleHideTimer.Start();
         }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Evtero;
 using Evtero.Components;
 using Slots.Common.ShiftedCounter;
 

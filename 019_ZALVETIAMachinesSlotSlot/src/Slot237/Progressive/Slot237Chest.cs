@@ -1,10 +1,10 @@
 using Evtero;
 using Evtero.Actions;
+using Evtero.Components;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V3;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.Extensions;
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Slot.Slot.Slot125;
 using Slots.Common.API.Model.Machine;

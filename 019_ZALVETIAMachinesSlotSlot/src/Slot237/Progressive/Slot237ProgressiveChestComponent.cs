@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ZALVETIA.Machines.Shared;
+using ZALVETIA.Machines.Shared.Actions;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Components;
 using static ZALVETIA.Machines.Slot.Events.SlotEvents;
@@ -20,7 +21,10 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Components;
 using Evtero.Entities;
+using Evtero.Events;
+using Index = Evtero.Entities.Index;
 using Evtero.Ext;
+using Evtero.Ext.Actions;
 using Evtero.Fsm;
 using Evtero.Scene.V3;
 
@@ -109,7 +113,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot237.Progressive
         private Slot125FlyingObjectActivatorBase CreateFlyingObjectActivator(int chestId)
         {
             // This cast throws unless the environment is a multi-engine one.
-            var multiEngineMachineEnvironment = (Slot.MultiEngine.MultiEngineMachineEnvironment)MachineEnvironment;
+            var multiEngineMachineEnvironment = (Machines.Slot.MultiEngine.MultiEngineMachineEnvironment)MachineEnvironment;
             
             return new Slot125FlyingObjectActivatorBase(
                 MachineEnvironment.SlotScene,
@@ -240,8 +244,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot237.Progressive
                                 0,
                                 wild.Reel,
                                 wild.Line,
-                                progress: null, 
-                                onCompleted: ()=>waitAction.Skip = true);
+                                onStop: null, 
+                                onFinish: ()=>waitAction.Skip = true);
                         }),
                         waitAction
                     };

@@ -14,7 +14,8 @@ namespace Slots.Common.ShiftedCounter
     /// <summary>
     /// A number shown as a line of cells (one text a character, taken from the texts it is handed), centred in its
     /// holder: a new value sets its characters (comma-grouped) on the cells and slides the cells from where the last
-    /// value stood to their new places over the shift's duration. A line wider than the holder is scaled down to fit.
+    /// value stood to their new places over the shift's duration. A line wider than the holder is scaled down to fit (in
+    /// height too where a subclass says so).
     /// </summary>
     public class LineCells
     {
@@ -25,6 +26,7 @@ namespace Slots.Common.ShiftedCounter
         private readonly CellPropsProvider _cellPropsProvider;
         private List<float> _cellsX = new List<float>();
         private float _scale = 1f;
+        protected readonly ActiveCells _activeCells = new ActiveCells();
 
         public LineCells(Size holderSize, Size cellSize, int shiftDuration, IEnumerable<GameComponent> availableTexts,
             CellPropsProvider cellPropsProvider)
@@ -51,6 +53,7 @@ namespace Slots.Common.ShiftedCounter
             {
                 // More characters than cells: the last ones are left out.
                 Text = text.Length > _cells.Count ? text.Substring(0, _cells.Count) : text;
+                _activeCells.Cells = _cells.Take(Text.Length).ToList();
                 to = Layout(Text);
                 // The cells slide from the last value's places (a cell that showed nothing comes from the first new place).
                 from = to.Select((x, index) => index < _cellsX.Count ? _cellsX[index] : to[0]).ToList();
@@ -70,7 +73,8 @@ namespace Slots.Common.ShiftedCounter
         {
             var advances = text.Select(symbol => _cellSize.Width * (1f - _cellPropsProvider.GetCellShift(symbol))).ToList();
             var width = advances.Sum();
-            _scale = width > _holderSize.Width && width > 0 ? _holderSize.Width / width : 1f;
+            _activeCells.Width = width;
+            _scale = _activeCells.GetCellsScale(_holderSize.Width);
             var x = (_holderSize.Width - width * _scale) / 2f;
             var places = new List<float>();
             foreach (var advance in advances)
@@ -88,10 +92,31 @@ namespace Slots.Common.ShiftedCounter
             for (var index = 0; index < to.Count; index++)
             {
                 var transform = _cells[index].GetTransformModel();
-                transform.Position = new Vector2D(from[index] + (to[index] - from[index]) * progress,
-                    (_holderSize.Height - _cellSize.Height * _scale) / 2f);
-                transform.Scale = new Vector2D(_scale, _scale);
+                transform.PositionX = from[index] + (to[index] - from[index]) * progress;
+                transform.Scale = new Vector2D(_scale, IsUseYScale ? _scale : 1f);
             }
+            CenterVertically();
+        }
+
+        /// <summary>Whether a line scaled down to the holder's width is scaled so in height too (else only in width).</summary>
+        protected virtual bool IsUseYScale => false;
+
+        /// <summary>The cells centred in the holder's height.</summary>
+        protected virtual void CenterVertically()
+        {
+            _activeCells.SetPositionY((_holderSize.Height - _cellSize.Height) / 2f);
+        }
+
+        /// <summary>The cells that show the value now and their line's unscaled width.</summary>
+        protected class ActiveCells
+        {
+            public List<GameComponent> Cells = new List<GameComponent>();
+            public float Width;
+
+            /// <summary>The scale that fits the line into a holder this wide (1 where it fits).</summary>
+            public float GetCellsScale(float holderWidth) => Width > holderWidth && Width > 0 ? holderWidth / Width : 1f;
+
+            public void SetPositionY(float y) => Cells.ForEach(cell => cell.GetTransformModel().PositionY = y);
         }
     }
 }
