@@ -100,6 +100,7 @@ namespace Machines.Tests
             [144] = typeof(Slot144Builder),
             [201] = typeof(Slot201Builder),
             [163] = typeof(Slot163Builder),
+            [162] = typeof(OlderScenesSlot162Builder),
         };
 
         /// <summary>The machines whose folder holds their own slot game, which the factory makes for them.</summary>
@@ -344,6 +345,18 @@ namespace Machines.Tests
                 ["slot/frame_lines_0.polyline"] = Lines(40),
                 ["slot/sounds.object"] = "control chest_sounds\nsound step_0 @chest_sounds\nsound chest_win @chest_sounds\nsound change_icon_effect\nsound stop_reel",
             },
+            // Its two engines' holders and frames, its jackpot panel's five counters, button and tooltip, its ways' indicator
+            // (under two holders: it moves by its grandparent's scale), its free spins' foam, its bonus's bubbles and its upright footer.
+            [162] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder_0 500x400\nnode icons_holder_1 500x700\ncontrol jackpot\n"
+                    + string.Join("\n", Enumerable.Range(0, 5).Select(jackpot => $"control jackpot_{jackpot} @jackpot\nnode symbol_holder 300x40 @jackpot_{jackpot}\n"
+                        + $"text symbol_txt @jackpot_{jackpot}")) + "\nbutton btn_jackpot\ncontrol tooltip show hide\ncontrol ways_panel\ncontrol ways_holder @ways_panel\n"
+                    + "control ways_indicator ways_0 ways_1 ways_2 ways_3 @ways_holder\ncontrol foam default closed_0 closed_1 closed_2 closed_3\ncontrol beer_bubbles play",
+                ["slot/frame_lines_0.polyline"] = Lines(20),
+                ["slot/frame_lines_1.polyline"] = Lines(35),
+                ["Footer/Portrait/sceneFooter.object"] = FooterScene,
+            },
             // The holders its action plan and short reels' wilds look up, and the wilds' scene.
             [90] = new Dictionary<string, string>
             {
@@ -399,6 +412,17 @@ namespace Machines.Tests
 
         /// <summary>Machine 158's builder on the older scenes (V2) that its fields, panel and sounds read.</summary>
         public sealed class OlderScenesSlot158Builder : Slot158Builder
+        {
+            public override IGraphicsSlotParams GetSlotParameters()
+            {
+                var parameters = base.GetSlotParameters();
+                parameters.SceneVersion = ContentSystem.Scenes.SceneVersion.V2;
+                return parameters;
+            }
+        }
+
+        /// <summary>Machine 162's builder on the older scenes (V2) that its free spins, bonus and popups read.</summary>
+        public sealed class OlderScenesSlot162Builder : Slot162Builder
         {
             public override IGraphicsSlotParams GetSlotParameters()
             {
@@ -573,6 +597,8 @@ namespace Machines.Tests
                     : machine == 142 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 14], \"anticipationReels\": [[0, 1, 2, 3, 4], [0, 1, 2, 3, 4]], \"minIconsForWin\": [3, 3]}}"
                     // (163's stop takes its engine's anticipator from the config's first anticipation: its scatters.)
                     : machine == 163 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 2], \"anticipationReels\": [[0, 1, 2, 3, 4], [0, 1, 2, 3, 4]], \"minIconsForWin\": [3, 3]}}"
+                    // (162's stops, as 163's, take each engine's anticipator from the config's anticipations, one an engine: its scatter, 0.)
+                    : machine == 162 ? "{\"anticipationConfig\": {\"anticipationIcons\": [0, 0], \"anticipationReels\": [[0, 1, 2, 3, 4], [0, 1, 2, 3, 4]], \"minIconsForWin\": [3, 3]}}"
                     // (158's anticipation counts its sevens, 1 and 13, on its reels 0, 2 and 4.)
                     // (94's and 96's anticipators are their config's, one for each anticipation icon: their scatters, 1; 94's
                     // anticipated stop reads a composite first anticipator, which no component makes: no anticipated stops.)
@@ -593,9 +619,7 @@ namespace Machines.Tests
                 ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win")),
                 // The wild activator's objects (a win line's wild plays its animation in them).
                 ["slot/wild.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"control icon_{icon} wild0 wild1 wild2 cycle")),
-                ["Footer/sceneFooter.object"] = "text win_text\ntext total_bet_text\ntext freespins_text\ncontrol win_holder\ncontrol freespin_holder\n"
-                    + "control collectibles_holder\ncontrol upgrade_btn_info_tooltip_holder\nbutton spin_button\nbutton stop_button\n"
-                    + "button increase_button\nbutton decrease_button\ncontrol border_indicator",
+                ["Footer/sceneFooter.object"] = FooterScene,
             };
             foreach (var (file, text) in OwnFiles.GetValueOrDefault(machine) ?? new Dictionary<string, string>())
             {
@@ -743,6 +767,11 @@ namespace Machines.Tests
                 host.Game.RemoveChild(game);
             }
         }
+
+        /// <summary>The footer's scene: its texts, holders and buttons.</summary>
+        private const string FooterScene = "text win_text\ntext total_bet_text\ntext freespins_text\ncontrol win_holder\ncontrol freespin_holder\n"
+            + "control collectibles_holder\ncontrol upgrade_btn_info_tooltip_holder\nbutton spin_button\nbutton stop_button\n"
+            + "button increase_button\nbutton decrease_button\ncontrol border_indicator";
 
         /// <summary>A wheel feature's prize as the server sends it, not won.</summary>
         private static object Prize(string type, double value) => new Dictionary<string, object> { ["Type"] = type, ["Value"] = value, ["Won"] = false, ["Mystery"] = false };

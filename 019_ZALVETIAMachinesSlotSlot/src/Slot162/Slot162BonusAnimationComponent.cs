@@ -1,6 +1,5 @@
 namespace ZALVETIA.Machines.Slot.Slot.Slot162
 {
-    using ZALVETIA.Machines.Shared.Slot.Actions.Interval;
     using ZALVETIA.Machines.Slot.Actions.Stop;
     using ZALVETIA.Machines.Slot.Components.LandingAnimator;
     using ZALVETIA.Machines.Slot.MultiEngine;

@@ -2,17 +2,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot162
 {
     using System;
     using System.Threading.Tasks;
-    using ZALVETIA.Machines.Shared.Slot.Components.PopupsComponents.CellBonus;
     using ZALVETIA.Machines.Slot.Components;
-    using ZALVETIA.Machines.Slot.Components.PopupsComponents.FreeGames;
     using ZALVETIA.Machines.Slot.ReelNetAPI.Providers;
-    using ZALVETIA.Machines.Slot.ReplaceWithCommonClasses.CellBonus;
     using ZALVETIA.Machines.Slot.SlotCommon.Slot153;
-    using ZALVETIA.Machines.Slot.SlotCommon.Slot153.Cell;
-    using ZALVETIA.Machines.Slot.Utils;
+    using Evtero.Ext;
     using Evtero.Scene.V2;
+    using ReelsEngine.V2ToV3Migration;
     using ReelsEngine.BaseGame.GameStateMachine.States;
-    using ReelsEngine.BaseGame.ReelNetAPI.Utils;
     using Slots.Common;
     using Slots.Common.API.Model.Machine;
     using XLog;

@@ -1,18 +1,15 @@
 namespace ZALVETIA.Machines.Slot.Slot.Slot162
 {
     using System.Collections.Generic;
-    using ZALVETIA.Machines.Slot.Actions.Interval;
     using ZALVETIA.Machines.Slot.Slot.Slot125.FreeSpins;
     using ZALVETIA.Machines.Slot.Slot.Slot137.Jackpot;
-    using ZALVETIA.Machines.Slot.Slot.Slot142.FreeSpins;
-    using ZALVETIA.Machines.Slot.Slot.Slot147.FreeSpins;
-    using ZALVETIA.Machines.Slot.Utils;
     using Evtero.Actions;
     using Evtero.Actions.Interval;
     using Evtero.Events;
     using Evtero.Ext;
     using Evtero.Scene.V2;
     using ReelsEngine.BaseGame.ReelNetAPI;
+    using ReelsEngine.V2ToV3Migration;
     using Slots.Common.Utils;
     using Vector2 = Evtero.Vector2D;
 

@@ -1,13 +1,10 @@
 namespace ZALVETIA.Machines.Slot.Slot.Slot162
 {
-    using ZALVETIA.Machines.Shared.Slot.Components.PopupsComponents.CellBonus;
     using ZALVETIA.Machines.Shared.Slot.Components.PopupsComponents.InnerJackpot;
     using ZALVETIA.Machines.Slot.Components;
     using ZALVETIA.Machines.Slot.Components.PopupsComponents;
-    using ZALVETIA.Machines.Slot.Components.PopupsComponents.AutoplaySettingsComponents;
     using ZALVETIA.Machines.Slot.Events;
     using static ZALVETIA.Machines.Slot.Events.SlotEvents;
-    using ZALVETIA.Machines.Slot.Ext;
     using ZALVETIA.Machines.Slot.SlotCommon.Slot162;
     using Evtero.Components;
     using Evtero.Scene.V2;

@@ -4,7 +4,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot162
     using ZALVETIA.Machines.Slot.Components.LandingAnimator;
     using ZALVETIA.Machines.Slot.MultiEngine;
     using ZALVETIA.Machines.Slot.MultiEngine.Actions.NWays;
-    using ZALVETIA.Machines.Slot.Utils;
     using Evtero.Actions.Interval;
     using ReelsEngine.BaseGame.ReelNetAPI;
 

@@ -11,6 +11,10 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 {
     internal class PortraitFooterComponent : FooterWithTotalWinComponent
     {
+        public PortraitFooterComponent()
+        {
+        }
+
         public PortraitFooterComponent(IEventAggregator eventAggregator, IUiControlFactory controlFactory,
             IFaceliftFeatureChecker faceliftFeatureChecker, IGameSession gameSession, IFeaturesChecker featuresChecker,
             ISkinableUnitKeeper skinableUnitKeeper, IGraphicsSlotParams slotParams)

@@ -1,13 +1,13 @@
 using Newtonsoft.Json.Linq;
-using ZALVETIA.Machines.Slot.Config;
+using ZALVETIA.Machines.Slot.SlotCommon.Slot125.Config;
 
 namespace ZALVETIA.Machines.Slot.SlotCommon.Slot162
 {
     /// <summary>
     /// Slot 162's custom configuration as its bonus wheels and jackpot tooltip read it (times in milliseconds): each
-    /// value under its own name, an absent one 0.
+    /// value under its own name, an absent one 0; its jackpot panel's shift and counting step as 125's.
     /// </summary>
-    public class Slot162CustomConfig : ICustomGameConfig
+    public class Slot162CustomConfig : Slot125JackpotConfig
     {
         public int Wheel1SectorsCount { get; private set; }
 
@@ -34,8 +34,9 @@ namespace ZALVETIA.Machines.Slot.SlotCommon.Slot162
 
         public int TooltipHideTime { get; private set; }
 
-        public void Load(JObject json)
+        public override void Load(JObject json)
         {
+            base.Load(json);
             Wheel1SectorsCount = json.Value<int?>(nameof(Wheel1SectorsCount)) ?? 0;
             Wheel2SectorsCount = json.Value<int?>(nameof(Wheel2SectorsCount)) ?? 0;
             AccelerationDuration = json.Value<float?>(nameof(AccelerationDuration)) ?? 0f;
