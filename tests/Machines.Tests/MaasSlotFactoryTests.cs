@@ -451,6 +451,56 @@ namespace Machines.Tests
             Assert.Empty(errors.Errors);
         }
 
+        [Fact]
+        public async Task Slot408_built_by_its_builder_through_the_factory_starts_and_spins()
+        {
+            const int slot408 = 408;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot408);
+            var configuration = server.Configuration(slot408);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            ILifetimeScope machineScope = null;
+            var game = await SlotFactoryTests.StartAsync(host, server, slot408, typeof(Slot408Builder), new EventAggregator(), register: builder =>
+            {
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: Slot408Files(), gameConfig: Slot442GameConfig);
+
+            // Its generic state machine rests at idle on the start its route answered.
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            Assert.True(machine.ActiveStateIs("Idle"));
+            var start = game.ResponseWrapper.REStartGameResponse;
+
+            // A spin's answer, on its routes, goes to its one engine: its reels stop on the answer; the machine is idle again,
+            // the server's balance less the bet and plus the win.
+            var engine = machineScope.Resolve<IMultiReelEngine>().ReelEngines[0];
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
+                && machine.GetStop().CurrentResponse != start.SpinResponse && engine.GetStopedIconIndex(0, 0) >= 0, "the spin ends");
+            var spin = machine.GetStop().CurrentResponse;
+            for (var reel = 0; reel < 5; reel++)
+            {
+                for (var row = 0; row < 3; row++)
+                {
+                    Assert.Equal(spin.ViewReels[reel][row], engine.GetStopedIconIndex(reel, row));
+                }
+            }
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+        }
+
+        /// <summary>408's files: its scene (its engine's icon holder and lines' holder, its watermarks' holders, its info
+        /// button) and its engine's frame lines.</summary>
+        private static Dictionary<string, string> Slot408Files() => new Dictionary<string, string>
+        {
+            ["slot/scene.object"] = "node icons_holder_0 500x300\nnode lines_holder_0 500x300\nnode frame_holder_top 500x300\n"
+                + "node frame_holder_bottom 500x300\nbutton btn_info",
+            ["slot/frame_lines_0.polyline"] = Slot442Lines(20, 5),
+        };
+
         /// <summary>The program's feature errors' stream (its Android one): the errors the machine's features report.</summary>
         private sealed class FeatureErrors : Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream
         {

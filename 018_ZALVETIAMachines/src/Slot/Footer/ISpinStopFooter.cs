@@ -24,6 +24,9 @@ namespace ZALVETIA.Machines.Slot.Footer
 
         void SetReSpinMode(bool isReSpins);
 
+        /// <summary>The free spins' counter: the spins left, of the total, at the free spins' multiplier (408's start).</summary>
+        void SetFreeSpinsCounter(int freeSpinsLeft, int totalFreeSpins, int multiplier);
+
         void SetWin(long win, double freeSpinsWin = 0);
 
         void ResetWin();

@@ -166,6 +166,9 @@ namespace ZALVETIA.Machines.Slot.Footer
             SetText(SlotFooter?.FreeSpinsText, freeSpinsLeft);
         }
 
+        /// <summary>The footer's one free spins' text shows the spins left.</summary>
+        public virtual void SetFreeSpinsCounter(int freeSpinsLeft, int totalFreeSpins, int multiplier) => SetFreeSpinsCounter(freeSpinsLeft);
+
         /// <summary>No spin runs: the spin button is shown and enabled.</summary>
         public virtual void ToIdleSpin()
         {

@@ -17,6 +17,7 @@ using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Scene.V3;
 using ReelsEngine;
+using IReelSoundModel = ZALVETIA.Machines.Core.Sounds.IReelSoundModel;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot408.ActionProviders
 {

@@ -56,7 +56,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot408.ActionProviders
             {
                 return new StartFastSpinAction(
                     _fastSpinDataProvider,
-                    _engineProvider.GetEngine(),
+                    (ZALVETIA.Machines.Core.ReelEngine)_engineProvider.GetEngine(),
                     _linesObject.MultiLinesRenderObjects[0],
                     _soundModel.GetStartSpinSound(),
                     _gameConfig.RegularSpinConfig);

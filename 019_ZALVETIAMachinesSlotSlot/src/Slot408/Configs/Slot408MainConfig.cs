@@ -2,11 +2,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot408.Configs
 {
     /// <summary>
     /// The machine's configs: its grid, five reels of three rows (the 243 ways its slot parameters
-    /// count).
+    /// count), its icons.
     /// </summary>
     public class Slot408MainConfig
     {
         public Slot408ParamsConfig ParamsConfig { get; } = new Slot408ParamsConfig();
+
+        public Slot408IconsConfig Icons { get; } = new Slot408IconsConfig();
     }
 
     public class Slot408ParamsConfig

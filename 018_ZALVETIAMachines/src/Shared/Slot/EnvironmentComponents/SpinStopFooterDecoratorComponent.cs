@@ -25,6 +25,9 @@ namespace ZALVETIA.Machines.Shared.Slot.EnvironmentComponents
 
         public void SetReSpinMode(bool isReSpins) => MachineEnvironment.Footer.SetReSpinMode(isReSpins);
 
+        public void SetFreeSpinsCounter(int freeSpinsLeft, int totalFreeSpins, int multiplier) =>
+            MachineEnvironment.Footer.SetFreeSpinsCounter(freeSpinsLeft, totalFreeSpins, multiplier);
+
         public void SetWin(long win, double freeSpinsWin = 0) => MachineEnvironment.Footer.SetWin(win, freeSpinsWin);
 
         public void ResetWin() => MachineEnvironment.Footer.ResetWin();

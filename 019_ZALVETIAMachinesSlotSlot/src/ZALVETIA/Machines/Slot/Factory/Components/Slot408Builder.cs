@@ -3,20 +3,15 @@ using ZALVETIA.Machines.Shared.OutOfcoins;
 using ZALVETIA.Machines.Shared.Popups.Paytable;
 using ZALVETIA.Machines.Shared.Slot;
 using ZALVETIA.Machines.Shared.Slot.Anticipation;
-using ZALVETIA.Machines.Shared.Slot.AutostartSpins;
 using ZALVETIA.Machines.Shared.Slot.Components;
 using ZALVETIA.Machines.Shared.Slot.Components.InfoTooltip;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot;
 using ZALVETIA.Machines.Shared.Slot.Factory.Components;
 using ZALVETIA.Machines.Shared.Slot.Footer;
 using ZALVETIA.Machines.Shared.Slot.Footer.FastStop;
-using ZALVETIA.Machines.Shared.Slot.Footer.Rtp;
-using ZALVETIA.Machines.Shared.Slot.Multipliers;
-using ZALVETIA.Machines.Shared.Slot.SlotEventSenders;
 using ZALVETIA.Machines.Shared.Slot.SlotFeatures;
-using ZALVETIA.Machines.Shared.Slot.TournamentCurrencyMultiplier;
+using ZALVETIA.Machines.Slot.SlotEventSenders;
 using ZALVETIA.Machines.Shared.Slot.Watermarks;
-using ZALVETIA.Machines.Shared.Watermarks;
 using ZALVETIA.Machines.Slot.BootstrapperModules;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
@@ -26,13 +21,10 @@ using ZALVETIA.Machines.Slot.Slot.Slot311.FakeReels.Component;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Landing;
 using ZALVETIA.Machines.Slot.Slot.Slot377.Footer;
 using ZALVETIA.Machines.Slot.Slot.Slot408;
+using ZALVETIA.Machines.Slot.Slot.Slot408.Action.BaseGame;
 using ZALVETIA.Machines.Slot.Slot.Slot408.Landing;
 using ZALVETIA.Machines.Slot.Slot.Slot408.Module;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ZALVETIA.Machines.Slot.SlotFeatures;
-using ZALVETIA.Machines.Slot.SlotMultipliers;
-using ZALVETIA.Machines.Slot.Watermarks.Slot369.Watermark;
-using Evtero.Core;
 
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
