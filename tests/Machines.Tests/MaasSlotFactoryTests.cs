@@ -572,6 +572,72 @@ namespace Machines.Tests
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
         }
 
+        [Fact]
+        public async Task Slot414_built_by_its_builder_through_the_factory_starts_and_spins()
+        {
+            const int slot414 = 414;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot414);
+            // Its field: 5 reels of 5 rows, no free spins.
+            var configuration = server.Configuration(slot414);
+            configuration.Rows = 5;
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            ILifetimeScope machineScope = null;
+            var game = await SlotFactoryTests.StartAsync(host, server, slot414, typeof(Slot414Builder), new EventAggregator(), register: builder =>
+            {
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: Slot414Files(), customConfig: Slot414Config, gameConfig: Slot442GameConfig);
+
+            // Its generic state machine rests at idle on the start its route answered.
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            Assert.True(machine.ActiveStateIs("Idle"));
+            var start = game.ResponseWrapper.REStartGameResponse;
+
+            // A spin's answer lands on its base game's engine (the first); the machine is idle again, the server's balance
+            // less the bet and plus the win.
+            var engine = machineScope.Resolve<IMultiReelEngine>().ReelEngines[0];
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
+                && machine.GetStop().CurrentResponse != start.SpinResponse, "the spin ends");
+            var spin = machine.GetStop().CurrentResponse;
+            for (var reel = 0; reel < 5; reel++)
+            {
+                for (var row = 0; row < 5; row++)
+                {
+                    Assert.Equal(spin.ViewReels[reel][row], engine.GetStopedIconIndex(reel, row));
+                }
+            }
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+        }
+
+        /// <summary>414's files: its scene (its base game's, free spins' and re-spins' cells' engines' icon holders, its info
+        /// button, its background) and its engines' frame lines.</summary>
+        private static Dictionary<string, string> Slot414Files()
+        {
+            var files = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = string.Join("\n", System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, 4), engine => $"node icons_holder_{engine} 500x500"))
+                    + "\nbutton btn_info\ncontrol background regular free_spins respins",
+            };
+            for (var engine = 0; engine < 4; engine++)
+                files[$"slot/frame_lines_{engine}.polyline"] = Slot442Lines(engine < 2 ? 20 : 1, engine < 2 ? 5 : 2);
+            return files;
+        }
+
+        /// <summary>414's settings: its view of 5 reels of 5 rows, the base game's and free spins' engines (0, 1) and one
+        /// re-spins' cell of each grid (2, 3), its icons as the stand-in's reels hold them (invented ids for its own icons),
+        /// its jackpots' ids.</summary>
+        private static readonly string Slot414Config = "{ParamsConfig: {ReelCount: 5, LineCount: 5}, IconsConfig: {EmptyIconId: 0, "
+            + "RespinEmptyIconId: 0, RespinCashIconId: 12, RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], HighIcons: [7, 8, 9], WildIcons: [11], "
+            + "FreeSpinsIcons: [10], CashIconIds: [12]}, ExtendedConfig: {ReelsHeight: [5, 5, 5, 5, 5], ReSpinReelsHeight: [1], "
+            + "ExtendedReSpinReelsHeight: [1]}, SwitcherConfig: {SlotSwitchers: [{GameMode: 0, EngineIndexes: [0]}, {GameMode: 1, EngineIndexes: [1]}, "
+            + "{GameMode: 2, EngineIndexes: [2]}, {GameMode: 3, EngineIndexes: [3]}]}, StickyConfig: {Holder: \"icons_holder_2\"}, "
+            + "JackpotConfig: {TypeToIdMapping: {Mini: 0, Minor: 1, Major: 2, SocialJackpot: 3}}}";
+
         /// <summary>409's files: its scene (its engines' icon holders: the base grid, the free spins' side reels and giant
         /// icon, the re-spins' rows; its info button) and its engines' frame lines.</summary>
         private static Dictionary<string, string> Slot409Files()

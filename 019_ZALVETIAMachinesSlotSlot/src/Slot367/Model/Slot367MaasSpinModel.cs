@@ -1,18 +1,40 @@
 using System.Collections.Generic;
+using ZALVETIA.Machines.Core.ReelNetAPI;
+using ZALVETIA.Machines.Shared.Maas.Api.Dto;
+using ZALVETIA.Machines.Shared.Maas.Model;
 using ZALVETIA.Machines.Shared.Maas.Model.Progress;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Api.Dto.ReSpin.Boost;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Api.Dto.Spin;
 using ZALVETIA.Machines.Slot.Slot.Slot414.Models;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Features.Enums;
+using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot367.Model
 {
     /// <summary>
-    /// The machine's spin answer as its readers take it (no file holds the machine's API: the fields are those they
-    /// read).
+    /// The machine's spin answer as its readers take it (the fields are those they read), with what its route's spin
+    /// response provider hands the engine: the route, the field, the wins, the balance, the bet and the free spins won.
     /// </summary>
-    public class Slot367MaasSpinModel
+    public class Slot367MaasSpinModel : IBaseMaasResponse, IExtraWinResponse, IUserBalanceResponse
     {
+        public string NextRoute { get; set; }
+
+        public GameField GameField { get; set; }
+
+        public List<Line> WinLines { get; set; }
+
+        public long WinAmount { get; set; }
+
+        public ExtraWinType WinType { get; set; }
+
+        public long BalanceInCoins { get; set; }
+
+        public long Bet { get; set; }
+
+        public int NewFreeSpinCount { get; set; }
+
+        public int TotalReSpinCount { get; set; }
+
         /// <summary>The board, reel by reel.</summary>
         public List<List<int>> ViewReels { get; set; }
 

@@ -4,11 +4,11 @@ using ZALVETIA.Machines.Shared.Popups.Paytable;
 using ZALVETIA.Machines.Shared.Popups.StartSlot;
 using ZALVETIA.Machines.Shared.Slot;
 using ZALVETIA.Machines.Shared.Slot.Anticipation;
-using ZALVETIA.Machines.Shared.Slot.AutostartSpins;
 using ZALVETIA.Machines.Shared.Slot.Components;
 using ZALVETIA.Machines.Shared.Slot.Components.CustomFreeSpinsIndicator;
 using ZALVETIA.Machines.Shared.Slot.Components.InfoTooltip;
 using ZALVETIA.Machines.Shared.Slot.Factory.Components;
+using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.SlotSwitch;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.BootstrapperModules;
@@ -20,7 +20,6 @@ using ZALVETIA.Machines.Slot.Slot.Slot367.Landing;
 using ZALVETIA.Machines.Slot.Slot.Slot414.Background;
 using ZALVETIA.Machines.Slot.Slot.Slot414.Module;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using Evtero.Core;
 
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
