@@ -123,6 +123,14 @@ namespace ZALVETIA.Machines.Slot.Footer
                 _slotParams?.FooterType ?? FooterType.Simple);
         }
 
+        /// <summary>The footer's scene at that path: the portrait footer's or the landscape one's.</summary>
+        protected ISlotFooter GetFooter(string path, bool isPortrait)
+        {
+            return isPortrait
+                ? _controlFactory.CreateAndInitialize<Slots.Common.SlotUi.Footer.Portrait.FooterPortraitUiControl>(path)
+                : _controlFactory.CreateAndInitialize<FooterUiControl>(path);
+        }
+
         /// <summary>Whether the slot offers auto spins (read when asked).</summary>
         protected bool IsAutoSpinsEnabled()
         {

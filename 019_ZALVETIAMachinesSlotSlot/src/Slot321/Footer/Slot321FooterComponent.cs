@@ -7,9 +7,7 @@ using Slots.Common.FeatureChecker;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
 using Slots.Common.SlotUi.Footer;
-using Slots.Common.SpinSkin;
 using System;
-using ZALVETIA.Machines.Slot.Footer.Controls.Buttons;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot321.Footer
 {
@@ -68,7 +66,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot321.Footer
             return PostConstructionFactory.Create<TFooter, ISlotFooter>(() =>
                 (TFooter) Activator.CreateInstance(typeof(TFooter), new object[]
                 {
-                    IsAutoSpinsEnabled, 
+                    IsAutoSpinsEnabled(), 
                     _eventAggregator,
                     _faceliftFeatureChecker,
                     _portraitFooterStrategy

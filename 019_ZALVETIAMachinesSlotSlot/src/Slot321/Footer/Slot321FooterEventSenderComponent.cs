@@ -1,6 +1,6 @@
 using ZALVETIA.Machines.Core.Conditions;
-using ZALVETIA.Machines.Core.ReelNetAPI;
-using ZALVETIA.Machines.Shared.Slot.SlotEventSenders;
+using ReelsEngine.BaseGame.ReelNetAPI;
+using ZALVETIA.Machines.Slot.SlotEventSenders;
 using ZALVETIA.Machines.Slot.Slot.Slot321.FeatureBet;
 using System.Linq;
 

@@ -1,5 +1,6 @@
 using ZALVETIA.Machines.Shared.Slot.Footer;
 using ZALVETIA.Machines.Slot.Footer;
+using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.Slot.Slot321.Footer.Events;
 using Slots.Common;
 using Slots.Common.Scene.Resources;

@@ -8,7 +8,6 @@ using ZALVETIA.Machines.Slot.Slot.Slot321.Config;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero.Events;
 using Evtero.Scene.V3;
-using Evtero.Scene.V3.Iso;
 using Slots.Common.Utils.Machines;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot321.FreeSpins

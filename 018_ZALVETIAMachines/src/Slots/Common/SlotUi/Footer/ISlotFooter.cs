@@ -44,5 +44,8 @@ namespace Slots.Common.SlotUi.Footer
         ButtonNode PaytableButton { get; }
 
         ButtonNode UpgradeButton { get; }
+
+        /// <summary>Empties the free spins' count (a slot that shows its own counter leaves the footer's blank).</summary>
+        void Indicator_Empty();
     }
 }

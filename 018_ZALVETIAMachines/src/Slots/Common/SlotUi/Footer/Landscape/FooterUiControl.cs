@@ -48,6 +48,12 @@ namespace Slots.Common.SlotUi.Footer.Landscape
         /// <summary>The line the video slots write the scatter's info in.</summary>
         public BitmapTextNode InfoText { get; private set; }
 
+        public void Indicator_Empty()
+        {
+            if (FreeSpinsText != null)
+                FreeSpinsText.TextRenderer.Text = string.Empty;
+        }
+
         protected override void InitializeComponents()
         {
             WinText = _sceneObject.FindById<BitmapTextNode>("win_text");
