@@ -110,6 +110,30 @@ namespace ZALVETIA.Machines.Slot
             return response.GetFeatureValues<MonopolyFeature>("MONOPOLY").FirstOrDefault() ?? new MonopolyFeature { currentPosition = 1 };
         }
 
+        /// <summary>The response's dance boards, one a bet (machine 212's; the feature's type invented: no file names it).</summary>
+        public static List<BetDanceBoardGameItem> GetDanceBoardGameItems(this SpinResponse response)
+        {
+            return response.GetFeatureValues<BetDanceBoardGameItem>("DANCE_BOARD");
+        }
+
+        /// <summary>The dance board of the bet; a board with no chips where the response has none for it.</summary>
+        public static BetDanceBoardGameItem GetDanceBoardGameFeature(this SpinResponse response, int betId)
+        {
+            return response.GetDanceBoardGameItems().FirstOrDefault(i => i.BetId == betId) ?? new BetDanceBoardGameItem { BetId = betId };
+        }
+
+        /// <summary>The dance board whose chips still have a step to make (the one the spin played), else null.</summary>
+        public static BetDanceBoardGameItem GetDanceBoardGameNotCollectedItem(this SpinResponse response)
+        {
+            return response.GetDanceBoardGameItems().FirstOrDefault(i => i.ChipDanceBoardGameMessages.Any(c => c.availableStep));
+        }
+
+        /// <summary>Whether a chip of the response's dance boards still has a step to make.</summary>
+        public static bool GetDanceBoardHasAvailableSteps(this SpinResponse response)
+        {
+            return response?.GetDanceBoardGameNotCollectedItem() != null;
+        }
+
         /// <summary>The cells (reel, line) of the response's view that hold one of the icons, reel by reel.</summary>
         public static List<IconIndex> FindIcons(this SpinResponse response, IEnumerable<int> iconIds)
         {

@@ -1,7 +1,6 @@
 using Slots.Common;
 using ZALVETIA.Machines.Shared.Slot.Common;
-using ZALVETIA.Machines.Shared.Slot.Common.Events;
-using ZALVETIA.Machines.Slot.Components.BoardGame.DanceBoardEvents;
+using static ZALVETIA.Machines.Slot.Components.BoardGame.DanceBoardEvents;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot212
 {
@@ -16,7 +15,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot212
 		IListener<FeatureFinished>
 	{
 		private int _featureCount;
-		public event System.Action<bool> Changed;
+		public override event System.Action<bool> Changed;
 
 		public Slot212DanceBoardEventsCountCondition(IEventAggregator eventAggregator) : base(eventAggregator)
 		{

@@ -5,9 +5,8 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.Slot.Slot144;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
-using ReelsEngine.MultiEngine;
 using Slots.Common;
-using Slots.Common.Infrastructure;
+using ReelsEvents = ZALVETIA.Machines.Slot.Events.ReelsEvents;
 using System.Diagnostics.CodeAnalysis;
 using static ZALVETIA.Machines.Slot.Slot.Slot212.Slot212Constants;
 

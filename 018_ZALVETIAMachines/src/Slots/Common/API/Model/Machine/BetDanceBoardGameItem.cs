@@ -5,6 +5,9 @@ namespace Slots.Common.API.Model.Machine
     /// <summary>The dance board game of one bet as the server sends it: the chips on the board.</summary>
     public class BetDanceBoardGameItem
     {
+        /// <summary>The bet whose board it is.</summary>
+        public int BetId { get; set; }
+
         public List<ChipItem> ChipDanceBoardGameMessages { get; set; } = new List<ChipItem>();
     }
 
