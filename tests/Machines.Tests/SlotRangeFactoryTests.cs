@@ -101,6 +101,7 @@ namespace Machines.Tests
             [201] = typeof(Slot201Builder),
             [163] = typeof(Slot163Builder),
             [162] = typeof(OlderScenesSlot162Builder),
+            [153] = typeof(OlderScenesSlot153Builder),
         };
 
         /// <summary>The machines whose folder holds their own slot game, which the factory makes for them.</summary>
@@ -357,6 +358,21 @@ namespace Machines.Tests
                 ["slot/frame_lines_1.polyline"] = Lines(35),
                 ["Footer/Portrait/sceneFooter.object"] = FooterScene,
             },
+            // Its nine engines' holders and lines, its jackpot panel's three counters and button, its free spins' panels,
+            // darkening, counters and buffaloes, and the sounds its stops and coins play.
+            [153] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = string.Join("\n", Enumerable.Range(0, 9).Select(engine => $"node icons_holder_{engine} 500x300")) + "\ncontrol jackpot\n"
+                    + string.Join("\n", Enumerable.Range(0, 3).Select(jackpot => $"control jackpot_{jackpot} @jackpot\nnode symbol_holder 300x40 @jackpot_{jackpot}\n"
+                        + $"text symbol_txt @jackpot_{jackpot}")) + "\nbutton btn_jackpot\ncontrol tooltip show hide\ncontrol buffalo_static default hide\n"
+                    + "control fs_feature_panel default anim\ncontrol fs_feature_panel_txt default anim\ncontrol jackpot_win default\ncontrol dimmed_top_slot\n"
+                    + "control coins_collect @dimmed_top_slot\ntext txt @coins_collect\ncontrol fs_darkening show_1 show_2 show_3 show_4\ntext progressive_counter_txt",
+                ["slot/sounds.object"] = "sound anticipationStart\nsound coin_fly_start\nsound autospin_music\nsound stop_reel",
+                // Its upright footer with the pay table's button that its free spins hide.
+                ["Footer/Portrait/sceneFooter.object"] = FooterScene + "\nbutton paytable_button",
+            }
+            .Concat(Enumerable.Range(0, 9).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(40))))
+            .ToDictionary(file => file.Key, file => file.Value),
             // The holders its action plan and short reels' wilds look up, and the wilds' scene.
             [90] = new Dictionary<string, string>
             {
@@ -369,6 +385,10 @@ namespace Machines.Tests
         /// <summary>Machine 163's icons (its scatters and progressive icon) and its jackpots' and chests' progressives.</summary>
         private const string Slot163CustomConfig = "{\"icons\": {\"scatterIconId\": 1, \"freeSpinsScatterIconId\": 2, \"progressiveIconId\": 3}, "
             + "\"progressive\": {\"jackpotProgressiveIds\": [1, 2, 3], \"chestProgressiveIds\": [4, 5]}}";
+
+        /// <summary>Machine 153's fake icons, cash icons and their limits on the reels, and its free spins' slots in their order.</summary>
+        private const string Slot153CustomConfig = "{\"regularSpinFakeIcons\": [2, 3, 4, 5], \"freeSpinsFakeIcons\": [2, 3, 4, 5], "
+            + "\"bonusGameCashIcons\": [29, 30], \"bonusGameCashIconsOnReelsCount\": [3, 3, 3, 3, 3], \"freeSpinsSlotsPassOrder\": [1, 2, 3, 4, 5, 6, 7, 8]}";
 
         /// <summary>
         /// Machine 110's builder on its package's older scenes (V2), which the program finds from the loading scene it
@@ -399,6 +419,21 @@ namespace Machines.Tests
         public sealed class OlderScenesSlot182Builder : Slot182Builder
         {
             public OlderScenesSlot182Builder(ZALVETIA.Machines.Shared.ISlotConfigManager slotConfigManager) : base(slotConfigManager)
+            {
+            }
+
+            public override IGraphicsSlotParams GetSlotParameters()
+            {
+                var parameters = base.GetSlotParameters();
+                parameters.SceneVersion = ContentSystem.Scenes.SceneVersion.V2;
+                return parameters;
+            }
+        }
+
+        /// <summary>Machine 153's builder on the older scenes (V2) that its panels, switcher and coins read.</summary>
+        public sealed class OlderScenesSlot153Builder : Slot153Builder
+        {
+            public OlderScenesSlot153Builder(ZALVETIA.Machines.Shared.ISlotConfigManager slotConfigManager) : base(slotConfigManager)
             {
             }
 
@@ -604,10 +639,13 @@ namespace Machines.Tests
                     // anticipated stop reads a composite first anticipator, which no component makes: no anticipated stops.)
                     : machine == 94 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}, \"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
                     : machine == 96 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
+                    // (153's regular stop takes its engine's anticipator from the config's first anticipation: its scatter, 1, on its
+                    // middle reels.)
+                    : machine == 153 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[1, 2, 3]], \"minIconsForWin\": [3]}}"
                     : machine == 158 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 13], \"anticipationReels\": [[0, 2, 4], [0, 2, 4]], \"minIconsForWin\": [3]}}"
                     : machine == 113 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}, \"anticipationConfig\": {\"anticipationIcons\": [13], \"anticipationReels\": [[0, 1, 2, 3, 4]]}}" : "{}",
                 // Its own settings (a machine's custom config, as 113's jackpots' landing limits: their defaults).
-                ["slot/custom_config.json"] = machine == 163 ? Slot163CustomConfig : "{}",
+                ["slot/custom_config.json"] = machine == 163 ? Slot163CustomConfig : machine == 153 ? Slot153CustomConfig : "{}",
             });
             var files = new Dictionary<string, string>
             {
@@ -639,8 +677,8 @@ namespace Machines.Tests
             // The stand-in deals the machine's reels and rows (its strips repeated for more than its five reels).
             // (A container-built builder takes the machine's scope as the factory hands it.)
             var gridBuilder = (ICommonComponentsBuilder)container.Resolve(builder, new TypedParameter(typeof(SlotBootstrapper), new SlotBootstrapper(container)));
-            if (machine == 163)
-                gridBuilder.BuildCustomGameConfig(machine); // (163's parameters read its config's icons)
+            if (machine == 163 || machine == 153)
+                gridBuilder.BuildCustomGameConfig(machine); // (163's and 153's parameters read their config's icons)
             var grid = gridBuilder.GetSlotParameters();
             var configuration = server.Configuration(machine);
             // A multi-engine slot's engines share one view, each reading its part of it (122's: 10 reels by 9 rows).
@@ -676,6 +714,12 @@ namespace Machines.Tests
             {
                 // Its progress panel's progressive: its left and right panels' bats (its helper's progressive icons).
                 configuration.ProgressiveIcons = new List<int> { 32, 33, 34, 35, 39, 40, 41, 42 };
+            }
+            if (machine == 153)
+            {
+                // Its jackpots' progressives (1 to 3; the third is its free spins' progress too, moved on by its coin, 26).
+                configuration.ProgressiveIds = new List<int> { 1, 2, 3 };
+                configuration.ProgressiveIcons = new List<int> { 26 };
             }
             if (machine == 158)
             {

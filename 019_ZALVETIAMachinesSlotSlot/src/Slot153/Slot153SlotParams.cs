@@ -1,5 +1,4 @@
 using System.Linq;
-using Core.Data.ViewReels;
 using ZALVETIA.Machines.Slot.Slot.Slot119;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot153;
@@ -7,8 +6,6 @@ using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.MultiEngine.ActivityDetectors.FreeSpins;
 using Evtero;
 using ReelsEngine;
-using ReelsEngine.Config;
-using ReelsEngine.Engines.Config;
 using Slots.Common.Screen;
 using ContentSystem;
 

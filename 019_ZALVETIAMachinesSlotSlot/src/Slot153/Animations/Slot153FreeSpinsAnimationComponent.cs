@@ -5,14 +5,11 @@ using Evtero.Scene.V2;
 using ReelsEngine;
 using ReelsEngine.BaseGame.Config;
 using Evtero.Actions.Interval;
-using ZALVETIA.Machines.Slot.Components.ReelAnimation.SlotStop.SlotStopTypes;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ZALVETIA.Machines.Slot.MultiEngine.Actions.Lines;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using System.Collections.ObjectModel;
-using ReelsEngine.SpinStopSoundController;
-using ReelsEngine.BaseGame.Config.SlotStopData;
 using ZALVETIA.Machines.Slot.Slot.Slot153.Animations.Actions;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot153;
 

@@ -2,12 +2,10 @@ using Evtero.Scene.V2;
 using ReelsEngine;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using Evtero.Actions.Interval;
-using ZALVETIA.Machines.Slot.Components.ReelAnimation.SlotStop.SlotStopTypes;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.Slot.Slot119.Animations;
-using ZALVETIA.Machines.Slot.MultiEngine.Actions.Common;
 using ZALVETIA.Machines.Slot.Slot.Slot153.Animations.Actions;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot153;
 

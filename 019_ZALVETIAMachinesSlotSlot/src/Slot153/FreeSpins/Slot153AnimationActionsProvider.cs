@@ -7,7 +7,6 @@ using Evtero.Components;
 using Evtero.Ext;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
-using ReelsEngine.Bonuses;
 using Slots.Common.API.Model.Machine;
 using ReelsEngine.V2ToV3Migration;
 using Evtero.Scene.V2;

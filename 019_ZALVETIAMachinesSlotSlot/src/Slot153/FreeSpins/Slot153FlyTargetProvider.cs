@@ -6,7 +6,6 @@ using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ZALVETIA.Machines.Slot.Slot.Slot119.FreeSpins;
-using ReelsEngine.V2ToV3Migration.Components;
 using ReelsEngine.V2ToV3Migration;
 using Evtero.Ext.Scene;
 using Slots.Common.API.Model.Machine;
