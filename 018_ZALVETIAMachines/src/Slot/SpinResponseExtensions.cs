@@ -25,6 +25,12 @@ namespace ZALVETIA.Machines.Slot
         /// <summary>The trigger type of the feature that tells a slot market's gems held (invented: no file names it).</summary>
         public const string AdditionalItemsFeatureType = "ADDITIONAL_ITEMS";
 
+        /// <summary>The trigger type of the feature that lists a spin's sticky cells' states (invented: no file names it).</summary>
+        public const string StickyStatesFeatureType = "STICKY_STATES";
+
+        /// <summary>The trigger type of the feature that tells a spin's count (invented: no file names it).</summary>
+        public const string CountFeatureType = "COUNT";
+
         /// <summary>The server's scatter type of a scatter that opens a mini game.</summary>
         public const string MiniGameScatterType = "MINI_GAME";
 
@@ -48,6 +54,13 @@ namespace ZALVETIA.Machines.Slot
             return ProgressiveStates(response).FirstOrDefault(state => state.id == id);
         }
 
+        /// <summary>Whether the response has a progressive of that id, and its state.</summary>
+        public static bool TryGetProgressiveState(this SpinResponse response, int id, out ProgressiveState state)
+        {
+            state = response.GetProgressiveState(id);
+            return state != null;
+        }
+
         /// <summary>The bet ids of the response's denomination feature, in its order; none where it has no such feature.</summary>
         public static List<int> GetDenominationFeature(this SpinResponse response)
         {
@@ -61,6 +74,23 @@ namespace ZALVETIA.Machines.Slot
         {
             var book = response.Features?.FirstOrDefault(f => f.TriggerType == BookFeatureType)?.Values?.FirstOrDefault();
             return book == null ? new BookItem() : book as BookItem ?? JObject.FromObject(book).ToObject<BookItem>();
+        }
+
+        /// <summary>The sticky cells' states of the response's sticky states feature, in its order (as the server's objects
+        /// or as read from its JSON); none where it has no such feature.</summary>
+        public static List<StickyStateItem> GetStickyStatesFeature(this SpinResponse response)
+        {
+            return response.Features?.FirstOrDefault(f => f.TriggerType == StickyStatesFeatureType)?.Values?
+                .Select(state => state as StickyStateItem ?? JObject.FromObject(state).ToObject<StickyStateItem>())
+                .ToList() ?? new List<StickyStateItem>();
+        }
+
+        /// <summary>The count of the response's count feature (as the server's object or as read from its JSON); null where
+        /// it has no such feature.</summary>
+        public static CountItem GetCountFeature(this SpinResponse response)
+        {
+            var count = response.Features?.FirstOrDefault(f => f.TriggerType == CountFeatureType)?.Values?.FirstOrDefault();
+            return count == null ? null : count as CountItem ?? JObject.FromObject(count).ToObject<CountItem>();
         }
 
         /// <summary>The gems held, the response's additional items feature tells; none where it has no such feature.</summary>

@@ -6,7 +6,6 @@ using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common.API.Model.Machine;
-using Slots.Common.GameCoreWrapper.Slot;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot213
 {

@@ -76,7 +76,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot213.Components
             _actionActivator = new ActionActivator(((GameEnvironment)MachineEnvironment).Game.FramePulse);
             _slotPopupController = new SlotPopupController(MachineEnvironment.EventAggregator);
             _jackpotText = MachineEnvironment.SlotScene.FindById<AbstractTextRendererNode>("jackpot_0");
-            IList<ProgressiveState> states = StartGameResponse.ProgressiveStates();
+            IList<ProgressiveState> states = ZALVETIA.Machines.Slot.SpinResponseExtensions.ProgressiveStates(StartGameResponse);
             GetMultipliers(states);
             // The displayed jackpot is always progressive id 1. Its multiplier is replaced later
             // by the tier multiplier in UpdateJackpotText.
