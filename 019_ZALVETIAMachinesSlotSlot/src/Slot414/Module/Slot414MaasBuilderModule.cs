@@ -20,6 +20,8 @@ using ZALVETIA.Machines.Shared.Slot.Anticipation.Config;
 using ZALVETIA.Machines.Shared.Slot.AsyncCommunication.Components;
 using ZALVETIA.Machines.Shared.Slot.CheatArea.AreaHolder;
 using ZALVETIA.Machines.Shared.Slot.Common.Environment;
+using ZALVETIA.Machines.Shared.Managers;
+using ZALVETIA.Machines.Shared.Slot.Components.CustomReSpinsIndicator;
 using ZALVETIA.Machines.Shared.Slot.Components.InfoTooltip;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
@@ -28,6 +30,7 @@ using ZALVETIA.Machines.Shared.Slot.Footer;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.IconModel;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.SlotSwitch;
+using ZALVETIA.Machines.Shared.Slot.ReelEngineInfra;
 using ZALVETIA.Machines.Shared.Slot.RespinsSlot.StateMachine;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;
@@ -91,6 +94,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Module
             builder.RegisterModule<PaytableModule>();
             builder.RegisterModule<StartSlotPopupModule>();
             builder.RegisterModule<Slot414FreeSpinsModule>();
+            // The re-spins' counter's controller; the re-spins' module, loaded after it, gives its config.
+            builder.RegisterModule<CustomReSpinsIndicatorModule>();
             builder.RegisterModule(new Slot414ReSpinsModule(SocialJackpot));
             builder.RegisterModule(new Slot414JackpotModule(SocialJackpot));
 
@@ -159,6 +164,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Module
                 .SingleInstance();
             builder.RegisterType<Slot414IconEnumeratorComponent>().As<IconEnumeratorComponent>().InstancePerLifetimeScope();
             builder.RegisterType<MultiEngineActionPlanBuilderComponent>().As<BaseActionPlanBuilderComponent>().InstancePerLifetimeScope();
+            // The re-spins' icons' movement reads and sets the cells through the rhombus reel engine (its plain grid here).
+            builder.RegisterType<RhombusReelEngineDecoratorComponent>().As<IRhombusReelEngine>().InstancePerLifetimeScope();
         }
 
         /// <summary>Machine 367's routes, whose answers 414's parts read, and their models' stores.</summary>
@@ -225,6 +232,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Module
                 .As<ISlotActionProvider<WinLineActionType>>()
                 .InstancePerLifetimeScope();
             builder.RegisterType<Slot414PrecogController>().InstancePerLifetimeScope();
+            builder.RegisterType<BetManagerProvider>().As<IBetManagerProvider>().InstancePerLifetimeScope();
         }
 
         /// <summary>The machine's workers under the names its worker names give them.</summary>
