@@ -8,6 +8,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot184
     using Evtero.Components;
     using Evtero.Ext;
     using Evtero.Scene.V2;
+    using Evtero.Scene.V2.Compatibility;
 
     using Slots.Common;
     using Slots.Common.Machines;
@@ -19,6 +20,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot184
 
     using ZALVETIA.Machines.Slot.Components;
     using ZALVETIA.Machines.Slot.Events;
+    using ReelsEvents = ZALVETIA.Machines.Slot.Events.ReelsEvents;
     using ZALVETIA.Machines.Slot.Slot.Slot147;
     using ZALVETIA.Machines.Slot.SlotCommon;
     using ZALVETIA.Machines.Slot.Slot.Slot184.Events;

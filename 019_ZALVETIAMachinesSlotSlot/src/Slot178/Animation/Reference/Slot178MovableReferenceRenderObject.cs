@@ -6,6 +6,7 @@ using Evtero.Graphics;
 using Evtero.Models;
 using Evtero.Scene.V3;
 
+using ZALVETIA.Machines.Minigame.MiniGame122;
 using ZALVETIA.Machines.Shared.Slot.Common.ReferenceObjects;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot178.Animation.Reference

@@ -5,6 +5,7 @@ using Evtero.Components;
 using Evtero.Graphics;
 using Evtero.Scene.V2;
 
+using ZALVETIA.Machines.Minigame.MiniGame122;
 using ZALVETIA.Machines.Shared.Slot.Common.ReferenceObjects;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot178.Animation.Reference
