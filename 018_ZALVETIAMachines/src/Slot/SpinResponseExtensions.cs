@@ -164,6 +164,27 @@ namespace ZALVETIA.Machines.Slot
             return response?.GetDanceBoardGameNotCollectedItem() != null;
         }
 
+        /// <summary>The prize tiers of the response's special icons' re-spins (machine 212's panel: the feature `SPECIAL_ICONS_WIN`, its builder's).</summary>
+        public static List<SpecialIconWinItem> GetSpecialIconWinFeature(this SpinResponse response)
+        {
+            return response.GetFeatureValues<SpecialIconWinItem>("SPECIAL_ICONS_WIN");
+        }
+
+        /// <summary>The tier the re-spins stand on: the one won, else the highest that the response's sticky icons reach,
+        /// else the lowest.</summary>
+        public static SpecialIconWinItem GetSpecialIconWinItemFeature(this SpinResponse response)
+        {
+            var items = response.GetSpecialIconWinFeature().OrderBy(i => i.IconsCount).ToList();
+            var stuck = response.StickyIndexes == null ? 0 : response.FromStickyIndexes().Count;
+            return items.FirstOrDefault(i => i.Won) ?? items.LastOrDefault(i => i.IconsCount <= stuck) ?? items.FirstOrDefault();
+        }
+
+        /// <summary>The cells of a view, reel by reel.</summary>
+        public static int IconsCount(this List<List<int>> viewReels)
+        {
+            return viewReels.Sum(reel => reel.Count);
+        }
+
         /// <summary>The cells (reel, line) of the response's view that hold one of the icons, reel by reel.</summary>
         public static List<IconIndex> FindIcons(this SpinResponse response, IEnumerable<int> iconIds)
         {

@@ -15,9 +15,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot212
 
     using global::Evtero;
     using global::Evtero.Ext;
+    using global::Evtero.Scene.V3;
 
-    using global::EvteroML.SlotMachine.API.V3.Model.Response;
-    using global::EvteroML.SlotMachine.API.V3.Model.Response.Defaults;
+    using ZALVETIA.Machines.Slot.Components;
+    using ZALVETIA.Machines.Slot.Components.BoardGame;
+    using RespinEvents = ZALVETIA.Machines.Slot.Events.RespinEvents;
 
     using ReelsEngine;
     using ReelsEngine.BaseGame;
@@ -48,7 +50,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot212
         private EventListener<ReelEngine, int> _eventListener;
         private IFramePulse _framePulse;
 
-        private readonly Common.ICondition _handleCondition;
+        private readonly ICondition _handleCondition;
         /// <summary>
         /// Starts as true so that OnFeature does nothing until a round has been started.
         /// </summary>

@@ -1,5 +1,4 @@
 using ZALVETIA.Machines.Shared;
-using ContentSystem.GameObjects.V3;
 using Evtero.Components;
 using Evtero.Scene.V3;
 using ReelsEngine;
@@ -7,7 +6,6 @@ using ReelsEngine.V2ToV3Migration;
 using Slots.Common.API.Model.Machine;
 using System.Collections.Generic;
 using System.Linq;
-using ZALVETIA.Machines.Shared.DefaultSpecialIconPanel;
 using ZALVETIA.Machines.Slot.Slot.Slot212.SpecialIconPanel;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot212
@@ -32,7 +30,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot212
             var elementHolder = panel.FindById<ContainerNode>("elements");
 
             // Bounds are calculated before the controllers are built.
-            elementHolder.CalculateBounds();
+            elementHolder.CalculateBounds(BoundsCalculateOption.None);
             var itemNodes = elementHolder.FindAllByPattern("element_{0}").Cast<AbstractNode>().ToList();
             for (int i = 0; i < itemNodes.Count; i++)
             {

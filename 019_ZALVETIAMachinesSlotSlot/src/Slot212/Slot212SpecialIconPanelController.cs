@@ -8,7 +8,7 @@ using Evtero.Components;
 using Evtero.Ext;
 using Evtero.Scene.V3;
 using Evtero.Utils;
-using Evtero.Utils.Tweeners;
+using static Evtero.Utils.Tweeners;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Utils;
 

@@ -18,7 +18,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot212
     using Slots.Common.Utils.Machines;
 
     using SpinResponse = ReelsEngine.BaseGame.ReelNetAPI.SpinResponse;
-    using ZALVETIA.Machines.Slot.Slot.Slot179.WildReel;
+    using ZALVETIA.Machines.Slot.Components;
+    using ZALVETIA.Machines.Slot.Components.BoardGame;
+    using RespinEvents = ZALVETIA.Machines.Slot.Events.RespinEvents;
     using ReelsEngine.BaseGame.GameStateMachine.States;
 
     /// <summary>

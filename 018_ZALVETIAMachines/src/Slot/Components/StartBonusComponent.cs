@@ -3,6 +3,7 @@ using ReelsEngine;
 using ReelsEngine.BaseGame;
 using Slots.Common.Machines;
 using ZALVETIA.Machines.Managers;
+using ZALVETIA.Machines.Shared.Slot.Components.StartBonus;
 using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.SlotCommon;
 
@@ -13,7 +14,7 @@ namespace ZALVETIA.Machines.Slot.Components
     /// to play the mini game (OnBonus, with the round, lines and bet it starts with), waits until the host releases
     /// the awaiter, tells that the bonus finished and lets the reels go on.
     /// </summary>
-    public class StartBonusComponent : SlotComponent
+    public class StartBonusComponent : SlotComponent, IBonusGameLauncher
     {
         protected readonly bool _isClearScreen;
 
@@ -55,6 +56,9 @@ namespace ZALVETIA.Machines.Slot.Components
         {
             await StartBonusAsync(true);
         }
+
+        /// <summary>The bonus the spin chose, started as a feature asks for it (machine 212's board).</summary>
+        Task IBonusGameLauncher.StartBonusAsync() => StartBonusAsync(false);
 
         protected virtual async Task StartBonusAsync(bool isRestored, int bonusId = -1)
         {

@@ -1,6 +1,8 @@
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Shared.Slot.Components.StartBonus;
 using ZALVETIA.Machines.Shared.Slot.ReelNetAPI;
+using ZALVETIA.Machines.Slot.Components;
+using ZALVETIA.Machines.Slot.Components.BoardGame;
 using Evtero;
 using Evtero.Fsm;
 using ReelsEngine.BaseGame;
@@ -72,7 +74,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot212.DanceBoard.DanceBoardFeatures
 		{
 			// State is reloaded after the bonus so that free spins, win amount, respins and
 			// features reflect the bonus outcome; with no state the feature is left unfinished.
-			var response = await StateRequestHelper.GetStateAsync<SpinResponse>();
+			var response = await StateRequestHelper.GetStateAsync();
 			if (response == null) return;
 			LastResponse.freeSpinModeId = response.freeSpinModeId;
 			LastResponse.FreeSpins = response.FreeSpins;
