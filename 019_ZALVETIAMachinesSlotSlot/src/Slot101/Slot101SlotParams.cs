@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ReelsEngine;
+using static ZALVETIA.Machines.Slot.Slot.Slot101.Slot101Constants;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot101
 {

@@ -111,7 +111,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot101
             if (iconIndex == _wildIconId)
                 return _duration;
             
-            var icon = Engine.IconModel.Icon(iconIndex, reel: reelNumber);
+            var icon = Engine.IconModel.Icon(iconIndex, reelIndex: reelNumber);
             return icon?.GetActions()[string.Empty].DurationInMilliseconds * 2 ?? 0f;
         }
         

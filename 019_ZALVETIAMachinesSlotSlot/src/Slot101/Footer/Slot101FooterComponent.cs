@@ -29,7 +29,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot101.Footer
         {
             var states = current.ProgressiveStates;
             // Any progressive state with checkpoints suppresses the whole win message.
-            if (states != null && states.Any(t => t.checkpoints != null)) return;
+            if (states != null && SpinResponseExtensions.ProgressiveStates(current).Any(t => t.checkpoints != null)) return;
             ((IEventPublisher)MachineEnvironment.EventAggregator).SendMessageAsync(new Win(current.WinAmount, current.FreeSpinsAmount));
         }
     }
