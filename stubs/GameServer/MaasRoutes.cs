@@ -5,7 +5,7 @@
 //                         HigherMaxBet, OriginalMaxBet};
 //   POST /ID/startGame   the field of the last spin (or of the strips' tops), the balance, the
 //                         bets (under Bets, as /bets answers them), the last bet, the scatter's paytable (ScatIcons: [{IconId, Value}],
-//                         or {ScatIcons: [...]} where the machine reads that form), no jackpots and the route the
+//                         or {ScatIcons: [...]} where the machine reads that form), no jackpots (nor jackpots' wheel) and the route the
 //                         client asks next (spin, or freeSpin while free spins are left);
 //   POST /ID/spin        {betToken, requestGUID}: a paid spin at the token's bet on all lines;
 //   POST /ID/freeSpin    {requestGUID}: one of the free spins left;
@@ -70,7 +70,9 @@ namespace StandIns
                     // its icon and its top prize (none: the stand-in pays scatters nothing).
                     ["ScatIcons"] = configuration.ScatIconsPayTable ? new JObject { ["ScatIcons"] = ScatIcons(configuration) } : ScatIcons(configuration),
                     // The stand-in holds no jackpots of its own (the machines that read them get an empty list).
-                    ["Jackpots"] = new JObject { ["JackpotsInfo"] = new JArray() }
+                    ["Jackpots"] = new JObject { ["JackpotsInfo"] = new JArray() },
+                    // Nor a jackpots' wheel (451's start reads its sectors' list).
+                    ["JackpotWheel"] = new JArray()
                 });
             }
         }

@@ -501,6 +501,52 @@ namespace Machines.Tests
             ["slot/frame_lines_0.polyline"] = Slot442Lines(20, 5),
         };
 
+        [Fact]
+        public async Task Slot451_built_by_its_builder_through_the_factory_starts_and_spins()
+        {
+            const int slot451 = 451;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot451);
+            // Its field: 5 reels of 3 rows, no free spins.
+            var configuration = server.Configuration(slot451);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            ILifetimeScope machineScope = null;
+            var errors = new FeatureErrors();
+            var game = await SlotFactoryTests.StartAsync(host, server, slot451, typeof(Slot451Builder), new EventAggregator(), register: builder =>
+            {
+                // As the program's bootstrapper registers its game and its feature errors' stream.
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: Slot451Files(), customConfig: Slot451Config, gameConfig: Slot442GameConfig);
+
+            // Its generic state machine rests at idle on the start its route answered.
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            Assert.True(machine.ActiveStateIs("Idle"));
+            var start = game.ResponseWrapper.REStartGameResponse;
+
+            // A spin's answer goes to its regular engine, which stops on it; the machine is idle again, the server's balance
+            // less the bet and plus the win.
+            var engine = machineScope.Resolve<IMultiReelEngine>().ReelEngines[0];
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
+                && machine.GetStop().CurrentResponse != start.SpinResponse && engine.GetStopedIconIndex(0, 0) >= 0, "the spin ends");
+            var spin = machine.GetStop().CurrentResponse;
+            for (var reel = 0; reel < 5; reel++)
+            {
+                for (var row = 0; row < 3; row++)
+                {
+                    Assert.Equal(spin.ViewReels[reel][row], engine.GetStopedIconIndex(reel, row));
+                }
+            }
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+            Assert.Empty(errors.Errors);
+        }
+
         /// <summary>The program's feature errors' stream (its Android one): the errors the machine's features report.</summary>
         private sealed class FeatureErrors : Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream
         {
@@ -726,6 +772,27 @@ namespace Machines.Tests
             + "character: {CharacterId: \"character\", CharacterIdleAnimationCount: 1, AnimationDuration: 1000, IdleAnimationMinInterval: 600000, "
             + "IdleAnimationMaxInterval: 600000}, frames: {FramesHolder: \"frames_holder\", FramesUpgradeHolder: \"frames_holder\", "
             + "FramesIconHolder: \"frames_holder\"}, coins: {CoinsHolder: \"coins_holder\"}}";
+
+        /// <summary>451's files: its scene (its three engines' icon and lines' holders, its info button and tooltip) and its
+        /// engines' frame lines.</summary>
+        private static Dictionary<string, string> Slot451Files()
+        {
+            var files = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = string.Join("\n", System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, 3), engine => $"node icons_holder_{engine} 500x300\nnode lines_holder_{engine} 500x300"))
+                    + "\nbutton btn_info\ncontrol tooltip show hide\nbutton tooltip_btn",
+            };
+            for (var engine = 0; engine < 3; engine++)
+                files[$"slot/frame_lines_{engine}.polyline"] = Slot442Lines(25, 5);
+            return files;
+        }
+
+        /// <summary>451's settings: its view of 5 reels of 3 rows, its icons as the stand-in's reels hold them (invented ids
+        /// for its own icons), its scatters.</summary>
+        private static readonly string Slot451Config = "{ParamsConfig: {ReelCount: 5, LineCount: 3, RegularEngineIndex: 0}, "
+            + "IconsConfig: {ScatterIcons: [10], FreeSpinSymbols: [10], RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], WildIcons: [11], PriorityIconIds: [], "
+            + "ReSpinPrizeIcons: [12], MysteryIcon: 13, NoIcon: 0, EmptyIconId: 0, EmptyScatIcon: 0, JackpotIconsMapping: {}}, "
+            + "ScatterConfig: {ScatIcons: [10], BgScatIcons: [10], ScatIconsByColor: {}, ScatColorsById: {}, BowlsTagByIconId: {}}}";
 
         /// <summary>What the program's machines module registers for the machines: no facelift, no lobby V2, no feature on.</summary>
         private sealed class AppServices : Slots.Common.Scene.Resources.IFaceliftFeatureChecker, Slots.Common.Scene.Resources.ISkinableUnitKeeper,

@@ -57,9 +57,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451
 
         protected override IIconEnumerator CreateIconEnumerator(int engineIndex, int slotColumns, int slotRows)
         {
-            // Every engine shares the config's full reel and line counts, whatever engineIndex is
-            // asked for.
-            return new Slot451IconEnumerator(_config.ParamsConfig.ReelCount, _config.ParamsConfig.LineCount, _config.Icons);
+            // Each engine gets an enumerator of its own reels and rows.
+            return new Slot451IconEnumerator(slotColumns, slotRows, _config.Icons);
         }
 
         protected override void DefineMapReels()

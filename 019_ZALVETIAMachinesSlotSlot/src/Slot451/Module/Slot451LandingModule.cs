@@ -1,4 +1,5 @@
 using System.Linq;
+using Autofac;
 using Autofac.Core;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Configs;

@@ -19,6 +19,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Module
     using Shared.Popups.ReSpins.Data.End;
     using Shared.Popups.ReSpins.Modules.Infra;
     using Shared.Popups.ReSpins.Modules.Structure.SingleStructure;
+    using Shared.Scene.Environments.EventStreams;
     using Shared.SharedSlot.Environment;
     using Shared.Slot.Components.CustomReSpinsIndicator;
     using Shared.Slot.SlotCommon.GameStateMachine.State;

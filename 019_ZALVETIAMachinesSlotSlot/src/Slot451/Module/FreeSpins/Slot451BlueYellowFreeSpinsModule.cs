@@ -1,9 +1,6 @@
 using Autofac;
 using Autofac.Core;
-using ZALVETIA.Machines.Core.BaseGame.ReelEngine.WithReelEngine;
-using ZALVETIA.Machines.Core.Infra;
 using ZALVETIA.Machines.Shared.Slot.FreeSpinsSlot.FreeSpinsWithModes;
-using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine.ReelEngineState;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.StateMachine;
 using ZALVETIA.Machines.Slot.Slot.Slot451.FreeSpins.BlueYellow;
 using ZALVETIA.Machines.Slot.Slot.Slot451.FreeSpins.Common;

@@ -17,6 +17,7 @@ using ZALVETIA.Machines.Shared.Slot.SlotMode;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.StateMachine;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;
 using ZALVETIA.Machines.Slot.Actions;
+using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.MultiEngine.SlotSwitch;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Footer;
 using ZALVETIA.Machines.Slot.Slot.Slot451.ActionProviders;

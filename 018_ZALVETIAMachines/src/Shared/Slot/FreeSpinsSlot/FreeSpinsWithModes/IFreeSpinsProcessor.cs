@@ -1,14 +1,7 @@
-using System.Threading;
-using System.Threading.Tasks;
-
 namespace ZALVETIA.Machines.Shared.Slot.FreeSpinsSlot.FreeSpinsWithModes
 {
     /// <summary>What a kind of free spins does with each of its spins. (a machine with several kinds of free spins registers one per kind).</summary>
-    public interface IFreeSpinsProcessor
+    public interface IFreeSpinsProcessor : IFreeSpinsModeProcessor
     {
-        /// <summary>The kind of free spins it serves.</summary>
-        string FreeSpinsType { get; }
-
-        Task ProcessAsync(CancellationToken token);
     }
 }
