@@ -83,7 +83,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Module
     public class Slot414MaasBuilderModule : MultiEngineComponentsBuilderModule
     {
         /// <summary>The social jackpot's name, as the builder adds its component and the re-spins' and jackpot modules name it.</summary>
-        private const string SocialJackpot = "Slot414MegaJackpot";
+        protected virtual string SocialJackpot => "Slot414MegaJackpot";
 
         protected override void Load(ContainerBuilder builder)
         {

@@ -5,6 +5,7 @@ using ZALVETIA.Machines.Shared.Slot.Anticipation;
 using ZALVETIA.Machines.Shared.Slot.Components.CustomFreeSpinsIndicator;
 using ZALVETIA.Machines.Shared.Slot.Components.InfoTooltip;
 using ZALVETIA.Machines.Shared.Slot.Factory.Components;
+using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.SlotSwitch;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.Components;

@@ -1,0 +1,18 @@
+using ZALVETIA.Machines.Slot.Components;
+
+namespace ZALVETIA.Machines.Slot.Slot.Slot367.Components
+{
+    /// <summary>
+    /// The machine's background (written from its builder, as 414's of the same name): the slot's background control
+    /// shows the base game's, the free spins' or the re-spins' state as each spin asks. The node and its states are
+    /// invented (no file names them).
+    /// </summary>
+    public class Slot367CustomBackgroundComponent : CustomBackgroundComponent
+    {
+        public Slot367CustomBackgroundComponent(string backgroundId = "background", string regularBackground = "regular",
+            string freeSpinBackground = "free_spins", string respinBackground = "respins")
+            : base(backgroundId, regularBackground, freeSpinBackground, respinBackground)
+        {
+        }
+    }
+}
