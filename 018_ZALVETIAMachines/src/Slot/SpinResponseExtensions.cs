@@ -61,6 +61,12 @@ namespace ZALVETIA.Machines.Slot
             return state != null;
         }
 
+        /// <summary>The current progress of the response's progressive of that id (none where it has no such progressive).</summary>
+        public static int GetProgressValue(this SpinResponse response, int id)
+        {
+            return response.GetProgressiveState(id)?.currentProgress ?? 0;
+        }
+
         /// <summary>The bet ids of the response's denomination feature, in its order; none where it has no such feature.</summary>
         public static List<int> GetDenominationFeature(this SpinResponse response)
         {

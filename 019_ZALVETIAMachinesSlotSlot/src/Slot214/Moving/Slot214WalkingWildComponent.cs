@@ -1,23 +1,18 @@
 using ZALVETIA.Machines.Shared.Slot.Common;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.MultiEngine.ActivityDetectors;
-using ZALVETIA.Machines.Slot.MultiEngine.Extensions;
 using ZALVETIA.Machines.Slot.Slot.Slot182.Bugs;
-using ZALVETIA.Machines.Slot.Slot.Slot182.Constants;
 using ZALVETIA.Machines.Slot.Slot.Slot214.Moving;
 using ZALVETIA.Machines.Slot.Components;
 using Evtero;
-using Evtero.Core;
 using Evtero.Ext;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.GameStateMachine.States;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.EventArgs;
-using ReelsEngine.Time;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
-using Slots.Common.GameCoreWrapper.Slot;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,5 +1,4 @@
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
-using ZALVETIA.Machines.Slot.Slot.Slot182.Constants;
 using ZALVETIA.Machines.Slot.Slot.Slot214;
 using ZALVETIA.Machines.Slot.Slot.Slot214.Progress;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot153;

@@ -1,5 +1,4 @@
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
-using ZALVETIA.Machines.Slot.Slot.Slot182.Constants;
 using ZALVETIA.Machines.Slot.Slot.Slot214;
 using ZALVETIA.Machines.Slot.Slot.Slot214.Progress;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot153;
@@ -7,7 +6,6 @@ using ZALVETIA.Machines.Slot.Components;
 using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.Time;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
 using System;
