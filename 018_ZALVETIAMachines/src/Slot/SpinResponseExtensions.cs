@@ -191,6 +191,12 @@ namespace ZALVETIA.Machines.Slot
             return viewReels.Sum(reel => reel.Count);
         }
 
+        /// <summary>Whether the response holds a feature of the trigger type.</summary>
+        public static bool IsFeatureExists(this SpinResponse response, string triggerType)
+        {
+            return response?.Features?.Any(f => f.TriggerType == triggerType) == true;
+        }
+
         /// <summary>The cells (reel, line) of the response's view that hold one of the icons, reel by reel.</summary>
         public static List<IconIndex> FindIcons(this SpinResponse response, IEnumerable<int> iconIds)
         {

@@ -8,8 +8,7 @@ using ReelsEngine;
 using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.GameStateMachine;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.BaseGame.ReelsEffects;
-using ReelsEngine.BaseGame.Reels.Dynamic;
+using ReelsEngine.BaseGame.SlotBehavior.Actions;
 using Slots.Common;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot212.DanceBoard.DanceBoardFeatures
