@@ -43,6 +43,9 @@ namespace ZALVETIA.Machines.Slot.Components
 
         protected Game Game => MachineEnvironment?.Game;
 
+        /// <summary>The machine environment under the name it is set by (164's domino feature reads it so).</summary>
+        protected MachineEnvironment GameEnvironment => MachineEnvironment;
+
         /// <summary>The server's last spin result.</summary>
         protected SpinResult SpinResult => MachineEnvironment?.ResponseWrapper?.SpinResult;
 

@@ -9,6 +9,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot164.DominoFeature
     using System.Linq;
     using Evtero.Ext;
     using System;
+    using MoveToObject = Evtero.Ext.MoveToObject;
+    using ReelsEngine.V2ToV3Migration;
 
     /// <summary>
     /// This class builds action sequences for domino tiles that fly from the reels to the slot

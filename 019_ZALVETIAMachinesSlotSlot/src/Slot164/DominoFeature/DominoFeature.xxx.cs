@@ -88,14 +88,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot164.DominoFeature
         private DominoFeatureItem GetFeatureItem()
         {
             FeatureMessage feature = SpinResult.features
-                .FirstOrDefault(x => x.triggerType == "DOMINO_FEATURE");
+                .FirstOrDefault(x => x.TriggerType == "DOMINO_FEATURE");
 
             if (feature == null)
             {
                 return null;
             }
 
-            return feature.values
+            return feature.Values
                 .Cast<DominoFeatureItem>()
                 .First();
         }

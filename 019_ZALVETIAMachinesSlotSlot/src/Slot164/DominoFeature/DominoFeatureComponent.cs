@@ -223,7 +223,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot164.DominoFeature
                 {
                     int multiplier = -1;
                     // If the value is not a number, TryParse leaves the multiplier at 0, not -1.
-                    Int32.TryParse(checkpoint.value, out multiplier);
+                    Int32.TryParse(checkpoint.value?.ToString(), out multiplier);
 
                     _progressiveMultipliers.Add(checkpoint.coordinate, multiplier);
                 }

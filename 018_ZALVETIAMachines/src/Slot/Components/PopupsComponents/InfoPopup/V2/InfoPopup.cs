@@ -31,6 +31,9 @@ namespace ZALVETIA.Machines.Slot.Components.PopupsComponents.InfoPopup.V2
 
         public GameComponent SceneObject { get; private set; }
 
+        /// <summary>The OK button, under the name of the popup's way back (164's map popup hides it while it animates).</summary>
+        protected GameComponent _backButton => _okButton;
+
         public TaskCompletionSource<bool> ShowCompletionSource { get; } = new TaskCompletionSource<bool>();
 
         public virtual void PostConstruction()

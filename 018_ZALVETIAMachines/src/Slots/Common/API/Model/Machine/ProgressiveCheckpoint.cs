@@ -10,6 +10,9 @@ namespace Slots.Common.API.Model.Machine
         public object value;
         public int coordinate;
 
+        /// <summary>The average bet the checkpoint's prize multiplies (164's domino prizes).</summary>
+        public double averageBet;
+
         public double ValueAsDouble()
         {
             return value == null ? 0 : Convert.ToDouble(value, CultureInfo.InvariantCulture);
