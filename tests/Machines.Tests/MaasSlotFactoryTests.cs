@@ -660,10 +660,12 @@ namespace Machines.Tests
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
         }
 
-        [Fact]
-        public async Task Slot367_built_by_its_builder_through_the_factory_starts_and_spins()
+        // 393's builder adds 367's components on 367's module.
+        [Theory]
+        [InlineData(367, typeof(Slot367Builder))]
+        [InlineData(393, typeof(Slot393Builder))]
+        public async Task Slot367_and_393_built_by_their_builders_through_the_factory_start_and_spin(int slot367, System.Type builderType)
         {
-            const int slot367 = 367;
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot367);
             // Its field, as 414's (built on its parts): 5 reels of 5 rows, no free spins.
@@ -671,7 +673,7 @@ namespace Machines.Tests
             configuration.Rows = 5;
             configuration.ScattersForFreeSpins = int.MaxValue;
             ILifetimeScope machineScope = null;
-            var game = await SlotFactoryTests.StartAsync(host, server, slot367, typeof(Slot367Builder), new EventAggregator(), register: builder =>
+            var game = await SlotFactoryTests.StartAsync(host, server, slot367, builderType, new EventAggregator(), register: builder =>
             {
                 builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
                 builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()

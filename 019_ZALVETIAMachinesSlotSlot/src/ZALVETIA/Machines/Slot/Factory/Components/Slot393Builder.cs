@@ -1,4 +1,3 @@
-using ZALVETIA.Machines.Shared.Environment.Factory;
 using ZALVETIA.Machines.Shared.OutOfcoins;
 using ZALVETIA.Machines.Shared.Popups.Paytable;
 using ZALVETIA.Machines.Shared.Popups.StartSlot;
@@ -6,13 +5,10 @@ using ZALVETIA.Machines.Shared.Slot.Anticipation;
 using ZALVETIA.Machines.Shared.Slot.Components.AnimMultiReelEngine.Maas;
 using ZALVETIA.Machines.Shared.Slot.Components.CustomFreeSpinsIndicator;
 using ZALVETIA.Machines.Shared.Slot.Components.InfoTooltip;
-using ZALVETIA.Machines.Shared.Slot.Components.ReSpinsCollect;
-using ZALVETIA.Machines.Shared.Slot.Factory;
 using ZALVETIA.Machines.Shared.Slot.Factory.Components;
+using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.SlotSwitch;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
-using ZALVETIA.Machines.Shared.Slot.SlotCommon.WinAccumulation;
-using ZALVETIA.Machines.Shared.Slot.SoundsComponents;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.MultiEngine;
@@ -20,9 +16,6 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Components;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Landing;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Module;
-using ZALVETIA.Machines.Slot.Slot.Slot367.Slot367SocialJackpot;
-using ZALVETIA.Machines.Slot.Slot.Slot367.Slot367SocialJackpot.Component;
-using Slots.Common.ReSpins.CollectCondition.MultiModeAwardingPayout;
 
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
