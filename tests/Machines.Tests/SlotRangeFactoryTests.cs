@@ -102,6 +102,7 @@ namespace Machines.Tests
             [163] = typeof(Slot163Builder),
             [162] = typeof(OlderScenesSlot162Builder),
             [153] = typeof(OlderScenesSlot153Builder),
+            [164] = typeof(OlderScenesSlot164Builder),
         };
 
         /// <summary>The machines whose folder holds their own slot game, which the factory makes for them.</summary>
@@ -373,6 +374,18 @@ namespace Machines.Tests
             }
             .Concat(Enumerable.Range(0, 9).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(40))))
             .ToDictionary(file => file.Key, file => file.Value),
+            // Its five engines' holders and lines, its domino panel, flying dominoes, timer and first slot, its transition, and
+            // the anticipation's sound its scatter's stop plays.
+            [164] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = string.Join("\n", Enumerable.Range(0, 5).Select(engine => $"node icons_holder_{engine} 500x300"))
+                    + "\ncontrol domino_panel show_0 disable_0\ncontrol next_domino @domino_panel\ncontrol domino_item_0\ncontrol domino_item_gold\n"
+                    + "node domino_center_holder\ntext txt_0\ntext txt_1\ntext txt_2\nnode slot_0\ncontrol feature_transition regular free_spins_2 free_spins_3 free_spins_4\n"
+                    + "control gold_domino\nbutton btn_upgrade\ncontrol domino_count\ntext domino_count_txt @domino_count\ncontrol domino_counter",
+                ["slot/sounds.object"] = "control anticipationStart\nsound anticipation_player anticipationStart\nsound reels_spin_0\nsound stop_reel",
+            }
+            .Concat(Enumerable.Range(0, 5).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(20))))
+            .ToDictionary(file => file.Key, file => file.Value),
             // The holders its action plan and short reels' wilds look up, and the wilds' scene.
             [90] = new Dictionary<string, string>
             {
@@ -437,6 +450,17 @@ namespace Machines.Tests
             {
             }
 
+            public override IGraphicsSlotParams GetSlotParameters()
+            {
+                var parameters = base.GetSlotParameters();
+                parameters.SceneVersion = ContentSystem.Scenes.SceneVersion.V2;
+                return parameters;
+            }
+        }
+
+        /// <summary>Machine 164's builder on the older scenes (V2) that its domino feature, wheel and transition read.</summary>
+        public sealed class OlderScenesSlot164Builder : Slot164Builder
+        {
             public override IGraphicsSlotParams GetSlotParameters()
             {
                 var parameters = base.GetSlotParameters();
@@ -688,9 +712,9 @@ namespace Machines.Tests
             // No free spins: a random scatter's free spins would hold the spin's end (not what this checks).
             configuration.ScattersForFreeSpins = int.MaxValue;
             configuration.Reels.AddRange(configuration.Reels.Take(columns - configuration.Reels.Count).ToList());
-            if (machine == 182 || machine == 151)
+            if (machine == 182 || machine == 151 || machine == 164)
             {
-                // Its feature blast's bets (the second, bet 1, is the blast's).
+                // Its feature blast's bets (the second, bet 1, is the blast's; 164's domino upgrade's).
                 configuration.Features["DENOMINATION"] = new List<object> { 0, 1 };
             }
             if (machine == 163)

@@ -26,6 +26,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot164
         /// <summary>The dominoes each path of the panel holds, path by path.</summary>
         public List<int> PathsItemsCount { get; } = new List<int> { 10, 15, 20, 25, 30 };
 
+        /// <summary>The engines in play (the slots' switch's choice, which the game state machine reads).</summary>
+        public List<int> ActiveEngines { get; } = new List<int>();
+
         /// <summary>Whether the domino feature runs (its timer has not run out).</summary>
         public bool IsDominoFeatureEnabled { get; set; }
     }

@@ -14,7 +14,6 @@ using ZALVETIA.Machines.Slot.Slot.Slot164.DominoFeature;
 using ZALVETIA.Machines.Slot.Slot.Slot164.Scatter;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.SlotEventSenders;
-using ZALVETIA.Machines.Slot.SoundsComponents;
 using Evtero;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ZALVETIA.Machines.Managers;
