@@ -60,7 +60,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot164
             {
                 ReelMappings.Add(new MultiEngineReelMapping(
                     new Rectangle(slot % 2 * ReelsCount, slot / 2 * RowsCount, ReelsCount, RowsCount), ViewReelsSize,
-                    new WinLinesMapping(slot * LinesPerEngine + 1, (slot + 1) * LinesPerEngine), new FreeSpinsActivityEngineDetector()));
+                    new WinLinesMapping(slot * LinesPerEngine + 1, LinesPerEngine), new FreeSpinsActivityEngineDetector()));
             }
         }
 
