@@ -404,6 +404,53 @@ namespace Machines.Tests
             Assert.Empty(errors.Errors);
         }
 
+        // 401's builder adds 424's components on 424's module; 418's builder and module are 401's.
+        [Theory]
+        [InlineData(401, typeof(Slot401Builder))]
+        [InlineData(418, typeof(Slot418Builder))]
+        public async Task Slot401_and_418_built_by_their_builders_through_the_factory_start_and_spin(int slot401, System.Type builderType)
+        {
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot401);
+            // Its field, as 424's: 5 reels of 6 rows, no free spins; its start reads the scatters' paytable in 424's shape.
+            var configuration = server.Configuration(slot401);
+            configuration.Rows = 6;
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            configuration.ScatIconsPayTable = true;
+            ILifetimeScope machineScope = null;
+            var errors = new FeatureErrors();
+            var game = await SlotFactoryTests.StartAsync(host, server, slot401, builderType, new EventAggregator(), register: builder =>
+            {
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: Slot424Files(), customConfig: Slot424Config, gameConfig: Slot442GameConfig);
+
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            Assert.True(machine.ActiveStateIs("Idle"));
+            var start = game.ResponseWrapper.REStartGameResponse;
+
+            // Each reel's engine of its height stops on its reel; idle again, the balance less the bet plus the win.
+            var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
+                && machine.GetStop().CurrentResponse != start.SpinResponse && engines.All(engine => engine.GetStopedIconIndex(0, 0) >= 0), "the spin ends");
+            var spin = machine.GetStop().CurrentResponse;
+            for (var reel = 0; reel < 5; reel++)
+            {
+                for (var row = 0; row < 6; row++)
+                {
+                    Assert.Equal(spin.ViewReels[reel][row], engines[reel * 4].GetStopedIconIndex(0, row));
+                }
+            }
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+            Assert.Empty(errors.Errors);
+        }
+
         [Fact]
         public async Task Slot450_built_by_its_builder_through_the_factory_starts_and_spins()
         {

@@ -1,11 +1,8 @@
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Shared.OutOfcoins;
-using ZALVETIA.Machines.Shared.OutOfCoins.RewardedCoins;
 using ZALVETIA.Machines.Shared.Popups.Paytable;
 using ZALVETIA.Machines.Shared.Slot;
 using ZALVETIA.Machines.Shared.Slot.Anticipation;
-using ZALVETIA.Machines.Shared.Slot.AnticipationReels;
-using ZALVETIA.Machines.Shared.Slot.AutostartSpins;
 using ZALVETIA.Machines.Shared.Slot.Components;
 using ZALVETIA.Machines.Shared.Slot.Components.CustomFreeSpinsIndicator;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot;
@@ -19,21 +16,13 @@ using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.MultiEngine;
-using ZALVETIA.Machines.Slot.Scatter.WinCalculator.ScatterMultipliers;
-using ZALVETIA.Machines.Slot.SceneConfigurations;
 using ZALVETIA.Machines.Slot.Slot;
 using ZALVETIA.Machines.Slot.Slot.Slot311.FakeReels.Component;
 using ZALVETIA.Machines.Slot.Slot.Slot355.Features.FakeReels;
-using ZALVETIA.Machines.Slot.Slot.Slot370.Jackpot;
 using ZALVETIA.Machines.Slot.Slot.Slot401;
 using ZALVETIA.Machines.Slot.Slot.Slot401.Components;
 using ZALVETIA.Machines.Slot.Slot.Slot401.Module;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ZALVETIA.Machines.Slot.SlotCommonCollectingBox;
-using ZALVETIA.Machines.Slot.SlotFeatures;
-using ZALVETIA.Machines.Slot.SlotMultipliers;
-using Evtero.Core;
-using Evtero.Tools.XLog;
 
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
