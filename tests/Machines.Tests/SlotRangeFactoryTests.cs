@@ -103,6 +103,7 @@ namespace Machines.Tests
             [162] = typeof(OlderScenesSlot162Builder),
             [153] = typeof(OlderScenesSlot153Builder),
             [164] = typeof(OlderScenesSlot164Builder),
+            [200] = typeof(Slot200Builder),
         };
 
         /// <summary>The machines whose folder holds their own slot game, which the factory makes for them.</summary>
@@ -386,6 +387,22 @@ namespace Machines.Tests
             }
             .Concat(Enumerable.Range(0, 5).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(20))))
             .ToDictionary(file => file.Key, file => file.Value),
+            // Its four engines' holders and lines, its jackpot's counter, tooltip, board game's button, quests' panels, re-spins'
+            // panels and slots, hotspots and sticky wilds' holders.
+            [200] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = string.Join("\n", Enumerable.Range(0, 4).Select(engine => $"node icons_holder_{engine} 500x300"))
+                    + "\ncontrol jackpot\ncontrol jackpot_0 @jackpot\nnode symbol_holder 300x40 @jackpot_0\ntext symbol_txt @jackpot_0\n"
+                    + "button tooltip_btn up dis\ncontrol tooltip show hide\nbutton board_btn dis up\n"
+                    + string.Join("\n", Enumerable.Range(0, 3).Select(quest => $"control progressive_prize_{quest}\ntext prize_pool @progressive_prize_{quest}\n"
+                        + $"control quest_info @progressive_prize_{quest}\ntext prize_quest @progressive_prize_{quest}\ncontrol char win @progressive_prize_{quest}"))
+                    + "\ncontrol all_highs_reel\ncontrol respin_panel static completed hide default\ntext respin_txt\ncontrol respin_start_popup anim\n"
+                    + "control prize_panel off on\ncontrol reel_bg_0 fs default\ncontrol slot_0 hide show default\ncontrol slot_1 hide show default\n"
+                    + "control hotspot_left static landing loop blank\ncontrol hotspot_right static landing loop blank\nnode anim_12_3x1\nnode dimmed_holder_1",
+                ["slot/sounds.object"] = "sound free_spins_bg\nsound reels_spin_1\nsound respin_background\nsound stop_reel",
+            }
+            .Concat(Enumerable.Range(0, 4).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(50))))
+            .ToDictionary(file => file.Key, file => file.Value),
             // The holders its action plan and short reels' wilds look up, and the wilds' scene.
             [90] = new Dictionary<string, string>
             {
@@ -657,6 +674,8 @@ namespace Machines.Tests
                     // (163's stop takes its engine's anticipator from the config's first anticipation: its scatters.)
                     : machine == 163 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 2], \"anticipationReels\": [[0, 1, 2, 3, 4], [0, 1, 2, 3, 4]], \"minIconsForWin\": [3, 3]}}"
                     // (162's stops, as 163's, take each engine's anticipator from the config's anticipations, one an engine: its scatter, 0.)
+                    // (200's regular stop takes its regular engine's anticipator from the config's first anticipation: its bonus icon, 1.)
+                    : machine == 200 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
                     : machine == 162 ? "{\"anticipationConfig\": {\"anticipationIcons\": [0, 0], \"anticipationReels\": [[0, 1, 2, 3, 4], [0, 1, 2, 3, 4]], \"minIconsForWin\": [3, 3]}}"
                     // (158's anticipation counts its sevens, 1 and 13, on its reels 0, 2 and 4.)
                     // (94's and 96's anticipators are their config's, one for each anticipation icon: their scatters, 1; 94's
@@ -757,6 +776,15 @@ namespace Machines.Tests
                 configuration.Features[SpinResponseExtensions.WheelFeatureType] = new List<object>
                 {
                     Prize("Coins", 2), Prize("FreeSpins", 10), Prize("Coins", 5), Prize("Jackpot", 25), Prize("Coins", 3), Prize("Coins", 1),
+                };
+            }
+            if (machine == 200)
+            {
+                // Its board game's sixteen fields (the book's first page), coins on each; no step to play.
+                configuration.Features[SpinResponseExtensions.BookFeatureType] = new List<object>
+                {
+                    new Dictionary<string, object> { ["pages"] = new[] { new Dictionary<string, object> { ["boardGameMessage"] = Enumerable.Range(1, 16)
+                        .Select(field => new Dictionary<string, object> { ["CardId"] = field, ["PrizeType"] = "COINS_MULTIPLIER", ["PrizeValue"] = 2 }) } } },
                 };
             }
             if (machine == 83)

@@ -44,5 +44,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200
         public const int HotSpotsFirstReel = 1;
         public const int HotSpotsSecondReel = 3;
 
+        // The landing icons of the builder (invented: no file gives them): the bonus game's icon, the one icon no
+        // enumerator deals; the re-spins' wild and tall wild; the board game's dice; the wild the re-spin engines land.
+        public const int BonusGameIconIndex = 1;
+        public const int RespinsIconsIndex1 = WildIconId;
+        public const int RespinsIconsIndex2 = TallWildId;
+        public const int MonopolyIconIndex = DiceIconId;
+        public const int RespinIconIndex = RollingWildIconId;
+
     }
 }

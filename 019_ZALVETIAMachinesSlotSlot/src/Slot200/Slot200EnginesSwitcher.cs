@@ -74,6 +74,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200
             // Engine 3 is listened to so the counter update waits until its reel at index 2 has
             // stopped.
             _multiEnvironment.MultiReelEngines.ReelEngines[3].ReelStoped += OnLastLineReelStoped;
+            // The slot starts on its regular engine (the re-spins' start or recovery switches to the re-spin engines).
+            ChangeEngineState(true);
         }
 
         

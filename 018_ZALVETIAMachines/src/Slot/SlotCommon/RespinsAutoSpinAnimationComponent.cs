@@ -18,6 +18,10 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
     {
         private RespinsStateMachine<SpinResponse> _stateMachine;
 
+        public RespinsAutoSpinAnimationComponent(FooterComponent footerComponent) : base(footerComponent)
+        {
+        }
+
         public RespinsAutoSpinAnimationComponent(FooterComponent footerComponent, IFaceliftFeatureChecker faceliftFeatureChecker, IGameSession gameSession, IStageHolder stageHolder)
             : base(footerComponent, faceliftFeatureChecker, gameSession, stageHolder)
         {

@@ -264,7 +264,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200.Monopoly
             var freeSpinsQuantity = collectResponse.freeSpinsCount;
 
             // Starts free spins with the server count as both the total and the remaining count.
-            var startFsEvent = new Start(awaiter, 0, freeSpinsQuantity, freeSpinsQuantity);
+            var startFsEvent = new Start(awaiter, 0, freeSpinsQuantity, freeSpinsQuantity, 0);
             MachineEnvironment.EventAggregator.SendMessage(startFsEvent);
 
             // The count update and the first spin wait until the start sequence has finished.

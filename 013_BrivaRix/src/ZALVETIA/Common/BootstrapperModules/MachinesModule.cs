@@ -62,6 +62,8 @@ namespace ZALVETIA.Common.BootstrapperModules
             // What the machines' footers take of the host: the facelift checker and the skinable parts' keeper.
             builder.RegisterType<FaceliftFeatureChecker>().As<IFaceliftFeatureChecker>().SingleInstance();
             builder.RegisterType<SkinableUnitKeeper>().As<ISkinableUnitKeeper>().SingleInstance();
+            // The app's global overlay that a machine asks for (200's board game, while its request and popup run).
+            builder.RegisterType<GlobalOverlayHost>().SingleInstance().AutoActivate();
             builder.RegisterAssemblyTypes(typeof(SlotGameFactory).Assembly)
                 .Where(t => !t.IsAbstract && typeof(ICommonComponentsBuilder).IsAssignableFrom(t) && Regex.IsMatch(t.Name, @"^Slot\d+Builder$"))
                 .ExternallyOwned();
@@ -196,6 +198,20 @@ namespace ZALVETIA.Common.BootstrapperModules
             {
                 Log.Error($"Machine {slot.SubGameId} did not start.", e);
             }
+        }
+
+        /// <summary>Gives a machine that asks for the global overlay (ShowGlobalOverlayEvent) the app's loading overlay.</summary>
+        private sealed class GlobalOverlayHost : IListener<ZALVETIA.Machines.Slot.Events.ShowGlobalOverlayEvent>
+        {
+            private readonly ZALVETIA.Common.UserInterface.Overlay.ILoadingOverlayController _overlays;
+
+            public GlobalOverlayHost(ZALVETIA.Common.UserInterface.Overlay.ILoadingOverlayController overlays, IEventAggregator eventAggregator)
+            {
+                _overlays = overlays;
+                eventAggregator.AddListener(this);
+            }
+
+            public void Handle(ZALVETIA.Machines.Slot.Events.ShowGlobalOverlayEvent message) => message.Overlay = _overlays.ShowGlobalOverlay();
         }
 
         /// <summary>The type registered under a name that the pattern matches; null where none is.</summary>

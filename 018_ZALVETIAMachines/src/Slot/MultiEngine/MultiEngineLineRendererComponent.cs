@@ -1,0 +1,16 @@
+using ZALVETIA.Machines.Slot.EnvironmentComponents;
+
+namespace ZALVETIA.Machines.Slot.MultiEngine
+{
+    /// <summary>
+    /// The win lines' layer of a multi-engine slot (written from 200's builder): in its first engine's lines holder
+    /// ("lines_holder_0" by the engines' naming), where the engines draw their lines.
+    /// </summary>
+    public class MultiEngineLineRendererComponent : LineRendererComponent
+    {
+        protected override string HolderName =>
+            (MachineEnvironment as MultiEngineMachineEnvironment)?.MultiSlotParams.Params[0].ResourceConvention is MultiEngineResourceNameConvention convention
+                ? string.Format(convention.LinesHolderName, 0)
+                : base.HolderName;
+    }
+}
