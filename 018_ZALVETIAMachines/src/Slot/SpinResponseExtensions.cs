@@ -31,6 +31,9 @@ namespace ZALVETIA.Machines.Slot
         /// <summary>The trigger type of the feature that tells a spin's count (invented: no file names it).</summary>
         public const string CountFeatureType = "COUNT";
 
+        /// <summary>The trigger type of the feature that lists a lock-it-link bonus's locked stacks (invented: no file names it).</summary>
+        public const string LockItLinkFeatureType = "LOCK_IT_LINK";
+
         /// <summary>The server's scatter type of a scatter that opens a mini game.</summary>
         public const string MiniGameScatterType = "MINI_GAME";
 
@@ -195,6 +198,20 @@ namespace ZALVETIA.Machines.Slot
         public static bool IsFeatureExists(this SpinResponse response, string triggerType)
         {
             return response?.Features?.Any(f => f.TriggerType == triggerType) == true;
+        }
+
+        /// <summary>The response's feature of that trigger type, where it has one.</summary>
+        public static bool TryGetFeature(this SpinResponse response, string triggerType, out FeatureMessage feature)
+        {
+            feature = response?.Features?.FirstOrDefault(f => f.TriggerType == triggerType);
+            return feature != null;
+        }
+
+        /// <summary>The locked stacks of the response's lock-it-link feature, in its order (as the server's objects or as
+        /// read from its JSON); none where it has no such feature.</summary>
+        public static List<LockItLinkItem> GetLockItLink(this SpinResponse response)
+        {
+            return response.GetFeatureValues<LockItLinkItem>(LockItLinkFeatureType);
         }
 
         /// <summary>The cells (reel, line) of the response's view that hold one of the icons, reel by reel.</summary>

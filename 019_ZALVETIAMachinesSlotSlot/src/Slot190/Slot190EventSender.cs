@@ -10,7 +10,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot190
 
     using ReelsEngine;
     using ReelsEngine.BaseGame.ReelNetAPI;
-    using ReelsEngine.EventArgs.ReSpins;
+    using static ReelsEngine.EventArgs.ReSpins;
 
     using Slots.Common;
 
