@@ -25,7 +25,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot430.Module
             // A single adapter instance serves its own type, the respins state machine and the
             // game state machine, so all three resolve to the same object within a scope.
             builder.RegisterType<RespinsGenericGameStateMachineAdapter<SpinResponse>>().AsSelf().As<IRespinsStateMachine<SpinResponse>>()
-                .As<Core.BaseGame.GameStateMachine.IGameStateMachine<SpinResponse>>()
+                .As<Core.BaseGame.GenericStateMachine.IGameStateMachine<SpinResponse>>()
                 .InstancePerLifetimeScope();
 
             builder.RegisterType<ReSpinsFixStateMachineBehavior<SpinResponse>>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
