@@ -5,9 +5,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot212
     using System.Threading.Tasks;
 
     using ZALVETIA.Machines.Managers;
-    using ZALVETIA.Machines.Shared.Slot.Common.Events;
+    using BetEvents = ZALVETIA.Machines.Slot.Events.BetEvents;
     using ZALVETIA.Machines.Shared.Slot.Components.Jackpot;
     using ZALVETIA.Machines.Shared.Slot.Events;
+    using FeatureEvents = ZALVETIA.Machines.Shared.Slot.Events.FeatureEvents;
     using ZALVETIA.Machines.Shared.Slot.ReelNetAPI;
     using ZALVETIA.Machines.Slot.Components;
     using ZALVETIA.Machines.Slot.Components.BoardGame;
@@ -16,10 +17,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot212
 
     using global::Evtero;
 
+    using ReelsEngine;
     using ReelsEngine.BaseGame.ReelNetAPI;
-    using ReelsEngine.EventArgs.FreeSpins;
+    using static ReelsEngine.EventArgs.FreeSpins;
     using ReelsEngine.V2ToV3Migration;
 
+    using Slots.Common;
     using Slots.Common.API.Model.Machine;
     using Slots.Common.Utils.Machines;
 

@@ -109,7 +109,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot212.DanceBoard
 			_diceArea.HideDiceArea();
 			// The highlight uses the position from before the move, so it must run before
 			// MoveForwardAsync.
-			_map.HighlightPath(_character.CurrentPosition.Index, nextPosition.Index);
+			_map.HighlightPath(_character.CurrentPosition.Index, response.CharacterSteps);
 
 			// Move character by the the amount of steps.
 			await _character.MoveForwardAsync(response.CharacterSteps);

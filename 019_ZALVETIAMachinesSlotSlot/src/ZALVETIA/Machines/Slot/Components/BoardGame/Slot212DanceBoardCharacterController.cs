@@ -77,6 +77,12 @@ namespace ZALVETIA.Machines.Slot.Components.BoardGame
             _drawOrderController.ReturnToBack();
         }
 
+        /// <summary>The board's win indication of the point the character stands on (its feature, upgraded or not).</summary>
+        public override Task WinAsync()
+        {
+            return CharacterObject.StartActionAsync(_winIndicator.GetWinAction(CurrentPosition.FeatureType, CurrentPosition.IsUpgraded));
+        }
+
         public override IDanceBoardPointController CurrentPosition
         {
             get { return base.CurrentPosition; }
