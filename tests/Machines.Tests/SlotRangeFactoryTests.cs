@@ -104,6 +104,7 @@ namespace Machines.Tests
             [153] = typeof(OlderScenesSlot153Builder),
             [164] = typeof(OlderScenesSlot164Builder),
             [200] = typeof(Slot200Builder),
+            [174] = typeof(NewerScenesSlot174Builder),
         };
 
         /// <summary>The machines whose folder holds their own slot game, which the factory makes for them.</summary>
@@ -403,6 +404,25 @@ namespace Machines.Tests
             }
             .Concat(Enumerable.Range(0, 4).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(50))))
             .ToDictionary(file => file.Key, file => file.Value),
+            // Its engine's holder and lines, its jackpot panel (three counters in two fonts, its neon, level-up and teaser
+            // objects' states, its level, counters, popup and final panel), its random wilds' holder and tip, its free spins'
+            // sticky frames' holder, its jackpot button and tooltip, the sounds its panel and wilds play and its upright footer.
+            [174] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder_0 500x400\nnode regular_slot_bounds 500x400\ncontrol jackpot regular_info fs regular\n"
+                    + string.Join("\n", Enumerable.Range(0, 3).Select(jackpot => $"control jackpot_{jackpot} @jackpot\nnode symbol_holder 300x40 @jackpot_{jackpot}\n"
+                        + $"text symbol_txt @jackpot_{jackpot}\ntext symbol_fs @jackpot_{jackpot}"))
+                    + "\n" + string.Join("\n", new[] { "jackpot_neon_bg", "jackpot_neon_anim", "jackpot_neon_regular", "jackpot_bg", "jackpot_coins", "jackpot_coins_video", "jackpot_txt" }
+                        .Select(item => $"control {item} default show reset " + string.Join(" ", Enumerable.Range(0, 3).SelectMany(level => new[] { $"show_{level}", $"anim_{level}" })) + " @jackpot"))
+                    + "\ncontrol jackpot_boost_appear show hide\ncontrol fs_counter show hide anim\ntext fs_counter_txt\ncontrol wild_counter show hide anim\ntext wild_counter_txt\n"
+                    + "control jackpot_level show default\ntext jackpot_level_txt @jackpot_level\ncontrol dimmed_jp_panel default jp_0 jp_1 jp_2\nnode sticky_holder_fs\n"
+                    + "control coins_random_wild_icon_holder\ncontrol tipbox anim\nbutton btn_jackpot\ncontrol tooltip show hide\nnode fly_fs_icon\nnode fly_target_fs_icon\nnode fly_wild_icon\nnode fly_target_wild_icon",
+                ["slot/frame_lines_0.polyline"] = Lines(50),
+                ["slot/sounds.object"] = string.Join("\n", new[] { "jp_level_up", "jp_boost_sound", "jp_boost_sound_regular", "coins_fly_sound_1", "retriggers_fly_sound",
+                    "coins_hit_sound", "retriggers_hit_sound", "icon_17_sound", "icon_18_sound", "random_wild_voice_over", "wild_stick" }.Select(sound => $"control {sound}\nsound {sound}_player @{sound}"))
+                    + "\nsound stop_reel",
+                ["Footer/Portrait/sceneFooter.object"] = FooterScene + "\ncontrol indicator",
+            },
             // The holders its action plan and short reels' wilds look up, and the wilds' scene.
             [90] = new Dictionary<string, string>
             {
@@ -415,6 +435,16 @@ namespace Machines.Tests
         /// <summary>Machine 163's icons (its scatters and progressive icon) and its jackpots' and chests' progressives.</summary>
         private const string Slot163CustomConfig = "{\"icons\": {\"scatterIconId\": 1, \"freeSpinsScatterIconId\": 2, \"progressiveIconId\": 3}, "
             + "\"progressive\": {\"jackpotProgressiveIds\": [1, 2, 3], \"chestProgressiveIds\": [4, 5]}}";
+
+        /// <summary>
+        /// Machine 174's random wilds (11 and 12, shown as 13), its jackpot's wilds (14 to 16), boosts (17, 18) and their frames
+        /// (19, 20), its scatter (the server's, 10), its jackpots' progressives (1 to 3) and its wilds' (4), its teasers' levels.
+        /// </summary>
+        private const string Slot174CustomConfig = "{\"randomWild\": {\"replaceFromStartId\": 11, \"replaceFromEndId\": 12, \"randomWildSubstituteIconId\": 13}, "
+            + "\"jackpot\": {\"wildIconId\": 14, \"wildProgressiveIconId\": 15, \"wildProgressiveFakeIconId\": 16, \"jackpotBoost1xIconId\": 17, \"jackpotBoost2xIconId\": 18, "
+            + "\"jackpotBoostIconsId\": [17, 18], \"wildProgressiveStickyIconId\": 19, \"jackpotBoost1xFrameIconId\": 19, \"jackpotBoost2xFrameIconId\": 20, \"scatterIconId\": 10, "
+            + "\"jackpotProgressiveIds\": [1, 2, 3], \"wildPrigressiveId\": 4, \"oneMoreFreeSpinIconId\": 20, \"randomBoostLevels\": [2, 3], "
+            + "\"randomBoostShowInterval\": 5000, \"randomBoostHideInterval\": 3000}}";
 
         /// <summary>Machine 153's fake icons, cash icons and their limits on the reels, and its free spins' slots in their order.</summary>
         private const string Slot153CustomConfig = "{\"regularSpinFakeIcons\": [2, 3, 4, 5], \"freeSpinsFakeIcons\": [2, 3, 4, 5], "
@@ -559,6 +589,21 @@ namespace Machines.Tests
             }
         }
 
+        /// <summary>Machine 174's builder on the newer scenes (V3) that its jackpot panel, random wilds and popup read.</summary>
+        public sealed class NewerScenesSlot174Builder : Slot174Builder
+        {
+            public NewerScenesSlot174Builder(ZALVETIA.Machines.Shared.ISlotConfigManager slotConfigManager) : base(slotConfigManager)
+            {
+            }
+
+            public override IGraphicsSlotParams GetSlotParameters()
+            {
+                var parameters = base.GetSlotParameters();
+                parameters.SceneVersion = ContentSystem.Scenes.SceneVersion.V3;
+                return parameters;
+            }
+        }
+
         public sealed class NewerScenesSlot94Builder : Slot94Builder
         {
             public override IGraphicsSlotParams GetSlotParameters()
@@ -685,10 +730,12 @@ namespace Machines.Tests
                     // (153's regular stop takes its engine's anticipator from the config's first anticipation: its scatter, 1, on its
                     // middle reels.)
                     : machine == 153 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[1, 2, 3]], \"minIconsForWin\": [3]}}"
+                    // (174's stops take its engine's anticipator from the config's first anticipation: its scatter, 10.)
+                    : machine == 174 ? "{\"anticipationConfig\": {\"anticipationIcons\": [10], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
                     : machine == 158 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 13], \"anticipationReels\": [[0, 2, 4], [0, 2, 4]], \"minIconsForWin\": [3]}}"
                     : machine == 113 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}, \"anticipationConfig\": {\"anticipationIcons\": [13], \"anticipationReels\": [[0, 1, 2, 3, 4]]}}" : "{}",
                 // Its own settings (a machine's custom config, as 113's jackpots' landing limits: their defaults).
-                ["slot/custom_config.json"] = machine == 163 ? Slot163CustomConfig : machine == 153 ? Slot153CustomConfig : "{}",
+                ["slot/custom_config.json"] = machine == 163 ? Slot163CustomConfig : machine == 153 ? Slot153CustomConfig : machine == 174 ? Slot174CustomConfig : "{}",
             });
             var files = new Dictionary<string, string>
             {
@@ -720,8 +767,8 @@ namespace Machines.Tests
             // The stand-in deals the machine's reels and rows (its strips repeated for more than its five reels).
             // (A container-built builder takes the machine's scope as the factory hands it.)
             var gridBuilder = (ICommonComponentsBuilder)container.Resolve(builder, new TypedParameter(typeof(SlotBootstrapper), new SlotBootstrapper(container)));
-            if (machine == 163 || machine == 153)
-                gridBuilder.BuildCustomGameConfig(machine); // (163's and 153's parameters read their config's icons)
+            if (machine == 163 || machine == 153 || machine == 174)
+                gridBuilder.BuildCustomGameConfig(machine); // (163's, 153's and 174's parameters read their config's icons)
             var grid = gridBuilder.GetSlotParameters();
             var configuration = server.Configuration(machine);
             // A multi-engine slot's engines share one view, each reading its part of it (122's: 10 reels by 9 rows).
@@ -752,6 +799,15 @@ namespace Machines.Tests
                 // No bonus icons (1): on every reel they start the reels' anticipation, which the empty game config has none of.
                 configuration.Reels = configuration.Reels.Select(strip => strip.Where(icon => icon != 1).ToList())
                     .Select(strip => Enumerable.Range(0, grid.SlotRows).Select(row => strip[row % strip.Count]).ToList()).ToList();
+            }
+            if (machine == 174)
+            {
+                // Its jackpots' progressives and its wilds' (moved on by its collected wild, 15), and its boost's level and
+                // multipliers, which each answer tells.
+                configuration.ProgressiveIds = new List<int> { 1, 2, 3, 4 };
+                configuration.ProgressiveIcons = new List<int> { 15 };
+                configuration.Features["JACKPOT_BOOST"] = new List<object> { new Dictionary<string, object> { ["jackpotId"] = 0, ["currentBoostLevel"] = 0,
+                    ["jackpotBoostGroups"] = new[] { new Dictionary<string, object> { ["jackpotBoostMultipliers"] = new[] { 10, 25, 100 } } } } };
             }
             if (machine == 122)
             {

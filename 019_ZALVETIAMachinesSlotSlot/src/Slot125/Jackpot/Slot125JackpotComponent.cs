@@ -2,15 +2,19 @@ using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Events.BetEvents;
+using ZALVETIA.Machines.Slot.MultiEngine.ActivityDetectors;
+using ZALVETIA.Machines.Slot.MultiEngine.ActivityDetectors.FreeSpins;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot125.Config;
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Components;
+using Evtero.Events;
 using Evtero.Ext;
 using Evtero.Ext.Actions;
 using Evtero.Scene.V2;
 using Evtero.Scene.V3;
+using ReelsEngine;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
@@ -27,9 +31,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot125.Jackpot
     /// each spin's request. Scene names (a reading of the shifted counter's other user, 200's value animator): the holder
     /// "jackpot", in it each jackpot's "jackpot_N" (from 0) with its "symbol_holder" and sample "symbol_txt" (invented).
     /// </summary>
-    internal class Slot125JackpotComponent : SlotComponent, IListener<BetChanged>, IListener<ReelsEngine.EventArgs.FreeSpins.Start>
+    internal class Slot125JackpotComponent : SlotComponent, IRunnerComponent, IListener<BetChanged>, IListener<ReelsEngine.EventArgs.FreeSpins.Start>
     {
         private const int DigitsBufferSize = 50;
+
+        /// <summary>Whether a response is a free spin's (174's panel plays its flights in free spins only).</summary>
+        protected readonly IActivityEngineDetector _freeSpinDetector = new FreeSpinsActivityEngineDetector();
 
         protected readonly IJackpotConfig _jackpotConfig;
         private readonly int[] _jackpotProgressiveIds;
@@ -69,6 +76,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot125.Jackpot
             MachineEnvironment.SlotScene.ActiveChanged += OnActiveChanged;
             GameStateMachine.InitGame.ParamedEntered += OnGameStart;
             GameStateMachine.MakeRequest.ParamedEntered += OnMakeRequest;
+            GameStateMachine.EndFreeSpinToIdle.Triggered += OnFreeSpinsEnded;
             MachineEnvironment.EventAggregator.AddListener(this);
             InitializeFreeSpinsButtons();
         }
@@ -93,6 +101,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot125.Jackpot
                 MachineEnvironment.SlotScene.ActiveChanged -= OnActiveChanged;
                 GameStateMachine.InitGame.ParamedEntered -= OnGameStart;
                 GameStateMachine.MakeRequest.ParamedEntered -= OnMakeRequest;
+                GameStateMachine.EndFreeSpinToIdle.Triggered -= OnFreeSpinsEnded;
                 MachineEnvironment.EventAggregator.RemoveListener(this);
             }
 
@@ -162,6 +171,16 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot125.Jackpot
 
         /// <summary>The hook for machine 125's free spins' buttons as free spins start, with their count (200 has none).</summary>
         protected virtual void OnFreeSpinsStarted(int count)
+        {
+        }
+
+        /// <summary>The hook for the panel as free spins end (174's goes back to its base game's look).</summary>
+        protected virtual void OnFreeSpinsEnded(Event e)
+        {
+        }
+
+        /// <summary>The panel's part of a spin's end, which the game runs after each stop (125's panel plays none; 174's flights).</summary>
+        public virtual void Run(Awaiter<bool> awaiter = null)
         {
         }
 

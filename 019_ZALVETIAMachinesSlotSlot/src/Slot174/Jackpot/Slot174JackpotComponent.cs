@@ -5,13 +5,12 @@ using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Slot.Slot125;
-using ZALVETIA.Machines.Slot.Slot.Slot125.Core;
-using ZALVETIA.Machines.Slot.Slot.Slot125.IconDetector;
 using ZALVETIA.Machines.Slot.Slot.Slot125.Jackpot;
 using ZALVETIA.Machines.Slot.Slot.Slot174.Config;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot125.Config;
 using ZALVETIA.Machines.Slot.Events.ReelsEvents;
 using Evtero;
+using Newtonsoft.Json.Linq;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Components;
@@ -19,6 +18,7 @@ using Evtero.Entities;
 using Evtero.Events;
 using Evtero.Ext;
 using Evtero.Renderers;
+using Evtero.Utils;
 using Evtero.Scene.V3;
 using ReelsEngine;
 using static ReelsEngine.EventArgs.FreeSpins;
@@ -27,12 +27,10 @@ using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.ReelsSceneObjects;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
-using Slots.Common.API.Model.Base;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.ShiftedCounter;
 using Slots.Common.Utils;
 using Slots.Common.Utils.Machines;
-using Evtero.Migration.V3;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot174.Jackpot
 {
@@ -190,7 +188,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot174.Jackpot
                 MachineEnvironment.SlotScene,
                 MachineEnvironment.Game,
                 MachineEnvironment.ResourceFactory,
-                multiEngine.MultiReelEngines.ReelEngines,
+                multiEngine.MultiReelEngines.ReelEngines.Cast<ReelEngine>().ToList().AsReadOnly(),
                 "slot/fly_fs.object",
                 "fly_fs_icon",
                 "fly_target_fs_icon");
@@ -198,7 +196,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot174.Jackpot
                 MachineEnvironment.SlotScene,
                 MachineEnvironment.Game,
                 MachineEnvironment.ResourceFactory,
-                multiEngine.MultiReelEngines.ReelEngines,
+                multiEngine.MultiReelEngines.ReelEngines.Cast<ReelEngine>().ToList().AsReadOnly(),
                 "slot/fly_wild.object",
                 "fly_wild_icon",
                 "fly_target_wild_icon");
@@ -590,8 +588,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot174.Jackpot
         {
             // Throws if the response has no JACKPOT_BOOST feature or that feature has no values.
             // Every response parsed here is expected to carry one.
-            return (JackpotBoostItem)spinResult.Features.First(x => x.TriggerType == "JACKPOT_BOOST")
+            var value = spinResult.Features.First(x => x.TriggerType == "JACKPOT_BOOST")
                 .Values.First();
+            // As the server's object or as read from its JSON.
+            return value as JackpotBoostItem ?? JObject.FromObject(value).ToObject<JackpotBoostItem>();
         }
 
         private AbstractIntervalAction CreateAnimationActions(SpinResponse current, List<IconIndex> fsIcons,

@@ -43,7 +43,7 @@ namespace Slots.Common.ShiftedCounter
         public string Text { get; private set; } = string.Empty;
 
         /// <summary>Shows the value: its characters are set when the action starts, then the cells slide to their places.</summary>
-        public AbstractIntervalAction GetShiftAction(double value)
+        public virtual AbstractIntervalAction GetShiftAction(double value)
         {
             var text = Math.Round(value).ToCommaSeparatedString();
             List<float> from = null, to = null;

@@ -12,7 +12,6 @@ using ZALVETIA.Machines.Slot.Slot.Slot174.RandomWild;
 using ZALVETIA.Machines.Slot.Slot.Slot174.ScatterGame;
 using ZALVETIA.Machines.Slot.Slot.Slot164;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using ZALVETIA.Machines.Slot.SoundsComponents;
 using Slots.Common.Machines;
 
 namespace ZALVETIA.Machines.Slot.Factory.Components

@@ -5,6 +5,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero.Components;
 using Evtero.Ext;
 using Evtero.Scene.V3;
+using ReelsEngine.BaseGame.ReelNetAPI;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common.Screen;
 
@@ -29,7 +30,7 @@ namespace ZALVETIA.Machines.Shared.Slot.ScatterGameSelector.Popup.Abstract.V3
 
         protected int SelectedButtonId { get; private set; }
 
-        protected GameSelected GameSelected { get; private set; }
+        protected GameSelected GameSelected { get; set; }
 
         /// <summary>The total bet a prize in coins is counted on.</summary>
         protected long TotalBet { get; private set; }
@@ -79,18 +80,25 @@ namespace ZALVETIA.Machines.Shared.Slot.ScatterGameSelector.Popup.Abstract.V3
             var response = await _scatterGameRequest(index);
             if (response is null)
             {
-                GameSelected = new GameSelected();
-                Finished(GameSelected);
+                OnEmptyResponse();
                 return;
             }
             SelectedButtonId = index;
             GameSelected = new GameSelected(response.ScatterInfos, index);
-            ParseResponse(GameSelected);
+            ParseResponse(response);
+        }
+
+        /// <summary>No item from the server: the popup ends at once with no pick.</summary>
+        protected virtual void OnEmptyResponse()
+        {
+            GameSelected = new GameSelected();
+            Finished(GameSelected);
         }
 
         /// <summary>Bonus, then free spins, then respins; else coins: the bet multiplier times the total bet.</summary>
-        private void ParseResponse(GameSelected gameSelected)
+        protected virtual void ParseResponse(ScatterResponse response)
         {
+            var gameSelected = GameSelected;
             var info = gameSelected.SelectedInfo;
             if (info.Bonus)
             {
