@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using ZALVETIA.Machines.Shared.Slot.Components.BoardGame.DanceBoard;
+using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine;
 using ZALVETIA.Machines.Slot.CheatArea;
@@ -16,6 +16,7 @@ using ZALVETIA.Machines.Slot.ReelNetAPI;
 using ZALVETIA.Machines.Slot.RespinsSlot;
 using ZALVETIA.Machines.Slot.Slot.Slot190;
 using ZALVETIA.Machines.Slot.Slot.Slot190.RespinCounter;
+using ZALVETIA.Machines.Slot.Slot.Slot137;
 using ZALVETIA.Machines.Slot.Slot.Slot197.WheelFeature;
 using ZALVETIA.Machines.Slot.Slot.Slot212;
 using ZALVETIA.Machines.Slot.Slot.Slot212.DanceBoard.DanceBoardFeatures;
@@ -183,7 +184,7 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
             _components.Add(new JackpotTooltipComponent("tooltip_btn"));
             _components.Add(new CustomBackgroundComponent("bg", "bg_0", "bg_2", "bg_1"));
             _components.Add(new RandomSlotSoundsComponent(false));
-            _components.Add(new Slot212SoundComponent("free_spins_bg", "reels_spin_1", "respin_background"));
+            _components.Add(new Slot137SoundComponent("free_spins_bg", "reels_spin_1", "respin_background"));
         }
 
         protected override void BuildIconEnumeratorComponent()
