@@ -12,12 +12,14 @@
 //   POST /ID/reSpin      {requestGUID}: one of the re-spins left (a paid spin that shows ReSpinsForIcons or
 //                         more of the configuration's ReSpinsIcon gives ReSpinsWon of them, played first).
 // A spin answers {GameField: {Reels}, Combinations: {Payload, ReelCount}, WinInfo: {WinAmount},
-// WinType: {WinType}, Route: {Next}, Bet (its value), UserBalance, ReSpins: {Left, Total}, WayCountsInfo}; the field is row by row, as
+// WinType: {WinType}, Route: {Next}, Bet (its value), UserBalance, ReSpins, WayCountsInfo}; the field is row by row, as
 // the classic routes' view (the machines' route providers turn it reel by reel); the payload's keys are "lineIndex:win"
 // (the line's id as the classic routes number it, 0 for the scatters) and its positions
 // "line,reel" (the icon's row and reel); the scatters that give free spins are in
 // FreeSpinTrigger; WayCountsInfo (start and spin) tells each reel's icons count (all its rows, as the
-// megaways machines read their reels' heights). A request's GUID sent again gets the same answer and plays nothing.
+// megaways machines read their reels' heights). ReSpins is the re-spins' counter as the machines read it,
+// {Counters: [{Id, CurrentAmount, TotalAmount}]} (those left and won), from the spin that gives them to the last one;
+// null otherwise. A request's GUID sent again gets the same answer and plays nothing.
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
@@ -132,6 +134,10 @@ namespace StandIns
                         {
                             state.ReSpinsLeft = state.ReSpinsTotal = configuration.ReSpinsWon;
                         }
+                        else
+                        {
+                            state.ReSpinsTotal = 0;
+                        }
 
                         answer = MaasSpinAnswer(configuration, spin, state);
                         state.MaasRequestGuid = guid;
@@ -162,7 +168,8 @@ namespace StandIns
                 ["WinType"] = new JObject { ["WinType"] = WinType(win, state.LastBet * configuration.Lines.Count) },
                 ["Route"] = new JObject { ["Next"] = NextRoute(state) },
                 ["Bet"] = state.LastBet,
-                ["ReSpins"] = new JObject { ["Left"] = state.ReSpinsLeft, ["Total"] = state.ReSpinsTotal },
+                ["ReSpins"] = state.ReSpinsTotal > 0 ? new JObject { ["Counters"] = new JArray(new JObject
+                    { ["Id"] = 0, ["CurrentAmount"] = state.ReSpinsLeft, ["TotalAmount"] = state.ReSpinsTotal }) } : null,
                 // The stand-in plays no random feature (442's spin route reads the answer's: 0, none).
                 ["RandomFeature"] = new JObject { ["FeatureId"] = 0 },
                 ["WayCountsInfo"] = WayCounts(configuration),

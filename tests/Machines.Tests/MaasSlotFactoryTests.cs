@@ -968,14 +968,7 @@ namespace Machines.Tests
 
             public WinInfo WinInfo { get; set; }
 
-            public ReSpins ReSpins { get; set; }
-        }
-
-        private class ReSpins
-        {
-            public int Left { get; set; }
-
-            public int Total { get; set; }
+            public DefaultReSpinsCounters ReSpins { get; set; }
         }
 
         private class WinInfo
@@ -1080,8 +1073,10 @@ namespace Machines.Tests
                 target.ViewReels = _reels.ConvertObject(source.GameField).Transpose();
                 target.WinLines = _lines.ConvertObject(source.Combinations);
                 target.WinAmount = source.WinInfo.WinAmount;
-                target.ReSpinsLeft = source.ReSpins?.Left ?? 0;
-                target.TotalReSpins = source.ReSpins?.Total ?? 0;
+                // (As the machines read the re-spins' counter: its first.)
+                var counter = source.ReSpins?.Counters?.FirstOrDefault();
+                target.ReSpinsLeft = counter?.CurrentAmount ?? 0;
+                target.TotalReSpins = counter?.TotalAmount ?? 0;
             }
         }
 

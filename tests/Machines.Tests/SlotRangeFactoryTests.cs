@@ -718,15 +718,14 @@ namespace Machines.Tests
                     : machine == 142 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 14], \"anticipationReels\": [[0, 1, 2, 3, 4], [0, 1, 2, 3, 4]], \"minIconsForWin\": [3, 3]}}"
                     // (163's stop takes its engine's anticipator from the config's first anticipation: its scatters.)
                     : machine == 163 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 2], \"anticipationReels\": [[0, 1, 2, 3, 4], [0, 1, 2, 3, 4]], \"minIconsForWin\": [3, 3]}}"
-                    // (162's stops, as 163's, take each engine's anticipator from the config's anticipations, one an engine: its scatter, 0.)
                     // (200's regular stop takes its regular engine's anticipator from the config's first anticipation: its bonus icon, 1.)
                     : machine == 200 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
+                    // (162's stops, as 163's, take each engine's anticipator; its config anticipates its scatter, 0, twice.)
                     : machine == 162 ? "{\"anticipationConfig\": {\"anticipationIcons\": [0, 0], \"anticipationReels\": [[0, 1, 2, 3, 4], [0, 1, 2, 3, 4]], \"minIconsForWin\": [3, 3]}}"
                     // (158's anticipation counts its sevens, 1 and 13, on its reels 0, 2 and 4.)
                     // (94's and 96's anticipators are their config's, one for each anticipation icon: their scatters, 1; 94's
-                    // anticipated stop reads a composite first anticipator, which no component makes: no anticipated stops.)
-                    : machine == 94 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}, \"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
-                    : machine == 96 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
+                    // anticipated stop reads its first, a composite with its icon's anticipation.)
+                    : machine == 94 || machine == 96 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
                     // (153's regular stop takes its engine's anticipator from the config's first anticipation: its scatter, 1, on its
                     // middle reels.)
                     : machine == 153 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[1, 2, 3]], \"minIconsForWin\": [3]}}"
@@ -873,6 +872,9 @@ namespace Machines.Tests
             game.SetParameters(new PluginFeatures(), null, null, services, default, services);
             game.GetPreloader();
             await game.LoadAsync(CancellationToken.None);
+            // A multi-engine slot's stops take each engine's anticipator by the engine's index (153's free spins' slots, 1 to 8).
+            if (game.ReelsGame.GameEnvironment is ZALVETIA.Machines.Slot.MultiEngine.MultiEngineMachineEnvironment multiEngine)
+                Assert.InRange(multiEngine.AnticipatorActivator.Count, multiEngine.EnginesCount, int.MaxValue);
             // The machine's footer shows the bet the start response offers.
             var bet = game.FooterComponent.Footer.TotalBet;
             Assert.True(bet > 0, $"machine {machine} shows no bet");
