@@ -103,6 +103,9 @@ namespace Machines.Tests
             [162] = typeof(OlderScenesSlot162Builder),
             [153] = typeof(OlderScenesSlot153Builder),
             [164] = typeof(OlderScenesSlot164Builder),
+            [107] = typeof(OlderScenesSlot107Builder),
+            [115] = typeof(Slot115Builder),
+            [128] = typeof(Slot128Builder),
             [200] = typeof(Slot200Builder),
             [174] = typeof(NewerScenesSlot174Builder),
         };
@@ -113,6 +116,7 @@ namespace Machines.Tests
             [49] = typeof(ZALVETIA.Machines.Slot.Slot.Slot49.MultiplierSlotGame<ReelsEngine.BaseGame.BaseReelsGame>),
             [111] = typeof(ZALVETIA.Machines.Slot.Slot.Slot111.Slot111SlotGame<ReelsEngine.BaseGame.BaseReelsGame>),
             [182] = typeof(ZALVETIA.Machines.Slot.Slot.Slot182.Slot182GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>),
+            [128] = typeof(ZALVETIA.Machines.Slot.Slot.Slot128.Slot128SlotGame<ReelsEngine.BaseGame.BaseReelsGame>),
         };
 
         /// <summary>The files a machine loads beside those all the machines load, by machine.</summary>
@@ -423,6 +427,22 @@ namespace Machines.Tests
                     + "\nsound stop_reel",
                 ["Footer/Portrait/sceneFooter.object"] = FooterScene + "\ncontrol indicator",
             },
+            // Its four engines' holders and lines (the animation engine's lines holder), its icons' render target and
+            // texture, its free spins' panel and texts, and its free spins engine's anticipation sounds.
+            [107] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = string.Join("\n", Enumerable.Range(0, 4).Select(engine => $"node icons_holder_{engine} 300x{(engine == 3 ? 300 : 100)}"))
+                    + "\nnode lines_holder_0\nrender rtSource\ntexture fs_icon\ncontrol panel default freespin\ntext fs_number\ntext fs_win",
+                ["slot/sounds.object"] = string.Join("\n", Enumerable.Range(0, 3).Select(reel => $"sound anticipationSound_1_{reel}")) + "\nsound stop_reel",
+            }
+            .Concat(Enumerable.Range(0, 4).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(40))))
+            .ToDictionary(file => file.Key, file => file.Value),
+            // Its cash icon's (20) own still and animated icon on each of its five reels.
+            [128] = new Dictionary<string, string>
+            {
+                ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win")
+                    .Concat(Enumerable.Range(0, 5).Select(reel => $"node icon_20_reel_{reel}\ncontrol anim_20_reel_{reel} win"))),
+            },
             // The holders its action plan and short reels' wilds look up, and the wilds' scene.
             [90] = new Dictionary<string, string>
             {
@@ -497,6 +517,17 @@ namespace Machines.Tests
             {
             }
 
+            public override IGraphicsSlotParams GetSlotParameters()
+            {
+                var parameters = base.GetSlotParameters();
+                parameters.SceneVersion = ContentSystem.Scenes.SceneVersion.V2;
+                return parameters;
+            }
+        }
+
+        /// <summary>Machine 107's builder on the older scenes (V2) that its footer, panel and icons' positions read.</summary>
+        public sealed class OlderScenesSlot107Builder : Slot107Builder
+        {
             public override IGraphicsSlotParams GetSlotParameters()
             {
                 var parameters = base.GetSlotParameters();
@@ -728,6 +759,8 @@ namespace Machines.Tests
                     : machine == 94 || machine == 96 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
                     // (153's regular stop takes its engine's anticipator from the config's first anticipation: its scatter, 1, on its
                     // middle reels.)
+                    // (107's free spins' icon stop reads the config's first win count; its engines' stops count its anticipation icons.)
+                    : machine == 107 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[0, 1, 2]], \"minIconsForWin\": [3]}}"
                     : machine == 153 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[1, 2, 3]], \"minIconsForWin\": [3]}}"
                     // (174's stops take its engine's anticipator from the config's first anticipation: its scatter, 10.)
                     : machine == 174 ? "{\"anticipationConfig\": {\"anticipationIcons\": [10], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
@@ -777,6 +810,8 @@ namespace Machines.Tests
             // No free spins: a random scatter's free spins would hold the spin's end (not what this checks).
             configuration.ScattersForFreeSpins = int.MaxValue;
             configuration.Reels.AddRange(configuration.Reels.Take(columns - configuration.Reels.Count).ToList());
+            // (A view of fewer reels, as 107's three, is dealt only its own.)
+            configuration.Reels.RemoveRange(Math.Min(columns, configuration.Reels.Count), configuration.Reels.Count - Math.Min(columns, configuration.Reels.Count));
             if (machine == 182 || machine == 151 || machine == 164)
             {
                 // Its feature blast's bets (the second, bet 1, is the blast's; 164's domino upgrade's).

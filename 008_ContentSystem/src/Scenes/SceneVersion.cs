@@ -14,6 +14,8 @@ namespace ContentSystem.Scenes
 		/// <summary>The third version's scenes that 174's fly activator names: V3.</summary>
 		Version3 = V3,
 		/// <summary>The 4x3 scenes that 98's builder names: the older form, V2 (an invented reading, as v2012).</summary>
-		Scene4x3 = V2
+		Scene4x3 = V2,
+		/// <summary>The 1.5 scenes that 115's builder names: the older form, V2 (a reading, as v2012; 128's, on 115's, are V2).</summary>
+		Version15 = V2
 	}
 }

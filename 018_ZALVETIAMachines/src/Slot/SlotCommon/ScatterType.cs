@@ -33,5 +33,14 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             IsTouchable = isTouchable;
             IconId = iconId;
         }
+
+        /// <summary>A scatter game of one child only (115's builder names it so), with no icon of its own.</summary>
+        public ScatterType(bool oneChildOnly)
+        {
+            OneChildOnly = oneChildOnly;
+        }
+
+        /// <summary>Whether the scatter game is limited to one child.</summary>
+        public bool OneChildOnly { get; private set; }
     }
 }

@@ -1,6 +1,4 @@
-using ZALVETIA.Common.Utils;
 using ZALVETIA.Machines.Slot.Components;
-using ZALVETIA.Machines.Slot.Slot.Slot120;
 using ZALVETIA.Machines.Slot.Slot.Slot128;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.SlotEventSenders;
