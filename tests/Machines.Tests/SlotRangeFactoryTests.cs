@@ -841,7 +841,8 @@ namespace Machines.Tests
                 configuration.ProgressiveIds = new List<int> { 1, 2, 3, 4 };
                 configuration.ProgressiveIcons = new List<int> { 15 };
                 configuration.Features["JACKPOT_BOOST"] = new List<object> { new Dictionary<string, object> { ["jackpotId"] = 0, ["currentBoostLevel"] = 0,
-                    ["jackpotBoostGroups"] = new[] { new Dictionary<string, object> { ["jackpotBoostMultipliers"] = new[] { 10, 25, 100 } } } } };
+                    // (a group a level: its teasers show levels 2 and 3 and step one more)
+                    ["jackpotBoostGroups"] = Enumerable.Range(1, 4).Select(level => new Dictionary<string, object> { ["jackpotBoostMultipliers"] = new[] { 10 * level, 25 * level, 100 * level } }).ToArray() } };
             }
             if (machine == 122)
             {

@@ -506,6 +506,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         {
             ((IMarshaller)Game.Platform.GameThreadEnvironment).Marshal(() =>
             {
+                DeinitializeComponents();
                 foreach (ISlotComponent component in _slotComponents)
                 {
                     component.Unload(_loadContext);
