@@ -108,6 +108,7 @@ namespace Machines.Tests
             [128] = typeof(Slot128Builder),
             [200] = typeof(Slot200Builder),
             [174] = typeof(NewerScenesSlot174Builder),
+            [213] = typeof(Slot213Builder),
         };
 
         /// <summary>The machines whose folder holds their own slot game, which the factory makes for them.</summary>
@@ -443,6 +444,18 @@ namespace Machines.Tests
                 ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win")
                     .Concat(Enumerable.Range(0, 5).Select(reel => $"node icon_20_reel_{reel}\ncontrol anim_20_reel_{reel} win"))),
             },
+            // Its engine's holder and lines, its rocks' holder, its jackpot's animation and counter, its red and blue spells
+            // (the multipliers' event), its bag, its jackpot's buttons, tooltips and panel, and the sounds its rocks and tornado play.
+            [213] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder_0 500x400\ncontrol icons_additional_regular_holder\ncontrol jackpot_anim anim\ntext jackpot_0\n"
+                    + "control red_spells\ncontrol red_spell_anim show\ncontrol blue_spells\ncontrol multiplier_win_event show hide win @blue_spells\n"
+                    + "control bag size_1 collect\ncontrol jackpot_grand default unlock\nbutton btn_jackpot default locked unlock\nbutton btn_jp_tap\ncontrol tooltip show hide\n"
+                    + "button btn_bag_tooltip\ncontrol bag_tooltip show hide\nbutton btn_jackpot_tooltip\ncontrol jackpot_tooltip show hide\ncontrol fly_holder",
+                ["slot/frame_lines_0.polyline"] = Lines(50),
+                ["slot/sounds.object"] = string.Join("\n", new[] { "icon_13_landing", "icon_crack_sound", "icon_16_sound", "from_tornado_to_sky_sound",
+                    "red_strike_sound" }.Select(sound => $"control {sound}\nsound {sound}_player @{sound}")) + "\nsound respin_background\nsound stop_reel",
+            },
             // The holders its action plan and short reels' wilds look up, and the wilds' scene.
             [90] = new Dictionary<string, string>
             {
@@ -761,6 +774,8 @@ namespace Machines.Tests
                     // middle reels.)
                     // (107's free spins' icon stop reads the config's first win count; its engines' stops count its anticipation icons.)
                     : machine == 107 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[0, 1, 2]], \"minIconsForWin\": [3]}}"
+                    // (213's stops take its engine's anticipator from the config's first anticipation: its scatter, 1.)
+                    : machine == 213 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
                     : machine == 153 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[1, 2, 3]], \"minIconsForWin\": [3]}}"
                     // (174's stops take its engine's anticipator from the config's first anticipation: its scatter, 10.)
                     : machine == 174 ? "{\"anticipationConfig\": {\"anticipationIcons\": [10], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
@@ -848,6 +863,15 @@ namespace Machines.Tests
             {
                 // Its progress panel's progressive: its left and right panels' bats (its helper's progressive icons).
                 configuration.ProgressiveIcons = new List<int> { 32, 33, 34, 35, 39, 40, 41, 42 };
+            }
+            if (machine == 213)
+            {
+                // Its jackpot's three progressives (it shows the first, 1; their icon, 20, on no strip), and its denominations' bets.
+                configuration.ProgressiveIds = new List<int> { 1, 2, 3 };
+                configuration.ProgressiveIcons = new List<int> { 20 };
+                configuration.Features["DENOMINATION"] = new List<object> { 0, 1 };
+                // Its bag's rocks (none yet), which each answer tells.
+                configuration.Features[SpinResponseExtensions.CountFeatureType] = new List<object> { new Dictionary<string, object> { ["count"] = 0 } };
             }
             if (machine == 153)
             {

@@ -136,6 +136,13 @@ namespace ZALVETIA.Machines.Slot
                 .ToList() ?? new List<T>();
         }
 
+        /// <summary>The multipliers of the response's multiplier feature (machine 213's; the feature's type invented: no file
+        /// names it).</summary>
+        public static List<MultiplierMessageItem> GetMultiplierFeature(this SpinResponse response)
+        {
+            return response.GetFeatureValues<MultiplierMessageItem>("MULTIPLIER");
+        }
+
         /// <summary>The quests of the response's quest feature (machine 200's), in its order.</summary>
         public static List<QuestInfoResponse> GetQuestFeature(this SpinResponse response)
         {

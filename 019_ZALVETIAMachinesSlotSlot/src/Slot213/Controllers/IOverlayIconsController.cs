@@ -38,6 +38,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot213.Controllers
         /// <summary>
         /// A single flag both hides and shows the listed icons.
         /// </summary>
-        void HideIcons(IList<int> icons, bool hidden);
+        void HideIcons(IList<int> icons, bool hidden = true);
     }
 }
