@@ -194,7 +194,7 @@ namespace Machines.Tests
                     {
                         // It rests in "idle" and goes to each named state on its event.
                         var states = new ExclusiveState();
-                        var all = line.Skip(sized ? 3 : 2).Prepend("idle").Select(id => new ExclusiveState(states) { Id = id, EnterAction = new EmptyIntervalAction(100) }).ToList();
+                        var all = line.Skip(sized ? 3 : 2).Where(id => !id.StartsWith('~')).Prepend("idle").Select(id => new ExclusiveState(states) { Id = id, EnterAction = new EmptyIntervalAction(100) }).ToList();
                         foreach (var from in all)
                         {
                             foreach (var to in all)
@@ -204,6 +204,11 @@ namespace Machines.Tests
                         }
                         ((ControlNode)node).StateMachine = states;
                         states.Start();
+                        // "~NAME": an action of that name (a tenth of a second) that the code looks up.
+                        foreach (var action in line.Skip(2).Where(id => id.StartsWith('~')))
+                        {
+                            ((ControlNode)node).Actions.Add(action.Substring(1), new EmptyIntervalAction(100));
+                        }
                     }
                     if (node != root)
                     {

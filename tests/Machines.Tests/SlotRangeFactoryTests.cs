@@ -109,6 +109,7 @@ namespace Machines.Tests
             [200] = typeof(Slot200Builder),
             [174] = typeof(NewerScenesSlot174Builder),
             [213] = typeof(Slot213Builder),
+            [222] = typeof(Slot222Builder),
         };
 
         /// <summary>The machines whose folder holds their own slot game, which the factory makes for them.</summary>
@@ -456,6 +457,19 @@ namespace Machines.Tests
                 ["slot/sounds.object"] = string.Join("\n", new[] { "icon_13_landing", "icon_crack_sound", "icon_16_sound", "from_tornado_to_sky_sound",
                     "red_strike_sound" }.Select(sound => $"control {sound}\nsound {sound}_player @{sound}")) + "\nsound respin_background\nsound stop_reel",
             },
+            // Its engine's holder and lines, its wheel (a sector a prize, with its value's text, and its updates' events), the
+            // wheel's upgrades' panel, its sectors' update sound and its tooltip;
+            [222] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder_0 500x400\ncontrol wheel\ncontrol updateCoinsEvents anim @wheel\ncontrol updateMultipliersEvents anim @wheel\n"
+                    + string.Join("\n", Enumerable.Range(0, 2).Select(sector => $"control sector_{sector} @wheel\ntext txt @sector_{sector}"))
+                    + "\ncontrol wheel_ui\ntext value @wheel_ui\ncontrol sector_update_sound\nsound sector_update_player @sector_update_sound\ncontrol fly_holder"
+                    + "\nbutton btn_jackpot_tooltip\ncontrol jackpot_tooltip show hide",
+                ["slot/frame_lines_0.polyline"] = Lines(50),
+                // Its icons with their transition (its swap's substitute's, its normal landing icon's), and the swap's sound.
+                ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"control icon_{icon} ~transition\ncontrol icon_{icon}_anim win ~transition")),
+                ["slot/sounds.object"] = "sound icon_landing_20_sound\nsound stop_reel",
+            },
             // The holders its action plan and short reels' wilds look up, and the wilds' scene.
             [90] = new Dictionary<string, string>
             {
@@ -478,6 +492,11 @@ namespace Machines.Tests
             + "\"jackpotBoostIconsId\": [17, 18], \"wildProgressiveStickyIconId\": 19, \"jackpotBoost1xFrameIconId\": 19, \"jackpotBoost2xFrameIconId\": 20, \"scatterIconId\": 10, "
             + "\"jackpotProgressiveIds\": [1, 2, 3], \"wildPrigressiveId\": 4, \"oneMoreFreeSpinIconId\": 20, \"randomBoostLevels\": [2, 3], "
             + "\"randomBoostShowInterval\": 5000, \"randomBoostHideInterval\": 3000}}";
+
+        /// <summary>Machine 222's landing icons by their kind (on no strip: 11 to 20) and its scatters' most icons for a win.</summary>
+        private const string Slot222CustomConfig = "{\"LandingIcons\": {\"Normal\": [19], \"Wild\": [20], \"Scatter\": [11], \"Jackpot\": [12], "
+            + "\"Multiplier\": [13], \"Puck\": [14], \"Puck2\": [15], \"Puck3\": [16], \"Ram\": [17], \"Tail\": [18]}, \"AnticipationMaxIconForWin\": [5], "
+            + "\"ReplaceableIconIds\": [], \"JackpotValueDictionary\": {}}";
 
         /// <summary>Machine 153's fake icons, cash icons and their limits on the reels, and its free spins' slots in their order.</summary>
         private const string Slot153CustomConfig = "{\"regularSpinFakeIcons\": [2, 3, 4, 5], \"freeSpinsFakeIcons\": [2, 3, 4, 5], "
@@ -774,15 +793,15 @@ namespace Machines.Tests
                     // middle reels.)
                     // (107's free spins' icon stop reads the config's first win count; its engines' stops count its anticipation icons.)
                     : machine == 107 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[0, 1, 2]], \"minIconsForWin\": [3]}}"
-                    // (213's stops take its engine's anticipator from the config's first anticipation: its scatter, 1.)
-                    : machine == 213 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
+                    // (213's and 222's stops take their engine's anticipator from the config's first anticipation: a scatter, 1.)
+                    : machine == 213 || machine == 222 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
                     : machine == 153 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[1, 2, 3]], \"minIconsForWin\": [3]}}"
                     // (174's stops take its engine's anticipator from the config's first anticipation: its scatter, 10.)
                     : machine == 174 ? "{\"anticipationConfig\": {\"anticipationIcons\": [10], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
                     : machine == 158 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 13], \"anticipationReels\": [[0, 2, 4], [0, 2, 4]], \"minIconsForWin\": [3]}}"
                     : machine == 113 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}, \"anticipationConfig\": {\"anticipationIcons\": [13], \"anticipationReels\": [[0, 1, 2, 3, 4]]}}" : "{}",
                 // Its own settings (a machine's custom config, as 113's jackpots' landing limits: their defaults).
-                ["slot/custom_config.json"] = machine == 163 ? Slot163CustomConfig : machine == 153 ? Slot153CustomConfig : machine == 174 ? Slot174CustomConfig : "{}",
+                ["slot/custom_config.json"] = machine == 163 ? Slot163CustomConfig : machine == 153 ? Slot153CustomConfig : machine == 174 ? Slot174CustomConfig : machine == 222 ? Slot222CustomConfig : "{}",
             });
             var files = new Dictionary<string, string>
             {
@@ -872,6 +891,17 @@ namespace Machines.Tests
                 configuration.Features["DENOMINATION"] = new List<object> { 0, 1 };
                 // Its bag's rocks (none yet), which each answer tells.
                 configuration.Features[SpinResponseExtensions.CountFeatureType] = new List<object> { new Dictionary<string, object> { ["count"] = 0 } };
+            }
+            if (machine == 222)
+            {
+                // Its wheel a bet (the first bet's): a coins' and a multiplier's sector.
+                configuration.Features["MULTI_WHEEL"] = new List<object> { new List<object> { new Dictionary<string, object>
+                {
+                    ["BetId"] = 0, ["WheelUpgradesCount"] = 0, ["WheelFeatureMessages"] = new List<object>
+                    {
+                        new Dictionary<string, object> { ["Type"] = "Cash", ["Value"] = 5 }, new Dictionary<string, object> { ["Type"] = "Multiplier", ["Value"] = 2 },
+                    },
+                } } };
             }
             if (machine == 153)
             {

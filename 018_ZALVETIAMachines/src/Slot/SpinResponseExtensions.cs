@@ -143,6 +143,15 @@ namespace ZALVETIA.Machines.Slot
             return response.GetFeatureValues<MultiplierMessageItem>("MULTIPLIER");
         }
 
+        /// <summary>The wheels of the response's multi-wheel feature, each value a wheel a bet (machine 222's; the feature's
+        /// type invented: no file names it).</summary>
+        public static List<List<BetWheelFeatureItem>> GetMultiWheelFeature(this SpinResponse response)
+        {
+            return response.Features?.FirstOrDefault(f => f.TriggerType == "MULTI_WHEEL")?.Values?
+                .Select(wheels => wheels as List<BetWheelFeatureItem> ?? JToken.FromObject(wheels).ToObject<List<BetWheelFeatureItem>>())
+                .ToList() ?? new List<List<BetWheelFeatureItem>>();
+        }
+
         /// <summary>The quests of the response's quest feature (machine 200's), in its order.</summary>
         public static List<QuestInfoResponse> GetQuestFeature(this SpinResponse response)
         {

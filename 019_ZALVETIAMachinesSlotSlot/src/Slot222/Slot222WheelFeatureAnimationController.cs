@@ -17,7 +17,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot222
     using Slots.Common.Utils;
     using Slots.Common.Utils.Machines;
     using ZALVETIA.Machines.Shared;
-    using Slots.Common.Utils.Machines.SDK;
     using ZALVETIA.Machines.Slot.Events.BetEvents;
     using ReelsEngine.V2ToV3Migration;
 

@@ -9,7 +9,7 @@ namespace ZALVETIA.Machines.Slot.Components.LandingAnimator
 {
     /// <summary>
     /// Makes the named animations of chosen icons playable on the reels: on each of those icons of the slot's icon
-    /// models (every engine's), the parts of an animation ("anim", the landing the animators play, "anticipation"...)
+    /// models (every engine's and the environment's), the parts of an animation ("anim", the landing the animators play, "anticipation"...)
     /// are gathered into one action under its name, as the reels start an icon's animation by name. An icon that
     /// already holds an action of that name (its icon model gathered it) keeps it.
     /// </summary>
@@ -32,8 +32,9 @@ namespace ZALVETIA.Machines.Slot.Components.LandingAnimator
         public override void Initialize()
         {
             base.Initialize();
-            var iconModels = (IEnumerable<IIconModel>)(MachineEnvironment as MultiEngineMachineEnvironment)?.MultiIconModels
-                ?? new[] { MachineEnvironment.IconModel };
+            // The engines' models and the environment's (a multi-engine machine's components read either: 222's swap the latter).
+            var iconModels = ((IEnumerable<IIconModel>)(MachineEnvironment as MultiEngineMachineEnvironment)?.MultiIconModels
+                ?? new IIconModel[0]).Append(MachineEnvironment.IconModel);
             foreach (var icon in iconModels.Where(model => model != null)
                          .SelectMany(model => _iconIds.Select(iconId => model.Icon(iconId, true, 0)))
                          .Where(icon => icon != null).Distinct())

@@ -99,6 +99,12 @@ namespace ZALVETIA.Machines.Slot.BootstrapperModules
 
             builder.RegisterType<TotalWinAnimationComponent>().InstancePerLifetimeScope();
 
+            // The free spins' background (213's sound's name) and the random sounds its builder adds.
+            builder.Register(c => new AlternativeFreeSpinsBgSoundComponent("free_spins_bg")).InstancePerLifetimeScope();
+            builder.RegisterType<RandomSlotSoundsComponent>().InstancePerLifetimeScope();
+            // Its spins' answers split over its engines, as a multi-engine builder's game state machine does.
+            builder.RegisterType<MultiEngineGameStateMachineComponent>().As<SlotCommon.GameStateMachine.NewGameStateMachineComponent>().InstancePerLifetimeScope();
+
             builder.RegisterType<Slot.Slot203.Slot203JackpotTooltipComponent>().InstancePerLifetimeScope();
 
             // This registration replaces the base footer, so FooterComponent resolves to the

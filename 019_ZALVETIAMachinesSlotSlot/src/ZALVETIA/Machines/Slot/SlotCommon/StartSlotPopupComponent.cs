@@ -21,7 +21,8 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         private GameComponent _gameScene;
         private GameComponent _popup;
 
-        public StartSlotPopupComponent(string animStateName, string scenePath)
+        /// <summary>A module that registers it bare (222's) gets 213's state and scene, the machine it is built on.</summary>
+        public StartSlotPopupComponent(string animStateName = "anim", string scenePath = "slot/popups/start-slot/scene.object")
         {
             _animStateName = animStateName;
             _scenePath = scenePath;

@@ -10,6 +10,8 @@ namespace Slots.Common.API.Model.Machine
         /// <summary>Coins times the bet (a wheel feature's prize; Cash is its other name).</summary>
         Coins,
         FreeSpins,
-        Cash = Coins
+        Cash = Coins,
+        /// <summary>A multiplier (222's wheel's sectors name it so).</summary>
+        Multiplier = Multiplyer
     }
 }

@@ -3,6 +3,7 @@ using ZALVETIA.Machines.Slot.BootstrapperModules;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
+using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Slot.Slot203;
 using ZALVETIA.Machines.Slot.Slot.Slot213.Components;
