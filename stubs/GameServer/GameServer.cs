@@ -356,7 +356,7 @@ namespace StandIns
                 ["bet"] = Feature(betId, betValue, "Bet"),
                 ["betMultiplier"] = Feature(0, multiplier, "Multiplier"),
                 ["features"] = Features(configuration),
-                ["progressiveStates"] = Progressives(configuration, state),
+                ["progressiveStates"] = Progressives(configuration, state, spin: true),
                 ["freeSpins"] = state.FreeSpinsLeft,
                 ["totalFreeSpins"] = state.FreeSpinsTotal,
                 ["freeSpinsAmount"] = state.FreeSpinsAmount,
@@ -446,14 +446,15 @@ namespace StandIns
         private static JArray Features(MachineConfiguration configuration) => new JArray(configuration.Features.Select(feature =>
             new JObject { ["triggerType"] = feature.Key, ["values"] = JArray.FromObject(feature.Value) }));
 
-        /// <summary>The machine's progressive as it stands (no checkpoints on the way), under each of its ids (none where it has no progressive icons).</summary>
-        private static JToken Progressives(MachineConfiguration configuration, MachineState state) => configuration.ProgressiveIcons.Count == 0
+        /// <summary>The machine's progressive as it stands (no checkpoints on the way), under each of its ids (none where it has no progressive icons).
+        /// A spin's answer passes no checkpoint: its states carry none (null), as the machines read a won jackpot from them.</summary>
+        private static JToken Progressives(MachineConfiguration configuration, MachineState state, bool spin = false) => configuration.ProgressiveIcons.Count == 0
             ? JValue.CreateNull()
             : new JArray(configuration.ProgressiveIds.Select(id => new JObject
             {
                 ["id"] = id, ["active"] = true, ["currentProgress"] = state.Progress % configuration.ProgressiveSize,
                 ["progressiveSize"] = configuration.ProgressiveSize, ["coinsPrizePool"] = state.Progress % configuration.ProgressiveSize * state.LastBet,
-                ["checkpoints"] = new JArray()
+                ["checkpoints"] = spin ? JValue.CreateNull() : new JArray()
             }));
 
         private static JObject Feature(int id, double value, string type) => new JObject { ["id"] = id, ["levelId"] = 0, ["value"] = value, ["type"] = type };
