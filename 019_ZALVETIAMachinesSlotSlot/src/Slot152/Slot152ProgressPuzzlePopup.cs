@@ -8,15 +8,12 @@ using Evtero.Actions.Interval;
 using Evtero.Ext;
 using Evtero.Scene.V2;
 using Evtero.Scene.V2.Widgets;
+using Evtero.Utils;
 using ReelsEngine.V2ToV3Migration;
-using Slots.Common.Assets;
-using Slots.Common.Localization;
 using Slots.Common.Machines;
 using Slots.Common.Utils;
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Slot.Components.PopupsComponents;
-using ZALVETIA.Machines.Slot.Slot.Slot152.Config;
-using ZALVETIA.Machines.VideoSlot.SYDENOR;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot152
 {
