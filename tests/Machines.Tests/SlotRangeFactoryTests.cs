@@ -110,6 +110,7 @@ namespace Machines.Tests
             [174] = typeof(NewerScenesSlot174Builder),
             [213] = typeof(Slot213Builder),
             [222] = typeof(Slot222Builder),
+            [212] = typeof(Slot212Builder),
         };
 
         /// <summary>The machines whose folder holds their own slot game, which the factory makes for them.</summary>
@@ -470,6 +471,25 @@ namespace Machines.Tests
                 ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"control icon_{icon} ~transition\ncontrol icon_{icon}_anim win ~transition")),
                 ["slot/sounds.object"] = "sound icon_landing_20_sound\nsound stop_reel",
             },
+            // Its four engines' holders and lines, its top panel's two progress rows, its dance board's preview (one point) and
+            // border, its re-spins' panel, its jackpot button and tooltip, its background and the sounds its spins play.
+            [212] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = string.Join("\n", Enumerable.Range(0, 4).Select(engine => $"node icons_holder_{engine} 500x300"))
+                    + "\ncontrol slot_top_panel fs_panel jp_panel\n"
+                    + string.Join("\n", Enumerable.Range(0, 2).Select(progress => $"control progress_{progress} @slot_top_panel\n"
+                        + string.Join("\n", Enumerable.Range(0, 5).Select(item => $"control item_{item} show hide @progress_{progress}"))))
+                    + "\n" + string.Join("\n", Enumerable.Range(0, 4).Select(jackpot => $"text jackpot_item_{jackpot} @slot_top_panel"))
+                    + "\ncontrol board_preview\nnode point_0_pivot @board_preview\ncontrol point_0_tile @board_preview\ncontrol char_0 @board_preview\ncontrol board_anim\n"
+                    + "control respin_panel show hide\ntext respin_txt\nbutton tooltip_btn up dis\ncontrol tooltip show hide\ncontrol bg bg_0 bg_1 bg_2\n"
+                    + "control respin_prize_panel show hide\ncontrol cursor anim @respin_prize_panel\nnode elements @respin_prize_panel\n"
+                    + "control element_0 @elements\ntext prize @element_0\ntext amount @element_0\ncontrol top_element @respin_prize_panel\n"
+                    + "text prize @top_element\ntext amount @top_element\ncontrol board\ncontrol slot_0 hide show default\ncontrol slot_1 hide show default",
+                ["slot/sounds.object"] = "sound free_spins_bg\nsound reels_spin_1\nsound respin_background\nsound stop_reel\ncontrol dice_landing\nsound dice_landing_player @dice_landing",
+                ["slot/popups/start-slot/scene.object"] = "control root anim",
+            }
+            .Concat(Enumerable.Range(0, 4).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(30))))
+            .ToDictionary(file => file.Key, file => file.Value),
             // The holders its action plan and short reels' wilds look up, and the wilds' scene.
             [90] = new Dictionary<string, string>
             {
@@ -932,6 +952,16 @@ namespace Machines.Tests
                         .Select(field => new Dictionary<string, object> { ["CardId"] = field, ["PrizeType"] = "COINS_MULTIPLIER", ["PrizeValue"] = 2 }) } } },
                 };
             }
+            if (machine == 212)
+            {
+                // Its dance board (each answer holds it; its state machine leaves the start through it): a bet's board, its
+                // one chip on the first point with no step to play.
+                configuration.Features["DANCE_BOARD"] = new List<object>
+                {
+                    new Dictionary<string, object> { ["BetId"] = 0, ["ChipDanceBoardGameMessages"] = new[] { new Dictionary<string, object>
+                        { ["ChipId"] = 0, ["currentPosition"] = 0, ["availableStep"] = false, ["Priority"] = 0 } } },
+                };
+            }
             if (machine == 83)
             {
                 // Its cloning wild (3) under the line win on the middle reel: the win is followed by the magician's re-spin.
@@ -974,11 +1004,13 @@ namespace Machines.Tests
             game.Pause(false);
             try
             {
+                // A machine on a game state machine spins through it, another on its reels game; the spin is asked in its
+                // idle state (212's start goes through its features' recovery first).
+                var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                host.RunUntil(() => stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? true, $"machine {machine}'s start ends in its idle state");
                 // A test build's cheat: a tap on the first reel asks the server for a line win.
                 host.OnGameThread(() => game.SendEvent(new TapEvent(new Touch(TouchDeviceType.Touch, true, 0, new Point(10, 10), 0))));
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-                // A machine on a game state machine spins through it, another on its reels game.
-                var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
                 host.RunUntil(() => (stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle))
                     && game.ReelsGame.ReelEngine.GetStopedEntity(0, 0) != null, $"machine {machine}'s reels stop after a spin");
 

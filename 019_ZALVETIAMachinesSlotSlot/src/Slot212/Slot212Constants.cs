@@ -33,6 +33,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot212
         /// </summary>
         public static readonly IList<int> RegularIcons = Enumerable.Range(2, 9).ToList();
 
+        /// <summary>
+        /// The alt icon that lands with the special icons' animations: the one id between the regular icons (2 to 10)
+        /// and the special ones (12 to 31) that no other constant names (invented: no file gives it).
+        /// </summary>
+        public const int AltIconIndex = 11;
+
         public const int BlueCubeIconId = 34;
 
         public const int RedCubeIconId = 35;

@@ -37,8 +37,12 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         public override void Initialize()
         {
             base.Initialize();
-            PlayAsync();
+            if (IsShown())
+                PlayAsync();
         }
+
+        /// <summary>Whether the popup is shown (always, unless a machine's start popup says otherwise).</summary>
+        protected virtual bool IsShown() => true;
 
         public override void Unload(LoadContext context)
         {
