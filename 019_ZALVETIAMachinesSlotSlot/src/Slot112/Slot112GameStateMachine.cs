@@ -4,7 +4,6 @@ using Evtero.Fsm;
 using ReelsEngine.BaseGame.GameStateMachine;
 using ReelsEngine.BaseGame.GameStateMachine.Events;
 using ReelsEngine.BaseGame.GameStateMachine.States;
-using ReelsEngine.BaseGame.Internal.States;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ZALVETIA.Machines.Slot.Slot.Slot112.Transitions;
 using ZALVETIA.Machines.Slot.RespinsSlot;

@@ -4,18 +4,15 @@ using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ZALVETIA.Machines.Slot.SlotCommon;
-using NetApi;
 using Slots.Common.API.Model.Machine;
-using Slots.Common.Callbacks;
 using Slots.Common.Machines;
 using System.Threading;
 using ZALVETIA.Machines.Managers;
-using ZALVETIA.Machines.Slot.ReplaceWithCommonClasses;
 using ZALVETIA.Machines.Slot.Footer;
 using ReelsEngine.BaseGame.GameStateMachine.Events;
 using Slots.Common.Plugin;
+using Slots.Common.Plugin.Model;
 using Slots.Common;
-using ZALVETIA.Common.Mathengine.Mg;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot112 {
     internal class Slot112GameStateMachineComponent : MultiEngineGameStateMachineComponent {

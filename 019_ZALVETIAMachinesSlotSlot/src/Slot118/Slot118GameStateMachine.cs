@@ -1,5 +1,4 @@
 using Evtero;
-using Evtero.Fsm.Actions;
 
 using ReelsEngine.BaseGame.GameStateMachine;
 using ReelsEngine.BaseGame.GameStateMachine.States;

@@ -1,19 +1,17 @@
 using System.Collections.Generic;
 using System.Linq;
-using ZALVETIA.Machines.Shared.ScatterHandler;
 using ZALVETIA.Machines.Slot.Slot.Slot129;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero.Actions.Interval;
 using Evtero.Ext;
+using Evtero.Utils;
 using ReelsEngine;
 using ReelsEngine.BaseGame.GameStateMachine.States;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using static ReelsEngine.EventArgs.FreeSpins;
-using ReelsEngine.ReelsEngine.GameStateMachine.Transitions;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
-using SlotsMachine.Feature;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot134.Scatter
 {
@@ -71,7 +69,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot134.Scatter
 
             // Duration of the sticky icon's default animation, in milliseconds, used as that
             // scatter delay.
-            _animDuration = MachineEnvironment
+            _animDuration = (int)MachineEnvironment
                 .IconModel
                 .Icon(_helper.StickyIconIndex, true)
                 .GetActions()[string.Empty]

@@ -1,7 +1,4 @@
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ReelsEngine.Extensions;
-using ReelsEngine.FreeSpin.ModeMap;
-using SlotsMachine.Feature.MinigameMode;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot134.Scatter
 {

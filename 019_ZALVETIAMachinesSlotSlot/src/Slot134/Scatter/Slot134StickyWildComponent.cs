@@ -1,11 +1,9 @@
-using ZALVETIA.Machines.Shared.ScatterHandler;
 using ZALVETIA.Machines.Slot.Slot.Slot129;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ReelsEngine;
 using ReelsEngine.BaseGame.GameStateMachine.States;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using static ReelsEngine.EventArgs.FreeSpins;
-using ReelsEngine.Slot.Sticky.Animation;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 
