@@ -1,0 +1,67 @@
+using Autofac;
+using ZALVETIA.Machines.Shared.Slot.Components.InfoTooltip;
+using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.SocialJackpotModule.Module;
+using ZALVETIA.Machines.Shared.Slot.CheatArea.AreaHolder;
+using ZALVETIA.Machines.Shared.Slot.SlotCommon;
+using ZALVETIA.Machines.Slot.MultiEngine;
+using ZALVETIA.Machines.Slot.SlotCommon;
+using ZALVETIA.Machines.Slot.Slot.Slot311.FakeReels.Component;
+using ZALVETIA.Machines.Slot.Slot.Slot367.Landing;
+using ZALVETIA.Machines.Slot.Slot.Slot377.CashIcons;
+using ZALVETIA.Machines.Slot.Slot.Slot377.Components;
+using ZALVETIA.Machines.Slot.Slot.Slot377.FakeReels;
+using ZALVETIA.Machines.Slot.Slot.Slot377.Footer;
+using ZALVETIA.Machines.Slot.Slot.Slot377.Icons;
+using ZALVETIA.Machines.Slot.Slot.Slot417.Module;
+
+namespace ZALVETIA.Machines.Slot.Slot.Slot377.Module
+{
+    /// <summary>
+    /// Slot377's game module (written from its builder and 411's module): machine 417 is built on this machine's parts
+    /// (its win lines' no-win action is 377's) and its module gives what 377's builder takes beyond the shared set (the
+    /// multi-engine MAAS game, its routes, fake reels and mystery icons, cash icons, free spins' indicator, landed
+    /// icons), so the module is 417's, with this machine's components, its social jackpot's panel and the cash icons' and
+    /// workers' steps that 411's module overrides. No file holds this machine's own config, params, routes or workers: it
+    /// takes 417's, which read 417's config sections.
+    /// </summary>
+    public class Slot377MaasBuilderModule : Slot417MaasBuilderModule
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            base.Load(builder);
+
+            RegisterComponents(builder);
+            // The social jackpots' panel; no config of the machine gives its jackpot's id, so it holds no item.
+            builder.RegisterModule<SocialJackpotPanelCommonModule>();
+            RegisterCashIcons(builder);
+            RegisterWorkers(builder);
+        }
+
+        /// <summary>The cash icons' component, on 417's cash icons' controller and config.</summary>
+        protected virtual void RegisterCashIcons(ContainerBuilder builder)
+        {
+            builder.RegisterType<Slot377CashIconComponent>().InstancePerLifetimeScope();
+        }
+
+        /// <summary>The machine's workers: 417's (its module registers them); a machine built on this one adds its own.</summary>
+        protected virtual void RegisterWorkers(ContainerBuilder builder)
+        {
+        }
+
+        /// <summary>The builder's components that 417's module does not give.</summary>
+        private void RegisterComponents(ContainerBuilder builder)
+        {
+            builder.RegisterType<Slot377MysteryIconUpdateBeforeSpinComponent>().InstancePerLifetimeScope();
+            builder.RegisterType<Slot377FreeSpinsRecoveryFakeReelsUpdateComponent>().InstancePerLifetimeScope();
+            builder.RegisterType<Slot311FakeReelsInitGameUpdateComponent>().InstancePerLifetimeScope();
+            builder.RegisterType<Slot377EnumeratorComponent>().AsSelf().As<IconEnumeratorComponent>().InstancePerLifetimeScope();
+            builder.Register(c => new Slot377CustomBackgroundComponent()).InstancePerLifetimeScope();
+            builder.RegisterType<Slot377TotalWinAnimationComponent>().InstancePerLifetimeScope();
+            builder.RegisterType<Slot367CompositeLandingAnimatorComponentWithoutDelay>().InstancePerLifetimeScope();
+            builder.Register(c => new InfoTooltipComponent(c.Resolve<ITouchAreaProvider>(), "btn_info")).InstancePerLifetimeScope();
+            builder.Register(c => new AutoSpinsFreeSpinsSoundComponent(c.Resolve<SlotStateListenerComponent>(), "reels_spin_2", "reels_spin_1", "reels_spin_3"))
+                .InstancePerLifetimeScope();
+            builder.RegisterType<MultiEngineIconsDrawOrderComponent>().UsingConstructor().InstancePerLifetimeScope();
+        }
+    }
+}
