@@ -23,7 +23,7 @@ namespace Lobby.Tests
         /// The control factory and game-thread dispatcher that the lobby hands the panel: each
         /// control over a new blank scene, actions run at once.
         /// </summary>
-        private sealed class Host : IUiControlFactory, IDispatcher
+        internal sealed class Host : IUiControlFactory, IDispatcher
         {
             private readonly Func<AbstractNode> _scene;
             public UiControl Last;

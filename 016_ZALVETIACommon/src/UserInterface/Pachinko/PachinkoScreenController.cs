@@ -91,9 +91,9 @@ namespace ZALVETIA.Common.UserInterface.Pachinko
 
         public float JackpotPaddleRightPosition { get; private set; }
 
-        public Size JackpotPaddleSize => Screen.JackpotPaddle.BoundingRect.Size;
+        public Size JackpotPaddleSize => Screen.JackpotPaddle.BoundingRect.Size();
 
-        public Size FieldSize => Screen.Border.BoundingRect.Size;
+        public Size FieldSize => Screen.Border.BoundingRect.Size();
 
         public Vector2D BallPosition
         {
@@ -164,7 +164,7 @@ namespace ZALVETIA.Common.UserInterface.Pachinko
             _ticketsInventoryUiControl = await _lotteryFactory.GetLotteryTicketUiControl();
             _ticketsAnimationDuration = _ticketsInventoryUiControl.SpendTicketsDuration;
 
-            Screen.TicketsHolder.AddChild(_ticketsInventoryUiControl);
+            Screen.TicketsHolder.AddChild((AbstractNode)_ticketsInventoryUiControl);
 
             _ticketsInventoryUiControl.SetValue(_ticketsCount);
             _ticketsInventoryUiControl.SetRequiredValue(_requiredTicketsCount);
@@ -299,7 +299,7 @@ namespace ZALVETIA.Common.UserInterface.Pachinko
 
             // Only a normal opening plays the inventory spending animation, down to the number of
             // tickets left. The other opening types only fill the bar and count the values.
-            if (_openingType == PachinkoOpeningType.Normal)
+            if (_openingType == PachinkoOpeningType.ForTickets)
             {
                 await Task.WhenAll(
                     _ticketsInventoryUiControl?.SpendTickets(_leftTicketsCount),
