@@ -67,6 +67,7 @@ namespace Machines.Tests
             [123] = typeof(Slot123Builder),
             [100] = typeof(Slot100Builder),
             [102] = typeof(Slot102Builder),
+            [120] = typeof(OlderScenesSlot120Builder),
             [103] = typeof(Slot103Builder),
             [104] = typeof(Slot104Builder),
             [106] = typeof(Slot106Builder),
@@ -159,6 +160,11 @@ namespace Machines.Tests
             {
                 ["slot/mammoth.object"] = "control root default show anim",
                 ["slot/scene.object"] = "node icons_holder 500x300\ncontrol slot_side_shake shake\ncontrol slot_bot_shake shake",
+            },
+            // The stacked wild's stop sound and the wilds' holder (101's parts).
+            [120] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol anim_icons_holder\nsound wild_stop",
             },
             // The respins' info (its fade put beside it), free spins' background and growing sound its respins' parts look up.
             [100] = new Dictionary<string, string>
@@ -527,6 +533,17 @@ namespace Machines.Tests
         /// reads (the host's placeholders are of the form the slot asks for).
         /// </summary>
         public sealed class OlderScenesSlot110Builder : Slot110Builder
+        {
+            public override IGraphicsSlotParams GetSlotParameters()
+            {
+                var parameters = base.GetSlotParameters();
+                parameters.SceneVersion = ContentSystem.Scenes.SceneVersion.V2;
+                return parameters;
+            }
+        }
+
+        /// <summary>Machine 120's builder on the older scenes (V2) that 101's stacked wild reads.</summary>
+        public sealed class OlderScenesSlot120Builder : Slot120Builder
         {
             public override IGraphicsSlotParams GetSlotParameters()
             {
