@@ -397,6 +397,45 @@ namespace Machines.Tests
         }
 
         [Fact]
+        public async Task Slot411_built_by_its_builder_through_the_factory_starts_and_spins()
+        {
+            // 411's module is 377's, which is 417's: 417's files and config serve.
+            const int slot411 = 411;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot411);
+            var configuration = server.Configuration(slot411);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            ILifetimeScope machineScope = null;
+            var game = await SlotFactoryTests.StartAsync(host, server, slot411, typeof(Slot411Builder), new EventAggregator(), register: builder =>
+            {
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: Slot417Files(), customConfig: Slot417Config, gameConfig: Slot442GameConfig);
+
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            Assert.True(machine.ActiveStateIs("Idle"));
+            var start = game.ResponseWrapper.REStartGameResponse;
+
+            // Each cell's engine stops on its icon of the answer; the machine is idle again, the balance less the bet plus the win.
+            var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
+                && machine.GetStop().CurrentResponse != start.SpinResponse && engines.All(engine => engine.GetStopedIconIndex(0, 0) >= 0), "the spin ends");
+            var spin = machine.GetStop().CurrentResponse;
+            for (var reel = 0; reel < 5; reel++)
+            {
+                for (var row = 0; row < 3; row++)
+                {
+                    Assert.Equal(spin.ViewReels[reel][row], engines[row * 5 + reel].GetStopedIconIndex(0, 0));
+                }
+            }
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+        }
+
+        [Fact]
         public async Task Slot424_built_by_its_builder_through_the_factory_starts_and_spins()
         {
             const int slot424 = 424;

@@ -1,4 +1,5 @@
 using Autofac;
+using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.Components.InfoTooltip;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.SocialJackpotModule.Module;
 using ZALVETIA.Machines.Shared.Slot.CheatArea.AreaHolder;
@@ -12,6 +13,8 @@ using ZALVETIA.Machines.Slot.Slot.Slot377.Components;
 using ZALVETIA.Machines.Slot.Slot.Slot377.FakeReels;
 using ZALVETIA.Machines.Slot.Slot.Slot377.Footer;
 using ZALVETIA.Machines.Slot.Slot.Slot377.Icons;
+using ZALVETIA.Machines.Slot.Slot.Slot377.Model;
+using ZALVETIA.Machines.Slot.Slot.Slot377.Providers.Spin;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Module;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot377.Module
@@ -31,6 +34,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot377.Module
             base.Load(builder);
 
             RegisterComponents(builder);
+            // 417's spin answers in 377's model, as 411's cash icons' worker reads them.
+            builder.RegisterType<Slot377MaasSpinResponseProvider>().As<IResponseProvider<Slot377MaasSpinModel>>().InstancePerLifetimeScope();
             // The social jackpots' panel; no config of the machine gives its jackpot's id, so it holds no item.
             builder.RegisterModule<SocialJackpotPanelCommonModule>();
             RegisterCashIcons(builder);

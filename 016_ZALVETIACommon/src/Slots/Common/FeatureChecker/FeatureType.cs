@@ -27,6 +27,7 @@ namespace Slots.Common.FeatureChecker
         Slot426,
         Slot424FastSpin,
         WminRacingImi1281,
-        MegaWaysProgressImi1291
+        MegaWaysProgressImi1291,
+        Slot411FastSpin
     }
 }

@@ -2,7 +2,7 @@ namespace ZALVETIA.Machines.Shared.Slot.Config.NRE
 {
     /// <summary>
     /// The kinds of spin a MAAS machine keys its spin action providers by (its stop worker takes the provider of its
-    /// kind). The names are those the machines' modules key by; their values are no server's.
+    /// kind). The names are those the machines' modules key by (411's its regular stop by WHERE_REGULAR); their values are no server's.
     /// </summary>
     public enum SpinType
     {
@@ -13,5 +13,6 @@ namespace ZALVETIA.Machines.Shared.Slot.Config.NRE
         Bonus,
         KSRegularGame,
         KSFreeGame,
+        WHERE_REGULAR,
     }
 }

@@ -1,7 +1,6 @@
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Shared.Slot.Factory.Components;
 using ZALVETIA.Machines.Slot.Slot.Slot411;
-using Evtero.Core;
 using Slots.Common.FeatureChecker;
 
 namespace ZALVETIA.Machines.Slot.Factory.Components
