@@ -27,7 +27,7 @@ using ZALVETIA.Machines;
 
 namespace ZALVETIA.Machines.Minigame.MiniGame179
 {
-    public class MiniGame179Book0 : MiniGame158
+    public class MiniGame179Book0 : MiniGame158.MiniGame158
     {
         public MiniGame179Book0(IGameService gameService, MinigameStartParams startParams, SlotsGame game)
             : base(gameService, startParams, game, 179)

@@ -32,6 +32,8 @@ namespace Slots.Common.API.Model.Machine
         public int bonusRound;
         public int failsCount;
         public int jackpot;
+        /// <summary>The jackpot a bonus won, by the token the slot's jackpots know it by (166's jackpot wheel).</summary>
+        public string jackpotToken;
         public double bonusWinSum;
         public double[] bonusGamePrizes;
         public int winningSet;
