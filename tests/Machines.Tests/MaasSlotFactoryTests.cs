@@ -783,6 +783,12 @@ namespace Machines.Tests
                 }
             }
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+            // Its re-spins' begin, end and recovery workers are made in its scope (their fake reels' controller is the machine's).
+            Assert.NotNull(machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot414.ReSpins.Workers.Slot414BeginReSpinsWorker>());
+            foreach (var worker in new[] { "EndOfReSpins", "ReSpinsRecovery" })
+            {
+                Assert.NotNull(machineScope.ResolveNamed<ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers.IWorker>(worker));
+            }
         }
 
         // 393's builder adds 367's components on 367's module.

@@ -1,5 +1,6 @@
 using Autofac;
 using ZALVETIA.Machines.Shared.Popups;
+using ZALVETIA.Machines.Shared.Popups.Jackpot.Mapping;
 using ZALVETIA.Machines.Shared.Popups.Jackpot.Modules;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Controller;
@@ -61,6 +62,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Module {
             builder.RegisterModule(new JackpotPopupModule("minor", PopupClosingStructureType.Timed));
             builder.RegisterModule(new JackpotPopupModule("major", PopupClosingStructureType.Timed));
             builder.RegisterModule(new JackpotPopupModule("mega", PopupClosingStructureType.Timed));
+            builder.RegisterType<Slot414JackpotPopupTypeMapping>().As<IJackpotPopupTypeMapping>().InstancePerLifetimeScope();
 
             builder.RegisterModule<SocialJackpotPanelCommonModule>();
             // The social jackpot's dependency constant comes from the caller, so the module can be

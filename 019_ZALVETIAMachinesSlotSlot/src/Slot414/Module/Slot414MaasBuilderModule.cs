@@ -26,7 +26,10 @@ using ZALVETIA.Machines.Shared.Slot.Components.InfoTooltip;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Shared.Slot.ErrorHandling;
+using ZALVETIA.Machines.Shared.Slot.FakeReels;
 using ZALVETIA.Machines.Shared.Slot.Footer;
+using ZALVETIA.Machines.Shared.Slot.Footer.WinAmount;
+using ZALVETIA.Machines.Shared.Slot.Footer.Worker;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.IconModel;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.SlotSwitch;
@@ -47,7 +50,9 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.Slot.PierreMaas;
 using ZALVETIA.Machines.Slot.Slot.Slot273.Icons;
 using ZALVETIA.Machines.Slot.Slot.Slot278;
+using ZALVETIA.Machines.Slot.Slot.Slot311.FakeReels;
 using ZALVETIA.Machines.Slot.Slot.Slot354.StartSlot;
+using ZALVETIA.Machines.Slot.Slot.Slot355.Features.FakeReels;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Api;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Api.ApiService;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Configs;
@@ -253,15 +258,27 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Module
                 .As<FooterComponent>()
                 .InstancePerLifetimeScope();
             builder.RegisterType<SpinStopFooterDecoratorComponent>().AsSelf().As<ISpinStopFooter>().InstancePerLifetimeScope();
+            // The footer to busy-spin as its re-spins begin (the re-spins' module's begin sequence takes it by its type).
+            builder.RegisterType<FooterToBusySpinWorker>().InstancePerLifetimeScope();
+            // The footer's win as its re-spins' end flow adds to it.
+            builder.RegisterType<FooterWinAmountController>().AsSelf().As<IFooterWinAmountController>().As<IFooterWinAmountCalculatorController>()
+                .InstancePerLifetimeScope();
             builder.RegisterType<Slot414TotalWinAnimationComponentNew>().As<TotalWinAnimationComponentNew>().InstancePerLifetimeScope();
         }
 
-        /// <summary>The free spins' top tapes and the base game's icons, swapped on the free spins' start and end.</summary>
+        /// <summary>The free spins' top tapes and the base game's icons, swapped on the free spins' start and end; the fake reels.</summary>
         private void RegisterIcons(ContainerBuilder builder)
         {
             builder.RegisterType<Slot273IconsSwitcher>().InstancePerLifetimeScope();
             builder.RegisterType<Slot414IconsReplacer>().As<ISlot414IconsReplacer>().InstancePerLifetimeScope();
             builder.RegisterType<Slot414TopTapesReplacer>().As<ISlot414TopTapesReplacer>().InstancePerLifetimeScope();
+            // The fake reels its re-spins' begin, end and recovery workers update: each engine's from its game config, turned
+            // reel by reel (as 450's fake reels' module gives them).
+            builder.RegisterType<Slot355MultiEngineFakeReelsProvider>().As<IMultiEngineFakeReelsProvider>().InstancePerLifetimeScope();
+            builder.Register(c => new Slot311FakeReelsProviderTransposeDecorator(c.Resolve<IMultiEngineFakeReelsProvider>()))
+                .As<IFakeReelsProvider>()
+                .InstancePerLifetimeScope();
+            builder.RegisterType<MultiEngineFakeReelsController>().As<IFakeReelsController>().InstancePerLifetimeScope();
         }
 
         /// <summary>

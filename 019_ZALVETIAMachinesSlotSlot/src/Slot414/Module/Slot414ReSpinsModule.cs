@@ -12,6 +12,7 @@ using ZALVETIA.Machines.Shared.Popups.ReSpins.Modules.Infra;
 using ZALVETIA.Machines.Shared.Popups.ReSpins.Modules.Structure.SingleStructure;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.SocialJackpotModule.Animation.Anticipation;
 using ZALVETIA.Machines.Shared.Slot.Components.CustomReSpinsIndicator;
+using ZALVETIA.Machines.Shared.Slot.Components.SkippableToken;
 using ZALVETIA.Machines.Shared.Slot.Components.StickyIcons;
 using ZALVETIA.Machines.Shared.Slot.Footer.Worker;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.SlotSwitch;
@@ -174,6 +175,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Module
             builder
                 .RegisterType<Slot367JackpotPopupController>()
                 .InstancePerLifetimeScope();
+
+            // The end flow's waits, cut short by the stop button (as 424's re-spins' module registers it).
+            builder.RegisterType<SlotSkippableTokenProvider>().InstancePerLifetimeScope();
 
             RegisterCounter(builder);
 
