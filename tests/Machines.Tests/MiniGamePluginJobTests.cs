@@ -88,5 +88,36 @@ namespace Machines.Tests
             host.RunUntil(() => Round()?.FindByUniqueId("item_24", '.') is Evtero.Scene.V3.Widgets.ButtonNode item && !item.Disabled, "its items can be picked");
             game.Dispose();
         }
+        [Fact]
+        public void Machine86sProgressivePickGameOpensAnItemWithItsKeyAndEndsOnItsFinalRound()
+        {
+            using var host = new MiniGameHost();
+            host.WritePackage(86, new Dictionary<string, string>
+            {
+                ["progressive/config3.xml"] = "<MiniGame name=\"keys\"><Rounds><Round name=\"chests\" scene=\"progressive/chests.object\"><Components>"
+                    + "<Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"item_{0}\" count=\"6\"/></Component></Components></Round>"
+                    + "<Round name=\"win\" type=\"Popup\" scene=\"progressive/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\">"
+                    + "<Template value=\"collect\" count=\"1\"/></Component></Components></Round></Rounds></MiniGame>",
+                ["progressive/chests.object"] = string.Join("\n", Enumerable.Range(0, 6).Select(i => $"button item_{i}")),
+                ["progressive/win.object"] = "button collect"
+            });
+            host.OpenBonusAsync(86, picks: 1).Wait();
+            host.Server.Configuration(86).BonusFinishedState = "END";
+            var balance = host.Server.Balance;
+
+            var game = new ZALVETIA.Machines.Slot.Slot.Slot86.MiniGame863(host.GameService,
+                new MinigameStartParams { SubGameId = 86, SceneVersion = ContentSystem.Scenes.SceneVersion.V3 }, host.Game);
+            var created = game.CreateAsync(default, host.Requests, new EventAggregator());
+            host.RunUntil(() => created.IsCompleted, "the game is made");
+            created.Wait();
+            game.Start();
+
+            ContainerNode Round() => (ContainerNode)((ContainerNode)game.Scene).Children.LastOrDefault();
+            host.Click(Round, "item_3");
+            // Its one key opens the item (the server pays its prize) and the last pick leads to the final round.
+            host.RunUntil(() => Round()?.FindByUniqueId("collect", '.') != null, "the final round opens");
+            Assert.True(host.Server.Balance > balance);
+            game.Dispose();
+        }
     }
 }

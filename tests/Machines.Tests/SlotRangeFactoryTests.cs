@@ -58,6 +58,7 @@ namespace Machines.Tests
             [90] = typeof(Slot90Builder),
             [91] = typeof(Slot91Builder),
             [99] = typeof(Slot99Builder),
+            [97] = typeof(OlderScenesSlot97Builder),
             [92] = typeof(OlderScenesSlot92Builder),
             [95] = typeof(Slot95Builder),
             [98] = typeof(Slot98Builder),
@@ -496,6 +497,20 @@ namespace Machines.Tests
             }
             .Concat(Enumerable.Range(0, 4).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(30))))
             .ToDictionary(file => file.Key, file => file.Value),
+            // Its free spins' pick game (its fade, opening and cycling render targets and three items, each with its button
+            // and labels).
+            [97] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol fs_minigame_fade show\ncontrol rt_minigame_open\ncontrol open show default @rt_minigame_open\n"
+                    + "control rt_minigame_cycle\ncontrol cycle show @rt_minigame_cycle\ncontrol fs_minigame\n"
+                    + string.Join("\n", Enumerable.Range(0, 3).Select(item => $"control fs_item_{item} @fs_minigame\nbutton pick_bonus @fs_item_{item}\ncontrol labels default @fs_item_{item}"))
+                    + "\ncontrol fs_panel show hide\n" + string.Join("\n", Enumerable.Range(0, 12).Select(step => $"control step_{step} on default @fs_panel"))
+                    + "\n" + string.Join("\n", Enumerable.Range(0, 4).Select(icon => $"control icon_{icon} wild default @fs_panel")) + "\ncontrol magic_ball_fly\ncontrol magic_ball_collapse",
+                // Its icons and tall symbols (four rows high), each animated one with the still object its free spins' panel turns wild.
+                ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 22).Select(icon => ($"icon_{icon}", $"icon_{icon}_anim"))
+                    .Concat(new[] { 4, 14 }.Select(icon => ($"icon_{icon}_4x1", $"icon_{icon}_anim_4x1")))
+                    .Select(icon => $"node {icon.Item1}\ncontrol {icon.Item2} win\ncontrol still default wild @{icon.Item2}")),
+            },
             // The holders its action plan and short reels' wilds look up, and the wilds' scene.
             [90] = new Dictionary<string, string>
             {
@@ -724,6 +739,17 @@ namespace Machines.Tests
             }
         }
 
+        /// <summary>Machine 97's builder on the older scenes (V2) that its pick game, panels and popups read.</summary>
+        public sealed class OlderScenesSlot97Builder : Slot97Builder
+        {
+            public override IGraphicsSlotParams GetSlotParameters()
+            {
+                var parameters = base.GetSlotParameters();
+                parameters.SceneVersion = ContentSystem.Scenes.SceneVersion.V2;
+                return parameters;
+            }
+        }
+
         /// <summary>Machine 156's builder on the older scenes (V2) that its step bars read.</summary>
         public sealed class OlderScenesSlot156Builder : Slot156Builder
         {
@@ -836,7 +862,10 @@ namespace Machines.Tests
                     // (174's stops take its engine's anticipator from the config's first anticipation: its scatter, 10.)
                     : machine == 174 ? "{\"anticipationConfig\": {\"anticipationIcons\": [10], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
                     : machine == 158 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 13], \"anticipationReels\": [[0, 2, 4], [0, 2, 4]], \"minIconsForWin\": [3]}}"
-                    : machine == 113 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}, \"anticipationConfig\": {\"anticipationIcons\": [13], \"anticipationReels\": [[0, 1, 2, 3, 4]]}}" : "{}",
+                    : machine == 113 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}, \"anticipationConfig\": {\"anticipationIcons\": [13], \"anticipationReels\": [[0, 1, 2, 3, 4]]}}"
+                    // (97's reels spin on its config's strips, where its start's reels are its rows: plain icons, longer than its rows
+                    // and tall symbols' overflow.)
+                    : machine == 97 ? "{\"regularSpinConfig\": {\"spinedReels\": [" + string.Join(", ", Enumerable.Repeat("[" + string.Join(", ", Enumerable.Range(0, 20).Select(cell => 5 + cell % 9)) + "]", 5)) + "]}}" : "{}",
                 // Its own settings (a machine's custom config, as 113's jackpots' landing limits: their defaults).
                 ["slot/custom_config.json"] = machine == 163 ? Slot163CustomConfig : machine == 153 ? Slot153CustomConfig : machine == 174 ? Slot174CustomConfig : machine == 222 ? Slot222CustomConfig : "{}",
             });
@@ -898,10 +927,11 @@ namespace Machines.Tests
                 configuration.Reels = configuration.Reels.Select(strip => strip.Where(icon => icon != 3).ToList()).ToList();
                 configuration.Features["DENOMINATION"] = new List<object> { 0, 1 };
             }
-            if (machine == 106)
+            if (machine == 106 || machine == 97)
             {
                 // Its enumerator reads the start's reels (the strips the server deals) as its rows: strips as long as its rows.
-                // No bonus icons (1): on every reel they start the reels' anticipation, which the empty game config has none of.
+                // No bonus icons (1): on every reel they start the reels' anticipation, which the empty game config has none of
+                // (97's scatters start its pick game).
                 configuration.Reels = configuration.Reels.Select(strip => strip.Where(icon => icon != 1).ToList())
                     .Select(strip => Enumerable.Range(0, grid.SlotRows).Select(row => strip[row % strip.Count]).ToList()).ToList();
             }
@@ -978,6 +1008,12 @@ namespace Machines.Tests
                     new Dictionary<string, object> { ["BetId"] = 0, ["ChipDanceBoardGameMessages"] = new[] { new Dictionary<string, object>
                         { ["ChipId"] = 0, ["currentPosition"] = 0, ["availableStep"] = false, ["Priority"] = 0 } } },
                 };
+            }
+            if (machine == 97)
+            {
+                // Its progress panel's progressive (1, moved on by its progress icon, 18) and its free spins' panel's (2).
+                configuration.ProgressiveIds = new List<int> { 1, 2 };
+                configuration.ProgressiveIcons = new List<int> { 18 };
             }
             if (machine == 83)
             {

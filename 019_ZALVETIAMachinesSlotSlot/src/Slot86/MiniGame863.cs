@@ -38,7 +38,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot86 {
             IRoundMessage finalMessage = base.GetFinishMessage(response, formula);
             // The amount is rounded before multiplying, so for amount 12.6 and multiplier 3 the
             // total is 13 * 3 = 39, not 37.8.
-            var amount = System.Math.Round(response.amount);
+            var amount = System.Math.Round((double)response.amount);
             var total = amount * response.multiplayer;
             var str = string.Format("{0} X {1} = {2}", StringFormater.StringSeparatedByCommaFromNumber(amount),
                                                         StringFormater.StringSeparatedByCommaFromNumber(response.multiplayer),
