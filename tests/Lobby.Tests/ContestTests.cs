@@ -11,6 +11,8 @@ using Slots.Common;
 using Slots.Common.API.Model.Contests;
 using Slots.Common.Screen;
 using Xunit;
+using ZALVETIA.Common.UI.UserInterface.Contests.MachineLeftSideInteractivePanel;
+using ZALVETIA.Common.UI.UserInterface.Contests.Panels;
 using ZALVETIA.Common.UserInterface.Contests;
 using ZALVETIA.Common.UserInterface.Contests.Data;
 using static Lobby.Tests.BlankScene;
@@ -109,6 +111,21 @@ namespace Lobby.Tests
             panel.Update(Contest(dto, Row("Bob", 1000, 500, 1, true), Row("Ann", 900, 0, 2, false)));
             Assert.Equal("1. Bob 1,000", TextOf(shown, "Line0"));
             Assert.Equal(1, passed);
+        }
+
+        [Fact]
+        public void MachinesLeftPanelAndItsSwitchButtonAreMadeOverTheirScenesByTheControlFactory()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            SynchronizationContext.SetSynchronizationContext(null);
+            var host = new Host(() => new ContainerNode(game));
+            var factory = new LeftSideInteractivePanelUiControlFactory(host);
+
+            var panel = factory.GetLeftSidePanel().Result;
+            Assert.Same(panel, host.Last);
+            var button = factory.GetFeatureSwitchButton().Result;
+            Assert.Same(button, host.Last);
         }
     }
 }
