@@ -69,6 +69,7 @@ namespace Machines.Tests
             [100] = typeof(Slot100Builder),
             [102] = typeof(Slot102Builder),
             [120] = typeof(OlderScenesSlot120Builder),
+            [147] = typeof(Slot147Builder),
             [103] = typeof(Slot103Builder),
             [104] = typeof(Slot104Builder),
             [106] = typeof(Slot106Builder),
@@ -333,6 +334,14 @@ namespace Machines.Tests
                         + $"text symbol_txt @jackpot_{jackpot}")) + "\nbutton btn_jackpot",
                 ["slot/frame_lines_0.polyline"] = Lines(30),
                 ["slot/sounds.object"] = "control falling_coins_sound",
+            },
+            // Its engine's holder and lines, its jackpot panel's four counters (holder and sample text) and its jackpot button (142's).
+            [147] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder_0 500x300\ncontrol jackpot\n"
+                    + string.Join("\n", Enumerable.Range(0, 4).Select(jackpot => $"control jackpot_{jackpot} @jackpot\nnode symbol_holder 300x40 @jackpot_{jackpot}\n"
+                        + $"text symbol_txt @jackpot_{jackpot}")) + "\nbutton btn_jackpot",
+                ["slot/frame_lines_0.polyline"] = Lines(30),
             },
             // Its seven engines' holders, fields and lines, its progress panel's steps and holders, its jackpot button and
             // tooltip's items, its fields' background and the free spins' welcome and anticipation sounds.

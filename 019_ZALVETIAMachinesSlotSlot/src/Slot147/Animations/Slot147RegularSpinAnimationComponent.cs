@@ -1,0 +1,13 @@
+using ZALVETIA.Machines.Slot.Components.LandingAnimator;
+using ZALVETIA.Machines.Slot.Slot.Slot142.Animations;
+
+namespace ZALVETIA.Machines.Slot.Slot.Slot147.Animations
+{
+    /// <summary>Machine 147's regular spins: its sibling 142's, the reels stopping with the landings of the animators given.</summary>
+    internal class Slot147RegularSpinAnimationComponent : Slot142RegularSpinAnimationComponent
+    {
+        public Slot147RegularSpinAnimationComponent(ILandingAnimator[] landingAnimators) : base(landingAnimators)
+        {
+        }
+    }
+}
