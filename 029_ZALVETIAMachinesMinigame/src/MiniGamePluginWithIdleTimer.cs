@@ -91,6 +91,11 @@ namespace ZALVETIA.Machines.Minigame
             int version = ++_timerVersion;
             int min = IdleAnimationMinInterval;
             int delay = _random.Next(min, Math.Max(min, IdleAnimationMaxInterval) + 1);
+            // A game without an interval (196's wheels where its config gives none) plays no idle animation.
+            if (delay <= 0)
+            {
+                return;
+            }
             await Task.Delay(delay);
             if (version != _timerVersion || IsDisposed)
             {

@@ -10,7 +10,7 @@ using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 
 namespace Machines.Tests
 {
-    /// <summary>The games on the bases written for them: 237's round, 179's book (158's lines) and 166's jackpot wheel.</summary>
+    /// <summary>The games on the bases written for them: 237's round, 179's book (158's lines), 166's jackpot wheel, and 196's wheel.</summary>
     public class MiniGameBasesTests
     {
         private const string WinPopup =
@@ -79,6 +79,36 @@ namespace Machines.Tests
             Play(host, game, new[] { "spin" }, round => wheel = round.FindByUniqueId("wheel", '.'));
 
             // The controller counts the sectors the other way round.
+            var sector = (int)System.Math.Round(wheel.TransformModel.Angle / 30f) % 12;
+            Assert.Equal(prizes[(12 - sector) % 12], game.ResultingWin);
+        }
+
+        [Fact]
+        public void Slot196sWheelBonusStopsOnTheServersSectorAndReportsItsWin()
+        {
+            using var host = new MiniGameHost();
+            string Popup(string name) => WinPopup.Replace("\"win\"", "\"" + name + "\"");
+            host.WritePackage(196, new Dictionary<string, string>
+            {
+                ["bonus/config.xml"] = "<MiniGame name=\"bonus\"><Rounds><Round name=\"wheel\" scene=\"bonus/wheel.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"spin\" count=\"1\"/></Component></Components>"
+                    + "<Execute><DoBonus><DynamicAction name=\"StartWheel\"/><DynamicAction name=\"StopWheel\"/></DoBonus></Execute></Round>"
+                    + "<Round name=\"picks\" scene=\"bonus/picks.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"item_{0}\" count=\"24\"/></Component></Components></Round>"
+                    + Popup("coins") + Popup("jackpot") + Popup("picks_win") + "</Rounds></MiniGame>",
+                ["bonus/wheel.object"] = "button spin\nnode wheel",
+                ["bonus/picks.object"] = string.Join("\n", Enumerable.Range(0, 24).Select(i => $"button item_{i}")),
+                ["bonus/win.object"] = "button collect"
+            });
+            host.OpenBonusAsync(196, picks: 1).Wait();
+            host.Server.Configuration(196).BonusPrizes = 12;
+            host.Server.Configuration(196).BonusDrawnFrom = 12;
+            var prizes = host.GameService.BonusAsync<BonusLevelResponse>(0, 196, BonusAction.Start).Result.icons;
+
+            var startParams = StartParams(196);
+            startParams.Bet = new ReelsEngine.BaseGame.ReelNetAPI.GameFeatureModel { Value = 1 };
+            var game = new ZALVETIA.Machines.Minigame.MiniGame196.MiniGame196(host.GameService, startParams, host.Game);
+            AbstractNode wheel = null;
+            Play(host, game, new[] { "spin" }, round => wheel = round.FindByUniqueId("wheel", '.'));
+
             var sector = (int)System.Math.Round(wheel.TransformModel.Angle / 30f) % 12;
             Assert.Equal(prizes[(12 - sector) % 12], game.ResultingWin);
         }

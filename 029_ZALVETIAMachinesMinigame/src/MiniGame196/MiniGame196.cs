@@ -8,6 +8,7 @@ using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using ZALVETIA.Machines.Slot.SlotCommon.Slot196;
+using GameMessageResult = MinigameEngine.Infrastructure.Messaging.MessageResult;
 
 namespace ZALVETIA.Machines.Minigame.MiniGame196
 {

@@ -267,9 +267,9 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
         }
 
         /// <summary>While stopped, the player's picks are not sent to the server (the game is decided).</summary>
-        protected void StopMessagesQueue(bool stop = true)
+        protected void StopMessagesQueue(bool force = true)
         {
-            _isMessagesQueueStopped = stop;
+            _isMessagesQueueStopped = force;
         }
 
         /// <summary>Drops the messages not played yet.</summary>
