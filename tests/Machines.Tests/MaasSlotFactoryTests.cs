@@ -703,16 +703,20 @@ namespace Machines.Tests
             // Its re-spins' cells: each height's reels config (its base engine's), the cells a reel of each height takes, each reel's cells.
             + "EngineToConfigMapping: {6: 0, 5: 1, 4: 2, 3: 3}, PossibleEngineRequests: [6, 5, 4, 3], RangeStarts: [20, 38, 56, 74, 92], RangeEnds: [37, 55, 73, 91, 109]}";
 
-        [Fact]
-        public async Task Slot409_built_by_its_builder_through_the_factory_starts_and_spins()
+        // 390's module is 409's (its family's): its job runs on 409's scene and configs.
+        [Theory]
+        [InlineData(409, typeof(Slot409Builder))]
+        [InlineData(390, typeof(Slot390Builder))]
+        public async Task Slot409_and_390_built_by_their_builders_through_the_factory_start_and_spin(int slot409, System.Type builderType)
         {
-            const int slot409 = 409;
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot409);
             var configuration = server.Configuration(slot409);
             configuration.ScattersForFreeSpins = int.MaxValue;
+            // Its start's scatter icons in 409's answers' shape.
+            configuration.ScatIconsPayTable = true;
             ILifetimeScope machineScope = null;
-            var game = await SlotFactoryTests.StartAsync(host, server, slot409, typeof(Slot409Builder), new EventAggregator(), register: builder =>
+            var game = await SlotFactoryTests.StartAsync(host, server, slot409, builderType, new EventAggregator(), register: builder =>
             {
                 builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
                 builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()

@@ -28,6 +28,7 @@ namespace Slots.Common.FeatureChecker
         Slot424FastSpin,
         WminRacingImi1281,
         MegaWaysProgressImi1291,
-        Slot411FastSpin
+        Slot411FastSpin,
+        Slot390PaytableShortcutFeature
     }
 }

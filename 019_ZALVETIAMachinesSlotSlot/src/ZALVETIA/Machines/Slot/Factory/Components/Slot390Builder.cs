@@ -1,5 +1,3 @@
-using ZALVETIA.Machines.Shared.Common.FullScreenSpinner;
-using ZALVETIA.Machines.Shared.Environment.Factory;
 using ZALVETIA.Machines.Shared.OutOfcoins;
 using ZALVETIA.Machines.Shared.Popups.Paytable;
 using ZALVETIA.Machines.Shared.Popups.StartSlot;
@@ -8,11 +6,10 @@ using ZALVETIA.Machines.Shared.Slot.Components.InfoTooltip;
 using ZALVETIA.Machines.Shared.Slot.Factory;
 using ZALVETIA.Machines.Shared.Slot.Factory.Components;
 using ZALVETIA.Machines.Shared.Slot.FastSpin;
+using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.SlotSwitch;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
-using ZALVETIA.Machines.Shared.Slot.SlotEventSenders;
-using ZALVETIA.Machines.Shared.Slot.SoundsComponents;
-using ZALVETIA.Machines.Shared.Slot.SpecialFeatures.Films.Components;
+using ZALVETIA.Machines.Slot.SlotEventSenders;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.MultiEngine;
@@ -21,10 +18,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot311.FakeReels.Component;
 using ZALVETIA.Machines.Slot.Slot.Slot377.Footer;
 using ZALVETIA.Machines.Slot.Slot.Slot390.Components;
 using ZALVETIA.Machines.Slot.Slot.Slot390.FastSpin;
-using ZALVETIA.Machines.Slot.Slot.Slot390.Footer;
 using ZALVETIA.Machines.Slot.Slot.Slot390.Module;
-using ZALVETIA.Machines.Slot.Slot.Slot390.Slot390SocialJackpot;
-using ZALVETIA.Machines.Slot.Slot.Slot390.Slot390SocialJackpot.Component;
 using Slots.Common.FeatureChecker;
 
 namespace ZALVETIA.Machines.Slot.Factory.Components
