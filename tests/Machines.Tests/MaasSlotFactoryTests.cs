@@ -577,6 +577,51 @@ namespace Machines.Tests
         }
 
         [Fact]
+        public async Task Slot369_built_by_its_builder_through_the_factory_starts_and_spins()
+        {
+            const int slot369 = 369;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot369);
+            var configuration = server.Configuration(slot369);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            ILifetimeScope machineScope = null;
+            var game = await SlotFactoryTests.StartAsync(host, server, slot369, typeof(Slot369Builder), new EventAggregator(), register: builder =>
+            {
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: Slot369Files(), customConfig: "{JackpotConfig: {TypeToIdMapping: {MINI: 0, MINOR: 1, MAJOR: 2, MEGA: 3}}}", gameConfig: Slot442GameConfig);
+
+            // Its generic state machine rests at idle on the start its route answered; a spin's answer on its spin route stops
+            // its reels on the answer's field, the machine idle again, the server's balance less the bet and plus the win.
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            Assert.True(machine.ActiveStateIs("Idle"));
+            var start = game.ResponseWrapper.REStartGameResponse;
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
+                && machine.GetStop().CurrentResponse != start.SpinResponse && game.ReelsGame.ReelEngine.GetStopedEntity(0, 0) != null, "the spin ends");
+            var spin = machine.GetStop().CurrentResponse;
+            for (var reel = 0; reel < 5; reel++)
+            {
+                for (var row = 0; row < 3; row++)
+                {
+                    Assert.Equal(spin.ViewReels[reel][row], game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, row));
+                }
+            }
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+        }
+
+        /// <summary>369's files: its scene (its reels' icons and lines' holders, its info button) and its frame lines.</summary>
+        private static Dictionary<string, string> Slot369Files() => new Dictionary<string, string>
+        {
+            ["slot/scene.object"] = "node icons_holder 500x300\nnode lines_holder 500x300\nbutton btn_info",
+            ["slot/frame_lines.polyline"] = Slot442Lines(20, 5),
+        };
+
+        [Fact]
         public async Task Slot408_built_by_its_builder_through_the_factory_starts_and_spins()
         {
             const int slot408 = 408;

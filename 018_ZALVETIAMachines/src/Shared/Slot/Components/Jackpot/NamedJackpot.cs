@@ -40,7 +40,9 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot {
         [Value("minor")] MINOR = Minor,
         [Value("major")] MAJOR = Major,
         [Value("grand")] GRAND = Grand,
-        [Value("mega")]  MEGA = Mega
+        [Value("mega")]  MEGA = Mega,
+        // 369's builder's name for its mega social jackpot (its jackpot module registers it as MEGA).
+        [Value("mega")]  Slot369MegaJackpot = Mega
     }
     // ReSharper restore InconsistentNaming
 }

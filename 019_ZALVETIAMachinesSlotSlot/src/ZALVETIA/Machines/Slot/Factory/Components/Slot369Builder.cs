@@ -4,11 +4,11 @@ using ZALVETIA.Machines.Shared.Popups.StartSlot;
 using ZALVETIA.Machines.Shared.Slot.Anticipation;
 using ZALVETIA.Machines.Shared.Slot.Components.InfoTooltip;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot;
+using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Shared.Slot.Factory.Components;
 using ZALVETIA.Machines.Shared.Slot.FastSpin.Components;
-using ZALVETIA.Machines.Shared.Slot.SlotEventSenders;
+using ZALVETIA.Machines.Slot.SlotEventSenders;
 using ZALVETIA.Machines.Shared.Slot.SlotFeatures;
-using ZALVETIA.Machines.Shared.Slot.SoundsComponents;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
@@ -66,8 +66,10 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
                     .AddComponent<Slot369UpdateStartGameDataComponent>()
                     ;
                     
-            // Wheel, free-spins total-win and counter components specific to this machine.
-            Bootstrapper.AddComponent<Slot369WheelComponent>()
+            // Wheel, free-spins total-win and counter components specific to this machine (the wheel's game
+            // takes the footer through its decorator).
+            Bootstrapper.AddComponent<SpinStopFooterDecoratorComponent>()
+                .AddComponent<Slot369WheelComponent>()
                 .AddComponent<Slot369FreeSpinsTotalWinAnimationComponent>()
                 .AddComponent<Slot369FreeSpinsCounterComponent>()
                 ;
