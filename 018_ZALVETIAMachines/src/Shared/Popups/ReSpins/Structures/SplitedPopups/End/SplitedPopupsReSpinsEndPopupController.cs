@@ -1,4 +1,5 @@
-using ZALVETIA.Common.UI.UserInterface.Popups.ReSpin.SplitedPopups.End;
+using ZALVETIA.Common.UI.UserInterface.Popups.ReSpin.SingleStructure.End;
+using ZALVETIA.Machines.Shared.Popups.ReSpins.Data.End;
 using Slots.Common.Machines.Resources;
 using Slots.Common.StagesBase;
 

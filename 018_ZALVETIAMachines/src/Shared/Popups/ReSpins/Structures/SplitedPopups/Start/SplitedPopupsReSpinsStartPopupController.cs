@@ -1,4 +1,5 @@
-using ZALVETIA.Common.UI.UserInterface.Popups.ReSpin.SplitedPopups.Start;
+using ZALVETIA.Common.UI.UserInterface.Popups.ReSpin.Start.V3;
+using ZALVETIA.Machines.Shared.Popups.ReSpins.Data.Start;
 using Slots.Common.Machines.Resources;
 using Slots.Common.StagesBase;
 
