@@ -576,16 +576,17 @@ namespace Machines.Tests
             Assert.Empty(errors.Errors);
         }
 
-        [Fact]
-        public async Task Slot369_built_by_its_builder_through_the_factory_starts_and_spins()
+        [Theory]
+        [InlineData(369, typeof(Slot369Builder))]
+        [InlineData(405, typeof(Slot405Builder))]
+        public async Task Slot369_and_405_built_by_their_builders_through_the_factory_start_and_spin(int slot369, System.Type builderType)
         {
-            const int slot369 = 369;
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot369);
             var configuration = server.Configuration(slot369);
             configuration.ScattersForFreeSpins = int.MaxValue;
             ILifetimeScope machineScope = null;
-            var game = await SlotFactoryTests.StartAsync(host, server, slot369, typeof(Slot369Builder), new EventAggregator(), register: builder =>
+            var game = await SlotFactoryTests.StartAsync(host, server, slot369, builderType, new EventAggregator(), register: builder =>
             {
                 builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
                 builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
@@ -614,7 +615,7 @@ namespace Machines.Tests
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
         }
 
-        /// <summary>369's files: its scene (its reels' icons and lines' holders, its info button) and its frame lines.</summary>
+        /// <summary>369's and 405's files: their scene (its reels' icons and lines' holders, its info button) and its frame lines.</summary>
         private static Dictionary<string, string> Slot369Files() => new Dictionary<string, string>
         {
             ["slot/scene.object"] = "node icons_holder 500x300\nnode lines_holder 500x300\nbutton btn_info",

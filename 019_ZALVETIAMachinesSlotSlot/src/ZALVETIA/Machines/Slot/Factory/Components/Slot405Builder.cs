@@ -1,9 +1,6 @@
 using ZALVETIA.Machines.Slot.Slot.Slot367.Landing;
-using ZALVETIA.Machines.Slot.Slot.Slot369.BigWin;
 using ZALVETIA.Machines.Slot.Slot.Slot405;
 using ZALVETIA.Machines.Slot.Slot.Slot405.Module;
-using ZALVETIA.Machines.Slot.WinCalculator.SemanticStatistic;
-using Evtero.Tools;
 
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
