@@ -1,7 +1,9 @@
 using System.Collections.ObjectModel;
+using System.Linq;
 using ContentSystem;
 using ReelsEngine;
 using ReelsEngine.BaseGame.ReelNetAPI;
+using ReelsEngine.ReelsSceneObjects;
 using Slots.Common;
 using Slots.Common.Screen;
 using ZALVETIA.Machines.Shared.ServiceFacade;
@@ -37,6 +39,14 @@ namespace ZALVETIA.Machines.Slot.MultiEngine
 
         /// <summary>The engines, once the multi-engine reel engine component made them.</summary>
         public MultiReelEngines MultiReelEngines { get; set; }
+
+        /// <summary>Each engine's icons' render object, as the engines hold them (137's free spins' animation shows its re-spin engines').</summary>
+        public ReadOnlyCollection<IReelsIconsObject> MultiIconRenderObjects =>
+            MultiReelEngines.ReelEngines.Select(e => e.IconRenderObject).ToList().AsReadOnly();
+
+        /// <summary>Each engine's animated icons' render object, as the engines hold them.</summary>
+        public ReadOnlyCollection<IReelsIconsObject> MultiAnimIconRenderObjects =>
+            MultiReelEngines.ReelEngines.Select(e => e.AnimationIconRenderObject).ToList().AsReadOnly();
 
         /// <summary>Each engine's icon model, where the machine's icon model component made them.</summary>
         public ReadOnlyCollection<IIconModel> MultiIconModels { get; set; }

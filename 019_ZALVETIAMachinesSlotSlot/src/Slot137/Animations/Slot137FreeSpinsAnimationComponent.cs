@@ -1,12 +1,12 @@
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
-using ZALVETIA.Machines.Slot.Interfaces;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.MultiEngine.Actions.Lines;
 using ZALVETIA.Machines.Slot.MultiEngine.SlotSwitch;
 using ZALVETIA.Machines.Slot.RespinsSlot;
-using ZALVETIA.Machines.Slot.Slot.Slot137.Animations.Actions;
+using ZALVETIA.Machines.Slot.Actions.Lines;
+using ZALVETIA.Machines.Slot.Actions.Stop;
 using ZALVETIA.Machines.Slot.Slot.Slot137.Respins;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using Evtero;
@@ -33,6 +33,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Index = Evtero.Entities.Index;
 namespace ZALVETIA.Machines.Slot.Slot.Slot137.Animations
 {
     /// <summary>
@@ -183,7 +184,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot137.Animations
         {
             return new SeriesAction(new AbstractIntervalAction[]
             {
-                new Slot137FreeSpinLineAction(this.MachineEnvironment.ReelEngine, response.WinLines, this.MachineEnvironment.LineModel, this.MachineEnvironment.LineRenderObject, spinConfig, this.MachineEnvironment.FreeSpinSoundModel.GetWinSound()),
+                new FreeSpinLineAction(this.MachineEnvironment.ReelEngine, response.WinLines, this.MachineEnvironment.LineModel, this.MachineEnvironment.LineRenderObject, spinConfig, this.MachineEnvironment.FreeSpinSoundModel.GetWinSound()),
                 this._animReelEngine.DisableAnimEngine
             });
         }
@@ -192,7 +193,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot137.Animations
         {
             return new SeriesAction(new AbstractIntervalAction[]
             {
-                new Slot137ScatterLineAction(this.MachineEnvironment.ReelEngine, response.ViewReels, response.WinLines, this.MachineEnvironment.LineModel, this.MachineEnvironment.LineRenderObject, this.GetRegularSpinConfig(), "repeated", this.GetRegularSoundModel().GetWinSound(), this.GetRegularSoundModel().GetStartSpinSound(), this.MachineEnvironment.SlotParams.ScatterIcons.Select(delegate (IconDescr icon)
+                new ScatterLineAction(this.MachineEnvironment.ReelEngine, response.ViewReels, response.WinLines, this.MachineEnvironment.LineModel, this.MachineEnvironment.LineRenderObject, this.GetRegularSpinConfig(), "repeated", this.GetRegularSoundModel().GetWinSound(), this.GetRegularSoundModel().GetStartSpinSound(), this.MachineEnvironment.SlotParams.ScatterIcons.Select(delegate (IconDescr icon)
                 {
                     return icon.IconIndex;
                 }).ToList<int>()),
@@ -209,7 +210,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot137.Animations
             BaseLandingAnimator.ProcessResponse(base.GameStateMachine.Stop, this.LandingAnimators);
             Func<int, AbstractIntervalAction> action = delegate (int i)
             {
-                return new Slot137SlotStopAction(i, this._reelEngines[i], this._responseHolder.SubViewReels[i], this._gameConfigs[i].FreeSpinConfig, this._gameConfigs[i].AnticipationConfig, soundModel, this.MachineEnvironment.AnticipatorActivator[i], this.LandingAnimators, true, this.AnticipationSound);
+                return new SequentialAnticipatedSlotStopActionWithLandingAnimation(i, this._reelEngines[i], this._responseHolder.SubViewReels[i], this._gameConfigs[i].FreeSpinConfig, this._gameConfigs[i].AnticipationConfig, soundModel, this.MachineEnvironment.AnticipatorActivator[i], this.LandingAnimators, true, this.AnticipationSound);
             };
             return MultiEngineUtils.CreateActicipationAllEnginesParallelAction(this._reelEngines, this._gameConfigs, action);
         }

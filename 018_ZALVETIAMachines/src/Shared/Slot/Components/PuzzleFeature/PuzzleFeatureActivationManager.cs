@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using ZALVETIA.Machines.Core.ReelNetAPI;
+using ReelsEngine.BaseGame.ReelNetAPI;
 using ZALVETIA.Machines.Managers;
 
 namespace ZALVETIA.Machines.Shared.Slot.Components.PuzzleFeature
