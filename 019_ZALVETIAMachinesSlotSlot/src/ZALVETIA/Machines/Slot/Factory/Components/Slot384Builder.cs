@@ -1,7 +1,4 @@
-using ZALVETIA.Machines.Shared.Common.FullScreenSpinner;
-using ZALVETIA.Machines.Shared.Environment.Factory;
 using ZALVETIA.Machines.Shared.OutOfcoins;
-using ZALVETIA.Machines.Shared.Popups.ExtraWin.Components;
 using ZALVETIA.Machines.Shared.Popups.Paytable;
 using ZALVETIA.Machines.Shared.Popups.StartSlot;
 using ZALVETIA.Machines.Shared.Slot;
@@ -11,21 +8,18 @@ using ZALVETIA.Machines.Shared.Slot.Components.InfoTooltip;
 using ZALVETIA.Machines.Shared.Slot.Factory;
 using ZALVETIA.Machines.Shared.Slot.Factory.Components;
 using ZALVETIA.Machines.Shared.Slot.FastSpin.Components;
+using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.SlotSwitch;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
-using ZALVETIA.Machines.Shared.Slot.SoundsComponents;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.Slot.Slot311.FakeReels.Component;
-using ZALVETIA.Machines.Slot.Slot.Slot317.ReSpins.BeforeAfter;
 using ZALVETIA.Machines.Slot.Slot.Slot384;
 using ZALVETIA.Machines.Slot.Slot.Slot384.Components;
 using ZALVETIA.Machines.Slot.Slot.Slot384.FakeReels;
 using ZALVETIA.Machines.Slot.Slot.Slot384.Module;
-using ZALVETIA.Machines.Slot.Slot.Slot384.Slot384SocialJackpot;
-using ZALVETIA.Machines.Slot.Slot.Slot384.Slot384SocialJackpot.Component;
 using Slots.Common.FeatureChecker;
 
 namespace ZALVETIA.Machines.Slot.Factory.Components
