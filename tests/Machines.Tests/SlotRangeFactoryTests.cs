@@ -70,6 +70,7 @@ namespace Machines.Tests
             [102] = typeof(Slot102Builder),
             [120] = typeof(OlderScenesSlot120Builder),
             [147] = typeof(Slot147Builder),
+            [137] = typeof(Slot137Builder),
             [103] = typeof(Slot103Builder),
             [104] = typeof(Slot104Builder),
             [106] = typeof(Slot106Builder),
@@ -335,6 +336,17 @@ namespace Machines.Tests
                 ["slot/frame_lines_0.polyline"] = Lines(30),
                 ["slot/sounds.object"] = "control falling_coins_sound",
             },
+            // Its five engines' holders and lines, its regular and re-spin slots, its re-spins' counter panel, its free spins'
+            // transition and the sounds its anticipation and spins play.
+            [137] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = string.Join("\n", Enumerable.Range(0, 5).Select(engine => $"node icons_holder_{engine} 500x300"))
+                    + "\ncontrol slot_0 hide show default\ncontrol slot_1 hide show default\ncontrol respin_panel show hide update\ntext respin_txt\n"
+                    + "control fs_moonfall_transition anim",
+                ["slot/sounds.object"] = "sound anticipationStart\nsound free_spins_bg\nsound reels_spin_1\nsound respin_background\nsound stop_reel",
+            }
+            .Concat(Enumerable.Range(0, 5).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(30))))
+            .ToDictionary(file => file.Key, file => file.Value),
             // Its engine's holder and lines, its jackpot panel's four counters (holder and sample text) and its jackpot button (142's).
             [147] = new Dictionary<string, string>
             {
