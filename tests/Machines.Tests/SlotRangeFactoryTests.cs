@@ -86,6 +86,7 @@ namespace Machines.Tests
             [151] = typeof(OlderScenesSlot151Builder),
             [146] = typeof(OlderScenesSlot146Builder),
             [177] = typeof(Slot177Builder),
+            [134] = typeof(Slot134Builder),
             [165] = typeof(Slot165Builder),
             [182] = typeof(OlderScenesSlot182Builder),
             [210] = typeof(Slot210Builder),
@@ -965,6 +966,12 @@ namespace Machines.Tests
                 configuration.Features["JACKPOT_BOOST"] = new List<object> { new Dictionary<string, object> { ["jackpotId"] = 0, ["currentBoostLevel"] = 0,
                     // (a group a level: its teasers show levels 2 and 3 and step one more)
                     ["jackpotBoostGroups"] = Enumerable.Range(1, 4).Select(level => new Dictionary<string, object> { ["jackpotBoostMultipliers"] = new[] { 10 * level, 25 * level, 100 * level } }).ToArray() } };
+            }
+            if (machine == 134)
+            {
+                // Its collectable free spins' prizes, a sticky wilds' count each, in the pay table's 22nd entry (icons off its strips).
+                foreach (var icon in Enumerable.Range(11, 13))
+                    configuration.Prizes[icon] = new[] { 1, 2, 5, 10, 20 };
             }
             if (machine == 122)
             {

@@ -13,15 +13,15 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot134.Scatter
     /// <summary>
     /// A wheel of fortune bonus: its popup (the machine's own) is loaded for the round's total bet and shown over the
     /// game; the wheel turns, the scatter request brings the server's sector, the wheel stops on it and the bonus ends
-    /// with that sector's prize. A cancelled round, or an answer without sectors, ends as cancelled.
+    /// with that sector's prize (134's own popup by default). A cancelled round, or an answer without sectors, ends as cancelled.
     /// </summary>
-    public abstract class Slot134WheelOfFortuneBonus : SlotBonus
+    public class Slot134WheelOfFortuneBonus : SlotBonus
     {
         protected readonly IWheelOfFortuneConfig _slotConfig;
         protected CancellationTokenSource _cancellationTokenSource;
         private IWheelOfFortunePopup _popup;
 
-        protected Slot134WheelOfFortuneBonus(IEventAggregator eventAggregator, IWheelOfFortuneConfig slotConfig)
+        public Slot134WheelOfFortuneBonus(IEventAggregator eventAggregator, IWheelOfFortuneConfig slotConfig)
             : base(eventAggregator)
         {
             _slotConfig = slotConfig;
@@ -65,7 +65,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot134.Scatter
             };
         }
 
-        protected abstract IWheelOfFortunePopup GetWheelOfFortunePopup(Vector2D scale);
+        /// <summary>Machine 134's own popup over its scene, for the wheel's coins multipliers.</summary>
+        protected virtual IWheelOfFortunePopup GetWheelOfFortunePopup(Vector2D scale)
+        {
+            return new Slot134WheelOfFortunePopup(_game, ResourceFactory, scale, new Slot134WheelOfFortunePopupScene(_slotConfig),
+                _cancellationTokenSource, SceneVersion);
+        }
 
         /// <summary>The round's popup goes.</summary>
         public virtual void CleanResources()

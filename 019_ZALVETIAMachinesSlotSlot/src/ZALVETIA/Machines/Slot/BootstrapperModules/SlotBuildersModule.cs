@@ -55,7 +55,6 @@ namespace ZALVETIA.Machines.Slot.BootstrapperModules
             builder.RegisterType<Slot124Builder>().ExternallyOwned();
             builder.RegisterType<Slot125Builder>().ExternallyOwned();
             builder.RegisterType<Slot126Builder>().ExternallyOwned();
-            builder.RegisterType<Slot129Builder>().ExternallyOwned();
             builder.RegisterType<Slot134Builder>().ExternallyOwned();
             builder.RegisterType<Slot135Builder>().ExternallyOwned();
             builder.RegisterType<Slot137Builder>().ExternallyOwned();
