@@ -71,6 +71,8 @@ namespace Machines.Tests
             [120] = typeof(OlderScenesSlot120Builder),
             [147] = typeof(Slot147Builder),
             [137] = typeof(Slot137Builder),
+            [178] = typeof(Slot178Builder),
+            [184] = typeof(Slot184Builder),
             [103] = typeof(Slot103Builder),
             [104] = typeof(Slot104Builder),
             [106] = typeof(Slot106Builder),
@@ -348,6 +350,13 @@ namespace Machines.Tests
             }
             .Concat(Enumerable.Range(0, 5).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(30))))
             .ToDictionary(file => file.Key, file => file.Value),
+            // Its jackpot panel's four counters (a text each), its random multipliers and its good fortune's holder.
+            [184] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol jackpot\n"
+                    + string.Join("\n", Enumerable.Range(0, 4).Select(jackpot => $"control jackpot_{jackpot} @jackpot\ntext text @jackpot_{jackpot}"))
+                    + "\ncontrol multiplayers\nnode father_anim_holder",
+            },
             // Its engine's holder and lines, its jackpot panel's four counters (holder and sample text) and its jackpot button (142's).
             [147] = new Dictionary<string, string>
             {
@@ -555,6 +564,11 @@ namespace Machines.Tests
             + "\"jackpotBoostIconsId\": [17, 18], \"wildProgressiveStickyIconId\": 19, \"jackpotBoost1xFrameIconId\": 19, \"jackpotBoost2xFrameIconId\": 20, \"scatterIconId\": 10, "
             + "\"jackpotProgressiveIds\": [1, 2, 3], \"wildPrigressiveId\": 4, \"oneMoreFreeSpinIconId\": 20, \"randomBoostLevels\": [2, 3], "
             + "\"randomBoostShowInterval\": 5000, \"randomBoostHideInterval\": 3000}}";
+
+        /// <summary>Machine 184's four jackpots' progressives (1 to 4) in its one stage, no gong on the reels, its lists' other icons empty.</summary>
+        private const string Slot184CustomConfig = "{\"FatherAnimationProbability\": 30, \"JackpotIcons\": [], \"GongIcons\": [], \"GrandJackpotIds\": [4], "
+            + "\"ProgressiveJackpots\": [[1, 2, 3, 4]], \"ProgressiveIcons\": [[]], \"CollectiblesIcons\": [[]], \"SubstitueCollectiblesIcons\": [[]], "
+            + "\"ProgressAmountMap\": [[]], \"FakeReelsIcons\": [[]], \"PrizeMultipliersIcons\": {}}";
 
         /// <summary>Machine 222's landing icons by their kind (on no strip: 11 to 20) and its scatters' most icons for a win.</summary>
         private const string Slot222CustomConfig = "{\"LandingIcons\": {\"Normal\": [19], \"Wild\": [20], \"Scatter\": [11], \"Jackpot\": [12], "
@@ -889,7 +903,7 @@ namespace Machines.Tests
                     // and tall symbols' overflow.)
                     : machine == 97 ? "{\"regularSpinConfig\": {\"spinedReels\": [" + string.Join(", ", Enumerable.Repeat("[" + string.Join(", ", Enumerable.Range(0, 20).Select(cell => 5 + cell % 9)) + "]", 5)) + "]}}" : "{}",
                 // Its own settings (a machine's custom config, as 113's jackpots' landing limits: their defaults).
-                ["slot/custom_config.json"] = machine == 163 ? Slot163CustomConfig : machine == 153 ? Slot153CustomConfig : machine == 174 ? Slot174CustomConfig : machine == 222 ? Slot222CustomConfig : "{}",
+                ["slot/custom_config.json"] = machine == 163 ? Slot163CustomConfig : machine == 153 ? Slot153CustomConfig : machine == 174 ? Slot174CustomConfig : machine == 222 ? Slot222CustomConfig : machine == 184 ? Slot184CustomConfig : "{}",
             });
             var files = new Dictionary<string, string>
             {
@@ -903,7 +917,8 @@ namespace Machines.Tests
                 ["slot/wild.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"control icon_{icon} wild0 wild1 wild2 cycle")),
                 ["Footer/sceneFooter.object"] = FooterScene,
             };
-            foreach (var (file, text) in OwnFiles.GetValueOrDefault(machine) ?? new Dictionary<string, string>())
+            // (178 plays on 137's engines, slots and panels.)
+            foreach (var (file, text) in OwnFiles.GetValueOrDefault(machine == 178 ? 137 : machine) ?? new Dictionary<string, string>())
             {
                 files[file] = text;
             }
@@ -997,6 +1012,12 @@ namespace Machines.Tests
                         new Dictionary<string, object> { ["Type"] = "Cash", ["Value"] = 5 }, new Dictionary<string, object> { ["Type"] = "Multiplier", ["Value"] = 2 },
                     },
                 } } };
+            }
+            if (machine == 184)
+            {
+                // Its four jackpots' progressives (their icon, 20, on no strip).
+                configuration.ProgressiveIds = new List<int> { 1, 2, 3, 4 };
+                configuration.ProgressiveIcons = new List<int> { 20 };
             }
             if (machine == 153)
             {

@@ -9,5 +9,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot178
         public static readonly int[] FirstReelIconIds = { 2, 3, 4, 5, 6 };
 
         public static readonly int[] LowIconIds = { 7, 8, 9, 10, 11 };
+
+        /// <summary>The scatter mini games whose pick is the feature selection (invented).</summary>
+        public static readonly int[] SelectScatterMiniGameIds = { 2 };
     }
 }

@@ -24,8 +24,8 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         protected const int RegularEngineIndex = 0;
         protected const int AnimEngineIndex = 4;
 
-        private readonly IActivityReSpinDetector _respinDetector = new ReSpinsActivityEngineDetector();
-        private readonly Slot137AnimReelEngineComponent _animReelEngine = new Slot137AnimReelEngineComponent(AnimEngineIndex, RegularEngineIndex);
+        protected readonly IActivityReSpinDetector RespinDetector = new ReSpinsActivityEngineDetector();
+        private Slot137AnimReelEngineComponent _animReelEngine;
         private readonly Slot137RespinCounterPanelComponent _counterPanel;
         private readonly Slot137RespinSoundsProviderComponent _respinSounds = new Slot137RespinSoundsProviderComponent();
 
@@ -37,9 +37,17 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
             _counterPanel = new Slot137RespinCounterPanelComponent(new Slot137RespinCounterNameConvention(), (int)SlotConfig.RespinCounterUpdateDelay);
         }
 
+        /// <summary>The anim reel engine, made once (178's builder makes its own).</summary>
+        protected Slot137AnimReelEngineComponent AnimReelEngine => _animReelEngine ??= CreateAnimReelEngine();
+
+        protected virtual Slot137AnimReelEngineComponent CreateAnimReelEngine()
+        {
+            return new Slot137AnimReelEngineComponent(AnimEngineIndex, RegularEngineIndex);
+        }
+
         public override IGraphicsSlotParams GetSlotParameters()
         {
-            return PostConstructionFactory.Create(() => new Slot137SlotParams(_respinDetector, AnimEngineIndex));
+            return PostConstructionFactory.Create(() => new Slot137SlotParams(RespinDetector, AnimEngineIndex));
         }
 
         protected override void BuildWildActivatorComponent()
@@ -79,7 +87,7 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         protected override void BuildAdditionalComponents()
         {
             base.BuildAdditionalComponents();
-            _components.Add(_animReelEngine);
+            _components.Add(AnimReelEngine);
             _components.Add(_counterPanel);
             _components.Add(_respinSounds);
             _components.Add(new TotalWinAnimationComponent(FooterComponent));
@@ -99,7 +107,7 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
 
         protected override void BuildFreeSpinsAnimationComponent()
         {
-            _components.Add(new Slot137FreeSpinsAnimationComponent<RespinsStateMachine<SpinResponse>>(_animReelEngine, new ILandingAnimator[0],
+            _components.Add(new Slot137FreeSpinsAnimationComponent<RespinsStateMachine<SpinResponse>>(AnimReelEngine, new ILandingAnimator[0],
                 SlotConfig, new Slot137RespinHelper(RegularEngineIndex, AnimEngineIndex), _counterPanel, _respinSounds, AnimEngineIndex, RegularEngineIndex));
         }
     }
