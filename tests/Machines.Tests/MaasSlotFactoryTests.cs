@@ -483,12 +483,13 @@ namespace Machines.Tests
         }
 
         // 401's builder adds 424's components on 424's module; 418's builder and module are 401's; 384's module is 424's
-        // with its own server API and answers.
+        // with its own server API and answers; 311's module is 424's with its own config and fake reels.
         [Theory]
         [InlineData(401, typeof(Slot401Builder))]
         [InlineData(418, typeof(Slot418Builder))]
         [InlineData(384, typeof(Slot384Builder))]
-        public async Task Slot401_418_and_384_built_by_their_builders_through_the_factory_start_and_spin(int slot401, System.Type builderType)
+        [InlineData(311, typeof(Slot311Builder))]
+        public async Task Slot401_418_384_and_311_built_by_their_builders_through_the_factory_start_and_spin(int slot401, System.Type builderType)
         {
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot401);
