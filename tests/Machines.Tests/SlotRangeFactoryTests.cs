@@ -73,6 +73,8 @@ namespace Machines.Tests
             [137] = typeof(Slot137Builder),
             [178] = typeof(Slot178Builder),
             [184] = typeof(Slot184Builder),
+            [204] = typeof(Slot204Builder),
+            [190] = typeof(Slot190Builder),
             [103] = typeof(Slot103Builder),
             [104] = typeof(Slot104Builder),
             [106] = typeof(Slot106Builder),
@@ -357,6 +359,11 @@ namespace Machines.Tests
                     + string.Join("\n", Enumerable.Range(0, 4).Select(jackpot => $"control jackpot_{jackpot} @jackpot\ntext text @jackpot_{jackpot}"))
                     + "\ncontrol multiplayers\nnode father_anim_holder",
             },
+            // Its four engines' holders and lines (212's) and its reels' stop sound.
+            [190] = Enumerable.Range(0, 4).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(30)))
+                .Append(new KeyValuePair<string, string>("slot/scene.object", string.Join("\n", Enumerable.Range(0, 4).Select(engine => $"node icons_holder_{engine} 500x300"))))
+                .Append(new KeyValuePair<string, string>("slot/sounds.object", "sound stop_reel"))
+                .ToDictionary(file => file.Key, file => file.Value),
             // Its engine's holder and lines, its jackpot panel's four counters (holder and sample text) and its jackpot button (142's).
             [147] = new Dictionary<string, string>
             {
@@ -917,8 +924,8 @@ namespace Machines.Tests
                 ["slot/wild.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"control icon_{icon} wild0 wild1 wild2 cycle")),
                 ["Footer/sceneFooter.object"] = FooterScene,
             };
-            // (178 plays on 137's engines, slots and panels.)
-            foreach (var (file, text) in OwnFiles.GetValueOrDefault(machine == 178 ? 137 : machine) ?? new Dictionary<string, string>())
+            // (178 plays on 137's engines, slots and panels; 204 stands on 137's scene.)
+            foreach (var (file, text) in OwnFiles.GetValueOrDefault(machine == 178 || machine == 204 ? 137 : machine) ?? new Dictionary<string, string>())
             {
                 files[file] = text;
             }

@@ -29,11 +29,17 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         private readonly Slot137RespinCounterPanelComponent _counterPanel;
         private readonly Slot137RespinSoundsProviderComponent _respinSounds = new Slot137RespinSoundsProviderComponent();
 
-        protected readonly ISlot137Config SlotConfig = new Slot137Config();
+        protected readonly ISlot137Config SlotConfig;
 
         /// <summary>137's config is its own class (no custom config is read); the manager is taken as 160's builder hands it on.</summary>
-        public Slot137Builder(ISlotConfigManager slotConfigManager)
+        public Slot137Builder(ISlotConfigManager slotConfigManager) : this(new Slot137Config())
         {
+        }
+
+        /// <summary>A machine on 137's (204) hands its own config.</summary>
+        protected Slot137Builder(ISlot137Config slotConfig)
+        {
+            SlotConfig = slotConfig;
             _counterPanel = new Slot137RespinCounterPanelComponent(new Slot137RespinCounterNameConvention(), (int)SlotConfig.RespinCounterUpdateDelay);
         }
 
