@@ -120,6 +120,7 @@ namespace Machines.Tests
             [213] = typeof(Slot213Builder),
             [222] = typeof(Slot222Builder),
             [212] = typeof(Slot212Builder),
+            [141] = typeof(Slot141Builder),
         };
 
         /// <summary>The machines whose folder holds their own slot game, which the factory makes for them.</summary>
@@ -437,6 +438,21 @@ namespace Machines.Tests
                     + "node domino_center_holder\ntext txt_0\ntext txt_1\ntext txt_2\nnode slot_0\ncontrol feature_transition regular free_spins_2 free_spins_3 free_spins_4\n"
                     + "control gold_domino\nbutton btn_upgrade\ncontrol domino_count\ntext domino_count_txt @domino_count\ncontrol domino_counter",
                 ["slot/sounds.object"] = "control anticipationStart\nsound anticipation_player anticipationStart\nsound reels_spin_0\nsound stop_reel",
+            }
+            .Concat(Enumerable.Range(0, 5).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(20))))
+            .ToDictionary(file => file.Key, file => file.Value),
+            // Its five engines' holders and lines (164's), its jackpot panel's four counters, their wins and dimming, its tooltip,
+            // and the anticipation's sound its scatter's stop plays.
+            [141] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = string.Join("\n", Enumerable.Range(0, 5).Select(engine => $"node icons_holder_{engine} 500x300"))
+                    + "\ncontrol jackpot\n" + string.Join("\n", Enumerable.Range(1, 4).Select(jackpot => $"control jackpot_{jackpot} @jackpot\ntext text @jackpot_{jackpot}\n"
+                        + $"control jackpot_{jackpot}_win default show @jackpot\ncontrol jackpot_{jackpot}_darkness default show @jackpot"))
+                    + "\nbutton btn_jackpot\ncontrol tooltip show hide",
+                ["slot/sounds.object"] = "control anticipationStart\nsound anticipation_player anticipationStart\nsound reels_spin_0\nsound stop_reel",
+                // Its doubloons (12 and 13, the icon model's from 0: icon_13 and icon_14) with their win animation, which its panel times.
+                ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => icon == 13 || icon == 14
+                    ? $"node icon_{icon}\ncontrol icon_{icon}_anim win ~anim" : $"node icon_{icon}\ncontrol icon_{icon}_anim win")),
             }
             .Concat(Enumerable.Range(0, 5).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(20))))
             .ToDictionary(file => file.Key, file => file.Value),
