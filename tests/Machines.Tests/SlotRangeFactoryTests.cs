@@ -75,6 +75,9 @@ namespace Machines.Tests
             [184] = typeof(Slot184Builder),
             [204] = typeof(Slot204Builder),
             [190] = typeof(Slot190Builder),
+            [118] = typeof(Slot118Builder),
+            [125] = typeof(Slot125Builder),
+            [224] = typeof(Slot224Builder),
             [103] = typeof(Slot103Builder),
             [104] = typeof(Slot104Builder),
             [106] = typeof(Slot106Builder),
@@ -342,6 +345,19 @@ namespace Machines.Tests
                 ["slot/frame_lines_0.polyline"] = Lines(30),
                 ["slot/sounds.object"] = "control falling_coins_sound",
             },
+            // Its regular and free spins zones' engines' holders and lines, and the reels' stop sound its state machine's stops play.
+            [118] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder_0 500x300\nnode icons_holder_1 500x300",
+                ["slot/sounds.object"] = "sound stop_reel",
+                ["slot/frame_lines_0.polyline"] = Lines(30),
+                ["slot/frame_lines_1.polyline"] = Lines(30),
+            },
+            // Its engine's holder and lines, its jackpot panel's four counters, its jackpot button and tooltip (with and without
+            // the mega jackpot), its flying wild's holder and target and the reels' stop sound.
+            [125] = Slot125Files(""),
+            // 125's, with its bet tooltip's button.
+            [224] = Slot125Files("\nbutton pt_button\ncontrol tooltip_bet show hide"),
             // Its five engines' holders and lines, its regular and re-spin slots, its re-spins' counter panel, its free spins'
             // transition and the sounds its anticipation and spins play.
             [137] = new Dictionary<string, string>
@@ -1011,6 +1027,11 @@ namespace Machines.Tests
                 foreach (var icon in Enumerable.Range(11, 13))
                     configuration.Prizes[icon] = new[] { 1, 2, 5, 10, 20 };
             }
+            if (machine == 125 || machine == 224)
+            {
+                // Its jackpot panel's four progressives.
+                configuration.ProgressiveIds = new List<int> { 1, 2, 3, 4 };
+            }
             if (machine == 122)
             {
                 // Its progress panel's progressive: its left and right panels' bats (its helper's progressive icons).
@@ -1173,6 +1194,17 @@ namespace Machines.Tests
         private const string FooterScene = "text win_text\ntext total_bet_text\ntext freespins_text\ncontrol win_holder\ncontrol freespin_holder\n"
             + "control collectibles_holder\ncontrol upgrade_btn_info_tooltip_holder\nbutton spin_button\nbutton stop_button\n"
             + "button increase_button\nbutton decrease_button\ncontrol border_indicator";
+
+        /// <summary>The files of machine 125 and those built on it, with a machine's own nodes after.</summary>
+        private static Dictionary<string, string> Slot125Files(string ownNodes) => new Dictionary<string, string>
+        {
+            ["slot/scene.object"] = "node icons_holder_0 500x300\ncontrol jackpot\n"
+                + string.Join("\n", Enumerable.Range(0, 4).Select(jackpot => $"control jackpot_{jackpot} @jackpot\nnode symbol_holder 300x40 @jackpot_{jackpot}\n"
+                    + $"text symbol_txt @jackpot_{jackpot}")) + "\nbutton btn_jackpot\ncontrol tooltip show hide show_without_mega hide_without_mega"
+                + "\nnode fly_wild_icon\nnode fly_target_wild_icon" + ownNodes,
+            ["slot/frame_lines_0.polyline"] = Lines(30),
+            ["slot/sounds.object"] = "sound stop_reel",
+        };
 
         /// <summary>A wheel feature's prize as the server sends it, not won.</summary>
         private static object Prize(string type, double value) => new Dictionary<string, object> { ["Type"] = type, ["Value"] = value, ["Won"] = false, ["Mystery"] = false };

@@ -1,5 +1,3 @@
-using ZALVETIA.Machines.Events;
-using ZALVETIA.Machines.Shared.Slot.Slot59;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Slot.Slot224;
 using ZALVETIA.Machines.Slot.SlotCommon;
