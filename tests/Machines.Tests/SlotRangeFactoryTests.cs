@@ -111,6 +111,9 @@ namespace Machines.Tests
             [197] = typeof(OlderScenesSlot197Builder),
             [144] = typeof(Slot144Builder),
             [201] = typeof(Slot201Builder),
+            [205] = typeof(Slot205Builder),
+            [214] = typeof(Slot214Builder),
+            [231] = typeof(Slot231Builder),
             [163] = typeof(Slot163Builder),
             [162] = typeof(OlderScenesSlot162Builder),
             [153] = typeof(OlderScenesSlot153Builder),
@@ -381,6 +384,24 @@ namespace Machines.Tests
                 .Append(new KeyValuePair<string, string>("slot/scene.object", string.Join("\n", Enumerable.Range(0, 4).Select(engine => $"node icons_holder_{engine} 500x300"))))
                 .Append(new KeyValuePair<string, string>("slot/sounds.object", "sound stop_reel"))
                 .ToDictionary(file => file.Key, file => file.Value),
+            // Its jackpot panel's four counters (each with its text).
+            [205] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol jackpot\n"
+                    + string.Join("\n", Enumerable.Range(0, 4).Select(jackpot => $"control jackpot_{jackpot} @jackpot\ntext text @jackpot_{jackpot}")),
+            },
+            // Its two slots' holders and lines, its walking characters' and their collision's cells (with their sounds), each
+            // slot's info panel and its reels' stop sound.
+            [214] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder_0 500x300\nnode icons_holder_1 500x300\ncontrol walking_wild\n"
+                    + string.Join("\n", new[] { "sherlock", "irene", "collision" }.Select(name => $"control {name}_holder @walking_wild\ncontrol {name}_sound on @{name}_holder\n"
+                        + string.Join("\n", Enumerable.Range(0, 30).Select(cell => $"control icon_{cell} show hide default {name}_static @{name}_holder"))))
+                    + "\n" + string.Join("\n", Enumerable.Range(0, 2).Select(slot => $"control info_panel_{slot} respin freespin bonus respin_win freespin_win bonus_win")),
+                ["slot/frame_lines_0.polyline"] = Lines(20),
+                ["slot/frame_lines_1.polyline"] = Lines(20),
+                ["slot/sounds.object"] = "sound stop_reel",
+            },
             // Its engine's holder and lines, its jackpot panel's four counters (holder and sample text) and its jackpot button (142's).
             [147] = new Dictionary<string, string>
             {
@@ -956,8 +977,8 @@ namespace Machines.Tests
                 ["slot/wild.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"control icon_{icon} wild0 wild1 wild2 cycle")),
                 ["Footer/sceneFooter.object"] = FooterScene,
             };
-            // (178 plays on 137's engines, slots and panels; 204 stands on 137's scene.)
-            foreach (var (file, text) in OwnFiles.GetValueOrDefault(machine == 178 || machine == 204 ? 137 : machine) ?? new Dictionary<string, string>())
+            // (178 plays on 137's engines, slots and panels; 204 stands on 137's scene; 231's builder is 214's: its scene too.)
+            foreach (var (file, text) in OwnFiles.GetValueOrDefault(machine == 178 || machine == 204 ? 137 : machine == 231 ? 214 : machine) ?? new Dictionary<string, string>())
             {
                 files[file] = text;
             }
@@ -1142,7 +1163,9 @@ namespace Machines.Tests
             if (game.ReelsGame.GameEnvironment is ZALVETIA.Machines.Slot.MultiEngine.MultiEngineMachineEnvironment multiEngine)
                 Assert.InRange(multiEngine.AnticipatorActivator.Count, multiEngine.EnginesCount, int.MaxValue);
             // The machine's footer shows the bet the start response offers.
-            var bet = game.FooterComponent.Footer.TotalBet;
+            // (205's footer shows its bet, or its free spins' average bet, in its text only.)
+            var bet = machine == 205 ? long.Parse(game.FooterComponent.Footer.SlotFooter.TotalBetText.TextRenderer.Text, System.Globalization.NumberStyles.AllowThousands)
+                : game.FooterComponent.Footer.TotalBet;
             Assert.True(bet > 0, $"machine {machine} shows no bet");
 
             // The plugin screen shows the game's scene, which the game's frames then update.

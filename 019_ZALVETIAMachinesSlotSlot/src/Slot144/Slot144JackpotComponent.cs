@@ -16,6 +16,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot144
         {
         }
 
+        /// <summary>The same panel on a machine's own helper (205's).</summary>
+        public Slot144JackpotComponent(IBaseJackpotPanelHelper helper)
+            : base(helper)
+        {
+        }
+
         protected override void SwitchPanelVisibility(int freeSpinsModeId)
         {
             if (_isFreeSpins)
