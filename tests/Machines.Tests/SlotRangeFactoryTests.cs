@@ -127,6 +127,9 @@ namespace Machines.Tests
             [222] = typeof(Slot222Builder),
             [212] = typeof(Slot212Builder),
             [141] = typeof(Slot141Builder),
+            [143] = typeof(Slot143Builder),
+            [175] = typeof(Slot175Builder),
+            [105] = typeof(Slot105Builder),
         };
 
         /// <summary>The machines whose folder holds their own slot game, which the factory makes for them.</summary>

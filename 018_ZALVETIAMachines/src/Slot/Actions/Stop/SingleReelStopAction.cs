@@ -50,8 +50,7 @@ namespace ZALVETIA.Machines.Slot.Actions.Stop
             if (_accelerateReel)
             {
                 actions.Add(new PlaySoundAction(_sounds.GetReelAccelerationSound()));
-                actions.Add(new FuncIntervalAction(() => _engine.ChangeVelocity(_reelId, new Vector2D(0, (float)_config.AnticipatedSpinSpeed),
-                    _config.AcceleratedDuration), true));
+                actions.Add(CreateAccelerationAction(new Vector2D(0, (float)_config.AnticipatedSpinSpeed)));
             }
             actions.Add(new DelayAction(_stopDelay));
             actions.Add(new ReelStopAction(_engine, _reelId, _iconsOnReel));
@@ -61,6 +60,12 @@ namespace ZALVETIA.Machines.Slot.Actions.Stop
                 actions.Add(new FuncIntervalAction(HideAnticipator, true));
             }
             return new SeriesAction(actions);
+        }
+
+        /// <summary>The reel's speeding up to the velocity over the config's acceleration (a machine may make its own action).</summary>
+        protected virtual AbstractIntervalAction CreateAccelerationAction(Vector2D velocity)
+        {
+            return new FuncIntervalAction(() => _engine.ChangeVelocity(_reelId, velocity, _config.AcceleratedDuration), true);
         }
 
         /// <summary>The reel's anticipation of the index's icon starts (where the reel is one it plays on) with its sound.</summary>
