@@ -78,6 +78,8 @@ namespace Machines.Tests
             [118] = typeof(Slot118Builder),
             [125] = typeof(Slot125Builder),
             [224] = typeof(Slot224Builder),
+            [101] = typeof(Slot101Builder),
+            [112] = typeof(Slot112Builder),
             [103] = typeof(Slot103Builder),
             [104] = typeof(Slot104Builder),
             [106] = typeof(Slot106Builder),
@@ -179,11 +181,23 @@ namespace Machines.Tests
                 ["slot/mammoth.object"] = "control root default show anim",
                 ["slot/scene.object"] = "node icons_holder 500x300\ncontrol slot_side_shake shake\ncontrol slot_bot_shake shake",
             },
-            // The stacked wild's stop sound and the wilds' holder (101's parts).
+            // The stacked wild's stop sound and the wilds' holder (101's parts, in 120 and 101).
             [120] = new Dictionary<string, string>
             {
                 ["slot/scene.object"] = "node icons_holder 500x300\ncontrol anim_icons_holder\nsound wild_stop",
             },
+            [101] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol anim_icons_holder\nsound wild_stop",
+            },
+            // Its five engines' holders and lines (137's engines).
+            [112] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = string.Join("\n", Enumerable.Range(0, 5).Select(engine => $"node icons_holder_{engine} 500x300")),
+                ["slot/sounds.object"] = "sound anticipationStart\nsound stop_reel",
+            }
+            .Concat(Enumerable.Range(0, 5).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(30))))
+            .ToDictionary(file => file.Key, file => file.Value),
             // The respins' info (its fade put beside it), free spins' background and growing sound its respins' parts look up.
             [100] = new Dictionary<string, string>
             {
