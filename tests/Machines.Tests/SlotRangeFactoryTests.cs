@@ -132,6 +132,8 @@ namespace Machines.Tests
             [143] = typeof(Slot143Builder),
             [175] = typeof(Slot175Builder),
             [105] = typeof(Slot105Builder),
+            [290] = typeof(Slot290Builder),
+            [340] = typeof(Slot340Builder),
         };
 
         /// <summary>The machines whose folder holds their own slot game, which the factory makes for them.</summary>
@@ -586,6 +588,19 @@ namespace Machines.Tests
                 ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"control icon_{icon} ~transition\ncontrol icon_{icon}_anim win ~transition")),
                 ["slot/sounds.object"] = "sound icon_landing_20_sound\nsound stop_reel",
             },
+            // Its engine's holder, lines and reels' stop sound (290's with its one mode's slot, shown and hidden by its switcher).
+            [290] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder_0 500x300\ncontrol slot_0 default hide",
+                ["slot/frame_lines_0.polyline"] = Lines(20),
+                ["slot/sounds.object"] = "sound stop_reel",
+            },
+            [340] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder_0 500x300",
+                ["slot/frame_lines_0.polyline"] = Lines(20),
+                ["slot/sounds.object"] = "sound stop_reel",
+            },
             // Its four engines' holders and lines, its top panel's two progress rows, its dance board's preview (one point) and
             // border, its re-spins' panel, its jackpot button and tooltip, its background and the sounds its spins play.
             [212] = new Dictionary<string, string>
@@ -651,6 +666,12 @@ namespace Machines.Tests
         private const string Slot222CustomConfig = "{\"LandingIcons\": {\"Normal\": [19], \"Wild\": [20], \"Scatter\": [11], \"Jackpot\": [12], "
             + "\"Multiplier\": [13], \"Puck\": [14], \"Puck2\": [15], \"Puck3\": [16], \"Ram\": [17], \"Tail\": [18]}, \"AnticipationMaxIconForWin\": [5], "
             + "\"ReplaceableIconIds\": [], \"JackpotValueDictionary\": {}}";
+
+        /// <summary>Machine 290's one slot mode (its engine, shown in "default", hidden in "hide").</summary>
+        private const string Slot290CustomConfig = "{\"SlotSwitchers\": [{\"GameMode\": 0, \"EngineIndexes\": [0], \"ActiveState\": \"default\", \"InactiveState\": \"hide\"}]}";
+
+        /// <summary>Machine 340's mystery icon on its fake reels (19, on no strip) and the icons that stand in for it.</summary>
+        private const string Slot340CustomConfig = "{\"MysteryIcons\": [19], \"ReplacementIcons\": [3, 4]}";
 
         /// <summary>Machine 153's fake icons, cash icons and their limits on the reels, and its free spins' slots in their order.</summary>
         private const string Slot153CustomConfig = "{\"regularSpinFakeIcons\": [2, 3, 4, 5], \"freeSpinsFakeIcons\": [2, 3, 4, 5], "
@@ -976,11 +997,14 @@ namespace Machines.Tests
                     : machine == 174 ? "{\"anticipationConfig\": {\"anticipationIcons\": [10], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
                     : machine == 158 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1, 13], \"anticipationReels\": [[0, 2, 4], [0, 2, 4]], \"minIconsForWin\": [3]}}"
                     : machine == 113 ? "{\"regularSpinConfig\": {\"useAnticipation\": false}, \"anticipationConfig\": {\"anticipationIcons\": [13], \"anticipationReels\": [[0, 1, 2, 3, 4]]}}"
+                    // (340's fake reels are its config's strips, a mystery icon, 19, among them.)
+                    : machine == 340 ? "{\"regularSpinConfig\": {\"spinedReels\": [" + string.Join(", ", Enumerable.Repeat("[3, 19, 5, 6, 7, 8]", 5)) + "]}}"
                     // (97's reels spin on its config's strips, where its start's reels are its rows: plain icons, longer than its rows
                     // and tall symbols' overflow.)
                     : machine == 97 ? "{\"regularSpinConfig\": {\"spinedReels\": [" + string.Join(", ", Enumerable.Repeat("[" + string.Join(", ", Enumerable.Range(0, 20).Select(cell => 5 + cell % 9)) + "]", 5)) + "]}}" : "{}",
                 // Its own settings (a machine's custom config, as 113's jackpots' landing limits: their defaults).
-                ["slot/custom_config.json"] = machine == 163 ? Slot163CustomConfig : machine == 153 ? Slot153CustomConfig : machine == 174 ? Slot174CustomConfig : machine == 222 ? Slot222CustomConfig : machine == 184 ? Slot184CustomConfig : "{}",
+                ["slot/custom_config.json"] = machine == 163 ? Slot163CustomConfig : machine == 153 ? Slot153CustomConfig : machine == 174 ? Slot174CustomConfig : machine == 222 ? Slot222CustomConfig : machine == 184 ? Slot184CustomConfig
+                    : machine == 290 ? Slot290CustomConfig : machine == 340 ? Slot340CustomConfig : "{}",
             });
             var files = new Dictionary<string, string>
             {
