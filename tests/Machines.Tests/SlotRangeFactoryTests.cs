@@ -39,6 +39,9 @@ namespace Machines.Tests
         private static readonly Dictionary<int, Type> Builders = new Dictionary<int, Type>
         {
             [4] = typeof(Slot4Builder),
+            [167] = typeof(Slot167Builder),
+            [179] = typeof(Slot179Builder),
+            [203] = typeof(Slot203Builder),
             [42] = typeof(Slot42Builder),
             [45] = typeof(Slot45Builder),
             [49] = typeof(Slot49Builder),
@@ -148,6 +151,16 @@ namespace Machines.Tests
         /// <summary>The files a machine loads beside those all the machines load, by machine.</summary>
         private static readonly Dictionary<int, Dictionary<string, string>> OwnFiles = new Dictionary<int, Dictionary<string, string>>
         {
+            // Their jackpot button and its tooltip.
+            [167] = new Dictionary<string, string> { ["slot/scene.object"] = "node icons_holder 500x300\nbutton btn_jackpot\ncontrol tooltip show hide" },
+            [179] = new Dictionary<string, string> { ["slot/scene.object"] = "node icons_holder 500x300\nbutton btn_jackpot\ncontrol tooltip show hide" },
+            // Its engine's holder and lines, its jackpot tooltip's button and its reels' stop sound.
+            [203] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder_0 500x300\nbutton btn_jackpot_tooltip\ncontrol jackpot_tooltip show hide",
+                ["slot/frame_lines_0.polyline"] = Lines(30),
+                ["slot/sounds.object"] = "sound stop_reel",
+            },
             // The magnifier that flies over the substituted icons (an older scene: its root's states).
             [53] = new Dictionary<string, string> { ["slot/lupa.object"] = "control root default show hide" },
             // 93's fall sound (a player in its node).
