@@ -39,6 +39,7 @@ namespace Machines.Tests
         private static readonly Dictionary<int, Type> Builders = new Dictionary<int, Type>
         {
             [4] = typeof(Slot4Builder),
+            [189] = typeof(Slot189Builder),
             [167] = typeof(Slot167Builder),
             [179] = typeof(Slot179Builder),
             [203] = typeof(Slot203Builder),
@@ -151,6 +152,13 @@ namespace Machines.Tests
         /// <summary>The files a machine loads beside those all the machines load, by machine.</summary>
         private static readonly Dictionary<int, Dictionary<string, string>> OwnFiles = new Dictionary<int, Dictionary<string, string>>
         {
+            // Its engine's holder (its touch area's cheat place), its lines and its reels' stop sound.
+            [189] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder_0 500x300",
+                ["slot/frame_lines_0.polyline"] = Lines(30),
+                ["slot/sounds.object"] = "sound stop_reel",
+            },
             // Their jackpot button and its tooltip.
             [167] = new Dictionary<string, string> { ["slot/scene.object"] = "node icons_holder 500x300\nbutton btn_jackpot\ncontrol tooltip show hide" },
             [179] = new Dictionary<string, string> { ["slot/scene.object"] = "node icons_holder 500x300\nbutton btn_jackpot\ncontrol tooltip show hide" },
