@@ -8,8 +8,8 @@ using Evtero;
 namespace ZALVETIA.Machines.Slot.Slot.Slot290
 {
     /// <summary>
-    /// Slot290's slot (no file gives its size: one always-active engine with a 5 by 3 view and 20 win lines, invented, in
-    /// the form of 222's and 340's), the engine its slot switcher's modes show.
+    /// Slot290's slot, and 340's (no file gives their size: one always-active engine with a 5 by 3 view and 20 win lines, invented, in
+    /// the form of 222's), the engine 290's slot switcher's modes show and whose reels 340's fake reels' module fills.
     /// </summary>
     public class Slot290SlotParams : MultiEngineSlotParams
     {

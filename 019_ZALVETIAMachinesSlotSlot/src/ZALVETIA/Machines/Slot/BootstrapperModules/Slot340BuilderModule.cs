@@ -3,7 +3,7 @@ using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Shared.BootstrapperModules;
 using ZALVETIA.Machines.Slot.Factory;
 using ZALVETIA.Machines.Slot.MultiEngine;
-using ZALVETIA.Machines.Slot.Slot.Slot340;
+using ZALVETIA.Machines.Slot.Slot.Slot290;
 using ZALVETIA.Machines.Slot.Slot.Slot340.Config;
 using ZALVETIA.Machines.Slot.Slot.Slot340.FakeReels;
 using ZALVETIA.Machines.Slot.Slot.Slot340.Modules;
@@ -22,7 +22,7 @@ namespace ZALVETIA.Machines.Slot.BootstrapperModules
         {
             base.Load(builder);
 
-            builder.Register(c => PostConstructionFactory.Create(() => new Slot340SlotParams())).As<IGraphicsSlotParams>().InstancePerLifetimeScope();
+            builder.Register(c => PostConstructionFactory.Create(() => new Slot290SlotParams())).As<IGraphicsSlotParams>().InstancePerLifetimeScope();
             builder.Register(c => c.Resolve<ISlotConfigManager>().LoadCustomConfig<Slot340Config>(340)).AsSelf()
                 .As<ISlot340MysteryReplacementConfig>()
                 .InstancePerLifetimeScope();
