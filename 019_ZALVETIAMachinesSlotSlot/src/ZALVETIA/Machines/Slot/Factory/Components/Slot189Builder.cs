@@ -1,17 +1,18 @@
 using ZALVETIA.Machines.Slot.Slot.Slot189;
+using ZALVETIA.Machines.Slot.Slot.Slot203;
 using ZALVETIA.Machines.Slot.SlotCommon;
 
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
-    /// Builds machine 189 (written from its own classes, in the form of 203's builder): one engine whose wins scale its
+    /// Builds machine 189 (written from its own classes, in the form of 203's builder): 203's one engine, whose wins scale its
     /// icons, and its reels' touch area, whose cheat area sits on the first engine's icon holder.
     /// </summary>
     public class Slot189Builder : MultiEngineScaleComponentsBuilder
     {
         public override IGraphicsSlotParams GetSlotParameters()
         {
-            return PostConstructionFactory.Create(() => new Slot189SlotParams());
+            return PostConstructionFactory.Create(() => new Slot203SlotParams());
         }
 
         public override void BuildReelsTouchAreaComponent()
