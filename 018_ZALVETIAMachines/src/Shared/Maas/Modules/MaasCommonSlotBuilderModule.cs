@@ -78,6 +78,8 @@ namespace ZALVETIA.Machines.Shared.Maas.Modules
             builder.RegisterType<GenericGameStateMachine<SpinResponse>>().AsSelf().As<IGameStateMachine<SpinResponse>>()
                 .As<IGameStateMachine>().InstancePerLifetimeScope();
             builder.RegisterType<GenericGameStateMachineComponent>().InstancePerLifetimeScope();
+            builder.RegisterType<Shared.Slot.SlotCommon.GameStateMachine.State.StateMachineStateComponent>().InstancePerLifetimeScope();
+            builder.RegisterType<Shared.Slot.SlotCommon.GameStateMachine.Transitions.TransitionComponent>().InstancePerLifetimeScope();
             builder.RegisterType<Shared.Slot.SlotCommon.SlotStateListenerComponent>().InstancePerLifetimeScope();
             // The routes' configuration at its first use: a machine's service that hands it its answers is made for it.
             builder.Register(c => new RouteResponseProcessor(c.Resolve<Lazy<IMaasRequestRouteConfiguration>>())).As<IRawResponseProcessor>()
