@@ -17,7 +17,7 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
     /// <summary>
     /// The components of a machine played on the game state machine, for the container-built builders: the
     /// common set, with the state machine in place of the base game logic, auto spins heard from the footer,
-    /// the spin animations, the slot's start animation, the footer's sounds and events, the free spins' start and end, the slot's scene, its state and stage, and its win lines.
+    /// the spin animations, the slot's start animation, the footer's sounds and events, the footer as the workers drive it and its states' workers, the free spins' start and end, the slot's scene, its state and stage, and its win lines.
     /// </summary>
     public class DynamicGameStateMachineBuilderModule : CommonComponentsBuilderModule
     {
@@ -43,6 +43,14 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
             builder.RegisterType<PopupEventSenderComponent>().InstancePerLifetimeScope();
             // The reels' touch area the machine's module registers (a machine's own as it) gives the cheat area.
             builder.Register(c => c.Resolve<ReelsTouchAreaComponent>()).As<ITouchAreaProvider>().InstancePerLifetimeScope();
+            // The footer as the workers drive it, and its states by the names the MAAS machines' modules resolve them by.
+            builder.RegisterType<SpinStopFooterDecoratorComponent>().AsSelf().As<ISpinStopFooter>().InstancePerLifetimeScope();
+            builder.RegisterType<Slot.Footer.Worker.FooterToBusySpinWorker>().Named<Slot.WorkersInfra.Workers.IWorker>("Footer_UpdateState_ToBusySpin")
+                .InstancePerLifetimeScope();
+            builder.RegisterType<Slot.Footer.Worker.FooterToBusyStopWorker>().Named<Slot.WorkersInfra.Workers.IWorker>("Footer_UpdateState_ToBusyStop")
+                .InstancePerLifetimeScope();
+            builder.RegisterType<Slot.Footer.Worker.FooterToIdleSpinWorker>().Named<Slot.WorkersInfra.Workers.IWorker>("Footer_UpdateState_ToIdleSpin")
+                .InstancePerLifetimeScope();
             builder.RegisterType<SlotSceneProviderDecoratorComponent>().AsSelf().As<ISlotSceneProvider>().InstancePerLifetimeScope();
             builder.RegisterType<SlotStateProviderDecoratorComponent>().AsSelf().As<ZALVETIA.Machines.Slot.Common.Infra.ISlotStateProvider>()
                 .InstancePerLifetimeScope();

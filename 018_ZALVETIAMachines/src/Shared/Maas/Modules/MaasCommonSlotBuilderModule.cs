@@ -54,6 +54,15 @@ namespace ZALVETIA.Machines.Shared.Maas.Modules
             builder.RegisterType<Shared.Slot.Components.Jackpot.Modular.PersonalJackpotModule.Providers.PersonalJackpotProvider>().InstancePerLifetimeScope();
             builder.RegisterType<Shared.Slot.Components.Jackpot.Modular.Common.Provider.JackpotFeatureProvider>().InstancePerLifetimeScope();
             builder.RegisterType<Shared.Popups.ExtraWin.Controllers.ExtraWinController>().As<Shared.Popups.ExtraWin.Controllers.IExtraWinController>().InstancePerLifetimeScope();
+            // The spin's extra win presented by its win type, by the name the machines' modules resolve its worker by.
+            builder.Register(c =>
+                {
+                    var responses = c.Resolve<IResponseProvider<SpinResponse>>();
+                    return new Shared.Slot.WorkersInfra.Workers.FuncWorker<Shared.Popups.ExtraWin.Controllers.IExtraWinController>(
+                        c.Resolve<Shared.Popups.ExtraWin.Controllers.IExtraWinController>(), (controller, token) =>
+                            controller.ProcessExtraWinAsync(Evtero.Ext.EnumExtensions.ParseValuedEnum(responses.Current.WinType, ExtraWinType.None), token));
+                })
+                .Named<Shared.Slot.WorkersInfra.Workers.IWorker>("Popup_ExtraWin_ProcessWin").InstancePerLifetimeScope();
             // The machine's conditions, by key, as its registrars give them when the provider is first asked for (before
             // it is handed on: a part made in the same resolve, such as a state machine's behaviour, asks for them).
             builder.RegisterType<Shared.Slot.Common.ConditionProvider>().As<Core.Conditions.IConditionProvider>().InstancePerLifetimeScope()

@@ -34,5 +34,11 @@ namespace ZALVETIA.Machines.Shared.Slot.AverageBet.AverageBetInfo
             if (averageBet > 0)
                 MachineEnvironment.Footer?.SetBet(averageBet);
         }
+
+        /// <summary>The footer's bet is the player's bet again.</summary>
+        public void ClearAverageBet()
+        {
+            MachineEnvironment.Footer?.SetBet(((Machines.Managers.GameFeatureManager)_betManager).FeatureValue);
+        }
     }
 }

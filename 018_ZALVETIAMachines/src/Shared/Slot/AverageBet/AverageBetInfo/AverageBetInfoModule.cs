@@ -8,7 +8,7 @@ namespace ZALVETIA.Machines.Shared.Slot.AverageBet.AverageBetInfo
     /// <summary>
     /// The average bet a MAAS machine's server tells (written from 442's module and builder): the machine's bet
     /// manager on it, as the other MAAS modules register it, the component that shows it and the worker that applies it
-    /// ("ApplyAverageBetWorker", as the machines' workers resolve it).
+    /// ("ApplyAverageBetWorker", as the machines' workers resolve it) and the one that gives the player's bet back ("ClearAverageBetWorker").
     /// </summary>
     public class AverageBetInfoModule : Module
     {
@@ -17,6 +17,7 @@ namespace ZALVETIA.Machines.Shared.Slot.AverageBet.AverageBetInfo
             builder.RegisterType<MaasAverageBetManager>().AsSelf().As<GameFeatureManager>().InstancePerLifetimeScope();
             builder.RegisterType<AverageBetInfoLogicComponent>().InstancePerLifetimeScope();
             builder.RegisterType<ApplyAverageBetWorker>().Named<IWorker>("ApplyAverageBetWorker").InstancePerLifetimeScope();
+            builder.RegisterType<ClearAverageBetWorker>().Named<IWorker>("ClearAverageBetWorker").InstancePerLifetimeScope();
         }
     }
 }

@@ -1,11 +1,15 @@
+using System.Threading.Tasks;
 using Autofac;
+using ZALVETIA.Machines.Core.ReelNetAPI;
+using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;
 
 namespace ZALVETIA.Machines.Shared.Slot.Components.CustomReSpinsIndicator
 {
     /// <summary>
     /// The re-spins counter of the slot's scene, as the free spins' counter module registers its own: the counter's
     /// config (a machine registers its own ids; the default names none, so no counter is found) and its controller,
-    /// one a scope for both the plain and the reset interface.
+    /// one a scope for both the plain and the reset interface; its worker by the name the machines' modules resolve it by
+    /// (the counter set to the re-spins left after the re-spin that starts).
     /// </summary>
     public class CustomReSpinsIndicatorModule : Module
     {
@@ -15,6 +19,16 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.CustomReSpinsIndicator
             builder.RegisterType<CustomReSpinsWithResetIndicatorController>()
                 .As<ICustomReSpinsResetIndicatorController>().As<ICustomReSpinsIndicatorController>()
                 .InstancePerLifetimeScope();
+            builder.Register(c =>
+                {
+                    var responses = c.Resolve<IResponseProvider<SpinResponse>>();
+                    return new FuncWorker<ICustomReSpinsIndicatorController>(c.Resolve<ICustomReSpinsIndicatorController>(), (indicator, token) =>
+                    {
+                        indicator.UpdateIndicator(responses.Current.ReSpinCount - 1);
+                        return Task.CompletedTask;
+                    });
+                })
+                .Named<IWorker>("Respins_Indicator_Update").InstancePerLifetimeScope();
         }
     }
 }

@@ -142,6 +142,7 @@ namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
         {
             Bootstrapper
                 .AddComponent<FooterComponent>()
+                .AddComponent<SpinStopFooterDecoratorComponent>()
                 .AddComponent<ControllerBaseLauncherComponent>()
                 .AddComponent<SlotSceneProviderDecoratorComponent>()
                 .AddComponent<SlotStateProviderDecoratorComponent>()

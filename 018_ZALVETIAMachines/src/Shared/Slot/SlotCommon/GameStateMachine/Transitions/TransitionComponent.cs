@@ -6,7 +6,7 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine.Transitions
 {
     /// <summary>
     /// Joins the transition controllers the machine's modules register to the transitions of its game
-    /// state machine once that is made, and lets them go with the machine.
+    /// state machine once that is made (the machine's scope, which made them, lets them go with the machine).
     /// </summary>
     public class TransitionComponent : SlotComponent
     {
@@ -26,16 +26,6 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine.Transitions
             {
                 controller.Attach(_transitions);
             }
-        }
-
-        public override void Dispose()
-        {
-            foreach (var controller in _controllers)
-            {
-                controller.Dispose();
-            }
-
-            base.Dispose();
         }
     }
 }
