@@ -29,6 +29,7 @@ using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Shared.Slot.ErrorHandling;
 using ZALVETIA.Machines.Shared.Slot.Footer.FastStop;
+using ZALVETIA.Machines.Shared.Slot.Footer.WinAmount;
 using ZALVETIA.Machines.Shared.Slot.MinimalSlotGame.Extras;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.SlotSwitch;
@@ -229,9 +230,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Module
             builder.RegisterType<Slot409StopToScatterActionProvider>()
                 .WithParameter(ResolvedParameter.ForNamed<IReelSoundModel>("FreeSpinsSounds"))
                 .InstancePerLifetimeScope();
+            // By its name for the re-spins' begin worker, as itself for the free spins' win lines worker.
             builder.RegisterType<Slot409WinLineActionProvider>()
                 .WithParameter(ResolvedParameter.ForNamed<IReelSoundModel>("RegularSounds"))
                 .Named<ISlotActionProvider>("RegularWinLinesActionProvider")
+                .AsSelf()
                 .InstancePerLifetimeScope();
             builder.RegisterType<Slot409PrecogController>().InstancePerLifetimeScope();
             builder.RegisterType<PrecogAnimationProvider>().As<IPrecogAnimationProvider>().InstancePerLifetimeScope();
@@ -290,6 +293,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Module
                 .InstancePerLifetimeScope();
             builder.RegisterType<Slot409GiantCashIconController>().InstancePerLifetimeScope();
             builder.RegisterType<Slot409GiantCashIconProvider>().InstancePerLifetimeScope();
+            // The sticky icons' coin values (the re-spins' sticky controllers take it).
+            builder.RegisterType<ReSpins.Sticky.Slot409StickyPriceProvider>().InstancePerLifetimeScope();
         }
 
         /// <summary>The scatters' anticipation, by the machine's anticipator config.</summary>
@@ -319,6 +324,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Module
             builder.RegisterType<DefaultSlotFastStopComponent>().InstancePerLifetimeScope();
             builder.Register(c => new InfoTooltipComponent(c.Resolve<ITouchAreaProvider>(), "btn_info")).InstancePerLifetimeScope();
             builder.RegisterType<Slot409TotalWinAnimationComponent>().InstancePerLifetimeScope();
+            // The footer's win as the re-spins' processors set and add to it.
+            builder.RegisterType<FooterWinAmountController>().AsSelf().As<IFooterWinAmountController>().As<IFooterWinAmountCalculatorController>()
+                .InstancePerLifetimeScope();
             builder.Register(c => new Slot409SlotSwitcherComponent(c.Resolve<Slot409SwitcherConfig>().RegularSlotMode,
                     c.Resolve<MultiModeSlotSwitcherBase>(), c.Resolve<ZALVETIA.Machines.Core.BaseGame.GenericStateMachine.IGameStateMachine<SpinResponse>>()))
                 .InstancePerLifetimeScope();
