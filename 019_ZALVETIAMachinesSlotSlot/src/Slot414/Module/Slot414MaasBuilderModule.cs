@@ -34,6 +34,7 @@ using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.IconModel;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.SlotSwitch;
 using ZALVETIA.Machines.Shared.Slot.ReelEngineInfra;
+using ZALVETIA.Machines.Shared.Slot.RespinsSlot.ExtraWin;
 using ZALVETIA.Machines.Shared.Slot.RespinsSlot.StateMachine;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;
@@ -114,6 +115,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Module
             builder.RegisterType<PierreMaassFsRecoveryBehavior<SpinResponse>>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
             builder.RegisterType<EndOfFreeSpinsResumeStateMachineBehavior>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
             builder.RegisterType<ReSpinGameStateMachineBehavior<SpinResponse>>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
+            // The extra win's state, from which its re-spins' module begins re-spins too (as 442's state machine module gives it).
+            builder.RegisterType<ReSpinExtraWinStateMachineBehavior<SpinResponse>>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
 
             RegisterConfiguration(builder);
             RegisterReelEngine(builder);
@@ -249,6 +252,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Module
             builder.RegisterType<Slot414FreeSpinsProgressionWorker>().Named<IWorker>(Workers.ProgressionWinlineWorker).InstancePerLifetimeScope();
             builder.Register(c => c.Resolve<Slot414ProgressionWorker>()).Named<IWorker>(Workers.ProgressionWorker).InstancePerLifetimeScope();
             builder.RegisterType<Slot414ProgressionRestoreWorker>().Named<IWorker>(Workers.ProgressionRestoreWorker).InstancePerLifetimeScope();
+            // The win lines, which its re-spins' begin plays beside the progression: its win line provider on the frame pulse.
+            builder.Register(c => new SlotActionWorker(c.Resolve<Evtero.IFramePulse>(), c.Resolve<Slot414RegularSpinNoWinLineActionProvider>()))
+                .Named<IWorker>(Workers.WinLinesAnimationWorker)
+                .InstancePerLifetimeScope();
         }
 
         /// <summary>The footer: the game state machine's footer over the machine's total-win footer without lines.</summary>
