@@ -1,4 +1,5 @@
 using Autofac;
+using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;
 using ZALVETIA.Machines.Shared.OutOfcoins;
 using ZALVETIA.Machines.Shared.Slot.CheatArea.AreaHolder;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
@@ -17,7 +18,7 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
     /// <summary>
     /// The components of a machine played on the game state machine, for the container-built builders: the
     /// common set, with the state machine in place of the base game logic, auto spins heard from the footer,
-    /// the spin animations, the slot's start animation, the footer's sounds and events, the footer as the workers drive it and its states' workers, the free spins' start and end, the slot's scene, its state and stage, and its win lines.
+    /// the spin animations, the slot's start animation, the footer's sounds and events, the footer as the workers drive it, its states' workers and its win amount, the free spins' start and end, the slot's scene, its state and stage, and its win lines.
     /// </summary>
     public class DynamicGameStateMachineBuilderModule : CommonComponentsBuilderModule
     {
@@ -45,12 +46,15 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
             builder.Register(c => c.Resolve<ReelsTouchAreaComponent>()).As<ITouchAreaProvider>().InstancePerLifetimeScope();
             // The footer as the workers drive it, and its states by the names the MAAS machines' modules resolve them by.
             builder.RegisterType<SpinStopFooterDecoratorComponent>().AsSelf().As<ISpinStopFooter>().InstancePerLifetimeScope();
-            builder.RegisterType<Slot.Footer.Worker.FooterToBusySpinWorker>().Named<Slot.WorkersInfra.Workers.IWorker>("Footer_UpdateState_ToBusySpin")
+            builder.RegisterType<Slot.Footer.Worker.FooterToBusySpinWorker>().Named<IWorker>("Footer_UpdateState_ToBusySpin")
                 .InstancePerLifetimeScope();
-            builder.RegisterType<Slot.Footer.Worker.FooterToBusyStopWorker>().Named<Slot.WorkersInfra.Workers.IWorker>("Footer_UpdateState_ToBusyStop")
+            builder.RegisterType<Slot.Footer.Worker.FooterToBusyStopWorker>().Named<IWorker>("Footer_UpdateState_ToBusyStop")
                 .InstancePerLifetimeScope();
-            builder.RegisterType<Slot.Footer.Worker.FooterToIdleSpinWorker>().Named<Slot.WorkersInfra.Workers.IWorker>("Footer_UpdateState_ToIdleSpin")
+            builder.RegisterType<Slot.Footer.Worker.FooterToIdleSpinWorker>().Named<IWorker>("Footer_UpdateState_ToIdleSpin")
                 .InstancePerLifetimeScope();
+            // The footer's win amount as the workers set and count it (a machine's module may register its own form).
+            builder.RegisterType<Slot.Footer.WinAmount.FooterWinAmountController>().AsSelf().As<Slot.Footer.WinAmount.IFooterWinAmountController>()
+                .As<Slot.Footer.WinAmount.IFooterWinAmountCalculatorController>().InstancePerLifetimeScope();
             builder.RegisterType<SlotSceneProviderDecoratorComponent>().AsSelf().As<ISlotSceneProvider>().InstancePerLifetimeScope();
             builder.RegisterType<SlotStateProviderDecoratorComponent>().AsSelf().As<ZALVETIA.Machines.Slot.Common.Infra.ISlotStateProvider>()
                 .InstancePerLifetimeScope();

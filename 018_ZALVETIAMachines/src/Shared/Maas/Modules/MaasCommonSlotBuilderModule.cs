@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Autofac;
+using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
 using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
 using ZALVETIA.Machines.Core.ReelNetAPI;
@@ -54,15 +55,17 @@ namespace ZALVETIA.Machines.Shared.Maas.Modules
             builder.RegisterType<Shared.Slot.Components.Jackpot.Modular.PersonalJackpotModule.Providers.PersonalJackpotProvider>().InstancePerLifetimeScope();
             builder.RegisterType<Shared.Slot.Components.Jackpot.Modular.Common.Provider.JackpotFeatureProvider>().InstancePerLifetimeScope();
             builder.RegisterType<Shared.Popups.ExtraWin.Controllers.ExtraWinController>().As<Shared.Popups.ExtraWin.Controllers.IExtraWinController>().InstancePerLifetimeScope();
-            // The spin's extra win presented by its win type, by the name the machines' modules resolve its worker by.
+            // The spin's extra win presented by its win type, by the names the machines' modules resolve its worker by (a
+            // machine's module may register its own "ExtraWin").
             builder.Register(c =>
                 {
                     var responses = c.Resolve<IResponseProvider<SpinResponse>>();
-                    return new Shared.Slot.WorkersInfra.Workers.FuncWorker<Shared.Popups.ExtraWin.Controllers.IExtraWinController>(
+                    return new FuncWorker<Shared.Popups.ExtraWin.Controllers.IExtraWinController>(
                         c.Resolve<Shared.Popups.ExtraWin.Controllers.IExtraWinController>(), (controller, token) =>
                             controller.ProcessExtraWinAsync(Evtero.Ext.EnumExtensions.ParseValuedEnum(responses.Current.WinType, ExtraWinType.None), token));
                 })
-                .Named<Shared.Slot.WorkersInfra.Workers.IWorker>("Popup_ExtraWin_ProcessWin").InstancePerLifetimeScope();
+                .Named<IWorker>("Popup_ExtraWin_ProcessWin").Named<IWorker>("ExtraWin")
+                .InstancePerLifetimeScope();
             // The machine's conditions, by key, as its registrars give them when the provider is first asked for (before
             // it is handed on: a part made in the same resolve, such as a state machine's behaviour, asks for them).
             builder.RegisterType<Shared.Slot.Common.ConditionProvider>().As<Core.Conditions.IConditionProvider>().InstancePerLifetimeScope()
