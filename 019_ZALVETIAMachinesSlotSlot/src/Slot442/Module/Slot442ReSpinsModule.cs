@@ -20,6 +20,7 @@ using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine.Transitions;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.StateMachine;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;
 using ZALVETIA.Machines.Shared.SharedSlot.Environment;
+using ZALVETIA.Machines.Shared.SlotGame.Balance;
 using ZALVETIA.Machines.Shared.Scene.Environments.EventStreams;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.MultiEngine.SlotSwitch;
@@ -308,6 +309,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Module
 
             builder.RegisterType<Slot442EndOfReSpinsWorker>()
                    .Named<IWorker>(Workers.EndOfReSpins)
+                   .InstancePerLifetimeScope();
+
+            // The balance the end worker pays the re-spins' win into.
+            builder.RegisterType<SlotBalanceController>()
                    .InstancePerLifetimeScope();
 
             // The end worker binds to the "EndOfRespins" state by string; the name must match the
