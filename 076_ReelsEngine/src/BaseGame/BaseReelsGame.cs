@@ -146,6 +146,10 @@ namespace ReelsEngine.BaseGame
                 ReelsStates.GoTo(GameLogic, state);
             };
             ReelEngine.SlotsStoped += PostEvent;
+            // Reels already stopped (a MAAS machine's own stop worker plays before its answer reaches the reels game)
+            // raise no SlotsStoped again: the event is posted at once.
+            if (ReelEngine.IsStopped)
+                PostEvent();
         }
 
         protected virtual void UpdateBalance(long winAmount, double freeSpinsAmount)

@@ -30,6 +30,20 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.ReelEngine
             _iconRenderObjects = iconRenderObjects;
         }
 
+        /// <summary>
+        /// Once all are made, each engine plays as its detector found it on the start (the enumerator's activity of the
+        /// start's engines: the start's reel heights' engines, none of the re-spins' cells outside re-spins); the dynamic
+        /// engines' processor and the re-spins' activator switch them from there.
+        /// </summary>
+        protected override ReelsEngine.ReelEngine CreateReelEngine()
+        {
+            var slotEngine = base.CreateReelEngine();
+            var isActiveEngines = ((MultiEngineMachineEnvironment)MachineEnvironment).MultiResponseHolder.IsActiveEngines;
+            for (var i = 0; i < ReelEngines.Count; i++)
+                ReelEngines[i].Active = isActiveEngines[i];
+            return slotEngine;
+        }
+
         protected override ZALVETIA.Machines.Core.ReelEngine CreateReelEngine(int index, MultiEngineMachineEnvironment environment)
         {
             var reelEngine = new Slot355ReelEngine(Game, _iconRenderObjects.IconRenderObjects[index],

@@ -21,6 +21,8 @@ namespace ZALVETIA.Machines.Slot.Actions.Lines
         public AbstractIntervalAction Create(WinLineActionType type = WinLineActionType.Default)
         {
             var provider = _providers.FirstOrDefault(p => p.ActionType.Equals(type))
+                // The default kind (none named): the machine's own win line animation where no provider names it.
+                ?? (type == WinLineActionType.Default ? _providers.FirstOrDefault() : null)
                 ?? throw new InvalidOperationException($"The machine registers no {type} win line animation");
             return provider.GetAction();
         }
