@@ -219,6 +219,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Module
                     c.Resolve<IMultiReelEngine>()))
                 .As<IConditionRegistrar>()
                 .InstancePerLifetimeScope();
+            builder.RegisterType<Slot409PrecogConditionRegistrar>().As<IConditionRegistrar>().InstancePerLifetimeScope();
         }
 
         private void RegisterActionProviders(ContainerBuilder builder)
