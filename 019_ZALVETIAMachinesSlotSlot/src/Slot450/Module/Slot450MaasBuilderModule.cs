@@ -245,6 +245,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Module
             builder.RegisterType<MilestoneConfigurationProvider>().InstancePerLifetimeScope();
             // The same per-scope instance answers both as itself and as GameFeatureManager.
             builder.RegisterType<MaasAverageBetManager>().AsSelf().As<GameFeatureManager>().InstancePerLifetimeScope();
+            // The bet manager as the coins' data provider reads it.
+            builder.RegisterType<BetManagerProvider>().As<IBetManagerProvider>().InstancePerLifetimeScope();
         }
 
         private void RegisterErrorHandlers(ContainerBuilder builder)

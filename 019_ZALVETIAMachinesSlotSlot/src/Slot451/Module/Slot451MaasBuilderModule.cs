@@ -375,13 +375,16 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Module
             // Each resolve under "StopRegularSpin" or SpinType.Regular gets a new provider.
             // Neither is one shared scoped instance.
             builder.RegisterType<Slot451StopRegularSpinActionProvider>().Named<ISlotActionProvider>("StopRegularSpin")
-                .WithParameter(ResolvedParameter.ForNamed<IReelSoundModel>("RegularSounds")).Keyed<ISlotActionProvider>(SpinType.Regular);
+                .WithParameter(ResolvedParameter.ForNamed<IReelSoundModel>("RegularSounds")).Keyed<ISlotActionProvider>(SpinType.Regular)
+                // The single slot's free spins stop on the same one engine.
+                .Keyed<ISlotActionProvider>(SpinType.Default);
             
             // Both win-line providers are registered as ISlotActionProvider<WinLineActionType>,
             // and the later one (regular spin) is the default for a single resolve. Note that the
             // free-spins provider takes "RegularSounds" and the regular one takes
             // "FreeSpinsSounds", as written.
-            builder.RegisterType<Slot451FreeSpinsWinLineActionProvider>().AsSelf().As<ISlotActionProvider<WinLineActionType>>()			
+            builder.RegisterType<Slot451FreeSpinsWinLineActionProvider>().AsSelf().As<ISlotActionProvider<WinLineActionType>>()
+                .Keyed<ISlotActionProvider<WinLineActionType>>("SingleSlot") // the single slot's free spins' lines
                 .WithParameter(ResolvedParameter.ForNamed<IReelSoundModel>("RegularSounds"))
                 .InstancePerLifetimeScope();
             

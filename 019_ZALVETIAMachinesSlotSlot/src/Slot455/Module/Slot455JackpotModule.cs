@@ -3,6 +3,7 @@ using Autofac;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.JackpotModule.Config.IntegrationStructure.Common;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.JackpotModule.Config.IntegrationStructure.JackpotId;
+using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.JackpotModule.Module;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot455.Module
 {
@@ -10,6 +11,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Module
     {
         protected override void Load(ContainerBuilder builder)
         {
+            // The jackpot panel its re-spins' workers switch.
+            builder.RegisterModule<JackpotPanelCommonModule>();
             // Panel elements are found by formatting the pattern with an index, for example
             // jackpot_2 for index 2 under jackpot_panel_0.
             builder.Register<JackpotPanelNodesCommonStructureConfig>(c => new()
@@ -25,7 +28,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Module
                         }
                     }
                 }
-            });
+            }).AsSelf().As<IJackpotPanelNodesCommonStructureConfig>();
 			
             // These integer ids feed the integration layer; changing them changes which jackpot
             // each id maps to, for example Grand to 3.
@@ -39,7 +42,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Module
                     { NamedJackpot.Grand, 3 },
                     { NamedJackpot.SocialBooster, 4 }
                 }
-            });
+            }).AsSelf().As<IJackpotTypeToIntegrationMappingConfig>();
         }
     }
 }
