@@ -295,6 +295,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Module
             // "WinLinesWorker" in the same scope shares one instance.
             builder.RegisterType<Slot417WinLinesWorker>().Named<IWorker>("WinLinesWorker").InstancePerLifetimeScope();
 
+            // The game's start and the stop chain's first step, both on the award zone.
+            builder.RegisterType<Slot417StartWorker>().Named<IWorker>("Start").InstancePerLifetimeScope();
+            builder.RegisterType<Slot417MoveAndResizeWorker>().Named<IWorker>("MoveAndResizeWorker").InstancePerLifetimeScope();
+
             //sequence chains
             builder
                 .Register(c => new CompositeSequenceWorker(
