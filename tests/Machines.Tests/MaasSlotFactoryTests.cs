@@ -204,16 +204,10 @@ namespace Machines.Tests
                 machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
             }
 
+            // The reels play the player's spin; a re-spin's reels are its machine's workers' (none here), so each re-spin goes
+            // on from its stop at once.
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-            // The reels play the player's spin; a re-spin's reels are its machine's workers' (none here), so each re-spin's
-            // stop is told as the reels' stop tells it.
-            for (var stops = 2; stops <= 4; stops++)
-            {
-                host.RunUntil(() => visited.FindAll(s => s == "Stop").Count == stops && machine.ActiveStateIs("Stop"), "re-spin " + (stops - 1) + " stops");
-                host.OnGameThread(machine.Resume);
-            }
-
-            host.RunUntil(() => machine.ActiveStateIs("Idle"), "the re-spins end in idle");
+            host.RunUntil(() => visited.Contains("EndOfRespins") && machine.ActiveStateIs("Idle"), "the re-spins end in idle");
             Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins" }, visited);
             Assert.Equal(0, machine.GetStop().CurrentResponse.ReSpinCount);
             Assert.Equal(3, machine.GetStop().CurrentResponse.TotalReSpins);
