@@ -3,6 +3,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Conditions
     using Core.Conditions;
     using Core.ReelNetAPI;
     using Evtero.Ext;
+    using Model;
     using Shared.Slot.EnvironmentComponents.Decorators;
     using Wheel;
 
@@ -14,14 +15,24 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Conditions
 
         private readonly Slot451WheelDataProvider _wheelDataProvider;
 
+        private readonly IResponseProvider<Slot451MaasSpinModel> _spinModel;
+
+        private readonly IResponseProvider<Slot451MaasStartGameModel> _startModel;
+
+        /// <summary>The route the mini game's answer is asked on (its request configuration's).</summary>
+        private const string MiniGameRoute = "miniGame";
+
         /// <summary>
         /// Falls back to the start-game spin when no spin has been received yet, so mode checks
         /// also work while the game is being restored.
         /// </summary>
         private SpinResponse Response => _responseProvider.Current ?? (SpinResponse)_startGameResponseProvider.Response.SpinResponse;
 
-        public Slot451ConditionRegistrar(IResponseProvider<SpinResponse> responseProvider, Slot451WheelDataProvider wheelDataProvider, IStartGameResponseProvider startGameResponseProvider)
+        public Slot451ConditionRegistrar(IResponseProvider<SpinResponse> responseProvider, Slot451WheelDataProvider wheelDataProvider, IStartGameResponseProvider startGameResponseProvider,
+            IResponseProvider<Slot451MaasSpinModel> spinModel, IResponseProvider<Slot451MaasStartGameModel> startModel)
         {
+            _spinModel = spinModel;
+            _startModel = startModel;
             _responseProvider = responseProvider;
             _wheelDataProvider = wheelDataProvider;
             _startGameResponseProvider = startGameResponseProvider;
@@ -68,6 +79,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Conditions
             conditionProvider.RegisterCondition("IsReSpinsStart", isReSpinsStart.ToWrappedShortCondition(_responseProvider));
             conditionProvider.RegisterCondition("IsReSpins", isReSpins.WrapWithProvider(_responseProvider));
             conditionProvider.RegisterCondition("IsReSpinsEnd", isReSpinsEnd.WrapWithProvider(_responseProvider));
+            // The mini game: the spin's answer leads to its route, or the start resumes on it before any spin.
+            conditionProvider.RegisterCondition(Slot451ConditionConstants.IsBonusGame,
+                new FuncCondition(() => _spinModel.Current?.NextRoute == MiniGameRoute));
+            conditionProvider.RegisterCondition(Slot451ConditionConstants.IsBonusGameRecovery,
+                new FuncCondition(() => _spinModel.Current == null && _startModel.Current?.NextRoute == MiniGameRoute));
         }
 
         private bool IsDoubleFreeSpins()

@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using Evtero.Fsm;
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions;
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions.Infra;
+using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
+using ZALVETIA.Machines.Core.Conditions;
+using ZALVETIA.Machines.Core.ReelNetAPI;
+
+namespace ZALVETIA.Machines.Shared.Slot.Components.MiniGame
+{
+    /// <summary>
+    /// The mini game's state (written from 451's mini game module, which binds its workers to Stop -> MiniGame and
+    /// InitGame -> MiniGame): entered after a stop whose answer leads to the mini game ("IsBonusGame") or on a start
+    /// that resumes one ("IsBonusGameRecovery"); its workers push the mini game's answer, and the flow goes on from it
+    /// along the paths that lead out of Stop (as the jackpot's state does).
+    /// </summary>
+    public class MiniGameStateMachineBehavior<TResponse> : StateMachineBehaviorBase<TResponse>
+        where TResponse : SpinResponse
+    {
+        private readonly IConditionProvider _conditionProvider;
+
+        public override StateMachineBehavior BehaviorType => StateMachineBehavior.MiniGame;
+
+        public MiniGameStateMachineBehavior(ResponseHolder<TResponse> responseHolder, IConditionProvider conditionProvider)
+            : base(responseHolder)
+        {
+            _conditionProvider = conditionProvider;
+        }
+
+        protected override IEnumerable<StateMachineBehavior> GetRequiredBehavior()
+        {
+            yield return StateMachineBehavior.Regular;
+        }
+
+        protected override void ConfigureStates(IStateMachineBehaviorBuilder builder, ExclusiveState stm)
+        {
+            builder.AddResponseState("MiniGame")
+                .SubscribeOnEntered(() => SendResponseEvent(stm));
+        }
+
+        protected override void ConfigureTransitions(IStateMachineBehaviorBuilder builder)
+        {
+            var isMiniGame = _conditionProvider.GetCondition<ICondition>(ConditionConstants.IsBonusGame);
+            var isMiniGameRecovery = _conditionProvider.GetCondition<ICondition>(ConditionConstants.IsBonusGameRecovery);
+
+            builder.From("Stop").MakeTransitionTo<ConditionalTransition>("MiniGame", t => new ConditionalTransition(t, isMiniGame));
+            builder.From("InitGame").MakeTransitionTo<ConditionalTransition>("MiniGame", t => new ConditionalTransition(t, isMiniGameRecovery));
+
+            builder
+                .From("MiniGame").MakeTransitionTo<StopToEndFreeSpin<TResponse>>("EndOfFreeSpins", t => new StopToEndFreeSpin<TResponse>(t, ResponseHolder))
+                .MakeTransitionTo<StopToBeginFreeSpin<TResponse>>("BeginFreeSpins", t => new StopToBeginFreeSpin<TResponse>(t, ResponseHolder))
+                .MakeTransitionTo<StopToBonus<TResponse>>("Bonus", t => new StopToBonus<TResponse>(t, ResponseHolder))
+                .MakeTransitionTo<StopToFreeSpin<TResponse>>("FreeSpin", t => new StopToFreeSpin<TResponse>(t, ResponseHolder))
+                .MakeTransitionTo<StopToRegularSpin<TResponse>>("RegularSpin", t => new StopToRegularSpin<TResponse>(t, ResponseHolder))
+                .MakeTransitionTo<StopToScatter<TResponse>>("Scatter", t => new StopToScatter<TResponse>(t, ResponseHolder));
+        }
+    }
+}
