@@ -526,6 +526,12 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 
         protected override void Dispose(bool disposing)
         {
+            // The machine's components (and the scope that made them) go while the scene they look their nodes up
+            // in still stands: the base disposes the slot's children, the scene among them.
+            if (disposing)
+            {
+                _componentBuilder?.Dispose();
+            }
             base.Dispose(disposing);
 
             if (disposing)
@@ -549,7 +555,6 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
                 _tickable?.Dispose();
                 _scene?.Dispose();
                 _preloader?.Dispose();
-                _componentBuilder?.Dispose();
                 _linesSceneObject?.Dispose();
                 _contentProvider.Dispose();
                 _commonContentProvider.Dispose();
