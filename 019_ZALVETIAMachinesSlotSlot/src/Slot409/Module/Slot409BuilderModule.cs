@@ -29,7 +29,6 @@ using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Shared.Slot.ErrorHandling;
 using ZALVETIA.Machines.Shared.Slot.Footer.FastStop;
-using ZALVETIA.Machines.Shared.Slot.Footer.WinAmount;
 using ZALVETIA.Machines.Shared.Slot.MinimalSlotGame.Extras;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.SlotSwitch;
@@ -325,9 +324,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Module
             builder.RegisterType<DefaultSlotFastStopComponent>().InstancePerLifetimeScope();
             builder.Register(c => new InfoTooltipComponent(c.Resolve<ITouchAreaProvider>(), "btn_info")).InstancePerLifetimeScope();
             builder.RegisterType<Slot409TotalWinAnimationComponent>().InstancePerLifetimeScope();
-            // The footer's win as the re-spins' processors set and add to it.
-            builder.RegisterType<FooterWinAmountController>().AsSelf().As<IFooterWinAmountController>().As<IFooterWinAmountCalculatorController>()
-                .InstancePerLifetimeScope();
             builder.Register(c => new Slot409SlotSwitcherComponent(c.Resolve<Slot409SwitcherConfig>().RegularSlotMode,
                     c.Resolve<MultiModeSlotSwitcherBase>(), c.Resolve<ZALVETIA.Machines.Core.BaseGame.GenericStateMachine.IGameStateMachine<SpinResponse>>()))
                 .InstancePerLifetimeScope();

@@ -28,7 +28,6 @@ using ZALVETIA.Machines.Shared.Slot.Common.Environment;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
 using ZALVETIA.Machines.Shared.Slot.ErrorHandling;
-using ZALVETIA.Machines.Shared.Slot.Footer.WinAmount;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.IconModel;
 using ZALVETIA.Machines.Shared.Slot.MultiEngine.SlotSwitch;
@@ -431,11 +430,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Module
             builder.RegisterType<Slot442UpdateFooterWorker>()
                    .Named<IWorker>("UpdateFooterWorker")
                    .InstancePerLifetimeScope();
-
-            // The spin's extra win, as the common module's worker presents it.
-            builder.Register(c => c.ResolveNamed<IWorker>("Popup_ExtraWin_ProcessWin"))
-                   .Named<IWorker>("ExtraWin")
-                   .InstancePerLifetimeScope();
         }
 
         private void RegisterTransitions(ContainerBuilder builder)
@@ -529,13 +523,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Module
 
             builder.RegisterType<Slot442FooterEventSenderComponent>()
                    .As<FooterEventSenderComponent>()
-                   .InstancePerLifetimeScope();
-
-            // The footer's win as its update-footer worker sets it.
-            builder.RegisterType<FooterWinAmountController>()
-                   .AsSelf()
-                   .As<IFooterWinAmountController>()
-                   .As<IFooterWinAmountCalculatorController>()
                    .InstancePerLifetimeScope();
         }
 
