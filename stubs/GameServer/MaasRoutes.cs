@@ -6,13 +6,14 @@
 //   POST /ID/startGame   the field of the last spin (or of the strips' tops), the balance, the
 //                         bets (under Bets, as /bets answers them), the last bet, the scatter's paytable (ScatIcons: [{IconId, Value}],
 //                         or {ScatIcons: [...]} where the machine reads that form), no jackpots (nor jackpots' wheel) and the route the
-//                         client asks next (spin, or freeSpin while free spins are left);
+//                         client asks next (spin, or freeSpin while free spins are left), the prize belts where
+//                         the machine has them (BeltsConfig: {BgBelt, FsBelt, SfsBelt}, each [{PrizeType, Multiplier, Position}]);
 //   POST /ID/spin        {betToken, requestGUID}: a paid spin at the token's bet on all lines;
 //   POST /ID/freeSpin    {requestGUID}: one of the free spins left;
 //   POST /ID/reSpin      {requestGUID}: one of the re-spins left (a paid spin that shows ReSpinsForIcons or
 //                         more of the configuration's ReSpinsIcon gives ReSpinsWon of them, played first).
 // A spin answers {GameField: {Reels}, Combinations: {Payload, ReelCount}, WinInfo: {WinAmount},
-// WinType: {WinType}, Route: {Next}, Bet (its value), UserBalance, ReSpins, WayCountsInfo}; the field is row by row, as
+// WinType: {WinType}, Route: {Next}, Bet (its value, or {Value, Mode} where the machine reads that form), UserBalance, ReSpins, WayCountsInfo}; the field is row by row, as
 // the classic routes' view (the machines' route providers turn it reel by reel); the payload's keys are "lineIndex:win"
 // (the line's id as the classic routes number it, 0 for the scatters) and its positions
 // "line,reel" (the icon's row and reel); the scatters that give free spins are in
@@ -74,10 +75,16 @@ namespace StandIns
                     // The stand-in holds no jackpots of its own (the machines that read them get an empty list).
                     ["Jackpots"] = new JObject { ["JackpotsInfo"] = new JArray() },
                     // Nor a jackpots' wheel (451's start reads its sectors' list).
-                    ["JackpotWheel"] = new JArray()
+                    ["JackpotWheel"] = new JArray(),
+                    ["BeltsConfig"] = configuration.BeltPrizes > 0 ? new JObject { ["BgBelt"] = Belt(configuration), ["FsBelt"] = Belt(configuration),
+                        ["SfsBelt"] = Belt(configuration) } : null
                 });
             }
         }
+
+        /// <summary>A prize belt: its coin prizes at positions 1 on, each position's multiple of the line bet.</summary>
+        private static JArray Belt(MachineConfiguration configuration) => new JArray(Enumerable.Range(1, configuration.BeltPrizes)
+            .Select(position => new JObject { ["PrizeType"] = "Coins", ["Multiplier"] = position, ["Position"] = position }));
 
         private static JArray ScatIcons(MachineConfiguration configuration) => new JArray(new JObject { ["IconId"] = configuration.ScatterIcon,
             ["Value"] = configuration.Prizes.TryGetValue(configuration.ScatterIcon, out var prizes) ? prizes.Max() : 0 });
@@ -167,7 +174,7 @@ namespace StandIns
                 ["WinInfo"] = new JObject { ["WinAmount"] = win },
                 ["WinType"] = new JObject { ["WinType"] = WinType(win, state.LastBet * configuration.Lines.Count) },
                 ["Route"] = new JObject { ["Next"] = NextRoute(state) },
-                ["Bet"] = state.LastBet,
+                ["Bet"] = configuration.TypedSpinBet ? MaasBet(state.LastBet) : state.LastBet,
                 ["ReSpins"] = state.ReSpinsTotal > 0 ? new JObject { ["Counters"] = new JArray(new JObject
                     { ["Id"] = 0, ["CurrentAmount"] = state.ReSpinsLeft, ["TotalAmount"] = state.ReSpinsTotal }) } : null,
                 // The stand-in plays no random feature (442's spin route reads the answer's: 0, none).

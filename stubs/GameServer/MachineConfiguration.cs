@@ -72,6 +72,15 @@ namespace StandIns
         public int CloningMagician;
         public int Clones;
 
+        /// <summary>
+        /// When not 0, the MAAS start tells the prize belts (a machine's prize bar: base game's, free spins' and super free
+        /// spins') of this many coin prizes each, at positions 1 on, the line bet's multiple by position (machine 421's).
+        /// </summary>
+        public int BeltPrizes;
+
+        /// <summary>Whether a MAAS spin tells its bet as {Value, Mode}, as the start does (machine 421's spins read it so; the others its value).</summary>
+        public bool TypedSpinBet;
+
         /// <summary>Whether the MAAS start tells the scatter's paytable as {ScatIcons: [{IconId, Value}]} (machines 409's and 424's starts read it so; the others the bare list).</summary>
         public bool ScatIconsPayTable;
 
@@ -119,6 +128,9 @@ namespace StandIns
             }
 
             configuration.ScatIconsPayTable = machineId is 409 or 424;
+            // 421's prize belts (their length invented) and its spins' typed bet.
+            configuration.BeltPrizes = machineId == 421 ? 10 : 0;
+            configuration.TypedSpinBet = machineId == 421;
             return configuration;
         }
     }

@@ -715,6 +715,67 @@ namespace Machines.Tests
             Assert.Empty(errors.Errors);
         }
 
+        [Fact]
+        public async Task Slot421_built_by_its_builder_through_the_factory_starts_and_spins()
+        {
+            const int slot421 = 421;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot421);
+            // Its field: 5 reels of 3 rows, no free spins; its prize belts as the stand-in holds them.
+            var configuration = server.Configuration(slot421);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            ILifetimeScope machineScope = null;
+            // The player's session as the lobby leaves it (421's start takes the player's status from it).
+            var session = new GameSession();
+            session.UpdateData(null, new UserStatusModel { BalanceInCoins = GameServer.StartingBalance });
+            var game = await SlotFactoryTests.StartAsync(host, server, slot421, typeof(Slot421Builder), new EventAggregator(), register: builder =>
+            {
+                // As the program's bootstrapper registers its game (421's watermark draws on it).
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: Slot421Files(), session: session, customConfig: Slot421Config, gameConfig: Slot442GameConfig);
+
+            // Its generic state machine rests at idle on the start its route answered, its prize bar's carts on the start's belt.
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            Assert.True(machine.ActiveStateIs("Idle"));
+            var start = game.ResponseWrapper.REStartGameResponse;
+            Assert.Equal(System.Linq.Enumerable.Range(1, configuration.BeltPrizes),
+                machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot421.PrizeBar.Slot421PrizeBarCacheIdsProvider>().PozitionIndexes);
+
+            // A spin's answer lands on its reels; the machine is idle again, the server's balance less the bet and plus the win.
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
+                && machine.GetStop().CurrentResponse != start.SpinResponse, "the spin ends");
+            var spin = machine.GetStop().CurrentResponse;
+            for (var reel = 0; reel < 5; reel++)
+            {
+                for (var row = 0; row < 3; row++)
+                {
+                    Assert.Equal(spin.ViewReels[reel][row], game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, row));
+                }
+            }
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+        }
+
+        /// <summary>421's files: its scene (its icon holder, its prize bar's first two carts' holders, its backgrounds, its info
+        /// button and tooltip).</summary>
+        private static Dictionary<string, string> Slot421Files() => new Dictionary<string, string>
+        {
+            ["slot/scene.object"] = "node icons_holder 500x300\nnode slot_start\nnode nudge_holder\nnode cartHolder_0\nnode cartHolder_1\nnode belt_prizes\ncontrol bg_sides\ncontrol bg_0\ncontrol bg_1\n"
+                + "control wheel_container show hide\nnode wheel_content\nbutton spin_button\n"
+                + "button btn_info\ncontrol tooltip show hide\nbutton tooltip_btn",
+        };
+
+        /// <summary>421's settings: its view of 5 reels of 3 rows, its icons as the stand-in's reels hold them (invented ids for
+        /// its own icons), its prize bar's carts (as many as its belt holds).</summary>
+        private static readonly string Slot421Config = "{ParamsConfig: {ReelCount: 5, LineCount: 3}, IconsConfig: {RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], "
+            + "WildIcons: [11], PriorityIconIds: [], ScatterIconId: 10, MinLine: 0, MaxLine: 2}, "
+            + "CartsConfig: {BeltPrizesContainerId: \"belt_prizes\", QueueSize: 2, InitialCartsCount: 5, IndexOffset: 1, CartInTunnelIndex: 0}}";
+
         /// <summary>The program's feature errors' stream (its Android one): the errors the machine's features report.</summary>
         private sealed class FeatureErrors : Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream
         {

@@ -15,7 +15,8 @@ namespace ZALVETIA.Machines.Shared.Slot.EnvironmentComponents
     /// </summary>
     public class ReelEngineDecoratorComponent : SlotComponent, IReelEngine, ZALVETIA.Machines.Core.IReelEngine
     {
-        private ReelEngine Engine => MachineEnvironment.ReelEngine;
+        /// <summary>The engine the environment holds now (the spin's start and stop builders drive it).</summary>
+        public ReelEngine Engine => MachineEnvironment.ReelEngine;
 
         public event Action<int> ReelStoped { add => Engine.ReelStoped += value; remove => Engine.ReelStoped -= value; }
         public event Action SlotsStoped { add => Engine.SlotsStoped += value; remove => Engine.SlotsStoped -= value; }

@@ -29,7 +29,8 @@ namespace ZALVETIA.Machines.Shared.Slot.Actions.ActionBuilders
             BuildType buildType = BuildType.Series)
             : base(buildType)
         {
-            _engine = (ReelEngine)engine;
+            // The engine itself, or the one the slot's decorator stands for (a single-engine machine's IReelEngine).
+            _engine = engine as ReelEngine ?? (ReelEngine)((ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.ReelEngineDecoratorComponent)engine).Engine;
             _sounds = sounds;
             _lines = lines;
             _spinConfig = spinConfig;
