@@ -11,6 +11,9 @@
 //                                    bonus (also named as a win line);
 //                                    a win with a machine's cloning icon (MachineConfiguration.CloningIcon)
 //                                    makes the next spin its re-spin: the same view with clones, free;
+//                                    the Wild cheat's surprise wilds, super stacks and lock-it-link stacks
+//                                    where the machine's configuration has them; the Respin cheat's
+//                                    evaluation goes on (proceedEvaluation: the next spin is free);
 //   POST /games/ID/bonus            {selection, action}: the bonus or scatter game that the last
 //                                    spin opened: its prizes (a bonus level's values, a scatter
 //                                    game's possible wins) are random multiples of the last line
@@ -166,7 +169,7 @@ namespace StandIns
             lock (_lock)
             {
                 var free = state.FreeSpinsLeft > 0;
-                var cost = free || state.CloningWin != null ? 0 : betValue * linesCount * multiplier;
+                var cost = free || state.CloningWin != null || state.Proceeding ? 0 : betValue * linesCount * multiplier;
                 if (cost > _balance)
                 {
                     result = null;
@@ -215,9 +218,22 @@ namespace StandIns
                     view[reel][0] = configuration.ScatterIcon;
                 }
             }
+            else if (cheat == "Respin" && configuration.LockItLinkIcon != 0)
+            {
+                for (var reel = 0; reel < configuration.LockItLinkIcons; reel++)
+                {
+                    view[reel][0] = configuration.LockItLinkIcon;
+                }
+            }
 
+            // The Wild cheat's surprise wilds: cells off the scatters, drawn at random, that pay as the wild (the view is
+            // told as drawn, the machine turns them).
+            var wilds = cheat == "Wild" ? Enumerable.Range(0, reels * configuration.Rows).Where(cell => view[cell % reels][cell / reels] != configuration.ScatterIcon)
+                .OrderBy(_ => _random.Next()).Take(configuration.SurpriseWilds).ToList() : new List<int>();
+            var paidView = view.Select((strip, reel) => strip.Select((icon, row) => wilds.Contains(row * reels + reel) ? configuration.WildIcon : icon).ToList()).ToList();
             var lineBet = betValue * multiplier;
-            var winLines = LineWins(configuration, view, linesCount, lineBet, out var win);
+            var winLines = LineWins(configuration, paidView, linesCount, lineBet, out var win);
+            var stacks = SuperStacks(configuration, view, winLines, ref win);
             var scatter = AddScatters(configuration, view, winLines);
 
             if (cheat == "Bonus")
@@ -231,7 +247,57 @@ namespace StandIns
                 ? win : null;
             state.LastView = view;
             state.LastLines = winLines;
-            return Result(configuration, state, view, winLines, win, 0, scatter, cheat == "Bonus", betId, betValue, linesCount, multiplier, free);
+            // The Respin cheat's answer tells its evaluation goes on: the round's next spin (free) is asked at once.
+            state.Proceeding = cheat == "Respin" && configuration.LockItLinkIcon == 0;
+            var result = Result(configuration, state, view, winLines, win, 0, scatter, cheat == "Bonus", betId, betValue, linesCount, multiplier, free);
+            result["wildPositions"] = new JArray(wilds);
+            result["superStacks"] = stacks;
+            result["proceedEvaluation"] = state.Proceeding;
+            // The lock-it-link icons shown, when enough: each a locked stack of its cell, paying a random multiple of the line bet.
+            var links = Enumerable.Range(0, reels * configuration.Rows).Where(cell => configuration.LockItLinkIcon != 0 && view[cell % reels][cell / reels] == configuration.LockItLinkIcon).ToList();
+            if (links.Count >= configuration.LockItLinkIcons)
+            {
+                ((JArray)result["features"]).Add(new JObject
+                {
+                    ["triggerType"] = "LOCK_IT_LINK",
+                    ["values"] = new JArray(links.Select(cell => new JObject { ["positions"] = new JArray(cell), ["reward"] = _random.Next(1, 11) * lineBet }))
+                });
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// The super stacks (where the machine has them): each reel that one paying icon fills and a win line crosses, its
+        /// cells counted reel by reel; the lines through it pay its multiplier times.
+        /// </summary>
+        private static JArray SuperStacks(MachineConfiguration configuration, List<List<int>> view, JArray winLines, ref long win)
+        {
+            var reels = configuration.Reels.Count;
+            var stacks = new JArray();
+            for (var reel = 0; configuration.SuperStackMultiplier > 1 && reel < reels; reel++)
+            {
+                var cells = Enumerable.Range(0, configuration.Rows).Select(row => row * reels + reel).ToList();
+                var lines = winLines.Where(line => line["icons"].Any(icon => cells.Contains((int)icon))).ToList();
+                if (lines.Count == 0 || view[reel].Distinct().Count() > 1)
+                {
+                    continue;
+                }
+
+                stacks.Add(new JObject
+                {
+                    ["IconPositions"] = new JArray(Enumerable.Range(0, configuration.Rows).Select(row => reel * configuration.Rows + row)),
+                    ["WinIcon"] = view[reel][0],
+                    ["Multiplier"] = configuration.SuperStackMultiplier
+                });
+                foreach (var line in lines)
+                {
+                    win += (long)line["winAmount"] * (configuration.SuperStackMultiplier - 1);
+                    line["winAmount"] = (long)line["winAmount"] * configuration.SuperStackMultiplier;
+                }
+            }
+
+            return stacks;
         }
 
         /// <summary>
@@ -478,6 +544,8 @@ namespace StandIns
             public JArray LastLines;
             /// <summary>What the last spin paid, while its cloning re-spin is owed.</summary>
             public long? CloningWin;
+            /// <summary>The last answer's evaluation goes on: the spin asked next is its round's, free.</summary>
+            public bool Proceeding;
             public string MaasRequestGuid;
             public JObject MaasAnswer;
             public long LastBet;

@@ -81,6 +81,17 @@ namespace StandIns
         /// <summary>Whether a MAAS spin tells its bet as {Value, Mode}, as the start does (machine 421's spins read it so; the others its value).</summary>
         public bool TypedSpinBet;
 
+        /// <summary>The cells the Wild cheat turns into WildIcon after the stop (told as the answer's wild positions, row by row; machine 105's surprise wilds); 0: none.</summary>
+        public int SurpriseWilds;
+        public int WildIcon;
+
+        /// <summary>When above 1: a reel that one paying icon fills, crossed by a win line, is a super stack of this multiplier (machine 98's).</summary>
+        public int SuperStackMultiplier;
+
+        /// <summary>When not 0: a spin that shows LockItLinkIcons or more of this icon tells each as a locked stack of its lock-it-link feature (machine 190's); the Respin cheat shows them.</summary>
+        public int LockItLinkIcon;
+        public int LockItLinkIcons = 3;
+
         /// <summary>Whether the MAAS start tells the scatter's paytable as {ScatIcons: [{IconId, Value}]} (machines 409's and 424's starts read it so; the others the bare list).</summary>
         public bool ScatIconsPayTable;
 

@@ -978,10 +978,102 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// A feature that the stand-in sends on a test build's cheat where the machine's configuration has it: the
+        /// configuration and files it needs, and what watches the spin (made before it) and checks its end in idle.
+        /// </summary>
+        private sealed record Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat Cheat, Action<MachineConfiguration> Configure,
+            Dictionary<string, string> Files, Func<GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>, Action<GameServer, long>> Watch);
+
+        /// <summary>Opens the machine alone (as the range test opens each) and spins once with the feature's cheat.</summary>
+        private static async Task PlayFeatureAsync(int machine, Feature feature)
+        {
+            using var host = new MiniGameHost();
+            host.Game.ScreenManager = new ScreenManager();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            host.WritePackage("game_common", new Dictionary<string, string> { ["slot/nre/default_config.json"] = "{}", [$"slot/nre/game_config_{machine}.json"] = "{}" });
+            host.WritePackage("game", new Dictionary<string, string>());
+            await StartAndSpinAsync(host, machine, Builders[machine], feature);
+        }
+
+        [Fact]
+        public async Task Slot190_lock_it_link_answer_starts_its_feature_and_the_machine_goes_on_to_idle()
+        {
+            // Its link icon (11, invented: on no strip) three times on the first row: each a locked stack of the feature.
+            await PlayFeatureAsync(190, new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin, c => c.LockItLinkIcon = 11, null, game =>
+            {
+                var starts = new LockItLinkStarts();
+                ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).EventAggregator.AddListener(starts);
+                return (server, bet) =>
+                {
+                    var start = Assert.Single(starts);
+                    Assert.False(start.IsMaxStackSize);
+                    Assert.Equal(3, game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>().Stop.CurrentResponse.GetLockItLink().Count);
+                };
+            }));
+        }
+
+        private sealed class LockItLinkStarts : List<ZALVETIA.Machines.Slot.Components.LockItLink.Events.LockItLinkEvents.Start>,
+            IListener<ZALVETIA.Machines.Slot.Components.LockItLink.Events.LockItLinkEvents.Start>
+        {
+            public void Handle(ZALVETIA.Machines.Slot.Components.LockItLink.Events.LockItLinkEvents.Start message) => Add(message);
+        }
+
+        [Fact]
+        public async Task Slot105_surprise_wilds_answer_plays_its_oil_tower_and_turns_them_into_wilds()
+        {
+            // Its scatter (1) and wild (19); the tower's scene and holder.
+            await PlayFeatureAsync(105, new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Wild, c => { c.ScatterIcon = 1; c.WildIcon = 19; c.SurpriseWilds = 3; },
+                new Dictionary<string, string>
+                {
+                    ["slot/scene.object"] = "node icons_holder 500x300\ncontrol anim_icons_holder\nsound wild_stop\ncontrol feature_holder",
+                    ["slot/feature/scene.object"] = "control tower show\ncontrol oil show",
+                }, game => (server, bet) =>
+                {
+                    var result = game.ResponseWrapper.SpinResult;
+                    Assert.Equal(3, result.wildPositions.Count);
+                    var reels = result.viewReels[0].Count;
+                    Assert.All(result.wildPositions, cell => Assert.Equal(19, game.ReelsGame.ReelEngine.GetStopedIconIndex(cell % reels, cell / reels)));
+                    Assert.Equal(GameServer.StartingBalance - bet + result.winAmount, server.Balance);
+                }));
+        }
+
+        [Fact]
+        public async Task Slot98_super_stack_answer_shows_its_multiplier_over_the_stack()
+        {
+            // Its first reel all nines, under the line cheat's nines: a stack of multiplier 2.
+            await PlayFeatureAsync(98, new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line, c => { c.SuperStackMultiplier = 2; c.Reels[0] = Enumerable.Repeat(9, 3).ToList(); },
+                new Dictionary<string, string> { ["slot/scene.object"] = "node icons_holder 500x300\ntext stacked_animation" }, game => (server, bet) =>
+                {
+                    var stack = Assert.Single(game.ResponseWrapper.SpinResult.superStacks);
+                    Assert.Equal(2, stack.Multiplier);
+                    // (The placeholder shows "x2" while the stack plays, then hides.)
+                    var placeholder = game.BfSearch<Evtero.Components.GameComponent>("stacked_animation");
+                    Assert.Equal("x2", (placeholder as Evtero.Scene.V2.BitmapTextSceneObject)?.Text ?? ((Evtero.Scene.V3.BitmapTextNode)placeholder).TextRenderer.Text);
+                    Assert.False(placeholder.Visible);
+                }));
+        }
+
+        [Fact]
+        public async Task Slot112_answer_whose_evaluation_goes_on_asks_its_silent_respin_for_free()
+        {
+            await PlayFeatureAsync(112, new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin, c => { }, null, game =>
+            {
+                var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var answers = new List<SpinResponse>();
+                stateMachine.Stop.Entered += () => answers.Add(stateMachine.Stop.CurrentResponse);
+                return (server, bet) =>
+                {
+                    Assert.Equal(new[] { true, false }, answers.Select(answer => answer.ProceedEvaluation));
+                    Assert.Equal(GameServer.StartingBalance - bet + answers.Sum(answer => answer.WinAmount), server.Balance);
+                };
+            }));
+        }
+
+        /// <summary>
         /// Builds the machine through the factory from its package and the game server, loads it and spins once: the
         /// reels stop, the balance the server keeps is the bet less and the win more, and the footer shows the win.
         /// </summary>
-        private static async Task StartAndSpinAsync(MiniGameHost host, int machine, Type builder)
+        private static async Task StartAndSpinAsync(MiniGameHost host, int machine, Type builder, Feature feature = null)
         {
             // The machine's reels engine config in its own common package (read from the game that opens it).
             // (Machine 110's and 111's anticipated stops read their config's anticipation icons, which an empty config has none of;
@@ -1041,6 +1133,10 @@ namespace Machines.Tests
             };
             // (178 plays on 137's engines, slots and panels; 204 stands on 137's scene; 231's builder is 214's: its scene too.)
             foreach (var (file, text) in OwnFiles.GetValueOrDefault(machine == 178 || machine == 204 ? 137 : machine == 231 ? 214 : machine) ?? new Dictionary<string, string>())
+            {
+                files[file] = text;
+            }
+            foreach (var (file, text) in feature?.Files ?? new Dictionary<string, string>())
             {
                 files[file] = text;
             }
@@ -1202,6 +1298,7 @@ namespace Machines.Tests
             {
                 configuration.Prizes[icon] = Enumerable.Range(0, columns).Select(count => prizes[Math.Min(count, 4)]).ToArray();
             }
+            feature?.Configure(configuration);
             var services = new Host();
             var factory = new SlotGameFactory(container, () => new GraphicsSlotGameParams
             {
@@ -1241,9 +1338,18 @@ namespace Machines.Tests
                 host.RunUntil(() => stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? true, $"machine {machine}'s start ends in its idle state");
                 // A test build's cheat: a tap on the first reel asks the server for a line win.
                 host.OnGameThread(() => game.SendEvent(new TapEvent(new Touch(TouchDeviceType.Touch, true, 0, new Point(10, 10), 0))));
+                // (A feature's cheat in its place.)
+                var check = feature?.Watch(game);
+                if (feature != null)
+                    ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).CheatArea.LastCheat = feature.Cheat;
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
                 host.RunUntil(() => (stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle))
                     && game.ReelsGame.ReelEngine.GetStopedEntity(0, 0) != null, $"machine {machine}'s reels stop after a spin");
+                if (check != null)
+                {
+                    check(server, bet);
+                    return;
+                }
 
                 var result = game.ResponseWrapper.SpinResult;
                 // (Machine 83's win is its magician's re-spin's, which its show puts on the stop's answer: the spin's and the clones'.)

@@ -2,6 +2,7 @@ using Evtero.Actions.Interval;
 using ReelsEngine;
 using ReelsEngine.BaseGame.Config;
 using ReelsEngine.BaseGame.ReelNetAPI;
+using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot105
@@ -26,7 +27,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot105
             var stop = base.CreateSlotStopAction(response, spinConfig, soundModel);
             return response.WildPositions == null || response.WildPositions.Count == 0
                 ? stop
-                : new SequenceInterval(stop, _surpriseWilds.BuildAnimation(response));
+                // (built once the reels stand: it takes the stopped icons)
+                : new SequenceInterval(stop, new GCFriendlyLazyAction(() => _surpriseWilds.BuildAnimation(response)));
         }
     }
 }

@@ -53,6 +53,11 @@ namespace Slots.Common.API.Model.Machine
         /// <summary>Flat cell indexes (row by row) of the icons a restored game keeps.</summary>
         public List<int> restoredIconsIndexes;
         public List<List<int>> extraIconsStatus;
+        /// <summary>Flat cell indexes (row by row) of the wilds the machine turns after its stop.</summary>
+        public List<int> wildPositions;
+        public List<SuperStack> superStacks;
+        /// <summary>The round's evaluation goes on: the machine asks its next spin itself.</summary>
+        public bool proceedEvaluation;
 
         /// <summary>The cells showing one of the icons.</summary>
         public List<IconIndex> FindIcons(List<int> iconIds)
@@ -142,7 +147,10 @@ namespace Slots.Common.API.Model.Machine
                 GameStage = gameStage,
                 RandomEventMultiplier = randomEventMultiplier,
                 ProgressiveStates = progressiveStates,
-                StickyIndexes = restoredIconsIndexes
+                StickyIndexes = restoredIconsIndexes,
+                WildPositions = wildPositions,
+                SuperStacks = superStacks,
+                ProceedEvaluation = proceedEvaluation
             };
         }
     }

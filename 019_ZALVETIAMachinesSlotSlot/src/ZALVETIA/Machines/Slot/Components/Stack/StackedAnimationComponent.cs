@@ -47,7 +47,8 @@ namespace ZALVETIA.Machines.Slot.Components.Stack
         /// <summary>The stacks of the last answer played, then the awaiter released.</summary>
         public void Run(Awaiter<bool> awaiter = null)
         {
-            var stacks = LastResponse?.SuperStacks;
+            // (A machine on its reels game, with no state machine's answer, reads the server's last spin result.)
+            var stacks = GameStateMachine == null ? SpinResult?.superStacks : LastResponse?.SuperStacks;
             if (_animation == null || stacks == null || stacks.Count == 0)
             {
                 return;
