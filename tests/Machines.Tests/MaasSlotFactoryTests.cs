@@ -345,7 +345,10 @@ namespace Machines.Tests
             {
                 for (var row = 0; row < 3; row++)
                 {
-                    Assert.Equal(spin.ViewReels[reel][row], engines[row * 5 + reel].GetStopedIconIndex(0, 0));
+                    // Its after-stop worker dims the scatters (10) and coins (11) that land out of the award zone (the
+                    // stand-in's answers give none): their dimmed ids, 100 on.
+                    var icon = spin.ViewReels[reel][row];
+                    Assert.Equal(icon == 10 || icon == 11 ? icon + 100 : icon, engines[row * 5 + reel].GetStopedIconIndex(0, 0));
                 }
             }
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
@@ -384,7 +387,10 @@ namespace Machines.Tests
             {
                 for (var row = 0; row < 3; row++)
                 {
-                    Assert.Equal(spin.ViewReels[reel][row], engines[row * 5 + reel].GetStopedIconIndex(0, 0));
+                    // Its after-stop worker dims the scatters (10) and coins (11) that land out of the award zone (the
+                    // stand-in's answers give none): their dimmed ids, 100 on.
+                    var icon = spin.ViewReels[reel][row];
+                    Assert.Equal(icon == 10 || icon == 11 ? icon + 100 : icon, engines[row * 5 + reel].GetStopedIconIndex(0, 0));
                 }
             }
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
@@ -423,7 +429,10 @@ namespace Machines.Tests
             {
                 for (var row = 0; row < 3; row++)
                 {
-                    Assert.Equal(spin.ViewReels[reel][row], engines[row * 5 + reel].GetStopedIconIndex(0, 0));
+                    // Its after-stop worker dims the scatters (10) and coins (11) that land out of the award zone (the
+                    // stand-in's answers give none): their dimmed ids, 100 on.
+                    var icon = spin.ViewReels[reel][row];
+                    Assert.Equal(icon == 10 || icon == 11 ? icon + 100 : icon, engines[row * 5 + reel].GetStopedIconIndex(0, 0));
                 }
             }
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
@@ -791,7 +800,9 @@ namespace Machines.Tests
             var files = new Dictionary<string, string>
             {
                 ["slot/scene.object"] = string.Join("\n", System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, 110), engine => $"node icons_holder_{engine} 100x100"))
-                    + "\nnode lines_holder_0 500x600\ncontrol reel_bg_0 show hide\nbutton btn_info\ncontrol tooltip show hide\nbutton tooltip_btn",
+                    + "\nnode lines_holder_0 500x600\ncontrol reel_bg_0 show hide\nbutton btn_info\ncontrol tooltip show hide\nbutton tooltip_btn\ncontrol precog show hide\nnode anticipators_bg_0",
+                ["slot/sounds.object"] = "sound start_spin\nsound stop_reel\ncontrol anticipationStart\nsound anticipationStart_player @anticipationStart",
+                ["slot/anticipators/scene.object"] = "control anticipator_bg_0_1 show default",
             };
             for (var engine = 0; engine < 110; engine++)
                 files[$"slot/frame_lines_{engine}.polyline"] = Slot442Lines(1, 1);
@@ -805,7 +816,9 @@ namespace Machines.Tests
             + "PriorityIconIds: [], CashIcons: [15], NoIcon: 0, EmptyIconId: 0, MysteryIconId: 13, JackpotIconsMapping: {}, MysteryByIcons: {}, "
             + "FirstReelMysteryByIcons: {}, IconsIdsByTag: {}, JackpotIconsByIconsCountOnReel: {}}, "
             // Its re-spins' cells: each height's reels config (its base engine's), the cells a reel of each height takes, each reel's cells.
-            + "EngineToConfigMapping: {6: 0, 5: 1, 4: 2, 3: 3}, PossibleEngineRequests: [6, 5, 4, 3], RangeStarts: [20, 38, 56, 74, 92], RangeEnds: [37, 55, 73, 91, 109]}";
+            + "EngineToConfigMapping: {6: 0, 5: 1, 4: 2, 3: 3}, PossibleEngineRequests: [6, 5, 4, 3], RangeStarts: [20, 38, 56, 74, 92], RangeEnds: [37, 55, 73, 91, 109], "
+            // Its precog: the scene's node and state it plays on a big win (invented).
+            + "PrecogConfig: {PrecogId: 'precog', AnimationState: 'show', WinMultiplier: 10}}";
 
         // 390's module is 409's (its family's): its job runs on 409's scene and configs.
         [Theory]
@@ -867,9 +880,20 @@ namespace Machines.Tests
                 builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
                 builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
                     .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                // As the program registers them: its game and the plugin screen that shows the machine (the popups' stage).
+                builder.RegisterInstance(host.Game).As<Evtero.Game>();
+                builder.RegisterInstance(new ZALVETIA.Common.UserInterface.Plugin.PluginScreen(
+                    new Slots.Common.Scene.Components.ComponentManager(host.Game), host.Game));
                 builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
                     machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
-            }, files: Slot414Files(), customConfig: Slot414Config, gameConfig: Slot442GameConfig);
+            }, files: new Dictionary<string, string>(Slot414Files())
+            {
+                // Its re-spins' end trails into the footer.
+                ["slot/scene.object"] = Slot414Files()["slot/scene.object"] + "\ncontrol footer_splash win\ncontrol ray_footer_left play play_extended"
+                    + "\ncontrol ray_footer_right play play_extended",
+                ["slot/popups/start_respins/scene.object"] = "control root show idle hide\ntext respin_text\nbutton start_button",
+                ["slot/popups/end_respins/scene.object"] = "control root show idle hide\ntext win_text\ntext respin_text\nbutton start_button",
+            }, customConfig: Slot414Config, gameConfig: Slot442GameConfig);
 
             // Its generic state machine rests at idle on the start its route answered.
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
@@ -897,6 +921,35 @@ namespace Machines.Tests
             {
                 Assert.NotNull(machineScope.ResolveNamed<ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers.IWorker>(worker));
             }
+
+            // A spin that gives re-spins runs its re-spins' begin workers (the footer to busy, the progression beside the
+            // win lines, the begin: its start popup, tapped as a player would), its re-spins' starts and stops, each going on
+            // from its stop, and their end (its end popup, tapped) back to idle.
+            configuration.ReSpinsForIcons = 0;
+            var visited = new List<string>();
+            foreach (var state in new[] { "Stop", "BeginRespins", "Respins", "EndOfRespins", "Idle" })
+            {
+                machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
+            }
+            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
+            ButtonNode StartButton() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
+                .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node.BfSearch<ButtonNode>("start_button"))
+                .FirstOrDefault(button => button != null);
+            var popupShown = false;
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() =>
+            {
+                var button = StartButton();
+                if (button != null)
+                {
+                    popupShown = true;
+                    host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => button.DoClick(), null));
+                }
+
+                return visited.Contains("Idle");
+            }, "the re-spins end in idle");
+            Assert.True(popupShown);
+            Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "Idle" }, visited);
         }
 
         // 393's builder adds 367's components on 367's module.
@@ -962,7 +1015,7 @@ namespace Machines.Tests
             + "RespinEmptyIconId: 0, RespinCashIconId: 12, RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], HighIcons: [7, 8, 9], WildIcons: [11], "
             + "FreeSpinsIcons: [10], CashIconIds: [12]}, ExtendedConfig: {ReelsHeight: [5, 5, 5, 5, 5], ReSpinReelsHeight: [1], "
             + "ExtendedReSpinReelsHeight: [1]}, SwitcherConfig: {SlotSwitchers: [{GameMode: 0, EngineIndexes: [0]}, {GameMode: 1, EngineIndexes: [1]}, "
-            + "{GameMode: 2, EngineIndexes: [2]}, {GameMode: 3, EngineIndexes: [3]}]}, StickyConfig: {Holder: \"icons_holder_2\"}, "
+            + "{GameMode: 2, EngineIndexes: [2]}, {GameMode: 3, EngineIndexes: [3]}], EngineToSlotPositionMapping: {2: {X: 0, Y: 0}, 3: {X: 0, Y: 0}}}, StickyConfig: {Holder: \"icons_holder_2\"}, "
             + "JackpotConfig: {TypeToIdMapping: {Mini: 0, Minor: 1, Major: 2, SocialJackpot: 3}}}";
 
         /// <summary>409's files: its scene (its engines' icon holders: the base grid, the free spins' side reels and giant
@@ -988,6 +1041,8 @@ namespace Machines.Tests
                 ["slot/scene.object"] = string.Join("\n", System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, 15), engine => $"node icons_holder_{engine} 100x100"))
                     + "\nnode icons_holder_15 500x300\nnode lines_holder_0 500x300\nbutton btn_info\ncontrol tooltip show hide\nbutton tooltip_btn",
                 ["slot/frame_lines_15.polyline"] = Slot442Lines(20, 5),
+                // The spin's sounds its own stop plays.
+                ["slot/sounds.object"] = "sound start_spin\nsound stop_reel",
             };
             for (var engine = 0; engine < 15; engine++)
                 files[$"slot/frame_lines_{engine}.polyline"] = Slot442Lines(1, 2);
@@ -1036,12 +1091,16 @@ namespace Machines.Tests
             + "SwitcherConfig: {BaseGameMode: 0, ReSpinMode: 1, SlotSwitchers: [{GameMode: 0, EngineIndexes: [0]}, "
             + "{GameMode: 1, EngineIndexes: [" + string.Join(", ", System.Linq.Enumerable.Range(1, 30)) + "]}]}}";
 
-        /// <summary>450's files: its scene (its engine's icon holder, its lines' holder, its info button and tooltip) and its
-        /// engine's frame lines.</summary>
+        /// <summary>450's files: its scene (its engine's icon holder, its lines' holder, its info button and tooltip, its
+        /// anticipators' holder), its engine's frame lines, its anticipator's scene and sound.</summary>
         private static Dictionary<string, string> Slot450Files() => new Dictionary<string, string>
         {
-            ["slot/scene.object"] = "node icons_holder_0 500x500\nnode lines_holder_0 500x500\nnode frames_holder 500x500\nnode coins_holder 500x500\ncontrol character idle_0\nbutton btn_info\ncontrol tooltip show hide\nbutton tooltip_btn",
+            ["slot/scene.object"] = "node icons_holder_0 500x500\nnode lines_holder_0 500x500\nnode frames_holder 500x500\nnode coins_holder 500x500\ncontrol character idle_0\nbutton btn_info\ncontrol tooltip show hide\nbutton tooltip_btn\nbutton wheel_spin_button"
+                + "\nnode anticipators_0",
             ["slot/frame_lines_0.polyline"] = Slot442Lines(20, 5),
+            // Its anticipation (two scatters land at times): the reel's overlay and its sound.
+            ["slot/anticipators/scene.object"] = "control anticipator_bg_0 show default",
+            ["slot/sounds.object"] = "control anticipationStart\nsound anticipationStart_player @anticipationStart",
         };
 
         /// <summary>450's settings: its view of 5 reels of 5 rows, its icons as the stand-in's reels hold them (invented ids
@@ -1052,7 +1111,7 @@ namespace Machines.Tests
             // Its character (idle animations far apart, past the test's end), its frames' and coins' holders.
             + "character: {CharacterId: \"character\", CharacterIdleAnimationCount: 1, AnimationDuration: 1000, IdleAnimationMinInterval: 600000, "
             + "IdleAnimationMaxInterval: 600000}, frames: {FramesHolder: \"frames_holder\", FramesUpgradeHolder: \"frames_holder\", "
-            + "FramesIconHolder: \"frames_holder\"}, coins: {CoinsHolder: \"coins_holder\"}}";
+            + "FramesIconHolder: \"frames_holder\"}, coins: {CoinsHolder: \"coins_holder\"}, wheel: {SpinButtonId: \"wheel_spin_button\"}}";
 
         /// <summary>451's files: its scene (its three engines' icon and lines' holders, its info button and tooltip) and its
         /// engines' frame lines.</summary>

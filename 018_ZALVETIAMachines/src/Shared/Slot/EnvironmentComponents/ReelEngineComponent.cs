@@ -22,11 +22,14 @@ namespace ZALVETIA.Machines.Shared.Slot.EnvironmentComponents
         public override void ProcessEnvironment()
         {
             base.ProcessEnvironment();
-            Engine = CreateReelEngine().Initialize();
+            Engine = InitializeEngine(CreateReelEngine());
             MachineEnvironment.ReelEngine = Engine;
         }
 
         protected abstract ReelEngine CreateReelEngine();
+
+        /// <summary>The engine made, initialized once (a component whose maker initializes its engines hands it on as it is).</summary>
+        protected virtual ReelEngine InitializeEngine(ReelEngine engine) => engine.Initialize();
 
         public override void Dispose()
         {

@@ -97,6 +97,9 @@ namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
             return engines[0];
         }
 
+        /// <summary>Each engine was initialized as it was made (the first, the environment's, too): none is again.</summary>
+        protected override ReelEngine InitializeEngine(ReelEngine engine) => engine;
+
         /// <summary>
         /// An engine made and initialized from its parts (the machines' core engine, as the MAAS machines make theirs), then
         /// playing (active: the engines' actions are made for the active ones; a machine's switcher rests some), as 424's is.

@@ -1,5 +1,7 @@
 using ZALVETIA.Machines.Shared.Maas.Common;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine;
+using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine.State;
+using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine.Transitions;
 using ZALVETIA.Machines.Slot.Factory.Components;
 
 namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
@@ -9,13 +11,15 @@ namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
     {
         /// <summary>
         /// The machine's game state machine (the generic one its modules make, its spins asked on its routes)
-        /// joined to the slot game, and its start asked on its start route (MaasCommonSlotBuilderModule
-        /// registers both).
+        /// joined to the slot game, the workers its modules bind to the machine's states and transitions joined to
+        /// them, and its start asked on its start route (MaasCommonSlotBuilderModule registers them).
         /// </summary>
         public static SlotBootstrapper ConfigureMaasComponents(this SlotBootstrapper bootstrapper)
         {
             return bootstrapper
                 .AddComponent<GenericGameStateMachineComponent>()
+                .AddComponent<StateMachineStateComponent>()
+                .AddComponent<TransitionComponent>()
                 .AddComponent<MaasStartGameRequestor>();
         }
     }

@@ -1,5 +1,13 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
+using Evtero.Actions.Interval;
+using Evtero.Events;
+using Evtero.Fsm;
+using ReelsEngine.BaseGame.SlotBehavior.Actions;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions;
 using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Slot.Components;
@@ -13,16 +21,22 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
     /// the slot game's spin requestor (a spin goes from its idle through its request, the machine's own, to its
     /// stop, and the stop's response is the reels game's), and the reels' stop hands it back to idle. A spin the
     /// machine asks for itself (a re-spin) was stopped by its workers on its way into the stop, so it goes on at once.
+    /// A machine whose modules bind workers to its spin's start (Idle to MakeRequest) or to its way into the stop
+    /// plays those reels itself: the reels game's start from idle, or its stop, then plays nothing.
     /// </summary>
     public class GenericGameStateMachineComponent : SlotComponent, ISpinRequestor<SpinResponse>
     {
         private readonly IGameStateMachine<SpinResponse> _stateMachine;
+        private readonly IStateMachineTransitionHolder _transitions;
+        private readonly List<(AbstractTransition Transition, Action<Event> Played)> _intoStop = new List<(AbstractTransition, Action<Event>)>();
         private ReelsEngine.BaseGame.BaseReelsGame _reelsGame;
         private TaskCompletionSource<SpinResponse> _answered;
+        private bool _stopPlayed;
 
-        public GenericGameStateMachineComponent(IGameStateMachine<SpinResponse> stateMachine)
+        public GenericGameStateMachineComponent(IGameStateMachine<SpinResponse> stateMachine, IStateMachineTransitionHolder transitions)
         {
             _stateMachine = stateMachine;
+            _transitions = transitions;
         }
 
         public override void Load(LoadContext context)
@@ -36,19 +50,43 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             base.Subscribe();
             _reelsGame.OnSlotStop += OnSlotStop;
             _stateMachine.GetStop().Entered += OnStop;
+            foreach (var transition in _transitions.Transitions.OfType<AbstractTransition>().Where(t => t.TargetState == _stateMachine.GetStop()))
+            {
+                Action<Event> played = e => _stopPlayed = transition.Action != null;
+                transition.Triggered += played;
+                _intoStop.Add((transition, played));
+            }
         }
 
         public override void Unsubscribe()
         {
             _reelsGame.OnSlotStop -= OnSlotStop;
             _stateMachine.GetStop().Entered -= OnStop;
+            if (_reelsGame.GameLogic != null)
+            {
+                _reelsGame.GameLogic.MakeRequestToStoppingNextProcess.Triggered -= OnReelsStopping;
+            }
+            foreach (var (transition, played) in _intoStop)
+            {
+                transition.Triggered -= played;
+            }
+            _intoStop.Clear();
             base.Unsubscribe();
         }
 
-        /// <summary>The start's spin (the core's response, as the machines' converters make it).</summary>
+        /// <summary>
+        /// The start's spin (the core's response, as the machines' converters make it). The reels game's start and
+        /// stop stand once it has started; the machine's workers are read as each spin plays (bound as its
+        /// components initialize).
+        /// </summary>
         public override void Initialize()
         {
             base.Initialize();
+            var logic = _reelsGame.GameLogic;
+            var reelsStart = logic.IdleToMakeRequest.Action;
+            var machineStart = _stateMachine.GetTransition<IdleToMakeRequest>("Idle", "MakeRequest");
+            logic.IdleToMakeRequest.Action = new LazyAction(() => machineStart.Action == null ? reelsStart : null);
+            logic.MakeRequestToStoppingNextProcess.Triggered += OnReelsStopping;
             _stateMachine.DoStart((SpinResponse)MachineEnvironment.ResponseWrapper.REStartGameResponse.SpinResponse);
         }
 
@@ -72,6 +110,15 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             else
             {
                 _stateMachine.Resume();
+            }
+        }
+
+        /// <summary>The reels the machine's workers stopped on the way into its stop are not stopped again.</summary>
+        private void OnReelsStopping(Event e)
+        {
+            if (_stopPlayed)
+            {
+                _reelsGame.GameLogic.Stopping.EnterAction = new EmptyIntervalAction(0);
             }
         }
 
