@@ -999,6 +999,7 @@ namespace Machines.Tests
         public async Task Slot190_lock_it_link_answer_starts_its_feature_and_the_machine_goes_on_to_idle()
         {
             // Its link icon (11, invented: on no strip) three times on the first row: each a locked stack of the feature.
+            // The start's listener lets its awaiter go, as 190's in-game bonus (in no file) would once played.
             await PlayFeatureAsync(190, new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin, c => c.LockItLinkIcon = 11, null, game =>
             {
                 var starts = new LockItLinkStarts();
@@ -1015,7 +1016,11 @@ namespace Machines.Tests
         private sealed class LockItLinkStarts : List<ZALVETIA.Machines.Slot.Components.LockItLink.Events.LockItLinkEvents.Start>,
             IListener<ZALVETIA.Machines.Slot.Components.LockItLink.Events.LockItLinkEvents.Start>
         {
-            public void Handle(ZALVETIA.Machines.Slot.Components.LockItLink.Events.LockItLinkEvents.Start message) => Add(message);
+            public void Handle(ZALVETIA.Machines.Slot.Components.LockItLink.Events.LockItLinkEvents.Start message)
+            {
+                Add(message);
+                message.Awaiter.Release();
+            }
         }
 
         [Fact]

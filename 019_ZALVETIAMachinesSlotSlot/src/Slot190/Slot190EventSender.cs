@@ -116,16 +116,16 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot190
         private void SendMessage(bool value, Awaiter<bool> runAwaiter = null)
         {
             m_IsFeatureActive = value;
-            // A new awaiter is used when no runner awaiter is given; it is AddRef'd once while the
-            // event goes out and let go once sent (a listener that needs time takes its own).
+            object awaitbleEvent;
+            // A new awaiter is used when no runner awaiter is given, and it is always AddRef'd
+            // once before the event goes out.
             Awaiter awaiter = runAwaiter ?? new Awaiter();
 
             awaiter.AddRef();
 
             if (m_IsFeatureActive)
             {
-                // (Each event is sent as its own type: as an object no listener would hear it.)
-                m_EventAggregator.SendMessage(new LockItLinkEvents.Start(awaiter, m_MaxRespinAmount, CurrentResponse.ReSpinCount, CurrentResponse.IsScatterTypeMinigame(), IsMaxStackSize()));
+                awaitbleEvent = new LockItLinkEvents.Start(awaiter, m_MaxRespinAmount, CurrentResponse.ReSpinCount, CurrentResponse.IsScatterTypeMinigame(), IsMaxStackSize());
             }
             else
             {
@@ -134,11 +134,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot190
                 // to long, so any fraction is dropped here.
                 CurrentResponse.WinAmount = (long)rewards;
 
-                m_EventAggregator.SendMessage(new LockItLinkEvents.End(awaiter, 0, 0, rewards, m_IsEndCanceled));
+                awaitbleEvent = new LockItLinkEvents.End(awaiter, 0, 0, rewards, m_IsEndCanceled);
                 // The cancel flag applies to one End only and is cleared once it has been read.
                 m_IsEndCanceled = false;
             }
-            awaiter.Release();
+            m_EventAggregator.SendMessage(awaitbleEvent);
         }
 
         private void CheckFeatures(Awaiter<bool> awaiter)

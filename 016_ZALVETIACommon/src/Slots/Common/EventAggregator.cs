@@ -1,14 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 
 namespace Slots.Common
 {
     /// <summary>
     /// Keeps its listeners by the message types they handle and hands each message to every
-    /// listener of its type, in the order they were added. A listener may add or remove listeners
-    /// while it handles a message.
+    /// listener of its type (of the type it is, where it is sent as a base type or as object), in the
+    /// order they were added. A listener may add or remove listeners while it handles a message.
     /// </summary>
     public class EventAggregator : IEventAggregator
     {
@@ -40,6 +42,12 @@ namespace Slots.Common
 
         public void SendMessage<T>(T message)
         {
+            if (message != null && message.GetType() != typeof(T))
+            {
+                // Sent as a base type (or as object): handed to the listeners of what it is.
+                SendAs(message.GetType(), message);
+                return;
+            }
             List<IListener<T>> listeners;
             lock (_sync)
             {
@@ -48,6 +56,28 @@ namespace Slots.Common
             foreach (IListener<T> listener in listeners)
             {
                 listener.Handle(message);
+            }
+        }
+
+        private void SendAs(Type type, object message)
+        {
+            Type listenerType = typeof(IListener<>).MakeGenericType(type);
+            MethodInfo handle = listenerType.GetMethod(nameof(IListener<object>.Handle));
+            List<object> listeners;
+            lock (_sync)
+            {
+                listeners = _listeners.Where(listenerType.IsInstanceOfType).ToList();
+            }
+            foreach (object listener in listeners)
+            {
+                try
+                {
+                    handle.Invoke(listener, new[] { message });
+                }
+                catch (TargetInvocationException e)
+                {
+                    ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                }
             }
         }
 

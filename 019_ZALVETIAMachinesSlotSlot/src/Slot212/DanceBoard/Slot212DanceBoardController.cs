@@ -115,7 +115,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot212.DanceBoard
                 return;
             }
 
-            _eventAggregator.SendMessage((DanceBoardEvents.FeatureWon)winEvent);
+            _eventAggregator.SendMessage<object>(winEvent);
         }
     }
 }
