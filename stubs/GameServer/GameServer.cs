@@ -8,7 +8,8 @@
 //                                    stops on the strips, line wins from the left by the pay table,
 //                                    scatters anywhere give free spins (a free spin costs nothing);
 //                                    a test build's cheat forces a line win, the scatters or a
-//                                    bonus (also named as a win line);
+//                                    bonus (also named as a win line); a spin that opens the scatter
+//                                    or bonus names the machine's mini game (minigameId);
 //                                    a win with a machine's cloning icon (MachineConfiguration.CloningIcon)
 //                                    makes the next spin its re-spin: the same view with clones, free;
 //                                    the Wild cheat's surprise wilds, super stacks and lock-it-link stacks
@@ -428,7 +429,10 @@ namespace StandIns
                 ["freeSpinsAmount"] = state.FreeSpinsAmount,
                 ["freeSpinsMultiplier"] = 1,
                 ["scatter"] = scatter,
-                ["bonus"] = bonus
+                ["bonus"] = bonus,
+                ["minigameId"] = bonus || scatter ? configuration.MiniGameId : 0,
+                ["freeSpinModeId"] = (bonus || scatter) && configuration.MiniGameId != 0 ? -1 : 0,
+                ["activeGameZones"] = (bonus || scatter) && configuration.MiniGameId != 0 ? new JArray(0) : null
             };
             return state.LastSpin;
         }
@@ -477,6 +481,10 @@ namespace StandIns
                         ["userChoices"] = new JArray(selection),
                         ["values"] = new JArray(values),
                         ["possibleWins"] = new JArray(values),
+                        // The prizes as the game's choices (a wheel's sectors), each its multiple of the line bet, and the one picked.
+                        ["scatterInfos"] = new JArray(values.Select((v, i) => new JObject { ["Id"] = i, ["ProgressiveMultiplier"] = v / Math.Max(1, state.LastBet) })),
+                        ["choose"] = Math.Clamp(selection, 0, values.Count - 1),
+                        ["progressivePrize"] = levelAmount,
                         ["icons"] = new JArray(values),
                         ["zIcons"] = new JArray(values.Select((v, i) => new JObject { ["position"] = i, ["value"] = v })),
                         ["fatures"] = new JArray(),

@@ -62,6 +62,12 @@ namespace StandIns
         public int BonusDrawnFrom;
 
         /// <summary>
+        /// When not 0, the mini game (the machine's scatter or bonus game: a wheel, a pick) that a spin opening its scatter
+        /// or bonus names by this id (its minigameId); its free spins' mode is then the game's to pick (-1).
+        /// </summary>
+        public int MiniGameId;
+
+        /// <summary>
         /// When not 0: a win with this icon on the cloning reel is followed by the magician's re-spin, the spin asked
         /// next (free): the spin's view again, that icon turned into the magician and Clones cells into copies of the
         /// first win line's icon, paid as a whole (machine 83's magician).

@@ -15,7 +15,7 @@ namespace Machines.Tests
     /// <summary>
     /// Builds a placeholder scene of the older scene form (the machines whose scenes are V2): a scene object holding the
     /// objects its file names, in the form the V3 placeholder reader takes ("button ID", "node ID", "text ID", "render ID" (a render target), "texture ID", "sound ID PARENT" or
-    /// "control ID", then the states its state machine goes to; "@PARENT" last puts it in the node PARENT).
+    /// "control ID", then the states its state machine goes to (a button's too); "@PARENT" last puts it in the node PARENT).
     /// </summary>
     internal sealed class PlaceholderSceneV2Reader : IContentTypeReader<SceneObject>
     {
@@ -41,7 +41,7 @@ namespace Machines.Tests
                     var size = line[2].Split('x').Select(int.Parse).ToArray();
                     node.BoundingRect = new Rectangle(0, 0, size[0], size[1]);
                 }
-                if (line[0] == "control")
+                if (line[0] == "control" || line[0] == "button" && line.Length > 2)
                 {
                     // It rests in "idle" and goes to each named state on its event.
                     var states = new ExclusiveState();

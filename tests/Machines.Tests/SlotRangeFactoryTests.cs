@@ -218,6 +218,8 @@ namespace Machines.Tests
             {
                 ["slot/scene.object"] = string.Join("\n", Enumerable.Range(0, 5).Select(engine => $"node icons_holder_{engine} 500x300")),
                 ["slot/sounds.object"] = "sound anticipationStart\nsound stop_reel",
+                // Its progress bonus's win popup (the prize's text and its back button).
+                ["slot/popups/win/scene.object"] = "text totalwin_text\nbutton back_button",
             }
             .Concat(Enumerable.Range(0, 5).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(30))))
             .ToDictionary(file => file.Key, file => file.Value),
@@ -515,9 +517,31 @@ namespace Machines.Tests
                     + "node domino_center_holder\ntext txt_0\ntext txt_1\ntext txt_2\nnode slot_0\ncontrol feature_transition regular free_spins_2 free_spins_3 free_spins_4\n"
                     + "control gold_domino\nbutton btn_upgrade\ncontrol domino_count\ntext domino_count_txt @domino_count\ncontrol domino_counter",
                 ["slot/sounds.object"] = "control anticipationStart\nsound anticipation_player anticipationStart\nsound reels_spin_0\nsound stop_reel",
+                // Its double wheel (its wheels, start button, sounds and lights) and its win popup (its texts and back button).
+                ["slot/popups/scatter/scene.object"] = "control wheel\ncontrol wheel_multiplayer\ncontrol click_sound default play\ncontrol click_sound2 default play\n"
+                    + "control win_sound play\ncontrol wheel_bg_shine show default\ncontrol sound_background play\ncontrol sound_wheel_spin_full play\n"
+                    + "control lines_around show default\ncontrol btn_and_sectror_anim win\nbutton btn_start",
+                ["slot/popups/scatter_win/scene.object"] = "text free_spins_count\ntext slots_count\ntext wild_reels_count\nbutton back_button",
             }
             .Concat(Enumerable.Range(0, 5).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(20))))
             .ToDictionary(file => file.Key, file => file.Value),
+            // Its wheel of fortune (its wheel, sounds and lights) and its coins' panel.
+            [134] = new Dictionary<string, string>
+            {
+                ["slot/popups/scatter/scene.object"] = "control wheel show hide\ncontrol click_sound default play\ncontrol win_sound play\ncontrol win_sparkle show\n"
+                    + "control wheel_particle show\ncontrol reticle_show show hide\ncontrol rays_show show hide\ncontrol spotlight show hide\ncontrol sound_open play",
+                ["slot/popups/coins/scene.object"] = "control scatter_pay show hide\ntext scatter_pay_text",
+            },
+            // Its wheel (its eight sectors a prize each, with their values, its start button, sounds and effect) and its coins' panel
+            // with its back button.
+            [177] = new Dictionary<string, string>
+            {
+                ["slot/popups/scatter/scene.object"] = "control root hide\ncontrol wheel\ncontrol click_sound default play\ncontrol win_sound play\ncontrol win_sparkle play\n"
+                    + "control spin_effect default anim\ntext jp_value\nbutton start_button dis\n"
+                    + string.Join("\n", Enumerable.Range(0, 8).Select(sector => $"control sector_{sector} coins_0 coins_1 coins_2 free_spin platinum\n"
+                        + string.Join("\n", Enumerable.Range(0, 3).Select(coins => $"text value_{coins} @sector_{sector}")))),
+                ["slot/popups/coins/scene.object"] = "control scatter_pay show hide\ntext scatter_pay_text\nbutton back_button",
+            },
             // Its five engines' holders and lines (164's), its jackpot panel's four counters, their wins and dimming, its tooltip,
             // and the anticipation's sound its scatter's stop plays.
             [141] = new Dictionary<string, string>
@@ -959,7 +983,63 @@ namespace Machines.Tests
         {
             // One game opens the machines in turn, as the program does (the reels engine's configs are read once from
             // the game's common package).
-            using var host = new MiniGameHost();
+            using var host = RangeHost();
+            foreach (var (machine, builder) in Builders)
+            {
+                await StartAndSpinAsync(host, machine, builder);
+            }
+        }
+
+        /// <summary>
+        /// A machine's scatter game that the spin's answer names (its mini game id, the server's for the machine): a cheat's
+        /// scatters open it, the player plays it to its end, and the machine is back in its idle state with the spin's and
+        /// the game's prize paid and told.
+        /// </summary>
+        [Theory]
+        [InlineData(134, 14, true)] // its wheel of fortune (its wheel icon's id), which turns by itself; its coins' panel flies off
+        [InlineData(177, 14, true)] // its wheel, turned by its start button; its coins' panel is closed by its back button
+        [InlineData(164, 1, true)] // its double wheel, which turns by itself; its win popup is closed by its back button
+        [InlineData(112, 1, false)] // its progress bonus's win popup (the spin's win), closed by its back button
+        public async Task A_scatter_opens_the_machines_mini_game_which_plays_to_its_end(int machine, int miniGameId, bool drawsPrize)
+        {
+            using var host = RangeHost();
+            await StartAndSpinAsync(host, machine, Builders[machine], play: (server, game, bet) =>
+            {
+                var configuration = server.Configuration(machine);
+                configuration.MiniGameId = miniGameId;
+                // Three scatters give no free spins of their own: the game's prize is one of eight, the server's draw (a wheel's stop).
+                configuration.ScattersForFreeSpins = 3;
+                configuration.FreeSpinsWon = 0;
+                configuration.BonusPrizes = configuration.BonusDrawnFrom = 8;
+                ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).CheatArea.LastCheat =
+                    Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter;
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                foreach (var button in machine == 177 ? new[] { "start_button", "back_button" } : machine == 134 ? new string[0] : new[] { "back_button" })
+                {
+                    Evtero.Scene.V2.Widgets.Button found = null;
+                    host.RunUntil(() => (found = FindButton(host.Game, button)) != null, $"machine {machine}'s {button} shows");
+                    host.OnGameThread(found.DoClick);
+                }
+
+                var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                // The game's prize is paid (a drawn one beside the spin's win) and the machine goes on to its idle state.
+                var paid = GameServer.StartingBalance - bet;
+                host.RunUntil(() => (!drawsPrize || server.Balance > paid + game.ResponseWrapper.SpinResult.winAmount) && stateMachine.ActiveStateIs(stateMachine.Idle.Id),
+                    $"machine {machine}'s game ends in its idle state");
+                Assert.Equal(miniGameId, game.ResponseWrapper.SpinResult.minigameId);
+                var win = server.Balance - paid;
+                host.RunUntil(() => win.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, $"machine {machine}'s footer shows the spin's and the game's win");
+            });
+        }
+
+        /// <summary>The game's button of that id, in a scene of the older form, once it may be clicked.</summary>
+        private static Evtero.Scene.V2.Widgets.Button FindButton(Game game, string id) => game.Children.OfType<Evtero.Scene.V2.SceneObject>()
+            .SelectMany(scene => scene.FindByType<Evtero.Scene.V2.Widgets.Button>()).FirstOrDefault(button => button.Id == id && button.IsTouchable);
+
+        /// <summary>The game that opens the range's machines, with the games' common packages.</summary>
+        private static MiniGameHost RangeHost()
+        {
+            var host = new MiniGameHost();
             host.Game.ScreenManager = new ScreenManager();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
             var common = new Dictionary<string, string> { ["slot/nre/default_config.json"] = "{}" };
@@ -970,11 +1050,7 @@ namespace Machines.Tests
             host.WritePackage("game_common", common);
             // The games' shared content (nothing of it is looked up here).
             host.WritePackage("game", new Dictionary<string, string>());
-
-            foreach (var (machine, builder) in Builders)
-            {
-                await StartAndSpinAsync(host, machine, builder);
-            }
+            return host;
         }
 
         /// <summary>
@@ -1078,7 +1154,8 @@ namespace Machines.Tests
         /// Builds the machine through the factory from its package and the game server, loads it and spins once: the
         /// reels stop, the balance the server keeps is the bet less and the win more, and the footer shows the win.
         /// </summary>
-        private static async Task StartAndSpinAsync(MiniGameHost host, int machine, Type builder, Feature feature = null)
+        private static async Task StartAndSpinAsync(MiniGameHost host, int machine, Type builder, Feature feature = null,
+            Action<GameServer, GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>, long> play = null)
         {
             // The machine's reels engine config in its own common package (read from the game that opens it).
             // (Machine 110's and 111's anticipated stops read their config's anticipation icons, which an empty config has none of;
@@ -1341,6 +1418,11 @@ namespace Machines.Tests
                 // idle state (212's start goes through its features' recovery first).
                 var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
                 host.RunUntil(() => stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? true, $"machine {machine}'s start ends in its idle state");
+                if (play != null)
+                {
+                    play(server, game, bet);
+                    return;
+                }
                 // A test build's cheat: a tap on the first reel asks the server for a line win.
                 host.OnGameThread(() => game.SendEvent(new TapEvent(new Touch(TouchDeviceType.Touch, true, 0, new Point(10, 10), 0))));
                 // (A feature's cheat in its place.)

@@ -339,10 +339,10 @@ namespace Evtero.Scene.V2
 
 			_pulser?.Pulsate(time.FrameId, time.ElapsedMilliseconds);
 
+			// The cache read afresh at each child: a child's update may add children (a continuation that shows a scene).
 			ref Components<SceneObject> active = ref SortedChildren.ActiveComponents;
-			var items = active.Collection;
 			for (int i = 0; i < active.Count; i++)
-				items[i].Update(time, TransformModel, ColorCorrectionModel, ProcessedCustomModels);
+				active.Collection[i].Update(time, TransformModel, ColorCorrectionModel, ProcessedCustomModels);
 		}
 
 		/// <summary>

@@ -5,7 +5,7 @@ namespace ZALVETIA.Machines.Slot.ReelNetAPI.Providers
 {
     /// <summary>
     /// Turns the server's answer to a scatter selection into the reels engine's scatter response: what
-    /// each choice would have won.
+    /// each choice would have won, the choices, the one chosen and its prize, and the total win.
     /// </summary>
     public class ScatterGameResponseProvider : IProvider<ScatterMiniGameMessage, ScatterResponse>
     {
@@ -19,6 +19,10 @@ namespace ZALVETIA.Machines.Slot.ReelNetAPI.Providers
         public virtual void Map(ScatterMiniGameMessage source, ScatterResponse target)
         {
             target.PossibleWins = source.possibleWins;
+            target.ScatterInfos = source.scatterInfos;
+            target.Choose = source.choose;
+            target.ProgressivePrize = source.progressivePrize;
+            target.TotalWin = source.totalWin;
         }
     }
 }

@@ -3,10 +3,18 @@ using ReelsEngine.BaseGame.ReelNetAPI;
 
 namespace Slots.Common.API.Model.Machine
 {
-    /// <summary>The server's answer to a scatter selection: what each choice would have won and the features it gives.</summary>
+    /// <summary>
+    /// The server's answer to a scatter selection: what each choice would have won, the choices (a wheel's sectors), the
+    /// one chosen and its prize, the game's total win and the features it gives (the choices' fields as the scatter
+    /// response names them; choose, progressivePrize, totalWin invented: no file names them).
+    /// </summary>
     public class ScatterMiniGameMessage
     {
         public List<long> possibleWins;
+        public List<ScatterInfo> scatterInfos;
+        public int choose;
+        public double progressivePrize;
+        public double totalWin;
         public List<FeatureMessage> fatures;
     }
 }

@@ -45,6 +45,8 @@ namespace Slots.Common.API.Model.Machine
         public BonusLobbyInfo bonusLobbyInfo;
 
         public int gameStage;
+        /// <summary>The game zones in play (the first the one played: 153's, 164's free spins' slots).</summary>
+        public List<int> activeGameZones;
         public long randomEventMultiplier;
         /// <summary>The kind of the spin's random event (machine 111 shows no win of kind 6 that multiplies one).</summary>
         public int surpriseType;
@@ -145,6 +147,7 @@ namespace Slots.Common.API.Model.Machine
                 MiniGamePoolSize = minigamePoolSize,
                 BonusLobbyInfo = bonusLobbyInfo,
                 GameStage = gameStage,
+                ActiveGameZones = activeGameZones,
                 RandomEventMultiplier = randomEventMultiplier,
                 ProgressiveStates = progressiveStates,
                 StickyIndexes = restoredIconsIndexes,
