@@ -771,19 +771,21 @@ namespace Machines.Tests
         }
 
         /// <summary>421's files: its scene (its icon holder, its prize bar's first two carts' holders, its backgrounds, its info
-        /// button and tooltip).</summary>
+        /// button and tooltip, its precog).</summary>
         private static Dictionary<string, string> Slot421Files() => new Dictionary<string, string>
         {
             ["slot/scene.object"] = "node icons_holder 500x300\nnode slot_start\nnode nudge_holder\nnode cartHolder_0\nnode cartHolder_1\nnode belt_prizes\ncontrol bg_sides\ncontrol bg_0\ncontrol bg_1\n"
                 + "control wheel_container show hide\nnode wheel_content\nbutton spin_button\n"
-                + "button btn_info\ncontrol tooltip show hide\nbutton tooltip_btn",
+                + "button btn_info\ncontrol tooltip show hide\nbutton tooltip_btn\ncontrol precog show hide",
         };
 
         /// <summary>421's settings: its view of 5 reels of 3 rows, its icons as the stand-in's reels hold them (invented ids for
         /// its own icons), its prize bar's carts (as many as its belt holds).</summary>
         private static readonly string Slot421Config = "{ParamsConfig: {ReelCount: 5, LineCount: 3}, IconsConfig: {RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], "
             + "WildIcons: [11], PriorityIconIds: [], ScatterIconId: 10, MinLine: 0, MaxLine: 2}, "
-            + "CartsConfig: {BeltPrizesContainerId: \"belt_prizes\", QueueSize: 2, InitialCartsCount: 5, IndexOffset: 1, CartInTunnelIndex: 0}}";
+            + "CartsConfig: {BeltPrizesContainerId: \"belt_prizes\", QueueSize: 2, InitialCartsCount: 5, IndexOffset: 1, CartInTunnelIndex: 0}, "
+            // Its precog: the scene's node and state its stop worker plays on a big win (invented, as 424's).
+            + "PrecogConfig: {PrecogId: 'precog', AnimationState: 'show', WinMultiplier: 10}}";
 
         /// <summary>The program's feature errors' stream (its Android one): the errors the machine's features report.</summary>
         private sealed class FeatureErrors : Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream

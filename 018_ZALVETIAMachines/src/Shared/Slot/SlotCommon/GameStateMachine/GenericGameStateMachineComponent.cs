@@ -21,8 +21,8 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
     /// the slot game's spin requestor (a spin goes from its idle through its request, the machine's own, to its
     /// stop, and the stop's response is the reels game's), and the reels' stop hands it back to idle. A spin the
     /// machine asks for itself (a re-spin) was stopped by its workers on its way into the stop, so it goes on at once.
-    /// A machine whose modules bind workers to its spin's start (Idle to MakeRequest) or to its way into the stop
-    /// plays those reels itself: the reels game's start from idle, or its stop, then plays nothing.
+    /// A machine whose modules bind workers to its spin's start (Idle or FreeSpin to MakeRequest) or to its way into
+    /// the stop plays those reels itself: the reels game's start, or its stop, then plays nothing.
     /// </summary>
     public class GenericGameStateMachineComponent : SlotComponent, ISpinRequestor<SpinResponse>
     {
@@ -83,9 +83,8 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
         {
             base.Initialize();
             var logic = _reelsGame.GameLogic;
-            var reelsStart = logic.IdleToMakeRequest.Action;
-            var machineStart = _stateMachine.GetTransition<IdleToMakeRequest>("Idle", "MakeRequest");
-            logic.IdleToMakeRequest.Action = new LazyAction(() => machineStart.Action == null ? reelsStart : null);
+            PlayUnlessBound(logic.IdleToMakeRequest, _stateMachine.GetTransition<IdleToMakeRequest>("Idle", "MakeRequest"));
+            PlayUnlessBound(logic.FreeSpinToMakeRequest, _stateMachine.GetTransition<FreeSpinToMakeRequest>("FreeSpin", "MakeRequest"));
             logic.MakeRequestToStoppingNextProcess.Triggered += OnReelsStopping;
             _stateMachine.DoStart((SpinResponse)MachineEnvironment.ResponseWrapper.REStartGameResponse.SpinResponse);
         }
@@ -111,6 +110,13 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             {
                 _stateMachine.Resume();
             }
+        }
+
+        /// <summary>The reels game's start plays only where the machine binds no worker to its own.</summary>
+        private static void PlayUnlessBound(AbstractTransition reelsStart, AbstractTransition machineStart)
+        {
+            var start = reelsStart.Action;
+            reelsStart.Action = new LazyAction(() => machineStart.Action == null ? start : null);
         }
 
         /// <summary>The reels the machine's workers stopped on the way into its stop are not stopped again.</summary>
