@@ -33,6 +33,9 @@ using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.Factory.Components;
 using ZALVETIA.Machines.Slot.ReelNetAPI;
+using ZALVETIA.Machines.Slot.Actions;
+using ZALVETIA.Machines.Slot.Slot.Slot411.ActionProviders;
+using ZALVETIA.Machines.Slot.Slot.Slot417.ActionProviders;
 using Evtero;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
@@ -406,13 +409,26 @@ namespace Machines.Tests
             var configuration = server.Configuration(slot411);
             configuration.ScattersForFreeSpins = int.MaxValue;
             ILifetimeScope machineScope = null;
+            // The action providers the machine builds (its workers take theirs as it starts).
+            var providers = new List<ISlotActionProvider>();
             var game = await SlotFactoryTests.StartAsync(host, server, slot411, typeof(Slot411Builder), new EventAggregator(), register: builder =>
             {
                 builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
                 builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
                     .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
                 builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
-                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) =>
+                    {
+                        machineScope ??= module.LifetimeScope;
+                        module.LifetimeScope.ResolveOperationBeginning += (_, resolve) => resolve.ResolveOperation.ResolveRequestBeginning += (_, request) =>
+                            request.RequestContext.RequestCompleting += (_, done) =>
+                            {
+                                if (done.RequestContext.Instance is ISlotActionProvider provider)
+                                {
+                                    providers.Add(provider);
+                                }
+                            };
+                    });
             }, files: Slot417Files(), customConfig: Slot417Config, gameConfig: Slot442GameConfig);
 
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
@@ -436,6 +452,12 @@ namespace Machines.Tests
                 }
             }
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+
+            // Its start and stop workers play its own start and stop, which its module gives under 377's names, not 417's.
+            Assert.Contains(providers, provider => provider.GetType() == typeof(Slot411StartRegularSpinActionProvider));
+            Assert.Contains(providers, provider => provider.GetType() == typeof(Slot411RegularStopActionProvider));
+            Assert.DoesNotContain(providers, provider => provider.GetType() == typeof(Slot417StartRegularSpinActionProvider)
+                || provider.GetType() == typeof(Slot417StopRegularSpinActionProvider));
         }
 
         [Fact]
