@@ -9,7 +9,10 @@
 //                                    scatters anywhere give free spins (a free spin costs nothing);
 //                                    a test build's cheat forces a line win, the scatters or a
 //                                    bonus (also named as a win line); a spin that opens the scatter
-//                                    or bonus names the machine's mini game (minigameId);
+//                                    or bonus names the machine's mini game (minigameId); where its mini
+//                                    game gives re-spins (MachineConfiguration.ScatterReSpins), the scatter
+//                                    is a MINI_GAME's, tells them (reSpinCount) and the next spins are
+//                                    those re-spins, free, each telling those left;
 //                                    a win with a machine's cloning icon (MachineConfiguration.CloningIcon)
 //                                    makes the next spin its re-spin: the same view with clones, free;
 //                                    the Wild cheat's surprise wilds, super stacks and lock-it-link stacks
@@ -170,7 +173,8 @@ namespace StandIns
             lock (_lock)
             {
                 var free = state.FreeSpinsLeft > 0;
-                var cost = free || state.CloningWin != null || state.Proceeding ? 0 : betValue * linesCount * multiplier;
+                var reSpin = state.ReSpinsLeft > 0;
+                var cost = free || reSpin || state.CloningWin != null || state.Proceeding ? 0 : betValue * linesCount * multiplier;
                 if (cost > _balance)
                 {
                     result = null;
@@ -178,6 +182,7 @@ namespace StandIns
                 else
                 {
                     _balance -= cost;
+                    state.ReSpinsLeft -= reSpin ? 1 : 0;
                     result = state.CloningWin != null ? Clone(configuration, state, linesCount, free)
                         : Play(configuration, state, (string)request["cheat"], betId, betValue, linesCount, multiplier, free);
                 }
@@ -414,6 +419,8 @@ namespace StandIns
             state.LastBet = lineBet;
             state.Progress += view.Sum(reel => reel.Count(icon => configuration.ProgressiveIcons.Contains(icon)));
             state.BonusOpen |= bonus || scatter;
+            // A scatter whose mini game gives re-spins: the spins that follow are its re-spins.
+            state.ReSpinsLeft = scatter && configuration.ScatterReSpins > 0 ? configuration.ScatterReSpins : state.ReSpinsLeft;
             state.LastSpin = new JObject
             {
                 ["viewReels"] = Rows(configuration, view),
@@ -432,7 +439,9 @@ namespace StandIns
                 ["bonus"] = bonus,
                 ["minigameId"] = bonus || scatter ? configuration.MiniGameId : 0,
                 ["freeSpinModeId"] = (bonus || scatter) && configuration.MiniGameId != 0 ? -1 : 0,
-                ["activeGameZones"] = (bonus || scatter) && configuration.MiniGameId != 0 ? new JArray(0) : null
+                ["activeGameZones"] = (bonus || scatter) && configuration.MiniGameId != 0 ? new JArray(0) : null,
+                ["scatterType"] = scatter && configuration.ScatterReSpins > 0 ? "MINI_GAME" : null,
+                ["reSpinCount"] = configuration.ScatterReSpins > 0 ? state.ReSpinsLeft : 0
             };
             return state.LastSpin;
         }
@@ -467,7 +476,8 @@ namespace StandIns
                             selection = _random.Next(Math.Min(configuration.BonusDrawnFrom, state.BonusValues.Count));
                         }
 
-                        levelAmount = state.BonusValues[Math.Clamp(selection, 0, state.BonusValues.Count - 1)];
+                        // (A mini game of re-spins pays no coins: its prize is the re-spins.)
+                        levelAmount = configuration.ScatterReSpins > 0 ? 0 : state.BonusValues[Math.Clamp(selection, 0, state.BonusValues.Count - 1)];
                         state.BonusAmount += levelAmount;
                         _balance += levelAmount;
                         state.BonusPicksLeft--;
@@ -482,7 +492,9 @@ namespace StandIns
                         ["values"] = new JArray(values),
                         ["possibleWins"] = new JArray(values),
                         // The prizes as the game's choices (a wheel's sectors), each its multiple of the line bet, and the one picked.
-                        ["scatterInfos"] = new JArray(values.Select((v, i) => new JObject { ["Id"] = i, ["ProgressiveMultiplier"] = v / Math.Max(1, state.LastBet) })),
+                        // (Where the game gives re-spins, each choice reveals its count: the chosen one the scatter's spin told.)
+                        ["scatterInfos"] = new JArray(values.Select((v, i) => new JObject { ["Id"] = i, ["ProgressiveMultiplier"] = v / Math.Max(1, state.LastBet),
+                            ["ReSpinCount"] = configuration.ScatterReSpins > 0 ? (i == Math.Clamp(selection, 0, values.Count - 1) ? configuration.ScatterReSpins : 1 + i % 5) : 0 })),
                         ["choose"] = Math.Clamp(selection, 0, values.Count - 1),
                         ["progressivePrize"] = levelAmount,
                         ["icons"] = new JArray(values),

@@ -68,6 +68,13 @@ namespace StandIns
         public int MiniGameId;
 
         /// <summary>
+        /// When not 0, the re-spins that a scatter's mini game gives (its choices reveal re-spins, coins none): the scatter's
+        /// spin tells this count of them as its re-spins left and its scatter as the mini game's, and the spins that follow
+        /// are its re-spins, free, each telling those left.
+        /// </summary>
+        public int ScatterReSpins;
+
+        /// <summary>
         /// When not 0: a win with this icon on the cloning reel is followed by the magician's re-spin, the spin asked
         /// next (free): the spin's view again, that icon turned into the magician and Clones cells into copies of the
         /// first win line's icon, paid as a whole (machine 83's magician).

@@ -410,7 +410,9 @@ namespace Machines.Tests
                 ["slot/scene.object"] = string.Join("\n", Enumerable.Range(0, 5).Select(engine => $"node icons_holder_{engine} 500x300"))
                     + "\ncontrol slot_0 hide show default\ncontrol slot_1 hide show default\ncontrol respin_panel show hide update\ntext respin_txt\n"
                     + "control fs_moonfall_transition anim",
-                ["slot/sounds.object"] = "sound anticipationStart\nsound free_spins_bg\nsound reels_spin_1\nsound respin_background\nsound stop_reel",
+                ["slot/sounds.object"] = "sound anticipationStart\nsound free_spins_bg\nsound reels_spin_1\ncontrol respin_background stop play\nsound stop_reel",
+                // (Its re-spins' end plays its moon, icon 43: the scene's 44th.)
+                ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 44).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win")),
             }
             .Concat(Enumerable.Range(0, 5).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(30))))
             .ToDictionary(file => file.Key, file => file.Value),
@@ -541,6 +543,14 @@ namespace Machines.Tests
                     + string.Join("\n", Enumerable.Range(0, 8).Select(sector => $"control sector_{sector} coins_0 coins_1 coins_2 free_spin platinum\n"
                         + string.Join("\n", Enumerable.Range(0, 3).Select(coins => $"text value_{coins} @sector_{sector}")))),
                 ["slot/popups/coins/scene.object"] = "control scatter_pay show hide\ntext scatter_pay_text\nbutton back_button",
+            },
+            // (On 137's files) its scatter's pick of three, each button revealing its re-spins, with its title, and its feature
+            // selection's three buttons.
+            [178] = new Dictionary<string, string>
+            {
+                ["slot/popups/scatter/scene.object"] = "control instruction win\n"
+                    + string.Join("\n", Enumerable.Range(0, 3).Select(item => $"button item_{item} win dimmed\ntext win_text @item_{item}")),
+                ["slot/popups/select_feature/scene.object"] = string.Join("\n", Enumerable.Range(0, 3).Select(item => $"button item_{item}")),
             },
             // Its five engines' holders and lines (164's), its jackpot panel's four counters, their wins and dimming, its tooltip,
             // and the anticipation's sound its scatter's stop plays.
@@ -1000,7 +1010,9 @@ namespace Machines.Tests
         [InlineData(177, 14, true)] // its wheel, turned by its start button; its coins' panel is closed by its back button
         [InlineData(164, 1, true)] // its double wheel, which turns by itself; its win popup is closed by its back button
         [InlineData(112, 1, false)] // its progress bonus's win popup (the spin's win), closed by its back button
-        public async Task A_scatter_opens_the_machines_mini_game_which_plays_to_its_end(int machine, int miniGameId, bool drawsPrize)
+        [InlineData(178, 1, false, 3)] // its pick of three, which reveals each button's re-spins, then the three re-spins the pick gave
+        [InlineData(178, 2, false, 3)] // its feature selection's pick, then the re-spins
+        public async Task A_scatter_opens_the_machines_mini_game_which_plays_to_its_end(int machine, int miniGameId, bool drawsPrize, int reSpins = 0)
         {
             using var host = RangeHost();
             await StartAndSpinAsync(host, machine, Builders[machine], play: (server, game, bet) =>
@@ -1011,30 +1023,45 @@ namespace Machines.Tests
                 configuration.ScattersForFreeSpins = 3;
                 configuration.FreeSpinsWon = 0;
                 configuration.BonusPrizes = configuration.BonusDrawnFrom = 8;
+                configuration.ScatterReSpins = reSpins;
                 ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).CheatArea.LastCheat =
                     Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter;
+                var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                // (The answer that opens the game names it; the spins asked: the scatter's and its re-spins, where it gives them.)
+                var opened = 0;
+                var spins = 0;
+                stateMachine.Scatter.Entering += () => opened = game.ResponseWrapper.SpinResult.minigameId;
+                stateMachine.MakeRequest.Entering += () => spins++;
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-                foreach (var button in machine == 177 ? new[] { "start_button", "back_button" } : machine == 134 ? new string[0] : new[] { "back_button" })
+                foreach (var button in machine == 177 ? new[] { "start_button", "back_button" } : machine == 134 ? new string[0] : machine == 178 ? new[] { "item_1" } : new[] { "back_button" })
                 {
-                    Evtero.Scene.V2.Widgets.Button found = null;
+                    Action found = null;
                     host.RunUntil(() => (found = FindButton(host.Game, button)) != null, $"machine {machine}'s {button} shows");
-                    host.OnGameThread(found.DoClick);
+                    host.OnGameThread(found);
                 }
 
-                var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
                 // The game's prize is paid (a drawn one beside the spin's win) and the machine goes on to its idle state.
                 var paid = GameServer.StartingBalance - bet;
                 host.RunUntil(() => (!drawsPrize || server.Balance > paid + game.ResponseWrapper.SpinResult.winAmount) && stateMachine.ActiveStateIs(stateMachine.Idle.Id),
                     $"machine {machine}'s game ends in its idle state");
-                Assert.Equal(miniGameId, game.ResponseWrapper.SpinResult.minigameId);
-                var win = server.Balance - paid;
+                Assert.Equal(miniGameId, opened);
+                Assert.Equal(1 + reSpins, spins);
+                // (Re-spins' footer tells their win once, as the last re-spin stops: that answer's.)
+                var win = reSpins > 0 ? game.ResponseWrapper.SpinResult.winAmount : server.Balance - paid;
                 host.RunUntil(() => win.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, $"machine {machine}'s footer shows the spin's and the game's win");
             });
         }
 
-        /// <summary>The game's button of that id, in a scene of the older form, once it may be clicked.</summary>
-        private static Evtero.Scene.V2.Widgets.Button FindButton(Game game, string id) => game.Children.OfType<Evtero.Scene.V2.SceneObject>()
-            .SelectMany(scene => scene.FindByType<Evtero.Scene.V2.Widgets.Button>()).FirstOrDefault(button => button.Id == id && button.IsTouchable);
+        /// <summary>The click of the game's button of that id, in a scene of the older form or a popup of the newer one (178's),
+        /// once it may be clicked.</summary>
+        private static Action FindButton(Game game, string id)
+        {
+            var scenes = game.Children.OfType<Evtero.Scene.V2.SceneObject>().ToList();
+            var button = scenes.SelectMany(scene => scene.FindByType<Evtero.Scene.V2.Widgets.Button>()).FirstOrDefault(button => button.Id == id && button.IsTouchable);
+            var node = scenes.SelectMany(scene => scene.FindByType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>())
+                .Select(popup => popup.Node.BfSearch<Evtero.Scene.V3.Widgets.ButtonNode>(id)).FirstOrDefault(node => node != null && !node.Disabled);
+            return button != null ? button.DoClick : node == null ? null : node.DoClick;
+        }
 
         /// <summary>The game that opens the range's machines, with the games' common packages.</summary>
         private static MiniGameHost RangeHost()
@@ -1214,7 +1241,8 @@ namespace Machines.Tests
                 ["Footer/sceneFooter.object"] = FooterScene,
             };
             // (178 plays on 137's engines, slots and panels; 204 stands on 137's scene; 231's builder is 214's: its scene too.)
-            foreach (var (file, text) in OwnFiles.GetValueOrDefault(machine == 178 || machine == 204 ? 137 : machine == 231 ? 214 : machine) ?? new Dictionary<string, string>())
+            foreach (var (file, text) in (OwnFiles.GetValueOrDefault(machine == 178 || machine == 204 ? 137 : machine == 231 ? 214 : machine) ?? new Dictionary<string, string>())
+                .Concat(machine == 178 ? OwnFiles[178] : new Dictionary<string, string>()))
             {
                 files[file] = text;
             }
