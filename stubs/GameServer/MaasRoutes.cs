@@ -11,9 +11,15 @@
 //   POST /ID/spin        {betToken, requestGUID}: a paid spin at the token's bet on all lines;
 //   POST /ID/freeSpin    {requestGUID}: one of the free spins left;
 //   POST /ID/reSpin      {requestGUID}: one of the re-spins left (a paid spin that shows ReSpinsForIcons or
-//                         more of the configuration's ReSpinsIcon gives ReSpinsWon of them, played first).
+//                         more of the configuration's ReSpinsIcon gives ReSpinsWon of them, played first);
+//   POST /ID/miniGame    {choice, requestGUID}: the mini game a paid spin opened (one that shows MiniGameForIcons or
+//                         more of the configuration's MiniGameIcon: its next route is miniGame), whatever the choice:
+//                         {Route: {Next}, Rewards: {freeSpin: {Count}}}, the configuration's FreeSpinsWon free spins.
 // A spin answers {GameField: {Reels}, Combinations: {Payload, ReelCount}, WinInfo: {WinAmount},
-// WinType: {WinType}, Route: {Next}, Bet (its value, or {Value, Mode} where the machine reads that form), UserBalance, ReSpins, WayCountsInfo}; the field is row by row, as
+// WinType: {WinType}, Route: {Next}, Bet (its value, or {Value, Mode} where the machine reads that form), UserBalance,
+// AwardZone ({LineIndex, ReelIndex, Size} where the machine has one: drawn at each paid or free spin, a re-spin's the last one, the start the last one), ReSpins, WayCountsInfo,
+// FreeSpins ({CurrentFreeSpinAmount, TotalFreeSpinAmount}, from the answer that gives them on) and a free spin's
+// AccumulatedWin ({Value}, the free spins' win so far)}; the field is row by row, as
 // the classic routes' view (the machines' route providers turn it reel by reel); the payload's keys are "lineIndex:win"
 // (the line's id as the classic routes number it, 0 for the scatters) and its positions
 // "line,reel" (the icon's row and reel); the scatters that give free spins are in
@@ -38,6 +44,7 @@ namespace StandIns
             app.MapPost("/{id:int}/spin", c => MaasSpin(c, false));
             app.MapPost("/{id:int}/freeSpin", c => MaasSpin(c, true));
             app.MapPost("/{id:int}/reSpin", c => MaasSpin(c, false, true));
+            app.MapPost("/{id:int}/miniGame", MaasMiniGame);
         }
 
         private static JObject MaasBets(MachineConfiguration configuration, MachineState state)
@@ -67,7 +74,7 @@ namespace StandIns
                     ["UserBalance"] = balance,
                     ["Bets"] = MaasBets(configuration, state),
                     ["Bet"] = MaasBet(state.LastBet > 0 ? state.LastBet : configuration.Bets[0]),
-                    ["Route"] = new JObject { ["Next"] = NextRoute(state) },
+                    ["Route"] = new JObject { ["Next"] = MiniGameOpen(state) ? "miniGame" : NextRoute(state) },
                     ["WayCountsInfo"] = WayCounts(configuration),
                     // The scatter's paytable, in the form the machine reads (409's and 424's start: wrapped; 417's, 450's: the list):
                     // its icon and its top prize (none: the stand-in pays scatters nothing).
@@ -76,11 +83,20 @@ namespace StandIns
                     ["Jackpots"] = new JObject { ["JackpotsInfo"] = new JArray() },
                     // Nor a jackpots' wheel (451's start reads its sectors' list).
                     ["JackpotWheel"] = new JArray(),
+                    ["AwardZone"] = state.MaasAnswer?["AwardZone"] ?? AwardZone(configuration),
                     ["BeltsConfig"] = configuration.BeltPrizes > 0 ? new JObject { ["BgBelt"] = Belt(configuration), ["FsBelt"] = Belt(configuration),
                         ["SfsBelt"] = Belt(configuration) } : null
                 });
             }
         }
+
+        /// <summary>An award zone of the configuration's size at a corner drawn on the field (none where the machine has none).</summary>
+        private JObject AwardZone(MachineConfiguration configuration) => configuration.AwardZoneSize > 0 ? new JObject
+        {
+            ["LineIndex"] = _random.Next(configuration.Rows - configuration.AwardZoneSize + 1),
+            ["ReelIndex"] = _random.Next(configuration.Reels.Count - configuration.AwardZoneSize + 1),
+            ["Size"] = configuration.AwardZoneSize
+        } : null;
 
         /// <summary>A prize belt: its coin prizes at positions 1 on, each position's multiple of the line bet.</summary>
         private static JArray Belt(MachineConfiguration configuration) => new JArray(Enumerable.Range(1, configuration.BeltPrizes)
@@ -95,6 +111,39 @@ namespace StandIns
         };
 
         private static string NextRoute(MachineState state) => state.ReSpinsLeft > 0 ? "reSpin" : state.FreeSpinsLeft > 0 ? "freeSpin" : "spin";
+
+        /// <summary>Whether the last answer opened the mini game (its next route), not yet played.</summary>
+        private static bool MiniGameOpen(MachineState state) => (string)state.MaasAnswer?["Route"]?["Next"] == "miniGame";
+
+        private async Task MaasMiniGame(HttpContext context)
+        {
+            var configuration = Configuration(GameId(context));
+            var state = State(GameId(context));
+            var guid = (string)(await ReadJson(context.Request))["requestGUID"];
+            JObject answer = null;
+            lock (_lock)
+            {
+                if (guid != null && guid == state.MaasRequestGuid)
+                {
+                    answer = state.MaasAnswer;
+                }
+                else if (MiniGameOpen(state))
+                {
+                    state.FreeSpinsLeft += configuration.FreeSpinsWon;
+                    state.FreeSpinsTotal = configuration.FreeSpinsWon;
+                    state.FreeSpinsAmount = 0;
+                    answer = new JObject
+                    {
+                        ["Route"] = new JObject { ["Next"] = NextRoute(state) },
+                        ["Rewards"] = new JObject { ["freeSpin"] = new JObject { ["Count"] = configuration.FreeSpinsWon } }
+                    };
+                    state.MaasRequestGuid = guid;
+                    state.MaasAnswer = answer;
+                }
+            }
+
+            await WriteJson(context.Response, answer ?? new JObject { ["error"] = "no mini game to play" }, answer == null ? 400 : 200);
+        }
 
         private async Task MaasSpin(HttpContext context, bool free, bool reSpin = false)
         {
@@ -117,7 +166,11 @@ namespace StandIns
                     var betId = free || reSpin ? configuration.Bets.IndexOf(state.LastBet) : Enumerable.Range(0, configuration.Bets.Count).FirstOrDefault(i => configuration.Bets[i].ToString() == token, -1);
                     var cost = free || reSpin || betId < 0 ? 0 : configuration.Bets[betId] * configuration.Lines.Count;
                     answer = null;
-                    if (reSpin != state.ReSpinsLeft > 0)
+                    if (MiniGameOpen(state))
+                    {
+                        error = "the mini game to play first";
+                    }
+                    else if (reSpin != state.ReSpinsLeft > 0)
                     {
                         error = reSpin ? "no re-spins to play" : "re-spins to play first";
                     }
@@ -146,7 +199,12 @@ namespace StandIns
                             state.ReSpinsTotal = 0;
                         }
 
-                        answer = MaasSpinAnswer(configuration, spin, state);
+                        answer = MaasSpinAnswer(configuration, spin, state, reSpin ? state.MaasAnswer?["AwardZone"] : AwardZone(configuration), free);
+                        if (!free && !reSpin && spin["viewReels"].SelectMany(row => row).Count(icon => (int)icon == configuration.MiniGameIcon) >= configuration.MiniGameForIcons)
+                        {
+                            answer["Route"]["Next"] = "miniGame";
+                        }
+
                         state.MaasRequestGuid = guid;
                         state.MaasAnswer = answer;
                     }
@@ -156,14 +214,14 @@ namespace StandIns
             await WriteJson(context.Response, answer ?? new JObject { ["error"] = error }, answer == null ? 400 : 200);
         }
 
-        private JObject MaasSpinAnswer(MachineConfiguration configuration, JObject spin, MachineState state)
+        private JObject MaasSpinAnswer(MachineConfiguration configuration, JObject spin, MachineState state, JToken awardZone, bool free)
         {
             var reels = configuration.Reels.Count;
             JObject Payload(bool scatters) => new JObject(spin["winLines"].Where(line => ((int)line["lineId"] == 0) == scatters)
                 .Select(line => new JProperty($"{line["lineId"]}:{line["winAmount"]}",
                     new JArray(line["icons"].Select(icon => $"{(int)icon / reels},{(int)icon % reels}")))));
             var win = (long)spin["winAmount"];
-            return new JObject
+            var answer = new JObject
             {
                 ["GameField"] = new JObject { ["Reels"] = spin["viewReels"] },
                 ["Combinations"] = new JObject
@@ -180,8 +238,20 @@ namespace StandIns
                 // The stand-in plays no random feature (442's spin route reads the answer's: 0, none).
                 ["RandomFeature"] = new JObject { ["FeatureId"] = 0 },
                 ["WayCountsInfo"] = WayCounts(configuration),
+                ["AwardZone"] = awardZone,
                 ["UserBalance"] = new JObject { ["BalanceInCoins"] = _balance }
             };
+            // The free spins' counter while they run and after the last (those left and won), and a free spin's total win so far.
+            if (state.FreeSpinsTotal > 0)
+            {
+                answer["FreeSpins"] = new JObject { ["CurrentFreeSpinAmount"] = state.FreeSpinsLeft, ["TotalFreeSpinAmount"] = state.FreeSpinsTotal };
+            }
+            if (free)
+            {
+                answer["AccumulatedWin"] = new JObject { ["Value"] = state.FreeSpinsAmount };
+            }
+
+            return answer;
         }
     }
 }

@@ -33,6 +33,13 @@ namespace StandIns
         public int ReSpinsForIcons = int.MaxValue;
         public int ReSpinsWon = 3;
 
+        /// <summary>
+        /// A MAAS machine's mini game: a paid spin that shows this many or more of the icon opens it (the route it asks
+        /// next is miniGame), whose answer gives FreeSpinsWon free spins.
+        /// </summary>
+        public int MiniGameIcon;
+        public int MiniGameForIcons = int.MaxValue;
+
         /// <summary>The features the server tells beside each result, by trigger type (a denomination's bet ids, DENOMINATION).</summary>
         public Dictionary<string, List<object>> Features = new Dictionary<string, List<object>>();
 
@@ -90,6 +97,12 @@ namespace StandIns
         /// spins') of this many coin prizes each, at positions 1 on, the line bet's multiple by position (machine 421's).
         /// </summary>
         public int BeltPrizes;
+
+        /// <summary>
+        /// When not 0, the MAAS answers tell an award zone (the square of this many rows and reels where landing coins and
+        /// scatters count), drawn anew at each paid spin (machine 417's).
+        /// </summary>
+        public int AwardZoneSize;
 
         /// <summary>Whether a MAAS spin tells its bet as {Value, Mode}, as the start does (machine 421's spins read it so; the others its value).</summary>
         public bool TypedSpinBet;
@@ -155,6 +168,8 @@ namespace StandIns
             // 421's prize belts (their length invented) and its spins' typed bet.
             configuration.BeltPrizes = machineId == 421 ? 10 : 0;
             configuration.TypedSpinBet = machineId == 421;
+            // 417's award zone (its size invented).
+            configuration.AwardZoneSize = machineId == 417 ? 2 : 0;
             return configuration;
         }
     }

@@ -322,6 +322,8 @@ namespace Machines.Tests
             await using var server = await GameServer.StartAsync(0, slot417);
             var configuration = server.Configuration(slot417);
             configuration.ScattersForFreeSpins = int.MaxValue;
+            // Its reels all scatters: some land in the award zone, the others out of it.
+            configuration.Reels = configuration.Reels.ConvertAll(strip => strip.ConvertAll(_ => configuration.ScatterIcon));
             ILifetimeScope machineScope = null;
             var game = await SlotFactoryTests.StartAsync(host, server, slot417, typeof(Slot417Builder), new EventAggregator(), register: builder =>
             {
@@ -344,14 +346,15 @@ namespace Machines.Tests
             host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
                 && machine.GetStop().CurrentResponse != start.SpinResponse && engines.All(engine => engine.GetStopedIconIndex(0, 0) >= 0), "the spin ends");
             var spin = machine.GetStop().CurrentResponse;
+            // The answer's award zone (the stand-in's: a square of 2 drawn on the field): its after-stop worker leaves the scatters
+            // in it lit and dims those out of it (their dimmed ids, 100 on).
+            var zone = machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.AwardZone.Providers.AwardZoneDataProvider>().GetSpinAwardZone();
             for (var reel = 0; reel < 5; reel++)
             {
                 for (var row = 0; row < 3; row++)
                 {
-                    // Its after-stop worker dims the scatters (10) and coins (11) that land out of the award zone (the
-                    // stand-in's answers give none): their dimmed ids, 100 on.
-                    var icon = spin.ViewReels[reel][row];
-                    Assert.Equal(icon == 10 || icon == 11 ? icon + 100 : icon, engines[row * 5 + reel].GetStopedIconIndex(0, 0));
+                    var awarded = row >= zone.Location.X && row < zone.Location.X + zone.Size && reel >= zone.Location.Y && reel < zone.Location.Y + zone.Size;
+                    Assert.Equal(spin.ViewReels[reel][row] + (awarded ? 0 : 100), engines[row * 5 + reel].GetStopedIconIndex(0, 0));
                 }
             }
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
@@ -744,6 +747,60 @@ namespace Machines.Tests
             }
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
             Assert.Empty(errors.Errors);
+        }
+
+        [Fact]
+        public async Task Slot451_plays_the_mini_game_a_spin_opens_and_its_free_spins_back_to_idle()
+        {
+            const int slot451 = 451;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot451);
+            // Every paid spin opens its mini game, which gives one free spin; no scatters' free spins.
+            var configuration = server.Configuration(slot451);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            configuration.MiniGameForIcons = 0;
+            configuration.FreeSpinsWon = 1;
+            // No scatters on its reels (their flight to its bowls is not this job's).
+            configuration.Reels = configuration.Reels.ConvertAll(strip => strip.ConvertAll(icon => icon == configuration.ScatterIcon ? 1 : icon));
+            ILifetimeScope machineScope = null;
+            var files = Slot451Files();
+            // Its mini game's choice popup: the free spins' modes, the two items to choose from.
+            files["game451/slot/popups/choosefeature/bonusPopup.object"] = "control FS_popups 0 1 2 3 4 5 6 default\nnode items\nbutton item_0 @items\nbutton item_1 @items\n"
+                + "control select_sound mute play";
+            // Its free spins' start and end popups.
+            foreach (var popup in new[] { "start_freespins", "end_freespins" })
+                files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext freespins_text\ntext win_text";
+            var game = await SlotFactoryTests.StartAsync(host, server, slot451, typeof(Slot451Builder), new EventAggregator(), register: builder =>
+            {
+                // As the program registers them: its game and the plugin screen that shows the machine (the popup's stage).
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
+                builder.RegisterInstance(new FeatureErrors()).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: files, customConfig: Slot451Config, gameConfig: Slot442GameConfig);
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var visited = new List<string>();
+            foreach (var state in new[] { "Stop", "MiniGame", "Scatter", "FreeSpin", "EndOfFreeSpins", "Idle" })
+            {
+                machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
+            }
+
+            // The spin stops into the mini game, whose popup the player answers with the first item.
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
+            ButtonNode Item() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
+                .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node.BfSearch<ButtonNode>("item_0"))
+                .FirstOrDefault(item => item != null);
+            host.RunUntil(() => Item() != null, "the mini game's popup opens");
+            host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => Item().DoClick(), null));
+
+            // Its answer (the mini game's route, the player's choice sent) gives the free spin, which plays to their end and idle.
+            host.RunUntil(() => visited.Contains("EndOfFreeSpins") && machine.ActiveStateIs("Idle"), "the free spins end in idle");
+            Assert.Equal(new[] { "Stop", "MiniGame", "Scatter", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }, visited);
         }
 
         [Fact]

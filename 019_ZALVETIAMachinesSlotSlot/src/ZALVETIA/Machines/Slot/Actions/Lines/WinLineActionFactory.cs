@@ -7,7 +7,8 @@ namespace ZALVETIA.Machines.Slot.Actions.Lines
 {
     /// <summary>
     /// Builds a win line animation of a kind through the machine's win line providers (each provider names the
-    /// kind it builds).
+    /// kind it builds; a kind none names is the machine's own, its first provider's: 451 asks for kinds its
+    /// providers do not name).
     /// </summary>
     public class WinLineActionFactory
     {
@@ -21,8 +22,8 @@ namespace ZALVETIA.Machines.Slot.Actions.Lines
         public AbstractIntervalAction Create(WinLineActionType type = WinLineActionType.Default)
         {
             var provider = _providers.FirstOrDefault(p => p.ActionType.Equals(type))
-                // The default kind (none named): the machine's own win line animation where no provider names it.
-                ?? (type == WinLineActionType.Default ? _providers.FirstOrDefault() : null)
+                // A kind no provider names (the default one among them): the machine's own win line animation.
+                ?? _providers.FirstOrDefault()
                 ?? throw new InvalidOperationException($"The machine registers no {type} win line animation");
             return provider.GetAction();
         }
