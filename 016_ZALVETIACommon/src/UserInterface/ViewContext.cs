@@ -269,6 +269,9 @@ namespace ZALVETIA.Common.UserInterface
 			await WaitForcedForIdle(CancellationToken.None);
 			await _semaphore.WaitAsync();
 			FadeWidgetNode fadeSceneObject = new FadeWidgetNode(screen.Content.Game, 1f);
+			// The builder's processors, where one is given, show the screen: its scale, its fade
+			// container's fade and the canvas under it (this context), all undone as it closes.
+			NodeShowingProcessors processors = builder?.Get();
 			screen.Content.Game.Platform.GameThreadEnvironment.Marshal(delegate
 			{
 				_componentManager.Add(fadeSceneObject, new ComponentOption
@@ -276,6 +279,9 @@ namespace ZALVETIA.Common.UserInterface
 					Mode = Mode.Forced
 				});
 				fadeSceneObject.AddChild(screen.Content);
+				processors?.ScaleProcessor.Process(screen.Content);
+				processors?.FadeProcessor.Process(fadeSceneObject);
+				processors?.CanvasProcessor.Process(SceneObject);
 			});
 			screen.Open();
 			Static.NavigationStack.RegisterView(screen as INavigationBackSupport, NavigationMode.Forced);
@@ -298,6 +304,7 @@ namespace ZALVETIA.Common.UserInterface
 			{
 				screen.Content.Game.Platform.GameThreadEnvironment.Marshal(delegate
 				{
+					processors?.ReleaseAll();
 					SceneObject.Hidden = false;
 					Static.NavigationStack.UnregisterView(screen as INavigationBackSupport);
 					_componentManager.Remove(fadeSceneObject);
