@@ -709,9 +709,10 @@ namespace Machines.Tests
             const int slot451 = 451;
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot451);
-            // Its field: 5 reels of 3 rows, no free spins.
+            // Its field: 5 reels of 3 rows, no free spins; its last reel all scatters (its config's blue ones).
             var configuration = server.Configuration(slot451);
             configuration.ScattersForFreeSpins = int.MaxValue;
+            configuration.Reels[4] = configuration.Reels[4].ConvertAll(_ => configuration.ScatterIcon);
             ILifetimeScope machineScope = null;
             var errors = new FeatureErrors();
             var game = await SlotFactoryTests.StartAsync(host, server, slot451, typeof(Slot451Builder), new EventAggregator(), register: builder =>
@@ -731,12 +732,16 @@ namespace Machines.Tests
             Assert.True(machine.ActiveStateIs("Idle"));
             var start = game.ResponseWrapper.REStartGameResponse;
 
-            // A spin's answer goes to its regular engine, which stops on it; the machine is idle again, the server's balance
-            // less the bet and plus the win.
+            // A spin's answer goes to its regular engine, which stops on it; its scatters fly to their bowl, which plays its
+            // hit; the machine is idle again, the server's balance less the bet and plus the win.
             var engine = machineScope.Resolve<IMultiReelEngine>().ReelEngines[0];
+            var scene = machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene;
+            string State(string id) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(scene, id).StateMachine.GetActiveStates().FirstOrDefault()?.Id;
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
-                && machine.GetStop().CurrentResponse != start.SpinResponse && engine.GetStopedIconIndex(0, 0) >= 0, "the spin ends");
+                && machine.GetStop().CurrentResponse != start.SpinResponse && engine.GetStopedIconIndex(0, 0) >= 0 && State("hit_anim") == "hit", "the spin ends");
+            // Each scatter's own fly item (its cell's, row by row) flew; the others did not.
+            Assert.Equal(new[] { 4, 9, 14 }, Enumerable.Range(0, 15).Where(item => State($"item_{item}") == "anim"));
             var spin = machine.GetStop().CurrentResponse;
             for (var reel = 0; reel < 5; reel++)
             {
@@ -1194,14 +1199,18 @@ namespace Machines.Tests
             + "IdleAnimationMaxInterval: 600000}, frames: {FramesHolder: \"frames_holder\", FramesUpgradeHolder: \"frames_holder\", "
             + "FramesIconHolder: \"frames_holder\"}, coins: {CoinsHolder: \"coins_holder\"}, wheel: {SpinButtonId: \"wheel_spin_button\"}}";
 
-        /// <summary>451's files: its scene (its three engines' icon and lines' holders, its info button and tooltip) and its
+        /// <summary>451's files: its scene (its three engines' icon and lines' holders, its info button and tooltip, its bowls) and its
         /// engines' frame lines.</summary>
         private static Dictionary<string, string> Slot451Files()
         {
             var files = new Dictionary<string, string>
             {
                 ["slot/scene.object"] = string.Join("\n", System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, 3), engine => $"node icons_holder_{engine} 500x300\nnode lines_holder_{engine} 500x300"))
-                    + "\nbutton btn_info\ncontrol tooltip show hide\nbutton tooltip_btn",
+                    + "\nbutton btn_info\ncontrol tooltip show hide\nbutton tooltip_btn"
+                    // Its blue scatters' fly items (one a cell) and its bowls, the blue one with its hit.
+                    + "\nnode travel_scat_blue" + string.Concat(System.Linq.Enumerable.Range(0, 15).Select(item => $"\ncontrol item_{item} anim anim_mult @travel_scat_blue"))
+                    + string.Concat(new[] { "blue", "red", "yellow", "multiplier" }.Select(bowl => $"\ncontrol {bowl} state_0 state_1 state_2 state_3 default win"))
+                    + "\ncontrol hit_anim hit @blue",
             };
             for (var engine = 0; engine < 3; engine++)
                 files[$"slot/frame_lines_{engine}.polyline"] = Slot442Lines(25, 5);
@@ -1213,7 +1222,8 @@ namespace Machines.Tests
         private static readonly string Slot451Config = "{ParamsConfig: {ReelCount: 5, LineCount: 3, RegularEngineIndex: 0}, "
             + "IconsConfig: {ScatterIcons: [10], FreeSpinSymbols: [10], RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], WildIcons: [11], PriorityIconIds: [], "
             + "ReSpinPrizeIcons: [12], MysteryIcon: 13, NoIcon: 0, EmptyIconId: 0, EmptyScatIcon: 0, JackpotIconsMapping: {}}, "
-            + "ScatterConfig: {ScatIcons: [10], BgScatIcons: [10], ScatIconsByColor: {}, ScatColorsById: {}, BowlsTagByIconId: {}}}";
+            + "ScatterConfig: {FlyDelay: 100, ScatIcons: [10], BgScatIcons: [10], ScatIconsByColor: {blue: 10}, ScatColorsById: {10: 'blue'}, "
+            + "BowlsTagByIconId: {10: 'blue'}}}";
 
         /// <summary>What the program's machines module registers for the machines: no facelift, no lobby V2, no feature on.</summary>
         private sealed class AppServices : Slots.Common.Scene.Resources.IFaceliftFeatureChecker, Slots.Common.Scene.Resources.ISkinableUnitKeeper,
