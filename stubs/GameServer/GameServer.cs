@@ -15,9 +15,10 @@
 //                                    those re-spins, free, each telling those left;
 //                                    a win with a machine's cloning icon (MachineConfiguration.CloningIcon)
 //                                    makes the next spin its re-spin: the same view with clones, free;
-//                                    the Wild cheat's surprise wilds, super stacks and lock-it-link stacks
-//                                    where the machine's configuration has them; the Respin cheat's
-//                                    evaluation goes on (proceedEvaluation: the next spin is free);
+//                                    the Wild cheat's surprise wilds (also told as random wilds), super
+//                                    stacks, lock-it-link stacks and a win's random multiplier where the
+//                                    machine's configuration has them; the Respin cheat's evaluation
+//                                    goes on (proceedEvaluation: the next spin is free);
 //   POST /games/ID/bonus            {selection, action}: the bonus or scatter game that the last
 //                                    spin opened: its prizes (a bonus level's values, a scatter
 //                                    game's possible wins) are random multiples of the last line
@@ -240,6 +241,13 @@ namespace StandIns
             var lineBet = betValue * multiplier;
             var winLines = LineWins(configuration, paidView, linesCount, lineBet, out var win);
             var stacks = SuperStacks(configuration, view, winLines, ref win);
+            var randomMultiplier = configuration.RandomMultiplier > 1 && win > 0 ? configuration.RandomMultiplier : 0;
+            foreach (var line in randomMultiplier > 0 ? winLines : new JArray())
+            {
+                line["winAmount"] = (long)line["winAmount"] * randomMultiplier;
+            }
+
+            win *= Math.Max(1, randomMultiplier);
             var scatter = AddScatters(configuration, view, winLines);
 
             if (cheat == "Bonus")
@@ -257,8 +265,11 @@ namespace StandIns
             state.Proceeding = cheat == "Respin" && configuration.LockItLinkIcon == 0;
             var result = Result(configuration, state, view, winLines, win, 0, scatter, cheat == "Bonus", betId, betValue, linesCount, multiplier, free);
             result["wildPositions"] = new JArray(wilds);
+            // (also as the spin's random wilds, where a machine reads them so: 55's, 236's)
+            result["wildIconInfo"] = wilds.Count > 0 ? new JObject { ["wildIds"] = new JArray(wilds) } : null;
             result["superStacks"] = stacks;
             result["proceedEvaluation"] = state.Proceeding;
+            result["randomEventMultiplier"] = randomMultiplier;
             // The lock-it-link icons shown, when enough: each a locked stack of its cell, paying a random multiple of the line bet.
             var links = Enumerable.Range(0, reels * configuration.Rows).Where(cell => configuration.LockItLinkIcon != 0 && view[cell % reels][cell / reels] == configuration.LockItLinkIcon).ToList();
             if (links.Count >= configuration.LockItLinkIcons)

@@ -1161,6 +1161,46 @@ namespace Machines.Tests
                 }));
         }
 
+        /// <summary>A win's random multiplier (the server's): the machine plays it over the win, pays the multiplied win and tells it.</summary>
+        [Theory]
+        [InlineData(113)] // its character shoots the multipliers up to it, which flies to the footer
+        [InlineData(184)] // its multipliers' panel shows it before the win
+        public async Task A_wins_random_multiplier_plays_over_it_and_the_machine_returns_to_idle(int machine)
+        {
+            using var host = RangeHost();
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line, c => c.RandomMultiplier = 3, null, game => (server, bet) =>
+            {
+                var result = game.ResponseWrapper.SpinResult;
+                Assert.Equal(3, result.randomEventMultiplier);
+                Assert.Equal(GameServer.StartingBalance - bet + result.winAmount, server.Balance);
+                host.RunUntil(() => result.winAmount.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, $"machine {machine}'s footer shows the multiplied win");
+            }));
+        }
+
+        /// <summary>A spin's random wilds (the Wild cheat's, told as the spin's wild icon info): the machine plays them and is back in idle with the win paid and told.</summary>
+        [Theory]
+        [InlineData(55)] // its mammoth shows over the game and the slot's sides shake
+        [InlineData(236)] // its random wilds stand on their cells until the next spin
+        public async Task A_spins_random_wilds_play_and_the_machine_returns_to_idle(int machine)
+        {
+            using var host = RangeHost();
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Wild, c => { c.SurpriseWilds = 3; c.WildIcon = 1; }, null, game =>
+            {
+                var shakes = 0;
+                foreach (var id in machine == 55 ? new[] { "slot_side_shake", "slot_bot_shake" } : new string[0])
+                    foreach (var state in game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(scene => scene.FindByType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>()).Select(scene => scene.Node.BfSearch<Evtero.Scene.V3.ControlNode>(id)).First(node => node != null).StateMachine.FindAllStatesById<Evtero.Fsm.AbstractState>("shake"))
+                        state.Entering += () => shakes++;
+                return (server, bet) =>
+                {
+                    var result = game.ResponseWrapper.SpinResult;
+                    Assert.Equal(3, result.wildIconInfo.wildIds.Count);
+                    Assert.Equal(machine == 55 ? 2 : 0, shakes);
+                    Assert.Equal(GameServer.StartingBalance - bet + result.winAmount, server.Balance);
+                    host.RunUntil(() => result.winAmount.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, $"machine {machine}'s footer shows the win");
+                };
+            }));
+        }
+
         [Fact]
         public async Task Slot112_answer_whose_evaluation_goes_on_asks_its_silent_respin_for_free()
         {

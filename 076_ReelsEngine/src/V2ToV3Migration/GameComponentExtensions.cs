@@ -997,6 +997,13 @@ namespace ReelsEngine.V2ToV3Migration
                 @object1.AddChild(new SceneObject2Node(@object1.Game, abstractNode));
                 return;
             }
+
+            // A V2 child under a V3 parent (113's multiplier on the footer) goes in through an adapter that holds it.
+            if (node != null && @object2 != null)
+            {
+                node.AddChild(new Node2SceneObject(node.Game, @object2));
+                return;
+            }
             throw new ArgumentException($"Can not cast.{ gameComponent } in 'AddChild' { (gameComponent == null ? " Component is null" : string.Empty) }");
         }
 
