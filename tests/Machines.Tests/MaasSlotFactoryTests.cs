@@ -709,9 +709,10 @@ namespace Machines.Tests
             const int slot451 = 451;
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot451);
-            // Its field: 5 reels of 3 rows, no free spins; its last reel all scatters (its config's blue ones).
+            // Its field: 5 reels of 3 rows, no free spins; its last reel all scatters (its config's blue ones), the others none.
             var configuration = server.Configuration(slot451);
             configuration.ScattersForFreeSpins = int.MaxValue;
+            configuration.Reels = configuration.Reels.ConvertAll(strip => strip.ConvertAll(icon => icon == configuration.ScatterIcon ? 1 : icon));
             configuration.Reels[4] = configuration.Reels[4].ConvertAll(_ => configuration.ScatterIcon);
             ILifetimeScope machineScope = null;
             var errors = new FeatureErrors();
@@ -760,27 +761,30 @@ namespace Machines.Tests
             const int slot451 = 451;
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot451);
-            // Every paid spin opens its mini game, which gives one free spin; no scatters' free spins.
+            // Every paid spin opens its mini game, which gives two free spins (its first kind, blue); no scatters' free spins;
+            // its last reel all scatters (the blue ones with the multiplier).
             var configuration = server.Configuration(slot451);
             configuration.ScattersForFreeSpins = int.MaxValue;
             configuration.MiniGameForIcons = 0;
-            configuration.FreeSpinsWon = 1;
-            // No scatters on its reels (their flight to its bowls is not this job's).
-            configuration.Reels = configuration.Reels.ConvertAll(strip => strip.ConvertAll(icon => icon == configuration.ScatterIcon ? 1 : icon));
+            configuration.FreeSpinsWon = 2;
+            configuration.Reels[4] = configuration.Reels[4].ConvertAll(_ => configuration.ScatterIcon);
             ILifetimeScope machineScope = null;
+            var errors = new FeatureErrors();
             var files = Slot451Files();
             // Its mini game's choice popup: the free spins' modes, the two items to choose from.
             files["game451/slot/popups/choosefeature/bonusPopup.object"] = "control FS_popups 0 1 2 3 4 5 6 default\nnode items\nbutton item_0 @items\nbutton item_1 @items\n"
                 + "control select_sound mute play";
-            // Its free spins' start and end popups.
-            foreach (var popup in new[] { "start_freespins", "end_freespins" })
+            // Its free spins' multiplier and the slot's background, which the free spins' processors switch.
+            files["slot/scene.object"] += "\ncontrol multiplier_counter static default win\ntext txt_multiplier @multiplier_counter\ncontrol slot_ctrl bg fs fs_double";
+            // Its free spins' start and end popups (with a win and without).
+            foreach (var popup in new[] { "start_freespins", "end_freespins", "end_freespins_nowin" })
                 files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext freespins_text\ntext win_text";
             var game = await SlotFactoryTests.StartAsync(host, server, slot451, typeof(Slot451Builder), new EventAggregator(), register: builder =>
             {
                 // As the program registers them: its game and the plugin screen that shows the machine (the popup's stage).
                 builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
                 builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
-                builder.RegisterInstance(new FeatureErrors()).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
+                builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
                 builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
                 builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
                     .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
@@ -793,6 +797,13 @@ namespace Machines.Tests
             {
                 machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
             }
+            // A scatter's flights with the multiplier (its fly item's animation) in their steps' order (the paid spin's plain one
+            // plays unawaited: Slot451_built_... has it).
+            var scene = machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene;
+            ControlNode Control(string id) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(scene, id);
+            string State(string id) => Control(id).StateMachine.GetActiveStates().FirstOrDefault()?.Id;
+            Control("item_4").StateMachine.EventPosted += flight =>
+                visited.AddRange(new[] { ((Evtero.Events.ParamEvent<string>)flight).Param }.Where(animation => animation == "anim_mult"));
 
             // The spin stops into the mini game, whose popup the player answers with the first item.
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
@@ -803,9 +814,15 @@ namespace Machines.Tests
             host.RunUntil(() => Item() != null, "the mini game's popup opens");
             host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => Item().DoClick(), null));
 
-            // Its answer (the mini game's route, the player's choice sent) gives the free spin, which plays to their end and idle.
-            host.RunUntil(() => visited.Contains("EndOfFreeSpins") && machine.ActiveStateIs("Idle"), "the free spins end in idle");
-            Assert.Equal(new[] { "Stop", "MiniGame", "Scatter", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }, visited);
+            // Its answer (the mini game's route, the player's choice sent) gives the free spins, which play to their end and idle.
+            // The end processor goes through (its popup, then the multiplier at its default and the base game's background again).
+            host.RunUntil(() => visited.Contains("EndOfFreeSpins") && machine.ActiveStateIs("Idle") && State("slot_ctrl") == "bg", "the free spins end in idle");
+            // The free spins' start (its re-trigger processor, at Scatter), the first free spin's post-processor (its stop back to
+            // the next free spin) and the end processor fly its scatters with the multiplier.
+            Assert.Equal(new[] { "Stop", "MiniGame", "Scatter", "anim_mult", "FreeSpin", "Stop", "FreeSpin", "anim_mult", "Stop",
+                "EndOfFreeSpins", "anim_mult", "Idle" }, visited);
+            Assert.Equal("default", State("multiplier_counter"));
+            Assert.Empty(errors.Errors);
         }
 
         [Fact]
@@ -1222,7 +1239,7 @@ namespace Machines.Tests
         private static readonly string Slot451Config = "{ParamsConfig: {ReelCount: 5, LineCount: 3, RegularEngineIndex: 0}, "
             + "IconsConfig: {ScatterIcons: [10], FreeSpinSymbols: [10], RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], WildIcons: [11], PriorityIconIds: [], "
             + "ReSpinPrizeIcons: [12], MysteryIcon: 13, NoIcon: 0, EmptyIconId: 0, EmptyScatIcon: 0, JackpotIconsMapping: {}}, "
-            + "ScatterConfig: {FlyDelay: 100, ScatIcons: [10], BgScatIcons: [10], ScatIconsByColor: {blue: 10}, ScatColorsById: {10: 'blue'}, "
+            + "ScatterConfig: {FlyDelay: 100, BlueScatId: 10, BlueScatWithMultId: 10, ScatIcons: [10], BgScatIcons: [10], ScatIconsByColor: {blue: 10}, ScatColorsById: {10: 'blue'}, "
             + "BowlsTagByIconId: {10: 'blue'}}}";
 
         /// <summary>What the program's machines module registers for the machines: no facelift, no lobby V2, no feature on.</summary>
