@@ -19,6 +19,8 @@
 //                                    stacks, lock-it-link stacks and a win's random multiplier where the
 //                                    machine's configuration has them; the Respin cheat's evaluation
 //                                    goes on (proceedEvaluation: the next spin is free);
+//                                    icons that fill a machine's progressive open its mini game
+//                                    (MachineConfiguration.ProgressiveMiniGameId), named as a scatter;
 //   POST /games/ID/bonus            {selection, action}: the bonus or scatter game that the last
 //                                    spin opened: its prizes (a bonus level's values, a scatter
 //                                    game's possible wins) are random multiples of the last line
@@ -142,8 +144,9 @@ namespace StandIns
                     ["reelsToSpin"] = JArray.FromObject(Enumerable.Range(0, configuration.Reels.Min(strip => strip.Count))
                         .Select(position => configuration.Reels.Select(strip => strip[position]))),
                     ["lastSpinResult"] = last,
-                    ["bonusGameCompleted"] = !state.BonusOpen,
-                    ["bonusLevel"] = state.BonusOpen ? 1 : 0,
+                    // (A progressive's open mini game is no bonus game: the last spin names it.)
+                    ["bonusGameCompleted"] = !state.BonusOpen || state.ProgressiveOpen,
+                    ["bonusLevel"] = state.BonusOpen && !state.ProgressiveOpen ? 1 : 0,
                     ["needToRestoreReplayBonus"] = false,
                     ["userLevel"] = new JObject { ["Level"] = 1, ["NextLevelExperience"] = 1000, ["NextLevelReward"] = 1000 },
                     ["userStatus"] = UserStatus()
@@ -428,8 +431,11 @@ namespace StandIns
 
             _balance += win - paid;
             state.LastBet = lineBet;
-            state.Progress += view.Sum(reel => reel.Count(icon => configuration.ProgressiveIcons.Contains(icon)));
-            state.BonusOpen |= bonus || scatter;
+            var steps = view.Sum(reel => reel.Count(icon => configuration.ProgressiveIcons.Contains(icon)));
+            // Icons that fill the progressive's bar open its mini game, where the machine has one.
+            state.ProgressiveOpen = configuration.ProgressiveMiniGameId != 0 && state.Progress % configuration.ProgressiveSize + steps >= configuration.ProgressiveSize;
+            state.Progress += steps;
+            state.BonusOpen |= bonus || scatter || state.ProgressiveOpen;
             // A scatter whose mini game gives re-spins: the spins that follow are its re-spins.
             state.ReSpinsLeft = scatter && configuration.ScatterReSpins > 0 ? configuration.ScatterReSpins : state.ReSpinsLeft;
             state.LastSpin = new JObject
@@ -446,9 +452,10 @@ namespace StandIns
                 ["totalFreeSpins"] = state.FreeSpinsTotal,
                 ["freeSpinsAmount"] = state.FreeSpinsAmount,
                 ["freeSpinsMultiplier"] = 1,
-                ["scatter"] = scatter,
+                ["scatter"] = scatter || state.ProgressiveOpen,
                 ["bonus"] = bonus,
-                ["minigameId"] = bonus || scatter ? configuration.MiniGameId : 0,
+                ["minigameId"] = state.ProgressiveOpen ? configuration.ProgressiveMiniGameId : bonus || scatter ? configuration.MiniGameId : 0,
+                ["minigamePoolSize"] = state.ProgressiveOpen ? configuration.ProgressiveSize * lineBet : 0,
                 ["freeSpinModeId"] = (bonus || scatter) && configuration.MiniGameId != 0 ? -1 : 0,
                 ["activeGameZones"] = (bonus || scatter) && configuration.MiniGameId != 0 ? new JArray(0) : null,
                 ["scatterType"] = scatter && configuration.ScatterReSpins > 0 ? "MINI_GAME" : null,
@@ -582,6 +589,8 @@ namespace StandIns
             public long LastBet;
             /// <summary>The progressive's steps made (its icons shown) since the machine opened.</summary>
             public int Progress;
+            /// <summary>The last spin filled the progressive's bar and opened its mini game.</summary>
+            public bool ProgressiveOpen;
             public int FreeSpinsLeft;
             public int FreeSpinsTotal;
             public int ReSpinsLeft;

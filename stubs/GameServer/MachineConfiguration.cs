@@ -53,6 +53,13 @@ namespace StandIns
         /// <summary>The ids the progressive is told under (one state each, all of them as it stands).</summary>
         public List<int> ProgressiveIds = new List<int> { 0 };
 
+        /// <summary>
+        /// When not 0, the mini game that a full progressive opens (machine 54's progressive game): a spin whose icons
+        /// fill the progressive's bar names it as a scatter of this id, with the full bar's prize pool as its base win
+        /// (minigamePoolSize), and opens it as the bonus; the start's last spin names it while it is open.
+        /// </summary>
+        public int ProgressiveMiniGameId;
+
         /// <summary>The picks a bonus game gives before it closes.</summary>
         public int BonusPicks = 1;
 

@@ -166,6 +166,8 @@ namespace Machines.Tests
 
             public AbstractNode ReadType(TypeReaderContext context, object instance)
             {
+                // A fresh scene for each load, as the engine's scene readers give (each flying icon its own).
+                context.ResourceInfo.DisableCaching();
                 var game = context.Support.Game;
                 var lines = new StreamReader(context.Stream).ReadToEnd().Split('\n').Select(l => l.Trim().Split(' ')).Where(l => l.Length >= 2).ToList();
                 // "control root STATES...": the scene's root itself goes to those states.

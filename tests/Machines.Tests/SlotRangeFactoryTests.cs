@@ -1052,6 +1052,75 @@ namespace Machines.Tests
             });
         }
 
+        /// <summary>
+        /// Machine 54's progressive game (2): a spin whose icons (3) fill its bar names the game as its scatter; the icons fly
+        /// to the bar, whose end opens the pick over the slot with the bar's prize pool; the pick's prize is paid, the back
+        /// button closes the game and the bar's prize starts over, the machine idle. Opened while the server holds the game
+        /// open (the player left it after the spin), the machine resumes it as it starts.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task Slot54_full_progressive_bar_opens_its_progressive_game_which_plays_to_its_end(bool resumed)
+        {
+            const int machine = 54;
+            using var host = RangeHost();
+            var files = new Dictionary<string, string>
+            {
+                // Its progress bar's parts, the moon that rides the bar's end and the coin a spin plays.
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol progress_bar_holder on off\nnode progress @progress_bar_holder\n"
+                    + "node endProgressHolder @progress_bar_holder\ncontrol Moon Show MoonJump @progress_bar_holder\ntext progressSize @progress_bar_holder\n"
+                    + "text currentProgress @progress_bar_holder\ntext prizeCoins @progress_bar_holder\ncontrol Coin anim",
+                // The icon that flies to the bar, the pick's scene (its four boxes, base win and back button) and its executor.
+                ["slot/advance.object"] = "control root sound",
+                [ProgressiveGameComponent.SceneName] = "text totalwin\nbutton back_btn\n" + string.Join("\n", Enumerable.Range(0, 4).Select(box => $"button box{box}")),
+                ["slot/progressiveExecutor.xml"] = "<Execute/>",
+            };
+            // Its progressive icon (3) fills the first reel and no other: each spin moves the bar of three on by four, filling it.
+            void Configure(MachineConfiguration c)
+            {
+                c.ProgressiveIcons = new List<int> { 3 };
+                c.ProgressiveSize = 3;
+                c.ProgressiveMiniGameId = 2;
+                c.BonusPrizes = 4;
+                c.Reels = c.Reels.Select(strip => strip.Where(icon => icon != 3).ToList()).ToList();
+                c.Reels[0] = Enumerable.Repeat(3, c.Rows).ToList();
+            }
+
+            // (The spin the player made before leaving the machine, as its game asks it.)
+            async Task Played(GameServer server)
+            {
+                var service = new GameService(server.Url, () => new HttpClient());
+                var start = await service.StartGameAsync(machine);
+                var bet = start.gameFeatures.First(f => f.type == "Bet");
+                await service.SpinAsync<Slots.Common.API.Model.Machine.SpinResult>(machine, bet.id, (long)bet.value, start.linesCount, null,
+                    Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None);
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null, resumed ? Played : null), (server, game, bet) =>
+            {
+                var configuration = server.Configuration(machine);
+                if (!resumed)
+                    host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                Action pick = null;
+                host.RunUntil(() => (pick = FindButton(host.Game, "box0")) != null, "the progressive game shows");
+                Assert.Equal(2, game.ResponseWrapper.SpinResult.minigameId);
+                // The game starts with the full bar's prize pool.
+                var totalWin = host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(scene => scene.FindByType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>())
+                    .Select(popup => popup.Node.BfSearch<Evtero.Scene.V3.BitmapTextNode>("totalwin")).First(text => text != null);
+                Assert.Equal((configuration.ProgressiveSize * configuration.Bets[0]).ToString(), totalWin.TextRenderer.Text);
+                var balance = server.Balance;
+                host.OnGameThread(pick);
+                host.RunUntil(() => server.Balance > balance, "the pick's prize is paid");
+                Action back = null;
+                host.RunUntil(() => (back = FindButton(host.Game, "back_btn")) != null, "the progressive game's back button shows");
+                host.OnGameThread(back);
+                var prize = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Scene.V3.BitmapTextNode>(game, "prizeCoins");
+                host.RunUntil(() => FindButton(host.Game, "back_btn") == null && prize.TextRenderer.Text == "0"
+                    && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the game closes, its prize starts over and the machine is idle");
+            });
+        }
+
         /// <summary>The click of the game's button of that id, in a scene of the older form or a popup of the newer one (178's),
         /// once it may be clicked.</summary>
         private static Action FindButton(Game game, string id)
@@ -1082,10 +1151,12 @@ namespace Machines.Tests
 
         /// <summary>
         /// A feature that the stand-in sends on a test build's cheat where the machine's configuration has it: the
-        /// configuration and files it needs, and what watches the spin (made before it) and checks its end in idle.
+        /// configuration and files it needs, and what watches the spin (made before it) and checks its end in idle;
+        /// what the player played on the server before the machine opens, where given.
         /// </summary>
         private sealed record Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat Cheat, Action<MachineConfiguration> Configure,
-            Dictionary<string, string> Files, Func<GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>, Action<GameServer, long>> Watch);
+            Dictionary<string, string> Files, Func<GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>, Action<GameServer, long>> Watch,
+            Func<GameServer, Task> Played = null);
 
         /// <summary>Opens the machine alone (as the range test opens each) and spins once with the feature's cheat.</summary>
         private static async Task PlayFeatureAsync(int machine, Feature feature)
@@ -1449,6 +1520,8 @@ namespace Machines.Tests
                 configuration.Prizes[icon] = Enumerable.Range(0, columns).Select(count => prizes[Math.Min(count, 4)]).ToArray();
             }
             feature?.Configure(configuration);
+            if (feature?.Played != null)
+                await feature.Played(server);
             var services = new Host();
             var factory = new SlotGameFactory(container, () => new GraphicsSlotGameParams
             {

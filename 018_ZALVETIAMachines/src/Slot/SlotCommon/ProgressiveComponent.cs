@@ -163,7 +163,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             _reelsGame.GameLogic.MakeRequest.Entering += OnSpin;
             _reelsGame.GameLogic.Stopping.Exited += StoppingSpin;
 
-            if (_sceneVersion.Equals(SceneVersion.V2))
+            if (_sceneVersion.Equals(SceneVersion.V3))
             {
                 _gameSceneBridge = V3MigrationUtils.CreatePlaceholderBridge(_gameScene as SceneObject);
             }

@@ -22,7 +22,8 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 
         public QueueExecuterMessager(IResourceFactory resourceFactory, string executorPath, GameComponent scene)
         {
-            _execute = new MiniGameExecute(resourceFactory.Load<XmlNode>(executorPath));
+            // (No reader makes XML nodes: the file is read as bytes and parsed, as the video slots read their executors.)
+            _execute = new MiniGameExecute(Xml.Load(new System.IO.MemoryStream(resourceFactory.Load<byte[]>(executorPath))).Root);
             _execute.OnExecuteEnded += (sender, args) => ProceedNext();
             _scene = scene as ContainerNode;
         }
