@@ -6,7 +6,9 @@
 //                                    the last spin and the player's balance;
 //   POST /games/ID/spin             {betId, betValue, linesCount, betMultiplier, cheat}: random
 //                                    stops on the strips, line wins from the left by the pay table,
-//                                    scatters anywhere give free spins (a free spin costs nothing);
+//                                    scatters anywhere give free spins (a free spin costs nothing) and,
+//                                    where the machine has one (MachineConfiguration.ScatterGame), open
+//                                    its scatter game (told as scatter);
 //                                    a test build's cheat forces a line win, the scatters or a
 //                                    bonus (also named as a win line); a spin that opens the scatter
 //                                    or bonus names the machine's mini game (minigameId); where its mini
@@ -435,6 +437,8 @@ namespace StandIns
             // Icons that fill the progressive's bar open its mini game, where the machine has one.
             state.ProgressiveOpen = configuration.ProgressiveMiniGameId != 0 && state.Progress % configuration.ProgressiveSize + steps >= configuration.ProgressiveSize;
             state.Progress += steps;
+            // (Scatters that open no scatter game of the machine only give their free spins.)
+            scatter &= configuration.ScatterGame;
             state.BonusOpen |= bonus || scatter || state.ProgressiveOpen;
             // A scatter whose mini game gives re-spins: the spins that follow are its re-spins.
             state.ReSpinsLeft = scatter && configuration.ScatterReSpins > 0 ? configuration.ScatterReSpins : state.ReSpinsLeft;

@@ -28,6 +28,9 @@ namespace StandIns
         public int ScattersForFreeSpins = 3;
         public int FreeSpinsWon = 10;
 
+        /// <summary>Whether the scatters open the machine's scatter game (told as a scatter); where not, they only give free spins.</summary>
+        public bool ScatterGame = true;
+
         /// <summary>A MAAS machine's re-spins: a paid spin that shows this many or more of the icon gives that many re-spins.</summary>
         public int ReSpinsIcon;
         public int ReSpinsForIcons = int.MaxValue;

@@ -31,7 +31,8 @@ namespace Machines.Tests
         }
 
         /// <summary>The free spins' start popup: shown on their start, it holds them until the player closes it.</summary>
-        private class StartPopup : IListener<ReelsEngine.EventArgs.FreeSpins.Start>, IListener<StartFreeSpinsClose>
+        private class StartPopup : IListener<ReelsEngine.EventArgs.FreeSpins.Start>, IListener<StartFreeSpinsClose>,
+            IListener<ReelsEngine.EventArgs.FreeSpins.End>
         {
             public readonly List<string> Heard = new List<string>();
             public ReelsEngine.Awaiter Shown;
@@ -44,6 +45,9 @@ namespace Machines.Tests
             }
 
             public void Handle(StartFreeSpinsClose message) => Heard.Add("close");
+
+            /// <summary>(Their end's popup holds the slot too; the test moves it on by hand.)</summary>
+            public void Handle(ReelsEngine.EventArgs.FreeSpins.End message) => message.Awaiter.AddRef();
         }
 
         private static SpinResponse Response(int freeSpins, bool begin = false)

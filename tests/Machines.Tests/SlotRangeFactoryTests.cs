@@ -1031,7 +1031,8 @@ namespace Machines.Tests
                 var opened = 0;
                 var spins = 0;
                 stateMachine.Scatter.Entering += () => opened = game.ResponseWrapper.SpinResult.minigameId;
-                stateMachine.MakeRequest.Entering += () => spins++;
+                long won = 0;
+                stateMachine.MakeRequest.ParamedEntered += (answer, _) => (spins, won) = (spins + 1, won + (long)answer.WinAmount);
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
                 foreach (var button in machine == 177 ? new[] { "start_button", "back_button" } : machine == 134 ? new string[0] : machine == 178 ? new[] { "item_1" } : new[] { "back_button" })
                 {
@@ -1119,6 +1120,74 @@ namespace Machines.Tests
                 host.RunUntil(() => FindButton(host.Game, "back_btn") == null && prize.TextRenderer.Text == "0"
                     && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the game closes, its prize starts over and the machine is idle");
             });
+        }
+
+        /// <summary>
+        /// Free spins that a spin's scatters win (the server's, no scatter game of theirs): the machine plays their start, held
+        /// by its popup until it closes, each free spin with no input, their end with their win told, and is back in its
+        /// idle state once the end's popup has closed, every spin's win paid.
+        /// </summary>
+        [Theory]
+        [InlineData(4)]
+        [InlineData(42)]
+        [InlineData(100)]
+        [InlineData(184)]
+        public async Task A_spin_that_wins_free_spins_plays_them_to_their_end(int machine)
+        {
+            using var host = RangeHost();
+            await StartAndSpinAsync(host, machine, Builders[machine], play: (server, game, bet) =>
+            {
+                var configuration = server.Configuration(machine);
+                configuration.ScattersForFreeSpins = 3;
+                configuration.FreeSpinsWon = 2;
+                configuration.ScatterGame = false;
+                // Every spin wins: the strips all the best paying icon (the cheat's scatters over the first row).
+                configuration.Reels = configuration.Reels.Select(strip => strip.Select(_ => configuration.Prizes.Keys.Max()).ToList()).ToList();
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.FreeSpin;
+                var popups = new FreeSpinsPopups();
+                environment.EventAggregator.AddListener(popups);
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var states = new List<string>();
+                foreach (var state in new[] { stateMachine.BeginFreeSpins, stateMachine.FreeSpin, stateMachine.EndOfFreeSpins })
+                    state.Entering += () => states.Add(state.Id);
+                var wins = new List<long>();
+                stateMachine.MakeRequest.ParamedEntered += (answer, _) => wins.Add((long)answer.WinAmount);
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+
+                // Their start's popup holds them; once it closes they play, and their end's popup holds the slot.
+                host.RunUntil(() => popups.Start != null, $"machine {machine}'s free spins start");
+                Assert.True(stateMachine.ActiveStateIs(stateMachine.BeginFreeSpins.Id));
+                Assert.Single(wins);
+                host.OnGameThread(popups.Start.Release);
+                host.RunUntil(() => popups.End != null, $"machine {machine}'s free spins end");
+                Assert.Equal(new[] { "BeginFreeSpins", "FreeSpin", "FreeSpin", "EndOfFreeSpins" }, states);
+                Assert.True(stateMachine.ActiveStateIs(stateMachine.EndOfFreeSpins.Id));
+                Assert.Equal(wins.Skip(1).Sum(), popups.End.WinAmount);
+                host.OnGameThread(popups.End.Awaiter.Release);
+                host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id), $"machine {machine}'s free spins end in its idle state");
+                Assert.Equal(3, wins.Count);
+                Assert.Equal(GameServer.StartingBalance - bet + wins.Sum(), server.Balance);
+            });
+        }
+
+        /// <summary>The free spins' start and end popups: each holds the slot until it closes.</summary>
+        private sealed class FreeSpinsPopups : IListener<ReelsEngine.EventArgs.FreeSpins.Start>, IListener<ReelsEngine.EventArgs.FreeSpins.End>
+        {
+            public ReelsEngine.Awaiter Start;
+            public ReelsEngine.EventArgs.FreeSpins.End End;
+
+            public void Handle(ReelsEngine.EventArgs.FreeSpins.Start message)
+            {
+                message.Awaiter.AddRef();
+                Start = message.Awaiter;
+            }
+
+            public void Handle(ReelsEngine.EventArgs.FreeSpins.End message)
+            {
+                message.Awaiter.AddRef();
+                End = message;
+            }
         }
 
         /// <summary>The click of the game's button of that id, in a scene of the older form or a popup of the newer one (178's),

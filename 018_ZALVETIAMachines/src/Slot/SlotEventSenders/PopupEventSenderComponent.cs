@@ -47,7 +47,7 @@ namespace ZALVETIA.Machines.Slot.SlotEventSenders
 
         /// <summary>
         /// The free spins start: as many as the spin added to those left before it. Once the start's popup has
-        /// closed (whoever shows it holds the start's awaiter), the free spins' own scene can show.
+        /// closed (whoever shows it holds the start's awaiter), the free spins' own scene can show and they play.
         /// </summary>
         protected virtual async void OnStartFreeSpinPopup(SpinResponse current, SpinResponse previous)
         {
@@ -57,12 +57,17 @@ namespace ZALVETIA.Machines.Slot.SlotEventSenders
                 current.TotalFreeSpins, Math.Max(0, current.CurrentFreeSpins - previousCount), current.freeSpinModeId));
             await popup;
             MachineEnvironment.EventAggregator.SendMessage<StartFreeSpinsClose>();
+            GameStateMachine.Resume();
         }
 
-        protected virtual void OnEndFreeSpinPopup(SpinResponse current, SpinResponse previous)
+        /// <summary>The free spins end, with the win they brought; once the end's popup has closed the slot goes on.</summary>
+        protected virtual async void OnEndFreeSpinPopup(SpinResponse current, SpinResponse previous)
         {
-            MachineEnvironment.EventAggregator.SendMessage(new FreeSpins.End(new Awaiter(), current.FreeSpinsAmount,
+            var popup = new Awaiter();
+            MachineEnvironment.EventAggregator.SendMessage(new FreeSpins.End(popup, current.FreeSpinsAmount,
                 current.TotalFreeSpins, current.freeSpinModeId));
+            await popup;
+            GameStateMachine.Resume();
         }
     }
 }

@@ -132,8 +132,8 @@ namespace Slots.Common.API.Model.Machine
                 BetMultiplier = betMultiplier == null ? null : new GameFeatureModel { Id = betMultiplier.id, LevelId = betMultiplier.levelId, Value = betMultiplier.value },
                 CurrentFreeSpins = freeSpins,
                 TotalFreeSpins = totalFreeSpins,
-                // A scatter that brings free spins begins them.
-                FreeSpins = new FreeSpin { Count = freeSpins, IsBegin = scatter && freeSpins > 0 },
+                // Free spins begin while none of them is played yet (left as many as won).
+                FreeSpins = new FreeSpin { Count = freeSpins, IsBegin = freeSpins > 0 && freeSpins == totalFreeSpins },
                 FreeSpinsAmount = freeSpinsAmount,
                 FreeSpinsMultiplier = freeSpinsMultiplier,
                 freeSpinModeId = freeSpinModeId,
