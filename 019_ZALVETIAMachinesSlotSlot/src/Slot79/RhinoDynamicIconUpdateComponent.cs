@@ -37,9 +37,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot79
 
         private void ReplaceFreeSpinsIcons()
         {
-            // ViewReels is indexed [reel][row]; the same pair addresses GetStopedEntity, so both
+            // The reels game's spin (79 has no game state machine). ViewReels is indexed [reel][row]; the same pair addresses GetStopedEntity, so both
             // must share that layout.
-            List<List<int>> currentReels = CurrentResponse.ViewReels;
+            List<List<int>> currentReels = _reelsGame.CurrentResponse.ViewReels;
             for (var i = 0; i < currentReels.Count; i++)
             {
                 for (int j = 0; j < currentReels[i].Count; j++)

@@ -17,6 +17,8 @@ namespace ReelsEngine.BaseGame
     public class BaseReelsGame : AbstractReelsGame
     {
         protected SpinResponse currentResponse;
+        /// <summary>The spin the reels game plays (the last one asked for).</summary>
+        public SpinResponse CurrentResponse => currentResponse;
         protected SpinResponse previousResponse;
         protected SlotBehaviorProvider _behaviorProvider;
         private List<List<int>> _spinnedReels;
