@@ -190,7 +190,7 @@ namespace StandIns
                     _balance -= cost;
                     state.ReSpinsLeft -= reSpin ? 1 : 0;
                     result = state.CloningWin != null ? Clone(configuration, state, linesCount, free)
-                        : Play(configuration, state, (string)request["cheat"], betId, betValue, linesCount, multiplier, free);
+                        : Play(configuration, state, (string)request["cheat"], betId, betValue, linesCount, multiplier, free, reSpin);
                 }
             }
 
@@ -209,7 +209,8 @@ namespace StandIns
             });
         }
 
-        private JObject Play(MachineConfiguration configuration, MachineState state, string cheat, int betId, long betValue, int linesCount, int multiplier, bool free)
+        private JObject Play(MachineConfiguration configuration, MachineState state, string cheat, int betId, long betValue, int linesCount, int multiplier, bool free,
+            bool reSpinning = false)
         {
             var reels = configuration.Reels.Count;
             var stops = configuration.Reels.Select(strip => _random.Next(strip.Count)).ToArray();
@@ -236,6 +237,12 @@ namespace StandIns
                 {
                     view[reel][0] = configuration.LockItLinkIcon;
                 }
+            }
+
+            // The sticky wilds of the free spins or re-spins in play stand on their cells again.
+            foreach (var cell in configuration.StickyWildIcon != 0 && (free || reSpinning) ? state.StickyCells : new List<int>())
+            {
+                view[cell % reels][cell / reels] = configuration.StickyWildIcon;
             }
 
             // The Wild cheat's surprise wilds: cells off the scatters, drawn at random, that pay as the wild (the view is
@@ -269,6 +276,10 @@ namespace StandIns
             // The Respin cheat's answer tells its evaluation goes on: the round's next spin (free) is asked at once.
             state.Proceeding = cheat == "Respin" && configuration.LockItLinkIcon == 0;
             var result = Result(configuration, state, view, winLines, win, 0, scatter, cheat == "Bonus", betId, betValue, linesCount, multiplier, free);
+            // The cells where the sticky wild stands stay for the free spins or re-spins that follow (none once they are over).
+            state.StickyCells = Enumerable.Range(0, reels * configuration.Rows).Where(cell => configuration.StickyWildIcon != 0
+                && (free || reSpinning || state.FreeSpinsLeft > 0 || state.ReSpinsLeft > 0) && view[cell % reels][cell / reels] == configuration.StickyWildIcon).ToList();
+            result["restoredIconsIndexes"] = state.StickyCells.Count > 0 ? new JArray(state.StickyCells) : null;
             result["wildPositions"] = new JArray(wilds);
             // (also as the spin's random wilds, where a machine reads them so: 55's, 236's)
             result["wildIconInfo"] = wilds.Count > 0 ? new JObject { ["wildIds"] = new JArray(wilds) } : null;
@@ -599,6 +610,8 @@ namespace StandIns
             public int FreeSpinsTotal;
             public int ReSpinsLeft;
             public int ReSpinsTotal;
+            /// <summary>The cells of the sticky wilds that stand for the free spins or re-spins in play.</summary>
+            public List<int> StickyCells = new List<int>();
             public long FreeSpinsAmount;
             public bool BonusOpen;
             public List<long> BonusValues;

@@ -131,6 +131,12 @@ namespace StandIns
         public int LockItLinkIcon;
         public int LockItLinkIcons = 3;
 
+        /// <summary>
+        /// When not 0: the cells where this wild stands stay sticky for the free spins or re-spins that follow (they show it
+        /// on each of them), told as the answer's restored icons (row by row) on the spin that wins them and on each of them.
+        /// </summary>
+        public int StickyWildIcon;
+
         /// <summary>Whether the MAAS start tells the scatter's paytable as {ScatIcons: [{IconId, Value}]} (machines 409's and 424's starts read it so; the others the bare list).</summary>
         public bool ScatIconsPayTable;
 

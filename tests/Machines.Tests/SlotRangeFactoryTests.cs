@@ -26,6 +26,7 @@ using ZALVETIA.Machines.Slot;
 using ZALVETIA.Machines.Slot.Factory;
 using ZALVETIA.Machines.Slot.Factory.Components;
 using ZALVETIA.Machines.Slot.SlotCommon;
+using ZALVETIA.Machines.Slot.ReelEngineExtentions;
 
 namespace Machines.Tests
 {
@@ -1168,6 +1169,45 @@ namespace Machines.Tests
                 host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id), $"machine {machine}'s free spins end in its idle state");
                 Assert.Equal(3, wins.Count);
                 Assert.Equal(GameServer.StartingBalance - bet + wins.Sum(), server.Balance);
+            });
+        }
+
+        /// <summary>
+        /// Sticky wilds that the answers keep (their restored icons): the wilds of the spin that wins free spins are drawn over
+        /// their cells as the reels stop, each where its cell's icon stops.
+        /// </summary>
+        [Theory]
+        [InlineData(52, 15)]
+        [InlineData(115, 12)]
+        public async Task Sticky_wilds_that_the_answers_keep_are_drawn_over_their_cells(int machine, int wild)
+        {
+            using var host = RangeHost();
+            await StartAndSpinAsync(host, machine, Builders[machine], play: (server, game, bet) =>
+            {
+                var configuration = server.Configuration(machine);
+                configuration.ScattersForFreeSpins = 3;
+                configuration.FreeSpinsWon = 2;
+                configuration.ScatterGame = false;
+                configuration.StickyWildIcon = wild;
+                // The last reel all wilds (the cheat's scatters stand on the first row of the first reels): its cells stay sticky.
+                configuration.Reels[^1] = configuration.Reels[^1].Select(_ => wild).ToList();
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.FreeSpin;
+                var engine = game.ReelsGame.ReelEngine;
+                var answered = game.ResponseWrapper.SpinResult;
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                host.RunUntil(() => game.ResponseWrapper.SpinResult != answered && engine.IsStopped
+                    && engine.EntitiesEngine.GetStickyEntities().Array.Length == configuration.Rows, $"machine {machine}'s sticky wilds drawn");
+                var result = game.ResponseWrapper.SpinResult;
+                var reels = result.viewReels[0].Count;
+                Assert.Equal(Enumerable.Range(1, configuration.Rows).Select(row => row * reels - 1), result.restoredIconsIndexes);
+                var position = engine.EntitiesEngine.GetComponentIndex(ReelsEngine.Components.ComponentNames.Position);
+                foreach (var cell in result.restoredIconsIndexes)
+                {
+                    // Drawn as the stop began, each stands where its cell's icon stopped.
+                    var sticky = engine.GetStickyIconEntity(cell % reels, cell / reels, wild);
+                    Assert.Equal(engine.GetStopedEntity(cell % reels, cell / reels).Get<Vector2D>(position), sticky.Get<Vector2D>(position));
+                }
             });
         }
 

@@ -19,7 +19,7 @@ namespace ZALVETIA.Machines.Slot.ReelEngineExtentions
     {
         /// <summary>
         /// Draws the substitute icon over the stopped icon at the cell (the icon shown there now
-        /// is shownIconIndex), optionally playing its animation. Null when the reels have not stopped.
+        /// is shownIconIndex), optionally playing its animation. While the reels turn, it stands where the cell stops.
         /// </summary>
         public static Entity SubstituteEntity(this ReelEngine engine, int reelIndex, int lineIndex, int shownIconIndex,
             int substituteIconIndex, bool startAnimation = false, string animation = "")
@@ -161,13 +161,14 @@ namespace ZALVETIA.Machines.Slot.ReelEngineExtentions
             return null;
         }
 
-        // An entity at the stopped entity's position, drawn over it with the icon and the marker.
+        // An entity over the cell, drawn with the icon and the marker: at the stopped entity's position, or, while the reels
+        // still turn, where the reels' geometry stops one (as the entity factory and the braking place them).
         private static Entity CreateOverlay(ReelEngine engine, int reelIndex, int lineIndex, int iconIndex, string marker)
         {
             var stoped = engine.GetStopedEntity(reelIndex, lineIndex);
-            if (stoped == null)
-                return null;
-            var position = stoped.Get<Vector2D>(engine.EntitiesEngine.GetComponentIndex(ComponentNames.Position));
+            var config = engine.InternalConfig;
+            var position = stoped?.Get<Vector2D>(engine.EntitiesEngine.GetComponentIndex(ComponentNames.Position))
+                ?? new Vector2D((float)System.Math.Ceiling(reelIndex * config.SymbolSize.X + config.Offset.X), lineIndex * config.SymbolSize.Y);
             var entity = new Entity(engine.EntitiesEngine);
             entity.AddComponent(ComponentNames.Position, position);
             entity.AddComponent(ComponentNames.DrawableIndex, iconIndex);
