@@ -73,7 +73,7 @@ namespace ReelsEngine.EntityTools
 			return result;
 		}
 
-		protected virtual Vector2D CalculateEntityPosition(Int32 reelIndex, Int32 line)
+		public virtual Vector2D CalculateEntityPosition(Int32 reelIndex, Int32 line)
 		{
 			// X is rounded up to whole pixels so the reel columns line up.
 			return new Vector2D((Single)Math.Ceiling(reelIndex * _config.SymbolSize.X + _config.Offset.X), line * _config.SymbolSize.Y);

@@ -162,13 +162,12 @@ namespace ZALVETIA.Machines.Slot.ReelEngineExtentions
         }
 
         // An entity over the cell, drawn with the icon and the marker: at the stopped entity's position, or, while the reels
-        // still turn, where the reels' geometry stops one (as the entity factory and the braking place them).
+        // still turn, where the engine's entity factory places one.
         private static Entity CreateOverlay(ReelEngine engine, int reelIndex, int lineIndex, int iconIndex, string marker)
         {
             var stoped = engine.GetStopedEntity(reelIndex, lineIndex);
-            var config = engine.InternalConfig;
             var position = stoped?.Get<Vector2D>(engine.EntitiesEngine.GetComponentIndex(ComponentNames.Position))
-                ?? new Vector2D((float)System.Math.Ceiling(reelIndex * config.SymbolSize.X + config.Offset.X), lineIndex * config.SymbolSize.Y);
+                ?? ((EntityFactory)engine.EntityFactory).CalculateEntityPosition(reelIndex, lineIndex);
             var entity = new Entity(engine.EntitiesEngine);
             entity.AddComponent(ComponentNames.Position, position);
             entity.AddComponent(ComponentNames.DrawableIndex, iconIndex);
