@@ -1173,6 +1173,54 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// Free spins that a spin's scatters win on the machines that play them on their reels game's own logic (no game
+        /// state machine; the scatters told with no scatter game's type): the start, held until its popup closes, each free
+        /// spin with no input, their end with their win told, held by its popup, then idle, every spin's win paid.
+        /// </summary>
+        [Theory]
+        [InlineData(45)]
+        [InlineData(50)]
+        [InlineData(52)]
+        [InlineData(79)]
+        public async Task A_spin_that_wins_free_spins_plays_them_on_its_reels_game(int machine)
+        {
+            using var host = RangeHost();
+            await StartAndSpinAsync(host, machine, Builders[machine], play: (server, game, bet) =>
+            {
+                var configuration = server.Configuration(machine);
+                configuration.ScattersForFreeSpins = 3;
+                configuration.FreeSpinsWon = 2;
+                configuration.Reels = configuration.Reels.Select(strip => strip.Select(_ => configuration.Prizes.Keys.Max()).ToList()).ToList();
+                var reelsGame = game.ReelsGame;
+                ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)reelsGame.GameEnvironment).CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.FreeSpin;
+                // (The reels game holds each popup's awaiter for it: a popup releases it as it closes.)
+                ReelsEngine.EventArgs.FreeSpins.Start start = null;
+                ReelsEngine.EventArgs.FreeSpins.End end = null;
+                reelsGame.StartFreeSpins += message => start = message;
+                reelsGame.EndFreeSpins += message => end = message;
+                var logic = reelsGame.GameLogic;
+                var states = new List<string>();
+                foreach (var state in new[] { logic.StartFreeSpin, logic.FreeSpin, logic.EndFreeSpin })
+                    state.Entered += () => states.Add(state.Id);
+                var wins = new List<long>();
+                reelsGame.OnUpdateBalance += (win, _) => wins.Add(win);
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+
+                host.RunUntil(() => start != null, $"machine {machine}'s free spins start");
+                Assert.True(logic.ActiveStateIs(ReelsEngine.BaseGame.ReelsStates.StartFreeSpin));
+                Assert.Single(wins);
+                host.OnGameThread(start.Awaiter.Release);
+                host.RunUntil(() => end != null, $"machine {machine}'s free spins end");
+                Assert.Equal(new[] { logic.StartFreeSpin.Id, logic.FreeSpin.Id, logic.FreeSpin.Id, logic.EndFreeSpin.Id }, states);
+                Assert.Equal(wins.Skip(1).Sum(), end.WinAmount);
+                host.OnGameThread(end.Awaiter.Release);
+                host.RunUntil(() => logic.ActiveStateIs(ReelsEngine.BaseGame.ReelsStates.Idle), $"machine {machine}'s free spins end in its idle state");
+                Assert.Equal(3, wins.Count);
+                Assert.Equal(GameServer.StartingBalance - bet + wins.Sum(), server.Balance);
+            });
+        }
+
+        /// <summary>
         /// Sticky wilds that the answers keep (their restored icons): the wilds of the spin that wins free spins are drawn over
         /// their cells as the reels stop, each where its cell's icon stops.
         /// </summary>
