@@ -544,6 +544,13 @@ namespace StandIns
                     {
                         state.BonusOpen = false;
                         state.BonusValues = null;
+                        // A progressive's game played to its end: the start's last spin names it no more.
+                        if (state.ProgressiveOpen)
+                        {
+                            state.ProgressiveOpen = false;
+                            state.LastSpin["scatter"] = false;
+                            state.LastSpin["minigameId"] = 0;
+                        }
                     }
                 }
             }

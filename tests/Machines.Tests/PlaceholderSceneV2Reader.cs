@@ -15,7 +15,7 @@ namespace Machines.Tests
     /// <summary>
     /// Builds a placeholder scene of the older scene form (the machines whose scenes are V2): a scene object holding the
     /// objects its file names, in the form the V3 placeholder reader takes ("button ID", "node ID", "text ID", "render ID" (a render target), "texture ID", "sound ID PARENT" or
-    /// "control ID", then the states its state machine goes to (a button's too); "@PARENT" last puts it in the node PARENT).
+    /// "control ID", then the states its state machine goes to (a button's too), "*STATE" the one it starts in; "@PARENT" last puts it in the node PARENT).
     /// </summary>
     internal sealed class PlaceholderSceneV2Reader : IContentTypeReader<SceneObject>
     {
@@ -43,9 +43,11 @@ namespace Machines.Tests
                 }
                 if (line[0] == "control" || line[0] == "button" && line.Length > 2)
                 {
-                    // It rests in "idle" and goes to each named state on its event.
+                    // It rests in "idle" (or in the state named "*ID", as a real scene starts in the state it names) and goes to
+                    // each named state on its event.
                     var states = new ExclusiveState();
-                    var all = line.Skip(2).Prepend("idle").Select(id => new ExclusiveState(states) { Id = id, EnterAction = new EmptyIntervalAction(100) }).ToList();
+                    var all = line.Skip(2).Select(id => id.TrimStart('*')).Prepend("idle").Select(id => new ExclusiveState(states) { Id = id, EnterAction = new EmptyIntervalAction(100) }).ToList();
+                    states.InitialState = all.Find(state => line.Contains("*" + state.Id)) ?? all[0];
                     foreach (var from in all)
                     {
                         foreach (var to in all)

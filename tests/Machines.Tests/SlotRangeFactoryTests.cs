@@ -1058,12 +1058,14 @@ namespace Machines.Tests
         /// Machine 54's progressive game (2): a spin whose icons (3) fill its bar names the game as its scatter; the icons fly
         /// to the bar, whose end opens the pick over the slot with the bar's prize pool; the pick's prize is paid, the back
         /// button closes the game and the bar's prize starts over, the machine idle. Opened while the server holds the game
-        /// open (the player left it after the spin), the machine resumes it as it starts.
+        /// open (the player left it after the spin), the machine resumes it as it starts; opened once the game was played
+        /// to its end, it starts idle without it.
         /// </summary>
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public async Task Slot54_full_progressive_bar_opens_its_progressive_game_which_plays_to_its_end(bool resumed)
+        [InlineData(false, false)]
+        [InlineData(true, false)]
+        [InlineData(true, true)]
+        public async Task Slot54_full_progressive_bar_opens_its_progressive_game_which_plays_to_its_end(bool resumed, bool ended)
         {
             const int machine = 54;
             using var host = RangeHost();
@@ -1097,11 +1099,21 @@ namespace Machines.Tests
                 var bet = start.gameFeatures.First(f => f.type == "Bet");
                 await service.SpinAsync<Slots.Common.API.Model.Machine.SpinResult>(machine, bet.id, (long)bet.value, start.linesCount, null,
                     Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None);
+                if (ended)
+                    await service.BonusAsync<Newtonsoft.Json.Linq.JObject>(0, machine);
             }
 
             await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null, resumed ? Played : null), (server, game, bet) =>
             {
                 var configuration = server.Configuration(machine);
+                if (ended)
+                {
+                    var frames = 0;
+                    host.RunUntil(() => ++frames > 30, "the machine's first frames");
+                    Assert.Null(FindButton(host.Game, "box0"));
+                    Assert.True(ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle));
+                    return;
+                }
                 if (!resumed)
                     host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
                 Action pick = null;
@@ -1393,16 +1405,39 @@ namespace Machines.Tests
         [Theory]
         [InlineData(113)] // its character shoots the multipliers up to it, which flies to the footer
         [InlineData(184)] // its multipliers' panel shows it before the win
+        [InlineData(146)] // its popup shows it (its scene starts in its default state), then flies to the footer
         public async Task A_wins_random_multiplier_plays_over_it_and_the_machine_returns_to_idle(int machine)
         {
             using var host = RangeHost();
-            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line, c => c.RandomMultiplier = 3, null, game => (server, bet) =>
+            var popup = machine == 146 ? new Dictionary<string, string> { ["slot/popups/multiplayer/scene.object"] = "control root *default hide\ncontrol mult_fly\ntext multiplier @mult_fly" } : null;
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line, c => c.RandomMultiplier = 3, popup, game =>
             {
-                var result = game.ResponseWrapper.SpinResult;
-                Assert.Equal(3, result.randomEventMultiplier);
-                Assert.Equal(GameServer.StartingBalance - bet + result.winAmount, server.Balance);
-                host.RunUntil(() => result.winAmount.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, $"machine {machine}'s footer shows the multiplied win");
+                var popups = new ShownPopups();
+                ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).EventAggregator.AddListener(popups);
+                return (server, bet) =>
+                {
+                    var result = game.ResponseWrapper.SpinResult;
+                    Assert.Equal(3, result.randomEventMultiplier);
+                    if (machine == 146)
+                        Assert.Equal("x3", Assert.Single(popups));
+                    Assert.Equal(GameServer.StartingBalance - bet + result.winAmount, server.Balance);
+                    host.RunUntil(() => result.winAmount.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, $"machine {machine}'s footer shows the multiplied win");
+                    // (and goes on showing it: nothing told after puts the win without the multiplier back)
+                    var frames = 0;
+                    host.RunUntil(() => ++frames > 10, "the frames after");
+                    Assert.Equal(result.winAmount.ToString("N0"), game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text);
+                };
             }));
+        }
+
+        /// <summary>The multiplier texts of the popups shown (older scenes) as they show.</summary>
+        private sealed class ShownPopups : List<string>, IListener<ZALVETIA.Machines.Slot.Events.SlotEvents.ShowNormalEvent>
+        {
+            public void Handle(ZALVETIA.Machines.Slot.Events.SlotEvents.ShowNormalEvent message)
+            {
+                if ((message.SceneObject as Evtero.Scene.V2.SceneObject)?.BfSearch<Evtero.Scene.V2.BitmapTextSceneObject>("multiplier") is { } text)
+                    Add(text.TextRenderer.Text);
+            }
         }
 
         /// <summary>A spin's random wilds (the Wild cheat's, told as the spin's wild icon info): the machine plays them and is back in idle with the win paid and told.</summary>

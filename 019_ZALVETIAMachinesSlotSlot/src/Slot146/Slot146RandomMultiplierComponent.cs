@@ -98,12 +98,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot146
             var countCoinsAction = _footer.Footer.SlotFooter.WinText.GetAnimateTextLabelDigitActionV3(MachineEnvironment.ResponseWrapper.SpinResult.winAmount, CountCoinsDuration);
             countCoinsAction.Done += () =>
             {
-                // The flag is cleared after the Win message is sent. The message is async, so if
-                // the footer handles it before the flag clears, it may still show the divided
-                // amount.
+                // The flag is cleared before the Win message is sent: the message is async, and the
+                // footer that handles it shows the full amount.
+                _footer.IsRandomMultiplierActive = false;
                 MachineEnvironment.EventAggregator.SendMessageAsync(new SlotEvents.Win(MachineEnvironment.ResponseWrapper.SpinResult.winAmount, 0));
                 GameStateMachine.Resume();
-                _footer.IsRandomMultiplierActive = false;
                 MachineEnvironment.EventAggregator.SendMessage<SlotEvents.PopupIsClosed>();
             };
             await _actionLauncher.StartActionAsync(countCoinsAction);
