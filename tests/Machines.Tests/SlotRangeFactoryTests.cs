@@ -1239,6 +1239,9 @@ namespace Machines.Tests
         [Theory]
         [InlineData(52, 15)]
         [InlineData(115, 12)]
+        [InlineData(97, 20)]
+        [InlineData(134, 2)]
+        [InlineData(62, 2)]
         public async Task Sticky_wilds_that_the_answers_keep_are_drawn_over_their_cells(int machine, int wild)
         {
             using var host = RangeHost();
@@ -1249,7 +1252,9 @@ namespace Machines.Tests
                 configuration.FreeSpinsWon = 2;
                 configuration.ScatterGame = false;
                 configuration.StickyWildIcon = wild;
-                // The last reel all wilds (the cheat's scatters stand on the first row of the first reels): its cells stay sticky.
+                // The last reel all wilds (the cheat's scatters stand on the first row of the first reels): its cells stay sticky,
+                // the only ones (where the wild stands on the strips, the next icon shows on the other reels).
+                configuration.Reels = configuration.Reels.Select(strip => strip.Select(icon => icon == wild ? wild + 1 : icon).ToList()).ToList();
                 configuration.Reels[^1] = configuration.Reels[^1].Select(_ => wild).ToList();
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
                 environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.FreeSpin;
