@@ -620,6 +620,10 @@ namespace StandIns
             /// <summary>The cells of the sticky wilds that stand for the free spins or re-spins in play.</summary>
             public List<int> StickyCells = new List<int>();
             public long FreeSpinsAmount;
+            /// <summary>The orbs each bowl holds, the kind of the free spins the mini game gives (or plays) and their multiplier.</summary>
+            public Dictionary<string, int> Orbs = new Dictionary<string, int>();
+            public int OrbMode;
+            public int Multiplier = 1;
             public bool BonusOpen;
             public List<long> BonusValues;
             public int BonusPicksLeft;

@@ -14,12 +14,14 @@
 //                         more of the configuration's ReSpinsIcon gives ReSpinsWon of them, played first);
 //   POST /ID/miniGame    {choice, requestGUID}: the mini game a paid spin opened (one that shows MiniGameForIcons or
 //                         more of the configuration's MiniGameIcon: its next route is miniGame), whatever the choice:
-//                         {Route: {Next}, Rewards: {freeSpin: {Count}}}, the configuration's FreeSpinsWon free spins.
+//                         {Route: {Next}, Rewards: {freeSpin: {Count}}, OrbMode}, the configuration's FreeSpinsWon free spins
+//                         of the kind its spin told (OrbMode: where the machine has orbs, the kind of the bowls they filled).
 // A spin answers {GameField: {Reels}, Combinations: {Payload, ReelCount}, WinInfo: {WinAmount},
 // WinType: {WinType}, Route: {Next}, Bet (its value, or {Value, Mode} where the machine reads that form), UserBalance,
 // AwardZone ({LineIndex, ReelIndex, Size} where the machine has one: drawn at each paid or free spin, a re-spin's the last one, the start the last one), ReSpins, WayCountsInfo,
 // FreeSpins ({CurrentFreeSpinAmount, TotalFreeSpinAmount}, from the answer that gives them on) and a free spin's
-// AccumulatedWin ({Value}, the free spins' win so far)}; the field is row by row, as
+// AccumulatedWin ({Value}, the free spins' win so far), where the machine has orbs its OrbMode and the bowls' and
+// multiplier's Milestones ({NAME: {Total}}) and MilestonesUpdate ({NAME: {Added, Total}})}; the field is row by row, as
 // the classic routes' view (the machines' route providers turn it reel by reel); the payload's keys are "lineIndex:win"
 // (the line's id as the classic routes number it, 0 for the scatters) and its positions
 // "line,reel" (the icon's row and reel); the scatters that give free spins are in
@@ -27,6 +29,8 @@
 // megaways machines read their reels' heights). ReSpins is the re-spins' counter as the machines read it,
 // {Counters: [{Id, CurrentAmount, TotalAmount}]} (those left and won), from the spin that gives them to the last one;
 // null otherwise. A request's GUID sent again gets the same answer and plays nothing.
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
@@ -85,7 +89,12 @@ namespace StandIns
                     ["JackpotWheel"] = new JArray(),
                     ["AwardZone"] = state.MaasAnswer?["AwardZone"] ?? AwardZone(configuration),
                     ["BeltsConfig"] = configuration.BeltPrizes > 0 ? new JObject { ["BgBelt"] = Belt(configuration), ["FsBelt"] = Belt(configuration),
-                        ["SfsBelt"] = Belt(configuration) } : null
+                        ["SfsBelt"] = Belt(configuration) } : null,
+                    // The orbs' kind while its mini game or free spins are in play, the bowls' milestones and their steps (one an orb).
+                    ["OrbMode"] = configuration.OrbIcons.Count > 0 ? MiniGameOpen(state) || state.FreeSpinsLeft > 0 ? state.OrbMode : 0 : null,
+                    ["Milestones"] = configuration.OrbIcons.Count > 0 ? Milestones(configuration, state, _ => 0)["Milestones"] : null,
+                    ["MilestonesConfiguration"] = configuration.OrbIcons.Count > 0 ? new JObject(configuration.OrbIcons.Values.Distinct().Select(bowl =>
+                        new JProperty(bowl, new JArray(Enumerable.Range(1, configuration.OrbsToFill).Select(orbs => new JObject { ["Target"] = orbs }))))) : null
                 });
             }
         }
@@ -132,10 +141,15 @@ namespace StandIns
                     state.FreeSpinsLeft += configuration.FreeSpinsWon;
                     state.FreeSpinsTotal = configuration.FreeSpinsWon;
                     state.FreeSpinsAmount = 0;
+                    // The free spins of the full bowls' kind, which empty them, their multiplier from 1.
+                    foreach (var bowl in state.Orbs.Keys.Where(bowl => state.Orbs[bowl] >= configuration.OrbsToFill).ToList())
+                        state.Orbs[bowl] = 0;
+                    state.Multiplier = 1;
                     answer = new JObject
                     {
                         ["Route"] = new JObject { ["Next"] = NextRoute(state) },
-                        ["Rewards"] = new JObject { ["freeSpin"] = new JObject { ["Count"] = configuration.FreeSpinsWon } }
+                        ["Rewards"] = new JObject { ["freeSpin"] = new JObject { ["Count"] = configuration.FreeSpinsWon } },
+                        ["OrbMode"] = state.OrbMode
                     };
                     state.MaasRequestGuid = guid;
                     state.MaasAnswer = answer;
@@ -205,6 +219,11 @@ namespace StandIns
                             answer["Route"]["Next"] = "miniGame";
                         }
 
+                        if (configuration.OrbIcons.Count > 0)
+                        {
+                            Orbs(configuration, state, answer, spin["viewReels"].SelectMany(row => row).Select(icon => (int)icon).ToList(), free, reSpin);
+                        }
+
                         state.MaasRequestGuid = guid;
                         state.MaasAnswer = answer;
                     }
@@ -212,6 +231,54 @@ namespace StandIns
             }
 
             await WriteJson(context.Response, answer ?? new JObject { ["error"] = error }, answer == null ? 400 : 200);
+        }
+
+        /// <summary>
+        /// A spin's orbs (see MachineConfiguration.OrbIcons): a paid spin's fill their bowls, a free spin's multiplier icons raise
+        /// the multiplier; told as the answer's milestones (those moved: Added) and the orbs' kind (OrbMode), a paid spin's that
+        /// opens the mini game the full bowls' (-1 where no kind is theirs), the free spins' theirs.
+        /// </summary>
+        private static void Orbs(MachineConfiguration configuration, MachineState state, JObject answer, List<int> icons, bool free, bool reSpin)
+        {
+            var added = new Dictionary<string, int>();
+            if (free)
+            {
+                added["multiplier"] = icons.Count(icon => icon == configuration.MultiplierIcon);
+                state.Multiplier += added["multiplier"];
+            }
+            else if (!reSpin)
+            {
+                foreach (var bowl in configuration.OrbIcons.Values.Distinct())
+                {
+                    var orbs = state.Orbs.GetValueOrDefault(bowl);
+                    added[bowl] = Math.Min(icons.Count(icon => configuration.OrbIcons.GetValueOrDefault(icon) == bowl), configuration.OrbsToFill - orbs);
+                    state.Orbs[bowl] = orbs + added[bowl];
+                }
+
+                if ((string)answer["Route"]["Next"] == "miniGame")
+                {
+                    var full = state.Orbs.Keys.Where(bowl => state.Orbs[bowl] >= configuration.OrbsToFill).OrderBy(bowl => bowl).ToList();
+                    state.OrbMode = configuration.OrbModes.FindIndex(mode => mode.OrderBy(bowl => bowl).SequenceEqual(full));
+                }
+            }
+
+            answer["OrbMode"] = state.OrbMode;
+            foreach (var milestones in Milestones(configuration, state, bowl => added.GetValueOrDefault(bowl)))
+            {
+                answer[milestones.Key] = milestones.Value;
+            }
+        }
+
+        /// <summary>The bowls' and the multiplier's milestones: their totals (Milestones) and what the answer added (MilestonesUpdate).</summary>
+        private static JObject Milestones(MachineConfiguration configuration, MachineState state, Func<string, int> added)
+        {
+            var totals = configuration.OrbIcons.Values.Distinct().ToDictionary(bowl => bowl, bowl => state.Orbs.GetValueOrDefault(bowl));
+            totals["multiplier"] = state.Multiplier;
+            return new JObject
+            {
+                ["Milestones"] = new JObject(totals.Select(total => new JProperty(total.Key, new JObject { ["Total"] = total.Value }))),
+                ["MilestonesUpdate"] = new JObject(totals.Select(total => new JProperty(total.Key, new JObject { ["Added"] = added(total.Key), ["Total"] = total.Value })))
+            };
         }
 
         private JObject MaasSpinAnswer(MachineConfiguration configuration, JObject spin, MachineState state, JToken awardZone, bool free)

@@ -141,6 +141,17 @@ namespace StandIns
         public bool ScatIconsPayTable;
 
         /// <summary>
+        /// A MAAS machine's orbs (its bowls, each a milestone by its name): each OrbIcons icon (icon id: its bowl) that a paid
+        /// spin shows fills its bowl by one, up to OrbsToFill. A spin that opens the mini game tells its full bowls' kind (the
+        /// index in OrbModes of their set) as its OrbMode, whose free spins the mini game gives; they empty the full bowls. Each
+        /// MultiplierIcon that a free spin shows raises their multiplier (the milestone "multiplier", from 1) by one.
+        /// </summary>
+        public Dictionary<int, string> OrbIcons = new Dictionary<int, string>();
+        public List<string[]> OrbModes = new List<string[]>();
+        public int OrbsToFill = 3;
+        public int MultiplierIcon;
+
+        /// <summary>
         /// The configuration the server holds for a machine: five reels of three rows, nine icons and
         /// a scatter (10) on strips shuffled by the machine's id, 20 lines.
         /// </summary>
@@ -189,6 +200,16 @@ namespace StandIns
             configuration.TypedSpinBet = machineId == 421;
             // 417's award zone (its size invented).
             configuration.AwardZoneSize = machineId == 417 ? 2 : 0;
+            if (machineId == 451)
+            {
+                // 451's bowls and its free spins' kinds by the bowls full (its free spins config's mode ids), its scatter
+                // blue and with the multiplier (the icons invented, as the test's config names them).
+                configuration.OrbIcons[10] = "blue";
+                configuration.OrbModes.AddRange(new[] { new[] { "blue" }, new[] { "yellow" }, new[] { "red" }, new[] { "blue", "yellow" },
+                    new[] { "blue", "red" }, new[] { "yellow", "red" }, new[] { "blue", "red", "yellow" } });
+                configuration.MultiplierIcon = 10;
+            }
+
             return configuration;
         }
     }

@@ -755,30 +755,47 @@ namespace Machines.Tests
             Assert.Empty(errors.Errors);
         }
 
-        [Fact]
-        public async Task Slot451_plays_the_mini_game_a_spin_opens_and_its_free_spins_back_to_idle()
+        /// <summary>
+        /// The kinds of 451's free spins that its single grid plays (the bowls its scatters fill, each on a reel from the last on),
+        /// the flights that its kind's processors play (its blue and red scatters' fly items, the scatter, free spins' and end
+        /// steps, with the multiplier or not), and its multiplier's text at the end (as its milestones told it).
+        /// </summary>
+        [Theory]
+        [InlineData(0, new[] { "blue" }, "Stop,MiniGame,blue anim,Scatter,blue anim_mult,FreeSpin,Stop,FreeSpin,blue anim_mult,win,Stop,EndOfFreeSpins,blue anim_mult,win,default,Idle", "7x")]
+        [InlineData(2, new[] { "red" }, "Stop,MiniGame,red anim,Scatter,red anim,FreeSpin,Stop,FreeSpin,red anim,Stop,EndOfFreeSpins,red anim,default,Idle", "1x")]
+        [InlineData(4, new[] { "blue", "red" }, "Stop,MiniGame,red anim,blue anim,Scatter,red anim,blue anim,FreeSpin,Stop,FreeSpin,red anim,blue anim,Stop,EndOfFreeSpins,red anim,blue anim_mult,win,default,Idle", "7x")]
+        public async Task Slot451_plays_the_mini_game_a_spin_opens_and_its_free_spins_of_its_bowls_kind_back_to_idle(int mode, string[] bowls, string steps, string multiplier)
         {
             const int slot451 = 451;
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot451);
-            // Every paid spin opens its mini game, which gives two free spins (its first kind, blue); no scatters' free spins;
-            // its last reel all scatters (the blue ones with the multiplier).
+            // Every paid spin opens its mini game, which gives two free spins; no scatters' free spins; its last reels all of the
+            // row's scatters (blue: 10, the one with the multiplier; red: 14, invented), which fill their bowls.
             var configuration = server.Configuration(slot451);
             configuration.ScattersForFreeSpins = int.MaxValue;
             configuration.MiniGameForIcons = 0;
             configuration.FreeSpinsWon = 2;
-            configuration.Reels[4] = configuration.Reels[4].ConvertAll(_ => configuration.ScatterIcon);
+            configuration.OrbIcons[14] = "red";
+            var icons = new Dictionary<string, int> { ["blue"] = 10, ["red"] = 14 };
+            configuration.Reels = configuration.Reels.ConvertAll(strip => strip.ConvertAll(icon => icon == configuration.ScatterIcon ? 1 : icon));
+            // No line wins: the stand-in numbers its lines from 1 (20 lines), 451's free spins' line model from 0 (a win on the last overruns it).
+            configuration.Prizes.Clear();
+            for (var bowl = 0; bowl < bowls.Length; bowl++)
+                configuration.Reels[4 - bowl] = configuration.Reels[4 - bowl].ConvertAll(_ => icons[bowls[bowl]]);
             ILifetimeScope machineScope = null;
             var errors = new FeatureErrors();
             var files = Slot451Files();
             // Its mini game's choice popup: the free spins' modes, the two items to choose from.
             files["game451/slot/popups/choosefeature/bonusPopup.object"] = "control FS_popups 0 1 2 3 4 5 6 default\nnode items\nbutton item_0 @items\nbutton item_1 @items\n"
                 + "control select_sound mute play";
-            // Its free spins' multiplier and the slot's background, which the free spins' processors switch.
-            files["slot/scene.object"] += "\ncontrol multiplier_counter static default win\ntext txt_multiplier @multiplier_counter\ncontrol slot_ctrl bg fs fs_double";
+            // Its free spins' multiplier and the slot's background, which the free spins' processors switch; its red scatters' fly items.
+            files["slot/scene.object"] += "\ncontrol multiplier_counter static default win\ntext txt_multiplier @multiplier_counter\ncontrol slot_ctrl bg fs fs_double"
+                + "\nnode travel_scat_red" + string.Concat(Enumerable.Range(0, 15).Select(item => $"\ncontrol item_{item} anim anim_mult @travel_scat_red"));
             // Its free spins' start and end popups (with a win and without).
             foreach (var popup in new[] { "start_freespins", "end_freespins", "end_freespins_nowin" })
                 files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext freespins_text\ntext win_text";
+            var scatters = Slot451Config.Replace("ScatIcons: [10], BgScatIcons: [10], ScatIconsByColor: {blue: 10}, ScatColorsById: {10: 'blue'}, BowlsTagByIconId: {10: 'blue'}",
+                "RedScatId: 14, ScatIcons: [10, 14], BgScatIcons: [10, 14], ScatIconsByColor: {blue: 10, red: 14}, ScatColorsById: {10: 'blue', 14: 'red'}, BowlsTagByIconId: {10: 'blue', 14: 'red'}");
             var game = await SlotFactoryTests.StartAsync(host, server, slot451, typeof(Slot451Builder), new EventAggregator(), register: builder =>
             {
                 // As the program registers them: its game and the plugin screen that shows the machine (the popup's stage).
@@ -790,38 +807,45 @@ namespace Machines.Tests
                     .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
                 builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
                     machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
-            }, files: files, customConfig: Slot451Config, gameConfig: Slot442GameConfig);
+            }, files: files, customConfig: scatters, gameConfig: Slot442GameConfig);
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var visited = new List<string>();
             foreach (var state in new[] { "Stop", "MiniGame", "Scatter", "FreeSpin", "EndOfFreeSpins", "Idle" })
             {
                 machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
             }
-            // A scatter's flights with the multiplier (its fly item's animation) in their steps' order (the paid spin's plain one
-            // plays unawaited: Slot451_built_... has it).
+            // Each scatter's flight (its fly item's animation, the last row's) and the multiplier's animations in their steps' order
+            // (the paid spin's plain flight plays unawaited: Slot451_built_... has it).
             var scene = machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene;
             ControlNode Control(string id) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(scene, id);
             string State(string id) => Control(id).StateMachine.GetActiveStates().FirstOrDefault()?.Id;
-            Control("item_4").StateMachine.EventPosted += flight =>
-                visited.AddRange(new[] { ((Evtero.Events.ParamEvent<string>)flight).Param }.Where(animation => animation == "anim_mult"));
+            foreach (var bowl in bowls)
+            {
+                var item = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ContainerNode>(scene, $"travel_scat_{bowl}")
+                    .FindById<ControlNode>($"item_{14 - System.Array.IndexOf(bowls, bowl)}");
+                item.StateMachine.EventPosted += flight => visited.Add($"{bowl} {((Evtero.Events.ParamEvent<string>)flight).Param}");
+            }
+            Control("multiplier_counter").StateMachine.EventPosted += animation => visited.Add(((Evtero.Events.ParamEvent<string>)animation).Param);
 
-            // The spin stops into the mini game, whose popup the player answers with the first item.
+            // The spin stops into the mini game, whose popup (showing the kind the spin told) the player answers with the first item.
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
-            ButtonNode Item() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
-                .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node.BfSearch<ButtonNode>("item_0"))
-                .FirstOrDefault(item => item != null);
-            host.RunUntil(() => Item() != null, "the mini game's popup opens");
-            host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => Item().DoClick(), null));
+            Evtero.Scene.V3.AbstractNode Popup() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
+                .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node).FirstOrDefault(popup => popup.BfSearch<ButtonNode>("item_0") != null);
+            host.RunUntil(() => Popup() != null, "the mini game's popup opens");
+            Assert.Equal(mode.ToString(), Popup().BfSearch<ControlNode>("FS_popups").StateMachine.GetActiveStates().FirstOrDefault()?.Id);
+            host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => Popup().BfSearch<ButtonNode>("item_0").DoClick(), null));
 
-            // Its answer (the mini game's route, the player's choice sent) gives the free spins, which play to their end and idle.
-            // The end processor goes through (its popup, then the multiplier at its default and the base game's background again).
+            // Its answer (the mini game's route, the player's choice sent) gives the free spins of that kind, which play to their end
+            // and idle; its end processor sets the multiplier and background back to the base game's.
             host.RunUntil(() => visited.Contains("EndOfFreeSpins") && machine.ActiveStateIs("Idle") && State("slot_ctrl") == "bg", "the free spins end in idle");
-            // The free spins' start (its re-trigger processor, at Scatter), the first free spin's post-processor (its stop back to
-            // the next free spin) and the end processor fly its scatters with the multiplier.
-            Assert.Equal(new[] { "Stop", "MiniGame", "Scatter", "anim_mult", "FreeSpin", "Stop", "FreeSpin", "anim_mult", "Stop",
-                "EndOfFreeSpins", "anim_mult", "Idle" }, visited);
+            // The kind's processors: the free spins' start (its re-trigger processor, at Scatter), the first free spin's post-processor
+            // (its stop back to the next free spin) and the end processor, each its flights (with the multiplier or not) and the
+            // multiplier's win where its milestone moved.
+            Assert.Equal(steps, string.Join(",", visited));
+            Assert.Equal(mode, machine.GetStop().CurrentResponse.freeSpinModeId);
             Assert.Equal("default", State("multiplier_counter"));
+            Assert.Equal(multiplier, Control("multiplier_counter").FindById<BitmapTextNode>("txt_multiplier").TextRenderer.Text);
             Assert.Empty(errors.Errors);
         }
 

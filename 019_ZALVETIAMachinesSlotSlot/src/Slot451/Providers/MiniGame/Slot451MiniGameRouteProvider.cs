@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using ZALVETIA.Machines.Core.BaseGame;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Api.Dto.MiniGame;
 using ZALVETIA.Machines.Slot.Slot.Slot451.Model;
@@ -36,6 +38,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Providers.MiniGame
                 ? _startModel.Current.ViewReels.Transpose()
                 : _spinModel.Current.ViewReels;
             target.WinLines = new();
+            // No jackpot icons land with the mini game (the wheel reads them at its free spins' start).
+            target.JackpotIcons = new List<IconIndex>();
             // Current, total and new free-spin counts are all set to the awarded count, so a new
             // run starts from full.
             target.CurrentFreeSpinCount = source.Rewards?.freeSpin?.Count ?? 0;
