@@ -464,7 +464,8 @@ namespace Machines.Tests
                     + string.Join("\n", Enumerable.Range(0, 3).Select(step => $"control progress_step{step} active win default"))
                     + "\ncontrol progress_bar_holder show hide\nbutton btn_jackpot\n"
                     + string.Join("\n", new[] { 2, 4 }.Select(count => $"control sound_fs_welcome_{count}\nsound sound_fs_welcome_{count}_player sound_fs_welcome_{count}")),
-                ["slot/sounds.object"] = "sound anticipationStart\nsound stop_reel",
+                // (and its sticky wild's, 32, the sound of the icons' 33rd)
+                ["slot/sounds.object"] = "sound anticipationStart\nsound stop_reel\ncontrol sound_33\nsound sound_33_player @sound_33",
             }
             .Concat(Enumerable.Range(0, 7).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(40))))
             .ToDictionary(file => file.Key, file => file.Value),
@@ -1242,6 +1243,7 @@ namespace Machines.Tests
         [InlineData(97, 20)]
         [InlineData(134, 2)]
         [InlineData(62, 2)]
+        [InlineData(158, 32)]
         public async Task Sticky_wilds_that_the_answers_keep_are_drawn_over_their_cells(int machine, int wild)
         {
             using var host = RangeHost();
@@ -1254,8 +1256,11 @@ namespace Machines.Tests
                 configuration.StickyWildIcon = wild;
                 // The last reel all wilds (the cheat's scatters stand on the first row of the first reels): its cells stay sticky,
                 // the only ones (where the wild stands on the strips, the next icon shows on the other reels).
+                // (158's stand on its base game's field, its first engine's 5x3 at the view's top left: the fifth reel of three rows.)
+                var wildReel = machine == 158 ? 4 : configuration.Reels.Count - 1;
+                configuration.Rows = machine == 158 ? 3 : configuration.Rows;
                 configuration.Reels = configuration.Reels.Select(strip => strip.Select(icon => icon == wild ? wild + 1 : icon).ToList()).ToList();
-                configuration.Reels[^1] = configuration.Reels[^1].Select(_ => wild).ToList();
+                configuration.Reels[wildReel] = configuration.Reels[wildReel].Select(_ => wild).ToList();
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
                 environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.FreeSpin;
                 var engine = game.ReelsGame.ReelEngine;
@@ -1265,7 +1270,7 @@ namespace Machines.Tests
                     && engine.EntitiesEngine.GetStickyEntities().Array.Length == configuration.Rows, $"machine {machine}'s sticky wilds drawn");
                 var result = game.ResponseWrapper.SpinResult;
                 var reels = result.viewReels[0].Count;
-                Assert.Equal(Enumerable.Range(1, configuration.Rows).Select(row => row * reels - 1), result.restoredIconsIndexes);
+                Assert.Equal(Enumerable.Range(0, configuration.Rows).Select(row => row * reels + wildReel), result.restoredIconsIndexes);
                 var position = engine.EntitiesEngine.GetComponentIndex(ReelsEngine.Components.ComponentNames.Position);
                 foreach (var cell in result.restoredIconsIndexes)
                 {

@@ -1,4 +1,7 @@
+using System.Linq;
+using Evtero.Actions.Interval;
 using ReelsEngine.BaseGame.ReelNetAPI;
+using ZALVETIA.Machines.Slot.Actions.Lines;
 using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 
 namespace ZALVETIA.Machines.Slot.MultiEngine.Actions.Lines
@@ -9,6 +12,17 @@ namespace ZALVETIA.Machines.Slot.MultiEngine.Actions.Lines
     /// </summary>
     public class MultiEngineFreeSpinAnimationComponent : FreeSpinAnimationComponent
     {
+        /// <summary>The scatter win that gives the free spins: each engine that plays shows its own, all at once.</summary>
+        protected override AbstractIntervalAction CreateScatterAnimation(SpinResponse response)
+        {
+            if (_reelEngines == null)
+                return base.CreateScatterAnimation(response);
+            return _reelEngines.CreateAllEnginesParallelAction(i => new ScatterLineAction(_reelEngines[i], _responseHolder.SubViewReels[i],
+                _responseHolder.SubWinLines[i], _slotParams.MultiLineModels[i], _linesRenderObjects[i], FreeSpinConfig, "repeated",
+                GetRegularSoundModel().GetWinSound(), GetRegularSoundModel().GetStartSpinSound(),
+                _slotParams.Params[i].ScatterIcons.Select(icon => icon.IconIndex).ToList()));
+        }
+
         /// <summary>Whether the free spins ran before this response and still run with it.</summary>
         protected bool FreeSpinWasNotInterrupted(SpinResponse current, SpinResponse previous)
         {
