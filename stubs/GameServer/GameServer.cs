@@ -23,12 +23,15 @@
 //                                    goes on (proceedEvaluation: the next spin is free);
 //                                    icons that fill a machine's progressive open its mini game
 //                                    (MachineConfiguration.ProgressiveMiniGameId), named as a scatter;
+//                                    a bonus names the room the server draws of the machine's bonus
+//                                    rooms (bonusChoosenRoom), where it has them;
 //   POST /games/ID/bonus            {selection, action}: the bonus or scatter game that the last
 //                                    spin opened: its prizes (a bonus level's values, a scatter
 //                                    game's possible wins) are random multiples of the last line
 //                                    bet; action Start (or Play) tells it as it stands, any other
 //                                    picks the selection's prize (or one the server draws, a
-//                                    wheel's stop); after the machine's bonus picks
+//                                    wheel's stop), told in a prize table where the machine's game
+//                                    reads one; after the machine's bonus picks
 //                                    its state is Finished and it closes; /games/ID/bonus/cancel
 //                                    drops it.
 // A refused request (unknown bet, too few coins) is 400 with {error}. One player; the state lives
@@ -469,6 +472,8 @@ namespace StandIns
                 ["freeSpinsMultiplier"] = 1,
                 ["scatter"] = scatter || state.ProgressiveOpen,
                 ["bonus"] = bonus,
+                // (The room the server draws for the bonus, where the machine's bonus opens in rooms.)
+                ["bonusChoosenRoom"] = bonus && configuration.BonusRooms.Count > 0 ? configuration.BonusRooms[_random.Next(configuration.BonusRooms.Count)] : 0,
                 ["minigameId"] = state.ProgressiveOpen ? configuration.ProgressiveMiniGameId : bonus || scatter ? configuration.MiniGameId : 0,
                 ["minigamePoolSize"] = state.ProgressiveOpen ? configuration.ProgressiveSize * lineBet : 0,
                 ["freeSpinModeId"] = (bonus || scatter) && configuration.MiniGameId != 0 ? -1 : 0,
@@ -498,12 +503,14 @@ namespace StandIns
                             .Select(_ => _random.Next(1, 11) * Math.Max(1, state.LastBet)).ToList();
                         state.BonusPicksLeft = configuration.BonusPicks;
                         state.BonusAmount = 0;
+                        state.BonusPicksMade.Clear();
                     }
 
                     long levelAmount = 0;
                     // Start (or Play, a restore) tells the bonus as it stands; a selection picks.
                     if (action != "Start" && action != "Play")
                     {
+                        var choice = selection;
                         if (configuration.BonusDrawnFrom > 0)
                         {
                             selection = _random.Next(Math.Min(configuration.BonusDrawnFrom, state.BonusValues.Count));
@@ -514,6 +521,7 @@ namespace StandIns
                         state.BonusAmount += levelAmount;
                         _balance += levelAmount;
                         state.BonusPicksLeft--;
+                        state.BonusPicksMade.Add((choice, Math.Clamp(selection, 0, state.BonusValues.Count - 1)));
                     }
 
                     var values = state.BonusValues;
@@ -521,7 +529,7 @@ namespace StandIns
                     answer = new JObject
                     {
                         ["userSelection"] = selection,
-                        ["userChoices"] = new JArray(selection),
+                        ["userChoices"] = configuration.BonusPrizeTable ? new JArray(state.BonusPicksMade.Select(pick => pick.Choice)) : new JArray(selection),
                         ["values"] = new JArray(values),
                         ["possibleWins"] = new JArray(values),
                         // The prizes as the game's choices (a wheel's sectors), each its multiple of the line bet, and the one picked.
@@ -530,7 +538,10 @@ namespace StandIns
                             ["ReSpinCount"] = configuration.ScatterReSpins > 0 ? (i == Math.Clamp(selection, 0, values.Count - 1) ? configuration.ScatterReSpins : 1 + i % 5) : 0 })),
                         ["choose"] = Math.Clamp(selection, 0, values.Count - 1),
                         ["progressivePrize"] = levelAmount,
-                        ["icons"] = new JArray(values),
+                        ["icons"] = configuration.BonusPrizeTable ? new JArray(state.BonusPicksMade.Select(pick => pick.Prize)) : new JArray(values),
+                        // (The prize table: each prize's id, its index, coins; each pick's coins.)
+                        ["bonusPrizeMessages"] = configuration.BonusPrizeTable ? new JArray(values.Select((v, i) => new JObject { ["id"] = i, ["type"] = "Money" })) : null,
+                        ["bonusGamePrizes"] = configuration.BonusPrizeTable ? new JArray(state.BonusPicksMade.Select(pick => values[pick.Prize])) : null,
                         ["zIcons"] = new JArray(values.Select((v, i) => new JObject { ["position"] = i, ["value"] = v })),
                         ["fatures"] = new JArray(),
                         ["amount"] = state.BonusAmount,
@@ -627,6 +638,8 @@ namespace StandIns
             public bool BonusOpen;
             public List<long> BonusValues;
             public int BonusPicksLeft;
+            /// <summary>The bonus's picks made: the player's choice and the prize it took.</summary>
+            public List<(int Choice, int Prize)> BonusPicksMade = new List<(int Choice, int Prize)>();
             public long BonusAmount;
         }
     }

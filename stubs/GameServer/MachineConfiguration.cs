@@ -63,6 +63,20 @@ namespace StandIns
         /// </summary>
         public int ProgressiveMiniGameId;
 
+        /// <summary>
+        /// The rooms a machine's bonus opens in (its bonus game's levels by the ids the server gives them: 190's pick game's
+        /// 18 and 19); where given, a spin that opens the bonus names the room the server draws of them (bonusChoosenRoom),
+        /// as the start's last spin then does.
+        /// </summary>
+        public List<int> BonusRooms = new List<int>();
+
+        /// <summary>
+        /// Whether the bonus's answers tell its prizes as a table (bonusPrizeMessages: each prize's id, coins), each pick's
+        /// prize by its id in icons and its coins in bonusGamePrizes, with the picks made so far (190's pick game reads them
+        /// so; the others read icons as the prizes' values).
+        /// </summary>
+        public bool BonusPrizeTable;
+
         /// <summary>The picks a bonus game gives before it closes.</summary>
         public int BonusPicks = 1;
 

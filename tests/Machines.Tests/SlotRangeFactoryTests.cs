@@ -1234,6 +1234,74 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// A bonus that the spin's answer opens in a room (the server's, of the machine's rooms: its bonus game's level): the
+        /// machine asks the program's host for its bonus game in that room, which plays that level's picks to the game's end
+        /// with its prizes paid, and the machine is back in its idle state.
+        /// </summary>
+        [Theory]
+        [InlineData(190, 18, 0)] // its pick game's first level: the scene's first five items
+        [InlineData(190, 19, 5)] // its second level: the last five
+        public async Task A_bonus_opens_in_the_room_the_spins_answer_names_and_plays_to_its_end(int machine, int room, int firstItem)
+        {
+            using var host = RangeHost();
+            // Its pick game's rounds: the picks over the scene's ten items, and the win popup that its collect button closes.
+            var files = new Dictionary<string, string>
+            {
+                ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds><Round name=\"pick\" scene=\"bonus/pick.object\"/>"
+                    + "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\">"
+                    + "<Template value=\"collect\" count=\"1\"/></Component></Components></Round></Rounds></MiniGame>",
+                ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, 10).Select(item => $"button item_{item}").Append("sound item_click_sound")),
+                ["bonus/win.object"] = "button collect",
+            };
+            void Configure(MachineConfiguration c)
+            {
+                c.BonusRooms = new List<int> { room };
+                c.BonusPrizeTable = true;
+                c.BonusPicks = 2;
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                // The program's host of the machines' bonus games, as its machines' module registers it.
+                var builder = new ContainerBuilder();
+                builder.RegisterModule<ZALVETIA.Machines.Minigame.MiniGamesModule>();
+                builder.RegisterInstance(host.Game);
+                builder.RegisterInstance(host.Requests);
+                builder.RegisterInstance(environment.EventAggregator).As<IEventAggregator>();
+                builder.RegisterInstance(new GameService(server.Url, () => new HttpClient())).As<IGameService>();
+                using var container = builder.Build();
+                var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                var starts = new BonusStarts();
+                environment.EventAggregator.AddListener(starts);
+                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+
+                // The game starts in the room the answer names and plays that level's items: two picks, then its win popup.
+                host.RunUntil(() => bonusHost.MiniGame != null, $"machine {machine}'s bonus game opens");
+                Assert.Equal(room, game.ResponseWrapper.SpinResult.bonusChoosenRoom);
+                Assert.Equal(room, Assert.Single(starts).StartRound);
+                var miniGame = bonusHost.MiniGame;
+                ContainerNode Round() => (ContainerNode)((ContainerNode)miniGame.Scene).Children.LastOrDefault();
+                host.RunUntil(() => host.Game.HasComponent(miniGame.Scene), "the bonus game is on the game");
+                var balance = server.Balance;
+                host.Click(Round, $"item_{firstItem}");
+                host.RunUntil(() => server.Balance > balance, "the first pick is paid");
+                balance = server.Balance;
+                host.Click(Round, $"item_{firstItem + 1}");
+                host.RunUntil(() => server.Balance > balance, "the second pick is paid");
+                host.Click(Round, "collect");
+                host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), $"machine {machine}'s bonus ends in its idle state");
+            });
+        }
+
+        private sealed class BonusStarts : List<MinigameStartParams>, IListener<ZALVETIA.Machines.Slot.Events.SlotEvents.OnBonus>
+        {
+            public void Handle(ZALVETIA.Machines.Slot.Events.SlotEvents.OnBonus message) => Add(message.StartParams);
+        }
+
+        /// <summary>
         /// Sticky wilds that the answers keep (their restored icons): the wilds of the spin that wins free spins are drawn over
         /// their cells as the reels stop, each where its cell's icon stops.
         /// </summary>

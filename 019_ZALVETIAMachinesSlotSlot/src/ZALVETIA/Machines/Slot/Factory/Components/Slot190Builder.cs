@@ -1,5 +1,6 @@
 using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.CheatArea;
+using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.MultiEngine.ActivityDetectors;
@@ -83,6 +84,15 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         {
             base.BuildAdditionalComponents();
             _components.Add(new TotalWinAnimationComponent(FooterComponent));
+        }
+
+        /// <summary>
+        /// Its bonus (its pick game, at the level of the room the spin names) starts as its game state machine enters it,
+        /// as 212's bonus on 190's game does; the progressives are taken again once it ended.
+        /// </summary>
+        protected override void BuildBonusGameComponent()
+        {
+            _components.Add(new ProgressiveStateMachineStartBonusComponent(true));
         }
 
         protected override void BuildExperienceComponent()
