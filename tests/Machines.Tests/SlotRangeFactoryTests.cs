@@ -1349,6 +1349,73 @@ namespace Machines.Tests
             });
         }
 
+        /// <summary>
+        /// Sticky wilds of free spins under way as the machine starts (the player left it after their first free spin: the
+        /// server's last spin tells the one left and the sticky wilds' cells): the machine draws them over their cells as it
+        /// recovers the free spins, before it asks the last one, plays that to the free spins' end and is back in its idle state.
+        /// </summary>
+        [Theory]
+        [InlineData(97, 20)]
+        [InlineData(134, 2)]
+        public async Task Sticky_wilds_of_free_spins_under_way_are_drawn_as_the_machine_recovers_them(int machine, int wild)
+        {
+            using var host = RangeHost();
+            List<int> kept = null;
+            List<int> drawn = null;
+            var spins = 0;
+            var reels = 0;
+            var stickies = 0;
+            // The last reel all wilds, no wild or scatter elsewhere (no free spins won again).
+            void Configure(MachineConfiguration c)
+            {
+                c.ScattersForFreeSpins = 3;
+                c.FreeSpinsWon = 2;
+                c.ScatterGame = false;
+                c.StickyWildIcon = wild;
+                c.Reels = c.Reels.Select(strip => strip.Select(icon => icon == wild || icon == c.ScatterIcon ? wild + 1 : icon).ToList()).ToList();
+                c.Reels[c.Reels.Count - 1] = c.Reels[c.Reels.Count - 1].Select(_ => wild).ToList();
+            }
+
+            // (The spins the player made before leaving the machine: the one that won the free spins and the first of them.)
+            async Task Played(GameServer server)
+            {
+                var service = new GameService(server.Url, () => new HttpClient());
+                var start = await service.StartGameAsync(machine);
+                var bet = start.gameFeatures.First(f => f.type == "Bet");
+                reels = server.Configuration(machine).Reels.Count;
+                foreach (var cheat in new[] { Slots.Common.Network.ApiRequests.ApiRequest.Cheat.FreeSpin, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None })
+                    kept = (await service.SpinAsync<Slots.Common.API.Model.Machine.SpinResult>(machine, bet.id, (long)bet.value, start.linesCount, null, cheat))
+                        .spinResult.restoredIconsIndexes;
+            }
+
+            // The sticky wilds standing as the machine asks its first spin (the free spin left).
+            void Starting(GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame> game)
+            {
+                var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var engine = game.ReelsGame.ReelEngine;
+                stateMachine.FreeSpin.Entered += () =>
+                {
+                    if (spins++ > 0)
+                        return;
+                    drawn = kept.Where(cell => engine.GetStickyIconEntity(cell % reels, cell / reels, wild) != null).ToList();
+                    stickies = engine.EntitiesEngine.GetStickyEntities().Array.Length;
+                };
+            }
+
+            // (97's progress panel, which its free spins' end shows again.)
+            var files = machine == 97 ? new Dictionary<string, string> { ["slot/scene.object"] = OwnFiles[97]["slot/scene.object"] + "\ncontrol progress_bar_holder show lock hide" } : null;
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null, Played, Starting), (server, game, bet) =>
+            {
+                Assert.Equal(Enumerable.Range(0, server.Configuration(machine).Rows).Select(row => row * reels + reels - 1), kept);
+                Assert.Equal(kept, drawn);
+                Assert.Equal(kept.Count, stickies);
+                // The free spin left was asked, the free spins are over and their sticky wilds gone.
+                Assert.Equal(1, spins);
+                Assert.Empty(game.ReelsGame.ReelEngine.EntitiesEngine.GetStickyEntities().Array);
+                Assert.Equal(0, game.ResponseWrapper.SpinResult.freeSpins);
+            });
+        }
+
         /// <summary>The free spins' start and end popups: each holds the slot until it closes.</summary>
         private sealed class FreeSpinsPopups : IListener<ReelsEngine.EventArgs.FreeSpins.Start>, IListener<ReelsEngine.EventArgs.FreeSpins.End>
         {
@@ -1403,7 +1470,7 @@ namespace Machines.Tests
         /// </summary>
         private sealed record Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat Cheat, Action<MachineConfiguration> Configure,
             Dictionary<string, string> Files, Func<GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>, Action<GameServer, long>> Watch,
-            Func<GameServer, Task> Played = null);
+            Func<GameServer, Task> Played = null, Action<GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>> Starting = null);
 
         /// <summary>Opens the machine alone (as the range test opens each) and spins once with the feature's cheat.</summary>
         private static async Task PlayFeatureAsync(int machine, Feature feature)
@@ -1820,6 +1887,8 @@ namespace Machines.Tests
                 : game.FooterComponent.Footer.TotalBet;
             Assert.True(bet > 0, $"machine {machine} shows no bet");
 
+            // (What its start plays is watched from its first frame.)
+            feature?.Starting?.Invoke(game);
             // The plugin screen shows the game's scene, which the game's frames then update.
             host.Game.AddChild(game);
             game.Pause(false);

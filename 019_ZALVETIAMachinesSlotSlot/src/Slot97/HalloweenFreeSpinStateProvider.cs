@@ -34,8 +34,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot97
 
         private bool IsMagicOrb(ReelsEngine.BaseGame.ReelNetAPI.SpinResponse current)
         {
-            // Free-spin mode id 2 marks the magic orb mode.
-            return current.freeSpinModeId == 2;
+            // Free-spin mode id 2 marks the magic orb mode (free spins recovered at the start: the start's last spin's).
+            return (current ?? StartGameResponse).freeSpinModeId == 2;
         }
 
         /// <summary>

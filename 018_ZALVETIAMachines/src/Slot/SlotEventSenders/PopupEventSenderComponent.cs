@@ -25,6 +25,7 @@ namespace ZALVETIA.Machines.Slot.SlotEventSenders
 
             GameStateMachine.Scatter.ParamedEntered += ScatterOnParamedEntered;
             GameStateMachine.BeginFreeSpins.ParamedEntered += OnStartFreeSpinPopup;
+            GameStateMachine.FreeSpinRecovery.ParamedEntered += OnFreeSpinRecovery;
             GameStateMachine.EndOfFreeSpins.ParamedEntered += OnEndFreeSpinPopup;
         }
 
@@ -34,6 +35,7 @@ namespace ZALVETIA.Machines.Slot.SlotEventSenders
             {
                 GameStateMachine.Scatter.ParamedEntered -= ScatterOnParamedEntered;
                 GameStateMachine.BeginFreeSpins.ParamedEntered -= OnStartFreeSpinPopup;
+                GameStateMachine.FreeSpinRecovery.ParamedEntered -= OnFreeSpinRecovery;
                 GameStateMachine.EndOfFreeSpins.ParamedEntered -= OnEndFreeSpinPopup;
             }
 
@@ -58,6 +60,15 @@ namespace ZALVETIA.Machines.Slot.SlotEventSenders
             await popup;
             MachineEnvironment.EventAggregator.SendMessage<StartFreeSpinsClose>();
             GameStateMachine.Resume();
+        }
+
+        /// <summary>
+        /// Free spins under way as the slot starts (their recovery, told with no popup): they go on from the start's spin, on the
+        /// game's next turn (once every component has seen the recovery entered).
+        /// </summary>
+        protected virtual void OnFreeSpinRecovery(SpinResponse current, SpinResponse previous)
+        {
+            Evtero.ContextMarshaller.MarshalAsync(Game, GameStateMachine.Resume);
         }
 
         /// <summary>The free spins end, with the win they brought; once the end's popup has closed the slot goes on.</summary>
