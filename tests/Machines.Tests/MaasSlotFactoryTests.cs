@@ -661,6 +661,9 @@ namespace Machines.Tests
             await using var server = await GameServer.StartAsync(0, slot408);
             var configuration = server.Configuration(slot408);
             configuration.ScattersForFreeSpins = int.MaxValue;
+            // Its first three reels all of one icon: every line wins, the last (20, as the stand-in numbers lines from 1) too.
+            for (var reel = 0; reel < 3; reel++)
+                configuration.Reels[reel] = configuration.Reels[reel].ConvertAll(_ => 1);
             ILifetimeScope machineScope = null;
             var game = await SlotFactoryTests.StartAsync(host, server, slot408, typeof(Slot408Builder), new EventAggregator(), register: builder =>
             {
@@ -670,7 +673,7 @@ namespace Machines.Tests
                     .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
                 builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
                     machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
-            }, files: Slot408Files(), gameConfig: Slot442GameConfig);
+            }, files: Slot408Files(), gameConfig: Slot442GameConfig.Replace("\"regularSpinConfig\": {", "\"regularSpinConfig\": {\"blinkDuration\": 20, "));
 
             // Its generic state machine rests at idle on the start its route answered.
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
@@ -692,6 +695,11 @@ namespace Machines.Tests
                 }
             }
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+            // Its win lines play to their end (its blinks made short): all drawn (the line model's last among them, the stand-in's line 20), then one by one.
+            var renderer = machineScope.Resolve<ZALVETIA.Machines.Core.ReelsSceneObjects.IReelsLinesObject>();
+            var lastLine = machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators.ILineModelProvider>().LineModel.GetLine(19);
+            var drawn = false;
+            host.RunUntil(() => (drawn |= renderer.DrawableLines.Contains(lastLine)) && renderer.DrawableLines.Count == 0, "the win lines end");
         }
 
         /// <summary>408's files: its scene (its engine's icon holder and lines' holder, its watermarks' holders, its info
@@ -778,7 +786,7 @@ namespace Machines.Tests
             configuration.OrbIcons[14] = "red";
             var icons = new Dictionary<string, int> { ["blue"] = 10, ["red"] = 14 };
             configuration.Reels = configuration.Reels.ConvertAll(strip => strip.ConvertAll(icon => icon == configuration.ScatterIcon ? 1 : icon));
-            // No line wins: the stand-in numbers its lines from 1 (20 lines), 451's free spins' line model from 0 (a win on the last overruns it).
+            // No line wins.
             configuration.Prizes.Clear();
             for (var bowl = 0; bowl < bowls.Length; bowl++)
                 configuration.Reels[4 - bowl] = configuration.Reels[4 - bowl].ConvertAll(_ => icons[bowls[bowl]]);

@@ -150,12 +150,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot377.Animations
                 });
         }
 
-        /// <summary>The line's icons and its coloured line.</summary>
+        /// <summary>The line's icons and its coloured line (lines numbered from 1).</summary>
         protected virtual AnimationLinesDataItem CreateAnimationItem(Line line, int wildIconIndex = -1)
         {
             var item = new AnimationLinesDataItem();
             item.IconsBatch.AddRange(line.IconsIndexes.Select(GetIconInfo));
-            item.LinesBatch.Add(LineModel.GetLine(line.LineIndex));
+            item.LinesBatch.Add(LineModel.GetLine(line.LineIndex - 1));
             return item;
         }
 

@@ -79,10 +79,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot384.Animations
                 new EmptyIntervalAction(AnimationDuration), new FuncIntervalAction(() => LineRenderer.DrawableLines.Clear(), true));
         }
 
-        /// <summary>The win lines' coloured lines (the line model's, scatter pays having none).</summary>
+        /// <summary>The win lines' coloured lines (the line model's, scatter pays having none; lines numbered from 1).</summary>
         protected virtual IEnumerable<ColoringLine> GetColoringLines()
         {
-            return WinLines.Where(line => !line.IsScatter).Select(line => LineModel.GetLine(line.LineIndex));
+            return WinLines.Where(line => !line.IsScatter).Select(line => LineModel.GetLine(line.LineIndex - 1));
         }
 
         protected AbstractIntervalAction IconsAction(AbstractIntervalAction blink)

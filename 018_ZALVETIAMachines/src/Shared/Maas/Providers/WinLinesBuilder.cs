@@ -5,7 +5,7 @@ using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 namespace ZALVETIA.Machines.Shared.Maas.Providers
 {
     /// <summary>
-    /// Makes a line of each payload entry. An entry's key is the line's index, or "index:win" with the
+    /// Makes a line of each payload entry. An entry's key is the line's number (from 1), or "number:win" with the
     /// line's win in coins; its positions are "line,reel" and become the engine's flat icon indexes
     /// (line * reelCount + reel). A key that is no number gives the index -1 (a scatter's win); the scatters' pays
     /// and the free spins' triggers are marked as scatters.
