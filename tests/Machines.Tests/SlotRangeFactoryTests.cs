@@ -1241,6 +1241,8 @@ namespace Machines.Tests
         [Theory]
         [InlineData(190, 18, 0)] // its pick game's first level: the scene's first five items
         [InlineData(190, 19, 5)] // its second level: the last five
+        [InlineData(4, 3, -1)] // no bonus game of its own: the host lets it go on at once (its state machine held it before)
+        [InlineData(42, 2, -1)] // the same on a builder whose components come from its module's scope
         public async Task A_bonus_opens_in_the_room_the_spins_answer_names_and_plays_to_its_end(int machine, int room, int firstItem)
         {
             using var host = RangeHost();
@@ -1279,6 +1281,12 @@ namespace Machines.Tests
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
 
                 // The game starts in the room the answer names and plays that level's items: two picks, then its win popup.
+                if (firstItem < 0)
+                {
+                    host.RunUntil(() => starts.Count > 0 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), $"machine {machine}'s bonus starts and ends in its idle state");
+                    Assert.Equal(room, Assert.Single(starts).StartRound);
+                    return;
+                }
                 host.RunUntil(() => bonusHost.MiniGame != null, $"machine {machine}'s bonus game opens");
                 Assert.Equal(room, game.ResponseWrapper.SpinResult.bonusChoosenRoom);
                 Assert.Equal(room, Assert.Single(starts).StartRound);

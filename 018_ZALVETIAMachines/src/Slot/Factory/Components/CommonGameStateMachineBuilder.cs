@@ -1,4 +1,5 @@
 using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
+using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.SlotCommon.GameStateMachine;
@@ -9,7 +10,7 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
     /// <summary>
     /// The component set of a machine played on the game state machine: the state machine that requests the spins
     /// in place of the base game logic, the animations of its regular, scatter, free spins and bonus spins on its
-    /// transitions, auto spins heard from the footer, the slot's start animation, and the hooks for a machine's
+    /// transitions, auto spins heard from the footer, the slot's start animation, its bonus's start from its state, and the hooks for a machine's
     /// experience and event senders.
     /// </summary>
     public class CommonGameStateMachineBuilder : CommonComponentsBuilder
@@ -31,6 +32,15 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         protected override void BuildStartSlotAnimationComponent()
         {
             _components.Add(new StartSlotStateMachineAnimationComponent());
+        }
+
+        /// <summary>
+        /// Its bonus starts as the state machine enters it (the reels game's own bonus, which the default start waits on,
+        /// never comes on a state machine), as the machines that build their own start it (144's, 182's, 205's).
+        /// </summary>
+        protected override void BuildBonusGameComponent()
+        {
+            _components.Add(new StateMachineStartBonusComponent(true));
         }
 
         protected override void BuildExperienceAndEvenSendersComponents()

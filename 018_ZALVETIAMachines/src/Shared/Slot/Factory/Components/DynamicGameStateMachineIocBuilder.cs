@@ -36,6 +36,9 @@ namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
             Bootstrapper = new SlotBootstrapper(bootstrapper.Scope.BeginLifetimeScope(builder =>
             {
                 builder.RegisterModule(new TModule());
+                // Its bonus starts as its state machine enters it (the reels game's own bonus, which the common modules'
+                // start waits on, never comes on a state machine).
+                builder.Register(c => new StateMachineStartBonusComponent(true)).As<StartBonusComponent>().InstancePerLifetimeScope();
                 // The game's event aggregator, once the game has handed it on; before (the parts a module activates as the
                 // scope begins) the one the machine's scope holds, the host's that the game takes.
                 builder.Register(c => EventAggregator ?? bootstrapper.Scope.ResolveOptional<IEventAggregator>()).As<IEventAggregator>().ExternallyOwned();
