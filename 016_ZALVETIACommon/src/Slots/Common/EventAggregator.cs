@@ -16,6 +16,7 @@ namespace Slots.Common
     {
         private readonly object _sync = new object();
         private readonly List<object> _listeners = new List<object>();
+        private Task _sent = Task.CompletedTask;
 
         public void AddListener(object listener)
         {
@@ -86,9 +87,16 @@ namespace Slots.Common
             SendMessage(new T());
         }
 
+        /// <summary>
+        /// Hands the message on on another thread, after the messages sent before it: the listeners hear them in the
+        /// order they were sent (a win told after another, a panel hidden then shown).
+        /// </summary>
         public Task SendMessageAsync<T>(T message)
         {
-            return Task.Run(() => SendMessage(message));
+            lock (_sync)
+            {
+                return _sent = _sent.ContinueWith(_ => SendMessage(message), TaskScheduler.Default);
+            }
         }
 
         public Task SendMessageAsync<T>() where T : new()
