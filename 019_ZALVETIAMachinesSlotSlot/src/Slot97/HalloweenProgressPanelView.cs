@@ -44,12 +44,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot97
         
         public void Lock()
         {
-            Panel?.PostStateMachineEvent("lock");
+            Panel.PostStateMachineEvent("lock");
         }
         
         public void Hide()
         {
-            Panel?.PostStateMachineEvent("hide");
+            Panel.PostStateMachineEvent("hide");
         }
 
         /// <summary>

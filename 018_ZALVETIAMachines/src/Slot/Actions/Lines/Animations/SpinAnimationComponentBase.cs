@@ -64,6 +64,18 @@ namespace ZALVETIA.Machines.Slot.Actions.Lines.Animations
 
         protected IReelSoundModel GetRegularSoundModel() => MachineEnvironment.RegularSpinSoundModel;
 
+        /// <summary>
+        /// A multi-engine slot's scatter win: each engine that plays shows its own on its part of the view, with its
+        /// own free spins' config, all at once.
+        /// </summary>
+        protected AbstractIntervalAction CreateAllEnginesScatterAnimation()
+        {
+            return _reelEngines.CreateAllEnginesParallelAction(i => new ScatterLineAction(_reelEngines[i], _responseHolder.SubViewReels[i],
+                _responseHolder.SubWinLines[i], _slotParams.MultiLineModels[i], _linesRenderObjects[i], _gameConfigs[i].FreeSpinConfig,
+                "repeated", GetRegularSoundModel().GetWinSound(), GetRegularSoundModel().GetStartSpinSound(),
+                _slotParams.Params[i].ScatterIcons.Select(icon => icon.IconIndex).ToList()));
+        }
+
         protected ISpinConfig GetRegularSpinConfig() => MachineEnvironment.GameConfig.RegularSpinConfig;
 
         /// <summary>The reels start spinning (lines and wilds cleared, the spin sound looping).</summary>

@@ -1,7 +1,5 @@
-using System.Linq;
 using Evtero.Actions.Interval;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ZALVETIA.Machines.Slot.Actions.Lines;
 using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 
 namespace ZALVETIA.Machines.Slot.MultiEngine.Actions.Lines
@@ -17,10 +15,7 @@ namespace ZALVETIA.Machines.Slot.MultiEngine.Actions.Lines
         {
             if (_reelEngines == null)
                 return base.CreateScatterAnimation(response);
-            return _reelEngines.CreateAllEnginesParallelAction(i => new ScatterLineAction(_reelEngines[i], _responseHolder.SubViewReels[i],
-                _responseHolder.SubWinLines[i], _slotParams.MultiLineModels[i], _linesRenderObjects[i], FreeSpinConfig, "repeated",
-                GetRegularSoundModel().GetWinSound(), GetRegularSoundModel().GetStartSpinSound(),
-                _slotParams.Params[i].ScatterIcons.Select(icon => icon.IconIndex).ToList()));
+            return CreateAllEnginesScatterAnimation();
         }
 
         /// <summary>Whether the free spins ran before this response and still run with it.</summary>

@@ -1,7 +1,5 @@
-using System.Linq;
 using Evtero.Actions.Interval;
 using ReelsEngine.BaseGame.ReelNetAPI;
-using ZALVETIA.Machines.Slot.Actions.Lines;
 using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 
 namespace ZALVETIA.Machines.Slot.MultiEngine.Actions.Lines
@@ -13,10 +11,7 @@ namespace ZALVETIA.Machines.Slot.MultiEngine.Actions.Lines
         {
             if (_reelEngines == null)
                 return base.BuildScatterLineAnimation(response);
-            return _reelEngines.CreateAllEnginesParallelAction(i => new ScatterLineAction(_reelEngines[i], _responseHolder.SubViewReels[i],
-                _responseHolder.SubWinLines[i], _slotParams.MultiLineModels[i], _linesRenderObjects[i], _gameConfigs[i].FreeSpinConfig,
-                "repeated", GetRegularSoundModel().GetWinSound(), GetRegularSoundModel().GetStartSpinSound(),
-                _slotParams.Params[i].ScatterIcons.Select(icon => icon.IconIndex).ToList()));
+            return CreateAllEnginesScatterAnimation();
         }
     }
 }

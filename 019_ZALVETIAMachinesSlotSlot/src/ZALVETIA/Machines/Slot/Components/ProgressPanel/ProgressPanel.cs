@@ -12,6 +12,9 @@ namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
     {
         void Initialize(ProgressiveState progressiveState, MachineEnvironment machineEnvironment);
 
+        /// <summary>Finds the view's panel in the game's scene before the game starts (see ProgressPanelView.FindPanel).</summary>
+        void FindPanel(MachineEnvironment machineEnvironment);
+
         /// <summary>Shows the spin's progress; tells whether the panel filled (its bonus is due).</summary>
         Task<ProgressResult> UpdateProgressAsync(SpinResult spinResult, ProgressiveState progressiveState);
 
@@ -58,6 +61,11 @@ namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
 
             Current = progressiveState.currentProgress % progressiveState.progressiveSize;
             _view.InitProgress(Current, progressiveState.progressiveSize, progressiveState.coinsPrizePool);
+        }
+
+        public void FindPanel(MachineEnvironment machineEnvironment)
+        {
+            (_view as ProgressPanelView)?.FindPanel(machineEnvironment.GameScene);
         }
 
         public virtual async Task<ProgressResult> UpdateProgressAsync(SpinResult spinResult, ProgressiveState progressiveState)

@@ -50,6 +50,8 @@ namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
 
         public override void Subscribe()
         {
+            // The panel found before the game starts: a recovery told as it starts reaches it before Initialize.
+            _progressPanel.FindPanel(MachineEnvironment);
             GameStateMachine.InitToIdle.Triggered += OnInitToIdle;
         }
 

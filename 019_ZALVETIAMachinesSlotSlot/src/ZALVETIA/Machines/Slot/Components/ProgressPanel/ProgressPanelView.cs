@@ -69,12 +69,21 @@ namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
         {
             MachineEnvironment = parameters.MachineEnvironment;
             ActionLauncher = new ActionLauncher(parameters.FramePulse);
-            Panel = parameters.GameScene.FindById<GameComponent>(PanelName);
+            FindPanel(parameters.GameScene);
             Progress = Panel?.BfSearch<GameComponent>(ProgressName);
             Prize = Panel?.BfSearch<GameComponent>(PrizeName);
             CoinsTxt = Panel?.BfSearch<GameComponent>(CoinsTextName);
             ValueTxt = Panel?.BfSearch<GameComponent>(ValueTextName);
             ValueIcon = Panel?.BfSearch<GameComponent>(ValueIconName);
+        }
+
+        /// <summary>
+        /// Finds the panel in the game's scene: as the view initializes, and before, as the game starts (a free
+        /// spins' recovery told as it starts locks or hides the panel before the components initialize).
+        /// </summary>
+        public void FindPanel(GameComponent gameScene)
+        {
+            Panel = gameScene.FindById<GameComponent>(PanelName);
         }
 
         public virtual void InitProgress(int value, int size, double coins)
