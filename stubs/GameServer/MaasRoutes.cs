@@ -15,7 +15,9 @@
 //   POST /ID/miniGame    {choice, requestGUID}: the mini game a paid spin opened (one that shows MiniGameForIcons or
 //                         more of the configuration's MiniGameIcon: its next route is miniGame), whatever the choice:
 //                         {Route: {Next}, Rewards: {freeSpin: {Count}}, OrbMode}, the configuration's FreeSpinsWon free spins
-//                         of the kind its spin told (OrbMode: where the machine has orbs, the kind of the bowls they filled).
+//                         of the kind its spin told (OrbMode: where the machine has orbs, the kind of the bowls they filled);
+//                         a free spin of a kind played on two fields (TwoFieldOrbModes) deals a second field beside the first
+//                         (ten reels; the first field's lines pay).
 // A spin answers {GameField: {Reels}, Combinations: {Payload, ReelCount}, WinInfo: {WinAmount},
 // WinType: {WinType}, Route: {Next}, Bet (its value, or {Value, Mode} where the machine reads that form), UserBalance,
 // AwardZone ({LineIndex, ReelIndex, Size} where the machine has one: drawn at each paid or free spin, a re-spin's the last one, the start the last one), ReSpins, WayCountsInfo,
@@ -200,6 +202,11 @@ namespace StandIns
                     {
                         _balance -= cost;
                         var spin = Play(configuration, state, null, betId, configuration.Bets[betId], configuration.Lines.Count, 1, free);
+                        if (free && configuration.TwoFieldOrbModes.Contains(state.OrbMode))
+                        {
+                            SecondField(configuration, spin);
+                        }
+
                         if (reSpin)
                         {
                             state.ReSpinsLeft--;
@@ -269,6 +276,20 @@ namespace StandIns
             }
         }
 
+        /// <summary>
+        /// A free spin on two fields: a second field drawn from the same strips, its reels after the first's (it pays nothing: the
+        /// first field's lines pay, their cells numbered row by row over the two).
+        /// </summary>
+        private void SecondField(MachineConfiguration configuration, JObject spin)
+        {
+            var reels = configuration.Reels.Count;
+            var view = configuration.Reels.Select(strip => (strip, stop: _random.Next(strip.Count)))
+                .Select(reel => Enumerable.Range(0, configuration.Rows).Select(row => reel.strip[(reel.stop + row) % reel.strip.Count]).ToList()).ToList();
+            foreach (var line in spin["winLines"])
+                line["icons"] = new JArray(line["icons"].Select(icon => (int)icon / reels * 2 * reels + (int)icon % reels));
+            spin["viewReels"] = new JArray(spin["viewReels"].Select((row, index) => new JArray(row.Concat(view.Select(reel => (JToken)reel[index])))));
+        }
+
         /// <summary>The bowls' and the multiplier's milestones: their totals (Milestones) and what the answer added (MilestonesUpdate).</summary>
         private static JObject Milestones(MachineConfiguration configuration, MachineState state, Func<string, int> added)
         {
@@ -283,7 +304,7 @@ namespace StandIns
 
         private JObject MaasSpinAnswer(MachineConfiguration configuration, JObject spin, MachineState state, JToken awardZone, bool free)
         {
-            var reels = configuration.Reels.Count;
+            var reels = spin["viewReels"][0].Count();
             JObject Payload(bool scatters) => new JObject(spin["winLines"].Where(line => ((int)line["lineId"] == 0) == scatters)
                 .Select(line => new JProperty($"{line["lineId"]}:{line["winAmount"]}",
                     new JArray(line["icons"].Select(icon => $"{(int)icon / reels},{(int)icon % reels}")))));

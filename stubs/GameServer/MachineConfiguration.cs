@@ -165,6 +165,9 @@ namespace StandIns
         public int OrbsToFill = 3;
         public int MultiplierIcon;
 
+        /// <summary>The kinds (OrbMode) whose free spins play two fields side by side: each such free spin deals ten reels.</summary>
+        public List<int> TwoFieldOrbModes = new List<int>();
+
         /// <summary>
         /// The configuration the server holds for a machine: five reels of three rows, nine icons and
         /// a scatter (10) on strips shuffled by the machine's id, 20 lines.
@@ -222,6 +225,8 @@ namespace StandIns
                 configuration.OrbModes.AddRange(new[] { new[] { "blue" }, new[] { "yellow" }, new[] { "red" }, new[] { "blue", "yellow" },
                     new[] { "blue", "red" }, new[] { "yellow", "red" }, new[] { "blue", "red", "yellow" } });
                 configuration.MultiplierIcon = 10;
+                // Its double grid's kinds (those with the yellow bowl: its condition registrar's double free spins' ids).
+                configuration.TwoFieldOrbModes.AddRange(new[] { 1, 3, 5, 6 });
             }
 
             return configuration;

@@ -764,27 +764,33 @@ namespace Machines.Tests
         }
 
         /// <summary>
-        /// The kinds of 451's free spins that its single grid plays (the bowls its scatters fill, each on a reel from the last on),
-        /// the flights that its kind's processors play (its blue and red scatters' fly items, the scatter, free spins' and end
-        /// steps, with the multiplier or not), and its multiplier's text at the end (as its milestones told it).
+        /// The kinds of 451's free spins (the bowls its scatters fill, each on a reel from the last on), begun as the mini game's
+        /// answer gives them (their background, and the double grid's switch for the kinds with yellow), the flights that its
+        /// kind's processors play (its scatters' fly items, on the single grid or each field of the double one, the free spins'
+        /// and end steps, with the multiplier or not), and its multiplier's text at the end (as its milestones told it).
         /// </summary>
         [Theory]
-        [InlineData(0, new[] { "blue" }, "Stop,MiniGame,blue anim,Scatter,blue anim_mult,FreeSpin,Stop,FreeSpin,blue anim_mult,win,Stop,EndOfFreeSpins,blue anim_mult,win,default,Idle", "7x")]
-        [InlineData(2, new[] { "red" }, "Stop,MiniGame,red anim,Scatter,red anim,FreeSpin,Stop,FreeSpin,red anim,Stop,EndOfFreeSpins,red anim,default,Idle", "1x")]
-        [InlineData(4, new[] { "blue", "red" }, "Stop,MiniGame,red anim,blue anim,Scatter,red anim,blue anim,FreeSpin,Stop,FreeSpin,red anim,blue anim,Stop,EndOfFreeSpins,red anim,blue anim_mult,win,default,Idle", "7x")]
+        [InlineData(0, new[] { "blue" }, "Stop,MiniGame,blue anim,BeginFreeSpins,static,fs,FreeSpin,Stop,FreeSpin,blue anim_mult,win,Stop,EndOfFreeSpins,blue anim_mult,win,default,bg,Idle", "7x")]
+        [InlineData(2, new[] { "red" }, "Stop,MiniGame,red anim,BeginFreeSpins,fs,FreeSpin,Stop,FreeSpin,red anim,Stop,EndOfFreeSpins,red anim,default,bg,Idle", "1x")]
+        [InlineData(4, new[] { "blue", "red" }, "Stop,MiniGame,red anim,blue anim,BeginFreeSpins,static,fs,FreeSpin,Stop,FreeSpin,red anim,blue anim,Stop,EndOfFreeSpins,red anim,blue anim_mult,win,default,bg,Idle", "7x")]
+        [InlineData(1, new[] { "yellow" }, "Stop,MiniGame,yellow anim,BeginFreeSpins,fs_double,slot_1 show,FreeSpin,Stop,FreeSpin,yellow left anim,yellow right anim,Stop,EndOfFreeSpins,bg,slot_1 hide,Idle", null)]
+        [InlineData(3, new[] { "blue", "yellow" }, "Stop,MiniGame,yellow anim,blue anim,BeginFreeSpins,static,fs_double,slot_1 show,FreeSpin,Stop,FreeSpin,yellow left anim,yellow right anim,blue left anim_mult,blue right anim_mult,win,Stop,EndOfFreeSpins,default,bg,slot_1 hide,Idle", "7x")]
+        [InlineData(5, new[] { "yellow", "red" }, "Stop,MiniGame,red anim,yellow anim,BeginFreeSpins,fs_double,slot_1 show,FreeSpin,Stop,FreeSpin,red left anim,red right anim,yellow left anim,yellow right anim,Stop,EndOfFreeSpins,bg,slot_1 hide,Idle", null)]
+        [InlineData(6, new[] { "blue", "red", "yellow" }, "Stop,MiniGame,yellow anim,red anim,blue anim,BeginFreeSpins,static,fs_double,slot_1 show,FreeSpin,Stop,FreeSpin,yellow left anim,yellow right anim,red left anim,red right anim,blue left anim,blue right anim,Stop,EndOfFreeSpins,default,bg,slot_1 hide,Idle", "1x")]
         public async Task Slot451_plays_the_mini_game_a_spin_opens_and_its_free_spins_of_its_bowls_kind_back_to_idle(int mode, string[] bowls, string steps, string multiplier)
         {
             const int slot451 = 451;
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot451);
             // Every paid spin opens its mini game, which gives two free spins; no scatters' free spins; its last reels all of the
-            // row's scatters (blue: 10, the one with the multiplier; red: 14, invented), which fill their bowls.
+            // row's scatters (blue: 10, the one with the multiplier; red: 14, yellow: 15, invented), which fill their bowls.
             var configuration = server.Configuration(slot451);
             configuration.ScattersForFreeSpins = int.MaxValue;
             configuration.MiniGameForIcons = 0;
             configuration.FreeSpinsWon = 2;
             configuration.OrbIcons[14] = "red";
-            var icons = new Dictionary<string, int> { ["blue"] = 10, ["red"] = 14 };
+            configuration.OrbIcons[15] = "yellow";
+            var icons = new Dictionary<string, int> { ["blue"] = 10, ["red"] = 14, ["yellow"] = 15 };
             configuration.Reels = configuration.Reels.ConvertAll(strip => strip.ConvertAll(icon => icon == configuration.ScatterIcon ? 1 : icon));
             // No line wins.
             configuration.Prizes.Clear();
@@ -796,14 +802,17 @@ namespace Machines.Tests
             // Its mini game's choice popup: the free spins' modes, the two items to choose from.
             files["game451/slot/popups/choosefeature/bonusPopup.object"] = "control FS_popups 0 1 2 3 4 5 6 default\nnode items\nbutton item_0 @items\nbutton item_1 @items\n"
                 + "control select_sound mute play";
-            // Its free spins' multiplier and the slot's background, which the free spins' processors switch; its red scatters' fly items.
+            // Its free spins' multiplier, the slot's background and its grids (slot_N, its modes'), which the free spins' processors switch;
+            // its scatters' fly items (the blue single grid's are its files'), a cell's each, on the single grid and the double one.
             files["slot/scene.object"] += "\ncontrol multiplier_counter static default win\ntext txt_multiplier @multiplier_counter\ncontrol slot_ctrl bg fs fs_double"
-                + "\nnode travel_scat_red" + string.Concat(Enumerable.Range(0, 15).Select(item => $"\ncontrol item_{item} anim anim_mult @travel_scat_red"));
+                + "\ncontrol slot_0 show hide\ncontrol slot_1 show hide" + string.Concat(new[] { ("red", 15), ("yellow", 15), ("blue_double", 30), ("red_double", 30), ("yellow_double", 30) }
+                    .Select(fly => $"\nnode travel_scat_{fly.Item1}" + string.Concat(Enumerable.Range(0, fly.Item2).Select(item => $"\ncontrol item_{item} anim anim_mult @travel_scat_{fly.Item1}"))));
             // Its free spins' start and end popups (with a win and without).
             foreach (var popup in new[] { "start_freespins", "end_freespins", "end_freespins_nowin" })
                 files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext freespins_text\ntext win_text";
             var scatters = Slot451Config.Replace("ScatIcons: [10], BgScatIcons: [10], ScatIconsByColor: {blue: 10}, ScatColorsById: {10: 'blue'}, BowlsTagByIconId: {10: 'blue'}",
-                "RedScatId: 14, ScatIcons: [10, 14], BgScatIcons: [10, 14], ScatIconsByColor: {blue: 10, red: 14}, ScatColorsById: {10: 'blue', 14: 'red'}, BowlsTagByIconId: {10: 'blue', 14: 'red'}");
+                "RedScatId: 14, GoldScatId: 15, ScatIcons: [10, 14, 15], BgScatIcons: [10, 14, 15], ScatIconsByColor: {blue: 10, red: 14, yellow: 15}, "
+                + "ScatColorsById: {10: 'blue', 14: 'red', 15: 'yellow'}, BowlsTagByIconId: {10: 'blue', 14: 'red', 15: 'yellow'}");
             var game = await SlotFactoryTests.StartAsync(host, server, slot451, typeof(Slot451Builder), new EventAggregator(), register: builder =>
             {
                 // As the program registers them: its game and the plugin screen that shows the machine (the popup's stage).
@@ -818,22 +827,25 @@ namespace Machines.Tests
             }, files: files, customConfig: scatters, gameConfig: Slot442GameConfig);
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var visited = new List<string>();
-            foreach (var state in new[] { "Stop", "MiniGame", "Scatter", "FreeSpin", "EndOfFreeSpins", "Idle" })
+            foreach (var state in new[] { "Stop", "MiniGame", "BeginFreeSpins", "Scatter", "FreeSpin", "EndOfFreeSpins", "Idle" })
             {
                 machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
             }
-            // Each scatter's flight (its fly item's animation, the last row's) and the multiplier's animations in their steps' order
-            // (the paid spin's plain flight plays unawaited: Slot451_built_... has it).
+            // Each scatter's flight (its fly item's animation, the last row's: on the single grid, the double one's left and right fields),
+            // the multiplier's animations, the background and the double grid's switch in their steps' order (the paid spin's plain
+            // flight plays unawaited: Slot451_built_... has it).
             var scene = machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene;
             ControlNode Control(string id) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(scene, id);
             string State(string id) => Control(id).StateMachine.GetActiveStates().FirstOrDefault()?.Id;
-            foreach (var bowl in bowls)
+            void Watch(ControlNode control, string name) => control.StateMachine.EventPosted += animation => visited.Add($"{name}{((Evtero.Events.ParamEvent<string>)animation).Param}");
+            foreach (var (bowl, reel) in bowls.Select((bowl, index) => (bowl, 4 - index)))
             {
-                var item = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ContainerNode>(scene, $"travel_scat_{bowl}")
-                    .FindById<ControlNode>($"item_{14 - System.Array.IndexOf(bowls, bowl)}");
-                item.StateMachine.EventPosted += flight => visited.Add($"{bowl} {((Evtero.Events.ParamEvent<string>)flight).Param}");
+                foreach (var (holder, item, name) in new[] { ("", 10 + reel, ""), ("_double", 20 + reel, " left"), ("_double", 25 + reel, " right") })
+                    Watch(ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ContainerNode>(scene, $"travel_scat_{bowl}{holder}").FindById<ControlNode>($"item_{item}"), $"{bowl}{name} ");
             }
-            Control("multiplier_counter").StateMachine.EventPosted += animation => visited.Add(((Evtero.Events.ParamEvent<string>)animation).Param);
+            Watch(Control("multiplier_counter"), "");
+            Watch(Control("slot_ctrl"), "");
+            Watch(Control("slot_1"), "slot_1 ");
 
             // The spin stops into the mini game, whose popup (showing the kind the spin told) the player answers with the first item.
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
@@ -847,13 +859,21 @@ namespace Machines.Tests
             // Its answer (the mini game's route, the player's choice sent) gives the free spins of that kind, which play to their end
             // and idle; its end processor sets the multiplier and background back to the base game's.
             host.RunUntil(() => visited.Contains("EndOfFreeSpins") && machine.ActiveStateIs("Idle") && State("slot_ctrl") == "bg", "the free spins end in idle");
-            // The kind's processors: the free spins' start (its re-trigger processor, at Scatter), the first free spin's post-processor
-            // (its stop back to the next free spin) and the end processor, each its flights (with the multiplier or not) and the
-            // multiplier's win where its milestone moved.
+            // The kind's processors: the free spins' begin (its multiplier static, its background, the double grid's switch), the first
+            // free spin's post-processor (its stop back to the next free spin) and the end processor, each its flights (with the
+            // multiplier or not) and the multiplier's win where its milestone moved (the yellow kinds' and yellow-red's none).
             Assert.Equal(steps, string.Join(",", visited));
             Assert.Equal(mode, machine.GetStop().CurrentResponse.freeSpinModeId);
-            Assert.Equal("default", State("multiplier_counter"));
+            Assert.Equal(multiplier == null ? "idle" : "default", State("multiplier_counter"));
             Assert.Equal(multiplier, Control("multiplier_counter").FindById<BitmapTextNode>("txt_multiplier").TextRenderer.Text);
+            // A double grid's fields (its engines 1 and 2) stopped on the last free spin's two fields (its reels 0-4 and 5-9).
+            var spin = machine.GetStop().CurrentResponse;
+            var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
+            Assert.Equal(server.Configuration(slot451).TwoFieldOrbModes.Contains(mode) ? 10 : 5, spin.ViewReels.Count);
+            for (var reel = 0; reel < spin.ViewReels.Count && spin.ViewReels.Count == 10; reel++)
+            {
+                Assert.Equal(spin.ViewReels[reel], Enumerable.Range(0, 3).Select(row => engines[1 + reel / 5].GetStopedIconIndex(reel % 5, row)));
+            }
             Assert.Empty(errors.Errors);
         }
 

@@ -47,7 +47,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.IconsSetter
             // grid is covered. For example, 5 reels x 3 lines gives 15 cells.
             for (int reel = 0; reel < engine.InternalConfig.ReelCount; reel++)
             {
-                for (int line = 0; line < engine.InternalConfig.LineCount; line++)
+                for (int line = 0; line < engine.ReelConfig.LineCount; line++)
                 {
                     // Only regular icons are drawn, so the filled grid holds no scatter or
                     // empty-scatter symbols. Duplicates across cells are allowed.
