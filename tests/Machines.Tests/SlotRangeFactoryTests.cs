@@ -328,6 +328,8 @@ namespace Machines.Tests
             },
             // The reels' stop sound its regular stop plays on each reel.
             [111] = new Dictionary<string, string> { ["slot/sounds.object"] = "sound stop_reel" },
+            // (62's bonus spin stops as its re-spins do, with its reels' stop sound.)
+            [62] = new Dictionary<string, string> { ["slot/sounds.object"] = "sound stop_reel" },
             // The big princess over a reel of wilds and the respins' sound.
             [74] = new Dictionary<string, string>
             {
@@ -1243,6 +1245,9 @@ namespace Machines.Tests
         [InlineData(190, 19, 5)] // its second level: the last five
         [InlineData(4, 3, -1)] // no bonus game of its own: the host lets it go on at once (its state machine held it before)
         [InlineData(42, 2, -1)] // the same on a builder whose components come from its module's scope
+        [InlineData(62, 2, -1)] // a reels-game machine's bonus, on its reels game: its bonus spin stops as its re-spins do
+        [InlineData(54, 2, -1)] // its progress bar taken again once the bonus finished
+        [InlineData(79, 2, -1)] // a ways slot's bonus spin: its wins framed as ways (its line model has no paylines)
         public async Task A_bonus_opens_in_the_room_the_spins_answer_names_and_plays_to_its_end(int machine, int room, int firstItem)
         {
             using var host = RangeHost();
@@ -1255,6 +1260,9 @@ namespace Machines.Tests
                 ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, 10).Select(item => $"button item_{item}").Append("sound item_click_sound")),
                 ["bonus/win.object"] = "button collect",
             };
+            // (54's progressive bar, which it takes again once a bonus finished.)
+            if (machine == 54)
+                files["slot/scene.object"] = "node icons_holder 500x300\ncontrol progress_bar_holder on off";
             void Configure(MachineConfiguration c)
             {
                 c.BonusRooms = new List<int> { room };
@@ -1268,7 +1276,7 @@ namespace Machines.Tests
                 // The program's host of the machines' bonus games, as its machines' module registers it.
                 var builder = new ContainerBuilder();
                 builder.RegisterModule<ZALVETIA.Machines.Minigame.MiniGamesModule>();
-                builder.RegisterInstance(host.Game);
+                builder.RegisterInstance(host.Game).ExternallyOwned(); // (the host's game outlives the bonus's container)
                 builder.RegisterInstance(host.Requests);
                 builder.RegisterInstance(environment.EventAggregator).As<IEventAggregator>();
                 builder.RegisterInstance(new GameService(server.Url, () => new HttpClient())).As<IGameService>();
@@ -1283,7 +1291,8 @@ namespace Machines.Tests
                 // The game starts in the room the answer names and plays that level's items: two picks, then its win popup.
                 if (firstItem < 0)
                 {
-                    host.RunUntil(() => starts.Count > 0 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), $"machine {machine}'s bonus starts and ends in its idle state");
+                    host.RunUntil(() => starts.Count > 0 && (stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)),
+                        $"machine {machine}'s bonus starts and ends in its idle state");
                     Assert.Equal(room, Assert.Single(starts).StartRound);
                     return;
                 }

@@ -16,7 +16,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon.Slot49
     /// The action plans of a ways slot: a win has no payline to draw, so its icons are framed (each in its icon's
     /// colour) instead. The regular spins show all the winning icons, then each way in turn; free and auto spins
     /// all of them at once; a scatter win frames the ways' icons with the wilds, then the scatter's icons in
-    /// yellow. The mini games' lines (by index) are not framed as ways.
+    /// yellow, as a bonus win does the lines that begin on its icon. The mini games' lines (by index) are not framed as ways.
     /// </summary>
     public class NWaysActionPlanBuilder : BaseActionPlanBuilder
     {
@@ -76,6 +76,24 @@ namespace ZALVETIA.Machines.Slot.SlotCommon.Slot49
             }
             data.Add(scatter);
             return new SequenceInterval(MakeScatterSequenceActions(viewReels, config, sounds, startWilds, stopWilds, data));
+        }
+
+        /// <summary>A bonus win as the base plays it (then the lines that begin on icon 0 framed in yellow), its ways' icons
+        /// framed in place of the paylines, which a ways slot's line model has none of.</summary>
+        public override AbstractIntervalAction BuildBonusLineAnimation(List<Line> winLines, List<List<int>> viewReels,
+            ISpinConfig config, IAnticipationConfig anticipatorConfig, IReelSoundModel sounds)
+        {
+            var data = CreateAnimationAllLinesData(winLines.Where(line => line.LineIndex != 0), viewReels, null);
+            var bonus = new AnimationLinesDataItem();
+            foreach (var index in winLines.Where(line => line.IconsIndexes.Take(1).Any(first => viewReels[first % reelCount][first / reelCount] == 0))
+                         .SelectMany(line => line.IconsIndexes))
+            {
+                bonus.LinesBatch.Add(new ColoringLine(Color.Yellow, lineModel.GetSymbolBoundLine(index).Line));
+                bonus.IconsBatch.Add(new IconIndex(index % reelCount, index / reelCount, viewReels[index % reelCount][index / reelCount]));
+            }
+            data.Add(bonus);
+            return new SequenceInterval(MakeCustomSequenceActions(viewReels, new List<AbstractIntervalAction>(), new List<AbstractIntervalAction>(),
+                data, config, sounds, config.BlinkIterations));
         }
 
         /// <summary>All the winning icons framed (one item), then an item for each way: its icons, animated and
