@@ -20,7 +20,8 @@
 //                                    the Wild cheat's surprise wilds (also told as random wilds), super
 //                                    stacks, lock-it-link stacks and a win's random multiplier where the
 //                                    machine's configuration has them; the Respin cheat's evaluation
-//                                    goes on (proceedEvaluation: the next spin is free);
+//                                    goes on (proceedEvaluation: the next spin is free), or gives
+//                                    random free spins where the machine has them (randomFreeSpins);
 //                                    icons that fill a machine's progressive open its mini game
 //                                    (MachineConfiguration.ProgressiveMiniGameId), named as a scatter;
 //                                    a bonus names the room the server draws of the machine's bonus
@@ -277,8 +278,9 @@ namespace StandIns
             state.LastView = view;
             state.LastLines = winLines;
             // The Respin cheat's answer tells its evaluation goes on: the round's next spin (free) is asked at once.
-            state.Proceeding = cheat == "Respin" && configuration.LockItLinkIcon == 0;
-            var result = Result(configuration, state, view, winLines, win, 0, scatter, cheat == "Bonus", betId, betValue, linesCount, multiplier, free);
+            state.Proceeding = cheat == "Respin" && configuration.LockItLinkIcon == 0 && configuration.RandomFreeSpins == 0;
+            var result = Result(configuration, state, view, winLines, win, 0, scatter, cheat == "Bonus", betId, betValue, linesCount, multiplier, free,
+                cheat == "Respin" && configuration.RandomFreeSpins > 0);
             // The cells where the sticky wild stands stay for the free spins or re-spins that follow (none once they are over).
             state.StickyCells = Enumerable.Range(0, reels * configuration.Rows).Where(cell => configuration.StickyWildIcon != 0
                 && (free || reSpinning || state.FreeSpinsLeft > 0 || state.ReSpinsLeft > 0) && view[cell % reels][cell / reels] == configuration.StickyWildIcon).ToList();
@@ -424,7 +426,7 @@ namespace StandIns
 
         /// <summary>The spin's result as the client reads it; the free spins and the balance counted (less what is paid already).</summary>
         private JObject Result(MachineConfiguration configuration, MachineState state, List<List<int>> view, JArray winLines, long win,
-            long paid, bool scatter, bool bonus, int betId, long betValue, int linesCount, int multiplier, bool free)
+            long paid, bool scatter, bool bonus, int betId, long betValue, int linesCount, int multiplier, bool free, bool randomFreeSpins = false)
         {
             var lineBet = betValue * multiplier;
             if (free)
@@ -432,16 +434,19 @@ namespace StandIns
                 state.FreeSpinsLeft--;
                 state.FreeSpinsAmount += win - paid;
             }
-            else if (!scatter)
+            else if (!scatter && !randomFreeSpins)
             {
                 state.FreeSpinsTotal = 0;
                 state.FreeSpinsAmount = 0;
             }
 
-            if (scatter)
+            // (Random free spins are told so while they last.)
+            state.RandomFreeSpins = randomFreeSpins || free && state.RandomFreeSpins;
+            if (scatter || randomFreeSpins)
             {
-                state.FreeSpinsLeft += configuration.FreeSpinsWon;
-                state.FreeSpinsTotal = (free ? state.FreeSpinsTotal : 0) + configuration.FreeSpinsWon;
+                var won = randomFreeSpins ? configuration.RandomFreeSpins : configuration.FreeSpinsWon;
+                state.FreeSpinsLeft += won;
+                state.FreeSpinsTotal = (free ? state.FreeSpinsTotal : 0) + won;
                 state.FreeSpinsAmount = free ? state.FreeSpinsAmount : 0;
             }
 
@@ -470,7 +475,8 @@ namespace StandIns
                 ["totalFreeSpins"] = state.FreeSpinsTotal,
                 ["freeSpinsAmount"] = state.FreeSpinsAmount,
                 ["freeSpinsMultiplier"] = 1,
-                ["scatter"] = scatter || state.ProgressiveOpen,
+                ["scatter"] = scatter || state.ProgressiveOpen || randomFreeSpins,
+                ["randomFreeSpins"] = state.RandomFreeSpins,
                 ["bonus"] = bonus,
                 // (The room the server draws for the bonus, where the machine's bonus opens in rooms.)
                 ["bonusChoosenRoom"] = bonus && configuration.BonusRooms.Count > 0 ? configuration.BonusRooms[_random.Next(configuration.BonusRooms.Count)] : 0,
@@ -625,6 +631,8 @@ namespace StandIns
             /// <summary>The last spin filled the progressive's bar and opened its mini game.</summary>
             public bool ProgressiveOpen;
             public int FreeSpinsLeft;
+            /// <summary>The free spins in play are random ones.</summary>
+            public bool RandomFreeSpins;
             public int FreeSpinsTotal;
             public int ReSpinsLeft;
             public int ReSpinsTotal;

@@ -135,6 +135,12 @@ namespace StandIns
         public int SurpriseWilds;
         public int WildIcon;
 
+        /// <summary>
+        /// When not 0: the Respin cheat gives this many random free spins (machine 3's respins): no scatter shows, the spin
+        /// tells them as a scatter that opens no game, and it and each of them tell randomFreeSpins.
+        /// </summary>
+        public int RandomFreeSpins;
+
         /// <summary>When above 1: a reel that one paying icon fills, crossed by a win line, is a super stack of this multiplier (machine 98's).</summary>
         public int SuperStackMultiplier;
 

@@ -13,6 +13,7 @@ using Slots.Common.Machines;
 using Slots.Common.Plugin;
 using Slots.Common.Screen;
 using StandIns;
+using ZALVETIA.Machines.Slot.VideoSlot.VideoSlot;
 using ZALVETIA.Machines.VideoSlot.VideoSlot;
 
 namespace Machines.Tests
@@ -68,11 +69,57 @@ namespace Machines.Tests
             host.OnGameThread(plugin.Destroy);
         }
 
+        [Fact]
+        public async Task Machine_3s_respins_the_server_grants_show_their_background_and_play_free_to_idle()
+        {
+            const int machine = 3;
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            await using var server = await GameServer.StartAsync(0, machine);
+            // Plain spins, and three respins (random free spins) where the Respin cheat asks for them (3's touch on reel 3).
+            var configuration = server.Configuration(machine);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            configuration.RandomFreeSpins = 3;
+            WritePackages(host, server, machine, new Dictionary<string, string> { ["loading/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}" },
+                placeholders: new[] { "respin.sprite" });
+            host.Game.Render();
+            // The app's start hands the player's settings to the sound managers (3's respins make one).
+            var settings = new Slots.Common.DeviceInfo.UserSettings(new Settings());
+            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(settings);
+            var plugin = new VideoSlot3(host.Game, new GameService(server.Url, () => new HttpClient()), settings,
+                new GameSession { SessionInfo = new SessionInfo() }, new Host(), new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}")));
+            var reported = new List<double>();
+            plugin.PointsChanged += (s, e) => reported.Add(e.Count);
+            var events = new EventAggregator();
+            plugin.CreateLoadingScreen();
+            var created = plugin.CreateAsync(new ContainerNode(host.Game), new Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, events);
+            host.RunUntil(() => created.IsCompleted, "the plug-in is made");
+            await created;
+            host.OnGameThread(plugin.Start);
+            var background = ((Evtero.Scene.V2.SceneObject)plugin.Scene).FindById<Evtero.Scene.V2.SceneObject>("respin.sprite");
+            Assert.False(background.Visible);
+            // The start's idle is entered on the next frame.
+            var frames = 0;
+            host.RunUntil(() => ++frames > 1, "the machine is idle");
+
+            events.SendMessage(new ZALVETIA.Machines.Slot.Events.SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin));
+            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            // The respins' background shows before they play.
+            host.RunUntil(() => background.Visible, "the respins' background shows");
+            // The bet, the spin's win, then each respin's win; the bet controls come back once they are played.
+            host.RunUntil(() => reported.Count == 5 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the respins are played to idle");
+            Assert.Equal(GameServer.StartingBalance + reported.Sum(), server.Balance);
+            Assert.False(background.Visible);
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
         /// <summary>
         /// The video slot's packages (the games' common one, the machine's common and own ones), with more of the
         /// machine's own and common files where a test adds them.
         /// </summary>
-        internal static void WritePackages(MiniGameHost host, GameServer server, int machine, IDictionary<string, string> files = null, IDictionary<string, string> common = null)
+        internal static void WritePackages(MiniGameHost host, GameServer server, int machine, IDictionary<string, string> files = null, IDictionary<string, string> common = null,
+            IEnumerable<string> placeholders = null)
         {
             var lines = server.Configuration(machine).Lines.Count;
             // The video slot draws an icon a pay table item, by the icon's id from 0: the stand-in's pay table starts there.
@@ -102,6 +149,8 @@ namespace Machines.Tests
                         + $"\"position\": {{\"x\": {reel * 100}, \"y\": {row * 100}}}}}")))
                     + string.Concat(Enumerable.Range(1, lines).Select(line =>
                         $", \"linebtn{line}.button\": {{\"type\": \"button\", \"parent\": \"root\", \"size\": {{\"w\": 20, \"h\": 20}}}}"))
+                    // (and the machine's own placeholders where a test names them, hidden until it shows them)
+                    + string.Concat((placeholders ?? Enumerable.Empty<string>()).Select(id => $", \"{id}\": {{\"type\": \"placeholder\", \"parent\": \"root\", \"visible\": false, \"size\": {{\"w\": 800, \"h\": 600}}}}"))
                     + "}}",
                 ["slot/slot.json"] = "{\"lineWidth\": 6}",
                 ["slot/icons.json"] = "{\"offsets\": []}",
