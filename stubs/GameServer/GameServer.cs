@@ -21,7 +21,8 @@
 //                                    stacks, lock-it-link stacks and a win's random multiplier where the
 //                                    machine's configuration has them; the Respin cheat's evaluation
 //                                    goes on (proceedEvaluation: the next spin is free), or gives
-//                                    random free spins where the machine has them (randomFreeSpins);
+//                                    random free spins where the machine has them (randomFreeSpins),
+//                                    or begins the machine's re-spins (MachineConfiguration.CheatReSpins);
 //                                    icons that fill a machine's progressive open its mini game
 //                                    (MachineConfiguration.ProgressiveMiniGameId), named as a scatter;
 //                                    a bonus names the room the server draws of the machine's bonus
@@ -278,7 +279,9 @@ namespace StandIns
             state.LastView = view;
             state.LastLines = winLines;
             // The Respin cheat's answer tells its evaluation goes on: the round's next spin (free) is asked at once.
-            state.Proceeding = cheat == "Respin" && configuration.LockItLinkIcon == 0 && configuration.RandomFreeSpins == 0;
+            state.Proceeding = cheat == "Respin" && configuration.LockItLinkIcon == 0 && configuration.RandomFreeSpins == 0 && configuration.CheatReSpins == 0;
+            // (or begins the machine's re-spins, where it has them)
+            state.ReSpinsLeft = cheat == "Respin" && configuration.CheatReSpins > 0 && !reSpinning ? configuration.CheatReSpins : state.ReSpinsLeft;
             var result = Result(configuration, state, view, winLines, win, 0, scatter, cheat == "Bonus", betId, betValue, linesCount, multiplier, free,
                 cheat == "Respin" && configuration.RandomFreeSpins > 0);
             // The cells where the sticky wild stands stay for the free spins or re-spins that follow (none once they are over).
@@ -482,10 +485,10 @@ namespace StandIns
                 ["bonusChoosenRoom"] = bonus && configuration.BonusRooms.Count > 0 ? configuration.BonusRooms[_random.Next(configuration.BonusRooms.Count)] : 0,
                 ["minigameId"] = state.ProgressiveOpen ? configuration.ProgressiveMiniGameId : bonus || scatter ? configuration.MiniGameId : 0,
                 ["minigamePoolSize"] = state.ProgressiveOpen ? configuration.ProgressiveSize * lineBet : 0,
-                ["freeSpinModeId"] = (bonus || scatter) && configuration.MiniGameId != 0 ? -1 : 0,
+                ["freeSpinModeId"] = (bonus || scatter) && configuration.MiniGameId != 0 ? -1 : free || state.FreeSpinsLeft > 0 ? configuration.FreeSpinModeId : 0,
                 ["activeGameZones"] = (bonus || scatter) && configuration.MiniGameId != 0 ? new JArray(0) : null,
                 ["scatterType"] = scatter && configuration.ScatterReSpins > 0 ? "MINI_GAME" : null,
-                ["reSpinCount"] = configuration.ScatterReSpins > 0 ? state.ReSpinsLeft : 0
+                ["reSpinCount"] = configuration.ScatterReSpins > 0 || configuration.CheatReSpins > 0 ? state.ReSpinsLeft : 0
             };
             return state.LastSpin;
         }

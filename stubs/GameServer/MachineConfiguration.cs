@@ -106,6 +106,15 @@ namespace StandIns
         public int ScatterReSpins;
 
         /// <summary>
+        /// When not 0, the Respin cheat's spin begins this many re-spins directly (told as its re-spins left, reSpinCount, with no
+        /// scatter), and the spins that follow are those re-spins, free, each telling those left (machines 104's, 106's, 200's).
+        /// </summary>
+        public int CheatReSpins;
+
+        /// <summary>The free spins' mode told on the spin that wins free spins and on each of them (machine 92's sticky free spins: 1).</summary>
+        public int FreeSpinModeId;
+
+        /// <summary>
         /// When not 0: a win with this icon on the cloning reel is followed by the magician's re-spin, the spin asked
         /// next (free): the spin's view again, that icon turned into the magician and Clones cells into copies of the
         /// first win line's icon, paid as a whole (machine 83's magician).

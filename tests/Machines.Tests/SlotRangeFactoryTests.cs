@@ -580,10 +580,11 @@ namespace Machines.Tests
                     + "button tooltip_btn up dis\ncontrol tooltip show hide\nbutton board_btn dis up\n"
                     + string.Join("\n", Enumerable.Range(0, 3).Select(quest => $"control progressive_prize_{quest}\ntext prize_pool @progressive_prize_{quest}\n"
                         + $"control quest_info @progressive_prize_{quest}\ntext prize_quest @progressive_prize_{quest}\ncontrol char win @progressive_prize_{quest}"))
-                    + "\ncontrol all_highs_reel\ncontrol respin_panel static completed hide default\ntext respin_txt\ncontrol respin_start_popup anim\n"
+                    + "\ncontrol all_highs_reel\ncontrol respin_panel static completed hide default recycle spend\ntext respin_txt\ncontrol respin_start_popup anim\n"
                     + "control prize_panel off on\ncontrol reel_bg_0 fs default\ncontrol slot_0 hide show default\ncontrol slot_1 hide show default\n"
                     + "control hotspot_left static landing loop blank\ncontrol hotspot_right static landing loop blank\nnode anim_12_3x1\nnode dimmed_holder_1",
-                ["slot/sounds.object"] = "sound free_spins_bg\nsound reels_spin_1\nsound respin_background\nsound stop_reel",
+                // (its free spins', auto spins' and re-spins' sounds switched by their states)
+                ["slot/sounds.object"] = "control free_spins_bg play stop\ncontrol reels_spin_1 play stop\ncontrol respin_background play stop\nsound stop_reel",
             }
             .Concat(Enumerable.Range(0, 4).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(50))))
             .ToDictionary(file => file.Key, file => file.Value),
@@ -1374,7 +1375,8 @@ namespace Machines.Tests
         [Theory]
         [InlineData(97, 20)]
         [InlineData(134, 2)]
-        public async Task Sticky_wilds_of_free_spins_under_way_are_drawn_as_the_machine_recovers_them(int machine, int wild)
+        [InlineData(92, 15, 29)] // its sticky free spins (its mode 1), their wilds drawn as its sticky wild
+        public async Task Sticky_wilds_of_free_spins_under_way_are_drawn_as_the_machine_recovers_them(int machine, int wild, int drawnAs = 0)
         {
             using var host = RangeHost();
             List<int> kept = null;
@@ -1389,6 +1391,7 @@ namespace Machines.Tests
                 c.FreeSpinsWon = 2;
                 c.ScatterGame = false;
                 c.StickyWildIcon = wild;
+                c.FreeSpinModeId = machine == 92 ? 1 : 0;
                 c.Reels = c.Reels.Select(strip => strip.Select(icon => icon == wild || icon == c.ScatterIcon ? wild + 1 : icon).ToList()).ToList();
                 c.Reels[c.Reels.Count - 1] = c.Reels[c.Reels.Count - 1].Select(_ => wild).ToList();
             }
@@ -1414,7 +1417,7 @@ namespace Machines.Tests
                 {
                     if (spins++ > 0)
                         return;
-                    drawn = kept.Where(cell => engine.GetStickyIconEntity(cell % reels, cell / reels, wild) != null).ToList();
+                    drawn = kept.Where(cell => engine.GetStickyIconEntity(cell % reels, cell / reels, drawnAs == 0 ? wild : drawnAs) != null).ToList();
                     stickies = engine.EntitiesEngine.GetStickyEntities().Array.Length;
                 };
             }
@@ -1431,6 +1434,111 @@ namespace Machines.Tests
                 Assert.Empty(game.ReelsGame.ReelEngine.EntitiesEngine.GetStickyEntities().Array);
                 Assert.Equal(0, game.ResponseWrapper.SpinResult.freeSpins);
             });
+        }
+
+        /// <summary>
+        /// Sticky wilds of re-spins under way as the machine starts (the player left it after the spin that began them: the
+        /// server's last spin tells the re-spin left and the sticky wilds' cells): the machine draws them as it recovers the
+        /// re-spins, before it asks the re-spin (104 its expanded wild over each of their reels, 106 the wilds on the reels it
+        /// re-spins, 200 those off its tall wild's reel over its re-spins' rows), plays it to the re-spins' end and is idle.
+        /// </summary>
+        [Theory]
+        [InlineData(104, 4)]
+        [InlineData(106, 0)]
+        [InlineData(200, 4)]
+        public async Task Sticky_wilds_of_re_spins_under_way_are_drawn_as_the_machine_recovers_them(int machine, int wildReel)
+        {
+            const int wild = 2;
+            using var host = RangeHost();
+            List<int> kept = null;
+            List<(int Reel, int Line, int Icon)> drawn = null;
+            var reels = 0;
+            var spins = 0;
+            // (200's win popup of the re-spins, closed by its back button as it shows)
+            var closed = new ClosedPopups();
+            // A reel all wilds, no wild elsewhere; the Respin cheat begins one re-spin.
+            void Configure(MachineConfiguration c)
+            {
+                c.CheatReSpins = 1;
+                c.StickyWildIcon = wild;
+                c.Reels = c.Reels.Select(strip => strip.Select(icon => icon == wild ? wild + 1 : icon).ToList()).ToList();
+                c.Reels[wildReel] = c.Reels[wildReel].Select(_ => wild).ToList();
+            }
+
+            // (The spin that began the re-spins, played before the player left the machine.)
+            async Task Played(GameServer server)
+            {
+                var service = new GameService(server.Url, () => new HttpClient());
+                var start = await service.StartGameAsync(machine);
+                var bet = start.gameFeatures.First(f => f.type == "Bet");
+                reels = server.Configuration(machine).Reels.Count;
+                kept = (await service.SpinAsync<Slots.Common.API.Model.Machine.SpinResult>(machine, bet.id, (long)bet.value, start.linesCount, null,
+                    Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin)).spinResult.restoredIconsIndexes;
+            }
+
+            // The sticky wilds standing as the machine asks the re-spin left: its engine's sticky entities (200's: the wilds
+            // drawn in its sticky wilds' holder, from its tall wild's reel, 2, one symbol a cell).
+            void Starting(GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame> game)
+            {
+                var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var engine = game.ReelsGame.ReelEngine;
+                var components = engine.EntitiesEngine;
+                ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).EventAggregator.AddListener(closed);
+                stateMachine.MakeRequest.Entered += () =>
+                {
+                    if (spins++ > 0)
+                        return;
+                    var size = engine.ReelConfig.SymbolSize;
+                    drawn = machine == 200
+                        ? ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetChildren(ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById(((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).SlotScene, "anim_12_3x1")).OfType<ReelsEngine.ReelsSceneObjects.IconsNode>()
+                            .SelectMany(node => node.DrawableIcons).Where(icon => icon.Id == 16)
+                            .Select(icon => ((int)(icon.Position.X / size.X) + 2, (int)(icon.Position.Y / size.Y), icon.Id)).ToList()
+                        : components.GetStickyEntities().Array.Select(entity => (entity.Get<int>(components.GetComponentIndex(ReelsEngine.Components.ComponentNames.ReelIndex)),
+                            entity.Get<int>(components.GetComponentIndex(ReelsEngine.Components.ComponentNames.LineIndex)),
+                            entity.Get<int>(components.GetComponentIndex(ReelsEngine.Components.ComponentNames.DrawableIndex)))).ToList();
+                };
+            }
+
+            // (106's videos of the re-spins, its characters' and their split, and its re-spins' reels' sounds; 200's win popup of the re-spins.)
+            var files = machine == 106 ? Enumerable.Range(3, 4).ToDictionary(character => $"slot/big_video_{character}/scene.object", _ => "control root show hide")
+                : new Dictionary<string, string> { ["slot/popups/endrespins/scene.object"] = "control root win\ntext total_win_text\nbutton back_button" };
+            if (machine == 106)
+            {
+                files["slot/big_video_disappear/scene.object"] = "control root show";
+                files["slot/sounds.object"] = "sound speed_up\nsound stop_reel";
+            }
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null, Played, Starting), (server, game, bet) =>
+            {
+                var rows = server.Configuration(machine).Rows;
+                Assert.Equal(Enumerable.Range(0, rows).Select(row => row * reels + wildReel), kept);
+                var expected = machine switch
+                {
+                    // (104's: its expanded wild, 200, on the reel's first cell; 106's: the wild, which its re-spins' sticky icons leave
+                    // where it stands; 200's: its sticky wild, 16)
+                    104 => new List<(int, int, int)> { (wildReel, 0, 200) },
+                    106 => kept.Select(cell => (cell % reels, cell / reels, wild)).ToList(),
+                    _ => kept.Select(cell => (cell % reels, cell / reels, 16)).ToList(),
+                };
+                Assert.Equal(expected.OrderBy(cell => cell), drawn.OrderBy(cell => cell));
+                // The re-spin left was asked, the re-spins are over and their sticky wilds gone.
+                var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                Assert.Equal(machine == 200 ? 1 : 0, closed.Count);
+                host.RunUntil(() => spins == 1 && game.ResponseWrapper.SpinResult.reSpinCount == 0 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), $"machine {machine}'s re-spins end in its idle state");
+                Assert.Empty(game.ReelsGame.ReelEngine.EntitiesEngine.GetStickyEntities().Array);
+            });
+        }
+
+        /// <summary>The popups shown with a back button, each closed by it as it shows.</summary>
+        private sealed class ClosedPopups : List<Evtero.Components.GameComponent>, IListener<ZALVETIA.Machines.Slot.Events.SlotEvents.ShowNormalEvent>
+        {
+            public void Handle(ZALVETIA.Machines.Slot.Events.SlotEvents.ShowNormalEvent message)
+            {
+                if ((message.SceneObject as ContainerNode)?.BfSearch<Evtero.Scene.V3.Widgets.ButtonNode>("back_button") is { } back)
+                {
+                    Add(message.SceneObject);
+                    SynchronizationContext.Current.Post(_ => back.DoClick(), null);
+                }
+            }
         }
 
         /// <summary>The free spins' start and end popups: each holds the slot until it closes.</summary>

@@ -20,6 +20,10 @@ namespace ZALVETIA.Machines.Slot.RespinsSlot
         protected void SetAnimation(IRespinsAnimationBuilder builder)
         {
             _stateMachine.InitToRespinsRecovery.SetLazyAnimation(r => builder.RespinsRecoveryAnimation(r));
+            // (the round's begin, end and recovery play nothing themselves: each goes on once entered, as the multi-engine respins' do)
+            _stateMachine.BeginRespins.EnterAction = new Evtero.Actions.FuncIntervalAction(_stateMachine.Resume, true);
+            _stateMachine.EndOfRespins.EnterAction = new Evtero.Actions.FuncIntervalAction(_stateMachine.Resume, true);
+            _stateMachine.RespinsRecovery.EnterAction = new Evtero.Actions.FuncIntervalAction(_stateMachine.Resume, true);
             _stateMachine.RespinsToMakeRequest.SetLazyAnimation(() =>
                 builder.RespinsToMakeRequestAnimation(_stateMachine.MakeRequest.CurrentResponse));
             _stateMachine.MakeRequestToStopBeginRespins.SetLazyAnimation(r => builder.MakeRequestToStopBeginRespinsAnimation(r));

@@ -89,8 +89,9 @@ namespace ZALVETIA.Machines.Slot.Actions.Lines.Animations
             var start = ActionPlanBuilder.BuildStartSpinPlan(spinConfig, GetRegularSoundModel(), MachineEnvironment.GameConfig.AnticipationConfig);
             if (_reelEngines == null)
                 return start;
-            // The slot's engine starts with the plan (its lines cleared, the spin sound); the others beside it.
-            return new ParallelInterval(start, _reelEngines.CreateAllEnginesParallelAction(i => _reelEngines[i] == MachineEnvironment.ReelEngine
+            // The slot's engine starts with the plan (its lines cleared, the spin sound) while it plays (200's re-spins switch it
+            // off: started, it would never stop); the others beside it.
+            return new ParallelInterval(MachineEnvironment.ReelEngine.Active ? start : new EmptyIntervalAction(0), _reelEngines.CreateAllEnginesParallelAction(i => _reelEngines[i] == MachineEnvironment.ReelEngine
                 ? new EmptyIntervalAction(0)
                 : ActionPlans.Spin.SpinStart(_reelEngines[i], spinConfig.SpinStartDelay, new Vector2D(0, (float)spinConfig.SpinSpeed),
                     spinConfig.AccelerationDuration)));

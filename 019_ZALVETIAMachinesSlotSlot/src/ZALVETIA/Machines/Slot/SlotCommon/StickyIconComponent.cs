@@ -15,7 +15,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
     {
         public override void Subscribe()
         {
-            GameStateMachine.InitGame.Exited += ShowStickyIcons;
+            GameStateMachine.InitGame.Exited += ShowRestoredIcons;
             GameStateMachine.Stop.ParamedEntered += OnStopped;
         }
 
@@ -25,7 +25,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             {
                 return;
             }
-            GameStateMachine.InitGame.Exited -= ShowStickyIcons;
+            GameStateMachine.InitGame.Exited -= ShowRestoredIcons;
             GameStateMachine.Stop.ParamedEntered -= OnStopped;
         }
 
@@ -37,12 +37,18 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         /// <summary>The sticky icons of the last spin result in place of those before.</summary>
         protected virtual void ShowStickyIcons()
         {
+            MachineEnvironment.ReelEngine?.EntitiesEngine.RemoveAllStickyIconEntities();
+            ShowRestoredIcons();
+        }
+
+        /// <summary>The last spin result's sticky icons (as the slot opens: beside those that the machine's own recovery drew).</summary>
+        private void ShowRestoredIcons()
+        {
             var reelEngine = MachineEnvironment.ReelEngine;
             if (reelEngine == null)
             {
                 return;
             }
-            reelEngine.EntitiesEngine.RemoveAllStickyIconEntities();
             foreach (var icon in SpinResult?.FindRestoredIcons() ?? new List<IconIndex>())
             {
                 reelEngine.CreateStickyWildIconEntity(icon.Reel, icon.Line, icon.DrawableIndex);
