@@ -35,7 +35,8 @@
 //                                    wheel's stop), told in a prize table where the machine's game
 //                                    reads one; after the machine's bonus picks
 //                                    its state is Finished and it closes; /games/ID/bonus/cancel
-//                                    drops it.
+//                                    drops it. With no bonus open, it throws the dice of a dance
+//                                    board's chip that has a step (the selection names the chip).
 // A refused request (unknown bet, too few coins) is 400 with {error}. One player; the state lives
 // in memory for the server's life.
 using System;
@@ -136,7 +137,7 @@ namespace StandIns
                     ["linesCount"] = configuration.Lines.Count,
                     ["bet"] = bets[0],
                     ["betMultiplier"] = Feature(0, 1, "Multiplier"),
-                    ["features"] = Features(configuration),
+                    ["features"] = Features(configuration, state),
                     ["progressiveStates"] = Progressives(configuration, state)
                 };
                 return WriteJson(context.Response, new JObject
@@ -455,6 +456,9 @@ namespace StandIns
 
             _balance += win - paid;
             state.LastBet = lineBet;
+            state.LastBetId = betId;
+            // A dance board's chips whose icons the spin shows may step.
+            state.ChipSteps.UnionWith(configuration.DanceBoardStepIcons.Select((icon, chip) => (icon, chip)).Where(c => view.Any(reel => reel.Contains(c.icon))).Select(c => c.chip));
             var steps = view.Sum(reel => reel.Count(icon => configuration.ProgressiveIcons.Contains(icon)));
             // Icons that fill the progressive's bar open its mini game, where the machine has one.
             state.ProgressiveOpen = configuration.ProgressiveMiniGameId != 0 && state.Progress % configuration.ProgressiveSize + steps >= configuration.ProgressiveSize;
@@ -472,7 +476,7 @@ namespace StandIns
                 ["linesCount"] = linesCount,
                 ["bet"] = Feature(betId, betValue, "Bet"),
                 ["betMultiplier"] = Feature(0, multiplier, "Multiplier"),
-                ["features"] = Features(configuration),
+                ["features"] = Features(configuration, state),
                 ["progressiveStates"] = Progressives(configuration, state, spin: true),
                 ["freeSpins"] = state.FreeSpinsLeft,
                 ["totalFreeSpins"] = state.FreeSpinsTotal,
@@ -482,7 +486,7 @@ namespace StandIns
                 ["randomFreeSpins"] = state.RandomFreeSpins,
                 ["bonus"] = bonus,
                 // (The room the server draws for the bonus, where the machine's bonus opens in rooms.)
-                ["bonusChoosenRoom"] = bonus && configuration.BonusRooms.Count > 0 ? configuration.BonusRooms[_random.Next(configuration.BonusRooms.Count)] : 0,
+                ["bonusChoosenRoom"] = bonus ? Room(configuration) : 0,
                 ["minigameId"] = state.ProgressiveOpen ? configuration.ProgressiveMiniGameId : bonus || scatter ? configuration.MiniGameId : 0,
                 ["minigamePoolSize"] = state.ProgressiveOpen ? configuration.ProgressiveSize * lineBet : 0,
                 ["freeSpinModeId"] = (bonus || scatter) && configuration.MiniGameId != 0 ? -1 : free || state.FreeSpinsLeft > 0 ? configuration.FreeSpinModeId : 0,
@@ -503,7 +507,19 @@ namespace StandIns
             JObject answer = null;
             lock (_lock)
             {
-                if (state.BonusOpen)
+                if (!state.BonusOpen && configuration.DanceBoard.Count > 0 && state.ChipSteps.Remove(selection))
+                {
+                    // The chip's dice: it moves on, and the feature of the point it reaches starts (the bonus opens in its room).
+                    var steps = _random.Next(1, 7);
+                    var point = state.ChipPositions[selection] = (state.ChipPositions.GetValueOrDefault(selection) + steps) % configuration.DanceBoard.Count;
+                    var feature = configuration.DanceBoard[point];
+                    state.BonusOpen = configuration.DanceBoardBonuses.Contains(feature);
+                    state.LastSpin["bonus"] = state.BonusOpen;
+                    state.LastSpin["bonusChoosenRoom"] = state.BonusOpen ? Room(configuration) : 0;
+                    state.LastSpin["features"] = Features(configuration, state);
+                    answer = new JObject { ["featureIds"] = new JArray(feature), ["choose"] = 0, ["characterSteps"] = steps, ["featureIdToStart"] = feature };
+                }
+                else if (state.BonusOpen)
                 {
                     if (state.BonusValues == null)
                     {
@@ -589,8 +605,26 @@ namespace StandIns
 
         private JObject UserStatus() => new JObject { ["BalanceInCoins"] = _balance, ["Experience"] = 0 };
 
-        private static JArray Features(MachineConfiguration configuration) => new JArray(configuration.Features.Select(feature =>
-            new JObject { ["triggerType"] = feature.Key, ["values"] = JArray.FromObject(feature.Value) }));
+        private static JArray Features(MachineConfiguration configuration, MachineState state)
+        {
+            var features = new JArray(configuration.Features.Where(feature => configuration.DanceBoard.Count == 0 || feature.Key != "DANCE_BOARD").Select(feature =>
+                new JObject { ["triggerType"] = feature.Key, ["values"] = JArray.FromObject(feature.Value) }));
+            // The dance board as it stands: each chip's point and whether it may step.
+            if (configuration.DanceBoard.Count > 0)
+            {
+                features.Add(new JObject { ["triggerType"] = "DANCE_BOARD", ["values"] = new JArray(new JObject
+                {
+                    ["BetId"] = state.LastBetId,
+                    ["ChipDanceBoardGameMessages"] = new JArray(configuration.DanceBoardStepIcons.Select((icon, chip) => new JObject
+                        { ["ChipId"] = chip, ["currentPosition"] = state.ChipPositions.GetValueOrDefault(chip), ["availableStep"] = state.ChipSteps.Contains(chip), ["Priority"] = chip })),
+                }) });
+            }
+
+            return features;
+        }
+
+        /// <summary>The room a bonus opens in: the server's draw of the machine's rooms (0 where it has none).</summary>
+        private int Room(MachineConfiguration configuration) => configuration.BonusRooms.Count > 0 ? configuration.BonusRooms[_random.Next(configuration.BonusRooms.Count)] : 0;
 
         /// <summary>The machine's progressive as it stands (no checkpoints on the way), under each of its ids (none where it has no progressive icons).
         /// A spin's answer passes no checkpoint: its states carry none (null), as the machines read a won jackpot from them.</summary>
@@ -629,6 +663,10 @@ namespace StandIns
             public string MaasRequestGuid;
             public JObject MaasAnswer;
             public long LastBet;
+            public int LastBetId;
+            /// <summary>A dance board's chips: each one's point, and those that may step.</summary>
+            public Dictionary<int, int> ChipPositions = new Dictionary<int, int>();
+            public HashSet<int> ChipSteps = new HashSet<int>();
             /// <summary>The progressive's steps made (its icons shown) since the machine opened.</summary>
             public int Progress;
             /// <summary>The last spin filled the progressive's bar and opened its mini game.</summary>

@@ -77,6 +77,17 @@ namespace StandIns
         /// </summary>
         public bool BonusPrizeTable;
 
+        /// <summary>
+        /// A dance board (212's): the feature id of each of its points round the board (-1: none); none where empty. Its
+        /// chips, one a step icon, start on its first point; a spin that shows a chip's icon gives it a step, and its dice
+        /// throw (the bonus route, the chip's id as the selection) moves it on one to six points, the server's draw, and
+        /// starts the feature of the point it reaches: the bonus where DanceBoardBonuses holds it, in a room drawn as a
+        /// spin's bonus's. The answers tell the board as the DANCE_BOARD feature (the last bet's).
+        /// </summary>
+        public List<int> DanceBoard = new List<int>();
+        public List<int> DanceBoardStepIcons = new List<int>();
+        public List<int> DanceBoardBonuses = new List<int>();
+
         /// <summary>The picks a bonus game gives before it closes.</summary>
         public int BonusPicks = 1;
 

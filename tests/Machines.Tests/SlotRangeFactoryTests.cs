@@ -731,6 +731,10 @@ namespace Machines.Tests
         private const string Slot290CustomConfig = "{\"SlotSwitchers\": [{\"GameMode\": 0, \"EngineIndexes\": [0], \"ActiveState\": \"default\", \"InactiveState\": \"hide\"}]}";
 
         /// <summary>Machine 340's mystery icon on its fake reels (19, on no strip) and the icons that stand in for it.</summary>
+        // (212's dance board: its points 1 to 6 of its bonus, 0, upgraded 6, the feature its dice area points to.)
+        private const string Slot212CustomConfig = "{\"PointFeatures\": {" + "\"1\": {\"featureId\": 0, \"upgradedFeatureId\": 6}, \"2\": {\"featureId\": 0, \"upgradedFeatureId\": 6}}, "
+            + "\"ReferencePoints\": {\"3\": 1, \"4\": 1, \"5\": 1, \"6\": 1}, \"FeaturedFeatureTypes\": [0]}";
+
         private const string Slot340CustomConfig = "{\"MysteryIcons\": [19], \"ReplacementIcons\": [3, 4]}";
 
         /// <summary>Machine 153's fake icons, cash icons and their limits on the reels, and its free spins' slots in their order.</summary>
@@ -987,10 +991,12 @@ namespace Machines.Tests
             {
             }
 
-            public Task<TResponse> GetScatterAsync<TMessage, TResponse>(ScatterRequestParams requestParams, CancellationToken token)
-            {
-                throw new NotSupportedException();
-            }
+            /// <summary>The game server and the machines' converters, as the program's facade asks a scatter selection of them.</summary>
+            public GameService Service;
+            public ProviderFactory Providers;
+
+            public async Task<TResponse> GetScatterAsync<TMessage, TResponse>(ScatterRequestParams requestParams, CancellationToken token) =>
+                new ResponseConverter(Providers).Convert<TMessage, TResponse>(await Service.BonusAsync<TMessage>(requestParams.Selection, requestParams.SubGameId, Slots.Common.Plugin.Model.BonusAction.Select));
         }
 
         [Fact]
@@ -1312,6 +1318,89 @@ namespace Machines.Tests
                 host.Click(Round, "collect");
                 host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), $"machine {machine}'s bonus ends in its idle state");
             });
+        }
+
+        /// <summary>
+        /// Machine 212's dance board: a spin that shows its chip's icon gives the chip a step; as the reels stop, the board's
+        /// popup opens, the dice's throw (the server's) moves the chip onto a bonus point, and the bonus opens in the room the
+        /// server names (its pick game's first level), plays to its end through the program's host, and the machine is back in
+        /// its idle state.
+        /// </summary>
+        [Fact]
+        public async Task Slot212_dance_board_throw_reaches_its_bonus_which_plays_to_its_end()
+        {
+            const int machine = 212;
+            using var host = RangeHost();
+            // Its board of seven points round, on the preview and in the popup (the start, then six of the bonus, 0, upgraded 6),
+            // its chip, its dice and the bonus's prize; its pick game's rounds (its first level's five items, each with its button).
+            string Points(string board) => string.Join("\n", Enumerable.Range(0, 7).Select(point => $"node point_{point}_pivot @{board}\ncontrol point_{point}_tile highlight_on highlight_off win @{board}"));
+            var files = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = OwnFiles[machine]["slot/scene.object"].Replace("node point_0_pivot @board_preview\ncontrol point_0_tile @board_preview", Points("board_preview"))
+                    .Replace("control board_anim", "control board_anim anim_0"),
+                ["slot/popups/danceboard/scene.object"] = "control root show\ncontrol board\n" + Points("board") + "\ncontrol char_0 move_forward move_back @board\ncontrol light_circle anim @char_0\n"
+                    + "control move_sound move @board\ncontrol dice_area show_area default\nbutton dice_btn @dice_area\ncontrol dice_btn_state show_0 hide_0 @dice_area\n"
+                    + "control dice default " + string.Join(" ", Enumerable.Range(1, 6).Select(steps => $"finish_0_{steps}")) + "\ntext points_left_txt\ncontrol jackpot_preview default show_0\n"
+                    + "control lighting win_0\ncontrol prize_0 win\ntext prize_txt @prize_0",
+                ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds><Round name=\"pick\" scene=\"bonus/pick.object\"/>"
+                    + "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\">"
+                    + "<Template value=\"collect\" count=\"1\"/></Component></Components></Round></Rounds></MiniGame>",
+                ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, 10).Select(item => $"node item_{item}\nbutton item_btn @item_{item}").Append("sound item_click_sound")),
+                ["bonus/win.object"] = "button collect",
+            };
+            // Its chip steps on a spin that shows its icon (2, all the first reel).
+            void Configure(MachineConfiguration c)
+            {
+                c.DanceBoard = new List<int> { -1, 0, 0, 0, 0, 0, 0 };
+                c.DanceBoardStepIcons = new List<int> { 2 };
+                c.DanceBoardBonuses = new List<int> { 0 };
+                c.Reels[0] = Enumerable.Repeat(2, c.Rows).ToList();
+                c.BonusRooms = new List<int> { 39 };
+                c.BonusPrizeTable = true;
+                c.BonusPicks = 2;
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var builder = new ContainerBuilder();
+                builder.RegisterModule<ZALVETIA.Machines.Minigame.MiniGamesModule>();
+                builder.RegisterInstance(host.Game);
+                builder.RegisterInstance(host.Requests);
+                builder.RegisterInstance(environment.EventAggregator).As<IEventAggregator>();
+                builder.RegisterInstance(new GameService(server.Url, () => new HttpClient())).As<IGameService>();
+                using var container = builder.Build();
+                var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                var starts = new BonusStarts();
+                environment.EventAggregator.AddListener(starts);
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+
+                // The board's popup shows the dice, whose throw moves the chip (its button is taken once its turn begins).
+                var popups = new Popups();
+                environment.EventAggregator.AddListener(popups);
+                Evtero.Scene.V3.Widgets.ButtonNode dice = null;
+                host.RunUntil(() => (dice = popups.OfType<ContainerNode>().LastOrDefault()?.BfSearch<Evtero.Scene.V3.Widgets.ButtonNode>("dice_btn")) != null, "the dance board opens");
+                var frames = 0;
+                host.RunUntil(() => { if (++frames % 20 == 0 && !dice.Disabled) host.OnGameThread(dice.DoClick); return bonusHost.MiniGame != null; }, "the dice's throw opens the bonus");
+                Assert.Equal(39, Assert.Single(starts).StartRound);
+                var miniGame = bonusHost.MiniGame;
+                ContainerNode Round() => (ContainerNode)((ContainerNode)miniGame.Scene).Children.LastOrDefault();
+                host.RunUntil(() => host.Game.HasComponent(miniGame.Scene), "the bonus game is on the game");
+                var balance = server.Balance;
+                host.Click(Round, "item_0.item_btn");
+                host.RunUntil(() => server.Balance > balance, "the first pick is paid");
+                balance = server.Balance;
+                host.Click(Round, "item_1.item_btn");
+                host.RunUntil(() => server.Balance > balance, "the second pick is paid");
+                host.Click(Round, "collect");
+                host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its bonus ends in its idle state");
+            });
+        }
+
+        private sealed class Popups : List<Evtero.Components.GameComponent>, IListener<ZALVETIA.Machines.Slot.Events.SlotEvents.ShowNormalEvent>
+        {
+            public void Handle(ZALVETIA.Machines.Slot.Events.SlotEvents.ShowNormalEvent message) => Add(message.SceneObject);
         }
 
         private sealed class BonusStarts : List<MinigameStartParams>, IListener<ZALVETIA.Machines.Slot.Events.SlotEvents.OnBonus>
@@ -1799,7 +1888,7 @@ namespace Machines.Tests
                     : machine == 97 ? "{\"regularSpinConfig\": {\"spinedReels\": [" + string.Join(", ", Enumerable.Repeat("[" + string.Join(", ", Enumerable.Range(0, 20).Select(cell => 5 + cell % 9)) + "]", 5)) + "]}}" : "{}",
                 // Its own settings (a machine's custom config, as 113's jackpots' landing limits: their defaults).
                 ["slot/custom_config.json"] = machine == 163 ? Slot163CustomConfig : machine == 153 ? Slot153CustomConfig : machine == 174 ? Slot174CustomConfig : machine == 222 ? Slot222CustomConfig : machine == 184 ? Slot184CustomConfig
-                    : machine == 290 ? Slot290CustomConfig : machine == 340 ? Slot340CustomConfig : "{}",
+                    : machine == 290 ? Slot290CustomConfig : machine == 340 ? Slot340CustomConfig : machine == 212 ? Slot212CustomConfig : "{}",
             });
             var files = new Dictionary<string, string>
             {
@@ -1984,17 +2073,17 @@ namespace Machines.Tests
             feature?.Configure(configuration);
             if (feature?.Played != null)
                 await feature.Played(server);
-            var services = new Host();
+            var services = new Host { Service = new GameService(server.Url, () => new HttpClient()), Providers = new ProviderFactory() };
             var factory = new SlotGameFactory(container, () => new GraphicsSlotGameParams
             {
                 SlotsGame = host.Game,
                 Dispatcher = services,
                 EventAggregator = new EventAggregator(),
                 GameSession = new GameSession { ExperienceController = services },
-                GameService = new GameService(server.Url, () => new HttpClient()),
+                GameService = services.Service,
                 ServiceFacade = services,
                 RequestProviderFactory = services,
-                ProviderFactory = new ProviderFactory(),
+                ProviderFactory = services.Providers,
                 UiControlFactory = services.Controls,
             });
 

@@ -51,7 +51,11 @@ namespace ZALVETIA.Machines.Slot.Components.BoardGame
         protected Task FinishFeatureAsync(long winAmount)
         {
             var @event = new DanceBoardEvents.FeatureFinished(FeatureIds.First(), winAmount);
+            // Held by a reference of its own while it is sent, as the board's trigger is: it completes once its listeners
+            // release theirs (at once where none takes one).
+            @event.AddRef();
             MachineEnvironment.EventAggregator.SendMessage(@event);
+            @event.Release();
             return @event.Task;
         }
 
