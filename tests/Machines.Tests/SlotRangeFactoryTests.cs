@@ -1035,6 +1035,9 @@ namespace Machines.Tests
                 configuration.FreeSpinsWon = 0;
                 configuration.BonusPrizes = configuration.BonusDrawnFrom = 8;
                 configuration.ScatterReSpins = reSpins;
+                // (112's spin wins on its lines beside the scatters: its popup shows that win, paid once.)
+                if (machine == 112)
+                    configuration.Reels = configuration.Reels.Select(strip => Enumerable.Repeat(1, strip.Count).ToList()).ToList();
                 ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).CheatArea.LastCheat =
                     Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter;
                 var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();

@@ -12,7 +12,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot112.ProgressPanel
     /// <summary>
     /// Machine 112's progress bonus: the scatter mini game that a spin's result names (its mini game id) ends with its
     /// win popup, or its jackpot popup once its jackpot was won, showing the result's win; a result naming none of its
-    /// mini games plays nothing. Once the machine unloads the bonus is cancelled, and no silent respin is asked for it.
+    /// mini games plays nothing (the win is the spin's, paid with it: the bonus brings no prize of its own). Once the machine
+    /// unloads the bonus is cancelled, and no silent respin is asked for it.
     /// </summary>
     internal class Slot112ProgressBonus : SlotBonus
     {
@@ -34,7 +35,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot112.ProgressPanel
             if (miniGame == null || IsCancelled)
                 return new SlotBonusResult();
 
-            var result = new SlotBonusResult { ProgressivePrize = spinResult.winAmount, IsJackpotWon = miniGame.JackotWon };
+            var result = new SlotBonusResult { IsJackpotWon = miniGame.JackotWon };
             var popupPath = miniGame.JackotWon ? miniGame.JackpotPopupPath : miniGame.WinPopupPath;
             miniGame.JackotWon = false;
             using (var popup = new ProgressBonusWinPopup(_game, ResourceFactory, SceneVersion, popupPath))
