@@ -1283,14 +1283,7 @@ namespace Machines.Tests
             await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
             {
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
-                // The program's host of the machines' bonus games, as its machines' module registers it.
-                var builder = new ContainerBuilder();
-                builder.RegisterModule<ZALVETIA.Machines.Minigame.MiniGamesModule>();
-                builder.RegisterInstance(host.Game).ExternallyOwned(); // (the host's game outlives the bonus's container)
-                builder.RegisterInstance(host.Requests);
-                builder.RegisterInstance(environment.EventAggregator).As<IEventAggregator>();
-                builder.RegisterInstance(new GameService(server.Url, () => new HttpClient())).As<IGameService>();
-                using var container = builder.Build();
+                using var container = BonusGamesContainer(host, environment, server);
                 var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
                 var starts = new BonusStarts();
                 environment.EventAggregator.AddListener(starts);
@@ -1366,13 +1359,7 @@ namespace Machines.Tests
             await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
             {
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
-                var builder = new ContainerBuilder();
-                builder.RegisterModule<ZALVETIA.Machines.Minigame.MiniGamesModule>();
-                builder.RegisterInstance(host.Game);
-                builder.RegisterInstance(host.Requests);
-                builder.RegisterInstance(environment.EventAggregator).As<IEventAggregator>();
-                builder.RegisterInstance(new GameService(server.Url, () => new HttpClient())).As<IGameService>();
-                using var container = builder.Build();
+                using var container = BonusGamesContainer(host, environment, server);
                 var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
                 var starts = new BonusStarts();
                 environment.EventAggregator.AddListener(starts);
@@ -1846,6 +1833,20 @@ namespace Machines.Tests
         /// Builds the machine through the factory from its package and the game server, loads it and spins once: the
         /// reels stop, the balance the server keeps is the bet less and the win more, and the footer shows the win.
         /// </summary>
+        /// <summary>The program's host of the machines' bonus games, as its machines' module registers it, in a container
+        /// of its own (the host's game outlives it).</summary>
+        private static IContainer BonusGamesContainer(MiniGameHost host,
+            ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment environment, GameServer server)
+        {
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<ZALVETIA.Machines.Minigame.MiniGamesModule>();
+            builder.RegisterInstance(host.Game).ExternallyOwned();
+            builder.RegisterInstance(host.Requests);
+            builder.RegisterInstance(environment.EventAggregator).As<IEventAggregator>();
+            builder.RegisterInstance(new GameService(server.Url, () => new HttpClient())).As<IGameService>();
+            return builder.Build();
+        }
+
         private static async Task StartAndSpinAsync(MiniGameHost host, int machine, Type builder, Feature feature = null,
             Action<GameServer, GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>, long> play = null)
         {
