@@ -108,6 +108,7 @@ namespace ZALVETIA.Machines
                         break;
                     }
                 case ConfigurationSectionType.ScatterMap:
+                case ConfigurationSectionType.Scatter:
                     {
                         m_scatterMap.TryGetValue(key, out keyNum);
                         break;

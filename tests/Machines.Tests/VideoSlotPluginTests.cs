@@ -114,6 +114,85 @@ namespace Machines.Tests
             host.OnGameThread(plugin.Destroy);
         }
 
+        [Theory]
+        // 26: the selectable slots' path (6's, 30's and 41's alike): no pick round, the free spins go straight on.
+        [InlineData(26)]
+        // 8: its respins' popup tells the spins won before they play.
+        [InlineData(8)]
+        public async Task A_selectable_slots_random_free_spins_play_free_to_their_results_popup_and_idle(int machine)
+        {
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            await using var server = await GameServer.StartAsync(0, machine);
+            // Plain spins, and three random free spins where the Respin cheat asks for them.
+            var configuration = server.Configuration(machine);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            configuration.RandomFreeSpins = 3;
+            // The results popup (V2): what the free spins won, how many, its close button; read as the app's machines' module
+            // has its game read the older video slots' V2 scenes.
+            host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.ISceneV2ResourceProvider), new Evtero.Media.SceneV2ResourceProvider());
+            Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.SceneResourceReader());
+            var files = new Dictionary<string, string> { [FreeSpinsResultsPopup.SceneFile] = "{\"root\": {\"type\": \"scene\", \"children\": ["
+                + string.Join(", ", new[] { "text win_text", "text spins_text", "button closeButton" }.Select(o => o.Split(' ')).Select(o => $"{{\"type\": \"{o[0]}\", \"properties\": {{\"Id\": \"{o[1]}\"}}}}")) + "]}}" };
+            var common = new Dictionary<string, string>();
+            if (machine == 8)
+            {
+                // 8's respins' popup (V1) and the animations its machine's configuration names for it (their paths invented): shown, then hidden.
+                files["slot/popups/respins/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {"
+                    + "\"freespins.text\": {\"type\": \"text\", \"parent\": \"root\", \"size\": {\"w\": 100, \"h\": 50}}}}";
+                common["slot/map.xml"] = "<map><machine><item name=\"beforePopupAnimationAppear\" value=\"slot/popups/respins/appear.anim\"/>"
+                    + "<item name=\"beforePopupAnimationHide\" value=\"slot/popups/respins/hide.anim\"/></machine></map>";
+                files["slot/popups/respins/appear.anim"] = Shown("appear", true);
+                files["slot/popups/respins/hide.anim"] = Shown("hide", false);
+            }
+            WritePackages(host, server, machine, files, common);
+            host.Game.Render();
+            var settings = new Slots.Common.DeviceInfo.UserSettings(new Settings());
+            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(settings);
+            var gameService = new GameService(server.Url, () => new HttpClient());
+            var session = new GameSession { SessionInfo = new SessionInfo() };
+            var controls = new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}"));
+            SelectableVideoSlot plugin = machine == 8 ? new VideoSlot8(host.Game, gameService, settings, session, new Host(), controls)
+                : new ZALVETIA.Machines.Slot.VideoSlot.VideoSlot26(host.Game, gameService, settings, session, new Host(), controls);
+            var reported = new List<double>();
+            plugin.PointsChanged += (s, e) => reported.Add(e.Count);
+            var closed = new List<ZALVETIA.Machines.VideoSlot.FreeSpinsEventArgs>();
+            plugin.FreeSpinsPopupClosed += (s, e) => closed.Add(e);
+            var events = new EventAggregator();
+            plugin.CreateLoadingScreen();
+            var created = plugin.CreateAsync(new ContainerNode(host.Game), new Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, events);
+            host.RunUntil(() => created.IsCompleted, "the plug-in is made");
+            await created;
+            host.OnGameThread(plugin.Start);
+            var frames = 0;
+            host.RunUntil(() => ++frames > 1, "the machine is idle");
+
+            events.SendMessage(new ZALVETIA.Machines.Slot.Events.SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin));
+            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
+            if (machine == 8)
+            {
+                host.RunUntil(() => scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("freespins.text")?.TextRenderer.Text == "3", "8's respins' popup tells the spins won");
+            }
+            // The bet, the spin's win, then each free spin's win; the results popup ends them.
+            Evtero.Scene.V2.Widgets.Button close = null;
+            host.RunUntil(() => reported.Count == 5 && (close = scene.FindById<Evtero.Scene.V2.Widgets.Button>("closeButton")) != null,
+                "the free spins are played to their results popup");
+            Assert.Equal(GameServer.StartingBalance + reported.Sum(), server.Balance);
+            Assert.Equal(reported.Skip(2).Sum().ToString("N0"), scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("win_text").TextRenderer.Text);
+            Assert.Equal("3", scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("spins_text").TextRenderer.Text);
+            host.OnGameThread(close.DoClick);
+            // Closed, the machine is idle again: its bet controls back.
+            host.RunUntil(() => closed.Count == 1 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle after its free spins");
+            Assert.Equal((long)reported.Skip(2).Sum(), closed[0].WinAmount);
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+
+            // A V1 animation of that name that shows the object (or hides it) for a tenth of a second.
+            static string Shown(string name, bool visible) => $"{{\"header\": {{\"type\": \"Animation\"}}, \"resource\": {{\"{name}\": {{\"iterations\": 1, \"visible\": {{\"frames\": "
+                + $"[{{\"time\": 0, \"value\": true}}, {{\"time\": 0.1, \"value\": {(visible ? "true" : "false")}}}]}}}}}}}}";
+        }
+
         /// <summary>
         /// The video slot's packages (the games' common one, the machine's common and own ones), with more of the
         /// machine's own and common files where a test adds them.
