@@ -295,6 +295,7 @@ namespace StandIns
             result["superStacks"] = stacks;
             result["proceedEvaluation"] = state.Proceeding;
             result["randomEventMultiplier"] = randomMultiplier;
+            result["surpriseType"] = randomMultiplier > 0 ? configuration.SurpriseType : 0;
             // The lock-it-link icons shown, when enough: each a locked stack of its cell, paying a random multiple of the line bet.
             var links = Enumerable.Range(0, reels * configuration.Rows).Where(cell => configuration.LockItLinkIcon != 0 && view[cell % reels][cell / reels] == configuration.LockItLinkIcon).ToList();
             if (links.Count >= configuration.LockItLinkIcons)
@@ -492,7 +493,9 @@ namespace StandIns
                 ["freeSpinModeId"] = (bonus || scatter) && configuration.MiniGameId != 0 ? -1 : free || state.FreeSpinsLeft > 0 ? configuration.FreeSpinModeId : 0,
                 ["activeGameZones"] = (bonus || scatter) && configuration.MiniGameId != 0 ? new JArray(0) : null,
                 ["scatterType"] = scatter && configuration.ScatterReSpins > 0 ? "MINI_GAME" : null,
-                ["reSpinCount"] = configuration.ScatterReSpins > 0 || configuration.CheatReSpins > 0 ? state.ReSpinsLeft : 0
+                ["reSpinCount"] = configuration.ScatterReSpins > 0 || configuration.CheatReSpins > 0 ? state.ReSpinsLeft : 0,
+                // (The stage: the progressive's bars filled so far, round the machine's stages.)
+                ["gameStage"] = configuration.GameStages > 1 ? state.Progress / configuration.ProgressiveSize % configuration.GameStages : 0
             };
             return state.LastSpin;
         }
@@ -627,14 +630,16 @@ namespace StandIns
         private int Room(MachineConfiguration configuration) => configuration.BonusRooms.Count > 0 ? configuration.BonusRooms[_random.Next(configuration.BonusRooms.Count)] : 0;
 
         /// <summary>The machine's progressive as it stands (no checkpoints on the way), under each of its ids (none where it has no progressive icons).
-        /// A spin's answer passes no checkpoint: its states carry none (null), as the machines read a won jackpot from them.</summary>
+        /// A spin's answer passes no checkpoint: its states carry none (null), as the machines read a won jackpot from them; the
+        /// start's tell each id's jackpot multiplier, where the machine's configuration gives one.</summary>
         private static JToken Progressives(MachineConfiguration configuration, MachineState state, bool spin = false) => configuration.ProgressiveIcons.Count == 0
             ? JValue.CreateNull()
             : new JArray(configuration.ProgressiveIds.Select(id => new JObject
             {
                 ["id"] = id, ["active"] = true, ["currentProgress"] = state.Progress % configuration.ProgressiveSize,
                 ["progressiveSize"] = configuration.ProgressiveSize, ["coinsPrizePool"] = state.Progress % configuration.ProgressiveSize * state.LastBet,
-                ["checkpoints"] = spin ? JValue.CreateNull() : new JArray()
+                ["checkpoints"] = spin ? JValue.CreateNull() : new JArray(configuration.ProgressiveMultipliers.Where(jackpot => jackpot.Key == id)
+                    .Select(jackpot => new JObject { ["winType"] = "COLLECT_TOTAL_BET_MULTIPLIER_PRIZE", ["value"] = jackpot.Value }))
             }));
 
         private static JObject Feature(int id, double value, string type) => new JObject { ["id"] = id, ["levelId"] = 0, ["value"] = value, ["type"] = type };

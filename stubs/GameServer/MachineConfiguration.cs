@@ -57,6 +57,18 @@ namespace StandIns
         public List<int> ProgressiveIds = new List<int> { 0 };
 
         /// <summary>
+        /// A progressive's jackpot by its id: the multiple of the total bet that the start's states tell as its checkpoint
+        /// (COLLECT_TOTAL_BET_MULTIPLIER_PRIZE: machine 184's counters show the prize pool and the total bet that many times).
+        /// </summary>
+        public Dictionary<int, double> ProgressiveMultipliers = new Dictionary<int, double>();
+
+        /// <summary>
+        /// When above 1: the answers tell the game's stage (gameStage), from 0, which each filling of the progressive's bar
+        /// (ProgressiveSize of its icons shown) moves on by one, round this many (machine 184's stages, each with its jackpots).
+        /// </summary>
+        public int GameStages;
+
+        /// <summary>
         /// When not 0, the mini game that a full progressive opens (machine 54's progressive game): a spin whose icons
         /// fill the progressive's bar names it as a scatter of this id, with the full bar's prize pool as its base win
         /// (minigamePoolSize), and opens it as the bonus; the start's last spin names it while it is open.
@@ -166,6 +178,9 @@ namespace StandIns
 
         /// <summary>When above 1: a winning spin's lines pay this many times over, told as its random event's multiplier (machines 113's, 146's, 184's).</summary>
         public int RandomMultiplier;
+
+        /// <summary>When not 0: the kind of random event (surpriseType) that a win's random multiplier is told as (machine 111's multiplier, kind 6).</summary>
+        public int SurpriseType;
 
         /// <summary>When not 0: a spin that shows LockItLinkIcons or more of this icon tells each as a locked stack of its lock-it-link feature (machine 190's); the Respin cheat shows them.</summary>
         public int LockItLinkIcon;

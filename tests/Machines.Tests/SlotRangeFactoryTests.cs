@@ -717,9 +717,9 @@ namespace Machines.Tests
             + "\"jackpotProgressiveIds\": [1, 2, 3], \"wildPrigressiveId\": 4, \"oneMoreFreeSpinIconId\": 20, \"randomBoostLevels\": [2, 3], "
             + "\"randomBoostShowInterval\": 5000, \"randomBoostHideInterval\": 3000}}";
 
-        /// <summary>Machine 184's four jackpots' progressives (1 to 4) in its one stage, no gong on the reels, its lists' other icons empty.</summary>
+        /// <summary>Machine 184's four jackpots' progressives in each of its two stages (1 to 4, 5 to 8: invented), no gong on the reels, its lists' other icons empty.</summary>
         private const string Slot184CustomConfig = "{\"FatherAnimationProbability\": 30, \"JackpotIcons\": [], \"GongIcons\": [], \"GrandJackpotIds\": [4], "
-            + "\"ProgressiveJackpots\": [[1, 2, 3, 4]], \"ProgressiveIcons\": [[]], \"CollectiblesIcons\": [[]], \"SubstitueCollectiblesIcons\": [[]], "
+            + "\"ProgressiveJackpots\": [[1, 2, 3, 4], [5, 6, 7, 8]], \"ProgressiveIcons\": [[]], \"CollectiblesIcons\": [[]], \"SubstitueCollectiblesIcons\": [[]], "
             + "\"ProgressAmountMap\": [[]], \"FakeReelsIcons\": [[]], \"PrizeMultipliersIcons\": {}}";
 
         /// <summary>Machine 222's landing icons by their kind (on no strip: 11 to 20) and its scatters' most icons for a win.</summary>
@@ -1755,11 +1755,12 @@ namespace Machines.Tests
         [InlineData(113)] // its character shoots the multipliers up to it, which flies to the footer
         [InlineData(184)] // its multipliers' panel shows it before the win
         [InlineData(146)] // its popup shows it (its scene starts in its default state), then flies to the footer
+        [InlineData(111)] // its random event of kind 6 (the server's surprise) multiplies the win
         public async Task A_wins_random_multiplier_plays_over_it_and_the_machine_returns_to_idle(int machine)
         {
             using var host = RangeHost();
             var popup = machine == 146 ? new Dictionary<string, string> { ["slot/popups/multiplayer/scene.object"] = "control root *default hide\ncontrol mult_fly\ntext multiplier @mult_fly" } : null;
-            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line, c => c.RandomMultiplier = 3, popup, game =>
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line, c => { c.RandomMultiplier = 3; c.SurpriseType = 6; }, popup, game =>
             {
                 var popups = new ShownPopups();
                 ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).EventAggregator.AddListener(popups);
@@ -1775,6 +1776,39 @@ namespace Machines.Tests
                     var frames = 0;
                     host.RunUntil(() => ++frames > 10, "the frames after");
                     Assert.Equal(result.winAmount.ToString("N0"), game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text);
+                };
+            }));
+        }
+
+        /// <summary>
+        /// Machine 184's game stage (the server's, moved on as its progressive's bar fills): its jackpot panel shows the
+        /// stage's own jackpots (its config's ids for the stage), counted up to them after the spin that moves it on, and the
+        /// machine is back in idle.
+        /// </summary>
+        [Fact]
+        public async Task Slot184_game_stage_shows_its_jackpots_on_the_panel_and_the_machine_returns_to_idle()
+        {
+            using var host = RangeHost();
+            // Two stages of four jackpots (1 to 4 and 5 to 8, its test config's), each its id's ten times the total bet; its
+            // fifth reel all progressive icons (20) under the line cheat's row: the two shown fill a bar of two.
+            await StartAndSpinAsync(host, 184, Builders[184], new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line, c =>
+            {
+                c.GameStages = 2;
+                c.ProgressiveSize = 2;
+                c.ProgressiveIds = Enumerable.Range(1, 8).ToList();
+                c.ProgressiveMultipliers = c.ProgressiveIds.ToDictionary(id => id, id => 10.0 * id);
+                c.Reels[4] = Enumerable.Repeat(20, 3).ToList();
+            }, null, game =>
+            {
+                string[] Shown() => Enumerable.Range(0, 4).Select(jackpot => game.BfSearch<Evtero.Scene.V2.SceneObject>($"jackpot_{jackpot}")
+                    .FindById<Evtero.Scene.V2.BitmapTextSceneObject>("text").TextRenderer.Text).ToArray();
+                var start = Shown();
+                return (server, bet) =>
+                {
+                    string[] Jackpots(int first) => Enumerable.Range(first, 4).Select(id => (bet * 10 * id).ToString("N0")).ToArray();
+                    Assert.Equal(Jackpots(1), start);
+                    Assert.Equal(1, game.ResponseWrapper.SpinResult.gameStage);
+                    host.RunUntil(() => Shown().SequenceEqual(Jackpots(5)), "184's panel shows its second stage's jackpots");
                 };
             }));
         }

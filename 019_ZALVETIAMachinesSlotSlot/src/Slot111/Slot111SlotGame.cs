@@ -11,15 +11,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot111 {
         }
 
         /// <summary>
-        /// The win message is sent only outside free spins. It is also not sent for surprise type 6
-        /// when it has a positive multiplier and a positive win.
+        /// The win message is sent only outside free spins (a win of surprise type 6 that its multiplier
+        /// multiplies too: no other part tells it).
         /// </summary>
         protected override void SendWinMessage(long count, double freeSpinsAmount) {
 
-            var spinResult = ResponseWrapper.SpinResult;
-            bool isWinMush = spinResult.surpriseType == 6 && spinResult.randomEventMultiplier > 0 && spinResult.winAmount > 0;
-
-            if (!SlotStateListener.IsFreeSpins && !isWinMush) {
+            if (!SlotStateListener.IsFreeSpins) {
                 base.SendWinMessage(count, freeSpinsAmount);
             }
         }
