@@ -36,7 +36,9 @@
 //                                    reads one; after the machine's bonus picks
 //                                    its state is Finished and it closes; /games/ID/bonus/cancel
 //                                    drops it. With no bonus open, it throws the dice of a dance
-//                                    board's chip that has a step (the selection names the chip).
+//                                    board's chip that has a step (the selection names the chip),
+//                                    or of a board game's token that has one: the field reached
+//                                    collected (its card, coins or its bonus game's id).
 // A refused request (unknown bet, too few coins) is 400 with {error}. One player; the state lives
 // in memory for the server's life.
 using System;
@@ -460,6 +462,8 @@ namespace StandIns
             state.LastBetId = betId;
             // A dance board's chips whose icons the spin shows may step.
             state.ChipSteps.UnionWith(configuration.DanceBoardStepIcons.Select((icon, chip) => (icon, chip)).Where(c => view.Any(reel => reel.Contains(c.icon))).Select(c => c.chip));
+            // A board game's dice on each of its cells gives its token a step.
+            state.BoardStep |= configuration.BoardDiceIcon != 0 && configuration.BoardDiceCells.All(cell => view[cell.Reel][cell.Row] == configuration.BoardDiceIcon);
             var steps = view.Sum(reel => reel.Count(icon => configuration.ProgressiveIcons.Contains(icon)));
             // Icons that fill the progressive's bar open its mini game, where the machine has one.
             state.ProgressiveOpen = configuration.ProgressiveMiniGameId != 0 && state.Progress % configuration.ProgressiveSize + steps >= configuration.ProgressiveSize;
@@ -522,13 +526,29 @@ namespace StandIns
                     state.LastSpin["features"] = Features(configuration, state);
                     answer = new JObject { ["featureIds"] = new JArray(feature), ["choose"] = 0, ["characterSteps"] = steps, ["featureIdToStart"] = feature };
                 }
+                else if (!state.BonusOpen && state.BoardStep)
+                {
+                    // The board's dice: the token moves on and the field it reaches is collected (coins paid, or its bonus game opens).
+                    state.BoardStep = false;
+                    state.BoardPosition = (state.BoardPosition + _random.Next(1, 7)) % configuration.Board.Count;
+                    var (type, value) = configuration.Board[state.BoardPosition];
+                    var coins = type == "COINS_MULTIPLIER" ? (long)(value * TotalBet(state)) : 0;
+                    _balance += coins;
+                    state.BonusOpen = type == "BONUS_GAME";
+                    state.LastSpin["features"] = Features(configuration, state);
+                    answer = new JObject
+                    {
+                        ["itemId"] = selection, ["CardMessage"] = new JObject { ["CardId"] = state.BoardPosition + 1, ["PrizeType"] = type, ["PrizeValue"] = value },
+                        ["collectWin"] = coins, ["bonusWin"] = state.BonusOpen, ["bonusGameId"] = state.BonusOpen ? (int)value : 0, ["userStatus"] = UserStatus()
+                    };
+                }
                 else if (state.BonusOpen)
                 {
                     if (state.BonusValues == null)
                     {
                         // The bonus's prizes are drawn when it is first asked for, one per item to pick.
                         state.BonusValues = Enumerable.Range(0, Math.Max(configuration.BonusPrizes, configuration.BonusPicks))
-                            .Select(_ => _random.Next(1, 11) * Math.Max(1, state.LastBet)).ToList();
+                            .Select(_ => _random.Next(1, 11) * Math.Max(1, configuration.BonusCoinTable ? TotalBet(state) : state.LastBet)).ToList();
                         state.BonusPicksLeft = configuration.BonusPicks;
                         state.BonusAmount = 0;
                         state.BonusPicksMade.Clear();
@@ -579,6 +599,13 @@ namespace StandIns
                         ["bonusMaxLevel"] = configuration.BonusPicks,
                         ["bonusState"] = finished ? configuration.BonusFinishedState : "Bonus"
                     };
+                    if (configuration.BonusCoinTable)
+                    {
+                        answer["bonusPrizeMessages"] = new JArray(values.Select((v, i) => new JObject { ["id"] = i, ["type"] = "CoinRef", ["CoinsPrize"] = v / Math.Max(1, TotalBet(state)) }));
+                        answer["winningSet"] = Math.Clamp(selection, 0, values.Count - 1);
+                        answer["icons"] = new JArray(Enumerable.Range(0, values.Count).Where(i => state.BonusPicksMade.All(pick => pick.Prize != i)));
+                    }
+
                     if (finished)
                     {
                         state.BonusOpen = false;
@@ -623,8 +650,21 @@ namespace StandIns
                 }) });
             }
 
+            // The board game as it stands: its fields (the book's first page), its token's field and whether it may step.
+            if (configuration.Board.Count > 0)
+            {
+                features.Add(new JObject { ["triggerType"] = "BOOK", ["values"] = new JArray(new JObject { ["pages"] = new JArray(new JObject
+                {
+                    ["boardGameMessage"] = new JArray(configuration.Board.Select((field, i) => new JObject { ["CardId"] = i + 1, ["PrizeType"] = field.Type, ["PrizeValue"] = field.Value }))
+                }) }) });
+                features.Add(new JObject { ["triggerType"] = "MONOPOLY", ["values"] = new JArray(new JObject { ["availableStep"] = state.BoardStep, ["currentPosition"] = state.BoardPosition + 1 }) });
+            }
+
             return features;
         }
+
+        /// <summary>The last spin's total bet: its line bet on each of its lines.</summary>
+        private static long TotalBet(MachineState state) => state.LastBet * (int)state.LastSpin["linesCount"];
 
         /// <summary>The room a bonus opens in: the server's draw of the machine's rooms (0 where it has none).</summary>
         private int Room(MachineConfiguration configuration) => configuration.BonusRooms.Count > 0 ? configuration.BonusRooms[_random.Next(configuration.BonusRooms.Count)] : 0;
@@ -672,6 +712,9 @@ namespace StandIns
             /// <summary>A dance board's chips: each one's point, and those that may step.</summary>
             public Dictionary<int, int> ChipPositions = new Dictionary<int, int>();
             public HashSet<int> ChipSteps = new HashSet<int>();
+            /// <summary>A board game's token: its field (from 0), and whether it may step.</summary>
+            public int BoardPosition;
+            public bool BoardStep;
             /// <summary>The progressive's steps made (its icons shown) since the machine opened.</summary>
             public int Progress;
             /// <summary>The last spin filled the progressive's bar and opened its mini game.</summary>

@@ -90,6 +90,13 @@ namespace StandIns
         public bool BonusPrizeTable;
 
         /// <summary>
+        /// Whether the bonus's prizes are coins, each a multiple of the last total bet, told as a table (bonusPrizeMessages: each
+        /// prize's id, CoinRef and CoinsPrize, its multiple), with the prize a pick won by its id (winningSet) and those of the
+        /// items not picked yet, in their order (icons): 200's pick game reads them so.
+        /// </summary>
+        public bool BonusCoinTable;
+
+        /// <summary>
         /// A dance board (212's): the feature id of each of its points round the board (-1: none); none where empty. Its
         /// chips, one a step icon, start on its first point; a spin that shows a chip's icon gives it a step, and its dice
         /// throw (the bonus route, the chip's id as the selection) moves it on one to six points, the server's draw, and
@@ -99,6 +106,19 @@ namespace StandIns
         public List<int> DanceBoard = new List<int>();
         public List<int> DanceBoardStepIcons = new List<int>();
         public List<int> DanceBoardBonuses = new List<int>();
+
+        /// <summary>
+        /// A board game (200's): each field's prize round the board, its type (COINS_MULTIPLIER, QUEST, FREE_SPINS, BONUS_GAME) and
+        /// value (the coins' multiple of the total bet, the quest's id, the free spins, the bonus game's id); none where empty. The
+        /// answers tell its fields as the book's first page (BOOK) and its token as MONOPOLY (its field, from 1, and whether a step
+        /// is left); the token starts on the first field. A spin that shows BoardDiceIcon on each of BoardDiceCells (reel, row)
+        /// gives a step, and its dice throw (the bonus route, with no bonus open) moves the token on one to six fields, the
+        /// server's draw, and collects the field reached (its card): coins fields pay their coins, a bonus field opens its bonus
+        /// game (its id the collect's bonusGameId); the other fields pay nothing here.
+        /// </summary>
+        public List<(string Type, double Value)> Board = new List<(string Type, double Value)>();
+        public int BoardDiceIcon;
+        public List<(int Reel, int Row)> BoardDiceCells = new List<(int Reel, int Row)>();
 
         /// <summary>The picks a bonus game gives before it closes.</summary>
         public int BonusPicks = 1;

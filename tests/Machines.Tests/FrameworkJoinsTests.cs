@@ -294,7 +294,7 @@ namespace Machines.Tests
             var aggregator = new EventAggregator();
             var game = await SlotFactoryTests.StartAsync(host, server, 9005, typeof(Slot9005Builder), aggregator);
             var popup = new ScenePopup(new ControlNode(host.Game) { Id = "popup" });
-            bool Over() => game.Children.OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Any(bridge => bridge.Node == popup.SceneObject);
+            bool Over() => host.Game.Children.OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Any(bridge => bridge.Node == popup.SceneObject);
 
             Task shown = null;
             host.OnGameThread(() => shown = new ZALVETIA.Machines.Slot.Components.PopupsComponents.SlotPopupController(aggregator).ShowAsync(popup));

@@ -1388,6 +1388,108 @@ namespace Machines.Tests
             });
         }
 
+        /// <summary>
+        /// Machine 200's board game: a spin that shows its dice on both hotspots (the middle row of reels 1 and 3) opens the board,
+        /// whose dice throw (the server's collect) moves the token onto a bonus field; its bonus game (the collect's id) opens
+        /// through the program's host, its picks play to its end on the server's prizes, its win is told, and the machine is
+        /// back in its idle state.
+        /// </summary>
+        [Fact]
+        public async Task Slot200_board_collect_opens_its_bonus_which_plays_to_its_end()
+        {
+            const int machine = 200;
+            using var host = RangeHost();
+            // The dice's landing sounds on the hotspots and its animation, which they time (the icon model's 13th from 0, icon_14);
+            // the board's popup: its sixteen fields (each its prize's text, its win and win animation), the token and its moves, the
+            // dice and its faces, its buttons; its pick game's rounds (fifteen items, each with states to play its idle in, its
+            // jackpot board and texts).
+            var files = new Dictionary<string, string>
+            {
+                ["slot/sounds.object"] = OwnFiles[machine]["slot/sounds.object"] + "\nsound icon_landing_13_sound\nsound icon_13_sound",
+                ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win" + (icon == 14 ? " anim" : ""))),
+                ["slot/popups/monopoly/scene.object"] = "control darkening off\nbutton close_btn dis\nbutton dice_btn empty dis\ncontrol dice_roll roll\n"
+                    + "control dice " + string.Join(" ", Enumerable.Range(1, 6).Select(face => $"dice_{face}")) + " @dice_roll\ncontrol cursor move win\n"
+                    + "control cursor_movement " + string.Join(" ", Enumerable.Range(0, 16).Select(field => $"move_{field}")) + "\nnode win_anims\nnode game_field\n"
+                    + string.Join("\n", Enumerable.Range(0, 16).Select(field => $"control win_{field} anim @win_anims\ncontrol field_{field} win @game_field\ntext prize_pool @field_{field}")),
+                ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds><Round name=\"pick\" scene=\"bonus/pick.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
+                    + "<Template value=\"item_{0}\" count=\"15\"/></Component></Components></Round>"
+                    + "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\">"
+                    + "<Template value=\"collect\" count=\"1\"/></Component></Components></Round></Rounds></MiniGame>",
+                ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, 15).Select(item => $"button item_{item} idle_anim"))
+                    + "\ncontrol jp_board active\ncontrol picks_left_anim active\ncontrol title_txt fade",
+                ["bonus/win.object"] = "button collect",
+            };
+            // Its dice (13) fill reels 1 and 3; its token starts on the first field, six bonus fields (its bonus game, its constants' 15) ahead.
+            // Its pick game: fifteen coin prizes, three picks, over in the state its server names so (Play).
+            void Configure(MachineConfiguration c)
+            {
+                c.Board = Enumerable.Range(0, 16).Select(field => field is > 0 and <= 6 ? ("BONUS_GAME", (double)ZALVETIA.Machines.Slot.Slot.Slot200.Slot200Constants.BonusGameId) : ("COINS_MULTIPLIER", 2.0)).ToList();
+                c.BoardDiceIcon = 13;
+                c.BoardDiceCells = new List<(int, int)> { (1, 1), (3, 1) };
+                c.Reels[1] = c.Reels[3] = Enumerable.Repeat(13, c.Rows).ToList();
+                c.BonusCoinTable = true;
+                c.BonusPrizes = 15;
+                c.BonusPicks = 3;
+                c.BonusFinishedState = "Play";
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                using var container = BonusGamesContainer(host, environment, server);
+                var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                var starts = new BonusStarts();
+                var popups = new Popups();
+                var overlays = new Overlays();
+                foreach (var listener in new object[] { starts, popups, overlays })
+                    environment.EventAggregator.AddListener(listener);
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+
+                // The board opens as the reels stop, its dice for the token's step; its throw moves the token onto a bonus field.
+                Evtero.Scene.V3.Widgets.ButtonNode dice = null;
+                host.RunUntil(() => (dice = popups.OfType<ContainerNode>().LastOrDefault()?.BfSearch<Evtero.Scene.V3.Widgets.ButtonNode>("dice_btn")) != null, "the board opens");
+                host.OnGameThread(dice.DoClick);
+                host.RunUntil(() => bonusHost.MiniGame != null, "the dice's throw opens the bonus");
+                Assert.Equal(ZALVETIA.Machines.Slot.Slot.Slot200.Slot200Constants.BonusGameId, Assert.Single(starts).StartRound);
+                var miniGame = bonusHost.MiniGame;
+                ContainerNode Round() => (ContainerNode)((ContainerNode)miniGame.Scene).Children.LastOrDefault();
+                host.RunUntil(() => host.Game.HasComponent(miniGame.Scene), "the bonus game is on the game");
+                var balance = server.Balance;
+                var balances = new Balances();
+                environment.EventAggregator.AddListener(balances);
+                foreach (var item in new[] { 4, 0, 9 })
+                {
+                    var paid = server.Balance;
+                    host.Click(Round, $"item_{item}");
+                    host.RunUntil(() => server.Balance > paid, $"the pick of item {item} is paid");
+                }
+                host.Click(Round, "collect");
+                host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its bonus ends in its idle state");
+                // Its win told to the slot: the server's three prizes; the board's overlay taken away.
+                Assert.Equal(server.Balance - balance, Assert.Single(balances).Count);
+                Assert.Equal(1, overlays.Disposed);
+            });
+        }
+
+        private sealed class Overlays : IListener<ZALVETIA.Machines.Slot.Events.ShowGlobalOverlayEvent>
+        {
+            public int Disposed;
+
+            /// <summary>Gives the overlay as the program's host of the machines would (its loading overlay).</summary>
+            public void Handle(ZALVETIA.Machines.Slot.Events.ShowGlobalOverlayEvent message) => message.Overlay = new Overlay(this);
+
+            private sealed class Overlay(Overlays overlays) : IDisposable
+            {
+                public void Dispose() => overlays.Disposed++;
+            }
+        }
+
+        private sealed class Balances : List<ZALVETIA.Machines.Slot.Events.SlotEvents.UpdateUserBalance>, IListener<ZALVETIA.Machines.Slot.Events.SlotEvents.UpdateUserBalance>
+        {
+            public void Handle(ZALVETIA.Machines.Slot.Events.SlotEvents.UpdateUserBalance message) => Add(message);
+        }
+
         private sealed class Popups : List<Evtero.Components.GameComponent>, IListener<ZALVETIA.Machines.Slot.Events.SlotEvents.ShowNormalEvent>
         {
             public void Handle(ZALVETIA.Machines.Slot.Events.SlotEvents.ShowNormalEvent message) => Add(message.SceneObject);
@@ -2075,11 +2177,7 @@ namespace Machines.Tests
             if (machine == 200)
             {
                 // Its board game's sixteen fields (the book's first page), coins on each; no step to play.
-                configuration.Features[SpinResponseExtensions.BookFeatureType] = new List<object>
-                {
-                    new Dictionary<string, object> { ["pages"] = new[] { new Dictionary<string, object> { ["boardGameMessage"] = Enumerable.Range(1, 16)
-                        .Select(field => new Dictionary<string, object> { ["CardId"] = field, ["PrizeType"] = "COINS_MULTIPLIER", ["PrizeValue"] = 2 }) } } },
-                };
+                configuration.Board = Enumerable.Repeat(("COINS_MULTIPLIER", 2.0), 16).ToList();
             }
             if (machine == 212)
             {

@@ -997,13 +997,14 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         }
 
         /// <summary>
-        /// A slot popup's scene shown over the game (one of the newer form through its bridge) until its sender
+        /// A slot popup's scene shown over the game (one of the newer form through its bridge), on the host's game beside
+        /// the slot (a sender may switch the slot's scene off while its popup plays: 200's board), until its sender
         /// completes the event's source (the popup finished), then taken away; the sender disposes it.
         /// </summary>
         public async void Handle(ShowNormalEvent message)
         {
             var popup = message.SceneObject is AbstractNode node ? new SceneObject2Node(Game, node) : (SceneObject)message.SceneObject;
-            AddChild(popup);
+            Game.AddChild(popup);
             try
             {
                 await message.ShowCompletionSource.Task;
@@ -1013,7 +1014,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             }
             finally
             {
-                RemoveChild(popup);
+                Game.RemoveChild(popup);
             }
         }
 
