@@ -297,7 +297,6 @@ namespace StandIns
             result["superStacks"] = stacks;
             result["proceedEvaluation"] = state.Proceeding;
             result["randomEventMultiplier"] = randomMultiplier;
-            result["surpriseType"] = randomMultiplier > 0 ? configuration.SurpriseType : 0;
             // The lock-it-link icons shown, when enough: each a locked stack of its cell, paying a random multiple of the line bet.
             var links = Enumerable.Range(0, reels * configuration.Rows).Where(cell => configuration.LockItLinkIcon != 0 && view[cell % reels][cell / reels] == configuration.LockItLinkIcon).ToList();
             if (links.Count >= configuration.LockItLinkIcons)

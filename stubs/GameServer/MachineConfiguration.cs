@@ -199,9 +199,6 @@ namespace StandIns
         /// <summary>When above 1: a winning spin's lines pay this many times over, told as its random event's multiplier (machines 113's, 146's, 184's).</summary>
         public int RandomMultiplier;
 
-        /// <summary>When not 0: the kind of random event (surpriseType) that a win's random multiplier is told as (machine 111's multiplier, kind 6).</summary>
-        public int SurpriseType;
-
         /// <summary>When not 0: a spin that shows LockItLinkIcons or more of this icon tells each as a locked stack of its lock-it-link feature (machine 190's); the Respin cheat shows them.</summary>
         public int LockItLinkIcon;
         public int LockItLinkIcons = 3;

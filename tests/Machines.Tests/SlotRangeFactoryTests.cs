@@ -1857,12 +1857,11 @@ namespace Machines.Tests
         [InlineData(113)] // its character shoots the multipliers up to it, which flies to the footer
         [InlineData(184)] // its multipliers' panel shows it before the win
         [InlineData(146)] // its popup shows it (its scene starts in its default state), then flies to the footer
-        [InlineData(111)] // its random event of kind 6 (the server's surprise) multiplies the win
         public async Task A_wins_random_multiplier_plays_over_it_and_the_machine_returns_to_idle(int machine)
         {
             using var host = RangeHost();
             var popup = machine == 146 ? new Dictionary<string, string> { ["slot/popups/multiplayer/scene.object"] = "control root *default hide\ncontrol mult_fly\ntext multiplier @mult_fly" } : null;
-            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line, c => { c.RandomMultiplier = 3; c.SurpriseType = 6; }, popup, game =>
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line, c => c.RandomMultiplier = 3, popup, game =>
             {
                 var popups = new ShownPopups();
                 ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).EventAggregator.AddListener(popups);

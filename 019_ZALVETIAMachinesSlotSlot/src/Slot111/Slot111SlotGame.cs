@@ -11,12 +11,15 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot111 {
         }
 
         /// <summary>
-        /// The win message is sent only outside free spins (a win of surprise type 6 that its multiplier
-        /// multiplies too: no other part tells it).
+        /// The win message is sent only outside free spins. It is also not sent for surprise type 6
+        /// when it has a positive multiplier and a positive win.
         /// </summary>
         protected override void SendWinMessage(long count, double freeSpinsAmount) {
 
-            if (!SlotStateListener.IsFreeSpins) {
+            var spinResult = ResponseWrapper.SpinResult;
+            bool isWinMush = spinResult.surpriseType == 6 && spinResult.randomEventMultiplier > 0 && spinResult.winAmount > 0;
+
+            if (!SlotStateListener.IsFreeSpins && !isWinMush) {
                 base.SendWinMessage(count, freeSpinsAmount);
             }
         }

@@ -48,7 +48,7 @@ namespace Slots.Common.API.Model.Machine
         /// <summary>The game zones in play (the first the one played: 153's, 164's free spins' slots).</summary>
         public List<int> activeGameZones;
         public long randomEventMultiplier;
-        /// <summary>The kind of the spin's random event (machine 111's kind 6 multiplies its win, which it tells as any other).</summary>
+        /// <summary>The kind of the spin's random event (machine 111 shows no win of kind 6 that multiplies one).</summary>
         public int surpriseType;
         public List<ProgressiveState> progressiveStates;
         public WildIconInfo wildIconInfo;
