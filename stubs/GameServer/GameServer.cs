@@ -27,6 +27,8 @@
 //                                    (MachineConfiguration.ProgressiveMiniGameId), named as a scatter;
 //                                    a bonus names the room the server draws of the machine's bonus
 //                                    rooms (bonusChoosenRoom), where it has them;
+//                                    a machine's wheel of prizes (MachineConfiguration.WheelPrizes) moves on
+//                                    with each paid spin, which wins the places of the reels that show its icon;
 //   POST /games/ID/bonus            {selection, action}: the bonus or scatter game that the last
 //                                    spin opened: its prizes (a bonus level's values, a scatter
 //                                    game's possible wins) are random multiples of the last line
@@ -285,6 +287,8 @@ namespace StandIns
             state.Proceeding = cheat == "Respin" && configuration.LockItLinkIcon == 0 && configuration.RandomFreeSpins == 0 && configuration.CheatReSpins == 0;
             // (or begins the machine's re-spins, where it has them)
             state.ReSpinsLeft = cheat == "Respin" && configuration.CheatReSpins > 0 && !reSpinning ? configuration.CheatReSpins : state.ReSpinsLeft;
+            if (configuration.WheelPrizes.Count > 0)
+                TurnWheel(configuration, state, view, !free && !reSpinning, betValue * linesCount * multiplier);
             var result = Result(configuration, state, view, winLines, win, 0, scatter, cheat == "Bonus", betId, betValue, linesCount, multiplier, free,
                 cheat == "Respin" && configuration.RandomFreeSpins > 0);
             // The cells where the sticky wild stands stay for the free spins or re-spins that follow (none once they are over).
@@ -659,7 +663,44 @@ namespace StandIns
                 features.Add(new JObject { ["triggerType"] = "MONOPOLY", ["values"] = new JArray(new JObject { ["availableStep"] = state.BoardStep, ["currentPosition"] = state.BoardPosition + 1 }) });
             }
 
+            // The wheel of prizes as it stands.
+            if (configuration.WheelPrizes.Count > 0)
+            {
+                features.Add(new JObject { ["triggerType"] = "WHEEL", ["values"] = new JArray(Wheel(configuration, state).Select(prize => prize.DeepClone())) });
+            }
+
             return features;
+        }
+
+        /// <summary>The machine's wheel of prizes, its six places drawn as it is first told.</summary>
+        private static List<JObject> Wheel(MachineConfiguration configuration, MachineState state) =>
+            state.Wheel ??= Enumerable.Range(0, 6).Select(_ => WheelPrize(configuration)).ToList();
+
+        private static JObject WheelPrize(MachineConfiguration configuration)
+        {
+            var (type, value, mystery) = configuration.WheelPrizes[Random.Shared.Next(configuration.WheelPrizes.Count)];
+            return new JObject { ["Type"] = type, ["Value"] = value, ["Won"] = false, ["Mystery"] = mystery };
+        }
+
+        /// <summary>
+        /// The wheel after a spin: a paid one moves it on one place and wins the places of the reels that show its icon
+        /// (their coins paid, the total bet's multiples); a free one wins none.
+        /// </summary>
+        private void TurnWheel(MachineConfiguration configuration, MachineState state, List<List<int>> view, bool paid, long totalBet)
+        {
+            var wheel = Wheel(configuration, state);
+            if (paid)
+            {
+                wheel.RemoveAt(0);
+                wheel.Add(WheelPrize(configuration));
+            }
+
+            for (var place = 0; place < wheel.Count; place++)
+            {
+                var won = paid && place > 0 && place <= view.Count && view[place - 1].Contains(configuration.WheelIcon);
+                wheel[place]["Won"] = won;
+                _balance += won && (string)wheel[place]["Type"] == "Coins" ? (long)((double)wheel[place]["Value"] * totalBet) : 0;
+            }
         }
 
         /// <summary>The last spin's total bet: its line bet on each of its lines.</summary>
@@ -733,6 +774,8 @@ namespace StandIns
             public int Multiplier = 1;
             public bool BonusOpen;
             public List<long> BonusValues;
+            /// <summary>The wheel of prizes' six places as they stand (null until first told).</summary>
+            public List<JObject> Wheel;
             public int BonusPicksLeft;
             /// <summary>The bonus's picks made: the player's choice and the prize it took.</summary>
             public List<(int Choice, int Prize)> BonusPicksMade = new List<(int Choice, int Prize)>();

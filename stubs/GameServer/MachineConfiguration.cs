@@ -120,6 +120,17 @@ namespace StandIns
         public int BoardDiceIcon;
         public List<(int Reel, int Row)> BoardDiceCells = new List<(int Reel, int Row)>();
 
+        /// <summary>
+        /// A wheel of prizes (machine 197's), told beside each result as its WHEEL feature: six places, the first the one
+        /// leaving, each a prize of these (Type Coins, FreeSpins or Jackpot, its value, and whether it shows as a mystery,
+        /// which the machine's mini game reveals) and whether the spin won it. Each paid spin moves the wheel on one place,
+        /// the prize entering the server's draw of these; a paid spin that shows WheelIcon on a reel wins the prize at that
+        /// reel's place (reel r: place r + 1; invented: no file tells how a place is won): coins pay their value times the
+        /// total bet, beside the spin's win (the stand-in pays no other kind).
+        /// </summary>
+        public List<(string Type, double Value, bool Mystery)> WheelPrizes = new List<(string Type, double Value, bool Mystery)>();
+        public int WheelIcon;
+
         /// <summary>The picks a bonus game gives before it closes.</summary>
         public int BonusPicks = 1;
 

@@ -1020,13 +1020,16 @@ namespace Machines.Tests
         [InlineData(134, 14, true)] // its wheel of fortune (its wheel icon's id), which turns by itself; its coins' panel flies off
         [InlineData(177, 14, true)] // its wheel, turned by its start button; its coins' panel is closed by its back button
         [InlineData(164, 1, true)] // its double wheel, which turns by itself; its win popup is closed by its back button
+        [InlineData(141, 1, true)] // 164's double wheel in 141's scene, as 141's builder joins it
         [InlineData(112, 1, false)] // its progress bonus's win popup (the spin's win), closed by its back button
         [InlineData(178, 1, false, 3)] // its pick of three, which reveals each button's re-spins, then the three re-spins the pick gave
         [InlineData(178, 2, false, 3)] // its feature selection's pick, then the re-spins
         public async Task A_scatter_opens_the_machines_mini_game_which_plays_to_its_end(int machine, int miniGameId, bool drawsPrize, int reSpins = 0)
         {
             using var host = RangeHost();
-            await StartAndSpinAsync(host, machine, Builders[machine], play: (server, game, bet) =>
+            // (141's double wheel and win popup are 164's.)
+            var popups = machine == 141 ? new Feature(default, _ => { }, OwnFiles[164].Where(file => file.Key.StartsWith("slot/popups/")).ToDictionary(file => file.Key, file => file.Value), null) : null;
+            await StartAndSpinAsync(host, machine, Builders[machine], popups, play: (server, game, bet) =>
             {
                 var configuration = server.Configuration(machine);
                 configuration.MiniGameId = miniGameId;
@@ -1488,6 +1491,66 @@ namespace Machines.Tests
         private sealed class Balances : List<ZALVETIA.Machines.Slot.Events.SlotEvents.UpdateUserBalance>, IListener<ZALVETIA.Machines.Slot.Events.SlotEvents.UpdateUserBalance>
         {
             public void Handle(ZALVETIA.Machines.Slot.Events.SlotEvents.UpdateUserBalance message) => Add(message);
+        }
+
+        /// <summary>
+        /// Machine 197's wheel feature's mystery prize: a spin that wins a place of its wheel (the server's wheel icon on the
+        /// reel under it) whose prize is a mystery plays its scoop and prize on the reel, its mystery mini game plays by itself
+        /// and reveals the prize (coins), whose popup shows them; paid beside the spin's win, the machine is back in idle.
+        /// </summary>
+        [Fact]
+        public async Task Slot197_wheel_mystery_prize_plays_its_mini_game_and_pays_the_revealed_coins()
+        {
+            const int machine = 197;
+            using var host = RangeHost();
+            // Its reels' scoops and cones, cells' ice creams, prizes' animations, its mini game's nine items and its prize popup.
+            var files = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = OwnFiles[machine]["slot/scene.object"] + "\n" + string.Join("\n", Enumerable.Range(0, 5).Select(reel =>
+                        $"control scoop_{reel} default anim @ice_cream_holder\ncontrol cone_{reel} default anim @ice_cream_holder\ncontrol prize_animations_{reel} default mystery coins"))
+                    + "\n" + string.Join("\n", Enumerable.Range(0, 20).Select(cell => $"control back_{cell} @ice_cream_holder\ncontrol ice_cream_{cell} @ice_cream_holder"))
+                    + "\n" + string.Join("\n", Enumerable.Range(0, 9).Select(item => $"control item_{item} default hide coins_static coins_last coins_win @field\ntext coins_value @item_{item}")),
+                ["slot/popups/jackpot/scene.object"] = "control root coins\ntext total_win_text\nbutton back_button",
+            };
+            // Its wheel's prizes all mystery coins; its first reel shows the wheel's icon (its ice cream, 15) on one row.
+            void Configure(MachineConfiguration c)
+            {
+                c.WheelPrizes.Clear();
+                c.WheelPrizes.Add(("Coins", 5, true));
+                c.WheelIcon = 15;
+                c.Reels[0] = new[] { 15 }.Concat(Enumerable.Range(1, c.Rows - 1)).ToList();
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var games = new MysteryGames();
+                environment.EventAggregator.AddListener(games);
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+
+                // The revealed coins' popup shows once the mini game has shown its prize and ended; its back button closes it.
+                Action back = null;
+                host.RunUntil(() => (back = FindButton(host.Game, "back_button")) != null, "the revealed coins' popup shows");
+                Assert.Equal(new[] { "received", "showed 1", "ended" }, games);
+                host.OnGameThread(back);
+                var result = game.ResponseWrapper.SpinResult;
+                var coins = 5 * bet;
+                host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id) && (result.winAmount + coins).ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text,
+                    "its footer shows the spin's win and the coins in its idle state");
+                Assert.Equal(GameServer.StartingBalance - bet + result.winAmount + coins, server.Balance);
+            });
+        }
+
+        /// <summary>What 197's mystery mini game tells: its start, each prize shown (the wheel's place) and its end.</summary>
+        private sealed class MysteryGames : List<string>, IListener<ZALVETIA.Machines.Slot.Slot.Slot197.Slot197Events.MysteryMiniGameReceived>,
+            IListener<ZALVETIA.Machines.Slot.Slot.Slot197.Slot197Events.MysteryMiniGamePrizeShowed>, IListener<ZALVETIA.Machines.Slot.Slot.Slot197.Slot197Events.MysteryMiniGameEnded>
+        {
+            public void Handle(ZALVETIA.Machines.Slot.Slot.Slot197.Slot197Events.MysteryMiniGameReceived message) => Add("received");
+
+            public void Handle(ZALVETIA.Machines.Slot.Slot.Slot197.Slot197Events.MysteryMiniGamePrizeShowed message) => Add("showed " + message.Index);
+
+            public void Handle(ZALVETIA.Machines.Slot.Slot.Slot197.Slot197Events.MysteryMiniGameEnded message) => Add("ended");
         }
 
         private sealed class Popups : List<Evtero.Components.GameComponent>, IListener<ZALVETIA.Machines.Slot.Events.SlotEvents.ShowNormalEvent>
@@ -2167,11 +2230,9 @@ namespace Machines.Tests
             }
             if (machine == 197)
             {
-                // Its wheel feature's six prizes (the leaving one and one a reel), none won: coins, free spins and a jackpot.
-                configuration.Features[SpinResponseExtensions.WheelFeatureType] = new List<object>
-                {
-                    Prize("Coins", 2), Prize("FreeSpins", 10), Prize("Coins", 5), Prize("Jackpot", 25), Prize("Coins", 3), Prize("Coins", 1),
-                };
+                // Its wheel feature's prizes, of which the server draws its six places (the leaving one and one a reel): coins, free
+                // spins and a jackpot; no reel shows its icon (none set), so none is won.
+                configuration.WheelPrizes.AddRange(new[] { ("Coins", 2.0, false), ("FreeSpins", 10, false), ("Coins", 5, false), ("Jackpot", 25, false) });
             }
             if (machine == 200)
             {
@@ -2312,9 +2373,6 @@ namespace Machines.Tests
             ["slot/frame_lines_0.polyline"] = Lines(30),
             ["slot/sounds.object"] = "sound stop_reel",
         };
-
-        /// <summary>A wheel feature's prize as the server sends it, not won.</summary>
-        private static object Prize(string type, double value) => new Dictionary<string, object> { ["Type"] = type, ["Value"] = value, ["Won"] = false, ["Mystery"] = false };
 
         /// <summary>A line sheet of that many lines, each straight across the five reels.</summary>
         private static string Lines(int count)
