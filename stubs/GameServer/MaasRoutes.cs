@@ -5,7 +5,7 @@
 //                         HigherMaxBet, OriginalMaxBet};
 //   POST /ID/startGame   the field of the last spin (or of the strips' tops), the balance, the
 //                         bets (under Bets, as /bets answers them), the last bet, the scatter's paytable (ScatIcons: [{IconId, Value}],
-//                         or {ScatIcons: [...]} where the machine reads that form), no jackpots (nor jackpots' wheel) and the route the
+//                         or {ScatIcons: [...]} where the machine reads that form), no jackpots, the jackpots' wheel's icons (JackpotWheel) and the route the
 //                         client asks next (spin, or freeSpin while free spins are left), the prize belts where
 //                         the machine has them (BeltsConfig: {BgBelt, FsBelt, SfsBelt}, each [{PrizeType, Multiplier, Position}]);
 //   POST /ID/spin        {betToken, requestGUID}: a paid spin at the token's bet on all lines;
@@ -17,7 +17,8 @@
 //                         {Route: {Next}, Rewards: {freeSpin: {Count}}, OrbMode}, the configuration's FreeSpinsWon free spins
 //                         of the kind its spin told (OrbMode: where the machine has orbs, the kind of the bowls they filled);
 //                         a free spin of a kind played on two fields (TwoFieldOrbModes) deals a second field beside the first
-//                         (ten reels; the first field's lines pay).
+//                         (ten reels; the first field's lines pay); a free spin's icons of the jackpots' wheel win their jackpots
+//                         (PersonalJackpot: see MachineConfiguration.WheelIcons), paid in its AccumulatedWin.
 // A spin answers {GameField: {Reels}, Combinations: {Payload, ReelCount}, WinInfo: {WinAmount},
 // WinType: {WinType}, Route: {Next}, Bet (its value, or {Value, Mode} where the machine reads that form), UserBalance,
 // AwardZone ({LineIndex, ReelIndex, Size} where the machine has one: drawn at each paid or free spin, a re-spin's the last one, the start the last one), ReSpins, WayCountsInfo,
@@ -87,8 +88,9 @@ namespace StandIns
                     ["ScatIcons"] = configuration.ScatIconsPayTable ? new JObject { ["ScatIcons"] = ScatIcons(configuration) } : ScatIcons(configuration),
                     // The stand-in holds no jackpots of its own (the machines that read them get an empty list).
                     ["Jackpots"] = new JObject { ["JackpotsInfo"] = new JArray() },
-                    // Nor a jackpots' wheel (451's start reads its sectors' list).
-                    ["JackpotWheel"] = new JArray(),
+                    // The jackpots' wheel's icons (451's start reads its sectors' list: see MachineConfiguration.WheelIcons).
+                    ["JackpotWheel"] = new JArray(configuration.WheelIcons.Select((icon, id) => new JObject { ["Id"] = id, ["JackpotId"] = icon.Value.Jackpot,
+                        ["IconId"] = icon.Key, ["MultiplierId"] = icon.Value.Multiplier })),
                     ["AwardZone"] = state.MaasAnswer?["AwardZone"] ?? AwardZone(configuration),
                     ["BeltsConfig"] = configuration.BeltPrizes > 0 ? new JObject { ["BgBelt"] = Belt(configuration), ["FsBelt"] = Belt(configuration),
                         ["SfsBelt"] = Belt(configuration) } : null,
@@ -231,6 +233,11 @@ namespace StandIns
                             Orbs(configuration, state, answer, spin["viewReels"].SelectMany(row => row).Select(icon => (int)icon).ToList(), free, reSpin);
                         }
 
+                        if (free && configuration.WheelIcons.Count > 0)
+                        {
+                            WheelJackpots(configuration, state, answer, spin["viewReels"]);
+                        }
+
                         state.MaasRequestGuid = guid;
                         state.MaasAnswer = answer;
                     }
@@ -274,6 +281,28 @@ namespace StandIns
             {
                 answer[milestones.Key] = milestones.Value;
             }
+        }
+
+        /// <summary>
+        /// The jackpots that a free spin's wheel icons win (see MachineConfiguration.WheelIcons), row by row: told as its personal
+        /// jackpots, paid times the free spins' multiplier in their win and the balance.
+        /// </summary>
+        private void WheelJackpots(MachineConfiguration configuration, MachineState state, JObject answer, JToken view)
+        {
+            var rewards = new JArray();
+            foreach (var (icon, row, reel) in view.SelectMany((cells, row) => cells.Select((icon, reel) => ((int)icon, row, reel))))
+            {
+                if (!configuration.WheelIcons.TryGetValue(icon, out var sector))
+                    continue;
+                var amount = configuration.JackpotPrizes[sector.Jackpot] * state.LastBet * configuration.Lines.Count * sector.Multiplier;
+                rewards.Add(new JObject { ["Type"] = sector.Jackpot, ["Amount"] = amount, ["TriggerData"] = new JObject { ["IconLocation"] = new JObject { ["X"] = row, ["Y"] = reel } } });
+                state.FreeSpinsAmount += amount * state.Multiplier;
+                _balance += amount * state.Multiplier;
+            }
+
+            answer["PersonalJackpot"] = new JObject { ["RewardData"] = rewards };
+            answer["AccumulatedWin"]["Value"] = state.FreeSpinsAmount;
+            answer["UserBalance"]["BalanceInCoins"] = _balance;
         }
 
         /// <summary>

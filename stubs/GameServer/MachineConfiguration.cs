@@ -238,6 +238,17 @@ namespace StandIns
         public List<int> TwoFieldOrbModes = new List<int>();
 
         /// <summary>
+        /// A MAAS machine's jackpots' wheel (451's): its icons (icon id: the jackpot its sector wins, by the server's name,
+        /// and the sector's multiplier), told by the start as JackpotWheel ([{Id, JackpotId, IconId, MultiplierId}]). Each of
+        /// them that a free spin shows spins the wheel to its sector and wins its jackpot: JackpotPrizes' multiple (by the
+        /// jackpot's name) of the spin's bet times the sector's multiplier, told as the answer's PersonalJackpot ({RewardData:
+        /// [{Type, Amount, TriggerData: {IconLocation: {X: its row, Y: its reel}}}]}), and paid (in the free spins'
+        /// win) times the free spins' multiplier (the milestone "multiplier", as the spin leaves it).
+        /// </summary>
+        public Dictionary<int, (string Jackpot, int Multiplier)> WheelIcons = new Dictionary<int, (string, int)>();
+        public Dictionary<string, int> JackpotPrizes = new Dictionary<string, int>();
+
+        /// <summary>
         /// The configuration the server holds for a machine: five reels of three rows, nine icons and
         /// a scatter (10) on strips shuffled by the machine's id, 20 lines.
         /// </summary>
@@ -296,6 +307,11 @@ namespace StandIns
                 configuration.MultiplierIcon = 10;
                 // Its double grid's kinds (those with the yellow bowl: its condition registrar's double free spins' ids).
                 configuration.TwoFieldOrbModes.AddRange(new[] { 1, 3, 5, 6 });
+                // Its wheel's icons as its wheel config's sectors give them (their jackpots and multipliers); the jackpots' prizes invented.
+                foreach (var (icon, jackpot, sectorMultiplier) in new[] { (56, "Grand", 1), (57, "Grand", 2), (58, "Major", 1), (59, "Major", 2),
+                    (60, "Minor", 1), (61, "Minor", 2), (62, "Super", 1) })
+                    configuration.WheelIcons[icon] = (jackpot, sectorMultiplier);
+                configuration.JackpotPrizes = new Dictionary<string, int> { ["Minor"] = 20, ["Major"] = 50, ["Super"] = 100, ["Grand"] = 200 };
             }
 
             return configuration;

@@ -777,7 +777,10 @@ namespace Machines.Tests
         [InlineData(3, new[] { "blue", "yellow" }, "Stop,MiniGame,yellow anim,blue anim,BeginFreeSpins,static,fs_double,slot_1 show,FreeSpin,Stop,FreeSpin,yellow left anim,yellow right anim,blue left anim_mult,blue right anim_mult,win,Stop,EndOfFreeSpins,default,bg,slot_1 hide,Idle", "7x")]
         [InlineData(5, new[] { "yellow", "red" }, "Stop,MiniGame,red anim,yellow anim,BeginFreeSpins,fs_double,slot_1 show,FreeSpin,Stop,FreeSpin,red left anim,red right anim,yellow left anim,yellow right anim,Stop,EndOfFreeSpins,bg,slot_1 hide,Idle", null)]
         [InlineData(6, new[] { "blue", "red", "yellow" }, "Stop,MiniGame,yellow anim,red anim,blue anim,BeginFreeSpins,static,fs_double,slot_1 show,FreeSpin,Stop,FreeSpin,yellow left anim,yellow right anim,red left anim,red right anim,blue left anim,blue right anim,Stop,EndOfFreeSpins,default,bg,slot_1 hide,Idle", "1x")]
-        public async Task Slot451_plays_the_mini_game_a_spin_opens_and_its_free_spins_of_its_bowls_kind_back_to_idle(int mode, string[] bowls, string steps, string multiplier)
+        // Its wheel's super jackpot icon (62) on each free spin: the red post- and end processors spin the wheel to its sector and
+        // show the jackpot with the free spins' multiplier.
+        [InlineData(4, new[] { "blue", "red" }, "Stop,MiniGame,red anim,blue anim,BeginFreeSpins,static,fs,FreeSpin,Stop,FreeSpin,red anim,blue anim,Stop,EndOfFreeSpins,red anim,blue anim_mult,win,default,bg,Idle", "7x", 62)]
+        public async Task Slot451_plays_the_mini_game_a_spin_opens_and_its_free_spins_of_its_bowls_kind_back_to_idle(int mode, string[] bowls, string steps, string multiplier, int wheelIcon = 0)
         {
             const int slot451 = 451;
             using var host = new MiniGameHost();
@@ -796,9 +799,16 @@ namespace Machines.Tests
             configuration.Prizes.Clear();
             for (var bowl = 0; bowl < bowls.Length; bowl++)
                 configuration.Reels[4 - bowl] = configuration.Reels[4 - bowl].ConvertAll(_ => icons[bowls[bowl]]);
+            // The wheel's icon once on the first reel of each spin.
+            if (wheelIcon != 0)
+                configuration.Reels[0] = new List<int> { wheelIcon, 1, 1 };
             ILifetimeScope machineScope = null;
             var errors = new FeatureErrors();
             var files = Slot451Files();
+            // Its wheel's popup (the wheel's sectors' nodes, item_N, play their win) and its jackpots' popups (their extra multiplier).
+            files["slot/popups/wheel/scene.object"] = "control wheel_container show hide\nnode wheel" + string.Concat(Enumerable.Range(0, 8).Select(item => $"\ncontrol item_{item} win @wheel"));
+            foreach (var jackpot in new[] { "mini", "minor", "major", "grand", "super" })
+                files[$"slot/popups/jackpot_{jackpot}/scene.object"] = "control root show hide\ntext win_text\nbutton close_button\ntext multiplier_text\ncontrol multiplier_dynamic play hide";
             // Its mini game's choice popup: the free spins' modes, the two items to choose from.
             files["game451/slot/popups/choosefeature/bonusPopup.object"] = "control FS_popups 0 1 2 3 4 5 6 default\nnode items\nbutton item_0 @items\nbutton item_1 @items\n"
                 + "control select_sound mute play";
@@ -857,8 +867,27 @@ namespace Machines.Tests
             host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => Popup().BfSearch<ButtonNode>("item_0").DoClick(), null));
 
             // Its answer (the mini game's route, the player's choice sent) gives the free spins of that kind, which play to their end
-            // and idle; its end processor sets the multiplier and background back to the base game's.
-            host.RunUntil(() => visited.Contains("EndOfFreeSpins") && machine.ActiveStateIs("Idle") && State("slot_ctrl") == "bg", "the free spins end in idle");
+            // and idle; its end processor sets the multiplier and background back to the base game's. Seen on the way: each wheel's
+            // won sector, each jackpot's popup (its extra multiplier, the win it counts up to) and the footer's highest win.
+            var wheels = new Dictionary<Evtero.Scene.V3.AbstractNode, string>();
+            var jackpots = new Dictionary<Evtero.Scene.V3.AbstractNode, string>();
+            var footer = machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.WinAmount.FooterWinAmountController>();
+            long footerWin = 0;
+            bool Seen()
+            {
+                foreach (var popup in host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All).OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node))
+                {
+                    var won = popup.BfSearch<ControlNode>("wheel_container") == null ? null : Enumerable.Range(0, 8).Select(item => popup.BfSearch<ControlNode>($"item_{item}"))
+                        .FirstOrDefault(item => item.StateMachine.GetActiveStates().FirstOrDefault()?.Id == "win");
+                    if (won != null)
+                        wheels[popup] = won.Id;
+                    if (popup.BfSearch<BitmapTextNode>("multiplier_text") is { } text)
+                        jackpots[popup] = $"{text.TextRenderer.Text} {popup.BfSearch<BitmapTextNode>("win_text").TextRenderer.Text}";
+                }
+                footerWin = System.Math.Max(footerWin, footer.CurrentWinAmount);
+                return true;
+            }
+            host.RunUntil(() => Seen() && visited.Contains("EndOfFreeSpins") && machine.ActiveStateIs("Idle") && State("slot_ctrl") == "bg", "the free spins end in idle");
             // The kind's processors: the free spins' begin (its multiplier static, its background, the double grid's switch), the first
             // free spin's post-processor (its stop back to the next free spin) and the end processor, each its flights (with the
             // multiplier or not) and the multiplier's win where its milestone moved (the yellow kinds' and yellow-red's none).
@@ -874,6 +903,14 @@ namespace Machines.Tests
             {
                 Assert.Equal(spin.ViewReels[reel], Enumerable.Range(0, 3).Select(row => engines[1 + reel / 5].GetStopedIconIndex(reel % 5, row)));
             }
+            // Each free spin's wheel stopped on its icon's sector (62's first, 1), its super jackpot shown with the free spins'
+            // multiplier as that spin left it (4, then 7: three multiplier scatters a free spin) and counted up to its prize (100
+            // times the bet) times it; the footer's win and the balance the jackpots' sum.
+            var prize = 100 * configuration.Bets[0] * configuration.Lines.Count;
+            Assert.Equal(wheelIcon == 0 ? new string[0] : new[] { "item_1", "item_1" }, wheels.Values);
+            Assert.Equal(wheelIcon == 0 ? new string[0] : new[] { $"x4 {prize * 4:N0}", $"x7 {prize * 7:N0}" }, jackpots.Values);
+            Assert.Equal(wheelIcon == 0 ? 0 : prize * 11, footerWin);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + footerWin, server.Balance);
             Assert.Empty(errors.Errors);
         }
 
@@ -1287,8 +1324,9 @@ namespace Machines.Tests
         }
 
         /// <summary>451's settings: its view of 5 reels of 3 rows, its icons as the stand-in's reels hold them (invented ids
-        /// for its own icons), its scatters.</summary>
+        /// for its own icons), its scatters, its jackpot popup's pause and count-up to the extra multiplier's win (invented).</summary>
         private static readonly string Slot451Config = "{ParamsConfig: {ReelCount: 5, LineCount: 3, RegularEngineIndex: 0}, "
+            + "ReelStopConfig: {AfterJackpotPopupDelay: 200, AdditionalMultiplierJackpotPopupDelay: 500}, "
             + "IconsConfig: {ScatterIcons: [10], FreeSpinSymbols: [10], RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], WildIcons: [11], PriorityIconIds: [], "
             + "ReSpinPrizeIcons: [12], MysteryIcon: 13, NoIcon: 0, EmptyIconId: 0, EmptyScatIcon: 0, JackpotIconsMapping: {}}, "
             + "ScatterConfig: {FlyDelay: 100, BlueScatId: 10, BlueScatWithMultId: 10, ScatIcons: [10], BgScatIcons: [10], ScatIconsByColor: {blue: 10}, ScatColorsById: {10: 'blue'}, "

@@ -12,7 +12,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Configs
             [0] = "mini",
             [1] = "minor",
             [2] = "major",
-            [3] = "grand"
+            [3] = "grand",
+            [5] = "super"
         };
 
         private readonly IDictionary<string, int> _jackpotNameMapping = new Dictionary<string, int>()
@@ -20,11 +21,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Configs
             ["mini"] = 0,
             ["minor"] = 1,
             ["major"] = 2,
-            ["grand"] = 3
+            ["grand"] = 3,
+            ["super"] = 5
         };
 
         /// <summary>
-        /// Icon 28 maps to jackpot id 5, which has no type name, so GetType throws for it.
+        /// Icon 28 maps to jackpot id 5, the super jackpot (its wheel's).
         /// </summary>
         private readonly IDictionary<int, int> _iconToJackpotIdMapping = new Dictionary<int, int>()//key - icon id, value - jackpot id
         {
@@ -36,7 +38,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Configs
 
         public string GetType(int jackpotId)
         {
-            // Throws KeyNotFoundException for ids outside 0 to 3.
+            // Throws KeyNotFoundException for ids outside 0 to 3 and 5.
             return _jackpotTypeMapping[jackpotId];
         }
 
