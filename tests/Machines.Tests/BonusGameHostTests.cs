@@ -33,6 +33,8 @@ namespace Machines.Tests
             await using var server = await GameServer.StartAsync(0, 45);
             // Its reels' four rows.
             server.Configuration(45).Rows = 4;
+            // No free spins: a random spin's scatters would win them beside the bonus, and the slot would go on to them, not to idle.
+            server.Configuration(45).ScattersForFreeSpins = int.MaxValue;
             var aggregator = new EventAggregator();
             var files = new Dictionary<string, string>
             {
