@@ -40,7 +40,7 @@
 //                                    drops it. With no bonus open, it throws the dice of a dance
 //                                    board's chip that has a step (the selection names the chip),
 //                                    or of a board game's token that has one: the field reached
-//                                    collected (its card, coins or its bonus game's id).
+//                                    collected (its card: coins, free spins or its bonus game's id).
 // A refused request (unknown bet, too few coins) is 400 with {error}. One player; the state lives
 // in memory for the server's life.
 using System;
@@ -531,18 +531,23 @@ namespace StandIns
                 }
                 else if (!state.BonusOpen && state.BoardStep)
                 {
-                    // The board's dice: the token moves on and the field it reaches is collected (coins paid, or its bonus game opens).
+                    // The board's dice: the token moves on and the field it reaches is collected (coins paid, its free spins given
+                    // (the spins asked next), or its bonus game opens).
                     state.BoardStep = false;
                     state.BoardPosition = (state.BoardPosition + _random.Next(1, 7)) % configuration.Board.Count;
                     var (type, value) = configuration.Board[state.BoardPosition];
                     var coins = type == "COINS_MULTIPLIER" ? (long)(value * TotalBet(state)) : 0;
+                    var freeSpins = type == "FREE_SPINS" ? (int)value : 0;
                     _balance += coins;
+                    state.FreeSpinsLeft += freeSpins;
+                    state.FreeSpinsTotal = freeSpins > 0 ? freeSpins : state.FreeSpinsTotal;
                     state.BonusOpen = type == "BONUS_GAME";
                     state.LastSpin["features"] = Features(configuration, state);
                     answer = new JObject
                     {
                         ["itemId"] = selection, ["CardMessage"] = new JObject { ["CardId"] = state.BoardPosition + 1, ["PrizeType"] = type, ["PrizeValue"] = value },
-                        ["collectWin"] = coins, ["bonusWin"] = state.BonusOpen, ["bonusGameId"] = state.BonusOpen ? (int)value : 0, ["userStatus"] = UserStatus()
+                        ["collectWin"] = coins, ["bonusWin"] = state.BonusOpen, ["bonusGameId"] = state.BonusOpen ? (int)value : 0,
+                        ["freeSpinsWin"] = freeSpins > 0, ["freeSpinsCount"] = freeSpins, ["userStatus"] = UserStatus()
                     };
                 }
                 else if (state.BonusOpen)

@@ -113,8 +113,9 @@ namespace StandIns
         /// answers tell its fields as the book's first page (BOOK) and its token as MONOPOLY (its field, from 1, and whether a step
         /// is left); the token starts on the first field. A spin that shows BoardDiceIcon on each of BoardDiceCells (reel, row)
         /// gives a step, and its dice throw (the bonus route, with no bonus open) moves the token on one to six fields, the
-        /// server's draw, and collects the field reached (its card): coins fields pay their coins, a bonus field opens its bonus
-        /// game (its id the collect's bonusGameId); the other fields pay nothing here.
+        /// server's draw, and collects the field reached (its card): coins fields pay their coins, free spins fields give their
+        /// free spins (the spins asked next, the collect's freeSpinsCount), a bonus field opens its bonus game (its id the
+        /// collect's bonusGameId); quest fields pay nothing here.
         /// </summary>
         public List<(string Type, double Value)> Board = new List<(string Type, double Value)>();
         public int BoardDiceIcon;

@@ -1402,34 +1402,21 @@ namespace Machines.Tests
         {
             const int machine = 200;
             using var host = RangeHost();
-            // The dice's landing sounds on the hotspots and its animation, which they time (the icon model's 13th from 0, icon_14);
-            // the board's popup: its sixteen fields (each its prize's text, its win and win animation), the token and its moves, the
-            // dice and its faces, its buttons; its pick game's rounds (fifteen items, each with states to play its idle in, its
-            // jackpot board and texts).
-            var files = new Dictionary<string, string>
-            {
-                ["slot/sounds.object"] = OwnFiles[machine]["slot/sounds.object"] + "\nsound icon_landing_13_sound\nsound icon_13_sound",
-                ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win" + (icon == 14 ? " anim" : ""))),
-                ["slot/popups/monopoly/scene.object"] = "control darkening off\nbutton close_btn dis\nbutton dice_btn empty dis\ncontrol dice_roll roll\n"
-                    + "control dice " + string.Join(" ", Enumerable.Range(1, 6).Select(face => $"dice_{face}")) + " @dice_roll\ncontrol cursor move win\n"
-                    + "control cursor_movement " + string.Join(" ", Enumerable.Range(0, 16).Select(field => $"move_{field}")) + "\nnode win_anims\nnode game_field\n"
-                    + string.Join("\n", Enumerable.Range(0, 16).Select(field => $"control win_{field} anim @win_anims\ncontrol field_{field} win @game_field\ntext prize_pool @field_{field}")),
-                ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds><Round name=\"pick\" scene=\"bonus/pick.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
-                    + "<Template value=\"item_{0}\" count=\"15\"/></Component></Components></Round>"
-                    + "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\">"
-                    + "<Template value=\"collect\" count=\"1\"/></Component></Components></Round></Rounds></MiniGame>",
-                ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, 15).Select(item => $"button item_{item} idle_anim"))
-                    + "\ncontrol jp_board active\ncontrol picks_left_anim active\ncontrol title_txt fade",
-                ["bonus/win.object"] = "button collect",
-            };
-            // Its dice (13) fill reels 1 and 3; its token starts on the first field, six bonus fields (its bonus game, its constants' 15) ahead.
-            // Its pick game: fifteen coin prizes, three picks, over in the state its server names so (Play).
+            // Its board's scenes; its pick game's rounds: fifteen items (each with states to play its idle in), its jackpot board and
+            // texts; its win popup.
+            var files = Slot200BoardFiles();
+            files["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds><Round name=\"pick\" scene=\"bonus/pick.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
+                + "<Template value=\"item_{0}\" count=\"15\"/></Component></Components></Round>"
+                + "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\">"
+                + "<Template value=\"collect\" count=\"1\"/></Component></Components></Round></Rounds></MiniGame>";
+            files["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, 15).Select(item => $"button item_{item} idle_anim"))
+                + "\ncontrol jp_board active\ncontrol picks_left_anim active\ncontrol title_txt fade";
+            files["bonus/win.object"] = "button collect";
+            // Six bonus fields (its bonus game, its constants' 15) ahead of its token. Its pick game: fifteen coin prizes, three picks,
+            // over in the state its server names so (Play).
             void Configure(MachineConfiguration c)
             {
-                c.Board = Enumerable.Range(0, 16).Select(field => field is > 0 and <= 6 ? ("BONUS_GAME", (double)ZALVETIA.Machines.Slot.Slot.Slot200.Slot200Constants.BonusGameId) : ("COINS_MULTIPLIER", 2.0)).ToList();
-                c.BoardDiceIcon = 13;
-                c.BoardDiceCells = new List<(int, int)> { (1, 1), (3, 1) };
-                c.Reels[1] = c.Reels[3] = Enumerable.Repeat(13, c.Rows).ToList();
+                Slot200Board(c, ("BONUS_GAME", ZALVETIA.Machines.Slot.Slot.Slot200.Slot200Constants.BonusGameId));
                 c.BonusCoinTable = true;
                 c.BonusPrizes = 15;
                 c.BonusPicks = 3;
@@ -1473,6 +1460,68 @@ namespace Machines.Tests
                 Assert.Equal(server.Balance - balance, Assert.Single(balances).Count);
                 Assert.Equal(1, overlays.Disposed);
             });
+        }
+
+        /// <summary>
+        /// Machine 200's board game's free spins: the dice's throw moves the token onto a free spins field, whose free spins (the
+        /// collect's count) start, are played, each free, and end, the machine back in its idle state, every spin's win paid.
+        /// </summary>
+        [Fact]
+        public async Task Slot200_board_collect_of_free_spins_plays_them_to_their_end()
+        {
+            const int machine = 200;
+            using var host = RangeHost();
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, c => Slot200Board(c, ("FREE_SPINS", 2)), Slot200BoardFiles(), null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var popups = new Popups();
+                var freeSpins = new FreeSpinsPopups();
+                foreach (var listener in new object[] { popups, freeSpins, new Overlays() })
+                    environment.EventAggregator.AddListener(listener);
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var wins = new List<long>();
+                stateMachine.MakeRequest.ParamedEntered += (answer, _) => wins.Add((long)answer.WinAmount);
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+
+                Evtero.Scene.V3.Widgets.ButtonNode dice = null;
+                host.RunUntil(() => (dice = popups.OfType<ContainerNode>().LastOrDefault()?.BfSearch<Evtero.Scene.V3.Widgets.ButtonNode>("dice_btn")) != null, "the board opens");
+                // (Its free spins show no dice, which would open the board again: reels 1 and 3 the first one's strip.)
+                var configuration = server.Configuration(machine);
+                configuration.Reels[1] = configuration.Reels[3] = configuration.Reels[0];
+                host.OnGameThread(dice.DoClick);
+                // Their start, held by its popup, which the player closes once it shows (the machine back from its spin's stop
+                // in its idle state), their two spins and their end.
+                host.RunUntil(() => freeSpins.Start != null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the free spins start");
+                host.OnGameThread(freeSpins.Start.Release);
+                host.RunUntil(() => freeSpins.End != null, "the free spins end");
+                host.OnGameThread(freeSpins.End.Awaiter.Release);
+                host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its free spins end in its idle state");
+                Assert.Equal(3, wins.Count);
+                Assert.Equal(GameServer.StartingBalance - bet + wins.Sum(), server.Balance);
+            });
+        }
+
+        /// <summary>Machine 200's board game's scenes: the dice's landing sounds on the hotspots and its animation, which they time (the
+        /// icon model's 13th from 0, icon_14); the board's popup: its sixteen fields (each its prize's text, its win and win animation),
+        /// the token and its moves, the dice and its faces, its buttons.</summary>
+        private static Dictionary<string, string> Slot200BoardFiles() => new Dictionary<string, string>
+        {
+            ["slot/sounds.object"] = OwnFiles[200]["slot/sounds.object"] + "\nsound icon_landing_13_sound\nsound icon_13_sound",
+            ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win" + (icon == 14 ? " anim" : ""))),
+            ["slot/popups/monopoly/scene.object"] = "control darkening off\nbutton close_btn dis\nbutton dice_btn empty dis\ncontrol dice_roll roll\n"
+                + "control dice " + string.Join(" ", Enumerable.Range(1, 6).Select(face => $"dice_{face}")) + " @dice_roll\ncontrol cursor move win\n"
+                + "control cursor_movement " + string.Join(" ", Enumerable.Range(0, 16).Select(field => $"move_{field}")) + "\nnode win_anims\nnode game_field\n"
+                + string.Join("\n", Enumerable.Range(0, 16).Select(field => $"control win_{field} anim @win_anims\ncontrol field_{field} win @game_field\ntext prize_pool @field_{field}")),
+        };
+
+        /// <summary>Machine 200's board in the test (invented): its dice (13) fill reels 1 and 3, the field its token starts on pays
+        /// coins and the six that its dice reach give this prize.</summary>
+        private static void Slot200Board(MachineConfiguration c, (string Type, double Value) prize)
+        {
+            c.Board = Enumerable.Range(0, 16).Select(field => field is > 0 and <= 6 ? prize : ("COINS_MULTIPLIER", 2.0)).ToList();
+            c.BoardDiceIcon = 13;
+            c.BoardDiceCells = new List<(int, int)> { (1, 1), (3, 1) };
+            c.Reels[1] = c.Reels[3] = Enumerable.Repeat(13, c.Rows).ToList();
         }
 
         private sealed class Overlays : IListener<ZALVETIA.Machines.Slot.Events.ShowGlobalOverlayEvent>

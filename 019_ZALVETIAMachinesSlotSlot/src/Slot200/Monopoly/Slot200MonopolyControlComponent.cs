@@ -266,6 +266,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200.Monopoly
             // Starts free spins with the server count as both the total and the remaining count.
             var startFsEvent = new Start(awaiter, 0, freeSpinsQuantity, freeSpinsQuantity, 0);
             MachineEnvironment.EventAggregator.SendMessage(startFsEvent);
+            // Its own reference held while the start is sent; the listeners hold theirs.
+            awaiter.Release();
 
             // The count update and the first spin wait until the start sequence has finished.
             await awaiter;
