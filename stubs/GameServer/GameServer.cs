@@ -17,7 +17,8 @@
 //                                    those re-spins, free, each telling those left;
 //                                    a win with a machine's cloning icon (MachineConfiguration.CloningIcon)
 //                                    makes the next spin its re-spin: the same view with clones, free;
-//                                    the Wild cheat's surprise wilds (also told as random wilds), super
+//                                    the Wild cheat's surprise wilds (also told as random wilds, or shown
+//                                    as the spin's random wilds: randomWilds), super
 //                                    stacks, lock-it-link stacks and a win's random multiplier where the
 //                                    machine's configuration has them; the Respin cheat's evaluation
 //                                    goes on (proceedEvaluation: the next spin is free), or gives
@@ -35,7 +36,8 @@
 //                                    bet; action Start (or Play) tells it as it stands, any other
 //                                    picks the selection's prize (or one the server draws, a
 //                                    wheel's stop), told in a prize table where the machine's game
-//                                    reads one; after the machine's bonus picks
+//                                    reads one, or a choice's free spins where the scatter game is a
+//                                    choice of free spins (lastScatterChoose); after the machine's bonus picks
 //                                    its state is Finished and it closes; /games/ID/bonus/cancel
 //                                    drops it. With no bonus open, it throws the dice of a dance
 //                                    board's chip that has a step (the selection names the chip),
@@ -260,16 +262,20 @@ namespace StandIns
             var wilds = cheat == "Wild" ? Enumerable.Range(0, reels * configuration.Rows).Where(cell => view[cell % reels][cell / reels] != configuration.ScatterIcon)
                 .OrderBy(_ => _random.Next()).Take(configuration.SurpriseWilds).ToList() : new List<int>();
             var paidView = view.Select((strip, reel) => strip.Select((icon, row) => wilds.Contains(row * reels + reel) ? configuration.WildIcon : icon).ToList()).ToList();
+            // (Random wilds stand in the view told.)
+            view = configuration.RandomWilds ? paidView : view;
             var lineBet = betValue * multiplier;
             var winLines = LineWins(configuration, paidView, linesCount, lineBet, out var win);
             var stacks = SuperStacks(configuration, view, winLines, ref win);
             var randomMultiplier = configuration.RandomMultiplier > 1 && win > 0 ? configuration.RandomMultiplier : 0;
-            foreach (var line in randomMultiplier > 0 ? winLines : new JArray())
+            // (and a free spin pays its scatter choice's multiplier times)
+            var times = Math.Max(1, randomMultiplier) * (free ? state.FreeSpinsMultiplier : 1);
+            foreach (var line in times > 1 ? winLines : new JArray())
             {
-                line["winAmount"] = (long)line["winAmount"] * randomMultiplier;
+                line["winAmount"] = (long)line["winAmount"] * times;
             }
 
-            win *= Math.Max(1, randomMultiplier);
+            win *= times;
             var scatter = AddScatters(configuration, view, winLines);
 
             if (cheat == "Bonus")
@@ -296,6 +302,7 @@ namespace StandIns
                 && (free || reSpinning || state.FreeSpinsLeft > 0 || state.ReSpinsLeft > 0) && view[cell % reels][cell / reels] == configuration.StickyWildIcon).ToList();
             result["restoredIconsIndexes"] = state.StickyCells.Count > 0 ? new JArray(state.StickyCells) : null;
             result["wildPositions"] = new JArray(wilds);
+            result["randomWilds"] = configuration.RandomWilds && wilds.Count > 0;
             // (also as the spin's random wilds, where a machine reads them so: 55's, 236's)
             result["wildIconInfo"] = wilds.Count > 0 ? new JObject { ["wildIds"] = new JArray(wilds) } : null;
             result["superStacks"] = stacks;
@@ -448,6 +455,7 @@ namespace StandIns
             {
                 state.FreeSpinsTotal = 0;
                 state.FreeSpinsAmount = 0;
+                state.FreeSpinsMultiplier = 1;
             }
 
             // (Random free spins are told so while they last.)
@@ -489,7 +497,8 @@ namespace StandIns
                 ["freeSpins"] = state.FreeSpinsLeft,
                 ["totalFreeSpins"] = state.FreeSpinsTotal,
                 ["freeSpinsAmount"] = state.FreeSpinsAmount,
-                ["freeSpinsMultiplier"] = 1,
+                ["freeSpinsMultiplier"] = state.FreeSpinsMultiplier,
+                ["lastScatterChoose"] = state.ScatterChoice,
                 ["scatter"] = scatter || state.ProgressiveOpen || randomFreeSpins,
                 ["randomFreeSpins"] = state.RandomFreeSpins,
                 ["bonus"] = bonus,
@@ -572,8 +581,17 @@ namespace StandIns
                             selection = _random.Next(Math.Min(configuration.BonusDrawnFrom, state.BonusValues.Count));
                         }
 
-                        // (A mini game of re-spins pays no coins: its prize is the re-spins.)
-                        levelAmount = configuration.ScatterReSpins > 0 ? 0 : state.BonusValues[Math.Clamp(selection, 0, state.BonusValues.Count - 1)];
+                        // (A mini game of re-spins, or of free spins to choose, pays no coins: its prize is the re-spins, or the chosen free spins.)
+                        levelAmount = configuration.ScatterReSpins > 0 || configuration.ScatterChoices.Count > 0 ? 0 : state.BonusValues[Math.Clamp(selection, 0, state.BonusValues.Count - 1)];
+                        if (configuration.ScatterChoices.Count > 0)
+                        {
+                            var chosen = configuration.ScatterChoices[Math.Clamp(choice, 0, configuration.ScatterChoices.Count - 1)];
+                            state.ScatterChoice = choice;
+                            state.FreeSpinsLeft += chosen[0];
+                            state.FreeSpinsTotal += chosen[0];
+                            state.FreeSpinsMultiplier = chosen[1];
+                        }
+
                         state.BonusAmount += levelAmount;
                         _balance += levelAmount;
                         state.BonusPicksLeft--;
@@ -599,7 +617,7 @@ namespace StandIns
                         ["bonusPrizeMessages"] = configuration.BonusPrizeTable ? new JArray(values.Select((v, i) => new JObject { ["id"] = i, ["type"] = "Money" })) : null,
                         ["bonusGamePrizes"] = configuration.BonusPrizeTable ? new JArray(state.BonusPicksMade.Select(pick => values[pick.Prize])) : null,
                         ["zIcons"] = new JArray(values.Select((v, i) => new JObject { ["position"] = i, ["value"] = v })),
-                        ["fatures"] = new JArray(),
+                        ["fatures"] = new JArray(configuration.ScatterChoices.Select(c => new JObject { ["freeSpins"] = c[0], ["freeSpinsMultiplier"] = c[1] })),
                         ["amount"] = state.BonusAmount,
                         ["levelAmount"] = levelAmount,
                         ["totalWin"] = state.BonusAmount,
@@ -773,6 +791,9 @@ namespace StandIns
             /// <summary>The cells of the sticky wilds that stand for the free spins or re-spins in play.</summary>
             public List<int> StickyCells = new List<int>();
             public long FreeSpinsAmount;
+            /// <summary>The scatter choice picked for the free spins in play (its index) and their wins' multiplier.</summary>
+            public int ScatterChoice;
+            public int FreeSpinsMultiplier = 1;
             /// <summary>The orbs each bowl holds, the kind of the free spins the mini game gives (or plays) and their multiplier.</summary>
             public Dictionary<string, int> Orbs = new Dictionary<string, int>();
             public int OrbMode;

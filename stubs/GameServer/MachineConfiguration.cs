@@ -200,10 +200,23 @@ namespace StandIns
         public int WildIcon;
 
         /// <summary>
+        /// Whether the Wild cheat's surprise wilds are the spin's random wilds: the view told shows WildIcon on their cells, and the
+        /// spin tells randomWilds (machine 35's flipping wilds).
+        /// </summary>
+        public bool RandomWilds;
+
+        /// <summary>
         /// When not 0: the Respin cheat gives this many random free spins (machine 3's respins): no scatter shows, the spin
         /// tells them as a scatter that opens no game, and it and each of them tell randomFreeSpins.
         /// </summary>
         public int RandomFreeSpins;
+
+        /// <summary>
+        /// When not empty: the scatter game's choices (machine 18's safes), each its free spins and their multiplier. A pick
+        /// gives the chosen one's free spins, whose wins pay its multiplier times, and no coins; the answer tells every choice as
+        /// a feature (freeSpins, freeSpinsMultiplier); the free spins tell the pick (lastScatterChoose) and the multiplier.
+        /// </summary>
+        public List<int[]> ScatterChoices = new List<int[]>();
 
         /// <summary>When above 1: a reel that one paying icon fills, crossed by a win line, is a super stack of this multiplier (machine 98's).</summary>
         public int SuperStackMultiplier;

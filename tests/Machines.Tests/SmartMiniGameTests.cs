@@ -14,16 +14,16 @@ namespace Machines.Tests
     {
         // V2 scenes (JSON): objects by type and id; each state of an object's state machine plays a short
         // action on entering and goes to any other state on its id.
-        private const string Actions = "{\"wait\": {\"type\": \"Discrete\", \"property\": \"PositionX\", \"value\": 0, \"duration\": 0.05, \"operation\": \"Set\"}}";
+        internal const string Actions = "{\"wait\": {\"type\": \"Discrete\", \"property\": \"PositionX\", \"value\": 0, \"duration\": 0.05, \"operation\": \"Set\"}}";
 
-        private static string Object(string folder, string type, string id, string machine = null) =>
+        internal static string Object(string folder, string type, string id, string machine = null) =>
             $"{{\"type\": \"{type}\", \"animation\": \"{folder}actions.json\"" + (machine == null ? "" : $", \"statemachine\": \"{folder}{machine}.json\"") +
             $", \"properties\": {{\"Id\": \"{id}\"}}}}";
 
-        private static string Scene(params string[] objects) =>
+        internal static string Scene(params string[] objects) =>
             "{\"root\": {\"type\": \"scene\", \"children\": [" + string.Join(", ", objects) + "]}}";
 
-        private static string StateMachine(params string[] states) =>
+        internal static string StateMachine(params string[] states) =>
             "{\"mode\": \"Exclusive\", \"initial\": \"idle\", \"states\": {" + string.Join(", ", states.Prepend("idle").Select(s =>
                 $"\"{s}\": {{\"type\": \"state\", \"onEnter\": \"wait\", \"transitions\": {{\"idEvent\": [" +
                 string.Join(", ", states.Select(t => $"{{\"eventId\": \"{t}\", \"target\": \"{t}\"}}")) + "]}}")) + "}}";

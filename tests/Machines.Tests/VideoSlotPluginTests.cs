@@ -193,6 +193,144 @@ namespace Machines.Tests
                 + $"[{{\"time\": 0, \"value\": true}}, {{\"time\": 0.1, \"value\": {(visible ? "true" : "false")}}}]}}}}}}}}";
         }
 
+        [Fact]
+        public async Task Machine_35s_random_wilds_flip_in_under_its_smoke_before_the_reels_stop_and_it_returns_to_idle()
+        {
+            const int machine = 35;
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            await using var server = await GameServer.StartAsync(0, machine);
+            // Plain spins, and three random wilds (35's wild, 2) where the Wild cheat asks for them.
+            var configuration = server.Configuration(machine);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            (configuration.SurpriseWilds, configuration.WildIcon, configuration.RandomWilds) = (3, 2, true);
+            // Its smoke, its moving wild's flip and stamp and its stacked wild (V2 scenes whose states go on at once), and its
+            // executor's flip: the wilds' moves the plug-in hands it (its steps name no node of the smoke scene).
+            const string folder = "slot_addition/";
+            var files = new Dictionary<string, string>
+            {
+                ["loading/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}",
+                ["slot/stateMachineExecutor.xml"] = "<Execute><flippingWildAnim><DynamicAction name=\"WildFlippingAction\"/></flippingWildAnim></Execute>",
+                [folder + "actions.json"] = SmartMiniGameTests.Actions,
+                [folder + "states.json"] = SmartMiniGameTests.StateMachine("default", "empty", "right", "left", "down", "up", "anim"),
+            };
+            foreach (var name in new[] { "smoke", "flip", "wild", "stackedwild" })
+            {
+                files[folder + name + ".object"] = "{\"root\": {\"type\": \"scene\", \"animation\": \"slot_addition/actions.json\", \"statemachine\": \"slot_addition/states.json\"}}";
+            }
+            WritePackages(host, server, machine, files, placeholders: new[] { "smoke.placeholder" });
+            ReadsV2Scenes(host);
+            host.Game.Render();
+            var settings = new Slots.Common.DeviceInfo.UserSettings(new Settings());
+            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(settings);
+            var plugin = new ZALVETIA.Machines.VideoSlot.Slot35.VideoSlot.VideoSlot35(host.Game, new GameService(server.Url, () => new HttpClient()), settings,
+                new GameSession { SessionInfo = new SessionInfo() }, new Host(), new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}")));
+            var reported = new List<double>();
+            plugin.PointsChanged += (s, e) => reported.Add(e.Count);
+            var events = new EventAggregator();
+            plugin.CreateLoadingScreen();
+            var created = plugin.CreateAsync(new ContainerNode(host.Game), new Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, events);
+            host.RunUntil(() => created.IsCompleted, "the plug-in is made");
+            await created;
+            var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
+            // The host puts its scene on the game (the plugin screen, initialized), where it plays its scenes' frames, and starts it.
+            host.OnGameThread(() =>
+            {
+                host.Game.AddChild(scene);
+                scene.Initialize();
+            });
+            host.OnGameThread(plugin.Start);
+            // (its smoke's placeholder shown, as the slot's scene shows it)
+            var smoke = scene.FindById<Evtero.Scene.V2.SceneObject>("smoke.placeholder");
+            smoke.Visible = true;
+            var frames = 0;
+            host.RunUntil(() => ++frames > 1, "the machine is idle");
+
+            events.SendMessage(new ZALVETIA.Machines.Slot.Events.SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Wild));
+            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            // The smoke rises and the wilds flip in before the reels stop on them; the win is shown, the bet controls back.
+            host.RunUntil(() => smoke.Children.Count > 0, "the random wilds' smoke rises");
+            Assert.Empty(reported.Skip(1));
+            host.RunUntil(() => reported.Count == 2 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the reels stop on the wilds and the machine is idle");
+            Assert.Equal(GameServer.StartingBalance + reported.Sum(), server.Balance);
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
+        [Fact]
+        public async Task Machine_18s_free_spins_reopened_show_the_safe_the_player_chose_and_play_to_idle()
+        {
+            const int machine = 18;
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            await using var server = await GameServer.StartAsync(0, machine);
+            // The scatter opens its choice of three safes, each its free spins and multiplier (invented), and gives none itself.
+            var configuration = server.Configuration(machine);
+            configuration.FreeSpinsWon = 0;
+            configuration.ScatterChoices = new List<int[]> { new[] { 2, 2 }, new[] { 3, 3 }, new[] { 4, 5 } };
+            // The player's last visit: the scatter, the second safe picked, its first free spin played.
+            var service = new GameService(server.Url, () => new HttpClient());
+            var bet = (await service.StartGameAsync(machine)).gameFeatures.First(f => f.type == "Bet");
+            var lines = configuration.Lines.Count;
+            await service.SpinAsync<Slots.Common.API.Model.Machine.SpinResult>(machine, bet.id, (long)bet.value, lines, null, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter);
+            await service.BonusAsync<Slots.Common.API.Model.Machine.ScatterMiniGameMessage>(1, machine, Slots.Common.Plugin.Model.BonusAction.Bonus);
+            await service.SpinAsync<Slots.Common.API.Model.Machine.SpinResult>(machine, bet.id, (long)bet.value, lines, null, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None);
+
+            // Its free spins' popup (V2): the safe, the panel (its texts, multiplier field, characters), the final characters,
+            // the result and its button back to the game (the nodes its plug-in looks up; states that go on at once).
+            const string folder = "slot/popups/freespins/";
+            static string Node(string type, string id, string states = null, params string[] children) => $"{{\"type\": \"{type}\", \"animation\": \"{folder}actions.json\""
+                + (states == null ? "" : $", \"statemachine\": \"{folder}{states}.json\"") + $", \"properties\": {{\"Id\": \"{id}\"}}, \"children\": [{string.Join(", ", children)}]}}";
+            var files = new Dictionary<string, string>
+            {
+                ["loading/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}",
+                [folder + "scene.object"] = SmartMiniGameTests.Scene(Node("sceneObject", "safe_states", "safe"),
+                    Node("sceneObject", "slot_area", null, Node("text", "balance_text"), Node("text", "totalwin_text"), Node("text", "win_text"),
+                        Node("text", "multiplier_text"), Node("sceneObject", "field", "field"), Node("sceneObject", "characters", "characters")),
+                    Node("sceneObject", "characters_final", "characters"),
+                    Node("sceneObject", "result", "result", Node("text", "totalwin_text_popup"), Node("text", "freespinsWin_text_popup"), Node("text", "freespinsLose_text_popup")),
+                    Node("button", "checkbox_button"), Node("text", "all_wins"), Node("button", "backtogame_button")),
+                [folder + "actions.json"] = SmartMiniGameTests.Actions,
+                [folder + "safe.json"] = SmartMiniGameTests.StateMachine("safe_down", "safe_open", "safe_open_static", "safe_close", "safe_up"),
+                [folder + "field.json"] = SmartMiniGameTests.StateMachine("anim", "default"),
+                [folder + "characters.json"] = SmartMiniGameTests.StateMachine("item_0", "item_1", "item_2"),
+                [folder + "result.json"] = SmartMiniGameTests.StateMachine("win", "lose"),
+            };
+            WritePackages(host, server, machine, files);
+            ReadsV2Scenes(host);
+            host.Game.Render();
+            var settings = new Slots.Common.DeviceInfo.UserSettings(new Settings());
+            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(settings);
+            var plugin = new VideoSlot18(host.Game, service, settings, new GameSession { SessionInfo = new SessionInfo() }, new Host(host.Game.Platform.GameThreadEnvironment.SynchronizationContext),
+                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}")));
+            plugin.CreateLoadingScreen();
+            var created = plugin.CreateAsync(new ContainerNode(host.Game), new Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None,
+                host.Requests, null, new EventAggregator());
+            host.RunUntil(() => created.IsCompleted, "the plug-in is made");
+            await created;
+            var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
+            host.OnGameThread(() =>
+            {
+                host.Game.AddChild(scene);
+                scene.Initialize();
+            });
+            host.OnGameThread(plugin.Start);
+
+            // It goes on with the free spins: the popup shows the chosen safe's characters and multiplier, and they play on.
+            Evtero.Scene.V2.SceneObject popup = null;
+            host.RunUntil(() => (popup = scene.FindById<Evtero.Scene.V2.SceneObject>("safe_states")) != null, "the free spins' popup is restored");
+            var active = (string id) => scene.FindById<Evtero.Scene.V2.SceneObject>(id).StateMachine.GetActiveStates().FirstOrDefault()?.Id;
+            Assert.Equal("item_1", active("characters"));
+            Assert.Equal("item_1", active("characters_final"));
+            Assert.Equal("X3", scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("multiplier_text").TextRenderer.Text);
+            // Their result once they are played; back to the game, the popup goes and the bet controls come back.
+            host.RunUntil(() => active("result") != "idle", "the free spins are played to their result");
+            SmartMiniGameTests.Tap(host, scene, "backtogame_button");
+            host.RunUntil(() => scene.FindById<Evtero.Scene.V2.SceneObject>("safe_states") == null && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle");
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
         /// <summary>
         /// The video slot's packages (the games' common one, the machine's common and own ones), with more of the
         /// machine's own and common files where a test adds them.
@@ -244,13 +382,37 @@ namespace Machines.Tests
             host.WritePackage(machine, own);
         }
 
-        /// <summary>The game thread's dispatcher (the test runs the game thread).</summary>
+        /// <summary>The app's game reads the older scene form (V2) as a machine opens: the lobby's plug-ins' factory registers it.</summary>
+        private static void ReadsV2Scenes(MiniGameHost host)
+        {
+            host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.ISceneV2ResourceProvider), new Evtero.Media.SceneV2ResourceProvider());
+            Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.SceneObjectReader());
+            Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.SceneResourceReader());
+            Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.ActionsResourceReader());
+            Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.StateMachineResourceReader());
+        }
+
+        /// <summary>
+        /// The game thread's dispatcher (the test runs the game thread): what it is handed runs at once, or, where the game
+        /// thread's loop is given, on it (a machine that builds a scene on another thread hands it back so).
+        /// </summary>
         internal sealed class Host : IDispatcher
         {
+            private readonly SynchronizationContext _gameThread;
+
+            public Host(SynchronizationContext gameThread = null) => _gameThread = gameThread;
+
             public Task ToGameThreadAsync(Action action)
             {
-                action();
-                return Task.CompletedTask;
+                if (_gameThread == null)
+                {
+                    action();
+                    return Task.CompletedTask;
+                }
+
+                var done = new TaskCompletionSource();
+                _gameThread.Post(_ => { action(); done.SetResult(); }, null);
+                return done.Task;
             }
         }
 

@@ -457,9 +457,10 @@ namespace Evtero.Scene.V2
 
 		protected virtual void ProceedToChildren(Event e)
 		{
+			// The children as the event comes: a child that takes it may take another out (a popup's button closes it).
 			ref Components<SceneObject> visible = ref SortedChildren.VisibleComponents;
-			var items = visible.Collection;
-			for (int i = visible.Count - 1; i >= 0; i--)
+			var items = visible.Collection[..visible.Count];
+			for (int i = items.Length - 1; i >= 0; i--)
 			{
 				items[i].SendEvent(e);
 				if (e.IsAccepted)

@@ -111,6 +111,9 @@ namespace ZALVETIA.Common.BootstrapperModules
                 c.Resolve<SlotsGame>().MediaProviders.AddProvider(typeof(Evtero.Media.ISceneV2ResourceProvider), new Evtero.Media.SceneV2ResourceProvider());
                 Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.SceneObjectReader());
                 Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.SceneResourceReader());
+                // (and the actions and state machines their objects name: 35's smoke and wilds, 18's free spins' popup)
+                Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.ActionsResourceReader());
+                Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.StateMachineResourceReader());
                 return game =>
                 {
                     // A video slot's class may name its machine after its number (VideoSlot56Hockey).

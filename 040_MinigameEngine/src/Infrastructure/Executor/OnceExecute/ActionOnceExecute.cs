@@ -22,7 +22,9 @@ namespace MinigameEngine.Infrastructure.Executor.OnceExecute
 
 		protected override void InternalStart()
 		{
-			var pulse = _scene is AbstractNode node ? CommonNodeExtensions.GetFramePulse(node) : _scene.Game.FramePulse;
+			// (An older scene object that the executor runs on through its wrapper, which stands in no tree, plays on its own frames.)
+			var pulse = _scene is Evtero.Scene.V2ToV3Migration.Node2SceneObject wrapper ? wrapper.SceneObject.FramePulse
+				: _scene is AbstractNode node ? CommonNodeExtensions.GetFramePulse(node) : _scene.Game.FramePulse;
 			_activator = new ActionActivator(pulse, _action);
 			_action.Done += OnActionDone;
 			_activator.Start();
