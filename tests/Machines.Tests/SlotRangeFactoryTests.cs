@@ -1730,6 +1730,50 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// 122's free spins under way as it starts (the player left it after the spin that won them): its progress panel is
+        /// locked as it recovers them (its start tells them before its components initialize), the free spin left is played
+        /// with the panel locked, and the panel is shown again as they end, the machine back in its idle state.
+        /// </summary>
+        [Fact]
+        public async Task Slot122_free_spins_under_way_lock_its_progress_panel_until_they_end()
+        {
+            const int machine = 122;
+            using var host = RangeHost();
+            string locked = null;
+            ControlNode panel = null;
+            // (The spin the player made before leaving the machine: the one that won the free spins.)
+            async Task Played(GameServer server)
+            {
+                var service = new GameService(server.Url, () => new HttpClient());
+                var start = await service.StartGameAsync(machine);
+                var bet = start.gameFeatures.First(f => f.type == "Bet");
+                await service.SpinAsync<Slots.Common.API.Model.Machine.SpinResult>(machine, bet.id, (long)bet.value, start.linesCount, null,
+                    Slots.Common.Network.ApiRequests.ApiRequest.Cheat.FreeSpin);
+            }
+
+            // The panel's state as the free spin left is asked (its recovery, told as the machine loads, is over by then).
+            void Starting(GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame> game)
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>().MakeRequest.Entered += () => locked ??=
+                    (panel = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(environment.GameScene, "progress_bar_holder")).StateMachine.GetActiveStates().FirstOrDefault()?.Id;
+            }
+
+            var files = new Dictionary<string, string> { ["slot/scene.object"] = OwnFiles[machine]["slot/scene.object"].Replace("control progress_bar_holder\n", "control progress_bar_holder show lock\n") };
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, c =>
+            {
+                c.ScattersForFreeSpins = 3;
+                c.FreeSpinsWon = 1;
+                c.ScatterGame = false;
+            }, files, null, Played, Starting), (server, game, bet) =>
+            {
+                Assert.Equal("lock", locked);
+                Assert.Equal("show", panel.StateMachine.GetActiveStates().FirstOrDefault()?.Id);
+                Assert.Equal(0, game.ResponseWrapper.SpinResult.freeSpins);
+            });
+        }
+
+        /// <summary>
         /// Sticky wilds of re-spins under way as the machine starts (the player left it after the spin that began them: the
         /// server's last spin tells the re-spin left and the sticky wilds' cells): the machine draws them as it recovers the
         /// re-spins, before it asks the re-spin (104 its expanded wild over each of their reels, 106 the wilds on the reels it

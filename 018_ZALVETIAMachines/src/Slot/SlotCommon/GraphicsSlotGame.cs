@@ -409,6 +409,13 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 
             LoadingStep(cancellationToken, 95);
             StartGame(_gameResp);
+            // A machine on the game state machine recovers its features through it (below): the logic the reels game was
+            // given for it goes back to idle, not to play them (a free spin asked again, on the first engine only) too.
+            if (_gameEnviroment.GetGameStateMachine<GameStateMachine<SpinResponse>>() != null
+                && !_slotComponents.OfType<ZALVETIA.Machines.Core.BaseGame.GameStateMachine.ISpinRequestor<ZALVETIA.Machines.Core.ReelNetAPI.SpinResponse>>().Any())
+            {
+                ReelsGame.GameLogic.StateMachine.Restart();
+            }
 
             // The bet manager is set only after the game has started.
             _gameEnviroment.BetManager = GameFeatureManager;

@@ -55,6 +55,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Progressive
 
         public override void Subscribe()
         {
+            // The panel found before the game starts: a free spins' recovery told as it starts locks it before Initialize.
+            _progressPanel.FindPanel(MachineEnvironment);
             GameStateMachine.MakeRequest.Entering += OnMakeRequest;
             GameStateMachine.InitToIdle.Triggered += OnInitToIdle;
 

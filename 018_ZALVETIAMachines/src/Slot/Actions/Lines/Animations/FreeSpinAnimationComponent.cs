@@ -17,7 +17,8 @@ namespace ZALVETIA.Machines.Slot.Actions.Lines.Animations
         {
             GameStateMachine.MakeRequestToStopBeginFreeSpin.SetLazyAnimation(r => CreateSlotStopAction(r));
             GameStateMachine.StopToBeginFreeSpin.SetLazyAnimation(r => CreateScatterAnimation(r));
-            GameStateMachine.FreeSpinToMakeRequest.SetLazyAnimation(() =>
+            // (A multi-engine slot's free spin starts all its engines, as its component's start does.)
+            GameStateMachine.FreeSpinToMakeRequest.SetLazyAnimation(() => _reelEngines != null ? CreateStartSpinAnimation(FreeSpinConfig) :
                 ActionPlanBuilder.BuildStartSpinPlan(FreeSpinConfig, MachineEnvironment.FreeSpinSoundModel, MachineEnvironment.GameConfig.AnticipationConfig));
             GameStateMachine.MakeRequestToStopFreeSpin.SetLazyAnimation(MakeRequestToStopFreeSpinsAnimation);
             GameStateMachine.StopToFreeSpin.SetLazyAnimation(r => BuildFreeSpinLineAction(r, FreeSpinConfig));

@@ -125,7 +125,7 @@ namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
         /// <summary>Shown: "show"; locked (as in free spins): "lock".</summary>
         public virtual void SetActive(bool isEnable)
         {
-            Panel?.PostStateMachineEvent(isEnable ? "show" : "lock");
+            Panel.PostStateMachineEvent(isEnable ? "show" : "lock");
         }
 
         public virtual void Skip()
