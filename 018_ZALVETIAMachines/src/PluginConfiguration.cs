@@ -103,6 +103,8 @@ namespace ZALVETIA.Machines
                 case ConfigurationSectionType.Slot:
                 case ConfigurationSectionType.VideoSlots:
                 case ConfigurationSectionType.video:
+                case ConfigurationSectionType.None:
+                case ConfigurationSectionType.Font:
                     {
                         m_machineMap.TryGetValue(key, out keyNum);
                         break;

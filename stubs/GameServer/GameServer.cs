@@ -436,6 +436,10 @@ namespace StandIns
             if (scatter)
             {
                 winLines.Add(new JObject { ["lineId"] = 0, ["icons"] = new JArray(scatters), ["winAmount"] = 0 });
+                if (configuration.ScatterPicks)
+                {
+                    winLines.Last()["scatter"] = true;
+                }
             }
 
             return scatter;
@@ -564,7 +568,9 @@ namespace StandIns
                     if (state.BonusValues == null)
                     {
                         // The bonus's prizes are drawn when it is first asked for, one per item to pick.
-                        state.BonusValues = Enumerable.Range(0, Math.Max(configuration.BonusPrizes, configuration.BonusPicks))
+                        // (A pick among the scatters holds one for each of them.)
+                        var scatters = configuration.ScatterPicks ? state.LastLines.Where(line => (bool?)line["scatter"] == true).Sum(line => line["icons"].Count()) : 0;
+                        state.BonusValues = Enumerable.Range(0, Math.Max(Math.Max(configuration.BonusPrizes, configuration.BonusPicks), scatters))
                             .Select(_ => _random.Next(1, 11) * Math.Max(1, configuration.BonusCoinTable ? TotalBet(state) : state.LastBet)).ToList();
                         state.BonusPicksLeft = configuration.BonusPicks;
                         state.BonusAmount = 0;

@@ -218,6 +218,12 @@ namespace StandIns
         /// </summary>
         public List<int[]> ScatterChoices = new List<int[]>();
 
+        /// <summary>
+        /// Whether the scatter game is a pick among the scatters shown (the selectable video slots' pick round): the scatters'
+        /// win line is told as a scatter's (scatter), and the game holds a prize for each scatter, the picked one paid.
+        /// </summary>
+        public bool ScatterPicks;
+
         /// <summary>When above 1: a reel that one paying icon fills, crossed by a win line, is a super stack of this multiplier (machine 98's).</summary>
         public int SuperStackMultiplier;
 

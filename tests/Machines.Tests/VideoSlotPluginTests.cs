@@ -187,10 +187,6 @@ namespace Machines.Tests
             Assert.Equal((long)reported.Skip(2).Sum(), closed[0].WinAmount);
             host.OnGameThread(plugin.Stop);
             host.OnGameThread(plugin.Destroy);
-
-            // A V1 animation of that name that shows the object (or hides it) for a tenth of a second.
-            static string Shown(string name, bool visible) => $"{{\"header\": {{\"type\": \"Animation\"}}, \"resource\": {{\"{name}\": {{\"iterations\": 1, \"visible\": {{\"frames\": "
-                + $"[{{\"time\": 0, \"value\": true}}, {{\"time\": 0.1, \"value\": {(visible ? "true" : "false")}}}]}}}}}}}}";
         }
 
         [Fact]
@@ -331,6 +327,90 @@ namespace Machines.Tests
             host.OnGameThread(plugin.Destroy);
         }
 
+        [Fact]
+        public async Task A_selectable_slots_pick_round_reveals_the_picked_prize_in_its_popup_and_returns_to_idle()
+        {
+            const int machine = 26;
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            // Its pick's videos: the engine's Bink decoders, on the stand-in library.
+            host.Game.MediaProviders.AddProvider(typeof(IVideoDecoderProvider), new DefaultVideoDecoderProvider(5 * 1024));
+            host.Game.MediaProviders.AddProvider(typeof(ISceneV2ResourceProvider), new SceneV2ResourceProvider());
+            Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.SceneResourceReader());
+            await using var server = await GameServer.StartAsync(0, machine);
+            // The Scatter cheat shows 26's scatters (3): a pick among them of coin prizes, no free spins; icon 1, its free spins'
+            // (TouchableSlot.FreeSpinIconId), pays no line.
+            var configuration = server.Configuration(machine);
+            configuration.ScatterIcon = 3;
+            configuration.ScatterPicks = true;
+            configuration.FreeSpinsWon = 0;
+            configuration.Prizes[1] = new int[5];
+            // The pick's videos (a Bink header: two 8x8 frames at 10 a second), its prizes' tween and its popup, V2 as its machine's
+            // settings say (scene2.0): the pick's win and its back button.
+            var video = "BIKi" + string.Concat(new[] { 36, 2, 0, 2, 8, 8, 10, 1, 0, 0 }.Select(value => $"{(char)value}\0\0\0"));
+            var files = new Dictionary<string, string>
+            {
+                ["slot/scatter/scatter_choose.bik"] = video,
+                ["slot/scatter/scatter_win.bik"] = video,
+                ["slot/scatter/appear.tween"] = Shown("appear", true),
+                ["slot/scatter/scene.object"] = "{\"root\": {\"type\": \"scene\", \"children\": [{\"type\": \"text\", \"properties\": {\"Id\": \"totalwin.text\"}}, "
+                    + "{\"type\": \"button\", \"properties\": {\"Id\": \"back_button\"}}]}}",
+            };
+            WritePackages(host, server, machine, files, new Dictionary<string, string> { ["slot/map.xml"] = "<map><machine><item name=\"scene2.0\" value=\"true\"/></machine></map>" });
+            host.Game.Render();
+            var settings = new Slots.Common.DeviceInfo.UserSettings(new Settings());
+            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(settings);
+            var plugin = new ZALVETIA.Machines.Slot.VideoSlot.VideoSlot26(host.Game, new GameService(server.Url, () => new HttpClient()), settings,
+                new GameSession { SessionInfo = new SessionInfo() }, new Host(), new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}")));
+            var reported = new List<double>();
+            plugin.PointsChanged += (s, e) => reported.Add(e.Count);
+            var closed = new List<ZALVETIA.Machines.VideoSlot.ScatterEventArgs>();
+            plugin.ScatterPopupClosed += (s, e) => closed.Add(e);
+            var events = new EventAggregator();
+            plugin.CreateLoadingScreen();
+            var created = plugin.CreateAsync(new ContainerNode(host.Game), new Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, events);
+            host.RunUntil(() => created.IsCompleted, "the plug-in is made");
+            await created;
+            // Shown on the screen as the program's machines module shows it (its pick's videos play on the scene's frames).
+            host.Game.AddChild((Evtero.Scene.V2.SceneObject)plugin.Scene);
+            host.OnGameThread(plugin.Start);
+            var frames = 0;
+            host.RunUntil(() => ++frames > 1, "the machine is idle");
+
+            events.SendMessage(new ZALVETIA.Machines.Slot.Events.SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter));
+            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
+            // A scatter's video for each scatter shown; the player touches one.
+            List<Evtero.Scene.V1.VideoSceneObject> choices = null;
+            host.RunUntil(() => (choices = scene.FindByType<Evtero.Scene.V1.VideoSceneObject>().Where(video => video.IsTouchable).ToList()).Count >= 3, "the pick round shows its scatters");
+            var balance = server.Balance;
+            var touch = new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Evtero.Point(0, 0), 0);
+            host.OnGameThread(() => choices[1].SendEvent(new Evtero.Events.TouchEvent(touch)));
+            // Each scatter's prize revealed, the picked one's paid and told in the popup.
+            Evtero.Scene.V2.BitmapTextSceneObject win = null;
+            host.RunUntil(() => (win = scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("totalwin.text")) != null, "the pick's popup shows");
+            var prize = server.Balance - balance;
+            Assert.True(prize > 0);
+            Assert.Equal(prize, reported.Last());
+            Assert.Equal(prize.ToString("N0"), win.TextRenderer.Text);
+            Assert.Equal(prize.ToString("N0"), plugin.Footer.SlotFooter.WinText.TextRenderer.Text);
+            // Its back button pressed where it stands (the blank placeholder gets the touchable area its art gives it in the program).
+            var back = scene.FindById<Evtero.Scene.V2.SceneObject>("back_button");
+            back.TouchableArea = new Rectangle(0, 0, 10, 10);
+            var at = back.CalculateLocalToWorld(new Vector2D(5, 5));
+            host.OnGameThread(() => back.SendEvent(new Evtero.Events.TouchEvent(new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Point((int)at.X, (int)at.Y), 0))));
+            // Closed, the machine is idle again: its bet controls back, the prize counted.
+            host.RunUntil(() => closed.Count == 1 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle after its pick");
+            Assert.Equal(prize, closed[0].WinAmount);
+            Assert.Equal(GameServer.StartingBalance + reported.Sum(), server.Balance);
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
+        /// <summary>A V1 animation of that name that shows the object (or hides it) for a tenth of a second.</summary>
+        private static string Shown(string name, bool visible) => $"{{\"header\": {{\"type\": \"Animation\"}}, \"resource\": {{\"{name}\": {{\"iterations\": 1, \"visible\": {{\"frames\": "
+            + $"[{{\"time\": 0, \"value\": true}}, {{\"time\": 0.1, \"value\": {(visible ? "true" : "false")}}}]}}}}}}}}";
+
         /// <summary>
         /// The video slot's packages (the games' common one, the machine's common and own ones), with more of the
         /// machine's own and common files where a test adds them.
@@ -354,7 +434,7 @@ namespace Machines.Tests
             var own = new Dictionary<string, string>
             {
                 ["loading/scene.object"] = "",
-                ["Footer/sceneFooter.object"] = "text win_text\ntext total_bet_text\ntext freespins_text\ncontrol win_holder\ncontrol freespin_holder\n"
+                ["Footer/sceneFooter.object"] = "text win_text\ntext total_bet_text\ntext freespins_text\ntext info_text\ncontrol win_holder\ncontrol freespin_holder\n"
                     + "control collectibles_holder\ncontrol upgrade_btn_info_tooltip_holder\nbutton spin_button\nbutton stop_button\n"
                     + "button increase_button\nbutton decrease_button",
                 // The V1 scene: its background first, the container, a placeholder a cell (slot{row}{reel}) and a button a line.
