@@ -42,7 +42,9 @@
 //                                    drops it. With no bonus open, it throws the dice of a dance
 //                                    board's chip that has a step (the selection names the chip),
 //                                    or of a board game's token that has one: the field reached
-//                                    collected (its card: coins, free spins or its bonus game's id).
+//                                    collected (its card: coins, free spins or its bonus game's id); a dance
+//                                    board's point of its wild reel, multiplier or special icons
+//                                    gives re-spins, the spins asked next.
 // A refused request (unknown bet, too few coins) is 400 with {error}. One player; the state lives
 // in memory for the server's life.
 using System;
@@ -251,6 +253,25 @@ namespace StandIns
                 }
             }
 
+            // A dance board's wild reel: its re-spin shows the wild down the drawn reel.
+            if (reSpinning && state.WildReel is int wildReel)
+            {
+                view[wildReel] = Enumerable.Repeat(configuration.WildIcon, configuration.Rows).ToList();
+            }
+
+            // A dance board's re-spins of special icons: those landed stay, each other cell shows one (one time in two) or the blank.
+            for (var cell = 0; reSpinning && state.SpecialCells != null && cell < reels * configuration.Rows; cell++)
+            {
+                var icon = state.SpecialCells.GetValueOrDefault(cell, _random.Next(2) == 0 ? configuration.SpecialIcons[_random.Next(configuration.SpecialIcons.Count)] : configuration.BlankIcon);
+                view[cell % reels][cell / reels] = icon;
+                if (icon != configuration.BlankIcon)
+                {
+                    state.SpecialCells[cell] = icon;
+                }
+            }
+
+            state.ReSpinsLeft = reSpinning && state.SpecialCells?.Count == reels * configuration.Rows ? 0 : state.ReSpinsLeft;
+
             // The sticky wilds of the free spins or re-spins in play stand on their cells again.
             foreach (var cell in configuration.StickyWildIcon != 0 && (free || reSpinning) ? state.StickyCells : new List<int>())
             {
@@ -276,6 +297,16 @@ namespace StandIns
             }
 
             win *= times;
+            // A dance board's multiplier: its re-spin's lines pay that many times.
+            var boardMultiplier = reSpinning ? state.WinMultiplier : 0;
+            foreach (var line in boardMultiplier > 0 ? winLines : new JArray())
+            {
+                line["winAmount"] = (long)line["winAmount"] * boardMultiplier;
+            }
+
+            win *= Math.Max(1, boardMultiplier);
+            // (The special icons' last re-spin pays the highest tier they reach.)
+            win += reSpinning && state.SpecialCells != null && state.ReSpinsLeft == 0 ? SpecialIconTiers(configuration, state, lineBet).LastOrDefault(tier => tier.Won).Prize : 0;
             var scatter = AddScatters(configuration, view, winLines);
 
             if (cheat == "Bonus")
@@ -308,6 +339,12 @@ namespace StandIns
             result["superStacks"] = stacks;
             result["proceedEvaluation"] = state.Proceeding;
             result["randomEventMultiplier"] = randomMultiplier;
+            result["activeGameZones"] = reSpinning && state.WildReel != null ? new JArray(state.WildReel) : result["activeGameZones"];
+            result["restoredIconsIndexes"] = reSpinning && state.SpecialCells != null ? new JArray(state.SpecialCells.Keys.Order()) : result["restoredIconsIndexes"];
+            // (The board's re-spins played, its wild reel, multiplier and special icons are over.)
+            state.WildReel = reSpinning && state.ReSpinsLeft == 0 ? null : state.WildReel;
+            state.WinMultiplier = reSpinning && state.ReSpinsLeft == 0 ? 0 : state.WinMultiplier;
+            state.SpecialCells = reSpinning && state.ReSpinsLeft == 0 ? null : state.SpecialCells;
             // The lock-it-link icons shown, when enough: each a locked stack of its cell, paying a random multiple of the line bet.
             var links = Enumerable.Range(0, reels * configuration.Rows).Where(cell => configuration.LockItLinkIcon != 0 && view[cell % reels][cell / reels] == configuration.LockItLinkIcon).ToList();
             if (links.Count >= configuration.LockItLinkIcons)
@@ -513,7 +550,7 @@ namespace StandIns
                 ["freeSpinModeId"] = (bonus || scatter) && configuration.MiniGameId != 0 ? -1 : free || state.FreeSpinsLeft > 0 ? configuration.FreeSpinModeId : 0,
                 ["activeGameZones"] = (bonus || scatter) && configuration.MiniGameId != 0 ? new JArray(0) : null,
                 ["scatterType"] = scatter && configuration.ScatterReSpins > 0 ? "MINI_GAME" : null,
-                ["reSpinCount"] = configuration.ScatterReSpins > 0 || configuration.CheatReSpins > 0 ? state.ReSpinsLeft : 0,
+                ["reSpinCount"] = configuration.ScatterReSpins > 0 || configuration.CheatReSpins > 0 || configuration.DanceBoard.Count > 0 ? state.ReSpinsLeft : 0,
                 // (The stage: the progressive's bars filled so far, round the machine's stages.)
                 ["gameStage"] = configuration.GameStages > 1 ? state.Progress / configuration.ProgressiveSize % configuration.GameStages : 0
             };
@@ -539,6 +576,15 @@ namespace StandIns
                     state.BonusOpen = configuration.DanceBoardBonuses.Contains(feature);
                     state.LastSpin["bonus"] = state.BonusOpen;
                     state.LastSpin["bonusChoosenRoom"] = state.BonusOpen ? Room(configuration) : 0;
+                    // (A wild reel's or a multiplier's re-spin, or the special icons' re-spins, are the spins asked next: the state
+                    // tells them, the wild reel's zone.)
+                    state.WildReel = configuration.DanceBoardWildReels.Contains(feature) ? _random.Next(configuration.Reels.Count) : null;
+                    state.WinMultiplier = configuration.DanceBoardMultipliers.Contains(feature)
+                        ? configuration.DanceBoardWinMultipliers[_random.Next(configuration.DanceBoardWinMultipliers.Count)] : 0;
+                    state.SpecialCells = configuration.DanceBoardReSpins.Contains(feature) ? new Dictionary<int, int>() : null;
+                    state.ReSpinsLeft = state.WildReel != null || state.WinMultiplier > 0 ? 1 : state.SpecialCells != null ? configuration.DanceBoardReSpinsWon : state.ReSpinsLeft;
+                    state.LastSpin["reSpinCount"] = state.ReSpinsLeft;
+                    state.LastSpin["activeGameZones"] = state.WildReel != null ? new JArray(state.WildReel) : state.LastSpin["activeGameZones"];
                     state.LastSpin["features"] = Features(configuration, state);
                     answer = new JObject { ["featureIds"] = new JArray(feature), ["choose"] = 0, ["characterSteps"] = steps, ["featureIdToStart"] = feature };
                 }
@@ -698,6 +744,20 @@ namespace StandIns
                 features.Add(new JObject { ["triggerType"] = "WHEEL", ["values"] = new JArray(Wheel(configuration, state).Select(prize => prize.DeepClone())) });
             }
 
+            // A dance board's multiplier in play: the multipliers passed over, then the one won.
+            if (state.WinMultiplier > 0)
+            {
+                features.Add(new JObject { ["triggerType"] = "WIN_MULTIPLIER", ["values"] = new JArray(configuration.DanceBoardWinMultipliers
+                    .Where(multiplier => multiplier != state.WinMultiplier).Append(state.WinMultiplier)) });
+            }
+
+            // A dance board's re-spins of special icons in play: their prize tiers (the one reached won once they are over).
+            if (state.SpecialCells != null)
+            {
+                features.Add(new JObject { ["triggerType"] = "SPECIAL_ICONS_WIN", ["values"] = new JArray(SpecialIconTiers(configuration, state, state.LastBet)
+                    .Select(tier => new JObject { ["IconsCount"] = tier.Icons, ["WinAmount"] = tier.Prize, ["Won"] = tier.Won && state.ReSpinsLeft == 0 })) });
+            }
+
             return features;
         }
 
@@ -734,6 +794,12 @@ namespace StandIns
 
         /// <summary>The last spin's total bet: its line bet on each of its lines.</summary>
         private static long TotalBet(MachineState state) => state.LastBet * (int)state.LastSpin["linesCount"];
+
+        /// <summary>A dance board's special icons' prize tiers: each its icons, its prize (that many line bets twice over) and
+        /// whether it is the highest the special icons landed reach.</summary>
+        private static IEnumerable<(int Icons, long Prize, bool Won)> SpecialIconTiers(MachineConfiguration configuration, MachineState state, long lineBet) =>
+            configuration.SpecialIconTiers.Select(icons => (icons, 2L * icons * lineBet,
+                icons == configuration.SpecialIconTiers.Where(tier => tier <= state.SpecialCells.Count).DefaultIfEmpty(-1).Max()));
 
         /// <summary>The room a bonus opens in: the server's draw of the machine's rooms (0 where it has none).</summary>
         private int Room(MachineConfiguration configuration) => configuration.BonusRooms.Count > 0 ? configuration.BonusRooms[_random.Next(configuration.BonusRooms.Count)] : 0;
@@ -784,6 +850,11 @@ namespace StandIns
             /// <summary>A board game's token: its field (from 0), and whether it may step.</summary>
             public int BoardPosition;
             public bool BoardStep;
+            /// <summary>A dance board's re-spin to play: the reel drawn wild, the multiplier drawn (0: none).</summary>
+            public int? WildReel;
+            public int WinMultiplier;
+            /// <summary>A dance board's special icons' re-spins in play: the special icon landed on each cell (null: none in play).</summary>
+            public Dictionary<int, int> SpecialCells;
             /// <summary>The progressive's steps made (its icons shown) since the machine opened.</summary>
             public int Progress;
             /// <summary>The last spin filled the progressive's bar and opened its mini game.</summary>

@@ -132,6 +132,30 @@ namespace StandIns
         public List<(string Type, double Value, bool Mystery)> WheelPrizes = new List<(string Type, double Value, bool Mystery)>();
         public int WheelIcon;
 
+        /// <summary>
+        /// A dance board's features that give a re-spin (212's), started where its dice reach a point of one: a wild reel
+        /// (DanceBoardWildReels: the server draws a reel, which the game's state tells as the active game zone with one
+        /// re-spin left, and that re-spin shows WildIcon down it) or a multiplier (DanceBoardMultipliers: the re-spin's lines
+        /// pay one of DanceBoardWinMultipliers times, the server's draw, told as its WIN_MULTIPLIER feature, the others before it and
+        /// the one won last). The re-spin is the spin asked next, free.
+        /// </summary>
+        public List<int> DanceBoardWildReels = new List<int>();
+        public List<int> DanceBoardMultipliers = new List<int>();
+        public List<int> DanceBoardWinMultipliers = new List<int> { 2, 3, 5 };
+
+        /// <summary>
+        /// A dance board's features that give re-spins of special icons (212's): the game's state tells DanceBoardReSpinsWon
+        /// re-spins and the prize tiers (SPECIAL_ICONS_WIN: each tier's count of special icons, its prize that many line bets
+        /// twice over); each re-spin shows, on each cell with no special icon yet, one of SpecialIcons (the server's draw, one
+        /// time in two) or BlankIcon, those landed staying for the re-spins left (told as the restored icons, row by row).
+        /// The last (or the one that fills the view) pays the highest tier reached, told as won.
+        /// </summary>
+        public List<int> DanceBoardReSpins = new List<int>();
+        public int DanceBoardReSpinsWon = 3;
+        public List<int> SpecialIcons = new List<int>();
+        public int BlankIcon;
+        public List<int> SpecialIconTiers = new List<int> { 5, 10, 15 };
+
         /// <summary>The picks a bonus game gives before it closes.</summary>
         public int BonusPicks = 1;
 

@@ -675,7 +675,7 @@ namespace Machines.Tests
                     + "control respin_prize_panel show hide\ncontrol cursor anim @respin_prize_panel\nnode elements @respin_prize_panel\n"
                     + "control element_0 @elements\ntext prize @element_0\ntext amount @element_0\ncontrol top_element @respin_prize_panel\n"
                     + "text prize @top_element\ntext amount @top_element\ncontrol board\ncontrol slot_0 hide show default\ncontrol slot_1 hide show default",
-                ["slot/sounds.object"] = "sound free_spins_bg\nsound reels_spin_1\nsound respin_background\nsound stop_reel\ncontrol dice_landing\nsound dice_landing_player @dice_landing",
+                ["slot/sounds.object"] = "sound free_spins_bg\nsound reels_spin_1\ncontrol respin_background stop play\nsound stop_reel\ncontrol dice_landing\nsound dice_landing_player @dice_landing",
                 ["slot/popups/start-slot/scene.object"] = "control root anim",
             }
             .Concat(Enumerable.Range(0, 4).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(30))))
@@ -1330,23 +1330,7 @@ namespace Machines.Tests
         {
             const int machine = 212;
             using var host = RangeHost();
-            // Its board of seven points round, on the preview and in the popup (the start, then six of the bonus, 0, upgraded 6),
-            // its chip, its dice and the bonus's prize; its pick game's rounds (its first level's five items, each with its button).
-            string Points(string board) => string.Join("\n", Enumerable.Range(0, 7).Select(point => $"node point_{point}_pivot @{board}\ncontrol point_{point}_tile highlight_on highlight_off win @{board}"));
-            var files = new Dictionary<string, string>
-            {
-                ["slot/scene.object"] = OwnFiles[machine]["slot/scene.object"].Replace("node point_0_pivot @board_preview\ncontrol point_0_tile @board_preview", Points("board_preview"))
-                    .Replace("control board_anim", "control board_anim anim_0"),
-                ["slot/popups/danceboard/scene.object"] = "control root show\ncontrol board\n" + Points("board") + "\ncontrol char_0 move_forward move_back @board\ncontrol light_circle anim @char_0\n"
-                    + "control move_sound move @board\ncontrol dice_area show_area default\nbutton dice_btn @dice_area\ncontrol dice_btn_state show_0 hide_0 @dice_area\n"
-                    + "control dice default " + string.Join(" ", Enumerable.Range(1, 6).Select(steps => $"finish_0_{steps}")) + "\ntext points_left_txt\ncontrol jackpot_preview default show_0\n"
-                    + "control lighting win_0\ncontrol prize_0 win\ntext prize_txt @prize_0",
-                ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds><Round name=\"pick\" scene=\"bonus/pick.object\"/>"
-                    + "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\">"
-                    + "<Template value=\"collect\" count=\"1\"/></Component></Components></Round></Rounds></MiniGame>",
-                ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, 10).Select(item => $"node item_{item}\nbutton item_btn @item_{item}").Append("sound item_click_sound")),
-                ["bonus/win.object"] = "button collect",
-            };
+            var files = Slot212BoardFiles();
             // Its chip steps on a spin that shows its icon (2, all the first reel).
             void Configure(MachineConfiguration c)
             {
@@ -1600,6 +1584,121 @@ namespace Machines.Tests
             public void Handle(ZALVETIA.Machines.Slot.Slot.Slot197.Slot197Events.MysteryMiniGamePrizeShowed message) => Add("showed " + message.Index);
 
             public void Handle(ZALVETIA.Machines.Slot.Slot.Slot197.Slot197Events.MysteryMiniGameEnded message) => Add("ended");
+        }
+
+        /// <summary>
+        /// Machine 212's dance board's features that give a re-spin: the dice's throw moves the chip onto a point of the
+        /// feature, the machine plays the re-spin the server gives through the feature's handler and is back in its idle
+        /// state, the re-spin's win shown: its wild reel (the reel the server draws, told as the active game zone, shows the
+        /// wild) or its multiplier (the popup stops on the multiplier won, the re-spin's lines paid that many times).
+        /// </summary>
+        [Theory]
+        [InlineData(1)] // its wild reel (the wild, 9: invented, 212's parameters name none)
+        [InlineData(2)] // its multiplier
+        [InlineData(3)] // its re-spins of special icons (its cubes, 34 and 35, and blank, 36)
+        public async Task Slot212_dance_board_throw_reaches_a_re_spin_feature_which_plays_to_idle(int feature)
+        {
+            const int machine = 212;
+            using var host = RangeHost();
+            // Its chip steps on a spin that shows its icon (2, all the first reel); the board's six points are of the feature.
+            void Configure(MachineConfiguration c)
+            {
+                c.DanceBoard = Enumerable.Repeat(feature, 6).Prepend(-1).ToList();
+                c.DanceBoardStepIcons = new List<int> { 2 };
+                c.DanceBoardWildReels = new List<int> { 1 };
+                c.DanceBoardMultipliers = new List<int> { 2 };
+                c.DanceBoardReSpins = new List<int> { 3 };
+                c.SpecialIcons = new List<int> { 34, 35 };
+                c.BlankIcon = 36;
+                c.WildIcon = 9;
+                c.Reels[0] = Enumerable.Repeat(2, c.Rows).ToList();
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, Slot212BoardFiles(), null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var answers = new List<SpinResponse>();
+                stateMachine.MakeRequest.ParamedEntered += (answer, _) => answers.Add(answer);
+                var popups = new Popups();
+                environment.EventAggregator.AddListener(popups);
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+
+                Evtero.Scene.V3.Widgets.ButtonNode dice = null;
+                host.RunUntil(() => (dice = popups.OfType<ContainerNode>().LastOrDefault()?.BfSearch<Evtero.Scene.V3.Widgets.ButtonNode>("dice_btn")) != null, "the dance board opens");
+                // The re-spins' reels: eights, a win on every line (no chip's icon: no step after them).
+                var configuration = server.Configuration(machine);
+                configuration.Reels = configuration.Reels.Select(_ => Enumerable.Repeat(8, configuration.Rows).ToList()).ToList();
+                var frames = 0;
+                host.RunUntil(() => { if (++frames % 20 == 0 && !dice.Disabled) host.OnGameThread(dice.DoClick); return answers.Count == 2; }, "the dice's throw gives a re-spin");
+                // (the special icons stuck over the re-spins' reels as they land, the most at once; the multiplier popup's states
+                // as it shows over the game)
+                var respinSlot = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ContainerNode>(environment.SlotScene, "slot_1");
+                var stuck = 0;
+                var multipliers = new List<string>();
+                IEnumerable<ControlNode> Popups() => ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetChildren(environment.GameScene)
+                    .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(bridge => bridge.Node.BfSearch<ControlNode>("multiplier")).Where(popup => popup != null);
+                bool Watch()
+                {
+                    stuck = Math.Max(stuck, respinSlot.Children.OfType<ZALVETIA.Machines.Slot.Slot.Slot212.DanceBoard.DanceBoardFeatures.Slot212OverlayIcon>().Count());
+                    multipliers.AddRange(Popups().Select(popup => Evtero.Ext.GameComponentExtensions.GetCurrentStateId(popup)));
+                    return answers.Last().ReSpinCount == 0 && stateMachine.ActiveStateIs(stateMachine.Idle.Id);
+                }
+
+                host.RunUntil(Watch, "the re-spins end in their idle state");
+                var reSpin = answers.Last();
+                Assert.Equal(GameServer.StartingBalance - bet + answers.Sum(answer => (long)answer.WinAmount), server.Balance);
+                host.RunUntil(() => reSpin.WinAmount.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, "the footer shows the re-spin's win");
+                if (feature == 1)
+                {
+                    // The wild reel: the reel the server drew (the active game zone) stopped on the wild.
+                    var reel = Assert.Single(reSpin.ActiveGameZones);
+                    Assert.All(Enumerable.Range(0, configuration.Rows), line => Assert.Equal(9, game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, line)));
+                }
+                else if (feature == 2)
+                {
+                    // The multiplier: its popup showed over the game, stopped on the one won (the feature's last) and left.
+                    Assert.Equal($"x{reSpin.GetFeatureValues<int>("WIN_MULTIPLIER").Last()}_win", multipliers.Last());
+                    Assert.Empty(Popups());
+                }
+                else
+                {
+                    // The special icons: each stuck over the re-spins' reels where it landed (the server keeps them).
+                    Assert.Equal(reSpin.StickyIndexes.Count, stuck);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Machine 212's board of seven points round, on the preview and in the popup (the start, then six featured), its chip,
+        /// its dice and the bonus's prize; its pick game's rounds (its first level's five items, each with its button); its
+        /// multiplier's popup (the multipliers the stand-in draws of, each shown and won).
+        /// </summary>
+        private static Dictionary<string, string> Slot212BoardFiles()
+        {
+            const int machine = 212;
+            string Points(string board) => string.Join("\n", Enumerable.Range(0, 7).Select(point => $"node point_{point}_pivot @{board}\ncontrol point_{point}_tile highlight_on highlight_off win @{board}"));
+            var files = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = OwnFiles[machine]["slot/scene.object"].Replace("node point_0_pivot @board_preview\ncontrol point_0_tile @board_preview", Points("board_preview"))
+                    .Replace("control board_anim", "control board_anim anim_0").Replace("control board\n", "control board show hide\n")
+                    .Replace("control element_0 @elements\ntext prize @element_0\ntext amount @element_0", string.Join("\n", Enumerable.Range(0, 3)
+                        .Select(element => $"control element_{element} win @elements\ntext prize @element_{element}\ntext amount @element_{element}"))),
+                ["slot/popups/danceboard/scene.object"] = "control root show\ncontrol board\n" + Points("board") + "\ncontrol char_0 move_forward move_back @board\ncontrol light_circle anim @char_0\n"
+                    + "control move_sound move @board\ncontrol dice_area show_area default\nbutton dice_btn @dice_area\ncontrol dice_btn_state show_0 hide_0 @dice_area\n"
+                    + "control dice default " + string.Join(" ", Enumerable.Range(1, 6).Select(steps => $"finish_0_{steps}")) + "\ntext points_left_txt\ncontrol jackpot_preview default show_0\n"
+                    + "control lighting win_0\ncontrol prize_0 win\ntext prize_txt @prize_0",
+                ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds><Round name=\"pick\" scene=\"bonus/pick.object\"/>"
+                    + "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\">"
+                    + "<Template value=\"collect\" count=\"1\"/></Component></Components></Round></Rounds></MiniGame>",
+                ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, 10).Select(item => $"node item_{item}\nbutton item_btn @item_{item}").Append("sound item_click_sound")),
+                ["bonus/win.object"] = "button collect",
+                ["respins/icon_0/scene.object"] = "control root anim anticipation",
+                ["respins/icon_1/scene.object"] = "control root anim anticipation",
+                ["slot/popups/multiplier/scene.object"] = "control root default\ncontrol multiplier " + string.Join(" ", new[] { 2, 3, 5 }.Select(m => $"x{m} x{m}_win"))
+                    + "\ncontrol effects show_effect show_effect_win hide",
+            };
+            return files;
         }
 
         private sealed class Popups : List<Evtero.Components.GameComponent>, IListener<ZALVETIA.Machines.Slot.Events.SlotEvents.ShowNormalEvent>

@@ -128,11 +128,11 @@ namespace ZALVETIA.Machines.Slot
         }
 
         /// <summary>The values of the response's feature of that trigger type, each as T (as the server's objects or as
-        /// read from its JSON); none where it has no such feature.</summary>
+        /// read from its JSON, objects or numbers); none where it has no such feature.</summary>
         public static List<T> GetFeatureValues<T>(this SpinResponse response, string triggerType)
         {
             return response.Features?.FirstOrDefault(f => f.TriggerType == triggerType)?.Values?
-                .Select(value => value is T typed ? typed : JObject.FromObject(value).ToObject<T>())
+                .Select(value => value is T typed ? typed : JToken.FromObject(value).ToObject<T>())
                 .ToList() ?? new List<T>();
         }
 
