@@ -308,6 +308,11 @@ namespace StandIns
             // (The special icons' last re-spin pays the highest tier they reach.)
             win += reSpinning && state.SpecialCells != null && state.ReSpinsLeft == 0 ? SpecialIconTiers(configuration, state, lineBet).LastOrDefault(tier => tier.Won).Prize : 0;
             var scatter = AddScatters(configuration, view, winLines);
+            if (scatter && configuration.FreeSpinsScatter)
+            {
+                // (their line named a scatter's, as the older video slots read it)
+                winLines[winLines.Count - 1]["scatter"] = true;
+            }
 
             if (cheat == "Bonus")
             {
@@ -520,7 +525,8 @@ namespace StandIns
             // Icons that fill the progressive's bar open its mini game, where the machine has one.
             state.ProgressiveOpen = configuration.ProgressiveMiniGameId != 0 && state.Progress % configuration.ProgressiveSize + steps >= configuration.ProgressiveSize;
             state.Progress += steps;
-            // (Scatters that open no scatter game of the machine only give their free spins.)
+            // (Scatters that open no scatter game of the machine only give their free spins, told as such where the machine reads them so.)
+            var freeSpinsScatter = scatter && !configuration.ScatterGame && configuration.FreeSpinsScatter;
             scatter &= configuration.ScatterGame;
             state.BonusOpen |= bonus || scatter || state.ProgressiveOpen;
             // A scatter whose mini game gives re-spins: the spins that follow are its re-spins.
@@ -540,7 +546,7 @@ namespace StandIns
                 ["freeSpinsAmount"] = state.FreeSpinsAmount,
                 ["freeSpinsMultiplier"] = state.FreeSpinsMultiplier,
                 ["lastScatterChoose"] = state.ScatterChoice,
-                ["scatter"] = scatter || state.ProgressiveOpen || randomFreeSpins,
+                ["scatter"] = scatter || freeSpinsScatter || state.ProgressiveOpen || randomFreeSpins,
                 ["randomFreeSpins"] = state.RandomFreeSpins,
                 ["bonus"] = bonus,
                 // (The room the server draws for the bonus, where the machine's bonus opens in rooms.)
@@ -549,7 +555,7 @@ namespace StandIns
                 ["minigamePoolSize"] = state.ProgressiveOpen ? configuration.ProgressiveSize * lineBet : 0,
                 ["freeSpinModeId"] = (bonus || scatter) && configuration.MiniGameId != 0 ? -1 : free || state.FreeSpinsLeft > 0 ? configuration.FreeSpinModeId : 0,
                 ["activeGameZones"] = (bonus || scatter) && configuration.MiniGameId != 0 ? new JArray(0) : null,
-                ["scatterType"] = scatter && configuration.ScatterReSpins > 0 ? "MINI_GAME" : null,
+                ["scatterType"] = scatter && configuration.ScatterReSpins > 0 ? "MINI_GAME" : freeSpinsScatter ? "FREE_SPINS" : null,
                 ["reSpinCount"] = configuration.ScatterReSpins > 0 || configuration.CheatReSpins > 0 || configuration.DanceBoard.Count > 0 ? state.ReSpinsLeft : 0,
                 // (The stage: the progressive's bars filled so far, round the machine's stages.)
                 ["gameStage"] = configuration.GameStages > 1 ? state.Progress / configuration.ProgressiveSize % configuration.GameStages : 0

@@ -31,6 +31,9 @@ namespace StandIns
         /// <summary>Whether the scatters open the machine's scatter game (told as a scatter); where not, they only give free spins.</summary>
         public bool ScatterGame = true;
 
+        /// <summary>Whether scatters that open no scatter game are told as a scatter of type FREE_SPINS, their line a scatter's (the older video slots show their free spins' intro so).</summary>
+        public bool FreeSpinsScatter;
+
         /// <summary>A MAAS machine's re-spins: a paid spin that shows this many or more of the icon gives that many re-spins.</summary>
         public int ReSpinsIcon;
         public int ReSpinsForIcons = int.MaxValue;

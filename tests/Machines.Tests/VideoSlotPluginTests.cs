@@ -411,6 +411,85 @@ namespace Machines.Tests
         private static string Shown(string name, bool visible) => $"{{\"header\": {{\"type\": \"Animation\"}}, \"resource\": {{\"{name}\": {{\"iterations\": 1, \"visible\": {{\"frames\": "
             + $"[{{\"time\": 0, \"value\": true}}, {{\"time\": 0.1, \"value\": {(visible ? "true" : "false")}}}]}}}}}}}}";
 
+        [Theory]
+        // 1: the common plug-in's path (its scatter step shows the free spins' intro).
+        [InlineData(1)]
+        // 29: its own free spins' start and end (held while its stacks' video plays) and scatter step, its intro dimmed.
+        [InlineData(29)]
+        public async Task A_video_slots_scatters_win_free_spins_which_play_from_their_intro_to_their_results_popup_and_idle(int machine)
+        {
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            await using var server = await GameServer.StartAsync(0, machine);
+            // The Scatter cheat's scatters win three free spins, told as a scatter of free spins (no scatter game).
+            var configuration = server.Configuration(machine);
+            configuration.ScatterGame = false;
+            configuration.FreeSpinsScatter = true;
+            configuration.FreeSpinsWon = 3;
+            // (the scatter in the pay table too, paying nothing, as the video slot draws an icon a pay table item)
+            configuration.Prizes[configuration.ScatterIcon] = new int[5];
+            host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.ISceneV2ResourceProvider), new Evtero.Media.SceneV2ResourceProvider());
+            Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.SceneResourceReader());
+            var files = new Dictionary<string, string>
+            {
+                // The intro popup: the spins won and its start button, by the ids the plug-in looks up; the results popup, as the
+                // selectable slots' test writes it (both V2).
+                ["slot/popups/start_freespins/scene.object"] = Popup("text freespins", "button start_button"),
+                [FreeSpinsResultsPopup.SceneFile] = Popup("text win_text", "text spins_text", "button closeButton")
+            };
+            WritePackages(host, server, machine, files);
+            host.Game.Render();
+            var settings = new Slots.Common.DeviceInfo.UserSettings(new Settings());
+            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(settings);
+            var gameService = new GameService(server.Url, () => new HttpClient());
+            var session = new GameSession { SessionInfo = new SessionInfo() };
+            var controls = new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}"));
+            // The machine's own plug-in where it has one, as the app's machines' module finds it by its number.
+            var own = typeof(VideoSlotPlugin).Assembly.GetTypes().FirstOrDefault(t => System.Text.RegularExpressions.Regex.IsMatch(t.Name, $"^VideoSlot{machine}[A-Za-z]*$"));
+            var plugin = own == null ? new VideoSlotPlugin(host.Game, machine, gameService, settings, session, new Host(), controls)
+                : (VideoSlotPlugin)Activator.CreateInstance(own, host.Game, gameService, settings, session, new Host(), controls);
+            var reported = new List<double>();
+            plugin.PointsChanged += (s, e) => reported.Add(e.Count);
+            var introClosed = 0;
+            plugin.IntroFreeSpinsPopupClosed += (s, e) => introClosed++;
+            var closed = new List<ZALVETIA.Machines.VideoSlot.FreeSpinsEventArgs>();
+            plugin.FreeSpinsPopupClosed += (s, e) => closed.Add(e);
+            var events = new EventAggregator();
+            plugin.CreateLoadingScreen();
+            var created = plugin.CreateAsync(new ContainerNode(host.Game), new Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, events);
+            host.RunUntil(() => created.IsCompleted, "the plug-in is made");
+            await created;
+            host.OnGameThread(plugin.Start);
+            var frames = 0;
+            host.RunUntil(() => ++frames > 1, "the machine is idle");
+
+            events.SendMessage(new ZALVETIA.Machines.Slot.Events.SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter));
+            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
+            // The scatter step shows the intro, which tells the spins won; its start button starts them.
+            Evtero.Scene.V2.Widgets.AbstractButton start = null;
+            host.RunUntil(() => (start = scene.FindById<Evtero.Scene.V2.Widgets.AbstractButton>("start_button")) != null, "the free spins' intro shows");
+            Assert.Equal("3", scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("freespins").TextRenderer.Text);
+            Assert.Equal(2, reported.Count);
+            host.OnGameThread(start.DoClick);
+            // The bet, the spin's win, then each free spin's win; the results popup ends them.
+            Evtero.Scene.V2.Widgets.Button close = null;
+            host.RunUntil(() => reported.Count == 5 && (close = scene.FindById<Evtero.Scene.V2.Widgets.Button>("closeButton")) != null,
+                "the free spins are played to their results popup");
+            Assert.Equal(1, introClosed);
+            Assert.Equal(GameServer.StartingBalance + reported.Sum(), server.Balance);
+            Assert.Equal(reported.Skip(2).Sum().ToString("N0"), scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("win_text").TextRenderer.Text);
+            host.OnGameThread(close.DoClick);
+            host.RunUntil(() => closed.Count == 1 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle after its free spins");
+            Assert.Equal((long)reported.Skip(2).Sum(), closed[0].WinAmount);
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+
+            // A V2 popup's scene of these objects (type and id each).
+            static string Popup(params string[] objects) => "{\"root\": {\"type\": \"scene\", \"children\": ["
+                + string.Join(", ", objects.Select(o => o.Split(' ')).Select(o => $"{{\"type\": \"{o[0]}\", \"properties\": {{\"Id\": \"{o[1]}\"}}}}")) + "]}}";
+        }
+
         /// <summary>
         /// The video slot's packages (the games' common one, the machine's common and own ones), with more of the
         /// machine's own and common files where a test adds them.
