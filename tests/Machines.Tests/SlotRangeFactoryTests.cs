@@ -1110,13 +1110,9 @@ namespace Machines.Tests
             // (The spin the player made before leaving the machine, as its game asks it.)
             async Task Played(GameServer server)
             {
-                var service = new GameService(server.Url, () => new HttpClient());
-                var start = await service.StartGameAsync(machine);
-                var bet = start.gameFeatures.First(f => f.type == "Bet");
-                await service.SpinAsync<Slots.Common.API.Model.Machine.SpinResult>(machine, bet.id, (long)bet.value, start.linesCount, null,
-                    Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None);
+                await PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None);
                 if (ended)
-                    await service.BonusAsync<Newtonsoft.Json.Linq.JObject>(0, machine);
+                    await new GameService(server.Url, () => new HttpClient()).BonusAsync<Newtonsoft.Json.Linq.JObject>(0, machine);
             }
 
             await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null, resumed ? Played : null), (server, game, bet) =>
@@ -1791,13 +1787,8 @@ namespace Machines.Tests
             // (The spins the player made before leaving the machine: the one that won the free spins and the first of them.)
             async Task Played(GameServer server)
             {
-                var service = new GameService(server.Url, () => new HttpClient());
-                var start = await service.StartGameAsync(machine);
-                var bet = start.gameFeatures.First(f => f.type == "Bet");
                 reels = server.Configuration(machine).Reels.Count;
-                foreach (var cheat in new[] { Slots.Common.Network.ApiRequests.ApiRequest.Cheat.FreeSpin, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None })
-                    kept = (await service.SpinAsync<Slots.Common.API.Model.Machine.SpinResult>(machine, bet.id, (long)bet.value, start.linesCount, null, cheat))
-                        .spinResult.restoredIconsIndexes;
+                kept = (await PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.FreeSpin, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None)).restoredIconsIndexes;
             }
 
             // The sticky wilds standing as the machine asks its first spin (the free spin left).
@@ -1841,14 +1832,7 @@ namespace Machines.Tests
             string locked = null;
             ControlNode panel = null;
             // (The spin the player made before leaving the machine: the one that won the free spins.)
-            async Task Played(GameServer server)
-            {
-                var service = new GameService(server.Url, () => new HttpClient());
-                var start = await service.StartGameAsync(machine);
-                var bet = start.gameFeatures.First(f => f.type == "Bet");
-                await service.SpinAsync<Slots.Common.API.Model.Machine.SpinResult>(machine, bet.id, (long)bet.value, start.linesCount, null,
-                    Slots.Common.Network.ApiRequests.ApiRequest.Cheat.FreeSpin);
-            }
+            Task Played(GameServer server) => PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.FreeSpin);
 
             // The panel's state as the free spin left is asked (its recovery, told as the machine loads, is over by then).
             void Starting(GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame> game)
@@ -1904,12 +1888,8 @@ namespace Machines.Tests
             // (The spin that began the re-spins, played before the player left the machine.)
             async Task Played(GameServer server)
             {
-                var service = new GameService(server.Url, () => new HttpClient());
-                var start = await service.StartGameAsync(machine);
-                var bet = start.gameFeatures.First(f => f.type == "Bet");
                 reels = server.Configuration(machine).Reels.Count;
-                kept = (await service.SpinAsync<Slots.Common.API.Model.Machine.SpinResult>(machine, bet.id, (long)bet.value, start.linesCount, null,
-                    Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin)).spinResult.restoredIconsIndexes;
+                kept = (await PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin)).restoredIconsIndexes;
             }
 
             // The sticky wilds standing as the machine asks the re-spin left: its engine's sticky entities (200's: the wilds
@@ -2225,6 +2205,18 @@ namespace Machines.Tests
         /// </summary>
         /// <summary>The program's host of the machines' bonus games, as its machines' module registers it, in a container
         /// of its own (the host's game outlives it).</summary>
+        /// <summary>The spins the player made on the server before leaving the machine, as its game asks them: the last one's result.</summary>
+        private static async Task<Slots.Common.API.Model.Machine.SpinResult> PlayedSpinsAsync(GameServer server, int machine, params Slots.Common.Network.ApiRequests.ApiRequest.Cheat[] cheats)
+        {
+            var service = new GameService(server.Url, () => new HttpClient());
+            var start = await service.StartGameAsync(machine);
+            var bet = start.gameFeatures.First(f => f.type == "Bet");
+            Slots.Common.API.Model.Machine.SpinResult last = null;
+            foreach (var cheat in cheats)
+                last = (await service.SpinAsync<Slots.Common.API.Model.Machine.SpinResult>(machine, bet.id, (long)bet.value, start.linesCount, null, cheat)).spinResult;
+            return last;
+        }
+
         private static IContainer BonusGamesContainer(MiniGameHost host,
             ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment environment, GameServer server)
         {

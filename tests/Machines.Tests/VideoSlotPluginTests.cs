@@ -47,11 +47,7 @@ namespace Machines.Tests
             var bigWins = new List<ZALVETIA.Machines.ExtraWinType>();
             plugin.ExtraWinGained += (type, levels) => bigWins.Add(type);
             var events = new EventAggregator();
-            plugin.CreateLoadingScreen();
-            var created = plugin.CreateAsync(new ContainerNode(host.Game), new Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true },
-                CancellationToken.None, host.Requests, null, events);
-            host.RunUntil(() => created.IsCompleted, "the plug-in is made");
-            await created;
+            await MakeAsync(host, plugin, events);
             host.OnGameThread(plugin.Start);
             var bet = plugin.Footer.TotalBet;
             Assert.True(bet > 0);
@@ -91,10 +87,7 @@ namespace Machines.Tests
             var reported = new List<double>();
             plugin.PointsChanged += (s, e) => reported.Add(e.Count);
             var events = new EventAggregator();
-            plugin.CreateLoadingScreen();
-            var created = plugin.CreateAsync(new ContainerNode(host.Game), new Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, events);
-            host.RunUntil(() => created.IsCompleted, "the plug-in is made");
-            await created;
+            await MakeAsync(host, plugin, events);
             host.OnGameThread(plugin.Start);
             var background = ((Evtero.Scene.V2.SceneObject)plugin.Scene).FindById<Evtero.Scene.V2.SceneObject>("respin.sprite");
             Assert.False(background.Visible);
@@ -159,10 +152,7 @@ namespace Machines.Tests
             var closed = new List<ZALVETIA.Machines.VideoSlot.FreeSpinsEventArgs>();
             plugin.FreeSpinsPopupClosed += (s, e) => closed.Add(e);
             var events = new EventAggregator();
-            plugin.CreateLoadingScreen();
-            var created = plugin.CreateAsync(new ContainerNode(host.Game), new Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, events);
-            host.RunUntil(() => created.IsCompleted, "the plug-in is made");
-            await created;
+            await MakeAsync(host, plugin, events);
             host.OnGameThread(plugin.Start);
             var frames = 0;
             host.RunUntil(() => ++frames > 1, "the machine is idle");
@@ -224,10 +214,7 @@ namespace Machines.Tests
             var reported = new List<double>();
             plugin.PointsChanged += (s, e) => reported.Add(e.Count);
             var events = new EventAggregator();
-            plugin.CreateLoadingScreen();
-            var created = plugin.CreateAsync(new ContainerNode(host.Game), new Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, events);
-            host.RunUntil(() => created.IsCompleted, "the plug-in is made");
-            await created;
+            await MakeAsync(host, plugin, events);
             var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
             // The host puts its scene on the game (the plugin screen, initialized), where it plays its scenes' frames, and starts it.
             host.OnGameThread(() =>
@@ -299,11 +286,7 @@ namespace Machines.Tests
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(settings);
             var plugin = new VideoSlot18(host.Game, service, settings, new GameSession { SessionInfo = new SessionInfo() }, new Host(host.Game.Platform.GameThreadEnvironment.SynchronizationContext),
                 new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}")));
-            plugin.CreateLoadingScreen();
-            var created = plugin.CreateAsync(new ContainerNode(host.Game), new Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None,
-                host.Requests, null, new EventAggregator());
-            host.RunUntil(() => created.IsCompleted, "the plug-in is made");
-            await created;
+            await MakeAsync(host, plugin, new EventAggregator());
             var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
             host.OnGameThread(() =>
             {
@@ -367,10 +350,7 @@ namespace Machines.Tests
             var closed = new List<ZALVETIA.Machines.VideoSlot.ScatterEventArgs>();
             plugin.ScatterPopupClosed += (s, e) => closed.Add(e);
             var events = new EventAggregator();
-            plugin.CreateLoadingScreen();
-            var created = plugin.CreateAsync(new ContainerNode(host.Game), new Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, events);
-            host.RunUntil(() => created.IsCompleted, "the plug-in is made");
-            await created;
+            await MakeAsync(host, plugin, events);
             // Shown on the screen as the program's machines module shows it (its pick's videos play on the scene's frames).
             host.Game.AddChild((Evtero.Scene.V2.SceneObject)plugin.Scene);
             host.OnGameThread(plugin.Start);
@@ -455,10 +435,7 @@ namespace Machines.Tests
             var closed = new List<ZALVETIA.Machines.VideoSlot.FreeSpinsEventArgs>();
             plugin.FreeSpinsPopupClosed += (s, e) => closed.Add(e);
             var events = new EventAggregator();
-            plugin.CreateLoadingScreen();
-            var created = plugin.CreateAsync(new ContainerNode(host.Game), new Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, events);
-            host.RunUntil(() => created.IsCompleted, "the plug-in is made");
-            await created;
+            await MakeAsync(host, plugin, events);
             host.OnGameThread(plugin.Start);
             var frames = 0;
             host.RunUntil(() => ++frames > 1, "the machine is idle");
@@ -539,6 +516,15 @@ namespace Machines.Tests
                 own[file.Key] = file.Value;
             }
             host.WritePackage(machine, own);
+        }
+
+        /// <summary>The plug-in made as the plugin screen makes it: its loading screen, then its scenes and start answer.</summary>
+        private static async Task MakeAsync(MiniGameHost host, VideoSlotPlugin plugin, EventAggregator events)
+        {
+            plugin.CreateLoadingScreen();
+            var created = plugin.CreateAsync(new ContainerNode(host.Game), new Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, events);
+            host.RunUntil(() => created.IsCompleted, "the plug-in is made");
+            await created;
         }
 
         /// <summary>The app's game reads the older scene form (V2) as a machine opens: the lobby's plug-ins' factory registers it.</summary>
