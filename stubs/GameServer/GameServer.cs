@@ -521,6 +521,9 @@ namespace StandIns
             state.ChipSteps.UnionWith(configuration.DanceBoardStepIcons.Select((icon, chip) => (icon, chip)).Where(c => view.Any(reel => reel.Contains(c.icon))).Select(c => c.chip));
             // A board game's dice on each of its cells gives its token a step.
             state.BoardStep |= configuration.BoardDiceIcon != 0 && configuration.BoardDiceCells.All(cell => view[cell.Reel][cell.Row] == configuration.BoardDiceIcon);
+            // A board game's quests whose task the spin does are finished: their prize goes into their balance, their next task set.
+            state.Quests = Quests(configuration, state).Select((quest, id) => QuestDone(configuration, view, quest.Task, id)
+                ? (quest.Task % 3 + 1, quest.Balance + configuration.QuestPrize, true) : (quest.Task, quest.Balance, false)).ToList();
             var steps = view.Sum(reel => reel.Count(icon => configuration.ProgressiveIcons.Contains(icon)));
             // Icons that fill the progressive's bar open its mini game, where the machine has one.
             state.ProgressiveOpen = configuration.ProgressiveMiniGameId != 0 && state.Progress % configuration.ProgressiveSize + steps >= configuration.ProgressiveSize;
@@ -601,7 +604,9 @@ namespace StandIns
                     state.BoardStep = false;
                     state.BoardPosition = (state.BoardPosition + _random.Next(1, 7)) % configuration.Board.Count;
                     var (type, value) = configuration.Board[state.BoardPosition];
-                    var coins = type == "COINS_MULTIPLIER" ? (long)(value * TotalBet(state)) : 0;
+                    var coins = type == "COINS_MULTIPLIER" ? (long)(value * TotalBet(state)) : type == "QUEST" ? Quests(configuration, state)[(int)value].Balance * TotalBet(state) : 0;
+                    if (type == "QUEST")
+                        state.Quests[(int)value] = (state.Quests[(int)value].Task, 0, false);
                     var freeSpins = type == "FREE_SPINS" ? (int)value : 0;
                     _balance += coins;
                     state.FreeSpinsLeft += freeSpins;
@@ -744,6 +749,13 @@ namespace StandIns
                 features.Add(new JObject { ["triggerType"] = "MONOPOLY", ["values"] = new JArray(new JObject { ["availableStep"] = state.BoardStep, ["currentPosition"] = state.BoardPosition + 1 }) });
             }
 
+            // The board game's quests as they stand: each one's task, whether the last spin finished it, its prize and balance.
+            if (configuration.QuestIcons.Count > 0)
+            {
+                features.Add(new JObject { ["triggerType"] = "QUEST_FEATURE", ["values"] = new JArray(Quests(configuration, state).Select((quest, id) => new JObject
+                    { ["Id"] = id, ["TaskId"] = quest.Task, ["TaskFinished"] = quest.Finished, ["Prize"] = configuration.QuestPrize, ["Balance"] = quest.Balance, ["PrizePool"] = 0 })) });
+            }
+
             // The wheel of prizes as it stands.
             if (configuration.WheelPrizes.Count > 0)
             {
@@ -797,6 +809,18 @@ namespace StandIns
                 _balance += won && (string)wheel[place]["Type"] == "Coins" ? (long)((double)wheel[place]["Value"] * totalBet) : 0;
             }
         }
+
+        /// <summary>A board game's quests as they stand (each on its first task with nothing in its balance until a spin does one).</summary>
+        private static List<(int Task, long Balance, bool Finished)> Quests(MachineConfiguration configuration, MachineState state) =>
+            state.Quests ??= configuration.QuestIcons.Select(_ => (configuration.QuestTask, 0L, false)).ToList();
+
+        /// <summary>Whether a view does a quest's task: its icon, or the wild, on a hotspot; every quest's icon on one reel.</summary>
+        private static bool QuestDone(MachineConfiguration configuration, List<List<int>> view, int task, int quest) => task switch
+        {
+            1 => configuration.BoardDiceCells.Any(cell => view[cell.Reel][cell.Row] == configuration.QuestIcons[quest]),
+            2 => configuration.BoardDiceCells.Any(cell => view[cell.Reel][cell.Row] == configuration.WildIcon),
+            _ => view.Any(reel => configuration.QuestIcons.All(reel.Contains)),
+        };
 
         /// <summary>The last spin's total bet: its line bet on each of its lines.</summary>
         private static long TotalBet(MachineState state) => state.LastBet * (int)state.LastSpin["linesCount"];
@@ -856,6 +880,8 @@ namespace StandIns
             /// <summary>A board game's token: its field (from 0), and whether it may step.</summary>
             public int BoardPosition;
             public bool BoardStep;
+            /// <summary>A board game's quests: each one's task, balance (per unit of total bet) and whether the last spin finished it.</summary>
+            public List<(int Task, long Balance, bool Finished)> Quests;
             /// <summary>A dance board's re-spin to play: the reel drawn wild, the multiplier drawn (0: none).</summary>
             public int? WildReel;
             public int WinMultiplier;

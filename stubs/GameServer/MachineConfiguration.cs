@@ -118,11 +118,23 @@ namespace StandIns
         /// gives a step, and its dice throw (the bonus route, with no bonus open) moves the token on one to six fields, the
         /// server's draw, and collects the field reached (its card): coins fields pay their coins, free spins fields give their
         /// free spins (the spins asked next, the collect's freeSpinsCount), a bonus field opens its bonus game (its id the
-        /// collect's bonusGameId); quest fields pay nothing here.
+        /// collect's bonusGameId); quest fields pay their quest's balance (QuestIcons).
         /// </summary>
         public List<(string Type, double Value)> Board = new List<(string Type, double Value)>();
         public int BoardDiceIcon;
         public List<(int Reel, int Row)> BoardDiceCells = new List<(int Reel, int Row)>();
+
+        /// <summary>
+        /// A board game's quests (200's): each quest's icon, by the quest's id (its index); none where empty. Each quest has a
+        /// task, the first QuestTask: 1, its icon on one of BoardDiceCells (the hotspots); 2, WildIcon on one; 3, every quest's
+        /// icon on one reel. A spin that does a quest's task finishes it: its prize, QuestPrize, goes into its balance (both per
+        /// unit of total bet) and its next task is the next of the three, round. The answers tell the quests as QUEST_FEATURE
+        /// (no pool: 0), and a board's quest field (its value the quest's id) pays the quest's balance times the total bet,
+        /// which empties it.
+        /// </summary>
+        public List<int> QuestIcons = new List<int>();
+        public int QuestTask = 1;
+        public int QuestPrize = 5;
 
         /// <summary>
         /// A wheel of prizes (machine 197's), told beside each result as its WHEEL feature: six places, the first the one

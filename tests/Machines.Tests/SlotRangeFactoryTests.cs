@@ -1481,6 +1481,99 @@ namespace Machines.Tests
             });
         }
 
+        /// <summary>
+        /// Machine 200's board game's coins and quest fields: the dice's throw moves the token onto the field, whose win popup
+        /// (the coins', or the quest's with its monster) shows what the server's collect paid (a quest's: its balance, which its
+        /// tasks the spins finished filled, times the total bet); once the player closes it the win is told to the footer and
+        /// paid into the balance, which stands as the server's.
+        /// </summary>
+        [Theory]
+        [InlineData("COINS_MULTIPLIER", 3)]
+        [InlineData("QUEST", 0)]
+        public async Task Slot200_board_collect_of_coins_or_a_quest_pays_its_popups_win_into_the_balance(string type, double value)
+        {
+            const int machine = 200;
+            using var host = RangeHost();
+            // Its win popups (their coins' text and close button; the quest's monster, its states invented) and its quests' panels'
+            // states (the task each shows, its win, the reel highlighted: invented).
+            var files = Slot200BoardFiles();
+            files["slot/popups/monopoly/popup_coins.object"] = "text coins_text\nbutton close_btn";
+            files["slot/popups/monopoly/popup_quest.object"] = "text coins_text\nbutton close_btn\ncontrol monster monster_0 monster_1 monster_2";
+            files["slot/scene.object"] = OwnFiles[machine]["slot/scene.object"].Replace("control quest_info", "control quest_info " + string.Join(" ",
+                Enumerable.Range(1, 3).SelectMany(task => new[] { $"quest_{task}", $"quest_{task}_win" }))).Replace("control all_highs_reel", "control all_highs_reel reel_0");
+            // Its three quests (its monsters, 3, 4 and 5), each to show all of them on one reel, as its first reel, their strip, does.
+            void Configure(MachineConfiguration c)
+            {
+                Slot200Board(c, (type, value));
+                c.QuestIcons = new List<int> { 3, 4, 5 };
+                c.QuestTask = 3;
+                c.Reels[0] = new List<int> { 3, 4, 5 };
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var popups = new Popups();
+                var overlays = new Overlays();
+                foreach (var listener in new object[] { popups, overlays })
+                    environment.EventAggregator.AddListener(listener);
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+
+                ContainerNode board = null;
+                host.RunUntil(() => (board = popups.OfType<ContainerNode>().LastOrDefault()) != null, "the board opens");
+                // The first quest's panel shows its balance, its task done on the spin, as its main prize.
+                var panel = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Scene.V3.ContainerNode>(environment.SlotScene, "progressive_prize_0");
+                host.RunUntil(() => (5 * bet).ToString("N0") == panel.BfSearch<Evtero.Scene.V3.BitmapTextNode>("prize_pool").TextRenderer.Text, "the quest's panel shows its balance");
+                var balance = server.Balance;
+                host.OnGameThread(board.BfSearch<Evtero.Scene.V3.Widgets.ButtonNode>("dice_btn").DoClick);
+                // The field's popup over the board (its close button the board's second), showing the collect's win.
+                Evtero.Scene.V3.Widgets.ButtonNode close = null;
+                host.RunUntil(() => (close = board.FindByType<Evtero.Scene.V3.Widgets.ButtonNode>().Where(button => button.Id == "close_btn").Skip(1).FirstOrDefault()) != null,
+                    "the field's win popup shows");
+                var won = server.Balance - balance;
+                Assert.True(won > 0, "the field pays nothing");
+                Assert.Equal(won.ToString("N0"), board.FindByType<Evtero.Scene.V3.BitmapTextNode>().Last(text => text.Id == "coins_text").TextRenderer.Text);
+                host.OnGameThread(close.DoClick);
+                host.RunUntil(() => overlays.Disposed == 1 && won.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text
+                    && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the board closes and its win is told");
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
+        }
+
+        /// <summary>
+        /// Machine 200's board opened by its button between spins with no step to play: the game's state asked again, the board
+        /// shows with its dice off, and the player closes it: its overlay taken away, the slot's scene back on and the button
+        /// touchable again, nothing paid, the machine in its idle state.
+        /// </summary>
+        [Fact]
+        public async Task Slot200_board_opened_with_no_step_shows_and_closes()
+        {
+            const int machine = 200;
+            using var host = RangeHost();
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, _ => { }, Slot200BoardFiles(), null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var popups = new Popups();
+                var overlays = new Overlays();
+                foreach (var listener in new object[] { popups, overlays })
+                    environment.EventAggregator.AddListener(listener);
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var button = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Scene.V3.Widgets.ButtonNode>(environment.SlotScene, "board_btn");
+                host.OnGameThread(button.DoClick);
+
+                ContainerNode board = null;
+                host.RunUntil(() => (board = popups.OfType<ContainerNode>().LastOrDefault()) != null, "the board opens");
+                Assert.False(environment.GameScene.Active);
+                Assert.Equal("empty", board.BfSearch<Evtero.Scene.V3.Widgets.ButtonNode>("dice_btn").StateMachine.GetActiveStates().First().Id);
+                host.Click(() => board, "close_btn");
+                host.RunUntil(() => overlays.Disposed == 1 && environment.GameScene.Active, "the board closes");
+                Assert.False(button.Disabled);
+                Assert.Equal(GameServer.StartingBalance, server.Balance);
+                Assert.True(stateMachine.ActiveStateIs(stateMachine.Idle.Id));
+            });
+        }
+
         /// <summary>Machine 200's board game's scenes: the dice's landing sounds on the hotspots and its animation, which they time (the
         /// icon model's 13th from 0, icon_14); the board's popup: its sixteen fields (each its prize's text, its win and win animation),
         /// the token and its moves, the dice and its faces, its buttons.</summary>

@@ -280,11 +280,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200.Monopoly
         
         private void UpdateBalance(long winAmount)
         {
-            // Sent without waiting, followed at once by the balance update.
+            // Sent without waiting: the footer shows the win, and the slot game adds it to the balance.
             MachineEnvironment.EventAggregator.SendMessageAsync(new SlotEvents.Win(winAmount, 0));
-            {
-                MachineEnvironment.EventAggregator.SendMessage(new SlotEvents.UpdateUserBalance(winAmount, 0));
-            }
         }
 
         private bool IsDiceOnField()
