@@ -18,7 +18,9 @@
 //                                    a win with a machine's cloning icon (MachineConfiguration.CloningIcon)
 //                                    makes the next spin its re-spin: the same view with clones, free;
 //                                    the Wild cheat's surprise wilds (also told as random wilds, or shown
-//                                    as the spin's random wilds: randomWilds), super
+//                                    as the spin's random wilds: randomWilds, a free spin's too), a free
+//                                    spin's extra wilds (won where an icon shows, told in the free spins
+//                                    after as extraIconsStatus), super
 //                                    stacks, lock-it-link stacks and a win's random multiplier where the
 //                                    machine's configuration has them; the Respin cheat's evaluation
 //                                    goes on (proceedEvaluation: the next spin is free), or gives
@@ -278,11 +280,16 @@ namespace StandIns
                 view[cell % reels][cell / reels] = configuration.StickyWildIcon;
             }
 
-            // The Wild cheat's surprise wilds: cells off the scatters, drawn at random, that pay as the wild (the view is
-            // told as drawn, the machine turns them).
-            var wilds = cheat == "Wild" ? Enumerable.Range(0, reels * configuration.Rows).Where(cell => view[cell % reels][cell / reels] != configuration.ScatterIcon)
-                .OrderBy(_ => _random.Next()).Take(configuration.SurpriseWilds).ToList() : new List<int>();
-            var paidView = view.Select((strip, reel) => strip.Select((icon, row) => wilds.Contains(row * reels + reel) ? configuration.WildIcon : icon).ToList()).ToList();
+            // The Wild cheat's surprise wilds (or a free spin's random wilds): cells off the scatters and the sticky wilds, drawn at
+            // random, that pay as the wild (the view is told as drawn, the machine turns them).
+            var wilds = cheat == "Wild" || free && configuration.FreeSpinsRandomWilds > 0 ? Enumerable.Range(0, reels * configuration.Rows)
+                .Where(cell => view[cell % reels][cell / reels] != configuration.ScatterIcon && !state.StickyCells.Contains(cell))
+                .OrderBy(_ => _random.Next()).Take(cheat == "Wild" ? configuration.SurpriseWilds : configuration.FreeSpinsRandomWilds).ToList() : new List<int>();
+            // A free spin's extra wilds: the cells that show ExtraWildIcon and those won so in the free spins before.
+            var extraWilds = Enumerable.Range(0, reels * configuration.Rows).Where(cell => free && configuration.ExtraWildIcon != 0
+                && (state.ExtraWildCells.Contains(cell) || view[cell % reels][cell / reels] == configuration.ExtraWildIcon)).ToList();
+            var paidView = view.Select((strip, reel) => strip.Select((icon, row) => wilds.Contains(row * reels + reel) || extraWilds.Contains(row * reels + reel)
+                ? configuration.WildIcon : icon).ToList()).ToList();
             // (Random wilds stand in the view told.)
             view = configuration.RandomWilds ? paidView : view;
             var lineBet = betValue * multiplier;
@@ -338,6 +345,10 @@ namespace StandIns
                 && (free || reSpinning || state.FreeSpinsLeft > 0 || state.ReSpinsLeft > 0) && view[cell % reels][cell / reels] == configuration.StickyWildIcon).ToList();
             result["restoredIconsIndexes"] = state.StickyCells.Count > 0 ? new JArray(state.StickyCells) : null;
             result["wildPositions"] = new JArray(wilds);
+            // (each cell's status in a free spin: won as a wild before, 2, or not; those won stay while free spins are left)
+            result["extraIconsStatus"] = free && configuration.ExtraWildIcon != 0
+                ? Rows(configuration, view.Select((strip, reel) => strip.Select((_, row) => state.ExtraWildCells.Contains(row * reels + reel) ? 2 : 0).ToList()).ToList()) : null;
+            state.ExtraWildCells = state.FreeSpinsLeft > 0 ? extraWilds : new List<int>();
             result["randomWilds"] = configuration.RandomWilds && wilds.Count > 0;
             // (also as the spin's random wilds, where a machine reads them so: 55's, 236's)
             result["wildIconInfo"] = wilds.Count > 0 ? new JObject { ["wildIds"] = new JArray(wilds) } : null;
@@ -899,6 +910,8 @@ namespace StandIns
             public int ReSpinsTotal;
             /// <summary>The cells of the sticky wilds that stand for the free spins or re-spins in play.</summary>
             public List<int> StickyCells = new List<int>();
+            /// <summary>The cells won as wilds in the free spins in play (ExtraWildIcon's).</summary>
+            public List<int> ExtraWildCells = new List<int>();
             public long FreeSpinsAmount;
             /// <summary>The scatter choice picked for the free spins in play (its index) and their wins' multiplier.</summary>
             public int ScatterChoice;

@@ -244,6 +244,16 @@ namespace StandIns
         /// </summary>
         public bool RandomWilds;
 
+        /// <summary>When not 0: each free spin draws this many surprise wilds as the Wild cheat does, off the sticky wilds' cells (machine 48's goblin's wilds).</summary>
+        public int FreeSpinsRandomWilds;
+
+        /// <summary>
+        /// When not 0: the icon a free spin turns into WildIcon where it shows (machine 12's cannons fire at 3), paid so; those
+        /// cells stay wilds for the free spins left, which pay them so whatever they show and tell each cell's status, row by row
+        /// (extraIconsStatus: 2 where won as a wild in a free spin before, 0 elsewhere).
+        /// </summary>
+        public int ExtraWildIcon;
+
         /// <summary>
         /// When not 0: the Respin cheat gives this many random free spins (machine 3's respins): no scatter shows, the spin
         /// tells them as a scatter that opens no game, and it and each of them tell randomFreeSpins.

@@ -233,7 +233,7 @@ namespace Machines.Tests
         }
 
         /// <summary>The device's pictures, blank: any picture decodes as an 8x8 one.</summary>
-        private sealed class BlankPictures : Evtero.Media.IImageProvider
+        internal sealed class BlankPictures : Evtero.Media.IImageProvider
         {
             public Evtero.Images.Image Decode(Stream stream, Evtero.Images.ImageOption option) => Decode(stream);
 

@@ -112,6 +112,8 @@ namespace Machines.Tests
         [InlineData(26)]
         // 8: its respins' popup tells the spins won before they play.
         [InlineData(8)]
+        // 48: its goblin falls in as they start; each draws two random wilds (13), which it blows in and which stay for those left.
+        [InlineData(48)]
         public async Task A_selectable_slots_random_free_spins_play_free_to_their_results_popup_and_idle(int machine)
         {
             using var host = new MiniGameHost();
@@ -123,8 +125,7 @@ namespace Machines.Tests
             configuration.RandomFreeSpins = 3;
             // The results popup (V2): what the free spins won, how many, its close button; read as the app's machines' module
             // has its game read the older video slots' V2 scenes.
-            host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.ISceneV2ResourceProvider), new Evtero.Media.SceneV2ResourceProvider());
-            Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.SceneResourceReader());
+            ReadsV2Scenes(host);
             var files = new Dictionary<string, string> { [FreeSpinsResultsPopup.SceneFile] = "{\"root\": {\"type\": \"scene\", \"children\": ["
                 + string.Join(", ", new[] { "text win_text", "text spins_text", "button closeButton" }.Select(o => o.Split(' ')).Select(o => $"{{\"type\": \"{o[0]}\", \"properties\": {{\"Id\": \"{o[1]}\"}}}}")) + "]}}" };
             var common = new Dictionary<string, string>();
@@ -138,7 +139,22 @@ namespace Machines.Tests
                 files["slot/popups/respins/appear.anim"] = Shown("appear", true);
                 files["slot/popups/respins/hide.anim"] = Shown("hide", false);
             }
-            WritePackages(host, server, machine, files, common);
+            else if (machine == 48)
+            {
+                // Its wild (13) sticky; its goblin (V2: its states go on at once) and wilds' explosion (a video).
+                (configuration.WildIcon, configuration.RandomWilds, configuration.FreeSpinsRandomWilds, configuration.StickyWildIcon) = (13, true, 2, 13);
+                host.Game.MediaProviders.AddProvider(typeof(IVideoDecoderProvider), new DefaultVideoDecoderProvider(5 * 1024));
+                files["slot_addition/goblin.object"] = "{\"root\": {\"type\": \"scene\", \"animation\": \"slot_addition/actions.json\", \"statemachine\": \"slot_addition/goblin.json\"}}";
+                files["slot_addition/actions.json"] = SmartMiniGameTests.Actions;
+                files["slot_addition/goblin.json"] = SmartMiniGameTests.StateMachine("fall", "explosion", "wait", "disappear");
+                files["slot/wildExplosion.bik"] = Video;
+                // (its wild's sprite, blank)
+                host.Game.MediaProviders.AddProvider(typeof(IImageProvider), new BonusGameHostTests.BlankPictures());
+                files["slot/blank.png"] = "";
+                files["slot/_i_15.spr"] = "{\"meta\": {\"image\": \"blank.png\"}, \"frames\": [{\"frame\": {\"x\": 0, \"y\": 0, \"w\": 8, \"h\": 8}, "
+                    + "\"spriteSourceSize\": {\"x\": 0, \"y\": 0}, \"sourceSize\": {\"w\": 8, \"h\": 8}}]}";
+            }
+            WritePackages(host, server, machine, files, common, machine == 48 ? new[] { "darkscatter.placeholder" } : null);
             host.Game.Render();
             var settings = new Slots.Common.DeviceInfo.UserSettings(new Settings());
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(settings);
@@ -146,6 +162,7 @@ namespace Machines.Tests
             var session = new GameSession { SessionInfo = new SessionInfo() };
             var controls = new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}"));
             SelectableVideoSlot plugin = machine == 8 ? new VideoSlot8(host.Game, gameService, settings, session, new Host(), controls)
+                : machine == 48 ? new ZALVETIA.Machines.Slot.VideoSlot.VideoSlot48(host.Game, gameService, settings, session, new Host(), controls)
                 : new ZALVETIA.Machines.Slot.VideoSlot.VideoSlot26(host.Game, gameService, settings, session, new Host(), controls);
             var reported = new List<double>();
             plugin.PointsChanged += (s, e) => reported.Add(e.Count);
@@ -153,21 +170,32 @@ namespace Machines.Tests
             plugin.FreeSpinsPopupClosed += (s, e) => closed.Add(e);
             var events = new EventAggregator();
             await MakeAsync(host, plugin, events);
+            var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
+            if (machine == 48)
+            {
+                // (its goblin plays on the scene's frames)
+                OnScreen(host, plugin);
+            }
             host.OnGameThread(plugin.Start);
             var frames = 0;
             host.RunUntil(() => ++frames > 1, "the machine is idle");
 
             events.SendMessage(new ZALVETIA.Machines.Slot.Events.SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin));
             host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
-            var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
             if (machine == 8)
             {
                 host.RunUntil(() => scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("freespins.text")?.TextRenderer.Text == "3", "8's respins' popup tells the spins won");
             }
-            // The bet, the spin's win, then each free spin's win; the results popup ends them.
+            // The bet, the spin's win, then each free spin's win; the results popup ends them (48's sticky wilds shown, the most seen).
             Evtero.Scene.V2.Widgets.Button close = null;
-            host.RunUntil(() => reported.Count == 5 && (close = scene.FindById<Evtero.Scene.V2.Widgets.Button>("closeButton")) != null,
-                "the free spins are played to their results popup");
+            int Wilds() => scene.FindByType<Evtero.Scene.V2.SpriteSceneObject>().Count(sprite => sprite.SpriteName == "slot/_i_15.spr" && sprite.Visible);
+            var wilds = 0;
+            host.RunUntil(() =>
+            {
+                wilds = Math.Max(wilds, Wilds());
+                return reported.Count == 5 && (close = scene.FindById<Evtero.Scene.V2.Widgets.Button>("closeButton")) != null;
+            }, "the free spins are played to their results popup");
+            Assert.Equal(machine == 48 ? 6 : 0, wilds);
             Assert.Equal(GameServer.StartingBalance + reported.Sum(), server.Balance);
             Assert.Equal(reported.Skip(2).Sum().ToString("N0"), scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("win_text").TextRenderer.Text);
             Assert.Equal("3", scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("spins_text").TextRenderer.Text);
@@ -175,6 +203,7 @@ namespace Machines.Tests
             // Closed, the machine is idle again: its bet controls back.
             host.RunUntil(() => closed.Count == 1 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle after its free spins");
             Assert.Equal((long)reported.Skip(2).Sum(), closed[0].WinAmount);
+            Assert.Equal(0, Wilds());
             host.OnGameThread(plugin.Stop);
             host.OnGameThread(plugin.Destroy);
         }
@@ -328,13 +357,12 @@ namespace Machines.Tests
             configuration.ScatterPicks = true;
             configuration.FreeSpinsWon = 0;
             configuration.Prizes[1] = new int[5];
-            // The pick's videos (a Bink header: two 8x8 frames at 10 a second), its prizes' tween and its popup, V2 as its machine's
-            // settings say (scene2.0): the pick's win and its back button.
-            var video = "BIKi" + string.Concat(new[] { 36, 2, 0, 2, 8, 8, 10, 1, 0, 0 }.Select(value => $"{(char)value}\0\0\0"));
+            // The pick's videos, its prizes' tween and its popup, V2 as its machine's settings say (scene2.0): the pick's win and
+            // its back button.
             var files = new Dictionary<string, string>
             {
-                ["slot/scatter/scatter_choose.bik"] = video,
-                ["slot/scatter/scatter_win.bik"] = video,
+                ["slot/scatter/scatter_choose.bik"] = Video,
+                ["slot/scatter/scatter_win.bik"] = Video,
                 ["slot/scatter/appear.tween"] = Shown("appear", true),
                 ["slot/scatter/scene.object"] = "{\"root\": {\"type\": \"scene\", \"children\": [{\"type\": \"text\", \"properties\": {\"Id\": \"totalwin.text\"}}, "
                     + "{\"type\": \"button\", \"properties\": {\"Id\": \"back_button\"}}]}}",
@@ -387,6 +415,9 @@ namespace Machines.Tests
             host.OnGameThread(plugin.Destroy);
         }
 
+        /// <summary>A video (a Bink header: two 8x8 frames at 10 a second).</summary>
+        private static readonly string Video = "BIKi" + string.Concat(new[] { 36, 2, 0, 2, 8, 8, 10, 1, 0, 0 }.Select(value => $"{(char)value}\0\0\0"));
+
         /// <summary>A V1 animation of that name that shows the object (or hides it) for a tenth of a second.</summary>
         private static string Shown(string name, bool visible) => $"{{\"header\": {{\"type\": \"Animation\"}}, \"resource\": {{\"{name}\": {{\"iterations\": 1, \"visible\": {{\"frames\": "
             + $"[{{\"time\": 0, \"value\": true}}, {{\"time\": 0.1, \"value\": {(visible ? "true" : "false")}}}]}}}}}}}}";
@@ -396,6 +427,9 @@ namespace Machines.Tests
         [InlineData(1)]
         // 29: its own free spins' start and end (held while its stacks' video plays) and scatter step, its intro dimmed.
         [InlineData(29)]
+        // 12: its own free spins' scene rises under its video; its cannons fire at its special icons (3) and make them wilds (2),
+        // which the free spins after tell as won (extraIconsStatus) and land as wilds unfired at.
+        [InlineData(12)]
         public async Task A_video_slots_scatters_win_free_spins_which_play_from_their_intro_to_their_results_popup_and_idle(int machine)
         {
             using var host = new MiniGameHost();
@@ -417,6 +451,22 @@ namespace Machines.Tests
                 ["slot/popups/start_freespins/scene.object"] = Popup("text freespins", "button start_button"),
                 [FreeSpinsResultsPopup.SceneFile] = Popup("text win_text", "text spins_text", "button closeButton")
             };
+            if (machine == 12)
+            {
+                // Its special icon fills its first reel and shows on no other: the first free spin's three are fired at, no other.
+                (configuration.WildIcon, configuration.ExtraWildIcon) = (2, 3);
+                configuration.Reels[0] = Enumerable.Repeat(3, configuration.Reels[0].Count).ToList();
+                foreach (var strip in configuration.Reels.Skip(1))
+                    for (var i = 0; i < strip.Count; i++)
+                        strip[i] = strip[i] == 3 ? 4 : strip[i];
+                host.Game.MediaProviders.AddProvider(typeof(IVideoDecoderProvider), new DefaultVideoDecoderProvider(5 * 1024));
+                // Its free spins' scene (V1): its size, a cannon a reel with its shot's video; their videos, the blast's.
+                files["slot/free-spins/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {\"scene.object\": {\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {\"w\": 1024, \"h\": 768}}"
+                    + string.Concat(Enumerable.Range(0, 5).Select(reel => $", \"cannon_{reel}\": {{\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {{\"w\": 100, \"h\": 100}}}}"
+                        + $", \"gun{reel}\": {{\"type\": \"video\", \"parent\": \"cannon_{reel}\", \"video\": \"slot/free-spins/gun.bik\", \"size\": {{\"w\": 100, \"h\": 100}}}}")) + "}}";
+                foreach (var name in new[] { "slot/free-spins/gun.bik", "slot/free-spins/bg_up.bik", "slot/free-spins/bg_down.bik", "slot/video_15.bik" })
+                    files[name] = Video;
+            }
             WritePackages(host, server, machine, files);
             host.Game.Render();
             var settings = new Slots.Common.DeviceInfo.UserSettings(new Settings());
@@ -436,6 +486,11 @@ namespace Machines.Tests
             plugin.FreeSpinsPopupClosed += (s, e) => closed.Add(e);
             var events = new EventAggregator();
             await MakeAsync(host, plugin, events);
+            if (machine == 12)
+            {
+                // (its free spins' scene rises under a video that plays on the scene's frames)
+                OnScreen(host, plugin);
+            }
             host.OnGameThread(plugin.Start);
             var frames = 0;
             host.RunUntil(() => ++frames > 1, "the machine is idle");
@@ -449,10 +504,20 @@ namespace Machines.Tests
             Assert.Equal("3", scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("freespins").TextRenderer.Text);
             Assert.Equal(2, reported.Count);
             host.OnGameThread(start.DoClick);
+            // (12's cannons' shots: its blast's video played once for each)
+            var shots = 0;
+            Evtero.Scene.V1.VideoSceneObject blast = null;
+            if (machine == 12)
+            {
+                host.RunUntil(() => (blast = scene.FindByType<Evtero.Scene.V1.VideoSceneObject>().FirstOrDefault(video => video.VideoName == "slot/video_15.bik")) != null,
+                    "12's free spins' scene rises");
+                blast.VideoPlayer.Started += () => shots++;
+            }
             // The bet, the spin's win, then each free spin's win; the results popup ends them.
             Evtero.Scene.V2.Widgets.Button close = null;
             host.RunUntil(() => reported.Count == 5 && (close = scene.FindById<Evtero.Scene.V2.Widgets.Button>("closeButton")) != null,
                 "the free spins are played to their results popup");
+            Assert.Equal(machine == 12 ? 3 : 0, shots);
             Assert.Equal(1, introClosed);
             Assert.Equal(GameServer.StartingBalance + reported.Sum(), server.Balance);
             Assert.Equal(reported.Skip(2).Sum().ToString("N0"), scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("win_text").TextRenderer.Text);
@@ -526,6 +591,13 @@ namespace Machines.Tests
             host.RunUntil(() => created.IsCompleted, "the plug-in is made");
             await created;
         }
+
+        /// <summary>The plug-in's scene put on the game, initialized, as the plugin screen holds it.</summary>
+        private static void OnScreen(MiniGameHost host, VideoSlotPlugin plugin) => host.OnGameThread(() =>
+        {
+            host.Game.AddChild((Evtero.Scene.V2.SceneObject)plugin.Scene);
+            ((Evtero.Scene.V2.SceneObject)plugin.Scene).Initialize();
+        });
 
         /// <summary>The app's game reads the older scene form (V2) as a machine opens: the lobby's plug-ins' factory registers it.</summary>
         private static void ReadsV2Scenes(MiniGameHost host)
