@@ -255,6 +255,8 @@ namespace StandIns
                 }
             }
 
+            // (A paid spin plays no board feature.)
+            state.BoardFeature = reSpinning ? state.BoardFeature : -1;
             // A dance board's wild reel: its re-spin shows the wild down the drawn reel.
             if (reSpinning && state.WildReel is int wildReel)
             {
@@ -594,6 +596,7 @@ namespace StandIns
                     var point = state.ChipPositions[selection] = (state.ChipPositions.GetValueOrDefault(selection) + steps) % configuration.DanceBoard.Count;
                     var feature = configuration.DanceBoard[point];
                     state.BonusOpen = configuration.DanceBoardBonuses.Contains(feature);
+                    state.BoardFeature = feature;
                     state.LastSpin["bonus"] = state.BonusOpen;
                     state.LastSpin["bonusChoosenRoom"] = state.BonusOpen ? Room(configuration) : 0;
                     // (A wild reel's or a multiplier's re-spin, or the special icons' re-spins, are the spins asked next: the state
@@ -747,6 +750,8 @@ namespace StandIns
                     ["BetId"] = state.LastBetId,
                     ["ChipDanceBoardGameMessages"] = new JArray(configuration.DanceBoardStepIcons.Select((icon, chip) => new JObject
                         { ["ChipId"] = chip, ["currentPosition"] = state.ChipPositions.GetValueOrDefault(chip), ["availableStep"] = state.ChipSteps.Contains(chip), ["Priority"] = chip })),
+                    // (The feature its last throw started, while its re-spins or bonus go on.)
+                    ["FeatureIdToStart"] = state.ReSpinsLeft > 0 || state.BonusOpen ? state.BoardFeature : -1,
                 }) });
             }
 
@@ -888,6 +893,8 @@ namespace StandIns
             /// <summary>A dance board's chips: each one's point, and those that may step.</summary>
             public Dictionary<int, int> ChipPositions = new Dictionary<int, int>();
             public HashSet<int> ChipSteps = new HashSet<int>();
+            /// <summary>A dance board's feature that a chip's last throw started (-1: none since a paid spin).</summary>
+            public int BoardFeature = -1;
             /// <summary>A board game's token: its field (from 0), and whether it may step.</summary>
             public int BoardPosition;
             public bool BoardStep;

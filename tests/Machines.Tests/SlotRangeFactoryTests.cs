@@ -1689,21 +1689,8 @@ namespace Machines.Tests
         {
             const int machine = 212;
             using var host = RangeHost();
-            // Its chip steps on a spin that shows its icon (2, all the first reel); the board's six points are of the feature.
-            void Configure(MachineConfiguration c)
-            {
-                c.DanceBoard = Enumerable.Repeat(feature, 6).Prepend(-1).ToList();
-                c.DanceBoardStepIcons = new List<int> { 2 };
-                c.DanceBoardWildReels = new List<int> { 1 };
-                c.DanceBoardMultipliers = new List<int> { 2 };
-                c.DanceBoardReSpins = new List<int> { 3 };
-                c.SpecialIcons = new List<int> { 34, 35 };
-                c.BlankIcon = 36;
-                c.WildIcon = 9;
-                c.Reels[0] = Enumerable.Repeat(2, c.Rows).ToList();
-            }
 
-            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, Slot212BoardFiles(), null), (server, game, bet) =>
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, c => Slot212ReSpinBoard(c, feature), Slot212BoardFiles(), null), (server, game, bet) =>
             {
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
                 var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
@@ -1759,6 +1746,71 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// Machine 212's dance board's feature under way when the machine opens: the player left it after the dice's throw
+        /// moved the chip onto a point of the feature; the start's answer tells the feature (its board's), its handler
+        /// restores it, the machine plays its re-spins the server keeps to their end and is back in its idle state, their
+        /// win shown.
+        /// </summary>
+        [Theory]
+        [InlineData(1)] // its wild reel
+        [InlineData(3)] // its re-spins of special icons
+        public async Task Slot212_dance_board_feature_under_way_at_a_start_is_restored_and_plays_to_idle(int feature)
+        {
+            const int machine = 212;
+            using var host = RangeHost();
+
+            // (The spin that gave the chip its step and the chip's throw, before the player left; the re-spins' reels: eights.)
+            long played = 0;
+            async Task Played(GameServer server)
+            {
+                played = (await PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None)).winAmount;
+                await new GameService(server.Url, () => new HttpClient()).BonusAsync<Newtonsoft.Json.Linq.JObject>(0, machine);
+                var c = server.Configuration(machine);
+                c.Reels = c.Reels.Select(_ => Enumerable.Repeat(8, c.Rows).ToList()).ToList();
+            }
+
+            // (The answers and the board features finished, watched from the machine's first frame.)
+            var answers = new List<SpinResponse>();
+            var finished = new BoardFeaturesFinished();
+            void Starting(GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame> game)
+            {
+                game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>()
+                    .MakeRequest.ParamedEntered += (answer, _) => answers.Add(answer);
+                ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).EventAggregator.AddListener(finished);
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, c => Slot212ReSpinBoard(c, feature), Slot212BoardFiles(), null, Played, Starting), (server, game, bet) =>
+            {
+                var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                host.RunUntil(() => answers.Count > 0 && answers.Last().ReSpinCount == 0 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the restored re-spins end in their idle state");
+                // The feature's handler restored it and finished it once its re-spins were over.
+                host.RunUntil(() => finished.Count > 0, "the restored feature finishes");
+                Assert.Equal(feature, Assert.Single(finished));
+                // (The special icons' re-spins end early where their icons fill the view.)
+                Assert.InRange(answers.Count, 1, feature == 3 ? server.Configuration(machine).DanceBoardReSpinsWon : 1);
+                Assert.Equal(GameServer.StartingBalance - bet + played + answers.Sum(answer => (long)answer.WinAmount), server.Balance);
+                var reSpin = answers.Last();
+                host.RunUntil(() => reSpin.WinAmount.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, "the footer shows the re-spins' win");
+            });
+        }
+
+        /// <summary>Machine 212's board for a re-spin feature: its chip steps on a spin that shows its icon (2, all the first reel);
+        /// the board's six points are of the feature (1 its wild reel, the wild 9; 2 its multiplier; 3 its re-spins of special
+        /// icons, its cubes 34 and 35 and blank 36).</summary>
+        private static void Slot212ReSpinBoard(MachineConfiguration c, int feature)
+        {
+            c.DanceBoard = Enumerable.Repeat(feature, 6).Prepend(-1).ToList();
+            c.DanceBoardStepIcons = new List<int> { 2 };
+            c.DanceBoardWildReels = new List<int> { 1 };
+            c.DanceBoardMultipliers = new List<int> { 2 };
+            c.DanceBoardReSpins = new List<int> { 3 };
+            c.SpecialIcons = new List<int> { 34, 35 };
+            c.BlankIcon = 36;
+            c.WildIcon = 9;
+            c.Reels[0] = Enumerable.Repeat(2, c.Rows).ToList();
+        }
+
+        /// <summary>
         /// Machine 212's board of seven points round, on the preview and in the popup (the start, then six featured), its chip,
         /// its dice and the bonus's prize; its pick game's rounds (its first level's five items, each with its button); its
         /// multiplier's popup (the multipliers the stand-in draws of, each shown and won).
@@ -1788,6 +1840,11 @@ namespace Machines.Tests
                     + "\ncontrol effects show_effect show_effect_win hide",
             };
             return files;
+        }
+
+        private sealed class BoardFeaturesFinished : List<int>, IListener<ZALVETIA.Machines.Slot.Components.BoardGame.DanceBoardEvents.FeatureFinished>
+        {
+            public void Handle(ZALVETIA.Machines.Slot.Components.BoardGame.DanceBoardEvents.FeatureFinished message) => Add(message.FeatureId);
         }
 
         private sealed class Popups : List<Evtero.Components.GameComponent>, IListener<ZALVETIA.Machines.Slot.Events.SlotEvents.ShowNormalEvent>

@@ -9,6 +9,10 @@ namespace Slots.Common.API.Model.Machine
         public int BetId { get; set; }
 
         public List<ChipItem> ChipDanceBoardGameMessages { get; set; } = new List<ChipItem>();
+
+        /// <summary>The feature a chip's throw started, while it is under way (a name invented as the dice's answer's;
+        /// negative: none): a start restores it.</summary>
+        public int FeatureIdToStart { get; set; } = -1;
     }
 
     /// <summary>One chip (character) of the dance board: its position on the board, whether it may step, and its turn.</summary>
