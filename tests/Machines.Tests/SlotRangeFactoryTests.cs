@@ -1574,6 +1574,43 @@ namespace Machines.Tests
             });
         }
 
+        /// <summary>
+        /// Machine 200's board with a step left when the player comes back (the dice's spin played before the player left): the
+        /// board opens as the machine starts, with nothing asked first, its throw moves the token onto a coins field, whose popup
+        /// the player closes, and its win is paid into the balance, which stands as the server's.
+        /// </summary>
+        [Fact]
+        public async Task Slot200_board_with_a_step_left_opens_as_the_machine_starts_and_pays_its_throw()
+        {
+            const int machine = 200;
+            using var host = RangeHost();
+            var files = Slot200BoardFiles();
+            files["slot/popups/monopoly/popup_coins.object"] = "text coins_text\nbutton close_btn";
+            Task Played(GameServer server) => PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None);
+            // (No overlay is asked for: the board opens directly.)
+            var overlays = new Overlays();
+            void Starting(GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame> game) => ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).EventAggregator.AddListener(overlays);
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, c => Slot200Board(c, ("COINS_MULTIPLIER", 3)), files, null, Played, Starting), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                ContainerNode board = null;
+                host.RunUntil(() => (board = host.Game.Children.OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node).OfType<ContainerNode>()
+                    .SingleOrDefault(popup => popup.BfSearch<Evtero.Scene.V3.Widgets.ButtonNode>("dice_btn") != null)) != null, "the board opens");
+                var balance = server.Balance;
+                host.OnGameThread(board.BfSearch<Evtero.Scene.V3.Widgets.ButtonNode>("dice_btn").DoClick);
+                Evtero.Scene.V3.Widgets.ButtonNode close = null;
+                host.RunUntil(() => (close = board.FindByType<Evtero.Scene.V3.Widgets.ButtonNode>().Where(button => button.Id == "close_btn").Skip(1).FirstOrDefault()) != null,
+                    "the field's win popup shows");
+                var won = server.Balance - balance;
+                Assert.True(won > 0, "the field pays nothing");
+                host.OnGameThread(close.DoClick);
+                host.RunUntil(() => won.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text
+                    && !host.Game.Children.OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Any(popup => popup.Node == board), "the board closes and its win is told");
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+                Assert.Equal(0, overlays.Disposed);
+            });
+        }
+
         /// <summary>Machine 200's board game's scenes: the dice's landing sounds on the hotspots and its animation, which they time (the
         /// icon model's 13th from 0, icon_14); the board's popup: its sixteen fields (each its prize's text, its win and win animation),
         /// the token and its moves, the dice and its faces, its buttons.</summary>
