@@ -430,6 +430,10 @@ namespace Machines.Tests
         // 12: its own free spins' scene rises under its video; its cannons fire at its special icons (3) and make them wilds (2),
         // which the free spins after tell as won (extraIconsStatus) and land as wilds unfired at.
         [InlineData(12)]
+        // 28, 33 (its line's video stopped first) and 39 (dimmed): their intro plays its popup's state (freespins) and closes at its end.
+        [InlineData(28)]
+        [InlineData(33)]
+        [InlineData(39)]
         public async Task A_video_slots_scatters_win_free_spins_which_play_from_their_intro_to_their_results_popup_and_idle(int machine)
         {
             using var host = new MiniGameHost();
@@ -442,13 +446,19 @@ namespace Machines.Tests
             configuration.FreeSpinsWon = 3;
             // (the scatter in the pay table too, paying nothing, as the video slot draws an icon a pay table item)
             configuration.Prizes[configuration.ScatterIcon] = new int[5];
-            host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.ISceneV2ResourceProvider), new Evtero.Media.SceneV2ResourceProvider());
-            Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.SceneResourceReader());
+            ReadsV2Scenes(host);
+            const string intro = "slot/popups/start_freespins/";
+            var played = machine is 28 or 33 or 39;
             var files = new Dictionary<string, string>
             {
-                // The intro popup: the spins won and its start button, by the ids the plug-in looks up; the results popup, as the
-                // selectable slots' test writes it (both V2).
-                ["slot/popups/start_freespins/scene.object"] = Popup("text freespins", "button start_button"),
+                // The intro popup: the spins won and its start button, by the ids the plug-in looks up, or, where it is played, its
+                // states (a half second each, invented); the results popup, as the selectable slots' test writes it (both V2).
+                [intro + "scene.object"] = played ? $"{{\"root\": {{\"type\": \"scene\", \"animation\": \"{intro}actions.json\", \"statemachine\": \"{intro}states.json\", "
+                    + "\"children\": [{\"type\": \"text\", \"properties\": {\"Id\": \"freespins\"}}]}}" : Popup("text freespins", "button start_button"),
+                [intro + "actions.json"] = SmartMiniGameTests.Actions.Replace("0.05", "0.5"),
+                [intro + "states.json"] = "{\"mode\": \"Exclusive\", \"initial\": \"idle\", \"states\": {\"idle\": {\"type\": \"state\", \"transitions\": {\"idEvent\": ["
+                    + "{\"eventId\": \"freespins\", \"target\": \"freespins\"}, {\"eventId\": \"freespins_add\", \"target\": \"freespins_add\"}]}}, "
+                    + "\"freespins\": {\"type\": \"state\", \"onEnter\": \"wait\"}, \"freespins_add\": {\"type\": \"state\", \"onEnter\": \"wait\"}}}",
                 [FreeSpinsResultsPopup.SceneFile] = Popup("text win_text", "text spins_text", "button closeButton")
             };
             if (machine == 12)
@@ -486,24 +496,29 @@ namespace Machines.Tests
             plugin.FreeSpinsPopupClosed += (s, e) => closed.Add(e);
             var events = new EventAggregator();
             await MakeAsync(host, plugin, events);
-            if (machine == 12)
-            {
-                // (its free spins' scene rises under a video that plays on the scene's frames)
-                OnScreen(host, plugin);
-            }
+            var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
+            // The host puts its scene on the game (the plugin screen, initialized), where its popups' states play (and 12's free
+            // spins' scene rises under a video that plays on the scene's frames), and starts it.
+            OnScreen(host, plugin);
             host.OnGameThread(plugin.Start);
             var frames = 0;
             host.RunUntil(() => ++frames > 1, "the machine is idle");
 
             events.SendMessage(new ZALVETIA.Machines.Slot.Events.SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter));
             host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
-            var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
-            // The scatter step shows the intro, which tells the spins won; its start button starts them.
-            Evtero.Scene.V2.Widgets.AbstractButton start = null;
-            host.RunUntil(() => (start = scene.FindById<Evtero.Scene.V2.Widgets.AbstractButton>("start_button")) != null, "the free spins' intro shows");
-            Assert.Equal("3", scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("freespins").TextRenderer.Text);
+            // The scatter step shows the intro, which tells the spins won; its start button starts them, or its state's end.
+            Evtero.Scene.V2.BitmapTextSceneObject won = null;
+            host.RunUntil(() => (won = scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("freespins")) != null, "the free spins' intro shows");
+            Assert.Equal("3", won.TextRenderer.Text);
             Assert.Equal(2, reported.Count);
-            host.OnGameThread(start.DoClick);
+            if (played)
+            {
+                host.RunUntil(() => introClosed == 1, "the free spins' intro plays its state to its end");
+            }
+            else
+            {
+                host.OnGameThread(scene.FindById<Evtero.Scene.V2.Widgets.AbstractButton>("start_button").DoClick);
+            }
             // (12's cannons' shots: its blast's video played once for each)
             var shots = 0;
             Evtero.Scene.V1.VideoSceneObject blast = null;
