@@ -147,6 +147,12 @@ namespace App.Tests
         [InlineData(12, V2Loading)]
         // Its own slot (Slot3: respins' background, scatter show) on V1's loading screen.
         [InlineData(3, V1Loading)]
+        // Its intro over the reels as it is made (slot/popups/start, V2), played to its state's end (anim), on V1's loading screen.
+        [InlineData(40, V1Loading)]
+        // Its own slot (Slot14: its free spins' frames and its anticipation's lights, their sprites and tweens blank).
+        [InlineData(14, V2Loading)]
+        // Its own slot (Slot21) and its songs (slot/sounds/song_0 to song_5, blank), one a spin.
+        [InlineData(21, V2Loading)]
         public async Task A_machine_with_no_builder_opens_from_the_lobby_as_its_older_video_slot_loads_and_spins(int machine, string loadingScene)
         {
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
@@ -168,11 +174,15 @@ namespace App.Tests
                 Directory.CreateDirectory(storage);
                 WritePackage(storage, "game_common", new Dictionary<string, string> { ["slot/nre/default_config.json"] = "{}" });
                 WritePackage(storage, "game", new Dictionary<string, string>());
-                WritePackage(storage, $"game{machine}_common", new Dictionary<string, string>
+                var common = new Dictionary<string, string>
                 {
                     ["slot/game_config.json"] = "{\"staticConfig\": {\"reels\": " + Newtonsoft.Json.JsonConvert.SerializeObject(configuration.Reels)
                         + ", \"reelsHeight\": [3, 3, 3, 3, 3]}, \"stopConfig\": {}}",
-                });
+                };
+                // 21's songs, blank (no sound decodes from them).
+                for (var song = 0; song <= 5; song++)
+                    common[$"slot/sounds/song_{song}.ogg"] = "";
+                WritePackage(storage, $"game{machine}_common", common);
                 // Its loading scene (the older scene form, V2) and slot scene (V1: its background, the container, a placeholder a cell) beside the footer's placeholder.
                 WritePlaceholderPackage(storage, $"game{machine}", "scene Footer/sceneFooter.object\nContainerNode root\n"
                     + string.Concat(new[] { "win_text", "total_bet_text", "freespins_text" }.Select(id => $"  BitmapTextNode {id}\n"))
@@ -182,8 +192,9 @@ namespace App.Tests
                     {
                         ["loading/scene.object"] = loadingScene,
                         ["slot/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {\"bg.sprite\": {\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {\"w\": 800, \"h\": 600}}, \"container\": {\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {\"w\": 1024, \"h\": 768}}"
-                            // The scatter's dim placeholder of the selectable slots (48's is darkscatter).
-                            + string.Concat(new[] { "scatter", "darkscatter" }.Select(id => $", \"{id}.placeholder\": {{\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {{\"w\": 1024, \"h\": 768}}}}"))
+                            // The scatter's dim placeholder of the selectable slots (48's is darkscatter); 14's free spins' frames and its reels' frames.
+                            + string.Concat(new[] { "scatter", "darkscatter", "frame1", "frame2", "frame3", "frame4", "frame5" }.Select(id => $", \"{id}.placeholder\": {{\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {{\"w\": 1024, \"h\": 768}}}}"))
+                            + string.Concat(new[] { "framefree1", "framefree2" }.Select(id => $", \"{id}.sprite\": {{\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {{\"w\": 100, \"h\": 100}}}}"))
                             + string.Concat(Enumerable.Range(1, 3).SelectMany(row => Enumerable.Range(1, 5).Select(reel =>
                                 $", \"slot{row}{reel}.placeholder\": {{\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {{\"w\": 100, \"h\": 100}}}}")))
                             + string.Concat(Enumerable.Range(1, configuration.Lines.Count).Select(line =>
@@ -197,7 +208,11 @@ namespace App.Tests
                         ["slot/free-spins/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {\"scene.object\": {\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {\"w\": 1024, \"h\": 768}}"
                             + string.Concat(Enumerable.Range(0, 5).Select(reel => $", \"cannon_{reel}\": {{\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {{\"w\": 100, \"h\": 100}}}}"
                                 + $", \"gun{reel}\": {{\"type\": \"video\", \"parent\": \"cannon_{reel}\", \"video\": \"slot/free-spins/gun.bik\", \"size\": {{\"w\": 100, \"h\": 100}}}}")) + "}}",
-                    });
+                        // 40's intro (V2): a state (anim) whose action, half a second, is invented.
+                        ["slot/popups/start/scene.object"] = "{\"root\": {\"type\": \"scene\", \"animation\": \"slot/popups/start/actions.json\", \"statemachine\": \"slot/popups/start/states.json\"}}",
+                        ["slot/popups/start/actions.json"] = "{\"wait\": {\"type\": \"Discrete\", \"property\": \"PositionX\", \"value\": 0, \"duration\": 0.5, \"operation\": \"Set\"}}",
+                        ["slot/popups/start/states.json"] = "{\"mode\": \"Exclusive\", \"initial\": \"anim\", \"states\": {\"anim\": {\"type\": \"state\", \"onEnter\": \"wait\"}}}",
+                    }.Concat(Frames()).ToDictionary(f => f.Key, f => f.Value));
 
                 var bootstrapper = StartedApp.Bootstrapper(activity);
                 Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
@@ -220,6 +235,13 @@ namespace App.Tests
                     Assert.Contains(plugin.Scene, screen.Children);
                     Assert.DoesNotContain(loading, screen.Children);
                 });
+                if (machine == 40)
+                {
+                    // Its intro, over a fade, is taken off a second after its state's end.
+                    var fades = () => ((Evtero.Scene.V2.SceneObject)plugin.Scene).FindByType<Evtero.Ext.Scene.FadeSceneObject>().Count;
+                    Assert.Equal(1, fades());
+                    await WaitUntil(() => fades() == 0, "its intro has played");
+                }
 
                 var reported = new List<double>();
                 plugin.PointsChanged += (s, e) => reported.Add(e.Count);
@@ -237,6 +259,24 @@ namespace App.Tests
             {
                 activity.Finish();
             }
+        }
+
+        /// <summary>
+        /// 14's anticipation's lights: their sprites (a blank picture each, an 8x8 frame) and tweens (a short visible step).
+        /// </summary>
+        private static Dictionary<string, string> Frames()
+        {
+            var files = new Dictionary<string, string>
+            {
+                ["slot/blank.svg"] = "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"8\" height=\"8\"/>",
+            };
+            foreach (var tween in new[] { "shine1", "shine2" })
+                files[$"slot/{tween}.tween"] = "{\"header\": {\"type\": \"Animation\"}, \"resource\": {\"shine\": {\"iterations\": 1, \"visible\": {\"frames\": [{\"time\": 0, \"value\": true}, {\"time\": 0.05, \"value\": true}]}}}}";
+            foreach (var frame in new[] { 1, 2, 5 })
+                for (var light = 1; light <= 8; light++)
+                    files[$"slot/_i_frame{frame}{light}.spr"] = "{\"meta\": {\"image\": \"blank.svg\"}, \"frames\": [{\"frame\": {\"x\": 0, \"y\": 0, \"w\": 8, \"h\": 8}, "
+                        + "\"spriteSourceSize\": {\"x\": 0, \"y\": 0}, \"sourceSize\": {\"w\": 8, \"h\": 8}}]}";
+            return files;
         }
 
         [Fact]
