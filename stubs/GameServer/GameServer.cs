@@ -720,6 +720,13 @@ namespace StandIns
                             state.LastSpin["scatter"] = false;
                             state.LastSpin["minigameId"] = 0;
                         }
+
+                        // A dance board's bonus played to its end: the start's last spin names it, and its board the feature, no more.
+                        if (configuration.DanceBoard.Count > 0)
+                        {
+                            state.LastSpin["bonus"] = false;
+                            state.LastSpin["features"] = Features(configuration, state);
+                        }
                     }
                 }
             }
