@@ -338,10 +338,9 @@ namespace StandIns
             state.Proceeding = cheat == "Respin" && configuration.LockItLinkIcon == 0 && configuration.RandomFreeSpins == 0 && configuration.CheatReSpins == 0;
             // (or begins the machine's re-spins, where it has them)
             state.ReSpinsLeft = cheat == "Respin" && configuration.CheatReSpins > 0 && !reSpinning ? configuration.CheatReSpins : state.ReSpinsLeft;
-            if (configuration.WheelPrizes.Count > 0)
-                TurnWheel(configuration, state, view, !free && !reSpinning, betValue * linesCount * multiplier);
+            var wheelFreeSpins = configuration.WheelPrizes.Count > 0 ? TurnWheel(configuration, state, view, !free && !reSpinning, betValue * linesCount * multiplier) : 0;
             var result = Result(configuration, state, view, winLines, win, 0, scatter, cheat == "Bonus", betId, betValue, linesCount, multiplier, free,
-                cheat == "Respin" && configuration.RandomFreeSpins > 0);
+                cheat == "Respin" && configuration.RandomFreeSpins > 0, wheelFreeSpins);
             // The cells where the sticky wild stands stay for the free spins or re-spins that follow (none once they are over).
             state.StickyCells = Enumerable.Range(0, reels * configuration.Rows).Where(cell => configuration.StickyWildIcon != 0
                 && (free || reSpinning || state.FreeSpinsLeft > 0 || state.ReSpinsLeft > 0) && view[cell % reels][cell / reels] == configuration.StickyWildIcon).ToList();
@@ -502,7 +501,7 @@ namespace StandIns
 
         /// <summary>The spin's result as the client reads it; the free spins and the balance counted (less what is paid already).</summary>
         private JObject Result(MachineConfiguration configuration, MachineState state, List<List<int>> view, JArray winLines, long win,
-            long paid, bool scatter, bool bonus, int betId, long betValue, int linesCount, int multiplier, bool free, bool randomFreeSpins = false)
+            long paid, bool scatter, bool bonus, int betId, long betValue, int linesCount, int multiplier, bool free, bool randomFreeSpins = false, int wheelFreeSpins = 0)
         {
             var lineBet = betValue * multiplier;
             if (free)
@@ -510,7 +509,7 @@ namespace StandIns
                 state.FreeSpinsLeft--;
                 state.FreeSpinsAmount += win - paid;
             }
-            else if (!scatter && !randomFreeSpins)
+            else if (!scatter && !randomFreeSpins && wheelFreeSpins == 0)
             {
                 state.FreeSpinsTotal = 0;
                 state.FreeSpinsAmount = 0;
@@ -519,9 +518,10 @@ namespace StandIns
 
             // (Random free spins are told so while they last.)
             state.RandomFreeSpins = randomFreeSpins || free && state.RandomFreeSpins;
-            if (scatter || randomFreeSpins)
+            // (and a wheel's free spins won)
+            if (scatter || randomFreeSpins || wheelFreeSpins > 0)
             {
-                var won = randomFreeSpins ? configuration.RandomFreeSpins : configuration.FreeSpinsWon;
+                var won = wheelFreeSpins + (randomFreeSpins ? configuration.RandomFreeSpins : scatter ? configuration.FreeSpinsWon : 0);
                 state.FreeSpinsLeft += won;
                 state.FreeSpinsTotal = (free ? state.FreeSpinsTotal : 0) + won;
                 state.FreeSpinsAmount = free ? state.FreeSpinsAmount : 0;
@@ -571,7 +571,7 @@ namespace StandIns
                 ["minigamePoolSize"] = state.ProgressiveOpen ? configuration.ProgressiveSize * lineBet : 0,
                 ["freeSpinModeId"] = (bonus || scatter) && configuration.MiniGameId != 0 ? -1 : free || state.FreeSpinsLeft > 0 ? configuration.FreeSpinModeId : 0,
                 ["activeGameZones"] = (bonus || scatter) && configuration.MiniGameId != 0 ? new JArray(0) : null,
-                ["scatterType"] = scatter && configuration.ScatterReSpins > 0 ? "MINI_GAME" : freeSpinsScatter ? "FREE_SPINS" : null,
+                ["scatterType"] = scatter && (configuration.ScatterReSpins > 0 || configuration.ScatterChoices.Count > 0) ? "MINI_GAME" : freeSpinsScatter ? "FREE_SPINS" : null,
                 ["reSpinCount"] = configuration.ScatterReSpins > 0 || configuration.CheatReSpins > 0 || configuration.DanceBoard.Count > 0 ? state.ReSpinsLeft : 0,
                 // (The stage: the progressive's bars filled so far, round the machine's stages.)
                 ["gameStage"] = configuration.GameStages > 1 ? state.Progress / configuration.ProgressiveSize % configuration.GameStages : 0
@@ -686,7 +686,9 @@ namespace StandIns
                         // The prizes as the game's choices (a wheel's sectors), each its multiple of the line bet, and the one picked.
                         // (Where the game gives re-spins, each choice reveals its count: the chosen one the scatter's spin told.)
                         ["scatterInfos"] = new JArray(values.Select((v, i) => new JObject { ["Id"] = i, ["ProgressiveMultiplier"] = v / Math.Max(1, state.LastBet),
-                            ["ReSpinCount"] = configuration.ScatterReSpins > 0 ? (i == Math.Clamp(selection, 0, values.Count - 1) ? configuration.ScatterReSpins : 1 + i % 5) : 0 })),
+                            ["ReSpinCount"] = configuration.ScatterReSpins > 0 ? (i == Math.Clamp(selection, 0, values.Count - 1) ? configuration.ScatterReSpins : 1 + i % 5) : 0,
+                            // (Where it is a choice of free spins, each choice's.)
+                            ["FreeSpinCount"] = i < configuration.ScatterChoices.Count ? configuration.ScatterChoices[i][0] : 0 })),
                         ["choose"] = Math.Clamp(selection, 0, values.Count - 1),
                         ["progressivePrize"] = levelAmount,
                         ["icons"] = configuration.BonusPrizeTable ? new JArray(state.BonusPicksMade.Select(pick => pick.Prize)) : new JArray(values),
@@ -814,9 +816,9 @@ namespace StandIns
 
         /// <summary>
         /// The wheel after a spin: a paid one moves it on one place and wins the places of the reels that show its icon
-        /// (their coins paid, the total bet's multiples); a free one wins none.
+        /// (their coins and jackpots paid, the total bet's multiples; their free spins, the count returned); a free one wins none.
         /// </summary>
-        private void TurnWheel(MachineConfiguration configuration, MachineState state, List<List<int>> view, bool paid, long totalBet)
+        private int TurnWheel(MachineConfiguration configuration, MachineState state, List<List<int>> view, bool paid, long totalBet)
         {
             var wheel = Wheel(configuration, state);
             if (paid)
@@ -829,8 +831,10 @@ namespace StandIns
             {
                 var won = paid && place > 0 && place <= view.Count && view[place - 1].Contains(configuration.WheelIcon);
                 wheel[place]["Won"] = won;
-                _balance += won && (string)wheel[place]["Type"] == "Coins" ? (long)((double)wheel[place]["Value"] * totalBet) : 0;
+                _balance += won && (string)wheel[place]["Type"] != "FreeSpins" ? (long)((double)wheel[place]["Value"] * totalBet) : 0;
             }
+
+            return wheel.Where(prize => (bool)prize["Won"] && (string)prize["Type"] == "FreeSpins").Sum(prize => (int)(double)prize["Value"]);
         }
 
         /// <summary>A board game's quests as they stand (each on its first task with nothing in its balance until a spin does one).</summary>

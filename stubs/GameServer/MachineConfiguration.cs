@@ -142,8 +142,9 @@ namespace StandIns
         /// leaving, each a prize of these (Type Coins, FreeSpins or Jackpot, its value, and whether it shows as a mystery,
         /// which the machine's mini game reveals) and whether the spin won it. Each paid spin moves the wheel on one place,
         /// the prize entering the server's draw of these; a paid spin that shows WheelIcon on a reel wins the prize at that
-        /// reel's place (reel r: place r + 1; invented: no file tells how a place is won): coins pay their value times the
-        /// total bet, beside the spin's win (the stand-in pays no other kind).
+        /// reel's place (reel r: place r + 1; invented: no file tells how a place is won): coins and a jackpot pay their value
+        /// times the total bet, beside the spin's win (a jackpot's value its tier, 25, 50 or 250 in 197's: its progressive's
+        /// multiplier, where the machine's progressives tell one); free spins give that many, the spins asked next.
         /// </summary>
         public List<(string Type, double Value, bool Mystery)> WheelPrizes = new List<(string Type, double Value, bool Mystery)>();
         public int WheelIcon;
@@ -264,7 +265,8 @@ namespace StandIns
         /// <summary>
         /// When not empty: the scatter game's choices (machine 18's safes), each its free spins and their multiplier. A pick
         /// gives the chosen one's free spins, whose wins pay its multiplier times, and no coins; the answer tells every choice as
-        /// a feature (freeSpins, freeSpinsMultiplier); the free spins tell the pick (lastScatterChoose) and the multiplier.
+        /// a feature (freeSpins, freeSpinsMultiplier) and as the game's choices (FreeSpinCount: 174's selector); the free spins
+        /// tell the pick (lastScatterChoose) and the multiplier; the scatter that opens it is a MINI_GAME's.
         /// </summary>
         public List<int[]> ScatterChoices = new List<int[]>();
 

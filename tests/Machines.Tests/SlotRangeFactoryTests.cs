@@ -1157,6 +1157,7 @@ namespace Machines.Tests
         [InlineData(42)]
         [InlineData(100)]
         [InlineData(184)]
+        [InlineData(122)] // its two engines' free spins, on the view's ten reels
         public async Task A_spin_that_wins_free_spins_plays_them_to_their_end(int machine)
         {
             using var host = RangeHost();
@@ -1662,25 +1663,7 @@ namespace Machines.Tests
         {
             const int machine = 197;
             using var host = RangeHost();
-            // Its reels' scoops and cones, cells' ice creams, prizes' animations, its mini game's nine items and its prize popup.
-            var files = new Dictionary<string, string>
-            {
-                ["slot/scene.object"] = OwnFiles[machine]["slot/scene.object"] + "\n" + string.Join("\n", Enumerable.Range(0, 5).Select(reel =>
-                        $"control scoop_{reel} default anim @ice_cream_holder\ncontrol cone_{reel} default anim @ice_cream_holder\ncontrol prize_animations_{reel} default mystery coins"))
-                    + "\n" + string.Join("\n", Enumerable.Range(0, 20).Select(cell => $"control back_{cell} @ice_cream_holder\ncontrol ice_cream_{cell} @ice_cream_holder"))
-                    + "\n" + string.Join("\n", Enumerable.Range(0, 9).Select(item => $"control item_{item} default hide coins_static coins_last coins_win @field\ntext coins_value @item_{item}")),
-                ["slot/popups/jackpot/scene.object"] = "control root coins\ntext total_win_text\nbutton back_button",
-            };
-            // Its wheel's prizes all mystery coins; its first reel shows the wheel's icon (its ice cream, 15) on one row.
-            void Configure(MachineConfiguration c)
-            {
-                c.WheelPrizes.Clear();
-                c.WheelPrizes.Add(("Coins", 5, true));
-                c.WheelIcon = 15;
-                c.Reels[0] = new[] { 15 }.Concat(Enumerable.Range(1, c.Rows - 1)).ToList();
-            }
-
-            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, c => Slot197Wheel(c, ("Coins", 5, true)), Slot197WheelFiles(), null), (server, game, bet) =>
             {
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
                 var games = new MysteryGames();
@@ -1711,6 +1694,164 @@ namespace Machines.Tests
 
             public void Handle(ZALVETIA.Machines.Slot.Slot.Slot197.Slot197Events.MysteryMiniGameEnded message) => Add("ended");
         }
+
+        /// <summary>
+        /// Machine 197's wheel feature's free spins: a spin that wins a place of its wheel whose prize is free spins (the server's
+        /// count, the spins asked next) plays the scoop and prize on the reel (a mystery's mini game revealing them first), their
+        /// start, held by its popup, each free spin and their end, and the machine is back in idle, every spin's win paid.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task Slot197_wheel_free_spins_prize_plays_them_to_their_end(bool mystery)
+        {
+            const int machine = 197;
+            using var host = RangeHost();
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, c => Slot197Wheel(c, ("FreeSpins", 2, mystery)), Slot197WheelFiles(), null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var freeSpins = new FreeSpinsPopups();
+                var games = new MysteryGames();
+                environment.EventAggregator.AddListener(freeSpins);
+                environment.EventAggregator.AddListener(games);
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var wins = new List<long>();
+                stateMachine.MakeRequest.ParamedEntered += (answer, _) => wins.Add((long)answer.WinAmount);
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+
+                host.RunUntil(() => freeSpins.Start != null, "the wheel's free spins start");
+                Assert.Equal(mystery ? new[] { "received", "showed 1", "ended" } : new string[0], games);
+                host.OnGameThread(freeSpins.Start.Release);
+                host.RunUntil(() => freeSpins.End != null, "the wheel's free spins end");
+                Assert.Equal(wins.Skip(1).Sum(), freeSpins.End.WinAmount);
+                host.OnGameThread(freeSpins.End.Awaiter.Release);
+                host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its free spins end in its idle state");
+                Assert.Equal(3, wins.Count);
+                Assert.Equal(GameServer.StartingBalance - bet + wins.Sum(), server.Balance);
+            });
+        }
+
+        /// <summary>
+        /// Machine 197's wheel feature's jackpot: a spin that wins a place of its wheel whose prize is a jackpot (its value the
+        /// minor's, 25) plays the scoop and prize on the reel (a mystery's mini game revealing it first), the jackpot panel's minor,
+        /// whose popup shows it; paid and told on the footer, the machine is back in idle.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task Slot197_wheel_jackpot_prize_shows_the_panels_jackpot_and_pays_it(bool mystery)
+        {
+            const int machine = 197;
+            using var host = RangeHost();
+            // Its three jackpots' progressives, ids 0 to 2, their multipliers the wheel's jackpot values (their icon on no strip).
+            void Configure(MachineConfiguration c)
+            {
+                Slot197Wheel(c, ("Jackpot", 25, mystery));
+                // (No line wins: its first reel all ice cream, which pays nothing; the footer tells the jackpot.)
+                c.Reels[0] = Enumerable.Repeat(15, c.Rows).ToList();
+                c.ProgressiveIds = new List<int> { 0, 1, 2 };
+                c.ProgressiveIcons = new List<int> { 20 };
+                c.ProgressiveMultipliers = new Dictionary<int, double> { [0] = 25, [1] = 50, [2] = 250 };
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, Slot197WheelFiles(), null), (server, game, bet) =>
+            {
+                var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var games = new MysteryGames();
+                ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).EventAggregator.AddListener(games);
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+
+                Action back = null;
+                host.RunUntil(() => (back = FindButton(host.Game, "back_button")) != null, "the jackpot's popup shows");
+                // (A mystery's mini game holds its end until the jackpot's popup closes.)
+                Assert.Equal(mystery ? new[] { "received", "showed 1" } : new string[0], games);
+                host.OnGameThread(back);
+                var jackpot = 25 * bet;
+                host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the machine is idle once its jackpot is shown");
+                Assert.Equal(0, game.ResponseWrapper.SpinResult.winAmount);
+                Assert.Equal(GameServer.StartingBalance - bet + jackpot, server.Balance);
+                Assert.Equal(jackpot.ToString("N0"), game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text);
+                Assert.Equal(mystery ? new[] { "received", "showed 1", "ended" } : new string[0], games);
+            });
+        }
+
+        /// <summary>
+        /// Machine 174's free spins selector: a cheat's scatters open its choice of free spins (the server's, told as a mini game's
+        /// scatter), the player's pick reveals each choice's free spins, the picked ones start, held by their popup, play with no
+        /// input and end, and the machine is back in idle, every spin's win paid; a second scatter's choice plays the same.
+        /// </summary>
+        [Fact]
+        public async Task Slot174_free_spins_selector_plays_the_picked_free_spins_to_their_end_each_time()
+        {
+            const int machine = 174;
+            using var host = RangeHost();
+            // Its popup's three choices (each its free spins' text), each picked plays "win", the others "dim".
+            var files = new Dictionary<string, string>
+            {
+                ["slot/popups/scatter/scene.object"] = string.Join("\n", Enumerable.Range(0, 3).Select(item => $"button item_{item} win dim\ntext freespin_text @item_{item}")),
+            };
+            // Three scatters open the choice, which gives no free spins of its own: its choices 2, 3 or 4 free spins.
+            void Configure(MachineConfiguration c)
+            {
+                c.MiniGameId = 1;
+                c.ScattersForFreeSpins = 3;
+                c.FreeSpinsWon = 0;
+                c.ScatterChoices = new List<int[]> { new[] { 2, 1 }, new[] { 3, 1 }, new[] { 4, 1 } };
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var wins = new List<long>();
+                stateMachine.MakeRequest.ParamedEntered += (answer, _) => wins.Add((long)answer.WinAmount);
+                foreach (var round in new[] { "first", "second" })
+                {
+                    var freeSpins = new FreeSpinsPopups();
+                    environment.EventAggregator.AddListener(freeSpins);
+                    environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter;
+                    host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                    Action pick = null;
+                    host.RunUntil(() => (pick = FindButton(host.Game, "item_1")) != null, $"the {round} choice shows");
+                    host.OnGameThread(pick);
+                    host.RunUntil(() => freeSpins.Start != null, $"the {round} picked free spins start");
+                    host.OnGameThread(freeSpins.Start.Release);
+                    host.RunUntil(() => freeSpins.End != null, $"the {round} free spins end");
+                    host.OnGameThread(freeSpins.End.Awaiter.Release);
+                    host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id), $"the {round} free spins end in its idle state");
+                    environment.EventAggregator.RemoveListener(freeSpins);
+                }
+
+                // Each time the scatter's spin and the three free spins of the second choice.
+                Assert.Equal(8, wins.Count);
+                Assert.Equal(GameServer.StartingBalance - 2 * bet + wins.Sum(), server.Balance);
+            });
+        }
+
+        /// <summary>Machine 197's mini game's items' states: each prize kind's shown, last and won.</summary>
+        private static readonly string Slot197MiniGameStates = string.Join(" ", new[] { "coins", "freespins", "minor", "major", "grand" }
+            .SelectMany(kind => new[] { kind + "_static", kind + "_last", kind + "_win" }));
+
+        /// <summary>Machine 197's wheel in a test: its prizes all this one; its first reel shows the wheel's icon (its ice cream, 15) on one row.</summary>
+        private static void Slot197Wheel(MachineConfiguration c, (string Type, double Value, bool Mystery) prize)
+        {
+            c.WheelPrizes.Clear();
+            c.WheelPrizes.Add(prize);
+            c.WheelIcon = 15;
+            c.Reels[0] = new[] { 15 }.Concat(Enumerable.Range(1, c.Rows - 1)).ToList();
+        }
+
+        /// <summary>Machine 197's wheel's scenes: its reels' scoops and cones, cells' ice creams, prizes' animations (with their free
+        /// spins' count), its mini game's nine items and its prize popup (coins and the three jackpots).</summary>
+        private static Dictionary<string, string> Slot197WheelFiles() => new Dictionary<string, string>
+        {
+            ["slot/scene.object"] = OwnFiles[197]["slot/scene.object"] + "\n" + string.Join("\n", Enumerable.Range(0, 5).Select(reel =>
+                    $"control scoop_{reel} default anim @ice_cream_holder\ncontrol cone_{reel} default anim @ice_cream_holder\n"
+                    + $"control prize_animations_{reel} default mystery coins freespins minor major grand\ntext freespins_count @prize_animations_{reel}"))
+                + "\n" + string.Join("\n", Enumerable.Range(0, 20).Select(cell => $"control back_{cell} @ice_cream_holder\ncontrol ice_cream_{cell} @ice_cream_holder"))
+                + "\n" + string.Join("\n", Enumerable.Range(0, 9).Select(item => $"control item_{item} default hide {Slot197MiniGameStates} @field\ntext coins_value @item_{item}")),
+            ["slot/popups/jackpot/scene.object"] = "control root coins jackpot_0 jackpot_1 jackpot_2\ntext total_win_text\nbutton back_button",
+        };
 
         /// <summary>
         /// Machine 212's dance board's features that give a re-spin: the dice's throw moves the chip onto a point of the

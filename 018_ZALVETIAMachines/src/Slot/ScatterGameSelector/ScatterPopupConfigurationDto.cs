@@ -1,13 +1,15 @@
 namespace ZALVETIA.Machines.Slot.ScatterGameSelector
 {
-    /// <summary>How a scatter popup is laid out: its scene, its choice buttons (a name pattern with the index) and start button.</summary>
+    /// <summary>How a scatter popup is laid out: its scene, its choice buttons (a name pattern with the index) and start button.
+    /// Unless given, three choices named `item_N` (the pattern every caller names, the count of the framework's pick; 80's, 92's
+    /// and 174's selectors give none: a reading).</summary>
     public class ScatterPopupConfigurationDto
     {
         public string ScenePath { get; set; }
 
-        public int ButtonCount { get; set; }
+        public int ButtonCount { get; set; } = 3;
 
-        public string ButtonNamePattern { get; set; }
+        public string ButtonNamePattern { get; set; } = "item_{0}";
 
         public string StartButtonNamePattern { get; set; }
 

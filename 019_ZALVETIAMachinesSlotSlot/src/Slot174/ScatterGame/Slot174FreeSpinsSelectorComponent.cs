@@ -65,6 +65,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot174.ScatterGame
             MachineEnvironment.EventAggregator.SendMessage(
                 new Start(awaiter, 0, response.TotalFreeSpins, response.CurrentFreeSpins, response.freeSpinModeId)
             );
+            // Its own reference held while the start is sent; the listeners hold theirs.
+            awaiter.Release();
             await awaiter;
             MachineEnvironment.EventAggregator.SendMessageAsync(
                 new UpdateCount(response.TotalFreeSpins, response.TotalFreeSpins, 0)
