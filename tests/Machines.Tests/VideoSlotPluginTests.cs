@@ -434,6 +434,8 @@ namespace Machines.Tests
         [InlineData(28)]
         [InlineData(33)]
         [InlineData(39)]
+        // 21: its intro's video across its reels plays first, then its intro, dimmed; a song a spin.
+        [InlineData(21)]
         public async Task A_video_slots_scatters_win_free_spins_which_play_from_their_intro_to_their_results_popup_and_idle(int machine)
         {
             using var host = new MiniGameHost();
@@ -444,6 +446,8 @@ namespace Machines.Tests
             configuration.ScatterGame = false;
             configuration.FreeSpinsScatter = true;
             configuration.FreeSpinsWon = 3;
+            // (five scatters, one a reel, which no free spin shows by chance to win more)
+            configuration.ScattersForFreeSpins = 5;
             // (the scatter in the pay table too, paying nothing, as the video slot draws an icon a pay table item)
             configuration.Prizes[configuration.ScatterIcon] = new int[5];
             ReadsV2Scenes(host);
@@ -477,7 +481,18 @@ namespace Machines.Tests
                 foreach (var name in new[] { "slot/free-spins/gun.bik", "slot/free-spins/bg_up.bik", "slot/free-spins/bg_down.bik", "slot/video_15.bik" })
                     files[name] = Video;
             }
-            WritePackages(host, server, machine, files);
+            var common = new Dictionary<string, string>();
+            var placeholders = new List<string>();
+            if (machine == 21)
+            {
+                // Its intro's video and the placeholder across its reels where its slot plays it; its songs, blank (no sound decodes from them).
+                host.Game.MediaProviders.AddProvider(typeof(IVideoDecoderProvider), new DefaultVideoDecoderProvider(5 * 1024));
+                files["slot/video_big.bik"] = Video;
+                placeholders.Add("video05.placeholder");
+                for (var song = 0; song <= 5; song++)
+                    common[$"slot/sounds/song_{song}.ogg"] = "";
+            }
+            WritePackages(host, server, machine, files, common, placeholders);
             host.Game.Render();
             var settings = new Slots.Common.DeviceInfo.UserSettings(new Settings());
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(settings);
