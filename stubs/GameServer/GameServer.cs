@@ -245,6 +245,7 @@ namespace StandIns
                 for (var reel = 0; reel < configuration.ScattersForFreeSpins; reel++)
                 {
                     view[reel][0] = configuration.ScatterIcon;
+                    view[reel][1] = cheat == "FreeSpin" && configuration.FreeSpinsIcon != 0 ? configuration.FreeSpinsIcon : view[reel][1];
                 }
             }
             else if (cheat == "Respin" && configuration.LockItLinkIcon != 0)
@@ -497,6 +498,14 @@ namespace StandIns
                 }
             }
 
+            // (The free spins' own icons, where the machine has them, their line a scatter's.)
+            var freeSpinsIcons = Enumerable.Range(0, reels * configuration.Rows).Where(cell => configuration.FreeSpinsIcon != 0
+                && view[cell % reels][cell / reels] == configuration.FreeSpinsIcon).ToList();
+            if (freeSpinsIcons.Count >= configuration.ScattersForFreeSpins)
+            {
+                winLines.Add(new JObject { ["lineId"] = 0, ["icons"] = new JArray(freeSpinsIcons), ["winAmount"] = 0, ["scatter"] = true });
+            }
+
             return scatter;
         }
 
@@ -505,12 +514,15 @@ namespace StandIns
             long paid, bool scatter, bool bonus, int betId, long betValue, int linesCount, int multiplier, bool free, bool randomFreeSpins = false)
         {
             var lineBet = betValue * multiplier;
+            // (Where the free spins have their own icon, it wins them, not the scatters.)
+            var freeSpinsWon = configuration.FreeSpinsIcon == 0 ? scatter
+                : view.Sum(reel => reel.Count(icon => icon == configuration.FreeSpinsIcon)) >= configuration.ScattersForFreeSpins;
             if (free)
             {
                 state.FreeSpinsLeft--;
                 state.FreeSpinsAmount += win - paid;
             }
-            else if (!scatter && !randomFreeSpins)
+            else if (!freeSpinsWon && !randomFreeSpins)
             {
                 state.FreeSpinsTotal = 0;
                 state.FreeSpinsAmount = 0;
@@ -519,7 +531,7 @@ namespace StandIns
 
             // (Random free spins are told so while they last.)
             state.RandomFreeSpins = randomFreeSpins || free && state.RandomFreeSpins;
-            if (scatter || randomFreeSpins)
+            if (freeSpinsWon || randomFreeSpins)
             {
                 var won = randomFreeSpins ? configuration.RandomFreeSpins : configuration.FreeSpinsWon;
                 state.FreeSpinsLeft += won;
@@ -636,6 +648,8 @@ namespace StandIns
                 }
                 else if (state.BonusOpen)
                 {
+                    // (The scatters' pick that wins the bonus game: the draw it makes tells the picked one's prize as it, paying nothing.)
+                    var pickBonus = false;
                     if (state.BonusValues == null)
                     {
                         // The bonus's prizes are drawn when it is first asked for, one per item to pick.
@@ -646,8 +660,10 @@ namespace StandIns
                         state.BonusPicksLeft = configuration.BonusPicks;
                         state.BonusAmount = 0;
                         state.BonusPicksMade.Clear();
+                        pickBonus = configuration.ScatterPickBonus && scatters > 0;
                     }
 
+                    var bonusGameWon = false;
                     long levelAmount = 0;
                     // Start (or Play, a restore) tells the bonus as it stands; a selection picks.
                     if (action != "Start" && action != "Play")
@@ -660,6 +676,13 @@ namespace StandIns
 
                         // (A mini game of re-spins, or of free spins to choose, pays no coins: its prize is the re-spins, or the chosen free spins.)
                         levelAmount = configuration.ScatterReSpins > 0 || configuration.ScatterChoices.Count > 0 ? 0 : state.BonusValues[Math.Clamp(selection, 0, state.BonusValues.Count - 1)];
+                        if (pickBonus)
+                        {
+                            state.BonusValues[Math.Clamp(selection, 0, state.BonusValues.Count - 1)] = levelAmount = -1;
+                        }
+
+                        bonusGameWon = levelAmount == -1;
+                        levelAmount = Math.Max(0, levelAmount);
                         if (configuration.ScatterChoices.Count > 0)
                         {
                             var chosen = configuration.ScatterChoices[Math.Clamp(choice, 0, configuration.ScatterChoices.Count - 1)];
@@ -711,7 +734,8 @@ namespace StandIns
 
                     if (finished)
                     {
-                        state.BonusOpen = false;
+                        // (A bonus game won stays open for its mini game.)
+                        state.BonusOpen = bonusGameWon;
                         state.BonusValues = null;
                         // A progressive's game played to its end: the start's last spin names it no more.
                         if (state.ProgressiveOpen)

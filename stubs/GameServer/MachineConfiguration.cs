@@ -274,6 +274,20 @@ namespace StandIns
         /// </summary>
         public bool ScatterPicks;
 
+        /// <summary>
+        /// Whether the pick among the scatters wins the machine's bonus game: the prizes its pick draws tell the picked scatter's
+        /// as the bonus game (-1, as the selectable video slots read it), which pays nothing and leaves the bonus open for the
+        /// mini game.
+        /// </summary>
+        public bool ScatterPickBonus;
+
+        /// <summary>
+        /// When not 0: ScattersForFreeSpins or more of this icon anywhere win the FreeSpinsWon free spins, not the scatters, told
+        /// as a scatter line of their own (the selectable video slots' free spins icon, whose line their pick round leaves out
+        /// and whose free spins follow it); the FreeSpin cheat shows it on the second row beside the scatters.
+        /// </summary>
+        public int FreeSpinsIcon;
+
         /// <summary>When above 1: a reel that one paying icon fills, crossed by a win line, is a super stack of this multiplier (machine 98's).</summary>
         public int SuperStackMultiplier;
 

@@ -339,84 +339,193 @@ namespace Machines.Tests
             host.OnGameThread(plugin.Destroy);
         }
 
-        [Fact]
-        public async Task A_selectable_slots_pick_round_reveals_the_picked_prize_in_its_popup_and_returns_to_idle()
+        [Theory]
+        // 26: its popup V2, as its machine's settings say (scene2.0).
+        [InlineData(26)]
+        // 8: its popup V1 (no scene2.0 in its settings), its machine (machine.sprite) dimmed under the pick.
+        [InlineData(8)]
+        public async Task A_selectable_slots_pick_round_reveals_the_picked_prize_in_its_popup_and_returns_to_idle(int machine)
         {
-            const int machine = 26;
-            using var host = new MiniGameHost();
-            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
-            // Its pick's videos: the engine's Bink decoders, on the stand-in library.
-            host.Game.MediaProviders.AddProvider(typeof(IVideoDecoderProvider), new DefaultVideoDecoderProvider(5 * 1024));
-            host.Game.MediaProviders.AddProvider(typeof(ISceneV2ResourceProvider), new SceneV2ResourceProvider());
-            Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.SceneResourceReader());
-            await using var server = await GameServer.StartAsync(0, machine);
-            // The Scatter cheat shows 26's scatters (3): a pick among them of coin prizes, no free spins; icon 1, its free spins'
-            // (TouchableSlot.FreeSpinIconId), pays no line.
-            var configuration = server.Configuration(machine);
-            configuration.ScatterIcon = 3;
-            configuration.ScatterPicks = true;
-            configuration.FreeSpinsWon = 0;
-            configuration.Prizes[1] = new int[5];
-            // The pick's videos, its prizes' tween and its popup, V2 as its machine's settings say (scene2.0): the pick's win and
-            // its back button.
-            var files = new Dictionary<string, string>
-            {
-                ["slot/scatter/scatter_choose.bik"] = Video,
-                ["slot/scatter/scatter_win.bik"] = Video,
-                ["slot/scatter/appear.tween"] = Shown("appear", true),
-                ["slot/scatter/scene.object"] = "{\"root\": {\"type\": \"scene\", \"children\": [{\"type\": \"text\", \"properties\": {\"Id\": \"totalwin.text\"}}, "
-                    + "{\"type\": \"button\", \"properties\": {\"Id\": \"back_button\"}}]}}",
-            };
-            WritePackages(host, server, machine, files, new Dictionary<string, string> { ["slot/map.xml"] = "<map><machine><item name=\"scene2.0\" value=\"true\"/></machine></map>" });
-            host.Game.Render();
-            var settings = new Slots.Common.DeviceInfo.UserSettings(new Settings());
-            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(settings);
-            var plugin = new ZALVETIA.Machines.Slot.VideoSlot.VideoSlot26(host.Game, new GameService(server.Url, () => new HttpClient()), settings,
-                new GameSession { SessionInfo = new SessionInfo() }, new Host(), new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}")));
-            var reported = new List<double>();
-            plugin.PointsChanged += (s, e) => reported.Add(e.Count);
+            await using var round = await PickRound.StartAsync(machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter);
+            var (host, scene, plugin) = (round.Host, round.Scene, round.Plugin);
             var closed = new List<ZALVETIA.Machines.VideoSlot.ScatterEventArgs>();
             plugin.ScatterPopupClosed += (s, e) => closed.Add(e);
-            var events = new EventAggregator();
-            await MakeAsync(host, plugin, events);
-            // Shown on the screen as the program's machines module shows it (its pick's videos play on the scene's frames).
-            host.Game.AddChild((Evtero.Scene.V2.SceneObject)plugin.Scene);
-            host.OnGameThread(plugin.Start);
-            var frames = 0;
-            host.RunUntil(() => ++frames > 1, "the machine is idle");
-
-            events.SendMessage(new ZALVETIA.Machines.Slot.Events.SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter));
-            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
-            var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
-            // A scatter's video for each scatter shown; the player touches one.
-            List<Evtero.Scene.V1.VideoSceneObject> choices = null;
-            host.RunUntil(() => (choices = scene.FindByType<Evtero.Scene.V1.VideoSceneObject>().Where(video => video.IsTouchable).ToList()).Count >= 3, "the pick round shows its scatters");
-            var balance = server.Balance;
-            var touch = new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Evtero.Point(0, 0), 0);
-            host.OnGameThread(() => choices[1].SendEvent(new Evtero.Events.TouchEvent(touch)));
             // Each scatter's prize revealed, the picked one's paid and told in the popup.
             Evtero.Scene.V2.BitmapTextSceneObject win = null;
             host.RunUntil(() => (win = scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("totalwin.text")) != null, "the pick's popup shows");
-            var prize = server.Balance - balance;
+            var prize = round.Server.Balance - round.Balance;
             Assert.True(prize > 0);
-            Assert.Equal(prize, reported.Last());
+            Assert.Equal(prize, round.Reported.Last());
             Assert.Equal(prize.ToString("N0"), win.TextRenderer.Text);
             Assert.Equal(prize.ToString("N0"), plugin.Footer.SlotFooter.WinText.TextRenderer.Text);
-            // Its back button pressed where it stands (the blank placeholder gets the touchable area its art gives it in the program).
-            var back = scene.FindById<Evtero.Scene.V2.SceneObject>("back_button");
-            back.TouchableArea = new Rectangle(0, 0, 10, 10);
-            var at = back.CalculateLocalToWorld(new Vector2D(5, 5));
-            host.OnGameThread(() => back.SendEvent(new Evtero.Events.TouchEvent(new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Point((int)at.X, (int)at.Y), 0))));
+            round.Back(machine == 8 ? "back.button" : "back_button");
             // Closed, the machine is idle again: its bet controls back, the prize counted.
             host.RunUntil(() => closed.Count == 1 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle after its pick");
             Assert.Equal(prize, closed[0].WinAmount);
-            Assert.Equal(GameServer.StartingBalance + reported.Sum(), server.Balance);
+            Assert.Equal(GameServer.StartingBalance + round.Reported.Sum(), round.Server.Balance);
             host.OnGameThread(plugin.Stop);
             host.OnGameThread(plugin.Destroy);
         }
 
         /// <summary>A video (a Bink header: two 8x8 frames at 10 a second).</summary>
         private static readonly string Video = "BIKi" + string.Concat(new[] { 36, 2, 0, 2, 8, 8, 10, 1, 0, 0 }.Select(value => $"{(char)value}\0\0\0"));
+
+        [Fact]
+        public async Task A_selectable_slots_pick_that_wins_the_bonus_game_asks_its_host_for_it_and_returns_to_idle()
+        {
+            // The stand-in's pick wins the bonus game (the picked scatter's prize -1): its video tells it, the others show coins.
+            await using var round = await PickRound.StartAsync(26, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter,
+                configuration => configuration.ScatterPickBonus = true);
+            var (host, scene, plugin) = (round.Host, round.Scene, round.Plugin);
+            var requests = new List<Slots.Common.Machines.MiniGameEventArgs>();
+            plugin.StartBonusGameRequest += (s, e) => requests.Add(e);
+            host.RunUntil(() => requests.Count == 1 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the pick asks the host for the bonus game and the machine is idle");
+            // No popup, nothing paid; the server's bonus stays open for the mini game.
+            Assert.Null(scene.FindById<Evtero.Scene.V2.SceneObject>("totalwin.text"));
+            Assert.Equal(round.Balance, round.Server.Balance);
+            var bonus = await new GameService(round.Server.Url, () => new HttpClient()).BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, 26,
+                Slots.Common.Plugin.Model.BonusAction.Start);
+            Assert.Equal("Bonus", bonus.bonusState);
+            // The host tells it its mini game finished, as the program's bonus host does once the game closes.
+            host.OnGameThread(plugin.MinigameFinished);
+            Assert.Equal(GameServer.StartingBalance + round.Reported.Sum(), round.Server.Balance);
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
+        [Fact]
+        public async Task A_selectable_slots_free_spins_won_beside_its_pick_play_once_its_popup_closes_to_their_results_and_idle()
+        {
+            // The FreeSpin cheat shows the free spins' icon (TouchableSlot.FreeSpinIconId, 1) beside the scatters: three free spins,
+            // whose line the pick leaves out; neither icon on the reels' strips, so the free spins show none. Their intro and results
+            // popups as the video slots' free spins' test writes them.
+            await using var round = await PickRound.StartAsync(26, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.FreeSpin, configuration =>
+            {
+                configuration.FreeSpinsIcon = 1;
+                configuration.FreeSpinsWon = 3;
+                configuration.Reels = configuration.Reels.Select(strip => strip.Where(icon => icon != 1 && icon != 3).ToList()).ToList();
+            }, new Dictionary<string, string>
+            {
+                ["slot/popups/start_freespins/scene.object"] = Popup("text freespins", "button start_button"),
+                [FreeSpinsResultsPopup.SceneFile] = Popup("text win_text", "text spins_text", "button closeButton")
+            });
+            var (host, scene, plugin) = (round.Host, round.Scene, round.Plugin);
+            var closed = new List<ZALVETIA.Machines.VideoSlot.FreeSpinsEventArgs>();
+            plugin.FreeSpinsPopupClosed += (s, e) => closed.Add(e);
+            host.RunUntil(() => scene.FindById<Evtero.Scene.V2.SceneObject>("totalwin.text") != null, "the pick's popup shows");
+            var paid = round.Reported.Count;
+            round.Back("back_button");
+            // Its popup closed, the free spins' intro tells the spins won; its start button starts them.
+            Evtero.Scene.V2.Widgets.AbstractButton start = null;
+            host.RunUntil(() => (start = scene.FindById<Evtero.Scene.V2.Widgets.AbstractButton>("start_button")) != null, "the free spins' intro shows");
+            Assert.Equal("3", scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("freespins").TextRenderer.Text);
+            host.OnGameThread(start.DoClick);
+            // Each free spin's win; the results popup ends them.
+            Evtero.Scene.V2.Widgets.Button close = null;
+            host.RunUntil(() => round.Reported.Count == paid + 3 && (close = scene.FindById<Evtero.Scene.V2.Widgets.Button>("closeButton")) != null,
+                "the free spins are played to their results popup");
+            Assert.Equal(GameServer.StartingBalance + round.Reported.Sum(), round.Server.Balance);
+            Assert.Equal(round.Reported.Skip(paid).Sum().ToString("N0"), scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("win_text").TextRenderer.Text);
+            Assert.Equal("3", scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("spins_text").TextRenderer.Text);
+            host.OnGameThread(close.DoClick);
+            host.RunUntil(() => closed.Count == 1 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle after its free spins");
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
+        /// <summary>
+        /// A selectable slot's pick round as its tests play it: the machine's plug-in (8's or 26's) on the stand-in, whose cheat shows
+        /// its scatters (3; 8's own id, 1, is its free spins' icon, which the pick leaves out) as a pick among coin prizes, no free
+        /// spins; its pick's videos, its prizes' tween and its popup written; its scene on the screen as the program's machines module
+        /// shows it (its pick's videos play on the scene's frames); the spin made and the second scatter touched.
+        /// </summary>
+        private sealed class PickRound : IAsyncDisposable
+        {
+            public readonly MiniGameHost Host = new MiniGameHost();
+            public readonly List<double> Reported = new List<double>();
+            public GameServer Server;
+            public SelectableVideoSlot Plugin;
+            /// <summary>The balance before the pick.</summary>
+            public long Balance;
+
+            public Evtero.Scene.V2.SceneObject Scene => (Evtero.Scene.V2.SceneObject)Plugin.Scene;
+
+            public static async Task<PickRound> StartAsync(int machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat cheat,
+                Action<MachineConfiguration> configure = null, IDictionary<string, string> files = null)
+            {
+                var round = new PickRound();
+                var host = round.Host;
+                host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+                // Its pick's videos: the engine's Bink decoders, on the stand-in library.
+                host.Game.MediaProviders.AddProvider(typeof(IVideoDecoderProvider), new DefaultVideoDecoderProvider(5 * 1024));
+                host.Game.MediaProviders.AddProvider(typeof(ISceneV2ResourceProvider), new SceneV2ResourceProvider());
+                Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.SceneResourceReader());
+                round.Server = await GameServer.StartAsync(0, machine);
+                // Icon 1, the free spins' (TouchableSlot.FreeSpinIconId), pays no line.
+                var configuration = round.Server.Configuration(machine);
+                configuration.ScatterIcon = 3;
+                configuration.ScatterPicks = true;
+                configuration.FreeSpinsWon = 0;
+                configuration.Prizes[1] = new int[5];
+                configure?.Invoke(configuration);
+                // The pick's videos, its prizes' tween and its popup: the pick's win and its back button (V2 for 26, V1 for 8).
+                var own = new Dictionary<string, string>(files ?? new Dictionary<string, string>())
+                {
+                    ["slot/scatter/scatter_choose.bik"] = Video,
+                    ["slot/scatter/scatter_win.bik"] = Video,
+                    ["slot/scatter/scatter_bonuswin.bik"] = Video,
+                    ["slot/scatter/appear.tween"] = Shown("appear", true),
+                    ["slot/scatter/scene.object"] = machine == 8
+                        ? "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {\"totalwin.text\": {\"type\": \"text\", \"parent\": \"root\", \"size\": {\"w\": 100, \"h\": 50}}, "
+                            + "\"back.button\": {\"type\": \"button\", \"parent\": \"root\", \"size\": {\"w\": 10, \"h\": 10}}}}"
+                        : Popup("text totalwin.text", "button back_button"),
+                };
+                WritePackages(host, round.Server, machine, own, machine == 8 ? null
+                    : new Dictionary<string, string> { ["slot/map.xml"] = "<map><machine><item name=\"scene2.0\" value=\"true\"/></machine></map>" },
+                    machine == 8 ? new[] { "machine.sprite" } : null);
+                host.Game.Render();
+                var settings = new Slots.Common.DeviceInfo.UserSettings(new Settings());
+                ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(settings);
+                var gameService = new GameService(round.Server.Url, () => new HttpClient());
+                var session = new GameSession { SessionInfo = new SessionInfo() };
+                var controls = new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}"));
+                round.Plugin = machine == 8 ? new VideoSlot8(host.Game, gameService, settings, session, new Host(), controls)
+                    : new ZALVETIA.Machines.Slot.VideoSlot.VideoSlot26(host.Game, gameService, settings, session, new Host(), controls);
+                round.Plugin.PointsChanged += (s, e) => round.Reported.Add(e.Count);
+                var events = new EventAggregator();
+                await MakeAsync(host, round.Plugin, events);
+                host.Game.AddChild(round.Scene);
+                host.OnGameThread(round.Plugin.Start);
+                var frames = 0;
+                host.RunUntil(() => ++frames > 1, "the machine is idle");
+
+                events.SendMessage(new ZALVETIA.Machines.Slot.Events.SlotEvents.CheatEvent(cheat));
+                host.OnGameThread(round.Plugin.Footer.SlotFooter.SpinButton.DoClick);
+                // A scatter's video for each scatter shown; the player touches one.
+                List<Evtero.Scene.V1.VideoSceneObject> choices = null;
+                host.RunUntil(() => (choices = round.Scene.FindByType<Evtero.Scene.V1.VideoSceneObject>().Where(video => video.IsTouchable).ToList()).Count >= 3,
+                    "the pick round shows its scatters");
+                round.Balance = round.Server.Balance;
+                var touch = new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Evtero.Point(0, 0), 0);
+                host.OnGameThread(() => choices[1].SendEvent(new Evtero.Events.TouchEvent(touch)));
+                return round;
+            }
+
+            /// <summary>The popup's back button pressed where it stands (the blank placeholder gets the touchable area its art gives it in the program).</summary>
+            public void Back(string id)
+            {
+                var back = Scene.FindById<Evtero.Scene.V2.SceneObject>(id);
+                back.TouchableArea = new Rectangle(0, 0, 10, 10);
+                var at = back.CalculateLocalToWorld(new Vector2D(5, 5));
+                Host.OnGameThread(() => back.SendEvent(new Evtero.Events.TouchEvent(new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Point((int)at.X, (int)at.Y), 0))));
+            }
+
+            public async ValueTask DisposeAsync()
+            {
+                await Server.DisposeAsync();
+                Host.Dispose();
+            }
+        }
 
         /// <summary>A V1 animation of that name that shows the object (or hides it) for a tenth of a second.</summary>
         private static string Shown(string name, bool visible) => $"{{\"header\": {{\"type\": \"Animation\"}}, \"resource\": {{\"{name}\": {{\"iterations\": 1, \"visible\": {{\"frames\": "
@@ -541,11 +650,11 @@ namespace Machines.Tests
             Assert.Equal((long)reported.Skip(2).Sum(), closed[0].WinAmount);
             host.OnGameThread(plugin.Stop);
             host.OnGameThread(plugin.Destroy);
-
-            // A V2 popup's scene of these objects (type and id each).
-            static string Popup(params string[] objects) => "{\"root\": {\"type\": \"scene\", \"children\": ["
-                + string.Join(", ", objects.Select(o => o.Split(' ')).Select(o => $"{{\"type\": \"{o[0]}\", \"properties\": {{\"Id\": \"{o[1]}\"}}}}")) + "]}}";
         }
+
+        /// <summary>A V2 popup's scene of these objects (type and id each).</summary>
+        private static string Popup(params string[] objects) => "{\"root\": {\"type\": \"scene\", \"children\": ["
+            + string.Join(", ", objects.Select(o => o.Split(' ')).Select(o => $"{{\"type\": \"{o[0]}\", \"properties\": {{\"Id\": \"{o[1]}\"}}}}")) + "]}}";
 
         /// <summary>
         /// The video slot's packages (the games' common one, the machine's common and own ones), with more of the
