@@ -112,7 +112,8 @@ namespace Machines.Tests
         [InlineData(26)]
         // 8: its respins' popup tells the spins won before they play.
         [InlineData(8)]
-        // 48: its goblin falls in as they start; each draws two random wilds (13), which it blows in and which stay for those left.
+        // 48: its goblin falls in as they start; each draws two random wilds (13), which it blows in and which stay for those left,
+        // in a second round too.
         [InlineData(48)]
         public async Task A_selectable_slots_random_free_spins_play_free_to_their_results_popup_and_idle(int machine)
         {
@@ -204,6 +205,23 @@ namespace Machines.Tests
             host.RunUntil(() => closed.Count == 1 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle after its free spins");
             Assert.Equal((long)reported.Skip(2).Sum(), closed[0].WinAmount);
             Assert.Equal(0, Wilds());
+            if (machine == 48)
+            {
+                // A second round's wilds stick as the first's did, on the cells the first stuck them on as on others (after a line win,
+                // whose lines' show ends the first round's scatter: the random free spins showed none).
+                events.SendMessage(new ZALVETIA.Machines.Slot.Events.SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line));
+                host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+                host.RunUntil(() => reported.Count == 7 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "a line win is shown");
+                events.SendMessage(new ZALVETIA.Machines.Slot.Events.SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin));
+                host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+                wilds = 0;
+                host.RunUntil(() =>
+                {
+                    wilds = Math.Max(wilds, Wilds());
+                    return reported.Count == 12 && scene.FindById<Evtero.Scene.V2.Widgets.Button>("closeButton") != null;
+                }, "a second round of free spins is played to its results popup");
+                Assert.Equal(6, wilds);
+            }
             host.OnGameThread(plugin.Stop);
             host.OnGameThread(plugin.Destroy);
         }

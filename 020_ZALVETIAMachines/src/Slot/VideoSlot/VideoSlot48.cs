@@ -47,7 +47,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot
 
         /// <summary>
         /// Board positions already turned into sticky wilds, so each wild is stuck and animated
-        /// only once.
+        /// only once in a round of free spins.
         /// </summary>
         private readonly List<int> _addedWildPositions = new List<int>();
         private int _maxLinesAvaibleByLevels;
@@ -322,6 +322,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot
                 _container.RemoveChild(sprite, ComponentRemoveMode.DontDisposeImmediately);
             }
             _stickyWildSprites.Clear();
+            _addedWildPositions.Clear();
         }
 
         private void RemoveGoblin()
