@@ -915,6 +915,8 @@ namespace StandIns
             public int FreeSpinsTotal;
             public int ReSpinsLeft;
             public int ReSpinsTotal;
+            /// <summary>The wins of the re-spins in play so far.</summary>
+            public long ReSpinsAmount;
             /// <summary>The cells of the sticky wilds that stand for the free spins or re-spins in play.</summary>
             public List<int> StickyCells = new List<int>();
             /// <summary>The cells won as wilds in the free spins in play (ExtraWildIcon's).</summary>

@@ -22,7 +22,7 @@
 // A spin answers {GameField: {Reels}, Combinations: {Payload, ReelCount}, WinInfo: {WinAmount},
 // WinType: {WinType}, Route: {Next}, Bet (its value, or {Value, Mode} where the machine reads that form), UserBalance,
 // AwardZone ({LineIndex, ReelIndex, Size} where the machine has one: drawn at each paid or free spin, a re-spin's the last one, the start the last one), ReSpins, WayCountsInfo,
-// FreeSpins ({CurrentFreeSpinAmount, TotalFreeSpinAmount}, from the answer that gives them on) and a free spin's
+// ChestRewards (see MachineConfiguration.ChestKinds), FreeSpins ({CurrentFreeSpinAmount, TotalFreeSpinAmount}, from the answer that gives them on) and a free spin's
 // AccumulatedWin ({Value}, the free spins' win so far), where the machine has orbs its OrbMode and the bowls' and
 // multiplier's Milestones ({NAME: {Total}}) and MilestonesUpdate ({NAME: {Added, Total}})}; the field is row by row, as
 // the classic routes' view (the machines' route providers turn it reel by reel); the payload's keys are "lineIndex:win"
@@ -212,10 +212,12 @@ namespace StandIns
                         if (reSpin)
                         {
                             state.ReSpinsLeft--;
+                            state.ReSpinsAmount += (long)spin["winAmount"];
                         }
                         else if (!free && spin["viewReels"].SelectMany(row => row).Count(icon => (int)icon == configuration.ReSpinsIcon) >= configuration.ReSpinsForIcons)
                         {
                             state.ReSpinsLeft = state.ReSpinsTotal = configuration.ReSpinsWon;
+                            state.ReSpinsAmount = 0;
                         }
                         else
                         {
@@ -352,6 +354,13 @@ namespace StandIns
                 ["Bet"] = configuration.TypedSpinBet ? MaasBet(state.LastBet) : state.LastBet,
                 ["ReSpins"] = state.ReSpinsTotal > 0 ? new JObject { ["Counters"] = new JArray(new JObject
                     { ["Id"] = 0, ["CurrentAmount"] = state.ReSpinsLeft, ["TotalAmount"] = state.ReSpinsTotal }) } : null,
+                // The re-spins' chests' rewards where the machine has chests (see MachineConfiguration.ChestKinds).
+                ["ChestRewards"] = state.ReSpinsTotal > 0 && configuration.ChestKinds.Count > 0 ? new JObject
+                {
+                    ["Rewards"] = new JArray(configuration.ChestKinds.Select(kind => new JObject { ["ChestType"] = kind, ["Reward"] = state.ReSpinsAmount, ["GridId"] = "GRID_0" })),
+                    ["CollectedChests"] = new JArray(),
+                    ["CollectedChestsOnSpin"] = new JArray()
+                } : null,
                 // The stand-in plays no random feature (442's spin route reads the answer's: 0, none).
                 ["RandomFeature"] = new JObject { ["FeatureId"] = 0 },
                 ["WayCountsInfo"] = WayCounts(configuration),

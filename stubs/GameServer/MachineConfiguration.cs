@@ -40,6 +40,13 @@ namespace StandIns
         public int ReSpinsWon = 3;
 
         /// <summary>
+        /// A MAAS machine's re-spins' chests (409's, by their kinds: BLACK, BROWN...): the answers from the spin that gives re-spins
+        /// to the last tell each kind's reward on the re-spins' grid, ChestRewards ({Rewards: [{ChestType, Reward, GridId: GRID_0}],
+        /// CollectedChests: [], CollectedChestsOnSpin: []}), each the re-spins' wins so far (the stand-in holds no coins of its own).
+        /// </summary>
+        public List<string> ChestKinds = new List<string>();
+
+        /// <summary>
         /// A MAAS machine's mini game: a paid spin that shows this many or more of the icon opens it (the route it asks
         /// next is miniGame), whose answer gives FreeSpinsWon free spins.
         /// </summary>

@@ -1021,18 +1021,7 @@ namespace Machines.Tests
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot409);
             var configuration = server.Configuration(slot409);
-            configuration.ScattersForFreeSpins = int.MaxValue;
-            // Its start's scatter icons in 409's answers' shape.
-            configuration.ScatIconsPayTable = true;
-            ILifetimeScope machineScope = null;
-            var game = await SlotFactoryTests.StartAsync(host, server, slot409, builderType, new EventAggregator(), register: builder =>
-            {
-                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
-                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
-                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
-                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
-                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
-            }, files: Slot409Files(), gameConfig: Slot442GameConfig);
+            var (game, machineScope) = await StartSlot409Async(host, server, slot409, builderType, Slot409Files(), new FeatureErrors());
 
             // Its generic state machine rests at idle on the start its route answered.
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
@@ -1054,6 +1043,95 @@ namespace Machines.Tests
                 }
             }
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+        }
+
+        [Fact]
+        public async Task Slot409s_regular_re_spins_play_from_a_spin_to_their_end_and_idle()
+        {
+            const int slot409 = 409;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot409);
+            var configuration = server.Configuration(slot409);
+            // Every paid spin gives three re-spins, of no mode told: 409's regular re-spins (mode 0), their chests' panel's kinds.
+            configuration.ReSpinsForIcons = 0;
+            configuration.ChestKinds.AddRange(new[] { "BLACK", "BROWN" });
+            var errors = new FeatureErrors();
+            var files = Slot409Files();
+            // The re-spins' nodes: the precog its spin's stop plays (node and state invented, as its config's), the re-spins'
+            // panel with its chests and the counter (their names its module's and panel's), the re-spins' win sound.
+            files["slot/scene.object"] += "\ncontrol precog anim\ncontrol respin_panel show default\ncontrol black_chest anim highlight static hide @respin_panel"
+                + "\ntext txt @black_chest\ncontrol brown_chest anim highlight static hide @respin_panel\ntext txt @brown_chest\ncontrol rs_counter show hide win\ntext txt_reSpins @rs_counter";
+            files["slot/sounds.object"] = "sound scatterWin_sound";
+            files["slot/popups/start_respins/scene.object"] = "control root show hide\ntext respin_text";
+            files["slot/popups/end_respins/scene.object"] = "control root show hide\ntext win_text\ntext respin_text";
+            var (game, machineScope) = await StartSlot409Async(host, server, slot409, typeof(Slot409Builder), files, errors);
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
+            int[] Grid() => Enumerable.Range(0, 15).Select(cell => engines[0].GetStopedIconIndex(cell / 3, cell % 3)).ToArray();
+            var visited = new List<string>();
+            var wins = new List<long>();
+            foreach (var state in new[] { "Stop", "BeginRespins", "Respins", "EndOfRespins", "Idle" })
+            {
+                machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
+            }
+            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => wins.Add(machine.GetStop().CurrentResponse.WinAmount);
+            // The base grid as the spin that gives them stops it (its answer's view), and the re-spins' rows (engines 4 to 6) as
+            // the last re-spin stops them (its view's rows).
+            int[] spun = null, given = null;
+            machine.GetState<Evtero.Fsm.BaseState>("BeginRespins").Entering += () =>
+            {
+                spun = Grid();
+                given = machine.GetStop().CurrentResponse.ViewReels.SelectMany(reel => reel).ToArray();
+            };
+            var rows = new List<int>();
+            var last = new List<int>();
+            machine.GetState<Evtero.Fsm.BaseState>("EndOfRespins").Entering += () =>
+            {
+                var view = machine.GetStop().CurrentResponse.ViewReels;
+                rows.AddRange(Enumerable.Range(0, 15).Select(cell => engines[4 + cell / 5].GetStopedIconIndex(cell % 5, 0)));
+                last.AddRange(Enumerable.Range(0, 15).Select(cell => view[cell % 5][cell / 5]));
+            };
+
+            // The spin begins them (its start popup closing by itself), each re-spin starts and stops its rows, and their end
+            // (its popup) switches back to the base grid, filled anew with regular icons by the background icons' setter, to idle.
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => visited.Contains("Idle"), "the re-spins end in idle");
+            Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "Idle" }, visited);
+            Assert.Equal(given, spun);
+            Assert.Equal(last, rows);
+            var regular = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot409.Configs.Slot409IconsConfig>().RegularIcons;
+            Assert.All(Grid(), icon => Assert.Contains(icon, regular));
+            Assert.NotEqual(spun, Grid());
+            // The balance: the server's less the bet and plus the spin's and re-spins' wins, as the last answer told the machine.
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + wins.Sum(), server.Balance);
+            Assert.Equal(server.Balance, machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Slot409MaasSpinModel>>().Current.BalanceInCoins);
+            Assert.Empty(errors.Errors);
+        }
+
+        /// <summary>409's (or its family's) machine built by its builder through the factory on its scene and configs, no free
+        /// spins given, its start's scatter icons in its answers' shape: the game and its module's scope.</summary>
+        private static async Task<(GraphicsSlotGame<BaseReelsGame> Game, ILifetimeScope Scope)> StartSlot409Async(MiniGameHost host, GameServer server,
+            int slot409, System.Type builderType, Dictionary<string, string> files, FeatureErrors errors)
+        {
+            var configuration = server.Configuration(slot409);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            configuration.ScatIconsPayTable = true;
+            ILifetimeScope machineScope = null;
+            var game = await SlotFactoryTests.StartAsync(host, server, slot409, builderType, new EventAggregator(), register: builder =>
+            {
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                // As the program registers them: its game, its feature errors' stream and the plugin screen that shows the
+                // machine (the popups' stage).
+                builder.RegisterInstance(host.Game).As<Evtero.Game>();
+                builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
+                builder.RegisterInstance(new ZALVETIA.Common.UserInterface.Plugin.PluginScreen(
+                    new Slots.Common.Scene.Components.ComponentManager(host.Game), host.Game));
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: files, gameConfig: Slot442GameConfig);
+            return (game, machineScope);
         }
 
         [Fact]

@@ -15,13 +15,14 @@ namespace ZALVETIA.Machines.Core.Conditions
     }
 
     /// <summary>
-    /// The current response holds re-spins.
+    /// Re-spins are played: with no previous response the current one holds re-spins, otherwise the previous one did,
+    /// as free spins are read (the spin that gives them is not one; the last one, none left, is).
     /// </summary>
     public class IsReSpins<TResponse> : IResponseCondition<TResponse> where TResponse : SpinResponse
     {
         public bool IsSatisfied(TResponse current, TResponse previous)
         {
-            return current.ReSpinCount > 0;
+            return (previous ?? current).ReSpinCount > 0;
         }
     }
 
