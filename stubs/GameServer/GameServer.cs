@@ -28,6 +28,7 @@
 //                                    or begins the machine's re-spins (MachineConfiguration.CheatReSpins);
 //                                    icons that fill a machine's progressive open its mini game
 //                                    (MachineConfiguration.ProgressiveMiniGameId), named as a scatter;
+//                                    a domino path beside it lays a domino a step (MachineConfiguration.Dominoes);
 //                                    a bonus names the room the server draws of the machine's bonus
 //                                    rooms (bonusChoosenRoom), where it has them;
 //                                    a machine's wheel of prizes (MachineConfiguration.WheelPrizes) moves on
@@ -553,6 +554,9 @@ namespace StandIns
             // Icons that fill the progressive's bar open its mini game, where the machine has one.
             state.ProgressiveOpen = configuration.ProgressiveMiniGameId != 0 && state.Progress % configuration.ProgressiveSize + steps >= configuration.ProgressiveSize;
             state.Progress += steps;
+            // A domino path's dominoes: one a step, drawn of the machine's set.
+            state.DominoesLaid = configuration.Dominoes > 0 ? steps : 0;
+            state.DominoPath.AddRange(Enumerable.Range(0, state.DominoesLaid).Select(_ => _random.Next(configuration.Dominoes)));
             // (Scatters that open no scatter game of the machine only give their free spins, told as such where the machine reads them so.)
             var freeSpinsScatter = scatter && !configuration.ScatterGame && configuration.FreeSpinsScatter;
             scatter &= configuration.ScatterGame;
@@ -811,6 +815,16 @@ namespace StandIns
                 features.Add(new JObject { ["triggerType"] = "WHEEL", ["values"] = new JArray(Wheel(configuration, state).Select(prize => prize.DeepClone())) });
             }
 
+            // A domino path as it stands (its dominoes since the bar last filled, the last spin's last) and its time left.
+            if (configuration.Dominoes > 0)
+            {
+                var path = state.DominoPath.TakeLast(state.Progress % configuration.ProgressiveSize).ToList();
+                features.Add(new JObject { ["triggerType"] = "DOMINO_FEATURE", ["values"] = new JArray(new JObject
+                    { ["dominoPath"] = new JArray(path), ["generatedValues"] = new JArray(path.TakeLast(state.DominoesLaid)) }) });
+                state.DominoesUntil ??= DateTime.UtcNow.AddHours(1);
+                features.Add(new JObject { ["triggerType"] = "PROGRESS_FEATURE_TIMER", ["values"] = new JArray((int)(state.DominoesUntil.Value - DateTime.UtcNow).TotalSeconds) });
+            }
+
             // A dance board's multiplier in play: the multipliers passed over, then the one won.
             if (state.WinMultiplier > 0)
             {
@@ -942,6 +956,10 @@ namespace StandIns
             public Dictionary<int, int> SpecialCells;
             /// <summary>The progressive's steps made (its icons shown) since the machine opened.</summary>
             public int Progress;
+            /// <summary>A domino path's dominoes laid since the machine opened, those the last spin laid, and when its time runs out.</summary>
+            public List<int> DominoPath = new List<int>();
+            public int DominoesLaid;
+            public DateTime? DominoesUntil;
             /// <summary>The last spin filled the progressive's bar and opened its mini game.</summary>
             public bool ProgressiveOpen;
             public int FreeSpinsLeft;

@@ -86,6 +86,14 @@ namespace StandIns
         public int ProgressiveMiniGameId;
 
         /// <summary>
+        /// When above 0, a domino path beside the progressive (machine 164's panel): each step of the progressive (its icons
+        /// shown) lays a domino, drawn of this many (164's double-six set, 28), on the path, which the answers tell as
+        /// DOMINO_FEATURE: the path since the bar last filled (dominoPath) and the last spin's dominoes (generatedValues); with
+        /// the feature's time left, PROGRESS_FEATURE_TIMER (its seconds: an hour from the machine's first answer; invented).
+        /// </summary>
+        public int Dominoes;
+
+        /// <summary>
         /// The rooms a machine's bonus opens in (its bonus game's levels by the ids the server gives them: 190's pick game's
         /// 18 and 19); where given, a spin that opens the bonus names the room the server draws of them (bonusChoosenRoom),
         /// as the start's last spin then does.

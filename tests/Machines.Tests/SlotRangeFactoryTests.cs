@@ -1071,6 +1071,70 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// Machine 164's domino path: each spin's progressive steps (its domino icon, 12, invented, once on each of its regular
+        /// slot's reels: five a spin) fly as dominoes onto its panel's first path (ten); the second spin completes it: its
+        /// congratulations' popup shows until it hides (posted, as its scene's show would run into it: invented), the path's
+        /// completion is told, its prize popup (no checkpoint's prize told: nothing) shows until its back button, the panel goes
+        /// on to its next path and the machine to its idle state.
+        /// </summary>
+        [Fact]
+        public async Task Slot164_domino_path_completed_shows_its_popups_and_the_panel_goes_on_to_its_next_path()
+        {
+            const int machine = 164;
+            using var host = RangeHost();
+            // Its panel's paths (the first's ten dominoes, each with its halves' pips), the next domino, the flying ones' halves
+            // and states, and its popups (the congratulations' states, the prize's back button and text).
+            var pips = string.Join(" ", Enumerable.Range(0, 7));
+            var files = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = OwnFiles[machine]["slot/scene.object"].Replace("control next_domino @domino_panel", "control next_domino "
+                    + string.Join(" ", Enumerable.Range(0, 7).Select(pip => $"next_{pip}")) + " @domino_panel\ncontrol domino_paths "
+                    + string.Join(" ", Enumerable.Range(0, 5).Select(path => $"path_{path}")) + " @domino_panel\nnode path_0 @domino_panel\nnode path_1 @domino_panel\n"
+                    + string.Join("\n", Enumerable.Range(0, 10).Select(domino => $"control domino_{domino} show hide @path_0\ncontrol domino_slice_up {pips} @domino_{domino}\n"
+                        + $"control domino_slice_down {pips} @domino_{domino}")))
+                    .Replace("control domino_item_0\ncontrol domino_item_gold\n", string.Concat(new[] { "domino_item_0", "domino_item_gold" }.Select(item =>
+                        $"control {item} show landing flying hide disappear\ncontrol domino_slice_up {pips} @{item}\ncontrol domino_slice_down {pips} @{item}\n"))),
+                ["slot/popups/congrats/scene.object"] = "control root show hide",
+                ["slot/popups/doubloon_jackpot/scene.object"] = "button back_button\ntext total_win_text",
+            };
+            void Configure(MachineConfiguration c)
+            {
+                c.ProgressiveIcons = new List<int> { 12 };
+                c.ProgressiveSize = 100;
+                c.Dominoes = 28;
+                // (No scatter, 1: no wheel.)
+                c.Reels = Enumerable.Range(0, c.Reels.Count).Select(reel => reel < 5 ? new List<int> { 12, 2, 3, 4, 5, 6 } : new List<int> { 2, 3, 4, 5, 6, 7 }).ToList();
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var popups = new Popups();
+                environment.EventAggregator.AddListener(popups);
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var spins = 0;
+                stateMachine.MakeRequest.ParamedEntered += (_, _) => spins++;
+                var path = ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetStateMachine(
+                    ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Scene.V2.SceneObject>(environment.SlotScene, "domino_paths"));
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                host.RunUntil(() => spins == 1 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the first spin's five dominoes fly and the machine is idle");
+                Assert.Equal("path_0", path.GetActiveStates().First().Id);
+                Assert.Empty(popups);
+
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                host.RunUntil(() => popups.Count == 1, "the path's congratulations show");
+                host.OnGameThread(() => Evtero.Ext.SceneObjectExtensions.PostStateMachineEvent((Evtero.Scene.V2.SceneObject)popups[0], "hide"));
+                Action back = null;
+                host.RunUntil(() => popups.Count == 2 && (back = FindButton(host.Game, "back_button")) != null, "the path's prize popup shows");
+                host.OnGameThread(back);
+                host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id) && path.GetActiveStates().First().Id == "path_1",
+                    "the panel goes on to its next path and the machine to idle");
+                Assert.Equal(2, spins);
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
+        }
+
+        /// <summary>
         /// Machine 54's progressive game (2): a spin whose icons (3) fill its bar names the game as its scatter; the icons fly
         /// to the bar, whose end opens the pick over the slot with the bar's prize pool; the pick's prize is paid, the back
         /// button closes the game and the bar's prize starts over, the machine idle. Opened while the server holds the game

@@ -9,6 +9,7 @@ using Evtero.Ext;
 using Evtero.Scene.V2;
 using ReelsEngine;
 using ReelsEngine.BaseGame.ReelNetAPI;
+using Newtonsoft.Json.Linq;
 using Slots.Common.API.Model.Machine;
 using ZALVETIA.Machines.Slot.Components.PopupsComponents;
 using static ZALVETIA.Machines.Slot.Events.SlotEvents;
@@ -49,8 +50,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot164.DominoFeature
                     await ShowCongratPopup();
                     var results = new Awaiter<bool>();
                     results.AddRef();
-                    MachineEnvironment.EventAggregator.SendMessageAsync(new DominoPathCompletedEvent(results));
-                    // Waits until the DominoPathCompletedEvent listeners release the awaiter.
+                    MachineEnvironment.EventAggregator.SendMessage(new DominoPathCompletedEvent(results));
+                    // Its own reference let go once sent; it waits until the listeners release theirs.
+                    results.Release();
                     await results;
                     // No prize popup is shown when progress is a multiple of 100.
                     if (_currentProgress % 100 != 0)
@@ -95,9 +97,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot164.DominoFeature
                 return null;
             }
 
-            return feature.Values
-                .Cast<DominoFeatureItem>()
-                .First();
+            // (Read from the answer's JSON object.)
+            return JToken.FromObject(feature.Values.First()).ToObject<DominoFeatureItem>();
         }
 
         private List<Tuple<Vector2D, int, bool>> GenerateStartPositions()
