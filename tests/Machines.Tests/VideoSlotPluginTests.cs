@@ -411,33 +411,49 @@ namespace Machines.Tests
             host.OnGameThread(plugin.Destroy);
         }
 
-        [Fact]
-        public async Task A_selectable_slots_free_spins_won_beside_its_pick_play_once_its_popup_closes_to_their_results_and_idle()
+        [Theory]
+        [InlineData(26)]
+        // 8: its respins' popup tells the spins won before they play, as its random free spins' (V1, its animations' paths invented).
+        [InlineData(8)]
+        public async Task A_selectable_slots_free_spins_won_beside_its_pick_play_once_its_popup_closes_to_their_results_and_idle(int machine)
         {
             // The FreeSpin cheat shows the free spins' icon (TouchableSlot.FreeSpinIconId, 1) beside the scatters: three free spins,
             // whose line the pick leaves out; neither icon on the reels' strips, so the free spins show none. Their intro and results
             // popups as the video slots' free spins' test writes them.
-            await using var round = await PickRound.StartAsync(26, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.FreeSpin, configuration =>
+            var files = new Dictionary<string, string>
+            {
+                ["slot/popups/start_freespins/scene.object"] = Popup("text freespins", "button start_button"),
+                [FreeSpinsResultsPopup.SceneFile] = Popup("text win_text", "text spins_text", "button closeButton"),
+            };
+            if (machine == 8)
+            {
+                files["slot/popups/respins/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {"
+                    + "\"freespins.text\": {\"type\": \"text\", \"parent\": \"root\", \"size\": {\"w\": 100, \"h\": 50}}}}";
+                files["slot/popups/respins/appear.anim"] = Shown("appear", true);
+                files["slot/popups/respins/hide.anim"] = Shown("hide", false);
+            }
+            await using var round = await PickRound.StartAsync(machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.FreeSpin, configuration =>
             {
                 configuration.FreeSpinsIcon = 1;
                 configuration.FreeSpinsWon = 3;
                 configuration.Reels = configuration.Reels.Select(strip => strip.Where(icon => icon != 1 && icon != 3).ToList()).ToList();
-            }, new Dictionary<string, string>
-            {
-                ["slot/popups/start_freespins/scene.object"] = Popup("text freespins", "button start_button"),
-                [FreeSpinsResultsPopup.SceneFile] = Popup("text win_text", "text spins_text", "button closeButton")
-            });
+            }, files, machine == 8 ? new Dictionary<string, string> { ["slot/map.xml"] = "<map><machine><item name=\"beforePopupAnimationAppear\" "
+                + "value=\"slot/popups/respins/appear.anim\"/><item name=\"beforePopupAnimationHide\" value=\"slot/popups/respins/hide.anim\"/></machine></map>" } : null);
             var (host, scene, plugin) = (round.Host, round.Scene, round.Plugin);
             var closed = new List<ZALVETIA.Machines.VideoSlot.FreeSpinsEventArgs>();
             plugin.FreeSpinsPopupClosed += (s, e) => closed.Add(e);
             host.RunUntil(() => scene.FindById<Evtero.Scene.V2.SceneObject>("totalwin.text") != null, "the pick's popup shows");
             var paid = round.Reported.Count;
-            round.Back("back_button");
+            round.Back(machine == 8 ? "back.button" : "back_button");
             // Its popup closed, the free spins' intro tells the spins won; its start button starts them.
             Evtero.Scene.V2.Widgets.AbstractButton start = null;
             host.RunUntil(() => (start = scene.FindById<Evtero.Scene.V2.Widgets.AbstractButton>("start_button")) != null, "the free spins' intro shows");
             Assert.Equal("3", scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("freespins").TextRenderer.Text);
             host.OnGameThread(start.DoClick);
+            if (machine == 8)
+            {
+                host.RunUntil(() => scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("freespins.text")?.TextRenderer.Text == "3", "8's respins' popup tells the spins won");
+            }
             // Each free spin's win; the results popup ends them.
             Evtero.Scene.V2.Widgets.Button close = null;
             host.RunUntil(() => round.Reported.Count == paid + 3 && (close = scene.FindById<Evtero.Scene.V2.Widgets.Button>("closeButton")) != null,
@@ -469,7 +485,7 @@ namespace Machines.Tests
             public Evtero.Scene.V2.SceneObject Scene => (Evtero.Scene.V2.SceneObject)Plugin.Scene;
 
             public static async Task<PickRound> StartAsync(int machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat cheat,
-                Action<MachineConfiguration> configure = null, IDictionary<string, string> files = null)
+                Action<MachineConfiguration> configure = null, IDictionary<string, string> files = null, IDictionary<string, string> common = null)
             {
                 var round = new PickRound();
                 var host = round.Host;
@@ -498,7 +514,7 @@ namespace Machines.Tests
                             + "\"back.button\": {\"type\": \"button\", \"parent\": \"root\", \"size\": {\"w\": 10, \"h\": 10}}}}"
                         : Popup("text totalwin.text", "button back_button"),
                 };
-                WritePackages(host, round.Server, machine, own, machine == 8 ? null
+                WritePackages(host, round.Server, machine, own, machine == 8 ? common
                     : new Dictionary<string, string> { ["slot/map.xml"] = "<map><machine><item name=\"scene2.0\" value=\"true\"/></machine></map>" },
                     machine == 8 ? new[] { "machine.sprite" } : null);
                 host.Game.Render();
