@@ -241,7 +241,7 @@ namespace StandIns
                     view[reel][configuration.Lines[0][reel]] = icon;
                 }
             }
-            else if (cheat == "Scatter" || cheat == "FreeSpin")
+            else if (cheat == "Scatter" || cheat == "FreeSpin" || free && configuration.FreeSpinsScattersAgain && state.FreeSpinsLeft == state.FreeSpinsTotal)
             {
                 for (var reel = 0; reel < configuration.ScattersForFreeSpins; reel++)
                 {

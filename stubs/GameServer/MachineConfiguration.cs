@@ -34,6 +34,12 @@ namespace StandIns
         /// <summary>Whether scatters that open no scatter game are told as a scatter of type FREE_SPINS, their line a scatter's (the older video slots show their free spins' intro so).</summary>
         public bool FreeSpinsScatter;
 
+        /// <summary>
+        /// Whether a round's first free spin shows the scatters again, as the Scatter cheat lays them (the rest of its view drawn),
+        /// winning FreeSpinsWon more: added to those left and to the round's total (the older video slots' added spins).
+        /// </summary>
+        public bool FreeSpinsScattersAgain;
+
         /// <summary>A MAAS machine's re-spins: a paid spin that shows this many or more of the icon gives that many re-spins.</summary>
         public int ReSpinsIcon;
         public int ReSpinsForIcons = int.MaxValue;

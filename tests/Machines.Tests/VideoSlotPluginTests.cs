@@ -579,7 +579,11 @@ namespace Machines.Tests
         [InlineData(39)]
         // 21: its intro's video across its reels plays first, then its intro, dimmed; a song a spin.
         [InlineData(21)]
-        public async Task A_video_slots_scatters_win_free_spins_which_play_from_their_intro_to_their_results_popup_and_idle(int machine)
+        // 21's added spins: its first free spin shows the scatters again, which win three more: its video plays again, no intro.
+        [InlineData(21, true)]
+        // 14: its own free spins' start: its free frames flash, then they play; its results popup's two scenes (V1) play.
+        [InlineData(14)]
+        public async Task A_video_slots_scatters_win_free_spins_which_play_from_their_intro_to_their_results_popup_and_idle(int machine, bool again = false)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -593,6 +597,9 @@ namespace Machines.Tests
             configuration.ScattersForFreeSpins = 5;
             // (the scatter in the pay table too, paying nothing, as the video slot draws an icon a pay table item)
             configuration.Prizes[configuration.ScatterIcon] = new int[5];
+            // (where they are won again: the round's first free spin shows them again, three more)
+            configuration.FreeSpinsScattersAgain = again;
+            var spins = again ? 6 : 3;
             ReadsV2Scenes(host);
             const string intro = "slot/popups/start_freespins/";
             var played = machine is 28 or 33 or 39;
@@ -634,6 +641,26 @@ namespace Machines.Tests
                 placeholders.Add("video05.placeholder");
                 for (var song = 0; song <= 5; song++)
                     common[$"slot/sounds/song_{song}.ogg"] = "";
+            }
+            else if (machine == 14)
+            {
+                // Its free frames and free look, its reels' frames where its anticipation's lights hang (their sprites and tweens blank,
+                // as the app's test gives them); its results popup's two scenes (V1), an object each with an animation (invented).
+                placeholders.AddRange(new[] { "framefree1.sprite", "framefree2.sprite", "machinefree.sprite" }.Concat(Enumerable.Range(1, 5).Select(reel => $"frame{reel}.placeholder")));
+                host.Game.MediaProviders.AddProvider(typeof(IImageProvider), new BonusGameHostTests.BlankPictures());
+                files["slot/blank.png"] = "";
+                foreach (var tween in new[] { "shine1", "shine2" })
+                    files[$"slot/{tween}.tween"] = Shown("shine", true);
+                foreach (var frame in new[] { 1, 2, 5 })
+                    for (var light = 1; light <= 8; light++)
+                        files[$"slot/_i_frame{frame}{light}.spr"] = "{\"meta\": {\"image\": \"blank.png\"}, \"frames\": [{\"frame\": {\"x\": 0, \"y\": 0, \"w\": 8, \"h\": 8}, "
+                            + "\"spriteSourceSize\": {\"x\": 0, \"y\": 0}, \"sourceSize\": {\"w\": 8, \"h\": 8}}]}";
+                foreach (var popup in new[] { "WhiteMan", "Panther" })
+                {
+                    files[$"slot/popups/{popup}/Scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {\"figure\": {\"type\": \"placeholder\", \"parent\": \"root\", "
+                        + $"\"size\": {{\"w\": 100, \"h\": 100}}, \"animation\": \"slot/popups/{popup}/figure.anim\"}}}}}}";
+                    files[$"slot/popups/{popup}/figure.anim"] = Shown("figure", true);
+                }
             }
             WritePackages(host, server, machine, files, common, placeholders);
             host.Game.Render();
@@ -686,10 +713,20 @@ namespace Machines.Tests
                     "12's free spins' scene rises");
                 blast.VideoPlayer.Started += () => shots++;
             }
-            // The bet, the spin's win, then each free spin's win; the results popup ends them.
+            // The bet, the spin's win, then each free spin's win; the results popup ends them (21's video across its reels for the spins
+            // added, 14's second free frame as it flashes, seen as they show).
             Evtero.Scene.V2.Widgets.Button close = null;
-            host.RunUntil(() => reported.Count == 5 && (close = scene.FindById<Evtero.Scene.V2.Widgets.Button>("closeButton")) != null,
-                "the free spins are played to their results popup");
+            var videos = new HashSet<Evtero.Scene.V1.VideoSceneObject>();
+            var flashed = false;
+            host.RunUntil(() =>
+            {
+                videos.UnionWith(scene.FindByType<Evtero.Scene.V1.VideoSceneObject>().Where(video => video.VideoName == "slot/video_big.bik" && video.Visible));
+                flashed |= scene.FindById<Evtero.Scene.V2.SceneObject>("framefree2.sprite")?.Visible == true;
+                return reported.Count == 2 + spins && (close = scene.FindById<Evtero.Scene.V2.Widgets.Button>("closeButton")) != null;
+            }, "the free spins are played to their results popup");
+            Assert.Equal(again ? 1 : 0, videos.Count);
+            Assert.Equal(machine == 14, flashed);
+            Assert.Equal(spins.ToString(), scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("spins_text").TextRenderer.Text);
             Assert.Equal(machine == 12 ? 3 : 0, shots);
             Assert.Equal(1, introClosed);
             Assert.Equal(GameServer.StartingBalance + reported.Sum(), server.Balance);
@@ -697,6 +734,8 @@ namespace Machines.Tests
             host.OnGameThread(close.DoClick);
             host.RunUntil(() => closed.Count == 1 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle after its free spins");
             Assert.Equal((long)reported.Skip(2).Sum(), closed[0].WinAmount);
+            // (21's videos taken out of its reels' placeholder)
+            Assert.Empty(scene.FindById<Evtero.Scene.V2.SceneObject>("video05.placeholder")?.Children ?? new List<Evtero.Scene.V2.SceneObject>());
             host.OnGameThread(plugin.Stop);
             host.OnGameThread(plugin.Destroy);
         }

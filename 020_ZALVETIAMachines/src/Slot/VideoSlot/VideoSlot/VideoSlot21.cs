@@ -161,13 +161,19 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 			_startFreeSpinsVideo = freeSpinsVideo;
 
 			// Only a fresh award (remaining equals total) goes on to the base intro popup after
-			// the video. Added spins just finish the scatter action.
+			// the video. Added spins just finish the scatter action, and their video, which no
+			// start of free spins takes out, goes as it ends.
 			if (IsFreeSpins(m_spinResult) && m_spinResult.freeSpins == m_spinResult.totalFreeSpins)
 			{
 				freeSpinsVideo.VideoPlayer.Done += () => base.ShowFreeSpinIntroPopup(action, true, nameState);
 			}
 			else
 			{
+				freeSpinsVideo.VideoPlayer.Done += () =>
+				{
+					_startFreeSpinsVideo = null;
+					freeSpinsVideo.Parent.RemoveChild(freeSpinsVideo, ComponentRemoveMode.Forever);
+				};
 				freeSpinsVideo.VideoPlayer.Done += action.Finish;
 			}
 
