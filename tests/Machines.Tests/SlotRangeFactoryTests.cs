@@ -1607,6 +1607,49 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// Machine 200's quest whose task is its monster on a hotspot (the first quest's, 3, on reels 1 and 3, where its hotspots
+        /// stand): the monster lands on both hotspots, which light up and play its win, the quest's panel plays its task's win
+        /// and shows its balance as its main prize, its next task (the wild on a hotspot) set, and the machine is back in idle.
+        /// </summary>
+        [Fact]
+        public async Task Slot200_quest_of_its_monster_on_a_hotspot_lights_both_hotspots_and_fills_its_balance()
+        {
+            const int machine = 200;
+            using var host = RangeHost();
+            // Its monster's landing sound, its icon's (drawable 4) win animation, which its hotspots time, and its quests' panels'
+            // states (the task each shows and its win: invented).
+            var files = Slot200BoardFiles();
+            files["slot/sounds.object"] += "\nsound icon_landing_3_sound";
+            files["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win" + (icon == 4 ? " anim" : "")));
+            files["slot/scene.object"] = OwnFiles[machine]["slot/scene.object"].Replace("control quest_info", "control quest_info " + string.Join(" ",
+                Enumerable.Range(1, 3).SelectMany(task => new[] { $"quest_{task}", $"quest_{task}_win" })));
+            void Configure(MachineConfiguration c)
+            {
+                c.QuestIcons = new List<int> { 3, 4, 5 };
+                c.QuestTask = 1;
+                c.BoardDiceCells = new List<(int, int)> { (1, 1), (3, 1) };
+                c.Reels[1] = c.Reels[3] = Enumerable.Repeat(3, c.Rows).ToList();
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var spins = 0;
+                stateMachine.MakeRequest.ParamedEntered += (_, _) => spins++;
+                string State(string id) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(environment.SlotScene, id).StateMachine.GetActiveStates().FirstOrDefault()?.Id;
+                var panel = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ContainerNode>(environment.SlotScene, "progressive_prize_0");
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                host.RunUntil(() => spins == 1 && stateMachine.ActiveStateIs(stateMachine.Idle.Id) && (5 * bet).ToString("N0") == panel.BfSearch<BitmapTextNode>("prize_pool").TextRenderer.Text,
+                    "the quest's panel shows its balance and the machine is idle");
+                Assert.Equal("loop", State("hotspot_left"));
+                Assert.Equal("loop", State("hotspot_right"));
+                Assert.Equal("quest_2", panel.BfSearch<ControlNode>("quest_info").StateMachine.GetActiveStates().First().Id);
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
+        }
+
+        /// <summary>
         /// Machine 200's board opened by its button between spins with no step to play: the game's state asked again, the board
         /// shows with its dice off, and the player closes it: its overlay taken away, the slot's scene back on and the button
         /// touchable again, nothing paid, the machine in its idle state.
