@@ -603,13 +603,13 @@ namespace StandIns
             {
                 if (!state.BonusOpen && configuration.DanceBoard.Count > 0 && state.ChipSteps.Remove(selection))
                 {
-                    // The chip's dice: it moves on, and the feature of the point it reaches starts (the bonus opens in its room).
+                    // The chip's dice: it moves on, and the feature of the point it reaches starts (the bonus opens in its room: the board's
+                    // feature, which the last spin does not tell as its bonus).
                     var steps = _random.Next(1, 7);
                     var point = state.ChipPositions[selection] = (state.ChipPositions.GetValueOrDefault(selection) + steps) % configuration.DanceBoard.Count;
                     var feature = configuration.DanceBoard[point];
                     state.BonusOpen = configuration.DanceBoardBonuses.Contains(feature);
                     state.BoardFeature = feature;
-                    state.LastSpin["bonus"] = state.BonusOpen;
                     state.LastSpin["bonusChoosenRoom"] = state.BonusOpen ? Room(configuration) : 0;
                     // (A wild reel's or a multiplier's re-spin, or the special icons' re-spins, are the spins asked next: the state
                     // tells them, the wild reel's zone.)
@@ -747,10 +747,9 @@ namespace StandIns
                             state.LastSpin["minigameId"] = 0;
                         }
 
-                        // A dance board's bonus played to its end: the start's last spin names it, and its board the feature, no more.
+                        // A dance board's bonus played to its end: its board names the feature no more.
                         if (configuration.DanceBoard.Count > 0)
                         {
-                            state.LastSpin["bonus"] = false;
                             state.LastSpin["features"] = Features(configuration, state);
                         }
                     }

@@ -111,7 +111,7 @@ namespace StandIns
         /// chips, one a step icon, start on its first point; a spin that shows a chip's icon gives it a step, and its dice
         /// throw (the bonus route, the chip's id as the selection) moves it on one to six points, the server's draw, and
         /// starts the feature of the point it reaches: the bonus where DanceBoardBonuses holds it, in a room drawn as a
-        /// spin's bonus's. The answers tell the board as the DANCE_BOARD feature (the last bet's), with the feature the last
+        /// spin's bonus's (the last spin tells the room, not itself as a bonus: the board's feature). The answers tell the board as the DANCE_BOARD feature (the last bet's), with the feature the last
         /// throw started while its re-spins or bonus go on (FeatureIdToStart; -1: none), which the machine restores at a start.
         /// </summary>
         public List<int> DanceBoard = new List<int>();

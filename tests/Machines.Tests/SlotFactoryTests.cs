@@ -44,7 +44,7 @@ namespace Machines.Tests
             }
 
             /// <summary>The slot's own control factory: its controls' scenes come from the machine's package.</summary>
-            public readonly SlotUiControlFactory Controls = new SlotUiControlFactory();
+            public SlotUiControlFactory Controls { get; init; }
 
             public T CreateAndInitialize<T>(params object[] args) where T : UiControl => Controls.CreateAndInitialize<T>(args);
 
@@ -196,7 +196,7 @@ namespace Machines.Tests
             session ??= new GameSession();
             // As the program's machines module registers the session.
             containerBuilder.RegisterInstance(session).AsSelf().As<IGameSession>();
-            var services = new Host();
+            var services = new Host { Controls = new SlotUiControlFactory(host.Game) };
             // As the program's bootstrapper registers its control factory.
             containerBuilder.RegisterInstance(services).As<IUiControlFactory>();
             register?.Invoke(containerBuilder);

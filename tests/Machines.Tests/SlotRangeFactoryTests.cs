@@ -971,7 +971,7 @@ namespace Machines.Tests
             {
             }
 
-            public readonly SlotUiControlFactory Controls = new SlotUiControlFactory();
+            public SlotUiControlFactory Controls { get; init; }
 
             public T CreateAndInitialize<T>(params object[] args) where T : UiControl => Controls.CreateAndInitialize<T>(args);
 
@@ -1328,19 +1328,8 @@ namespace Machines.Tests
             const int machine = 212;
             using var host = RangeHost();
             var files = Slot212BoardFiles();
-            // Its chip steps on a spin that shows its icon (2, all the first reel).
-            void Configure(MachineConfiguration c)
-            {
-                c.DanceBoard = new List<int> { -1, 0, 0, 0, 0, 0, 0 };
-                c.DanceBoardStepIcons = new List<int> { 2 };
-                c.DanceBoardBonuses = new List<int> { 0 };
-                c.Reels[0] = Enumerable.Repeat(2, c.Rows).ToList();
-                c.BonusRooms = new List<int> { 39 };
-                c.BonusPrizeTable = true;
-                c.BonusPicks = 2;
-            }
 
-            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Slot212BonusBoard, files, null), (server, game, bet) =>
             {
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
                 using var container = BonusGamesContainer(host, environment, server);
@@ -1931,6 +1920,7 @@ namespace Machines.Tests
         /// </summary>
         [Theory]
         [InlineData(1)] // its wild reel
+        [InlineData(2)] // its multiplier
         [InlineData(3)] // its re-spins of special icons
         public async Task Slot212_dance_board_feature_under_way_at_a_start_is_restored_and_plays_to_idle(int feature)
         {
@@ -1970,6 +1960,79 @@ namespace Machines.Tests
                 var reSpin = answers.Last();
                 host.RunUntil(() => reSpin.WinAmount.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, "the footer shows the re-spins' win");
             });
+        }
+
+        /// <summary>
+        /// Machine 212's dance board's bonus under way when the machine opens: the player left it after the dice's throw moved
+        /// the chip onto a bonus point; the start's answer tells the feature, whose handler starts the bonus as the start's
+        /// recovery state is entered (the program's bonus host made before the machine loads); the bonus plays to its end
+        /// (its picks paid, no bet taken again) and the machine is in its idle state, the feature finished.
+        /// </summary>
+        [Fact]
+        public async Task Slot212_dance_board_bonus_under_way_at_a_start_plays_to_its_end_and_idle()
+        {
+            const int machine = 212;
+            using var host = RangeHost();
+
+            // (The spin that gave the chip its step and the chip's throw onto the bonus, before the player left.)
+            long played = 0;
+            async Task Played(GameServer server)
+            {
+                played = (await PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None)).winAmount;
+                await new GameService(server.Url, () => new HttpClient()).BonusAsync<Newtonsoft.Json.Linq.JObject>(0, machine);
+            }
+
+            // (The program's bonus host, on the machine's event aggregator before it loads; the start held by the bonus it opens.)
+            IContainer container = null;
+            ZALVETIA.Machines.Minigame.BonusGameHost bonusHost = null;
+            var finished = new BoardFeaturesFinished();
+            Func<bool> Loading(GameServer server, IEventAggregator events)
+            {
+                container = BonusGamesContainer(host, events, server);
+                bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                events.AddListener(finished);
+                return () => bonusHost.MiniGame != null;
+            }
+
+            try
+            {
+                await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Slot212BonusBoard, Slot212BoardFiles(), null, Played, Loading: Loading), (server, game, bet) =>
+                {
+                    var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                    var miniGame = bonusHost.MiniGame;
+                    Assert.NotNull(miniGame);
+                    ContainerNode Round() => (ContainerNode)((ContainerNode)miniGame.Scene).Children.LastOrDefault();
+                    host.RunUntil(() => host.Game.HasComponent(miniGame.Scene), "the restored bonus game is on the game");
+                    var balance = server.Balance;
+                    Assert.Equal(GameServer.StartingBalance - bet + played, balance);
+                    host.Click(Round, "item_0.item_btn");
+                    host.RunUntil(() => server.Balance > balance, "the first pick is paid");
+                    balance = server.Balance;
+                    host.Click(Round, "item_1.item_btn");
+                    host.RunUntil(() => server.Balance > balance, "the second pick is paid");
+                    host.Click(Round, "collect");
+                    host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the restored bonus ends in its idle state");
+                    host.RunUntil(() => finished.Count > 0, "the restored feature finishes");
+                    Assert.Equal(0, Assert.Single(finished));
+                });
+            }
+            finally
+            {
+                container?.Dispose();
+            }
+        }
+
+        /// <summary>Machine 212's board for its bonus: its chip steps on a spin that shows its icon (2, all the first reel); the
+        /// board's six points are of its bonus feature (0), which opens in room 39 (its pick game's first level), two picks.</summary>
+        private static void Slot212BonusBoard(MachineConfiguration c)
+        {
+            c.DanceBoard = new List<int> { -1, 0, 0, 0, 0, 0, 0 };
+            c.DanceBoardStepIcons = new List<int> { 2 };
+            c.DanceBoardBonuses = new List<int> { 0 };
+            c.Reels[0] = Enumerable.Repeat(2, c.Rows).ToList();
+            c.BonusRooms = new List<int> { 39 };
+            c.BonusPrizeTable = true;
+            c.BonusPicks = 2;
         }
 
         /// <summary>Machine 212's board for a re-spin feature: its chip steps on a spin that shows its icon (2, all the first reel);
@@ -2339,7 +2402,8 @@ namespace Machines.Tests
         /// </summary>
         private sealed record Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat Cheat, Action<MachineConfiguration> Configure,
             Dictionary<string, string> Files, Func<GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>, Action<GameServer, long>> Watch,
-            Func<GameServer, Task> Played = null, Action<GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>> Starting = null);
+            Func<GameServer, Task> Played = null, Action<GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>> Starting = null,
+            Func<GameServer, IEventAggregator, Func<bool>> Loading = null);
 
         /// <summary>Opens the machine alone (as the range test opens each) and spins once with the feature's cheat.</summary>
         private static async Task PlayFeatureAsync(int machine, Feature feature)
@@ -2546,13 +2610,15 @@ namespace Machines.Tests
         }
 
         private static IContainer BonusGamesContainer(MiniGameHost host,
-            ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment environment, GameServer server)
+            ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment environment, GameServer server) => BonusGamesContainer(host, environment.EventAggregator, server);
+
+        private static IContainer BonusGamesContainer(MiniGameHost host, IEventAggregator events, GameServer server)
         {
             var builder = new ContainerBuilder();
             builder.RegisterModule<ZALVETIA.Machines.Minigame.MiniGamesModule>();
             builder.RegisterInstance(host.Game).ExternallyOwned();
             builder.RegisterInstance(host.Requests);
-            builder.RegisterInstance(environment.EventAggregator).As<IEventAggregator>();
+            builder.RegisterInstance(events).As<IEventAggregator>();
             builder.RegisterInstance(new GameService(server.Url, () => new HttpClient())).As<IGameService>();
             return builder.Build();
         }
@@ -2781,12 +2847,15 @@ namespace Machines.Tests
             feature?.Configure(configuration);
             if (feature?.Played != null)
                 await feature.Played(server);
-            var services = new Host { Service = new GameService(server.Url, () => new HttpClient()), Providers = new ProviderFactory() };
+            var services = new Host { Service = new GameService(server.Url, () => new HttpClient()), Providers = new ProviderFactory(), Controls = new SlotUiControlFactory(host.Game) };
+            // (What the machine's start plays before its idle state, on its event aggregator before it loads: while it holds the start.)
+            var events = new EventAggregator();
+            var held = feature?.Loading?.Invoke(server, events);
             var factory = new SlotGameFactory(container, () => new GraphicsSlotGameParams
             {
                 SlotsGame = host.Game,
                 Dispatcher = services,
-                EventAggregator = new EventAggregator(),
+                EventAggregator = events,
                 GameSession = new GameSession { ExperienceController = services },
                 GameService = services.Service,
                 ServiceFacade = services,
@@ -2819,7 +2888,7 @@ namespace Machines.Tests
                 // A machine on a game state machine spins through it, another on its reels game; the spin is asked in its
                 // idle state (212's start goes through its features' recovery first).
                 var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
-                host.RunUntil(() => stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? true, $"machine {machine}'s start ends in its idle state");
+                host.RunUntil(() => (stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? true) || held?.Invoke() == true, $"machine {machine}'s start ends in its idle state");
                 if (play != null)
                 {
                     play(server, game, bet);

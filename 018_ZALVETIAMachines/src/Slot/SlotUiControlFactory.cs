@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ContentSystem.Resources;
 using Evtero.Scene.V3;
+using Evtero.Threading;
 using Slots.Common.Machines.Resources;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Screen;
@@ -19,7 +20,14 @@ namespace ZALVETIA.Machines.Slot
     /// </summary>
     public class SlotUiControlFactory : ISlotUiControlFactory
     {
+        private readonly Evtero.Game _game;
         private List<ResourceFactory> _resourceFactories = new List<ResourceFactory>();
+
+        /// <param name="game">The game whose thread makes the controls asked for asynchronously.</param>
+        public SlotUiControlFactory(Evtero.Game game)
+        {
+            _game = game;
+        }
 
         public void Initialize(IEnumerable<ResourceFactory> resourceFactories)
         {
@@ -41,9 +49,14 @@ namespace ZALVETIA.Machines.Slot
             return control;
         }
 
-        public Task<T> CreateAndInitializeAsync<T>(params object[] args) where T : UiControl
+        /// <summary>
+        /// Made on the game thread on a later turn of its loop, as a control's load completes: what its caller does after the
+        /// call runs first (212's restored multiplier has the start's recovery wait on its feature, then lets it go on).
+        /// </summary>
+        public async Task<T> CreateAndInitializeAsync<T>(params object[] args) where T : UiControl
         {
-            return Task.FromResult(CreateAndInitialize<T>(args));
+            await SwitchContext.To(_game.GameThreadEnvironment, true);
+            return CreateAndInitialize<T>(args);
         }
 
         private AbstractNode Load(string name)

@@ -97,7 +97,7 @@ namespace ZALVETIA.Common.BootstrapperModules
                     RequestProviderFactory = new MachineRequestProviderFactory(),
                     ProviderFactory = providers,
                     ServiceFacade = new MachineServiceFacade(context.Resolve<IGameService>(), context.Resolve<IRequestFacade>(), providers),
-                    UiControlFactory = new SlotUiControlFactory(),
+                    UiControlFactory = new SlotUiControlFactory(context.Resolve<SlotsGame>()),
                 });
             }).As<ISlotGameFactory>().SingleInstance();
             // A machine with a builder is built by the machines' factory; one without, by its older video slot.
