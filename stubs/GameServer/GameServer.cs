@@ -659,9 +659,15 @@ namespace StandIns
                         // The bonus's prizes are drawn when it is first asked for, one per item to pick.
                         // (A pick among the scatters holds one for each of them.)
                         var scatters = configuration.ScatterPicks ? state.LastLines.Where(line => (bool?)line["scatter"] == true).Sum(line => line["icons"].Count()) : 0;
-                        state.BonusValues = Enumerable.Range(0, Math.Max(Math.Max(configuration.BonusPrizes, configuration.BonusPicks), scatters))
-                            .Select(_ => _random.Next(1, 11) * Math.Max(1, configuration.BonusCoinTable ? TotalBet(state) : state.LastBet)).ToList();
+                        state.BonusValues = BonusPrizes(configuration, state, Math.Max(Math.Max(configuration.BonusPrizes, configuration.BonusPicks), scatters));
                         state.BonusPicksLeft = configuration.BonusPicks;
+                        // (A game of rooms, where it is not the pick among the scatters: its first prizes are the rooms' picks, one a room.)
+                        state.BonusRooms = configuration.BonusRoomPicks > 0 && (scatters == 0 || state.BonusGameWon);
+                        if (state.BonusRooms)
+                        {
+                            state.BonusValues = Enumerable.Range(0, configuration.BonusPrizes).Select(_ => (long)_random.Next(1, configuration.BonusRoomPicks + 1)).ToList();
+                        }
+
                         state.BonusAmount = 0;
                         state.BonusPicksMade.Clear();
                         pickBonus = configuration.ScatterPickBonus && scatters > 0;
@@ -669,6 +675,7 @@ namespace StandIns
 
                     var bonusGameWon = false;
                     long levelAmount = 0;
+                    List<long> rooms = null;
                     // Start (or Play, a restore) tells the bonus as it stands; a selection picks.
                     if (action != "Start" && action != "Play")
                     {
@@ -680,6 +687,15 @@ namespace StandIns
 
                         // (A mini game of re-spins, or of free spins to choose, pays no coins: its prize is the re-spins, or the chosen free spins.)
                         levelAmount = configuration.ScatterReSpins > 0 || configuration.ScatterChoices.Count > 0 ? 0 : state.BonusValues[Math.Clamp(selection, 0, state.BonusValues.Count - 1)];
+                        if (state.BonusRooms)
+                        {
+                            // The room picked pays nothing: its picks follow (their prizes coins), then one more ends the game.
+                            state.BonusRooms = false;
+                            rooms = state.BonusValues;
+                            state.BonusPicksLeft = (int)levelAmount + 2;
+                            state.BonusValues = BonusPrizes(configuration, state, configuration.BonusPrizes);
+                            levelAmount = 0;
+                        }
                         if (pickBonus)
                         {
                             state.BonusValues[Math.Clamp(selection, 0, state.BonusValues.Count - 1)] = levelAmount = -1;
@@ -702,7 +718,7 @@ namespace StandIns
                         state.BonusPicksMade.Add((choice, Math.Clamp(selection, 0, state.BonusValues.Count - 1)));
                     }
 
-                    var values = state.BonusValues;
+                    var values = rooms ?? state.BonusValues;
                     var finished = state.BonusPicksLeft <= 0;
                     answer = new JObject
                     {
@@ -741,7 +757,7 @@ namespace StandIns
                     if (finished)
                     {
                         // (A bonus game won stays open for its mini game.)
-                        state.BonusOpen = bonusGameWon;
+                        state.BonusOpen = state.BonusGameWon = bonusGameWon;
                         state.BonusValues = null;
                         // A progressive's game played to its end: the start's last spin names it no more.
                         if (state.ProgressiveOpen)
@@ -897,6 +913,10 @@ namespace StandIns
                 icons == configuration.SpecialIconTiers.Where(tier => tier <= state.SpecialCells.Count).DefaultIfEmpty(-1).Max()));
 
         /// <summary>The room a bonus opens in: the server's draw of the machine's rooms (0 where it has none).</summary>
+        /// <summary>A bonus's prizes, one per item to pick: coins, 1 to 10 times the bet.</summary>
+        private List<long> BonusPrizes(MachineConfiguration configuration, MachineState state, int count) => Enumerable.Range(0, count)
+            .Select(_ => _random.Next(1, 11) * Math.Max(1, configuration.BonusCoinTable ? TotalBet(state) : state.LastBet)).ToList();
+
         private int Room(MachineConfiguration configuration) => configuration.BonusRooms.Count > 0 ? configuration.BonusRooms[_random.Next(configuration.BonusRooms.Count)] : 0;
 
         /// <summary>The machine's progressive as it stands (no checkpoints on the way), under each of its ids (none where it has no progressive icons).
@@ -987,6 +1007,8 @@ namespace StandIns
             /// <summary>The wheel of prizes' six places as they stand (null until first told).</summary>
             public List<JObject> Wheel;
             public int BonusPicksLeft;
+            /// <summary>Whether the bonus's next pick is its rooms' (BonusRoomPicks); whether the pick among the scatters won the bonus game in play.</summary>
+            public bool BonusRooms, BonusGameWon;
             /// <summary>The bonus's picks made: the player's choice and the prize it took.</summary>
             public List<(int Choice, int Prize)> BonusPicksMade = new List<(int Choice, int Prize)>();
             public long BonusAmount;

@@ -305,6 +305,13 @@ namespace StandIns
         public bool ScatterPickBonus;
 
         /// <summary>
+        /// When not 0, the bonus game (the one the pick among the scatters wins, where it is that) opens in a lobby of rooms: the
+        /// first pick chooses a room, which pays nothing, its prizes (icons) each room's picks, 1 to this many; the room's picks
+        /// follow, each paying coins, then one more (a last room's) ends the game.
+        /// </summary>
+        public int BonusRoomPicks;
+
+        /// <summary>
         /// When not 0: ScattersForFreeSpins or more of this icon anywhere win the FreeSpinsWon free spins, not the scatters, told
         /// as a scatter line of their own (the selectable video slots' free spins icon, whose line their pick round leaves out
         /// and whose free spins follow it); the FreeSpin cheat shows it on the second row beside the scatters.

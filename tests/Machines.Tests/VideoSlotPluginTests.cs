@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using Autofac;
 using Evtero;
 using Evtero.Media;
 using Evtero.Scene.V3;
@@ -389,26 +390,122 @@ namespace Machines.Tests
         private static readonly string Video = "BIKi" + string.Concat(new[] { 36, 2, 0, 2, 8, 8, 10, 1, 0, 0 }.Select(value => $"{(char)value}\0\0\0"));
 
         [Fact]
-        public async Task A_selectable_slots_pick_that_wins_the_bonus_game_asks_its_host_for_it_and_returns_to_idle()
+        public async Task A_selectable_slots_pick_that_wins_the_bonus_game_opens_it_from_the_host_plays_its_rounds_to_its_end_and_returns_to_idle()
         {
-            // The stand-in's pick wins the bonus game (the picked scatter's prize -1): its video tells it, the others show coins.
-            await using var round = await PickRound.StartAsync(26, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter,
-                configuration => configuration.ScatterPickBonus = true);
-            var (host, scene, plugin) = (round.Host, round.Scene, round.Plugin);
-            var requests = new List<Slots.Common.Machines.MiniGameEventArgs>();
-            plugin.StartBonusGameRequest += (s, e) => requests.Add(e);
-            host.RunUntil(() => requests.Count == 1 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the pick asks the host for the bonus game and the machine is idle");
-            // No popup, nothing paid; the server's bonus stays open for the mini game.
-            Assert.Null(scene.FindById<Evtero.Scene.V2.SceneObject>("totalwin.text"));
+            // The stand-in's pick wins the bonus game (the picked scatter's prize -1): its video tells it, the others show coins. The bonus
+            // game opens in its ships' lobby: a ship gives its clouds' picks (1 or 2), then the dragon's cave ends it.
+            await using var round = await PickRound.StartAsync(26, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter, configuration =>
+            {
+                configuration.ScatterPickBonus = true;
+                configuration.BonusRoomPicks = 2;
+                configuration.BonusFinishedState = "CLOSED";
+            }, MiniGame26Scenes(), new Dictionary<string, string> { ["bonus/config.xml"] = MiniGame26Config }, hosted: true);
+            var (host, plugin, bonuses) = (round.Host, round.Plugin, round.Bonuses);
+            // The pick asks the host for the bonus game: MiniGame26 on the game, nothing paid by the pick, no popup.
+            host.RunUntil(() => bonuses.MiniGame is ZALVETIA.Machines.Minigame.Minigame.Minigame26.MiniGame26 game && host.Game.HasComponent(game.Scene),
+                "the pick opens the machine's bonus game");
+            Assert.Null(round.Scene.FindById<Evtero.Scene.V2.SceneObject>("totalwin.text"));
             Assert.Equal(round.Balance, round.Server.Balance);
-            var bonus = await new GameService(round.Server.Url, () => new HttpClient()).BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, 26,
-                Slots.Common.Plugin.Model.BonusAction.Start);
-            Assert.Equal("Bonus", bonus.bonusState);
-            // The host tells it its mini game finished, as the program's bonus host does once the game closes.
-            host.OnGameThread(plugin.MinigameFinished);
-            Assert.Equal(GameServer.StartingBalance + round.Reported.Sum(), round.Server.Balance);
+            var scene = (Evtero.Scene.V2.SceneObject)bonuses.MiniGame.Scene;
+            // Its intro's play button, a ship.
+            SmartMiniGameTests.Tap(host, scene, "playBtn");
+            SmartMiniGameTests.Tap(host, scene, "ship1");
+            // The clouds fly in one by one, by the game's time (the others wait off the screen in the art); each touched shows its prize,
+            // until the ship's picks are made.
+            var frames = 0;
+            host.RunUntil(() =>
+            {
+                // (The game's time as the device's frame sets it before its update.)
+                typeof(Game).GetProperty(nameof(Game.GameTime)).SetValue(host.Game, new GameTime(0, TimeSpan.FromMilliseconds(16 * ++frames), TimeSpan.FromMilliseconds(16)));
+                var cloud = scene.FindAllById<Evtero.Scene.V2.Widgets.Button>("cloud")
+                    .FirstOrDefault(button => button.IsTouchable && ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetActiveStateId(button) == "up");
+                if (cloud != null)
+                {
+                    Touch(host, cloud);
+                }
+                return scene.FindById<Evtero.Scene.V2.SceneObject>("dragon") != null;
+            }, "the ship's clouds are picked and the dragon's room opens");
+            SmartMiniGameTests.Tap(host, scene, "cave0");
+            // Its win popup tells what the bonus game won; its back button closes it, the win paid, and the machine is idle.
+            Evtero.Scene.V2.BitmapTextSceneObject total = null;
+            host.RunUntil(() => (total = scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("totalwin.text")) != null, "the bonus game's win shows");
+            var won = round.Server.Balance - round.Balance;
+            Assert.True(won > 0);
+            Assert.Equal(won.ToString("N0"), total.TextRenderer.Text);
+            SmartMiniGameTests.Tap(host, scene, "back.button");
+            host.RunUntil(() => bonuses.MiniGame == null && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle after its bonus game");
+            Assert.False(host.Game.HasComponent(scene));
             host.OnGameThread(plugin.Stop);
             host.OnGameThread(plugin.Destroy);
+        }
+
+        /// <summary>A press and its release on the button where it stands (its blank placeholder given the touchable area its art gives it).</summary>
+        private static void Touch(MiniGameHost host, Evtero.Scene.V2.SceneObject button)
+        {
+            button.TouchableArea = new Rectangle(0, 0, 10, 10);
+            var at = button.CalculateLocalToWorld(new Vector2D(5, 5));
+            var touch = new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Point((int)at.X, (int)at.Y), 0);
+            host.OnGameThread(() =>
+            {
+                button.SendEvent(new Evtero.Events.TouchEvent(touch));
+                button.SendEvent(new Evtero.Events.UpEvent(touch, touch));
+            });
+        }
+
+        /// <summary>
+        /// MiniGame26's rounds (the machine's common package): the ships' lobby (three ships), the clouds' round (its clouds' states,
+        /// the prize's placeholder in a cloud, the state a picked one takes, the win shown), the dragon's room (three caves); the ids
+        /// and states that no file names invented.
+        /// </summary>
+        private const string MiniGame26Config = "<bonus>"
+            + "<round0><item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"ship{0}\"/><item name=\"WinPattern\" value=\"win.text\"/>"
+            + "<win><state state=\"win\" value=\"0\"/></win></round0>"
+            + "<round1><item name=\"ItemPattern\" value=\"cloud\"/><item name=\"PrizeTextPattern\" value=\"prize\"/><item name=\"WinPattern\" value=\"win.text\"/>"
+            + "<item name=\"placeholderResult\" value=\"result\"/><item name=\"additionalStateName\" value=\"open\"/>"
+            + "<default><state state=\"fly{0}\" value=\"0\"/></default><win><state state=\"win\" value=\"0\" sound=\"item_win\"/></win></round1>"
+            + "<round2><item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"cave{0}\"/><item name=\"WinPattern\" value=\"win.text\"/>"
+            + "<win><state state=\"win\" value=\"0\"/></win></round2></bonus>";
+
+        /// <summary>
+        /// MiniGame26's scenes (V2, blank placeholders with the nodes its code looks up; each state a short step): its intro, its
+        /// rounds (bonus/round/{n}_Scene.object), the clouds and their prizes, its win popup; its lobbies' executor (bonus/round0/configStates.xml)
+        /// puts the picked item in its state.
+        /// </summary>
+        private static Dictionary<string, string> MiniGame26Scenes()
+        {
+            static string Root(string folder, string machine, params string[] children) =>
+                $"{{\"root\": {{\"type\": \"scene\", \"animation\": \"{folder}actions.json\", \"statemachine\": \"{folder}{machine}.json\", \"children\": [" + string.Join(", ", children) + "]}}";
+            static string Text(string id) => $"{{\"type\": \"text\", \"properties\": {{\"Id\": \"{id}\"}}}}";
+            const string Round = "bonus/round/", Cloud = "bonus/cloud/";
+            var dragon = new[] { "anim", "static", "son" };
+            var items = new Func<string, string[]>(pattern => Enumerable.Range(0, 3).Select(i => SmartMiniGameTests.Object(Round, "button", pattern + i, "item")).ToArray());
+            return new Dictionary<string, string>
+            {
+                ["bonus/intro/scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object("bonus/intro/", "button", "playBtn"),
+                    SmartMiniGameTests.Object("bonus/intro/", "sceneObject", "popup", "popup")),
+                ["bonus/intro/popup.json"] = SmartMiniGameTests.StateMachine("anim"),
+                ["bonus/intro/actions.json"] = SmartMiniGameTests.Actions,
+                [Round + "0_Scene.object"] = Root(Round, "round", items("ship").Append(Text("win.text")).ToArray()),
+                [Round + "1_Scene.object"] = Root(Round, "round", Text("win.text")),
+                [Round + "2_Scene.object"] = Root(Round, "round", items("cave").Append(Text("win.text")).Append(SmartMiniGameTests.Object(Round, "sceneObject", "dragon", "dragon")).ToArray()),
+                [Round + "round.json"] = SmartMiniGameTests.StateMachine("transitionState", "transitionToRound", "roundState"),
+                [Round + "item.json"] = SmartMiniGameTests.StateMachine("win"),
+                // (the dragon's states each their own step: its code sends it from one to the next as each ends)
+                [Round + "dragon.json"] = dragon.Aggregate(SmartMiniGameTests.StateMachine(dragon), (machine, state) =>
+                    machine.Replace($"\"{state}\": {{\"type\": \"state\", \"onEnter\": \"wait\"", $"\"{state}\": {{\"type\": \"state\", \"onEnter\": \"{state}\"")),
+                [Round + "actions.json"] = SmartMiniGameTests.Actions.Replace("}}", "}, " + string.Join(", ", dragon
+                    .Select(state => SmartMiniGameTests.Actions[1..^1].Replace("\"wait\"", $"\"{state}\""))) + "}"),
+                [Cloud + "cloudScene.object"] = Root(Cloud, "cloud", SmartMiniGameTests.Object(Cloud, "button", "cloud", "button"), SmartMiniGameTests.Object(Cloud, "sceneObject", "result")),
+                [Cloud + "cloud.json"] = SmartMiniGameTests.StateMachine(new[] { "default" }.Concat(Enumerable.Range(0, 6).Select(i => "fly" + i)).ToArray()),
+                [Cloud + "button.json"] = SmartMiniGameTests.StateMachine("up", "open"),
+                [Cloud + "kamScene.object"] = Root(Cloud, "prize", Text("prize")),
+                [Cloud + "prize.json"] = SmartMiniGameTests.StateMachine("win"),
+                [Cloud + "actions.json"] = SmartMiniGameTests.Actions,
+                ["bonus/win/scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object("bonus/win/", "button", "back.button"), Text("totalwin.text")),
+                ["bonus/win/actions.json"] = SmartMiniGameTests.Actions,
+                ["bonus/round0/configStates.xml"] = "<root><linkedState Name=\"Round0Selected\"><paralleldata><data eventId=\"{0}\" elementId=\"{1}\"/></paralleldata></linkedState>"
+                    + "<linkedState Name=\"Round2Selected\"><paralleldata><data eventId=\"{0}\" elementId=\"{1}\"/></paralleldata></linkedState></root>",
+            };
         }
 
         [Theory]
@@ -482,10 +579,15 @@ namespace Machines.Tests
             /// <summary>The balance before the pick.</summary>
             public long Balance;
 
+            /// <summary>The program's bonus games' host, where the plug-in is made as the app's machines' module makes it.</summary>
+            public ZALVETIA.Machines.Minigame.BonusGameHost Bonuses;
+            private IContainer _container;
+
             public Evtero.Scene.V2.SceneObject Scene => (Evtero.Scene.V2.SceneObject)Plugin.Scene;
 
             public static async Task<PickRound> StartAsync(int machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat cheat,
-                Action<MachineConfiguration> configure = null, IDictionary<string, string> files = null, IDictionary<string, string> common = null)
+                Action<MachineConfiguration> configure = null, IDictionary<string, string> files = null, IDictionary<string, string> common = null,
+                bool hosted = false)
             {
                 var round = new PickRound();
                 var host = round.Host;
@@ -515,7 +617,7 @@ namespace Machines.Tests
                         : Popup("text totalwin.text", "button back_button"),
                 };
                 WritePackages(host, round.Server, machine, own, machine == 8 ? common
-                    : new Dictionary<string, string> { ["slot/map.xml"] = "<map><machine><item name=\"scene2.0\" value=\"true\"/></machine></map>" },
+                    : new Dictionary<string, string>(common ?? new Dictionary<string, string>()) { ["slot/map.xml"] = "<map><machine><item name=\"scene2.0\" value=\"true\"/></machine></map>" },
                     machine == 8 ? new[] { "machine.sprite" } : null);
                 host.Game.Render();
                 var settings = new Slots.Common.DeviceInfo.UserSettings(new Settings());
@@ -523,10 +625,30 @@ namespace Machines.Tests
                 var gameService = new GameService(round.Server.Url, () => new HttpClient());
                 var session = new GameSession { SessionInfo = new SessionInfo() };
                 var controls = new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}"));
-                round.Plugin = machine == 8 ? new VideoSlot8(host.Game, gameService, settings, session, new Host(), controls)
-                    : new ZALVETIA.Machines.Slot.VideoSlot.VideoSlot26(host.Game, gameService, settings, session, new Host(), controls);
-                round.Plugin.PointsChanged += (s, e) => round.Reported.Add(e.Count);
                 var events = new EventAggregator();
+                if (hosted)
+                {
+                    // The app's machines' module: the mini games and their host, the older video slots by their own type.
+                    var builder = new ContainerBuilder();
+                    builder.RegisterModule<ZALVETIA.Machines.Minigame.MiniGamesModule>();
+                    builder.RegisterType<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot26>().ExternallyOwned();
+                    builder.RegisterInstance(host.Game);
+                    builder.RegisterInstance(host.Requests);
+                    builder.RegisterInstance(events).As<IEventAggregator>();
+                    builder.RegisterInstance(gameService).As<IGameService>();
+                    builder.RegisterInstance(new Host()).As<IDispatcher>();
+                    builder.RegisterInstance(settings);
+                    builder.RegisterInstance(session);
+                    round._container = builder.Build();
+                    round.Bonuses = round._container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                    round.Plugin = round._container.Resolve<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot26>(new TypedParameter(typeof(IUiControlFactory), controls));
+                }
+                else
+                {
+                    round.Plugin = machine == 8 ? new VideoSlot8(host.Game, gameService, settings, session, new Host(), controls)
+                        : new ZALVETIA.Machines.Slot.VideoSlot.VideoSlot26(host.Game, gameService, settings, session, new Host(), controls);
+                }
+                round.Plugin.PointsChanged += (s, e) => round.Reported.Add(e.Count);
                 await MakeAsync(host, round.Plugin, events);
                 host.Game.AddChild(round.Scene);
                 host.OnGameThread(round.Plugin.Start);
@@ -556,6 +678,7 @@ namespace Machines.Tests
 
             public async ValueTask DisposeAsync()
             {
+                _container?.Dispose();
                 await Server.DisposeAsync();
                 Host.Dispose();
             }
