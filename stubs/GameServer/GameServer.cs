@@ -229,8 +229,10 @@ namespace StandIns
             bool reSpinning = false)
         {
             var reels = configuration.Reels.Count;
-            var stops = configuration.Reels.Select(strip => _random.Next(strip.Count)).ToArray();
-            var view = configuration.Reels.Select((strip, reel) => Enumerable.Range(0, configuration.Rows)
+            // (A MAAS machine's re-spins draw from their own strips where it has them.)
+            var strips = state.ReSpinsLeft > 0 && configuration.ReSpinsReels.Count > 0 ? configuration.ReSpinsReels : configuration.Reels;
+            var stops = strips.Select(strip => _random.Next(strip.Count)).ToArray();
+            var view = strips.Select((strip, reel) => Enumerable.Range(0, configuration.Rows)
                 .Select(row => strip[(stops[reel] + row) % strip.Count]).ToList()).ToList();
             if (cheat == "Line" || cheat == "NoLoss")
             {
@@ -281,6 +283,12 @@ namespace StandIns
             foreach (var cell in configuration.StickyWildIcon != 0 && (free || reSpinning) ? state.StickyCells : new List<int>())
             {
                 view[cell % reels][cell / reels] = configuration.StickyWildIcon;
+            }
+
+            // A MAAS machine's re-spins' sticky icons stand on their cells again.
+            foreach (var held in state.ReSpinsLeft > 0 ? state.HeldIcons : new Dictionary<int, int>())
+            {
+                view[held.Key % reels][held.Key / reels] = held.Value;
             }
 
             // The Wild cheat's surprise wilds (or a free spin's random wilds): cells off the scatters and the sticky wilds, drawn at
@@ -952,6 +960,11 @@ namespace StandIns
             public int ReSpinsTotal;
             /// <summary>The wins of the re-spins in play so far.</summary>
             public long ReSpinsAmount;
+            /// <summary>The re-spins' sticky icons held (cell: icon, see MachineConfiguration.ReSpinsStickyIcons), their rewards and the
+            /// chests' cells that the last re-spin landed, in the order they collect.</summary>
+            public Dictionary<int, int> HeldIcons = new Dictionary<int, int>();
+            public Dictionary<int, long> HeldRewards = new Dictionary<int, long>();
+            public List<int> ChestsOnSpin = new List<int>();
             /// <summary>The cells of the sticky wilds that stand for the free spins or re-spins in play.</summary>
             public List<int> StickyCells = new List<int>();
             /// <summary>The cells won as wilds in the free spins in play (ExtraWildIcon's).</summary>

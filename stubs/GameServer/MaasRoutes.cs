@@ -11,7 +11,8 @@
 //   POST /ID/spin        {betToken, requestGUID}: a paid spin at the token's bet on all lines;
 //   POST /ID/freeSpin    {requestGUID}: one of the free spins left;
 //   POST /ID/reSpin      {requestGUID}: one of the re-spins left (a paid spin that shows ReSpinsForIcons or
-//                         more of the configuration's ReSpinsIcon gives ReSpinsWon of them, played first);
+//                         more of the configuration's ReSpinsIcon gives ReSpinsWon of them, played first; their sticky icons stay,
+//                         see MachineConfiguration.ReSpinsStickyIcons);
 //   POST /ID/miniGame    {choice, requestGUID}: the mini game a paid spin opened (one that shows MiniGameForIcons or
 //                         more of the configuration's MiniGameIcon: its next route is miniGame), whatever the choice:
 //                         {Route: {Next}, Rewards: {freeSpin: {Count}}, OrbMode}, the configuration's FreeSpinsWon free spins
@@ -84,7 +85,7 @@ namespace StandIns
                     ["Route"] = new JObject { ["Next"] = MiniGameOpen(state) ? "miniGame" : NextRoute(state) },
                     ["WayCountsInfo"] = WayCounts(configuration),
                     // The scatter's paytable, in the form the machine reads (409's and 424's start: wrapped; 417's, 450's: the list):
-                    // its icon and its top prize (none: the stand-in pays scatters nothing).
+                    // its icon and its top prize (none: the stand-in pays scatters nothing), and the re-spins' sticky scatters' values.
                     ["ScatIcons"] = configuration.ScatIconsPayTable ? new JObject { ["ScatIcons"] = ScatIcons(configuration) } : ScatIcons(configuration),
                     // The stand-in holds no jackpots of its own (the machines that read them get an empty list).
                     ["Jackpots"] = new JObject { ["JackpotsInfo"] = new JArray() },
@@ -116,7 +117,16 @@ namespace StandIns
             .Select(position => new JObject { ["PrizeType"] = "Coins", ["Multiplier"] = position, ["Position"] = position }));
 
         private static JArray ScatIcons(MachineConfiguration configuration) => new JArray(new JObject { ["IconId"] = configuration.ScatterIcon,
-            ["Value"] = configuration.Prizes.TryGetValue(configuration.ScatterIcon, out var prizes) ? prizes.Max() : 0 });
+            ["Value"] = configuration.Prizes.TryGetValue(configuration.ScatterIcon, out var prizes) ? prizes.Max() : 0 }, configuration.ReSpinsStickyIcons
+            .Where(icon => icon.Value > 0).Select(icon => new JObject { ["IconId"] = icon.Key, ["Value"] = icon.Value }));
+
+        /// <summary>A re-spins' chest held on its cell, as ChestRewards tells it.</summary>
+        private static JObject Chest(MachineConfiguration configuration, MachineState state, int cell) => new JObject
+        {
+            ["Position"] = $"{cell / configuration.Reels.Count},{cell % configuration.Reels.Count}",
+            ["ChestType"] = configuration.ChestKinds[state.HeldIcons[cell]],
+            ["Reward"] = state.HeldRewards[cell]
+        };
 
         private static JObject WayCounts(MachineConfiguration configuration) => new JObject
         {
@@ -212,12 +222,16 @@ namespace StandIns
                         if (reSpin)
                         {
                             state.ReSpinsLeft--;
+                            HoldStickyIcons(configuration, state, spin, true);
                             state.ReSpinsAmount += (long)spin["winAmount"];
                         }
                         else if (!free && spin["viewReels"].SelectMany(row => row).Count(icon => (int)icon == configuration.ReSpinsIcon) >= configuration.ReSpinsForIcons)
                         {
                             state.ReSpinsLeft = state.ReSpinsTotal = configuration.ReSpinsWon;
                             state.ReSpinsAmount = 0;
+                            state.HeldIcons.Clear();
+                            state.HeldRewards.Clear();
+                            HoldStickyIcons(configuration, state, spin, false);
                         }
                         else
                         {
@@ -247,6 +261,34 @@ namespace StandIns
             }
 
             await WriteJson(context.Response, answer ?? new JObject { ["error"] = error }, answer == null ? 400 : 200);
+        }
+
+        /// <summary>
+        /// The re-spins' sticky icons that the spin giving them or a re-spin lands (see MachineConfiguration.ReSpinsStickyIcons), held
+        /// on their cells with their rewards: the giving spin's scatters pay their values, a re-spin's chests what they collect, in
+        /// its win.
+        /// </summary>
+        private void HoldStickyIcons(MachineConfiguration configuration, MachineState state, JObject spin, bool reSpin)
+        {
+            var reels = configuration.Reels.Count;
+            var landed = Enumerable.Range(0, reels * configuration.Rows).Where(cell => !state.HeldIcons.ContainsKey(cell)
+                && configuration.ReSpinsStickyIcons.ContainsKey((int)spin["viewReels"][cell / reels][cell % reels])).ToList();
+            foreach (var cell in landed)
+            {
+                state.HeldIcons[cell] = (int)spin["viewReels"][cell / reels][cell % reels];
+                state.HeldRewards[cell] = configuration.ReSpinsStickyIcons[state.HeldIcons[cell]] * state.LastBet;
+            }
+
+            string Kind(int cell) => configuration.ChestKinds.GetValueOrDefault(state.HeldIcons[cell]);
+            state.ChestsOnSpin = reSpin ? landed.Where(cell => Kind(cell) != null).OrderBy(cell => Kind(cell) != "BROWN").ThenBy(cell => cell).ToList() : new List<int>();
+            foreach (var chest in state.ChestsOnSpin)
+            {
+                state.HeldRewards[chest] = state.HeldIcons.Keys.Where(cell => cell != chest && (Kind(cell) == null || Kind(chest) != "BROWN")).Sum(cell => state.HeldRewards[cell]);
+            }
+
+            var win = (reSpin ? state.ChestsOnSpin : landed).Sum(cell => state.HeldRewards[cell]);
+            spin["winAmount"] = (long)spin["winAmount"] + win;
+            _balance += win;
         }
 
         /// <summary>
@@ -357,9 +399,10 @@ namespace StandIns
                 // The re-spins' chests' rewards where the machine has chests (see MachineConfiguration.ChestKinds).
                 ["ChestRewards"] = state.ReSpinsTotal > 0 && configuration.ChestKinds.Count > 0 ? new JObject
                 {
-                    ["Rewards"] = new JArray(configuration.ChestKinds.Select(kind => new JObject { ["ChestType"] = kind, ["Reward"] = state.ReSpinsAmount, ["GridId"] = "GRID_0" })),
-                    ["CollectedChests"] = new JArray(),
-                    ["CollectedChestsOnSpin"] = new JArray()
+                    ["Rewards"] = new JArray(configuration.ChestKinds.Values.Distinct().Select(kind => new JObject { ["ChestType"] = kind, ["Reward"] = state.ReSpinsAmount, ["GridId"] = "GRID_0" })),
+                    ["CollectedChests"] = new JArray(state.HeldIcons.Keys.Where(cell => configuration.ChestKinds.ContainsKey(state.HeldIcons[cell])).OrderBy(cell => cell)
+                        .Select(cell => Chest(configuration, state, cell))),
+                    ["CollectedChestsOnSpin"] = new JArray(state.ChestsOnSpin.Select(cell => Chest(configuration, state, cell)))
                 } : null,
                 // The stand-in plays no random feature (442's spin route reads the answer's: 0, none).
                 ["RandomFeature"] = new JObject { ["FeatureId"] = 0 },

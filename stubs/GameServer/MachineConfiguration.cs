@@ -40,11 +40,24 @@ namespace StandIns
         public int ReSpinsWon = 3;
 
         /// <summary>
-        /// A MAAS machine's re-spins' chests (409's, by their kinds: BLACK, BROWN...): the answers from the spin that gives re-spins
+        /// A MAAS machine's re-spins' chests (409's: icon id, its kind, BLACK, BROWN...): the answers from the spin that gives re-spins
         /// to the last tell each kind's reward on the re-spins' grid, ChestRewards ({Rewards: [{ChestType, Reward, GridId: GRID_0}],
-        /// CollectedChests: [], CollectedChestsOnSpin: []}), each the re-spins' wins so far (the stand-in holds no coins of its own).
+        /// CollectedChests, CollectedChestsOnSpin}), each the re-spins' wins so far, and the chests held (see ReSpinsStickyIcons) and
+        /// those the answer's re-spin landed, each {Position: "line,reel", ChestType, Reward}.
         /// </summary>
-        public List<string> ChestKinds = new List<string>();
+        public Dictionary<int, string> ChestKinds = new Dictionary<int, string>();
+
+        /// <summary>
+        /// A MAAS machine's re-spins' sticky icons (409's scatters, icon id: its value, and its chests, 0): each that the spin giving
+        /// re-spins or a re-spin shows stays on its cell to the last re-spin. A scatter is worth its value times the bet (the start's
+        /// ScatIcons tell the value), paid where the spin that gives the re-spins shows it; a chest that a re-spin lands collects, and
+        /// its re-spin pays: a BROWN one the scatters held, any other the scatters and the other chests held (the re-spin's BROWN ones
+        /// first, then cell by cell, row by row; a chest the spin giving re-spins shows collects nothing).
+        /// </summary>
+        public Dictionary<int, int> ReSpinsStickyIcons = new Dictionary<int, int>();
+
+        /// <summary>A MAAS machine's re-spins' own strips (409's), where given: each re-spin's view is drawn from them.</summary>
+        public List<List<int>> ReSpinsReels = new List<List<int>>();
 
         /// <summary>
         /// A MAAS machine's mini game: a paid spin that shows this many or more of the icon opens it (the route it asks
@@ -385,6 +398,17 @@ namespace StandIns
             }
 
             configuration.ScatIconsPayTable = machineId is 409 or 424;
+            if (machineId == 409)
+            {
+                // 409's re-spins (their trigger, ReSpinsForIcons, left off): its green scatter (13, worth twice the bet, invented) gives
+                // them and sticks, as its brown (18) and black (19) chests do, on strips of blanks (0) with one of each (invented).
+                configuration.ReSpinsIcon = 13;
+                configuration.ReSpinsStickyIcons = new Dictionary<int, int> { [13] = 2, [18] = 0, [19] = 0 };
+                configuration.ChestKinds = new Dictionary<int, string> { [18] = "BROWN", [19] = "BLACK" };
+                for (var reel = 0; reel < 5; reel++)
+                    configuration.ReSpinsReels.Add(Enumerable.Repeat(0, 7).Concat(new[] { 13, 18, 19 }).OrderBy(_ => random.Next()).ToList());
+            }
+
             // 421's prize belts (their length invented) and its spins' typed bet.
             configuration.BeltPrizes = machineId == 421 ? 10 : 0;
             configuration.TypedSpinBet = machineId == 421;

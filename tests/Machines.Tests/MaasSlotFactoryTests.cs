@@ -1045,23 +1045,42 @@ namespace Machines.Tests
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
         }
 
-        [Fact]
-        public async Task Slot409s_regular_re_spins_play_from_a_spin_to_their_end_and_idle()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task Slot409s_regular_re_spins_play_from_a_spin_to_their_end_and_idle(bool stickyIcons)
         {
             const int slot409 = 409;
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot409);
             var configuration = server.Configuration(slot409);
-            // Every paid spin gives three re-spins, of no mode told: 409's regular re-spins (mode 0), their chests' panel's kinds.
-            configuration.ReSpinsForIcons = 0;
-            configuration.ChestKinds.AddRange(new[] { "BLACK", "BROWN" });
+            // Every paid spin gives three re-spins, of no mode told: 409's regular re-spins (mode 0), drawn from its strips (none
+            // of its sticky icons). With them: the spin shows three green scatters (reel 0's strip of them), which give the re-spins
+            // and stick; the first re-spin lands brown chests down reel 1 and black ones down reel 2, on blanks, which stick too.
+            configuration.ReSpinsForIcons = stickyIcons ? 3 : 0;
+            configuration.ReSpinsReels.Clear();
+            if (stickyIcons)
+            {
+                configuration.Reels[0] = configuration.Reels[0].ConvertAll(_ => 13);
+                configuration.ReSpinsReels.AddRange(new[] { 0, 18, 19, 0, 0 }.Select(icon => Enumerable.Repeat(icon, 10).ToList()));
+            }
+
             var errors = new FeatureErrors();
             var files = Slot409Files();
             // The re-spins' nodes: the precog its spin's stop plays (node and state invented, as its config's), the re-spins'
-            // panel with its chests and the counter (their names its module's and panel's), the re-spins' win sound.
-            files["slot/scene.object"] += "\ncontrol precog anim\ncontrol respin_panel show default\ncontrol black_chest anim highlight static hide @respin_panel"
-                + "\ntext txt @black_chest\ncontrol brown_chest anim highlight static hide @respin_panel\ntext txt @brown_chest\ncontrol rs_counter show hide win\ntext txt_reSpins @rs_counter";
-            files["slot/sounds.object"] = "sound scatterWin_sound";
+            // panel with its chests and the counter (their names its module's and panel's), the re-spins' win sound; the sticky
+            // icons' holders over the re-spins' rows (their names the sticky module's) and the icons' scenes by their tags, with
+            // their coins' text (its name theirs; their states their control's events), the anticipation the scatters start (its
+            // scene's node and sound theirs) at the paths they name, the scatters' flights' nodes (each cell's, its colour's state;
+            // their holder invented) and sound; the panel's chests play their animation again on each chest.
+            files["slot/scene.object"] += "\ncontrol precog anim\ncontrol respin_panel show default\ncontrol black_chest anim^ highlight static hide @respin_panel"
+                + "\ntext txt @black_chest\ncontrol brown_chest anim^ highlight static hide @respin_panel\ntext txt @brown_chest\ncontrol rs_counter show hide win\ntext txt_reSpins @rs_counter"
+                + "\nnode sticky_icons_holder_4 500x100\nnode sticky_icons_holder_5 500x100\nnode sticky_icons_holder_6 500x100\nnode anticipators_bg_0\ncontrol scat_holder"
+                + string.Concat(Enumerable.Range(0, 15).Select(cell => $"\ncontrol item_{cell} green @scat_holder"));
+            foreach (var tag in new[] { "scatter_green", "brown_chest", "black_chest" })
+                files[$"game409/slot/sticky_icons/{tag}.object"] = "control root anim win idle highlight\ntext coin_txt";
+            files["game409/slot/anticipators/scene.object"] = "control anticipator_bg_0_1 show default";
+            files["slot/sounds.object"] = "sound scatterWin_sound\ncontrol anticipationStart\nsound anticipationStart_player @anticipationStart\ncontrol trail_sound trail default";
             files["slot/popups/start_respins/scene.object"] = "control root show hide\ntext respin_text";
             files["slot/popups/end_respins/scene.object"] = "control root show hide\ntext win_text\ntext respin_text";
             var (game, machineScope) = await StartSlot409Async(host, server, slot409, typeof(Slot409Builder), files, errors);
@@ -1085,11 +1104,33 @@ namespace Machines.Tests
             };
             var rows = new List<int>();
             var last = new List<int>();
+            var sticky = configuration.ReSpinsStickyIcons.Keys.ToList();
             machine.GetState<Evtero.Fsm.BaseState>("EndOfRespins").Entering += () =>
             {
                 var view = machine.GetStop().CurrentResponse.ViewReels;
                 rows.AddRange(Enumerable.Range(0, 15).Select(cell => engines[4 + cell / 5].GetStopedIconIndex(cell % 5, 0)));
-                last.AddRange(Enumerable.Range(0, 15).Select(cell => view[cell % 5][cell / 5]));
+                // (a sticky icon's cell emptied under it)
+                last.AddRange(Enumerable.Range(0, 15).Select(cell => sticky.Contains(view[cell % 5][cell / 5]) ? 0 : view[cell % 5][cell / 5]));
+            };
+            // The sticky icons as the last re-spin stops (its chests opened): each cell's (reel, row), its holder, tag and coins, and
+            // as the last answer tells them: each sticky icon's cell, the scatters' worth (their value times the bet) and the chests'
+            // rewards; the footer's win then.
+            var stuck = new List<(int, int, string, string, double)>();
+            var told = new List<(int, int, string, string, double)>();
+            long footerWin = 0;
+            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () =>
+            {
+                var answer = machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Slot409MaasSpinModel>>().Current;
+                if (!visited.Contains("BeginRespins") || answer.ReSpinCount > 0)
+                    return;
+                stuck.AddRange(machineScope.ResolveNamed<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>("StickyRegularReSpins")
+                    .GetIcons<ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Sticky.Slot409StickyIconUiControl>()
+                    .Select(icon => (icon.IconIndex.Reel, icon.IconIndex.Line, icon.Node.Parent.Id, icon.Id, icon.CoinsValue)).OrderBy(icon => icon));
+                var view = machine.GetStop().CurrentResponse.ViewReels;
+                told.AddRange(Enumerable.Range(0, 15).Where(cell => sticky.Contains(view[cell / 3][cell % 3])).Select(cell => (cell / 3, cell % 3,
+                    $"sticky_icons_holder_{4 + cell % 3}", view[cell / 3][cell % 3] == 13 ? "scatter_green" : configuration.ChestKinds[view[cell / 3][cell % 3]].ToLowerInvariant() + "_chest",
+                    (double)(view[cell / 3][cell % 3] == 13 ? configuration.ReSpinsStickyIcons[13] * configuration.Bets[0] : answer.ChestRewards.CollectedChests.Single(chest => chest.Position.Reel == cell / 3 && chest.Position.Line == cell % 3).Reward))));
+                footerWin = machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.WinAmount.FooterWinAmountController>().CurrentWinAmount;
             };
 
             // The spin begins them (its start popup closing by itself), each re-spin starts and stops its rows, and their end
@@ -1099,6 +1140,12 @@ namespace Machines.Tests
             Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "Idle" }, visited);
             Assert.Equal(given, spun);
             Assert.Equal(last, rows);
+            // Each sticky icon the answers held drawn over its cell in its row's holder, of its kind, each chest with what it collected
+            // (a brown one the scatters, a black one the scatters and the other chests), their wins in the footer.
+            Assert.Equal(told, stuck);
+            Assert.Equal(stickyIcons ? 9 : 0, stuck.Count);
+            if (stickyIcons)
+                Assert.Equal(wins.Sum(), footerWin);
             var regular = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot409.Configs.Slot409IconsConfig>().RegularIcons;
             Assert.All(Grid(), icon => Assert.Contains(icon, regular));
             Assert.NotEqual(spun, Grid());

@@ -194,9 +194,15 @@ namespace Machines.Tests
                     }
                     if (node is ControlNode control && line.Length > 2 || node is ControlNode && !(node is ButtonNode))
                     {
-                        // It rests in "idle" and goes to each named state on its event.
+                        // It rests in "idle" and goes to each named state on its event; from one named "NAME^" (an animation that
+                        // the scene's leaves, so that its event plays it again) back to "idle" once it has played.
                         var states = new ExclusiveState();
-                        var all = line.Skip(sized ? 3 : 2).Where(id => !id.StartsWith('~')).Prepend("idle").Select(id => new ExclusiveState(states) { Id = id, EnterAction = new EmptyIntervalAction(100) }).ToList();
+                        var all = line.Skip(sized ? 3 : 2).Where(id => !id.StartsWith('~')).Prepend("idle").Select(id => new ExclusiveState(states) { Id = id.TrimEnd('^'), EnterAction = new EmptyIntervalAction(100) }).ToList();
+                        var fsm = states;
+                        foreach (var played in all.Where(state => line.Contains(state.Id + "^")))
+                        {
+                            played.EnterActionDone += () => fsm.SendEvent(new Evtero.Events.ParamEvent<string>("idle"));
+                        }
                         foreach (var from in all)
                         {
                             foreach (var to in all)
