@@ -731,11 +731,18 @@ namespace Machines.Tests
             Assert.Equal(1, introClosed);
             Assert.Equal(GameServer.StartingBalance + reported.Sum(), server.Balance);
             Assert.Equal(reported.Skip(2).Sum().ToString("N0"), scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("win_text").TextRenderer.Text);
+            // (14's popup's figures' actions, which play while it shows)
+            var begun = 0;
+            if (machine == 14)
+                scene.FindById<Evtero.Scene.V2.SceneObject>("figure").Actions["figure"].Beginning += () => begun++;
             host.OnGameThread(close.DoClick);
             host.RunUntil(() => closed.Count == 1 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle after its free spins");
             Assert.Equal((long)reported.Skip(2).Sum(), closed[0].WinAmount);
-            // (21's videos taken out of its reels' placeholder)
+            // (21's videos taken out of its reels' placeholder; 14's popup's actions stopped with it, none begun again in half a second)
             Assert.Empty(scene.FindById<Evtero.Scene.V2.SceneObject>("video05.placeholder")?.Children ?? new List<Evtero.Scene.V2.SceneObject>());
+            var (stopped, frames2) = (begun, 0);
+            host.RunUntil(() => ++frames2 > 30, "half a second's frames");
+            Assert.Equal(stopped, begun);
             host.OnGameThread(plugin.Stop);
             host.OnGameThread(plugin.Destroy);
         }

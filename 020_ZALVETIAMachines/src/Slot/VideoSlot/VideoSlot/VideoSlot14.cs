@@ -134,7 +134,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
             #region Popup animations
 
             // This collects the actions of every object in both popup scenes. They are run
-            // together in parallel, wrapped in a repeat.
+            // together in parallel, wrapped in a repeat, until the popup closes.
             var toAction = new List<KeyValuePair<string, AbstractIntervalAction>>();
 
             var sceneBilder = new SceneBuilder();
@@ -165,6 +165,8 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
                 new RepeatInterval(allActionsParallel));
 
             m_actvtrPopup.Start();
+            // (its actions go with it)
+            result.Close += reason => m_actvtrPopup.Stop();
 
             #endregion
 
