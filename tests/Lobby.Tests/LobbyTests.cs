@@ -102,5 +102,28 @@ namespace Lobby.Tests
             screen.Deinitialize();
             Assert.Empty(screen.SceneObject.Children);
         }
+
+        /// <summary>
+        /// Messages sent asynchronously from the game thread are heard there (their listeners change what its frames update)
+        /// before the sender goes on, in the order they were sent.
+        /// </summary>
+        [Fact]
+        public void Messages_sent_asynchronously_from_the_game_thread_are_heard_there_in_their_order()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            var events = new EventAggregator();
+            var heard = new Heard();
+            events.AddListener(heard);
+            events.SendMessageAsync("first");
+            events.SendMessageAsync("second");
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+
+            Assert.Equal(new[] { ("first", System.Environment.CurrentManagedThreadId), ("second", System.Environment.CurrentManagedThreadId) }, heard);
+        }
+
+        private sealed class Heard : System.Collections.Generic.List<(string, int)>, IListener<string>
+        {
+            public void Handle(string message) => Add((message, System.Environment.CurrentManagedThreadId));
+        }
     }
 }

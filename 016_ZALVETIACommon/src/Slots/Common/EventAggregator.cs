@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Slots.Common
@@ -88,11 +89,25 @@ namespace Slots.Common
         }
 
         /// <summary>
-        /// Hands the message on on another thread, after the messages sent before it: the listeners hear them in the
-        /// order they were sent (a win told after another, a panel hidden then shown).
+        /// Hands the message on: sent from the game thread (a thread with a synchronization context, whose frames go through
+        /// what the listeners change: a popup put on the game, the footer's win), there at once, as the auto spins' panel's
+        /// press reads its Handled right after sending it; from a thread with none, on the pool, after the messages sent
+        /// before it (the listeners hear them in the order they were sent).
         /// </summary>
         public Task SendMessageAsync<T>(T message)
         {
+            if (SynchronizationContext.Current != null)
+            {
+                try
+                {
+                    SendMessage(message);
+                    return Task.CompletedTask;
+                }
+                catch (Exception e)
+                {
+                    return Task.FromException(e);
+                }
+            }
             lock (_sync)
             {
                 return _sent = _sent.ContinueWith(_ => SendMessage(message), TaskScheduler.Default);
