@@ -102,7 +102,7 @@ namespace Machines.Tests
                 _loop.Process();
                 _frame++;
                 OnGameThread(() => Game.Update(new GameTime(_frame, TimeSpan.FromMilliseconds(16 * _frame), TimeSpan.FromMilliseconds(16))));
-                System.Threading.Thread.Sleep(5);
+                System.Threading.Thread.Sleep(1);
             }
         }
 
