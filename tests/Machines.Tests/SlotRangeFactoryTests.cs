@@ -2318,7 +2318,7 @@ namespace Machines.Tests
         }
 
         /// <summary>
-        /// 122's free spins under way as it starts (the player left it after the spin that won them): its progress panel is
+        /// 122's free spins under way as it starts (the player left it after the spin that won them, and lines): its progress panel is
         /// locked as it recovers them (its start tells them before its components initialize), the free spin left is played
         /// with the panel locked, and the panel is shown again as they end, the machine back in its idle state.
         /// </summary>
@@ -2346,6 +2346,12 @@ namespace Machines.Tests
                 c.ScattersForFreeSpins = 3;
                 c.FreeSpinsWon = 1;
                 c.ScatterGame = false;
+                // The spin that won them won lines too (the machine opens on them): its first three reels all one paying
+                // icon, its fourth none of it.
+                var icon = c.Prizes.Keys.Where(i => i != c.ScatterIcon).Max();
+                for (var reel = 0; reel < 3; reel++)
+                    c.Reels[reel] = c.Reels[reel].Select(_ => icon).ToList();
+                c.Reels[3] = c.Reels[3].Where(i => i != icon).ToList();
             }, files, null, Played, Starting), (server, game, bet) =>
             {
                 Assert.Equal("lock", locked);

@@ -25,9 +25,15 @@ namespace ReelsEngine.BaseGame
 		protected virtual void CreateGame(GameEnvironment environment)
 		{
 			GameEnvironment = environment;
-			if (environment.GameLogic == null)
+			var made = environment.GameLogic == null;
+			if (made)
 				environment.GameLogic = new BaseGameLogic();
 			CreateGameLogic();
+			// A machine whose game state machine plays its spins plays their lines there: its idle plays none (it drew the
+			// start's spin's lines on the first engine's reels and line model: a multi-engine slot's, over its whole view, out
+			// of their range).
+			if (made && environment.AbstractGameStateMachine != null)
+				environment.GameLogic.Idle.EnterAction = null;
 		}
 
 		protected abstract void CreateGameLogic();
