@@ -469,7 +469,7 @@ namespace StandIns
                 var rows = configuration.Lines[line];
                 var first = view[0][rows[0]];
                 var count = 1;
-                while (count < reels && view[count][rows[count]] == first)
+                while (count < reels && count < rows.Length && view[count][rows[count]] == first)
                 {
                     count++;
                 }
