@@ -2038,8 +2038,7 @@ namespace Machines.Tests
             long played = 0;
             async Task Played(GameServer server)
             {
-                played = (await PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None)).winAmount;
-                await new GameService(server.Url, () => new HttpClient()).BonusAsync<Newtonsoft.Json.Linq.JObject>(0, machine);
+                played = await Slot212ThrownAsync(server);
                 var c = server.Configuration(machine);
                 c.Reels = c.Reels.Select(_ => Enumerable.Repeat(8, c.Rows).ToList()).ToList();
             }
@@ -2085,8 +2084,7 @@ namespace Machines.Tests
             long played = 0;
             async Task Played(GameServer server)
             {
-                played = (await PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None)).winAmount;
-                await new GameService(server.Url, () => new HttpClient()).BonusAsync<Newtonsoft.Json.Linq.JObject>(0, machine);
+                played = await Slot212ThrownAsync(server);
             }
 
             // (The program's bonus host, on the machine's event aggregator before it loads; the start held by the bonus it opens.)
@@ -2127,6 +2125,14 @@ namespace Machines.Tests
             {
                 container?.Dispose();
             }
+        }
+
+        /// <summary>Machine 212's spin that gave its chip a step and the chip's throw, made before the player left: the spin's win.</summary>
+        private static async Task<long> Slot212ThrownAsync(GameServer server)
+        {
+            var won = (await PlayedSpinsAsync(server, 212, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None)).winAmount;
+            await new GameService(server.Url, () => new HttpClient()).BonusAsync<Newtonsoft.Json.Linq.JObject>(0, 212);
+            return won;
         }
 
         /// <summary>Machine 212's board for its bonus: its chip steps on a spin that shows its icon (2, all the first reel); the
@@ -2704,12 +2710,6 @@ namespace Machines.Tests
             }));
         }
 
-        /// <summary>
-        /// Builds the machine through the factory from its package and the game server, loads it and spins once: the
-        /// reels stop, the balance the server keeps is the bet less and the win more, and the footer shows the win.
-        /// </summary>
-        /// <summary>The program's host of the machines' bonus games, as its machines' module registers it, in a container
-        /// of its own (the host's game outlives it).</summary>
         /// <summary>The spins the player made on the server before leaving the machine, as its game asks them: the last one's result.</summary>
         private static async Task<Slots.Common.API.Model.Machine.SpinResult> PlayedSpinsAsync(GameServer server, int machine, params Slots.Common.Network.ApiRequests.ApiRequest.Cheat[] cheats)
         {
@@ -2722,6 +2722,8 @@ namespace Machines.Tests
             return last;
         }
 
+        /// <summary>The program's host of the machines' bonus games, as its machines' module registers it, in a container
+        /// of its own (the host's game outlives it).</summary>
         private static IContainer BonusGamesContainer(MiniGameHost host,
             ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment environment, GameServer server) => BonusGamesContainer(host, environment.EventAggregator, server);
 
@@ -2736,6 +2738,10 @@ namespace Machines.Tests
             return builder.Build();
         }
 
+        /// <summary>
+        /// Builds the machine through the factory from its package and the game server, loads it and spins once: the
+        /// reels stop, the balance the server keeps is the bet less and the win more, and the footer shows the win.
+        /// </summary>
         private static async Task StartAndSpinAsync(MiniGameHost host, int machine, Type builder, Feature feature = null,
             Action<GameServer, GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>, long> play = null)
         {
