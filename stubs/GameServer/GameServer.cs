@@ -28,7 +28,8 @@
 //                                    or begins the machine's re-spins (MachineConfiguration.CheatReSpins);
 //                                    icons that fill a machine's progressive open its mini game
 //                                    (MachineConfiguration.ProgressiveMiniGameId), named as a scatter;
-//                                    a domino path beside it lays a domino a step (MachineConfiguration.Dominoes);
+//                                    a domino path beside it lays a domino a step (MachineConfiguration.Dominoes),
+//                                    its steps stopping on a path's prize pay it (DominoPrizes);
 //                                    a bonus names the room the server draws of the machine's bonus
 //                                    rooms (bonusChoosenRoom), where it has them;
 //                                    a machine's wheel of prizes (MachineConfiguration.WheelPrizes) moves on
@@ -205,6 +206,9 @@ namespace StandIns
                 else
                 {
                     _balance -= cost;
+                    // (the paid spins' total bets, which a domino path's prizes multiply on average)
+                    state.BetsPaid += cost;
+                    state.SpinsPaid += cost > 0 ? 1 : 0;
                     state.ReSpinsLeft -= reSpin ? 1 : 0;
                     result = state.CloningWin != null ? Clone(configuration, state, linesCount, free)
                         : Play(configuration, state, (string)request["cheat"], betId, betValue, linesCount, multiplier, free, reSpin);
@@ -565,6 +569,9 @@ namespace StandIns
             // A domino path's dominoes: one a step, drawn of the machine's set.
             state.DominoesLaid = configuration.Dominoes > 0 ? steps : 0;
             state.DominoPath.AddRange(Enumerable.Range(0, state.DominoesLaid).Select(_ => _random.Next(configuration.Dominoes)));
+            // (Its steps stopping on a path's prize pay it: the average bet, in whole coins, that many times.)
+            _balance += steps > 0 && configuration.DominoPrizes.TryGetValue(state.Progress % configuration.ProgressiveSize, out var dominoPrize)
+                ? (long)AverageBet(state) * dominoPrize : 0;
             // (Scatters that open no scatter game of the machine only give their free spins, told as such where the machine reads them so.)
             var freeSpinsScatter = scatter && !configuration.ScatterGame && configuration.FreeSpinsScatter;
             scatter &= configuration.ScatterGame;
@@ -928,16 +935,24 @@ namespace StandIns
 
         /// <summary>The machine's progressive as it stands (no checkpoints on the way), under each of its ids (none where it has no progressive icons).
         /// A spin's answer passes no checkpoint: its states carry none (null), as the machines read a won jackpot from them; the
-        /// start's tell each id's jackpot multiplier, where the machine's configuration gives one.</summary>
+        /// start's tell each id's jackpot multiplier, where the machine's configuration gives one. A domino path's prizes are told
+        /// in both, with the average bet they multiply.</summary>
         private static JToken Progressives(MachineConfiguration configuration, MachineState state, bool spin = false) => configuration.ProgressiveIcons.Count == 0
             ? JValue.CreateNull()
             : new JArray(configuration.ProgressiveIds.Select(id => new JObject
             {
                 ["id"] = id, ["active"] = true, ["currentProgress"] = state.Progress % configuration.ProgressiveSize,
                 ["progressiveSize"] = configuration.ProgressiveSize, ["coinsPrizePool"] = state.Progress % configuration.ProgressiveSize * state.LastBet,
-                ["checkpoints"] = spin ? JValue.CreateNull() : new JArray(configuration.ProgressiveMultipliers.Where(jackpot => jackpot.Key == id)
-                    .Select(jackpot => new JObject { ["winType"] = "COLLECT_TOTAL_BET_MULTIPLIER_PRIZE", ["value"] = jackpot.Value }))
+                ["checkpoints"] = spin && configuration.DominoPrizes.Count == 0 ? JValue.CreateNull() : new JArray(configuration.ProgressiveMultipliers
+                    .Where(jackpot => !spin && jackpot.Key == id).Select(jackpot => new JObject { ["winType"] = "COLLECT_TOTAL_BET_MULTIPLIER_PRIZE", ["value"] = jackpot.Value })
+                    .Concat(configuration.DominoPrizes.Select(prize => new JObject
+                    {
+                        ["winType"] = "COLLECT_AVG_BET_MULTIPLIER_PRIZE", ["value"] = prize.Value, ["coordinate"] = prize.Key, ["averageBet"] = AverageBet(state)
+                    })))
             }));
+
+        /// <summary>The average total bet of the paid spins since the machine opened (0 before the first).</summary>
+        private static double AverageBet(MachineState state) => state.SpinsPaid == 0 ? 0 : (double)state.BetsPaid / state.SpinsPaid;
 
         private static JObject Feature(int id, double value, string type) => new JObject { ["id"] = id, ["levelId"] = 0, ["value"] = value, ["type"] = type };
 
@@ -987,6 +1002,9 @@ namespace StandIns
             public List<int> DominoPath = new List<int>();
             public int DominoesLaid;
             public DateTime? DominoesUntil;
+            /// <summary>The paid spins' total bets since the machine opened, and how many they are.</summary>
+            public long BetsPaid;
+            public int SpinsPaid;
             /// <summary>The last spin filled the progressive's bar and opened its mini game.</summary>
             public bool ProgressiveOpen;
             public int FreeSpinsLeft;

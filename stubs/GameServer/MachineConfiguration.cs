@@ -113,6 +113,14 @@ namespace StandIns
         public int Dominoes;
 
         /// <summary>
+        /// A domino path's prizes (164's paths' ends): by the progressive's step (round its size) the multiple of the average
+        /// bet (the paid spins' total bets since the machine opened, averaged) paid by a spin whose steps stop on it; the
+        /// progressive's states, the start's and the spins', tell each as a checkpoint (COLLECT_AVG_BET_MULTIPLIER_PRIZE:
+        /// its coordinate, its multiple as its value, the average bet as averageBet).
+        /// </summary>
+        public Dictionary<int, int> DominoPrizes = new Dictionary<int, int>();
+
+        /// <summary>
         /// The rooms a machine's bonus opens in (its bonus game's levels by the ids the server gives them: 190's pick game's
         /// 18 and 19); where given, a spin that opens the bonus names the room the server draws of them (bonusChoosenRoom),
         /// as the start's last spin then does.

@@ -1074,8 +1074,9 @@ namespace Machines.Tests
         /// Machine 164's domino path: each spin's progressive steps (its domino icon, 12, invented, once on each of its regular
         /// slot's reels: five a spin) fly as dominoes onto its panel's first path (ten); the second spin completes it: its
         /// congratulations' popup shows until it hides (posted, as its scene's show would run into it: invented), the path's
-        /// completion is told, its prize popup (no checkpoint's prize told: nothing) shows until its back button, the panel goes
-        /// on to its next path and the machine to its idle state.
+        /// completion is told, its prize popup shows the path's prize (its checkpoint's multiple, 5, invented, of the average bet
+        /// the answer tells: the two spins' bet) until its back button, the panel goes on to its next path and the machine to
+        /// its idle state, the prize in both balances.
         /// </summary>
         [Fact]
         public async Task Slot164_domino_path_completed_shows_its_popups_and_the_panel_goes_on_to_its_next_path()
@@ -1102,6 +1103,7 @@ namespace Machines.Tests
                 c.ProgressiveIcons = new List<int> { 12 };
                 c.ProgressiveSize = 100;
                 c.Dominoes = 28;
+                c.DominoPrizes = new Dictionary<int, int> { [10] = 5 };
                 // (No scatter, 1: no wheel.)
                 c.Reels = Enumerable.Range(0, c.Reels.Count).Select(reel => reel < 5 ? new List<int> { 12, 2, 3, 4, 5, 6 } : new List<int> { 2, 3, 4, 5, 6, 7 }).ToList();
             }
@@ -1126,6 +1128,8 @@ namespace Machines.Tests
                 host.OnGameThread(() => Evtero.Ext.SceneObjectExtensions.PostStateMachineEvent((Evtero.Scene.V2.SceneObject)popups[0], "hide"));
                 Action back = null;
                 host.RunUntil(() => popups.Count == 2 && (back = FindButton(host.Game, "back_button")) != null, "the path's prize popup shows");
+                Assert.Equal((5 * bet).ToString("#,0", System.Globalization.CultureInfo.InvariantCulture),
+                    ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetFormattedTextLine(ReelsEngine.V2ToV3Migration.GameComponentExtensions.BfSearch(popups[1], "total_win_text")).Text);
                 host.OnGameThread(back);
                 host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id) && path.GetActiveStates().First().Id == "path_1",
                     "the panel goes on to its next path and the machine to idle");
