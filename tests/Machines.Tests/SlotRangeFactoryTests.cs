@@ -2329,8 +2329,8 @@ namespace Machines.Tests
 
         /// <summary>
         /// 122's free spins under way as it starts (the player left it after the spin that won them, and lines): its progress panel is
-        /// locked as it recovers them (its start tells them before its components initialize), the free spin left is played
-        /// with the panel locked, and the panel is shown again as they end, the machine back in its idle state.
+        /// locked as it recovers them (its start tells them before its components initialize), its reels stand still until the
+        /// free spin left is played with the panel locked, and the panel is shown again as they end, the machine back in its idle state.
         /// </summary>
         [Fact]
         public async Task Slot122_free_spins_under_way_lock_its_progress_panel_until_they_end()
@@ -2339,12 +2339,15 @@ namespace Machines.Tests
             using var host = RangeHost();
             string locked = null;
             ControlNode panel = null;
+            var stopped = false;
             // (The spin the player made before leaving the machine: the one that won the free spins.)
             Task Played(GameServer server) => PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.FreeSpin);
 
-            // The panel's state as the free spin left is asked (its recovery, told as the machine loads, is over by then).
+            // Its reels as it has opened, and the panel's state as the free spin left is asked (its recovery, told as the machine
+            // loads, is over by then).
             void Starting(GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame> game)
             {
+                stopped = game.ReelsGame.ReelEngine.IsStopped;
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
                 environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>().MakeRequest.Entered += () => locked ??=
                     (panel = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(environment.GameScene, "progress_bar_holder")).StateMachine.GetActiveStates().FirstOrDefault()?.Id;
@@ -2364,6 +2367,7 @@ namespace Machines.Tests
                 c.Reels[3] = c.Reels[3].Where(i => i != icon).ToList();
             }, files, null, Played, Starting), (server, game, bet) =>
             {
+                Assert.True(stopped);
                 Assert.Equal("lock", locked);
                 Assert.Equal("show", panel.StateMachine.GetActiveStates().FirstOrDefault()?.Id);
                 Assert.Equal(0, game.ResponseWrapper.SpinResult.freeSpins);

@@ -31,9 +31,15 @@ namespace ReelsEngine.BaseGame
 			CreateGameLogic();
 			// A machine whose game state machine plays its spins plays their lines there: its idle plays none (it drew the
 			// start's spin's lines on the first engine's reels and line model: a multi-engine slot's, over its whole view, out
-			// of their range).
+			// of their range); and it asks for them there: the recoveries that the start tells go on to no spin (the free
+			// spins' started the first engine's spin, the reels turning and the footer busy as the machine opened).
 			if (made && environment.AbstractGameStateMachine != null)
-				environment.GameLogic.Idle.EnterAction = null;
+			{
+				var logic = environment.GameLogic;
+				logic.Idle.EnterAction = null;
+				foreach (var toRequest in new[] { logic.FreeSpinRecoveryToMakeRequest, logic.ReSpinRecoveryToMakeRequest, logic.LastReSpinToMakeRequest, logic.ReSpinToMakeRequest })
+					toRequest.SourceState = null;
+			}
 		}
 
 		protected abstract void CreateGameLogic();
