@@ -290,6 +290,12 @@ namespace StandIns
                 view[cell % reels][cell / reels] = configuration.StickyWildIcon;
             }
 
+            // A MAAS machine's free spins' giant icon covers its reels in the free spins and their re-spins.
+            foreach (var reel in free || state.ReSpinsLeft > 0 && state.FreeSpinsTotal > 0 ? configuration.FreeSpinsGiantReels : new List<int>())
+            {
+                view[reel] = Enumerable.Repeat(view[configuration.FreeSpinsGiantReels[0]][0], configuration.Rows).ToList();
+            }
+
             // A MAAS machine's re-spins' sticky icons stand on their cells again.
             foreach (var held in state.ReSpinsLeft > 0 ? state.HeldIcons : new Dictionary<int, int>())
             {
@@ -1015,6 +1021,8 @@ namespace StandIns
             public int ReSpinsTotal;
             /// <summary>The wins of the re-spins in play so far.</summary>
             public long ReSpinsAmount;
+            /// <summary>The win of the re-spins a free spin gave, its sticky icons' first, while they play (told as CollectedWinSum).</summary>
+            public long FreeSpinsCollected;
             /// <summary>The re-spins' sticky icons held (cell: icon, see MachineConfiguration.ReSpinsStickyIcons), their rewards and the
             /// chests' cells that the last re-spin landed, in the order they collect.</summary>
             public Dictionary<int, int> HeldIcons = new Dictionary<int, int>();

@@ -11,8 +11,8 @@
 //   POST /ID/spin        {betToken, requestGUID}: a paid spin at the token's bet on all lines;
 //   POST /ID/freeSpin    {requestGUID}: one of the free spins left;
 //   POST /ID/reSpin      {requestGUID}: one of the re-spins left (a paid spin that shows ReSpinsForIcons or
-//                         more of the configuration's ReSpinsIcon gives ReSpinsWon of them, played first; their sticky icons stay,
-//                         see MachineConfiguration.ReSpinsStickyIcons);
+//                         more of the configuration's ReSpinsIcon gives ReSpinsWon of them, played first, as a free spin does
+//                         where FreeSpinsReSpins; their sticky icons stay, see MachineConfiguration.ReSpinsStickyIcons);
 //   POST /ID/miniGame    {choice, requestGUID}: the mini game a paid spin opened (one that shows MiniGameForIcons or
 //                         more of the configuration's MiniGameIcon: its next route is miniGame), whatever the choice:
 //                         {Route: {Next}, Rewards: {freeSpin: {Count}}, OrbMode}, the configuration's FreeSpinsWon free spins
@@ -23,6 +23,8 @@
 // A spin answers {GameField: {Reels}, Combinations: {Payload, ReelCount}, WinInfo: {WinAmount},
 // WinType: {WinType}, Route: {Next}, Bet (its value, or {Value, Mode} where the machine reads that form), UserBalance,
 // AwardZone ({LineIndex, ReelIndex, Size} where the machine has one: drawn at each paid or free spin, a re-spin's the last one, the start the last one), ReSpins, WayCountsInfo,
+// FreeSpinWon ({Amount}: the free spins the spin won, where it won some), CollectedWinSum (the win of the re-spins a free spin gave, with its
+// sticky icons', while they play: the free spins' AccumulatedWin takes it as they end),
 // ChestRewards (see MachineConfiguration.ChestKinds), FreeSpins ({CurrentFreeSpinAmount, TotalFreeSpinAmount}, from the answer that gives them on) and a free spin's
 // AccumulatedWin ({Value}, the free spins' win so far), where the machine has orbs its OrbMode and the bowls' and
 // multiplier's Milestones ({NAME: {Total}}) and MilestonesUpdate ({NAME: {Added, Total}})}; the field is row by row, as
@@ -213,19 +215,21 @@ namespace StandIns
                     else
                     {
                         _balance -= cost;
+                        var (freeSpinsLeft, freeSpinsTotal, freeSpinsAmount) = (state.FreeSpinsLeft, state.FreeSpinsTotal, state.FreeSpinsAmount);
                         var spin = Play(configuration, state, null, betId, configuration.Bets[betId], configuration.Lines.Count, 1, free);
                         if (free && configuration.TwoFieldOrbModes.Contains(state.OrbMode))
                         {
                             SecondField(configuration, spin);
                         }
 
+                        var lineWin = (long)spin["winAmount"];
                         if (reSpin)
                         {
                             state.ReSpinsLeft--;
                             HoldStickyIcons(configuration, state, spin, true);
                             state.ReSpinsAmount += (long)spin["winAmount"];
                         }
-                        else if (!free && spin["viewReels"].SelectMany(row => row).Count(icon => (int)icon == configuration.ReSpinsIcon) >= configuration.ReSpinsForIcons)
+                        else if ((!free || configuration.FreeSpinsReSpins) && spin["viewReels"].SelectMany(row => row).Count(icon => (int)icon == configuration.ReSpinsIcon) >= configuration.ReSpinsForIcons)
                         {
                             state.ReSpinsLeft = state.ReSpinsTotal = configuration.ReSpinsWon;
                             state.ReSpinsAmount = 0;
@@ -238,7 +242,27 @@ namespace StandIns
                             state.ReSpinsTotal = 0;
                         }
 
-                        answer = MaasSpinAnswer(configuration, spin, state, reSpin ? state.MaasAnswer?["AwardZone"] : AwardZone(configuration), free);
+                        // (A free spin's re-spins keep its free spins; their wins, the giving free spin's sticky icons' first, are told
+                        // collected beside the free spins' win, which takes them as they end.)
+                        if (reSpin && freeSpinsTotal > 0)
+                        {
+                            state.FreeSpinsTotal = freeSpinsTotal;
+                            state.FreeSpinsCollected += (long)spin["winAmount"];
+                            (state.FreeSpinsAmount, state.FreeSpinsCollected) = state.ReSpinsLeft > 0 ? (freeSpinsAmount, state.FreeSpinsCollected)
+                                : (freeSpinsAmount + state.FreeSpinsCollected, 0);
+                        }
+                        else if (free)
+                        {
+                            state.FreeSpinsCollected = (long)spin["winAmount"] - lineWin;
+                        }
+
+                        answer = MaasSpinAnswer(configuration, spin, state, reSpin ? state.MaasAnswer?["AwardZone"] : AwardZone(configuration),
+                            free || reSpin && state.FreeSpinsTotal > 0);
+                        // (the free spins the spin won, where it won some)
+                        var freeSpinsWon = state.FreeSpinsLeft - freeSpinsLeft + (free ? 1 : 0);
+                        answer["FreeSpinWon"] = freeSpinsWon > 0 ? new JObject { ["Amount"] = freeSpinsWon } : null;
+                        if (configuration.FreeSpinsReSpins)
+                            answer["CollectedWinSum"] = state.FreeSpinsCollected;
                         if (!free && !reSpin && spin["viewReels"].SelectMany(row => row).Count(icon => (int)icon == configuration.MiniGameIcon) >= configuration.MiniGameForIcons)
                         {
                             answer["Route"]["Next"] = "miniGame";

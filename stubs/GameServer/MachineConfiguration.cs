@@ -66,6 +66,18 @@ namespace StandIns
         public List<List<int>> ReSpinsReels = new List<List<int>>();
 
         /// <summary>
+        /// Whether a MAAS machine's free spin gives re-spins as a paid spin does (409's): they play first, the free spins kept, their
+        /// wins and the sticky icons' in the free spins' (AccumulatedWin); then the free spins go on.
+        /// </summary>
+        public bool FreeSpinsReSpins;
+
+        /// <summary>
+        /// A MAAS machine's free spins' giant icon (409's): the reels it covers, each of their cells showing the first one's top icon,
+        /// in the free spins and the re-spins they give.
+        /// </summary>
+        public List<int> FreeSpinsGiantReels = new List<int>();
+
+        /// <summary>
         /// A MAAS machine's mini game: a paid spin that shows this many or more of the icon opens it (the route it asks
         /// next is miniGame), whose answer gives FreeSpinsWon free spins.
         /// </summary>
@@ -434,6 +446,9 @@ namespace StandIns
                 configuration.ReSpinsIcon = 13;
                 configuration.ReSpinsStickyIcons = new Dictionary<int, int> { [13] = 2, [18] = 0, [19] = 0 };
                 configuration.ChestKinds = new Dictionary<int, string> { [18] = "BROWN", [19] = "BLACK" };
+                // Its free spins' giant icon over reels 1 to 3; a free spin gives re-spins too.
+                configuration.FreeSpinsGiantReels = new List<int> { 1, 2, 3 };
+                configuration.FreeSpinsReSpins = true;
                 for (var reel = 0; reel < 5; reel++)
                     configuration.ReSpinsReels.Add(Enumerable.Repeat(0, 7).Concat(new[] { 13, 18, 19 }).OrderBy(_ => random.Next()).ToList());
             }

@@ -1066,23 +1066,7 @@ namespace Machines.Tests
             }
 
             var errors = new FeatureErrors();
-            var files = Slot409Files();
-            // The re-spins' nodes: the precog its spin's stop plays (node and state invented, as its config's), the re-spins'
-            // panel with its chests and the counter (their names its module's and panel's), the re-spins' win sound; the sticky
-            // icons' holders over the re-spins' rows (their names the sticky module's) and the icons' scenes by their tags, with
-            // their coins' text (its name theirs; their states their control's events), the anticipation the scatters start (its
-            // scene's node and sound theirs) at the paths they name, the scatters' flights' nodes (each cell's, its colour's state;
-            // their holder invented) and sound; the panel's chests play their animation again on each chest.
-            files["slot/scene.object"] += "\ncontrol precog anim\ncontrol respin_panel show default\ncontrol black_chest anim^ highlight static hide @respin_panel"
-                + "\ntext txt @black_chest\ncontrol brown_chest anim^ highlight static hide @respin_panel\ntext txt @brown_chest\ncontrol rs_counter show hide win\ntext txt_reSpins @rs_counter"
-                + "\nnode sticky_icons_holder_4 500x100\nnode sticky_icons_holder_5 500x100\nnode sticky_icons_holder_6 500x100\nnode anticipators_bg_0\ncontrol scat_holder"
-                + string.Concat(Enumerable.Range(0, 15).Select(cell => $"\ncontrol item_{cell} green @scat_holder"));
-            foreach (var tag in new[] { "scatter_green", "brown_chest", "black_chest" })
-                files[$"game409/slot/sticky_icons/{tag}.object"] = "control root anim win idle highlight\ntext coin_txt";
-            files["game409/slot/anticipators/scene.object"] = "control anticipator_bg_0_1 show default";
-            files["slot/sounds.object"] = "sound scatterWin_sound\ncontrol anticipationStart\nsound anticipationStart_player @anticipationStart\ncontrol trail_sound trail default";
-            files["slot/popups/start_respins/scene.object"] = "control root show hide\ntext respin_text";
-            files["slot/popups/end_respins/scene.object"] = "control root show hide\ntext win_text\ntext respin_text";
+            var files = Slot409ReSpinsFiles();
             var (game, machineScope) = await StartSlot409Async(host, server, slot409, typeof(Slot409Builder), files, errors);
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
@@ -1153,6 +1137,111 @@ namespace Machines.Tests
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + wins.Sum(), server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Slot409MaasSpinModel>>().Current.BalanceInCoins);
             Assert.Empty(errors.Errors);
+        }
+
+        [Fact]
+        public async Task Slot409s_re_spins_from_free_spins_stick_the_giant_scatter_and_play_to_the_free_spins_end_and_idle()
+        {
+            const int slot409 = 409;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot409);
+            var configuration = server.Configuration(slot409);
+            var errors = new FeatureErrors();
+            var files = Slot409ReSpinsFiles();
+            // The giant sticky icons' holder (its name the module's) and the giant green scatter's scene by its tag; the free spins'
+            // popups.
+            files["slot/scene.object"] += "\nnode sticky_icons_giant_holder 500x300";
+            files["game409/slot/sticky_icons/scatter_green_giant.object"] = "control root anim win idle highlight\ntext coin_txt";
+            foreach (var popup in new[] { "start_freespins", "end_freespins", "end_freespins_nowin" })
+                files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext freespins_text\ntext win_text";
+            var (game, machineScope) = await StartSlot409Async(host, server, slot409, typeof(Slot409Builder), files, errors);
+            // A paid spin shows the scatters (10) down reels 2 and 3, which give two free spins, and green scatters down reel 1; each
+            // free spin's giant icon (reels 1 to 3) is a green scatter, whose nine cells give three re-spins; the first re-spin of
+            // each lands brown chests down reel 0 and black ones down reel 4. No line wins.
+            configuration.ScattersForFreeSpins = 3;
+            configuration.FreeSpinsWon = 2;
+            configuration.ReSpinsForIcons = 9;
+            configuration.Prizes.Clear();
+            configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(icon => reel == 1 ? 13 : reel is 2 or 3 ? 10 : icon == 10 ? 1 : icon)).ToList();
+            configuration.ReSpinsReels.Clear();
+            configuration.ReSpinsReels.AddRange(new[] { 18, 0, 0, 0, 19 }.Select(icon => Enumerable.Repeat(icon, 10).ToList()));
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
+            var answers = machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Slot409MaasSpinModel>>();
+            var visited = new List<string>();
+            var wins = new List<long>();
+            foreach (var state in new[] { "Stop", "Scatter", "FreeSpin", "BeginRespins", "Respins", "EndOfRespins", "Idle" })
+            {
+                machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
+            }
+            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => wins.Add(machine.GetStop().CurrentResponse.WinAmount);
+            // The free spins' engines (1 to 3) shown again as the second free spin asks.
+            var freeSpinsGrid = new List<bool>();
+            machine.GetState<Evtero.Fsm.BaseState>("FreeSpin").Entering += () => freeSpinsGrid.Add(Enumerable.Range(0, 13).All(engine => engines[engine].Active == engine is >= 1 and <= 3));
+            // As each round's last re-spin stops: the giant sticky icon and the re-spins' sticky icons drawn (each its cell, holder, tag
+            // and coins) and the footer's win, and as the answers tell them: the giant's, its nine cells' worth as the free spin paid them, and each sticky
+            // cell's of the last answer's view (the giant's cells take its icon), a scatter's worth its value times the bet, a chest's
+            // what it collected.
+            (int, int, string, string, double) Drawn(ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Sticky.Slot409StickyIconUiControl icon) =>
+                (icon.IconIndex.Reel, icon.IconIndex.Line, icon.Node.Parent.Id, icon.Id, icon.CoinsValue);
+            var stuck = new List<(int, int, string, string, double)>();
+            var told = new List<(int, int, string, string, double)>();
+            var footer = new List<(long, long)>();
+            machine.GetState<Evtero.Fsm.BaseState>("EndOfRespins").Entering += () =>
+            {
+                footer.Add((wins.Sum(), machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.WinAmount.FooterWinAmountController>().CurrentWinAmount));
+                stuck.AddRange(new[] { "GiantStickyRegularRs", "StickyRegularReSpins" }.SelectMany(name => machineScope.ResolveNamed<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>(name)
+                    .GetIcons<ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Sticky.Slot409StickyIconUiControl>().Select(Drawn).OrderBy(icon => icon)));
+                var view = machine.GetStop().CurrentResponse.ViewReels;
+                told.Add((1, 0, "sticky_icons_giant_holder", "scatter_green_giant", wins[wins.Count - 4]));
+                told.AddRange(Enumerable.Range(0, 15).Select(cell => (reel: cell / 3, row: cell % 3, icon: view[cell / 3][cell % 3])).Select(cell => (cell.reel, cell.row,
+                    $"sticky_icons_holder_{4 + cell.row}", cell.icon == 13 ? "scatter_green" : configuration.ChestKinds[cell.icon].ToLowerInvariant() + "_chest",
+                    (double)(cell.icon == 13 ? configuration.ReSpinsStickyIcons[13] * configuration.Bets[0]
+                        : answers.Current.ChestRewards.CollectedChests.Single(chest => chest.Position.Reel == cell.reel && chest.Position.Line == cell.row).Reward))));
+            };
+
+            // The paid spin's scatters begin the free spins; each free spin's giant scatter begins re-spins on the re-spins' rows, its
+            // giant icon stuck over its cells, which play to their end, back to the free spins, the last into their end and idle.
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => visited.Contains("Idle"), "the free spins end in idle");
+            var round = new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins" };
+            Assert.Equal(new[] { "Stop", "Scatter", "FreeSpin" }.Concat(round).Append("FreeSpin").Concat(round).Append("Idle"), visited);
+            Assert.Equal(new[] { false, true }, freeSpinsGrid);
+            Assert.Equal(told, stuck);
+            Assert.Equal(configuration.ReSpinsStickyIcons[13] * 9 * configuration.Bets[0], wins[1]);
+            // The footer's win, as each round ends: the free spins' so far.
+            Assert.All(footer, win => Assert.Equal(win.Item1, win.Item2));
+            // Back on the base grid, filled with regular icons; the balance the server's less the bet and plus the free spins' and
+            // re-spins' wins, as the last answer told the machine.
+            Assert.True(Enumerable.Range(0, 13).All(engine => engines[engine].Active == (engine == 0)));
+            var regular = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot409.Configs.Slot409IconsConfig>().RegularIcons;
+            Assert.All(Enumerable.Range(0, 15), cell => Assert.Contains(engines[0].GetStopedIconIndex(cell / 3, cell % 3), regular));
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + wins.Sum(), server.Balance);
+            Assert.Equal(server.Balance, answers.Current.BalanceInCoins);
+            Assert.Empty(errors.Errors);
+        }
+
+        /// <summary>409's files with its re-spins' (see Slot409Files).</summary>
+        private static Dictionary<string, string> Slot409ReSpinsFiles()
+        {
+            var files = Slot409Files();
+            // The re-spins' nodes: the precog its spin's stop plays (node and state invented, as its config's), the re-spins'
+            // panel with its chests and the counter (their names its module's and panel's), the re-spins' win sound; the sticky
+            // icons' holders over the re-spins' rows (their names the sticky module's) and the icons' scenes by their tags, with
+            // their coins' text (its name theirs; their states their control's events), the anticipation the scatters start (its
+            // scene's node and sound theirs) at the paths they name, the scatters' flights' nodes (each cell's, its colour's state;
+            // their holder invented) and sound; the panel's chests play their animation again on each chest.
+            files["slot/scene.object"] += "\ncontrol precog anim\ncontrol respin_panel show default\ncontrol black_chest anim^ highlight static hide @respin_panel"
+                + "\ntext txt @black_chest\ncontrol brown_chest anim^ highlight static hide @respin_panel\ntext txt @brown_chest\ncontrol rs_counter show hide win\ntext txt_reSpins @rs_counter"
+                + "\nnode sticky_icons_holder_4 500x100\nnode sticky_icons_holder_5 500x100\nnode sticky_icons_holder_6 500x100\nnode anticipators_bg_0\ncontrol scat_holder"
+                + string.Concat(Enumerable.Range(0, 15).Select(cell => $"\ncontrol item_{cell} green @scat_holder"));
+            foreach (var tag in new[] { "scatter_green", "brown_chest", "black_chest" })
+                files[$"game409/slot/sticky_icons/{tag}.object"] = "control root anim win idle highlight\ntext coin_txt";
+            files["game409/slot/anticipators/scene.object"] = "control anticipator_bg_0_1 show default";
+            files["slot/sounds.object"] = "sound scatterWin_sound\ncontrol anticipationStart\nsound anticipationStart_player @anticipationStart\ncontrol trail_sound trail default";
+            files["slot/popups/start_respins/scene.object"] = "control root show hide\ntext respin_text";
+            files["slot/popups/end_respins/scene.object"] = "control root show hide\ntext win_text\ntext respin_text";
+            return files;
         }
 
         /// <summary>409's (or its family's) machine built by its builder through the factory on its scene and configs, no free

@@ -84,7 +84,11 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             base.Initialize();
             var logic = _reelsGame.GameLogic;
             PlayUnlessBound(logic.IdleToMakeRequest, _stateMachine.GetTransition<IdleToMakeRequest>("Idle", "MakeRequest"));
-            PlayUnlessBound(logic.FreeSpinToMakeRequest, _stateMachine.GetTransition<FreeSpinToMakeRequest>("FreeSpin", "MakeRequest"));
+            // The machine plays its free spins itself (its stop's spin reposted): their reels start on its own way to the request,
+            // by its worker where it binds one, else as the slot's free spin animation starts them.
+            var freeSpinStart = _stateMachine.GetTransition<FreeSpinToMakeRequest>("FreeSpin", "MakeRequest");
+            freeSpinStart.Action = new LazyAction(() => GameStateMachine.FreeSpinToMakeRequest.Action);
+            PlayUnlessBound(logic.FreeSpinToMakeRequest, freeSpinStart);
             logic.MakeRequestToStoppingNextProcess.Triggered += OnReelsStopping;
             _stateMachine.DoStart((SpinResponse)MachineEnvironment.ResponseWrapper.REStartGameResponse.SpinResponse);
         }
