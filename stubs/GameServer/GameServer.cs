@@ -691,6 +691,8 @@ namespace StandIns
 
                         state.BonusAmount = 0;
                         state.BonusPicksMade.Clear();
+                        state.BonusSecondValues = configuration.BonusKeyPick > 0 ? BonusPrizes(configuration, state, configuration.BonusSecondRoundPrizes) : null;
+                        state.BonusSecondRound = false;
                         pickBonus = configuration.ScatterPickBonus && scatters > 0;
                     }
 
@@ -723,6 +725,17 @@ namespace StandIns
                         }
 
                         bonusGameWon = levelAmount == -1;
+                        // (The second round's pick pays from its own prizes; the key's pick wins nothing and opens it.)
+                        var secondRound = state.BonusSecondRound;
+                        if (secondRound)
+                        {
+                            levelAmount = state.BonusSecondValues[Math.Clamp(selection, 0, state.BonusSecondValues.Count - 1)];
+                        }
+                        else if (configuration.BonusKeyPick > 0 && configuration.BonusKeyPick == configuration.BonusPicks - state.BonusPicksLeft + 1)
+                        {
+                            state.BonusValues[Math.Clamp(selection, 0, state.BonusValues.Count - 1)] = levelAmount = 0;
+                        }
+                        state.BonusSecondRound = !secondRound && configuration.BonusKeyPick > 0 && levelAmount == 0;
                         levelAmount = Math.Max(0, levelAmount);
                         if (configuration.ScatterChoices.Count > 0)
                         {
@@ -735,17 +748,17 @@ namespace StandIns
 
                         state.BonusAmount += levelAmount;
                         _balance += levelAmount;
-                        state.BonusPicksLeft--;
+                        state.BonusPicksLeft -= secondRound ? 0 : 1;
                         state.BonusPicksMade.Add((choice, Math.Clamp(selection, 0, state.BonusValues.Count - 1)));
                     }
 
                     var values = rooms ?? state.BonusValues;
-                    var finished = state.BonusPicksLeft <= 0;
+                    var finished = state.BonusPicksLeft <= 0 && !state.BonusSecondRound;
                     answer = new JObject
                     {
                         ["userSelection"] = selection,
                         ["userChoices"] = configuration.BonusPrizeTable ? new JArray(state.BonusPicksMade.Select(pick => pick.Choice)) : new JArray(selection),
-                        ["values"] = new JArray(values),
+                        ["values"] = new JArray(state.BonusSecondValues ?? values),
                         ["possibleWins"] = new JArray(values),
                         // The prizes as the game's choices (a wheel's sectors), each its multiple of the line bet, and the one picked.
                         // (Where the game gives re-spins, each choice reveals its count: the chosen one the scatter's spin told.)
@@ -766,7 +779,7 @@ namespace StandIns
                         ["totalWin"] = state.BonusAmount,
                         ["totalbet"] = state.LastBet,
                         ["bonusMaxLevel"] = configuration.BonusPicks,
-                        ["bonusState"] = finished ? configuration.BonusFinishedState : "Bonus"
+                        ["bonusState"] = finished ? configuration.BonusFinishedState : configuration.BonusPlayingState
                     };
                     if (configuration.BonusCoinTable)
                     {
@@ -1049,6 +1062,9 @@ namespace StandIns
             public bool BonusRooms, BonusGameWon;
             /// <summary>The bonus's picks made: the player's choice and the prize it took.</summary>
             public List<(int Choice, int Prize)> BonusPicksMade = new List<(int Choice, int Prize)>();
+            /// <summary>A second round's prizes (25's eggs) and whether its pick is the next.</summary>
+            public List<long> BonusSecondValues;
+            public bool BonusSecondRound;
             public long BonusAmount;
         }
     }

@@ -233,6 +233,17 @@ namespace StandIns
         /// <summary>The name the machine's server gives a bonus that is over.</summary>
         public string BonusFinishedState = "Finished";
 
+        /// <summary>The name the machine's server gives a bonus under way (25's names its end Bonus).</summary>
+        public string BonusPlayingState = "Bonus";
+
+        /// <summary>
+        /// When not 0, the pick of this number wins a key (its prize 0, whichever item it takes): a second round of
+        /// BonusSecondRoundPrizes prizes opens (25's eggs, told as the answers' values), whose one pick pays its prize and
+        /// takes no pick of the first round's; the bonus ends once both are played.
+        /// </summary>
+        public int BonusKeyPick;
+        public int BonusSecondRoundPrizes = 4;
+
         /// <summary>The prizes a bonus game holds (at least three, and one for each pick).</summary>
         public int BonusPrizes = 3;
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Evtero.Scene.V3;
+using Evtero.Scene.V3.Widgets;
 using MinigameEngine.Infrastructure.Executor.Extensions;
 using Slots.Common;
 using Slots.Common.Machines;
@@ -54,6 +55,94 @@ namespace Machines.Tests
                 host.RunUntil(() => System.DateTime.UtcNow > shown, cat + "'s prize is shown");
             }
             host.Click(Round, "collect");
+            host.RunUntil(() => closed == 1, "the game asks to close");
+            game.Stop();
+
+            var won = host.Server.Balance - balance;
+            Assert.True(won > 0);
+            Assert.Equal(won, game.ResultingWin);
+            Assert.Equal(new[] { (double)won }, reported);
+            game.Dispose();
+        }
+
+        [Fact]
+        public void MiniGame25PlaysItsCarrotsAndTheEggRoundItsKeyOpensOnTheOlderEngineAndReportsItsWin()
+        {
+            // Its rounds as its FixConfig finds them by place (invented: the rounds', elements' and nodes' names past those the
+            // game gives): the carrots' third element holds a property at its fourth step, the eggs' second and third hold
+            // three and four groups of steps; the eggs' second is the one that counts the picked egg's prize up.
+            string Steps(int count) => string.Concat(Enumerable.Repeat("<paralleldata><data type=\"EmptyAction\" duration=\"10\"/></paralleldata>", count));
+            string Element(string name, string steps) => $"<linkedState name=\"{name}\">{steps}</linkedState>";
+            string Buttons(string template, int count) => $"<Components><Component type=\"Buttons\"><Template value=\"{template}\" count=\"{count}\"/></Component></Components>";
+            var config = "<MiniGame name=\"barn\"><Rounds>"
+                + "<Round name=\"intro\" scene=\"bonus/intro.object\">" + Buttons("start", 1) + "</Round>"
+                + "<Round name=\"carrots\" type=\"Selection\" scene=\"bonus/barn.object\">" + Buttons("item{0}", 16) + "<Execute>"
+                + Element("Win", Steps(1)) + Element("FirstRoundWin", Steps(1))
+                + Element("Lose", "<paralleldata><data type=\"EmptyAction\" duration=\"10\"/><data type=\"EmptyAction\" duration=\"10\"/><data type=\"EmptyAction\" duration=\"10\"/>"
+                    + "<data type=\"ComponentAction\" elementId=\"{currentSelectedId}\"><properties><property name=\"Visible\" value=\"True\"/></properties></data></paralleldata>")
+                + Element("EndBonus", Steps(1)) + Element("StartAnimation", Steps(3)) + "</Execute></Round>"
+                + "<Round name=\"eggs\" type=\"Selection\" scene=\"bonus/barn.object\">" + Buttons("egg{0}.button", 4) + "<Execute>"
+                + Element("StartAnimation", Steps(1)) + Element("SecondRoundWin", Steps(3)) + Element("EndBonus", Steps(4)) + "</Execute></Round>"
+                + "<Round name=\"finish\" scene=\"bonus/finish.object\">" + Buttons("collect", 1) + "</Round></Rounds></MiniGame>";
+            using var host = new MiniGameHost();
+            host.WritePackage(25, new Dictionary<string, string>
+            {
+                ["bonus/config.xml"] = config,
+                ["bonus/intro.object"] = "button start",
+                ["bonus/barn.object"] = string.Join("\n", Enumerable.Range(0, 16).Select(i => $"button item{i}")
+                    .Concat(Enumerable.Range(0, 4).SelectMany(i => new[] { $"node egg{i}", $"button button @egg{i}", "text valuetext @button" }))),
+                ["bonus/finish.object"] = "button collect"
+            });
+            host.OpenBonusAsync(25, picks: 5).Wait();
+            // Its board of sixteen carrots, its second pick the key to the eggs; its server names the bonus's end Bonus.
+            var configuration = host.Server.Configuration(25);
+            configuration.BonusPrizes = 16;
+            configuration.BonusKeyPick = 2;
+            configuration.BonusPlayingState = "BonusGameInProgress";
+            configuration.BonusFinishedState = "Bonus";
+            var balance = host.Server.Balance;
+
+            // The game the bonus host makes for machine 25 (MiniGame{id}).
+            var game = new ZALVETIA.Machines.Minigame.MiniGame25.MiniGame25(host.GameService,
+                new MinigameStartParams { SubGameId = 25, SceneVersion = ContentSystem.Scenes.SceneVersion.V3 }, host.Game);
+            var closed = 0;
+            var reported = new List<double>();
+            game.CloseRequest += (s, e) => closed++;
+            game.PointsChanged += (s, e) => reported.Add(e.Count);
+            var created = game.CreateAsync(default, host.Requests, new EventAggregator());
+            host.RunUntil(() => created.IsCompleted, "the game is made");
+            created.Wait();
+            // On the game, as the bonus host puts it (its rounds' steps play on its frames).
+            host.Game.AddChild(game.Scene);
+            game.Start();
+
+            ContainerNode Scene() => (ContainerNode)game.Scene;
+            void Pick(string id)
+            {
+                var before = host.Server.Balance;
+                host.Click(Scene, id);
+                host.RunUntil(() => host.Server.Balance > before, id + " is answered");
+            }
+            host.Click(Scene, "start");
+            // The barn's eggs rest locked until their round takes them (the carrots' round knows only its carrots).
+            host.RunUntil(() => Scene().FindByUniqueId("egg3.button", '.') != null, "the barn is shown");
+            foreach (var i in Enumerable.Range(0, 4))
+            {
+                ((ButtonNode)Scene().FindByUniqueId($"egg{i}.button", '.')).Disabled = true;
+            }
+            Pick("item7");
+            // The key wins nothing and opens the eggs: the picked egg's prize counts up on it.
+            host.Click(Scene, "item12");
+            var beforeEgg = host.Server.Balance;
+            Pick("egg2.button");
+            var egg = (host.Server.Balance - beforeEgg).ToString("#,0", System.Globalization.CultureInfo.InvariantCulture);
+            host.RunUntil(() => (Scene().FindByUniqueId("egg2.button.valuetext", '.') as BitmapTextNode)?.TextRenderer.Text == egg, "the egg shows its prize");
+            // Back on the carrots for the picks left; the last ends the bonus on its finish round.
+            foreach (var carrot in new[] { "item3", "item9", "item14" })
+            {
+                Pick(carrot);
+            }
+            host.Click(Scene, "collect");
             host.RunUntil(() => closed == 1, "the game asks to close");
             game.Stop();
 

@@ -1,10 +1,10 @@
-using Evtero.Scene.V2;
+using Evtero.Scene.V3;
 using System;
 using System.Collections.Generic;
 using MinigameEngine.Infrastructure.Messaging;
 using MinigameEngine.Infrastructure.Executor.Extensions;
 using System.Linq;
-using Evtero.Scene.V2.Widgets;
+using Evtero.Scene.V3.Widgets;
 using Evtero.Components;
 using MinigameEngine.Infrastructure.Configuration;
 using MinigameEngine.Infrastructure.Enums;
@@ -20,17 +20,18 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
     {
         public event EventHandler<SelectionEventArgs> OnTouch;
 
-        private readonly List<GameComponent> _buttons;
+        private readonly List<AbstractButtonNode> _buttons;
+        private readonly List<Action> _handlers;
         private readonly BehaviourType _behaviour;
         private readonly ComponentConfiguration _configuration;
-        private readonly SceneObject _scene;
+        private readonly ContainerNode _scene;
         private int _picks;
         private bool _enable;
         private SelectionInfo info;
 
         public SendType SendValue { get; private set; }
 
-        public ButtonsComponentOld(List<GameComponent> buttons, ComponentConfiguration configuration, SceneObject rootScene)
+        public ButtonsComponentOld(List<AbstractButtonNode> buttons, ComponentConfiguration configuration, ContainerNode rootScene)
         {
             _scene = rootScene;
             _buttons = buttons;
@@ -39,12 +40,10 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
             Name = configuration.Name;
             OthersId = _buttons.Select(x => x.GetUniqueId(rootScene)).ToList();
 
-            foreach (var button in _buttons)
+            _handlers = _buttons.Select(button => (Action)(() => OnButtonTouch(button))).ToList();
+            for (int i = 0; i < _buttons.Count; i++)
             {
-                // Every entry must be an AbstractButton, because the cast result is used without a
-                // null check.
-                var cbutton = button as AbstractButton;
-                cbutton.TouchEvent += OnButtonTouch;
+                _buttons[i].Clicked += _handlers[i];
             }
 
             // Goes through the setter, so all buttons start untouchable until the round enables
@@ -64,7 +63,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
             info = new SelectionInfo(indexes, ids);
         }
         public string Name { get; private set; }
-        public GameComponent Source
+        public ContainerNode Source
         {
             get
             {
@@ -143,10 +142,9 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
 
         public void Dispose()
         {
-            foreach (GameComponent item in _buttons)
+            for (int i = 0; i < _buttons.Count; i++)
             {
-                var cbutton = item as AbstractButton;
-                cbutton.TouchEvent -= OnButtonTouch;
+                _buttons[i].Clicked -= _handlers[i];
             }
             _buttons.Clear();
         }
@@ -159,7 +157,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
                 info.Select(selection, id);
             }
         }
-        private void OnButtonTouch(SceneObject obj, Evtero.Events.AbstractTouchEvent e)
+        private void OnButtonTouch(AbstractButtonNode button)
         {
             // Once no picks remain, the whole board is locked, but this touch is still reported
             // below.
@@ -168,12 +166,11 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
                 Enable = false;
             }
 
-            var button = obj as AbstractButton;
             if (button != null)
             {
                 // The button is locked before the duplicate check, so a second tap on it cannot
                 // raise another event.
-                button.IsTouchable = false;
+                button.SetButtonsTouchability(false);
                 var index = _buttons.IndexOf(button);
                 var id = button.GetUniqueId(_scene);
                 // A button already recorded under both its index and its id raises no event.

@@ -5,7 +5,8 @@ using MinigameEngine.Infrastructure.Enums;
 using MinigameEngine.Infrastructure.Interface;
 using MinigameEngine.Infrastructure.Messaging;
 using Evtero.Ext;
-using Evtero.Scene.V2;
+using Evtero.Scene.V3;
+using Evtero.Utils;
 using Evtero.Xml;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
@@ -63,7 +64,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
 
         protected override void CreateCore(BonusLevelResponse startGameMessage, MiniGameConfiguration gameConfig, int initialRoundId = 0)
         {
-            MiniGameEngine = new MiniGameOld(Scene as SceneObject, gameConfig, FadeElement, new UtilsService(), ResourceManager);
+            MiniGameEngine = new MiniGameOld(Scene as ContainerNode, gameConfig, FadeElement, new UtilsService(), ResourceManager);
 
             // Restore messages must be built before LoadRound, because building them sets the
             // round index to 1. Without a restore the index stays 0.
@@ -223,6 +224,8 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
                         _roundMessageContext.SetValue("SelectionInfo", selection);
                     }
                 }
+                // The pick told is the round's own: the next round's buttons take none of it.
+                _roundMessageContext.SelectionArgs = null;
                 ((MiniGameOld)MiniGameEngine).GoToRound(_currentRoundIndex, _roundMessageContext);
             }
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Evtero.Components;
-using Evtero.Scene.V2;
+using Evtero.Scene.V3;
 using MinigameEngine.Core;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure.Configuration;
@@ -19,7 +19,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
     public class MiniGameOld : EventBaseEntity, IMiniGame
     {
         private const int PopupDrawOrder = 9999;
-        private readonly SceneObject _rootScene;
+        private readonly ContainerNode _rootScene;
 
         private IFadeElement _dimmedScene;
         private readonly List<IRound> _delayRemoveRounds;
@@ -29,7 +29,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
         private bool _isProcessing;
         private readonly CancellationTokenSource _token;
 
-        public MiniGameOld(SceneObject rootScene, MiniGameConfiguration configuration, IFadeElement fadeElement, ICommonService service, IResourceManager resourceManager)
+        public MiniGameOld(ContainerNode rootScene, MiniGameConfiguration configuration, IFadeElement fadeElement, ICommonService service, IResourceManager resourceManager)
         {
             _dimmedScene = fadeElement;
             _resourceManager = resourceManager;
@@ -99,7 +99,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
             ProceedMessage(messages.OfType<IRoundMessage>());
         }
 
-        public void LoadRound(INextRoundMessage initMessage, bool isDisplayNextRound)
+        public Task LoadRound(INextRoundMessage initMessage, bool isDisplayNextRound)
         {
             throw new NotSupportedException();
         }
@@ -256,11 +256,10 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
         {
             var round = _roundCollection[index];
             // A round whose scene is already attached is not reloaded. It only gets its end
-            // handler back and its input enabled.
+            // handler back; its input is enabled as it is started, once its picks are heard.
             if (round.Scene != null && _rootScene.Children.Contains(round.Scene))
             {
                 round.OnEnded += OnRoundEnded;
-                round.Start();
                 return round;
             }
 
@@ -297,7 +296,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
 
             // A shared scene is already a child and must not be added twice.
             if (!_rootScene.Children.Contains(scene))
-                _rootScene.AddChild(scene as SceneObject);
+                _rootScene.AddChild(scene);
 
             return round;
         }
@@ -324,7 +323,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
                 }
                 if (round.Scene != null)
                 {
-                    _rootScene.RemoveChild(round.Scene as SceneObject, ComponentRemoveMode.Dispose);
+                    _rootScene.RemoveChild(round.Scene, ComponentRemoveMode.Dispose);
                 }
                 round.Unload();
             }
@@ -364,7 +363,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
                 round.Stop(true);
                 if (_rootScene.Children.Contains(round.Scene))
                 {
-                    _rootScene.RemoveChild(round.Scene as SceneObject, ComponentRemoveMode.Dispose);
+                    _rootScene.RemoveChild(round.Scene, ComponentRemoveMode.Dispose);
                 }
                 round.Dispose();
             }
@@ -379,14 +378,14 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
 
         #endregion
 
-        private void DimScene(SceneObject scene, bool isDim)
+        private void DimScene(ContainerNode scene, bool isDim)
         {
             if (isDim)
             {
                 // One below popups and above selection rounds, whose draw orders never exceed the
                 // round count.
                 _dimmedScene.DrawOrder = PopupDrawOrder - 1;
-                scene.AddChild(_dimmedScene.SceneElement as SceneObject);
+                scene.AddChild(_dimmedScene.SceneElement as AbstractNode);
             }
             else
             {
@@ -394,7 +393,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
                 {
                     if (scene.Children.Contains(_dimmedScene.SceneElement))
                     {
-                        scene.RemoveChild(_dimmedScene.SceneElement as SceneObject, ComponentRemoveMode.Dispose);
+                        scene.RemoveChild(_dimmedScene.SceneElement as AbstractNode, ComponentRemoveMode.Dispose);
                     }
                 }
             }

@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Evtero.Components;
-using Evtero.Scene.V2;
+using System.Threading.Tasks;
+using Evtero.Scene.V3;
 using MinigameEngine.Core;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure.Configuration;
@@ -60,8 +61,8 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
         public IContentManager RoundContentManager { get; private set; }
         public string Name { get; private set; }
         public string SceneFile { get; private set; }
-        public GameComponent OriginalScene { get; private set; }
-        public GameComponent Scene { get; private set; }
+        public ContainerNode OriginalScene { get; private set; }
+        public ContainerNode Scene { get; private set; }
         public SceneAlign SceneAlign { get; private set; }
         public RoundReturn Return { get; private set; }
         public bool IsStarted { get; private set; }       
@@ -73,7 +74,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
         /// sees it. Exactly one buttons component is required; Single throws otherwise. Input stays
         /// off until Start.
         /// </summary>
-        public void Load(GameComponent roundScene, IRoundMessage message)
+        public Task Load(ContainerNode roundScene, IRoundMessage message)
         {
             SharedExecutes.Instance.ClearUnused(Name);
             Scene = OriginalScene = roundScene;
@@ -87,6 +88,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
                 _executer.OnExecuteEnded += OnExecuteEnded;
             }
             EnableComponents(false);
+            return Task.CompletedTask;
         }
 
         /// <summary>
@@ -269,7 +271,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
             return _executer != null && _executer.Execute(Scene, method, message);
         }
 
-        private List<IRoundComponent> CreateComponents(GameComponent scene)
+        private List<IRoundComponent> CreateComponents(ContainerNode scene)
         {
             var components = new List<IRoundComponent>();
             foreach (var config in _componentConfigurations)
@@ -278,7 +280,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
                 // skipped.
                 if (config.Type == ComponentType.Buttons || config.Type == ComponentType.Touchable)
                 {
-                    var factory = new CustomTouchableFactory(Scene as SceneObject, _resourceManager);
+                    var factory = new CustomTouchableFactory(Scene, _resourceManager);
                     components.Add(factory.Create(config));
                 }
             }
@@ -296,7 +298,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
             }
         }
 
-        private void CenterScene(GameComponent roundScene)
+        private void CenterScene(ContainerNode roundScene)
         {
             // None leaves the scene in place, Slot only fixes the coordinate system, and unknown
             // values throw.

@@ -13,6 +13,7 @@ using Evtero.Scene.V2;
 using Evtero.Scene.V3;
 using MinigameEngine.Core;
 using MinigameEngine.Core.Configuration;
+using MinigameEngine.Core.Helpers;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure.Configuration;
 using MinigameEngine.Infrastructure.Interface;
@@ -68,6 +69,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
         private INextRoundMessage _startMessage;
         private bool _isMessagesQueueStopped;
         private double _totalWin;
+        private IMiniGame _miniGameEngine;
 
         public MiniGamePluginV3(int gameId, int subGameId, IGameService gameService, MinigameStartParams startParams, SlotsGame game)
         {
@@ -110,7 +112,25 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
         /// <summary>The free spins the bonus won (none until a game sets them).</summary>
         protected int FreeSpinsCount { get; set; }
 
-        protected IMiniGame MiniGameEngine { get; set; }
+        /// <summary>The game's engine: the one a game makes hands its rounds' events to the game.</summary>
+        protected IMiniGame MiniGameEngine
+        {
+            get => _miniGameEngine;
+            set
+            {
+                _miniGameEngine = value;
+                if (value != null)
+                {
+                    value.OnRoundReady += OnRoundReady;
+                    value.OnRoundLoaded += OnRoundLoaded;
+                    value.OnUserSelection += OnUserSelection;
+                    value.OnGameEnded += OnMiniGameEnded;
+                }
+            }
+        }
+
+        /// <summary>Picks held back for a game that sends them one at a time, each once its round is ready (MiniGame25).</summary>
+        protected QueueManager<SelectionEventArgs> Queue { get; } = new QueueManager<SelectionEventArgs>();
 
         protected MinigameResourceManager ResourceManager { get; private set; }
 
@@ -198,10 +218,6 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
             FadeElement = new FadeElement(SlotsGame, _startParams.SceneVersion);
             var engine = new MiniGameEngine(Scene as ContainerNode, gameConfig, FadeElement.SceneElement as FadeWidgetNode, new UtilsService(), ResourceManager);
             MiniGameEngine = engine;
-            engine.OnRoundReady += OnRoundReady;
-            engine.OnRoundLoaded += OnRoundLoaded;
-            engine.OnUserSelection += OnUserSelection;
-            engine.OnGameEnded += OnMiniGameEnded;
 
             if (BonusGameState == BonusState.Restore)
             {
@@ -332,12 +348,15 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
             ShareTotalWin = response.amount;
         }
 
-        /// <summary>The game is over: its win is kept for Stop and the host is asked to close it.</summary>
+        /// <summary>
+        /// The game is over: its win (the last round's; the older engine's, MiniGame25's, ends on none: the server's last
+        /// told) is kept for Stop and the host is asked to close it.
+        /// </summary>
         protected virtual void OnMiniGameEnded(object sender, IGameMessage message)
         {
-            if (message?.RoundMessage != null)
+            if (message?.RoundMessage != null || MiniGameEngine is MiniGame25.MiniGameOld)
             {
-                _totalWin = message.RoundMessage.TotalWin;
+                _totalWin = message?.RoundMessage?.TotalWin ?? ShareTotalWin;
                 ResultingWin = _totalWin;
             }
             CloseRequest?.Invoke(this, new CloseRequestEventArgs(null));

@@ -23,6 +23,11 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
             roundScene.TransformModel.Position = Vector2D.Zero;
         }
 
+        public void FixSlotCoordinateSystemPosition(AbstractNode roundScene)
+        {
+            roundScene.TransformModel.Position = Vector2D.Zero;
+        }
+
         public int FooterDrawOrder => DefaultFooterDrawOrder;
     }
 }

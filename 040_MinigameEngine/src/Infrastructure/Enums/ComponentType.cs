@@ -16,6 +16,11 @@ namespace MinigameEngine.Infrastructure.Enums
 		Touchable = ButtonSet,
 
 		/// <summary>
+		/// The older engine's name of a button set (MiniGame25's rounds).
+		/// </summary>
+		Buttons = ButtonSet,
+
+		/// <summary>
 		/// Specify the share component type
 		/// </summary>
 		Share,

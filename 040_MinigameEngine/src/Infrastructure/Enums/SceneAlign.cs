@@ -20,6 +20,13 @@ namespace MinigameEngine.Infrastructure.Enums
 		/// <summary>
 		/// Align round scene width and height to the current scene width and height
 		/// </summary>
-		Both
+		Both,
+		/// <summary>
+		/// The older engine's names (MiniGame25's rounds): Full is Both, X is Width, and Slot only
+		/// places the round in the slot's coordinates.
+		/// </summary>
+		Full = Both,
+		X = Width,
+		Slot
 	}
 }

@@ -8,7 +8,7 @@ namespace MinigameEngine.Infrastructure.Executor
 	/// <summary>
 	/// Reads an Execute section. Each child is an element run by its name (its name attribute, else
 	/// its tag), on the channel its channel attribute names. Its children run in order; a Step
-	/// child holds steps that run together. A step is a node named after its ExecuteType
+	/// child (or a paralleldata one, as MiniGame25's and MiniGame50's linkedState elements give) holds steps that run together. A step is a node named after its ExecuteType
 	/// (&lt;ComponentAction elementId="btn" eventId="show"/&gt;), or a data node naming it in its
 	/// type attribute.
 	/// </summary>
@@ -17,6 +17,7 @@ namespace MinigameEngine.Infrastructure.Executor
 		private const string NameAttribute = "name";
 		private const string ChannelAttribute = "channel";
 		private const string StepElement = "Step";
+		private const string ParallelElement = "paralleldata";
 		private const string DataElement = "data";
 		private const string TypeAttribute = "type";
 		private const string InitialAttribute = "initial";
@@ -29,7 +30,7 @@ namespace MinigameEngine.Infrastructure.Executor
 				var steps = new List<List<IExecuteContainer>>();
 				foreach (var child in element.Elements())
 				{
-					if (child.Name == StepElement)
+					if (child.Name == StepElement || child.Name == ParallelElement)
 					{
 						var step = new List<IExecuteContainer>();
 						foreach (var node in child.Elements())

@@ -11,5 +11,7 @@ namespace MinigameEngine.Infrastructure.Interface
         void CenterSceneFullPosition(AbstractNode roundScene, Evtero.Game game);
         void CenterScene(AbstractNode roundScene, Evtero.Game game);
         int FooterDrawOrder { get; }
+        /// <summary>Places a round scene in the slot's coordinates (the older engine's rounds, after centring).</summary>
+        void FixSlotCoordinateSystemPosition(AbstractNode roundScene);
     }
 }

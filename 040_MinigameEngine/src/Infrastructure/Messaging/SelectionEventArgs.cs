@@ -50,5 +50,8 @@ namespace MinigameEngine.Infrastructure.Messaging
 		/// Clears the selection made so far and makes the components touchable again.
 		/// </summary>
 		public bool RestoreDefaults { get; set; }
+
+		/// <summary>The picked element's id, where the older engine's buttons give it (MiniGame25).</summary>
+		public string Id { get; protected set; }
 	}
 }

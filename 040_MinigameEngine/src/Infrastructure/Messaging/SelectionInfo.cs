@@ -8,9 +8,9 @@ namespace MinigameEngine.Infrastructure.Messaging
 	/// </summary>
 	public class SelectionInfo
 	{
-		public SelectionInfo(List<int> indexes, List<string> ids)
+		public SelectionInfo(IEnumerable<int> indexes, List<string> ids)
 		{
-			AllIndex = indexes;
+			AllIndex = indexes.ToList();
 			AllId = ids;
 			AllSelectedIndex = new List<int>();
 			AllSelectedId = new List<string>();
@@ -37,6 +37,20 @@ namespace MinigameEngine.Infrastructure.Messaging
 		public int CurrentSelectedIndex { get; private set; }
 
 		public string CurrentSelectedId { get; private set; }
+
+		/// <summary>
+		/// Set on picks read from a restored game's saved state, for the round's buttons to take (RestoreSelect).
+		/// </summary>
+		public bool IsRestored { get; set; }
+
+		/// <summary>
+		/// Takes a restored round's picks as picks of this one, the last one current.
+		/// </summary>
+		public void RestoreSelect(SelectionInfo restored)
+		{
+			for (int i = 0; i < restored.AllSelectedIndex.Count; i++)
+				Select(restored.AllSelectedIndex[i], restored.AllSelectedId[i]);
+		}
 
 		public void Select(int index, string id)
 		{
