@@ -297,7 +297,7 @@ namespace StandIns
             }
 
             // A MAAS machine's re-spins' sticky icons stand on their cells again.
-            foreach (var held in state.ReSpinsLeft > 0 ? state.HeldIcons : new Dictionary<int, int>())
+            foreach (var held in (state.ReSpinsLeft > 0 ? state.HeldIcons : new Dictionary<int, int>()).Where(held => held.Key < reels * configuration.Rows))
             {
                 view[held.Key % reels][held.Key / reels] = held.Value;
             }

@@ -122,10 +122,14 @@ namespace StandIns
             ["Value"] = configuration.Prizes.TryGetValue(configuration.ScatterIcon, out var prizes) ? prizes.Max() : 0 }, configuration.ReSpinsStickyIcons
             .Where(icon => icon.Value > 0).Select(icon => new JObject { ["IconId"] = icon.Key, ["Value"] = icon.Value }));
 
-        /// <summary>A re-spins' chest held on its cell, as ChestRewards tells it.</summary>
+        /// <summary>The grids the re-spins play on (see MachineConfiguration.TwoGridReSpinsModes).</summary>
+        private static int Grids(MachineConfiguration configuration) => configuration.TwoGridReSpinsModes.Contains(configuration.ReSpinsMode) ? 2 : 1;
+
+        /// <summary>A re-spins' chest held on its cell (of its grid, see HoldStickyIcons), as ChestRewards tells it.</summary>
         private static JObject Chest(MachineConfiguration configuration, MachineState state, int cell) => new JObject
         {
-            ["Position"] = $"{cell / configuration.Reels.Count},{cell % configuration.Reels.Count}",
+            ["Position"] = $"{cell % (configuration.Reels.Count * configuration.Rows) / configuration.Reels.Count},"
+                + $"{cell / (configuration.Reels.Count * configuration.Rows) * configuration.Reels.Count + cell % configuration.Reels.Count}",
             ["ChestType"] = configuration.ChestKinds[state.HeldIcons[cell]],
             ["Reward"] = state.HeldRewards[cell]
         };
@@ -219,7 +223,15 @@ namespace StandIns
                         var spin = Play(configuration, state, null, betId, configuration.Bets[betId], configuration.Lines.Count, 1, free);
                         if (free && configuration.TwoFieldOrbModes.Contains(state.OrbMode))
                         {
-                            SecondField(configuration, spin);
+                            SecondField(configuration, spin, configuration.Reels);
+                        }
+                        else if (reSpin && Grids(configuration) == 2)
+                        {
+                            // (the second grid drawn from the re-spins' strips, its sticky icons standing on their cells again)
+                            SecondField(configuration, spin, configuration.ReSpinsReels.Count > 0 ? configuration.ReSpinsReels : configuration.Reels);
+                            var (reels, cells) = (configuration.Reels.Count, configuration.Reels.Count * configuration.Rows);
+                            foreach (var held in state.HeldIcons.Where(held => held.Key >= cells))
+                                spin["viewReels"][held.Key % cells / reels][reels + held.Key % reels] = held.Value;
                         }
 
                         var lineWin = (long)spin["winAmount"];
@@ -294,20 +306,24 @@ namespace StandIns
         /// </summary>
         private void HoldStickyIcons(MachineConfiguration configuration, MachineState state, JObject spin, bool reSpin)
         {
-            var reels = configuration.Reels.Count;
-            var landed = Enumerable.Range(0, reels * configuration.Rows).Where(cell => !state.HeldIcons.ContainsKey(cell)
-                && configuration.ReSpinsStickyIcons.ContainsKey((int)spin["viewReels"][cell / reels][cell % reels])).ToList();
+            // (each grid's cells, row by row, the second grid's after the first's; a view of one grid shows it on both)
+            var (reels, cells, width) = (configuration.Reels.Count, configuration.Reels.Count * configuration.Rows, spin["viewReels"][0].Count());
+            int Icon(int cell) => (int)spin["viewReels"][cell % cells / reels][(cell / cells * reels + cell % reels) % width];
+            var landed = Enumerable.Range(0, cells * Grids(configuration)).Where(cell => !state.HeldIcons.ContainsKey(cell)
+                && configuration.ReSpinsStickyIcons.ContainsKey(Icon(cell))).ToList();
             foreach (var cell in landed)
             {
-                state.HeldIcons[cell] = (int)spin["viewReels"][cell / reels][cell % reels];
+                state.HeldIcons[cell] = Icon(cell);
                 state.HeldRewards[cell] = configuration.ReSpinsStickyIcons[state.HeldIcons[cell]] * state.LastBet;
             }
 
             string Kind(int cell) => configuration.ChestKinds.GetValueOrDefault(state.HeldIcons[cell]);
-            state.ChestsOnSpin = reSpin ? landed.Where(cell => Kind(cell) != null).OrderBy(cell => Kind(cell) != "BROWN").ThenBy(cell => cell).ToList() : new List<int>();
+            state.ChestsOnSpin = reSpin ? landed.Where(cell => Kind(cell) != null).OrderBy(cell => Kind(cell) == "BROWN" ? 0 : Kind(cell) == "WHITE" ? 2 : 1)
+                .ThenBy(cell => cell).ToList() : new List<int>();
             foreach (var chest in state.ChestsOnSpin)
             {
-                state.HeldRewards[chest] = state.HeldIcons.Keys.Where(cell => cell != chest && (Kind(cell) == null || Kind(chest) != "BROWN")).Sum(cell => state.HeldRewards[cell]);
+                state.HeldRewards[chest] = state.HeldIcons.Keys.Where(cell => cell != chest && (Kind(cell) == null || Kind(chest) != "BROWN")
+                    && (Kind(chest) == "WHITE" || cell / cells == chest / cells)).Sum(cell => state.HeldRewards[cell]);
             }
 
             var win = (reSpin ? state.ChestsOnSpin : landed).Sum(cell => state.HeldRewards[cell]);
@@ -374,13 +390,13 @@ namespace StandIns
         }
 
         /// <summary>
-        /// A free spin on two fields: a second field drawn from the same strips, its reels after the first's (it pays nothing: the
+        /// A free spin (or re-spin) on two fields: a second field drawn from the strips, its reels after the first's (it pays nothing: the
         /// first field's lines pay, their cells numbered row by row over the two).
         /// </summary>
-        private void SecondField(MachineConfiguration configuration, JObject spin)
+        private void SecondField(MachineConfiguration configuration, JObject spin, List<List<int>> strips)
         {
             var reels = configuration.Reels.Count;
-            var view = configuration.Reels.Select(strip => (strip, stop: _random.Next(strip.Count)))
+            var view = strips.Select(strip => (strip, stop: _random.Next(strip.Count)))
                 .Select(reel => Enumerable.Range(0, configuration.Rows).Select(row => reel.strip[(reel.stop + row) % reel.strip.Count]).ToList()).ToList();
             foreach (var line in spin["winLines"])
                 line["icons"] = new JArray(line["icons"].Select(icon => (int)icon / reels * 2 * reels + (int)icon % reels));
@@ -418,12 +434,14 @@ namespace StandIns
                 ["WinType"] = new JObject { ["WinType"] = WinType(win, state.LastBet * configuration.Lines.Count) },
                 ["Route"] = new JObject { ["Next"] = NextRoute(state) },
                 ["Bet"] = configuration.TypedSpinBet ? MaasBet(state.LastBet) : state.LastBet,
-                ["ReSpins"] = state.ReSpinsTotal > 0 ? new JObject { ["Counters"] = new JArray(new JObject
-                    { ["Id"] = 0, ["CurrentAmount"] = state.ReSpinsLeft, ["TotalAmount"] = state.ReSpinsTotal }) } : null,
+                ["ReSpins"] = state.ReSpinsTotal > 0 ? new JObject { ["Counters"] = new JArray(Enumerable.Range(0, Grids(configuration)).Select(grid => new JObject
+                    { ["Id"] = grid, ["CurrentAmount"] = state.ReSpinsLeft, ["TotalAmount"] = state.ReSpinsTotal })) } : null,
                 // The re-spins' chests' rewards where the machine has chests (see MachineConfiguration.ChestKinds).
                 ["ChestRewards"] = state.ReSpinsTotal > 0 && configuration.ChestKinds.Count > 0 ? new JObject
                 {
-                    ["Rewards"] = new JArray(configuration.ChestKinds.Values.Distinct().Select(kind => new JObject { ["ChestType"] = kind, ["Reward"] = state.ReSpinsAmount, ["GridId"] = "GRID_0" })),
+                    ["Rewards"] = new JArray(configuration.ChestKinds.Values.Distinct().SelectMany(kind => Enumerable.Range(0, Grids(configuration))
+                        .Select(grid => kind == "WHITE" && Grids(configuration) == 2 ? "GRID_2" : $"GRID_{grid}").Distinct()
+                        .Select(grid => new JObject { ["ChestType"] = kind, ["Reward"] = state.ReSpinsAmount, ["GridId"] = grid }))),
                     ["CollectedChests"] = new JArray(state.HeldIcons.Keys.Where(cell => configuration.ChestKinds.ContainsKey(state.HeldIcons[cell])).OrderBy(cell => cell)
                         .Select(cell => Chest(configuration, state, cell))),
                     ["CollectedChestsOnSpin"] = new JArray(state.ChestsOnSpin.Select(cell => Chest(configuration, state, cell)))
@@ -434,6 +452,11 @@ namespace StandIns
                 ["AwardZone"] = awardZone,
                 ["UserBalance"] = new JObject { ["BalanceInCoins"] = _balance }
             };
+            // The re-spins' mode, where not 0 (told only then: 367's answers read another form).
+            if (state.ReSpinsTotal > 0 && configuration.ReSpinsMode != 0)
+            {
+                answer["RespinMode"] = new JObject { ["Id"] = configuration.ReSpinsMode };
+            }
             // The free spins' counter while they run and after the last (those left and won), and a free spin's total win so far.
             if (state.FreeSpinsTotal > 0)
             {

@@ -77,6 +77,17 @@ namespace StandIns
         /// </summary>
         public List<int> FreeSpinsGiantReels = new List<int>();
 
+        /// <summary>The re-spins' mode a MAAS machine's answers tell from the spin that gives them to the last (RespinMode: {Id}, where not 0).</summary>
+        public int ReSpinsMode;
+
+        /// <summary>
+        /// The re-spins' modes played on two grids side by side (409's): each re-spin's view the re-spins' strips drawn twice, the
+        /// second grid's reels after the first's; the sticky icons the giving spin shows stand (and pay) on both grids; each grid has
+        /// its counter (Id 0 and 1) and its chests' rewards (GridId GRID_0 and GRID_1, WHITE ones GRID_2); a chest collects its own
+        /// grid's icons, a WHITE one (after the others) both grids'.
+        /// </summary>
+        public List<int> TwoGridReSpinsModes = new List<int>();
+
         /// <summary>
         /// A MAAS machine's mini game: a paid spin that shows this many or more of the icon opens it (the route it asks
         /// next is miniGame), whose answer gives FreeSpinsWon free spins.
@@ -455,8 +466,10 @@ namespace StandIns
                 // 409's re-spins (their trigger, ReSpinsForIcons, left off): its green scatter (13, worth twice the bet, invented) gives
                 // them and sticks, as its brown (18) and black (19) chests do, on strips of blanks (0) with one of each (invented).
                 configuration.ReSpinsIcon = 13;
-                configuration.ReSpinsStickyIcons = new Dictionary<int, int> { [13] = 2, [18] = 0, [19] = 0 };
-                configuration.ChestKinds = new Dictionary<int, string> { [18] = "BROWN", [19] = "BLACK" };
+                configuration.ReSpinsStickyIcons = new Dictionary<int, int> { [13] = 2, [14] = 3, [15] = 5, [18] = 0, [19] = 0, [20] = 0 };
+                configuration.ChestKinds = new Dictionary<int, string> { [18] = "BROWN", [19] = "BLACK", [20] = "WHITE" };
+                // (its blue (14) and white (15) scatters, worth 3 and 5 times the bet, and white chest (20): invented ids and values)
+                configuration.TwoGridReSpinsModes = new List<int> { 2, 3 };
                 // Its free spins' giant icon over reels 1 to 3; a free spin gives re-spins too.
                 configuration.FreeSpinsGiantReels = new List<int> { 1, 2, 3 };
                 configuration.FreeSpinsReSpins = true;

@@ -1221,6 +1221,91 @@ namespace Machines.Tests
             Assert.Empty(errors.Errors);
         }
 
+        [Fact]
+        public async Task Slot409s_double_grid_re_spins_play_their_blue_and_white_scatters_and_white_chests_to_their_end_and_idle()
+        {
+            const int slot409 = 409;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot409);
+            var configuration = server.Configuration(slot409);
+            // Every paid spin gives three re-spins of the double grid (mode 2): its green (13), white (15) and blue (14) scatters down
+            // reels 0, 3 and 4 stand on both grids; the first re-spin lands brown chests down reel 1 and white ones down reel 2 of
+            // each grid. No line wins.
+            configuration.ReSpinsForIcons = 3;
+            configuration.ReSpinsMode = 2;
+            configuration.Prizes.Clear();
+            configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(icon => reel switch { 0 => 13, 3 => 15, 4 => 14, _ => icon == 10 ? 1 : icon })).ToList();
+            configuration.ReSpinsReels.Clear();
+            configuration.ReSpinsReels.AddRange(new[] { 0, 18, 20, 0, 0 }.Select(icon => Enumerable.Repeat(icon, 10).ToList()));
+            var errors = new FeatureErrors();
+            var files = Slot409ReSpinsFiles();
+            // The double grid's sticky icons' holders over its rows (their names the module's), its grids' panels with their chests
+            // and the middle one's white chest, its grids' counters (their names its module's and panels'), the scatters' and the
+            // white chest's scenes by their tags.
+            files["slot/scene.object"] += string.Concat(Enumerable.Range(7, 6).Select(engine => $"\nnode sticky_icons_holder_{engine} 500x100"))
+                + string.Concat(new[] { "left", "right" }.Select(side => $"\ncontrol respin_panel_{side} show default" + string.Concat(new[] { "black", "brown" }.Select(chest =>
+                    $"\ncontrol {chest}_chest anim^ highlight static hide @respin_panel_{side}\ntext txt @{chest}_chest")) + $"\ncontrol rs_counter_{side} show hide win\ntext txt_reSpins @rs_counter_{side}"))
+                + "\ncontrol respin_panel_middle show default\ncontrol white_chest anim^ highlight static hide @respin_panel_middle\ntext txt @white_chest";
+            foreach (var tag in new[] { "scatter_blue", "scatter_white", "white_chest" })
+                files[$"game409/slot/sticky_icons/{tag}.object"] = "control root anim win idle highlight\ntext coin_txt";
+            var (game, machineScope) = await StartSlot409Async(host, server, slot409, typeof(Slot409Builder), files, errors);
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
+            var answers = machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Slot409MaasSpinModel>>();
+            var visited = new List<string>();
+            var wins = new List<long>();
+            foreach (var state in new[] { "Stop", "BeginRespins", "Respins", "EndOfRespins", "Idle" })
+            {
+                machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
+            }
+            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => wins.Add(machine.GetStop().CurrentResponse.WinAmount);
+            // As the last re-spin stops: the double grid's engines shown (7 to 12), their rows as it stopped them, the sticky icons
+            // drawn (each its cell, holder, tag and coins) and the footer's win; and as the last answer tells them: its view's rows
+            // (a sticky icon's cell emptied under it), each sticky cell of its view (the right grid's reels after the left's, its rows'
+            // holders 10 to 12), a scatter worth its value times the bet, a chest what it collected.
+            var sticky = configuration.ReSpinsStickyIcons.Keys.ToList();
+            var tags = new Dictionary<int, string> { [13] = "scatter_green", [14] = "scatter_blue", [15] = "scatter_white", [18] = "brown_chest", [20] = "white_chest" };
+            bool doubleGrid = false;
+            int[] rows = null, last = null;
+            var stuck = new List<(int, int, string, string, double)>();
+            var told = new List<(int, int, string, string, double)>();
+            long footerWin = 0;
+            machine.GetState<Evtero.Fsm.BaseState>("EndOfRespins").Entering += () =>
+            {
+                doubleGrid = Enumerable.Range(0, 13).All(engine => engines[engine].Active == engine >= 7);
+                var view = machine.GetStop().CurrentResponse.ViewReels;
+                rows = Enumerable.Range(0, 30).Select(cell => engines[7 + cell / 10 % 3 + 3 * (cell % 10 / 5)].GetStopedIconIndex(cell % 5, 0)).ToArray();
+                last = Enumerable.Range(0, 30).Select(cell => sticky.Contains(view[cell % 10][cell / 10]) ? 0 : view[cell % 10][cell / 10]).ToArray();
+                stuck.AddRange(machineScope.ResolveNamed<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>("StickyDoubleReSpins")
+                    .GetIcons<ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Sticky.Slot409StickyIconUiControl>()
+                    .Select(icon => (icon.IconIndex.Reel, icon.IconIndex.Line, icon.Node.Parent.Id, icon.Id, icon.CoinsValue)).OrderBy(icon => icon));
+                told.AddRange(Enumerable.Range(0, 30).Select(cell => (reel: cell / 3, row: cell % 3, icon: view[cell / 3][cell % 3])).Where(cell => sticky.Contains(cell.icon))
+                    .Select(cell => (cell.reel, cell.row, $"sticky_icons_holder_{7 + cell.row + 3 * (cell.reel / 5)}", tags[cell.icon],
+                        (double)(configuration.ChestKinds.ContainsKey(cell.icon) ? answers.Current.ChestRewards.CollectedChests.Single(chest => chest.Position.Reel == cell.reel
+                            && chest.Position.Line == cell.row).Reward : configuration.ReSpinsStickyIcons[cell.icon] * configuration.Bets[0]))));
+                footerWin = machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.WinAmount.FooterWinAmountController>().CurrentWinAmount;
+            };
+
+            // The spin begins them on the double grid, each re-spin starts and stops both grids' rows, and their end goes back to the
+            // base grid and idle.
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => visited.Contains("Idle"), "the re-spins end in idle");
+            Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "Idle" }, visited);
+            Assert.True(doubleGrid);
+            Assert.Equal(last, rows);
+            // The scatters of each colour on both grids, the brown chests with their grid's scatters, the white ones with everything
+            // held on both grids; their wins in the footer.
+            Assert.Equal(told, stuck);
+            Assert.Equal(30, stuck.Count);
+            Assert.Equal(wins.Sum(), footerWin);
+            Assert.True(Enumerable.Range(0, 13).All(engine => engines[engine].Active == (engine == 0)));
+            var regular = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot409.Configs.Slot409IconsConfig>().RegularIcons;
+            Assert.All(Enumerable.Range(0, 15), cell => Assert.Contains(engines[0].GetStopedIconIndex(cell / 3, cell % 3), regular));
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + wins.Sum(), server.Balance);
+            Assert.Equal(server.Balance, answers.Current.BalanceInCoins);
+            Assert.Empty(errors.Errors);
+        }
+
         /// <summary>409's files with its re-spins' (see Slot409Files).</summary>
         private static Dictionary<string, string> Slot409ReSpinsFiles()
         {
@@ -1234,7 +1319,7 @@ namespace Machines.Tests
             files["slot/scene.object"] += "\ncontrol precog anim\ncontrol respin_panel show default\ncontrol black_chest anim^ highlight static hide @respin_panel"
                 + "\ntext txt @black_chest\ncontrol brown_chest anim^ highlight static hide @respin_panel\ntext txt @brown_chest\ncontrol rs_counter show hide win\ntext txt_reSpins @rs_counter"
                 + "\nnode sticky_icons_holder_4 500x100\nnode sticky_icons_holder_5 500x100\nnode sticky_icons_holder_6 500x100\nnode anticipators_bg_0\ncontrol scat_holder"
-                + string.Concat(Enumerable.Range(0, 15).Select(cell => $"\ncontrol item_{cell} green @scat_holder"));
+                + string.Concat(Enumerable.Range(0, 15).Select(cell => $"\ncontrol item_{cell} green blue white @scat_holder"));
             foreach (var tag in new[] { "scatter_green", "brown_chest", "black_chest" })
                 files[$"game409/slot/sticky_icons/{tag}.object"] = "control root anim win idle highlight\ntext coin_txt";
             files["game409/slot/anticipators/scene.object"] = "control anticipator_bg_0_1 show default";
