@@ -3059,6 +3059,10 @@ namespace Machines.Tests
                 // reels are not compared cell by cell), told apart from the spin (the state machine's senders send it so).
                 host.RunUntil(() => win.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text,
                     $"machine {machine}'s footer shows the win");
+                // The session's coins are the server's balance: the spin's win told to the slot once (a panel's Win after it
+                // tells only its own bonus's prize).
+                var coins = ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).GameSession.CurrentCoins;
+                Assert.True(server.Balance == coins, $"machine {machine}'s session has {coins:N0} coins, the server {server.Balance:N0}");
             }
             finally
             {

@@ -165,7 +165,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Progressive
 
             try
             {
-                // A cancelled update is swallowed so that Release and the Win message still run.
+                // A cancelled update is swallowed so that Release still runs.
                 await _progressPanel.UpdateProgressAsync(SpinResult, progressiveState);
             }
             catch (OperationCanceledException)
@@ -174,8 +174,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Progressive
             }
 
             awaiter.Release();
-            // Win is sent only after the panel has finished or been cancelled, never before.
-            MachineEnvironment.EventAggregator.SendMessageAsync(new Events.SlotEvents.Win(SpinResult.winAmount, SpinResult.freeSpinsAmount));
         }
         public void Handle(ProgressiveBonusFinished message)
         {

@@ -11,8 +11,7 @@ namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
 {
     /// <summary>
     /// Runs a progress panel after each spin: the panel shows the progress of the spin's progressive
-    /// state of its id (WithId); when it fills, its bonus plays; then the slot is told the spin's win
-    /// (with the bonus's prize). A bonus still pending in the start's answer (its mini game id) plays
+    /// state of its id (WithId); when it fills, its bonus plays; then the slot is told the bonus's prize. A bonus still pending in the start's answer (its mini game id) plays
     /// as the slot goes from its start to idle.
     /// </summary>
     public class ProgressPanelComponent<TProgressPanel> : EnvironmentComponent, IRunnerComponent
@@ -103,10 +102,11 @@ namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
             _bonusWin += (long)result.ProgressivePrize;
         }
 
+        /// <summary>The slot is told the bonus's prize, if any (the spin's own win is the footer sender's, told as it stops).</summary>
         protected virtual void SendWinMessage()
         {
-            MachineEnvironment.EventAggregator.SendMessageAsync(
-                new SlotEvents.Win(SpinResult.winAmount + _bonusWin, SpinResult.freeSpinsAmount));
+            if (_bonusWin > 0)
+                MachineEnvironment.EventAggregator.SendMessageAsync(new SlotEvents.Win(_bonusWin, SpinResult.freeSpinsAmount));
             _bonusWin = 0;
         }
 

@@ -25,6 +25,12 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
             return new MagicShowFooterComponent();
         }
 
+        protected override void BuildEventSenders()
+        {
+            _components.Add(new MagicShowFooterEventSenderComponent());
+            _components.Add(new SlotEventSenders.PopupEventSenderComponent());
+        }
+
         protected override void BuildGameLogicComponent()
         {
             _components.Add(new MagicShowGameStateMachineComponent());
