@@ -693,6 +693,7 @@ namespace StandIns
                         state.BonusPicksMade.Clear();
                         state.BonusSecondValues = configuration.BonusKeyPick > 0 ? BonusPrizes(configuration, state, configuration.BonusSecondRoundPrizes) : null;
                         state.BonusSecondRound = false;
+                        state.BonusRoundPicks.Clear();
                         pickBonus = configuration.ScatterPickBonus && scatters > 0;
                     }
 
@@ -750,6 +751,7 @@ namespace StandIns
                         _balance += levelAmount;
                         state.BonusPicksLeft -= secondRound ? 0 : 1;
                         state.BonusPicksMade.Add((choice, Math.Clamp(selection, 0, state.BonusValues.Count - 1)));
+                        state.BonusRoundPicks.Add((choice, levelAmount, secondRound));
                     }
 
                     var values = rooms ?? state.BonusValues;
@@ -786,6 +788,20 @@ namespace StandIns
                         answer["bonusPrizeMessages"] = new JArray(values.Select((v, i) => new JObject { ["id"] = i, ["type"] = "CoinRef", ["CoinsPrize"] = v / Math.Max(1, TotalBet(state)) }));
                         answer["winningSet"] = Math.Clamp(selection, 0, values.Count - 1);
                         answer["icons"] = new JArray(Enumerable.Range(0, values.Count).Where(i => state.BonusPicksMade.All(pick => pick.Prize != i)));
+                    }
+
+                    if (action == "Play" && configuration.BonusKeyPick > 0)
+                    {
+                        // A restore of a game with a key's second round (25's) tells the picks made before: the first round's prizes and
+                        // places in turn, the second round's, and whether the last key's round is played.
+                        var first = state.BonusRoundPicks.Where(pick => !pick.Second).ToList();
+                        var second = state.BonusRoundPicks.Where(pick => pick.Second).ToList();
+                        answer["additionalValues"] = new JObject
+                        {
+                            ["RESTORE_ICONS"] = new JArray(first.Select(pick => pick.Prize)), ["RESTORE_CHOISES"] = new JArray(first.Select(pick => pick.Choice)),
+                            ["BONUS_ROUND"] = new JArray(second.Select(pick => pick.Prize)), ["ADDITIONAL_ITEMS"] = new JArray(second.Select(pick => pick.Choice)),
+                            ["USER_CHOISE_IN_NEW_LEWEL"] = !state.BonusSecondRound
+                        };
                     }
 
                     if (finished)
@@ -1065,6 +1081,8 @@ namespace StandIns
             /// <summary>A second round's prizes (25's eggs) and whether its pick is the next.</summary>
             public List<long> BonusSecondValues;
             public bool BonusSecondRound;
+            /// <summary>The picks of a bonus with a key's second round, in turn: the item, its prize and whether it was the second round's.</summary>
+            public List<(int Choice, long Prize, bool Second)> BonusRoundPicks = new List<(int Choice, long Prize, bool Second)>();
             public long BonusAmount;
         }
     }

@@ -250,7 +250,9 @@ namespace StandIns
         /// <summary>
         /// When not 0, the pick of this number wins a key (its prize 0, whichever item it takes): a second round of
         /// BonusSecondRoundPrizes prizes opens (25's eggs, told as the answers' values), whose one pick pays its prize and
-        /// takes no pick of the first round's; the bonus ends once both are played.
+        /// takes no pick of the first round's; the bonus ends once both are played. Its restore (Play) tells the picks made
+        /// before (RESTORE_ICONS and RESTORE_CHOISES the first round's prizes and items, BONUS_ROUND and ADDITIONAL_ITEMS the
+        /// second's, USER_CHOISE_IN_NEW_LEWEL whether the last key's round is played).
         /// </summary>
         public int BonusKeyPick;
         public int BonusSecondRoundPrizes = 4;

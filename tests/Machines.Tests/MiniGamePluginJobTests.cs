@@ -68,6 +68,47 @@ namespace Machines.Tests
         [Fact]
         public void MiniGame25PlaysItsCarrotsAndTheEggRoundItsKeyOpensOnTheOlderEngineAndReportsItsWin()
         {
+            using var host = new MiniGameHost();
+            var balance = OpenMiniGame25Bonus(host);
+            var game = StartMiniGame25(host, restored: false);
+            host.Click(game.Scene, "start");
+            game.LockEggs();
+            game.Pick("item7");
+            // The key wins nothing and opens the eggs: the picked egg's prize counts up on it.
+            host.Click(game.Scene, "item12");
+            var beforeEgg = host.Server.Balance;
+            game.Pick("egg2.button");
+            var egg = (host.Server.Balance - beforeEgg).ToString("#,0", System.Globalization.CultureInfo.InvariantCulture);
+            host.RunUntil(() => (game.Scene().FindByUniqueId("egg2.button.valuetext", '.') as BitmapTextNode)?.TextRenderer.Text == egg, "the egg shows its prize");
+            // Back on the carrots for the picks left; the last ends the bonus on its finish round.
+            game.PlayToItsEnd(balance);
+        }
+
+        [Fact]
+        public void MiniGame25RestoredReplaysItsPicksMadeBeforeAndGoesOnToItsEnd()
+        {
+            using var host = new MiniGameHost();
+            var balance = OpenMiniGame25Bonus(host);
+            // The bonus played to the egg its key opened, then the machine closed.
+            var before = StartMiniGame25(host, restored: false);
+            host.Click(before.Scene, "start");
+            before.LockEggs();
+            before.Pick("item7");
+            host.Click(before.Scene, "item12");
+            before.Pick("egg2.button");
+            before.Game.Dispose();
+
+            // Opened again, it restores the bonus on its carrots: the picks made before (the key's egg among them) replay, and the
+            // picks left play on to its end.
+            var game = StartMiniGame25(host, restored: true);
+            game.LockEggs();
+            game.PlayToItsEnd(balance);
+        }
+
+        /// <summary>Machine 25's package and its bonus opened: its board of sixteen carrots, its second pick the key to the eggs, its
+        /// server naming the bonus's end Bonus. The balance before it.</summary>
+        private static long OpenMiniGame25Bonus(MiniGameHost host)
+        {
             // Its rounds as its FixConfig finds them by place (invented: the rounds', elements' and nodes' names past those the
             // game gives): the carrots' third element holds a property at its fourth step, the eggs' second and third hold
             // three and four groups of steps; the eggs' second is the one that counts the picked egg's prize up.
@@ -78,13 +119,12 @@ namespace Machines.Tests
                 + "<Round name=\"intro\" scene=\"bonus/intro.object\">" + Buttons("start", 1) + "</Round>"
                 + "<Round name=\"carrots\" type=\"Selection\" scene=\"bonus/barn.object\">" + Buttons("item{0}", 16) + "<Execute>"
                 + Element("Win", Steps(1)) + Element("FirstRoundWin", Steps(1))
-                + Element("Lose", "<paralleldata><data type=\"EmptyAction\" duration=\"10\"/><data type=\"EmptyAction\" duration=\"10\"/><data type=\"EmptyAction\" duration=\"10\"/>"
+                + Element("BigWin", "<paralleldata><data type=\"EmptyAction\" duration=\"10\"/><data type=\"EmptyAction\" duration=\"10\"/><data type=\"EmptyAction\" duration=\"10\"/>"
                     + "<data type=\"ComponentAction\" elementId=\"{currentSelectedId}\"><properties><property name=\"Visible\" value=\"True\"/></properties></data></paralleldata>")
-                + Element("EndBonus", Steps(1)) + Element("StartAnimation", Steps(3)) + "</Execute></Round>"
+                + Element("EndBonus", Steps(1)) + Element("StartAnimation", Steps(3)) + Element("Lose", Steps(1)) + "</Execute></Round>"
                 + "<Round name=\"eggs\" type=\"Selection\" scene=\"bonus/barn.object\">" + Buttons("egg{0}.button", 4) + "<Execute>"
                 + Element("StartAnimation", Steps(1)) + Element("SecondRoundWin", Steps(3)) + Element("EndBonus", Steps(4)) + "</Execute></Round>"
                 + "<Round name=\"finish\" scene=\"bonus/finish.object\">" + Buttons("collect", 1) + "</Round></Rounds></MiniGame>";
-            using var host = new MiniGameHost();
             host.WritePackage(25, new Dictionary<string, string>
             {
                 ["bonus/config.xml"] = config,
@@ -94,65 +134,81 @@ namespace Machines.Tests
                 ["bonus/finish.object"] = "button collect"
             });
             host.OpenBonusAsync(25, picks: 5).Wait();
-            // Its board of sixteen carrots, its second pick the key to the eggs; its server names the bonus's end Bonus.
             var configuration = host.Server.Configuration(25);
             configuration.BonusPrizes = 16;
             configuration.BonusKeyPick = 2;
             configuration.BonusPlayingState = "BonusGameInProgress";
             configuration.BonusFinishedState = "Bonus";
-            var balance = host.Server.Balance;
+            return host.Server.Balance;
+        }
 
-            // The game the bonus host makes for machine 25 (MiniGame{id}).
-            var game = new ZALVETIA.Machines.Minigame.MiniGame25.MiniGame25(host.GameService,
-                new MinigameStartParams { SubGameId = 25, SceneVersion = ContentSystem.Scenes.SceneVersion.V3 }, host.Game);
-            var closed = 0;
-            var reported = new List<double>();
-            game.CloseRequest += (s, e) => closed++;
-            game.PointsChanged += (s, e) => reported.Add(e.Count);
-            var created = game.CreateAsync(default, host.Requests, new EventAggregator());
+        /// <summary>The game the bonus host makes for machine 25 (MiniGame{id}), made from the bonus (or its restore) and started on the game.</summary>
+        private static MiniGame25Play StartMiniGame25(MiniGameHost host, bool restored)
+        {
+            var play = new MiniGame25Play(host, new ZALVETIA.Machines.Minigame.MiniGame25.MiniGame25(host.GameService,
+                new MinigameStartParams { SubGameId = 25, IsRestored = restored, SceneVersion = ContentSystem.Scenes.SceneVersion.V3 }, host.Game));
+            var created = play.Game.CreateAsync(default, host.Requests, new EventAggregator());
             host.RunUntil(() => created.IsCompleted, "the game is made");
             created.Wait();
             // On the game, as the bonus host puts it (its rounds' steps play on its frames).
-            host.Game.AddChild(game.Scene);
-            game.Start();
-
-            ContainerNode Scene() => (ContainerNode)game.Scene;
-            void Pick(string id)
-            {
-                var before = host.Server.Balance;
-                host.Click(Scene, id);
-                host.RunUntil(() => host.Server.Balance > before, id + " is answered");
-            }
-            host.Click(Scene, "start");
-            // The barn's eggs rest locked until their round takes them (the carrots' round knows only its carrots).
-            host.RunUntil(() => Scene().FindByUniqueId("egg3.button", '.') != null, "the barn is shown");
-            foreach (var i in Enumerable.Range(0, 4))
-            {
-                ((ButtonNode)Scene().FindByUniqueId($"egg{i}.button", '.')).Disabled = true;
-            }
-            Pick("item7");
-            // The key wins nothing and opens the eggs: the picked egg's prize counts up on it.
-            host.Click(Scene, "item12");
-            var beforeEgg = host.Server.Balance;
-            Pick("egg2.button");
-            var egg = (host.Server.Balance - beforeEgg).ToString("#,0", System.Globalization.CultureInfo.InvariantCulture);
-            host.RunUntil(() => (Scene().FindByUniqueId("egg2.button.valuetext", '.') as BitmapTextNode)?.TextRenderer.Text == egg, "the egg shows its prize");
-            // Back on the carrots for the picks left; the last ends the bonus on its finish round.
-            foreach (var carrot in new[] { "item3", "item9", "item14" })
-            {
-                Pick(carrot);
-            }
-            host.Click(Scene, "collect");
-            host.RunUntil(() => closed == 1, "the game asks to close");
-            game.Stop();
-
-            var won = host.Server.Balance - balance;
-            Assert.True(won > 0);
-            Assert.Equal(won, game.ResultingWin);
-            Assert.Equal(new[] { (double)won }, reported);
-            game.Dispose();
+            host.Game.AddChild(play.Game.Scene);
+            play.Game.Start();
+            return play;
         }
 
+        private sealed class MiniGame25Play
+        {
+            private readonly MiniGameHost _host;
+            private int _closed;
+            private readonly List<double> _reported = new List<double>();
+
+            public MiniGame25Play(MiniGameHost host, ZALVETIA.Machines.Minigame.MiniGame25.MiniGame25 game)
+            {
+                _host = host;
+                Game = game;
+                game.CloseRequest += (s, e) => _closed++;
+                game.PointsChanged += (s, e) => _reported.Add(e.Count);
+            }
+
+            public ZALVETIA.Machines.Minigame.MiniGame25.MiniGame25 Game { get; }
+
+            public ContainerNode Scene() => (ContainerNode)Game.Scene;
+
+            /// <summary>The barn's eggs rest locked until their round takes them (the carrots' round knows only its carrots).</summary>
+            public void LockEggs()
+            {
+                _host.RunUntil(() => Scene().FindByUniqueId("egg3.button", '.') != null, "the barn is shown");
+                foreach (var i in Enumerable.Range(0, 4))
+                {
+                    ((ButtonNode)Scene().FindByUniqueId($"egg{i}.button", '.')).Disabled = true;
+                }
+            }
+
+            public void Pick(string id)
+            {
+                var before = _host.Server.Balance;
+                _host.Click(Scene, id);
+                _host.RunUntil(() => _host.Server.Balance > before, id + " is answered");
+            }
+
+            /// <summary>The carrots' three picks left, the finish round's collect, and the bonus's whole win reported once.</summary>
+            public void PlayToItsEnd(long balance)
+            {
+                foreach (var carrot in new[] { "item3", "item9", "item14" })
+                {
+                    Pick(carrot);
+                }
+                _host.Click(Scene, "collect");
+                _host.RunUntil(() => _closed == 1, "the game asks to close");
+                Game.Stop();
+
+                var won = _host.Server.Balance - balance;
+                Assert.True(won > 0);
+                Assert.Equal(won, Game.ResultingWin);
+                Assert.Equal(new[] { (double)won }, _reported);
+                Game.Dispose();
+            }
+        }
         [Fact]
         public void TheBurgerGameStartsFromTheBonusWithItsItemsToPick()
         {
