@@ -1139,25 +1139,29 @@ namespace Machines.Tests
             Assert.Empty(errors.Errors);
         }
 
-        [Fact]
-        public async Task Slot409s_re_spins_from_free_spins_stick_the_giant_scatter_and_play_to_the_free_spins_end_and_idle()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task Slot409s_re_spins_from_free_spins_stick_the_giant_scatter_and_play_to_the_free_spins_end_and_idle(bool doubleGrid)
         {
             const int slot409 = 409;
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot409);
             var configuration = server.Configuration(slot409);
             var errors = new FeatureErrors();
-            var files = Slot409ReSpinsFiles();
-            // The giant sticky icons' holder (its name the module's) and the giant green scatter's scene by its tag; the free spins'
-            // popups.
-            files["slot/scene.object"] += "\nnode sticky_icons_giant_holder 500x300";
+            var files = doubleGrid ? Slot409DoubleGridFiles() : Slot409ReSpinsFiles();
+            // The giant sticky icons' holder (the double grid's, one a grid; their names the modules') and the giant green scatter's
+            // scene by its tag; the free spins' popups.
+            files["slot/scene.object"] += doubleGrid ? "\nnode sticky_icons_giant_left 500x300\nnode sticky_icons_giant_right 500x300" : "\nnode sticky_icons_giant_holder 500x300";
             files["game409/slot/sticky_icons/scatter_green_giant.object"] = "control root anim win idle highlight\ntext coin_txt";
             foreach (var popup in new[] { "start_freespins", "end_freespins", "end_freespins_nowin" })
                 files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext freespins_text\ntext win_text";
             var (game, machineScope) = await StartSlot409Async(host, server, slot409, typeof(Slot409Builder), files, errors);
             // A paid spin shows the scatters (10) down reels 2 and 3, which give two free spins, and green scatters down reel 1; each
             // free spin's giant icon (reels 1 to 3) is a green scatter, whose nine cells give three re-spins; the first re-spin of
-            // each lands brown chests down reel 0 and black ones down reel 4. No line wins.
+            // each lands brown chests down reel 0 and black ones down reel 4 (of each grid: the theory's second row plays them on the
+            // double grid, mode 2, the giant standing on both). No line wins.
+            configuration.ReSpinsMode = doubleGrid ? 2 : 0;
             configuration.ScattersForFreeSpins = 3;
             configuration.FreeSpinsWon = 2;
             configuration.ReSpinsForIcons = 9;
@@ -1178,10 +1182,13 @@ namespace Machines.Tests
             // The free spins' engines (1 to 3) shown again as the second free spin asks.
             var freeSpinsGrid = new List<bool>();
             machine.GetState<Evtero.Fsm.BaseState>("FreeSpin").Entering += () => freeSpinsGrid.Add(Enumerable.Range(0, 13).All(engine => engines[engine].Active == engine is >= 1 and <= 3));
-            // As each round's last re-spin stops: the giant sticky icon and the re-spins' sticky icons drawn (each its cell, holder, tag
-            // and coins) and the footer's win, and as the answers tell them: the giant's, its nine cells' worth as the free spin paid them, and each sticky
-            // cell's of the last answer's view (the giant's cells take its icon), a scatter's worth its value times the bet, a chest's
-            // what it collected.
+            // As each round's last re-spin stops: the re-spins' engines shown (the single grid's rows, 4 to 6, or the double one's, 7 to
+            // 12), the giant sticky icon (one a grid) and the re-spins' sticky icons drawn (each its cell, holder, tag and coins) and the
+            // footer's win, and as the answers tell them: the giant's, its nine cells' worth as the free spin paid them, and each sticky
+            // cell's of the last answer's view (the giant's cells take its icon; the right grid's reels after the left's, its rows'
+            // holders 10 to 12), a scatter's worth its value times the bet, a chest's what it collected.
+            var grids = doubleGrid ? 2 : 1;
+            var reSpinsGrid = new List<bool>();
             (int, int, string, string, double) Drawn(ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Sticky.Slot409StickyIconUiControl icon) =>
                 (icon.IconIndex.Reel, icon.IconIndex.Line, icon.Node.Parent.Id, icon.Id, icon.CoinsValue);
             var stuck = new List<(int, int, string, string, double)>();
@@ -1190,12 +1197,14 @@ namespace Machines.Tests
             machine.GetState<Evtero.Fsm.BaseState>("EndOfRespins").Entering += () =>
             {
                 footer.Add((wins.Sum(), machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.WinAmount.FooterWinAmountController>().CurrentWinAmount));
-                stuck.AddRange(new[] { "GiantStickyRegularRs", "StickyRegularReSpins" }.SelectMany(name => machineScope.ResolveNamed<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>(name)
+                reSpinsGrid.Add(Enumerable.Range(0, 13).All(engine => engines[engine].Active == (doubleGrid ? engine >= 7 : engine is >= 4 and <= 6)));
+                stuck.AddRange((doubleGrid ? new[] { "GiantStickyDoubleRs", "StickyDoubleReSpins" } : new[] { "GiantStickyRegularRs", "StickyRegularReSpins" }).SelectMany(name => machineScope.ResolveNamed<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>(name)
                     .GetIcons<ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Sticky.Slot409StickyIconUiControl>().Select(Drawn).OrderBy(icon => icon)));
                 var view = machine.GetStop().CurrentResponse.ViewReels;
-                told.Add((1, 0, "sticky_icons_giant_holder", "scatter_green_giant", wins[wins.Count - 4]));
-                told.AddRange(Enumerable.Range(0, 15).Select(cell => (reel: cell / 3, row: cell % 3, icon: view[cell / 3][cell % 3])).Select(cell => (cell.reel, cell.row,
-                    $"sticky_icons_holder_{4 + cell.row}", cell.icon == 13 ? "scatter_green" : configuration.ChestKinds[cell.icon].ToLowerInvariant() + "_chest",
+                told.AddRange(doubleGrid ? new[] { (1, 0, "sticky_icons_giant_left", "scatter_green_giant", wins[wins.Count - 4] / 2.0),
+                    (6, 0, "sticky_icons_giant_right", "scatter_green_giant", wins[wins.Count - 4] / 2.0) } : new[] { (1, 0, "sticky_icons_giant_holder", "scatter_green_giant", (double)wins[wins.Count - 4]) });
+                told.AddRange(Enumerable.Range(0, 15 * grids).Select(cell => (reel: cell / 3, row: cell % 3, icon: view[cell / 3][cell % 3])).Select(cell => (cell.reel, cell.row,
+                    $"sticky_icons_holder_{(doubleGrid ? 7 + cell.row + 3 * (cell.reel / 5) : 4 + cell.row)}", cell.icon == 13 ? "scatter_green" : configuration.ChestKinds[cell.icon].ToLowerInvariant() + "_chest",
                     (double)(cell.icon == 13 ? configuration.ReSpinsStickyIcons[13] * configuration.Bets[0]
                         : answers.Current.ChestRewards.CollectedChests.Single(chest => chest.Position.Reel == cell.reel && chest.Position.Line == cell.row).Reward))));
             };
@@ -1207,8 +1216,9 @@ namespace Machines.Tests
             var round = new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins" };
             Assert.Equal(new[] { "Stop", "Scatter", "FreeSpin" }.Concat(round).Append("FreeSpin").Concat(round).Append("Idle"), visited);
             Assert.Equal(new[] { false, true }, freeSpinsGrid);
+            Assert.Equal(new[] { true, true }, reSpinsGrid);
             Assert.Equal(told, stuck);
-            Assert.Equal(configuration.ReSpinsStickyIcons[13] * 9 * configuration.Bets[0], wins[1]);
+            Assert.Equal(configuration.ReSpinsStickyIcons[13] * 9 * configuration.Bets[0] * grids, wins[1]);
             // The footer's win, as each round ends: the free spins' so far.
             Assert.All(footer, win => Assert.Equal(win.Item1, win.Item2));
             // Back on the base grid, filled with regular icons; the balance the server's less the bet and plus the free spins' and
@@ -1238,17 +1248,7 @@ namespace Machines.Tests
             configuration.ReSpinsReels.Clear();
             configuration.ReSpinsReels.AddRange(new[] { 0, 18, 20, 0, 0 }.Select(icon => Enumerable.Repeat(icon, 10).ToList()));
             var errors = new FeatureErrors();
-            var files = Slot409ReSpinsFiles();
-            // The double grid's sticky icons' holders over its rows (their names the module's), its grids' panels with their chests
-            // and the middle one's white chest, its grids' counters (their names its module's and panels'), the scatters' and the
-            // white chest's scenes by their tags.
-            files["slot/scene.object"] += string.Concat(Enumerable.Range(7, 6).Select(engine => $"\nnode sticky_icons_holder_{engine} 500x100"))
-                + string.Concat(new[] { "left", "right" }.Select(side => $"\ncontrol respin_panel_{side} show default" + string.Concat(new[] { "black", "brown" }.Select(chest =>
-                    $"\ncontrol {chest}_chest anim^ highlight static hide @respin_panel_{side}\ntext txt @{chest}_chest")) + $"\ncontrol rs_counter_{side} show hide win\ntext txt_reSpins @rs_counter_{side}"))
-                + "\ncontrol respin_panel_middle show default\ncontrol white_chest anim^ highlight static hide @respin_panel_middle\ntext txt @white_chest";
-            foreach (var tag in new[] { "scatter_blue", "scatter_white", "white_chest" })
-                files[$"game409/slot/sticky_icons/{tag}.object"] = "control root anim win idle highlight\ntext coin_txt";
-            var (game, machineScope) = await StartSlot409Async(host, server, slot409, typeof(Slot409Builder), files, errors);
+            var (game, machineScope) = await StartSlot409Async(host, server, slot409, typeof(Slot409Builder), Slot409DoubleGridFiles(), errors);
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
             var answers = machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Slot409MaasSpinModel>>();
@@ -1326,6 +1326,23 @@ namespace Machines.Tests
             files["slot/sounds.object"] = "sound scatterWin_sound\ncontrol anticipationStart\nsound anticipationStart_player @anticipationStart\ncontrol trail_sound trail default";
             files["slot/popups/start_respins/scene.object"] = "control root show hide\ntext respin_text";
             files["slot/popups/end_respins/scene.object"] = "control root show hide\ntext win_text\ntext respin_text";
+            return files;
+        }
+
+        /// <summary>
+        /// 409's files with its double grid's re-spins' (see Slot409ReSpinsFiles): the sticky icons' holders over its rows (their names
+        /// the module's), its grids' panels with their chests and the middle one's white chest, its grids' counters (their names its
+        /// module's and panels'), the blue and white scatters' and the white chest's scenes by their tags.
+        /// </summary>
+        private static Dictionary<string, string> Slot409DoubleGridFiles()
+        {
+            var files = Slot409ReSpinsFiles();
+            files["slot/scene.object"] += string.Concat(Enumerable.Range(7, 6).Select(engine => $"\nnode sticky_icons_holder_{engine} 500x100"))
+                + string.Concat(new[] { "left", "right" }.Select(side => $"\ncontrol respin_panel_{side} show default" + string.Concat(new[] { "black", "brown" }.Select(chest =>
+                    $"\ncontrol {chest}_chest anim^ highlight static hide @respin_panel_{side}\ntext txt @{chest}_chest")) + $"\ncontrol rs_counter_{side} show hide win\ntext txt_reSpins @rs_counter_{side}"))
+                + "\ncontrol respin_panel_middle show default\ncontrol white_chest anim^ highlight static hide @respin_panel_middle\ntext txt @white_chest";
+            foreach (var tag in new[] { "scatter_blue", "scatter_white", "white_chest" })
+                files[$"game409/slot/sticky_icons/{tag}.object"] = "control root anim win idle highlight\ntext coin_txt";
             return files;
         }
 
