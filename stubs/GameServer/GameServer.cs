@@ -27,7 +27,8 @@
 //                                    random free spins where the machine has them (randomFreeSpins),
 //                                    or begins the machine's re-spins (MachineConfiguration.CheatReSpins);
 //                                    icons that fill a machine's progressive open its mini game
-//                                    (MachineConfiguration.ProgressiveMiniGameId), named as a scatter;
+//                                    (MachineConfiguration.ProgressiveMiniGameId), named as a scatter
+//                                    (unnamed where a progress panel asks for it: ProgressivePanelBonus);
 //                                    a domino path beside it lays a domino a step (MachineConfiguration.Dominoes),
 //                                    its steps stopping on a path's prize pay it (DominoPrizes);
 //                                    a bonus names the room the server draws of the machine's bonus
@@ -599,7 +600,7 @@ namespace StandIns
                 ["freeSpinsAmount"] = state.FreeSpinsAmount,
                 ["freeSpinsMultiplier"] = state.FreeSpinsMultiplier,
                 ["lastScatterChoose"] = state.ScatterChoice,
-                ["scatter"] = scatter || freeSpinsScatter || state.ProgressiveOpen || randomFreeSpins,
+                ["scatter"] = scatter || freeSpinsScatter || state.ProgressiveOpen && !configuration.ProgressivePanelBonus || randomFreeSpins,
                 ["randomFreeSpins"] = state.RandomFreeSpins,
                 ["bonus"] = bonus,
                 // (The room the server draws for the bonus, where the machine's bonus opens in rooms.)

@@ -128,6 +128,12 @@ namespace StandIns
         public int ProgressiveMiniGameId;
 
         /// <summary>
+        /// When true, the mini game that a full progressive opens is the machine's progress panel's bonus, which the panel
+        /// asks for itself after the spin (machine 110's): the spin names its id but not as a scatter.
+        /// </summary>
+        public bool ProgressivePanelBonus;
+
+        /// <summary>
         /// When above 0, a domino path beside the progressive (machine 164's panel): each step of the progressive (its icons
         /// shown) lays a domino, drawn of this many (164's double-six set, 28), on the path, which the answers tell as
         /// DOMINO_FEATURE: the path since the bar last filled (dominoPath) and the last spin's dominoes (generatedValues); with

@@ -1139,6 +1139,48 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// Machine 110's progress panel (its progressive 1, of three): each spin's progress icons (13, two a spin beside the line
+        /// cheat's win) move it on; the second spin fills it and plays its bonus (its popup's show and win, both invented), whose
+        /// prize the server pays; the slot is told each spin's win and the prize once: the session's coins are the server's
+        /// balance, the machine idle.
+        /// </summary>
+        [Fact]
+        public async Task Slot110_full_progress_panel_plays_its_bonus_and_pays_its_prize_once()
+        {
+            const int machine = 110;
+            using var host = RangeHost();
+            var files = new Dictionary<string, string> { ["slot/popups/progressbar/scene.object"] = "control root show win" };
+            void Configure(MachineConfiguration c)
+            {
+                c.ProgressiveIds = new List<int> { 1 };
+                c.ProgressiveIcons = new List<int> { 13 };
+                c.ProgressiveSize = 3;
+                c.ProgressiveMiniGameId = 2;
+                c.ProgressivePanelBonus = true;
+                c.Reels = c.Reels.Select(strip => strip.Where(icon => icon != 13).ToList()).ToList();
+                c.Reels[0] = Enumerable.Repeat(13, c.Rows).ToList();
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var spins = 0;
+                long won = 0;
+                stateMachine.MakeRequest.ParamedEntered += (answer, _) => (spins, won) = (spins + 1, won + (long)answer.WinAmount);
+                for (var spin = 1; spin <= 2; spin++)
+                {
+                    environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line;
+                    host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                    host.RunUntil(() => spins == spin && stateMachine.ActiveStateIs(stateMachine.Idle.Id), $"spin {spin} ends in idle");
+                }
+
+                Assert.True(server.Balance > GameServer.StartingBalance - 2 * bet + won, "the bonus's prize is paid");
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
+        }
+
+        /// <summary>
         /// Machine 54's progressive game (2): a spin whose icons (3) fill its bar names the game as its scatter; the icons fly
         /// to the bar, whose end opens the pick over the slot with the bar's prize pool; the pick's prize is paid, the back
         /// button closes the game and the bar's prize starts over, the machine idle. Opened while the server holds the game
