@@ -116,7 +116,7 @@ namespace Machines.Tests
             string Element(string name, string steps) => $"<linkedState name=\"{name}\">{steps}</linkedState>";
             string Buttons(string template, int count) => $"<Components><Component type=\"Buttons\"><Template value=\"{template}\" count=\"{count}\"/></Component></Components>";
             var config = "<MiniGame name=\"barn\"><Rounds>"
-                + "<Round name=\"intro\" scene=\"bonus/intro.object\">" + Buttons("start", 1) + "</Round>"
+                + "<Round name=\"intro\" type=\"Popup\" scene=\"bonus/intro.object\">" + Buttons("start", 1) + "</Round>"
                 + "<Round name=\"carrots\" type=\"Selection\" scene=\"bonus/barn.object\">" + Buttons("item{0}", 16) + "<Execute>"
                 + Element("Win", Steps(1)) + Element("FirstRoundWin", Steps(1))
                 + Element("BigWin", "<paralleldata><data type=\"EmptyAction\" duration=\"10\"/><data type=\"EmptyAction\" duration=\"10\"/><data type=\"EmptyAction\" duration=\"10\"/>"
@@ -124,7 +124,7 @@ namespace Machines.Tests
                 + Element("EndBonus", Steps(1)) + Element("StartAnimation", Steps(3)) + Element("Lose", Steps(1)) + "</Execute></Round>"
                 + "<Round name=\"eggs\" type=\"Selection\" scene=\"bonus/barn.object\">" + Buttons("egg{0}.button", 4) + "<Execute>"
                 + Element("StartAnimation", Steps(1)) + Element("SecondRoundWin", Steps(3)) + Element("EndBonus", Steps(4)) + "</Execute></Round>"
-                + "<Round name=\"finish\" scene=\"bonus/finish.object\">" + Buttons("collect", 1) + "</Round></Rounds></MiniGame>";
+                + "<Round name=\"finish\" type=\"Popup\" scene=\"bonus/finish.object\">" + Buttons("collect", 1) + "</Round></Rounds></MiniGame>";
             host.WritePackage(25, new Dictionary<string, string>
             {
                 ["bonus/config.xml"] = config,

@@ -162,6 +162,8 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
             token.ThrowIfCancellationRequested();
             StartBonusGameMessage = response;
             BonusGameState = _startParams.IsRestored ? BonusState.Restore : response.GetBonusState();
+            // The popups' dimming layer, for the engine a game makes (the older engine's as 040's).
+            FadeElement = new FadeElement(SlotsGame, _startParams.SceneVersion);
             await Task.Run(() => ReadConfiguration(config => CreateCore(response, config)));
         }
 
@@ -215,7 +217,6 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
         /// </summary>
         protected virtual void CreateCore(TResponse startGameMessage, MiniGameConfiguration gameConfig, int initialRoundId = 0)
         {
-            FadeElement = new FadeElement(SlotsGame, _startParams.SceneVersion);
             var engine = new MiniGameEngine(Scene as ContainerNode, gameConfig, FadeElement.SceneElement as FadeWidgetNode, new UtilsService(), ResourceManager);
             MiniGameEngine = engine;
 
