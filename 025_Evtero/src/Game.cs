@@ -116,6 +116,16 @@ namespace Evtero
 			set => _timeCalculator.TimeScale = value;
 		}
 
+		/// <summary>
+		/// Whether each frame advances the game's time by the view's fixed step (its refresh rate divider over 60 seconds)
+		/// rather than by the time measured since the last frame.
+		/// </summary>
+		public bool IsFixedTimeStep
+		{
+			get => _timeCalculator.IsFixedTimeStep;
+			set => _timeCalculator.IsFixedTimeStep = value;
+		}
+
 		public TimeSpan TotalTime => GameTime.TotalTime;
 
 		public GameState GameState => _state;

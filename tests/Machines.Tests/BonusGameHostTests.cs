@@ -94,7 +94,7 @@ namespace Machines.Tests
             builder.RegisterInstance(host.Requests);
             builder.RegisterInstance(aggregator).As<IEventAggregator>();
             builder.RegisterInstance(new GameService(server.Url, () => new HttpClient())).As<IGameService>();
-            builder.RegisterInstance(new VideoSlotPluginTests.Host()).As<IDispatcher>();
+            builder.RegisterInstance(new VideoSlotPluginTests.Host(host.Game)).As<IDispatcher>();
             builder.RegisterInstance(new UserSettings(new SmartMiniGameTests.Settings()));
             builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() });
             using var container = builder.Build();
@@ -104,9 +104,7 @@ namespace Machines.Tests
             var finished = new Finished();
             aggregator.AddListener(finished);
             plugin.CreateLoadingScreen();
-            var created = plugin.CreateAsync(new ContainerNode(host.Game), new Evtero.Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, aggregator);
-            host.RunUntil(() => created.IsCompleted, "the plug-in is made");
-            await created;
+            host.Load(() => plugin.CreateAsync(new ContainerNode(host.Game), new Evtero.Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, aggregator), "the plug-in is made");
             host.OnGameThread(plugin.Start);
 
             // A test build's cheat asks the server for a bonus on the next spin.
@@ -147,7 +145,7 @@ namespace Machines.Tests
             builder.RegisterInstance(host.Requests);
             builder.RegisterInstance(aggregator).As<IEventAggregator>();
             builder.RegisterInstance(host.GameService);
-            builder.RegisterInstance(new VideoSlotPluginTests.Host()).As<IDispatcher>();
+            builder.RegisterInstance(new VideoSlotPluginTests.Host(host.Game)).As<IDispatcher>();
             var session = new GameSession { SessionInfo = new SessionInfo() };
             session.UserInfo.FirstName = "Alexandrina";
             builder.RegisterInstance(session);

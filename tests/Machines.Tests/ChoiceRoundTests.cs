@@ -34,9 +34,7 @@ namespace Machines.Tests
             var balance = host.Server.Balance;
 
             var game = new MiniGame39(host.GameService, new MinigameStartParams { SubGameId = 39, SceneVersion = ContentSystem.Scenes.SceneVersion.V3 }, host.Game);
-            var created = game.CreateAsync(default, host.Requests, new EventAggregator());
-            host.RunUntil(() => created.IsCompleted, "the game is made");
-            created.Wait();
+            host.Load(() => game.CreateAsync(default, host.Requests, new EventAggregator()), "the game is made");
             host.Game.AddChild(game.Scene);
             game.Start();
 

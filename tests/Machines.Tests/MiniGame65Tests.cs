@@ -29,9 +29,7 @@ namespace Machines.Tests
             host.OpenBonusAsync(65, picks: 3).Wait();
 
             var game = new MiniGame65(host.GameService, new MinigameStartParams { SubGameId = 65, SceneVersion = ContentSystem.Scenes.SceneVersion.V3 }, host.Game);
-            var created = game.CreateAsync(default, host.Requests, new EventAggregator());
-            host.RunUntil(() => created.IsCompleted, "the game is made");
-            created.Wait();
+            host.Load(() => game.CreateAsync(default, host.Requests, new EventAggregator()), "the game is made");
             host.Game.AddChild(game.Scene);
             game.Start();
 

@@ -126,9 +126,7 @@ namespace Machines.Tests
             var reported = new List<double>();
             game.CloseRequest += (s, e) => closed++;
             game.PointsChanged += (s, e) => reported.Add(e.Count);
-            var created = game.CreateAsync(default, host.Requests, new EventAggregator());
-            host.RunUntil(() => created.IsCompleted, "the game is made");
-            created.Wait();
+            host.Load(() => game.CreateAsync(default, host.Requests, new EventAggregator()), "the game is made");
             host.Game.AddChild(game.Scene);
             game.Start();
 

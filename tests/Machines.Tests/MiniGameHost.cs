@@ -10,6 +10,7 @@ using Evtero;
 using Evtero.Actions.Interval;
 using Evtero.Content;
 using Evtero.Fsm;
+using Evtero.Graphics;
 using Evtero.Rules;
 using Evtero.Platform.Null;
 using Evtero.Scene.V3;
@@ -41,7 +42,6 @@ namespace Machines.Tests
         private readonly string _folder = Directory.CreateTempSubdirectory("minigame").FullName;
         private readonly NullPlatform _platform;
         private readonly ThreadSyncContext _loop;
-        private uint _frame;
 
         static MiniGameHost()
         {
@@ -55,7 +55,10 @@ namespace Machines.Tests
         {
             _platform = new NullPlatform(new NullPlatformOptions { CurrentDirectory = _folder });
             _loop = (ThreadSyncContext)SynchronizationContext.Current;
-            Game = new SlotsGame(_platform);
+            Game = new HostedGame(_platform);
+            // The loop turns its frames as fast as it can, not sixty a second as the device's view: each advances the game's time
+            // by the view's fixed step (a sixtieth of a second), the engine's fixed time step.
+            Game.IsFixedTimeStep = true;
             SynchronizationContext.SetSynchronizationContext(null);
         }
 
@@ -92,7 +95,10 @@ namespace Machines.Tests
             await GameService.SpinAsync<SpinResult>(subGameId, bet.id, (long)bet.value, 1, null, ApiRequest.Cheat.Bonus);
         }
 
-        /// <summary>Runs the game loop (what other threads hand to the game thread, and frames) until done.</summary>
+        /// <summary>
+        /// Runs the game loop until done as the device's view does: what other threads hand to the game thread, then a
+        /// frame (the game's time stepped, its update).
+        /// </summary>
         public void RunUntil(Func<bool> done, string what)
         {
             var deadline = DateTime.UtcNow.AddSeconds(60);
@@ -100,10 +106,22 @@ namespace Machines.Tests
             {
                 Assert.True(DateTime.UtcNow < deadline, "timed out waiting until " + what);
                 _loop.Process();
-                _frame++;
-                OnGameThread(() => Game.Update(new GameTime(_frame, TimeSpan.FromMilliseconds(16 * _frame), TimeSpan.FromMilliseconds(16))));
+                OnGameThread(Game.RunOneFrame);
                 System.Threading.Thread.Sleep(1);
             }
+        }
+
+        /// <summary>
+        /// Starts the work on the game thread, as the program's host starts making a machine or a mini game, and runs the
+        /// loop until it has ended (what it awaits goes on in the loop).
+        /// </summary>
+        public void Load(Func<Task> load, string what)
+        {
+            Task loading = null;
+            OnGameThread(() => loading = load());
+            // (Its end is seen before the next frame, as what the test watches from the machine's first frame is set then.)
+            RunUntil(() => { _loop.Process(); return loading.IsCompleted; }, what);
+            loading.GetAwaiter().GetResult();
         }
 
         /// <summary>
@@ -112,7 +130,11 @@ namespace Machines.Tests
         /// </summary>
         public void OnGameThread(Action action)
         {
+            // (The test's thread runs the loop and is the game's thread: after an await it goes on on another.)
+            _loop.AssignThread();
             SynchronizationContext.SetSynchronizationContext(_loop);
+            if (!Game.CheckAccess())
+                ((AbstractThreadEnvironment)Game.GameThreadEnvironment).AssignThread();
             try
             {
                 action();
@@ -121,6 +143,20 @@ namespace Machines.Tests
             {
                 SynchronizationContext.SetSynchronizationContext(null);
             }
+        }
+
+        /// <summary>
+        /// What the program's dispatcher (`GameThreadDispatcher`) does with the game's work: at once on the game thread, else in
+        /// the game thread's loop.
+        /// </summary>
+        public static Task ToGameThreadAsync(Game game, Action action)
+        {
+            if (!game.CheckAccess())
+            {
+                return Task.Factory.StartNew(action, CancellationToken.None, TaskCreationOptions.None, game.Platform.GameThreadEnvironment.TaskScheduler);
+            }
+            action();
+            return Task.CompletedTask;
         }
 
         /// <summary>Clicks the button once the round has enabled it.</summary>
@@ -134,9 +170,26 @@ namespace Machines.Tests
         public void Dispose()
         {
             Server?.DisposeAsync().AsTask().Wait();
-            Game.Dispose();
+            // (on the game thread, where the started game's children let go of what they hold)
+            OnGameThread(Game.Dispose);
             _platform.Dispose();
             Directory.Delete(_folder, true);
+        }
+
+        /// <summary>
+        /// The app's game on the host's view, which shows nothing: its frames update it and set the device up to draw, and draw
+        /// none of its children (the art is blank placeholders, and the older video slots' reels and lines draw sprites that
+        /// none stands for).
+        /// </summary>
+        private sealed class HostedGame : SlotsGame
+        {
+            public HostedGame(NullPlatform platform) : base(platform)
+            {
+            }
+
+            protected override void OnRenderFrame(RenderContext renderContext)
+            {
+            }
         }
 
         /// <summary>The host's request facade: a failed call is tried again.</summary>

@@ -37,9 +37,7 @@ namespace Machines.Tests
             var reported = new List<double>();
             game.CloseRequest += (s, e) => closed++;
             game.PointsChanged += (s, e) => reported.Add(e.Count);
-            var created = game.CreateAsync(default, host.Requests, new EventAggregator());
-            host.RunUntil(() => created.IsCompleted, "the game is made");
-            created.Wait();
+            host.Load(() => game.CreateAsync(default, host.Requests, new EventAggregator()), "the game is made");
             game.Start();
 
             ContainerNode Round() => (ContainerNode)((ContainerNode)game.Scene).Children.LastOrDefault();
@@ -147,9 +145,7 @@ namespace Machines.Tests
         {
             var play = new MiniGame25Play(host, new ZALVETIA.Machines.Minigame.MiniGame25.MiniGame25(host.GameService,
                 new MinigameStartParams { SubGameId = 25, IsRestored = restored, SceneVersion = ContentSystem.Scenes.SceneVersion.V3 }, host.Game));
-            var created = play.Game.CreateAsync(default, host.Requests, new EventAggregator());
-            host.RunUntil(() => created.IsCompleted, "the game is made");
-            created.Wait();
+            host.Load(() => play.Game.CreateAsync(default, host.Requests, new EventAggregator()), "the game is made");
             // On the game, as the bonus host puts it (its rounds' steps play on its frames).
             host.Game.AddChild(play.Game.Scene);
             play.Game.Start();
@@ -224,9 +220,7 @@ namespace Machines.Tests
             // Its burger's builder reads the prizes from the package's bonus/round folder.
             var game = new ZALVETIA.Machines.Minigame.MiniGame107.MiniGame107(host.GameService,
                 new MinigameStartParams { SubGameId = 107, SceneVersion = ContentSystem.Scenes.SceneVersion.V3 }, host.Game);
-            var created = game.CreateAsync(default, host.Requests, new EventAggregator());
-            host.RunUntil(() => created.IsCompleted, "the game is made");
-            created.Wait();
+            host.Load(() => game.CreateAsync(default, host.Requests, new EventAggregator()), "the game is made");
             game.Start();
 
             ContainerNode Round() => (ContainerNode)((ContainerNode)game.Scene).Children.LastOrDefault();
@@ -252,9 +246,7 @@ namespace Machines.Tests
 
             var game = new ZALVETIA.Machines.Slot.Slot.Slot86.MiniGame863(host.GameService,
                 new MinigameStartParams { SubGameId = 86, SceneVersion = ContentSystem.Scenes.SceneVersion.V3 }, host.Game);
-            var created = game.CreateAsync(default, host.Requests, new EventAggregator());
-            host.RunUntil(() => created.IsCompleted, "the game is made");
-            created.Wait();
+            host.Load(() => game.CreateAsync(default, host.Requests, new EventAggregator()), "the game is made");
             game.Start();
 
             ContainerNode Round() => (ContainerNode)((ContainerNode)game.Scene).Children.LastOrDefault();

@@ -54,11 +54,10 @@ namespace Machines.Tests
 
             public Task InitializeAsync(int subGameId, ControlNode collectiblesHolder, ControlNode upgradeBtnInfoTooltipHolder) => Task.CompletedTask;
 
-            public Task ToGameThreadAsync(Action action)
-            {
-                action();
-                return Task.CompletedTask;
-            }
+            /// <summary>The game, on whose thread the program's dispatcher runs the game's work.</summary>
+            public Game Game { get; init; }
+
+            public Task ToGameThreadAsync(Action action) => MiniGameHost.ToGameThreadAsync(Game, action);
 
             public void SetRequestFacade(IRequestFacade requestFacade)
             {
@@ -150,7 +149,7 @@ namespace Machines.Tests
         /// Builds the machine through the factory from its package and the game server, loads it and shows it as the
         /// plugin screen does.
         /// </summary>
-        internal static async Task<GraphicsSlotGame<BaseReelsGame>> StartAsync(MiniGameHost host, GameServer server, int machine, Type builder,
+        internal static Task<GraphicsSlotGame<BaseReelsGame>> StartAsync(MiniGameHost host, GameServer server, int machine, Type builder,
             EventAggregator aggregator, IDictionary<string, string> files = null, Action<ContainerBuilder> register = null, GameSession session = null,
             string customConfig = null, string gameConfig = null)
         {
@@ -196,7 +195,7 @@ namespace Machines.Tests
             session ??= new GameSession();
             // As the program's machines module registers the session.
             containerBuilder.RegisterInstance(session).AsSelf().As<IGameSession>();
-            var services = new Host { Controls = new SlotUiControlFactory(host.Game) };
+            var services = new Host { Controls = new SlotUiControlFactory(host.Game), Game = host.Game };
             // As the program's bootstrapper registers its control factory.
             containerBuilder.RegisterInstance(services).As<IUiControlFactory>();
             register?.Invoke(containerBuilder);
@@ -219,12 +218,15 @@ namespace Machines.Tests
 
             var game = (GraphicsSlotGame<BaseReelsGame>)factory.CreateSlotGame(new GameSubType { gameSubTypeId = machine }, host.Requests);
             game.SetParameters(new PluginFeatures(), null, null, services, default, services);
+            // It stays paused until it has loaded, as the program's host holds it.
+            game.Pause(true);
             game.GetPreloader();
-            await game.LoadAsync(CancellationToken.None);
+            // (from the game thread, as the program's host loads it, the frames running)
+            host.Load(() => game.LoadAsync(CancellationToken.None), $"machine {machine} loads");
             // The plugin screen shows the game's scene, which the game's frames then update.
             host.Game.AddChild(game);
             game.Pause(false);
-            return game;
+            return Task.FromResult(game);
         }
     }
 }

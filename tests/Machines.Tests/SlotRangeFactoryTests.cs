@@ -981,11 +981,10 @@ namespace Machines.Tests
 
             public Task InitializeAsync(int subGameId, ControlNode collectiblesHolder, ControlNode upgradeBtnInfoTooltipHolder) => Task.CompletedTask;
 
-            public Task ToGameThreadAsync(Action action)
-            {
-                action();
-                return Task.CompletedTask;
-            }
+            /// <summary>The game, on whose thread the program's dispatcher runs the game's work.</summary>
+            public Game Game { get; init; }
+
+            public Task ToGameThreadAsync(Action action) => MiniGameHost.ToGameThreadAsync(Game, action);
 
             public void SetRequestFacade(IRequestFacade requestFacade)
             {
@@ -3016,7 +3015,8 @@ namespace Machines.Tests
             feature?.Configure(configuration);
             if (feature?.Played != null)
                 await feature.Played(server);
-            var services = new Host { Service = new GameService(server.Url, () => new HttpClient()), Providers = new ProviderFactory(), Controls = new SlotUiControlFactory(host.Game) };
+            var services = new Host { Service = new GameService(server.Url, () => new HttpClient()), Providers = new ProviderFactory(), Controls = new SlotUiControlFactory(host.Game),
+                Game = host.Game };
             // (What the machine's start plays before its idle state, on its event aggregator before it loads: while it holds the start.)
             var events = new EventAggregator();
             var held = feature?.Loading?.Invoke(server, events);
@@ -3036,8 +3036,11 @@ namespace Machines.Tests
             var game = (GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>)factory.CreateSlotGame(new GameSubType { gameSubTypeId = machine }, host.Requests);
             Assert.Equal(OwnGames.GetValueOrDefault(machine, typeof(GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>)), game.GetType());
             game.SetParameters(new PluginFeatures(), null, null, services, default, services);
+            // It stays paused until it has loaded, as the program's host holds it.
+            game.Pause(true);
             game.GetPreloader();
-            await game.LoadAsync(CancellationToken.None);
+            // (from the game thread, as the program's host loads it, the frames running)
+            host.Load(() => game.LoadAsync(CancellationToken.None), $"machine {machine} loads");
             // A multi-engine slot's stops take each engine's anticipator by the engine's index (153's free spins' slots, 1 to 8).
             if (game.ReelsGame.GameEnvironment is ZALVETIA.Machines.Slot.MultiEngine.MultiEngineMachineEnvironment multiEngine)
                 Assert.InRange(multiEngine.AnticipatorActivator.Count, multiEngine.EnginesCount, int.MaxValue);

@@ -74,9 +74,7 @@ namespace Machines.Tests
             game.CloseRequest += (s, e) => closed++;
             game.PointsChanged += (s, e) => reported.Add(e.Count);
             game.CreateLoadingScreen();
-            var created = game.CreateAsync(null, default, null, default, host.Requests, null, new EventAggregator());
-            host.RunUntil(() => created.IsCompleted, "the game is made");
-            created.Wait();
+            host.Load(() => game.CreateAsync(null, default, null, default, host.Requests, null, new EventAggregator()), "the game is made");
             game.Start();
 
             var scene = (SceneObject)game.Scene;

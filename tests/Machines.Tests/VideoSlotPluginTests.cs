@@ -38,7 +38,7 @@ namespace Machines.Tests
 
             // What the app has done before a machine opens: a frame drawn.
             host.Game.Render();
-            var services = new Host();
+            var services = new Host(host.Game);
             var plugin = new VideoSlotPlugin(host.Game, Machine, new GameService(server.Url, () => new HttpClient()),
                 new Slots.Common.DeviceInfo.UserSettings(new Settings()), new GameSession { SessionInfo = new SessionInfo() }, services,
                 new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{Machine}")));
@@ -48,7 +48,7 @@ namespace Machines.Tests
             var bigWins = new List<ZALVETIA.Machines.ExtraWinType>();
             plugin.ExtraWinGained += (type, levels) => bigWins.Add(type);
             var events = new EventAggregator();
-            await MakeAsync(host, plugin, events);
+            Make(host, plugin, events);
             host.OnGameThread(plugin.Start);
             var bet = plugin.Footer.TotalBet;
             Assert.True(bet > 0);
@@ -84,11 +84,11 @@ namespace Machines.Tests
             var settings = new Slots.Common.DeviceInfo.UserSettings(new Settings());
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(settings);
             var plugin = new VideoSlot3(host.Game, new GameService(server.Url, () => new HttpClient()), settings,
-                new GameSession { SessionInfo = new SessionInfo() }, new Host(), new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}")));
+                new GameSession { SessionInfo = new SessionInfo() }, new Host(host.Game), new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}")));
             var reported = new List<double>();
             plugin.PointsChanged += (s, e) => reported.Add(e.Count);
             var events = new EventAggregator();
-            await MakeAsync(host, plugin, events);
+            Make(host, plugin, events);
             host.OnGameThread(plugin.Start);
             var background = ((Evtero.Scene.V2.SceneObject)plugin.Scene).FindById<Evtero.Scene.V2.SceneObject>("respin.sprite");
             Assert.False(background.Visible);
@@ -163,15 +163,15 @@ namespace Machines.Tests
             var gameService = new GameService(server.Url, () => new HttpClient());
             var session = new GameSession { SessionInfo = new SessionInfo() };
             var controls = new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}"));
-            SelectableVideoSlot plugin = machine == 8 ? new VideoSlot8(host.Game, gameService, settings, session, new Host(), controls)
-                : machine == 48 ? new ZALVETIA.Machines.Slot.VideoSlot.VideoSlot48(host.Game, gameService, settings, session, new Host(), controls)
-                : new ZALVETIA.Machines.Slot.VideoSlot.VideoSlot26(host.Game, gameService, settings, session, new Host(), controls);
+            SelectableVideoSlot plugin = machine == 8 ? new VideoSlot8(host.Game, gameService, settings, session, new Host(host.Game), controls)
+                : machine == 48 ? new ZALVETIA.Machines.Slot.VideoSlot.VideoSlot48(host.Game, gameService, settings, session, new Host(host.Game), controls)
+                : new ZALVETIA.Machines.Slot.VideoSlot.VideoSlot26(host.Game, gameService, settings, session, new Host(host.Game), controls);
             var reported = new List<double>();
             plugin.PointsChanged += (s, e) => reported.Add(e.Count);
             var closed = new List<ZALVETIA.Machines.VideoSlot.FreeSpinsEventArgs>();
             plugin.FreeSpinsPopupClosed += (s, e) => closed.Add(e);
             var events = new EventAggregator();
-            await MakeAsync(host, plugin, events);
+            Make(host, plugin, events);
             var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
             if (machine == 48)
             {
@@ -258,11 +258,11 @@ namespace Machines.Tests
             var settings = new Slots.Common.DeviceInfo.UserSettings(new Settings());
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(settings);
             var plugin = new ZALVETIA.Machines.VideoSlot.Slot35.VideoSlot.VideoSlot35(host.Game, new GameService(server.Url, () => new HttpClient()), settings,
-                new GameSession { SessionInfo = new SessionInfo() }, new Host(), new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}")));
+                new GameSession { SessionInfo = new SessionInfo() }, new Host(host.Game), new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}")));
             var reported = new List<double>();
             plugin.PointsChanged += (s, e) => reported.Add(e.Count);
             var events = new EventAggregator();
-            await MakeAsync(host, plugin, events);
+            Make(host, plugin, events);
             var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
             // The host puts its scene on the game (the plugin screen, initialized), where it plays its scenes' frames, and starts it.
             host.OnGameThread(() =>
@@ -332,9 +332,9 @@ namespace Machines.Tests
             host.Game.Render();
             var settings = new Slots.Common.DeviceInfo.UserSettings(new Settings());
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(settings);
-            var plugin = new VideoSlot18(host.Game, service, settings, new GameSession { SessionInfo = new SessionInfo() }, new Host(host.Game.Platform.GameThreadEnvironment.SynchronizationContext),
+            var plugin = new VideoSlot18(host.Game, service, settings, new GameSession { SessionInfo = new SessionInfo() }, new Host(host.Game),
                 new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}")));
-            await MakeAsync(host, plugin, new EventAggregator());
+            Make(host, plugin, new EventAggregator());
             var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
             host.OnGameThread(() =>
             {
@@ -412,11 +412,8 @@ namespace Machines.Tests
             SmartMiniGameTests.Tap(host, scene, "ship1");
             // The clouds fly in one by one, by the game's time (the others wait off the screen in the art); each touched shows its prize,
             // until the ship's picks are made.
-            var frames = 0;
             host.RunUntil(() =>
             {
-                // (The game's time as the device's frame sets it before its update.)
-                typeof(Game).GetProperty(nameof(Game.GameTime)).SetValue(host.Game, new GameTime(0, TimeSpan.FromMilliseconds(16 * ++frames), TimeSpan.FromMilliseconds(16)));
                 var cloud = scene.FindAllById<Evtero.Scene.V2.Widgets.Button>("cloud")
                     .FirstOrDefault(button => button.IsTouchable && ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetActiveStateId(button) == "up");
                 if (cloud != null)
@@ -636,7 +633,7 @@ namespace Machines.Tests
                     builder.RegisterInstance(host.Requests);
                     builder.RegisterInstance(events).As<IEventAggregator>();
                     builder.RegisterInstance(gameService).As<IGameService>();
-                    builder.RegisterInstance(new Host()).As<IDispatcher>();
+                    builder.RegisterInstance(new Host(host.Game)).As<IDispatcher>();
                     builder.RegisterInstance(settings);
                     builder.RegisterInstance(session);
                     round._container = builder.Build();
@@ -645,11 +642,11 @@ namespace Machines.Tests
                 }
                 else
                 {
-                    round.Plugin = machine == 8 ? new VideoSlot8(host.Game, gameService, settings, session, new Host(), controls)
-                        : new ZALVETIA.Machines.Slot.VideoSlot.VideoSlot26(host.Game, gameService, settings, session, new Host(), controls);
+                    round.Plugin = machine == 8 ? new VideoSlot8(host.Game, gameService, settings, session, new Host(host.Game), controls)
+                        : new ZALVETIA.Machines.Slot.VideoSlot.VideoSlot26(host.Game, gameService, settings, session, new Host(host.Game), controls);
                 }
                 round.Plugin.PointsChanged += (s, e) => round.Reported.Add(e.Count);
-                await MakeAsync(host, round.Plugin, events);
+                Make(host, round.Plugin, events);
                 host.Game.AddChild(round.Scene);
                 host.OnGameThread(round.Plugin.Start);
                 var frames = 0;
@@ -794,8 +791,8 @@ namespace Machines.Tests
             var controls = new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}"));
             // The machine's own plug-in where it has one, as the app's machines' module finds it by its number.
             var own = typeof(VideoSlotPlugin).Assembly.GetTypes().FirstOrDefault(t => System.Text.RegularExpressions.Regex.IsMatch(t.Name, $"^VideoSlot{machine}[A-Za-z]*$"));
-            var plugin = own == null ? new VideoSlotPlugin(host.Game, machine, gameService, settings, session, new Host(), controls)
-                : (VideoSlotPlugin)Activator.CreateInstance(own, host.Game, gameService, settings, session, new Host(), controls);
+            var plugin = own == null ? new VideoSlotPlugin(host.Game, machine, gameService, settings, session, new Host(host.Game), controls)
+                : (VideoSlotPlugin)Activator.CreateInstance(own, host.Game, gameService, settings, session, new Host(host.Game), controls);
             var reported = new List<double>();
             plugin.PointsChanged += (s, e) => reported.Add(e.Count);
             var introClosed = 0;
@@ -803,7 +800,7 @@ namespace Machines.Tests
             var closed = new List<ZALVETIA.Machines.VideoSlot.FreeSpinsEventArgs>();
             plugin.FreeSpinsPopupClosed += (s, e) => closed.Add(e);
             var events = new EventAggregator();
-            await MakeAsync(host, plugin, events);
+            Make(host, plugin, events);
             var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
             // The host puts its scene on the game (the plugin screen, initialized), where its popups' states play (and 12's free
             // spins' scene rises under a video that plays on the scene's frames), and starts it.
@@ -926,12 +923,10 @@ namespace Machines.Tests
         }
 
         /// <summary>The plug-in made as the plugin screen makes it: its loading screen, then its scenes and start answer.</summary>
-        private static async Task MakeAsync(MiniGameHost host, VideoSlotPlugin plugin, EventAggregator events)
+        private static void Make(MiniGameHost host, VideoSlotPlugin plugin, EventAggregator events)
         {
             plugin.CreateLoadingScreen();
-            var created = plugin.CreateAsync(new ContainerNode(host.Game), new Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, events);
-            host.RunUntil(() => created.IsCompleted, "the plug-in is made");
-            await created;
+            host.Load(() => plugin.CreateAsync(new ContainerNode(host.Game), new Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, events), "the plug-in is made");
         }
 
         /// <summary>The plug-in's scene put on the game, initialized, as the plugin screen holds it.</summary>
@@ -951,28 +946,14 @@ namespace Machines.Tests
             Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.StateMachineResourceReader());
         }
 
-        /// <summary>
-        /// The game thread's dispatcher (the test runs the game thread): what it is handed runs at once, or, where the game
-        /// thread's loop is given, on it (a machine that builds a scene on another thread hands it back so).
-        /// </summary>
+        /// <summary>The game thread's dispatcher, as the program's: what it is handed runs in the game thread's loop.</summary>
         internal sealed class Host : IDispatcher
         {
-            private readonly SynchronizationContext _gameThread;
+            private readonly Game _game;
 
-            public Host(SynchronizationContext gameThread = null) => _gameThread = gameThread;
+            public Host(Game game) => _game = game;
 
-            public Task ToGameThreadAsync(Action action)
-            {
-                if (_gameThread == null)
-                {
-                    action();
-                    return Task.CompletedTask;
-                }
-
-                var done = new TaskCompletionSource();
-                _gameThread.Post(_ => { action(); done.SetResult(); }, null);
-                return done.Task;
-            }
+            public Task ToGameThreadAsync(Action action) => MiniGameHost.ToGameThreadAsync(_game, action);
         }
 
         internal sealed class Settings : Slots.Common.DeviceInfo.IKeyValueStorage

@@ -43,9 +43,7 @@ namespace Machines.Tests
             var game = new MiniGame102(host.GameService, new MinigameStartParams { SubGameId = 102, SceneVersion = ContentSystem.Scenes.SceneVersion.V3 }, host.Game);
             var closed = 0;
             game.CloseRequest += (s, e) => closed++;
-            var created = game.CreateAsync(default, host.Requests, new EventAggregator());
-            host.RunUntil(() => created.IsCompleted, "the game is made");
-            created.Wait();
+            host.Load(() => game.CreateAsync(default, host.Requests, new EventAggregator()), "the game is made");
             // The plugin screen shows the game's scene, which the game's frames then update.
             host.Game.AddChild(game.Scene);
             game.Start();

@@ -17,9 +17,18 @@ namespace Slots.Common.Screen
             _game = game;
         }
 
+        /// <summary>
+        /// At once where it is called on the game thread, as the game thread's environment marshals (a machine's start that
+        /// waits there for the work it hands here never waits on itself), else queued to the game thread.
+        /// </summary>
         public Task ToGameThreadAsync(Action action)
         {
-            return Task.Factory.StartNew(action, CancellationToken.None, TaskCreationOptions.None, _game.Platform.GameThreadEnvironment.TaskScheduler);
+            if (!_game.CheckAccess())
+            {
+                return Task.Factory.StartNew(action, CancellationToken.None, TaskCreationOptions.None, _game.Platform.GameThreadEnvironment.TaskScheduler);
+            }
+            action();
+            return Task.CompletedTask;
         }
     }
 }
