@@ -1120,7 +1120,8 @@ namespace Machines.Tests
             // The spin begins them (its start popup closing by itself), each re-spin starts and stops its rows, and their end
             // (its popup) switches back to the base grid, filled anew with regular icons by the background icons' setter, to idle.
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-            host.RunUntil(() => visited.Contains("Idle"), "the re-spins end in idle");
+            // (the reels game back at its idle too: a paid spin may follow)
+            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the re-spins end in idle");
             Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "Idle" }, visited);
             Assert.Equal(given, spun);
             Assert.Equal(last, rows);
@@ -1212,7 +1213,7 @@ namespace Machines.Tests
             // The paid spin's scatters begin the free spins; each free spin's giant scatter begins re-spins on the re-spins' rows, its
             // giant icon stuck over its cells, which play to their end, back to the free spins, the last into their end and idle.
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-            host.RunUntil(() => visited.Contains("Idle"), "the free spins end in idle");
+            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
             var round = new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins" };
             Assert.Equal(new[] { "Stop", "Scatter", "FreeSpin" }.Concat(round).Append("FreeSpin").Concat(round).Append("Idle"), visited);
             Assert.Equal(new[] { false, true }, freeSpinsGrid);
@@ -1289,7 +1290,7 @@ namespace Machines.Tests
             // The spin begins them on the double grid, each re-spin starts and stops both grids' rows, and their end goes back to the
             // base grid and idle.
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-            host.RunUntil(() => visited.Contains("Idle"), "the re-spins end in idle");
+            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the re-spins end in idle");
             Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "Idle" }, visited);
             Assert.True(doubleGrid);
             Assert.Equal(last, rows);

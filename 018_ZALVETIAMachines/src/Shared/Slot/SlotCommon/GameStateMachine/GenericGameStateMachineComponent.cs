@@ -5,6 +5,8 @@ using System.Threading.Tasks;
 using Evtero.Actions.Interval;
 using Evtero.Events;
 using Evtero.Fsm;
+using Evtero.Rules;
+using ReelsEngine.BaseGame;
 using ReelsEngine.BaseGame.SlotBehavior.Actions;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions;
@@ -62,6 +64,7 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
         {
             _reelsGame.OnSlotStop -= OnSlotStop;
             _stateMachine.GetStop().Entered -= OnStop;
+            _stateMachine.GetState<BaseState>("Idle").Entered -= OnIdle;
             if (_reelsGame.GameLogic != null)
             {
                 _reelsGame.GameLogic.MakeRequestToStoppingNextProcess.Triggered -= OnReelsStopping;
@@ -90,6 +93,13 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             freeSpinStart.Action = new LazyAction(() => GameStateMachine.FreeSpinToMakeRequest.Action);
             PlayUnlessBound(logic.FreeSpinToMakeRequest, freeSpinStart);
             logic.MakeRequestToStoppingNextProcess.Triggered += OnReelsStopping;
+            // The rounds the machine plays itself after the reels game's stop (its re-spins, its free spins) leave the reels game
+            // where its stop led it by the answer; it goes back to its idle as the machine comes to its own.
+            foreach (var state in new[] { logic.StartReSpin, logic.ReSpin, logic.LastReSpin, logic.StartFreeSpin, logic.FreeSpin })
+            {
+                _ = new RuleTransition(logic.Idle, state) { Id = state.Id + "ToIdle", Rule = new ParameterRule<string>(ReelsStates.Idle) };
+            }
+            _stateMachine.GetState<BaseState>("Idle").Entered += OnIdle;
             _stateMachine.DoStart((SpinResponse)MachineEnvironment.ResponseWrapper.REStartGameResponse.SpinResponse);
         }
 
@@ -129,6 +139,15 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             if (_stopPlayed)
             {
                 _reelsGame.GameLogic.Stopping.EnterAction = new EmptyIntervalAction(0);
+            }
+        }
+
+        private void OnIdle()
+        {
+            var logic = _reelsGame.GameLogic;
+            if (new[] { logic.StartReSpin, logic.ReSpin, logic.LastReSpin, logic.StartFreeSpin, logic.FreeSpin }.Any(state => logic.ActiveStateIs(state.Id)))
+            {
+                logic.GoTo(ReelsStates.Idle);
             }
         }
 
