@@ -1071,13 +1071,7 @@ namespace Machines.Tests
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
             int[] Grid() => Enumerable.Range(0, 15).Select(cell => engines[0].GetStopedIconIndex(cell / 3, cell % 3)).ToArray();
-            var visited = new List<string>();
-            var wins = new List<long>();
-            foreach (var state in new[] { "Stop", "BeginRespins", "Respins", "EndOfRespins", "Idle" })
-            {
-                machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
-            }
-            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => wins.Add(machine.GetStop().CurrentResponse.WinAmount);
+            var (visited, wins) = Slot409Watched(machine, "Stop", "BeginRespins", "Respins", "EndOfRespins", "Idle");
             // The base grid as the spin that gives them stops it (its answer's view), and the re-spins' rows (engines 4 to 6) as
             // the last re-spin stops them (its view's rows).
             int[] spun = null, given = null;
@@ -1107,9 +1101,7 @@ namespace Machines.Tests
                 var answer = machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Slot409MaasSpinModel>>().Current;
                 if (!visited.Contains("BeginRespins") || answer.ReSpinCount > 0)
                     return;
-                stuck.AddRange(machineScope.ResolveNamed<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>("StickyRegularReSpins")
-                    .GetIcons<ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Sticky.Slot409StickyIconUiControl>()
-                    .Select(icon => (icon.IconIndex.Reel, icon.IconIndex.Line, icon.Node.Parent.Id, icon.Id, icon.CoinsValue)).OrderBy(icon => icon));
+                stuck.AddRange(Slot409Drawn(machineScope, "StickyRegularReSpins"));
                 var view = machine.GetStop().CurrentResponse.ViewReels;
                 told.AddRange(Enumerable.Range(0, 15).Where(cell => sticky.Contains(view[cell / 3][cell % 3])).Select(cell => (cell / 3, cell % 3,
                     $"sticky_icons_holder_{4 + cell % 3}", view[cell / 3][cell % 3] == 13 ? "scatter_green" : configuration.ChestKinds[view[cell / 3][cell % 3]].ToLowerInvariant() + "_chest",
@@ -1131,13 +1123,8 @@ namespace Machines.Tests
             Assert.Equal(stickyIcons ? 9 : 0, stuck.Count);
             if (stickyIcons)
                 Assert.Equal(wins.Sum(), footerWin);
-            var regular = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot409.Configs.Slot409IconsConfig>().RegularIcons;
-            Assert.All(Grid(), icon => Assert.Contains(icon, regular));
             Assert.NotEqual(spun, Grid());
-            // The balance: the server's less the bet and plus the spin's and re-spins' wins, as the last answer told the machine.
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + wins.Sum(), server.Balance);
-            Assert.Equal(server.Balance, machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Slot409MaasSpinModel>>().Current.BalanceInCoins);
-            Assert.Empty(errors.Errors);
+            AssertSlot409BackOnItsBaseGrid(server, machineScope, wins, errors);
         }
 
         [Theory]
@@ -1173,13 +1160,7 @@ namespace Machines.Tests
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
             var answers = machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Slot409MaasSpinModel>>();
-            var visited = new List<string>();
-            var wins = new List<long>();
-            foreach (var state in new[] { "Stop", "Scatter", "FreeSpin", "BeginRespins", "Respins", "EndOfRespins", "Idle" })
-            {
-                machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
-            }
-            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => wins.Add(machine.GetStop().CurrentResponse.WinAmount);
+            var (visited, wins) = Slot409Watched(machine, "Stop", "Scatter", "FreeSpin", "BeginRespins", "Respins", "EndOfRespins", "Idle");
             // The free spins' engines (1 to 3) shown again as the second free spin asks.
             var freeSpinsGrid = new List<bool>();
             machine.GetState<Evtero.Fsm.BaseState>("FreeSpin").Entering += () => freeSpinsGrid.Add(Enumerable.Range(0, 13).All(engine => engines[engine].Active == engine is >= 1 and <= 3));
@@ -1190,8 +1171,6 @@ namespace Machines.Tests
             // holders 10 to 12), a scatter's worth its value times the bet, a chest's what it collected.
             var grids = doubleGrid ? 2 : 1;
             var reSpinsGrid = new List<bool>();
-            (int, int, string, string, double) Drawn(ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Sticky.Slot409StickyIconUiControl icon) =>
-                (icon.IconIndex.Reel, icon.IconIndex.Line, icon.Node.Parent.Id, icon.Id, icon.CoinsValue);
             var stuck = new List<(int, int, string, string, double)>();
             var told = new List<(int, int, string, string, double)>();
             var footer = new List<(long, long)>();
@@ -1199,8 +1178,8 @@ namespace Machines.Tests
             {
                 footer.Add((wins.Sum(), machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.WinAmount.FooterWinAmountController>().CurrentWinAmount));
                 reSpinsGrid.Add(Enumerable.Range(0, 13).All(engine => engines[engine].Active == (doubleGrid ? engine >= 7 : engine is >= 4 and <= 6)));
-                stuck.AddRange((doubleGrid ? new[] { "GiantStickyDoubleRs", "StickyDoubleReSpins" } : new[] { "GiantStickyRegularRs", "StickyRegularReSpins" }).SelectMany(name => machineScope.ResolveNamed<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>(name)
-                    .GetIcons<ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Sticky.Slot409StickyIconUiControl>().Select(Drawn).OrderBy(icon => icon)));
+                stuck.AddRange((doubleGrid ? new[] { "GiantStickyDoubleRs", "StickyDoubleReSpins" } : new[] { "GiantStickyRegularRs", "StickyRegularReSpins" })
+                    .SelectMany(name => Slot409Drawn(machineScope, name)));
                 var view = machine.GetStop().CurrentResponse.ViewReels;
                 told.AddRange(doubleGrid ? new[] { (1, 0, "sticky_icons_giant_left", "scatter_green_giant", wins[wins.Count - 4] / 2.0),
                     (6, 0, "sticky_icons_giant_right", "scatter_green_giant", wins[wins.Count - 4] / 2.0) } : new[] { (1, 0, "sticky_icons_giant_holder", "scatter_green_giant", (double)wins[wins.Count - 4]) });
@@ -1224,12 +1203,7 @@ namespace Machines.Tests
             Assert.All(footer, win => Assert.Equal(win.Item1, win.Item2));
             // Back on the base grid, filled with regular icons; the balance the server's less the bet and plus the free spins' and
             // re-spins' wins, as the last answer told the machine.
-            Assert.True(Enumerable.Range(0, 13).All(engine => engines[engine].Active == (engine == 0)));
-            var regular = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot409.Configs.Slot409IconsConfig>().RegularIcons;
-            Assert.All(Enumerable.Range(0, 15), cell => Assert.Contains(engines[0].GetStopedIconIndex(cell / 3, cell % 3), regular));
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + wins.Sum(), server.Balance);
-            Assert.Equal(server.Balance, answers.Current.BalanceInCoins);
-            Assert.Empty(errors.Errors);
+            AssertSlot409BackOnItsBaseGrid(server, machineScope, wins, errors);
         }
 
         [Fact]
@@ -1253,13 +1227,7 @@ namespace Machines.Tests
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
             var answers = machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Slot409MaasSpinModel>>();
-            var visited = new List<string>();
-            var wins = new List<long>();
-            foreach (var state in new[] { "Stop", "BeginRespins", "Respins", "EndOfRespins", "Idle" })
-            {
-                machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
-            }
-            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => wins.Add(machine.GetStop().CurrentResponse.WinAmount);
+            var (visited, wins) = Slot409Watched(machine, "Stop", "BeginRespins", "Respins", "EndOfRespins", "Idle");
             // As the last re-spin stops: the double grid's engines shown (7 to 12), their rows as it stopped them, the sticky icons
             // drawn (each its cell, holder, tag and coins) and the footer's win; and as the last answer tells them: its view's rows
             // (a sticky icon's cell emptied under it), each sticky cell of its view (the right grid's reels after the left's, its rows'
@@ -1277,9 +1245,7 @@ namespace Machines.Tests
                 var view = machine.GetStop().CurrentResponse.ViewReels;
                 rows = Enumerable.Range(0, 30).Select(cell => engines[7 + cell / 10 % 3 + 3 * (cell % 10 / 5)].GetStopedIconIndex(cell % 5, 0)).ToArray();
                 last = Enumerable.Range(0, 30).Select(cell => sticky.Contains(view[cell % 10][cell / 10]) ? 0 : view[cell % 10][cell / 10]).ToArray();
-                stuck.AddRange(machineScope.ResolveNamed<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>("StickyDoubleReSpins")
-                    .GetIcons<ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Sticky.Slot409StickyIconUiControl>()
-                    .Select(icon => (icon.IconIndex.Reel, icon.IconIndex.Line, icon.Node.Parent.Id, icon.Id, icon.CoinsValue)).OrderBy(icon => icon));
+                stuck.AddRange(Slot409Drawn(machineScope, "StickyDoubleReSpins"));
                 told.AddRange(Enumerable.Range(0, 30).Select(cell => (reel: cell / 3, row: cell % 3, icon: view[cell / 3][cell % 3])).Where(cell => sticky.Contains(cell.icon))
                     .Select(cell => (cell.reel, cell.row, $"sticky_icons_holder_{7 + cell.row + 3 * (cell.reel / 5)}", tags[cell.icon],
                         (double)(configuration.ChestKinds.ContainsKey(cell.icon) ? answers.Current.ChestRewards.CollectedChests.Single(chest => chest.Position.Reel == cell.reel
@@ -1299,12 +1265,7 @@ namespace Machines.Tests
             Assert.Equal(told, stuck);
             Assert.Equal(30, stuck.Count);
             Assert.Equal(wins.Sum(), footerWin);
-            Assert.True(Enumerable.Range(0, 13).All(engine => engines[engine].Active == (engine == 0)));
-            var regular = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot409.Configs.Slot409IconsConfig>().RegularIcons;
-            Assert.All(Enumerable.Range(0, 15), cell => Assert.Contains(engines[0].GetStopedIconIndex(cell / 3, cell % 3), regular));
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + wins.Sum(), server.Balance);
-            Assert.Equal(server.Balance, answers.Current.BalanceInCoins);
-            Assert.Empty(errors.Errors);
+            AssertSlot409BackOnItsBaseGrid(server, machineScope, wins, errors);
         }
 
         /// <summary>409's files with its re-spins' (see Slot409Files).</summary>
@@ -1349,6 +1310,41 @@ namespace Machines.Tests
 
         /// <summary>409's (or its family's) machine built by its builder through the factory on its scene and configs, no free
         /// spins given, its start's scatter icons in its answers' shape: the game and its module's scope.</summary>
+        /// <summary>The states of 409's machine entered, in order, and each stop's win.</summary>
+        private static (List<string> Visited, List<long> Wins) Slot409Watched(IGameStateMachine<SpinResponse> machine, params string[] states)
+        {
+            var visited = new List<string>();
+            var wins = new List<long>();
+            foreach (var state in states)
+            {
+                machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
+            }
+            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => wins.Add(machine.GetStop().CurrentResponse.WinAmount);
+            return (visited, wins);
+        }
+
+        /// <summary>The sticky icons 409's named controller draws: each its cell, holder, tag and coins.</summary>
+        private static IEnumerable<(int, int, string, string, double)> Slot409Drawn(ILifetimeScope machineScope, string controller) =>
+            machineScope.ResolveNamed<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>(controller)
+                .GetIcons<ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Sticky.Slot409StickyIconUiControl>()
+                .Select(icon => (icon.IconIndex.Reel, icon.IconIndex.Line, icon.Node.Parent.Id, icon.Id, icon.CoinsValue)).OrderBy(icon => icon);
+
+        /// <summary>
+        /// Back on 409's base grid (engine 0 alone), filled with regular icons; the balance the server's less the bet and plus the
+        /// stops' wins, as the last answer told the machine; no feature error.
+        /// </summary>
+        private static void AssertSlot409BackOnItsBaseGrid(GameServer server, ILifetimeScope machineScope, List<long> wins, FeatureErrors errors)
+        {
+            var configuration = server.Configuration(409);
+            var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
+            Assert.True(Enumerable.Range(0, 13).All(engine => engines[engine].Active == (engine == 0)));
+            var regular = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot409.Configs.Slot409IconsConfig>().RegularIcons;
+            Assert.All(Enumerable.Range(0, 15), cell => Assert.Contains(engines[0].GetStopedIconIndex(cell / 3, cell % 3), regular));
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + wins.Sum(), server.Balance);
+            Assert.Equal(server.Balance, machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Slot409MaasSpinModel>>().Current.BalanceInCoins);
+            Assert.Empty(errors.Errors);
+        }
+
         private static async Task<(GraphicsSlotGame<BaseReelsGame> Game, ILifetimeScope Scope)> StartSlot409Async(MiniGameHost host, GameServer server,
             int slot409, System.Type builderType, Dictionary<string, string> files, FeatureErrors errors)
         {
