@@ -1058,6 +1058,8 @@ namespace StandIns
             public Dictionary<int, int> HeldIcons = new Dictionary<int, int>();
             public Dictionary<int, long> HeldRewards = new Dictionary<int, long>();
             public List<int> ChestsOnSpin = new List<int>();
+            /// <summary>The re-spins' multipliers not yet taken by a chest (cell: value, see MachineConfiguration.ReSpinsMultipliers).</summary>
+            public Dictionary<int, int> Multipliers = new Dictionary<int, int>();
             /// <summary>The cells of the sticky wilds that stand for the free spins or re-spins in play.</summary>
             public List<int> StickyCells = new List<int>();
             /// <summary>The cells won as wilds in the free spins in play (ExtraWildIcon's).</summary>

@@ -128,11 +128,14 @@ namespace StandIns
         /// <summary>A re-spins' chest held on its cell (of its grid, see HoldStickyIcons), as ChestRewards tells it.</summary>
         private static JObject Chest(MachineConfiguration configuration, MachineState state, int cell) => new JObject
         {
-            ["Position"] = $"{cell % (configuration.Reels.Count * configuration.Rows) / configuration.Reels.Count},"
-                + $"{cell / (configuration.Reels.Count * configuration.Rows) * configuration.Reels.Count + cell % configuration.Reels.Count}",
+            ["Position"] = Position(configuration, cell),
             ["ChestType"] = configuration.ChestKinds[state.HeldIcons[cell]],
             ["Reward"] = state.HeldRewards[cell]
         };
+
+        /// <summary>A cell of the re-spins' grids (see HoldStickyIcons) as the answers tell it: "line,reel" on the view.</summary>
+        private static string Position(MachineConfiguration configuration, int cell) => $"{cell % (configuration.Reels.Count * configuration.Rows) / configuration.Reels.Count},"
+            + $"{cell / (configuration.Reels.Count * configuration.Rows) * configuration.Reels.Count + cell % configuration.Reels.Count}";
 
         private static JObject WayCounts(MachineConfiguration configuration) => new JObject
         {
@@ -247,6 +250,7 @@ namespace StandIns
                             state.ReSpinsAmount = 0;
                             state.HeldIcons.Clear();
                             state.HeldRewards.Clear();
+                            state.Multipliers = new Dictionary<int, int>(configuration.ReSpinsMultipliers);
                             HoldStickyIcons(configuration, state, spin, false);
                         }
                         else
@@ -323,7 +327,8 @@ namespace StandIns
             foreach (var chest in state.ChestsOnSpin)
             {
                 state.HeldRewards[chest] = state.HeldIcons.Keys.Where(cell => cell != chest && (Kind(cell) == null || Kind(chest) != "BROWN")
-                    && (Kind(chest) == "WHITE" || cell / cells == chest / cells)).Sum(cell => state.HeldRewards[cell]);
+                    && (Kind(chest) == "WHITE" || cell / cells == chest / cells)).Sum(cell => state.HeldRewards[cell])
+                    * (state.Multipliers.Remove(chest, out var multiplier) ? multiplier : 1);
             }
 
             var win = (reSpin ? state.ChestsOnSpin : landed).Sum(cell => state.HeldRewards[cell]);
@@ -446,6 +451,9 @@ namespace StandIns
                         .Select(cell => Chest(configuration, state, cell))),
                     ["CollectedChestsOnSpin"] = new JArray(state.ChestsOnSpin.Select(cell => Chest(configuration, state, cell)))
                 } : null,
+                // The re-spins' multipliers not yet taken, where the machine has them (see MachineConfiguration.ReSpinsMultipliers).
+                ["Multipliers"] = state.ReSpinsTotal > 0 && configuration.ReSpinsMultipliers.Count > 0 ? new JArray(state.Multipliers
+                    .Select(multiplier => new JObject { ["Position"] = Position(configuration, multiplier.Key), ["Value"] = multiplier.Value })) : null,
                 // The stand-in plays no random feature (442's spin route reads the answer's: 0, none).
                 ["RandomFeature"] = new JObject { ["FeatureId"] = 0 },
                 ["WayCountsInfo"] = WayCounts(configuration),

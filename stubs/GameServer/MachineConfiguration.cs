@@ -89,6 +89,13 @@ namespace StandIns
         public List<int> TwoGridReSpinsModes = new List<int>();
 
         /// <summary>
+        /// A MAAS machine's re-spins' multipliers (cell on their grids, as ReSpinsStickyIcons' cells are numbered: its value), dealt by
+        /// the spin that gives re-spins and told (Multipliers: [{Position: "line,reel", Value}]) from it to the last re-spin, each until
+        /// a chest that a re-spin lands on its cell takes it: that chest's reward times its value. 409's re-spins of modes 1 and 3 read them.
+        /// </summary>
+        public Dictionary<int, int> ReSpinsMultipliers = new Dictionary<int, int>();
+
+        /// <summary>
         /// A MAAS machine's mini game: a paid spin that shows this many or more of the icon opens it (the route it asks
         /// next is miniGame), whose answer gives FreeSpinsWon free spins.
         /// </summary>

@@ -1048,7 +1048,8 @@ namespace Machines.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public async Task Slot409s_regular_re_spins_play_from_a_spin_to_their_end_and_idle(bool stickyIcons)
+        [InlineData(true, 1)] // its re-spins with multipliers (mode 1)
+        public async Task Slot409s_regular_re_spins_play_from_a_spin_to_their_end_and_idle(bool stickyIcons, int mode = 0)
         {
             const int slot409 = 409;
             using var host = new MiniGameHost();
@@ -1064,6 +1065,11 @@ namespace Machines.Tests
                 configuration.Reels[0] = configuration.Reels[0].ConvertAll(_ => 13);
                 configuration.ReSpinsReels.AddRange(new[] { 0, 18, 19, 0, 0 }.Select(icon => Enumerable.Repeat(icon, 10).ToList()));
             }
+            // Mode 1's multipliers, dealt by the spin that gives them: x2 under row 0's brown chest, x3 under row 1's black one (each
+            // taken by its chest, its reward that many times), x5 on a blank of row 2, which stays to the end.
+            configuration.ReSpinsMode = mode;
+            if (mode == 1)
+                configuration.ReSpinsMultipliers = new Dictionary<int, int> { [1] = 2, [7] = 3, [13] = 5 };
 
             var errors = new FeatureErrors();
             var files = Slot409ReSpinsFiles();
@@ -1108,6 +1114,7 @@ namespace Machines.Tests
                     (double)(view[cell / 3][cell % 3] == 13 ? configuration.ReSpinsStickyIcons[13] * configuration.Bets[0] : answer.ChestRewards.CollectedChests.Single(chest => chest.Position.Reel == cell / 3 && chest.Position.Line == cell % 3).Reward))));
                 footerWin = machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.WinAmount.FooterWinAmountController>().CurrentWinAmount;
             };
+            var multipliers = Slot409Multipliers(machine, machineScope, "StickyRegularReSpinsWithMultiplier", visited);
 
             // The spin begins them (its start popup closing by itself), each re-spin starts and stops its rows, and their end
             // (its popup) switches back to the base grid, filled anew with regular icons by the background icons' setter, to idle.
@@ -1123,6 +1130,10 @@ namespace Machines.Tests
             Assert.Equal(stickyIcons ? 9 : 0, stuck.Count);
             if (stickyIcons)
                 Assert.Equal(wins.Sum(), footerWin);
+            // Mode 1's multipliers as the answer before told them: the spin's three, the chests' two taken on the first re-spin (their
+            // chests' rewards that many times, as told), the last gone at the end.
+            Assert.Equal(multipliers.Told.SkipLast(1).Append(new List<(int, int, int)>()), multipliers.Drawn);
+            Assert.Equal(mode == 1 ? new[] { 3, 1, 1, 0 } : new[] { 0, 0, 0, 0 }, multipliers.Drawn.Select(drawn => drawn.Count));
             Assert.NotEqual(spun, Grid());
             AssertSlot409BackOnItsBaseGrid(server, machineScope, wins, errors);
         }
@@ -1206,8 +1217,10 @@ namespace Machines.Tests
             AssertSlot409BackOnItsBaseGrid(server, machineScope, wins, errors);
         }
 
-        [Fact]
-        public async Task Slot409s_double_grid_re_spins_play_their_blue_and_white_scatters_and_white_chests_to_their_end_and_idle()
+        [Theory]
+        [InlineData(2)]
+        [InlineData(3)] // its double grid's re-spins with multipliers (mode 3)
+        public async Task Slot409s_double_grid_re_spins_play_their_blue_and_white_scatters_and_white_chests_to_their_end_and_idle(int mode)
         {
             const int slot409 = 409;
             using var host = new MiniGameHost();
@@ -1217,7 +1230,11 @@ namespace Machines.Tests
             // reels 0, 3 and 4 stand on both grids; the first re-spin lands brown chests down reel 1 and white ones down reel 2 of
             // each grid. No line wins.
             configuration.ReSpinsForIcons = 3;
-            configuration.ReSpinsMode = 2;
+            configuration.ReSpinsMode = mode;
+            // Mode 3's multipliers, dealt by the spin that gives them: x2 under the left grid's brown chest of row 0, x3 under the right
+            // one's white chest of row 1 (each taken by its chest), x5 on the right one's white scatter of row 2, which stays to the end.
+            if (mode == 3)
+                configuration.ReSpinsMultipliers = new Dictionary<int, int> { [1] = 2, [22] = 3, [28] = 5 };
             configuration.Prizes.Clear();
             configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(icon => reel switch { 0 => 13, 3 => 15, 4 => 14, _ => icon == 10 ? 1 : icon })).ToList();
             configuration.ReSpinsReels.Clear();
@@ -1228,6 +1245,7 @@ namespace Machines.Tests
             var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
             var answers = machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Slot409MaasSpinModel>>();
             var (visited, wins) = Slot409Watched(machine, "Stop", "BeginRespins", "Respins", "EndOfRespins", "Idle");
+            var multipliers = Slot409Multipliers(machine, machineScope, "StickyDoubleReSpinsWithMultiplier", visited);
             // As the last re-spin stops: the double grid's engines shown (7 to 12), their rows as it stopped them, the sticky icons
             // drawn (each its cell, holder, tag and coins) and the footer's win; and as the last answer tells them: its view's rows
             // (a sticky icon's cell emptied under it), each sticky cell of its view (the right grid's reels after the left's, its rows'
@@ -1265,6 +1283,10 @@ namespace Machines.Tests
             Assert.Equal(told, stuck);
             Assert.Equal(30, stuck.Count);
             Assert.Equal(wins.Sum(), footerWin);
+            // Mode 3's multipliers as the answer before told them: the spin's three, the chests' two taken on the first re-spin (their
+            // chests' rewards that many times, as told), the last gone at the end.
+            Assert.Equal(multipliers.Told.SkipLast(1).Append(new List<(int, int, int)>()), multipliers.Drawn);
+            Assert.Equal(mode == 3 ? new[] { 3, 1, 1, 0 } : new[] { 0, 0, 0, 0 }, multipliers.Drawn.Select(drawn => drawn.Count));
             AssertSlot409BackOnItsBaseGrid(server, machineScope, wins, errors);
         }
 
@@ -1284,6 +1306,10 @@ namespace Machines.Tests
                 + string.Concat(Enumerable.Range(0, 15).Select(cell => $"\ncontrol item_{cell} green blue white @scat_holder"));
             foreach (var tag in new[] { "scatter_green", "brown_chest", "black_chest" })
                 files[$"game409/slot/sticky_icons/{tag}.object"] = "control root anim win idle highlight\ntext coin_txt";
+            // The re-spins' multipliers and their frames over the rows, in their holders, and their scenes (names theirs).
+            files["slot/scene.object"] += string.Concat(Enumerable.Range(4, 3).Select(engine => $"\nnode sticky_multiplier_icons_holder_{engine} 500x100\nnode anim_icons_holder_{engine} 500x100"));
+            files["game409/slot/sticky_icons/multiplier.object"] = "control root show highlight default\nmtext multiplier_text";
+            files["game409/slot/sticky_icons/frame.object"] = "control root show default";
             files["game409/slot/anticipators/scene.object"] = "control anticipator_bg_0_1 show default";
             files["slot/sounds.object"] = "sound scatterWin_sound\ncontrol anticipationStart\nsound anticipationStart_player @anticipationStart\ncontrol trail_sound trail default";
             files["slot/popups/start_respins/scene.object"] = "control root show hide\ntext respin_text";
@@ -1292,14 +1318,15 @@ namespace Machines.Tests
         }
 
         /// <summary>
-        /// 409's files with its double grid's re-spins' (see Slot409ReSpinsFiles): the sticky icons' holders over its rows (their names
+        /// 409's files with its double grid's re-spins' (see Slot409ReSpinsFiles): the sticky icons', multipliers' and frames' holders over its rows (their names
         /// the module's), its grids' panels with their chests and the middle one's white chest, its grids' counters (their names its
         /// module's and panels'), the blue and white scatters' and the white chest's scenes by their tags.
         /// </summary>
         private static Dictionary<string, string> Slot409DoubleGridFiles()
         {
             var files = Slot409ReSpinsFiles();
-            files["slot/scene.object"] += string.Concat(Enumerable.Range(7, 6).Select(engine => $"\nnode sticky_icons_holder_{engine} 500x100"))
+            files["slot/scene.object"] += string.Concat(Enumerable.Range(7, 6).Select(engine => $"\nnode sticky_icons_holder_{engine} 500x100"
+                + $"\nnode sticky_multiplier_icons_holder_{engine} 500x100\nnode anim_icons_holder_{engine} 500x100"))
                 + string.Concat(new[] { "left", "right" }.Select(side => $"\ncontrol respin_panel_{side} show default" + string.Concat(new[] { "black", "brown" }.Select(chest =>
                     $"\ncontrol {chest}_chest anim^ highlight static hide @respin_panel_{side}\ntext txt @{chest}_chest")) + $"\ncontrol rs_counter_{side} show hide win\ntext txt_reSpins @rs_counter_{side}"))
                 + "\ncontrol respin_panel_middle show default\ncontrol white_chest anim^ highlight static hide @respin_panel_middle\ntext txt @white_chest";
@@ -1321,6 +1348,29 @@ namespace Machines.Tests
             }
             machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => wins.Add(machine.GetStop().CurrentResponse.WinAmount);
             return (visited, wins);
+        }
+
+        /// <summary>
+        /// 409's re-spins' multipliers that its named controller draws (each its cell and value) as each re-spin stops, before its own
+        /// play, and as the re-spins end (at idle), and as each answer tells them.
+        /// </summary>
+        private static (List<List<(int, int, int)>> Drawn, List<List<(int, int, int)>> Told) Slot409Multipliers(IGameStateMachine<SpinResponse> machine,
+            ILifetimeScope machineScope, string controller, List<string> visited)
+        {
+            var multipliers = machineScope.ResolveNamed<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>(controller);
+            var answers = machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Slot409MaasSpinModel>>();
+            var (drawn, told) = (new List<List<(int, int, int)>>(), new List<List<(int, int, int)>>());
+            void Drawn() => drawn.Add(multipliers.GetIcons<ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Sticky.MultiplierReSpins.Slot409MultiplierUiControl>()
+                .Select(icon => (icon.IconIndex.Reel, icon.IconIndex.Line, icon.MultiplierValue)).OrderBy(icon => icon).ToList());
+            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () =>
+            {
+                if (visited.Contains("BeginRespins"))
+                    Drawn();
+                told.Add((answers.Current.Multipliers?.MultiplierModels ?? new List<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Multiplier.Slot409MultiplierModel>())
+                    .Select(model => (model.IconIndex.Reel, model.IconIndex.Line, model.Value)).OrderBy(icon => icon).ToList());
+            };
+            machine.GetState<Evtero.Fsm.BaseState>("Idle").Entering += Drawn;
+            return (drawn, told);
         }
 
         /// <summary>The sticky icons 409's named controller draws: each its cell, holder, tag and coins.</summary>
