@@ -694,6 +694,7 @@ namespace StandIns
                         state.BonusPicksMade.Clear();
                         state.BonusSecondValues = configuration.BonusKeyPick > 0 ? BonusPrizes(configuration, state, configuration.BonusSecondRoundPrizes) : null;
                         state.BonusSecondRound = false;
+                        state.BonusJackpot = 0;
                         state.BonusRoundPicks.Clear();
                         pickBonus = configuration.ScatterPickBonus && scatters > 0;
                     }
@@ -731,6 +732,12 @@ namespace StandIns
                         var secondRound = state.BonusSecondRound;
                         if (secondRound)
                         {
+                            // (Where the machine's second round's pick wins its jackpot, the picked item holds the jackpot's prize.)
+                            if (configuration.BonusSecondRoundJackpot > 0)
+                            {
+                                state.BonusJackpot = configuration.BonusSecondRoundJackpot;
+                                state.BonusSecondValues[Math.Clamp(selection, 0, state.BonusSecondValues.Count - 1)] = state.BonusJackpot * TotalBet(state);
+                            }
                             levelAmount = state.BonusSecondValues[Math.Clamp(selection, 0, state.BonusSecondValues.Count - 1)];
                         }
                         else if (configuration.BonusKeyPick > 0 && configuration.BonusKeyPick == configuration.BonusPicks - state.BonusPicksLeft + 1)
@@ -782,6 +789,7 @@ namespace StandIns
                         ["totalWin"] = state.BonusAmount,
                         ["totalbet"] = state.LastBet,
                         ["bonusMaxLevel"] = configuration.BonusPicks,
+                        ["jackpot"] = state.BonusJackpot,
                         ["bonusState"] = finished ? configuration.BonusFinishedState : configuration.BonusPlayingState
                     };
                     if (configuration.BonusCoinTable)
@@ -1084,6 +1092,8 @@ namespace StandIns
             /// <summary>A second round's prizes (25's eggs) and whether its pick is the next.</summary>
             public List<long> BonusSecondValues;
             public bool BonusSecondRound;
+            /// <summary>The jackpot the bonus's second round won (BonusSecondRoundJackpot), 0 till then.</summary>
+            public int BonusJackpot;
             /// <summary>The picks of a bonus with a key's second round, in turn: the item, its prize and whether it was the second round's.</summary>
             public List<(int Choice, long Prize, bool Second)> BonusRoundPicks = new List<(int Choice, long Prize, bool Second)>();
             public long BonusAmount;

@@ -270,6 +270,13 @@ namespace StandIns
         public int BonusKeyPick;
         public int BonusSecondRoundPrizes = 4;
 
+        /// <summary>
+        /// When not 0, the key's second round's pick wins its jackpot (25's chicken egg), whichever item it takes: its prize is
+        /// this multiple of the total bet, which that item then holds among the round's prizes; the bonus's answers tell the
+        /// multiple as their jackpot from then on, its restore's too (0 before, and where none is won).
+        /// </summary>
+        public int BonusSecondRoundJackpot;
+
         /// <summary>The prizes a bonus game holds (at least three, and one for each pick).</summary>
         public int BonusPrizes = 3;
 

@@ -63,11 +63,16 @@ namespace Machines.Tests
             game.Dispose();
         }
 
-        [Fact]
-        public void MiniGame25PlaysItsCarrotsAndTheEggRoundItsKeyOpensOnTheOlderEngineAndReportsItsWin()
+        /// <summary>Its key's egg pays its prize; where that egg holds the jackpot (the stand-in's, its multiple of the total bet),
+        /// the hearts show the chicken from the picked egg, and the finish popup the jackpot's win (their states as the game names them).</summary>
+        [Theory]
+        [InlineData(0, "select_carrot", "lose")]
+        [InlineData(5, "select_egg2", "win")]
+        public void MiniGame25PlaysItsCarrotsAndTheEggRoundItsKeyOpensOnTheOlderEngineAndReportsItsWin(int jackpot, string hearts, string finish)
         {
             using var host = new MiniGameHost();
             var balance = OpenMiniGame25Bonus(host);
+            host.Server.Configuration(25).BonusSecondRoundJackpot = jackpot;
             var game = StartMiniGame25(host, restored: false);
             host.Click(game.Scene, "start");
             game.LockEggs();
@@ -78,8 +83,9 @@ namespace Machines.Tests
             game.Pick("egg2.button");
             var egg = (host.Server.Balance - beforeEgg).ToString("#,0", System.Globalization.CultureInfo.InvariantCulture);
             host.RunUntil(() => (game.Scene().FindByUniqueId("egg2.button.valuetext", '.') as BitmapTextNode)?.TextRenderer.Text == egg, "the egg shows its prize");
+            host.RunUntil(() => MiniGame25Play.State(game.Scene().FindByUniqueId("hearts", '.')) == hearts, "the hearts show the egg's prize");
             // Back on the carrots for the picks left; the last ends the bonus on its finish round.
-            game.PlayToItsEnd(balance);
+            game.PlayToItsEnd(balance, finish);
         }
 
         [Fact]
@@ -100,7 +106,7 @@ namespace Machines.Tests
             // picks left play on to its end.
             var game = StartMiniGame25(host, restored: true);
             game.LockEggs();
-            game.PlayToItsEnd(balance);
+            game.PlayToItsEnd(balance, "lose");
         }
 
         /// <summary>Machine 25's package and its bonus opened: its board of sixteen carrots, its second pick the key to the eggs, its
@@ -112,6 +118,8 @@ namespace Machines.Tests
             // three and four groups of steps; the eggs' second is the one that counts the picked egg's prize up.
             string Steps(int count) => string.Concat(Enumerable.Repeat("<paralleldata><data type=\"EmptyAction\" duration=\"10\"/></paralleldata>", count));
             string Element(string name, string steps) => $"<linkedState name=\"{name}\">{steps}</linkedState>";
+            // (the hearts over the eggs, invented, and the finish popup go to the state the game names)
+            string Hearts(string element, string state) => $"<paralleldata><data type=\"ComponentAction\" elementId=\"{element}\" eventId=\"{{{state}}}\"/></paralleldata>";
             string Buttons(string template, int count) => $"<Components><Component type=\"Buttons\"><Template value=\"{template}\" count=\"{count}\"/></Component></Components>";
             var config = "<MiniGame name=\"barn\"><Rounds>"
                 + "<Round name=\"intro\" type=\"Popup\" scene=\"bonus/intro.object\">" + Buttons("start", 1) + "</Round>"
@@ -121,15 +129,17 @@ namespace Machines.Tests
                     + "<data type=\"ComponentAction\" elementId=\"{currentSelectedId}\"><properties><property name=\"Visible\" value=\"True\"/></properties></data></paralleldata>")
                 + Element("EndBonus", Steps(1)) + Element("StartAnimation", Steps(3)) + Element("Lose", Steps(1)) + "</Execute></Round>"
                 + "<Round name=\"eggs\" type=\"Selection\" scene=\"bonus/barn.object\">" + Buttons("egg{0}.button", 4) + "<Execute>"
-                + Element("StartAnimation", Steps(1)) + Element("SecondRoundWin", Steps(3)) + Element("EndBonus", Steps(4)) + "</Execute></Round>"
-                + "<Round name=\"finish\" type=\"Popup\" scene=\"bonus/finish.object\">" + Buttons("collect", 1) + "</Round></Rounds></MiniGame>";
+                + Element("StartAnimation", Steps(1)) + Element("SecondRoundWin", Steps(3) + Hearts("hearts", "HeartsWinState")) + Element("EndBonus", Steps(4)) + "</Execute></Round>"
+                + "<Round name=\"finish\" type=\"Popup\" scene=\"bonus/finish.object\">" + Buttons("collect", 1) + "<Execute>" + Element("StartAnimation", Hearts("root", "FihishState"))
+                + "</Execute></Round></Rounds></MiniGame>";
             host.WritePackage(25, new Dictionary<string, string>
             {
                 ["bonus/config.xml"] = config,
                 ["bonus/intro.object"] = "button start",
                 ["bonus/barn.object"] = string.Join("\n", Enumerable.Range(0, 16).Select(i => $"button item{i}")
-                    .Concat(Enumerable.Range(0, 4).SelectMany(i => new[] { $"node egg{i}", $"button button @egg{i}", "text valuetext @button" }))),
-                ["bonus/finish.object"] = "button collect"
+                    .Concat(Enumerable.Range(0, 4).SelectMany(i => new[] { $"node egg{i}", $"button button @egg{i}", "text valuetext @button" }))
+                    .Append("control hearts select_carrot select_egg0 select_egg1 select_egg2 select_egg3")),
+                ["bonus/finish.object"] = "control root win lose\nbutton collect"
             });
             host.OpenBonusAsync(25, picks: 5).Wait();
             var configuration = host.Server.Configuration(25);
@@ -187,13 +197,17 @@ namespace Machines.Tests
                 _host.RunUntil(() => _host.Server.Balance > before, id + " is answered");
             }
 
-            /// <summary>The carrots' three picks left, the finish round's collect, and the bonus's whole win reported once.</summary>
-            public void PlayToItsEnd(long balance)
+            public static string State(Evtero.Scene.V3.AbstractNode node) => (node as ControlNode)?.StateMachine.GetActiveStates().FirstOrDefault()?.Id;
+
+            /// <summary>The carrots' three picks left, the finish round (its popup's state) and its collect, and the bonus's whole win
+            /// reported once.</summary>
+            public void PlayToItsEnd(long balance, string finish)
             {
                 foreach (var carrot in new[] { "item3", "item9", "item14" })
                 {
                     Pick(carrot);
                 }
+                _host.RunUntil(() => Scene().Children.OfType<ControlNode>().Any(popup => popup.FindByUniqueId("collect", '.') != null && State(popup) == finish), "the finish popup shows " + finish);
                 _host.Click(Scene, "collect");
                 _host.RunUntil(() => _closed == 1, "the game asks to close");
                 Game.Stop();
