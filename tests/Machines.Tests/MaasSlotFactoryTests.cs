@@ -887,7 +887,8 @@ namespace Machines.Tests
                 footerWin = System.Math.Max(footerWin, footer.CurrentWinAmount);
                 return true;
             }
-            host.RunUntil(() => Seen() && visited.Contains("EndOfFreeSpins") && machine.ActiveStateIs("Idle") && State("slot_ctrl") == "bg", "the free spins end in idle");
+            host.RunUntil(() => Seen() && visited.Contains("EndOfFreeSpins") && machine.ActiveStateIs("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)
+                && State("slot_ctrl") == "bg", "the free spins end in idle");
             // The kind's processors: the free spins' begin (its multiplier static, its background, the double grid's switch), the first
             // free spin's post-processor (its stop back to the next free spin) and the end processor, each its flights (with the
             // multiplier or not) and the multiplier's win where its milestone moved (the yellow kinds' and yellow-red's none).
@@ -1501,7 +1502,7 @@ namespace Machines.Tests
                     host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => button.DoClick(), null));
                 }
 
-                return visited.Contains("Idle");
+                return visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle);
             }, "the re-spins end in idle");
             Assert.True(popupShown);
             Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "Idle" }, visited);
