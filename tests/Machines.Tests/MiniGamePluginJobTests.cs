@@ -88,11 +88,15 @@ namespace Machines.Tests
             game.PlayToItsEnd(balance, finish);
         }
 
-        [Fact]
-        public void MiniGame25RestoredReplaysItsPicksMadeBeforeAndGoesOnToItsEnd()
+        /// <summary>A jackpot its key's egg won before is told on the restore: its finish popup shows the win.</summary>
+        [Theory]
+        [InlineData(0, "lose")]
+        [InlineData(5, "win")]
+        public void MiniGame25RestoredReplaysItsPicksMadeBeforeAndGoesOnToItsEnd(int jackpot, string finish)
         {
             using var host = new MiniGameHost();
             var balance = OpenMiniGame25Bonus(host);
+            host.Server.Configuration(25).BonusSecondRoundJackpot = jackpot;
             // The bonus played to the egg its key opened, then the machine closed.
             var before = StartMiniGame25(host, restored: false);
             host.Click(before.Scene, "start");
@@ -106,7 +110,7 @@ namespace Machines.Tests
             // picks left play on to its end.
             var game = StartMiniGame25(host, restored: true);
             game.LockEggs();
-            game.PlayToItsEnd(balance, "lose");
+            game.PlayToItsEnd(balance, finish);
         }
 
         /// <summary>Machine 25's package and its bonus opened: its board of sixteen carrots, its second pick the key to the eggs, its
