@@ -1181,7 +1181,7 @@ namespace Machines.Tests
 
         /// <summary>
         /// Machine 54's progressive game (2): a spin whose icons (3) fill its bar names the game as its scatter; the icons fly
-        /// to the bar, whose end opens the pick over the slot with the bar's prize pool; the pick's prize is paid, the back
+        /// to the bar, whose end opens the pick over the slot with the bar's prize pool; the pick's prize is paid and told to the slot, the back
         /// button closes the game and the bar's prize starts over, the machine idle. Opened while the server holds the game
         /// open (the player left it after the spin), the machine resumes it as it starts; opened once the game was played
         /// to its end, it starts idle without it.
@@ -1246,7 +1246,8 @@ namespace Machines.Tests
                 Assert.Equal((configuration.ProgressiveSize * configuration.Bets[0]).ToString(), totalWin.TextRenderer.Text);
                 var balance = server.Balance;
                 host.OnGameThread(pick);
-                host.RunUntil(() => server.Balance > balance, "the pick's prize is paid");
+                var session = ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).GameSession;
+                host.RunUntil(() => server.Balance > balance && session.CurrentCoins == server.Balance, "the pick's prize is paid and told to the slot");
                 Action back = null;
                 host.RunUntil(() => (back = FindButton(host.Game, "back_btn")) != null, "the progressive game's back button shows");
                 host.OnGameThread(back);
@@ -1422,6 +1423,7 @@ namespace Machines.Tests
                 host.RunUntil(() => server.Balance > balance, "the second pick is paid");
                 host.Click(Round, "collect");
                 host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), $"machine {machine}'s bonus ends in its idle state");
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
             });
         }
 
@@ -1467,6 +1469,7 @@ namespace Machines.Tests
                 host.RunUntil(() => server.Balance > balance, "the second pick is paid");
                 host.Click(Round, "collect");
                 host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its bonus ends in its idle state");
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
             });
         }
 
@@ -2164,6 +2167,7 @@ namespace Machines.Tests
                     host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the restored bonus ends in its idle state");
                     host.RunUntil(() => finished.Count > 0, "the restored feature finishes");
                     Assert.Equal(0, Assert.Single(finished));
+                    Assert.Equal(server.Balance, ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).GameSession.CurrentCoins);
                 });
             }
             finally

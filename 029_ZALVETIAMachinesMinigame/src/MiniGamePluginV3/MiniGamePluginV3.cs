@@ -350,14 +350,15 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
         }
 
         /// <summary>
-        /// The game is over: its win (the last round's; the older engine's, MiniGame25's, ends on none: the server's last
-        /// told) is kept for Stop and the host is asked to close it.
+        /// The game is over: its win (the last round's; where that tells none, as the older engine's MiniGame25 and 190's
+        /// picks' popup, the one the game shares: the server's last told, or 190's picks' sum) is kept for Stop and the
+        /// host is asked to close it.
         /// </summary>
         protected virtual void OnMiniGameEnded(object sender, IGameMessage message)
         {
             if (message?.RoundMessage != null || MiniGameEngine is MiniGame25.MiniGameOld)
             {
-                _totalWin = message?.RoundMessage?.TotalWin ?? ShareTotalWin;
+                _totalWin = message?.RoundMessage?.TotalWin is > 0 and var total ? total : ShareTotalWin;
                 ResultingWin = _totalWin;
             }
             CloseRequest?.Invoke(this, new CloseRequestEventArgs(null));

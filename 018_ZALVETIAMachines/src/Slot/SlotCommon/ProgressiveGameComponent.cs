@@ -10,8 +10,8 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 {
     /// <summary>
     /// The progressive bonus a full progress bar opens: its pick game shown as a popup over the slot with the coins
-    /// collected, each pick asked of the server (the scatter game's request) and its prize shown; the slot hears
-    /// when the game ends.
+    /// collected, each pick asked of the server (the scatter game's request) and its prize shown and told to the slot; the slot
+    /// hears when the game ends.
     /// </summary>
     public class ProgressiveGameComponent : IDisposable
     {
@@ -69,11 +69,13 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             IsPrepared = false;
         }
 
-        /// <summary>Asks the server for the picked prize and shows it.</summary>
+        /// <summary>Asks the server for the picked prize, shows it and tells it to the slot (which adds it to the balance).</summary>
         protected virtual async void OnSelection(int selection)
         {
             var response = await _miniGameRequestAsync(selection);
             _progressiveGame?.ShowResults(response, selection);
+            if (response != null)
+                _eventAggregator.SendMessageAsync(new SlotEvents.Win(response.ProgressivePrize));
         }
 
         protected virtual void OnEnded()
