@@ -573,11 +573,12 @@ namespace StandIns
             // Icons that fill the progressive's bar open its mini game, where the machine has one.
             state.ProgressiveOpen = configuration.ProgressiveMiniGameId != 0 && state.Progress % configuration.ProgressiveSize + steps >= configuration.ProgressiveSize;
             state.Progress += steps;
+            state.BarFull = steps > 0 && state.Progress % configuration.ProgressiveSize == 0;
             // A domino path's dominoes: one a step, drawn of the machine's set.
             state.DominoesLaid = configuration.Dominoes > 0 ? steps : 0;
             state.DominoPath.AddRange(Enumerable.Range(0, state.DominoesLaid).Select(_ => _random.Next(configuration.Dominoes)));
             // (Its steps stopping on a path's prize pay it: the average bet, in whole coins, that many times.)
-            _balance += steps > 0 && configuration.DominoPrizes.TryGetValue(state.Progress % configuration.ProgressiveSize, out var dominoPrize)
+            _balance += steps > 0 && configuration.DominoPrizes.TryGetValue(BarSteps(configuration, state), out var dominoPrize)
                 ? (long)AverageBet(state) * dominoPrize : 0;
             // (Scatters that open no scatter game of the machine only give their free spins, told as such where the machine reads them so.)
             var freeSpinsScatter = scatter && !configuration.ScatterGame && configuration.FreeSpinsScatter;
@@ -892,7 +893,7 @@ namespace StandIns
             // A domino path as it stands (its dominoes since the bar last filled, the last spin's last) and its time left.
             if (configuration.Dominoes > 0)
             {
-                var path = state.DominoPath.TakeLast(state.Progress % configuration.ProgressiveSize).ToList();
+                var path = state.DominoPath.TakeLast(BarSteps(configuration, state)).ToList();
                 features.Add(new JObject { ["triggerType"] = "DOMINO_FEATURE", ["values"] = new JArray(new JObject
                     { ["dominoPath"] = new JArray(path), ["generatedValues"] = new JArray(path.TakeLast(state.DominoesLaid)) }) });
                 state.DominoesUntil ??= DateTime.UtcNow.AddHours(1);
@@ -985,8 +986,8 @@ namespace StandIns
             ? JValue.CreateNull()
             : new JArray(configuration.ProgressiveIds.Select(id => new JObject
             {
-                ["id"] = id, ["active"] = true, ["currentProgress"] = state.Progress % configuration.ProgressiveSize,
-                ["progressiveSize"] = configuration.ProgressiveSize, ["coinsPrizePool"] = state.Progress % configuration.ProgressiveSize * state.LastBet,
+                ["id"] = id, ["active"] = true, ["currentProgress"] = BarSteps(configuration, state),
+                ["progressiveSize"] = configuration.ProgressiveSize, ["coinsPrizePool"] = BarSteps(configuration, state) * state.LastBet,
                 ["checkpoints"] = spin && configuration.DominoPrizes.Count == 0 ? JValue.CreateNull() : new JArray(configuration.ProgressiveMultipliers
                     .Where(jackpot => !spin && jackpot.Key == id).Select(jackpot => new JObject { ["winType"] = "COLLECT_TOTAL_BET_MULTIPLIER_PRIZE", ["value"] = jackpot.Value })
                     .Concat(configuration.DominoPrizes.Select(prize => new JObject
@@ -994,6 +995,11 @@ namespace StandIns
                         ["winType"] = "COLLECT_AVG_BET_MULTIPLIER_PRIZE", ["value"] = prize.Value, ["coordinate"] = prize.Key, ["averageBet"] = AverageBet(state)
                     })))
             }));
+
+        /// <summary>The progressive's steps on its bar: round its size, a bar that the last spin's steps filled to its end told full (its
+        /// size), as the machines read a full bar, the next step beginning the next bar.</summary>
+        private static int BarSteps(MachineConfiguration configuration, MachineState state) =>
+            state.BarFull ? configuration.ProgressiveSize : state.Progress % configuration.ProgressiveSize;
 
         /// <summary>The average total bet of the paid spins since the machine opened (0 before the first).</summary>
         private static double AverageBet(MachineState state) => state.SpinsPaid == 0 ? 0 : (double)state.BetsPaid / state.SpinsPaid;
@@ -1042,6 +1048,8 @@ namespace StandIns
             public Dictionary<int, int> SpecialCells;
             /// <summary>The progressive's steps made (its icons shown) since the machine opened.</summary>
             public int Progress;
+            /// <summary>The last spin's steps filled the progressive's bar to its end.</summary>
+            public bool BarFull;
             /// <summary>A domino path's dominoes laid since the machine opened, those the last spin laid, and when its time runs out.</summary>
             public List<int> DominoPath = new List<int>();
             public int DominoesLaid;

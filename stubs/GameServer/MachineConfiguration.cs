@@ -107,7 +107,8 @@ namespace StandIns
 
         /// <summary>
         /// A progressive (id 0) that the server tells beside each result, where icons are given: each of them that a spin
-        /// shows moves it on by one, round its size; its prize pool is the line bet for each step made.
+        /// shows moves it on by one, round its size (a spin whose icons fill its bar to its end tells it full: its size, as
+        /// the machines read a full bar); its prize pool is the line bet for each step made.
         /// </summary>
         public List<int> ProgressiveIcons = new List<int>();
         public int ProgressiveSize = 10;

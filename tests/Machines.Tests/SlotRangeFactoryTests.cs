@@ -1075,23 +1075,29 @@ namespace Machines.Tests
         /// congratulations' popup shows until it hides (posted, as its scene's show would run into it: invented), the path's
         /// completion is told, its prize popup shows the path's prize (its checkpoint's multiple, 5, invented, of the average bet
         /// the answer tells: the two spins' bet) until its back button, the panel goes on to its next path and the machine to
-        /// its idle state, the prize in both balances.
+        /// its idle state, the prize in both balances. The second row plays 18 spins before the machine opens (90 steps: the
+        /// fifth path, of thirty, restored with twenty): the second spin completes the fifth path at the bar's end (the server
+        /// telling it full, 100), its congratulations show, no prize popup (the map's end: its map popup has no trigger), and
+        /// the panel starts over on its first path.
         /// </summary>
-        [Fact]
-        public async Task Slot164_domino_path_completed_shows_its_popups_and_the_panel_goes_on_to_its_next_path()
+        [Theory]
+        [InlineData(0)]
+        [InlineData(18)]
+        public async Task Slot164_domino_path_completed_shows_its_popups_and_the_panel_goes_on_to_its_next_path(int played)
         {
             const int machine = 164;
             using var host = RangeHost();
-            // Its panel's paths (the first's ten dominoes, each with its halves' pips), the next domino, the flying ones' halves
-            // and states, and its popups (the congratulations' states, the prize's back button and text).
+            // Its panel's paths (the first's ten dominoes and the fifth's last ten, each with its halves' pips), the next domino,
+            // the flying ones' halves and states, and its popups (the congratulations' states, the prize's back button and text).
             var pips = string.Join(" ", Enumerable.Range(0, 7));
+            string Dominoes(int first, int path) => string.Join("\n", Enumerable.Range(first, 10).Select(domino => $"control domino_{domino} show hide @path_{path}\n"
+                + $"control domino_slice_up {pips} @domino_{domino}\ncontrol domino_slice_down {pips} @domino_{domino}"));
             var files = new Dictionary<string, string>
             {
                 ["slot/scene.object"] = OwnFiles[machine]["slot/scene.object"].Replace("control next_domino @domino_panel", "control next_domino "
                     + string.Join(" ", Enumerable.Range(0, 7).Select(pip => $"next_{pip}")) + " @domino_panel\ncontrol domino_paths "
                     + string.Join(" ", Enumerable.Range(0, 5).Select(path => $"path_{path}")) + " @domino_panel\nnode path_0 @domino_panel\nnode path_1 @domino_panel\n"
-                    + string.Join("\n", Enumerable.Range(0, 10).Select(domino => $"control domino_{domino} show hide @path_0\ncontrol domino_slice_up {pips} @domino_{domino}\n"
-                        + $"control domino_slice_down {pips} @domino_{domino}")))
+                    + $"node path_4 @domino_panel\n{Dominoes(0, 0)}\n{Dominoes(20, 4)}")
                     .Replace("control domino_item_0\ncontrol domino_item_gold\n", string.Concat(new[] { "domino_item_0", "domino_item_gold" }.Select(item =>
                         $"control {item} show landing flying hide disappear\ncontrol domino_slice_up {pips} @{item}\ncontrol domino_slice_down {pips} @{item}\n"))),
                 ["slot/popups/congrats/scene.object"] = "control root show hide",
@@ -1107,7 +1113,8 @@ namespace Machines.Tests
                 c.Reels = Enumerable.Range(0, c.Reels.Count).Select(reel => reel < 5 ? new List<int> { 12, 2, 3, 4, 5, 6 } : new List<int> { 2, 3, 4, 5, 6, 7 }).ToList();
             }
 
-            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            Task Played(GameServer server) => PlayedSpinsAsync(server, machine, Enumerable.Repeat(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None, played).ToArray());
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null, Played), (server, game, bet) =>
             {
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
                 var popups = new Popups();
@@ -1119,12 +1126,19 @@ namespace Machines.Tests
                     ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Scene.V2.SceneObject>(environment.SlotScene, "domino_paths"));
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
                 host.RunUntil(() => spins == 1 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the first spin's five dominoes fly and the machine is idle");
-                Assert.Equal("path_0", path.GetActiveStates().First().Id);
+                Assert.Equal(played == 0 ? "path_0" : "path_4", path.GetActiveStates().First().Id);
                 Assert.Empty(popups);
 
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
                 host.RunUntil(() => popups.Count == 1, "the path's congratulations show");
                 host.OnGameThread(() => Evtero.Ext.SceneObjectExtensions.PostStateMachineEvent((Evtero.Scene.V2.SceneObject)popups[0], "hide"));
+                if (played > 0)
+                {
+                    host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id) && path.GetActiveStates().First().Id == "path_0", "the panel starts over and the machine is idle");
+                    Assert.Single(popups);
+                    Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+                    return;
+                }
                 Action back = null;
                 host.RunUntil(() => popups.Count == 2 && (back = FindButton(host.Game, "back_button")) != null, "the path's prize popup shows");
                 Assert.Equal((5 * bet).ToString("#,0", System.Globalization.CultureInfo.InvariantCulture),
@@ -1141,10 +1155,13 @@ namespace Machines.Tests
         /// Machine 110's progress panel (its progressive 1, of three): each spin's progress icons (13, two a spin beside the line
         /// cheat's win) move it on; the second spin fills it and plays its bonus (its popup's show and win, both invented), whose
         /// prize the server pays; the slot is told each spin's win and the prize once: the session's coins are the server's
-        /// balance, the machine idle.
+        /// balance, the machine idle. The second row's panel, of two, each spin fills from empty to its end (the server telling
+        /// it full, its size): each plays the bonus.
         /// </summary>
-        [Fact]
-        public async Task Slot110_full_progress_panel_plays_its_bonus_and_pays_its_prize_once()
+        [Theory]
+        [InlineData(3)]
+        [InlineData(2)]
+        public async Task Slot110_full_progress_panel_plays_its_bonus_and_pays_its_prize_once(int size)
         {
             const int machine = 110;
             using var host = RangeHost();
@@ -1153,7 +1170,7 @@ namespace Machines.Tests
             {
                 c.ProgressiveIds = new List<int> { 1 };
                 c.ProgressiveIcons = new List<int> { 13 };
-                c.ProgressiveSize = 3;
+                c.ProgressiveSize = size;
                 c.ProgressiveMiniGameId = 2;
                 c.ProgressivePanelBonus = true;
                 c.Reels = c.Reels.Select(strip => strip.Where(icon => icon != 13).ToList()).ToList();

@@ -23,7 +23,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot129.ProgressPanel
         public override async Task<ProgressResult> UpdateProgressAsync(SpinResult spinResult, ProgressiveState progressiveState)
         {
             var next = progressiveState.currentProgress % progressiveState.progressiveSize;
-            var result = new ProgressResult { IsBonus = Current > next };
+            var result = new ProgressResult { IsBonus = Current > next || progressiveState.currentProgress == progressiveState.progressiveSize };
             Current = result.IsBonus ? progressiveState.progressiveSize : next;
 
             var icons = GetIconsToAnimate(FindProgressIcons(spinResult), next);

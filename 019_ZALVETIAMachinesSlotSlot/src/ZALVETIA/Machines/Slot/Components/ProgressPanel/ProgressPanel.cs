@@ -28,8 +28,8 @@ namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
 
     /// <summary>
     /// The progress panel over its view: the progress is the server's current progress within the
-    /// panel's size (23 of 10 shows 3); a value below the one shown means the bar filled this spin, so
-    /// it is shown full and the bonus is due. The icons that bring progress are the spin's progress icons.
+    /// panel's size (23 of 10 shows 3); a value below the one shown, or the server's full mark (the
+    /// size itself), means the bar filled this spin, so it is shown full and the bonus is due. The icons that bring progress are the spin's progress icons.
     /// </summary>
     public class ProgressPanel<TProgressPanelView> : IProgressPanel where TProgressPanelView : IProgressPanelView
     {
@@ -71,7 +71,7 @@ namespace ZALVETIA.Machines.Slot.Components.ProgressPanel
         public virtual async Task<ProgressResult> UpdateProgressAsync(SpinResult spinResult, ProgressiveState progressiveState)
         {
             var next = progressiveState.currentProgress % progressiveState.progressiveSize;
-            var result = new ProgressResult { IsBonus = Current > next };
+            var result = new ProgressResult { IsBonus = Current > next || progressiveState.currentProgress == progressiveState.progressiveSize };
             Current = result.IsBonus ? progressiveState.progressiveSize : next;
 
             var icons = FindProgressIcons(spinResult);
