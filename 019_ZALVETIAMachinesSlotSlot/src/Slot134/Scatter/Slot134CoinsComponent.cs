@@ -100,7 +100,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot134.Scatter
             var response = stateMachine.Scatter.CurrentResponse;
             response.IsScatter = false;
             response.ScatterType = null;
-            _environment.EventAggregator.SendMessageAsync(new SlotEvents.Win(totalWin, 0));
+            // (The spin's win was told as its reels stopped, by the footer's sender: the slot is told the rest, the footer
+            // shows the whole.)
+            _environment.EventAggregator.SendMessageAsync(new SlotEvents.Win(totalWin - response.WinAmount, 0));
+            _environment.Footer?.SetWin(totalWin);
             _environment.EventAggregator.SendMessage<SlotEvents.BonusFinished>();
             _environment.EventAggregator.SendMessageAsync<SlotEvents.PopupIsClosed>();
             stateMachine.Resume();

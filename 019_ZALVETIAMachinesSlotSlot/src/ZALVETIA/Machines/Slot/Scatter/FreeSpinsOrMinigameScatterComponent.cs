@@ -8,7 +8,7 @@ namespace ZALVETIA.Machines.Slot.Scatter
     /// <summary>
     /// A scatter that plays the machine's scatter bonus: as the game state machine enters its scatter on a spin whose
     /// mini game is the bonus's, the bonus plays; what it brings is played on: its mini game (a bonus), its free
-    /// spins, and its prize with the spin's win; then the state machine takes the response again.
+    /// spins, and its prize; then the state machine takes the response again.
     /// </summary>
     public class FreeSpinsOrMinigameScatterComponent : SlotComponent
     {
@@ -53,7 +53,7 @@ namespace ZALVETIA.Machines.Slot.Scatter
             }
         }
 
-        /// <summary>The scatter's response goes on with what the bonus brought, its prize paid with the spin's win.</summary>
+        /// <summary>The scatter's response goes on with what the bonus brought, its prize paid (the footer shows it with the spin's win).</summary>
         protected virtual void ProcessResult(SlotBonusResult result)
         {
             var response = GameStateMachine.Scatter.CurrentResponse;
@@ -72,7 +72,13 @@ namespace ZALVETIA.Machines.Slot.Scatter
                 response.FreeSpins.Count = info.FreeSpinCount;
                 response.FreeSpins.IsBegin = true;
             }
-            MachineEnvironment.EventAggregator.SendMessageAsync(new SlotEvents.Win((long)result.ProgressivePrize + response.WinAmount, 0));
+            // (The spin's win was told as its reels stopped, by the footer's sender: the slot is told the prize, the footer
+            // shows both.)
+            if (result.ProgressivePrize > 0)
+            {
+                MachineEnvironment.EventAggregator.SendMessageAsync(new SlotEvents.Win((long)result.ProgressivePrize, 0));
+                MachineEnvironment.Footer?.SetWin((long)result.ProgressivePrize + response.WinAmount);
+            }
             MachineEnvironment.EventAggregator.SendMessage<SlotEvents.BonusFinished>();
             MachineEnvironment.EventAggregator.SendMessageAsync<SlotEvents.PopupIsClosed>();
             GameStateMachine.Resume();
