@@ -70,11 +70,12 @@ namespace App.Tests
         public async Task A_machine_opened_from_the_started_lobby_loads_in_the_plugin_screen_and_spins_against_the_game_server()
         {
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, 51);
-            // Plain spins: no line pays and no scatter gives free spins (no win's animation to wait for).
+            // No scatter gives free spins, and only five of the best paying icon pay on a line: fifteen times the total bet, a big win.
             var configuration = servers.Game.Configuration(51);
             configuration.ScattersForFreeSpins = int.MaxValue;
             foreach (var icon in configuration.Prizes.Keys.ToList())
                 configuration.Prizes[icon] = new int[5];
+            configuration.Prizes[configuration.Prizes.Keys.Max()][4] = 15 * configuration.Lines.Count;
             var (activity, container) = await StartedApp.StartAsync(servers);
             try
             {
@@ -108,10 +109,16 @@ namespace App.Tests
                 Assert.Contains(container.Resolve<PluginScreen>().SceneObject, game.Children);
                 await WaitUntil(() => slot.Active && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle), "the machine has started");
 
+                // The Line cheat's line (the best paying icon's): the program has big wins on, so the machine plays the big win,
+                // telling its host, and goes on to idle.
+                var bigWins = new List<ZALVETIA.Machines.ExtraWinType>();
+                slot.ExtraWinGained += (awaiter, type, args) => bigWins.Add(type);
+                ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)slot.ReelsGame.GameEnvironment).CheatArea.LastCheat =
+                    Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line;
                 await dispatcher.ToGameThreadAsync(slot.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-                await WaitUntil(() => servers.Game.Balance < GameServer.StartingBalance && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle),
-                    "the reels stop after a spin");
-                var bet = GameServer.StartingBalance - servers.Game.Balance;
+                await WaitUntil(() => bigWins.Count == 1 && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle), "the big win is played");
+                Assert.Equal(ZALVETIA.Machines.ExtraWinType.BigWin, bigWins[0]);
+                var bet = GameServer.StartingBalance + (long)slot.ResponseWrapper.SpinResult.winAmount - servers.Game.Balance;
                 // The spin's bet times the answer's experience multiplier is the player's experience.
                 Assert.Equal(bet, container.Resolve<ExperienceController>().Experience);
             }

@@ -3061,7 +3061,8 @@ namespace Machines.Tests
 
             var game = (GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>)factory.CreateSlotGame(new GameSubType { gameSubTypeId = machine }, host.Requests);
             Assert.Equal(OwnGames.GetValueOrDefault(machine, typeof(GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>)), game.GetType());
-            game.SetParameters(new PluginFeatures(), null, null, services, default, services);
+            // (with the features that the program's machines' module hands: auto spins, big and mega wins)
+            game.SetParameters(new PluginFeatures { IsAutoSpinEnabled = true, IsBigWinEnabled = true, IsMegaWinEnabled = true }, null, null, services, default, services);
             // It stays paused until it has loaded, as the program's host holds it.
             game.Pause(true);
             game.GetPreloader();

@@ -29,8 +29,8 @@ namespace ZALVETIA.Machines.Slot.Components
         /// <summary>The state machine's request state (the spin asked of the server); known once the state machine is.</summary>
         protected MakeRequest<SpinResponse> MakeRequestState => GameStateMachine.MakeRequest;
 
-        /// <summary>The spin response the state machine holds (the last one asked for).</summary>
-        protected SpinResponse CurrentResponse => GameStateMachine?.MakeRequest.CurrentResponse;
+        /// <summary>The spin response the state machine holds (the last one asked for); a machine with none, its reels game's.</summary>
+        protected SpinResponse CurrentResponse => GameStateMachine != null ? GameStateMachine.MakeRequest.CurrentResponse : LoadContext?.ReelsGame?.CurrentResponse;
 
         /// <summary>The spin response before it.</summary>
         protected SpinResponse PreviousResponse => GameStateMachine?.MakeRequest.PreviousResponse;

@@ -127,6 +127,12 @@ namespace ZALVETIA.Common.BootstrapperModules
             });
         }
 
+        /// <summary>
+        /// The lobby's switches of a machine's features: all that the machines carry are on (their auto spins, their big
+        /// and mega wins, which the machines play themselves: the lobby shows no popup of its own).
+        /// </summary>
+        private static PluginFeatures Features() => new PluginFeatures { IsAutoSpinEnabled = true, IsBigWinEnabled = true, IsMegaWinEnabled = true };
+
         /// <summary>The UI controls of a machine's own package (its scenes).</summary>
         private static UiControlFactory PackageControls(IComponentContext context, int gameSubTypeId)
         {
@@ -141,7 +147,7 @@ namespace ZALVETIA.Common.BootstrapperModules
         private static IPlugin Open(IAbstractSlotGame slot, IComponentContext context)
         {
             var graphicsSlot = slot as GraphicsSlotGame<BaseReelsGame>;
-            graphicsSlot?.SetParameters(new PluginFeatures(), null, context.Resolve<IKeyValueStorage>(), PackageControls(context, slot.SubGameId),
+            graphicsSlot?.SetParameters(Features(), null, context.Resolve<IKeyValueStorage>(), PackageControls(context, slot.SubGameId),
                 default, new UpgradeButtonUiControllerCreator());
             slot.Pause(true);
             slot.GetPreloader();
@@ -181,7 +187,7 @@ namespace ZALVETIA.Common.BootstrapperModules
             try
             {
                 // No contest panel stands beside the machine.
-                await plugin.CreateAsync(contestHolder, new Size(0, 0), new PluginFeatures(), CancellationToken.None, requests, null, eventAggregator);
+                await plugin.CreateAsync(contestHolder, new Size(0, 0), Features(), CancellationToken.None, requests, null, eventAggregator);
                 await dispatcher.ToGameThreadAsync(shown);
             }
             catch (Exception e)
