@@ -1280,6 +1280,42 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// 54's big win (the Line cheat's line pays fifteen times the total bet, the program's big wins on): its progressive,
+        /// which hears the slot's big win, waits for the slot's runners to end, then takes its bar again, and the machine
+        /// spins on.
+        /// </summary>
+        [Fact]
+        public async Task Slot54_big_win_is_heard_by_its_progressive_and_the_machine_spins_on()
+        {
+            using var host = RangeHost();
+            var files = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol progress_bar_holder on off\nnode progress @progress_bar_holder\n"
+                    + "node endProgressHolder @progress_bar_holder\ncontrol Moon Show MoonJump @progress_bar_holder\ntext progressSize @progress_bar_holder\n"
+                    + "text currentProgress @progress_bar_holder\ntext prizeCoins @progress_bar_holder\ncontrol Coin anim",
+                ["slot/advance.object"] = "control root sound",
+            };
+            void Configure(MachineConfiguration c)
+            {
+                foreach (var icon in c.Prizes.Keys.ToList())
+                    c.Prizes[icon] = new int[c.Prizes[icon].Length];
+                c.Prizes[c.Prizes.Keys.Max()][^1] = 15 * c.Lines.Count;
+            }
+            await StartAndSpinAsync(host, 54, Builders[54], new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line, Configure, files, game =>
+            {
+                var bigWins = new List<ZALVETIA.Machines.ExtraWinType>();
+                game.ExtraWinGained += (awaiter, type, args) => bigWins.Add(type);
+                return (server, bet) =>
+                {
+                    Assert.Equal(new[] { ZALVETIA.Machines.ExtraWinType.BigWin }, bigWins);
+                    var balance = server.Balance;
+                    host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                    host.RunUntil(() => server.Balance != balance && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the machine spins on");
+                };
+            }));
+        }
+
+        /// <summary>
         /// Free spins that a spin's scatters win (the server's, no scatter game of theirs): the machine plays their start, held
         /// by its popup until it closes, each free spin with no input, their end with their win told, and is back in its
         /// idle state once the end's popup has closed, every spin's win paid.

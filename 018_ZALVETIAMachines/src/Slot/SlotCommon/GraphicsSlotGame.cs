@@ -976,15 +976,14 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         }
 
         /// <summary>
-        /// A win the host shows after a spin (big, mega win...): its listener releases the awaiter when
-        /// done; with none, it is released at once so the slot goes on.
+        /// A win after a spin (big, mega win...): its listeners are told (54's and 68's progressives wait on the
+        /// awaiter to go on once the slot's runners are done; a listener that shows it holds a reference of its own),
+        /// then the host's reference is let go: the program shows no popup of its own.
         /// </summary>
         public void Handle(ExtraWinEvents.ExtraWinGained message)
         {
-            if (ExtraWinGained != null)
-                ExtraWinGained(message.Awaiter, message.WinType, message.Args);
-            else
-                message.Awaiter?.Release();
+            ExtraWinGained?.Invoke(message.Awaiter, message.WinType, message.Args);
+            message.Awaiter?.Release();
         }
 
         public void Handle(ExtraWinEvents.LevelChanged message)

@@ -317,6 +317,8 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 
         public virtual void Run(Awaiter<bool> awaiter = null)
         {
+            // A run while the last one's icons still fly (54's again after a big win) ends that flight first, as a spin does.
+            _flyingObjActivator?.Action.End();
             // Parse before finding icons so _prevProgress and _currentProgress describe this spin.
             // With no special icons nothing animates, and the counter text is left unchanged.
             ParseProgressState(SpinResult.ToSpinResponse());
