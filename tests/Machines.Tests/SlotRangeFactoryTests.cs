@@ -1735,10 +1735,9 @@ namespace Machines.Tests
                 string State(string id) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(environment.SlotScene, id).StateMachine.GetActiveStates().FirstOrDefault()?.Id;
                 var panel = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ContainerNode>(environment.SlotScene, "progressive_prize_0");
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-                host.RunUntil(() => spins == 1 && stateMachine.ActiveStateIs(stateMachine.Idle.Id) && (5 * bet).ToString("N0") == panel.BfSearch<BitmapTextNode>("prize_pool").TextRenderer.Text,
-                    "the quest's panel shows its balance and the machine is idle");
-                Assert.Equal("loop", State("hotspot_left"));
-                Assert.Equal("loop", State("hotspot_right"));
+                host.RunUntil(() => spins == 1 && stateMachine.ActiveStateIs(stateMachine.Idle.Id) && (5 * bet).ToString("N0") == panel.BfSearch<BitmapTextNode>("prize_pool").TextRenderer.Text
+                    && State("hotspot_left") == "loop" && State("hotspot_right") == "loop",
+                    "the quest's panel shows its balance, both hotspots lit (their landing played) and the machine is idle");
                 Assert.Equal("quest_2", panel.BfSearch<ControlNode>("quest_info").StateMachine.GetActiveStates().First().Id);
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
             });
