@@ -6,8 +6,10 @@
 //   POST /ID/startGame   the field of the last spin (or of the strips' tops), the balance, the
 //                         bets (under Bets, as /bets answers them), the last bet, the scatter's paytable (ScatIcons: [{IconId, Value}],
 //                         or {ScatIcons: [...]} where the machine reads that form), no jackpots, the jackpots' wheel's icons (JackpotWheel) and the route the
-//                         client asks next (spin, or freeSpin while free spins are left), the prize belts where
-//                         the machine has them (BeltsConfig: {BgBelt, FsBelt, SfsBelt}, each [{PrizeType, Multiplier, Position}]);
+//                         client asks next (spin, or freeSpin while free spins are left, reSpin while re-spins are), the prize belts where
+//                         the machine has them (BeltsConfig: {BgBelt, FsBelt, SfsBelt}, each [{PrizeType, Multiplier, Position}]),
+//                         the re-spins or free spins under way as the last answer told them (ReSpins, RespinMode, ChestRewards,
+//                         Multipliers, FreeSpins, AccumulatedWin, CollectedWinSum);
 //   POST /ID/spin        {betToken, requestGUID}: a paid spin at the token's bet on all lines;
 //   POST /ID/freeSpin    {requestGUID}: one of the free spins left;
 //   POST /ID/reSpin      {requestGUID}: one of the re-spins left (a paid spin that shows ReSpinsForIcons or
@@ -77,7 +79,7 @@ namespace StandIns
             lock (_lock)
             {
                 var balance = new JObject { ["BalanceInCoins"] = _balance };
-                return WriteJson(context.Response, new JObject
+                var start = new JObject
                 {
                     ["GameField"] = new JObject { ["Reels"] = state.LastSpin?["viewReels"] ?? View(configuration, configuration.Reels.Select(_ => 0).ToArray()) },
                     ["UserStatus"] = balance,
@@ -99,10 +101,18 @@ namespace StandIns
                         ["SfsBelt"] = Belt(configuration) } : null,
                     // The orbs' kind while its mini game or free spins are in play, the bowls' milestones and their steps (one an orb).
                     ["OrbMode"] = configuration.OrbIcons.Count > 0 ? MiniGameOpen(state) || state.FreeSpinsLeft > 0 ? state.OrbMode : 0 : null,
-                    ["Milestones"] = configuration.OrbIcons.Count > 0 ? Milestones(configuration, state, _ => 0)["Milestones"] : null,
+                    ["Milestones"] = configuration.OrbIcons.Count > 0 ? Milestones(configuration, state, _ => 0)["Milestones"] : configuration.StartProgressions ? new JObject() : null,
                     ["MilestonesConfiguration"] = configuration.OrbIcons.Count > 0 ? new JObject(configuration.OrbIcons.Values.Distinct().Select(bowl =>
                         new JProperty(bowl, new JArray(Enumerable.Range(1, configuration.OrbsToFill).Select(orbs => new JObject { ["Target"] = orbs }))))) : null
-                });
+                };
+                // The re-spins or free spins under way as the last answer told them (their counters, the re-spins' mode, chests and
+                // multipliers, the free spins' win so far and that of the re-spins a free spin gave), which the machine recovers.
+                foreach (var key in new[] { "ReSpins", "RespinMode", "ChestRewards", "Multipliers", "FreeSpins", "AccumulatedWin", "CollectedWinSum" })
+                {
+                    if ((state.ReSpinsLeft > 0 || state.FreeSpinsLeft > 0) && state.MaasAnswer?[key] is { Type: not JTokenType.Null } told)
+                        start[key] = told;
+                }
+                return WriteJson(context.Response, start);
             }
         }
 

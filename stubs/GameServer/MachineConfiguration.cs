@@ -96,6 +96,12 @@ namespace StandIns
         public Dictionary<int, int> ReSpinsMultipliers = new Dictionary<int, int>();
 
         /// <summary>
+        /// Whether a MAAS machine's start tells its progressions (442's, Milestones: {FreeSpinsProgression, OrangeBowlProgression,
+        /// GreenBowlProgression}, which its start's recovery worker restores): told empty, as the stand-in plays none of them.
+        /// </summary>
+        public bool StartProgressions;
+
+        /// <summary>
         /// A MAAS machine's mini game: a paid spin that shows this many or more of the icon opens it (the route it asks
         /// next is miniGame), whose answer gives FreeSpinsWon free spins.
         /// </summary>
@@ -484,6 +490,7 @@ namespace StandIns
             }
 
             configuration.ScatIconsPayTable = machineId is 409 or 424;
+            configuration.StartProgressions = machineId == 442;
             if (machineId == 409)
             {
                 // 409's re-spins (their trigger, ReSpinsForIcons, left off): its green scatter (13, worth twice the bet, invented) gives

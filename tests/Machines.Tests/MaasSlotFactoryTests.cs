@@ -1291,6 +1291,68 @@ namespace Machines.Tests
             AssertSlot409BackOnItsBaseGrid(server, machineScope, wins, errors);
         }
 
+        /// <summary>
+        /// 409's re-spins under way as it starts (the player left after the spin that gave them and the first re-spin: the stand-in's
+        /// start tells the two left, their sticky icons on its field and the chests' rewards): the machine recovers them on its
+        /// re-spins' grid, its sticky icons drawn with their worth, and plays the two left to their end and idle.
+        /// </summary>
+        [Fact]
+        public async Task Slot409s_re_spins_under_way_are_recovered_as_it_starts_and_play_to_their_end_and_idle()
+        {
+            const int slot409 = 409;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot409);
+            var configuration = server.Configuration(slot409);
+            // As the regular re-spins' second row: a paid spin's three green scatters down reel 0 give three re-spins, the first of
+            // which lands brown chests down reel 1 and black ones down reel 2.
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            configuration.ReSpinsForIcons = 3;
+            configuration.Reels[0] = configuration.Reels[0].ConvertAll(_ => 13);
+            configuration.ReSpinsReels.Clear();
+            configuration.ReSpinsReels.AddRange(new[] { 0, 18, 19, 0, 0 }.Select(icon => Enumerable.Repeat(icon, 10).ToList()));
+            // (the spin and the re-spin the player made before leaving the machine: the last one's answer)
+            using var http = new HttpClient();
+            var played = new List<Newtonsoft.Json.Linq.JObject>();
+            foreach (var (route, body) in new[] { ("spin", $"{{\"betToken\": \"{configuration.Bets[0]}\", \"requestGUID\": \"1\"}}"), ("reSpin", "{\"requestGUID\": \"2\"}") })
+                played.Add(Newtonsoft.Json.Linq.JObject.Parse(await (await http.PostAsync($"{server.Url}/{slot409}/{route}", new StringContent(body))).Content.ReadAsStringAsync()));
+
+            var errors = new FeatureErrors();
+            var (game, machineScope) = await StartSlot409Async(host, server, slot409, typeof(Slot409Builder), Slot409ReSpinsFiles(), errors);
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
+            var (visited, wins) = Slot409Watched(machine, "Stop", "Respins", "EndOfRespins", "Idle");
+            // As the machine asks the first re-spin left (its recovery over): the engines shown and the sticky icons drawn (each its
+            // cell, holder, tag and worth).
+            List<int> recovered = null;
+            List<(int, int, string, string, double)> stuck = null;
+            machine.GetState<Evtero.Fsm.BaseState>("MakeRequest").Entering += () =>
+            {
+                recovered ??= Enumerable.Range(0, 13).Where(engine => engines[engine].Active).ToList();
+                stuck ??= Slot409Drawn(machineScope, "StickyRegularReSpins").ToList();
+            };
+            // As the last answer told them: each sticky icon's cell, holder, tag and worth (a scatter its value times the bet, a chest
+            // what it collected).
+            var view = played[1]["GameField"]["Reels"];
+            var told = Enumerable.Range(0, 15).Select(cell => (reel: cell % 5, row: cell / 5, icon: (int)view[cell / 5][cell % 5])).Where(cell => cell.icon is 13 or 18 or 19)
+                .Select(cell => (cell.reel, cell.row, $"sticky_icons_holder_{4 + cell.row}", cell.icon == 13 ? "scatter_green" : cell.icon == 18 ? "brown_chest" : "black_chest",
+                    cell.icon == 13 ? configuration.ReSpinsStickyIcons[13] * (double)configuration.Bets[0] : (double)played[1]["ChestRewards"]["CollectedChests"]
+                        .Single(chest => (string)chest["Position"] == $"{cell.row},{cell.reel}")["Reward"])).OrderBy(icon => icon).ToList();
+
+            // The two re-spins left, each asked by the machine, to their end and idle.
+            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the re-spins end in idle");
+            Assert.Equal(new[] { 4, 5, 6 }, recovered);
+            Assert.Equal(told, stuck);
+            Assert.Equal(9, stuck.Count);
+            Assert.Equal(new[] { "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "Idle" }, visited);
+            // Back on the base grid (engine 0 alone); the balance the server's less the bet and plus the wins of the spins played before
+            // and after the start, as the last answer told the machine; no feature error. (Its base grid's cells are not checked: the
+            // end's background icons' setter finds no icon below its first row on a base grid that no spin has stopped since the start.)
+            Assert.True(Enumerable.Range(0, 13).All(engine => engines[engine].Active == (engine == 0)));
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + played.Sum(answer => (long)answer["WinInfo"]["WinAmount"]) + wins.Sum(), server.Balance);
+            Assert.Equal(server.Balance, machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Slot409MaasSpinModel>>().Current.BalanceInCoins);
+            Assert.Empty(errors.Errors);
+        }
+
         /// <summary>409's files with its re-spins' (see Slot409Files).</summary>
         private static Dictionary<string, string> Slot409ReSpinsFiles()
         {

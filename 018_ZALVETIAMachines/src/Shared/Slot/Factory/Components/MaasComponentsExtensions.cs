@@ -10,16 +10,17 @@ namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
     public static class MaasComponentsExtensions
     {
         /// <summary>
-        /// The machine's game state machine (the generic one its modules make, its spins asked on its routes)
-        /// joined to the slot game, the workers its modules bind to the machine's states and transitions joined to
-        /// them, and its start asked on its start route (MaasCommonSlotBuilderModule registers them).
+        /// The workers its modules bind to the machine's states and transitions joined to them, then the machine's
+        /// game state machine (the generic one its modules make, its spins asked on its routes) joined to the slot
+        /// game, started from the start's spin with them (the features under way that the start tells are recovered
+        /// through them), and its start asked on its start route (MaasCommonSlotBuilderModule registers them).
         /// </summary>
         public static SlotBootstrapper ConfigureMaasComponents(this SlotBootstrapper bootstrapper)
         {
             return bootstrapper
-                .AddComponent<GenericGameStateMachineComponent>()
                 .AddComponent<StateMachineStateComponent>()
                 .AddComponent<TransitionComponent>()
+                .AddComponent<GenericGameStateMachineComponent>()
                 .AddComponent<MaasStartGameRequestor>();
         }
     }

@@ -88,9 +88,9 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             var logic = _reelsGame.GameLogic;
             PlayUnlessBound(logic.IdleToMakeRequest, _stateMachine.GetTransition<IdleToMakeRequest>("Idle", "MakeRequest"));
             // The machine plays its free spins itself (its stop's spin reposted): their reels start on its own way to the request,
-            // by its worker where it binds one, else as the slot's free spin animation starts them.
+            // by its worker where it binds one (joined before), else as the slot's free spin animation starts them.
             var freeSpinStart = _stateMachine.GetTransition<FreeSpinToMakeRequest>("FreeSpin", "MakeRequest");
-            freeSpinStart.Action = new LazyAction(() => GameStateMachine.FreeSpinToMakeRequest.Action);
+            freeSpinStart.Action ??= new LazyAction(() => GameStateMachine.FreeSpinToMakeRequest.Action);
             PlayUnlessBound(logic.FreeSpinToMakeRequest, freeSpinStart);
             logic.MakeRequestToStoppingNextProcess.Triggered += OnReelsStopping;
             // The rounds the machine plays itself after the reels game's stop (its re-spins, its free spins) leave the reels game
