@@ -2104,6 +2104,7 @@ namespace Machines.Tests
                 var reSpin = answers.Last();
                 Assert.Equal(GameServer.StartingBalance - bet + answers.Sum(answer => (long)answer.WinAmount), server.Balance);
                 host.RunUntil(() => reSpin.WinAmount.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, "the footer shows the re-spin's win");
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
                 if (feature == 1)
                 {
                     // The wild reel: the reel the server drew (the active game zone) stopped on the wild.

@@ -259,8 +259,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot212
             this.MachineEnvironment.EventAggregator.SendMessage<RespinEvents.End>();
 
             await this.FinishFeatureAsync(LastResponse.WinAmount);
-            // The win event is sent only after FinishFeatureAsync completes.
-            this.MachineEnvironment.EventAggregator.SendMessage(new SlotEvents.Win(LastResponse.WinAmount));
 
             this.RemoveFeatureHandler();
         }
