@@ -14,7 +14,8 @@
 //                                    or bonus names the machine's mini game (minigameId); where its mini
 //                                    game gives re-spins (MachineConfiguration.ScatterReSpins), the scatter
 //                                    is a MINI_GAME's, tells them (reSpinCount) and the next spins are
-//                                    those re-spins, free, each telling those left;
+//                                    those re-spins, free, each telling those left and the win since
+//                                    the scatter's spin (each spin paying its own);
 //                                    a win with a machine's cloning icon (MachineConfiguration.CloningIcon)
 //                                    makes the next spin its re-spin: the same view with clones, free;
 //                                    the Wild cheat's surprise wilds (also told as random wilds, or shown
@@ -586,11 +587,15 @@ namespace StandIns
             state.BonusOpen |= bonus || scatter || state.ProgressiveOpen;
             // A scatter whose mini game gives re-spins: the spins that follow are its re-spins.
             state.ReSpinsLeft = scatter && configuration.ScatterReSpins > 0 ? configuration.ScatterReSpins : state.ReSpinsLeft;
+            // (Its re-spins tell the win since the scatter's spin, that spin's own included, each spin paying its own: the last
+            // re-spin tells their whole win.)
+            var told = configuration.ScatterReSpins > 0 ? win + state.ReSpinsAmount : win;
+            state.ReSpinsAmount = configuration.ScatterReSpins > 0 ? state.ReSpinsLeft > 0 ? told : 0 : state.ReSpinsAmount;
             state.LastSpin = new JObject
             {
                 ["viewReels"] = Rows(configuration, view),
                 ["winLines"] = winLines,
-                ["winAmount"] = win,
+                ["winAmount"] = told,
                 ["linesCount"] = linesCount,
                 ["bet"] = Feature(betId, betValue, "Bet"),
                 ["betMultiplier"] = Feature(0, multiplier, "Multiplier"),
@@ -1065,7 +1070,7 @@ namespace StandIns
             public int FreeSpinsTotal;
             public int ReSpinsLeft;
             public int ReSpinsTotal;
-            /// <summary>The wins of the re-spins in play so far.</summary>
+            /// <summary>The wins of the re-spins in play so far (a scatter game's: since the scatter's spin).</summary>
             public long ReSpinsAmount;
             /// <summary>The win of the re-spins a free spin gave, its sticky icons' first, while they play (told as CollectedWinSum).</summary>
             public long FreeSpinsCollected;

@@ -302,7 +302,8 @@ namespace StandIns
         /// <summary>
         /// When not 0, the re-spins that a scatter's mini game gives (its choices reveal re-spins, coins none): the scatter's
         /// spin tells this count of them as its re-spins left and its scatter as the mini game's, and the spins that follow
-        /// are its re-spins, free, each telling those left.
+        /// are its re-spins, free, each telling those left and the win since the scatter's spin, its own included, as its win
+        /// (each spin paying its own; the last tells their whole win, which 137's and 178's re-spins' footer tells once).
         /// </summary>
         public int ScatterReSpins;
 

@@ -1037,10 +1037,8 @@ namespace Machines.Tests
                 configuration.FreeSpinsWon = 0;
                 configuration.BonusPrizes = configuration.BonusDrawnFrom = 8;
                 configuration.ScatterReSpins = reSpins;
-                // (The spin wins on its lines beside the scatters, paid once: 112's popup shows that win; 178's reels stay the
-                // server's.)
-                if (machine != 178)
-                    configuration.Reels = configuration.Reels.Select(strip => Enumerable.Repeat(1, strip.Count).ToList()).ToList();
+                // (The spin wins on its lines beside the scatters, paid once: 112's popup shows that win; so do 178's re-spins.)
+                configuration.Reels = configuration.Reels.Select(strip => Enumerable.Repeat(1, strip.Count).ToList()).ToList();
                 ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).CheatArea.LastCheat =
                     Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter;
                 var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
@@ -1064,13 +1062,12 @@ namespace Machines.Tests
                     $"machine {machine}'s game ends in its idle state");
                 Assert.Equal(miniGameId, opened);
                 Assert.Equal(1 + reSpins, spins);
-                // (Re-spins' footer tells their win once, as the last re-spin stops: that answer's.)
+                // (Re-spins' footer tells their win once, as the last re-spin stops: that answer's, the scatter's spin's and theirs.)
                 var win = reSpins > 0 ? game.ResponseWrapper.SpinResult.winAmount : server.Balance - paid;
                 host.RunUntil(() => win.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, $"machine {machine}'s footer shows the spin's and the game's win");
-                // The session's coins are the server's balance: the spin's win told to the slot once (178's re-spins' wins go
-                // untold: left).
-                if (machine != 178)
-                    Assert.Equal(server.Balance, ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).GameSession.CurrentCoins);
+                // The session's coins are the server's balance: the spin's win told to the slot once (178's re-spins' whole win as
+                // the last stops).
+                Assert.Equal(server.Balance, ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).GameSession.CurrentCoins);
             });
         }
 
