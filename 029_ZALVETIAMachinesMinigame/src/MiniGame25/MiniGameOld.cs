@@ -135,7 +135,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
         }
 
         /// <summary>
-        /// Only the upper bound is checked. The switch runs on a pool thread, so this returns
+        /// Only the upper bound is checked. The switch is posted to the game thread, so this returns
         /// before the new round is current.
         /// </summary>
         public void GoToRound(int i, IRoundMessage initMessage = null)
@@ -230,10 +230,13 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
             }
         }
 
-        private Task GoToRoundAsync(int i, IRoundMessage initMessage = null)
+        private void GoToRoundAsync(int i, IRoundMessage initMessage = null)
         {
-            return Task.Run(() =>
+            // (on the game thread, whose frames play the rounds' scenes; a pool thread raced them, and a round that asked saw the next
+            // one current and not started)
+            _rootScene.Game.Platform.GameThreadEnvironment.SynchronizationContext.Post(_ =>
             {
+                if (_token.IsCancellationRequested) return;
                 // The outgoing round is unsubscribed first, so its finish animation no longer
                 // reaches OnRoundFihished. OnEnded stays attached so the round is still cleaned
                 // up.
@@ -249,7 +252,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
 
                 CurrentRound = nextRound;
                 Start(initMessage);
-            }, _token.Token);
+            }, null);
         }
 
         private IRound LoadRoundCore(int index, IRoundMessage initMessage)

@@ -303,10 +303,12 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
         {
         }
 
-        /// <summary>A pick that carries a value for the server is sent to it.</summary>
+        /// <summary>A pick that carries a value for the server is sent to it; the older engine's game (MiniGame25) holds one made
+        /// while its pick before is under way in its Queue, which its round sends on once ready.</summary>
         protected virtual void OnUserSelection(object sender, SelectionEventArgs e)
         {
-            if (IsDisposed || _isMessagesQueueStopped || e.ValueToServer == -1)
+            if (IsDisposed || _isMessagesQueueStopped || e.ValueToServer == -1
+                || (MiniGameEngine is MiniGame25.MiniGameOld && Queue.Proceed(e) == null))
             {
                 return;
             }
