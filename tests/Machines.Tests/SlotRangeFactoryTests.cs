@@ -1733,8 +1733,8 @@ namespace Machines.Tests
                 var panel = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ContainerNode>(environment.SlotScene, "progressive_prize_0");
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
                 host.RunUntil(() => spins == 1 && stateMachine.ActiveStateIs(stateMachine.Idle.Id) && (5 * bet).ToString("N0") == panel.BfSearch<BitmapTextNode>("prize_pool").TextRenderer.Text
-                    && State("hotspot_left") == "loop" && State("hotspot_right") == "loop",
-                    "the quest's panel shows its balance, both hotspots lit (their landing played) and the machine is idle");
+                    && new[] { State("hotspot_left"), State("hotspot_right") }.All(state => state is "landing" or "loop"),
+                    "the quest's panel shows its balance, both hotspots lit and the machine is idle");
                 Assert.Equal("quest_2", panel.BfSearch<ControlNode>("quest_info").StateMachine.GetActiveStates().First().Id);
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
             });

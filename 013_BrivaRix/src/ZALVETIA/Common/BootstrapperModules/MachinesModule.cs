@@ -129,9 +129,11 @@ namespace ZALVETIA.Common.BootstrapperModules
 
         /// <summary>
         /// The lobby's switches of a machine's features: all that the machines carry are on (their auto spins, their big
-        /// and mega wins, which the machines play themselves: the lobby shows no popup of its own).
+        /// and mega wins, which the slots play themselves: the lobby shows no popup of its own). An older video slot leaves
+        /// its big and mega wins to its host's presentation, its win lines held until that host unpauses it, which this
+        /// host has none of: its extra wins stay off.
         /// </summary>
-        private static PluginFeatures Features() => new PluginFeatures { IsAutoSpinEnabled = true, IsBigWinEnabled = true, IsMegaWinEnabled = true };
+        private static PluginFeatures Features(bool extraWins = true) => new PluginFeatures { IsAutoSpinEnabled = true, IsBigWinEnabled = extraWins, IsMegaWinEnabled = extraWins };
 
         /// <summary>The UI controls of a machine's own package (its scenes).</summary>
         private static UiControlFactory PackageControls(IComponentContext context, int gameSubTypeId)
@@ -187,7 +189,7 @@ namespace ZALVETIA.Common.BootstrapperModules
             try
             {
                 // No contest panel stands beside the machine.
-                await plugin.CreateAsync(contestHolder, new Size(0, 0), Features(), CancellationToken.None, requests, null, eventAggregator);
+                await plugin.CreateAsync(contestHolder, new Size(0, 0), Features(extraWins: false), CancellationToken.None, requests, null, eventAggregator);
                 await dispatcher.ToGameThreadAsync(shown);
             }
             catch (Exception e)
