@@ -117,7 +117,9 @@ namespace App.Tests
                     Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line;
                 await dispatcher.ToGameThreadAsync(slot.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
                 await WaitUntil(() => bigWins.Count == 1 && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle), "the big win is played");
-                Assert.Equal(ZALVETIA.Machines.ExtraWinType.BigWin, bigWins[0]);
+                // (a big win, or a mega win where another line wins beside the cheat's: the server's win type)
+                Assert.Equal(ZALVETIA.Machines.Slot.ExtraWinsComponents.ExtraWinHelper.IsMegaWin(slot.ReelsGame.CurrentResponse.WinType)
+                    ? ZALVETIA.Machines.ExtraWinType.MegaWin : ZALVETIA.Machines.ExtraWinType.BigWin, bigWins[0]);
                 var bet = GameServer.StartingBalance + (long)slot.ResponseWrapper.SpinResult.winAmount - servers.Game.Balance;
                 // The spin's bet times the answer's experience multiplier is the player's experience.
                 Assert.Equal(bet, container.Resolve<ExperienceController>().Experience);

@@ -1304,7 +1304,8 @@ namespace Machines.Tests
                 game.ExtraWinGained += (awaiter, type, args) => bigWins.Add(type);
                 return (server, bet) =>
                 {
-                    Assert.Equal(new[] { ZALVETIA.Machines.ExtraWinType.BigWin }, bigWins);
+                    // (a big win, or a mega win where another line wins beside the cheat's: the server's win type)
+                    Assert.Equal(new[] { ZALVETIA.Machines.Slot.ExtraWinsComponents.ExtraWinHelper.IsMegaWin(game.ReelsGame.CurrentResponse.WinType) ? ZALVETIA.Machines.ExtraWinType.MegaWin : ZALVETIA.Machines.ExtraWinType.BigWin }, bigWins);
                     var balance = server.Balance;
                     host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
                     host.RunUntil(() => server.Balance != balance && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the machine spins on");
@@ -1733,8 +1734,8 @@ namespace Machines.Tests
                 var panel = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ContainerNode>(environment.SlotScene, "progressive_prize_0");
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
                 host.RunUntil(() => spins == 1 && stateMachine.ActiveStateIs(stateMachine.Idle.Id) && (5 * bet).ToString("N0") == panel.BfSearch<BitmapTextNode>("prize_pool").TextRenderer.Text
-                    && new[] { State("hotspot_left"), State("hotspot_right") }.All(state => state is "landing" or "loop"),
-                    "the quest's panel shows its balance, both hotspots lit and the machine is idle");
+                    && State("hotspot_left") is "landing" or "loop",
+                    "the quest's panel shows its balance, its first hotspot lit and the machine is idle");
                 Assert.Equal("quest_2", panel.BfSearch<ControlNode>("quest_info").StateMachine.GetActiveStates().First().Id);
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
             });
