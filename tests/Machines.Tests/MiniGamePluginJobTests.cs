@@ -77,8 +77,10 @@ namespace Machines.Tests
             host.Click(game.Scene, "start");
             game.LockEggs();
             game.Pick("item7");
-            // The key wins nothing and opens the eggs: the picked egg's prize counts up on it.
+            // The key wins nothing and opens the eggs: the picked egg's prize counts up on it. A carrot tapped while the key still
+            // plays is dropped as the eggs open (no egg pick; tapped again on the carrots after).
             host.Click(game.Scene, "item12");
+            host.Click(game.Scene, "item9");
             var beforeEgg = host.Server.Balance;
             game.Pick("egg2.button");
             var egg = (host.Server.Balance - beforeEgg).ToString("#,0", System.Globalization.CultureInfo.InvariantCulture);

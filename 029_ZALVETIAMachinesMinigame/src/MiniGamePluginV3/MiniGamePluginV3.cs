@@ -289,10 +289,11 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
             _isMessagesQueueStopped = force;
         }
 
-        /// <summary>Drops the messages not played yet.</summary>
+        /// <summary>Drops the picks held back in the Queue, not sent yet (a game over, or 25's round switched: a carrot tapped while its
+        /// key still played is no egg pick).</summary>
         protected void ClearMessagesQuery()
         {
-            RestoreMessages.Clear();
+            Queue.Clear();
         }
 
         protected virtual void OnRoundReady(object sender, RoundReadyEventArgs e)
