@@ -26,7 +26,8 @@
 //                                    machine's configuration has them; the Respin cheat's evaluation
 //                                    goes on (proceedEvaluation: the next spin is free), or gives
 //                                    random free spins where the machine has them (randomFreeSpins),
-//                                    or begins the machine's re-spins (MachineConfiguration.CheatReSpins);
+//                                    or begins the machine's re-spins (MachineConfiguration.CheatReSpins:
+//                                    each tells the win since the cheat's spin, as a scatter's re-spins);
 //                                    icons that fill a machine's progressive open its mini game
 //                                    (MachineConfiguration.ProgressiveMiniGameId), named as a scatter
 //                                    (unnamed where a progress panel asks for it: ProgressivePanelBonus);
@@ -587,10 +588,11 @@ namespace StandIns
             state.BonusOpen |= bonus || scatter || state.ProgressiveOpen;
             // A scatter whose mini game gives re-spins: the spins that follow are its re-spins.
             state.ReSpinsLeft = scatter && configuration.ScatterReSpins > 0 ? configuration.ScatterReSpins : state.ReSpinsLeft;
-            // (Its re-spins tell the win since the scatter's spin, that spin's own included, each spin paying its own: the last
-            // re-spin tells their whole win.)
-            var told = configuration.ScatterReSpins > 0 ? win + state.ReSpinsAmount : win;
-            state.ReSpinsAmount = configuration.ScatterReSpins > 0 ? state.ReSpinsLeft > 0 ? told : 0 : state.ReSpinsAmount;
+            // (Re-spins, a scatter's, the Respin cheat's or a dance board's, tell the win since the spin that began them, that
+            // spin's own included where it told them, each spin paying its own: the last re-spin tells their whole win.)
+            var reSpins = configuration.ScatterReSpins > 0 || configuration.CheatReSpins > 0 || configuration.DanceBoard.Count > 0;
+            var told = reSpins ? win + state.ReSpinsAmount : win;
+            state.ReSpinsAmount = reSpins ? state.ReSpinsLeft > 0 ? told : 0 : state.ReSpinsAmount;
             state.LastSpin = new JObject
             {
                 ["viewReels"] = Rows(configuration, view),
@@ -616,7 +618,7 @@ namespace StandIns
                 ["freeSpinModeId"] = (bonus || scatter) && configuration.MiniGameId != 0 ? -1 : free || state.FreeSpinsLeft > 0 ? configuration.FreeSpinModeId : 0,
                 ["activeGameZones"] = (bonus || scatter) && configuration.MiniGameId != 0 ? new JArray(0) : null,
                 ["scatterType"] = scatter && (configuration.ScatterReSpins > 0 || configuration.ScatterChoices.Count > 0) ? "MINI_GAME" : freeSpinsScatter ? "FREE_SPINS" : null,
-                ["reSpinCount"] = configuration.ScatterReSpins > 0 || configuration.CheatReSpins > 0 || configuration.DanceBoard.Count > 0 ? state.ReSpinsLeft : 0,
+                ["reSpinCount"] = reSpins ? state.ReSpinsLeft : 0,
                 // (The stage: the progressive's bars filled so far, round the machine's stages.)
                 ["gameStage"] = configuration.GameStages > 1 ? state.Progress / configuration.ProgressiveSize % configuration.GameStages : 0
             };

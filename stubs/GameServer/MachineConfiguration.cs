@@ -239,7 +239,8 @@ namespace StandIns
         /// (DanceBoardWildReels: the server draws a reel, which the game's state tells as the active game zone with one
         /// re-spin left, and that re-spin shows WildIcon down it) or a multiplier (DanceBoardMultipliers: the re-spin's lines
         /// pay one of DanceBoardWinMultipliers times, the server's draw, told as its WIN_MULTIPLIER feature, the others before it and
-        /// the one won last). The re-spin is the spin asked next, free.
+        /// the one won last). The re-spin is the spin asked next, free. A dance board's re-spins tell their win since the
+        /// first, as ScatterReSpins' do.
         /// </summary>
         public List<int> DanceBoardWildReels = new List<int>();
         public List<int> DanceBoardMultipliers = new List<int>();
@@ -303,13 +304,15 @@ namespace StandIns
         /// When not 0, the re-spins that a scatter's mini game gives (its choices reveal re-spins, coins none): the scatter's
         /// spin tells this count of them as its re-spins left and its scatter as the mini game's, and the spins that follow
         /// are its re-spins, free, each telling those left and the win since the scatter's spin, its own included, as its win
-        /// (each spin paying its own; the last tells their whole win, which 137's and 178's re-spins' footer tells once).
+        /// (each spin paying its own; the last tells their whole win, which the re-spins slots' footer sender tells once, and
+        /// which 200's re-spins' win popup and 212's re-spins' feature read as their win).
         /// </summary>
         public int ScatterReSpins;
 
         /// <summary>
         /// When not 0, the Respin cheat's spin begins this many re-spins directly (told as its re-spins left, reSpinCount, with no
-        /// scatter), and the spins that follow are those re-spins, free, each telling those left (machines 104's, 106's, 200's).
+        /// scatter), and the spins that follow are those re-spins, free, each telling those left and the win since the cheat's
+        /// spin, its own included, as ScatterReSpins' do (machines 104's, 106's, 200's).
         /// </summary>
         public int CheatReSpins;
 

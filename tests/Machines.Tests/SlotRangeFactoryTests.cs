@@ -2563,6 +2563,45 @@ namespace Machines.Tests
             });
         }
 
+        /// <summary>
+        /// Re-spins that the Respin cheat's spin begins (two), every spin winning: each answer tells the win since that spin,
+        /// its own included, the last their whole win, which the machine's re-spins' footer tells the slot once: the footer
+        /// shows it and the session's coins are the server's balance.
+        /// </summary>
+        [Theory]
+        [InlineData(104)]
+        [InlineData(106)]
+        public async Task Re_spins_that_win_on_each_spin_pay_their_whole_win_once(int machine)
+        {
+            using var host = RangeHost();
+            // (106's videos of the re-spins and its re-spins' reels' sounds, as above)
+            var files = machine == 106 ? Enumerable.Range(3, 4).ToDictionary(character => $"slot/big_video_{character}/scene.object", _ => "control root show hide")
+                : new Dictionary<string, string>();
+            if (machine == 106)
+            {
+                files["slot/big_video_disappear/scene.object"] = "control root show";
+                files["slot/sounds.object"] = "sound speed_up\nsound stop_reel";
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, c => c.CheatReSpins = 2, files, null), (server, game, bet) =>
+            {
+                var configuration = server.Configuration(machine);
+                configuration.Reels = configuration.Reels.Select(strip => strip.Select(_ => configuration.Prizes.Keys.Max()).ToList()).ToList();
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var answers = new List<SpinResponse>();
+                stateMachine.MakeRequest.ParamedEntered += (answer, _) => answers.Add(answer);
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+
+                host.RunUntil(() => answers.Count == 3 && answers.Last().ReSpinCount == 0 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), $"machine {machine}'s re-spins end in its idle state");
+                var won = (long)answers.Last().WinAmount;
+                host.RunUntil(() => won.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, $"machine {machine}'s footer shows the re-spins' win");
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+                Assert.Equal(GameServer.StartingBalance - bet + won, server.Balance);
+            });
+        }
+
         /// <summary>The popups shown with a back button, each closed by it as it shows.</summary>
         private sealed class ClosedPopups : List<Evtero.Components.GameComponent>, IListener<ZALVETIA.Machines.Slot.Events.SlotEvents.ShowNormalEvent>
         {

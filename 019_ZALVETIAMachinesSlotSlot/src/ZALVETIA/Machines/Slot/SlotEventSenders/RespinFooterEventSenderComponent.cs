@@ -6,7 +6,8 @@ namespace ZALVETIA.Machines.Slot.SlotEventSenders
 {
     /// <summary>
     /// The footer's events of a respins slot: while respins run, their win is told once, as the reels stop on the
-    /// respin that leaves none (its response's respins count 0), not as each respin's reels stop.
+    /// respin that leaves none (its response's respins count 0, its win the respins' whole, that of the spin that began them
+    /// included), not as each respin's reels stop.
     /// </summary>
     public class RespinFooterEventSenderComponent : FooterEventSenderComponent
     {
