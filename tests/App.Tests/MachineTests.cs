@@ -134,6 +134,7 @@ namespace App.Tests
         private const string V2Loading = "{\"root\": {\"type\": \"sceneObject\"}}", V1Loading = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}";
 
         [Theory]
+        // Then a big win, which the host presents.
         [InlineData(32, V2Loading)]
         // Its class names the machine after its number (VideoSlot56Hockey).
         [InlineData(56, V2Loading)]
@@ -258,6 +259,21 @@ namespace App.Tests
                 // The bet taken as the spin starts, then the win (none) once the reels stop.
                 await WaitUntil(() => reported.Count == 2, "the reels stop after a spin");
                 Assert.Equal(new[] { -(double)(GameServer.StartingBalance - servers.Game.Balance), 0 }, reported);
+                if (machine == 32)
+                {
+                    // The Line cheat's icon, the best paying but the scatter (whose prize the start's pay table has named), pays a big
+                    // (or mega) win: the host presents it, which unpauses the plug-in, its lines show, it goes on to idle and spins on.
+                    configuration.Prizes.Remove(configuration.ScatterIcon);
+                    configuration.Prizes[configuration.Prizes.Keys.Max()][4] = 15 * configuration.Lines.Count;
+                    var bigWins = new List<ZALVETIA.Machines.ExtraWinType>();
+                    plugin.ExtraWinGained += (type, args) => bigWins.Add(type);
+                    container.Resolve<IEventAggregator>().SendMessage(new ZALVETIA.Machines.Slot.Events.SlotEvents.CheatEvent(
+                        Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line));
+                    await dispatcher.ToGameThreadAsync(plugin.Footer.SlotFooter.SpinButton.DoClick);
+                    await WaitUntil(() => bigWins.Count == 1 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the big win is presented and the machine is idle");
+                    await dispatcher.ToGameThreadAsync(plugin.Footer.SlotFooter.SpinButton.DoClick);
+                    await WaitUntil(() => reported.Count == 6, "the machine spins on");
+                }
 
                 // Back to the lobby: the machine is taken off the plugin screen and destroyed.
                 await dispatcher.ToGameThreadAsync(container.Resolve<LobbyController>().CloseMachine);
@@ -271,20 +287,23 @@ namespace App.Tests
         }
 
         /// <summary>
-        /// 14's anticipation's lights: their sprites (a blank picture each, an 8x8 frame) and tweens (a short visible step).
+        /// 14's anticipation's lights: their sprites (a blank picture each, an 8x8 frame) and tweens (a short visible step);
+        /// the win lines' sprite (slot/line.sprite, as blank: 32's big win draws its lines).
         /// </summary>
         private static Dictionary<string, string> Frames()
         {
+            const string blank = "{\"meta\": {\"image\": \"blank.svg\"}, \"frames\": [{\"frame\": {\"x\": 0, \"y\": 0, \"w\": 8, \"h\": 8}, "
+                + "\"spriteSourceSize\": {\"x\": 0, \"y\": 0}, \"sourceSize\": {\"w\": 8, \"h\": 8}}]}";
             var files = new Dictionary<string, string>
             {
                 ["slot/blank.svg"] = "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"8\" height=\"8\"/>",
+                ["slot/line.sprite"] = blank,
             };
             foreach (var tween in new[] { "shine1", "shine2" })
                 files[$"slot/{tween}.tween"] = "{\"header\": {\"type\": \"Animation\"}, \"resource\": {\"shine\": {\"iterations\": 1, \"visible\": {\"frames\": [{\"time\": 0, \"value\": true}, {\"time\": 0.05, \"value\": true}]}}}}";
             foreach (var frame in new[] { 1, 2, 5 })
                 for (var light = 1; light <= 8; light++)
-                    files[$"slot/_i_frame{frame}{light}.spr"] = "{\"meta\": {\"image\": \"blank.svg\"}, \"frames\": [{\"frame\": {\"x\": 0, \"y\": 0, \"w\": 8, \"h\": 8}, "
-                        + "\"spriteSourceSize\": {\"x\": 0, \"y\": 0}, \"sourceSize\": {\"w\": 8, \"h\": 8}}]}";
+                    files[$"slot/_i_frame{frame}{light}.spr"] = blank;
             return files;
         }
 

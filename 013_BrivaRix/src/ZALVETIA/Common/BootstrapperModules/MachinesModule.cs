@@ -129,11 +129,9 @@ namespace ZALVETIA.Common.BootstrapperModules
 
         /// <summary>
         /// The lobby's switches of a machine's features: all that the machines carry are on (their auto spins, their big
-        /// and mega wins, which the slots play themselves: the lobby shows no popup of its own). An older video slot leaves
-        /// its big and mega wins to its host's presentation, its win lines held until that host unpauses it, which this
-        /// host has none of: its extra wins stay off.
+        /// and mega wins, which the machines play themselves: the lobby shows no popup of its own).
         /// </summary>
-        private static PluginFeatures Features(bool extraWins = true) => new PluginFeatures { IsAutoSpinEnabled = true, IsBigWinEnabled = extraWins, IsMegaWinEnabled = extraWins };
+        private static PluginFeatures Features() => new PluginFeatures { IsAutoSpinEnabled = true, IsBigWinEnabled = true, IsMegaWinEnabled = true };
 
         /// <summary>The UI controls of a machine's own package (its scenes).</summary>
         private static UiControlFactory PackageControls(IComponentContext context, int gameSubTypeId)
@@ -170,6 +168,14 @@ namespace ZALVETIA.Common.BootstrapperModules
             // The experience multiplier of each spin's answer, which the session keeps.
             var session = context.Resolve<GameSession>();
             plugin.ExperienceMultiplierChanged += (sender, e) => session.XpMultiplierValue = e.Count;
+            // A big or mega win is left to the host's presentation, the plug-in holding its win lines (and its way back to
+            // idle) until the host unpauses it: the lobby shows no popup of its own, so its presentation pauses the plug-in,
+            // as the plugin screen does under a dialog, and ends on the next frame, unpausing it.
+            plugin.ExtraWinGained += (type, args) =>
+            {
+                plugin.Pause(true);
+                game.Platform.GameThreadEnvironment.MarshalAsync(() => plugin.Pause(false));
+            };
             plugin.CreateLoadingScreen();
             var loading = (SceneObject)plugin.LoadingScene;
             screen.AddChild(loading);
@@ -189,7 +195,7 @@ namespace ZALVETIA.Common.BootstrapperModules
             try
             {
                 // No contest panel stands beside the machine.
-                await plugin.CreateAsync(contestHolder, new Size(0, 0), Features(extraWins: false), CancellationToken.None, requests, null, eventAggregator);
+                await plugin.CreateAsync(contestHolder, new Size(0, 0), Features(), CancellationToken.None, requests, null, eventAggregator);
                 await dispatcher.ToGameThreadAsync(shown);
             }
             catch (Exception e)
