@@ -1722,6 +1722,9 @@ namespace Machines.Tests
                 c.QuestTask = 1;
                 c.BoardDiceCells = new List<(int, int)> { (1, 1), (3, 1) };
                 c.Reels[1] = c.Reels[3] = Enumerable.Repeat(3, c.Rows).ToList();
+                // A bonus icon, 1, on reels 0 and 2 and none on 4: reel 3 anticipates the bonus, speeding up before it stops.
+                c.Reels[0] = c.Reels[2] = new List<int> { 1, 6, 7 };
+                c.Reels[4] = c.Reels[4].Where(icon => icon != 1).ToList();
             }
 
             await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
@@ -1734,8 +1737,8 @@ namespace Machines.Tests
                 var panel = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ContainerNode>(environment.SlotScene, "progressive_prize_0");
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
                 host.RunUntil(() => spins == 1 && stateMachine.ActiveStateIs(stateMachine.Idle.Id) && (5 * bet).ToString("N0") == panel.BfSearch<BitmapTextNode>("prize_pool").TextRenderer.Text
-                    && State("hotspot_left") is "landing" or "loop",
-                    "the quest's panel shows its balance, its first hotspot lit and the machine is idle");
+                    && new[] { State("hotspot_left"), State("hotspot_right") }.All(state => state is "landing" or "loop"),
+                    "the quest's panel shows its balance, both hotspots lit and the machine is idle");
                 Assert.Equal("quest_2", panel.BfSearch<ControlNode>("quest_info").StateMachine.GetActiveStates().First().Id);
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
             });

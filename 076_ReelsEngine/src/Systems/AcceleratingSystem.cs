@@ -42,7 +42,7 @@ namespace ReelsEngine.Systems
 			foreach (var entity in _symbols.Array)
 			{
 				if (entity.Get(Components.ReelIndex) == reel)
-					Accelerate(entity, reel, Vector2D.Zero, velocity, time);
+					Start(entity, reel, velocity, time);
 			}
 		}
 
@@ -51,7 +51,7 @@ namespace ReelsEngine.Systems
 			foreach (var entity in _symbols.Array)
 			{
 				if (entity.Get(Components.ReelIndex) == reel && entity.Get(Components.LineIndex) == line)
-					Accelerate(entity, reel, Vector2D.Zero, velocity, time);
+					Start(entity, reel, velocity, time);
 			}
 		}
 
@@ -81,7 +81,15 @@ namespace ReelsEngine.Systems
 			entity.Add(Components.MaxVelocity, to);
 			entity.Add(Components.RelocatedFlag, 0);
 			entity.Add(Components.AccelerationInterpolate, curve);
+		}
 
+		/// <summary>
+		/// A symbol started from rest, whose reel is reported accelerated once its started symbols reach their speed; a change of
+		/// speed (AccelerateReel: an anticipation's speed-up) reports none, as the reel was started before.
+		/// </summary>
+		private void Start(Entity entity, int reel, Vector2D velocity, float time)
+		{
+			Accelerate(entity, reel, Vector2D.Zero, velocity, time);
 			if (!_pending.TryGetValue(reel, out var pending))
 				_pending[reel] = pending = new HashSet<Entity>();
 			pending.Add(entity);
