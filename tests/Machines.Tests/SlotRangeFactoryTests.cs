@@ -1199,6 +1199,53 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// Machine 158's progress panel (its progression's panel, id 0): a spin whose progress icons (16, the first reel's six
+        /// rows) fill its bar of six from empty (the server telling it full, its size) plays its bonus, the progress popup
+        /// (its scene, show state and picks invented), whose pick's coins are paid; the next spin, no icon, plays no bonus,
+        /// and the session's coins are the server's balance, the machine idle.
+        /// </summary>
+        [Fact]
+        public async Task Slot158_full_progress_panel_plays_its_bonus_once()
+        {
+            const int machine = 158;
+            using var host = RangeHost();
+            var files = new Dictionary<string, string> { ["slot/popups/progressive/scene.object"] = "control root show1\ntext pay_text\nbutton back_button1 win\n"
+                + string.Join("\n", Enumerable.Range(0, 3).Select(pick => $"button button{pick} up dim win")) };
+            void Configure(MachineConfiguration c)
+            {
+                c.ProgressiveSize = 6;
+                c.ProgressiveMiniGameId = 1;
+                c.ProgressivePanelBonus = true;
+                c.Reels = c.Reels.Select(strip => strip.Where(icon => icon != 16).ToList()).ToList();
+                c.Reels[0] = Enumerable.Repeat(16, c.Rows).ToList();
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var popups = new Popups();
+                environment.EventAggregator.AddListener(popups);
+                var spins = 0;
+                stateMachine.MakeRequest.ParamedEntered += (_, _) => spins++;
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                Action pick = null;
+                host.RunUntil(() => popups.Count == 1 && (pick = FindButton(host.Game, "button0")) != null, "the full bar's bonus shows its popup");
+                host.OnGameThread(pick);
+                host.RunUntil(() => spins == 1 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the bonus ends and the machine is idle");
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+
+                server.Configuration(machine).Reels[0] = server.Configuration(machine).Reels[1];
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                host.RunUntil(() => spins == 2 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the next spin ends in idle");
+                var frames = 0;
+                host.RunUntil(() => ++frames > 30, "the machine's frames after the spin");
+                Assert.Single(popups);
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
+        }
+
+        /// <summary>
         /// Machine 54's progressive game (2): a spin whose icons (3) fill its bar names the game as its scatter; the icons fly
         /// to the bar, whose end opens the pick over the slot with the bar's prize pool; the pick's prize is paid and told to the slot, the back
         /// button closes the game and the bar's prize starts over, the machine idle. Opened while the server holds the game

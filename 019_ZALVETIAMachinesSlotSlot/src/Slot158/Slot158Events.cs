@@ -21,10 +21,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot158
             public bool IsFreeSpins { get; }
         }
 
-        /// <summary>The spin's progression: the main progress's step and the checkpoint reached.</summary>
+        /// <summary>
+        /// The spin's progression, as its component sends it: the main progress's step (of twelve, the tooltip's items) and the
+        /// checkpoint reached in its loop (the panel's steps).
+        /// </summary>
         public class ProgressionUpdate
         {
-            public ProgressionUpdate(int currentProgressLoopStep, int currentProgress)
+            public ProgressionUpdate(int currentProgress, int currentProgressLoopStep)
             {
                 CurrentProgressLoopStep = currentProgressLoopStep;
                 CurrentProgress = currentProgress;

@@ -23,7 +23,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot129.ProgressPanel
         public override async Task<ProgressResult> UpdateProgressAsync(SpinResult spinResult, ProgressiveState progressiveState)
         {
             var next = progressiveState.currentProgress % progressiveState.progressiveSize;
-            var result = new ProgressResult { IsBonus = Current > next || progressiveState.currentProgress == progressiveState.progressiveSize };
+            // (158 keeps the server's value as its progress: a full bar, its size, begins the next bar empty.)
+            var result = new ProgressResult { IsBonus = Current % progressiveState.progressiveSize > next || progressiveState.currentProgress == progressiveState.progressiveSize };
             Current = result.IsBonus ? progressiveState.progressiveSize : next;
 
             var icons = GetIconsToAnimate(FindProgressIcons(spinResult), next);
