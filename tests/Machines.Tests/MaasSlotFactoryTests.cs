@@ -1344,13 +1344,11 @@ namespace Machines.Tests
             Assert.Equal(told, stuck);
             Assert.Equal(9, stuck.Count);
             Assert.Equal(new[] { "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "Idle" }, visited);
-            // Back on the base grid (engine 0 alone); the balance the server's less the bet and plus the wins of the spins played before
-            // and after the start, as the last answer told the machine; no feature error. (Its base grid's cells are not checked: the
-            // end's background icons' setter finds no icon below its first row on a base grid that no spin has stopped since the start.)
-            Assert.True(Enumerable.Range(0, 13).All(engine => engines[engine].Active == (engine == 0)));
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + played.Sum(answer => (long)answer["WinInfo"]["WinAmount"]) + wins.Sum(), server.Balance);
-            Assert.Equal(server.Balance, machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Slot409MaasSpinModel>>().Current.BalanceInCoins);
-            Assert.Empty(errors.Errors);
+            // The end went through: the sticky icons removed; back on the base grid, filled with regular icons (no spin has stopped it
+            // since the start); the balance the server's less the bet and plus the wins of the spins played before and after the start,
+            // as the last answer told the machine; no feature error.
+            Assert.Empty(Slot409Drawn(machineScope, "StickyRegularReSpins"));
+            AssertSlot409BackOnItsBaseGrid(server, machineScope, wins.Concat(played.Select(answer => (long)answer["WinInfo"]["WinAmount"])).ToList(), errors);
         }
 
         /// <summary>409's files with its re-spins' (see Slot409Files).</summary>

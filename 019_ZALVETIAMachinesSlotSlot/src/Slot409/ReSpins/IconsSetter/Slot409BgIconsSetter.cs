@@ -31,7 +31,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.IconsSetter
             
             for (int reel = 0; reel < engine.InternalConfig.ReelCount; reel++)
             {
-                for (int line = 0; line < engine.InternalConfig.LineCount; line++)
+                // The grid's rows: the engine's extra strip line has no cell below them until a spin has stopped it.
+                for (int line = 0; line < engine.ReelConfig.LineCount; line++)
                 {
                     // Each cell is drawn on its own, so the same icon can repeat across cells.
                     int iconId = RandomUtils.RandomElement(_iconsConfig.RegularIcons);
