@@ -2652,6 +2652,53 @@ namespace Machines.Tests
             });
         }
 
+        /// <summary>
+        /// Machine 200's re-spins, on its common footer sender, pay their whole win once too: two under way as it starts (the
+        /// Respin cheat's spin, which won nothing, began them; as it recovers them it sticks its wilds at once, where a re-spin's
+        /// landed wilds stick after a delay of the clock, which its re-spins' end needs), each winning, then idle.
+        /// </summary>
+        [Fact]
+        public async Task Slot200_re_spins_under_way_at_a_start_pay_their_whole_win_once()
+        {
+            const int machine = 200;
+            using var host = RangeHost();
+            var answers = new List<SpinResponse>();
+            var closed = new ClosedPopups();
+            // Its sticky wild, 2, down its last reel, the others an icon each (no line wins); its re-spins then win on every line.
+            void Configure(MachineConfiguration c)
+            {
+                c.CheatReSpins = 2;
+                c.StickyWildIcon = 2;
+                c.Reels = c.Reels.Select((strip, reel) => strip.Select(_ => reel == 4 ? 2 : 3 + reel).ToList()).ToList();
+            }
+
+            async Task Played(GameServer server)
+            {
+                await PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin);
+                var c = server.Configuration(machine);
+                c.Reels = c.Reels.Select((strip, reel) => strip.Select(_ => reel == 4 ? 2 : c.Prizes.Keys.Max()).ToList()).ToList();
+            }
+
+            void Starting(GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame> game)
+            {
+                game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>()
+                    .MakeRequest.ParamedEntered += (answer, _) => answers.Add(answer);
+                ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).EventAggregator.AddListener(closed);
+            }
+
+            var files = new Dictionary<string, string> { ["slot/popups/endrespins/scene.object"] = "control root win\ntext total_win_text\nbutton back_button" };
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null, Played, Starting), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                host.RunUntil(() => answers.Count == 2 && answers.Last().ReSpinCount == 0 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the re-spins end in their idle state");
+                Assert.Single(closed);
+                Assert.True(answers[0].WinAmount > 0);
+                Assert.Equal(GameServer.StartingBalance - bet + (long)answers.Last().WinAmount, server.Balance);
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
+        }
+
         /// <summary>The popups shown with a back button, each closed by it as it shows.</summary>
         private sealed class ClosedPopups : List<Evtero.Components.GameComponent>, IListener<ZALVETIA.Machines.Slot.Events.SlotEvents.ShowNormalEvent>
         {

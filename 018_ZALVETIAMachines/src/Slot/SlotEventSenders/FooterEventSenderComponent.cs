@@ -2,6 +2,7 @@ using ReelsEngine.BaseGame.ReelNetAPI;
 using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Slot.Events.ReelsEvents;
+using ZALVETIA.Machines.Slot.RespinsSlot;
 
 namespace ZALVETIA.Machines.Slot.SlotEventSenders
 {
@@ -50,9 +51,16 @@ namespace ZALVETIA.Machines.Slot.SlotEventSenders
             GameStateMachine.Stop.ParamedEntered -= SendWinMessage;
         }
 
+        /// <summary>
+        /// On a re-spins slot's state machine, no win while re-spins are left: each of their answers tells their win so far,
+        /// told once, as the reels stop on the one that leaves none (its respins count 0).
+        /// </summary>
         protected virtual void SendWinMessage(SpinResponse current, SpinResponse previous)
         {
-            MachineEnvironment.EventAggregator.SendMessageAsync(new SlotEvents.Win(current.WinAmount, current.FreeSpinsAmount));
+            if (current.ReSpinCount <= 0 || !(GameStateMachine is RespinsStateMachine<SpinResponse>))
+            {
+                MachineEnvironment.EventAggregator.SendMessageAsync(new SlotEvents.Win(current.WinAmount, current.FreeSpinsAmount));
+            }
         }
 
         protected virtual void SendDeceletateMessage()
