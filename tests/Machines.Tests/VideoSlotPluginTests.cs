@@ -62,6 +62,20 @@ namespace Machines.Tests
             Assert.True(won > 0);
             Assert.Equal(new[] { -bet, (double)won }, reported);
             Assert.Equal(won.ToString("N0"), plugin.Footer.SlotFooter.WinText.TextRenderer.Text);
+
+            // The host pauses the plug-in on a big win and around its dialogs: the footer goes on updating while the slot's
+            // scene is paused, once a frame, however often it was paused before.
+            var footer = plugin.Footer.SlotFooter.SceneObject;
+            var probe = new UpdateProbe(host.Game);
+            host.OnGameThread(() => ((ContainerNode)footer).AddChild(probe));
+            for (var pause = 0; pause < 2; pause++)
+            {
+                host.OnGameThread(() => plugin.Pause(true));
+                probe.Updates = 0;
+                host.RunUntil(() => probe.Updates > 0, "the paused footer updates");
+                Assert.Equal(1, probe.Updates);
+                host.OnGameThread(() => plugin.Pause(false));
+            }
             host.OnGameThread(plugin.Stop);
             host.OnGameThread(plugin.Destroy);
         }
@@ -954,6 +968,22 @@ namespace Machines.Tests
             public Host(Game game) => _game = game;
 
             public Task ToGameThreadAsync(Action action) => MiniGameHost.ToGameThreadAsync(_game, action);
+        }
+
+        /// <summary>A node that counts its updates.</summary>
+        private sealed class UpdateProbe : ContainerNode
+        {
+            public int Updates;
+
+            public UpdateProbe(Game game) : base(game)
+            {
+            }
+
+            public override void Update(GameTime time, Evtero.Models.TransformModel transformModel, Evtero.Models.AbstractModel[] customModels)
+            {
+                Updates++;
+                base.Update(time, transformModel, customModels);
+            }
         }
 
         internal sealed class Settings : Slots.Common.DeviceInfo.IKeyValueStorage

@@ -9,7 +9,10 @@ namespace Slots.Common.SlotUi.Footer
     /// </summary>
     public interface ISlotFooter
     {
-        /// <summary>The node that stands for the footer where it is placed.</summary>
+        /// <summary>
+        /// The node that stands for the footer where it is placed: the footer scene's root, SceneObject itself (the older
+        /// video slot puts the one on its tickable across a pause and takes the other off).
+        /// </summary>
         ContainerNode RootComponent { get; }
 
         /// <summary>The footer scene's root node.</summary>

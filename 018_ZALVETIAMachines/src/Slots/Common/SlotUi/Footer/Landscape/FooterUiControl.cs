@@ -13,7 +13,8 @@ namespace Slots.Common.SlotUi.Footer.Landscape
         {
         }
 
-        public ContainerNode RootComponent => this;
+        /// <summary>The footer scene's root, the node the slots place (the same node as SceneObject).</summary>
+        public ContainerNode RootComponent => (ContainerNode)_sceneObject;
 
         public BitmapTextNode WinText { get; private set; }
 
