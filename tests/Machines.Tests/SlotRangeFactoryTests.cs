@@ -1246,6 +1246,77 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// The first-commit panels of 117, 122 and 156 filled from empty to their end in one spin (the server telling the bar
+        /// full, its size, 0 round it as the empty bar): 117's plays its bonus (its pick popup shows: its scene's names and
+        /// states invented), 122's meter plays its full bar's big win (its prize's), and 156's free spins' step bar lights its
+        /// step in the free spins the player left under way (its bar of one step: one icon, 14, each free spin). They saw a
+        /// full bar only where the progress fell below the one shown.
+        /// </summary>
+        [Theory]
+        [InlineData(117)]
+        [InlineData(122)]
+        [InlineData(156)]
+        public async Task A_machines_own_progress_panel_filled_from_empty_in_one_spin_plays_its_bonus(int machine)
+        {
+            using var host = RangeHost();
+            // Its panel's progress icon and the reel that shows it on each row (122's right slot's, on its tall engine).
+            var (icon, reel) = machine == 117 ? (12, 0) : machine == 122 ? (39, 5) : (14, 0);
+            var files = machine == 117 ? new Dictionary<string, string> { ["slot/popups/progressbar/multiplayer/scene.object"] = "control root intro game\nbutton start_btn\ntext win_txt\nbutton item_0" }
+                : machine == 122 ? new Dictionary<string, string> { ["slot/scene.object"] = OwnFiles[machine]["slot/scene.object"].Replace("control prize_frame @", "control prize_frame win big_win @"),
+                    ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 42).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win")) }
+                : null;
+            void Configure(MachineConfiguration c)
+            {
+                // (No icon of its panels on the strips: 117's super wild, 17, 156's base game's, 12, and its dynamites', 15.)
+                var panels = machine == 117 ? new List<int> { 12, 17 } : machine == 122 ? c.ProgressiveIcons : new List<int> { 12, 14, 15 };
+                c.Reels = c.Reels.Select(strip => strip.Where(i => !panels.Contains(i)).ToList()).ToList();
+                c.ProgressiveIds = machine == 117 ? new List<int> { 1 } : machine == 156 ? new List<int> { 4, 5 } : c.ProgressiveIds;
+                c.ProgressiveIcons = machine == 122 ? c.ProgressiveIcons : new List<int> { icon };
+                c.ProgressiveSize = machine == 156 ? 1 : c.Rows;
+                c.ProgressiveMiniGameId = machine == 117 ? 2 : 0;
+                c.ProgressivePanelBonus = machine == 117;
+                (c.ScattersForFreeSpins, c.FreeSpinsWon, c.ScatterGame) = machine == 156 ? (3, 2, false) : (c.ScattersForFreeSpins, c.FreeSpinsWon, c.ScatterGame);
+                if (machine != 156)
+                    c.Reels[reel] = Enumerable.Repeat(icon, c.Rows).ToList();
+            }
+
+            // (156's spin that won its free spins, before the machine opens; its free spins show the icon once each.)
+            async Task Played(GameServer server)
+            {
+                await PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.FreeSpin);
+                var c = server.Configuration(machine);
+                c.Reels[reel] = c.Reels[reel].Take(c.Rows - 1).Append(icon).ToList();
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null, machine == 156 ? Played : null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                if (machine == 156)
+                {
+                    // (Its free spins are played as it opens: the first fills the bar, the last ends them.)
+                    var bar = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Scene.V2.SceneObject>(environment.SlotScene, "progress_bar_fs");
+                    Assert.Equal("appear", ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetStateMachine(
+                        ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Scene.V2.SceneObject>(bar, "step_0")).GetActiveStates().First().Id);
+                    return;
+                }
+
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var popups = new Popups();
+                environment.EventAggregator.AddListener(popups);
+                var spins = 0;
+                stateMachine.MakeRequest.ParamedEntered += (_, _) => spins++;
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                host.RunUntil(() => popups.Count > 0 || spins == 1 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the bonus shows or the spin ends in idle");
+                if (machine == 117)
+                {
+                    Assert.Single(popups);
+                    return;
+                }
+                Assert.Equal("big_win", ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(environment.GameScene, "prize_frame").StateMachine.GetActiveStates().First().Id);
+            });
+        }
+
+        /// <summary>
         /// Machine 54's progressive game (2): a spin whose icons (3) fill its bar names the game as its scatter; the icons fly
         /// to the bar, whose end opens the pick over the slot with the bar's prize pool; the pick's prize is paid and told to the slot, the back
         /// button closes the game and the bar's prize starts over, the machine idle. Opened while the server holds the game

@@ -32,9 +32,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot117
       List<IconIndex> currentIcons;
       if (Current != progressiveState.progressiveSize)
       {
-        // A wrapped value below the shown one means the bar filled this spin: it is shown full
-        // first and the bonus is flagged.
-        if (Current > progress)
+        // A wrapped value below the shown one, or the server's full mark (the size itself, 0 round
+        // it), means the bar filled this spin: it is shown full first and the bonus is flagged.
+        if (Current > progress || progressiveState.currentProgress == progressiveState.progressiveSize)
         {
           result.IsBonus = true;
           currentIcons = GetCurrentIcons(icons, progressiveState.progressiveSize, progressiveState.currentProgress,

@@ -37,9 +37,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Progressive
             // Progress wraps at progressiveSize: with size 10, a total of 23 gives 3.
             var next = progressiveState.currentProgress%progressiveState.progressiveSize;
 
-            // A drop below the last value means the counter wrapped, so a bonus is reached; the
-            // bar is shown full before it resets.
-            if (Current > next)
+            // A drop below the last value, or the server's full mark (the size itself, 0 round it),
+            // means the counter filled, so a bonus is reached; the bar is shown full before it resets.
+            if (Current > next || progressiveState.currentProgress == progressiveState.progressiveSize)
             {
                 result.IsBonus = true;
                 Current = progressiveState.progressiveSize;

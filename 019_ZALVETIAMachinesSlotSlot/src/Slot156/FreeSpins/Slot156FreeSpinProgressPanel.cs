@@ -64,9 +64,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot156.FreeSpins
             var currentProgress = progressiveState.currentProgress % progressiveState.progressiveSize;
             if (Current != progressiveState.progressiveSize)
             {
-                // Progress that dropped below the shown value means the bar filled and wrapped;
-                // the bar is held full.
-                if (Current > currentProgress)
+                // Progress that dropped below the shown value, or the server's full mark (the size
+                // itself, 0 round it), means the bar filled; the bar is held full.
+                if (Current > currentProgress || progressiveState.currentProgress == progressiveState.progressiveSize)
                 {
                     if (IsNeedSkipNextIcon)
                     {
