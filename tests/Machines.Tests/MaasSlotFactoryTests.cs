@@ -1351,6 +1351,47 @@ namespace Machines.Tests
             AssertSlot409BackOnItsBaseGrid(server, machineScope, wins.Concat(played.Select(answer => (long)answer["WinInfo"]["WinAmount"])).ToList(), errors);
         }
 
+        [Fact]
+        public async Task Slot409s_free_spins_under_way_are_recovered_as_it_starts_and_play_to_their_end_and_idle()
+        {
+            const int slot409 = 409;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot409);
+            var configuration = server.Configuration(slot409);
+            // A paid spin's scatters (10) down reels 2 and 3 give three free spins (no more scatters on the other reels), the first of
+            // which the player played before leaving the machine (the last answer's); no re-spins.
+            configuration.FreeSpinsWon = 3;
+            configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(icon => reel is 2 or 3 ? 10 : icon == 10 ? 1 : icon)).ToList();
+            using var http = new HttpClient();
+            var played = new List<Newtonsoft.Json.Linq.JObject>();
+            foreach (var (route, body) in new[] { ("spin", $"{{\"betToken\": \"{configuration.Bets[0]}\", \"requestGUID\": \"1\"}}"), ("freeSpin", "{\"requestGUID\": \"2\"}") })
+                played.Add(Newtonsoft.Json.Linq.JObject.Parse(await (await http.PostAsync($"{server.Url}/{slot409}/{route}", new StringContent(body))).Content.ReadAsStringAsync()));
+
+            var errors = new FeatureErrors();
+            var files = Slot409ReSpinsFiles();
+            foreach (var popup in new[] { "start_freespins", "end_freespins", "end_freespins_nowin" })
+                files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext freespins_text\ntext win_text";
+            var (game, machineScope) = await StartSlot409Async(host, server, slot409, typeof(Slot409Builder), files, errors);
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
+            var (visited, wins) = Slot409Watched(machine, "Stop", "FreeSpin", "EndOfFreeSpins", "Idle");
+            // The free spins' engines (1 to 3) shown as the machine asks each free spin left.
+            var freeSpinsGrid = new List<bool>();
+            machine.GetState<Evtero.Fsm.BaseState>("MakeRequest").Entering += () => freeSpinsGrid.Add(Enumerable.Range(0, 13).All(engine => engines[engine].Active == engine is >= 1 and <= 3));
+
+            // The two free spins left, each asked by the machine on the free spins' engines, to their end; the machine and its reels
+            // game in idle (the reels game's free spins' recovery, where the start led it, left for its idle: a paid spin follows).
+            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
+            Assert.Equal(new[] { "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }, visited);
+            Assert.Equal(new[] { true, true }, freeSpinsGrid);
+            // Back on the base grid (engine 0 alone); the balance the server's less the bet and plus the wins of the spins played before
+            // and after the start, as the last answer told the machine; no feature error.
+            Assert.True(Enumerable.Range(0, 13).All(engine => engines[engine].Active == (engine == 0)));
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + played.Sum(answer => (long)answer["WinInfo"]["WinAmount"]) + wins.Sum(), server.Balance);
+            Assert.Equal(server.Balance, machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Slot409MaasSpinModel>>().Current.BalanceInCoins);
+            Assert.Empty(errors.Errors);
+        }
+
         /// <summary>409's files with its re-spins' (see Slot409Files).</summary>
         private static Dictionary<string, string> Slot409ReSpinsFiles()
         {

@@ -94,8 +94,9 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             PlayUnlessBound(logic.FreeSpinToMakeRequest, freeSpinStart);
             logic.MakeRequestToStoppingNextProcess.Triggered += OnReelsStopping;
             // The rounds the machine plays itself after the reels game's stop (its re-spins, its free spins) leave the reels game
-            // where its stop led it by the answer; it goes back to its idle as the machine comes to its own.
-            foreach (var state in new[] { logic.StartReSpin, logic.ReSpin, logic.LastReSpin, logic.StartFreeSpin, logic.FreeSpin })
+            // where its stop led it by the answer, or the free spins' recovery where the start led it; it goes back to its idle as the
+            // machine comes to its own.
+            foreach (var state in new[] { logic.StartReSpin, logic.ReSpin, logic.LastReSpin, logic.StartFreeSpin, logic.FreeSpin, logic.FreeSpinRecovery })
             {
                 _ = new RuleTransition(logic.Idle, state) { Id = state.Id + "ToIdle", Rule = new ParameterRule<string>(ReelsStates.Idle) };
             }
@@ -145,7 +146,7 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
         private void OnIdle()
         {
             var logic = _reelsGame.GameLogic;
-            if (new[] { logic.StartReSpin, logic.ReSpin, logic.LastReSpin, logic.StartFreeSpin, logic.FreeSpin }.Any(state => logic.ActiveStateIs(state.Id)))
+            if (new[] { logic.StartReSpin, logic.ReSpin, logic.LastReSpin, logic.StartFreeSpin, logic.FreeSpin, logic.FreeSpinRecovery }.Any(state => logic.ActiveStateIs(state.Id)))
             {
                 logic.GoTo(ReelsStates.Idle);
             }
