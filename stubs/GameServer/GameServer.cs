@@ -708,6 +708,7 @@ namespace StandIns
                     }
 
                     var bonusGameWon = false;
+                    var bonusLost = false;
                     long levelAmount = 0;
                     List<long> rooms = null;
                     // Start (or Play, a restore) tells the bonus as it stands; a selection picks.
@@ -754,6 +755,13 @@ namespace StandIns
                         }
                         state.BonusSecondRound = !secondRound && configuration.BonusKeyPick > 0 && levelAmount == 0;
                         levelAmount = Math.Max(0, levelAmount);
+                        // (A game lost on its last pick: it wins nothing, and the prizes won before are taken back.)
+                        bonusLost = configuration.BonusLost && state.BonusPicksLeft == 1 && !secondRound;
+                        if (bonusLost)
+                        {
+                            levelAmount = 0;
+                            _balance -= state.BonusAmount;
+                        }
                         if (configuration.ScatterChoices.Count > 0)
                         {
                             var chosen = configuration.ScatterChoices[Math.Clamp(choice, 0, configuration.ScatterChoices.Count - 1)];
@@ -794,7 +802,7 @@ namespace StandIns
                         ["fatures"] = new JArray(configuration.ScatterChoices.Select(c => new JObject { ["freeSpins"] = c[0], ["freeSpinsMultiplier"] = c[1] })),
                         ["amount"] = state.BonusAmount,
                         ["levelAmount"] = levelAmount,
-                        ["totalWin"] = state.BonusAmount,
+                        ["totalWin"] = bonusLost ? 0 : state.BonusAmount,
                         ["totalbet"] = state.LastBet,
                         ["bonusMaxLevel"] = configuration.BonusPicks,
                         ["jackpot"] = state.BonusJackpot,

@@ -295,6 +295,13 @@ namespace StandIns
         public int BonusDrawnFrom;
 
         /// <summary>
+        /// When true, the bonus game is lost on its last pick: that pick wins nothing and the prizes the picks before it won are
+        /// taken back (a wheel of one pick stops on no prize); its answer tells the game's total (totalWin) 0, its running win
+        /// (amount) still the prizes won before.
+        /// </summary>
+        public bool BonusLost;
+
+        /// <summary>
         /// When not 0, the mini game (the machine's scatter or bonus game: a wheel, a pick) that a spin opening its scatter
         /// or bonus names by this id (its minigameId); its free spins' mode is then the game's to pick (-1).
         /// </summary>

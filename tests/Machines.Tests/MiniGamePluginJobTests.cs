@@ -18,8 +18,12 @@ namespace Machines.Tests
             "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"collect\" count=\"1\"/></Component></Components></Round>" +
             "</Rounds></MiniGame>";
 
-        [Fact]
-        public void AMiniGameStartsFromTheBonusPlaysItsRoundsOnTheServersAnswersAndReportsItsWin()
+        /// <summary>Lost (the stand-in's game lost on its last pick, the prizes won before taken back, its answers' running amount
+        /// still telling them), its finish tells no win and none is reported.</summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AMiniGameStartsFromTheBonusPlaysItsRoundsOnTheServersAnswersAndReportsItsWin(bool lost)
         {
             using var host = new MiniGameHost();
             host.WritePackage(39, new Dictionary<string, string>
@@ -30,6 +34,7 @@ namespace Machines.Tests
                 ["bonus/win.object"] = "button collect"
             });
             host.OpenBonusAsync(39, picks: 3).Wait();
+            host.Server.Configuration(39).BonusLost = lost;
             var balance = host.Server.Balance;
 
             var game = new MiniGame39(host.GameService, new MinigameStartParams { SubGameId = 39, SceneVersion = ContentSystem.Scenes.SceneVersion.V3 }, host.Game);
@@ -47,7 +52,7 @@ namespace Machines.Tests
             {
                 host.Click(Round, cat);
                 // The player picks again once the pick's prize is shown.
-                host.RunUntil(() => host.Server.Balance > picked, cat + " is answered");
+                host.RunUntil(() => host.Server.Balance != picked, cat + " is answered");
                 picked = host.Server.Balance;
                 var shown = System.DateTime.UtcNow.AddMilliseconds(300);
                 host.RunUntil(() => System.DateTime.UtcNow > shown, cat + "'s prize is shown");
@@ -57,9 +62,9 @@ namespace Machines.Tests
             game.Stop();
 
             var won = host.Server.Balance - balance;
-            Assert.True(won > 0);
+            Assert.Equal(!lost, won > 0);
             Assert.Equal(won, game.ResultingWin);
-            Assert.Equal(new[] { (double)won }, reported);
+            Assert.Equal(lost ? new double[0] : new[] { (double)won }, reported);
             game.Dispose();
         }
 

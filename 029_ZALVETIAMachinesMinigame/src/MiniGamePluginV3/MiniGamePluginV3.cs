@@ -353,15 +353,18 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
         }
 
         /// <summary>
-        /// The game is over: its win (the last round's; where that tells none, as the older engine's MiniGame25 and 190's
-        /// picks' popup, the one the game shares: the server's last told, or 190's picks' sum) is kept for Stop and the
-        /// host is asked to close it.
+        /// The game is over: its win (the last round's: a finish tells the end answer's total, none where the game is lost;
+        /// where the last round tells none, as the older engine's MiniGame25 and 190's picks' popup, the one the game shares:
+        /// the server's last told, or 190's picks' sum) is kept for Stop and the host is asked to close it.
         /// </summary>
         protected virtual void OnMiniGameEnded(object sender, IGameMessage message)
         {
             if (message?.RoundMessage != null || MiniGameEngine is MiniGame25.MiniGameOld)
             {
-                _totalWin = message?.RoundMessage?.TotalWin is > 0 and var total ? total : ShareTotalWin;
+                // (A finish tells the end answer's total as its totalWin, 0 where the game is lost; the last round's message is its
+                // copy where the round plays its start.)
+                var end = message?.RoundMessage;
+                _totalWin = end != null && (end.TotalWin > 0 || end.GetPropertyValue("totalWin") != null) ? end.TotalWin : ShareTotalWin;
                 ResultingWin = _totalWin;
             }
             CloseRequest?.Invoke(this, new CloseRequestEventArgs(null));
