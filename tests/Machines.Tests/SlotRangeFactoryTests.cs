@@ -295,11 +295,12 @@ namespace Machines.Tests
                     + "control fuse_1 on off burn anim @progress_bar_fs\ncontrol dinamit_0 on off @progress_bar_fs",
             },
             // The wheel lady's lips and the progress stars' anchors in its super wilds (16, 17: the 17th and 18th), the holders, flying star and
-            // transformation its substitute icons and progress panel look up, and the progress panel's bar, prize and stars.
+            // transformation its substitute icons and progress panel look up, the progress panel's bar, prize and stars, and its wheel of fortune's wheel.
             [117] = new Dictionary<string, string>
             {
                 ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win"))
                     + "\nnode lips_placeholder @icon_17_anim\nnode stars_placeholder @icon_18_anim",
+                ["slot/popups/wheel/scene.object"] = "node wheel",
                 ["slot/scene.object"] = "control icons_holder 500x300\ncontrol slot_start 100x100 @icons_holder\ncontrol fly_object_1\n"
                     + "control transform_explosion\ncontrol progress_bar_holder on off\ncontrol box_pb default win @progress_bar_holder\n"
                     + "control star_land default play @progress_bar_holder\ncontrol Coin anim @progress_bar_holder\ntext value_txt @progress_bar_holder\n"
@@ -1021,6 +1022,7 @@ namespace Machines.Tests
         [InlineData(164, 1, true)] // its double wheel, which turns by itself; its win popup is closed by its back button
         [InlineData(141, 1, true)] // 164's double wheel in 141's scene, as 141's builder joins it
         [InlineData(112, 1, false)] // its progress bonus's win popup (the spin's win), closed by its back button
+        [InlineData(117, 15, false)] // its wheel of fortune, which turns by itself, stopped on no prize (the stand-in's game lost): the spin's win told alone
         [InlineData(178, 1, false, 3)] // its pick of three, which reveals each button's re-spins, then the three re-spins the pick gave
         [InlineData(178, 2, false, 3)] // its feature selection's pick, then the re-spins
         public async Task A_scatter_opens_the_machines_mini_game_which_plays_to_its_end(int machine, int miniGameId, bool drawsPrize, int reSpins = 0)
@@ -1037,6 +1039,8 @@ namespace Machines.Tests
                 configuration.FreeSpinsWon = 0;
                 configuration.BonusPrizes = configuration.BonusDrawnFrom = 8;
                 configuration.ScatterReSpins = reSpins;
+                // (117's wheel wins nothing: its footer's sender holds the spin's win back for the wheel's prize.)
+                configuration.BonusLost = machine == 117;
                 // (The spin wins on its lines beside the scatters, paid once: 112's popup shows that win; so do 178's re-spins.)
                 configuration.Reels = configuration.Reels.Select(strip => Enumerable.Repeat(1, strip.Count).ToList()).ToList();
                 ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).CheatArea.LastCheat =
@@ -1049,7 +1053,7 @@ namespace Machines.Tests
                 long won = 0;
                 stateMachine.MakeRequest.ParamedEntered += (answer, _) => (spins, won) = (spins + 1, won + (long)answer.WinAmount);
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-                foreach (var button in machine == 177 ? new[] { "start_button", "back_button" } : machine == 134 ? new string[0] : machine == 178 ? new[] { "item_1" } : new[] { "back_button" })
+                foreach (var button in machine == 177 ? new[] { "start_button", "back_button" } : machine is 134 or 117 ? new string[0] : machine == 178 ? new[] { "item_1" } : new[] { "back_button" })
                 {
                     Action found = null;
                     host.RunUntil(() => (found = FindButton(host.Game, button)) != null, $"machine {machine}'s {button} shows");

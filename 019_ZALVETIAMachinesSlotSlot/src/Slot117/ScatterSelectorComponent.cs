@@ -73,6 +73,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot117
                 return;
             }
 
+            // (Its footer's sender holds the spin's win back for mini game 15's wheel, whose prize tells it: a wheel that wins
+            // none tells it alone.)
+            if (SpinResult.minigameId == 15)
+            {
+                MachineEnvironment.EventAggregator.SendMessageAsync(new SlotEvents.Win(GameStateMachine.Scatter.CurrentResponse.WinAmount, 0));
+            }
             base.ProcessResult(result);
         }
 

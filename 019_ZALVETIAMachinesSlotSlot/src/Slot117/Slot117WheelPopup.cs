@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Evtero;
 using Evtero.Models;
 using Evtero.Scene.V3;
+using Slots.Common.Scene.Resources;
 using ZALVETIA.Common.UserInterface.Popups;
 using ZALVETIA.Machines.Shared.Slot.Wheel;
 using ZALVETIA.Machines.Slot.Wheel;
@@ -14,8 +15,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot117
 {
     /// <summary>
     /// Machine 117's wheel of fortune over the game: its node <c>wheel</c> (an invented name) turned by the wheel
-    /// framework through equal sectors, from the first, onto the sector it is told.
+    /// framework through equal sectors, from the first, onto the sector it is told; its scene is the one its creator names.
     /// </summary>
+    [SceneResource("{0}")]
     internal class Slot117WheelPopup : PopupV3<bool>
     {
         private const string WheelId = "wheel";
