@@ -1359,9 +1359,11 @@ namespace Machines.Tests
             await using var server = await GameServer.StartAsync(0, slot409);
             var configuration = server.Configuration(slot409);
             // A paid spin's scatters (10) down reels 2 and 3 give three free spins (no more scatters on the other reels), the first of
-            // which the player played before leaving the machine (the last answer's); no re-spins.
+            // which the player played before leaving the machine (the last answer's); no re-spins. Reel 0's icons (1) each win on
+            // their own, so that every spin wins.
             configuration.FreeSpinsWon = 3;
-            configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(icon => reel is 2 or 3 ? 10 : icon == 10 ? 1 : icon)).ToList();
+            configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(icon => reel is 2 or 3 ? 10 : reel == 0 || icon == 10 ? 1 : icon)).ToList();
+            configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1 };
             using var http = new HttpClient();
             var played = new List<Newtonsoft.Json.Linq.JObject>();
             foreach (var (route, body) in new[] { ("spin", $"{{\"betToken\": \"{configuration.Bets[0]}\", \"requestGUID\": \"1\"}}"), ("freeSpin", "{\"requestGUID\": \"2\"}") })
@@ -1385,10 +1387,11 @@ namespace Machines.Tests
             Assert.Equal(new[] { "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }, visited);
             Assert.Equal(new[] { true, true }, freeSpinsGrid);
             // Back on the base grid (engine 0 alone); the balance the server's less the bet and plus the wins of the spins played before
-            // and after the start, as the last answer told the machine; no feature error.
+            // and after the start, as the last answer told the machine and as the session holds it; no feature error.
             Assert.True(Enumerable.Range(0, 13).All(engine => engines[engine].Active == (engine == 0)));
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + played.Sum(answer => (long)answer["WinInfo"]["WinAmount"]) + wins.Sum(), server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Slot409MaasSpinModel>>().Current.BalanceInCoins);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
             Assert.Empty(errors.Errors);
         }
 

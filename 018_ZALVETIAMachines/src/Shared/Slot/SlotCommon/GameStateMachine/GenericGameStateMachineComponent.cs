@@ -34,6 +34,7 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
         private ReelsEngine.BaseGame.BaseReelsGame _reelsGame;
         private TaskCompletionSource<SpinResponse> _answered;
         private bool _stopPlayed;
+        private bool _freeSpinAsked;
 
         public GenericGameStateMachineComponent(IGameStateMachine<SpinResponse> stateMachine, IStateMachineTransitionHolder transitions)
         {
@@ -92,6 +93,7 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             var freeSpinStart = _stateMachine.GetTransition<FreeSpinToMakeRequest>("FreeSpin", "MakeRequest");
             freeSpinStart.Action ??= new LazyAction(() => GameStateMachine.FreeSpinToMakeRequest.Action);
             PlayUnlessBound(logic.FreeSpinToMakeRequest, freeSpinStart);
+            freeSpinStart.Triggered += e => _freeSpinAsked = true;
             logic.MakeRequestToStoppingNextProcess.Triggered += OnReelsStopping;
             // The rounds the machine plays itself after the reels game's stop (its re-spins, its free spins) leave the reels game
             // where its stop led it by the answer, or the free spins' recovery where the start led it; it goes back to its idle as the
@@ -113,16 +115,24 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
 
         /// <summary>
         /// The reels game's spin is answered on the stop (entered again after the player's stop, while its reels
-        /// still stop); a spin the machine asked for itself goes on from it at once.
+        /// still stop); a spin the machine asked for itself goes on from it at once. A free spin it asked for itself stops
+        /// no reels game, whose stop tells a spin's win to the slot: its win is told here (but for one that starts re-spins,
+        /// whose round tells its win as it ends).
         /// </summary>
         private void OnStop()
         {
+            var (response, freeSpin) = (_stateMachine.GetStop().CurrentResponse, _freeSpinAsked);
+            _freeSpinAsked = false;
             if (_answered != null)
             {
-                _answered.TrySetResult(_stateMachine.GetStop().CurrentResponse);
+                _answered.TrySetResult(response);
             }
             else
             {
+                if (freeSpin && response.ReSpinCount <= 0)
+                {
+                    MachineEnvironment.EventAggregator.SendMessageAsync(new ZALVETIA.Machines.Slot.Events.SlotEvents.Win(response.WinAmount, response.FreeSpinsAmount));
+                }
                 _stateMachine.Resume();
             }
         }
