@@ -50,6 +50,8 @@ namespace Graphics.Tests
 
         public void Dispose()
         {
+            // OpenTK keeps each context's handle until it is disposed: EGL may hand the next context the same handle.
+            _graphicsContext.Dispose();
             eglMakeCurrent(_display, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
             eglDestroyContext(_display, _context);
         }
