@@ -37,6 +37,8 @@
 //                                    rooms (bonusChoosenRoom), where it has them;
 //                                    a machine's wheel of prizes (MachineConfiguration.WheelPrizes) moves on
 //                                    with each paid spin, which wins the places of the reels that show its icon;
+//                                    a machine's paid spins that earn experience (MachineConfiguration.EarnsExperience)
+//                                    level the player up, their answers telling the rewards;
 //   POST /games/ID/bonus            {selection, action}: the bonus or scatter game that the last
 //                                    spin opened: its prizes (a bonus level's values, a scatter
 //                                    game's possible wins) are random multiples of the last line
@@ -76,6 +78,13 @@ namespace StandIns
         private readonly Random _random = new Random();
         private readonly object _lock = new object();
         private long _balance = StartingBalance;
+
+        /// <summary>The experience each level asks for past the one before, and the coins it rewards (MachineConfiguration.EarnsExperience).</summary>
+        private const long LevelExperience = 1000, LevelReward = 1000;
+
+        /// <summary>The player's level and experience, which the paid spins of a machine that earns experience move on.</summary>
+        private int _level = 1;
+        private long _experience;
 
         private GameServer(int[] machineIds)
         {
@@ -171,7 +180,11 @@ namespace StandIns
                     ["bonusGameCompleted"] = !state.BonusOpen || state.ProgressiveOpen,
                     ["bonusLevel"] = state.BonusOpen && !state.ProgressiveOpen ? 1 : 0,
                     ["needToRestoreReplayBonus"] = false,
-                    ["userLevel"] = new JObject { ["Level"] = 1, ["NextLevelExperience"] = 1000, ["NextLevelReward"] = 1000 },
+                    ["userLevel"] = new JObject
+                    {
+                        ["Level"] = _level, ["PrevLevelExperience"] = (_level - 1) * LevelExperience, ["NextLevelExperience"] = _level * LevelExperience,
+                        ["NextLevelReward"] = LevelReward
+                    },
                     ["userStatus"] = UserStatus()
                 });
             }
@@ -196,7 +209,7 @@ namespace StandIns
             }
 
             var state = State(machineId);
-            JObject result;
+            JObject result, rewards = null;
             lock (_lock)
             {
                 var free = state.FreeSpinsLeft > 0;
@@ -215,6 +228,7 @@ namespace StandIns
                     state.ReSpinsLeft -= reSpin ? 1 : 0;
                     result = state.CloningWin != null ? Clone(configuration, state, linesCount, free)
                         : Play(configuration, state, (string)request["cheat"], betId, betValue, linesCount, multiplier, free, reSpin);
+                    rewards = configuration.EarnsExperience && cost > 0 ? EarnExperience(cost) : null;
                 }
             }
 
@@ -224,13 +238,29 @@ namespace StandIns
                 return;
             }
 
-            await WriteJson(context.Response, new JObject
+            var answer = new JObject
             {
                 ["spinResult"] = result,
                 ["winType"] = WinType((long)result["winAmount"], betValue * linesCount * multiplier),
                 ["experienceMultiplier"] = 1,
                 ["userStatus"] = UserStatus()
-            });
+            };
+            if (rewards != null)
+                answer["rewards"] = rewards;
+            await WriteJson(context.Response, answer);
+        }
+
+        /// <summary>A paid spin's total bet earned as experience: the rewards of the levels it reaches ({Level, Coins}, the coins credited), null where it reaches none.</summary>
+        private JObject EarnExperience(long totalBet)
+        {
+            var level = _level;
+            _experience += totalBet;
+            while (_experience >= _level * LevelExperience)
+                _level++;
+            if (_level == level)
+                return null;
+            _balance += (_level - level) * LevelReward;
+            return new JObject { ["Level"] = _level, ["Coins"] = (_level - level) * LevelReward };
         }
 
         private JObject Play(MachineConfiguration configuration, MachineState state, string cheat, int betId, long betValue, int linesCount, int multiplier, bool free,
@@ -863,7 +893,7 @@ namespace StandIns
             return win <= 0 ? "NONE" : win >= 25 * totalBet ? "MEGA_WIN" : win >= 10 * totalBet ? "BIGWIN" : "NORMAL";
         }
 
-        private JObject UserStatus() => new JObject { ["BalanceInCoins"] = _balance, ["Experience"] = 0 };
+        private JObject UserStatus() => new JObject { ["BalanceInCoins"] = _balance, ["Experience"] = _experience };
 
         private static JArray Features(MachineConfiguration configuration, MachineState state)
         {

@@ -40,6 +40,14 @@ namespace StandIns
         /// </summary>
         public bool FreeSpinsScattersAgain;
 
+        /// <summary>
+        /// Whether the machine's paid spins earn the player experience, each its total bet (the answers' experience multiplier is 1),
+        /// toward the next level, 1000 a level (the start's userLevel tells it: Level, PrevLevelExperience, NextLevelExperience, and
+        /// NextLevelReward, 1000 coins): a spin that reaches it levels the player up, its answer telling the levels' rewards (rewards:
+        /// {Level, Coins}, the coins credited), which the older video slots and the slots' level up read; off, the player stays at level 1.
+        /// </summary>
+        public bool EarnsExperience;
+
         /// <summary>A MAAS machine's re-spins: a paid spin that shows this many or more of the icon gives that many re-spins.</summary>
         public int ReSpinsIcon;
         public int ReSpinsForIcons = int.MaxValue;

@@ -273,6 +273,16 @@ namespace App.Tests
                     await WaitUntil(() => bigWins.Count == 1 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the big win is presented and the machine is idle");
                     await dispatcher.ToGameThreadAsync(plugin.Footer.SlotFooter.SpinButton.DoClick);
                     await WaitUntil(() => reported.Count == 6, "the machine spins on");
+
+                    // A spin that levels the player up (its experience earned): the host lets the level up go on, it goes on to idle and spins on.
+                    configuration.EarnsExperience = true;
+                    var levelUps = new List<LevelChangedEventArgs>();
+                    plugin.LevelChanged += (awaiter, args) => levelUps.Add(args);
+                    await dispatcher.ToGameThreadAsync(plugin.Footer.SlotFooter.SpinButton.DoClick);
+                    await WaitUntil(() => levelUps.Count == 1 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the level up is let go and the machine is idle");
+                    Assert.NotNull(levelUps[0].Rewards);
+                    await dispatcher.ToGameThreadAsync(plugin.Footer.SlotFooter.SpinButton.DoClick);
+                    await WaitUntil(() => reported.Count == 10, "the machine spins on");
                 }
 
                 // Back to the lobby: the machine is taken off the plugin screen and destroyed.

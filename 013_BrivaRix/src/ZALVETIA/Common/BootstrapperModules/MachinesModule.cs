@@ -176,6 +176,9 @@ namespace ZALVETIA.Common.BootstrapperModules
                 plugin.Pause(true);
                 game.Platform.GameThreadEnvironment.MarshalAsync(() => plugin.Pause(false));
             };
+            // A level up (a spin's answer with rewards) pauses the plug-in until its host releases the awaiter: the first commit
+            // holds no level-up presentation, so the host lets it go on at once, as a slot game lets one go that none hears.
+            plugin.LevelChanged += (awaiter, args) => awaiter.Release();
             plugin.CreateLoadingScreen();
             var loading = (SceneObject)plugin.LoadingScene;
             screen.AddChild(loading);
