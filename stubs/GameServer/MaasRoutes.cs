@@ -10,7 +10,7 @@
 //                         the machine has them (BeltsConfig: {BgBelt, FsBelt, SfsBelt}, each [{PrizeType, Multiplier, Position}]),
 //                         the re-spins or free spins under way as the last answer told them (ReSpins, RespinMode, ChestRewards,
 //                         Multipliers, FreeSpins, AccumulatedWin, CollectedWinSum);
-//   POST /ID/spin        {betToken, requestGUID}: a paid spin at the token's bet on all lines;
+//   POST /ID/spin        {betToken, requestGUID}: a paid spin at the token's bet on all lines, which costs the bet once;
 //   POST /ID/freeSpin    {requestGUID}: one of the free spins left;
 //   POST /ID/reSpin      {requestGUID}: one of the re-spins left (a paid spin that shows ReSpinsForIcons or
 //                         more of the configuration's ReSpinsIcon gives ReSpinsWon of them, played first, as a free spin does
@@ -211,7 +211,8 @@ namespace StandIns
                 {
                     var token = (string)request["betToken"];
                     var betId = free || reSpin ? configuration.Bets.IndexOf(state.LastBet) : Enumerable.Range(0, configuration.Bets.Count).FirstOrDefault(i => configuration.Bets[i].ToString() == token, -1);
-                    var cost = free || reSpin || betId < 0 ? 0 : configuration.Bets[betId] * configuration.Lines.Count;
+                    // (a MAAS machine's bet is its total bet: its start tells one line; it is played on each of the configuration's lines)
+                    var cost = free || reSpin || betId < 0 ? 0 : configuration.Bets[betId];
                     answer = null;
                     if (MiniGameOpen(state))
                     {

@@ -46,7 +46,7 @@ namespace Machines.Tests
             // The start answers the bets as the bets route does (the machines' starts read them there).
             Assert.Equal(configuration.Bets, start.Bets.Bets.Keys.Select(long.Parse));
             Assert.Equal(configuration.Rows, spin.GameField.Reels.Count);
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[1] * configuration.Lines.Count + spin.WinInfo.WinAmount, server.Balance);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[1] + spin.WinInfo.WinAmount, server.Balance);
             Assert.Equal(server.Balance, spin.UserBalance.BalanceInCoins);
             var lines = new WinLinesProvider(new WinLinesBuilder()).ConvertObject(spin.Combinations);
             Assert.Equal(spin.WinInfo.WinAmount, lines.Sum(line => line.WinAmount));

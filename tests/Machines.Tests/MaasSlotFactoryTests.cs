@@ -87,7 +87,7 @@ namespace Machines.Tests
 
             var spin = machine.GetStop().CurrentResponse;
             Assert.NotSame(game.ResponseWrapper.REStartGameResponse.SpinResponse, spin);
-            Assert.Equal(GameServer.StartingBalance - 100 * 20 + spin.WinAmount, server.Balance);
+            Assert.Equal(GameServer.StartingBalance - 100 + spin.WinAmount, server.Balance);
             for (var reel = 0; reel < 5; reel++)
             {
                 for (var row = 0; row < 3; row++)
@@ -268,7 +268,7 @@ namespace Machines.Tests
                 }
             }
             var configuration = server.Configuration(slot455);
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
         }
 
         [Fact]
@@ -311,7 +311,7 @@ namespace Machines.Tests
                     Assert.Equal(spin.ViewReels[reel][row], game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, row));
                 }
             }
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
         }
 
         [Fact]
@@ -357,7 +357,7 @@ namespace Machines.Tests
                     Assert.Equal(spin.ViewReels[reel][row] + (awarded ? 0 : 100), engines[row * 5 + reel].GetStopedIconIndex(0, 0));
                 }
             }
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
         }
 
         [Fact]
@@ -399,7 +399,7 @@ namespace Machines.Tests
                     Assert.Equal(icon == 10 || icon == 11 ? icon + 100 : icon, engines[row * 5 + reel].GetStopedIconIndex(0, 0));
                 }
             }
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
         }
 
         [Fact]
@@ -454,7 +454,7 @@ namespace Machines.Tests
                     Assert.Equal(icon == 10 || icon == 11 ? icon + 100 : icon, engines[row * 5 + reel].GetStopedIconIndex(0, 0));
                 }
             }
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
 
             // Its start and stop workers play its own start and stop, which its module gives under 377's names, not 417's.
             Assert.Contains(providers, provider => provider.GetType() == typeof(Slot411StartRegularSpinActionProvider));
@@ -506,7 +506,7 @@ namespace Machines.Tests
                     Assert.Equal(spin.ViewReels[reel][row], engines[reel * 4].GetStopedIconIndex(0, row));
                 }
             }
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
             Assert.Empty(errors.Errors);
         }
 
@@ -556,7 +556,7 @@ namespace Machines.Tests
                     Assert.Equal(spin.ViewReels[reel][row], engines[reel * 4].GetStopedIconIndex(0, row));
                 }
             }
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
             Assert.Empty(errors.Errors);
         }
 
@@ -603,7 +603,7 @@ namespace Machines.Tests
                     Assert.Equal(spin.ViewReels[reel][row], engine.GetStopedIconIndex(reel, row));
                 }
             }
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
             Assert.Empty(errors.Errors);
         }
 
@@ -643,7 +643,7 @@ namespace Machines.Tests
                     Assert.Equal(spin.ViewReels[reel][row], game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, row));
                 }
             }
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
         }
 
         /// <summary>369's and 405's files: their scene (its reels' icons and lines' holders, its info button) and its frame lines.</summary>
@@ -694,7 +694,7 @@ namespace Machines.Tests
                     Assert.Equal(spin.ViewReels[reel][row], engine.GetStopedIconIndex(reel, row));
                 }
             }
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
             // Its win lines play to their end (its blinks made short): all drawn (the line model's last among them, the stand-in's line 20), then one by one.
             var renderer = machineScope.Resolve<ZALVETIA.Machines.Core.ReelsSceneObjects.IReelsLinesObject>();
             var lastLine = machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators.ILineModelProvider>().LineModel.GetLine(19);
@@ -759,7 +759,7 @@ namespace Machines.Tests
                     Assert.Equal(spin.ViewReels[reel][row], engine.GetStopedIconIndex(reel, row));
                 }
             }
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
             Assert.Empty(errors.Errors);
         }
 
@@ -911,7 +911,7 @@ namespace Machines.Tests
             Assert.Equal(wheelIcon == 0 ? new string[0] : new[] { "item_1", "item_1" }, wheels.Values);
             Assert.Equal(wheelIcon == 0 ? new string[0] : new[] { $"x4 {prize * 4:N0}", $"x7 {prize * 7:N0}" }, jackpots.Values);
             Assert.Equal(wheelIcon == 0 ? 0 : prize * 11, footerWin);
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + footerWin, server.Balance);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + footerWin, server.Balance);
             Assert.Empty(errors.Errors);
         }
 
@@ -958,7 +958,7 @@ namespace Machines.Tests
                     Assert.Equal(spin.ViewReels[reel][row], game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, row));
                 }
             }
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
         }
 
         /// <summary>421's files: its scene (its icon holder, its prize bar's first two carts' holders, its backgrounds, its info
@@ -1030,7 +1030,7 @@ namespace Machines.Tests
             var start = game.ResponseWrapper.REStartGameResponse;
 
             // A spin's answer lands on its base grid's engine (the first): its reels stop on the answer; the machine is
-            // idle again, the server's balance less the bet and plus the win.
+            // idle again, the server's balance less the bet and plus the win, as the session holds it.
             var engine = machineScope.Resolve<IMultiReelEngine>().ReelEngines[0];
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
@@ -1043,7 +1043,8 @@ namespace Machines.Tests
                     Assert.Equal(spin.ViewReels[reel][row], engine.GetStopedIconIndex(reel, row));
                 }
             }
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
         [Theory]
@@ -1389,7 +1390,7 @@ namespace Machines.Tests
             // Back on the base grid (engine 0 alone); the balance the server's less the bet and plus the wins of the spins played before
             // and after the start, as the last answer told the machine and as the session holds it; no feature error.
             Assert.True(Enumerable.Range(0, 13).All(engine => engines[engine].Active == (engine == 0)));
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + played.Sum(answer => (long)answer["WinInfo"]["WinAmount"]) + wins.Sum(), server.Balance);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + played.Sum(answer => (long)answer["WinInfo"]["WinAmount"]) + wins.Sum(), server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Slot409MaasSpinModel>>().Current.BalanceInCoins);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
             Assert.Empty(errors.Errors);
@@ -1495,7 +1496,7 @@ namespace Machines.Tests
             Assert.True(Enumerable.Range(0, 13).All(engine => engines[engine].Active == (engine == 0)));
             var regular = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot409.Configs.Slot409IconsConfig>().RegularIcons;
             Assert.All(Enumerable.Range(0, 15), cell => Assert.Contains(engines[0].GetStopedIconIndex(cell / 3, cell % 3), regular));
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + wins.Sum(), server.Balance);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins.Sum(), server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Slot409MaasSpinModel>>().Current.BalanceInCoins);
             Assert.Empty(errors.Errors);
         }
@@ -1574,7 +1575,7 @@ namespace Machines.Tests
                     Assert.Equal(spin.ViewReels[reel][row], engine.GetStopedIconIndex(reel, row));
                 }
             }
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
             // Its re-spins' begin, end and recovery workers are made in its scope (their fake reels' controller is the machine's).
             Assert.NotNull(machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot414.ReSpins.Workers.Slot414BeginReSpinsWorker>());
             foreach (var worker in new[] { "EndOfReSpins", "ReSpinsRecovery" })
@@ -1651,7 +1652,7 @@ namespace Machines.Tests
                     Assert.Equal(spin.ViewReels[reel][row], engine.GetStopedIconIndex(reel, row));
                 }
             }
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] * configuration.Lines.Count + spin.WinAmount, server.Balance);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
         }
 
         /// <summary>414's files: its scene (its base game's, free spins' and re-spins' cells' engines' icon holders, its info
