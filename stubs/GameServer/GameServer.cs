@@ -683,6 +683,8 @@ namespace StandIns
                     state.SpecialCells = configuration.DanceBoardReSpins.Contains(feature) ? new Dictionary<int, int>() : null;
                     state.ReSpinsLeft = state.WildReel != null || state.WinMultiplier > 0 ? 1 : state.SpecialCells != null ? configuration.DanceBoardReSpinsWon : state.ReSpinsLeft;
                     state.LastSpin["reSpinCount"] = state.ReSpinsLeft;
+                    // (Its win then the re-spins' win so far, none: the spin's own was paid and told as it stopped.)
+                    state.LastSpin["winAmount"] = state.ReSpinsLeft > 0 ? state.ReSpinsAmount : state.LastSpin["winAmount"];
                     state.LastSpin["activeGameZones"] = state.WildReel != null ? new JArray(state.WildReel) : state.LastSpin["activeGameZones"];
                     state.LastSpin["features"] = Features(configuration, state);
                     answer = new JObject { ["featureIds"] = new JArray(feature), ["choose"] = 0, ["characterSteps"] = steps, ["featureIdToStart"] = feature };

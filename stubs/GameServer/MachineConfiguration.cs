@@ -248,7 +248,7 @@ namespace StandIns
         /// re-spin left, and that re-spin shows WildIcon down it) or a multiplier (DanceBoardMultipliers: the re-spin's lines
         /// pay one of DanceBoardWinMultipliers times, the server's draw, told as its WIN_MULTIPLIER feature, the others before it and
         /// the one won last). The re-spin is the spin asked next, free. A dance board's re-spins tell their win since the
-        /// first, as ScatterReSpins' do.
+        /// first, as ScatterReSpins' do (the last spin, as the throw gives them, tells them left and their win so far, none).
         /// </summary>
         public List<int> DanceBoardWildReels = new List<int>();
         public List<int> DanceBoardMultipliers = new List<int>();

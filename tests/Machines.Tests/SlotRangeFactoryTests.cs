@@ -2263,7 +2263,8 @@ namespace Machines.Tests
             const int machine = 212;
             using var host = RangeHost();
 
-            // (The spin that gave the chip its step and the chip's throw, before the player left; the re-spins' reels: eights.)
+            // (The spin that gave the chip its step, winning on every line, and the chip's throw, before the player left; the
+            // re-spins' reels: eights.)
             long played = 0;
             async Task Played(GameServer server)
             {
@@ -2282,7 +2283,13 @@ namespace Machines.Tests
                 ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).EventAggregator.AddListener(finished);
             }
 
-            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, c => Slot212ReSpinBoard(c, feature), Slot212BoardFiles(), null, Played, Starting), (server, game, bet) =>
+            void Configure(MachineConfiguration c)
+            {
+                Slot212ReSpinBoard(c, feature);
+                c.Reels = c.Reels.Select(_ => Enumerable.Repeat(2, c.Rows).ToList()).ToList();
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, Slot212BoardFiles(), null, Played, Starting), (server, game, bet) =>
             {
                 var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
                 host.RunUntil(() => answers.Count > 0 && answers.Last().ReSpinCount == 0 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the restored re-spins end in their idle state");
@@ -2294,6 +2301,8 @@ namespace Machines.Tests
                 Assert.Equal(GameServer.StartingBalance - bet + played + answers.Sum(answer => (long)answer.WinAmount), server.Balance);
                 var reSpin = answers.Last();
                 host.RunUntil(() => reSpin.WinAmount.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, "the footer shows the re-spins' win");
+                Assert.True(played > 0);
+                Assert.Equal(server.Balance, ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).GameSession.CurrentCoins);
             });
         }
 
@@ -2728,30 +2737,34 @@ namespace Machines.Tests
         }
 
         /// <summary>
-        /// Machine 200's re-spins, on its common footer sender, pay their whole win once too: two under way as it starts (the
-        /// Respin cheat's spin, which won nothing, began them; as it recovers them it sticks its wilds at once, where a re-spin's
-        /// landed wilds stick after a delay of the clock, which its re-spins' end needs), each winning, then idle.
+        /// Re-spins under way as the machine starts pay their whole win once: the Respin cheat's spin began three and the
+        /// first was played before the player left, both winning (the start's balance holds their wins, which the answers
+        /// after it tell again in the re-spins' win so far); the machine recovers the two left (200's, on its common footer
+        /// sender, stick its wilds at once, where a re-spin's landed wilds stick after a delay of the clock, which its
+        /// re-spins' end needs), each winning, then idle: the footer shows the re-spins' whole win and the session's coins are
+        /// the server's balance.
         /// </summary>
-        [Fact]
-        public async Task Slot200_re_spins_under_way_at_a_start_pay_their_whole_win_once()
+        [Theory]
+        [InlineData(104)]
+        [InlineData(106)]
+        [InlineData(200)]
+        public async Task Re_spins_under_way_at_a_start_pay_their_whole_win_once(int machine)
         {
-            const int machine = 200;
             using var host = RangeHost();
             var answers = new List<SpinResponse>();
             var closed = new ClosedPopups();
-            // Its sticky wild, 2, down its last reel, the others an icon each (no line wins); its re-spins then win on every line.
+            // Every spin wins on every line (200's sticky wild, 2, down its last reel).
             void Configure(MachineConfiguration c)
             {
-                c.CheatReSpins = 2;
-                c.StickyWildIcon = 2;
-                c.Reels = c.Reels.Select((strip, reel) => strip.Select(_ => reel == 4 ? 2 : 3 + reel).ToList()).ToList();
+                c.CheatReSpins = 3;
+                c.StickyWildIcon = machine == 200 ? 2 : 0;
+                c.Reels = c.Reels.Select((strip, reel) => strip.Select(_ => machine == 200 && reel == 4 ? 2 : c.Prizes.Keys.Max()).ToList()).ToList();
             }
 
+            long played = 0;
             async Task Played(GameServer server)
             {
-                await PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin);
-                var c = server.Configuration(machine);
-                c.Reels = c.Reels.Select((strip, reel) => strip.Select(_ => reel == 4 ? 2 : c.Prizes.Keys.Max()).ToList()).ToList();
+                played = (await PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None)).winAmount;
             }
 
             void Starting(GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame> game)
@@ -2761,15 +2774,24 @@ namespace Machines.Tests
                 ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).EventAggregator.AddListener(closed);
             }
 
-            var files = new Dictionary<string, string> { ["slot/popups/endrespins/scene.object"] = "control root win\ntext total_win_text\nbutton back_button" };
+            // (106's videos of the re-spins and its re-spins' reels' sounds; 200's win popup of the re-spins.)
+            var files = machine == 106 ? Enumerable.Range(3, 4).ToDictionary(character => $"slot/big_video_{character}/scene.object", _ => "control root show hide")
+                : new Dictionary<string, string> { ["slot/popups/endrespins/scene.object"] = "control root win\ntext total_win_text\nbutton back_button" };
+            if (machine == 106)
+            {
+                files["slot/big_video_disappear/scene.object"] = "control root show";
+                files["slot/sounds.object"] = "sound speed_up\nsound stop_reel";
+            }
             await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null, Played, Starting), (server, game, bet) =>
             {
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
                 var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
-                host.RunUntil(() => answers.Count == 2 && answers.Last().ReSpinCount == 0 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the re-spins end in their idle state");
-                Assert.Single(closed);
-                Assert.True(answers[0].WinAmount > 0);
-                Assert.Equal(GameServer.StartingBalance - bet + (long)answers.Last().WinAmount, server.Balance);
+                host.RunUntil(() => answers.Count == 2 && answers.Last().ReSpinCount == 0 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), $"machine {machine}'s re-spins end in its idle state");
+                Assert.Equal(machine == 200 ? 1 : 0, closed.Count);
+                Assert.True(played > 0);
+                var won = (long)answers.Last().WinAmount;
+                Assert.Equal(GameServer.StartingBalance - bet + won, server.Balance);
+                host.RunUntil(() => won.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, $"machine {machine}'s footer shows the re-spins' win");
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
             });
         }

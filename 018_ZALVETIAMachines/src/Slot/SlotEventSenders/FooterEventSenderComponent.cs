@@ -25,6 +25,10 @@ namespace ZALVETIA.Machines.Slot.SlotEventSenders
             GameStateMachine.MakeRequest.ParamedExited += OnResponse;
             GameStateMachine.Stop.ParamedExited += OnStopped;
             SubscribeWinAmount();
+            if (GameStateMachine is RespinsStateMachine<SpinResponse> respins)
+            {
+                respins.RespinsRecovery.ParamedEntered += TakeOutRecoveredWin;
+            }
         }
 
         public override void Unsubscribe()
@@ -35,6 +39,10 @@ namespace ZALVETIA.Machines.Slot.SlotEventSenders
                 GameStateMachine.MakeRequest.ParamedExited -= OnResponse;
                 GameStateMachine.Stop.ParamedExited -= OnStopped;
                 UnSubscribeWinAmount();
+                if (GameStateMachine is RespinsStateMachine<SpinResponse> respins)
+                {
+                    respins.RespinsRecovery.ParamedEntered -= TakeOutRecoveredWin;
+                }
             }
 
             base.Unsubscribe();
@@ -60,6 +68,19 @@ namespace ZALVETIA.Machines.Slot.SlotEventSenders
             if (current.ReSpinCount <= 0 || !(GameStateMachine is RespinsStateMachine<SpinResponse>))
             {
                 MachineEnvironment.EventAggregator.SendMessageAsync(new SlotEvents.Win(current.WinAmount, current.FreeSpinsAmount));
+            }
+        }
+
+        /// <summary>
+        /// Re-spins under way as the game starts (recovered with no answer before the start's): the start's balance holds their
+        /// win so far, which their answers tell again; it is taken out of the slot's coins, as re-spins played here hold theirs,
+        /// so that their whole win, told as the last stops, is paid once.
+        /// </summary>
+        private void TakeOutRecoveredWin(SpinResponse current, SpinResponse previous)
+        {
+            if (previous == null)
+            {
+                MachineEnvironment.EventAggregator.SendMessageAsync(new SlotEvents.UpdateUserBalance(-current.WinAmount));
             }
         }
 
