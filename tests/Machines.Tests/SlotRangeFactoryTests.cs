@@ -1252,7 +1252,8 @@ namespace Machines.Tests
         /// <summary>
         /// The first-commit panels of 117, 122 and 156 filled from empty to their end in one spin (the server telling the bar
         /// full, its size, 0 round it as the empty bar): 117's plays its bonus (its pick popup shows: its scene's names and
-        /// states invented), 122's meter plays its full bar's big win (its prize's), and 156's free spins' step bar lights its
+        /// states invented; played to its end, the next spin, which fills the bar from empty again, plays it again),
+        /// 122's meter plays its full bar's big win (its prize's), and 156's free spins' step bar lights its
         /// step in the free spins the player left under way (its bar of one step: one icon, 14, each free spin). They saw a
         /// full bar only where the progress fell below the one shown.
         /// </summary>
@@ -1265,7 +1266,11 @@ namespace Machines.Tests
             using var host = RangeHost();
             // Its panel's progress icon and the reel that shows it on each row (122's right slot's, on its tall engine).
             var (icon, reel) = machine == 117 ? (12, 0) : machine == 122 ? (39, 5) : (14, 0);
-            var files = machine == 117 ? new Dictionary<string, string> { ["slot/popups/progressbar/multiplayer/scene.object"] = "control root intro game\nbutton start_btn\ntext win_txt\nbutton item_0" }
+            // (117's pick's star and the nodes its pick plays, and its win popup's texts and button.)
+            var files = machine == 117 ? new Dictionary<string, string> { ["slot/popups/progressbar/multiplayer/scene.object"] = "control root intro game\nbutton start_btn\nbutton item_0 win\n"
+                    + "control total_win win\ntext win_txt @total_win\ncontrol fly_object fly default\ntext win_text @fly_object\ncontrol fly_particle fly default\n"
+                    + "control sounds_stars down win\ncontrol partkl_sound play\ncontrol glow_0 glow_loop\ncontrol star_glow win\ncontrol bg_sounds play default",
+                    ["slot/popups/progressbar/win/scene.object"] = "text totalwin_text_shade\ntext formula_text_shade\nbutton back_button" }
                 : machine == 122 ? new Dictionary<string, string> { ["slot/scene.object"] = OwnFiles[machine]["slot/scene.object"].Replace("control prize_frame @", "control prize_frame win big_win @"),
                     ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 42).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win")) }
                 : null;
@@ -1314,6 +1319,19 @@ namespace Machines.Tests
                 if (machine == 117)
                 {
                     Assert.Single(popups);
+                    // Its bonus played to its end (its star picked, its win popup closed), the next spin fills the bar from empty
+                    // again: its bonus plays again.
+                    foreach (var button in new[] { "item_0", "back_button" })
+                    {
+                        Action found = null;
+                        host.RunUntil(() => (found = FindButton(host.Game, button)) != null, $"the bonus's {button} shows");
+                        host.OnGameThread(found);
+                    }
+                    host.RunUntil(() => spins == 1 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the bonus ends in idle");
+                    var shown = popups.Count;
+                    host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                    host.RunUntil(() => popups.Count > shown || spins == 2 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the bonus shows again or the spin ends in idle");
+                    Assert.Equal(shown + 1, popups.Count);
                     return;
                 }
                 Assert.Equal("big_win", ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(environment.GameScene, "prize_frame").StateMachine.GetActiveStates().First().Id);

@@ -30,6 +30,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot117
       // Progress wraps at progressiveSize; e.g. size 20 with currentProgress 23 gives 3.
       var progress = progressiveState.currentProgress % progressiveState.progressiveSize;
       List<IconIndex> currentIcons;
+      // A bar told full again on the spin after a full one was filled from empty.
+      if (Current == progressiveState.progressiveSize && progressiveState.currentProgress == progressiveState.progressiveSize)
+        Current = 0;
       if (Current != progressiveState.progressiveSize)
       {
         // A wrapped value below the shown one, or the server's full mark (the size itself, 0 round
