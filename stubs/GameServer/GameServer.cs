@@ -828,7 +828,7 @@ namespace StandIns
                         ["progressivePrize"] = levelAmount,
                         ["icons"] = configuration.BonusPrizeTable ? new JArray(state.BonusPicksMade.Select(pick => pick.Prize)) : new JArray(values),
                         // (The prize table: each prize's id, its index, coins; each pick's coins.)
-                        ["bonusPrizeMessages"] = configuration.BonusPrizeTable ? new JArray(values.Select((v, i) => new JObject { ["id"] = i, ["type"] = "Money" })) : null,
+                        ["bonusPrizeMessages"] = configuration.BonusPrizeTable ? new JArray(values.Select((v, i) => new JObject { ["id"] = i, ["type"] = configuration.BonusPrizeType })) : null,
                         ["bonusGamePrizes"] = configuration.BonusPrizeTable ? new JArray(state.BonusPicksMade.Select(pick => values[pick.Prize])) : null,
                         ["zIcons"] = new JArray(values.Select((v, i) => new JObject { ["position"] = i, ["value"] = v })),
                         ["fatures"] = new JArray(configuration.ScatterChoices.Select(c => new JObject { ["freeSpins"] = c[0], ["freeSpinsMultiplier"] = c[1] })),

@@ -186,6 +186,12 @@ namespace StandIns
         public bool BonusPrizeTable;
 
         /// <summary>
+        /// The type each prize of that table tells: Money unless given; 231's picks read EXTRA_FREE_SPIN (a free spin each, as
+        /// ScatterChoices of one free spin gives it), KEY_FOR_FREE_SPIN and TICKETS.
+        /// </summary>
+        public string BonusPrizeType = "Money";
+
+        /// <summary>
         /// Whether the bonus's prizes are coins, each a multiple of the last total bet, told as a table (bonusPrizeMessages: each
         /// prize's id, CoinRef and CoinsPrize, its multiple), with the prize a pick won by its id (winningSet) and those of the
         /// items not picked yet, in their order (icons): 200's pick game reads them so.

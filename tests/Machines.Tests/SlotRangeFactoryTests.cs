@@ -1624,6 +1624,65 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// Machine 231's bonus (on 214's builder) opens its pick game, whose picks each win a free spin (the stand-in's prizes);
+        /// its last pick ends it on the free spins won, which the slot plays to their end, back in its idle state with the
+        /// session's coins the server's balance.
+        /// </summary>
+        [Fact]
+        public async Task Slot231_bonus_game_won_free_spins_play_to_their_end()
+        {
+            const int machine = 231;
+            using var host = RangeHost();
+            var files = new Dictionary<string, string>
+            {
+                ["bonus/config.xml"] = "<MiniGame name=\"picks\"><Rounds><Round name=\"picks\" scene=\"bonus/picks.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
+                    + "<Template value=\"item_{0}\" count=\"26\"/></Component></Components>"
+                    + "<Execute><SelectionChosen><ComponentAction elementId=\"tickets\" eventId=\"win\"/></SelectionChosen></Execute></Round></Rounds></MiniGame>",
+                ["bonus/picks.object"] = string.Join("\n", Enumerable.Range(0, 26).Select(item => $"button item_{item}").Concat(new[] { "text freespin_text", "progress progress", "text points_txt", "control tickets win^" })),
+            };
+            void Configure(MachineConfiguration c)
+            {
+                c.BonusPrizeTable = true;
+                c.BonusPrizeType = "EXTRA_FREE_SPIN";
+                c.ScatterChoices = new List<int[]> { new[] { 1, 1 } };
+                c.BonusPicks = 2;
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                using var container = BonusGamesContainer(host, environment, server);
+                var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                var freeSpins = new FreeSpinsPopups();
+                environment.EventAggregator.AddListener(freeSpins);
+                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var answers = new List<SpinResponse>();
+                stateMachine.MakeRequest.ParamedEntered += (answer, _) => answers.Add(answer);
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+
+                host.RunUntil(() => bonusHost.MiniGame != null, "231's bonus game opens");
+                var miniGame = bonusHost.MiniGame;
+                ContainerNode Round() => (ContainerNode)((ContainerNode)miniGame.Scene).Children.LastOrDefault();
+                host.RunUntil(() => host.Game.HasComponent(miniGame.Scene), "the bonus game is on the game");
+                var won = Round().BfSearch<AbstractTextRendererNode>("freespin_text");
+                foreach (var (item, count) in new[] { ("item_4", "1"), ("item_9", "2") })
+                {
+                    host.Click(Round, item);
+                    host.RunUntil(() => won.TextRenderer.Text == count, item + " wins a free spin");
+                }
+
+                host.RunUntil(() => freeSpins.Start != null, "the bonus's free spins start");
+                host.OnGameThread(freeSpins.Start.Release);
+                host.RunUntil(() => freeSpins.End != null, "the bonus's free spins end");
+                host.OnGameThread(freeSpins.End.Awaiter.Release);
+                host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its free spins end in its idle state");
+                Assert.Equal(3, answers.Count);
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
+        }
+
+        /// <summary>
         /// Machine 212's dance board: a spin that shows its chip's icon gives the chip a step; as the reels stop, the board's
         /// popup opens, the dice's throw (the server's) moves the chip onto a bonus point, and the bonus opens in the room the
         /// server names (its pick game's first level), plays to its end through the program's host, and the machine is back in
