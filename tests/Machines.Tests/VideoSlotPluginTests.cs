@@ -49,7 +49,10 @@ namespace Machines.Tests
             plugin.ExtraWinGained += (type, levels) => bigWins.Add(type);
             var events = new EventAggregator();
             Make(host, plugin, events);
+            OnScreen(host, plugin);
             host.OnGameThread(plugin.Start);
+            var frames = 0;
+            host.RunUntil(() => ++frames > 1, "the machine is idle");
             var bet = plugin.Footer.TotalBet;
             Assert.True(bet > 0);
 
@@ -62,6 +65,24 @@ namespace Machines.Tests
             Assert.True(won > 0);
             Assert.Equal(new[] { -bet, (double)won }, reported);
             Assert.Equal(won.ToString("N0"), plugin.Footer.SlotFooter.WinText.TextRenderer.Text);
+
+            // Held (the engine's long touch on it), the spin button opens the auto spins' panel, and its release starts no spin
+            // and leaves the panel open; a count chosen there plays that many auto spins, then the machine is idle.
+            var spin = plugin.Footer.SlotFooter.SpinButton;
+            host.RunUntil(() => spin.Visible && !spin.Disabled, "the machine is idle, its spin button ready again");
+            spin.TouchableArea = new Rectangle(0, 0, 10, 10);
+            var at = spin.TransformModel.WorldTransform.Position;
+            var touch = new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Point((int)at.X + 5, (int)at.Y + 5), 0);
+            var panel = plugin.Footer.SlotFooter.RootComponent.FindById<ContainerNode>("auto_spin_panel");
+            host.OnGameThread(() =>
+            {
+                foreach (var e in new Evtero.Events.Event[] { new Evtero.Events.TouchEvent(touch), new Evtero.Events.LongTouchEvent(touch), new Evtero.Events.UpEvent(touch, touch) })
+                    ((Evtero.Scene.V2.SceneObject)plugin.Scene).SendEvent(e);
+            });
+            Assert.True(panel.Visible);
+            Assert.Equal(2, reported.Count);
+            host.OnGameThread(panel.FindById<Evtero.Scene.V3.Widgets.ButtonNode>("auto_spin_3").DoClick);
+            host.RunUntil(() => reported.Count == 8 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "three auto spins are played");
 
             // The host pauses the plug-in on a big win and around its dialogs: the footer goes on updating while the slot's
             // scene is paused, once a frame, however often it was paused before.
@@ -910,7 +931,7 @@ namespace Machines.Tests
                 ["loading/scene.object"] = "",
                 ["Footer/sceneFooter.object"] = "text win_text\ntext total_bet_text\ntext freespins_text\ntext info_text\ncontrol win_holder\ncontrol freespin_holder\n"
                     + "control collectibles_holder\ncontrol upgrade_btn_info_tooltip_holder\nbutton spin_button\nbutton stop_button\n"
-                    + "button increase_button\nbutton decrease_button",
+                    + "button increase_button\nbutton decrease_button\ncontrol auto_spin_panel\nbutton auto_spin_3 @auto_spin_panel",
                 // The V1 scene: its background first, the container, a placeholder a cell (slot{row}{reel}) and a button a line.
                 ["slot/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {"
                     + "\"bg.sprite\": {\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {\"w\": 800, \"h\": 600}}, "

@@ -1,4 +1,6 @@
 using System;
+using Evtero.Events;
+using Evtero.Ext.Utils;
 using Slots.Common;
 using Slots.Common.SlotUi.Footer.Landscape;
 using ZALVETIA.Machines.Slot.Footer;
@@ -33,6 +35,16 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
             if (slotFooter.PaytableButton != null)
             {
                 slotFooter.PaytableButton.Clicked += () => PaytablePressed?.Invoke();
+            }
+            // A held spin button (the engine's long touch on it) is a long spin press, which opens the auto spins' panel; its
+            // touch is cancelled then, so its release starts no spin.
+            if (slotFooter.SpinButton != null)
+            {
+                slotFooter.SpinButton.TouchEvent += (button, e) => e.FilterEvent<LongTouchEvent>(() =>
+                {
+                    LongSpinPressed?.Invoke();
+                    button.SendEvent(new CancelTouchEvent(e.Touch));
+                });
             }
         }
 
@@ -75,6 +87,23 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
         public void ShowSpin()
         {
             ShowSpin(true);
+        }
+
+        /// <summary>
+        /// The controls enabled or disabled, the spin button's with them: the plug-in enables them as it comes to idle, where the
+        /// spin button shows again (the stop showed it hidden), and disables them as a spin starts or a popup opens.
+        /// </summary>
+        public override void EnableControls(bool enabled)
+        {
+            base.EnableControls(enabled);
+            if (enabled)
+            {
+                ShowSpin(true);
+            }
+            else if (SlotFooter.SpinButton != null)
+            {
+                SlotFooter.SpinButton.Disabled = true;
+            }
         }
 
         /// <summary>The stop button, enabled or not; with a scatter or bonus coming, the info text says so.</summary>
