@@ -14,7 +14,8 @@
 //   POST /ID/freeSpin    {requestGUID}: one of the free spins left;
 //   POST /ID/reSpin      {requestGUID}: one of the re-spins left (a paid spin that shows ReSpinsForIcons or
 //                         more of the configuration's ReSpinsIcon gives ReSpinsWon of them, played first, as a free spin does
-//                         where FreeSpinsReSpins; their sticky icons stay, see MachineConfiguration.ReSpinsStickyIcons);
+//                         where FreeSpinsReSpins; their sticky icons stay, see MachineConfiguration.ReSpinsStickyIcons); its
+//                         WinAmount the re-spins' win since the spin that gave them (not that spin's), paid as the last ends;
 //   POST /ID/miniGame    {choice, requestGUID}: the mini game a paid spin opened (one that shows MiniGameForIcons or
 //                         more of the configuration's MiniGameIcon: its next route is miniGame), whatever the choice:
 //                         {Route: {Next}, Rewards: {freeSpin: {Count}}, OrbMode}, the configuration's FreeSpinsWon free spins
@@ -254,6 +255,8 @@ namespace StandIns
                             state.ReSpinsLeft--;
                             HoldStickyIcons(configuration, state, spin, true);
                             state.ReSpinsAmount += (long)spin["winAmount"];
+                            // (the re-spins' win paid as the last ends, which tells it all)
+                            _balance += (state.ReSpinsLeft > 0 ? 0 : state.ReSpinsAmount) - (long)spin["winAmount"];
                         }
                         else if ((!free || configuration.FreeSpinsReSpins) && spin["viewReels"].SelectMany(row => row).Count(icon => (int)icon == configuration.ReSpinsIcon) >= configuration.ReSpinsForIcons)
                         {
@@ -285,6 +288,9 @@ namespace StandIns
 
                         answer = MaasSpinAnswer(configuration, spin, state, reSpin ? state.MaasAnswer?["AwardZone"] : AwardZone(configuration),
                             free || reSpin && state.FreeSpinsTotal > 0);
+                        // (a re-spin tells the re-spins' win since the spin that gave them)
+                        if (reSpin)
+                            answer["WinInfo"]["WinAmount"] = state.ReSpinsAmount;
                         // (the free spins the spin won, where it won some)
                         var freeSpinsWon = state.FreeSpinsLeft - freeSpinsLeft + (free ? 1 : 0);
                         answer["FreeSpinWon"] = freeSpinsWon > 0 ? new JObject { ["Amount"] = freeSpinsWon } : null;

@@ -1138,6 +1138,7 @@ namespace Machines.Tests
             Assert.Equal(mode == 1 ? new[] { 3, 1, 1, 0 } : new[] { 0, 0, 0, 0 }, multipliers.Drawn.Select(drawn => drawn.Count));
             Assert.NotEqual(spun, Grid());
             AssertSlot409BackOnItsBaseGrid(server, machineScope, wins, errors);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
         [Theory]
@@ -1194,8 +1195,8 @@ namespace Machines.Tests
                 stuck.AddRange((doubleGrid ? new[] { "GiantStickyDoubleRs", "StickyDoubleReSpins" } : new[] { "GiantStickyRegularRs", "StickyRegularReSpins" })
                     .SelectMany(name => Slot409Drawn(machineScope, name)));
                 var view = machine.GetStop().CurrentResponse.ViewReels;
-                told.AddRange(doubleGrid ? new[] { (1, 0, "sticky_icons_giant_left", "scatter_green_giant", wins[wins.Count - 4] / 2.0),
-                    (6, 0, "sticky_icons_giant_right", "scatter_green_giant", wins[wins.Count - 4] / 2.0) } : new[] { (1, 0, "sticky_icons_giant_holder", "scatter_green_giant", (double)wins[wins.Count - 4]) });
+                told.AddRange(doubleGrid ? new[] { (1, 0, "sticky_icons_giant_left", "scatter_green_giant", wins[wins.Count - 2] / 2.0),
+                    (6, 0, "sticky_icons_giant_right", "scatter_green_giant", wins[wins.Count - 2] / 2.0) } : new[] { (1, 0, "sticky_icons_giant_holder", "scatter_green_giant", (double)wins[wins.Count - 2]) });
                 told.AddRange(Enumerable.Range(0, 15 * grids).Select(cell => (reel: cell / 3, row: cell % 3, icon: view[cell / 3][cell % 3])).Select(cell => (cell.reel, cell.row,
                     $"sticky_icons_holder_{(doubleGrid ? 7 + cell.row + 3 * (cell.reel / 5) : 4 + cell.row)}", cell.icon == 13 ? "scatter_green" : configuration.ChestKinds[cell.icon].ToLowerInvariant() + "_chest",
                     (double)(cell.icon == 13 ? configuration.ReSpinsStickyIcons[13] * configuration.Bets[0]
@@ -1290,6 +1291,7 @@ namespace Machines.Tests
             Assert.Equal(multipliers.Told.SkipLast(1).Append(new List<(int, int, int)>()), multipliers.Drawn);
             Assert.Equal(mode == 3 ? new[] { 3, 1, 1, 0 } : new[] { 0, 0, 0, 0 }, multipliers.Drawn.Select(drawn => drawn.Count));
             AssertSlot409BackOnItsBaseGrid(server, machineScope, wins, errors);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
         /// <summary>
@@ -1346,10 +1348,12 @@ namespace Machines.Tests
             Assert.Equal(9, stuck.Count);
             Assert.Equal(new[] { "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "Idle" }, visited);
             // The end went through: the sticky icons removed; back on the base grid, filled with regular icons (no spin has stopped it
-            // since the start); the balance the server's less the bet and plus the wins of the spins played before and after the start,
-            // as the last answer told the machine; no feature error.
+            // since the start); the balance the server's less the bet and plus the wins of the spin played before the start and of the
+            // re-spins (the last tells them all, the one played before the start too), as the last answer told the machine and as the
+            // session holds it; no feature error.
             Assert.Empty(Slot409Drawn(machineScope, "StickyRegularReSpins"));
-            AssertSlot409BackOnItsBaseGrid(server, machineScope, wins.Concat(played.Select(answer => (long)answer["WinInfo"]["WinAmount"])).ToList(), errors);
+            AssertSlot409BackOnItsBaseGrid(server, machineScope, wins.Append((long)played[0]["WinInfo"]["WinAmount"]).ToList(), errors);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
         [Fact]
@@ -1443,7 +1447,8 @@ namespace Machines.Tests
 
         /// <summary>409's (or its family's) machine built by its builder through the factory on its scene and configs, no free
         /// spins given, its start's scatter icons in its answers' shape: the game and its module's scope.</summary>
-        /// <summary>The states of 409's machine entered, in order, and each stop's win.</summary>
+        /// <summary>The states of 409's machine entered, in order, and each stop's win (a re-spin's the re-spins' so far: the round's
+        /// last stands for them all).</summary>
         private static (List<string> Visited, List<long> Wins) Slot409Watched(IGameStateMachine<SpinResponse> machine, params string[] states)
         {
             var visited = new List<string>();
@@ -1452,7 +1457,15 @@ namespace Machines.Tests
             {
                 machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
             }
-            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => wins.Add(machine.GetStop().CurrentResponse.WinAmount);
+            var (reSpin, reSpinBefore) = (false, false);
+            machine.GetState<Evtero.Fsm.BaseState>("Respins").Entering += () => reSpin = true;
+            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () =>
+            {
+                if (reSpin && reSpinBefore)
+                    wins.RemoveAt(wins.Count - 1);
+                wins.Add(machine.GetStop().CurrentResponse.WinAmount);
+                (reSpinBefore, reSpin) = (reSpin, false);
+            };
             return (visited, wins);
         }
 
