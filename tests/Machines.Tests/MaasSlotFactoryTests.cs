@@ -1138,7 +1138,6 @@ namespace Machines.Tests
             Assert.Equal(mode == 1 ? new[] { 3, 1, 1, 0 } : new[] { 0, 0, 0, 0 }, multipliers.Drawn.Select(drawn => drawn.Count));
             Assert.NotEqual(spun, Grid());
             AssertSlot409BackOnItsBaseGrid(server, machineScope, wins, errors);
-            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
         [Theory]
@@ -1291,7 +1290,6 @@ namespace Machines.Tests
             Assert.Equal(multipliers.Told.SkipLast(1).Append(new List<(int, int, int)>()), multipliers.Drawn);
             Assert.Equal(mode == 3 ? new[] { 3, 1, 1, 0 } : new[] { 0, 0, 0, 0 }, multipliers.Drawn.Select(drawn => drawn.Count));
             AssertSlot409BackOnItsBaseGrid(server, machineScope, wins, errors);
-            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
         /// <summary>
@@ -1353,7 +1351,6 @@ namespace Machines.Tests
             // session holds it; no feature error.
             Assert.Empty(Slot409Drawn(machineScope, "StickyRegularReSpins"));
             AssertSlot409BackOnItsBaseGrid(server, machineScope, wins.Append((long)played[0]["WinInfo"]["WinAmount"]).ToList(), errors);
-            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
         [Fact]
@@ -1500,7 +1497,7 @@ namespace Machines.Tests
 
         /// <summary>
         /// Back on 409's base grid (engine 0 alone), filled with regular icons; the balance the server's less the bet and plus the
-        /// stops' wins, as the last answer told the machine; no feature error.
+        /// stops' wins, as the last answer told the machine and as the session holds it; no feature error.
         /// </summary>
         private static void AssertSlot409BackOnItsBaseGrid(GameServer server, ILifetimeScope machineScope, List<long> wins, FeatureErrors errors)
         {
@@ -1511,6 +1508,7 @@ namespace Machines.Tests
             Assert.All(Enumerable.Range(0, 15), cell => Assert.Contains(engines[0].GetStopedIconIndex(cell / 3, cell % 3), regular));
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins.Sum(), server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Slot409MaasSpinModel>>().Current.BalanceInCoins);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
             Assert.Empty(errors.Errors);
         }
 

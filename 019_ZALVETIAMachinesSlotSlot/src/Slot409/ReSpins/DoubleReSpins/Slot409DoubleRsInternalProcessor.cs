@@ -223,7 +223,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.DoubleReSpins
             // their handlers.
             _ = _eventAggregator.SendMessageAsync<RespinEvents.End>();
             _ = _eventAggregator.SendMessageAsync(new SlotEvents.Win(
-                _isFreeSpins.IsSatisfied() ? spinResponse.FreeSpinsAmount : spinResponse.WinAmount, 0));
+                spinResponse.WinAmount, _isFreeSpins.IsSatisfied() ? spinResponse.FreeSpinsAmount : 0));
 
             _footer.ToIdleSpin();
         }

@@ -230,9 +230,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.RegularReSpins
             
             _eventAggregator.SendMessageAsync<End>();
             
-            // Free spins are checked again after the popups. The Win message carries the free-spin
-            // amount if free spins are still active, and the spin win amount otherwise.
-            _eventAggregator.SendMessageAsync(new Win(_isFreeSpins.IsSatisfied() ? responseProvider.FreeSpinsAmount : responseProvider.WinAmount));
+            // Free spins are checked again after the popups. The Win message carries the spin win
+            // amount, and beside it the free-spin amount if free spins are still active.
+            _eventAggregator.SendMessageAsync(new Win(responseProvider.WinAmount, _isFreeSpins.IsSatisfied() ? responseProvider.FreeSpinsAmount : 0));
             
             // The footer returns to idle only after the End and Win messages have been sent.
             _footer.ToIdleSpin();

@@ -116,8 +116,8 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
         /// <summary>
         /// The reels game's spin is answered on the stop (entered again after the player's stop, while its reels
         /// still stop); a spin the machine asked for itself goes on from it at once. A free spin it asked for itself stops
-        /// no reels game, whose stop tells a spin's win to the slot: its win is told here (but for one that starts re-spins,
-        /// whose round tells its win as it ends).
+        /// no reels game, whose stop tells a spin's win to the slot: its win is told here (also one that starts re-spins,
+        /// whose round tells the re-spins' win as it ends).
         /// </summary>
         private void OnStop()
         {
@@ -129,7 +129,7 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             }
             else
             {
-                if (freeSpin && response.ReSpinCount <= 0)
+                if (freeSpin)
                 {
                     MachineEnvironment.EventAggregator.SendMessageAsync(new ZALVETIA.Machines.Slot.Events.SlotEvents.Win(response.WinAmount, response.FreeSpinsAmount));
                 }
