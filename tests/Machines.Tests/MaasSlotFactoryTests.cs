@@ -1029,9 +1029,21 @@ namespace Machines.Tests
             Assert.True(machine.ActiveStateIs("Idle"));
             var start = game.ResponseWrapper.REStartGameResponse;
 
-            // A spin's answer lands on its base grid's engine (the first): its reels stop on the answer; the machine is
-            // idle again, the server's balance less the bet and plus the win, as the session holds it.
+            // Before any spin its base grid's engine (the first) shows the start's view (row by row) on every reel, but for
+            // 409's first row, which its fake reels' initializer fills with regular icons as it initializes.
             var engine = machineScope.Resolve<IMultiReelEngine>().ReelEngines[0];
+            var regular = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot409.Configs.Slot409IconsConfig>().RegularIcons;
+            for (var reel = 0; reel < 5; reel++)
+            {
+                Assert.Contains(engine.GetStopedIconIndex(reel, 0), slot409 == 409 ? regular : new[] { start.InitialReels[0][reel] });
+                for (var row = 1; row < 3; row++)
+                {
+                    Assert.Equal(start.InitialReels[row][reel], engine.GetStopedIconIndex(reel, row));
+                }
+            }
+
+            // A spin's answer lands on its base grid's engine: its reels stop on the answer; the machine is
+            // idle again, the server's balance less the bet and plus the win, as the session holds it.
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
                 && machine.GetStop().CurrentResponse != start.SpinResponse, "the spin ends");
