@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Minigame.Minigame.MiniGame231;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot231.Config;
+using ZALVETIA.Machines.Slot.SlotCommon.Slot231.Slot231Events;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure.Configuration;
 using MinigameEngine.Infrastructure.Messaging;

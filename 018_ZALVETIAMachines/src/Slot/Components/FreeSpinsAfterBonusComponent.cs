@@ -1,6 +1,6 @@
 using ReelsEngine.BaseGame.ReelNetAPI;
 using Slots.Common;
-using ZALVETIA.Machines.Minigame.Minigame;
+using ZALVETIA.Machines.Slot.SlotCommon.Slot231.Slot231Events;
 using ZALVETIA.Machines.Slot.Events;
 
 namespace ZALVETIA.Machines.Slot.Components

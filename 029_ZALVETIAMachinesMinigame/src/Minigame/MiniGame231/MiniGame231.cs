@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot231.Config;
+using ZALVETIA.Machines.Slot.SlotCommon.Slot231.Slot231Events;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure;
 using MinigameEngine.Infrastructure.Configuration;

@@ -3,6 +3,7 @@ using System.Linq;
 using ZALVETIA.Machines.Minigame.MiniGame196;
 using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot231.Config;
+using ZALVETIA.Machines.Slot.SlotCommon.Slot231.Slot231Events;
 using Core;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure.Interface;

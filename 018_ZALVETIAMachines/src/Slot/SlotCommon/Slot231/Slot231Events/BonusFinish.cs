@@ -1,4 +1,4 @@
-namespace ZALVETIA.Machines.Minigame.Minigame
+namespace ZALVETIA.Machines.Slot.SlotCommon.Slot231.Slot231Events
 {
     /// <summary>
     /// A bonus of the free spins wheel games (231, 257) ends on the free spins it won: their mode, their count and
