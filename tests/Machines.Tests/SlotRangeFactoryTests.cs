@@ -2814,9 +2814,9 @@ namespace Machines.Tests
         }
 
         /// <summary>
-        /// Re-spins under way as the machine starts pay their whole win once: the Respin cheat's spin began three and the
-        /// first was played before the player left, both winning (the start's balance holds their wins, which the answers
-        /// after it tell again in the re-spins' win so far); the machine recovers the two left (200's, on its common footer
+        /// Re-spins under way as the machine starts pay their whole win once: the Respin cheat's spin began three (178's: its
+        /// scatter's pick gave them) and the first was played before the player left, both winning (the start's balance holds
+        /// their wins, which the answers after it tell again in the re-spins' win so far); the machine recovers the two left (200's, on its common footer
         /// sender, stick its wilds at once, where a re-spin's landed wilds stick after a delay of the clock, which its
         /// re-spins' end needs), each winning, then idle: the footer shows the re-spins' whole win and the session's coins are
         /// the server's balance.
@@ -2825,6 +2825,7 @@ namespace Machines.Tests
         [InlineData(104)]
         [InlineData(106)]
         [InlineData(200)]
+        [InlineData(178)]
         public async Task Re_spins_under_way_at_a_start_pay_their_whole_win_once(int machine)
         {
             using var host = RangeHost();
@@ -2833,15 +2834,23 @@ namespace Machines.Tests
             // Every spin wins on every line (200's sticky wild, 2, down its last reel).
             void Configure(MachineConfiguration c)
             {
-                c.CheatReSpins = 3;
+                c.CheatReSpins = machine == 178 ? 0 : 3;
                 c.StickyWildIcon = machine == 200 ? 2 : 0;
                 c.Reels = c.Reels.Select((strip, reel) => strip.Select(_ => machine == 200 && reel == 4 ? 2 : c.Prizes.Keys.Max()).ToList()).ToList();
+                // (178's pick game, 1, whose pick gives the re-spins: the Scatter cheat's scatters open it.)
+                (c.ScatterReSpins, c.MiniGameId, c.ScattersForFreeSpins, c.FreeSpinsWon) = machine == 178 ? (3, 1, 3, 0) : (0, 0, c.ScattersForFreeSpins, c.FreeSpinsWon);
             }
 
             long played = 0;
             async Task Played(GameServer server)
             {
-                played = (await PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None)).winAmount;
+                if (machine == 178)
+                {
+                    await PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter);
+                    await new GameService(server.Url, () => new HttpClient()).BonusAsync<Newtonsoft.Json.Linq.JObject>(1, machine);
+                }
+                played = (await PlayedSpinsAsync(server, machine, (machine == 178 ? new Slots.Common.Network.ApiRequests.ApiRequest.Cheat[0]
+                    : new[] { Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin }).Append(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None).ToArray())).winAmount;
             }
 
             void Starting(GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame> game)
