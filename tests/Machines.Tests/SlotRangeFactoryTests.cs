@@ -1012,6 +1012,60 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// A newer slot's footer stands on the slot's scene: drawn with it, and updated once a frame whether the slot runs or is
+        /// paused (its tickable updates it then).
+        /// </summary>
+        [Fact]
+        public async Task A_newer_slots_footer_is_drawn_and_updated_with_the_slot()
+        {
+            const int machine = 117;
+            using var host = RangeHost();
+            await StartAndSpinAsync(host, machine, Builders[machine], play: (server, game, bet) =>
+            {
+                var probe = new NodeProbe(host.Game);
+                host.OnGameThread(() => game.FooterComponent.Footer.SlotFooter.RootComponent.AddChild(probe));
+                // (The slot drawn as its screen draws it.)
+                host.OnGameThread(() =>
+                {
+                    host.Game.RenderContext.BatchStateManager.Begin();
+                    game.Draw(host.Game.RenderContext);
+                    host.Game.RenderContext.BatchStateManager.End();
+                });
+                Assert.Equal(1, probe.Draws);
+                foreach (var paused in new[] { false, true, false })
+                {
+                    host.OnGameThread(() => game.Pause(paused));
+                    probe.Updates = 0;
+                    host.RunUntil(() => probe.Updates > 0, paused ? "the paused footer updates" : "the footer updates");
+                    Assert.Equal(1, probe.Updates);
+                }
+            });
+        }
+
+        /// <summary>A node that counts its updates and draws.</summary>
+        private sealed class NodeProbe : ContainerNode
+        {
+            public int Updates;
+            public int Draws;
+
+            public NodeProbe(Game game) : base(game)
+            {
+            }
+
+            public override void Update(GameTime time, Evtero.Models.TransformModel transformModel, Evtero.Models.AbstractModel[] customModels)
+            {
+                Updates++;
+                base.Update(time, transformModel, customModels);
+            }
+
+            public override void Draw(Evtero.Graphics.RenderContext renderContext)
+            {
+                Draws++;
+                base.Draw(renderContext);
+            }
+        }
+
+        /// <summary>
         /// A machine's scatter game that the spin's answer names (its mini game id, the server's for the machine): a cheat's
         /// scatters open it, the player plays it to its end, and the machine is back in its idle state with the spin's and
         /// the game's prize paid and told.

@@ -1,3 +1,5 @@
+using Evtero.Components;
+using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using Slots.Common.FeatureChecker;
 using Slots.Common.Scene.Resources;
@@ -66,6 +68,8 @@ namespace ZALVETIA.Machines.Slot.Footer
             MachineEnvironment.Footer = _footer;
             if (footerScene.RootComponent != null)
             {
+                // On the slot's scene, drawn and updated with it, and on its tickable while the slot is paused.
+                context.Scene.AddChild(footerScene.RootComponent);
                 context.Tickable.AddChild(footerScene.RootComponent);
             }
         }
@@ -99,6 +103,7 @@ namespace ZALVETIA.Machines.Slot.Footer
             if (_footer?.SlotFooter?.RootComponent != null)
             {
                 context.Tickable.RemoveChild(_footer.SlotFooter.RootComponent);
+                context.Scene.RemoveChild(_footer.SlotFooter.RootComponent, ComponentRemoveMode.Remove);
             }
             _footer?.Dispose();
             base.Unload(context);
