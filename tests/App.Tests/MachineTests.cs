@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
+using Android.Views;
 using Autofac;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
@@ -98,12 +99,17 @@ namespace App.Tests
                     + string.Concat(new[] { "win_holder", "freespin_holder", "collectibles_holder", "upgrade_btn_info_tooltip_holder" }.Select(id => $"  ControlNode {id}\n"))
                     + string.Concat(new[] { "spin_button", "stop_button", "increase_button", "decrease_button" }.Select(id => $"  ButtonNode {id}\n")));
 
-                // The lobby's start has put the machine's icon in its all-slots row: a click on it opens the machine.
+                // The lobby's start has put the machine's icon in its all-slots row: a finger's touch on it, as the device hands
+                // it to the activity, opens the machine.
                 var bootstrapper = StartedApp.Bootstrapper(activity);
                 Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
                 var dispatcher = container.Resolve<IDispatcher>();
                 var icon = bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == "Game51").FindById<ButtonNode>("Button");
-                await dispatcher.ToGameThreadAsync(icon.DoClick);
+                icon.TouchableArea = new Evtero.Rectangle(0, 0, 10, 10); // (the placeholder icon has no touch area)
+                var at = await dispatcher.ToGameThreadAsync(() => icon.TransformModel.WorldTransform.Position);
+                foreach (var action in new[] { MotionEventActions.Down, MotionEventActions.Up })
+                    Assert.True(activity.OnTouchEvent(MotionEvent.Obtain(0, 0, action, at.X + 5, at.Y + 5, 0)));
+                await WaitUntil(() => container.Resolve<LobbyController>().OpenedMachine != null, "the touched icon opens its machine");
                 var slot = Assert.IsType<GraphicsSlotGame<BaseReelsGame>>(container.Resolve<LobbyController>().OpenedMachine);
                 Assert.Contains(slot, container.Resolve<PluginScreen>().SceneObject.Children);
                 Assert.Contains(container.Resolve<PluginScreen>().SceneObject, game.Children);
