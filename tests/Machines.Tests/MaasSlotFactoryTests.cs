@@ -906,12 +906,13 @@ namespace Machines.Tests
             }
             // Each free spin's wheel stopped on its icon's sector (62's first, 1), its super jackpot shown with the free spins'
             // multiplier as that spin left it (4, then 7: three multiplier scatters a free spin) and counted up to its prize (100
-            // times the bet) times it; the footer's win and the balance the jackpots' sum.
+            // times the bet) times it; the footer's win and the balance the jackpots' sum, the session's coins the server's.
             var prize = 100 * configuration.Bets[0] * configuration.Lines.Count;
             Assert.Equal(wheelIcon == 0 ? new string[0] : new[] { "item_1", "item_1" }, wheels.Values);
             Assert.Equal(wheelIcon == 0 ? new string[0] : new[] { $"x4 {prize * 4:N0}", $"x7 {prize * 7:N0}" }, jackpots.Values);
             Assert.Equal(wheelIcon == 0 ? 0 : prize * 11, footerWin);
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + footerWin, server.Balance);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
             Assert.Empty(errors.Errors);
         }
 

@@ -35,6 +35,7 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
         private TaskCompletionSource<SpinResponse> _answered;
         private bool _stopPlayed;
         private bool _freeSpinAsked;
+        private double _freeSpinsWon;
 
         public GenericGameStateMachineComponent(IGameStateMachine<SpinResponse> stateMachine, IStateMachineTransitionHolder transitions)
         {
@@ -103,7 +104,9 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
                 _ = new RuleTransition(logic.Idle, state) { Id = state.Id + "ToIdle", Rule = new ParameterRule<string>(ReelsStates.Idle) };
             }
             _stateMachine.GetState<BaseState>("Idle").Entered += OnIdle;
-            _stateMachine.DoStart((SpinResponse)MachineEnvironment.ResponseWrapper.REStartGameResponse.SpinResponse);
+            var start = (SpinResponse)MachineEnvironment.ResponseWrapper.REStartGameResponse.SpinResponse;
+            _freeSpinsWon = start?.FreeSpinsAmount ?? 0;
+            _stateMachine.DoStart(start);
         }
 
         public Task<SpinResponse> DoRequest()
@@ -117,12 +120,14 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
         /// The reels game's spin is answered on the stop (entered again after the player's stop, while its reels
         /// still stop); a spin the machine asked for itself goes on from it at once. A free spin it asked for itself stops
         /// no reels game, whose stop tells a spin's win to the slot: its win is told here (also one that starts re-spins,
-        /// whose round tells the re-spins' win as it ends).
+        /// whose round tells the re-spins' win as it ends): the rise of the free spins' win so far (FreeSpinsAmount, as the machines'
+        /// answers give it; 451's free spin's WinAmount is that total) since the last answer, or the start's.
         /// </summary>
         private void OnStop()
         {
             var (response, freeSpin) = (_stateMachine.GetStop().CurrentResponse, _freeSpinAsked);
-            _freeSpinAsked = false;
+            var won = (long)(response.FreeSpinsAmount - _freeSpinsWon);
+            (_freeSpinAsked, _freeSpinsWon) = (false, response.FreeSpinsAmount);
             if (_answered != null)
             {
                 _answered.TrySetResult(response);
@@ -131,7 +136,7 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             {
                 if (freeSpin)
                 {
-                    MachineEnvironment.EventAggregator.SendMessageAsync(new ZALVETIA.Machines.Slot.Events.SlotEvents.Win(response.WinAmount, response.FreeSpinsAmount));
+                    MachineEnvironment.EventAggregator.SendMessageAsync(new ZALVETIA.Machines.Slot.Events.SlotEvents.Win(won, response.FreeSpinsAmount));
                 }
                 _stateMachine.Resume();
             }
