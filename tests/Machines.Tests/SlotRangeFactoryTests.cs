@@ -1012,6 +1012,28 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// A machine's reels show the start's view before any spin (a multi-engine slot's first engine its part of it).
+        /// </summary>
+        [Theory]
+        [InlineData(4)] // one engine
+        [InlineData(162)] // two engines, laid out by its own icon enumerator component
+        public async Task A_machines_reels_show_the_starts_view_before_any_spin(int machine)
+        {
+            using var host = RangeHost();
+            await StartAndSpinAsync(host, machine, Builders[machine], play: (server, game, bet) =>
+            {
+                // (The stand-in's start tells its strips as the view: the engine's rows show its first rows.)
+                var view = game.ResponseWrapper.REStartGameResponse.InitialReels.Transpose();
+                var engines = game.ReelsGame.GameEnvironment as ZALVETIA.Machines.Slot.MultiEngine.MultiEngineMachineEnvironment;
+                view = engines?.MultiSlotParams.ReelMappings[0].ExtractSubViewReels(view) ?? view;
+                var engine = game.ReelsGame.ReelEngine;
+                var rows = Enumerable.Range(0, engine.ReelConfig.LineCount).ToList();
+                Assert.Equal(view.Select(cells => rows.Select(row => cells[row]).ToList()).ToList(),
+                    view.Select((_, reel) => rows.Select(row => engine.GetStopedIconIndex(reel, row)).ToList()).ToList());
+            });
+        }
+
+        /// <summary>
         /// A newer slot's footer stands on the slot's scene: drawn with it, and updated once a frame whether the slot runs or is
         /// paused (its tickable updates it then).
         /// </summary>

@@ -55,9 +55,22 @@ namespace ZALVETIA.Machines.Slot.MultiEngine
         {
         }
 
-        /// <summary>Each engine's enumerator set up on the start (nothing more by default).</summary>
-        protected virtual void PrepareEnumerator()
+        /// <summary>Each engine's enumerator set up on the start: by default on its part of the start's view.</summary>
+        protected virtual void PrepareEnumerator() => SetInitialReels(_multiEnvironment, GetInitialReels);
+
+        /// <summary>
+        /// Each engine whose place the start's view (row by row) holds shows its part of it, laid on its enumerator before the
+        /// engine draws its cells (the reels game lays the view on the slot's enumerator only as it starts, after that).
+        /// </summary>
+        public static void SetInitialReels(MultiEngineMachineEnvironment environment, List<List<int>> initialReels)
         {
+            var view = initialReels.Transpose();
+            for (var i = 0; view.Count > 0 && i < environment.EnginesCount; i++)
+            {
+                var mapping = environment.MultiSlotParams.ReelMappings[i];
+                if (Evtero.Rectangle.GetRight(mapping.Bounds) <= view.Count && Evtero.Rectangle.GetBottom(mapping.Bounds) <= view[0].Count)
+                    environment.MultiIconEnumerators[i].SetInitialReels(mapping.ExtractSubViewReels(view));
+            }
         }
 
         /// <summary>An engine's view of the size given, reel by reel, filled by its enumerator's random function.</summary>

@@ -52,6 +52,11 @@ namespace ZALVETIA.Machines.Shared.Slot.EnvironmentComponents
 
         protected override ReelEngine CreateReelEngine()
         {
+            // The engine draws its cells as it is initialized: on the start's view (as the machine's enumerator component
+            // leaves it), laid on the enumerator first (the reels game lays it only as it starts, after that).
+            var view = MachineEnvironment.ResponseWrapper?.REStartGameResponse?.InitialReels;
+            if (view?.Count > 0)
+                MachineEnvironment.IconEnumerator.SetInitialReels(view);
             return CreatEngine();
         }
 

@@ -12,7 +12,6 @@ using ReelsEngine.ReelsSceneObjects;
 using ReelsEngine.V2ToV3Migration;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
-using ZALVETIA.Machines.Slot;
 using ZALVETIA.Machines.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.SlotCommon;
 
@@ -92,13 +91,7 @@ namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
                 // No icon enumerator component laid the engines out on the start (as 417's and 424's do): each engine whose
                 // place the start's view holds shows its part of it (the reels game lays the view on the slot's enumerator
                 // only as it starts, after the engines have drawn their cells).
-                var view = MachineEnvironment.ResponseWrapper?.REStartGameResponse?.InitialReels.Transpose();
-                for (var i = 0; view?.Count > 0 && i < environment.EnginesCount; i++)
-                {
-                    var mapping = environment.MultiSlotParams.ReelMappings[i];
-                    if (Rectangle.GetRight(mapping.Bounds) <= view.Count && Rectangle.GetBottom(mapping.Bounds) <= view[0].Count)
-                        environment.MultiIconEnumerators[i].SetInitialReels(mapping.ExtractSubViewReels(view));
-                }
+                MultiEngineIconEnumeratorComponent.SetInitialReels(environment, MachineEnvironment.ResponseWrapper?.REStartGameResponse?.InitialReels);
             }
             var engines = new List<ZALVETIA.Machines.Core.ReelEngine>(environment.EnginesCount);
             for (var i = 0; i < environment.EnginesCount; i++)
