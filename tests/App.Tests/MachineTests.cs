@@ -67,6 +67,15 @@ namespace App.Tests
             Assert.True(done(), "timed out waiting until " + what);
         }
 
+        /// <summary>A finger's down and up on a button, as the device hands them to the activity (a placeholder button has no touch area: it gets one).</summary>
+        private static async Task TouchAsync(Android.App.Activity activity, IDispatcher dispatcher, ButtonNode button)
+        {
+            button.TouchableArea = new Evtero.Rectangle(0, 0, 10, 10);
+            var at = await dispatcher.ToGameThreadAsync(() => button.TransformModel.WorldTransform.Position);
+            foreach (var action in new[] { MotionEventActions.Down, MotionEventActions.Up })
+                Assert.True(activity.OnTouchEvent(MotionEvent.Obtain(0, 0, action, at.X + 5, at.Y + 5, 0)));
+        }
+
         [Fact]
         public async Task A_machine_opened_from_the_started_lobby_loads_in_the_plugin_screen_and_spins_against_the_game_server()
         {
@@ -104,11 +113,7 @@ namespace App.Tests
                 var bootstrapper = StartedApp.Bootstrapper(activity);
                 Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
                 var dispatcher = container.Resolve<IDispatcher>();
-                var icon = bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == "Game51").FindById<ButtonNode>("Button");
-                icon.TouchableArea = new Evtero.Rectangle(0, 0, 10, 10); // (the placeholder icon has no touch area)
-                var at = await dispatcher.ToGameThreadAsync(() => icon.TransformModel.WorldTransform.Position);
-                foreach (var action in new[] { MotionEventActions.Down, MotionEventActions.Up })
-                    Assert.True(activity.OnTouchEvent(MotionEvent.Obtain(0, 0, action, at.X + 5, at.Y + 5, 0)));
+                await TouchAsync(activity, dispatcher, bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == "Game51").FindById<ButtonNode>("Button"));
                 await WaitUntil(() => container.Resolve<LobbyController>().OpenedMachine != null, "the touched icon opens its machine");
                 var slot = Assert.IsType<GraphicsSlotGame<BaseReelsGame>>(container.Resolve<LobbyController>().OpenedMachine);
                 Assert.Contains(slot, container.Resolve<PluginScreen>().SceneObject.Children);
@@ -121,7 +126,8 @@ namespace App.Tests
                 slot.ExtraWinGained += (awaiter, type, args) => bigWins.Add(type);
                 ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)slot.ReelsGame.GameEnvironment).CheatArea.LastCheat =
                     Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line;
-                await dispatcher.ToGameThreadAsync(slot.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                // A touch on the footer's spin button spins.
+                await TouchAsync(activity, dispatcher, slot.FooterComponent.Footer.SlotFooter.SpinButton);
                 await WaitUntil(() => bigWins.Count == 1 && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle), "the big win is played");
                 // (a big win, or a mega win where another line wins beside the cheat's: the server's win type)
                 Assert.Equal(ZALVETIA.Machines.Slot.ExtraWinsComponents.ExtraWinHelper.IsMegaWin(slot.ReelsGame.CurrentResponse.WinType)
@@ -261,8 +267,8 @@ namespace App.Tests
 
                 var reported = new List<double>();
                 plugin.PointsChanged += (s, e) => reported.Add(e.Count);
-                await dispatcher.ToGameThreadAsync(plugin.Footer.SlotFooter.SpinButton.DoClick);
-                // The bet taken as the spin starts, then the win (none) once the reels stop.
+                // A touch on the footer's spin button spins: the bet taken as the spin starts, then the win (none) once the reels stop.
+                await TouchAsync(activity, dispatcher, plugin.Footer.SlotFooter.SpinButton);
                 await WaitUntil(() => reported.Count == 2, "the reels stop after a spin");
                 Assert.Equal(new[] { -(double)(GameServer.StartingBalance - servers.Game.Balance), 0 }, reported);
                 if (machine == 32)
