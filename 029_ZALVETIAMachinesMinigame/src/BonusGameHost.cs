@@ -17,12 +17,13 @@ namespace ZALVETIA.Machines.Minigame
     /// <summary>
     /// The host's side of a machine's bonus game: as a machine asks for its bonus (SlotEvents.OnBonus, with the
     /// machine's id in its start parameters), makes the machine's mini game (MiniGame{id}, registered as its own type
-    /// by MiniGamesModule), asks the server for the bonus, puts the game's scene on the game and plays it until it
-    /// asks to close. Its win goes to the slot's balance (UpdateUserBalance), then the machine's awaiter is released
+    /// by MiniGamesModule), asks the server for the bonus, puts the game's scene on the game (a version 2 game that leaves the
+    /// screen as it is: in the slot's game) and plays it until it asks to close. Its win goes to the slot's balance
+    /// (UpdateUserBalance), less what the slot paid of it while it played (162's popups), then the machine's awaiter is released
     /// and the slot goes on. A machine whose mini game no file holds goes on at once. The older video slots ask
     /// through their plug-in's StartBonusGameRequest (Attach) and hear MinigameFinished.
     /// </summary>
-    public class BonusGameHost : IListener<SlotEvents.OnBonus>, IDisposable
+    public class BonusGameHost : IListener<SlotEvents.OnBonus>, IListener<SlotEvents.UpdateUserBalance>, IDisposable
     {
         private static readonly XLog.Logger Log = XLog.LogManager.Default.GetLogger(nameof(BonusGameHost), null);
 
@@ -43,11 +44,24 @@ namespace ZALVETIA.Machines.Minigame
         /// <summary>The mini game being played; null between bonuses.</summary>
         public IBonusGamePlugin MiniGame { get; private set; }
 
+        /// <summary>What the slot paid while the game played (162's popups, its wheels' jackpots), which the game's win holds.</summary>
+        private long _paidInGame;
+
+        public void Handle(SlotEvents.UpdateUserBalance message) => _paidInGame += MiniGame != null ? message.Count : 0;
+
+        /// <summary>The game's win to the slot's balance, less what the slot paid of it while the game played.</summary>
+        private void Pay(double win)
+        {
+            var rest = (long)win - _paidInGame;
+            _eventAggregator.SendMessage(new SlotEvents.UpdateUserBalance(rest));
+            _paidInGame = 0;
+        }
+
         public async void Handle(SlotEvents.OnBonus message)
         {
             try
             {
-                await OpenAsync(message.StartParams.SubGameId, message.StartParams);
+                await OpenAsync(message.StartParams.SubGameId, message.StartParams, over: message.StartParams.ClearScreen ? null : message.GameScene as Evtero.Scene.V2.SceneObject);
             }
             finally
             {
@@ -69,8 +83,9 @@ namespace ZALVETIA.Machines.Minigame
         }
 
         /// <summary>Makes the machine's mini game (the older ones on the games' common package) and plays it.</summary>
-        private async Task OpenAsync(int subGameId, MinigameStartParams startParams, bool older = false)
+        private async Task OpenAsync(int subGameId, MinigameStartParams startParams, bool older = false, Evtero.Scene.V2.SceneObject over = null)
         {
+            _paidInGame = 0;
             try
             {
                 var type = MiniGameType(subGameId, older);
@@ -81,7 +96,7 @@ namespace ZALVETIA.Machines.Minigame
                 }
                 MiniGame = (IBonusGamePlugin)_scope.Resolve(type, new TypedParameter(typeof(MinigameStartParams), startParams),
                     new ResolvedParameter((p, c) => p.ParameterType == typeof(IContentManager), (p, c) => CompositeContentManager.Build(_game, "game_common")));
-                await PlayAsync((dynamic)MiniGame);
+                await PlayAsync((dynamic)MiniGame, over);
             }
             catch (Exception e)
             {
@@ -93,21 +108,31 @@ namespace ZALVETIA.Machines.Minigame
             }
         }
 
-        /// <summary>Loads the game on the server's bonus, shows and starts it, and takes it away once it asks to close.</summary>
-        private async Task PlayAsync<TResponse>(MiniGamePluginV3<TResponse> miniGame) where TResponse : Slots.Common.API.Model.Machine.BonusLevelResponse
+        /// <summary>
+        /// Loads the game on the server's bonus, shows and starts it, and takes it away once it asks to close. (A version 2 game that
+        /// leaves the screen as it is plays in the slot's game, put there before it initializes: 162 looks for its holder in it.)
+        /// </summary>
+        private async Task PlayAsync<TResponse>(MiniGamePluginV3<TResponse> miniGame, Evtero.Scene.V2.SceneObject over) where TResponse : Slots.Common.API.Model.Machine.BonusLevelResponse
         {
             var closed = new TaskCompletionSource<bool>();
             miniGame.CloseRequest += (s, e) => closed.TrySetResult(true);
-            miniGame.PointsChanged += (s, e) => _eventAggregator.SendMessage(new SlotEvents.UpdateUserBalance((long)e.Count));
+            miniGame.PointsChanged += (s, e) => Pay(e.Count);
             try
             {
                 await miniGame.CreateAsync(CancellationToken.None, _requestFacade, _eventAggregator);
+                var inSlot = over != null ? miniGame.Scene as Evtero.Scene.V2.SceneObject : null;
+                if (inSlot != null)
+                    over.AddChild(inSlot);
                 miniGame.Initialize();
-                _game.AddChild(miniGame.Scene);
+                if (inSlot == null)
+                    _game.AddChild(miniGame.Scene);
                 miniGame.Start();
                 await closed.Task;
                 miniGame.Stop();
-                _game.RemoveChild(miniGame.Scene);
+                if (inSlot != null)
+                    over.RemoveChild(inSlot);
+                else
+                    _game.RemoveChild(miniGame.Scene);
                 miniGame.Deinitialize();
             }
             finally
@@ -117,11 +142,11 @@ namespace ZALVETIA.Machines.Minigame
         }
 
         /// <summary>The older plug-ins (V1, V2): their loading screen on the game while they load, then played as the V3 games.</summary>
-        private async Task PlayAsync(MiniGamePlugin miniGame)
+        private async Task PlayAsync(MiniGamePlugin miniGame, Evtero.Scene.V2.SceneObject over)
         {
             var closed = new TaskCompletionSource<bool>();
             miniGame.CloseRequest += (s, e) => closed.TrySetResult(true);
-            miniGame.PointsChanged += (s, e) => _eventAggregator.SendMessage(new SlotEvents.UpdateUserBalance((long)e.Count));
+            miniGame.PointsChanged += (s, e) => Pay(e.Count);
             try
             {
                 miniGame.CreateLoadingScreen();

@@ -47,7 +47,8 @@
 //                                    wheel's stop), told in a prize table where the machine's game
 //                                    reads one, or a choice's free spins where the scatter game is a
 //                                    choice of free spins (lastScatterChoose); after the machine's bonus picks
-//                                    its state is Finished and it closes; /games/ID/bonus/cancel
+//                                    its state is Finished and it closes (a machine's two jackpot wheels
+//                                    spin in turn: MachineConfiguration.JackpotWheel); /games/ID/bonus/cancel
 //                                    drops it. With no bonus open, it throws the dice of a dance
 //                                    board's chip that has a step (the selection names the chip),
 //                                    or of a board game's token that has one: the field reached
@@ -712,6 +713,10 @@ namespace StandIns
                         ["freeSpinsWin"] = freeSpins > 0, ["freeSpinsCount"] = freeSpins, ["userStatus"] = UserStatus()
                     };
                 }
+                else if (state.BonusOpen && configuration.JackpotWheel.Count > 0)
+                {
+                    answer = JackpotWheels(configuration, state, action);
+                }
                 else if (state.BonusOpen)
                 {
                     // (The scatters' pick that wins the bonus game: the draw it makes tells the picked one's prize as it, paying nothing.)
@@ -884,6 +889,64 @@ namespace StandIns
             }
 
             await WriteJson(context.Response, answer ?? new JObject { ["error"] = "no bonus to play" }, answer == null ? 400 : 200);
+        }
+
+        /// <summary>A spin of the jackpot wheels' bonus (MachineConfiguration.JackpotWheel); Start (or Play) tells it as it stands.</summary>
+        private JObject JackpotWheels(MachineConfiguration configuration, MachineState state, string action)
+        {
+            if (state.BonusValues == null)
+            {
+                state.BonusValues = new List<long>();
+                state.BonusPicksLeft = configuration.BonusPicks;
+                state.BonusAmount = 0;
+                state.WheelChoices.Clear();
+                state.WheelRound = 1;
+            }
+
+            var (sector, won, prize) = (0, 0, 0L);
+            long Jackpot(int id) => (long)(configuration.ProgressiveMultipliers.GetValueOrDefault(id) * TotalBet(state));
+            var spun = action != "Start" && action != "Play";
+            var first = spun && state.WheelRound == 1;
+            if (first)
+            {
+                sector = _random.Next(configuration.JackpotWheel.Count);
+                won = configuration.JackpotWheel[sector];
+                state.WheelChoices.Add(won);
+                state.BonusPicksLeft--;
+                prize = won > 0 ? Jackpot(won) : 0;
+                state.WheelRound = won < 0 ? 2 : 1;
+            }
+            else if (spun)
+            {
+                sector = _random.Next(configuration.JackpotWheelMultipliers.Count);
+                won = configuration.JackpotWheelMultipliers[sector];
+                prize = won * Jackpot(-state.WheelChoices.Last());
+                state.WheelRound = 1;
+            }
+
+            state.BonusAmount += prize;
+            _balance += prize;
+            var freeSpins = first && won == 0;
+            var finished = spun && state.WheelRound == 1 && (freeSpins || state.BonusPicksLeft <= 0);
+            if (freeSpins)
+            {
+                state.FreeSpinsLeft += configuration.FreeSpinsWon;
+                state.FreeSpinsTotal = state.FreeSpinsLeft;
+                state.LastSpin["freeSpins"] = state.FreeSpinsLeft;
+                state.LastSpin["totalFreeSpins"] = state.FreeSpinsTotal;
+            }
+            if (finished)
+            {
+                state.BonusOpen = false;
+                state.BonusValues = null;
+            }
+
+            return new JObject
+            {
+                ["userSelection"] = sector, ["bonusRound"] = state.WheelRound, ["winningSet"] = won, ["userChoices"] = new JArray(state.WheelChoices),
+                ["levelAmount"] = prize, ["amount"] = state.BonusAmount, ["totalWin"] = state.BonusAmount, ["totalbet"] = state.LastBet,
+                ["bonusState"] = finished ? configuration.BonusFinishedState : configuration.BonusPlayingState
+            };
         }
 
         /// <summary>
@@ -1140,6 +1203,9 @@ namespace StandIns
             /// <summary>The wheel of prizes' six places as they stand (null until first told).</summary>
             public List<JObject> Wheel;
             public int BonusPicksLeft;
+            /// <summary>The jackpot wheels' bonus: the wheel to spin next (1 or 2) and the first wheel's wins so far.</summary>
+            public int WheelRound = 1;
+            public List<int> WheelChoices = new List<int>();
             /// <summary>Whether the bonus's next pick is its rooms' (BonusRoomPicks); whether the pick among the scatters won the bonus game in play.</summary>
             public bool BonusRooms, BonusGameWon;
             /// <summary>The bonus's picks made: the player's choice and the prize it took.</summary>

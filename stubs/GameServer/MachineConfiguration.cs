@@ -276,6 +276,18 @@ namespace StandIns
         /// <summary>The picks a bonus game gives before it closes.</summary>
         public int BonusPicks = 1;
 
+        /// <summary>
+        /// When not empty, the bonus is two jackpot wheels spun in turn (162's): the first wheel's sectors, each what it wins
+        /// (the answer's winningSet): 0 free spins (FreeSpinsWon, which end the bonus), 1 to 5 that jackpot, -N the second
+        /// wheel for jackpot N, whose sector (one of JackpotWheelMultipliers) pays it that many times over and turns play back
+        /// to the first wheel. A jackpot pays its ProgressiveMultipliers' multiple (by its id) of the total bet. Each spin tells
+        /// the sector the server draws (userSelection), the wheel to spin next (bonusRound: 1 or 2), the first wheel's wins so
+        /// far (userChoices), its own prize (levelAmount) and the bonus's whole win (totalWin, amount); the bonus ends once
+        /// BonusPicks spins of the first wheel are played (the last one's second wheel too, where it leads there).
+        /// </summary>
+        public List<int> JackpotWheel = new List<int>();
+        public List<int> JackpotWheelMultipliers = new List<int>();
+
         /// <summary>The name the machine's server gives a bonus that is over.</summary>
         public string BonusFinishedState = "Finished";
 

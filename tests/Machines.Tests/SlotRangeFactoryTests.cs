@@ -489,16 +489,17 @@ namespace Machines.Tests
                 ["slot/sounds.object"] = "control chest_sounds\nsound step_0 @chest_sounds\nsound chest_win @chest_sounds\nsound change_icon_effect\nsound stop_reel",
             },
             // Its two engines' holders and frames, its jackpot panel's five counters, button and tooltip, its ways' indicator
-            // (under two holders: it moves by its grandparent's scale), its free spins' foam, its bonus's bubbles and its upright footer.
+            // (under two holders: it moves by its grandparent's scale), its free spins' foam, its bonus's bubbles and holder (its wheels play in it)
+            // and its upright footer with the pay table's button that its bonus hides.
             [162] = new Dictionary<string, string>
             {
                 ["slot/scene.object"] = "node icons_holder_0 500x400\nnode icons_holder_1 500x700\ncontrol jackpot\n"
                     + string.Join("\n", Enumerable.Range(0, 5).Select(jackpot => $"control jackpot_{jackpot} @jackpot\nnode symbol_holder 300x40 @jackpot_{jackpot}\n"
                         + $"text symbol_txt @jackpot_{jackpot}")) + "\nbutton btn_jackpot\ncontrol tooltip show hide\ncontrol ways_panel\ncontrol ways_holder @ways_panel\n"
-                    + "control ways_indicator ways_0 ways_1 ways_2 ways_3 @ways_holder\ncontrol foam default closed_0 closed_1 closed_2 closed_3\ncontrol beer_bubbles play",
+                    + "control ways_indicator ways_0 ways_1 ways_2 ways_3 @ways_holder\ncontrol foam default closed_0 closed_1 closed_2 closed_3\ncontrol beer_bubbles play\nnode bonus_holder",
                 ["slot/frame_lines_0.polyline"] = Lines(20),
                 ["slot/frame_lines_1.polyline"] = Lines(35),
-                ["Footer/Portrait/sceneFooter.object"] = FooterScene,
+                ["Footer/Portrait/sceneFooter.object"] = FooterScene + "\nbutton paytable_button",
             },
             // Its nine engines' holders and lines, its jackpot panel's three counters and button, its free spins' panels,
             // darkening, counters and buffaloes, and the sounds its stops and coins play.
@@ -724,6 +725,11 @@ namespace Machines.Tests
             + "\"ProgressAmountMap\": [[]], \"FakeReelsIcons\": [[]], \"PrizeMultipliersIcons\": {}}";
 
         /// <summary>Machine 222's landing icons by their kind (on no strip: 11 to 20) and its scatters' most icons for a win.</summary>
+        /// <summary>Machine 162's bonus wheels: twelve sectors and eight, a tenth of a second to their top speed (a degree a millisecond), spun for
+        /// three tenths and braked over one whole turn; its total counted over a tenth (invented).</summary>
+        private const string Slot162CustomConfig = "{\"Wheel1SectorsCount\": 12, \"Wheel2SectorsCount\": 8, \"AccelerationDuration\": 100, \"StartDuration\": 100, "
+            + "\"MaxVelocity\": 1, \"RotationDuration\": 300, \"MinBreakingTurnoverCount\": 1, \"MinSecondWheelJPAnimationMultipier\": 3, \"BonusGameWinCountingTime\": 100}";
+
         private const string Slot222CustomConfig = "{\"LandingIcons\": {\"Normal\": [19], \"Wild\": [20], \"Scatter\": [11], \"Jackpot\": [12], "
             + "\"Multiplier\": [13], \"Puck\": [14], \"Puck2\": [15], \"Puck3\": [16], \"Ram\": [17], \"Tail\": [18]}, \"AnticipationMaxIconForWin\": [5], "
             + "\"ReplaceableIconIds\": [], \"JackpotValueDictionary\": {}}";
@@ -1754,6 +1760,73 @@ namespace Machines.Tests
                 host.OnGameThread(freeSpins.End.Awaiter.Release);
                 host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its free spins end in its idle state");
                 Assert.Equal(3, answers.Count);
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
+        }
+
+        /// <summary>
+        /// Machine 162's bonus (MiniGame162, its wheels played in the slot's bonus holder through the program's host): the first
+        /// wheel's spin wins the major jackpot's wheel (the stand-in's only sector), whose multiplier pays it, shown by the slot's
+        /// popup until its skip button; the first wheel's second spin and its multiplier end the bonus on its total's popup, which
+        /// its collect button closes; the machine is back in its idle state, each jackpot paid once: the session's coins are the
+        /// server's balance.
+        /// </summary>
+        [Fact]
+        public async Task Slot162_bonus_wheels_pay_each_jackpot_once()
+        {
+            const int machine = 162;
+            using var host = RangeHost();
+            var states = "free_spins grand jackpot_wheel jackpot";
+            var files = new Dictionary<string, string>
+            {
+                ["bonus/config.xml"] = "<MiniGame name=\"wheels\"><Rounds><Round name=\"wheels\" scene=\"bonus/wheels.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
+                    + "<Template value=\"startBtn{0}\" count=\"3\"/></Component></Components><Execute><Init><DynamicAction name=\"StartWheel\"/><DynamicAction name=\"StopWheel\"/></Init>"
+                    + "<Intro><DynamicAction name=\"NextButtonClick\"/></Intro><Outro><DynamicAction name=\"ShowPopupAction\"/></Outro>"
+                    + "<Failure><DynamicAction name=\"ShowPopupAction\"/></Failure><FreeSpins><DynamicAction name=\"FinishBonus\"/></FreeSpins></Execute></Round>"
+                    + "<Round name=\"total\" type=\"Popup\" scene=\"bonus/total.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\">"
+                    + "<Template value=\"collect\" count=\"1\"/></Component></Components></Round></Rounds></MiniGame>",
+                ["bonus/wheels.object"] = $"button startBtn1\nbutton startBtn2\nnode wheel_1\nnode wheel_2\ncontrol wheel_spin_sound default spin_1 stop_1 spin_2 stop_2\n"
+                    + $"control sector_anim {states}\ncontrol sector_states {string.Join(" ", states.Split(' ').Select(state => "~" + state))} @sector_anim\ncontrol win_sound {states}",
+                ["bonus/total.object"] = "node popup_bounds 100x100\nbutton skip_button\ntext totalWin_text\nbutton collect",
+                // The slot's popup of a wheel's win (older scene), in each jackpot's state and the multiplier's.
+                ["bonus/win/scene.object"] = "control root mini minor major super grand mini_multi minor_multi major_multi super_multi grand_multi\n"
+                    + "control multiplier x2\ntext formula_text\nbutton skip_button\nnode popup_bounds 100x100",
+            };
+            void Configure(MachineConfiguration c)
+            {
+                c.JackpotWheel = new List<int> { -3 };
+                c.JackpotWheelMultipliers = new List<int> { 2 };
+                c.ProgressiveMultipliers = new Dictionary<int, double> { [3] = 50 };
+                c.BonusPicks = 2;
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                using var container = BonusGamesContainer(host, environment, server);
+                var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                host.RunUntil(() => bonusHost.MiniGame != null, "162's bonus opens");
+                Evtero.Scene.V3.Widgets.ButtonNode start = null;
+                host.RunUntil(() => (start = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(environment.GameScene, "startBtn1") as Evtero.Scene.V3.Widgets.ButtonNode) is { Disabled: false },
+                    "its first wheel's start button is in the slot's bonus holder");
+                foreach (var spin in new[] { 1, 2 })
+                {
+                    var coins = environment.GameSession.CurrentCoins;
+                    host.OnGameThread(start.DoClick);
+                    if (spin == 2)
+                        break;
+                    Action skip = null;
+                    host.RunUntil(() => (skip = FindButton(host.Game, "skip_button")) != null, "the second wheel's win shows in the slot's popup");
+                    host.OnGameThread(skip);
+                    host.RunUntil(() => environment.GameSession.CurrentCoins > coins, "the popup's jackpot is paid");
+                }
+
+                host.Click(() => (ContainerNode)((ContainerNode)((Evtero.Scene.V2ToV3Migration.SceneObject2Node)bonusHost.MiniGame?.Scene)?.Node)?.Children.LastOrDefault(), "collect");
+                host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its bonus ends in its idle state");
+                Assert.Equal(GameServer.StartingBalance - bet + game.ResponseWrapper.SpinResult.winAmount + 2 * 100 * bet, server.Balance);
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
             });
         }
@@ -3290,7 +3363,7 @@ namespace Machines.Tests
                     // and tall symbols' overflow.)
                     : machine == 97 ? "{\"regularSpinConfig\": {\"spinedReels\": [" + string.Join(", ", Enumerable.Repeat("[" + string.Join(", ", Enumerable.Range(0, 20).Select(cell => 5 + cell % 9)) + "]", 5)) + "]}}" : "{}",
                 // Its own settings (a machine's custom config, as 113's jackpots' landing limits: their defaults).
-                ["slot/custom_config.json"] = machine == 163 ? Slot163CustomConfig : machine == 153 ? Slot153CustomConfig : machine == 174 ? Slot174CustomConfig : machine == 222 ? Slot222CustomConfig : machine == 184 ? Slot184CustomConfig
+                ["slot/custom_config.json"] = machine == 163 ? Slot163CustomConfig : machine == 162 ? Slot162CustomConfig : machine == 153 ? Slot153CustomConfig : machine == 174 ? Slot174CustomConfig : machine == 222 ? Slot222CustomConfig : machine == 184 ? Slot184CustomConfig
                     : machine == 290 ? Slot290CustomConfig : machine == 340 ? Slot340CustomConfig : machine == 212 ? Slot212CustomConfig : "{}",
             });
             var files = new Dictionary<string, string>

@@ -13,6 +13,7 @@ using MinigameEngine.Infrastructure.Messaging;
 using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
+using Evtero.Components;
 using Evtero.Ext;
 using Evtero.Ext.Scene;
 using Evtero.Scene.V2;
@@ -48,7 +49,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame162
         private int _rotatingWheelIndex = FirstWheelResultIndex;
         private MiniGame162RotationController _currentRotationController;
         private ActionActivator _actionActivator;
-        private SceneObject _wheelTickSound;
+        private GameComponent _wheelTickSound;
         private SceneObject _firstRoundHolder;
         private double _totalWin;
         private Dictionary<string, int> _winningStateDurations;
@@ -70,7 +71,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame162
             round.GetTransformModel().Position = Vector2D.Zero;
             round.GetParent().RemoveChild(round);
             _firstRoundHolder.AddChild(round);
-            _wheelTickSound = round.FindById<SceneObject>("wheel_spin_sound");
+            _wheelTickSound = round.FindById<GameComponent>("wheel_spin_sound");
             // The counting action for the final total runs on the round's own frame pulse, and
             // Stop ends it there.
             _actionActivator = new ActionActivator(round.GetFramePulse());
@@ -106,11 +107,11 @@ namespace ZALVETIA.Machines.Minigame.MiniGame162
             restoreFirstWheelMessage.SetValue(AppearWheelHighlightAnimationKey, "default");
             var animation = new FuncIntervalAction(delegate
             {
-                var sectorAnim = MiniGameEngine.CurrentRound.Scene.FindById<SceneObject>(WheelTemplate + FirstWheelResultIndex);
+                var sectorAnim = MiniGameEngine.CurrentRound.Scene.FindById<GameComponent>(WheelTemplate + FirstWheelResultIndex);
                 // The first wheel is turned back to the saved sector. For example, with 12 sectors
                 // and userSelection 3, the angle is 360 - 30 * 3 = 270 degrees.
                 var angle = 360f - 360f / CustomConfig.Wheel1SectorsCount * response.userSelection;
-                sectorAnim.TransformModel.Angle = angle;
+                sectorAnim.GetTransformModel().Angle = angle;
             });
             var buttonState = Slot159Helper.GetButtonState(enableSpinButton);
             restoreFirstWheelMessage.SetValue(StartButtonStateKey, buttonState);
@@ -205,7 +206,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame162
         protected MiniGame162RotationController CreateRotationController(BonusLevelResponse response, int wheelIndex)
         {
             var round = MiniGameEngine.CurrentRound.Scene;
-            var wheel = round.FindById<SceneObject>($"{WheelTemplate}{wheelIndex}");
+            var wheel = round.FindById<GameComponent>($"{WheelTemplate}{wheelIndex}");
             // Only index 1 uses the first wheel's sector count. Any other index uses the second
             // wheel's count.
             var sectorCount = wheelIndex == 1 ? CustomConfig.Wheel1SectorsCount : CustomConfig.Wheel2SectorsCount;
@@ -425,7 +426,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame162
                 winMessage.DynamicActions.Add(
                     NextButtonClickActionKey,
                     new FuncIntervalAction(
-                        () => { MiniGameEngine.CurrentRound.Scene.FindById<Button>($"startBtn{wheelIndex}").DoClick(); }));
+                        () => { MiniGameEngine.CurrentRound.Scene.FindById<GameComponent>($"startBtn{wheelIndex}").DoClick(); }));
             }
         }
 
@@ -453,15 +454,15 @@ namespace ZALVETIA.Machines.Minigame.MiniGame162
 
         private void StartFinalPopupAnimation()
         {
-            var skipButton = MiniGameEngine.CurrentRound.Scene.FindById<Button>("skip_button");
-            var totalWinTxt = MiniGameEngine.CurrentRound.Scene.FindById<BitmapTextSceneObject>("totalWin_text");
+            var skipButton = MiniGameEngine.CurrentRound.Scene.FindById<GameComponent>("skip_button");
+            var totalWinTxt = MiniGameEngine.CurrentRound.Scene.FindById<GameComponent>("totalWin_text");
             EnableSkip(skipButton, true);
             // Skip ends the counting at once. Done then writes the exact total.
-            skipButton.Clicked += () =>
+            skipButton.SubscribeOnClicked(() =>
             {
                 EnableSkip(skipButton, false);
                 _actionActivator.End();
-            };
+            });
 
             var winningCounting = new InterpolateIntervalAction<double>().WithParameters(
                 CustomConfig.BonusGameWinCountingTime,
@@ -470,21 +471,21 @@ namespace ZALVETIA.Machines.Minigame.MiniGame162
                 MathHelper.LinearInterpolation);
             // Intermediate values are rounded for display. The exact total is written on
             // completion.
-            winningCounting.ValueChange += x => { totalWinTxt.TextRenderer.Text = Math.Round(x).ToCommaSeparatedString(); };
+            winningCounting.ValueChange += x => { totalWinTxt.GetFormattedTextLine().Text = Math.Round(x).ToCommaSeparatedString(); };
             winningCounting.Done += () =>
             {
                 EnableSkip(skipButton, false);
-                totalWinTxt.TextRenderer.Text = _totalWin.ToCommaSeparatedString();
+                totalWinTxt.GetFormattedTextLine().Text = _totalWin.ToCommaSeparatedString();
             };
 
             _actionActivator.Action = winningCounting;
             _actionActivator.Start();
         }
 
-        void EnableSkip(Button skipButton, bool e)
+        void EnableSkip(GameComponent skipButton, bool e)
         {
             skipButton.Hidden = !e;
-            skipButton.IsTouchable = e;
+            skipButton.SetIsTouchable(e);
         }
 
         protected override void OnRoundLoaded(object sender, EventArgs e)
@@ -510,9 +511,9 @@ namespace ZALVETIA.Machines.Minigame.MiniGame162
                 if (_winningStateDurations == null)
                 {
                     _winningStateDurations = new Dictionary<string, int>();
-                    var sectorAnim = MiniGameEngine.CurrentRound.Scene.FindById<SceneObject>("sector_anim");
-                    var winSound = MiniGameEngine.CurrentRound.Scene.FindById<SceneObject>("win_sound");
-                    foreach (var key in sectorAnim.Children.First().Actions.Keys)
+                    var sectorAnim = MiniGameEngine.CurrentRound.Scene.FindById<GameComponent>("sector_anim");
+                    var winSound = MiniGameEngine.CurrentRound.Scene.FindById<GameComponent>("win_sound");
+                    foreach (var key in sectorAnim.GetChildren().First().GetActions().Keys)
                     {
                         var sectorAnimDur = sectorAnim.FindStateDuration(key);
                         var soundDur = winSound.FindStateDuration(key);

@@ -70,6 +70,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
         private bool _isMessagesQueueStopped;
         private double _totalWin;
         private IMiniGame _miniGameEngine;
+        private readonly ContainerNode _rounds;
 
         public MiniGamePluginV3(int gameId, int subGameId, IGameService gameService, MinigameStartParams startParams, SlotsGame game)
         {
@@ -79,8 +80,10 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
             _startParams = startParams;
             SlotsGame = game;
             RestoreMessages = new List<IMessageCore>();
-            // Version 2 games build their rounds as scene objects, the others as V3 nodes.
-            Scene = startParams != null && startParams.SceneVersion == SceneVersion.V2 ? (GameComponent)new SceneObject(game) : new ContainerNode(game);
+            // The engine's rounds are V3 nodes; a version 2 game's scene is an older scene object that holds them (162's
+            // goes into its slot's scene).
+            _rounds = new ContainerNode(game);
+            Scene = startParams != null && startParams.SceneVersion == SceneVersion.V2 ? (GameComponent)new Evtero.Scene.V2ToV3Migration.SceneObject2Node(game, _rounds) : _rounds;
             _contentManager = CompositeContentManager.Build(game, null, string.Format("game{0}", subGameId), true);
             ResourceManager = new MinigameResourceManager(game, _contentManager);
         }
@@ -217,7 +220,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
         /// </summary>
         protected virtual void CreateCore(TResponse startGameMessage, MiniGameConfiguration gameConfig, int initialRoundId = 0)
         {
-            var engine = new MiniGameEngine(Scene as ContainerNode, gameConfig, FadeElement.SceneElement as FadeWidgetNode, new UtilsService(), ResourceManager);
+            var engine = new MiniGameEngine(_rounds, gameConfig, FadeElement.SceneElement as FadeWidgetNode, new UtilsService(), ResourceManager);
             MiniGameEngine = engine;
 
             if (BonusGameState == BonusState.Restore)

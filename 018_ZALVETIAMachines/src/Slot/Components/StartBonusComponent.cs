@@ -65,7 +65,7 @@ namespace ZALVETIA.Machines.Slot.Components
             var awaiter = new Awaiter<bool>(true);
             awaiter.AddRef();
             var startParams = GetStartParams(isRestored, bonusId);
-            MachineEnvironment.EventAggregator.SendMessage(new SlotEvents.OnBonus(awaiter, startParams));
+            MachineEnvironment.EventAggregator.SendMessage(new SlotEvents.OnBonus(awaiter, startParams) { GameScene = MachineEnvironment.GameScene });
             await awaiter;
             MachineEnvironment.EventAggregator.SendMessage(new SlotEvents.BonusFinished
             {

@@ -17,6 +17,9 @@ namespace ZALVETIA.Machines.Slot.Events
             public Awaiter<bool> Awaiter { get; }
 
             public MinigameStartParams StartParams { get; }
+
+            /// <summary>The slot's game, where a bonus that leaves the screen as it is (ClearScreen false) plays (162's over its holder).</summary>
+            public Evtero.Components.GameComponent GameScene { get; set; }
         }
     }
 }
