@@ -24,7 +24,7 @@
 //                         (ten reels; the first field's lines pay); a free spin's icons of the jackpots' wheel win their jackpots
 //                         (PersonalJackpot: see MachineConfiguration.WheelIcons), paid in its AccumulatedWin.
 // A spin answers {GameField: {Reels}, Combinations: {Payload, ReelCount}, WinInfo: {WinAmount},
-// WinType: {WinType}, Route: {Next}, Bet (its value, or {Value, Mode} where the machine reads that form), UserBalance,
+// WinType: {WinType} (by the bet, the total bet), Route: {Next}, Bet (its value, or {Value, Mode} where the machine reads that form), UserBalance,
 // AwardZone ({LineIndex, ReelIndex, Size} where the machine has one: drawn at each paid or free spin, a re-spin's the last one, the start the last one), ReSpins, WayCountsInfo,
 // FreeSpinWon ({Amount}: the free spins the spin won, where it won some), CollectedWinSum (the win of the re-spins a free spin gave, with its
 // sticky icons', while they play: the free spins' AccumulatedWin takes it as they end),
@@ -400,7 +400,7 @@ namespace StandIns
             {
                 if (!configuration.WheelIcons.TryGetValue(icon, out var sector))
                     continue;
-                var amount = configuration.JackpotPrizes[sector.Jackpot] * state.LastBet * configuration.Lines.Count * sector.Multiplier;
+                var amount = configuration.JackpotPrizes[sector.Jackpot] * state.LastBet * sector.Multiplier;
                 rewards.Add(new JObject { ["Type"] = sector.Jackpot, ["Amount"] = amount, ["TriggerData"] = new JObject { ["IconLocation"] = new JObject { ["X"] = row, ["Y"] = reel } } });
                 state.FreeSpinsAmount += amount * state.Multiplier;
                 _balance += amount * state.Multiplier;
@@ -453,7 +453,7 @@ namespace StandIns
                     ["ReelCount"] = reels
                 },
                 ["WinInfo"] = new JObject { ["WinAmount"] = win },
-                ["WinType"] = new JObject { ["WinType"] = WinType(win, state.LastBet * configuration.Lines.Count) },
+                ["WinType"] = new JObject { ["WinType"] = WinType(win, state.LastBet) },
                 ["Route"] = new JObject { ["Next"] = NextRoute(state) },
                 ["Bet"] = configuration.TypedSpinBet ? MaasBet(state.LastBet) : state.LastBet,
                 ["ReSpins"] = state.ReSpinsTotal > 0 ? new JObject { ["Counters"] = new JArray(Enumerable.Range(0, Grids(configuration)).Select(grid => new JObject

@@ -283,6 +283,9 @@ namespace Machines.Tests
             configuration.Reels.Add(new List<int>(configuration.Reels[0]));
             configuration.Lines = configuration.Lines.ConvertAll(line => new[] { line[0], line[1], line[2], line[3], line[4], line[4] });
             configuration.ScattersForFreeSpins = int.MaxValue;
+            // Its first three reels all of icon 1, the fourth none: each line pays its three icons, twice the bet, forty times in all.
+            for (var reel = 0; reel < 4; reel++)
+                configuration.Reels[reel] = configuration.Reels[reel].ConvertAll(_ => reel < 3 ? 1 : 2);
             ILifetimeScope machineScope = null;
             var game = await SlotFactoryTests.StartAsync(host, server, slot442, typeof(Slot442Builder), new EventAggregator(), register: builder =>
             {
@@ -299,7 +302,10 @@ namespace Machines.Tests
             var start = game.ResponseWrapper.REStartGameResponse;
 
             // A spin goes through its start and stop actions to its regular engine's reels, which stop on the answer; the
-            // machine is idle again, the server's balance less the bet and plus the win.
+            // machine is idle again, the server's balance less the bet and plus the win, a mega win (from 25 times the bet,
+            // its total bet) that its extra win tells the host.
+            var extraWins = new List<ZALVETIA.Machines.ExtraWinType>();
+            game.ExtraWinGained += (_, type, _) => extraWins.Add(type);
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
                 && machine.GetStop().CurrentResponse != start.SpinResponse, "the spin ends");
@@ -312,6 +318,8 @@ namespace Machines.Tests
                 }
             }
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
+            Assert.Equal(40 * configuration.Bets[0], spin.WinAmount);
+            Assert.Equal(new[] { ZALVETIA.Machines.ExtraWinType.MegaWin }, extraWins);
         }
 
         [Fact]
@@ -907,7 +915,7 @@ namespace Machines.Tests
             // Each free spin's wheel stopped on its icon's sector (62's first, 1), its super jackpot shown with the free spins'
             // multiplier as that spin left it (4, then 7: three multiplier scatters a free spin) and counted up to its prize (100
             // times the bet) times it; the footer's win and the balance the jackpots' sum, the session's coins the server's.
-            var prize = 100 * configuration.Bets[0] * configuration.Lines.Count;
+            var prize = 100 * configuration.Bets[0];
             Assert.Equal(wheelIcon == 0 ? new string[0] : new[] { "item_1", "item_1" }, wheels.Values);
             Assert.Equal(wheelIcon == 0 ? new string[0] : new[] { $"x4 {prize * 4:N0}", $"x7 {prize * 7:N0}" }, jackpots.Values);
             Assert.Equal(wheelIcon == 0 ? 0 : prize * 11, footerWin);
