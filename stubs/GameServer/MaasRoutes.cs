@@ -29,7 +29,7 @@
 // FreeSpinWon ({Amount}: the free spins the spin won, where it won some), CollectedWinSum (the win of the re-spins a free spin gave, with its
 // sticky icons', while they play: the free spins' AccumulatedWin takes it as they end),
 // ChestRewards (see MachineConfiguration.ChestKinds), FreeSpins ({CurrentFreeSpinAmount, TotalFreeSpinAmount}, from the answer that gives them on) and a free spin's
-// AccumulatedWin ({Value}, the free spins' win so far), where the machine has orbs its OrbMode and the bowls' and
+// AccumulatedWin ({Value}, the free spins' win so far; a re-spin's outside free spins the re-spins', as 414's and 442's read it), where the machine has orbs its OrbMode and the bowls' and
 // multiplier's Milestones ({NAME: {Total}}) and MilestonesUpdate ({NAME: {Added, Total}})}; the field is row by row, as
 // the classic routes' view (the machines' route providers turn it reel by reel); the payload's keys are "lineIndex:win"
 // (the line's id as the classic routes number it, 0 for the scatters) and its positions
@@ -288,9 +288,12 @@ namespace StandIns
 
                         answer = MaasSpinAnswer(configuration, spin, state, reSpin ? state.MaasAnswer?["AwardZone"] : AwardZone(configuration),
                             free || reSpin && state.FreeSpinsTotal > 0);
-                        // (a re-spin tells the re-spins' win since the spin that gave them)
+                        // (a re-spin tells the re-spins' win since the spin that gave them, outside free spins as their AccumulatedWin too)
                         if (reSpin)
+                        {
                             answer["WinInfo"]["WinAmount"] = state.ReSpinsAmount;
+                            answer["AccumulatedWin"] ??= new JObject { ["Value"] = state.ReSpinsAmount };
+                        }
                         // (the free spins the spin won, where it won some)
                         var freeSpinsWon = state.FreeSpinsLeft - freeSpinsLeft + (free ? 1 : 0);
                         answer["FreeSpinWon"] = freeSpinsWon > 0 ? new JObject { ["Amount"] = freeSpinsWon } : null;

@@ -1581,11 +1581,15 @@ namespace Machines.Tests
                     machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
             }, files: new Dictionary<string, string>(Slot414Files())
             {
-                // Its re-spins' end trails into the footer.
+                // Its re-spins' end trails into the footer, its win boxes (their texts, their sound) and its pots (their names 414's;
+                // states invented).
                 ["slot/scene.object"] = Slot414Files()["slot/scene.object"] + "\ncontrol footer_splash win\ncontrol ray_footer_left play play_extended"
-                    + "\ncontrol ray_footer_right play play_extended",
+                    + "\ncontrol ray_footer_right play play_extended\ncontrol winboxes pos_1 pos_2 hide\ncontrol winbox_left intro hide"
+                    + "\ncontrol winbox_right intro hide\ntext txt_winbox_left\ntext txt_winbox_right\ncontrol pot_left default\ncontrol pot_right default",
+                ["slot/sounds.object"] = "control winbox\nsound winbox_player @winbox",
                 ["slot/popups/start_respins/scene.object"] = "control root show idle hide\ntext respin_text\nbutton start_button",
-                ["slot/popups/end_respins/scene.object"] = "control root show idle hide\ntext win_text\ntext respin_text\nbutton start_button",
+                // (its end popup closes as its idle ends, the single structure's way; the placeholder's root rests in idle)
+                ["slot/popups/end_respins/scene.object"] = "control root show hide\ntext win_text\ntext respin_text",
             }, customConfig: Slot414Config, gameConfig: Slot442GameConfig);
 
             // Its generic state machine rests at idle on the start its route answered.
@@ -1617,8 +1621,10 @@ namespace Machines.Tests
 
             // A spin that gives re-spins runs its re-spins' begin workers (the footer to busy, the progression beside the
             // win lines, the begin: its start popup, tapped as a player would), its re-spins' starts and stops, each going on
-            // from its stop, and their end (its end popup, tapped) back to idle.
+            // from its stop, and their end (its end popup) back to idle; the session's coins the server's balance, the re-spins'
+            // win paid as they end (each re-spin wins three of a kind on every line).
             configuration.ReSpinsForIcons = 0;
+            configuration.ReSpinsReels.AddRange(new[] { 1, 1, 1, 2, 2 }.Select(icon => new List<int> { icon }));
             var visited = new List<string>();
             foreach (var state in new[] { "Stop", "BeginRespins", "Respins", "EndOfRespins", "Idle" })
             {
@@ -1643,6 +1649,7 @@ namespace Machines.Tests
             }, "the re-spins end in idle");
             Assert.True(popupShown);
             Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "Idle" }, visited);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
         // 393's builder adds 367's components on 367's module.
