@@ -2340,13 +2340,15 @@ namespace Machines.Tests
             {
                 ["slot/popups/scatter/scene.object"] = string.Join("\n", Enumerable.Range(0, 3).Select(item => $"button item_{item} win dim\ntext freespin_text @item_{item}")),
             };
-            // Three scatters open the choice, which gives no free spins of its own: its choices 2, 3 or 4 free spins.
+            // Three scatters open the choice, which gives no free spins of its own: its choices 2, 3 or 4 free spins. No scatters
+            // on the strips: the cheat's alone (three drawn in a free spin would open the choice again, which this picks once a round).
             void Configure(MachineConfiguration c)
             {
                 c.MiniGameId = 1;
                 c.ScattersForFreeSpins = 3;
                 c.FreeSpinsWon = 0;
                 c.ScatterChoices = new List<int[]> { new[] { 2, 1 }, new[] { 3, 1 }, new[] { 4, 1 } };
+                c.Reels = c.Reels.Select(strip => strip.Where(icon => icon != c.ScatterIcon).ToList()).ToList();
             }
 
             await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>

@@ -331,9 +331,11 @@ namespace Machines.Tests
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
             await using var server = await GameServer.StartAsync(0, machine);
             // The scatter opens its choice of three safes, each its free spins and multiplier (invented), and gives none itself.
+            // No scatters on the strips: the cheat's alone (three drawn in a free spin would open the choice again).
             var configuration = server.Configuration(machine);
             configuration.FreeSpinsWon = 0;
             configuration.ScatterChoices = new List<int[]> { new[] { 2, 2 }, new[] { 3, 3 }, new[] { 4, 5 } };
+            configuration.Reels = configuration.Reels.Select(strip => strip.Where(icon => icon != configuration.ScatterIcon).ToList()).ToList();
             // The player's last visit: the scatter, the second safe picked, its first free spin played.
             var service = new GameService(server.Url, () => new HttpClient());
             var bet = (await service.StartGameAsync(machine)).gameFeatures.First(f => f.type == "Bet");
