@@ -323,6 +323,54 @@ namespace Machines.Tests
         }
 
         [Fact]
+        public async Task Slot442s_free_spins_play_from_a_spin_to_their_end_and_idle_and_pay_their_wins_once()
+        {
+            const int slot442 = 442;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot442);
+            // Its field as Slot442_built_...'s; a paid spin's scatters (10) down reels 3 to 5 give two free spins, which give no more
+            // (none counts as scatters once it stops). Reel 0's icons (1) each win on their own, so that every spin wins.
+            var configuration = server.Configuration(slot442);
+            configuration.Rows = 5;
+            configuration.Reels.Add(new List<int>(configuration.Reels[0]));
+            configuration.Lines = configuration.Lines.ConvertAll(line => new[] { line[0], line[1], line[2], line[3], line[4], line[4] });
+            configuration.FreeSpinsWon = 2;
+            configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(icon => reel >= 3 ? 10 : reel == 0 || icon == 10 ? 1 : icon)).ToList();
+            configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1 };
+            ILifetimeScope machineScope = null;
+            // Its free spins' popups, its random features' holder and its background (their names theirs; its states invented), its
+            // frame lines one a cell (the scatters' frames are those of their cells).
+            var files = Slot442Files();
+            files["slot/scene.object"] += "\nnode sticky_holder_0 500x300\ncontrol slot_ctrl bg fs rs";
+            files["slot/frame_lines_0.polyline"] = Slot442Lines(30, 6);
+            foreach (var popup in new[] { "start_freespins", "end_freespins", "end_freespins_nowin" })
+                files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext freespins_text\ntext win_text";
+            var game = await SlotFactoryTests.StartAsync(host, server, slot442, typeof(Slot442Builder), new EventAggregator(), register: builder =>
+            {
+                // As the program registers them: its game and the plugin screen that shows the machine (the popups' stage).
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: files, customConfig: Slot442Config, gameConfig: Slot442GameConfig);
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var (visited, wins) = Slot409Watched(machine, "Stop", "FreeSpin", "EndOfFreeSpins", "Idle");
+            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ScattersForFreeSpins = int.MaxValue;
+
+            // The paid spin's scatters begin the free spins, which the machine asks for itself to their end (its end worker telling
+            // their whole win) and idle; the balance the server's less the bet and plus the spin's and free spins' wins (the last free
+            // spin's tells them all), as the session holds it (the free spins' win paid once: it was paid twice).
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
+            Assert.Equal(new[] { "Stop", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }, visited);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins[0] + wins[2], server.Balance);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+        }
+
+        [Fact]
         public async Task Slot417_built_by_its_builder_through_the_factory_starts_and_spins()
         {
             const int slot417 = 417;

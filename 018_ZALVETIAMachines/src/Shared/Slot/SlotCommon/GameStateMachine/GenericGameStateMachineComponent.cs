@@ -26,7 +26,7 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
     /// A machine whose modules bind workers to its spin's start (Idle or FreeSpin to MakeRequest) or to its way into
     /// the stop plays those reels itself: the reels game's start, or its stop, then plays nothing.
     /// </summary>
-    public class GenericGameStateMachineComponent : SlotComponent, ISpinRequestor<SpinResponse>
+    public class GenericGameStateMachineComponent : SlotComponent, ISpinRequestor<SpinResponse>, Slots.Common.IListener<ZALVETIA.Machines.Slot.Events.SlotEvents.Win>
     {
         private readonly IGameStateMachine<SpinResponse> _stateMachine;
         private readonly IStateMachineTransitionHolder _transitions;
@@ -36,6 +36,7 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
         private bool _stopPlayed;
         private bool _freeSpinAsked;
         private double _freeSpinsWon;
+        private long _freeSpinsTold;
 
         public GenericGameStateMachineComponent(IGameStateMachine<SpinResponse> stateMachine, IStateMachineTransitionHolder transitions)
         {
@@ -53,6 +54,7 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
         {
             base.Subscribe();
             _reelsGame.OnSlotStop += OnSlotStop;
+            MachineEnvironment.EventAggregator.AddListener(this);
             _stateMachine.GetStop().Entered += OnStop;
             foreach (var transition in _transitions.Transitions.OfType<AbstractTransition>().Where(t => t.TargetState == _stateMachine.GetStop()))
             {
@@ -65,6 +67,7 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
         public override void Unsubscribe()
         {
             _reelsGame.OnSlotStop -= OnSlotStop;
+            MachineEnvironment.EventAggregator.RemoveListener(this);
             _stateMachine.GetStop().Entered -= OnStop;
             _stateMachine.GetState<BaseState>("Idle").Entered -= OnIdle;
             if (_reelsGame.GameLogic != null)
@@ -136,6 +139,7 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             {
                 if (freeSpin)
                 {
+                    _freeSpinsTold += won;
                     MachineEnvironment.EventAggregator.SendMessageAsync(new ZALVETIA.Machines.Slot.Events.SlotEvents.Win(won, response.FreeSpinsAmount));
                 }
                 _stateMachine.Resume();
@@ -158,8 +162,22 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             }
         }
 
+        /// <summary>
+        /// A machine whose own end of free spins tells their whole win (442's end worker) has it paid so: the wins
+        /// its free spins told here, spin by spin, are taken out of the slot's coins again, so that the free spins pay once.
+        /// </summary>
+        public void Handle(ZALVETIA.Machines.Slot.Events.SlotEvents.Win message)
+        {
+            if (_freeSpinsTold != 0 && _stateMachine.ActiveStateIs("EndOfFreeSpins"))
+            {
+                MachineEnvironment.EventAggregator.SendMessage(new ZALVETIA.Machines.Slot.Events.SlotEvents.UpdateUserBalance(-_freeSpinsTold));
+                _freeSpinsTold = 0;
+            }
+        }
+
         private void OnIdle()
         {
+            _freeSpinsTold = 0;
             var logic = _reelsGame.GameLogic;
             if (new[] { logic.StartReSpin, logic.ReSpin, logic.LastReSpin, logic.StartFreeSpin, logic.FreeSpin, logic.FreeSpinRecovery }.Any(state => logic.ActiveStateIs(state.Id)))
             {
