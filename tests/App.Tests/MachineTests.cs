@@ -67,12 +67,15 @@ namespace App.Tests
             Assert.True(done(), "timed out waiting until " + what);
         }
 
-        /// <summary>A finger's down and up on a button, as the device hands them to the activity (a placeholder button has no touch area: it gets one).</summary>
-        private static async Task TouchAsync(Android.App.Activity activity, IDispatcher dispatcher, ButtonNode button)
+        /// <summary>
+        /// A finger's down and up (or the actions given) on a button, as the device hands them to the activity (a placeholder
+        /// button has no touch area: it gets one).
+        /// </summary>
+        private static async Task TouchAsync(Android.App.Activity activity, IDispatcher dispatcher, ButtonNode button, params MotionEventActions[] actions)
         {
             button.TouchableArea = new Evtero.Rectangle(0, 0, 10, 10);
             var at = await dispatcher.ToGameThreadAsync(() => button.TransformModel.WorldTransform.Position);
-            foreach (var action in new[] { MotionEventActions.Down, MotionEventActions.Up })
+            foreach (var action in actions.Length > 0 ? actions : new[] { MotionEventActions.Down, MotionEventActions.Up })
                 Assert.True(activity.OnTouchEvent(MotionEvent.Obtain(0, 0, action, at.X + 5, at.Y + 5, 0)));
         }
 
@@ -208,7 +211,7 @@ namespace App.Tests
                 // Its loading scene (the older scene form, V2) and slot scene (V1: its background, the container, a placeholder a cell) beside the footer's placeholder.
                 WritePlaceholderPackage(storage, $"game{machine}", "scene Footer/sceneFooter.object\nContainerNode root\n"
                     + string.Concat(new[] { "win_text", "total_bet_text", "freespins_text" }.Select(id => $"  BitmapTextNode {id}\n"))
-                    + string.Concat(new[] { "win_holder", "freespin_holder", "collectibles_holder", "upgrade_btn_info_tooltip_holder" }.Select(id => $"  ControlNode {id}\n"))
+                    + string.Concat(new[] { "win_holder", "freespin_holder", "collectibles_holder", "upgrade_btn_info_tooltip_holder", "auto_spin_panel" }.Select(id => $"  ControlNode {id}\n"))
                     + string.Concat(new[] { "spin_button", "stop_button", "increase_button", "decrease_button" }.Select(id => $"  ButtonNode {id}\n")),
                     new Dictionary<string, string>
                     {
@@ -283,7 +286,9 @@ namespace App.Tests
                         Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line));
                     await dispatcher.ToGameThreadAsync(plugin.Footer.SlotFooter.SpinButton.DoClick);
                     await WaitUntil(() => bigWins.Count == 1 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the big win is presented and the machine is idle");
-                    await dispatcher.ToGameThreadAsync(plugin.Footer.SlotFooter.SpinButton.DoClick);
+                    // A finger drawn down the reels spins too.
+                    foreach (var (action, y) in new[] { (MotionEventActions.Down, 300), (MotionEventActions.Move, 400), (MotionEventActions.Up, 400) })
+                        Assert.True(activity.OnTouchEvent(MotionEvent.Obtain(0, 0, action, 400, y, 0)));
                     await WaitUntil(() => reported.Count == 6, "the machine spins on");
 
                     // A spin that levels the player up (its experience earned): the host lets the level up go on, it goes on to idle and spins on.
@@ -295,6 +300,13 @@ namespace App.Tests
                     Assert.NotNull(levelUps[0].Rewards);
                     await dispatcher.ToGameThreadAsync(plugin.Footer.SlotFooter.SpinButton.DoClick);
                     await WaitUntil(() => reported.Count == 10, "the machine spins on");
+
+                    // Held (the engine's long touch), the spin button opens the auto spins' panel.
+                    var panel = plugin.Footer.SlotFooter.RootComponent.FindById<ContainerNode>("auto_spin_panel");
+                    await WaitUntil(() => !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle");
+                    await TouchAsync(activity, dispatcher, plugin.Footer.SlotFooter.SpinButton, MotionEventActions.Down);
+                    await WaitUntil(() => panel.Visible, "the held spin button opens the auto spins' panel");
+                    await TouchAsync(activity, dispatcher, plugin.Footer.SlotFooter.SpinButton, MotionEventActions.Up);
                 }
 
                 // Back to the lobby: the machine is taken off the plugin screen and destroyed.

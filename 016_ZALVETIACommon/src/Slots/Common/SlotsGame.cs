@@ -26,6 +26,9 @@ namespace Slots.Common
             // screens draw in, and each translated event goes to the screens.
             _gesturesTranslator = new GesturesTranslator(Platform.TouchPanel, RenderSupport.DefaultProjectionState.Description.Planes, ViewPort.Empty);
             _gesturesTranslator.Translated += SendEvent;
+            // A gesture reaches no one until retained: the held touch (LongTouchEvent) that the
+            // video slots' spin button, the cheat areas and the ships read.
+            _gesturesTranslator.GesturesGroup.LongTap.Retain();
             GameView.DisplayModeChange += GameView_DisplayModeChange;
             GameView_DisplayModeChange(GameView.CurrentDisplayMode);
         }
