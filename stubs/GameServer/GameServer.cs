@@ -717,6 +717,48 @@ namespace StandIns
                 {
                     answer = JackpotWheels(configuration, state, action);
                 }
+                else if (state.BonusOpen && configuration.BonusCollectItems.Count > 0)
+                {
+                    // A collect game: each pick reveals an item, drawn; the third of one ends it with that item's prize.
+                    if (state.BonusValues == null)
+                    {
+                        state.BonusValues = BonusPrizes(configuration, state, configuration.BonusCollectItems.Count);
+                        state.BonusPicksMade.Clear();
+                        state.BonusAmount = 0;
+                    }
+                    var item = -1;
+                    var finished = false;
+                    if (action != "Start" && action != "Play")
+                    {
+                        item = _random.Next(configuration.BonusCollectItems.Count);
+                        state.BonusPicksMade.Add((selection, item));
+                        finished = state.BonusPicksMade.Count(pick => pick.Prize == item) == 3;
+                    }
+                    var freeSpins = finished ? configuration.BonusCollectItems[item] : 0;
+                    var coins = finished && freeSpins == 0 ? state.BonusValues[item] : 0;
+                    state.FreeSpinsLeft += freeSpins;
+                    state.FreeSpinsTotal += freeSpins;
+                    state.BonusAmount += coins;
+                    _balance += coins;
+                    answer = new JObject
+                    {
+                        ["userSelection"] = selection,
+                        ["userChoices"] = new JArray(state.BonusPicksMade.Select(pick => pick.Choice)),
+                        ["icons"] = new JArray(state.BonusPicksMade.Select(pick => pick.Prize)),
+                        ["values"] = new JArray(state.BonusValues),
+                        ["additionalIcons"] = new JArray(configuration.BonusCollectItems),
+                        ["levelAmount"] = Math.Max(0, item),
+                        ["amount"] = freeSpins > 0 ? freeSpins : state.BonusAmount,
+                        ["totalWin"] = state.BonusAmount,
+                        ["totalbet"] = state.LastBet,
+                        ["bonusState"] = finished ? configuration.BonusFinishedState : configuration.BonusPlayingState
+                    };
+                    if (finished)
+                    {
+                        state.BonusOpen = false;
+                        state.BonusValues = null;
+                    }
+                }
                 else if (state.BonusOpen)
                 {
                     // (The scatters' pick that wins the bonus game: the draw it makes tells the picked one's prize as it, paying nothing.)

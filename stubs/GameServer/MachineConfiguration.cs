@@ -199,6 +199,15 @@ namespace StandIns
         public bool BonusCoinTable;
 
         /// <summary>
+        /// Where given, the bonus is a collect game (51's) of these items, each one's free spins (0: a coins item), told as its
+        /// additionalIcons, its coins prizes drawn as its values: each pick reveals an item (the server's draw, told as its
+        /// levelAmount, the picks' as icons), and the game ends as one is revealed a third time (BonusFinishedState; 51 reads
+        /// Completed): a free spins item's are won (told as its amount, added to those left), a coins item's prize is paid (its
+        /// totalWin).
+        /// </summary>
+        public List<int> BonusCollectItems = new List<int>();
+
+        /// <summary>
         /// A dance board (212's): the feature id of each of its points round the board (-1: none); none where empty. Its
         /// chips, one a step icon, start on its first point; a spin that shows a chip's icon gives it a step, and its dice
         /// throw (the bonus route, the chip's id as the selection) moves it on one to six points, the server's draw, and

@@ -1706,16 +1706,22 @@ namespace Machines.Tests
         }
 
         /// <summary>
-        /// Machine 231's bonus (on 214's builder) opens its pick game, whose picks each win a free spin (the stand-in's prizes);
-        /// its last pick ends it on the free spins won, which the slot plays to their end, back in its idle state with the
-        /// session's coins the server's balance.
+        /// A bonus game that wins free spins: the spin's bonus opens the machine's game, whose picks win them, and the slot plays
+        /// them to their end, back in its idle state with the session's coins the server's balance.
         /// </summary>
-        [Fact]
-        public async Task Slot231_bonus_game_won_free_spins_play_to_their_end()
+        [Theory]
+        [InlineData(231)] // its pick game (on 214's builder), each pick a free spin (the stand-in's prizes): its last ends it on them
+        [InlineData(51)] // its collect game, on the reels game's own logic: the third of its free spins item (the stand-in's one item) wins them
+        public async Task A_bonus_game_won_free_spins_play_to_their_end(int machine)
         {
-            const int machine = 231;
             using var host = RangeHost();
-            var files = new Dictionary<string, string>
+            var files = machine == 51 ? new Dictionary<string, string>
+            {
+                ["bonus/config.xml"] = "<MiniGame name=\"collect\"><Rounds><Round name=\"collect\" scene=\"bonus/collect.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
+                    + "<Template value=\"item_{0}\" count=\"9\"/></Component></Components>"
+                    + "<Execute><Info><ComponentAction elementId=\"revealed\" eventId=\"shown\"/></Info></Execute></Round></Rounds></MiniGame>",
+                ["bonus/collect.object"] = string.Join("\n", Enumerable.Range(0, 9).Select(item => $"button item_{item}").Append("control revealed shown^")),
+            } : new Dictionary<string, string>
             {
                 ["bonus/config.xml"] = "<MiniGame name=\"picks\"><Rounds><Round name=\"picks\" scene=\"bonus/picks.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
                     + "<Template value=\"item_{0}\" count=\"26\"/></Component></Components>"
@@ -1724,6 +1730,12 @@ namespace Machines.Tests
             };
             void Configure(MachineConfiguration c)
             {
+                if (machine == 51)
+                {
+                    c.BonusCollectItems = new List<int> { 2 };
+                    c.BonusFinishedState = "Completed";
+                    return;
+                }
                 c.BonusPrizeTable = true;
                 c.BonusPrizeType = "EXTRA_FREE_SPIN";
                 c.ScatterChoices = new List<int[]> { new[] { 1, 1 } };
@@ -1735,31 +1747,56 @@ namespace Machines.Tests
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
                 using var container = BonusGamesContainer(host, environment, server);
                 var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
-                var freeSpins = new FreeSpinsPopups();
-                environment.EventAggregator.AddListener(freeSpins);
                 environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
                 var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
-                var answers = new List<SpinResponse>();
-                stateMachine.MakeRequest.ParamedEntered += (answer, _) => answers.Add(answer);
+                var freeSpins = new FreeSpinsPopups();
+                var spins = 0;
+                if (stateMachine != null)
+                {
+                    environment.EventAggregator.AddListener(freeSpins);
+                    stateMachine.MakeRequest.ParamedEntered += (_, _) => spins++;
+                }
+                else
+                {
+                    // (The reels game holds each popup's awaiter for it: a popup releases it as it closes.)
+                    game.ReelsGame.StartFreeSpins += start => freeSpins.Start = start.Awaiter;
+                    game.ReelsGame.EndFreeSpins += end => freeSpins.End = end;
+                    game.ReelsGame.GameLogic.MakeRequest.Entered += () => spins++;
+                }
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
 
-                host.RunUntil(() => bonusHost.MiniGame != null, "231's bonus game opens");
+                host.RunUntil(() => bonusHost.MiniGame != null, $"machine {machine}'s bonus game opens");
                 var miniGame = bonusHost.MiniGame;
                 ContainerNode Round() => (ContainerNode)((ContainerNode)miniGame.Scene).Children.LastOrDefault();
                 host.RunUntil(() => host.Game.HasComponent(miniGame.Scene), "the bonus game is on the game");
-                var won = Round().BfSearch<AbstractTextRendererNode>("freespin_text");
-                foreach (var (item, count) in new[] { ("item_4", "1"), ("item_9", "2") })
+                if (machine == 51)
                 {
-                    host.Click(Round, item);
-                    host.RunUntil(() => won.TextRenderer.Text == count, item + " wins a free spin");
+                    var revealed = Round().BfSearch<ControlNode>("revealed");
+                    string State() => revealed.StateMachine.GetActiveStates().First().Id;
+                    foreach (var item in new[] { "item_4", "item_0", "item_8" })
+                    {
+                        host.Click(Round, item);
+                        host.RunUntil(() => State() == "shown", item + " reveals its item");
+                        host.RunUntil(() => State() == "idle", item + "'s item shown");
+                    }
+                }
+                else
+                {
+                    var won = Round().BfSearch<AbstractTextRendererNode>("freespin_text");
+                    foreach (var (item, count) in new[] { ("item_4", "1"), ("item_9", "2") })
+                    {
+                        host.Click(Round, item);
+                        host.RunUntil(() => won.TextRenderer.Text == count, item + " wins a free spin");
+                    }
                 }
 
                 host.RunUntil(() => freeSpins.Start != null, "the bonus's free spins start");
                 host.OnGameThread(freeSpins.Start.Release);
                 host.RunUntil(() => freeSpins.End != null, "the bonus's free spins end");
                 host.OnGameThread(freeSpins.End.Awaiter.Release);
-                host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its free spins end in its idle state");
-                Assert.Equal(3, answers.Count);
+                host.RunUntil(() => bonusHost.MiniGame == null && (stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)),
+                    "its free spins end in its idle state");
+                Assert.Equal(3, spins);
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
             });
         }

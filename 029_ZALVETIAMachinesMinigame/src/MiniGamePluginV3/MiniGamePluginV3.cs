@@ -112,7 +112,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
         /// <summary>The id of the bonus the game was started on (the start request's bonus id).</summary>
         protected int ProgressBonusId => _startParams.StartRound;
 
-        /// <summary>The free spins the bonus won (none until a game sets them).</summary>
+        /// <summary>The free spins the bonus won (none until a game sets them), told to the slot as the game stops (FreeSpinWin).</summary>
         protected int FreeSpinsCount { get; set; }
 
         /// <summary>The game's engine: the one a game makes hands its rounds' events to the game.</summary>
@@ -402,7 +402,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
             MiniGameEngine?.Start(_startMessage, RestoreMessages);
         }
 
-        /// <summary>The win is reported to the host once.</summary>
+        /// <summary>The win is reported to the host once, and the free spins won to the slot.</summary>
         public virtual void Stop()
         {
             MiniGameEngine?.Stop();
@@ -410,6 +410,10 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
             {
                 PointsChanged?.Invoke(this, new CountChangedEventArgs(_totalWin, false));
                 _totalWin = 0;
+            }
+            if (FreeSpinsCount > 0)
+            {
+                EventAggregator?.SendMessage(new FreeSpinWin(FreeSpinsCount));
             }
         }
 

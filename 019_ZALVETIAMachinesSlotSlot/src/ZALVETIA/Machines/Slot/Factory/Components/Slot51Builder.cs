@@ -1,3 +1,4 @@
+using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.SlotCommon;
@@ -41,6 +42,12 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         /// </summary>
         protected override void BuildWildActivatorComponent()
         {
+        }
+
+        protected override void BuildGameLogicComponent()
+        {
+            base.BuildGameLogicComponent();
+            _components.Add(new FreeSpinsAfterBonusComponent());
         }
 
         protected override void BuildScaleComponent()
