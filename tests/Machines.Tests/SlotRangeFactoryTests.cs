@@ -1707,7 +1707,7 @@ namespace Machines.Tests
 
         /// <summary>
         /// A bonus game that wins free spins: the spin's bonus opens the machine's game, whose picks win them, and the slot plays
-        /// them to their end, back in its idle state with the session's coins the server's balance.
+        /// them to their end, back in its idle state with the session's coins the server's balance; the machine then opens again.
         /// </summary>
         [Theory]
         [InlineData(231)] // its pick game (on 214's builder), each pick a free spin (the stand-in's prizes): its last ends it on them
@@ -1799,6 +1799,9 @@ namespace Machines.Tests
                 Assert.Equal(3, spins);
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
             });
+            // The machine opens and spins again, its config the one its bonus game read.
+            using var again = RangeHost();
+            await StartAndSpinAsync(again, machine, Builders[machine]);
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot214.Progress
         public string ValueTextName { get; private set; }
         public string ValueIconName { get; private set; }
 
-        public void Load(JObject json)
+        public virtual void Load(JObject json)
         {
             PrizeName = (string)json?["progressPrizeName"] ?? "prize";
             CoinsTextName = (string)json?["progressCoinsTextName"] ?? "coins_text";
