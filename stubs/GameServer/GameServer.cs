@@ -759,6 +759,49 @@ namespace StandIns
                         state.BonusValues = null;
                     }
                 }
+                else if (state.BonusOpen && configuration.BonusFreeSpinsPrizes.Count > 0)
+                {
+                    // A pick of free spins prizes: each item holds one, drawn; the first revealed a third time is won.
+                    if (state.BonusValues == null)
+                    {
+                        state.BonusValues = Enumerable.Range(0, configuration.BonusPrizes).Select(_ => (long)_random.Next(1, configuration.BonusFreeSpinsPrizes.Count + 1)).ToList();
+                        state.BonusPicksMade.Clear();
+                    }
+                    long prize = 0;
+                    int[] won = null;
+                    if (action != "Start" && action != "Play")
+                    {
+                        prize = state.BonusValues[Math.Clamp(selection, 0, state.BonusValues.Count - 1)];
+                        state.BonusPicksMade.Add((selection, (int)prize));
+                        won = state.BonusPicksMade.Count(pick => pick.Prize == prize) == 3 ? configuration.BonusFreeSpinsPrizes[(int)prize - 1] : null;
+                    }
+                    if (won != null)
+                    {
+                        state.FreeSpinsLeft += won[0];
+                        state.FreeSpinsTotal += won[0];
+                        state.FreeSpinsMultiplier = won[1];
+                    }
+                    answer = new JObject
+                    {
+                        ["userSelection"] = selection,
+                        ["userChoices"] = new JArray(state.BonusPicksMade.Select(pick => pick.Choice)),
+                        ["icons"] = new JArray(state.BonusValues),
+                        ["bonusFreeSpinsPrizeMessages"] = new JArray(configuration.BonusFreeSpinsPrizes.Select((p, i) => new JObject
+                        {
+                            ["id"] = i + 1, ["type"] = "BONUS_FREE_SPINS", ["freeSpinsNumber"] = p[0], ["freeSpinsMultiplier"] = p[1]
+                        })),
+                        ["levelAmount"] = prize,
+                        // (It pays no coins: its amount none.)
+                        ["amount"] = 0,
+                        ["totalbet"] = state.LastBet,
+                        ["bonusState"] = won != null ? configuration.BonusFinishedState : configuration.BonusPlayingState
+                    };
+                    if (won != null)
+                    {
+                        state.BonusOpen = false;
+                        state.BonusValues = null;
+                    }
+                }
                 else if (state.BonusOpen)
                 {
                     // (The scatters' pick that wins the bonus game: the draw it makes tells the picked one's prize as it, paying nothing.)

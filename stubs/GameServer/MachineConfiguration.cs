@@ -208,6 +208,15 @@ namespace StandIns
         public List<int> BonusCollectItems = new List<int>();
 
         /// <summary>
+        /// Where given, the bonus is a pick of free spins prizes (177's): each prize's free spins and multiplier, told as its
+        /// bonusFreeSpinsPrizeMessages (ids from 1, type BONUS_FREE_SPINS); each of its BonusPrizes items holds one of them,
+        /// drawn (told by id as icons), a pick reveals its item's (levelAmount), and the game ends as one prize is revealed a
+        /// third time (BonusFinishedState; 177 reads FINAL_LEVEL_COMPLETED) with its free spins won (added to those left) and
+        /// their multiplier; it pays no coins (amount 0).
+        /// </summary>
+        public List<int[]> BonusFreeSpinsPrizes = new List<int[]>();
+
+        /// <summary>
         /// A dance board (212's): the feature id of each of its points round the board (-1: none); none where empty. Its
         /// chips, one a step icon, start on its first point; a spin that shows a chip's icon gives it a step, and its dice
         /// throw (the bonus route, the chip's id as the selection) moves it on one to six points, the server's draw, and

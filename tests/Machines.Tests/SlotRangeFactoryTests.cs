@@ -1711,11 +1711,23 @@ namespace Machines.Tests
         /// </summary>
         [Theory]
         [InlineData(231)] // its pick game (on 214's builder), each pick a free spin (the stand-in's prizes): its last ends it on them
+        [InlineData(177)] // its pick of free spins prizes: the third of one (the stand-in's one prize) wins them, collected on its win popup
         [InlineData(51)] // its collect game, on the reels game's own logic: the third of its free spins item (the stand-in's one item) wins them
         public async Task A_bonus_game_won_free_spins_play_to_their_end(int machine)
         {
             using var host = RangeHost();
-            var files = machine == 51 ? new Dictionary<string, string>
+            var files = machine == 177 ? new Dictionary<string, string>
+            {
+                ["bonus/config.xml"] = "<MiniGame name=\"picks\"><Rounds><Round name=\"picks\" scene=\"bonus/picks.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
+                    + "<Template value=\"item_{0}\" count=\"20\"/></Component></Components>"
+                    + "<Execute><Second><ComponentAction elementId=\"revealed\" eventId=\"shown\"/></Second></Execute></Round>"
+                    + "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\">"
+                    + "<Template value=\"collect\" count=\"1\"/></Component></Components></Round></Rounds></MiniGame>",
+                // (Each item's idle animation, which its idle timer plays, the prize's particle and its landing.)
+                ["bonus/picks.object"] = string.Join("\n", Enumerable.Range(0, 20).SelectMany(item => new[] { $"button item_{item}", $"control idle_anim @item_{item}" })
+                    .Concat(new[] { "control revealed shown^", "node part_free_spins", "node fs_land_0" })),
+                ["bonus/win.object"] = "button collect",
+            } : machine == 51 ? new Dictionary<string, string>
             {
                 ["bonus/config.xml"] = "<MiniGame name=\"collect\"><Rounds><Round name=\"collect\" scene=\"bonus/collect.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
                     + "<Template value=\"item_{0}\" count=\"9\"/></Component></Components>"
@@ -1730,6 +1742,13 @@ namespace Machines.Tests
             };
             void Configure(MachineConfiguration c)
             {
+                if (machine == 177)
+                {
+                    c.BonusFreeSpinsPrizes = new List<int[]> { new[] { 2, 3 } };
+                    c.BonusPrizes = 20;
+                    c.BonusFinishedState = "FINAL_LEVEL_COMPLETED";
+                    return;
+                }
                 if (machine == 51)
                 {
                     c.BonusCollectItems = new List<int> { 2 };
@@ -1769,7 +1788,7 @@ namespace Machines.Tests
                 var miniGame = bonusHost.MiniGame;
                 ContainerNode Round() => (ContainerNode)((ContainerNode)miniGame.Scene).Children.LastOrDefault();
                 host.RunUntil(() => host.Game.HasComponent(miniGame.Scene), "the bonus game is on the game");
-                if (machine == 51)
+                if (machine != 231)
                 {
                     var revealed = Round().BfSearch<ControlNode>("revealed");
                     string State() => revealed.StateMachine.GetActiveStates().First().Id;
@@ -1779,6 +1798,8 @@ namespace Machines.Tests
                         host.RunUntil(() => State() == "shown", item + " reveals its item");
                         host.RunUntil(() => State() == "idle", item + "'s item shown");
                     }
+                    if (machine == 177)
+                        host.Click(Round, "collect");
                 }
                 else
                 {
