@@ -499,6 +499,8 @@ namespace Machines.Tests
                     + "control ways_indicator ways_0 ways_1 ways_2 ways_3 @ways_holder\ncontrol foam default closed_0 closed_1 closed_2 closed_3\ncontrol beer_bubbles play\nnode bonus_holder",
                 ["slot/frame_lines_0.polyline"] = Lines(20),
                 ["slot/frame_lines_1.polyline"] = Lines(35),
+                // (the sound its reels play as they stop on a scatter spin and its free spins)
+                ["slot/sounds.object"] = "sound stop_reel",
                 ["Footer/Portrait/sceneFooter.object"] = FooterScene + "\nbutton paytable_button",
             },
             // Its nine engines' holders and lines, its jackpot panel's three counters and button, its free spins' panels,
@@ -1546,6 +1548,7 @@ namespace Machines.Tests
         [InlineData(100)]
         [InlineData(184)]
         [InlineData(122)] // its two engines' free spins, on the view's ten reels
+        [InlineData(162)]
         public async Task A_spin_that_wins_free_spins_plays_them_to_their_end(int machine)
         {
             using var host = RangeHost();
