@@ -1611,34 +1611,8 @@ namespace Machines.Tests
             const int slot414 = 414;
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot414);
-            // Its field: 5 reels of 5 rows, no free spins.
             var configuration = server.Configuration(slot414);
-            configuration.Rows = 5;
-            configuration.ScattersForFreeSpins = int.MaxValue;
-            ILifetimeScope machineScope = null;
-            var game = await SlotFactoryTests.StartAsync(host, server, slot414, typeof(Slot414Builder), new EventAggregator(), register: builder =>
-            {
-                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
-                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
-                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
-                // As the program registers them: its game and the plugin screen that shows the machine (the popups' stage).
-                builder.RegisterInstance(host.Game).As<Evtero.Game>();
-                builder.RegisterInstance(new ZALVETIA.Common.UserInterface.Plugin.PluginScreen(
-                    new Slots.Common.Scene.Components.ComponentManager(host.Game), host.Game));
-                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
-                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
-            }, files: new Dictionary<string, string>(Slot414Files())
-            {
-                // Its re-spins' end trails into the footer, its win boxes (their texts, their sound) and its pots (their names 414's;
-                // states invented).
-                ["slot/scene.object"] = Slot414Files()["slot/scene.object"] + "\ncontrol footer_splash win\ncontrol ray_footer_left play play_extended"
-                    + "\ncontrol ray_footer_right play play_extended\ncontrol winboxes pos_1 pos_2 hide\ncontrol winbox_left intro hide"
-                    + "\ncontrol winbox_right intro hide\ntext txt_winbox_left\ntext txt_winbox_right\ncontrol pot_left default\ncontrol pot_right default",
-                ["slot/sounds.object"] = "control winbox\nsound winbox_player @winbox",
-                ["slot/popups/start_respins/scene.object"] = "control root show idle hide\ntext respin_text\nbutton start_button",
-                // (its end popup closes as its idle ends, the single structure's way; the placeholder's root rests in idle)
-                ["slot/popups/end_respins/scene.object"] = "control root show hide\ntext win_text\ntext respin_text",
-            }, customConfig: Slot414Config, gameConfig: Slot442GameConfig);
+            var (game, machineScope) = await StartSlot414Async(host, server);
 
             // Its generic state machine rests at idle on the start its route answered.
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
@@ -1698,6 +1672,68 @@ namespace Machines.Tests
             Assert.True(popupShown);
             Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "Idle" }, visited);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+        }
+
+        /// <summary>
+        /// 414's re-spins under way as it starts (the player left after the spin that gave three and the first re-spin): the machine
+        /// recovers them, plays the two left to their end and idle, and pays their whole win.
+        /// </summary>
+        [Fact]
+        public async Task Slot414s_re_spins_under_way_are_recovered_as_it_starts_and_pay_their_whole_win()
+        {
+            const int slot414 = 414;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot414);
+            var configuration = server.Configuration(slot414);
+            // A paid spin gives three re-spins, each winning on every line (as in its first test).
+            (configuration.Rows, configuration.ScattersForFreeSpins, configuration.ReSpinsForIcons) = (5, int.MaxValue, 0);
+            configuration.ReSpinsReels.AddRange(new[] { 1, 1, 1, 2, 2 }.Select(icon => new List<int> { icon }));
+            using var http = new HttpClient();
+            foreach (var (route, body) in new[] { ("spin", $"{{\"betToken\": \"{configuration.Bets[0]}\", \"requestGUID\": \"1\"}}"), ("reSpin", "{\"requestGUID\": \"2\"}") })
+                (await http.PostAsync($"{server.Url}/{slot414}/{route}", new StringContent(body))).EnsureSuccessStatusCode();
+
+            var (game, machineScope) = await StartSlot414Async(host, server);
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var visited = new List<string>();
+            foreach (var state in new[] { "EndOfRespins", "Idle" })
+                machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
+            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the re-spins end in idle");
+            Assert.Equal(new[] { "EndOfRespins", "Idle" }, visited);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+        }
+
+        /// <summary>414 started through the factory on its scene (with its re-spins' nodes and popups) and config.</summary>
+        private static async Task<(GraphicsSlotGame<BaseReelsGame> Game, ILifetimeScope Scope)> StartSlot414Async(MiniGameHost host, GameServer server)
+        {
+            // Its field: 5 reels of 5 rows, no free spins.
+            var configuration = server.Configuration(414);
+            configuration.Rows = 5;
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            ILifetimeScope machineScope = null;
+            var game = await SlotFactoryTests.StartAsync(host, server, 414, typeof(Slot414Builder), new EventAggregator(), register: builder =>
+            {
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                // As the program registers them: its game and the plugin screen that shows the machine (the popups' stage).
+                builder.RegisterInstance(host.Game).As<Evtero.Game>();
+                builder.RegisterInstance(new ZALVETIA.Common.UserInterface.Plugin.PluginScreen(
+                    new Slots.Common.Scene.Components.ComponentManager(host.Game), host.Game));
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: new Dictionary<string, string>(Slot414Files())
+            {
+                // Its re-spins' end trails into the footer, its win boxes (their texts, their sound) and its pots (their names 414's;
+                // states invented).
+                ["slot/scene.object"] = Slot414Files()["slot/scene.object"] + "\ncontrol footer_splash win\ncontrol ray_footer_left play play_extended"
+                    + "\ncontrol ray_footer_right play play_extended\ncontrol winboxes pos_1 pos_2 hide\ncontrol winbox_left intro hide"
+                    + "\ncontrol winbox_right intro hide\ntext txt_winbox_left\ntext txt_winbox_right\ncontrol pot_left default\ncontrol pot_right default",
+                ["slot/sounds.object"] = "control winbox\nsound winbox_player @winbox",
+                ["slot/popups/start_respins/scene.object"] = "control root show idle hide\ntext respin_text\nbutton start_button",
+                // (its end popup closes as its idle ends, the single structure's way; the placeholder's root rests in idle)
+                ["slot/popups/end_respins/scene.object"] = "control root show hide\ntext win_text\ntext respin_text",
+            }, customConfig: Slot414Config, gameConfig: Slot442GameConfig);
+            return (game, machineScope);
         }
 
         // 393's builder adds 367's components on 367's module.
