@@ -622,10 +622,12 @@ namespace Machines.Tests
             const int slot450 = 450;
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot450);
-            // Its field: 5 reels of 5 rows, no free spins.
+            // Its field: 5 reels of 5 rows, no free spins; a scatter (10) on each of its first two reels, which the next reels
+            // anticipate as they stop.
             var configuration = server.Configuration(slot450);
             configuration.Rows = 5;
             configuration.ScattersForFreeSpins = int.MaxValue;
+            configuration.Reels[0] = configuration.Reels[1] = new List<int> { 10, 1, 2, 3, 4 };
             ILifetimeScope machineScope = null;
             var errors = new FeatureErrors();
             var game = await SlotFactoryTests.StartAsync(host, server, slot450, typeof(Slot450Builder), new EventAggregator(), register: builder =>

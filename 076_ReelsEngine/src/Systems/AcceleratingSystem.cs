@@ -56,13 +56,15 @@ namespace ReelsEngine.Systems
 		}
 
 		/// <summary>
-		/// Changes the speed of the moving symbols of the reel, from their current speed.
+		/// Changes the speed of the moving symbols of the reel, from their current speed; those braking to their stop keep to it.
 		/// </summary>
 		public void AccelerateReel(int reel, Vector2D velocity, float time)
 		{
 			foreach (var entity in _symbols.Array)
 			{
-				if (entity.Get(Components.ReelIndex) == reel && entity.HasComponent<Vector2D>(Components.Velocity.ComponentIndex))
+				if (entity.Get(Components.ReelIndex) == reel && entity.HasComponent<Vector2D>(Components.Velocity.ComponentIndex)
+					&& !entity.HasComponent<BrakingCalculationInfo>(Components.BrakingCalculationInfo.ComponentIndex)
+					&& !entity.HasComponent<VelocityInterpolation>(Components.BrakingInterpolate.ComponentIndex))
 					Accelerate(entity, reel, entity.Get(Components.Velocity), velocity, time);
 			}
 		}
