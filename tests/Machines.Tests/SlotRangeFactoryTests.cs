@@ -1024,6 +1024,7 @@ namespace Machines.Tests
         /// </summary>
         [Theory]
         [InlineData(4)] // one engine
+        [InlineData(146)] // one engine, made by its own component
         [InlineData(162)] // two engines, laid out by its own icon enumerator component
         public async Task A_machines_reels_show_the_starts_view_before_any_spin(int machine)
         {

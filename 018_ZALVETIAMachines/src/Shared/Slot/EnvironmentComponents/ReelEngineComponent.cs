@@ -29,7 +29,15 @@ namespace ZALVETIA.Machines.Shared.Slot.EnvironmentComponents
         protected abstract ReelEngine CreateReelEngine();
 
         /// <summary>The engine made, initialized once (a component whose maker initializes its engines hands it on as it is).</summary>
-        protected virtual ReelEngine InitializeEngine(ReelEngine engine) => engine.Initialize();
+        protected virtual ReelEngine InitializeEngine(ReelEngine engine)
+        {
+            // The engine draws its cells as it is initialized: on the start's view (as the machine's enumerator component
+            // leaves it), laid on its enumerator first (the reels game lays it only as it starts, after that).
+            var view = MachineEnvironment.ResponseWrapper?.REStartGameResponse?.InitialReels;
+            if (view?.Count > 0)
+                engine.IconEnumerator.SetInitialReels(view);
+            return engine.Initialize();
+        }
 
         public override void Dispose()
         {
@@ -52,11 +60,6 @@ namespace ZALVETIA.Machines.Shared.Slot.EnvironmentComponents
 
         protected override ReelEngine CreateReelEngine()
         {
-            // The engine draws its cells as it is initialized: on the start's view (as the machine's enumerator component
-            // leaves it), laid on the enumerator first (the reels game lays it only as it starts, after that).
-            var view = MachineEnvironment.ResponseWrapper?.REStartGameResponse?.InitialReels;
-            if (view?.Count > 0)
-                MachineEnvironment.IconEnumerator.SetInitialReels(view);
             return CreatEngine();
         }
 
