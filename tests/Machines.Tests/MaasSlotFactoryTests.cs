@@ -322,8 +322,10 @@ namespace Machines.Tests
             Assert.Equal(new[] { ZALVETIA.Machines.ExtraWinType.MegaWin }, extraWins);
         }
 
-        [Fact]
-        public async Task Slot442s_free_spins_play_from_a_spin_to_their_end_and_idle_and_pay_their_wins_once()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task Slot442s_free_spins_play_from_a_spin_or_the_start_to_their_end_and_idle_and_pay_their_wins_once(bool recovered)
         {
             const int slot442 = 442;
             using var host = new MiniGameHost();
@@ -337,6 +339,14 @@ namespace Machines.Tests
             configuration.FreeSpinsWon = 2;
             configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(icon => reel >= 3 ? 10 : reel == 0 || icon == 10 ? 1 : icon)).ToList();
             configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1 };
+            // Recovered: the paid spin and the first free spin played before the start (the player left the machine), one left.
+            using var http = new HttpClient();
+            var played = new List<long>();
+            foreach (var (route, body) in recovered ? new[] { ("spin", $"{{\"betToken\": \"{configuration.Bets[0]}\", \"requestGUID\": \"1\"}}"), ("freeSpin", "{\"requestGUID\": \"2\"}") } : new (string, string)[0])
+            {
+                played.Add((long)Newtonsoft.Json.Linq.JObject.Parse(await (await http.PostAsync($"{server.Url}/{slot442}/{route}", new StringContent(body))).Content.ReadAsStringAsync())["WinInfo"]["WinAmount"]);
+                configuration.ScattersForFreeSpins = int.MaxValue;
+            }
             ILifetimeScope machineScope = null;
             // Its free spins' popups, its random features' holder and its background (their names theirs; its states invented), its
             // frame lines one a cell (the scatters' frames are those of their cells).
@@ -360,13 +370,15 @@ namespace Machines.Tests
             var (visited, wins) = Slot409Watched(machine, "Stop", "FreeSpin", "EndOfFreeSpins", "Idle");
             machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ScattersForFreeSpins = int.MaxValue;
 
-            // The paid spin's scatters begin the free spins, which the machine asks for itself to their end (its end worker telling
-            // their whole win) and idle; the balance the server's less the bet and plus the spin's and free spins' wins (the last free
-            // spin's tells them all), as the session holds it (the free spins' win paid once: it was paid twice).
-            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            // The paid spin's scatters begin the free spins (or the start recovers them), which the machine asks for itself to their end
+            // (its end worker telling their whole win) and idle; the balance the server's less the bet and plus the spin's and free spins'
+            // wins (the last free spin's tells them all), as the session holds it (the free spins' win paid once: it was paid twice; a
+            // recovered one's was over by the win of the free spin played before the start, which its balance held).
+            if (!recovered)
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
-            Assert.Equal(new[] { "Stop", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }, visited);
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins[0] + wins[2], server.Balance);
+            Assert.Equal(new[] { "Stop", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }.Skip(recovered ? 3 : 0), visited);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + (recovered ? played[0] : wins[0]) + wins[^1], server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 

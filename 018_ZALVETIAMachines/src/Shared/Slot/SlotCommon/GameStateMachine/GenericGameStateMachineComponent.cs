@@ -109,6 +109,8 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             _stateMachine.GetState<BaseState>("Idle").Entered += OnIdle;
             var start = (SpinResponse)MachineEnvironment.ResponseWrapper.REStartGameResponse.SpinResponse;
             _freeSpinsWon = start?.FreeSpinsAmount ?? 0;
+            // (free spins recovered at the start: the win of those played before it is in the start's balance, as if told here)
+            _freeSpinsTold = (long)_freeSpinsWon;
             _stateMachine.DoStart(start);
         }
 
