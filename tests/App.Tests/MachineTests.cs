@@ -123,12 +123,16 @@ namespace App.Tests
                 Assert.Contains(container.Resolve<PluginScreen>().SceneObject, game.Children);
                 await WaitUntil(() => slot.Active && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle), "the machine has started");
 
-                // The Line cheat's line (the best paying icon's): the program has big wins on, so the machine plays the big win,
-                // telling its host, and goes on to idle.
+                // A tap on the first reel (the engine's tap gesture, read by the cheat area over the reels) picks the Line cheat:
+                // its line (the best paying icon's) wins; the program has big wins on, so the machine plays the big win, telling its
+                // host, and goes on to idle.
                 var bigWins = new List<ZALVETIA.Machines.ExtraWinType>();
                 slot.ExtraWinGained += (awaiter, type, args) => bigWins.Add(type);
-                ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)slot.ReelsGame.GameEnvironment).CheatArea.LastCheat =
-                    Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line;
+                var cheatArea = ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)slot.ReelsGame.GameEnvironment).CheatArea;
+                var reels = await dispatcher.ToGameThreadAsync(() => cheatArea.TransformModel.WorldTransform.Position);
+                foreach (var action in new[] { MotionEventActions.Down, MotionEventActions.Up })
+                    Assert.True(activity.OnTouchEvent(MotionEvent.Obtain(0, 0, action, reels.X + 5, reels.Y + 5, 0)));
+                await WaitUntil(() => cheatArea.LastCheat == Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line, "the tap picks the Line cheat");
                 // A touch on the footer's spin button spins.
                 await TouchAsync(activity, dispatcher, slot.FooterComponent.Footer.SlotFooter.SpinButton);
                 await WaitUntil(() => bigWins.Count == 1 && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle), "the big win is played");

@@ -27,8 +27,10 @@ namespace Slots.Common
             _gesturesTranslator = new GesturesTranslator(Platform.TouchPanel, RenderSupport.DefaultProjectionState.Description.Planes, ViewPort.Empty);
             _gesturesTranslator.Translated += SendEvent;
             // A gesture reaches no one until retained: the held touch (LongTouchEvent) that the
-            // video slots' spin button, the cheat areas and the ships read.
+            // video slots' spin button, the cheat areas and the ships read, and the tap (TapEvent)
+            // that the cheat areas and the tooltips that close on a tap read.
             _gesturesTranslator.GesturesGroup.LongTap.Retain();
+            _gesturesTranslator.GesturesGroup.Tap.Retain();
             GameView.DisplayModeChange += GameView_DisplayModeChange;
             GameView_DisplayModeChange(GameView.CurrentDisplayMode);
         }
