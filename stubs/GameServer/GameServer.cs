@@ -1022,8 +1022,10 @@ namespace StandIns
             }
             if (finished)
             {
+                // (The game's state, which 162 asks as it ends, tells its last spin's bonus played: no more a bonus.)
                 state.BonusOpen = false;
                 state.BonusValues = null;
+                state.LastSpin["bonus"] = false;
             }
 
             return new JObject

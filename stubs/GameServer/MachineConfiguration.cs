@@ -301,7 +301,8 @@ namespace StandIns
         /// to the first wheel. A jackpot pays its ProgressiveMultipliers' multiple (by its id) of the total bet. Each spin tells
         /// the sector the server draws (userSelection), the wheel to spin next (bonusRound: 1 or 2), the first wheel's wins so
         /// far (userChoices), its own prize (levelAmount) and the bonus's whole win (totalWin, amount); the bonus ends once
-        /// BonusPicks spins of the first wheel are played (the last one's second wheel too, where it leads there).
+        /// BonusPicks spins of the first wheel are played (the last one's second wheel too, where it leads there); the game's state
+        /// then tells its last spin's bonus played (bonus false), with the free spins won, as 162 asks it as its bonus ends.
         /// </summary>
         public List<int> JackpotWheel = new List<int>();
         public List<int> JackpotWheelMultipliers = new List<int>();

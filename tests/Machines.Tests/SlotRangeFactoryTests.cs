@@ -1717,10 +1717,11 @@ namespace Machines.Tests
         [InlineData(231)] // its pick game (on 214's builder), each pick a free spin (the stand-in's prizes): its last ends it on them
         [InlineData(177)] // its pick of free spins prizes: the third of one (the stand-in's one prize) wins them, collected on its win popup
         [InlineData(51)] // its collect game, on the reels game's own logic: the third of its free spins item (the stand-in's one item) wins them
+        [InlineData(162)] // its wheels, in its slot's bonus holder: the first wheel's free spins sector (the stand-in's only one) ends the bonus on them
         public async Task A_bonus_game_won_free_spins_play_to_their_end(int machine)
         {
             using var host = RangeHost();
-            var files = machine == 177 ? new Dictionary<string, string>
+            var files = machine == 162 ? Slot162BonusFiles() : machine == 177 ? new Dictionary<string, string>
             {
                 ["bonus/config.xml"] = "<MiniGame name=\"picks\"><Rounds><Round name=\"picks\" scene=\"bonus/picks.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
                     + "<Template value=\"item_{0}\" count=\"20\"/></Component></Components>"
@@ -1746,6 +1747,12 @@ namespace Machines.Tests
             };
             void Configure(MachineConfiguration c)
             {
+                if (machine == 162)
+                {
+                    c.JackpotWheel = new List<int> { 0 };
+                    c.FreeSpinsWon = 2;
+                    return;
+                }
                 if (machine == 177)
                 {
                     c.BonusFreeSpinsPrizes = new List<int[]> { new[] { 2, 3 } };
@@ -1791,8 +1798,12 @@ namespace Machines.Tests
                 host.RunUntil(() => bonusHost.MiniGame != null, $"machine {machine}'s bonus game opens");
                 var miniGame = bonusHost.MiniGame;
                 ContainerNode Round() => (ContainerNode)((ContainerNode)miniGame.Scene).Children.LastOrDefault();
-                host.RunUntil(() => host.Game.HasComponent(miniGame.Scene), "the bonus game is on the game");
-                if (machine != 231)
+                host.RunUntil(() => machine == 162 || host.Game.HasComponent(miniGame.Scene), "the bonus game is on the game");
+                if (machine == 162)
+                {
+                    host.OnGameThread(Slot162FirstWheelStart(host, environment).DoClick);
+                }
+                else if (machine != 231)
                 {
                     var revealed = Round().BfSearch<ControlNode>("revealed");
                     string State() => revealed.StateMachine.GetActiveStates().First().Id;
@@ -1841,22 +1852,7 @@ namespace Machines.Tests
         {
             const int machine = 162;
             using var host = RangeHost();
-            var states = "free_spins grand jackpot_wheel jackpot";
-            var files = new Dictionary<string, string>
-            {
-                ["bonus/config.xml"] = "<MiniGame name=\"wheels\"><Rounds><Round name=\"wheels\" scene=\"bonus/wheels.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
-                    + "<Template value=\"startBtn{0}\" count=\"3\"/></Component></Components><Execute><Init><DynamicAction name=\"StartWheel\"/><DynamicAction name=\"StopWheel\"/></Init>"
-                    + "<Intro><DynamicAction name=\"NextButtonClick\"/></Intro><Outro><DynamicAction name=\"ShowPopupAction\"/></Outro>"
-                    + "<Failure><DynamicAction name=\"ShowPopupAction\"/></Failure><FreeSpins><DynamicAction name=\"FinishBonus\"/></FreeSpins></Execute></Round>"
-                    + "<Round name=\"total\" type=\"Popup\" scene=\"bonus/total.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\">"
-                    + "<Template value=\"collect\" count=\"1\"/></Component></Components></Round></Rounds></MiniGame>",
-                ["bonus/wheels.object"] = $"button startBtn1\nbutton startBtn2\nnode wheel_1\nnode wheel_2\ncontrol wheel_spin_sound default spin_1 stop_1 spin_2 stop_2\n"
-                    + $"control sector_anim {states}\ncontrol sector_states {string.Join(" ", states.Split(' ').Select(state => "~" + state))} @sector_anim\ncontrol win_sound {states}",
-                ["bonus/total.object"] = "node popup_bounds 100x100\nbutton skip_button\ntext totalWin_text\nbutton collect",
-                // The slot's popup of a wheel's win (older scene), in each jackpot's state and the multiplier's.
-                ["bonus/win/scene.object"] = "control root mini minor major super grand mini_multi minor_multi major_multi super_multi grand_multi\n"
-                    + "control multiplier x2\ntext formula_text\nbutton skip_button\nnode popup_bounds 100x100",
-            };
+            var files = Slot162BonusFiles();
             void Configure(MachineConfiguration c)
             {
                 c.JackpotWheel = new List<int> { -3 };
@@ -1874,9 +1870,7 @@ namespace Machines.Tests
                 var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
                 host.RunUntil(() => bonusHost.MiniGame != null, "162's bonus opens");
-                Evtero.Scene.V3.Widgets.ButtonNode start = null;
-                host.RunUntil(() => (start = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(environment.GameScene, "startBtn1") as Evtero.Scene.V3.Widgets.ButtonNode) is { Disabled: false },
-                    "its first wheel's start button is in the slot's bonus holder");
+                var start = Slot162FirstWheelStart(host, environment);
                 foreach (var spin in new[] { 1, 2 })
                 {
                     var coins = environment.GameSession.CurrentCoins;
@@ -1894,6 +1888,37 @@ namespace Machines.Tests
                 Assert.Equal(GameServer.StartingBalance - bet + game.ResponseWrapper.SpinResult.winAmount + 2 * 100 * bet, server.Balance);
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
             });
+        }
+
+        /// <summary>Machine 162's bonus: its wheels' round (its start buttons, wheels and sector animations) and total's popup, and the
+        /// slot's popup of a wheel's win.</summary>
+        private static Dictionary<string, string> Slot162BonusFiles()
+        {
+            var states = "free_spins grand jackpot_wheel jackpot";
+            return new Dictionary<string, string>
+            {
+                ["bonus/config.xml"] = "<MiniGame name=\"wheels\"><Rounds><Round name=\"wheels\" scene=\"bonus/wheels.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
+                    + "<Template value=\"startBtn{0}\" count=\"3\"/></Component></Components><Execute><Init><DynamicAction name=\"StartWheel\"/><DynamicAction name=\"StopWheel\"/></Init>"
+                    + "<Intro><DynamicAction name=\"NextButtonClick\"/></Intro><Outro><DynamicAction name=\"ShowPopupAction\"/></Outro>"
+                    + "<Failure><DynamicAction name=\"ShowPopupAction\"/></Failure><FreeSpins><DynamicAction name=\"FinishBonus\"/></FreeSpins></Execute></Round>"
+                    + "<Round name=\"total\" type=\"Popup\" scene=\"bonus/total.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\">"
+                    + "<Template value=\"collect\" count=\"1\"/></Component></Components></Round></Rounds></MiniGame>",
+                ["bonus/wheels.object"] = $"button startBtn1\nbutton startBtn2\nnode wheel_1\nnode wheel_2\ncontrol wheel_spin_sound default spin_1 stop_1 spin_2 stop_2\n"
+                    + $"control sector_anim {states}\ncontrol sector_states {string.Join(" ", states.Split(' ').Select(state => "~" + state))} @sector_anim\ncontrol win_sound {states}",
+                ["bonus/total.object"] = "node popup_bounds 100x100\nbutton skip_button\ntext totalWin_text\nbutton collect",
+                // The slot's popup of a wheel's win (older scene), in each jackpot's state and the multiplier's.
+                ["bonus/win/scene.object"] = "control root mini minor major super grand mini_multi minor_multi major_multi super_multi grand_multi\n"
+                    + "control multiplier x2\ntext formula_text\nbutton skip_button\nnode popup_bounds 100x100",
+            };
+        }
+
+        /// <summary>Machine 162's first wheel's start button, in its slot's bonus holder, once it may be clicked.</summary>
+        private static Evtero.Scene.V3.Widgets.ButtonNode Slot162FirstWheelStart(MiniGameHost host, ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment environment)
+        {
+            Evtero.Scene.V3.Widgets.ButtonNode start = null;
+            host.RunUntil(() => (start = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(environment.GameScene, "startBtn1") as Evtero.Scene.V3.Widgets.ButtonNode) is { Disabled: false },
+                "its first wheel's start button is in the slot's bonus holder");
+            return start;
         }
 
         /// <summary>
