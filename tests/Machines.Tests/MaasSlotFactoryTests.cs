@@ -1716,6 +1716,38 @@ namespace Machines.Tests
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
+        /// <summary>
+        /// 414's free spins: a paid spin's scatters give two, which play on the free spins' engine (1) to their end, back on the base
+        /// game's (0), and idle; each spin's win paid once.
+        /// </summary>
+        [Fact]
+        public async Task Slot414s_free_spins_play_from_a_spin_to_their_end_and_idle_and_pay_their_wins_once()
+        {
+            const int slot414 = 414;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot414);
+            var (game, machineScope) = await StartSlot414Async(host, server);
+            // The paid spin's scatters (10) down reels 3 and 4 give the free spins, which give no more (none counts as scatters once it
+            // stops). Reel 0's icons (1) each win on their own, so that every spin wins.
+            var configuration = server.Configuration(slot414);
+            (configuration.ScattersForFreeSpins, configuration.FreeSpinsWon) = (3, 2);
+            configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(icon => reel >= 3 ? 10 : reel == 0 || icon == 10 ? 1 : icon)).ToList();
+            configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1 };
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var (visited, wins) = Slot409Watched(machine, "Stop", "Scatter", "FreeSpin", "EndOfFreeSpins", "Idle");
+            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ScattersForFreeSpins = int.MaxValue;
+            var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
+            var onFreeSpinsEngine = false;
+            machine.GetState<Evtero.Fsm.BaseState>("EndOfFreeSpins").Entering += () => onFreeSpinsEngine = engines[1].Active && !engines[0].Active;
+
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
+            Assert.Equal(new[] { "Stop", "Scatter", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }, visited);
+            Assert.True(onFreeSpinsEngine && engines[0].Active && !engines[1].Active);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins.Sum(), server.Balance);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+        }
+
         /// <summary>414 started through the factory on its scene (with its re-spins' nodes and popups) and config.</summary>
         private static async Task<(GraphicsSlotGame<BaseReelsGame> Game, ILifetimeScope Scope)> StartSlot414Async(MiniGameHost host, GameServer server)
         {
@@ -1802,7 +1834,7 @@ namespace Machines.Tests
                     + "\nbutton btn_info\ncontrol background regular free_spins respins",
             };
             for (var engine = 0; engine < 4; engine++)
-                files[$"slot/frame_lines_{engine}.polyline"] = Slot442Lines(engine < 2 ? 20 : 1, engine < 2 ? 5 : 2);
+                files[$"slot/frame_lines_{engine}.polyline"] = Slot442Lines(engine < 2 ? 25 : 1, engine < 2 ? 5 : 2);
             return files;
         }
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Autofac;
 using Autofac.Core;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
+using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions;
 using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
 using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
@@ -37,6 +38,9 @@ using ZALVETIA.Machines.Shared.Slot.ReelEngineInfra;
 using ZALVETIA.Machines.Shared.Slot.RespinsSlot.ExtraWin;
 using ZALVETIA.Machines.Shared.Slot.RespinsSlot.StateMachine;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon;
+using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine.State;
+using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine.Transitions;
+using ZALVETIA.Machines.Shared.Slot.WorkersInfra.StateMachine;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;
 using ZALVETIA.Machines.Slot.Actions;
 using ZALVETIA.Machines.Slot.Actions.Lines;
@@ -114,6 +118,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Module
             // The state machine's free spins' recovery and resume, and the re-spins' states its re-spins' workers lead through.
             builder.RegisterType<PierreMaassFsRecoveryBehavior<SpinResponse>>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
             builder.RegisterType<EndOfFreeSpinsResumeStateMachineBehavior>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
+            builder.RegisterType<ScatterResumeStateMachineBehavior>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
             builder.RegisterType<ReSpinGameStateMachineBehavior<SpinResponse>>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
             // The extra win's state, from which its re-spins' module begins re-spins too (as 442's state machine module gives it).
             builder.RegisterType<ReSpinExtraWinStateMachineBehavior<SpinResponse>>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
@@ -249,6 +254,15 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Module
             builder.RegisterType<Slot414BeginFreeSpinsWorker>().Named<IWorker>(Workers.BeginFreeSpinsWorker).InstancePerLifetimeScope();
             builder.RegisterType<Slot414FreeSpinsEndWorker>().Named<IWorker>(Workers.FreeSpinsEndWorker).InstancePerLifetimeScope();
             builder.RegisterType<Slot414FreeSpinsRecoveryWorker>().Named<IWorker>(Workers.FreeSpinRecoveryWorker).InstancePerLifetimeScope();
+            // Its free spins' begin as the scatter's spin goes into them and their end's as the state machine enters it (no file binds them).
+            builder.RegisterType<WorkerTransitionController>().As<ITransitionController>()
+                .WithParameter(ResolvedParameter.ForNamed<IWorker>(Workers.BeginFreeSpinsWorker))
+                .WithParameter(TypedParameter.From(TransitionIndex.FromType<ScatterToFreeSpin<SpinResponse>>("Scatter", "FreeSpin")))
+                .InstancePerLifetimeScope();
+            builder.RegisterType<WorkerStateMachineController>().As<IStateMachineStateController>()
+                .WithParameter(ResolvedParameter.ForNamed<IWorker>(Workers.FreeSpinsEndWorker))
+                .WithParameter(TypedParameter.From("EndOfFreeSpins"))
+                .InstancePerLifetimeScope();
             builder.RegisterType<Slot414FreeSpinsProgressionWorker>().Named<IWorker>(Workers.ProgressionWinlineWorker).InstancePerLifetimeScope();
             builder.Register(c => c.Resolve<Slot414ProgressionWorker>()).Named<IWorker>(Workers.ProgressionWorker).InstancePerLifetimeScope();
             builder.RegisterType<Slot414ProgressionRestoreWorker>().Named<IWorker>(Workers.ProgressionRestoreWorker).InstancePerLifetimeScope();

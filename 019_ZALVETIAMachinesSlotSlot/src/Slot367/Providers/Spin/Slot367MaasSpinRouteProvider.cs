@@ -57,8 +57,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot367.Providers.Spin
             target.CurrentFreeSpinCount = source.FreeSpins?.CurrentFreeSpinAmount ?? 0;
             target.TotalFreeSpinCount = source.FreeSpins?.TotalFreeSpinAmount ?? 0;
             target.NewFreeSpinCount = source.FreeSpinWon?.Amount ?? 0;
-            target.FreeSpinAccumulatedWin = source.FreeSpinAccumulatedWin?.Value ?? 0;
             target.AccumulatedWin = source.AccumulatedWin?.Value ?? 0;
+            // (in free spins that is their win so far, as 414's end of re-spins reads it)
+            target.FreeSpinAccumulatedWin = target.TotalFreeSpinCount > 0 ? target.AccumulatedWin : 0;
 
             // Only the first counter tells the re-spins.
             var counter = source.ReSpins?.Counters?.FirstOrDefault();

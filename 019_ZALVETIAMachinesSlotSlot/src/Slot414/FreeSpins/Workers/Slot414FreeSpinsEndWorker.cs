@@ -54,7 +54,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.FreeSpins.Workers
 		public Task DoWorkAsync(CancellationToken token)
 		{
 			long freeSpinsWin = _responseProvider.Current.FreeSpinAccumulatedWin;
-			_gameSession.AddToCoinsFromSlot(freeSpinsWin);
 
 			_eventAggregator.SendMessage(new Win(freeSpinsWin, freeSpinsWin));
 			// This call is not awaited, so the panel and icon changes that follow run while the

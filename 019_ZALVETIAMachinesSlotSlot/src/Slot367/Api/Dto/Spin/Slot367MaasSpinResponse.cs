@@ -36,8 +36,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot367.Api.Dto.Spin
 
         public PierreMaasFreeSpinWon FreeSpinWon { get; set; }
 
-        public PierreMaasFreeSpinAccumulatedWin FreeSpinAccumulatedWin { get; set; }
-
         public Slot332AccumulatedWin AccumulatedWin { get; set; }
 
         public DefaultReSpinsCounters ReSpins { get; set; }
