@@ -1026,10 +1026,13 @@ namespace Machines.Tests
         [InlineData(4)] // one engine
         [InlineData(146)] // one engine, made by its own component
         [InlineData(162)] // two engines, laid out by its own icon enumerator component
+        [InlineData(97)] // its own engine, over three rows hidden above the reels (its tall symbols' tops)
         public async Task A_machines_reels_show_the_starts_view_before_any_spin(int machine)
         {
             using var host = RangeHost();
-            await StartAndSpinAsync(host, machine, Builders[machine], play: (server, game, bet) =>
+            // (97's tall symbols, 4 and 14, off its strips: its cells show the view's icons as they are.)
+            var feature = machine == 97 ? new Feature(default, c => c.Reels = c.Reels.Select(strip => strip.Select(icon => icon == 4 || icon == 14 ? 5 : icon).ToList()).ToList(), null, null) : null;
+            await StartAndSpinAsync(host, machine, Builders[machine], feature, (server, game, bet) =>
             {
                 // (The stand-in's start tells its strips as the view: the engine's rows show its first rows.)
                 var view = game.ResponseWrapper.REStartGameResponse.InitialReels.Transpose();

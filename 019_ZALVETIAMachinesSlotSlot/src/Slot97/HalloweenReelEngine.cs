@@ -39,11 +39,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot97
                     var iconIndex = enumerationIndex < ReelConfig.LineCount ? IconEnumerator.GetInitial(reelIndex, enumerationIndex) : IconEnumerator.GetNext(reelIndex, enumerationIndex);
                     entity.AddComponent(ComponentNames.DrawableIndex, iconIndex);
                     entity.AddComponent(ComponentNames.ReelIndex, reelIndex);
-                    entity.AddComponent(ComponentNames.LineIndex, lineIndex);
+                    entity.AddComponent(ComponentNames.LineIndex, y);
                     entity.AddComponent(ComponentNames.EnumerationIndex, enumerationIndex);
                     entity.AddComponent(ComponentNames.Visible, true);
                     entity.Register();
-                    EntityCache[reelIndex, lineIndex] = entity;
+                    // Keyed by its row, as a stopped reel keys it (the rows hidden above the reels negative).
+                    EntityCache[reelIndex, y] = entity;
                     --y;
                 }
             }
