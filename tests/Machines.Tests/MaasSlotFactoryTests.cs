@@ -1748,6 +1748,41 @@ namespace Machines.Tests
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
+        /// <summary>
+        /// 414's free spins under way as it starts (the player left after the spin that gave two and the first free spin): the machine
+        /// recovers them on the free spins' engine, plays the one left to their end, back on the base game's, and idle, and pays
+        /// their whole win once.
+        /// </summary>
+        [Fact]
+        public async Task Slot414s_free_spins_under_way_are_recovered_as_it_starts_and_pay_their_whole_win_once()
+        {
+            const int slot414 = 414;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot414);
+            // A paid spin gives two free spins, every spin wins (as in the test above).
+            var configuration = server.Configuration(slot414);
+            (configuration.Rows, configuration.FreeSpinsWon) = (5, 2);
+            configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(icon => reel >= 3 ? 10 : reel == 0 || icon == 10 ? 1 : icon)).ToList();
+            configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1 };
+            using var http = new HttpClient();
+            foreach (var (route, body) in new[] { ("spin", $"{{\"betToken\": \"{configuration.Bets[0]}\", \"requestGUID\": \"1\"}}"), ("freeSpin", "{\"requestGUID\": \"2\"}") })
+            {
+                (await http.PostAsync($"{server.Url}/{slot414}/{route}", new StringContent(body))).EnsureSuccessStatusCode();
+                configuration.ScattersForFreeSpins = int.MaxValue;
+            }
+
+            var (game, machineScope) = await StartSlot414Async(host, server);
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var (visited, _) = Slot409Watched(machine, "EndOfFreeSpins", "Idle");
+            var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
+            var onFreeSpinsEngine = false;
+            machine.GetState<Evtero.Fsm.BaseState>("EndOfFreeSpins").Entering += () => onFreeSpinsEngine = engines[1].Active && !engines[0].Active;
+            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
+            Assert.Equal(new[] { "EndOfFreeSpins", "Idle" }, visited);
+            Assert.True(onFreeSpinsEngine && engines[0].Active && !engines[1].Active);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+        }
+
         /// <summary>414 started through the factory on its scene (with its re-spins' nodes and popups) and config.</summary>
         private static async Task<(GraphicsSlotGame<BaseReelsGame> Game, ILifetimeScope Scope)> StartSlot414Async(MiniGameHost host, GameServer server)
         {

@@ -254,10 +254,15 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Module
             builder.RegisterType<Slot414BeginFreeSpinsWorker>().Named<IWorker>(Workers.BeginFreeSpinsWorker).InstancePerLifetimeScope();
             builder.RegisterType<Slot414FreeSpinsEndWorker>().Named<IWorker>(Workers.FreeSpinsEndWorker).InstancePerLifetimeScope();
             builder.RegisterType<Slot414FreeSpinsRecoveryWorker>().Named<IWorker>(Workers.FreeSpinRecoveryWorker).InstancePerLifetimeScope();
-            // Its free spins' begin as the scatter's spin goes into them and their end's as the state machine enters it (no file binds them).
+            // Its free spins' begin as the scatter's spin goes into them, their recovery as a start goes into them, and their end's as the
+            // state machine enters it (no file binds them).
             builder.RegisterType<WorkerTransitionController>().As<ITransitionController>()
                 .WithParameter(ResolvedParameter.ForNamed<IWorker>(Workers.BeginFreeSpinsWorker))
                 .WithParameter(TypedParameter.From(TransitionIndex.FromType<ScatterToFreeSpin<SpinResponse>>("Scatter", "FreeSpin")))
+                .InstancePerLifetimeScope();
+            builder.RegisterType<WorkerTransitionController>().As<ITransitionController>()
+                .WithParameter(ResolvedParameter.ForNamed<IWorker>(Workers.FreeSpinRecoveryWorker))
+                .WithParameter(TypedParameter.From(TransitionIndex.FromType<InitToFreeSpinRecovery<SpinResponse>>("InitGame", "FreeSpinRecovery")))
                 .InstancePerLifetimeScope();
             builder.RegisterType<WorkerStateMachineController>().As<IStateMachineStateController>()
                 .WithParameter(ResolvedParameter.ForNamed<IWorker>(Workers.FreeSpinsEndWorker))
