@@ -1032,6 +1032,53 @@ namespace Machines.Tests
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
         }
 
+        [Fact]
+        public async Task Slot421s_free_spins_play_from_a_spin_to_their_end_and_idle_and_pay_their_wins_once()
+        {
+            const int slot421 = 421;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot421);
+            // Its field as Slot421_built_...'s; a paid spin's scatters (10) down reels 2 to 4 give two free spins, which give no more
+            // (none counts as scatters once it stops). Reel 0's icons (1) each win on their own, so that every spin wins.
+            var configuration = server.Configuration(slot421);
+            configuration.FreeSpinsWon = 2;
+            configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(icon => reel >= 2 ? 10 : reel == 0 || icon == 10 ? 1 : icon)).ToList();
+            configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1 };
+            ILifetimeScope machineScope = null;
+            var session = new GameSession();
+            session.UpdateData(null, new UserStatusModel { BalanceInCoins = GameServer.StartingBalance });
+            var files = Slot421Files();
+            foreach (var popup in new[] { "start_freespins", "end_freespins", "end_freespins_nowin" })
+                files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext freespins_text\ntext win_text";
+            files["slot/features/cart.object"] = string.Join("\n", Enumerable.Range(0, 4).Select(skin => $"control cart_{skin}_states idle_00 move_out move move_in win"))
+                + "\ncontrol item show_0 show_1 show_2 show_3\ncontrol value_0_states coins jackpots freespins\ncontrol value show hide_coin\ntext Coin_text";
+            var game = await SlotFactoryTests.StartAsync(host, server, slot421, typeof(Slot421Builder), new EventAggregator(), register: builder =>
+            {
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: files, session: session, customConfig: Slot421Config, gameConfig: Slot442GameConfig);
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var visited = new List<string>();
+            foreach (var state in new[] { "Stop", "FreeSpin", "EndOfFreeSpins", "Idle" })
+                machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
+            var wins = new List<long>();
+            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () =>
+            {
+                configuration.ScattersForFreeSpins = int.MaxValue;
+                wins.Add(machine.GetStop().CurrentResponse.WinAmount);
+            };
+
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
+            Assert.Equal(new[] { "Stop", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }, visited);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins.Sum(), server.Balance);
+        }
+
         /// <summary>421's files: its scene (its icon holder, its prize bar's first two carts' holders, its backgrounds, its info
         /// button and tooltip, its precog).</summary>
         private static Dictionary<string, string> Slot421Files() => new Dictionary<string, string>
@@ -1047,7 +1094,9 @@ namespace Machines.Tests
             + "WildIcons: [11], PriorityIconIds: [], ScatterIconId: 10, MinLine: 0, MaxLine: 2}, "
             + "CartsConfig: {BeltPrizesContainerId: \"belt_prizes\", QueueSize: 2, InitialCartsCount: 5, IndexOffset: 1, CartInTunnelIndex: 0}, "
             // Its precog: the scene's node and state its stop worker plays on a big win (invented, as 424's).
-            + "PrecogConfig: {PrecogId: 'precog', AnimationState: 'show', WinMultiplier: 10}}";
+            + "PrecogConfig: {PrecogId: 'precog', AnimationState: 'show', WinMultiplier: 10}, "
+            // Its super free spins' meter: the milestone it reads (its name invented; the stand-in tells none, so the meter stays).
+            + "SuperFreeSpinMeterConfig: {Key: 'superFreeSpins'}}";
 
         /// <summary>The program's feature errors' stream (its Android one): the errors the machine's features report.</summary>
         private sealed class FeatureErrors : Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream

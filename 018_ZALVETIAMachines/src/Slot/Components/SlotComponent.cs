@@ -78,13 +78,35 @@ namespace ZALVETIA.Machines.Slot.Components
         {
         }
 
+        /// <summary>
+        /// The component's asynchronous readying (its InitializeAsync: 421's prize bar makes its carts so), started as the
+        /// game initializes it (the game calls Initialize alone) and awaited by the game before its first spin; its failure is
+        /// logged, as its handlers log theirs.
+        /// </summary>
+        public Task Initialized { get; private set; } = Task.CompletedTask;
+
         public virtual void Initialize()
         {
+            Initialized = ReadyAsync();
+        }
+
+        private async Task ReadyAsync()
+        {
+            try
+            {
+                await InitializeAsync(MachineEnvironment?.CancellationTokenSource?.Token ?? CancellationToken.None);
+            }
+            catch (System.OperationCanceledException)
+            {
+            }
+            catch (System.Exception e)
+            {
+                Evtero.Dev.Log.Error($"Error in {GetType().Name} while it initialized", e);
+            }
         }
 
         public virtual Task InitializeAsync(CancellationToken token)
         {
-            Initialize();
             return Task.CompletedTask;
         }
 

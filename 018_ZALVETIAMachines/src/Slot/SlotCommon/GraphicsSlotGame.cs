@@ -421,6 +421,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             _gameEnviroment.BetManager = GameFeatureManager;
 
             await _dispatcher.ToGameThreadAsync(InitializeComponents);
+            await Task.WhenAll(_slotComponents.OfType<SlotComponent>().Select(component => component.Initialized));
             // A machine on the game state machine plays its spins through it, from the start's spin (its components
             // have put their animations on its transitions as they initialized); one whose generic state machine asks
             // for its spins (a MAAS machine's) plays them on its reels game.
