@@ -1077,6 +1077,7 @@ namespace Machines.Tests
             host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
             Assert.Equal(new[] { "Stop", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }, visited);
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins.Sum(), server.Balance);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
         /// <summary>421's files: its scene (its icon holder, its prize bar's first two carts' holders, its backgrounds, its info

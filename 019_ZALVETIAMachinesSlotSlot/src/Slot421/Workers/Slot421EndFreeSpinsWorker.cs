@@ -66,10 +66,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Workers
             _footer.SetBet(_gameFeatureManager.FeatureValue);
             _eventAggregator.SendMessage(new BetChanged(_gameFeatureManager.FeatureValue, _gameFeatureManager.TotalFeatureValue));
             _sharedDataStorage.Clear("AverageBetSocialJackpot");
-            // The whole accumulated free-spin win is added to the coins at once and then announced
-            // as a single Win.
+            // The whole accumulated free-spin win is announced as a single Win, which the slot adds
+            // to the coins.
             var win = _responseProvider.Current.FreeSpinAccumulatedWin;
-            _gameSession.AddToCoinsFromSlot(win);
             _eventAggregator.SendMessage(new SlotEvents.Win(win, win));
 
             return Task.CompletedTask;
