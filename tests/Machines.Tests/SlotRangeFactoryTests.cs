@@ -205,10 +205,12 @@ namespace Machines.Tests
                 ["slot/mammoth.object"] = "control root default show anim",
                 ["slot/scene.object"] = "node icons_holder 500x300\ncontrol slot_side_shake shake\ncontrol slot_bot_shake shake",
             },
-            // The stacked wild's stop sound and the wilds' holder (101's parts, in 120 and 101).
+            // The stacked wild's stop sound and the wilds' holder (101's parts, in 120 and 101), 120's big and mega win popups.
             [120] = new Dictionary<string, string>
             {
                 ["slot/scene.object"] = "node icons_holder 500x300\ncontrol anim_icons_holder\nsound wild_stop",
+                ["slot/popups/bigwin/scene.object"] = "control root show",
+                ["slot/popups/megawin/scene.object"] = "control root show",
             },
             [101] = new Dictionary<string, string>
             {
@@ -229,10 +231,13 @@ namespace Machines.Tests
             {
                 ["slot/scene.object"] = "node icons_holder 500x300\ncontrol wild_respins\ncontrol fs_bg\ncontrol growing_feature_sound",
             },
-            // The scatter's "+1" that flies to the footer, its sound and the scatter's sound (a player in each).
+            // The scatter's "+1" that flies to the footer, its sound and the scatter's sound (a player in each), its big and mega
+            // win popups.
             [102] = new Dictionary<string, string>
             {
                 ["slot/scene.object"] = "node icons_holder 500x300\ncontrol plus_one anim fly particles default",
+                ["slot/popups/bigwin/scene.object"] = "control root show",
+                ["slot/popups/megawin/scene.object"] = "control root show",
                 ["slot/sounds.object"] = "control plus_one_sound\nsound plus_one_sound_player plus_one_sound\ncontrol scatter_sound\nsound scatter_sound_player scatter_sound",
             },
             // The line splash's flame and splash, the respins' info and sounds (a player in each), the expanding wilds and their sounds.
@@ -1539,6 +1544,51 @@ namespace Machines.Tests
                     host.RunUntil(() => server.Balance != balance && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the machine spins on");
                 };
             }));
+        }
+
+        /// <summary>
+        /// A big win (the Line cheat's line pays twelve times the total bet, the best paying icon on no strip, the program's
+        /// big wins on) on a machine with its own big and mega win popups (CustomExtraWinComponent): the big win's popup is
+        /// put over the game and plays its animation while the slot waits, then is taken away, and the machine is back in
+        /// its idle state, the session's coins the server's balance.
+        /// </summary>
+        [Theory]
+        [InlineData(102)]
+        [InlineData(120)] // on the older scenes (V2)
+        public async Task A_big_win_plays_the_machines_own_popup_and_the_machine_goes_on_to_idle(int machine)
+        {
+            using var host = RangeHost();
+            void Configure(MachineConfiguration c)
+            {
+                var best = c.Prizes.Keys.Max();
+                foreach (var icon in c.Prizes.Keys.ToList())
+                    c.Prizes[icon] = new int[c.Prizes[icon].Length];
+                c.Prizes[best][^1] = 12 * c.Lines.Count;
+                c.Reels = c.Reels.Select(strip => strip.Where(icon => icon != best).ToList()).ToList();
+            }
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, null, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var answers = new List<SpinResponse>();
+                stateMachine.MakeRequest.ParamedEntered += (answer, _) => answers.Add(answer);
+                // (the scenes over the game, each popup's root in the state it plays)
+                List<Evtero.Components.GameComponent> Scenes() => ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetChildren(environment.GameScene)
+                    .Select(child => child is Evtero.Scene.V2ToV3Migration.SceneObject2Node bridge ? bridge.Node : child).ToList();
+                bool PopupPlays() => Scenes().Any(scene => (scene is ControlNode || scene is Evtero.Scene.V2.SceneObject { StateMachine: not null })
+                    && Evtero.Ext.GameComponentExtensions.GetCurrentStateId(scene) == "show");
+                var scenes = Scenes().Count;
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+
+                host.RunUntil(PopupPlays, $"machine {machine}'s big win popup plays");
+                Assert.Equal("BIGWIN", Assert.Single(answers).WinType);
+                Assert.False(stateMachine.ActiveStateIs(stateMachine.Idle.Id));
+                host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id), $"machine {machine} goes on to its idle state");
+                Assert.Equal(scenes, Scenes().Count);
+                Assert.Equal(GameServer.StartingBalance - bet + (long)answers[0].WinAmount, server.Balance);
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
         }
 
         /// <summary>
