@@ -25,11 +25,14 @@
 //                         (PersonalJackpot: see MachineConfiguration.WheelIcons), paid in its AccumulatedWin.
 // A spin answers {GameField: {Reels}, Combinations: {Payload, ReelCount}, WinInfo: {WinAmount},
 // WinType: {WinType} (by the bet, the total bet), Route: {Next}, Bet (its value, or {Value, Mode} where the machine reads that form), UserBalance,
-// AwardZone ({LineIndex, ReelIndex, Size} where the machine has one: drawn at each paid or free spin, a re-spin's the last one, the start the last one), ReSpins, WayCountsInfo,
+// AwardZone ({LineIndex, ReelIndex, Size} where the machine has one: drawn at each paid or free spin, a re-spin's the last one, the start the last one; a re-spin's
+// AwardZoneCheckpoints tell it as their one step, {Checkpoints: [{AwardZone, CollectLocations: []}]}, collecting no cell, as 417's re-spins move to it), ReSpins, WayCountsInfo,
 // FreeSpinWon ({Amount}: the free spins the spin won, where it won some), CollectedWinSum (the win of the re-spins a free spin gave, with its
 // sticky icons', while they play: the free spins' AccumulatedWin takes it as they end),
 // ChestRewards (see MachineConfiguration.ChestKinds), FreeSpins ({CurrentFreeSpinAmount, TotalFreeSpinAmount}, from the answer that gives them on) and a free spin's
-// AccumulatedWin ({Value}, the free spins' win so far; a re-spin's outside free spins the re-spins', as 414's and 442's read it), where the machine has orbs its OrbMode and the bowls' and
+// AccumulatedWin ({Value}, the free spins' win so far; a re-spin's outside free spins the re-spins', as 414's and 442's read it), a re-spin's
+// ReSpinAccumulatedWin ({Value}, the re-spins' win so far, as 417's, 424's, 451's and 455's read it), the spin's that gives re-spins
+// RespinsWon ({Rewards: [{ModeId, Amount}]}: their mode and count, as 417's, 442's and 451's spins read them), where the machine has orbs its OrbMode and the bowls' and
 // multiplier's Milestones ({NAME: {Total}}) and MilestonesUpdate ({NAME: {Added, Total}})}; the field is row by row, as
 // the classic routes' view (the machines' route providers turn it reel by reel); the payload's keys are "lineIndex:win"
 // (the line's id as the classic routes number it, 0 for the scatters) and its positions
@@ -288,11 +291,19 @@ namespace StandIns
 
                         answer = MaasSpinAnswer(configuration, spin, state, reSpin ? state.MaasAnswer?["AwardZone"] : AwardZone(configuration),
                             free || reSpin && state.FreeSpinsTotal > 0);
-                        // (a re-spin tells the re-spins' win since the spin that gave them, outside free spins as their AccumulatedWin too)
+                        // (a re-spin tells the re-spins' win since the spin that gave them, as its ReSpinAccumulatedWin and, outside free
+                        // spins, as their AccumulatedWin too; the spin that gives re-spins tells them won)
                         if (reSpin)
                         {
                             answer["WinInfo"]["WinAmount"] = state.ReSpinsAmount;
                             answer["AccumulatedWin"] ??= new JObject { ["Value"] = state.ReSpinsAmount };
+                            answer["ReSpinAccumulatedWin"] = new JObject { ["Value"] = state.ReSpinsAmount };
+                            if (answer["AwardZone"] is JObject zone)
+                                answer["AwardZoneCheckpoints"] = new JObject { ["Checkpoints"] = new JArray(new JObject { ["AwardZone"] = zone.DeepClone(), ["CollectLocations"] = new JArray() }) };
+                        }
+                        else if (state.ReSpinsLeft > 0)
+                        {
+                            answer["RespinsWon"] = new JObject { ["Rewards"] = new JArray(new JObject { ["ModeId"] = configuration.ReSpinsMode, ["Amount"] = state.ReSpinsLeft }) };
                         }
                         // (the free spins the spin won, where it won some)
                         var freeSpinsWon = state.FreeSpinsLeft - freeSpinsLeft + (free ? 1 : 0);

@@ -398,9 +398,19 @@ namespace Machines.Tests
                 builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
                 builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
                     .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                // As the program registers them: its game and the plugin screen that shows the machine (the popups' stage).
+                builder.RegisterInstance(host.Game).As<Evtero.Game>();
+                builder.RegisterInstance(new ZALVETIA.Common.UserInterface.Plugin.PluginScreen(
+                    new Slots.Common.Scene.Components.ComponentManager(host.Game), host.Game));
                 builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
                     machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
-            }, files: Slot417Files(), customConfig: Slot417Config, gameConfig: Slot442GameConfig);
+            }, files: new Dictionary<string, string>(Slot417Files())
+            {
+                // Its re-spins' background and popups (the single structure's).
+                ["slot/scene.object"] = Slot417Files()["slot/scene.object"] + "\ncontrol background bg fs",
+                ["slot/popups/start_respins/scene.object"] = "control root show hide\ntext respin_text\nbutton start_button",
+                ["slot/popups/end_respins/scene.object"] = "control root show hide\ntext win_text\ntext respin_text",
+            }, customConfig: Slot417Config, gameConfig: Slot442GameConfig);
 
             // Its generic state machine rests at idle on the start its route answered.
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
@@ -426,6 +436,22 @@ namespace Machines.Tests
                 }
             }
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
+
+            // A spin that gives re-spins (its answer's RespinsWon) plays them through their begin (its start popup, its background),
+            // starts and stops (each re-spin's award zone moved to its checkpoint), each going on from its stop, and their end (its
+            // end popup) back to idle; the session's coins the server's balance, the re-spins' win (their ReSpinAccumulatedWin) paid
+            // as they end (each re-spin wins three of a kind on every line).
+            configuration.ReSpinsForIcons = 0;
+            configuration.ReSpinsReels.AddRange(new[] { 1, 1, 1, 2, 2 }.Select(icon => new List<int> { icon }));
+            var visited = new List<string>();
+            foreach (var state in new[] { "Stop", "BeginRespins", "Respins", "EndOfRespins", "Idle" })
+            {
+                machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
+            }
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the re-spins end in idle");
+            Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "Idle" }, visited);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
         [Fact]
