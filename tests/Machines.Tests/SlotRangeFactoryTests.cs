@@ -1943,6 +1943,56 @@ namespace Machines.Tests
             });
         }
 
+        /// <summary>
+        /// Machine 162's bonus under way when the machine opens: the player left it as the bonus spin opened it; the start's answer
+        /// tells it, and the slot's start recovers it (the program's bonus host made before the machine loads) on its first wheel;
+        /// that wheel's free spins sector (the stand-in's only one) ends it on them, which play to their end, and the machine is in
+        /// its idle state, the session's coins the server's balance.
+        /// </summary>
+        [Fact]
+        public async Task Slot162_bonus_under_way_at_a_start_plays_to_its_end_and_idle()
+        {
+            const int machine = 162;
+            using var host = RangeHost();
+            // (The bonus spin, before the player left; the program's bonus host, on the machine's event aggregator before it loads.)
+            Task Played(GameServer server) => PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus);
+            IContainer container = null;
+            ZALVETIA.Machines.Minigame.BonusGameHost bonusHost = null;
+            Func<bool> Loading(GameServer server, IEventAggregator events)
+            {
+                container = BonusGamesContainer(host, events, server);
+                bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                return () => bonusHost.MiniGame != null;
+            }
+            void Configure(MachineConfiguration c)
+            {
+                c.JackpotWheel = new List<int> { 0 };
+                c.FreeSpinsWon = 2;
+            }
+
+            try
+            {
+                await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, Slot162BonusFiles(), null, Played, Loading: Loading), (server, game, bet) =>
+                {
+                    var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                    var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                    var freeSpins = new FreeSpinsPopups();
+                    environment.EventAggregator.AddListener(freeSpins);
+                    host.OnGameThread(Slot162FirstWheelStart(host, environment).DoClick);
+                    host.RunUntil(() => freeSpins.Start != null, "the restored bonus's free spins start");
+                    host.OnGameThread(freeSpins.Start.Release);
+                    host.RunUntil(() => freeSpins.End != null, "the restored bonus's free spins end");
+                    host.OnGameThread(freeSpins.End.Awaiter.Release);
+                    host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its free spins end in its idle state");
+                    Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+                });
+            }
+            finally
+            {
+                container?.Dispose();
+            }
+        }
+
         /// <summary>Machine 162's bonus: its wheels' round (its start buttons, wheels and sector animations) and total's popup, and the
         /// slot's popup of a wheel's win.</summary>
         private static Dictionary<string, string> Slot162BonusFiles()
