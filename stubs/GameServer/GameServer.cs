@@ -781,18 +781,22 @@ namespace StandIns
                         state.FreeSpinsTotal += won[0];
                         state.FreeSpinsMultiplier = won[1];
                     }
+                    var prizes = new JArray(configuration.BonusFreeSpinsPrizes.Select((p, i) => new JObject
+                    {
+                        ["id"] = i + 1, ["type"] = "BONUS_FREE_SPINS", ["freeSpinsNumber"] = p[0], ["freeSpinsMultiplier"] = p[1]
+                    }));
                     answer = new JObject
                     {
                         ["userSelection"] = selection,
                         ["userChoices"] = new JArray(state.BonusPicksMade.Select(pick => pick.Choice)),
                         ["icons"] = new JArray(state.BonusValues),
-                        ["bonusFreeSpinsPrizeMessages"] = new JArray(configuration.BonusFreeSpinsPrizes.Select((p, i) => new JObject
-                        {
-                            ["id"] = i + 1, ["type"] = "BONUS_FREE_SPINS", ["freeSpinsNumber"] = p[0], ["freeSpinsMultiplier"] = p[1]
-                        })),
+                        ["bonusFreeSpinsPrizeMessages"] = prizes,
+                        // (182's game reads the table as bonusPrizeMessages, the items not picked yet as its picks left.)
+                        ["bonusPrizeMessages"] = prizes,
+                        ["bonusMaxLevel"] = state.BonusValues.Count - state.BonusPicksMade.Select(pick => pick.Choice).Distinct().Count(),
                         ["levelAmount"] = prize,
-                        // (It pays no coins: its amount none.)
-                        ["amount"] = 0,
+                        // (It pays no coins: its amount none, or where the machine's game reads so (182's), the free spins won.)
+                        ["amount"] = configuration.BonusFreeSpinsAmount ? won?[0] ?? 0 : 0,
                         ["totalbet"] = state.LastBet,
                         ["bonusState"] = won != null ? configuration.BonusFinishedState : configuration.BonusPlayingState
                     };

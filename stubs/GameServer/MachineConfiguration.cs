@@ -212,9 +212,15 @@ namespace StandIns
         /// bonusFreeSpinsPrizeMessages (ids from 1, type BONUS_FREE_SPINS); each of its BonusPrizes items holds one of them,
         /// drawn (told by id as icons), a pick reveals its item's (levelAmount), and the game ends as one prize is revealed a
         /// third time (BonusFinishedState; 177 reads FINAL_LEVEL_COMPLETED) with its free spins won (added to those left) and
-        /// their multiplier; it pays no coins (amount 0).
+        /// their multiplier; it pays no coins (amount 0, unless BonusFreeSpinsAmount).
         /// </summary>
         public List<int[]> BonusFreeSpinsPrizes = new List<int[]>();
+
+        /// <summary>
+        /// With BonusFreeSpinsPrizes, the pick's answers tell the free spins won (0 before the end) as their amount, as 182's bugs
+        /// read it; its prizes are told as bonusPrizeMessages too, and the items not picked yet as bonusMaxLevel (its picks left).
+        /// </summary>
+        public bool BonusFreeSpinsAmount;
 
         /// <summary>
         /// A dance board (212's): the feature id of each of its points round the board (-1: none); none where empty. Its

@@ -44,10 +44,14 @@ namespace Machines.Tests
                 if (line[0] == "control" || line[0] == "button" && line.Length > 2)
                 {
                     // It rests in "idle" (or in the state named "*ID", as a real scene starts in the state it names) and goes to
-                    // each named state on its event.
+                    // each named state on its event; from one named "NAME^" back to "idle" once it has played.
                     var states = new ExclusiveState();
-                    var all = line.Skip(2).Select(id => id.TrimStart('*')).Prepend("idle").Select(id => new ExclusiveState(states) { Id = id, EnterAction = new EmptyIntervalAction(100) }).ToList();
+                    var all = line.Skip(2).Select(id => id.TrimStart('*').TrimEnd('^')).Prepend("idle").Select(id => new ExclusiveState(states) { Id = id, EnterAction = new EmptyIntervalAction(100) }).ToList();
                     states.InitialState = all.Find(state => line.Contains("*" + state.Id)) ?? all[0];
+                    foreach (var played in all.Where(state => line.Contains(state.Id + "^")))
+                    {
+                        played.EnterActionDone += () => states.SendEvent(new Evtero.Events.ParamEvent<string>("idle"));
+                    }
                     foreach (var from in all)
                     {
                         foreach (var to in all)

@@ -277,12 +277,12 @@ namespace Machines.Tests
                 ["slot/popups/start-slot/scene.object"] = "control root start",
             },
             // The bugs over the cells (row by row), the first row's leaving bugs, the lighter's flying bugs and their nests;
-            // the feature blast's panel and its holder.
+            // the feature blast's panel and its holder; the bugs' change sound back to idle once played (each landing plays it).
             [182] = new Dictionary<string, string>
             {
                 ["Slot/featureBlast.object"] = "control featureBlastContainer start active inactive\nbutton featureBlastButton up disable\n"
                     + "button featureBlastLogo\ncontrol featureBlastTooltip show hide",
-                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol featureBlastHolder\ncontrol bugs_holder\ncontrol bug_sound fly play @bugs_holder\n"
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol featureBlastHolder\ncontrol bugs_holder\ncontrol bug_sound fly play^ @bugs_holder\n"
                     + "control lighter_start_point\n"
                     + string.Join("\n", Enumerable.Range(0, 20).Select(cell => $"control bug_{cell} default restore fly change explosion @bugs_holder\n"
                         + $"control fly_{cell} show hide\ncontrol nest_{cell}"))
@@ -1771,10 +1771,24 @@ namespace Machines.Tests
         [InlineData(177)] // its pick of free spins prizes: the third of one (the stand-in's one prize) wins them, collected on its win popup
         [InlineData(51)] // its collect game, on the reels game's own logic: the third of its free spins item (the stand-in's one item) wins them
         [InlineData(162)] // its wheels, in its slot's bonus holder: the first wheel's free spins sector (the stand-in's only one) ends the bonus on them
+        [InlineData(182)] // its bugs (older scenes), after its intro: the third pick of the stand-in's one prize wins its free spins, collected on its win popup
         public async Task A_bonus_game_won_free_spins_play_to_their_end(int machine)
         {
             using var host = RangeHost();
-            var files = machine == 162 ? Slot162BonusFiles() : machine == 177 ? new Dictionary<string, string>
+            var files = machine == 162 ? Slot162BonusFiles() : machine == 182 ? new Dictionary<string, string>
+            {
+                ["bonus/config.xml"] = "<MiniGame name=\"bugs\"><Rounds><Round name=\"intro\" scene=\"bonus/intro.object\"><Components><Component type=\"ButtonSet\" sendValue=\"GoToNextRound\">"
+                    + "<Template value=\"start\" count=\"1\"/></Component></Components></Round>"
+                    + "<Round name=\"bugs\" scene=\"bonus/bugs.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"bug_{0}\" count=\"5\"/></Component></Components>"
+                    + "<Execute><Second><ComponentAction elementId=\"revealed\" eventId=\"shown\"/></Second></Execute></Round>"
+                    + "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\">"
+                    + "<Template value=\"collect\" count=\"1\"/></Component></Components></Round></Rounds></MiniGame>",
+                ["bonus/intro.object"] = "button start",
+                // (Each bug, its flight's start and finish.)
+                ["bonus/bugs.object"] = string.Join("\n", Enumerable.Range(0, 5).SelectMany(bug => new[] { $"button bug_{bug} up fs_win pick_win", $"node bug_start_{bug}", $"node bug_finish_{bug}" })
+                    .Append("control revealed shown^")),
+                ["bonus/win.object"] = "button collect",
+            } : machine == 177 ? new Dictionary<string, string>
             {
                 ["bonus/config.xml"] = "<MiniGame name=\"picks\"><Rounds><Round name=\"picks\" scene=\"bonus/picks.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
                     + "<Template value=\"item_{0}\" count=\"20\"/></Component></Components>"
@@ -1806,10 +1820,11 @@ namespace Machines.Tests
                     c.FreeSpinsWon = 2;
                     return;
                 }
-                if (machine == 177)
+                if (machine == 177 || machine == 182)
                 {
                     c.BonusFreeSpinsPrizes = new List<int[]> { new[] { 2, 3 } };
-                    c.BonusPrizes = 20;
+                    c.BonusPrizes = machine == 182 ? 5 : 20;
+                    c.BonusFreeSpinsAmount = machine == 182;
                     c.BonusFinishedState = "FINAL_LEVEL_COMPLETED";
                     return;
                 }
@@ -1850,8 +1865,14 @@ namespace Machines.Tests
 
                 host.RunUntil(() => bonusHost.MiniGame != null, $"machine {machine}'s bonus game opens");
                 var miniGame = bonusHost.MiniGame;
-                ContainerNode Round() => (ContainerNode)((ContainerNode)miniGame.Scene).Children.LastOrDefault();
+                // (An older scenes' game's rounds are in its scene object's node.)
+                ContainerNode Round() => (ContainerNode)((miniGame.Scene as Evtero.Scene.V2ToV3Migration.SceneObject2Node)?.Node as ContainerNode ?? (ContainerNode)miniGame.Scene).Children.LastOrDefault();
                 host.RunUntil(() => machine == 162 || host.Game.HasComponent(miniGame.Scene), "the bonus game is on the game");
+                if (machine == 182)
+                {
+                    host.Click(Round, "start");
+                    host.RunUntil(() => Round()?.BfSearch<ControlNode>("revealed") != null, "its bugs show");
+                }
                 if (machine == 162)
                 {
                     host.OnGameThread(Slot162FirstWheelStart(host, environment).DoClick);
@@ -1860,13 +1881,13 @@ namespace Machines.Tests
                 {
                     var revealed = Round().BfSearch<ControlNode>("revealed");
                     string State() => revealed.StateMachine.GetActiveStates().First().Id;
-                    foreach (var item in new[] { "item_4", "item_0", "item_8" })
+                    foreach (var item in machine == 182 ? new[] { "bug_4", "bug_0", "bug_2" } : new[] { "item_4", "item_0", "item_8" })
                     {
                         host.Click(Round, item);
                         host.RunUntil(() => State() == "shown", item + " reveals its item");
                         host.RunUntil(() => State() == "idle", item + "'s item shown");
                     }
-                    if (machine == 177)
+                    if (machine != 51)
                         host.Click(Round, "collect");
                 }
                 else

@@ -11,7 +11,7 @@ using Evtero;
 using Evtero.Actions;
 using Evtero.Actions.Interval;
 using Evtero.Ext;
-using Evtero.Scene.V2;
+using Evtero.Scene.V3;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using Slots.Common.API.Model.Machine;
@@ -46,7 +46,7 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame182
 
         private IList<Slot182BonusPrizeMessage> _bonusPrizes;
         private BonusPrize _prizeWon;
-        private SceneObject[] _bugs;
+        private ControlNode[] _bugs;
         private GameTimer _animationTimer;
         private ActionActivator[] _actionActivators;
         private readonly Random _random = new Random();
@@ -74,6 +74,13 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame182
             initMessage.SetValue(FreeSpinsTotalId, (int) response.amount);
             initMessage.SetValue(PickLeftId, response.bonusMaxLevel);
             initMessage.Picks = 1;
+        }
+
+        /// <summary>
+        /// Its answers' amount is the free spins won, as read here, not a win in coins to share.
+        /// </summary>
+        protected override void UpdateWinInfo(BonusLevelResponse<Slot182BonusPrizeMessage> response)
+        {
         }
 
         protected override INextRoundMessage CreateRestoreMessages(BonusLevelResponse<Slot182BonusPrizeMessage> bonusMessage)
@@ -109,10 +116,10 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame182
         protected override void OnRoundReady(object sender, RoundReadyEventArgs e)
         {
             base.OnRoundReady(sender, e);
-            // RoundNeedLoadContent arrives once the scene is loaded, so bugs and activators can
-            // only be looked up from that point.
+            // The main round's first readiness comes once its scene is loaded, so bugs and
+            // activators can only be looked up from that point.
             if (e.RoundIndex == MainRoundIndex 
-                && e.RoundContext.Result == MessageResult.RoundNeedLoadContent)
+                && _bugs == null)
             {
                 CreateTimer();
                 // One activator per bug, so a selection index from zero to four addresses both
@@ -134,10 +141,10 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame182
 
         private void InitializeBugs()
         {
-            _bugs = new SceneObject[BugsMaxCount];
+            _bugs = new ControlNode[BugsMaxCount];
             for (int i = 0; i < BugsMaxCount; i++)
             {
-                _bugs[i] = Scene.FindById<SceneObject>($"bug_{i}");
+                _bugs[i] = Scene.FindById<ControlNode>($"bug_{i}");
             }
         }
 
@@ -174,9 +181,9 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame182
             // The state machine is restarted so the "up" event plays from a known state.
             _bugs[bugId].StateMachine.Restart();
             _bugs[bugId].PostStateMachineEvent("up");
-            var startState = Scene.FindById<SceneObject>($"bug_start_{bugId}");
-            var finish = Scene.FindById<SceneObject>($"bug_finish_{bugId}");
-            var action = new MoveFromToObjectAction(_bugs[bugId], startState, finish)
+            var startState = Scene.FindById<AbstractNode>($"bug_start_{bugId}");
+            var finish = Scene.FindById<AbstractNode>($"bug_finish_{bugId}");
+            var action = new Evtero.Ext.Actions.Move.MoveFromToObjectAction(_bugs[bugId], startState, finish)
                 {
                     TimeFunction = t => t,
                     InterpolateFunction = Vector2D.LinearInterpolationDelegate,
@@ -274,7 +281,7 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame182
         /// </summary>
         private IMessageCore GetBugRestoreMessage(int selectionId)
         {
-            var finishState = Scene.FindById<SceneObject>($"bug_finish_{selectionId}");
+            var finishState = Scene.FindById<AbstractNode>($"bug_finish_{selectionId}");
             var position = finishState.TransformModel.Position;
             var resultMesage = new RoundMessage(MessageResult.RoundFinished);
             resultMesage.SetValue(ItemId, selectionId);
