@@ -1550,12 +1550,13 @@ namespace Machines.Tests
         /// A big win (the Line cheat's line pays twelve times the total bet, the best paying icon on no strip, the program's
         /// big wins on) on a machine with its own big and mega win popups (CustomExtraWinComponent): the big win's popup is
         /// put over the game and plays its animation while the slot waits, then is taken away, and the machine is back in
-        /// its idle state, the session's coins the server's balance.
+        /// its idle state, the session's coins the server's balance; a mega win (thirty times) plays the mega win's popup.
         /// </summary>
         [Theory]
-        [InlineData(102)]
-        [InlineData(120)] // on the older scenes (V2)
-        public async Task A_big_win_plays_the_machines_own_popup_and_the_machine_goes_on_to_idle(int machine)
+        [InlineData(102, 12, "BIGWIN")]
+        [InlineData(120, 12, "BIGWIN")] // on the older scenes (V2)
+        [InlineData(102, 30, "MEGA_WIN")] // (the big win's scene here has no animation: only the mega win's plays)
+        public async Task A_big_win_plays_the_machines_own_popup_and_the_machine_goes_on_to_idle(int machine, int times, string winType)
         {
             using var host = RangeHost();
             void Configure(MachineConfiguration c)
@@ -1563,10 +1564,11 @@ namespace Machines.Tests
                 var best = c.Prizes.Keys.Max();
                 foreach (var icon in c.Prizes.Keys.ToList())
                     c.Prizes[icon] = new int[c.Prizes[icon].Length];
-                c.Prizes[best][^1] = 12 * c.Lines.Count;
+                c.Prizes[best][^1] = times * c.Lines.Count;
                 c.Reels = c.Reels.Select(strip => strip.Where(icon => icon != best).ToList()).ToList();
             }
-            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, null, null), (server, game, bet) =>
+            var files = winType == "MEGA_WIN" ? new Dictionary<string, string> { ["slot/popups/bigwin/scene.object"] = "" } : null;
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
             {
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
                 environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line;
@@ -1581,8 +1583,8 @@ namespace Machines.Tests
                 var scenes = Scenes().Count;
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
 
-                host.RunUntil(PopupPlays, $"machine {machine}'s big win popup plays");
-                Assert.Equal("BIGWIN", Assert.Single(answers).WinType);
+                host.RunUntil(PopupPlays, $"machine {machine}'s {winType} popup plays");
+                Assert.Equal(winType, Assert.Single(answers).WinType);
                 Assert.False(stateMachine.ActiveStateIs(stateMachine.Idle.Id));
                 host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id), $"machine {machine} goes on to its idle state");
                 Assert.Equal(scenes, Scenes().Count);
