@@ -1032,6 +1032,7 @@ namespace Machines.Tests
         [InlineData(146)] // one engine, made by its own component
         [InlineData(162)] // two engines, laid out by its own icon enumerator component
         [InlineData(97)] // its own engine, over three rows hidden above the reels (its tall symbols' tops)
+        [InlineData(83)] // its own engine, its entities made as the factory makes them
         public async Task A_machines_reels_show_the_starts_view_before_any_spin(int machine)
         {
             using var host = RangeHost();

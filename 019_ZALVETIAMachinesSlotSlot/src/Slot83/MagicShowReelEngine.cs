@@ -59,6 +59,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot83
                 }
             }
 
+            // The visible rows take the start's view, as a stop lays it, over the cells drawn from the strips.
+            this.ConfigureEntities();
+
             // A reel-level entity that holds the running animations.
             var reelEntity = new Entity(this.EntitiesEngine);
             reelEntity.AddComponent(ComponentNames.ProcessAnimation, new SetArray<Evtero.Actions.Interval.AbstractIntervalAction>());
