@@ -429,6 +429,10 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             {
                 _gameEnviroment.GetGameStateMachine<GameStateMachine<SpinResponse>>()?.DoStart(_gameResp.SpinResponse);
             }
+            foreach (var machine in _slotComponents.OfType<ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine.GenericGameStateMachineComponent>())
+            {
+                machine.Start();
+            }
         }
 
         private Task InitializeUpgradeButtonAsync()

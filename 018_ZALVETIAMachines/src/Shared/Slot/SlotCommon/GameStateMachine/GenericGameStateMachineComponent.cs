@@ -111,7 +111,15 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             _freeSpinsWon = start?.FreeSpinsAmount ?? 0;
             // (free spins recovered at the start: the win of those played before it is in the start's balance, as if told here)
             _freeSpinsTold = (long)_freeSpinsWon;
-            _stateMachine.DoStart(start);
+        }
+
+        /// <summary>
+        /// Starts the machine from the start's spin, once the game's components are ready (a free spins' recovery at the start
+        /// moves 421's prize bar's carts, which it makes as it initializes).
+        /// </summary>
+        public void Start()
+        {
+            _stateMachine.DoStart((SpinResponse)MachineEnvironment.ResponseWrapper.REStartGameResponse.SpinResponse);
         }
 
         public Task<SpinResponse> DoRequest()
