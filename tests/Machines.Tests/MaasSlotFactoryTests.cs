@@ -1080,8 +1080,9 @@ namespace Machines.Tests
                 configuration.ScattersForFreeSpins = int.MaxValue;
             }
             ILifetimeScope machineScope = null;
+            // The lobby's session holds the balance as the spins played before the start left it (the server's).
             var session = new GameSession();
-            session.UpdateData(null, new UserStatusModel { BalanceInCoins = GameServer.StartingBalance });
+            session.UpdateData(null, new UserStatusModel { BalanceInCoins = server.Balance });
             var files = Slot421Files();
             foreach (var popup in new[] { "start_freespins", "end_freespins", "end_freespins_nowin" })
                 files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext freespins_text\ntext win_text";
@@ -1112,11 +1113,8 @@ namespace Machines.Tests
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
             Assert.Equal(new[] { "Stop", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }.Skip(recovered ? 3 : 0), visited);
-            // (recovered, its recovery worker moved the prize bar's carts before they were made, and threw; the session's coins
-            // are then over the server's balance at idle: left open, see README)
-            if (recovered)
-                return;
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins.Sum(), server.Balance);
+            if (!recovered)
+                Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins.Sum(), server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
