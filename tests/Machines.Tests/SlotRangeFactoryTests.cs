@@ -1033,11 +1033,19 @@ namespace Machines.Tests
         [InlineData(162)] // two engines, laid out by its own icon enumerator component
         [InlineData(97)] // its own engine, over three rows hidden above the reels (its tall symbols' tops)
         [InlineData(83)] // its own engine, its entities made as the factory makes them
+        [InlineData(45)] // the engine's factory's entities, on long icons' enumerators: 4 rows, long icons of 3
+        [InlineData(52)] // 4 rows, long icons of 2
+        [InlineData(54)]
+        [InlineData(58)] // 4 rows, long icons of 4
+        [InlineData(60)] // 3 rows, its long wild of 3
+        [InlineData(62)] // 4 rows, its long icon of 1
         public async Task A_machines_reels_show_the_starts_view_before_any_spin(int machine)
         {
             using var host = RangeHost();
-            // (97's tall symbols, 4 and 14, off its strips: its cells show the view's icons as they are.)
-            var feature = machine == 97 ? new Feature(default, c => c.Reels = c.Reels.Select(strip => strip.Select(icon => icon == 4 || icon == 14 ? 5 : icon).ToList()).ToList(), null, null) : null;
+            // (97's tall symbols and the long icons off their strips: their cells show the view's icons as they are.)
+            var tall = new Dictionary<int, int[]> { [97] = new[] { 4, 14 }, [45] = new[] { 2, 3, 4, 13, 14 }, [52] = new[] { 3, 4, 5, 6, 7, 13, 14, 15, 16 },
+                [54] = new[] { 4, 5, 6, 7, 12, 13, 14, 15 }, [58] = new[] { 3, 4, 5, 6, 13, 14, 15, 16, 17 }, [60] = new[] { 13 }, [62] = new[] { 1 } };
+            var feature = tall.TryGetValue(machine, out var icons) ? new Feature(default, c => c.Reels = c.Reels.Select(strip => strip.Select(icon => icons.Contains(icon) ? 8 : icon).ToList()).ToList(), null, null) : null;
             await StartAndSpinAsync(host, machine, Builders[machine], feature, (server, game, bet) =>
             {
                 // (The stand-in's start tells its strips as the view: the engine's rows show its first rows.)

@@ -65,7 +65,7 @@ namespace ReelsEngine.EntityTools
 					// from the enumerator's next symbol.
 					var drawableIndex = newEnumerationIndex < _reelsConfig.LineCount ? _iconEnumerator.GetInitial(i, newEnumerationIndex) : _iconEnumerator.GetNext(i, newEnumerationIndex);
 
-					var entity = CreateAndInitialize(i, j, position, drawableIndex, newEnumerationIndex);
+					var entity = CreateAndInitialize(i, lineNumber, position, drawableIndex, newEnumerationIndex);
 					lineNumber--;
 					result.Add(entity);
 				}

@@ -75,7 +75,12 @@ namespace ZALVETIA.Machines.Shared.Slot.EnvironmentComponents
     /// <summary>The reels engine's own engine.</summary>
     public class ReelEngineComponent : ReelEngineComponent<ReelEngine>
     {
-        public ReelEngineComponent()
+        /// <summary>
+        /// The first line shifted: where the engine's entity factory makes the cells (an enumerator that is no symbol
+        /// enumerator, as the long icons' are), enumeration index 0, the enumerators' last row, lies on the last visible row
+        /// and the spare line above the window, as the symbol enumerator's cells lie (unshifted, the view stood a row low).
+        /// </summary>
+        public ReelEngineComponent() : base(true)
         {
         }
 
