@@ -1805,8 +1805,8 @@ namespace Machines.Tests
         }
 
         /// <summary>
-        /// 414's free spins: a paid spin's scatters give two, which play on the free spins' engine (1) to their end, back on the base
-        /// game's (0), and idle; each spin's win paid once.
+        /// 414's free spins: a paid spin's scatters give two, told by their start popup, which play on the free spins' engine (1) to
+        /// their end, their whole win told by their end popup, back on the base game's (0), and idle; each spin's win paid once.
         /// </summary>
         [Fact]
         public async Task Slot414s_free_spins_play_from_a_spin_to_their_end_and_idle_and_pay_their_wins_once()
@@ -1828,10 +1828,24 @@ namespace Machines.Tests
             var onFreeSpinsEngine = false;
             machine.GetState<Evtero.Fsm.BaseState>("EndOfFreeSpins").Entering += () => onFreeSpinsEngine = engines[1].Active && !engines[0].Active;
 
+            // The popups' texts as they show (the start's free spins, the end's win), each in its own scene.
+            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
+            var told = new Dictionary<string, string>();
+            void Told(string text) => told[text] = host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
+                .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node.BfSearch<Evtero.Scene.V3.MultilineBitmapTextNode>(text))
+                .FirstOrDefault(node => node != null)?.TextRenderer.Text ?? told.GetValueOrDefault(text);
+
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
+            host.RunUntil(() =>
+            {
+                Told("freespins_text");
+                Told("win_text");
+                return visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle);
+            }, "the free spins end in idle");
             Assert.Equal(new[] { "Stop", "Scatter", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }, visited);
             Assert.True(onFreeSpinsEngine && engines[0].Active && !engines[1].Active);
+            Assert.Equal("2", told["freespins_text"]);
+            Assert.Equal(wins.Skip(1).Sum().ToString("#,0", System.Globalization.CultureInfo.InvariantCulture), told["win_text"]);
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins.Sum(), server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
@@ -1901,6 +1915,9 @@ namespace Machines.Tests
                 ["slot/popups/start_respins/scene.object"] = "control root show idle hide\ntext respin_text\nbutton start_button",
                 // (its end popup closes as its idle ends, the single structure's way; the placeholder's root rests in idle)
                 ["slot/popups/end_respins/scene.object"] = "control root show hide\ntext win_text\ntext respin_text",
+                // Its free spins' start popup and end popup (the separate popups'), each with its text.
+                ["slot/popups/start_freespins/scene.object"] = "control root show hide\nmtext freespins_text",
+                ["slot/popups/end_freespins/scene.object"] = "control root show hide\nmtext win_text",
             }, customConfig: Slot414Config, gameConfig: Slot442GameConfig);
             return (game, machineScope);
         }

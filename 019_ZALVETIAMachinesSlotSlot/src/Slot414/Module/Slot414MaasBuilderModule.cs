@@ -254,10 +254,18 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Module
             builder.RegisterType<Slot414BeginFreeSpinsWorker>().Named<IWorker>(Workers.BeginFreeSpinsWorker).InstancePerLifetimeScope();
             builder.RegisterType<Slot414FreeSpinsEndWorker>().Named<IWorker>(Workers.FreeSpinsEndWorker).InstancePerLifetimeScope();
             builder.RegisterType<Slot414FreeSpinsRecoveryWorker>().Named<IWorker>(Workers.FreeSpinRecoveryWorker).InstancePerLifetimeScope();
+            // Its free spins' begin and end composites, by its worker names: the start popup, then the begin worker; the end popup, then the
+            // end worker (as 421's, whose re-trigger popup its free spins' module takes, composes its own; no file composed them).
+            builder.Register(c => new CompositeSeriesWorker(c.ResolveNamed<IWorker>("Popup_TriggerFreeSpins_ShowPopup"),
+                    c.ResolveNamed<IWorker>(Workers.BeginFreeSpinsWorker)))
+                .Named<IWorker>(Workers.BeginFreeSpinsCompositeWorker).InstancePerLifetimeScope();
+            builder.Register(c => new CompositeSeriesWorker(c.ResolveNamed<IWorker>("Popup_EndFreeSpins_ShowPopup"),
+                    c.ResolveNamed<IWorker>(Workers.FreeSpinsEndWorker)))
+                .Named<IWorker>(Workers.EndFreeSpinsCompositeWorker).InstancePerLifetimeScope();
             // Its free spins' begin as the scatter's spin goes into them, their recovery as a start goes into them, and their end's as the
             // state machine enters it (no file binds them).
             builder.RegisterType<WorkerTransitionController>().As<ITransitionController>()
-                .WithParameter(ResolvedParameter.ForNamed<IWorker>(Workers.BeginFreeSpinsWorker))
+                .WithParameter(ResolvedParameter.ForNamed<IWorker>(Workers.BeginFreeSpinsCompositeWorker))
                 .WithParameter(TypedParameter.From(TransitionIndex.FromType<ScatterToFreeSpin<SpinResponse>>("Scatter", "FreeSpin")))
                 .InstancePerLifetimeScope();
             builder.RegisterType<WorkerTransitionController>().As<ITransitionController>()
@@ -265,7 +273,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Module
                 .WithParameter(TypedParameter.From(TransitionIndex.FromType<InitToFreeSpinRecovery<SpinResponse>>("InitGame", "FreeSpinRecovery")))
                 .InstancePerLifetimeScope();
             builder.RegisterType<WorkerStateMachineController>().As<IStateMachineStateController>()
-                .WithParameter(ResolvedParameter.ForNamed<IWorker>(Workers.FreeSpinsEndWorker))
+                .WithParameter(ResolvedParameter.ForNamed<IWorker>(Workers.EndFreeSpinsCompositeWorker))
                 .WithParameter(TypedParameter.From("EndOfFreeSpins"))
                 .InstancePerLifetimeScope();
             builder.RegisterType<Slot414FreeSpinsProgressionWorker>().Named<IWorker>(Workers.ProgressionWinlineWorker).InstancePerLifetimeScope();
