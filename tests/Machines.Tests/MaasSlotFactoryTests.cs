@@ -325,7 +325,8 @@ namespace Machines.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public async Task Slot442s_free_spins_play_from_a_spin_or_the_start_to_their_end_and_idle_and_pay_their_wins_once(bool recovered)
+        [InlineData(false, true)]
+        public async Task Slot442s_free_spins_play_from_a_spin_or_the_start_to_their_end_and_idle_and_pay_their_wins_once(bool recovered, bool reSpins = false)
         {
             const int slot442 = 442;
             using var host = new MiniGameHost();
@@ -355,6 +356,11 @@ namespace Machines.Tests
             files["slot/frame_lines_0.polyline"] = Slot442Lines(30, 6);
             foreach (var popup in new[] { "start_freespins", "end_freespins", "end_freespins_nowin" })
                 files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext freespins_text\ntext win_text";
+            // (its re-spins' bowls, their sound and its popups)
+            files["slot/scene.object"] += "\ncontrol bowl_11 static hide\ncontrol bowl_12 static hide";
+            files["slot/sounds.object"] = "control bowl_trigger_sound\nsound bowl_trigger_player @bowl_trigger_sound";
+            files["slot/popups/re_spins/start_0.object"] = "control root show hide\ntext respin_text\nbutton start_button";
+            files["slot/popups/end_respins/scene.object"] = "control root show hide\ntext win_text\ntext respin_text";
             var game = await SlotFactoryTests.StartAsync(host, server, slot442, typeof(Slot442Builder), new EventAggregator(), register: builder =>
             {
                 // As the program registers them: its game and the plugin screen that shows the machine (the popups' stage).
@@ -367,8 +373,15 @@ namespace Machines.Tests
                     machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
             }, files: files, customConfig: Slot442Config, gameConfig: Slot442GameConfig);
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
-            var (visited, wins) = Slot409Watched(machine, "Stop", "FreeSpin", "EndOfFreeSpins", "Idle");
+            var (visited, wins) = Slot409Watched(machine, "Stop", "FreeSpin", "BeginRespins", "EndOfRespins", "EndOfFreeSpins", "Idle");
             machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ScattersForFreeSpins = int.MaxValue;
+            // Its re-spins' row: the last free spin's reel 0 (five of icon 1) gives three re-spins, which end the free spins as they end.
+            var freeSpins = 0;
+            if (reSpins)
+            {
+                (configuration.ReSpinsIcon, configuration.FreeSpinsReSpins) = (1, true);
+                machine.GetState<Evtero.Fsm.BaseState>("FreeSpin").Entering += () => configuration.ReSpinsForIcons = ++freeSpins == 2 ? 5 : int.MaxValue;
+            }
 
             // The paid spin's scatters begin the free spins (or the start recovers them), which the machine asks for itself to their end
             // (its end worker telling their whole win) and idle; the balance the server's less the bet and plus the spin's and free spins'
@@ -377,8 +390,9 @@ namespace Machines.Tests
             if (!recovered)
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
-            Assert.Equal(new[] { "Stop", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }.Skip(recovered ? 3 : 0), visited);
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + (recovered ? played[0] : wins[0]) + wins[^1], server.Balance);
+            Assert.Equal(new[] { "Stop", "FreeSpin", "Stop", "FreeSpin", "Stop" }.Concat(reSpins ? new[] { "BeginRespins", "Stop", "Stop", "Stop", "EndOfRespins" } : new string[0])
+                .Concat(new[] { "EndOfFreeSpins", "Idle" }).Skip(recovered ? 3 : 0), visited);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + (recovered ? played[0] : wins[0]) + (long)machine.GetStop().CurrentResponse.FreeSpinsAmount, server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 

@@ -4,13 +4,14 @@ namespace ZALVETIA.Machines.Core.Conditions
 {
     /// <summary>
     /// Free spins are played: with no previous response the current one has free spins, otherwise
-    /// the previous one had, so the spin after the last free spin still counts.
+    /// the previous one had, so the spin after the last free spin still counts; so do the re-spins
+    /// the last free spin gave (the free spins still told in play, as 442's state machine reads them).
     /// </summary>
     public class IsFreeSpins<TResponse> : IResponseCondition<TResponse> where TResponse : SpinResponse
     {
         public bool IsSatisfied(TResponse current, TResponse previous)
         {
-            return previous == null ? current.FreeSpins.Count > 0 : previous.FreeSpins.Count > 0;
+            return previous == null ? current.FreeSpins.Count > 0 : previous.FreeSpins.Count > 0 || previous.ReSpinCount > 0 && current.TotalFreeSpins > 0;
         }
     }
 

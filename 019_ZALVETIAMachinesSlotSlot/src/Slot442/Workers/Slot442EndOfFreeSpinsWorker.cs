@@ -41,7 +41,7 @@ public class Slot442EndOfFreeSpinsWorker : IWorker
         // Not awaited; the win message below is sent while the reels are still being refilled.
         _reSpinReelStateController.FillMainEngineReelWithRandomRegularIconsAsync(token);
         
-        // Reports the final win together with the free spin count of the closing round.
-        _eventAggregator.SendMessage(new SlotEvents.Win(_responseProvider.Current.WinAmount, _responseProvider.Current.FreeSpinsAmount));
+        // Reports the free spins' whole win (a free spin's win; a re-spin's, where re-spins end the last free spin, is theirs alone).
+        _eventAggregator.SendMessage(new SlotEvents.Win(_responseProvider.Current.FreeSpinsAmount, _responseProvider.Current.FreeSpinsAmount));
     }
 }

@@ -7,7 +7,10 @@ using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Events;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions.Infra;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 
-/// <summary>Re-spins played in the last free spin: the free spins end.</summary>
+/// <summary>
+/// Re-spins played in the last free spin: the free spins end (none left, the free spins still told as in play, as 442's
+/// state machine reads the re-spins' end on the last free spin; or the last re-spin's answer took the last one).
+/// </summary>
 public class EndRespinsToEndFreeSpin<TResponse> : ResponseTransition<TResponse> where TResponse : SpinResponse
 {
     public EndRespinsToEndFreeSpin(AbstractState targetState, ResponseHolder<TResponse> responseHolder) : base(targetState, responseHolder)
@@ -16,6 +19,7 @@ public class EndRespinsToEndFreeSpin<TResponse> : ResponseTransition<TResponse> 
 
     protected override bool ResponseEventTest(ResponseEvent<TResponse> re)
     {
-        return !re.Response.IsBonus && !re.Response.IsScatter && re.Response.FreeSpins.Count == 0 && PreviousResponse != null && PreviousResponse.FreeSpins.Count > 0;
+        return !re.Response.IsBonus && !re.Response.IsScatter && re.Response.FreeSpins.Count == 0 && PreviousResponse != null
+            && (PreviousResponse.FreeSpins.Count > 0 || re.Response.TotalFreeSpins > 0);
     }
 }
