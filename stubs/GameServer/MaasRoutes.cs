@@ -33,7 +33,8 @@
 // AccumulatedWin ({Value}, the free spins' win so far; a re-spin's outside free spins the re-spins', as 414's and 442's read it), a re-spin's
 // ReSpinAccumulatedWin ({Value}, the re-spins' win so far, as 417's, 424's, 451's and 455's read it), the spin's that gives re-spins
 // RespinsWon ({Rewards: [{ModeId, Amount}]}: their mode and count, as 417's, 442's and 451's spins read them), where the machine has orbs its OrbMode and the bowls' and
-// multiplier's Milestones ({NAME: {Total}}) and MilestonesUpdate ({NAME: {Added, Total}})}; the field is row by row, as
+// multiplier's Milestones ({NAME: {Total}}) and MilestonesUpdate ({NAME: {Added, Total}}), where the machine has belt awards the
+// belts' coin prizes its scatters won (BeltAwards: see MachineConfiguration.BeltAwards)}; the field is row by row, as
 // the classic routes' view (the machines' route providers turn it reel by reel); the payload's keys are "lineIndex:win"
 // (the line's id as the classic routes number it, 0 for the scatters) and its positions
 // "line,reel" (the icon's row and reel); the scatters that give free spins are in
@@ -131,6 +132,21 @@ namespace StandIns
         /// <summary>A prize belt: its coin prizes at positions 1 on, each position's multiple of the line bet.</summary>
         private static JArray Belt(MachineConfiguration configuration) => new JArray(Enumerable.Range(1, configuration.BeltPrizes)
             .Select(position => new JObject { ["PrizeType"] = "Coins", ["Multiplier"] = position, ["Position"] = position }));
+
+        /// <summary>The belts' coin prizes over a spin's scatters' reels (see MachineConfiguration.BeltAwards), paid in its win.</summary>
+        private JArray BeltAwards(MachineConfiguration configuration, MachineState state, JObject spin, bool free)
+        {
+            if (!configuration.BeltAwards)
+                return null;
+            var positions = spin["viewReels"].SelectMany(row => row.Select((icon, reel) => (icon: (int)icon, position: reel % configuration.BeltPrizes + 1)))
+                .Where(cell => cell.icon == configuration.ScatterIcon).Select(cell => cell.position).ToList();
+            var win = positions.Sum(position => position * state.LastBet);
+            spin["winAmount"] = (long)spin["winAmount"] + win;
+            _balance += win;
+            state.FreeSpinsAmount += free ? win : 0;
+            return new JArray(positions.Distinct().OrderBy(position => position)
+                .Select(position => new JObject { ["PrizeType"] = "Coins", ["Multiplier"] = position, ["Position"] = position }));
+        }
 
         private static JArray ScatIcons(MachineConfiguration configuration) => new JArray(new JObject { ["IconId"] = configuration.ScatterIcon,
             ["Value"] = configuration.Prizes.TryGetValue(configuration.ScatterIcon, out var prizes) ? prizes.Max() : 0 }, configuration.ReSpinsStickyIcons
@@ -289,8 +305,10 @@ namespace StandIns
                             state.FreeSpinsCollected = (long)spin["winAmount"] - lineWin;
                         }
 
+                        var beltAwards = BeltAwards(configuration, state, spin, free);
                         answer = MaasSpinAnswer(configuration, spin, state, reSpin ? state.MaasAnswer?["AwardZone"] : AwardZone(configuration),
                             free || reSpin && state.FreeSpinsTotal > 0);
+                        answer["BeltAwards"] = beltAwards;
                         // (a re-spin tells the re-spins' win since the spin that gave them, as its ReSpinAccumulatedWin and, outside free
                         // spins, as their AccumulatedWin too; the spin that gives re-spins tells them won)
                         if (reSpin)

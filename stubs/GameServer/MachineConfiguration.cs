@@ -395,6 +395,13 @@ namespace StandIns
         public int BeltPrizes;
 
         /// <summary>
+        /// Whether a MAAS spin's scatters win the coin prizes of the belts (BeltPrizes) over their reels (machine 421's): a reel's
+        /// the prize at its place past the belt's progress (untold, so 1: reel 0 position 1), told once as the answer's
+        /// BeltAwards ([{PrizeType, Multiplier, Position}]), each scatter on the reel paid its multiplier times the bet in the win.
+        /// </summary>
+        public bool BeltAwards;
+
+        /// <summary>
         /// When not 0, the MAAS answers tell an award zone (the square of this many rows and reels where landing coins and
         /// scatters count), drawn anew at each paid spin (machine 417's).
         /// </summary>

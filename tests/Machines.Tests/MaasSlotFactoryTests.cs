@@ -1026,15 +1026,21 @@ namespace Machines.Tests
             Assert.Empty(errors.Errors);
         }
 
-        [Fact]
-        public async Task Slot421_built_by_its_builder_through_the_factory_starts_and_spins()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task Slot421_built_by_its_builder_through_the_factory_starts_and_spins(bool beltAwards)
         {
             const int slot421 = 421;
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot421);
-            // Its field: 5 reels of 3 rows, no free spins; its prize belts as the stand-in holds them.
+            // Its field: 5 reels of 3 rows, no free spins; its prize belts as the stand-in holds them. Belt awards: reel 1 all
+            // scatters (10), each winning the coin prize of the belt over it (position 2: twice the bet).
             var configuration = server.Configuration(slot421);
             configuration.ScattersForFreeSpins = int.MaxValue;
+            configuration.BeltAwards = beltAwards;
+            if (beltAwards)
+                configuration.Reels[1] = configuration.Reels[1].ConvertAll(_ => 10);
             ILifetimeScope machineScope = null;
             // The player's session as the lobby leaves it (421's start takes the player's status from it).
             var session = new GameSession();
@@ -1057,10 +1063,15 @@ namespace Machines.Tests
             Assert.Equal(System.Linq.Enumerable.Range(1, configuration.BeltPrizes),
                 machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot421.PrizeBar.Slot421PrizeBarCacheIdsProvider>().PozitionIndexes);
 
-            // A spin's answer lands on its reels; the machine is idle again, the server's balance less the bet and plus the win.
+            // A spin's answer lands on its reels; the machine is idle again (its stop's workers done: the scatters' prizes shown),
+            // the server's balance less the bet and plus the win (the belt's prizes in it), as the session holds it.
+            var idle = false;
+            machine.GetState<Evtero.Fsm.BaseState>("Idle").Entered += () => idle = true;
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
-                && machine.GetStop().CurrentResponse != start.SpinResponse, "the spin ends");
+            var footer = machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.IFooterFreeSpinsTotalWinController>();
+            long footerWin = 0;
+            host.RunUntil(() => (footerWin = System.Math.Max(footerWin, footer.CurrentTotalWin)) >= 0
+                && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && idle, "the spin ends");
             var spin = machine.GetStop().CurrentResponse;
             for (var reel = 0; reel < 5; reel++)
             {
@@ -1070,6 +1081,10 @@ namespace Machines.Tests
                 }
             }
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
+            Assert.Equal(beltAwards, machineScope.Resolve<ZALVETIA.Machines.Core.Conditions.IConditionProvider>()
+                .GetCondition<ZALVETIA.Machines.Core.Conditions.ICondition>("IsScatterFeature").IsSatisfied());
+            Assert.Equal(beltAwards ? spin.WinAmount : 0, footerWin);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
         [Theory]

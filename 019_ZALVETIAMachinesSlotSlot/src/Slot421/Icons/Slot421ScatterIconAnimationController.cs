@@ -94,35 +94,21 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Icons
             
         public async Task PlayScatterCoinsIconsAnimationAsync(CancellationToken token)
         {
-            // Read once, so the finally block below uses the same mode even if the condition
-            // changes while awaiting.
             var isFs = _isFreeSpinsMode.IsSatisfied();
-            try
+            // In free spins, the footer total continues from the earlier accumulated win. In
+            // the base game it starts at zero.
+            _scattersWin = isFs ? GetFreeSpinPreviousWin()
+                : 0;
+            var scatterIcons = _responseProvider.Current.ViewReels.Find(_iconsConfig.ScatterIconId);
+            if (scatterIcons.IsNullOrEmpty())
             {
-                // In free spins, the footer total continues from the earlier accumulated win. In
-                // the base game it starts at zero.
-                _scattersWin = isFs ? GetFreeSpinPreviousWin()
-                    : 0;
-                var scatterIcons = _responseProvider.Current.ViewReels.Find(_iconsConfig.ScatterIconId);
-                if (scatterIcons.IsNullOrEmpty())
-                {
-                    return;
-                }
-                // Prizes are played one by one, so the running total in the footer grows per
-                // scatter.
-                foreach (var scatterIcon in scatterIcons)
-                {
-                    await AnimateScatterCoinPrizeAsync(scatterIcon, token);
-                }
+                return;
             }
-            finally
+            // Prizes are played one by one, so the running total in the footer grows per
+            // scatter. The coins are the spin's win, which the slot pays as its reels stop.
+            foreach (var scatterIcon in scatterIcons)
             {
-                // Runs even on cancellation or error, so the base game balance still receives the
-                // spin win.
-                if (!isFs)
-                {
-                    _gameSession.AddToCoinsFromSlot(_responseProvider.Current.WinAmount);
-                }
+                await AnimateScatterCoinPrizeAsync(scatterIcon, token);
             }
         }
         
@@ -170,12 +156,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Icons
             // is truncated before scaling.
             var prizeAward = (long)prizeBarAward.Multiplier  * _betProvider.GetBetValue();
             _scattersWin += prizeAward;
-            // Coins are credited right away only in the base game. During free spins only the
-            // running total moves.
-            if (!_isFreeSpinsMode.IsSatisfied())
-            {
-                _gameSession.AddToCoins(prizeAward);
-            }
             token.ThrowIfCancellationRequested();
             
             await AnimateScatterAsync(scatterIcon, token);
