@@ -577,23 +577,9 @@ namespace Machines.Tests
             const int slot424 = 424;
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot424);
-            // Its field: 5 reels of 6 rows (each reel at its tallest), no free spins.
             var configuration = server.Configuration(slot424);
-            configuration.Rows = 6;
-            configuration.ScattersForFreeSpins = int.MaxValue;
-            ILifetimeScope machineScope = null;
             var errors = new FeatureErrors();
-            var game = await SlotFactoryTests.StartAsync(host, server, slot424, typeof(Slot424Builder), new EventAggregator(), register: builder =>
-            {
-                // As the program's bootstrapper registers its game and its feature errors' stream.
-                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
-                builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
-                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
-                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
-                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
-                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
-                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
-            }, files: Slot424Files(), customConfig: Slot424Config, gameConfig: Slot442GameConfig);
+            var (game, machineScope) = await StartSlot424Async(host, server, Slot424Files(), errors);
 
             // Its generic state machine rests at idle on the start its route answered.
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
@@ -616,6 +602,72 @@ namespace Machines.Tests
             }
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
             Assert.Empty(errors.Errors);
+        }
+
+        [Theory]
+        [InlineData("ReSpins")]
+        public async Task Slot424s_features_play_from_a_spin_to_their_end_and_idle(string feature)
+        {
+            const int slot424 = 424;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot424);
+            var configuration = server.Configuration(slot424);
+            // Its re-spins: every paid spin gives three.
+            configuration.ReSpinsForIcons = feature == "ReSpins" ? 0 : int.MaxValue;
+            var errors = new FeatureErrors();
+            var (game, machineScope) = await StartSlot424Async(host, server, Slot424Files(), errors);
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var visited = new List<string>();
+            foreach (var state in new[] { "Stop", "BeginRespins", "Respins", "EndOfRespins", "Idle" })
+            {
+                machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
+            }
+            // The re-spins' engines (one a cell, of its reel's height) as the last re-spin stops them, and its view's cells.
+            var activator = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot424.ReelEngine.Slot424EngineActivator>();
+            var (stopped, told) = (new List<int>(), new List<int>());
+            machine.GetState<Evtero.Fsm.BaseState>("EndOfRespins").Entering += () =>
+            {
+                foreach (var (cell, engine) in activator.ActiveReSpinEnginePosition)
+                {
+                    stopped.Add(engine.GetStopedIconIndex(0, 0));
+                    told.Add(machine.GetStop().CurrentResponse.ViewReels[cell.X][cell.Y]);
+                }
+            };
+
+            // The spin begins them (its start popup, the re-spins' engines on its view), each re-spin starts and stops them on its
+            // answer, and their end (its popup) goes back to the base engines and idle, the re-spins' win paid.
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the feature ends in idle");
+            Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "Idle" }, visited);
+            Assert.Equal(30, stopped.Count);
+            Assert.Equal(told, stopped);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+            Assert.Empty(errors.Errors);
+        }
+
+        /// <summary>424's machine built by its builder through the factory on its scene and config, each reel at its tallest (6
+        /// rows), no free spins given: the game and its module's scope.</summary>
+        private static async Task<(GraphicsSlotGame<BaseReelsGame> Game, ILifetimeScope Scope)> StartSlot424Async(MiniGameHost host, GameServer server,
+            Dictionary<string, string> files, FeatureErrors errors)
+        {
+            var configuration = server.Configuration(424);
+            configuration.Rows = 6;
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            ILifetimeScope machineScope = null;
+            var game = await SlotFactoryTests.StartAsync(host, server, 424, typeof(Slot424Builder), new EventAggregator(), register: builder =>
+            {
+                // As the program's bootstrapper registers its game and its feature errors' stream.
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
+                // (and the plugin screen that shows the machine: the popups' stage)
+                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: files, customConfig: Slot424Config, gameConfig: Slot442GameConfig);
+            return (game, machineScope);
         }
 
         // 401's builder adds 424's components on 424's module; 418's builder and module are 401's; 384's module is 424's
@@ -1181,9 +1233,19 @@ namespace Machines.Tests
             var files = new Dictionary<string, string>
             {
                 ["slot/scene.object"] = string.Join("\n", System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, 110), engine => $"node icons_holder_{engine} 100x100"))
-                    + "\nnode lines_holder_0 500x600\ncontrol reel_bg_0 show hide\nbutton btn_info\ncontrol tooltip show hide\nbutton tooltip_btn\ncontrol precog show hide\nnode anticipators_bg_0",
-                ["slot/sounds.object"] = "sound start_spin\nsound stop_reel\ncontrol anticipationStart\nsound anticipationStart_player @anticipationStart",
+                    + "\nnode lines_holder_0 500x600\ncontrol reel_bg_0 show hide rs_1 default\nbutton btn_info\ncontrol tooltip show hide\nbutton tooltip_btn\ncontrol precog show hide\nnode anticipators_bg_0"
+                    // (its re-spins' reels' backgrounds, by their heights)
+                    + string.Concat(Enumerable.Range(1, 5).Select(reel => $"\ncontrol reel_rs_{reel} 1 2 3 4 @reel_bg_0"))
+                    // (its re-spins' counter, its count and its label)
+                    + "\ncontrol rs_counter show default win\ntext txt_respins @rs_counter\ncontrol spins spin spins @rs_counter"
+                    // (its scatters' flights: each reel height's holder, an item a cell of the view at that height)
+                    + string.Concat(Enumerable.Range(3, 4).Select(height => $"\ncontrol travel_scat_holder_{height}"
+                        + string.Concat(Enumerable.Range(0, 5 * height).Select(item => $"\ncontrol item_{item} anim^ @travel_scat_holder_{height}")))),
+                ["slot/sounds.object"] = "sound start_spin\nsound stop_reel\ncontrol anticipationStart\nsound anticipationStart_player @anticipationStart\ncontrol trail_sound trail",
                 ["slot/anticipators/scene.object"] = "control anticipator_bg_0_1 show default",
+                // Its re-spins' popups (the single structure's).
+                ["slot/popups/start_respins/scene.object"] = "control root show hide\ntext respin_text\nbutton start_button",
+                ["slot/popups/end_respins/scene.object"] = "control root show hide\ntext win_text\ntext respin_text",
             };
             for (var engine = 0; engine < 110; engine++)
                 files[$"slot/frame_lines_{engine}.polyline"] = Slot442Lines(1, 1);
@@ -1198,6 +1260,9 @@ namespace Machines.Tests
             + "FirstReelMysteryByIcons: {}, IconsIdsByTag: {}, JackpotIconsByIconsCountOnReel: {}}, "
             // Its re-spins' cells: each height's reels config (its base engine's), the cells a reel of each height takes, each reel's cells.
             + "EngineToConfigMapping: {6: 0, 5: 1, 4: 2, 3: 3}, PossibleEngineRequests: [6, 5, 4, 3], RangeStarts: [20, 38, 56, 74, 92], RangeEnds: [37, 55, 73, 91, 109], "
+            // Its re-spins' reels all 6 high (every head icon up to 1000), a cell's blank (0) unless it holds a sticky cash icon (15),
+            // the base engines' icons after them the regular ones.
+            + "EngineSizeByIcon: {6: 1000}, BlankIconsMapping: {6: 0}, StickyIconsMapping: {6: [15]}, EngineIconMapping: {6: [1, 2, 3, 4, 5, 6, 7, 8, 9]}, "
             // Its precog: the scene's node and state it plays on a big win (invented).
             + "PrecogConfig: {PrecogId: 'precog', AnimationState: 'show', WinMultiplier: 10}}";
 
