@@ -119,8 +119,15 @@ namespace Machines.Tests
         {
             Task loading = null;
             OnGameThread(() => loading = load());
-            // (Its end is seen before the next frame, as what the test watches from the machine's first frame is set then.)
-            RunUntil(() => { _loop.Process(); return loading.IsCompleted; }, what);
+            // (Its end is seen as soon as the loop's turn that ended it is over, before the next frame or turn, as what the test
+            // watches from the machine's first frame is set then: a start's recovery that the end left queued goes on after it.)
+            var deadline = DateTime.UtcNow.AddSeconds(60);
+            for (_loop.Process(); !loading.IsCompleted; _loop.Process())
+            {
+                Assert.True(DateTime.UtcNow < deadline, "timed out waiting until " + what);
+                OnGameThread(Game.RunOneFrame);
+                System.Threading.Thread.Sleep(1);
+            }
             loading.GetAwaiter().GetResult();
         }
 
