@@ -152,6 +152,15 @@ namespace StandIns
             ["Value"] = configuration.Prizes.TryGetValue(configuration.ScatterIcon, out var prizes) ? prizes.Max() : 0 }, configuration.ReSpinsStickyIcons
             .Where(icon => icon.Value > 0).Select(icon => new JObject { ["IconId"] = icon.Key, ["Value"] = icon.Value }));
 
+        /// <summary>The re-spins' sticky icons held that carry values (see MachineConfiguration.ReSpinsIconValues), cell by cell.</summary>
+        private static IEnumerable<(int Cell, string Type, int Value)> HeldValues(MachineConfiguration configuration, MachineState state) => state.HeldIcons
+            .Where(held => configuration.ReSpinsIconValues.ContainsKey(held.Value)).OrderBy(held => held.Key)
+            .Select(held => (held.Key, configuration.ReSpinsIconValues[held.Value].Type, configuration.ReSpinsIconValues[held.Value].Value));
+
+        /// <summary>What the held values of a type gather, on a first amount.</summary>
+        private static int Gathered(MachineConfiguration configuration, MachineState state, string type, int first) =>
+            first + HeldValues(configuration, state).Where(held => held.Type == type).Sum(held => held.Value);
+
         /// <summary>The grids the re-spins play on (see MachineConfiguration.TwoGridReSpinsModes).</summary>
         private static int Grids(MachineConfiguration configuration) => configuration.TwoGridReSpinsModes.Contains(configuration.ReSpinsMode) ? 2 : 1;
 
@@ -269,6 +278,7 @@ namespace StandIns
                         }
 
                         var lineWin = (long)spin["winAmount"];
+                        var heldBefore = reSpin ? state.HeldIcons.Keys.ToList() : new List<int>();
                         if (reSpin)
                         {
                             state.ReSpinsLeft--;
@@ -305,9 +315,17 @@ namespace StandIns
                             state.FreeSpinsCollected = (long)spin["winAmount"] - lineWin;
                         }
 
+                        var freeAnswer = free || reSpin && state.FreeSpinsTotal > 0;
+                        // (re-spins that gather free spins begin them as the last ends, their multiplier the free spins'; told in
+                        // FreeSpins, not won as a scatter's FreeSpinWon)
+                        if (reSpin && state.ReSpinsLeft == 0 && configuration.ReSpinsIconValues.Count > 0)
+                        {
+                            state.FreeSpinsLeft = state.FreeSpinsTotal = freeSpinsLeft = Gathered(configuration, state, "FreeSpins", 0);
+                            (state.FreeSpinsAmount, state.FreeSpinsMultiplier) = (0, Gathered(configuration, state, "Multiplier", 1));
+                        }
+
                         var beltAwards = BeltAwards(configuration, state, spin, free);
-                        answer = MaasSpinAnswer(configuration, spin, state, reSpin ? state.MaasAnswer?["AwardZone"] : AwardZone(configuration),
-                            free || reSpin && state.FreeSpinsTotal > 0);
+                        answer = MaasSpinAnswer(configuration, spin, state, reSpin ? state.MaasAnswer?["AwardZone"] : AwardZone(configuration), freeAnswer);
                         answer["BeltAwards"] = beltAwards;
                         // (a re-spin tells the re-spins' win since the spin that gave them, as its ReSpinAccumulatedWin and, outside free
                         // spins, as their AccumulatedWin too; the spin that gives re-spins tells them won)
@@ -323,6 +341,14 @@ namespace StandIns
                         {
                             answer["RespinsWon"] = new JObject { ["Rewards"] = new JArray(new JObject { ["ModeId"] = configuration.ReSpinsMode, ["Amount"] = state.ReSpinsLeft }) };
                         }
+                        if (state.ReSpinsTotal > 0 && configuration.ReSpinsIconValues.Count > 0)
+                        {
+                            answer["NewStickyIcons"] = new JObject { ["Positions"] = new JArray(state.HeldIcons.Keys.Except(heldBefore).Order().Select(cell => Position(configuration, cell))) };
+                            answer["IconValues"] = new JArray(HeldValues(configuration, state).Select(held => new JObject { ["Type"] = held.Type, ["Value"] = held.Value,
+                                ["Position"] = Position(configuration, held.Cell) }));
+                            answer["FsFeatureData"] = new JObject { ["FsAmount"] = Gathered(configuration, state, "FreeSpins", 0), ["Multiplier"] = Gathered(configuration, state, "Multiplier", 1) };
+                        }
+
                         // (the free spins the spin won, where it won some)
                         var freeSpinsWon = state.FreeSpinsLeft - freeSpinsLeft + (free ? 1 : 0);
                         answer["FreeSpinWon"] = freeSpinsWon > 0 ? new JObject { ["Amount"] = freeSpinsWon } : null;

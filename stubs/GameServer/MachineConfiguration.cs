@@ -104,6 +104,15 @@ namespace StandIns
         public Dictionary<int, int> ReSpinsMultipliers = new Dictionary<int, int>();
 
         /// <summary>
+        /// A MAAS machine's re-spins that gather free spins (455's): each re-spins' sticky icon (see ReSpinsStickyIcons) that is a key
+        /// here carries its value, {Type: FreeSpins or Multiplier, Value}. From the spin that gives re-spins to the last re-spin the
+        /// answers tell the cells they newly hold (NewStickyIcons: {Positions: ["line,reel"]}), the values of all held (IconValues:
+        /// [{Type, Value, Position}]) and the free spins gathered (FsFeatureData: {FsAmount, Multiplier}, the free spins' values
+        /// summed, the multipliers' summed on 1); the last re-spin begins those free spins, whose wins are paid times the multiplier.
+        /// </summary>
+        public Dictionary<int, (string Type, int Value)> ReSpinsIconValues = new Dictionary<int, (string, int)>();
+
+        /// <summary>
         /// Whether a MAAS machine's start tells its progressions (442's, Milestones: {FreeSpinsProgression, OrangeBowlProgression,
         /// GreenBowlProgression}, which its start's recovery worker restores): told empty, as the stand-in plays none of them.
         /// </summary>

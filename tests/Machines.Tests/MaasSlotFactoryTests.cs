@@ -272,6 +272,71 @@ namespace Machines.Tests
         }
 
         [Fact]
+        public async Task Slot455s_re_spins_from_a_spin_gather_free_spins_that_play_to_their_end_and_idle()
+        {
+            const int slot455 = 455;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot455);
+            var configuration = server.Configuration(slot455);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            // Every paid spin gives three re-spins: its reel 0 shows one scatter (10), worth two free spins, the first re-spin's reel 4
+            // three multiplier icons (9), each worth one more; all stay on their cells. No line wins.
+            configuration.ReSpinsForIcons = 0;
+            configuration.Reels = new[] { new List<int> { 10, 1, 2 }, new List<int> { 3 }, new List<int> { 4 }, new List<int> { 5 }, new List<int> { 6 } }.ToList();
+            configuration.ReSpinsReels.AddRange(new[] { 1, 3, 4, 5, 9 }.Select(icon => new List<int> { icon }));
+            configuration.ReSpinsStickyIcons = new Dictionary<int, int> { [10] = 0, [9] = 0 };
+            configuration.ReSpinsIconValues = new Dictionary<int, (string, int)> { [10] = ("FreeSpins", 2), [9] = ("Multiplier", 1) };
+            var errors = new FeatureErrors();
+            ILifetimeScope machineScope = null;
+            // Its engines' icon holders (as Slot455_built_...'s) and its re-spins' nodes and scenes as its files look them up: the intro, the
+            // re-spins' counter, the free spins' and multiplier's counters and their reveal, the sticky icons' holder and scene, the
+            // values' flights (the names its config gives invented) and the free spins' popups (as 442's).
+            var scene = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder_0 500x300\nnode icons_holder_1 500x300\nnode icons_holder_2 500x100\n"
+                    + "node icons_holder_3 500x100\nnode icons_holder_4 500x100\nnode sticky_holder 500x300\ncontrol intro_RS show default"
+                    + "\ncontrol rs_counter show win default\ntext txt_reSpins @rs_counter\ncontrol fs_counter show_fs_rs win_fs_rs^\ntext txt_freeSpins @fs_counter"
+                    + "\ncontrol multiplier_counter show_multi_rs win_multi_rs^\ntext txt_multiplier @multiplier_counter\ncontrol counters_reveal play\ncontrol fly_holder",
+                ["slot/sticky_icons/scene.object"] = "control root fs_scatter multi_scatter default\ncontrol fs_scatter\ncontrol multi_scatter\ncontrol multi play"
+                    + "\ncontrol fs play\ntext txt_multiplier @multi\ntext txt_freespins @fs",
+                ["slot/sticky_icons/fly.object"] = "control multiplier_text play default\ntext txt_multiplier @multiplier_text\ncontrol fs_text play default\ntext txt_freespins @fs_text",
+            };
+            foreach (var popup in new[] { "start_freespins", "end_freespins", "end_freespins_nowin" })
+                scene[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext freespins_text\ntext win_text";
+            var game = await SlotFactoryTests.StartAsync(host, server, slot455, typeof(Slot455Builder), new EventAggregator(), scene, builder =>
+            {
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
+                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, customConfig: "{IconsConfig: {ScatterIcons: [10], RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], WildIcons: [], BonusIcon: 11, PriorityIconIds: []}, "
+                + "ReSpinFakeReelsConfig: {ReSpinsFakeReels: {0: [[1, 2, 3, 4, 5, 6], [2, 3, 4, 5, 6, 7], [3, 4, 5, 6, 7, 8], [4, 5, 6, 7, 8, 9], [5, 6, 7, 8, 9, 1]]}}, "
+                + "ReSpinsIndicatorConfig: {ReSpinsPanel: 'rs_counter', TxtReSpins: 'txt_reSpins', WinRsState: 'win', ShowRsState: 'show'}, "
+                + "ReSpinEndFlowConfig: {MultiplierFormat: 'x{0}', CountersRevealStateId: 'counters_reveal'}, StickyIconConfig: {ScatterIdToState: {10: 'fs', 9: 'multi'}}, "
+                + "FlyConfig: {FlyHolderId: 'fly_holder', MultiplierTargetId: 'multiplier_counter', FsTargetId: 'fs_counter', FlyDuration: 100}}");
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var (visited, _) = Slot409Watched(machine, "Stop", "BeginRespins", "Respins", "EndOfRespins", "BeginFreeSpins", "FreeSpin", "EndOfFreeSpins", "Idle");
+
+            // The spin's re-spins play through their begin (the scatter stuck), starts and stops (the multipliers stuck) to their end,
+            // which counts the held icons' values onto their counters (two free spins, the multiplier 1 and three) and goes on to the
+            // free spins they gathered, played to their end and idle; the session's coins the server's balance, no feature error.
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
+            Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "BeginFreeSpins",
+                "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }, visited);
+            var slotScene = machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene;
+            string Counter(string id, string text) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(slotScene, id)
+                .FindById<BitmapTextNode>(text).TextRenderer.Text;
+            Assert.Equal(("2", "x4"), (Counter("fs_counter", "txt_freeSpins"), Counter("multiplier_counter", "txt_multiplier")));
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+            Assert.Empty(errors.Errors);
+        }
+
+        [Fact]
         public async Task Slot442_built_by_its_builder_through_the_factory_starts_and_spins()
         {
             const int slot442 = 442;
