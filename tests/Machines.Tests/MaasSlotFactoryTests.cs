@@ -834,6 +834,54 @@ namespace Machines.Tests
             Assert.Empty(errors.Errors);
         }
 
+        [Fact]
+        public async Task Slot450s_free_spins_play_from_a_spin_to_their_end_and_idle_and_pay_their_wins_once()
+        {
+            const int slot450 = 450;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot450);
+            // Its field as Slot450_built_...'s; a paid spin's scatters (10) down reels 2 to 4 give two free spins, which give no more
+            // (none counts as scatters once it stops). Reel 0's icons (1) each win on their own, so that every spin wins.
+            var configuration = server.Configuration(slot450);
+            configuration.Rows = 5;
+            configuration.FreeSpinsWon = 2;
+            configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(icon => reel >= 2 ? 10 : reel == 0 || icon == 10 ? 1 : icon)).ToList();
+            configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1 };
+            ILifetimeScope machineScope = null;
+            var errors = new FeatureErrors();
+            // Its free spins' trigger and end popups (their names its modules'; the frames' text and start button the trigger's), its
+            // frame lines one a cell (the scatters' frames are those of their cells).
+            var files = Slot450Files();
+            files["slot/frame_lines.polyline"] = Slot442Lines(25, 5);
+            foreach (var popup in new[] { "start_freespins", "end_freespins", "end_freespins_nowin" })
+                files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext freespins_text\ntext win_text\ntext frames_text\nbutton start_button";
+            var game = await SlotFactoryTests.StartAsync(host, server, slot450, typeof(Slot450Builder), new EventAggregator(), register: builder =>
+            {
+                // As the program registers them: its game, its feature errors' stream and the plugin screen that shows the machine.
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
+                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: files, customConfig: Slot450Config, gameConfig: Slot442GameConfig);
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var (visited, wins) = Slot409Watched(machine, "Stop", "Scatter", "FreeSpin", "EndOfFreeSpins", "Idle");
+            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ScattersForFreeSpins = int.MaxValue;
+
+            // The paid spin's scatters begin the free spins (its trigger popup shown), which the machine asks for itself to their end
+            // and idle; the balance the server's less the bet and plus the spin's and free spins' wins (the last free spin's tells
+            // them all), as the session holds it.
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
+            Assert.Equal(new[] { "Stop", "Scatter", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }, visited);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins[0] + wins[^1], server.Balance);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+            Assert.Empty(errors.Errors);
+        }
+
         [Theory]
         [InlineData(369, typeof(Slot369Builder))]
         [InlineData(405, typeof(Slot405Builder))]
@@ -1785,7 +1833,8 @@ namespace Machines.Tests
                 machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
             }
             var (reSpin, reSpinBefore) = (false, false);
-            machine.GetState<Evtero.Fsm.BaseState>("Respins").Entering += () => reSpin = true;
+            if (machine.HasState("Respins"))
+                machine.GetState<Evtero.Fsm.BaseState>("Respins").Entering += () => reSpin = true;
             machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () =>
             {
                 if (reSpin && reSpinBefore)
