@@ -1039,12 +1039,14 @@ namespace Machines.Tests
         [InlineData(58)] // 4 rows, long icons of 4
         [InlineData(60)] // 3 rows, its long wild of 3
         [InlineData(62)] // 4 rows, its long icon of 1
+        [InlineData(90)] // its own engine, a rhombus of long icons
         public async Task A_machines_reels_show_the_starts_view_before_any_spin(int machine)
         {
             using var host = RangeHost();
             // (97's tall symbols and the long icons off their strips: their cells show the view's icons as they are.)
             var tall = new Dictionary<int, int[]> { [97] = new[] { 4, 14 }, [45] = new[] { 2, 3, 4, 13, 14 }, [52] = new[] { 3, 4, 5, 6, 7, 13, 14, 15, 16 },
-                [54] = new[] { 4, 5, 6, 7, 12, 13, 14, 15 }, [58] = new[] { 3, 4, 5, 6, 13, 14, 15, 16, 17 }, [60] = new[] { 13 }, [62] = new[] { 1 } };
+                [54] = new[] { 4, 5, 6, 7, 12, 13, 14, 15 }, [58] = new[] { 3, 4, 5, 6, 13, 14, 15, 16, 17 }, [60] = new[] { 13 }, [62] = new[] { 1 },
+                [90] = new[] { 1, 3, 4, 5 } };
             var feature = tall.TryGetValue(machine, out var icons) ? new Feature(default, c => c.Reels = c.Reels.Select(strip => strip.Select(icon => icons.Contains(icon) ? 8 : icon).ToList()).ToList(), null, null) : null;
             await StartAndSpinAsync(host, machine, Builders[machine], feature, (server, game, bet) =>
             {

@@ -56,13 +56,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot90
 
                     e.AddComponent(ComponentNames.DrawableIndex, drawableIndex);
                     e.AddComponent(ComponentNames.ReelIndex, i);
-                    e.AddComponent(ComponentNames.LineIndex, j);
+                    e.AddComponent(ComponentNames.LineIndex, wordPosY - 1);
                     e.AddComponent(ComponentNames.EnumerationIndex, enumerationIndex);
                     e.AddComponent(ComponentNames.Visible, true);
                     e.Register();
 
-                    // Cached so GetForceStopedEntity can reach cells after a force stop.
-                    AfterBrakingSystem.EntityCache[i, j] = e;
+                    // Cached so GetForceStopedEntity can reach cells after a force stop, keyed by its row, as a stopped reel keys it.
+                    AfterBrakingSystem.EntityCache[i, wordPosY - 1] = e;
                     --wordPosY;
                 }
             }
