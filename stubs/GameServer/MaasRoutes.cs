@@ -107,6 +107,8 @@ namespace StandIns
                     // The orbs' kind while its mini game or free spins are in play, the bowls' milestones and their steps (one an orb).
                     ["OrbMode"] = configuration.OrbIcons.Count > 0 ? MiniGameOpen(state) || state.FreeSpinsLeft > 0 ? state.OrbMode : 0 : null,
                     ["Milestones"] = configuration.OrbIcons.Count > 0 ? Milestones(configuration, state, _ => 0)["Milestones"] : configuration.StartProgressions ? new JObject() : null,
+                    ["ProgressState"] = configuration.StartProgressState.Count > 0 ? new JObject { ["Items"] = new JObject(configuration.StartProgressState.Select(
+                        progress => new JProperty(progress.Key, new JObject { ["PassedCheckPoints"] = new JArray(progress.Value) }))) } : null,
                     ["MilestonesConfiguration"] = configuration.OrbIcons.Count > 0 ? new JObject(configuration.OrbIcons.Values.Distinct().Select(bowl =>
                         new JProperty(bowl, new JArray(Enumerable.Range(1, configuration.OrbsToFill).Select(orbs => new JObject { ["Target"] = orbs }))))) : null
                 };

@@ -119,6 +119,12 @@ namespace StandIns
         public bool StartProgressions;
 
         /// <summary>
+        /// A MAAS machine's progressions at its start, by their keys: the checkpoints each has passed (ProgressState: {Items: {KEY:
+        /// {PassedCheckPoints}}}), as 414's pots show them as it starts; none told where empty.
+        /// </summary>
+        public Dictionary<string, List<int>> StartProgressState = new Dictionary<string, List<int>>();
+
+        /// <summary>
         /// A MAAS machine's mini game: a paid spin that shows this many or more of the icon opens it (the route it asks
         /// next is miniGame), whose answer gives FreeSpinsWon free spins.
         /// </summary>

@@ -1922,12 +1922,19 @@ namespace Machines.Tests
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot414);
             var configuration = server.Configuration(slot414);
+            // The start tells the left pot's bowl past its second checkpoint (5), the right's none.
+            configuration.StartProgressState["left_bowl"] = new List<int> { 0, 5 };
             var (game, machineScope) = await StartSlot414Async(host, server);
 
-            // Its generic state machine rests at idle on the start its route answered.
+            // Its generic state machine rests at idle on the start its route answered, its pots filled as the start tells them (their
+            // thresholds' indexes).
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             Assert.True(machine.ActiveStateIs("Idle"));
             var start = game.ResponseWrapper.REStartGameResponse;
+            string Pot(string pot) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(
+                machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene, pot).StateMachine.GetActiveStates().FirstOrDefault()?.Id;
+            host.RunUntil(() => Pot("pot_left") != "idle", "the pots are filled");
+            Assert.Equal(new[] { "pot_1", "pot_0" }, new[] { Pot("pot_left"), Pot("pot_right") });
 
             // A spin's answer lands on its base game's engine (the first); the machine is idle again, the server's balance
             // less the bet and plus the win.
@@ -2118,7 +2125,7 @@ namespace Machines.Tests
                 // states invented).
                 ["slot/scene.object"] = Slot414Files()["slot/scene.object"] + "\ncontrol footer_splash win\ncontrol ray_footer_left play play_extended"
                     + "\ncontrol ray_footer_right play play_extended\ncontrol winboxes pos_1 pos_2 hide\ncontrol winbox_left intro hide"
-                    + "\ncontrol winbox_right intro hide\ntext txt_winbox_left\ntext txt_winbox_right\ncontrol pot_left default\ncontrol pot_right default",
+                    + "\ncontrol winbox_right intro hide\ntext txt_winbox_left\ntext txt_winbox_right\ncontrol pot_left default pot_0 pot_1\ncontrol pot_right default pot_0 pot_1",
                 ["slot/sounds.object"] = "control winbox\nsound winbox_player @winbox",
                 ["slot/popups/start_respins/scene.object"] = "control root show idle hide\ntext respin_text\nbutton start_button",
                 // (its end popup closes as its idle ends, the single structure's way; the placeholder's root rests in idle)
@@ -2188,13 +2195,14 @@ namespace Machines.Tests
 
         /// <summary>414's settings: its view of 5 reels of 5 rows, the base game's and free spins' engines (0, 1) and one
         /// re-spins' cell of each grid (2, 3), its icons as the stand-in's reels hold them (invented ids for its own icons),
-        /// its jackpots' ids.</summary>
+        /// its jackpots' ids, its pots' bowls and thresholds (invented).</summary>
         private static readonly string Slot414Config = "{ParamsConfig: {ReelCount: 5, LineCount: 5}, IconsConfig: {EmptyIconId: 0, "
             + "RespinEmptyIconId: 0, RespinCashIconId: 12, RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], HighIcons: [7, 8, 9], WildIcons: [11], "
             + "FreeSpinsIcons: [10], CashIconIds: [12]}, ExtendedConfig: {ReelsHeight: [5, 5, 5, 5, 5], ReSpinReelsHeight: [1], "
             + "ExtendedReSpinReelsHeight: [1]}, SwitcherConfig: {SlotSwitchers: [{GameMode: 0, EngineIndexes: [0]}, {GameMode: 1, EngineIndexes: [1]}, "
             + "{GameMode: 2, EngineIndexes: [2]}, {GameMode: 3, EngineIndexes: [3]}], EngineToSlotPositionMapping: {2: {X: 0, Y: 0}, 3: {X: 0, Y: 0}}}, StickyConfig: {Holder: \"icons_holder_2\"}, "
-            + "JackpotConfig: {TypeToIdMapping: {Mini: 0, Minor: 1, Major: 2, SocialJackpot: 3}}}";
+            + "JackpotConfig: {TypeToIdMapping: {Mini: 0, Minor: 1, Major: 2, SocialJackpot: 3}}, ProgressionConfig: {LeftBowlKey: \"left_bowl\", "
+            + "RightBowlKey: \"right_bowl\", LeftThreshold: [0, 5, 10], RightThreshold: [0, 5, 10]}}";
 
         /// <summary>409's files: its scene (its engines' icon holders: the base grid, the free spins' side reels and giant
         /// icon, the re-spins' rows; its info button) and its engines' frame lines.</summary>

@@ -279,6 +279,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Module
             builder.RegisterType<Slot414FreeSpinsProgressionWorker>().Named<IWorker>(Workers.ProgressionWinlineWorker).InstancePerLifetimeScope();
             builder.Register(c => c.Resolve<Slot414ProgressionWorker>()).Named<IWorker>(Workers.ProgressionWorker).InstancePerLifetimeScope();
             builder.RegisterType<Slot414ProgressionRestoreWorker>().Named<IWorker>(Workers.ProgressionRestoreWorker).InstancePerLifetimeScope();
+            // The pots' fill as the start tells it, as the machine starts into idle (its recoveries restore it themselves; no file bound it).
+            builder.RegisterType<WorkerTransitionController>().As<ITransitionController>()
+                .WithParameter(ResolvedParameter.ForNamed<IWorker>(Workers.ProgressionRestoreWorker))
+                .WithParameter(TypedParameter.From(TransitionIndex.FromType<InitToIdle<SpinResponse>>("InitGame", "Idle")))
+                .InstancePerLifetimeScope();
             // The win lines, which its re-spins' begin plays beside the progression: its win line provider on the frame pulse.
             builder.Register(c => new SlotActionWorker(c.Resolve<Evtero.IFramePulse>(), c.Resolve<Slot414RegularSpinNoWinLineActionProvider>()))
                 .Named<IWorker>(Workers.WinLinesAnimationWorker)
