@@ -16,6 +16,7 @@
 //                         more of the configuration's ReSpinsIcon gives ReSpinsWon of them, played first, as a free spin does
 //                         where FreeSpinsReSpins; their sticky icons stay, see MachineConfiguration.ReSpinsStickyIcons); its
 //                         WinAmount the re-spins' win since the spin that gave them (not that spin's), paid as the last ends;
+//   POST /ID/wheel       {requestGUID}: the wheel a paid spin started (see MachineConfiguration.WheelForIcons);
 //   POST /ID/miniGame    {choice, requestGUID}: the mini game a paid spin opened (one that shows MiniGameForIcons or
 //                         more of the configuration's MiniGameIcon: its next route is miniGame), whatever the choice:
 //                         {Route: {Next}, Rewards: {freeSpin: {Count}}, OrbMode}, the configuration's FreeSpinsWon free spins
@@ -62,6 +63,7 @@ namespace StandIns
             app.MapPost("/{id:int}/freeSpin", c => MaasSpin(c, true));
             app.MapPost("/{id:int}/reSpin", c => MaasSpin(c, false, true));
             app.MapPost("/{id:int}/miniGame", MaasMiniGame);
+            app.MapPost("/{id:int}/wheel", MaasWheel);
         }
 
         private static JObject MaasBets(MachineConfiguration configuration, MachineState state)
@@ -223,6 +225,53 @@ namespace StandIns
             await WriteJson(context.Response, answer ?? new JObject { ["error"] = "no mini game to play" }, answer == null ? 400 : 200);
         }
 
+        /// <summary>Whether the last answer started the wheel (its next route), not yet played.</summary>
+        private static bool WheelOpen(MachineState state) => (string)state.MaasAnswer?["Route"]?["Next"] == "wheel";
+
+        /// <summary>The wheel: its coin wedges (see MachineConfiguration.WheelCoins).</summary>
+        private static JObject Wheel(MachineConfiguration configuration) => new JObject
+        {
+            ["WheelName"] = "wheel",
+            ["CurrentCounter"] = 0,
+            ["TotalCounter"] = 0,
+            ["Wedges"] = new JArray(configuration.WheelCoins.Select((coins, id) => new JObject
+                { ["WedgeId"] = id, ["Prize"] = new JObject { ["PrizeType"] = "COIN", ["Value"] = coins } }))
+        };
+
+        private async Task MaasWheel(HttpContext context)
+        {
+            var configuration = Configuration(GameId(context));
+            var state = State(GameId(context));
+            var guid = (string)(await ReadJson(context.Request))["requestGUID"];
+            JObject answer = null;
+            lock (_lock)
+            {
+                if (guid != null && guid == state.MaasRequestGuid)
+                {
+                    answer = state.MaasAnswer;
+                }
+                else if (WheelOpen(state))
+                {
+                    var wedge = _random.Next(configuration.WheelCoins.Count);
+                    var win = configuration.WheelCoins[wedge] * state.LastBet;
+                    _balance += win;
+                    answer = new JObject
+                    {
+                        ["PlayedWheel"] = new JObject { ["Wheel"] = Wheel(configuration), ["WonWedgeId"] = wedge, ["SelectionId"] = 0 },
+                        ["WinInfo"] = new JObject { ["WinAmount"] = win },
+                        ["AccumulatedWin"] = new JObject { ["Value"] = win },
+                        ["WinType"] = new JObject { ["WinType"] = WinType(win, state.LastBet) },
+                        ["Route"] = new JObject { ["Next"] = NextRoute(state) },
+                        ["UserBalance"] = new JObject { ["BalanceInCoins"] = _balance }
+                    };
+                    state.MaasRequestGuid = guid;
+                    state.MaasAnswer = answer;
+                }
+            }
+
+            await WriteJson(context.Response, answer ?? new JObject { ["error"] = "no wheel to play" }, answer == null ? 400 : 200);
+        }
+
         private async Task MaasSpin(HttpContext context, bool free, bool reSpin = false)
         {
             var machineId = GameId(context);
@@ -245,9 +294,9 @@ namespace StandIns
                     // (a MAAS machine's bet is its total bet: its start tells one line; it is played on each of the configuration's lines)
                     var cost = free || reSpin || betId < 0 ? 0 : configuration.Bets[betId];
                     answer = null;
-                    if (MiniGameOpen(state))
+                    if (MiniGameOpen(state) || WheelOpen(state))
                     {
-                        error = "the mini game to play first";
+                        error = WheelOpen(state) ? "the wheel to play first" : "the mini game to play first";
                     }
                     else if (reSpin != state.ReSpinsLeft > 0)
                     {
@@ -359,6 +408,11 @@ namespace StandIns
                         if (!free && !reSpin && spin["viewReels"].SelectMany(row => row).Count(icon => (int)icon == configuration.MiniGameIcon) >= configuration.MiniGameForIcons)
                         {
                             answer["Route"]["Next"] = "miniGame";
+                        }
+                        if (!free && !reSpin && spin["viewReels"].SelectMany(row => row).Count(icon => (int)icon == configuration.WheelIcon) >= configuration.WheelForIcons)
+                        {
+                            answer["Route"]["Next"] = "wheel";
+                            answer["InitializedWheel"] = new JObject { ["Wheel"] = Wheel(configuration) };
                         }
 
                         if (configuration.OrbIcons.Count > 0)

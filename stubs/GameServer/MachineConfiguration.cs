@@ -131,6 +131,17 @@ namespace StandIns
         public int MiniGameIcon;
         public int MiniGameForIcons = int.MaxValue;
 
+        /// <summary>
+        /// A MAAS machine's wheel (450's): a paid spin that shows this many or more of WheelIcon starts it (its InitializedWheel:
+        /// {Wheel: {WheelName, CurrentCounter, TotalCounter, Wedges: [{WedgeId, Prize: {PrizeType, Value}}]}}, the route it asks next
+        /// wheel), whose answer (POST /ID/wheel {requestGUID}) plays it: a wedge drawn (PlayedWheel: {Wheel, WonWedgeId, SelectionId}),
+        /// its coins paid (WinInfo: {WinAmount}, AccumulatedWin: {Value}), the next route spin.
+        /// </summary>
+        public int WheelForIcons = int.MaxValue;
+
+        /// <summary>The wheel's wedges, each a coin prize (COIN) of this many bets.</summary>
+        public List<int> WheelCoins = new List<int> { 1, 2, 5 };
+
         /// <summary>The features the server tells beside each result, by trigger type (a denomination's bet ids, DENOMINATION).</summary>
         public Dictionary<string, List<object>> Features = new Dictionary<string, List<object>>();
 

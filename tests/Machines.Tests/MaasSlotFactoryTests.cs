@@ -882,6 +882,57 @@ namespace Machines.Tests
             Assert.Empty(errors.Errors);
         }
 
+        [Fact]
+        public async Task Slot450s_wheel_plays_from_a_spin_its_coin_prize_to_its_end_and_idle()
+        {
+            const int slot450 = 450;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot450);
+            // Its field as Slot450_built_...'s, no free spins; a paid spin's wheel icons (9) down reels 2 to 4 start its wheel, whose
+            // wedges are coins (2 and 5 bets).
+            var configuration = server.Configuration(slot450);
+            configuration.Rows = 5;
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            configuration.WheelIcon = 9;
+            configuration.WheelForIcons = 15;
+            configuration.WheelCoins = new List<int> { 2, 5 };
+            configuration.Reels = configuration.Reels.Select((strip, reel) => reel >= 2 ? strip.ConvertAll(_ => 9) : strip).ToList();
+            ILifetimeScope machineScope = null;
+            var errors = new FeatureErrors();
+            // Its wheel (its wedges' nodes, each with its coins' text, and its spin button: their names its config's, invented) and its
+            // start and end popups (their names its controllers'), the character's throw.
+            var files = Slot450Files();
+            files["slot/scene.object"] = files["slot/scene.object"].Replace("control character idle_0", "control character idle_0 throw").Replace("button wheel_spin_button", "button wheel_spin_button on off")
+                + "\ncontrol wheel show spin default" + string.Concat(Enumerable.Range(0, 3).Select(item => $"\ncontrol item_{item} wh_0 @wheel\ntext coins_text @item_{item}"));
+            foreach (var popup in new[] { "start_wheel", "end_win" })
+                files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext total_win_text\nbutton back_button";
+            var game = await SlotFactoryTests.StartAsync(host, server, slot450, typeof(Slot450Builder), new EventAggregator(), register: builder =>
+            {
+                // As the program registers them: its game, its feature errors' stream and the plugin screen that shows the machine.
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
+                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: files, customConfig: Slot450Config, gameConfig: Slot442GameConfig);
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var (visited, wins) = Slot409Watched(machine, "Stop", "Bonus", "RegularSpin", "Idle");
+
+            // The paid spin starts the wheel, which, its spin button left, spins itself and pays its coins; the machine goes back to idle,
+            // the balance the server's less the bet and plus the spin's and the wheel's wins, as the session holds it.
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the wheel ends in idle");
+            Assert.Equal(new[] { "Stop", "Bonus", "RegularSpin", "Idle" }, visited);
+            var wheel = machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot450.Model.Slot450MaasSpinModel>>().Current;
+            Assert.Contains(wheel.WinAmount, new[] { 2 * configuration.Bets[0], 5 * configuration.Bets[0] });
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins[0] + wheel.WinAmount, server.Balance);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+            Assert.Empty(errors.Errors);
+        }
+
         [Theory]
         [InlineData(369, typeof(Slot369Builder))]
         [InlineData(405, typeof(Slot405Builder))]
@@ -2297,7 +2348,10 @@ namespace Machines.Tests
             // Its character (idle animations far apart, past the test's end), its frames' and coins' holders.
             + "character: {CharacterId: \"character\", CharacterIdleAnimationCount: 1, AnimationDuration: 1000, IdleAnimationMinInterval: 600000, "
             + "IdleAnimationMaxInterval: 600000}, frames: {FramesHolder: \"frames_holder\", FramesUpgradeHolder: \"frames_holder\", "
-            + "FramesIconHolder: \"frames_holder\"}, coins: {CoinsHolder: \"coins_holder\"}, wheel: {SpinButtonId: \"wheel_spin_button\"}}";
+            + "FramesIconHolder: \"frames_holder\"}, coins: {CoinsHolder: \"coins_holder\"}, "
+            // Its wheel's nodes, its fake wedges and its idle time before it spins itself (the machines' config is read once a slot).
+            + "wheel: {SpinButtonId: \"wheel_spin_button\", SpinButtonActiveStateId: \"on\", SpinButtonDisabledStateId: \"off\", RegularWheelContentId: \"wheel\", "
+            + "SuperWheelContentId: \"wheel\", PrizeCoinTextId: \"coins_text\", RegularWheelPrizeFakeReelsCount: 3, PrizesShownCount: 1, RegularWheelWonPrizeId: 1, IdleTime: 100}}";
 
         /// <summary>451's files: its scene (its three engines' icon and lines' holders, its info button and tooltip, its bowls) and its
         /// engines' frame lines.</summary>

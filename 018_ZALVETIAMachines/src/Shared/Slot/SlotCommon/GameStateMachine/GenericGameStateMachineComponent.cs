@@ -56,6 +56,8 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             _reelsGame.OnSlotStop += OnSlotStop;
             MachineEnvironment.EventAggregator.AddListener(this);
             _stateMachine.GetStop().Entered += OnStop;
+            if (_stateMachine.HasState("Bonus"))
+                _stateMachine.GetState<BaseState>("Bonus").Exited += OnBonusEnd;
             foreach (var transition in _transitions.Transitions.OfType<AbstractTransition>().Where(t => t.TargetState == _stateMachine.GetStop()))
             {
                 Action<Event> played = e => _stopPlayed = transition.Action != null;
@@ -69,6 +71,8 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             _reelsGame.OnSlotStop -= OnSlotStop;
             MachineEnvironment.EventAggregator.RemoveListener(this);
             _stateMachine.GetStop().Entered -= OnStop;
+            if (_stateMachine.HasState("Bonus"))
+                _stateMachine.GetState<BaseState>("Bonus").Exited -= OnBonusEnd;
             _stateMachine.GetState<BaseState>("Idle").Entered -= OnIdle;
             if (_reelsGame.GameLogic != null)
             {
@@ -99,10 +103,10 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             PlayUnlessBound(logic.FreeSpinToMakeRequest, freeSpinStart);
             freeSpinStart.Triggered += e => _freeSpinAsked = true;
             logic.MakeRequestToStoppingNextProcess.Triggered += OnReelsStopping;
-            // The rounds the machine plays itself after the reels game's stop (its re-spins, its free spins) leave the reels game
+            // The rounds the machine plays itself after the reels game's stop (its re-spins, its free spins, its bonus) leave the reels game
             // where its stop led it by the answer, or the free spins' recovery where the start led it; it goes back to its idle as the
             // machine comes to its own.
-            foreach (var state in new[] { logic.StartReSpin, logic.ReSpin, logic.LastReSpin, logic.StartFreeSpin, logic.FreeSpin, logic.FreeSpinRecovery })
+            foreach (var state in new[] { logic.StartReSpin, logic.ReSpin, logic.LastReSpin, logic.StartFreeSpin, logic.FreeSpin, logic.FreeSpinRecovery, logic.Bonus })
             {
                 _ = new RuleTransition(logic.Idle, state) { Id = state.Id + "ToIdle", Rule = new ParameterRule<string>(ReelsStates.Idle) };
             }
@@ -156,6 +160,19 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             }
         }
 
+        /// <summary>
+        /// A bonus the machine plays itself (450's wheel, its answers asked outside its stop) stops no reels game either: its win is
+        /// told as it ends, the rise of the win so far (FreeSpinsAmount, the wheel answers' accumulated win) since the spin that began it.
+        /// </summary>
+        private void OnBonusEnd()
+        {
+            var response = _stateMachine.GetResponseState("Bonus").CurrentResponse;
+            var won = (long)(response.FreeSpinsAmount - _freeSpinsWon);
+            _freeSpinsWon = response.FreeSpinsAmount;
+            if (won != 0)
+                MachineEnvironment.EventAggregator.SendMessageAsync(new ZALVETIA.Machines.Slot.Events.SlotEvents.Win(won, response.FreeSpinsAmount));
+        }
+
         /// <summary>The reels game's start plays only where the machine binds no worker to its own.</summary>
         private static void PlayUnlessBound(AbstractTransition reelsStart, AbstractTransition machineStart)
         {
@@ -189,7 +206,7 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
         {
             _freeSpinsTold = 0;
             var logic = _reelsGame.GameLogic;
-            if (new[] { logic.StartReSpin, logic.ReSpin, logic.LastReSpin, logic.StartFreeSpin, logic.FreeSpin, logic.FreeSpinRecovery }.Any(state => logic.ActiveStateIs(state.Id)))
+            if (new[] { logic.StartReSpin, logic.ReSpin, logic.LastReSpin, logic.StartFreeSpin, logic.FreeSpin, logic.FreeSpinRecovery, logic.Bonus }.Any(state => logic.ActiveStateIs(state.Id)))
             {
                 logic.GoTo(ReelsStates.Idle);
             }
