@@ -1602,7 +1602,7 @@ namespace Machines.Tests
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
             var answers = machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot409.Model.Slot409MaasSpinModel>>();
-            var (visited, wins) = Slot409Watched(machine, "Stop", "Scatter", "FreeSpin", "BeginRespins", "Respins", "EndOfRespins", "Idle");
+            var (visited, wins) = Slot409Watched(machine, "Stop", "Scatter", "FreeSpin", "BeginRespins", "Respins", "EndOfRespins", "EndOfFreeSpins", "Idle");
             // The free spins' engines (1 to 3) shown again as the second free spin asks.
             var freeSpinsGrid = new List<bool>();
             machine.GetState<Evtero.Fsm.BaseState>("FreeSpin").Entering += () => freeSpinsGrid.Add(Enumerable.Range(0, 13).All(engine => engines[engine].Active == engine is >= 1 and <= 3));

@@ -8,6 +8,7 @@ using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions.Infra;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Core.Conditions;
 using System.Collections.Generic;
+using ZALVETIA.Machines.Slot.RespinsSlot.Transitions;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.StateMachine
 {
@@ -64,6 +65,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.StateMachine
                     t => new ConditionalResponseTransition<TResponse>(t, ResponseHolder, conditionForRespinInLastFreeSpinSpin));
             builder.From("Stop")
                 .RemoveTransitionTo<StopToExtraWin<TResponse>>("ExtraWin");
+            // Those re-spins end the free spins.
+            builder.From("EndOfRespins")
+                .RemoveTransitionTo<EndRespinsToEndFreeSpin<TResponse>>("EndOfFreeSpins")
+                .MakeTransitionTo("EndOfFreeSpins", t => new EndRespinsToEndFreeSpin<TResponse>(t, ResponseHolder, conditionForRespinInLastFreeSpinSpin));
         }
     }
 }
