@@ -33,7 +33,8 @@
 // ChestRewards (see MachineConfiguration.ChestKinds), FreeSpins ({CurrentFreeSpinAmount, TotalFreeSpinAmount}, from the answer that gives them on) and a free spin's
 // AccumulatedWin ({Value}, the free spins' win so far; a re-spin's outside free spins the re-spins', as 414's and 442's read it), a re-spin's
 // ReSpinAccumulatedWin ({Value}, the re-spins' win so far, as 417's, 424's, 451's and 455's read it), the spin's that gives re-spins
-// RespinsWon ({Rewards: [{ModeId, Amount}]}: their mode and count, as 417's, 442's and 451's spins read them), where the machine has orbs its OrbMode and the bowls' and
+// RespinsWon ({Rewards: [{ModeId, Amount}]}: their mode and count, as 417's, 442's and 451's spins read them), a paid spin's InstantWin (see
+// MachineConfiguration.InstantWinIcon), where the machine has orbs its OrbMode and the bowls' and
 // multiplier's Milestones ({NAME: {Total}}) and MilestonesUpdate ({NAME: {Added, Total}}), where the machine has belt awards the
 // belts' coin prizes its scatters won (BeltAwards: see MachineConfiguration.BeltAwards)}; the field is row by row, as
 // the classic routes' view (the machines' route providers turn it reel by reel); the payload's keys are "lineIndex:win"
@@ -376,7 +377,14 @@ namespace StandIns
                         }
 
                         var beltAwards = BeltAwards(configuration, state, spin, free);
+                        // (a paid spin's instant win, see MachineConfiguration.InstantWinIcon)
+                        var instantWin = !free && !reSpin && spin["viewReels"].SelectMany(row => row).Count(icon => (int)icon == configuration.InstantWinIcon)
+                            >= configuration.InstantWinForIcons ? configuration.InstantWinPrize * state.LastBet : 0;
+                        spin["winAmount"] = (long)spin["winAmount"] + instantWin;
+                        _balance += instantWin;
                         answer = MaasSpinAnswer(configuration, spin, state, reSpin ? state.MaasAnswer?["AwardZone"] : AwardZone(configuration), freeAnswer);
+                        if (instantWin > 0)
+                            answer["InstantWin"] = instantWin;
                         answer["BeltAwards"] = beltAwards;
                         // (a re-spin tells the re-spins' win since the spin that gave them, as its ReSpinAccumulatedWin and, outside free
                         // spins, as their AccumulatedWin too; the spin that gives re-spins tells them won)

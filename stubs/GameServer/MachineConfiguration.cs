@@ -54,6 +54,14 @@ namespace StandIns
         public int ReSpinsWon = 3;
 
         /// <summary>
+        /// A MAAS machine's instant win (424's): a paid spin that shows this many or more of the icon wins InstantWinPrize times its
+        /// bet at once, told as its InstantWin (the amount) and in its win and the balance.
+        /// </summary>
+        public int InstantWinIcon;
+        public int InstantWinForIcons = int.MaxValue;
+        public int InstantWinPrize = 5;
+
+        /// <summary>
         /// A MAAS machine's re-spins' chests (409's: icon id, its kind, BLACK, BROWN...): the answers from the spin that gives re-spins
         /// to the last tell each kind's reward on the re-spins' grid, ChestRewards ({Rewards: [{ChestType, Reward, GridId: GRID_0}],
         /// CollectedChests, CollectedChestsOnSpin}), each the re-spins' wins so far, and the chests held (see ReSpinsStickyIcons) and

@@ -670,20 +670,22 @@ namespace Machines.Tests
         }
 
         [Theory]
-        [InlineData("ReSpins")]
-        public async Task Slot424s_features_play_from_a_spin_to_their_end_and_idle(string feature)
+        [InlineData("ReSpins", "Stop,BeginRespins,Respins,Stop,Respins,Stop,Respins,Stop,EndOfRespins,Idle")]
+        [InlineData("InstantWin", "Stop,InstantWinState,Idle")]
+        public async Task Slot424s_features_play_from_a_spin_to_their_end_and_idle(string feature, string steps)
         {
             const int slot424 = 424;
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot424);
             var configuration = server.Configuration(slot424);
-            // Its re-spins: every paid spin gives three.
+            // Its re-spins: every paid spin gives three; its instant win: every paid spin wins one (five times its bet).
             configuration.ReSpinsForIcons = feature == "ReSpins" ? 0 : int.MaxValue;
+            configuration.InstantWinForIcons = feature == "InstantWin" ? 0 : int.MaxValue;
             var errors = new FeatureErrors();
             var (game, machineScope) = await StartSlot424Async(host, server, Slot424Files(), errors);
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var visited = new List<string>();
-            foreach (var state in new[] { "Stop", "BeginRespins", "Respins", "EndOfRespins", "Idle" })
+            foreach (var state in new[] { "Stop", "InstantWinState", "BeginRespins", "Respins", "EndOfRespins", "Idle" })
             {
                 machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
             }
@@ -703,8 +705,8 @@ namespace Machines.Tests
             // answer, and their end (its popup) goes back to the base engines and idle, the re-spins' win paid.
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the feature ends in idle");
-            Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "Idle" }, visited);
-            Assert.Equal(30, stopped.Count);
+            Assert.Equal(steps.Split(','), visited);
+            Assert.Equal(feature == "ReSpins" ? 30 : 0, stopped.Count);
             Assert.Equal(told, stopped);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
             Assert.Empty(errors.Errors);
