@@ -1040,6 +1040,7 @@ namespace Machines.Tests
         [InlineData(60)] // 3 rows, its long wild of 3
         [InlineData(62)] // 4 rows, its long icon of 1
         [InlineData(90)] // its own engine, a rhombus of long icons
+        [InlineData(102)] // the engine's factory's entities, on its secret symbols' enumerator over the default one
         public async Task A_machines_reels_show_the_starts_view_before_any_spin(int machine)
         {
             using var host = RangeHost();

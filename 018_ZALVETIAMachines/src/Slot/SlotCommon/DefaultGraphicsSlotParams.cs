@@ -125,7 +125,8 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 
         public virtual IIconEnumerator CreateIconEnumerator()
         {
-            return new SymbolEnumerator(SlotColumns, SlotRows, SuperSymbols, reel => reel);
+            // (Where no symbol spans cells, the default enumerator, whose start's cells the enumerators that wrap it read.)
+            return SuperSymbols.Count == 0 ? new DefaultIconEnumerator(SlotColumns, SlotRows) : new SymbolEnumerator(SlotColumns, SlotRows, SuperSymbols, reel => reel);
         }
 
         public virtual ILineModel CreateLineModel(GameComponent slotScene, IResourceFactory resourceFactory)
