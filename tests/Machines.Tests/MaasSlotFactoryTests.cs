@@ -271,8 +271,10 @@ namespace Machines.Tests
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
         }
 
-        [Fact]
-        public async Task Slot455s_re_spins_from_a_spin_gather_free_spins_that_play_to_their_end_and_idle()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task Slot455s_re_spins_from_a_spin_or_the_start_gather_free_spins_that_play_to_their_end_and_idle(bool recovered)
         {
             const int slot455 = 455;
             using var host = new MiniGameHost();
@@ -280,12 +282,19 @@ namespace Machines.Tests
             var configuration = server.Configuration(slot455);
             configuration.ScattersForFreeSpins = int.MaxValue;
             // Every paid spin gives three re-spins: its reel 0 shows one scatter (10), worth two free spins, the first re-spin's reel 4
-            // three multiplier icons (9), each worth one more; all stay on their cells. No line wins.
+            // three multiplier scatters (9), each worth one more; all stay on their cells. No line wins.
             configuration.ReSpinsForIcons = 0;
             configuration.Reels = new[] { new List<int> { 10, 1, 2 }, new List<int> { 3 }, new List<int> { 4 }, new List<int> { 5 }, new List<int> { 6 } }.ToList();
             configuration.ReSpinsReels.AddRange(new[] { 1, 3, 4, 5, 9 }.Select(icon => new List<int> { icon }));
             configuration.ReSpinsStickyIcons = new Dictionary<int, int> { [10] = 0, [9] = 0 };
             configuration.ReSpinsIconValues = new Dictionary<int, (string, int)> { [10] = ("FreeSpins", 2), [9] = ("Multiplier", 1) };
+            // Recovered: the paid spin and the first re-spin played before the start (the player left the machine), two left.
+            using var http = new HttpClient();
+            foreach (var (route, body) in recovered ? new[] { ("spin", $"{{\"betToken\": \"{configuration.Bets[0]}\", \"requestGUID\": \"1\"}}"), ("reSpin", "{\"requestGUID\": \"2\"}") } : new (string, string)[0])
+                (await http.PostAsync($"{server.Url}/{slot455}/{route}", new StringContent(body))).EnsureSuccessStatusCode();
+            // The lobby's session holds the balance as the spins played before the start left it (the server's).
+            var session = new GameSession();
+            session.UpdateData(null, new UserStatusModel { BalanceInCoins = server.Balance });
             var errors = new FeatureErrors();
             ILifetimeScope machineScope = null;
             // Its engines' icon holders (as Slot455_built_...'s) and its re-spins' nodes and scenes as its files look them up: the intro, the
@@ -313,7 +322,7 @@ namespace Machines.Tests
                     .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
                 builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
                     machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
-            }, customConfig: "{IconsConfig: {ScatterIcons: [10], RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], WildIcons: [], BonusIcon: 11, PriorityIconIds: []}, "
+            }, session: session, customConfig: "{IconsConfig: {ScatterIcons: [10, 9], RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8], WildIcons: [], BonusIcon: 11, PriorityIconIds: []}, "
                 + "ReSpinFakeReelsConfig: {ReSpinsFakeReels: {0: [[1, 2, 3, 4, 5, 6], [2, 3, 4, 5, 6, 7], [3, 4, 5, 6, 7, 8], [4, 5, 6, 7, 8, 9], [5, 6, 7, 8, 9, 1]]}}, "
                 + "ReSpinsIndicatorConfig: {ReSpinsPanel: 'rs_counter', TxtReSpins: 'txt_reSpins', WinRsState: 'win', ShowRsState: 'show'}, "
                 + "ReSpinEndFlowConfig: {MultiplierFormat: 'x{0}', CountersRevealStateId: 'counters_reveal'}, StickyIconConfig: {ScatterIdToState: {10: 'fs', 9: 'multi'}}, "
@@ -323,11 +332,13 @@ namespace Machines.Tests
 
             // The spin's re-spins play through their begin (the scatter stuck), starts and stops (the multipliers stuck) to their end,
             // which counts the held icons' values onto their counters (two free spins, the multiplier 1 and three) and goes on to the
-            // free spins they gathered, played to their end and idle; the session's coins the server's balance, no feature error.
-            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            // free spins they gathered, played to their end and idle (the start recovers those left, the field's scatters stuck again);
+            // the session's coins the server's balance, no feature error.
+            if (!recovered)
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
             Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "BeginFreeSpins",
-                "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }, visited);
+                "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }.Skip(recovered ? 4 : 0), visited);
             var slotScene = machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene;
             string Counter(string id, string text) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(slotScene, id)
                 .FindById<BitmapTextNode>(text).TextRenderer.Text;
