@@ -274,7 +274,8 @@ namespace Machines.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public async Task Slot455s_re_spins_from_a_spin_or_the_start_gather_free_spins_that_play_to_their_end_and_idle(bool recovered)
+        [InlineData(false, true)]
+        public async Task Slot455s_re_spins_from_a_spin_or_the_start_gather_free_spins_that_play_to_their_end_and_idle(bool recovered, bool bigWin = false)
         {
             const int slot455 = 455;
             using var host = new MiniGameHost();
@@ -282,9 +283,12 @@ namespace Machines.Tests
             var configuration = server.Configuration(slot455);
             configuration.ScattersForFreeSpins = int.MaxValue;
             // Every paid spin gives three re-spins: its reel 0 shows one scatter (10), worth two free spins, the first re-spin's reel 4
-            // three multiplier scatters (9), each worth one more; all stay on their cells. No line wins.
+            // three multiplier scatters (9), each worth one more; all stay on their cells. No line wins, but for a big win below.
             configuration.ReSpinsForIcons = 0;
-            configuration.Reels = new[] { new List<int> { 10, 1, 2 }, new List<int> { 3 }, new List<int> { 4 }, new List<int> { 5 }, new List<int> { 6 } }.ToList();
+            var reels = new[] { new List<int> { 10, 1, 2 }, new List<int> { 3 }, new List<int> { 4 }, new List<int> { 5 }, new List<int> { 6 } }.ToList();
+            // A big win: the spin's reels 1 and 2 all icon 1, as reel 0's other cells, each line through them wins (the re-spins' and
+            // free spins' reels the others again).
+            configuration.Reels = bigWin ? new[] { new List<int> { 10, 1, 1 }, new List<int> { 1 }, new List<int> { 1 }, new List<int> { 5 }, new List<int> { 6 } }.ToList() : reels;
             configuration.ReSpinsReels.AddRange(new[] { 1, 3, 4, 5, 9 }.Select(icon => new List<int> { icon }));
             configuration.ReSpinsStickyIcons = new Dictionary<int, int> { [10] = 0, [9] = 0 };
             configuration.ReSpinsIconValues = new Dictionary<int, (string, int)> { [10] = ("FreeSpins", 2), [9] = ("Multiplier", 1) };
@@ -328,21 +332,28 @@ namespace Machines.Tests
                 + "ReSpinEndFlowConfig: {MultiplierFormat: 'x{0}', CountersRevealStateId: 'counters_reveal'}, StickyIconConfig: {ScatterIdToState: {10: 'fs', 9: 'multi'}}, "
                 + "FlyConfig: {FlyHolderId: 'fly_holder', MultiplierTargetId: 'multiplier_counter', FsTargetId: 'fs_counter', FlyDuration: 100}}");
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
-            var (visited, _) = Slot409Watched(machine, "Stop", "BeginRespins", "Respins", "EndOfRespins", "BeginFreeSpins", "FreeSpin", "EndOfFreeSpins", "Idle");
+            var (visited, wins) = Slot409Watched(machine, "Stop", "BeginRespins", "Respins", "EndOfRespins", "BeginFreeSpins", "FreeSpin", "EndOfFreeSpins", "Idle", "ExtraWin");
+            machine.GetState<Evtero.Fsm.BaseState>("BeginRespins").Entering += () => configuration.Reels = reels;
 
             // The spin's re-spins play through their begin (the scatter stuck), starts and stops (the multipliers stuck) to their end,
             // which counts the held icons' values onto their counters (two free spins, the multiplier 1 and three) and goes on to the
-            // free spins they gathered, played to their end and idle (the start recovers those left, the field's scatters stuck again);
-            // the session's coins the server's balance, no feature error.
+            // free spins they gathered, played to their end and idle (the start recovers those left, the field's scatters stuck again; a
+            // big win plays its extra win first); the server's balance less the bet plus the spin's win, as the session holds it, no
+            // feature error.
             if (!recovered)
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
-            Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "BeginFreeSpins",
-                "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }.Skip(recovered ? 4 : 0), visited);
+            var expected = new List<string> { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "BeginFreeSpins",
+                "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" };
+            if (bigWin)
+                expected.Insert(1, "ExtraWin");
+            Assert.Equal(expected.Skip(recovered ? 4 : 0), visited);
             var slotScene = machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene;
             string Counter(string id, string text) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(slotScene, id)
                 .FindById<BitmapTextNode>(text).TextRenderer.Text;
             Assert.Equal(("2", "x4"), (Counter("fs_counter", "txt_freeSpins"), Counter("multiplier_counter", "txt_multiplier")));
+            if (!recovered)
+                Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins[0], server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
             Assert.Empty(errors.Errors);
         }
