@@ -300,6 +300,71 @@ namespace Machines.Tests
             var session = new GameSession();
             session.UpdateData(null, new UserStatusModel { BalanceInCoins = server.Balance });
             var errors = new FeatureErrors();
+            var (game, machineScope) = await StartSlot455Async(host, server, session, errors);
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var (visited, wins) = Slot409Watched(machine, "Stop", "BeginRespins", "Respins", "EndOfRespins", "BeginFreeSpins", "FreeSpin", "EndOfFreeSpins", "Idle", "ExtraWin");
+            machine.GetState<Evtero.Fsm.BaseState>("BeginRespins").Entering += () => configuration.Reels = reels;
+
+            // The spin's re-spins play through their begin (the scatter stuck), starts and stops (the multipliers stuck) to their end,
+            // which counts the held icons' values onto their counters (two free spins, the multiplier 1 and three) and goes on to the
+            // free spins they gathered, played to their end and idle (the start recovers those left, the field's scatters stuck again; a
+            // big win plays its extra win first); the server's balance less the bet plus the spin's win, as the session holds it, no
+            // feature error.
+            if (!recovered)
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
+            var expected = new List<string> { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "BeginFreeSpins",
+                "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" };
+            if (bigWin)
+                expected.Insert(1, "ExtraWin");
+            Assert.Equal(expected.Skip(recovered ? 4 : 0), visited);
+            var slotScene = machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene;
+            string Counter(string id, string text) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(slotScene, id)
+                .FindById<BitmapTextNode>(text).TextRenderer.Text;
+            Assert.Equal(("2", "x4"), (Counter("fs_counter", "txt_freeSpins"), Counter("multiplier_counter", "txt_multiplier")));
+            if (!recovered)
+                Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins[0], server.Balance);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+            Assert.Empty(errors.Errors);
+        }
+
+        [Fact]
+        public async Task Slot455s_free_spins_from_a_spins_scatters_play_to_their_end_and_idle()
+        {
+            const int slot455 = 455;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot455);
+            // A paid spin's scatters (10) down reels 2 to 4 win two free spins, which win none (none counts as scatters once it
+            // stops); no re-spins, no line wins.
+            var configuration = server.Configuration(slot455);
+            configuration.FreeSpinsWon = 2;
+            configuration.Reels = new[] { new List<int> { 1, 2, 3 }, new List<int> { 4 }, new List<int> { 10 }, new List<int> { 10 }, new List<int> { 10 } }.ToList();
+            var session = new GameSession();
+            session.UpdateData(null, new UserStatusModel { BalanceInCoins = server.Balance });
+            var errors = new FeatureErrors();
+            var (game, machineScope) = await StartSlot455Async(host, server, session, errors);
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var (visited, _) = Slot409Watched(machine, "Stop", "Scatter", "FreeSpin", "EndOfFreeSpins", "Idle");
+            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ScattersForFreeSpins = int.MaxValue;
+
+            // The spin's scatters begin the free spins (its scatter worker: their animation, the start popup), played on the free
+            // spins' engine to their end and idle; the server's balance less the bet, as the session holds it, no feature error.
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
+            Assert.Equal(new[] { "Stop", "Scatter", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }, visited);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0], server.Balance);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+            Assert.Empty(errors.Errors);
+        }
+
+        /// <summary>
+        /// 455 built by its builder through the factory on its re-spins' and free spins' scenes and config (see
+        /// Slot455s_re_spins_...): the game and its module's scope.
+        /// </summary>
+        private static async Task<(GraphicsSlotGame<BaseReelsGame> Game, ILifetimeScope Scope)> StartSlot455Async(MiniGameHost host, GameServer server,
+            GameSession session, FeatureErrors errors)
+        {
+            const int slot455 = 455;
             ILifetimeScope machineScope = null;
             // Its engines' icon holders (as Slot455_built_...'s) and its re-spins' nodes and scenes as its files look them up: the intro, the
             // re-spins' counter, the free spins' and multiplier's counters and their reveal, the sticky icons' holder and scene, the
@@ -331,31 +396,7 @@ namespace Machines.Tests
                 + "ReSpinsIndicatorConfig: {ReSpinsPanel: 'rs_counter', TxtReSpins: 'txt_reSpins', WinRsState: 'win', ShowRsState: 'show'}, "
                 + "ReSpinEndFlowConfig: {MultiplierFormat: 'x{0}', CountersRevealStateId: 'counters_reveal'}, StickyIconConfig: {ScatterIdToState: {10: 'fs', 9: 'multi'}}, "
                 + "FlyConfig: {FlyHolderId: 'fly_holder', MultiplierTargetId: 'multiplier_counter', FsTargetId: 'fs_counter', FlyDuration: 100}}");
-            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
-            var (visited, wins) = Slot409Watched(machine, "Stop", "BeginRespins", "Respins", "EndOfRespins", "BeginFreeSpins", "FreeSpin", "EndOfFreeSpins", "Idle", "ExtraWin");
-            machine.GetState<Evtero.Fsm.BaseState>("BeginRespins").Entering += () => configuration.Reels = reels;
-
-            // The spin's re-spins play through their begin (the scatter stuck), starts and stops (the multipliers stuck) to their end,
-            // which counts the held icons' values onto their counters (two free spins, the multiplier 1 and three) and goes on to the
-            // free spins they gathered, played to their end and idle (the start recovers those left, the field's scatters stuck again; a
-            // big win plays its extra win first); the server's balance less the bet plus the spin's win, as the session holds it, no
-            // feature error.
-            if (!recovered)
-                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
-            var expected = new List<string> { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "BeginFreeSpins",
-                "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" };
-            if (bigWin)
-                expected.Insert(1, "ExtraWin");
-            Assert.Equal(expected.Skip(recovered ? 4 : 0), visited);
-            var slotScene = machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene;
-            string Counter(string id, string text) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(slotScene, id)
-                .FindById<BitmapTextNode>(text).TextRenderer.Text;
-            Assert.Equal(("2", "x4"), (Counter("fs_counter", "txt_freeSpins"), Counter("multiplier_counter", "txt_multiplier")));
-            if (!recovered)
-                Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins[0], server.Balance);
-            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
-            Assert.Empty(errors.Errors);
+            return (game, machineScope);
         }
 
         [Fact]
