@@ -328,8 +328,10 @@ namespace Machines.Tests
             Assert.Empty(errors.Errors);
         }
 
-        [Fact]
-        public async Task Slot455s_free_spins_from_a_spins_scatters_play_to_their_end_and_idle()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task Slot455s_free_spins_from_a_spins_scatters_or_the_start_play_to_their_end_and_idle(bool recovered)
         {
             const int slot455 = 455;
             using var host = new MiniGameHost();
@@ -339,6 +341,13 @@ namespace Machines.Tests
             var configuration = server.Configuration(slot455);
             configuration.FreeSpinsWon = 2;
             configuration.Reels = new[] { new List<int> { 1, 2, 3 }, new List<int> { 4 }, new List<int> { 10 }, new List<int> { 10 }, new List<int> { 10 } }.ToList();
+            // Recovered: the paid spin and the first free spin played before the start (the player left the machine), one left.
+            using var http = new HttpClient();
+            foreach (var (route, body) in recovered ? new[] { ("spin", $"{{\"betToken\": \"{configuration.Bets[0]}\", \"requestGUID\": \"1\"}}"), ("freeSpin", "{\"requestGUID\": \"2\"}") } : new (string, string)[0])
+            {
+                (await http.PostAsync($"{server.Url}/{slot455}/{route}", new StringContent(body))).EnsureSuccessStatusCode();
+                configuration.ScattersForFreeSpins = int.MaxValue;
+            }
             var session = new GameSession();
             session.UpdateData(null, new UserStatusModel { BalanceInCoins = server.Balance });
             var errors = new FeatureErrors();
@@ -347,11 +356,13 @@ namespace Machines.Tests
             var (visited, _) = Slot409Watched(machine, "Stop", "Scatter", "FreeSpin", "EndOfFreeSpins", "Idle");
             machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ScattersForFreeSpins = int.MaxValue;
 
-            // The spin's scatters begin the free spins (its scatter worker: their animation, the start popup), played on the free
-            // spins' engine to their end and idle; the server's balance less the bet, as the session holds it, no feature error.
-            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            // The spin's scatters begin the free spins (its scatter worker: their animation, the start popup), or the start recovers
+            // the one left (its free spin entered as it loads), played on the free spins' engine to their end and idle; the server's balance less the bet, as the session
+            // holds it, no feature error.
+            if (!recovered)
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
-            Assert.Equal(new[] { "Stop", "Scatter", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }, visited);
+            Assert.Equal(new[] { "Stop", "Scatter", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }.Skip(recovered ? 5 : 0), visited);
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0], server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
             Assert.Empty(errors.Errors);
