@@ -232,6 +232,8 @@ namespace App.Tests
                 Assert.Equal("machine52.zip", Assert.Single(container.Resolve<IRemoteResourceProvider<int, RemoteMachineResource>>().GetRemoteResources(1)).FileName);
                 // Then it shows the lobby's screen on the game, from its placeholder scene in base.apk's assets.
                 Assert.Contains(bootstrapper.Lobby, container.Resolve<Game>().Children);
+                // The running game, which the lobby's inner popups stand on, is the app's.
+                Assert.Same(container.Resolve<Game>(), ZALVETIA.Common.Model.Utils.Static.Game);
                 // The lobby's controller puts the machines' icons in its all-slots row, which scrolls.
                 Assert.NotNull(bootstrapper.Lobby.AllSlotsScrollArea);
                 // Machine 52 has no packaged icon: it shows the default icon that its remote picture is downloaded into.

@@ -2053,6 +2053,13 @@ namespace Machines.Tests
             configuration.StartProgressState["left_bowl"] = new List<int> { 0, 5 };
             var (game, machineScope) = await StartSlot414Async(host, server);
 
+            // A plain start shows its start popup over the slot, which closes as its start's animation ends.
+            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
+            bool StartPopup() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
+                .Any(node => node.StateMachine?.GetActiveStates().Any(state => state.Id == "start") == true);
+            host.RunUntil(StartPopup, "the start popup shows");
+            host.RunUntil(() => !StartPopup(), "the start popup closes");
+
             // Its generic state machine rests at idle on the start its route answered, its pots filled as the start tells them (their
             // thresholds' indexes).
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
@@ -2096,7 +2103,6 @@ namespace Machines.Tests
             {
                 machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
             }
-            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
             ButtonNode StartButton() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
                 .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node.BfSearch<ButtonNode>("start_button"))
                 .FirstOrDefault(button => button != null);
@@ -2260,6 +2266,8 @@ namespace Machines.Tests
                 // Its free spins' start popup and end popup (the separate popups'), each with its text.
                 ["slot/popups/start_freespins/scene.object"] = "control root show hide\nmtext freespins_text",
                 ["slot/popups/end_freespins/scene.object"] = "control root show hide\nmtext win_text",
+                // Its start popup, which starts in its start's animation.
+                ["slot/popups/start_slot/scene.object"] = "control root *start",
             }, customConfig: Slot414Config, gameConfig: Slot442GameConfig);
             return (game, machineScope);
         }

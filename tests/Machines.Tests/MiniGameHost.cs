@@ -56,6 +56,8 @@ namespace Machines.Tests
             _platform = new NullPlatform(new NullPlatformOptions { CurrentDirectory = _folder });
             _loop = (ThreadSyncContext)SynchronizationContext.Current;
             Game = new HostedGame(_platform);
+            // The running game, as the program sets it as it starts (the lobby's inner popups stand on it).
+            ZALVETIA.Common.Model.Utils.Static.Game = Game;
             // The loop turns its frames as fast as it can, not sixty a second as the device's view: each advances the game's time
             // by the view's fixed step (a sixtieth of a second), the engine's fixed time step.
             Game.IsFixedTimeStep = true;

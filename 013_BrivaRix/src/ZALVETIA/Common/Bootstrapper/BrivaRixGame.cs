@@ -19,6 +19,8 @@ namespace ZALVETIA.Common.Bootstrapper
         {
             _bootstrapper = bootstrapper;
             ApplicationExit = applicationExit;
+            // The running game, which the lobby's inner popups stand on.
+            ZALVETIA.Common.Model.Utils.Static.Game = this;
             Initialized += () => _bootstrapper.Run(this);
             Exited += OnTerminate;
         }

@@ -44,6 +44,7 @@ namespace ZALVETIA.Machines.Shared.Popups.StartSlot
 
             using (var popup = new StartSlotPopup(ResourceFactory, ScenePath))
             {
+                popup.Initialize();
                 popup.Init(_responseProvider.Current, AnimationName, IsPossibleClose);
                 await _stageHolder.CurrentStage.Screen.ShowModal(popup, token);
             }
