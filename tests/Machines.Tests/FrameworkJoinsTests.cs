@@ -58,7 +58,7 @@ namespace Machines.Tests
             var spins = 0;
             machine.Stop.Entered += () => spins++;
 
-            host.OnGameThread(() => session.AddToCoins(-session.CurrentCoins));
+            host.OnGameThread(() => session.AddToCoinsFromSlot(-session.CurrentCoins));
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => popup != null, "the out-of-coins popup opens");
             Assert.Equal(GameServer.StartingBalance, server.Balance);
@@ -66,7 +66,7 @@ namespace Machines.Tests
             // The host's popup closes once the player has coins again: the spin goes ahead.
             host.OnGameThread(() =>
             {
-                session.AddToCoins(GameServer.StartingBalance);
+                session.AddToCoinsFromSlot(GameServer.StartingBalance);
                 popup.Release();
             });
             host.RunUntil(() => spins == 1 && machine.ActiveStateIs(machine.Idle.Id), "the spin ends");

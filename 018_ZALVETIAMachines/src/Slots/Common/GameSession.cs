@@ -69,9 +69,7 @@ namespace Slots.Common
             }
         }
 
-        public void AddToCoinsFromSlot(long amount) => AddToCoins(amount);
-
-        public void AddToCoins(long amount)
+        public void AddToCoinsFromSlot(long amount)
         {
             CurrentCoins += amount;
             if (UserStatus != null)

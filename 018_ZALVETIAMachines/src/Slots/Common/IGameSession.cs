@@ -20,8 +20,5 @@ namespace Slots.Common
 
         /// <summary>Adds a win that a machine pays (negative where a machine takes a bet back).</summary>
         void AddToCoinsFromSlot(long amount);
-
-        /// <summary>Adds an award paid outside the reels (a prize bar, a jackpot).</summary>
-        void AddToCoins(long amount);
     }
 }
