@@ -229,14 +229,14 @@ namespace StandIns
         /// <summary>Whether the last answer started the wheel (its next route), not yet played.</summary>
         private static bool WheelOpen(MachineState state) => (string)state.MaasAnswer?["Route"]?["Next"] == "wheel";
 
-        /// <summary>The wheel: its coin wedges (see MachineConfiguration.WheelCoins).</summary>
+        /// <summary>The wheel: its coin wedges, then its free spins' (see MachineConfiguration.WheelCoins, WheelFreeSpins).</summary>
         private static JObject Wheel(MachineConfiguration configuration) => new JObject
         {
             ["WheelName"] = "wheel",
             ["CurrentCounter"] = 0,
             ["TotalCounter"] = 0,
-            ["Wedges"] = new JArray(configuration.WheelCoins.Select((coins, id) => new JObject
-                { ["WedgeId"] = id, ["Prize"] = new JObject { ["PrizeType"] = "COIN", ["Value"] = coins } }))
+            ["Wedges"] = new JArray(configuration.WheelCoins.Select(coins => ("COIN", coins)).Concat(configuration.WheelFreeSpins.Select(wedge => (wedge.Key, wedge.Value)))
+                .Select((prize, id) => new JObject { ["WedgeId"] = id, ["Prize"] = new JObject { ["PrizeType"] = prize.Item1, ["Value"] = prize.Item2 } }))
         };
 
         private async Task MaasWheel(HttpContext context)
@@ -253,8 +253,12 @@ namespace StandIns
                 }
                 else if (WheelOpen(state))
                 {
-                    var wedge = _random.Next(configuration.WheelCoins.Count);
-                    var win = configuration.WheelCoins[wedge] * state.LastBet;
+                    var wedge = _random.Next(configuration.WheelCoins.Count + configuration.WheelFreeSpins.Count);
+                    var win = wedge < configuration.WheelCoins.Count ? configuration.WheelCoins[wedge] * state.LastBet : 0;
+                    // (a free spins' wedge begins them)
+                    var freeSpins = wedge < configuration.WheelCoins.Count ? 0 : configuration.WheelFreeSpins.Values.ElementAt(wedge - configuration.WheelCoins.Count);
+                    if (freeSpins > 0)
+                        (state.FreeSpinsLeft, state.FreeSpinsTotal, state.FreeSpinsAmount) = (freeSpins, freeSpins, 0);
                     _balance += win;
                     answer = new JObject
                     {
@@ -263,6 +267,8 @@ namespace StandIns
                         ["AccumulatedWin"] = new JObject { ["Value"] = win },
                         ["WinType"] = new JObject { ["WinType"] = WinType(win, state.LastBet) },
                         ["Route"] = new JObject { ["Next"] = NextRoute(state) },
+                        ["FreeSpinWon"] = freeSpins > 0 ? new JObject { ["Amount"] = freeSpins } : null,
+                        ["FreeSpins"] = freeSpins > 0 ? new JObject { ["CurrentFreeSpinAmount"] = freeSpins, ["TotalFreeSpinAmount"] = freeSpins } : null,
                         ["UserBalance"] = new JObject { ["BalanceInCoins"] = _balance }
                     };
                     state.MaasRequestGuid = guid;

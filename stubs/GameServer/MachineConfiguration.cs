@@ -143,12 +143,20 @@ namespace StandIns
         /// A MAAS machine's wheel (450's): a paid spin that shows this many or more of WheelIcon starts it (its InitializedWheel:
         /// {Wheel: {WheelName, CurrentCounter, TotalCounter, Wedges: [{WedgeId, Prize: {PrizeType, Value}}]}}, the route it asks next
         /// wheel), whose answer (POST /ID/wheel {requestGUID}) plays it: a wedge drawn (PlayedWheel: {Wheel, WonWedgeId, SelectionId}),
-        /// its coins paid (WinInfo: {WinAmount}, AccumulatedWin: {Value}), the next route spin.
+        /// its coins paid (WinInfo: {WinAmount}, AccumulatedWin: {Value}) or its free spins begun (see WheelFreeSpins), the next route spin
+        /// or freeSpin.
         /// </summary>
         public int WheelForIcons = int.MaxValue;
 
         /// <summary>The wheel's wedges, each a coin prize (COIN) of this many bets.</summary>
         public List<int> WheelCoins = new List<int> { 1, 2, 5 };
+
+        /// <summary>
+        /// The wheel's free spins' wedges, after its coin wedges: each of its prize type (450's FS_WITH_2_FRAMES, FS_WITH_3_FRAMES,
+        /// FS_WITH_5_FRAMES) of this many free spins, which begin as the wheel's answer tells them (FreeSpinWon: {Amount}, FreeSpins,
+        /// the next route freeSpin) and play as a scatter's do.
+        /// </summary>
+        public Dictionary<string, int> WheelFreeSpins = new Dictionary<string, int>();
 
         /// <summary>The features the server tells beside each result, by trigger type (a denomination's bet ids, DENOMINATION).</summary>
         public Dictionary<string, List<object>> Features = new Dictionary<string, List<object>>();

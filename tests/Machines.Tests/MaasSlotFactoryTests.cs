@@ -958,30 +958,34 @@ namespace Machines.Tests
             Assert.Empty(errors.Errors);
         }
 
-        [Fact]
-        public async Task Slot450s_wheel_plays_from_a_spin_its_coin_prize_to_its_end_and_idle()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task Slot450s_wheel_plays_from_a_spin_its_coin_or_free_spins_prize_to_its_end_and_idle(bool freeSpins)
         {
             const int slot450 = 450;
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot450);
             // Its field as Slot450_built_...'s, no free spins; a paid spin's wheel icons (9) down reels 2 to 4 start its wheel, whose
-            // wedges are coins (2 and 5 bets).
+            // wedges are coins (2 and 5 bets), or its free spins' wedge (two free spins with two frames).
             var configuration = server.Configuration(slot450);
             configuration.Rows = 5;
             configuration.ScattersForFreeSpins = int.MaxValue;
             configuration.WheelIcon = 9;
             configuration.WheelForIcons = 15;
-            configuration.WheelCoins = new List<int> { 2, 5 };
+            configuration.WheelCoins = freeSpins ? new List<int>() : new List<int> { 2, 5 };
+            configuration.WheelFreeSpins = freeSpins ? new Dictionary<string, int> { ["FS_WITH_2_FRAMES"] = 2 } : new Dictionary<string, int>();
             configuration.Reels = configuration.Reels.Select((strip, reel) => reel >= 2 ? strip.ConvertAll(_ => 9) : strip).ToList();
             ILifetimeScope machineScope = null;
             var errors = new FeatureErrors();
             // Its wheel (its wedges' nodes, each with its coins' text, and its spin button: their names its config's, invented) and its
-            // start and end popups (their names its controllers'), the character's throw.
+            // start and end popups and the free spins' (their names its controllers'), the character's throw, its frame lines one a cell.
             var files = Slot450Files();
+            files["slot/frame_lines.polyline"] = Slot442Lines(25, 5);
             files["slot/scene.object"] = files["slot/scene.object"].Replace("control character idle_0", "control character idle_0 throw").Replace("button wheel_spin_button", "button wheel_spin_button on off")
                 + "\ncontrol wheel show spin default" + string.Concat(Enumerable.Range(0, 3).Select(item => $"\ncontrol item_{item} wh_0 @wheel\ntext coins_text @item_{item}"));
-            foreach (var popup in new[] { "start_wheel", "end_win" })
-                files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext total_win_text\nbutton back_button";
+            foreach (var popup in new[] { "start_wheel", "end_win", "start_freespins", "end_freespins", "end_freespins_nowin" })
+                files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext total_win_text\ntext freespins_text\ntext win_text\ntext frames_text\nbutton back_button\nbutton start_button";
             var game = await SlotFactoryTests.StartAsync(host, server, slot450, typeof(Slot450Builder), new EventAggregator(), register: builder =>
             {
                 // As the program registers them: its game, its feature errors' stream and the plugin screen that shows the machine.
@@ -995,16 +999,19 @@ namespace Machines.Tests
                     machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
             }, files: files, customConfig: Slot450Config, gameConfig: Slot442GameConfig);
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
-            var (visited, wins) = Slot409Watched(machine, "Stop", "Bonus", "RegularSpin", "Idle");
+            var (visited, wins) = Slot409Watched(machine, "Stop", "Bonus", "Scatter", "FreeSpin", "EndOfFreeSpins", "RegularSpin", "Idle");
 
-            // The paid spin starts the wheel, which, its spin button left, spins itself and pays its coins; the machine goes back to idle,
-            // the balance the server's less the bet and plus the spin's and the wheel's wins, as the session holds it.
+            // The paid spin starts the wheel, which, its spin button left, spins itself and pays its coins, or begins its free spins (its
+            // trigger popup shown), played to their end; the machine goes back to idle, the balance the server's less the bet and plus the
+            // spin's and the wheel's wins (the free spins', the last's telling them all), as the session holds it.
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the wheel ends in idle");
-            Assert.Equal(new[] { "Stop", "Bonus", "RegularSpin", "Idle" }, visited);
-            var wheel = machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot450.Model.Slot450MaasSpinModel>>().Current;
-            Assert.Contains(wheel.WinAmount, new[] { 2 * configuration.Bets[0], 5 * configuration.Bets[0] });
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins[0] + wheel.WinAmount, server.Balance);
+            Assert.Equal(freeSpins ? new[] { "Stop", "Bonus", "Scatter", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }
+                : new[] { "Stop", "Bonus", "RegularSpin", "Idle" }, visited);
+            var won = freeSpins ? wins[^1] : machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot450.Model.Slot450MaasSpinModel>>().Current.WinAmount;
+            if (!freeSpins)
+                Assert.Contains(won, new[] { 2 * configuration.Bets[0], 5 * configuration.Bets[0] });
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins[0] + won, server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
             Assert.Empty(errors.Errors);
         }
