@@ -2161,10 +2161,13 @@ namespace Machines.Tests
 
         /// <summary>
         /// 414's free spins: a paid spin's scatters give two, told by their start popup, which play on the free spins' engine (1) to
-        /// their end, their whole win told by their end popup, back on the base game's (0), and idle; each spin's win paid once.
+        /// their end, their whole win told by their end popup, back on the base game's (0), and idle; each spin's win paid once. In
+        /// the second row the first free spin's scatters win two more, told by the re-trigger's popup (its own scene).
         /// </summary>
-        [Fact]
-        public async Task Slot414s_free_spins_play_from_a_spin_to_their_end_and_idle_and_pay_their_wins_once()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task Slot414s_free_spins_play_from_a_spin_to_their_end_and_idle_and_pay_their_wins_once(bool reTriggered)
         {
             const int slot414 = 414;
             using var host = new MiniGameHost();
@@ -2178,7 +2181,8 @@ namespace Machines.Tests
             configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1 };
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var (visited, wins) = Slot409Watched(machine, "Stop", "Scatter", "FreeSpin", "EndOfFreeSpins", "Idle");
-            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ScattersForFreeSpins = int.MaxValue;
+            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ScattersForFreeSpins =
+                reTriggered && visited.Count(state => state == "Stop") < 2 ? 3 : int.MaxValue;
             var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
             var onFreeSpinsEngine = false;
             machine.GetState<Evtero.Fsm.BaseState>("EndOfFreeSpins").Entering += () => onFreeSpinsEngine = engines[1].Active && !engines[0].Active;
@@ -2189,16 +2193,22 @@ namespace Machines.Tests
             void Told(string text) => told[text] = host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
                 .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node.BfSearch<Evtero.Scene.V3.MultilineBitmapTextNode>(text))
                 .FirstOrDefault(node => node != null)?.TextRenderer.Text ?? told.GetValueOrDefault(text);
+            var reTriggerShown = false;
 
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() =>
             {
                 Told("freespins_text");
                 Told("win_text");
+                reTriggerShown |= host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
+                    .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Any(popup => popup.Node.BfSearch<ContainerNode>("retrigger") != null);
                 return visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle);
             }, "the free spins end in idle");
-            Assert.Equal(new[] { "Stop", "Scatter", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }, visited);
+            Assert.Equal(reTriggered
+                ? new[] { "Stop", "Scatter", "FreeSpin", "Stop", "Scatter", "FreeSpin", "Stop", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }
+                : new[] { "Stop", "Scatter", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }, visited);
             Assert.True(onFreeSpinsEngine && engines[0].Active && !engines[1].Active);
+            Assert.Equal(reTriggered, reTriggerShown);
             Assert.Equal("2", told["freespins_text"]);
             Assert.Equal(wins.Skip(1).Sum().ToString("#,0", System.Globalization.CultureInfo.InvariantCulture), told["win_text"]);
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins.Sum(), server.Balance);
@@ -2273,6 +2283,7 @@ namespace Machines.Tests
                 // Its free spins' start popup and end popup (the separate popups'), each with its text.
                 ["slot/popups/start_freespins/scene.object"] = "control root show hide\nmtext freespins_text",
                 ["slot/popups/end_freespins/scene.object"] = "control root show hide\nmtext win_text",
+                ["slot/popups/retrigger_freespins/scene.object"] = "control root show hide\nmtext freespins_text\nnode retrigger",
                 // Its start popup, which starts in its start's animation.
                 ["slot/popups/start_slot/scene.object"] = "control root *start",
             }, customConfig: Slot414Config, gameConfig: Slot442GameConfig);

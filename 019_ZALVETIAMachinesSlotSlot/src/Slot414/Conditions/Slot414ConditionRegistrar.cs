@@ -47,6 +47,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Conditions
 
             conditionProvider.RegisterCondition("IsReSpinsStart", new IsReSpinsStart<SpinResponse>().WrapWithProvider(_responseProvider));
             conditionProvider.RegisterCondition("IsFreeSpinsEnd", new IsFreeSpinsEnd<SpinResponse>().WrapWithProvider(_responseProvider));
+            // A free spin that won more free spins (its start popup's re-trigger).
+            conditionProvider.RegisterCondition("IsFreeSpinsReTrigger", new ResponseFuncCondition<SpinResponse>((current, previous) =>
+                current.IsScatter && (previous?.FreeSpins?.Count ?? 0) > 0).WrapWithProvider(_responseProvider));
             // The "Func" forms read the last answer when asked, and hold nothing before the first spin.
             conditionProvider.RegisterCondition("IsReSpinsFunc", new FuncCondition(() => _responseProvider.Current?.ReSpinCount > 0
                 || (_responseProvider.Previous?.ReSpinCount > 0)));

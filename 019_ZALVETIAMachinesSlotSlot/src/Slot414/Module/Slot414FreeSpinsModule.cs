@@ -1,7 +1,9 @@
 using Autofac;
+using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Shared.Popups;
 using ZALVETIA.Machines.Shared.Popups.FreeSpins;
 using ZALVETIA.Machines.Shared.Popups.FreeSpins.Controllers;
+using ZALVETIA.Machines.Shared.Popups.FreeSpins.Controllers.Common;
 using ZALVETIA.Machines.Shared.Popups.FreeSpins.Controllers.SeparatePopups;
 using ZALVETIA.Machines.Shared.Popups.FreeSpins.Modules.Infra;
 using ZALVETIA.Machines.Shared.Popups.FreeSpins.Modules.Structure.SeparatePopups;
@@ -43,6 +45,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Module {
 
             builder.RegisterType<Slot421FreeSpinsReTriggerAutoClosePopupController>().ExternallyOwned();
             builder.RegisterType<Slot421FreeSpinsReTriggerAutoCloseController>().As<IFreeSpinReTriggerPopupController>().InstancePerLifetimeScope();
+            // The start popup, or the re-trigger's where a free spin won more (as 421's and 384's modules hand theirs on; nothing did).
+            builder.Register(c => new FreeSpinsStartReTriggerPopupControllerDecorator(c.Resolve<IConditionProvider>(),
+                    c.Resolve<IFreeSpinReTriggerPopupController>(), c.Resolve<SeparatePopupsFreeSpinsStartAutoCloseWithButtonController>()))
+                .As<IFreeSpinStartPopupController>().InstancePerLifetimeScope();
         }
     }
 }

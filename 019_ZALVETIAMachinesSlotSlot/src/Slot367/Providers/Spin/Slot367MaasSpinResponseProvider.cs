@@ -10,7 +10,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot367.Providers.Spin
 {
     /// <summary>
     /// Hands the spin model to the engine as its spin response (as 424's): the field, the wins, the bet, the free spins
-    /// (begun on their first spin or where the spin won more) and the re-spins' counter and mode.
+    /// (begun on their first spin or where the spin won more, those it won) and the re-spins' counter and mode.
     /// </summary>
     public class Slot367MaasSpinResponseProvider : IProvider<Slot367MaasSpinModel, SpinResponse>
     {
@@ -38,6 +38,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot367.Providers.Spin
                 IsBegin = source.TotalFreeSpinCount > 0 && (source.CurrentFreeSpinCount == source.TotalFreeSpinCount || source.NewFreeSpinCount > 0),
             };
             target.IsScatter = source.NewFreeSpinCount > 0;
+            target.NewFreeSpinsCount = source.NewFreeSpinCount;
             target.Features = new List<FeatureMessage>();
             target.ReSpinCount = source.ReSpinCount;
             target.TotalReSpins = source.TotalReSpinCount;
