@@ -375,8 +375,13 @@ namespace StandIns
 
                         var freeAnswer = free || reSpin && state.FreeSpinsTotal > 0;
                         // (re-spins that gather free spins begin them as the last ends, their multiplier the free spins'; told in
-                        // FreeSpins, not won as a scatter's FreeSpinWon)
-                        if (reSpin && state.ReSpinsLeft == 0 && configuration.ReSpinsIconValues.Count > 0)
+                        // FreeSpins, not won as a scatter's FreeSpinWon; a free spin's add them to those left, the free spins kept)
+                        if (reSpin && state.ReSpinsLeft == 0 && configuration.ReSpinsIconValues.Count > 0 && freeSpinsTotal > 0)
+                        {
+                            state.FreeSpinsLeft = freeSpinsLeft += Gathered(configuration, state, "FreeSpins", 0);
+                            state.FreeSpinsTotal += Gathered(configuration, state, "FreeSpins", 0);
+                        }
+                        else if (reSpin && state.ReSpinsLeft == 0 && configuration.ReSpinsIconValues.Count > 0)
                         {
                             state.FreeSpinsLeft = state.FreeSpinsTotal = freeSpinsLeft = Gathered(configuration, state, "FreeSpins", 0);
                             (state.FreeSpinsAmount, state.FreeSpinsMultiplier) = (0, Gathered(configuration, state, "Multiplier", 1));

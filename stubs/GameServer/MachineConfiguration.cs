@@ -116,7 +116,8 @@ namespace StandIns
         /// here carries its value, {Type: FreeSpins or Multiplier, Value}. From the spin that gives re-spins to the last re-spin the
         /// answers tell the cells they newly hold (NewStickyIcons: {Positions: ["line,reel"]}), the values of all held (IconValues:
         /// [{Type, Value, Position}]) and the free spins gathered (FsFeatureData: {FsAmount, Multiplier}, the free spins' values
-        /// summed, the multipliers' summed on 1); the last re-spin begins those free spins, whose wins are paid times the multiplier.
+        /// summed, the multipliers' summed on 1); the last re-spin begins those free spins, whose wins are paid times the multiplier
+        /// (a free spin's re-spins add them to the free spins left and their total, the free spins' win and multiplier kept).
         /// </summary>
         public Dictionary<int, (string Type, int Value)> ReSpinsIconValues = new Dictionary<int, (string, int)>();
 

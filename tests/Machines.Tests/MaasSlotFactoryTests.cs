@@ -331,7 +331,8 @@ namespace Machines.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public async Task Slot455s_free_spins_from_a_spins_scatters_or_the_start_play_to_their_end_and_idle(bool recovered)
+        [InlineData(false, true)]
+        public async Task Slot455s_free_spins_from_a_spins_scatters_or_the_start_play_to_their_end_and_idle(bool recovered, bool reSpins = false)
         {
             const int slot455 = 455;
             using var host = new MiniGameHost();
@@ -353,8 +354,22 @@ namespace Machines.Tests
             var errors = new FeatureErrors();
             var (game, machineScope) = await StartSlot455Async(host, server, session, errors);
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
-            var (visited, _) = Slot409Watched(machine, "Stop", "Scatter", "FreeSpin", "EndOfFreeSpins", "Idle");
+            var (visited, _) = Slot409Watched(machine, "Stop", "Scatter", "FreeSpin", "EndOfFreeSpins", "Idle", "ExtraWin", "BeginRespins", "Respins", "EndOfRespins", "BeginFreeSpins");
             machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ScattersForFreeSpins = int.MaxValue;
+            // Its re-spins' row: the last free spin (no scatters) gives three re-spins, whose reel 4 lands three multiplier scatters (9).
+            var freeSpins = 0;
+            if (reSpins)
+            {
+                configuration.FreeSpinsReSpins = true;
+                configuration.ReSpinsReels.AddRange(new[] { 1, 3, 4, 5, 9 }.Select(icon => new List<int> { icon }));
+                configuration.ReSpinsStickyIcons = new Dictionary<int, int> { [10] = 0, [9] = 0 };
+                configuration.ReSpinsIconValues = new Dictionary<int, (string, int)> { [10] = ("FreeSpins", 2), [9] = ("Multiplier", 1) };
+                machine.GetState<Evtero.Fsm.BaseState>("FreeSpin").Entering += () =>
+                {
+                    configuration.ReSpinsForIcons = ++freeSpins == 2 ? 0 : int.MaxValue;
+                    configuration.Reels = new[] { new List<int> { 1, 2, 3 }, new List<int> { 4 }, new List<int> { 5 }, new List<int> { 6 }, new List<int> { 7 } }.ToList();
+                };
+            }
 
             // The spin's scatters begin the free spins (its scatter worker: their animation, the start popup), or the start recovers
             // the one left (its free spin entered as it loads), played on the free spins' engine to their end and idle; the server's balance less the bet, as the session
@@ -362,7 +377,9 @@ namespace Machines.Tests
             if (!recovered)
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
-            Assert.Equal(new[] { "Stop", "Scatter", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }.Skip(recovered ? 5 : 0), visited);
+            // (the last free spin's re-spins: their end ends the free spins, and its extra win plays on to idle)
+            Assert.Equal(new[] { "Stop", "Scatter", "FreeSpin", "Stop", "FreeSpin", "Stop" }.Concat(reSpins ? new[] { "BeginRespins", "Respins", "Stop", "Respins", "Stop",
+                "Respins", "Stop", "EndOfRespins", "EndOfFreeSpins", "ExtraWin" } : new[] { "EndOfFreeSpins" }).Append("Idle").Skip(recovered ? 5 : 0), visited);
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0], server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
             Assert.Empty(errors.Errors);

@@ -6,6 +6,7 @@ using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Slot.Slot.Slot455.BonusGame;
 using Evtero.Fsm;
+using ZALVETIA.Machines.Slot.RespinsSlot.Transitions;
 using GameStateMachine = ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot455.StateMachine
@@ -77,6 +78,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.StateMachine
 
 			// When re-spins end, the flow always continues into free spins.
 			builder.From("EndOfRespins").MakeTransitionTo<ConditionalResponseTransition<TResponse>>("BeginFreeSpins", t => new(t, ResponseHolder, alwaysTrueCondition));
+			// Re-spins won in the last free spin end the free spins (their extra win read there).
+			builder.From("EndOfRespins").RemoveTransitionTo<EndRespinsToEndFreeSpin<TResponse>>("EndOfFreeSpins")
+				.MakeTransitionTo("EndOfFreeSpins", t => new EndRespinsToEndFreeSpin<TResponse>(t, ResponseHolder, conditionForRespinInLastFreeSpinSpin));
 		}
 	}
 	
