@@ -504,30 +504,8 @@ namespace Machines.Tests
                 played.Add((long)Newtonsoft.Json.Linq.JObject.Parse(await (await http.PostAsync($"{server.Url}/{slot442}/{route}", new StringContent(body))).Content.ReadAsStringAsync())["WinInfo"]["WinAmount"]);
                 configuration.ScattersForFreeSpins = int.MaxValue;
             }
-            ILifetimeScope machineScope = null;
-            // Its free spins' popups, its random features' holder and its background (their names theirs; its states invented), its
-            // frame lines one a cell (the scatters' frames are those of their cells).
-            var files = Slot442Files();
-            files["slot/scene.object"] += "\nnode sticky_holder_0 500x300\ncontrol slot_ctrl bg fs rs";
-            files["slot/frame_lines_0.polyline"] = Slot442Lines(30, 6);
-            foreach (var popup in new[] { "start_freespins", "end_freespins", "end_freespins_nowin" })
-                files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext freespins_text\ntext win_text";
-            // (its re-spins' bowls, their sound and its popups)
-            files["slot/scene.object"] += "\ncontrol bowl_11 static hide\ncontrol bowl_12 static hide";
-            files["slot/sounds.object"] = "control bowl_trigger_sound\nsound bowl_trigger_player @bowl_trigger_sound";
-            files["slot/popups/re_spins/start_0.object"] = "control root show hide\ntext respin_text\nbutton start_button";
-            files["slot/popups/end_respins/scene.object"] = "control root show hide\ntext win_text\ntext respin_text";
-            var game = await SlotFactoryTests.StartAsync(host, server, slot442, typeof(Slot442Builder), new EventAggregator(), register: builder =>
-            {
-                // As the program registers them: its game and the plugin screen that shows the machine (the popups' stage).
-                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
-                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
-                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
-                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
-                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
-                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
-                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
-            }, files: files, customConfig: Slot442Config, gameConfig: Slot442GameConfig);
+            var files = Slot442FeatureFiles();
+            var (game, machineScope) = await StartSlot442Async(host, server, files);
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var (visited, wins) = Slot409Watched(machine, "Stop", "FreeSpin", "BeginRespins", "EndOfRespins", "EndOfFreeSpins", "Idle");
             machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ScattersForFreeSpins = int.MaxValue;
@@ -550,6 +528,73 @@ namespace Machines.Tests
                 .Concat(new[] { "EndOfFreeSpins", "Idle" }).Skip(recovered ? 3 : 0), visited);
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + (recovered ? played[0] : wins[0]) + (long)machine.GetStop().CurrentResponse.FreeSpinsAmount, server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+        }
+
+        [Fact]
+        public async Task Slot442s_re_spins_play_from_a_paid_spin_to_their_end_and_idle_and_pay_their_win_once()
+        {
+            const int slot442 = 442;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot442);
+            // Its field as Slot442_built_...'s, no free spins; the paid spin's reel 0 (five of icon 1, each winning on its own) gives
+            // three re-spins, which give no more.
+            var configuration = server.Configuration(slot442);
+            configuration.Rows = 5;
+            configuration.Reels.Add(new List<int>(configuration.Reels[0]));
+            configuration.Lines = configuration.Lines.ConvertAll(line => new[] { line[0], line[1], line[2], line[3], line[4], line[4] });
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            configuration.Reels[0] = configuration.Reels[0].ConvertAll(_ => 1);
+            configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1 };
+            (configuration.ReSpinsIcon, configuration.ReSpinsForIcons) = (1, 5);
+            var (game, machineScope) = await StartSlot442Async(host, server, Slot442FeatureFiles());
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var (visited, wins) = Slot409Watched(machine, "Stop", "BeginRespins", "EndOfRespins", "Idle");
+            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ReSpinsForIcons = int.MaxValue;
+
+            // The paid spin begins them, the machine asks for each to their end and idle; the balance the server's less the bet and
+            // plus the spin's and re-spins' wins (the last re-spin's tells them all), as the session holds it.
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the re-spins end in idle");
+            Assert.Equal(new[] { "Stop", "BeginRespins", "Stop", "Stop", "Stop", "EndOfRespins", "Idle" }, visited);
+            var reSpinsWin = machine.GetStop().CurrentResponse.WinAmount;
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins[0] + reSpinsWin, server.Balance);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+        }
+
+        /// <summary>442's machine built by its builder through the factory on its files and config: the game and its module's scope.</summary>
+        private static async Task<(GraphicsSlotGame<BaseReelsGame> Game, ILifetimeScope Scope)> StartSlot442Async(MiniGameHost host, GameServer server,
+            Dictionary<string, string> files)
+        {
+            ILifetimeScope machineScope = null;
+            var game = await SlotFactoryTests.StartAsync(host, server, 442, typeof(Slot442Builder), new EventAggregator(), register: builder =>
+            {
+                // As the program registers them: its game and the plugin screen that shows the machine (the popups' stage).
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: files, customConfig: Slot442Config, gameConfig: Slot442GameConfig);
+            return (game, machineScope);
+        }
+
+        /// <summary>442's files for its features: its free spins' popups, its random features' holder and its background (their names
+        /// theirs; its states invented), its frame lines one a cell (the scatters' frames are those of their cells).</summary>
+        private static Dictionary<string, string> Slot442FeatureFiles()
+        {
+            var files = Slot442Files();
+            files["slot/scene.object"] += "\nnode sticky_holder_0 500x300\ncontrol slot_ctrl bg fs rs";
+            files["slot/frame_lines_0.polyline"] = Slot442Lines(30, 6);
+            foreach (var popup in new[] { "start_freespins", "end_freespins", "end_freespins_nowin" })
+                files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext freespins_text\ntext win_text";
+            // (its re-spins' bowls, their sound and its popups)
+            files["slot/scene.object"] += "\ncontrol bowl_11 static hide\ncontrol bowl_12 static hide";
+            files["slot/sounds.object"] = "control bowl_trigger_sound\nsound bowl_trigger_player @bowl_trigger_sound";
+            files["slot/popups/re_spins/start_0.object"] = "control root show hide\ntext respin_text\nbutton start_button";
+            files["slot/popups/end_respins/scene.object"] = "control root show hide\ntext win_text\ntext respin_text";
+            return files;
         }
 
         [Fact]
