@@ -224,6 +224,9 @@ namespace Machines.Tests
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot455);
             server.Configuration(slot455).ScattersForFreeSpins = int.MaxValue;
+            // Its first three reels all icon 1: every line wins.
+            for (var reel = 0; reel < 3; reel++)
+                server.Configuration(slot455).Reels[reel] = server.Configuration(slot455).Reels[reel].ConvertAll(_ => 1);
             ILifetimeScope machineScope = null;
             // Its engines' icon holders (the multi-engine convention's names): the regular and free spins' engines over the
             // view, the re-spins' a row each.
@@ -255,7 +258,7 @@ namespace Machines.Tests
             Assert.True(game.GameFeatureManager.ValidateBet());
 
             // A spin's answer comes on its route, its field turned reel by reel; the reels stop on it and the machine is idle
-            // again, the server's balance less the bet and plus the win.
+            // again, the server's balance less the bet and plus the win, the footer's win the spin's (its footer worker's set-at-once win).
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle"), "the spin ends");
             var spin = machine.GetStop().CurrentResponse;
@@ -269,6 +272,8 @@ namespace Machines.Tests
             }
             var configuration = server.Configuration(slot455);
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
+            Assert.True(spin.WinAmount > 0);
+            Assert.Equal(spin.WinAmount, machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.WinAmount.FooterWinAmountController>().CurrentWinAmount);
         }
 
         [Theory]

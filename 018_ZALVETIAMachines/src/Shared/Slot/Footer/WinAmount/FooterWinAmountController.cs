@@ -1,24 +1,30 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Slots.Common;
 using ZALVETIA.Machines.Slot.Footer;
 
 namespace ZALVETIA.Machines.Shared.Slot.Footer.WinAmount
 {
     /// <summary>
     /// The win amount on the slot's footer as the MAAS machines' workers set it, count it up and add to it: the amount is
-    /// kept here and shown on the footer (FooterComponent's footer, made when the slot loads) each time it changes.
+    /// kept here and shown on the footer (FooterComponent's footer, made when the slot loads) each time it changes. The
+    /// win the workers set at once (DefaultUpdateWinEvent) is heard on the machine's event aggregator until its scope ends.
     /// </summary>
-    public class FooterWinAmountController : IFooterWinAmountController, IFooterWinAmountCalculatorController
+    public class FooterWinAmountController : IFooterWinAmountController, IFooterWinAmountCalculatorController,
+        IListener<DefaultUpdateWinEvent>, IDisposable
     {
         /// <summary>Milliseconds between two steps of a count-up.</summary>
         private const int STEP_DURATION = 33;
 
         private readonly FooterComponent _footerComponent;
+        private readonly IEventAggregator _eventAggregator;
 
-        public FooterWinAmountController(FooterComponent footerComponent)
+        public FooterWinAmountController(FooterComponent footerComponent, IEventAggregator eventAggregator)
         {
             _footerComponent = footerComponent;
+            _eventAggregator = eventAggregator;
+            _eventAggregator.AddListener(this);
         }
 
         public long CurrentWinAmount { get; private set; }
@@ -69,6 +75,16 @@ namespace ZALVETIA.Machines.Shared.Slot.Footer.WinAmount
                 return;
             }
             _ = AddAmountAsync(winAmount, animDuration, CancellationToken.None);
+        }
+
+        public void Handle(DefaultUpdateWinEvent message)
+        {
+            SetAmount(message.WinAmount);
+        }
+
+        public void Dispose()
+        {
+            _eventAggregator.RemoveListener(this);
         }
 
         protected virtual void ShowAmount(long winAmount)

@@ -1,3 +1,4 @@
+using Slots.Common;
 using ZALVETIA.Machines.Slot.Footer;
 
 namespace ZALVETIA.Machines.Shared.Slot.Footer.WinAmount
@@ -10,8 +11,8 @@ namespace ZALVETIA.Machines.Shared.Slot.Footer.WinAmount
     {
         private readonly string _noValueText;
 
-        public FooterWinAmountNoZeroValueController(FooterComponent footerComponent, string noValueText)
-            : base(footerComponent)
+        public FooterWinAmountNoZeroValueController(FooterComponent footerComponent, IEventAggregator eventAggregator, string noValueText)
+            : base(footerComponent, eventAggregator)
         {
             _noValueText = noValueText;
         }
