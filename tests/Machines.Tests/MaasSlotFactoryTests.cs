@@ -813,23 +813,34 @@ namespace Machines.Tests
         [Theory]
         [InlineData("ReSpins", "Stop,BeginRespins,Respins,Stop,Respins,Stop,Respins,Stop,EndOfRespins,Idle")]
         [InlineData("InstantWin", "Stop,InstantWinState,Idle")]
+        [InlineData("FreeSpins", "Stop,Scatter,FreeSpin,Stop,FreeSpin,Stop,EndOfFreeSpins,Idle")]
         public async Task Slot424s_features_play_from_a_spin_to_their_end_and_idle(string feature, string steps)
         {
             const int slot424 = 424;
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot424);
             var configuration = server.Configuration(slot424);
-            // Its re-spins: every paid spin gives three; its instant win: every paid spin wins one (five times its bet).
+            // Its re-spins: every paid spin gives three; its instant win: every paid spin wins one (five times its bet); its free
+            // spins: a paid spin's scatters (10) down reels 2 to 4 win two, which win none (none counts as scatters once it stops);
+            // reel 0's icons (1) each win on their own, so that every spin wins.
             configuration.ReSpinsForIcons = feature == "ReSpins" ? 0 : int.MaxValue;
             configuration.InstantWinForIcons = feature == "InstantWin" ? 0 : int.MaxValue;
+            configuration.FreeSpinsWon = 2;
+            if (feature == "FreeSpins")
+            {
+                configuration.Reels = new[] { new List<int> { 1 }, new List<int> { 4 }, new List<int> { 10 }, new List<int> { 10 }, new List<int> { 10 } }.ToList();
+                configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1 };
+            }
             var errors = new FeatureErrors();
             var (game, machineScope) = await StartSlot424Async(host, server, Slot424Files(), errors);
+            configuration.ScattersForFreeSpins = feature == "FreeSpins" ? 3 : int.MaxValue;
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var visited = new List<string>();
-            foreach (var state in new[] { "Stop", "InstantWinState", "BeginRespins", "Respins", "EndOfRespins", "Idle" })
+            foreach (var state in new[] { "Stop", "InstantWinState", "Scatter", "FreeSpin", "EndOfFreeSpins", "BeginRespins", "Respins", "EndOfRespins", "Idle" })
             {
                 machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
             }
+            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ScattersForFreeSpins = int.MaxValue;
             // The re-spins' engines (one a cell, of its reel's height) as the last re-spin stops them, and its view's cells.
             var activator = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot424.ReelEngine.Slot424EngineActivator>();
             var (stopped, told) = (new List<int>(), new List<int>());
@@ -1563,6 +1574,9 @@ namespace Machines.Tests
             };
             for (var engine = 0; engine < 110; engine++)
                 files[$"slot/frame_lines_{engine}.polyline"] = Slot442Lines(1, 1);
+            // Its free spins' popups (the separate popups').
+            foreach (var popup in new[] { "start_freespins", "end_freespins", "end_freespins_nowin" })
+                files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext freespins_text\ntext win_text\nbutton start_button";
             return files;
         }
 
