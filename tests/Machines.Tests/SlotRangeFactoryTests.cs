@@ -1062,6 +1062,22 @@ namespace Machines.Tests
             });
         }
 
+        /// <summary>A machine's reels show the answer's view, every row, after a spin that wins on a line.</summary>
+        [Theory]
+        [InlineData(99)] // the free-fall reels: each symbol falls back onto its row with the answer's icon
+        [InlineData(90)] // its own engine, its long icons off its strips
+        public async Task A_machines_reels_show_the_answers_view_after_a_line_wins_stop(int machine)
+        {
+            using var host = RangeHost();
+            var longIcons = machine == 90 ? new[] { 1, 3, 4, 5 } : new int[0];
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line,
+                c => c.Reels = c.Reels.Select(strip => strip.Select(icon => longIcons.Contains(icon) ? 8 : icon).ToList()).ToList(), null, game => (server, bet) =>
+                {
+                    var view = game.ResponseWrapper.SpinResult.viewReels;
+                    Assert.Equal(view, view.Select((cells, row) => cells.Select((_, reel) => game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, row)).ToList()).ToList());
+                }));
+        }
+
         /// <summary>
         /// A newer slot's footer stands on the slot's scene: drawn with it, and updated once a frame whether the slot runs or is
         /// paused (its tickable updates it then).

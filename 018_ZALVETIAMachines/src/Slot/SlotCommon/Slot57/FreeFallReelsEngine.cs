@@ -27,6 +27,17 @@ namespace ZALVETIA.Machines.Slot.SlotCommon.Slot57
             InternalConfig = new Slot57InternalReelsConfig(config);
         }
 
+        /// <summary>
+        /// Each row's symbol is numbered by its row, as a stop and a fall map it (<see cref="ShowIcon"/>): numbered as a
+        /// strip's, bottom up, a stale row's number hid the row a stop maps, which showed that row's old icon.
+        /// </summary>
+        protected override void InitializeEntities()
+        {
+            for (var reel = 0; reel < InternalConfig.ReelCount; reel++)
+                for (var line = 0; line < InternalConfig.LineCount; line++)
+                    EntityCache[reel, line] = EntityFactory.CreateAndInitialize(reel, line, line, 0, (uint)line);
+        }
+
         protected virtual AfterAccelerationSystem CreateAfterAccelerationSystem()
         {
             return new AfterAccelerationSystem(EntitiesEngine, InternalConfig);
