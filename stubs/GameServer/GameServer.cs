@@ -1287,6 +1287,8 @@ namespace StandIns
             public int FreeSpinsMultiplier = 1;
             /// <summary>The orbs each bowl holds, the kind of the free spins the mini game gives (or plays) and their multiplier.</summary>
             public Dictionary<string, int> Orbs = new Dictionary<string, int>();
+            /// <summary>The progressions' counts by their keys (see MachineConfiguration.ProgressCheckPoints).</summary>
+            public Dictionary<string, int> ProgressCounts = new Dictionary<string, int>();
             public int OrbMode;
             public int Multiplier = 1;
             public bool BonusOpen;

@@ -34,7 +34,7 @@
 // AccumulatedWin ({Value}, the free spins' win so far; a re-spin's outside free spins the re-spins', as 414's and 442's read it), a re-spin's
 // ReSpinAccumulatedWin ({Value}, the re-spins' win so far, as 417's, 424's, 451's and 455's read it), the spin's that gives re-spins
 // RespinsWon ({Rewards: [{ModeId, Amount}]}: their mode and count, as 417's, 442's and 451's spins read them), a paid spin's InstantWin (see
-// MachineConfiguration.InstantWinIcon), where the machine has orbs its OrbMode and the bowls' and
+// MachineConfiguration.InstantWinIcon), its progressions' ProgressUpdate (see MachineConfiguration.ProgressCheckPoints), where the machine has orbs its OrbMode and the bowls' and
 // multiplier's Milestones ({NAME: {Total}}) and MilestonesUpdate ({NAME: {Added, Total}}), where the machine has belt awards the
 // belts' coin prizes its scatters won (BeltAwards: see MachineConfiguration.BeltAwards)}; the field is row by row, as
 // the classic routes' view (the machines' route providers turn it reel by reel); the payload's keys are "lineIndex:win"
@@ -437,6 +437,19 @@ namespace StandIns
                         if (configuration.OrbIcons.Count > 0)
                         {
                             Orbs(configuration, state, answer, spin["viewReels"].SelectMany(row => row).Select(icon => (int)icon).ToList(), free, reSpin);
+                        }
+
+                        // (its progressions' checkpoints, see MachineConfiguration.ProgressCheckPoints)
+                        if (configuration.ProgressCheckPoints.Count > 0)
+                        {
+                            var icons = spin["viewReels"].SelectMany(row => row).Count(icon => (int)icon == configuration.ProgressIcon);
+                            answer["ProgressUpdate"] = new JObject { ["Items"] = new JObject(configuration.ProgressCheckPoints.Select(progress =>
+                            {
+                                var before = state.ProgressCounts.GetValueOrDefault(progress.Key, configuration.StartProgressState.GetValueOrDefault(progress.Key)?.LastOrDefault() ?? 0);
+                                var after = state.ProgressCounts[progress.Key] = before + icons;
+                                return new JProperty(progress.Key, new JObject { ["CheckPointsDelta"] = new JArray(progress.Value.Where(point => point > before && point <= after)),
+                                    ["CheckPointsTotal"] = new JArray(progress.Value.Where(point => point <= after)) });
+                            })) };
                         }
 
                         if (free && configuration.WheelIcons.Count > 0)

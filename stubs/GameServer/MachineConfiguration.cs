@@ -134,6 +134,14 @@ namespace StandIns
         public Dictionary<string, List<int>> StartProgressState = new Dictionary<string, List<int>>();
 
         /// <summary>
+        /// A MAAS machine's progressions in play, by their keys (414's pots): each ProgressIcon a paid, free or re-spin shows adds one
+        /// to every key, counted on from its StartProgressState's last checkpoint; the answer tells the key's checkpoints of these that
+        /// the spin passed and all it has passed (ProgressUpdate: {Items: {KEY: {CheckPointsDelta, CheckPointsTotal}}}); none told where empty.
+        /// </summary>
+        public Dictionary<string, List<int>> ProgressCheckPoints = new Dictionary<string, List<int>>();
+        public int ProgressIcon;
+
+        /// <summary>
         /// A MAAS machine's mini game: a paid spin that shows this many or more of the icon opens it (the route it asks
         /// next is miniGame), whose answer gives FreeSpinsWon free spins.
         /// </summary>

@@ -2183,8 +2183,13 @@ namespace Machines.Tests
             // A spin that gives re-spins runs its re-spins' begin workers (the footer to busy, the progression beside the
             // win lines, the begin: its start popup, tapped as a player would), its re-spins' starts and stops, each going on
             // from its stop, and their end (its end popup) back to idle; the session's coins the server's balance, the re-spins'
-            // win paid as they end (each re-spin wins three of a kind on every line).
+            // win paid as they end (each re-spin wins three of a kind on every line). Its progression, beside its win lines, fills the
+            // left pot past its next checkpoint (10) as the answer tells it, its lion puffing up: the spin's first reel all cash icons
+            // (12), five from its 5.
             configuration.ReSpinsForIcons = 0;
+            (configuration.ProgressIcon, configuration.ProgressCheckPoints["left_bowl"]) = (12, new List<int> { 0, 5, 10 });
+            configuration.Reels[0] = Enumerable.Repeat(12, 5).ToList();
+            var leftLion = new List<string>();
             configuration.ReSpinsReels.AddRange(new[] { 1, 1, 1, 2, 2 }.Select(icon => new List<int> { icon }));
             var visited = new List<string>();
             foreach (var state in new[] { "Stop", "BeginRespins", "Respins", "EndOfRespins", "Idle" })
@@ -2198,6 +2203,7 @@ namespace Machines.Tests
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() =>
             {
+                leftLion.Add(Pot("lion_left_bowl"));
                 var button = StartButton();
                 if (button != null)
                 {
@@ -2208,6 +2214,7 @@ namespace Machines.Tests
                 return visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle);
             }, "the re-spins end in idle");
             Assert.True(popupShown);
+            Assert.Contains("puff_up", leftLion);
             Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "Idle" }, visited);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
@@ -2356,7 +2363,7 @@ namespace Machines.Tests
                 // states invented).
                 ["slot/scene.object"] = Slot414Files()["slot/scene.object"] + "\ncontrol footer_splash win\ncontrol ray_footer_left play play_extended"
                     + "\ncontrol ray_footer_right play play_extended\ncontrol winboxes pos_1 pos_2 hide\ncontrol winbox_left intro hide"
-                    + "\ncontrol winbox_right intro hide\ntext txt_winbox_left\ntext txt_winbox_right\ncontrol pot_left default pot_0 pot_1\ncontrol pot_right default pot_0 pot_1",
+                    + "\ncontrol winbox_right intro hide\ntext txt_winbox_left\ntext txt_winbox_right\ncontrol pot_left default pot_0 pot_1\ncontrol pot_right default pot_0 pot_1\ncontrol lion_left_bowl puff_up",
                 ["slot/sounds.object"] = "control winbox\nsound winbox_player @winbox",
                 ["slot/popups/start_respins/scene.object"] = "control root show idle hide\ntext respin_text\nbutton start_button",
                 // (its end popup closes as its idle ends, the single structure's way; the placeholder's root rests in idle)
