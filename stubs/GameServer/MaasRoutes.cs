@@ -265,6 +265,7 @@ namespace StandIns
                         ["PlayedWheel"] = new JObject { ["Wheel"] = Wheel(configuration), ["WonWedgeId"] = wedge, ["SelectionId"] = 0 },
                         ["WinInfo"] = new JObject { ["WinAmount"] = win },
                         ["AccumulatedWin"] = new JObject { ["Value"] = win },
+                        ["WheelAccumulatedWin"] = new JObject { ["Value"] = win },
                         ["WinType"] = new JObject { ["WinType"] = WinType(win, state.LastBet) },
                         ["Route"] = new JObject { ["Next"] = NextRoute(state) },
                         ["FreeSpinWon"] = freeSpins > 0 ? new JObject { ["Amount"] = freeSpins } : null,

@@ -152,7 +152,7 @@ namespace StandIns
         /// A MAAS machine's wheel (450's): a paid spin that shows this many or more of WheelIcon starts it (its InitializedWheel:
         /// {Wheel: {WheelName, CurrentCounter, TotalCounter, Wedges: [{WedgeId, Prize: {PrizeType, Value}}]}}, the route it asks next
         /// wheel), whose answer (POST /ID/wheel {requestGUID}) plays it: a wedge drawn (PlayedWheel: {Wheel, WonWedgeId, SelectionId}),
-        /// its coins paid (WinInfo: {WinAmount}, AccumulatedWin: {Value}) or its free spins begun (see WheelFreeSpins), the next route spin
+        /// its coins paid (WinInfo: {WinAmount}, AccumulatedWin and WheelAccumulatedWin: {Value}) or its free spins begun (see WheelFreeSpins), the next route spin
         /// or freeSpin.
         /// </summary>
         public int WheelForIcons = int.MaxValue;

@@ -1524,6 +1524,57 @@ namespace Machines.Tests
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
+        [Fact]
+        public async Task Slot421s_wheel_plays_from_a_spin_its_coin_prize_to_its_end_and_idle()
+        {
+            const int slot421 = 421;
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, slot421);
+            // Its field as Slot421_built_...'s, no free spins; a paid spin's icons 9 down reels 2 to 4 start its wheel, whose wedges
+            // are coins (2 and 5 bets).
+            var configuration = server.Configuration(slot421);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            configuration.WheelIcon = 9;
+            configuration.WheelForIcons = 9;
+            configuration.WheelCoins = new List<int> { 2, 5 };
+            configuration.Reels = configuration.Reels.Select((strip, reel) => reel >= 2 ? strip.ConvertAll(_ => 9) : strip).ToList();
+            ILifetimeScope machineScope = null;
+            var session = new GameSession();
+            session.UpdateData(null, new UserStatusModel { BalanceInCoins = GameServer.StartingBalance });
+            // Its wheel (its container's rest state, the turning wheel, its wedges' nodes with their coins' texts, its spin button's
+            // states, its background sound: their names its classes') and its start and end popups (their ids its controllers').
+            var files = Slot421Files();
+            files["slot/scene.object"] = files["slot/scene.object"].Replace("control wheel_container show hide", "control wheel_container show hide default")
+                .Replace("button spin_button", "button spin_button up dis") + "\nnode wheel @wheel_content"
+                + string.Concat(Enumerable.Range(0, 2).Select(item => $"\ncontrol item_{item} win static @wheel_content\ntext coin_text_{item} @wheel_content"));
+            files["slot/sounds.object"] = "control bonus_wheel_bg sound stop_sound";
+            foreach (var popup in new[] { "startWheelPopup", "endWheelPopup" })
+                files[$"slot/popups/bonus_wheel/{popup}.object"] = "control root show hide\nmtext spin_count_text\nmtext total_win_text\nbutton start_button\nbutton back_button";
+            var game = await SlotFactoryTests.StartAsync(host, server, slot421, typeof(Slot421Builder), new EventAggregator(), register: builder =>
+            {
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: files, session: session, customConfig: Slot421Config, gameConfig: Slot442GameConfig);
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var (visited, wins) = Slot409Watched(machine, "Stop", "Bonus", "Idle");
+
+            // The paid spin starts the wheel, which, its spin button left, spins itself onto the wedge the server drew and pays its
+            // coins; the machine goes back to idle, the balance the server's less the bet and plus the spin's and the wheel's wins, as
+            // the session holds it.
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the wheel ends in idle");
+            Assert.Equal(new[] { "Stop", "Bonus", "Idle" }, visited);
+            var wheel = machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot421.Model.Slot421MaasSpinModel>>().Current;
+            Assert.Contains(wheel.WinAmount, new[] { 2 * configuration.Bets[0], 5 * configuration.Bets[0] });
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins[0] + wheel.WinAmount, server.Balance);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+        }
+
         /// <summary>421's files: its scene (its icon holder, its prize bar's first two carts' holders, its backgrounds, its info
         /// button and tooltip, its precog).</summary>
         private static Dictionary<string, string> Slot421Files() => new Dictionary<string, string>
@@ -1541,7 +1592,12 @@ namespace Machines.Tests
             // Its precog: the scene's node and state its stop worker plays on a big win (invented, as 424's).
             + "PrecogConfig: {PrecogId: 'precog', AnimationState: 'show', WinMultiplier: 10}, "
             // Its super free spins' meter: the milestone it reads (its name invented; the stand-in tells none, so the meter stays).
-            + "SuperFreeSpinMeterConfig: {Key: 'superFreeSpins'}}";
+            + "SuperFreeSpinMeterConfig: {Key: 'superFreeSpins'}, "
+            // Its wheel: its turns' speeds and times, its sectors (the stand-in's two wedges) and its idle time before it spins itself.
+            + "WheelConfig: {PreIdleAccelerateDuration: 200, IdleRotationsPerSecond: 0.5, AccelerateDuration: 200, RotationsPerSecond: 2, RotationDuration: 300, "
+            + "DecelerateDuration: 300, StoppingPhase1PerSecond: 1.5, Stopping1To2Duration: 200, StoppingPhase2PerSecond: 1, Stopping2To3Duration: 200, "
+            + "StoppingPhase3PerSecond: 0.8, Stopping3ToAnticipationDuration: 200, AnticipationPerSecond: 0.5, MinAngle: 20, MaxAngle: 40, StopDuration: 400, "
+            + "WheelSectors: [{ServerId: 0}, {ServerId: 1}], IdleTime: 100}}";
 
         /// <summary>The program's feature errors' stream (its Android one): the errors the machine's features report.</summary>
         private sealed class FeatureErrors : Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream

@@ -16,6 +16,12 @@ public class Slot421WheelEndPopup : Slot421WheelBasePopup
     public Slot421WheelEndPopup(ContainerNode node) : base(node)
     {
     }
+
+    protected override void InitializeComponents()
+    {
+        _totalWinText = Node.FindById<TextBlockRendererNode>(TotalWinTextId);
+        _backButton = Node.FindById<ButtonNode>(BackButtonId);
+    }
     
     /// <summary>
     /// Closing is wired to the back button; subscriptions made before the button is assigned are

@@ -37,6 +37,7 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
         private bool _freeSpinAsked;
         private double _freeSpinsWon;
         private long _freeSpinsTold;
+        private long _coinsAtBonus;
 
         public GenericGameStateMachineComponent(IGameStateMachine<SpinResponse> stateMachine, IStateMachineTransitionHolder transitions)
         {
@@ -57,7 +58,10 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             MachineEnvironment.EventAggregator.AddListener(this);
             _stateMachine.GetStop().Entered += OnStop;
             if (_stateMachine.HasState("Bonus"))
+            {
+                _stateMachine.GetState<BaseState>("Bonus").Entered += OnBonusStart;
                 _stateMachine.GetState<BaseState>("Bonus").Exited += OnBonusEnd;
+            }
             foreach (var transition in _transitions.Transitions.OfType<AbstractTransition>().Where(t => t.TargetState == _stateMachine.GetStop()))
             {
                 Action<Event> played = e => _stopPlayed = transition.Action != null;
@@ -72,7 +76,10 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             MachineEnvironment.EventAggregator.RemoveListener(this);
             _stateMachine.GetStop().Entered -= OnStop;
             if (_stateMachine.HasState("Bonus"))
+            {
+                _stateMachine.GetState<BaseState>("Bonus").Entered -= OnBonusStart;
                 _stateMachine.GetState<BaseState>("Bonus").Exited -= OnBonusEnd;
+            }
             _stateMachine.GetState<BaseState>("Idle").Entered -= OnIdle;
             if (_reelsGame.GameLogic != null)
             {
@@ -162,12 +169,15 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
 
         /// <summary>
         /// A bonus the machine plays itself (450's wheel, its answers asked outside its stop) stops no reels game either: its win is
-        /// told as it ends, the rise of the win so far (FreeSpinsAmount, the wheel answers' accumulated win) since the spin that began it.
+        /// told as it ends, the rise of the win so far (FreeSpinsAmount, the wheel answers' accumulated win) since the spin that began it,
+        /// less what the machine's own workers paid into the session during it (421's footer worker pays its wheel's win).
         /// </summary>
+        private void OnBonusStart() => _coinsAtBonus = MachineEnvironment.GameSession.CurrentCoins;
+
         private void OnBonusEnd()
         {
             var response = _stateMachine.GetResponseState("Bonus").CurrentResponse;
-            var won = (long)(response.FreeSpinsAmount - _freeSpinsWon);
+            var won = (long)(response.FreeSpinsAmount - _freeSpinsWon) - (MachineEnvironment.GameSession.CurrentCoins - _coinsAtBonus);
             _freeSpinsWon = response.FreeSpinsAmount;
             if (won != 0)
                 MachineEnvironment.EventAggregator.SendMessageAsync(new ZALVETIA.Machines.Slot.Events.SlotEvents.Win(won, response.FreeSpinsAmount));
