@@ -447,15 +447,7 @@ namespace Machines.Tests
             // Its first three reels all of icon 1, the fourth none: each line pays its three icons, twice the bet, forty times in all.
             for (var reel = 0; reel < 4; reel++)
                 configuration.Reels[reel] = configuration.Reels[reel].ConvertAll(_ => reel < 3 ? 1 : 2);
-            ILifetimeScope machineScope = null;
-            var game = await SlotFactoryTests.StartAsync(host, server, slot442, typeof(Slot442Builder), new EventAggregator(), register: builder =>
-            {
-                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
-                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
-                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
-                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
-                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
-            }, files: Slot442Files(), customConfig: Slot442Config, gameConfig: Slot442GameConfig);
+            var (game, machineScope) = await StartSlot442Async(host, server, Slot442Files());
 
             // Its generic state machine rests at idle on the start its route answered.
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
@@ -909,14 +901,20 @@ namespace Machines.Tests
             var errors = new FeatureErrors();
             var game = await SlotFactoryTests.StartAsync(host, server, slot401, builderType, new EventAggregator(), register: builder =>
             {
+                // As the program registers them: its game and the plugin screen that shows the machine (384's start popup's stage).
                 builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
                 builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
                 builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
                 builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
                     .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
                 builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
                     machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
-            }, files: Slot424Files(), customConfig: Slot424Config, gameConfig: Slot442GameConfig);
+            }, files: new Dictionary<string, string>(Slot424Files())
+            {
+                // 384's start popup (414's), which starts in its start's animation.
+                ["slot/popups/start_slot/scene.object"] = "control root *start",
+            }, customConfig: Slot424Config, gameConfig: Slot442GameConfig);
 
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             Assert.True(machine.ActiveStateIs("Idle"));
@@ -2550,6 +2548,8 @@ namespace Machines.Tests
                 ["slot/scene.object"] = "node icons_holder_0 500x300\n" + string.Join("\n", System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(1, 30), engine => $"node icons_holder_{engine} 100x100"))
                     + "\nnode sticky_holder 500x300\nbutton btn_info\ncontrol tooltip show hide\nbutton tooltip_btn",
                 ["slot/frame_lines_0.polyline"] = Slot442Lines(20, 6),
+                // Its start popup (414's), which starts in its start's animation.
+                ["slot/popups/start_slot/scene.object"] = "control root *start",
             };
             for (var engine = 1; engine <= 30; engine++)
                 files[$"slot/frame_lines_{engine}.polyline"] = Slot442Lines(1, 2);
