@@ -549,13 +549,15 @@ namespace Machines.Tests
             machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ReSpinsForIcons = int.MaxValue;
 
             // The paid spin begins them, the machine asks for each to their end and idle; the balance the server's less the bet and
-            // plus the spin's and re-spins' wins (the last re-spin's tells them all), as the session holds it.
+            // plus the spin's and re-spins' wins (the last re-spin's tells them all), as the session holds it; the footer shows the
+            // re-spins' win.
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the re-spins end in idle");
             Assert.Equal(new[] { "Stop", "BeginRespins", "Stop", "Stop", "Stop", "EndOfRespins", "Idle" }, visited);
             var reSpinsWin = machine.GetStop().CurrentResponse.WinAmount;
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins[0] + reSpinsWin, server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+            Assert.Equal(reSpinsWin, machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.WinAmount.FooterWinAmountController>().CurrentWinAmount);
         }
 
         /// <summary>442's machine built by its builder through the factory on its files and config: the game and its module's scope.</summary>
