@@ -6,7 +6,8 @@
 //   POST /ID/startGame   the field of the last spin (or of the strips' tops), the balance, the
 //                         bets (under Bets, as /bets answers them), the last bet, the scatter's paytable (ScatIcons: [{IconId, Value}],
 //                         or {ScatIcons: [...]} where the machine reads that form), no jackpots, the jackpots' wheel's icons (JackpotWheel) and the route the
-//                         client asks next (spin, or freeSpin while free spins are left, reSpin while re-spins are), the prize belts where
+//                         client asks next (spin, or freeSpin while free spins are left, reSpin while re-spins are, wheel and the wheel,
+//                         WheelsStatus: {Wheels}, while a paid spin's wheel is open), the prize belts where
 //                         the machine has them (BeltsConfig: {BgBelt, FsBelt, SfsBelt}, each [{PrizeType, Multiplier, Position}]),
 //                         the re-spins or free spins under way as the last answer told them (ReSpins, RespinMode, ChestRewards,
 //                         Multipliers, FreeSpins, AccumulatedWin, CollectedWinSum);
@@ -94,7 +95,9 @@ namespace StandIns
                     ["UserBalance"] = balance,
                     ["Bets"] = MaasBets(configuration, state),
                     ["Bet"] = MaasBet(state.LastBet > 0 ? state.LastBet : configuration.Bets[0]),
-                    ["Route"] = new JObject { ["Next"] = MiniGameOpen(state) ? "miniGame" : NextRoute(state) },
+                    ["Route"] = new JObject { ["Next"] = MiniGameOpen(state) ? "miniGame" : WheelOpen(state) ? "wheel" : NextRoute(state) },
+                    // The wheel a paid spin started, not yet played (450's and 421's starts recover it).
+                    ["WheelsStatus"] = WheelOpen(state) ? new JObject { ["Wheels"] = new JArray(Wheel(configuration)) } : null,
                     ["WayCountsInfo"] = WayCounts(configuration),
                     // The scatter's paytable, in the form the machine reads (409's and 424's start: wrapped; 417's, 450's: the list):
                     // its icon and its top prize (none: the stand-in pays scatters nothing), and the re-spins' sticky scatters' values.

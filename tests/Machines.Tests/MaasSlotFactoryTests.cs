@@ -1037,9 +1037,10 @@ namespace Machines.Tests
         }
 
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public async Task Slot450s_wheel_plays_from_a_spin_its_coin_or_free_spins_prize_to_its_end_and_idle(bool freeSpins)
+        [InlineData(false, false)]
+        [InlineData(true, false)]
+        [InlineData(false, true)]
+        public async Task Slot450s_wheel_plays_from_a_spin_or_the_start_its_coin_or_free_spins_prize_to_its_end_and_idle(bool freeSpins, bool recovered)
         {
             const int slot450 = 450;
             using var host = new MiniGameHost();
@@ -1054,6 +1055,14 @@ namespace Machines.Tests
             configuration.WheelCoins = freeSpins ? new List<int>() : new List<int> { 2, 5 };
             configuration.WheelFreeSpins = freeSpins ? new Dictionary<string, int> { ["FS_WITH_2_FRAMES"] = 2 } : new Dictionary<string, int>();
             configuration.Reels = configuration.Reels.Select((strip, reel) => reel >= 2 ? strip.ConvertAll(_ => 9) : strip).ToList();
+            // Recovered: the paid spin that started the wheel played before the start (the player left the machine on its wheel); the
+            // lobby's session holds the balance it left.
+            using var http = new HttpClient();
+            if (recovered)
+                (await http.PostAsync($"{server.Url}/{slot450}/spin", new StringContent($"{{\"betToken\": \"{configuration.Bets[0]}\", \"requestGUID\": \"1\"}}"))).EnsureSuccessStatusCode();
+            var before = server.Balance;
+            var session = new GameSession();
+            session.UpdateData(null, new UserStatusModel { BalanceInCoins = before });
             ILifetimeScope machineScope = null;
             var errors = new FeatureErrors();
             // Its wheel (its wedges' nodes, each with its coins' text, and its spin button: their names its config's, invented) and its
@@ -1075,21 +1084,23 @@ namespace Machines.Tests
                     .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
                 builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
                     machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
-            }, files: files, customConfig: Slot450Config, gameConfig: Slot442GameConfig);
+            }, files: files, session: session, customConfig: Slot450Config, gameConfig: Slot442GameConfig);
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var (visited, wins) = Slot409Watched(machine, "Stop", "Bonus", "Scatter", "FreeSpin", "EndOfFreeSpins", "RegularSpin", "Idle");
 
             // The paid spin starts the wheel, which, its spin button left, spins itself and pays its coins, or begins its free spins (its
             // trigger popup shown), played to their end; the machine goes back to idle, the balance the server's less the bet and plus the
-            // spin's and the wheel's wins (the free spins', the last's telling them all), as the session holds it.
-            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            // spin's and the wheel's wins (the free spins', the last's telling them all), as the session holds it. Recovered, the start plays
+            // the wheel left open (its recovery, entered as the machine starts) to its end and idle, its coins paid once.
+            if (!recovered)
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the wheel ends in idle");
-            Assert.Equal(freeSpins ? new[] { "Stop", "Bonus", "Scatter", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }
+            Assert.Equal(recovered ? new[] { "Idle" } : freeSpins ? new[] { "Stop", "Bonus", "Scatter", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }
                 : new[] { "Stop", "Bonus", "RegularSpin", "Idle" }, visited);
             var won = freeSpins ? wins[^1] : machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot450.Model.Slot450MaasSpinModel>>().Current.WinAmount;
             if (!freeSpins)
                 Assert.Contains(won, new[] { 2 * configuration.Bets[0], 5 * configuration.Bets[0] });
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins[0] + won, server.Balance);
+            Assert.Equal((recovered ? before : GameServer.StartingBalance - configuration.Bets[0] + wins[0]) + won, server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
             Assert.Empty(errors.Errors);
         }

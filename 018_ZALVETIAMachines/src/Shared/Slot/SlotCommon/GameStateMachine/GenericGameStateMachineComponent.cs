@@ -57,10 +57,10 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             _reelsGame.OnSlotStop += OnSlotStop;
             MachineEnvironment.EventAggregator.AddListener(this);
             _stateMachine.GetStop().Entered += OnStop;
-            if (_stateMachine.HasState("Bonus"))
+            foreach (var bonus in new[] { "Bonus", "BonusRecovery" }.Where(_stateMachine.HasState))
             {
-                _stateMachine.GetState<BaseState>("Bonus").Entered += OnBonusStart;
-                _stateMachine.GetState<BaseState>("Bonus").Exited += OnBonusEnd;
+                _stateMachine.GetState<BaseState>(bonus).Entered += OnBonusStart;
+                _stateMachine.GetState<BaseState>(bonus).Exited += OnBonusEnd;
             }
             foreach (var transition in _transitions.Transitions.OfType<AbstractTransition>().Where(t => t.TargetState == _stateMachine.GetStop()))
             {
@@ -75,10 +75,10 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             _reelsGame.OnSlotStop -= OnSlotStop;
             MachineEnvironment.EventAggregator.RemoveListener(this);
             _stateMachine.GetStop().Entered -= OnStop;
-            if (_stateMachine.HasState("Bonus"))
+            foreach (var bonus in new[] { "Bonus", "BonusRecovery" }.Where(_stateMachine.HasState))
             {
-                _stateMachine.GetState<BaseState>("Bonus").Entered -= OnBonusStart;
-                _stateMachine.GetState<BaseState>("Bonus").Exited -= OnBonusEnd;
+                _stateMachine.GetState<BaseState>(bonus).Entered -= OnBonusStart;
+                _stateMachine.GetState<BaseState>(bonus).Exited -= OnBonusEnd;
             }
             _stateMachine.GetState<BaseState>("Idle").Entered -= OnIdle;
             if (_reelsGame.GameLogic != null)
@@ -126,11 +126,14 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
 
         /// <summary>
         /// Starts the machine from the start's spin, once the game's components are ready (a free spins' recovery at the start
-        /// moves 421's prize bar's carts, which it makes as it initializes).
+        /// moves 421's prize bar's carts, which it makes as it initializes); a bonus the start tells not completed (450's and 421's
+        /// wheel left open) is the start spin's, which the machine recovers.
         /// </summary>
         public void Start()
         {
-            _stateMachine.DoStart((SpinResponse)MachineEnvironment.ResponseWrapper.REStartGameResponse.SpinResponse);
+            var start = MachineEnvironment.ResponseWrapper.REStartGameResponse;
+            start.SpinResponse.IsBonus |= start.HasBonus;
+            _stateMachine.DoStart((SpinResponse)start.SpinResponse);
         }
 
         public Task<SpinResponse> DoRequest()
@@ -168,7 +171,7 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
         }
 
         /// <summary>
-        /// A bonus the machine plays itself (450's wheel, its answers asked outside its stop) stops no reels game either: its win is
+        /// A bonus the machine plays itself (450's wheel, its answers asked outside its stop), or recovers at a start, stops no reels game either: its win is
         /// told as it ends, the rise of the win so far (FreeSpinsAmount, the wheel answers' accumulated win) since the spin that began it,
         /// less what the machine's own workers paid into the session during it (421's footer worker pays its wheel's win).
         /// </summary>
