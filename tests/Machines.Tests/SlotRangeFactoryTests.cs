@@ -3684,6 +3684,12 @@ namespace Machines.Tests
                 configuration.Reels = configuration.Reels.Select(strip => strip.Where(icon => icon != 1).ToList())
                     .Select(strip => Enumerable.Range(0, grid.SlotRows).Select(row => strip[row % strip.Count]).ToList()).ToList();
             }
+            if (machine == 107)
+            {
+                // No free spins' icon (1) on its third reel: three across its free spins engine's row hold its stop until the last
+                // one's anticipation sound has ended, which the placeholder sound, playing nothing, never does (a stop held for good).
+                configuration.Reels[2].RemoveAll(icon => icon == 1);
+            }
             if (machine == 174)
             {
                 // Its jackpots' progressives and its wilds' (moved on by its collected wild, 15), and its boost's level and
