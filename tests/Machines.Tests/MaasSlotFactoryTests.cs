@@ -337,6 +337,7 @@ namespace Machines.Tests
         [InlineData(false)]
         [InlineData(true)]
         [InlineData(false, true)]
+        [InlineData(true, true)]
         public async Task Slot455s_free_spins_from_a_spins_scatters_or_the_start_play_to_their_end_and_idle(bool recovered, bool reSpins = false)
         {
             const int slot455 = 455;
@@ -347,11 +348,29 @@ namespace Machines.Tests
             var configuration = server.Configuration(slot455);
             configuration.FreeSpinsWon = 2;
             configuration.Reels = new[] { new List<int> { 1, 2, 3 }, new List<int> { 4 }, new List<int> { 10 }, new List<int> { 10 }, new List<int> { 10 } }.ToList();
-            // Recovered: the paid spin and the first free spin played before the start (the player left the machine), one left.
-            using var http = new HttpClient();
-            foreach (var (route, body) in recovered ? new[] { ("spin", $"{{\"betToken\": \"{configuration.Bets[0]}\", \"requestGUID\": \"1\"}}"), ("freeSpin", "{\"requestGUID\": \"2\"}") } : new (string, string)[0])
+            // Its re-spins' row: the last free spin (no scatters) gives three re-spins, whose reel 4 lands three multiplier scatters (9).
+            void LastFreeSpinGivesReSpins(bool last)
             {
-                (await http.PostAsync($"{server.Url}/{slot455}/{route}", new StringContent(body))).EnsureSuccessStatusCode();
+                configuration.ReSpinsForIcons = last ? 0 : int.MaxValue;
+                configuration.Reels = new[] { new List<int> { 1, 2, 3 }, new List<int> { 4 }, new List<int> { 5 }, new List<int> { 6 }, new List<int> { 7 } }.ToList();
+            }
+            if (reSpins)
+            {
+                configuration.FreeSpinsReSpins = true;
+                configuration.ReSpinsReels.AddRange(new[] { 1, 3, 4, 5, 9 }.Select(icon => new List<int> { icon }));
+                configuration.ReSpinsStickyIcons = new Dictionary<int, int> { [10] = 0, [9] = 0 };
+                configuration.ReSpinsIconValues = new Dictionary<int, (string, int)> { [10] = ("FreeSpins", 2), [9] = ("Multiplier", 1) };
+            }
+            // Recovered: the paid spin and the first free spin played before the start (the player left the machine), one left (or
+            // the last too, and its first re-spin: two re-spins left).
+            using var http = new HttpClient();
+            var routes = new[] { "spin", "freeSpin", "freeSpin", "reSpin" }.Take(!recovered ? 0 : reSpins ? 4 : 2).ToList();
+            for (var route = 0; route < routes.Count; route++)
+            {
+                if (route == 2)
+                    LastFreeSpinGivesReSpins(true);
+                var body = $"{{\"betToken\": \"{configuration.Bets[0]}\", \"requestGUID\": \"{route}\"}}";
+                (await http.PostAsync($"{server.Url}/{slot455}/{routes[route]}", new StringContent(body))).EnsureSuccessStatusCode();
                 configuration.ScattersForFreeSpins = int.MaxValue;
             }
             var session = new GameSession();
@@ -361,20 +380,9 @@ namespace Machines.Tests
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var (visited, _) = Slot409Watched(machine, "Stop", "Scatter", "FreeSpin", "EndOfFreeSpins", "Idle", "ExtraWin", "BeginRespins", "Respins", "EndOfRespins", "BeginFreeSpins");
             machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ScattersForFreeSpins = int.MaxValue;
-            // Its re-spins' row: the last free spin (no scatters) gives three re-spins, whose reel 4 lands three multiplier scatters (9).
             var freeSpins = 0;
             if (reSpins)
-            {
-                configuration.FreeSpinsReSpins = true;
-                configuration.ReSpinsReels.AddRange(new[] { 1, 3, 4, 5, 9 }.Select(icon => new List<int> { icon }));
-                configuration.ReSpinsStickyIcons = new Dictionary<int, int> { [10] = 0, [9] = 0 };
-                configuration.ReSpinsIconValues = new Dictionary<int, (string, int)> { [10] = ("FreeSpins", 2), [9] = ("Multiplier", 1) };
-                machine.GetState<Evtero.Fsm.BaseState>("FreeSpin").Entering += () =>
-                {
-                    configuration.ReSpinsForIcons = ++freeSpins == 2 ? 0 : int.MaxValue;
-                    configuration.Reels = new[] { new List<int> { 1, 2, 3 }, new List<int> { 4 }, new List<int> { 5 }, new List<int> { 6 }, new List<int> { 7 } }.ToList();
-                };
-            }
+                machine.GetState<Evtero.Fsm.BaseState>("FreeSpin").Entering += () => LastFreeSpinGivesReSpins(++freeSpins == 2);
 
             // The spin's scatters begin the free spins (its scatter worker: their animation, the start popup), or the start recovers
             // the one left (its free spin entered as it loads), played on the free spins' engine to their end and idle; the server's balance less the bet, as the session
@@ -384,7 +392,7 @@ namespace Machines.Tests
             host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
             // (the last free spin's re-spins: their end ends the free spins, and its extra win plays on to idle)
             Assert.Equal(new[] { "Stop", "Scatter", "FreeSpin", "Stop", "FreeSpin", "Stop" }.Concat(reSpins ? new[] { "BeginRespins", "Respins", "Stop", "Respins", "Stop",
-                "Respins", "Stop", "EndOfRespins", "EndOfFreeSpins", "ExtraWin" } : new[] { "EndOfFreeSpins" }).Append("Idle").Skip(recovered ? 5 : 0), visited);
+                "Respins", "Stop", "EndOfRespins", "EndOfFreeSpins", "ExtraWin" } : new[] { "EndOfFreeSpins" }).Append("Idle").Skip(!recovered ? 0 : reSpins ? 9 : 5), visited);
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0], server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
             Assert.Empty(errors.Errors);
