@@ -415,9 +415,10 @@ namespace StandIns
                         {
                             answer["RespinsWon"] = new JObject { ["Rewards"] = new JArray(new JObject { ["ModeId"] = configuration.ReSpinsMode, ["Amount"] = state.ReSpinsLeft }) };
                         }
+                        if (state.ReSpinsTotal > 0 && (configuration.ReSpinsIconValues.Count > 0 || configuration.ReSpinsNewStickyIcons))
+                            answer["NewStickyIcons"] = new JObject { ["Positions"] = new JArray(state.HeldIcons.Keys.Except(heldBefore).Order().Select(cell => Position(configuration, cell))) };
                         if (state.ReSpinsTotal > 0 && configuration.ReSpinsIconValues.Count > 0)
                         {
-                            answer["NewStickyIcons"] = new JObject { ["Positions"] = new JArray(state.HeldIcons.Keys.Except(heldBefore).Order().Select(cell => Position(configuration, cell))) };
                             answer["IconValues"] = new JArray(HeldValues(configuration, state).Select(held => new JObject { ["Type"] = held.Type, ["Value"] = held.Value,
                                 ["Position"] = Position(configuration, held.Cell) }));
                             answer["FsFeatureData"] = new JObject { ["FsAmount"] = Gathered(configuration, state, "FreeSpins", 0), ["Multiplier"] = Gathered(configuration, state, "Multiplier", 1) };

@@ -122,6 +122,12 @@ namespace StandIns
         public Dictionary<int, (string Type, int Value)> ReSpinsIconValues = new Dictionary<int, (string, int)>();
 
         /// <summary>
+        /// Whether a MAAS machine's answers from the spin that gives re-spins to the last tell the cells its sticky icons (see
+        /// ReSpinsStickyIcons) newly hold, NewStickyIcons as ReSpinsIconValues' do, where no icon carries a value (424's re-spins read them).
+        /// </summary>
+        public bool ReSpinsNewStickyIcons;
+
+        /// <summary>
         /// Whether a MAAS machine's start tells its progressions (442's, Milestones: {FreeSpinsProgression, OrangeBowlProgression,
         /// GreenBowlProgression}, which its start's recovery worker restores): told empty, as the stand-in plays none of them.
         /// </summary>

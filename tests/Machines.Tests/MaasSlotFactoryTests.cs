@@ -833,6 +833,13 @@ namespace Machines.Tests
                 configuration.Reels = new[] { new List<int> { 1 }, new List<int> { 4 }, new List<int> { 10 }, new List<int> { 10 }, new List<int> { 10 } }.ToList();
                 configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1 };
             }
+            // Its re-spins' sticky cash icons (15, worth nothing): all of reel 0's, some of reel 1's, told as the cells they newly hold.
+            if (feature == "ReSpins")
+            {
+                (configuration.ReSpinsStickyIcons, configuration.ReSpinsNewStickyIcons) = (new Dictionary<int, int> { [15] = 0 }, true);
+                configuration.Reels[0] = new List<int> { 15 };
+                configuration.Reels[1] = configuration.Reels[1].ConvertAll(icon => icon == 1 ? 15 : icon);
+            }
             var errors = new FeatureErrors();
             var (game, machineScope) = await StartSlot424Async(host, server, Slot424Files(), errors);
             configuration.ScattersForFreeSpins = feature == "FreeSpins" ? 3 : int.MaxValue;
@@ -846,8 +853,12 @@ namespace Machines.Tests
             // The re-spins' engines (one a cell, of its reel's height) as the last re-spin stops them, and its view's cells.
             var activator = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot424.ReelEngine.Slot424EngineActivator>();
             var (stopped, told) = (new List<int>(), new List<int>());
+            // (and the sticky icons stuck over their cells as their end begins)
+            var sticky = machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>();
+            var stuck = new List<(Evtero.Point Cell, string Icon)>();
             machine.GetState<Evtero.Fsm.BaseState>("EndOfRespins").Entering += () =>
             {
+                stuck.AddRange(sticky.ExistingPositions.Select(cell => (cell, sticky.GetIcon<ZALVETIA.Machines.Slot.Slot.Slot424.InstantWin.Slot424StickyIconUiControl>(cell).Id)));
                 foreach (var (cell, engine) in activator.ActiveReSpinEnginePosition)
                 {
                     stopped.Add(engine.GetStopedIconIndex(0, 0));
@@ -862,6 +873,13 @@ namespace Machines.Tests
             Assert.Equal(steps.Split(','), visited);
             Assert.Equal(feature == "ReSpins" ? 30 : 0, stopped.Count);
             Assert.Equal(told, stopped);
+            // Each cell that an answer made sticky shows its icon stuck over it from the next re-spin on: as they end, every cell the
+            // last view holds a cash icon on but those its re-spin landed.
+            var view = machine.GetStop().CurrentResponse.ViewReels;
+            var landed = machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot424.Model.Slot424MaasSpinModel>>().Current.NewStickyIcons?.Positions ?? new List<Evtero.Point>();
+            Assert.Equal(Enumerable.Range(0, 30).Select(cell => new Evtero.Point(cell / 6, cell % 6)).Where(cell => feature == "ReSpins" && view[cell.X][cell.Y] == 15)
+                .Except(landed), stuck.Select(icon => icon.Cell).OrderBy(cell => cell.X * 6 + cell.Y));
+            Assert.All(stuck, icon => Assert.Equal("15", icon.Icon));
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
             Assert.Empty(errors.Errors);
         }
@@ -1633,7 +1651,7 @@ namespace Machines.Tests
             var files = new Dictionary<string, string>
             {
                 ["slot/scene.object"] = string.Join("\n", System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, 110), engine => $"node icons_holder_{engine} 100x100"))
-                    + "\nnode lines_holder_0 500x600\ncontrol reel_bg_0 show hide rs_1 default\nbutton btn_info\ncontrol tooltip show hide\nbutton tooltip_btn\ncontrol precog show hide\nnode anticipators_bg_0"
+                    + "\nnode lines_holder_0 500x600\nnode sticky_holder 500x600\ncontrol reel_bg_0 show hide rs_1 default\nbutton btn_info\ncontrol tooltip show hide\nbutton tooltip_btn\ncontrol precog show hide\nnode anticipators_bg_0"
                     // (its re-spins' reels' backgrounds, by their heights)
                     + string.Concat(Enumerable.Range(1, 5).Select(reel => $"\ncontrol reel_rs_{reel} 1 2 3 4 @reel_bg_0"))
                     // (its re-spins' counter, its count and its label)
@@ -1646,6 +1664,8 @@ namespace Machines.Tests
                 // Its re-spins' popups (the single structure's).
                 ["slot/popups/start_respins/scene.object"] = "control root show hide\ntext respin_text\nbutton start_button",
                 ["slot/popups/end_respins/scene.object"] = "control root show hide\ntext win_text\ntext respin_text",
+                // Its re-spins' sticky icon (the names its control's, invented).
+                ["slot/sticky_icon/scene.object"] = "control root show_multiplier default\ntext multiplier_txt",
             };
             for (var engine = 0; engine < 110; engine++)
                 files[$"slot/frame_lines_{engine}.polyline"] = Slot442Lines(1, 1);
