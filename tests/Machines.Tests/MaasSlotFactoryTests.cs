@@ -833,6 +833,10 @@ namespace Machines.Tests
                 configuration.Reels = new[] { new List<int> { 1 }, new List<int> { 4 }, new List<int> { 10 }, new List<int> { 10 }, new List<int> { 10 } }.ToList();
                 configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1 };
             }
+            // (the instant win's spin wins nothing else)
+            if (feature == "InstantWin")
+                foreach (var icon in configuration.Prizes.Keys.ToList())
+                    configuration.Prizes[icon] = new int[5];
             // Its re-spins' sticky cash icons (15, worth nothing): all of reel 0's, some of reel 1's, told as the cells they newly hold.
             if (feature == "ReSpins")
             {
@@ -880,6 +884,10 @@ namespace Machines.Tests
             Assert.Equal(Enumerable.Range(0, 30).Select(cell => new Evtero.Point(cell / 6, cell % 6)).Where(cell => feature == "ReSpins" && view[cell.X][cell.Y] == 15)
                 .Except(landed), stuck.Select(icon => icon.Cell).OrderBy(cell => cell.X * 6 + cell.Y));
             Assert.All(stuck, icon => Assert.Equal("15", icon.Icon));
+            // The instant win counted into the footer's win once, as its state's worker plays it to its end.
+            if (feature == "InstantWin")
+                Assert.Equal(5 * configuration.Bets[0],
+                    machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.WinAmount.FooterWinAmountController>().CurrentWinAmount);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
             Assert.Empty(errors.Errors);
         }

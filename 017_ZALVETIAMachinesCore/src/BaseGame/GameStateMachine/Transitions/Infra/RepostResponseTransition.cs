@@ -9,7 +9,7 @@ using ReelNetAPI;
 
 /// <summary>
 /// A response transition that, once finished, sends the current response again from the root,
-/// so the state it enters decides on it at once.
+/// so the state it enters decides on it (see RepostEvent).
 /// </summary>
 public abstract class RepostResponseTransition<TResponse> : RepostTransition, IResponseTransition<TResponse> where TResponse : SpinResponse
 {
@@ -24,10 +24,29 @@ public abstract class RepostResponseTransition<TResponse> : RepostTransition, IR
 
     public TResponse? PreviousResponse => _responseHolder.PreviousResponse;
 
+    /// <summary>
+    /// Posted at once where the state entered has no enter action running; else as that action (its worker) ends, where the
+    /// state is still the one active (its own response may have moved on already): posted at once, its ways out would cut it short.
+    /// </summary>
     protected override void RepostEvent()
     {
-        ((BaseState)SourceState.Root).SendEvent(new ResponseEvent<TResponse>(CurrentResponse!));
+        var (target, entering) = (TargetState, TargetState.EnterAction);
+        if (entering == null || entering.IsDone)
+        {
+            Post();
+            return;
+        }
+
+        void OnDone()
+        {
+            entering.Done -= OnDone;
+            if (target.Status == StateStatus.Entered && System.Linq.Enumerable.Contains(((BaseState)target.ParentState).GetActiveStates(), target))
+                Post();
+        }
+        entering.Done += OnDone;
     }
+
+    private void Post() => ((BaseState)SourceState.Root).SendEvent(new ResponseEvent<TResponse>(CurrentResponse!));
 
     public override bool EventTest(Event e)
     {
