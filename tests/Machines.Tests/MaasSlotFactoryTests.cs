@@ -1124,8 +1124,8 @@ namespace Machines.Tests
 
             // The paid spin starts the wheel, which, its spin button left, spins itself and pays its coins, or begins its free spins (its
             // trigger popup shown), played to their end; the machine goes back to idle, the balance the server's less the bet and plus the
-            // spin's and the wheel's wins (the free spins', the last's telling them all), as the session holds it. Recovered, the start plays
-            // the wheel left open (its recovery, entered as the machine starts) to its end and idle, its coins paid once.
+            // spin's and the wheel's wins (the free spins', the last's telling them all), as the session holds it; the footer's win the coins'.
+            // Recovered, the start plays the wheel left open (its recovery, entered as the machine starts) to its end and idle, its coins paid once.
             if (!recovered)
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the wheel ends in idle");
@@ -1133,7 +1133,10 @@ namespace Machines.Tests
                 : new[] { "Stop", "Bonus", "RegularSpin", "Idle" }, visited);
             var won = freeSpins ? wins[^1] : machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot450.Model.Slot450MaasSpinModel>>().Current.WinAmount;
             if (!freeSpins)
+            {
                 Assert.Contains(won, new[] { 2 * configuration.Bets[0], 5 * configuration.Bets[0] });
+                Assert.Equal(won, machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.WinAmount.FooterWinAmountController>().CurrentWinAmount);
+            }
             Assert.Equal((recovered ? before : GameServer.StartingBalance - configuration.Bets[0] + wins[0]) + won, server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
             Assert.Empty(errors.Errors);

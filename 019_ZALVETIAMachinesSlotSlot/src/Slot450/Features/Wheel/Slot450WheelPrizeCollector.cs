@@ -5,27 +5,31 @@ using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.Footer;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Features.Wheel.Enums;
 using ZALVETIA.Machines.Slot.Slot.Slot450.Model;
+using ZALVETIA.Machines.Slot.Slot.Slot450.Providers;
 using Slots.Common;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Wheel
 {
     /// <summary>
     /// The wheel bonus's win: seeded with the bonus's win so far (the last spin's accumulated win, or the start's
-    /// wheel win when the game resumes in the bonus), each played wheel's coin prize (its value times the bet)
-    /// added as it is collected, and the footer told the win.
+    /// wheel win when the game resumes in the bonus), each played wheel's coin prize (its value times the bet, the bet
+    /// provider's, as the wheel's screen shows it: the wheel's answer tells none) added as it is collected, and the footer told the win.
     /// </summary>
     public class Slot450WheelPrizeCollector
     {
         private readonly IResponseProvider<Slot450MaasSpinModel> _responseProvider;
         private readonly IResponseProvider<Slot450MaasStartGameModel> _startGameResponseProvider;
         private readonly IEventAggregator _eventAggregator;
+        private readonly ISlot450BetProvider _betProvider;
 
         public Slot450WheelPrizeCollector(IResponseProvider<Slot450MaasSpinModel> responseProvider,
-            IResponseProvider<Slot450MaasStartGameModel> startGameResponseProvider, IEventAggregator eventAggregator)
+            IResponseProvider<Slot450MaasStartGameModel> startGameResponseProvider, IEventAggregator eventAggregator,
+            ISlot450BetProvider betProvider)
         {
             _responseProvider = responseProvider;
             _startGameResponseProvider = startGameResponseProvider;
             _eventAggregator = eventAggregator;
+            _betProvider = betProvider;
         }
 
         public double WinAmount { get; private set; }
@@ -47,7 +51,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Wheel
             var playedWheel = response?.PlayedWheel;
             var wonWedge = playedWheel?.Wheel?.Wedges?.FirstOrDefault(w => w.WedgeId == playedWheel.WonWedgeId);
             if (wonWedge?.Prize != null && wonWedge.Prize.PrizeType == Slot450WheelPrizeType.COIN)
-                WinAmount += wonWedge.Prize.Value * response.Bet;
+                WinAmount += wonWedge.Prize.Value * _betProvider.GetBetValue();
             return ShowWinAsync(token);
         }
 
