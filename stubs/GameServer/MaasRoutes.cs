@@ -438,6 +438,10 @@ namespace StandIns
                             answer["Route"]["Next"] = "wheel";
                             answer["InitializedWheel"] = new JObject { ["Wheel"] = Wheel(configuration) };
                         }
+                        if (!free && !reSpin && configuration.SpinMilestones.Count > 0)
+                        {
+                            answer["Milestones"] = new JObject(configuration.SpinMilestones.Select(milestone => new JProperty(milestone.Key, new JObject { ["Total"] = milestone.Value })));
+                        }
 
                         if (configuration.OrbIcons.Count > 0)
                         {

@@ -173,6 +173,12 @@ namespace StandIns
         /// </summary>
         public Dictionary<string, int> WheelFreeSpins = new Dictionary<string, int>();
 
+        /// <summary>
+        /// A MAAS machine's milestones that each paid spin tells as they stand (Milestones: {NAME: {Total}}), where the machine reads one
+        /// the stand-in moves not (450's super wheel meter: at its win, the wheel a spin starts is its super wheel); none told where empty.
+        /// </summary>
+        public Dictionary<string, int> SpinMilestones = new Dictionary<string, int>();
+
         /// <summary>The features the server tells beside each result, by trigger type (a denomination's bet ids, DENOMINATION).</summary>
         public Dictionary<string, List<object>> Features = new Dictionary<string, List<object>>();
 

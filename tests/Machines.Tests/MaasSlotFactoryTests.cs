@@ -1071,10 +1071,11 @@ namespace Machines.Tests
         }
 
         [Theory]
-        [InlineData(false, false)]
-        [InlineData(true, false)]
-        [InlineData(false, true)]
-        public async Task Slot450s_wheel_plays_from_a_spin_or_the_start_its_coin_or_free_spins_prize_to_its_end_and_idle(bool freeSpins, bool recovered)
+        [InlineData(false, false, false)]
+        [InlineData(true, false, false)]
+        [InlineData(false, true, false)]
+        [InlineData(false, false, true)]
+        public async Task Slot450s_wheel_plays_from_a_spin_or_the_start_its_coin_or_free_spins_prize_to_its_end_and_idle(bool freeSpins, bool recovered, bool superWheel)
         {
             const int slot450 = 450;
             using var host = new MiniGameHost();
@@ -1089,6 +1090,9 @@ namespace Machines.Tests
             configuration.WheelCoins = freeSpins ? new List<int>() : new List<int> { 2, 5 };
             configuration.WheelFreeSpins = freeSpins ? new Dictionary<string, int> { ["FS_WITH_2_FRAMES"] = 2 } : new Dictionary<string, int>();
             configuration.Reels = configuration.Reels.Select((strip, reel) => reel >= 2 ? strip.ConvertAll(_ => 9) : strip).ToList();
+            // Super wheel: the spin's answer tells its meter at its win (milestone 5, its config's win state and offset), so the wheel is
+            // its super wheel.
+            configuration.SpinMilestones = superWheel ? new Dictionary<string, int> { ["superWheel"] = 5 } : new Dictionary<string, int>();
             // Recovered: the paid spin that started the wheel played before the start (the player left the machine on its wheel); the
             // lobby's session holds the balance it left.
             using var http = new HttpClient();
@@ -1121,6 +1125,9 @@ namespace Machines.Tests
             }, files: files, session: session, customConfig: Slot450Config, gameConfig: Slot442GameConfig);
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var (visited, wins) = Slot409Watched(machine, "Stop", "Bonus", "Scatter", "FreeSpin", "EndOfFreeSpins", "RegularSpin", "Idle");
+            var super = new List<bool>();
+            machine.GetState<Evtero.Fsm.BaseState>("Bonus").Entering += () => super.Add(machineScope.Resolve<ZALVETIA.Machines.Core.Conditions.IConditionProvider>()
+                .GetCondition<ZALVETIA.Machines.Core.Conditions.ICondition>("IsSuperWheelTrigger").IsSatisfied());
 
             // The paid spin starts the wheel, which, its spin button left, spins itself and pays its coins, or begins its free spins (its
             // trigger popup shown), played to their end; the machine goes back to idle, the balance the server's less the bet and plus the
@@ -1131,6 +1138,7 @@ namespace Machines.Tests
             host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the wheel ends in idle");
             Assert.Equal(recovered ? new[] { "Idle" } : freeSpins ? new[] { "Stop", "Bonus", "Scatter", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }
                 : new[] { "Stop", "Bonus", "RegularSpin", "Idle" }, visited);
+            Assert.Equal(recovered ? new bool[0] : new[] { superWheel }, super);
             var won = freeSpins ? wins[^1] : machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot450.Model.Slot450MaasSpinModel>>().Current.WinAmount;
             if (!freeSpins)
             {
@@ -2649,7 +2657,10 @@ namespace Machines.Tests
             + "FramesIconHolder: \"frames_holder\"}, coins: {CoinsHolder: \"coins_holder\"}, "
             // Its wheel's nodes, its fake wedges and its idle time before it spins itself (the machines' config is read once a slot).
             + "wheel: {SpinButtonId: \"wheel_spin_button\", SpinButtonActiveStateId: \"on\", SpinButtonDisabledStateId: \"off\", RegularWheelContentId: \"wheel\", "
-            + "SuperWheelContentId: \"wheel\", PrizeCoinTextId: \"coins_text\", RegularWheelPrizeFakeReelsCount: 3, PrizesShownCount: 1, RegularWheelWonPrizeId: 1, IdleTime: 100}}";
+            + "SuperWheelContentId: \"wheel\", PrizeCoinTextId: \"coins_text\", RegularWheelPrizeFakeReelsCount: 3, SuperWheelPrizeFakeReelsCount: 3, PrizesShownCount: 1, "
+            + "RegularWheelWonPrizeId: 1, SuperWheelWonPrizeId: 1, IdleTime: 100}, "
+            // Its super wheel's meter: the milestone it reads, its win state and offset (names and values invented).
+            + "meter: {MilestoneName: \"superWheel\", MilestoneWinStateId: 4, MilestoneIndexIntegrationOffset: 1}}";
 
         /// <summary>451's files: its scene (its three engines' icon and lines' holders, its info button and tooltip, its bowls) and its
         /// engines' frame lines.</summary>
