@@ -417,6 +417,13 @@ namespace StandIns
                         }
                         if (state.ReSpinsTotal > 0 && (configuration.ReSpinsIconValues.Count > 0 || configuration.ReSpinsNewStickyIcons))
                             answer["NewStickyIcons"] = new JObject { ["Positions"] = new JArray(state.HeldIcons.Keys.Except(heldBefore).Order().Select(cell => Position(configuration, cell))) };
+                        // (the re-spins' boost, see MachineConfiguration.ReSpinsBoostMultiplier)
+                        if (state.ReSpinsTotal > 0 && configuration.ReSpinsBoostMultiplier > 0)
+                            answer["BoostFeature"] = new JObject { ["Multipliers"] = new JArray(state.HeldIcons.Keys.Order().Select(cell => new JObject
+                            {
+                                ["Position"] = $"m_{cell % configuration.Reels.Count}_{cell % (configuration.Reels.Count * configuration.Rows) / configuration.Reels.Count}",
+                                ["Value"] = configuration.ReSpinsBoostMultiplier
+                            })) };
                         if (state.ReSpinsTotal > 0 && configuration.ReSpinsIconValues.Count > 0)
                         {
                             answer["IconValues"] = new JArray(HeldValues(configuration, state).Select(held => new JObject { ["Type"] = held.Type, ["Value"] = held.Value,

@@ -128,6 +128,12 @@ namespace StandIns
         public bool ReSpinsNewStickyIcons;
 
         /// <summary>
+        /// Where not 0, a MAAS machine's re-spins' boost (424's): the answers from the spin that gives re-spins to the last tell each
+        /// held sticky icon's cell boosted by this multiplier, BoostFeature ({Multipliers: [{Position: "m_REEL_ROW", Value}]}); it pays nothing more.
+        /// </summary>
+        public int ReSpinsBoostMultiplier;
+
+        /// <summary>
         /// Whether a MAAS machine's start tells its progressions (442's, Milestones: {FreeSpinsProgression, OrangeBowlProgression,
         /// GreenBowlProgression}, which its start's recovery worker restores): told empty, as the stand-in plays none of them.
         /// </summary>

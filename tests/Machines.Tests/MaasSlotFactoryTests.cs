@@ -837,10 +837,11 @@ namespace Machines.Tests
             if (feature == "InstantWin")
                 foreach (var icon in configuration.Prizes.Keys.ToList())
                     configuration.Prizes[icon] = new int[5];
-            // Its re-spins' sticky cash icons (15, worth nothing): all of reel 0's, some of reel 1's, told as the cells they newly hold.
+            // Its re-spins' sticky cash icons (15, worth nothing): all of reel 0's, some of reel 1's, told as the cells they newly hold,
+            // each boosted twice.
             if (feature == "ReSpins")
             {
-                (configuration.ReSpinsStickyIcons, configuration.ReSpinsNewStickyIcons) = (new Dictionary<int, int> { [15] = 0 }, true);
+                (configuration.ReSpinsStickyIcons, configuration.ReSpinsNewStickyIcons, configuration.ReSpinsBoostMultiplier) = (new Dictionary<int, int> { [15] = 0 }, true, 2);
                 configuration.Reels[0] = new List<int> { 15 };
                 configuration.Reels[1] = configuration.Reels[1].ConvertAll(icon => icon == 1 ? 15 : icon);
             }
@@ -857,12 +858,13 @@ namespace Machines.Tests
             // The re-spins' engines (one a cell, of its reel's height) as the last re-spin stops them, and its view's cells.
             var activator = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot424.ReelEngine.Slot424EngineActivator>();
             var (stopped, told) = (new List<int>(), new List<int>());
-            // (and the sticky icons stuck over their cells as their end begins)
+            // (and the sticky icons stuck over their cells as their end begins, with the multipliers the boost shows on them)
             var sticky = machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>();
             var stuck = new List<(Evtero.Point Cell, string Icon)>();
             machine.GetState<Evtero.Fsm.BaseState>("EndOfRespins").Entering += () =>
             {
-                stuck.AddRange(sticky.ExistingPositions.Select(cell => (cell, sticky.GetIcon<ZALVETIA.Machines.Slot.Slot.Slot424.InstantWin.Slot424StickyIconUiControl>(cell).Id)));
+                stuck.AddRange(sticky.ExistingPositions.Select(cell => sticky.GetIcon<ZALVETIA.Machines.Slot.Slot.Slot424.InstantWin.Slot424StickyIconUiControl>(cell))
+                    .Select(icon => (icon.CurrentPosition, icon.Id + " " + icon.Node.BfSearch<Evtero.Scene.V3.MultilineBitmapTextNode>("multiplier_txt").TextRenderer.Text)));
                 foreach (var (cell, engine) in activator.ActiveReSpinEnginePosition)
                 {
                     stopped.Add(engine.GetStopedIconIndex(0, 0));
@@ -878,12 +880,12 @@ namespace Machines.Tests
             Assert.Equal(feature == "ReSpins" ? 30 : 0, stopped.Count);
             Assert.Equal(told, stopped);
             // Each cell that an answer made sticky shows its icon stuck over it from the next re-spin on: as they end, every cell the
-            // last view holds a cash icon on but those its re-spin landed.
+            // last view holds a cash icon on but those its re-spin landed, each showing the boost's multiplier.
             var view = machine.GetStop().CurrentResponse.ViewReels;
             var landed = machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot424.Model.Slot424MaasSpinModel>>().Current.NewStickyIcons?.Positions ?? new List<Evtero.Point>();
             Assert.Equal(Enumerable.Range(0, 30).Select(cell => new Evtero.Point(cell / 6, cell % 6)).Where(cell => feature == "ReSpins" && view[cell.X][cell.Y] == 15)
                 .Except(landed), stuck.Select(icon => icon.Cell).OrderBy(cell => cell.X * 6 + cell.Y));
-            Assert.All(stuck, icon => Assert.Equal("15", icon.Icon));
+            Assert.All(stuck, icon => Assert.Equal("15 X2", icon.Icon));
             // The instant win counted into the footer's win once, as its state's worker plays it to its end.
             if (feature == "InstantWin")
                 Assert.Equal(5 * configuration.Bets[0],
@@ -1684,7 +1686,7 @@ namespace Machines.Tests
                 ["slot/popups/start_respins/scene.object"] = "control root show hide\ntext respin_text\nbutton start_button",
                 ["slot/popups/end_respins/scene.object"] = "control root show hide\ntext win_text\ntext respin_text",
                 // Its re-spins' sticky icon (the names its control's, invented).
-                ["slot/sticky_icon/scene.object"] = "control root show_multiplier default\ntext multiplier_txt",
+                ["slot/sticky_icon/scene.object"] = "control root ~show_multiplier default\nmtext multiplier_txt",
             };
             for (var engine = 0; engine < 110; engine++)
                 files[$"slot/frame_lines_{engine}.polyline"] = Slot442Lines(1, 1);
