@@ -816,7 +816,8 @@ namespace Machines.Tests
         [InlineData("ReSpins", "Stop,BeginRespins,Respins,Stop,Respins,Stop,Respins,Stop,EndOfRespins,Idle")]
         [InlineData("InstantWin", "Stop,InstantWinState,Idle")]
         [InlineData("FreeSpins", "Stop,Scatter,FreeSpin,Stop,FreeSpin,Stop,EndOfFreeSpins,Idle")]
-        public async Task Slot424s_features_play_from_a_spin_to_their_end_and_idle(string feature, string steps)
+        [InlineData("FreeSpins", "FreeSpin,Stop,EndOfFreeSpins,Idle", true)]
+        public async Task Slot424s_features_play_from_a_spin_or_the_start_to_their_end_and_idle(string feature, string steps, bool recovered = false)
         {
             const int slot424 = 424;
             using var host = new MiniGameHost();
@@ -845,9 +846,18 @@ namespace Machines.Tests
                 configuration.Reels[0] = new List<int> { 15 };
                 configuration.Reels[1] = configuration.Reels[1].ConvertAll(icon => icon == 1 ? 15 : icon);
             }
+            // Recovered: the paid spin and the first free spin played before the start (the player left the machine), one left.
+            (configuration.Rows, configuration.ScattersForFreeSpins) = (6, 3);
+            using var http = new HttpClient();
+            foreach (var route in recovered ? new[] { "spin", "freeSpin" } : new string[0])
+            {
+                var body = $"{{\"betToken\": \"{configuration.Bets[0]}\", \"requestGUID\": \"{route}\"}}";
+                (await http.PostAsync($"{server.Url}/{slot424}/{route}", new StringContent(body))).EnsureSuccessStatusCode();
+                configuration.ScattersForFreeSpins = int.MaxValue;
+            }
             var errors = new FeatureErrors();
             var (game, machineScope) = await StartSlot424Async(host, server, Slot424Files(), errors);
-            configuration.ScattersForFreeSpins = feature == "FreeSpins" ? 3 : int.MaxValue;
+            configuration.ScattersForFreeSpins = feature == "FreeSpins" && !recovered ? 3 : int.MaxValue;
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var visited = new List<string>();
             foreach (var state in new[] { "Stop", "InstantWinState", "Scatter", "FreeSpin", "EndOfFreeSpins", "BeginRespins", "Respins", "EndOfRespins", "Idle" })
@@ -874,7 +884,8 @@ namespace Machines.Tests
 
             // The spin begins them (its start popup, the re-spins' engines on its view), each re-spin starts and stops them on its
             // answer, and their end (its popup) goes back to the base engines and idle, the re-spins' win paid.
-            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            if (!recovered)
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the feature ends in idle");
             Assert.Equal(steps.Split(','), visited);
             Assert.Equal(feature == "ReSpins" ? 30 : 0, stopped.Count);

@@ -3,13 +3,14 @@ using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.RespinsSlot.ExtraWin;
 using ZALVETIA.Machines.Shared.Slot.RespinsSlot.StateMachine;
+using ZALVETIA.Machines.Slot.Slot.PierreMaas;
 using ZALVETIA.Machines.Slot.Slot.Slot424.StateMachine;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.Module
 {
     /// <summary>
-    /// The machine's behaviours on the game state machine, as 409's state machine module adds its own: the end of free spins'
-    /// response told as it is entered (its ways out wait for it), its instant win's
+    /// The machine's behaviours on the game state machine, as 409's state machine module adds its own: the free spins' recovery's
+    /// and the end of free spins' response told as they are entered (their ways out wait for it), its instant win's
     /// state after a stop, the re-spins' states and the extra win's way into them (its re-spins' module joins workers to their
     /// transitions, the extra win's to the begin of the re-spins among them), and the re-spins' adapter of the machine.
     /// </summary>
@@ -17,6 +18,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Module
     {
         protected override void Load(ContainerBuilder builder)
         {
+            builder
+                .RegisterType<PierreMaassFsRecoveryBehavior<SpinResponse>>()
+                .As<IStateMachineBehavior>()
+                .InstancePerLifetimeScope();
+
             builder
                 .RegisterType<EndOfFreeSpinsResumeStateMachineBehavior>()
                 .As<IStateMachineBehavior>()
