@@ -5,7 +5,7 @@
 //                         HigherMaxBet, OriginalMaxBet};
 //   POST /ID/startGame   the field of the last spin (or of the strips' tops), the balance, the
 //                         bets (under Bets, as /bets answers them), the last bet, the scatter's paytable (ScatIcons: [{IconId, Value}],
-//                         or {ScatIcons: [...]} where the machine reads that form), no jackpots, the jackpots' wheel's icons (JackpotWheel) and the route the
+//                         or {ScatIcons: [...]} where the machine reads that form), the wheel's jackpots (Jackpots: see MachineConfiguration.WheelJackpots; none by default), the jackpots' wheel's icons (JackpotWheel) and the route the
 //                         client asks next (spin, or freeSpin while free spins are left, reSpin while re-spins are, wheel and the wheel,
 //                         WheelsStatus: {Wheels}, while a paid spin's wheel is open), the prize belts where
 //                         the machine has them (BeltsConfig: {BgBelt, FsBelt, SfsBelt}, each [{PrizeType, Multiplier, Position}]),
@@ -102,8 +102,8 @@ namespace StandIns
                     // The scatter's paytable, in the form the machine reads (409's and 424's start: wrapped; 417's, 450's: the list):
                     // its icon and its top prize (none: the stand-in pays scatters nothing), and the re-spins' sticky scatters' values.
                     ["ScatIcons"] = configuration.ScatIconsPayTable ? new JObject { ["ScatIcons"] = ScatIcons(configuration) } : ScatIcons(configuration),
-                    // The stand-in holds no jackpots of its own (the machines that read them get an empty list).
-                    ["Jackpots"] = new JObject { ["JackpotsInfo"] = new JArray() },
+                    // The wheel's jackpots' pools (see MachineConfiguration.WheelJackpots), else none (the machines that read them get an empty list).
+                    ["Jackpots"] = new JObject { ["JackpotsInfo"] = new JArray(configuration.WheelJackpots.Select(jackpot => new JObject { ["JackpotId"] = jackpot.Key, ["Multiplier"] = jackpot.Value })) },
                     // The jackpots' wheel's icons (451's start reads its sectors' list: see MachineConfiguration.WheelIcons).
                     ["JackpotWheel"] = new JArray(configuration.WheelIcons.Select((icon, id) => new JObject { ["Id"] = id, ["JackpotId"] = icon.Value.Jackpot,
                         ["IconId"] = icon.Key, ["MultiplierId"] = icon.Value.Multiplier })),
@@ -232,13 +232,14 @@ namespace StandIns
         /// <summary>Whether the last answer started the wheel (its next route), not yet played.</summary>
         private static bool WheelOpen(MachineState state) => (string)state.MaasAnswer?["Route"]?["Next"] == "wheel";
 
-        /// <summary>The wheel: its coin wedges, then its free spins' (see MachineConfiguration.WheelCoins, WheelFreeSpins).</summary>
+        /// <summary>The wheel: its coin wedges, then its free spins' and its jackpots' (see MachineConfiguration.WheelCoins, WheelFreeSpins, WheelJackpots).</summary>
         private static JObject Wheel(MachineConfiguration configuration) => new JObject
         {
             ["WheelName"] = "wheel",
             ["CurrentCounter"] = 0,
             ["TotalCounter"] = 0,
             ["Wedges"] = new JArray(configuration.WheelCoins.Select(coins => ("COIN", coins)).Concat(configuration.WheelFreeSpins.Select(wedge => (wedge.Key, wedge.Value)))
+                .Concat(configuration.WheelJackpots.Select(jackpot => ("JACKPOT", jackpot.Key)))
                 .Select((prize, id) => new JObject { ["WedgeId"] = id, ["Prize"] = new JObject { ["PrizeType"] = prize.Item1, ["Value"] = prize.Item2 } }))
         };
 
@@ -256,17 +257,18 @@ namespace StandIns
                 }
                 else if (WheelOpen(state))
                 {
-                    var wedge = _random.Next(configuration.WheelCoins.Count + configuration.WheelFreeSpins.Count);
+                    var wedge = _random.Next(configuration.WheelCoins.Count + configuration.WheelFreeSpins.Count + configuration.WheelJackpots.Count);
                     var win = wedge < configuration.WheelCoins.Count ? configuration.WheelCoins[wedge] * state.LastBet : 0;
-                    // (a free spins' wedge begins them)
-                    var freeSpins = wedge < configuration.WheelCoins.Count ? 0 : configuration.WheelFreeSpins.Values.ElementAt(wedge - configuration.WheelCoins.Count);
+                    // (a free spins' wedge begins them; a jackpot's pays its pool)
+                    var freeSpins = configuration.WheelFreeSpins.Values.ElementAtOrDefault(wedge - configuration.WheelCoins.Count);
+                    var jackpot = configuration.WheelJackpots.Values.ElementAtOrDefault(wedge - configuration.WheelCoins.Count - configuration.WheelFreeSpins.Count);
                     if (freeSpins > 0)
                         (state.FreeSpinsLeft, state.FreeSpinsTotal, state.FreeSpinsAmount) = (freeSpins, freeSpins, 0);
-                    _balance += win;
+                    _balance += win + jackpot;
                     answer = new JObject
                     {
                         ["PlayedWheel"] = new JObject { ["Wheel"] = Wheel(configuration), ["WonWedgeId"] = wedge, ["SelectionId"] = 0 },
-                        ["WinInfo"] = new JObject { ["WinAmount"] = win },
+                        ["WinInfo"] = new JObject { ["WinAmount"] = win + jackpot },
                         ["AccumulatedWin"] = new JObject { ["Value"] = win },
                         ["WheelAccumulatedWin"] = new JObject { ["Value"] = win },
                         ["WinType"] = new JObject { ["WinType"] = WinType(win, state.LastBet) },

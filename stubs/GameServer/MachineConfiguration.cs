@@ -180,6 +180,14 @@ namespace StandIns
         public Dictionary<string, int> WheelFreeSpins = new Dictionary<string, int>();
 
         /// <summary>
+        /// The wheel's jackpot wedges, after its free spins' (JACKPOT, its value the jackpot's id: 450's wheel config's 2, 4, 5), each
+        /// paying its jackpot's pool, this many coins, which the start tells as its jackpots (Jackpots: {JackpotsInfo: [{JackpotId,
+        /// Multiplier}]}: 450's start reads each one's Multiplier as its value, its panel shows it as the pool): the wheel's answer pays it
+        /// in its win (WinInfo) and the balance, not in its accumulated win (450's end popup adds the jackpot to that).
+        /// </summary>
+        public Dictionary<int, long> WheelJackpots = new Dictionary<int, long>();
+
+        /// <summary>
         /// A MAAS machine's milestones that each paid spin tells as they stand (Milestones: {NAME: {Total}}), where the machine reads one
         /// the stand-in moves not (450's super wheel meter: at its win, the wheel a spin starts is its super wheel); none told where empty.
         /// </summary>

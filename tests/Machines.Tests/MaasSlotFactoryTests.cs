@@ -1084,23 +1084,26 @@ namespace Machines.Tests
         }
 
         [Theory]
-        [InlineData(false, false, false)]
-        [InlineData(true, false, false)]
-        [InlineData(false, true, false)]
-        [InlineData(false, false, true)]
-        public async Task Slot450s_wheel_plays_from_a_spin_or_the_start_its_coin_or_free_spins_prize_to_its_end_and_idle(bool freeSpins, bool recovered, bool superWheel)
+        [InlineData(false, false, false, false)]
+        [InlineData(true, false, false, false)]
+        [InlineData(false, true, false, false)]
+        [InlineData(false, false, true, false)]
+        [InlineData(false, false, false, true)]
+        public async Task Slot450s_wheel_plays_from_a_spin_or_the_start_its_coin_free_spins_or_jackpot_prize_to_its_end_and_idle(bool freeSpins, bool recovered, bool superWheel, bool jackpot)
         {
             const int slot450 = 450;
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot450);
             // Its field as Slot450_built_...'s, no free spins; a paid spin's wheel icons (9) down reels 2 to 4 start its wheel, whose
-            // wedges are coins (2 and 5 bets), or its free spins' wedge (two free spins with two frames).
+            // wedges are coins (2 and 5 bets), or its free spins' wedge (two free spins with two frames), or its jackpot's (its major, id 2,
+            // whose pool the start tells).
             var configuration = server.Configuration(slot450);
             configuration.Rows = 5;
             configuration.ScattersForFreeSpins = int.MaxValue;
             configuration.WheelIcon = 9;
             configuration.WheelForIcons = 15;
-            configuration.WheelCoins = freeSpins ? new List<int>() : new List<int> { 2, 5 };
+            configuration.WheelCoins = freeSpins || jackpot ? new List<int>() : new List<int> { 2, 5 };
+            configuration.WheelJackpots = jackpot ? new Dictionary<int, long> { [2] = 12345 } : new Dictionary<int, long>();
             configuration.WheelFreeSpins = freeSpins ? new Dictionary<string, int> { ["FS_WITH_2_FRAMES"] = 2 } : new Dictionary<string, int>();
             configuration.Reels = configuration.Reels.Select((strip, reel) => reel >= 2 ? strip.ConvertAll(_ => 9) : strip).ToList();
             // Super wheel: the spin's answer tells its meter at its win (milestone 5, its config's win state and offset), so the wheel is
@@ -1117,11 +1120,14 @@ namespace Machines.Tests
             ILifetimeScope machineScope = null;
             var errors = new FeatureErrors();
             // Its wheel (its wedges' nodes, each with its coins' text, and its spin button: their names its config's, invented) and its
-            // start and end popups and the free spins' (their names its controllers'), the character's throw, its frame lines one a cell.
+            // start and end popups and the free spins' (their names its controllers'), the character's throw, its frame lines one a cell,
+            // its jackpot panel's major (its module's nodes) and the major's popup.
             var files = Slot450Files();
             files["slot/frame_lines.polyline"] = Slot442Lines(25, 5);
             files["slot/scene.object"] = files["slot/scene.object"].Replace("control character idle_0", "control character idle_0 throw").Replace("button wheel_spin_button", "button wheel_spin_button on off")
-                + "\ncontrol wheel show spin default" + string.Concat(Enumerable.Range(0, 3).Select(item => $"\ncontrol item_{item} wh_0 @wheel\ntext coins_text @item_{item}"));
+                + "\ncontrol wheel show spin default" + string.Concat(Enumerable.Range(0, 3).Select(item => $"\ncontrol item_{item} wh_0 @wheel\ntext coins_text @item_{item}"))
+                + "\nnode jackpot\ntext jackpot_major @jackpot";
+            files["slot/popups/jackpot_major/scene.object"] = "control root show hide\ntext win_text\nbutton close_button";
             foreach (var popup in new[] { "start_wheel", "end_win", "start_freespins", "end_freespins", "end_freespins_nowin" })
                 files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext total_win_text\ntext freespins_text\ntext win_text\ntext frames_text\nbutton back_button\nbutton start_button";
             var game = await SlotFactoryTests.StartAsync(host, server, slot450, typeof(Slot450Builder), new EventAggregator(), register: builder =>
@@ -1146,16 +1152,30 @@ namespace Machines.Tests
             // trigger popup shown), played to their end; the machine goes back to idle, the balance the server's less the bet and plus the
             // spin's and the wheel's wins (the free spins', the last's telling them all), as the session holds it; the footer's win the coins'.
             // Recovered, the start plays the wheel left open (its recovery, entered as the machine starts) to its end and idle, its coins paid once.
+            // Its jackpot: the panel shows its pool, the wheel's jackpot popup the won pool.
+            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
+            var popups = new HashSet<string>();
+            bool Seen()
+            {
+                popups.UnionWith(host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All).OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>()
+                    .Select(popup => popup.Node).Where(popup => popup.BfSearch<ButtonNode>("close_button") != null).Select(popup => popup.BfSearch<BitmapTextNode>("win_text").TextRenderer.Text));
+                return true;
+            }
+            string Panel() => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<AbstractTextRendererNode>(
+                machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene, "jackpot_major").TextRenderer.Text;
+            Assert.Equal(jackpot ? "12,345" : "0", Panel());
             if (!recovered)
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the wheel ends in idle");
+            host.RunUntil(() => Seen() && visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the wheel ends in idle");
             Assert.Equal(recovered ? new[] { "Idle" } : freeSpins ? new[] { "Stop", "Bonus", "Scatter", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }
                 : new[] { "Stop", "Bonus", "RegularSpin", "Idle" }, visited);
             Assert.Equal(recovered ? new bool[0] : new[] { superWheel }, super);
             var won = freeSpins ? wins[^1] : machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot450.Model.Slot450MaasSpinModel>>().Current.WinAmount;
+            Assert.Equal(jackpot ? new[] { "12,345" } : new string[0], popups);
+            Assert.Equal(jackpot ? "12,345" : "0", Panel());
             if (!freeSpins)
             {
-                Assert.Contains(won, new[] { 2 * configuration.Bets[0], 5 * configuration.Bets[0] });
+                Assert.Contains(won, jackpot ? new[] { 12345L } : new[] { 2 * configuration.Bets[0], 5 * configuration.Bets[0] });
                 Assert.Equal(won, machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.WinAmount.FooterWinAmountController>().CurrentWinAmount);
             }
             Assert.Equal((recovered ? before : GameServer.StartingBalance - configuration.Bets[0] + wins[0]) + won, server.Balance);

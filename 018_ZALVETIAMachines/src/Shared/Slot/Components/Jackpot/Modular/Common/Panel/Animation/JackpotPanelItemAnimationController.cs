@@ -10,13 +10,15 @@ using ZALVETIA.Machines.Slot.Scene;
 namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Panel.Animation
 {
     /// <summary>
-    /// Plays a jackpot's item of the machine's jackpot panel (the panels' nodes' "Default" layout, the element its pattern
-    /// names with the jackpot's name): its win state for a won jackpot's id (the machine's type-to-id mapping), or a state
+    /// Plays a jackpot's item of the machine's jackpot panel (the panels' nodes' "Default" layout, else their "BaseGame" one, as
+    /// 408, 409, 417, 424 and 450 name it; the element its pattern names with the jackpot's name): its win state for a won
+    /// jackpot's id (the machine's type-to-id mapping), or a state
     /// of that name, and its text. The states' names are invented (no file names them); an item the scene lacks plays nothing.
     /// </summary>
     public class JackpotPanelItemAnimationController
     {
         private const string DefaultPanel = "Default";
+        private const string BaseGamePanel = "BaseGame";
         private const string WinState = "win";
 
         private readonly IJackpotPanelNodesCommonStructureConfig _nodes;
@@ -50,7 +52,7 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Panel.
 
         private T Find<T>(NamedJackpot jackpot) where T : AbstractNode
         {
-            if (_nodes.Panels == null || !_nodes.Panels.TryGetValue(DefaultPanel, out var panel))
+            if (_nodes.Panels == null || !(_nodes.Panels.TryGetValue(DefaultPanel, out var panel) || _nodes.Panels.TryGetValue(BaseGamePanel, out panel)))
                 return null;
             var root = _sceneProvider.SlotScene?.FindById<AbstractNode>(panel.RootJackpotPanel);
             return root?.FindById<T>(string.Format(panel.JackpotElementPattern, jackpot.Value()));

@@ -11,12 +11,14 @@ using ZALVETIA.Machines.Slot.Scene;
 namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Panel.Controller
 {
     /// <summary>
-    /// A machine's jackpot panel in its slot scene (the panels' nodes' "Default" layout): each jackpot that the machine
-    /// works out gets its amount in its element, the text node the layout's pattern names with the jackpot's name.
+    /// A machine's jackpot panel in its slot scene (the panels' nodes' "Default" layout, else their "BaseGame" one, as 408, 409,
+    /// 417, 424 and 450 name it): each jackpot that the machine works out gets its amount in its element, the text node the
+    /// layout's pattern names with the jackpot's name.
     /// </summary>
     public class JackpotPanelController : IJackpotPanelController
     {
         private const string DefaultPanel = "Default";
+        private const string BaseGamePanel = "BaseGame";
         private readonly IJackpotPanelDataProvider _dataProvider;
         private readonly IJackpotPanelNodesCommonStructureConfig _nodes;
         private readonly IEnumerable<IJackpotElementDataCalculator> _calculators;
@@ -33,7 +35,7 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Panel.
 
         public void Update()
         {
-            if (_nodes.Panels == null || !_nodes.Panels.TryGetValue(DefaultPanel, out var panel))
+            if (_nodes.Panels == null || !(_nodes.Panels.TryGetValue(DefaultPanel, out var panel) || _nodes.Panels.TryGetValue(BaseGamePanel, out panel)))
             {
                 return;
             }
