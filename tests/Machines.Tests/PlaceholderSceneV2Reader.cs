@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using Evtero;
 using Evtero.Actions.Interval;
+using Evtero.Audio;
 using Evtero.AudioPlayers;
 using Evtero.Content;
 using Evtero.Fsm;
@@ -64,7 +65,7 @@ namespace Machines.Tests
                 }
                 if (line[0] == "sound" && line.Length > 2)
                 {
-                    // "sound ID PARENT": a sound player (of no sound) in the node PARENT.
+                    // "sound ID PARENT": a sound player (of a silent sound) in the node PARENT.
                     root.FindById<SceneObject>(line[2]).AddChild(node);
                 }
                 else if (node != root)
@@ -75,11 +76,24 @@ namespace Machines.Tests
             return root;
         }
 
-        /// <summary>A sound player with no sound: it plays and stops silently.</summary>
+        /// <summary>
+        /// A player of a hundredth of a second of silence (the scenes hold no sound): it plays on the platform's device and
+        /// ends as a sound does, telling its end.
+        /// </summary>
+        internal static SoundPlayer SilentSoundPlayer(Game game)
+        {
+            var format = new PcmFormat(8000, 16, 1);
+            var silence = new byte[PcmFormat.SizeInBytes(format, 0.01f)];
+            var buffer = game.AudioDevice.CreateAudioBuffer(silence.Length);
+            buffer.SetData(format, silence);
+            return new SoundPlayer(game.AudioSupport, game.Platform.GameThreadEnvironment) { SoundResource = new SoundResource(game.AudioDevice, format, buffer) };
+        }
+
+        /// <summary>A sound player of a silent sound: it plays and ends silently.</summary>
         private sealed class SilentSoundSceneObject : SoundPlayerSceneObject
         {
             public SilentSoundSceneObject(Game game)
-                : base(game, new SoundPlayer(game.AudioSupport, game.Platform.GameThreadEnvironment), ComponentLifeMode.Default)
+                : base(game, SilentSoundPlayer(game), ComponentLifeMode.Default)
             {
             }
         }

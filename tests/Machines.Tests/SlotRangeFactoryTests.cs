@@ -3421,6 +3421,21 @@ namespace Machines.Tests
                 }));
         }
 
+        [Fact]
+        public async Task Slot107_free_spins_icons_across_its_row_hold_its_stop_until_their_anticipation_sound_ends()
+        {
+            // Its free spins' icon (1) on every cell of its three reels: three across its free spins engine's row, the last one's
+            // anticipation sound waited on as the reels stop.
+            await PlayFeatureAsync(107, new Feature(default, c => c.Reels = c.Reels.Select(strip => strip.Select(_ => 1).ToList()).ToList(), null, game =>
+            {
+                var ended = 0;
+                var sound = ReelsEngine.V2ToV3Migration.GameComponentExtensions.BfSearch<Evtero.Scene.V2.SoundPlayerSceneObject>(
+                    ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).SoundsScene, "anticipationSound_1_2");
+                sound.Player.PlayingFinished += () => ended++;
+                return (server, bet) => Assert.Equal(1, ended);
+            }));
+        }
+
         /// <summary>A win's random multiplier (the server's): the machine plays it over the win, pays the multiplied win and tells it.</summary>
         [Theory]
         [InlineData(113)] // its character shoots the multipliers up to it, which flies to the footer
@@ -3683,12 +3698,6 @@ namespace Machines.Tests
                 // (97's scatters start its pick game).
                 configuration.Reels = configuration.Reels.Select(strip => strip.Where(icon => icon != 1).ToList())
                     .Select(strip => Enumerable.Range(0, grid.SlotRows).Select(row => strip[row % strip.Count]).ToList()).ToList();
-            }
-            if (machine == 107)
-            {
-                // No free spins' icon (1) on its third reel: three across its free spins engine's row hold its stop until the last
-                // one's anticipation sound has ended, which the placeholder sound, playing nothing, never does (a stop held for good).
-                configuration.Reels[2].RemoveAll(icon => icon == 1);
             }
             if (machine == 174)
             {
