@@ -61,7 +61,9 @@ namespace ZALVETIA.Machines.Minigame
         {
             try
             {
-                await OpenAsync(message.StartParams.SubGameId, message.StartParams, over: message.StartParams.ClearScreen ? null : message.GameScene as Evtero.Scene.V2.SceneObject);
+                // (An older video slot tells its bonus with bare start parameters, no machine's id, then asks for it: Attach.)
+                if (message.StartParams.SubGameId != 0)
+                    await OpenAsync(message.StartParams.SubGameId, message.StartParams, over: message.StartParams.ClearScreen ? null : message.GameScene as Evtero.Scene.V2.SceneObject);
             }
             finally
             {

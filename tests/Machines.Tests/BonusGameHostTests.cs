@@ -117,6 +117,8 @@ namespace Machines.Tests
             SmartMiniGameTests.Tap(host, scene, "back.button");
             host.RunUntil(() => bonusHost.MiniGame == null && finished.Count == 1, "the slot hears its bonus finished");
             Assert.False(host.Game.HasComponent(scene));
+            // (Its own bonus's notice, OnBonus, opens nothing: the host logged no error.)
+            Assert.Empty(host.LoggedErrors);
             host.OnGameThread(plugin.Stop);
             host.OnGameThread(plugin.Destroy);
         }

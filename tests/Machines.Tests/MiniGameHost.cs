@@ -42,6 +42,8 @@ namespace Machines.Tests
         private readonly string _folder = Directory.CreateTempSubdirectory("minigame").FullName;
         private readonly NullPlatform _platform;
         private readonly ThreadSyncContext _loop;
+        private readonly XLog.TargetConfig _errors;
+        private readonly Evtero.Dev.ILogHandler _engineLog = Evtero.Dev.Log.Handler;
 
         static MiniGameHost()
         {
@@ -62,9 +64,16 @@ namespace Machines.Tests
             // by the view's fixed step (a sixtieth of a second), the engine's fixed time step.
             Game.IsFixedTimeStep = true;
             SynchronizationContext.SetSynchronizationContext(null);
+            // What the code logs at error level, as the program's log targets take it.
+            _errors = new XLog.TargetConfig(XLog.LogLevel.Error, new ErrorsTarget(LoggedErrors));
+            XLog.LogManager.Default.Config.Configure(configs => configs.Add(_errors));
+            Evtero.Dev.Log.Handler = new EngineErrorsHandler(LoggedErrors, _engineLog);
         }
 
         public SlotsGame Game { get; }
+
+        /// <summary>The errors (and worse) that the code logged while the host ran, one formatted entry each.</summary>
+        public List<string> LoggedErrors { get; } = new List<string>();
 
         public GameServer Server { get; private set; }
 
@@ -178,11 +187,41 @@ namespace Machines.Tests
 
         public void Dispose()
         {
+            XLog.LogManager.Default.Config.Configure(configs => configs.Remove(_errors));
+            Evtero.Dev.Log.Handler = _engineLog;
             Server?.DisposeAsync().AsTask().Wait();
             // (on the game thread, where the started game's children let go of what they hold)
             OnGameThread(Game.Dispose);
             _platform.Dispose();
             Directory.Delete(_folder, true);
+        }
+
+        /// <summary>A log target that keeps the entries it is handed.</summary>
+        private sealed class ErrorsTarget(List<string> errors) : XLog.Target
+        {
+            protected override void Write(string line)
+            {
+                lock (errors)
+                {
+                    errors.Add(line);
+                }
+            }
+        }
+
+        /// <summary>The engine's log handler that keeps its errors (message and arguments) and hands every entry on.</summary>
+        private sealed class EngineErrorsHandler(List<string> errors, Evtero.Dev.ILogHandler next) : Evtero.Dev.ILogHandler
+        {
+            public void Log(Evtero.Dev.LogLevel logLevel, string message, object[] args)
+            {
+                if (logLevel == Evtero.Dev.LogLevel.Error)
+                {
+                    lock (errors)
+                    {
+                        errors.Add(string.Join("\n", args?.Prepend(message) ?? new object[] { message }));
+                    }
+                }
+                next?.Log(logLevel, message, args);
+            }
         }
 
         /// <summary>
