@@ -2362,6 +2362,8 @@ namespace Machines.Tests
             }, "the re-spins end in idle");
             Assert.True(popupShown);
             Assert.Contains("puff_up", leftLion);
+            // The left pot stands at its new checkpoint (10: its state pot_2) as the re-spins (of no lion's mode) end.
+            Assert.Equal("pot_2", Pot("pot_left"));
             Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "Idle" }, visited);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
@@ -2510,7 +2512,7 @@ namespace Machines.Tests
                 // states invented).
                 ["slot/scene.object"] = Slot414Files()["slot/scene.object"] + "\ncontrol footer_splash win\ncontrol ray_footer_left play play_extended"
                     + "\ncontrol ray_footer_right play play_extended\ncontrol winboxes pos_1 pos_2 hide\ncontrol winbox_left intro hide"
-                    + "\ncontrol winbox_right intro hide\ntext txt_winbox_left\ntext txt_winbox_right\ncontrol pot_left default pot_0 pot_1\ncontrol pot_right default pot_0 pot_1\ncontrol lion_left_bowl puff_up",
+                    + "\ncontrol winbox_right intro hide\ntext txt_winbox_left\ntext txt_winbox_right\ncontrol pot_left default pot_0 pot_1 pot_2 pot_1_2\ncontrol pot_right default pot_0 pot_1\ncontrol lion_left_bowl puff_up",
                 ["slot/sounds.object"] = "control winbox\nsound winbox_player @winbox",
                 ["slot/popups/start_respins/scene.object"] = "control root show idle hide\ntext respin_text\nbutton start_button",
                 // (its end popup closes as its idle ends, the single structure's way; the placeholder's root rests in idle)

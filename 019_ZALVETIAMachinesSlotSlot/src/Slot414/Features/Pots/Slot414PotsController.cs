@@ -361,6 +361,13 @@ public class Slot414PotsController : ISlot414PotController
                 }
             }
             
+            // A pot that passed a checkpoint stands at it from now on (its transition's idle), so that its idle state posted
+            // again (the end of re-spins of no lion's mode) shows it, not the checkpoint before.
+            if (_leftPotNextState > 0 && _leftPotNextState != MaxStateValue)
+                _leftPotCurrentState = _leftPotNextState;
+            if (_rightPotNextState > 0 && _rightPotNextState != MaxStateValue)
+                _rightPotCurrentState = _rightPotNextState;
+
             // During an upgrade the collected transitions are dropped, and only the upgrade
             // sequence plays.
             if (isRespinUpgrade)
