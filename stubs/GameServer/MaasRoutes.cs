@@ -9,8 +9,10 @@
 //                         client asks next (spin, or freeSpin while free spins are left, reSpin while re-spins are, wheel and the wheel,
 //                         WheelsStatus: {Wheels}, while a paid spin's wheel is open), the prize belts where
 //                         the machine has them (BeltsConfig: {BgBelt, FsBelt, SfsBelt}, each [{PrizeType, Multiplier, Position}]),
-//                         the re-spins or free spins under way as the last answer told them (ReSpins, RespinMode, ChestRewards,
-//                         Multipliers, FreeSpins, AccumulatedWin, CollectedWinSum);
+//                         the re-spins or free spins under way as the last answer told them (ReSpins, also as Respins, which 424's
+//                         start reads, RespinMode, ChestRewards, Multipliers, FreeSpins, AccumulatedWin, CollectedWinSum)
+//                         and, where their answers tell NewStickyIcons, the cells the re-spins' sticky icons hold
+//                         (PreviousStickyIcons: {Replacements: {"x_REEL_ROW": {toIcon}}}, as 424's start reads them);
 //   POST /ID/spin        {betToken, requestGUID}: a paid spin at the token's bet on all lines, which costs the bet once;
 //   POST /ID/freeSpin    {requestGUID}: one of the free spins left;
 //   POST /ID/reSpin      {requestGUID}: one of the re-spins left (a paid spin that shows ReSpinsForIcons or
@@ -125,6 +127,10 @@ namespace StandIns
                     if ((state.ReSpinsLeft > 0 || state.FreeSpinsLeft > 0) && state.MaasAnswer?[key] is { Type: not JTokenType.Null } told)
                         start[key] = told;
                 }
+                start["Respins"] = start["ReSpins"]?.DeepClone();
+                if (state.ReSpinsLeft > 0 && configuration.ReSpinsNewStickyIcons)
+                    start["PreviousStickyIcons"] = new JObject { ["Replacements"] = new JObject(state.HeldIcons.OrderBy(held => held.Key).Select(held => new JProperty(
+                        $"x_{held.Key % configuration.Reels.Count}_{held.Key / configuration.Reels.Count}", new JObject { ["toIcon"] = held.Value }))) };
                 return WriteJson(context.Response, start);
             }
         }

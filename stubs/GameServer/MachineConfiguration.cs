@@ -123,7 +123,8 @@ namespace StandIns
 
         /// <summary>
         /// Whether a MAAS machine's answers from the spin that gives re-spins to the last tell the cells its sticky icons (see
-        /// ReSpinsStickyIcons) newly hold, NewStickyIcons as ReSpinsIconValues' do, where no icon carries a value (424's re-spins read them).
+        /// ReSpinsStickyIcons) newly hold, NewStickyIcons as ReSpinsIconValues' do, where no icon carries a value (424's re-spins read them);
+        /// a start while they are under way tells the cells held (PreviousStickyIcons), as 424's start reads them.
         /// </summary>
         public bool ReSpinsNewStickyIcons;
 

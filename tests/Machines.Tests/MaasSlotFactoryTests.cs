@@ -817,6 +817,7 @@ namespace Machines.Tests
         [InlineData("InstantWin", "Stop,InstantWinState,Idle")]
         [InlineData("FreeSpins", "Stop,Scatter,FreeSpin,Stop,FreeSpin,Stop,EndOfFreeSpins,Idle")]
         [InlineData("FreeSpins", "FreeSpin,Stop,EndOfFreeSpins,Idle", true)]
+        [InlineData("ReSpins", "Respins,Stop,Respins,Stop,EndOfRespins,Idle", true)]
         public async Task Slot424s_features_play_from_a_spin_or_the_start_to_their_end_and_idle(string feature, string steps, bool recovered = false)
         {
             const int slot424 = 424;
@@ -846,10 +847,11 @@ namespace Machines.Tests
                 configuration.Reels[0] = new List<int> { 15 };
                 configuration.Reels[1] = configuration.Reels[1].ConvertAll(icon => icon == 1 ? 15 : icon);
             }
-            // Recovered: the paid spin and the first free spin played before the start (the player left the machine), one left.
-            (configuration.Rows, configuration.ScattersForFreeSpins) = (6, 3);
+            // Recovered: the paid spin and the first free spin (or re-spin) played before the start (the player left the machine), one
+            // free spin (two re-spins) left.
+            (configuration.Rows, configuration.ScattersForFreeSpins) = (6, feature == "FreeSpins" ? 3 : int.MaxValue);
             using var http = new HttpClient();
-            foreach (var route in recovered ? new[] { "spin", "freeSpin" } : new string[0])
+            foreach (var route in recovered ? new[] { "spin", feature == "FreeSpins" ? "freeSpin" : "reSpin" } : new string[0])
             {
                 var body = $"{{\"betToken\": \"{configuration.Bets[0]}\", \"requestGUID\": \"{route}\"}}";
                 (await http.PostAsync($"{server.Url}/{slot424}/{route}", new StringContent(body))).EnsureSuccessStatusCode();
