@@ -1004,18 +1004,28 @@ namespace Machines.Tests
             var errors = new FeatureErrors();
             var game = await SlotFactoryTests.StartAsync(host, server, slot450, typeof(Slot450Builder), new EventAggregator(), register: builder =>
             {
-                // As the program's bootstrapper registers its game and its feature errors' stream.
+                // As the program registers them: its game, its feature errors' stream and the plugin screen that shows the machine.
                 builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
                 builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
+                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
                 builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
                 builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
                     .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
                 builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
                     machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
-            }, files: Slot450Files(), customConfig: Slot450Config, gameConfig: Slot442GameConfig);
+            }, files: new Dictionary<string, string>(Slot450Files())
+            {
+                // Its welcome popup, which starts in its start's animation.
+                ["slot/popups/start_slot/scene.object"] = "control root *start\nnode welcome",
+            }, customConfig: Slot450Config, gameConfig: Slot442GameConfig);
 
             // Its generic state machine rests at idle on the start its route answered.
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
+            bool Welcome() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All).Any(node => node.Id == "welcome");
+            // Its welcome popup shows over the started slot and closes by its structure (its start animation's end), at idle.
+            host.RunUntil(Welcome, "the welcome popup shows");
+            host.RunUntil(() => !Welcome(), "the welcome popup closes");
             Assert.True(machine.ActiveStateIs("Idle"));
             var start = game.ResponseWrapper.REStartGameResponse;
 

@@ -9,7 +9,7 @@ namespace ZALVETIA.Machines.Shared.Popups.StartSlot
 {
     /// <summary>
     /// The start popup of a slot (written from the machines' modules, which register a form of it and its validator):
-    /// as the slot starts, where the validator holds, the popup's scene plays its start animation over the slot and
+    /// as the slot starts, where the machine registers a validator and it holds, the popup's scene plays its start animation over the slot and
     /// closes when it is done (or, where it may close, on back).
     /// </summary>
     public class ShowStartSlotPopupController : IStartSlotController
@@ -39,15 +39,19 @@ namespace ZALVETIA.Machines.Shared.Popups.StartSlot
 
         public async Task StartAsync(CancellationToken token)
         {
-            if (ResourceFactory == null || !_validator.IsValid())
+            if (ResourceFactory == null || _validator?.IsValid() != true)
                 return;
 
             using (var popup = new StartSlotPopup(ResourceFactory, ScenePath))
             {
                 popup.Initialize();
                 popup.Init(_responseProvider.Current, AnimationName, IsPossibleClose);
-                await _stageHolder.CurrentStage.Screen.ShowModal(popup, token);
+                await ShowAsync(popup, token);
             }
         }
+
+        /// <summary>Shows the popup over the slot until it closes (its start animation's end, or back where it may close).</summary>
+        protected virtual Task ShowAsync(StartSlotPopup popup, CancellationToken token) =>
+            _stageHolder.CurrentStage.Screen.ShowModal(popup, token);
     }
 }
