@@ -3639,6 +3639,13 @@ namespace Machines.Tests
                 ["slot/wild.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"control icon_{icon} wild0 wild1 wild2 cycle")),
                 ["Footer/sceneFooter.object"] = FooterScene,
             };
+            if (feature == null && play == null)
+            {
+                // (A plain start and spin, which checks that nothing was logged: the start popup and the big and mega win popups
+                // that machines play over the game, their states as their builders name them.)
+                files["slot/popups/start-slot/scene.object"] = "control root anim start default";
+                files["slot/popups/bigwin/scene.object"] = files["slot/popups/megawin/scene.object"] = "control root show";
+            }
             // (178 plays on 137's engines, slots and panels; 204 stands on 137's scene; 231's builder is 214's: its scene too.)
             foreach (var (file, text) in (OwnFiles.GetValueOrDefault(machine == 178 || machine == 204 ? 137 : machine == 231 ? 214 : machine) ?? new Dictionary<string, string>())
                 .Concat(machine == 178 ? OwnFiles[178] : new Dictionary<string, string>()))
@@ -3898,6 +3905,8 @@ namespace Machines.Tests
                 // tells only its own bonus's prize).
                 var coins = ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).GameSession.CurrentCoins;
                 Assert.True(server.Balance == coins, $"machine {machine}'s session has {coins:N0} coins, the server {server.Balance:N0}");
+                // Nothing failed on the way that the code caught and logged (a feature's spin aside).
+                Assert.True(feature != null || host.LoggedErrors.Count == 0, $"machine {machine} logged: " + string.Join("\n", host.LoggedErrors));
             }
             finally
             {
