@@ -86,8 +86,10 @@ namespace Machines.Tests
             facade.Dispose();
         }
 
-        [Fact]
-        public void Slot421sWheelIdlesUntilToldItsWedgeThenSlowsDownOntoThatWedgesStart()
+        [Theory]
+        [InlineData(200)]
+        [InlineData(2)] // told while it still speeds up to its idle turn (as a quick answer comes)
+        public void Slot421sWheelIdlesUntilToldItsWedgeThenSlowsDownOntoThatWedgesStart(int framesBeforeTold)
         {
             using var host = new MiniGameHost();
             var scene = new ContainerNode(host.Game) { Id = "root" };
@@ -119,7 +121,7 @@ namespace Machines.Tests
 
             facade.StartIdleRotating();
             uint frame = 1;
-            for (; frame < 200; frame++)
+            for (; frame < framesBeforeTold; frame++)
             {
                 pulse.Pulsate(frame, 16f);
             }
