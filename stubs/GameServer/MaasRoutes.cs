@@ -349,11 +349,15 @@ namespace StandIns
 
                         var lineWin = (long)spin["winAmount"];
                         var heldBefore = reSpin ? state.HeldIcons.Keys.ToList() : new List<int>();
+                        long socialJackpot = 0;
                         if (reSpin)
                         {
                             state.ReSpinsLeft--;
                             HoldStickyIcons(configuration, state, spin, true);
                             state.ReSpinsAmount += (long)spin["winAmount"];
+                            // (the last one's social jackpot, see MachineConfiguration.ReSpinsSocialJackpot)
+                            socialJackpot = state.ReSpinsLeft > 0 ? 0 : configuration.ReSpinsSocialJackpot * state.LastBet;
+                            state.ReSpinsAmount += socialJackpot;
                             // (the re-spins' win paid as the last ends, which tells it all)
                             _balance += (state.ReSpinsLeft > 0 ? 0 : state.ReSpinsAmount) - (long)spin["winAmount"];
                         }
@@ -416,6 +420,8 @@ namespace StandIns
                             answer["WinInfo"]["WinAmount"] = state.ReSpinsAmount;
                             answer["AccumulatedWin"] ??= new JObject { ["Value"] = state.ReSpinsAmount };
                             answer["ReSpinAccumulatedWin"] = new JObject { ["Value"] = state.ReSpinsAmount };
+                            if (socialJackpot > 0)
+                                answer["SocialJackpot"] = new JObject { ["SocialJackpots"] = new JArray(new JObject { ["JackpotId"] = "social", ["JackpotWin"] = socialJackpot }) };
                             if (answer["AwardZone"] is JObject zone)
                                 answer["AwardZoneCheckpoints"] = new JObject { ["Checkpoints"] = new JArray(new JObject { ["AwardZone"] = zone.DeepClone(), ["CollectLocations"] = new JArray() }) };
                         }

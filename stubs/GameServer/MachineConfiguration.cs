@@ -135,6 +135,12 @@ namespace StandIns
         public int ReSpinsBoostMultiplier;
 
         /// <summary>
+        /// Where not 0, a MAAS machine's social jackpot (424's): the last re-spin wins it, this many times the bet, told as its
+        /// SocialJackpot ({SocialJackpots: [{JackpotId, JackpotWin}]}, which 424's re-spin reads) and paid in the re-spins' win.
+        /// </summary>
+        public int ReSpinsSocialJackpot;
+
+        /// <summary>
         /// Whether a MAAS machine's start tells its progressions (442's, Milestones: {FreeSpinsProgression, OrangeBowlProgression,
         /// GreenBowlProgression}, which its start's recovery worker restores): told empty, as the stand-in plays none of them.
         /// </summary>

@@ -840,10 +840,11 @@ namespace Machines.Tests
                 foreach (var icon in configuration.Prizes.Keys.ToList())
                     configuration.Prizes[icon] = new int[5];
             // Its re-spins' sticky cash icons (15, worth nothing): all of reel 0's, some of reel 1's, told as the cells they newly hold,
-            // each boosted twice.
+            // each boosted twice; the last re-spin wins the social jackpot (forty times the bet), but where recovered.
             if (feature == "ReSpins")
             {
                 (configuration.ReSpinsStickyIcons, configuration.ReSpinsNewStickyIcons, configuration.ReSpinsBoostMultiplier) = (new Dictionary<int, int> { [15] = 0 }, true, 2);
+                configuration.ReSpinsSocialJackpot = recovered ? 0 : 40;
                 configuration.Reels[0] = new List<int> { 15 };
                 configuration.Reels[1] = configuration.Reels[1].ConvertAll(icon => icon == 1 ? 15 : icon);
             }
@@ -886,9 +887,19 @@ namespace Machines.Tests
 
             // The spin begins them (its start popup, the re-spins' engines on its view), each re-spin starts and stops them on its
             // answer, and their end (its popup) goes back to the base engines and idle, the re-spins' win paid.
+            // (and the won jackpots' popups seen on the way: their win)
+            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
+            var jackpots = new HashSet<string>();
+            bool Seen()
+            {
+                foreach (var popup in host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All).OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>()
+                    .Select(popup => popup.Node).Where(popup => popup.BfSearch<ButtonNode>("close_button") != null))
+                    jackpots.Add(popup.BfSearch<BitmapTextNode>("win_text").TextRenderer.Text);
+                return true;
+            }
             if (!recovered)
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the feature ends in idle");
+            host.RunUntil(() => Seen() && visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the feature ends in idle");
             Assert.Equal(steps.Split(','), visited);
             Assert.Equal(feature == "ReSpins" ? 30 : 0, stopped.Count);
             Assert.Equal(told, stopped);
@@ -899,6 +910,10 @@ namespace Machines.Tests
             Assert.Equal(Enumerable.Range(0, 30).Select(cell => new Evtero.Point(cell / 6, cell % 6)).Where(cell => feature == "ReSpins" && view[cell.X][cell.Y] == 15)
                 .Except(landed), stuck.Select(icon => icon.Cell).OrderBy(cell => cell.X * 6 + cell.Y));
             Assert.All(stuck, icon => Assert.Equal("15 X2", icon.Icon));
+            // The social jackpot the last re-spin won: its popup with its win, the footer's total the re-spins' win with it.
+            Assert.Equal(feature == "ReSpins" && !recovered ? new[] { $"{40 * configuration.Bets[0]:N0}" } : new string[0], jackpots);
+            if (feature == "ReSpins")
+                Assert.Equal(machine.GetStop().CurrentResponse.WinAmount, machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.IFooterFreeSpinsTotalWinController>().CurrentTotalWin);
             // The instant win counted into the footer's win once, as its state's worker plays it to its end.
             if (feature == "InstantWin")
                 Assert.Equal(5 * configuration.Bets[0],
@@ -1733,6 +1748,8 @@ namespace Machines.Tests
             };
             for (var engine = 0; engine < 110; engine++)
                 files[$"slot/frame_lines_{engine}.polyline"] = Slot442Lines(1, 1);
+            // Its social jackpot's popup (the shared jackpot popup's, of the type its id 4 maps to).
+            files["slot/popups/jackpot_mega/scene.object"] = "control root show hide\ntext win_text\nbutton close_button";
             // Its free spins' popups (the separate popups').
             foreach (var popup in new[] { "start_freespins", "end_freespins", "end_freespins_nowin" })
                 files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext freespins_text\ntext win_text\nbutton start_button";
