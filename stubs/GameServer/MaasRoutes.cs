@@ -10,7 +10,7 @@
 //                         WheelsStatus: {Wheels}, while a paid spin's wheel is open), the prize belts where
 //                         the machine has them (BeltsConfig: {BgBelt, FsBelt, SfsBelt}, each [{PrizeType, Multiplier, Position}]),
 //                         the re-spins or free spins under way as the last answer told them (ReSpins, also as Respins, which 424's
-//                         start reads, RespinMode, ChestRewards, Multipliers, FreeSpins, AccumulatedWin, CollectedWinSum)
+//                         start reads, RespinMode, ChestRewards, Multipliers, FreeSpins, AccumulatedWin, CollectedWinSum, BoostFeature)
 //                         and, where their answers tell NewStickyIcons, the cells the re-spins' sticky icons hold
 //                         (PreviousStickyIcons: {Replacements: {"x_REEL_ROW": {toIcon}}}, as 424's start reads them);
 //   POST /ID/spin        {betToken, requestGUID}: a paid spin at the token's bet on all lines, which costs the bet once;
@@ -122,7 +122,7 @@ namespace StandIns
                 };
                 // The re-spins or free spins under way as the last answer told them (their counters, the re-spins' mode, chests and
                 // multipliers, the free spins' win so far and that of the re-spins a free spin gave), which the machine recovers.
-                foreach (var key in new[] { "ReSpins", "RespinMode", "ChestRewards", "Multipliers", "FreeSpins", "AccumulatedWin", "CollectedWinSum" })
+                foreach (var key in new[] { "ReSpins", "RespinMode", "ChestRewards", "Multipliers", "FreeSpins", "AccumulatedWin", "CollectedWinSum", "BoostFeature" })
                 {
                     if ((state.ReSpinsLeft > 0 || state.FreeSpinsLeft > 0) && state.MaasAnswer?[key] is { Type: not JTokenType.Null } told)
                         start[key] = told;

@@ -873,11 +873,14 @@ namespace Machines.Tests
             var (stopped, told) = (new List<int>(), new List<int>());
             // (and the sticky icons stuck over their cells as their end begins, with the multipliers the boost shows on them)
             var sticky = machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>();
-            var stuck = new List<(Evtero.Point Cell, string Icon)>();
+            var (stuck, recoveredStuck) = (new List<(Evtero.Point Cell, string Icon)>(), new List<(Evtero.Point Cell, string Icon)>());
+            IEnumerable<(Evtero.Point, string)> Stuck() => sticky.ExistingPositions.Select(cell => sticky.GetIcon<ZALVETIA.Machines.Slot.Slot.Slot424.InstantWin.Slot424StickyIconUiControl>(cell))
+                .Select(icon => (icon.CurrentPosition, icon.Id + " " + icon.Node.BfSearch<Evtero.Scene.V3.MultilineBitmapTextNode>("multiplier_txt").TextRenderer.Text));
+            // (recovered: those the start held, as its recovery ends)
+            machine.GetState<Evtero.Fsm.BaseState>("Respins").Entering += () => recoveredStuck.AddRange(recovered && recoveredStuck.Count == 0 ? Stuck() : new (Evtero.Point, string)[0]);
             machine.GetState<Evtero.Fsm.BaseState>("EndOfRespins").Entering += () =>
             {
-                stuck.AddRange(sticky.ExistingPositions.Select(cell => sticky.GetIcon<ZALVETIA.Machines.Slot.Slot.Slot424.InstantWin.Slot424StickyIconUiControl>(cell))
-                    .Select(icon => (icon.CurrentPosition, icon.Id + " " + icon.Node.BfSearch<Evtero.Scene.V3.MultilineBitmapTextNode>("multiplier_txt").TextRenderer.Text)));
+                stuck.AddRange(Stuck());
                 foreach (var (cell, engine) in activator.ActiveReSpinEnginePosition)
                 {
                     stopped.Add(engine.GetStopedIconIndex(0, 0));
@@ -909,7 +912,8 @@ namespace Machines.Tests
             var landed = machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot424.Model.Slot424MaasSpinModel>>().Current.NewStickyIcons?.Positions ?? new List<Evtero.Point>();
             Assert.Equal(Enumerable.Range(0, 30).Select(cell => new Evtero.Point(cell / 6, cell % 6)).Where(cell => feature == "ReSpins" && view[cell.X][cell.Y] == 15)
                 .Except(landed), stuck.Select(icon => icon.Cell).OrderBy(cell => cell.X * 6 + cell.Y));
-            Assert.All(stuck, icon => Assert.Equal("15 X2", icon.Icon));
+            Assert.All(stuck.Concat(recoveredStuck), icon => Assert.Equal("15 X2", icon.Icon));
+            Assert.Equal(recovered && feature == "ReSpins", recoveredStuck.Count > 0);
             // The social jackpot the last re-spin won: its popup with its win, the footer's total the re-spins' win with it.
             Assert.Equal(feature == "ReSpins" && !recovered ? new[] { $"{40 * configuration.Bets[0]:N0}" } : new string[0], jackpots);
             if (feature == "ReSpins")

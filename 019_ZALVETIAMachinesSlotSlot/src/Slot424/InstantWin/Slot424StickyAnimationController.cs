@@ -14,7 +14,8 @@ using ZALVETIA.Machines.Slot.Slot.Slot424.Respins;
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.InstantWin
 {
     /// <summary>
-    /// The boost's multipliers on the sticky icons: the spin's boost feature gives each boosted cell its multiplier, which
+    /// The boost's multipliers on the sticky icons: the spin's boost feature (the start's where no spin came, as the re-spins'
+    /// recovery sets them) gives each boosted cell its multiplier, which
     /// its sticky icon shows and the re-spins' data marks as boosted; the boosted icons then show them together.
     /// </summary>
     public class Slot424StickyAnimationController
@@ -22,11 +23,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.InstantWin
         private readonly IStickyIconController _stickyIconController;
         private readonly Slot424RespinBoosIconsDataHolder _boostIconsDataHolder;
         private readonly IResponseProvider<Slot424MaasSpinModel> _spinModel;
+        private readonly IResponseProvider<Slot424MaasStartGameModel> _startModel;
         private readonly IFramePulse _framePulse;
 
         public Slot424StickyAnimationController(IStickyIconController stickyIconController, Slot424RespinBoosIconsDataHolder boostIconsDataHolder,
-            IResponseProvider<Slot424MaasSpinModel> spinModel, IFramePulse framePulse)
+            IResponseProvider<Slot424MaasSpinModel> spinModel, IResponseProvider<Slot424MaasStartGameModel> startModel, IFramePulse framePulse)
         {
+            _startModel = startModel;
             _stickyIconController = stickyIconController;
             _boostIconsDataHolder = boostIconsDataHolder;
             _spinModel = spinModel;
@@ -35,7 +38,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.InstantWin
 
         public void SetMultipliers()
         {
-            var items = _spinModel.Current?.BoostFeatureModel?.MultiplierItems;
+            var items = (_spinModel.Current == null ? _startModel.Current?.BoostFeatureModel : _spinModel.Current.BoostFeatureModel)?.MultiplierItems;
             if (items == null)
             {
                 return;
