@@ -1307,6 +1307,7 @@ namespace Machines.Tests
             var lastLine = machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators.ILineModelProvider>().LineModel.GetLine(19);
             var drawn = false;
             host.RunUntil(() => (drawn |= renderer.DrawableLines.Contains(lastLine)) && renderer.DrawableLines.Count == 0, "the win lines end");
+            Assert.Empty(host.LoggedErrors);
         }
 
         /// <summary>408's files: its scene (its engine's icon holder and lines' holder, its watermarks' holders, its info
@@ -1316,6 +1317,9 @@ namespace Machines.Tests
             ["slot/scene.object"] = "node icons_holder_0 500x300\nnode lines_holder_0 500x300\nnode frame_holder_top 500x300\n"
                 + "node frame_holder_bottom 500x300\nbutton btn_info",
             ["slot/frame_lines_0.polyline"] = Slot442Lines(20, 5),
+            // (its watermarks' scenes)
+            ["slot/frame/frame_top.object"] = "control root",
+            ["slot/frame/frame_bottom.object"] = "control root",
         };
 
         [Fact]
@@ -1582,6 +1586,7 @@ namespace Machines.Tests
                 .GetCondition<ZALVETIA.Machines.Core.Conditions.ICondition>("IsScatterFeature").IsSatisfied());
             Assert.Equal(beltAwards ? spin.WinAmount : 0, footerWin);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+            Assert.Empty(host.LoggedErrors);
         }
 
         [Theory]
@@ -1612,8 +1617,6 @@ namespace Machines.Tests
             var files = Slot421Files();
             foreach (var popup in new[] { "start_freespins", "end_freespins", "end_freespins_nowin" })
                 files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext freespins_text\ntext win_text";
-            files["slot/features/cart.object"] = string.Join("\n", Enumerable.Range(0, 4).Select(skin => $"control cart_{skin}_states idle_00 move_out move move_in win"))
-                + "\ncontrol item show_0 show_1 show_2 show_3\ncontrol value_0_states coins jackpots freespins\ncontrol value show hide_coin\ntext Coin_text";
             var game = await SlotFactoryTests.StartAsync(host, server, slot421, typeof(Slot421Builder), new EventAggregator(), register: builder =>
             {
                 builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
@@ -1642,6 +1645,7 @@ namespace Machines.Tests
             if (!recovered)
                 Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins.Sum(), server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+            Assert.Empty(host.LoggedErrors);
         }
 
         [Fact]
@@ -1693,6 +1697,7 @@ namespace Machines.Tests
             Assert.Contains(wheel.WinAmount, new[] { 2 * configuration.Bets[0], 5 * configuration.Bets[0] });
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins[0] + wheel.WinAmount, server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+            Assert.Empty(host.LoggedErrors);
         }
 
         /// <summary>421's files: its scene (its icon holder, its prize bar's first two carts' holders, its backgrounds, its info
@@ -1702,6 +1707,10 @@ namespace Machines.Tests
             ["slot/scene.object"] = "node icons_holder 500x300\nnode slot_start\nnode nudge_holder\nnode cartHolder_0\nnode cartHolder_1\nnode belt_prizes\ncontrol bg_sides\ncontrol bg_0\ncontrol bg_1\n"
                 + "control wheel_container show hide\nnode wheel_content\nbutton spin_button\n"
                 + "button btn_info\ncontrol tooltip show hide\nbutton tooltip_btn\ncontrol precog show hide",
+            // (its prize bar's carts, with the nodes and states Slot421CartUi posts; its watermark's scene)
+            ["slot/features/cart.object"] = string.Join("\n", Enumerable.Range(0, 4).Select(skin => $"control cart_{skin}_states idle_00 move_out move move_in win"))
+                + "\ncontrol item show_0 show_1 show_2 show_3\ncontrol value_0_states coins jackpots freespins\ncontrol value show hide_coin\ntext Coin_text",
+            ["slot/frame/frame_top.object"] = "control root",
         };
 
         /// <summary>421's settings: its view of 5 reels of 3 rows, its icons as the stand-in's reels hold them (invented ids for
