@@ -1126,7 +1126,7 @@ namespace Machines.Tests
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, slot450);
             // Its field as Slot450_built_...'s, no free spins; a paid spin's wheel icons (9) down reels 2 to 4 start its wheel, whose
-            // wedges are coins (2 and 5 bets), or its free spins' wedge (two free spins with two frames), or its jackpot's (its major, id 2,
+            // wedges are coins (2 and 5 bets), or its free spins' wedge (seven free spins with two frames, a prize its wheel's config knows), or its jackpot's (its major, id 2,
             // whose pool the start tells).
             var configuration = server.Configuration(slot450);
             configuration.Rows = 5;
@@ -1135,7 +1135,7 @@ namespace Machines.Tests
             configuration.WheelForIcons = 15;
             configuration.WheelCoins = freeSpins || jackpot ? new List<int>() : new List<int> { 2, 5 };
             configuration.WheelJackpots = jackpot ? new Dictionary<int, long> { [2] = 12345 } : new Dictionary<int, long>();
-            configuration.WheelFreeSpins = freeSpins ? new Dictionary<string, int> { ["FS_WITH_2_FRAMES"] = 2 } : new Dictionary<string, int>();
+            configuration.WheelFreeSpins = freeSpins ? new Dictionary<string, int> { ["FS_WITH_2_FRAMES"] = 7 } : new Dictionary<string, int>();
             configuration.Reels = configuration.Reels.Select((strip, reel) => reel >= 2 ? strip.ConvertAll(_ => 9) : strip).ToList();
             // Super wheel: the spin's answer tells its meter at its win (milestone 5, its config's win state and offset), so the wheel is
             // its super wheel.
@@ -1152,13 +1152,14 @@ namespace Machines.Tests
             var errors = new FeatureErrors();
             // Its wheel (its wedges' nodes, each with its coins' text, and its spin button: their names its config's, invented) and its
             // start and end popups and the free spins' (their names its controllers'), the character's throw, its frame lines one a cell,
-            // its jackpot panel's major (its module's nodes) and the major's popup.
+            // its jackpot panel's major (its module's nodes), the major's popup and its welcome popup.
             var files = Slot450Files();
             files["slot/frame_lines.polyline"] = Slot442Lines(25, 5);
             files["slot/scene.object"] = files["slot/scene.object"].Replace("control character idle_0", "control character idle_0 throw").Replace("button wheel_spin_button", "button wheel_spin_button on off")
                 + "\ncontrol wheel show spin default" + string.Concat(Enumerable.Range(0, 3).Select(item => $"\ncontrol item_{item} wh_0 @wheel\ntext coins_text @item_{item}"))
                 + "\nnode jackpot\ntext jackpot_major @jackpot";
             files["slot/popups/jackpot_major/scene.object"] = "control root show hide\ntext win_text\nbutton close_button";
+            files["slot/popups/start_slot/scene.object"] = "control root *start";
             foreach (var popup in new[] { "start_wheel", "end_win", "start_freespins", "end_freespins", "end_freespins_nowin" })
                 files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext total_win_text\ntext freespins_text\ntext win_text\ntext frames_text\nbutton back_button\nbutton start_button";
             var game = await SlotFactoryTests.StartAsync(host, server, slot450, typeof(Slot450Builder), new EventAggregator(), register: builder =>
@@ -1198,7 +1199,7 @@ namespace Machines.Tests
             if (!recovered)
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => Seen() && visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the wheel ends in idle");
-            Assert.Equal(recovered ? new[] { "Idle" } : freeSpins ? new[] { "Stop", "Bonus", "Scatter", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }
+            Assert.Equal(recovered ? new[] { "Idle" } : freeSpins ? new[] { "Stop", "Bonus", "Scatter" }.Concat(Enumerable.Repeat(new[] { "FreeSpin", "Stop" }, 7).SelectMany(step => step)).Concat(new[] { "EndOfFreeSpins", "Idle" }).ToArray()
                 : new[] { "Stop", "Bonus", "RegularSpin", "Idle" }, visited);
             Assert.Equal(recovered ? new bool[0] : new[] { superWheel }, super);
             var won = freeSpins ? wins[^1] : machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot450.Model.Slot450MaasSpinModel>>().Current.WinAmount;
@@ -1212,6 +1213,7 @@ namespace Machines.Tests
             Assert.Equal((recovered ? before : GameServer.StartingBalance - configuration.Bets[0] + wins[0]) + won, server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
             Assert.Empty(errors.Errors);
+            Assert.Empty(host.LoggedErrors);
         }
 
         [Theory]
