@@ -1134,7 +1134,8 @@ namespace Machines.Tests
             configuration.WheelIcon = 9;
             configuration.WheelForIcons = 15;
             configuration.WheelCoins = freeSpins || jackpot ? new List<int>() : new List<int> { 2, 5 };
-            configuration.WheelJackpots = jackpot ? new Dictionary<int, long> { [2] = 12345 } : new Dictionary<int, long>();
+            // (Played from a spin with no jackpot won: the start tells its mini's pool, id 0, whose wedge is gone from the wheel that the spin starts.)
+            configuration.WheelJackpots = jackpot ? new Dictionary<int, long> { [2] = 12345 } : recovered || freeSpins ? new Dictionary<int, long>() : new Dictionary<int, long> { [0] = 100 };
             configuration.WheelFreeSpins = freeSpins ? new Dictionary<string, int> { ["FS_WITH_2_FRAMES"] = 7 } : new Dictionary<string, int>();
             configuration.Reels = configuration.Reels.Select((strip, reel) => reel >= 2 ? strip.ConvertAll(_ => 9) : strip).ToList();
             // Super wheel: the spin's answer tells its meter at its win (milestone 5, its config's win state and offset), so the wheel is
@@ -1187,15 +1188,18 @@ namespace Machines.Tests
             // Its jackpot: the panel shows its pool, the wheel's jackpot popup the won pool.
             static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
             var popups = new HashSet<string>();
+            var totals = new HashSet<string>();
             bool Seen()
             {
-                popups.UnionWith(host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All).OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>()
-                    .Select(popup => popup.Node).Where(popup => popup.BfSearch<ButtonNode>("close_button") != null).Select(popup => popup.BfSearch<BitmapTextNode>("win_text").TextRenderer.Text));
+                var shown = host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All).OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node).ToList();
+                popups.UnionWith(shown.Where(popup => popup.BfSearch<ButtonNode>("close_button") != null).Select(popup => popup.BfSearch<BitmapTextNode>("win_text").TextRenderer.Text));
+                totals.UnionWith(shown.Select(popup => popup.BfSearch<BitmapTextNode>("total_win_text")?.TextRenderer.Text).Where(text => !string.IsNullOrEmpty(text)));
                 return true;
             }
             string Panel() => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<AbstractTextRendererNode>(
                 machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene, "jackpot_major").TextRenderer.Text;
             Assert.Equal(jackpot ? "12,345" : "0", Panel());
+            configuration.WheelJackpots.Remove(0);
             if (!recovered)
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => Seen() && visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the wheel ends in idle");
@@ -1204,6 +1208,8 @@ namespace Machines.Tests
             Assert.Equal(recovered ? new bool[0] : new[] { superWheel }, super);
             var won = freeSpins ? wins[^1] : machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot450.Model.Slot450MaasSpinModel>>().Current.WinAmount;
             Assert.Equal(jackpot ? new[] { "12,345" } : new string[0], popups);
+            // The wheel's end popup (none after its free spins, where it paid only a jackpot or in its recovery) shows its coins, not the mini's pool.
+            Assert.Equal(freeSpins || jackpot || recovered ? new string[0] : new[] { won.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture) }, totals);
             Assert.Equal(jackpot ? "12,345" : "0", Panel());
             if (!freeSpins)
             {

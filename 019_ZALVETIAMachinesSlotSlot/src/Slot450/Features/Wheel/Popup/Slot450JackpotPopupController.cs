@@ -96,10 +96,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Wheel.Popup
         }
 
         /// <summary>
-        /// An unmapped id returns default(NamedJackpot), the enum value 0, which is then treated as
-        /// a real type.
+        /// An unmapped id (the wheel's -1 where it awarded no jackpot) gives None, which no panel item has:
+        /// its amount is 0.
         /// </summary>
         private NamedJackpot GetNamedJackpotType(int jackpotId) =>
-            _typeToIdMappingConfig.TypeToIdMapping.FirstOrDefault(p => p.Value == jackpotId).Key;
+            _typeToIdMappingConfig.TypeToIdMapping.Where(p => p.Value == jackpotId).Select(p => p.Key).DefaultIfEmpty(NamedJackpot.None).First();
     }
 }

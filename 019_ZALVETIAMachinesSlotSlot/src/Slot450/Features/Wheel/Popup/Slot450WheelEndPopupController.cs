@@ -29,7 +29,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Wheel.Popup
         {
             base.InitializePopup(popup);
             // The jackpot is added on top of the wheel total. When no jackpot was won, the id
-            // resolves to the default named type, and that type's panel amount is still added.
+            // maps to no type, and nothing is added.
             popup.SetTotalWin(_dataProvider.GetTotalWin() + _jackpotController.GetJackpotValue(_dataProvider.GetWonJackpotId()));
         }
     }
