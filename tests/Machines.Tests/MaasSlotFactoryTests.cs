@@ -818,6 +818,7 @@ namespace Machines.Tests
         [InlineData("FreeSpins", "Stop,Scatter,FreeSpin,Stop,FreeSpin,Stop,EndOfFreeSpins,Idle")]
         [InlineData("FreeSpins", "FreeSpin,Stop,EndOfFreeSpins,Idle", true)]
         [InlineData("ReSpins", "Respins,Stop,Respins,Stop,EndOfRespins,Idle", true)]
+        [InlineData("ReSpinsInFreeSpins", "Respins,Stop,Respins,Stop,EndOfRespins,FreeSpin,Stop,EndOfFreeSpins,Idle", true)]
         public async Task Slot424s_features_play_from_a_spin_or_the_start_to_their_end_and_idle(string feature, string steps, bool recovered = false)
         {
             const int slot424 = 424;
@@ -830,7 +831,7 @@ namespace Machines.Tests
             configuration.ReSpinsForIcons = feature == "ReSpins" ? 0 : int.MaxValue;
             configuration.InstantWinForIcons = feature == "InstantWin" ? 0 : int.MaxValue;
             configuration.FreeSpinsWon = 2;
-            if (feature == "FreeSpins")
+            if (feature.EndsWith("FreeSpins"))
             {
                 configuration.Reels = new[] { new List<int> { 1 }, new List<int> { 4 }, new List<int> { 10 }, new List<int> { 10 }, new List<int> { 10 } }.ToList();
                 configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1 };
@@ -840,20 +841,24 @@ namespace Machines.Tests
                 foreach (var icon in configuration.Prizes.Keys.ToList())
                     configuration.Prizes[icon] = new int[5];
             // Its re-spins' sticky cash icons (15, worth nothing): all of reel 0's, some of reel 1's, told as the cells they newly hold,
-            // each boosted twice; the last re-spin wins the social jackpot (forty times the bet), but where recovered.
-            if (feature == "ReSpins")
+            // each boosted twice; the last re-spin wins the social jackpot (forty times the bet), but where recovered; in free spins,
+            // the first free spin gives them.
+            if (feature.StartsWith("ReSpins"))
             {
+                configuration.FreeSpinsReSpins = feature == "ReSpinsInFreeSpins";
                 (configuration.ReSpinsStickyIcons, configuration.ReSpinsNewStickyIcons, configuration.ReSpinsBoostMultiplier) = (new Dictionary<int, int> { [15] = 0 }, true, 2);
                 configuration.ReSpinsSocialJackpot = recovered ? 0 : 40;
                 configuration.Reels[0] = new List<int> { 15 };
                 configuration.Reels[1] = configuration.Reels[1].ConvertAll(icon => icon == 1 ? 15 : icon);
             }
             // Recovered: the paid spin and the first free spin (or re-spin) played before the start (the player left the machine), one
-            // free spin (two re-spins) left.
-            (configuration.Rows, configuration.ScattersForFreeSpins) = (6, feature == "FreeSpins" ? 3 : int.MaxValue);
+            // free spin (two re-spins) left; in free spins, the paid spin, the free spin that gives three re-spins and the first of them.
+            (configuration.Rows, configuration.ScattersForFreeSpins) = (6, feature.EndsWith("FreeSpins") ? 3 : int.MaxValue);
             using var http = new HttpClient();
-            foreach (var route in recovered ? new[] { "spin", feature == "FreeSpins" ? "freeSpin" : "reSpin" } : new string[0])
+            foreach (var route in !recovered ? new string[0] : feature == "ReSpinsInFreeSpins" ? new[] { "spin", "freeSpin", "reSpin" }
+                : new[] { "spin", feature == "FreeSpins" ? "freeSpin" : "reSpin" })
             {
+                configuration.ReSpinsForIcons = feature == "ReSpinsInFreeSpins" ? (route == "freeSpin" ? 0 : int.MaxValue) : configuration.ReSpinsForIcons;
                 var body = $"{{\"betToken\": \"{configuration.Bets[0]}\", \"requestGUID\": \"{route}\"}}";
                 (await http.PostAsync($"{server.Url}/{slot424}/{route}", new StringContent(body))).EnsureSuccessStatusCode();
                 configuration.ScattersForFreeSpins = int.MaxValue;
@@ -870,7 +875,7 @@ namespace Machines.Tests
             machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ScattersForFreeSpins = int.MaxValue;
             // The re-spins' engines (one a cell, of its reel's height) as the last re-spin stops them, and its view's cells.
             var activator = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot424.ReelEngine.Slot424EngineActivator>();
-            var (stopped, told) = (new List<int>(), new List<int>());
+            var (stopped, told, view, landed) = (new List<int>(), new List<int>(), new List<List<int>>(), new List<Evtero.Point>());
             // (and the sticky icons stuck over their cells as their end begins, with the multipliers the boost shows on them)
             var sticky = machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>();
             var (stuck, recoveredStuck) = (new List<(Evtero.Point Cell, string Icon)>(), new List<(Evtero.Point Cell, string Icon)>());
@@ -881,6 +886,8 @@ namespace Machines.Tests
             machine.GetState<Evtero.Fsm.BaseState>("EndOfRespins").Entering += () =>
             {
                 stuck.AddRange(Stuck());
+                (view, landed) = (machine.GetStop().CurrentResponse.ViewReels,
+                    machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot424.Model.Slot424MaasSpinModel>>().Current.NewStickyIcons?.Positions ?? landed);
                 foreach (var (cell, engine) in activator.ActiveReSpinEnginePosition)
                 {
                     stopped.Add(engine.GetStopedIconIndex(0, 0));
@@ -904,16 +911,14 @@ namespace Machines.Tests
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => Seen() && visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the feature ends in idle");
             Assert.Equal(steps.Split(','), visited);
-            Assert.Equal(feature == "ReSpins" ? 30 : 0, stopped.Count);
+            Assert.Equal(feature.StartsWith("ReSpins") ? 30 : 0, stopped.Count);
             Assert.Equal(told, stopped);
             // Each cell that an answer made sticky shows its icon stuck over it from the next re-spin on: as they end, every cell the
-            // last view holds a cash icon on but those its re-spin landed, each showing the boost's multiplier.
-            var view = machine.GetStop().CurrentResponse.ViewReels;
-            var landed = machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot424.Model.Slot424MaasSpinModel>>().Current.NewStickyIcons?.Positions ?? new List<Evtero.Point>();
-            Assert.Equal(Enumerable.Range(0, 30).Select(cell => new Evtero.Point(cell / 6, cell % 6)).Where(cell => feature == "ReSpins" && view[cell.X][cell.Y] == 15)
+            // last re-spin's view holds a cash icon on but those it landed, each showing the boost's multiplier.
+            Assert.Equal(Enumerable.Range(0, 30).Select(cell => new Evtero.Point(cell / 6, cell % 6)).Where(cell => feature.StartsWith("ReSpins") && view[cell.X][cell.Y] == 15)
                 .Except(landed), stuck.Select(icon => icon.Cell).OrderBy(cell => cell.X * 6 + cell.Y));
             Assert.All(stuck.Concat(recoveredStuck), icon => Assert.Equal("15 X2", icon.Icon));
-            Assert.Equal(recovered && feature == "ReSpins", recoveredStuck.Count > 0);
+            Assert.Equal(recovered && feature.StartsWith("ReSpins"), recoveredStuck.Count > 0);
             // The social jackpot the last re-spin won: its popup with its win, the footer's total the re-spins' win with it.
             Assert.Equal(feature == "ReSpins" && !recovered ? new[] { $"{40 * configuration.Bets[0]:N0}" } : new string[0], jackpots);
             if (feature == "ReSpins")

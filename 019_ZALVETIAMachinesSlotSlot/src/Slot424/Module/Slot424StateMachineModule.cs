@@ -12,7 +12,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Module
     /// The machine's behaviours on the game state machine, as 409's state machine module adds its own: the free spins' recovery's
     /// and the end of free spins' response told as they are entered (their ways out wait for it), its instant win's
     /// state after a stop, the re-spins' states and the extra win's way into them (its re-spins' module joins workers to their
-    /// transitions, the extra win's to the begin of the re-spins among them), and the re-spins' adapter of the machine.
+    /// transitions, the extra win's to the begin of the re-spins among them), the free spins' begin, recovery and end into the
+    /// re-spins' recovery where re-spins are left, and the re-spins' adapter of the machine.
     /// </summary>
     public class Slot424StateMachineModule : Autofac.Module
     {
@@ -35,6 +36,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Module
 
             builder
                 .RegisterType<ReSpinGameStateMachineBehavior<SpinResponse>>()
+                .As<IStateMachineBehavior>()
+                .InstancePerLifetimeScope();
+
+            builder
+                .RegisterType<ReSpinsFixStateMachineBehavior<SpinResponse>>()
                 .As<IStateMachineBehavior>()
                 .InstancePerLifetimeScope();
 
