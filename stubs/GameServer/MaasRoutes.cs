@@ -104,7 +104,7 @@ namespace StandIns
                     // The scatter's paytable, in the form the machine reads (409's and 424's start: wrapped; 417's, 450's: the list):
                     // its icon and its top prize (none: the stand-in pays scatters nothing), and the re-spins' sticky scatters' values.
                     ["ScatIcons"] = configuration.ScatIconsPayTable ? new JObject { ["ScatIcons"] = ScatIcons(configuration) } : ScatIcons(configuration),
-                    // The wheel's jackpots' pools (see MachineConfiguration.WheelJackpots), else none (the machines that read them get an empty list).
+                    // The wheel's jackpots' multipliers (see MachineConfiguration.WheelJackpots), else none (the machines that read them get an empty list).
                     ["Jackpots"] = new JObject { ["JackpotsInfo"] = new JArray(configuration.WheelJackpots.Select(jackpot => new JObject { ["JackpotId"] = jackpot.Key, ["Multiplier"] = jackpot.Value })) },
                     // The jackpots' wheel's icons (451's start reads its sectors' list: see MachineConfiguration.WheelIcons).
                     ["JackpotWheel"] = new JArray(configuration.WheelIcons.Select((icon, id) => new JObject { ["Id"] = id, ["JackpotId"] = icon.Value.Jackpot,
@@ -265,9 +265,9 @@ namespace StandIns
                 {
                     var wedge = _random.Next(configuration.WheelCoins.Count + configuration.WheelFreeSpins.Count + configuration.WheelJackpots.Count);
                     var win = wedge < configuration.WheelCoins.Count ? configuration.WheelCoins[wedge] * state.LastBet : 0;
-                    // (a free spins' wedge begins them; a jackpot's pays its pool)
+                    // (a free spins' wedge begins them; a jackpot's pays its multiplier times the bet)
                     var freeSpins = configuration.WheelFreeSpins.Values.ElementAtOrDefault(wedge - configuration.WheelCoins.Count);
-                    var jackpot = configuration.WheelJackpots.Values.ElementAtOrDefault(wedge - configuration.WheelCoins.Count - configuration.WheelFreeSpins.Count);
+                    var jackpot = configuration.WheelJackpots.Values.ElementAtOrDefault(wedge - configuration.WheelCoins.Count - configuration.WheelFreeSpins.Count) * state.LastBet;
                     if (freeSpins > 0)
                         (state.FreeSpinsLeft, state.FreeSpinsTotal, state.FreeSpinsAmount) = (freeSpins, freeSpins, 0);
                     _balance += win + jackpot;

@@ -188,8 +188,8 @@ namespace StandIns
 
         /// <summary>
         /// The wheel's jackpot wedges, after its free spins' (JACKPOT, its value the jackpot's id: 450's wheel config's 2, 4, 5), each
-        /// paying its jackpot's pool, this many coins, which the start tells as its jackpots (Jackpots: {JackpotsInfo: [{JackpotId,
-        /// Multiplier}]}: 450's start reads each one's Multiplier as its value, its panel shows it as the pool): the wheel's answer pays it
+        /// paying this many times the bet, which the start tells as its jackpots (Jackpots: {JackpotsInfo: [{JackpotId, Multiplier}]}:
+        /// 450's start reads each one's Multiplier as its value, its panel shows it times the bet): the wheel's answer pays it
         /// in its win (WinInfo) and the balance, not in its accumulated win (450's end popup adds the jackpot to that).
         /// </summary>
         public Dictionary<int, long> WheelJackpots = new Dictionary<int, long>();

@@ -10,6 +10,7 @@ using Slots.Common;
 using Slots.Common.BlockingAction;
 using Slots.Common.Controllers;
 using ZALVETIA.Machines.Core.ReelNetAPI;
+using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Shared.Popups;
 using ZALVETIA.Machines.Shared.Popups.Jackpot.Data;
 using ZALVETIA.Machines.Shared.SharedServices;
@@ -87,7 +88,7 @@ namespace Machines.Tests
         }
 
         [Fact]
-        public async Task Slot421sSocialJackpotShowsItsPoolAndAWheelsWonSocialJackpotShowsTheSpinsWinInThePanelThenItsPopup()
+        public async Task Slot421sSocialJackpotShowsTheBetTimesItsMultiplierAndAWheelsWonSocialJackpotShowsTheSpinsWinInThePanelThenItsPopup()
         {
             using var host = new MiniGameHost();
             var start = new Slot421StartGameResponseProvider(new GameSession(), new JackpotFeatureProvider()).ConvertObject(new Slot421MaasStartGameModel
@@ -116,12 +117,20 @@ namespace Machines.Tests
             builder.RegisterInstance(spins).As<IResponseProvider<Slot421MaasSpinModel>>();
             builder.RegisterInstance(new Wheel()).As<ISlot421WheelDataProvider>();
             builder.RegisterInstance(popups).As<IMachineOpenPopupManager>();
-            builder.RegisterType<SlotSharedDataStorage>().As<ISlotSharedDataStorage>();
+            builder.RegisterType<SlotSharedDataStorage>().As<ISlotSharedDataStorage>().SingleInstance();
+            var bets = new GameFeatureManager(421, new GameSession(), new EventAggregator());
+            bets.PostConstruction(new ReelsEngine.BaseGame.ReelNetAPI.StartGameResponse
+                { GameFeatures = new() { new ReelsEngine.BaseGame.ReelNetAPI.GameFeatureModel { Id = 1, Value = 200, Type = ReelsEngine.BaseGame.ReelNetAPI.GameFeatureType.Bet } } });
+            builder.RegisterInstance(bets);
             using var container = builder.Build();
 
-            // The panel: the mini's amount is the bet times its multiplier, the social jackpot's its pool as the start gives it.
+            // The panel: the mini's amount and the social jackpot's are the bet times their multipliers as the start gives them;
+            // while the free spins or the wheel keep their average bet, the social jackpot's is counted at that bet.
             container.Resolve<IJackpotPanelController>().Update();
-            Assert.Equal(new[] { "10,000", "7,000" }, texts.Select(text => text.TextRenderer.Text));
+            Assert.Equal(new[] { "10,000", "1,400,000" }, texts.Select(text => text.TextRenderer.Text));
+            container.Resolve<ISlotSharedDataStorage>().Set<long>("AverageBetSocialJackpot", 300);
+            container.Resolve<IJackpotPanelController>().Update();
+            Assert.Equal("2,100,000", texts[1].TextRenderer.Text);
 
             // The wheel wins the social jackpot (id 1): the spin's win is shown in its item, then its popup opens with it.
             spins.PushNext(new Slot421MaasSpinModel { SocialJackpot = new Slot421SocialJackpot { JackpotWin = 123456 } });

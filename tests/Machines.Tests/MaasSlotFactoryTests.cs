@@ -1132,15 +1132,15 @@ namespace Machines.Tests
             await using var server = await GameServer.StartAsync(0, slot450);
             // Its field as Slot450_built_...'s, no free spins; a paid spin's wheel icons (9) down reels 2 to 4 start its wheel, whose
             // wedges are coins (2 and 5 bets), or its free spins' wedge (seven free spins with two frames, a prize its wheel's config knows), or its jackpot's (its major, id 2,
-            // whose pool the start tells).
+            // whose multiplier of the bet the start tells).
             var configuration = server.Configuration(slot450);
             configuration.Rows = 5;
             configuration.ScattersForFreeSpins = int.MaxValue;
             configuration.WheelIcon = 9;
             configuration.WheelForIcons = 15;
             configuration.WheelCoins = freeSpins || jackpot ? new List<int>() : new List<int> { 2, 5 };
-            // (Played from a spin with no jackpot won: the start tells its mini's pool, id 0, whose wedge is gone from the wheel that the spin starts.)
-            configuration.WheelJackpots = jackpot ? new Dictionary<int, long> { [2] = 12345 } : recovered || freeSpins ? new Dictionary<int, long>() : new Dictionary<int, long> { [0] = 100 };
+            // (Played from a spin with no jackpot won: the start tells its mini's multiplier, id 0, whose wedge is gone from the wheel that the spin starts.)
+            configuration.WheelJackpots = jackpot ? new Dictionary<int, long> { [2] = 250 } : recovered || freeSpins ? new Dictionary<int, long>() : new Dictionary<int, long> { [0] = 100 };
             configuration.WheelFreeSpins = freeSpins ? new Dictionary<string, int> { ["FS_WITH_2_FRAMES"] = 7 } : new Dictionary<string, int>();
             configuration.Reels = configuration.Reels.Select((strip, reel) => reel >= 2 ? strip.ConvertAll(_ => 9) : strip).ToList();
             // Super wheel: the spin's answer tells its meter at its win (milestone 5, its config's win state and offset), so the wheel is
@@ -1190,7 +1190,7 @@ namespace Machines.Tests
             // trigger popup shown), played to their end; the machine goes back to idle, the balance the server's less the bet and plus the
             // spin's and the wheel's wins (the free spins', the last's telling them all), as the session holds it; the footer's win the coins'.
             // Recovered, the start plays the wheel left open (its recovery, entered as the machine starts) to its end and idle, its coins paid once.
-            // Its jackpot: the panel shows its pool, the wheel's jackpot popup the won pool.
+            // Its jackpot: the panel shows its multiplier times the bet, the wheel's jackpot popup that amount won.
             static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
             var popups = new HashSet<string>();
             var totals = new HashSet<string>();
@@ -1203,7 +1203,8 @@ namespace Machines.Tests
             }
             string Panel() => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<AbstractTextRendererNode>(
                 machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene, "jackpot_major").TextRenderer.Text;
-            Assert.Equal(jackpot ? "12,345" : "0", Panel());
+            var pool = (250 * configuration.Bets[0]).ToString("N0", System.Globalization.CultureInfo.InvariantCulture);
+            Assert.Equal(jackpot ? pool : "0", Panel());
             configuration.WheelJackpots.Remove(0);
             if (!recovered)
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
@@ -1212,13 +1213,13 @@ namespace Machines.Tests
                 : new[] { "Stop", "Bonus", "RegularSpin", "Idle" }, visited);
             Assert.Equal(recovered ? new bool[0] : new[] { superWheel }, super);
             var won = freeSpins ? wins[^1] : machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot450.Model.Slot450MaasSpinModel>>().Current.WinAmount;
-            Assert.Equal(jackpot ? new[] { "12,345" } : new string[0], popups);
-            // The wheel's end popup (none after its free spins, where it paid only a jackpot or in its recovery) shows its coins, not the mini's pool.
+            Assert.Equal(jackpot ? new[] { pool } : new string[0], popups);
+            // The wheel's end popup (none after its free spins, where it paid only a jackpot or in its recovery) shows its coins, not the mini's amount.
             Assert.Equal(freeSpins || jackpot || recovered ? new string[0] : new[] { won.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture) }, totals);
-            Assert.Equal(jackpot ? "12,345" : "0", Panel());
+            Assert.Equal(jackpot ? pool : "0", Panel());
             if (!freeSpins)
             {
-                Assert.Contains(won, jackpot ? new[] { 12345L } : new[] { 2 * configuration.Bets[0], 5 * configuration.Bets[0] });
+                Assert.Contains(won, jackpot ? new[] { 250 * configuration.Bets[0] } : new[] { 2 * configuration.Bets[0], 5 * configuration.Bets[0] });
                 Assert.Equal(won, machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.WinAmount.FooterWinAmountController>().CurrentWinAmount);
             }
             Assert.Equal((recovered ? before : GameServer.StartingBalance - configuration.Bets[0] + wins[0]) + won, server.Balance);
