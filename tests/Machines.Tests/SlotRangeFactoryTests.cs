@@ -2186,9 +2186,13 @@ namespace Machines.Tests
                 }
                 host.Click(Round, "collect");
                 host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its bonus ends in its idle state");
-                // Its win told to the slot: the server's three prizes; the board's overlay taken away.
+                // Its win told to the slot: the server's three prizes, the session's coins the server's balance; the board's overlay
+                // taken away; the bonus started once, nothing logged.
                 Assert.Equal(server.Balance - balance, Assert.Single(balances).Count);
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
                 Assert.Equal(1, overlays.Disposed);
+                Assert.Single(starts);
+                Assert.Empty(host.LoggedErrors);
             });
         }
 
