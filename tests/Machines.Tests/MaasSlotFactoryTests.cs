@@ -58,14 +58,30 @@ namespace Machines.Tests
     /// its generic game state machine, and a spin goes through it and the route to the reels, which stop on the
     /// route's answer.
     /// </summary>
-    public class MaasSlotFactoryTests
+    public class MaasSlotFactoryTests : System.IDisposable
     {
         private const int Machine = 9000;
+
+        /// <summary>The hosts that the row ran on: each row ends with nothing that the code caught and logged on them.</summary>
+        private readonly List<MiniGameHost> _hosts = new List<MiniGameHost>();
+
+        private MiniGameHost CheckedHost()
+        {
+            var host = new MiniGameHost();
+            _hosts.Add(host);
+            return host;
+        }
+
+        public void Dispose()
+        {
+            foreach (var host in _hosts)
+                Assert.True(host.LoggedErrors.Count == 0, "logged: " + string.Join("\n", host.LoggedErrors));
+        }
 
         [Fact]
         public async Task A_MAAS_machine_built_through_the_factory_starts_and_spins_through_its_generic_state_machine()
         {
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, Machine);
             server.Configuration(Machine).ScattersForFreeSpins = int.MaxValue;
             var machineScope = new MachineScope();
@@ -100,7 +116,7 @@ namespace Machines.Tests
         [Fact]
         public async Task The_fast_spin_button_turns_fast_spins_on_once_confirmed_and_the_next_spin_stops_at_once()
         {
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, Machine);
             server.Configuration(Machine).ScattersForFreeSpins = int.MaxValue;
             var machineScope = new MachineScope();
@@ -189,7 +205,7 @@ namespace Machines.Tests
         [Fact]
         public async Task A_spin_that_gives_re_spins_plays_them_through_the_re_spins_states_to_their_end()
         {
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, Machine);
             server.Configuration(Machine).ScattersForFreeSpins = int.MaxValue;
             // Every paid spin gives three re-spins.
@@ -221,7 +237,7 @@ namespace Machines.Tests
         public async Task Slot455_built_by_its_builder_through_the_factory_starts_on_its_start_route_and_plays_a_spin_to_its_end()
         {
             const int slot455 = 455;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot455);
             server.Configuration(slot455).ScattersForFreeSpins = int.MaxValue;
             // Its first three reels all icon 1: every line wins.
@@ -283,7 +299,7 @@ namespace Machines.Tests
         public async Task Slot455s_re_spins_from_a_spin_or_the_start_gather_free_spins_that_play_to_their_end_and_idle(bool recovered, bool bigWin = false)
         {
             const int slot455 = 455;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot455);
             var configuration = server.Configuration(slot455);
             configuration.ScattersForFreeSpins = int.MaxValue;
@@ -341,7 +357,7 @@ namespace Machines.Tests
         public async Task Slot455s_free_spins_from_a_spins_scatters_or_the_start_play_to_their_end_and_idle(bool recovered, bool reSpins = false)
         {
             const int slot455 = 455;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot455);
             // A paid spin's scatters (10) down reels 2 to 4 win two free spins, which win none (none counts as scatters once it
             // stops); no re-spins, no line wins.
@@ -444,7 +460,7 @@ namespace Machines.Tests
         public async Task Slot442_built_by_its_builder_through_the_factory_starts_and_spins()
         {
             const int slot442 = 442;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot442);
             // Its field: 6 reels of 5 rows (its regular engine's), its lines across the 6 reels, no free spins.
             var configuration = server.Configuration(slot442);
@@ -490,7 +506,7 @@ namespace Machines.Tests
         public async Task Slot442s_free_spins_play_from_a_spin_or_the_start_to_their_end_and_idle_and_pay_their_wins_once(bool recovered, bool reSpins = false)
         {
             const int slot442 = 442;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot442);
             // Its field as Slot442_built_...'s; a paid spin's scatters (10) down reels 3 to 5 give two free spins, which give no more
             // (none counts as scatters once it stops). Reel 0's icons (1) each win on their own, so that every spin wins.
@@ -539,7 +555,7 @@ namespace Machines.Tests
         public async Task Slot442s_re_spins_play_from_a_paid_spin_to_their_end_and_idle_and_pay_their_win_once()
         {
             const int slot442 = 442;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot442);
             // Its field as Slot442_built_...'s, no free spins; the paid spin's reel 0 (five of icon 1, each winning on its own) gives
             // three re-spins, which give no more.
@@ -608,7 +624,7 @@ namespace Machines.Tests
         public async Task Slot417_built_by_its_builder_through_the_factory_starts_and_spins()
         {
             const int slot417 = 417;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot417);
             var configuration = server.Configuration(slot417);
             configuration.ScattersForFreeSpins = int.MaxValue;
@@ -681,7 +697,7 @@ namespace Machines.Tests
         {
             // 377's module is 417's (417 is built on 377's parts): its files and config serve.
             const int slot377 = 377;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot377);
             var configuration = server.Configuration(slot377);
             configuration.ScattersForFreeSpins = int.MaxValue;
@@ -723,7 +739,7 @@ namespace Machines.Tests
         {
             // 411's module is 377's, which is 417's: 417's files and config serve.
             const int slot411 = 411;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot411);
             var configuration = server.Configuration(slot411);
             configuration.ScattersForFreeSpins = int.MaxValue;
@@ -783,7 +799,7 @@ namespace Machines.Tests
         public async Task Slot424_built_by_its_builder_through_the_factory_starts_and_spins()
         {
             const int slot424 = 424;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot424);
             var configuration = server.Configuration(slot424);
             var errors = new FeatureErrors();
@@ -822,7 +838,7 @@ namespace Machines.Tests
         public async Task Slot424s_features_play_from_a_spin_or_the_start_to_their_end_and_idle(string feature, string steps, bool recovered = false)
         {
             const int slot424 = 424;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot424);
             var configuration = server.Configuration(slot424);
             // Its re-spins: every paid spin gives three; its instant win: every paid spin wins one (five times its bet); its free
@@ -965,7 +981,7 @@ namespace Machines.Tests
         [InlineData(311, typeof(Slot311Builder))]
         public async Task Slot401_418_384_and_311_built_by_their_builders_through_the_factory_start_and_spin(int slot401, System.Type builderType)
         {
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot401);
             // Its field, as 424's: 5 reels of 6 rows, no free spins; its start reads the scatters' paytable in 424's shape.
             var configuration = server.Configuration(slot401);
@@ -1016,7 +1032,7 @@ namespace Machines.Tests
         public async Task Slot450_built_by_its_builder_through_the_factory_starts_and_spins()
         {
             const int slot450 = 450;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot450);
             // Its field: 5 reels of 5 rows, no free spins; a scatter (10) on each of its first two reels, which the next reels
             // anticipate as they stop.
@@ -1075,7 +1091,7 @@ namespace Machines.Tests
         public async Task Slot450s_free_spins_play_from_a_spin_to_their_end_and_idle_and_pay_their_wins_once()
         {
             const int slot450 = 450;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot450);
             // Its field as Slot450_built_...'s; a paid spin's scatters (10) down reels 2 to 4 give two free spins, which give no more
             // (none counts as scatters once it stops). Reel 0's icons (1) each win on their own, so that every spin wins.
@@ -1092,6 +1108,7 @@ namespace Machines.Tests
             files["slot/frame_lines.polyline"] = Slot442Lines(25, 5);
             foreach (var popup in new[] { "start_freespins", "end_freespins", "end_freespins_nowin" })
                 files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext freespins_text\ntext win_text\ntext frames_text\nbutton start_button";
+            files["slot/popups/start_slot/scene.object"] = "control root *start";
             var game = await SlotFactoryTests.StartAsync(host, server, slot450, typeof(Slot450Builder), new EventAggregator(), register: builder =>
             {
                 // As the program registers them: its game, its feature errors' stream and the plugin screen that shows the machine.
@@ -1128,7 +1145,7 @@ namespace Machines.Tests
         public async Task Slot450s_wheel_plays_from_a_spin_or_the_start_its_coin_free_spins_or_jackpot_prize_to_its_end_and_idle(bool freeSpins, bool recovered, bool superWheel, bool jackpot)
         {
             const int slot450 = 450;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot450);
             // Its field as Slot450_built_...'s, no free spins; a paid spin's wheel icons (9) down reels 2 to 4 start its wheel, whose
             // wedges are coins (2 and 5 bets), or its free spins' wedge (seven free spins with two frames, a prize its wheel's config knows), or its jackpot's (its major, id 2,
@@ -1233,7 +1250,7 @@ namespace Machines.Tests
         [InlineData(405, typeof(Slot405Builder))]
         public async Task Slot369_and_405_built_by_their_builders_through_the_factory_start_and_spin(int slot369, System.Type builderType)
         {
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot369);
             var configuration = server.Configuration(slot369);
             configuration.ScattersForFreeSpins = int.MaxValue;
@@ -1278,7 +1295,7 @@ namespace Machines.Tests
         public async Task Slot408_built_by_its_builder_through_the_factory_starts_and_spins()
         {
             const int slot408 = 408;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot408);
             var configuration = server.Configuration(slot408);
             configuration.ScattersForFreeSpins = int.MaxValue;
@@ -1340,7 +1357,7 @@ namespace Machines.Tests
         public async Task Slot451_built_by_its_builder_through_the_factory_starts_and_spins()
         {
             const int slot451 = 451;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot451);
             // Its field: 5 reels of 3 rows, no free spins; its last reel all scatters (its config's blue ones), the others none.
             var configuration = server.Configuration(slot451);
@@ -1408,7 +1425,7 @@ namespace Machines.Tests
         public async Task Slot451_plays_the_mini_game_a_spin_opens_and_its_free_spins_of_its_bowls_kind_back_to_idle(int mode, string[] bowls, string steps, string multiplier, int wheelIcon = 0)
         {
             const int slot451 = 451;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot451);
             // Every paid spin opens its mini game, which gives two free spins; no scatters' free spins; its last reels all of the
             // row's scatters (blue: 10, the one with the multiplier; red: 14, yellow: 15, invented), which fill their bowls.
@@ -1547,7 +1564,7 @@ namespace Machines.Tests
         public async Task Slot421_built_by_its_builder_through_the_factory_starts_and_spins(bool beltAwards)
         {
             const int slot421 = 421;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot421);
             // Its field: 5 reels of 3 rows, no free spins; its prize belts as the stand-in holds them. Belt awards: reel 1 all
             // scatters (10), each winning the coin prize of the belt over it (position 2: twice the bet).
@@ -1609,7 +1626,7 @@ namespace Machines.Tests
         public async Task Slot421s_free_spins_play_from_a_spin_or_the_start_to_their_end_and_idle_and_pay_their_wins_once(bool recovered)
         {
             const int slot421 = 421;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot421);
             // Its field as Slot421_built_...'s; a paid spin's scatters (10) down reels 2 to 4 give two free spins, which give no more
             // (none counts as scatters once it stops). Reel 0's icons (1) each win on their own, so that every spin wins.
@@ -1666,7 +1683,7 @@ namespace Machines.Tests
         public async Task Slot421s_wheel_plays_from_a_spin_its_coin_prize_to_its_end_and_idle()
         {
             const int slot421 = 421;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot421);
             // Its field as Slot421_built_...'s, no free spins; a paid spin's icons 9 down reels 2 to 4 start its wheel, whose wedges
             // are coins (2 and 5 bets).
@@ -1803,7 +1820,7 @@ namespace Machines.Tests
         [InlineData(390, typeof(Slot390Builder))]
         public async Task Slot409_and_390_built_by_their_builders_through_the_factory_start_and_spin(int slot409, System.Type builderType)
         {
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot409);
             var configuration = server.Configuration(slot409);
             var (game, machineScope) = await StartSlot409Async(host, server, slot409, builderType, Slot409Files(), new FeatureErrors());
@@ -1850,7 +1867,7 @@ namespace Machines.Tests
         public async Task Slot409s_regular_re_spins_play_from_a_spin_to_their_end_and_idle(bool stickyIcons, int mode = 0)
         {
             const int slot409 = 409;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot409);
             var configuration = server.Configuration(slot409);
             // Every paid spin gives three re-spins, of no mode told: 409's regular re-spins (mode 0), drawn from its strips (none
@@ -1942,7 +1959,7 @@ namespace Machines.Tests
         public async Task Slot409s_re_spins_from_free_spins_stick_the_giant_scatter_and_play_to_the_free_spins_end_and_idle(bool doubleGrid)
         {
             const int slot409 = 409;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot409);
             var configuration = server.Configuration(slot409);
             var errors = new FeatureErrors();
@@ -2021,7 +2038,7 @@ namespace Machines.Tests
         public async Task Slot409s_double_grid_re_spins_play_their_blue_and_white_scatters_and_white_chests_to_their_end_and_idle(int mode)
         {
             const int slot409 = 409;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot409);
             var configuration = server.Configuration(slot409);
             // Every paid spin gives three re-spins of the double grid (mode 2): its green (13), white (15) and blue (14) scatters down
@@ -2097,7 +2114,7 @@ namespace Machines.Tests
         public async Task Slot409s_re_spins_under_way_are_recovered_as_it_starts_and_play_to_their_end_and_idle()
         {
             const int slot409 = 409;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot409);
             var configuration = server.Configuration(slot409);
             // As the regular re-spins' second row: a paid spin's three green scatters down reel 0 give three re-spins, the first of
@@ -2153,7 +2170,7 @@ namespace Machines.Tests
         public async Task Slot409s_free_spins_under_way_are_recovered_as_it_starts_and_play_to_their_end_and_idle()
         {
             const int slot409 = 409;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot409);
             var configuration = server.Configuration(slot409);
             // A paid spin's scatters (10) down reels 2 and 3 give three free spins (no more scatters on the other reels), the first of
@@ -2337,7 +2354,7 @@ namespace Machines.Tests
         public async Task Slot414_built_by_its_builder_through_the_factory_starts_and_spins()
         {
             const int slot414 = 414;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot414);
             var configuration = server.Configuration(slot414);
             // The start tells the left pot's bowl past its second checkpoint (5), the right's none.
@@ -2432,7 +2449,7 @@ namespace Machines.Tests
         public async Task Slot414s_re_spins_under_way_are_recovered_as_it_starts_and_pay_their_whole_win()
         {
             const int slot414 = 414;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot414);
             var configuration = server.Configuration(slot414);
             // A paid spin gives three re-spins, each winning on every line (as in its first test).
@@ -2463,7 +2480,7 @@ namespace Machines.Tests
         public async Task Slot414s_free_spins_play_from_a_spin_to_their_end_and_idle_and_pay_their_wins_once(bool reTriggered)
         {
             const int slot414 = 414;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot414);
             var (game, machineScope) = await StartSlot414Async(host, server);
             // The paid spin's scatters (10) down reels 3 and 4 give the free spins, which give no more (none counts as scatters once it
@@ -2517,7 +2534,7 @@ namespace Machines.Tests
         public async Task Slot414s_free_spins_under_way_are_recovered_as_it_starts_and_pay_their_whole_win_once()
         {
             const int slot414 = 414;
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot414);
             // A paid spin gives two free spins, every spin wins (as in the test above).
             var configuration = server.Configuration(slot414);
@@ -2589,7 +2606,7 @@ namespace Machines.Tests
         [InlineData(393, typeof(Slot393Builder))]
         public async Task Slot367_and_393_built_by_their_builders_through_the_factory_start_and_spin(int slot367, System.Type builderType)
         {
-            using var host = new MiniGameHost();
+            using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot367);
             // Its field, as 414's (built on its parts): 5 reels of 5 rows, no free spins.
             var configuration = server.Configuration(slot367);
@@ -2601,9 +2618,14 @@ namespace Machines.Tests
                 builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
                 builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
                     .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                // As the program registers them: its game and the plugin screen that shows the machine (the start popup's stage).
+                builder.RegisterInstance(host.Game).As<Evtero.Game>();
+                builder.RegisterInstance(new ZALVETIA.Common.UserInterface.Plugin.PluginScreen(
+                    new Slots.Common.Scene.Components.ComponentManager(host.Game), host.Game));
                 builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
                     machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
-            }, files: Slot414Files(), customConfig: Slot414Config, gameConfig: Slot442GameConfig);
+            }, files: new Dictionary<string, string>(Slot414Files()) { ["slot/popups/start_slot/scene.object"] = "control root *start" },
+                customConfig: Slot414Config, gameConfig: Slot442GameConfig);
 
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             Assert.True(machine.ActiveStateIs("Idle"));
