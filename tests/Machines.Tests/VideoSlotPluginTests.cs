@@ -34,6 +34,8 @@ namespace Machines.Tests
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
             await using var server = await GameServer.StartAsync(0, Machine);
+            // Plain spins: a random scatter's free spins would hold the auto spins (not what this checks).
+            server.Configuration(Machine).ScattersForFreeSpins = int.MaxValue;
             WritePackages(host, server, Machine);
 
             // What the app has done before a machine opens: a frame drawn.
