@@ -1055,17 +1055,23 @@ namespace Machines.Tests
                     machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
             }, files: new Dictionary<string, string>(Slot450Files())
             {
-                // Its welcome popup, which starts in its start's animation.
+                // Its welcome popup, which starts in its start's animation, and its welcome sound.
                 ["slot/popups/start_slot/scene.object"] = "control root *start\nnode welcome",
+                ["slot/sounds.object"] = Slot450Files()["slot/sounds.object"] + "\nsound sound_welcome",
             }, customConfig: Slot450Config, gameConfig: Slot442GameConfig);
 
             // Its generic state machine rests at idle on the start its route answered.
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
             bool Welcome() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All).Any(node => node.Id == "welcome");
-            // Its welcome popup shows over the started slot and closes by its structure (its start animation's end), at idle.
+            // Its welcome sound plays as the slot has started; its welcome popup shows over the started slot and closes by its structure
+            // (its start animation's end), at idle.
+            var welcomed = 0;
+            ((Evtero.Scene.V3.ContainerNode)((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).SoundsScene)
+                .BfSearch<Evtero.Scene.V3.SoundPlayerNode>("sound_welcome").Player.PlayingFinished += () => welcomed++;
             host.RunUntil(Welcome, "the welcome popup shows");
             host.RunUntil(() => !Welcome(), "the welcome popup closes");
+            host.RunUntil(() => welcomed == 1, "the welcome sound plays");
             Assert.True(machine.ActiveStateIs("Idle"));
             var start = game.ResponseWrapper.REStartGameResponse;
 

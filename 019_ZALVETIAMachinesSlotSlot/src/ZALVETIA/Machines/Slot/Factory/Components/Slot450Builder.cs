@@ -57,6 +57,7 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
                 .AddComponent<StartSlotComponent>()
                 .AddComponent<InfoTooltipWithButtonCloseComponent>()
                 .AddComponent<Slot450CustomBackgroundComponent>()
+                .AddComponent<ConditionalWelcomeSoundComponent>()
                 .AddComponent<TotalWinAnimationComponentNew>()
                 .AddComponent<CustomFreeSpinsIndicatorComponent>()
                 .AddComponent<AutoSpinsFreeSpinsSoundComponent>()
