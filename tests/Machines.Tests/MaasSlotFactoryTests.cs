@@ -834,6 +834,7 @@ namespace Machines.Tests
         [InlineData("FreeSpins", "Stop,Scatter,FreeSpin,Stop,FreeSpin,Stop,EndOfFreeSpins,Idle")]
         [InlineData("FreeSpins", "FreeSpin,Stop,EndOfFreeSpins,Idle", true)]
         [InlineData("ReSpins", "Respins,Stop,Respins,Stop,EndOfRespins,Idle", true)]
+        [InlineData("ReSpinsInFreeSpins", "Stop,Scatter,FreeSpin,Stop,BeginRespins,Respins,Stop,Respins,Stop,Respins,Stop,EndOfRespins,FreeSpin,Stop,EndOfFreeSpins,Idle")]
         [InlineData("ReSpinsInFreeSpins", "Respins,Stop,Respins,Stop,EndOfRespins,FreeSpin,Stop,EndOfFreeSpins,Idle", true)]
         public async Task Slot424s_features_play_from_a_spin_or_the_start_to_their_end_and_idle(string feature, string steps, bool recovered = false)
         {
@@ -881,7 +882,7 @@ namespace Machines.Tests
             }
             var errors = new FeatureErrors();
             var (game, machineScope) = await StartSlot424Async(host, server, Slot424Files(), errors);
-            configuration.ScattersForFreeSpins = feature == "FreeSpins" && !recovered ? 3 : int.MaxValue;
+            configuration.ScattersForFreeSpins = feature.EndsWith("FreeSpins") && !recovered ? 3 : int.MaxValue;
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var visited = new List<string>();
             foreach (var state in new[] { "Stop", "InstantWinState", "Scatter", "FreeSpin", "EndOfFreeSpins", "BeginRespins", "Respins", "EndOfRespins", "Idle" })
@@ -889,6 +890,9 @@ namespace Machines.Tests
                 machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
             }
             machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ScattersForFreeSpins = int.MaxValue;
+            // (in free spins, the first free spin gives the re-spins)
+            if (feature == "ReSpinsInFreeSpins")
+                machine.GetState<Evtero.Fsm.BaseState>("FreeSpin").Entering += () => configuration.ReSpinsForIcons = visited.Contains("Respins") ? int.MaxValue : 0;
             // The re-spins' engines (one a cell, of its reel's height) as the last re-spin stops them, and its view's cells.
             var activator = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot424.ReelEngine.Slot424EngineActivator>();
             var (stopped, told, view, landed) = (new List<int>(), new List<int>(), new List<List<int>>(), new List<Evtero.Point>());
@@ -930,13 +934,15 @@ namespace Machines.Tests
             Assert.Equal(feature.StartsWith("ReSpins") ? 30 : 0, stopped.Count);
             Assert.Equal(told, stopped);
             // Each cell that an answer made sticky shows its icon stuck over it from the next re-spin on: as they end, every cell the
-            // last re-spin's view holds a cash icon on but those it landed, each showing the boost's multiplier.
-            Assert.Equal(Enumerable.Range(0, 30).Select(cell => new Evtero.Point(cell / 6, cell % 6)).Where(cell => feature.StartsWith("ReSpins") && view[cell.X][cell.Y] == 15)
-                .Except(landed), stuck.Select(icon => icon.Cell).OrderBy(cell => cell.X * 6 + cell.Y));
+            // last re-spin's view holds a cash icon on but those it landed, each showing the boost's multiplier (but where a free spin
+            // gave them: its answer's route reads no cells held, so those it landed stand unstuck; README).
+            if (recovered || feature != "ReSpinsInFreeSpins")
+                Assert.Equal(Enumerable.Range(0, 30).Select(cell => new Evtero.Point(cell / 6, cell % 6)).Where(cell => feature.StartsWith("ReSpins") && view[cell.X][cell.Y] == 15)
+                    .Except(landed), stuck.Select(icon => icon.Cell).OrderBy(cell => cell.X * 6 + cell.Y));
             Assert.All(stuck.Concat(recoveredStuck), icon => Assert.Equal("15 X2", icon.Icon));
             Assert.Equal(recovered && feature.StartsWith("ReSpins"), recoveredStuck.Count > 0);
             // The social jackpot the last re-spin won: its popup with its win, the footer's total the re-spins' win with it.
-            Assert.Equal(feature == "ReSpins" && !recovered ? new[] { $"{40 * configuration.Bets[0]:N0}" } : new string[0], jackpots);
+            Assert.Equal(feature.StartsWith("ReSpins") && !recovered ? new[] { $"{40 * configuration.Bets[0]:N0}" } : new string[0], jackpots);
             if (feature == "ReSpins")
                 Assert.Equal(machine.GetStop().CurrentResponse.WinAmount, machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.IFooterFreeSpinsTotalWinController>().CurrentTotalWin);
             // The instant win counted into the footer's win once, as its state's worker plays it to its end.
