@@ -1298,6 +1298,8 @@ namespace StandIns
             public int BonusPicksLeft;
             /// <summary>The jackpot wheels' bonus: the wheel to spin next (1 or 2) and the first wheel's wins so far.</summary>
             public int WheelRound = 1;
+            /// <summary>The MAAS wheel's answers so far that sent the player back to it (see MachineConfiguration.WheelCoinsSpinAgain).</summary>
+            public int WheelSpinsAgain;
             public List<int> WheelChoices = new List<int>();
             /// <summary>Whether the bonus's next pick is its rooms' (BonusRoomPicks); whether the pick among the scatters won the bonus game in play.</summary>
             public bool BonusRooms, BonusGameWon;

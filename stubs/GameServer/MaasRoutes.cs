@@ -263,8 +263,14 @@ namespace StandIns
                 }
                 else if (WheelOpen(state))
                 {
-                    var wedge = _random.Next(configuration.WheelCoins.Count + configuration.WheelFreeSpins.Count + configuration.WheelJackpots.Count);
+                    // (a wheel played again after a coin wedge that spins again: WheelCoinsSpinAgain; its coins so far in its accumulated win)
+                    var again = state.MaasAnswer["PlayedWheel"] != null ? state.WheelSpinsAgain : 0;
+                    var others = configuration.WheelFreeSpins.Count + configuration.WheelJackpots.Count;
+                    var wedge = again < configuration.WheelCoinsSpinAgain ? _random.Next(configuration.WheelCoins.Count)
+                        : again > 0 && others > 0 ? configuration.WheelCoins.Count + _random.Next(others) : _random.Next(configuration.WheelCoins.Count + others);
+                    state.WheelSpinsAgain = again < configuration.WheelCoinsSpinAgain ? again + 1 : 0;
                     var win = wedge < configuration.WheelCoins.Count ? configuration.WheelCoins[wedge] * state.LastBet : 0;
+                    var accumulated = (again > 0 ? (long)state.MaasAnswer["AccumulatedWin"]["Value"] : 0) + win;
                     // (a free spins' wedge begins them; a jackpot's pays its multiplier times the bet)
                     var freeSpins = configuration.WheelFreeSpins.Values.ElementAtOrDefault(wedge - configuration.WheelCoins.Count);
                     var jackpot = configuration.WheelJackpots.Values.ElementAtOrDefault(wedge - configuration.WheelCoins.Count - configuration.WheelFreeSpins.Count) * state.LastBet;
@@ -275,10 +281,10 @@ namespace StandIns
                     {
                         ["PlayedWheel"] = new JObject { ["Wheel"] = Wheel(configuration), ["WonWedgeId"] = wedge, ["SelectionId"] = 0 },
                         ["WinInfo"] = new JObject { ["WinAmount"] = win + jackpot },
-                        ["AccumulatedWin"] = new JObject { ["Value"] = win },
-                        ["WheelAccumulatedWin"] = new JObject { ["Value"] = win },
+                        ["AccumulatedWin"] = new JObject { ["Value"] = accumulated },
+                        ["WheelAccumulatedWin"] = new JObject { ["Value"] = accumulated },
                         ["WinType"] = new JObject { ["WinType"] = WinType(win, state.LastBet) },
-                        ["Route"] = new JObject { ["Next"] = NextRoute(state) },
+                        ["Route"] = new JObject { ["Next"] = state.WheelSpinsAgain > 0 ? "wheel" : NextRoute(state) },
                         ["FreeSpinWon"] = freeSpins > 0 ? new JObject { ["Amount"] = freeSpins } : null,
                         ["FreeSpins"] = freeSpins > 0 ? new JObject { ["CurrentFreeSpinAmount"] = freeSpins, ["TotalFreeSpinAmount"] = freeSpins } : null,
                         ["UserBalance"] = new JObject { ["BalanceInCoins"] = _balance }

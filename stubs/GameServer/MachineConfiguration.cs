@@ -195,6 +195,14 @@ namespace StandIns
         public Dictionary<int, long> WheelJackpots = new Dictionary<int, long>();
 
         /// <summary>
+        /// How many of a wheel's answers draw one of its coin wedges and send the player back to it (450's coin prize spins again,
+        /// SPIN_AGAIN_WITH_COIN_PRIZE: its next route wheel, which 450's wheel plays again), their coins summed in the next answers'
+        /// accumulated win; the answer after them draws among its other wedges (free spins', jackpots') where it has some. None by
+        /// default: each answer ends the wheel.
+        /// </summary>
+        public int WheelCoinsSpinAgain;
+
+        /// <summary>
         /// A MAAS machine's milestones that each paid spin tells as they stand (Milestones: {NAME: {Total}}), where the machine reads one
         /// the stand-in moves not (450's super wheel meter: at its win, the wheel a spin starts is its super wheel); none told where empty.
         /// </summary>

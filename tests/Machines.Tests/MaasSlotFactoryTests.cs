@@ -1154,7 +1154,8 @@ namespace Machines.Tests
         [InlineData(false, true, false, false)]
         [InlineData(false, false, true, false)]
         [InlineData(false, false, false, true)]
-        public async Task Slot450s_wheel_plays_from_a_spin_or_the_start_its_coin_free_spins_or_jackpot_prize_to_its_end_and_idle(bool freeSpins, bool recovered, bool superWheel, bool jackpot)
+        [InlineData(false, false, false, true, true)]
+        public async Task Slot450s_wheel_plays_from_a_spin_or_the_start_its_coin_free_spins_or_jackpot_prize_to_its_end_and_idle(bool freeSpins, bool recovered, bool superWheel, bool jackpot, bool spinAgain = false)
         {
             const int slot450 = 450;
             using var host = CheckedHost();
@@ -1167,7 +1168,9 @@ namespace Machines.Tests
             configuration.ScattersForFreeSpins = int.MaxValue;
             configuration.WheelIcon = 9;
             configuration.WheelForIcons = 15;
-            configuration.WheelCoins = freeSpins || jackpot ? new List<int>() : new List<int> { 2, 5 };
+            configuration.WheelCoins = freeSpins || jackpot && !spinAgain ? new List<int>() : new List<int> { 2, 5 };
+            // (Spun again: its first answer a coin wedge, which spins it again, its next its jackpot's.)
+            configuration.WheelCoinsSpinAgain = spinAgain ? 1 : 0;
             // (Played from a spin with no jackpot won: the start tells its mini's multiplier, id 0, whose wedge is gone from the wheel that the spin starts.)
             configuration.WheelJackpots = jackpot ? new Dictionary<int, long> { [2] = 250 } : recovered || freeSpins ? new Dictionary<int, long>() : new Dictionary<int, long> { [0] = 100 };
             configuration.WheelFreeSpins = freeSpins ? new Dictionary<string, int> { ["FS_WITH_2_FRAMES"] = 7 } : new Dictionary<string, int>();
@@ -1241,14 +1244,15 @@ namespace Machines.Tests
             Assert.Equal(recovered ? new[] { "Idle" } : freeSpins ? new[] { "Stop", "Bonus", "Scatter" }.Concat(Enumerable.Repeat(new[] { "FreeSpin", "Stop" }, 7).SelectMany(step => step)).Concat(new[] { "EndOfFreeSpins", "Idle" }).ToArray()
                 : new[] { "Stop", "Bonus", "RegularSpin", "Idle" }, visited);
             Assert.Equal(recovered ? new bool[0] : new[] { superWheel }, super);
-            var won = freeSpins ? wins[^1] : machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot450.Model.Slot450MaasSpinModel>>().Current.WinAmount;
+            var last = machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot450.Model.Slot450MaasSpinModel>>().Current;
+            var won = freeSpins ? wins[^1] : last.WinAmount + (spinAgain ? last.FreeSpinAccumulatedWin : 0);
             Assert.Equal(jackpot ? new[] { pool } : new string[0], popups);
             // The wheel's end popup (none after its free spins, where it paid only a jackpot or in its recovery) shows its coins, not the mini's amount.
-            Assert.Equal(freeSpins || jackpot || recovered ? new string[0] : new[] { won.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture) }, totals);
+            Assert.Equal(freeSpins || jackpot && !spinAgain || recovered ? new string[0] : new[] { won.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture) }, totals);
             Assert.Equal(jackpot ? pool : "0", Panel());
             if (!freeSpins)
             {
-                Assert.Contains(won, jackpot ? new[] { 250 * configuration.Bets[0] } : new[] { 2 * configuration.Bets[0], 5 * configuration.Bets[0] });
+                Assert.Contains(won, jackpot && !spinAgain ? new[] { 250 * configuration.Bets[0] } : new[] { 2, 5 }.Select(bets => ((jackpot ? 250 : 0) + bets) * configuration.Bets[0]));
                 Assert.Equal(won, machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.WinAmount.FooterWinAmountController>().CurrentWinAmount);
             }
             Assert.Equal((recovered ? before : GameServer.StartingBalance - configuration.Bets[0] + wins[0]) + won, server.Balance);

@@ -174,16 +174,19 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
         /// <summary>
         /// A bonus the machine plays itself (450's wheel, its answers asked outside its stop), or recovers at a start, stops no reels game either: its win is
         /// told as it ends, the rise of the win so far (FreeSpinsAmount, the wheel answers' accumulated win) since the spin that began it,
-        /// less what the machine's own workers paid into the session during it (421's footer worker pays its wheel's win); where that
-        /// win rose not, its last answer's own win (450's wheel answer pays a jackpot in its win, beside its accumulated coins).
+        /// less what the machine's own workers paid into the session during it (421's footer worker pays its wheel's win), and its
+        /// last answer's own win where that win rose not since the answer before it (450's wheel answer pays a jackpot in its win,
+        /// beside its accumulated coins: alone, or after coin wedges that spun the wheel again).
         /// </summary>
         private void OnBonusStart() => (_coinsAtBonus, _responseAtBonus) = (MachineEnvironment.GameSession.CurrentCoins, _stateMachine.GetResponseState("Bonus").CurrentResponse);
 
         private void OnBonusEnd()
         {
-            var response = _stateMachine.GetResponseState("Bonus").CurrentResponse;
+            var bonus = _stateMachine.GetResponseState("Bonus");
+            var response = bonus.CurrentResponse;
             var risen = (long)(response.FreeSpinsAmount - _freeSpinsWon);
-            var won = (risen == 0 && response != _responseAtBonus ? response.WinAmount : risen) - (MachineEnvironment.GameSession.CurrentCoins - _coinsAtBonus);
+            var own = response != _responseAtBonus && response.FreeSpinsAmount == bonus.PreviousResponse?.FreeSpinsAmount ? response.WinAmount : 0;
+            var won = risen + own - (MachineEnvironment.GameSession.CurrentCoins - _coinsAtBonus);
             _freeSpinsWon = response.FreeSpinsAmount;
             if (won != 0)
                 MachineEnvironment.EventAggregator.SendMessageAsync(new ZALVETIA.Machines.Slot.Events.SlotEvents.Win(won, response.FreeSpinsAmount));
