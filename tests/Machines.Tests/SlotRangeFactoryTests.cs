@@ -3176,17 +3176,19 @@ namespace Machines.Tests
         /// <summary>
         /// Re-spins that the Respin cheat's spin begins (two), every spin winning: each answer tells the win since that spin,
         /// its own included, the last their whole win, which the machine's re-spins' footer tells the slot once: the footer
-        /// shows it and the session's coins are the server's balance.
+        /// shows it and the session's coins are the server's balance (200's live re-spins, no wild landing on them: its tall
+        /// wild hidden, its re-spins' win popup closed by its back button, nothing logged).
         /// </summary>
         [Theory]
         [InlineData(104)]
         [InlineData(106)]
+        [InlineData(200)]
         public async Task Re_spins_that_win_on_each_spin_pay_their_whole_win_once(int machine)
         {
             using var host = RangeHost();
-            // (106's videos of the re-spins and its re-spins' reels' sounds, as above)
+            // (106's videos of the re-spins and its re-spins' reels' sounds, as above; 200's win popup of the re-spins)
             var files = machine == 106 ? Enumerable.Range(3, 4).ToDictionary(character => $"slot/big_video_{character}/scene.object", _ => "control root show hide")
-                : new Dictionary<string, string>();
+                : new Dictionary<string, string> { ["slot/popups/endrespins/scene.object"] = "control root win\ntext total_win_text\nbutton back_button" };
             if (machine == 106)
             {
                 files["slot/big_video_disappear/scene.object"] = "control root show";
@@ -3198,6 +3200,8 @@ namespace Machines.Tests
                 var configuration = server.Configuration(machine);
                 configuration.Reels = configuration.Reels.Select(strip => strip.Select(_ => configuration.Prizes.Keys.Max()).ToList()).ToList();
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var closed = new ClosedPopups();
+                environment.EventAggregator.AddListener(closed);
                 environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin;
                 var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
                 var answers = new List<SpinResponse>();
@@ -3205,10 +3209,13 @@ namespace Machines.Tests
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
 
                 host.RunUntil(() => answers.Count == 3 && answers.Last().ReSpinCount == 0 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), $"machine {machine}'s re-spins end in its idle state");
+                Assert.Equal(machine == 200 ? 1 : 0, closed.Count);
                 var won = (long)answers.Last().WinAmount;
                 host.RunUntil(() => won.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, $"machine {machine}'s footer shows the re-spins' win");
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
                 Assert.Equal(GameServer.StartingBalance - bet + won, server.Balance);
+                // (104's big win popup, whose scene the test does not give, is logged failing.)
+                Assert.True(machine == 104 || host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
             });
         }
 

@@ -153,9 +153,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200
 
         public async Task HideTallWitchAsync()
         {
-            // Both StickTallWitch and StickWild must have run, since this touches _tallIcon and
-            // _wildIcon.
-            this._wildIcon.GetChildren()[0].PostStateMachineEvent("anim");
+            // StickTallWitch must have run, since this touches _tallIcon; _wildIcon stays null
+            // where no wild was stuck.
+            this._wildIcon?.GetChildren()[0].PostStateMachineEvent("anim");
             GameComponent realTallICon = this._tallIcon.GetChildren()[0];
             // The tall icon steps through anim, static and default one after another, and the
             // icons are cleared only after default completes.
