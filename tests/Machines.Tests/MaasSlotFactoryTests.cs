@@ -1237,6 +1237,14 @@ namespace Machines.Tests
                 machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene, "jackpot_major").TextRenderer.Text;
             var pool = (250 * configuration.Bets[0]).ToString("N0", System.Globalization.CultureInfo.InvariantCulture);
             Assert.Equal(jackpot ? pool : "0", Panel());
+            if (jackpot)
+            {
+                // A bet changed at idle: the panel shows the multiplier times the new bet, and times the first again as it is changed back.
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.IncreaseButton.DoClick);
+                host.RunUntil(() => Panel() == (250 * configuration.Bets[1]).ToString("N0", System.Globalization.CultureInfo.InvariantCulture), "the panel follows the bet");
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.DecreaseButton.DoClick);
+                host.RunUntil(() => Panel() == pool, "the panel follows the bet back");
+            }
             configuration.WheelJackpots.Remove(0);
             if (!recovered)
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);

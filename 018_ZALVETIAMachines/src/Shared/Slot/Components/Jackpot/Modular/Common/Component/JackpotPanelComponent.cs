@@ -1,12 +1,17 @@
 using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Panel.Controller;
+using Slots.Common;
 using ZALVETIA.Machines.Slot.Components;
+using ZALVETIA.Machines.Slot.Events.BetEvents;
 
 namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Component
 {
-    /// <summary>The machine's jackpot panel shown as the game starts and again each time its game state machine comes back to Idle.</summary>
-    public class JackpotPanelComponent : SlotComponent
+    /// <summary>
+    /// The machine's jackpot panel shown as the game starts, again each time its game state machine comes back to Idle, and
+    /// as the bet changes (its amounts are multiples of the bet).
+    /// </summary>
+    public class JackpotPanelComponent : ListenerSlotComponent, IListener<BetChanged>
     {
         private readonly IJackpotPanelController _panel;
         private readonly IGameStateMachine<SpinResponse> _gameStateMachine;
@@ -28,6 +33,8 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Compon
             base.Initialize();
             _panel.Update();
         }
+
+        public void Handle(BetChanged message) => _panel.Update();
 
         public override void Unsubscribe()
         {

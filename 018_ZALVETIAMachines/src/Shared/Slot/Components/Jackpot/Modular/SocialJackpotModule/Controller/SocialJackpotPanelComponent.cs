@@ -1,12 +1,17 @@
 using System.Collections.Generic;
 using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
 using ZALVETIA.Machines.Core.ReelNetAPI;
+using Slots.Common;
 using ZALVETIA.Machines.Slot.Components;
+using ZALVETIA.Machines.Slot.Events.BetEvents;
 
 namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.SocialJackpotModule.Controller
 {
-    /// <summary>The machine's social jackpots' items show their pools as the game starts and each time its game state machine comes back to Idle.</summary>
-    public class SocialJackpotPanelComponent : SlotComponent
+    /// <summary>
+    /// The machine's social jackpots' items show their amounts as the game starts, each time its game state machine comes back
+    /// to Idle, and as the bet changes (their amounts are multiples of the bet).
+    /// </summary>
+    public class SocialJackpotPanelComponent : ListenerSlotComponent, IListener<BetChanged>
     {
         private readonly IEnumerable<SocialJackpotItemController> _items;
         private readonly IGameStateMachine<SpinResponse> _gameStateMachine;
@@ -28,6 +33,8 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.SocialJackpot
             base.Initialize();
             Show();
         }
+
+        public void Handle(BetChanged message) => Show();
 
         public override void Unsubscribe()
         {
