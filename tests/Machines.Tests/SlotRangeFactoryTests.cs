@@ -211,6 +211,8 @@ namespace Machines.Tests
                 ["slot/scene.object"] = "node icons_holder 500x300\ncontrol anim_icons_holder\nsound wild_stop",
                 ["slot/popups/bigwin/scene.object"] = "control root show",
                 ["slot/popups/megawin/scene.object"] = "control root show",
+                // (its start popup, which each row starts with)
+                ["slot/popups/start-slot/scene.object"] = "control root anim start default",
             },
             [101] = new Dictionary<string, string>
             {
@@ -1608,6 +1610,8 @@ namespace Machines.Tests
                     .Select(child => child is Evtero.Scene.V2ToV3Migration.SceneObject2Node bridge ? bridge.Node : child).ToList();
                 bool PopupPlays() => Scenes().Any(scene => (scene is ControlNode || scene is Evtero.Scene.V2.SceneObject { StateMachine: not null })
                     && Evtero.Ext.GameComponentExtensions.GetCurrentStateId(scene) == "show");
+                // (120's start popup, a scene's root, gone first)
+                host.RunUntil(() => Scenes().All(scene => scene.Id != "root"), $"machine {machine}'s start popup closes");
                 var scenes = Scenes().Count;
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
 
@@ -1772,6 +1776,9 @@ namespace Machines.Tests
                     host.RunUntil(() => starts.Count > 0 && (stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)),
                         $"machine {machine}'s bonus starts and ends in its idle state");
                     Assert.Equal(room, Assert.Single(starts).StartRound);
+                    // (The host logs that the machine has no mini game, as no file holds one, and lets it go on.)
+                    Assert.Contains($"No mini game for machine {machine}", Assert.Single(host.LoggedErrors));
+                    host.LoggedErrors.Clear();
                     return;
                 }
                 host.RunUntil(() => bonusHost.MiniGame != null, $"machine {machine}'s bonus game opens");
@@ -3455,7 +3462,9 @@ namespace Machines.Tests
         public async Task A_wins_random_multiplier_plays_over_it_and_the_machine_returns_to_idle(int machine)
         {
             using var host = RangeHost();
-            var popup = machine == 146 ? new Dictionary<string, string> { ["slot/popups/multiplayer/scene.object"] = "control root *default hide\ncontrol mult_fly\ntext multiplier @mult_fly" } : null;
+            // (146's big and mega win popups too, which a multiplied win may call)
+            var popup = machine == 146 ? new Dictionary<string, string> { ["slot/popups/multiplayer/scene.object"] = "control root *default hide\ncontrol mult_fly\ntext multiplier @mult_fly",
+                ["slot/popups/bigwin/scene.object"] = "control root show", ["slot/popups/megawin/scene.object"] = "control root show" } : null;
             await StartAndSpinAsync(host, machine, Builders[machine], new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line, c => c.RandomMultiplier = 3, popup, game =>
             {
                 var popups = new ShownPopups();
@@ -3869,9 +3878,14 @@ namespace Machines.Tests
                 // idle state (212's start goes through its features' recovery first).
                 var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
                 host.RunUntil(() => (stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? true) || held?.Invoke() == true, $"machine {machine}'s start ends in its idle state");
+                // Nothing failed on the way that the code caught and logged (104's big and mega win popups aside: not given, as with
+                // them its re-spins' last mega win held the machine in its stop, their loads fail, logged).
+                void NothingLogged() => Assert.True(host.LoggedErrors.All(error => machine == 104 && error.Contains("The win popup failed")),
+                    $"machine {machine} logged: " + string.Join("\n", host.LoggedErrors));
                 if (play != null)
                 {
                     play(server, game, bet);
+                    NothingLogged();
                     return;
                 }
                 // A test build's cheat: a tap on the first reel asks the server for a line win.
@@ -3886,6 +3900,7 @@ namespace Machines.Tests
                 if (check != null)
                 {
                     check(server, bet);
+                    NothingLogged();
                     return;
                 }
 
@@ -3916,8 +3931,7 @@ namespace Machines.Tests
                 // tells only its own bonus's prize).
                 var coins = ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).GameSession.CurrentCoins;
                 Assert.True(server.Balance == coins, $"machine {machine}'s session has {coins:N0} coins, the server {server.Balance:N0}");
-                // Nothing failed on the way that the code caught and logged (a feature's spin aside).
-                Assert.True(feature != null || host.LoggedErrors.Count == 0, $"machine {machine} logged: " + string.Join("\n", host.LoggedErrors));
+                NothingLogged();
             }
             finally
             {
