@@ -80,6 +80,8 @@ namespace Machines.Tests
             await using var server = await GameServer.StartAsync(0, 18);
             server.Configuration(18).BonusPicks = 1;
             server.Configuration(18).BonusFinishedState = "CLOSED";
+            // (no free spins: a random scatter's would hold the bonus, not what this checks)
+            server.Configuration(18).ScattersForFreeSpins = int.MaxValue;
             // The machine's package holds the slot's and its mini game's scenes (one loading screen, V1, for both).
             VideoSlotPluginTests.WritePackages(host, server, 18, SmartMiniGameTests.Package(), SmartMiniGameTests.Config);
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));

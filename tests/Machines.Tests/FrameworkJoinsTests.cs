@@ -44,6 +44,8 @@ namespace Machines.Tests
         {
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, 9001);
+            // (no free spins: a random scatter's would hold the spin's end, not what this checks)
+            server.Configuration(9001).ScattersForFreeSpins = int.MaxValue;
             var session = new GameSession();
             var game = await SlotFactoryTests.StartAsync(host, server, 9001, typeof(Slot9001Builder), new EventAggregator(), session: session);
             Awaiter popup = null;
@@ -190,6 +192,8 @@ namespace Machines.Tests
         {
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, 9003);
+            // (no free spins: a random scatter's would hold the spin's end, not what this checks)
+            server.Configuration(9003).ScattersForFreeSpins = int.MaxValue;
             var game = await SlotFactoryTests.StartAsync(host, server, 9003, typeof(Slot9003Builder), new EventAggregator(),
                 new Dictionary<string, string>
                 {

@@ -82,6 +82,8 @@ namespace Machines.Tests
         {
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, 51);
+            // (no free spins: a random scatter's would hold the spin's end, not what this checks)
+            server.Configuration(51).ScattersForFreeSpins = int.MaxValue;
             var game = await StartAsync(host, server, 51, typeof(Slot51Builder), new EventAggregator());
 
             // A test build's cheat: a tap on the first reel asks the server for a line win.
