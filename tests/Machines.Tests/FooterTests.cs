@@ -79,6 +79,24 @@ namespace Machines.Tests
             Assert.Equal("40,000", footer.SlotFooter.WinText.TextRenderer.Text);
         }
 
+        /// <summary>The MAAS machines' footer win: a win set while a count-up goes on (a reset as the next spin starts) stays shown.</summary>
+        [Fact]
+        public async Task AWinSetWhileTheFootersWinCountsUpStaysShown()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            var messenger = new EventAggregator();
+            var component = LoadFooter(game, messenger, out _);
+            var amounts = new ZALVETIA.Machines.Shared.Slot.Footer.WinAmount.FooterWinAmountController(component, messenger);
+
+            var countUp = amounts.AddAmountAsync(40000, 200, CancellationToken.None);
+            amounts.Reset();
+            var reset = component.Footer.SlotFooter.WinText.TextRenderer.Text;
+            await countUp;
+            Assert.Equal(0, amounts.CurrentWinAmount);
+            Assert.Equal(reset, component.Footer.SlotFooter.WinText.TextRenderer.Text);
+        }
+
         private sealed class Presses : IListener<ZALVETIA.Machines.Slot.Events.SkipEvents.Triggered>, IListener<StopPressed>
         {
             public int Skips;

@@ -19,6 +19,8 @@ namespace ZALVETIA.Machines.Shared.Slot.Footer.WinAmount
 
         private readonly FooterComponent _footerComponent;
         private readonly IEventAggregator _eventAggregator;
+        /// <summary>The amounts set so far: a count-up shows its steps only while no later amount is set.</summary>
+        private int _amountsSet;
 
         public FooterWinAmountController(FooterComponent footerComponent, IEventAggregator eventAggregator)
         {
@@ -33,19 +35,25 @@ namespace ZALVETIA.Machines.Shared.Slot.Footer.WinAmount
 
         public void SetAmount(long winAmount)
         {
+            _amountsSet++;
             CurrentWinAmount = winAmount;
             ShowAmount(winAmount);
         }
 
-        /// <summary>Counts the shown amount from the current one to winAmount in even steps over animDuration milliseconds.</summary>
+        /// <summary>Counts the shown amount from the current one to winAmount in even steps over animDuration milliseconds (an amount set meanwhile ends it).</summary>
         public async Task SetAmountAsync(long winAmount, int animDuration, CancellationToken token)
         {
             var from = CurrentWinAmount;
             CurrentWinAmount = winAmount;
+            var set = ++_amountsSet;
             var steps = Math.Max(1, animDuration / STEP_DURATION);
             for (var step = 1; step < steps; step++)
             {
                 await Task.Delay(animDuration / steps, token);
+                if (set != _amountsSet)
+                {
+                    return;
+                }
                 ShowAmount(from + (winAmount - from) * step / steps);
             }
             ShowAmount(winAmount);
