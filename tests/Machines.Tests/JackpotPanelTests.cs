@@ -34,6 +34,10 @@ using ZALVETIA.Machines.Slot.Slot.Slot421.Providers.Wheel;
 using ZALVETIA.Machines.Slot.Slot.Slot421.WheelBonus.Popup;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Providers;
 using ZALVETIA.Machines.Slot.Slot.Slot421.Providers.StartGame;
+using ZALVETIA.Machines.Slot.Slot.Slot336.Api.Dto.StartGame;
+using ZALVETIA.Machines.Slot.Slot.Slot450.Model;
+using ZALVETIA.Machines.Slot.Slot.Slot450.Module;
+using ZALVETIA.Machines.Slot.Slot.Slot450.Providers.StartGame;
 
 namespace Machines.Tests
 {
@@ -68,6 +72,7 @@ namespace Machines.Tests
             builder.RegisterInstance(conditions);
             builder.RegisterInstance(new Bet()).As<ISlot421BetProvider>();
             builder.RegisterInstance(new Scene { SlotScene = scene }).As<ISlotSceneProvider>();
+            builder.RegisterInstance(new Evtero.ManualFramePulse()).As<Evtero.IFramePulse>();
             builder.RegisterInstance(new JackpotTypeToIdMappingConfig { TypeToIdMapping = new Dictionary<NamedJackpot, int> { [NamedJackpot.Mini] = 5, [NamedJackpot.Grand] = 2 } })
                 .As<IJackpotTypeToIdMappingConfig>();
             builder.RegisterInstance(new JackpotPanelNodesCommonStructureConfig
@@ -118,6 +123,7 @@ namespace Machines.Tests
             builder.RegisterInstance(new Wheel()).As<ISlot421WheelDataProvider>();
             builder.RegisterInstance(popups).As<IMachineOpenPopupManager>();
             builder.RegisterType<SlotSharedDataStorage>().As<ISlotSharedDataStorage>().SingleInstance();
+            builder.RegisterInstance(new Evtero.ManualFramePulse()).As<Evtero.IFramePulse>();
             var bets = new GameFeatureManager(421, new GameSession(), new EventAggregator());
             bets.PostConstruction(new ReelsEngine.BaseGame.ReelNetAPI.StartGameResponse
                 { GameFeatures = new() { new ReelsEngine.BaseGame.ReelNetAPI.GameFeatureModel { Id = 1, Value = 200, Type = ReelsEngine.BaseGame.ReelNetAPI.GameFeatureType.Bet } } });
@@ -139,6 +145,53 @@ namespace Machines.Tests
             Assert.Equal("123,456", texts[1].TextRenderer.Text);
             var popup = Assert.IsType<JackpotPopupDto>(Assert.Single(popups.Opened));
             Assert.Equal((1, 123456L), (popup.JackpotId, popup.WinAmount));
+        }
+
+        [Fact]
+        public void Slot450sMiniFollowsItsDataModelAsFramesRunAndItsMajorWaitsForThePanelsUpdate()
+        {
+            using var host = new MiniGameHost();
+            var start = new Slot450StartGameResponseProvider(new GameSession()).ConvertObject(new Slot450MaasStartGameModel
+            {
+                Bets = new List<long> { 200 },
+                LastBet = 200,
+                Jackpots = new Slot336MaasJackpots { JackpotsInfo = new List<Slot336MaasJackpotInfo>
+                    { new Slot336MaasJackpotInfo { JackpotId = 0, Multiplier = 50 }, new Slot336MaasJackpotInfo { JackpotId = 2, Multiplier = 1000 } } },
+            });
+            var starts = new DefaultStartGameResponseProvider();
+            starts.PushNext(start, null);
+            var scene = new ContainerNode(host.Game) { Id = "root" };
+            var panel = new ContainerNode(host.Game) { Id = "jackpot" };
+            var texts = new[] { "mini", "major" }.Select(name => new BitmapTextNode(host.Game, null) { Id = "jackpot_" + name }).ToList();
+            scene.AddChild(panel);
+            texts.ForEach(panel.AddChild);
+            var frames = new Evtero.ManualFramePulse();
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<Slot450JackpotModule>();
+            builder.RegisterInstance(starts).As<IStartGameResponseProvider>();
+            builder.RegisterInstance(new Scene { SlotScene = scene }).As<ISlotSceneProvider>();
+            builder.RegisterType<SlotSharedDataStorage>().As<ISlotSharedDataStorage>().SingleInstance();
+            builder.RegisterInstance(frames).As<Evtero.IFramePulse>();
+            var bets = new GameFeatureManager(450, new GameSession(), new EventAggregator());
+            bets.PostConstruction(new ReelsEngine.BaseGame.ReelNetAPI.StartGameResponse
+                { GameFeatures = new() { new ReelsEngine.BaseGame.ReelNetAPI.GameFeatureModel { Id = 1, Value = 200, Type = ReelsEngine.BaseGame.ReelNetAPI.GameFeatureType.Bet } } });
+            builder.RegisterInstance(bets);
+            using var container = builder.Build();
+            var jackpots = container.Resolve<IJackpotPanelController>();
+            jackpots.Update();
+            Assert.Equal(new[] { "10,000", "200,000" }, texts.Select(text => text.TextRenderer.Text));
+
+            // The wheel keeps its average bet after it tells the bet changed (the panel's update): the mini (its module's
+            // OnJackpotDataModelUpdate item) shows its amount at that bet as the next frame runs, the major (a social tier, Default) at
+            // the panel's next update; once it is let go, the mini at the bet again as the next frame runs.
+            container.Resolve<ISlotSharedDataStorage>().Set<long>("AverageBetSocialJackpot", 300);
+            frames.Pulsate(1, 0.02f);
+            Assert.Equal(new[] { "15,000", "200,000" }, texts.Select(text => text.TextRenderer.Text));
+            jackpots.Update();
+            Assert.Equal("300,000", texts[1].TextRenderer.Text);
+            container.Resolve<ISlotSharedDataStorage>().Clear("AverageBetSocialJackpot");
+            frames.Pulsate(2, 0.02f);
+            Assert.Equal(new[] { "10,000", "300,000" }, texts.Select(text => text.TextRenderer.Text));
         }
 
         private sealed class Wheel : ISlot421WheelDataProvider

@@ -10,22 +10,27 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.JackpotModule
     /// <summary>
     /// One jackpot of a machine's panel. Its amount is the machine's calculator's for it (a local, MAAS or slot data
     /// source: the machine's module registers it), or the social jackpots' pool for it (the social data source, made
-    /// here). The panel shows every item as it is updated, whatever the item's structure or update behaviour.
+    /// here). The panel shows every item as it is updated; an item whose update behaviour is Independent or
+    /// OnJackpotDataModelUpdate is also shown again on its own as its amount changes (its behaviour registered here).
+    /// No file tells what the item's structure changes: it changes nothing.
     /// </summary>
     public class JackpotPanelItemModule : Autofac.Module
     {
         private readonly NamedJackpot _type;
         private readonly JackpotDataSource _dataSource;
+        private readonly JackpotUpdateBehavior _jackpotUpdateBehavior;
 
         public JackpotPanelItemModule(NamedJackpot type, JackpotDataSource dataSource, JackpotItemStructureType jackpotItemType = JackpotItemStructureType.Safe,
             JackpotUpdateBehavior jackpotUpdateBehavior = JackpotUpdateBehavior.Default)
         {
             _type = type;
             _dataSource = dataSource;
+            _jackpotUpdateBehavior = jackpotUpdateBehavior;
         }
 
         protected override void Load(ContainerBuilder builder)
         {
+            builder.RegisterInstance(new JackpotPanelItemBehavior(_type, _jackpotUpdateBehavior));
             if (_dataSource == JackpotDataSource.SocialJackpot)
             {
                 builder.Register(c => new SocialJackpotElementDataCalculator(_type, c.Resolve<ISocialJackpotDataProvider>()))

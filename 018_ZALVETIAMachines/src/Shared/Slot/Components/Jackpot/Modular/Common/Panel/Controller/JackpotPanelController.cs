@@ -1,8 +1,12 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using Evtero;
 using Evtero.Ext;
 using Evtero.Scene.V3;
 using Evtero.Utils;
 using ReelsEngine.V2ToV3Migration;
+using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Controller;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Data;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Data.Panel;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.JackpotModule.Config.IntegrationStructure.Common;
@@ -13,9 +17,11 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Panel.
     /// <summary>
     /// A machine's jackpot panel in its slot scene (the panels' nodes' "Default" layout, else their "BaseGame" one, as 408, 409,
     /// 417, 424 and 450 name it): each jackpot that the machine works out gets its amount in its element, the text node the
-    /// layout's pattern names with the jackpot's name.
+    /// layout's pattern names with the jackpot's name. An item whose update behaviour is Independent or
+    /// OnJackpotDataModelUpdate is also shown again on its own, once the panel is shown, on the frame pulse, as its amount changes (the average bet
+    /// 421's and 450's workers keep after they tell the bet changed, 421's bet provider's average bet in its free spins).
     /// </summary>
-    public class JackpotPanelController : IJackpotPanelController
+    public class JackpotPanelController : IJackpotPanelController, IDisposable
     {
         private const string DefaultPanel = "Default";
         private const string BaseGamePanel = "BaseGame";
@@ -23,17 +29,39 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Panel.
         private readonly IJackpotPanelNodesCommonStructureConfig _nodes;
         private readonly IEnumerable<IJackpotElementDataCalculator> _calculators;
         private readonly ISlotSceneProvider _sceneProvider;
+        private readonly IFramePulse _framePulse;
+        private readonly HashSet<NamedJackpot> _ownUpdates;
+        private readonly Dictionary<NamedJackpot, long> _shown = new Dictionary<NamedJackpot, long>();
+        private bool _pulsing;
 
         public JackpotPanelController(IJackpotPanelDataProvider dataProvider, IJackpotPanelNodesCommonStructureConfig nodes,
-            IEnumerable<IJackpotElementDataCalculator> calculators, ISlotSceneProvider sceneProvider)
+            IEnumerable<IJackpotElementDataCalculator> calculators, ISlotSceneProvider sceneProvider, IEnumerable<JackpotPanelItemBehavior> items,
+            IFramePulse framePulse)
         {
             _dataProvider = dataProvider;
             _nodes = nodes;
             _calculators = calculators;
             _sceneProvider = sceneProvider;
+            _framePulse = framePulse;
+            _ownUpdates = new HashSet<NamedJackpot>(items.Where(item => item.UpdateBehavior != JackpotUpdateBehavior.Default).Select(item => item.Type));
         }
 
         public void Update()
+        {
+            Show(_calculators);
+            if (_ownUpdates.Count > 0 && !_pulsing)
+            {
+                _pulsing = true;
+                _framePulse.FramePulsate += OnFramePulsate;
+            }
+        }
+
+        public void Dispose() => _framePulse.FramePulsate -= OnFramePulsate;
+
+        private void OnFramePulsate(float frameTime) =>
+            Show(_calculators.Where(c => _ownUpdates.Contains(c.Type) && _shown.TryGetValue(c.Type, out var shown) && shown != _dataProvider.GetDataForType(c.Type).Amount));
+
+        private void Show(IEnumerable<IJackpotElementDataCalculator> calculators)
         {
             if (_nodes.Panels == null || !(_nodes.Panels.TryGetValue(DefaultPanel, out var panel) || _nodes.Panels.TryGetValue(BaseGamePanel, out panel)))
             {
@@ -41,12 +69,13 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Panel.
             }
 
             var root = _sceneProvider.SlotScene?.FindById<AbstractNode>(panel.RootJackpotPanel);
-            foreach (var calculator in _calculators)
+            foreach (var calculator in calculators.ToList())
             {
                 var text = root?.FindById<AbstractTextRendererNode>(string.Format(panel.JackpotElementPattern, calculator.Type.Value()));
                 if (text != null)
                 {
-                    text.TextRenderer.Text = _dataProvider.GetDataForType(calculator.Type).Amount.ToCommaSeparatedString();
+                    _shown[calculator.Type] = _dataProvider.GetDataForType(calculator.Type).Amount;
+                    text.TextRenderer.Text = _shown[calculator.Type].ToCommaSeparatedString();
                 }
             }
         }
