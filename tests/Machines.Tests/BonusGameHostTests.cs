@@ -24,7 +24,7 @@ using ZALVETIA.Machines.Slot.Factory.Components;
 
 namespace Machines.Tests
 {
-    public class BonusGameHostTests
+    public class BonusGameHostTests : CheckedHosts
     {
         [Fact]
         public async Task A_machines_bonus_spin_opens_its_mini_game_on_the_game_and_the_slot_goes_on_once_it_closes()

@@ -10,7 +10,7 @@ using ZALVETIA.Machines.Minigame;
 
 namespace Machines.Tests
 {
-    public class ChoiceRoundTests
+    public class ChoiceRoundTests : CheckedHosts
     {
         private const string Config =
             "<MiniGame name=\"cats\"><Rounds>" +

@@ -23,7 +23,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 
 namespace Machines.Tests
 {
-    public class FrameworkJoinsTests
+    public class FrameworkJoinsTests : CheckedHosts
     {
         /// <summary>A machine (the factory finds its builder by its number) on the game state machine's set with the out-of-coins popup, as the MAAS machines' builders add it.</summary>
         public class Slot9001Builder : DynamicGameStateMachineIocBuilder<DynamicGameStateMachineBuilderModule>

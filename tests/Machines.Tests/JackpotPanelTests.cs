@@ -45,7 +45,7 @@ namespace Machines.Tests
     /// A MAAS machine's jackpot panel (its common module): each jackpot's element in the panel's node shows the bet times
     /// the multiplier the start gives the jackpot's id.
     /// </summary>
-    public class JackpotPanelTests
+    public class JackpotPanelTests : CheckedHosts
     {
         [Fact]
         public void Slot421sPanelShowsEachJackpotAsTheBetTimesTheStartsMultiplierOfItsId()

@@ -8,7 +8,7 @@ using ZALVETIA.Machines.Minigame;
 
 namespace Machines.Tests
 {
-    public class MiniGame65Tests
+    public class MiniGame65Tests : CheckedHosts
     {
         private const string Config =
             "<MiniGame name=\"gates\"><Rounds>" +

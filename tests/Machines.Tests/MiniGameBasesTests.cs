@@ -11,7 +11,7 @@ using ZALVETIA.Machines.Minigame.MiniGamePluginV3;
 namespace Machines.Tests
 {
     /// <summary>The games on the bases written for them: 237's round, 179's book (158's lines), 166's jackpot wheel, and 196's wheel.</summary>
-    public class MiniGameBasesTests
+    public class MiniGameBasesTests : CheckedHosts
     {
         private const string WinPopup =
             "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"collect\" count=\"1\"/></Component></Components></Round>";

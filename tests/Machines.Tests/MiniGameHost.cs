@@ -55,6 +55,7 @@ namespace Machines.Tests
 
         public MiniGameHost()
         {
+            CheckedHosts.Made?.Add(this);
             _platform = new NullPlatform(new NullPlatformOptions { CurrentDirectory = _folder });
             _loop = (ThreadSyncContext)SynchronizationContext.Current;
             Game = new HostedGame(_platform);
@@ -330,6 +331,24 @@ namespace Machines.Tests
                 }
                 return root;
             }
+        }
+    }
+
+    /// <summary>
+    /// A test class whose tests end with nothing that the code caught and logged on the hosts they made (as the MAAS rows
+    /// do): checked as xunit disposes the class, after the test's play (one test at a time).
+    /// </summary>
+    public abstract class CheckedHosts : IDisposable
+    {
+        internal static List<MiniGameHost> Made;
+
+        private readonly List<MiniGameHost> _hosts = Made = new List<MiniGameHost>();
+
+        public void Dispose()
+        {
+            Made = null;
+            foreach (var host in _hosts)
+                Assert.True(host.LoggedErrors.Count == 0, "logged: " + string.Join("\n", host.LoggedErrors));
         }
     }
 }

@@ -9,7 +9,7 @@ using ZALVETIA.Machines.Minigame;
 
 namespace Machines.Tests
 {
-    public class MiniGamePluginJobTests
+    public class MiniGamePluginJobTests : CheckedHosts
     {
         private const string Config =
             "<MiniGame name=\"cats\"><Rounds>" +

@@ -23,7 +23,7 @@ using ZALVETIA.Machines.Slot.Factory.Components;
 namespace Machines.Tests
 {
 #pragma warning disable CS0618 // the split re-spins popups are obsolete, and still shown by machines that register them
-    public class PopupControllersTests
+    public class PopupControllersTests : CheckedHosts
     {
         /// <summary>A machine whose module registers the extra win's custom popups and the split re-spins' start popup.</summary>
         public class Slot9006Builder : DynamicGameStateMachineIocBuilder<PopupsModule>

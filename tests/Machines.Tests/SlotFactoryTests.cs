@@ -29,7 +29,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 
 namespace Machines.Tests
 {
-    public class SlotFactoryTests
+    public class SlotFactoryTests : CheckedHosts
     {
         /// <summary>What the host hands the machines that it hosts, beside the game and the server.</summary>
         private sealed class Host : IDispatcher, IMachineRequestProviderFactory, IMachineServiceFacade, IUiControlFactory,

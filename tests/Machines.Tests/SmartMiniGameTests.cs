@@ -10,7 +10,7 @@ using ZALVETIA.Machines.Minigame.MiniGame;
 
 namespace Machines.Tests
 {
-    public class SmartMiniGameTests
+    public class SmartMiniGameTests : CheckedHosts
     {
         // V2 scenes (JSON): objects by type and id; each state of an object's state machine plays a short
         // action on entering and goes to any other state on its id.

@@ -24,7 +24,7 @@ namespace Machines.Tests
     /// host would (the game, the game server's service, the player's settings and session, the game thread's
     /// dispatcher, the program's control factory).
     /// </summary>
-    public class VideoSlotPluginTests
+    public class VideoSlotPluginTests : CheckedHosts
     {
         private const int Machine = 1;
 

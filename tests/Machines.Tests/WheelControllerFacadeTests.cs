@@ -22,7 +22,7 @@ using ZALVETIA.Machines.Slot.Wheel.SectorContent;
 namespace Machines.Tests
 {
     /// <summary>The wheel games' wheels as the games put them together: each spins on the frame pulse onto the sector it is told.</summary>
-    public class WheelControllerFacadeTests
+    public class WheelControllerFacadeTests : CheckedHosts
     {
         [Fact]
         public void Slot222sPointerTurnsLeftThroughItsStatesOntoTheSectorItIsTold()

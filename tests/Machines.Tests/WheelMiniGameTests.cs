@@ -10,7 +10,7 @@ using ZALVETIA.Machines.Minigame;
 
 namespace Machines.Tests
 {
-    public class WheelMiniGameTests
+    public class WheelMiniGameTests : CheckedHosts
     {
         private const string Popup = "<Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"collect\" count=\"1\"/></Component></Components>";
 
