@@ -1744,10 +1744,19 @@ namespace Machines.Tests
 
             // The paid spin starts the wheel, which, its spin button left, spins itself onto the wedge the server drew and pays its
             // coins; the machine goes back to idle, the balance the server's less the bet and plus the spin's and the wheel's wins, as
-            // the session holds it.
+            // the session holds it. Its start popup shows the wheel's counter that the server tells (the stand-in's 0).
+            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
+            var counters = new HashSet<string>();
+            bool Seen()
+            {
+                counters.UnionWith(host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All).OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>()
+                    .Select(popup => popup.Node.BfSearch<TextBlockRendererNode>("spin_count_text")?.TextRenderer.Text).Where(text => !string.IsNullOrEmpty(text)));
+                return true;
+            }
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the wheel ends in idle");
+            host.RunUntil(() => Seen() && visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the wheel ends in idle");
             Assert.Equal(new[] { "Stop", "Bonus", "Idle" }, visited);
+            Assert.Contains("0", counters);
             var wheel = machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot421.Model.Slot421MaasSpinModel>>().Current;
             Assert.Contains(wheel.WinAmount, new[] { 2 * configuration.Bets[0], 5 * configuration.Bets[0] });
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins[0] + wheel.WinAmount, server.Balance);

@@ -17,9 +17,14 @@ public class Slot421WheelStartPopup : Slot421WheelBasePopup
     {
     }
 
+    protected override void InitializeComponents()
+    {
+        _totalWinText = Node.FindById<TextBlockRendererNode>(TotalWinTextId);
+    }
+
     public void SetCounter(int counter)
     {
-        // Does nothing if the counter text node was never assigned.
+        // Does nothing where the popup's scene has no counter text.
         if (_totalWinText != null)
         {
             _totalWinText.TextRenderer.Text = counter.ToString();
