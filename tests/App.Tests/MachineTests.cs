@@ -59,6 +59,28 @@ namespace App.Tests
             ZipFile.CreateFromDirectory(Path.Combine(content, "package"), Path.Combine(folder, name + ".zip"));
         }
 
+        /// <summary>Slot51's packages: its configs (empty) and its scenes and win lines as blank placeholders.</summary>
+        private static void WriteSlot51Packages(string storage)
+        {
+            WritePackage(storage, "game_common", new Dictionary<string, string>
+            {
+                ["slot/nre/default_config.json"] = "{}",
+                ["slot/nre/game_config_51.json"] = "{}",
+            });
+            // Its own config package: the reels engine's configs are cached for the process, read from the game_common of
+            // the first game that asked (another test's), so each test hands its machine's config in its own package.
+            WritePackage(storage, "game51_common", new Dictionary<string, string> { ["slot/game_config.json"] = "{}" });
+            WritePackage(storage, "game", new Dictionary<string, string>());
+            WritePlaceholderPackage(storage, "game51",
+                "scene loading/scene.object\nContainerNode root\n"
+                + "scene slot/sounds.object\nContainerNode root\n"
+                + "scene slot/scene.object\nContainerNode root\n  ContainerNode icons_holder 500x300\npolyline slot/frame_lines.polyline 20\n"
+                + "scene slot/icons.object\nContainerNode root\n" + string.Concat(Enumerable.Range(1, 10).Select(icon => $"  ContainerNode icon_{icon}\n  ControlNode icon_{icon}_anim\n"))
+                + "scene Footer/sceneFooter.object\nContainerNode root\n" + string.Concat(new[] { "win_text", "total_bet_text", "freespins_text" }.Select(id => $"  BitmapTextNode {id}\n"))
+                + string.Concat(new[] { "win_holder", "freespin_holder", "collectibles_holder", "upgrade_btn_info_tooltip_holder" }.Select(id => $"  ControlNode {id}\n"))
+                + string.Concat(new[] { "spin_button", "stop_button", "increase_button", "decrease_button" }.Select(id => $"  ButtonNode {id}\n")));
+        }
+
         /// <summary>The running game's wait for a condition (it runs on the game's own thread).</summary>
         private static async Task WaitUntil(Func<bool> done, string what)
         {
@@ -95,21 +117,7 @@ namespace App.Tests
                 var game = container.Resolve<SlotsGame>();
                 var storage = game.Platform.FileSystem.GetFolderPath(SpecialFolder.AppStorage);
                 Directory.CreateDirectory(storage);
-                WritePackage(storage, "game_common", new Dictionary<string, string>
-                {
-                    ["slot/nre/default_config.json"] = "{}",
-                    ["slot/nre/game_config_51.json"] = "{}",
-                });
-                WritePackage(storage, "game51_common", new Dictionary<string, string> { ["slot/game_config.json"] = "{}" });
-                WritePackage(storage, "game", new Dictionary<string, string>());
-                WritePlaceholderPackage(storage, "game51",
-                    "scene loading/scene.object\nContainerNode root\n"
-                    + "scene slot/sounds.object\nContainerNode root\n"
-                    + "scene slot/scene.object\nContainerNode root\n  ContainerNode icons_holder 500x300\npolyline slot/frame_lines.polyline 20\n"
-                    + "scene slot/icons.object\nContainerNode root\n" + string.Concat(Enumerable.Range(1, 10).Select(icon => $"  ContainerNode icon_{icon}\n  ControlNode icon_{icon}_anim\n"))
-                    + "scene Footer/sceneFooter.object\nContainerNode root\n" + string.Concat(new[] { "win_text", "total_bet_text", "freespins_text" }.Select(id => $"  BitmapTextNode {id}\n"))
-                    + string.Concat(new[] { "win_holder", "freespin_holder", "collectibles_holder", "upgrade_btn_info_tooltip_holder" }.Select(id => $"  ControlNode {id}\n"))
-                    + string.Concat(new[] { "spin_button", "stop_button", "increase_button", "decrease_button" }.Select(id => $"  ButtonNode {id}\n")));
+                WriteSlot51Packages(storage);
 
                 // The lobby's start has put the machine's icon in its all-slots row: a finger's touch on it, as the device hands
                 // it to the activity, opens the machine.
@@ -142,6 +150,7 @@ namespace App.Tests
                 var bet = GameServer.StartingBalance + (long)slot.ResponseWrapper.SpinResult.winAmount - servers.Game.Balance;
                 // The spin's bet times the answer's experience multiplier is the player's experience.
                 Assert.Equal(bet, container.Resolve<ExperienceController>().Experience);
+                Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
             }
             finally
             {
@@ -317,6 +326,7 @@ namespace App.Tests
                 await dispatcher.ToGameThreadAsync(container.Resolve<LobbyController>().CloseMachine);
                 Assert.True(plugin.IsDisposed);
                 Assert.Empty(screen.Children);
+                Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
             }
             finally
             {
@@ -355,15 +365,8 @@ namespace App.Tests
                 var game = container.Resolve<SlotsGame>();
                 var storage = game.Platform.FileSystem.GetFolderPath(SpecialFolder.AppStorage);
                 Directory.CreateDirectory(storage);
-                WritePackage(storage, "game_common", new Dictionary<string, string>
-                {
-                    ["slot/nre/default_config.json"] = "{}",
-                    ["slot/nre/game_config_51.json"] = "{}",
-                });
-                // Its own config package: the reels engine's configs are cached for the process, read from the game_common of
-                // the first game that asked (another test's), so each test hands its machine's config in its own package.
-                WritePackage(storage, "game51_common", new Dictionary<string, string> { ["slot/game_config.json"] = "{}" });
-                WritePackage(storage, "game51", new Dictionary<string, string>());
+                // (the machine that the factory makes loads: its scenes, as the lobby's would)
+                WriteSlot51Packages(storage);
 
                 // What the lobby opens a machine with (LobbyController's createMachine).
                 var createMachine = container.Resolve<Func<GameSubType, IPlugin>>();
@@ -372,7 +375,8 @@ namespace App.Tests
                 var slot = Assert.IsType<GraphicsSlotGame<BaseReelsGame>>(machine);
                 // Slot51's own builder made it: its footer shows a multiplier.
                 Assert.IsType<FooterWithMultiplierComponent>(slot.FooterComponent);
-
+                await WaitUntil(() => slot.Active && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle), "the machine has started");
+                Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
             }
             finally
             {

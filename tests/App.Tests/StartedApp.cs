@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading.Tasks;
 using Android.App;
 using Autofac;
@@ -21,6 +22,18 @@ namespace App.Tests
                 activity.Finish();
             Assert.NotNull(container);
             return (activity, container);
+        }
+
+        /// <summary>
+        /// The errors (and worse) that the started app logged: the entries of its in-memory log target (its platform's, which
+        /// takes every level) at those levels, read as its ANR report reads them.
+        /// </summary>
+        public static string[] LoggedErrors()
+        {
+            var contents = "";
+            XLog.LogManager.Default.Config.Configure(configs => contents = configs.Select(c => c.Target).OfType<XLog.NET.Targets.InMemoryBufferTarget>().Single().GetContents());
+            return System.Text.RegularExpressions.Regex.Split(contents, @"(?m)^(?=\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3} \| )")
+                .Where(entry => entry.Contains(" | ERROR | ") || entry.Contains(" | FATAL | ")).ToArray();
         }
 
         /// <summary>The activity's bootstrapper: the start's lobby and its end.</summary>
