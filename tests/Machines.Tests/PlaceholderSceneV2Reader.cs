@@ -24,6 +24,8 @@ namespace Machines.Tests
 
         public SceneObject ReadType(TypeReaderContext context, object instance)
         {
+            // A fresh scene for each load, as the engine's scene readers give (a popup shown again after it was disposed).
+            context.ResourceInfo.DisableCaching();
             var game = context.Support.Game;
             var root = new SceneObject(game) { Id = "root" };
             foreach (var words in new StreamReader(context.Stream).ReadToEnd().Split('\n').Select(l => l.Trim().Split(' ')).Where(l => l.Length >= 2))

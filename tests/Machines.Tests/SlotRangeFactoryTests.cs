@@ -251,6 +251,8 @@ namespace Machines.Tests
                     + "\ncontrol icon_expanding\ncontrol loop_expanding\ncontrol icon_big_expanding\ncontrol loop_big_expanding\ncontrol anim_big_expanding",
                 ["slot/sounds.object"] = "control expanding_sound\nsound expanding_player expanding_sound\ncontrol big_expanding_sound\nsound big_expanding_player big_expanding_sound",
                 ["slot/popups/start-slot/scene.object"] = "control root anim",
+                ["slot/popups/bigwin/scene.object"] = "control root show",
+                ["slot/popups/megawin/scene.object"] = "control root show",
             },
             // The respins' sounds (a player in each), big video holder and info its respins' parts look up.
             [106] = new Dictionary<string, string>
@@ -3221,8 +3223,7 @@ namespace Machines.Tests
                 host.RunUntil(() => won.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, $"machine {machine}'s footer shows the re-spins' win");
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
                 Assert.Equal(GameServer.StartingBalance - bet + won, server.Balance);
-                // (104's big win popup, whose scene the test does not give, is logged failing.)
-                Assert.True(machine == 104 || host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
+                Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
             });
         }
 
@@ -3878,10 +3879,8 @@ namespace Machines.Tests
                 // idle state (212's start goes through its features' recovery first).
                 var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
                 host.RunUntil(() => (stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? true) || held?.Invoke() == true, $"machine {machine}'s start ends in its idle state");
-                // Nothing failed on the way that the code caught and logged (104's big and mega win popups aside: not given, as with
-                // them its re-spins' last mega win held the machine in its stop, their loads fail, logged).
-                void NothingLogged() => Assert.True(host.LoggedErrors.All(error => machine == 104 && error.Contains("The win popup failed")),
-                    $"machine {machine} logged: " + string.Join("\n", host.LoggedErrors));
+                // Nothing failed on the way that the code caught and logged.
+                void NothingLogged() => Assert.True(host.LoggedErrors.Count == 0, $"machine {machine} logged: " + string.Join("\n", host.LoggedErrors));
                 if (play != null)
                 {
                     play(server, game, bet);
