@@ -3228,6 +3228,64 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// 200's live re-spins (three, the Respin cheat's) whose first lands a wild down its first reel, off its tall wild's: the
+        /// wild sticks once the game's clock has passed its delay after the reel's stop, and is drawn (its sticky wild, 16, one a
+        /// row) as each later re-spin is asked, where the stand-in keeps it on its cells (the answers blank it, as not new); at
+        /// the re-spins' end, idle, none is drawn, their win popup closed once, and the session's coins are the server's balance.
+        /// </summary>
+        [Fact]
+        public async Task Slot200_re_spin_landing_a_wild_sticks_it_through_the_later_re_spins_and_takes_it_off_at_their_end()
+        {
+            const int wild = 2;
+            using var host = RangeHost();
+            void Configure(MachineConfiguration c)
+            {
+                c.CheatReSpins = 3;
+                c.StickyWildIcon = wild;
+                c.Reels = c.Reels.Select(strip => strip.Select(icon => icon == wild ? wild + 1 : icon).ToList()).ToList();
+            }
+
+            var files = new Dictionary<string, string> { ["slot/popups/endrespins/scene.object"] = "control root win\ntext total_win_text\nbutton back_button" };
+            await StartAndSpinAsync(host, 200, Builders[200], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var configuration = server.Configuration(200);
+                var strips = configuration.Reels;
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var closed = new ClosedPopups();
+                environment.EventAggregator.AddListener(closed);
+                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin;
+                var size = game.ReelsGame.ReelEngine.ReelConfig.SymbolSize;
+                // The sticky wilds drawn in its holder, by their cells (from its tall wild's reel, 2, one symbol a cell).
+                List<(int Reel, int Line)> Drawn() => ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetChildren(
+                        ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById(environment.SlotScene, "anim_12_3x1")).OfType<ReelsEngine.ReelsSceneObjects.IconsNode>()
+                    .SelectMany(node => node.DrawableIcons).Where(icon => icon.Id == 16)
+                    .Select(icon => ((int)(icon.Position.X / size.X) + 2, (int)(icon.Position.Y / size.Y))).OrderBy(cell => cell).ToList();
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var answers = new List<SpinResponse>();
+                var asked = new List<List<(int, int)>>();
+                stateMachine.MakeRequest.Entered += () => asked.Add(Drawn());
+                stateMachine.MakeRequest.ParamedEntered += (answer, _) =>
+                {
+                    answers.Add(answer);
+                    // The first re-spin lands the wild down the first reel; the later ones none (the stand-in keeps it there).
+                    configuration.Reels = answers.Count == 1 ? strips.Select((strip, reel) => reel == 0 ? strip.Select(_ => wild).ToList() : strip).ToList() : strips;
+                };
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+
+                host.RunUntil(() => answers.Count == 4 && answers.Last().ReSpinCount == 0 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "machine 200's re-spins end in its idle state");
+                var stuck = Enumerable.Range(0, 3).Select(line => (0, line)).ToList();
+                Assert.Equal(new[] { new List<(int, int)>(), new List<(int, int)>(), stuck, stuck }, asked);
+                Assert.Empty(Drawn());
+                Assert.Single(closed);
+                var won = (long)answers.Last().WinAmount;
+                Assert.Equal(GameServer.StartingBalance - bet + won, server.Balance);
+                host.RunUntil(() => won.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, "machine 200's footer shows the re-spins' win");
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+                Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
+            });
+        }
+
+        /// <summary>
         /// Re-spins under way as the machine starts pay their whole win once: the Respin cheat's spin began three (178's: its
         /// scatter's pick gave them) and the first was played before the player left, both winning (the start's balance holds
         /// their wins, which the answers after it tell again in the re-spins' win so far); the machine recovers the two left (200's, on its common footer

@@ -54,8 +54,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200
 			// the tall-symbol replacement.
 			if (reelIndex != 2 && value != previousValue && value == 2)
 			{
-				// The delay lets the landing finish before the stick animation.
-				await Task.Delay(750);
+				// The delay lets the landing finish before the stick animation (on the game's clock, as the landing plays).
+				await Evtero.GameTimer.Wait(750, base.MachineEnvironment.SlotScene.Game.FramePulse);
 				_animator.StickWild(reelIndex, line);
 			}
 		}
