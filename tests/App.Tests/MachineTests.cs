@@ -383,5 +383,71 @@ namespace App.Tests
                 activity.Finish();
             }
         }
+
+        /// <summary>
+        /// The range's machines that the machines' suites play, each on its builder, with the
+        /// configs that their parts read as they are made (as the suites hand them). Left out: 158 and 212, whose parts'
+        /// Dispose fails on a machine that has not loaded.
+        /// </summary>
+        private static readonly int[] PlayedMachines =
+        {
+            4, 42, 45, 49, 50, 51, 52, 53, 54, 55, 58, 60, 62, 73, 74, 79, 83, 90, 91, 92, 93, 94, 95, 96, 97, 98, 99, 100, 101, 102,
+            103, 104, 105, 106, 107, 110, 111, 112, 113, 114, 115, 117, 118, 120, 122, 123, 124, 125, 128, 131, 134, 135, 137, 141,
+            142, 143, 144, 146, 147, 151, 153, 156, 162, 163, 164, 165, 167, 174, 175, 177, 178, 179, 182, 184, 189, 190, 197,
+            200, 201, 203, 204, 205, 210, 211, 213, 214, 221, 222, 223, 224, 231, 235, 236, 237, 240, 243, 290, 340,
+        };
+
+        /// <summary>The game configs and custom configs that a machine's parts read as they are made.</summary>
+        private static readonly Dictionary<int, (string Game, string Custom)> Configs = new Dictionary<int, (string Game, string Custom)>
+        {
+            [153] = ("{}", "{\"regularSpinFakeIcons\": [2], \"freeSpinsFakeIcons\": [2], \"bonusGameCashIcons\": [29], \"freeSpinsSlotsPassOrder\": [1]}"),
+            [213] = ("{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}", "{}"),
+            [222] = ("{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}",
+                "{\"LandingIcons\": {\"Normal\": [19], \"Wild\": [20], \"Scatter\": [11], \"Jackpot\": [12], \"Multiplier\": [13], \"Puck\": [14], "
+                + "\"Puck2\": [15], \"Puck3\": [16], \"Ram\": [17], \"Tail\": [18]}, \"AnticipationMaxIconForWin\": [5], \"ReplaceableIconIds\": [], \"JackpotValueDictionary\": {}}"),
+        };
+
+        [Fact]
+        public async Task The_apps_container_makes_each_machine_that_the_machines_suites_play_on_its_builder()
+        {
+            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, 51);
+            var (activity, container) = await StartedApp.StartAsync(servers);
+            try
+            {
+                var storage = container.Resolve<SlotsGame>().Platform.FileSystem.GetFolderPath(SpecialFolder.AppStorage);
+                Directory.CreateDirectory(storage);
+                WritePackage(storage, "game_common", new Dictionary<string, string> { ["slot/nre/default_config.json"] = "{}" });
+                WritePackage(storage, "game", new Dictionary<string, string>());
+                // What the lobby opens a machine with (LobbyController's createMachine), and what closes it (its Dispose).
+                var createMachine = container.Resolve<Func<GameSubType, IPlugin>>();
+                var factory = (ZALVETIA.Machines.Slot.Factory.SlotGameFactory)container.Resolve<ZALVETIA.Machines.Slot.Factory.ISlotGameFactory>();
+                var dispatcher = container.Resolve<IDispatcher>();
+                var failed = new List<string>();
+                foreach (var machine in PlayedMachines)
+                {
+                    var (gameConfig, customConfig) = Configs.GetValueOrDefault(machine, ("{}", null));
+                    var files = new Dictionary<string, string> { ["slot/game_config.json"] = gameConfig };
+                    if (customConfig != null)
+                        files["slot/custom_config.json"] = customConfig;
+                    WritePackage(storage, $"game{machine}_common", files);
+                    WritePackage(storage, $"game{machine}", new Dictionary<string, string>());
+                    try
+                    {
+                        var made = (GraphicsSlotGame<BaseReelsGame>)await dispatcher.ToGameThreadAsync(() => createMachine(new GameSubType { gameSubTypeId = machine }));
+                        Assert.Equal($"Slot{machine}Builder", factory.BuilderType(machine).Name);
+                        await dispatcher.ToGameThreadAsync(made.Dispose);
+                    }
+                    catch (Exception e)
+                    {
+                        failed.Add($"{machine}: {e.GetBaseException()}");
+                    }
+                }
+                Assert.True(failed.Count == 0, string.Join("\n", failed));
+            }
+            finally
+            {
+                activity.Finish();
+            }
+        }
     }
 }
