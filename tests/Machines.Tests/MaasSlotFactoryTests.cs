@@ -803,12 +803,20 @@ namespace Machines.Tests
             await using var server = await GameServer.StartAsync(0, slot424);
             var configuration = server.Configuration(slot424);
             var errors = new FeatureErrors();
-            var (game, machineScope) = await StartSlot424Async(host, server, Slot424Files(), errors);
+            // Its start tells its mini's, minor's and major's multipliers (by their ids); its scene gives its panel's texts (the names its module's).
+            (configuration.WheelJackpots[0], configuration.WheelJackpots[1], configuration.WheelJackpots[2]) = (10, 20, 50);
+            var files = Slot424Files();
+            files["slot/scene.object"] += "\nnode jackpot_BG" + string.Concat(new[] { "mini", "minor", "major" }.Select(jackpot => $"\ntext jackpot_{jackpot} @jackpot_BG"));
+            var (game, machineScope) = await StartSlot424Async(host, server, files, errors);
 
-            // Its generic state machine rests at idle on the start its route answered.
+            // Its generic state machine rests at idle on the start its route answered, its jackpot panel (its slot data's items)
+            // showing each one's multiplier times the bet.
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             Assert.True(machine.ActiveStateIs("Idle"));
             var start = game.ResponseWrapper.REStartGameResponse;
+            Assert.Equal(new[] { 10, 20, 50 }.Select(multiplier => (multiplier * configuration.Bets[0]).ToString("N0", System.Globalization.CultureInfo.InvariantCulture)),
+                new[] { "mini", "minor", "major" }.Select(jackpot => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<AbstractTextRendererNode>(
+                    machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene, "jackpot_" + jackpot).TextRenderer.Text));
 
             // A spin's answer is split over the engines of its reels' heights (each reel at 6 rows: engines 0, 4, 8, 12
             // and 16): each stops on its reel; the machine is idle again, the server's balance less the bet and plus the win.
@@ -2392,6 +2400,8 @@ namespace Machines.Tests
             var configuration = server.Configuration(slot414);
             // The start tells the left pot's bowl past its second checkpoint (5), the right's none.
             configuration.StartProgressState["left_bowl"] = new List<int> { 0, 5 };
+            // Its start tells its mini's, minor's and major's multipliers (by their ids).
+            (configuration.WheelJackpots[0], configuration.WheelJackpots[1], configuration.WheelJackpots[2]) = (10, 20, 50);
             var (game, machineScope) = await StartSlot414Async(host, server);
 
             // A plain start shows its start popup over the slot, which closes as its start's animation ends.
@@ -2406,6 +2416,11 @@ namespace Machines.Tests
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             Assert.True(machine.ActiveStateIs("Idle"));
             var start = game.ResponseWrapper.REStartGameResponse;
+            // Its jackpot panel (its local statistics' items) shows each one's multiplier times the bet.
+            string[] Panel() => new[] { "mini", "minor", "major" }.Select(jackpot => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<AbstractTextRendererNode>(
+                machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene, "jackpot_" + jackpot).TextRenderer.Text).ToArray();
+            string[] Amounts(long bet) => new[] { 10, 20, 50 }.Select(multiplier => (multiplier * bet).ToString("N0", System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            Assert.Equal(Amounts(configuration.Bets[0]), Panel());
             string Pot(string pot) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(
                 machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene, pot).StateMachine.GetActiveStates().FirstOrDefault()?.Id;
             host.RunUntil(() => Pot("pot_left") != "idle", "the pots are filled");
@@ -2472,6 +2487,10 @@ namespace Machines.Tests
             Assert.Equal("pot_2", Pot("pot_left"));
             Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "Idle" }, visited);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+
+            // A bet changed at idle: the panel shows the multipliers times the new bet.
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.IncreaseButton.DoClick);
+            host.RunUntil(() => Panel().SequenceEqual(Amounts(configuration.Bets[1])), "the panel follows the bet");
         }
 
         /// <summary>
@@ -2618,7 +2637,9 @@ namespace Machines.Tests
                 // states invented).
                 ["slot/scene.object"] = Slot414Files()["slot/scene.object"] + "\ncontrol footer_splash win\ncontrol ray_footer_left play play_extended"
                     + "\ncontrol ray_footer_right play play_extended\ncontrol winboxes pos_1 pos_2 hide\ncontrol winbox_left intro hide"
-                    + "\ncontrol winbox_right intro hide\ntext txt_winbox_left\ntext txt_winbox_right\ncontrol pot_left default pot_0 pot_1 pot_2 pot_1_2\ncontrol pot_right default pot_0 pot_1\ncontrol lion_left_bowl puff_up",
+                    + "\ncontrol winbox_right intro hide\ntext txt_winbox_left\ntext txt_winbox_right\ncontrol pot_left default pot_0 pot_1 pot_2 pot_1_2\ncontrol pot_right default pot_0 pot_1\ncontrol lion_left_bowl puff_up"
+                    // (its jackpot panel, its items' texts: the names its module's)
+                    + "\nnode jackpot_panel_base" + string.Concat(new[] { "mini", "minor", "major" }.Select(jackpot => $"\ntext jackpot_{jackpot} @jackpot_panel_base")),
                 ["slot/sounds.object"] = "control winbox\nsound winbox_player @winbox",
                 ["slot/popups/start_respins/scene.object"] = "control root show idle hide\ntext respin_text\nbutton start_button",
                 // (its end popup closes as its idle ends, the single structure's way; the placeholder's root rests in idle)
