@@ -173,6 +173,85 @@ namespace Machines.Tests
             Assert.False(host.Game.HasComponent(scene));
         }
 
+        [Fact]
+        public void The_photo_games_reveal_ends_with_the_game_when_the_player_leaves_during_it()
+        {
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.IImageProvider), new BlankPictures());
+            host.WritePackage(8, PhotoGamePackage());
+            host.WritePackage("game8_common", new Dictionary<string, string>());
+            // (its one pick the last: its server names the bonus's end CLOSED, as the smart games read it)
+            host.OpenBonusAsync(8, picks: 1).Wait();
+            host.Server.Configuration(8).BonusFinishedState = "CLOSED";
+            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
+            host.Game.Render();
+
+            var aggregator = new EventAggregator();
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<MiniGamesModule>();
+            builder.RegisterInstance(host.Game);
+            builder.RegisterInstance(host.Requests);
+            builder.RegisterInstance(aggregator).As<IEventAggregator>();
+            builder.RegisterInstance(host.GameService);
+            builder.RegisterInstance(new VideoSlotPluginTests.Host(host.Game)).As<IDispatcher>();
+            builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() });
+            using var container = builder.Build();
+            var bonusHost = container.Resolve<BonusGameHost>();
+
+            // The bonus opens the photo game on its photos (the server's bonus tells its prizes) under its intro; past it, the last
+            // pick's photo reveals its prize.
+            host.OnGameThread(() => aggregator.SendMessage(new SlotEvents.OnBonus(new ReelsEngine.Awaiter<bool>(true), new MinigameStartParams { SubGameId = 8 })));
+            host.RunUntil(() => bonusHost.MiniGame is ZALVETIA.Machines.Minigame.MiniGame8.MiniGame.MiniGame8 && host.Game.HasComponent(bonusHost.MiniGame.Scene), "the bonus opens the photo game");
+            var scene = (SceneObject)bonusHost.MiniGame.Scene;
+            var photo = scene.FindById<Evtero.Scene.V1.Widgets.Button>("foto1.button");
+            Press(host, scene, "start.button");
+            Press(host, scene, "foto1.button");
+            host.RunUntil(() => !photo.Visible, "the picked photo reveals its prize");
+
+            // The player leaves while it reveals: the game closes, and its reveal ends with it (the rest of the photos, which it would
+            // reveal next, are gone with its scene).
+            host.OnGameThread(() => ((Slots.Common.Navigation.INavigationBackSupport)bonusHost.MiniGame).OnNavigateBack());
+            host.RunUntil(() => bonusHost.MiniGame == null, "the game closes");
+            var frames = 0;
+            host.RunUntil(() => ++frames > 120, "the reveal's time has passed");
+            Assert.Empty(host.LoggedErrors);
+        }
+
+        /// <summary>
+        /// MiniGame8's package: its loading screen, its intro, its lobby of three choices and its board of fifteen photos (V1 scenes:
+        /// the objects it looks up), blank sprites for its photos and hearts, and its tweens (a visible step of half a second each).
+        /// </summary>
+        private static Dictionary<string, string> PhotoGamePackage()
+        {
+            static string Scene(IEnumerable<string> objects) => "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {" + string.Join(", ", objects) + "}}";
+            static string Object(string id, string type = "placeholder") => $"\"{id}\": {{\"type\": \"{type}\", \"parent\": \"root\", \"size\": {{\"w\": 100, \"h\": 100}}}}";
+            var board = new List<string> { Object("totalwin.text", "text") };
+            board.AddRange(Enumerable.Range(1, 3).Select(label => Object($"{label}.textsprite")));
+            board.AddRange(Enumerable.Range(1, 5).Select(heart => Object($"heart{heart}.placeholder")));
+            board.AddRange(Enumerable.Range(1, 15).SelectMany(photo => new[] { Object($"foto{photo}.button", "button"), Object($"foto{photo}.placeholder"),
+                Object($"foto{photo}fail.textsprite"), Object($"foto{photo}failselected.textsprite"), Object($"foto{photo}.text", "text"), Object($"foto{photo}selected.text", "text") }));
+            const string Round = "bonus/round0/";
+            var files = new Dictionary<string, string>
+            {
+                ["loading/scene.object"] = Scene(new string[0]),
+                ["bonus/intro/scene.object"] = Scene(new[] { Object("start.button", "button") }),
+                ["bonus/lobby/scene.object"] = Scene(new[] { Object("container") }.Concat(Enumerable.Range(1, 3).Select(choice => Object($"{choice}.button", "button")))),
+                [Round + "scene.object"] = Scene(board),
+                [Round + "blank.png"] = "",
+            };
+            foreach (var sprite in Enumerable.Range(1, 16).Select(photo => photo.ToString()).Append("heart"))
+            {
+                files[$"{Round}_i_{sprite}.spr"] = "{\"meta\": {\"image\": \"blank.png\"}, \"frames\": [{\"frame\": {\"x\": 0, \"y\": 0, \"w\": 8, \"h\": 8}, "
+                    + "\"spriteSourceSize\": {\"x\": 0, \"y\": 0}, \"sourceSize\": {\"w\": 8, \"h\": 8}}]}";
+            }
+            foreach (var tween in new[] { "fogging", "text", "appear", "appearBW" })
+            {
+                files[$"{Round}{tween}.tween"] = "{\"header\": {\"type\": \"Animation\"}, \"resource\": {\"step\": {\"iterations\": 1, \"visible\": {\"frames\": [{\"time\": 0, \"value\": true}, {\"time\": 0.5, \"value\": true}]}}}}";
+            }
+            return files;
+        }
+
         /// <summary>A press and its release on the button once it can be touched (the device's touch lands on it).</summary>
         private static void Press(MiniGameHost host, SceneObject scene, string id)
         {

@@ -327,8 +327,8 @@ namespace ZALVETIA.Machines.Minigame.MiniGame8
 
         public void Destroy()
         {
-            if (m_activator != null)
-                m_activator.Stop();
+            if (activator != null)
+                activator.Stop();
             if (m_soundManager != null)
             {
                 m_soundManager.Stop("bg_music_game");
