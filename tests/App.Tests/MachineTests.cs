@@ -385,9 +385,9 @@ namespace App.Tests
         }
 
         /// <summary>
-        /// The range's machines that the machines' suites play, each on its builder, with the
-        /// configs that their parts read as they are made (as the suites hand them). Left out: 158 and 212, whose parts'
-        /// Dispose fails on a machine that has not loaded.
+        /// The machines that the machines' suites play (the range's, then the MAAS machines), each on its builder, with the
+        /// configs that their parts read as they are made (as the suites hand them). Left out: 158, 212, 367, 393, 414, 421 and
+        /// 450, whose parts' Dispose fails on a machine that has not loaded.
         /// </summary>
         private static readonly int[] PlayedMachines =
         {
@@ -395,7 +395,12 @@ namespace App.Tests
             103, 104, 105, 106, 107, 110, 111, 112, 113, 114, 115, 117, 118, 120, 122, 123, 124, 125, 128, 131, 134, 135, 137, 141,
             142, 143, 144, 146, 147, 151, 153, 156, 162, 163, 164, 165, 167, 174, 175, 177, 178, 179, 182, 184, 189, 190, 197,
             200, 201, 203, 204, 205, 210, 211, 213, 214, 221, 222, 223, 224, 231, 235, 236, 237, 240, 243, 290, 340,
+            311, 369, 377, 384, 390, 401, 405, 408, 409, 411, 417, 418, 424, 442, 451, 455,
         };
+
+        /// <summary>The MAAS machines' engines' strips (as the MAAS suite's 442 hands them).</summary>
+        private static readonly string MaasStrips = "{" + string.Join(", ", System.Linq.Enumerable.Select(new[] { "regularSpinConfig", "freeSpinConfig", "reSpinConfig" },
+                section => $"\"{section}\": {{\"spinedReels\": [" + string.Join(", ", System.Linq.Enumerable.Repeat("[1, 2, 3, 4, 5, 6, 7, 8, 9, 10]", 6)) + "]}")) + "}";
 
         /// <summary>The game configs and custom configs that a machine's parts read as they are made.</summary>
         private static readonly Dictionary<int, (string Game, string Custom)> Configs = new Dictionary<int, (string Game, string Custom)>
@@ -405,6 +410,42 @@ namespace App.Tests
             [222] = ("{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}",
                 "{\"LandingIcons\": {\"Normal\": [19], \"Wild\": [20], \"Scatter\": [11], \"Jackpot\": [12], \"Multiplier\": [13], \"Puck\": [14], "
                 + "\"Puck2\": [15], \"Puck3\": [16], \"Ram\": [17], \"Tail\": [18]}, \"AnticipationMaxIconForWin\": [5], \"ReplaceableIconIds\": [], \"JackpotValueDictionary\": {}}"),
+            // (the MAAS machines' settings as the MAAS suite hands them, their engines' strips 442's)
+            [424] = (MaasStrips, "{ParamsConfig: {ReelCount: 5, LineCount: 6}, IconsConfig: {MaxIconsOnReel: 6, MinIconsOnReel: 3, "
+                + "IconCountOnReel: [3, 4, 5, 6], ScatterIcons: [10], FreeSpinSymbols: [10], RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], WildIcons: [11], "
+                + "PriorityIconIds: [], CashIcons: [15], NoIcon: 0, EmptyIconId: 0, MysteryIconId: 13, JackpotIconsMapping: {}, MysteryByIcons: {}, "
+                + "FirstReelMysteryByIcons: {}, IconsIdsByTag: {}, JackpotIconsByIconsCountOnReel: {}}, "
+                + "EngineToConfigMapping: {6: 0, 5: 1, 4: 2, 3: 3}, PossibleEngineRequests: [6, 5, 4, 3], RangeStarts: [20, 38, 56, 74, 92], RangeEnds: [37, 55, 73, 91, 109], "
+                + "EngineSizeByIcon: {6: 1000}, BlankIconsMapping: {6: 0}, StickyIconsMapping: {6: [15]}, EngineIconMapping: {6: [1, 2, 3, 4, 5, 6, 7, 8, 9]}, "
+                + "PrecogConfig: {PrecogId: 'precog', AnimationState: 'show', WinMultiplier: 10}}"),
+            [417] = (MaasStrips, "{IconsConfig: {CoinIcon: 11, ScatIcon: 10, Joker: 12, BlankIcon: 0, MysteryIcon: 13, ExtraRespinIcon: 14, "
+                + "WildIcons: [12], DimmedWildIcons: [112], RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], DimmedRegularIcons: [], CoinIcons: [11], CashIcons: [15], "
+                + "DimmedCashIcons: [115], JackpotIcons: [], DimmedJackpotIcons: [], ScatIcons: [10], DimmedScatIcons: [110], ExtraRespinIcons: [14], PriorityIconIds: []}, "
+                + "ParamsConfig: {ReelCount: 5, LineCount: 3, AnimEngineIndex: 15, RegularEnginesIndexes: [" + string.Join(", ", System.Linq.Enumerable.Range(0, 15))
+                + "], RegularEngineCount: 15, IconIdColorToDimOffset: 100}, AnticipationConfig: {RegularScatWinAnticipationReel: 2, AnticipationConfiguration: {}, "
+                + "RegularScatWinAnticipationCalculatorConfig: {ReelIndexLimit: {Min: 2, Max: 4}, IconCountLimit: {Min: 2, Max: 2}}}}"),
+            [442] = (MaasStrips, "{IconsConfig: {EmptyIconId: 0, TallWildSymbol: 12, NoIcon: 13, CreditIcon: 14, UpgradeIcon: 15, "
+                + "WildIcons: [11], RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], LowIcons: [1, 2, 3], MediumIcons: [4, 5, 6], HighIcons: [7, 8, 9], "
+                + "FreeSpinSymbols: [10], ScatterIcons: [10], PriorityIconIds: [], CreditIcons: [14], UpgradeIcons: [15], RespinPlusIcons: []}, "
+                + "ParamsConfig: {ReelCount: 6, LineCount: 5, RegularEngineIndex: 0}, StickyConfig: {Holder: \"sticky_holder\"}, "
+                + "SwitcherConfig: {BaseGameMode: 0, ReSpinMode: 1, SlotSwitchers: [{GameMode: 0, EngineIndexes: [0]}, "
+                + "{GameMode: 1, EngineIndexes: [" + string.Join(", ", System.Linq.Enumerable.Range(1, 30)) + "]}]}}"),
+            [451] = (MaasStrips, "{ParamsConfig: {ReelCount: 5, LineCount: 3, RegularEngineIndex: 0}, "
+                + "ReelStopConfig: {AfterJackpotPopupDelay: 200, AdditionalMultiplierJackpotPopupDelay: 500}, "
+                + "IconsConfig: {ScatterIcons: [10], FreeSpinSymbols: [10], RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], WildIcons: [11], PriorityIconIds: [], "
+                + "ReSpinPrizeIcons: [12], MysteryIcon: 13, NoIcon: 0, EmptyIconId: 0, EmptyScatIcon: 0, JackpotIconsMapping: {}}, "
+                + "ScatterConfig: {FlyDelay: 100, BlueScatId: 10, BlueScatWithMultId: 10, ScatIcons: [10], BgScatIcons: [10], ScatIconsByColor: {blue: 10}, ScatColorsById: {10: 'blue'}, "
+                + "BowlsTagByIconId: {10: 'blue'}}}"),
+            [455] = (MaasStrips, "{IconsConfig: {ScatterIcons: [10], RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], WildIcons: [], BonusIcon: 11, PriorityIconIds: []}, "
+                + "ReSpinFakeReelsConfig: {ReSpinsFakeReels: {0: [[1, 2, 3, 4, 5, 6], [2, 3, 4, 5, 6, 7], [3, 4, 5, 6, 7, 8], [4, 5, 6, 7, 8, 9], [5, 6, 7, 8, 9, 1]]}}}"),
+            [369] = (MaasStrips, "{JackpotConfig: {TypeToIdMapping: {MINI: 0, MINOR: 1, MAJOR: 2, MEGA: 3}}}"),
+            [405] = (MaasStrips, "{JackpotConfig: {TypeToIdMapping: {MINI: 0, MINOR: 1, MAJOR: 2, MEGA: 3}}}"),
+        };
+
+        /// <summary>The machines whose configs are another's.</summary>
+        private static readonly Dictionary<int, int> SameConfig = new Dictionary<int, int>
+        {
+            [311] = 424, [384] = 424, [401] = 424, [418] = 424, [377] = 417, [411] = 417,
         };
 
         [Fact]
@@ -425,7 +466,7 @@ namespace App.Tests
                 var failed = new List<string>();
                 foreach (var machine in PlayedMachines)
                 {
-                    var (gameConfig, customConfig) = Configs.GetValueOrDefault(machine, ("{}", null));
+                    var (gameConfig, customConfig) = Configs.GetValueOrDefault(SameConfig.GetValueOrDefault(machine, machine), ("{}", null));
                     var files = new Dictionary<string, string> { ["slot/game_config.json"] = gameConfig };
                     if (customConfig != null)
                         files["slot/custom_config.json"] = customConfig;
