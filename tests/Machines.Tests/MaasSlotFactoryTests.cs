@@ -2416,10 +2416,13 @@ namespace Machines.Tests
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             Assert.True(machine.ActiveStateIs("Idle"));
             var start = game.ResponseWrapper.REStartGameResponse;
-            // Its jackpot panel (its local statistics' items) shows each one's multiplier times the bet.
-            string[] Panel() => new[] { "mini", "minor", "major" }.Select(jackpot => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<AbstractTextRendererNode>(
-                machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene, "jackpot_" + jackpot).TextRenderer.Text).ToArray();
-            string[] Amounts(long bet) => new[] { 10, 20, 50 }.Select(multiplier => (multiplier * bet).ToString("N0", System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            // Its jackpot panels, the base game's and the free spins' and re-spins' (its local statistics' items), show each one's
+            // multiplier times the bet.
+            string[] Panel() => new[] { "jackpot_panel_base", "jackpot_panel_extended" }.SelectMany(panel => new[] { "mini", "minor", "major" }.Select(jackpot =>
+                ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<AbstractTextRendererNode>(ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ContainerNode>(
+                    machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene, panel), "jackpot_" + jackpot).TextRenderer.Text)).ToArray();
+            string[] Amounts(long bet) => Enumerable.Repeat(new[] { 10, 20, 50 }, 2).SelectMany(multipliers => multipliers)
+                .Select(multiplier => (multiplier * bet).ToString("N0", System.Globalization.CultureInfo.InvariantCulture)).ToArray();
             Assert.Equal(Amounts(configuration.Bets[0]), Panel());
             string Pot(string pot) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(
                 machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene, pot).StateMachine.GetActiveStates().FirstOrDefault()?.Id;
@@ -2638,8 +2641,9 @@ namespace Machines.Tests
                 ["slot/scene.object"] = Slot414Files()["slot/scene.object"] + "\ncontrol footer_splash win\ncontrol ray_footer_left play play_extended"
                     + "\ncontrol ray_footer_right play play_extended\ncontrol winboxes pos_1 pos_2 hide\ncontrol winbox_left intro hide"
                     + "\ncontrol winbox_right intro hide\ntext txt_winbox_left\ntext txt_winbox_right\ncontrol pot_left default pot_0 pot_1 pot_2 pot_1_2\ncontrol pot_right default pot_0 pot_1\ncontrol lion_left_bowl puff_up"
-                    // (its jackpot panel, its items' texts: the names its module's)
-                    + "\nnode jackpot_panel_base" + string.Concat(new[] { "mini", "minor", "major" }.Select(jackpot => $"\ntext jackpot_{jackpot} @jackpot_panel_base")),
+                    // (its jackpot panels, their items' texts: the names its module's)
+                    + string.Concat(new[] { "base", "extended" }.Select(panel => $"\nnode jackpot_panel_{panel}"
+                        + string.Concat(new[] { "mini", "minor", "major" }.Select(jackpot => $"\ntext jackpot_{jackpot} @jackpot_panel_{panel}")))),
                 ["slot/sounds.object"] = "control winbox\nsound winbox_player @winbox",
                 ["slot/popups/start_respins/scene.object"] = "control root show idle hide\ntext respin_text\nbutton start_button",
                 // (its end popup closes as its idle ends, the single structure's way; the placeholder's root rests in idle)

@@ -15,16 +15,14 @@ using ZALVETIA.Machines.Slot.Scene;
 namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Panel.Controller
 {
     /// <summary>
-    /// A machine's jackpot panel in its slot scene (the panels' nodes' "Default" layout, else their "BaseGame" one, as 408, 409,
-    /// 417, 424 and 450 name it): each jackpot that the machine works out gets its amount in its element, the text node the
-    /// layout's pattern names with the jackpot's name. An item whose update behaviour is Independent or
+    /// A machine's jackpot panels in its slot scene (each layout of the panels' nodes: "Default" or "BaseGame", and the others
+    /// that 409, 414 and 421 name for their re-spins, free spins or wheel): each jackpot that the machine works out gets its
+    /// amount in its element in each of them, the text node the layout's pattern names with the jackpot's name. An item whose update behaviour is Independent or
     /// OnJackpotDataModelUpdate is also shown again on its own, once the panel is shown, on the frame pulse, as its amount changes (the average bet
     /// 421's and 450's workers keep after they tell the bet changed, 421's bet provider's average bet in its free spins).
     /// </summary>
     public class JackpotPanelController : IJackpotPanelController, IDisposable
     {
-        private const string DefaultPanel = "Default";
-        private const string BaseGamePanel = "BaseGame";
         private readonly IJackpotPanelDataProvider _dataProvider;
         private readonly IJackpotPanelNodesCommonStructureConfig _nodes;
         private readonly IEnumerable<IJackpotElementDataCalculator> _calculators;
@@ -63,19 +61,18 @@ namespace ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Panel.
 
         private void Show(IEnumerable<IJackpotElementDataCalculator> calculators)
         {
-            if (_nodes.Panels == null || !(_nodes.Panels.TryGetValue(DefaultPanel, out var panel) || _nodes.Panels.TryGetValue(BaseGamePanel, out panel)))
+            var shown = calculators.ToList();
+            foreach (var panel in _nodes.Panels?.Values ?? Enumerable.Empty<JackpotPanelStructureSubConfig>())
             {
-                return;
-            }
-
-            var root = _sceneProvider.SlotScene?.FindById<AbstractNode>(panel.RootJackpotPanel);
-            foreach (var calculator in calculators.ToList())
-            {
-                var text = root?.FindById<AbstractTextRendererNode>(string.Format(panel.JackpotElementPattern, calculator.Type.Value()));
-                if (text != null)
+                var root = _sceneProvider.SlotScene?.FindById<AbstractNode>(panel.RootJackpotPanel);
+                foreach (var calculator in shown)
                 {
-                    _shown[calculator.Type] = _dataProvider.GetDataForType(calculator.Type).Amount;
-                    text.TextRenderer.Text = _shown[calculator.Type].ToCommaSeparatedString();
+                    var text = root?.FindById<AbstractTextRendererNode>(string.Format(panel.JackpotElementPattern, calculator.Type.Value()));
+                    if (text != null)
+                    {
+                        _shown[calculator.Type] = _dataProvider.GetDataForType(calculator.Type).Amount;
+                        text.TextRenderer.Text = _shown[calculator.Type].ToCommaSeparatedString();
+                    }
                 }
             }
         }
