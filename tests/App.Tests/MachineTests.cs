@@ -484,6 +484,14 @@ namespace App.Tests
                     }
                 }
                 Assert.True(failed.Count == 0, string.Join("\n", failed));
+
+                // A machine closed before it has loaded, whose close fails (212's jackpot panel), leaves the next one made.
+                WritePackage(storage, "game212_common", new Dictionary<string, string> { ["slot/game_config.json"] = "{}" });
+                WritePackage(storage, "game212", new Dictionary<string, string>());
+                var closeFails = (GraphicsSlotGame<BaseReelsGame>)await dispatcher.ToGameThreadAsync(() => createMachine(new GameSubType { gameSubTypeId = 212 }));
+                await Assert.ThrowsAnyAsync<Exception>(() => dispatcher.ToGameThreadAsync(closeFails.Dispose));
+                var next = (GraphicsSlotGame<BaseReelsGame>)await dispatcher.ToGameThreadAsync(() => createMachine(new GameSubType { gameSubTypeId = 51 }));
+                await dispatcher.ToGameThreadAsync(next.Dispose);
             }
             finally
             {

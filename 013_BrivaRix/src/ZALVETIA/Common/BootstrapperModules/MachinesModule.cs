@@ -86,18 +86,23 @@ namespace ZALVETIA.Common.BootstrapperModules
             builder.Register(c =>
             {
                 var context = c.Resolve<IComponentContext>();
-                var providers = new ProviderFactory();
-                return new SlotGameFactory(c.Resolve<ILifetimeScope>(), () => new GraphicsSlotGameParams
+                // Each machine its own providers: a machine registers its own as it is made and clears them as it is
+                // disposed, so one whose close failed leaves the next one's free.
+                return new SlotGameFactory(c.Resolve<ILifetimeScope>(), () =>
                 {
-                    SlotsGame = context.Resolve<SlotsGame>(),
-                    Dispatcher = context.Resolve<IDispatcher>(),
-                    EventAggregator = context.Resolve<IEventAggregator>(),
-                    GameSession = context.Resolve<GameSession>(),
-                    GameService = context.Resolve<IGameService>(),
-                    RequestProviderFactory = new MachineRequestProviderFactory(),
-                    ProviderFactory = providers,
-                    ServiceFacade = new MachineServiceFacade(context.Resolve<IGameService>(), context.Resolve<IRequestFacade>(), providers),
-                    UiControlFactory = new SlotUiControlFactory(context.Resolve<SlotsGame>()),
+                    var providers = new ProviderFactory();
+                    return new GraphicsSlotGameParams
+                    {
+                        SlotsGame = context.Resolve<SlotsGame>(),
+                        Dispatcher = context.Resolve<IDispatcher>(),
+                        EventAggregator = context.Resolve<IEventAggregator>(),
+                        GameSession = context.Resolve<GameSession>(),
+                        GameService = context.Resolve<IGameService>(),
+                        RequestProviderFactory = new MachineRequestProviderFactory(),
+                        ProviderFactory = providers,
+                        ServiceFacade = new MachineServiceFacade(context.Resolve<IGameService>(), context.Resolve<IRequestFacade>(), providers),
+                        UiControlFactory = new SlotUiControlFactory(context.Resolve<SlotsGame>()),
+                    };
                 });
             }).As<ISlotGameFactory>().SingleInstance();
             // A machine with a builder is built by the machines' factory; one without, by its older video slot.
