@@ -492,6 +492,10 @@ namespace App.Tests
                 await Assert.ThrowsAnyAsync<Exception>(() => dispatcher.ToGameThreadAsync(closeFails.Dispose));
                 var next = (GraphicsSlotGame<BaseReelsGame>)await dispatcher.ToGameThreadAsync(() => createMachine(new GameSubType { gameSubTypeId = 51 }));
                 await dispatcher.ToGameThreadAsync(next.Dispose);
+                // (The machines closed while they load leave tasks that fail on their disposed scopes, which the app logs as
+                // unobserved as they are collected: collected here, in this test's app, not in a later test's.)
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
             }
             finally
             {
