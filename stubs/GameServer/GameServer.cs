@@ -1275,6 +1275,8 @@ namespace StandIns
             public Dictionary<int, int> HeldIcons = new Dictionary<int, int>();
             public Dictionary<int, long> HeldRewards = new Dictionary<int, long>();
             public List<int> ChestsOnSpin = new List<int>();
+            /// <summary>The re-spins' chips held (cell: its prizes by side, see MachineConfiguration.ReSpinsChips).</summary>
+            public Dictionary<int, (long Left, long Right)> Chips = new Dictionary<int, (long, long)>();
             /// <summary>The re-spins' multipliers not yet taken by a chest (cell: value, see MachineConfiguration.ReSpinsMultipliers).</summary>
             public Dictionary<int, int> Multipliers = new Dictionary<int, int>();
             /// <summary>The cells of the sticky wilds that stand for the free spins or re-spins in play.</summary>

@@ -10,7 +10,7 @@
 //                         WheelsStatus: {Wheels}, while a paid spin's wheel is open), the prize belts where
 //                         the machine has them (BeltsConfig: {BgBelt, FsBelt, SfsBelt}, each [{PrizeType, Multiplier, Position}]),
 //                         the re-spins or free spins under way as the last answer told them (ReSpins, also as Respins, which 424's
-//                         start reads, RespinMode, ChestRewards, Multipliers, FreeSpins, AccumulatedWin, CollectedWinSum, BoostFeature)
+//                         start reads, RespinMode, ChestRewards, Multipliers, FreeSpins, AccumulatedWin, CollectedWinSum, BoostFeature, ScatValues)
 //                         and, where their answers tell NewStickyIcons, the cells the re-spins' sticky icons hold
 //                         (PreviousStickyIcons: {Replacements: {"x_REEL_ROW": {toIcon}}}, as 424's start reads them);
 //   POST /ID/spin        {betToken, requestGUID}: a paid spin at the token's bet on all lines, which costs the bet once;
@@ -36,7 +36,8 @@
 // ChestRewards (see MachineConfiguration.ChestKinds), FreeSpins ({CurrentFreeSpinAmount, TotalFreeSpinAmount}, from the answer that gives them on) and a free spin's
 // AccumulatedWin ({Value}, the free spins' win so far; a re-spin's outside free spins the re-spins', as 414's and 442's read it), a re-spin's
 // ReSpinAccumulatedWin ({Value}, the re-spins' win so far, as 417's, 424's, 451's and 455's read it), the spin's that gives re-spins
-// RespinsWon ({Rewards: [{ModeId, Amount}]}: their mode and count, as 417's, 442's and 451's spins read them), a paid spin's InstantWin (see
+// RespinsWon ({Rewards: [{ModeId, Amount}]}: their mode and count, as 417's, 442's and 451's spins read them), the re-spins' RespinMode ({Id})
+// and chips (ScatValues: see MachineConfiguration.ReSpinsChips), a paid spin's InstantWin (see
 // MachineConfiguration.InstantWinIcon), its progressions' ProgressUpdate (see MachineConfiguration.ProgressCheckPoints), where the machine has orbs its OrbMode and the bowls' and
 // multiplier's Milestones ({NAME: {Total}}) and MilestonesUpdate ({NAME: {Added, Total}}), where the machine has belt awards the
 // belts' coin prizes its scatters won (BeltAwards: see MachineConfiguration.BeltAwards)}; the field is row by row, as
@@ -122,7 +123,7 @@ namespace StandIns
                 };
                 // The re-spins or free spins under way as the last answer told them (their counters, the re-spins' mode, chests and
                 // multipliers, the free spins' win so far and that of the re-spins a free spin gave), which the machine recovers.
-                foreach (var key in new[] { "ReSpins", "RespinMode", "ChestRewards", "Multipliers", "FreeSpins", "AccumulatedWin", "CollectedWinSum", "BoostFeature" })
+                foreach (var key in new[] { "ReSpins", "RespinMode", "ChestRewards", "Multipliers", "FreeSpins", "AccumulatedWin", "CollectedWinSum", "BoostFeature", "ScatValues" })
                 {
                     if ((state.ReSpinsLeft > 0 || state.FreeSpinsLeft > 0) && state.MaasAnswer?[key] is { Type: not JTokenType.Null } told)
                         start[key] = told;
@@ -360,6 +361,8 @@ namespace StandIns
                         {
                             state.ReSpinsLeft--;
                             HoldStickyIcons(configuration, state, spin, true);
+                            if (state.ReSpinsLeft == 0)
+                                PayChips(configuration, state, spin);
                             state.ReSpinsAmount += (long)spin["winAmount"];
                             // (the last one's social jackpot, see MachineConfiguration.ReSpinsSocialJackpot)
                             socialJackpot = state.ReSpinsLeft > 0 ? 0 : configuration.ReSpinsSocialJackpot * state.LastBet;
@@ -373,6 +376,7 @@ namespace StandIns
                             state.ReSpinsAmount = 0;
                             state.HeldIcons.Clear();
                             state.HeldRewards.Clear();
+                            state.Chips.Clear();
                             state.Multipliers = new Dictionary<int, int>(configuration.ReSpinsMultipliers);
                             HoldStickyIcons(configuration, state, spin, false);
                         }
@@ -518,6 +522,9 @@ namespace StandIns
             {
                 state.HeldIcons[cell] = Icon(cell);
                 state.HeldRewards[cell] = configuration.ReSpinsStickyIcons[state.HeldIcons[cell]] * state.LastBet;
+                // (a chip takes its icon's next prizes, see MachineConfiguration.ReSpinsChips)
+                if (configuration.ReSpinsChips.TryGetValue(state.HeldIcons[cell], out var prizes))
+                    state.Chips[cell] = prizes[state.Chips.Count % prizes.Count];
             }
 
             string Kind(int cell) => configuration.ChestKinds.GetValueOrDefault(state.HeldIcons[cell]);
@@ -531,6 +538,15 @@ namespace StandIns
             }
 
             var win = (reSpin ? state.ChestsOnSpin : landed).Sum(cell => state.HeldRewards[cell]);
+            spin["winAmount"] = (long)spin["winAmount"] + win;
+            _balance += win;
+        }
+
+        /// <summary>The chips held (see MachineConfiguration.ReSpinsChips) paid by the last re-spin, the sides its mode names, in its win.</summary>
+        private void PayChips(MachineConfiguration configuration, MachineState state, JObject spin)
+        {
+            long Coins(long prize) => (configuration.WheelJackpots.TryGetValue((int)prize, out var jackpot) ? jackpot : prize) * state.LastBet;
+            var win = state.Chips.Values.Sum(chip => (configuration.ReSpinsMode is 1 or 3 ? Coins(chip.Left) : 0) + (configuration.ReSpinsMode is 2 or 3 ? Coins(chip.Right) : 0));
             spin["winAmount"] = (long)spin["winAmount"] + win;
             _balance += win;
         }
@@ -659,10 +675,15 @@ namespace StandIns
                 ["AwardZone"] = awardZone,
                 ["UserBalance"] = new JObject { ["BalanceInCoins"] = _balance }
             };
-            // The re-spins' mode, where not 0 (told only then: 367's answers read another form).
+            // The re-spins' mode, where not 0, and their chips (see MachineConfiguration.ReSpinsChips).
             if (state.ReSpinsTotal > 0 && configuration.ReSpinsMode != 0)
             {
                 answer["RespinMode"] = new JObject { ["Id"] = configuration.ReSpinsMode };
+            }
+            if (state.ReSpinsTotal > 0 && configuration.ReSpinsChips.Count > 0)
+            {
+                answer["ScatValues"] = new JObject(state.Chips.OrderBy(chip => chip.Key).Select(chip => new JProperty($"reel_{chip.Key % configuration.Reels.Count}_{chip.Key / configuration.Reels.Count}",
+                    new JObject { ["left"] = chip.Value.Left, ["right"] = chip.Value.Right })));
             }
             // The free spins' counter while they run and after the last (those left and won), and a free spin's total win so far.
             if (state.FreeSpinsTotal > 0)

@@ -97,6 +97,15 @@ namespace StandIns
         public int ReSpinsMode;
 
         /// <summary>
+        /// A MAAS machine's re-spins' chips (414's coins: icon id, the prizes by the lions' sides, left and right): each ReSpinsStickyIcons
+        /// icon that is a key here is a chip where it is held, the chips landed taking its prizes in turn, round. The answers from the spin
+        /// that gives re-spins to the last tell them (ScatValues: {"reel_REEL_ROW": {left, right}}); the last re-spin pays each chip's prizes
+        /// of the sides its mode names (ReSpinsMode 1 the left, 2 the right, 3 both: 367's modes), each times the bet, or where the prize is
+        /// a WheelJackpots' id (as 414's start tells its jackpots) that jackpot's multiplier times the bet, in its win.
+        /// </summary>
+        public Dictionary<int, List<(long Left, long Right)>> ReSpinsChips = new Dictionary<int, List<(long, long)>>();
+
+        /// <summary>
         /// The re-spins' modes played on two grids side by side (409's): each re-spin's view the re-spins' strips drawn twice, the
         /// second grid's reels after the first's; the sticky icons the giving spin shows stand (and pay) on both grids; each grid has
         /// its counter (Id 0 and 1) and its chests' rewards (GridId GRID_0 and GRID_1, WHITE ones GRID_2); a chest collects its own

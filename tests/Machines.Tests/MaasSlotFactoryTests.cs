@@ -2525,6 +2525,49 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// 414's re-spins of the right lion's mode with chips: a paid spin's cash icons (12) down reel 0 give three re-spins and stick
+        /// as chips, each with its prizes by side as the answers' ScatValues tell them; the lion's mode shows each chip's right prize
+        /// times the bet on its coin, and the re-spins end paying them: the server's win the chips' right prizes, the session's coins
+        /// its balance.
+        /// </summary>
+        [Fact]
+        public async Task Slot414s_re_spins_of_a_lions_mode_show_their_chips_values_and_pay_them_as_they_end()
+        {
+            const int slot414 = 414;
+            using var host = CheckedHost();
+            await using var server = await GameServer.StartAsync(0, slot414);
+            var (game, machineScope) = await StartSlot414Async(host, server);
+            var configuration = server.Configuration(slot414);
+            (configuration.ReSpinsForIcons, configuration.ReSpinsMode) = (0, 2);
+            configuration.Reels[0] = Enumerable.Repeat(12, 5).ToList();
+            configuration.ReSpinsStickyIcons[12] = 0;
+            configuration.ReSpinsChips[12] = new List<(long, long)> { (5, 7), (4, 6) };
+            configuration.ReSpinsReels.AddRange(Enumerable.Repeat(new List<int> { 1 }, 5));
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var coins = new List<string>();
+            machine.GetState<Evtero.Fsm.BaseState>("EndOfRespins").Entering += () => coins.AddRange(machineScope
+                .Resolve<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>()
+                .GetIcons<ZALVETIA.Machines.Slot.Slot.Slot367.Features.Respins.Sticky.Slot367StickyIconUiControl>().OrderBy(coin => coin.CurrentPosition.Y)
+                .Select(coin => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<AbstractTextRendererNode>(coin.Node, "right_coin_txt").TextRenderer.Text));
+            var (visited, _) = Slot409Watched(machine, "EndOfRespins", "Idle");
+            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
+            ButtonNode StartButton() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
+                .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node.BfSearch<ButtonNode>("start_button"))
+                .FirstOrDefault(button => button != null);
+
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() =>
+            {
+                if (StartButton() is { } button)
+                    host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => button.DoClick(), null));
+                return visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle);
+            }, "the re-spins end in idle");
+            Assert.Equal(new[] { "700", "600", "700", "600", "700" }, coins);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + 3300, server.Balance);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+        }
+
+        /// <summary>
         /// 414's free spins: a paid spin's scatters give two, told by their start popup, which play on the free spins' engine (1) to
         /// their end, their whole win told by their end popup, back on the base game's (0), and idle; each spin's win paid once. In
         /// the second row the first free spin's scatters win two more, told by the re-trigger's popup (its own scene).
@@ -2640,7 +2683,7 @@ namespace Machines.Tests
                 // states invented).
                 ["slot/scene.object"] = Slot414Files()["slot/scene.object"] + "\ncontrol footer_splash win\ncontrol ray_footer_left play play_extended"
                     + "\ncontrol ray_footer_right play play_extended\ncontrol winboxes pos_1 pos_2 hide\ncontrol winbox_left intro hide"
-                    + "\ncontrol winbox_right intro hide\ntext txt_winbox_left\ntext txt_winbox_right\ncontrol pot_left default pot_0 pot_1 pot_2 pot_1_2\ncontrol pot_right default pot_0 pot_1\ncontrol lion_left_bowl puff_up"
+                    + "\ncontrol winbox_right intro hide\ntext txt_winbox_left\ntext txt_winbox_right\ncontrol pot_left default pot_0 pot_1 pot_2 pot_1_2\ncontrol pot_right default pot_0 pot_1\ncontrol lion_left_bowl puff_up roar roar_respin\ncontrol lion_right_bowl roar roar_respin"
                     // (its jackpot panels, their items' texts: the names its module's)
                     + string.Concat(new[] { "base", "extended" }.Select(panel => $"\nnode jackpot_panel_{panel}"
                         + string.Concat(new[] { "mini", "minor", "major" }.Select(jackpot => $"\ntext jackpot_{jackpot} @jackpot_panel_{panel}")))),
@@ -2652,6 +2695,9 @@ namespace Machines.Tests
                 ["slot/popups/start_freespins/scene.object"] = "control root show hide\nmtext freespins_text",
                 ["slot/popups/end_freespins/scene.object"] = "control root show hide\nmtext win_text",
                 ["slot/popups/retrigger_freespins/scene.object"] = "control root show hide\nmtext freespins_text\nnode retrigger",
+                // Its re-spins' chips' coin (its scene, texts and states 367's coin's, all invented).
+                ["slot/sticky_coin/scene.object"] = "control root static_empty reveal landing both_static left_static right_static left_prize right_prize"
+                    + " left_after_right right_after_left left_boosted right_boosted left_collected right_collected\ntext left_coin_txt\ntext right_coin_txt",
                 // Its start popup, which starts in its start's animation.
                 ["slot/popups/start_slot/scene.object"] = "control root *start",
             }, customConfig: Slot414Config, gameConfig: Slot442GameConfig);

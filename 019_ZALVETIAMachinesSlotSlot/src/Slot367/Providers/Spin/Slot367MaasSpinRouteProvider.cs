@@ -65,7 +65,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot367.Providers.Spin
             var counter = source.ReSpins?.Counters?.FirstOrDefault();
             target.ReSpinCount = counter?.CurrentAmount ?? 0;
             target.TotalReSpinCount = counter?.TotalAmount ?? 0;
-            target.RespinMode = source.RespinMode;
+            target.RespinMode = (Slot367RespinMode)(source.RespinMode?.Id ?? 0);
             target.IsReSpinFromFreeSpin = source.IsReSpinFromFreeSpin;
 
             target.ScatValues = ToScatValues(source.ScatValues);

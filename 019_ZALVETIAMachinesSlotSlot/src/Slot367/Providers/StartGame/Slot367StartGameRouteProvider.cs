@@ -4,6 +4,7 @@ using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Maas.Providers;
 using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.SocialJackpotModule.SocialJackpotBonus;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Api.Dto.StartGame;
+using ZALVETIA.Machines.Slot.Slot.Slot367.Features.Enums;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Providers.Spin;
 using Slots.Common.API.Model.Machine;
@@ -53,7 +54,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot367.Providers.StartGame
             var counter = source.ReSpins?.Counters?.FirstOrDefault();
             target.ReSpinCount = counter?.CurrentAmount ?? 0;
             target.TotalReSpinCount = counter?.TotalAmount ?? 0;
-            target.RespinMode = source.RespinMode;
+            target.RespinMode = (Slot367RespinMode)(source.RespinMode?.Id ?? 0);
             target.ScatValues = Slot367MaasSpinRouteProvider.ToScatValues(source.ScatValues);
             target.ProgressState = source.ProgressState;
         }

@@ -6,7 +6,7 @@ using ZALVETIA.Machines.Shared.Maas.Model.Progress;
 using ZALVETIA.Machines.Slot.Slot.PierreMaas.Api.Dto;
 using ZALVETIA.Machines.Slot.Slot.Slot332.Api.Dto;
 using ZALVETIA.Machines.Slot.Slot.Slot367.Api.Dto.ReSpin.Boost;
-using ZALVETIA.Machines.Slot.Slot.Slot367.Features.Enums;
+using ZALVETIA.Machines.Slot.Slot.Slot390.Api.Dto.ReSpins;
 using ZALVETIA.Machines.Slot.Slot.Slot414.Dto;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot367.Api.Dto.Spin
@@ -40,7 +40,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot367.Api.Dto.Spin
 
         public DefaultReSpinsCounters ReSpins { get; set; }
 
-        public Slot367RespinMode RespinMode { get; set; }
+        /// <summary>The re-spins' mode as {Id}, as the family's first answers' readers (409's) take it.</summary>
+        public Slot390RespinModeDto RespinMode { get; set; }
 
         public bool IsReSpinFromFreeSpin { get; set; }
 

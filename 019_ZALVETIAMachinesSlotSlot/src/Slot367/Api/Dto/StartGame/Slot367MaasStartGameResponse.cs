@@ -5,7 +5,7 @@ using ZALVETIA.Machines.Shared.Maas.Api.Dto.UserStatus;
 using ZALVETIA.Machines.Shared.Maas.Model.Progress;
 using ZALVETIA.Machines.Slot.Slot.Slot332.Api.Dto;
 using ZALVETIA.Machines.Slot.Slot.Slot336.Api.Dto.StartGame;
-using ZALVETIA.Machines.Slot.Slot.Slot367.Features.Enums;
+using ZALVETIA.Machines.Slot.Slot.Slot390.Api.Dto.ReSpins;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Api.Dto.StartGame;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot367.Api.Dto.StartGame
@@ -36,7 +36,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot367.Api.Dto.StartGame
 
         public DefaultReSpinsCounters ReSpins { get; set; }
 
-        public Slot367RespinMode RespinMode { get; set; }
+        /// <summary>The re-spins' mode as {Id}, as the family's first answers' readers (409's) take it.</summary>
+        public Slot390RespinModeDto RespinMode { get; set; }
 
         /// <summary>The coins on the re-spins' board, in the spin's answer's form.</summary>
         public Dictionary<string, Dictionary<string, long>> ScatValues { get; set; }
