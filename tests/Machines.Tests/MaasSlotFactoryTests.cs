@@ -2528,10 +2528,13 @@ namespace Machines.Tests
         /// 414's re-spins of the right lion's mode with chips: a paid spin's cash icons (12) down reel 0 give three re-spins and stick
         /// as chips, each with its prizes by side as the answers' ScatValues tell them; the lion's mode shows each chip's right prize
         /// times the bet on its coin, and the re-spins end paying them: the server's win the chips' right prizes, the session's coins
-        /// its balance.
+        /// its balance. In the second row the first re-spin upgrades them to both lions' (the stand-in told so as they begin): the
+        /// upgrade worker shows each coin's left prize too (the left lion waking, both roaring), and both sides are paid.
         /// </summary>
-        [Fact]
-        public async Task Slot414s_re_spins_of_a_lions_mode_show_their_chips_values_and_pay_them_as_they_end()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task Slot414s_re_spins_of_a_lions_mode_show_their_chips_values_and_pay_them_as_they_end(bool upgraded)
         {
             const int slot414 = 414;
             using var host = CheckedHost();
@@ -2544,11 +2547,14 @@ namespace Machines.Tests
             configuration.ReSpinsChips[12] = new List<(long, long)> { (5, 7), (4, 6) };
             configuration.ReSpinsReels.AddRange(Enumerable.Repeat(new List<int> { 1 }, 5));
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
-            var coins = new List<string>();
+            if (upgraded)
+                machine.GetState<Evtero.Fsm.BaseState>("BeginRespins").Entering += () => configuration.ReSpinsMode = 3;
+            var coins = new List<string[]>();
             machine.GetState<Evtero.Fsm.BaseState>("EndOfRespins").Entering += () => coins.AddRange(machineScope
                 .Resolve<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>()
                 .GetIcons<ZALVETIA.Machines.Slot.Slot.Slot367.Features.Respins.Sticky.Slot367StickyIconUiControl>().OrderBy(coin => coin.CurrentPosition.Y)
-                .Select(coin => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<AbstractTextRendererNode>(coin.Node, "right_coin_txt").TextRenderer.Text));
+                .Select(coin => new[] { "right_coin_txt", "left_coin_txt" }.Select(text =>
+                    ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<AbstractTextRendererNode>(coin.Node, text).TextRenderer.Text).ToArray()));
             var (visited, _) = Slot409Watched(machine, "EndOfRespins", "Idle");
             static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
             ButtonNode StartButton() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
@@ -2562,8 +2568,8 @@ namespace Machines.Tests
                     host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => button.DoClick(), null));
                 return visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle);
             }, "the re-spins end in idle");
-            Assert.Equal(new[] { "700", "600", "700", "600", "700" }, coins);
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + 3300, server.Balance);
+            Assert.Equal(new[] { (7, 5), (6, 4), (7, 5), (6, 4), (7, 5) }.Select(prizes => new[] { $"{prizes.Item1}00", upgraded ? $"{prizes.Item2}00" : null }), coins);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + (upgraded ? 5600 : 3300), server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
@@ -2683,7 +2689,7 @@ namespace Machines.Tests
                 // states invented).
                 ["slot/scene.object"] = Slot414Files()["slot/scene.object"] + "\ncontrol footer_splash win\ncontrol ray_footer_left play play_extended"
                     + "\ncontrol ray_footer_right play play_extended\ncontrol winboxes pos_1 pos_2 hide\ncontrol winbox_left intro hide"
-                    + "\ncontrol winbox_right intro hide\ntext txt_winbox_left\ntext txt_winbox_right\ncontrol pot_left default pot_0 pot_1 pot_2 pot_1_2\ncontrol pot_right default pot_0 pot_1\ncontrol lion_left_bowl puff_up roar roar_respin\ncontrol lion_right_bowl roar roar_respin"
+                    + "\ncontrol winbox_right intro hide\ntext txt_winbox_left\ntext txt_winbox_right\ncontrol pot_left default pot_0 pot_1 pot_2 pot_1_2\ncontrol pot_right default pot_0 pot_1\ncontrol lion_left_bowl puff_up roar roar_respin wake_up\ncontrol lion_right_bowl roar roar_respin"
                     // (its jackpot panels, their items' texts: the names its module's)
                     + string.Concat(new[] { "base", "extended" }.Select(panel => $"\nnode jackpot_panel_{panel}"
                         + string.Concat(new[] { "mini", "minor", "major" }.Select(jackpot => $"\ntext jackpot_{jackpot} @jackpot_panel_{panel}")))),

@@ -1,4 +1,3 @@
-using System.Linq;
 using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents.Decorators;
@@ -19,13 +18,16 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Conditions
         private readonly IResponseProvider<SpinResponse> _responseProvider;
         private readonly IResponseProvider<Slot367MaasSpinModel> _spinModelProvider;
         private readonly IStartGameResponseProvider _startGameResponseProvider;
+        private readonly IResponseProvider<Slot367MaasStartGameModel> _startGameModelProvider;
 
         public Slot414ConditionRegistrar(IResponseProvider<SpinResponse> responseProvider,
-            IResponseProvider<Slot367MaasSpinModel> spinModelProvider, IStartGameResponseProvider startGameResponseProvider)
+            IResponseProvider<Slot367MaasSpinModel> spinModelProvider, IStartGameResponseProvider startGameResponseProvider,
+            IResponseProvider<Slot367MaasStartGameModel> startGameModelProvider)
         {
             _responseProvider = responseProvider;
             _spinModelProvider = spinModelProvider;
             _startGameResponseProvider = startGameResponseProvider;
+            _startGameModelProvider = startGameModelProvider;
         }
 
         public void RegisterConditions(IConditionProvider conditionProvider)
@@ -58,9 +60,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Conditions
             conditionProvider.RegisterCondition("IsFreeSpinsStartFunc", new FuncCondition(() => _responseProvider.Current != null
                 && new IsFreeSpinsStart<SpinResponse>().IsSatisfied(_responseProvider.Current, _responseProvider.Previous)));
 
-            // The re-spin boosted the coins.
+            // The re-spin that upgraded one lion's re-spins to both lions' (the answer before it, or the start's, one lion's): the
+            // pots fill the other lion's pot and the upgrade worker shows the other side's prizes.
             conditionProvider.RegisterCondition(Slot367ConditionConstants.IsRespinUpgrade, new FuncCondition(() =>
-                _spinModelProvider.Current?.IconBoostUpgrades?.IconUpgrades?.Any() == true));
+                _spinModelProvider.Current?.RespinMode == Slot367RespinMode.BothLions && (_spinModelProvider.Previous?.RespinMode
+                    ?? _startGameModelProvider.Current?.RespinMode) is Slot367RespinMode.LeftLion or Slot367RespinMode.RightLion));
             conditionProvider.RegisterCondition(Slot367ConditionConstants.IsLeftRespinMode, new FuncCondition<Slot367RespinMode>(mode =>
                 mode is Slot367RespinMode.LeftLion or Slot367RespinMode.BothLions));
             conditionProvider.RegisterCondition(Slot367ConditionConstants.IsRightRespinMode, new FuncCondition<Slot367RespinMode>(mode =>
