@@ -3228,13 +3228,16 @@ namespace Machines.Tests
         }
 
         /// <summary>
-        /// 200's live re-spins (three, the Respin cheat's) whose first lands a wild down its first reel, off its tall wild's: the
-        /// wild sticks once the game's clock has passed its delay after the reel's stop, and is drawn (its sticky wild, 16, one a
-        /// row) as each later re-spin is asked, where the stand-in keeps it on its cells (the answers blank it, as not new); at
-        /// the re-spins' end, idle, none is drawn, their win popup closed once, and the session's coins are the server's balance.
+        /// 200's live re-spins (three, the Respin cheat's) whose first (or last, on its last reel) lands a wild down a reel off
+        /// its tall wild's: the wild sticks once the game's clock has passed its delay after the reel's stop, and is drawn (its
+        /// sticky wild, 16, one a row) as each later re-spin is asked, where the stand-in keeps it on its cells (the answers
+        /// blank it, as not new); at the re-spins' end, idle, none is drawn (the last re-spin's wild stuck before the end takes
+        /// the wilds off), their win popup closed once, and the session's coins are the server's balance.
         /// </summary>
-        [Fact]
-        public async Task Slot200_re_spin_landing_a_wild_sticks_it_through_the_later_re_spins_and_takes_it_off_at_their_end()
+        [Theory]
+        [InlineData(1, 0)]
+        [InlineData(3, 4)]
+        public async Task Slot200_re_spin_landing_a_wild_sticks_it_through_the_later_re_spins_and_takes_it_off_at_their_end(int landing, int wildReel)
         {
             const int wild = 2;
             using var host = RangeHost();
@@ -3267,14 +3270,14 @@ namespace Machines.Tests
                 stateMachine.MakeRequest.ParamedEntered += (answer, _) =>
                 {
                     answers.Add(answer);
-                    // The first re-spin lands the wild down the first reel; the later ones none (the stand-in keeps it there).
-                    configuration.Reels = answers.Count == 1 ? strips.Select((strip, reel) => reel == 0 ? strip.Select(_ => wild).ToList() : strip).ToList() : strips;
+                    // The re-spin lands the wild down its reel; the others none (the stand-in keeps it there).
+                    configuration.Reels = answers.Count == landing ? strips.Select((strip, reel) => reel == wildReel ? strip.Select(_ => wild).ToList() : strip).ToList() : strips;
                 };
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
 
                 host.RunUntil(() => answers.Count == 4 && answers.Last().ReSpinCount == 0 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "machine 200's re-spins end in its idle state");
-                var stuck = Enumerable.Range(0, 3).Select(line => (0, line)).ToList();
-                Assert.Equal(new[] { new List<(int, int)>(), new List<(int, int)>(), stuck, stuck }, asked);
+                var stuck = Enumerable.Range(0, 3).Select(line => (wildReel, line)).ToList();
+                Assert.Equal(Enumerable.Range(0, 4).Select(asking => asking > landing ? stuck : new List<(int, int)>()), asked);
                 Assert.Empty(Drawn());
                 Assert.Single(closed);
                 var won = (long)answers.Last().WinAmount;

@@ -22,6 +22,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200
 
 		private readonly List<int> _stickIndexes = new List<int>();
 
+		// The wilds that the stop's landings stick once their delay has passed.
+		private Task _sticking = Task.CompletedTask;
+
 		public Slot200StickyIconComponent(IStikyIconAnimator animator)
 			: base(new int[0])
 		{
@@ -31,7 +34,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200
 		public override void Subscribe()
 		{
 			_respinsStateMachine = (RespinsStateMachine<SpinResponse>)GameStateMachine;
-			_respinsStateMachine.RespinsRecovery.Entering += OnRespinsRecovery;
+			// Once entered: the engines switcher, built after it, has raised the tall wild's scene the recovered wilds go in.
+			_respinsStateMachine.RespinsRecovery.Entered += OnRespinsRecovery;
 			foreach (int respinsEngineIndex in Slot200Constants.RespinsEngines)
 			{
 				// The index is copied into a local so each handler keeps its own engine.
@@ -43,7 +47,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200
 			}
 		}
 
-		private async void OnReelStoped(int engineIndex, int reelIndex)
+		private void OnReelStoped(int engineIndex, int reelIndex)
 		{
 			// Respin engine N shows row N-1 of the main view reels, so the line is derived from
 			// the engine index.
@@ -54,15 +58,20 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200
 			// the tall-symbol replacement.
 			if (reelIndex != 2 && value != previousValue && value == 2)
 			{
-				// The delay lets the landing finish before the stick animation (on the game's clock, as the landing plays).
-				await Evtero.GameTimer.Wait(750, base.MachineEnvironment.SlotScene.Game.FramePulse);
-				_animator.StickWild(reelIndex, line);
+				_sticking = Task.WhenAll(_sticking, StickAfterLandingAsync(reelIndex, line));
 			}
+		}
+
+		private async Task StickAfterLandingAsync(int reelIndex, int line)
+		{
+			// The delay lets the landing finish before the stick animation (on the game's clock, as the landing plays).
+			await Evtero.GameTimer.Wait(750, base.MachineEnvironment.SlotScene.Game.FramePulse);
+			_animator.StickWild(reelIndex, line);
 		}
 
 		public override void Unsubscribe()
 		{
-			_respinsStateMachine.RespinsRecovery.Entering -= OnRespinsRecovery;
+			_respinsStateMachine.RespinsRecovery.Entered -= OnRespinsRecovery;
 		}
 
 		public override void Deinitialize()
@@ -73,14 +82,19 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200
 		}
 
 		/// <summary>
-		/// Once respins end (ReSpinCount 0), the tracked indexes are cleared for the next round.
+		/// Once respins end (ReSpinCount 0), the tracked indexes are cleared for the next round. The runners after it
+		/// (the re-spins' end among them) wait until the wilds that the stop landed are stuck.
 		/// </summary>
-		public void Run(Awaiter<bool> awaiter)
+		public async void Run(Awaiter<bool> awaiter)
 		{
 			if (_stickIndexes.Any() && base.CurrentResponse.ReSpinCount == 0)
 			{
 				ClearSticked();
 			}
+
+			awaiter.AddRef();
+			await _sticking;
+			awaiter.Release();
 		}
 
 		private void UpdateStickySmallWilds(List<int> restoredIconsIndexes)

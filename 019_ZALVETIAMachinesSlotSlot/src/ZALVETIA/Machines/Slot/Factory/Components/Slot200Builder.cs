@@ -120,6 +120,8 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
             var animationComponent = new Slot200StikyIconAnimatorComponent();
             _components.Add(animationComponent);
 
+            // Shares the sticky icon animator with the engines switcher, before it: the re-spins' end waits for the wilds it sticks.
+            _components.Add(new Slot200StickyIconComponent(animationComponent));
             // Gets the same respins, hotspot and sticky icon animators that were added just above.
             // Creating new ones here would leave the switcher driving animators that are not in
             // the component list.
@@ -134,8 +136,6 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
             _components.Add(new RandomSlotSoundsComponent(false));
             _components.Add(new WelcomeSoundComponent());
 
-            // Shares the sticky icon animator with the engines switcher.
-            _components.Add(new Slot200StickyIconComponent(animationComponent));
             // The hotspot logic drives the same hotspot animation instance that the switcher uses.
             var hotspotLogicComponent = new HotspotLogicComponent(hotspotAnimationComponent, 13);
             _components.Add(hotspotLogicComponent);
