@@ -2529,22 +2529,28 @@ namespace Machines.Tests
         /// as chips, each with its prizes by side as the answers' ScatValues tell them; the lion's mode shows each chip's right prize
         /// times the bet on its coin, and the re-spins end paying them: the server's win the chips' right prizes, the session's coins
         /// its balance. In the second row the first re-spin upgrades them to both lions' (the stand-in told so as they begin): the
-        /// upgrade worker shows each coin's left prize too (the left lion waking, both roaring), and both sides are paid.
+        /// upgrade worker shows each coin's left prize too (the left lion waking, both roaring), and both sides are paid. In the third
+        /// the second chip's right prize is the minor's id (1): the end of re-spins shows the minor's popup, its panel's amount (its
+        /// multiplier times the bet, at the test config's jackpot multiplier 1), and the server pays it; its coin shows the id times the
+        /// bet (the coin's text counts a jackpot only below Mini's id, 0 here).
         /// </summary>
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public async Task Slot414s_re_spins_of_a_lions_mode_show_their_chips_values_and_pay_them_as_they_end(bool upgraded)
+        [InlineData(false, true)]
+        public async Task Slot414s_re_spins_of_a_lions_mode_show_their_chips_values_and_pay_them_as_they_end(bool upgraded, bool jackpot = false)
         {
             const int slot414 = 414;
             using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot414);
-            var (game, machineScope) = await StartSlot414Async(host, server);
             var configuration = server.Configuration(slot414);
+            // (its start tells its mini's, minor's and major's multipliers, by their ids)
+            (configuration.WheelJackpots[0], configuration.WheelJackpots[1], configuration.WheelJackpots[2]) = (10, 20, 50);
+            var (game, machineScope) = await StartSlot414Async(host, server);
             (configuration.ReSpinsForIcons, configuration.ReSpinsMode) = (0, 2);
             configuration.Reels[0] = Enumerable.Repeat(12, 5).ToList();
             configuration.ReSpinsStickyIcons[12] = 0;
-            configuration.ReSpinsChips[12] = new List<(long, long)> { (5, 7), (4, 6) };
+            configuration.ReSpinsChips[12] = new List<(long, long)> { (5, 7), (4, jackpot ? 1 : 6) };
             configuration.ReSpinsReels.AddRange(Enumerable.Repeat(new List<int> { 1 }, 5));
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             if (upgraded)
@@ -2561,15 +2567,21 @@ namespace Machines.Tests
                 .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node.BfSearch<ButtonNode>("start_button"))
                 .FirstOrDefault(button => button != null);
 
+            var popups = new List<string>();
+
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() =>
             {
                 if (StartButton() is { } button)
                     host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => button.DoClick(), null));
+                popups.AddRange(host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All).OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>()
+                    .Select(popup => popup.Node.BfSearch<ButtonNode>("close_button") != null ? popup.Node.BfSearch<BitmapTextNode>("win_text").TextRenderer.Text : null)
+                    .Where(text => !string.IsNullOrEmpty(text) && !popups.Contains(text)));
                 return visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle);
             }, "the re-spins end in idle");
-            Assert.Equal(new[] { (7, 5), (6, 4), (7, 5), (6, 4), (7, 5) }.Select(prizes => new[] { $"{prizes.Item1}00", upgraded ? $"{prizes.Item2}00" : null }), coins);
-            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + (upgraded ? 5600 : 3300), server.Balance);
+            Assert.Equal(new[] { (7, 5), (6, 4), (7, 5), (6, 4), (7, 5) }.Select(prizes => new[] { jackpot && prizes.Item1 == 6 ? "100" : $"{prizes.Item1}00", upgraded ? $"{prizes.Item2}00" : null }), coins);
+            Assert.Equal(jackpot ? new[] { "2,000" } : new string[0], popups);
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + (upgraded ? 5600 : jackpot ? 6100 : 3300), server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
@@ -2701,6 +2713,8 @@ namespace Machines.Tests
                 ["slot/popups/start_freespins/scene.object"] = "control root show hide\nmtext freespins_text",
                 ["slot/popups/end_freespins/scene.object"] = "control root show hide\nmtext win_text",
                 ["slot/popups/retrigger_freespins/scene.object"] = "control root show hide\nmtext freespins_text\nnode retrigger",
+                // (the minor's popup, which a jackpot chip's end of re-spins shows)
+                ["slot/popups/jackpot_minor/scene.object"] = "control root show hide\ntext win_text\nbutton close_button",
                 // Its re-spins' chips' coin (its scene, texts and states 367's coin's, all invented).
                 ["slot/sticky_coin/scene.object"] = "control root static_empty reveal landing both_static left_static right_static left_prize right_prize"
                     + " left_after_right right_after_left left_boosted right_boosted left_collected right_collected\ntext left_coin_txt\ntext right_coin_txt",
@@ -2779,7 +2793,7 @@ namespace Machines.Tests
             + "FreeSpinsIcons: [10], CashIconIds: [12]}, ExtendedConfig: {ReelsHeight: [5, 5, 5, 5, 5], ReSpinReelsHeight: [1], "
             + "ExtendedReSpinReelsHeight: [1]}, SwitcherConfig: {SlotSwitchers: [{GameMode: 0, EngineIndexes: [0]}, {GameMode: 1, EngineIndexes: [1]}, "
             + "{GameMode: 2, EngineIndexes: [2]}, {GameMode: 3, EngineIndexes: [3]}], EngineToSlotPositionMapping: {2: {X: 0, Y: 0}, 3: {X: 0, Y: 0}}}, StickyConfig: {Holder: \"icons_holder_2\"}, "
-            + "JackpotConfig: {TypeToIdMapping: {Mini: 0, Minor: 1, Major: 2, SocialJackpot: 3}}, ProgressionConfig: {LeftBowlKey: \"left_bowl\", "
+            + "GeneralConfig: {JackpotMultiplier: 1}, JackpotConfig: {TypeToIdMapping: {Mini: 0, Minor: 1, Major: 2, SocialJackpot: 3}}, ProgressionConfig: {LeftBowlKey: \"left_bowl\", "
             + "RightBowlKey: \"right_bowl\", LeftThreshold: [0, 5, 10], RightThreshold: [0, 5, 10]}}";
 
         /// <summary>409's files: its scene (its engines' icon holders: the base grid, the free spins' side reels and giant
