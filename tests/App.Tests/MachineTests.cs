@@ -386,16 +386,16 @@ namespace App.Tests
 
         /// <summary>
         /// The machines that the machines' suites play (the range's, then the MAAS machines), each on its builder, with the
-        /// configs that their parts read as they are made (as the suites hand them). Left out: 158, 212, 367, 393, 414, 421 and
-        /// 450, whose parts' Dispose fails on a machine that has not loaded.
+        /// configs that their parts read as they are made (as the suites hand them). Each is closed before it has loaded (its
+        /// placeholder package fails its load), as the lobby's back during its load closes it, and the next one is made.
         /// </summary>
         private static readonly int[] PlayedMachines =
         {
             4, 42, 45, 49, 50, 51, 52, 53, 54, 55, 58, 60, 62, 73, 74, 79, 83, 90, 91, 92, 93, 94, 95, 96, 97, 98, 99, 100, 101, 102,
             103, 104, 105, 106, 107, 110, 111, 112, 113, 114, 115, 117, 118, 120, 122, 123, 124, 125, 128, 131, 134, 135, 137, 141,
-            142, 143, 144, 146, 147, 151, 153, 156, 162, 163, 164, 165, 167, 174, 175, 177, 178, 179, 182, 184, 189, 190, 197,
-            200, 201, 203, 204, 205, 210, 211, 213, 214, 221, 222, 223, 224, 231, 235, 236, 237, 240, 243, 290, 340,
-            311, 369, 377, 384, 390, 401, 405, 408, 409, 411, 417, 418, 424, 442, 451, 455,
+            142, 143, 144, 146, 147, 151, 153, 156, 158, 162, 163, 164, 165, 167, 174, 175, 177, 178, 179, 182, 184, 189, 190, 197,
+            200, 201, 203, 204, 205, 210, 211, 212, 213, 214, 221, 222, 223, 224, 231, 235, 236, 237, 240, 243, 290, 340,
+            311, 367, 369, 377, 384, 390, 393, 401, 405, 408, 409, 411, 414, 417, 418, 421, 424, 442, 450, 451, 455,
         };
 
         /// <summary>The MAAS machines' engines' strips (as the MAAS suite's 442 hands them).</summary>
@@ -438,6 +438,30 @@ namespace App.Tests
                 + "BowlsTagByIconId: {10: 'blue'}}}"),
             [455] = (MaasStrips, "{IconsConfig: {ScatterIcons: [10], RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], WildIcons: [], BonusIcon: 11, PriorityIconIds: []}, "
                 + "ReSpinFakeReelsConfig: {ReSpinsFakeReels: {0: [[1, 2, 3, 4, 5, 6], [2, 3, 4, 5, 6, 7], [3, 4, 5, 6, 7, 8], [4, 5, 6, 7, 8, 9], [5, 6, 7, 8, 9, 1]]}}}"),
+            [414] = (MaasStrips, "{ParamsConfig: {ReelCount: 5, LineCount: 5}, IconsConfig: {EmptyIconId: 0, "
+                + "RespinEmptyIconId: 0, RespinCashIconId: 12, RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], HighIcons: [7, 8, 9], WildIcons: [11], "
+                + "FreeSpinsIcons: [10], CashIconIds: [12]}, ExtendedConfig: {ReelsHeight: [5, 5, 5, 5, 5], ReSpinReelsHeight: [1], "
+                + "ExtendedReSpinReelsHeight: [1]}, SwitcherConfig: {SlotSwitchers: [{GameMode: 0, EngineIndexes: [0]}, {GameMode: 1, EngineIndexes: [1]}, "
+                + "{GameMode: 2, EngineIndexes: [2]}, {GameMode: 3, EngineIndexes: [3]}], EngineToSlotPositionMapping: {2: {X: 0, Y: 0}, 3: {X: 0, Y: 0}}}, "
+                + "StickyConfig: {Holder: \"icons_holder_2\"}, JackpotConfig: {TypeToIdMapping: {Mini: 0, Minor: 1, Major: 2, SocialJackpot: 3}}, "
+                + "ProgressionConfig: {LeftBowlKey: \"left_bowl\", RightBowlKey: \"right_bowl\", LeftThreshold: [0, 5, 10], RightThreshold: [0, 5, 10]}}"),
+            [421] = (MaasStrips, "{ParamsConfig: {ReelCount: 5, LineCount: 3}, IconsConfig: {RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], "
+                + "WildIcons: [11], PriorityIconIds: [], ScatterIconId: 10, MinLine: 0, MaxLine: 2}, "
+                + "CartsConfig: {BeltPrizesContainerId: \"belt_prizes\", QueueSize: 2, InitialCartsCount: 5, IndexOffset: 1, CartInTunnelIndex: 0}, "
+                + "PrecogConfig: {PrecogId: 'precog', AnimationState: 'show', WinMultiplier: 10}, SuperFreeSpinMeterConfig: {Key: 'superFreeSpins'}, "
+                + "WheelConfig: {PreIdleAccelerateDuration: 200, IdleRotationsPerSecond: 0.5, AccelerateDuration: 200, RotationsPerSecond: 2, RotationDuration: 300, "
+                + "DecelerateDuration: 300, StoppingPhase1PerSecond: 1.5, Stopping1To2Duration: 200, StoppingPhase2PerSecond: 1, Stopping2To3Duration: 200, "
+                + "StoppingPhase3PerSecond: 0.8, Stopping3ToAnticipationDuration: 200, AnticipationPerSecond: 0.5, MinAngle: 20, MaxAngle: 40, StopDuration: 400, "
+                + "WheelSectors: [{ServerId: 0}, {ServerId: 1}], IdleTime: 100}}"),
+            [450] = (MaasStrips, "{params: {ReelCount: 5, LineCount: 5, RegularEngineIndex: 0, WinLinesCount: 20, ReelsHeight: [5, 5, 5, 5, 5]}, "
+                + "icons: {ScatterIcons: [10], RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], WildIcons: [11], Coins: [12], MysteryIconId: 13, FrameIconId: 14, "
+                + "EmptyIconId: 0, JackpotIconsMapping: {}}, character: {CharacterId: \"character\", CharacterIdleAnimationCount: 1, AnimationDuration: 1000, "
+                + "IdleAnimationMinInterval: 600000, IdleAnimationMaxInterval: 600000}, frames: {FramesHolder: \"frames_holder\", FramesUpgradeHolder: \"frames_holder\", "
+                + "FramesIconHolder: \"frames_holder\"}, coins: {CoinsHolder: \"coins_holder\"}, "
+                + "wheel: {SpinButtonId: \"wheel_spin_button\", SpinButtonActiveStateId: \"on\", SpinButtonDisabledStateId: \"off\", RegularWheelContentId: \"wheel\", "
+                + "SuperWheelContentId: \"wheel\", PrizeCoinTextId: \"coins_text\", RegularWheelPrizeFakeReelsCount: 3, SuperWheelPrizeFakeReelsCount: 3, PrizesShownCount: 1, "
+                + "RegularWheelWonPrizeId: 1, SuperWheelWonPrizeId: 1, IdleTime: 100}, "
+                + "meter: {MilestoneName: \"superWheel\", MilestoneWinStateId: 4, MilestoneIndexIntegrationOffset: 1}}"),
             [369] = (MaasStrips, "{JackpotConfig: {TypeToIdMapping: {MINI: 0, MINOR: 1, MAJOR: 2, MEGA: 3}}}"),
             [405] = (MaasStrips, "{JackpotConfig: {TypeToIdMapping: {MINI: 0, MINOR: 1, MAJOR: 2, MEGA: 3}}}"),
         };
@@ -445,7 +469,7 @@ namespace App.Tests
         /// <summary>The machines whose configs are another's.</summary>
         private static readonly Dictionary<int, int> SameConfig = new Dictionary<int, int>
         {
-            [311] = 424, [384] = 424, [401] = 424, [418] = 424, [377] = 417, [411] = 417,
+            [311] = 424, [384] = 424, [367] = 414, [393] = 414, [401] = 424, [418] = 424, [377] = 417, [411] = 417,
         };
 
         [Fact]
@@ -485,15 +509,11 @@ namespace App.Tests
                 }
                 Assert.True(failed.Count == 0, string.Join("\n", failed));
 
-                // A machine closed before it has loaded, whose close fails (212's jackpot panel), leaves the next one made.
-                WritePackage(storage, "game212_common", new Dictionary<string, string> { ["slot/game_config.json"] = "{}" });
-                WritePackage(storage, "game212", new Dictionary<string, string>());
-                var closeFails = (GraphicsSlotGame<BaseReelsGame>)await dispatcher.ToGameThreadAsync(() => createMachine(new GameSubType { gameSubTypeId = 212 }));
-                await Assert.ThrowsAnyAsync<Exception>(() => dispatcher.ToGameThreadAsync(closeFails.Dispose));
-                var next = (GraphicsSlotGame<BaseReelsGame>)await dispatcher.ToGameThreadAsync(() => createMachine(new GameSubType { gameSubTypeId = 51 }));
-                await dispatcher.ToGameThreadAsync(next.Dispose);
-                // (The machines closed while they load leave tasks that fail on their disposed scopes, which the app logs as
-                // unobserved as they are collected: collected here, in this test's app, not in a later test's.)
+                // (A machine whose load fails leaves its start request, which its load never awaits; those that fail (the
+                // stand-in's start answers that some MAAS machines' answers do not read, or, sent after its servers have
+                // stopped, any) the app logs as unobserved as they are collected: they end while its servers stand, and are
+                // collected here, in this test's app, not in a later test's.)
+                await Task.Delay(3000);
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
             }

@@ -108,6 +108,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         private IKeyValueStorage _storage;
         private bool _isComponentsSubscribed;
         private bool _isComponentsInitialized;
+        private bool _isComponentsSetUp;
         protected IUiControlFactory _uiFactory;
         protected Size _topPanelSize;
         private TaskCompletionSource<bool> _isReadyToRun = new TaskCompletionSource<bool>();
@@ -539,8 +540,10 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         protected override void Dispose(bool disposing)
         {
             // The machine's components (and the scope that made them) go while the scene they look their nodes up
-            // in still stands: the base disposes the slot's children, the scene among them.
-            if (disposing)
+            // in still stands: the base disposes the slot's children, the scene among them. As with their
+            // Deinitialize, only where its load has set them up: a machine closed before, whose load failed or
+            // still runs, has parts with no environment, scene or start to tear down.
+            if (disposing && _isComponentsSetUp)
             {
                 _componentBuilder?.Dispose();
             }
@@ -1067,6 +1070,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
                 it.Initialize();
             }
             _isComponentsInitialized = true;
+            _isComponentsSetUp = true;
         }
 
         public void DeinitializeComponents()
