@@ -593,7 +593,7 @@ namespace Machines.Tests
                     + "button tooltip_btn up dis\ncontrol tooltip show hide\nbutton board_btn dis up\n"
                     + string.Join("\n", Enumerable.Range(0, 3).Select(quest => $"control progressive_prize_{quest}\ntext prize_pool @progressive_prize_{quest}\n"
                         + $"control quest_info @progressive_prize_{quest}\ntext prize_quest @progressive_prize_{quest}\ncontrol char win @progressive_prize_{quest}"))
-                    + "\ncontrol all_highs_reel\ncontrol respin_panel static completed hide default recycle spend\ntext respin_txt\ncontrol respin_start_popup anim\n"
+                    + "\ncontrol all_highs_reel\ncontrol respin_panel static completed hide default recycle spend\ntext respin_txt\ncontrol respin_start_popup anim^\n"
                     + "control prize_panel off on\ncontrol reel_bg_0 fs default\ncontrol slot_0 hide show default\ncontrol slot_1 hide show default\n"
                     + "control hotspot_left static landing loop blank\ncontrol hotspot_right static landing loop blank\nnode anim_12_3x1\nnode dimmed_holder_1",
                 // (its free spins', auto spins' and re-spins' sounds switched by their states)
@@ -3232,7 +3232,9 @@ namespace Machines.Tests
         /// its tall wild's: the wild sticks once the game's clock has passed its delay after the reel's stop, and is drawn (its
         /// sticky wild, 16, one a row) as each later re-spin is asked, where the stand-in keeps it on its cells (the answers
         /// blank it, as not new); at the re-spins' end, idle, none is drawn (the last re-spin's wild stuck before the end takes
-        /// the wilds off), their win popup closed once, and the session's coins are the server's balance.
+        /// the wilds off), their win popup closed once, and the session's coins are the server's balance. A second round,
+        /// landing none, draws none of the first's wilds and one tall wild (12) as each of its re-spins is asked, to idle (its
+        /// start popup's animation played again: the test scene's goes back once played).
         /// </summary>
         [Theory]
         [InlineData(1, 0)]
@@ -3258,15 +3260,20 @@ namespace Machines.Tests
                 environment.EventAggregator.AddListener(closed);
                 environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin;
                 var size = game.ReelsGame.ReelEngine.ReelConfig.SymbolSize;
-                // The sticky wilds drawn in its holder, by their cells (from its tall wild's reel, 2, one symbol a cell).
-                List<(int Reel, int Line)> Drawn() => ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetChildren(
+                // The icons drawn in its wilds' holder (its sticky wilds, 16, unless named), by their cells (from its tall wild's reel, 2).
+                List<(int Reel, int Line)> Drawn(int id = 16) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetChildren(
                         ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById(environment.SlotScene, "anim_12_3x1")).OfType<ReelsEngine.ReelsSceneObjects.IconsNode>()
-                    .SelectMany(node => node.DrawableIcons).Where(icon => icon.Id == 16)
+                    .SelectMany(node => node.DrawableIcons).Where(icon => icon.Id == id)
                     .Select(icon => ((int)(icon.Position.X / size.X) + 2, (int)(icon.Position.Y / size.Y))).OrderBy(cell => cell).ToList();
                 var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
                 var answers = new List<SpinResponse>();
                 var asked = new List<List<(int, int)>>();
-                stateMachine.MakeRequest.Entered += () => asked.Add(Drawn());
+                var witches = new List<int>();
+                stateMachine.MakeRequest.Entered += () =>
+                {
+                    asked.Add(Drawn());
+                    witches.Add(Drawn(12).Count);
+                };
                 stateMachine.MakeRequest.ParamedEntered += (answer, _) =>
                 {
                     answers.Add(answer);
@@ -3284,6 +3291,14 @@ namespace Machines.Tests
                 Assert.Equal(GameServer.StartingBalance - bet + won, server.Balance);
                 host.RunUntil(() => won.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, "machine 200's footer shows the re-spins' win");
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+
+                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin;
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                host.RunUntil(() => answers.Count == 8 && answers.Last().ReSpinCount == 0 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "machine 200's second re-spins end in its idle state");
+                Assert.All(asked.Skip(4), Assert.Empty);
+                Assert.Equal(new[] { 0, 1, 1, 1, 0, 1, 1, 1 }, witches);
+                Assert.Empty(Drawn());
+                Assert.Equal(2, closed.Count);
                 Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
             });
         }
