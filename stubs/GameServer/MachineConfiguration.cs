@@ -588,7 +588,7 @@ namespace StandIns
         /// </summary>
         public int StickyWildIcon;
 
-        /// <summary>Whether the MAAS start tells the scatter's paytable as {ScatIcons: [{IconId, Value}]} (machines 409's and 424's starts read it so; the others the bare list).</summary>
+        /// <summary>Whether the MAAS start tells the scatter's paytable as {ScatIcons: [{IconId, Value}]} (409's and 424's starts read it so, and the machines' on their modules; the others the bare list).</summary>
         public bool ScatIconsPayTable;
 
         /// <summary>
@@ -659,7 +659,11 @@ namespace StandIns
                 configuration.Clones = 3;
             }
 
-            configuration.ScatIconsPayTable = machineId is 409 or 424;
+            // 409's and 424's starts read the scatters' paytable wrapped, as do the machines on their modules (390 on 409's; 311, 384,
+            // 401 and 418 on 424's, whose start lays a field of 6 rows, its engines' tallest).
+            configuration.ScatIconsPayTable = machineId is 409 or 390 or 424 or 311 or 384 or 401 or 418;
+            if (machineId is 424 or 311 or 384 or 401 or 418)
+                configuration.Rows = 6;
             configuration.StartProgressions = machineId == 442;
             if (machineId == 409)
             {

@@ -878,7 +878,7 @@ namespace Machines.Tests
             }
             // Recovered: the paid spin and the first free spin (or re-spin) played before the start (the player left the machine), one
             // free spin (two re-spins) left; in free spins, the paid spin, the free spin that gives three re-spins and the first of them.
-            (configuration.Rows, configuration.ScattersForFreeSpins) = (6, feature.EndsWith("FreeSpins") ? 3 : int.MaxValue);
+            configuration.ScattersForFreeSpins = feature.EndsWith("FreeSpins") ? 3 : int.MaxValue;
             using var http = new HttpClient();
             foreach (var route in !recovered ? new string[0] : feature == "ReSpinsInFreeSpins" ? new[] { "spin", "freeSpin", "reSpin" }
                 : new[] { "spin", feature == "FreeSpins" ? "freeSpin" : "reSpin" })
@@ -967,7 +967,6 @@ namespace Machines.Tests
             Dictionary<string, string> files, FeatureErrors errors)
         {
             var configuration = server.Configuration(424);
-            configuration.Rows = 6;
             configuration.ScattersForFreeSpins = int.MaxValue;
             ILifetimeScope machineScope = null;
             var game = await SlotFactoryTests.StartAsync(host, server, 424, typeof(Slot424Builder), new EventAggregator(), register: builder =>
@@ -997,11 +996,10 @@ namespace Machines.Tests
         {
             using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot401);
-            // Its field, as 424's: 5 reels of 6 rows, no free spins; its start reads the scatters' paytable in 424's shape.
+            // No free spins; its field and start as the stand-in gives the machines on 424's module: 5 reels of 6 rows, the
+            // scatters' paytable in 424's shape.
             var configuration = server.Configuration(slot401);
-            configuration.Rows = 6;
             configuration.ScattersForFreeSpins = int.MaxValue;
-            configuration.ScatIconsPayTable = true;
             ILifetimeScope machineScope = null;
             var errors = new FeatureErrors();
             var game = await SlotFactoryTests.StartAsync(host, server, slot401, builderType, new EventAggregator(), register: builder =>
@@ -2372,7 +2370,6 @@ namespace Machines.Tests
         {
             var configuration = server.Configuration(slot409);
             configuration.ScattersForFreeSpins = int.MaxValue;
-            configuration.ScatIconsPayTable = true;
             ILifetimeScope machineScope = null;
             var game = await SlotFactoryTests.StartAsync(host, server, slot409, builderType, new EventAggregator(), register: builder =>
             {
