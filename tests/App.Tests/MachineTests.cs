@@ -130,6 +130,9 @@ namespace App.Tests
                 Assert.Contains(slot, container.Resolve<PluginScreen>().SceneObject.Children);
                 Assert.Contains(container.Resolve<PluginScreen>().SceneObject, game.Children);
                 await WaitUntil(() => slot.Active && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle), "the machine has started");
+                // The lobby under the machine is hidden: a touch where its icon lies reaches no icon (the machine stays open).
+                await TouchAsync(activity, dispatcher, bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == "Game51").FindById<ButtonNode>("Button"));
+                Assert.Same(slot, await dispatcher.ToGameThreadAsync(() => container.Resolve<LobbyController>().OpenedMachine));
 
                 // A tap on the first reel (the engine's tap gesture, read by the cheat area over the reels) picks the Line cheat:
                 // its line (the best paying icon's) wins; the program has big wins on, so the machine plays the big win, telling its
