@@ -1464,6 +1464,60 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// The flight of 117's and 122's own progress panels' icons may be skipped (their panels tell it as the icons start to fly):
+        /// the footer's stop button, pressed then, skips it (the panel hears the skip and ends its flight), and the machine is idle,
+        /// its spin button shown again. The footer heard none of it before: the press was a plain stop, and the flight played on.
+        /// </summary>
+        [Theory]
+        [InlineData(117)]
+        [InlineData(122)]
+        public async Task A_machines_own_progress_panels_flight_is_skipped_by_the_footers_stop_button(int machine)
+        {
+            using var host = RangeHost();
+            var (icon, reel) = machine == 117 ? (12, 0) : (39, 5);
+            var files = machine == 122 ? new Dictionary<string, string> { ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 42).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win")) } : null;
+            // Its panel's icon on each row of one reel, none elsewhere; its bar long enough not to fill.
+            void Configure(MachineConfiguration c)
+            {
+                var panels = machine == 117 ? new List<int> { 12, 17 } : c.ProgressiveIcons;
+                c.Reels = c.Reels.Select(strip => strip.Where(i => !panels.Contains(i)).ToList()).ToList();
+                c.ProgressiveIds = machine == 117 ? new List<int> { 1 } : c.ProgressiveIds;
+                c.ProgressiveIcons = machine == 122 ? c.ProgressiveIcons : new List<int> { icon };
+                c.ProgressiveSize = c.Rows * 10;
+                c.Reels[reel] = Enumerable.Repeat(icon, c.Rows).ToList();
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var footer = game.FooterComponent.Footer.SlotFooter;
+                // (The player presses the stop button as the icons start to fly.)
+                var skips = new Skips { Press = footer.StopButton.DoClick };
+                environment.EventAggregator.AddListener(skips);
+                host.OnGameThread(footer.SpinButton.DoClick);
+                host.RunUntil(() => skips.Enabled > 0 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the panel's icons fly and the spin ends in idle");
+                Assert.Equal(1, skips.Triggered);
+                Assert.True(footer.SpinButton.Visible && !footer.SpinButton.Disabled);
+            });
+        }
+
+        private sealed class Skips : IListener<ZALVETIA.Machines.Slot.Events.SkipEvents.Enabled>, IListener<ZALVETIA.Machines.Slot.Events.SkipEvents.Triggered>
+        {
+            public Action Press;
+            public int Enabled;
+            public int Triggered;
+
+            public void Handle(ZALVETIA.Machines.Slot.Events.SkipEvents.Enabled message)
+            {
+                Enabled++;
+                Press();
+            }
+
+            public void Handle(ZALVETIA.Machines.Slot.Events.SkipEvents.Triggered message) => Triggered++;
+        }
+
+        /// <summary>
         /// Machine 54's progressive game (2): a spin whose icons (3) fill its bar names the game as its scatter; the icons fly
         /// to the bar, whose end opens the pick over the slot with the bar's prize pool; the pick's prize is paid and told to the slot, the back
         /// button closes the game and the bar's prize starts over, the machine idle. Opened while the server holds the game

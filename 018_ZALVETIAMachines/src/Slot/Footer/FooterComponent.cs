@@ -21,7 +21,7 @@ namespace ZALVETIA.Machines.Slot.Footer
     /// </summary>
     public class FooterComponent : BaseFooterComponent, IListener<SlotEvents.Win>, IListener<BetChanged>,
         IListener<LinesChanged>, IListener<Events.ReelsEvents.Accelerate>, IListener<Events.ReelsEvents.Decelerate>,
-        IListener<Events.ReelsEvents.Stop>
+        IListener<Events.ReelsEvents.Stop>, IListener<Events.SkipEvents.Enabled>, IListener<Events.SkipEvents.Disabled>
     {
         protected IEventAggregator _eventAggregator;
         protected IUiControlFactory _controlFactory;
@@ -183,6 +183,24 @@ namespace ZALVETIA.Machines.Slot.Footer
             {
                 _footer.ToIdleSpin();
             }
+        }
+
+        /// <summary>
+        /// A part's animations may be skipped (117's and 122's progress panels as their icons fly): a press on the stop button
+        /// skips them (SkipEvents.Triggered), unless auto spins run, as the free-fall and 94's footers go to skip.
+        /// </summary>
+        public virtual void Handle(Events.SkipEvents.Enabled message)
+        {
+            if (!_footer.IsAutoSpins)
+            {
+                _footer.ToSkip();
+            }
+        }
+
+        /// <summary>They may be skipped no more: the stop button stops again, as before they might be.</summary>
+        public virtual void Handle(Events.SkipEvents.Disabled message)
+        {
+            _footer.ToBusyStop();
         }
 
         /// <summary>While set (a feature of the machine runs), the footer does not go idle at a spin's end.</summary>

@@ -190,6 +190,7 @@ namespace ZALVETIA.Machines.Slot.Footer
         /// <summary>The reels spin and may be stopped: the stop button is shown and enabled.</summary>
         public virtual void ToBusyStop()
         {
+            _isSkip = false;
             _isSpin = true;
             ShowStop(true);
             EnableControls(false);
