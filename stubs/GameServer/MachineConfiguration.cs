@@ -617,14 +617,16 @@ namespace StandIns
         public Dictionary<string, int> JackpotPrizes = new Dictionary<string, int>();
 
         /// <summary>
-        /// The configuration the server holds for a machine: five reels of three rows, nine icons and
-        /// a scatter (10) on strips shuffled by the machine's id, 20 lines.
+        /// The configuration the server holds for a machine: five reels of three rows (the MAAS machines' as their starts lay
+        /// them, below), nine icons and a scatter (10) on strips shuffled by the machine's id, 20 lines.
         /// </summary>
         public static MachineConfiguration For(int machineId)
         {
             var random = new Random(machineId);
             var configuration = new MachineConfiguration { ScatterIcon = 10 };
-            for (var reel = 0; reel < 5; reel++)
+            // (442's six, its regular engine's)
+            var reels = machineId == 442 ? 6 : 5;
+            for (var reel = 0; reel < reels; reel++)
             {
                 var strip = Enumerable.Range(1, 9).SelectMany(icon => Enumerable.Repeat(icon, 11 - icon)).Append(10).ToList();
                 configuration.Reels.Add(strip.OrderBy(_ => random.Next()).ToList());
@@ -632,12 +634,12 @@ namespace StandIns
 
             for (var first = 0; first < 3; first++)
             {
-                configuration.Lines.Add(Enumerable.Repeat(first, 5).ToArray());
+                configuration.Lines.Add(Enumerable.Repeat(first, reels).ToArray());
             }
 
             while (configuration.Lines.Count < 20)
             {
-                var line = Enumerable.Range(0, 5).Select(_ => random.Next(3)).ToArray();
+                var line = Enumerable.Range(0, reels).Select(_ => random.Next(3)).ToArray();
                 if (!configuration.Lines.Any(l => l.SequenceEqual(line)))
                 {
                     configuration.Lines.Add(line);
@@ -646,7 +648,7 @@ namespace StandIns
 
             for (var icon = 1; icon <= 9; icon++)
             {
-                configuration.Prizes[icon] = new[] { 0, 0, 2 * icon, 5 * icon, 20 * icon };
+                configuration.Prizes[icon] = new[] { 0, 0, 2 * icon, 5 * icon, 20 * icon, 50 * icon }.Take(reels).ToArray();
             }
 
             configuration.Bets.AddRange(new long[] { 100, 200, 500, 1000, 2000 });
@@ -664,6 +666,9 @@ namespace StandIns
             configuration.ScatIconsPayTable = machineId is 409 or 390 or 424 or 311 or 384 or 401 or 418;
             if (machineId is 424 or 311 or 384 or 401 or 418)
                 configuration.Rows = 6;
+            // The regular engines' 5 rows that 414's start (and 367's and 393's, on its params), 450's and 442's lay.
+            if (machineId is 414 or 367 or 393 or 450 or 442)
+                configuration.Rows = 5;
             configuration.StartProgressions = machineId == 442;
             if (machineId == 409)
             {

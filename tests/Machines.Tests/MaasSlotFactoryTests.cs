@@ -462,11 +462,8 @@ namespace Machines.Tests
             const int slot442 = 442;
             using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot442);
-            // Its field: 6 reels of 5 rows (its regular engine's), its lines across the 6 reels, no free spins.
+            // Its field as the stand-in gives it: 6 reels of 5 rows (its regular engine's), its lines across the 6 reels; no free spins.
             var configuration = server.Configuration(slot442);
-            configuration.Rows = 5;
-            configuration.Reels.Add(new List<int>(configuration.Reels[0]));
-            configuration.Lines = configuration.Lines.ConvertAll(line => new[] { line[0], line[1], line[2], line[3], line[4], line[4] });
             configuration.ScattersForFreeSpins = int.MaxValue;
             // Its first three reels all of icon 1, the fourth none: each line pays its three icons, twice the bet, forty times in all.
             for (var reel = 0; reel < 4; reel++)
@@ -511,9 +508,6 @@ namespace Machines.Tests
             // Its field as Slot442_built_...'s; a paid spin's scatters (10) down reels 3 to 5 give two free spins, which give no more
             // (none counts as scatters once it stops). Reel 0's icons (1) each win on their own, so that every spin wins.
             var configuration = server.Configuration(slot442);
-            configuration.Rows = 5;
-            configuration.Reels.Add(new List<int>(configuration.Reels[0]));
-            configuration.Lines = configuration.Lines.ConvertAll(line => new[] { line[0], line[1], line[2], line[3], line[4], line[4] });
             configuration.FreeSpinsWon = 2;
             configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(icon => reel >= 3 ? 10 : reel == 0 || icon == 10 ? 1 : icon)).ToList();
             configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1 };
@@ -560,9 +554,6 @@ namespace Machines.Tests
             // Its field as Slot442_built_...'s, no free spins; the paid spin's reel 0 (five of icon 1, each winning on its own) gives
             // three re-spins, which give no more.
             var configuration = server.Configuration(slot442);
-            configuration.Rows = 5;
-            configuration.Reels.Add(new List<int>(configuration.Reels[0]));
-            configuration.Lines = configuration.Lines.ConvertAll(line => new[] { line[0], line[1], line[2], line[3], line[4], line[4] });
             configuration.ScattersForFreeSpins = int.MaxValue;
             configuration.Reels[0] = configuration.Reels[0].ConvertAll(_ => 1);
             configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1 };
@@ -1046,10 +1037,9 @@ namespace Machines.Tests
             const int slot450 = 450;
             using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot450);
-            // Its field: 5 reels of 5 rows, no free spins; a scatter (10) on each of its first two reels, which the next reels
-            // anticipate as they stop.
+            // Its field as the stand-in gives it: 5 reels of 5 rows; no free spins; a scatter (10) on each of its first two reels,
+            // which the next reels anticipate as they stop.
             var configuration = server.Configuration(slot450);
-            configuration.Rows = 5;
             configuration.ScattersForFreeSpins = int.MaxValue;
             configuration.Reels[0] = configuration.Reels[1] = new List<int> { 10, 1, 2, 3, 4 };
             ILifetimeScope machineScope = null;
@@ -1114,7 +1104,6 @@ namespace Machines.Tests
             // Its field as Slot450_built_...'s; a paid spin's scatters (10) down reels 2 to 4 give two free spins, which give no more
             // (none counts as scatters once it stops). Reel 0's icons (1) each win on their own, so that every spin wins.
             var configuration = server.Configuration(slot450);
-            configuration.Rows = 5;
             configuration.FreeSpinsWon = 2;
             configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(icon => reel >= 2 ? 10 : reel == 0 || icon == 10 ? 1 : icon)).ToList();
             configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1 };
@@ -1170,7 +1159,6 @@ namespace Machines.Tests
             // wedges are coins (2 and 5 bets), or its free spins' wedge (seven free spins with two frames, a prize its wheel's config knows), or its jackpot's (its major, id 2,
             // whose multiplier of the bet the start tells).
             var configuration = server.Configuration(slot450);
-            configuration.Rows = 5;
             configuration.ScattersForFreeSpins = int.MaxValue;
             configuration.WheelIcon = 9;
             configuration.WheelForIcons = 15;
@@ -2505,7 +2493,7 @@ namespace Machines.Tests
             await using var server = await GameServer.StartAsync(0, slot414);
             var configuration = server.Configuration(slot414);
             // A paid spin gives three re-spins, each winning on every line (as in its first test).
-            (configuration.Rows, configuration.ScattersForFreeSpins, configuration.ReSpinsForIcons) = (5, int.MaxValue, 0);
+            (configuration.ScattersForFreeSpins, configuration.ReSpinsForIcons) = (int.MaxValue, 0);
             configuration.ReSpinsReels.AddRange(new[] { 1, 1, 1, 2, 2 }.Select(icon => new List<int> { icon }));
             using var http = new HttpClient();
             foreach (var (route, body) in new[] { ("spin", $"{{\"betToken\": \"{configuration.Bets[0]}\", \"requestGUID\": \"1\"}}"), ("reSpin", "{\"requestGUID\": \"2\"}") })
@@ -2651,7 +2639,7 @@ namespace Machines.Tests
             await using var server = await GameServer.StartAsync(0, slot414);
             // A paid spin gives two free spins, every spin wins (as in the test above).
             var configuration = server.Configuration(slot414);
-            (configuration.Rows, configuration.FreeSpinsWon) = (5, 2);
+            configuration.FreeSpinsWon = 2;
             configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(icon => reel >= 3 ? 10 : reel == 0 || icon == 10 ? 1 : icon)).ToList();
             configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1 };
             using var http = new HttpClient();
@@ -2676,9 +2664,8 @@ namespace Machines.Tests
         /// <summary>414 started through the factory on its scene (with its re-spins' nodes and popups) and config.</summary>
         private static async Task<(GraphicsSlotGame<BaseReelsGame> Game, ILifetimeScope Scope)> StartSlot414Async(MiniGameHost host, GameServer server)
         {
-            // Its field: 5 reels of 5 rows, no free spins.
+            // Its field as the stand-in gives it: 5 reels of 5 rows; no free spins.
             var configuration = server.Configuration(414);
-            configuration.Rows = 5;
             configuration.ScattersForFreeSpins = int.MaxValue;
             ILifetimeScope machineScope = null;
             var game = await SlotFactoryTests.StartAsync(host, server, 414, typeof(Slot414Builder), new EventAggregator(), register: builder =>
@@ -2729,9 +2716,8 @@ namespace Machines.Tests
         {
             using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot367);
-            // Its field, as 414's (built on its parts): 5 reels of 5 rows, no free spins.
+            // Its field, as 414's (built on its parts), as the stand-in gives it: 5 reels of 5 rows; no free spins.
             var configuration = server.Configuration(slot367);
-            configuration.Rows = 5;
             configuration.ScattersForFreeSpins = int.MaxValue;
             ILifetimeScope machineScope = null;
             var game = await SlotFactoryTests.StartAsync(host, server, slot367, builderType, new EventAggregator(), register: builder =>
