@@ -236,6 +236,13 @@ namespace App.Tests
                 Assert.Same(container.Resolve<Game>(), ZALVETIA.Common.Model.Utils.Static.Game);
                 // The lobby's controller puts the machines' icons in its all-slots row, which scrolls.
                 Assert.NotNull(bootstrapper.Lobby.AllSlotsScrollArea);
+                // Its rows' viewport is the game view's width, and follows it as the view is sized anew (the device turned).
+                var allSlots = (ZALVETIA.Common.UI.UserInterface.LobbyCustomization.ScrollArea.LobbyCenterScrollArea)bootstrapper.Lobby.AllSlotsScrollArea;
+                Assert.Equal(1920, allSlots.ViewportSize.Width);
+                ((Android.Views.SurfaceView)container.Resolve<Game>().Platform.GameView).Holder.SetFixedSize(1080, 1920);
+                for (var i = 0; i < 100 && allSlots.ViewportSize.Width != 1080; i++)
+                    await Task.Delay(100);
+                Assert.Equal(1080, allSlots.ViewportSize.Width);
                 // Machine 52 has no packaged icon: it shows the default icon that its remote picture is downloaded into.
                 Assert.Equal(new[] { "Game51", "Game4", "Game52" }, bootstrapper.Lobby.AllSlotsHolder.Children.Select(h => h.Id));
                 // Over it, the plugin screen where a machine opens.

@@ -247,8 +247,10 @@ namespace ZALVETIA.Common.Bootstrapper
                 await container.Resolve<IDispatcher>().ToGameThreadAsync(() =>
                 {
                     container.Resolve<IComponentManager>().Add(Lobby, new ComponentOption());
-                    // Its rows scroll over the game's view; the lobby's controller puts the machines' icons in them.
+                    // Its rows scroll over the game's view, as wide as the view is each time it is sized (the device
+                    // turned); the lobby's controller puts the machines' icons in them.
                     Lobby.InitializeScrollAreas(Lobby.Game.GameView.CurrentDisplayMode.Width);
+                    Lobby.Game.GameView.DisplayModeChange += mode => Lobby.OnChangeScreenRatio(mode.Width);
                     container.Resolve<LobbyController>(new TypedParameter(typeof(LobbyV2UiControl), Lobby)).ShowMachines();
                     // The plugin screen over the lobby, where the lobby's controller opens a machine.
                     container.Resolve<IComponentManager>().Add(container.Resolve<PluginScreen>().SceneObject, new ComponentOption());
