@@ -512,11 +512,10 @@ namespace App.Tests
                 }
                 Assert.True(failed.Count == 0, string.Join("\n", failed));
 
-                // A machine whose load fails leaves its start request, which its load never awaits; one that fails (a stand-in's
-                // start answer that its machine does not read, or, sent after its servers have stopped, any) the app logs as
-                // unobserved as it is collected: they end while its servers stand, and are collected here, in this test's app,
-                // not in a later test's. Each machine read its start's answer.
-                await Task.Delay(3000);
+                // (A machine whose load fails leaves its start request, which its load never awaits; one that failed before
+                // the close (a stand-in's start answer that its machine does not read) the app logs as unobserved as it is
+                // collected: collected here, in this test's app, not in a later test's, and none is. A MAAS machine's that
+                // the close finds out ends cancelled.)
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
                 Assert.DoesNotContain(StartedApp.LoggedErrors(), error => error.Contains("UnobservedTaskException"));

@@ -113,6 +113,52 @@ namespace Machines.Tests
             }
         }
 
+        /// <summary>
+        /// The lobby's back while a MAAS machine loads, its start's request out: the close cancels the load, the start's late
+        /// answer is not handled (not made the machine's start), and the parts, never set up, hear the game's events no more.
+        /// </summary>
+        [Fact]
+        public async Task A_MAAS_machine_closed_while_its_start_is_out_handles_no_answer_and_hears_the_games_events_no_more()
+        {
+            using var host = CheckedHost();
+            await using var server = await GameServer.StartAsync(0, Machine);
+            var held = new HeldRequests { InnerHandler = new HttpClientHandler() };
+            var machineScope = new MachineScope();
+            var aggregator = new EventAggregator();
+            var game = await SlotFactoryTests.StartAsync(host, server, Machine, typeof(Slot9000Builder), aggregator, register: builder =>
+            {
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient(held, false))).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterInstance(machineScope);
+            }, loads: false);
+            // A part that listens on the machine's events from its making (the footer's win, as a machine's workers take it).
+            var win = machineScope.Scope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.WinAmount.IFooterWinAmountController>();
+            // As the program's host loads it (with the token that its close cancels), then closes it.
+            Task loading = null;
+            host.OnGameThread(() => loading = game.LoadAsync(game.CancellationTokenSource.Token));
+            host.RunUntil(() => held.Asked.Task.IsCompleted, "the start is asked");
+            host.OnGameThread(game.Dispose);
+            held.Answer.SetResult(true);
+            host.RunUntil(() => loading.IsCompleted, "the load ends");
+
+            Assert.True(loading.IsCanceled);
+            Assert.Null(machineScope.Scope.Resolve<IStartGameResponseProvider>().Current);
+            host.OnGameThread(() => aggregator.SendMessage(new ZALVETIA.Machines.Shared.Slot.Footer.DefaultUpdateWinEvent(500)));
+            Assert.Equal(0, win.CurrentWinAmount);
+        }
+
+        /// <summary>The game server's answers, each held until the test lets them go.</summary>
+        private sealed class HeldRequests : DelegatingHandler
+        {
+            public readonly TaskCompletionSource<bool> Asked = new TaskCompletionSource<bool>(), Answer = new TaskCompletionSource<bool>();
+
+            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, System.Threading.CancellationToken token)
+            {
+                Asked.TrySetResult(true);
+                await Answer.Task;
+                return await base.SendAsync(request, token);
+            }
+        }
+
         [Fact]
         public async Task The_fast_spin_button_turns_fast_spins_on_once_confirmed_and_the_next_spin_stops_at_once()
         {

@@ -149,11 +149,11 @@ namespace Machines.Tests
 
         /// <summary>
         /// Builds the machine through the factory from its package and the game server, loads it and shows it as the
-        /// plugin screen does.
+        /// plugin screen does (where it loads: else as the program's host has it before its load).
         /// </summary>
         internal static Task<GraphicsSlotGame<BaseReelsGame>> StartAsync(MiniGameHost host, GameServer server, int machine, Type builder,
             EventAggregator aggregator, IDictionary<string, string> files = null, Action<ContainerBuilder> register = null, GameSession session = null,
-            string customConfig = null, string gameConfig = null)
+            string customConfig = null, string gameConfig = null, bool loads = true)
         {
             host.Game.ScreenManager = new ScreenManager();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -223,6 +223,8 @@ namespace Machines.Tests
             // It stays paused until it has loaded, as the program's host holds it.
             game.Pause(true);
             game.GetPreloader();
+            if (!loads)
+                return Task.FromResult(game);
             // (from the game thread, as the program's host loads it, the frames running)
             host.Load(() => game.LoadAsync(CancellationToken.None), $"machine {machine} loads");
             // The plugin screen shows the game's scene, which the game's frames then update.

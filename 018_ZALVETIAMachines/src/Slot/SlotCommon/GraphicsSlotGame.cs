@@ -542,10 +542,15 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             // The machine's components (and the scope that made them) go while the scene they look their nodes up
             // in still stands: the base disposes the slot's children, the scene among them. As with their
             // Deinitialize, only where its load has set them up: a machine closed before, whose load failed or
-            // still runs, has parts with no environment, scene or start to tear down.
+            // still runs, has parts with no environment, scene or start to tear down: they are let go (they listen to the
+            // game's events no more).
             if (disposing && _isComponentsSetUp)
             {
                 _componentBuilder?.Dispose();
+            }
+            else if (disposing)
+            {
+                _componentBuilder?.ReleaseComponents();
             }
             base.Dispose(disposing);
 
@@ -722,8 +727,9 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
                 // The server call starts before endLoad is awaited, so the network round trip
                 // overlaps loading. Each retry of CallAndRepeatWhileFails runs the whole lambda
                 // again, but by then endLoad has already completed.
-                // A machine that asks for its start itself (a MAAS machine's start route) is answered by it.
-                var miniGameTask = _slotComponents.OfType<IStartGameRequestor>().FirstOrDefault()?.DoRequest()
+                // A machine that asks for its start itself (a MAAS machine's start route) is answered by it (nothing of
+                // the answer handled where the slot has been closed meanwhile, as the close cancels the load).
+                var miniGameTask = _slotComponents.OfType<IStartGameRequestor>().FirstOrDefault()?.DoRequest(cancellationToken)
                     ?? SpinFacade.StartGameAsync(_gameInfo.gameSubTypeId);
                 await endLoad;
                 return await miniGameTask;

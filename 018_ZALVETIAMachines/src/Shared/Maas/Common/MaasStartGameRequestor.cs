@@ -1,3 +1,4 @@
+using System.Threading;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Shared.Maas.Request.Configuration;
 using ZALVETIA.Machines.Shared.Maas.Request.DtoConfiguration;
@@ -28,15 +29,15 @@ namespace ZALVETIA.Machines.Shared.Maas.Common
             _startGameResponses = startGameResponses;
         }
 
-        public Task<CommonStartGameResponse> DoRequest()
+        public Task<CommonStartGameResponse> DoRequest(CancellationToken token = default)
         {
-            return _routeConfiguration.HasRoute(MaasSpinRequestor.StartRoute) ? RequestAsync() : null;
+            return _routeConfiguration.HasRoute(MaasSpinRequestor.StartRoute) ? RequestAsync(token) : null;
         }
 
-        private async Task<CommonStartGameResponse> RequestAsync()
+        private async Task<CommonStartGameResponse> RequestAsync(CancellationToken token)
         {
             var route = MaasSpinRequestor.StartRoute;
-            await _routeConfiguration.ExecuteAsync(route, _dtoConfiguration.CreateDto(route)).ConfigureAwait(false);
+            await _routeConfiguration.ExecuteAsync(route, _dtoConfiguration.CreateDto(route), token).ConfigureAwait(false);
             return _startGameResponses.Current;
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using ZALVETIA.Machines.Core.ReelNetAPI;
@@ -120,17 +121,23 @@ namespace ZALVETIA.Machines.Shared.Maas.Request.Builder
             configuration.Register(Build());
         }
 
-        private async Task<object> ExecuteAsync(object dto)
+        private async Task<object> ExecuteAsync(object dto, CancellationToken token)
         {
             try
             {
                 var response = await _request(dto is TDto typed ? typed : default).ConfigureAwait(false);
+                // A machine closed while its request was out handles nothing of the answer (nor of a failure, below).
+                token.ThrowIfCancellationRequested();
                 if (_clearGuid)
                 {
                     _requestGuidManager.Clear(_route);
                 }
 
                 return Process(response);
+            }
+            catch (Exception) when (token.IsCancellationRequested)
+            {
+                throw new OperationCanceledException(token);
             }
             catch (Exception e) when (_logExceptions)
             {
@@ -170,7 +177,7 @@ namespace ZALVETIA.Machines.Shared.Maas.Request.Builder
 
             public string NextRoute => _builder._nextRoute;
 
-            public Task<object> ExecuteAsync(object dto) => _builder.ExecuteAsync(dto);
+            public Task<object> ExecuteAsync(object dto, CancellationToken token) => _builder.ExecuteAsync(dto, token);
 
             public bool TryProcess(object response, out object result)
             {

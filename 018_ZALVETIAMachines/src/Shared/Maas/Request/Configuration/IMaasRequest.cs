@@ -1,3 +1,4 @@
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace ZALVETIA.Machines.Shared.Maas.Request.Configuration
@@ -15,7 +16,7 @@ namespace ZALVETIA.Machines.Shared.Maas.Request.Configuration
         /// </summary>
         string NextRoute { get; }
 
-        Task<object> ExecuteAsync(object dto);
+        Task<object> ExecuteAsync(object dto, CancellationToken token = default);
 
         /// <summary>An answer of this route's kind got outside its request, handled as its own answer.</summary>
         bool TryProcess(object response, out object result);

@@ -1,3 +1,4 @@
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace ZALVETIA.Machines.Shared.Maas.Request.Configuration
@@ -14,6 +15,7 @@ namespace ZALVETIA.Machines.Shared.Maas.Request.Configuration
 
         bool HasRoute(string route);
 
-        Task<object> ExecuteAsync(string route, object dto);
+        /// <summary>The route's request; where the token is cancelled while it is out, nothing of its answer is handled.</summary>
+        Task<object> ExecuteAsync(string route, object dto, CancellationToken token = default);
     }
 }

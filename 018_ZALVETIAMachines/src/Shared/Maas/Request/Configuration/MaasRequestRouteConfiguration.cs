@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using ZALVETIA.Machines.Shared.Maas.Request.Builder;
 using ZALVETIA.Machines.Shared.Maas.Response.Processing;
@@ -27,19 +28,19 @@ namespace ZALVETIA.Machines.Shared.Maas.Request.Configuration
             return route != null && _requests.ContainsKey(route);
         }
 
-        public Task<object> ExecuteAsync(string route, object dto)
+        public Task<object> ExecuteAsync(string route, object dto, CancellationToken token = default)
         {
             if (!HasRoute(route))
             {
                 throw new InvalidOperationException("No request is configured for the route " + route);
             }
 
-            return ExecuteRequestAsync(_requests[route], dto);
+            return ExecuteRequestAsync(_requests[route], dto, token);
         }
 
-        private async Task<object> ExecuteRequestAsync(IMaasRequest request, object dto)
+        private async Task<object> ExecuteRequestAsync(IMaasRequest request, object dto, CancellationToken token)
         {
-            var result = await request.ExecuteAsync(dto).ConfigureAwait(false);
+            var result = await request.ExecuteAsync(dto, token).ConfigureAwait(false);
             NextRoute = request.NextRoute ?? NextRoute;
             return result;
         }
