@@ -611,11 +611,20 @@ namespace Machines.Tests
 
             // The paid spin begins them, the machine asks for each to their end and idle; the balance the server's less the bet and
             // plus the spin's and re-spins' wins (the last re-spin's tells them all), as the session holds it; the footer shows the
-            // re-spins' win.
+            // re-spins' win, as their end popup does.
+            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
+            var endPopup = new HashSet<string>();
+            bool Seen()
+            {
+                endPopup.UnionWith(host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All).OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>()
+                    .Select(popup => popup.Node.BfSearch<TextBlockRendererNode>("win_text")?.TextRenderer.Text).Where(text => text != null));
+                return true;
+            }
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the re-spins end in idle");
+            host.RunUntil(() => Seen() && visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the re-spins end in idle");
             Assert.Equal(new[] { "Stop", "BeginRespins", "Stop", "Stop", "Stop", "EndOfRespins", "Idle" }, visited);
             var reSpinsWin = machine.GetStop().CurrentResponse.WinAmount;
+            Assert.Equal(new[] { ((long)reSpinsWin).ToString("N0", System.Globalization.CultureInfo.InvariantCulture) }, endPopup);
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins[0] + reSpinsWin, server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
             Assert.Equal(reSpinsWin, machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.WinAmount.FooterWinAmountController>().CurrentWinAmount);
@@ -653,7 +662,7 @@ namespace Machines.Tests
             files["slot/scene.object"] += "\ncontrol bowl_11 static hide\ncontrol bowl_12 static hide";
             files["slot/sounds.object"] = "control bowl_trigger_sound\nsound bowl_trigger_player @bowl_trigger_sound";
             files["slot/popups/re_spins/start_0.object"] = "control root show hide\ntext respin_text\nbutton start_button";
-            files["slot/popups/end_respins/scene.object"] = "control root show hide\ntext win_text\ntext respin_text";
+            files["slot/popups/end_respins/scene.object"] = "control root show hide\nmtext win_text\nmtext respin_text";
             return files;
         }
 

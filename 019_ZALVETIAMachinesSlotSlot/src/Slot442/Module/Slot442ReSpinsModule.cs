@@ -8,6 +8,7 @@ using ZALVETIA.Machines.Core.Sounds;
 using ZALVETIA.Machines.Shared.Popups;
 using ZALVETIA.Machines.Shared.Popups.ReSpins.Controllers;
 using ZALVETIA.Machines.Shared.Popups.ReSpins.Controllers.SingleStructure;
+using ZALVETIA.Machines.Shared.Popups.ReSpins.Data.End;
 using ZALVETIA.Machines.Shared.Popups.ReSpins.Modules.Infra;
 using ZALVETIA.Machines.Shared.Popups.ReSpins.Modules.Structure.SingleStructure;
 using ZALVETIA.Machines.Shared.Slot.Components.MovableIcons;
@@ -189,6 +190,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Module
             // below is generic over the close controller it uses.
             builder.RegisterModule(new SingleStructureReSpinsStartPopupModule(PopupClosingStructureType.Designated));
             builder.RegisterModule(new SingleStructureReSpinsEndPopupModule(PopupClosingStructureType.Designated));
+            // The end popup's data: the re-spins' accumulated win of 442's own answer.
+            builder.RegisterType<Slot442EndReSpinsPopupDataProvider>().As<IEndReSpinsPopupDataProvider>().InstancePerLifetimeScope();
 
             // ExternallyOwned: the container never disposes this close controller.
             builder.RegisterType<Slot442SingleStructureReSpinsStartPopupButtonCloseController>()
