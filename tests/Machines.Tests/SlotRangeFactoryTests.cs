@@ -1464,24 +1464,25 @@ namespace Machines.Tests
         }
 
         /// <summary>
-        /// The flight of 117's and 122's own progress panels' icons may be skipped (their panels tell it as the icons start to fly):
+        /// The flight of 117's and 122's own progress panels' icons (110's panel's items) may be skipped (their panels tell it as it starts):
         /// the footer's stop button, pressed then, skips it (the panel hears the skip and ends its flight), and the machine is idle,
         /// its spin button shown again. The footer heard none of it before: the press was a plain stop, and the flight played on.
         /// </summary>
         [Theory]
         [InlineData(117)]
         [InlineData(122)]
+        [InlineData(110)] // its view on the older scenes its test plays (no panel's items in them: none to show)
         public async Task A_machines_own_progress_panels_flight_is_skipped_by_the_footers_stop_button(int machine)
         {
             using var host = RangeHost();
-            var (icon, reel) = machine == 117 ? (12, 0) : (39, 5);
+            var (icon, reel) = machine == 117 ? (12, 0) : machine == 110 ? (13, 0) : (39, 5);
             var files = machine == 122 ? new Dictionary<string, string> { ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 42).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win")) } : null;
             // Its panel's icon on each row of one reel, none elsewhere; its bar long enough not to fill.
             void Configure(MachineConfiguration c)
             {
-                var panels = machine == 117 ? new List<int> { 12, 17 } : c.ProgressiveIcons;
+                var panels = machine == 117 ? new List<int> { 12, 17 } : machine == 110 ? new List<int> { 13 } : c.ProgressiveIcons;
                 c.Reels = c.Reels.Select(strip => strip.Where(i => !panels.Contains(i)).ToList()).ToList();
-                c.ProgressiveIds = machine == 117 ? new List<int> { 1 } : c.ProgressiveIds;
+                c.ProgressiveIds = machine == 122 ? c.ProgressiveIds : new List<int> { 1 };
                 c.ProgressiveIcons = machine == 122 ? c.ProgressiveIcons : new List<int> { icon };
                 c.ProgressiveSize = c.Rows * 10;
                 c.Reels[reel] = Enumerable.Repeat(icon, c.Rows).ToList();

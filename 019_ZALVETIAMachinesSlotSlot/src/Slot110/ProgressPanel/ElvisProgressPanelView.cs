@@ -9,6 +9,7 @@ using ReelsEngine.V2ToV3Migration;
 using Slots.Common;
 using ZALVETIA.Machines.Slot.Components.ProgressPanel;
 using ZALVETIA.Machines.Slot.Events;
+using ZALVETIA.Machines.Slot.Events.SkipEvents;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot110.ProgressPanel
 {
@@ -16,7 +17,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot110.ProgressPanel
     /// The progress panel's scene ("progress_panel": "on" while it counts, "off" while locked in free spins): its
     /// items "item_0", "item_1"... the first of which, as many as the progress, are shown. Each new item plays its
     /// "show" state as the progress grows, the panel telling the slot that its animation is open; with
-    /// WithSkipAnimation a skip ends the items' animations at once.
+    /// WithSkipAnimation it tells that they may be skipped (SkipEvents.Enabled, then Disabled), and a skip ends them at once.
     /// </summary>
     internal class ElvisProgressPanelView : IProgressPanelView
     {
@@ -77,8 +78,17 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot110.ProgressPanel
                 shown.Add(_items[index].PostStateMachineEventAsync("show"));
             }
 
+            // (While they show they may be skipped, as 117's and 122's panels tell.)
+            if (_isSkipEnabled)
+            {
+                _eventAggregator?.SendMessageAsync<Enabled>();
+            }
             await Task.WhenAny(Task.WhenAll(shown), Task.Delay(Timeout.Infinite, _skip.Token));
             _skip = null;
+            if (_isSkipEnabled)
+            {
+                _eventAggregator?.SendMessageAsync<Disabled>();
+            }
             // A full bar starts over once shown.
             if (value >= size)
             {
