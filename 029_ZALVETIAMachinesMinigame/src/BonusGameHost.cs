@@ -176,14 +176,15 @@ namespace ZALVETIA.Machines.Minigame
         }
 
         /// <summary>
-        /// The mini game registered for the machine (MiniGame{id}); null where none is. Where a machine's id names
-        /// two (14: the older video slot's V1 game and the V3 one), an older video slot plays the older plug-in.
+        /// The mini game registered for the machine (MiniGame{id}, or its name after the number, as 56's MiniGame56Hockey, found as the
+        /// lobby finds its VideoSlot56Hockey); null where none is. Where a machine's id names two (14: the older video slot's V1 game
+        /// and the V3 one), an older video slot plays the older plug-in.
         /// </summary>
         private Type MiniGameType(int subGameId, bool older)
         {
             var name = "MiniGame" + subGameId;
             return _scope.ComponentRegistry.Registrations.SelectMany(r => r.Services).OfType<TypedService>()
-                .Select(s => s.ServiceType).Where(t => t.Name == name)
+                .Select(s => s.ServiceType).Where(t => System.Text.RegularExpressions.Regex.IsMatch(t.Name, $"^{name}[A-Za-z]*$"))
                 .OrderBy(t => typeof(MiniGamePlugin).IsAssignableFrom(t) == older ? 0 : 1).FirstOrDefault();
         }
 

@@ -7,7 +7,7 @@ using Autofac.Core.Resolving.Pipeline;
 namespace ZALVETIA.Machines.Minigame
 {
     /// <summary>
-    /// The machines' mini games, each registered as its own type (MiniGame{id}, made with the bonus's start
+    /// The machines' mini games, each registered as its own type (MiniGame{id}, or with its name after the number, made with the bonus's start
     /// parameters and the services its constructor takes), and the host that plays them on a machine's bonus; each
     /// older video slot that the container makes is joined to the host (its bonus requests).
     /// </summary>
@@ -16,7 +16,7 @@ namespace ZALVETIA.Machines.Minigame
         protected override void Load(ContainerBuilder builder)
         {
             builder.RegisterAssemblyTypes(typeof(BonusGameHost).Assembly)
-                .Where(t => !t.IsAbstract && typeof(IBonusGamePlugin).IsAssignableFrom(t) && Regex.IsMatch(t.Name, @"^MiniGame\d+$"))
+                .Where(t => !t.IsAbstract && typeof(IBonusGamePlugin).IsAssignableFrom(t) && Regex.IsMatch(t.Name, @"^MiniGame\d+[A-Za-z]*$"))
                 .ExternallyOwned();
             builder.RegisterType<BonusGameHost>().SingleInstance().AutoActivate();
         }

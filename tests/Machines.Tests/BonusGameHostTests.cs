@@ -126,6 +126,63 @@ namespace Machines.Tests
         }
 
         [Fact]
+        public async Task An_older_video_slot_named_after_its_number_opens_its_mini_game_named_so()
+        {
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            await using var server = await GameServer.StartAsync(0, 56);
+            server.Configuration(56).BonusPicks = 1;
+            // (no free spins: a random scatter's would hold the bonus, not what this checks)
+            server.Configuration(56).ScattersForFreeSpins = int.MaxValue;
+            // The machine's package holds the slot's scenes and its mini game's first round (V3, as its game reads it).
+            VideoSlotPluginTests.WritePackages(host, server, 56, new Dictionary<string, string>
+            {
+                ["bonus/config.xml"] = "<MiniGame name=\"hockey\"><Rounds><Round name=\"shots\" scene=\"bonus/shots.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
+                    + "<Template value=\"item_{0}\" count=\"3\"/></Component></Components></Round></Rounds></MiniGame>",
+                ["bonus/shots.object"] = "button item_0\nbutton item_1\nbutton item_2",
+            });
+            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
+            host.Game.Render();
+
+            var aggregator = new EventAggregator();
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<MiniGamesModule>();
+            // Its video slot by its own type, as the program's machines' module registers it (VideoSlot56Hockey, found by its number).
+            builder.RegisterType<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot56Hockey>().ExternallyOwned();
+            builder.RegisterInstance(host.Game);
+            builder.RegisterInstance(host.Requests);
+            builder.RegisterInstance(aggregator).As<IEventAggregator>();
+            builder.RegisterInstance(new GameService(server.Url, () => new HttpClient())).As<IGameService>();
+            builder.RegisterInstance(new VideoSlotPluginTests.Host(host.Game)).As<IDispatcher>();
+            builder.RegisterInstance(new UserSettings(new SmartMiniGameTests.Settings()));
+            builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() });
+            using var container = builder.Build();
+            var bonusHost = container.Resolve<BonusGameHost>();
+            var plugin = container.Resolve<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot56Hockey>(new TypedParameter(typeof(IUiControlFactory),
+                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, "game56"))));
+            var finished = new Finished();
+            aggregator.AddListener(finished);
+            plugin.CreateLoadingScreen();
+            host.Load(() => plugin.CreateAsync(new ContainerNode(host.Game), new Evtero.Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, aggregator), "the plug-in is made");
+            host.OnGameThread(plugin.Start);
+
+            // Its bonus opens its mini game, MiniGame56Hockey (named after the machine's number, as its slot is), on the game; the player
+            // backs out of it, the host takes it away and the slot hears its bonus finished.
+            aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
+            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => bonusHost.MiniGame is MiniGame56Hockey && host.Game.HasComponent(bonusHost.MiniGame.Scene) || host.LoggedErrors.Count > 0,
+                "the bonus opens the machine's mini game on the game");
+            Assert.Empty(host.LoggedErrors);
+            var miniGame = bonusHost.MiniGame;
+            host.OnGameThread(() => miniGame.OnNavigateBack());
+            host.RunUntil(() => bonusHost.MiniGame == null && finished.Count == 1, "the slot hears its bonus finished");
+            Assert.False(host.Game.HasComponent(miniGame.Scene));
+            Assert.Empty(host.LoggedErrors);
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
+        [Fact]
         public void The_cards_games_bonus_opens_it_and_the_player_takes_a_seat_with_their_name_and_picture()
         {
             using var host = new MiniGameHost();
