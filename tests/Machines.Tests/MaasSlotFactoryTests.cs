@@ -147,7 +147,7 @@ namespace Machines.Tests
         }
 
         /// <summary>The game server's answers, each held until the test lets them go.</summary>
-        private sealed class HeldRequests : DelegatingHandler
+        internal sealed class HeldRequests : DelegatingHandler
         {
             public readonly TaskCompletionSource<bool> Asked = new TaskCompletionSource<bool>(), Answer = new TaskCompletionSource<bool>();
 

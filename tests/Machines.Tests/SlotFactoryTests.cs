@@ -140,6 +140,29 @@ namespace Machines.Tests
             Assert.Equal(balance, server.Balance);
         }
 
+        /// <summary>
+        /// The lobby's back while a machine loads, its start's request out: the close cancels the load and the request, whose
+        /// late answer is not handled (no bet manager made from it).
+        /// </summary>
+        [Fact]
+        public async Task A_machine_closed_while_its_start_is_out_handles_no_answer()
+        {
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, 4);
+            var held = new MaasSlotFactoryTests.HeldRequests { InnerHandler = new HttpClientHandler() };
+            var game = await StartAsync(host, server, 4, typeof(Slot4Builder), new EventAggregator(), loads: false, client: () => new HttpClient(held, false));
+            // As the program's host loads it (with the token that its close cancels), then closes it.
+            Task loading = null;
+            host.OnGameThread(() => loading = game.LoadAsync(game.CancellationTokenSource.Token));
+            host.RunUntil(() => held.Asked.Task.IsCompleted, "the start is asked");
+            host.OnGameThread(game.Dispose);
+            held.Answer.SetResult(true);
+            host.RunUntil(() => loading.IsCompleted, "the load ends");
+
+            Assert.True(loading.IsCanceled);
+            Assert.Null(game.GameFeatureManager);
+        }
+
         private sealed class AutoSpinsEnd : IListener<ZALVETIA.Machines.Slot.Events.AutoSpinEvents.End>
         {
             public bool Ended;
@@ -153,7 +176,7 @@ namespace Machines.Tests
         /// </summary>
         internal static Task<GraphicsSlotGame<BaseReelsGame>> StartAsync(MiniGameHost host, GameServer server, int machine, Type builder,
             EventAggregator aggregator, IDictionary<string, string> files = null, Action<ContainerBuilder> register = null, GameSession session = null,
-            string customConfig = null, string gameConfig = null, bool loads = true)
+            string customConfig = null, string gameConfig = null, bool loads = true, Func<HttpClient> client = null)
         {
             host.Game.ScreenManager = new ScreenManager();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -204,7 +227,7 @@ namespace Machines.Tests
             // The container lives as long as the game that its scopes serve.
             var container = containerBuilder.Build();
             session.ExperienceController = services;
-            var gameService = new GameService(server.Url, () => new HttpClient());
+            var gameService = new GameService(server.Url, client ?? (() => new HttpClient()));
             var factory = new SlotGameFactory(container, () => new GraphicsSlotGameParams
             {
                 SlotsGame = host.Game,

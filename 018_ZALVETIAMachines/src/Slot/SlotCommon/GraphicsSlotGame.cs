@@ -727,10 +727,10 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
                 // The server call starts before endLoad is awaited, so the network round trip
                 // overlaps loading. Each retry of CallAndRepeatWhileFails runs the whole lambda
                 // again, but by then endLoad has already completed.
-                // A machine that asks for its start itself (a MAAS machine's start route) is answered by it (nothing of
-                // the answer handled where the slot has been closed meanwhile, as the close cancels the load).
+                // A machine that asks for its start itself (a MAAS machine's start route) is answered by it. Either request
+                // ends cancelled where the slot is closed while it is out (the close cancels the load): nothing of it handled.
                 var miniGameTask = _slotComponents.OfType<IStartGameRequestor>().FirstOrDefault()?.DoRequest(cancellationToken)
-                    ?? SpinFacade.StartGameAsync(_gameInfo.gameSubTypeId);
+                    ?? SpinFacade.StartGameAsync(_gameInfo.gameSubTypeId, cancellationToken);
                 await endLoad;
                 return await miniGameTask;
             }, cancellationToken);

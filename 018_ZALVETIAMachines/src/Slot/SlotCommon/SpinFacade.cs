@@ -37,9 +37,9 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             _responseWrapper = responseWrapper;
         }
 
-        public Task<StartGameResponse> StartGameAsync(int subGameId)
+        public Task<StartGameResponse> StartGameAsync(int subGameId, CancellationToken token = default)
         {
-            return _gameService.StartGameAsync(subGameId);
+            return _gameService.StartGameAsync(subGameId, token);
         }
 
         public Task<StartGameResponse> StateAsync(int subGameId)

@@ -1,6 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -25,9 +26,9 @@ namespace Slots.Common.Plugin
             _createClient = createClient;
         }
 
-        public async Task<StartGameResponse> StartGameAsync(int subGameId)
+        public async Task<StartGameResponse> StartGameAsync(int subGameId, CancellationToken token = default)
         {
-            return (await Post(subGameId, "start", null)).ToObject<StartGameResponse>();
+            return (await Post(subGameId, "start", null, token)).ToObject<StartGameResponse>();
         }
 
         public async Task<SpinGameResponse> SpinAsync<TSpinResult>(int subGameId, int betId, long betValue, int linesCount,
@@ -66,13 +67,13 @@ namespace Slots.Common.Plugin
             return Post(subGameId, "bonus/cancel", null);
         }
 
-        private async Task<JObject> Post(int subGameId, string call, JObject body)
+        private async Task<JObject> Post(int subGameId, string call, JObject body, CancellationToken token = default)
         {
             using (var client = _createClient())
             using (var content = new StringContent(body?.ToString(Formatting.None) ?? "{}", Encoding.UTF8, "application/json"))
-            using (var response = await client.PostAsync($"{_serverUrl}/games/{subGameId}/{call}", content).ConfigureAwait(false))
+            using (var response = await client.PostAsync($"{_serverUrl}/games/{subGameId}/{call}", content, token).ConfigureAwait(false))
             {
-                var text = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                var text = await response.Content.ReadAsStringAsync(token).ConfigureAwait(false);
                 if (!response.IsSuccessStatusCode)
                 {
                     throw new HttpRequestException($"The game server refused {call} of game {subGameId}: {(int)response.StatusCode} {text}");

@@ -1,3 +1,4 @@
+using System.Threading;
 using System.Threading.Tasks;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Network.ApiRequests;
@@ -8,8 +9,8 @@ namespace Slots.Common.Plugin
     /// <summary>The server's game calls a machine makes; the host hands in its implementation.</summary>
     public interface IGameService
     {
-        /// <summary>Starts the game: its bets, pay table and the state to restore.</summary>
-        Task<StartGameResponse> StartGameAsync(int subGameId);
+        /// <summary>Starts the game: its bets, pay table and the state to restore (cancelled while it is out, where the token is).</summary>
+        Task<StartGameResponse> StartGameAsync(int subGameId, CancellationToken token = default);
 
         /// <summary>One spin on the bet (bet id and value per line), lines and bet multiplier given; the result is read as a TSpinResult.</summary>
         Task<SpinGameResponse> SpinAsync<TSpinResult>(int subGameId, int betId, long betValue, int linesCount,
