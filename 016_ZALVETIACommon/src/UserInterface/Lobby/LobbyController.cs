@@ -18,9 +18,9 @@ namespace ZALVETIA.Common.UserInterface.Lobby
     /// row, and opens a machine in the plugin screen when its icon is clicked (as the lobby
     /// screen's GameClicked tells) or a message asks for it (OpenMachineEvent, from a challenge's
     /// mission). A machine that is not available or still locked stays closed. The plugin screen's
-    /// back and the lobby button take the player back to the lobby. While a machine is open, the
-    /// lobby's screen under it is hidden (as a view context hides under the screen it shows): it
-    /// takes no touch and is not updated.
+    /// back takes the player back to the lobby; so would the lobby button, but while a machine is
+    /// open the lobby's screen under it, which holds that button, is hidden (as a view context hides
+    /// under the screen it shows): it takes no touch and is not updated.
     /// </summary>
     public class LobbyController : IListener<OpenMachineEvent>, IDisposable
     {
