@@ -233,6 +233,10 @@ namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
             public void RemoveListener(object listener)
             {
                 _aggregator().RemoveListener(listener);
+                lock (_listeners)
+                {
+                    _listeners.Remove(listener);
+                }
             }
 
             public void SendMessage<T>(T message) => _aggregator().SendMessage(message);
