@@ -3285,8 +3285,8 @@ namespace Machines.Tests
         /// <summary>
         /// 200's live re-spins (three, the Respin cheat's) whose first (or last, on its last reel) lands a wild down a reel off
         /// its tall wild's: the wild sticks once the game's clock has passed its delay after the reel's stop, and is drawn (its
-        /// sticky wild, 16, one a row) as each later re-spin is asked, where the stand-in keeps it on its cells (the answers
-        /// blank it, as not new); at the re-spins' end, idle, none is drawn (the last re-spin's wild stuck before the end takes
+        /// sticky wild, 16, one a row) as each later re-spin is asked, where the stand-in keeps it on its cells (each later
+        /// answer blanks it on the reels, as not new); at the re-spins' end, idle, none is drawn (the last re-spin's wild stuck before the end takes
         /// the wilds off), their win popup closed once, and the session's coins are the server's balance. A second round,
         /// landing none, draws none of the first's wilds and one tall wild (12) as each of its re-spins is asked, to idle (its
         /// start popup's animation played again: the test scene's goes back once played).
@@ -3340,6 +3340,8 @@ namespace Machines.Tests
                 host.RunUntil(() => answers.Count == 4 && answers.Last().ReSpinCount == 0 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "machine 200's re-spins end in its idle state");
                 var stuck = Enumerable.Range(0, 3).Select(line => (wildReel, line)).ToList();
                 Assert.Equal(Enumerable.Range(0, 4).Select(asking => asking > landing ? stuck : new List<(int, int)>()), asked);
+                // The wilds land on its reels once: each later re-spin's reels blank them, as not new.
+                Assert.Equal(Enumerable.Range(0, 4).Select(answer => answer == landing ? 3 : 0), answers.Select(answer => answer.ViewReels[wildReel].Count(icon => icon == wild)));
                 Assert.Empty(Drawn());
                 Assert.Single(closed);
                 var won = (long)answers.Last().WinAmount;

@@ -8,10 +8,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200
     {
         private List<List<int>> _originalReels;
 
+        // The answer before's reels as the server told them: LeaveOnlyNewWilds blanks each answer in place.
+        private List<List<int>> _previousOriginalReels;
+
         public void SaveOriginalViewReels(SpinResponse response)
         {
             // Each reel is copied, so later in-place edits of the response do not change the saved
             // grid.
+            this._previousOriginalReels = this._originalReels;
             this._originalReels = response.ViewReels.Select(x => new List<int>(x.ToArray())).ToList();
         }
 
@@ -22,12 +26,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200
 
         /// <summary>
         /// Edits response.ViewReels in place so that only wilds which were not at the same cell in
-        /// previousResponse remain; every other cell becomes 20. The two responses must have the
-        /// same reel and line sizes.
+        /// previousResponse, as saved before it was edited, remain; every other cell becomes 20. The two
+        /// responses must have the same reel and line sizes.
         /// </summary>
         public void LeaveOnlyNewWilds(SpinResponse response, SpinResponse previousResponse)
         {
             var reels = response.ViewReels;
+            var previousReels = this._previousOriginalReels ?? previousResponse.ViewReels;
 
             for (int i = 0; i < reels.Count; i++)
             {
@@ -37,7 +42,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200
                     {
                         reels[i][j] = 20;
                     }
-                    else if (previousResponse.ViewReels[i][j] == 2)
+                    else if (previousReels[i][j] == 2)
                     {
                         reels[i][j] = 20;
                     }
