@@ -255,6 +255,7 @@ namespace Machines.Tests
             host.RunUntil(() => Back() != null, "the paytable opens over the game");
             host.OnGameThread(() => Back().DoClick());
             host.RunUntil(() => Back() == null, "the paytable closes");
+            Assert.DoesNotContain(host.LoggedWarnings, warning => warning.StartsWith("Double dispose"));
         }
 
         /// <summary>A machine on the game state machine's set, its components kept for the test.</summary>

@@ -68,13 +68,16 @@ namespace Machines.Tests
             // What the code logs at error level, as the program's log targets take it.
             _errors = new XLog.TargetConfig(XLog.LogLevel.Error, new ErrorsTarget(LoggedErrors));
             XLog.LogManager.Default.Config.Configure(configs => configs.Add(_errors));
-            Evtero.Dev.Log.Handler = new EngineErrorsHandler(LoggedErrors, _engineLog);
+            Evtero.Dev.Log.Handler = new EngineErrorsHandler(LoggedErrors, LoggedWarnings, _engineLog);
         }
 
         public SlotsGame Game { get; }
 
         /// <summary>The errors (and worse) that the code logged while the host ran, one formatted entry each.</summary>
         public List<string> LoggedErrors { get; } = new List<string>();
+
+        /// <summary>The warnings that the engine logged while the host ran (its message, formatted).</summary>
+        public List<string> LoggedWarnings { get; } = new List<string>();
 
         public GameServer Server { get; private set; }
 
@@ -209,8 +212,8 @@ namespace Machines.Tests
             }
         }
 
-        /// <summary>The engine's log handler that keeps its errors (message and arguments) and hands every entry on.</summary>
-        private sealed class EngineErrorsHandler(List<string> errors, Evtero.Dev.ILogHandler next) : Evtero.Dev.ILogHandler
+        /// <summary>The engine's log handler that keeps its errors (message and arguments) and warnings and hands every entry on.</summary>
+        private sealed class EngineErrorsHandler(List<string> errors, List<string> warnings, Evtero.Dev.ILogHandler next) : Evtero.Dev.ILogHandler
         {
             public void Log(Evtero.Dev.LogLevel logLevel, string message, object[] args)
             {
@@ -219,6 +222,13 @@ namespace Machines.Tests
                     lock (errors)
                     {
                         errors.Add(string.Join("\n", args?.Prepend(message) ?? new object[] { message }));
+                    }
+                }
+                else if (logLevel == Evtero.Dev.LogLevel.Warning)
+                {
+                    lock (warnings)
+                    {
+                        warnings.Add(string.Format(message, args ?? []));
                     }
                 }
                 next?.Log(logLevel, message, args);

@@ -1324,6 +1324,8 @@ namespace Machines.Tests
 
                 Assert.True(server.Balance > GameServer.StartingBalance - 2 * bet + won, "the bonus's prize is paid");
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+                // (its popup taken away once: the engine warned of no second dispose)
+                Assert.DoesNotContain(host.LoggedWarnings, warning => warning.StartsWith("Double dispose"));
             });
         }
 
@@ -1677,6 +1679,8 @@ namespace Machines.Tests
                 Assert.False(stateMachine.ActiveStateIs(stateMachine.Idle.Id));
                 host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id), $"machine {machine} goes on to its idle state");
                 Assert.Equal(scenes, Scenes().Count);
+                // (taken away once: the engine warned of no second dispose)
+                Assert.DoesNotContain(host.LoggedWarnings, warning => warning.StartsWith("Double dispose"));
                 Assert.Equal(GameServer.StartingBalance - bet + (long)answers[0].WinAmount, server.Balance);
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
             });

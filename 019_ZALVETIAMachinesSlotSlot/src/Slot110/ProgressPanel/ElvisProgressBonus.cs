@@ -46,7 +46,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot110.ProgressPanel
             }
             finally
             {
-                _gameScene.RemoveChild(popup);
+                _gameScene.RemoveChild(popup, ComponentRemoveMode.Remove);
                 popup.Dispose();
             }
         }

@@ -44,7 +44,7 @@ namespace ZALVETIA.Machines.Shared.Popups.Paytable
         {
             if (_popup == null)
                 return;
-            _gameScene?.RemoveChild(_popup);
+            _gameScene?.RemoveChild(_popup, ComponentRemoveMode.Remove);
             _popup.Dispose();
             _popup = null;
         }

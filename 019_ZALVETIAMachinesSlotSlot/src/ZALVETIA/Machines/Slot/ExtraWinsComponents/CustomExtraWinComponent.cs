@@ -78,7 +78,7 @@ namespace ZALVETIA.Machines.Slot.ExtraWinsComponents
             {
                 if (popup != null)
                 {
-                    gameScene.RemoveChild(popup);
+                    gameScene.RemoveChild(popup, ComponentRemoveMode.Remove);
                     popup.Dispose();
                 }
                 awaiter?.Release();

@@ -76,7 +76,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             {
                 return;
             }
-            _gameScene?.RemoveChild(_popup);
+            _gameScene?.RemoveChild(_popup, ComponentRemoveMode.Remove);
             _popup.Dispose();
             _popup = null;
         }
