@@ -2190,6 +2190,29 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// Machine 212 closed (the lobby's back): its dance board's condition, made as it loads on the game's event aggregator,
+        /// hears the game's events no more (another 212's feature counts on the closed one's no longer).
+        /// </summary>
+        [Fact]
+        public async Task Slot212_closed_its_dance_boards_condition_hears_the_games_events_no_more()
+        {
+            const int machine = 212;
+            using var host = RangeHost();
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Slot212BonusBoard, Slot212BoardFiles(), null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var handled = environment.ConditionProvider.GetCondition<ZALVETIA.Machines.Shared.Slot.Common.IObservableCondition>(
+                    ZALVETIA.Machines.Slot.Slot.Slot212.Slot212Constants.DanceBoardEventsHandledCondition);
+                var events = environment.EventAggregator;
+                // As the lobby's back closes it: off the plugin screen, then disposed.
+                host.OnGameThread(() => host.Game.RemoveChild(game));
+                host.OnGameThread(game.Dispose);
+                host.OnGameThread(() => events.SendMessage(new ZALVETIA.Machines.Slot.Components.BoardGame.DanceBoardEvents.FeatureTriggered(0)));
+                Assert.True(handled.IsSatisfied());
+            });
+        }
+
+        /// <summary>
         /// Machine 200's board game: a spin that shows its dice on both hotspots (the middle row of reels 1 and 3) opens the board,
         /// whose dice throw (the server's collect) moves the token onto a bonus field; its bonus game (the collect's id) opens
         /// through the program's host, its picks play to its end on the server's prizes, its win is told, and the machine is

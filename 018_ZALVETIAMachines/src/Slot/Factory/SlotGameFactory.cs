@@ -42,6 +42,9 @@ namespace ZALVETIA.Machines.Slot.Factory
         public IAbstractSlotGame CreateSlotGame(GameSubType gameInfo, IRequestFacade requestFacade)
         {
             var parameters = _hostParameters();
+            // The machine's own event aggregator over the host's: the listeners that its parts leave on it go with the machine.
+            if (parameters.EventAggregator != null)
+                parameters.EventAggregator = new MachineEventAggregator(parameters.EventAggregator);
             var gameConfig = ReelsEngineConfigManager.GetConfig(parameters.SlotsGame, gameInfo.gameSubTypeId);
             // The machine's own services: its id, its game config, the data its parts share, the game's frames (which
             // drive the machines' game state machines) and its controls' factory (of its popups and overlays).

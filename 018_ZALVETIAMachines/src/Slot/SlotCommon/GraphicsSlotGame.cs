@@ -542,15 +542,10 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             // The machine's components (and the scope that made them) go while the scene they look their nodes up
             // in still stands: the base disposes the slot's children, the scene among them. As with their
             // Deinitialize, only where its load has set them up: a machine closed before, whose load failed or
-            // still runs, has parts with no environment, scene or start to tear down: they are let go (they listen to the
-            // game's events no more).
+            // still runs, has parts with no environment, scene or start to tear down (they are let go below).
             if (disposing && _isComponentsSetUp)
             {
                 _componentBuilder?.Dispose();
-            }
-            else if (disposing)
-            {
-                _componentBuilder?.ReleaseComponents();
             }
             base.Dispose(disposing);
 
@@ -583,6 +578,9 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
                 // Unsubscribe may already have run in OnDeinitialize. The component flag guards
                 // the second call, and removing handlers that are no longer attached does nothing.
                 Unsubscribe();
+                // The listeners that the machine's parts left on the game's events (its own event aggregator, the slot
+                // factory's MachineEventAggregator) go with it: those of parts never torn down, or made as it loaded.
+                (_eventAggregator as IDisposable)?.Dispose();
                 GlobalProviderFactory.Clear();
                 _slotComponents.Clear();
                 // Restores the orientation that the constructor changed to the slot's initial one.

@@ -78,11 +78,6 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
             return new PreloaderControl(game, _loadingScene ?? PrepareLoadingScene(resourceFactory, sceneVersion));
         }
 
-        /// <summary>Components that the builder made themselves: nothing holds them once the slot lets them go.</summary>
-        public virtual void ReleaseComponents()
-        {
-        }
-
         public abstract void Dispose();
     }
 }

@@ -39,8 +39,5 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         GameComponent PrepareLoadingScene(IResourceFactory resourceFactory, SceneVersion sceneVersion);
 
         AbstractPreloaderControl BuildPreloader(Game game, IResourceFactory resourceFactory, SceneVersion sceneVersion);
-
-        /// <summary>Lets the components go without their teardown (Dispose), where the slot's load never set them up.</summary>
-        void ReleaseComponents();
     }
 }

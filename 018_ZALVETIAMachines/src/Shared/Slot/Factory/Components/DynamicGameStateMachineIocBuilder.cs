@@ -40,10 +40,9 @@ namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
                 // start waits on, never comes on a state machine).
                 builder.Register(c => new StateMachineStartBonusComponent(true)).As<StartBonusComponent>().InstancePerLifetimeScope();
                 // The game's event aggregator, once the game has handed it on; before (the parts a module activates as the
-                // scope begins) the one the machine's scope holds, the host's that the game takes. The parts' listeners on it
-                // go with the machine (MachineEventAggregator).
-                builder.Register(c => new MachineEventAggregator(() => EventAggregator ?? bootstrapper.Scope.ResolveOptional<IEventAggregator>()))
-                    .AsSelf().As<IEventAggregator>().InstancePerLifetimeScope();
+                // scope begins) the one the machine's scope holds, the one that the game takes (the machine's own: the
+                // listeners its parts leave on it go with the machine).
+                builder.Register(c => EventAggregator ?? bootstrapper.Scope.ResolveOptional<IEventAggregator>()).As<IEventAggregator>().ExternallyOwned();
                 // The game's bet manager, which the machine's parts take: its module's (a MAAS machine's bet manager as
                 // it), else the plain one for the machine's id; it takes the start's bets when the game has started.
                 // (The game's session where the game hands it, else the program's.)
@@ -195,66 +194,6 @@ namespace ZALVETIA.Machines.Shared.Slot.Factory.Components
         {
             _components = null;
             Bootstrapper.Scope.Dispose();
-        }
-
-        /// <summary>
-        /// A machine closed before its load has set its parts up: they are not torn down (their teardown reads what the
-        /// load gives them), but they hear the game's events no more, so nothing holds them (nor the scope) any longer.
-        /// </summary>
-        public override void ReleaseComponents()
-        {
-            _components = null;
-            Bootstrapper.Scope.Resolve<MachineEventAggregator>().Dispose();
-        }
-
-        /// <summary>
-        /// The game's event aggregator as the machine's parts take it: the listeners they add (some from their construction)
-        /// are let go as the machine goes, the scope's end or its release, whether their own teardown has removed them or not.
-        /// </summary>
-        private sealed class MachineEventAggregator : IEventAggregator, System.IDisposable
-        {
-            private readonly System.Func<IEventAggregator> _aggregator;
-            private readonly System.Collections.Generic.List<object> _listeners = new System.Collections.Generic.List<object>();
-
-            public MachineEventAggregator(System.Func<IEventAggregator> aggregator)
-            {
-                _aggregator = aggregator;
-            }
-
-            public void AddListener(object listener)
-            {
-                _aggregator().AddListener(listener);
-                lock (_listeners)
-                {
-                    _listeners.Add(listener);
-                }
-            }
-
-            public void RemoveListener(object listener)
-            {
-                _aggregator().RemoveListener(listener);
-                lock (_listeners)
-                {
-                    _listeners.Remove(listener);
-                }
-            }
-
-            public void SendMessage<T>(T message) => _aggregator().SendMessage(message);
-
-            public void SendMessage<T>() where T : new() => _aggregator().SendMessage<T>();
-
-            public System.Threading.Tasks.Task SendMessageAsync<T>(T message) => _aggregator().SendMessageAsync(message);
-
-            public System.Threading.Tasks.Task SendMessageAsync<T>() where T : new() => _aggregator().SendMessageAsync<T>();
-
-            public void Dispose()
-            {
-                lock (_listeners)
-                {
-                    _listeners.ForEach(_aggregator().RemoveListener);
-                    _listeners.Clear();
-                }
-            }
         }
     }
 }
