@@ -177,15 +177,18 @@ namespace ZALVETIA.Machines.Minigame
 
         /// <summary>
         /// The mini game registered for the machine (MiniGame{id}, or its name after the number, as 56's MiniGame56Hockey, found as the
-        /// lobby finds its VideoSlot56Hockey); null where none is. Where a machine's id names two (14: the older video slot's V1 game
+        /// lobby finds its VideoSlot56Hockey; else the one plug-in in the machine's own folder, as 30's MiniGame30.MiniGame.MiniGameWaikikiTiki
+        /// and 222's Minigame222.WheelMiniGame222); null where none is. Where a machine's id names two (14: the older video slot's V1 game
         /// and the V3 one), an older video slot plays the older plug-in.
         /// </summary>
         private Type MiniGameType(int subGameId, bool older)
         {
             var name = "MiniGame" + subGameId;
-            return _scope.ComponentRegistry.Registrations.SelectMany(r => r.Services).OfType<TypedService>()
-                .Select(s => s.ServiceType).Where(t => System.Text.RegularExpressions.Regex.IsMatch(t.Name, $"^{name}[A-Za-z]*$"))
-                .OrderBy(t => typeof(MiniGamePlugin).IsAssignableFrom(t) == older ? 0 : 1).FirstOrDefault();
+            var types = _scope.ComponentRegistry.Registrations.SelectMany(r => r.Services).OfType<TypedService>()
+                .Select(s => s.ServiceType).Where(typeof(IBonusGamePlugin).IsAssignableFrom).ToList();
+            var inFolder = types.Where(t => MiniGamesModule.InMachineFolder(t, name)).ToList();
+            return types.Where(t => System.Text.RegularExpressions.Regex.IsMatch(t.Name, $"^{name}[A-Za-z]*$"))
+                .OrderBy(t => typeof(MiniGamePlugin).IsAssignableFrom(t) == older ? 0 : 1).FirstOrDefault() ?? (inFolder.Count == 1 ? inFolder[0] : null);
         }
 
         public void Dispose()

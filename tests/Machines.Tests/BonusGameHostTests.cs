@@ -183,6 +183,73 @@ namespace Machines.Tests
         }
 
         [Fact]
+        public async Task An_older_video_slots_bonus_opens_the_mini_game_of_its_machines_folder()
+        {
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            await using var server = await GameServer.StartAsync(0, 30);
+            // (its three characters' prizes)
+            (server.Configuration(30).BonusPicks, server.Configuration(30).BonusPrizes) = (1, 3);
+            // (no free spins: a random scatter's would hold the bonus, not what this checks)
+            server.Configuration(30).ScattersForFreeSpins = int.MaxValue;
+            // The machine's package holds the slot's scenes and its mini game's round (three items, one pick), its config the common one.
+            var round = "bonus/round/";
+            VideoSlotPluginTests.WritePackages(host, server, 30, new Dictionary<string, string>
+            {
+                ["loading/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}",
+                [round + "scene.object"] = SmartMiniGameTests.Scene(Enumerable.Range(0, 3).Select(item => SmartMiniGameTests.Object(round, "button", $"item{item}", "item"))
+                    .Concat(Enumerable.Range(0, 3).Select(prize => SmartMiniGameTests.Object(round, "text", $"prize{prize}"))).ToArray()),
+                [round + "item.json"] = SmartMiniGameTests.StateMachine("static"),
+                [round + "actions.json"] = SmartMiniGameTests.Actions,
+                // (its intro, over the round, with its play button)
+                ["bonus/intro/scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object("bonus/intro/", "button", "playBtn")),
+                ["bonus/intro/actions.json"] = SmartMiniGameTests.Actions,
+            }, new Dictionary<string, string>
+            {
+                ["bonus/config.xml"] = "<bonus><round><item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/><item name=\"PicksAvailable\" value=\"1\"/>"
+                    + "<item name=\"PrizeTextPattern\" value=\"prize{0}\"/></round></bonus>"
+            }, placeholders: new[] { "scatter.placeholder" });
+            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
+            host.Game.Render();
+
+            var aggregator = new EventAggregator();
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<MiniGamesModule>();
+            builder.RegisterType<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot30>().ExternallyOwned();
+            builder.RegisterInstance(host.Game);
+            builder.RegisterInstance(host.Requests);
+            builder.RegisterInstance(aggregator).As<IEventAggregator>();
+            builder.RegisterInstance(new GameService(server.Url, () => new HttpClient())).As<IGameService>();
+            builder.RegisterInstance(new VideoSlotPluginTests.Host(host.Game)).As<IDispatcher>();
+            builder.RegisterInstance(new UserSettings(new SmartMiniGameTests.Settings()));
+            builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() });
+            using var container = builder.Build();
+            var bonusHost = container.Resolve<BonusGameHost>();
+            var plugin = container.Resolve<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot30>(new TypedParameter(typeof(IUiControlFactory),
+                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, "game30"))));
+            var finished = new Finished();
+            aggregator.AddListener(finished);
+            plugin.CreateLoadingScreen();
+            host.Load(() => plugin.CreateAsync(new ContainerNode(host.Game), new Evtero.Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, aggregator), "the plug-in is made");
+            host.OnGameThread(plugin.Start);
+
+            // Its bonus opens its mini game, the one of its machine's folder (MiniGame30's MiniGameWaikikiTiki, named after no number), on
+            // the game; the player backs out of it, the host takes it away and the slot hears its bonus finished.
+            aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
+            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => bonusHost.MiniGame is ZALVETIA.Machines.Minigame.MiniGame30.MiniGame.MiniGameWaikikiTiki && host.Game.HasComponent(bonusHost.MiniGame.Scene)
+                || host.LoggedErrors.Count > 0, "the bonus opens the machine's mini game on the game");
+            Assert.Empty(host.LoggedErrors);
+            var miniGame = bonusHost.MiniGame;
+            host.OnGameThread(() => miniGame.OnNavigateBack());
+            host.RunUntil(() => bonusHost.MiniGame == null && finished.Count == 1, "the slot hears its bonus finished");
+            Assert.False(host.Game.HasComponent(miniGame.Scene));
+            Assert.Empty(host.LoggedErrors);
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
+        [Fact]
         public void The_cards_games_bonus_opens_it_and_the_player_takes_a_seat_with_their_name_and_picture()
         {
             using var host = new MiniGameHost();
