@@ -10,8 +10,8 @@ namespace ZALVETIA.Machines
 {
     /// <summary>
     /// The older machines' popups (pay table, bonus recovery, free spins results): the scene its config names, read
-    /// from the slot's package (or from the lobby's content), in the scene 2.0 form when the config says so and the
-    /// first form otherwise. Its close button, or the player's back, closes it: Close tells the slot, which removes
+    /// from the slot's package (or from the lobby's content, in its newer form), in the scene 2.0 form when the config
+    /// says so and the first form otherwise. Its close button, or the player's back, closes it: Close tells the slot, which removes
     /// its scene and disposes it.
     /// </summary>
     public class Popup : IDisposable
@@ -30,7 +30,10 @@ namespace ZALVETIA.Machines
             ContentManager = config.IsSceneFromLobbyPackage
                 ? commonContentManager
                 : CompositeContentManager.Build(game, commonContentManager, config.Package, true);
-            _scene = IsV2Scene
+            // A scene of the lobby's package is in the lobby's newer form (a node, as the bonus recovery's popup reads it).
+            _scene = config.IsSceneFromLobbyPackage
+                ? ContentManager.Load<Evtero.Scene.V3.AbstractNode>(config.SceneFile)
+                : IsV2Scene
                 ? new Evtero.Scene.V2.Builders.V2.SceneBuilder(game, ContentManager)
                     .BuildSceneObject<SceneObject>("root", ContentManager.Load<Evtero.Resource.Scene.V2.SceneResource>(config.SceneFile))
                 : new Evtero.Scene.V1.Builders.V1.SceneBuilder()

@@ -3730,7 +3730,7 @@ namespace Machines.Tests
         }
 
         /// <summary>The spins the player made on the server before leaving the machine, as its game asks them: the last one's result.</summary>
-        private static async Task<Slots.Common.API.Model.Machine.SpinResult> PlayedSpinsAsync(GameServer server, int machine, params Slots.Common.Network.ApiRequests.ApiRequest.Cheat[] cheats)
+        internal static async Task<Slots.Common.API.Model.Machine.SpinResult> PlayedSpinsAsync(GameServer server, int machine, params Slots.Common.Network.ApiRequests.ApiRequest.Cheat[] cheats)
         {
             var service = new GameService(server.Url, () => new HttpClient());
             var start = await service.StartGameAsync(machine);

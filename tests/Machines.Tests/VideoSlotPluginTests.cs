@@ -103,6 +103,45 @@ namespace Machines.Tests
             host.OnGameThread(plugin.Destroy);
         }
 
+        /// <summary>
+        /// A video slot whose bonus the player left under way (the start's answer tells it not completed): as it comes to idle it
+        /// offers to go on with it in its restore popup (`BonusRecovery.object`, a scene of the lobby's newer form); its PLAY asks
+        /// the host for the bonus, restored, and the popup closes.
+        /// </summary>
+        [Fact]
+        public async Task A_video_slots_bonus_left_under_way_is_offered_in_its_restore_popup_whose_play_asks_for_it()
+        {
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            await using var server = await GameServer.StartAsync(0, Machine);
+            server.Configuration(Machine).ScattersForFreeSpins = int.MaxValue;
+            WritePackages(host, server, Machine, new Dictionary<string, string>
+            {
+                ["BonusRecovery.object"] = "button PlayBtn\ntext BtnName @PlayBtn\ntext TitleText\ntext line0\ntext line1\nbutton CloseBtn",
+            });
+            // The bonus spin, before the player left.
+            await SlotRangeFactoryTests.PlayedSpinsAsync(server, Machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus);
+            host.Game.Render();
+            var plugin = new VideoSlotPlugin(host.Game, Machine, new GameService(server.Url, () => new HttpClient()),
+                new Slots.Common.DeviceInfo.UserSettings(new Settings()), new GameSession { SessionInfo = new SessionInfo() }, new Host(host.Game),
+                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{Machine}")));
+            var asked = new List<MinigameStartParams>();
+            plugin.StartBonusGameRequest += (s, e) => asked.Add(e.StartParams);
+            Make(host, plugin, new EventAggregator());
+            OnScreen(host, plugin);
+            host.OnGameThread(plugin.Start);
+
+            Evtero.Scene.V3.Widgets.ButtonNode Play() => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(
+                (Evtero.Scene.V2.SceneObject)plugin.Scene, "PlayBtn") as Evtero.Scene.V3.Widgets.ButtonNode;
+            host.RunUntil(() => Play() != null || host.LoggedErrors.Count > 0, "the restore popup shows");
+            Assert.Empty(host.LoggedErrors);
+            host.OnGameThread(Play().DoClick);
+            Assert.True(Assert.Single(asked).IsRestored);
+            host.RunUntil(() => Play() == null, "the restore popup closes");
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
         [Fact]
         public async Task Machine_3s_respins_the_server_grants_show_their_background_and_play_free_to_idle()
         {
