@@ -486,10 +486,11 @@ namespace App.Tests
                 Directory.CreateDirectory(storage);
                 WritePackage(storage, "game_common", new Dictionary<string, string> { ["slot/nre/default_config.json"] = "{}" });
                 WritePackage(storage, "game", new Dictionary<string, string>());
-                // What the lobby opens a machine with (LobbyController's createMachine), and what closes it (its Dispose).
+                // What the lobby opens a machine with (LobbyController's createMachine) and shows it on, and what closes it.
                 var createMachine = container.Resolve<Func<GameSubType, IPlugin>>();
                 var factory = (ZALVETIA.Machines.Slot.Factory.SlotGameFactory)container.Resolve<ZALVETIA.Machines.Slot.Factory.ISlotGameFactory>();
                 var dispatcher = container.Resolve<IDispatcher>();
+                var screen = container.Resolve<PluginScreen>();
                 var failed = new List<string>();
                 foreach (var machine in PlayedMachines)
                 {
@@ -503,7 +504,9 @@ namespace App.Tests
                     {
                         var made = (GraphicsSlotGame<BaseReelsGame>)await dispatcher.ToGameThreadAsync(() => createMachine(new GameSubType { gameSubTypeId = machine }));
                         Assert.Equal($"Slot{machine}Builder", factory.BuilderType(machine).Name);
-                        await dispatcher.ToGameThreadAsync(made.Dispose);
+                        // As the lobby shows it (on the plugin screen) and its back closes it (off the screen, then disposed).
+                        await dispatcher.ToGameThreadAsync(() => screen.Initialize(made, null));
+                        await dispatcher.ToGameThreadAsync(() => { screen.Deinitialize(); made.Dispose(); });
                     }
                     catch (Exception e)
                     {

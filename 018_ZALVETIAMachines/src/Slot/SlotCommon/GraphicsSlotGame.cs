@@ -109,6 +109,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         private bool _isComponentsSubscribed;
         private bool _isComponentsInitialized;
         private bool _isComponentsSetUp;
+        private bool _isComponentsLoaded;
         protected IUiControlFactory _uiFactory;
         protected Size _topPanelSize;
         private TaskCompletionSource<bool> _isReadyToRun = new TaskCompletionSource<bool>();
@@ -351,6 +352,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
                 component.SetGameEnvironment(_gameEnviroment);
                 component.Load(_loadContext);
             }
+            _isComponentsLoaded = true;
 
             // The upgrade button is initialized after every component has loaded and before any
             // state machine is initialized.
@@ -520,9 +522,14 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             ((IMarshaller)Game.Platform.GameThreadEnvironment).Marshal(() =>
             {
                 DeinitializeComponents();
-                foreach (ISlotComponent component in _slotComponents)
+                // As they are deinitialized, unloaded only where the load has loaded them: a slot whose load failed before
+                // (the lobby's back on it takes it off the plugin screen) has components with no environment to unload from.
+                if (_isComponentsLoaded)
                 {
-                    component.Unload(_loadContext);
+                    foreach (ISlotComponent component in _slotComponents)
+                    {
+                        component.Unload(_loadContext);
+                    }
                 }
                 // The preloader is detached and released before the base deinitialization. It is
                 // deactivated only after Unsubscribe.
