@@ -1661,6 +1661,8 @@ namespace Machines.Tests
                     machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
             }, files: Slot421Files(), session: session, customConfig: Slot421Config, gameConfig: Slot442GameConfig);
 
+            // Its game asks the screen for the orientation its builder factory starts it in.
+            Assert.Equal(Slots.Common.Screen.GameOrientation.Portrait, host.Game.ScreenManager.Orientation);
             // Its generic state machine rests at idle on the start its route answered, its prize bar's carts on the start's belt.
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             Assert.True(machine.ActiveStateIs("Idle"));

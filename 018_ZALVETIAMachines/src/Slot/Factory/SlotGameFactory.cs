@@ -21,8 +21,9 @@ namespace ZALVETIA.Machines.Slot.Factory
 {
     /// <summary>
     /// The machines' plug-in factory: a machine's game is built by the builder that the builders'
-    /// module registers for its id (each builder as its own type, so it is found by its name), in a
-    /// lifetime scope of its own, over a reels game on the machine's reels engine config. The game is
+    /// module registers for its id (each builder as its own type, so it is found by its name; made by its folder's
+    /// builder factory where it has one, which also gives the orientation its game starts in), in a lifetime scope of
+    /// its own, over a reels game on the machine's reels engine config. The game is
     /// the machine's own slot game where its folder holds one (49's, 111's, 128's, 182's), else the common one; the reels
     /// game a progressive one where its folder holds a progressive component (54's).
     /// </summary>
@@ -60,12 +61,28 @@ namespace ZALVETIA.Machines.Slot.Factory
                     builder.RegisterInstance(parameters.EventAggregator).As<IEventAggregator>().ExternallyOwned();
             });
             var builderType = BuilderType(gameInfo.gameSubTypeId);
-            parameters.ComponentsBuilder = (ICommonComponentsBuilder)machineScope.Resolve(builderType,
+            var builderFactory = BuilderFactory(builderType.Assembly, gameInfo.gameSubTypeId);
+            parameters.ComponentsBuilder = builderFactory?.Create(machineScope) ?? (ICommonComponentsBuilder)machineScope.Resolve(builderType,
                 new TypedParameter(typeof(SlotBootstrapper), new SlotBootstrapper(machineScope)));
             parameters.GameInfo = new GameInfo { gameSubTypeId = gameInfo.gameSubTypeId };
             parameters.RequestFacade = requestFacade;
             parameters.ReelsGame = ReelsGame(builderType.Assembly, gameInfo.gameSubTypeId, gameConfig);
-            return (IAbstractSlotGame)Activator.CreateInstance(SlotGameType(builderType.Assembly, gameInfo.gameSubTypeId), parameters);
+            var game = (IAbstractSlotGame)Activator.CreateInstance(SlotGameType(builderType.Assembly, gameInfo.gameSubTypeId), parameters);
+            // The orientation the machine's builder factory starts its game in (its params, which the game asks, give none).
+            if (builderFactory != null)
+                parameters.SlotsGame.ScreenManager.Orientation = builderFactory.InitialOrientation;
+            return game;
+        }
+
+        /// <summary>
+        /// The builder factory of the machine's folder (a MAAS machine's SlotNNNMaasBuilderFactory), which makes its builder
+        /// over its scope, else none.
+        /// </summary>
+        private static IComponentsBuilderFactory BuilderFactory(System.Reflection.Assembly machines, int gameSubTypeId)
+        {
+            var type = machines.GetTypes().FirstOrDefault(t => !t.IsAbstract && typeof(IComponentsBuilderFactory).IsAssignableFrom(t)
+                && t.Namespace == $"ZALVETIA.Machines.Slot.Slot.Slot{gameSubTypeId}");
+            return type == null ? null : (IComponentsBuilderFactory)Activator.CreateInstance(type);
         }
 
         /// <summary>
