@@ -121,6 +121,8 @@ namespace ZALVETIA.Machines
                         break;
                     }
                 case ConfigurationSectionType.PaytableMap:
+                // The video slot's paytable reads its buttons' names under the name of its section.
+                case ConfigurationSectionType.IconsPaytable:
                     {
                         m_paytableMap.TryGetValue(key, out keyNum);
                         break;

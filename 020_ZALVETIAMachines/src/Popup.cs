@@ -39,7 +39,11 @@ namespace ZALVETIA.Machines
                 : new Evtero.Scene.V1.Builders.V1.SceneBuilder()
                     .BuildScene(game, ContentManager, ContentManager.Load<Evtero.Resource.Scene.V1.SceneResource>(config.SceneFile));
             var closeButton = string.IsNullOrEmpty(config.CloseBtnName) ? null : _scene.FindById(config.CloseBtnName);
-            closeButton?.SubscribeOnClicked(() => FireClose());
+            // A first-form (V1) button tells its click as the release that ends its press.
+            if (closeButton is Evtero.Scene.V1.Widgets.AbstractButton firstFormButton)
+                firstFormButton.Up += (button, begin, end) => FireClose();
+            else
+                closeButton?.SubscribeOnClicked(() => FireClose());
             container?.AddChild(_scene);
         }
 

@@ -142,6 +142,51 @@ namespace Machines.Tests
             host.OnGameThread(plugin.Destroy);
         }
 
+        /// <summary>
+        /// The footer's paytable button opens the video slot's paytable (`slot/paytable/scene.object`, V1, its buttons the
+        /// names the plug-in gives where its config names none) on its first page; its next button turns to the second; its
+        /// close button takes it off and the bet controls come back.
+        /// </summary>
+        [Fact]
+        public async Task A_video_slots_paytable_opens_from_its_footer_turns_its_pages_and_closes_to_idle()
+        {
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            await using var server = await GameServer.StartAsync(0, Machine);
+            WritePackages(host, server, Machine, new Dictionary<string, string>
+            {
+                ["Footer/sceneFooter.object"] = "text win_text\ntext total_bet_text\ncontrol win_holder\nbutton spin_button\nbutton stop_button\n"
+                    + "button increase_button\nbutton decrease_button\nbutton paytable_button",
+                ["slot/paytable/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {" + string.Join(", ",
+                    new[] { "page1", "page2", "back.button", "next.button", "backtogame.button" }.Select(id =>
+                        $"\"{id}\": {{\"type\": \"{(id.EndsWith(".button") ? "button" : "placeholder")}\", \"parent\": \"root\", \"size\": {{\"w\": 100, \"h\": 100}}}}")) + "}}",
+            });
+            host.Game.Render();
+            var plugin = new VideoSlotPlugin(host.Game, Machine, new GameService(server.Url, () => new HttpClient()),
+                new Slots.Common.DeviceInfo.UserSettings(new Settings()), new GameSession { SessionInfo = new SessionInfo() }, new Host(host.Game),
+                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{Machine}")));
+            Make(host, plugin, new EventAggregator());
+            OnScreen(host, plugin);
+            host.OnGameThread(plugin.Start);
+            var frames = 0;
+            host.RunUntil(() => ++frames > 1, "the machine is idle");
+
+            host.OnGameThread(plugin.Footer.SlotFooter.PaytableButton.DoClick);
+            var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
+            Evtero.Scene.V2.SceneObject Find(string id) => scene.FindById<Evtero.Scene.V2.SceneObject>(id);
+            Assert.True(Find("page1").Visible);
+            Assert.False(Find("page2").Visible);
+            Assert.True(plugin.Footer.SlotFooter.IncreaseButton.Disabled);
+            Touch(host, Find("next.button"));
+            Assert.False(Find("page1").Visible);
+            Assert.True(Find("page2").Visible);
+            Touch(host, Find("backtogame.button"));
+            Assert.Null(Find("page1"));
+            Assert.False(plugin.Footer.SlotFooter.IncreaseButton.Disabled);
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
         [Fact]
         public async Task Machine_3s_respins_the_server_grants_show_their_background_and_play_free_to_idle()
         {
