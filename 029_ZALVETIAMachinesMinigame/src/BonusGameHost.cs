@@ -96,7 +96,9 @@ namespace ZALVETIA.Machines.Minigame
                     Log.Error("No mini game for machine " + subGameId);
                     return;
                 }
+                // (A game that takes its machine's id, as 184's and 156's, is handed the machine's.)
                 MiniGame = (IBonusGamePlugin)_scope.Resolve(type, new TypedParameter(typeof(MinigameStartParams), startParams),
+                    new NamedParameter("subGameId", subGameId), new NamedParameter("miniGameId", subGameId),
                     new ResolvedParameter((p, c) => p.ParameterType == typeof(IContentManager), (p, c) => CompositeContentManager.Build(_game, "game_common")));
                 await PlayAsync((dynamic)MiniGame, over);
             }

@@ -1861,6 +1861,38 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// A mini game that takes its machine's id (156's pick game, as 153's, 184's and 213's do): the spin's bonus opens it on the
+        /// game, the player's back closes it and the machine is back in its idle state. (The host made it with no id before: it
+        /// logged "The bonus game failed" and the machine went on.)
+        /// </summary>
+        [Fact]
+        public async Task Slot156_bonus_opens_its_pick_game_which_takes_the_machines_id()
+        {
+            using var host = RangeHost();
+            var files = new Dictionary<string, string>
+            {
+                ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds><Round name=\"pick\" scene=\"bonus/pick.object\"/></Rounds></MiniGame>",
+                ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, 15).Select(item => $"button item_{item}")),
+            };
+            await StartAndSpinAsync(host, 156, Builders[156], new Feature(default, c => c.BonusPrizeTable = true, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                using var container = BonusGamesContainer(host, environment, server);
+                var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+
+                host.RunUntil(() => bonusHost.MiniGame is ZALVETIA.Machines.Minigame.MiniGame156.MiniGame156 && host.Game.HasComponent(bonusHost.MiniGame.Scene)
+                    || host.LoggedErrors.Count > 0, "the bonus opens the machine's pick game on the game");
+                Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
+                var miniGame = bonusHost.MiniGame;
+                host.OnGameThread(() => miniGame.OnNavigateBack());
+                host.RunUntil(() => bonusHost.MiniGame == null && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the machine is back in its idle state");
+                Assert.False(host.Game.HasComponent(miniGame.Scene));
+            });
+        }
+
+        /// <summary>
         /// A bonus game that wins free spins: the spin's bonus opens the machine's game, whose picks win them, and the slot plays
         /// them to their end, back in its idle state with the session's coins the server's balance; the machine then opens again.
         /// </summary>
