@@ -172,8 +172,8 @@ namespace Machines.Tests
             },
             // The magnifier that flies over the substituted icons (an older scene: its root's states).
             [53] = new Dictionary<string, string> { ["slot/lupa.object"] = "control root default show hide" },
-            // 93's fall sound (a player in its node).
-            [93] = new Dictionary<string, string> { ["slot/sounds.object"] = "control collapsing\nsound collapsing_player @collapsing" },
+            // 93's fall sound (a player in its node) and its wins' sound (its falls' plans wait for it).
+            [93] = new Dictionary<string, string> { ["slot/sounds.object"] = "control collapsing\nsound collapsing_player @collapsing\nsound win" },
             // 94's dancers' holders on its reels, their scenes (the ordinary one, 1, and the free spins', 2, with its show),
             // the last reel's wild anticipation, the girl's sounds (a player in each) and the reels' stop sound.
             [94] = new Dictionary<string, string>
@@ -3757,6 +3757,29 @@ namespace Machines.Tests
                 {
                     Assert.Equal(new[] { true, false }, answers.Select(answer => answer.ProceedEvaluation));
                     Assert.Equal(GameServer.StartingBalance - bet + answers.Sum(answer => answer.WinAmount), server.Balance);
+                };
+            }));
+        }
+
+        /// <summary>
+        /// 93's free-fall reels game plays its falls: an answer whose evaluation goes on explodes its wins, and the next
+        /// answer's icons fall into their places (every cell wins here, so the reels end on that answer's view).
+        /// </summary>
+        [Fact]
+        public async Task Slot93_answer_whose_evaluation_goes_on_explodes_its_wins_and_the_next_answers_icons_fall_in()
+        {
+            MachineConfiguration configuration = null;
+            List<List<int>> Strips(int icon) => Enumerable.Repeat(Enumerable.Repeat(icon, 10).ToList(), 5).ToList();
+            await PlayFeatureAsync(93, new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin, c => (configuration = c).Reels = Strips(5), null, game =>
+            {
+                var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                // (the fall's answer: other icons)
+                stateMachine.Stop.Exited += () => configuration.Reels = stateMachine.Stop.CurrentResponse.ProceedEvaluation ? Strips(6) : configuration.Reels;
+                return (server, bet) =>
+                {
+                    var view = game.ResponseWrapper.SpinResult.viewReels;
+                    Assert.All(view.Take(3).SelectMany(row => row), icon => Assert.Equal(6, icon));
+                    Assert.Equal(view.Take(3), Enumerable.Range(0, 3).Select(row => Enumerable.Range(0, 5).Select(reel => game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, row)).ToList()));
                 };
             }));
         }
