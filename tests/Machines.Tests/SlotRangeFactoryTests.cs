@@ -153,6 +153,12 @@ namespace Machines.Tests
         /// <summary>The files a machine loads beside those all the machines load, by machine.</summary>
         private static readonly Dictionary<int, Dictionary<string, string>> OwnFiles = new Dictionary<int, Dictionary<string, string>>
         {
+            // Its reels' anticipation frames and their videos.
+            [51] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder 500x300\n" + string.Join("\n", Enumerable.Range(0, 5)
+                    .Select(reel => $"control reel_{reel}_anticipation_0 start stop\ncontrol reel_{reel}_anticipation_0_video start stop")),
+            },
             // Its engine's holder (its touch area's cheat place), its lines and its reels' stop sound.
             [189] = new Dictionary<string, string>
             {
@@ -3647,6 +3653,37 @@ namespace Machines.Tests
             }));
         }
 
+        /// <summary>Machine 51's anticipation: a reel that shows the icon its config anticipates plays its frame and the frame's video.</summary>
+        [Fact]
+        public async Task Slot51_reels_that_show_its_anticipated_scatter_play_their_frame_and_its_video()
+        {
+            // (The reels engine's configs are kept by machine for the process: 51's, which other tests give none of its
+            // anticipation, is read anew for this one and after it.)
+            var configs = (System.Collections.IDictionary)typeof(ZALVETIA.Machines.VideoSlot.VideoSlot.ReelsEngineConfigManager)
+                .GetField("sm_configs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            configs.Remove(51);
+            try
+            {
+                // Its first two reels all scatters (10), the others none: each of the two anticipates the third.
+                await PlayFeatureAsync(51, new Feature(default, c => c.Reels = c.Reels.Select((strip, reel) => reel < 2 ? strip.Select(_ => 10).ToList()
+                    : strip.Where(icon => icon != 10).ToList()).ToList(), null, game =>
+                {
+                    var started = new List<string>();
+                    foreach (var frame in new[] { "reel_1_anticipation_0", "reel_1_anticipation_0_video" })
+                    {
+                        var scene = ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).SlotScene;
+                        ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(scene, frame).StateMachine
+                            .FindStateById<Evtero.Fsm.BaseState>("start").Entered += () => started.Add(frame);
+                    }
+                    return (server, bet) => Assert.Equal(new[] { "reel_1_anticipation_0", "reel_1_anticipation_0_video" }, started.Distinct().OrderBy(frame => frame));
+                }));
+            }
+            finally
+            {
+                configs.Remove(51);
+            }
+        }
+
         /// <summary>A win's random multiplier (the server's): the machine plays it over the win, pays the multiplied win and tells it.</summary>
         [Theory]
         [InlineData(113)] // its character shoots the multipliers up to it, which flies to the footer
@@ -3839,6 +3876,8 @@ namespace Machines.Tests
                     : machine == 200 ? "{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
                     // (162's stops, as 163's, take each engine's anticipator; its config anticipates its scatter, 0, twice.)
                     : machine == 162 ? "{\"anticipationConfig\": {\"anticipationIcons\": [0, 0], \"anticipationReels\": [[0, 1, 2, 3, 4], [0, 1, 2, 3, 4]], \"minIconsForWin\": [3, 3]}}"
+                    // (51's anticipates its scatter, 10.)
+                    : machine == 51 ? "{\"anticipationConfig\": {\"anticipationIcons\": [10], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
                     // (158's anticipation counts its sevens, 1 and 13, on its reels 0, 2 and 4.)
                     // (94's and 96's anticipators are their config's, one for each anticipation icon: their scatters, 1; 94's
                     // anticipated stop reads its first, a composite with its icon's anticipation.)

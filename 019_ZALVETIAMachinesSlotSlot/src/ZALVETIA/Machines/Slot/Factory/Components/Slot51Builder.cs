@@ -2,6 +2,7 @@ using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.SlotCommon;
+using ZALVETIA.Machines.Slot.Slot.Slot51;
 using ContentSystem.Scenes;
 using Evtero;
 using ReelsEngine.BaseGame;
@@ -42,6 +43,12 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         /// </summary>
         protected override void BuildWildActivatorComponent()
         {
+        }
+
+        protected override void BuildAnticipatorsActivatorComponent()
+        {
+            // Each reel's anticipation plays its frame and its video.
+            _components.Add(new Slot51AnticipatorsActivatorComponent());
         }
 
         protected override void BuildGameLogicComponent()
