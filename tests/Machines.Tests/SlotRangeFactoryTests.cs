@@ -2703,19 +2703,25 @@ namespace Machines.Tests
         }
 
         /// <summary>
-        /// Machine 174's free spins selector: a cheat's scatters open its choice of free spins (the server's, told as a mini game's
-        /// scatter), the player's pick reveals each choice's free spins, the picked ones start, held by their popup, play with no
-        /// input and end, and the machine is back in idle, every spin's win paid; a second scatter's choice plays the same.
+        /// A machine's free spins selector: a cheat's scatters open its choice of free spins (the server's, told as a mini game's
+        /// scatter), the player's pick reveals each choice's free spins, the picked ones start (174's held by their popup), play
+        /// with no input and end, and the machine is back in idle, every spin's win paid; a second scatter's choice plays the same.
         /// </summary>
-        [Fact]
-        public async Task Slot174_free_spins_selector_plays_the_picked_free_spins_to_their_end_each_time()
+        [Theory]
+        [InlineData(174)]
+        [InlineData(92)] // (older scenes) its pick shows each choice's free spins
+        [InlineData(151)] // (older scenes) its pick of seven
+        public async Task A_free_spins_selector_plays_the_picked_free_spins_to_their_end_each_time(int machine)
         {
-            const int machine = 174;
             using var host = RangeHost();
-            // Its popup's three choices (each its free spins' text), each picked plays "win", the others "dim".
+            // Its popup's choices (each its free spins' text), each picked plays "win", the others "dim" (92's by the choice's id);
+            // 92's instruction plays the pick, 151's boost opens.
+            var items = machine == 151 ? 7 : 3;
+            var scene = string.Join("\n", Enumerable.Range(0, items).Select(item => $"button item_{item} win dim up win_0 win_1 win_2 dim_0 dim_1 dim_2\n"
+                + $"text freespin_text @item_{item}\ntext result @item_{item}"));
             var files = new Dictionary<string, string>
             {
-                ["slot/popups/scatter/scene.object"] = string.Join("\n", Enumerable.Range(0, 3).Select(item => $"button item_{item} win dim\ntext freespin_text @item_{item}")),
+                ["slot/popups/scatter/scene.object"] = scene + "\ncontrol instruction anim\ncontrol boostOpen default show",
             };
             // Three scatters open the choice, which gives no free spins of its own: its choices 2, 3 or 4 free spins. No scatters
             // on the strips: the cheat's alone (three drawn in a free spin would open the choice again, which this picks once a round).
@@ -2743,8 +2749,12 @@ namespace Machines.Tests
                     Action pick = null;
                     host.RunUntil(() => (pick = FindButton(host.Game, "item_1")) != null, $"the {round} choice shows");
                     host.OnGameThread(pick);
-                    host.RunUntil(() => freeSpins.Start != null, $"the {round} picked free spins start");
-                    host.OnGameThread(freeSpins.Start.Release);
+                    if (machine == 174)
+                    {
+                        // (174's own selector holds the picked free spins by their start popup; the others begin them at once.)
+                        host.RunUntil(() => freeSpins.Start != null, $"the {round} picked free spins start");
+                        host.OnGameThread(freeSpins.Start.Release);
+                    }
                     host.RunUntil(() => freeSpins.End != null, $"the {round} free spins end");
                     host.OnGameThread(freeSpins.End.Awaiter.Release);
                     host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id), $"the {round} free spins end in its idle state");
