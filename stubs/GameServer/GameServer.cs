@@ -853,7 +853,7 @@ namespace StandIns
                             // The room picked pays nothing: its picks follow (their prizes coins), then one more ends the game.
                             state.BonusRooms = false;
                             rooms = state.BonusValues;
-                            state.BonusPicksLeft = (int)levelAmount + 2;
+                            state.BonusPicksLeft = (int)levelAmount + (configuration.BonusRoomEndsOnItsPicks ? 1 : 2);
                             state.BonusValues = BonusPrizes(configuration, state, configuration.BonusPrizes);
                             levelAmount = 0;
                         }
@@ -924,7 +924,7 @@ namespace StandIns
                         // (The prize table: each prize's id, its index, coins; each pick's coins.)
                         ["bonusPrizeMessages"] = configuration.BonusPrizeTable ? new JArray(values.Select((v, i) => new JObject { ["id"] = i, ["type"] = configuration.BonusPrizeType })) : null,
                         ["bonusGamePrizes"] = configuration.BonusPrizeTable ? new JArray(state.BonusPicksMade.Select(pick => values[pick.Prize])) : null,
-                        ["zIcons"] = new JArray(values.Select((v, i) => new JObject { ["position"] = i, ["value"] = v })),
+                        ["zIcons"] = configuration.BonusRevealedAtEnd && !finished ? null : new JArray(values.Select((v, i) => new JObject { ["position"] = i, ["value"] = v })),
                         ["fatures"] = new JArray(configuration.ScatterChoices.Select(c => new JObject { ["freeSpins"] = c[0], ["freeSpinsMultiplier"] = c[1] })),
                         ["amount"] = state.BonusAmount,
                         ["levelAmount"] = levelAmount,

@@ -552,6 +552,12 @@ namespace StandIns
         public bool ScatterPicks;
 
         /// <summary>
+        /// Whether the bonus tells its items' prizes (zIcons) only on the answer that ends it, the reveal of the items not picked:
+        /// 19's game reads a start that tells them as a bonus under way.
+        /// </summary>
+        public bool BonusRevealedAtEnd;
+
+        /// <summary>
         /// Whether the pick among the scatters wins the machine's bonus game: the prizes its pick draws tell the picked scatter's
         /// as the bonus game (-1, as the selectable video slots read it), which pays nothing and leaves the bonus open for the
         /// mini game.
@@ -564,6 +570,9 @@ namespace StandIns
         /// follow, each paying coins, then one more (a last room's) ends the game.
         /// </summary>
         public int BonusRoomPicks;
+
+        /// <summary>Whether a room's picks end the game, no last room's pick after them (40's presents).</summary>
+        public bool BonusRoomEndsOnItsPicks;
 
         /// <summary>
         /// When not 0: ScattersForFreeSpins or more of this icon anywhere win the FreeSpinsWon free spins, not the scatters, told

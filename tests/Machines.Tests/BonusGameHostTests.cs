@@ -343,6 +343,131 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// An older game of a lobby and its rooms (older scenes), opened by its machine's bonus: the lobby's pick names the room (the
+        /// server's room picks), the room's round plays its picks to the server's end, each paid, and the win popup tells the bonus's win,
+        /// which the host pays; its back button closes it.
+        /// </summary>
+        [Theory]
+        [InlineData(19, "item")] // the hunter's round (its fails allowed, the room's picks), on its own scene: the items not picked revealed at its end
+        [InlineData(40, "btn")] // the falling presents (the room's gifts), on the lobby's scene, which the lobby's executor hands it
+        public void An_older_bonus_plays_its_lobby_and_the_picked_rooms_round_to_its_win(int machine, string pick)
+        {
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            var (files, config) = RoomsGamePackage(machine);
+            host.WritePackage(machine, files);
+            host.WritePackage($"game{machine}_common", new Dictionary<string, string> { ["bonus/config.xml"] = config });
+            host.OpenBonusAsync(machine, picks: 1).Wait();
+            // Its three rooms, each its picks (19's hunter's fails allowed, 40's gifts), their prizes three.
+            var configuration = host.Server.Configuration(machine);
+            (configuration.BonusRoomPicks, configuration.BonusPrizes, configuration.BonusFinishedState) = (machine == 19 ? 1 : 2, 3, "CLOSED");
+            // (19's items' prizes told as its end reveals them: a start that tells them is a bonus under way; 40's room ends on its gifts)
+            (configuration.BonusRevealedAtEnd, configuration.BonusRoomEndsOnItsPicks) = (machine == 19, machine == 40);
+            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
+            host.Game.Render();
+            var balance = host.Server.Balance;
+
+            var aggregator = new EventAggregator();
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<MiniGamesModule>();
+            builder.RegisterInstance(host.Game);
+            builder.RegisterInstance(host.Requests);
+            builder.RegisterInstance(aggregator).As<IEventAggregator>();
+            builder.RegisterInstance(host.GameService);
+            builder.RegisterInstance(new VideoSlotPluginTests.Host(host.Game)).As<IDispatcher>();
+            using var container = builder.Build();
+            var bonusHost = container.Resolve<BonusGameHost>();
+            var paid = new List<long>();
+            aggregator.AddListener(new Paid(paid));
+
+            host.OnGameThread(() => aggregator.SendMessage(new SlotEvents.OnBonus(new ReelsEngine.Awaiter<bool>(true), new MinigameStartParams { SubGameId = machine })));
+            host.RunUntil(() => bonusHost.MiniGame?.GetType().Name == $"MiniGame{machine}" && host.Game.HasComponent(bonusHost.MiniGame.Scene) || host.LoggedErrors.Count > 0,
+                "the bonus opens the machine's mini game");
+            Assert.Empty(host.LoggedErrors);
+            var scene = (SceneObject)bonusHost.MiniGame.Scene;
+            SmartMiniGameTests.Tap(host, scene, "item1");
+            // The room's picks, each once it can be touched (40's presents as they fall), until the win shows.
+            Evtero.Scene.V2.Widgets.Button target = null;
+            bool Next() => (target = scene.FindByType<Evtero.Scene.V2.Widgets.Button>().FirstOrDefault(button => button.Id.StartsWith(pick) && button.Visible
+                && button.IsTouchable && button != scene.FindById<SceneObject>("item1"))) != null;
+            while (scene.FindById<SceneObject>("back.button") == null)
+            {
+                host.RunUntil(() => Next() || scene.FindById<SceneObject>("back.button") != null || host.LoggedErrors.Count > 0, "a pick can be made or the win shows");
+                Assert.Empty(host.LoggedErrors);
+                if (target == null)
+                    break;
+                var before = host.Server.Balance;
+                SmartMiniGameTests.Tap(host, (SceneObject)target.Parent, target.Id);
+                host.RunUntil(() => host.Server.Balance > before || host.LoggedErrors.Count > 0, target.Id + " is paid");
+                Assert.Empty(host.LoggedErrors);
+            }
+            host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("totalwin.text") != null || host.LoggedErrors.Count > 0, "the win is shown");
+            Assert.Empty(host.LoggedErrors);
+            var won = host.Server.Balance - balance;
+            Assert.True(won > 0);
+            Assert.Equal(won.ToString("N0"), scene.FindById<BitmapTextSceneObject>("totalwin.text").TextRenderer.Text);
+            SmartMiniGameTests.Tap(host, scene, "back.button");
+            host.RunUntil(() => bonusHost.MiniGame == null, "the game closes");
+            Assert.Equal(new[] { won }, paid);
+            Assert.Empty(host.LoggedErrors);
+        }
+
+        /// <summary>
+        /// The lobby-and-rooms games' packages (V2 scenes, blank placeholders with the nodes their code looks up; each state a short step)
+        /// and their configs: the lobby's three items (their picked and other states); 19's hunter's round (its items, the state its
+        /// picks play, the hunter's levels, its fails' counter: f{max}_{fails}); 40's presents (their boxes' falls) and their prizes,
+        /// on the lobby's scene, which its executor's CreateRound hands them; the win popup. Names no file gives invented.
+        /// </summary>
+        private static (Dictionary<string, string> Files, string Config) RoomsGamePackage(int machine)
+        {
+            const string Round = "bonus/round/", Win = "bonus/win/";
+            static string Text(string id) => $"{{\"type\": \"text\", \"properties\": {{\"Id\": \"{id}\"}}}}";
+            static string Root(string machine, params string[] children) => $"{{\"root\": {{\"type\": \"scene\", \"animation\": \"{Round}actions.json\", "
+                + $"\"statemachine\": \"{Round}{machine}.json\", \"children\": [{string.Join(", ", children)}]}}}}";
+            static IEnumerable<string> Items(string folder) => Enumerable.Range(0, 3).Select(item => SmartMiniGameTests.Object(folder, "button", $"item{item}", "item"));
+            const string Lobby = "<intro><item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/>"
+                + "<win><state state=\"picked\" value=\"0\"/></win><lose><state state=\"other\" value=\"0\"/></lose></intro>";
+            var files = new Dictionary<string, string>
+            {
+                ["loading/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}",
+                [Round + "actions.json"] = SmartMiniGameTests.Actions,
+                [Win + "scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object(Win, "button", "back.button"), Text("totalwin.text")),
+                [Win + "actions.json"] = SmartMiniGameTests.Actions,
+            };
+            if (machine == 19)
+            {
+                const string Intro = "bonus/intro/";
+                files[Intro + "scene.object"] = SmartMiniGameTests.Scene(Items(Intro).ToArray());
+                files[Intro + "item.json"] = SmartMiniGameTests.StateMachine("picked", "other");
+                files[Intro + "actions.json"] = SmartMiniGameTests.Actions;
+                files[Round + "scene.object"] = SmartMiniGameTests.Scene(Items(Round).Concat(new[] { "after_pick", "lovec", "fails" }
+                    .Select(id => SmartMiniGameTests.Object(Round, "sceneObject", id, id))).ToArray());
+                files[Round + "item.json"] = SmartMiniGameTests.StateMachine("win", "lose", "win_dim", "lose_dim");
+                files[Round + "after_pick.json"] = SmartMiniGameTests.StateMachine("default", "win", "lose");
+                files[Round + "lovec.json"] = SmartMiniGameTests.StateMachine("lvl1", "lvl2", "lvl3", "win");
+                files[Round + "fails.json"] = SmartMiniGameTests.StateMachine("f1_0", "f1_1");
+                return (files, "<bonus>" + Lobby + "<round><item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/>"
+                    + "<item name=\"FailPattern\" value=\"fails\"/><item name=\"FailStatePattern\" value=\"f{0}_{1}\"/><win><state state=\"win\" value=\"0\"/></win>"
+                    + "<lose><state state=\"lose\" value=\"0\"/></lose></round></bonus>");
+            }
+            files[Round + "scene.object"] = SmartMiniGameTests.Scene(Items(Round).Append(Text("gifts_text")).Append(Text("win.text")).ToArray());
+            files[Round + "item.json"] = SmartMiniGameTests.StateMachine("picked", "other");
+            files[Round + "present.object"] = Root("falling", SmartMiniGameTests.Object(Round, "button", "btn"), SmartMiniGameTests.Object(Round, "sceneObject", "present_box", "present"));
+            files[Round + "present.json"] = SmartMiniGameTests.StateMachine(Enumerable.Range(0, 6).Select(present => "present_" + present).Append("default").ToArray());
+            files[Round + "falling.json"] = SmartMiniGameTests.StateMachine("fall");
+            files[Round + "result.object"] = Root("result", Text("prize"));
+            files[Round + "result.json"] = SmartMiniGameTests.StateMachine("anim", "static");
+            files["bonus/round1/configStates.xml"] = "<root><linkedState Name=\"GotoNextRound\"><paralleldata><data eventId=\"{0}\" elementId=\"{1}\"/></paralleldata>"
+                + "<paralleldata><data type=\"DynamicAction\" name=\"CreateRound\"/></paralleldata></linkedState></root>";
+            return (files, "<bonus>" + Lobby + "<round><item name=\"WinPattern\" value=\"win.text\"/></round></bonus>");
+        }
+
+        private sealed class Paid(List<long> paid) : IListener<SlotEvents.UpdateUserBalance>
+        {
+            public void Handle(SlotEvents.UpdateUserBalance message) => paid.Add(message.Count);
+        }
+
+        /// <summary>
         /// MiniGame8's package: its loading screen, its intro, its lobby of three choices and its board of fifteen photos (V1 scenes:
         /// the objects it looks up), blank sprites for its photos and hearts, and its tweens (a visible step of half a second each).
         /// </summary>

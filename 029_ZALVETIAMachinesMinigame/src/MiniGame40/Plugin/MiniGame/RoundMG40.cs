@@ -176,6 +176,12 @@ namespace ZALVETIA.Machines.Minigame.MiniGame40.Plugin.MiniGame
                 IsNeedAddScene = true;
                 AllowShowPresents = true;
             }
+            else
+            {
+                // The lobby's scene, handed over, gets the popups that base.Create makes: its finish popup shows there.
+                PopupRound = new PopupsRound();
+                PopupRound.Create(this, Game, contentManager, m_configReader);
+            }
             
             InitTextPattern(response);
 
