@@ -40,7 +40,9 @@
 // and chips (ScatValues: see MachineConfiguration.ReSpinsChips), a paid spin's InstantWin (see
 // MachineConfiguration.InstantWinIcon), its progressions' ProgressUpdate (see MachineConfiguration.ProgressCheckPoints), where the machine has orbs its OrbMode and the bowls' and
 // multiplier's Milestones ({NAME: {Total}}) and MilestonesUpdate ({NAME: {Added, Total}}), where the machine has belt awards the
-// belts' coin prizes its scatters won (BeltAwards: see MachineConfiguration.BeltAwards)}; the field is row by row, as
+// belts' coin prizes its scatters won (BeltAwards: see MachineConfiguration.BeltAwards), where the machine has frames and coins a paid
+// spin's frames by bet, coins and their awards (FramesByBetInfo, also told by the start, CoinIconReplacement, CoinsAward: see
+// MachineConfiguration.FrameIcon)}; the field is row by row, as
 // the classic routes' view (the machines' route providers turn it reel by reel); the payload's keys are "lineIndex:win"
 // (the line's id as the classic routes number it, 0 for the scatters) and its positions
 // "line,reel" (the icon's row and reel); the scatters that give free spins are in
@@ -111,6 +113,8 @@ namespace StandIns
                     ["JackpotWheel"] = new JArray(configuration.WheelIcons.Select((icon, id) => new JObject { ["Id"] = id, ["JackpotId"] = icon.Value.Jackpot,
                         ["IconId"] = icon.Key, ["MultiplierId"] = icon.Value.Multiplier })),
                     ["AwardZone"] = state.MaasAnswer?["AwardZone"] ?? AwardZone(configuration),
+                    // The frames by bet (see MachineConfiguration.FrameIcon).
+                    ["FramesByBetInfo"] = configuration.FrameIcon != 0 ? FramesByBet(configuration, state) : null,
                     ["BeltsConfig"] = configuration.BeltPrizes > 0 ? new JObject { ["BgBelt"] = Belt(configuration), ["FsBelt"] = Belt(configuration),
                         ["SfsBelt"] = Belt(configuration) } : null,
                     // The orbs' kind while its mini game or free spins are in play, the bowls' milestones and their steps (one an orb).
@@ -148,6 +152,44 @@ namespace StandIns
         private static JArray Belt(MachineConfiguration configuration) => new JArray(Enumerable.Range(1, configuration.BeltPrizes)
             .Select(position => new JObject { ["PrizeType"] = "Coins", ["Multiplier"] = position, ["Position"] = position }));
 
+        /// <summary>
+        /// A paid spin's frames and coins (see MachineConfiguration.FrameIcon): its coins on frames spread over the frames joined to them,
+        /// each cell's coin drawn and paid in its win; its frame icons frame their cells. Told: the frames with the coins' still, which
+        /// the coins then take, the coins and their awards by the frames' levels.
+        /// </summary>
+        private JObject FramesAndCoins(MachineConfiguration configuration, MachineState state, JObject spin)
+        {
+            var reels = configuration.Reels.Count;
+            string Position(int cell) => $"{cell / reels},{cell % reels}";
+            int Icon(int cell) => (int)spin["viewReels"][cell / reels][cell % reels];
+            var frames = state.Frames.TryGetValue(state.LastBet, out var held) ? held : state.Frames[state.LastBet] = new Dictionary<int, int>();
+            var reached = frames.Keys.Where(cell => Icon(cell) == configuration.CoinIcon).OrderBy(cell => cell).ToList();
+            for (var i = 0; i < reached.Count; i++)
+                reached.AddRange(frames.Keys.Where(cell => !reached.Contains(cell) && Math.Abs(cell / reels - reached[i] / reels) + Math.Abs(cell % reels - reached[i] % reels) == 1).ToList());
+            var coins = reached.ToDictionary(cell => cell, _ => configuration.CoinValues.Keys.ElementAt(_random.Next(configuration.CoinValues.Count)));
+            foreach (var cell in Enumerable.Range(0, reels * configuration.Rows).Where(cell => Icon(cell) == configuration.FrameIcon))
+                frames[cell] = frames.GetValueOrDefault(cell) + 1;
+            var win = reached.Sum(cell => configuration.CoinValues[coins[cell]] * state.LastBet * frames[cell]);
+            spin["winAmount"] = (long)spin["winAmount"] + win;
+            _balance += win;
+            var told = new JObject
+            {
+                ["FramesByBetInfo"] = FramesByBet(configuration, state),
+                ["CoinIconReplacement"] = reached.Count > 0 ? new JArray(reached.OrderBy(cell => cell).Select(cell => new JObject { ["Position"] = Position(cell),
+                    ["Replacement"] = new JObject { ["From"] = Icon(cell), ["To"] = coins[cell] } })) : null,
+                ["CoinsAward"] = reached.Count > 0 ? new JArray(reached.GroupBy(cell => frames[cell]).OrderBy(level => level.Key).Select(level => new JObject
+                    { ["Multiplier"] = level.Key, ["Positions"] = new JArray(level.OrderBy(cell => cell).Select(Position)) })) : null
+            };
+            foreach (var cell in reached)
+                frames.Remove(cell);
+            return told;
+        }
+
+        /// <summary>The frames by bet (see MachineConfiguration.FrameIcon), each at its cell ("line,reel").</summary>
+        private static JArray FramesByBet(MachineConfiguration configuration, MachineState state) => new JArray(state.Frames.Where(bet => bet.Value.Count > 0)
+            .Select(bet => new JObject { ["Bet"] = bet.Key, ["FramesInfo"] = new JArray(bet.Value.OrderBy(frame => frame.Key).Select(frame => new JObject
+                { ["Position"] = $"{frame.Key / configuration.Reels.Count},{frame.Key % configuration.Reels.Count}", ["Level"] = frame.Value })) }));
+
         /// <summary>The belts' coin prizes over a spin's scatters' reels (see MachineConfiguration.BeltAwards), paid in its win.</summary>
         private JArray BeltAwards(MachineConfiguration configuration, MachineState state, JObject spin, bool free)
         {
@@ -165,7 +207,7 @@ namespace StandIns
 
         private static JArray ScatIcons(MachineConfiguration configuration) => new JArray(new JObject { ["IconId"] = configuration.ScatterIcon,
             ["Value"] = configuration.Prizes.TryGetValue(configuration.ScatterIcon, out var prizes) ? prizes.Max() : 0 }, configuration.ReSpinsStickyIcons
-            .Where(icon => icon.Value > 0).Select(icon => new JObject { ["IconId"] = icon.Key, ["Value"] = icon.Value }));
+            .Where(icon => icon.Value > 0).Concat(configuration.CoinValues).Select(icon => new JObject { ["IconId"] = icon.Key, ["Value"] = icon.Value }));
 
         /// <summary>The re-spins' sticky icons held that carry values (see MachineConfiguration.ReSpinsIconValues), cell by cell.</summary>
         private static IEnumerable<(int Cell, string Type, int Value)> HeldValues(MachineConfiguration configuration, MachineState state) => state.HeldIcons
@@ -414,6 +456,7 @@ namespace StandIns
                         }
 
                         var beltAwards = BeltAwards(configuration, state, spin, free);
+                        var coins = !free && !reSpin && configuration.FrameIcon != 0 ? FramesAndCoins(configuration, state, spin) : null;
                         // (a paid spin's instant win, see MachineConfiguration.InstantWinIcon)
                         var instantWin = !free && !reSpin && spin["viewReels"].SelectMany(row => row).Count(icon => (int)icon == configuration.InstantWinIcon)
                             >= configuration.InstantWinForIcons ? configuration.InstantWinPrize * state.LastBet : 0;
@@ -423,6 +466,8 @@ namespace StandIns
                         if (instantWin > 0)
                             answer["InstantWin"] = instantWin;
                         answer["BeltAwards"] = beltAwards;
+                        foreach (var told in coins ?? new JObject())
+                            answer[told.Key] = told.Value;
                         // (a re-spin tells the re-spins' win since the spin that gave them, as its ReSpinAccumulatedWin and, outside free
                         // spins, as their AccumulatedWin too; the spin that gives re-spins tells them won)
                         if (reSpin)

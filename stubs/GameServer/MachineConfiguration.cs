@@ -217,6 +217,18 @@ namespace StandIns
         /// </summary>
         public Dictionary<string, int> SpinMilestones = new Dictionary<string, int>();
 
+        /// <summary>
+        /// A MAAS machine's frames and coins (450's), where not 0: each FrameIcon that a paid spin shows frames its cell at the spin's
+        /// bet (level 1, one more where framed); each CoinIcon it lands on a frame spreads over the frames joined to it (one step along
+        /// a reel or row, as 450's coins spread), each of their cells turned into a coin of CoinValues (icon: its value, told in the
+        /// start's ScatIcons), drawn, that pays its value times the bet times its frame's level, the frame taken. The answers tell the
+        /// frames by bet (FramesByBetInfo: [{Bet, FramesInfo: [{Position, Level}]}], a spin's with its coins' frames still), a spin's
+        /// coins (CoinIconReplacement: [{Position, Replacement: {From, To}}]) and their awards by level (CoinsAward: [{Multiplier, Positions}]).
+        /// </summary>
+        public int FrameIcon;
+        public int CoinIcon;
+        public Dictionary<int, int> CoinValues = new Dictionary<int, int>();
+
         /// <summary>The features the server tells beside each result, by trigger type (a denomination's bet ids, DENOMINATION).</summary>
         public Dictionary<string, List<object>> Features = new Dictionary<string, List<object>>();
 

@@ -1198,6 +1198,76 @@ namespace Machines.Tests
             Assert.Empty(errors.Errors);
         }
 
+        [Fact]
+        public async Task Slot450s_coins_landed_on_its_frames_spread_over_them_and_pay_their_prizes_to_idle()
+        {
+            const int slot450 = 450;
+            using var host = CheckedHost();
+            await using var server = await GameServer.StartAsync(0, slot450);
+            // Its field as Slot450_built_...'s, no free spins; a paid spin's frame icons (14) down reel 1 frame its cells at the bet, and the
+            // next spin's coin (12) on one of them spreads over the five, each a coin of value 3 (its icon, 20, invented).
+            var configuration = server.Configuration(slot450);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            (configuration.FrameIcon, configuration.CoinIcon, configuration.CoinValues) = (14, 12, new Dictionary<int, int> { [20] = 3 });
+            configuration.Reels[1] = new List<int> { 14 };
+            ILifetimeScope machineScope = null;
+            var errors = new FeatureErrors();
+            // Its frames', frame icons' and coins' scenes (their states and nodes their controls'; a coin's arrows one a rhombus side).
+            var files = Slot450Files();
+            files["slot/sticky/frame.object"] = "control root level_1_static";
+            files["slot/sticky/frame_icon.object"] = "control root anim default";
+            files["slot/sticky/coin.object"] = "control root jump show_prize win_prize hide_prize\nmtext coin_txt\nmtext multiplier_txt"
+                + string.Concat(new[] { "n", "ne", "se", "s", "sw", "nw" }.Select(side => $"\ncontrol coin_{side} show"));
+            files["slot/popups/start_slot/scene.object"] = "control root *start";
+            var game = await SlotFactoryTests.StartAsync(host, server, slot450, typeof(Slot450Builder), new EventAggregator(), register: builder =>
+            {
+                // As the program registers them: its game, its feature errors' stream and the plugin screen that shows the machine.
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
+                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: files, customConfig: Slot450Config, gameConfig: Slot442GameConfig);
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var (visited, wins) = Slot409Watched(machine, "Stop");
+            // (a spin's end: its way from the regular spin to idle, whose workers show its frames and coins, over)
+            var ended = 0;
+            ((Evtero.Fsm.AbstractTransition)machineScope.Resolve<ZALVETIA.Machines.Core.BaseGame.GenericStateMachine.IStateMachineTransitionHolder>().GetTransition(
+                ZALVETIA.Machines.Core.BaseGame.GenericStateMachine.TransitionIndex.FromType<ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions.RegularSpinToIdle<SpinResponse>>(
+                "RegularSpin", "Idle"))).Finished += () => ended++;
+            var frames = machineScope.ResolveNamed<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>("FramesStickyController");
+            var coins = machineScope.ResolveNamed<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>("CoinsStickyController");
+            var prices = new HashSet<(Evtero.Point, string)>();
+            bool Idle(int spins)
+            {
+                prices.UnionWith(coins.ExistingPositions.Select(cell => (cell, coins.GetIcon<ZALVETIA.Machines.Slot.Slot.Slot450.Features.Coins.UI.Slot450CoinUiControl>(cell)
+                    .Node.BfSearch<Evtero.Scene.V3.MultilineBitmapTextNode>("coin_txt").TextRenderer.Text)).Where(coin => !string.IsNullOrEmpty(coin.Item2)));
+                return ended == spins && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle);
+            }
+
+            // The first spin frames reel 1's cells; the second's coin spreads over them, each coin showing its price (its value times the
+            // bet), paid in the spin's win, and the frames they took are gone; the balance the server's, as the session holds it.
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => Idle(1), "the first spin ends in idle");
+            var reel1 = Enumerable.Range(0, 5).Select(row => new Evtero.Point(1, row)).ToList();
+            Assert.Equal(reel1, frames.ExistingPositions.OrderBy(cell => cell.Y));
+            configuration.Reels[1] = new List<int> { 12, 1, 2, 3, 4 };
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => Idle(2), "the second spin ends in idle");
+            Assert.Equal(reel1.Select(cell => (cell, (3 * configuration.Bets[0]).ToString())), prices.OrderBy(coin => coin.Item1.Y));
+            Assert.Empty(frames.ExistingPositions);
+            var spin = machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot450.Model.Slot450MaasSpinModel>>().Current;
+            Assert.Equal(5, spin.CoinIconReplacements.Count);
+            Assert.Equal(GameServer.StartingBalance - 2 * configuration.Bets[0] + wins[0] + wins[1], server.Balance);
+            Assert.True(wins[1] >= 5 * 3 * configuration.Bets[0]);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+            Assert.Empty(errors.Errors);
+            Assert.Empty(host.LoggedErrors);
+        }
+
         [Theory]
         [InlineData(false, false, false, false)]
         [InlineData(true, false, false, false)]
@@ -2931,7 +3001,7 @@ namespace Machines.Tests
             // Its character (idle animations far apart, past the test's end), its frames' and coins' holders.
             + "character: {CharacterId: \"character\", CharacterIdleAnimationCount: 1, AnimationDuration: 1000, IdleAnimationMinInterval: 600000, "
             + "IdleAnimationMaxInterval: 600000}, frames: {FramesHolder: \"frames_holder\", FramesUpgradeHolder: \"frames_holder\", "
-            + "FramesIconHolder: \"frames_holder\"}, coins: {CoinsHolder: \"coins_holder\"}, "
+            + "FramesIconHolder: \"frames_holder\"}, coins: {CoinsHolder: \"coins_holder\", CoinId: 12}, "
             // Its wheel's nodes, its fake wedges and its idle time before it spins itself (the machines' config is read once a slot).
             + "wheel: {SpinButtonId: \"wheel_spin_button\", SpinButtonActiveStateId: \"on\", SpinButtonDisabledStateId: \"off\", RegularWheelContentId: \"wheel\", "
             + "SuperWheelContentId: \"wheel\", PrizeCoinTextId: \"coins_text\", RegularWheelPrizeFakeReelsCount: 3, SuperWheelPrizeFakeReelsCount: 3, PrizesShownCount: 1, "

@@ -45,6 +45,8 @@ namespace ZALVETIA.Machines.Slot
             // A cancellation token handed with the names fills no placeholder.
             var names = args.Where(a => !(a is CancellationToken)).ToArray();
             var control = (T)Activator.CreateInstance(typeof(T), Load(attribute.GetResourceName(names)));
+            // (its nodes looked up first, as the program's factory does: 450's coin reads them as it initializes, before its base)
+            control.InitializeComponentsOnce();
             control.Initialize();
             return control;
         }

@@ -4,8 +4,8 @@ namespace ZALVETIA.Machines.Shared.Slot
 {
     /// <summary>
     /// A step from one cell of the field to a neighbour; its value is the name a scene's state event is made
-    /// of (442's sticky icons post "upgrade_{value}"; 450's rhombus coins face one of the last six). The values are
-    /// invented: no file names them.
+    /// of (442's sticky icons post "upgrade_{value}"; 450's rhombus coins face one of the last six, their values the
+    /// coin's "coin_" nodes' suffixes, as its control names them). The first eight's values are invented: no file names them.
     /// </summary>
     public enum Direction
     {
@@ -25,17 +25,17 @@ namespace ZALVETIA.Machines.Shared.Slot
         RightDown,
         [Value("left_down")]
         LeftDown,
-        [Value("top")]
+        [Value("n")]
         Top,
-        [Value("bottom")]
+        [Value("s")]
         Bottom,
-        [Value("top_right")]
+        [Value("ne")]
         TopRight,
-        [Value("top_left")]
+        [Value("nw")]
         TopLeft,
-        [Value("bottom_right")]
+        [Value("se")]
         BottomRight,
-        [Value("bottom_left")]
+        [Value("sw")]
         BottomLeft
     }
 }

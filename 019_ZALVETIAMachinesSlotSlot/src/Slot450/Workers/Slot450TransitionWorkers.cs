@@ -57,10 +57,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Workers
         
         public Task DoWorkAsync(CancellationToken token)
         {
-            // The button is left untouched if fast spin is enabled, or if neither a coin award nor
-            // a frame update applies. It is locked only when at least one of those two is
-            // satisfied.
-            if (_isFastSpinCondition.IsSatisfied() || (!_isCoinAwardCondition.IsSatisfied() && !_isFrameUpdateCondition.IsSatisfied()))
+            // The button is left untouched if fast spin is enabled, if it was never made (the
+            // player's fast spin feature off), or if neither a coin award nor a frame update
+            // applies. It is locked only when at least one of those two is satisfied.
+            if (_isFastSpinCondition.IsSatisfied() || !_fastSpinButtonController.ResourcesInitialized
+                || (!_isCoinAwardCondition.IsSatisfied() && !_isFrameUpdateCondition.IsSatisfied()))
             {
                 return Task.CompletedTask;
             }

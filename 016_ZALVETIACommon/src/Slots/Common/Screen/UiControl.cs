@@ -49,10 +49,10 @@ namespace Slots.Common.Screen
         }
 
         /// <summary>
-        /// Looks up the control's nodes once: the control factory does so before it initializes a
-        /// control, since many controls initialize themselves without the base.
+        /// Looks up the control's nodes once: the control factories (the program's and the slots') do so
+        /// before they initialize a control, since many controls initialize themselves without the base.
         /// </summary>
-        internal void InitializeComponentsOnce()
+        public void InitializeComponentsOnce()
         {
             if (_componentsInitialized)
             {
