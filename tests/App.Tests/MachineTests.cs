@@ -194,6 +194,12 @@ namespace App.Tests
         [InlineData(14, V2Loading)]
         // Its own slot (Slot21) and its songs (slot/sounds/song_0 to song_5, blank), one a spin.
         [InlineData(21, V2Loading)]
+        // Their own slots: 17's (its own lines' file, the calculated lines before it); 19's (its start video, slot/wolf.bik, its free
+        // spins' night in no scene here), 22's and 23's (their scatters' blur, in no scene here), on V1's loading screen.
+        [InlineData(17, V2Loading)]
+        [InlineData(19, V1Loading)]
+        [InlineData(22, V1Loading)]
+        [InlineData(23, V1Loading)]
         public async Task A_machine_with_no_builder_opens_from_the_lobby_as_its_older_video_slot_loads_and_spins(int machine, string loadingScene)
         {
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
@@ -249,6 +255,8 @@ namespace App.Tests
                         ["slot/free-spins/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {\"scene.object\": {\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {\"w\": 1024, \"h\": 768}}"
                             + string.Concat(Enumerable.Range(0, 5).Select(reel => $", \"cannon_{reel}\": {{\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {{\"w\": 100, \"h\": 100}}}}"
                                 + $", \"gun{reel}\": {{\"type\": \"video\", \"parent\": \"cannon_{reel}\", \"video\": \"slot/free-spins/gun.bik\", \"size\": {{\"w\": 100, \"h\": 100}}}}")) + "}}",
+                        // 19's start video (a Bink header: two 8x8 frames at 10 a second).
+                        ["slot/wolf.bik"] = "BIKi" + string.Concat(new[] { 36, 2, 0, 2, 8, 8, 10, 1, 0, 0 }.Select(value => $"{(char)value}\0\0\0")),
                         // 40's intro (V2): a state (anim) whose action, half a second, is invented.
                         ["slot/popups/start/scene.object"] = "{\"root\": {\"type\": \"scene\", \"animation\": \"slot/popups/start/actions.json\", \"statemachine\": \"slot/popups/start/states.json\"}}",
                         ["slot/popups/start/actions.json"] = "{\"wait\": {\"type\": \"Discrete\", \"property\": \"PositionX\", \"value\": 0, \"duration\": 0.5, \"operation\": \"Set\"}}",
