@@ -105,6 +105,8 @@ namespace ZALVETIA.Machines
                 case ConfigurationSectionType.video:
                 case ConfigurationSectionType.None:
                 case ConfigurationSectionType.Font:
+                case ConfigurationSectionType.Resource:
+                case ConfigurationSectionType.Mechanics:
                     {
                         m_machineMap.TryGetValue(key, out keyNum);
                         break;

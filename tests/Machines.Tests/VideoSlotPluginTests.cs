@@ -187,6 +187,63 @@ namespace Machines.Tests
             host.OnGameThread(plugin.Destroy);
         }
 
+        /// <summary>
+        /// A video slot whose settings name an anticipated icon (`anticipation`, its reels `winAnticipationIndexes_N`, the icons a
+        /// win needs `anticipationMinIconCount_N`, its sprites `anticipationSprites_N` on `anticipation{reel}.placeholder`): a spin
+        /// that lands it on the first two reels lights their sprites as they stop, and the third reel, which shows none, ends it:
+        /// all are hidden as the machine comes to idle.
+        /// </summary>
+        [Fact]
+        public async Task A_video_slots_anticipated_icon_on_its_first_reels_lights_them_until_a_reel_without_it_stops()
+        {
+            const int icon = 4;
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            host.Game.MediaProviders.AddProvider(typeof(IImageProvider), new BonusGameHostTests.BlankPictures());
+            await using var server = await GameServer.StartAsync(0, Machine);
+            var configuration = server.Configuration(Machine);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            for (var reel = 0; reel < configuration.Reels.Count; reel++)
+                configuration.Reels[reel] = configuration.Reels[reel].ConvertAll(shown => reel < 2 ? icon : shown == icon ? icon + 1 : shown);
+            var sprites = string.Join(",", Enumerable.Range(1, 5).Select(_ => "slot/anticipation.spr"));
+            WritePackages(host, server, Machine, new Dictionary<string, string>
+            {
+                ["slot/blank.png"] = "",
+                ["slot/anticipation.spr"] = "{\"meta\": {\"image\": \"blank.png\"}, \"frames\": [{\"frame\": {\"x\": 0, \"y\": 0, \"w\": 8, \"h\": 8}, "
+                    + "\"spriteSourceSize\": {\"x\": 0, \"y\": 0}, \"sourceSize\": {\"w\": 8, \"h\": 8}}]}",
+            }, new Dictionary<string, string>
+            {
+                ["slot/map.xml"] = $"<map><machine><item name=\"anticipation\" value=\"{icon}\"/><item name=\"anticipationSprites_{icon}\" value=\"{sprites}\"/>"
+                    + $"<item name=\"winAnticipationIndexes_{icon}\" value=\"2,3,4\"/><item name=\"anticipationMinIconCount_{icon}\" value=\"3\"/></machine></map>",
+            }, Enumerable.Range(1, 5).Select(reel => $"anticipation{reel}.placeholder"));
+            host.Game.Render();
+            var plugin = new VideoSlotPlugin(host.Game, Machine, new GameService(server.Url, () => new HttpClient()),
+                new Slots.Common.DeviceInfo.UserSettings(new Settings()), new GameSession { SessionInfo = new SessionInfo() }, new Host(host.Game),
+                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{Machine}")));
+            var reported = new List<double>();
+            plugin.PointsChanged += (s, e) => reported.Add(e.Count);
+            Make(host, plugin, new EventAggregator());
+            OnScreen(host, plugin);
+            host.OnGameThread(plugin.Start);
+            var frames = 0;
+            host.RunUntil(() => ++frames > 1, "the machine is idle");
+
+            var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
+            var lit = Enumerable.Range(1, 5).Select(reel => scene.FindById<Evtero.Scene.V2.SceneObject>($"anticipation{reel}.placeholder").Children.Single()).ToList();
+            Assert.All(lit, sprite => Assert.False(sprite.Visible));
+            var seen = new HashSet<int>();
+            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() =>
+            {
+                seen.UnionWith(Enumerable.Range(0, 5).Where(reel => lit[reel].Visible));
+                return reported.Count == 2 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled;
+            }, "the reels stop and the machine is idle");
+            Assert.Equal(new[] { 0, 1 }, seen.OrderBy(reel => reel));
+            Assert.All(lit, sprite => Assert.False(sprite.Visible));
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
         [Fact]
         public async Task Machine_3s_respins_the_server_grants_show_their_background_and_play_free_to_idle()
         {
