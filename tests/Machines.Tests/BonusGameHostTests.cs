@@ -350,6 +350,7 @@ namespace Machines.Tests
         [Theory]
         [InlineData(19, "item")] // the hunter's round (its fails allowed, the room's picks), on its own scene: the items not picked revealed at its end
         [InlineData(40, "btn")] // the falling presents (the room's gifts), on the lobby's scene, which the lobby's executor hands it
+        [InlineData(34, "item")] // the cats (the mice they let go, the room's fails), each win played by its executor, the items not picked dimmed at its end
         public void An_older_bonus_plays_its_lobby_and_the_picked_rooms_round_to_its_win(int machine, string pick)
         {
             using var host = new MiniGameHost();
@@ -360,7 +361,7 @@ namespace Machines.Tests
             host.OpenBonusAsync(machine, picks: 1).Wait();
             // Its three rooms, each its picks (19's hunter's fails allowed, 40's gifts), their prizes three.
             var configuration = host.Server.Configuration(machine);
-            (configuration.BonusRoomPicks, configuration.BonusPrizes, configuration.BonusFinishedState) = (machine == 19 ? 1 : 2, 3, "CLOSED");
+            (configuration.BonusRoomPicks, configuration.BonusPrizes, configuration.BonusFinishedState) = (machine == 40 ? 2 : 1, 3, "CLOSED");
             // (19's items' prizes told as its end reveals them: a start that tells them is a bonus under way; 40's room ends on its gifts)
             (configuration.BonusRevealedAtEnd, configuration.BonusRoomEndsOnItsPicks) = (machine == 19, machine == 40);
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
@@ -434,6 +435,24 @@ namespace Machines.Tests
                 [Win + "scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object(Win, "button", "back.button"), Text("totalwin.text")),
                 [Win + "actions.json"] = SmartMiniGameTests.Actions,
             };
+            if (machine == 34)
+            {
+                // (its lobby one of six scenes, drawn at random)
+                foreach (var lobby in Enumerable.Range(0, 6))
+                    files[$"bonus/round0/scene_{lobby}.object"] = SmartMiniGameTests.Scene(Items("bonus/round0/").Append(SmartMiniGameTests.Object("bonus/round0/", "sceneObject", "fakeAnim", "fake")).ToArray());
+                files["bonus/round0/item.json"] = SmartMiniGameTests.StateMachine("picked", "other");
+                files["bonus/round0/fake.json"] = SmartMiniGameTests.StateMachine("win", "lose");
+                files["bonus/round0/actions.json"] = SmartMiniGameTests.Actions;
+                const string Cats = "bonus/round1/";
+                files[Cats + "scene.object"] = SmartMiniGameTests.Scene(Items(Cats).Append(Text("totalwin_txt")).Append(SmartMiniGameTests.Object(Cats, "sceneObject", "mouse")).ToArray());
+                files[Cats + "item.json"] = SmartMiniGameTests.StateMachine("up", "win", "dim", "dim_lose");
+                files[Cats + "actions.json"] = SmartMiniGameTests.Actions;
+                // (its executor: a win's item goes to its win state)
+                files[Cats + "configStates.xml"] = "<root><linkedState Name=\"Win\"><paralleldata><data eventId=\"{1}\" elementId=\"{0}\"/></paralleldata></linkedState></root>";
+                return (files, "<bonus>" + Lobby.Replace("intro>", "round0>") + "<round1><item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/>"
+                    + "<ExecutorParameters stateContainer=\"Win\"><p win=\"item{0}\"/><p win=\"win\"/><p/><p/></ExecutorParameters>"
+                    + "<ExecutorParameters stateContainer=\"Lose\"><p lose=\"item{0}\"/><p lose=\"lose\"/><p lose=\"m{0}\"/></ExecutorParameters></round1></bonus>");
+            }
             if (machine == 19)
             {
                 const string Intro = "bonus/intro/";
