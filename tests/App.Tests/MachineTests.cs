@@ -325,6 +325,18 @@ namespace App.Tests
                     await dispatcher.ToGameThreadAsync(plugin.Footer.SlotFooter.SpinButton.DoClick);
                     await WaitUntil(() => reported.Count == 10, "the machine spins on");
 
+                    // The player's coins spent, a spin is refused: the plug-in asks its host for the coins' store (BuyCoinsHandler),
+                    // which the lobby does not hold; no spin is asked, and the machine stays idle.
+                    await WaitUntil(() => !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle");
+                    var session = container.Resolve<GameSession>();
+                    session.AddToCoinsFromSlot(-session.CurrentCoins);
+                    var balance = servers.Game.Balance;
+                    await dispatcher.ToGameThreadAsync(plugin.Footer.SlotFooter.SpinButton.DoClick);
+                    await Task.Delay(500);
+                    Assert.Equal(10, reported.Count);
+                    Assert.Equal(balance, servers.Game.Balance);
+                    Assert.False(plugin.Footer.SlotFooter.IncreaseButton.Disabled);
+
                     // Held (the engine's long touch), the spin button opens the auto spins' panel.
                     var panel = plugin.Footer.SlotFooter.RootComponent.FindById<ContainerNode>("auto_spin_panel");
                     await WaitUntil(() => !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle");

@@ -184,6 +184,9 @@ namespace ZALVETIA.Common.BootstrapperModules
             // A level up (a spin's answer with rewards) pauses the plug-in until its host releases the awaiter: the first commit
             // holds no level-up presentation, so the host lets it go on at once, as a slot game lets one go that none hears.
             plugin.LevelChanged += (awaiter, args) => awaiter.Release();
+            // A spin the player's coins can't pay asks the host for the coins' store: the lobby opens none (no store is in the
+            // build), so nothing opens; the plug-in has refused the spin and ended its auto spins.
+            plugin.BuyCoinsHandler += (sender, args) => { };
             plugin.CreateLoadingScreen();
             var loading = (SceneObject)plugin.LoadingScene;
             screen.AddChild(loading);
