@@ -2709,19 +2709,20 @@ namespace Machines.Tests
         /// </summary>
         [Theory]
         [InlineData(174)]
+        [InlineData(83)] // its magician's pick of two (no start button: the pick hands the choice on), which its girl plays
         [InlineData(92)] // (older scenes) its pick shows each choice's free spins
         [InlineData(151)] // (older scenes) its pick of seven
         public async Task A_free_spins_selector_plays_the_picked_free_spins_to_their_end_each_time(int machine)
         {
             using var host = RangeHost();
             // Its popup's choices (each its free spins' text), each picked plays "win", the others "dim" (92's by the choice's id);
-            // 92's instruction plays the pick, 151's boost opens.
-            var items = machine == 151 ? 7 : 3;
+            // 83's girl plays the picked button, 92's instruction the pick, 151's boost opens.
+            var items = machine switch { 83 => 2, 151 => 7, _ => 3 };
             var scene = string.Join("\n", Enumerable.Range(0, items).Select(item => $"button item_{item} win dim up win_0 win_1 win_2 dim_0 dim_1 dim_2\n"
                 + $"text freespin_text @item_{item}\ntext result @item_{item}"));
             var files = new Dictionary<string, string>
             {
-                ["slot/popups/scatter/scene.object"] = scene + "\ncontrol instruction anim\ncontrol boostOpen default show",
+                ["slot/popups/scatter/scene.object"] = scene + "\ncontrol girl item_0 item_1\ncontrol instruction anim\ncontrol boostOpen default show",
             };
             // Three scatters open the choice, which gives no free spins of its own: its choices 2, 3 or 4 free spins. No scatters
             // on the strips: the cheat's alone (three drawn in a free spin would open the choice again, which this picks once a round).
@@ -2731,7 +2732,8 @@ namespace Machines.Tests
                 c.ScattersForFreeSpins = 3;
                 c.FreeSpinsWon = 0;
                 c.ScatterChoices = new List<int[]> { new[] { 2, 1 }, new[] { 3, 1 }, new[] { 4, 1 } };
-                c.Reels = c.Reels.Select(strip => strip.Where(icon => icon != c.ScatterIcon).ToList()).ToList();
+                // (83's magician, 3, on its middle reel clones a win's icons in a re-spin of its own: 4 in its place on the strips.)
+                c.Reels = c.Reels.Select(strip => strip.Where(icon => icon != c.ScatterIcon).Select(icon => machine == 83 && icon == 3 ? 4 : icon).ToList()).ToList();
             }
 
             await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>

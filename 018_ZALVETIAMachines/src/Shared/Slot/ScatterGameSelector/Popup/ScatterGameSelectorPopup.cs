@@ -10,7 +10,7 @@ namespace ZALVETIA.Machines.Shared.Slot.ScatterGameSelector.Popup
 {
     /// <summary>
     /// The pick popup on the V3 scene form: a picked button asks the server for its item and animates, the final
-    /// animation reveals the prizes, and the start button hands the choice on through Finished. Its scene is the
+    /// animation reveals the prizes, and the start button (where it has one) hands the choice on through Finished. Its scene is the
     /// machine's scatter popup, as the V3 scatter popups of the other machines name it.
     /// </summary>
     [SlotResource("slot/popups/scatter/scene.object")]
@@ -38,10 +38,16 @@ namespace ZALVETIA.Machines.Shared.Slot.ScatterGameSelector.Popup
             return Buttons[SelectedButtonId].PostStateMachineEventAsync("win");
         }
 
-        /// <summary>Shows the start button; machines reveal their prizes first.</summary>
+        /// <summary>Shows the start button; machines reveal their prizes first. With no start button (83's and 93's popups
+        /// name none) the choice is handed on at once.</summary>
         public virtual void ShowFinalAnimation(GameSelected gameSelected)
         {
-            StartButton?.PostStateMachineEvent("show");
+            if (StartButton == null)
+            {
+                Finished(gameSelected);
+                return;
+            }
+            StartButton.PostStateMachineEvent("show");
         }
     }
 }
