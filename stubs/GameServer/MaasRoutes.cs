@@ -457,6 +457,14 @@ namespace StandIns
 
                         var beltAwards = BeltAwards(configuration, state, spin, free);
                         var coins = !free && !reSpin && configuration.FrameIcon != 0 ? FramesAndCoins(configuration, state, spin) : null;
+                        // (a paid spin's double paying symbol's lines paid twice, see MachineConfiguration.DoublePayIcon)
+                        var doubled = !free && !reSpin && configuration.DoublePayIcon != 0 ? spin["winLines"].Where(line => (int)line["lineId"] > 0
+                            && (int)spin["viewReels"][(int)line["icons"][0] / configuration.Reels.Count][(int)line["icons"][0] % configuration.Reels.Count] == configuration.DoublePayIcon).ToList() : null;
+                        foreach (var line in doubled ?? new List<JToken>())
+                        {
+                            (spin["winAmount"], line["winAmount"]) = ((long)spin["winAmount"] + (long)line["winAmount"], 2 * (long)line["winAmount"]);
+                            _balance += (long)line["winAmount"] / 2;
+                        }
                         // (a paid spin's instant win, see MachineConfiguration.InstantWinIcon)
                         var instantWin = !free && !reSpin && spin["viewReels"].SelectMany(row => row).Count(icon => (int)icon == configuration.InstantWinIcon)
                             >= configuration.InstantWinForIcons ? configuration.InstantWinPrize * state.LastBet : 0;
@@ -468,6 +476,8 @@ namespace StandIns
                         answer["BeltAwards"] = beltAwards;
                         foreach (var told in coins ?? new JObject())
                             answer[told.Key] = told.Value;
+                        if (doubled != null)
+                            (answer["RandomFeature"]["FeatureId"], answer["DoublePaySymbol"]) = (2, new JObject { ["IconId"] = configuration.DoublePayIcon });
                         // (a re-spin tells the re-spins' win since the spin that gave them, as its ReSpinAccumulatedWin and, outside free
                         // spins, as their AccumulatedWin too; the spin that gives re-spins tells them won)
                         if (reSpin)
@@ -714,7 +724,7 @@ namespace StandIns
                 // The re-spins' multipliers not yet taken, where the machine has them (see MachineConfiguration.ReSpinsMultipliers).
                 ["Multipliers"] = state.ReSpinsTotal > 0 && configuration.ReSpinsMultipliers.Count > 0 ? new JArray(state.Multipliers
                     .Select(multiplier => new JObject { ["Position"] = Position(configuration, multiplier.Key), ["Value"] = multiplier.Value })) : null,
-                // The stand-in plays no random feature (442's spin route reads the answer's: 0, none).
+                // No random feature (442's spin route reads the answer's: 0, none), but a paid spin's double paying symbols (see MachineConfiguration.DoublePayIcon).
                 ["RandomFeature"] = new JObject { ["FeatureId"] = 0 },
                 ["WayCountsInfo"] = WayCounts(configuration),
                 ["AwardZone"] = awardZone,

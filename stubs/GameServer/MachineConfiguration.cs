@@ -229,6 +229,12 @@ namespace StandIns
         public int CoinIcon;
         public Dictionary<int, int> CoinValues = new Dictionary<int, int>();
 
+        /// <summary>
+        /// A MAAS machine's random feature of double paying symbols (442's), where not 0: each paid spin plays it on this icon (told as its
+        /// RandomFeature: {FeatureId: 2} and DoublePaySymbol: {IconId}), the lines of the icon paid twice in its win.
+        /// </summary>
+        public int DoublePayIcon;
+
         /// <summary>The features the server tells beside each result, by trigger type (a denomination's bet ids, DENOMINATION).</summary>
         public Dictionary<string, List<object>> Features = new Dictionary<string, List<object>>();
 

@@ -502,8 +502,10 @@ namespace Machines.Tests
             return (game, machineScope);
         }
 
-        [Fact]
-        public async Task Slot442_built_by_its_builder_through_the_factory_starts_and_spins()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task Slot442_built_by_its_builder_through_the_factory_starts_and_spins(bool doublePay)
         {
             const int slot442 = 442;
             using var host = CheckedHost();
@@ -514,7 +516,16 @@ namespace Machines.Tests
             // Its first three reels all of icon 1, the fourth none: each line pays its three icons, twice the bet, forty times in all.
             for (var reel = 0; reel < 4; reel++)
                 configuration.Reels[reel] = configuration.Reels[reel].ConvertAll(_ => reel < 3 ? 1 : 2);
-            var (game, machineScope) = await StartSlot442Async(host, server, Slot442Files());
+            // Double paying: the spin's random feature doubles icon 1 (its overlays' scene and sound test data), whose lines pay twice.
+            configuration.DoublePayIcon = doublePay ? 1 : 0;
+            var files = Slot442Files();
+            files["slot/scene.object"] += "\nnode sticky_holder_0 500x300";
+            files["slot/sounds.object"] = "control icon_doubled_sound\nsound icon_doubled_player @icon_doubled_sound";
+            files["slot/sticky_wild/multiplier.object"] = "control root show win static";
+            var (game, machineScope) = await StartSlot442Async(host, server, files);
+            var (overlays, ended) = (0, SpinsToIdleEnded(machineScope));
+            var holder = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Scene.V3.ContainerNode>(
+                machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene, "sticky_holder_0");
 
             // Its generic state machine rests at idle on the start its route answered.
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
@@ -527,8 +538,8 @@ namespace Machines.Tests
             var extraWins = new List<ZALVETIA.Machines.ExtraWinType>();
             game.ExtraWinGained += (_, type, _) => extraWins.Add(type);
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
-                && machine.GetStop().CurrentResponse != start.SpinResponse, "the spin ends");
+            host.RunUntil(() => (overlays = System.Math.Max(overlays, holder.Children.Count)) >= 0 && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)
+                && ended() == 1, "the spin ends");
             var spin = machine.GetStop().CurrentResponse;
             for (var reel = 0; reel < 6; reel++)
             {
@@ -538,8 +549,10 @@ namespace Machines.Tests
                 }
             }
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
-            Assert.Equal(40 * configuration.Bets[0], spin.WinAmount);
+            Assert.Equal((doublePay ? 80 : 40) * configuration.Bets[0], spin.WinAmount);
             Assert.Equal(new[] { ZALVETIA.Machines.ExtraWinType.MegaWin }, extraWins);
+            // (each cell of icon 1 overlaid as its feature plays)
+            Assert.Equal(doublePay ? spin.ViewReels.Sum(reel => reel.Count(icon => icon == 1)) : 0, overlays);
         }
 
         [Theory]
@@ -1233,11 +1246,7 @@ namespace Machines.Tests
             }, files: files, customConfig: Slot450Config, gameConfig: Slot442GameConfig);
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var (visited, wins) = Slot409Watched(machine, "Stop");
-            // (a spin's end: its way from the regular spin to idle, whose workers show its frames and coins, over)
-            var ended = 0;
-            ((Evtero.Fsm.AbstractTransition)machineScope.Resolve<ZALVETIA.Machines.Core.BaseGame.GenericStateMachine.IStateMachineTransitionHolder>().GetTransition(
-                ZALVETIA.Machines.Core.BaseGame.GenericStateMachine.TransitionIndex.FromType<ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions.RegularSpinToIdle<SpinResponse>>(
-                "RegularSpin", "Idle"))).Finished += () => ended++;
+            var ended = SpinsToIdleEnded(machineScope);
             var frames = machineScope.ResolveNamed<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>("FramesStickyController");
             var coins = machineScope.ResolveNamed<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>("CoinsStickyController");
             var prices = new HashSet<(Evtero.Point, string)>();
@@ -1245,7 +1254,7 @@ namespace Machines.Tests
             {
                 prices.UnionWith(coins.ExistingPositions.Select(cell => (cell, coins.GetIcon<ZALVETIA.Machines.Slot.Slot.Slot450.Features.Coins.UI.Slot450CoinUiControl>(cell)
                     .Node.BfSearch<Evtero.Scene.V3.MultilineBitmapTextNode>("coin_txt").TextRenderer.Text)).Where(coin => !string.IsNullOrEmpty(coin.Item2)));
-                return ended == spins && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle);
+                return ended() == spins && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle);
             }
 
             // The first spin frames reel 1's cells; the second's coin spreads over them, each coin showing its price (its value times the
@@ -2413,6 +2422,17 @@ namespace Machines.Tests
         /// spins given, its start's scatter icons in its answers' shape: the game and its module's scope.</summary>
         /// <summary>The states of 409's machine entered, in order, and each stop's win (a re-spin's the re-spins' so far: the round's
         /// last stands for them all).</summary>
+        /// <summary>How many times the machine's way from a regular spin to idle has ended (its workers: the spin's features, win lines
+        /// and footer, which play on after the machine enters idle).</summary>
+        private static System.Func<int> SpinsToIdleEnded(ILifetimeScope machineScope)
+        {
+            var ended = 0;
+            ((Evtero.Fsm.AbstractTransition)machineScope.Resolve<ZALVETIA.Machines.Core.BaseGame.GenericStateMachine.IStateMachineTransitionHolder>().GetTransition(
+                ZALVETIA.Machines.Core.BaseGame.GenericStateMachine.TransitionIndex.FromType<ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions.RegularSpinToIdle<SpinResponse>>(
+                "RegularSpin", "Idle"))).Finished += () => ended++;
+            return () => ended;
+        }
+
         private static (List<string> Visited, List<long> Wins) Slot409Watched(IGameStateMachine<SpinResponse> machine, params string[] states)
         {
             var visited = new List<string>();
