@@ -751,6 +751,52 @@ namespace Machines.Tests
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
+        /// <summary>
+        /// 417's free spins: a paid spin's scatters give two, played on their start popup to their end popup and idle, each win
+        /// paid once (the session's coins the server's balance).
+        /// </summary>
+        [Fact]
+        public async Task Slot417s_free_spins_play_from_a_spin_to_their_end_and_idle_and_pay_their_wins_once()
+        {
+            const int slot417 = 417;
+            using var host = CheckedHost();
+            await using var server = await GameServer.StartAsync(0, slot417);
+            // The paid spin's scatters (10) down reels 3 and 4 give two free spins, which give no more (none counts as scatters once
+            // it stops). Reel 0's icons (1) each win on their own, so that every spin wins.
+            var configuration = server.Configuration(slot417);
+            (configuration.ScattersForFreeSpins, configuration.FreeSpinsWon) = (3, 2);
+            configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(icon => reel >= 3 ? 10 : reel == 0 || icon == 10 ? 1 : icon)).ToList();
+            configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1 };
+            ILifetimeScope machineScope = null;
+            // (the machine's win lines are its first engine's: the stand-in's 20 lines over the 5 reels; its free spins' background
+            // and the splash its footer plays as a win is counted)
+            var files = new Dictionary<string, string>(Slot417Files()) { ["slot/frame_lines_0.polyline"] = Slot442Lines(20, 5) };
+            files["slot/scene.object"] += "\ncontrol background bg fs\ncontrol footer_splash win";
+            foreach (var popup in new[] { "start_freespins", "end_freespins", "end_freespins_nowin" })
+                files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext freespins_text\ntext win_text";
+            var game = await SlotFactoryTests.StartAsync(host, server, slot417, typeof(Slot417Builder), new EventAggregator(), register: builder =>
+            {
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterInstance(host.Game).As<Evtero.Game>();
+                builder.RegisterInstance(new ZALVETIA.Common.UserInterface.Plugin.PluginScreen(
+                    new Slots.Common.Scene.Components.ComponentManager(host.Game), host.Game));
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: files, customConfig: Slot417Config, gameConfig: Slot442GameConfig);
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var (visited, wins) = Slot409Watched(machine, "Stop", "Scatter", "FreeSpin", "EndOfFreeSpins", "Idle");
+            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ScattersForFreeSpins = int.MaxValue;
+
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
+            Assert.Equal(new[] { "Stop", "Scatter", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }, visited);
+            // (a free spin's win is the free spins' so far, as its route reads the answer's AccumulatedWin)
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins[0] + wins.Last(), server.Balance);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+        }
+
         [Fact]
         public async Task Slot377_built_by_its_builder_through_the_factory_starts_and_spins()
         {
