@@ -399,7 +399,7 @@ namespace Machines.Tests
                 ["slot/sounds.object"] = string.Join("\n", new[] { "anticipationSound_2", "wild_transfer_pre", "wild_transfer_post", "wild_transfer", "nudging_wild",
                     "progression_symbol", "progression_flight" }.Select(sound => $"control {sound}\nsound {sound}_player @{sound}")) + "\nsound stop_click_progr\nsound stop_reel",
             },
-            // Its engine's holder and lines, its random wild's holder and frog, its jackpot panel's four counters (holder and
+            // Its engine's holder and lines, its random wild's holder, frog and falling coins' sound, its jackpot panel's four counters (holder and
             // sample text) and its jackpot button.
             [142] = new Dictionary<string, string>
             {
@@ -407,7 +407,7 @@ namespace Machines.Tests
                     + string.Join("\n", Enumerable.Range(0, 4).Select(jackpot => $"control jackpot_{jackpot} @jackpot\nnode symbol_holder 300x40 @jackpot_{jackpot}\n"
                         + $"text symbol_txt @jackpot_{jackpot}")) + "\nbutton btn_jackpot",
                 ["slot/frame_lines_0.polyline"] = Lines(30),
-                ["slot/sounds.object"] = "control falling_coins_sound",
+                ["slot/sounds.object"] = "sound falling_coins_sound",
             },
             // Its regular and free spins zones' engines' holders and lines, and the reels' stop sound its state machine's stops play.
             [118] = new Dictionary<string, string>
@@ -1156,11 +1156,15 @@ namespace Machines.Tests
         [InlineData(117, 15, false)] // its wheel of fortune, which turns by itself, stopped on no prize (the stand-in's game lost): the spin's win told alone
         [InlineData(178, 1, false, 3)] // its pick of three, which reveals each button's re-spins, then the three re-spins the pick gave
         [InlineData(178, 2, false, 3)] // its feature selection's pick, then the re-spins
+        [InlineData(106, 1, true)] // its wheel (older scenes), turned by its spin button, stopped on the server's sector
         public async Task A_scatter_opens_the_machines_mini_game_which_plays_to_its_end(int machine, int miniGameId, bool drawsPrize, int reSpins = 0)
         {
             using var host = RangeHost();
-            // (141's double wheel and win popup are 164's.)
-            var popups = machine == 141 ? new Feature(default, _ => { }, OwnFiles[164].Where(file => file.Key.StartsWith("slot/popups/")).ToDictionary(file => file.Key, file => file.Value), null) : null;
+            // (141's double wheel and win popup are 164's; 106's wheel, its spin button and their backgrounds, music, voices and sounds.)
+            var popups = machine == 141 ? new Feature(default, _ => { }, OwnFiles[164].Where(file => file.Key.StartsWith("slot/popups/")).ToDictionary(file => file.Key, file => file.Value), null)
+                : machine == 106 ? new Feature(default, _ => { }, new Dictionary<string, string> { ["slot/popups/scatter/scene.object"] = "button btn_spin press hide\n"
+                    + "control btn_bg win hide\ncontrol wheel_bg hide\ncontrol wheel hide\ncontrol music play_music\ncontrol voices bullseye_bonus free_spins\n"
+                    + "control click_sound default click\ncontrol click_sound2 default click\ncontrol stars show\ncontrol glow show\ncontrol win_sound play" }, null) : null;
             await StartAndSpinAsync(host, machine, Builders[machine], popups, play: (server, game, bet) =>
             {
                 var configuration = server.Configuration(machine);
@@ -1173,7 +1177,8 @@ namespace Machines.Tests
                 // (117's wheel wins nothing: its footer's sender holds the spin's win back for the wheel's prize.)
                 configuration.BonusLost = machine == 117;
                 // (The spin wins on its lines beside the scatters, paid once: 112's popup shows that win; so do 178's re-spins.)
-                configuration.Reels = configuration.Reels.Select(strip => Enumerable.Repeat(1, strip.Count).ToList()).ToList();
+                // (106's 1 is its bonus icon, whose anticipation its empty game config has none of: its 9.)
+                configuration.Reels = configuration.Reels.Select(strip => Enumerable.Repeat(machine == 106 ? 9 : 1, strip.Count).ToList()).ToList();
                 ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).CheatArea.LastCheat =
                     Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter;
                 var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
@@ -1184,7 +1189,7 @@ namespace Machines.Tests
                 long won = 0;
                 stateMachine.MakeRequest.ParamedEntered += (answer, _) => (spins, won) = (spins + 1, won + (long)answer.WinAmount);
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-                foreach (var button in machine == 177 ? new[] { "start_button", "back_button" } : machine is 134 or 117 ? new string[0] : machine == 178 ? new[] { "item_1" } : new[] { "back_button" })
+                foreach (var button in machine == 177 ? new[] { "start_button", "back_button" } : machine is 134 or 117 ? new string[0] : machine == 178 ? new[] { "item_1" } : machine == 106 ? new[] { "btn_spin" } : new[] { "back_button" })
                 {
                     Action found = null;
                     host.RunUntil(() => (found = FindButton(host.Game, button)) != null, $"machine {machine}'s {button} shows");
@@ -3774,10 +3779,24 @@ namespace Machines.Tests
         [Theory]
         [InlineData(55)] // its mammoth shows over the game and the slot's sides shake
         [InlineData(236)] // its random wilds stand on their cells until the next spin
+        [InlineData(142)] // its random wilds (its wilds 15 to 23, told in the view: 17) take the frog's falling coins and turn into its wild, 12
         public async Task A_spins_random_wilds_play_and_the_machine_returns_to_idle(int machine)
         {
             using var host = RangeHost();
-            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Wild, c => { c.SurpriseWilds = 3; c.WildIcon = 1; }, null, game =>
+            // (142's: two on a view of its best paying icon, 9, which wins on a straight line that neither stands on, a big win; its
+            // coins' scene, each coin falling on its cell's row, then its bang; its start and win popups.)
+            var wilds = machine == 142 ? 2 : 3;
+            var files = machine == 142 ? new Dictionary<string, string> { ["slot/wildCoins.object"] = "control root empty "
+                + string.Join(" ", Enumerable.Range(0, 3).SelectMany(line => Enumerable.Range(1, 3).Select(fall => $"line{line}_{fall}").Append($"bang{line}"))),
+                ["slot/popups/start-slot/scene.object"] = "control root start", ["slot/popups/bigwin/scene.object"] = "control root show",
+                ["slot/popups/megawin/scene.object"] = "control root show" } : null;
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Wild, c =>
+            {
+                c.SurpriseWilds = wilds;
+                c.WildIcon = machine == 142 ? 17 : 1;
+                c.RandomWilds = machine == 142;
+                c.Reels = machine == 142 ? c.Reels.Select(strip => strip.Select(_ => 9).ToList()).ToList() : c.Reels;
+            }, files, game =>
             {
                 var shakes = 0;
                 foreach (var id in machine == 55 ? new[] { "slot_side_shake", "slot_bot_shake" } : new string[0])
@@ -3786,8 +3805,15 @@ namespace Machines.Tests
                 return (server, bet) =>
                 {
                     var result = game.ResponseWrapper.SpinResult;
-                    Assert.Equal(3, result.wildIconInfo.wildIds.Count);
+                    Assert.Equal(wilds, result.wildIconInfo.wildIds.Count);
                     Assert.Equal(machine == 55 ? 2 : 0, shakes);
+                    if (machine == 142)
+                    {
+                        // Each random wild's cell shows the wild it turned into.
+                        var engine = game.ReelsGame.ReelEngine;
+                        var drawn = engine.EntitiesEngine.GetComponentIndex(ReelsEngine.Components.ComponentNames.DrawableIndex);
+                        Assert.All(result.wildIconInfo.wildIds, cell => Assert.Equal(12, engine.GetStopedEntity(cell % 5, cell / 5).Get<int>(drawn)));
+                    }
                     Assert.Equal(GameServer.StartingBalance - bet + result.winAmount, server.Balance);
                     host.RunUntil(() => result.winAmount.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, $"machine {machine}'s footer shows the win");
                 };
