@@ -107,6 +107,8 @@ namespace ZALVETIA.Machines
                 case ConfigurationSectionType.Font:
                 case ConfigurationSectionType.Resource:
                 case ConfigurationSectionType.Mechanics:
+                case ConfigurationSectionType.CommonGame:
+                case ConfigurationSectionType.MachineSpecific:
                     {
                         m_machineMap.TryGetValue(key, out keyNum);
                         break;

@@ -848,6 +848,10 @@ namespace StandIns
 
                         // (A mini game of re-spins, or of free spins to choose, pays no coins: its prize is the re-spins, or the chosen free spins.)
                         levelAmount = configuration.ScatterReSpins > 0 || configuration.ScatterChoices.Count > 0 ? 0 : state.BonusValues[Math.Clamp(selection, 0, state.BonusValues.Count - 1)];
+                        if (configuration.ScatterPaysAll)
+                        {
+                            levelAmount = state.BonusValues.Sum();
+                        }
                         if (state.BonusRooms)
                         {
                             // The room picked pays nothing: its picks follow (their prizes coins), then one more ends the game.

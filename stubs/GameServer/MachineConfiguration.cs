@@ -570,6 +570,12 @@ namespace StandIns
         public bool ScatterPicks;
 
         /// <summary>
+        /// Whether that pick pays every scatter's prize, not the picked one's alone (22's and 23's slots pick the first themselves,
+        /// show each scatter's prize and take their sum as the win).
+        /// </summary>
+        public bool ScatterPaysAll;
+
+        /// <summary>
         /// Whether the bonus tells its items' prizes (zIcons) only on the answer that ends it, the reveal of the items not picked:
         /// 19's game reads a start that tells them as a bonus under way.
         /// </summary>

@@ -543,9 +543,20 @@ namespace Machines.Tests
         [InlineData(26)]
         // 8: its popup V1 (no scene2.0 in its settings), its machine (machine.sprite) dimmed under the pick.
         [InlineData(8)]
+        // 22 and 23: their slots pick the first scatter themselves and play a video on each (22's then looped, each prize told in
+        // its font), the prizes' sum the win (the stand-in's ScatterPaysAll).
+        [InlineData(22)]
+        [InlineData(23)]
         public async Task A_selectable_slots_pick_round_reveals_the_picked_prize_in_its_popup_and_returns_to_idle(int machine)
         {
-            await using var round = await PickRound.StartAsync(machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter);
+            var scatter = machine switch { 22 => Slot22.ScatterIconId, 23 => Slot23.ScatterIconId, _ => 0 };
+            await using var round = await PickRound.StartAsync(machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter, scatter == 0 ? null : configuration =>
+            {
+                // (their scatter icon in the pay table, paying nothing, and each icon before it, as the video slot keeps an icon's art by its id)
+                (configuration.ScatterIcon, configuration.Prizes[scatter], configuration.ScatterPaysAll) = (scatter, new int[5], true);
+                for (var icon = 0; icon < scatter; icon++)
+                    configuration.Prizes.TryAdd(icon, new int[5]);
+            });
             var (host, scene, plugin) = (round.Host, round.Scene, round.Plugin);
             var closed = new List<ZALVETIA.Machines.VideoSlot.ScatterEventArgs>();
             plugin.ScatterPopupClosed += (s, e) => closed.Add(e);
@@ -557,6 +568,9 @@ namespace Machines.Tests
             Assert.Equal(prize, round.Reported.Last());
             Assert.Equal(prize.ToString("N0"), win.TextRenderer.Text);
             Assert.Equal(prize.ToString("N0"), plugin.Footer.SlotFooter.WinText.TextRenderer.Text);
+            // (23's popup tells its win as its three scatters' multiple of the bet)
+            if (machine == 23)
+                Assert.StartsWith(prize.ToString("N0") + " = 6 x ", scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("formula_text").TextRenderer.Text);
             round.Back(machine == 8 ? "back.button" : "back_button");
             // Closed, the machine is idle again: its bet controls back, the prize counted.
             host.RunUntil(() => closed.Count == 1 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle after its pick");
@@ -791,10 +805,22 @@ namespace Machines.Tests
                     ["slot/scatter/scene.object"] = machine == 8
                         ? "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {\"totalwin.text\": {\"type\": \"text\", \"parent\": \"root\", \"size\": {\"w\": 100, \"h\": 50}}, "
                             + "\"back.button\": {\"type\": \"button\", \"parent\": \"root\", \"size\": {\"w\": 10, \"h\": 10}}}}"
-                        : Popup("text totalwin.text", "button back_button"),
+                        : machine == 23 ? Popup("text totalwin.text", "text formula_text", "button back_button") : Popup("text totalwin.text", "button back_button"),
                 };
+                // (22's and 23's scatters' videos, 22's prizes' font, a blank one, as their settings name them, their loading scenes V1)
+                var scatterVideos = "";
+                if (machine is 22 or 23)
+                {
+                    scatterVideos = "<item name=\"scatter_video\" value=\"slot/scatter/scatter_win.bik\"/><item name=\"scatter_video_looped\" value=\"slot/scatter/scatter_choose.bik\"/>"
+                        + "<item name=\"scatterSpinsFont\" value=\"slot/scatter/spins.fnt\"/>";
+                    own["slot/scatter/spins.fnt"] = "common lineHeight=8 base=8\npage id=0 file=\"blank.png\"\n"
+                        + string.Concat(",0123456789".Select(c => $"char id={(int)c} x=0 y=0 width=8 height=8 xoffset=0 yoffset=0 xadvance=8\n"));
+                    own["slot/scatter/blank.png"] = "";
+                    own["loading/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}";
+                    host.Game.MediaProviders.AddProvider(typeof(IImageProvider), new BonusGameHostTests.BlankPictures());
+                }
                 WritePackages(host, round.Server, machine, own, machine == 8 ? common
-                    : new Dictionary<string, string>(common ?? new Dictionary<string, string>()) { ["slot/map.xml"] = "<map><machine><item name=\"scene2.0\" value=\"true\"/></machine></map>" },
+                    : new Dictionary<string, string>(common ?? new Dictionary<string, string>()) { ["slot/map.xml"] = $"<map><machine><item name=\"scene2.0\" value=\"true\"/>{scatterVideos}</machine></map>" },
                     machine == 8 ? new[] { "machine.sprite" } : null);
                 host.Game.Render();
                 var settings = new Slots.Common.DeviceInfo.UserSettings(new Settings());
@@ -822,8 +848,9 @@ namespace Machines.Tests
                 }
                 else
                 {
-                    round.Plugin = machine == 8 ? new VideoSlot8(host.Game, gameService, settings, session, new Host(host.Game), controls)
-                        : new ZALVETIA.Machines.Slot.VideoSlot.VideoSlot26(host.Game, gameService, settings, session, new Host(host.Game), controls);
+                    // (its own plug-in, as the app's machines' module finds it by its number)
+                    var plugin = typeof(VideoSlotPlugin).Assembly.GetTypes().First(t => System.Text.RegularExpressions.Regex.IsMatch(t.Name, $"^VideoSlot{machine}[A-Za-z]*$"));
+                    round.Plugin = (SelectableVideoSlot)Activator.CreateInstance(plugin, host.Game, gameService, settings, session, new Host(host.Game), controls);
                 }
                 round.Plugin.PointsChanged += (s, e) => round.Reported.Add(e.Count);
                 Make(host, round.Plugin, events);
@@ -834,13 +861,19 @@ namespace Machines.Tests
 
                 events.SendMessage(new ZALVETIA.Machines.Slot.Events.SlotEvents.CheatEvent(cheat));
                 host.OnGameThread(round.Plugin.Footer.SlotFooter.SpinButton.DoClick);
-                // A scatter's video for each scatter shown; the player touches one.
+                // A scatter's video for each scatter shown; the player touches one (22's and 23's slots pick the first as they show them: the
+                // balance is the one before).
                 List<Evtero.Scene.V1.VideoSceneObject> choices = null;
-                host.RunUntil(() => (choices = round.Scene.FindByType<Evtero.Scene.V1.VideoSceneObject>().Where(video => video.IsTouchable).ToList()).Count >= 3,
-                    "the pick round shows its scatters");
-                round.Balance = round.Server.Balance;
+                host.RunUntil(() =>
+                {
+                    if ((choices = round.Scene.FindByType<Evtero.Scene.V1.VideoSceneObject>().Where(video => video.IsTouchable || machine is 22 or 23).ToList()).Count >= 3)
+                        return true;
+                    round.Balance = round.Server.Balance;
+                    return false;
+                }, "the pick round shows its scatters");
                 var touch = new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Evtero.Point(0, 0), 0);
-                host.OnGameThread(() => choices[1].SendEvent(new Evtero.Events.TouchEvent(touch)));
+                if (machine is not (22 or 23))
+                    host.OnGameThread(() => choices[1].SendEvent(new Evtero.Events.TouchEvent(touch)));
                 return round;
             }
 
