@@ -104,7 +104,8 @@ namespace Machines.Tests
 
         /// <summary>
         /// Taps the object once the game lets it be touched: a press and its release on it, sent into the game's scene
-        /// (the blank placeholder gets the touchable area its art gives it in the program).
+        /// (the blank placeholder gets the touchable area its art gives it in the program), on the game thread as the device's touch is
+        /// (the pick's answer goes on there, not beside the game's frames).
         /// </summary>
         internal static void Tap(MiniGameHost host, SceneObject scene, string id)
         {
@@ -113,8 +114,11 @@ namespace Machines.Tests
             target.TouchableArea = new Rectangle(0, 0, 10, 10);
             var at = target.CalculateLocalToWorld(new Vector2D(5, 5));
             var touch = new Touch(TouchDeviceType.Touch, true, 1, new Point((int)at.X, (int)at.Y), 0);
-            scene.SendEvent(new TouchEvent(touch));
-            scene.SendEvent(new UpEvent(touch, touch));
+            host.OnGameThread(() =>
+            {
+                scene.SendEvent(new TouchEvent(touch));
+                scene.SendEvent(new UpEvent(touch, touch));
+            });
         }
     }
 }
