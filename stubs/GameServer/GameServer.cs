@@ -31,6 +31,7 @@
 //                                    icons that fill a machine's progressive open its mini game
 //                                    (MachineConfiguration.ProgressiveMiniGameId), named as a scatter
 //                                    (unnamed where a progress panel asks for it: ProgressivePanelBonus);
+//                                    enough of them win its jackpot (MachineConfiguration.JackpotIconsToWin);
 //                                    a domino path beside it lays a domino a step (MachineConfiguration.Dominoes),
 //                                    its steps stopping on a path's prize pay it (DominoPrizes);
 //                                    a bonus names the room the server draws of the machine's bonus
@@ -397,7 +398,8 @@ namespace StandIns
                 cheat == "Respin" && configuration.RandomFreeSpins > 0, wheelFreeSpins);
             // The cells where the sticky wild stands stay for the free spins or re-spins that follow (none once they are over).
             state.StickyCells = Enumerable.Range(0, reels * configuration.Rows).Where(cell => configuration.StickyWildIcon != 0
-                && (free || reSpinning || state.FreeSpinsLeft > 0 || state.ReSpinsLeft > 0) && view[cell % reels][cell / reels] == configuration.StickyWildIcon).ToList();
+                && (free || reSpinning || state.FreeSpinsLeft > 0 || state.ReSpinsLeft > 0 || configuration.StickyWildsInPaidSpins)
+                && view[cell % reels][cell / reels] == configuration.StickyWildIcon).ToList();
             result["restoredIconsIndexes"] = state.StickyCells.Count > 0 ? new JArray(state.StickyCells) : null;
             result["wildPositions"] = new JArray(wilds);
             // (each cell's status in a free spin: won as a wild before, 2, or not; those won stay while free spins are left)
@@ -607,6 +609,9 @@ namespace StandIns
             state.ProgressiveOpen = configuration.ProgressiveMiniGameId != 0 && state.Progress % configuration.ProgressiveSize + steps >= configuration.ProgressiveSize;
             state.Progress += steps;
             state.BarFull = steps > 0 && state.Progress % configuration.ProgressiveSize == 0;
+            // (Enough of them win its jackpot: the total bet its multiplier's times and its prize pool.)
+            state.JackpotWon = configuration.JackpotIconsToWin > 0 && !free && steps >= configuration.JackpotIconsToWin;
+            _balance += state.JackpotWon ? (long)(lineBet * linesCount * JackpotMultiplier(configuration)) + BarSteps(configuration, state) * lineBet : 0;
             // A domino path's dominoes: one a step, drawn of the machine's set.
             state.DominoesLaid = configuration.Dominoes > 0 ? steps : 0;
             state.DominoPath.AddRange(Enumerable.Range(0, state.DominoesLaid).Select(_ => _random.Next(configuration.Dominoes)));
@@ -1184,7 +1189,8 @@ namespace StandIns
         private int Room(MachineConfiguration configuration) => configuration.BonusRooms.Count > 0 ? configuration.BonusRooms[_random.Next(configuration.BonusRooms.Count)] : 0;
 
         /// <summary>The machine's progressive as it stands (no checkpoints on the way), under each of its ids (none where it has no progressive icons).
-        /// A spin's answer passes no checkpoint: its states carry none (null), as the machines read a won jackpot from them; the
+        /// A spin's answer passes no checkpoint: its states carry none (null), as the machines read a won jackpot from them (but the
+        /// jackpot its icons win, JackpotIconsToWin); the
         /// start's tell each id's jackpot multiplier, where the machine's configuration gives one. A domino path's prizes are told
         /// in both, with the average bet they multiply.</summary>
         private static JToken Progressives(MachineConfiguration configuration, MachineState state, bool spin = false) => configuration.ProgressiveIcons.Count == 0
@@ -1193,13 +1199,21 @@ namespace StandIns
             {
                 ["id"] = id, ["active"] = true, ["currentProgress"] = BarSteps(configuration, state),
                 ["progressiveSize"] = configuration.ProgressiveSize, ["coinsPrizePool"] = BarSteps(configuration, state) * state.LastBet,
-                ["checkpoints"] = spin && configuration.DominoPrizes.Count == 0 ? JValue.CreateNull() : new JArray(configuration.ProgressiveMultipliers
+                ["checkpoints"] = spin && configuration.DominoPrizes.Count == 0 && !JackpotWon(configuration, state, id) ? JValue.CreateNull() : new JArray(configuration.ProgressiveMultipliers
                     .Where(jackpot => !spin && jackpot.Key == id).Select(jackpot => new JObject { ["winType"] = "COLLECT_TOTAL_BET_MULTIPLIER_PRIZE", ["value"] = jackpot.Value })
+                    .Concat(spin && JackpotWon(configuration, state, id) ? new[] { new JObject { ["winType"] = "COLLECT_TOTAL_BET_MULTIPLIER_PRIZE", ["value"] = JackpotMultiplier(configuration) },
+                        new JObject { ["winType"] = "COLLECT_COINS_PRIZE_POOL", ["value"] = BarSteps(configuration, state) * state.LastBet } } : new JObject[0])
                     .Concat(configuration.DominoPrizes.Select(prize => new JObject
                     {
                         ["winType"] = "COLLECT_AVG_BET_MULTIPLIER_PRIZE", ["value"] = prize.Value, ["coordinate"] = prize.Key, ["averageBet"] = AverageBet(state)
                     })))
             }));
+
+        /// <summary>Whether the last spin won the jackpot of this progressive (MachineConfiguration.JackpotIconsToWin: the first's).</summary>
+        private static bool JackpotWon(MachineConfiguration configuration, MachineState state, int id) => state.JackpotWon && id == configuration.ProgressiveIds[0];
+
+        /// <summary>The multiple of the total bet that the jackpot a spin's progressive icons win pays (1 where none is given).</summary>
+        private static double JackpotMultiplier(MachineConfiguration configuration) => configuration.ProgressiveMultipliers.GetValueOrDefault(configuration.ProgressiveIds[0], 1);
 
         /// <summary>The progressive's steps on its bar: round its size, a bar that the last spin's steps filled to its end told full (its
         /// size), as the machines read a full bar, the next step beginning the next bar.</summary>
@@ -1255,6 +1269,8 @@ namespace StandIns
             public int Progress;
             /// <summary>The last spin's steps filled the progressive's bar to its end.</summary>
             public bool BarFull;
+            /// <summary>The last spin's progressive icons won its jackpot (MachineConfiguration.JackpotIconsToWin).</summary>
+            public bool JackpotWon;
             /// <summary>A domino path's dominoes laid since the machine opened, those the last spin laid, and when its time runs out.</summary>
             public List<int> DominoPath = new List<int>();
             public int DominoesLaid;

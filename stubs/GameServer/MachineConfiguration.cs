@@ -256,6 +256,14 @@ namespace StandIns
         public Dictionary<int, double> ProgressiveMultipliers = new Dictionary<int, double>();
 
         /// <summary>
+        /// When above 0: a paid spin that shows at least this many of ProgressiveIcons wins the jackpot of the first of
+        /// ProgressiveIds (machine 113's doubloons): its state tells it by its checkpoints (COLLECT_TOTAL_BET_MULTIPLIER_PRIZE: its
+        /// ProgressiveMultipliers' value, 1 where none; COLLECT_COINS_PRIZE_POOL: its prize pool), and the spin pays the total bet
+        /// that many times and the pool beside its lines' win.
+        /// </summary>
+        public int JackpotIconsToWin;
+
+        /// <summary>
         /// When above 1: the answers tell the game's stage (gameStage), from 0, which each filling of the progressive's bar
         /// (ProgressiveSize of its icons shown) moves on by one, round this many (machine 184's stages, each with its jackpots).
         /// </summary>
@@ -620,6 +628,10 @@ namespace StandIns
         /// on each of them), told as the answer's restored icons (row by row) on the spin that wins them and on each of them.
         /// </summary>
         public int StickyWildIcon;
+
+        /// <summary>Whether the sticky wild's cells are told after the paid spins too (machine 182's bugs, which stay on the cells of its
+        /// bug on a wild until the next spin).</summary>
+        public bool StickyWildsInPaidSpins;
 
         /// <summary>Whether the MAAS start tells the scatter's paytable as {ScatIcons: [{IconId, Value}]} (409's and 424's starts read it so, and the machines' on their modules; the others the bare list).</summary>
         public bool ScatIconsPayTable;

@@ -3765,6 +3765,98 @@ namespace Machines.Tests
             }));
         }
 
+        /// <summary>
+        /// Machine 113's doubloons (13) win its jackpot: a spin that shows enough of them (the stand-in's JackpotIconsToWin, its
+        /// config's least, five: two reels of three) tells its first jackpot won (its checkpoints: ten times the total bet and the
+        /// prize pool); its counter and the doubloons play, then its popup shows the jackpot and the doubloons until its back button,
+        /// the slot is told the jackpot and the spin's win once, and the machine is back in idle.
+        /// </summary>
+        [Fact]
+        public async Task Slot113_doubloons_win_its_jackpot_shown_in_its_popup_and_paid_once()
+        {
+            const int machine = 113;
+            using var host = RangeHost();
+            var files = new Dictionary<string, string> { ["slot/popups/doubloon_jackpot/scene.object"] = "button back_button\ntext total_win_text\ntext doubloon_count" };
+            void Configure(MachineConfiguration c)
+            {
+                c.ProgressiveIds = Enumerable.Range(1, 5).ToList();
+                c.ProgressiveIcons = new List<int> { 13 };
+                c.ProgressiveMultipliers = new Dictionary<int, double> { [1] = 10 };
+                c.JackpotIconsToWin = 5;
+                c.Reels[0] = Enumerable.Repeat(13, c.Rows).ToList();
+                c.Reels[1] = Enumerable.Repeat(13, c.Rows).ToList();
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var popups = new Popups();
+                environment.EventAggregator.AddListener(popups);
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                Action back = null;
+                host.RunUntil(() => popups.Count == 1 && (back = FindButton(host.Game, "back_button")) != null, "the jackpot's popup shows");
+                // (The jackpot: what the server paid beyond the spin's lines.)
+                var win = (long)game.ResponseWrapper.SpinResult.winAmount;
+                var jackpot = server.Balance - (GameServer.StartingBalance - bet + win);
+                Assert.True(jackpot > 10 * bet, $"the jackpot paid {jackpot:N0}");
+                string Text(string id) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetFormattedTextLine(ReelsEngine.V2ToV3Migration.GameComponentExtensions.BfSearch(popups[0], id)).Text;
+                Assert.Equal(jackpot.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture), Text("total_win_text"));
+                Assert.Equal("6", Text("doubloon_count"));
+                host.OnGameThread(back);
+                host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the machine is back in idle");
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
+        }
+
+        /// <summary>
+        /// Machine 182's bet change with bugs on its reels (a spin's bugs on a wild, 13, down its last reel, which stay for the next
+        /// spin: the stand-in's sticky wilds after paid spins): the footer's bet increase, or its feature blast's button (the blast's
+        /// bet, its second), first asks in its change-bet popup (on its jackpot popup): cancelled, the bet stays; asked again and
+        /// confirmed by its back button, the bet changes.
+        /// </summary>
+        [Theory]
+        [InlineData("increase_button")]
+        [InlineData("featureBlastButton")]
+        public async Task Slot182_bet_change_with_bugs_on_its_reels_asks_first_in_its_popup(string button)
+        {
+            const int machine = 182;
+            using var host = RangeHost();
+            var files = new Dictionary<string, string> { ["slot/popups/change_bet/scene.object"] = "button back_button\nbutton cancel_button\ntext total_win_text" };
+            void Configure(MachineConfiguration c)
+            {
+                c.StickyWildIcon = 13;
+                c.StickyWildsInPaidSpins = true;
+                c.Reels[4] = Enumerable.Repeat(13, c.Rows).ToList();
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var popups = new Popups();
+                environment.EventAggregator.AddListener(popups);
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var spins = 0;
+                stateMachine.MakeRequest.ParamedEntered += (_, _) => spins++;
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                host.RunUntil(() => spins == 1 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the spin leaves its bugs and the machine is idle");
+                Assert.Equal(server.Configuration(machine).Rows, game.ResponseWrapper.SpinResult.restoredIconsIndexes.Count);
+                foreach (var (answer, shown) in new[] { ("cancel_button", 1), ("back_button", 2) })
+                {
+                    Action press = null;
+                    host.RunUntil(() => (press = button == "increase_button" ? game.FooterComponent.Footer.SlotFooter.IncreaseButton.DoClick : FindButton(host.Game, button)) != null,
+                        $"the {button} shows");
+                    host.OnGameThread(press);
+                    Action found = null;
+                    host.RunUntil(() => popups.Count == shown && (found = FindButton(host.Game, answer)) != null, "the change-bet popup shows");
+                    Assert.Equal(bet, game.FooterComponent.Footer.TotalBet);
+                    host.OnGameThread(found);
+                }
+                host.RunUntil(() => game.FooterComponent.Footer.TotalBet > bet, "the bet changes once confirmed");
+                Assert.Equal(2, popups.Count);
+            });
+        }
+
         /// <summary>The multiplier texts of the popups shown (older scenes) as they show.</summary>
         private sealed class ShownPopups : List<string>, IListener<ZALVETIA.Machines.Slot.Events.SlotEvents.ShowNormalEvent>
         {
