@@ -1197,8 +1197,8 @@ namespace StandIns
             ? JValue.CreateNull()
             : new JArray(configuration.ProgressiveIds.Select(id => new JObject
             {
-                ["id"] = id, ["active"] = true, ["currentProgress"] = BarSteps(configuration, state),
-                ["progressiveSize"] = configuration.ProgressiveSize, ["coinsPrizePool"] = BarSteps(configuration, state) * state.LastBet,
+                ["id"] = id, ["active"] = true, ["currentProgress"] = configuration.ProgressiveEmptyIds.Contains(id) ? 0 : BarSteps(configuration, state),
+                ["progressiveSize"] = configuration.ProgressiveSize, ["coinsPrizePool"] = configuration.ProgressiveEmptyIds.Contains(id) ? 0 : BarSteps(configuration, state) * state.LastBet,
                 ["checkpoints"] = spin && configuration.DominoPrizes.Count == 0 && !JackpotWon(configuration, state, id) ? JValue.CreateNull() : new JArray(configuration.ProgressiveMultipliers
                     .Where(jackpot => !spin && jackpot.Key == id).Select(jackpot => new JObject { ["winType"] = "COLLECT_TOTAL_BET_MULTIPLIER_PRIZE", ["value"] = jackpot.Value })
                     .Concat(spin && JackpotWon(configuration, state, id) ? new[] { new JObject { ["winType"] = "COLLECT_TOTAL_BET_MULTIPLIER_PRIZE", ["value"] = JackpotMultiplier(configuration) },

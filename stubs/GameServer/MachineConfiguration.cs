@@ -249,6 +249,9 @@ namespace StandIns
         /// <summary>The ids the progressive is told under (one state each, all of them as it stands).</summary>
         public List<int> ProgressiveIds = new List<int> { 0 };
 
+        /// <summary>The ids among them told empty (no steps, no prize pool): a panel whose own icons the spins do not bring (97's free spins' orbs).</summary>
+        public List<int> ProgressiveEmptyIds = new List<int>();
+
         /// <summary>
         /// A progressive's jackpot by its id: the multiple of the total bet that the start's states tell as its checkpoint
         /// (COLLECT_TOTAL_BET_MULTIPLIER_PRIZE: machine 184's counters show the prize pool and the total bet that many times).

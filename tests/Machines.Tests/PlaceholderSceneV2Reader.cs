@@ -15,7 +15,7 @@ namespace Machines.Tests
 {
     /// <summary>
     /// Builds a placeholder scene of the older scene form (the machines whose scenes are V2): a scene object holding the
-    /// objects its file names, in the form the V3 placeholder reader takes ("button ID", "node ID", "text ID", "render ID" (a render target), "texture ID", "sound ID PARENT" or
+    /// objects its file names, in the form the V3 placeholder reader takes ("button ID", "node ID", "text ID", "render ID" (a render target), "texture ID", "progress ID" (a bar), "sound ID PARENT" or
     /// "control ID", then the states its state machine goes to (a button's too), "*STATE" the one it starts in; "@PARENT" last puts it in the node PARENT).
     /// </summary>
     internal sealed class PlaceholderSceneV2Reader : IContentTypeReader<SceneObject>
@@ -36,7 +36,7 @@ namespace Machines.Tests
                 // "control root ...": the scene's root itself.
                 var node = line[1] == root.Id ? root : line[0] == "button" ? new Button(game) : line[0] == "text" ? new BitmapTextSceneObject(game, null)
                     : line[0] == "sound" ? new SilentSoundSceneObject(game) : line[0] == "render" ? new RenderTargetSceneObject(game)
-                    : line[0] == "texture" ? new TextureSceneObject(game, null) : new SceneObject(game);
+                    : line[0] == "texture" ? new TextureSceneObject(game, null) : line[0] == "progress" ? new ProgressBar(game) : new SceneObject(game);
                 node.Id = line[1];
                 if (line.Length > 2 && line[0] == "node")
                 {

@@ -1393,17 +1393,19 @@ namespace Machines.Tests
         /// states invented; played to its end, the next spin, which fills the bar from empty again, plays it again),
         /// 122's meter plays its full bar's big win (its prize's), and 156's free spins' step bar lights its
         /// step in the free spins the player left under way (its bar of one step: one icon, 14, each free spin). They saw a
-        /// full bar only where the progress fell below the one shown.
+        /// full bar only where the progress fell below the one shown. 97's (its pumpkins, 18) plays its books' pick (its progress
+        /// bonus) and its win popup, the prize paid once (its free spins' orbs' panel, 2, told empty: its own icons come in its free spins).
         /// </summary>
         [Theory]
         [InlineData(117)]
         [InlineData(122)]
         [InlineData(156)]
+        [InlineData(97)]
         public async Task A_machines_own_progress_panel_filled_from_empty_in_one_spin_plays_its_bonus(int machine)
         {
             using var host = RangeHost();
             // Its panel's progress icon and the reel that shows it on each row (122's right slot's, on its tall engine).
-            var (icon, reel) = machine == 117 ? (12, 0) : machine == 122 ? (39, 5) : (14, 0);
+            var (icon, reel) = machine == 117 ? (12, 0) : machine == 122 ? (39, 5) : machine == 97 ? (18, 0) : (14, 0);
             // (117's pick's star and the nodes its pick plays, and its win popup's texts and button.)
             var files = machine == 117 ? new Dictionary<string, string> { ["slot/popups/progressbar/multiplayer/scene.object"] = "control root intro game\nbutton start_btn\nbutton item_0 win\n"
                     + "control total_win win\ntext win_txt @total_win\ncontrol fly_object fly default\ntext win_text @fly_object\ncontrol fly_particle fly default\n"
@@ -1411,6 +1413,14 @@ namespace Machines.Tests
                     ["slot/popups/progressbar/win/scene.object"] = "text totalwin_text_shade\ntext formula_text_shade\nbutton back_button" }
                 : machine == 122 ? new Dictionary<string, string> { ["slot/scene.object"] = OwnFiles[machine]["slot/scene.object"].Replace("control prize_frame @", "control prize_frame win big_win @"),
                     ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 42).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win")) }
+                // (97's panel, its bar, texts, castle and witch; its books' pick, three books, and its win popup.)
+                : machine == 97 ? new Dictionary<string, string> { ["slot/scene.object"] = OwnFiles[97]["slot/scene.object"] + "\ncontrol progress_bar_holder show lock hide\n"
+                    + "progress progress_box @progress_bar_holder\ntext totalwin_txt @progress_bar_holder\ntext points_txt @progress_bar_holder\n"
+                    + "control castle win @progress_bar_holder\ncontrol witch anim @progress_bar_holder",
+                    ["slot/popups/progressbar/multiplayer/scene.object"] = "control root intro\n" + string.Join("\n", Enumerable.Range(0, 3).Select(book => $"button item_{book} win dimmed"))
+                    + "\ncontrol total_win win\ntext totalwin_text @total_win\ncontrol fly_partical fly default\ncontrol sounds_books down win\ncontrol partkl_sound play\n"
+                    + "control bg_sounds play default\ncontrol shoose_a_book play",
+                    ["slot/popups/progressbar/win/scene.object"] = "text totalwin_text\ntext formula_text\nbutton back_button" }
                 : null;
             void Configure(MachineConfiguration c)
             {
@@ -1420,8 +1430,9 @@ namespace Machines.Tests
                 c.ProgressiveIds = machine == 117 ? new List<int> { 1 } : machine == 156 ? new List<int> { 4, 5 } : c.ProgressiveIds;
                 c.ProgressiveIcons = machine == 122 ? c.ProgressiveIcons : new List<int> { icon };
                 c.ProgressiveSize = machine == 156 ? 1 : c.Rows;
-                c.ProgressiveMiniGameId = machine == 117 ? 2 : 0;
-                c.ProgressivePanelBonus = machine == 117;
+                c.ProgressiveEmptyIds = machine == 97 ? new List<int> { 2 } : c.ProgressiveEmptyIds;
+                c.ProgressiveMiniGameId = machine is 117 or 97 ? 2 : 0;
+                c.ProgressivePanelBonus = machine is 117 or 97;
                 (c.ScattersForFreeSpins, c.FreeSpinsWon, c.ScatterGame) = machine == 156 ? (3, 2, false) : (c.ScattersForFreeSpins, c.FreeSpinsWon, c.ScatterGame);
                 if (machine != 156)
                     c.Reels[reel] = Enumerable.Repeat(icon, c.Rows).ToList();
@@ -1470,6 +1481,21 @@ namespace Machines.Tests
                     host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
                     host.RunUntil(() => popups.Count > shown || spins == 2 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the bonus shows again or the spin ends in idle");
                     Assert.Equal(shown + 1, popups.Count);
+                    return;
+                }
+                if (machine == 97)
+                {
+                    // Its books' pick (a book picked), then its win popup (closed), the prize paid once, idle.
+                    foreach (var button in new[] { "item_0", "back_button" })
+                    {
+                        Action found = null;
+                        host.RunUntil(() => (found = FindButton(host.Game, button)) != null, $"the bonus's {button} shows");
+                        host.OnGameThread(found);
+                    }
+                    host.RunUntil(() => spins == 1 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the bonus ends in idle");
+                    Assert.Equal(2, popups.Count);
+                    Assert.True(server.Balance > GameServer.StartingBalance - bet + game.ResponseWrapper.SpinResult.winAmount, "the bonus's prize is paid");
+                    Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
                     return;
                 }
                 Assert.Equal("big_win", ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(environment.GameScene, "prize_frame").StateMachine.GetActiveStates().First().Id);
