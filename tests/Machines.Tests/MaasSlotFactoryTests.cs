@@ -611,11 +611,11 @@ namespace Machines.Tests
             using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot442);
             // Its field as Slot442_built_...'s, no free spins; the paid spin's reel 0 (five of icon 1, each winning on its own) gives
-            // three re-spins, which give no more.
+            // three re-spins, which give no more; its prizes one a reel, six (with five, a line of six 1s, now and then, overran them: 500).
             var configuration = server.Configuration(slot442);
             configuration.ScattersForFreeSpins = int.MaxValue;
             configuration.Reels[0] = configuration.Reels[0].ConvertAll(_ => 1);
-            configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1 };
+            configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1, 1 };
             (configuration.ReSpinsIcon, configuration.ReSpinsForIcons) = (1, 5);
             var (game, machineScope) = await StartSlot442Async(host, server, Slot442FeatureFiles());
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
