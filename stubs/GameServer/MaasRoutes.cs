@@ -382,7 +382,20 @@ namespace StandIns
                     {
                         _balance -= cost;
                         var (freeSpinsLeft, freeSpinsTotal, freeSpinsAmount) = (state.FreeSpinsLeft, state.FreeSpinsTotal, state.FreeSpinsAmount);
-                        var spin = Play(configuration, state, null, betId, configuration.Bets[betId], configuration.Lines.Count, 1, free);
+                        var spin = Play(configuration, state, !free && !reSpin && configuration.ScatteredRandomWilds ? "Wild" : null, betId, configuration.Bets[betId],
+                            configuration.Lines.Count, 1, free);
+                        // (a paid spin's random feature that turns its cells, see MachineConfiguration.FullReelWilds: its low icons' lines paid as replaced)
+                        var drawn = free || reSpin ? null : configuration.Reels.Select((_, reel) => spin["viewReels"].Select(row => (int)row[reel]).ToList()).ToList();
+                        var randomFeature = drawn == null ? 0 : configuration.FullReelWilds && drawn.Any(strip => strip.Contains(configuration.WildIcon)) ? 1
+                            : configuration.ScatteredRandomWilds && spin["wildPositions"].Any() ? 3
+                            : configuration.LowIconsReplacement != 0 && drawn.Any(strip => strip.Any(configuration.LowIcons.Contains)) ? 5 : 0;
+                        if (randomFeature == 5)
+                        {
+                            var replaced = LineWins(configuration, drawn.ConvertAll(strip => strip.ConvertAll(icon => configuration.LowIcons.Contains(icon) ? configuration.LowIconsReplacement : icon)),
+                                configuration.Lines.Count, configuration.Bets[betId], out var replacedWin);
+                            spin["winLines"] = new JArray(replaced.Concat(spin["winLines"].Where(line => (int)line["lineId"] == 0)));
+                            (_balance, spin["winAmount"]) = (_balance + replacedWin - (long)spin["winAmount"], replacedWin);
+                        }
                         if (free && configuration.TwoFieldOrbModes.Contains(state.OrbMode))
                         {
                             SecondField(configuration, spin, configuration.Reels);
@@ -476,6 +489,13 @@ namespace StandIns
                         answer["BeltAwards"] = beltAwards;
                         foreach (var told in coins ?? new JObject())
                             answer[told.Key] = told.Value;
+                        if (randomFeature != 0)
+                            answer["RandomFeature"]["FeatureId"] = randomFeature;
+                        if (randomFeature == 3)
+                            answer["WildsReplacement"] = new JObject { ["WildsPositions"] = new JArray(spin["wildPositions"]
+                                .Select(cell => $"x_{(int)cell % configuration.Reels.Count}_{(int)cell / configuration.Reels.Count}")) };
+                        if (randomFeature == 5)
+                            answer["LowToHighIconReplacement"] = new JObject { ["ToIconId"] = configuration.LowIconsReplacement };
                         if (doubled != null)
                             (answer["RandomFeature"]["FeatureId"], answer["DoublePaySymbol"]) = (2, new JObject { ["IconId"] = configuration.DoublePayIcon });
                         // (a re-spin tells the re-spins' win since the spin that gave them, as its ReSpinAccumulatedWin and, outside free
@@ -724,7 +744,7 @@ namespace StandIns
                 // The re-spins' multipliers not yet taken, where the machine has them (see MachineConfiguration.ReSpinsMultipliers).
                 ["Multipliers"] = state.ReSpinsTotal > 0 && configuration.ReSpinsMultipliers.Count > 0 ? new JArray(state.Multipliers
                     .Select(multiplier => new JObject { ["Position"] = Position(configuration, multiplier.Key), ["Value"] = multiplier.Value })) : null,
-                // No random feature (442's spin route reads the answer's: 0, none), but a paid spin's double paying symbols (see MachineConfiguration.DoublePayIcon).
+                // No random feature (442's spin route reads the answer's: 0, none), but where set a paid spin's (see MachineConfiguration.DoublePayIcon, FullReelWilds).
                 ["RandomFeature"] = new JObject { ["FeatureId"] = 0 },
                 ["WayCountsInfo"] = WayCounts(configuration),
                 ["AwardZone"] = awardZone,

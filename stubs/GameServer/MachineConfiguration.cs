@@ -235,6 +235,18 @@ namespace StandIns
         /// </summary>
         public int DoublePayIcon;
 
+        /// <summary>
+        /// A MAAS machine's other random features (442's), each where set, on a paid spin that has cells for it, the view told as drawn
+        /// (the machine turns the cells): its full reel wilds (FullReelWilds: the reels that show WildIcon, RandomFeature {FeatureId: 1};
+        /// paid as drawn, as the stand-in's lines take no wild for another icon), its scattered random wilds (ScatteredRandomWilds:
+        /// SurpriseWilds cells drawn as the Wild cheat's and paid as WildIcon; FeatureId 3 and WildsReplacement: {WildsPositions:
+        /// ["x_REEL_ROW"]}) and its low icons' replacement (LowIconsReplacement: the LowIcons it shows paid as this icon; FeatureId 5
+        /// and LowToHighIconReplacement: {ToIconId}).
+        /// </summary>
+        public bool FullReelWilds, ScatteredRandomWilds;
+        public int LowIconsReplacement;
+        public List<int> LowIcons = new List<int>();
+
         /// <summary>The features the server tells beside each result, by trigger type (a denomination's bet ids, DENOMINATION).</summary>
         public Dictionary<string, List<object>> Features = new Dictionary<string, List<object>>();
 

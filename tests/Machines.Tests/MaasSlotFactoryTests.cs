@@ -503,9 +503,12 @@ namespace Machines.Tests
         }
 
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public async Task Slot442_built_by_its_builder_through_the_factory_starts_and_spins(bool doublePay)
+        [InlineData(0)]
+        [InlineData(1)]
+        [InlineData(2)]
+        [InlineData(3)]
+        [InlineData(5)]
+        public async Task Slot442_built_by_its_builder_through_the_factory_starts_and_spins(int randomFeature)
         {
             const int slot442 = 442;
             using var host = CheckedHost();
@@ -516,30 +519,48 @@ namespace Machines.Tests
             // Its first three reels all of icon 1, the fourth none: each line pays its three icons, twice the bet, forty times in all.
             for (var reel = 0; reel < 4; reel++)
                 configuration.Reels[reel] = configuration.Reels[reel].ConvertAll(_ => reel < 3 ? 1 : 2);
-            // Double paying: the spin's random feature doubles icon 1 (its overlays' scene and sound test data), whose lines pay twice.
-            configuration.DoublePayIcon = doublePay ? 1 : 0;
+            // Its random features (their overlays' scenes and sounds test data): 1, its wild (11) down reel 5 drawn as its tall wild (12, the
+            // empty icon, 13, below); 2, icon 1 doubled, whose lines pay twice; 3, three wilds scattered at random; 5, its low icons (1 to 3)
+            // replaced by 7, their lines paid so (reels 4 and 5 of icon 4: each line pays four 7s, 35 times the line bet).
+            configuration.WildIcon = 11;
+            (configuration.FullReelWilds, configuration.DoublePayIcon) = (randomFeature == 1, randomFeature == 2 ? 1 : 0);
+            (configuration.ScatteredRandomWilds, configuration.SurpriseWilds) = (randomFeature == 3, 3);
+            (configuration.LowIconsReplacement, configuration.LowIcons) = (randomFeature == 5 ? 7 : 0, new List<int> { 1, 2, 3 });
+            for (var reel = 4; randomFeature == 5 && reel < 6; reel++)
+                configuration.Reels[reel] = configuration.Reels[reel].ConvertAll(_ => 4);
+            // (with none, a scatter (10), its gem, on reel 5, which flies to its target)
+            configuration.Reels[5] = configuration.Reels[5].Select((icon, stop) => stop % 5 == 0 && randomFeature is 0 or 1 ? 10 + randomFeature : icon).ToList();
             var files = Slot442Files();
             files["slot/scene.object"] += "\nnode sticky_holder_0 500x300";
-            files["slot/sounds.object"] = "control icon_doubled_sound\nsound icon_doubled_player @icon_doubled_sound";
+            files["slot/sounds.object"] = string.Join("\n", new[] { "icon_doubled", "expand_wild", "add_wild", "icon_replacement" }.Select(sound => $"control {sound}_sound\nsound {sound}_player @{sound}_sound"));
             files["slot/sticky_wild/multiplier.object"] = "control root show win static";
+            files["slot/sticky_wild/tall_wild.object"] = "control root show_0 show_1 show_2 show_3 show_4";
+            files["slot/sticky_wild/add_wild.object"] = "control root play";
+            files["slot/sticky_wild/low_replace.object"] = "control root show_7";
+            files["slot/scene.object"] += "\nnode fly_holder 500x300\nnode fly_target_11 10x10\nnode fly_target_12 10x10\ncontrol hit_11 show\ncontrol hit_12 show";
+            files["slot/sounds.object"] += "\ncontrol fly_sound\nsound fly_player @fly_sound";
+            files["slot/fly_icon/icon_fly_10.object"] = "control root show default";
             var (game, machineScope) = await StartSlot442Async(host, server, files);
-            var (overlays, ended) = (0, SpinsToIdleEnded(machineScope));
-            var holder = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Scene.V3.ContainerNode>(
-                machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene, "sticky_holder_0");
+            var (overlays, flights, hits, ended) = (0, 0, 0, SpinsToIdleEnded(machineScope));
+            var scene = machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene;
+            var (holder, flyHolder) = (ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Scene.V3.ContainerNode>(scene, "sticky_holder_0"),
+                ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Scene.V3.ContainerNode>(scene, "fly_holder"));
+            ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(scene, "hit_11").StateMachine.EventPosted += _ => hits++;
 
             // Its generic state machine rests at idle on the start its route answered.
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             Assert.True(machine.ActiveStateIs("Idle"));
             var start = game.ResponseWrapper.REStartGameResponse;
 
-            // A spin goes through its start and stop actions to its regular engine's reels, which stop on the answer; the
-            // machine is idle again, the server's balance less the bet and plus the win, a mega win (from 25 times the bet,
-            // its total bet) that its extra win tells the host.
+            // A spin goes through its start and stop actions to its regular engine's reels, which stop on the answer (as its random
+            // feature turned it); the machine is idle again, the server's balance less the bet and plus the win, a mega win (from 25
+            // times the bet, its total bet) that its extra win tells the host.
             var extraWins = new List<ZALVETIA.Machines.ExtraWinType>();
             game.ExtraWinGained += (_, type, _) => extraWins.Add(type);
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-            host.RunUntil(() => (overlays = System.Math.Max(overlays, holder.Children.Count)) >= 0 && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)
-                && ended() == 1, "the spin ends");
+            host.RunUntil(() => (overlays = System.Math.Max(overlays, holder.Children.Count)) + (flights = System.Math.Max(flights, flyHolder.Children.Count)) >= 0
+                && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && ended() == 1
+                && flyHolder.Children.Count == 0 && flights == machine.GetStop().CurrentResponse.ViewReels.Sum(reel => reel.Count(icon => icon == 10)), "the spin ends");
             var spin = machine.GetStop().CurrentResponse;
             for (var reel = 0; reel < 6; reel++)
             {
@@ -549,10 +570,22 @@ namespace Machines.Tests
                 }
             }
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
-            Assert.Equal((doublePay ? 80 : 40) * configuration.Bets[0], spin.WinAmount);
-            Assert.Equal(new[] { ZALVETIA.Machines.ExtraWinType.MegaWin }, extraWins);
-            // (each cell of icon 1 overlaid as its feature plays)
-            Assert.Equal(doublePay ? spin.ViewReels.Sum(reel => reel.Count(icon => icon == 1)) : 0, overlays);
+            if (randomFeature != 3)
+            {
+                // (the scattered wilds' lines as the server pays them, their cells drawn at random)
+                Assert.Equal(randomFeature switch { 2 => 80, 5 => 700, _ => 40 } * configuration.Bets[0], spin.WinAmount);
+                Assert.Equal(new[] { ZALVETIA.Machines.ExtraWinType.MegaWin }, extraWins);
+            }
+            // (an overlay on each cell the feature turns or doubles: reel 5's tall wild over its wild, those of icon 1, the three wilds,
+            // the twenty low icons; the turned cells so on the reels)
+            Assert.Equal(randomFeature switch { 1 => 1, 2 => spin.ViewReels.Sum(reel => reel.Count(icon => icon == 1)), 3 => 3, 5 => 20, _ => 0 }, overlays);
+            Assert.Equal(randomFeature == 3 ? 3 : 0, spin.ViewReels.Sum(reel => reel.Count(icon => icon == 11)));
+            if (randomFeature == 1)
+                Assert.Equal(new[] { 12, 13, 13, 13, 13 }, spin.ViewReels[5]);
+            // (each gem shown flown to its target, which its first hits)
+            Assert.Equal((spin.ViewReels.Sum(reel => reel.Count(icon => icon == 10)), System.Math.Min(1, flights)), (flights, hits));
+            if (randomFeature == 5)
+                Assert.All(spin.ViewReels.Take(4).SelectMany(reel => reel), icon => Assert.Equal(7, icon));
         }
 
         [Theory]
