@@ -676,6 +676,25 @@ namespace Machines.Tests
             Assert.Equal(reSpinsWin, machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.WinAmount.FooterWinAmountController>().CurrentWinAmount);
         }
 
+        [Fact]
+        public async Task Slot442s_credit_icons_show_their_price_at_the_bet_and_again_as_it_changes()
+        {
+            using var host = CheckedHost();
+            await using var server = await GameServer.StartAsync(0, 442);
+            // Its credit icon (14) with its price's text, priced by its fake reels' pay table (its settings': 250, in hundredths).
+            var files = Slot442Files();
+            files["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 15).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win")) + "\ntext price_text @icon_14";
+            var (game, _) = await StartSlot442Async(host, server, files);
+            var price = ((AbstractNode)game.ReelsGame.ReelEngine.IconModel.Icon(14, false)).FindById<AbstractTextRendererNode>("price_text").TextRenderer;
+
+            // The icon shows what it pays at the bet as the machine starts, its price times the bet (it showed 0), again as the player
+            // raises the bet.
+            var bet = game.GameFeatureManager.FeatureValue;
+            Assert.Equal((2.5 * bet).ToString(), price.Text);
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.IncreaseButton.DoClick);
+            host.RunUntil(() => game.GameFeatureManager.FeatureValue != bet && price.Text == (2.5 * game.GameFeatureManager.FeatureValue).ToString(), "the credit icon shows its price at the bet raised");
+        }
+
         /// <summary>442's machine built by its builder through the factory on its files and config: the game and its module's scope.</summary>
         private static async Task<(GraphicsSlotGame<BaseReelsGame> Game, ILifetimeScope Scope)> StartSlot442Async(MiniGameHost host, GameServer server,
             Dictionary<string, string> files)
@@ -3078,7 +3097,7 @@ namespace Machines.Tests
             + "FreeSpinSymbols: [10], ScatterIcons: [10], PriorityIconIds: [], CreditIcons: [14], UpgradeIcons: [15], RespinPlusIcons: []}, "
             + "ParamsConfig: {ReelCount: 6, LineCount: 5, RegularEngineIndex: 0}, StickyConfig: {Holder: \"sticky_holder\"}, "
             + "SwitcherConfig: {BaseGameMode: 0, ReSpinMode: 1, SlotSwitchers: [{GameMode: 0, EngineIndexes: [0]}, "
-            + "{GameMode: 1, EngineIndexes: [" + string.Join(", ", System.Linq.Enumerable.Range(1, 30)) + "]}]}}";
+            + "{GameMode: 1, EngineIndexes: [" + string.Join(", ", System.Linq.Enumerable.Range(1, 30)) + "]}]}, FakeReelsConfig: {PayTable: [{id: 14, name: 'credit', prizes: [250]}]}}";
 
         /// <summary>450's files: its scene (its engine's icon holder, its lines' holder, its info button and tooltip, its
         /// anticipators' holder), its engine's frame lines, its anticipator's scene and sound.</summary>

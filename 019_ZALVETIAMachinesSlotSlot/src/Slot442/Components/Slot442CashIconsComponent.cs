@@ -36,6 +36,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Components
                 .ToDictionary(x => x.Id);
             BetManager = MachineEnvironment.BetManager;
             InitializeFakeReelsCashIcons();
+            UpdateIcons();
         }
 
         protected void InitializeAndUpdateIcons()
