@@ -543,13 +543,14 @@ namespace Machines.Tests
         [InlineData(26)]
         // 8: its popup V1 (no scene2.0 in its settings), its machine (machine.sprite) dimmed under the pick.
         [InlineData(8)]
-        // 22 and 23: their slots pick the first scatter themselves and play a video on each (22's then looped, each prize told in
-        // its font), the prizes' sum the win (the stand-in's ScatterPaysAll).
+        // 19, 22 and 23: their slots pick the first scatter themselves and play a video on each (22's then looped; 19's and 22's
+        // prizes told in their font), the prizes' sum the win (the stand-in's ScatterPaysAll); 19's start video plays first.
+        [InlineData(19)]
         [InlineData(22)]
         [InlineData(23)]
         public async Task A_selectable_slots_pick_round_reveals_the_picked_prize_in_its_popup_and_returns_to_idle(int machine)
         {
-            var scatter = machine switch { 22 => Slot22.ScatterIconId, 23 => Slot23.ScatterIconId, _ => 0 };
+            var scatter = machine switch { 19 => 1, 22 => Slot22.ScatterIconId, 23 => Slot23.ScatterIconId, _ => 0 };
             await using var round = await PickRound.StartAsync(machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter, scatter == 0 ? null : configuration =>
             {
                 // (their scatter icon in the pay table, paying nothing, and each icon before it, as the video slot keeps an icon's art by its id)
@@ -807,9 +808,9 @@ namespace Machines.Tests
                             + "\"back.button\": {\"type\": \"button\", \"parent\": \"root\", \"size\": {\"w\": 10, \"h\": 10}}}}"
                         : machine == 23 ? Popup("text totalwin.text", "text formula_text", "button back_button") : Popup("text totalwin.text", "button back_button"),
                 };
-                // (22's and 23's scatters' videos, 22's prizes' font, a blank one, as their settings name them, their loading scenes V1)
+                // (19's, 22's and 23's scatters' videos, 19's and 22's prizes' font, a blank one, as their settings name them, their loading scenes V1)
                 var scatterVideos = "";
-                if (machine is 22 or 23)
+                if (machine is 19 or 22 or 23)
                 {
                     scatterVideos = "<item name=\"scatter_video\" value=\"slot/scatter/scatter_win.bik\"/><item name=\"scatter_video_looped\" value=\"slot/scatter/scatter_choose.bik\"/>"
                         + "<item name=\"scatterSpinsFont\" value=\"slot/scatter/spins.fnt\"/>";
@@ -818,10 +819,12 @@ namespace Machines.Tests
                     own["slot/scatter/blank.png"] = "";
                     own["loading/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}";
                     host.Game.MediaProviders.AddProvider(typeof(IImageProvider), new BonusGameHostTests.BlankPictures());
+                    // (19's start video, its night and its machine's backgrounds)
+                    own["slot/wolf.bik"] = Video;
                 }
                 WritePackages(host, round.Server, machine, own, machine == 8 ? common
                     : new Dictionary<string, string>(common ?? new Dictionary<string, string>()) { ["slot/map.xml"] = $"<map><machine><item name=\"scene2.0\" value=\"true\"/>{scatterVideos}</machine></map>" },
-                    machine == 8 ? new[] { "machine.sprite" } : null);
+                    machine == 8 ? new[] { "machine.sprite" } : machine == 19 ? new[] { "machine.sprite", "machinefree.sprite", "bgnight.sprite" } : null);
                 host.Game.Render();
                 var settings = new Slots.Common.DeviceInfo.UserSettings(new Settings());
                 ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(settings);
@@ -861,18 +864,18 @@ namespace Machines.Tests
 
                 events.SendMessage(new ZALVETIA.Machines.Slot.Events.SlotEvents.CheatEvent(cheat));
                 host.OnGameThread(round.Plugin.Footer.SlotFooter.SpinButton.DoClick);
-                // A scatter's video for each scatter shown; the player touches one (22's and 23's slots pick the first as they show them: the
+                // A scatter's video for each scatter shown; the player touches one (19's, 22's and 23's slots pick the first as they show them: the
                 // balance is the one before).
                 List<Evtero.Scene.V1.VideoSceneObject> choices = null;
                 host.RunUntil(() =>
                 {
-                    if ((choices = round.Scene.FindByType<Evtero.Scene.V1.VideoSceneObject>().Where(video => video.IsTouchable || machine is 22 or 23).ToList()).Count >= 3)
+                    if ((choices = round.Scene.FindByType<Evtero.Scene.V1.VideoSceneObject>().Where(video => video.IsTouchable || machine is 19 or 22 or 23).ToList()).Count >= 3)
                         return true;
                     round.Balance = round.Server.Balance;
                     return false;
                 }, "the pick round shows its scatters");
                 var touch = new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Evtero.Point(0, 0), 0);
-                if (machine is not (22 or 23))
+                if (machine is not (19 or 22 or 23))
                     host.OnGameThread(() => choices[1].SendEvent(new Evtero.Events.TouchEvent(touch)));
                 return round;
             }
