@@ -351,6 +351,8 @@ namespace Machines.Tests
         [InlineData(19, "item")] // the hunter's round (its fails allowed, the room's picks), on its own scene: the items not picked revealed at its end
         [InlineData(40, "btn")] // the falling presents (the room's gifts), on the lobby's scene, which the lobby's executor hands it
         [InlineData(34, "item")] // the cats (the mice they let go, the room's fails), each win played by its executor, the items not picked dimmed at its end
+        [InlineData(32, "item")] // the room's scene of its own (the room's picks, counted down), each win played by its executor, the items not picked revealed at its end
+        [InlineData(31, "item")] // no lobby: past its intro, one round whose picks (its first the lobby's tap) climb its ladder's steps, the last step won showing its winner's scene
         public void An_older_bonus_plays_its_lobby_and_the_picked_rooms_round_to_its_win(int machine, string pick)
         {
             using var host = new MiniGameHost();
@@ -358,12 +360,12 @@ namespace Machines.Tests
             var (files, config) = RoomsGamePackage(machine);
             host.WritePackage(machine, files);
             host.WritePackage($"game{machine}_common", new Dictionary<string, string> { ["bonus/config.xml"] = config });
-            host.OpenBonusAsync(machine, picks: 1).Wait();
+            host.OpenBonusAsync(machine, picks: machine == 31 ? 3 : 1).Wait();
             // Its three rooms, each its picks (19's hunter's fails allowed, 40's gifts), their prizes three.
             var configuration = host.Server.Configuration(machine);
-            (configuration.BonusRoomPicks, configuration.BonusPrizes, configuration.BonusFinishedState) = (machine == 40 ? 2 : 1, 3, "CLOSED");
-            // (19's items' prizes told as its end reveals them: a start that tells them is a bonus under way; 40's room ends on its gifts)
-            (configuration.BonusRevealedAtEnd, configuration.BonusRoomEndsOnItsPicks) = (machine == 19, machine == 40);
+            (configuration.BonusRoomPicks, configuration.BonusPrizes, configuration.BonusFinishedState) = (machine is 40 or 32 ? 2 : machine == 31 ? 0 : 1, 3, "CLOSED");
+            // (19's items' prizes told as its end reveals them: a start that tells them is a bonus under way; 40's and 32's rooms end on their picks)
+            (configuration.BonusRevealedAtEnd, configuration.BonusRoomEndsOnItsPicks) = (machine == 19, machine is 40 or 32);
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
             var balance = host.Server.Balance;
@@ -386,20 +388,25 @@ namespace Machines.Tests
                 "the bonus opens the machine's mini game");
             Assert.Empty(host.LoggedErrors);
             var scene = (SceneObject)bonusHost.MiniGame.Scene;
+            // (31's intro popup first: its play button)
+            if (machine == 31)
+                SmartMiniGameTests.Tap(host, scene, "playBtn");
             SmartMiniGameTests.Tap(host, scene, "item1");
             // The room's picks, each once it can be touched (40's presents as they fall), until the win shows.
             Evtero.Scene.V2.Widgets.Button target = null;
             bool Next() => (target = scene.FindByType<Evtero.Scene.V2.Widgets.Button>().FirstOrDefault(button => button.Id.StartsWith(pick) && button.Visible
                 && button.IsTouchable && button != scene.FindById<SceneObject>("item1"))) != null;
+            static string State(SceneObject item) => item.StateMachine?.GetActiveStates().FirstOrDefault()?.Id;
             while (scene.FindById<SceneObject>("back.button") == null)
             {
                 host.RunUntil(() => Next() || scene.FindById<SceneObject>("back.button") != null || host.LoggedErrors.Count > 0, "a pick can be made or the win shows");
                 Assert.Empty(host.LoggedErrors);
                 if (target == null)
                     break;
-                var before = host.Server.Balance;
+                var (before, state) = (host.Server.Balance, State(target));
                 SmartMiniGameTests.Tap(host, (SceneObject)target.Parent, target.Id);
-                host.RunUntil(() => host.Server.Balance > before || host.LoggedErrors.Count > 0, target.Id + " is paid");
+                // (paid, and its answer heard: the picked item plays it, where it has states)
+                host.RunUntil(() => host.Server.Balance > before && (target.StateMachine == null || State(target) != state) || host.LoggedErrors.Count > 0, target.Id + " is paid");
                 Assert.Empty(host.LoggedErrors);
             }
             host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("totalwin.text") != null || host.LoggedErrors.Count > 0, "the win is shown");
@@ -417,7 +424,8 @@ namespace Machines.Tests
         /// The lobby-and-rooms games' packages (V2 scenes, blank placeholders with the nodes their code looks up; each state a short step)
         /// and their configs: the lobby's three items (their picked and other states); 19's hunter's round (its items, the state its
         /// picks play, the hunter's levels, its fails' counter: f{max}_{fails}); 40's presents (their boxes' falls) and their prizes,
-        /// on the lobby's scene, which its executor's CreateRound hands them; the win popup. Names no file gives invented.
+        /// on the lobby's scene, which its executor's CreateRound hands them; 32's rooms (their items' wins); 31's one round (its intro, its
+        /// ladder's steps, its executor's contexts); the win popup. Names no file gives invented.
         /// </summary>
         private static (Dictionary<string, string> Files, string Config) RoomsGamePackage(int machine)
         {
@@ -435,6 +443,14 @@ namespace Machines.Tests
                 [Win + "scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object(Win, "button", "back.button"), Text("totalwin.text")),
                 [Win + "actions.json"] = SmartMiniGameTests.Actions,
             };
+            if (machine is 19 or 32)
+            {
+                // (its lobby a scene of its own)
+                const string Intro = "bonus/intro/";
+                files[Intro + "scene.object"] = SmartMiniGameTests.Scene(Items(Intro).ToArray());
+                files[Intro + "item.json"] = SmartMiniGameTests.StateMachine("picked", "other");
+                files[Intro + "actions.json"] = SmartMiniGameTests.Actions;
+            }
             if (machine == 34)
             {
                 // (its lobby one of six scenes, drawn at random)
@@ -453,12 +469,41 @@ namespace Machines.Tests
                     + "<ExecutorParameters stateContainer=\"Win\"><p win=\"item{0}\"/><p win=\"win\"/><p/><p/></ExecutorParameters>"
                     + "<ExecutorParameters stateContainer=\"Lose\"><p lose=\"item{0}\"/><p lose=\"lose\"/><p lose=\"m{0}\"/></ExecutorParameters></round1></bonus>");
             }
+            if (machine == 32)
+            {
+                // (its loading screen's scene a V2 one; its lobby's pick and the room's wins played by their executor; each room its own scene)
+                files["loading/scene.object"] = SmartMiniGameTests.Scene();
+                foreach (var room in Enumerable.Range(1, 3))
+                    files[$"{Round}scene{room}.object"] = SmartMiniGameTests.Scene(Items(Round).Append(SmartMiniGameTests.Object(Round, "sceneObject", "character")).ToArray());
+                files[Round + "item.json"] = SmartMiniGameTests.StateMachine("win", "result_win_dim", "result_pick_dim");
+                files["bonus/rounds/configStates.xml"] = "<root><linkedState Name=\"GotoNextRound\"><paralleldata><data eventId=\"{0}\" elementId=\"{1}\"/></paralleldata></linkedState>"
+                    + "<linkedState Name=\"Win\"><paralleldata><data eventId=\"{1}\" elementId=\"{0}\"/></paralleldata></linkedState></root>";
+                return (files, "<bonus>" + Lobby + "<round1><item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/>"
+                    + "<ExecutorParameters stateContainer=\"Win\"><p win=\"item{0}\"/><p win=\"win\"/></ExecutorParameters></round1></bonus>");
+            }
+            if (machine == 31)
+            {
+                // (its loading screen's scene a V2 one; its intro's play button and popup; its round's items, its ladder's three steps, its coin, star and
+                // girls' jail; its executor's contexts: a win (the item and its step go to win), a miss, the start; its winner's scene)
+                const string Bandits = "bonus/round1/";
+                files["loading/scene.object"] = SmartMiniGameTests.Scene();
+                files["bonus/intro/scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object("bonus/intro/", "button", "playBtn"), SmartMiniGameTests.Object("bonus/intro/", "sceneObject", "popup", "popup"));
+                files["bonus/intro/popup.json"] = SmartMiniGameTests.StateMachine("anim");
+                files["bonus/intro/actions.json"] = SmartMiniGameTests.Actions;
+                files[Bandits + "scene.object"] = SmartMiniGameTests.Scene(Items(Bandits).Concat(Enumerable.Range(0, 3).Select(step => SmartMiniGameTests.Object(Bandits, "sceneObject", $"stepItem{step}", "step")))
+                    .Concat(new[] { "coin", "star", "starPlaceholder" }.Select(id => SmartMiniGameTests.Object(Bandits, "sceneObject", id))).Append(SmartMiniGameTests.Object(Bandits, "sceneObject", "girls", "girls")).ToArray());
+                files[Bandits + "item.json"] = SmartMiniGameTests.StateMachine("win");
+                files[Bandits + "step.json"] = SmartMiniGameTests.StateMachine("win", "after_win");
+                files[Bandits + "girls.json"] = SmartMiniGameTests.StateMachine("girl1", "girl2", "girl3");
+                files[Bandits + "actions.json"] = SmartMiniGameTests.Actions;
+                files[Bandits + "coinsScene.object"] = SmartMiniGameTests.Scene();
+                files[Bandits + "configStates.xml"] = "<root><linkedState Name=\"Win\"><paralleldata><data eventId=\"{3}\" elementId=\"{0}\"/><data eventId=\"{3}\" elementId=\"{2}\"/></paralleldata></linkedState></root>";
+                return (files, "<bonus><round1><item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/>"
+                    + "<ExecutorParameters stateContainer=\"Win\"><p win=\"item{0}\"/><p/><p win=\"stepItem{0}\"/><p win=\"win\"/></ExecutorParameters>"
+                    + "<ExecutorParameters stateContainer=\"Lose\"><p/><p lose=\"girl{0}\"/></ExecutorParameters><ExecutorParameters stateContainer=\"Start\"/></round1></bonus>");
+            }
             if (machine == 19)
             {
-                const string Intro = "bonus/intro/";
-                files[Intro + "scene.object"] = SmartMiniGameTests.Scene(Items(Intro).ToArray());
-                files[Intro + "item.json"] = SmartMiniGameTests.StateMachine("picked", "other");
-                files[Intro + "actions.json"] = SmartMiniGameTests.Actions;
                 files[Round + "scene.object"] = SmartMiniGameTests.Scene(Items(Round).Concat(new[] { "after_pick", "lovec", "fails" }
                     .Select(id => SmartMiniGameTests.Object(Round, "sceneObject", id, id))).ToArray());
                 files[Round + "item.json"] = SmartMiniGameTests.StateMachine("win", "lose", "win_dim", "lose_dim");
