@@ -30,7 +30,8 @@
 // A spin answers {GameField: {Reels}, Combinations: {Payload, ReelCount}, WinInfo: {WinAmount},
 // WinType: {WinType} (by the bet, the total bet), Route: {Next}, Bet (its value, or {Value, Mode} where the machine reads that form), UserBalance,
 // AwardZone ({LineIndex, ReelIndex, Size} where the machine has one: drawn at each paid or free spin, a re-spin's the last one, the start the last one; a re-spin's
-// AwardZoneCheckpoints tell it as their one step, {Checkpoints: [{AwardZone, CollectLocations: []}]}, collecting no cell, as 417's re-spins move to it), ReSpins, WayCountsInfo,
+// AwardZoneCheckpoints tell it as their one step, {Checkpoints: [{AwardZone, CollectLocations: []}]}, collecting no cell, as 417's re-spins move to it; a re-spin's Combinations' ReSpinReTrigger:
+// see MachineConfiguration.ExtraReSpinIcon), ReSpins, WayCountsInfo,
 // FreeSpinWon ({Amount}: the free spins the spin won, where it won some), CollectedWinSum (the win of the re-spins a free spin gave, with its
 // sticky icons', while they play: the free spins' AccumulatedWin takes it as they end),
 // ChestRewards (see MachineConfiguration.ChestKinds), FreeSpins ({CurrentFreeSpinAmount, TotalFreeSpinAmount}, from the answer that gives them on) and a free spin's
@@ -412,9 +413,15 @@ namespace StandIns
                         var lineWin = (long)spin["winAmount"];
                         var heldBefore = reSpin ? state.HeldIcons.Keys.ToList() : new List<int>();
                         long socialJackpot = 0;
+                        // (a re-spin's extra re-spin icons in its award zone, see MachineConfiguration.ExtraReSpinIcon)
+                        var zone = reSpin && configuration.ExtraReSpinIcon != 0 ? state.MaasAnswer?["AwardZone"] as JObject : null;
+                        var extraReSpins = zone == null ? new List<string>() : Enumerable.Range((int)zone["LineIndex"], (int)zone["Size"])
+                            .SelectMany(line => Enumerable.Range((int)zone["ReelIndex"], (int)zone["Size"]).Select(reel => (line, reel)))
+                            .Where(cell => (int)spin["viewReels"][cell.line][cell.reel] == configuration.ExtraReSpinIcon).Select(cell => $"{cell.line},{cell.reel}").ToList();
                         if (reSpin)
                         {
-                            state.ReSpinsLeft--;
+                            state.ReSpinsLeft += extraReSpins.Count - 1;
+                            state.ReSpinsTotal += extraReSpins.Count;
                             HoldStickyIcons(configuration, state, spin, true);
                             if (state.ReSpinsLeft == 0)
                                 PayChips(configuration, state, spin);
@@ -507,8 +514,10 @@ namespace StandIns
                             answer["ReSpinAccumulatedWin"] = new JObject { ["Value"] = state.ReSpinsAmount };
                             if (socialJackpot > 0)
                                 answer["SocialJackpot"] = new JObject { ["SocialJackpots"] = new JArray(new JObject { ["JackpotId"] = "social", ["JackpotWin"] = socialJackpot }) };
-                            if (answer["AwardZone"] is JObject zone)
-                                answer["AwardZoneCheckpoints"] = new JObject { ["Checkpoints"] = new JArray(new JObject { ["AwardZone"] = zone.DeepClone(), ["CollectLocations"] = new JArray() }) };
+                            if (answer["AwardZone"] is JObject awardZone)
+                                answer["AwardZoneCheckpoints"] = new JObject { ["Checkpoints"] = new JArray(new JObject { ["AwardZone"] = awardZone.DeepClone(), ["CollectLocations"] = new JArray() }) };
+                            if (extraReSpins.Count > 0)
+                                answer["Combinations"]["Payload"]["ReSpinReTrigger"] = new JObject { ["0:0"] = new JArray(extraReSpins) };
                         }
                         else if (state.ReSpinsLeft > 0)
                         {

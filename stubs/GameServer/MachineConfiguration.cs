@@ -549,6 +549,12 @@ namespace StandIns
         /// </summary>
         public int AwardZoneSize;
 
+        /// <summary>
+        /// A MAAS machine's extra re-spin icon (417's), where not 0: each that a re-spin lands in its award zone wins one more re-spin,
+        /// its cell told in the answer's ReSpinReTrigger payload ("line,reel"); those out of the zone win none.
+        /// </summary>
+        public int ExtraReSpinIcon;
+
         /// <summary>Whether a MAAS spin tells its bet as {Value, Mode}, as the start does (machine 421's spins read it so; the others its value).</summary>
         public bool TypedSpinBet;
 

@@ -731,8 +731,10 @@ namespace Machines.Tests
             return files;
         }
 
-        [Fact]
-        public async Task Slot417_built_by_its_builder_through_the_factory_starts_and_spins()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task Slot417_built_by_its_builder_through_the_factory_starts_and_spins(bool extraReSpins)
         {
             const int slot417 = 417;
             using var host = CheckedHost();
@@ -755,8 +757,10 @@ namespace Machines.Tests
                     machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
             }, files: new Dictionary<string, string>(Slot417Files())
             {
-                // Its re-spins' background and popups (the single structure's).
+                // Its re-spins' background and popups (the single structure's), its award zone's sounds of collected extra re-spins.
                 ["slot/scene.object"] = Slot417Files()["slot/scene.object"] + "\ncontrol background bg fs",
+                ["slot/sounds.object"] = Slot417Files()["slot/sounds.object"] + "\ncontrol az_upgrade_rs\nsound az_upgrade_rs_player @az_upgrade_rs"
+                    + "\ncontrol extra_rs_win\nsound extra_rs_win_player @extra_rs_win",
                 ["slot/popups/start_respins/scene.object"] = "control root show hide\ntext respin_text\nbutton start_button",
                 ["slot/popups/end_respins/scene.object"] = "control root show hide\ntext win_text\ntext respin_text",
             }, customConfig: Slot417Config, gameConfig: Slot442GameConfig);
@@ -790,16 +794,30 @@ namespace Machines.Tests
             // starts and stops (each re-spin's award zone moved to its checkpoint), each going on from its stop, and their end (its
             // end popup) back to idle; the session's coins the server's balance, the re-spins' win (their ReSpinAccumulatedWin) paid
             // as they end (each re-spin wins three of a kind on every line).
+            // Extra re-spins: the first re-spin lands extra re-spin icons (14) on every cell; the four in its award zone win a re-spin
+            // each (the stand-in's ExtraReSpinIcon), collected as the zone moves and then dimmed (114), and its answer dims the others,
+            // which win none: seven re-spins.
             configuration.ReSpinsForIcons = 0;
-            configuration.ReSpinsReels.AddRange(new[] { 1, 1, 1, 2, 2 }.Select(icon => new List<int> { icon }));
+            configuration.ExtraReSpinIcon = extraReSpins ? 14 : 0;
+            var strips = new[] { 1, 1, 1, 2, 2 }.Select(icon => new List<int> { icon }).ToList();
+            configuration.ReSpinsReels.AddRange(extraReSpins ? strips.Select(_ => new List<int> { 14 }) : strips);
             var visited = new List<string>();
             foreach (var state in new[] { "Stop", "BeginRespins", "Respins", "EndOfRespins", "Idle" })
             {
                 machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
             }
+            var shown = new List<int>();
+            machine.GetState<Evtero.Fsm.BaseState>("Respins").Entered += () =>
+            {
+                if (visited.Count(state => state == "Respins") == 2)
+                    (shown, configuration.ReSpinsReels) = (engines.Take(15).Select(engine => engine.GetStopedIconIndex(0, 0)).ToList(), strips);
+            };
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the re-spins end in idle");
-            Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "Idle" }, visited);
+            Assert.Equal(new[] { "Stop", "BeginRespins" }.Concat(Enumerable.Repeat(new[] { "Respins", "Stop" }, extraReSpins ? 7 : 3).SelectMany(pair => pair))
+                .Concat(new[] { "EndOfRespins", "Idle" }), visited);
+            if (extraReSpins)
+                Assert.All(shown, icon => Assert.Equal(114, icon));
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
