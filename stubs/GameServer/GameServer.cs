@@ -1239,6 +1239,8 @@ namespace StandIns
 
         private sealed class MachineState
         {
+            /// <summary>The paid spins at each bet, the base game's belt's progress (see MachineConfiguration.BeltProgress).</summary>
+            public Dictionary<long, int> BeltSpins = new Dictionary<long, int>();
             public JObject LastSpin;
             public List<List<int>> LastView;
             public JArray LastLines;

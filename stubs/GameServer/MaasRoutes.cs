@@ -8,7 +8,8 @@
 //                         or {ScatIcons: [...]} where the machine reads that form), the wheel's jackpots (Jackpots: see MachineConfiguration.WheelJackpots; none by default), the jackpots' wheel's icons (JackpotWheel) and the route the
 //                         client asks next (spin, or freeSpin while free spins are left, reSpin while re-spins are, wheel and the wheel,
 //                         WheelsStatus: {Wheels}, while a paid spin's wheel is open), the prize belts where
-//                         the machine has them (BeltsConfig: {BgBelt, FsBelt, SfsBelt}, each [{PrizeType, Multiplier, Position}]),
+//                         the machine has them (BeltsConfig: {BgBelt, FsBelt, SfsBelt}, each [{PrizeType, Multiplier, Position}]; BgBeltsByBet: see
+//                         MachineConfiguration.BeltProgress),
 //                         the re-spins or free spins under way as the last answer told them (ReSpins, also as Respins, which 424's
 //                         start reads, RespinMode, ChestRewards, Multipliers, FreeSpins, AccumulatedWin, CollectedWinSum, BoostFeature, ScatValues)
 //                         and, where their answers tell NewStickyIcons, the cells the re-spins' sticky icons hold
@@ -118,6 +119,7 @@ namespace StandIns
                     ["FramesByBetInfo"] = configuration.FrameIcon != 0 ? FramesByBet(configuration, state) : null,
                     ["BeltsConfig"] = configuration.BeltPrizes > 0 ? new JObject { ["BgBelt"] = Belt(configuration), ["FsBelt"] = Belt(configuration),
                         ["SfsBelt"] = Belt(configuration) } : null,
+                    ["BgBeltsByBet"] = BeltsByBet(configuration, state),
                     // The orbs' kind while its mini game or free spins are in play, the bowls' milestones and their steps (one an orb).
                     ["OrbMode"] = configuration.OrbIcons.Count > 0 ? MiniGameOpen(state) || state.FreeSpinsLeft > 0 ? state.OrbMode : 0 : null,
                     ["Milestones"] = configuration.OrbIcons.Count > 0 ? Milestones(configuration, state, _ => 0)["Milestones"] : configuration.StartProgressions ? new JObject() : null,
@@ -147,6 +149,12 @@ namespace StandIns
             ["LineIndex"] = _random.Next(configuration.Rows - configuration.AwardZoneSize + 1),
             ["ReelIndex"] = _random.Next(configuration.Reels.Count - configuration.AwardZoneSize + 1),
             ["Size"] = configuration.AwardZoneSize
+        } : null;
+
+        /// <summary>The base game's belt's progress by bet (see MachineConfiguration.BeltProgress).</summary>
+        private static JObject BeltsByBet(MachineConfiguration configuration, MachineState state) => configuration.BeltProgress ? new JObject
+        {
+            ["BeltsProgress"] = new JArray(state.BeltSpins.Select(bet => new JObject { ["Bet"] = bet.Key, ["CurrentPosition"] = bet.Value % configuration.BeltPrizes + 1 }))
         } : null;
 
         /// <summary>A prize belt: its coin prizes at positions 1 on, each position's multiple of the line bet.</summary>
@@ -194,9 +202,13 @@ namespace StandIns
         /// <summary>The belts' coin prizes over a spin's scatters' reels (see MachineConfiguration.BeltAwards), paid in its win.</summary>
         private JArray BeltAwards(MachineConfiguration configuration, MachineState state, JObject spin, bool free)
         {
+            // (a paid spin moves the belt at its bet, see MachineConfiguration.BeltProgress)
+            if (configuration.BeltProgress && !free)
+                state.BeltSpins[state.LastBet] = state.BeltSpins.GetValueOrDefault(state.LastBet) + 1;
             if (!configuration.BeltAwards)
                 return null;
-            var positions = spin["viewReels"].SelectMany(row => row.Select((icon, reel) => (icon: (int)icon, position: reel % configuration.BeltPrizes + 1)))
+            var progress = free ? 0 : state.BeltSpins.GetValueOrDefault(state.LastBet);
+            var positions = spin["viewReels"].SelectMany(row => row.Select((icon, reel) => (icon: (int)icon, position: (reel + progress) % configuration.BeltPrizes + 1)))
                 .Where(cell => cell.icon == configuration.ScatterIcon).Select(cell => cell.position).ToList();
             var win = positions.Sum(position => position * state.LastBet);
             spin["winAmount"] = (long)spin["winAmount"] + win;
@@ -494,6 +506,7 @@ namespace StandIns
                         if (instantWin > 0)
                             answer["InstantWin"] = instantWin;
                         answer["BeltAwards"] = beltAwards;
+                        answer["BgBeltsByBet"] = BeltsByBet(configuration, state);
                         foreach (var told in coins ?? new JObject())
                             answer[told.Key] = told.Value;
                         if (randomFeature != 0)

@@ -539,9 +539,17 @@ namespace StandIns
         /// <summary>
         /// Whether a MAAS spin's scatters win the coin prizes of the belts (BeltPrizes) over their reels (machine 421's): a reel's
         /// the prize at its place past the belt's progress (untold, so 1: reel 0 position 1), told once as the answer's
-        /// BeltAwards ([{PrizeType, Multiplier, Position}]), each scatter on the reel paid its multiplier times the bet in the win.
+        /// BeltAwards ([{PrizeType, Multiplier, Position}]), each scatter on the reel paid its multiplier times the bet in the win
+        /// (a paid spin's progress, see BeltProgress).
         /// </summary>
         public bool BeltAwards;
+
+        /// <summary>
+        /// Whether the base game's prize belt moves one prize a paid spin at its bet (machine 421's): the MAAS start and spins tell its
+        /// progress (BgBeltsByBet: {BeltsProgress: [{Bet, CurrentPosition}]}, the paid spins at the bet modulo the belt's length, plus 1),
+        /// from which a paid spin's BeltAwards are the prizes over the scatters' reels.
+        /// </summary>
+        public bool BeltProgress;
 
         /// <summary>
         /// When not 0, the MAAS answers tell an award zone (the square of this many rows and reels where landing coins and

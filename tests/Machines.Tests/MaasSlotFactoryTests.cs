@@ -1829,18 +1829,21 @@ namespace Machines.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public async Task Slot421_built_by_its_builder_through_the_factory_starts_and_spins(bool beltAwards)
+        [InlineData(true, true)]
+        public async Task Slot421_built_by_its_builder_through_the_factory_starts_and_spins(bool beltAwards, bool beltProgress = false)
         {
             const int slot421 = 421;
             using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot421);
             // Its field: 5 reels of 3 rows, no free spins; its prize belts as the stand-in holds them. Belt awards: reel 1 all
-            // scatters (10), each winning the coin prize of the belt over it (position 2: twice the bet).
+            // scatters (10), none on the others, each winning the coin prize of the belt over it (position 2: twice the bet; with the
+            // belt's progress, the stand-in's BeltProgress, the spin moves the belt one prize, position 3: three times the bet).
             var configuration = server.Configuration(slot421);
             configuration.ScattersForFreeSpins = int.MaxValue;
             configuration.BeltAwards = beltAwards;
+            configuration.BeltProgress = beltProgress;
             if (beltAwards)
-                configuration.Reels[1] = configuration.Reels[1].ConvertAll(_ => 10);
+                configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(icon => reel == 1 ? 10 : icon == 10 ? 9 : icon)).ToList();
             ILifetimeScope machineScope = null;
             // The player's session as the lobby leaves it (421's start takes the player's status from it).
             var session = new GameSession();
@@ -1871,9 +1874,13 @@ namespace Machines.Tests
             machine.GetState<Evtero.Fsm.BaseState>("Idle").Entered += () => idle = true;
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             var footer = machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.IFooterFreeSpinsTotalWinController>();
-            long footerWin = 0;
-            host.RunUntil(() => (footerWin = System.Math.Max(footerWin, footer.CurrentTotalWin)) >= 0
-                && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && idle, "the spin ends");
+            var totals = new List<long>();
+            host.RunUntil(() =>
+            {
+                if (footer.CurrentTotalWin != 0 && footer.CurrentTotalWin != totals.LastOrDefault())
+                    totals.Add(footer.CurrentTotalWin);
+                return ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && idle;
+            }, "the spin ends");
             var spin = machine.GetStop().CurrentResponse;
             for (var reel = 0; reel < 5; reel++)
             {
@@ -1885,7 +1892,14 @@ namespace Machines.Tests
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
             Assert.Equal(beltAwards, machineScope.Resolve<ZALVETIA.Machines.Core.Conditions.IConditionProvider>()
                 .GetCondition<ZALVETIA.Machines.Core.Conditions.ICondition>("IsScatterFeature").IsSatisfied());
-            Assert.Equal(beltAwards ? spin.WinAmount : 0, footerWin);
+            // The footer's total counts each scatter's prize up in turn (the belt's over its reel) to the spin's win.
+            var prize = (beltProgress ? 3 : 2) * configuration.Bets[0];
+            Assert.Equal(beltAwards ? new[] { prize, 2 * prize, 3 * prize } : new long[0], totals);
+            if (beltAwards)
+                Assert.Equal(3 * prize, spin.WinAmount);
+            // Its prize bar's carts moved one prize as the spin started.
+            Assert.Equal(System.Linq.Enumerable.Range(2, configuration.BeltPrizes - 1).Append(1),
+                machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot421.PrizeBar.Slot421PrizeBarCacheIdsProvider>().PozitionIndexes);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
             Assert.Empty(host.LoggedErrors);
         }
