@@ -2763,7 +2763,8 @@ namespace Machines.Tests
                 c.ScattersForFreeSpins = 3;
                 c.FreeSpinsWon = 0;
                 c.ScatterChoices = new List<int[]> { new[] { 2, 1 }, new[] { 3, 1 }, new[] { 4, 1 } };
-                // (83's magician, 3, on its middle reel clones a win's icons in a re-spin of its own: 4 in its place on the strips.)
+                // (83's magician, 3, on its middle reel clones a win's icons in a re-spin of its own, which takes one of the round's free spins,
+                // as its show counts it: 4 in its place on the strips.)
                 c.Reels = c.Reels.Select(strip => strip.Where(icon => icon != c.ScatterIcon).Select(icon => machine == 83 && icon == 3 ? 4 : icon).ToList()).ToList();
             }
 
@@ -3975,6 +3976,36 @@ namespace Machines.Tests
                     Assert.Equal(view.Take(3), Enumerable.Range(0, 3).Select(row => Enumerable.Range(0, 5).Select(reel => game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, row)).ToList()));
                 };
             }));
+        }
+
+        /// <summary>
+        /// Machine 83's magician plays once a spin asks it: a line win with its cloning wild (3) on its middle reel is followed by
+        /// the magician's re-spin and show, and the next line win, with another icon there, is a spin alone, its win paid.
+        /// </summary>
+        [Fact]
+        public async Task Slot83_line_win_after_the_magicians_show_asks_no_re_spin_of_its_own()
+        {
+            using var host = RangeHost();
+            await StartAndSpinAsync(host, 83, Builders[83], play: (server, game, bet) =>
+            {
+                var configuration = server.Configuration(83);
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var spins = 0;
+                stateMachine.MakeRequest.Entered += () => spins++;
+                long won = 0;
+                foreach (var (icon, spin) in new[] { (3, 1), (4, 2) })
+                {
+                    configuration.Reels[2] = Enumerable.Repeat(icon, configuration.Rows).ToList();
+                    environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line;
+                    host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                    host.RunUntil(() => spins == spin && stateMachine.ActiveStateIs(stateMachine.Idle.Id), $"the spin with {icon} on the middle reel ends in idle");
+                    won += (long)stateMachine.Stop.CurrentResponse.WinAmount;
+                }
+
+                Assert.Equal(GameServer.StartingBalance - 2 * bet + won, server.Balance);
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
         }
 
         /// <summary>The spins the player made on the server before leaving the machine, as its game asks them: the last one's result.</summary>

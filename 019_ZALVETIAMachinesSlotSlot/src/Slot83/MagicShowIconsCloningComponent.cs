@@ -372,6 +372,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot83
                     this._fsBgSound.PostStateMachineEvent("on");
                 }
 
+                // The show is over: the footer hears the spin's stop again, and a later spin clones only where it shows the
+                // cloning icon.
+                this._utils.IsRunCloning = false;
                 this._currentAnimation.Skip = true;
 
                 // Balance is pushed only during live play. During recovery, RecoveryReSpin is set
