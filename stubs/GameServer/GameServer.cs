@@ -764,21 +764,27 @@ namespace StandIns
                         state.BonusValues = null;
                     }
                 }
-                else if (state.BonusOpen && configuration.BonusFreeSpinsPrizes.Count > 0)
+                else if (state.BonusOpen && (configuration.BonusFreeSpinsPrizes.Count > 0 || configuration.BonusJackpotTiers.Count > 0))
                 {
-                    // A pick of free spins prizes: each item holds one, drawn; the first revealed a third time is won.
+                    // A pick of free spins prizes (or of jackpot tiers): each item holds one, drawn; the first revealed a third time is won.
+                    var tiers = configuration.BonusJackpotTiers;
                     if (state.BonusValues == null)
                     {
-                        state.BonusValues = Enumerable.Range(0, configuration.BonusPrizes).Select(_ => (long)_random.Next(1, configuration.BonusFreeSpinsPrizes.Count + 1)).ToList();
+                        var kinds = tiers.Count > 0 ? tiers.Count : configuration.BonusFreeSpinsPrizes.Count;
+                        state.BonusValues = Enumerable.Range(0, configuration.BonusPrizes).Select(_ => (long)_random.Next(1, kinds + 1)).ToList();
                         state.BonusPicksMade.Clear();
                     }
                     long prize = 0;
                     int[] won = null;
+                    long jackpot = 0;
                     if (action != "Start" && action != "Play")
                     {
                         prize = state.BonusValues[Math.Clamp(selection, 0, state.BonusValues.Count - 1)];
                         state.BonusPicksMade.Add((selection, (int)prize));
-                        won = state.BonusPicksMade.Count(pick => pick.Prize == prize) == 3 ? configuration.BonusFreeSpinsPrizes[(int)prize - 1] : null;
+                        var third = state.BonusPicksMade.Count(pick => pick.Prize == prize) == 3;
+                        won = third && tiers.Count == 0 ? configuration.BonusFreeSpinsPrizes[(int)prize - 1] : null;
+                        jackpot = third && tiers.Count > 0 ? tiers[(int)prize - 1] * state.LastBet : 0;
+                        _balance += jackpot;
                     }
                     if (won != null)
                     {
@@ -800,12 +806,16 @@ namespace StandIns
                         ["bonusPrizeMessages"] = prizes,
                         ["bonusMaxLevel"] = state.BonusValues.Count - state.BonusPicksMade.Select(pick => pick.Choice).Distinct().Count(),
                         ["levelAmount"] = prize,
-                        // (It pays no coins: its amount none, or where the machine's game reads so (182's), the free spins won.)
-                        ["amount"] = configuration.BonusFreeSpinsAmount ? won?[0] ?? 0 : 0,
+                        // (It pays no coins but a tier's jackpot: its amount that, or where the machine's game reads so (182's), the free spins won.)
+                        ["amount"] = configuration.BonusFreeSpinsAmount ? won?[0] ?? 0 : jackpot,
+                        ["totalWin"] = jackpot,
+                        // (The tiers' jackpots: each its multiple of the line bet, with no fixed part.)
+                        ["values"] = tiers.Count > 0 ? new JArray(tiers) : null,
+                        ["bonusGamePrizes"] = tiers.Count > 0 ? new JArray(tiers.Select(_ => 0)) : null,
                         ["totalbet"] = state.LastBet,
-                        ["bonusState"] = won != null ? configuration.BonusFinishedState : configuration.BonusPlayingState
+                        ["bonusState"] = won != null || jackpot > 0 ? configuration.BonusFinishedState : configuration.BonusPlayingState
                     };
-                    if (won != null)
+                    if (won != null || jackpot > 0)
                     {
                         state.BonusOpen = false;
                         state.BonusValues = null;

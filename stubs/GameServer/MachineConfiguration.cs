@@ -365,6 +365,13 @@ namespace StandIns
         public bool BonusFreeSpinsAmount;
 
         /// <summary>
+        /// Where given, the bonus is a pick of jackpot tiers (156's), played as BonusFreeSpinsPrizes' pick: each tier's jackpot
+        /// is its multiple of the last line bet, told as the answers' values (their fixed parts, bonusGamePrizes, none), the tiers
+        /// by id from 1; the tier revealed a third time pays its jackpot (amount and totalWin).
+        /// </summary>
+        public List<int> BonusJackpotTiers = new List<int>();
+
+        /// <summary>
         /// A dance board (212's): the feature id of each of its points round the board (-1: none); none where empty. Its
         /// chips, one a step icon, start on its first point; a spin that shows a chip's icon gives it a step, and its dice
         /// throw (the bonus route, the chip's id as the selection) moves it on one to six points, the server's draw, and

@@ -1899,19 +1899,36 @@ namespace Machines.Tests
 
         /// <summary>
         /// A mini game that takes its machine's id (156's pick game, as 153's, 184's and 213's do): the spin's bonus opens it on the
-        /// game, the player's back closes it and the machine is back in its idle state. (The host made it with no id before: it
-        /// logged "The bonus game failed" and the machine went on.)
+        /// game, its picks reveal the jackpot tiers (the stand-in's draw) until one is revealed a third time, whose popup (one a tier)
+        /// its collect closes; the machine is back in its idle state, the tier's jackpot paid once. (The host made it with no id
+        /// before: it logged "The bonus game failed" and the machine went on.)
         /// </summary>
         [Fact]
-        public async Task Slot156_bonus_opens_its_pick_game_which_takes_the_machines_id()
+        public async Task Slot156_bonus_plays_its_pick_game_which_takes_the_machines_id_to_its_jackpot()
         {
             using var host = RangeHost();
+            // (Its popups, one a tier from the highest: each its own scene.)
+            var popups = Enumerable.Range(1, 4).Select(popup => $"<Round name=\"jackpot{popup}\" type=\"Popup\" scene=\"bonus/win{popup}.object\" isFinalRound=\"true\"><Components>"
+                + "<Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"collect\" count=\"1\"/></Component></Components></Round>");
             var files = new Dictionary<string, string>
             {
-                ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds><Round name=\"pick\" scene=\"bonus/pick.object\"/></Rounds></MiniGame>",
-                ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, 15).Select(item => $"button item_{item}")),
+                ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds><Round name=\"pick\" scene=\"bonus/pick.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
+                    + "<Template value=\"item_{0}\" count=\"15\"/></Component></Components>"
+                    + "<Execute><ItemWinAnimation><ComponentAction elementId=\"revealed\" eventId=\"shown\"/></ItemWinAnimation></Execute></Round>"
+                    + string.Concat(popups) + "</Rounds></MiniGame>",
+                ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, 15).Select(item => $"button item_{item}").Append("control revealed shown^")),
             };
-            await StartAndSpinAsync(host, 156, Builders[156], new Feature(default, c => c.BonusPrizeTable = true, files, null), (server, game, bet) =>
+            foreach (var popup in Enumerable.Range(1, 4))
+                files[$"bonus/win{popup}.object"] = $"button collect\nnode popup_{popup}";
+            var tiers = new List<int> { 10, 20, 50, 100 };
+            void Configure(MachineConfiguration c)
+            {
+                c.BonusJackpotTiers = tiers;
+                c.BonusPrizes = 15;
+                c.BonusFinishedState = "Completed";
+            }
+
+            await StartAndSpinAsync(host, 156, Builders[156], new Feature(default, Configure, files, null), (server, game, bet) =>
             {
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
                 using var container = BonusGamesContainer(host, environment, server);
@@ -1923,9 +1940,26 @@ namespace Machines.Tests
                     || host.LoggedErrors.Count > 0, "the bonus opens the machine's pick game on the game");
                 Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
                 var miniGame = bonusHost.MiniGame;
-                host.OnGameThread(() => miniGame.OnNavigateBack());
+                // (Its rounds are in its older scene object's node.)
+                ContainerNode Round() => (ContainerNode)((ContainerNode)((Evtero.Scene.V2ToV3Migration.SceneObject2Node)miniGame.Scene).Node).Children.LastOrDefault();
+                var balance = server.Balance;
+                var picks = 0;
+                while (Round()?.BfSearch<AbstractNode>("collect") == null)
+                {
+                    var revealed = Round().BfSearch<ControlNode>("revealed");
+                    host.Click(Round, $"item_{picks++}");
+                    host.RunUntil(() => revealed.StateMachine.GetActiveStates().First().Id == "shown" || Round()?.BfSearch<AbstractNode>("collect") != null, "the pick reveals its tier");
+                    host.RunUntil(() => revealed.StateMachine.GetActiveStates().First().Id == "idle" || Round()?.BfSearch<AbstractNode>("collect") != null, "the pick's tier shown");
+                }
+                // Its tier revealed a third time (at least three picks, at most 9 of four tiers) shows its popup and is paid its
+                // jackpot, its multiple of the line bet.
+                Assert.InRange(picks, 3, 9);
+                var shown = Enumerable.Range(1, 4).Single(popup => Round().BfSearch<AbstractNode>($"popup_{popup}") != null);
+                Assert.Equal(tiers[4 - shown] * bet / game.ResponseWrapper.SpinResult.linesCount, server.Balance - balance);
+                host.Click(Round, "collect");
                 host.RunUntil(() => bonusHost.MiniGame == null && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the machine is back in its idle state");
                 Assert.False(host.Game.HasComponent(miniGame.Scene));
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
             });
         }
 
