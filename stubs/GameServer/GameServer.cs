@@ -156,7 +156,9 @@ namespace StandIns
             lock (_lock)
             {
                 var bets = configuration.Bets.Select((bet, i) => Feature(i, bet, "Bet")).ToList();
-                var last = state.LastSpin ?? new JObject
+                // (The game's last spin, its progressives told as the start's, with their jackpots' multipliers, where the machine has them.)
+                var last = configuration.ProgressiveMultipliers.Count > 0 && state.LastSpin != null
+                    ? new JObject(state.LastSpin) { ["progressiveStates"] = Progressives(configuration, state) } : state.LastSpin ?? new JObject
                 {
                     ["viewReels"] = View(configuration, configuration.Reels.Select(_ => 0).ToArray()),
                     ["winLines"] = new JArray(),
@@ -816,6 +818,50 @@ namespace StandIns
                         ["bonusState"] = won != null || jackpot > 0 ? configuration.BonusFinishedState : configuration.BonusPlayingState
                     };
                     if (won != null || jackpot > 0)
+                    {
+                        state.BonusOpen = false;
+                        state.BonusValues = null;
+                    }
+                }
+                else if (state.BonusOpen && configuration.BonusPickPrizes.Count > 0)
+                {
+                    // A pick of a prize table: each item holds one, drawn; a pick reveals its item's, the game ends once no pick is left.
+                    if (state.BonusValues == null)
+                    {
+                        state.BonusValues = Enumerable.Range(0, configuration.BonusPrizes).Select(_ => (long)_random.Next(1, configuration.BonusPickPrizes.Count + 1)).ToList();
+                        state.BonusPicksMade.Clear();
+                        state.BonusPicksLeft = configuration.BonusPicks;
+                        state.BonusAmount = 0;
+                    }
+                    var prize = 0;
+                    if (action != "Start" && action != "Play")
+                    {
+                        selection = Math.Clamp(selection, 0, state.BonusValues.Count - 1);
+                        prize = (int)state.BonusValues[selection];
+                        state.BonusPicksMade.Add((selection, prize));
+                        var (type, multiplier) = configuration.BonusPickPrizes[prize - 1];
+                        var pick = type == "Points" || type == "JACKPOT";
+                        var coins = pick ? 0 : (long)(multiplier * AverageBet(state));
+                        state.BonusPicksLeft -= pick ? 0 : 1;
+                        state.BonusAmount += coins;
+                        _balance += coins;
+                    }
+                    var rest = Enumerable.Range(0, state.BonusValues.Count).Where(item => state.BonusPicksMade.All(made => made.Choice != item)).Select(item => state.BonusValues[item]).ToList();
+                    var finished = state.BonusPicksLeft <= 0 || rest.Count == 0;
+                    answer = new JObject
+                    {
+                        ["userSelection"] = selection,
+                        ["winningSet"] = prize,
+                        ["bonusPrizeMessages"] = new JArray(configuration.BonusPickPrizes.Select((p, i) => new JObject { ["id"] = i + 1, ["type"] = p.Type, ["multiplier"] = p.Multiplier })),
+                        ["icons"] = new JArray(finished && configuration.BonusPickBoardRevealed ? rest : state.BonusPicksMade.Select(made => (long)made.Prize)),
+                        ["values"] = finished ? new JArray(rest) : null,
+                        ["bonusMaxLevel"] = state.BonusPicksLeft,
+                        ["averageBet"] = AverageBet(state),
+                        ["amount"] = state.BonusAmount,
+                        ["totalWin"] = state.BonusAmount,
+                        ["bonusState"] = finished ? configuration.BonusFinishedState : configuration.BonusPlayingState
+                    };
+                    if (finished)
                     {
                         state.BonusOpen = false;
                         state.BonusValues = null;

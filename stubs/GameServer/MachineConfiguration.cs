@@ -372,6 +372,19 @@ namespace StandIns
         public List<int> BonusJackpotTiers = new List<int>();
 
         /// <summary>
+        /// Where given, the bonus is a pick of this prize table (184's, 213's): each prize's type and multiplier, told as
+        /// bonusPrizeMessages (ids from 1); each of BonusPrizes items holds one of them, drawn, and BonusPicks picks are given.
+        /// A pick reveals its item's (winningSet; the picks' so far as icons) and takes a pick: a Points or JACKPOT prize gives
+        /// one back (184's additional picks, 213's jackpot icon), any other pays its multiplier times the average bet
+        /// (averageBet). The picks left are told as bonusMaxLevel; the game ends once none (or no item) is left
+        /// (BonusFinishedState), its last answer telling the prizes of the items not picked as its values.
+        /// </summary>
+        public List<(string Type, double Multiplier)> BonusPickPrizes = new List<(string Type, double Multiplier)>();
+
+        /// <summary>With BonusPickPrizes, the last answer tells the items not picked as its icons too (184's board revealed).</summary>
+        public bool BonusPickBoardRevealed;
+
+        /// <summary>
         /// A dance board (212's): the feature id of each of its points round the board (-1: none); none where empty. Its
         /// chips, one a step icon, start on its first point; a spin that shows a chip's icon gives it a step, and its dice
         /// throw (the bonus route, the chip's id as the selection) moves it on one to six points, the server's draw, and

@@ -1898,69 +1898,134 @@ namespace Machines.Tests
         }
 
         /// <summary>
-        /// A mini game that takes its machine's id (156's pick game, as 153's, 184's and 213's do): the spin's bonus opens it on the
-        /// game, its picks reveal the jackpot tiers (the stand-in's draw) until one is revealed a third time, whose popup (one a tier)
-        /// its collect closes; the machine is back in its idle state, the tier's jackpot paid once. (The host made it with no id
-        /// before: it logged "The bonus game failed" and the machine went on.)
+        /// A pick game that takes its machine's id (as 153's does): the spin's bonus opens it on the game and its picks reveal
+        /// their prizes (the stand-in's draw) to its end, whose popup its collect closes; the machine is back in its idle state, the
+        /// game's win paid once. (The host made it with no id before: it logged "The bonus game failed" and the machine went on.)
+        /// A bonus left under way plays so as the machine starts (restored).
         /// </summary>
-        [Fact]
-        public async Task Slot156_bonus_plays_its_pick_game_which_takes_the_machines_id_to_its_jackpot()
+        [Theory]
+        [InlineData(156, 15, "ItemWinAnimation")] // its jackpot tiers until one is revealed a third time: its popup (one a tier) shows it, its jackpot paid
+        [InlineData(156, 15, "ItemWinAnimation", true)] // the same, restored
+        [InlineData(184, 15, "SelectObject")] // its prize table: average bet multipliers and additional picks, its jackpot's multiplier the game's state's
+        [InlineData(213, 20, "OpenItem")] // its prize table, its jackpot icon an extra pick
+        [InlineData(184, 15, "SelectObject", true)] // restored, on its board, past its intro
+        [InlineData(213, 20, "OpenItem", true)]
+        public async Task A_bonus_pick_game_that_takes_the_machines_id_plays_to_its_end(int machine, int items, string reveal, bool restored = false)
         {
             using var host = RangeHost();
-            // (Its popups, one a tier from the highest: each its own scene.)
-            var popups = Enumerable.Range(1, 4).Select(popup => $"<Round name=\"jackpot{popup}\" type=\"Popup\" scene=\"bonus/win{popup}.object\" isFinalRound=\"true\"><Components>"
-                + "<Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"collect\" count=\"1\"/></Component></Components></Round>");
+            // (A restored bonus: its spin before the player left; the program's bonus host on the machine's events before it loads.)
+            Task Played(GameServer server) => PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus);
+            IContainer container = null;
+            ZALVETIA.Machines.Minigame.BonusGameHost bonusHost = null;
+            Func<bool> Loading(GameServer server, IEventAggregator events)
+            {
+                container = BonusGamesContainer(host, events, server);
+                bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                return () => bonusHost.MiniGame != null;
+            }
+            // (156's popups, one a tier from the highest, each its own scene; the others' one.)
+            var popups = Enumerable.Range(1, machine == 156 ? 4 : 1).Select(popup => $"<Round name=\"win{popup}\" type=\"Popup\" scene=\"bonus/win{popup}.object\" isFinalRound=\"true\"><Components>"
+                + "<Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"collect\" count=\"1\"/></Component></Components></Round>").ToList();
             var files = new Dictionary<string, string>
             {
-                ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds><Round name=\"pick\" scene=\"bonus/pick.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
-                    + "<Template value=\"item_{0}\" count=\"15\"/></Component></Components>"
-                    + "<Execute><ItemWinAnimation><ComponentAction elementId=\"revealed\" eventId=\"shown\"/></ItemWinAnimation></Execute></Round>"
+                // (184's and 213's intro first, which a restore passes.)
+                ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds>" + (machine == 156 ? "" : "<Round name=\"intro\" scene=\"bonus/intro.object\"><Components>"
+                    + "<Component type=\"ButtonSet\" sendValue=\"GoToNextRound\"><Template value=\"start\" count=\"1\"/></Component></Components></Round>")
+                    + "<Round name=\"pick\" scene=\"bonus/pick.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
+                    + $"<Template value=\"item_{{0}}\" count=\"{items}\"/></Component></Components>"
+                    + $"<Execute><{reveal}><ComponentAction elementId=\"revealed\" eventId=\"shown\"/></{reveal}></Execute></Round>"
                     + string.Concat(popups) + "</Rounds></MiniGame>",
-                ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, 15).Select(item => $"button item_{item}").Append("control revealed shown^")),
+                ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, items).Select(item => $"button item_{item}").Append("control revealed shown^")),
+                ["bonus/intro.object"] = "button start",
             };
-            foreach (var popup in Enumerable.Range(1, 4))
+            foreach (var popup in Enumerable.Range(1, popups.Count))
                 files[$"bonus/win{popup}.object"] = $"button collect\nnode popup_{popup}";
+            // (213's start popup, which plays as it starts.)
+            if (machine == 213)
+                files["slot/popups/start-slot/scene.object"] = "control root anim";
             var tiers = new List<int> { 10, 20, 50, 100 };
             void Configure(MachineConfiguration c)
             {
-                c.BonusJackpotTiers = tiers;
-                c.BonusPrizes = 15;
-                c.BonusFinishedState = "Completed";
+                c.BonusPrizes = items;
+                if (machine == 156)
+                {
+                    c.BonusJackpotTiers = tiers;
+                    c.BonusFinishedState = "Completed";
+                    return;
+                }
+                // (184's jackpot pays its progressive's multiplier, its progressive 20's, the game's state's; 213's fourth prize is its lion.)
+                c.BonusPickPrizes = machine == 184 ? new List<(string, double)> { ("Multiplier", 2), ("Points", 0), ("Jackpot", 50) }
+                    : new List<(string, double)> { ("Multiplier", 2), ("JACKPOT", 0), ("Coins", 5), ("Coins", 50) };
+                c.BonusPicks = 3;
+                if (machine == 184)
+                {
+                    c.BonusPickBoardRevealed = true;
+                    c.BonusFinishedState = "End";
+                    c.ProgressiveIds = new List<int> { 1, 2, 3, 4, 20 };
+                    c.ProgressiveMultipliers = new Dictionary<int, double> { [20] = 50 };
+                }
             }
 
-            await StartAndSpinAsync(host, 156, Builders[156], new Feature(default, Configure, files, null), (server, game, bet) =>
+            try
             {
-                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
-                using var container = BonusGamesContainer(host, environment, server);
-                var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
-                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
-                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-
-                host.RunUntil(() => bonusHost.MiniGame is ZALVETIA.Machines.Minigame.MiniGame156.MiniGame156 && host.Game.HasComponent(bonusHost.MiniGame.Scene)
-                    || host.LoggedErrors.Count > 0, "the bonus opens the machine's pick game on the game");
-                Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
-                var miniGame = bonusHost.MiniGame;
-                // (Its rounds are in its older scene object's node.)
-                ContainerNode Round() => (ContainerNode)((ContainerNode)((Evtero.Scene.V2ToV3Migration.SceneObject2Node)miniGame.Scene).Node).Children.LastOrDefault();
-                var balance = server.Balance;
-                var picks = 0;
-                while (Round()?.BfSearch<AbstractNode>("collect") == null)
+                await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null, restored ? Played : null, Loading: restored ? Loading : null), (server, game, bet) =>
                 {
-                    var revealed = Round().BfSearch<ControlNode>("revealed");
-                    host.Click(Round, $"item_{picks++}");
-                    host.RunUntil(() => revealed.StateMachine.GetActiveStates().First().Id == "shown" || Round()?.BfSearch<AbstractNode>("collect") != null, "the pick reveals its tier");
-                    host.RunUntil(() => revealed.StateMachine.GetActiveStates().First().Id == "idle" || Round()?.BfSearch<AbstractNode>("collect") != null, "the pick's tier shown");
-                }
-                // Its tier revealed a third time (at least three picks, at most 9 of four tiers) shows its popup and is paid its
-                // jackpot, its multiple of the line bet.
-                Assert.InRange(picks, 3, 9);
-                var shown = Enumerable.Range(1, 4).Single(popup => Round().BfSearch<AbstractNode>($"popup_{popup}") != null);
-                Assert.Equal(tiers[4 - shown] * bet / game.ResponseWrapper.SpinResult.linesCount, server.Balance - balance);
-                host.Click(Round, "collect");
-                host.RunUntil(() => bonusHost.MiniGame == null && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the machine is back in its idle state");
-                Assert.False(host.Game.HasComponent(miniGame.Scene));
-                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
-            });
+                    var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                    var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                    if (!restored)
+                    {
+                        container = BonusGamesContainer(host, environment, server);
+                        bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                        environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
+                        host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                    }
+
+                    host.RunUntil(() => bonusHost.MiniGame?.GetType().Name == "MiniGame" + machine && host.Game.HasComponent(bonusHost.MiniGame.Scene)
+                        || host.LoggedErrors.Count > 0, "the bonus opens the machine's pick game on the game");
+                    Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
+                    var miniGame = bonusHost.MiniGame;
+                    // (An older scenes' game's rounds are in its scene object's node.)
+                    ContainerNode Round() => (ContainerNode)((miniGame.Scene as Evtero.Scene.V2ToV3Migration.SceneObject2Node)?.Node as ContainerNode ?? (ContainerNode)miniGame.Scene).Children.LastOrDefault();
+                    if (machine != 156 && !restored)
+                        host.Click(Round, "start");
+                    host.RunUntil(() => Round()?.BfSearch<ControlNode>("revealed") != null, "its picks show");
+                    var balance = server.Balance;
+                    var picks = 0;
+                    // (Picked until the server's game is over, as its state tells.)
+                    var service = new GameService(server.Url, () => new HttpClient());
+                    while (!service.StateAsync(machine).Result.bonusGameCompleted)
+                    {
+                        var revealed = Round().BfSearch<ControlNode>("revealed");
+                        host.Click(Round, $"item_{picks++}");
+                        host.RunUntil(() => revealed.StateMachine.GetActiveStates().First().Id == "shown", "the pick reveals its prize");
+                        host.RunUntil(() => revealed.StateMachine.GetActiveStates().First().Id == "idle", "the pick's prize shown");
+                    }
+                    host.RunUntil(() => Round()?.BfSearch<AbstractNode>("collect") != null, "the game's popup shows");
+                    if (machine == 156)
+                    {
+                        // Its tier revealed a third time (at least three picks, at most 9 of four tiers) shows its popup and is paid its
+                        // jackpot, its multiple of the line bet.
+                        Assert.InRange(picks, 3, 9);
+                        var shown = Enumerable.Range(1, 4).Single(popup => Round().BfSearch<AbstractNode>($"popup_{popup}") != null);
+                        Assert.Equal(tiers[4 - shown] * bet / game.ResponseWrapper.SpinResult.linesCount, server.Balance - balance);
+                    }
+                    else
+                    {
+                        // (Its three picks, and one more for each extra pick revealed, won its prizes.)
+                        Assert.InRange(picks, 3, items);
+                        Assert.True(server.Balance > balance, "the picks' prizes are paid");
+                    }
+                    host.Click(Round, "collect");
+                    host.RunUntil(() => bonusHost.MiniGame == null && (stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)),
+                        "the machine is back in its idle state");
+                    Assert.False(host.Game.HasComponent(miniGame.Scene));
+                    Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+                });
+            }
+            finally
+            {
+                container?.Dispose();
+            }
         }
 
         /// <summary>

@@ -63,9 +63,9 @@ namespace ZALVETIA.Machines.Minigame.MiniGame156
         protected override INextRoundMessage CreateRestoreMessages(BonusLevelResponse restore)
         {
             RoundMessage roundMessage = new RoundMessage(MessageResult.ItemSelection);
-            // Calls the base version on purpose, so a restore does not rebuild the jackpot table
-            // shown at the start.
-            base.InitializeStartMessage(roundMessage, restore);
+            // A restore builds the jackpot table and the picks as the start does: the finish's
+            // formula reads the table.
+            InitializeStartMessage(roundMessage, restore);
 
             List<int> selectedValues = restore.GetAdditionalValueList<int>("USER_CHOISE_IN_NEW_LEWEL");
             List<int> winValues = restore.GetAdditionalValueList<int>("RESTORE_ICONS");

@@ -25,11 +25,14 @@ namespace ZALVETIA.Machines.Slot.Components
             }
         }
 
-        /// <summary>The state machine takes the response again and leaves its bonus state for what follows.</summary>
+        /// <summary>The state machine takes the response again and leaves its bonus state for what follows (a recovered bonus,
+        /// played, no more a bonus: to init, as its recovery's transitions read it, the reels game's flow clearing it alike).</summary>
         protected override void ResumeSlot(bool isResume)
         {
             if (isResume)
             {
+                if (GameStateMachine.ActiveStateIs(GameStateMachine.BonusRecovery.Id))
+                    GameStateMachine.BonusRecovery.CurrentResponse.IsBonus = false;
                 GameStateMachine.Resume();
             }
         }
