@@ -982,6 +982,10 @@ namespace Machines.Tests
             (configuration.WheelJackpots[0], configuration.WheelJackpots[1], configuration.WheelJackpots[2]) = (10, 20, 50);
             var files = Slot424Files();
             files["slot/scene.object"] += "\nnode jackpot_BG" + string.Concat(new[] { "mini", "minor", "major" }.Select(jackpot => $"\ntext jackpot_{jackpot} @jackpot_BG"));
+            // Its cash icon (15) is worth 3 (the start's scatters' paytable tells it); its icons' price text (the shared cash icons' name).
+            configuration.ReSpinsStickyIcons[15] = 3;
+            files["slot/icons.object"] = string.Concat(new[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 15 }.Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win\n"))
+                + "text price_text @icon_15\ntext price_text @icon_15_anim";
             var (game, machineScope) = await StartSlot424Async(host, server, files, errors);
 
             // Its generic state machine rests at idle on the start its route answered, its jackpot panel (its slot data's items)
@@ -1008,6 +1012,13 @@ namespace Machines.Tests
                 }
             }
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
+
+            // Its cash icon shows what it pays at the bet, static and animated, and at the new bet as the bet changes at idle.
+            IEnumerable<string> Cash() => new[] { false, true }.Select(animated => ((AbstractNode)engines[0].IconModel.Icon(15, animated))
+                .FindById<AbstractTextRendererNode>("price_text").TextRenderer.Text);
+            Assert.Equal(new[] { $"{3 * configuration.Bets[0]}", $"{3 * configuration.Bets[0]}" }, Cash());
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.IncreaseButton.DoClick);
+            host.RunUntil(() => Cash().All(text => text == $"{3 * configuration.Bets[1]}"), "the cash icon follows the bet");
             Assert.Empty(errors.Errors);
         }
 
