@@ -984,6 +984,8 @@ namespace Machines.Tests
             files["slot/scene.object"] += "\nnode jackpot_BG" + string.Concat(new[] { "mini", "minor", "major" }.Select(jackpot => $"\ntext jackpot_{jackpot} @jackpot_BG"));
             // Its cash icon (15) is worth 3 (the start's scatters' paytable tells it); its icons' price text (the shared cash icons' name).
             configuration.ReSpinsStickyIcons[15] = 3;
+            // Its mystery icons (12): reels 0 and 2 all of them.
+            (configuration.Reels[0], configuration.Reels[2]) = (new List<int> { 12 }, new List<int> { 12 });
             files["slot/icons.object"] = string.Concat(new[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 15 }.Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win\n"))
                 + "text price_text @icon_15\ntext price_text @icon_15_anim";
             var (game, machineScope) = await StartSlot424Async(host, server, files, errors);
@@ -998,7 +1000,8 @@ namespace Machines.Tests
                     machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene, "jackpot_" + jackpot).TextRenderer.Text));
 
             // A spin's answer is split over the engines of its reels' heights (each reel at 6 rows: engines 0, 4, 8, 12
-            // and 16): each stops on its reel; the machine is idle again, the server's balance less the bet and plus the win.
+            // and 16): each stops on its reel, a mystery icon drawn as its config maps it (reel 0's engines by the first reel's
+            // mapping); the machine is idle again, the server's balance less the bet and plus the win.
             var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
@@ -1008,7 +1011,7 @@ namespace Machines.Tests
             {
                 for (var row = 0; row < 6; row++)
                 {
-                    Assert.Equal(spin.ViewReels[reel][row], engines[reel * 4].GetStopedIconIndex(0, row));
+                    Assert.Equal(spin.ViewReels[reel][row] != 12 ? spin.ViewReels[reel][row] : reel == 0 ? 8 : 7, engines[reel * 4].GetStopedIconIndex(0, row));
                 }
             }
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
@@ -2108,8 +2111,8 @@ namespace Machines.Tests
         /// hold them (invented ids for its own icons).</summary>
         private static readonly string Slot424Config = "{ParamsConfig: {ReelCount: 5, LineCount: 6}, IconsConfig: {MaxIconsOnReel: 6, MinIconsOnReel: 3, "
             + "IconCountOnReel: [3, 4, 5, 6], ScatterIcons: [10], FreeSpinSymbols: [10], RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], WildIcons: [11], "
-            + "PriorityIconIds: [], CashIcons: [15], NoIcon: 0, EmptyIconId: 0, MysteryIconId: 13, JackpotIconsMapping: {}, MysteryByIcons: {}, "
-            + "FirstReelMysteryByIcons: {}, IconsIdsByTag: {}, JackpotIconsByIconsCountOnReel: {}}, "
+            + "PriorityIconIds: [], CashIcons: [15], NoIcon: 0, EmptyIconId: 0, MysteryIconId: 13, JackpotIconsMapping: {}, MysteryByIcons: {12: [7]}, "
+            + "FirstReelMysteryByIcons: {12: [8]}, IconsIdsByTag: {}, JackpotIconsByIconsCountOnReel: {}}, "
             // Its re-spins' cells: each height's reels config (its base engine's), the cells a reel of each height takes, each reel's cells.
             + "EngineToConfigMapping: {6: 0, 5: 1, 4: 2, 3: 3}, PossibleEngineRequests: [6, 5, 4, 3], RangeStarts: [20, 38, 56, 74, 92], RangeEnds: [37, 55, 73, 91, 109], "
             // Its re-spins' reels all 6 high (every head icon up to 1000), a cell's blank (0) unless it holds a sticky cash icon (15),

@@ -10,8 +10,9 @@ namespace ZALVETIA.Machines.Slot.MultiEngine
 {
     /// <summary>
     /// The icon enumerators of a slot with several reel engines, one an engine, put into the environment before the
-    /// engines are made: each lays its engine's strips out as the slot's enumerator does, with the icons its engine's
-    /// random function gives where the strips leave a cell to fill (the machines pick them by engine); the slot's own
+    /// engines are made: each engine's as the machine's parameters make it (a machine's own, or one that lays its engine's
+    /// strips out as the slot's enumerator does, with the icons its engine's random function gives where the strips leave a
+    /// cell to fill: the machines pick them by engine); the slot's own
     /// enumerator is the first engine's. A machine may prepare each engine's strips from the engines' game configs
     /// (before the slot's enumerator takes the start's strips) and set up each enumerator on the start (after it), the
     /// steps 424's enumerator gives.
@@ -36,10 +37,9 @@ namespace ZALVETIA.Machines.Slot.MultiEngine
             _reelMappings = _multiSlotParams.ReelMappings;
             _responseHolder = _multiEnvironment.MultiResponseHolder;
             var parameters = _multiSlotParams.Params;
-            _multiEnvironment.MultiIconEnumerators = new ReadOnlyCollection<IIconEnumerator>(Enumerable.Range(0, parameters.Count)
-                .Select(engine => (IIconEnumerator)new SymbolEnumerator(parameters[engine].SlotColumns, parameters[engine].SlotRows,
-                    parameters[engine].SuperSymbols, GetIconsRandomFunc(engine)))
-                .ToList());
+            // Each engine's enumerator as the machine's parameters make it (the plain one on the engine's random function).
+            _multiSlotParams.IconsRandomFunc = GetIconsRandomFunc;
+            _multiEnvironment.MultiIconEnumerators = new ReadOnlyCollection<IIconEnumerator>(_multiSlotParams.CreateIconEnumerators());
             _iconEnumerators = _multiEnvironment.MultiIconEnumerators;
             _gameConfigs = Enumerable.Repeat(MachineEnvironment.GameConfig, parameters.Count).ToList();
             _multiRegularSpinReels = Enumerable.Repeat<List<List<int>>>(null, parameters.Count).ToList();

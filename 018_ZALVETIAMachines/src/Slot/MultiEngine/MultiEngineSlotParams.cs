@@ -121,9 +121,13 @@ namespace ZALVETIA.Machines.Slot.MultiEngine
             return enumerators;
         }
 
+        /// <summary>The icon an engine's plain enumerator fills a cell of a reel with (the reel's index where none is given; the icon
+        /// enumerator component gives its engines' random functions).</summary>
+        public System.Func<int, System.Func<int, int>> IconsRandomFunc { get; set; }
+
         protected virtual IIconEnumerator CreateIconEnumerator(int engineIndex, int slotColumns, int slotRows)
         {
-            return new SymbolEnumerator(slotColumns, slotRows, Params[engineIndex].SuperSymbols, reel => reel);
+            return new SymbolEnumerator(slotColumns, slotRows, Params[engineIndex].SuperSymbols, IconsRandomFunc?.Invoke(engineIndex) ?? (reel => reel));
         }
 
         public override ILineModel CreateLineModel(GameComponent slotScene, IResourceFactory resourceFactory)
