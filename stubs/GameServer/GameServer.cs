@@ -1359,6 +1359,8 @@ namespace StandIns
             public Dictionary<int, int> Multipliers = new Dictionary<int, int>();
             /// <summary>The frames by bet (cell: level, see MachineConfiguration.FrameIcon).</summary>
             public Dictionary<long, Dictionary<int, int>> Frames = new Dictionary<long, Dictionary<int, int>>();
+            /// <summary>The frames of the free spins in play (cell: level, see MachineConfiguration.FrameIcon).</summary>
+            public Dictionary<int, int> FreeSpinsFrames = new Dictionary<int, int>();
             /// <summary>The cells of the sticky wilds that stand for the free spins or re-spins in play.</summary>
             public List<int> StickyCells = new List<int>();
             /// <summary>The cells won as wilds in the free spins in play (ExtraWildIcon's).</summary>

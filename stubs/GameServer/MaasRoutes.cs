@@ -162,16 +162,17 @@ namespace StandIns
             .Select(position => new JObject { ["PrizeType"] = "Coins", ["Multiplier"] = position, ["Position"] = position }));
 
         /// <summary>
-        /// A paid spin's frames and coins (see MachineConfiguration.FrameIcon): its coins on frames spread over the frames joined to them,
-        /// each cell's coin drawn and paid in its win; its frame icons frame their cells. Told: the frames with the coins' still, which
-        /// the coins then take, the coins and their awards by the frames' levels.
+        /// A paid or free spin's frames and coins (see MachineConfiguration.FrameIcon): its coins on frames spread over the frames joined to
+        /// them, each cell's coin drawn and paid in its win; its frame icons frame their cells. Told: the frames with the coins' still, which
+        /// a paid spin's coins then take, the coins and their awards by the frames' levels; a free spin's frames as it began and left them.
         /// </summary>
-        private JObject FramesAndCoins(MachineConfiguration configuration, MachineState state, JObject spin)
+        private JObject FramesAndCoins(MachineConfiguration configuration, MachineState state, JObject spin, bool free)
         {
             var reels = configuration.Reels.Count;
             string Position(int cell) => $"{cell / reels},{cell % reels}";
             int Icon(int cell) => (int)spin["viewReels"][cell / reels][cell % reels];
-            var frames = state.Frames.TryGetValue(state.LastBet, out var held) ? held : state.Frames[state.LastBet] = new Dictionary<int, int>();
+            var frames = free ? state.FreeSpinsFrames : state.Frames.TryGetValue(state.LastBet, out var held) ? held : state.Frames[state.LastBet] = new Dictionary<int, int>();
+            var initial = FramesInfo(configuration, frames);
             var reached = frames.Keys.Where(cell => Icon(cell) == configuration.CoinIcon).OrderBy(cell => cell).ToList();
             for (var i = 0; i < reached.Count; i++)
                 reached.AddRange(frames.Keys.Where(cell => !reached.Contains(cell) && Math.Abs(cell / reels - reached[i] / reels) + Math.Abs(cell % reels - reached[i] % reels) == 1).ToList());
@@ -181,23 +182,29 @@ namespace StandIns
             var win = reached.Sum(cell => configuration.CoinValues[coins[cell]] * state.LastBet * frames[cell]);
             spin["winAmount"] = (long)spin["winAmount"] + win;
             _balance += win;
+            state.FreeSpinsAmount += free ? win : 0;
             var told = new JObject
             {
                 ["FramesByBetInfo"] = FramesByBet(configuration, state),
+                ["FramesFreeSpins"] = free ? new JObject { ["Initial"] = new JObject { ["FramesInfo"] = initial },
+                    ["Update"] = new JObject { ["FramesInfo"] = FramesInfo(configuration, frames) } } : null,
                 ["CoinIconReplacement"] = reached.Count > 0 ? new JArray(reached.OrderBy(cell => cell).Select(cell => new JObject { ["Position"] = Position(cell),
                     ["Replacement"] = new JObject { ["From"] = Icon(cell), ["To"] = coins[cell] } })) : null,
                 ["CoinsAward"] = reached.Count > 0 ? new JArray(reached.GroupBy(cell => frames[cell]).OrderBy(level => level.Key).Select(level => new JObject
                     { ["Multiplier"] = level.Key, ["Positions"] = new JArray(level.OrderBy(cell => cell).Select(Position)) })) : null
             };
-            foreach (var cell in reached)
+            foreach (var cell in free ? new List<int>() : reached)
                 frames.Remove(cell);
             return told;
         }
 
-        /// <summary>The frames by bet (see MachineConfiguration.FrameIcon), each at its cell ("line,reel").</summary>
+        /// <summary>The frames by bet (see MachineConfiguration.FrameIcon).</summary>
         private static JArray FramesByBet(MachineConfiguration configuration, MachineState state) => new JArray(state.Frames.Where(bet => bet.Value.Count > 0)
-            .Select(bet => new JObject { ["Bet"] = bet.Key, ["FramesInfo"] = new JArray(bet.Value.OrderBy(frame => frame.Key).Select(frame => new JObject
-                { ["Position"] = $"{frame.Key / configuration.Reels.Count},{frame.Key % configuration.Reels.Count}", ["Level"] = frame.Value })) }));
+            .Select(bet => new JObject { ["Bet"] = bet.Key, ["FramesInfo"] = FramesInfo(configuration, bet.Value) }));
+
+        /// <summary>Frames, each at its cell ("line,reel") with its level.</summary>
+        private static JArray FramesInfo(MachineConfiguration configuration, Dictionary<int, int> frames) => new JArray(frames.OrderBy(frame => frame.Key)
+            .Select(frame => new JObject { ["Position"] = $"{frame.Key / configuration.Reels.Count},{frame.Key % configuration.Reels.Count}", ["Level"] = frame.Value }));
 
         /// <summary>The belts' coin prizes over a spin's scatters' reels (see MachineConfiguration.BeltAwards), paid in its win.</summary>
         private JArray BeltAwards(MachineConfiguration configuration, MachineState state, JObject spin, bool free)
@@ -488,7 +495,10 @@ namespace StandIns
                         }
 
                         var beltAwards = BeltAwards(configuration, state, spin, free);
-                        var coins = !free && !reSpin && configuration.FrameIcon != 0 ? FramesAndCoins(configuration, state, spin) : null;
+                        // (a paid spin begins the free spins' frames again)
+                        if (!free && !reSpin)
+                            state.FreeSpinsFrames.Clear();
+                        var coins = !reSpin && configuration.FrameIcon != 0 ? FramesAndCoins(configuration, state, spin, free) : null;
                         // (a paid spin's double paying symbol's lines paid twice, see MachineConfiguration.DoublePayIcon)
                         var doubled = !free && !reSpin && configuration.DoublePayIcon != 0 ? spin["winLines"].Where(line => (int)line["lineId"] > 0
                             && (int)spin["viewReels"][(int)line["icons"][0] / configuration.Reels.Count][(int)line["icons"][0] % configuration.Reels.Count] == configuration.DoublePayIcon).ToList() : null;

@@ -224,6 +224,9 @@ namespace StandIns
         /// start's ScatIcons), drawn, that pays its value times the bet times its frame's level, the frame taken. The answers tell the
         /// frames by bet (FramesByBetInfo: [{Bet, FramesInfo: [{Position, Level}]}], a spin's with its coins' frames still), a spin's
         /// coins (CoinIconReplacement: [{Position, Replacement: {From, To}}]) and their awards by level (CoinsAward: [{Multiplier, Positions}]).
+        /// The free spins' frames are their own, none as they begin: a free spin's frame icons and coins play on them as a paid spin's on
+        /// the bet's, its coins paid in the free spins' win, the frames staying; told as FramesFreeSpins: {Initial: {FramesInfo}, the
+        /// frames as it began, Update: {FramesInfo}, as it leaves them}, the bet's frames as they stand beside them.
         /// </summary>
         public int FrameIcon;
         public int CoinIcon;

@@ -1299,12 +1299,18 @@ namespace Machines.Tests
             const int slot450 = 450;
             using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot450);
-            // Its field as Slot450_built_...'s; a paid spin's scatters (10) down reels 2 to 4 give two free spins, which give no more
+            // Its field as Slot450_built_...'s; a paid spin's scatters (10) down reels 2 to 4 give three free spins, which give no more
             // (none counts as scatters once it stops). Reel 0's icons (1) each win on their own, so that every spin wins.
             var configuration = server.Configuration(slot450);
-            configuration.FreeSpinsWon = 2;
+            configuration.FreeSpinsWon = 3;
             configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(icon => reel >= 2 ? 10 : reel == 0 || icon == 10 ? 1 : icon)).ToList();
             configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1 };
+            // Its frames and coins (as Slot450s_coins_...'s): the paid spin's frame icons (14) down reel 1 frame its cells at the bet; the
+            // first free spin's down reel 3 frame its cells in the free spins' own frames, the second's coin (12) on one of them spreads over
+            // the five (each a coin of value 3, its icon 20), the frames staying, the third shows neither.
+            (configuration.FrameIcon, configuration.CoinIcon, configuration.CoinValues) = (14, 12, new Dictionary<int, int> { [20] = 3 });
+            configuration.Reels[1] = new List<int> { 14 };
+            var freeSpinsReel3 = new[] { new List<int> { 14 }, new List<int> { 12, 2, 3, 4, 5 }, new List<int> { 2 } };
             ILifetimeScope machineScope = null;
             var errors = new FeatureErrors();
             // Its free spins' trigger and end popups (their names its modules'; the frames' text and start button the trigger's), its
@@ -1314,6 +1320,8 @@ namespace Machines.Tests
             foreach (var popup in new[] { "start_freespins", "end_freespins", "end_freespins_nowin" })
                 files[$"slot/popups/{popup}/scene.object"] = "control root show hide\ntext freespins_text\ntext win_text\ntext frames_text\nbutton start_button";
             files["slot/popups/start_slot/scene.object"] = "control root *start";
+            foreach (var scene in Slot450StickyScenes)
+                files[scene.Key] = scene.Value;
             var game = await SlotFactoryTests.StartAsync(host, server, slot450, typeof(Slot450Builder), new EventAggregator(), register: builder =>
             {
                 // As the program registers them: its game, its feature errors' stream and the plugin screen that shows the machine.
@@ -1328,14 +1336,31 @@ namespace Machines.Tests
             }, files: files, customConfig: Slot450Config, gameConfig: Slot442GameConfig);
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var (visited, wins) = Slot409Watched(machine, "Stop", "Scatter", "FreeSpin", "EndOfFreeSpins", "Idle");
-            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ScattersForFreeSpins = int.MaxValue;
+            var stops = 0;
+            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => (configuration.ScattersForFreeSpins, configuration.Reels[1], configuration.Reels[3])
+                = (int.MaxValue, new List<int> { 2 }, freeSpinsReel3[System.Math.Min(stops++, 2)]);
+            var frames = machineScope.ResolveNamed<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>("FramesStickyController");
+            var coins = machineScope.ResolveNamed<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>("CoinsStickyController");
+            var (prices, framed) = (new HashSet<(Evtero.Point, string)>(), new List<Evtero.Point>());
+            machine.GetState<Evtero.Fsm.BaseState>("EndOfFreeSpins").Entering += () => framed.AddRange(frames.ExistingPositions);
+            bool Seen()
+            {
+                prices.UnionWith(coins.ExistingPositions.Select(cell => (cell, coins.GetIcon<ZALVETIA.Machines.Slot.Slot.Slot450.Features.Coins.UI.Slot450CoinUiControl>(cell)
+                    .Node.BfSearch<Evtero.Scene.V3.MultilineBitmapTextNode>("coin_txt").TextRenderer.Text)).Where(coin => !string.IsNullOrEmpty(coin.Item2)));
+                return true;
+            }
 
             // The paid spin's scatters begin the free spins (its trigger popup shown), which the machine asks for itself to their end
             // and idle; the balance the server's less the bet and plus the spin's and free spins' wins (the last free spin's tells
-            // them all), as the session holds it.
+            // them all, its coins' with them), as the session holds it. The second free spin's coins show their price (its value times
+            // the bet); the free spins' frames stand on reel 3 as they end, the bet's on reel 1 again at idle.
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
-            Assert.Equal(new[] { "Stop", "Scatter", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }, visited);
+            host.RunUntil(() => Seen() && visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
+            Assert.Equal(new[] { "Stop", "Scatter", "FreeSpin", "Stop", "FreeSpin", "Stop", "FreeSpin", "Stop", "EndOfFreeSpins", "Idle" }, visited);
+            var reel3 = Enumerable.Range(0, 5).Select(row => new Evtero.Point(3, row)).ToList();
+            Assert.Equal(reel3.Select(cell => (cell, (3 * configuration.Bets[0]).ToString())), prices.OrderBy(coin => coin.Item1.Y));
+            Assert.Equal(reel3, framed.OrderBy(cell => cell.Y));
+            Assert.Equal(Enumerable.Range(0, 5).Select(row => new Evtero.Point(1, row)), frames.ExistingPositions.OrderBy(cell => cell.Y));
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins[0] + wins[^1], server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
             Assert.Empty(errors.Errors);
@@ -1355,12 +1380,10 @@ namespace Machines.Tests
             configuration.Reels[1] = new List<int> { 14 };
             ILifetimeScope machineScope = null;
             var errors = new FeatureErrors();
-            // Its frames', frame icons' and coins' scenes (their states and nodes their controls'; a coin's arrows one a rhombus side).
+            // Its frames', frame icons' and coins' scenes.
             var files = Slot450Files();
-            files["slot/sticky/frame.object"] = "control root level_1_static";
-            files["slot/sticky/frame_icon.object"] = "control root anim default";
-            files["slot/sticky/coin.object"] = "control root jump show_prize win_prize hide_prize\nmtext coin_txt\nmtext multiplier_txt"
-                + string.Concat(new[] { "n", "ne", "se", "s", "sw", "nw" }.Select(side => $"\ncontrol coin_{side} show"));
+            foreach (var scene in Slot450StickyScenes)
+                files[scene.Key] = scene.Value;
             files["slot/popups/start_slot/scene.object"] = "control root *start";
             var game = await SlotFactoryTests.StartAsync(host, server, slot450, typeof(Slot450Builder), new EventAggregator(), register: builder =>
             {
@@ -3144,6 +3167,15 @@ namespace Machines.Tests
             + "ParamsConfig: {ReelCount: 6, LineCount: 5, RegularEngineIndex: 0}, StickyConfig: {Holder: \"sticky_holder\"}, "
             + "SwitcherConfig: {BaseGameMode: 0, ReSpinMode: 1, SlotSwitchers: [{GameMode: 0, EngineIndexes: [0]}, "
             + "{GameMode: 1, EngineIndexes: [" + string.Join(", ", System.Linq.Enumerable.Range(1, 30)) + "]}]}, FakeReelsConfig: {PayTable: [{id: 14, name: 'credit', prizes: [250]}]}}";
+
+        /// <summary>450's frames', frame icons' and coins' scenes (their states and nodes their controls'; a coin's arrows one a rhombus side).</summary>
+        private static readonly Dictionary<string, string> Slot450StickyScenes = new Dictionary<string, string>
+        {
+            ["slot/sticky/frame.object"] = "control root level_1_static",
+            ["slot/sticky/frame_icon.object"] = "control root anim default",
+            ["slot/sticky/coin.object"] = "control root jump show_prize win_prize hide_prize\nmtext coin_txt\nmtext multiplier_txt"
+                + string.Concat(new[] { "n", "ne", "se", "s", "sw", "nw" }.Select(side => $"\ncontrol coin_{side} show")),
+        };
 
         /// <summary>450's files: its scene (its engine's icon holder, its lines' holder, its info button and tooltip, its
         /// anticipators' holder), its engine's frame lines, its anticipator's scene and sound.</summary>
