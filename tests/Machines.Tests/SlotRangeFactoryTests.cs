@@ -3199,6 +3199,68 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// Machine 97's orbs' free spins (its free spins' mode 2, a cheat's scatters): their panel (its progressive 2, its books'
+        /// panel's told empty), which the orbs (12, down its first reel in the free spins) fill in the first free spin, plays its
+        /// pumpkins' pick (its bonus 3): the picked pumpkin's free spins (the stand-in's choice, 3) are added to the one left and
+        /// played, the free spins end and the machine is back in idle, each spin's win paid.
+        /// </summary>
+        [Fact]
+        public async Task Slot97_orbs_filling_its_free_spins_panel_play_its_pumpkins_pick_whose_free_spins_are_added()
+        {
+            const int machine = 97;
+            using var host = RangeHost();
+            // Its books' panel, which its orbs' free spins hide; its orbs' panel's pictures' and flying orb's states; its pumpkins'
+            // pick: three pumpkins, the light that flies, the free spins' and total win's texts.
+            var files = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = OwnFiles[97]["slot/scene.object"].Replace("wild default @fs_panel", "wild default anim big_win @fs_panel")
+                    .Replace("control magic_ball_fly\ncontrol magic_ball_collapse", "control magic_ball_fly show default\ncontrol magic_ball_collapse show default")
+                    + "\ncontrol progress_bar_holder show lock hide",
+                ["slot/popups/scatter/scene.object"] = string.Join("\n", Enumerable.Range(0, 3).Select(item => $"button item_{item} win dim\ntext count @item_{item}"))
+                    + "\ncontrol light on off\ntext fs_txt\ntext total_win\ncontrol fly_sound\nsound fly_player fly_sound",
+            };
+            void Configure(MachineConfiguration c)
+            {
+                (c.ScattersForFreeSpins, c.FreeSpinsWon, c.ScatterGame, c.FreeSpinModeId) = (3, 2, false, 2);
+                (c.ProgressiveIcons, c.ProgressiveEmptyIds, c.ProgressiveSize) = (new List<int> { 12 }, new List<int> { 1 }, c.Rows);
+                (c.ProgressiveMiniGameId, c.ProgressivePanelBonus) = (3, true);
+                c.ScatterChoices = new List<int[]> { new[] { 2, 1 }, new[] { 3, 1 }, new[] { 4, 1 } };
+                // (No scatters but the cheat's: none won again in the free spins.)
+                c.Reels = c.Reels.Select(strip => strip.Where(icon => icon != c.ScatterIcon).ToList()).ToList();
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var freeSpins = new FreeSpinsPopups();
+                environment.EventAggregator.AddListener(freeSpins);
+                var wins = new List<long>();
+                stateMachine.MakeRequest.ParamedEntered += (answer, _) => wins.Add((long)answer.WinAmount);
+                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.FreeSpin;
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                host.RunUntil(() => freeSpins.Start != null, "the orbs' free spins start");
+                // (Their orbs: the first free spin's fill the bar.)
+                var configuration = server.Configuration(machine);
+                var plain = configuration.Reels[0];
+                configuration.Reels[0] = Enumerable.Repeat(12, configuration.Rows).ToList();
+                host.OnGameThread(freeSpins.Start.Release);
+                Action pick = null;
+                host.RunUntil(() => (pick = FindButton(host.Game, "item_1")) != null, "the pumpkins' pick shows");
+                // (No more orbs: the panel fills no more.)
+                configuration.Reels[0] = plain;
+                host.OnGameThread(pick);
+                host.RunUntil(() => freeSpins.End != null, "the free spins end");
+                host.OnGameThread(freeSpins.End.Awaiter.Release);
+                host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the free spins end in idle");
+                // The spin that won them, their two and the three the pick added.
+                Assert.Equal(6, wins.Count);
+                Assert.Equal(GameServer.StartingBalance - bet + wins.Sum(), server.Balance);
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
+        }
+
+        /// <summary>
         /// Sticky wilds that the answers keep (their restored icons): the wilds of the spin that wins free spins are drawn over
         /// their cells as the reels stop, each where its cell's icon stops.
         /// </summary>
