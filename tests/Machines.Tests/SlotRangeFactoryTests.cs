@@ -541,7 +541,7 @@ namespace Machines.Tests
                     + "\ncontrol domino_panel show_0 disable_0\ncontrol next_domino @domino_panel\ncontrol domino_item_0\ncontrol domino_item_gold\n"
                     + "node domino_center_holder\ntext txt_0\ntext txt_1\ntext txt_2\nnode slot_0\ncontrol feature_transition regular free_spins_2 free_spins_3 free_spins_4\n"
                     + "control gold_domino\nbutton btn_upgrade\ncontrol domino_count\ntext domino_count_txt @domino_count\ncontrol domino_counter",
-                ["slot/sounds.object"] = "control anticipationStart\nsound anticipation_player anticipationStart\nsound reels_spin_0\nsound stop_reel",
+                ["slot/sounds.object"] = "control anticipationStart\nsound anticipation_player anticipationStart\ncontrol reels_spin_0 play stop\nsound reels_spin_player reels_spin_0\nsound stop_reel",
                 // Its double wheel (its wheels, start button, sounds and lights) and its win popup (its texts and back button).
                 ["slot/popups/scatter/scene.object"] = "control wheel\ncontrol wheel_multiplayer\ncontrol click_sound default play\ncontrol click_sound2 default play\n"
                     + "control win_sound play\ncontrol wheel_bg_shine show default\ncontrol sound_background play\ncontrol sound_wheel_spin_full play\n"
@@ -1735,6 +1735,7 @@ namespace Machines.Tests
         [InlineData(184)]
         [InlineData(122)] // its two engines' free spins, on the view's ten reels
         [InlineData(162)]
+        [InlineData(164)]
         public async Task A_spin_that_wins_free_spins_plays_them_to_their_end(int machine)
         {
             using var host = RangeHost();
@@ -4137,6 +4138,39 @@ namespace Machines.Tests
                     Assert.Equal(view.Take(3), Enumerable.Range(0, 3).Select(row => Enumerable.Range(0, 5).Select(reel => game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, row)).ToList()));
                 };
             }));
+        }
+
+        /// <summary>
+        /// 93's game restored in the middle of its falls (the spin played before the player left told its evaluation goes on):
+        /// as it starts it asks the next fall, whose icons fall in, and it ends in idle, the fall's win paid and told.
+        /// </summary>
+        [Fact]
+        public async Task Slot93_game_restored_in_the_middle_of_its_falls_asks_the_next_fall_and_ends_in_idle()
+        {
+            using var host = RangeHost();
+            List<List<int>> Strips(int icon) => Enumerable.Repeat(Enumerable.Repeat(icon, 10).ToList(), 5).ToList();
+            long balance = 0;
+            async Task Played(GameServer server)
+            {
+                await PlayedSpinsAsync(server, 93, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin);
+                (balance, server.Configuration(93).Reels) = (server.Balance, Strips(6));
+            }
+
+            var answers = new List<SpinResponse>();
+            void Starting(GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame> game)
+            {
+                var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                stateMachine.Stop.Entered += () => answers.Add(stateMachine.Stop.CurrentResponse);
+            }
+
+            await StartAndSpinAsync(host, 93, Builders[93], new Feature(default, c => c.Reels = Strips(5), null, null, Played, Starting), (server, game, bet) =>
+            {
+                var fall = Assert.Single(answers);
+                Assert.False(fall.ProceedEvaluation);
+                Assert.All(Enumerable.Range(0, 5).SelectMany(reel => Enumerable.Range(0, 3).Select(row => game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, row))), icon => Assert.Equal(6, icon));
+                Assert.Equal(balance + (long)fall.WinAmount, server.Balance);
+                Assert.Equal(server.Balance, ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).GameSession.CurrentCoins);
+            });
         }
 
         /// <summary>
