@@ -583,7 +583,7 @@ namespace Machines.Tests
                     + "\ncontrol jackpot\n" + string.Join("\n", Enumerable.Range(1, 4).Select(jackpot => $"control jackpot_{jackpot} @jackpot\ntext text @jackpot_{jackpot}\n"
                         + $"control jackpot_{jackpot}_win default show @jackpot\ncontrol jackpot_{jackpot}_darkness default show @jackpot"))
                     + "\nbutton btn_jackpot\ncontrol tooltip show hide",
-                ["slot/sounds.object"] = "control anticipationStart\nsound anticipation_player anticipationStart\nsound reels_spin_0\nsound stop_reel",
+                ["slot/sounds.object"] = "control anticipationStart\nsound anticipation_player anticipationStart\ncontrol reels_spin_0 play stop\nsound reels_spin_player reels_spin_0\nsound stop_reel",
                 // Its doubloons (12 and 13, the icon model's from 0: icon_13 and icon_14) with their win animation, which its panel times.
                 ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => icon == 13 || icon == 14
                     ? $"node icon_{icon}\ncontrol icon_{icon}_anim win ~anim" : $"node icon_{icon}\ncontrol icon_{icon}_anim win")),
@@ -1736,6 +1736,7 @@ namespace Machines.Tests
         [InlineData(122)] // its two engines' free spins, on the view's ten reels
         [InlineData(162)]
         [InlineData(164)]
+        [InlineData(141)]
         public async Task A_spin_that_wins_free_spins_plays_them_to_their_end(int machine)
         {
             using var host = RangeHost();
@@ -2842,13 +2843,14 @@ namespace Machines.Tests
         [InlineData(174)]
         [InlineData(83)] // its magician's pick of two (no start button: the pick hands the choice on), which its girl plays
         [InlineData(92)] // (older scenes) its pick shows each choice's free spins
+        [InlineData(93)] // its pick of four, the others dimmed, on its free-fall reels
         [InlineData(151)] // (older scenes) its pick of seven
         public async Task A_free_spins_selector_plays_the_picked_free_spins_to_their_end_each_time(int machine)
         {
             using var host = RangeHost();
             // Its popup's choices (each its free spins' text), each picked plays "win", the others "dim" (92's by the choice's id);
             // 83's girl plays the picked button, 92's instruction the pick, 151's boost opens.
-            var items = machine switch { 83 => 2, 151 => 7, _ => 3 };
+            var items = machine switch { 83 => 2, 93 => 4, 151 => 7, _ => 3 };
             var scene = string.Join("\n", Enumerable.Range(0, items).Select(item => $"button item_{item} win dim up win_0 win_1 win_2 dim_0 dim_1 dim_2\n"
                 + $"text freespin_text @item_{item}\ntext result @item_{item}"));
             var files = new Dictionary<string, string>
@@ -2874,6 +2876,9 @@ namespace Machines.Tests
                 var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
                 var wins = new List<long>();
                 stateMachine.MakeRequest.ParamedEntered += (answer, _) => wins.Add((long)answer.WinAmount);
+                // (93's free spin after a winning one is asked through its free-fall state machine's respin request.)
+                if (stateMachine is ZALVETIA.Machines.Slot.SlotCommon.Slot57.FreeFallGameStateMachine<SpinResponse> freeFall)
+                    freeFall.Respin.ParamedEntered += (answer, _) => wins.Add((long)answer.WinAmount);
                 foreach (var round in new[] { "first", "second" })
                 {
                     var freeSpins = new FreeSpinsPopups();
@@ -4200,6 +4205,31 @@ namespace Machines.Tests
 
                 Assert.Equal(GameServer.StartingBalance - 2 * bet + won, server.Balance);
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
+        }
+
+        /// <summary>
+        /// Machine 83's game restored after the magician's re-spin (the player left as its show began): as it starts the show
+        /// plays from the start's last spin, the magician back to the cloning wild, the re-spin's win shown, idle, the win paid once.
+        /// </summary>
+        [Fact]
+        public async Task Slot83_game_restored_after_the_magicians_re_spin_replays_its_show_and_ends_in_idle()
+        {
+            using var host = RangeHost();
+            long balance = 0;
+            async Task Played(GameServer server)
+            {
+                await PlayedSpinsAsync(server, 83, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None);
+                balance = server.Balance;
+            }
+
+            await StartAndSpinAsync(host, 83, Builders[83], new Feature(default, _ => { }, null, null, Played), (server, game, bet) =>
+            {
+                var start = game.ResponseWrapper.REStartGameResponse.SpinResponse;
+                Assert.Equal(3, game.ReelsGame.ReelEngine.GetStopedIconIndex(2, start.ViewReels[2].IndexOf(15)));
+                Assert.Equal(start.WinAmount.ToString("N0"), game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text);
+                Assert.Equal(balance, server.Balance);
+                Assert.Equal(server.Balance, ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).GameSession.CurrentCoins);
             });
         }
 

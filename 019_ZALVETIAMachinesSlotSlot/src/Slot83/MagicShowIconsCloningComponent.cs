@@ -650,6 +650,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot83
         {
             this.MachineEnvironment.EventAggregator.SendMessageAsync<SlotEvents.PopupIsOpened>();
 
+            // The saved respin is the restored game's last spin, which shows the magician.
+            this._utils.SetRecoveryReSpin(this._stateMachine.RespinRecovery.CurrentResponse);
             this.UpdateCloningPositions();
 
             List<AbstractIntervalAction> actions = new List<AbstractIntervalAction>

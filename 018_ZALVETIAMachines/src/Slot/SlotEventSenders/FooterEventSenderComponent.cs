@@ -76,7 +76,7 @@ namespace ZALVETIA.Machines.Slot.SlotEventSenders
         /// win so far, which their answers tell again; it is taken out of the slot's coins, as re-spins played here hold theirs,
         /// so that their whole win, told as the last stops, is paid once.
         /// </summary>
-        private void TakeOutRecoveredWin(SpinResponse current, SpinResponse previous)
+        protected void TakeOutRecoveredWin(SpinResponse current, SpinResponse previous)
         {
             if (previous == null)
             {
