@@ -815,7 +815,8 @@ namespace StandIns
                         ["values"] = tiers.Count > 0 ? new JArray(tiers) : null,
                         ["bonusGamePrizes"] = tiers.Count > 0 ? new JArray(tiers.Select(_ => 0)) : null,
                         ["totalbet"] = state.LastBet,
-                        ["bonusState"] = won != null || jackpot > 0 ? configuration.BonusFinishedState : configuration.BonusPlayingState
+                        ["bonusState"] = won != null || jackpot > 0 ? configuration.BonusFinishedState : configuration.BonusPlayingState,
+                        ["additionalValues"] = tiers.Count > 0 ? RestoredPicks(state, action) : null
                     };
                     if (won != null || jackpot > 0)
                     {
@@ -844,7 +845,6 @@ namespace StandIns
                         var coins = pick ? 0 : (long)(multiplier * AverageBet(state));
                         state.BonusPicksLeft -= pick ? 0 : 1;
                         state.BonusAmount += coins;
-                        _balance += coins;
                     }
                     var rest = Enumerable.Range(0, state.BonusValues.Count).Where(item => state.BonusPicksMade.All(made => made.Choice != item)).Select(item => state.BonusValues[item]).ToList();
                     var finished = state.BonusPicksLeft <= 0 || rest.Count == 0;
@@ -859,10 +859,14 @@ namespace StandIns
                         ["averageBet"] = AverageBet(state),
                         ["amount"] = state.BonusAmount,
                         ["totalWin"] = state.BonusAmount,
-                        ["bonusState"] = finished ? configuration.BonusFinishedState : configuration.BonusPlayingState
+                        ["bonusState"] = finished ? configuration.BonusFinishedState : configuration.BonusPlayingState,
+                        // (Its restore tells the picks made before: their prizes and items.)
+                        ["additionalValues"] = RestoredPicks(state, action)
                     };
                     if (finished)
                     {
+                        // (Its win is paid as it ends: a start while it goes on tells the balance without it, as the game pays it whole.)
+                        _balance += state.BonusAmount;
                         state.BonusOpen = false;
                         state.BonusValues = null;
                     }
@@ -1044,6 +1048,12 @@ namespace StandIns
 
             await WriteJson(context.Response, answer ?? new JObject { ["error"] = "no bonus to play" }, answer == null ? 400 : 200);
         }
+
+        /// <summary>A restore's (Play) picks made before: their prizes (RESTORE_ICONS) and items (USER_CHOISE_IN_NEW_LEWEL), in turn.</summary>
+        private static JObject RestoredPicks(MachineState state, string action) => action != "Play" ? null : new JObject
+        {
+            ["RESTORE_ICONS"] = new JArray(state.BonusPicksMade.Select(pick => pick.Prize)), ["USER_CHOISE_IN_NEW_LEWEL"] = new JArray(state.BonusPicksMade.Select(pick => pick.Choice))
+        };
 
         /// <summary>A spin of the jackpot wheels' bonus (MachineConfiguration.JackpotWheel); Start (or Play) tells it as it stands.</summary>
         private JObject JackpotWheels(MachineConfiguration configuration, MachineState state, string action)

@@ -380,7 +380,8 @@ namespace StandIns
         /// A pick reveals its item's (winningSet; the picks' so far as icons) and takes a pick: a Points or JACKPOT prize gives
         /// one back (184's additional picks, 213's jackpot icon), any other pays its multiplier times the average bet
         /// (averageBet). The picks left are told as bonusMaxLevel; the game ends once none (or no item) is left
-        /// (BonusFinishedState), its last answer telling the prizes of the items not picked as its values.
+        /// (BonusFinishedState), its last answer telling the prizes of the items not picked as its values, its win paid then. Its
+        /// restore (Play) tells the picks made before (RESTORE_ICONS their prizes, USER_CHOISE_IN_NEW_LEWEL their items).
         /// </summary>
         public List<(string Type, double Multiplier)> BonusPickPrizes = new List<(string Type, double Multiplier)>();
 

@@ -1915,8 +1915,13 @@ namespace Machines.Tests
         public async Task A_bonus_pick_game_that_takes_the_machines_id_plays_to_its_end(int machine, int items, string reveal, bool restored = false)
         {
             using var host = RangeHost();
-            // (A restored bonus: its spin before the player left; the program's bonus host on the machine's events before it loads.)
-            Task Played(GameServer server) => PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus);
+            // (A restored bonus: its spin and first pick before the player left; the program's bonus host on the machine's events
+            // before it loads.)
+            async Task Played(GameServer server)
+            {
+                await PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus);
+                await new GameService(server.Url, () => new HttpClient()).BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine);
+            }
             IContainer container = null;
             ZALVETIA.Machines.Minigame.BonusGameHost bonusHost = null;
             Func<bool> Loading(GameServer server, IEventAggregator events)
@@ -1992,7 +1997,7 @@ namespace Machines.Tests
                         host.Click(Round, "start");
                     host.RunUntil(() => Round()?.BfSearch<ControlNode>("revealed") != null, "its picks show");
                     var balance = server.Balance;
-                    var picks = 0;
+                    var picks = restored ? 1 : 0;
                     // (Picked until the server's game is over, as its state tells.)
                     var service = new GameService(server.Url, () => new HttpClient());
                     while (!service.StateAsync(machine).Result.bonusGameCompleted)
