@@ -123,6 +123,8 @@ namespace ZALVETIA.Machines.Minigame
             miniGame.PointsChanged += (s, e) => Pay(e.Count);
             try
             {
+                // (Its set-up before it loads: 153's wheels, which its start's answer fills, 125's and 166's counting.)
+                miniGame.CreateLoadingScreen();
                 await miniGame.CreateAsync(CancellationToken.None, _requestFacade, _eventAggregator);
                 var inSlot = over != null ? miniGame.Scene as Evtero.Scene.V2.SceneObject : null;
                 if (inSlot != null)

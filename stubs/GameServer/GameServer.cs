@@ -49,7 +49,8 @@
 //                                    reads one, or a choice's free spins where the scatter game is a
 //                                    choice of free spins (lastScatterChoose); after the machine's bonus picks
 //                                    its state is Finished and it closes (a machine's two jackpot wheels
-//                                    spin in turn: MachineConfiguration.JackpotWheel); /games/ID/bonus/cancel
+//                                    spin in turn: MachineConfiguration.JackpotWheel, 153's prize
+//                                    wheels: PrizeWheel); /games/ID/bonus/cancel
 //                                    drops it. With no bonus open, it throws the dice of a dance
 //                                    board's chip that has a step (the selection names the chip),
 //                                    or of a board game's token that has one: the field reached
@@ -724,6 +725,10 @@ namespace StandIns
                 {
                     answer = JackpotWheels(configuration, state, action);
                 }
+                else if (state.BonusOpen && configuration.PrizeWheel.Count > 0)
+                {
+                    answer = PrizeWheels(configuration, state, action);
+                }
                 else if (state.BonusOpen && configuration.BonusCollectItems.Count > 0)
                 {
                     // A collect game: each pick reveals an item, drawn; the third of one ends it with that item's prize.
@@ -1111,6 +1116,47 @@ namespace StandIns
             {
                 ["userSelection"] = sector, ["bonusRound"] = state.WheelRound, ["winningSet"] = won, ["userChoices"] = new JArray(state.WheelChoices),
                 ["levelAmount"] = prize, ["amount"] = state.BonusAmount, ["totalWin"] = state.BonusAmount, ["totalbet"] = state.LastBet,
+                ["bonusState"] = finished ? configuration.BonusFinishedState : configuration.BonusPlayingState
+            };
+        }
+
+        /// <summary>A spin of the prize wheels' bonus (MachineConfiguration.PrizeWheel); Start (or Play) tells it as it stands.</summary>
+        private JObject PrizeWheels(MachineConfiguration configuration, MachineState state, string action)
+        {
+            if (state.BonusValues == null)
+            {
+                state.BonusValues = BonusPrizes(configuration, state, 1);
+                state.WheelRound = 1;
+            }
+
+            var spun = action != "Start" && action != "Play";
+            var level = state.WheelRound;
+            var wheel = level == 1 ? configuration.PrizeWheel : configuration.PrizeWheelJackpots;
+            var sector = spun ? _random.Next(wheel.Count) : 0;
+            var won = spun ? wheel[sector] : 0;
+            var reels = state.BonusValues[0];
+            var total = level == 2 ? reels + (long)(configuration.ProgressiveMultipliers.GetValueOrDefault(won) * TotalBet(state)) : won > 0 ? won * reels : reels;
+            var finished = spun && (level == 2 || won != 0);
+            state.WheelRound = spun && !finished ? 2 : level;
+            if (spun && level == 1 && won < 0)
+            {
+                state.FreeSpinsLeft -= won;
+                state.FreeSpinsTotal = state.FreeSpinsLeft;
+                state.LastSpin["freeSpins"] = state.FreeSpinsLeft;
+                state.LastSpin["totalFreeSpins"] = state.FreeSpinsTotal;
+            }
+            if (finished)
+            {
+                _balance += total;
+                state.BonusOpen = false;
+                state.BonusValues = null;
+                state.LastSpin["bonus"] = false;
+            }
+
+            return new JObject
+            {
+                ["bonusLevel"] = level, ["userSelection"] = sector, ["levelAmount"] = won, ["icons"] = new JArray(configuration.PrizeWheel.Concat(configuration.PrizeWheelJackpots)),
+                ["bonusGamePrizes"] = new JArray(reels), ["amount"] = total, ["totalWin"] = total, ["totalbet"] = state.LastBet,
                 ["bonusState"] = finished ? configuration.BonusFinishedState : configuration.BonusPlayingState
             };
         }

@@ -479,6 +479,17 @@ namespace StandIns
         public List<int> JackpotWheel = new List<int>();
         public List<int> JackpotWheelMultipliers = new List<int>();
 
+        /// <summary>
+        /// When not empty, the bonus is two wheels spun in turn (153's): the first wheel's sectors, each what it wins (levelAmount):
+        /// N above 0 the reels' win N times over, -N N free spins, 0 the second wheel, whose sectors (PrizeWheelJackpots) name the
+        /// jackpot (its id) paid beside the reels' win, its ProgressiveMultipliers' multiple of the total bet. The reels' win is a
+        /// random multiple of the line bet drawn as the bonus starts (bonusGamePrizes); each answer tells both wheels' sectors
+        /// (icons), the wheel spun (bonusLevel 1 or 2), the sector the server draws (userSelection) and the whole win (totalWin),
+        /// paid as the bonus ends.
+        /// </summary>
+        public List<int> PrizeWheel = new List<int>();
+        public List<int> PrizeWheelJackpots = new List<int>();
+
         /// <summary>The name the machine's server gives a bonus that is over.</summary>
         public string BonusFinishedState = "Finished";
 

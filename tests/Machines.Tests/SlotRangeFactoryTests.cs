@@ -526,10 +526,10 @@ namespace Machines.Tests
                     + string.Join("\n", Enumerable.Range(0, 3).Select(jackpot => $"control jackpot_{jackpot} @jackpot\nnode symbol_holder 300x40 @jackpot_{jackpot}\n"
                         + $"text symbol_txt @jackpot_{jackpot}")) + "\nbutton btn_jackpot\ncontrol tooltip show hide\ncontrol buffalo_static default hide\n"
                     + "control fs_feature_panel default anim\ncontrol fs_feature_panel_txt default anim\ncontrol jackpot_win default\ncontrol dimmed_top_slot\n"
-                    + "control coins_collect @dimmed_top_slot\ntext txt @coins_collect\ncontrol fs_darkening show_1 show_2 show_3 show_4\ntext progressive_counter_txt",
+                    + "control coins_collect @dimmed_top_slot\ntext txt @coins_collect\ncontrol fs_darkening show_1 show_2 show_3 show_4\ntext progressive_counter_txt\nnode bonus_holder",
                 ["slot/sounds.object"] = "sound anticipationStart\nsound coin_fly_start\nsound autospin_music\nsound stop_reel",
-                // Its upright footer with the pay table's button that its free spins hide.
-                ["Footer/Portrait/sceneFooter.object"] = FooterScene + "\nbutton paytable_button",
+                // Its upright footer with the pay table's button that its free spins hide, and its bounds, where its bonus's wheels stand.
+                ["Footer/Portrait/sceneFooter.object"] = FooterScene + "\nbutton paytable_button\nnode footer_bounds",
             }
             .Concat(Enumerable.Range(0, 9).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(40))))
             .ToDictionary(file => file.Key, file => file.Value),
@@ -763,7 +763,9 @@ namespace Machines.Tests
 
         /// <summary>Machine 153's fake icons, cash icons and their limits on the reels, and its free spins' slots in their order.</summary>
         private const string Slot153CustomConfig = "{\"regularSpinFakeIcons\": [2, 3, 4, 5], \"freeSpinsFakeIcons\": [2, 3, 4, 5], "
-            + "\"bonusGameCashIcons\": [29, 30], \"bonusGameCashIconsOnReelsCount\": [3, 3, 3, 3, 3], \"freeSpinsSlotsPassOrder\": [1, 2, 3, 4, 5, 6, 7, 8]}";
+            + "\"bonusGameCashIcons\": [29, 30], \"bonusGameCashIconsOnReelsCount\": [3, 3, 3, 3, 3], \"freeSpinsSlotsPassOrder\": [1, 2, 3, 4, 5, 6, 7, 8], "
+            + "\"wheel1SectorsCount\": 2, \"wheel1StartDuration\": 100, \"wheel1StopDuration\": 300, \"wheel2SectorsCount\": 2, \"wheel2StartDuration\": 100, "
+            + "\"wheel2StopDuration\": 300, \"bonusGameWinCountingTime\": 100}";
 
         /// <summary>
         /// Machine 110's builder on its package's older scenes (V2), which the program finds from the loading scene it
@@ -2307,6 +2309,77 @@ namespace Machines.Tests
                 ["bonus/win/scene.object"] = "control root mini minor major super grand mini_multi minor_multi major_multi super_multi grand_multi\n"
                     + "control multiplier x2\ntext formula_text\nbutton skip_button\nnode popup_bounds 100x100",
             };
+        }
+
+        /// <summary>
+        /// Machine 153's bonus (MiniGame153, its wheels played in the slot's bonus holder through the program's host): the player's
+        /// start turns the first wheel, which stops on the server's sector: a multiplier of the reels' win ends the bonus on its
+        /// popup; the second wheel's sector turns that wheel (the game clicks its start), whose jackpot, paid beside the reels' win,
+        /// ends it on the jackpot's popup; the popup counts the whole win (its skip shows it at once), its collect closes the game
+        /// and the machine is back in its idle state, the win paid once: the session's coins are the server's balance.
+        /// </summary>
+        [Theory]
+        [InlineData(new[] { 2, 4 }, 1)] // a multiplier
+        [InlineData(new[] { 0, 0 }, 3)] // the second wheel, its minor or major jackpot
+        [InlineData(new[] { -2, -2 }, 2)] // two free spins, played to their end after it
+        public async Task Slot153_bonus_wheels_pay_their_win_once(int[] firstWheel, int popup)
+        {
+            const int machine = 153;
+            using var host = RangeHost();
+            // (Its wheels' round, the game's start on its first wheel, and its popups: the multiplier's, the free spins' and the jackpot's.)
+            var files = new Dictionary<string, string>
+            {
+                ["bonus/config.xml"] = "<MiniGame name=\"wheels\"><Rounds><Round name=\"wheels\" scene=\"bonus/wheels.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
+                    + "<Template value=\"startBtn{0}\" count=\"2\"/></Component></Components><Execute><Any><DynamicAction name=\"StartWheel\"/><DynamicAction name=\"StopWheel\"/>"
+                    + "<DynamicAction name=\"NextButtonClick\"/></Any></Execute></Round>" + string.Concat(Enumerable.Range(1, 3).Select(win => $"<Round name=\"win{win}\" type=\"Popup\" "
+                    + $"scene=\"bonus/win{win}.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"collect\" count=\"1\"/>"
+                    + "</Component></Components></Round>")) + "</Rounds></MiniGame>",
+                ["bonus/wheels.object"] = "button startBtn1\nnode wheel_1\nnode wheel_2\ncontrol wheel_spin_sound default spin_1 spin_2\nnode bonus_wheel_anim",
+            };
+            foreach (var win in Enumerable.Range(1, 3))
+                files[$"bonus/win{win}.object"] = $"node popup_bounds 100x100\nbutton skip_button\ntext totalwin\nbutton collect\nnode popup_{win}";
+            void Configure(MachineConfiguration c)
+            {
+                c.PrizeWheel = firstWheel.ToList();
+                c.PrizeWheelJackpots = new List<int> { 0, 1 };
+                c.ProgressiveMultipliers = new Dictionary<int, double> { [0] = 20, [1] = 50 };
+                c.BonusFinishedState = "BonusGameInProgress";
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                using var container = BonusGamesContainer(host, environment, server);
+                var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var freeSpins = new FreeSpinsPopups();
+                environment.EventAggregator.AddListener(freeSpins);
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                host.RunUntil(() => bonusHost.MiniGame != null || host.LoggedErrors.Count > 0, "153's bonus opens");
+                var balance = server.Balance;
+                Evtero.Scene.V3.Widgets.ButtonNode start = null;
+                host.RunUntil(() => (start = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(environment.GameScene, "startBtn1") as Evtero.Scene.V3.Widgets.ButtonNode) is { Disabled: false }
+                    || host.LoggedErrors.Count > 0, "its first wheel's start button is in the slot's bonus holder");
+                Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
+                host.OnGameThread(start.DoClick);
+                ContainerNode Round() => (ContainerNode)((ContainerNode)((Evtero.Scene.V2ToV3Migration.SceneObject2Node)bonusHost.MiniGame?.Scene)?.Node)?.Children.LastOrDefault();
+                host.RunUntil(() => Round()?.BfSearch<AbstractNode>($"popup_{popup}") != null, "the wheels' win shows on its popup");
+                var won = server.Balance - balance;
+                host.Click(Round, "skip_button");
+                host.RunUntil(() => Round().BfSearch<BitmapTextNode>("totalwin").TextRenderer.Text == won.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture), "the popup shows the whole win");
+                host.Click(Round, "collect");
+                if (popup == 2)
+                {
+                    host.RunUntil(() => freeSpins.Start != null, "the bonus's free spins start");
+                    host.OnGameThread(freeSpins.Start.Release);
+                    host.RunUntil(() => freeSpins.End != null, "the bonus's free spins end");
+                    host.OnGameThread(freeSpins.End.Awaiter.Release);
+                }
+                host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its bonus ends in its idle state");
+                Assert.True(won > 0, "the wheels' win is paid");
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
         }
 
         /// <summary>Machine 162's first wheel's start button, in its slot's bonus holder, once it may be clicked.</summary>

@@ -43,7 +43,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame153
 
 		private SceneObject _firstRoundHolder;
 
-		private SceneObject _wheelTickSound;
+		private GameComponent _wheelTickSound;
 
 		/// <summary>
 		/// Wheels are dequeued one per response, so enqueue order in CreateLoadingScreen fixes
@@ -125,16 +125,16 @@ namespace ZALVETIA.Machines.Minigame.MiniGame153
 			firstRound.GetParent().RemoveChild(firstRound);
 			_firstRoundHolder.AddChild(firstRound);
 
-			_wheelTickSound = firstRound.FindById<SceneObject>("wheel_spin_sound");
-			var bottomPanel = GetTopObject(Scene).FindById<ControlNode>("footer_bounds");
-			var topPanel = firstRound.FindById<SceneObject>("bonus_wheel_anim");
+			_wheelTickSound = firstRound.FindById<GameComponent>("wheel_spin_sound");
+			var bottomPanel = GetTopObject(Scene).FindById<GameComponent>("footer_bounds");
+			var topPanel = firstRound.FindById<GameComponent>("bonus_wheel_anim");
 			var wheelTransforms = new Vector2D[] { bottomPanel.CalculateTransformModel().WorldTransform.Position, topPanel.CalculateTransformModel().WorldTransform.Position };
 			// Only the vertical offset is applied: the wheel animation is shifted so its world Y
 			// matches the footer's, and X is left as authored.
 			var diff = wheelTransforms[0] - wheelTransforms[1];
-			var animPos = topPanel.TransformModel.Position;
+			var animPos = topPanel.GetTransformModel().Position;
 			animPos.Y += diff.Y;
-			topPanel.TransformModel.Position = animPos;
+			topPanel.GetTransformModel().Position = animPos;
 		}
 
 		public override void Start()
@@ -316,7 +316,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame153
 			{
 				// The button id is built from the wheel that just stopped, e.g. wheel 1 clicks
 				// "startBtn1".
-				var nextButton = MiniGameEngine.CurrentRound.Scene.FindById<Button>("startBtn" + wheel.Index);
+				var nextButton = MiniGameEngine.CurrentRound.Scene.FindById<GameComponent>("startBtn" + wheel.Index);
 				wheelMessage.DynamicActions.Add("NextButtonClick", new FuncIntervalAction(() => nextButton.DoClick()));
 				MiniGameEngine.ProceedMessage(wheelMessage);
 				MiniGameEngine.ProceedMessage(new RoundMessage(MessageResult.DisableMultiplierButtons));
@@ -350,37 +350,37 @@ namespace ZALVETIA.Machines.Minigame.MiniGame153
 
 		private void StartFinalPopupAnimation()
 		{
-			var skipButton = MiniGameEngine.CurrentRound.Scene.FindById<Button>("skip_button");
-			var totalWinTxt = MiniGameEngine.CurrentRound.Scene.FindById<BitmapTextSceneObject>("totalwin");
+			var skipButton = MiniGameEngine.CurrentRound.Scene.FindById<GameComponent>("skip_button");
+			var totalWinTxt = MiniGameEngine.CurrentRound.Scene.FindById<GameComponent>("totalwin");
 
 			EnableSkip(skipButton, true);
 
-			skipButton.Clicked += () =>
+			skipButton.SubscribeOnClicked(() =>
 			{
 				EnableSkip(skipButton, false);
 				// Ending the activator completes the count-up at once; Done then writes the exact
 				// final value.
 				_actionActivator.End();
-			};
+			});
 
 			// Counts from 0 up to _totalWin over BonusGameWinCountingTime; intermediate values are
 			// rounded for display.
 			var winCountingAction = new InterpolateIntervalAction<double>().WithParameters((float)CustomConfig.BonusGameWinCountingTime, 0, _totalWin, MathHelper.LinearInterpolation);
-			winCountingAction.ValueChange += x => totalWinTxt.TextRenderer.Text = Math.Round(x).ToCommaSeparatedString();
+			winCountingAction.ValueChange += x => totalWinTxt.GetFormattedTextLine().Text = Math.Round(x).ToCommaSeparatedString();
 			winCountingAction.Done += () =>
 			{
 				EnableSkip(skipButton, false);
-				totalWinTxt.TextRenderer.Text = _totalWin.ToCommaSeparatedString();
+				totalWinTxt.GetFormattedTextLine().Text = _totalWin.ToCommaSeparatedString();
 			};
 
 			_actionActivator.Action = winCountingAction;
 			_actionActivator.Start();
 		}
 
-		private void EnableSkip(Button skipButton, bool e)
+		private void EnableSkip(GameComponent skipButton, bool e)
 		{
 			skipButton.Hidden = !e;
-			skipButton.IsTouchable = e;
+			skipButton.SetIsTouchable(e);
 		}
 
 		private bool IsMultiplierReceived(BonusLevelResponse response)
