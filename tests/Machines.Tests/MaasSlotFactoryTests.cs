@@ -1366,17 +1366,20 @@ namespace Machines.Tests
             Assert.Empty(errors.Errors);
         }
 
-        [Fact]
-        public async Task Slot450s_coins_landed_on_its_frames_spread_over_them_and_pay_their_prizes_to_idle()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task Slot450s_coins_landed_on_its_frames_spread_over_them_and_pay_their_prizes_to_idle(bool jackpotCoins)
         {
             const int slot450 = 450;
             using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot450);
             // Its field as Slot450_built_...'s, no free spins; a paid spin's frame icons (14) down reel 1 frame its cells at the bet, and the
-            // next spin's coin (12) on one of them spreads over the five, each a coin of value 3 (its icon, 20, invented).
+            // next spin's coin (12) on one of them spreads over the five, each a coin of value 3 (its icon, 20, invented; or its coins'
+            // config's mini jackpot coin, 29).
             var configuration = server.Configuration(slot450);
             configuration.ScattersForFreeSpins = int.MaxValue;
-            (configuration.FrameIcon, configuration.CoinIcon, configuration.CoinValues) = (14, 12, new Dictionary<int, int> { [20] = 3 });
+            (configuration.FrameIcon, configuration.CoinIcon, configuration.CoinValues) = (14, 12, new Dictionary<int, int> { [jackpotCoins ? 29 : 20] = 3 });
             configuration.Reels[1] = new List<int> { 14 };
             ILifetimeScope machineScope = null;
             var errors = new FeatureErrors();
@@ -1385,6 +1388,9 @@ namespace Machines.Tests
             foreach (var scene in Slot450StickyScenes)
                 files[scene.Key] = scene.Value;
             files["slot/popups/start_slot/scene.object"] = "control root *start";
+            // (A jackpot coin's states by its jackpot's name, and the mini's popup.)
+            files["slot/sticky/coin.object"] = files["slot/sticky/coin.object"].Replace("hide_prize", "hide_prize show_mini win_mini hide_mini");
+            files["slot/popups/jackpot_mini/scene.object"] = "control root show hide\ntext win_text\nbutton close_button";
             var game = await SlotFactoryTests.StartAsync(host, server, slot450, typeof(Slot450Builder), new EventAggregator(), register: builder =>
             {
                 // As the program registers them: its game, its feature errors' stream and the plugin screen that shows the machine.
@@ -1403,10 +1409,16 @@ namespace Machines.Tests
             var frames = machineScope.ResolveNamed<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>("FramesStickyController");
             var coins = machineScope.ResolveNamed<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>("CoinsStickyController");
             var prices = new HashSet<(Evtero.Point, string)>();
+            var popups = new Dictionary<object, string>();
+            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
             bool Idle(int spins)
             {
                 prices.UnionWith(coins.ExistingPositions.Select(cell => (cell, coins.GetIcon<ZALVETIA.Machines.Slot.Slot.Slot450.Features.Coins.UI.Slot450CoinUiControl>(cell)
                     .Node.BfSearch<Evtero.Scene.V3.MultilineBitmapTextNode>("coin_txt").TextRenderer.Text)).Where(coin => !string.IsNullOrEmpty(coin.Item2)));
+                // (Each jackpot popup shown, by its node, with its win.)
+                foreach (var popup in host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All).OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>()
+                    .Select(popup => popup.Node).Where(popup => popup.BfSearch<ButtonNode>("close_button") != null))
+                    popups[popup] = popup.BfSearch<BitmapTextNode>("win_text").TextRenderer.Text;
                 return ended() == spins && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle);
             }
 
@@ -1421,6 +1433,8 @@ namespace Machines.Tests
             host.RunUntil(() => Idle(2), "the second spin ends in idle");
             Assert.Equal(reel1.Select(cell => (cell, (3 * configuration.Bets[0]).ToString())), prices.OrderBy(coin => coin.Item1.Y));
             Assert.Empty(frames.ExistingPositions);
+            // Jackpot coins: each shows the mini's popup (its config's id 0 for its name), which wins the coin's price.
+            Assert.Equal(jackpotCoins ? Enumerable.Repeat((3 * configuration.Bets[0]).ToString("N0", System.Globalization.CultureInfo.InvariantCulture), 5) : new string[0], popups.Values);
             var spin = machineScope.Resolve<IResponseProvider<ZALVETIA.Machines.Slot.Slot.Slot450.Model.Slot450MaasSpinModel>>().Current;
             Assert.Equal(5, spin.CoinIconReplacements.Count);
             Assert.Equal(GameServer.StartingBalance - 2 * configuration.Bets[0] + wins[0] + wins[1], server.Balance);
