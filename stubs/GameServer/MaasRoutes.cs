@@ -31,7 +31,8 @@
 // A spin answers {GameField: {Reels}, Combinations: {Payload, ReelCount}, WinInfo: {WinAmount},
 // WinType: {WinType} (by the bet, the total bet), Route: {Next}, Bet (its value, or {Value, Mode} where the machine reads that form), UserBalance,
 // AwardZone ({LineIndex, ReelIndex, Size} where the machine has one: drawn at each paid or free spin, a re-spin's the last one, the start the last one; a re-spin's
-// AwardZoneCheckpoints tell it as their one step, {Checkpoints: [{AwardZone, CollectLocations: []}]}, collecting no cell, as 417's re-spins move to it; a re-spin's Combinations' ReSpinReTrigger:
+// AwardZoneCheckpoints tell it as their one step, {Checkpoints: [{AwardZone, CollectLocations}]}, collecting its cash icons (see
+// MachineConfiguration.AwardZoneCashIcons), as 417's re-spins move to it; a re-spin's Combinations' ReSpinReTrigger:
 // see MachineConfiguration.ExtraReSpinIcon), ReSpins, WayCountsInfo,
 // FreeSpinWon ({Amount}: the free spins the spin won, where it won some), CollectedWinSum (the win of the re-spins a free spin gave, with its
 // sticky icons', while they play: the free spins' AccumulatedWin takes it as they end),
@@ -227,7 +228,7 @@ namespace StandIns
 
         private static JArray ScatIcons(MachineConfiguration configuration) => new JArray(new JObject { ["IconId"] = configuration.ScatterIcon,
             ["Value"] = configuration.Prizes.TryGetValue(configuration.ScatterIcon, out var prizes) ? prizes.Max() : 0 }, configuration.ReSpinsStickyIcons
-            .Where(icon => icon.Value > 0).Concat(configuration.CoinValues).Select(icon => new JObject { ["IconId"] = icon.Key, ["Value"] = icon.Value }));
+            .Where(icon => icon.Value > 0).Concat(configuration.CoinValues).Concat(configuration.AwardZoneCashIcons).Select(icon => new JObject { ["IconId"] = icon.Key, ["Value"] = icon.Value }));
 
         /// <summary>The re-spins' sticky icons held that carry values (see MachineConfiguration.ReSpinsIconValues), cell by cell.</summary>
         private static IEnumerable<(int Cell, string Type, int Value)> HeldValues(MachineConfiguration configuration, MachineState state) => state.HeldIcons
@@ -432,11 +433,16 @@ namespace StandIns
                         var lineWin = (long)spin["winAmount"];
                         var heldBefore = reSpin ? state.HeldIcons.Keys.ToList() : new List<int>();
                         long socialJackpot = 0;
-                        // (a re-spin's extra re-spin icons in its award zone, see MachineConfiguration.ExtraReSpinIcon)
-                        var zone = reSpin && configuration.ExtraReSpinIcon != 0 ? state.MaasAnswer?["AwardZone"] as JObject : null;
-                        var extraReSpins = zone == null ? new List<string>() : Enumerable.Range((int)zone["LineIndex"], (int)zone["Size"])
-                            .SelectMany(line => Enumerable.Range((int)zone["ReelIndex"], (int)zone["Size"]).Select(reel => (line, reel)))
-                            .Where(cell => (int)spin["viewReels"][cell.line][cell.reel] == configuration.ExtraReSpinIcon).Select(cell => $"{cell.line},{cell.reel}").ToList();
+                        // (a re-spin's extra re-spin icons in its award zone, see MachineConfiguration.ExtraReSpinIcon, and its cash icons
+                        // collected there, see MachineConfiguration.AwardZoneCashIcons)
+                        var zone = reSpin ? state.MaasAnswer?["AwardZone"] as JObject : null;
+                        var zoneCells = zone == null ? new List<(int line, int reel, int icon)>() : Enumerable.Range((int)zone["LineIndex"], (int)zone["Size"])
+                            .SelectMany(line => Enumerable.Range((int)zone["ReelIndex"], (int)zone["Size"]).Select(reel => (line, reel, icon: (int)spin["viewReels"][line][reel]))).ToList();
+                        var extraReSpins = zoneCells.Where(cell => configuration.ExtraReSpinIcon != 0 && cell.icon == configuration.ExtraReSpinIcon)
+                            .Select(cell => $"{cell.line},{cell.reel}").ToList();
+                        var cashCells = zoneCells.Where(cell => configuration.AwardZoneCashIcons.ContainsKey(cell.icon)).ToList();
+                        var cashWin = cashCells.Sum(cell => configuration.AwardZoneCashIcons[cell.icon] * state.LastBet / 100);
+                        (spin["winAmount"], _balance) = ((long)spin["winAmount"] + cashWin, _balance + cashWin);
                         if (reSpin)
                         {
                             state.ReSpinsLeft += extraReSpins.Count - 1;
@@ -538,7 +544,7 @@ namespace StandIns
                             if (socialJackpot > 0)
                                 answer["SocialJackpot"] = new JObject { ["SocialJackpots"] = new JArray(new JObject { ["JackpotId"] = "social", ["JackpotWin"] = socialJackpot }) };
                             if (answer["AwardZone"] is JObject awardZone)
-                                answer["AwardZoneCheckpoints"] = new JObject { ["Checkpoints"] = new JArray(new JObject { ["AwardZone"] = awardZone.DeepClone(), ["CollectLocations"] = new JArray() }) };
+                                answer["AwardZoneCheckpoints"] = new JObject { ["Checkpoints"] = new JArray(new JObject { ["AwardZone"] = awardZone.DeepClone(), ["CollectLocations"] = new JArray(cashCells.Select(cell => $"{cell.line},{cell.reel}")) }) };
                             if (extraReSpins.Count > 0)
                                 answer["Combinations"]["Payload"]["ReSpinReTrigger"] = new JObject { ["0:0"] = new JArray(extraReSpins) };
                         }

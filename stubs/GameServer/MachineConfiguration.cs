@@ -598,6 +598,13 @@ namespace StandIns
         /// </summary>
         public int ExtraReSpinIcon;
 
+        /// <summary>
+        /// A MAAS machine's award zone's cash icons (417's) and their values (told in the start's ScatIcons): each that a re-spin
+        /// shows in its award zone is collected at its checkpoint (its CollectLocations, "line,reel") and pays its value percent of
+        /// the bet in the re-spin's win.
+        /// </summary>
+        public Dictionary<int, int> AwardZoneCashIcons = new Dictionary<int, int>();
+
         /// <summary>Whether a MAAS spin tells its bet as {Value, Mode}, as the start does (machine 421's spins read it so; the others its value).</summary>
         public bool TypedSpinBet;
 

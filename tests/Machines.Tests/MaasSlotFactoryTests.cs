@@ -734,7 +734,8 @@ namespace Machines.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public async Task Slot417_built_by_its_builder_through_the_factory_starts_and_spins(bool extraReSpins)
+        [InlineData(false, true)]
+        public async Task Slot417_built_by_its_builder_through_the_factory_starts_and_spins(bool extraReSpins, bool cash = false)
         {
             const int slot417 = 417;
             using var host = CheckedHost();
@@ -743,6 +744,8 @@ namespace Machines.Tests
             configuration.ScattersForFreeSpins = int.MaxValue;
             // Its reels all scatters: some land in the award zone, the others out of it.
             configuration.Reels = configuration.Reels.ConvertAll(strip => strip.ConvertAll(_ => configuration.ScatterIcon));
+            // (Cash: its cash icon, 15, two and a half bets, invented, the start tells.)
+            configuration.AwardZoneCashIcons = cash ? new Dictionary<int, int> { [15] = 250 } : new Dictionary<int, int>();
             ILifetimeScope machineScope = null;
             var game = await SlotFactoryTests.StartAsync(host, server, slot417, typeof(Slot417Builder), new EventAggregator(), register: builder =>
             {
@@ -757,8 +760,8 @@ namespace Machines.Tests
                     machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
             }, files: new Dictionary<string, string>(Slot417Files())
             {
-                // Its re-spins' background and popups (the single structure's), its award zone's sounds of collected extra re-spins.
-                ["slot/scene.object"] = Slot417Files()["slot/scene.object"] + "\ncontrol background bg fs",
+                // Its re-spins' background and popups (the single structure's), its footer's splash, its award zone's sounds of collected extra re-spins.
+                ["slot/scene.object"] = Slot417Files()["slot/scene.object"] + "\ncontrol background bg fs\ncontrol footer_splash win",
                 ["slot/sounds.object"] = Slot417Files()["slot/sounds.object"] + "\ncontrol az_upgrade_rs\nsound az_upgrade_rs_player @az_upgrade_rs"
                     + "\ncontrol extra_rs_win\nsound extra_rs_win_player @extra_rs_win",
                 ["slot/popups/start_respins/scene.object"] = "control root show hide\ntext respin_text\nbutton start_button",
@@ -800,17 +803,22 @@ namespace Machines.Tests
             configuration.ReSpinsForIcons = 0;
             configuration.ExtraReSpinIcon = extraReSpins ? 14 : 0;
             var strips = new[] { 1, 1, 1, 2, 2 }.Select(icon => new List<int> { icon }).ToList();
-            configuration.ReSpinsReels.AddRange(extraReSpins ? strips.Select(_ => new List<int> { 14 }) : strips);
+            // Cash: every re-spin shows cash icons on every cell; the four in its award zone are collected at its checkpoint (the
+            // stand-in's AwardZoneCashIcons), counted into the footer's win and dimmed (115), the others left.
+            configuration.ReSpinsReels.AddRange(extraReSpins || cash ? strips.Select(_ => new List<int> { extraReSpins ? 14 : 15 }) : strips);
             var visited = new List<string>();
             foreach (var state in new[] { "Stop", "BeginRespins", "Respins", "EndOfRespins", "Idle" })
             {
                 machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state);
             }
             var shown = new List<int>();
+            var footerWin = "";
             machine.GetState<Evtero.Fsm.BaseState>("Respins").Entered += () =>
             {
                 if (visited.Count(state => state == "Respins") == 2)
-                    (shown, configuration.ReSpinsReels) = (engines.Take(15).Select(engine => engine.GetStopedIconIndex(0, 0)).ToList(), strips);
+                    (shown, footerWin, zone, configuration.ReSpinsReels) = (engines.Take(15).Select(engine => engine.GetStopedIconIndex(0, 0)).ToList(),
+                        game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text,
+                        machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.AwardZone.Providers.AwardZoneDataProvider>().GetSpinAwardZone(), cash ? configuration.ReSpinsReels : strips);
             };
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the re-spins end in idle");
@@ -818,6 +826,13 @@ namespace Machines.Tests
                 .Concat(new[] { "EndOfRespins", "Idle" }), visited);
             if (extraReSpins)
                 Assert.All(shown, icon => Assert.Equal(114, icon));
+            if (cash)
+            {
+                var cells = Enumerable.Range(0, 15).Where(cell => cell / 5 >= zone.Location.X && cell / 5 < zone.Location.X + zone.Size
+                    && cell % 5 >= zone.Location.Y && cell % 5 < zone.Location.Y + zone.Size).ToList();
+                Assert.Equal(Enumerable.Range(0, 15).Select(cell => cells.Contains(cell) ? 115 : 15), shown);
+                Assert.Equal((4 * 250 * configuration.Bets[0] / 100).ToString("N0", System.Globalization.CultureInfo.InvariantCulture), footerWin);
+            }
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
