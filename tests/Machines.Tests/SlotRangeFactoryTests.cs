@@ -705,7 +705,8 @@ namespace Machines.Tests
             {
                 ["slot/scene.object"] = "node icons_holder 500x300\ncontrol fs_minigame_fade show\ncontrol rt_minigame_open\ncontrol open show default @rt_minigame_open\n"
                     + "control rt_minigame_cycle\ncontrol cycle show @rt_minigame_cycle\ncontrol fs_minigame\n"
-                    + string.Join("\n", Enumerable.Range(0, 3).Select(item => $"control fs_item_{item} @fs_minigame\nbutton pick_bonus @fs_item_{item}\ncontrol labels default @fs_item_{item}"))
+                    + string.Join("\n", Enumerable.Range(0, 3).Select(item => $"control fs_item_{item} start_0 cycle win dim default @fs_minigame\nbutton pick_bonus @fs_item_{item}\n"
+                        + $"control labels default haunted_helper sticky_pumpkin magic_orb @fs_item_{item}"))
                     + "\ncontrol fs_panel show hide\n" + string.Join("\n", Enumerable.Range(0, 12).Select(step => $"control step_{step} on default @fs_panel"))
                     + "\n" + string.Join("\n", Enumerable.Range(0, 4).Select(icon => $"control icon_{icon} wild default @fs_panel")) + "\ncontrol magic_ball_fly\ncontrol magic_ball_collapse",
                 // Its icons and tall symbols (four rows high), each animated one with the still object its free spins' panel turns wild.
@@ -2923,8 +2924,10 @@ namespace Machines.Tests
         [InlineData(92)] // (older scenes) its pick shows each choice's free spins
         [InlineData(93)] // its pick of four, the others dimmed, on its free-fall reels
         [InlineData(151)] // (older scenes) its pick of seven
+        [InlineData(97)] // (older scenes) its pick of three in its game's scene, each revealing its free spins' mode
         public async Task A_free_spins_selector_plays_the_picked_free_spins_to_their_end_each_time(int machine)
         {
+            static string State(Evtero.Scene.V2.SceneObject node) => node.StateMachine?.GetActiveStates().FirstOrDefault()?.Id;
             using var host = RangeHost();
             // Its popup's choices (each its free spins' text), each picked plays "win", the others "dim" (92's by the choice's id);
             // 83's girl plays the picked button, 92's instruction the pick, 151's boost opens.
@@ -2935,6 +2938,9 @@ namespace Machines.Tests
             {
                 ["slot/popups/scatter/scene.object"] = scene + "\ncontrol girl item_0 item_1\ncontrol instruction anim\ncontrol boostOpen default show",
             };
+            // (97's progress panel, which its free spins' end shows again.)
+            if (machine == 97)
+                files["slot/scene.object"] = OwnFiles[97]["slot/scene.object"] + "\ncontrol progress_bar_holder show lock hide";
             // Three scatters open the choice, which gives no free spins of its own: its choices 2, 3 or 4 free spins. No scatters
             // on the strips: the cheat's alone (three drawn in a free spin would open the choice again, which this picks once a round).
             void Configure(MachineConfiguration c)
@@ -2964,8 +2970,18 @@ namespace Machines.Tests
                     environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter;
                     host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
                     Action pick = null;
-                    host.RunUntil(() => (pick = FindButton(host.Game, "item_1")) != null, $"the {round} choice shows");
+                    // (97's items, each its button, cycle once shown.)
+                    var items = machine == 97 ? ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Scene.V2.SceneObject>(environment.GameScene, "fs_minigame")
+                        .Children.OfType<Evtero.Scene.V2.SceneObject>().ToList() : null;
+                    host.RunUntil(() => items != null ? State(items[1]) == "cycle" && (pick = items[1].FindById<Evtero.Scene.V2.Widgets.Button>("pick_bonus").DoClick) != null
+                        : (pick = FindButton(host.Game, "item_1")) != null, $"the {round} choice shows");
                     host.OnGameThread(pick);
+                    if (items != null)
+                    {
+                        // The picked pumpkin wins, revealing its free spins' mode (the server's choice's id, 1: the sticky pumpkins), the others dim.
+                        host.RunUntil(() => State(items[1]) == "win" && State(items[1].FindById<Evtero.Scene.V2.SceneObject>("labels")) == "sticky_pumpkin"
+                            && State(items[0]) == "dim", $"the {round} pick shows its result");
+                    }
                     if (machine == 174)
                     {
                         // (174's own selector holds the picked free spins by their start popup; the others begin them at once.)
@@ -2981,6 +2997,7 @@ namespace Machines.Tests
                 // Each time the scatter's spin and the three free spins of the second choice.
                 Assert.Equal(8, wins.Count);
                 Assert.Equal(GameServer.StartingBalance - 2 * bet + wins.Sum(), server.Balance);
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
             });
         }
 

@@ -68,10 +68,11 @@ namespace ZALVETIA.Machines.Slot
             return completion.Task;
         }
 
-        /// <summary>Plays the actions together; the task ends with the last of them.</summary>
+        /// <summary>Plays the actions one after another; the task ends with the last of them.</summary>
         public Task StartActionsAsync(IEnumerable<AbstractIntervalAction> actions)
         {
-            return Task.WhenAll(actions.Select(StartActionAsync).ToList());
+            var sequence = actions.ToArray();
+            return sequence.Length == 0 ? Task.CompletedTask : StartActionAsync(new SequenceInterval(sequence));
         }
 
         /// <summary>Stops every running action; their tasks are cancelled.</summary>

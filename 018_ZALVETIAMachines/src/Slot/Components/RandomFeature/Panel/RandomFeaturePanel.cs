@@ -126,8 +126,8 @@ namespace ZALVETIA.Machines.Slot.Components.RandomFeature.Panel
 
             var leaving = FeatureQueue.Items.Take(count).ToList();
             var endPoint = _panel.FindById(_names.EndPointName);
-            await _actionLauncher.StartActionsAsync(leaving.Select((holder, cell) =>
-                GetMovingAction(_cells[cell], endPoint, 1, holder)));
+            await _actionLauncher.StartActionAsync(new ParallelInterval(leaving.Select((holder, cell) =>
+                GetMovingAction(_cells[cell], endPoint, 1, holder)).ToArray()));
             foreach (var holder in leaving)
             {
                 _freeHolders.Push(holder);
@@ -149,7 +149,7 @@ namespace ZALVETIA.Machines.Slot.Components.RandomFeature.Panel
                 actions.Add(new SequenceInterval(holder.ChangeFeatureAndWait(incomingFeatures[i]), GetElementStartAction(cell, holder)));
             }
 
-            await _actionLauncher.StartActionsAsync(actions);
+            await _actionLauncher.StartActionAsync(new ParallelInterval(actions));
 
             var staying = FeatureQueue.Items.Skip(count).ToList();
             FeatureQueue.Items.Clear();
