@@ -1127,6 +1127,7 @@ namespace StandIns
             {
                 state.BonusValues = BonusPrizes(configuration, state, 1);
                 state.WheelRound = 1;
+                state.BonusPicksMade.Clear();
             }
 
             var spun = action != "Start" && action != "Play";
@@ -1134,6 +1135,8 @@ namespace StandIns
             var wheel = level == 1 ? configuration.PrizeWheel : configuration.PrizeWheelJackpots;
             var sector = spun ? _random.Next(wheel.Count) : 0;
             var won = spun ? wheel[sector] : 0;
+            if (spun && level == 1)
+                state.BonusPicksMade.Add((sector, won));
             var reels = state.BonusValues[0];
             var total = level == 2 ? reels + (long)(configuration.ProgressiveMultipliers.GetValueOrDefault(won) * TotalBet(state)) : won > 0 ? won * reels : reels;
             var finished = spun && (level == 2 || won != 0);
@@ -1157,7 +1160,9 @@ namespace StandIns
             {
                 ["bonusLevel"] = level, ["userSelection"] = sector, ["levelAmount"] = won, ["icons"] = new JArray(configuration.PrizeWheel.Concat(configuration.PrizeWheelJackpots)),
                 ["bonusGamePrizes"] = new JArray(reels), ["amount"] = total, ["totalWin"] = total, ["totalbet"] = state.LastBet,
-                ["bonusState"] = finished ? configuration.BonusFinishedState : configuration.BonusPlayingState
+                ["bonusState"] = finished ? configuration.BonusFinishedState : configuration.BonusPlayingState,
+                // (Its restore tells the first wheel's sector, once it turned.)
+                ["additionalValues"] = RestoredPicks(state, action)
             };
         }
 

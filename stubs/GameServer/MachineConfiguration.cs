@@ -485,7 +485,7 @@ namespace StandIns
         /// jackpot (its id) paid beside the reels' win, its ProgressiveMultipliers' multiple of the total bet. The reels' win is a
         /// random multiple of the line bet drawn as the bonus starts (bonusGamePrizes); each answer tells both wheels' sectors
         /// (icons), the wheel spun (bonusLevel 1 or 2), the sector the server draws (userSelection) and the whole win (totalWin),
-        /// paid as the bonus ends.
+        /// paid as the bonus ends. Its restore (Play) tells the first wheel's sector (USER_CHOISE_IN_NEW_LEWEL), once it turned.
         /// </summary>
         public List<int> PrizeWheel = new List<int>();
         public List<int> PrizeWheelJackpots = new List<int>();

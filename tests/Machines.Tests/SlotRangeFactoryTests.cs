@@ -2317,17 +2317,38 @@ namespace Machines.Tests
         /// start turns the first wheel, which stops on the server's sector: a multiplier of the reels' win ends the bonus on its
         /// popup; the second wheel's sector turns that wheel (the game clicks its start), whose jackpot, paid beside the reels' win,
         /// ends it on the jackpot's popup; the popup counts the whole win (its skip shows it at once), its collect closes the game
-        /// and the machine is back in its idle state, the win paid once: the session's coins are the server's balance.
+        /// and the machine is back in its idle state, the win paid once: the session's coins are the server's balance. A bonus left
+        /// under way plays on so as the machine starts (restored): the game turns its first wheel again onto the sector the server
+        /// tells chosen (its start, the first button, marked used) and clicks the second wheel's start itself.
         /// </summary>
         [Theory]
         [InlineData(new[] { 2, 4 }, 1)] // a multiplier
         [InlineData(new[] { 0, 0 }, 3)] // the second wheel, its minor or major jackpot
         [InlineData(new[] { -2, -2 }, 2)] // two free spins, played to their end after it
-        public async Task Slot153_bonus_wheels_pay_their_win_once(int[] firstWheel, int popup)
+        [InlineData(new[] { 0, 0 }, 3, true)] // restored: its first wheel stopped on the second wheel's sector before the player left
+        [InlineData(new[] { -2, -2 }, 2, true)] // restored before its first wheel turned: the server's first spin wins the free spins (README: a reading)
+        public async Task Slot153_bonus_wheels_pay_their_win_once(int[] firstWheel, int popup, bool restored = false)
         {
             const int machine = 153;
             using var host = RangeHost();
-            // (Its wheels' round, the game's start on its first wheel, and its popups: the multiplier's, the free spins' and the jackpot's.)
+            // (A restored bonus: its spin, and on the second wheel's row its first wheel's, before the player left; the program's
+            // bonus host on the machine's events before it loads.)
+            async Task Played(GameServer server)
+            {
+                await PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus);
+                if (popup == 3)
+                    await new GameService(server.Url, () => new HttpClient()).BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine);
+            }
+            IContainer container = null;
+            ZALVETIA.Machines.Minigame.BonusGameHost bonusHost = null;
+            Func<bool> Loading(GameServer server, IEventAggregator events)
+            {
+                container = BonusGamesContainer(host, events, server);
+                bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                return () => bonusHost.MiniGame != null;
+            }
+            // (Its wheels' round, its first wheel's start, the player's, and its second's, which the game clicks, and its popups: the
+            // multiplier's, the free spins' and the jackpot's.)
             var files = new Dictionary<string, string>
             {
                 ["bonus/config.xml"] = "<MiniGame name=\"wheels\"><Rounds><Round name=\"wheels\" scene=\"bonus/wheels.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
@@ -2335,7 +2356,7 @@ namespace Machines.Tests
                     + "<DynamicAction name=\"NextButtonClick\"/></Any></Execute></Round>" + string.Concat(Enumerable.Range(1, 3).Select(win => $"<Round name=\"win{win}\" type=\"Popup\" "
                     + $"scene=\"bonus/win{win}.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"collect\" count=\"1\"/>"
                     + "</Component></Components></Round>")) + "</Rounds></MiniGame>",
-                ["bonus/wheels.object"] = "button startBtn1\nnode wheel_1\nnode wheel_2\ncontrol wheel_spin_sound default spin_1 spin_2\nnode bonus_wheel_anim",
+                ["bonus/wheels.object"] = "button startBtn0\nbutton startBtn1\nnode wheel_1\nnode wheel_2\ncontrol wheel_spin_sound default spin_1 spin_2\nnode bonus_wheel_anim",
             };
             foreach (var win in Enumerable.Range(1, 3))
                 files[$"bonus/win{win}.object"] = $"node popup_bounds 100x100\nbutton skip_button\ntext totalwin\nbutton collect\nnode popup_{win}";
@@ -2347,40 +2368,51 @@ namespace Machines.Tests
                 c.BonusFinishedState = "BonusGameInProgress";
             }
 
-            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            try
             {
-                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
-                using var container = BonusGamesContainer(host, environment, server);
-                var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
-                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
-                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
-                var freeSpins = new FreeSpinsPopups();
-                environment.EventAggregator.AddListener(freeSpins);
-                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-                host.RunUntil(() => bonusHost.MiniGame != null || host.LoggedErrors.Count > 0, "153's bonus opens");
-                var balance = server.Balance;
-                Evtero.Scene.V3.Widgets.ButtonNode start = null;
-                host.RunUntil(() => (start = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(environment.GameScene, "startBtn1") as Evtero.Scene.V3.Widgets.ButtonNode) is { Disabled: false }
-                    || host.LoggedErrors.Count > 0, "its first wheel's start button is in the slot's bonus holder");
-                Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
-                host.OnGameThread(start.DoClick);
-                ContainerNode Round() => (ContainerNode)((ContainerNode)((Evtero.Scene.V2ToV3Migration.SceneObject2Node)bonusHost.MiniGame?.Scene)?.Node)?.Children.LastOrDefault();
-                host.RunUntil(() => Round()?.BfSearch<AbstractNode>($"popup_{popup}") != null, "the wheels' win shows on its popup");
-                var won = server.Balance - balance;
-                host.Click(Round, "skip_button");
-                host.RunUntil(() => Round().BfSearch<BitmapTextNode>("totalwin").TextRenderer.Text == won.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture), "the popup shows the whole win");
-                host.Click(Round, "collect");
-                if (popup == 2)
+                await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null, restored ? Played : null, Loading: restored ? Loading : null), (server, game, bet) =>
                 {
-                    host.RunUntil(() => freeSpins.Start != null, "the bonus's free spins start");
-                    host.OnGameThread(freeSpins.Start.Release);
-                    host.RunUntil(() => freeSpins.End != null, "the bonus's free spins end");
-                    host.OnGameThread(freeSpins.End.Awaiter.Release);
-                }
-                host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its bonus ends in its idle state");
-                Assert.True(won > 0, "the wheels' win is paid");
-                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
-            });
+                    var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                    var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                    var freeSpins = new FreeSpinsPopups();
+                    environment.EventAggregator.AddListener(freeSpins);
+                    if (!restored)
+                    {
+                        container = BonusGamesContainer(host, environment, server);
+                        bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                        environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
+                        host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                    }
+                    host.RunUntil(() => bonusHost.MiniGame != null || host.LoggedErrors.Count > 0, "153's bonus opens");
+                    var balance = server.Balance;
+                    Evtero.Scene.V3.Widgets.ButtonNode start = null;
+                    host.RunUntil(() => restored || (start = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(environment.GameScene, "startBtn0") as Evtero.Scene.V3.Widgets.ButtonNode) is { Disabled: false }
+                        || host.LoggedErrors.Count > 0, "its first wheel's start button is in the slot's bonus holder");
+                    Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
+                    if (start != null)
+                        host.OnGameThread(start.DoClick);
+                    ContainerNode Round() => (ContainerNode)((ContainerNode)((Evtero.Scene.V2ToV3Migration.SceneObject2Node)bonusHost.MiniGame?.Scene)?.Node)?.Children.LastOrDefault();
+                    host.RunUntil(() => Round()?.BfSearch<AbstractNode>($"popup_{popup}") != null, "the wheels' win shows on its popup");
+                    var won = server.Balance - balance;
+                    host.Click(Round, "skip_button");
+                    host.RunUntil(() => Round().BfSearch<BitmapTextNode>("totalwin").TextRenderer.Text == won.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture), "the popup shows the whole win");
+                    host.Click(Round, "collect");
+                    if (popup == 2)
+                    {
+                        host.RunUntil(() => freeSpins.Start != null, "the bonus's free spins start");
+                        host.OnGameThread(freeSpins.Start.Release);
+                        host.RunUntil(() => freeSpins.End != null, "the bonus's free spins end");
+                        host.OnGameThread(freeSpins.End.Awaiter.Release);
+                    }
+                    host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its bonus ends in its idle state");
+                    Assert.True(won > 0, "the wheels' win is paid");
+                    Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+                });
+            }
+            finally
+            {
+                container?.Dispose();
+            }
         }
 
         /// <summary>Machine 162's first wheel's start button, in its slot's bonus holder, once it may be clicked.</summary>
