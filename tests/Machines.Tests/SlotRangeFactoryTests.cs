@@ -525,7 +525,7 @@ namespace Machines.Tests
                 ["slot/scene.object"] = string.Join("\n", Enumerable.Range(0, 9).Select(engine => $"node icons_holder_{engine} 500x300")) + "\ncontrol jackpot\n"
                     + string.Join("\n", Enumerable.Range(0, 3).Select(jackpot => $"control jackpot_{jackpot} @jackpot\nnode symbol_holder 300x40 @jackpot_{jackpot}\n"
                         + $"text symbol_txt @jackpot_{jackpot}")) + "\nbutton btn_jackpot\ncontrol tooltip show hide\ncontrol buffalo_static default hide\n"
-                    + "control fs_feature_panel default anim\ncontrol fs_feature_panel_txt default anim\ncontrol jackpot_win default\ncontrol dimmed_top_slot\n"
+                    + "control fs_feature_panel default anim\ncontrol fs_feature_panel_txt default anim\ncontrol jackpot_win default jp_win_minor jp_win_major\ncontrol dimmed_top_slot\n"
                     + "control coins_collect @dimmed_top_slot\ntext txt @coins_collect\ncontrol fs_darkening show_1 show_2 show_3 show_4\ntext progressive_counter_txt\nnode bonus_holder",
                 ["slot/sounds.object"] = "sound anticipationStart\nsound coin_fly_start\nsound autospin_music\nsound stop_reel",
                 // Its upright footer with the pay table's button that its free spins hide, and its bounds, where its bonus's wheels stand.
@@ -2394,6 +2394,9 @@ namespace Machines.Tests
                     ContainerNode Round() => (ContainerNode)((ContainerNode)((Evtero.Scene.V2ToV3Migration.SceneObject2Node)bonusHost.MiniGame?.Scene)?.Node)?.Children.LastOrDefault();
                     host.RunUntil(() => Round()?.BfSearch<AbstractNode>($"popup_{popup}") != null, "the wheels' win shows on its popup");
                     var won = server.Balance - balance;
+                    // (The second wheel's jackpot shows on the slot's jackpot panel, in its name's state.)
+                    if (popup == 3)
+                        Assert.Matches("^jp_win_(minor|major)$", ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Scene.V2.SceneObject>(environment.SlotScene, "jackpot_win").StateMachine.GetActiveStates().First().Id);
                     host.Click(Round, "skip_button");
                     host.RunUntil(() => Round().BfSearch<BitmapTextNode>("totalwin").TextRenderer.Text == won.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture), "the popup shows the whole win");
                     host.Click(Round, "collect");
