@@ -17,7 +17,7 @@ namespace ZALVETIA.Machines.Minigame
     /// <summary>
     /// The host's side of a machine's bonus game: as a machine asks for its bonus (SlotEvents.OnBonus, with the
     /// machine's id in its start parameters), makes the machine's mini game (MiniGame{id}, registered as its own type
-    /// by MiniGamesModule), asks the server for the bonus, puts the game's scene on the game (a version 2 game that leaves the
+    /// by MiniGamesModule), asks the server for the bonus, puts the game's scene on the game (a game that leaves the
     /// screen as it is: in the slot's game) and plays it until it asks to close. Its win goes to the slot's balance
     /// (UpdateUserBalance), less what the slot paid of it while it played (162's popups), then the machine's awaiter is released
     /// and the slot goes on. A machine whose mini game no file holds goes on at once. The older video slots ask
@@ -96,6 +96,10 @@ namespace ZALVETIA.Machines.Minigame
                     Log.Error("No mini game for machine " + subGameId);
                     return;
                 }
+                // (A game that goes into the slot's game, an older scene object (a V3 slot's too: 179's), is made as a V2 game, its
+                // scene an older scene object over its rounds.)
+                if (over != null)
+                    startParams.SceneVersion = ContentSystem.Scenes.SceneVersion.V2;
                 // (A game that takes its machine's id, as 184's and 156's, is handed the machine's.)
                 MiniGame = (IBonusGamePlugin)_scope.Resolve(type, new TypedParameter(typeof(MinigameStartParams), startParams),
                     new NamedParameter("subGameId", subGameId), new NamedParameter("miniGameId", subGameId),
@@ -113,8 +117,8 @@ namespace ZALVETIA.Machines.Minigame
         }
 
         /// <summary>
-        /// Loads the game on the server's bonus, shows and starts it, and takes it away once it asks to close. (A version 2 game that
-        /// leaves the screen as it is plays in the slot's game, put there before it initializes: 162 looks for its holder in it.)
+        /// Loads the game on the server's bonus, shows and starts it, and takes it away once it asks to close. (A game that leaves
+        /// the screen as it is plays in the slot's game, put there before it initializes: 162 and 179 look for their holder in it.)
         /// </summary>
         private async Task PlayAsync<TResponse>(MiniGamePluginV3<TResponse> miniGame, Evtero.Scene.V2.SceneObject over) where TResponse : Slots.Common.API.Model.Machine.BonusLevelResponse
         {

@@ -168,7 +168,8 @@ namespace Machines.Tests
             },
             // Their jackpot button and its tooltip.
             [167] = new Dictionary<string, string> { ["slot/scene.object"] = "node icons_holder 500x300\nbutton btn_jackpot\ncontrol tooltip show hide" },
-            [179] = new Dictionary<string, string> { ["slot/scene.object"] = "node icons_holder 500x300\nbutton btn_jackpot\ncontrol tooltip show hide" },
+            // (179's, and its chest bonus's holder.)
+            [179] = new Dictionary<string, string> { ["slot/scene.object"] = "node icons_holder 500x300\nbutton btn_jackpot\ncontrol tooltip show hide\nnode bonus_holder" },
             // Its engine's holder and lines, its jackpot tooltip's button and its reels' stop sound.
             [203] = new Dictionary<string, string>
             {
@@ -2416,6 +2417,62 @@ namespace Machines.Tests
             {
                 container?.Dispose();
             }
+        }
+
+        /// <summary>
+        /// Machine 179's chest bonus (MiniGame179Chest, played in its slot's bonus holder through the program's host): the spin's bonus
+        /// opens it, its chests in the holder; a chest's pick reveals its prize (the stand-in's draw, its one pick), counted on its energy's
+        /// text, and ends it on its win's popup, which its collect closes; the machine is back in its idle state, the win paid once: the
+        /// session's coins are the server's balance.
+        /// </summary>
+        [Fact]
+        public async Task Slot179_chest_bonus_pays_its_win_once()
+        {
+            const int machine = 179;
+            using var host = RangeHost();
+            // (Its chests' round, their win's count-up on its energy's text, and its win's popup.)
+            var files = new Dictionary<string, string>
+            {
+                ["bonus/chest/chest.xml"] = "<MiniGame name=\"chest\"><Rounds><Round name=\"chests\" scene=\"bonus/chests.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
+                    + "<Template value=\"chest_{0}\" count=\"6\"/></Component></Components><Execute><Win><DynamicAction name=\"winAnimation\"/></Win></Execute></Round>"
+                    + "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\">"
+                    + "<Template value=\"collect\" count=\"1\"/></Component></Components></Round></Rounds></MiniGame>",
+                ["bonus/chests.object"] = string.Join("\n", Enumerable.Range(0, 6).Select(chest => $"button chest_{chest}")) + "\ntext energy_win",
+                ["bonus/win.object"] = "button collect",
+            };
+
+            // (Its one pick, the server's finish named as the chest reads it.)
+            void Configure(MachineConfiguration c)
+            {
+                c.BonusPicks = 1;
+                c.BonusFinishedState = "Finish";
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                using var container = BonusGamesContainer(host, environment, server);
+                var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                var holder = (ContainerNode)ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(environment.GameScene, "bonus_holder");
+                Evtero.Scene.V3.Widgets.ButtonNode chest = null;
+                host.RunUntil(() => (chest = holder.BfSearch<Evtero.Scene.V3.Widgets.ButtonNode>("chest_2")) is { Disabled: false } || host.LoggedErrors.Count > 0,
+                    "its chests are in the slot's bonus holder");
+                Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
+                var balance = server.Balance;
+                host.OnGameThread(chest.DoClick);
+                ContainerNode Round() => (ContainerNode)((ContainerNode)((Evtero.Scene.V2ToV3Migration.SceneObject2Node)bonusHost.MiniGame?.Scene)?.Node)?.Children.LastOrDefault();
+                host.RunUntil(() => Round()?.BfSearch<AbstractNode>("collect") != null, "the chest's win shows on its popup");
+                var won = server.Balance - balance;
+                Assert.Equal(won.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture), holder.BfSearch<BitmapTextNode>("energy_win").TextRenderer.Text);
+                host.Click(Round, "collect");
+                host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its bonus ends in its idle state");
+                Assert.Empty(holder.Children);
+                Assert.True(won > 0, "the chest's win is paid");
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
         }
 
         /// <summary>Machine 162's first wheel's start button, in its slot's bonus holder, once it may be clicked.</summary>

@@ -162,7 +162,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame179
     public class MiniGame179Chest : MiniGamePluginWithIdleTimer<BonusLevelResponse, Slot179Config>
     {
         private const int ItemsCount = 6;
-        private SceneObject _firstRoundHolder;
+        private GameComponent _firstRoundHolder;
         private readonly List<int> _selectedItems = new List<int>();
         private double _startEnergy;
 
@@ -190,10 +190,10 @@ namespace ZALVETIA.Machines.Minigame.MiniGame179
         {
             // The first round's scene is moved under "bonus_holder"; Dispose empties that holder
             // so the moved scene does not outlive the game.
-            _firstRoundHolder = (Scene as SceneObject).Parent.FindById<SceneObject>("bonus_holder");
+            _firstRoundHolder = Scene.GetParent().FindById<GameComponent>("bonus_holder");
             GameComponent firstRoundScene = MiniGameEngine.CurrentRound.Scene;
             
-            (firstRoundScene as SceneObject).Parent.RemoveChild(firstRoundScene); 
+            firstRoundScene.GetParent().RemoveChild(firstRoundScene);
             _firstRoundHolder.AddChild(firstRoundScene);
         }
 
@@ -276,12 +276,12 @@ namespace ZALVETIA.Machines.Minigame.MiniGame179
 
         private AbstractIntervalAction GetWinAnimation(double win)
         {
-            var totalWinTxt = MiniGameEngine.CurrentRound.Scene.FindById<BitmapTextSceneObject>("energy_win");
+            var totalWinTxt = MiniGameEngine.CurrentRound.Scene.FindById<GameComponent>("energy_win");
             var action = new InterpolateIntervalAction<double>().WithParameters((float)CustomConfig.Progressive.BonusWinCountingTime, _startEnergy, win, MathHelper.LinearInterpolation);
             // Intermediate values are rounded for display, and Done writes the exact win, so the
             // text ends on the true amount.
-            action.ValueChange += x => totalWinTxt.TextRenderer.Text = Math.Round(x).ToCommaSeparatedString();
-            action.Done += () => totalWinTxt.TextRenderer.Text = win.ToCommaSeparatedString();
+            action.ValueChange += x => totalWinTxt.GetFormattedTextLine().Text = Math.Round(x).ToCommaSeparatedString();
+            action.Done += () => totalWinTxt.GetFormattedTextLine().Text = win.ToCommaSeparatedString();
 
             return action;
         }

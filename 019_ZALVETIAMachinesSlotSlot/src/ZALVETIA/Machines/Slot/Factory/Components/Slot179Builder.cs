@@ -1,3 +1,4 @@
+using ZALVETIA.Machines.Slot.Components;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Slot.Slot179;
 
@@ -22,6 +23,12 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         {
             base.BuildAdditionalComponents();
             _components.Add(new Slot179JackpotTooltipComponent(_touchArea));
+        }
+
+        /// <summary>Its chest bonus plays in the slot's bonus holder: its start leaves the screen as it is (as 153's and 162's).</summary>
+        protected override void BuildBonusGameComponent()
+        {
+            _components.Add(new StateMachineStartBonusComponent(false));
         }
     }
 }
