@@ -2423,10 +2423,13 @@ namespace Machines.Tests
         /// Machine 179's chest bonus (MiniGame179Chest, played in its slot's bonus holder through the program's host): the spin's bonus
         /// opens it, its chests in the holder; a chest's pick reveals its prize (the stand-in's draw, its one pick), counted on its energy's
         /// text, and ends it on its win's popup, which its collect closes; the machine is back in its idle state, the win paid once: the
-        /// session's coins are the server's balance.
+        /// session's coins are the server's balance; the holder is empty again. A bonus left under way plays so as the machine starts
+        /// (restored): the chest restores nothing, it starts over.
         /// </summary>
-        [Fact]
-        public async Task Slot179_chest_bonus_pays_its_win_once()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task Slot179_chest_bonus_pays_its_win_once(bool restored)
         {
             const int machine = 179;
             using var host = RangeHost();
@@ -2448,31 +2451,52 @@ namespace Machines.Tests
                 c.BonusFinishedState = "Finish";
             }
 
-            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            // (A restored bonus: its spin before the player left; the program's bonus host on the machine's events before it loads.)
+            Task Played(GameServer server) => PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus);
+            IContainer container = null;
+            ZALVETIA.Machines.Minigame.BonusGameHost bonusHost = null;
+            Func<bool> Loading(GameServer server, IEventAggregator events)
             {
-                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
-                using var container = BonusGamesContainer(host, environment, server);
-                var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
-                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
-                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
-                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-                var holder = (ContainerNode)ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(environment.GameScene, "bonus_holder");
-                Evtero.Scene.V3.Widgets.ButtonNode chest = null;
-                host.RunUntil(() => (chest = holder.BfSearch<Evtero.Scene.V3.Widgets.ButtonNode>("chest_2")) is { Disabled: false } || host.LoggedErrors.Count > 0,
-                    "its chests are in the slot's bonus holder");
-                Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
-                var balance = server.Balance;
-                host.OnGameThread(chest.DoClick);
-                ContainerNode Round() => (ContainerNode)((ContainerNode)((Evtero.Scene.V2ToV3Migration.SceneObject2Node)bonusHost.MiniGame?.Scene)?.Node)?.Children.LastOrDefault();
-                host.RunUntil(() => Round()?.BfSearch<AbstractNode>("collect") != null, "the chest's win shows on its popup");
-                var won = server.Balance - balance;
-                Assert.Equal(won.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture), holder.BfSearch<BitmapTextNode>("energy_win").TextRenderer.Text);
-                host.Click(Round, "collect");
-                host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its bonus ends in its idle state");
-                Assert.Empty(holder.Children);
-                Assert.True(won > 0, "the chest's win is paid");
-                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
-            });
+                container = BonusGamesContainer(host, events, server);
+                bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                return () => bonusHost.MiniGame != null;
+            }
+
+            try
+            {
+                await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null, restored ? Played : null, Loading: restored ? Loading : null), (server, game, bet) =>
+                {
+                    var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                    var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                    if (!restored)
+                    {
+                        container = BonusGamesContainer(host, environment, server);
+                        bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                        environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
+                        host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                    }
+                    var holder = (ContainerNode)ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(environment.GameScene, "bonus_holder");
+                    Evtero.Scene.V3.Widgets.ButtonNode chest = null;
+                    host.RunUntil(() => (chest = holder.BfSearch<Evtero.Scene.V3.Widgets.ButtonNode>("chest_2")) is { Disabled: false } || host.LoggedErrors.Count > 0,
+                        "its chests are in the slot's bonus holder");
+                    Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
+                    var balance = server.Balance;
+                    host.OnGameThread(chest.DoClick);
+                    ContainerNode Round() => (ContainerNode)((ContainerNode)((Evtero.Scene.V2ToV3Migration.SceneObject2Node)bonusHost.MiniGame?.Scene)?.Node)?.Children.LastOrDefault();
+                    host.RunUntil(() => Round()?.BfSearch<AbstractNode>("collect") != null, "the chest's win shows on its popup");
+                    var won = server.Balance - balance;
+                    Assert.Equal(won.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture), holder.BfSearch<BitmapTextNode>("energy_win").TextRenderer.Text);
+                    host.Click(Round, "collect");
+                    host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its bonus ends in its idle state");
+                    Assert.Empty(holder.Children);
+                    Assert.True(won > 0, "the chest's win is paid");
+                    Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+                });
+            }
+            finally
+            {
+                container?.Dispose();
+            }
         }
 
         /// <summary>Machine 162's first wheel's start button, in its slot's bonus holder, once it may be clicked.</summary>

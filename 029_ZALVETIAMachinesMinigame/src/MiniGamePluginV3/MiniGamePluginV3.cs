@@ -216,7 +216,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
 
         /// <summary>
         /// Makes the engine over the game's scene and loads the first round: the one the restore
-        /// messages name for a restored game, else the initial round with the start message.
+        /// messages name for a restored game, else (or where they name none) the initial round with the start message.
         /// </summary>
         protected virtual void CreateCore(TResponse startGameMessage, MiniGameConfiguration gameConfig, int initialRoundId = 0)
         {
@@ -227,7 +227,8 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
             {
                 _startMessage = CreateRestoreMessages(startGameMessage);
             }
-            else
+            // (A game that restores nothing, 179's chest, names no restore message: it starts over.)
+            if (_startMessage == null)
             {
                 var initMessage = new RoundMessage(MessageResult.InitRound);
                 InitializeStartMessage(initMessage, startGameMessage);
