@@ -984,7 +984,7 @@ namespace StandIns
                     {
                         ["userSelection"] = selection,
                         ["userChoices"] = configuration.BonusPrizeTable ? new JArray(state.BonusPicksMade.Select(pick => pick.Choice)) : new JArray(selection),
-                        ["values"] = new JArray(state.BonusSecondValues ?? values),
+                        ["values"] = !configuration.BonusRoomPrizesOnItsPick ? new JArray(state.BonusSecondValues ?? values) : state.BonusRooms ? null : new JArray(state.BonusValues),
                         ["possibleWins"] = new JArray(values),
                         // The prizes as the game's choices (a wheel's sectors), each its multiple of the line bet, and the one picked.
                         // (Where the game gives re-spins, each choice reveals its count: the chosen one the scatter's spin told.)

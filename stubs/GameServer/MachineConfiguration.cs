@@ -678,6 +678,12 @@ namespace StandIns
         public bool BonusRoomEndsOnItsPicks;
 
         /// <summary>
+        /// Whether the rooms' start tells no prizes (values), its rooms' picks told as its icons alone, and the room's pick tells
+        /// the room's prizes as its values (16's: its lobby opens on a start that tells none; its middle room ranks the prizes so told).
+        /// </summary>
+        public bool BonusRoomPrizesOnItsPick;
+
+        /// <summary>
         /// When not 0: ScattersForFreeSpins or more of this icon anywhere win the FreeSpinsWon free spins, not the scatters, told
         /// as a scatter line of their own (the selectable video slots' free spins icon, whose line their pick round leaves out
         /// and whose free spins follow it); the FreeSpin cheat shows it on the second row beside the scatters.

@@ -352,6 +352,7 @@ namespace Machines.Tests
         [InlineData(40, "btn")] // the falling presents (the room's gifts), on the lobby's scene, which the lobby's executor hands it
         [InlineData(34, "item")] // the cats (the mice they let go, the room's fails), each win played by its executor, the items not picked dimmed at its end
         [InlineData(32, "item")] // the room's scene of its own (the room's picks, counted down), each win played by its executor, the items not picked revealed at its end
+        [InlineData(16, "item")] // the middle room (the lobby's second item): its picks (the room's picks) each rank the room's prizes, shown and flipped back
         [InlineData(31, "item")] // no lobby: past its intro, one round whose picks (its first the lobby's tap) climb its ladder's steps, the last step won showing its winner's scene
         public void An_older_bonus_plays_its_lobby_and_the_picked_rooms_round_to_its_win(int machine, string pick)
         {
@@ -363,9 +364,10 @@ namespace Machines.Tests
             host.OpenBonusAsync(machine, picks: machine == 31 ? 3 : 1).Wait();
             // Its three rooms, each its picks (19's hunter's fails allowed, 40's gifts), their prizes three.
             var configuration = host.Server.Configuration(machine);
-            (configuration.BonusRoomPicks, configuration.BonusPrizes, configuration.BonusFinishedState) = (machine is 40 or 32 ? 2 : machine == 31 ? 0 : 1, 3, "CLOSED");
+            (configuration.BonusRoomPicks, configuration.BonusPrizes, configuration.BonusFinishedState) = (machine is 40 or 32 or 16 ? 2 : machine == 31 ? 0 : 1, 3, "CLOSED");
             // (19's items' prizes told as its end reveals them: a start that tells them is a bonus under way; 40's and 32's rooms end on their picks)
-            (configuration.BonusRevealedAtEnd, configuration.BonusRoomEndsOnItsPicks) = (machine == 19, machine is 40 or 32);
+            // (16's start tells no prizes, its room's pick the room's)
+            (configuration.BonusRevealedAtEnd, configuration.BonusRoomEndsOnItsPicks, configuration.BonusRoomPrizesOnItsPick) = (machine is 19 or 16, machine is 40 or 32 or 16, machine == 16);
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
             var balance = host.Server.Balance;
@@ -394,8 +396,10 @@ namespace Machines.Tests
             SmartMiniGameTests.Tap(host, scene, "item1");
             // The room's picks, each once it can be touched (40's presents as they fall), until the win shows.
             Evtero.Scene.V2.Widgets.Button target = null;
+            // (16's room takes its next pick once all its items are back up, each touchable as its own flip ends: one tapped before the
+            // others are up leaves them touchable as that pick goes, and its last pick's answer finds them so)
             bool Next() => (target = scene.FindByType<Evtero.Scene.V2.Widgets.Button>().FirstOrDefault(button => button.Id.StartsWith(pick) && button.Visible
-                && button.IsTouchable && button != scene.FindById<SceneObject>("item1"))) != null;
+                && button.IsTouchable && button != scene.FindById<SceneObject>("item1") && (machine != 16 || button.Parent.Children.OfType<Evtero.Scene.V2.Widgets.Button>().All(item => item.IsTouchable)))) != null;
             static string State(SceneObject item) => item.StateMachine?.GetActiveStates().FirstOrDefault()?.Id;
             while (scene.FindById<SceneObject>("back.button") == null)
             {
@@ -425,7 +429,7 @@ namespace Machines.Tests
         /// and their configs: the lobby's three items (their picked and other states); 19's hunter's round (its items, the state its
         /// picks play, the hunter's levels, its fails' counter: f{max}_{fails}); 40's presents (their boxes' falls) and their prizes,
         /// on the lobby's scene, which its executor's CreateRound hands them; 32's rooms (their items' wins); 31's one round (its intro, its
-        /// ladder's steps, its executor's contexts); the win popup. Names no file gives invented.
+        /// ladder's steps, its executor's contexts); 16's middle room (its items' rank states); the win popup. Names no file gives invented.
         /// </summary>
         private static (Dictionary<string, string> Files, string Config) RoomsGamePackage(int machine)
         {
@@ -440,10 +444,10 @@ namespace Machines.Tests
             {
                 ["loading/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}",
                 [Round + "actions.json"] = SmartMiniGameTests.Actions,
-                [Win + "scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object(Win, "button", "back.button"), Text("totalwin.text")),
+                [Win + "scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object(Win, "button", "back.button"), Text("totalwin.text"), Text("formula.text")),
                 [Win + "actions.json"] = SmartMiniGameTests.Actions,
             };
-            if (machine is 19 or 32)
+            if (machine is 19 or 32 or 16)
             {
                 // (its lobby a scene of its own)
                 const string Intro = "bonus/intro/";
@@ -468,6 +472,27 @@ namespace Machines.Tests
                 return (files, "<bonus>" + Lobby.Replace("intro>", "round0>") + "<round1><item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/>"
                     + "<ExecutorParameters stateContainer=\"Win\"><p win=\"item{0}\"/><p win=\"win\"/><p/><p/></ExecutorParameters>"
                     + "<ExecutorParameters stateContainer=\"Lose\"><p lose=\"item{0}\"/><p lose=\"lose\"/><p lose=\"m{0}\"/></ExecutorParameters></round1></bonus>");
+            }
+            if (machine == 16)
+            {
+                // (its middle room: its items (their ranks' states, their places' and wins' texts), its coins left, shine, paytable and payment's ranks)
+                const string Room = "bonus/round2/";
+                static string Item(int item) => SmartMiniGameTests.Object(Room, "button", $"item{item}", "item")[..^1] + $", \"children\": [{Text("place_result")}, {Text("win_result")}]}}";
+                files[Room + "scene.object"] = SmartMiniGameTests.Scene(Enumerable.Range(0, 3).Select(Item).Concat(new[] { "coins_all", "shine_ways", "paytable" }
+                    .Select(id => SmartMiniGameTests.Object(Room, "sceneObject", id, id))).Append(Text("win.text")).Append("{\"type\": \"sceneObject\", \"properties\": {\"Id\": \"payment\"}, \"children\": ["
+                    + string.Join(", ", Enumerable.Range(1, 3).Select(rank => Text($"res_{rank}"))) + "]}").ToArray());
+                var ranks = Enumerable.Range(1, 3).Select(rank => "_" + rank).ToArray();
+                // (each of its items' states plays an action of its own: it chains its states on their actions' ends)
+                var states = ranks.Select(rank => "win" + rank).Concat(ranks.Select(rank => "lose" + rank)).Concat(new[] { "result_shine", "show_result_win", "show_result_lose", "back", "up" }).ToArray();
+                files[Room + "item.json"] = states.Prepend("idle").Aggregate(SmartMiniGameTests.StateMachine(states), (json, state) => json.Replace($"\"{state}\": {{\"type\": \"state\", \"onEnter\": \"wait\"", $"\"{state}\": {{\"type\": \"state\", \"onEnter\": \"{state}\""));
+                files[Room + "coins_all.json"] = SmartMiniGameTests.StateMachine("coins_1", "coins_2", "coins_3");
+                files[Room + "shine_ways.json"] = SmartMiniGameTests.StateMachine("shine_0", "shine_1", "shine_2", "default");
+                files[Room + "paytable.json"] = SmartMiniGameTests.StateMachine(ranks.Select(rank => "win" + rank).ToArray());
+                files[Room + "actions.json"] = "{" + string.Join(", ", states.Prepend("idle").Prepend("wait").Select(action => SmartMiniGameTests.Actions[1..^1].Replace("\"wait\"", $"\"{action}\""))) + "}";
+                return (files, "<bonus>" + Lobby + "<round2><item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/>"
+                    + "<item name=\"PrizePattern\" value=\"paytable\"/><item name=\"WinPattern\" value=\"win.text\"/>"
+                    + "<win>" + string.Concat(ranks.Select(rank => $"<state state=\"win{rank}\" value=\"0\"/>")) + "</win>"
+                    + "<lose>" + string.Concat(ranks.Select(rank => $"<state state=\"lose{rank}\" value=\"0\"/>")) + "</lose></round2></bonus>");
             }
             if (machine == 32)
             {

@@ -55,7 +55,7 @@ namespace Evtero.Media
 			stream.Seek(0, SeekOrigin.Begin);
 			var dict = Parse(stream, "SceneDescription");
 			// A null result from Parse is passed on unchanged.
-			var resource = _sceneJsonProvider.GetSceneResource(dict);
+			var resource = dict == null ? null : _sceneJsonProvider.GetSceneResource(dict);
 			return resource;
 		}
 
