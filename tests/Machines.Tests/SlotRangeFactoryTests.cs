@@ -1916,6 +1916,8 @@ namespace Machines.Tests
         [InlineData(213, 20, "OpenItem")] // its prize table, its jackpot icon an extra pick
         [InlineData(184, 15, "SelectObject", true)] // restored, on its board, past its intro
         [InlineData(213, 20, "OpenItem", true)]
+        [InlineData(91, 16, "WinMinigame")] // its intro's choice of picks (the stand-in's room), then that many tiles of the stand-in's coins
+        [InlineData(105, 18, "NoWin")] // its three picks of the stand-in's coins, then the items not picked revealed
         public async Task A_bonus_pick_game_that_takes_the_machines_id_plays_to_its_end(int machine, int items, string reveal, bool restored = false)
         {
             using var host = RangeHost();
@@ -1939,15 +1941,17 @@ namespace Machines.Tests
                 + "<Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"collect\" count=\"1\"/></Component></Components></Round>").ToList();
             var files = new Dictionary<string, string>
             {
-                // (184's and 213's intro first, which a restore passes.)
+                // (184's and 213's intro first, which a restore passes; 91's, its choice of picks, then its start button.)
                 ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds>" + (machine == 156 ? "" : "<Round name=\"intro\" scene=\"bonus/intro.object\"><Components>"
-                    + "<Component type=\"ButtonSet\" sendValue=\"GoToNextRound\"><Template value=\"start\" count=\"1\"/></Component></Components></Round>")
+                    + (machine == 91 ? "<Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"choice_{0}\" count=\"3\"/></Component></Components>"
+                        + "<Execute><WinMinigame><ComponentAction elementId=\"chosen\" eventId=\"shown\"/></WinMinigame></Execute></Round>"
+                        : "<Component type=\"ButtonSet\" sendValue=\"GoToNextRound\"><Template value=\"start\" count=\"1\"/></Component></Components></Round>"))
                     + "<Round name=\"pick\" scene=\"bonus/pick.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
                     + $"<Template value=\"item_{{0}}\" count=\"{items}\"/></Component></Components>"
                     + $"<Execute><{reveal}><ComponentAction elementId=\"revealed\" eventId=\"shown\"/></{reveal}></Execute></Round>"
                     + string.Concat(popups) + "</Rounds></MiniGame>",
                 ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, items).Select(item => $"button item_{item}").Append("control revealed shown^")),
-                ["bonus/intro.object"] = "button start",
+                ["bonus/intro.object"] = "button start\nbutton choice_0\nbutton choice_1\nbutton choice_2\ncontrol chosen shown",
             };
             foreach (var popup in Enumerable.Range(1, popups.Count))
                 files[$"bonus/win{popup}.object"] = $"button collect\nnode popup_{popup}";
@@ -1962,6 +1966,15 @@ namespace Machines.Tests
                 {
                     c.BonusJackpotTiers = tiers;
                     c.BonusFinishedState = "Completed";
+                    return;
+                }
+                // (91's intro chooses a room of one to three picks.)
+                if (machine is 105 or 91)
+                {
+                    c.BonusPicks = 3;
+                    c.BonusRoomPicks = machine == 91 ? 3 : 0;
+                    c.BonusRoomEndsOnItsPicks = true;
+                    c.BonusFinishedState = machine == 105 ? "Finish" : "Finished";
                     return;
                 }
                 // (184's jackpot pays its progressive's multiplier, its progressive 20's, the game's state's; 213's fourth prize is its lion.)
@@ -1997,6 +2010,11 @@ namespace Machines.Tests
                     var miniGame = bonusHost.MiniGame;
                     // (An older scenes' game's rounds are in its scene object's node.)
                     ContainerNode Round() => (ContainerNode)((miniGame.Scene as Evtero.Scene.V2ToV3Migration.SceneObject2Node)?.Node as ContainerNode ?? (ContainerNode)miniGame.Scene).Children.LastOrDefault();
+                    if (machine == 91)
+                    {
+                        host.Click(Round, "choice_1");
+                        host.RunUntil(() => Round().BfSearch<ControlNode>("chosen").StateMachine.GetActiveStates().First().Id == "shown", "its choice of picks shows");
+                    }
                     if (machine != 156 && !restored)
                         host.Click(Round, "start");
                     host.RunUntil(() => Round()?.BfSearch<ControlNode>("revealed") != null, "its picks show");
@@ -2022,8 +2040,8 @@ namespace Machines.Tests
                     }
                     else
                     {
-                        // (Its three picks, and one more for each extra pick revealed, won its prizes.)
-                        Assert.InRange(picks, 3, items);
+                        // (Its three picks, and one more for each extra pick revealed, won its prizes; 91's, its room's one to three.)
+                        Assert.InRange(picks, machine == 91 ? 1 : 3, items);
                         Assert.True(server.Balance > balance, "the picks' prizes are paid");
                     }
                     host.Click(Round, "collect");
