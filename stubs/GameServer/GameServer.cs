@@ -725,6 +725,10 @@ namespace StandIns
                 {
                     answer = JackpotWheels(configuration, state, action);
                 }
+                else if (state.BonusOpen && configuration.Ladder.Count > 0)
+                {
+                    answer = Ladder(configuration, state, action, selection);
+                }
                 else if (state.BonusOpen && configuration.PrizeWheel.Count > 0)
                 {
                     answer = PrizeWheels(configuration, state, action);
@@ -1166,6 +1170,37 @@ namespace StandIns
             };
         }
 
+        /// <summary>A pick of the ladder's bonus (MachineConfiguration.Ladder); Start (or Play) tells it as it stands.</summary>
+        private JObject Ladder(MachineConfiguration configuration, MachineState state, string action, int selection)
+        {
+            if (state.BonusValues == null)
+            {
+                state.BonusValues = configuration.Ladder.Select(rung => (long)rung).ToList();
+                state.LadderRung = 0;
+            }
+
+            int Move() => configuration.LadderMoves[_random.Next(configuration.LadderMoves.Count)];
+            var picked = action != "Start" && action != "Play";
+            var move = picked ? Move() : 0;
+            var climbed = Math.Min(Math.Abs(move), state.BonusValues.Count - 1 - state.LadderRung);
+            state.LadderRung += climbed;
+            var finished = picked && (move <= 0 || state.LadderRung == state.BonusValues.Count - 1);
+            var win = finished ? state.BonusValues[state.LadderRung] * state.LastBet : 0;
+            var answer = new JObject
+            {
+                ["userSelection"] = selection, ["levelAmount"] = picked ? Math.Sign(move) * climbed : 0, ["values"] = new JArray(Move()), ["bonusLevel"] = state.LadderRung,
+                ["icons"] = new JArray(state.BonusValues), ["amount"] = win, ["totalWin"] = win, ["totalbet"] = state.LastBet,
+                ["bonusState"] = finished ? configuration.BonusFinishedState : configuration.BonusPlayingState
+            };
+            if (finished)
+            {
+                _balance += win;
+                state.BonusOpen = false;
+                state.BonusValues = null;
+            }
+            return answer;
+        }
+
         /// <summary>
         /// The win's kind by the names the client reads: none, a normal win, a big win from ten times the total bet,
         /// a mega win from twenty-five times.
@@ -1443,6 +1478,8 @@ namespace StandIns
             public int BonusPicksLeft;
             /// <summary>The jackpot wheels' bonus: the wheel to spin next (1 or 2) and the first wheel's wins so far.</summary>
             public int WheelRound = 1;
+            /// <summary>The ladder's rung reached (see MachineConfiguration.Ladder).</summary>
+            public int LadderRung;
             /// <summary>The MAAS wheel's answers so far that sent the player back to it (see MachineConfiguration.WheelCoinsSpinAgain).</summary>
             public int WheelSpinsAgain;
             public List<int> WheelChoices = new List<int>();

@@ -490,6 +490,16 @@ namespace StandIns
         public List<int> PrizeWheel = new List<int>();
         public List<int> PrizeWheelJackpots = new List<int>();
 
+        /// <summary>
+        /// When not empty, the bonus is a ladder of these rungs (118's), each rung's prize its multiple of the last bet, told as
+        /// the answers' icons (the first, the foot, where the game starts). Each pick of its two buttons draws the picked one's
+        /// move of LadderMoves (N above 0: N rungs up; -N: N up, then collect; 0: collect; invented: no file tells the draw),
+        /// the other's told as values; the answer tells the rungs climbed (levelAmount, negative where it collects) and the rung
+        /// reached (bonusLevel). A collect, or the top reached, ends it (BonusFinishedState) and pays the rung's prize (totalWin).
+        /// </summary>
+        public List<int> Ladder = new List<int>();
+        public List<int> LadderMoves = new List<int>();
+
         /// <summary>The name the machine's server gives a bonus that is over.</summary>
         public string BonusFinishedState = "Finished";
 

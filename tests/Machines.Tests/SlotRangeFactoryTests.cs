@@ -2210,6 +2210,64 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// Machine 118's ladder (MiniGame118, through the program's host): past its intro, a pick of its two buttons climbs the
+        /// stand-in's rungs and collects, or climbs to the top, its jackpot; its popup's collect closes it, the rung's prize (its
+        /// multiple of the line bet) paid once, and the machine is back in its idle state.
+        /// </summary>
+        [Theory]
+        [InlineData(-3)] // up three, then collect
+        [InlineData(10)] // to the top
+        public async Task Slot118s_ladder_pays_the_rung_it_reaches_once(int move)
+        {
+            using var host = RangeHost();
+            var files = new Dictionary<string, string>
+            {
+                ["bonus/config.xml"] = "<MiniGame name=\"ladder\"><Rounds><Round name=\"intro\" scene=\"bonus/intro.object\"><Components>"
+                    + "<Component type=\"ButtonSet\" sendValue=\"GoToNextRound\"><Template value=\"start\" count=\"1\"/></Component></Components></Round>"
+                    + "<Round name=\"ladder\" scene=\"bonus/ladder.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"button_{0}\" count=\"2\"/></Component></Components></Round>"
+                    + "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\">"
+                    + "<Template value=\"collect\" count=\"1\"/></Component></Components></Round></Rounds></MiniGame>",
+                ["bonus/intro.object"] = "button start",
+                ["bonus/ladder.object"] = "button button_0\nbutton button_1",
+                ["bonus/win.object"] = "button collect",
+                // (Its start popup, which plays as it starts.)
+                ["slot/popups/start-slot/scene.object"] = "control root anim",
+            };
+            var ladder = new List<int> { 0, 1, 2, 3, 5, 8, 10, 15, 20, 50, 100 };
+            void Configure(MachineConfiguration c)
+            {
+                c.Ladder = ladder;
+                c.LadderMoves = new List<int> { move };
+                c.BonusFinishedState = "Complete";
+            }
+
+            await StartAndSpinAsync(host, 118, Builders[118], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                using var container = BonusGamesContainer(host, environment, server);
+                var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+
+                host.RunUntil(() => bonusHost.MiniGame != null, "machine 118's ladder opens");
+                var miniGame = bonusHost.MiniGame;
+                ContainerNode Round() => (ContainerNode)((ContainerNode)miniGame.Scene).Children.LastOrDefault();
+                host.RunUntil(() => host.Game.HasComponent(miniGame.Scene), "the ladder is on the game");
+                host.Click(Round, "start");
+                var balance = server.Balance;
+                host.Click(Round, "button_1");
+                host.RunUntil(() => Round()?.BfSearch<AbstractNode>("collect") != null || host.LoggedErrors.Count > 0, "the ladder's popup shows");
+                Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
+                Assert.Equal(ladder[System.Math.Abs(move)] * bet / game.ResponseWrapper.SpinResult.linesCount, server.Balance - balance);
+                host.Click(Round, "collect");
+                host.RunUntil(() => bonusHost.MiniGame == null && (stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)),
+                    "the machine is back in its idle state");
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
+        }
+
+        /// <summary>
         /// Machine 162's bonus (MiniGame162, its wheels played in the slot's bonus holder through the program's host): the first
         /// wheel's spin wins the major jackpot's wheel (the stand-in's only sector), whose multiplier pays it, shown by the slot's
         /// popup until its skip button; the first wheel's second spin and its multiplier end the bonus on its total's popup, which
