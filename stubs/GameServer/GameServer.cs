@@ -958,6 +958,8 @@ namespace StandIns
                             state.BonusValues[Math.Clamp(selection, 0, state.BonusValues.Count - 1)] = levelAmount = 0;
                         }
                         state.BonusSecondRound = !secondRound && configuration.BonusKeyPick > 0 && levelAmount == 0;
+                        // (An item of extra picks, BonusExtraPickItems, pays nothing and gives them back, told as its negative count.)
+                        var extraPicks = levelAmount < -1 ? -levelAmount : 0;
                         levelAmount = Math.Max(0, levelAmount);
                         // (A game lost on its last pick: it wins nothing, and the prizes won before are taken back.)
                         bonusLost = configuration.BonusLost && state.BonusPicksLeft == 1 && !secondRound;
@@ -977,9 +979,10 @@ namespace StandIns
 
                         state.BonusAmount += levelAmount;
                         _balance += levelAmount;
-                        state.BonusPicksLeft -= secondRound ? 0 : 1;
+                        state.BonusPicksLeft -= secondRound ? 0 : 1 - (int)extraPicks;
                         state.BonusPicksMade.Add((choice, Math.Clamp(selection, 0, state.BonusValues.Count - 1)));
                         state.BonusRoundPicks.Add((choice, levelAmount, secondRound));
+                        levelAmount -= extraPicks;
                     }
 
                     var values = rooms ?? state.BonusValues;
@@ -1335,8 +1338,15 @@ namespace StandIns
 
         /// <summary>The room a bonus opens in: the server's draw of the machine's rooms (0 where it has none).</summary>
         /// <summary>A bonus's prizes, one per item to pick: coins, 1 to 10 times the bet.</summary>
-        private List<long> BonusPrizes(MachineConfiguration configuration, MachineState state, int count) => Enumerable.Range(0, count)
-            .Select(_ => _random.Next(1, 11) * Math.Max(1, configuration.BonusCoinTable ? TotalBet(state) : state.LastBet)).ToList();
+        private List<long> BonusPrizes(MachineConfiguration configuration, MachineState state, int count)
+        {
+            var prizes = Enumerable.Range(0, count).Select(_ => _random.Next(1, 11) * Math.Max(1, configuration.BonusCoinTable ? TotalBet(state) : state.LastBet)).ToList();
+            foreach (var item in Enumerable.Range(0, count).OrderBy(_ => _random.Next()).Take(configuration.BonusExtraPickItems).ToList())
+            {
+                prizes[item] = -2;
+            }
+            return prizes;
+        }
 
         private int Room(MachineConfiguration configuration) => configuration.BonusRooms.Count > 0 ? configuration.BonusRooms[_random.Next(configuration.BonusRooms.Count)] : 0;
 

@@ -523,6 +523,12 @@ namespace StandIns
         /// </summary>
         public int BonusSecondRoundJackpot;
 
+        /// <summary>
+        /// When not 0, that many of the bonus's items (the server's draw of places) hold two extra picks instead of coins (91's
+        /// tiles, 105's oil), told as -2 among its values (icons) and as the levelAmount of the pick that reveals one, which pays nothing.
+        /// </summary>
+        public int BonusExtraPickItems;
+
         /// <summary>The prizes a bonus game holds (at least three, and one for each pick).</summary>
         public int BonusPrizes = 3;
 

@@ -1916,8 +1916,8 @@ namespace Machines.Tests
         [InlineData(213, 20, "OpenItem")] // its prize table, its jackpot icon an extra pick
         [InlineData(184, 15, "SelectObject", true)] // restored, on its board, past its intro
         [InlineData(213, 20, "OpenItem", true)]
-        [InlineData(91, 16, "WinMinigame")] // its intro's choice of picks (the stand-in's room), then that many tiles of the stand-in's coins
-        [InlineData(105, 18, "NoWin")] // its three picks of the stand-in's coins, then the items not picked revealed
+        [InlineData(91, 16, "WinMinigame,Lose")] // its intro's choice of picks (the stand-in's room), then that many tiles, the stand-in's coins or extra picks
+        [InlineData(105, 18, "NoWin,Free")] // its three picks of the stand-in's coins or extra picks, then the items not picked revealed
         public async Task A_bonus_pick_game_that_takes_the_machines_id_plays_to_its_end(int machine, int items, string reveal, bool restored = false)
         {
             using var host = RangeHost();
@@ -1948,7 +1948,7 @@ namespace Machines.Tests
                         : "<Component type=\"ButtonSet\" sendValue=\"GoToNextRound\"><Template value=\"start\" count=\"1\"/></Component></Components></Round>"))
                     + "<Round name=\"pick\" scene=\"bonus/pick.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
                     + $"<Template value=\"item_{{0}}\" count=\"{items}\"/></Component></Components>"
-                    + $"<Execute><{reveal}><ComponentAction elementId=\"revealed\" eventId=\"shown\"/></{reveal}></Execute></Round>"
+                    + "<Execute>" + string.Concat(reveal.Split(',').Select(result => $"<{result}><ComponentAction elementId=\"revealed\" eventId=\"shown\"/></{result}>")) + "</Execute></Round>"
                     + string.Concat(popups) + "</Rounds></MiniGame>",
                 ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, items).Select(item => $"button item_{item}").Append("control revealed shown^")),
                 ["bonus/intro.object"] = "button start\nbutton choice_0\nbutton choice_1\nbutton choice_2\ncontrol chosen shown",
@@ -1974,6 +1974,7 @@ namespace Machines.Tests
                     c.BonusPicks = 3;
                     c.BonusRoomPicks = machine == 91 ? 3 : 0;
                     c.BonusRoomEndsOnItsPicks = true;
+                    c.BonusExtraPickItems = 1;
                     c.BonusFinishedState = machine == 105 ? "Finish" : "Finished";
                     return;
                 }
@@ -2022,10 +2023,13 @@ namespace Machines.Tests
                     var picks = restored ? 1 : 0;
                     // (Picked until the server's game is over, as its state tells.)
                     var service = new GameService(server.Url, () => new HttpClient());
+                    // (91's and 105's item of extra picks first, its place the server's draw, which its prizes tell.)
+                    var prizes = machine is 91 or 105 ? service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start).Result.icons : null;
+                    var order = Enumerable.Range(0, items).OrderBy(item => prizes?[item] >= 0).ToList();
                     while (!service.StateAsync(machine).Result.bonusGameCompleted)
                     {
                         var revealed = Round().BfSearch<ControlNode>("revealed");
-                        host.Click(Round, $"item_{picks++}");
+                        host.Click(Round, $"item_{order[picks++]}");
                         host.RunUntil(() => revealed.StateMachine.GetActiveStates().First().Id == "shown", "the pick reveals its prize");
                         host.RunUntil(() => revealed.StateMachine.GetActiveStates().First().Id == "idle", "the pick's prize shown");
                     }
@@ -2040,8 +2044,8 @@ namespace Machines.Tests
                     }
                     else
                     {
-                        // (Its three picks, and one more for each extra pick revealed, won its prizes; 91's, its room's one to three.)
-                        Assert.InRange(picks, machine == 91 ? 1 : 3, items);
+                        // (Its three picks, and one more for each extra pick revealed, won its prizes; 91's, its room's one to three, and two more.)
+                        Assert.InRange(picks, 3, items);
                         Assert.True(server.Balance > balance, "the picks' prizes are paid");
                     }
                     host.Click(Round, "collect");
