@@ -1918,6 +1918,7 @@ namespace Machines.Tests
         [InlineData(213, 20, "OpenItem", true)]
         [InlineData(91, 16, "WinMinigame,Lose")] // its intro's choice of picks (the stand-in's room), then that many tiles, the stand-in's coins or extra picks
         [InlineData(105, 18, "NoWin,Free")] // its three picks of the stand-in's coins or extra picks, then the items not picked revealed
+        [InlineData(105, 18, "NoWin,Free,WinAllValue")] // its four items of extra picks first, filling its four barrels: its effects reveal the items not picked
         public async Task A_bonus_pick_game_that_takes_the_machines_id_plays_to_its_end(int machine, int items, string reveal, bool restored = false)
         {
             using var host = RangeHost();
@@ -1948,9 +1949,12 @@ namespace Machines.Tests
                         : "<Component type=\"ButtonSet\" sendValue=\"GoToNextRound\"><Template value=\"start\" count=\"1\"/></Component></Components></Round>"))
                     + "<Round name=\"pick\" scene=\"bonus/pick.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
                     + $"<Template value=\"item_{{0}}\" count=\"{items}\"/></Component></Components>"
-                    + "<Execute>" + string.Concat(reveal.Split(',').Select(result => $"<{result}><ComponentAction elementId=\"revealed\" eventId=\"shown\"/></{result}>")) + "</Execute></Round>"
+                    + "<Execute>" + string.Concat(reveal.Split(',').Select(result => $"<{result}>" + (result == "WinAllValue" ? "<DynamicAction name=\"ShowUnselectedItems\"/>"
+                        : "<ComponentAction elementId=\"revealed\" eventId=\"shown\"/>") + $"</{result}>")) + "</Execute></Round>"
                     + string.Concat(popups) + "</Rounds></MiniGame>",
-                ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, items).Select(item => $"button item_{item}").Append("control revealed shown^")),
+                // (105's items, their texts and oil, its three effects and its items' sound, which its barrels' end plays.)
+                ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, items).Select(item => machine == 105 ? $"button item_{item} win\ncontrol text_{item} win_dimmed\ncontrol oil_{item} win" : $"button item_{item}")
+                    .Concat(Enumerable.Range(0, 3).Select(effect => $"control win_effect_{effect} win")).Append("control item_sound off win").Append("control revealed shown^")),
                 ["bonus/intro.object"] = "button start\nbutton choice_0\nbutton choice_1\nbutton choice_2\ncontrol chosen shown",
             };
             foreach (var popup in Enumerable.Range(1, popups.Count))
@@ -1974,7 +1978,7 @@ namespace Machines.Tests
                     c.BonusPicks = 3;
                     c.BonusRoomPicks = machine == 91 ? 3 : 0;
                     c.BonusRoomEndsOnItsPicks = true;
-                    c.BonusExtraPickItems = 1;
+                    c.BonusExtraPickItems = reveal.EndsWith("WinAllValue") ? 4 : 1;
                     c.BonusFinishedState = machine == 105 ? "Finish" : "Finished";
                     return;
                 }
@@ -2034,6 +2038,9 @@ namespace Machines.Tests
                         host.RunUntil(() => revealed.StateMachine.GetActiveStates().First().Id == "idle", "the pick's prize shown");
                     }
                     host.RunUntil(() => Round()?.BfSearch<AbstractNode>("collect") != null, "the game's popup shows");
+                    // (105's barrels filled: its effects reveal the items not picked, the last one's oil too.)
+                    if (reveal.EndsWith("WinAllValue"))
+                        Assert.Equal("win", ((ContainerNode)miniGame.Scene).BfSearch<ControlNode>($"oil_{order[items - 1]}").StateMachine.GetActiveStates().First().Id);
                     if (machine == 156)
                     {
                         // Its tier revealed a third time (at least three picks, at most 9 of four tiers) shows its popup and is paid its
