@@ -2223,14 +2223,31 @@ namespace Machines.Tests
         /// <summary>
         /// Machine 118's ladder (MiniGame118, through the program's host): past its intro, a pick of its two buttons climbs the
         /// stand-in's rungs and collects, or climbs to the top, its jackpot; its popup's collect closes it, the rung's prize (its
-        /// multiple of the line bet) paid once, and the machine is back in its idle state.
+        /// multiple of the line bet) paid once, and the machine is back in its idle state. A ladder left under way plays so as the
+        /// machine starts (restored).
         /// </summary>
         [Theory]
         [InlineData(-3)] // up three, then collect
         [InlineData(10)] // to the top
-        public async Task Slot118s_ladder_pays_the_rung_it_reaches_once(int move)
+        [InlineData(5, true)] // restored on the fifth rung, which its pick before the player left reached: up five more, to the top
+        public async Task Slot118s_ladder_pays_the_rung_it_reaches_once(int move, bool restored = false)
         {
             using var host = RangeHost();
+            // (A restored ladder: its spin and first pick before the player left; the program's bonus host on the machine's events
+            // before it loads.)
+            async Task Played(GameServer server)
+            {
+                await PlayedSpinsAsync(server, 118, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus);
+                await new GameService(server.Url, () => new HttpClient()).BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(1, 118);
+            }
+            IContainer container = null;
+            ZALVETIA.Machines.Minigame.BonusGameHost bonusHost = null;
+            Func<bool> Loading(GameServer server, IEventAggregator events)
+            {
+                container = BonusGamesContainer(host, events, server);
+                bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                return () => bonusHost.MiniGame != null;
+            }
             var files = new Dictionary<string, string>
             {
                 ["bonus/config.xml"] = "<MiniGame name=\"ladder\"><Rounds><Round name=\"intro\" scene=\"bonus/intro.object\"><Components>"
@@ -2252,30 +2269,41 @@ namespace Machines.Tests
                 c.BonusFinishedState = "Complete";
             }
 
-            await StartAndSpinAsync(host, 118, Builders[118], new Feature(default, Configure, files, null), (server, game, bet) =>
+            try
             {
-                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
-                using var container = BonusGamesContainer(host, environment, server);
-                var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
-                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
-                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
-                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                await StartAndSpinAsync(host, 118, Builders[118], new Feature(default, Configure, files, null, restored ? Played : null, Loading: restored ? Loading : null), (server, game, bet) =>
+                {
+                    var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                    var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                    if (!restored)
+                    {
+                        container = BonusGamesContainer(host, environment, server);
+                        bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                        environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
+                        host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                    }
 
-                host.RunUntil(() => bonusHost.MiniGame != null, "machine 118's ladder opens");
-                var miniGame = bonusHost.MiniGame;
-                ContainerNode Round() => (ContainerNode)((ContainerNode)miniGame.Scene).Children.LastOrDefault();
-                host.RunUntil(() => host.Game.HasComponent(miniGame.Scene), "the ladder is on the game");
-                host.Click(Round, "start");
-                var balance = server.Balance;
-                host.Click(Round, "button_1");
-                host.RunUntil(() => Round()?.BfSearch<AbstractNode>("collect") != null || host.LoggedErrors.Count > 0, "the ladder's popup shows");
-                Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
-                Assert.Equal(ladder[System.Math.Abs(move)] * bet / game.ResponseWrapper.SpinResult.linesCount, server.Balance - balance);
-                host.Click(Round, "collect");
-                host.RunUntil(() => bonusHost.MiniGame == null && (stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)),
-                    "the machine is back in its idle state");
-                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
-            });
+                    host.RunUntil(() => bonusHost.MiniGame != null, "machine 118's ladder opens");
+                    var miniGame = bonusHost.MiniGame;
+                    ContainerNode Round() => (ContainerNode)((ContainerNode)miniGame.Scene).Children.LastOrDefault();
+                    host.RunUntil(() => host.Game.HasComponent(miniGame.Scene), "the ladder is on the game");
+                    if (!restored)
+                        host.Click(Round, "start");
+                    var balance = server.Balance;
+                    host.Click(Round, "button_1");
+                    host.RunUntil(() => Round()?.BfSearch<AbstractNode>("collect") != null || host.LoggedErrors.Count > 0, "the ladder's popup shows");
+                    Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
+                    Assert.Equal(ladder[restored ? 10 : System.Math.Abs(move)] * bet / game.ResponseWrapper.SpinResult.linesCount, server.Balance - balance);
+                    host.Click(Round, "collect");
+                    host.RunUntil(() => bonusHost.MiniGame == null && (stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)),
+                        "the machine is back in its idle state");
+                    Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+                });
+            }
+            finally
+            {
+                container?.Dispose();
+            }
         }
 
         /// <summary>
