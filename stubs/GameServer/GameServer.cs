@@ -1022,6 +1022,13 @@ namespace StandIns
                         answer["icons"] = new JArray(Enumerable.Range(0, values.Count).Where(i => state.BonusPicksMade.All(pick => pick.Prize != i)));
                     }
 
+                    if (action == "Play" && configuration.BonusPicksInTurn)
+                    {
+                        // A restore of a game that replays its picks in turn (105's) tells them: their items and prizes.
+                        answer["userChoices"] = new JArray(state.BonusPicksMade.Select(pick => pick.Choice));
+                        answer["icons"] = new JArray(state.BonusPicksMade.Select(pick => state.BonusValues[pick.Prize]));
+                    }
+
                     if (action == "Play" && configuration.BonusKeyPick > 0)
                     {
                         // A restore of a game with a key's second round (25's) tells the picks made before: the first round's prizes and

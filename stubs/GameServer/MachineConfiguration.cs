@@ -529,6 +529,9 @@ namespace StandIns
         /// </summary>
         public int BonusExtraPickItems;
 
+        /// <summary>Whether the bonus's restore (Play) tells the picks made before in turn, their items as userChoices and their prizes as icons (105's).</summary>
+        public bool BonusPicksInTurn;
+
         /// <summary>The prizes a bonus game holds (at least three, and one for each pick).</summary>
         public int BonusPrizes = 3;
 

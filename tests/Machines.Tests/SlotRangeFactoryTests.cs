@@ -1919,6 +1919,7 @@ namespace Machines.Tests
         [InlineData(91, 16, "WinMinigame,Lose")] // its intro's choice of picks (the stand-in's room), then that many tiles, the stand-in's coins or extra picks
         [InlineData(105, 18, "NoWin,Free")] // its three picks of the stand-in's coins or extra picks, then the items not picked revealed
         [InlineData(105, 18, "NoWin,Free,WinAllValue")] // its four items of extra picks first, filling its four barrels: its effects reveal the items not picked
+        [InlineData(105, 18, "NoWin,Free", true)] // restored, its first pick, extra picks, replayed in its first barrel
         public async Task A_bonus_pick_game_that_takes_the_machines_id_plays_to_its_end(int machine, int items, string reveal, bool restored = false)
         {
             using var host = RangeHost();
@@ -1927,7 +1928,10 @@ namespace Machines.Tests
             async Task Played(GameServer server)
             {
                 await PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus);
-                await new GameService(server.Url, () => new HttpClient()).BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine);
+                var service = new GameService(server.Url, () => new HttpClient());
+                // (105's, its item of extra picks, paying nothing.)
+                var first = machine == 105 ? (await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start)).icons.IndexOf(-2) : 0;
+                await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(first, machine);
             }
             IContainer container = null;
             ZALVETIA.Machines.Minigame.BonusGameHost bonusHost = null;
@@ -1979,6 +1983,7 @@ namespace Machines.Tests
                     c.BonusRoomPicks = machine == 91 ? 3 : 0;
                     c.BonusRoomEndsOnItsPicks = true;
                     c.BonusExtraPickItems = reveal.EndsWith("WinAllValue") ? 4 : 1;
+                    c.BonusPicksInTurn = true;
                     c.BonusFinishedState = machine == 105 ? "Finish" : "Finished";
                     return;
                 }
