@@ -900,6 +900,7 @@ namespace StandIns
 
                         state.BonusAmount = 0;
                         state.BonusPicksMade.Clear();
+                        state.RoomPicks = null;
                         state.BonusSecondValues = configuration.BonusKeyPick > 0 ? BonusPrizes(configuration, state, configuration.BonusSecondRoundPrizes) : null;
                         state.BonusSecondRound = false;
                         state.BonusJackpot = 0;
@@ -930,7 +931,7 @@ namespace StandIns
                         {
                             // The room picked pays nothing: its picks follow (their prizes coins), then one more ends the game.
                             state.BonusRooms = false;
-                            rooms = state.BonusValues;
+                            rooms = state.RoomPicks = state.BonusValues;
                             state.BonusPicksLeft = (int)levelAmount + (configuration.BonusRoomEndsOnItsPicks ? 1 : 2);
                             state.BonusValues = BonusPrizes(configuration, state, configuration.BonusPrizes);
                             levelAmount = 0;
@@ -1024,9 +1025,17 @@ namespace StandIns
 
                     if (action == "Play" && configuration.BonusPicksInTurn)
                     {
-                        // A restore of a game that replays its picks in turn (105's) tells them: their items and prizes.
-                        answer["userChoices"] = new JArray(state.BonusPicksMade.Select(pick => pick.Choice));
-                        answer["icons"] = new JArray(state.BonusPicksMade.Select(pick => state.BonusValues[pick.Prize]));
+                        // A restore of a game that replays its picks in turn tells them: their items and prizes (105's as userChoices and icons;
+                        // where the game opened in a room, 91's, as icons and values, its room's pick apart: NUMBER_OF_ROOM its item, FAILS the rooms' picks).
+                        var made = state.BonusPicksMade.Skip(state.RoomPicks != null ? 1 : 0).ToList();
+                        answer["userChoices"] = new JArray(made.Select(pick => pick.Choice));
+                        answer["icons"] = new JArray(made.Select(pick => state.BonusValues[pick.Prize]));
+                        if (state.RoomPicks != null)
+                        {
+                            answer["icons"] = new JArray(made.Select(pick => pick.Choice));
+                            answer["values"] = new JArray(made.Select(pick => state.BonusValues[pick.Prize]));
+                            answer["additionalValues"] = new JObject { ["NUMBER_OF_ROOM"] = state.BonusPicksMade[0].Choice, ["FAILS"] = new JArray(state.RoomPicks) };
+                        }
                     }
 
                     if (action == "Play" && configuration.BonusKeyPick > 0)
@@ -1502,6 +1511,8 @@ namespace StandIns
             public List<int> WheelChoices = new List<int>();
             /// <summary>Whether the bonus's next pick is its rooms' (BonusRoomPicks); whether the pick among the scatters won the bonus game in play.</summary>
             public bool BonusRooms, BonusGameWon;
+            /// <summary>The rooms' picks of a bonus that opened in the room picked (BonusRoomPicks); null before.</summary>
+            public List<long> RoomPicks;
             /// <summary>The bonus's picks made: the player's choice and the prize it took.</summary>
             public List<(int Choice, int Prize)> BonusPicksMade = new List<(int Choice, int Prize)>();
             /// <summary>A second round's prizes (25's eggs) and whether its pick is the next.</summary>

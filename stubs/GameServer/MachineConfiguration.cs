@@ -529,7 +529,11 @@ namespace StandIns
         /// </summary>
         public int BonusExtraPickItems;
 
-        /// <summary>Whether the bonus's restore (Play) tells the picks made before in turn, their items as userChoices and their prizes as icons (105's).</summary>
+        /// <summary>
+        /// Whether the bonus's restore (Play) tells the picks made before in turn, their items as userChoices and their prizes as icons (105's);
+        /// where it opened in a room (BonusRoomPicks, 91's), their items as icons and prizes as values, with the room picked (NUMBER_OF_ROOM) and
+        /// the rooms' picks (FAILS) as its additionalValues.
+        /// </summary>
         public bool BonusPicksInTurn;
 
         /// <summary>The prizes a bonus game holds (at least three, and one for each pick).</summary>

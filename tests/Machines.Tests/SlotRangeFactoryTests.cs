@@ -1920,6 +1920,7 @@ namespace Machines.Tests
         [InlineData(105, 18, "NoWin,Free")] // its three picks of the stand-in's coins or extra picks, then the items not picked revealed
         [InlineData(105, 18, "NoWin,Free,WinAllValue")] // its four items of extra picks first, filling its four barrels: its effects reveal the items not picked
         [InlineData(105, 18, "NoWin,Free", true)] // restored, its first pick, extra picks, replayed in its first barrel
+        [InlineData(91, 16, "WinMinigame,Lose", true)] // restored past its intro's room, its first tile, extra picks, replayed
         public async Task A_bonus_pick_game_that_takes_the_machines_id_plays_to_its_end(int machine, int items, string reveal, bool restored = false)
         {
             using var host = RangeHost();
@@ -1929,8 +1930,10 @@ namespace Machines.Tests
             {
                 await PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus);
                 var service = new GameService(server.Url, () => new HttpClient());
-                // (105's, its item of extra picks, paying nothing.)
-                var first = machine == 105 ? (await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start)).icons.IndexOf(-2) : 0;
+                // (91's room, then its tile of extra picks, and 105's item of them, paying nothing.)
+                if (machine == 91)
+                    await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(1, machine);
+                var first = machine is 91 or 105 ? (await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start)).icons.IndexOf(-2) : 0;
                 await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(first, machine);
             }
             IContainer container = null;
@@ -2020,7 +2023,7 @@ namespace Machines.Tests
                     var miniGame = bonusHost.MiniGame;
                     // (An older scenes' game's rounds are in its scene object's node.)
                     ContainerNode Round() => (ContainerNode)((miniGame.Scene as Evtero.Scene.V2ToV3Migration.SceneObject2Node)?.Node as ContainerNode ?? (ContainerNode)miniGame.Scene).Children.LastOrDefault();
-                    if (machine == 91)
+                    if (machine == 91 && !restored)
                     {
                         host.Click(Round, "choice_1");
                         host.RunUntil(() => Round().BfSearch<ControlNode>("chosen").StateMachine.GetActiveStates().First().Id == "shown", "its choice of picks shows");
