@@ -1961,7 +1961,7 @@ namespace Machines.Tests
                     + string.Concat(popups) + "</Rounds></MiniGame>",
                 // (105's items, their texts and oil, its three effects and its items' sound, which its barrels' end plays.)
                 ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, items).Select(item => machine == 105 ? $"button item_{item} win\ncontrol text_{item} win_dimmed\ncontrol oil_{item} win" : $"button item_{item}")
-                    .Concat(Enumerable.Range(0, 3).Select(effect => $"control win_effect_{effect} win")).Append("control item_sound off win").Append("control revealed shown^")),
+                    .Concat(machine == 105 ? Enumerable.Range(0, 3).Select(effect => $"control win_effect_{effect} win").Append("control item_sound off win") : []).Append("control revealed shown^")),
                 ["bonus/intro.object"] = "button start\nbutton choice_0\nbutton choice_1\nbutton choice_2\ncontrol chosen shown",
             };
             foreach (var popup in Enumerable.Range(1, popups.Count))
