@@ -17,7 +17,7 @@ namespace StandIns
     public sealed class EventStreamingServer : StandInServer
     {
         /// <summary>The event types the program declares.</summary>
-        public static readonly string[] EventTypes = { "video_fail", "application_error" };
+        public static readonly string[] EventTypes = { "video_fail", "application_error", "low_memory", "user_audio_volume_change" };
 
         /// <summary>The events received, each as its fields.</summary>
         public readonly ConcurrentQueue<JObject> Events = new ConcurrentQueue<JObject>();

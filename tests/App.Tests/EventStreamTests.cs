@@ -1,7 +1,12 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Android.Content;
+using Android.Media;
+using Android.OS;
+using Stream = Android.Media.Stream;
 using Autofac;
 using EventStreaming;
 using Newtonsoft.Json.Linq;
@@ -53,6 +58,61 @@ namespace App.Tests
                 var error = Assert.Single(Sent(servers, "application_error"));
                 Assert.Equal("Affiliate", (string)error["type"]);
                 Assert.Equal("Error on ConversionDataFail", (string)error["error"]);
+            }
+            finally
+            {
+                activity.Finish();
+            }
+        }
+
+        [Fact]
+        public async Task The_devices_first_low_memory_signal_reaches_the_event_streaming_server_and_no_later_one()
+        {
+            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName);
+            var (activity, container) = await StartedApp.StartAsync(servers);
+            try
+            {
+                for (var i = 0; i < 100 && container.Resolve<IEventStreaming>().Config == null; i++)
+                    await Task.Delay(100);
+                // As the system tells the running activity, on the main thread: a trim level that is no low memory, then two that are.
+                var told = new TaskCompletionSource();
+                new Handler(Looper.MainLooper).Post(() =>
+                {
+                    activity.OnTrimMemory(TrimMemory.UiHidden);
+                    activity.OnTrimMemory(TrimMemory.RunningCritical);
+                    activity.OnLowMemory();
+                    told.SetResult();
+                });
+                await told.Task.WaitAsync(TimeSpan.FromSeconds(10));
+                container.Resolve<IEventStream>().Write(EsEvents.VideoFail("intro.mp4", "no decoder"));
+
+                for (var i = 0; i < 100 && !Sent(servers, "video_fail").Any(); i++)
+                    await Task.Delay(100);
+                Assert.Equal("RunningCritical", (string)Assert.Single(Sent(servers, "low_memory"))["state"]);
+            }
+            finally
+            {
+                activity.Finish();
+            }
+        }
+
+        [Fact]
+        public async Task A_change_of_the_devices_media_volume_reaches_the_event_streaming_server()
+        {
+            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName);
+            var (activity, container) = await StartedApp.StartAsync(servers);
+            try
+            {
+                for (var i = 0; i < 100 && container.Resolve<IEventStreaming>().Config == null; i++)
+                    await Task.Delay(100);
+                var audio = (AudioManager)activity.GetSystemService(Context.AudioService);
+                var volume = (audio.GetStreamVolume(Stream.Music) + 1) % (audio.GetStreamMaxVolume(Stream.Music) + 1);
+
+                audio.SetStreamVolume(Stream.Music, volume, 0);
+
+                for (var i = 0; i < 100 && !Sent(servers, "user_audio_volume_change").Any(); i++)
+                    await Task.Delay(100);
+                Assert.Equal(volume, (float)Assert.Single(Sent(servers, "user_audio_volume_change"))["volume"]);
             }
             finally
             {

@@ -203,6 +203,40 @@ namespace App.Tests
         }
 
         [Fact]
+        public async Task A_push_link_that_reopens_the_running_app_is_its_last_deep_link_and_its_parameters_are_told_once_a_push()
+        {
+            await using var servers = await StandInServers.StartAsync(0, NewFolder());
+            var (activity, container) = await StartedApp.StartAsync(servers);
+            try
+            {
+                var told = new List<IDictionary<string, string>>();
+                container.Resolve<Slots.Common.RootEventAggregator>().DataReceived.Subscribe(told.Add);
+                var link = new Intent(Intent.ActionView, Android.Net.Uri.Parse("brivarix://bonus?source=Appboy&cid=7"));
+
+                // As the system hands the running activity a new intent, on the main thread, twice (the same push).
+                var handed = new TaskCompletionSource();
+                new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() =>
+                {
+                    for (var i = 0; i < 2; i++)
+                        typeof(MainActivity).GetMethod("OnNewIntent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(activity, new object[] { link });
+                    handed.SetResult();
+                });
+                await handed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+                var lastLink = ((ZALVETIA.Common.DeepLinks.DeepLinkHandler)container.Resolve<Slots.Common.DeepLinks.IDeepLinkHandler>()).LastLink;
+                Assert.Equal(("brivarix://bonus?source=Appboy&cid=7", Slots.Common.DeepLinks.DeepLinkSources.AppBoy), (lastLink.Url, lastLink.Source));
+                Assert.Equal(2, told.Count);
+                Assert.Equal("7", told[0]["cid"]);
+                Assert.True(told[0].ContainsKey("mobile_push_key"));
+                Assert.False(told[1].ContainsKey("mobile_push_key"));
+            }
+            finally
+            {
+                activity.Finish();
+            }
+        }
+
+        [Fact]
         public async Task TheAppStartsFromItsManifestSignsInAsAGuestAndShowsTheLobby()
         {
             var resources = NewFolder();
