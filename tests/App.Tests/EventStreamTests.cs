@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Media;
@@ -97,7 +98,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public async Task A_change_of_the_devices_media_volume_reaches_the_event_streaming_server()
+        public async Task A_change_of_the_devices_media_volume_reaches_the_event_streaming_server_unless_the_game_is_paused()
         {
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName);
             var (activity, container) = await StartedApp.StartAsync(servers);
@@ -106,9 +107,21 @@ namespace App.Tests
                 for (var i = 0; i < 100 && container.Resolve<IEventStreaming>().Config == null; i++)
                     await Task.Delay(100);
                 var audio = (AudioManager)activity.GetSystemService(Context.AudioService);
-                var volume = (audio.GetStreamVolume(Stream.Music) + 1) % (audio.GetStreamMaxVolume(Stream.Music) + 1);
+                var volume = audio.GetStreamVolume(Stream.Music);
+                var game = container.Resolve<Evtero.Game>();
 
-                audio.SetStreamVolume(Stream.Music, volume, 0);
+                // The activity paused (as the system pauses it, on the main thread): its game pauses, and a change then is not told.
+                var paused = new TaskCompletionSource();
+                game.Paused += () => paused.TrySetResult();
+                new Handler(Looper.MainLooper).Post(() => typeof(BrivaRix.Android.MainActivity).GetMethod("OnPause", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(activity, null));
+                await paused.Task.WaitAsync(TimeSpan.FromSeconds(10));
+                audio.SetStreamVolume(Stream.Music, volume = (volume + 1) % (audio.GetStreamMaxVolume(Stream.Music) + 1), 0);
+                var resumed = new TaskCompletionSource();
+                game.Resumed += () => resumed.TrySetResult();
+                new Handler(Looper.MainLooper).Post(() => typeof(BrivaRix.Android.MainActivity).GetMethod("OnResume", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(activity, null));
+                await resumed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+                audio.SetStreamVolume(Stream.Music, volume = (volume + 1) % (audio.GetStreamMaxVolume(Stream.Music) + 1), 0);
 
                 for (var i = 0; i < 100 && !Sent(servers, "user_audio_volume_change").Any(); i++)
                     await Task.Delay(100);
