@@ -372,18 +372,8 @@ namespace Machines.Tests
             host.Game.Render();
             var balance = host.Server.Balance;
 
-            var aggregator = new EventAggregator();
-            var builder = new ContainerBuilder();
-            builder.RegisterModule<MiniGamesModule>();
-            builder.RegisterInstance(host.Game);
-            builder.RegisterInstance(host.Requests);
-            builder.RegisterInstance(aggregator).As<IEventAggregator>();
-            builder.RegisterInstance(host.GameService);
-            builder.RegisterInstance(new VideoSlotPluginTests.Host(host.Game)).As<IDispatcher>();
-            using var container = builder.Build();
-            var bonusHost = container.Resolve<BonusGameHost>();
-            var paid = new List<long>();
-            aggregator.AddListener(new Paid(paid));
+            var (bonusHost, aggregator, paid, container) = Hosted(host);
+            using var _ = container;
 
             host.OnGameThread(() => aggregator.SendMessage(new SlotEvents.OnBonus(new ReelsEngine.Awaiter<bool>(true), new MinigameStartParams { SubGameId = machine })));
             host.RunUntil(() => bonusHost.MiniGame?.GetType().Name == $"MiniGame{machine}" && host.Game.HasComponent(bonusHost.MiniGame.Scene) || host.LoggedErrors.Count > 0,
@@ -424,6 +414,30 @@ namespace Machines.Tests
             Assert.Empty(host.LoggedErrors);
         }
 
+        /// <summary>The program's mini games' module and the host of their bonuses, on the test's game and server; what the host pays.</summary>
+        private static (BonusGameHost Host, IEventAggregator Aggregator, List<long> Paid, IContainer Container) Hosted(MiniGameHost host)
+        {
+            var aggregator = new EventAggregator();
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<MiniGamesModule>();
+            builder.RegisterInstance(host.Game);
+            builder.RegisterInstance(host.Requests);
+            builder.RegisterInstance(aggregator).As<IEventAggregator>();
+            builder.RegisterInstance(host.GameService);
+            builder.RegisterInstance(new VideoSlotPluginTests.Host(host.Game)).As<IDispatcher>();
+            var container = builder.Build();
+            var paid = new List<long>();
+            aggregator.AddListener(new Paid(paid));
+            return (container.Resolve<BonusGameHost>(), aggregator, paid, container);
+        }
+
+        private const string Round = "bonus/round/";
+
+        private static string Text(string id) => $"{{\"type\": \"text\", \"properties\": {{\"Id\": \"{id}\"}}}}";
+
+        private static string Root(string machine, params string[] children) => $"{{\"root\": {{\"type\": \"scene\", \"animation\": \"{Round}actions.json\", "
+            + $"\"statemachine\": \"{Round}{machine}.json\", \"children\": [{string.Join(", ", children)}]}}}}";
+
         /// <summary>
         /// The lobby-and-rooms games' packages (V2 scenes, blank placeholders with the nodes their code looks up; each state a short step)
         /// and their configs: the lobby's three items (their picked and other states); 19's hunter's round (its items, the state its
@@ -433,10 +447,7 @@ namespace Machines.Tests
         /// </summary>
         private static (Dictionary<string, string> Files, string Config) RoomsGamePackage(int machine)
         {
-            const string Round = "bonus/round/", Win = "bonus/win/";
-            static string Text(string id) => $"{{\"type\": \"text\", \"properties\": {{\"Id\": \"{id}\"}}}}";
-            static string Root(string machine, params string[] children) => $"{{\"root\": {{\"type\": \"scene\", \"animation\": \"{Round}actions.json\", "
-                + $"\"statemachine\": \"{Round}{machine}.json\", \"children\": [{string.Join(", ", children)}]}}}}";
+            const string Win = "bonus/win/";
             static IEnumerable<string> Items(string folder) => Enumerable.Range(0, 3).Select(item => SmartMiniGameTests.Object(folder, "button", $"item{item}", "item"));
             const string Lobby = "<intro><item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/>"
                 + "<win><state state=\"picked\" value=\"0\"/></win><lose><state state=\"other\" value=\"0\"/></lose></intro>";
@@ -549,6 +560,95 @@ namespace Machines.Tests
             files["bonus/round1/configStates.xml"] = "<root><linkedState Name=\"GotoNextRound\"><paralleldata><data eventId=\"{0}\" elementId=\"{1}\"/></paralleldata>"
                 + "<paralleldata><data type=\"DynamicAction\" name=\"CreateRound\"/></paralleldata></linkedState></root>";
             return (files, "<bonus>" + Lobby + "<round><item name=\"WinPattern\" value=\"win.text\"/></round></bonus>");
+        }
+
+        /// <summary>
+        /// MiniGame17's five rounds (the professor's), opened by its machine's bonus: past its intro's play button, each round's one pick
+        /// is paid, its result shown and the items not picked revealed, and the next round's scene comes in on its transition; the fifth
+        /// round's pick plays its finale first; the win popup tells the bonus's win, which the host pays once; its back button closes it.
+        /// </summary>
+        [Fact]
+        public void The_professors_bonus_plays_its_five_rounds_to_its_win()
+        {
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            host.WritePackage(17, ProfessorsPackage());
+            host.WritePackage("game17_common", new Dictionary<string, string> { ["bonus/config.xml"] = "<bonus><intro><item name=\"ItemsCount\" value=\"3\"/>"
+                + "<item name=\"ItemPattern\" value=\"btn{0}\"/><item name=\"PrizeTextPattern\" value=\"prize{0}\"/></intro></bonus>" });
+            host.OpenBonusAsync(17, picks: 5).Wait();
+            host.Server.Configuration(17).BonusFinishedState = "CLOSED";
+            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
+            host.Game.Render();
+            var balance = host.Server.Balance;
+            var (bonusHost, aggregator, paid, container) = Hosted(host);
+            using var _ = container;
+
+            host.OnGameThread(() => aggregator.SendMessage(new SlotEvents.OnBonus(new ReelsEngine.Awaiter<bool>(true), new MinigameStartParams { SubGameId = 17 })));
+            host.RunUntil(() => bonusHost.MiniGame is MiniGame17 && host.Game.HasComponent(bonusHost.MiniGame.Scene) || host.LoggedErrors.Count > 0, "the bonus opens the professor's game");
+            Assert.Empty(host.LoggedErrors);
+            var scene = (SceneObject)bonusHost.MiniGame.Scene;
+            SmartMiniGameTests.Tap(host, scene, "playBtn");
+            foreach (var round in Enumerable.Range(0, 5))
+            {
+                // (one item a round, once the round before has gone: its scene and the next one's hold the same items)
+                host.RunUntil(() => scene.FindAllById<SceneObject>("btn0").Count == 1, "round " + (round + 1) + " is in");
+                var before = host.Server.Balance;
+                SmartMiniGameTests.Tap(host, scene, "btn" + round % 3);
+                host.RunUntil(() => host.Server.Balance > before || host.LoggedErrors.Count > 0, "round " + (round + 1) + "'s pick is paid");
+            }
+            host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("win_text") != null || host.LoggedErrors.Count > 0, "the win is shown");
+            Assert.Empty(host.LoggedErrors);
+            var won = host.Server.Balance - balance;
+            Assert.Equal(won.ToString("N0"), scene.FindById<BitmapTextSceneObject>("win_text").TextRenderer.Text);
+            SmartMiniGameTests.Tap(host, scene, "backBtn");
+            host.RunUntil(() => bonusHost.MiniGame == null, "the game closes");
+            Assert.Equal(new[] { won }, paid);
+            Assert.Empty(host.LoggedErrors);
+        }
+
+        /// <summary>
+        /// MiniGame17's package (V2 scenes, blank placeholders with the nodes its code looks up; each state a short step): its intro's
+        /// play button; its info panel (the round's level, the total, the pick's result won or lost, the items not picked revealed); its
+        /// rounds' scenes, each three items and their transitions, the professor going to the item picked, the fifth's finale in his
+        /// place, a pick's win or loss; its win popup. Names no file gives invented.
+        /// </summary>
+        private static Dictionary<string, string> ProfessorsPackage()
+        {
+            static string Holding(string node, string child) => node.Insert(node.Length - 1, $", \"children\": [{child}]");
+            static string Steps(params string[] states) => SmartMiniGameTests.StateMachine(states).Replace("\"onEnter\": \"wait\"", "\"onEnter\": \"step\"");
+            var items = Enumerable.Range(0, 3).Select(item => SmartMiniGameTests.Object(Round, "button", $"btn{item}", "item")).ToArray();
+            var picks = new[] { "win", "lose" }.SelectMany(result => Enumerable.Range(0, 3).Select(item => result + item)).ToArray();
+            var transitions = Enumerable.Range(0, 3).SelectMany(item => new[] { "transition" + item, "appearance" + item }).ToArray();
+            var files = new Dictionary<string, string>
+            {
+                ["loading/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}",
+                ["bonus/intro/scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object("bonus/intro/", "button", "playBtn")),
+                // (the rounds' scenes play "step", which holds none of their nodes' own actions: a scene's state plays its nodes' actions of that name too)
+                [Round + "actions.json"] = "{\"step\": " + SmartMiniGameTests.Actions[9..^1] + ", " + SmartMiniGameTests.Actions[1..],
+                [Round + "scenInfo.object"] = SmartMiniGameTests.Scene(new[] { SmartMiniGameTests.Object(Round, "sceneObject", "InfoPanel", "info"), Text("total_win"),
+                    Holding(SmartMiniGameTests.Object(Round, "sceneObject", "WinLevelAnim", "result"), Text("winText")), SmartMiniGameTests.Object(Round, "sceneObject", "loose_anim", "result"),
+                    SmartMiniGameTests.Object(Round, "sceneObject", "DimmedText", "dimmed") }
+                    .Concat(Enumerable.Range(0, 3).Select(item => Holding(SmartMiniGameTests.Object(Round, "sceneObject", $"dimmedResult{item}", "reveal"), Text("dimmedWinText")))).ToArray()),
+                [Round + "info.json"] = SmartMiniGameTests.StateMachine(Enumerable.Range(0, 5).Select(level => "level" + level).ToArray()),
+                [Round + "result.json"] = SmartMiniGameTests.StateMachine("clean", "start", "start_level5"),
+                [Round + "dimmed.json"] = SmartMiniGameTests.StateMachine("hide", "level0", "level4"),
+                [Round + "reveal.json"] = SmartMiniGameTests.StateMachine("hide", "win", "lose"),
+                [Round + "item.json"] = SmartMiniGameTests.StateMachine("dim"),
+                [Round + "professor.json"] = SmartMiniGameTests.StateMachine("goItem0", "goItem1", "goItem2"),
+                [Round + "level.json"] = Steps(transitions),
+                // (the fifth round's picks play the finale's action of their name)
+                [Round + "finale.json"] = picks.Aggregate(Steps(transitions.Concat(picks).ToArray()),
+                    (machine, pick) => machine.Replace($"\"{pick}\": {{\"type\": \"state\", \"onEnter\": \"step\"", $"\"{pick}\": {{\"type\": \"state\", \"onEnter\": \"{pick}\"")),
+                [Round + "finale.actions.json"] = "{" + string.Join(", ", picks.Select(pick => $"\"{pick}\": " + SmartMiniGameTests.Actions[9..^1])) + "}",
+                [Round + "scenLevel4.object"] = Root("finale", items.Append(SmartMiniGameTests.Object(Round + "finale.", "sceneObject", "finale")).ToArray()),
+                ["bonus/win/scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object("bonus/win/", "button", "backBtn"), Text("win_text"), Text("win_formula_text"),
+                    SmartMiniGameTests.Object("bonus/win/", "sceneObject", "page", "page")),
+                ["bonus/win/page.json"] = SmartMiniGameTests.StateMachine("win", "lose"),
+                ["bonus/win/actions.json"] = SmartMiniGameTests.Actions,
+            };
+            foreach (var level in Enumerable.Range(0, 4))
+                files[$"{Round}scenLevel{level}.object"] = Root("level", items.Append(SmartMiniGameTests.Object(Round, "sceneObject", "Professor", "professor")).ToArray());
+            return files;
         }
 
         private sealed class Paid(List<long> paid) : IListener<SlotEvents.UpdateUserBalance>
