@@ -1006,7 +1006,7 @@ namespace StandIns
                         // (The prize table: each prize's id, its index, coins; each pick's coins.)
                         ["bonusPrizeMessages"] = configuration.BonusPrizeTable ? new JArray(values.Select((v, i) => new JObject { ["id"] = i, ["type"] = configuration.BonusPrizeType })) : null,
                         ["bonusGamePrizes"] = configuration.BonusPrizeTable ? new JArray(state.BonusPicksMade.Select(pick => values[pick.Prize])) : null,
-                        ["zIcons"] = configuration.BonusRevealedAtEnd && !finished ? null : new JArray(values.Select((v, i) => new JObject { ["position"] = i, ["value"] = v })),
+                        ["zIcons"] = configuration.BonusRevealedAtEnd && !finished || configuration.BonusZIconsUntold ? null : new JArray(values.Select((v, i) => new JObject { ["position"] = i, ["value"] = v })),
                         ["fatures"] = new JArray(configuration.ScatterChoices.Select(c => new JObject { ["freeSpins"] = c[0], ["freeSpinsMultiplier"] = c[1] })),
                         ["amount"] = state.BonusAmount,
                         ["levelAmount"] = levelAmount,

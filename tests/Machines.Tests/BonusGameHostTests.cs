@@ -651,6 +651,86 @@ namespace Machines.Tests
             return files;
         }
 
+        /// <summary>
+        /// MiniGame3's UFOs (V1), opened by its machine's bonus: past its intro's start button, three of its nine ships picked one at a
+        /// time, each paid and exploded with its prize shown; no fuel ship is hit, so as the last is paid one of the others is shown the
+        /// fuel ship as they fly away with their prizes; the win popup tells the bonus's win, which the host pays once.
+        /// </summary>
+        [Fact]
+        public void The_ufos_bonus_plays_its_three_picks_to_its_win()
+        {
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.IVideoDecoderProvider), new DefaultVideoDecoderProvider(5 * 1024));
+            host.WritePackage(3, UfosPackage());
+            host.WritePackage("game3_common", new Dictionary<string, string>());
+            host.OpenBonusAsync(3, picks: 3).Wait();
+            // (a prize for each ship; no pick hits the fuel ship, whose neighbours the answer would tell as zIcons)
+            (host.Server.Configuration(3).BonusPrizes, host.Server.Configuration(3).BonusZIconsUntold, host.Server.Configuration(3).BonusFinishedState) = (9, true, "CLOSED");
+            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
+            host.Game.Render();
+            var balance = host.Server.Balance;
+            var (bonusHost, aggregator, paid, container) = Hosted(host);
+            using var _ = container;
+
+            host.OnGameThread(() => aggregator.SendMessage(new SlotEvents.OnBonus(new ReelsEngine.Awaiter<bool>(true), new MinigameStartParams { SubGameId = 3 })));
+            host.RunUntil(() => bonusHost.MiniGame is MiniGame3 && host.Game.HasComponent(bonusHost.MiniGame.Scene) || host.LoggedErrors.Count > 0, "the bonus opens the UFOs");
+            Assert.Empty(host.LoggedErrors);
+            var scene = (SceneObject)bonusHost.MiniGame.Scene;
+            Press(host, scene, "start.button");
+            foreach (var ship in new[] { 1, 5, 9 })
+            {
+                var before = host.Server.Balance;
+                var ufo = scene.FindById<SceneObject>($"ufo{ship}.video");
+                var touch = new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Evtero.Point(0, 0), 0);
+                host.OnGameThread(() => ufo.SendEvent(new Evtero.Events.UpEvent(touch, touch)));
+                // (its prize shown as its explosion ends)
+                var prize = scene.FindById<BitmapTextSceneObject>($"ufo{ship}selected.text");
+                host.RunUntil(() => host.Server.Balance > before && prize.TextRenderer.Text != null && prize.Visible || host.LoggedErrors.Count > 0, $"ship {ship} is paid and shown");
+                Assert.Equal((host.Server.Balance - before).ToString("N0"), prize.TextRenderer.Text);
+            }
+            host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("totalwin.text") != null || host.LoggedErrors.Count > 0, "the win is shown");
+            Assert.Empty(host.LoggedErrors);
+            var won = host.Server.Balance - balance;
+            Assert.Equal("$" + won.ToString("N0"), scene.FindById<BitmapTextSceneObject>("totalwin.text").TextRenderer.Text);
+            // (the others flown away, each with its prize, one of them the fuel ship)
+            Assert.Single(Enumerable.Range(1, 9).Where(other => scene.FindById<SceneObject>($"ufo{other}fuel.textsprite").Visible));
+            Press(host, scene, "back.button");
+            host.RunUntil(() => bonusHost.MiniGame == null, "the game closes");
+            Assert.Equal(new[] { won }, paid);
+            Assert.Empty(host.LoggedErrors);
+        }
+
+        /// <summary>
+        /// MiniGame3's package: its loading screen, its intro, its board (V1 scenes: the objects it looks up; its nine ships, their shots
+        /// and explosions, each a blank video), its win popup, its tweens (a short visible step each) and its videos (a Bink header: two
+        /// 8x8 frames at 10 a second).
+        /// </summary>
+        private static Dictionary<string, string> UfosPackage()
+        {
+            static string Scene(IEnumerable<string> objects) => "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {" + string.Join(", ", objects) + "}}";
+            static string Object(string id, string type = "placeholder", string more = "") => $"\"{id}\": {{\"type\": \"{type}\", \"parent\": \"root\", \"size\": {{\"w\": 100, \"h\": 100}}{more}}}";
+            const string Board = "bonus/round/", Video = Board + "blank.bik";
+            var board = new List<string> { Object("container"), Object("win.text", "text"), Object("text.text", "text"), Object("ufopicks.text", "text"), Object("text.textsprite") };
+            board.AddRange(Enumerable.Range(1, 3).Select(text => Object($"text{text}.textsprite")));
+            board.AddRange(Enumerable.Range(1, 9).SelectMany(ship => new[] { "ufo{0}.video", "ufoshot{0}.video", "explosion{0}.video" }.Select(id => Object(string.Format(id, ship), "video", $", \"video\": \"{Video}\""))
+                .Concat(new[] { Object($"ufo{ship}.text", "text"), Object($"ufo{ship}selected.text", "text"), Object($"ufo{ship}fuel.textsprite"), Object($"ufo{ship}fuelselected.textsprite") })));
+            var files = new Dictionary<string, string>
+            {
+                ["loading/scene.object"] = Scene(new string[0]),
+                ["bonus/intro/scene.object"] = Scene(new[] { Object("start.button", "button"), Object("number.text", "text") }),
+                [Board + "scene.object"] = Scene(board),
+                [Board + "win/scene.object"] = Scene(new[] { Object("back.button", "button"), Object("totalwin.text", "text"), Object("formula.text", "text") }),
+            };
+            foreach (var video in new[] { Video, Board + "movie.bik", Board + "ufo_explosion.bik" })
+                files[video] = "BIKi" + string.Concat(new[] { 36, 2, 0, 2, 8, 8, 10, 1, 0, 0 }.Select(value => $"{(char)value}\0\0\0"));
+            foreach (var tween in Enumerable.Range(1, 9).Select(ship => $"ufo{ship}").Append("selection"))
+            {
+                files[$"{Board}{tween}.tween"] = "{\"header\": {\"type\": \"Animation\"}, \"resource\": {\"step\": {\"iterations\": 1, \"visible\": {\"frames\": [{\"time\": 0, \"value\": true}, {\"time\": 0.05, \"value\": true}]}}}}";
+            }
+            return files;
+        }
+
         private sealed class Paid(List<long> paid) : IListener<SlotEvents.UpdateUserBalance>
         {
             public void Handle(SlotEvents.UpdateUserBalance message) => paid.Add(message.Count);

@@ -724,7 +724,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
 				SendNextQueuedSelection();
 			}
 
-			AddActivator(new ActionActivator(this._game.FramePulse,action));
+			AddActivator(new ActionActivator(this._game.FramePulse,action), true);
 		}
 		#endregion
 
