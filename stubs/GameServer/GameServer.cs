@@ -1038,6 +1038,12 @@ namespace StandIns
                         }
                     }
 
+                    if (configuration.BonusPicksRestored && (action == "Start" || action == "Play") && state.BonusPicksMade.Count > 0)
+                    {
+                        answer["icons"] = new JArray(state.BonusPicksMade.Select(pick => pick.Prize));
+                        answer["values"] = new JArray(state.BonusRoundPicks.Select(pick => pick.Prize));
+                    }
+
                     if (action == "Play" && configuration.BonusKeyPick > 0)
                     {
                         // A restore of a game with a key's second round (25's) tells the picks made before: the first round's prizes and

@@ -686,6 +686,9 @@ namespace StandIns
         /// <summary>Whether the bonus tells no zIcons at all (3's UFOs read them as a fuel ship's neighbours, which a pick of another ship has none of).</summary>
         public bool BonusZIconsUntold;
 
+        /// <summary>Whether a Start (or Play) of a bonus with picks made tells them as 3's UFOs' restore reads them: the items picked as its icons, their prizes as its values, in turn.</summary>
+        public bool BonusPicksRestored;
+
         /// <summary>
         /// Whether the pick among the scatters wins the machine's bonus game: the prizes its pick draws tell the picked scatter's
         /// as the bonus game (-1, as the selectable video slots read it), which pays nothing and leaves the bonus open for the

@@ -656,8 +656,10 @@ namespace Machines.Tests
         /// time, each paid and exploded with its prize shown; no fuel ship is hit, so as the last is paid one of the others is shown the
         /// fuel ship as they fly away with their prizes; the win popup tells the bonus's win, which the host pays once.
         /// </summary>
-        [Fact]
-        public void The_ufos_bonus_plays_its_three_picks_to_its_win()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)] // left under way at a start, its fifth ship picked before: restored, with no intro, its pick replayed, then the rest picked
+        public void The_ufos_bonus_plays_its_three_picks_to_its_win(bool restored)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -666,19 +668,30 @@ namespace Machines.Tests
             host.WritePackage("game3_common", new Dictionary<string, string>());
             host.OpenBonusAsync(3, picks: 3).Wait();
             // (a prize for each ship; no pick hits the fuel ship, whose neighbours the answer would tell as zIcons)
-            (host.Server.Configuration(3).BonusPrizes, host.Server.Configuration(3).BonusZIconsUntold, host.Server.Configuration(3).BonusFinishedState) = (9, true, "CLOSED");
+            (host.Server.Configuration(3).BonusPrizes, host.Server.Configuration(3).BonusZIconsUntold, host.Server.Configuration(3).BonusFinishedState, host.Server.Configuration(3).BonusPicksRestored) = (9, true, "CLOSED", restored);
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
             var balance = host.Server.Balance;
             var (bonusHost, aggregator, paid, container) = Hosted(host);
             using var _ = container;
 
-            host.OnGameThread(() => aggregator.SendMessage(new SlotEvents.OnBonus(new ReelsEngine.Awaiter<bool>(true), new MinigameStartParams { SubGameId = 3 })));
+            var earlier = restored ? host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(4, 3).Result.levelAmount : 0;
+
+            host.OnGameThread(() => aggregator.SendMessage(new SlotEvents.OnBonus(new ReelsEngine.Awaiter<bool>(true), new MinigameStartParams { SubGameId = 3, IsRestored = restored })));
             host.RunUntil(() => bonusHost.MiniGame is MiniGame3 && host.Game.HasComponent(bonusHost.MiniGame.Scene) || host.LoggedErrors.Count > 0, "the bonus opens the UFOs");
             Assert.Empty(host.LoggedErrors);
             var scene = (SceneObject)bonusHost.MiniGame.Scene;
-            Press(host, scene, "start.button");
-            foreach (var ship in new[] { 1, 5, 9 })
+            if (restored)
+            {
+                var replayed = scene.FindById<BitmapTextSceneObject>("ufo5selected.text");
+                host.RunUntil(() => replayed.TextRenderer.Text != null && replayed.Visible || host.LoggedErrors.Count > 0, "the earlier pick is replayed");
+                Assert.Equal(earlier.ToString("N0"), replayed.TextRenderer.Text);
+            }
+            else
+            {
+                Press(host, scene, "start.button");
+            }
+            foreach (var ship in restored ? new[] { 1, 9 } : new[] { 1, 5, 9 })
             {
                 var before = host.Server.Balance;
                 var ufo = scene.FindById<SceneObject>($"ufo{ship}.video");

@@ -376,7 +376,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
 				ufoScene.As<VideoSceneObject>().VideoPlayer.Start(0);
 			}
 
-			this.AddActivator(m_ufosActionActvtr);
+			this.AddActivator(m_ufosActionActvtr, true);
 
 			//dirty 
 			if(m_videoBig != null)
