@@ -99,7 +99,7 @@ namespace Machines.Tests
             [156] = typeof(OlderScenesSlot156Builder),
             [151] = typeof(OlderScenesSlot151Builder),
             [146] = typeof(OlderScenesSlot146Builder),
-            [177] = typeof(Slot177Builder),
+            [177] = typeof(OlderScenesSlot177Builder),
             [134] = typeof(Slot134Builder),
             [165] = typeof(Slot165Builder),
             [182] = typeof(OlderScenesSlot182Builder),
@@ -559,9 +559,12 @@ namespace Machines.Tests
                 ["slot/popups/coins/scene.object"] = "control scatter_pay show hide\ntext scatter_pay_text",
             },
             // Its wheel (its eight sectors a prize each, with their values, its start button, sounds and effect) and its coins' panel
-            // with its back button.
+            // with its back button; its jackpot panel's six counters, their wins and dimming, and its reels' platinum icons' lights.
             [177] = new Dictionary<string, string>
             {
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol jackpot\n" + string.Join("\n", Enumerable.Range(1, 6).Select(jackpot => $"control jackpot_{jackpot} @jackpot\n"
+                    + $"text text @jackpot_{jackpot}\ncontrol jackpot_{jackpot}_win default show @jackpot\ncontrol jackpot_{jackpot}_darkness default show @jackpot"))
+                    + "\n" + string.Join("\n", Enumerable.Range(0, 5).Select(reel => $"control jp_icon_{reel} on off")),
                 ["slot/popups/scatter/scene.object"] = "control root hide\ncontrol wheel\ncontrol click_sound default play\ncontrol win_sound play\ncontrol win_sparkle play\n"
                     + "control spin_effect default anim\ntext jp_value\nbutton start_button dis\n"
                     + string.Join("\n", Enumerable.Range(0, 8).Select(sector => $"control sector_{sector} coins_0 coins_1 coins_2 free_spin platinum\n"
@@ -809,6 +812,21 @@ namespace Machines.Tests
         public sealed class OlderScenesSlot182Builder : Slot182Builder
         {
             public OlderScenesSlot182Builder(ZALVETIA.Machines.Shared.ISlotConfigManager slotConfigManager) : base(slotConfigManager)
+            {
+            }
+
+            public override IGraphicsSlotParams GetSlotParameters()
+            {
+                var parameters = base.GetSlotParameters();
+                parameters.SceneVersion = ContentSystem.Scenes.SceneVersion.V2;
+                return parameters;
+            }
+        }
+
+        /// <summary>Machine 177's builder on the older scenes (V2) that its platinum icons' lights read.</summary>
+        public sealed class OlderScenesSlot177Builder : Slot177Builder
+        {
+            public OlderScenesSlot177Builder(ZALVETIA.Machines.Shared.ISlotConfigManager slotConfigManager) : base(slotConfigManager)
             {
             }
 
@@ -4294,25 +4312,29 @@ namespace Machines.Tests
         }
 
         /// <summary>
-        /// Machine 113's doubloons (13) win its jackpot: a spin that shows enough of them (the stand-in's JackpotIconsToWin, its
-        /// config's least, five: two reels of three) tells its first jackpot won (its checkpoints: ten times the total bet and the
-        /// prize pool); its counter and the doubloons play, then its popup shows the jackpot and the doubloons until its back button,
-        /// the slot is told the jackpot and the spin's win once, and the machine is back in idle.
+        /// A machine's jackpot icons win its jackpot (113's doubloons, 13): a spin that shows enough of them (the stand-in's
+        /// JackpotIconsToWin, 113's config's least, five: two reels of three) tells its first jackpot won (its checkpoints: ten
+        /// times the total bet and the prize pool); its counter and the icons play, then its popup shows the jackpot and the count
+        /// its panel gives until its back button, the slot is told the jackpot and the spin's win once, and the machine is back in
+        /// idle.
         /// </summary>
-        [Fact]
-        public async Task Slot113_doubloons_win_its_jackpot_shown_in_its_popup_and_paid_once()
+        [Theory]
+        [InlineData(113, 13, 5, "6")] // its doubloons, counted
+        [InlineData(141, 13, 4, "12")] // its doubloons over its engines' view (two reels of six), counted
+        [InlineData(151, 5, 5, "1")] // no jackpot icons of its own (its helper's): the server's icon, 5; its popup names the jackpot's id
+        [InlineData(177, 13, 6, "1")] // its platinum rapid fire icons; its popup names the jackpot's id
+        public async Task Jackpot_icons_win_the_machines_jackpot_shown_in_its_popup_and_paid_once(int machine, int icon, int jackpots, string count)
         {
-            const int machine = 113;
             using var host = RangeHost();
             var files = new Dictionary<string, string> { ["slot/popups/doubloon_jackpot/scene.object"] = "button back_button\ntext total_win_text\ntext doubloon_count" };
             void Configure(MachineConfiguration c)
             {
-                c.ProgressiveIds = Enumerable.Range(1, 5).ToList();
-                c.ProgressiveIcons = new List<int> { 13 };
+                c.ProgressiveIds = Enumerable.Range(1, jackpots).ToList();
+                c.ProgressiveIcons = new List<int> { icon };
                 c.ProgressiveMultipliers = new Dictionary<int, double> { [1] = 10 };
                 c.JackpotIconsToWin = 5;
-                c.Reels[0] = Enumerable.Repeat(13, c.Rows).ToList();
-                c.Reels[1] = Enumerable.Repeat(13, c.Rows).ToList();
+                c.Reels[0] = Enumerable.Repeat(icon, c.Rows).ToList();
+                c.Reels[1] = Enumerable.Repeat(icon, c.Rows).ToList();
             }
 
             await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
@@ -4330,7 +4352,7 @@ namespace Machines.Tests
                 Assert.True(jackpot > 10 * bet, $"the jackpot paid {jackpot:N0}");
                 string Text(string id) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetFormattedTextLine(ReelsEngine.V2ToV3Migration.GameComponentExtensions.BfSearch(popups[0], id)).Text;
                 Assert.Equal(jackpot.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture), Text("total_win_text"));
-                Assert.Equal("6", Text("doubloon_count"));
+                Assert.Equal(count, Text("doubloon_count"));
                 host.OnGameThread(back);
                 host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the machine is back in idle");
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
