@@ -50,7 +50,8 @@
 //                                    choice of free spins (lastScatterChoose); after the machine's bonus picks
 //                                    its state is Finished and it closes (a machine's two jackpot wheels
 //                                    spin in turn: MachineConfiguration.JackpotWheel, 153's prize
-//                                    wheels: PrizeWheel); /games/ID/bonus/cancel
+//                                    wheels: PrizeWheel; a wheel's drawn sector that wins a
+//                                    jackpot: WheelJackpot); /games/ID/bonus/cancel
 //                                    drops it. With no bonus open, it throws the dice of a dance
 //                                    board's chip that has a step (the selection names the chip),
 //                                    or of a board game's token that has one: the field reached
@@ -962,6 +963,11 @@ namespace StandIns
                         // (An item of extra picks, BonusExtraPickItems, pays nothing and gives them back, told as its negative count.)
                         var extraPicks = levelAmount < -1 ? -levelAmount : 0;
                         levelAmount = Math.Max(0, levelAmount);
+                        if (configuration.WheelJackpot > 0)
+                        {
+                            levelAmount = (long)(configuration.ProgressiveMultipliers.GetValueOrDefault(configuration.WheelJackpot) * TotalBet(state)) + BarSteps(configuration, state) * state.LastBet;
+                            state.BonusValues[Math.Clamp(selection, 0, state.BonusValues.Count - 1)] = -levelAmount;
+                        }
                         // (A game lost on its last pick: it wins nothing, and the prizes won before are taken back.)
                         bonusLost = configuration.BonusLost && state.BonusPicksLeft == 1 && !secondRound;
                         if (bonusLost)
@@ -994,14 +1000,16 @@ namespace StandIns
                         ["userChoices"] = configuration.BonusPrizeTable ? new JArray(state.BonusPicksMade.Select(pick => pick.Choice)) : new JArray(selection),
                         ["values"] = !configuration.BonusRoomPrizesOnItsPick ? new JArray(state.BonusSecondValues ?? values) : state.BonusRooms ? null : new JArray(state.BonusValues),
                         ["possibleWins"] = new JArray(values),
-                        // The prizes as the game's choices (a wheel's sectors), each its multiple of the line bet, and the one picked.
+                        // The prizes as the game's choices (a wheel's sectors), each its multiple of the line bet (its coins where the wheel
+                        // wins a jackpot), and the one picked.
                         // (Where the game gives re-spins, each choice reveals its count: the chosen one the scatter's spin told.)
-                        ["scatterInfos"] = new JArray(values.Select((v, i) => new JObject { ["Id"] = i, ["ProgressiveMultiplier"] = v / Math.Max(1, state.LastBet),
+                        ["scatterInfos"] = new JArray(values.Select((v, i) => new JObject { ["Id"] = i, ["ProgressiveMultiplier"] = configuration.WheelJackpot > 0 ? v : v / Math.Max(1, state.LastBet),
                             ["ReSpinCount"] = configuration.ScatterReSpins > 0 ? (i == Math.Clamp(selection, 0, values.Count - 1) ? configuration.ScatterReSpins : 1 + i % 5) : 0,
                             // (Where it is a choice of free spins, each choice's.)
                             ["FreeSpinCount"] = i < configuration.ScatterChoices.Count ? configuration.ScatterChoices[i][0] : 0 })),
                         ["choose"] = Math.Clamp(selection, 0, values.Count - 1),
                         ["progressivePrize"] = levelAmount,
+                        ["jackpotWon"] = configuration.WheelJackpot > 0 && action != "Start" && action != "Play",
                         ["icons"] = configuration.BonusPrizeTable ? new JArray(state.BonusPicksMade.Select(pick => pick.Prize)) : new JArray(values),
                         // (The prize table: each prize's id, its index, coins; each pick's coins.)
                         ["bonusPrizeMessages"] = configuration.BonusPrizeTable ? new JArray(values.Select((v, i) => new JObject { ["id"] = i, ["type"] = configuration.BonusPrizeType })) : null,

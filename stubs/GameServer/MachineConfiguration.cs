@@ -480,6 +480,13 @@ namespace StandIns
         public List<int> JackpotWheelMultipliers = new List<int>();
 
         /// <summary>
+        /// The progressive whose jackpot the sector the server draws of the machine's wheel wins (177's platinum, 6; 0: none): the
+        /// bonus's answer tells it won (jackpotWon) and its sectors' prizes in coins, the drawn one the jackpot's, negative, and
+        /// pays it: the total bet times its ProgressiveMultipliers' value and its prize pool.
+        /// </summary>
+        public int WheelJackpot;
+
+        /// <summary>
         /// When not empty, the bonus is two wheels spun in turn (153's): the first wheel's sectors, each what it wins (levelAmount):
         /// N above 0 the reels' win N times over, -N N free spins, 0 the second wheel, whose sectors (PrizeWheelJackpots) name the
         /// jackpot (its id) paid beside the reels' win, its ProgressiveMultipliers' multiple of the total bet. The reels' win is a

@@ -4360,6 +4360,56 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// Machine 177's wheel's jackpot sector (the stand-in's WheelJackpot: its platinum jackpot, 6, fifty times the total bet):
+        /// a cheat's scatters open its wheel, turned by its start button, which stops on the jackpot; its popup shows the platinum
+        /// counter's value until its back button, the scatter ends with the jackpot and the spin's win told once, and the machine is
+        /// back in idle.
+        /// </summary>
+        [Fact]
+        public async Task Slot177_wheels_jackpot_sector_wins_its_platinum_jackpot_shown_in_its_popup_and_paid_once()
+        {
+            const int machine = 177;
+            using var host = RangeHost();
+            var files = new Dictionary<string, string> { ["slot/popups/doubloon_jackpot/scene.object"] = "button back_button\ntext total_win_text\ntext doubloon_count" };
+            void Configure(MachineConfiguration c)
+            {
+                c.ProgressiveIds = Enumerable.Range(1, 6).ToList();
+                c.ProgressiveIcons = new List<int> { 13 };
+                c.ProgressiveMultipliers = new Dictionary<int, double> { [6] = 50 };
+                c.WheelJackpot = 6;
+                c.MiniGameId = 14;
+                c.ScattersForFreeSpins = 3;
+                c.FreeSpinsWon = 0;
+                c.BonusPrizes = c.BonusDrawnFrom = 8;
+                c.Reels = c.Reels.Select(strip => Enumerable.Repeat(1, strip.Count).ToList()).ToList();
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var popups = new Popups();
+                environment.EventAggregator.AddListener(popups);
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter;
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                Action start = null;
+                host.RunUntil(() => (start = FindButton(host.Game, "start_button")) != null, "the wheel's start button shows");
+                host.OnGameThread(start);
+                Action back = null;
+                host.RunUntil(() => popups.Count == 2 && (back = FindButton(host.Game, "back_button")) != null, "the jackpot's popup shows over the wheel's");
+                var jackpot = 50 * bet;
+                string Text(string id) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetFormattedTextLine(ReelsEngine.V2ToV3Migration.GameComponentExtensions.BfSearch(popups[1], id)).Text;
+                Assert.Equal(jackpot.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture), Text("total_win_text"));
+                host.OnGameThread(back);
+                var win = (long)game.ResponseWrapper.SpinResult.winAmount + jackpot;
+                Assert.Equal(GameServer.StartingBalance - bet + win, server.Balance);
+                host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id) && win.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text,
+                    "the machine is back in idle, its footer showing the jackpot and the spin's win");
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
+        }
+
+        /// <summary>
         /// Machine 182's bet change with bugs on its reels (a spin's bugs on a wild, 13, down its last reel, which stay for the next
         /// spin: the stand-in's sticky wilds after paid spins): the footer's bet increase, or its feature blast's button (the blast's
         /// bet, its second), first asks in its change-bet popup (on its jackpot popup): cancelled, the bet stays; asked again and

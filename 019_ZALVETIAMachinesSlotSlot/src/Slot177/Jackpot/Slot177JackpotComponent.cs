@@ -13,8 +13,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot177.Jackpot
     /// <summary>
     /// Machine 177's jackpot panel on the panels' framework (its helper's six jackpots, won by its rapid fire icons,
     /// dimmed in free spins). Its wheel's jackpot sector wins the platinum jackpot (BonusJackpotWin): the item shows for
-    /// the config's shift duration, then its popup, and the scatter ends with its counter's value paid beside the
-    /// spin's win.
+    /// the config's shift duration, then its popup, and the scatter ends with its counter's value paid (the footer showing
+    /// it with the spin's win).
     /// </summary>
     internal class Slot177JackpotComponent : BaseSingleEngineJackpotPanelComponent, IListener<BonusEndEvents.BonusJackpotWin>
     {
@@ -64,7 +64,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot177.Jackpot
             var response = GameStateMachine.Scatter.CurrentResponse;
             response.IsScatter = false;
             response.ScatterType = null;
-            MachineEnvironment.EventAggregator.SendMessageAsync(new SlotEvents.Win(item.WinAmount + response.WinAmount, 0));
+            // (The spin's win was told as its reels stopped: the slot is told the jackpot, the footer shows both.)
+            MachineEnvironment.EventAggregator.SendMessageAsync(new SlotEvents.Win(item.WinAmount, 0));
+            MachineEnvironment.Footer?.SetWin(item.WinAmount + response.WinAmount);
             MachineEnvironment.EventAggregator.SendMessage<SlotEvents.BonusFinished>();
             MachineEnvironment.EventAggregator.SendMessageAsync<SlotEvents.PopupIsClosed>();
             GameStateMachine.Resume();

@@ -5,7 +5,7 @@ namespace ZALVETIA.Machines.Slot.ReelNetAPI.Providers
 {
     /// <summary>
     /// Turns the server's answer to a scatter selection into the reels engine's scatter response: what
-    /// each choice would have won, the choices, the one chosen and its prize, and the total win.
+    /// each choice would have won, the choices, the one chosen and its prize, whether it won the jackpot, and the total win.
     /// </summary>
     public class ScatterGameResponseProvider : IProvider<ScatterMiniGameMessage, ScatterResponse>
     {
@@ -22,6 +22,7 @@ namespace ZALVETIA.Machines.Slot.ReelNetAPI.Providers
             target.ScatterInfos = source.scatterInfos;
             target.Choose = source.choose;
             target.ProgressivePrize = source.progressivePrize;
+            target.JackpotWon = source.jackpotWon;
             target.TotalWin = source.totalWin;
         }
     }
