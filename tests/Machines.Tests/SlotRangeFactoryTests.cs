@@ -4316,25 +4316,28 @@ namespace Machines.Tests
         /// JackpotIconsToWin, 113's config's least, five: two reels of three) tells its first jackpot won (its checkpoints: ten
         /// times the total bet and the prize pool); its counter and the icons play, then its popup shows the jackpot and the count
         /// its panel gives until its back button, the slot is told the jackpot and the spin's win once, and the machine is back in
-        /// idle.
+        /// idle, its footer showing both.
         /// </summary>
         [Theory]
-        [InlineData(113, 13, 5, "6")] // its doubloons, counted
-        [InlineData(141, 13, 4, "12")] // its doubloons over its engines' view (two reels of six), counted
-        [InlineData(151, 5, 5, "1")] // no jackpot icons of its own (its helper's): the server's icon, 5; its popup names the jackpot's id
-        [InlineData(177, 13, 6, "1")] // its platinum rapid fire icons; its popup names the jackpot's id
-        public async Task Jackpot_icons_win_the_machines_jackpot_shown_in_its_popup_and_paid_once(int machine, int icon, int jackpots, string count)
+        [InlineData(113, 13, 5, 2, "6")] // its doubloons, counted
+        [InlineData(141, 13, 4, 2, "12")] // its doubloons over its engines' view (two reels of six), counted
+        [InlineData(151, 5, 5, 3, "1")] // no jackpot icons of its own (its helper's): the server's icon, 5, on three reels, its lines' big (or mega) win too; its popup names the jackpot's id
+        [InlineData(177, 13, 6, 2, "1")] // its platinum rapid fire icons; its popup names the jackpot's id
+        public async Task Jackpot_icons_win_the_machines_jackpot_shown_in_its_popup_and_paid_once(int machine, int icon, int jackpots, int reels, string count)
         {
             using var host = RangeHost();
-            var files = new Dictionary<string, string> { ["slot/popups/doubloon_jackpot/scene.object"] = "button back_button\ntext total_win_text\ntext doubloon_count" };
+            var files = new Dictionary<string, string> { ["slot/popups/doubloon_jackpot/scene.object"] = "button back_button\ntext total_win_text\ntext doubloon_count",
+                ["slot/popups/bigwin/scene.object"] = "control root show", ["slot/popups/megawin/scene.object"] = "control root show" };
             void Configure(MachineConfiguration c)
             {
                 c.ProgressiveIds = Enumerable.Range(1, jackpots).ToList();
                 c.ProgressiveIcons = new List<int> { icon };
                 c.ProgressiveMultipliers = new Dictionary<int, double> { [1] = 10 };
                 c.JackpotIconsToWin = 5;
-                c.Reels[0] = Enumerable.Repeat(icon, c.Rows).ToList();
-                c.Reels[1] = Enumerable.Repeat(icon, c.Rows).ToList();
+                for (var reel = 0; reel < reels; reel++)
+                {
+                    c.Reels[reel] = Enumerable.Repeat(icon, c.Rows).ToList();
+                }
             }
 
             await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
@@ -4354,7 +4357,8 @@ namespace Machines.Tests
                 Assert.Equal(jackpot.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture), Text("total_win_text"));
                 Assert.Equal(count, Text("doubloon_count"));
                 host.OnGameThread(back);
-                host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the machine is back in idle");
+                host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id) && (jackpot + win).ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text,
+                    "the machine is back in idle, its footer showing the jackpot and the spin's win");
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
             });
         }

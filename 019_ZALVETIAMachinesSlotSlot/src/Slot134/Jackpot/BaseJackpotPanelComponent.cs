@@ -332,7 +332,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot134.Jackpot
 
         /// <summary>
         /// After the spin, a won jackpot: its icons and item show (its counter reaching its value soon) for the win
-        /// animation's time, then its popup, and the jackpot's win is reported with the spin's.
+        /// animation's time, then its popup, and the jackpot's win is reported, the footer showing it with the spin's.
         /// </summary>
         public virtual async void Run(Awaiter<bool> awaiter)
         {
@@ -377,7 +377,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot134.Jackpot
             ShowDarkness(false);
             UpdateJackpots(false);
             StartJackpotPanelAnimations();
-            MachineEnvironment.EventAggregator.SendMessage(new Win(winItem.WinAmount + spinResponse.WinAmount, 0));
+            // (The spin's win was told as its reels stopped: the slot is told the jackpot, the footer shows both.)
+            MachineEnvironment.EventAggregator.SendMessage(new Win(winItem.WinAmount, 0));
+            MachineEnvironment.Footer?.SetWin(winItem.WinAmount + spinResponse.WinAmount);
             if (!spinResponse.IsScatter && !spinResponse.IsBonus)
             {
                 MachineEnvironment.EventAggregator.SendMessage<PopupIsClosed>();
