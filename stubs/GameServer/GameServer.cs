@@ -912,7 +912,7 @@ namespace StandIns
                     var bonusGameWon = false;
                     var bonusLost = false;
                     long levelAmount = 0;
-                    List<long> rooms = null;
+                    List<long> rooms = null, dice = null;
                     // Start (or Play, a restore) tells the bonus as it stands; a selection picks.
                     if (action != "Start" && action != "Play")
                     {
@@ -934,8 +934,14 @@ namespace StandIns
                             state.BonusRooms = false;
                             rooms = state.RoomPicks = state.BonusValues;
                             state.BonusPicksLeft = (int)levelAmount + (configuration.BonusRoomEndsOnItsPicks ? 1 : 2);
-                            state.BonusValues = BonusPrizes(configuration, state, configuration.BonusPrizes);
+                            state.BonusValues = BonusPrizes(configuration, state, configuration.BonusRoomDice > 0 ? 5 * configuration.BonusRoomDice + 1 : configuration.BonusPrizes);
                             levelAmount = 0;
+                        }
+                        else if (configuration.BonusRoomDice > 0 && selection < 0)
+                        {
+                            // (No item picked, the room's button: its dice thrown pay the room's prize at their faces' sum, less one a die.)
+                            dice = Enumerable.Range(0, configuration.BonusRoomDice).Select(_ => (long)_random.Next(1, 7)).ToList();
+                            levelAmount = state.BonusValues[(int)dice.Sum() - dice.Count];
                         }
                         if (pickBonus)
                         {
@@ -1010,7 +1016,7 @@ namespace StandIns
                         ["choose"] = Math.Clamp(selection, 0, values.Count - 1),
                         ["progressivePrize"] = levelAmount,
                         ["jackpotWon"] = configuration.WheelJackpot > 0 && action != "Start" && action != "Play",
-                        ["icons"] = configuration.BonusPrizeTable ? new JArray(state.BonusPicksMade.Select(pick => pick.Prize)) : new JArray(values),
+                        ["icons"] = configuration.BonusPrizeTable ? new JArray(state.BonusPicksMade.Select(pick => pick.Prize)) : new JArray(dice ?? values),
                         // (The prize table: each prize's id, its index, coins; each pick's coins.)
                         ["bonusPrizeMessages"] = configuration.BonusPrizeTable ? new JArray(values.Select((v, i) => new JObject { ["id"] = i, ["type"] = configuration.BonusPrizeType })) : null,
                         ["bonusGamePrizes"] = configuration.BonusPrizeTable ? new JArray(state.BonusPicksMade.Select(pick => values[pick.Prize])) : null,

@@ -720,6 +720,12 @@ namespace StandIns
         public bool BonusRoomPrizesOnItsPick;
 
         /// <summary>
+        /// When not 0: a room's pick of no item (-1, the room's button: 16's dice and its paytable's wheel) throws this many dice, their
+        /// faces (1 to 6) told as its icons, and wins the room's prize at their sum less one a die (its rooms' prizes one a sum).
+        /// </summary>
+        public int BonusRoomDice;
+
+        /// <summary>
         /// When not 0: ScattersForFreeSpins or more of this icon anywhere win the FreeSpinsWon free spins, not the scatters, told
         /// as a scatter line of their own (the selectable video slots' free spins icon, whose line their pick round leaves out
         /// and whose free spins follow it); the FreeSpin cheat shows it on the second row beside the scatters.

@@ -353,8 +353,10 @@ namespace Machines.Tests
         [InlineData(34, "item")] // the cats (the mice they let go, the room's fails), each win played by its executor, the items not picked dimmed at its end
         [InlineData(32, "item")] // the room's scene of its own (the room's picks, counted down), each win played by its executor, the items not picked revealed at its end
         [InlineData(16, "item")] // the middle room (the lobby's second item): its picks (the room's picks) each rank the room's prizes, shown and flipped back
+        [InlineData(16, "button", 0)] // the first room: each throw of its dice (its button) wins its paytable's entry of their faces' sum
+        [InlineData(16, "item", 2)] // the last room: each pick of a place, then its button, spins its paytable's wheel to the answer's prize
         [InlineData(31, "item")] // no lobby: past its intro, one round whose picks (its first the lobby's tap) climb its ladder's steps, the last step won showing its winner's scene
-        public void An_older_bonus_plays_its_lobby_and_the_picked_rooms_round_to_its_win(int machine, string pick)
+        public void An_older_bonus_plays_its_lobby_and_the_picked_rooms_round_to_its_win(int machine, string pick, int room = 1)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -366,8 +368,9 @@ namespace Machines.Tests
             var configuration = host.Server.Configuration(machine);
             (configuration.BonusRoomPicks, configuration.BonusPrizes, configuration.BonusFinishedState) = (machine is 40 or 32 or 16 ? 2 : machine == 31 ? 0 : 1, 3, "CLOSED");
             // (19's items' prizes told as its end reveals them: a start that tells them is a bonus under way; 40's and 32's rooms end on their picks)
-            // (16's start tells no prizes, its room's pick the room's)
+            // (16's start tells no prizes, its room's pick the room's; its first and last rooms' button throws two dice, the room's prizes one a sum)
             (configuration.BonusRevealedAtEnd, configuration.BonusRoomEndsOnItsPicks, configuration.BonusRoomPrizesOnItsPick) = (machine is 19 or 16, machine is 40 or 32 or 16, machine == 16);
+            configuration.BonusRoomDice = machine == 16 && room != 1 ? 2 : 0;
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
             var balance = host.Server.Balance;
@@ -383,13 +386,13 @@ namespace Machines.Tests
             // (31's intro popup first: its play button)
             if (machine == 31)
                 SmartMiniGameTests.Tap(host, scene, "playBtn");
-            SmartMiniGameTests.Tap(host, scene, "item1");
+            SmartMiniGameTests.Tap(host, scene, $"item{room}");
             // The room's picks, each once it can be touched (40's presents as they fall), until the win shows.
             Evtero.Scene.V2.Widgets.Button target = null;
             // (16's room takes its next pick once all its items are back up, each touchable as its own flip ends: one tapped before the
             // others are up leaves them touchable as that pick goes, and its last pick's answer finds them so)
             bool Next() => (target = scene.FindByType<Evtero.Scene.V2.Widgets.Button>().FirstOrDefault(button => button.Id.StartsWith(pick) && button.Visible
-                && button.IsTouchable && button != scene.FindById<SceneObject>("item1") && (machine != 16 || button.Parent.Children.OfType<Evtero.Scene.V2.Widgets.Button>().All(item => item.IsTouchable)))) != null;
+                && button.IsTouchable && button != scene.FindById<SceneObject>($"item{room}") && (machine != 16 || button.Parent.Children.OfType<Evtero.Scene.V2.Widgets.Button>().All(item => item.IsTouchable || !item.Id.StartsWith(pick))))) != null;
             static string State(SceneObject item) => item.StateMachine?.GetActiveStates().FirstOrDefault()?.Id;
             while (scene.FindById<SceneObject>("back.button") == null)
             {
@@ -397,6 +400,12 @@ namespace Machines.Tests
                 Assert.Empty(host.LoggedErrors);
                 if (target == null)
                     break;
+                // (16's wheel: a place picked, then its button)
+                if (room == 2)
+                {
+                    SmartMiniGameTests.Tap(host, scene, target.Id);
+                    target = scene.FindById<Evtero.Scene.V2.Widgets.Button>("button0");
+                }
                 var (before, state) = (host.Server.Balance, State(target));
                 SmartMiniGameTests.Tap(host, (SceneObject)target.Parent, target.Id);
                 // (paid, and its answer heard: the picked item plays it, where it has states)
@@ -443,7 +452,7 @@ namespace Machines.Tests
         /// and their configs: the lobby's three items (their picked and other states); 19's hunter's round (its items, the state its
         /// picks play, the hunter's levels, its fails' counter: f{max}_{fails}); 40's presents (their boxes' falls) and their prizes,
         /// on the lobby's scene, which its executor's CreateRound hands them; 32's rooms (their items' wins); 31's one round (its intro, its
-        /// ladder's steps, its executor's contexts); 16's middle room (its items' rank states); the win popup. Names no file gives invented.
+        /// ladder's steps, its executor's contexts); 16's middle room (its items' rank states) and its first and last rooms (their dice or places, button, coins left and paytable); the win popup. Names no file gives invented.
         /// </summary>
         private static (Dictionary<string, string> Files, string Config) RoomsGamePackage(int machine)
         {
@@ -495,12 +504,37 @@ namespace Machines.Tests
                 var ranks = Enumerable.Range(1, 3).Select(rank => "_" + rank).ToArray();
                 // (each of its items' states plays an action of its own: it chains its states on their actions' ends)
                 var states = ranks.Select(rank => "win" + rank).Concat(ranks.Select(rank => "lose" + rank)).Concat(new[] { "result_shine", "show_result_win", "show_result_lose", "back", "up" }).ToArray();
-                files[Room + "item.json"] = states.Prepend("idle").Aggregate(SmartMiniGameTests.StateMachine(states), (json, state) => json.Replace($"\"{state}\": {{\"type\": \"state\", \"onEnter\": \"wait\"", $"\"{state}\": {{\"type\": \"state\", \"onEnter\": \"{state}\""));
+                static string Own(params string[] states) => states.Prepend("idle").Aggregate(SmartMiniGameTests.StateMachine(states), (json, state) => json.Replace($"\"{state}\": {{\"type\": \"state\", \"onEnter\": \"wait\"", $"\"{state}\": {{\"type\": \"state\", \"onEnter\": \"{state}\""));
+                static string Actions(IEnumerable<string> states) => "{" + string.Join(", ", states.Prepend("idle").Prepend("wait").Distinct().Select(action => SmartMiniGameTests.Actions[1..^1].Replace("\"wait\"", $"\"{action}\""))) + "}";
+                files[Room + "item.json"] = Own(states);
                 files[Room + "coins_all.json"] = SmartMiniGameTests.StateMachine("coins_1", "coins_2", "coins_3");
                 files[Room + "shine_ways.json"] = SmartMiniGameTests.StateMachine("shine_0", "shine_1", "shine_2", "default");
                 files[Room + "paytable.json"] = SmartMiniGameTests.StateMachine(ranks.Select(rank => "win" + rank).ToArray());
-                files[Room + "actions.json"] = "{" + string.Join(", ", states.Prepend("idle").Prepend("wait").Select(action => SmartMiniGameTests.Actions[1..^1].Replace("\"wait\"", $"\"{action}\""))) + "}";
-                return (files, "<bonus>" + Lobby + "<round2><item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/>"
+                files[Room + "actions.json"] = Actions(states);
+                // (its first and last rooms: the dice, whose faces' sum picks their paytable's entry, and the places about its paytable's wheel; each
+                // room its button, its coins left, its paytable (its entries' texts) and its states, each state its own action)
+                var rooms = "";
+                foreach (var (round, items, item, itemStates, paytable) in new[] { ("round1", 2, "dice", new[] { "roll" }.Concat(Enumerable.Range(1, 6).Select(face => $"face{face}")).ToArray(),
+                    new[] { "default" }.Concat(Enumerable.Range(2, 11).Select(sum => $"sum{sum}")).ToArray()), ("round3", 3, "item", new[] { "up", "pick", "win" },
+                    new[] { "acceleration", "roll" }.Concat(Enumerable.Range(0, 11).Select(entry => $"p{entry}")).ToArray()) })
+                {
+                    var folder = $"bonus/{round}/";
+                    var entries = paytable.Where(state => state.Any(char.IsDigit)).ToArray();
+                    files[folder + "scene.object"] = SmartMiniGameTests.Scene(Enumerable.Range(0, items).Select(i => SmartMiniGameTests.Object(folder, item == "dice" ? "sceneObject" : "button", $"{item}{i}", item))
+                        .Append(SmartMiniGameTests.Object(folder, "button", "button0", "button")).Append(Text("win.text"))
+                        .Append(SmartMiniGameTests.Object(folder, "sceneObject", "coins", "coins")[..^1] + $", \"children\": [{string.Join(", ", Enumerable.Range(0, 3).Select(coin => SmartMiniGameTests.Object(folder, "sceneObject", $"coin{coin}")))}]}}")
+                        .Append(SmartMiniGameTests.Object(folder, "sceneObject", "paytable", "paytable")[..^1] + $", \"children\": [{string.Join(", ", entries.Append("winBig").Select(Text))}]}}").ToArray());
+                    var coins = new[] { "coins_1", "coins_2", "coins_3" };
+                    (files[folder + item + ".json"], files[folder + "button.json"], files[folder + "coins.json"], files[folder + "paytable.json"]) = (Own(itemStates), Own("up", "dis"), Own(coins), Own(paytable));
+                    files[folder + "actions.json"] = Actions(itemStates.Concat(paytable).Concat(coins).Append("up").Append("dis"));
+                    rooms += $"<{round}><item name=\"ItemsCount\" value=\"{items}\"/><item name=\"ItemPattern\" value=\"{item}{{0}}\"/><item name=\"WinPattern\" value=\"win.text\"/>"
+                        + "<item name=\"ServerItemPattern\" value=\"button{0}\"/><item name=\"ServerItemCount\" value=\"1\"/><item name=\"LeftObjectContainerPattern\" value=\"coins\"/>"
+                        + "<item name=\"LeftObjectPattern\" value=\"coin{0}\"/><item name=\"ItemSelectedAnimationPattern\" value=\"coins_{0}\"/>"
+                        + (item == "dice" ? "<item name=\"ServerState\" value=\"roll\"/><win>" + string.Concat(Enumerable.Range(1, 6).Select(face => $"<state state=\"face{face}\" value=\"{face}\"/>")) + "</win>"
+                            : "<default><state state=\"pick\" value=\"0\"/></default><win><state state=\"win\" value=\"0\"/></win>")
+                        + "<paytable stateContainer=\"paytable\" textContainer=\"paytable\">" + string.Concat(entries.Select(entry => $"<state state=\"{entry}\" value=\"0\"/>")) + $"</paytable></{round}>";
+                }
+                return (files, "<bonus>" + Lobby + rooms + "<round2><item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/>"
                     + "<item name=\"PrizePattern\" value=\"paytable\"/><item name=\"WinPattern\" value=\"win.text\"/>"
                     + "<win>" + string.Concat(ranks.Select(rank => $"<state state=\"win{rank}\" value=\"0\"/>")) + "</win>"
                     + "<lose>" + string.Concat(ranks.Select(rank => $"<state state=\"lose{rank}\" value=\"0\"/>")) + "</lose></round2></bonus>");

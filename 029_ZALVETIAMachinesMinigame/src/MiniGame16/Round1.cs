@@ -110,6 +110,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame16
 				}
 				else
 				{
+					m_sendToServerButton.IsTouchable = true;
 					m_sendToServerButton.StateMachine.SendEvent(new ParamEvent<string>("up"));
 				}
 				SoundManager.Play("coins_win");

@@ -57,6 +57,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame16
 
                 SoundManager.Play("pre_item3_selected", false);
 
+                m_sendToServerButton.SetIsTouchable(true);
                 m_sendToServerButton.GetStateMachine().SendEvent(new ParamEvent<string>("up"));
             };
 
