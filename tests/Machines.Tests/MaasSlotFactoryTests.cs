@@ -551,6 +551,8 @@ namespace Machines.Tests
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             Assert.True(machine.ActiveStateIs("Idle"));
             var start = game.ResponseWrapper.REStartGameResponse;
+            var gems = -1;
+            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => gems = machine.GetStop().CurrentResponse.ViewReels.Sum(reel => reel.Count(icon => icon == 10));
 
             // A spin goes through its start and stop actions to its regular engine's reels, which stop on the answer (as its random
             // feature turned it); the machine is idle again, the server's balance less the bet and plus the win, a mega win (from 25
@@ -560,7 +562,7 @@ namespace Machines.Tests
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => (overlays = System.Math.Max(overlays, holder.Children.Count)) + (flights = System.Math.Max(flights, flyHolder.Children.Count)) >= 0
                 && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && ended() == 1
-                && flyHolder.Children.Count == 0 && flights == machine.GetStop().CurrentResponse.ViewReels.Sum(reel => reel.Count(icon => icon == 10)), "the spin ends");
+                && flyHolder.Children.Count == 0 && flights == gems, "the spin ends");
             var spin = machine.GetStop().CurrentResponse;
             for (var reel = 0; reel < 6; reel++)
             {
@@ -582,8 +584,8 @@ namespace Machines.Tests
             Assert.Equal(randomFeature == 3 ? 3 : 0, spin.ViewReels.Sum(reel => reel.Count(icon => icon == 11)));
             if (randomFeature == 1)
                 Assert.Equal(new[] { 12, 13, 13, 13, 13 }, spin.ViewReels[5]);
-            // (each gem shown flown to its target, which its first hits)
-            Assert.Equal((spin.ViewReels.Sum(reel => reel.Count(icon => icon == 10)), System.Math.Min(1, flights)), (flights, hits));
+            // (each gem shown flown to its target, which its first hits: the answer's scatters as it came, the full reel wilds turning a reel's after its gem flew)
+            Assert.Equal((gems, System.Math.Min(1, flights)), (flights, hits));
             if (randomFeature == 5)
                 Assert.All(spin.ViewReels.Take(4).SelectMany(reel => reel), icon => Assert.Equal(7, icon));
         }
