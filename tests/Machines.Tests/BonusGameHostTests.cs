@@ -87,20 +87,14 @@ namespace Machines.Tests
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
 
-            var aggregator = new EventAggregator();
-            var builder = new ContainerBuilder();
-            builder.RegisterModule<MiniGamesModule>();
-            // The older video slots registered by their own type, as the program's machines' module registers them.
-            builder.RegisterType<VideoSlotPlugin>().ExternallyOwned();
-            builder.RegisterInstance(host.Game);
-            builder.RegisterInstance(host.Requests);
-            builder.RegisterInstance(aggregator).As<IEventAggregator>();
-            builder.RegisterInstance(new GameService(server.Url, () => new HttpClient())).As<IGameService>();
-            builder.RegisterInstance(new VideoSlotPluginTests.Host(host.Game)).As<IDispatcher>();
-            builder.RegisterInstance(new UserSettings(new SmartMiniGameTests.Settings()));
-            builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() });
-            using var container = builder.Build();
-            var bonusHost = container.Resolve<BonusGameHost>();
+            var (bonusHost, aggregator, _, container) = Hosted(host, new GameService(server.Url, () => new HttpClient()), builder =>
+            {
+                // The older video slots registered by their own type, as the program's machines' module registers them.
+                builder.RegisterType<VideoSlotPlugin>().ExternallyOwned();
+                builder.RegisterInstance(new UserSettings(new SmartMiniGameTests.Settings()));
+                builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() });
+            });
+            using var _ = container;
             var plugin = container.Resolve<VideoSlotPlugin>(new TypedParameter(typeof(int), 18), new TypedParameter(typeof(bool), false),
                 new TypedParameter(typeof(IUiControlFactory), new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, "game18"))));
             var finished = new Finished();
@@ -144,20 +138,14 @@ namespace Machines.Tests
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
 
-            var aggregator = new EventAggregator();
-            var builder = new ContainerBuilder();
-            builder.RegisterModule<MiniGamesModule>();
-            // Its video slot by its own type, as the program's machines' module registers it (VideoSlot56Hockey, found by its number).
-            builder.RegisterType<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot56Hockey>().ExternallyOwned();
-            builder.RegisterInstance(host.Game);
-            builder.RegisterInstance(host.Requests);
-            builder.RegisterInstance(aggregator).As<IEventAggregator>();
-            builder.RegisterInstance(new GameService(server.Url, () => new HttpClient())).As<IGameService>();
-            builder.RegisterInstance(new VideoSlotPluginTests.Host(host.Game)).As<IDispatcher>();
-            builder.RegisterInstance(new UserSettings(new SmartMiniGameTests.Settings()));
-            builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() });
-            using var container = builder.Build();
-            var bonusHost = container.Resolve<BonusGameHost>();
+            var (bonusHost, aggregator, _, container) = Hosted(host, new GameService(server.Url, () => new HttpClient()), builder =>
+            {
+                // Its video slot by its own type, as the program's machines' module registers it (VideoSlot56Hockey, found by its number).
+                builder.RegisterType<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot56Hockey>().ExternallyOwned();
+                builder.RegisterInstance(new UserSettings(new SmartMiniGameTests.Settings()));
+                builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() });
+            });
+            using var _ = container;
             var plugin = container.Resolve<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot56Hockey>(new TypedParameter(typeof(IUiControlFactory),
                 new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, "game56"))));
             var finished = new Finished();
@@ -212,19 +200,13 @@ namespace Machines.Tests
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
 
-            var aggregator = new EventAggregator();
-            var builder = new ContainerBuilder();
-            builder.RegisterModule<MiniGamesModule>();
-            builder.RegisterType<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot30>().ExternallyOwned();
-            builder.RegisterInstance(host.Game);
-            builder.RegisterInstance(host.Requests);
-            builder.RegisterInstance(aggregator).As<IEventAggregator>();
-            builder.RegisterInstance(new GameService(server.Url, () => new HttpClient())).As<IGameService>();
-            builder.RegisterInstance(new VideoSlotPluginTests.Host(host.Game)).As<IDispatcher>();
-            builder.RegisterInstance(new UserSettings(new SmartMiniGameTests.Settings()));
-            builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() });
-            using var container = builder.Build();
-            var bonusHost = container.Resolve<BonusGameHost>();
+            var (bonusHost, aggregator, _, container) = Hosted(host, new GameService(server.Url, () => new HttpClient()), builder =>
+            {
+                builder.RegisterType<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot30>().ExternallyOwned();
+                builder.RegisterInstance(new UserSettings(new SmartMiniGameTests.Settings()));
+                builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() });
+            });
+            using var _ = container;
             var plugin = container.Resolve<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot30>(new TypedParameter(typeof(IUiControlFactory),
                 new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, "game30"))));
             var finished = new Finished();
@@ -264,21 +246,15 @@ namespace Machines.Tests
             host.Game.Render();
             var balance = host.Server.Balance;
 
-            var aggregator = new EventAggregator();
-            var builder = new ContainerBuilder();
-            builder.RegisterModule<MiniGamesModule>();
-            // The player's picture, as the program's machines' module registers it.
-            builder.RegisterType<UserAvatarLoader>().As<IUserAvatarLoader>();
-            builder.RegisterInstance(host.Game);
-            builder.RegisterInstance(host.Requests);
-            builder.RegisterInstance(aggregator).As<IEventAggregator>();
-            builder.RegisterInstance(host.GameService);
-            builder.RegisterInstance(new VideoSlotPluginTests.Host(host.Game)).As<IDispatcher>();
-            var session = new GameSession { SessionInfo = new SessionInfo() };
-            session.UserInfo.FirstName = "Alexandrina";
-            builder.RegisterInstance(session);
-            using var container = builder.Build();
-            var bonusHost = container.Resolve<BonusGameHost>();
+            var (bonusHost, aggregator, _, container) = Hosted(host, register: builder =>
+            {
+                // The player's picture, as the program's machines' module registers it.
+                builder.RegisterType<UserAvatarLoader>().As<IUserAvatarLoader>();
+                var session = new GameSession { SessionInfo = new SessionInfo() };
+                session.UserInfo.FirstName = "Alexandrina";
+                builder.RegisterInstance(session);
+            });
+            using var _ = container;
 
             // The machine asks for its bonus: the cards game opens on the game.
             host.OnGameThread(() => aggregator.SendMessage(new SlotEvents.OnBonus(new ReelsEngine.Awaiter<bool>(true), new MinigameStartParams { SubGameId = 7 })));
@@ -311,17 +287,8 @@ namespace Machines.Tests
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
 
-            var aggregator = new EventAggregator();
-            var builder = new ContainerBuilder();
-            builder.RegisterModule<MiniGamesModule>();
-            builder.RegisterInstance(host.Game);
-            builder.RegisterInstance(host.Requests);
-            builder.RegisterInstance(aggregator).As<IEventAggregator>();
-            builder.RegisterInstance(host.GameService);
-            builder.RegisterInstance(new VideoSlotPluginTests.Host(host.Game)).As<IDispatcher>();
-            builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() });
-            using var container = builder.Build();
-            var bonusHost = container.Resolve<BonusGameHost>();
+            var (bonusHost, aggregator, _, container) = Hosted(host, register: builder => builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() }));
+            using var _ = container;
 
             // The bonus opens the photo game on its photos (the server's bonus tells its prizes) under its intro; past it, the last
             // pick's photo reveals its prize.
@@ -423,8 +390,10 @@ namespace Machines.Tests
             Assert.Empty(host.LoggedErrors);
         }
 
-        /// <summary>The program's mini games' module and the host of their bonuses, on the test's game and server; what the host pays.</summary>
-        private static (BonusGameHost Host, IEventAggregator Aggregator, List<long> Paid, IContainer Container) Hosted(MiniGameHost host)
+        /// <summary>The program's mini games' module and the host of their bonuses, on the test's game and server (or the service given),
+        /// with what the test registers beside them; what the host pays.</summary>
+        private static (BonusGameHost Host, IEventAggregator Aggregator, List<long> Paid, IContainer Container) Hosted(MiniGameHost host,
+            IGameService service = null, System.Action<ContainerBuilder> register = null)
         {
             var aggregator = new EventAggregator();
             var builder = new ContainerBuilder();
@@ -432,8 +401,9 @@ namespace Machines.Tests
             builder.RegisterInstance(host.Game);
             builder.RegisterInstance(host.Requests);
             builder.RegisterInstance(aggregator).As<IEventAggregator>();
-            builder.RegisterInstance(host.GameService);
+            builder.RegisterInstance(service ?? host.GameService);
             builder.RegisterInstance(new VideoSlotPluginTests.Host(host.Game)).As<IDispatcher>();
+            register?.Invoke(builder);
             var container = builder.Build();
             var paid = new List<long>();
             aggregator.AddListener(new Paid(paid));
