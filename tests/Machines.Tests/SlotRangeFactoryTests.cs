@@ -1884,8 +1884,7 @@ namespace Machines.Tests
             await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
             {
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
-                using var container = BonusGamesContainer(host, environment, server);
-                var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                using var bonusHost = new BonusHost(host, environment, server);
                 var starts = new BonusStarts();
                 environment.EventAggregator.AddListener(starts);
                 environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
@@ -1954,14 +1953,7 @@ namespace Machines.Tests
                 var first = machine is 91 or 105 ? (await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start)).icons.IndexOf(-2) : 0;
                 await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(first, machine);
             }
-            IContainer container = null;
-            ZALVETIA.Machines.Minigame.BonusGameHost bonusHost = null;
-            Func<bool> Loading(GameServer server, IEventAggregator events)
-            {
-                container = BonusGamesContainer(host, events, server);
-                bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
-                return () => bonusHost.MiniGame != null;
-            }
+            using var bonusHost = new BonusHost(host);
             // (156's popups, one a tier from the highest, each its own scene; the others' one.)
             var popups = Enumerable.Range(1, machine == 156 ? 4 : 1).Select(popup => $"<Round name=\"win{popup}\" type=\"Popup\" scene=\"bonus/win{popup}.object\" isFinalRound=\"true\"><Components>"
                 + "<Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"collect\" count=\"1\"/></Component></Components></Round>").ToList();
@@ -2021,77 +2013,65 @@ namespace Machines.Tests
                 }
             }
 
-            try
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null, restored ? Played : null, Loading: restored ? bonusHost.Make : null), (server, game, bet) =>
             {
-                await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null, restored ? Played : null, Loading: restored ? Loading : null), (server, game, bet) =>
-                {
-                    var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
-                    var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
-                    if (!restored)
-                    {
-                        container = BonusGamesContainer(host, environment, server);
-                        bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
-                        environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
-                        host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-                    }
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                if (!restored)
+                    bonusHost.Spin(game, server);
 
-                    host.RunUntil(() => bonusHost.MiniGame?.GetType().Name == "MiniGame" + machine && host.Game.HasComponent(bonusHost.MiniGame.Scene)
-                        || host.LoggedErrors.Count > 0, "the bonus opens the machine's pick game on the game");
-                    Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
-                    var miniGame = bonusHost.MiniGame;
-                    // (An older scenes' game's rounds are in its scene object's node.)
-                    ContainerNode Round() => (ContainerNode)((miniGame.Scene as Evtero.Scene.V2ToV3Migration.SceneObject2Node)?.Node as ContainerNode ?? (ContainerNode)miniGame.Scene).Children.LastOrDefault();
-                    if (machine == 91 && !restored)
-                    {
-                        host.Click(Round, "choice_1");
-                        host.RunUntil(() => Round().BfSearch<ControlNode>("chosen").StateMachine.GetActiveStates().First().Id == "shown", "its choice of picks shows");
-                    }
-                    if (machine != 156 && !restored)
-                        host.Click(Round, "start");
-                    host.RunUntil(() => Round()?.BfSearch<ControlNode>("revealed") != null, "its picks show");
-                    var balance = server.Balance;
-                    var picks = restored ? 1 : 0;
-                    // (Picked until the server's game is over, as its state tells.)
-                    var service = new GameService(server.Url, () => new HttpClient());
-                    // (91's and 105's item of extra picks first, its place the server's draw, which its prizes tell.)
-                    var prizes = machine is 91 or 105 ? service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start).Result.icons : null;
-                    var order = Enumerable.Range(0, items).OrderBy(item => prizes?[item] >= 0).ToList();
-                    while (!service.StateAsync(machine).Result.bonusGameCompleted)
-                    {
-                        var revealed = Round().BfSearch<ControlNode>("revealed");
-                        host.Click(Round, $"item_{order[picks++]}");
-                        host.RunUntil(() => revealed.StateMachine.GetActiveStates().First().Id == "shown", "the pick reveals its prize");
-                        host.RunUntil(() => revealed.StateMachine.GetActiveStates().First().Id == "idle", "the pick's prize shown");
-                    }
-                    host.RunUntil(() => Round()?.BfSearch<AbstractNode>("collect") != null, "the game's popup shows");
-                    // (105's barrels filled: its effects reveal the items not picked, the last one's oil too.)
-                    if (reveal.EndsWith("WinAllValue"))
-                        Assert.Equal("win", ((ContainerNode)miniGame.Scene).BfSearch<ControlNode>($"oil_{order[items - 1]}").StateMachine.GetActiveStates().First().Id);
-                    if (machine == 156)
-                    {
-                        // Its tier revealed a third time (at least three picks, at most 9 of four tiers) shows its popup and is paid its
-                        // jackpot, its multiple of the line bet.
-                        Assert.InRange(picks, 3, 9);
-                        var shown = Enumerable.Range(1, 4).Single(popup => Round().BfSearch<AbstractNode>($"popup_{popup}") != null);
-                        Assert.Equal(tiers[4 - shown] * bet / game.ResponseWrapper.SpinResult.linesCount, server.Balance - balance);
-                    }
-                    else
-                    {
-                        // (Its three picks, and one more for each extra pick revealed, won its prizes; 91's, its room's one to three, and two more.)
-                        Assert.InRange(picks, 3, items);
-                        Assert.True(server.Balance > balance, "the picks' prizes are paid");
-                    }
-                    host.Click(Round, "collect");
-                    host.RunUntil(() => bonusHost.MiniGame == null && (stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)),
-                        "the machine is back in its idle state");
-                    Assert.False(host.Game.HasComponent(miniGame.Scene));
-                    Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
-                });
-            }
-            finally
-            {
-                container?.Dispose();
-            }
+                host.RunUntil(() => bonusHost.MiniGame?.GetType().Name == "MiniGame" + machine && host.Game.HasComponent(bonusHost.MiniGame.Scene)
+                    || host.LoggedErrors.Count > 0, "the bonus opens the machine's pick game on the game");
+                Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
+                var miniGame = bonusHost.MiniGame;
+                // (An older scenes' game's rounds are in its scene object's node.)
+                ContainerNode Round() => (ContainerNode)((miniGame.Scene as Evtero.Scene.V2ToV3Migration.SceneObject2Node)?.Node as ContainerNode ?? (ContainerNode)miniGame.Scene).Children.LastOrDefault();
+                if (machine == 91 && !restored)
+                {
+                    host.Click(Round, "choice_1");
+                    host.RunUntil(() => Round().BfSearch<ControlNode>("chosen").StateMachine.GetActiveStates().First().Id == "shown", "its choice of picks shows");
+                }
+                if (machine != 156 && !restored)
+                    host.Click(Round, "start");
+                host.RunUntil(() => Round()?.BfSearch<ControlNode>("revealed") != null, "its picks show");
+                var balance = server.Balance;
+                var picks = restored ? 1 : 0;
+                // (Picked until the server's game is over, as its state tells.)
+                var service = new GameService(server.Url, () => new HttpClient());
+                // (91's and 105's item of extra picks first, its place the server's draw, which its prizes tell.)
+                var prizes = machine is 91 or 105 ? service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start).Result.icons : null;
+                var order = Enumerable.Range(0, items).OrderBy(item => prizes?[item] >= 0).ToList();
+                while (!service.StateAsync(machine).Result.bonusGameCompleted)
+                {
+                    var revealed = Round().BfSearch<ControlNode>("revealed");
+                    host.Click(Round, $"item_{order[picks++]}");
+                    host.RunUntil(() => revealed.StateMachine.GetActiveStates().First().Id == "shown", "the pick reveals its prize");
+                    host.RunUntil(() => revealed.StateMachine.GetActiveStates().First().Id == "idle", "the pick's prize shown");
+                }
+                host.RunUntil(() => Round()?.BfSearch<AbstractNode>("collect") != null, "the game's popup shows");
+                // (105's barrels filled: its effects reveal the items not picked, the last one's oil too.)
+                if (reveal.EndsWith("WinAllValue"))
+                    Assert.Equal("win", ((ContainerNode)miniGame.Scene).BfSearch<ControlNode>($"oil_{order[items - 1]}").StateMachine.GetActiveStates().First().Id);
+                if (machine == 156)
+                {
+                    // Its tier revealed a third time (at least three picks, at most 9 of four tiers) shows its popup and is paid its
+                    // jackpot, its multiple of the line bet.
+                    Assert.InRange(picks, 3, 9);
+                    var shown = Enumerable.Range(1, 4).Single(popup => Round().BfSearch<AbstractNode>($"popup_{popup}") != null);
+                    Assert.Equal(tiers[4 - shown] * bet / game.ResponseWrapper.SpinResult.linesCount, server.Balance - balance);
+                }
+                else
+                {
+                    // (Its three picks, and one more for each extra pick revealed, won its prizes; 91's, its room's one to three, and two more.)
+                    Assert.InRange(picks, 3, items);
+                    Assert.True(server.Balance > balance, "the picks' prizes are paid");
+                }
+                host.Click(Round, "collect");
+                host.RunUntil(() => bonusHost.MiniGame == null && (stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)),
+                    "the machine is back in its idle state");
+                Assert.False(host.Game.HasComponent(miniGame.Scene));
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
         }
 
         /// <summary>
@@ -2175,8 +2155,7 @@ namespace Machines.Tests
             await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
             {
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
-                using var container = BonusGamesContainer(host, environment, server);
-                var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                using var bonusHost = new BonusHost(host, environment, server);
                 environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
                 var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
                 var freeSpins = new FreeSpinsPopups();
@@ -2266,14 +2245,7 @@ namespace Machines.Tests
                 await PlayedSpinsAsync(server, 118, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus);
                 await new GameService(server.Url, () => new HttpClient()).BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(1, 118);
             }
-            IContainer container = null;
-            ZALVETIA.Machines.Minigame.BonusGameHost bonusHost = null;
-            Func<bool> Loading(GameServer server, IEventAggregator events)
-            {
-                container = BonusGamesContainer(host, events, server);
-                bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
-                return () => bonusHost.MiniGame != null;
-            }
+            using var bonusHost = new BonusHost(host);
             var files = new Dictionary<string, string>
             {
                 ["bonus/config.xml"] = "<MiniGame name=\"ladder\"><Rounds><Round name=\"intro\" scene=\"bonus/intro.object\"><Components>"
@@ -2295,41 +2267,29 @@ namespace Machines.Tests
                 c.BonusFinishedState = "Complete";
             }
 
-            try
+            await StartAndSpinAsync(host, 118, Builders[118], new Feature(default, Configure, files, null, restored ? Played : null, Loading: restored ? bonusHost.Make : null), (server, game, bet) =>
             {
-                await StartAndSpinAsync(host, 118, Builders[118], new Feature(default, Configure, files, null, restored ? Played : null, Loading: restored ? Loading : null), (server, game, bet) =>
-                {
-                    var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
-                    var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
-                    if (!restored)
-                    {
-                        container = BonusGamesContainer(host, environment, server);
-                        bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
-                        environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
-                        host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-                    }
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                if (!restored)
+                    bonusHost.Spin(game, server);
 
-                    host.RunUntil(() => bonusHost.MiniGame != null, "machine 118's ladder opens");
-                    var miniGame = bonusHost.MiniGame;
-                    ContainerNode Round() => (ContainerNode)((ContainerNode)miniGame.Scene).Children.LastOrDefault();
-                    host.RunUntil(() => host.Game.HasComponent(miniGame.Scene), "the ladder is on the game");
-                    if (!restored)
-                        host.Click(Round, "start");
-                    var balance = server.Balance;
-                    host.Click(Round, "button_1");
-                    host.RunUntil(() => Round()?.BfSearch<AbstractNode>("collect") != null || host.LoggedErrors.Count > 0, "the ladder's popup shows");
-                    Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
-                    Assert.Equal(ladder[restored ? 10 : System.Math.Abs(move)] * bet / game.ResponseWrapper.SpinResult.linesCount, server.Balance - balance);
-                    host.Click(Round, "collect");
-                    host.RunUntil(() => bonusHost.MiniGame == null && (stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)),
-                        "the machine is back in its idle state");
-                    Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
-                });
-            }
-            finally
-            {
-                container?.Dispose();
-            }
+                host.RunUntil(() => bonusHost.MiniGame != null, "machine 118's ladder opens");
+                var miniGame = bonusHost.MiniGame;
+                ContainerNode Round() => (ContainerNode)((ContainerNode)miniGame.Scene).Children.LastOrDefault();
+                host.RunUntil(() => host.Game.HasComponent(miniGame.Scene), "the ladder is on the game");
+                if (!restored)
+                    host.Click(Round, "start");
+                var balance = server.Balance;
+                host.Click(Round, "button_1");
+                host.RunUntil(() => Round()?.BfSearch<AbstractNode>("collect") != null || host.LoggedErrors.Count > 0, "the ladder's popup shows");
+                Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
+                Assert.Equal(ladder[restored ? 10 : System.Math.Abs(move)] * bet / game.ResponseWrapper.SpinResult.linesCount, server.Balance - balance);
+                host.Click(Round, "collect");
+                host.RunUntil(() => bonusHost.MiniGame == null && (stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)),
+                    "the machine is back in its idle state");
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
         }
 
         /// <summary>
@@ -2356,8 +2316,7 @@ namespace Machines.Tests
             await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
             {
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
-                using var container = BonusGamesContainer(host, environment, server);
-                var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                using var bonusHost = new BonusHost(host, environment, server);
                 environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
                 var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
@@ -2395,41 +2354,27 @@ namespace Machines.Tests
             using var host = RangeHost();
             // (The bonus spin, before the player left; the program's bonus host, on the machine's event aggregator before it loads.)
             Task Played(GameServer server) => PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus);
-            IContainer container = null;
-            ZALVETIA.Machines.Minigame.BonusGameHost bonusHost = null;
-            Func<bool> Loading(GameServer server, IEventAggregator events)
-            {
-                container = BonusGamesContainer(host, events, server);
-                bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
-                return () => bonusHost.MiniGame != null;
-            }
+            using var bonusHost = new BonusHost(host);
             void Configure(MachineConfiguration c)
             {
                 c.JackpotWheel = new List<int> { 0 };
                 c.FreeSpinsWon = 2;
             }
 
-            try
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, Slot162BonusFiles(), null, Played, Loading: bonusHost.Make), (server, game, bet) =>
             {
-                await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, Slot162BonusFiles(), null, Played, Loading: Loading), (server, game, bet) =>
-                {
-                    var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
-                    var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
-                    var freeSpins = new FreeSpinsPopups();
-                    environment.EventAggregator.AddListener(freeSpins);
-                    host.OnGameThread(Slot162FirstWheelStart(host, environment).DoClick);
-                    host.RunUntil(() => freeSpins.Start != null, "the restored bonus's free spins start");
-                    host.OnGameThread(freeSpins.Start.Release);
-                    host.RunUntil(() => freeSpins.End != null, "the restored bonus's free spins end");
-                    host.OnGameThread(freeSpins.End.Awaiter.Release);
-                    host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its free spins end in its idle state");
-                    Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
-                });
-            }
-            finally
-            {
-                container?.Dispose();
-            }
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var freeSpins = new FreeSpinsPopups();
+                environment.EventAggregator.AddListener(freeSpins);
+                host.OnGameThread(Slot162FirstWheelStart(host, environment).DoClick);
+                host.RunUntil(() => freeSpins.Start != null, "the restored bonus's free spins start");
+                host.OnGameThread(freeSpins.Start.Release);
+                host.RunUntil(() => freeSpins.End != null, "the restored bonus's free spins end");
+                host.OnGameThread(freeSpins.End.Awaiter.Release);
+                host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its free spins end in its idle state");
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
         }
 
         /// <summary>Machine 162's bonus: its wheels' round (its start buttons, wheels and sector animations) and total's popup, and the
@@ -2481,14 +2426,7 @@ namespace Machines.Tests
                 if (popup == 3)
                     await new GameService(server.Url, () => new HttpClient()).BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine);
             }
-            IContainer container = null;
-            ZALVETIA.Machines.Minigame.BonusGameHost bonusHost = null;
-            Func<bool> Loading(GameServer server, IEventAggregator events)
-            {
-                container = BonusGamesContainer(host, events, server);
-                bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
-                return () => bonusHost.MiniGame != null;
-            }
+            using var bonusHost = new BonusHost(host);
             // (Its wheels' round, its first wheel's start, the player's, and its second's, which the game clicks, and its popups: the
             // multiplier's, the free spins' and the jackpot's.)
             var files = new Dictionary<string, string>
@@ -2510,54 +2448,42 @@ namespace Machines.Tests
                 c.BonusFinishedState = "BonusGameInProgress";
             }
 
-            try
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null, restored ? Played : null, Loading: restored ? bonusHost.Make : null), (server, game, bet) =>
             {
-                await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null, restored ? Played : null, Loading: restored ? Loading : null), (server, game, bet) =>
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var freeSpins = new FreeSpinsPopups();
+                environment.EventAggregator.AddListener(freeSpins);
+                if (!restored)
+                    bonusHost.Spin(game, server);
+                host.RunUntil(() => bonusHost.MiniGame != null || host.LoggedErrors.Count > 0, "153's bonus opens");
+                var balance = server.Balance;
+                Evtero.Scene.V3.Widgets.ButtonNode start = null;
+                host.RunUntil(() => restored || (start = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(environment.GameScene, "startBtn0") as Evtero.Scene.V3.Widgets.ButtonNode) is { Disabled: false }
+                    || host.LoggedErrors.Count > 0, "its first wheel's start button is in the slot's bonus holder");
+                Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
+                if (start != null)
+                    host.OnGameThread(start.DoClick);
+                ContainerNode Round() => (ContainerNode)((ContainerNode)((Evtero.Scene.V2ToV3Migration.SceneObject2Node)bonusHost.MiniGame?.Scene)?.Node)?.Children.LastOrDefault();
+                host.RunUntil(() => Round()?.BfSearch<AbstractNode>($"popup_{popup}") != null, "the wheels' win shows on its popup");
+                var won = server.Balance - balance;
+                // (The second wheel's jackpot shows on the slot's jackpot panel, in its name's state.)
+                if (popup == 3)
+                    Assert.Matches("^jp_win_(minor|major)$", ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Scene.V2.SceneObject>(environment.SlotScene, "jackpot_win").StateMachine.GetActiveStates().First().Id);
+                host.Click(Round, "skip_button");
+                host.RunUntil(() => Round().BfSearch<BitmapTextNode>("totalwin").TextRenderer.Text == won.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture), "the popup shows the whole win");
+                host.Click(Round, "collect");
+                if (popup == 2)
                 {
-                    var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
-                    var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
-                    var freeSpins = new FreeSpinsPopups();
-                    environment.EventAggregator.AddListener(freeSpins);
-                    if (!restored)
-                    {
-                        container = BonusGamesContainer(host, environment, server);
-                        bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
-                        environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
-                        host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-                    }
-                    host.RunUntil(() => bonusHost.MiniGame != null || host.LoggedErrors.Count > 0, "153's bonus opens");
-                    var balance = server.Balance;
-                    Evtero.Scene.V3.Widgets.ButtonNode start = null;
-                    host.RunUntil(() => restored || (start = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(environment.GameScene, "startBtn0") as Evtero.Scene.V3.Widgets.ButtonNode) is { Disabled: false }
-                        || host.LoggedErrors.Count > 0, "its first wheel's start button is in the slot's bonus holder");
-                    Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
-                    if (start != null)
-                        host.OnGameThread(start.DoClick);
-                    ContainerNode Round() => (ContainerNode)((ContainerNode)((Evtero.Scene.V2ToV3Migration.SceneObject2Node)bonusHost.MiniGame?.Scene)?.Node)?.Children.LastOrDefault();
-                    host.RunUntil(() => Round()?.BfSearch<AbstractNode>($"popup_{popup}") != null, "the wheels' win shows on its popup");
-                    var won = server.Balance - balance;
-                    // (The second wheel's jackpot shows on the slot's jackpot panel, in its name's state.)
-                    if (popup == 3)
-                        Assert.Matches("^jp_win_(minor|major)$", ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Scene.V2.SceneObject>(environment.SlotScene, "jackpot_win").StateMachine.GetActiveStates().First().Id);
-                    host.Click(Round, "skip_button");
-                    host.RunUntil(() => Round().BfSearch<BitmapTextNode>("totalwin").TextRenderer.Text == won.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture), "the popup shows the whole win");
-                    host.Click(Round, "collect");
-                    if (popup == 2)
-                    {
-                        host.RunUntil(() => freeSpins.Start != null, "the bonus's free spins start");
-                        host.OnGameThread(freeSpins.Start.Release);
-                        host.RunUntil(() => freeSpins.End != null, "the bonus's free spins end");
-                        host.OnGameThread(freeSpins.End.Awaiter.Release);
-                    }
-                    host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its bonus ends in its idle state");
-                    Assert.True(won > 0, "the wheels' win is paid");
-                    Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
-                });
-            }
-            finally
-            {
-                container?.Dispose();
-            }
+                    host.RunUntil(() => freeSpins.Start != null, "the bonus's free spins start");
+                    host.OnGameThread(freeSpins.Start.Release);
+                    host.RunUntil(() => freeSpins.End != null, "the bonus's free spins end");
+                    host.OnGameThread(freeSpins.End.Awaiter.Release);
+                }
+                host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its bonus ends in its idle state");
+                Assert.True(won > 0, "the wheels' win is paid");
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
         }
 
         /// <summary>
@@ -2594,50 +2520,31 @@ namespace Machines.Tests
 
             // (A restored bonus: its spin before the player left; the program's bonus host on the machine's events before it loads.)
             Task Played(GameServer server) => PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus);
-            IContainer container = null;
-            ZALVETIA.Machines.Minigame.BonusGameHost bonusHost = null;
-            Func<bool> Loading(GameServer server, IEventAggregator events)
-            {
-                container = BonusGamesContainer(host, events, server);
-                bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
-                return () => bonusHost.MiniGame != null;
-            }
+            using var bonusHost = new BonusHost(host);
 
-            try
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null, restored ? Played : null, Loading: restored ? bonusHost.Make : null), (server, game, bet) =>
             {
-                await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null, restored ? Played : null, Loading: restored ? Loading : null), (server, game, bet) =>
-                {
-                    var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
-                    var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
-                    if (!restored)
-                    {
-                        container = BonusGamesContainer(host, environment, server);
-                        bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
-                        environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
-                        host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-                    }
-                    var holder = (ContainerNode)ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(environment.GameScene, "bonus_holder");
-                    Evtero.Scene.V3.Widgets.ButtonNode chest = null;
-                    host.RunUntil(() => (chest = holder.BfSearch<Evtero.Scene.V3.Widgets.ButtonNode>("chest_2")) is { Disabled: false } || host.LoggedErrors.Count > 0,
-                        "its chests are in the slot's bonus holder");
-                    Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
-                    var balance = server.Balance;
-                    host.OnGameThread(chest.DoClick);
-                    ContainerNode Round() => (ContainerNode)((ContainerNode)((Evtero.Scene.V2ToV3Migration.SceneObject2Node)bonusHost.MiniGame?.Scene)?.Node)?.Children.LastOrDefault();
-                    host.RunUntil(() => Round()?.BfSearch<AbstractNode>("collect") != null, "the chest's win shows on its popup");
-                    var won = server.Balance - balance;
-                    Assert.Equal(won.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture), holder.BfSearch<BitmapTextNode>("energy_win").TextRenderer.Text);
-                    host.Click(Round, "collect");
-                    host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its bonus ends in its idle state");
-                    Assert.Empty(holder.Children);
-                    Assert.True(won > 0, "the chest's win is paid");
-                    Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
-                });
-            }
-            finally
-            {
-                container?.Dispose();
-            }
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                if (!restored)
+                    bonusHost.Spin(game, server);
+                var holder = (ContainerNode)ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(environment.GameScene, "bonus_holder");
+                Evtero.Scene.V3.Widgets.ButtonNode chest = null;
+                host.RunUntil(() => (chest = holder.BfSearch<Evtero.Scene.V3.Widgets.ButtonNode>("chest_2")) is { Disabled: false } || host.LoggedErrors.Count > 0,
+                    "its chests are in the slot's bonus holder");
+                Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
+                var balance = server.Balance;
+                host.OnGameThread(chest.DoClick);
+                ContainerNode Round() => (ContainerNode)((ContainerNode)((Evtero.Scene.V2ToV3Migration.SceneObject2Node)bonusHost.MiniGame?.Scene)?.Node)?.Children.LastOrDefault();
+                host.RunUntil(() => Round()?.BfSearch<AbstractNode>("collect") != null, "the chest's win shows on its popup");
+                var won = server.Balance - balance;
+                Assert.Equal(won.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture), holder.BfSearch<BitmapTextNode>("energy_win").TextRenderer.Text);
+                host.Click(Round, "collect");
+                host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its bonus ends in its idle state");
+                Assert.Empty(holder.Children);
+                Assert.True(won > 0, "the chest's win is paid");
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
         }
 
         /// <summary>Machine 162's first wheel's start button, in its slot's bonus holder, once it may be clicked.</summary>
@@ -2665,8 +2572,7 @@ namespace Machines.Tests
             await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Slot212BonusBoard, files, null), (server, game, bet) =>
             {
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
-                using var container = BonusGamesContainer(host, environment, server);
-                var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                using var bonusHost = new BonusHost(host, environment, server);
                 var starts = new BonusStarts();
                 environment.EventAggregator.AddListener(starts);
                 var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
@@ -2753,8 +2659,7 @@ namespace Machines.Tests
             await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
             {
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
-                using var container = BonusGamesContainer(host, environment, server);
-                var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                using var bonusHost = new BonusHost(host, environment, server);
                 var starts = new BonusStarts();
                 var popups = new Popups();
                 var overlays = new Overlays();
@@ -3432,44 +3337,35 @@ namespace Machines.Tests
             }
 
             // (The program's bonus host, on the machine's event aggregator before it loads; the start held by the bonus it opens.)
-            IContainer container = null;
-            ZALVETIA.Machines.Minigame.BonusGameHost bonusHost = null;
+            using var bonusHost = new BonusHost(host);
             var finished = new BoardFeaturesFinished();
             Func<bool> Loading(GameServer server, IEventAggregator events)
             {
-                container = BonusGamesContainer(host, events, server);
-                bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                var opened = bonusHost.Make(server, events);
                 events.AddListener(finished);
-                return () => bonusHost.MiniGame != null;
+                return opened;
             }
 
-            try
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Slot212BonusBoard, Slot212BoardFiles(), null, Played, Loading: Loading), (server, game, bet) =>
             {
-                await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Slot212BonusBoard, Slot212BoardFiles(), null, Played, Loading: Loading), (server, game, bet) =>
-                {
-                    var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
-                    var miniGame = bonusHost.MiniGame;
-                    Assert.NotNull(miniGame);
-                    ContainerNode Round() => (ContainerNode)((ContainerNode)miniGame.Scene).Children.LastOrDefault();
-                    host.RunUntil(() => host.Game.HasComponent(miniGame.Scene), "the restored bonus game is on the game");
-                    var balance = server.Balance;
-                    Assert.Equal(GameServer.StartingBalance - bet + played, balance);
-                    host.Click(Round, "item_0.item_btn");
-                    host.RunUntil(() => server.Balance > balance, "the first pick is paid");
-                    balance = server.Balance;
-                    host.Click(Round, "item_1.item_btn");
-                    host.RunUntil(() => server.Balance > balance, "the second pick is paid");
-                    host.Click(Round, "collect");
-                    host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the restored bonus ends in its idle state");
-                    host.RunUntil(() => finished.Count > 0, "the restored feature finishes");
-                    Assert.Equal(0, Assert.Single(finished));
-                    Assert.Equal(server.Balance, ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).GameSession.CurrentCoins);
-                });
-            }
-            finally
-            {
-                container?.Dispose();
-            }
+                var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var miniGame = bonusHost.MiniGame;
+                Assert.NotNull(miniGame);
+                ContainerNode Round() => (ContainerNode)((ContainerNode)miniGame.Scene).Children.LastOrDefault();
+                host.RunUntil(() => host.Game.HasComponent(miniGame.Scene), "the restored bonus game is on the game");
+                var balance = server.Balance;
+                Assert.Equal(GameServer.StartingBalance - bet + played, balance);
+                host.Click(Round, "item_0.item_btn");
+                host.RunUntil(() => server.Balance > balance, "the first pick is paid");
+                balance = server.Balance;
+                host.Click(Round, "item_1.item_btn");
+                host.RunUntil(() => server.Balance > balance, "the second pick is paid");
+                host.Click(Round, "collect");
+                host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the restored bonus ends in its idle state");
+                host.RunUntil(() => finished.Count > 0, "the restored feature finishes");
+                Assert.Equal(0, Assert.Single(finished));
+                Assert.Equal(server.Balance, ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).GameSession.CurrentCoins);
+            });
         }
 
         /// <summary>Machine 212's spin that gave its chip a step and the chip's throw, made before the player left: the spin's win.</summary>
@@ -4656,19 +4552,41 @@ namespace Machines.Tests
         }
 
         /// <summary>The program's host of the machines' bonus games, as its machines' module registers it, in a container
-        /// of its own (the host's game outlives it).</summary>
-        private static IContainer BonusGamesContainer(MiniGameHost host,
-            ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment environment, GameServer server) => BonusGamesContainer(host, environment.EventAggregator, server);
-
-        private static IContainer BonusGamesContainer(MiniGameHost host, IEventAggregator events, GameServer server)
+        /// of its own (the host's game outlives it), made once: on the loaded machine's events, or on them before it loads
+        /// where its start restores a bonus (a Feature's Loading, the load held until the host's game opens).</summary>
+        private sealed class BonusHost(MiniGameHost host) : IDisposable
         {
-            var builder = new ContainerBuilder();
-            builder.RegisterModule<ZALVETIA.Machines.Minigame.MiniGamesModule>();
-            builder.RegisterInstance(host.Game).ExternallyOwned();
-            builder.RegisterInstance(host.Requests);
-            builder.RegisterInstance(events).As<IEventAggregator>();
-            builder.RegisterInstance(new GameService(server.Url, () => new HttpClient())).As<IGameService>();
-            return builder.Build();
+            private IContainer container;
+            private ZALVETIA.Machines.Minigame.BonusGameHost bonusHost;
+
+            public BonusHost(MiniGameHost host, ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment environment, GameServer server) : this(host)
+                => Make(server, environment.EventAggregator);
+
+            public ZALVETIA.Machines.Minigame.IBonusGamePlugin MiniGame => bonusHost.MiniGame;
+
+            /// <summary>Made on the loaded machine's events, then its spin with the test build's bonus cheat.</summary>
+            public void Spin(GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame> game, GameServer server)
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                Make(server, environment.EventAggregator);
+                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            }
+
+            public Func<bool> Make(GameServer server, IEventAggregator events)
+            {
+                var builder = new ContainerBuilder();
+                builder.RegisterModule<ZALVETIA.Machines.Minigame.MiniGamesModule>();
+                builder.RegisterInstance(host.Game).ExternallyOwned();
+                builder.RegisterInstance(host.Requests);
+                builder.RegisterInstance(events).As<IEventAggregator>();
+                builder.RegisterInstance(new GameService(server.Url, () => new HttpClient())).As<IGameService>();
+                container = builder.Build();
+                bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                return () => bonusHost.MiniGame != null;
+            }
+
+            public void Dispose() => container?.Dispose();
         }
 
         /// <summary>
