@@ -1929,6 +1929,10 @@ namespace Machines.Tests
         [Theory]
         [InlineData(156, 15, "ItemWinAnimation")] // its jackpot tiers until one is revealed a third time: its popup (one a tier) shows it, its jackpot paid
         [InlineData(156, 15, "ItemWinAnimation", true)] // the same, restored
+        [InlineData(114, 20, "SpinResult")] // its jackpot tiers (mini to mega) until one is revealed a third time: its popup (one a tier) shows it, its jackpot paid
+        [InlineData(125, 15, "NewRound")] // its five jackpot tiers so: its one popup counts its jackpot up, skipped
+        [InlineData(114, 20, "SpinResult", true)] // restored, its first pick replayed
+        [InlineData(125, 15, "NewRound", true)]
         [InlineData(184, 15, "SelectObject")] // its prize table: average bet multipliers and additional picks, its jackpot's multiplier the game's state's
         [InlineData(213, 20, "OpenItem")] // its prize table, its jackpot icon an extra pick
         [InlineData(184, 15, "SelectObject", true)] // restored, on its board, past its intro
@@ -1954,13 +1958,16 @@ namespace Machines.Tests
                 await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(first, machine);
             }
             using var bonusHost = new BonusHost(host);
-            // (156's popups, one a tier from the highest, each its own scene; the others' one.)
-            var popups = Enumerable.Range(1, machine == 156 ? 4 : 1).Select(popup => $"<Round name=\"win{popup}\" type=\"Popup\" scene=\"bonus/win{popup}.object\" isFinalRound=\"true\"><Components>"
-                + "<Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"collect\" count=\"1\"/></Component></Components></Round>").ToList();
+            // (156's and 114's popups, one a tier from the highest, each its own scene; the others' one: 125's counts its win up, its
+            // skip button showing, then its back button.)
+            var tiered = machine is 156 or 114 or 125;
+            var collect = machine == 125 ? "back_button" : "collect";
+            var popups = Enumerable.Range(1, machine is 156 or 114 ? 4 : 1).Select(popup => $"<Round name=\"win{popup}\" type=\"Popup\" scene=\"bonus/win{popup}.object\" isFinalRound=\"true\"><Components>"
+                + $"<Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"{collect}\" count=\"1\"/></Component></Components></Round>").ToList();
             var files = new Dictionary<string, string>
             {
                 // (184's and 213's intro first, which a restore passes; 91's, its choice of picks, then its start button.)
-                ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds>" + (machine == 156 ? "" : "<Round name=\"intro\" scene=\"bonus/intro.object\"><Components>"
+                ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds>" + (tiered ? "" : "<Round name=\"intro\" scene=\"bonus/intro.object\"><Components>"
                     + (machine == 91 ? "<Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"choice_{0}\" count=\"3\"/></Component></Components>"
                         + "<Execute><WinMinigame><ComponentAction elementId=\"chosen\" eventId=\"shown\"/></WinMinigame></Execute></Round>"
                         : "<Component type=\"ButtonSet\" sendValue=\"GoToNextRound\"><Template value=\"start\" count=\"1\"/></Component></Components></Round>"))
@@ -1969,24 +1976,24 @@ namespace Machines.Tests
                     + "<Execute>" + string.Concat(reveal.Split(',').Select(result => $"<{result}>" + (result == "WinAllValue" ? "<DynamicAction name=\"ShowUnselectedItems\"/>"
                         : "<ComponentAction elementId=\"revealed\" eventId=\"shown\"/>") + $"</{result}>")) + "</Execute></Round>"
                     + string.Concat(popups) + "</Rounds></MiniGame>",
-                // (105's items, their texts and oil, its three effects and its items' sound, which its barrels' end plays.)
+                // (105's items, their texts and oil, its three effects and its items' sound, which its barrels' end plays; 114's back button.)
                 ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, items).Select(item => machine == 105 ? $"button item_{item} win\ncontrol text_{item} win_dimmed\ncontrol oil_{item} win" : $"button item_{item}")
-                    .Concat(machine == 105 ? Enumerable.Range(0, 3).Select(effect => $"control win_effect_{effect} win").Append("control item_sound off win") : []).Append("control revealed shown^")),
+                    .Concat(machine == 105 ? Enumerable.Range(0, 3).Select(effect => $"control win_effect_{effect} win").Append("control item_sound off win") : []).Append("control revealed shown^").Append("button x_button")),
                 ["bonus/intro.object"] = "button start\nbutton choice_0\nbutton choice_1\nbutton choice_2\ncontrol chosen shown",
             };
             foreach (var popup in Enumerable.Range(1, popups.Count))
-                files[$"bonus/win{popup}.object"] = $"button collect\nnode popup_{popup}";
-            // (213's start popup, which plays as it starts.)
-            if (machine == 213)
+                files[$"bonus/win{popup}.object"] = $"button {collect}\nnode popup_{popup}\nbutton skip_button\ntext totalWin_text";
+            // (213's and 125's start popup, which plays as it starts.)
+            if (machine is 213 or 125)
                 files["slot/popups/start-slot/scene.object"] = "control root anim";
-            var tiers = new List<int> { 10, 20, 50, 100 };
+            var tiers = new List<int> { 10, 20, 50, 100 }.Concat(machine == 125 ? [200] : []).ToList();
             void Configure(MachineConfiguration c)
             {
                 c.BonusPrizes = items;
-                if (machine == 156)
+                if (tiered)
                 {
                     c.BonusJackpotTiers = tiers;
-                    c.BonusFinishedState = "Completed";
+                    c.BonusFinishedState = machine == 114 ? "Success" : machine == 125 ? "GameCompleted" : "Completed";
                     return;
                 }
                 // (91's intro chooses a room of one to three picks.)
@@ -2031,7 +2038,7 @@ namespace Machines.Tests
                     host.Click(Round, "choice_1");
                     host.RunUntil(() => Round().BfSearch<ControlNode>("chosen").StateMachine.GetActiveStates().First().Id == "shown", "its choice of picks shows");
                 }
-                if (machine != 156 && !restored)
+                if (!tiered && !restored)
                     host.Click(Round, "start");
                 host.RunUntil(() => Round()?.BfSearch<ControlNode>("revealed") != null, "its picks show");
                 var balance = server.Balance;
@@ -2048,11 +2055,11 @@ namespace Machines.Tests
                     host.RunUntil(() => revealed.StateMachine.GetActiveStates().First().Id == "shown", "the pick reveals its prize");
                     host.RunUntil(() => revealed.StateMachine.GetActiveStates().First().Id == "idle", "the pick's prize shown");
                 }
-                host.RunUntil(() => Round()?.BfSearch<AbstractNode>("collect") != null, "the game's popup shows");
+                host.RunUntil(() => Round()?.BfSearch<AbstractNode>(collect) != null, "the game's popup shows");
                 // (105's barrels filled: its effects reveal the items not picked, the last one's oil too.)
                 if (reveal.EndsWith("WinAllValue"))
                     Assert.Equal("win", ((ContainerNode)miniGame.Scene).BfSearch<ControlNode>($"oil_{order[items - 1]}").StateMachine.GetActiveStates().First().Id);
-                if (machine == 156)
+                if (machine is 156 or 114)
                 {
                     // Its tier revealed a third time (at least three picks, at most 9 of four tiers) shows its popup and is paid its
                     // jackpot, its multiple of the line bet.
@@ -2060,13 +2067,24 @@ namespace Machines.Tests
                     var shown = Enumerable.Range(1, 4).Single(popup => Round().BfSearch<AbstractNode>($"popup_{popup}") != null);
                     Assert.Equal(tiers[4 - shown] * bet / game.ResponseWrapper.SpinResult.linesCount, server.Balance - balance);
                 }
+                else if (machine == 125)
+                {
+                    // (At most 11 picks of five tiers; its skip ends the count-up on the jackpot paid, one tier's.)
+                    Assert.InRange(picks, 3, 11);
+                    host.RunUntil(() => !Round().BfSearch<AbstractNode>(collect).Visible, "its win counts up, its back button hidden");
+                    host.Click(Round, "skip_button");
+                    host.RunUntil(() => Round().BfSearch<AbstractNode>(collect).Visible, "its skip ends the count-up on its back button");
+                    Assert.Contains(server.Balance - balance, tiers.Select(tier => tier * bet / game.ResponseWrapper.SpinResult.linesCount));
+                    Assert.Equal((server.Balance - balance).ToString("#,0", System.Globalization.CultureInfo.InvariantCulture),
+                        Round().BfSearch<BitmapTextNode>("totalWin_text").TextRenderer.Text);
+                }
                 else
                 {
                     // (Its three picks, and one more for each extra pick revealed, won its prizes; 91's, its room's one to three, and two more.)
                     Assert.InRange(picks, 3, items);
                     Assert.True(server.Balance > balance, "the picks' prizes are paid");
                 }
-                host.Click(Round, "collect");
+                host.Click(Round, collect);
                 host.RunUntil(() => bonusHost.MiniGame == null && (stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)),
                     "the machine is back in its idle state");
                 Assert.False(host.Game.HasComponent(miniGame.Scene));
