@@ -4116,6 +4116,34 @@ namespace Machines.Tests
         }
 
         [Fact]
+        public async Task Slot114_stack_of_one_icon_plays_its_big_video_over_the_stack_before_its_lines()
+        {
+            // Its reels 1 to 3 all nines, under the line cheat's nines: a stack of 3 by 3 at reel 1, whose video ("3_3" of icon 9)
+            // plays over it, then is taken off.
+            using var host = RangeHost();
+            var videos = new List<ControlNode>();
+            var states = new List<string>();
+            await StartAndSpinAsync(host, 114, Builders[114], new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line, c => { for (var reel = 1; reel <= 3; reel++) c.Reels[reel] = Enumerable.Repeat(9, 3).ToList(); },
+                new Dictionary<string, string> { ["slot/scene.object"] = "node icons_holder 500x300\nnode big_video_holder", ["slot/icons/icon_9/3_3.object"] = "control root play default" }, game =>
+                {
+                    var holder = ReelsEngine.V2ToV3Migration.GameComponentExtensions.BfSearch<ContainerNode>(((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).SlotScene, "big_video_holder");
+                    holder.ComponentAdded += video =>
+                    {
+                        videos.Add((ControlNode)video);
+                        ((ControlNode)video).StateMachine.EventPosted += e => states.Add(((Evtero.Events.ParamEvent<string>)e).Param);
+                    };
+                    return (server, bet) =>
+                    {
+                        host.RunUntil(() => holder.Children.Count == 0, "the big video is taken off");
+                        var video = Assert.Single(videos);
+                        Assert.Equal(game.ReelsGame.ReelEngine.InternalConfig.SymbolSize.X, Evtero.Ext.GameComponentExtensions.GetTransformModel(video).Position.X);
+                        Assert.Equal(new[] { "play", "default" }, states.Distinct());
+                        Assert.Equal(GameServer.StartingBalance - bet + game.ResponseWrapper.SpinResult.winAmount, server.Balance);
+                    };
+                }));
+        }
+
+        [Fact]
         public async Task Slot107_free_spins_icons_across_its_row_hold_its_stop_until_their_anticipation_sound_ends()
         {
             // Its free spins' icon (1) on every cell of its three reels: three across its free spins engine's row, the last one's

@@ -22,9 +22,7 @@ namespace ZALVETIA.Machines.Slot.Actions.Lines.Animations
 
         protected virtual AbstractIntervalAction CreateLineAnimation(SpinResponse response, IReelSoundModel soundModelFactory)
         {
-            return new RegularSpinLineAction(MachineEnvironment.ReelEngine, response.ViewReels, response.WinLines,
-                MachineEnvironment.LineModel, MachineEnvironment.LineRenderObject, GetRegularSpinConfig(), "repeated",
-                _wildsIconsIndexes, _bonusIconsIndexes, _scatterIconsIndexes, soundModelFactory.GetWinSound());
+            return ActionPlanBuilder.BuildRegularLineAnimation(response.WinLines, response.ViewReels, GetRegularSpinConfig(), soundModelFactory);
         }
 
         protected virtual AbstractIntervalAction CreateAutoSpinsLineAnimation(SpinResponse response, IReelSoundModel soundModelFactory)
