@@ -907,6 +907,7 @@ namespace StandIns
                         state.BonusJackpot = 0;
                         state.BonusRoundPicks.Clear();
                         pickBonus = configuration.ScatterPickBonus && scatters > 0;
+                        state.BonusKinds = state.BonusValues.Select(_ => configuration.BonusItemKinds.Count > 0 ? configuration.BonusItemKinds[_random.Next(configuration.BonusItemKinds.Count)] : 0).ToList();
                     }
 
                     var bonusGameWon = false;
@@ -1035,6 +1036,13 @@ namespace StandIns
                         answer["bonusPrizeMessages"] = new JArray(values.Select((v, i) => new JObject { ["id"] = i, ["type"] = "CoinRef", ["CoinsPrize"] = v / Math.Max(1, TotalBet(state)) }));
                         answer["winningSet"] = Math.Clamp(selection, 0, values.Count - 1);
                         answer["icons"] = new JArray(Enumerable.Range(0, values.Count).Where(i => state.BonusPicksMade.All(pick => pick.Prize != i)));
+                    }
+
+                    if (configuration.BonusItemKinds.Count > 0)
+                    {
+                        answer["additionalIcons"] = new JArray(state.BonusPicksMade.Select(pick => state.BonusKinds[pick.Prize]));
+                        foreach (var icon in answer["zIcons"]?.OfType<JObject>() ?? [])
+                            icon["type"] = state.BonusKinds[(int)icon["position"]];
                     }
 
                     if (action == "Play" && configuration.BonusPicksInTurn)
@@ -1535,6 +1543,8 @@ namespace StandIns
             public List<long> RoomPicks;
             /// <summary>The bonus's picks made: the player's choice and the prize it took.</summary>
             public List<(int Choice, int Prize)> BonusPicksMade = new List<(int Choice, int Prize)>();
+            /// <summary>Each item's kind (MachineConfiguration.BonusItemKinds), drawn with its prizes.</summary>
+            public List<int> BonusKinds;
             /// <summary>A second round's prizes (25's eggs) and whether its pick is the next.</summary>
             public List<long> BonusSecondValues;
             public bool BonusSecondRound;

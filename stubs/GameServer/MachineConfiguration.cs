@@ -537,6 +537,12 @@ namespace StandIns
         public int BonusExtraPickItems;
 
         /// <summary>
+        /// Where given, each of the bonus's items holds a kind, drawn of these as its prizes are (107's ingredients; invented): the
+        /// answers tell the kinds of the picks made, in turn, as additionalIcons, and each item's as its zIcons' type.
+        /// </summary>
+        public List<int> BonusItemKinds = new List<int>();
+
+        /// <summary>
         /// Whether the bonus's restore (Play) tells the picks made before in turn, their items as userChoices and their prizes as icons (105's);
         /// where it opened in a room (BonusRoomPicks, 91's), their items as icons and prizes as values, with the room picked (NUMBER_OF_ROOM) and
         /// the rooms' picks (FAILS) as its additionalValues.

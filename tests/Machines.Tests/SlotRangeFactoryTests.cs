@@ -1942,6 +1942,7 @@ namespace Machines.Tests
         [InlineData(105, 18, "NoWin,Free,WinAllValue")] // its four items of extra picks first, filling its four barrels: its effects reveal the items not picked
         [InlineData(105, 18, "NoWin,Free", true)] // restored, its first pick, extra picks, replayed in its first barrel
         [InlineData(91, 16, "WinMinigame,Lose", true)] // restored past its intro's room, its first tile, extra picks, replayed
+        [InlineData(107, 25, "UpdateValue,ShowPrize")] // its burger: each pick's ingredient (the stand-in's kinds) put on the one before
         public async Task A_bonus_pick_game_that_takes_the_machines_id_plays_to_its_end(int machine, int items, string reveal, bool restored = false)
         {
             using var host = RangeHost();
@@ -1974,11 +1975,13 @@ namespace Machines.Tests
                     + "<Round name=\"pick\" scene=\"bonus/pick.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
                     + $"<Template value=\"item_{{0}}\" count=\"{items}\"/></Component></Components>"
                     + "<Execute>" + string.Concat(reveal.Split(',').Select(result => $"<{result}>" + (result == "WinAllValue" ? "<DynamicAction name=\"ShowUnselectedItems\"/>"
-                        : "<ComponentAction elementId=\"revealed\" eventId=\"shown\"/>") + $"</{result}>")) + "</Execute></Round>"
+                        : "<ComponentAction elementId=\"revealed\" eventId=\"shown\"/>") + $"</{result}>"))
+                    + "<NewPrizeReceived><DynamicAction name=\"AddComponentActions\"/></NewPrizeReceived><PlayCustomActions><DynamicAction name=\"CustomActions\"/></PlayCustomActions></Execute></Round>"
                     + string.Concat(popups) + "</Rounds></MiniGame>",
                 // (105's items, their texts and oil, its three effects and its items' sound, which its barrels' end plays; 114's back button.)
                 ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, items).Select(item => machine == 105 ? $"button item_{item} win\ncontrol text_{item} win_dimmed\ncontrol oil_{item} win" : $"button item_{item}")
-                    .Concat(machine == 105 ? Enumerable.Range(0, 3).Select(effect => $"control win_effect_{effect} win").Append("control item_sound off win") : []).Append("control revealed shown^").Append("button x_button")),
+                    .Concat(machine == 105 ? Enumerable.Range(0, 3).Select(effect => $"control win_effect_{effect} win").Append("control item_sound off win") : []).Append("control revealed shown^").Append("button x_button")
+                    .Concat(machine == 107 ? ["node dish", "node dish_holder 10x40", "node holder"] : [])),
                 ["bonus/intro.object"] = "button start\nbutton choice_0\nbutton choice_1\nbutton choice_2\ncontrol chosen shown",
             };
             foreach (var popup in Enumerable.Range(1, popups.Count))
@@ -1986,10 +1989,20 @@ namespace Machines.Tests
             // (213's and 125's start popup, which plays as it starts.)
             if (machine is 213 or 125)
                 files["slot/popups/start-slot/scene.object"] = "control root anim";
+            // (107's ingredients, bun, beef, cheese and salad: each, as it is put on, plays its animation and holds the next.)
+            var kinds = new List<int> { 0, 2, 7, 11 };
+            foreach (var kind in kinds)
+                files[$"bonus/round/prize{kind}.object"] = "control root anim static\nnode holder";
             var tiers = new List<int> { 10, 20, 50, 100 }.Concat(machine == 125 ? [200] : []).ToList();
             void Configure(MachineConfiguration c)
             {
                 c.BonusPrizes = items;
+                if (machine == 107)
+                {
+                    c.BonusItemKinds = kinds;
+                    c.BonusPicks = 3;
+                    return;
+                }
                 if (tiered)
                 {
                     c.BonusJackpotTiers = tiers;
@@ -2083,6 +2096,9 @@ namespace Machines.Tests
                     // (Its three picks, and one more for each extra pick revealed, won its prizes; 91's, its room's one to three, and two more.)
                     Assert.InRange(picks, 3, items);
                     Assert.True(server.Balance > balance, "the picks' prizes are paid");
+                    // (107's three ingredients, each put on the one before.)
+                    if (machine == 107)
+                        Assert.Equal("Ingredient1", ((ContainerNode)Round().Parent).BfSearch<ContainerNode>("Ingredient2")?.Parent.Parent.Id);
                 }
                 host.Click(Round, collect);
                 host.RunUntil(() => bonusHost.MiniGame == null && (stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)),

@@ -246,7 +246,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame107
                 for (var j = 0; j < (prizes[i] == Bacon ? _winBaconsCount : 1); j++)
                 {
                     y += holderHeight;
-                    var prize = _contentManager.Load<SceneObject>(string.Format(PrizePathPattern, prizes[i]));
+                    var prize = _contentManager.Load<Evtero.Scene.V3.AbstractNode>(string.Format(PrizePathPattern, prizes[i])) as SceneObject;
                     if (prizes[i] == Bacon)
                         prize.BfSearch<SceneObject>("bacon").PostStateMachineEvent(string.Format(BaconPattern, _rnd.Next(1, 4)));
                     _lastIngredientId = string.Format(IngredientPattern, _step++);
@@ -388,7 +388,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame107
             if (roundController == null) return new EmptyIntervalAction(0);
 
             var scene = roundController.Scene;
-            var prize = _contentManager.Load<SceneObject>(string.Format(BonusRoundPathPattern, prizePath));
+            var prize = _contentManager.Load<Evtero.Scene.V3.AbstractNode>(string.Format(BonusRoundPathPattern, prizePath)) as SceneObject;
             return prize == null ? (AbstractIntervalAction)new EmptyIntervalAction(0) : new FuncIntervalAction(() =>
             {
                 prize.Id = lastIngredientId;
