@@ -834,6 +834,20 @@ namespace StandIns
                         state.BonusValues = null;
                     }
                 }
+                else if (state.BonusOpen && configuration.BonusWheels.Count > 0)
+                {
+                    // (Start or Play tells the wheels; a pick stops the pointers.)
+                    var stops = action == "Start" || action == "Play" ? new List<int>() : Enumerable.Range(0, 3).Select(_ => _random.Next(12)).ToList();
+                    var won = stops.Sum(stop => configuration.BonusWheels[stop].Type == "WinCoins" ? (long)configuration.BonusWheels[stop].Value * state.LastBet : 0);
+                    _balance += won;
+                    state.BonusOpen = stops.Count == 0;
+                    answer = new JObject
+                    {
+                        ["WheelStates"] = new JArray(configuration.BonusWheels.Select(prize => new JObject { ["Type"] = prize.Type, ["Value"] = prize.Value })),
+                        ["values"] = new JArray(stops), ["amount"] = won, ["totalWin"] = won, ["totalbet"] = state.LastBet,
+                        ["bonusState"] = state.BonusOpen ? configuration.BonusPlayingState : configuration.BonusFinishedState
+                    };
+                }
                 else if (state.BonusOpen && configuration.BonusPickPrizes.Count > 0)
                 {
                     // A pick of a prize table: each item holds one, drawn; a pick reveals its item's, the game ends once no pick is left.

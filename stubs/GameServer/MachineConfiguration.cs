@@ -543,6 +543,13 @@ namespace StandIns
         public List<int> BonusItemKinds = new List<int>();
 
         /// <summary>
+        /// Where given, the bonus is 222's wheels (invented): their prizes, twelve a wheel (a prize's type as its sectors name it, WinCoins
+        /// a multiple of the last bet, told as totalbet, and its value), told as WheelStates; a pick stops its three pointers on prizes of the first wheel,
+        /// drawn (told as its values), whose coins are paid, and the bonus ends (BonusFinishedState).
+        /// </summary>
+        public List<(string Type, double Value)> BonusWheels = new List<(string Type, double Value)>();
+
+        /// <summary>
         /// Whether the bonus's restore (Play) tells the picks made before in turn, their items as userChoices and their prizes as icons (105's);
         /// where it opened in a room (BonusRoomPicks, 91's), their items as icons and prizes as values, with the room picked (NUMBER_OF_ROOM) and
         /// the rooms' picks (FAILS) as its additionalValues.

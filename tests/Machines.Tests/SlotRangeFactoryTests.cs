@@ -754,7 +754,8 @@ namespace Machines.Tests
 
         private const string Slot222CustomConfig = "{\"LandingIcons\": {\"Normal\": [19], \"Wild\": [20], \"Scatter\": [11], \"Jackpot\": [12], "
             + "\"Multiplier\": [13], \"Puck\": [14], \"Puck2\": [15], \"Puck3\": [16], \"Ram\": [17], \"Tail\": [18]}, \"AnticipationMaxIconForWin\": [5], "
-            + "\"ReplaceableIconIds\": [], \"JackpotValueDictionary\": {}}";
+            + "\"ReplaceableIconIds\": [], \"JackpotValueDictionary\": {}, \"WheelStartSectorList\": [0, 12, 24], "
+            + "\"BonusWheelConfig\": {\"AccelerateDuration\": 400, \"RotationDuration\": 600, \"RotationsPerSecond\": 1.5, \"Direction\": \"Left\"}}";
 
         /// <summary>Machine 290's one slot mode (its engine, shown in "default", hidden in "hide").</summary>
         private const string Slot290CustomConfig = "{\"SlotSwitchers\": [{\"GameMode\": 0, \"EngineIndexes\": [0], \"ActiveState\": \"default\", \"InactiveState\": \"hide\"}]}";
@@ -2577,6 +2578,55 @@ namespace Machines.Tests
                 host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its bonus ends in its idle state");
                 Assert.Empty(holder.Children);
                 Assert.True(won > 0, "the chest's win is paid");
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
+        }
+
+        /// <summary>
+        /// Machine 222's bonus opens its folder's wheel (WheelMiniGame222) on the stand-in's wheels (BonusWheels): its three pointers,
+        /// each started by its particles' event (as the scene's animation sends them), stop on the prizes the server drew, the top
+        /// panel shows their win, its popup's collect ends it, the win paid once, idle.
+        /// </summary>
+        [Fact]
+        public async Task Slot222_wheel_bonus_stops_its_pointers_on_their_prizes_and_pays_them_once()
+        {
+            const int machine = 222;
+            using var host = RangeHost();
+            var files = new Dictionary<string, string>
+            {
+                ["bonus/wheelconfig.xml"] = "<MiniGame name=\"wheel\"><Rounds><Round name=\"wheel\" scene=\"bonus/wheel.object\"/>"
+                    + "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\">"
+                    + "<Template value=\"collect\" count=\"1\"/></Component></Components></Round></Rounds></MiniGame>",
+                // (Its wheels' sectors, a prize's (its text), three pointers, its girl, particles, top panel and sounds.)
+                ["bonus/wheel.object"] = "node wheel\n" + string.Join("\n", Enumerable.Range(0, 36).Select(sector => $"control sector_{sector} sector_1 anim @wheel\ntext txt @sector_{sector}"))
+                    + "\n" + string.Join("\n", Enumerable.Range(0, 3).Select(arrow => $"node arrow_{arrow} @wheel\ncontrol arrow_anim anim hide @arrow_{arrow}"))
+                    + "\ncontrol girl anim show\ncontrol particles\ncontrol top_panel anim\ntext jackpotValue @top_panel\ntext multiplierValue @top_panel\nsound sector_win\nsound jp_up\nsound mp_up\nsound inner_wheel",
+                ["bonus/win.object"] = "button collect",
+                // (Its bonus's start popup.)
+                ["slot/popups/start-slot/scene.object"] = "control root anim",
+            };
+            // (Its coins prizes, 1 to 36 times the total bet.)
+            void Configure(MachineConfiguration c) => c.BonusWheels = Enumerable.Range(1, 36).Select(prize => ("WinCoins", (double)prize)).ToList();
+            using var bonusHost = new BonusHost(host);
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                bonusHost.Spin(game, server);
+                // (The balance as the wheel opens, before it asks for its pick.)
+                host.RunUntil(() => bonusHost.MiniGame != null, "its bonus opens its wheel");
+                var balance = server.Balance;
+                ContainerNode Scene() => (ContainerNode)((bonusHost.MiniGame?.Scene as Evtero.Scene.V2ToV3Migration.SceneObject2Node)?.Node ?? bonusHost.MiniGame?.Scene);
+                host.RunUntil(() => Scene()?.BfSearch<AbstractNode>("collect") != null || host.LoggedErrors.Count > 0, "the wheel's pick is answered: its popup shows");
+                Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
+                var won = server.Balance - balance;
+                foreach (var pointer in Enumerable.Range(0, 3))
+                    host.OnGameThread(() => Scene().BfSearch<ControlNode>("particles").SendEvent(new Evtero.Events.ParamEvent<string>($"start_{pointer}")));
+                host.RunUntil(() => Scene().BfSearch<BitmapTextNode>("jackpotValue").TextRenderer.Text == won.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture), "its pointers stop and the top panel shows their win");
+                host.Click(() => (ContainerNode)Scene().Children.Last(), "collect");
+                host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its bonus ends in its idle state");
+                Assert.True(won > 0, "the pointers' prizes are paid");
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
             });
         }

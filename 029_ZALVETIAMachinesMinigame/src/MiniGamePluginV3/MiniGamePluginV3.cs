@@ -368,7 +368,8 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
                 // (A finish tells the end answer's total as its totalWin, 0 where the game is lost; the last round's message is its
                 // copy where the round plays its start.)
                 var end = message?.RoundMessage;
-                _totalWin = end != null && (end.TotalWin > 0 || end.GetPropertyValue("totalWin") != null) ? end.TotalWin : ShareTotalWin;
+                // (222's finish tells its total as its popup's text, under the same name: the game's shared total then.)
+                _totalWin = end?.GetPropertyValue(nameof(end.TotalWin)) is long total && (total > 0 || end.GetPropertyValue("totalWin") != null) ? total : ShareTotalWin;
                 ResultingWin = _totalWin;
             }
             CloseRequest?.Invoke(this, new CloseRequestEventArgs(null));
