@@ -200,6 +200,9 @@ namespace App.Tests
         [InlineData(19, V1Loading)]
         [InlineData(22, V1Loading)]
         [InlineData(23, V1Loading)]
+        // The common slot and footer under their own plug-ins: 16's (its iPad shift alone) and 34's (its free spins' scatter line's cycles alone).
+        [InlineData(16, V2Loading)]
+        [InlineData(34, V2Loading)]
         public async Task A_machine_with_no_builder_opens_from_the_lobby_as_its_older_video_slot_loads_and_spins(int machine, string loadingScene)
         {
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
