@@ -193,20 +193,24 @@ namespace Machines.Tests
         /// that lands it on the first two reels lights their sprites as they stop, and the third reel, which shows none, ends it:
         /// all are hidden as the machine comes to idle.
         /// </summary>
-        [Fact]
-        public async Task A_video_slots_anticipated_icon_on_its_first_reels_lights_them_until_a_reel_without_it_stops()
+        [Theory]
+        [InlineData(Machine, false)]
+        // 29's stacks' anticipation (StackAnticipationItem): a reel without the icon before its last anticipated reel ends nothing, and
+        // the first two reels' stacks (six icons) already reach its count, so it holds: their lights stay on at idle.
+        [InlineData(29, true)]
+        public async Task A_video_slots_anticipated_icon_on_its_first_reels_lights_them_until_a_reel_without_it_stops(int machine, bool held)
         {
             const int icon = 4;
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
             host.Game.MediaProviders.AddProvider(typeof(IImageProvider), new BonusGameHostTests.BlankPictures());
-            await using var server = await GameServer.StartAsync(0, Machine);
-            var configuration = server.Configuration(Machine);
+            await using var server = await GameServer.StartAsync(0, machine);
+            var configuration = server.Configuration(machine);
             configuration.ScattersForFreeSpins = int.MaxValue;
             for (var reel = 0; reel < configuration.Reels.Count; reel++)
                 configuration.Reels[reel] = configuration.Reels[reel].ConvertAll(shown => reel < 2 ? icon : shown == icon ? icon + 1 : shown);
             var sprites = string.Join(",", Enumerable.Range(1, 5).Select(_ => "slot/anticipation.spr"));
-            WritePackages(host, server, Machine, new Dictionary<string, string>
+            WritePackages(host, server, machine, new Dictionary<string, string>
             {
                 ["slot/blank.png"] = "",
                 ["slot/anticipation.spr"] = "{\"meta\": {\"image\": \"blank.png\"}, \"frames\": [{\"frame\": {\"x\": 0, \"y\": 0, \"w\": 8, \"h\": 8}, "
@@ -217,9 +221,12 @@ namespace Machines.Tests
                     + $"<item name=\"winAnticipationIndexes_{icon}\" value=\"2,3,4\"/><item name=\"anticipationMinIconCount_{icon}\" value=\"3\"/></machine></map>",
             }, Enumerable.Range(1, 5).Select(reel => $"anticipation{reel}.placeholder"));
             host.Game.Render();
-            var plugin = new VideoSlotPlugin(host.Game, Machine, new GameService(server.Url, () => new HttpClient()),
-                new Slots.Common.DeviceInfo.UserSettings(new Settings()), new GameSession { SessionInfo = new SessionInfo() }, new Host(host.Game),
-                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{Machine}")));
+            var (gameService, settings, session) = (new GameService(server.Url, () => new HttpClient()), new Slots.Common.DeviceInfo.UserSettings(new Settings()), new GameSession { SessionInfo = new SessionInfo() });
+            var controls = new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}"));
+            // The machine's own plug-in where it has one, as the app's machines' module finds it by its number.
+            var own = typeof(VideoSlotPlugin).Assembly.GetTypes().FirstOrDefault(t => t.Name == $"VideoSlot{machine}");
+            var plugin = own == null ? new VideoSlotPlugin(host.Game, machine, gameService, settings, session, new Host(host.Game), controls)
+                : (VideoSlotPlugin)Activator.CreateInstance(own, host.Game, gameService, settings, session, new Host(host.Game), controls);
             var reported = new List<double>();
             plugin.PointsChanged += (s, e) => reported.Add(e.Count);
             Make(host, plugin, new EventAggregator());
@@ -239,7 +246,7 @@ namespace Machines.Tests
                 return reported.Count == 2 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled;
             }, "the reels stop and the machine is idle");
             Assert.Equal(new[] { 0, 1 }, seen.OrderBy(reel => reel));
-            Assert.All(lit, sprite => Assert.False(sprite.Visible));
+            Assert.Equal(held ? new[] { 0, 1 } : new int[0], Enumerable.Range(0, 5).Where(reel => lit[reel].Visible));
             host.OnGameThread(plugin.Stop);
             host.OnGameThread(plugin.Destroy);
         }
