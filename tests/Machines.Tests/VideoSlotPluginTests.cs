@@ -251,6 +251,57 @@ namespace Machines.Tests
             host.OnGameThread(plugin.Destroy);
         }
 
+        /// <summary>
+        /// A wild stacked three by three on the winning lines (the first three reels all wild) plays the stack's big video in
+        /// `video03.placeholder` (29's `FoxtrotStackVideoObject`, `slot/video_big_33.bik`: three reels of icon 2; 21's
+        /// `StackVideoObject`, its wild's `slot/video_big_0104.bik`); the win paid, the machine returns to idle.
+        /// </summary>
+        [Theory]
+        [InlineData(29, "slot/video_big_33.bik")]
+        // (its package without that video: its lines play without it)
+        [InlineData(29, null)]
+        [InlineData(21, "slot/video_big_0104.bik")]
+        public async Task A_video_slots_stacked_wilds_on_its_win_lines_play_their_big_video_and_it_returns_to_idle(int machine, string video)
+        {
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            host.Game.MediaProviders.AddProvider(typeof(IVideoDecoderProvider), new DefaultVideoDecoderProvider(5 * 1024));
+            await using var server = await GameServer.StartAsync(0, machine);
+            var configuration = server.Configuration(machine);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            for (var reel = 0; reel < configuration.Reels.Count; reel++)
+                configuration.Reels[reel] = configuration.Reels[reel].ConvertAll(shown => reel < 3 ? 2 : shown == 2 ? 1 : shown);
+            configuration.Prizes[2] = new[] { 0, 0, 1, 1, 1 };
+            // (21's songs, blank: no sound decodes from them)
+            WritePackages(host, server, machine, video == null ? null : new Dictionary<string, string> { [video] = Video },
+                Enumerable.Range(0, 6).ToDictionary(song => $"slot/sounds/song_{song}.ogg", song => ""), new[] { "video03.placeholder" });
+            host.Game.Render();
+            var own = typeof(VideoSlotPlugin).Assembly.GetTypes().Single(t => t.Name == $"VideoSlot{machine}");
+            var plugin = (VideoSlotPlugin)Activator.CreateInstance(own, host.Game, new GameService(server.Url, () => new HttpClient()), new Slots.Common.DeviceInfo.UserSettings(new Settings()),
+                new GameSession { SessionInfo = new SessionInfo() }, new Host(host.Game), new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}")));
+            var reported = new List<double>();
+            plugin.PointsChanged += (s, e) => reported.Add(e.Count);
+            Make(host, plugin, new EventAggregator());
+            OnScreen(host, plugin);
+            host.OnGameThread(plugin.Start);
+            var frames = 0;
+            host.RunUntil(() => ++frames > 1, "the machine is idle");
+
+            var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
+            var played = false;
+            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() =>
+            {
+                played |= scene.FindByType<Evtero.Scene.V1.VideoSceneObject>().Any(v => v.VideoName == video && v.VideoPlayer.PlayerState == Evtero.Video.PlayerState.Playing);
+                return reported.Count == 2 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled;
+            }, "the reels stop and the machine is idle");
+            Assert.Equal(video != null, played);
+            Assert.Equal(server.Balance - GameServer.StartingBalance, reported.Sum());
+            Assert.True(reported[1] > 0);
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
         [Fact]
         public async Task Machine_3s_respins_the_server_grants_show_their_background_and_play_free_to_idle()
         {

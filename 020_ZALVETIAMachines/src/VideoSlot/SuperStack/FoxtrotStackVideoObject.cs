@@ -49,9 +49,9 @@ namespace ZALVETIA.Machines.VideoSlot.SuperStack
             };
 
             video.Initialize();
-            // Without a video description it returns early, and MainVideo keeps its previous
-            // value.
-            if (video.VideoPlayer.VideoDescription == null) return;
+            // Without a player (no such file) or a video description it returns early, and MainVideo
+            // keeps its previous value.
+            if (video.VideoPlayer?.VideoDescription == null) return;
             // With Loop off, Done is raised at the end of play, which hides the overlay.
             video.VideoPlayer.Loop = false;
 
