@@ -172,7 +172,8 @@ namespace StandIns
                 };
                 return WriteJson(context.Response, new JObject
                 {
-                    ["gameFeatures"] = new JArray(bets.Append(Feature(0, configuration.Lines.Count, "Line"))),
+                    ["gameFeatures"] = new JArray(bets.Concat((configuration.LineLevels ?? new Dictionary<int, int> { [configuration.Lines.Count] = 0 })
+                        .Select((line, i) => Feature(i, line.Key, "Line", line.Value)))),
                     ["typedBetValue"] = configuration.Bets[0],
                     ["linesCount"] = configuration.Lines.Count,
                     ["payTable"] = new JArray(configuration.Prizes.Select(p => new JObject
@@ -1443,7 +1444,7 @@ namespace StandIns
         /// <summary>The average total bet of the paid spins since the machine opened (0 before the first).</summary>
         private static double AverageBet(MachineState state) => state.SpinsPaid == 0 ? 0 : (double)state.BetsPaid / state.SpinsPaid;
 
-        private static JObject Feature(int id, double value, string type) => new JObject { ["id"] = id, ["levelId"] = 0, ["value"] = value, ["type"] = type };
+        private static JObject Feature(int id, double value, string type, int level = 0) => new JObject { ["id"] = id, ["levelId"] = level, ["value"] = value, ["type"] = type };
 
         private static JArray View(MachineConfiguration configuration, int[] stops)
         {

@@ -28,6 +28,12 @@ namespace StandIns
         public int ScattersForFreeSpins = 3;
         public int FreeSpinsWon = 10;
 
+        /// <summary>
+        /// Where given, the line counts the start offers (its Line features), each with the player's level that unlocks it; where
+        /// not, every line, unlocked.
+        /// </summary>
+        public Dictionary<int, int> LineLevels;
+
         /// <summary>Whether the scatters open the machine's scatter game (told as a scatter); where not, they only give free spins.</summary>
         public bool ScatterGame = true;
 

@@ -252,6 +252,58 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// A line count above the player's level (the start's Line features, each unlocked at its level): its line button shows the
+        /// level that unlocks it in a tooltip (`Tooltip`: the arrow sprite of the button's side, `slot/leftarrow.spr` or
+        /// `rightarrow.spr`, and its font, blank ones, beside the locked lines' `slot/lock.spr`), which fades out two seconds on.
+        /// </summary>
+        [Fact]
+        public async Task A_video_slots_line_button_of_a_locked_line_count_shows_the_level_that_unlocks_it()
+        {
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            host.Game.MediaProviders.AddProvider(typeof(IImageProvider), new BonusGameHostTests.BlankPictures());
+            await using var server = await GameServer.StartAsync(0, Machine);
+            var configuration = server.Configuration(Machine);
+            var lines = configuration.Lines.Count;
+            configuration.LineLevels = new Dictionary<int, int> { [1] = 0, [lines] = 5 };
+            var sprite = "{\"meta\": {\"image\": \"blank.png\"}, \"frames\": [{\"frame\": {\"x\": 0, \"y\": 0, \"w\": 80, \"h\": 20}, "
+                + "\"spriteSourceSize\": {\"x\": 0, \"y\": 0}, \"sourceSize\": {\"w\": 80, \"h\": 20}}]}";
+            WritePackages(host, server, Machine, new Dictionary<string, string>
+            {
+                ["slot/blank.png"] = "",
+                ["slot/leftarrow.spr"] = sprite,
+                ["slot/rightarrow.spr"] = sprite,
+                ["slot/lock.spr"] = sprite,
+                ["blank.png"] = "",
+                ["TodaySHOP-Bold_1.fnt"] = "common lineHeight=8 base=8\npage id=0 file=\"blank.png\"\n"
+                    + string.Concat("Unlocks atlevel0123456789 ".Distinct().Select(c => $"char id={(int)c} x=0 y=0 width=8 height=8 xoffset=0 yoffset=0 xadvance=8\n")),
+            });
+            host.Game.Render();
+            var plugin = new VideoSlotPlugin(host.Game, Machine, new GameService(server.Url, () => new HttpClient()),
+                new Slots.Common.DeviceInfo.UserSettings(new Settings()), new GameSession { SessionInfo = new SessionInfo() }, new Host(host.Game),
+                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{Machine}")));
+            Make(host, plugin, new EventAggregator());
+            OnScreen(host, plugin);
+            host.OnGameThread(plugin.Start);
+            var frames = 0;
+            host.RunUntil(() => ++frames > 1, "the machine is idle");
+
+            var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
+            var button = scene.FindById<Evtero.Scene.V1.Widgets.Button>($"linebtn{lines}.button");
+            var touch = new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Evtero.Point(0, 0), 0);
+            host.OnGameThread(() =>
+            {
+                button.SendEvent(new Evtero.Events.TouchEvent(touch));
+                button.SendEvent(new Evtero.Events.UpEvent(touch, touch));
+            });
+            var tooltip = Assert.Single(scene.FindByType<ZALVETIA.Machines.VideoSlot.Tooltip>());
+            Assert.Equal("Unlocks at level 5", tooltip.Text);
+            host.RunUntil(() => !scene.FindByType<ZALVETIA.Machines.VideoSlot.Tooltip>().Any(), "the tooltip fades out");
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
+        /// <summary>
         /// A wild stacked three by three on the winning lines (the first three reels all wild) plays the stack's big video in
         /// `video03.placeholder` (29's `FoxtrotStackVideoObject`, `slot/video_big_33.bik`: three reels of icon 2; 21's
         /// `StackVideoObject`, its wild's `slot/video_big_0104.bik`); the win paid, the machine returns to idle.

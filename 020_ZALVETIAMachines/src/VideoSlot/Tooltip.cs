@@ -35,8 +35,9 @@ namespace ZALVETIA.Machines.VideoSlot
         private BitmapTextSceneObject font;
 
         private Rectangle textArea;
-        private HAlignment textHAlign;
-        private VAlignment textVAlign;
+        // Unset, the text is at the top left, which initialization skips (the engine's first alignments are None).
+        private HAlignment textHAlign = HAlignment.Left;
+        private VAlignment textVAlign = VAlignment.Top;
         private Size spriteSize;
         private Padding pad;
 
