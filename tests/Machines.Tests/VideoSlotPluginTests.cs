@@ -313,6 +313,9 @@ namespace Machines.Tests
         // (its package without that video: its lines play without it)
         [InlineData(29, null)]
         [InlineData(21, "slot/video_big_0104.bik")]
+        // 1's expanding wild (its settings' bonus `wildSquareOffset`): each wild reel's expansion from its top wild's row
+        // (`slot/video_wild0.bik`) in `wild{reel}.placeholder`, the wilds on the lines on their shared video (`slot/video_wild.bik`).
+        [InlineData(Machine, "slot/video_wild0.bik")]
         public async Task A_video_slots_stacked_wilds_on_its_win_lines_play_their_big_video_and_it_returns_to_idle(int machine, string video)
         {
             using var host = new MiniGameHost();
@@ -324,13 +327,18 @@ namespace Machines.Tests
             for (var reel = 0; reel < configuration.Reels.Count; reel++)
                 configuration.Reels[reel] = configuration.Reels[reel].ConvertAll(shown => reel < 3 ? 2 : shown == 2 ? 1 : shown);
             configuration.Prizes[2] = new[] { 0, 0, 1, 1, 1 };
-            // (21's songs, blank: no sound decodes from them)
-            WritePackages(host, server, machine, video == null ? null : new Dictionary<string, string> { [video] = Video },
-                Enumerable.Range(0, 6).ToDictionary(song => $"slot/sounds/song_{song}.ogg", song => ""), new[] { "video03.placeholder" });
+            // (21's songs, blank: no sound decodes from them; 1's expanding wild's settings)
+            var common = Enumerable.Range(0, 6).ToDictionary(song => $"slot/sounds/song_{song}.ogg", song => "");
+            common["slot/map.xml"] = "<map><bonus><item name=\"wildSquareOffset\" value=\"0;0\"/></bonus></map>";
+            WritePackages(host, server, machine, video == null ? null : new Dictionary<string, string> { [video] = Video, ["slot/video_wild.bik"] = Video },
+                machine == Machine ? common : common.Where(file => file.Key != "slot/map.xml").ToDictionary(file => file.Key, file => file.Value),
+                Enumerable.Range(1, 5).Select(reel => $"wild{reel}.placeholder").Append("video03.placeholder"));
             host.Game.Render();
-            var own = typeof(VideoSlotPlugin).Assembly.GetTypes().Single(t => t.Name == $"VideoSlot{machine}");
-            var plugin = (VideoSlotPlugin)Activator.CreateInstance(own, host.Game, new GameService(server.Url, () => new HttpClient()), new Slots.Common.DeviceInfo.UserSettings(new Settings()),
-                new GameSession { SessionInfo = new SessionInfo() }, new Host(host.Game), new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}")));
+            var (gameService, settings, session) = (new GameService(server.Url, () => new HttpClient()), new Slots.Common.DeviceInfo.UserSettings(new Settings()), new GameSession { SessionInfo = new SessionInfo() });
+            var controls = new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}"));
+            var own = typeof(VideoSlotPlugin).Assembly.GetTypes().FirstOrDefault(t => t.Name == $"VideoSlot{machine}");
+            var plugin = own == null ? new VideoSlotPlugin(host.Game, machine, gameService, settings, session, new Host(host.Game), controls)
+                : (VideoSlotPlugin)Activator.CreateInstance(own, host.Game, gameService, settings, session, new Host(host.Game), controls);
             var reported = new List<double>();
             plugin.PointsChanged += (s, e) => reported.Add(e.Count);
             Make(host, plugin, new EventAggregator());
