@@ -171,13 +171,15 @@ namespace Machines.Tests
         }
 
         [Fact]
-        public async Task An_older_video_slots_bonus_opens_the_mini_game_of_its_machines_folder()
+        public async Task An_older_video_slots_bonus_opens_the_mini_game_of_its_machines_folder_and_plays_it_to_its_win()
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
             await using var server = await GameServer.StartAsync(0, 30);
             // (its three characters' prizes)
             (server.Configuration(30).BonusPicks, server.Configuration(30).BonusPrizes) = (1, 3);
+            // (its server names the bonus's end CLOSED, as the smart games read it)
+            server.Configuration(30).BonusFinishedState = "CLOSED";
             // (no free spins: a random scatter's would hold the bonus, not what this checks)
             server.Configuration(30).ScattersForFreeSpins = int.MaxValue;
             // The machine's package holds the slot's scenes and its mini game's round (three items, one pick), its config the common one.
@@ -190,8 +192,15 @@ namespace Machines.Tests
                 [round + "item.json"] = SmartMiniGameTests.StateMachine("static"),
                 [round + "actions.json"] = SmartMiniGameTests.Actions,
                 // (its intro, over the round, with its play button)
-                ["bonus/intro/scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object("bonus/intro/", "button", "playBtn")),
+                ["bonus/intro/scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object("bonus/intro/", "button", "playBtn", "play")),
+                ["bonus/intro/play.json"] = SmartMiniGameTests.StateMachine("anim"),
                 ["bonus/intro/actions.json"] = SmartMiniGameTests.Actions,
+                // (its pick's executor: a pick's step, the game's last its dynamic actions; its win popup)
+                ["bonus/round1/configStates.xml"] = "<root><linkedState Name=\"Selection\"><paralleldata><data type=\"EmptyAction\" duration=\"50\"/></paralleldata></linkedState>"
+                    + "<linkedState Name=\"SelectionFinished\"><paralleldata><data type=\"DynamicAction\" name=\"LastSelectAction\"/></paralleldata>"
+                    + "<paralleldata><data type=\"DynamicAction\" name=\"PlayFinishSound\"/></paralleldata></linkedState></root>",
+                ["bonus/win/scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object("bonus/win/", "button", "back.button"), Text("totalwin.text")),
+                ["bonus/win/actions.json"] = SmartMiniGameTests.Actions,
             }, new Dictionary<string, string>
             {
                 ["bonus/config.xml"] = "<bonus><round><item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/><item name=\"PicksAvailable\" value=\"1\"/>"
@@ -200,7 +209,7 @@ namespace Machines.Tests
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
 
-            var (bonusHost, aggregator, _, container) = Hosted(host, new GameService(server.Url, () => new HttpClient()), builder =>
+            var (bonusHost, aggregator, paid, container) = Hosted(host, new GameService(server.Url, () => new HttpClient()), builder =>
             {
                 builder.RegisterType<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot30>().ExternallyOwned();
                 builder.RegisterInstance(new UserSettings(new SmartMiniGameTests.Settings()));
@@ -216,16 +225,27 @@ namespace Machines.Tests
             host.OnGameThread(plugin.Start);
 
             // Its bonus opens its mini game, the one of its machine's folder (MiniGame30's MiniGameWaikikiTiki, named after no number), on
-            // the game; the player backs out of it, the host takes it away and the slot hears its bonus finished.
+            // the game; past its intro, its pick reveals the character of the answer's prize, the game's win shown on its popup, whose back
+            // button closes it: the host pays the win once and the slot hears its bonus finished.
             aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
             host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => bonusHost.MiniGame is ZALVETIA.Machines.Minigame.MiniGame30.MiniGame.MiniGameWaikikiTiki && host.Game.HasComponent(bonusHost.MiniGame.Scene)
                 || host.LoggedErrors.Count > 0, "the bonus opens the machine's mini game on the game");
             Assert.Empty(host.LoggedErrors);
             var miniGame = bonusHost.MiniGame;
-            host.OnGameThread(() => miniGame.OnNavigateBack());
+            var scene = (SceneObject)miniGame.Scene;
+            SmartMiniGameTests.Tap(host, scene, "playBtn");
+            var balance = server.Balance;
+            SmartMiniGameTests.Tap(host, scene, "item1");
+            host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("totalwin.text") != null || host.LoggedErrors.Count > 0, "the win is shown");
+            Assert.Empty(host.LoggedErrors);
+            var won = server.Balance - balance;
+            Assert.True(won > 0);
+            Assert.Equal(won.ToString("N0"), scene.FindById<BitmapTextSceneObject>("totalwin.text").TextRenderer.Text);
+            SmartMiniGameTests.Tap(host, scene, "back.button");
             host.RunUntil(() => bonusHost.MiniGame == null && finished.Count == 1, "the slot hears its bonus finished");
             Assert.False(host.Game.HasComponent(miniGame.Scene));
+            Assert.Equal(new[] { won }, paid);
             Assert.Empty(host.LoggedErrors);
             host.OnGameThread(plugin.Stop);
             host.OnGameThread(plugin.Destroy);
