@@ -170,73 +170,96 @@ namespace Machines.Tests
             host.OnGameThread(plugin.Destroy);
         }
 
-        [Fact]
-        public async Task An_older_video_slots_bonus_opens_the_mini_game_of_its_machines_folder_and_plays_it_to_its_win()
+        /// <summary>
+        /// An older video slot's bonus opens the mini game of its machine's folder (named after no number) on the game; past its intro,
+        /// its picks reveal their prizes to its win popup, whose back button closes it: the host pays the win once and the slot hears its
+        /// bonus finished.
+        /// </summary>
+        [Theory]
+        [InlineData(30)] // MiniGame30's Waikiki tiki: its one pick reveals the character whose prize is the answer's amount
+        [InlineData(35)] // MiniGameWild70s: each pick reveals the answer's symbol (the stand-in's one item, a wild, counted in every prize), its third ends it
+        public async Task An_older_video_slots_bonus_opens_the_mini_game_of_its_machines_folder_and_plays_it_to_its_win(int machine)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
-            await using var server = await GameServer.StartAsync(0, 30);
-            // (its three characters' prizes)
-            (server.Configuration(30).BonusPicks, server.Configuration(30).BonusPrizes) = (1, 3);
+            await using var server = await GameServer.StartAsync(0, machine);
+            var configuration = server.Configuration(machine);
+            // (30's three characters' prizes, one pick; 35's collect of one item, revealed a third time)
+            (configuration.BonusPicks, configuration.BonusPrizes) = (1, 3);
+            if (machine == 35)
+                configuration.BonusCollectItems = new List<int> { 0 };
             // (its server names the bonus's end CLOSED, as the smart games read it)
-            server.Configuration(30).BonusFinishedState = "CLOSED";
+            configuration.BonusFinishedState = "CLOSED";
             // (no free spins: a random scatter's would hold the bonus, not what this checks)
-            server.Configuration(30).ScattersForFreeSpins = int.MaxValue;
-            // The machine's package holds the slot's scenes and its mini game's round (three items, one pick), its config the common one.
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            // The machine's package holds the slot's scenes and its mini game's round (three items), its config the common one.
             var round = "bonus/round/";
-            VideoSlotPluginTests.WritePackages(host, server, 30, new Dictionary<string, string>
+            // (35's border, its symbols' particles' targets, their icons, dimmed icons and particles)
+            var symbols = new[] { "Bump", "Wild", "Pease", "Smile", "Star", "Lips" };
+            var files = new Dictionary<string, string>
             {
                 ["loading/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}",
                 [round + "scene.object"] = SmartMiniGameTests.Scene(Enumerable.Range(0, 3).Select(item => SmartMiniGameTests.Object(round, "button", $"item{item}", "item"))
-                    .Concat(Enumerable.Range(0, 3).Select(prize => SmartMiniGameTests.Object(round, "text", $"prize{prize}"))).ToArray()),
+                    .Concat(Enumerable.Range(0, 3).Select(prize => SmartMiniGameTests.Object(round, "text", $"prize{prize}")))
+                    .Concat(machine == 35 ? symbols.Where(symbol => symbol != "Wild").Select(symbol => SmartMiniGameTests.Object(round, "sceneObject", symbol + "_ph0"))
+                        .Append(SmartMiniGameTests.Object(round, "sceneObject", "border", "border")) : []).ToArray()),
                 [round + "item.json"] = SmartMiniGameTests.StateMachine("static"),
+                [round + "border.json"] = SmartMiniGameTests.StateMachine("default", "item0", "item1", "item2"),
                 [round + "actions.json"] = SmartMiniGameTests.Actions,
                 // (its intro, over the round, with its play button)
                 ["bonus/intro/scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object("bonus/intro/", "button", "playBtn", "play")),
                 ["bonus/intro/play.json"] = SmartMiniGameTests.StateMachine("anim"),
                 ["bonus/intro/actions.json"] = SmartMiniGameTests.Actions,
-                // (its pick's executor: a pick's step, the game's last its dynamic actions; its win popup)
-                ["bonus/round1/configStates.xml"] = "<root><linkedState Name=\"Selection\"><paralleldata><data type=\"EmptyAction\" duration=\"50\"/></paralleldata></linkedState>"
-                    + "<linkedState Name=\"SelectionFinished\"><paralleldata><data type=\"DynamicAction\" name=\"LastSelectAction\"/></paralleldata>"
-                    + "<paralleldata><data type=\"DynamicAction\" name=\"PlayFinishSound\"/></paralleldata></linkedState></root>",
+                // (its picks' executor: a pick's step, the game's last its dynamic actions; its win popup)
+                ["bonus/round1/configStates.xml"] = "<root>" + string.Concat(new[] { "Selection", "Bump" }.Select(step => $"<linkedState Name=\"{step}\"><paralleldata><data type=\"EmptyAction\" duration=\"50\"/></paralleldata></linkedState>"))
+                    + (machine == 35 ? "<linkedState Name=\"Final\"><paralleldata><data type=\"DynamicAction\" name=\"DimIcons\"/></paralleldata></linkedState>"
+                        : "<linkedState Name=\"SelectionFinished\"><paralleldata><data type=\"DynamicAction\" name=\"LastSelectAction\"/></paralleldata>"
+                        + "<paralleldata><data type=\"DynamicAction\" name=\"PlayFinishSound\"/></paralleldata></linkedState>") + "</root>",
                 ["bonus/win/scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object("bonus/win/", "button", "back.button"), Text("totalwin.text")),
                 ["bonus/win/actions.json"] = SmartMiniGameTests.Actions,
-            }, new Dictionary<string, string>
+            };
+            // (35's slot's executor, which its random wilds' flip, not played here, reads)
+            if (machine == 35)
+                files["slot/stateMachineExecutor.xml"] = "<Execute/>";
+            foreach (var symbol in machine == 35 ? symbols : [])
             {
-                ["bonus/config.xml"] = "<bonus><round><item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/><item name=\"PicksAvailable\" value=\"1\"/>"
-                    + "<item name=\"PrizeTextPattern\" value=\"prize{0}\"/></round></bonus>"
+                files[round + symbol + ".object"] = files[round + symbol + "_dim.object"] = files[round + symbol + "_part.object"] = SmartMiniGameTests.Scene();
+            }
+            VideoSlotPluginTests.WritePackages(host, server, machine, files, new Dictionary<string, string>
+            {
+                ["bonus/config.xml"] = "<bonus><round><item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/>"
+                    + $"<item name=\"PicksAvailable\" value=\"{(machine == 35 ? 3 : 1)}\"/><item name=\"PrizeTextPattern\" value=\"prize{{0}}\"/></round></bonus>"
             }, placeholders: new[] { "scatter.placeholder" });
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
 
+            var slot = machine == 35 ? typeof(ZALVETIA.Machines.VideoSlot.Slot35.VideoSlot.VideoSlot35) : typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot30);
             var (bonusHost, aggregator, paid, container) = Hosted(host, new GameService(server.Url, () => new HttpClient()), builder =>
             {
-                builder.RegisterType<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot30>().ExternallyOwned();
+                builder.RegisterType(slot).ExternallyOwned();
                 builder.RegisterInstance(new UserSettings(new SmartMiniGameTests.Settings()));
                 builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() });
             });
             using var _ = container;
-            var plugin = container.Resolve<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot30>(new TypedParameter(typeof(IUiControlFactory),
-                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, "game30"))));
+            var plugin = (VideoSlotPlugin)container.Resolve(slot, new TypedParameter(typeof(IUiControlFactory),
+                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}"))));
             var finished = new Finished();
             aggregator.AddListener(finished);
             plugin.CreateLoadingScreen();
             host.Load(() => plugin.CreateAsync(new ContainerNode(host.Game), new Evtero.Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, aggregator), "the plug-in is made");
             host.OnGameThread(plugin.Start);
 
-            // Its bonus opens its mini game, the one of its machine's folder (MiniGame30's MiniGameWaikikiTiki, named after no number), on
-            // the game; past its intro, its pick reveals the character of the answer's prize, the game's win shown on its popup, whose back
-            // button closes it: the host pays the win once and the slot hears its bonus finished.
             aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
             host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
-            host.RunUntil(() => bonusHost.MiniGame is ZALVETIA.Machines.Minigame.MiniGame30.MiniGame.MiniGameWaikikiTiki && host.Game.HasComponent(bonusHost.MiniGame.Scene)
+            host.RunUntil(() => bonusHost.MiniGame?.GetType().Namespace == $"ZALVETIA.Machines.Minigame.MiniGame{machine}.MiniGame" && host.Game.HasComponent(bonusHost.MiniGame.Scene)
                 || host.LoggedErrors.Count > 0, "the bonus opens the machine's mini game on the game");
             Assert.Empty(host.LoggedErrors);
             var miniGame = bonusHost.MiniGame;
             var scene = (SceneObject)miniGame.Scene;
             SmartMiniGameTests.Tap(host, scene, "playBtn");
             var balance = server.Balance;
-            SmartMiniGameTests.Tap(host, scene, "item1");
+            foreach (var item in Enumerable.Range(0, machine == 35 ? 3 : 1))
+                SmartMiniGameTests.Tap(host, scene, $"item{item}");
             host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("totalwin.text") != null || host.LoggedErrors.Count > 0, "the win is shown");
             Assert.Empty(host.LoggedErrors);
             var won = server.Balance - balance;
