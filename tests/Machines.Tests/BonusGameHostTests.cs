@@ -120,25 +120,34 @@ namespace Machines.Tests
         }
 
         [Fact]
-        public async Task An_older_video_slot_named_after_its_number_opens_its_mini_game_named_so()
+        public async Task An_older_video_slot_named_after_its_number_opens_its_mini_game_named_so_which_plays_to_its_win()
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
             await using var server = await GameServer.StartAsync(0, 56);
-            server.Configuration(56).BonusPicks = 1;
+            // (its choice of shots a room of one or two, each shot its coins, the last one's answer its end)
+            (server.Configuration(56).BonusRoomPicks, server.Configuration(56).BonusRoomEndsOnItsPicks, server.Configuration(56).BonusFinishedState) = (2, true, "GameOver");
             // (no free spins: a random scatter's would hold the bonus, not what this checks)
             server.Configuration(56).ScattersForFreeSpins = int.MaxValue;
-            // The machine's package holds the slot's scenes and its mini game's first round (V3, as its game reads it).
+            // The machine's package holds the slot's scenes and its mini game's rounds (V3, as its game reads them): its intro, its choice of
+            // shots, its shots (the puck's shot a button) and its win popup.
+            static string Round(string name, string button, int count, string value) => $"<Round name=\"{name}\" scene=\"bonus/{name}.object\"" + (value == "FinishGame" ? " type=\"Popup\" isFinalRound=\"true\"" : "")
+                + $"><Components><Component type=\"ButtonSet\" sendValue=\"{value}\"><Template value=\"{button}\" count=\"{count}\"/></Component></Components></Round>";
             VideoSlotPluginTests.WritePackages(host, server, 56, new Dictionary<string, string>
             {
-                ["bonus/config.xml"] = "<MiniGame name=\"hockey\"><Rounds><Round name=\"shots\" scene=\"bonus/shots.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
-                    + "<Template value=\"item_{0}\" count=\"3\"/></Component></Components></Round></Rounds></MiniGame>",
-                ["bonus/shots.object"] = "button item_0\nbutton item_1\nbutton item_2",
+                ["bonus/config.xml"] = "<MiniGame name=\"hockey\"><Rounds>" + Round("intro", "start", 1, "GoToNextRound") + Round("choice", "item_{0}", 3, "Index")
+                    + Round("shots", "shot_{0}", 1, "Index").Replace("</Round>", "<Execute><BonusPickResult><ComponentAction elementId=\"puck\" eventId=\"moving\"/></BonusPickResult></Execute></Round>")
+                    + Round("win", "collect", 1, "FinishGame") + "</Rounds></MiniGame>",
+                ["bonus/intro.object"] = "button start",
+                ["bonus/choice.object"] = "button item_0\nbutton item_1\nbutton item_2",
+                // (its puck's trajectory, which plays on as the game waits for the shot)
+                ["bonus/shots.object"] = "button shot_0\ncontrol puck moving^",
+                ["bonus/win.object"] = "button collect",
             });
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
 
-            var (bonusHost, aggregator, _, container) = Hosted(host, new GameService(server.Url, () => new HttpClient()), builder =>
+            var (bonusHost, aggregator, paid, container) = Hosted(host, new GameService(server.Url, () => new HttpClient()), builder =>
             {
                 // Its video slot by its own type, as the program's machines' module registers it (VideoSlot56Hockey, found by its number).
                 builder.RegisterType<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot56Hockey>().ExternallyOwned();
@@ -154,17 +163,38 @@ namespace Machines.Tests
             host.Load(() => plugin.CreateAsync(new ContainerNode(host.Game), new Evtero.Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, aggregator), "the plug-in is made");
             host.OnGameThread(plugin.Start);
 
-            // Its bonus opens its mini game, MiniGame56Hockey (named after the machine's number, as its slot is), on the game; the player
-            // backs out of it, the host takes it away and the slot hears its bonus finished.
+            // Its bonus opens its mini game, MiniGame56Hockey (named after the machine's number, as its slot is), on the game: past its
+            // intro, its choice gives the answer's shots, each shot paid, the last one's answer opening its win popup, whose collect closes
+            // it: the host pays the win once and the slot hears its bonus finished.
             aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
             host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => bonusHost.MiniGame is MiniGame56Hockey && host.Game.HasComponent(bonusHost.MiniGame.Scene) || host.LoggedErrors.Count > 0,
                 "the bonus opens the machine's mini game on the game");
             Assert.Empty(host.LoggedErrors);
             var miniGame = bonusHost.MiniGame;
-            host.OnGameThread(() => miniGame.OnNavigateBack());
+            ContainerNode Shown() => (ContainerNode)((miniGame.Scene as Evtero.Scene.V2ToV3Migration.SceneObject2Node)?.Node as ContainerNode ?? (ContainerNode)miniGame.Scene).Children.LastOrDefault();
+            host.Click(Shown, "start");
+            var balance = server.Balance;
+            host.Click(Shown, "item_1");
+            // (Shot until the server's game is over, as its state tells.)
+            var (service, shots) = (new GameService(server.Url, () => new HttpClient()), 0);
+            host.RunUntil(() => Shown()?.BfSearch<AbstractNode>("shot_0") != null, "its shots show");
+            while (!service.StateAsync(56).Result.bonusGameCompleted)
+            {
+                var before = server.Balance;
+                host.Click(Shown, "shot_0");
+                host.RunUntil(() => server.Balance > before || host.LoggedErrors.Count > 0, "the shot is paid");
+                Assert.Empty(host.LoggedErrors);
+                shots++;
+            }
+            host.RunUntil(() => Shown()?.BfSearch<AbstractNode>("collect") != null || host.LoggedErrors.Count > 0, "the win shows");
+            Assert.Empty(host.LoggedErrors);
+            Assert.InRange(shots, 1, 2);
+            var won = server.Balance - balance;
+            host.Click(Shown, "collect");
             host.RunUntil(() => bonusHost.MiniGame == null && finished.Count == 1, "the slot hears its bonus finished");
             Assert.False(host.Game.HasComponent(miniGame.Scene));
+            Assert.Equal(new[] { won }, paid);
             Assert.Empty(host.LoggedErrors);
             host.OnGameThread(plugin.Stop);
             host.OnGameThread(plugin.Destroy);
