@@ -26,8 +26,15 @@ namespace Machines.Tests
 {
     public class BonusGameHostTests : CheckedHosts
     {
-        [Fact]
-        public async Task A_machines_bonus_spin_opens_its_mini_game_on_the_game_and_the_slot_goes_on_once_it_closes()
+        /// <summary>
+        /// Slot45's bonus spin opens MiniGame45 on the game: the player backs out of it, or plays its intro's choice (the answer's icons
+        /// at the pick its lives) and its arena's steps to the server's win, whose popup its collect closes, the win paid once; the host takes
+        /// it away and the slot goes on to idle.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task A_machines_bonus_spin_opens_its_mini_game_on_the_game_and_the_slot_goes_on_once_it_closes(bool plays)
         {
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, 45);
@@ -35,13 +42,17 @@ namespace Machines.Tests
             server.Configuration(45).Rows = 4;
             // No free spins: a random spin's scatters would win them beside the bonus, and the slot would go on to them, not to idle.
             server.Configuration(45).ScattersForFreeSpins = int.MaxValue;
+            // (its intro's choice a room of one to three lives, each a step of its arena, the last one's answer its win)
+            (server.Configuration(45).BonusRoomPicks, server.Configuration(45).BonusRoomEndsOnItsPicks, server.Configuration(45).BonusFinishedState) = (3, true, "Win");
             var aggregator = new EventAggregator();
             var files = new Dictionary<string, string>
             {
                 ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds>" +
+                    "<Round name=\"intro\" scene=\"bonus/intro.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"choice_{0}\" count=\"3\"/></Component></Components></Round>" +
                     "<Round name=\"pick\" scene=\"bonus/pick.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"item_{0}\" count=\"3\"/></Component></Components></Round>" +
                     "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"collect\" count=\"1\"/></Component></Components></Round>" +
                     "</Rounds></MiniGame>",
+                ["bonus/intro.object"] = "button choice_0\nbutton choice_1\nbutton choice_2",
                 ["bonus/pick.object"] = "button item_0\nbutton item_1\nbutton item_2",
                 ["bonus/win.object"] = "button collect",
             };
@@ -66,6 +77,28 @@ namespace Machines.Tests
             host.RunUntil(() => host.Game.HasComponent(miniGame.Scene), "the mini game is on the game");
             Assert.True(ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Bonus));
 
+            if (plays)
+            {
+                var balance = server.Balance;
+                host.Click(Round, "choice_1");
+                host.RunUntil(() => Round()?.BfSearch<AbstractNode>("item_0") != null, "its arena shows");
+                // (Its steps until the server's game is won, as its state tells.)
+                var (service, steps) = (new GameService(server.Url, () => new HttpClient()), 0);
+                while (!service.StateAsync(45).Result.bonusGameCompleted)
+                {
+                    var before = server.Balance;
+                    host.Click(Round, $"item_{steps++}");
+                    host.RunUntil(() => server.Balance > before || host.LoggedErrors.Count > 0, "the step is paid");
+                    Assert.Empty(host.LoggedErrors);
+                }
+                Assert.InRange(steps, 1, 3);
+                host.Click(Round, "collect");
+                host.RunUntil(() => bonusHost.MiniGame == null && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the slot goes on");
+                Assert.True(server.Balance > balance);
+                Assert.Equal(server.Balance, ((MachineEnvironment)game.ReelsGame.GameEnvironment).GameSession.CurrentCoins);
+                Assert.Empty(host.LoggedErrors);
+                return;
+            }
             // The player backs out of the game: the host takes it away and the slot goes on.
             host.OnGameThread(() => miniGame.OnNavigateBack());
             host.RunUntil(() => bonusHost.MiniGame == null && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the slot goes on");
