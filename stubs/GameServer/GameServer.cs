@@ -1038,7 +1038,7 @@ namespace StandIns
                         ["bonusGamePrizes"] = configuration.BonusPrizeTable ? new JArray(state.BonusPicksMade.Select(pick => values[pick.Prize])) : null,
                         ["zIcons"] = configuration.BonusRevealedAtEnd && !finished || configuration.BonusZIconsUntold ? null : new JArray(values.Select((v, i) => new JObject { ["position"] = i, ["value"] = v })),
                         ["fatures"] = new JArray(configuration.ScatterChoices.Select(c => new JObject { ["freeSpins"] = c[0], ["freeSpinsMultiplier"] = c[1] })),
-                        ["amount"] = state.BonusAmount,
+                        ["amount"] = configuration.BonusAmountPerPick ? levelAmount : state.BonusAmount,
                         ["levelAmount"] = levelAmount,
                         ["totalWin"] = bonusLost ? 0 : state.BonusAmount,
                         ["totalbet"] = state.LastBet,

@@ -565,6 +565,9 @@ namespace StandIns
         /// <summary>The prizes a bonus game holds (at least three, and one for each pick).</summary>
         public int BonusPrizes = 3;
 
+        /// <summary>Whether a pick's answer tells its own prize as its amount, not the bonus's win so far (30's characters, each found by its prize).</summary>
+        public bool BonusAmountPerPick;
+
         /// <summary>
         /// When not 0, the server draws the prize a pick wins from this many first prizes (a wheel's
         /// stop: the sector it names as the pick) instead of giving the prize the player picked.

@@ -239,7 +239,7 @@ namespace Machines.Tests
         /// bonus finished.
         /// </summary>
         [Theory]
-        [InlineData(30)] // MiniGame30's Waikiki tiki: its one pick reveals the character whose prize is the answer's amount
+        [InlineData(30)] // MiniGame30's Waikiki tiki: each pick reveals the character whose prize is the answer's amount, the server's last ends it
         [InlineData(35)] // MiniGameWild70s: each pick reveals the answer's symbol (the stand-in's one item, a wild, counted in every prize), its third ends it
         public async Task An_older_video_slots_bonus_opens_the_mini_game_of_its_machines_folder_and_plays_it_to_its_win(int machine)
         {
@@ -247,8 +247,8 @@ namespace Machines.Tests
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
             await using var server = await GameServer.StartAsync(0, machine);
             var configuration = server.Configuration(machine);
-            // (30's three characters' prizes, one pick; 35's collect of one item, revealed a third time)
-            (configuration.BonusPicks, configuration.BonusPrizes) = (1, 3);
+            // (30's three characters' prizes, three picks, each told by its prize; 35's collect of one item, revealed a third time)
+            (configuration.BonusPicks, configuration.BonusPrizes, configuration.BonusAmountPerPick) = (3, 3, true);
             if (machine == 35)
                 configuration.BonusCollectItems = new List<int> { 0 };
             // (its server names the bonus's end CLOSED, as the smart games read it)
@@ -291,7 +291,7 @@ namespace Machines.Tests
             VideoSlotPluginTests.WritePackages(host, server, machine, files, new Dictionary<string, string>
             {
                 ["bonus/config.xml"] = "<bonus><round><item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/>"
-                    + $"<item name=\"PicksAvailable\" value=\"{(machine == 35 ? 3 : 1)}\"/><item name=\"PrizeTextPattern\" value=\"prize{{0}}\"/></round></bonus>"
+                    + "<item name=\"PicksAvailable\" value=\"3\"/><item name=\"PrizeTextPattern\" value=\"prize{0}\"/></round></bonus>"
             }, placeholders: new[] { "scatter.placeholder" });
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
@@ -321,7 +321,7 @@ namespace Machines.Tests
             var scene = (SceneObject)miniGame.Scene;
             SmartMiniGameTests.Tap(host, scene, "playBtn");
             var balance = server.Balance;
-            foreach (var item in Enumerable.Range(0, machine == 35 ? 3 : 1))
+            foreach (var item in Enumerable.Range(0, 3))
                 SmartMiniGameTests.Tap(host, scene, $"item{item}");
             host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("totalwin.text") != null || host.LoggedErrors.Count > 0, "the win is shown");
             Assert.Empty(host.LoggedErrors);
