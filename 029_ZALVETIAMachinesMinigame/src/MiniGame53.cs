@@ -118,6 +118,8 @@ namespace ZALVETIA.Machines.Minigame
 				{
 					SendType = SendType.Local
 				};
+				// Round one's end stopped its picks; the suspect's pick goes to the server.
+				StopMessagesQueue(false);
 				base.OnUserSelection(sender, newArgs);
 			}
 			else

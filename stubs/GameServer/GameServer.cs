@@ -731,6 +731,14 @@ namespace StandIns
                 {
                     answer = Ladder(configuration, state, action, selection);
                 }
+                else if (state.BonusOpen && configuration.Stones.Count > 0)
+                {
+                    answer = Stones(configuration, state, action, selection);
+                }
+                else if (state.BonusOpen && configuration.SuspectsPicks > 0)
+                {
+                    answer = Suspects(configuration, state, action, selection);
+                }
                 else if (state.BonusOpen && configuration.PrizeWheel.Count > 0)
                 {
                     answer = PrizeWheels(configuration, state, action);
@@ -1257,6 +1265,85 @@ namespace StandIns
             if (finished)
             {
                 _balance += win;
+                state.BonusOpen = false;
+                state.BonusValues = null;
+            }
+            return answer;
+        }
+
+        /// <summary>A pick of the suspects' bonus (MachineConfiguration.SuspectsPicks); Start (or Play) tells it as it stands.</summary>
+        private JObject Suspects(MachineConfiguration configuration, MachineState state, string action, int selection)
+        {
+            if (state.BonusValues == null)
+            {
+                state.BonusValues = BonusPrizes(configuration, state, configuration.BonusPrizes);
+                state.BonusPicksMade.Clear();
+                state.BonusPicksLeft = configuration.SuspectsPicks;
+                state.BonusAmount = 0;
+            }
+
+            var picked = action != "Start" && action != "Play";
+            var suspects = picked && state.BonusPicksLeft == 0;
+            long levelAmount = 0, multiplier = 1;
+            List<long> values = state.BonusValues;
+            if (suspects)
+            {
+                var guilty = _random.Next(5);
+                multiplier = selection == guilty ? configuration.SuspectsMultiplier : 1;
+                values = Enumerable.Range(0, 5).Select(suspect => suspect == guilty ? (long)configuration.SuspectsMultiplier : 1).ToList();
+            }
+            else if (picked)
+            {
+                levelAmount = state.BonusValues[Math.Clamp(selection, 0, state.BonusValues.Count - 1)];
+                state.BonusPicksMade.Add((selection, selection));
+                state.BonusPicksLeft--;
+                state.BonusAmount += levelAmount;
+                _balance += levelAmount;
+            }
+
+            var answer = new JObject
+            {
+                ["userSelection"] = selection, ["levelAmount"] = levelAmount, ["amount"] = state.BonusAmount, ["failsCount"] = state.BonusPicksLeft,
+                ["values"] = new JArray(values), ["icons"] = new JArray(state.BonusPicksMade.Select(pick => pick.Choice)), ["multiplayer"] = multiplier,
+                ["totalWin"] = state.BonusAmount * multiplier, ["totalbet"] = state.LastBet,
+                ["bonusState"] = suspects ? "ExtraPicked" : configuration.BonusPlayingState
+            };
+            if (suspects)
+            {
+                _balance += state.BonusAmount * (multiplier - 1);
+                state.BonusOpen = false;
+                state.BonusValues = null;
+            }
+            return answer;
+        }
+
+        /// <summary>A pick of the stones' bonus (MachineConfiguration.Stones); Start (or Play) tells it as it stands.</summary>
+        private JObject Stones(MachineConfiguration configuration, MachineState state, string action, int selection)
+        {
+            if (state.BonusValues == null)
+            {
+                state.BonusValues = configuration.Stones.Select(stone => (long)stone).ToList();
+                state.LadderRung = 0;
+            }
+
+            var picked = action != "Start" && action != "Play";
+            var values = Enumerable.Range(0, configuration.BonusPrizes).Select(_ => configuration.StoneMoves[_random.Next(configuration.StoneMoves.Count)]).ToList();
+            var last = state.LadderRung > state.BonusValues.Count;
+            var move = picked ? values[Math.Clamp(selection, 0, values.Count - 1)] : 0;
+            state.LadderRung += last ? 0 : move;
+            var stone = Math.Min(state.LadderRung, state.BonusValues.Count) - 1;
+            var prize = stone < 0 ? 0 : state.BonusValues[stone] * (last ? move : 1);
+            var finished = picked && (last || move == 0);
+            var answer = new JObject
+            {
+                ["userSelection"] = selection, ["values"] = new JArray(picked ? values : state.BonusValues.Select(value => value * configuration.StonesMultiplier)),
+                ["multiplayer"] = configuration.StonesMultiplier, ["winningSet"] = 1, ["amount"] = prize * configuration.StonesMultiplier,
+                ["totalWin"] = finished ? prize * state.LastBet : 0, ["totalbet"] = state.LastBet,
+                ["bonusState"] = !finished ? configuration.BonusPlayingState : last ? configuration.BonusFinishedState : "Lose"
+            };
+            if (finished)
+            {
+                _balance += prize * state.LastBet;
                 state.BonusOpen = false;
                 state.BonusValues = null;
             }

@@ -513,6 +513,28 @@ namespace StandIns
         public List<int> Ladder = new List<int>();
         public List<int> LadderMoves = new List<int>();
 
+        /// <summary>
+        /// When not empty, the bonus is a path of these stones (60's), each stone's prize its multiple of the last bet, told by the
+        /// start as values, each times StonesMultiplier (as multiplayer, over a winningSet of 1; invented). Each pick of BonusPrizes
+        /// buttons tells each button's move, drawn of StoneMoves, as values (invented: no file tells the server's draw), the picked
+        /// one's the stones it moves on, 0 a collect that ends it (Lose) paying the stone reached; a move past the last stone opens
+        /// the last pick, whose buttons' values (drawn so) are multipliers: its pick ends it (BonusFinishedState), paying the last
+        /// stone's prize times the picked one's (totalWin; amount the same times StonesMultiplier, over the last bet).
+        /// </summary>
+        public List<int> Stones = new List<int>();
+        public List<int> StoneMoves = new List<int>();
+        public int StonesMultiplier = 10;
+
+        /// <summary>
+        /// When not 0, the bonus is a board of BonusPrizes tiles, this many picks of them (53's), then a pick of its five suspects.
+        /// Each tile's pick pays its coins (levelAmount; the running win as amount), telling the picks left as failsCount (the start
+        /// too), the tiles' prizes as values and the tiles picked as icons. The suspects' pick ends it (ExtraPicked): the guilty one
+        /// is drawn (invented: no file tells the server's rule), told as multiplayer SuspectsMultiplier where picked, else 1, and
+        /// the suspects as values (1 each not guilty); its totalWin is the running win times that, the rest paid then.
+        /// </summary>
+        public int SuspectsPicks;
+        public int SuspectsMultiplier = 2;
+
         /// <summary>The name the machine's server gives a bonus that is over.</summary>
         public string BonusFinishedState = "Finished";
 

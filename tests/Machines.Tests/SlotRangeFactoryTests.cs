@@ -1944,6 +1944,9 @@ namespace Machines.Tests
         [InlineData(105, 18, "NoWin,Free", true)] // restored, its first pick, extra picks, replayed in its first barrel
         [InlineData(91, 16, "WinMinigame,Lose", true)] // restored past its intro's room, its first tile, extra picks, replayed
         [InlineData(107, 25, "UpdateValue,ShowPrize")] // its burger: each pick's ingredient (the stand-in's kinds) put on the one before
+        [InlineData(58, 6, "Win")] // its levels, one pick each, no intro: its last, the server's game over, opens its win popup
+        [InlineData(53, 8, "Win")] // past its intro, its board's tiles until no pick is left (the stand-in's three), then its suspects' pick on a round of its own
+        [InlineData(60, 3, "Redirect")] // past its intro, its stones (the stand-in's moves) to the path's end, a round between, then its last pick's multiplier
         public async Task A_bonus_pick_game_that_takes_the_machines_id_plays_to_its_end(int machine, int items, string reveal, bool restored = false)
         {
             using var host = RangeHost();
@@ -1969,15 +1972,20 @@ namespace Machines.Tests
             var files = new Dictionary<string, string>
             {
                 // (184's and 213's intro first, which a restore passes; 91's, its choice of picks, then its start button.)
-                ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds>" + (tiered ? "" : "<Round name=\"intro\" scene=\"bonus/intro.object\"><Components>"
+                ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds>" + (tiered || machine == 58 ? "" : "<Round name=\"intro\" scene=\"bonus/intro.object\"><Components>"
                     + (machine == 91 ? "<Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"choice_{0}\" count=\"3\"/></Component></Components>"
                         + "<Execute><WinMinigame><ComponentAction elementId=\"chosen\" eventId=\"shown\"/></WinMinigame></Execute></Round>"
                         : "<Component type=\"ButtonSet\" sendValue=\"GoToNextRound\"><Template value=\"start\" count=\"1\"/></Component></Components></Round>"))
-                    + "<Round name=\"pick\" scene=\"bonus/pick.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
+                    // (58's levels and 53's board and suspects each a round of its own; 60's stones, then a round between and its last pick.)
+                    + string.Concat((machine == 60 ? [reveal, "Success", "Success"] : Enumerable.Repeat(reveal, machine == 58 ? 3 : machine == 53 ? 2 : 1)).Select(results =>
+                        "<Round name=\"pick\" scene=\"bonus/pick.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
                     + $"<Template value=\"item_{{0}}\" count=\"{items}\"/></Component></Components>"
-                    + "<Execute>" + string.Concat(reveal.Split(',').Select(result => $"<{result}>" + (result == "WinAllValue" ? "<DynamicAction name=\"ShowUnselectedItems\"/>"
+                    + "<Execute>" + string.Concat(results.Split(',').Select(result => $"<{result}>" + (result == "WinAllValue" ? "<DynamicAction name=\"ShowUnselectedItems\"/>"
                         : "<ComponentAction elementId=\"revealed\" eventId=\"shown\"/>") + $"</{result}>"))
-                    + "<NewPrizeReceived><DynamicAction name=\"AddComponentActions\"/></NewPrizeReceived><PlayCustomActions><DynamicAction name=\"CustomActions\"/></PlayCustomActions></Execute></Round>"
+                    + "<NewPrizeReceived><DynamicAction name=\"AddComponentActions\"/></NewPrizeReceived><PlayCustomActions><DynamicAction name=\"CustomActions\"/></PlayCustomActions>"
+                    // (60's buttons touchable again after each jump, as its message tells.)
+                    + (machine == 60 ? "<RedirectEnded>" + string.Concat(Enumerable.Range(0, items).Select(item => $"<ComponentAction elementId=\"item_{item}\"><properties>"
+                        + "<property name=\"Touchable\" value=\"{Touchable}\"/></properties></ComponentAction>")) + "</RedirectEnded>" : "") + "</Execute></Round>"))
                     + string.Concat(popups) + "</Rounds></MiniGame>",
                 // (105's items, their texts and oil, its three effects and its items' sound, which its barrels' end plays; 114's back button.)
                 ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, items).Select(item => machine == 105 ? $"button item_{item} win\ncontrol text_{item} win_dimmed\ncontrol oil_{item} win" : $"button item_{item}")
@@ -2002,6 +2010,25 @@ namespace Machines.Tests
                 {
                     c.BonusItemKinds = kinds;
                     c.BonusPicks = 3;
+                    return;
+                }
+                // (58's three levels, one pick each, its end the server's game over.)
+                if (machine == 58)
+                {
+                    c.BonusPicks = 3;
+                    c.BonusFinishedState = "GameOver";
+                    return;
+                }
+                if (machine == 53)
+                {
+                    c.SuspectsPicks = 3;
+                    return;
+                }
+                // (60's five stones, each move three of them: its second pick passes the last.)
+                if (machine == 60)
+                {
+                    c.Stones = new List<int> { 1, 2, 3, 5, 10 };
+                    c.StoneMoves = new List<int> { 3 };
                     return;
                 }
                 if (tiered)
@@ -2052,7 +2079,7 @@ namespace Machines.Tests
                     host.Click(Round, "choice_1");
                     host.RunUntil(() => Round().BfSearch<ControlNode>("chosen").StateMachine.GetActiveStates().First().Id == "shown", "its choice of picks shows");
                 }
-                if (!tiered && !restored)
+                if (!tiered && machine != 58 && !restored)
                     host.Click(Round, "start");
                 host.RunUntil(() => Round()?.BfSearch<ControlNode>("revealed") != null, "its picks show");
                 var balance = server.Balance;
