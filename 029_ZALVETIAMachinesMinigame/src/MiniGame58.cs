@@ -24,8 +24,9 @@ namespace ZALVETIA.Machines.Minigame
 
         protected override INextRoundMessage CreateRestoreMessages(BonusLevelResponse bonusMessage)
         {
-            // Each icon is one played level, so their count is the round to resume at. With no
-            // icons, nothing is replayed and play resumes at round 0.
+            // Each icon is one played level: the last one's round opens and its pick is replayed,
+            // which moves on to the round their count names. With no icons, nothing is replayed
+            // and play resumes at round 0.
             var levelNumber = bonusMessage.icons != null ? bonusMessage.icons.Count : 0;
             var nextRoundMessage = new RoundMessage(MessageResult.RoundOpenResult);
             if (bonusMessage.icons != null && bonusMessage.icons.Any())
@@ -62,9 +63,9 @@ namespace ZALVETIA.Machines.Minigame
                 // amount and restoredValues still hold the last level's data from the final loop
                 // pass.
                 var userChoise = bonusMessage.userChoices[iconsLength];
-                RestoreMessages.AddRange(GetRoundMessages(totalWin, amount, userChoise, restoredValues, levelNumber, null));
+                RestoreMessages.AddRange(GetRoundMessages(totalWin, amount, userChoise, restoredValues, iconsLength, null));
             }
-            return new NextRoundMessage(levelNumber, nextRoundMessage);
+            return new NextRoundMessage(System.Math.Max(0, levelNumber - 1), nextRoundMessage);
         }
 
         protected override IEnumerable<IMessageCore> ConvertResponseToMessage(BonusLevelResponse response, int localSelection)

@@ -1015,7 +1015,7 @@ namespace StandIns
                         }
 
                         state.BonusAmount += levelAmount;
-                        _balance += levelAmount;
+                        _balance += configuration.BonusLevelsRestored ? 0 : levelAmount;
                         state.BonusPicksLeft -= secondRound ? 0 : 1 - (int)extraPicks;
                         state.BonusPicksMade.Add((choice, Math.Clamp(selection, 0, state.BonusValues.Count - 1)));
                         state.BonusRoundPicks.Add((choice, levelAmount, secondRound));
@@ -1083,6 +1083,13 @@ namespace StandIns
                         }
                     }
 
+                    if (action == "Play" && configuration.BonusLevelsRestored)
+                    {
+                        answer["icons"] = new JArray(state.BonusRoundPicks.Select(pick => pick.Prize));
+                        answer["savedDataByLevels"] = new JArray(state.BonusRoundPicks.Select(_ => new JArray(state.BonusValues)));
+                        answer["userChoices"] = new JArray(state.BonusRoundPicks.Select(pick => pick.Choice));
+                    }
+
                     if (configuration.BonusPicksRestored && (action == "Start" || action == "Play") && state.BonusPicksMade.Count > 0)
                     {
                         answer["icons"] = new JArray(state.BonusPicksMade.Select(pick => pick.Prize));
@@ -1105,6 +1112,7 @@ namespace StandIns
 
                     if (finished)
                     {
+                        _balance += configuration.BonusLevelsRestored ? state.BonusAmount : 0;
                         // (A bonus game won stays open for its mini game.)
                         state.BonusOpen = state.BonusGameWon = bonusGameWon;
                         state.BonusValues = null;

@@ -740,6 +740,10 @@ namespace StandIns
         /// <summary>Whether a Start (or Play) of a bonus with picks made tells them as 3's UFOs' restore reads them: the items picked as its icons, their prizes as its values, in turn.</summary>
         public bool BonusPicksRestored;
 
+        /// <summary>Whether a restore (Play) tells the levels played, a pick each (58's): their wins as icons, their values as savedDataByLevels, their picks as userChoices;
+        /// the game's win is paid as it ends (a restore's balance without it, as the game pays it whole).</summary>
+        public bool BonusLevelsRestored;
+
         /// <summary>
         /// Whether the pick among the scatters wins the machine's bonus game: the prizes its pick draws tell the picked scatter's
         /// as the bonus game (-1, as the selectable video slots read it), which pays nothing and leaves the bonus open for the

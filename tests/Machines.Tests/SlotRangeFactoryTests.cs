@@ -1945,6 +1945,7 @@ namespace Machines.Tests
         [InlineData(91, 16, "WinMinigame,Lose", true)] // restored past its intro's room, its first tile, extra picks, replayed
         [InlineData(107, 25, "UpdateValue,ShowPrize")] // its burger: each pick's ingredient (the stand-in's kinds) put on the one before
         [InlineData(58, 6, "Win")] // its levels, one pick each, no intro: its last, the server's game over, opens its win popup
+        [InlineData(58, 6, "Win", true)] // restored on its second level, its first replayed
         [InlineData(53, 8, "Win")] // past its intro, its board's tiles until no pick is left (the stand-in's three), then its suspects' pick on a round of its own
         [InlineData(60, 3, "Redirect")] // past its intro, its stones (the stand-in's moves) to the path's end, a round between, then its last pick's multiplier
         public async Task A_bonus_pick_game_that_takes_the_machines_id_plays_to_its_end(int machine, int items, string reveal, bool restored = false)
@@ -2017,6 +2018,7 @@ namespace Machines.Tests
                 {
                     c.BonusPicks = 3;
                     c.BonusFinishedState = "GameOver";
+                    c.BonusLevelsRestored = true;
                     return;
                 }
                 if (machine == 53)
