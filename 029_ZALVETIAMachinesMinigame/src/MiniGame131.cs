@@ -5,7 +5,8 @@ using MinigameEngine.Infrastructure.Messaging;
 using Evtero;
 using Evtero.Ext;
 using Evtero.Scene.V2;
-using Evtero.Scene.V2.Widgets;
+using Evtero.Scene.V3;
+using Evtero.Scene.V3.Widgets;
 using ReelsEngine.V2ToV3Migration;
 using Slots.Common.API.Model.Machine;
 using Slots.Common.Machines;
@@ -30,7 +31,7 @@ namespace ZALVETIA.Machines.Minigame
 
 		#region Fields
 
-		private AbstractButton _backToGameButton;
+		private ButtonNode _backToGameButton;
 		private GameTimer _idleTimer;
 		private int _idleIterationsCount;
 		private int _idleStepsCounter;
@@ -101,13 +102,13 @@ namespace ZALVETIA.Machines.Minigame
 			                           GameTimer.TimerMode.Continuous);
 			_idleTimer.Elapsed += RunIdleAnimation;
 			_idleTimer.Start();
-			_backToGameButton = MiniGameEngine.CurrentRound.Scene.BfSearch<AbstractButton>("x_button");
+			_backToGameButton = MiniGameEngine.CurrentRound.Scene.BfSearch<ButtonNode>("x_button");
 			_backToGameButton.Clicked += OnBackToGameClicked;
 		}
 
 		private void OnBackToGameClicked()
 		{
-			MiniGameEngine.CurrentRound.Scene.BfSearch<SceneObject>("pick_a_mahal").PostStateMachineEventAsync("delay");
+			MiniGameEngine.CurrentRound.Scene.BfSearch<ControlNode>("pick_a_mahal").PostStateMachineEventAsync("delay");
 		}
 
 		protected override void OnUserSelection(object sender, SelectionEventArgs e)

@@ -1934,6 +1934,9 @@ namespace Machines.Tests
         [InlineData(125, 15, "NewRound")] // its five jackpot tiers so: its one popup counts its jackpot up, skipped
         [InlineData(114, 20, "SpinResult", true)] // restored, its first pick replayed
         [InlineData(125, 15, "NewRound", true)]
+        [InlineData(92, 16, "WinMinigame")] // its four characters' race, each pick a character's step (the stand-in's tier), until one's third
+        [InlineData(97, 16, "BonusWin")] // its jars, each pick's coins, its end Closed
+        [InlineData(131, 20, "Value4")] // 114's jackpot tiers (its pick, Value4) until one is revealed a third time, its end Complete: its popup shows it
         [InlineData(184, 15, "SelectObject")] // its prize table: average bet multipliers and additional picks, its jackpot's multiplier the game's state's
         [InlineData(213, 20, "OpenItem")] // its prize table, its jackpot icon an extra pick
         [InlineData(184, 15, "SelectObject", true)] // restored, on its board, past its intro
@@ -1964,11 +1967,11 @@ namespace Machines.Tests
                 await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(first, machine);
             }
             using var bonusHost = new BonusHost(host);
-            // (156's and 114's popups, one a tier from the highest, each its own scene; the others' one: 125's counts its win up, its
+            // (156's, 114's and 131's popups, one a tier from the highest, each its own scene; the others' one: 125's counts its win up, its
             // skip button showing, then its back button.)
-            var tiered = machine is 156 or 114 or 125;
+            var tiered = machine is 156 or 114 or 125 or 131;
             var collect = machine == 125 ? "back_button" : "collect";
-            var popups = Enumerable.Range(1, machine is 156 or 114 ? 4 : 1).Select(popup => $"<Round name=\"win{popup}\" type=\"Popup\" scene=\"bonus/win{popup}.object\" isFinalRound=\"true\"><Components>"
+            var popups = Enumerable.Range(1, machine is 156 or 114 or 131 ? 4 : 1).Select(popup => $"<Round name=\"win{popup}\" type=\"Popup\" scene=\"bonus/win{popup}.object\" isFinalRound=\"true\"><Components>"
                 + $"<Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"{collect}\" count=\"1\"/></Component></Components></Round>").ToList();
             var files = new Dictionary<string, string>
             {
@@ -1988,9 +1991,10 @@ namespace Machines.Tests
                     + (machine == 60 ? "<RedirectEnded>" + string.Concat(Enumerable.Range(0, items).Select(item => $"<ComponentAction elementId=\"item_{item}\"><properties>"
                         + "<property name=\"Touchable\" value=\"{Touchable}\"/></properties></ComponentAction>")) + "</RedirectEnded>" : "") + "</Execute></Round>"))
                     + string.Concat(popups) + "</Rounds></MiniGame>",
-                // (105's items, their texts and oil, its three effects and its items' sound, which its barrels' end plays; 114's back button.)
+                // (105's items, their texts and oil, its three effects and its items' sound, which its barrels' end plays; 114's and 131's back button, 131's hint.)
                 ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, items).Select(item => machine == 105 ? $"button item_{item} win\ncontrol text_{item} win_dimmed\ncontrol oil_{item} win" : $"button item_{item}")
                     .Concat(machine == 105 ? Enumerable.Range(0, 3).Select(effect => $"control win_effect_{effect} win").Append("control item_sound off win") : []).Append("control revealed shown^").Append("button x_button")
+                    .Concat(machine == 131 ? ["control pick_a_mahal delay"] : [])
                     .Concat(machine == 107 ? ["node dish", "node dish_holder 10x40", "node holder"] : [])),
                 ["bonus/intro.object"] = "button start\nbutton choice_0\nbutton choice_1\nbutton choice_2\ncontrol chosen shown",
             };
@@ -2033,10 +2037,16 @@ namespace Machines.Tests
                     c.StoneMoves = new List<int> { 3 };
                     return;
                 }
-                if (tiered)
+                if (tiered || machine == 92)
                 {
                     c.BonusJackpotTiers = tiers;
-                    c.BonusFinishedState = machine == 114 ? "Success" : machine == 125 ? "GameCompleted" : "Completed";
+                    c.BonusFinishedState = machine == 114 ? "Success" : machine == 125 ? "GameCompleted" : machine == 131 ? "Complete" : machine == 92 ? "Finished" : "Completed";
+                    return;
+                }
+                if (machine == 97)
+                {
+                    c.BonusPicks = 3;
+                    c.BonusFinishedState = "Closed";
                     return;
                 }
                 // (91's intro chooses a room of one to three picks.)
@@ -2084,6 +2094,12 @@ namespace Machines.Tests
                 if (!tiered && machine != 58 && !restored)
                     host.Click(Round, "start");
                 host.RunUntil(() => Round()?.BfSearch<ControlNode>("revealed") != null, "its picks show");
+                // (131's back button sends its "pick a mahal" hint to its delay.)
+                if (machine == 131)
+                {
+                    host.Click(Round, "x_button");
+                    host.RunUntil(() => Round().BfSearch<ControlNode>("pick_a_mahal").StateMachine.GetActiveStates().First().Id == "delay", "131's hint is delayed");
+                }
                 var balance = server.Balance;
                 var picks = restored ? 1 : 0;
                 // (Picked until the server's game is over, as its state tells.)
@@ -2102,7 +2118,7 @@ namespace Machines.Tests
                 // (105's barrels filled: its effects reveal the items not picked, the last one's oil too.)
                 if (reveal.EndsWith("WinAllValue"))
                     Assert.Equal("win", ((ContainerNode)miniGame.Scene).BfSearch<ControlNode>($"oil_{order[items - 1]}").StateMachine.GetActiveStates().First().Id);
-                if (machine is 156 or 114)
+                if (machine is 156 or 114 or 131)
                 {
                     // Its tier revealed a third time (at least three picks, at most 9 of four tiers) shows its popup and is paid its
                     // jackpot, its multiple of the line bet.
