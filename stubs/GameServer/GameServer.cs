@@ -1023,7 +1023,7 @@ namespace StandIns
                     }
 
                     var values = rooms ?? state.BonusValues;
-                    var finished = state.BonusPicksLeft <= 0 && !state.BonusSecondRound;
+                    var finished = (state.BonusPicksLeft <= 0 || configuration.BonusFailItems > 0 && action != "Start" && action != "Play" && levelAmount == 0) && !state.BonusSecondRound;
                     answer = new JObject
                     {
                         ["userSelection"] = selection,
@@ -1498,6 +1498,10 @@ namespace StandIns
             foreach (var item in Enumerable.Range(0, count).OrderBy(_ => _random.Next()).Take(configuration.BonusExtraPickItems).ToList())
             {
                 prizes[item] = -2;
+            }
+            foreach (var item in Enumerable.Range(0, count).Where(item => prizes[item] > 0).OrderBy(_ => _random.Next()).Take(configuration.BonusFailItems).ToList())
+            {
+                prizes[item] = 0;
             }
             return prizes;
         }

@@ -564,6 +564,9 @@ namespace StandIns
         /// </summary>
         public int BonusExtraPickItems;
 
+        /// <summary>Where not 0, that many other items hold nothing (a fail, 0), and the first picked ends the game (97's jars, invented).</summary>
+        public int BonusFailItems;
+
         /// <summary>
         /// Where given, each of the bonus's items holds a kind, drawn of these as its prizes are (107's ingredients; invented): the
         /// answers tell the kinds of the picks made, in turn, as additionalIcons, and each item's as its zIcons' type.

@@ -1936,6 +1936,7 @@ namespace Machines.Tests
         [InlineData(125, 15, "NewRound", true)]
         [InlineData(92, 16, "WinMinigame")] // its four characters' race, each pick a character's step (the stand-in's tier), until one's third
         [InlineData(97, 16, "BonusWin")] // its jars, each pick's coins, its end Closed
+        [InlineData(97, 16, "GhostStarred")] // its ghost (the stand-in's item of extra picks) picks its jars itself while they win, to its end
         [InlineData(131, 20, "Value4")] // 114's jackpot tiers (its pick, Value4) until one is revealed a third time, its end Complete: its popup shows it
         [InlineData(184, 15, "SelectObject")] // its prize table: average bet multipliers and additional picks, its jackpot's multiplier the game's state's
         [InlineData(213, 20, "OpenItem")] // its prize table, its jackpot icon an extra pick
@@ -2045,8 +2046,10 @@ namespace Machines.Tests
                 }
                 if (machine == 97)
                 {
-                    c.BonusPicks = 3;
+                    // (Its ghost's picks, every jar's, end on its fail.)
+                    c.BonusPicks = reveal.StartsWith("Ghost") ? items : 3;
                     c.BonusFinishedState = "Closed";
+                    c.BonusExtraPickItems = c.BonusFailItems = reveal.StartsWith("Ghost") ? 1 : 0;
                     return;
                 }
                 // (91's intro chooses a room of one to three picks.)
@@ -2104,9 +2107,15 @@ namespace Machines.Tests
                 var picks = restored ? 1 : 0;
                 // (Picked until the server's game is over, as its state tells.)
                 var service = new GameService(server.Url, () => new HttpClient());
-                // (91's and 105's item of extra picks first, its place the server's draw, which its prizes tell.)
-                var prizes = machine is 91 or 105 ? service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start).Result.icons : null;
+                // (91's and 105's item of extra picks first, and 97's ghost, its place the server's draw, which its prizes tell.)
+                var prizes = machine is 91 or 105 || reveal.StartsWith("Ghost") ? service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start).Result.icons : null;
                 var order = Enumerable.Range(0, items).OrderBy(item => prizes?[item] >= 0).ToList();
+                // (97's ghost first: its own picks go on to the end.)
+                if (reveal.StartsWith("Ghost"))
+                {
+                    host.Click(Round, $"item_{order[picks++]}");
+                    host.RunUntil(() => service.StateAsync(machine).Result.bonusGameCompleted, "97's ghost picks its jars to the end");
+                }
                 while (!service.StateAsync(machine).Result.bonusGameCompleted)
                 {
                     var revealed = Round().BfSearch<ControlNode>("revealed");
@@ -2140,8 +2149,9 @@ namespace Machines.Tests
                 else
                 {
                     // (Its three picks, and one more for each extra pick revealed, won its prizes; 91's, its room's one to three, and two more.)
-                    Assert.InRange(picks, 3, items);
-                    Assert.True(server.Balance > balance, "the picks' prizes are paid");
+                    Assert.InRange(picks, reveal.StartsWith("Ghost") ? 1 : 3, items);
+                    // (97's ghost may pick its fail first, winning nothing.)
+                    Assert.True(server.Balance > balance || reveal.StartsWith("Ghost"), "the picks' prizes are paid");
                     // (107's three ingredients, each put on the one before.)
                     if (machine == 107)
                         Assert.Equal("Ingredient1", ((ContainerNode)Round().Parent).BfSearch<ContainerNode>("Ingredient2")?.Parent.Parent.Id);
