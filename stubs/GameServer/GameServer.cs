@@ -1136,10 +1136,11 @@ namespace StandIns
             await WriteJson(context.Response, answer ?? new JObject { ["error"] = "no bonus to play" }, answer == null ? 400 : 200);
         }
 
-        /// <summary>A restore's (Play) picks made before: their prizes (RESTORE_ICONS) and items (USER_CHOISE_IN_NEW_LEWEL), in turn.</summary>
+        /// <summary>A restore's (Play) picks made before: their prizes (RESTORE_ICONS) and items (USER_CHOISE_IN_NEW_LEWEL; 92's RESTORE_CHOISES), in turn.</summary>
         private static JObject RestoredPicks(MachineState state, string action) => action != "Play" ? null : new JObject
         {
-            ["RESTORE_ICONS"] = new JArray(state.BonusPicksMade.Select(pick => pick.Prize)), ["USER_CHOISE_IN_NEW_LEWEL"] = new JArray(state.BonusPicksMade.Select(pick => pick.Choice))
+            ["RESTORE_ICONS"] = new JArray(state.BonusPicksMade.Select(pick => pick.Prize)), ["USER_CHOISE_IN_NEW_LEWEL"] = new JArray(state.BonusPicksMade.Select(pick => pick.Choice)),
+            ["RESTORE_CHOISES"] = new JArray(state.BonusPicksMade.Select(pick => pick.Choice))
         };
 
         /// <summary>A spin of the jackpot wheels' bonus (MachineConfiguration.JackpotWheel); Start (or Play) tells it as it stands.</summary>

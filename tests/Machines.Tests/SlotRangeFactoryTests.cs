@@ -1935,6 +1935,7 @@ namespace Machines.Tests
         [InlineData(114, 20, "SpinResult", true)] // restored, its first pick replayed
         [InlineData(125, 15, "NewRound", true)]
         [InlineData(92, 16, "WinMinigame")] // its four characters' race, each pick a character's step (the stand-in's tier), until one's third
+        [InlineData(92, 16, "WinMinigame", true)] // restored past its intro, its first pick's step replayed
         [InlineData(97, 16, "BonusWin")] // its jars, each pick's coins, its end Closed
         [InlineData(97, 16, "GhostStarred")] // its ghost (the stand-in's item of extra picks) picks its jars itself while they win, to its end
         [InlineData(131, 20, "Value4")] // 114's jackpot tiers (its pick, Value4) until one is revealed a third time, its end Complete: its popup shows it
