@@ -1939,6 +1939,7 @@ namespace Machines.Tests
         [InlineData(97, 16, "BonusWin")] // its jars, each pick's coins, its end Closed
         [InlineData(97, 16, "GhostStarred")] // its ghost (the stand-in's item of extra picks) picks its jars itself while they win, to its end
         [InlineData(131, 20, "Value4")] // 114's jackpot tiers (its pick, Value4) until one is revealed a third time, its end Complete: its popup shows it
+        [InlineData(131, 20, "Value4", true)] // restored, its first pick replayed
         [InlineData(184, 15, "SelectObject")] // its prize table: average bet multipliers and additional picks, its jackpot's multiplier the game's state's
         [InlineData(213, 20, "OpenItem")] // its prize table, its jackpot icon an extra pick
         [InlineData(184, 15, "SelectObject", true)] // restored, on its board, past its intro
