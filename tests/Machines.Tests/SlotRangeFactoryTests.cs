@@ -4238,18 +4238,22 @@ namespace Machines.Tests
                 }));
         }
 
-        [Fact]
-        public async Task Slot114_stack_of_one_icon_plays_its_big_video_over_the_stack_before_its_lines()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task Slot114_stack_of_one_icon_plays_its_big_video_over_the_stack_before_its_lines(bool autoSpins)
         {
             // Its reels 1 to 3 all nines, under the line cheat's nines: a stack of 3 by 3 at reel 1, whose video ("3_3" of icon 9)
-            // plays over it, then is taken off.
+            // plays over it, then is taken off (in auto spins too).
             using var host = RangeHost();
             var videos = new List<ControlNode>();
             var states = new List<string>();
             await StartAndSpinAsync(host, 114, Builders[114], new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line, c => { for (var reel = 1; reel <= 3; reel++) c.Reels[reel] = Enumerable.Repeat(9, 3).ToList(); },
                 new Dictionary<string, string> { ["slot/scene.object"] = "node icons_holder 500x300\nnode big_video_holder", ["slot/icons/icon_9/3_3.object"] = "control root play default" }, game =>
                 {
-                    var holder = ReelsEngine.V2ToV3Migration.GameComponentExtensions.BfSearch<ContainerNode>(((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).SlotScene, "big_video_holder");
+                    var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                    environment.SlotState.SetAutospins(autoSpins);
+                    var holder = ReelsEngine.V2ToV3Migration.GameComponentExtensions.BfSearch<ContainerNode>(environment.SlotScene, "big_video_holder");
                     holder.ComponentAdded += video =>
                     {
                         videos.Add((ControlNode)video);

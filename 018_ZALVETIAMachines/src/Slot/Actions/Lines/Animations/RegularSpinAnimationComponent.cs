@@ -27,8 +27,7 @@ namespace ZALVETIA.Machines.Slot.Actions.Lines.Animations
 
         protected virtual AbstractIntervalAction CreateAutoSpinsLineAnimation(SpinResponse response, IReelSoundModel soundModelFactory)
         {
-            return new AutoSpinLineAction(MachineEnvironment.ReelEngine, response.WinLines, MachineEnvironment.LineModel,
-                MachineEnvironment.LineRenderObject, MachineEnvironment.GameConfig.FreeSpinConfig, soundModelFactory.GetWinSound());
+            return ActionPlanBuilder.BuildAutoSpinsLineAnimation(response.WinLines, response.ViewReels, MachineEnvironment.GameConfig.FreeSpinConfig, soundModelFactory);
         }
     }
 }
