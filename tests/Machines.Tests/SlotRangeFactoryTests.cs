@@ -4239,16 +4239,22 @@ namespace Machines.Tests
         }
 
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public async Task Slot114_stack_of_one_icon_plays_its_big_video_over_the_stack_before_its_lines(bool autoSpins)
+        [InlineData(false, false)]
+        [InlineData(true, false)]
+        [InlineData(false, true)]
+        public async Task Slot114_stack_of_one_icon_plays_its_big_video_over_the_stack_before_its_lines(bool autoSpins, bool freeSpins)
         {
             // Its reels 1 to 3 all nines, under the line cheat's nines: a stack of 3 by 3 at reel 1, whose video ("3_3" of icon 9)
-            // plays over it, then is taken off (in auto spins too).
+            // plays over it, then is taken off (in auto spins too, and in the one free spin that a scatter on reel 0 wins, not on
+            // the scatter's spin).
             using var host = RangeHost();
             var videos = new List<ControlNode>();
             var states = new List<string>();
-            await StartAndSpinAsync(host, 114, Builders[114], new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line, c => { for (var reel = 1; reel <= 3; reel++) c.Reels[reel] = Enumerable.Repeat(9, 3).ToList(); },
+            await StartAndSpinAsync(host, 114, Builders[114], new Feature(freeSpins ? Slots.Common.Network.ApiRequests.ApiRequest.Cheat.FreeSpin : Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line, c =>
+                {
+                    for (var reel = 1; reel <= 3; reel++) c.Reels[reel] = Enumerable.Repeat(9, 3).ToList();
+                    (c.ScattersForFreeSpins, c.FreeSpinsWon, c.ScatterGame) = freeSpins ? (1, 1, false) : (c.ScattersForFreeSpins, c.FreeSpinsWon, c.ScatterGame);
+                },
                 new Dictionary<string, string> { ["slot/scene.object"] = "node icons_holder 500x300\nnode big_video_holder", ["slot/icons/icon_9/3_3.object"] = "control root play default" }, game =>
                 {
                     var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;

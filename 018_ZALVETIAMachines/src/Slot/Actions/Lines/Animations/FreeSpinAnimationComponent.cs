@@ -33,8 +33,7 @@ namespace ZALVETIA.Machines.Slot.Actions.Lines.Animations
 
         protected virtual AbstractIntervalAction BuildFreeSpinLineAction(SpinResponse response, ISpinConfig spinConfig)
         {
-            return new FreeSpinLineAction(MachineEnvironment.ReelEngine, response.WinLines, MachineEnvironment.LineModel,
-                MachineEnvironment.LineRenderObject, spinConfig, MachineEnvironment.FreeSpinSoundModel.GetWinSound());
+            return ActionPlanBuilder.BuildFreeSpinsLineAnimation(response.WinLines, response.ViewReels, spinConfig, MachineEnvironment.FreeSpinSoundModel);
         }
 
         /// <summary>The scatter win that gives the free spins.</summary>
