@@ -187,6 +187,25 @@ namespace Machines.Tests
             host.OnGameThread(plugin.Destroy);
         }
 
+        /// <summary>The machine's own plug-in where it has one, as the app's machines' module finds it by its number, made as the
+        /// plugin screen's host makes it, put on the screen and started to idle; the points it reports.</summary>
+        private static (VideoSlotPlugin, List<double>) Started(MiniGameHost host, GameServer server, int machine)
+        {
+            var (gameService, settings, session) = (new GameService(server.Url, () => new HttpClient()), new Slots.Common.DeviceInfo.UserSettings(new Settings()), new GameSession { SessionInfo = new SessionInfo() });
+            var controls = new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}"));
+            var own = typeof(VideoSlotPlugin).Assembly.GetTypes().FirstOrDefault(t => t.Name == $"VideoSlot{machine}");
+            var plugin = own == null ? new VideoSlotPlugin(host.Game, machine, gameService, settings, session, new Host(host.Game), controls)
+                : (VideoSlotPlugin)Activator.CreateInstance(own, host.Game, gameService, settings, session, new Host(host.Game), controls);
+            var reported = new List<double>();
+            plugin.PointsChanged += (s, e) => reported.Add(e.Count);
+            Make(host, plugin, new EventAggregator());
+            OnScreen(host, plugin);
+            host.OnGameThread(plugin.Start);
+            var frames = 0;
+            host.RunUntil(() => ++frames > 1, "the machine is idle");
+            return (plugin, reported);
+        }
+
         /// <summary>
         /// A video slot whose settings name an anticipated icon (`anticipation`, its reels `winAnticipationIndexes_N`, the icons a
         /// win needs `anticipationMinIconCount_N`, its sprites `anticipationSprites_N` on `anticipation{reel}.placeholder`): a spin
@@ -221,19 +240,7 @@ namespace Machines.Tests
                     + $"<item name=\"winAnticipationIndexes_{icon}\" value=\"2,3,4\"/><item name=\"anticipationMinIconCount_{icon}\" value=\"3\"/></machine></map>",
             }, Enumerable.Range(1, 5).Select(reel => $"anticipation{reel}.placeholder"));
             host.Game.Render();
-            var (gameService, settings, session) = (new GameService(server.Url, () => new HttpClient()), new Slots.Common.DeviceInfo.UserSettings(new Settings()), new GameSession { SessionInfo = new SessionInfo() });
-            var controls = new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}"));
-            // The machine's own plug-in where it has one, as the app's machines' module finds it by its number.
-            var own = typeof(VideoSlotPlugin).Assembly.GetTypes().FirstOrDefault(t => t.Name == $"VideoSlot{machine}");
-            var plugin = own == null ? new VideoSlotPlugin(host.Game, machine, gameService, settings, session, new Host(host.Game), controls)
-                : (VideoSlotPlugin)Activator.CreateInstance(own, host.Game, gameService, settings, session, new Host(host.Game), controls);
-            var reported = new List<double>();
-            plugin.PointsChanged += (s, e) => reported.Add(e.Count);
-            Make(host, plugin, new EventAggregator());
-            OnScreen(host, plugin);
-            host.OnGameThread(plugin.Start);
-            var frames = 0;
-            host.RunUntil(() => ++frames > 1, "the machine is idle");
+            var (plugin, reported) = Started(host, server, machine);
 
             var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
             var lit = Enumerable.Range(1, 5).Select(reel => scene.FindById<Evtero.Scene.V2.SceneObject>($"anticipation{reel}.placeholder").Children.Single()).ToList();
@@ -334,18 +341,7 @@ namespace Machines.Tests
                 machine == Machine ? common : common.Where(file => file.Key != "slot/map.xml").ToDictionary(file => file.Key, file => file.Value),
                 Enumerable.Range(1, 5).Select(reel => $"wild{reel}.placeholder").Append("video03.placeholder"));
             host.Game.Render();
-            var (gameService, settings, session) = (new GameService(server.Url, () => new HttpClient()), new Slots.Common.DeviceInfo.UserSettings(new Settings()), new GameSession { SessionInfo = new SessionInfo() });
-            var controls = new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}"));
-            var own = typeof(VideoSlotPlugin).Assembly.GetTypes().FirstOrDefault(t => t.Name == $"VideoSlot{machine}");
-            var plugin = own == null ? new VideoSlotPlugin(host.Game, machine, gameService, settings, session, new Host(host.Game), controls)
-                : (VideoSlotPlugin)Activator.CreateInstance(own, host.Game, gameService, settings, session, new Host(host.Game), controls);
-            var reported = new List<double>();
-            plugin.PointsChanged += (s, e) => reported.Add(e.Count);
-            Make(host, plugin, new EventAggregator());
-            OnScreen(host, plugin);
-            host.OnGameThread(plugin.Start);
-            var frames = 0;
-            host.RunUntil(() => ++frames > 1, "the machine is idle");
+            var (plugin, reported) = Started(host, server, machine);
 
             var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
             var played = false;
