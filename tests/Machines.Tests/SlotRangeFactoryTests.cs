@@ -1952,6 +1952,8 @@ namespace Machines.Tests
         [InlineData(107, 25, "UpdateValue,ShowPrize")] // its burger: each pick's ingredient (the stand-in's kinds) put on the one before
         [InlineData(58, 6, "Win")] // its levels, one pick each, no intro: its last, the server's game over, opens its win popup
         [InlineData(58, 6, "Win", true)] // restored on its second level, its first replayed
+        [InlineData(115, 10, "NEXT_ROUND")] // its ten items, no intro: three picks of the stand-in's coins, its end END
+        [InlineData(115, 10, "NEXT_ROUND", true)] // restored, its first pick uncovered
         [InlineData(53, 8, "Win")] // past its intro, its board's tiles until no pick is left (the stand-in's three), then its suspects' pick on a round of its own
         [InlineData(60, 3, "Redirect")] // past its intro, its stones (the stand-in's moves) to the path's end, a round between, then its last pick's multiplier
         public async Task A_bonus_pick_game_that_takes_the_machines_id_plays_to_its_end(int machine, int items, string reveal, bool restored = false)
@@ -1976,10 +1978,13 @@ namespace Machines.Tests
             var collect = machine == 125 ? "back_button" : "collect";
             var popups = Enumerable.Range(1, machine is 156 or 114 or 131 ? 4 : 1).Select(popup => $"<Round name=\"win{popup}\" type=\"Popup\" scene=\"bonus/win{popup}.object\" isFinalRound=\"true\"><Components>"
                 + $"<Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"{collect}\" count=\"1\"/></Component></Components></Round>").ToList();
+            // (60's buttons touchable again after each jump, 115's after each pick, as its message tells.)
+            string Touchable(string value) => string.Concat(Enumerable.Range(0, items).Select(item => $"<ComponentAction elementId=\"item_{item}\"><properties>"
+                + $"<property name=\"Touchable\" value=\"{{{value}}}\"/></properties></ComponentAction>"));
             var files = new Dictionary<string, string>
             {
                 // (184's and 213's intro first, which a restore passes; 91's, its choice of picks, then its start button.)
-                ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds>" + (tiered || machine == 58 ? "" : "<Round name=\"intro\" scene=\"bonus/intro.object\"><Components>"
+                ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds>" + (tiered || machine is 58 or 115 ? "" : "<Round name=\"intro\" scene=\"bonus/intro.object\"><Components>"
                     + (machine == 91 ? "<Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"choice_{0}\" count=\"3\"/></Component></Components>"
                         + "<Execute><WinMinigame><ComponentAction elementId=\"chosen\" eventId=\"shown\"/></WinMinigame></Execute></Round>"
                         : "<Component type=\"ButtonSet\" sendValue=\"GoToNextRound\"><Template value=\"start\" count=\"1\"/></Component></Components></Round>"))
@@ -1988,11 +1993,9 @@ namespace Machines.Tests
                         "<Round name=\"pick\" scene=\"bonus/pick.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
                     + $"<Template value=\"item_{{0}}\" count=\"{items}\"/></Component></Components>"
                     + "<Execute>" + string.Concat(results.Split(',').Select(result => $"<{result}>" + (result == "WinAllValue" ? "<DynamicAction name=\"ShowUnselectedItems\"/>"
-                        : "<ComponentAction elementId=\"revealed\" eventId=\"shown\"/>") + $"</{result}>"))
+                        : "<ComponentAction elementId=\"revealed\" eventId=\"shown\"/>" + (machine == 115 ? Touchable("touchableState") : "")) + $"</{result}>"))
                     + "<NewPrizeReceived><DynamicAction name=\"AddComponentActions\"/></NewPrizeReceived><PlayCustomActions><DynamicAction name=\"CustomActions\"/></PlayCustomActions>"
-                    // (60's buttons touchable again after each jump, as its message tells.)
-                    + (machine == 60 ? "<RedirectEnded>" + string.Concat(Enumerable.Range(0, items).Select(item => $"<ComponentAction elementId=\"item_{item}\"><properties>"
-                        + "<property name=\"Touchable\" value=\"{Touchable}\"/></properties></ComponentAction>")) + "</RedirectEnded>" : "") + "</Execute></Round>"))
+                    + (machine == 60 ? "<RedirectEnded>" + Touchable("Touchable") + "</RedirectEnded>" : "") + "</Execute></Round>"))
                     + string.Concat(popups) + "</Rounds></MiniGame>",
                 // (105's items, their texts and oil, its three effects and its items' sound, which its barrels' end plays; 114's and 131's back button, 131's hint.)
                 ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, items).Select(item => machine == 105 ? $"button item_{item} win\ncontrol text_{item} win_dimmed\ncontrol oil_{item} win" : $"button item_{item}")
@@ -2065,6 +2068,14 @@ namespace Machines.Tests
                     c.BonusFinishedState = machine == 105 ? "Finish" : "Finished";
                     return;
                 }
+                if (machine == 115)
+                {
+                    c.BonusPicks = 3;
+                    c.BonusFinishedState = "END";
+                    // (Its picks told again as a restore's icons and userChoices, its win paid whole as it ends.)
+                    c.BonusLevelsRestored = true;
+                    return;
+                }
                 // (184's jackpot pays its progressive's multiplier, its progressive 20's, the game's state's; 213's fourth prize is its lion.)
                 c.BonusPickPrizes = machine == 184 ? new List<(string, double)> { ("Multiplier", 2), ("Points", 0), ("Jackpot", 50) }
                     : new List<(string, double)> { ("Multiplier", 2), ("JACKPOT", 0), ("Coins", 5), ("Coins", 50) };
@@ -2096,7 +2107,7 @@ namespace Machines.Tests
                     host.Click(Round, "choice_1");
                     host.RunUntil(() => Round().BfSearch<ControlNode>("chosen").StateMachine.GetActiveStates().First().Id == "shown", "its choice of picks shows");
                 }
-                if (!tiered && machine != 58 && !restored)
+                if (!tiered && machine is not (58 or 115) && !restored)
                     host.Click(Round, "start");
                 host.RunUntil(() => Round()?.BfSearch<ControlNode>("revealed") != null, "its picks show");
                 // (131's back button sends its "pick a mahal" hint to its delay.)
