@@ -128,13 +128,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot377.Animations
                 new FuncIntervalAction(() => item.LinesBatch.ForEach(coloured => LineRenderer.DrawableLines.Remove(coloured)), true));
         }
 
-        /// <summary>The line alone with its sound: the line's single action (these lines have no sound of their own).</summary>
+        /// <summary>The line alone with its sound, where its silent action is made already: the machine's own sound action.</summary>
         protected virtual AbstractIntervalAction GetSingleLineWithSoundAction(Line line, AbstractIntervalAction noSoundAction) =>
-            noSoundAction;
+            GetSingleLineWithSoundAction(line);
 
-        /// <summary>The line alone with its sound, made on its silent action.</summary>
+        /// <summary>The line alone with its sound: the line's single action (these lines have no sound of their own).</summary>
         protected virtual AbstractIntervalAction GetSingleLineWithSoundAction(Line line) =>
-            GetSingleLineWithSoundAction(line, GetSingleLineWithoutSoundAction(line));
+            GetSingleLineWithoutSoundAction(line);
 
         protected AnimationLinesDataItem GetAnimationItem(Line line) => CreateAnimationItem(line);
 
