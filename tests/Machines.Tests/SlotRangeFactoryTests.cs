@@ -4264,6 +4264,8 @@ namespace Machines.Tests
             await StartAndSpinAsync(host, 114, Builders[114], new Feature(freeSpins ? Slots.Common.Network.ApiRequests.ApiRequest.Cheat.FreeSpin : Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line, c =>
                 {
                     for (var reel = 1; reel <= 3; reel++) c.Reels[reel] = Enumerable.Repeat(9, 3).ToList();
+                    // (No nine or scatter on reels 0 and 4 but the cheat's: no other win, stack or free spin.)
+                    foreach (var reel in new[] { 0, 4 }) c.Reels[reel].RemoveAll(icon => icon == 9 || icon == c.ScatterIcon);
                     (c.ScattersForFreeSpins, c.FreeSpinsWon, c.ScatterGame) = freeSpins ? (1, 1, false) : (c.ScattersForFreeSpins, c.FreeSpinsWon, c.ScatterGame);
                 },
                 new Dictionary<string, string> { ["slot/scene.object"] = "node icons_holder 500x300\nnode big_video_holder", ["slot/icons/icon_9/3_3.object"] = "control root play default" }, game =>
