@@ -4256,8 +4256,8 @@ namespace Machines.Tests
         public async Task Slot114_stack_of_one_icon_plays_its_big_video_over_the_stack_before_its_lines(bool autoSpins, bool freeSpins)
         {
             // Its reels 1 to 3 all nines, under the line cheat's nines: a stack of 3 by 3 at reel 1, whose video ("3_3" of icon 9)
-            // plays over it, then is taken off (in auto spins too, and in the one free spin that a scatter on reel 0 wins, not on
-            // the scatter's spin).
+            // plays over it, then is taken off (in auto spins too, and on the scatter's spin that wins one free spin, on reel 0,
+            // and in that free spin).
             using var host = RangeHost();
             var videos = new List<ControlNode>();
             var states = new List<string>();
@@ -4281,8 +4281,8 @@ namespace Machines.Tests
                     return (server, bet) =>
                     {
                         host.RunUntil(() => holder.Children.Count == 0, "the big video is taken off");
-                        var video = Assert.Single(videos);
-                        Assert.Equal(game.ReelsGame.ReelEngine.InternalConfig.SymbolSize.X, Evtero.Ext.GameComponentExtensions.GetTransformModel(video).Position.X);
+                        Assert.Equal(freeSpins ? 2 : 1, videos.Count);
+                        Assert.All(videos, video => Assert.Equal(game.ReelsGame.ReelEngine.InternalConfig.SymbolSize.X, Evtero.Ext.GameComponentExtensions.GetTransformModel(video).Position.X));
                         Assert.Equal(new[] { "play", "default" }, states.Distinct());
                         Assert.Equal(GameServer.StartingBalance - bet + game.ResponseWrapper.SpinResult.winAmount, server.Balance);
                     };

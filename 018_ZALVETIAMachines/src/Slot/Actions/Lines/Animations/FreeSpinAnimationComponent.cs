@@ -39,9 +39,8 @@ namespace ZALVETIA.Machines.Slot.Actions.Lines.Animations
         /// <summary>The scatter win that gives the free spins.</summary>
         protected virtual AbstractIntervalAction CreateScatterAnimation(SpinResponse response)
         {
-            return new ScatterLineAction(MachineEnvironment.ReelEngine, response.ViewReels, response.WinLines,
-                MachineEnvironment.LineModel, MachineEnvironment.LineRenderObject, FreeSpinConfig, "repeated",
-                GetRegularSoundModel().GetWinSound(), GetRegularSoundModel().GetStartSpinSound(), _scatterIconsIndexes);
+            return ActionPlanBuilder.BuildScatterLineAnimation(response.WinLines, response.ViewReels, FreeSpinConfig,
+                MachineEnvironment.GameConfig.AnticipationConfig, GetRegularSoundModel());
         }
     }
 }
