@@ -161,6 +161,44 @@ namespace App.Tests
             }
         }
 
+        [Fact]
+        public async Task The_devices_back_key_takes_an_open_machine_off_the_plugin_screen_back_to_the_lobby()
+        {
+            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, 51);
+            var (activity, container) = await StartedApp.StartAsync(servers);
+            try
+            {
+                var game = container.Resolve<SlotsGame>();
+                var storage = game.Platform.FileSystem.GetFolderPath(SpecialFolder.AppStorage);
+                Directory.CreateDirectory(storage);
+                WriteSlot51Packages(storage);
+                var bootstrapper = StartedApp.Bootstrapper(activity);
+                Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
+                var dispatcher = container.Resolve<IDispatcher>();
+                var lobby = container.Resolve<LobbyController>();
+                await TouchAsync(activity, dispatcher, bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == "Game51").FindById<ButtonNode>("Button"));
+                await WaitUntil(() => lobby.OpenedMachine != null, "the touched icon opens its machine");
+                var slot = Assert.IsType<GraphicsSlotGame<BaseReelsGame>>(lobby.OpenedMachine);
+                await WaitUntil(() => slot.Active && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle), "the machine has started");
+
+                // The back key, pressed and let go, as the device hands it to the activity: the game takes it as it goes down (the
+                // plugin screen on the navigation stack closes the machine), and the lobby shows. (The view reports neither as
+                // taken, as the game takes keys asynchronously: the release finishes the activity, as a device's does, and the
+                // game's thread ends with it, so nothing here waits on that thread after it.)
+                foreach (var action in new[] { KeyEventActions.Down, KeyEventActions.Up })
+                    activity.DispatchKeyEvent(new KeyEvent(action, Keycode.Back));
+                await WaitUntil(() => lobby.OpenedMachine == null, "the back key closes the machine");
+                Assert.True(slot.IsDisposed);
+                Assert.Empty(container.Resolve<PluginScreen>().SceneObject.Children);
+                Assert.False(bootstrapper.Lobby.Hidden);
+                Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
+            }
+            finally
+            {
+                activity.Finish();
+            }
+        }
+
         /// <summary>The loading screen's scenes: the older scene form (V2), or V1 where a video slot asks for it.</summary>
         private const string V2Loading = "{\"root\": {\"type\": \"sceneObject\"}}", V1Loading = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}";
 

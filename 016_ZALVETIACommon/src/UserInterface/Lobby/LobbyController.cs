@@ -5,7 +5,9 @@ using Slots.Common;
 using Slots.Common.API.Model.LobbyService.Games;
 using Slots.Common.Events;
 using Slots.Common.Machines;
+using Slots.Common.Navigation;
 using ZALVETIA.Common.Model.Plugins;
+using ZALVETIA.Common.Model.Utils;
 using ZALVETIA.Common.UI.UserInterface.LobbyCustomization;
 using ZALVETIA.Common.UserInterface.GameIconFactory;
 using ZALVETIA.Common.UserInterface.GameIconFactory.SceneItems;
@@ -18,7 +20,8 @@ namespace ZALVETIA.Common.UserInterface.Lobby
     /// row, and opens a machine in the plugin screen when its icon is clicked (as the lobby
     /// screen's GameClicked tells) or a message asks for it (OpenMachineEvent, from a challenge's
     /// mission). A machine that is not available or still locked stays closed. The plugin screen's
-    /// back takes the player back to the lobby; so would the lobby button, but while a machine is
+    /// back (it stands on the navigation stack while a machine is open, as a full screen does)
+    /// takes the player back to the lobby; so would the lobby button, but while a machine is
     /// open the lobby's screen under it, which holds that button, is hidden (as a view context hides
     /// under the screen it shows): it takes no touch and is not updated.
     /// </summary>
@@ -107,6 +110,7 @@ namespace ZALVETIA.Common.UserInterface.Lobby
             OpenedMachine = _createMachine(game);
             _pluginScreen.Initialize(OpenedMachine, null);
             _lobby.Hidden = true;
+            Static.NavigationStack.RegisterView(_pluginScreen, NavigationMode.Forced);
             return true;
         }
 
@@ -119,6 +123,7 @@ namespace ZALVETIA.Common.UserInterface.Lobby
             }
             _pluginScreen.Deinitialize();
             _lobby.Hidden = false;
+            Static.NavigationStack.UnregisterView(_pluginScreen);
             (OpenedMachine as IDisposable)?.Dispose();
             OpenedMachine = null;
         }

@@ -14,7 +14,7 @@ namespace ZALVETIA.Common.UserInterface.Plugin
     /// Screen that hosts a plugin scene, pauses the plugin while dialogs are open and lets the
     /// plugin handle back-navigation first.
     /// </summary>
-    public class PluginScreen : ViewContext
+    public class PluginScreen : ViewContext, INavigationBackSupport
     {
         private ContestPanel _contestPanel;
 
