@@ -242,6 +242,10 @@ namespace App.Tests
             var resources = NewFolder();
             Directory.CreateDirectory(Path.Combine(resources, "bundles", "machine52"));
             File.WriteAllText(Path.Combine(resources, "bundles", "machine52", "icon.png"), "icon");
+            // Machine 52's remote icon picture (a PNG of one pixel), where the config's icons path and cache id name it.
+            Directory.CreateDirectory(Path.Combine(resources, "icons", "1"));
+            File.WriteAllBytes(Path.Combine(resources, "icons", "1", "52.png"), Convert.FromBase64String(
+                "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
             await using var servers = await StandInServers.StartAsync(0, resources, 51, 4, 52);
             var extras = new Android.OS.Bundle();
             extras.PutString("config_url", servers.ConfigUrl);
@@ -279,6 +283,13 @@ namespace App.Tests
                 Assert.Equal(1080, allSlots.ViewportSize.Width);
                 // Machine 52 has no packaged icon: it shows the default icon that its remote picture is downloaded into.
                 Assert.Equal(new[] { "Game51", "Game4", "Game52" }, bootstrapper.Lobby.AllSlotsHolder.Children.Select(h => h.Id));
+                // Its picture is downloaded into it: the default picture and the loader give way to it.
+                var icon52 = bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == "Game52").FindById<Evtero.Scene.V3.Widgets.ButtonNode>("Button");
+                var dispatcher = container.Resolve<Slots.Common.Screen.IDispatcher>();
+                for (var i = 0; i < 100 && await dispatcher.ToGameThreadAsync(() => icon52.FindById("Loader")) != null; i++)
+                    await Task.Delay(100);
+                Assert.Null(await dispatcher.ToGameThreadAsync(() => icon52.FindById("DefaultSpr")));
+                Assert.Single(await dispatcher.ToGameThreadAsync(() => icon52.FindById<Evtero.Scene.V3.ContainerNode>("IconSpr").Children.ToList()));
                 // Over it, the plugin screen where a machine opens.
                 Assert.Contains(container.Resolve<ZALVETIA.Common.UserInterface.Plugin.PluginScreen>().SceneObject, container.Resolve<Game>().Children);
                 // The signed-in player's messaging client connects to the messaging cluster.
