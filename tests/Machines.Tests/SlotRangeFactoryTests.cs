@@ -3315,6 +3315,51 @@ namespace Machines.Tests
             });
         }
 
+        /// <summary>
+        /// Machine 83's scatter spin that also wins on lines of its wild (2): the scatter's win plays the machine's action plan, as
+        /// its regular spin's lines do: each winning wild plays its animation over the reels before its choice of free spins opens;
+        /// the picked free spins play to their end and idle.
+        /// </summary>
+        [Fact]
+        public async Task Slot83_scatter_spin_winning_on_its_wild_plays_the_wilds_animation_before_its_choice()
+        {
+            using var host = RangeHost();
+            var wilds = new List<string>();
+            var files = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = OwnFiles[83]["slot/scene.object"] + "\ncontrol anim_icons_holder",
+                ["slot/popups/scatter/scene.object"] = string.Join("\n", Enumerable.Range(0, 2).Select(item => $"button item_{item} win dim\ntext freespin_text @item_{item}"))
+                    + "\ncontrol girl item_0 item_1",
+            };
+            // Every cell its wild but the cheat's scatters (row 0 of reels 0 to 2): its rows 1 and 2 win on five wilds.
+            void Configure(MachineConfiguration c)
+            {
+                (c.MiniGameId, c.ScattersForFreeSpins, c.FreeSpinsWon) = (1, 3, 0);
+                c.ScatterChoices = new List<int[]> { new[] { 1, 1 }, new[] { 2, 1 } };
+                c.Reels = c.Reels.Select(strip => strip.Select(_ => 2).ToList()).ToList();
+            }
+
+            await StartAndSpinAsync(host, 83, Builders[83], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                // (The wild's animation, icon_3 of a reel's wild object, put in the holder as it first plays.)
+                ReelsEngine.V2ToV3Migration.GameComponentExtensions.BfSearch<ControlNode>(environment.SlotScene, "anim_icons_holder").ComponentAdded += wild =>
+                    ((ControlNode)ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(wild, "icon_3")).StateMachine.EventPosted += e => wilds.Add(((Evtero.Events.ParamEvent<string>)e).Param);
+                var freeSpins = new FreeSpinsPopups();
+                environment.EventAggregator.AddListener(freeSpins);
+                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter;
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                Action pick = null;
+                host.RunUntil(() => (pick = FindButton(host.Game, "item_1")) != null, "the choice shows");
+                Assert.Contains(wilds, state => state.StartsWith("wild"));
+                host.OnGameThread(pick);
+                host.RunUntil(() => freeSpins.End != null, "the free spins end");
+                host.OnGameThread(freeSpins.End.Awaiter.Release);
+                host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the free spins end in its idle state");
+            });
+        }
+
         /// <summary>Machine 197's mini game's items' states: each prize kind's shown, last and won.</summary>
         private static readonly string Slot197MiniGameStates = string.Join(" ", new[] { "coins", "freespins", "minor", "major", "grand" }
             .SelectMany(kind => new[] { kind + "_static", kind + "_last", kind + "_win" }));

@@ -15,9 +15,8 @@ namespace ZALVETIA.Machines.Slot.Actions.Lines.Animations
 
         protected virtual AbstractIntervalAction BuildScatterLineAnimation(SpinResponse response)
         {
-            return new ScatterLineAction(MachineEnvironment.ReelEngine, response.ViewReels, response.WinLines,
-                MachineEnvironment.LineModel, MachineEnvironment.LineRenderObject, MachineEnvironment.GameConfig.FreeSpinConfig,
-                "repeated", GetRegularSoundModel().GetWinSound(), GetRegularSoundModel().GetStartSpinSound(), _scatterIconsIndexes);
+            return ActionPlanBuilder.BuildScatterLineAnimation(response.WinLines, response.ViewReels, MachineEnvironment.GameConfig.FreeSpinConfig,
+                MachineEnvironment.GameConfig.AnticipationConfig, GetRegularSoundModel());
         }
     }
 }
