@@ -1937,6 +1937,7 @@ namespace Machines.Tests
         [InlineData(92, 16, "WinMinigame")] // its four characters' race, each pick a character's step (the stand-in's tier), until one's third
         [InlineData(92, 16, "WinMinigame", true)] // restored past its intro, its first pick's step replayed
         [InlineData(97, 16, "BonusWin")] // its jars, each pick's coins, its end Closed
+        [InlineData(97, 16, "BonusWin", true)] // restored past its intro, its first jar's coins replayed
         [InlineData(97, 16, "GhostStarred")] // its ghost (the stand-in's item of extra picks) picks its jars itself while they win, to its end
         [InlineData(131, 20, "Value4")] // 114's jackpot tiers (its pick, Value4) until one is revealed a third time, its end Complete: its popup shows it
         [InlineData(131, 20, "Value4", true)] // restored, its first pick replayed
@@ -2055,6 +2056,8 @@ namespace Machines.Tests
                     c.BonusPicks = reveal.StartsWith("Ghost") ? items : 3;
                     c.BonusFinishedState = "Closed";
                     c.BonusExtraPickItems = c.BonusFailItems = reveal.StartsWith("Ghost") ? 1 : 0;
+                    // (Its picks told again as a restore's icons and userChoices, its win paid whole as it ends.)
+                    c.BonusLevelsRestored = restored;
                     return;
                 }
                 // (91's intro chooses a room of one to three picks.)
