@@ -1333,6 +1333,7 @@ namespace StandIns
             {
                 state.BonusValues = configuration.Stones.Select(stone => (long)stone).ToList();
                 state.LadderRung = 0;
+                state.StoneLevels.Clear();
             }
 
             var picked = action != "Start" && action != "Play";
@@ -1350,6 +1351,15 @@ namespace StandIns
                 ["totalWin"] = finished ? prize * state.LastBet : 0, ["totalbet"] = state.LastBet,
                 ["bonusState"] = !finished ? configuration.BonusPlayingState : last ? configuration.BonusFinishedState : "Lose"
             };
+            if (picked)
+                state.StoneLevels.Add((selection, values));
+            if (action == "Play")
+            {
+                // (Its restore: each pick's values and the pick, and the stone reached's prize.)
+                answer["savedDataByLevels"] = new JArray(state.StoneLevels.Select(level => new JArray(level.Values)));
+                answer["userChoices"] = new JArray(state.StoneLevels.Select(level => level.Choice));
+                answer["bonusWinSum"] = (stone < 0 ? 0 : state.BonusValues[stone]) * configuration.StonesMultiplier;
+            }
             if (finished)
             {
                 _balance += prize * state.LastBet;
@@ -1649,6 +1659,8 @@ namespace StandIns
             public int WheelRound = 1;
             /// <summary>The ladder's rung reached (see MachineConfiguration.Ladder).</summary>
             public int LadderRung;
+            /// <summary>The stones' picks (see MachineConfiguration.Stones): each pick and the buttons' values it told.</summary>
+            public List<(int Choice, List<int> Values)> StoneLevels = new List<(int Choice, List<int> Values)>();
             /// <summary>The MAAS wheel's answers so far that sent the player back to it (see MachineConfiguration.WheelCoinsSpinAgain).</summary>
             public int WheelSpinsAgain;
             public List<int> WheelChoices = new List<int>();

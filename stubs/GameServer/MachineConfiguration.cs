@@ -519,7 +519,9 @@ namespace StandIns
         /// buttons tells each button's move, drawn of StoneMoves, as values (invented: no file tells the server's draw), the picked
         /// one's the stones it moves on, 0 a collect that ends it (Lose) paying the stone reached; a move past the last stone opens
         /// the last pick, whose buttons' values (drawn so) are multipliers: its pick ends it (BonusFinishedState), paying the last
-        /// stone's prize times the picked one's (totalWin; amount the same times StonesMultiplier, over the last bet).
+        /// stone's prize times the picked one's (totalWin; amount the same times StonesMultiplier, over the last bet). Its restore
+        /// (Play) tells each pick's values as savedDataByLevels, the picks as userChoices and the stone reached's prize, times
+        /// StonesMultiplier, as bonusWinSum.
         /// </summary>
         public List<int> Stones = new List<int>();
         public List<int> StoneMoves = new List<int>();

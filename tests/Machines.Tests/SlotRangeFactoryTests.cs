@@ -1957,6 +1957,7 @@ namespace Machines.Tests
         [InlineData(115, 10, "NEXT_ROUND", true)] // restored, its first pick uncovered
         [InlineData(53, 8, "Win")] // past its intro, its board's tiles until no pick is left (the stand-in's three), then its suspects' pick on a round of its own
         [InlineData(60, 3, "Redirect")] // past its intro, its stones (the stand-in's moves) to the path's end, a round between, then its last pick's multiplier
+        [InlineData(60, 3, "Redirect", true)] // restored on its path, its first pick's jumps replayed
         public async Task A_bonus_pick_game_that_takes_the_machines_id_plays_to_its_end(int machine, int items, string reveal, bool restored = false)
         {
             using var host = RangeHost();
