@@ -1307,7 +1307,7 @@ namespace StandIns
                 state.BonusPicksMade.Add((selection, selection));
                 state.BonusPicksLeft--;
                 state.BonusAmount += levelAmount;
-                _balance += levelAmount;
+                _balance += configuration.BonusLevelsRestored ? 0 : levelAmount;
             }
 
             var answer = new JObject
@@ -1315,11 +1315,17 @@ namespace StandIns
                 ["userSelection"] = selection, ["levelAmount"] = levelAmount, ["amount"] = state.BonusAmount, ["failsCount"] = state.BonusPicksLeft,
                 ["values"] = new JArray(values), ["icons"] = new JArray(state.BonusPicksMade.Select(pick => pick.Choice)), ["multiplayer"] = multiplier,
                 ["totalWin"] = state.BonusAmount * multiplier, ["totalbet"] = state.LastBet,
-                ["bonusState"] = suspects ? "ExtraPicked" : configuration.BonusPlayingState
+                ["bonusState"] = suspects ? "ExtraPicked" : configuration.BonusPlayingState,
+                // (Its restore: the tiles picked and their prizes, in turn.)
+                ["additionalValues"] = action != "Play" ? null : new JObject
+                {
+                    ["RESTORE_ICONS"] = new JArray(state.BonusPicksMade.Select(pick => pick.Choice)),
+                    ["RESTORE_CHOISES"] = new JArray(state.BonusPicksMade.Select(pick => state.BonusValues[pick.Choice]))
+                }
             };
             if (suspects)
             {
-                _balance += state.BonusAmount * (multiplier - 1);
+                _balance += state.BonusAmount * (multiplier - (configuration.BonusLevelsRestored ? 0 : 1));
                 state.BonusOpen = false;
                 state.BonusValues = null;
             }

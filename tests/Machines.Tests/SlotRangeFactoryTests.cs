@@ -1956,6 +1956,7 @@ namespace Machines.Tests
         [InlineData(115, 10, "NEXT_ROUND")] // its ten items, no intro: three picks of the stand-in's coins, its end END
         [InlineData(115, 10, "NEXT_ROUND", true)] // restored, its first pick uncovered
         [InlineData(53, 8, "Win")] // past its intro, its board's tiles until no pick is left (the stand-in's three), then its suspects' pick on a round of its own
+        [InlineData(53, 8, "Win", true)] // restored past its intro, its first tile replayed
         [InlineData(60, 3, "Redirect")] // past its intro, its stones (the stand-in's moves) to the path's end, a round between, then its last pick's multiplier
         [InlineData(60, 3, "Redirect", true)] // restored on its path, its first pick's jumps replayed
         public async Task A_bonus_pick_game_that_takes_the_machines_id_plays_to_its_end(int machine, int items, string reveal, bool restored = false)
@@ -2036,6 +2037,8 @@ namespace Machines.Tests
                 if (machine == 53)
                 {
                     c.SuspectsPicks = 3;
+                    // (Its win paid whole as it ends, as its restore reads it.)
+                    c.BonusLevelsRestored = restored;
                     return;
                 }
                 // (60's five stones, each move three of them: its second pick passes the last.)
