@@ -1305,7 +1305,8 @@ namespace StandIns
             {
                 levelAmount = state.BonusValues[Math.Clamp(selection, 0, state.BonusValues.Count - 1)];
                 state.BonusPicksMade.Add((selection, selection));
-                state.BonusPicksLeft--;
+                // (A tile of nothing, BonusFailItems, is a diamond: three picks more, as 53 reads it.)
+                state.BonusPicksLeft += levelAmount == 0 ? 2 : -1;
                 state.BonusAmount += levelAmount;
                 _balance += configuration.BonusLevelsRestored ? 0 : levelAmount;
             }

@@ -530,7 +530,7 @@ namespace StandIns
         /// <summary>
         /// When not 0, the bonus is a board of BonusPrizes tiles, this many picks of them (53's), then a pick of its five suspects.
         /// Each tile's pick pays its coins (levelAmount; the running win as amount), telling the picks left as failsCount (the start
-        /// too), the tiles' prizes as values and the tiles picked as icons. The suspects' pick ends it (ExtraPicked): the guilty one
+        /// too; a tile of nothing, BonusFailItems, a diamond, gives three picks more, as 53 reads it), the tiles' prizes as values and the tiles picked as icons. The suspects' pick ends it (ExtraPicked): the guilty one
         /// is drawn (invented: no file tells the server's rule), told as multiplayer SuspectsMultiplier where picked, else 1, and
         /// the suspects as values (1 each not guilty); its totalWin is the running win times that, the rest paid then. Its restore
         /// (Play) tells the tiles picked (RESTORE_ICONS) and their prizes (RESTORE_CHOISES), in turn; with BonusLevelsRestored, its win

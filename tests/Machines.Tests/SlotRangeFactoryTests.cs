@@ -1957,6 +1957,7 @@ namespace Machines.Tests
         [InlineData(115, 10, "NEXT_ROUND", true)] // restored, its first pick uncovered
         [InlineData(53, 8, "Win")] // past its intro, its board's tiles until no pick is left (the stand-in's three), then its suspects' pick on a round of its own
         [InlineData(53, 8, "Win", true)] // restored past its intro, its first tile replayed
+        [InlineData(53, 8, "Win,ExtraPick")] // its diamond (the stand-in's tile of nothing) picked first: three picks more
         [InlineData(60, 3, "Redirect")] // past its intro, its stones (the stand-in's moves) to the path's end, a round between, then its last pick's multiplier
         [InlineData(60, 3, "Redirect", true)] // restored on its path, its first pick's jumps replayed
         public async Task A_bonus_pick_game_that_takes_the_machines_id_plays_to_its_end(int machine, int items, string reveal, bool restored = false)
@@ -2036,7 +2037,9 @@ namespace Machines.Tests
                 }
                 if (machine == 53)
                 {
-                    c.SuspectsPicks = 3;
+                    // (Its diamond's row: one pick, then the diamond's three.)
+                    c.SuspectsPicks = reveal.EndsWith("ExtraPick") ? 1 : 3;
+                    c.BonusFailItems = reveal.EndsWith("ExtraPick") ? 1 : 0;
                     // (Its win paid whole as it ends, as its restore reads it.)
                     c.BonusLevelsRestored = restored;
                     return;
@@ -2129,6 +2132,9 @@ namespace Machines.Tests
                 var service = new GameService(server.Url, () => new HttpClient());
                 // (91's and 105's item of extra picks first, and 97's ghost, its place the server's draw, which its prizes tell.)
                 var prizes = machine is 91 or 105 || reveal.StartsWith("Ghost") ? service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start).Result.icons : null;
+                // (53's diamond first, its prize nothing among its tiles' values.)
+                if (machine == 53)
+                    prizes = service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start).Result.values.Select(value => value - 1L).ToList();
                 var order = Enumerable.Range(0, items).OrderBy(item => prizes?[item] >= 0).ToList();
                 // (97's ghost first: its own picks go on to the end.)
                 if (reveal.StartsWith("Ghost"))
