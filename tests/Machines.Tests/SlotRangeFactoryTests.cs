@@ -1960,6 +1960,7 @@ namespace Machines.Tests
         [InlineData(53, 8, "Win,ExtraPick")] // its diamond (the stand-in's tile of nothing) picked first: three picks more
         [InlineData(60, 3, "Redirect")] // past its intro, its stones (the stand-in's moves) to the path's end, a round between, then its last pick's multiplier
         [InlineData(60, 3, "Redirect", true)] // restored on its path, its first pick's jumps replayed
+        [InlineData(60, 3, "Redirect,Lose")] // its first pick a collect (the stand-in's move of none, its state Lose): it skips to its win popup, nothing won
         public async Task A_bonus_pick_game_that_takes_the_machines_id_plays_to_its_end(int machine, int items, string reveal, bool restored = false)
         {
             using var host = RangeHost();
@@ -1979,6 +1980,7 @@ namespace Machines.Tests
             // (156's, 114's and 131's popups, one a tier from the highest, each its own scene; the others' one: 125's counts its win up, its
             // skip button showing, then its back button.)
             var tiered = machine is 156 or 114 or 125 or 131;
+            var collects = machine == 60 && reveal.EndsWith("Lose");
             var collect = machine == 125 ? "back_button" : "collect";
             var popups = Enumerable.Range(1, machine is 156 or 114 or 131 ? 4 : 1).Select(popup => $"<Round name=\"win{popup}\" type=\"Popup\" scene=\"bonus/win{popup}.object\" isFinalRound=\"true\"><Components>"
                 + $"<Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"{collect}\" count=\"1\"/></Component></Components></Round>").ToList();
@@ -2048,7 +2050,7 @@ namespace Machines.Tests
                 if (machine == 60)
                 {
                     c.Stones = new List<int> { 1, 2, 3, 5, 10 };
-                    c.StoneMoves = new List<int> { 3 };
+                    c.StoneMoves = new List<int> { collects ? 0 : 3 };
                     return;
                 }
                 if (tiered || machine == 92)
@@ -2175,9 +2177,9 @@ namespace Machines.Tests
                 else
                 {
                     // (Its three picks, and one more for each extra pick revealed, won its prizes; 91's, its room's one to three, and two more.)
-                    Assert.InRange(picks, reveal.StartsWith("Ghost") ? 1 : 3, items);
-                    // (97's ghost may pick its fail first, winning nothing.)
-                    Assert.True(server.Balance > balance || reveal.StartsWith("Ghost"), "the picks' prizes are paid");
+                    Assert.InRange(picks, reveal.StartsWith("Ghost") || collects ? 1 : 3, items);
+                    // (97's ghost may pick its fail first, winning nothing, as 60's collect before its first stone does.)
+                    Assert.True(server.Balance > balance || reveal.StartsWith("Ghost") || collects, "the picks' prizes are paid");
                     // (107's three ingredients, each put on the one before.)
                     if (machine == 107)
                         Assert.Equal("Ingredient1", ((ContainerNode)Round().Parent).BfSearch<ContainerNode>("Ingredient2")?.Parent.Parent.Id);
