@@ -1922,6 +1922,50 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// Machine 103's bonus spin opens its three wheels (MiniGame103, on 102's) through the program's host in the slot's game:
+        /// its spin stops them on the server's prize, its popup's collect closes it, the prize paid once and the machine idle.
+        /// </summary>
+        [Fact]
+        public async Task Slot103_bonus_spin_opens_its_wheels_which_pay_the_servers_prize_once()
+        {
+            const int machine = 103;
+            using var host = RangeHost();
+            const string popup = "<Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"collect\" count=\"1\"/></Component></Components>";
+            var files = new Dictionary<string, string>
+            {
+                ["bonus/config.xml"] = "<MiniGame name=\"wheels\"><Rounds>"
+                    + "<Round name=\"wheels\" scene=\"bonus/wheels.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"spin\" count=\"1\"/></Component></Components>"
+                    + "<Execute><StartAnimation><DynamicAction name=\"StartWheel\"/></StartAnimation><Post><DynamicAction name=\"StopWheel\"/></Post></Execute></Round>"
+                    + string.Concat(new[] { "mega", "jackpot", "win" }.Select(round => $"<Round name=\"{round}\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\">{popup}</Round>"))
+                    + "</Rounds></MiniGame>",
+                ["bonus/wheels.object"] = "button spin\ncontrol wheel_1\ncontrol wheel_2\ncontrol wheel_3\ncontrol bg_sound bg_1\ncontrol wheel_spin_sound spin_1 stop_1",
+                ["bonus/win.object"] = "button collect",
+            };
+            // (The three wheels' 72 sectors; the server stops the first wheel on one of its 36.)
+            void Configure(MachineConfiguration c) => (c.BonusPrizes, c.BonusDrawnFrom, c.BonusPicks) = (72, 36, 1);
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                using var bonusHost = new BonusHost(host, environment, server);
+                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                host.RunUntil(() => bonusHost.MiniGame != null, "machine 103's bonus game opens");
+                Assert.IsType<ZALVETIA.Machines.Minigame.MiniGame103>(bonusHost.MiniGame);
+                var balance = server.Balance;
+                foreach (var button in new[] { "spin", "collect" })
+                {
+                    Action found = null;
+                    host.RunUntil(() => (found = FindButton(host.Game, button)) != null, $"machine 103's {button} shows");
+                    host.OnGameThread(found);
+                }
+                host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "machine 103's bonus ends in its idle state");
+                Assert.True(server.Balance > balance);
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
+        }
+
+        /// <summary>
         /// A pick game that takes its machine's id (as 153's does): the spin's bonus opens it on the game and its picks reveal
         /// their prizes (the stand-in's draw) to its end, whose popup its collect closes; the machine is back in its idle state, the
         /// game's win paid once. (The host made it with no id before: it logged "The bonus game failed" and the machine went on.)
