@@ -1212,6 +1212,10 @@ namespace Machines.Tests
                 long won = 0;
                 stateMachine.MakeRequest.ParamedEntered += (answer, _) => (spins, won) = (spins + 1, won + (long)answer.WinAmount);
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                // (117's scatter win is its plan builder's: a yellow bound round each scatter.)
+                if (machine == 117)
+                    host.RunUntil(() => game.ReelsGame.GameEnvironment.LineRenderObject.DrawableLines.Any(line => line.Color.R == 255 && line.Color.G == 255 && line.Color.B == 0),
+                        "117's scatters' bounds are drawn");
                 foreach (var button in machine == 177 ? new[] { "start_button", "back_button" } : machine is 134 or 117 ? new string[0] : machine == 178 ? new[] { "item_1" } : machine == 106 ? new[] { "btn_spin" } : new[] { "back_button" })
                 {
                     Action found = null;

@@ -10,7 +10,7 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
     /// <summary>
     /// The component set of a machine played on the game state machine: the state machine that requests the spins
     /// in place of the base game logic, the animations of its regular, scatter, free spins and bonus spins on its
-    /// transitions, auto spins heard from the footer, the slot's start animation, its bonus's start from its state, and the hooks for a machine's
+    /// transitions (built last), auto spins heard from the footer, the slot's start animation, its bonus's start from its state, and the hooks for a machine's
     /// experience and event senders.
     /// </summary>
     public class CommonGameStateMachineBuilder : CommonComponentsBuilder
@@ -18,9 +18,44 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         protected override void BuildGameLogicComponent()
         {
             _components.Add(new NewGameStateMachineComponent());
+        }
+
+        /// <summary>
+        /// The spin animations come after the rest (the machine's additional components too), so that they get what the
+        /// machine built before them (its landing animators), and a machine that builds its own state machine keeps them.
+        /// </summary>
+        public override void BuildComponents()
+        {
+            base.BuildComponents();
+            BuildSpinAnimationComponents();
+        }
+
+        /// <summary>Its regular, scatter, free spins' and bonus spins' animations, each of which a machine may pick.</summary>
+        protected virtual void BuildSpinAnimationComponents()
+        {
+            BuildRegularSpinAnimationComponent();
+            BuildScatterAnimationComponent();
+            BuildFreeSpinsAnimationComponent();
+            BuildBonusSpinAnimationComponent();
+        }
+
+        protected virtual void BuildRegularSpinAnimationComponent()
+        {
             _components.Add(new RegularSpinAnimationComponent());
+        }
+
+        protected virtual void BuildScatterAnimationComponent()
+        {
             _components.Add(new ScatterAnimationComponent());
+        }
+
+        protected virtual void BuildFreeSpinsAnimationComponent()
+        {
             _components.Add(new FreeSpinAnimationComponent());
+        }
+
+        protected virtual void BuildBonusSpinAnimationComponent()
+        {
             _components.Add(new BonusAnimationComponent());
         }
 

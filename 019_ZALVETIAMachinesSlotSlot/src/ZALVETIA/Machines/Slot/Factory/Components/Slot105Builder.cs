@@ -1,4 +1,3 @@
-using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 using ZALVETIA.Machines.Slot.Slot.Slot105;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.SlotCommon.GameStateMachine;
@@ -16,13 +15,9 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
             return new DefaultGraphicsSlotParams();
         }
 
-        protected override void BuildGameLogicComponent()
+        protected override void BuildRegularSpinAnimationComponent()
         {
-            _components.Add(new NewGameStateMachineComponent());
             _components.Add(new Slot105RegularSpinAnimationComponent());
-            _components.Add(new ScatterAnimationComponent());
-            _components.Add(new FreeSpinAnimationComponent());
-            _components.Add(new BonusAnimationComponent());
         }
     }
 }

@@ -1,5 +1,4 @@
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
-using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 using ZALVETIA.Machines.Slot.Slot.Slot135;
 using ZALVETIA.Machines.Slot.SlotCommon;
 using ZALVETIA.Machines.Slot.SlotCommon.GameStateMachine;
@@ -29,10 +28,6 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         protected override void BuildGameLogicComponent()
         {
             _components.Add(new CustomGameStateMachineComponent<Slot135GameStateMachine<SpinResponse>>());
-            _components.Add(new RegularSpinAnimationComponent());
-            _components.Add(new ScatterAnimationComponent());
-            _components.Add(new FreeSpinAnimationComponent());
-            _components.Add(new BonusAnimationComponent());
         }
     }
 }

@@ -15,12 +15,23 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
             return new DefaultGraphicsSlotParams();
         }
 
-        protected override void BuildGameLogicComponent()
+        protected override void BuildRegularSpinAnimationComponent()
         {
-            _components.Add(new NewGameStateMachineComponent());
             _components.Add(new Slot175RegularSpinAnimationComponent());
+        }
+
+        protected override void BuildScatterAnimationComponent()
+        {
             _components.Add(new Slot175ScatterAnimationComponent());
+        }
+
+        protected override void BuildFreeSpinsAnimationComponent()
+        {
             _components.Add(new Slot175FreeSpinAnimationComponent());
+        }
+
+        protected override void BuildBonusSpinAnimationComponent()
+        {
             _components.Add(new Slot175BonusAnimationComponent());
         }
     }

@@ -1,4 +1,3 @@
-using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 using ZALVETIA.Machines.Slot.Slot.Slot223.StateMachine;
 
 namespace ZALVETIA.Machines.Slot.Factory.Components
@@ -12,10 +11,6 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         protected override void BuildGameLogicComponent()
         {
             _components.Add(new Slot223GameStateMachineComponent());
-            _components.Add(new RegularSpinAnimationComponent());
-            _components.Add(new ScatterAnimationComponent());
-            _components.Add(new FreeSpinAnimationComponent());
-            _components.Add(new BonusAnimationComponent());
         }
     }
 }

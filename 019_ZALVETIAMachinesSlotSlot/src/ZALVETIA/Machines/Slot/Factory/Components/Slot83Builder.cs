@@ -1,5 +1,4 @@
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
-using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.Slot.Slot83;
 using ZALVETIA.Machines.Slot.Slot.Slot83.Praise;
@@ -34,10 +33,6 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         protected override void BuildGameLogicComponent()
         {
             _components.Add(new MagicShowGameStateMachineComponent());
-            _components.Add(new RegularSpinAnimationComponent());
-            _components.Add(new ScatterAnimationComponent());
-            _components.Add(new FreeSpinAnimationComponent());
-            _components.Add(new BonusAnimationComponent());
         }
 
         public override void BuildIconModelComponent()

@@ -138,6 +138,10 @@ namespace ZALVETIA.Machines.Slot.Factory.Components {
             _components.Add(new Slot.Slot57.FreeFallGameStateMachineComponent());
         }
 
+        // No spin animations: its free-fall reels game plays its spins.
+        protected override void BuildSpinAnimationComponents() {
+        }
+
         protected override void BuildGameLogicComponentListener() {
             _components.Add(new Slot.Slot57.FreeFallAutoSpinGameLogicComponentListener(FooterComponent));
         }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ZALVETIA.Machines.Managers;
-using ZALVETIA.Machines.Slot.Actions.Lines.Animations;
 using ZALVETIA.Machines.Managers.VideoSlot;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Components;
@@ -58,12 +57,8 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
 
         protected override void BuildGameLogicComponent()
         {
-            // The base's spin animations, on 99's free-fall state machine.
+            // (The base's spin animations, built last, play on 99's free-fall state machine.)
             _components.Add(new Slot99FreeFallGameStateMachineComponent());
-            _components.Add(new RegularSpinAnimationComponent());
-            _components.Add(new ScatterAnimationComponent());
-            _components.Add(new FreeSpinAnimationComponent());
-            _components.Add(new BonusAnimationComponent());
         }
 
         public override GameFeatureManager BuildFeatureManager(int gameSubTypeId, StartGameResponse startGame,
