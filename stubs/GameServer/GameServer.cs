@@ -1094,6 +1094,9 @@ namespace StandIns
                     {
                         answer["icons"] = new JArray(state.BonusPicksMade.Select(pick => pick.Prize));
                         answer["values"] = new JArray(state.BonusRoundPicks.Select(pick => pick.Prize));
+                        // (Where each pick tells its own prize, 30's, the prizes and the game restored as its restore reads them.)
+                        if (configuration.BonusAmountPerPick)
+                            answer["additionalValues"] = new JObject { ["RESTORE_ICONS"] = new JArray(state.BonusValues), ["IS_BONUS_GAME_RESTORED"] = true };
                     }
 
                     if (action == "Play" && configuration.BonusKeyPick > 0)

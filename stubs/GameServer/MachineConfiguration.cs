@@ -744,7 +744,8 @@ namespace StandIns
         /// <summary>Whether the bonus tells no zIcons at all (3's UFOs read them as a fuel ship's neighbours, which a pick of another ship has none of).</summary>
         public bool BonusZIconsUntold;
 
-        /// <summary>Whether a Start (or Play) of a bonus with picks made tells them as 3's UFOs' restore reads them: the items picked as its icons, their prizes as its values, in turn.</summary>
+        /// <summary>Whether a Start (or Play) of a bonus with picks made tells them as 3's UFOs' restore reads them: the items picked as its icons, their prizes as its values, in turn
+        /// (with BonusAmountPerPick, the bonus's prizes as RESTORE_ICONS and IS_BONUS_GAME_RESTORED, as 30's restore reads them).</summary>
         public bool BonusPicksRestored;
 
         /// <summary>Whether a restore (Play) tells the levels played, a pick each (58's): their wins as icons, their values as savedDataByLevels, their picks as userChoices;

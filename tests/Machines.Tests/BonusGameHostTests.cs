@@ -241,7 +241,8 @@ namespace Machines.Tests
         [Theory]
         [InlineData(30)] // MiniGame30's Waikiki tiki: each pick reveals the character whose prize is the answer's amount, the server's last ends it
         [InlineData(35)] // MiniGameWild70s: each pick reveals the answer's symbol (the stand-in's one item, a wild, counted in every prize), its third ends it
-        public async Task An_older_video_slots_bonus_opens_the_mini_game_of_its_machines_folder_and_plays_it_to_its_win(int machine)
+        [InlineData(30, true)] // left under way after its second character's pick: its restore popup's play opens it, its prizes RESTORE_ICONS, that pick replayed, then the rest picked
+        public async Task An_older_video_slots_bonus_opens_the_mini_game_of_its_machines_folder_and_plays_it_to_its_win(int machine, bool restored = false)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -253,6 +254,7 @@ namespace Machines.Tests
                 configuration.BonusCollectItems = new List<int> { 0 };
             // (its server names the bonus's end CLOSED, as the smart games read it)
             configuration.BonusFinishedState = "CLOSED";
+            configuration.BonusPicksRestored = restored;
             // (no free spins: a random scatter's would hold the bonus, not what this checks)
             configuration.ScattersForFreeSpins = int.MaxValue;
             // The machine's package holds the slot's scenes and its mini game's round (three items), its config the common one.
@@ -284,6 +286,15 @@ namespace Machines.Tests
             // (35's slot's executor, which its random wilds' flip, not played here, reads)
             if (machine == 35)
                 files["slot/stateMachineExecutor.xml"] = "<Execute/>";
+            // (a restored bonus: its spin and first pick before the player left, offered in the restore popup)
+            var balance = server.Balance;
+            if (restored)
+            {
+                files["BonusRecovery.object"] = "button PlayBtn\ntext BtnName @PlayBtn\ntext TitleText\ntext line0\ntext line1\nbutton CloseBtn";
+                await SlotRangeFactoryTests.PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus);
+                balance = server.Balance;
+                await new GameService(server.Url, () => new HttpClient()).BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(1, machine);
+            }
             foreach (var symbol in machine == 35 ? symbols : [])
             {
                 files[round + symbol + ".object"] = files[round + symbol + "_dim.object"] = files[round + symbol + "_part.object"] = SmartMiniGameTests.Scene();
@@ -312,16 +323,36 @@ namespace Machines.Tests
             host.Load(() => plugin.CreateAsync(new ContainerNode(host.Game), new Evtero.Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, aggregator), "the plug-in is made");
             host.OnGameThread(plugin.Start);
 
-            aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
-            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            if (restored)
+            {
+                Evtero.Scene.V3.Widgets.ButtonNode Play() => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(
+                    (SceneObject)plugin.Scene, "PlayBtn") as Evtero.Scene.V3.Widgets.ButtonNode;
+                host.RunUntil(() => Play() != null || host.LoggedErrors.Count > 0, "the restore popup shows");
+                Assert.Empty(host.LoggedErrors);
+                host.OnGameThread(Play().DoClick);
+            }
+            else
+            {
+                aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
+                host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            }
             host.RunUntil(() => bonusHost.MiniGame?.GetType().Namespace == $"ZALVETIA.Machines.Minigame.MiniGame{machine}.MiniGame" && host.Game.HasComponent(bonusHost.MiniGame.Scene)
                 || host.LoggedErrors.Count > 0, "the bonus opens the machine's mini game on the game");
             Assert.Empty(host.LoggedErrors);
             var miniGame = bonusHost.MiniGame;
             var scene = (SceneObject)miniGame.Scene;
-            SmartMiniGameTests.Tap(host, scene, "playBtn");
-            var balance = server.Balance;
-            foreach (var item in Enumerable.Range(0, 3))
+            if (!restored)
+            {
+                SmartMiniGameTests.Tap(host, scene, "playBtn");
+                balance = server.Balance;
+            }
+            else
+            {
+                // (the pick replayed stays its character's, locked, as the others open)
+                host.RunUntil(() => scene.FindById<SceneObject>("item0").IsTouchable || host.LoggedErrors.Count > 0, "the restore's replay ends");
+                Assert.False(scene.FindById<SceneObject>("item1").IsTouchable);
+            }
+            foreach (var item in restored ? new[] { 0, 2 } : new[] { 0, 1, 2 })
                 SmartMiniGameTests.Tap(host, scene, $"item{item}");
             host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("totalwin.text") != null || host.LoggedErrors.Count > 0, "the win is shown");
             Assert.Empty(host.LoggedErrors);
