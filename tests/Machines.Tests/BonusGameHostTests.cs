@@ -283,9 +283,15 @@ namespace Machines.Tests
                 ["bonus/win/scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object("bonus/win/", "button", "back.button"), Text("totalwin.text")),
                 ["bonus/win/actions.json"] = SmartMiniGameTests.Actions,
             };
-            // (35's slot's executor, which its random wilds' flip, not played here, reads)
+            // (35's slot's executor, which its random wilds' flip, not played here, reads; its stacked wild, over a reel the random reels fill with wilds)
             if (machine == 35)
+            {
                 files["slot/stateMachineExecutor.xml"] = "<Execute/>";
+                host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.ISceneV2ResourceProvider), new Evtero.Media.SceneV2ResourceProvider());
+                files["slot_addition/stackedwild.object"] = "{\"root\": {\"type\": \"scene\", \"animation\": \"slot_addition/actions.json\", \"statemachine\": \"slot_addition/states.json\"}}";
+                files["slot_addition/actions.json"] = SmartMiniGameTests.Actions;
+                files["slot_addition/states.json"] = SmartMiniGameTests.StateMachine("anim");
+            }
             // (a restored bonus: its spin and first pick before the player left, offered in the restore popup)
             var balance = server.Balance;
             if (restored)
