@@ -1047,7 +1047,8 @@ namespace StandIns
                         ["zIcons"] = configuration.BonusRevealedAtEnd && !finished || configuration.BonusZIconsUntold ? null : new JArray(values.Select((v, i) => new JObject { ["position"] = i, ["value"] = v })),
                         ["fatures"] = new JArray(configuration.ScatterChoices.Select(c => new JObject { ["freeSpins"] = c[0], ["freeSpinsMultiplier"] = c[1] })),
                         ["amount"] = configuration.BonusAmountPerPick ? levelAmount : state.BonusAmount,
-                        ["levelAmount"] = levelAmount,
+                        // (Or the pick's prize by its id in the table, its item's: 214's picks read it so.)
+                        ["levelAmount"] = configuration.BonusPrizeIdTold && action != "Start" && action != "Play" ? Math.Clamp(selection, 0, values.Count - 1) : levelAmount,
                         ["totalWin"] = bonusLost ? 0 : state.BonusAmount,
                         ["totalbet"] = state.LastBet,
                         ["bonusMaxLevel"] = configuration.BonusPicks,

@@ -342,6 +342,10 @@ namespace StandIns
         /// </summary>
         public string BonusPrizeType = "Money";
 
+        /// <summary>With BonusPrizeTable, a pick's answer tells its prize by its id in the table (levelAmount), its item's, as 214's
+        /// picks read it.</summary>
+        public bool BonusPrizeIdTold;
+
         /// <summary>
         /// Whether the bonus's prizes are coins, each a multiple of the last total bet, told as a table (bonusPrizeMessages: each
         /// prize's id, CoinRef and CoinsPrize, its multiple), with the prize a pick won by its id (winningSet) and those of the

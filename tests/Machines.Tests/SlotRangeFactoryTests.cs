@@ -1926,6 +1926,46 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// Machine 214's bonus spin opens its pick game (MiniGame214) through the program's host: past its intro, each pick is
+        /// answered with its prize's id in the server's table (the stand-in's BonusPrizeIdTold), paid, and the next pick taken.
+        /// (Its first pick's answer threw: its reminder's timer, made only as a restored game's board shows, was started bare.)
+        /// </summary>
+        [Fact]
+        public async Task Slot214_bonus_spin_opens_its_pick_game_whose_picks_are_answered_and_paid()
+        {
+            const int machine = 214;
+            using var host = RangeHost();
+            var files = new Dictionary<string, string>
+            {
+                ["bonus/config.xml"] = "<MiniGame name=\"picks\"><Rounds><Round name=\"intro\" scene=\"bonus/intro.object\"><Components><Component type=\"ButtonSet\" sendValue=\"GoToNextRound\">"
+                    + "<Template value=\"start\" count=\"1\"/></Component></Components></Round><Round name=\"picks\" scene=\"bonus/picks.object\"><Components>"
+                    + "<Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"item_{0}\" count=\"24\"/></Component></Components></Round></Rounds></MiniGame>",
+                ["bonus/intro.object"] = "button start",
+                ["bonus/picks.object"] = string.Join("\n", Enumerable.Range(0, 24).Select(item => $"button item_{item}")),
+            };
+            void Configure(MachineConfiguration c) => (c.BonusPrizeTable, c.BonusPrizeIdTold, c.BonusPrizeType, c.BonusPrizes, c.BonusPicks) = (true, true, "Coins", 24, 3);
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                using var bonusHost = new BonusHost(host, environment, server);
+                environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                host.RunUntil(() => bonusHost.MiniGame != null, "machine 214's bonus game opens");
+                var miniGame = Assert.IsType<ZALVETIA.Machines.Minigame.Minigame.MiniGame214.MiniGame214>(bonusHost.MiniGame);
+                ContainerNode Round() => (ContainerNode)((ContainerNode)miniGame.Scene).Children.LastOrDefault();
+                host.RunUntil(() => host.Game.HasComponent(miniGame.Scene), "the bonus game is on the game");
+                host.Click(Round, "start");
+                foreach (var item in new[] { 0, 1 })
+                {
+                    var balance = server.Balance;
+                    host.Click(Round, $"item_{item}");
+                    host.RunUntil(() => server.Balance > balance, $"pick {item} is paid");
+                }
+                Assert.Empty(host.LoggedErrors);
+            });
+        }
+
+        /// <summary>
         /// Machine 103's bonus spin opens its three wheels (MiniGame103, on 102's) through the program's host in the slot's game:
         /// its spin stops them on the server's prize, its popup's collect closes it, the prize paid once and the machine idle.
         /// </summary>

@@ -138,8 +138,8 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame214
             }
 
             // The timer exists only once a first-round ready event with a Popup or Popup2 result
-            // has called CreateTimer; before that this line dereferences null.
-            _remindTimer.Start();
+            // has called CreateTimer (a restored board); a new game's picks go on without it.
+            _remindTimer?.Start();
         }
 
         private RoundMessage CreateCommonRoundWinMessage(BonusLevelResponse<Slot188BonusPrizeMessage> response, Slot188BonusPrizeMessage prize)
