@@ -22,6 +22,7 @@ using Xunit;
 using ZALVETIA.Common.Model.Challenges;
 using ZALVETIA.Common.UI.UserInterface.Challenges.AutumnChase;
 using ZALVETIA.Common.UI.UserInterface.Challenges.Chase.Factory;
+using ZALVETIA.Common.UI.UserInterface.Challenges.PinkPantherChase;
 using ZALVETIA.Common.UI.UserInterface.CollectiblesCommon;
 using ZALVETIA.Common.UI.UserInterface.Lobby.Items;
 using ZALVETIA.Common.UserInterface.LotteryTickets;
@@ -60,6 +61,47 @@ namespace Lobby.Tests
                                 Node(new BitmapTextNode(_game, null), "timerTxt"),
                                 Node(new ButtonNode(_game), "closeBtn"),
                                 Node(new ButtonNode(_game), "info")));
+                    case "PinkPantherChase/PinkPantherChasePopup/sceneMain.object":
+                        return Node(new ContainerNode(_game), "root",
+                            Node(new ControlNode(_game), "RootStm",
+                                WithStates(Node(new ControlNode(_game), "bg",
+                                    WithStates(Node(new ControlNode(_game), "map_1"), "static", "anim"),
+                                    WithStates(Node(new ControlNode(_game), "map_2"), "static", "anim"),
+                                    WithStates(Node(new ControlNode(_game), "map_3"), "static", "anim"),
+                                    WithStates(Node(new ControlNode(_game), "map_4"), "static", "anim"),
+                                    WithStates(Node(new ControlNode(_game), "map_5"), "static", "anim")), "map_1", "map_2", "map_3", "map_4", "map_5"),
+                                Node(new ContainerNode(_game), "tooltip_progress",
+                                    WithStates(Node(new ControlNode(_game), "done_1"), "progress", "done"),
+                                    WithStates(Node(new ControlNode(_game), "done_2"), "progress", "done"),
+                                    WithStates(Node(new ControlNode(_game), "done_3"), "progress", "done"),
+                                    Node(new BitmapTextNode(_game, null), "progress_txt_1"), Node(new BitmapTextNode(_game, null), "progress_txt_2"),
+                                    Node(new BitmapTextNode(_game, null), "progress_txt_3"), Node(new BitmapTextNode(_game, null), "coins_txt"),
+                                    Node(new BitmapTextNode(_game, null), "coins_txt_2"), Node(new BitmapTextNode(_game, null), "coins_txt_3")),
+                                Node(new ContainerNode(_game), "Badges",
+                                    Node(new ControlNode(_game), "IndicatorMc",
+                                        Node(new WidgetNode(_game), "Indicator",
+                                            Node(new ProgressBarNode(_game), "ProgressBadge", Node(new SpriteNode(_game, null), "IndicatorBg"))))),
+                                WithStates(Node(new ControlNode(_game), "anim_partic"), "default", "anim"),
+                                Node(new ControlNode(_game), "counter",
+                                    Node(new ContainerNode(_game), "Progress",
+                                        WithStates(Node(new ControlNode(_game), "ProgressIndicator",
+                                            Node(new BitmapTextNode(_game, null), "ProgressIndicatortxt"),
+                                            Node(new BitmapTextNode(_game, null), "ProgressIndicatorTotaltxt")), "short", "long"))),
+                                Node(new SpriteNode(_game, null), "info_panel_bg"),
+                                Node(new ContainerNode(_game), "info_panel",
+                                    WithStates(Node(new ControlNode(_game), "libertyDiscriptionTxtStates"), "inProgress", "complete")),
+                                Node(new ButtonNode(_game), "CloseBtn"),
+                                Node(new ContainerNode(_game), "topStringContainer",
+                                    Node(new ContainerNode(_game), "CoinsBalans",
+                                        Node(new ContainerNode(_game), "CoinsNumber", Node(new BitmapTextNode(_game, null), "CoinsNumber")))),
+                                WithStates(Node(new ControlNode(_game), "Timer",
+                                    Node(new BitmapTextNode(_game, null), "timerTxtHours"),
+                                    Node(new BitmapTextNode(_game, null), "timerTxtMinute"),
+                                    Node(new BitmapTextNode(_game, null), "timerTxtSeconds")), "day", "hours"),
+                                Node(new ButtonNode(_game), "info"),
+                                WithStates(Node(new ControlNode(_game), "chests"), "default", "chest_1", "chest_2", "chest_3"),
+                                Node(new ContainerNode(_game), "tooltipsPlaceholder")));
+                    case "PinkPantherChase/PinkPantherChasePopup/infoTooltip.object":
                     case "AutumnChase/AutumnChasePopup/infoTooltip.object":
                         return Node(new ContainerNode(_game), "root",
                             WithStates(Node(new ControlNode(_game), "tooltipAnimStates",
@@ -93,7 +135,7 @@ namespace Lobby.Tests
         /// The chase's services as the program registers them, the dynamic config naming the
         /// running chase by its text form and the features it turns on.
         /// </summary>
-        private static IContainer Container(SlotsGame game, ChaseScenes scenes, ContentProvider content, string chase, JObject features = null)
+        private static IContainer Container(SlotsGame game, ChaseScenes scenes, ContentProvider content, string chase, JObject features = null, Slots.Common.DeviceInfo.IKeyValueStorage settings = null)
         {
             var config = new DynamicConfig(new JObject { ["challenges"] = new JObject { ["chase"] = chase }, ["features"] = features ?? new JObject() }, "local");
 
@@ -107,6 +149,10 @@ namespace Lobby.Tests
             builder.RegisterInstance(content).As<IContentProvider>();
             builder.RegisterType<UiControlFactory>().As<IUiControlFactory>().SingleInstance();
             builder.RegisterInstance(config).As<IDynamicConfig>();
+            if (settings != null)
+            {
+                builder.RegisterInstance(settings);
+            }
             // The indicators' image manager and the albums' badges: no popup asks for them.
             builder.Register<IChallengesImageManager>(c => throw new InvalidOperationException());
             builder.Register<IAlbumSpecialItemBadgeFactory>(c => throw new InvalidOperationException());
@@ -180,6 +226,63 @@ namespace Lobby.Tests
             button.SetCompleteState();
             Assert.True(button.Button.IsInState(LobbyAutumnChaseButton.States.Completed));
             button.Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        /// <summary>The device's settings, in memory.</summary>
+        private sealed class Settings : Dictionary<string, object>, Slots.Common.DeviceInfo.IKeyValueStorage
+        {
+            public bool Contains(string key) => ContainsKey(key);
+            public void Put<T>(string key, T value) => this[key] = value;
+            public T Get<T>(string key, T defaultValue) => TryGetValue(key, out var value) ? (T)value : defaultValue;
+        }
+
+        [Fact]
+        public async Task ThePinkPanthersPopupShowsTheMapOfItsProgressAndCountsUpToIt()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var folder = Path.Combine(Path.GetTempPath(), "lobby-chase-" + Guid.NewGuid());
+            Directory.CreateDirectory(Path.Combine(folder, "PinkPantherChase", "PinkPantherChasePopup"));
+            var scenes = new ChaseScenes(game);
+            using var storage = new FileStorage(folder);
+            using var content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(scenes).Build(storage), null));
+            using var container = Container(game, scenes, content, "panther", settings: new Settings());
+
+            var popup = Assert.IsType<PinkPantherChasePopup>(await container.Resolve<IChallengeChaseScreenFactory>().CreateChasePopupAsync());
+            var challenge = new ChallengeInfo { ChallengeId = 7, Reward = { Coins = 1500000 } };
+            foreach (var (value, coins) in new[] { (25.0, 2000.0), (10.0, 1000.0), (50.0, 3000.0), (80.0, 0.0) })
+            {
+                var mission = new ChallengeMission { Value = value, Coins = coins };
+                mission.UpdateProgress(Math.Min(value, 30));
+                challenge.Mission.Add(mission);
+            }
+            popup.InitializeData(challenge, new CountdownWrapper(), null, null, 0, false);
+            var scene = popup.SceneObject;
+
+            // 30 of 80: the map of the milestone reached (25, the third), its line done as the first's, the third's not.
+            Assert.True(scene.FindById<ControlNode>("bg").IsInState("map_3"));
+            Assert.True(scene.FindById<ControlNode>("map_3").IsInState("anim"));
+            Assert.Equal("10", scene.FindById<BitmapTextNode>("progress_txt_1").TextRenderer.Text);
+            Assert.Equal("3K", scene.FindById<BitmapTextNode>("coins_txt_3").TextRenderer.Text);
+            Assert.True(scene.FindById<ControlNode>("done_2").IsInState("done"));
+            Assert.True(scene.FindById<ControlNode>("done_3").IsInState("progress"));
+            Assert.Equal("1,500,000", scene.FindById<BitmapTextNode>("CoinsNumber").TextRenderer.Text);
+
+            // Opened, the counter counts up to the progress on the game's frames; the first open of the chase holds
+            // its close button back for the info tooltip.
+            popup.Open();
+            Assert.True(scene.FindById<ButtonNode>("CloseBtn").Hidden);
+            for (uint frame = 1; frame < 200; frame++)
+            {
+                game.FramePulse.Pulsate(frame, 16f);
+            }
+            Assert.Equal("30", scene.FindById<BitmapTextNode>("ProgressIndicatortxt").TextRenderer.Text);
+            Assert.Equal("80", scene.FindById<BitmapTextNode>("ProgressIndicatorTotaltxt").TextRenderer.Text);
+            Assert.Equal(30, scene.FindById<ProgressBarNode>("ProgressBadge").Numeric.Value);
+            Assert.True(scene.FindById<ControlNode>("ProgressIndicator").IsInState("long"));
+            popup.Dispose();
             Directory.Delete(folder, true);
         }
     }
