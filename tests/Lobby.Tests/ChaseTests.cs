@@ -23,6 +23,7 @@ using ZALVETIA.Common.Model.Challenges;
 using ZALVETIA.Common.UI.UserInterface.Challenges.AutumnChase;
 using ZALVETIA.Common.UI.UserInterface.Challenges.Chase.Factory;
 using ZALVETIA.Common.UI.UserInterface.Challenges.PinkPantherChase;
+using ZALVETIA.Common.UI.UserInterface.Challenges.StPatrickChase;
 using ZALVETIA.Common.UI.UserInterface.CollectiblesCommon;
 using ZALVETIA.Common.UI.UserInterface.Lobby.Items;
 using ZALVETIA.Common.UserInterface.LotteryTickets;
@@ -60,6 +61,37 @@ namespace Lobby.Tests
                                     Node(new BitmapTextNode(_game, null), "totalValueTxt")), "progress", "complete"),
                                 Node(new BitmapTextNode(_game, null), "timerTxt"),
                                 Node(new ButtonNode(_game), "closeBtn"),
+                                Node(new ButtonNode(_game), "info")));
+                    case "StPatrickChase/StPatrickChasePopup/sceneMain.object":
+                        return Node(new ContainerNode(_game), "root", Node(new ControlNode(_game), "mainSound"),
+                            Node(new ControlNode(_game), "RootStm",
+                                WithStates(Node(new ControlNode(_game), "bg",
+                                    Node(new ContainerNode(_game), "backShow1"), Node(new ContainerNode(_game), "backHide1"),
+                                    Node(new ContainerNode(_game), "backShow2"), Node(new ContainerNode(_game), "backHide2"),
+                                    Node(new ContainerNode(_game), "backShow3"), Node(new ContainerNode(_game), "backHide3"),
+                                    Node(new ContainerNode(_game), "backShow4"), Node(new ContainerNode(_game), "backHide4"),
+                                    Node(new ContainerNode(_game), "backShow5"), Node(new ContainerNode(_game), "backHide5"),
+                                    Node(new ContainerNode(_game), "backShow6"), Node(new ControlNode(_game), "patrickStates"),
+                                    WithStates(Node(new ControlNode(_game), "pot",
+                                        Node(new ContainerNode(_game), "potContentAnim",
+                                            WithStates(Node(new ControlNode(_game), "cleversParts"), "hide", "part1_anim", "part1_static", "part2_anim", "part2_static"),
+                                            Node(new BitmapTextNode(_game, null), "totalValueText"),
+                                            Node(new BitmapTextNode(_game, null), "cleverValueTxt"))), "static", "anim"),
+                                    WithStates(Node(new ControlNode(_game), "bubbleSpeech"), "hide", "message1", "message7"),
+                                    Node(new ControlNode(_game), "curtainTop", Node(new ControlNode(_game), "curtainsSwitch")),
+                                    Node(new ControlNode(_game), "curtains",
+                                        Node(new ControlNode(_game), "light",
+                                            Node(new ContainerNode(_game), "curtainLeft", Node(new ControlNode(_game), "curtainsSpine")),
+                                            Node(new ContainerNode(_game), "curtainRight", Node(new ControlNode(_game), "curtainsSpine"))),
+                                        Node(new ControlNode(_game), "dark",
+                                            Node(new ContainerNode(_game), "curtainsLeft", Node(new ControlNode(_game), "curtainsSpine")),
+                                            Node(new ContainerNode(_game), "curtainsRight", Node(new ControlNode(_game), "curtainsSpine"))))),
+                                    "backShow1", "backHide1", "backShow2", "backHide2", "backShow3"),
+                                Node(new ContainerNode(_game), "topPanelHolder"),
+                                Node(new ContainerNode(_game), "tooltipsPlaceholder"),
+                                WithStates(Node(new ControlNode(_game), "flyingAnimationStates", Node(new ParticleNode(_game, null), "particlesState")),
+                                    "hideAnimation", "showAnimation"),
+                                Node(new ButtonNode(_game), "CloseBtn"),
                                 Node(new ButtonNode(_game), "info")));
                     case "PinkPantherChase/PinkPantherChasePopup/sceneMain.object":
                         return Node(new ContainerNode(_game), "root",
@@ -282,6 +314,69 @@ namespace Lobby.Tests
             Assert.Equal("80", scene.FindById<BitmapTextNode>("ProgressIndicatorTotaltxt").TextRenderer.Text);
             Assert.Equal(30, scene.FindById<ProgressBarNode>("ProgressBadge").Numeric.Value);
             Assert.True(scene.FindById<ControlNode>("ProgressIndicator").IsInState("long"));
+            popup.Close();
+            popup.Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public async Task TheStPatricksPopupShowsTheScreenBeforeTheGainAndLeavesItOnceTheGainPassesItsMilestone()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var folder = Path.Combine(Path.GetTempPath(), "lobby-chase-" + Guid.NewGuid());
+            Directory.CreateDirectory(Path.Combine(folder, "StPatrickChase", "StPatrickChasePopup"));
+            var scenes = new ChaseScenes(game);
+            using var storage = new FileStorage(folder);
+            using var content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(scenes).Build(storage), null));
+            // The chase's tooltip has shown once already.
+            var settings = new Settings { ["StPatrickChase_7"] = true };
+            using var container = Container(game, scenes, content, "stPatrick", settings: settings);
+
+            var popup = Assert.IsType<StPatrickChasePopup>(await container.Resolve<IChallengeChaseScreenFactory>().CreateChasePopupAsync());
+            var challenge = new ChallengeInfo { ChallengeId = 7 };
+            foreach (var value in new[] { 10.0, 25.0, 50.0, 80.0, 120.0, 200.0 })
+            {
+                var mission = new ChallengeMission { Value = value, Coins = value < 200 ? 1000 : 0 };
+                mission.UpdateProgress(Math.Min(value, 30));
+                challenge.Mission.Add(mission);
+            }
+            var updated = 0;
+            popup.UpdateProgress += () => updated++;
+            // 30 now, 10 of it gained since the last showing: the second screen, [10, 25), is shown first.
+            popup.InitializeData(challenge, new CountdownWrapper(), null, null, 10, false);
+            var scene = popup.SceneObject;
+            // The game's frames, the popup's own too as the game pulses it on the screen, until a thing is done (the
+            // popup's flow goes on off the game's thread).
+            uint frame = 0;
+            void Until(Func<bool> done)
+            {
+                for (int i = 0; i < 1000 && !done(); i++)
+                {
+                    game.FramePulse.Pulsate(++frame, 16f);
+                    ((ManualFramePulse)popup.FramePulse).Pulsate(frame, 16f);
+                    System.Threading.Thread.Sleep(1);
+                }
+            }
+            popup.Open();
+            Assert.Equal("20", scene.FindById<BitmapTextNode>("cleverValueTxt").TextRenderer.Text);
+            Assert.Equal("200", scene.FindById<BitmapTextNode>("totalValueText").TextRenderer.Text);
+            var parts = scene.FindById<ControlNode>("cleversParts");
+            Until(() => updated > 0);
+            Assert.True(parts.IsInState("part1_static"));
+
+            // The clovers have flown into the pot; its counter changes to the whole progress as its animation tells.
+            scene.FindById<ContainerNode>("potContentAnim").SendEvent(new Evtero.Events.SignalEvent(null, "cloverAmountChange"));
+            Assert.Equal("30", scene.FindById<BitmapTextNode>("cleverValueTxt").TextRenderer.Text);
+            Assert.True(parts.IsInState("part1_anim"));
+
+            // 30 passes the screen's milestone (25): after a pause on the game's frames the screen plays its hide.
+            var bg = scene.FindById<ControlNode>("bg");
+            Until(() => bg.IsInState("backHide2"));
+            Assert.True(bg.IsInState("backHide2"));
+            Assert.True(scene.FindById<ControlNode>("bubbleSpeech").IsInState("message7"));
+            Assert.False(scene.FindById<ButtonNode>("CloseBtn").Hidden);
             popup.Dispose();
             Directory.Delete(folder, true);
         }
