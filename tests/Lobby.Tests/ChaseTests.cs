@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Autofac;
 using ContentSystem;
@@ -24,6 +25,7 @@ using ZALVETIA.Common.UI.UserInterface.Challenges.AutumnChase;
 using ZALVETIA.Common.UI.UserInterface.Challenges.Chase.Factory;
 using ZALVETIA.Common.UI.UserInterface.Challenges.PinkPantherChase;
 using ZALVETIA.Common.UI.UserInterface.Challenges.StPatrickChase;
+using ZALVETIA.Common.UserInterface.Challenges.July4;
 using ZALVETIA.Common.UI.UserInterface.CollectiblesCommon;
 using ZALVETIA.Common.UI.UserInterface.Lobby.Items;
 using ZALVETIA.Common.UserInterface.LotteryTickets;
@@ -62,6 +64,34 @@ namespace Lobby.Tests
                                 Node(new BitmapTextNode(_game, null), "timerTxt"),
                                 Node(new ButtonNode(_game), "closeBtn"),
                                 Node(new ButtonNode(_game), "info")));
+                    case "ChallengesJuly4/ChallengesJuly4Popup/challengePopup@.object":
+                        return Node(new ContainerNode(_game), "root",
+                            Node(new ControlNode(_game), "RootStm",
+                                Node(new ContainerNode(_game), "line0"), Node(new ContainerNode(_game), "line1"), Node(new ContainerNode(_game), "line2"),
+                                Node(new ContainerNode(_game), "line3"), Node(new ContainerNode(_game), "line4"), Node(new ContainerNode(_game), "line5"),
+                                Node(new ContainerNode(_game), "line6"),
+                                Node(new ControlNode(_game), "libertyDiscriptionTxtStates"),
+                                Node(new ButtonNode(_game), "CloseBtn"),
+                                Node(new ContainerNode(_game), "starsHolder"),
+                                Node(new ProgressBarNode(_game), "ChallengeProgress"),
+                                Node(new ControlNode(_game), "topStringContainer",
+                                    Node(new ContainerNode(_game), "CoinsBalans", Node(new BitmapTextNode(_game, null), "CoinsNumber")),
+                                    Node(new ButtonNode(_game), "ticketsBtn", Node(new ControlNode(_game), "tickets"),
+                                        Node(new BitmapTextNode(_game, null), "ticketValueTxt"), Node(new BitmapTextNode(_game, null), "ticketAmount")),
+                                    Node(new ButtonNode(_game), "chestBtn", Node(new ControlNode(_game), "chest"), Node(new ControlNode(_game), "rarity")),
+                                    Node(new ContainerNode(_game), "chestPlaceholder")),
+                                Node(new BitmapTextNode(_game, null), "Timer"),
+                                Node(new BitmapTextNode(_game, null), "ProgressIndicator"),
+                                Node(new ButtonNode(_game), "info"),
+                                Node(new ContainerNode(_game), "tooltipsPlaceholder")));
+                    case "ChallengesJuly4/ChallengesJuly4Popup/line.object":
+                        return Node(new ContainerNode(_game), "root",
+                            WithStates(Node(new ControlNode(_game), "lineStates",
+                                Node(new BitmapTextNode(_game, null), "lineNumber"),
+                                Node(new BitmapTextNode(_game, null), "missionValue"),
+                                Node(new BitmapTextNode(_game, null), "reward")), "inProgress", "complete"));
+                    case "ChallengesJuly4/ChallengesJuly4Popup/star.object":
+                        return Node(new ContainerNode(_game), "root", WithStates(Node(new ControlNode(_game), "iconsStatesContainer"), "starEmpty", "starFull"));
                     case "StPatrickChase/StPatrickChasePopup/sceneMain.object":
                         return Node(new ContainerNode(_game), "root", Node(new ControlNode(_game), "mainSound"),
                             Node(new ControlNode(_game), "RootStm",
@@ -134,6 +164,7 @@ namespace Lobby.Tests
                                 WithStates(Node(new ControlNode(_game), "chests"), "default", "chest_1", "chest_2", "chest_3"),
                                 Node(new ContainerNode(_game), "tooltipsPlaceholder")));
                     case "PinkPantherChase/PinkPantherChasePopup/infoTooltip.object":
+                    case "ChallengesJuly4/ChallengesJuly4Popup/infoTooltip.object":
                     case "AutumnChase/AutumnChasePopup/infoTooltip.object":
                         return Node(new ContainerNode(_game), "root",
                             WithStates(Node(new ControlNode(_game), "tooltipAnimStates",
@@ -377,6 +408,50 @@ namespace Lobby.Tests
             Assert.True(bg.IsInState("backHide2"));
             Assert.True(scene.FindById<ControlNode>("bubbleSpeech").IsInState("message7"));
             Assert.False(scene.FindById<ButtonNode>("CloseBtn").Hidden);
+            popup.Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public async Task TheJuly4PopupListsItsMissionsAndFillsItsFlagsStarsWithTheFlagMissionsProgress()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var folder = Path.Combine(Path.GetTempPath(), "lobby-chase-" + Guid.NewGuid());
+            Directory.CreateDirectory(Path.Combine(folder, "ChallengesJuly4", "ChallengesJuly4Popup"));
+            var scenes = new ChaseScenes(game);
+            using var storage = new FileStorage(folder);
+            using var content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(scenes).Build(storage), null));
+            using var container = Container(game, scenes, content, "liberty");
+
+            var popup = Assert.IsType<ChallengeJuly4Popup>(await container.Resolve<IChallengeChaseScreenFactory>().CreateChasePopupAsync());
+            var challenge = new ChallengeInfo { MissionsToComplete = 3, CompletedMissions = 1, Reward = { Coins = 2500 } };
+            foreach (var (value, progress) in new[] { (50.0, 12.0), (5.0, 5.0), (20.0, 12.0) })
+            {
+                var mission = new ChallengeMission { Value = value, Coins = value * 100 };
+                mission.UpdateProgress(progress);
+                challenge.Mission.Add(mission);
+            }
+            popup.InitializeData(challenge, new CountdownWrapper(), null, null, 0, false);
+            var scene = popup.SceneObject;
+
+            Assert.Equal("1/3", scene.FindById<BitmapTextNode>("ProgressIndicator").TextRenderer.Text);
+            Assert.Equal(1, scene.FindById<ProgressBarNode>("ChallengeProgress").Numeric.Value);
+            // The missions in their goals' order, one a line: the first done.
+            var first = Assert.IsType<ChallengeJuly4LineUiControl>(Assert.Single(scene.FindById<ContainerNode>("line0").Children));
+            Assert.Equal("1", first.SceneObject.FindById<BitmapTextNode>("lineNumber").TextRenderer.Text);
+            Assert.Equal("5", first.SceneObject.FindById<BitmapTextNode>("missionValue").TextRenderer.Text);
+            Assert.True(first.SceneObject.FindById<ControlNode>("lineStates").IsInState("complete"));
+            var third = Assert.IsType<ChallengeJuly4LineUiControl>(Assert.Single(scene.FindById<ContainerNode>("line2").Children));
+            Assert.Equal("50", third.SceneObject.FindById<BitmapTextNode>("missionValue").TextRenderer.Text);
+            Assert.True(third.SceneObject.FindById<ControlNode>("lineStates").IsInState("inProgress"));
+            Assert.Empty(scene.FindById<ContainerNode>("line3").Children);
+
+            // The flag: 50 stars in nine rows, the first 12 full (the 50 mission's progress).
+            var stars = scene.FindById<ContainerNode>("starsHolder").FindByType<ChallengeJuly4StarUiControl>().ToList();
+            Assert.Equal(50, stars.Count);
+            Assert.Equal(12, stars.Count(star => star.SceneObject.FindById<ControlNode>("iconsStatesContainer").IsInState("starFull")));
             popup.Dispose();
             Directory.Delete(folder, true);
         }
