@@ -23,6 +23,7 @@ using Xunit;
 using ZALVETIA.Common.Model.Challenges;
 using ZALVETIA.Common.UI.UserInterface.Challenges.AutumnChase;
 using ZALVETIA.Common.UI.UserInterface.Challenges.Chase.Factory;
+using ZALVETIA.Common.UI.UserInterface.Challenges.AztecDigChase;
 using ZALVETIA.Common.UI.UserInterface.Challenges.PinkPantherChase;
 using ZALVETIA.Common.UI.UserInterface.Challenges.StPatrickChase;
 using ZALVETIA.Common.UserInterface.Challenges.July4;
@@ -64,6 +65,38 @@ namespace Lobby.Tests
                                 Node(new BitmapTextNode(_game, null), "timerTxt"),
                                 Node(new ButtonNode(_game), "closeBtn"),
                                 Node(new ButtonNode(_game), "info")));
+                    case "AztecDig/AztecDigPopup/sceneMain.object":
+                        // Each scene's digger walks from stand to stand.
+                        ControlNode Digger(string id) => WithStates(Node(new ControlNode(_game), id), Enumerable.Range(1, 10)
+                            .SelectMany(i => new[] { "transition_" + i, "stand_" + i }).Append("default").ToArray());
+                        return Node(new ContainerNode(_game), "root",
+                            Node(new ControlNode(_game), "RootStm",
+                                Node(new ContainerNode(_game), "bg",
+                                    WithStates(Node(new ControlNode(_game), "screens",
+                                        Node(new ContainerNode(_game), "way", Digger("aztec"), Digger("aztec_2"), Digger("aztec_3"), Digger("aztec_4"),
+                                            Digger("aztec_5"))), "screen_1", "screen_2", "screen_3", "screen_4", "screen_5")),
+                                WithStates(Node(new ControlNode(_game), "map",
+                                    Node(new RenderStatesNode(_game), "Papper",
+                                        Node(new ContainerNode(_game), "progress", Node(new ProgressBarNode(_game), "missionProgress")))), "default", "show", "hide"),
+                                Node(new SpriteNode(_game, null), "info_panel_bg"),
+                                Node(new ButtonNode(_game), "map_btn"),
+                                WithStates(Node(new ControlNode(_game), "rope",
+                                    Node(new ContainerNode(_game), "roll_top", Node(new ContainerNode(_game), "rope"))), "default", "show", "hide"),
+                                Node(new ControlNode(_game), "counter",
+                                    Node(new ContainerNode(_game), "ProgressIndicator",
+                                        Node(new BitmapTextNode(_game, null), "ProgressIndicatortxt"),
+                                        Node(new BitmapTextNode(_game, null), "ProgressIndicatorTotaltxt"))),
+                                Node(new ButtonNode(_game), "CloseBtn"),
+                                Node(new ControlNode(_game), "topStringContainer",
+                                    Node(new ContainerNode(_game), "CoinsBalans",
+                                        Node(new ContainerNode(_game), "CoinsNumber", Node(new BitmapTextNode(_game, null), "CoinsNumber"))),
+                                    Node(new ButtonNode(_game), "chestBtn", Node(new ControlNode(_game), "chest"))),
+                                Node(new ButtonNode(_game), "info"),
+                                Node(new ContainerNode(_game), "tooltipsPlaceholder"),
+                                WithStates(Node(new ControlNode(_game), "Timer",
+                                    Node(new BitmapTextNode(_game, null), "timerTxtHours"),
+                                    Node(new BitmapTextNode(_game, null), "timerTxtMinute"),
+                                    Node(new BitmapTextNode(_game, null), "timerTxtSeconds")), "day", "hours")));
                     case "ChallengesJuly4/ChallengesJuly4Popup/challengePopup@.object":
                         return Node(new ContainerNode(_game), "root",
                             Node(new ControlNode(_game), "RootStm",
@@ -402,12 +435,15 @@ namespace Lobby.Tests
             Assert.Equal("30", scene.FindById<BitmapTextNode>("cleverValueTxt").TextRenderer.Text);
             Assert.True(parts.IsInState("part1_anim"));
 
-            // 30 passes the screen's milestone (25): after a pause on the game's frames the screen plays its hide.
+            // 30 passes the screen's milestone (25): after a pause on the game's frames the screen plays its hide, then
+            // its bubble.
             var bg = scene.FindById<ControlNode>("bg");
-            Until(() => bg.IsInState("backHide2"));
+            var bubble = scene.FindById<ControlNode>("bubbleSpeech");
+            Until(() => bubble.IsInState("message7"));
             Assert.True(bg.IsInState("backHide2"));
-            Assert.True(scene.FindById<ControlNode>("bubbleSpeech").IsInState("message7"));
+            Assert.True(bubble.IsInState("message7"));
             Assert.False(scene.FindById<ButtonNode>("CloseBtn").Hidden);
+            popup.Close();
             popup.Dispose();
             Directory.Delete(folder, true);
         }
@@ -453,6 +489,61 @@ namespace Lobby.Tests
             Assert.Equal(50, stars.Count);
             Assert.Equal(12, stars.Count(star => star.SceneObject.FindById<ControlNode>("iconsStatesContainer").IsInState("starFull")));
             popup.Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public async Task TheAztecDigPopupWalksItsDiggerFromTheProgressItLastShowedThroughTheMilestonesPassed()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            var gameLoop = (Evtero.Threading.ThreadSyncContext)System.Threading.SynchronizationContext.Current;
+            using var game = new SlotsGame(platform);
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var folder = Path.Combine(Path.GetTempPath(), "lobby-chase-" + Guid.NewGuid());
+            Directory.CreateDirectory(Path.Combine(folder, "AztecDig", "AztecDigPopup"));
+            var scenes = new ChaseScenes(game);
+            using var storage = new FileStorage(folder);
+            using var content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(scenes).Build(storage), null));
+            // The chase's tooltip has shown once already.
+            using var container = Container(game, scenes, content, "aztecDig", settings: new Settings { ["AztecDigChase_7"] = true });
+            var factory = container.Resolve<IChallengeChaseScreenFactory>();
+
+            async Task<AztecDigChasePopup> Open(double progress, List<double> milestones)
+            {
+                var popup = Assert.IsType<AztecDigChasePopup>(await factory.CreateChasePopupAsync());
+                var challenge = new ChallengeInfo { ChallengeId = 7 };
+                foreach (var value in new[] { 10.0, 20.0, 30.0, 40.0, 50.0 })
+                {
+                    var mission = new ChallengeMission { Value = value, Coins = 1000 };
+                    mission.UpdateProgress(Math.Min(value, progress));
+                    challenge.Mission.Add(mission);
+                }
+                popup.MilestoneComplete += mission => { milestones.Add(mission.Value); return Task.CompletedTask; };
+                popup.InitializeData(challenge, new CountdownWrapper(), null, null, 0, false);
+                popup.Open();
+                // The game's thread takes the states posted to the diggers.
+                gameLoop.Process();
+                return popup;
+            }
+
+            // The first open walks nowhere: the digger stands at 7 in the first scene, the map shown.
+            var milestones = new List<double>();
+            var first = await Open(7, milestones);
+            Assert.True(first.SceneObject.FindById<ControlNode>("aztec").IsInState("stand_7"));
+            Assert.True(first.SceneObject.FindById<ControlNode>("map").IsInState("show"));
+            Assert.Empty(milestones);
+            first.Close();
+            first.Dispose();
+
+            // At 23 the next popup walks from 8 on: the milestones of 10 and 20 told, each a scene on, the digger of
+            // the third scene standing at 3.
+            var second = await Open(23, milestones);
+            Assert.Equal(new[] { 10.0, 20.0 }, milestones);
+            Assert.True(second.SceneObject.FindById<ControlNode>("screens").IsInState("screen_3"));
+            Assert.True(second.SceneObject.FindById<ControlNode>("aztec_3").IsInState("stand_3"));
+            Assert.Equal(23, container.Resolve<IAztecDigChaseProgressManager>().LastKnownProgress);
+            second.Close();
+            second.Dispose();
             Directory.Delete(folder, true);
         }
     }
