@@ -156,7 +156,7 @@ namespace Lobby.Tests
                                     "hideAnimation", "showAnimation"),
                                 Node(new ButtonNode(_game), "CloseBtn"),
                                 Node(new ButtonNode(_game), "info")));
-                    case "PinkPantherChase/PinkPantherChasePopup/sceneMain.object":
+                    case "ValentinePinkPantherChase/PinkPantherChasePopup/sceneMain.object":
                         return Node(new ContainerNode(_game), "root",
                             Node(new ControlNode(_game), "RootStm",
                                 WithStates(Node(new ControlNode(_game), "bg",
@@ -196,7 +196,7 @@ namespace Lobby.Tests
                                 Node(new ButtonNode(_game), "info"),
                                 WithStates(Node(new ControlNode(_game), "chests"), "default", "chest_1", "chest_2", "chest_3"),
                                 Node(new ContainerNode(_game), "tooltipsPlaceholder")));
-                    case "PinkPantherChase/PinkPantherChasePopup/infoTooltip.object":
+                    case "ValentinePinkPantherChase/PinkPantherChasePopup/infoTooltip.object":
                     case "ChallengesJuly4/ChallengesJuly4Popup/infoTooltip.object":
                     case "AutumnChase/AutumnChasePopup/infoTooltip.object":
                         return Node(new ContainerNode(_game), "root",
@@ -334,17 +334,17 @@ namespace Lobby.Tests
         }
 
         [Fact]
-        public async Task ThePinkPanthersPopupShowsTheMapOfItsProgressAndCountsUpToIt()
+        public async Task TheValentinePinkPanthersPopupShowsTheMapOfItsProgressAndCountsUpToIt()
         {
             using var platform = new NullPlatform(new NullPlatformOptions());
             using var game = new SlotsGame(platform);
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             var folder = Path.Combine(Path.GetTempPath(), "lobby-chase-" + Guid.NewGuid());
-            Directory.CreateDirectory(Path.Combine(folder, "PinkPantherChase", "PinkPantherChasePopup"));
+            Directory.CreateDirectory(Path.Combine(folder, "ValentinePinkPantherChase", "PinkPantherChasePopup"));
             var scenes = new ChaseScenes(game);
             using var storage = new FileStorage(folder);
             using var content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(scenes).Build(storage), null));
-            using var container = Container(game, scenes, content, "panther", settings: new Settings());
+            using var container = Container(game, scenes, content, "valentinePanther", settings: new Settings());
 
             var popup = Assert.IsType<PinkPantherChasePopup>(await container.Resolve<IChallengeChaseScreenFactory>().CreateChasePopupAsync());
             var challenge = new ChallengeInfo { ChallengeId = 7, Reward = { Coins = 1500000 } };
@@ -378,6 +378,10 @@ namespace Lobby.Tests
             Assert.Equal("80", scene.FindById<BitmapTextNode>("ProgressIndicatorTotaltxt").TextRenderer.Text);
             Assert.Equal(30, scene.FindById<ProgressBarNode>("ProgressBadge").Numeric.Value);
             Assert.True(scene.FindById<ControlNode>("ProgressIndicator").IsInState("long"));
+
+            // Its info button shows the scores in the tooltip of the variant's scene.
+            scene.FindById<ButtonNode>("info").DoClick();
+            Assert.IsType<PinkPantherChaseTooltipUiControl>(Assert.Single(scene.FindById<ContainerNode>("tooltipsPlaceholder").Children));
             popup.Close();
             popup.Dispose();
             Directory.Delete(folder, true);
