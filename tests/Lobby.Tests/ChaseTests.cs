@@ -546,6 +546,11 @@ namespace Lobby.Tests
             Assert.True(second.SceneObject.FindById<ControlNode>("screens").IsInState("screen_3"));
             Assert.True(second.SceneObject.FindById<ControlNode>("aztec_3").IsInState("stand_3"));
             Assert.Equal(23, container.Resolve<IAztecDigChaseProgressManager>().LastKnownProgress);
+            // The new scene showed the map; its button folds it away.
+            var map = second.SceneObject.FindById<ControlNode>("map");
+            Assert.True(map.IsInState("show"));
+            second.SceneObject.FindById<ButtonNode>("map_btn").DoClick();
+            Assert.True(map.IsInState("hide"));
             second.Close();
             second.Dispose();
             Directory.Delete(folder, true);
