@@ -109,6 +109,8 @@ namespace ZALVETIA.Machines
                 case ConfigurationSectionType.Mechanics:
                 case ConfigurationSectionType.CommonGame:
                 case ConfigurationSectionType.MachineSpecific:
+                // 9's thimbles read their cups' count under the name of their own section.
+                case ConfigurationSectionType.ThimbleGameValues:
                     {
                         m_machineMap.TryGetValue(key, out keyNum);
                         break;

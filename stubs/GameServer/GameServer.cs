@@ -1516,7 +1516,9 @@ namespace StandIns
         /// <summary>A bonus's prizes, one per item to pick: coins, 1 to 10 times the bet.</summary>
         private List<long> BonusPrizes(MachineConfiguration configuration, MachineState state, int count)
         {
-            var prizes = Enumerable.Range(0, count).Select(_ => _random.Next(1, 11) * Math.Max(1, configuration.BonusCoinTable ? TotalBet(state) : state.LastBet)).ToList();
+            // (Where the machine's prizes are each a different one, BonusPrizesDistinct, drawn from the ten.)
+            var multiples = configuration.BonusPrizesDistinct ? Enumerable.Range(1, 10).OrderBy(_ => _random.Next()).ToList() : null;
+            var prizes = Enumerable.Range(0, count).Select(i => (multiples?[i] ?? _random.Next(1, 11)) * Math.Max(1, configuration.BonusCoinTable ? TotalBet(state) : state.LastBet)).ToList();
             foreach (var item in Enumerable.Range(0, count).OrderBy(_ => _random.Next()).Take(configuration.BonusExtraPickItems).ToList())
             {
                 prizes[item] = -2;

@@ -598,6 +598,9 @@ namespace StandIns
         /// <summary>The prizes a bonus game holds (at least three, and one for each pick).</summary>
         public int BonusPrizes = 3;
 
+        /// <summary>Whether the bonus's prizes are each a different one (up to ten: 9's thimbles, each prize a colour of its cups).</summary>
+        public bool BonusPrizesDistinct;
+
         /// <summary>Whether a pick's answer tells its own prize as its amount, not the bonus's win so far (30's characters, each found by its prize).</summary>
         public bool BonusAmountPerPick;
 

@@ -234,6 +234,112 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// VideoSlot9's bonus opens MiniGame9 (V1) through the host: past its intro, its lobby's second pick (its multiplier the answer's
+        /// icon, the room's picks) opens its thimbles, whose cups' picks (the room's prizes their colours) are each paid to the server's
+        /// end; the win popup tells the bonus's win, which the host pays once; its back button closes it and the slot hears it finished.
+        /// </summary>
+        [Fact]
+        public async Task VideoSlot9s_bonus_plays_its_lobby_and_its_thimbles_to_its_win()
+        {
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            await using var server = await GameServer.StartAsync(0, 9);
+            var configuration = server.Configuration(9);
+            // (its lobby's rooms one or two picks each, the room's pick telling its prizes, each a colour: a different one each; each pick's prize its amount)
+            (configuration.BonusRoomPicks, configuration.BonusRoomEndsOnItsPicks, configuration.BonusRoomPrizesOnItsPick, configuration.BonusPrizesDistinct) = (2, true, true, true);
+            (configuration.BonusAmountPerPick, configuration.BonusFinishedState, configuration.ScattersForFreeSpins) = (true, "CLOSED", int.MaxValue);
+            // Its package (V1 scenes, the objects it looks up): its intro, its lobby's three items and their texts, its thimbles' three cups (each
+            // its button, text and the actions it plays: its colours the common map's bonus section, its cups' count its machine section) and the win.
+            static string Scene(IEnumerable<string> objects) => "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {" + string.Join(", ", objects) + "}}";
+            static string Object(string id, string type = "placeholder", string parent = "root", string more = "") =>
+                $"\"{id}\": {{\"type\": \"{type}\", \"parent\": \"{parent}\", \"size\": {{\"w\": 100, \"h\": 100}}{more}}}";
+            static string Tween(IEnumerable<string> names) => "{\"header\": {\"type\": \"Animation\"}, \"resource\": {" + string.Join(", ", names.Select(name =>
+                $"\"{name}\": {{\"iterations\": 1, \"visible\": {{\"frames\": [{{\"time\": 0, \"value\": true}}, {{\"time\": 0.05, \"value\": true}}]}}}}")) + "}}";
+            const string Lobby = "bonus/lobby/", Cups = "bonus/round2/";
+            var colours = new[] { "blue", "pink", "cian" };
+            var files = new Dictionary<string, string>
+            {
+                ["loading/scene.object"] = Scene([]),
+                ["bonus/intro/scene.object"] = Scene([Object("start.button", "button")]),
+                [Lobby + "scene.object"] = Scene(new[] { Object("container") }.Concat(Enumerable.Range(1, 3).SelectMany(item => new[] { Object($"{item}.button", "button"),
+                    Object($"{item}.text", "text"), Object($"{item}selected.text", "text"), Object($"{item}2selected.text", "text") }))),
+                [Lobby + "text.tween"] = Tween(["step"]),
+                [Lobby + "flashing.tween"] = Tween(["step"]),
+                [Cups + "scene.object"] = Scene(Enumerable.Range(1, 3).SelectMany(cup => new[] { Object(Cups + "cup" + cup), Object($"cup{cup}.button", "stackedButton", Cups + "cup" + cup,
+                    $", \"enabledId\": \"up{cup}\", \"pressedEnabledId\": \"up{cup}\", \"disabledId\": \"up{cup}\", \"pressedDisabledId\": \"up{cup}\""), Object($"up{cup}", parent: $"cup{cup}.button"),
+                    Object($"cup{cup}.text", "text", Cups + "cup" + cup), Object($"cup{cup}.anim", parent: Cups + "cup" + cup, more: $", \"animation\": \"{Cups}cup.tween\"") })),
+                [Cups + "cup.tween"] = Tween(colours.Concat(["roll", "button", "pick", "animshine", "win", Cups + "pair"])),
+                [Cups + "win/scene.object"] = Scene([Object("back.button", "button"), Object("totalwin.text", "text"), Object("formula.text", "text")]),
+            };
+            VideoSlotPluginTests.WritePackages(host, server, 9, files, new Dictionary<string, string>
+            {
+                ["slot/map.xml"] = "<map><machine><item name=\"bonusItemsCount\" value=\"3\"/></machine><bonus>" + string.Concat(colours.Select(colour => $"<item name=\"{colour}\" value=\"0\"/>")) + "</bonus></map>"
+            });
+            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
+            host.Game.Render();
+
+            var (bonusHost, aggregator, paid, container) = Hosted(host, new GameService(server.Url, () => new HttpClient()), builder =>
+            {
+                builder.RegisterType<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot9>().ExternallyOwned();
+                builder.RegisterInstance(new UserSettings(new SmartMiniGameTests.Settings()));
+                builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() });
+            });
+            using var _ = container;
+            var plugin = container.Resolve<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot9>(new TypedParameter(typeof(IUiControlFactory),
+                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, "game9"))));
+            var finished = new Finished();
+            aggregator.AddListener(finished);
+            plugin.CreateLoadingScreen();
+            host.Load(() => plugin.CreateAsync(new ContainerNode(host.Game), new Evtero.Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, aggregator), "the plug-in is made");
+            host.OnGameThread(plugin.Start);
+
+            aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
+            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => bonusHost.MiniGame is ZALVETIA.Machines.Minigame.MiniGame9.MiniGame.MiniGame9 && host.Game.HasComponent(bonusHost.MiniGame.Scene) || host.LoggedErrors.Count > 0,
+                "the bonus opens the machine's mini game on the game");
+            Assert.Empty(host.LoggedErrors);
+            var scene = (SceneObject)bonusHost.MiniGame.Scene;
+            var balance = server.Balance;
+            Press(host, scene, "start.button");
+            Press(host, scene, "2.button");
+            // (its multiplier, the room's picks, shown on the item picked)
+            host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("2selected.text")?.TextRenderer.Text != null || host.LoggedErrors.Count > 0, "the lobby's pick shows its multiplier");
+            var multiplier = scene.FindById<BitmapTextSceneObject>("2selected.text").TextRenderer.Text;
+            // The cups' picks, each paid, until the win shows.
+            var cups = 0;
+            while (scene.FindById<SceneObject>("back.button") == null)
+            {
+                Evtero.Scene.V1.Widgets.StackedButton cup = null;
+                host.RunUntil(() => (cup = Enumerable.Range(1, 3).Select(item => scene.FindById<Evtero.Scene.V1.Widgets.StackedButton>($"cup{item}.button")).FirstOrDefault(button => button?.IsTouchable == true)) != null
+                    || scene.FindById<SceneObject>("back.button") != null || host.LoggedErrors.Count > 0, "a cup can be picked or the win shows");
+                Assert.Empty(host.LoggedErrors);
+                if (cup == null)
+                    break;
+                var before = server.Balance;
+                var touch = new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Evtero.Point(0, 0), 0);
+                host.OnGameThread(() => cup.SendEvent(new Evtero.Events.TouchEvent(touch)));
+                // (paid, and its answer heard: its cup shows its prize over the multiplier)
+                var prize = scene.FindById<BitmapTextSceneObject>(cup.Id.Replace("button", "text"));
+                host.RunUntil(() => server.Balance > before && prize.TextRenderer.Text != null || host.LoggedErrors.Count > 0, cup.Id + " is paid");
+                Assert.Empty(host.LoggedErrors);
+                Assert.Equal(((server.Balance - before) / int.Parse(multiplier[1..])).ToString("N0"), prize.TextRenderer.Text);
+                cups++;
+            }
+            Assert.Equal("x" + cups, multiplier);
+            host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("totalwin.text") != null || host.LoggedErrors.Count > 0, "the win is shown");
+            Assert.Empty(host.LoggedErrors);
+            var won = server.Balance - balance;
+            Assert.Equal(won.ToString("N0"), scene.FindById<BitmapTextSceneObject>("totalwin.text").TextRenderer.Text);
+            Press(host, scene, "back.button");
+            host.RunUntil(() => bonusHost.MiniGame == null && finished.Count == 1, "the slot hears its bonus finished");
+            Assert.False(host.Game.HasComponent(scene));
+            Assert.Equal(new[] { won }, paid);
+            Assert.Empty(host.LoggedErrors);
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
+        /// <summary>
         /// An older video slot's bonus opens the mini game of its machine's folder (named after no number) on the game; past its intro,
         /// its picks reveal their prizes to its win popup, whose back button closes it: the host pays the win once and the slot hears its
         /// bonus finished.

@@ -279,6 +279,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame9.MiniGame
                         m_actionActivator.Stop();
                         m_actionActivator = null;
                         RemoveFromMainScene(_mainScene, true);
+                        _mainScene = null;
                     }
                     m_isInLobby = false;
                     if (!IsDisposed) StartSubGame(response, localSelection);
@@ -339,7 +340,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame9.MiniGame
 
             subGame.AnimationTransition += Transition;
             subGame.Create(_game, _roundContentManager, response, _startParams, m_coefficent);
-            if (_startParams.IsRestored && _mainScene == null) _mainScene = subGame.Scene;
+            if (_mainScene == null) _mainScene = subGame.Scene;
             // Sub-game scenes are re-centred on iPad and 960-wide screens.
             if (Utils.IsIPad || Utils.CoordinateSystem.Width == 960)
             {
