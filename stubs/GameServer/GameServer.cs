@@ -779,6 +779,9 @@ namespace StandIns
                         ["totalbet"] = state.LastBet,
                         ["bonusState"] = finished ? configuration.BonusFinishedState : configuration.BonusPlayingState
                     };
+                    // (A restore's picks made before, as 35's reads them: the items revealed as RESTORE_ICONS, the picks as RESTORE_CHOISES, in turn.)
+                    if (configuration.BonusPicksRestored && (action == "Start" || action == "Play") && state.BonusPicksMade.Count > 0)
+                        answer["additionalValues"] = new JObject { ["RESTORE_ICONS"] = new JArray(state.BonusPicksMade.Select(pick => pick.Prize)), ["RESTORE_CHOISES"] = new JArray(state.BonusPicksMade.Select(pick => pick.Choice)) };
                     if (finished)
                     {
                         state.BonusOpen = false;

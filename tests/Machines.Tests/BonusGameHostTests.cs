@@ -348,6 +348,7 @@ namespace Machines.Tests
         [InlineData(30)] // MiniGame30's Waikiki tiki: each pick reveals the character whose prize is the answer's amount, the server's last ends it
         [InlineData(35)] // MiniGameWild70s: each pick reveals the answer's symbol (the stand-in's one item, a wild, counted in every prize), its third ends it
         [InlineData(30, true)] // left under way after its second character's pick: its restore popup's play opens it, its prizes RESTORE_ICONS, that pick replayed, then the rest picked
+        [InlineData(35, true)] // left under way after its first pick: its restore popup's play opens it, that pick's symbol replayed (RESTORE_ICONS, RESTORE_CHOISES), then the rest picked
         public async Task An_older_video_slots_bonus_opens_the_mini_game_of_its_machines_folder_and_plays_it_to_its_win(int machine, bool restored = false)
         {
             using var host = new MiniGameHost();
@@ -460,9 +461,9 @@ namespace Machines.Tests
             }
             else
             {
-                // (the pick replayed stays its character's, locked, as the others open)
+                // (the pick replayed stays its character's, locked, as the others open; 35's gives its place to its symbol's icon)
                 host.RunUntil(() => scene.FindById<SceneObject>("item0").IsTouchable || host.LoggedErrors.Count > 0, "the restore's replay ends");
-                Assert.False(scene.FindById<SceneObject>("item1").IsTouchable);
+                Assert.False(scene.FindById<SceneObject>("item1")?.IsTouchable ?? false);
             }
             foreach (var item in restored ? new[] { 0, 2 } : new[] { 0, 1, 2 })
                 SmartMiniGameTests.Tap(host, scene, $"item{item}");
