@@ -1101,6 +1101,13 @@ namespace StandIns
                         // (Where each pick tells its own prize, 30's, the prizes and the game restored as its restore reads them.)
                         if (configuration.BonusAmountPerPick)
                             answer["additionalValues"] = new JObject { ["RESTORE_ICONS"] = new JArray(state.BonusValues), ["IS_BONUS_GAME_RESTORED"] = true };
+                        // (Where it opened in a room, 56's: the rooms' picks as icons and RESTORE_ICONS, the room picked as USER_CHOISE_IN_NEW_LEWEL, its picks' prizes as values.)
+                        if (state.RoomPicks != null)
+                        {
+                            answer["icons"] = new JArray(state.RoomPicks);
+                            answer["values"] = new JArray(state.BonusRoundPicks.Skip(1).Select(pick => pick.Prize));
+                            answer["additionalValues"] = new JObject { ["USER_CHOISE_IN_NEW_LEWEL"] = state.BonusPicksMade[0].Choice, ["RESTORE_ICONS"] = new JArray(state.RoomPicks) };
+                        }
                     }
 
                     if (action == "Play" && configuration.BonusKeyPick > 0)

@@ -152,8 +152,10 @@ namespace Machines.Tests
             host.OnGameThread(plugin.Destroy);
         }
 
-        [Fact]
-        public async Task An_older_video_slot_named_after_its_number_opens_its_mini_game_named_so_which_plays_to_its_win()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)] // left under way after its choice: its restore popup's play opens it, the choice replayed (USER_CHOISE_IN_NEW_LEWEL of RESTORE_ICONS), then its shots
+        public async Task An_older_video_slot_named_after_its_number_opens_its_mini_game_named_so_which_plays_to_its_win(bool restored)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -162,11 +164,22 @@ namespace Machines.Tests
             (server.Configuration(56).BonusRoomPicks, server.Configuration(56).BonusRoomEndsOnItsPicks, server.Configuration(56).BonusFinishedState) = (2, true, "GameOver");
             // (no free spins: a random scatter's would hold the bonus, not what this checks)
             server.Configuration(56).ScattersForFreeSpins = int.MaxValue;
+            server.Configuration(56).BonusPicksRestored = restored;
             // The machine's package holds the slot's scenes and its mini game's rounds (V3, as its game reads them): its intro, its choice of
             // shots, its shots (the puck's shot a button) and its win popup.
             static string Round(string name, string button, int count, string value) => $"<Round name=\"{name}\" scene=\"bonus/{name}.object\"" + (value == "FinishGame" ? " type=\"Popup\" isFinalRound=\"true\"" : "")
                 + $"><Components><Component type=\"ButtonSet\" sendValue=\"{value}\"><Template value=\"{button}\" count=\"{count}\"/></Component></Components></Round>";
-            VideoSlotPluginTests.WritePackages(host, server, 56, new Dictionary<string, string>
+            // (a restored bonus: its spin and choice before the player left, offered in the restore popup)
+            var files = new Dictionary<string, string>();
+            var balance = server.Balance;
+            if (restored)
+            {
+                files["BonusRecovery.object"] = "button PlayBtn\ntext BtnName @PlayBtn\ntext TitleText\ntext line0\ntext line1\nbutton CloseBtn";
+                await SlotRangeFactoryTests.PlayedSpinsAsync(server, 56, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus);
+                balance = server.Balance;
+                await new GameService(server.Url, () => new HttpClient()).BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(1, 56);
+            }
+            VideoSlotPluginTests.WritePackages(host, server, 56, new Dictionary<string, string>(files)
             {
                 ["bonus/config.xml"] = "<MiniGame name=\"hockey\"><Rounds>" + Round("intro", "start", 1, "GoToNextRound") + Round("choice", "item_{0}", 3, "Index")
                     + Round("shots", "shot_{0}", 1, "Index").Replace("</Round>", "<Execute><BonusPickResult><ComponentAction elementId=\"puck\" eventId=\"moving\"/></BonusPickResult></Execute></Round>")
@@ -199,16 +212,24 @@ namespace Machines.Tests
             // Its bonus opens its mini game, MiniGame56Hockey (named after the machine's number, as its slot is), on the game: past its
             // intro, its choice gives the answer's shots, each shot paid, the last one's answer opening its win popup, whose collect closes
             // it: the host pays the win once and the slot hears its bonus finished.
-            aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
-            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            if (restored)
+                RestorePopupPlayed(host, plugin);
+            else
+            {
+                aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
+                host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            }
             host.RunUntil(() => bonusHost.MiniGame is MiniGame56Hockey && host.Game.HasComponent(bonusHost.MiniGame.Scene) || host.LoggedErrors.Count > 0,
                 "the bonus opens the machine's mini game on the game");
             Assert.Empty(host.LoggedErrors);
             var miniGame = bonusHost.MiniGame;
             ContainerNode Shown() => (ContainerNode)((miniGame.Scene as Evtero.Scene.V2ToV3Migration.SceneObject2Node)?.Node as ContainerNode ?? (ContainerNode)miniGame.Scene).Children.LastOrDefault();
-            host.Click(Shown, "start");
-            var balance = server.Balance;
-            host.Click(Shown, "item_1");
+            if (!restored)
+            {
+                host.Click(Shown, "start");
+                balance = server.Balance;
+                host.Click(Shown, "item_1");
+            }
             // (Shot until the server's game is over, as its state tells.)
             var (service, shots) = (new GameService(server.Url, () => new HttpClient()), 0);
             host.RunUntil(() => Shown()?.BfSearch<AbstractNode>("shot_0") != null, "its shots show");
@@ -437,13 +458,7 @@ namespace Machines.Tests
             host.OnGameThread(plugin.Start);
 
             if (restored)
-            {
-                Evtero.Scene.V3.Widgets.ButtonNode Play() => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(
-                    (SceneObject)plugin.Scene, "PlayBtn") as Evtero.Scene.V3.Widgets.ButtonNode;
-                host.RunUntil(() => Play() != null || host.LoggedErrors.Count > 0, "the restore popup shows");
-                Assert.Empty(host.LoggedErrors);
-                host.OnGameThread(Play().DoClick);
-            }
+                RestorePopupPlayed(host, plugin);
             else
             {
                 aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
@@ -479,6 +494,16 @@ namespace Machines.Tests
             Assert.Empty(host.LoggedErrors);
             host.OnGameThread(plugin.Stop);
             host.OnGameThread(plugin.Destroy);
+        }
+
+        /// <summary>Plays the restore popup that a video slot shows as it starts with its bonus left under way.</summary>
+        private static void RestorePopupPlayed(MiniGameHost host, VideoSlotPlugin plugin)
+        {
+            Evtero.Scene.V3.Widgets.ButtonNode Play() => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(
+                (SceneObject)plugin.Scene, "PlayBtn") as Evtero.Scene.V3.Widgets.ButtonNode;
+            host.RunUntil(() => Play() != null || host.LoggedErrors.Count > 0, "the restore popup shows");
+            Assert.Empty(host.LoggedErrors);
+            host.OnGameThread(Play().DoClick);
         }
 
         [Fact]
