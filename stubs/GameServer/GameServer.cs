@@ -1101,12 +1101,21 @@ namespace StandIns
                         // (Where each pick tells its own prize, 30's, the prizes and the game restored as its restore reads them.)
                         if (configuration.BonusAmountPerPick)
                             answer["additionalValues"] = new JObject { ["RESTORE_ICONS"] = new JArray(state.BonusValues), ["IS_BONUS_GAME_RESTORED"] = true };
-                        // (Where it opened in a room, 56's: the rooms' picks as icons and RESTORE_ICONS, the room picked as USER_CHOISE_IN_NEW_LEWEL, its picks' prizes as values.)
+                        // (Where it opened in a room: the room picked as its selection, USER_CHOISE_IN_NEW_LEWEL and NUMBER_OF_ROOM, the rooms' picks as
+                        // RESTORE_ICONS and FAILS, and as its icons until the room's first pick, then those picks' items; their prizes as values and
+                        // additionalIcons, their count as bonusRound: 56's and 45's restores.)
                         if (state.RoomPicks != null)
                         {
-                            answer["icons"] = new JArray(state.RoomPicks);
-                            answer["values"] = new JArray(state.BonusRoundPicks.Skip(1).Select(pick => pick.Prize));
-                            answer["additionalValues"] = new JObject { ["USER_CHOISE_IN_NEW_LEWEL"] = state.BonusPicksMade[0].Choice, ["RESTORE_ICONS"] = new JArray(state.RoomPicks) };
+                            var made = state.BonusRoundPicks.Skip(1).ToList();
+                            answer["userSelection"] = state.BonusPicksMade[0].Choice;
+                            answer["bonusRound"] = made.Count;
+                            answer["icons"] = made.Count == 0 ? new JArray(state.RoomPicks) : new JArray(made.Select(pick => pick.Choice));
+                            answer["values"] = answer["additionalIcons"] = new JArray(made.Select(pick => pick.Prize));
+                            answer["additionalValues"] = new JObject
+                            {
+                                ["USER_CHOISE_IN_NEW_LEWEL"] = state.BonusPicksMade[0].Choice, ["RESTORE_ICONS"] = new JArray(state.RoomPicks),
+                                ["NUMBER_OF_ROOM"] = state.BonusPicksMade[0].Choice, ["FAILS"] = new JArray(state.RoomPicks)
+                            };
                         }
                     }
 

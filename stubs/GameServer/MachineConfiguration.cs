@@ -753,8 +753,9 @@ namespace StandIns
 
         /// <summary>Whether a Start (or Play) of a bonus with picks made tells them as 3's UFOs' restore reads them: the items picked as its icons, their prizes as its values, in turn
         /// (with BonusAmountPerPick, the bonus's prizes as RESTORE_ICONS and IS_BONUS_GAME_RESTORED, as 30's restore reads them; a collect game's, BonusCollectItems,
-        /// its items drawn as RESTORE_ICONS and the picks as RESTORE_CHOISES, as 35's; where it opened in a room, BonusRoomPicks, the rooms' picks as icons and
-        /// RESTORE_ICONS, the room picked as USER_CHOISE_IN_NEW_LEWEL and its picks' prizes as values, as 56's).</summary>
+        /// its items drawn as RESTORE_ICONS and the picks as RESTORE_CHOISES, as 35's; where it opened in a room, BonusRoomPicks, the room picked as userSelection,
+        /// USER_CHOISE_IN_NEW_LEWEL and NUMBER_OF_ROOM, the rooms' picks as RESTORE_ICONS and FAILS, and as icons until the room's first pick, then those picks'
+        /// items, their prizes as values and additionalIcons, their count as bonusRound, as 56's and 45's).</summary>
         public bool BonusPicksRestored;
 
         /// <summary>Whether a restore (Play) tells the levels played, a pick each (58's): their wins as icons, their values as savedDataByLevels, their picks as userChoices;

@@ -29,12 +29,13 @@ namespace Machines.Tests
         /// <summary>
         /// Slot45's bonus spin opens MiniGame45 on the game: the player backs out of it, or plays its intro's choice (the answer's icons
         /// at the pick its lives) and its arena's steps to the server's win, whose popup its collect closes, the win paid once; the host takes
-        /// it away and the slot goes on to idle.
+        /// it away and the slot goes on to idle. Left under way, it is restored as the machine starts.
         /// </summary>
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public async Task A_machines_bonus_spin_opens_its_mini_game_on_the_game_and_the_slot_goes_on_once_it_closes(bool plays)
+        [InlineData(true, true)] // left under way before its last step: restored as the machine starts, its steps replayed (its lives FAILS at NUMBER_OF_ROOM), then its last
+        public async Task A_machines_bonus_spin_opens_its_mini_game_on_the_game_and_the_slot_goes_on_once_it_closes(bool plays, bool restored = false)
         {
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, 45);
@@ -44,16 +45,32 @@ namespace Machines.Tests
             server.Configuration(45).ScattersForFreeSpins = int.MaxValue;
             // (its intro's choice a room of one to three lives, each a step of its arena, the last one's answer its win)
             (server.Configuration(45).BonusRoomPicks, server.Configuration(45).BonusRoomEndsOnItsPicks, server.Configuration(45).BonusFinishedState) = (3, true, "Win");
+            // (a restored bonus: its spin, its choice of the most lives and its steps but the last before the player left, its win paid
+            // whole as it ends, as its game pays it; twelve choices, so that one holds two lives at least)
+            var (balance, stepsPlayed) = (server.Balance, 0);
+            if (restored)
+            {
+                (server.Configuration(45).BonusPicksRestored, server.Configuration(45).BonusLevelsRestored, server.Configuration(45).BonusPrizes) = (true, true, 12);
+                await SlotRangeFactoryTests.PlayedSpinsAsync(server, 45, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus);
+                balance = server.Balance;
+                var played = new GameService(server.Url, () => new HttpClient());
+                var lives = (await played.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, 45, Slots.Common.Plugin.Model.BonusAction.Start)).icons;
+                await played.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(lives.IndexOf(lives.Max()), 45);
+                for (; stepsPlayed < lives.Max() - 1; stepsPlayed++)
+                    await played.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(stepsPlayed, 45);
+            }
             var aggregator = new EventAggregator();
             var files = new Dictionary<string, string>
             {
                 ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds>" +
                     "<Round name=\"intro\" scene=\"bonus/intro.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"choice_{0}\" count=\"3\"/></Component></Components></Round>" +
-                    "<Round name=\"pick\" scene=\"bonus/pick.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"item_{0}\" count=\"3\"/></Component></Components></Round>" +
+                    "<Round name=\"pick\" scene=\"bonus/pick.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"item_{0}\" count=\"3\"/></Component></Components>" +
+                    "<Execute><win><ComponentAction elementId=\"step\" eventId=\"won\" fromState=\"idle\"/></win></Execute></Round>" +
                     "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"collect\" count=\"1\"/></Component></Components></Round>" +
                     "</Rounds></MiniGame>",
                 ["bonus/intro.object"] = "button choice_0\nbutton choice_1\nbutton choice_2",
-                ["bonus/pick.object"] = "button item_0\nbutton item_1\nbutton item_2",
+                // (its arena's steps, its first won showing)
+                ["bonus/pick.object"] = "button item_0\nbutton item_1\nbutton item_2\ncontrol step won",
                 ["bonus/win.object"] = "button collect",
             };
             // The program's machines' module registers the mini games with the game and the services they take.
@@ -69,8 +86,11 @@ namespace Machines.Tests
             });
 
             // The test build's cheat that a tap on the fourth reel sets: the server answers a bonus.
-            ((MachineEnvironment)game.ReelsGame.GameEnvironment).CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
-            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            if (!restored)
+            {
+                ((MachineEnvironment)game.ReelsGame.GameEnvironment).CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            }
             ContainerNode Round() => (ContainerNode)((ContainerNode)bonusHost?.MiniGame?.Scene)?.Children.LastOrDefault();
             host.RunUntil(() => bonusHost.MiniGame is MiniGame45 && Round() != null, "the bonus opens the machine's mini game");
             var miniGame = bonusHost.MiniGame;
@@ -79,11 +99,17 @@ namespace Machines.Tests
 
             if (plays)
             {
-                var balance = server.Balance;
-                host.Click(Round, "choice_1");
+                if (!restored)
+                {
+                    balance = server.Balance;
+                    host.Click(Round, "choice_1");
+                }
                 host.RunUntil(() => Round()?.BfSearch<AbstractNode>("item_0") != null, "its arena shows");
-                // (Its steps until the server's game is won, as its state tells.)
-                var (service, steps) = (new GameService(server.Url, () => new HttpClient()), 0);
+                // (a restore's steps replayed as won)
+                if (restored)
+                    host.RunUntil(() => Round().BfSearch<ControlNode>("step").StateMachine.GetActiveStates().First().Id == "won", "its steps played before show");
+                // (Its steps until the server's game is won, as its state tells; a restore's played before.)
+                var (service, steps) = (new GameService(server.Url, () => new HttpClient()), stepsPlayed);
                 while (!service.StateAsync(45).Result.bonusGameCompleted)
                 {
                     var before = server.Balance;
@@ -91,7 +117,7 @@ namespace Machines.Tests
                     host.RunUntil(() => server.Balance > before || host.LoggedErrors.Count > 0, "the step is paid");
                     Assert.Empty(host.LoggedErrors);
                 }
-                Assert.InRange(steps, 1, 3);
+                Assert.InRange(steps, stepsPlayed + 1, 3);
                 host.Click(Round, "collect");
                 host.RunUntil(() => bonusHost.MiniGame == null && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the slot goes on");
                 Assert.True(server.Balance > balance);
