@@ -207,6 +207,68 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// A video slot whose package holds no precalculated lines but its lines' config (`slot/lines_config.json`: a line's
+        /// number, colour and row on each reel) and its scene their ends (`linebegin{n}.placeholder`, `lineend{n}.placeholder`):
+        /// it routes its lines from their ends through its cells' placeholders (020's `LinesMngr.Init`), a line button each, and a
+        /// winning spin shows its win line from its begin through the cells that won to its end.
+        /// </summary>
+        [Fact]
+        public async Task A_video_slot_with_no_precalculated_lines_routes_them_through_its_cells_and_shows_a_win_on_them()
+        {
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            await using var server = await GameServer.StartAsync(0, Machine);
+            var configuration = server.Configuration(Machine);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            // The cheat's line (the first) bends: down to the last row on the middle reel and back up.
+            configuration.Lines[0] = new[] { 0, 1, 2, 1, 0 };
+            WritePackages(host, server, Machine, new Dictionary<string, string>
+            {
+                ["slot/calculated_lines.json"] = null,
+                ["slot/lines_config.json"] = new JObject { ["lines"] = new JArray(configuration.Lines.Select((rows, line) =>
+                    new JObject { ["number"] = line + 1, ["color"] = "ff00ff00", ["cells"] = new JArray(rows) })) }.ToString(),
+            });
+            host.Game.Render();
+            var plugin = new VideoSlotPlugin(host.Game, Machine, new GameService(server.Url, () => new HttpClient()),
+                new Slots.Common.DeviceInfo.UserSettings(new Settings()), new GameSession { SessionInfo = new SessionInfo() }, new Host(host.Game),
+                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{Machine}")));
+            var events = new EventAggregator();
+            Make(host, plugin, events);
+            OnScreen(host, plugin);
+            host.OnGameThread(plugin.Start);
+            var frames = 0;
+            host.RunUntil(() => ++frames > 1, "the machine is idle");
+            Assert.Equal(configuration.Lines.Count, ZALVETIA.Machines.VideoSlot.LinesEngine.LinesMngr.GetLinesCount());
+
+            events.SendMessage(new ZALVETIA.Machines.Slot.Events.SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line));
+            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            static object Field(object of, string name) => of.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(of);
+            var lines = Assert.Single(((Evtero.Scene.V2.SceneObject)plugin.Scene).FindByType<LinesSceneObject>());
+            List<Vector2D> Shown() => ((List<WinLine>)Field(lines, "m_winLines")).Where(line => line.IsVisible && Field(line, "m_line") != null)
+                .Select(line => (List<Vector2D>)Field(Field(line, "m_line"), "m_points")).FirstOrDefault();
+            host.RunUntil(() => Shown() != null, "the win line shows");
+            // From its begin (x 70 to 90) through each reel's winning cell (100 wide and high from 100, 100) to its end (x 610 to 630).
+            var points = Shown();
+            Assert.InRange(points[0].X, 70, 90);
+            Assert.InRange(points[^1].X, 610, 630);
+            float YAt(float x)
+            {
+                var next = points.FindIndex(p => p.X >= x);
+                return points[next - 1].Y + (points[next].Y - points[next - 1].Y) * (x - points[next - 1].X) / (points[next].X - points[next - 1].X);
+            }
+            for (var reel = 0; reel < 5; reel++)
+            {
+                var (left, top) = (100 + 100 * reel, 100 + 100 * configuration.Lines[0][reel]);
+                Assert.Contains(Enumerable.Range(left, 101).Select(x => YAt(x)), y => y >= top && y <= top + 100);
+            }
+            // The lines it would export as precalculated hold that route.
+            Assert.Equal(points, JObject.Parse(ZALVETIA.Machines.VideoSlot.LinesEngine.LinesMngr.GetExportableLines())["lines"][0]["refractions"]
+                .Select(p => new Vector2D((int)p["x"], (int)p["y"])));
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
+        /// <summary>
         /// A video slot whose settings name an anticipated icon (`anticipation`, its reels `winAnticipationIndexes_N`, the icons a
         /// win needs `anticipationMinIconCount_N`, its sprites `anticipationSprites_N` on `anticipation{reel}.placeholder`): a spin
         /// that lands it on the first two reels lights their sprites as they stop, and the third reel, which shows none, ends it:
@@ -1203,7 +1265,7 @@ namespace Machines.Tests
 
         /// <summary>
         /// The video slot's packages (the games' common one, the machine's common and own ones), with more of the
-        /// machine's own and common files where a test adds them.
+        /// machine's own and common files where a test adds them (an own file it gives none left out).
         /// </summary>
         internal static void WritePackages(MiniGameHost host, GameServer server, int machine, IDictionary<string, string> files = null, IDictionary<string, string> common = null,
             IEnumerable<string> placeholders = null)
@@ -1235,7 +1297,10 @@ namespace Machines.Tests
                         $"\"slot{row}{reel}.placeholder\": {{\"type\": \"placeholder\", \"parent\": \"root\", \"size\": {{\"w\": 100, \"h\": 100}}, "
                         + $"\"position\": {{\"x\": {reel * 100}, \"y\": {row * 100}}}}}")))
                     + string.Concat(Enumerable.Range(1, lines).Select(line =>
-                        $", \"linebtn{line}.button\": {{\"type\": \"button\", \"parent\": \"root\", \"size\": {{\"w\": 20, \"h\": 20}}}}"))
+                        $", \"linebtn{line}.button\": {{\"type\": \"button\", \"parent\": \"root\", \"size\": {{\"w\": 20, \"h\": 20}}}}"
+                        // (and its ends either side of the reels, between which a slot with no precalculated lines routes it)
+                        + string.Concat(new[] { ("begin", 70), ("end", 610) }.Select(end => $", \"line{end.Item1}{line}.placeholder\": {{\"type\": \"placeholder\", "
+                            + $"\"parent\": \"root\", \"size\": {{\"w\": 20, \"h\": 14}}, \"position\": {{\"x\": {end.Item2}, \"y\": {85 + line * 15}}}}}"))))
                     // (and the machine's own placeholders where a test names them, hidden until it shows them)
                     + string.Concat((placeholders ?? Enumerable.Empty<string>()).Select(id => $", \"{id}\": {{\"type\": \"placeholder\", \"parent\": \"root\", \"visible\": false, \"size\": {{\"w\": 800, \"h\": 600}}}}"))
                     + "}}",
@@ -1247,7 +1312,10 @@ namespace Machines.Tests
             };
             foreach (var file in files ?? new Dictionary<string, string>())
             {
-                own[file.Key] = file.Value;
+                if (file.Value == null)
+                    own.Remove(file.Key);
+                else
+                    own[file.Key] = file.Value;
             }
             host.WritePackage(machine, own);
         }
