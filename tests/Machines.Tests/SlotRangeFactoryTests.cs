@@ -4697,6 +4697,84 @@ namespace Machines.Tests
             });
         }
 
+        /// <summary>
+        /// Machine 213's bet change: the footer's bet increase first asks in its change-bet popup, once: cancelled, the bet stays;
+        /// asked again, the popup having been shown, the bet changes at once.
+        /// </summary>
+        [Fact]
+        public async Task Slot213_bet_change_asks_once_in_its_change_bet_popup()
+        {
+            const int machine = 213;
+            using var host = RangeHost();
+            // (its start popup, which plays as it starts)
+            var files = new Dictionary<string, string> { ["slot/popups/change_bet/scene.object"] = "button ok_button\nbutton cancel_button",
+                ["slot/popups/start-slot/scene.object"] = "control root anim" };
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, _ => { }, files, null), (server, game, bet) =>
+            {
+                Action cancel = null;
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.IncreaseButton.DoClick);
+                host.RunUntil(() => (cancel = FindButton(host.Game, "cancel_button")) != null, "the change-bet popup shows");
+                Assert.Equal(bet, game.FooterComponent.Footer.TotalBet);
+                host.OnGameThread(cancel);
+                host.RunUntil(() => FindButton(host.Game, "cancel_button") == null, "the popup closes");
+                Assert.Equal(bet, game.FooterComponent.Footer.TotalBet);
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.IncreaseButton.DoClick);
+                host.RunUntil(() => game.FooterComponent.Footer.TotalBet > bet, "the bet changes at once");
+                Assert.Null(FindButton(host.Game, "cancel_button"));
+            });
+        }
+
+        /// <summary>
+        /// Machine 213's rocks (the answer's sticky states, `STICKY_STATES`, of cell 0): a spin's new rock lands over its cell as reel
+        /// 0 stops; the next spin's answer breaks it fully (its delete state), and as the spin after begins it blows and goes, its
+        /// particle flying to the bag, which collects it and shows the answer's rocks in it.
+        /// </summary>
+        [Fact]
+        public async Task Slot213_rocks_land_break_and_blow_their_particles_into_the_bag()
+        {
+            const int machine = 213;
+            using var host = RangeHost();
+            // (its start popup, which plays as it starts; its rocks' scene, the landing, state and blow states theirs; its particle's)
+            var files = new Dictionary<string, string> { ["slot/popups/start-slot/scene.object"] = "control root anim",
+                ["slot/overlay_icons/icon_13.object"] = "control root landing state_13 state_14 state_15 blow", ["slot/particles/particle.object"] = "control root show hide" };
+            static List<object> Rock(string state) => new List<object> { new Dictionary<string, object> { ["PositionId"] = 0, ["RockState"] = state } };
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, _ => { }, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var rocks = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Scene.V3.AbstractNode>(environment.SlotScene, "icons_additional_regular_holder");
+                var bag = ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetStateMachine(
+                    ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(environment.SlotScene, "bag"));
+                var collected = 0;
+                foreach (var state in bag.FindAllStatesById<Evtero.Fsm.AbstractState>("collect"))
+                    state.Entering += () => collected++;
+                var spins = 0;
+                stateMachine.MakeRequest.ParamedEntered += (_, _) => spins++;
+                void Spin(string what)
+                {
+                    var spin = spins + 1;
+                    host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                    host.RunUntil(() => spins == spin && stateMachine.ActiveStateIs(stateMachine.Idle.Id), what);
+                }
+                server.Configuration(machine).Features["STICKY_STATES"] = Rock("JUST_ADDED");
+                Spin("the rock lands and the machine is idle");
+                var rock = Assert.Single(rocks.Children);
+                Assert.True(rock.Visible);
+                Assert.Equal("landing", ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetStateMachine(rock).GetActiveStates().First().Id);
+                server.Configuration(machine).Features["STICKY_STATES"] = Rock("FULL_BROKEN");
+                Spin("the rock breaks and the machine is idle");
+                Assert.Same(rock, Assert.Single(rocks.Children));
+                Assert.Equal("state_15", ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetStateMachine(rock).GetActiveStates().First().Id);
+                Assert.Equal(0, collected);
+                (server.Configuration(machine).Features["STICKY_STATES"], server.Configuration(machine).Features[SpinResponseExtensions.CountFeatureType]) =
+                    (new List<object>(), new List<object> { new Dictionary<string, object> { ["count"] = 1 } });
+                Spin("the rock blows as the spin begins and the machine is idle");
+                host.RunUntil(() => collected == 1, "the bag collects the rock's particle");
+                Assert.Empty(rocks.Children);
+                Assert.Equal("size_1", bag.GetActiveStates().First().Id);
+            });
+        }
+
         /// <summary>The multiplier texts of the popups shown (older scenes) as they show.</summary>
         private sealed class ShownPopups : List<string>, IListener<ZALVETIA.Machines.Slot.Events.SlotEvents.ShowNormalEvent>
         {
