@@ -554,6 +554,14 @@ namespace StandIns
                         }
                         if (state.ReSpinsTotal > 0 && (configuration.ReSpinsIconValues.Count > 0 || configuration.ReSpinsNewStickyIcons))
                             answer["NewStickyIcons"] = new JObject { ["Positions"] = new JArray(state.HeldIcons.Keys.Except(heldBefore).Order().Select(cell => Position(configuration, cell))) };
+                        // (the re-spins' credit icons' values, see MachineConfiguration.ReSpinsCreditValues)
+                        if (state.ReSpinsTotal > 0 && configuration.ReSpinsCreditValues.Count > 0)
+                        {
+                            JArray Credits(IEnumerable<int> cells) => new JArray(cells.Where(cell => configuration.ReSpinsCreditValues.ContainsKey(state.HeldIcons[cell])).Order()
+                                .Select(cell => new JObject { ["Value"] = configuration.ReSpinsCreditValues[state.HeldIcons[cell]],
+                                    ["Position"] = $"c_{cell % configuration.Reels.Count}_{cell % (configuration.Reels.Count * configuration.Rows) / configuration.Reels.Count}" }));
+                            (answer["InitialIconValues"], answer["IconValues"]) = (Credits(state.HeldIcons.Keys.Except(heldBefore)), Credits(state.HeldIcons.Keys));
+                        }
                         // (the re-spins' boost, see MachineConfiguration.ReSpinsBoostMultiplier)
                         if (state.ReSpinsTotal > 0 && configuration.ReSpinsBoostMultiplier > 0)
                             answer["BoostFeature"] = new JObject { ["Multipliers"] = new JArray(state.HeldIcons.Keys.Order().Select(cell => new JObject

@@ -144,6 +144,13 @@ namespace StandIns
         public bool ReSpinsNewStickyIcons;
 
         /// <summary>
+        /// A MAAS machine's re-spins' credit icons (442's, set by a test): each sticky icon (see ReSpinsStickyIcons) that is a key here
+        /// carries that many hundredths of the bet, told from the spin giving re-spins to the last as the answer's InitialIconValues for
+        /// the cells it newly holds and IconValues for all it holds ({Value, Position: "c_REEL_LINE"}, as 442's answers read them).
+        /// </summary>
+        public Dictionary<int, int> ReSpinsCreditValues = new Dictionary<int, int>();
+
+        /// <summary>
         /// Where not 0, a MAAS machine's re-spins' boost (424's): the answers from the spin that gives re-spins to the last tell each
         /// held sticky icon's cell boosted by this multiplier, BoostFeature ({Multipliers: [{Position: "m_REEL_ROW", Value}]}); it pays nothing more.
         /// </summary>

@@ -639,8 +639,12 @@ namespace Machines.Tests
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
-        [Fact]
-        public async Task Slot442s_re_spins_play_from_a_paid_spin_to_their_end_and_idle_and_pay_their_win_once()
+        [Theory]
+        [InlineData(false)]
+        // Its credit icons (14) down reel 1, each two and a half bets (the stand-in's ReSpinsCreditValues): the paid spin sticks them on
+        // their cells, each showing its value at the bet, until the re-spins end.
+        [InlineData(true)]
+        public async Task Slot442s_re_spins_play_from_a_paid_spin_to_their_end_and_idle_and_pay_their_win_once(bool credits)
         {
             const int slot442 = 442;
             using var host = CheckedHost();
@@ -652,10 +656,22 @@ namespace Machines.Tests
             configuration.Reels[0] = configuration.Reels[0].ConvertAll(_ => 1);
             configuration.Prizes[1] = new[] { 1, 1, 1, 1, 1, 1 };
             (configuration.ReSpinsIcon, configuration.ReSpinsForIcons) = (1, 5);
-            var (game, machineScope) = await StartSlot442Async(host, server, Slot442FeatureFiles());
+            var files = Slot442FeatureFiles();
+            if (credits)
+            {
+                (configuration.ReSpinsStickyIcons, configuration.ReSpinsNewStickyIcons, configuration.ReSpinsCreditValues) = (new() { [14] = 0 }, true, new() { [14] = 250 });
+                configuration.Reels[1] = configuration.Reels[1].ConvertAll(_ => 14);
+                // (its sticky credit's scene: its states and value's text, theirs; none drawn otherwise)
+                files["slot/sticky_credit/scene.object"] = "control root static landing\ntext coin_txt";
+            }
+            var (game, machineScope) = await StartSlot442Async(host, server, files);
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var (visited, wins) = Slot409Watched(machine, "Stop", "BeginRespins", "EndOfRespins", "Idle");
             machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ReSpinsForIcons = int.MaxValue;
+            var sticky = machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Components.StickyIcons.IStickyIconController>();
+            var stuck = new List<(Evtero.Point Cell, string Value)>();
+            machine.GetState<Evtero.Fsm.BaseState>("EndOfRespins").Entering += () => stuck.AddRange(sticky.ExistingPositions.Select(cell => (cell,
+                sticky.GetIcon<ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins.Sticky.Slot442StickyIconUiControl>(cell).Node.BfSearch<BitmapTextNode>("coin_txt").TextRenderer.Text)));
 
             // The paid spin begins them, the machine asks for each to their end and idle; the balance the server's less the bet and
             // plus the spin's and re-spins' wins (the last re-spin's tells them all), as the session holds it; the footer shows the
@@ -676,6 +692,8 @@ namespace Machines.Tests
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins[0] + reSpinsWin, server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
             Assert.Equal(reSpinsWin, machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.WinAmount.FooterWinAmountController>().CurrentWinAmount);
+            Assert.Equal(Enumerable.Range(0, credits ? 5 : 0).Select(row => (new Evtero.Point(1, row), Slots.Common.Utils.TypeExtensions.ToShortenedString((long)(2.5 * game.GameFeatureManager.FeatureValue), 3))),
+                stuck.OrderBy(icon => icon.Cell.Y));
         }
 
         [Fact]
