@@ -1,3 +1,4 @@
+using Evtero.Actions.Interval;
 using Evtero.Components;
 using Evtero.Ext;
 using Evtero.Scene.V2;
@@ -30,13 +31,17 @@ namespace ReelsEngine
 
 		/// <summary>
 		/// Gathers every action named animName in the icon's tree into one parallel action stored
-		/// on the icon under that name, and its default (unnamed) ones likewise. The index of the icon is there for overrides.
+		/// on the icon under that name, with its looped copy under "repeated" (kept where one stands
+		/// already: the first name's), which the line actions start on a winning icon; and its
+		/// default (unnamed) ones likewise. The index of the icon is there for overrides.
 		/// </summary>
 		protected virtual void CollectActions(GameComponent icon, string animName, int index = -1)
 		{
 			var action = icon.CollectParallelAction(animName);
 			icon.RemoveAction(animName);
 			icon.AddAction(animName, action);
+			if (!icon.GetActions().ContainsKey("repeated"))
+				icon.AddAction("repeated", new RepeatInterval(action, 0));
 			// The icon's default (unnamed) animation stands on the wrapper too (kept where it stands already): the machines
 			// read its length and play it.
 			icon.AddAction(string.Empty, icon.CollectParallelAction(string.Empty));

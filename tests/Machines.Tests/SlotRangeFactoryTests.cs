@@ -1112,6 +1112,23 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// A line win's icons play their animation: the line actions start each winning icon's looped copy of it ("repeated"),
+        /// which the icon model makes as it gathers the icon's animation.
+        /// </summary>
+        [Theory]
+        [InlineData(4)]
+        public async Task A_line_wins_icons_play_their_animation(int machine)
+        {
+            using var host = RangeHost();
+            var started = 0;
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line, _ => { }, null, game =>
+            {
+                game.ReelsGame.ReelEngine.AnimationStarted += _ => started++;
+                return (server, bet) => host.RunUntil(() => started > 0, $"machine {machine}'s winning icons play their animation");
+            }));
+        }
+
+        /// <summary>
         /// A newer slot's footer stands on the slot's scene: drawn with it, and updated once a frame whether the slot runs or is
         /// paused (its tickable updates it then).
         /// </summary>
