@@ -1049,6 +1049,120 @@ namespace Machines.Tests
             return files;
         }
 
+        /// <summary>
+        /// VideoSlot6's bonus opens MiniGame6 (V1) through the host: past its intro (its video, then its start button), each of its four
+        /// rounds' key picked (the stand-in's first place, its zIcons' first), its answer telling the round's board, the others revealed,
+        /// the key flown to the door, whose video opens the next round; the fourth's answer closes it on its popup (the lose one: the stand-in
+        /// tells no finish type), whose back button closes it: the host pays the win once and the slot hears its bonus finished.
+        /// </summary>
+        [Fact]
+        public async Task The_keys_bonus_plays_its_four_rounds_door_by_door_to_its_win()
+        {
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.IVideoDecoderProvider), new DefaultVideoDecoderProvider(5 * 1024));
+            await using var server = await GameServer.StartAsync(0, 6);
+            // (a pick a round, each answer telling the board of the fourth round's ten places; the fourth closes it)
+            (server.Configuration(6).BonusPicks, server.Configuration(6).BonusPrizes, server.Configuration(6).BonusFinishedState) = (4, 10, "CLOSED");
+            // (no free spins: a random scatter's would hold the bonus, not what this checks)
+            server.Configuration(6).ScattersForFreeSpins = int.MaxValue;
+            VideoSlotPluginTests.WritePackages(host, server, 6, KeysPackage());
+            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
+            host.Game.Render();
+
+            var slot = typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot6);
+            var (bonusHost, aggregator, paid, container) = Hosted(host, new GameService(server.Url, () => new HttpClient()), builder =>
+            {
+                builder.RegisterType(slot).ExternallyOwned();
+                builder.RegisterInstance(new UserSettings(new SmartMiniGameTests.Settings()));
+                builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() });
+            });
+            using var _ = container;
+            var plugin = (VideoSlotPlugin)container.Resolve(slot, new TypedParameter(typeof(IUiControlFactory),
+                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, "game6"))));
+            var finished = new Finished();
+            aggregator.AddListener(finished);
+            plugin.CreateLoadingScreen();
+            host.Load(() => plugin.CreateAsync(new ContainerNode(host.Game), new Evtero.Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, aggregator), "the plug-in is made");
+            host.OnGameThread(plugin.Start);
+
+            aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
+            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => bonusHost.MiniGame is MiniGame6 && host.Game.HasComponent(bonusHost.MiniGame.Scene) || host.LoggedErrors.Count > 0, "the bonus opens the machine's mini game on the game");
+            Assert.Empty(host.LoggedErrors);
+            var scene = (SceneObject)bonusHost.MiniGame.Scene;
+            var balance = server.Balance;
+            Press(host, scene, "start.button");
+            foreach (var round in Enumerable.Range(1, 4))
+            {
+                var before = server.Balance;
+                // (the round's scene, the one before gone once its door opened)
+                host.RunUntil(() => scene.FindById<SceneObject>("round" + round) != null && scene.FindById<SceneObject>("round" + (round - 1)) == null || host.LoggedErrors.Count > 0, $"round {round} shows");
+                Press(host, scene, "button1.button");
+                var prize = scene.FindById<BitmapTextSceneObject>("pic1selected.text");
+                host.RunUntil(() => server.Balance > before && prize.TextRenderer.Text != null && prize.Visible || host.LoggedErrors.Count > 0, $"round {round}'s key is paid and shown");
+                Assert.Empty(host.LoggedErrors);
+                Assert.Equal((server.Balance - before).ToString("N0"), prize.TextRenderer.Text);
+            }
+            host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("totalwin.text") != null || host.LoggedErrors.Count > 0, "the win is shown");
+            Assert.Empty(host.LoggedErrors);
+            var won = server.Balance - balance;
+            Assert.Equal(won.ToString("N0"), scene.FindById<BitmapTextSceneObject>("totalwin.text").TextRenderer.Text);
+            Press(host, scene, "back.button");
+            host.RunUntil(() => bonusHost.MiniGame == null && finished.Count == 1, "the slot hears its bonus finished");
+            Assert.False(host.Game.HasComponent(scene));
+            Assert.Equal(new[] { won }, paid);
+            Assert.Empty(host.LoggedErrors);
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
+        /// <summary>
+        /// MiniGame6's package: its loading screen, its intro, its four rounds (V1 scenes: the objects it looks up, in their container;
+        /// eight places in the first two, ten in the others, each its button, pulse video, picture, video holder and texts) and its
+        /// popup, its tweens (a short visible step each) and its videos (a Bink header: two 8x8 frames at 10 a second).
+        /// </summary>
+        private static Dictionary<string, string> KeysPackage()
+        {
+            static string Scene(IEnumerable<string> objects) => "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {" + string.Join(", ", objects) + "}}";
+            static string Object(string id, string type = "placeholder", string more = "", string parent = "container") =>
+                $"\"{id}\": {{\"type\": \"{type}\", \"parent\": \"{parent}\", \"size\": {{\"w\": 100, \"h\": 100}}{more}}}";
+            const string Video = "bonus/all_rounds/blank.bik";
+            static string Clip(string id) => Object(id, "video", $", \"video\": \"{Video}\"");
+            var files = new Dictionary<string, string>
+            {
+                ["loading/scene.object"] = Scene(new string[0]),
+                ["bonus/intro/scene.object"] = Scene(new[] { Object("start.button", "button", parent: "root") }),
+                ["bonus/lose/scene.object"] = Scene(new[] { Object("back.button", "button", parent: "root"), Object("totalwin.text", "text", parent: "root"), Object("formula.text", "text", parent: "root") }),
+            };
+            var tween = "{\"header\": {\"type\": \"Animation\"}, \"resource\": {\"step\": {\"iterations\": 1, \"visible\": {\"frames\": [{\"time\": 0, \"value\": true}, {\"time\": 0.05, \"value\": true}]}}}}";
+            var clips = new List<string> { Video, "bonus/intro/movie.bik", "bonus/all_rounds/spark.bik", "bonus/all_rounds/key.bik", "bonus/all_rounds/door.bik" };
+            foreach (var round in Enumerable.Range(1, 4))
+            {
+                var path = $"bonus/round{round}/";
+                var objects = new List<string> { Object("container", parent: "root"), Object("round" + round, parent: "root"), Object("door.sprite", parent: "root"), Object("door.placeholder", parent: "root"),
+                    Object("win.text", "text"), Object("picks.text", "text"), Object("bg.sprite") };
+                objects.AddRange(new[] { "pickanbbject", "keeppicking", "foundkey", "keyunlocks" }.Select(text => Object(text + ".textsprite")));
+                foreach (var place in Enumerable.Range(1, round < 3 ? 8 : 10))
+                {
+                    objects.AddRange(new[] { Object($"button{place}.button", "button"), Clip($"button{place}.video"), Object($"pic{place}.placeholder"),
+                        Object($"pic{place}selected.text", "text"), Object($"pic{place}.text", "text") });
+                    // (the third round's third and sixth pictures are videos)
+                    objects.Add(round == 3 && (place == 3 || place == 6) ? Clip($"pic{place}.video") : Object($"pic{place}.sprite"));
+                    clips.Add($"{path}video{place}.bik");
+                    files[$"{path}pic{place}.tween"] = tween;
+                }
+                if (round == 4)
+                    objects.Add(Clip("sky.video"));
+                files[path + "scene.object"] = Scene(objects);
+                foreach (var name in new[] { "appear", "dim", "transition_disappear" })
+                    files[$"{path}{name}.tween"] = tween;
+            }
+            foreach (var clip in clips)
+                files[clip] = "BIKi" + string.Concat(new[] { 36, 2, 0, 2, 8, 8, 10, 1, 0, 0 }.Select(value => $"{(char)value}\0\0\0"));
+            return files;
+        }
+
         private sealed class Paid(List<long> paid) : IListener<SlotEvents.UpdateUserBalance>
         {
             public void Handle(SlotEvents.UpdateUserBalance message) => paid.Add(message.Count);

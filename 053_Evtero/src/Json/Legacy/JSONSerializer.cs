@@ -94,9 +94,10 @@ namespace Evtero.Json.Legacy
 					{
 						SetValue(prop.Key, instance, key);
 					}
-					else if (attribute is JSONValueAttribute valueAttribute && valueAttribute.Path != null)
+					else if (attribute is JSONValueAttribute valueAttribute)
 					{
-						if (TryFind(dict, valueAttribute.Path, out var value))
+						// (A value named by no path is read under the member's own name, as the keyframes' value.)
+						if (TryFind(dict, valueAttribute.Path ?? new[] { prop.Key.Name }, out var value))
 							SetValue(prop.Key, instance, Create(MemberType(prop.Key), value, null));
 						else if (valueAttribute.IsRequired)
 							throw new FormatException("Missing JSON value '" + valueAttribute.Name + "' of " + type.Name);
