@@ -1163,6 +1163,118 @@ namespace Machines.Tests
             return files;
         }
 
+        /// <summary>
+        /// VideoSlot14's bonus opens its older MiniGame14 (V1) through the host: its lobby's first door opens its first sub-game (the
+        /// pink-o-meter's doors), past its intro's video; its first door fails (the answer's values[0], 0), the server closing the bonus,
+        /// the fail played to its strike, the doors revealed, then its popup, whose back button closes it: nothing won, the slot hears
+        /// its bonus finished.
+        /// </summary>
+        [Fact]
+        public async Task VideoSlot14s_bonus_opens_its_lobby_and_its_first_doors_whose_fail_ends_it()
+        {
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.IVideoDecoderProvider), new DefaultVideoDecoderProvider(5 * 1024));
+            host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.IImageProvider), new BlankPictures());
+            await using var server = await GameServer.StartAsync(0, 14);
+            // (the sub-game's eleven prizes, each door of nothing: a fail, which ends it)
+            (server.Configuration(14).BonusPrizes, server.Configuration(14).BonusFailItems, server.Configuration(14).BonusFinishedState) = (11, 11, "CLOSED");
+            server.Configuration(14).ScattersForFreeSpins = int.MaxValue;
+            // (its slot's anticipation lights, their frames' holders and the free spins' frames)
+            VideoSlotPluginTests.WritePackages(host, server, 14, DoorsPackage(), placeholders: Enumerable.Range(1, 5).Select(reel => $"frame{reel}.placeholder").Concat(new[] { "framefree1.sprite", "framefree2.sprite" }));
+            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
+            host.Game.Render();
+
+            var slot = typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot14);
+            var (bonusHost, aggregator, paid, container) = Hosted(host, new GameService(server.Url, () => new HttpClient()), builder =>
+            {
+                builder.RegisterType(slot).ExternallyOwned();
+                builder.RegisterInstance(new UserSettings(new SmartMiniGameTests.Settings()));
+                builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() });
+            });
+            using var _ = container;
+            var plugin = (VideoSlotPlugin)container.Resolve(slot, new TypedParameter(typeof(IUiControlFactory),
+                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, "game14"))));
+            var finished = new Finished();
+            aggregator.AddListener(finished);
+            plugin.CreateLoadingScreen();
+            host.Load(() => plugin.CreateAsync(new ContainerNode(host.Game), new Evtero.Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, aggregator), "the plug-in is made");
+            host.OnGameThread(plugin.Start);
+
+            aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
+            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => bonusHost.MiniGame is ZALVETIA.Machines.Minigame.MiniGame14.MiniGame.MiniGame14 && host.Game.HasComponent(bonusHost.MiniGame.Scene) || host.LoggedErrors.Count > 0,
+                "the bonus opens the machine's older mini game on the game");
+            Assert.Empty(host.LoggedErrors);
+            var scene = (SceneObject)bonusHost.MiniGame.Scene;
+            Press(host, scene, "button1.button");
+            host.RunUntil(() => scene.FindById<SceneObject>("pinkometer.placeholder") != null || host.LoggedErrors.Count > 0, "its first sub-game opens");
+            // (its doors open to picks as its intro's video ends)
+            host.RunUntil(() => !scene.Children.OfType<Evtero.Scene.V1.VideoSceneObject>().Any(video => video.Visible) || host.LoggedErrors.Count > 0, "its intro ends");
+            Press(host, scene, "door.button");
+            host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("totalwin.text") != null || host.LoggedErrors.Count > 0, "the popup shows");
+            Assert.Empty(host.LoggedErrors);
+            Assert.Equal("0", scene.FindById<BitmapTextSceneObject>("totalwin.text").TextRenderer.Text);
+            Press(host, scene, "back.button");
+            host.RunUntil(() => bonusHost.MiniGame == null && finished.Count == 1, "the slot hears its bonus finished");
+            Assert.False(host.Game.HasComponent(scene));
+            Assert.Empty(paid);
+            Assert.Empty(host.LoggedErrors);
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
+        /// <summary>
+        /// MiniGame14's (V1) package: its loading screen, its lobby, its first sub-game's doors (a door scene in each door's holder),
+        /// its popup (V1 scenes: the objects they look up), its strike's sprite, its tweens and its videos (a Bink header each).
+        /// </summary>
+        private static Dictionary<string, string> DoorsPackage()
+        {
+            static string Scene(IEnumerable<string> objects) => "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {" + string.Join(", ", objects) + "}}";
+            static string Object(string id, string type = "placeholder", string parent = "root", string more = "") =>
+                $"\"{id}\": {{\"type\": \"{type}\", \"parent\": \"{parent}\", \"size\": {{\"w\": 100, \"h\": 100}}{more}}}";
+            const string Round = "bonus/subgame1/round/", Videos = Round + "videos/";
+            var lobby = new List<string> { Object("container") };
+            lobby.AddRange(new[] { "arr1.sprite", "stepsneed.sprite", "stepsneed.textsprite", "opendoors.textsprite", "paint.textsprite", "winin.textsprite",
+                "pickyellow.textsprite", "pickyellow.sprite", "pickpink.textsprite", "pickpink.sprite" }.Select(id => Object(id)));
+            lobby.AddRange(Enumerable.Range(1, 6).Select(door => Object($"button{door}.button", "button")));
+            var round = new List<string> { Object("container"), Object("pinkometer.placeholder") };
+            round.AddRange(Enumerable.Range(1, 15).SelectMany(door => new[] { Object($"door{door}.placeholder"), Object($"door{door}.textsprite") }));
+            round.AddRange(Enumerable.Range(1, 11).SelectMany(prize => new[] { Object($"win{prize}.text", "text"), Object($"win{prize}selected.text", "text") }));
+            round.AddRange(Enumerable.Range(1, 3).SelectMany(strike => new[] { Object($"x{strike}.placeholder"), Object($"xvideo{strike}.placeholder") }));
+            var states = new[] { "up", "down", "off", "offdown" };
+            var door = new List<string> { Object("door.button", "stackedButton", more: ", \"enabledId\": \"up\", \"pressedEnabledId\": \"down\", \"disabledId\": \"off\", \"pressedDisabledId\": \"offdown\""),
+                Object("x.placeholder") };
+            door.AddRange(states.Select(state => Object(state, parent: "door.button")));
+            door.AddRange(Enumerable.Range(1, 7).Select(character => Object($"pic{character}.placeholder")));
+            var tween = "{\"header\": {\"type\": \"Animation\"}, \"resource\": {\"step\": {\"iterations\": 1, \"visible\": {\"frames\": [{\"time\": 0, \"value\": true}, {\"time\": 0.05, \"value\": true}]}}}}";
+            var files = new Dictionary<string, string>
+            {
+                ["loading/scene.object"] = Scene(new string[0]),
+                ["bonus/lobby/scene.object"] = Scene(lobby),
+                ["bonus/lobby/pick_pink.tween"] = tween,
+                ["bonus/lobby/pick_yellow.tween"] = tween,
+                [Round + "scene.object"] = Scene(round),
+                [Round + "door/scene.object"] = Scene(door),
+                [Round + "dim_character.tween"] = tween,
+                [Round + "dim_door.tween"] = tween,
+                [Round + "blank.png"] = "",
+                [Round + "_i_x1.spr"] = "{\"meta\": {\"image\": \"blank.png\"}, \"frames\": [{\"frame\": {\"x\": 0, \"y\": 0, \"w\": 8, \"h\": 8}, \"spriteSourceSize\": {\"x\": 0, \"y\": 0}, \"sourceSize\": {\"w\": 8, \"h\": 8}}]}",
+                ["slot/shine1.tween"] = tween,
+                ["slot/shine2.tween"] = tween,
+                ["slot/blank.png"] = "",
+                ["bonus/popups/scene.object"] = Scene(new[] { "back.button", "totalwin.text", "formula.text", "man1.placeholder", "panther1.placeholder" }
+                    .Select(id => Object(id, id.Split('.')[1] == "placeholder" ? "placeholder" : id.Split('.')[1]))),
+            };
+            foreach (var frame in new[] { 1, 2, 5 })
+                for (var light = 1; light <= 8; light++)
+                    files[$"slot/_i_frame{frame}{light}.spr"] = files[Round + "_i_x1.spr"];
+            foreach (var video in new[] { "intro", "pinkometer", "fail_show", "fail_spin", "fail_end", "win_popup_man", "win_popup_panther", "panther_win_1", "panther_win_2",
+                "panther_win_3", "white_man", "red_man", "blue_man", "detective" })
+                files[$"{Videos}{video}.bik"] = "BIKi" + string.Concat(new[] { 36, 2, 0, 2, 8, 8, 10, 1, 0, 0 }.Select(value => $"{(char)value}\0\0\0"));
+            return files;
+        }
+
         private sealed class Paid(List<long> paid) : IListener<SlotEvents.UpdateUserBalance>
         {
             public void Handle(SlotEvents.UpdateUserBalance message) => paid.Add(message.Count);

@@ -603,6 +603,8 @@ namespace ZALVETIA.Machines.Minigame.MiniGame14.MiniGame {
 
 			if (_mainScene != null){
 				RemoveFromMainScene(_mainScene, true);
+				// The sub-game's scene is the main scene once the lobby's is taken away (a restore's has no lobby).
+				_mainScene = m_subGame.Scene;
 			}
 
 			// On restore there is no lobby scene, so the sub-game scene becomes the main scene and
