@@ -533,7 +533,7 @@ namespace Machines.Tests
         }
 
         [Fact]
-        public void The_cards_games_bonus_opens_it_and_the_player_takes_a_seat_with_their_name_and_picture()
+        public void The_cards_games_bonus_opens_it_and_the_player_takes_a_seat_and_plays_its_rounds_to_its_finish()
         {
             using var host = new MiniGameHost();
             // What the device's host gives the older (V1) games: its sprite sheets' reader, its pictures (blank) and its videos (the engine's Bink decoders, on the stand-in library).
@@ -543,11 +543,13 @@ namespace Machines.Tests
             host.WritePackage(7, CardsGamePackage());
             host.WritePackage("game7_common", new Dictionary<string, string>());
             host.OpenBonusAsync(7, picks: 5).Wait();
+            // (its five rounds' picks, its seats' prizes one a seat, each a different one: their places; its end named CLOSED)
+            (host.Server.Configuration(7).BonusPrizes, host.Server.Configuration(7).BonusPrizesDistinct, host.Server.Configuration(7).BonusFinishedState) = (6, true, "CLOSED");
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
             var balance = host.Server.Balance;
 
-            var (bonusHost, aggregator, _, container) = Hosted(host, register: builder =>
+            var (bonusHost, aggregator, paid, container) = Hosted(host, register: builder =>
             {
                 // The player's picture, as the program's machines' module registers it.
                 builder.RegisterType<UserAvatarLoader>().As<IUserAvatarLoader>();
@@ -558,7 +560,10 @@ namespace Machines.Tests
             using var _ = container;
 
             // The machine asks for its bonus: the cards game opens on the game.
-            host.OnGameThread(() => aggregator.SendMessage(new SlotEvents.OnBonus(new ReelsEngine.Awaiter<bool>(true), new MinigameStartParams { SubGameId = 7 })));
+            // (the slot waits on its bonus as a machine does: its awaiter held until the host is done with it)
+            var bonus = new ReelsEngine.Awaiter<bool>(true);
+            bonus.AddRef();
+            host.OnGameThread(() => aggregator.SendMessage(new SlotEvents.OnBonus(bonus, new MinigameStartParams { SubGameId = 7 })));
             host.RunUntil(() => bonusHost.MiniGame is MiniGame7 && host.Game.HasComponent(bonusHost.MiniGame.Scene), "the bonus opens the cards game on the game");
             var scene = (SceneObject)bonusHost.MiniGame.Scene;
             Press(host, scene, "start.button");
@@ -569,9 +574,37 @@ namespace Machines.Tests
             Assert.Single(scene.FindById<SceneObject>("user3.placeholder").Children);
             host.RunUntil(() => host.Server.Balance > balance, "the seat is answered");
 
-            host.OnGameThread(() => ((Slots.Common.Navigation.INavigationBackSupport)bonusHost.MiniGame).OnNavigateBack());
-            host.RunUntil(() => bonusHost.MiniGame == null, "the game closes");
+            // Its rounds: each shows its places and wins (the answer's icons, a seat's each), then its next round, one seat fewer, where the
+            // player takes the seat of the highest prize (told by the server's start) and wins its round; the fifth's win its fireworks.
+            var prizes = host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, 7, Slots.Common.Plugin.Model.BonusAction.Start).Result.icons;
+            var seats = new[] { new[] { 0, 1, 2, 3, 5 }, new[] { 0, 2, 3, 5 }, new[] { 1, 3, 5 }, new[] { 1, 4 } };
+            for (var round = 2; round <= 5; round++)
+            {
+                var next = scene.FindById<Evtero.Scene.V1.Widgets.Button>("next.button");
+                host.RunUntil(() => next.Visible || host.LoggedErrors.Count > 0, "the next round can be played");
+                Assert.Empty(host.LoggedErrors);
+                Press(host, scene, "next.button");
+                host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("round.text").TextRenderer.Text == round.ToString(), "round " + round + " shows");
+                var inPlay = seats[round - 2];
+                var seat = inPlay[Enumerable.Range(0, inPlay.Length).OrderByDescending(selection => prizes[selection]).First()] + 1;
+                var before = host.Server.Balance;
+                Press(host, scene, $"player{seat}.button");
+                host.RunUntil(() => scene.FindById<SceneObject>($"youwin{seat}.textsprite").Visible || host.LoggedErrors.Count > 0, "round " + round + " is won");
+                Assert.Empty(host.LoggedErrors);
+                Assert.Equal((host.Server.Balance - before).ToString("N0"), scene.FindById<BitmapTextSceneObject>($"win{seat}.text").TextRenderer.Text);
+            }
+            Assert.All(Enumerable.Range(1, 3), i => Assert.Single(scene.FindById<SceneObject>($"fireworks{i}.placeholder").Children));
+
+            // The server's end closes it to its win screen (its total the server's); its back button closes the game, which pays it once.
+            host.RunUntil(() => scene.FindById<SceneObject>("back.button") != null || host.LoggedErrors.Count > 0, "the win is shown");
+            Assert.Empty(host.LoggedErrors);
+            var won = host.Server.Balance - balance;
+            Assert.Equal(won.ToString("N0"), scene.FindById<BitmapTextSceneObject>("totalwin.text").TextRenderer.Text);
+            Press(host, scene, "back.button");
+            host.RunUntil(() => bonusHost.MiniGame == null && bonus.Task.IsCompleted, "the slot hears its bonus finished");
             Assert.False(host.Game.HasComponent(scene));
+            Assert.Equal(new[] { won }, paid);
+            Assert.Empty(host.LoggedErrors);
         }
 
         [Fact]
@@ -1338,6 +1371,7 @@ namespace Machines.Tests
             static string Object(string id, string type = "placeholder", string parent = "root", string more = "") =>
                 $"\"{id}\": {{\"type\": \"{type}\", \"parent\": \"{parent}\", \"size\": {{\"w\": 100, \"h\": 100}}{more}}}";
             var table = new List<string> { Object("container"), Object("round.text", "text"), Object("total.text", "text"), Object("next.button", "button") };
+            table.AddRange(Enumerable.Range(1, 3).Select(i => Object($"fireworks{i}.placeholder", parent: "container")));
             table.AddRange(new[] { "next.textsprite", "running.placeholder", "choose.sprite", "choose.textsprite", "money.sprite" }.Select(id => Object(id)));
             table.AddRange(Enumerable.Range(2, 4).Select(round => Object($"{round}roundline.textsprite")));
             table.AddRange(Enumerable.Range(1, 17).SelectMany(card => new[] { Object($"glow{card}.sprite"), Object($"cart{card}.placeholder") }));
@@ -1359,7 +1393,21 @@ namespace Machines.Tests
                 [Round + "scene.object"] = Scene(table),
                 [Round + "blank.png"] = "",
                 [Round + "movie1.bik"] = "BIKi" + string.Concat(new[] { 36, 2, 0, 2, 8, 8, 10, 1, 0, 0 }.Select(value => $"{(char)value}\0\0\0")),
+                [Round + "win/scene.object"] = Scene(new[] { Object("back.button", "button"), Object("totalwin.text", "text"), Object("formula.text", "text") }),
             };
+            files[Round + "movie2.bik"] = files[Round + "movie1.bik"];
+            // Its fifth round's fireworks: particle emitters (each element their reader looks up) on a blank texture.
+            var emitter = "<particleEmitterConfig><texture name=\"blank.png\"/><maxParticles value=\"4\"/><particleLifeSpan value=\"0.1\"/><duration value=\"-1\"/>"
+                + string.Concat(new[] { "sourcePosition", "sourcePositionVariance", "gravity" }.Select(name => $"<{name} x=\"0\" y=\"0\"/>"))
+                + string.Concat(new[] { "startColor", "startColorVariance", "finishColor", "finishColorVariance" }.Select(name => $"<{name} red=\"1\" green=\"1\" blue=\"1\" alpha=\"1\"/>"))
+                + string.Concat(new[] { "speed", "speedVariance", "particleLifespanVariance", "angle", "angleVariance", "radialAcceleration", "tangentialAcceleration", "radialAccelVariance",
+                    "tangentialAccelVariance", "startParticleSize", "startParticleSizeVariance", "finishParticleSize", "FinishParticleSizeVariance", "rotationStart", "rotationStartVariance",
+                    "rotationEnd", "rotationEndVariance", "blendFuncSource", "blendFuncDestination" }.Select(name => $"<{name} value=\"{(name.StartsWith("blend") ? 1 : 0)}\"/>")) + "</particleEmitterConfig>";
+            foreach (var i in Enumerable.Range(1, 3))
+            {
+                // (its texture's name taken under the emitter's path, as the content manager combines them)
+                (files[$"{Round}fireorks{i}.pex"], files[$"{Round}fireorks{i}.pex/blank.png"]) = (emitter, "");
+            }
             var ranks = Enumerable.Range(2, 9).Select(rank => rank.ToString()).Concat(new[] { "j", "q", "k", "a" });
             var sprites = new[] { "noavatar", "shirt", "win", "last", "lose" }.Concat(Enumerable.Range(1, 5).SelectMany(i => new[] { "user" + i, "place" + i }))
                 .Concat(new[] { "t", "p", "b", "ch" }.SelectMany(suit => ranks.Select(rank => suit + rank)));
