@@ -1119,6 +1119,12 @@ namespace StandIns
                         }
                     }
 
+                    if (configuration.BonusLastPickRestored && (action == "Start" || action == "Play") && state.BonusPicksMade.Count > 0)
+                    {
+                        var last = state.BonusPicksMade[^1];
+                        (answer["bonusLevel"], answer["userSelection"], answer["levelAmount"]) = (state.BonusPicksMade.Count, last.Choice, state.BonusValues[last.Prize]);
+                    }
+
                     if (action == "Play" && configuration.BonusKeyPick > 0)
                     {
                         // A restore of a game with a key's second round (25's) tells the picks made before: the first round's prizes and

@@ -769,6 +769,10 @@ namespace StandIns
         /// the game's win is paid as it ends (a restore's balance without it, as the game pays it whole).</summary>
         public bool BonusLevelsRestored;
 
+        /// <summary>Whether a Start (or Play) of a bonus with picks made tells the last one as 7's cards game's restore reads it: the picks made as its
+        /// bonusLevel (the rounds played), the last pick's item as userSelection and its prize as levelAmount.</summary>
+        public bool BonusLastPickRestored;
+
         /// <summary>
         /// Whether the pick among the scatters wins the machine's bonus game: the prizes its pick draws tell the picked scatter's
         /// as the bonus game (-1, as the selectable video slots read it), which pays nothing and leaves the bonus open for the

@@ -607,6 +607,66 @@ namespace Machines.Tests
             Assert.Empty(host.LoggedErrors);
         }
 
+        /// <summary>
+        /// The cards game restored after its second round (the server's start tells the rounds played and the last pick): no intro, its
+        /// second round's table with the player on the seat picked (the fifth of its five, the table's sixth) and its result shown again,
+        /// then its third round on.
+        /// </summary>
+        [Fact]
+        public void The_cards_game_restored_after_its_second_round_shows_its_pick_and_result_and_goes_on_to_its_third()
+        {
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.IImageProvider), new BlankPictures());
+            host.WritePackage(7, CardsGamePackage());
+            host.WritePackage("game7_common", new Dictionary<string, string>());
+            host.OpenBonusAsync(7, picks: 5).Wait();
+            (host.Server.Configuration(7).BonusPrizes, host.Server.Configuration(7).BonusPrizesDistinct, host.Server.Configuration(7).BonusLastPickRestored) = (6, true, true);
+            // Its first two rounds played before the restore: the first seat, then the fifth of the second round's five.
+            var won = host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, 7).Result.levelAmount;
+            var last = host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(4, 7).Result;
+            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
+            host.Game.Render();
+            var (bonusHost, aggregator, _, container) = Hosted(host, register: builder =>
+            {
+                builder.RegisterType<UserAvatarLoader>().As<IUserAvatarLoader>();
+                var session = new GameSession { SessionInfo = new SessionInfo() };
+                session.UserInfo.FirstName = "Alexandrina";
+                builder.RegisterInstance(session);
+            });
+            using var _ = container;
+
+            host.OnGameThread(() => aggregator.SendMessage(new SlotEvents.OnBonus(new ReelsEngine.Awaiter<bool>(true), new MinigameStartParams { SubGameId = 7, IsRestored = true, StartRound = 2 })));
+            host.RunUntil(() => bonusHost.MiniGame is MiniGame7 && host.Game.HasComponent(bonusHost.MiniGame.Scene) || host.LoggedErrors.Count > 0, "the restored game opens");
+            Assert.Empty(host.LoggedErrors);
+            var scene = (SceneObject)bonusHost.MiniGame.Scene;
+            Assert.Null(scene.FindById<SceneObject>("start.button"));
+            Assert.Equal("2", scene.FindById<BitmapTextSceneObject>("round.text").TextRenderer.Text);
+            Assert.False(scene.FindById<SceneObject>("player5.button").Visible);
+            Assert.Equal("Alexandr.", scene.FindById<BitmapTextSceneObject>("name6.text").TextRenderer.Text);
+            // Its result shown again: the seat's place (a plate), its win where it is not the last, and the total so far.
+            host.RunUntil(() => scene.FindById<SceneObject>("place6.placeholder").Children.Count > 0 || host.LoggedErrors.Count > 0, "the restored pick's result shows");
+            Assert.Empty(host.LoggedErrors);
+            host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("total.text").TextRenderer.Text == (won + last.levelAmount).ToString("N0"), "the total shows");
+            var lastPlace = Enumerable.Range(0, 5).All(seat => seat == 4 || last.icons[seat] > last.icons[4]);
+            Assert.Equal(lastPlace, scene.FindById<SceneObject>("nowin6.textsprite").Visible);
+            Assert.Equal(!lastPlace, scene.FindById<SceneObject>("youwin6.textsprite").Visible);
+
+            // Its next round: four seats, the player's to take.
+            var next = scene.FindById<Evtero.Scene.V1.Widgets.Button>("next.button");
+            host.RunUntil(() => next.Visible || host.LoggedErrors.Count > 0, "the next round can be played");
+            Press(host, scene, "next.button");
+            host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("round.text").TextRenderer.Text == "3", "round 3 shows");
+            Assert.Equal(new[] { true, false, true, true, false, true }, Enumerable.Range(1, 6).Select(seat => scene.FindById<SceneObject>($"player{seat}.button").Visible));
+            var balance = host.Server.Balance;
+            Press(host, scene, "player4.button");
+            host.RunUntil(() => host.Server.Balance > balance || host.LoggedErrors.Count > 0, "the third round's pick is answered");
+            Assert.Empty(host.LoggedErrors);
+            host.OnGameThread(() => ((Slots.Common.Navigation.INavigationBackSupport)bonusHost.MiniGame).OnNavigateBack());
+            host.RunUntil(() => bonusHost.MiniGame == null, "the game closes");
+            Assert.Empty(host.LoggedErrors);
+        }
+
         [Fact]
         public void The_photo_games_reveal_ends_with_the_game_when_the_player_leaves_during_it()
         {
