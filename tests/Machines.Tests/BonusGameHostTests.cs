@@ -608,26 +608,29 @@ namespace Machines.Tests
         }
 
         /// <summary>
-        /// The cards game restored after its second round (the server's start tells the rounds played and the last pick): no intro, its
-        /// second round's table with the player on the seat picked (the fifth of its five, the table's sixth) and its result shown again,
-        /// then its third round on.
+        /// The cards game restored after its fourth round (the server's start tells the rounds played and the last pick): no intro, its
+        /// fourth round's table with the player on the seat picked (the third of its three, the table's sixth) and its result shown again;
+        /// its fifth round lost (the seat of the lower prize) closes it to its losing screen, which tells the round reached and the
+        /// server's total, paid once as its back button closes it.
         /// </summary>
         [Fact]
-        public void The_cards_game_restored_after_its_second_round_shows_its_pick_and_result_and_goes_on_to_its_third()
+        public void The_cards_game_restored_after_its_fourth_round_shows_its_pick_and_its_lost_fifth_round_closes_it_to_its_losing_screen()
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
             host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.IImageProvider), new BlankPictures());
+            host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.IVideoDecoderProvider), new DefaultVideoDecoderProvider(5 * 1024));
             host.WritePackage(7, CardsGamePackage());
             host.WritePackage("game7_common", new Dictionary<string, string>());
             host.OpenBonusAsync(7, picks: 5).Wait();
-            (host.Server.Configuration(7).BonusPrizes, host.Server.Configuration(7).BonusPrizesDistinct, host.Server.Configuration(7).BonusLastPickRestored) = (6, true, true);
-            // Its first two rounds played before the restore: the first seat, then the fifth of the second round's five.
-            var won = host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, 7).Result.levelAmount;
-            var last = host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(4, 7).Result;
+            var configuration = host.Server.Configuration(7);
+            (configuration.BonusPrizes, configuration.BonusPrizesDistinct, configuration.BonusLastPickRestored, configuration.BonusFinishedState) = (6, true, true, "CLOSED");
+            // Its first four rounds played before the restore: the first seat of each, then the third of the fourth round's three.
+            var played = new[] { 0, 0, 0, 2 }.Select(selection => host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(selection, 7).Result).ToList();
+            var prizes = played[3].icons;
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
-            var (bonusHost, aggregator, _, container) = Hosted(host, register: builder =>
+            var (bonusHost, aggregator, paid, container) = Hosted(host, register: builder =>
             {
                 builder.RegisterType<UserAvatarLoader>().As<IUserAvatarLoader>();
                 var session = new GameSession { SessionInfo = new SessionInfo() };
@@ -636,34 +639,41 @@ namespace Machines.Tests
             });
             using var _ = container;
 
-            host.OnGameThread(() => aggregator.SendMessage(new SlotEvents.OnBonus(new ReelsEngine.Awaiter<bool>(true), new MinigameStartParams { SubGameId = 7, IsRestored = true, StartRound = 2 })));
+            host.OnGameThread(() => aggregator.SendMessage(new SlotEvents.OnBonus(new ReelsEngine.Awaiter<bool>(true), new MinigameStartParams { SubGameId = 7, IsRestored = true, StartRound = 4 })));
             host.RunUntil(() => bonusHost.MiniGame is MiniGame7 && host.Game.HasComponent(bonusHost.MiniGame.Scene) || host.LoggedErrors.Count > 0, "the restored game opens");
             Assert.Empty(host.LoggedErrors);
             var scene = (SceneObject)bonusHost.MiniGame.Scene;
             Assert.Null(scene.FindById<SceneObject>("start.button"));
-            Assert.Equal("2", scene.FindById<BitmapTextSceneObject>("round.text").TextRenderer.Text);
-            Assert.False(scene.FindById<SceneObject>("player5.button").Visible);
+            Assert.Equal("4", scene.FindById<BitmapTextSceneObject>("round.text").TextRenderer.Text);
+            Assert.Equal(new[] { false, true, false, true, false, true }, Enumerable.Range(1, 6).Select(seat => scene.FindById<SceneObject>($"player{seat}.button").Visible));
             Assert.Equal("Alexandr.", scene.FindById<BitmapTextSceneObject>("name6.text").TextRenderer.Text);
             // Its result shown again: the seat's place (a plate), its win where it is not the last, and the total so far.
             host.RunUntil(() => scene.FindById<SceneObject>("place6.placeholder").Children.Count > 0 || host.LoggedErrors.Count > 0, "the restored pick's result shows");
             Assert.Empty(host.LoggedErrors);
-            host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("total.text").TextRenderer.Text == (won + last.levelAmount).ToString("N0"), "the total shows");
-            var lastPlace = Enumerable.Range(0, 5).All(seat => seat == 4 || last.icons[seat] > last.icons[4]);
+            host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("total.text").TextRenderer.Text == played.Sum(pick => pick.levelAmount).ToString("N0"), "the total shows");
+            var lastPlace = prizes[2] < prizes[0] && prizes[2] < prizes[1];
             Assert.Equal(lastPlace, scene.FindById<SceneObject>("nowin6.textsprite").Visible);
             Assert.Equal(!lastPlace, scene.FindById<SceneObject>("youwin6.textsprite").Visible);
 
-            // Its next round: four seats, the player's to take.
+            // Its fifth round: two seats; the player takes the lower prize's and loses it.
             var next = scene.FindById<Evtero.Scene.V1.Widgets.Button>("next.button");
             host.RunUntil(() => next.Visible || host.LoggedErrors.Count > 0, "the next round can be played");
             Press(host, scene, "next.button");
-            host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("round.text").TextRenderer.Text == "3", "round 3 shows");
-            Assert.Equal(new[] { true, false, true, true, false, true }, Enumerable.Range(1, 6).Select(seat => scene.FindById<SceneObject>($"player{seat}.button").Visible));
-            var balance = host.Server.Balance;
-            Press(host, scene, "player4.button");
-            host.RunUntil(() => host.Server.Balance > balance || host.LoggedErrors.Count > 0, "the third round's pick is answered");
+            host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("round.text").TextRenderer.Text == "5", "round 5 shows");
+            Assert.Equal(new[] { false, true, false, false, true, false }, Enumerable.Range(1, 6).Select(seat => scene.FindById<SceneObject>($"player{seat}.button").Visible));
+            var seat = prizes[0] < prizes[1] ? 2 : 5;
+            Press(host, scene, $"player{seat}.button");
+            host.RunUntil(() => scene.FindById<SceneObject>("back.button") != null || host.LoggedErrors.Count > 0, "the losing screen shows");
             Assert.Empty(host.LoggedErrors);
-            host.OnGameThread(() => ((Slots.Common.Navigation.INavigationBackSupport)bonusHost.MiniGame).OnNavigateBack());
+            Assert.True(scene.FindById<SceneObject>($"nowin{seat}.textsprite").Visible);
+            Assert.Empty(scene.FindById<SceneObject>("fireworks1.placeholder").Children);
+            var losing = scene.FindById<SceneObject>("back.button").Parent;
+            var won = played.Sum(pick => pick.levelAmount) + System.Math.Min(prizes[0], prizes[1]);
+            Assert.Equal("5", losing.FindById<BitmapTextSceneObject>("round.text").TextRenderer.Text);
+            Assert.Equal(won.ToString("N0"), losing.FindById<BitmapTextSceneObject>("totalwin.text").TextRenderer.Text);
+            Press(host, scene, "back.button");
             host.RunUntil(() => bonusHost.MiniGame == null, "the game closes");
+            Assert.Equal(new[] { (long)won }, paid);
             Assert.Empty(host.LoggedErrors);
         }
 
@@ -1454,6 +1464,7 @@ namespace Machines.Tests
                 [Round + "blank.png"] = "",
                 [Round + "movie1.bik"] = "BIKi" + string.Concat(new[] { 36, 2, 0, 2, 8, 8, 10, 1, 0, 0 }.Select(value => $"{(char)value}\0\0\0")),
                 [Round + "win/scene.object"] = Scene(new[] { Object("back.button", "button"), Object("totalwin.text", "text"), Object("formula.text", "text") }),
+                [Round + "lose/scene.object"] = Scene(new[] { Object("back.button", "button"), Object("totalwin.text", "text"), Object("formula.text", "text"), Object("round.text", "text") }),
             };
             files[Round + "movie2.bik"] = files[Round + "movie1.bik"];
             // Its fifth round's fireworks: particle emitters (each element their reader looks up) on a blank texture.
