@@ -181,6 +181,8 @@ namespace Machines.Tests
             [53] = new Dictionary<string, string> { ["slot/lupa.object"] = "control root default show hide" },
             // 93's fall sound (a player in its node) and its wins' sound (its falls' plans wait for it).
             [93] = new Dictionary<string, string> { ["slot/sounds.object"] = "control collapsing\nsound collapsing_player @collapsing\nsound win" },
+            // 99's wins' sound (its falls' plans wait for it) and icon 5's explosion (its icon model's 6th, "_1").
+            [99] = new Dictionary<string, string> { ["slot/sounds.object"] = "sound win\ncontrol sound_6_1\nsound sound_6_1_player @sound_6_1" },
             // 94's dancers' holders on its reels, their scenes (the ordinary one, 1, and the free spins', 2, with its show),
             // the last reel's wild anticipation, the girl's sounds (a player in each) and the reels' stop sound.
             [94] = new Dictionary<string, string>
@@ -4864,15 +4866,17 @@ namespace Machines.Tests
         }
 
         /// <summary>
-        /// 93's free-fall reels game plays its falls: an answer whose evaluation goes on explodes its wins, and the next
+        /// A free-fall machine's reels game plays its falls: an answer whose evaluation goes on explodes its wins, and the next
         /// answer's icons fall into their places (every cell wins here, so the reels end on that answer's view).
         /// </summary>
-        [Fact]
-        public async Task Slot93_answer_whose_evaluation_goes_on_explodes_its_wins_and_the_next_answers_icons_fall_in()
+        [Theory]
+        [InlineData(93)] // its own free-fall plans
+        [InlineData(99)] // the free-fall plans, on the free-fall reels game its state machine component names
+        public async Task A_free_fall_answer_whose_evaluation_goes_on_explodes_its_wins_and_the_next_answers_icons_fall_in(int machine)
         {
             MachineConfiguration configuration = null;
             List<List<int>> Strips(int icon) => Enumerable.Repeat(Enumerable.Repeat(icon, 10).ToList(), 5).ToList();
-            await PlayFeatureAsync(93, new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin, c => (configuration = c).Reels = Strips(5), null, game =>
+            await PlayFeatureAsync(machine, new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin, c => (configuration = c).Reels = Strips(5), null, game =>
             {
                 var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
                 // (the fall's answer: other icons)

@@ -101,16 +101,17 @@ namespace ZALVETIA.Machines.Slot.Factory
         /// <summary>
         /// The machine's reels game: a progressive one where its folder holds a progressive component (which runs on
         /// it), over the progressive mini-game (2, the id the progressive component resumes a pending bonus by); a free-fall
-        /// one where it holds a free-fall action plan builder (93's: the reels game plays its spins, wins and falls with it
-        /// on the free-fall state machine); else the common one.
+        /// one where it holds a free-fall action plan builder or free-fall state machine component (93's, 99's: the reels
+        /// game plays its spins, wins and falls with it on the free-fall state machine); else the common one.
         /// </summary>
         public static BaseReelsGame ReelsGame(System.Reflection.Assembly machines, int gameSubTypeId, IGameConfig gameConfig)
         {
             var folder = $"ZALVETIA.Machines.Slot.Slot.Slot{gameSubTypeId}";
-            bool Holds(Type kind) => machines.GetTypes().Any(type => kind.IsAssignableFrom(type)
+            bool Holds(Type kind) => kind != null && machines.GetTypes().Any(type => kind.IsAssignableFrom(type)
                 && (type.Namespace == folder || type.Namespace?.StartsWith(folder + ".") == true));
             return Holds(typeof(ProgressiveComponent)) ? new ProgressiveReelsGame(gameConfig, 2)
-                : Holds(typeof(SlotCommon.Slot57.FreeFallActionPlanBuilder)) ? new SlotCommon.Slot57.FreeFallReelsGame(gameConfig)
+                : Holds(typeof(SlotCommon.Slot57.FreeFallActionPlanBuilder)) || Holds(machines.GetType("ZALVETIA.Machines.Slot.Slot.Slot57.FreeFallGameStateMachineComponent"))
+                    ? new SlotCommon.Slot57.FreeFallReelsGame(gameConfig)
                 : new BaseReelsGame(gameConfig);
         }
 

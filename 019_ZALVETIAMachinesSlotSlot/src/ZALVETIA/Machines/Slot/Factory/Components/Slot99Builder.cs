@@ -57,8 +57,12 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
 
         protected override void BuildGameLogicComponent()
         {
-            // (The base's spin animations, built last, play on 99's free-fall state machine.)
             _components.Add(new Slot99FreeFallGameStateMachineComponent());
+        }
+
+        // No spin animations: its free-fall reels game plays its spins, wins and falls (as 93's).
+        protected override void BuildSpinAnimationComponents()
+        {
         }
 
         public override GameFeatureManager BuildFeatureManager(int gameSubTypeId, StartGameResponse startGame,
