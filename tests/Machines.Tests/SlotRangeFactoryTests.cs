@@ -4794,6 +4794,26 @@ namespace Machines.Tests
             });
         }
 
+        /// <summary>
+        /// Machine 151's feature blast button raises the bet to the blast's (the stand-in's second denomination feature, bet 1)
+        /// on its lines at once, as the common feature blast panel changes it.
+        /// </summary>
+        [Fact]
+        public async Task Slot151_feature_blast_button_raises_the_bet_to_the_blasts()
+        {
+            const int machine = 151;
+            using var host = RangeHost();
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, _ => { }, null, null), (server, game, bet) =>
+            {
+                var betManager = ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).BetManager;
+                Action press = null;
+                host.RunUntil(() => (press = FindButton(host.Game, "featureBlastButton")) != null, "the blast button shows");
+                host.OnGameThread(press);
+                host.RunUntil(() => game.FooterComponent.Footer.TotalBet != bet, "the bet changes");
+                Assert.Equal(betManager.GetBetValue(1) * betManager.LinesCount, game.FooterComponent.Footer.TotalBet);
+            });
+        }
+
         /// <summary>The multiplier texts of the popups shown (older scenes) as they show.</summary>
         private sealed class ShownPopups : List<string>, IListener<ZALVETIA.Machines.Slot.Events.SlotEvents.ShowNormalEvent>
         {
