@@ -107,10 +107,10 @@ namespace ZALVETIA.Machines.Slot.Factory
         public static BaseReelsGame ReelsGame(System.Reflection.Assembly machines, int gameSubTypeId, IGameConfig gameConfig)
         {
             var folder = $"ZALVETIA.Machines.Slot.Slot.Slot{gameSubTypeId}";
-            bool Holds(Type kind) => kind != null && machines.GetTypes().Any(type => kind.IsAssignableFrom(type)
+            bool Holds(Type kind) => machines.GetTypes().Any(type => kind.IsAssignableFrom(type)
                 && (type.Namespace == folder || type.Namespace?.StartsWith(folder + ".") == true));
             return Holds(typeof(ProgressiveComponent)) ? new ProgressiveReelsGame(gameConfig, 2)
-                : Holds(typeof(SlotCommon.Slot57.FreeFallActionPlanBuilder)) || Holds(machines.GetType("ZALVETIA.Machines.Slot.Slot.Slot57.FreeFallGameStateMachineComponent"))
+                : Holds(typeof(SlotCommon.Slot57.FreeFallActionPlanBuilder)) || Holds(typeof(global::ZALVETIA.Machines.Slot.Slot.Slot57.FreeFallGameStateMachineComponent))
                     ? new SlotCommon.Slot57.FreeFallReelsGame(gameConfig)
                 : new BaseReelsGame(gameConfig);
         }
