@@ -1094,7 +1094,10 @@ namespace StandIns
                         answer["userChoices"] = new JArray(state.BonusRoundPicks.Select(pick => pick.Choice));
                     }
 
-                    if (configuration.BonusPicksRestored && (action == "Start" || action == "Play") && state.BonusPicksMade.Count > 0)
+                    // (None made: none told, as 23's start reads a new game, its intro shown.)
+                    if (configuration.BonusPicksRestored && (action == "Start" || action == "Play") && state.BonusPicksMade.Count == 0)
+                        answer["icons"] = null;
+                    else if (configuration.BonusPicksRestored && (action == "Start" || action == "Play"))
                     {
                         answer["icons"] = new JArray(state.BonusPicksMade.Select(pick => pick.Prize));
                         answer["values"] = new JArray(state.BonusRoundPicks.Select(pick => pick.Prize));

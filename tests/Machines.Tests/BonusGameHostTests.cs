@@ -396,6 +396,7 @@ namespace Machines.Tests
         [InlineData(35)] // MiniGameWild70s: each pick reveals the answer's symbol (the stand-in's one item, a wild, counted in every prize), its third ends it
         [InlineData(30, true)] // left under way after its second character's pick: its restore popup's play opens it, its prizes RESTORE_ICONS, that pick replayed, then the rest picked
         [InlineData(35, true)] // left under way after its first pick: its restore popup's play opens it, that pick's symbol replayed (RESTORE_ICONS, RESTORE_CHOISES), then the rest picked
+        [InlineData(23)] // MiniGame23's safes: each pick reveals the safe whose value (the four prizes, sorted) is the answer's amount, the server's last opens its safe
         public async Task An_older_video_slots_bonus_opens_the_mini_game_of_its_machines_folder_and_plays_it_to_its_win(int machine, bool restored = false)
         {
             using var host = new MiniGameHost();
@@ -403,12 +404,13 @@ namespace Machines.Tests
             await using var server = await GameServer.StartAsync(0, machine);
             var configuration = server.Configuration(machine);
             // (30's three characters' prizes, three picks, each told by its prize; 35's collect of one item, revealed a third time)
-            (configuration.BonusPicks, configuration.BonusPrizes, configuration.BonusAmountPerPick) = (3, 3, true);
+            (configuration.BonusPicks, configuration.BonusPrizes, configuration.BonusAmountPerPick) = (3, machine == 23 ? 4 : 3, true);
             if (machine == 35)
                 configuration.BonusCollectItems = new List<int> { 0 };
             // (its server names the bonus's end CLOSED, as the smart games read it)
             configuration.BonusFinishedState = "CLOSED";
-            configuration.BonusPicksRestored = restored;
+            // (23's new game told by its start's icons, none as no pick was made)
+            configuration.BonusPicksRestored = restored || machine == 23;
             // (no free spins: a random scatter's would hold the bonus, not what this checks)
             configuration.ScattersForFreeSpins = int.MaxValue;
             // The machine's package holds the slot's scenes and its mini game's round (three items), its config the common one.
@@ -418,11 +420,18 @@ namespace Machines.Tests
             var files = new Dictionary<string, string>
             {
                 ["loading/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}",
-                [round + "scene.object"] = SmartMiniGameTests.Scene(Enumerable.Range(0, 3).Select(item => SmartMiniGameTests.Object(round, "button", $"item{item}", "item"))
+                // (23's four items, an amount behind each: its safes' values, as its end tells them)
+                [round + "scene.object"] = SmartMiniGameTests.Scene(Enumerable.Range(0, configuration.BonusPrizes).Select(item => SmartMiniGameTests.Object(round, "button", $"item{item}", "item"))
                     .Concat(Enumerable.Range(0, 3).Select(prize => SmartMiniGameTests.Object(round, "text", $"prize{prize}")))
                     .Concat(machine == 35 ? symbols.Where(symbol => symbol != "Wild").Select(symbol => SmartMiniGameTests.Object(round, "sceneObject", symbol + "_ph0"))
-                        .Append(SmartMiniGameTests.Object(round, "sceneObject", "border", "border")) : []).ToArray()),
-                [round + "item.json"] = SmartMiniGameTests.StateMachine("static"),
+                        .Append(SmartMiniGameTests.Object(round, "sceneObject", "border", "border")) : [])
+                    // (23's safes, their values' texts and its robber)
+                    .Concat(machine == 23 ? Enumerable.Range(0, 4).SelectMany(safe => new[] { SmartMiniGameTests.Object(round, "sceneObject", $"safe_{safe}", "safe"), Text($"safe_{safe}_text") })
+                        .Append(SmartMiniGameTests.Object(round, "sceneObject", "robber", "robber")) : []).ToArray()),
+                [round + "safe.json"] = SmartMiniGameTests.StateMachine("light", "light_end"),
+                // (its robber's loop: only its anim plays an action, as its static and empty ones, sharing it, would end it again as they are left)
+                [round + "robber.json"] = SmartMiniGameTests.StateMachine("anim", "static", "empty").Replace("\"onEnter\": \"wait\", ", "").Replace("\"anim\": {", "\"anim\": {\"onEnter\": \"wait\", "),
+                [round + "item.json"] = SmartMiniGameTests.StateMachine(Enumerable.Range(0, 4).Select(safe => $"dim_{safe}").Prepend("static").ToArray()),
                 [round + "border.json"] = SmartMiniGameTests.StateMachine("default", "item0", "item1", "item2"),
                 [round + "actions.json"] = SmartMiniGameTests.Actions,
                 // (its intro, over the round, with its play button)
@@ -431,7 +440,10 @@ namespace Machines.Tests
                 ["bonus/intro/actions.json"] = SmartMiniGameTests.Actions,
                 // (its picks' executor: a pick's step, the game's last its dynamic actions; its win popup)
                 ["bonus/round1/configStates.xml"] = "<root>" + string.Concat(new[] { "Selection", "Bump" }.Select(step => $"<linkedState Name=\"{step}\"><paralleldata><data type=\"EmptyAction\" duration=\"50\"/></paralleldata></linkedState>"))
-                    + (machine == 35 ? "<linkedState Name=\"Final\"><paralleldata><data type=\"DynamicAction\" name=\"DimIcons\"/></paralleldata></linkedState>"
+                    + (machine == 23 ? string.Concat(new[] { "SelectionRun", "SelectionRunFinished" }.Select(step => $"<linkedState Name=\"{step}\">"
+                        + string.Concat(new[] { "ActionItemSelectionPlay", "ActionItemRun" }.Concat(step == "SelectionRun" ? [] : ["ActionFinishedPlay"])
+                            .Select(action => $"<paralleldata><data type=\"DynamicAction\" name=\"{action}\"/></paralleldata>")) + "</linkedState>"))
+                    : machine == 35 ? "<linkedState Name=\"Final\"><paralleldata><data type=\"DynamicAction\" name=\"DimIcons\"/></paralleldata></linkedState>"
                         : "<linkedState Name=\"SelectionFinished\"><paralleldata><data type=\"DynamicAction\" name=\"LastSelectAction\"/></paralleldata>"
                         + "<paralleldata><data type=\"DynamicAction\" name=\"PlayFinishSound\"/></paralleldata></linkedState>") + "</root>",
                 ["bonus/win/scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object("bonus/win/", "button", "back.button"), Text("totalwin.text")),
@@ -461,13 +473,14 @@ namespace Machines.Tests
             }
             VideoSlotPluginTests.WritePackages(host, server, machine, files, new Dictionary<string, string>
             {
-                ["bonus/config.xml"] = "<bonus><round><item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/>"
+                ["bonus/config.xml"] = $"<bonus><round><item name=\"ItemsCount\" value=\"{configuration.BonusPrizes}\"/><item name=\"ItemPattern\" value=\"item{{0}}\"/>"
                     + "<item name=\"PicksAvailable\" value=\"3\"/><item name=\"PrizeTextPattern\" value=\"prize{0}\"/></round></bonus>"
             }, placeholders: new[] { "scatter.placeholder" });
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
 
-            var slot = machine == 35 ? typeof(ZALVETIA.Machines.VideoSlot.Slot35.VideoSlot.VideoSlot35) : typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot30);
+            var slot = machine == 35 ? typeof(ZALVETIA.Machines.VideoSlot.Slot35.VideoSlot.VideoSlot35)
+                : machine == 23 ? typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot23) : typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot30);
             var (bonusHost, aggregator, paid, container) = Hosted(host, new GameService(server.Url, () => new HttpClient()), builder =>
             {
                 builder.RegisterType(slot).ExternallyOwned();
