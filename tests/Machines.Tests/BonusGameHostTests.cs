@@ -396,6 +396,7 @@ namespace Machines.Tests
         [InlineData(35)] // MiniGameWild70s: each pick reveals the answer's symbol (the stand-in's one item, a wild, counted in every prize), its third ends it
         [InlineData(30, true)] // left under way after its second character's pick: its restore popup's play opens it, its prizes RESTORE_ICONS, that pick replayed, then the rest picked
         [InlineData(35, true)] // left under way after its first pick: its restore popup's play opens it, that pick's symbol replayed (RESTORE_ICONS, RESTORE_CHOISES), then the rest picked
+        [InlineData(28)] // MiniGame28's tower: each pick's row of cells the answer's values (none a fall here), three rows a round, the seventh climbed its jackpot
         [InlineData(23)] // MiniGame23's safes: each pick reveals the safe whose value (the four prizes, sorted) is the answer's amount, the server's last opens its safe
         public async Task An_older_video_slots_bonus_opens_the_mini_game_of_its_machines_folder_and_plays_it_to_its_win(int machine, bool restored = false)
         {
@@ -404,7 +405,7 @@ namespace Machines.Tests
             await using var server = await GameServer.StartAsync(0, machine);
             var configuration = server.Configuration(machine);
             // (30's three characters' prizes, three picks, each told by its prize; 35's collect of one item, revealed a third time)
-            (configuration.BonusPicks, configuration.BonusPrizes, configuration.BonusAmountPerPick) = (3, machine == 23 ? 4 : 3, true);
+            (configuration.BonusPicks, configuration.BonusPrizes, configuration.BonusAmountPerPick) = (machine == 28 ? 7 : 3, machine switch { 23 => 4, 28 => 8, _ => 3 }, true);
             if (machine == 35)
                 configuration.BonusCollectItems = new List<int> { 0 };
             // (its server names the bonus's end CLOSED, as the smart games read it)
@@ -449,6 +450,22 @@ namespace Machines.Tests
                 ["bonus/win/scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object("bonus/win/", "button", "back.button"), Text("totalwin.text")),
                 ["bonus/win/actions.json"] = SmartMiniGameTests.Actions,
             };
+            // (28's tower: its three rows of five cells, its eight floors' prizes, its rounds and its jackpot's scene; its steps, the executor's)
+            if (machine == 28)
+            {
+                static string Holding(string parent, IEnumerable<string> children) => parent[..^1] + $", \"children\": [{string.Join(", ", children)}]}}";
+                files[round + "scene.object"] = SmartMiniGameTests.Scene(Enumerable.Range(0, 3).Select(row => Holding(SmartMiniGameTests.Object(round, "sceneObject", $"line{row}", "line"),
+                        Enumerable.Range(0, 5).Select(cell => SmartMiniGameTests.Object(round, "button", $"item{cell}", "item"))))
+                    .Concat(Enumerable.Range(1, 8).Select(floor => Holding(SmartMiniGameTests.Object(round, "sceneObject", $"floor{floor}_result"), [Text($"floor{floor}_text")])))
+                    .Append(SmartMiniGameTests.Object(round, "sceneObject", "rounds", "rounds")).Append(SmartMiniGameTests.Object(round, "sceneObject", "dollarsl_placeholder")).ToArray());
+                files[round + "line.json"] = SmartMiniGameTests.StateMachine("show");
+                files[round + "rounds.json"] = SmartMiniGameTests.StateMachine("round1", "round2", "round3");
+                files[round + "item.json"] = SmartMiniGameTests.StateMachine("win", "lose", "win_dim", "lose_dim");
+                files[round + "scene2.object"] = SmartMiniGameTests.Scene();
+                files["bonus/round1/configStates.xml"] = "<root>" + string.Concat(new[] { ("StartGame", "helicopterAction"), ("GotoItemWin", "ItemSelectedAction"), ("GotoNextRow", "blockMoveAction"),
+                    ("GotoNextLevel", "helicopterAction"), ("GotoJackpot", "showJackPotScene") }.Select(step => $"<linkedState Name=\"{step.Item1}\"><paralleldata><data type=\"EmptyAction\" duration=\"50\"/></paralleldata>"
+                    + $"<paralleldata><data type=\"DynamicAction\" name=\"{step.Item2}\"/></paralleldata></linkedState>")) + "</root>";
+            }
             // (35's slot's executor, which its random wilds' flip, not played here, reads; its stacked wild, over a reel the random reels fill with wilds)
             if (machine == 35)
             {
@@ -473,14 +490,17 @@ namespace Machines.Tests
             }
             VideoSlotPluginTests.WritePackages(host, server, machine, files, new Dictionary<string, string>
             {
-                ["bonus/config.xml"] = $"<bonus><round><item name=\"ItemsCount\" value=\"{configuration.BonusPrizes}\"/><item name=\"ItemPattern\" value=\"item{{0}}\"/>"
-                    + "<item name=\"PicksAvailable\" value=\"3\"/><item name=\"PrizeTextPattern\" value=\"prize{0}\"/></round></bonus>"
+                ["bonus/config.xml"] = $"<bonus><round><item name=\"ItemsCount\" value=\"{(machine == 28 ? 15 : configuration.BonusPrizes)}\"/><item name=\"ItemPattern\" value=\"item{{0}}\"/>"
+                    + "<item name=\"PicksAvailable\" value=\"3\"/><item name=\"PrizeTextPattern\" value=\"prize{0}\"/>"
+                    // (28's executor's parameters: a pick's won or lost, its cells' states (won, fallen, and dimmed so), a row's, a level's and its jackpot's climb)
+                    + (machine == 28 ? string.Concat(Enumerable.Range(0, 6).Select(context => "<ExecutorParameters>" + (context == 2 ? "<state win=\"win\" extraLose=\"lose\" winDim=\"win_dim\" loseDim=\"lose_dim\"/>" : "") + "</ExecutorParameters>")) : "")
+                    + "</round></bonus>"
             }, placeholders: new[] { "scatter.placeholder" });
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
 
             var slot = machine == 35 ? typeof(ZALVETIA.Machines.VideoSlot.Slot35.VideoSlot.VideoSlot35)
-                : machine == 23 ? typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot23) : typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot30);
+                : machine == 23 ? typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot23) : machine == 28 ? typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot28) : typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot30);
             var (bonusHost, aggregator, paid, container) = Hosted(host, new GameService(server.Url, () => new HttpClient()), builder =>
             {
                 builder.RegisterType(slot).ExternallyOwned();
@@ -519,7 +539,15 @@ namespace Machines.Tests
                 host.RunUntil(() => scene.FindById<SceneObject>("item0").IsTouchable || host.LoggedErrors.Count > 0, "the restore's replay ends");
                 Assert.False(scene.FindById<SceneObject>("item1")?.IsTouchable ?? false);
             }
-            foreach (var item in restored ? new[] { 0, 2 } : new[] { 0, 1, 2 })
+            // (28's climb: a round's picks each a cell of the row above the last, the next one its cells dimmed as it ends, by the round a cell
+            // further right, the one before it picked in the round before)
+            foreach (var (row, cell) in machine == 28 ? Enumerable.Range(0, 7).Select(pick => (pick % 3, 1 + pick / 3)) : [])
+            {
+                var line = scene.FindById<SceneObject>($"line{row}");
+                SmartMiniGameTests.Tap(host, line, $"item{cell}");
+                host.RunUntil(() => line.FindById<SceneObject>($"item{cell - 1}").StateMachine.GetActiveStates().FirstOrDefault()?.Id == "win_dim" || host.LoggedErrors.Count > 0, "its row's climb ends");
+            }
+            foreach (var item in restored ? new[] { 0, 2 } : machine == 28 ? [] : new[] { 0, 1, 2 })
                 SmartMiniGameTests.Tap(host, scene, $"item{item}");
             host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("totalwin.text") != null || host.LoggedErrors.Count > 0, "the win is shown");
             Assert.Empty(host.LoggedErrors);
