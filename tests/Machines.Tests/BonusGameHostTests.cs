@@ -397,6 +397,7 @@ namespace Machines.Tests
         [InlineData(30, true)] // left under way after its second character's pick: its restore popup's play opens it, its prizes RESTORE_ICONS, that pick replayed, then the rest picked
         [InlineData(35, true)] // left under way after its first pick: its restore popup's play opens it, that pick's symbol replayed (RESTORE_ICONS, RESTORE_CHOISES), then the rest picked
         [InlineData(28)] // MiniGame28's tower: each pick's row of cells the answer's values (none a fall here), three rows a round, the seventh climbed its jackpot
+        [InlineData(23, true)] // left under way after its second item's pick: restored, its safes RESTORE_ICONS, that pick replayed on the safe of its amount, then the rest picked
         [InlineData(23)] // MiniGame23's safes: each pick reveals the safe whose value (the four prizes, sorted) is the answer's amount, the server's last opens its safe
         public async Task An_older_video_slots_bonus_opens_the_mini_game_of_its_machines_folder_and_plays_it_to_its_win(int machine, bool restored = false)
         {
