@@ -719,6 +719,75 @@ namespace Machines.Tests
             Assert.Empty(host.LoggedErrors);
         }
 
+        /// <summary>
+        /// 33's bonus opens MiniGame33's jewels (on 018's fluent engine): the hero picked, each of its four levels' jewels (the answer's
+        /// values, one a jewel, none a fake here) revealed, its beast hidden and its gate opened, the hero run on to the next, then the idols, whose
+        /// rain ends it on its win popup, the win paid once as its back button closes it, the host taking it away.
+        /// </summary>
+        [Fact]
+        public void The_jewels_bonus_plays_its_hero_its_four_levels_and_its_idols_to_its_win()
+        {
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            const string Round = "bonus/round1/";
+            static string Jewels(string pattern, string machine) => string.Join(", ", Enumerable.Range(0, 6).Select(item => SmartMiniGameTests.Object(Round, "button", string.Format(pattern, item), machine)));
+            // (its sounds: a tenth of a second of silence, a WAV whose bytes are all below 128)
+            var sound = "RIFF" + (char)116 + "\0\0\0WAVEfmt " + (char)16 + "\0\0\0" + (char)1 + "\0" + (char)1 + "\0@\u001f\0\0@\u001f\0\0" + (char)1 + "\0" + (char)8 + "\0data" + (char)80 + "\0\0\0" + new string('\0', 80);
+            var files = new[] { "select a charachter", "item_big_win_01", "bonus_congrats_pop_up", "bonus_game_music_loop_1", "bonus_game_music_loop_final_stage", "bonus_game_over_pop_up_loop_sound",
+                "bonus_game_welcome", "bonus_gorilla_attacking", "bonus_item_lose", "bonus_item_win_2", "special-item win", "bonus_man_with_wheep", "bonus_moving_door", "bonus_snake_attack",
+                "bonus_snakego_back", "bonus_tiger_go_back" }.ToDictionary(name => $"bonus/{name}.ogg", _ => sound);
+            files["loading/scene.object"] = SmartMiniGameTests.Scene();
+            // (its heroes' choice; its underworld: its texts, the items' animation, its beasts, gates and shadows, each level's jewels and
+            // their places, its idols; its heroes and rain, added over it)
+            files["bonus/round0/scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object("bonus/round0/", "button", "item_0", "hero"), SmartMiniGameTests.Object("bonus/round0/", "button", "item_1", "hero"));
+            files["bonus/round0/actions.json"] = SmartMiniGameTests.Actions;
+            files["bonus/round0/hero.json"] = SmartMiniGameTests.StateMachine("up");
+            files[Round + "scene.object"] = SmartMiniGameTests.Scene(new[] { Text("total_win"), Text("level_info_1"), Text("level_info_2"), SmartMiniGameTests.Object(Round, "sceneObject", "item_anim", "anim") }
+                .Concat(new[] { "tiger", "snake", "spider", "gorilla" }.Concat(Enumerable.Range(0, 4).Select(gate => $"gate_{gate}")).Select(beast => SmartMiniGameTests.Object(Round, "sceneObject", beast, "beast")))
+                .Concat(Enumerable.Range(1, 4).Select(shadow => SmartMiniGameTests.Object(Round, "sceneObject", $"shadow_{shadow}", "shadow")))
+                .Concat(new[] { "green", "blue", "purple", "red" }.SelectMany(color => new[] { Jewels($"Item_{color}_{{0}}", "jewel"), Jewels($"Item_{color}_place_{{0}}", "jewel").Replace("button", "sceneObject") }))
+                .Append(Jewels("totem_{0}", "jewel")).ToArray());
+            files[Round + "heros"] = "{" + string.Join(", ", new[] { "man_main", "girl_main" }.Select(hero => $"\"{hero}\": " + SmartMiniGameTests.Object(Round, "sceneObject", hero, "hero"))) + "}";
+            files[Round + "rain"] = "{\"rain\": " + SmartMiniGameTests.Object(Round, "sceneObject", "rain", "rain") + "}";
+            files[Round + "anim.json"] = SmartMiniGameTests.StateMachine("run", "default");
+            files[Round + "beast.json"] = SmartMiniGameTests.StateMachine("hide", "attack", "default");
+            files[Round + "shadow.json"] = SmartMiniGameTests.StateMachine("open");
+            files[Round + "jewel.json"] = SmartMiniGameTests.StateMachine(new[] { "val", "gold", "collect" }.SelectMany(state => new[] { state, state + "_selected" }).Append("up").ToArray());
+            files[Round + "hero.json"] = SmartMiniGameTests.StateMachine(Enumerable.Range(1, 4).Select(round => $"round{round}_run_in").Concat(Enumerable.Range(2, 3).Select(round => $"round{round}_run_out")).Append("default").ToArray());
+            files[Round + "rain.json"] = SmartMiniGameTests.StateMachine("win", "default");
+            files[Round + "actions.json"] = SmartMiniGameTests.Actions;
+            files["bonus/win/scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object("bonus/win/", "button", "back.button"), Text("totalwin.text"));
+            files["bonus/win/actions.json"] = SmartMiniGameTests.Actions;
+            host.WritePackage(33, files);
+            host.WritePackage("game33_common", new Dictionary<string, string> { ["bonus/config.xml"] = "<bonus><round1/></bonus>" });
+            // (its hero's pick, then a pick of each level's six jewels (a prize each of the six picks), then of the idols: the last one's answer its end)
+            host.OpenBonusAsync(33, picks: 6).Wait();
+            host.Server.Configuration(33).BonusFinishedState = "CLOSED";
+            var balance = host.Server.Balance;
+            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
+            host.Game.Render();
+
+            var (bonusHost, aggregator, paid, container) = Hosted(host, register: builder => builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() }));
+            using var _ = container;
+            host.OnGameThread(() => aggregator.SendMessage(new SlotEvents.OnBonus(new ReelsEngine.Awaiter<bool>(true), new MinigameStartParams { SubGameId = 33 })));
+            host.RunUntil(() => bonusHost.MiniGame is ZALVETIA.Machines.Minigame.MiniGame33.MiniGame33 && host.Game.HasComponent(bonusHost.MiniGame.Scene) || host.LoggedErrors.Count > 0, "the bonus opens the jewels");
+            Assert.Empty(host.LoggedErrors);
+            var scene = (SceneObject)bonusHost.MiniGame.Scene;
+            SmartMiniGameTests.Tap(host, scene, "item_1");
+            foreach (var jewel in new[] { "Item_green_0", "Item_blue_1", "Item_purple_2", "Item_red_0", "totem_1" })
+                SmartMiniGameTests.Tap(host, scene, jewel);
+            host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("totalwin.text") != null || host.LoggedErrors.Count > 0, "the win is shown");
+            Assert.Empty(host.LoggedErrors);
+            var won = host.Server.Balance - balance;
+            Assert.True(won > 0);
+            Assert.Equal(won.ToString("N0"), scene.FindById<BitmapTextSceneObject>("totalwin.text").TextRenderer.Text);
+            SmartMiniGameTests.Tap(host, scene, "back.button");
+            host.RunUntil(() => bonusHost.MiniGame == null, "the game closes");
+            Assert.False(host.Game.HasComponent(scene));
+            Assert.Equal(new[] { won }, paid);
+            Assert.Empty(host.LoggedErrors);
+        }
+
         [Fact]
         public void The_photo_games_reveal_ends_with_the_game_when_the_player_leaves_during_it()
         {
