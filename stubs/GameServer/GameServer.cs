@@ -1128,6 +1128,13 @@ namespace StandIns
                         (answer["bonusLevel"], answer["userSelection"], answer["levelAmount"]) = (state.BonusPicksMade.Count, last.Choice, state.BonusValues[last.Prize]);
                     }
 
+                    if (configuration.BonusRowsRestored && (action == "Start" || action == "Play") && state.BonusPicksMade.Count > 0)
+                    {
+                        // (28's tower: each row climbed its cells, each row's picks, one a row here, and the game restored)
+                        answer["additionalValues"] = new JObject { ["KEYPOSITION"] = new JArray(state.BonusPicksMade.Select(_ => new JArray(state.BonusValues))),
+                            ["RESTORE_ICONS"] = new JArray(state.BonusPicksMade.Select(pick => new JArray(pick.Choice))), ["IS_BONUS_GAME_RESTORED"] = true };
+                    }
+
                     if (action == "Play" && configuration.BonusKeyPick > 0)
                     {
                         // A restore of a game with a key's second round (25's) tells the picks made before: the first round's prizes and

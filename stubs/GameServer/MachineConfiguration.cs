@@ -765,6 +765,10 @@ namespace StandIns
         /// items, their prizes as values and additionalIcons, their count as bonusRound, as 56's and 45's); with none made, no icons (23's new game).</summary>
         public bool BonusPicksRestored;
 
+        /// <summary>Whether a Start (or Play) of a bonus with picks made tells them as 28's tower's restore reads them: a row climbed a pick, its cells
+        /// the bonus's prizes (KEYPOSITION), its picks the pick's item (RESTORE_ICONS), and IS_BONUS_GAME_RESTORED.</summary>
+        public bool BonusRowsRestored;
+
         /// <summary>Whether a restore (Play) tells the levels played, a pick each (58's): their wins as icons, their values as savedDataByLevels, their picks as userChoices;
         /// the game's win is paid as it ends (a restore's balance without it, as the game pays it whole).</summary>
         public bool BonusLevelsRestored;

@@ -396,6 +396,7 @@ namespace Machines.Tests
         [InlineData(35)] // MiniGameWild70s: each pick reveals the answer's symbol (the stand-in's one item, a wild, counted in every prize), its third ends it
         [InlineData(30, true)] // left under way after its second character's pick: its restore popup's play opens it, its prizes RESTORE_ICONS, that pick replayed, then the rest picked
         [InlineData(35, true)] // left under way after its first pick: its restore popup's play opens it, that pick's symbol replayed (RESTORE_ICONS, RESTORE_CHOISES), then the rest picked
+        [InlineData(28, true)] // left under way after its first row's pick: restored, its rows climbed KEYPOSITION, their picks RESTORE_ICONS, that pick replayed, then the rest climbed
         [InlineData(28)] // MiniGame28's tower: each pick's row of cells the answer's values (none a fall here), three rows a round, the seventh climbed its jackpot
         [InlineData(23, true)] // left under way after its second item's pick: restored, its safes RESTORE_ICONS, that pick replayed on the safe of its amount, then the rest picked
         [InlineData(23)] // MiniGame23's safes: each pick reveals the safe whose value (the four prizes, sorted) is the answer's amount, the server's last opens its safe
@@ -412,7 +413,9 @@ namespace Machines.Tests
             // (its server names the bonus's end CLOSED, as the smart games read it)
             configuration.BonusFinishedState = "CLOSED";
             // (23's new game told by its start's icons, none as no pick was made)
-            configuration.BonusPicksRestored = restored || machine == 23;
+            configuration.BonusPicksRestored = restored && machine != 28 || machine == 23;
+            // (28's: the rows climbed, each its cells and picks)
+            configuration.BonusRowsRestored = restored && machine == 28;
             // (no free spins: a random scatter's would hold the bonus, not what this checks)
             configuration.ScattersForFreeSpins = int.MaxValue;
             // The machine's package holds the slot's scenes and its mini game's round (three items), its config the common one.
@@ -464,8 +467,8 @@ namespace Machines.Tests
                 files[round + "item.json"] = SmartMiniGameTests.StateMachine("win", "lose", "win_dim", "lose_dim");
                 files[round + "scene2.object"] = SmartMiniGameTests.Scene();
                 files["bonus/round1/configStates.xml"] = "<root>" + string.Concat(new[] { ("StartGame", "helicopterAction"), ("GotoItemWin", "ItemSelectedAction"), ("GotoNextRow", "blockMoveAction"),
-                    ("GotoNextLevel", "helicopterAction"), ("GotoJackpot", "showJackPotScene") }.Select(step => $"<linkedState Name=\"{step.Item1}\"><paralleldata><data type=\"EmptyAction\" duration=\"50\"/></paralleldata>"
-                    + $"<paralleldata><data type=\"DynamicAction\" name=\"{step.Item2}\"/></paralleldata></linkedState>")) + "</root>";
+                    ("GotoNextLevel", "helicopterAction"), ("GotoJackpot", "showJackPotScene"), ("RecoveryInit", null) }.Select(step => $"<linkedState Name=\"{step.Item1}\"><paralleldata><data type=\"EmptyAction\" duration=\"50\"/></paralleldata>"
+                    + (step.Item2 == null ? "" : $"<paralleldata><data type=\"DynamicAction\" name=\"{step.Item2}\"/></paralleldata>") + "</linkedState>")) + "</root>";
             }
             // (35's slot's executor, which its random wilds' flip, not played here, reads; its stacked wild, over a reel the random reels fill with wilds)
             if (machine == 35)
@@ -494,7 +497,7 @@ namespace Machines.Tests
                 ["bonus/config.xml"] = $"<bonus><round><item name=\"ItemsCount\" value=\"{(machine == 28 ? 15 : configuration.BonusPrizes)}\"/><item name=\"ItemPattern\" value=\"item{{0}}\"/>"
                     + "<item name=\"PicksAvailable\" value=\"3\"/><item name=\"PrizeTextPattern\" value=\"prize{0}\"/>"
                     // (28's executor's parameters: a pick's won or lost, its cells' states (won, fallen, and dimmed so), a row's, a level's and its jackpot's climb)
-                    + (machine == 28 ? string.Concat(Enumerable.Range(0, 6).Select(context => "<ExecutorParameters>" + (context == 2 ? "<state win=\"win\" extraLose=\"lose\" winDim=\"win_dim\" loseDim=\"lose_dim\"/>" : "") + "</ExecutorParameters>")) : "")
+                    + (machine == 28 ? string.Concat(Enumerable.Range(0, 7).Select(context => "<ExecutorParameters>" + (context == 2 ? "<state win=\"win\" extraLose=\"lose\" winDim=\"win_dim\" loseDim=\"lose_dim\"/>" : "") + "</ExecutorParameters>")) : "")
                     + "</round></bonus>"
             }, placeholders: new[] { "scatter.placeholder" });
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
@@ -534,6 +537,12 @@ namespace Machines.Tests
                 SmartMiniGameTests.Tap(host, scene, "playBtn");
                 balance = server.Balance;
             }
+            else if (machine == 28)
+            {
+                // (28's first row's pick replayed, its other cells dimmed as its climb ends)
+                host.RunUntil(() => scene.FindById<SceneObject>("line0").FindById<SceneObject>("item0").StateMachine.GetActiveStates().FirstOrDefault()?.Id == "win_dim"
+                    || host.LoggedErrors.Count > 0, "the restore's replay ends");
+            }
             else
             {
                 // (the pick replayed stays its character's, locked, as the others open; 35's gives its place to its symbol's icon)
@@ -542,13 +551,13 @@ namespace Machines.Tests
             }
             // (28's climb: a round's picks each a cell of the row above the last, the next one its cells dimmed as it ends, by the round a cell
             // further right, the one before it picked in the round before)
-            foreach (var (row, cell) in machine == 28 ? Enumerable.Range(0, 7).Select(pick => (pick % 3, 1 + pick / 3)) : [])
+            foreach (var (row, cell) in machine == 28 ? Enumerable.Range(0, 7).Select(pick => (pick % 3, 1 + pick / 3)).Skip(restored ? 1 : 0) : [])
             {
                 var line = scene.FindById<SceneObject>($"line{row}");
                 SmartMiniGameTests.Tap(host, line, $"item{cell}");
                 host.RunUntil(() => line.FindById<SceneObject>($"item{cell - 1}").StateMachine.GetActiveStates().FirstOrDefault()?.Id == "win_dim" || host.LoggedErrors.Count > 0, "its row's climb ends");
             }
-            foreach (var item in restored ? new[] { 0, 2 } : machine == 28 ? [] : new[] { 0, 1, 2 })
+            foreach (var item in machine == 28 ? [] : restored ? new[] { 0, 2 } : new[] { 0, 1, 2 })
                 SmartMiniGameTests.Tap(host, scene, $"item{item}");
             host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("totalwin.text") != null || host.LoggedErrors.Count > 0, "the win is shown");
             Assert.Empty(host.LoggedErrors);

@@ -127,6 +127,11 @@ namespace Slots.Common.API.Model.Machine
 
         private static T ConvertValue<T>(object value)
         {
+            // (A list read untyped, as 28's rows and 33's picks are, holds plain items: they cast its numbers to ints.)
+            if (value is JArray && typeof(T).IsAssignableFrom(typeof(List<object>)))
+            {
+                value = Plain(value);
+            }
             if (value is T typed)
             {
                 return typed;
