@@ -1135,6 +1135,14 @@ namespace StandIns
                             ["RESTORE_ICONS"] = new JArray(state.BonusPicksMade.Select(pick => new JArray(pick.Choice))), ["IS_BONUS_GAME_RESTORED"] = true };
                     }
 
+                    if (configuration.BonusJewelsRestored && (action == "Start" || action == "Play") && state.BonusPicksMade.Count > 0)
+                    {
+                        // (33's jewels: its hero its first pick's item, each level after it its prizes and its pick, and the game restored)
+                        var levels = state.BonusPicksMade.Skip(1).ToList();
+                        answer["additionalValues"] = new JObject { ["ITEM_COLOR"] = state.BonusPicksMade[0].Choice, ["RESTORE_ICONS"] = new JArray(levels.Select(_ => new JArray(state.BonusValues))),
+                            ["RESTORE_CHOISES"] = new JArray(levels.Select(pick => new JArray(pick.Choice))), ["IS_BONUS_GAME_RESTORED"] = true };
+                    }
+
                     if (action == "Play" && configuration.BonusKeyPick > 0)
                     {
                         // A restore of a game with a key's second round (25's) tells the picks made before: the first round's prizes and

@@ -605,7 +605,7 @@ namespace StandIns
         /// <summary>The prizes a bonus game holds (at least three, and one for each pick).</summary>
         public int BonusPrizes = 3;
 
-        /// <summary>Whether the bonus's prizes are each a different one (up to ten: 9's thimbles, each prize a colour of its cups).</summary>
+        /// <summary>Whether the bonus's prizes are each a different one (up to ten: 9's thimbles, each prize a colour of its cups; 23's safes, each pick's safe the one of its value).</summary>
         public bool BonusPrizesDistinct;
 
         /// <summary>Whether a pick's answer tells its own prize as its amount, not the bonus's win so far (30's characters, each found by its prize).</summary>
@@ -768,6 +768,10 @@ namespace StandIns
         /// <summary>Whether a Start (or Play) of a bonus with picks made tells them as 28's tower's restore reads them: a row climbed a pick, its cells
         /// the bonus's prizes (KEYPOSITION), its picks the pick's item (RESTORE_ICONS), and IS_BONUS_GAME_RESTORED.</summary>
         public bool BonusRowsRestored;
+
+        /// <summary>Whether a Start (or Play) of a bonus with picks made tells them as 33's jewels' restore reads them: the first pick's item its hero
+        /// (ITEM_COLOR), each later pick a level, its prizes (RESTORE_ICONS) and its item (RESTORE_CHOISES), and IS_BONUS_GAME_RESTORED.</summary>
+        public bool BonusJewelsRestored;
 
         /// <summary>Whether a restore (Play) tells the levels played, a pick each (58's): their wins as icons, their values as savedDataByLevels, their picks as userChoices;
         /// the game's win is paid as it ends (a restore's balance without it, as the game pays it whole).</summary>

@@ -412,6 +412,8 @@ namespace Machines.Tests
                 configuration.BonusCollectItems = new List<int> { 0 };
             // (its server names the bonus's end CLOSED, as the smart games read it)
             configuration.BonusFinishedState = "CLOSED";
+            // (23's safes each of a prize of its own, as its picks find theirs by it: of two equal, the second's hit would light the first, not end the game)
+            configuration.BonusPrizesDistinct = machine == 23;
             // (23's new game told by its start's icons, none as no pick was made)
             configuration.BonusPicksRestored = restored && machine != 28 || machine == 23;
             // (28's: the rows climbed, each its cells and picks)
@@ -733,8 +735,10 @@ namespace Machines.Tests
         /// values, one a jewel, none a fake here) revealed, its beast hidden and its gate opened, the hero run on to the next, then the idols, whose
         /// rain ends it on its win popup, the win paid once as its back button closes it, the host taking it away.
         /// </summary>
-        [Fact]
-        public void The_jewels_bonus_plays_its_hero_its_four_levels_and_its_idols_to_its_win()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)] // left under way after its first level's pick: restored, its hero (ITEM_COLOR) and that level (RESTORE_ICONS, RESTORE_CHOISES) replayed, then the rest picked
+        public void The_jewels_bonus_plays_its_hero_its_four_levels_and_its_idols_to_its_win(bool restored)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -771,19 +775,23 @@ namespace Machines.Tests
             host.WritePackage("game33_common", new Dictionary<string, string> { ["bonus/config.xml"] = "<bonus><round1/></bonus>" });
             // (its hero's pick, then a pick of each level's six jewels (a prize each of the six picks), then of the idols: the last one's answer its end)
             host.OpenBonusAsync(33, picks: 6).Wait();
-            host.Server.Configuration(33).BonusFinishedState = "CLOSED";
+            (host.Server.Configuration(33).BonusFinishedState, host.Server.Configuration(33).BonusJewelsRestored) = ("CLOSED", restored);
             var balance = host.Server.Balance;
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
 
             var (bonusHost, aggregator, paid, container) = Hosted(host, register: builder => builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() }));
             using var _ = container;
-            host.OnGameThread(() => aggregator.SendMessage(new SlotEvents.OnBonus(new ReelsEngine.Awaiter<bool>(true), new MinigameStartParams { SubGameId = 33 })));
+            // (the boy, 1, and the first level's first jewel picked before the player left)
+            foreach (var pick in restored ? new[] { 1, 0 } : [])
+                host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(pick, 33).Wait();
+            host.OnGameThread(() => aggregator.SendMessage(new SlotEvents.OnBonus(new ReelsEngine.Awaiter<bool>(true), new MinigameStartParams { SubGameId = 33, IsRestored = restored })));
             host.RunUntil(() => bonusHost.MiniGame is ZALVETIA.Machines.Minigame.MiniGame33.MiniGame33 && host.Game.HasComponent(bonusHost.MiniGame.Scene) || host.LoggedErrors.Count > 0, "the bonus opens the jewels");
             Assert.Empty(host.LoggedErrors);
             var scene = (SceneObject)bonusHost.MiniGame.Scene;
-            SmartMiniGameTests.Tap(host, scene, "item_1");
-            foreach (var jewel in new[] { "Item_green_0", "Item_blue_1", "Item_purple_2", "Item_red_0", "totem_1" })
+            if (!restored)
+                SmartMiniGameTests.Tap(host, scene, "item_1");
+            foreach (var jewel in new[] { "Item_green_0", "Item_blue_1", "Item_purple_2", "Item_red_0", "totem_1" }.Skip(restored ? 1 : 0))
                 SmartMiniGameTests.Tap(host, scene, jewel);
             host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("totalwin.text") != null || host.LoggedErrors.Count > 0, "the win is shown");
             Assert.Empty(host.LoggedErrors);
