@@ -420,7 +420,7 @@ namespace Machines.Tests
             configuration.BonusRowsRestored = restored && machine == 28;
             // (no free spins: a random scatter's would hold the bonus, not what this checks)
             configuration.ScattersForFreeSpins = int.MaxValue;
-            // The machine's package holds the slot's scenes and its mini game's round (three items), its config the common one.
+            // The machine's package holds the slot's scenes and its mini game's round (three items; 23's four, 28's three rows of five), its config the common one.
             var round = "bonus/round/";
             // (35's border, its symbols' particles' targets, their icons, dimmed icons and particles)
             var symbols = new[] { "Bump", "Wild", "Pease", "Smile", "Star", "Lips" };
