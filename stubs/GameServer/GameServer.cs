@@ -1094,10 +1094,10 @@ namespace StandIns
                         answer["userChoices"] = new JArray(state.BonusRoundPicks.Select(pick => pick.Choice));
                     }
 
-                    // (None made: none told, as 23's start reads a new game, its intro shown.)
-                    if (configuration.BonusPicksRestored && (action == "Start" || action == "Play") && state.BonusPicksMade.Count == 0)
+                    // (None made: none told, as 23's start reads a new game, its intro shown; a lobby of rooms tells its rooms' picks, as 45's start reads them.)
+                    if (configuration.BonusPicksRestored && (action == "Start" || action == "Play") && state.BonusPicksMade.Count == 0 && !state.BonusRooms)
                         answer["icons"] = null;
-                    else if (configuration.BonusPicksRestored && (action == "Start" || action == "Play"))
+                    else if (configuration.BonusPicksRestored && (action == "Start" || action == "Play") && state.BonusPicksMade.Count > 0)
                     {
                         answer["icons"] = new JArray(state.BonusPicksMade.Select(pick => pick.Prize));
                         answer["values"] = new JArray(state.BonusRoundPicks.Select(pick => pick.Prize));

@@ -762,7 +762,7 @@ namespace StandIns
         /// (with BonusAmountPerPick, the bonus's prizes as RESTORE_ICONS and IS_BONUS_GAME_RESTORED, as 30's restore reads them; a collect game's, BonusCollectItems,
         /// its items drawn as RESTORE_ICONS and the picks as RESTORE_CHOISES, as 35's; where it opened in a room, BonusRoomPicks, the room picked as userSelection,
         /// USER_CHOISE_IN_NEW_LEWEL and NUMBER_OF_ROOM, the rooms' picks as RESTORE_ICONS and FAILS, and as icons until the room's first pick, then those picks'
-        /// items, their prizes as values and additionalIcons, their count as bonusRound, as 56's and 45's); with none made, no icons (23's new game).</summary>
+        /// items, their prizes as values and additionalIcons, their count as bonusRound, as 56's and 45's); with none made, no icons (23's new game), a lobby of rooms its rooms' picks.</summary>
         public bool BonusPicksRestored;
 
         /// <summary>Whether a Start (or Play) of a bonus with picks made tells them as 28's tower's restore reads them: a row climbed a pick, its cells
