@@ -49,7 +49,7 @@
 // the classic routes' view (the machines' route providers turn it reel by reel); the payload's keys are "lineIndex:win"
 // (the line's id as the classic routes number it, 0 for the scatters) and its positions
 // "line,reel" (the icon's row and reel); the scatters that give free spins are in
-// FreeSpinTrigger; WayCountsInfo (start and spin) tells each reel's icons count (all its rows, as the
+// FreeSpinTrigger (a payload that holds nothing left out, null); WayCountsInfo (start and spin) tells each reel's icons count (all its rows, as the
 // megaways machines read their reels' heights). ReSpins is the re-spins' counter as the machines read it,
 // {Counters: [{Id, CurrentAmount, TotalAmount}]} (those left and won), from the spin that gives them to the last one;
 // null otherwise. A request's GUID sent again gets the same answer and plays nothing.
@@ -759,9 +759,11 @@ namespace StandIns
         private JObject MaasSpinAnswer(MachineConfiguration configuration, JObject spin, MachineState state, JToken awardZone, bool free)
         {
             var reels = spin["viewReels"][0].Count();
-            JObject Payload(bool scatters) => new JObject(spin["winLines"].Where(line => ((int)line["lineId"] == 0) == scatters)
+            // (A payload that holds nothing is left out, null.)
+            JObject Payload(bool scatters) => spin["winLines"].Any(line => ((int)line["lineId"] == 0) == scatters)
+                ? new JObject(spin["winLines"].Where(line => ((int)line["lineId"] == 0) == scatters)
                 .Select(line => new JProperty($"{line["lineId"]}:{line["winAmount"]}",
-                    new JArray(line["icons"].Select(icon => $"{(int)icon / reels},{(int)icon % reels}")))));
+                    new JArray(line["icons"].Select(icon => $"{(int)icon / reels},{(int)icon % reels}"))))) : null;
             var win = (long)spin["winAmount"];
             var answer = new JObject
             {

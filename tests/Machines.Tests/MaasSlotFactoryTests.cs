@@ -755,7 +755,8 @@ namespace Machines.Tests
         [InlineData(false)]
         [InlineData(true)]
         [InlineData(false, true)]
-        public async Task Slot417_built_by_its_builder_through_the_factory_starts_and_spins(bool extraReSpins, bool cash = false)
+        [InlineData(false, false, true)]
+        public async Task Slot417_built_by_its_builder_through_the_factory_starts_and_spins(bool extraReSpins, bool cash = false, bool fast = false)
         {
             const int slot417 = 417;
             using var host = CheckedHost();
@@ -763,7 +764,7 @@ namespace Machines.Tests
             var configuration = server.Configuration(slot417);
             configuration.ScattersForFreeSpins = int.MaxValue;
             // Its reels all scatters: some land in the award zone, the others out of it.
-            configuration.Reels = configuration.Reels.ConvertAll(strip => strip.ConvertAll(_ => configuration.ScatterIcon));
+            configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(_ => fast && reel >= 3 ? 11 : configuration.ScatterIcon)).ToList();
             // (Cash: its cash icon, 15, two and a half bets, invented, the start tells.)
             configuration.AwardZoneCashIcons = cash ? new Dictionary<int, int> { [15] = 250 } : new Dictionary<int, int>();
             ILifetimeScope machineScope = null;
@@ -778,6 +779,8 @@ namespace Machines.Tests
                     new Slots.Common.Scene.Components.ComponentManager(host.Game), host.Game));
                 builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
                     machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+                if (fast)
+                    builder.RegisterInstance(new FastSpinFeature()).As<Slots.Common.FeatureChecker.IFeaturesChecker>();
             }, files: new Dictionary<string, string>(Slot417Files())
             {
                 // Its re-spins' background and popups (the single structure's), its footer's splash, its award zone's sounds of collected extra re-spins.
@@ -796,10 +799,19 @@ namespace Machines.Tests
             // A spin's answer is split over its engines, one a cell of the view: each cell's engine stops on its icon; the
             // machine is idle again, the server's balance less the bet and plus the win.
             var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
+            // Fast: the player's fast spins on (the feature on), reels 3 and 4 coins (11); the answer names no scatter (none gives free
+            // spins) nor coin: its view dims them all (110, 111).
+            if (fast)
+                machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.FastSpin.Provider.FastSpinDataProvider>().SetFastSpinEnabled(true);
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
                 && machine.GetStop().CurrentResponse != start.SpinResponse && engines.All(engine => engine.GetStopedIconIndex(0, 0) >= 0), "the spin ends");
             var spin = machine.GetStop().CurrentResponse;
+            if (fast)
+            {
+                Assert.Equal(Enumerable.Range(0, 15).Select(cell => cell % 5 >= 3 ? 111 : 110), engines.Take(15).Select(engine => engine.GetStopedIconIndex(0, 0)));
+                return;
+            }
             // The answer's award zone (the stand-in's: a square of 2 drawn on the field): its after-stop worker leaves the scatters
             // in it lit and dims those out of it (their dimmed ids, 100 on).
             var zone = machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.AwardZone.Providers.AwardZoneDataProvider>().GetSpinAwardZone();
