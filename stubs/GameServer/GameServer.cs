@@ -1026,7 +1026,7 @@ namespace StandIns
                     }
 
                     var values = rooms ?? state.BonusValues;
-                    var finished = (state.BonusPicksLeft <= 0 || configuration.BonusFailItems > 0 && action != "Start" && action != "Play" && levelAmount == 0) && !state.BonusSecondRound;
+                    var finished = (state.BonusPicksLeft <= 0 || configuration.BonusFailItems > 0 && action != "Start" && action != "Play" && levelAmount == 0 && rooms == null) && !state.BonusSecondRound;
                     answer = new JObject
                     {
                         ["userSelection"] = selection,
@@ -1058,6 +1058,8 @@ namespace StandIns
                         ["jackpot"] = state.BonusJackpot,
                         ["bonusState"] = finished ? configuration.BonusFinishedState : configuration.BonusPlayingState
                     };
+                    if (configuration.BonusPickValueTold && action != "Start" && action != "Play" && rooms == null)
+                        answer["values"] = new JArray(levelAmount);
                     if (configuration.BonusCoinTable)
                     {
                         answer["bonusPrizeMessages"] = new JArray(values.Select((v, i) => new JObject { ["id"] = i, ["type"] = "CoinRef", ["CoinsPrize"] = v / Math.Max(1, TotalBet(state)) }));
@@ -1106,7 +1108,7 @@ namespace StandIns
                             answer["additionalValues"] = new JObject { ["RESTORE_ICONS"] = new JArray(state.BonusValues), ["IS_BONUS_GAME_RESTORED"] = true };
                         // (Where it opened in a room: the room picked as its selection, USER_CHOISE_IN_NEW_LEWEL and NUMBER_OF_ROOM, the rooms' picks as
                         // RESTORE_ICONS and FAILS, and as its icons until the room's first pick, then those picks' items; their prizes as values and
-                        // additionalIcons, their count as bonusRound: 56's and 45's restores.)
+                        // additionalIcons, their count as bonusRound: 56's and 45's restores; the game restored, as the older smart games' base reads it: 34's.)
                         if (state.RoomPicks != null)
                         {
                             var made = state.BonusRoundPicks.Skip(1).ToList();
@@ -1117,7 +1119,7 @@ namespace StandIns
                             answer["additionalValues"] = new JObject
                             {
                                 ["USER_CHOISE_IN_NEW_LEWEL"] = state.BonusPicksMade[0].Choice, ["RESTORE_ICONS"] = new JArray(state.RoomPicks),
-                                ["NUMBER_OF_ROOM"] = state.BonusPicksMade[0].Choice, ["FAILS"] = new JArray(state.RoomPicks)
+                                ["NUMBER_OF_ROOM"] = state.BonusPicksMade[0].Choice, ["FAILS"] = new JArray(state.RoomPicks), ["IS_BONUS_GAME_RESTORED"] = true
                             };
                         }
                     }

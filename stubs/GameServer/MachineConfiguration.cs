@@ -579,8 +579,12 @@ namespace StandIns
         /// </summary>
         public int BonusExtraPickItems;
 
-        /// <summary>Where not 0, that many other items hold nothing (a fail, 0), and the first picked ends the game (97's jars, invented).</summary>
+        /// <summary>Where not 0, that many other items hold nothing (a fail, 0), and the first picked ends the game (97's jars, invented; in a
+        /// game of rooms, BonusRoomPicks, the room's items: 34's cats, the room's one fail).</summary>
         public int BonusFailItems;
+
+        /// <summary>Whether a pick's answer tells the pick's own prize as its values (34's cats read values[0] so, a win where above 0, as their restore replays each pick).</summary>
+        public bool BonusPickValueTold;
 
         /// <summary>
         /// Where given, each of the bonus's items holds a kind, drawn of these as its prizes are (107's ingredients; invented): the

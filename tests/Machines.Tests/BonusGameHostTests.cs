@@ -855,7 +855,10 @@ namespace Machines.Tests
         [InlineData(16, "button", 0)] // the first room: each throw of its dice (its button) wins its paytable's entry of their faces' sum
         [InlineData(16, "item", 2)] // the last room: each pick of a place, then its button, spins its paytable's wheel to the answer's prize
         [InlineData(31, "item")] // no lobby: past its intro, one round whose picks (its first the lobby's tap) climb its ladder's steps, the last step won showing its winner's scene
-        public void An_older_bonus_plays_its_lobby_and_the_picked_rooms_round_to_its_win(int machine, string pick, int room = 1)
+        [InlineData(34, "item", 1, true)] // the cats' first pick a fail (each item one, the stand-in's BonusFailItems), the room's one allowed: its mouse flies, the game ends winning nothing
+        [InlineData(34, "item", 1, false, true)] // left under way after its room and first cat: restored with no lobby, that cat replayed (its FAILS at NUMBER_OF_ROOM), then the rest picked
+        [InlineData(34, "item", 1, true, true)] // so restored, a cat that won replayed, the others fails: the next pick the room's one fail, its mouse flown to its place, the game's end
+        public void An_older_bonus_plays_its_lobby_and_the_picked_rooms_round_to_its_win(int machine, string pick, int room = 1, bool lost = false, bool restored = false)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -870,6 +873,7 @@ namespace Machines.Tests
             // (16's start tells no prizes, its room's pick the room's; its first and last rooms' button throws two dice, the room's prizes one a sum)
             (configuration.BonusRevealedAtEnd, configuration.BonusRoomEndsOnItsPicks, configuration.BonusRoomPrizesOnItsPick) = (machine is 19 or 16, machine is 40 or 32 or 16, machine == 16);
             configuration.BonusRoomDice = machine == 16 && room != 1 ? 2 : 0;
+            (configuration.BonusFailItems, configuration.BonusPicksRestored, configuration.BonusPickValueTold) = (lost ? restored ? 2 : 3 : 0, restored, lost);
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
             var balance = host.Server.Balance;
@@ -877,7 +881,15 @@ namespace Machines.Tests
             var (bonusHost, aggregator, paid, container) = Hosted(host);
             using var _ = container;
 
-            host.OnGameThread(() => aggregator.SendMessage(new SlotEvents.OnBonus(new ReelsEngine.Awaiter<bool>(true), new MinigameStartParams { SubGameId = machine })));
+            // (a restored bonus: its room and its first item (one that wins) picked before the player left)
+            var earlier = -1;
+            if (restored)
+            {
+                host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(room, machine).Wait();
+                earlier = host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start).Result.zIcons.FindIndex(prize => prize.value > 0);
+                host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(earlier, machine).Wait();
+            }
+            host.OnGameThread(() => aggregator.SendMessage(new SlotEvents.OnBonus(new ReelsEngine.Awaiter<bool>(true), new MinigameStartParams { SubGameId = machine, IsRestored = restored })));
             host.RunUntil(() => bonusHost.MiniGame?.GetType().Name == $"MiniGame{machine}" && host.Game.HasComponent(bonusHost.MiniGame.Scene) || host.LoggedErrors.Count > 0,
                 "the bonus opens the machine's mini game");
             Assert.Empty(host.LoggedErrors);
@@ -885,9 +897,11 @@ namespace Machines.Tests
             // (31's intro popup first: its play button)
             if (machine == 31)
                 SmartMiniGameTests.Tap(host, scene, "playBtn");
-            SmartMiniGameTests.Tap(host, scene, $"item{room}");
+            if (!restored)
+                SmartMiniGameTests.Tap(host, scene, $"item{room}");
             // The room's picks, each once it can be touched (40's presents as they fall), until the win shows.
             Evtero.Scene.V2.Widgets.Button target = null;
+            var picked = new List<string>();
             // (16's room takes its next pick once all its items are back up, each touchable as its own flip ends: one tapped before the
             // others are up leaves them touchable as that pick goes, and its last pick's answer finds them so)
             bool Next() => (target = scene.FindByType<Evtero.Scene.V2.Widgets.Button>().FirstOrDefault(button => button.Id.StartsWith(pick) && button.Visible
@@ -906,19 +920,24 @@ namespace Machines.Tests
                     target = scene.FindById<Evtero.Scene.V2.Widgets.Button>("button0");
                 }
                 var (before, state) = (host.Server.Balance, State(target));
+                picked.Add(target.Id);
                 SmartMiniGameTests.Tap(host, (SceneObject)target.Parent, target.Id);
                 // (paid, and its answer heard: the picked item plays it, where it has states)
-                host.RunUntil(() => host.Server.Balance > before && (target.StateMachine == null || State(target) != state) || host.LoggedErrors.Count > 0, target.Id + " is paid");
+                host.RunUntil(() => (lost || host.Server.Balance > before) && (target.StateMachine == null || State(target) != state) || host.LoggedErrors.Count > 0, target.Id + " is paid");
                 Assert.Empty(host.LoggedErrors);
             }
             host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("totalwin.text") != null || host.LoggedErrors.Count > 0, "the win is shown");
             Assert.Empty(host.LoggedErrors);
+            // (34's fails: each cat picked lost, those not picked dimmed as fails; its restore: the cat picked before won, replayed)
+            if (lost || restored)
+                Assert.Equal(Enumerable.Range(0, 3).Select(item => item == earlier ? "win" : ((picked.Contains($"item{item}") ? "" : "dim_") + (lost ? "lose" : "win")).Replace("dim_win", "dim")),
+                    Enumerable.Range(0, 3).Select(item => State(scene.FindByType<SceneObject>().Last(found => found.Id == $"item{item}"))));
             var won = host.Server.Balance - balance;
-            Assert.True(won > 0);
+            Assert.True(won > 0 != (lost && !restored));
             Assert.Equal(won.ToString("N0"), scene.FindById<BitmapTextSceneObject>("totalwin.text").TextRenderer.Text);
             SmartMiniGameTests.Tap(host, scene, "back.button");
             host.RunUntil(() => bonusHost.MiniGame == null, "the game closes");
-            Assert.Equal(new[] { won }, paid);
+            Assert.Equal(won == 0 ? new long[0] : new[] { won }, paid);
             Assert.Empty(host.LoggedErrors);
         }
 
@@ -986,11 +1005,14 @@ namespace Machines.Tests
                 files["bonus/round0/fake.json"] = SmartMiniGameTests.StateMachine("win", "lose");
                 files["bonus/round0/actions.json"] = SmartMiniGameTests.Actions;
                 const string Cats = "bonus/round1/";
-                files[Cats + "scene.object"] = SmartMiniGameTests.Scene(Items(Cats).Append(Text("totalwin_txt")).Append(SmartMiniGameTests.Object(Cats, "sceneObject", "mouse")).ToArray());
-                files[Cats + "item.json"] = SmartMiniGameTests.StateMachine("up", "win", "dim", "dim_lose");
+                // (its mouse, flying from a failed cat's placeholder to the fails' placeholder of the room's one fail)
+                files[Cats + "scene.object"] = SmartMiniGameTests.Scene(Items(Cats).Append(Text("totalwin_txt")).Concat(new[] { "mouse", "m1_0" }.Concat(Enumerable.Range(0, 3)
+                    .Select(item => $"item{item}_placeholder")).Select(id => SmartMiniGameTests.Object(Cats, "sceneObject", id))).ToArray());
+                files[Cats + "item.json"] = SmartMiniGameTests.StateMachine("up", "win", "lose", "dim", "dim_lose");
                 files[Cats + "actions.json"] = SmartMiniGameTests.Actions;
-                // (its executor: a win's item goes to its win state)
-                files[Cats + "configStates.xml"] = "<root><linkedState Name=\"Win\"><paralleldata><data eventId=\"{1}\" elementId=\"{0}\"/></paralleldata></linkedState></root>";
+                // (its executor: a win's item goes to its win state, a fail's to its lose state)
+                files[Cats + "configStates.xml"] = "<root><linkedState Name=\"Win\"><paralleldata><data eventId=\"{1}\" elementId=\"{0}\"/></paralleldata></linkedState>"
+                    + "<linkedState Name=\"Lose\"><paralleldata><data eventId=\"{1}\" elementId=\"{0}\"/></paralleldata><paralleldata><data type=\"DynamicAction\" name=\"flying_mouse\"/></paralleldata></linkedState></root>";
                 return (files, "<bonus>" + Lobby.Replace("intro>", "round0>") + "<round1><item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/>"
                     + "<ExecutorParameters stateContainer=\"Win\"><p win=\"item{0}\"/><p win=\"win\"/><p/><p/></ExecutorParameters>"
                     + "<ExecutorParameters stateContainer=\"Lose\"><p lose=\"item{0}\"/><p lose=\"lose\"/><p lose=\"m{0}\"/></ExecutorParameters></round1></bonus>");

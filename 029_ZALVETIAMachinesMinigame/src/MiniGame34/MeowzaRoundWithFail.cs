@@ -52,7 +52,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame34
         private SceneObject mouse;
         /// <summary>
         /// Number of fails allowed in the chosen room. It stays 0 when SetCorrectFailState returns
-        /// early.
+        /// early (a fresh start whose icons do not reach the room picked).
         /// </summary>
         private int failCount;
 
@@ -86,8 +86,9 @@ namespace ZALVETIA.Machines.Minigame.MiniGame34
         private void SetCorrectFailState(BonusLevelResponse response, MinigameStartParams startParams)
         {
             // I have not tested this in restore code flow, so I put this checks to be more secure
-            if (response.icons == null ||
-                response.icons.Count <= response.userSelection)
+            // (they guard the fresh start's icons[userSelection]: a restore's icons are the picks made, its room in its additional values)
+            if (!startParams.IsRestored && (response.icons == null ||
+                response.icons.Count <= response.userSelection))
             {
                 return;
             }
