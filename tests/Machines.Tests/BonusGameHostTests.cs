@@ -858,6 +858,7 @@ namespace Machines.Tests
         [InlineData(34, "item", 1, true)] // the cats' first pick a fail (each item one, the stand-in's BonusFailItems), the room's one allowed: its mouse flies, the game ends winning nothing
         [InlineData(34, "item", 1, false, true)] // left under way after its room and first cat: restored with no lobby, that cat replayed (its FAILS at NUMBER_OF_ROOM), then the rest picked
         [InlineData(34, "item", 1, true, true)] // so restored, a cat that won replayed, the others fails: the next pick the room's one fail, its mouse flown to its place, the game's end
+        [InlineData(31, "item", 1, true)] // its first pick a miss (each item one, the server's end on it): a girl jailed as its star flies, the ladder not climbed, the game ends winning nothing
         public void An_older_bonus_plays_its_lobby_and_the_picked_rooms_round_to_its_win(int machine, string pick, int room = 1, bool lost = false, bool restored = false)
         {
             using var host = new MiniGameHost();
@@ -907,7 +908,8 @@ namespace Machines.Tests
             bool Next() => (target = scene.FindByType<Evtero.Scene.V2.Widgets.Button>().FirstOrDefault(button => button.Id.StartsWith(pick) && button.Visible
                 && button.IsTouchable && button != scene.FindById<SceneObject>($"item{room}") && (machine != 16 || button.Parent.Children.OfType<Evtero.Scene.V2.Widgets.Button>().All(item => item.IsTouchable || !item.Id.StartsWith(pick))))) != null;
             static string State(SceneObject item) => item.StateMachine?.GetActiveStates().FirstOrDefault()?.Id;
-            while (scene.FindById<SceneObject>("back.button") == null)
+            // (31's lost: its first pick, the lobby's tap, a miss that ends it)
+            while (scene.FindById<SceneObject>("back.button") == null && !(machine == 31 && lost))
             {
                 host.RunUntil(() => Next() || scene.FindById<SceneObject>("back.button") != null || host.LoggedErrors.Count > 0, "a pick can be made or the win shows");
                 Assert.Empty(host.LoggedErrors);
@@ -929,7 +931,9 @@ namespace Machines.Tests
             host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("totalwin.text") != null || host.LoggedErrors.Count > 0, "the win is shown");
             Assert.Empty(host.LoggedErrors);
             // (34's fails: each cat picked lost, those not picked dimmed as fails; its restore: the cat picked before won, replayed)
-            if (lost || restored)
+            if (machine == 31 && lost)
+                Assert.Equal("girl1", State(scene.FindById<SceneObject>("girls")));
+            else if (lost || restored)
                 Assert.Equal(Enumerable.Range(0, 3).Select(item => item == earlier ? "win" : ((picked.Contains($"item{item}") ? "" : "dim_") + (lost ? "lose" : "win")).Replace("dim_win", "dim")),
                     Enumerable.Range(0, 3).Select(item => State(scene.FindByType<SceneObject>().Last(found => found.Id == $"item{item}"))));
             var won = host.Server.Balance - balance;
@@ -1091,7 +1095,8 @@ namespace Machines.Tests
                 files[Bandits + "girls.json"] = SmartMiniGameTests.StateMachine("girl1", "girl2", "girl3");
                 files[Bandits + "actions.json"] = SmartMiniGameTests.Actions;
                 files[Bandits + "coinsScene.object"] = SmartMiniGameTests.Scene();
-                files[Bandits + "configStates.xml"] = "<root><linkedState Name=\"Win\"><paralleldata><data eventId=\"{3}\" elementId=\"{0}\"/><data eventId=\"{3}\" elementId=\"{2}\"/></paralleldata></linkedState></root>";
+                files[Bandits + "configStates.xml"] = "<root><linkedState Name=\"Win\"><paralleldata><data eventId=\"{3}\" elementId=\"{0}\"/><data eventId=\"{3}\" elementId=\"{2}\"/></paralleldata></linkedState>"
+                    + "<linkedState Name=\"Lose\"><paralleldata><data eventId=\"{1}\" elementId=\"girls\"/></paralleldata><paralleldata><data type=\"DynamicAction\" name=\"flying_star\"/></paralleldata></linkedState></root>";
                 return (files, "<bonus><round1><item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/>"
                     + "<ExecutorParameters stateContainer=\"Win\"><p win=\"item{0}\"/><p/><p win=\"stepItem{0}\"/><p win=\"win\"/></ExecutorParameters>"
                     + "<ExecutorParameters stateContainer=\"Lose\"><p/><p lose=\"girl{0}\"/></ExecutorParameters><ExecutorParameters stateContainer=\"Start\"/></round1></bonus>");
