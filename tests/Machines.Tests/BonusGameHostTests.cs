@@ -858,6 +858,7 @@ namespace Machines.Tests
         [InlineData(34, "item", 1, true)] // the cats' first pick a fail (each item one, the stand-in's BonusFailItems), the room's one allowed: its mouse flies, the game ends winning nothing
         [InlineData(34, "item", 1, false, true)] // left under way after its room and first cat: restored with no lobby, that cat replayed (its FAILS at NUMBER_OF_ROOM), then the rest picked
         [InlineData(34, "item", 1, true, true)] // so restored, a cat that won replayed, the others fails: the next pick the room's one fail, its mouse flown to its place, the game's end
+        [InlineData(40, "btn", 1, false, true)] // left under way after its room and a present: restored on its round's own scene, no lobby, its presents left falling, picked to its end
         [InlineData(31, "item", 1, true)] // its first pick a miss (each item one, the server's end on it): a girl jailed as its star flies, the ladder not climbed, the game ends winning nothing
         public void An_older_bonus_plays_its_lobby_and_the_picked_rooms_round_to_its_win(int machine, string pick, int room = 1, bool lost = false, bool restored = false)
         {
@@ -882,11 +883,12 @@ namespace Machines.Tests
             var (bonusHost, aggregator, paid, container) = Hosted(host);
             using var _ = container;
 
-            // (a restored bonus: its room and its first item (one that wins) picked before the player left)
+            // (a restored bonus: its room (one of the most picks) and its first item (one that wins) picked before the player left)
             var earlier = -1;
             if (restored)
             {
-                host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(room, machine).Wait();
+                var rooms = host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start).Result.values;
+                host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(rooms.IndexOf(rooms.Max()), machine).Wait();
                 earlier = host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start).Result.zIcons.FindIndex(prize => prize.value > 0);
                 host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(earlier, machine).Wait();
             }
@@ -933,7 +935,7 @@ namespace Machines.Tests
             // (34's fails: each cat picked lost, those not picked dimmed as fails; its restore: the cat picked before won, replayed)
             if (machine == 31 && lost)
                 Assert.Equal("girl1", State(scene.FindById<SceneObject>("girls")));
-            else if (lost || restored)
+            else if (machine == 34 && (lost || restored))
                 Assert.Equal(Enumerable.Range(0, 3).Select(item => item == earlier ? "win" : ((picked.Contains($"item{item}") ? "" : "dim_") + (lost ? "lose" : "win")).Replace("dim_win", "dim")),
                     Enumerable.Range(0, 3).Select(item => State(scene.FindByType<SceneObject>().Last(found => found.Id == $"item{item}"))));
             var won = host.Server.Balance - balance;
@@ -1115,6 +1117,8 @@ namespace Machines.Tests
             }
             files[Round + "scene.object"] = SmartMiniGameTests.Scene(Items(Round).Append(Text("gifts_text")).Append(Text("win.text")).ToArray());
             files[Round + "item.json"] = SmartMiniGameTests.StateMachine("picked", "other");
+            // (its restore's own scene, with no lobby)
+            files[Round + "scene_recovery.object"] = SmartMiniGameTests.Scene(Text("gifts_text"), Text("win.text"));
             files[Round + "present.object"] = Root("falling", SmartMiniGameTests.Object(Round, "button", "btn"), SmartMiniGameTests.Object(Round, "sceneObject", "present_box", "present"));
             files[Round + "present.json"] = SmartMiniGameTests.StateMachine(Enumerable.Range(0, 6).Select(present => "present_" + present).Append("default").ToArray());
             files[Round + "falling.json"] = SmartMiniGameTests.StateMachine("fall");
