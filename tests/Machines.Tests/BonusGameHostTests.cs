@@ -859,8 +859,9 @@ namespace Machines.Tests
         [InlineData(34, "item", 1, false, true)] // left under way after its room and first cat: restored with no lobby, that cat replayed (its FAILS at NUMBER_OF_ROOM), then the rest picked
         [InlineData(34, "item", 1, true, true)] // so restored, a cat that won replayed, the others fails: the next pick the room's one fail, its mouse flown to its place, the game's end
         [InlineData(40, "btn", 1, false, true)] // left under way after its room and a present: restored on its round's own scene, no lobby, its presents left falling, picked to its end
+        [InlineData(40, "btn", 1, false, true, 0)] // left under way after its room alone: restored in its lobby, that room's pick replayed, its presents falling, picked to its end
         [InlineData(31, "item", 1, true)] // its first pick a miss (each item one, the server's end on it): a girl jailed as its star flies, the ladder not climbed, the game ends winning nothing
-        public void An_older_bonus_plays_its_lobby_and_the_picked_rooms_round_to_its_win(int machine, string pick, int room = 1, bool lost = false, bool restored = false)
+        public void An_older_bonus_plays_its_lobby_and_the_picked_rooms_round_to_its_win(int machine, string pick, int room = 1, bool lost = false, bool restored = false, int made = 1)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -883,14 +884,15 @@ namespace Machines.Tests
             var (bonusHost, aggregator, paid, container) = Hosted(host);
             using var _ = container;
 
-            // (a restored bonus: its room (one of the most picks) and its first item (one that wins) picked before the player left)
+            // (a restored bonus: its room (one of the most picks) and its first item (one that wins), where made, picked before the player left)
             var earlier = -1;
             if (restored)
             {
                 var rooms = host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start).Result.values;
                 host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(rooms.IndexOf(rooms.Max()), machine).Wait();
-                earlier = host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start).Result.zIcons.FindIndex(prize => prize.value > 0);
-                host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(earlier, machine).Wait();
+                earlier = made == 0 ? -1 : host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start).Result.zIcons.FindIndex(prize => prize.value > 0);
+                if (made > 0)
+                    host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(earlier, machine).Wait();
             }
             host.OnGameThread(() => aggregator.SendMessage(new SlotEvents.OnBonus(new ReelsEngine.Awaiter<bool>(true), new MinigameStartParams { SubGameId = machine, IsRestored = restored })));
             host.RunUntil(() => bonusHost.MiniGame?.GetType().Name == $"MiniGame{machine}" && host.Game.HasComponent(bonusHost.MiniGame.Scene) || host.LoggedErrors.Count > 0,
@@ -1126,7 +1128,8 @@ namespace Machines.Tests
             files[Round + "result.json"] = SmartMiniGameTests.StateMachine("anim", "static");
             files["bonus/round1/configStates.xml"] = "<root><linkedState Name=\"GotoNextRound\"><paralleldata><data eventId=\"{0}\" elementId=\"{1}\"/></paralleldata>"
                 + "<paralleldata><data type=\"DynamicAction\" name=\"CreateRound\"/></paralleldata></linkedState></root>";
-            return (files, "<bonus>" + Lobby + "<round><item name=\"WinPattern\" value=\"win.text\"/></round></bonus>");
+            // (its lobby's restore reads the room picked under the name its config gives: invented)
+            return (files, "<bonus>" + Lobby.Replace("<win>", "<item name=\"ItemSelectionPattern\" value=\"USER_CHOISE_IN_NEW_LEWEL\"/><win>") + "<round><item name=\"WinPattern\" value=\"win.text\"/></round></bonus>");
         }
 
         /// <summary>

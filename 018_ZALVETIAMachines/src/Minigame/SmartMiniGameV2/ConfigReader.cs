@@ -139,8 +139,10 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
                             break;
                         default:
                             // Names not listed here go to the type-specific data objects. Each of
-                            // them ignores names it does not know.
+                            // them ignores names it does not know (a lobby's, its ItemSelectionPattern).
                             ProcessConfigItem(element.Attribute("name"), element.Attribute("value"));
+                            if (ConfigReaderType == ConfigReaderType.RoundLobby)
+                                DataLobbyRounds.InitParametor(element);
                             break;
                     }
                 }
@@ -233,7 +235,7 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
         private void ProcessConfigItem(string key, string value)
         {
             // Default and RoundLobby readers create no data object here, so their extra item keys
-            // are dropped.
+            // are dropped here (a lobby's reach its lobby data in Init).
             switch (ConfigReaderType)
             {
                 case ConfigReaderType.RoundWithFail:
