@@ -72,6 +72,8 @@ namespace Machines.Tests
                 // (its arena's steps, its first won showing)
                 ["bonus/pick.object"] = "button item_0\nbutton item_1\nbutton item_2\ncontrol step won",
                 ["bonus/win.object"] = "button collect",
+                // (its wilds' objects, which a line won with a wild, as the restored spin's may show at the start, looks up)
+                ["slot/wild.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"control icon_{icon} wild0 wild1 wild2 cycle")),
             };
             // The program's machines' module registers the mini games with the game and the services they take.
             BonusGameHost bonusHost = null;
