@@ -922,7 +922,7 @@ namespace StandIns
                         state.BonusRooms = configuration.BonusRoomPicks > 0 && (scatters == 0 || state.BonusGameWon);
                         if (state.BonusRooms)
                         {
-                            state.BonusValues = Enumerable.Range(0, configuration.BonusPrizes).Select(_ => (long)_random.Next(1, configuration.BonusRoomPicks + 1)).ToList();
+                            state.BonusValues = Enumerable.Range(0, configuration.BonusPrizes).Select(_ => (long)(configuration.BonusRoomPicksExact ? configuration.BonusRoomPicks : _random.Next(1, configuration.BonusRoomPicks + 1))).ToList();
                         }
 
                         state.BonusAmount = 0;

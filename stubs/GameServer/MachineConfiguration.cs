@@ -799,6 +799,9 @@ namespace StandIns
         /// </summary>
         public int BonusRoomPicks;
 
+        /// <summary>Whether each room's picks are BonusRoomPicks exactly (40's restored row, which leaves a room with a pick to play).</summary>
+        public bool BonusRoomPicksExact;
+
         /// <summary>Whether a room's picks end the game, no last room's pick after them (40's presents).</summary>
         public bool BonusRoomEndsOnItsPicks;
 

@@ -878,6 +878,8 @@ namespace Machines.Tests
             // (16's start tells no prizes, its room's pick the room's; its first and last rooms' button throws two dice, the room's prizes one a sum)
             (configuration.BonusRevealedAtEnd, configuration.BonusRoomEndsOnItsPicks, configuration.BonusRoomPrizesOnItsPick) = (machine is 19 or 16, machine is 40 or 32 or 16, machine == 16);
             configuration.BonusRoomDice = machine == 16 && room != 1 ? 2 : 0;
+            // (40's room left with a present to play after one: its two picks each room's, not drawn)
+            configuration.BonusRoomPicksExact = machine == 40 && restored && made > 0;
             (configuration.BonusFailItems, configuration.BonusPicksRestored, configuration.BonusPickValueTold) = (lost ? restored ? 2 : 3 : 0, restored, lost);
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
