@@ -293,6 +293,7 @@ namespace Machines.Tests
                     var line = parent == root ? words : words[..^1];
                     AbstractNode node = line[1] == root.Id ? root : line[0] == "button" ? new ButtonNode(game) : line[0] == "control" ? new ControlNode(game)
                         : line[0] == "text" ? new BitmapTextNode(game, null) : line[0] == "mtext" ? new MultilineBitmapTextNode(game, null) : line[0] == "render" ? new RenderStatesNode(game) : line[0] == "progress" ? new ProgressBarNode(game)
+                        : line[0] == "video" ? new VideoSpriteNode(game, null)
                         : line[0] == "sound" ? new SoundPlayerNode(game, PlaceholderSceneV2Reader.SilentSoundPlayer(game), Evtero.Scene.ComponentLifeMode.Default)
                         : new ContainerNode(game);
                     node.Id = line[1];

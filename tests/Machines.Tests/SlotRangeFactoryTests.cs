@@ -1457,7 +1457,8 @@ namespace Machines.Tests
                     + "control total_win win\ntext win_txt @total_win\ncontrol fly_object fly default\ntext win_text @fly_object\ncontrol fly_particle fly default\n"
                     + "control sounds_stars down win\ncontrol partkl_sound play\ncontrol glow_0 glow_loop\ncontrol star_glow win\ncontrol bg_sounds play default",
                     ["slot/popups/progressbar/win/scene.object"] = "text totalwin_text_shade\ntext formula_text_shade\nbutton back_button" }
-                : machine == 122 ? new Dictionary<string, string> { ["slot/scene.object"] = OwnFiles[machine]["slot/scene.object"].Replace("control prize_frame @", "control prize_frame win big_win @"),
+                : machine == 122 ? new Dictionary<string, string> { ["slot/scene.object"] = OwnFiles[machine]["slot/scene.object"].Replace("control prize_frame @", "control prize_frame win big_win @")
+                    + "\nvideo flying_bat_video @flying_bat_anim",
                     ["slot/icons.object"] = string.Join("\n", Enumerable.Range(1, 42).Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win")) }
                 // (97's panel, its bar, texts, castle and witch; its books' pick, three books, and its win popup.)
                 : machine == 97 ? new Dictionary<string, string> { ["slot/scene.object"] = OwnFiles[97]["slot/scene.object"] + "\ncontrol progress_bar_holder show lock hide\n"
@@ -1509,8 +1510,25 @@ namespace Machines.Tests
                 environment.EventAggregator.AddListener(popups);
                 var spins = 0;
                 stateMachine.MakeRequest.ParamedEntered += (_, _) => spins++;
+                // (122's bats, drawn with the slot each frame as they fly from its icons to its meter.)
+                var bats = machine == 122 ? ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(environment.GameScene, "flying_bat_holder")
+                    .Children.OfType<ZALVETIA.Machines.Slot.SlotCommon.Slot122.ReferenceObjects.Slot122ReferenceRenderObjectWithScaleAndBezierMoving>().Single() : null;
+                var flights = new HashSet<ZALVETIA.Machines.Slot.SlotCommon.Slot122.ReferenceObjects.ReferenceComplexSceneObject>();
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-                host.RunUntil(() => popups.Count > 0 || spins == 1 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the bonus shows or the spin ends in idle");
+                host.RunUntil(() =>
+                {
+                    if (bats != null)
+                    {
+                        host.OnGameThread(() =>
+                        {
+                            host.Game.RenderContext.BatchStateManager.Begin();
+                            game.Draw(host.Game.RenderContext);
+                            host.Game.RenderContext.BatchStateManager.End();
+                        });
+                        flights.UnionWith(bats.RenderedObjects);
+                    }
+                    return popups.Count > 0 || spins == 1 && stateMachine.ActiveStateIs(stateMachine.Idle.Id);
+                }, "the bonus shows or the spin ends in idle");
                 if (machine == 117)
                 {
                     Assert.Single(popups);
@@ -1545,6 +1563,11 @@ namespace Machines.Tests
                     return;
                 }
                 Assert.Equal("big_win", ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(environment.GameScene, "prize_frame").StateMachine.GetActiveStates().First().Id);
+                // Two bats an icon (its first tier), each drawn from its icon most of the way to the meter, grown from its start's size to its own.
+                Assert.Equal(2 * server.Configuration(machine).Rows, flights.Count);
+                static float Distance(Vector2D a, Vector2D b) => (float)Math.Sqrt((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y));
+                Assert.All(flights, bat => Assert.True(Distance(bat.MoveAction.Value, bat.EndPosition) < Distance(bat.StartPosition, bat.EndPosition) / 4, $"{bat.MoveAction.Value}"));
+                Assert.All(flights, bat => Assert.Equal(Vector2D.One, bat.ScaleAction.Value));
             });
         }
 
