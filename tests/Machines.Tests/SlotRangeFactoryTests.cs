@@ -1855,11 +1855,21 @@ namespace Machines.Tests
         [InlineData(50)]
         [InlineData(52)]
         [InlineData(79)]
+        [InlineData(54)] // its progress bar (its scene's, as its progressive's tests give it) off while they play, on again after them
         public async Task A_spin_that_wins_free_spins_plays_them_on_its_reels_game(int machine)
         {
             using var host = RangeHost();
-            await StartAndSpinAsync(host, machine, Builders[machine], play: (server, game, bet) =>
+            var files = machine != 54 ? null : new Dictionary<string, string>
             {
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol progress_bar_holder on off\nnode progress @progress_bar_holder\n"
+                    + "node endProgressHolder @progress_bar_holder\ncontrol Moon Show MoonJump @progress_bar_holder\ntext progressSize @progress_bar_holder\n"
+                    + "text currentProgress @progress_bar_holder\ntext prizeCoins @progress_bar_holder\ncontrol Coin anim",
+                ["slot/advance.object"] = "control root sound",
+            };
+            await StartAndSpinAsync(host, machine, Builders[machine], files == null ? null : new Feature(default, _ => { }, files, null), (server, game, bet) =>
+            {
+                var bar = machine != 54 ? null : ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(game, "progress_bar_holder");
+                string Bar() => bar?.StateMachine.GetActiveStates().First().Id;
                 var configuration = server.Configuration(machine);
                 configuration.ScattersForFreeSpins = 3;
                 configuration.FreeSpinsWon = 2;
@@ -1882,12 +1892,13 @@ namespace Machines.Tests
                 host.RunUntil(() => start != null, $"machine {machine}'s free spins start");
                 Assert.True(logic.ActiveStateIs(ReelsEngine.BaseGame.ReelsStates.StartFreeSpin));
                 Assert.Single(wins);
+                host.RunUntil(() => bar == null || Bar() == "off", "its progress bar goes off");
                 host.OnGameThread(start.Awaiter.Release);
                 host.RunUntil(() => end != null, $"machine {machine}'s free spins end");
                 Assert.Equal(new[] { logic.StartFreeSpin.Id, logic.FreeSpin.Id, logic.FreeSpin.Id, logic.EndFreeSpin.Id }, states);
                 Assert.Equal(wins.Skip(1).Sum(), end.WinAmount);
                 host.OnGameThread(end.Awaiter.Release);
-                host.RunUntil(() => logic.ActiveStateIs(ReelsEngine.BaseGame.ReelsStates.Idle), $"machine {machine}'s free spins end in its idle state");
+                host.RunUntil(() => logic.ActiveStateIs(ReelsEngine.BaseGame.ReelsStates.Idle) && (bar == null || Bar() == "on"), $"machine {machine}'s free spins end in its idle state");
                 Assert.Equal(3, wins.Count);
                 Assert.Equal(GameServer.StartingBalance - bet + wins.Sum(), server.Balance);
             });
