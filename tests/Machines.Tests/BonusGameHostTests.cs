@@ -509,20 +509,8 @@ namespace Machines.Tests
 
             var slot = machine == 35 ? typeof(ZALVETIA.Machines.VideoSlot.Slot35.VideoSlot.VideoSlot35)
                 : machine == 23 ? typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot23) : machine == 28 ? typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot28) : typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot30);
-            var (bonusHost, aggregator, paid, container) = Hosted(host, new GameService(server.Url, () => new HttpClient()), builder =>
-            {
-                builder.RegisterType(slot).ExternallyOwned();
-                builder.RegisterInstance(new UserSettings(new SmartMiniGameTests.Settings()));
-                builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() });
-            });
+            var (bonusHost, aggregator, paid, container, plugin, finished) = StartedVideoSlot(host, server, slot, machine);
             using var _ = container;
-            var plugin = (VideoSlotPlugin)container.Resolve(slot, new TypedParameter(typeof(IUiControlFactory),
-                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}"))));
-            var finished = new Finished();
-            aggregator.AddListener(finished);
-            plugin.CreateLoadingScreen();
-            host.Load(() => plugin.CreateAsync(new ContainerNode(host.Game), new Evtero.Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, aggregator), "the plug-in is made");
-            host.OnGameThread(plugin.Start);
 
             if (restored)
                 RestorePopupPlayed(host, plugin);
@@ -953,6 +941,29 @@ namespace Machines.Tests
             Assert.Empty(host.LoggedErrors);
         }
 
+        /// <summary>
+        /// An older video slot (its type, registered as the program's machines' module registers it) made and started on the host,
+        /// its bonuses played through the host; the slot's bonus-finished notices counted.
+        /// </summary>
+        private static (BonusGameHost Host, IEventAggregator Aggregator, List<long> Paid, IContainer Container, VideoSlotPlugin Plugin, Finished Finished)
+            StartedVideoSlot(MiniGameHost host, GameServer server, System.Type slot, int machine)
+        {
+            var (bonusHost, aggregator, paid, container) = Hosted(host, new GameService(server.Url, () => new HttpClient()), builder =>
+            {
+                builder.RegisterType(slot).ExternallyOwned();
+                builder.RegisterInstance(new UserSettings(new SmartMiniGameTests.Settings()));
+                builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() });
+            });
+            var plugin = (VideoSlotPlugin)container.Resolve(slot, new TypedParameter(typeof(IUiControlFactory),
+                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}"))));
+            var finished = new Finished();
+            aggregator.AddListener(finished);
+            plugin.CreateLoadingScreen();
+            host.Load(() => plugin.CreateAsync(new ContainerNode(host.Game), new Evtero.Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, aggregator), "the plug-in is made");
+            host.OnGameThread(plugin.Start);
+            return (bonusHost, aggregator, paid, container, plugin, finished);
+        }
+
         /// <summary>The program's mini games' module and the host of their bonuses, on the test's game and server (or the service given),
         /// with what the test registers beside them; what the host pays.</summary>
         private static (BonusGameHost Host, IEventAggregator Aggregator, List<long> Paid, IContainer Container) Hosted(MiniGameHost host,
@@ -1340,20 +1351,8 @@ namespace Machines.Tests
             host.Game.Render();
 
             var slot = typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot6);
-            var (bonusHost, aggregator, paid, container) = Hosted(host, new GameService(server.Url, () => new HttpClient()), builder =>
-            {
-                builder.RegisterType(slot).ExternallyOwned();
-                builder.RegisterInstance(new UserSettings(new SmartMiniGameTests.Settings()));
-                builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() });
-            });
+            var (bonusHost, aggregator, paid, container, plugin, finished) = StartedVideoSlot(host, server, slot, 6);
             using var _ = container;
-            var plugin = (VideoSlotPlugin)container.Resolve(slot, new TypedParameter(typeof(IUiControlFactory),
-                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, "game6"))));
-            var finished = new Finished();
-            aggregator.AddListener(finished);
-            plugin.CreateLoadingScreen();
-            host.Load(() => plugin.CreateAsync(new ContainerNode(host.Game), new Evtero.Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, aggregator), "the plug-in is made");
-            host.OnGameThread(plugin.Start);
 
             aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
             host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
@@ -1455,20 +1454,8 @@ namespace Machines.Tests
             host.Game.Render();
 
             var slot = typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot14);
-            var (bonusHost, aggregator, paid, container) = Hosted(host, new GameService(server.Url, () => new HttpClient()), builder =>
-            {
-                builder.RegisterType(slot).ExternallyOwned();
-                builder.RegisterInstance(new UserSettings(new SmartMiniGameTests.Settings()));
-                builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() });
-            });
+            var (bonusHost, aggregator, paid, container, plugin, finished) = StartedVideoSlot(host, server, slot, 14);
             using var _ = container;
-            var plugin = (VideoSlotPlugin)container.Resolve(slot, new TypedParameter(typeof(IUiControlFactory),
-                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, "game14"))));
-            var finished = new Finished();
-            aggregator.AddListener(finished);
-            plugin.CreateLoadingScreen();
-            host.Load(() => plugin.CreateAsync(new ContainerNode(host.Game), new Evtero.Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, aggregator), "the plug-in is made");
-            host.OnGameThread(plugin.Start);
 
             aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
             host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
