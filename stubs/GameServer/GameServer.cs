@@ -1145,6 +1145,15 @@ namespace StandIns
                             ["RESTORE_CHOISES"] = new JArray(levels.Select(pick => new JArray(pick.Choice))), ["IS_BONUS_GAME_RESTORED"] = true };
                     }
 
+                    if (configuration.BonusBurgerRestored && action == "Play" && state.BonusPicksMade.Count > 0)
+                    {
+                        // (107's burger: its picks' prizes, items and kinds in turn, a bacon pick's slices, and the win so far)
+                        answer["additionalValues"] = new JObject { ["RESTORE_ICONS"] = new JArray(state.BonusPicksMade.Select(pick => state.BonusValues[pick.Prize])),
+                            ["USER_CHOISE_IN_NEW_LEWEL"] = new JArray(state.BonusPicksMade.Select(pick => pick.Choice)),
+                            ["PRIZE_TYPES"] = new JArray(state.BonusPicksMade.Select(pick => state.BonusKinds[pick.Prize])), ["KEYS_COUNTER"] = 1 };
+                        answer["bonusWinSum"] = state.BonusAmount;
+                    }
+
                     if (action == "Play" && configuration.BonusKeyPick > 0)
                     {
                         // A restore of a game with a key's second round (25's) tells the picks made before: the first round's prizes and

@@ -777,6 +777,11 @@ namespace StandIns
         /// (ITEM_COLOR), each later pick a level, its prizes (RESTORE_ICONS) and its item (RESTORE_CHOISES), and IS_BONUS_GAME_RESTORED.</summary>
         public bool BonusJewelsRestored;
 
+        /// <summary>Whether a Play (a restore) of a bonus with picks made tells them as 107's burger's restore reads them: its picks' prizes
+        /// (RESTORE_ICONS), items (USER_CHOISE_IN_NEW_LEWEL) and kinds (PRIZE_TYPES, of BonusItemKinds) in turn, the slices of a bacon pick
+        /// (KEYS_COUNTER: one, as each pick pays its prize once) and the win so far (bonusWinSum).</summary>
+        public bool BonusBurgerRestored;
+
         /// <summary>Whether a restore (Play) tells the levels played, a pick each (58's): their wins as icons, their values as savedDataByLevels, their picks as userChoices;
         /// the game's win is paid as it ends (a restore's balance without it, as the game pays it whole).</summary>
         public bool BonusLevelsRestored;

@@ -2092,6 +2092,7 @@ namespace Machines.Tests
         [InlineData(105, 18, "NoWin,Free", true)] // restored, its first pick, extra picks, replayed in its first barrel
         [InlineData(91, 16, "WinMinigame,Lose", true)] // restored past its intro's room, its first tile, extra picks, replayed
         [InlineData(107, 25, "UpdateValue,ShowPrize")] // its burger: each pick's ingredient (the stand-in's kinds) put on the one before
+        [InlineData(107, 25, "UpdateValue,ShowPrize", true)] // restored, its first pick, a bun, put on again
         [InlineData(58, 6, "Win")] // its levels, one pick each, no intro: its last, the server's game over, opens its win popup
         [InlineData(58, 6, "Win", true)] // restored on its second level, its first replayed
         [InlineData(115, 10, "NEXT_ROUND")] // its ten items, no intro: three picks of the stand-in's coins, its end END
@@ -2105,6 +2106,7 @@ namespace Machines.Tests
         public async Task A_bonus_pick_game_that_takes_the_machines_id_plays_to_its_end(int machine, int items, string reveal, bool restored = false)
         {
             using var host = RangeHost();
+            var bun = 0;
             // (A restored bonus: its spin and first pick before the player left; the program's bonus host on the machine's events
             // before it loads.)
             async Task Played(GameServer server)
@@ -2115,6 +2117,9 @@ namespace Machines.Tests
                 if (machine == 91)
                     await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(1, machine);
                 var first = machine is 91 or 105 ? (await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start)).icons.IndexOf(-2) : 0;
+                // (107's first pick a bun, which starts its burger.)
+                if (machine == 107)
+                    first = bun = (await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start)).zIcons.First(icon => icon.type == 0).position;
                 await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(first, machine);
             }
             using var bonusHost = new BonusHost(host);
@@ -2142,6 +2147,8 @@ namespace Machines.Tests
                     + "<Execute>" + string.Concat(results.Split(',').Select(result => $"<{result}>" + (result == "WinAllValue" ? "<DynamicAction name=\"ShowUnselectedItems\"/>"
                         : "<ComponentAction elementId=\"revealed\" eventId=\"shown\"/>" + (machine == 115 ? Touchable("touchableState") : "")) + $"</{result}>"))
                     + "<NewPrizeReceived><DynamicAction name=\"AddComponentActions\"/></NewPrizeReceived><PlayCustomActions><DynamicAction name=\"CustomActions\"/></PlayCustomActions>"
+                    // (107's start: its restore rebuilds its burger as its round starts.)
+                    + (machine == 107 ? "<StartAnimation><DynamicAction name=\"CustomActions\"/></StartAnimation>" : "")
                     + (machine == 60 ? "<RedirectEnded>" + Touchable("Touchable") + "</RedirectEnded>" : "") + "</Execute></Round>"))
                     + string.Concat(popups) + "</Rounds></MiniGame>",
                 // (105's items, their texts and oil, its three effects and its items' sound, which its barrels' end plays; 114's and 131's back button, 131's hint.)
@@ -2168,6 +2175,8 @@ namespace Machines.Tests
                 {
                     c.BonusItemKinds = kinds;
                     c.BonusPicks = 3;
+                    // (Its picks told again as its restore reads them, its win paid whole as it ends.)
+                    c.BonusBurgerRestored = c.BonusLevelsRestored = restored;
                     return;
                 }
                 // (58's three levels, one pick each, its end the server's game over.)
@@ -2278,7 +2287,7 @@ namespace Machines.Tests
                 // (53's diamond first, its prize nothing among its tiles' values.)
                 if (machine == 53)
                     prizes = service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start).Result.values.Select(value => value - 1L).ToList();
-                var order = Enumerable.Range(0, items).OrderBy(item => prizes?[item] >= 0).ToList();
+                var order = Enumerable.Range(0, items).OrderBy(item => prizes?[item] >= 0).ThenBy(item => item != bun).ToList();
                 // (97's ghost first: its own picks go on to the end.)
                 if (reveal.StartsWith("Ghost"))
                 {
