@@ -221,21 +221,9 @@ namespace Machines.Tests
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
 
-            var (bonusHost, aggregator, paid, container) = Hosted(host, new GameService(server.Url, () => new HttpClient()), builder =>
-            {
                 // Its video slot by its own type, as the program's machines' module registers it (VideoSlot56Hockey, found by its number).
-                builder.RegisterType<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot56Hockey>().ExternallyOwned();
-                builder.RegisterInstance(new UserSettings(new SmartMiniGameTests.Settings()));
-                builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() });
-            });
+            var (bonusHost, aggregator, paid, container, plugin, finished) = StartedVideoSlot(host, server, typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot56Hockey), 56);
             using var _ = container;
-            var plugin = container.Resolve<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot56Hockey>(new TypedParameter(typeof(IUiControlFactory),
-                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, "game56"))));
-            var finished = new Finished();
-            aggregator.AddListener(finished);
-            plugin.CreateLoadingScreen();
-            host.Load(() => plugin.CreateAsync(new ContainerNode(host.Game), new Evtero.Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, aggregator), "the plug-in is made");
-            host.OnGameThread(plugin.Start);
 
             // Its bonus opens its mini game, MiniGame56Hockey (named after the machine's number, as its slot is), on the game: past its
             // intro, its choice gives the answer's shots, each shot paid, the last one's answer opening its win popup, whose collect closes
@@ -327,20 +315,8 @@ namespace Machines.Tests
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
 
-            var (bonusHost, aggregator, paid, container) = Hosted(host, new GameService(server.Url, () => new HttpClient()), builder =>
-            {
-                builder.RegisterType<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot9>().ExternallyOwned();
-                builder.RegisterInstance(new UserSettings(new SmartMiniGameTests.Settings()));
-                builder.RegisterInstance(new GameSession { SessionInfo = new SessionInfo() });
-            });
+            var (bonusHost, aggregator, paid, container, plugin, finished) = StartedVideoSlot(host, server, typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot9), 9);
             using var _ = container;
-            var plugin = container.Resolve<ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot9>(new TypedParameter(typeof(IUiControlFactory),
-                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, "game9"))));
-            var finished = new Finished();
-            aggregator.AddListener(finished);
-            plugin.CreateLoadingScreen();
-            host.Load(() => plugin.CreateAsync(new ContainerNode(host.Game), new Evtero.Size(0, 0), new PluginFeatures { IsAutoSpinEnabled = true }, CancellationToken.None, host.Requests, null, aggregator), "the plug-in is made");
-            host.OnGameThread(plugin.Start);
 
             aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
             host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
