@@ -80,6 +80,7 @@ namespace Lobby.Tests
                     {
                         Node(new ContainerNode(_game), "ButtonHolder"), Node(new ContainerNode(_game), "ProgressHolder"),
                         Node(new BitmapTextNode(_game, null), "LockLevelText"),
+                        Node(new ContainerNode(_game), "LockTitle", WithStates(Node(new ControlNode(_game), "item", Node(new BitmapTextNode(_game, null), "LevelText")), "show", "hide")),
                         // The icon's blank frame, 250 wide.
                         new BoneNode(_game) { Id = "Frame", BoundingRect = new Rectangle(0, 0, 250, 300) }
                     }).ToArray());
@@ -258,9 +259,12 @@ namespace Lobby.Tests
             Assert.Equal(new[] { "allSlotsHolder 450" }, scrolled);
 
             // A click on an unlocked machine opens it in the plugin screen, a locked one stays
-            // closed; the plugin screen's back takes the player back to the lobby.
+            // closed, the lock title shown over it with its level; the plugin screen's back takes the player back to the lobby.
             icons[102].Button.DoClick();
             Assert.Null(controller.OpenedMachine);
+            var lockTitle = ((UiControl)icons[102]).FindById<ContainerNode>("LockTitle");
+            Assert.True(lockTitle.Visible && Evtero.Ext.CommonNodeExtensions.IsInState(lockTitle.FindById<ControlNode>("item"), "show"));
+            Assert.Equal("12", lockTitle.FindById<BitmapTextNode>("LevelText").TextRenderer.Text);
             icons[101].Button.DoClick();
             Assert.Same(controller.OpenedMachine.Scene, pluginScreen.SceneObject.Children.Single());
             Assert.Equal(101, controller.OpenedMachine.SubGameId);

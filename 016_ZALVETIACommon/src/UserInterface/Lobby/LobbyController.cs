@@ -19,7 +19,8 @@ namespace ZALVETIA.Common.UserInterface.Lobby
     /// The lobby's controller: it lists the machines of the games info in the lobby's all-slots
     /// row, and opens a machine in the plugin screen when its icon is clicked (as the lobby
     /// screen's GameClicked tells) or a message asks for it (OpenMachineEvent, from a challenge's
-    /// mission). A machine that is not available or still locked stays closed. The plugin screen's
+    /// mission). A machine that is not available or still locked stays closed (a locked one's icon plays the
+    /// lock title over it, GameIconFactory.ShowLockedAnimation). The plugin screen's
     /// back (it stands on the navigation stack while a machine is open, as a full screen does)
     /// takes the player back to the lobby; so would the lobby button, but while a machine is
     /// open the lobby's screen under it, which holds that button, is hidden (as a view context hides
@@ -70,7 +71,16 @@ namespace ZALVETIA.Common.UserInterface.Lobby
                     continue;
                 }
                 int gameSubTypeId = game.gameSubTypeId;
-                icon.Button.Clicked += () => OnGameClicked(gameSubTypeId, default);
+                icon.Button.Clicked += () =>
+                {
+                    // An icon that shows the lock plays the lock title over it, with the level that unlocks its machine.
+                    if (!game.upcomming && _pluginsManager.IsLocked(game))
+                    {
+                        _gameIconFactory.ShowLockedAnimation(icon, gameSubTypeId, game.levelTypeId);
+                        return;
+                    }
+                    OnGameClicked(gameSubTypeId, default);
+                };
                 var holder = new ContainerNode(_lobby.Game) { Id = MachinePrefix + gameSubTypeId };
                 holder.AddChild(icon.Node);
                 holder.TransformModel.Position = new Evtero.Vector2D(x, 0);
