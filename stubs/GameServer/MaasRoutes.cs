@@ -14,7 +14,8 @@
 //                         start reads, RespinMode, ChestRewards, Multipliers, FreeSpins, AccumulatedWin, CollectedWinSum, BoostFeature, ScatValues)
 //                         and, where their answers tell NewStickyIcons, the cells the re-spins' sticky icons hold
 //                         (PreviousStickyIcons: {Replacements: {"x_REEL_ROW": {toIcon}}}, as 424's start reads them);
-//   POST /ID/spin        {betToken, requestGUID}: a paid spin at the token's bet on all lines, which costs the bet once;
+//   POST /ID/spin        {betToken, requestGUID, trackingData}: a paid spin at the token's bet on all lines, which costs the bet once
+//                         (one whose trackingData tells IsFastSpin counted in FastSpins);
 //   POST /ID/freeSpin    {requestGUID}: one of the free spins left;
 //   POST /ID/reSpin      {requestGUID}: one of the re-spins left (a paid spin that shows ReSpinsForIcons or
 //                         more of the configuration's ReSpinsIcon gives ReSpinsWon of them, played first, as a free spin does
@@ -88,6 +89,9 @@ namespace StandIns
         }
 
         private static JObject MaasBet(long value) => new JObject { ["Value"] = value, ["Mode"] = "Regular" };
+
+        /// <summary>The MAAS spins asked as fast spins (their request's trackingData tells IsFastSpin true).</summary>
+        public int FastSpins { get; private set; }
 
         private Task MaasStartGame(HttpContext context)
         {
@@ -402,6 +406,7 @@ namespace StandIns
                     else
                     {
                         _balance -= cost;
+                        FastSpins += (bool?)request["trackingData"]?["IsFastSpin"] == true ? 1 : 0;
                         var (freeSpinsLeft, freeSpinsTotal, freeSpinsAmount) = (state.FreeSpinsLeft, state.FreeSpinsTotal, state.FreeSpinsAmount);
                         var spin = Play(configuration, state, !free && !reSpin && configuration.ScatteredRandomWilds ? "Wild" : null, betId, configuration.Bets[betId],
                             configuration.Lines.Count, 1, free);

@@ -810,6 +810,8 @@ namespace Machines.Tests
             if (fast)
             {
                 Assert.Equal(Enumerable.Range(0, 15).Select(cell => cell % 5 >= 3 ? 111 : 110), engines.Take(15).Select(engine => engine.GetStopedIconIndex(0, 0)));
+                // Its API asks the spin as a fast one (its tracking data), from the choice the shared data keeps.
+                Assert.Equal(1, server.FastSpins);
                 return;
             }
             // The answer's award zone (the stand-in's: a square of 2 drawn on the field): its after-stop worker leaves the scatters

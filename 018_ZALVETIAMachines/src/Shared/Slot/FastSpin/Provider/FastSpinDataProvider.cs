@@ -13,8 +13,8 @@ namespace ZALVETIA.Machines.Shared.Slot.FastSpin.Provider
     /// </summary>
     public class FastSpinDataProvider
     {
-        /// <summary>The shared data's tag of the player's choice (an invented name).</summary>
-        public const string FastSpinEnabledTag = "IsFastSpinEnabled";
+        /// <summary>The shared data's tag of the player's choice (the name the MAAS machines' APIs read it by).</summary>
+        public const string FastSpinEnabledTag = "IsFastSpinFeatureEnabled";
 
         protected bool _isFastSpinEnabled;
 
