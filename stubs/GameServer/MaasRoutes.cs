@@ -22,6 +22,9 @@
 //                         where FreeSpinsReSpins; their sticky icons stay, see MachineConfiguration.ReSpinsStickyIcons); its
 //                         WinAmount the re-spins' win since the spin that gave them (not that spin's), paid as the last ends;
 //   POST /ID/wheel       {requestGUID}: the wheel a paid spin started (see MachineConfiguration.WheelForIcons);
+//   POST /ID/selectFreeSpinMode {freeSpinsModeId, requestGUID}: the mode of the free spins a paid spin won (see
+//                         MachineConfiguration.FreeSpinsModeSelection): {Route: {Next}, FreeSpinSelectionReward: {FreeSpinsModeId, FreeSpinsWon}},
+//                         the mode asked and the free spins left;
 //   POST /ID/miniGame    {choice, requestGUID}: the mini game a paid spin opened (one that shows MiniGameForIcons or
 //                         more of the configuration's MiniGameIcon: its next route is miniGame), whatever the choice:
 //                         {Route: {Next}, Rewards: {freeSpin: {Count}}, OrbMode}, the configuration's FreeSpinsWon free spins
@@ -75,6 +78,7 @@ namespace StandIns
             app.MapPost("/{id:int}/reSpin", c => MaasSpin(c, false, true));
             app.MapPost("/{id:int}/miniGame", MaasMiniGame);
             app.MapPost("/{id:int}/wheel", MaasWheel);
+            app.MapPost("/{id:int}/selectFreeSpinMode", MaasSelectFreeSpinMode);
         }
 
         private static JObject MaasBets(MachineConfiguration configuration, MachineState state)
@@ -303,6 +307,36 @@ namespace StandIns
             await WriteJson(context.Response, answer ?? new JObject { ["error"] = "no mini game to play" }, answer == null ? 400 : 200);
         }
 
+        /// <summary>Whether the last answer asks the mode of the free spins it won (its next route), not yet chosen.</summary>
+        private static bool ModeSelectionOpen(MachineState state) => (string)state.MaasAnswer?["Route"]?["Next"] == "selectFreeSpinMode";
+
+        private async Task MaasSelectFreeSpinMode(HttpContext context)
+        {
+            var state = State(GameId(context));
+            var request = await ReadJson(context.Request);
+            var guid = (string)request["requestGUID"];
+            JObject answer = null;
+            lock (_lock)
+            {
+                if (guid != null && guid == state.MaasRequestGuid)
+                {
+                    answer = state.MaasAnswer;
+                }
+                else if (ModeSelectionOpen(state))
+                {
+                    answer = new JObject
+                    {
+                        ["Route"] = new JObject { ["Next"] = NextRoute(state) },
+                        ["FreeSpinSelectionReward"] = new JObject { ["FreeSpinsModeId"] = (int?)request["freeSpinsModeId"] ?? 0, ["FreeSpinsWon"] = state.FreeSpinsLeft }
+                    };
+                    state.MaasRequestGuid = guid;
+                    state.MaasAnswer = answer;
+                }
+            }
+
+            await WriteJson(context.Response, answer ?? new JObject { ["error"] = "no free spins' mode to choose" }, answer == null ? 400 : 200);
+        }
+
         /// <summary>Whether the last answer started the wheel (its next route), not yet played.</summary>
         private static bool WheelOpen(MachineState state) => (string)state.MaasAnswer?["Route"]?["Next"] == "wheel";
 
@@ -387,9 +421,9 @@ namespace StandIns
                     // (a MAAS machine's bet is its total bet: its start tells one line; it is played on each of the configuration's lines)
                     var cost = free || reSpin || betId < 0 ? 0 : configuration.Bets[betId];
                     answer = null;
-                    if (MiniGameOpen(state) || WheelOpen(state))
+                    if (MiniGameOpen(state) || WheelOpen(state) || ModeSelectionOpen(state))
                     {
-                        error = WheelOpen(state) ? "the wheel to play first" : "the mini game to play first";
+                        error = WheelOpen(state) ? "the wheel to play first" : MiniGameOpen(state) ? "the mini game to play first" : "the free spins' mode to choose first";
                     }
                     else if (reSpin != state.ReSpinsLeft > 0)
                     {
@@ -586,6 +620,10 @@ namespace StandIns
                         answer["FreeSpinWon"] = freeSpinsWon > 0 ? new JObject { ["Amount"] = freeSpinsWon } : null;
                         if (configuration.FreeSpinsReSpins)
                             answer["CollectedWinSum"] = state.FreeSpinsCollected;
+                        if (!free && !reSpin && configuration.FreeSpinsModeSelection && freeSpinsWon > 0)
+                        {
+                            answer["Route"]["Next"] = "selectFreeSpinMode";
+                        }
                         if (!free && !reSpin && spin["viewReels"].SelectMany(row => row).Count(icon => (int)icon == configuration.MiniGameIcon) >= configuration.MiniGameForIcons)
                         {
                             answer["Route"]["Next"] = "miniGame";

@@ -190,6 +190,12 @@ namespace StandIns
         public int MiniGameForIcons = int.MaxValue;
 
         /// <summary>
+        /// A MAAS machine's free spins' modes (384's): a paid spin's free spins wait on the player's choice of their mode (the
+        /// route it asks next is selectFreeSpinMode), whose answer tells the mode chosen and the free spins.
+        /// </summary>
+        public bool FreeSpinsModeSelection;
+
+        /// <summary>
         /// A MAAS machine's wheel (450's): a paid spin that shows this many or more of WheelIcon starts it (its InitializedWheel:
         /// {Wheel: {WheelName, CurrentCounter, TotalCounter, Wedges: [{WedgeId, Prize: {PrizeType, Value}}]}}, the route it asks next
         /// wheel), whose answer (POST /ID/wheel {requestGUID}) plays it: a wedge drawn (PlayedWheel: {Wheel, WonWedgeId, SelectionId}),

@@ -22,6 +22,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot384.Conditions
         {
             conditionProvider.RegisterCondition("IsFreeSpins", OnAnsweredSpin(new IsFreeSpins<SpinResponse>()));
             conditionProvider.RegisterCondition("IsFreeSpinsEnd", OnAnsweredSpin(new IsFreeSpinsEnd<SpinResponse>()));
+            // A free spin that won more free spins (the re-trigger's popup in place of the start's, as its free spins' module decorates it).
+            conditionProvider.RegisterCondition("IsFreeSpinsReTrigger", OnAnsweredSpin(new ResponseFuncCondition<SpinResponse>((current, previous) =>
+                current.IsScatter && (previous?.FreeSpins?.Count ?? 0) > 0)));
         }
 
         private ICondition OnAnsweredSpin(ICondition<SpinResponse, SpinResponse> condition)

@@ -6,8 +6,11 @@ using ZALVETIA.Common.UI.UserInterface.Popups;
 using ZALVETIA.Machines.Shared.Popups;
 using ZALVETIA.Machines.Shared.Popups.FreeSpins.Controllers;
 using ZALVETIA.Machines.Shared.Popups.FreeSpins.Data;
+using ZALVETIA.Machines.Shared.Maas.Request.Configuration;
+using ZALVETIA.Machines.Shared.Maas.Request.DtoConfiguration;
 using ZALVETIA.Machines.Shared.Slot.Components.CustomFreeSpinsIndicator;
 using ZALVETIA.Machines.Slot.Scene;
+using ZALVETIA.Machines.Slot.Slot.Slot384.Api.ApiService;
 using ZALVETIA.Machines.Slot.Slot.Slot384.Providers.FreeSpins;
 using Evtero.Scene.V3;
 using Evtero.Scene.V3.Widgets;
@@ -109,7 +112,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot384.FreeSpins
 
     /// <summary>
     /// The free spins' start: the selection popup, whose chosen mode the selection provider keeps for the mode's
-    /// request that the server names next.
+    /// request that the server names next, sent as the popup closes (its answer, not a spin, begins the free spins in
+    /// that mode before the first free spin is asked).
     /// </summary>
     public class Slot384FreeSpinsStartSelectionController : IFreeSpinStartPopupController
     {
@@ -118,19 +122,25 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot384.FreeSpins
         private readonly IMachineOpenPopupManager _popupManager;
         private readonly FreeSpinsPopupDataProvider _dataProvider;
         private readonly ISlot384FreeSpinSelectionProvider _selectionProvider;
+        private readonly IMaasRequestRouteConfiguration _routes;
+        private readonly IMaasRequestDtoConfiguration _dtos;
 
         public Slot384FreeSpinsStartSelectionController(IMachineOpenPopupManager popupManager, FreeSpinsPopupDataProvider dataProvider,
-            ISlot384FreeSpinSelectionProvider selectionProvider)
+            ISlot384FreeSpinSelectionProvider selectionProvider, IMaasRequestRouteConfiguration routes, IMaasRequestDtoConfiguration dtos)
         {
             _popupManager = popupManager;
             _dataProvider = dataProvider;
             _selectionProvider = selectionProvider;
+            _routes = routes;
+            _dtos = dtos;
         }
 
         public async Task ShowPopupAsync(CancellationToken token)
         {
             _selectionProvider.UserSelection = await _popupManager.OpenPopupAsync<Slot384SeparatePopupsFreeSpinsSelectorPopupController, FreeSpinsPopupDto, int>(
                 _dataProvider.GetPopupData(SelectionPopupId, true), token);
+            if (_routes.NextRoute == Slot384MaasRequestConfiguration.SelectFreeSpinModeRoute)
+                await _routes.ExecuteAsync(_routes.NextRoute, _dtos.CreateDto(_routes.NextRoute), token);
         }
     }
 
