@@ -456,6 +456,13 @@ namespace Machines.Tests
                 ["slot/scene.object"] = "node icons_holder 500x300\ncontrol jackpot\n"
                     + string.Join("\n", Enumerable.Range(0, 4).Select(jackpot => $"control jackpot_{jackpot} @jackpot\ntext text @jackpot_{jackpot}")),
             },
+            // Its key indicator: its tooltip (the key counter or the character), its button and counter, its hint bubble.
+            [237] = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = "node icons_holder 500x300\ncontrol keys_tooltip key_counter character_show key_counter_idle character_idle "
+                    + "transition_to_key_counter transition_to_character\nbutton key_tooltip_btn up show hide @keys_tooltip\ntext key_counter_txt @keys_tooltip\n"
+                    + "control info_tooltip_buble appear hide\nbutton info_btn @info_tooltip_buble\ncontrol info_txt txt0 txt1 txt2 txt3 txt4 @info_tooltip_buble",
+            },
             // Its two slots' holders and lines, its walking characters' and their collision's cells (with their sounds), each
             // slot's info panel and its reels' stop sound.
             [214] = new Dictionary<string, string>
@@ -730,6 +737,10 @@ namespace Machines.Tests
         };
 
         /// <summary>Machine 163's icons (its scatters and progressive icon) and its jackpots' and chests' progressives.</summary>
+        /// <summary>Machine 237's key indicator's bubble and idle times (its keys' progressive the stand-in's, 0).</summary>
+        private const string Slot237CustomConfig = "{\"keyIndicator\": {\"bubbleHideTime\": 3000, \"bubbleHideTimeOnStart\": 3000, "
+            + "\"idleMinInterval\": 5000, \"idleMaxInterval\": 10000, \"spinCountToShowBubble\": 3}}";
+
         private const string Slot163CustomConfig = "{\"icons\": {\"scatterIconId\": 1, \"freeSpinsScatterIconId\": 2, \"progressiveIconId\": 3}, "
             + "\"progressive\": {\"jackpotProgressiveIds\": [1, 2, 3], \"chestProgressiveIds\": [4, 5]}}";
 
@@ -4857,6 +4868,33 @@ namespace Machines.Tests
             });
         }
 
+        /// <summary>
+        /// 237's key indicator: below its denomination's bet the character shows with its start bubble; its button raises the
+        /// bet to the denomination's and the tooltip turns to the key counter, which tells the start's keys.
+        /// </summary>
+        [Fact]
+        public async Task Slot237_key_indicators_button_raises_the_bet_to_the_denominations_and_shows_the_keys()
+        {
+            const int machine = 237;
+            using var host = RangeHost();
+            await StartAndSpinAsync(host, machine, Builders[machine], play: (server, game, bet) =>
+            {
+                var nodes = game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(scene => scene.FindByType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>()).ToList();
+                T Node<T>(string id) where T : Evtero.Scene.V3.AbstractNode => nodes.Select(scene => scene.Node.BfSearch<T>(id)).First(node => node != null);
+                var toKeys = false;
+                foreach (var state in Node<Evtero.Scene.V3.ControlNode>("keys_tooltip").StateMachine.FindAllStatesById<Evtero.Fsm.AbstractState>("transition_to_key_counter"))
+                    state.Entering += () => toKeys = true;
+                var betManager = ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).BetManager;
+                var keys = game.ResponseWrapper.REStartGameResponse.SpinResponse.GetProgressiveState(0);
+                Action press = null;
+                host.RunUntil(() => (press = FindButton(host.Game, "key_tooltip_btn")) != null, "the key button shows");
+                host.OnGameThread(press);
+                host.RunUntil(() => game.FooterComponent.Footer.TotalBet != bet && toKeys, "the bet changes and the key counter shows");
+                Assert.Equal(betManager.GetBetValue(1) * betManager.LinesCount, game.FooterComponent.Footer.TotalBet);
+                Assert.Equal($"{keys.currentProgress}/{keys.progressiveSize}", Node<Evtero.Scene.V3.AbstractTextRendererNode>("key_counter_txt").TextRenderer.Text);
+            });
+        }
+
         /// <summary>The multiplier texts of the popups shown (older scenes) as they show.</summary>
         private sealed class ShownPopups : List<string>, IListener<ZALVETIA.Machines.Slot.Events.SlotEvents.ShowNormalEvent>
         {
@@ -5142,7 +5180,7 @@ namespace Machines.Tests
                     : machine == 97 ? "{\"regularSpinConfig\": {\"spinedReels\": [" + string.Join(", ", Enumerable.Repeat("[" + string.Join(", ", Enumerable.Range(0, 20).Select(cell => 5 + cell % 9)) + "]", 5)) + "]}}" : "{}",
                 // Its own settings (a machine's custom config, as 113's jackpots' landing limits: their defaults).
                 ["slot/custom_config.json"] = machine == 163 ? Slot163CustomConfig : machine == 162 ? Slot162CustomConfig : machine == 153 ? Slot153CustomConfig : machine == 174 ? Slot174CustomConfig : machine == 222 ? Slot222CustomConfig : machine == 184 ? Slot184CustomConfig
-                    : machine == 290 ? Slot290CustomConfig : machine == 340 ? Slot340CustomConfig : machine == 212 ? Slot212CustomConfig : "{}",
+                    : machine == 237 ? Slot237CustomConfig : machine == 290 ? Slot290CustomConfig : machine == 340 ? Slot340CustomConfig : machine == 212 ? Slot212CustomConfig : "{}",
             });
             var files = new Dictionary<string, string>
             {
@@ -5200,10 +5238,15 @@ namespace Machines.Tests
             configuration.Reels.AddRange(configuration.Reels.Take(columns - configuration.Reels.Count).ToList());
             // (A view of fewer reels, as 107's three, is dealt only its own.)
             configuration.Reels.RemoveRange(Math.Min(columns, configuration.Reels.Count), configuration.Reels.Count - Math.Min(columns, configuration.Reels.Count));
-            if (machine == 182 || machine == 151 || machine == 164)
+            if (machine == 182 || machine == 151 || machine == 164 || machine == 237)
             {
-                // Its feature blast's bets (the second, bet 1, is the blast's; 164's domino upgrade's).
+                // Its feature blast's bets (the second, bet 1, is the blast's; 164's domino upgrade's; 237's keys' denomination).
                 configuration.Features["DENOMINATION"] = new List<object> { 0, 1 };
+            }
+            if (machine == 237)
+            {
+                // Its keys' progressive (its config's, the stand-in's first, 0) told by the start, as its key indicator reads it.
+                configuration.ProgressiveIcons = new List<int> { 3 };
             }
             if (machine == 163)
             {
