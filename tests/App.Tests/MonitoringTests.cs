@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.OS;
+using Autofac;
 using EventStreaming;
 using Newtonsoft.Json.Linq;
 using Slots.Common;
@@ -99,6 +100,42 @@ namespace App.Tests
             finally
             {
                 activity.Finish();
+            }
+        }
+
+        [Fact]
+        public async Task A_new_intent_asking_for_performance_monitoring_turns_on_the_FPS_lines_on_the_devices_console()
+        {
+            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName);
+            var console = new StringWriter();
+            var output = Console.Out;
+            Console.SetOut(TextWriter.Synchronized(console));
+            var (activity, container) = await StartedApp.StartAsync(servers);
+            try
+            {
+                // Off until asked for: no second's frames are written.
+                await Task.Delay(2500);
+                Assert.DoesNotContain("I/FPS: ", console.ToString());
+
+                // As the system hands the running activity a new intent, on the main thread.
+                var intent = new Android.Content.Intent();
+                intent.PutExtra("enable-performance-monitoring", "FPS");
+                var handed = new TaskCompletionSource();
+                new Handler(Looper.MainLooper).Post(() =>
+                {
+                    typeof(BrivaRix.Android.MainActivity).GetMethod("OnNewIntent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(activity, new object[] { intent });
+                    handed.SetResult();
+                });
+                await handed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+                for (var i = 0; i < 50 && !console.ToString().Contains("I/FPS: "); i++)
+                    await Task.Delay(100);
+                Assert.Matches(@"I/FPS: [1-9]\d*", console.ToString());
+            }
+            finally
+            {
+                container.Resolve<Slots.Common.DeviceInfo.IKeyValueStorage>().Put("FpsConsoleInstrumentationEnabled", false);
+                activity.Finish();
+                Console.SetOut(output);
             }
         }
     }
