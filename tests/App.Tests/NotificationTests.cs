@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Slots.Android;
@@ -9,6 +10,7 @@ using Slots.Android.Common.Badges;
 using Slots.Android.Notifications;
 using Slots.Common.Notifications.Analytics;
 using Slots.Common.Notifications.Local;
+using StandIns;
 
 namespace App.Tests
 {
@@ -60,6 +62,27 @@ namespace App.Tests
             Assert.Equal(0, provider.GetNextIndex(message, -1));
             Assert.Equal(1, provider.GetNextIndex(message, 0));
             Assert.Equal(0, provider.GetNextIndex(message, 1));
+        }
+
+        [Fact]
+        public async Task The_sessions_first_lobby_asks_for_the_notifications_permission_and_keeps_that_it_asked()
+        {
+            const string Permission = "android.permission.POST_NOTIFICATIONS";
+            await using var servers = await StandInServers.StartAsync(0, System.IO.Directory.CreateTempSubdirectory().FullName);
+            // A device that has not been asked yet (the stand-in device's preferences live as long as the test run).
+            Application.Context.GetSharedPreferences("PREFERENCE_ACCESS", FileCreationMode.Private).Edit().Remove(Permission).Apply();
+            var (activity, _) = await StartedApp.StartAsync(servers);
+            try
+            {
+                var asked = activity.GetSharedPreferences("PREFERENCE_ACCESS", FileCreationMode.Private);
+                for (var i = 0; i < 300 && asked.GetBoolean(Permission, true); i++)
+                    await Task.Delay(100);
+                Assert.False(asked.GetBoolean(Permission, true));
+            }
+            finally
+            {
+                activity.Finish();
+            }
         }
     }
 }
