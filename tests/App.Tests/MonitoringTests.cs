@@ -71,11 +71,44 @@ namespace App.Tests
 
             var eventStream = new RecordingEventStream();
             new AnrMonitoringLifecycle(eventStream, settings, new EventAggregator(), new FirstLobby()).OnCreate();
-            Assert.True(eventStream.Events.TryTake(out var written, TimeSpan.FromSeconds(10)));
-            var json = JObject.FromObject(written);
+            var json = Reported(eventStream, "OnResume");
             Assert.Equal("monitoring_anr", (string)json["event_type"]);
-            Assert.Equal("OnResume", (string)json["activity_state"]);
             Assert.True((double)json["not_responding_ms"] >= 200);
+        }
+
+        [Fact]
+        public void A_main_thread_stall_while_the_activity_is_stopped_is_reported_as_a_freeze_during_pause_not_an_ANR()
+        {
+            var settings = new AnrReportingSettings(new DynamicConfig(JObject.Parse("{anr: {time_to_wait_ms: 200}}"), "local"));
+            var session = new AnrMonitoringLifecycle(new RecordingEventStream(), settings, new EventAggregator(), new FirstLobby());
+            session.OnCreate();
+            session.OnStart();
+            session.OnResume();
+            session.OnPause();
+            session.OnStop();
+
+            var stalled = new ManualResetEventSlim();
+            var mainThread = new Handler(Looper.MainLooper);
+            mainThread.Post(() => Thread.Sleep(1000));
+            mainThread.Post(stalled.Set);
+            Assert.True(stalled.Wait(TimeSpan.FromSeconds(10)));
+            session.OnDestroy();
+
+            var eventStream = new RecordingEventStream();
+            new AnrMonitoringLifecycle(eventStream, settings, new EventAggregator(), new FirstLobby()).OnCreate();
+            Assert.Equal("monitoring_main_thread_freeze_during_pause", (string)Reported(eventStream, "OnStop")["event_type"]);
+        }
+
+        /// <summary>The stall reported in the activity's state given (the device's storage may hold others: an app started before).</summary>
+        private static JObject Reported(RecordingEventStream eventStream, string activityState)
+        {
+            while (eventStream.Events.TryTake(out var written, TimeSpan.FromSeconds(10)))
+            {
+                var json = JObject.FromObject(written);
+                if ((string)json["activity_state"] == activityState)
+                    return json;
+            }
+            throw new Xunit.Sdk.XunitException("no stall reported in " + activityState);
         }
 
         [Fact]
