@@ -237,6 +237,37 @@ namespace App.Tests
         }
 
         [Fact]
+        public async Task A_uri_extra_is_a_Braze_deep_link_and_a_browsable_link_a_Facebook_one()
+        {
+            await using var servers = await StandInServers.StartAsync(0, NewFolder());
+            var (activity, container) = await StartedApp.StartAsync(servers);
+            try
+            {
+                var braze = new Intent();
+                braze.PutExtra("uri", "brivarix://store");
+                var browsable = new Intent(Intent.ActionView, Android.Net.Uri.Parse("https://fb.me/brivarix")).AddCategory(Intent.CategoryBrowsable);
+                var handler = (ZALVETIA.Common.DeepLinks.DeepLinkHandler)container.Resolve<Slots.Common.DeepLinks.IDeepLinkHandler>();
+                foreach (var (intent, url, source) in new[] { (braze, "brivarix://store", Slots.Common.DeepLinks.DeepLinkSources.AppBoy),
+                             (browsable, "https://fb.me/brivarix", Slots.Common.DeepLinks.DeepLinkSources.Facebook) })
+                {
+                    // As the system hands the running activity a new intent, on the main thread.
+                    var handed = new TaskCompletionSource();
+                    new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() =>
+                    {
+                        typeof(MainActivity).GetMethod("OnNewIntent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(activity, new object[] { intent });
+                        handed.SetResult();
+                    });
+                    await handed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+                    Assert.Equal((url, source), (handler.LastLink.Url, handler.LastLink.Source));
+                }
+            }
+            finally
+            {
+                activity.Finish();
+            }
+        }
+
+        [Fact]
         public async Task TheAppStartsFromItsManifestSignsInAsAGuestAndShowsTheLobby()
         {
             var resources = NewFolder();
