@@ -162,17 +162,17 @@ namespace Lobby.Tests
             private readonly FileStorage _storage;
             private readonly ContentProvider _content;
 
-            public Lobby()
+            public Lobby(string gamesInfo = GamesInfoJson, params int[] packaged)
             {
                 Game = new SlotsGame(Platform);
                 System.Threading.SynchronizationContext.SetSynchronizationContext(null);
                 SoundManager.DisableClickSound = true;
-                Host = new PackagedScenes(Game, 101, 104);
+                Host = new PackagedScenes(Game, packaged.Length == 0 ? new[] { 101, 104 } : packaged);
                 Directory.CreateDirectory(Path.Combine(_folder, "Lobby", "GameIcons", "Normal"));
                 _storage = new FileStorage(_folder);
                 _content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(Host).Build(_storage), null));
                 var controls = new GameIconUiControlFactory(_content);
-                Plugins.SetGamesInfo(JsonConvert.DeserializeObject<GetGamesInfoResponse>(GamesInfoJson));
+                Plugins.SetGamesInfo(JsonConvert.DeserializeObject<GetGamesInfoResponse>(gamesInfo));
                 var config = new DynamicConfig(JObject.Parse(@"{ ""servers"": { ""base_path"": ""http://127.0.0.1:1/"" },
                     ""download_lobby_icons"": { ""icons_path"": ""icons/{0}/{1}.png"" } }"), "test");
                 var remote = new GameIconRemoteController(controls, new GameIconLoadingController(new LoadImageHelper(new WebImageLoader(Game)), config));
@@ -276,6 +276,24 @@ namespace Lobby.Tests
             lobby.Events.SendMessage(new OpenMachineEvent(101, true));
             Assert.Equal(new[] { 101, 101 }, opened);
             Assert.Single(pluginScreen.SceneObject.Children);
+        }
+
+        [Fact]
+        public void AnUpcomingMachinesIconIsGoldenAndComingSoonWithNoLockThoughLockedAndItsClickOpensNothing()
+        {
+            using var lobby = new Lobby(@"{ ""gameType"": { ""gameSubTypes"": [ { ""gameSubTypeId"": 103, ""levelTypeId"": 12, ""upcomming"": true } ] } }", 103);
+            var screen = new LobbyV2UiControl(LobbyStructure(lobby.Game));
+            screen.Initialize();
+            screen.InitializeScrollAreas(500);
+            using var controller = new LobbyController(screen, lobby.Plugins, lobby.Icons, new PluginScreen(null, lobby.Game),
+                g => new LobbyTests.Machine(lobby.Game, g.gameSubTypeId), lobby.Events);
+            controller.ShowMachines();
+            var icon = (ILobbyIconUiControl)screen.AllSlotsHolder.Children.Single().Children.OfType<BaseLobbyIconUiControl>().Single();
+
+            Assert.True(Shows(icon, "Golden") && Shows(icon, "Comingsoon"));
+            Assert.False(Shows(icon, "Lock"));
+            icon.Button.DoClick();
+            Assert.Null(controller.OpenedMachine);
         }
 
         private static IReadOnlyList<AbstractNode> Bars(ILobbyIconUiControl icon) =>
