@@ -4973,11 +4973,12 @@ namespace Machines.Tests
         [Theory]
         [InlineData(93)] // its own free-fall plans
         [InlineData(99)] // the free-fall plans, on the free-fall reels game its state machine component names
-        public async Task A_free_fall_answer_whose_evaluation_goes_on_explodes_its_wins_and_the_next_answers_icons_fall_in(int machine)
+        [InlineData(99, 7)] // an icon with no explosion sound (its content names 5's alone)
+        public async Task A_free_fall_answer_whose_evaluation_goes_on_explodes_its_wins_and_the_next_answers_icons_fall_in(int machine, int winning = 5)
         {
             MachineConfiguration configuration = null;
             List<List<int>> Strips(int icon) => Enumerable.Repeat(Enumerable.Repeat(icon, 10).ToList(), 5).ToList();
-            await PlayFeatureAsync(machine, new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin, c => (configuration = c).Reels = Strips(5), null, game =>
+            await PlayFeatureAsync(machine, new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Respin, c => (configuration = c).Reels = Strips(winning), null, game =>
             {
                 var stateMachine = game.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
                 // (the fall's answer: other icons)

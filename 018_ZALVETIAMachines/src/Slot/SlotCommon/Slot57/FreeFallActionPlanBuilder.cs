@@ -332,7 +332,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon.Slot57
             // The explode sound and the explosions are added only when at least one icon explodes.
             if (animationSequences.Count > 0)
             {
-                sequences.Add(Sounds.Play(startIconExplodeSound.ToSoundWrapper()));
+                sequences.Add(Sounds.Play(startIconExplodeSound?.ToSoundWrapper()));
                 sequences.Add(new ParallelInterval(animationSequences));
             }
 
