@@ -27,6 +27,7 @@ using ZALVETIA.Machines;
 using ZALVETIA.Machines.Shared.BootstrapperModules;
 using ZALVETIA.Machines.Shared.ServiceFacade;
 using ZALVETIA.Machines.Slot;
+using ZALVETIA.Machines.Slot.BootstrapperModules;
 using ZALVETIA.Machines.Slot.Factory;
 using ZALVETIA.Machines.Slot.Factory.Components;
 using ZALVETIA.Machines.Slot.SlotCommon;
@@ -36,8 +37,7 @@ namespace ZALVETIA.Common.BootstrapperModules
 {
     /// <summary>
     /// The machines: their components' module, each slot builder that stands registered as its own
-    /// type (as 019's SlotBuildersModule registers them; that module stays out of the build until the
-    /// builders it names stand), the game service on the server that servers:game_server_url names,
+    /// type (those that 019's SlotBuildersModule names by it), the game service on the server that servers:game_server_url names,
     /// and the machines' factory, which the lobby takes as a function of the game that builds the
     /// game's machine for the plugin screen and sets it loading, the mini games that a machine's bonus
     /// opens (and the player's picture that they show), and the player's experience that the machines' spins feed (the game session's experience
@@ -64,8 +64,13 @@ namespace ZALVETIA.Common.BootstrapperModules
             builder.RegisterType<SkinableUnitKeeper>().As<ISkinableUnitKeeper>().SingleInstance();
             // The app's global overlay that a machine asks for (200's board game, while its request and popup run).
             builder.RegisterType<GlobalOverlayHost>().SingleInstance().AutoActivate();
+            // The slot builders that 019's SlotBuildersModule names, and each other one that stands, as its own type.
+            builder.RegisterModule<SlotBuildersModule>();
+            var named = new ContainerBuilder();
+            named.RegisterModule<SlotBuildersModule>();
+            var namedTypes = named.Build().ComponentRegistry.Registrations.Select(registration => registration.Activator.LimitType).ToHashSet();
             builder.RegisterAssemblyTypes(typeof(SlotGameFactory).Assembly)
-                .Where(t => !t.IsAbstract && typeof(ICommonComponentsBuilder).IsAssignableFrom(t) && Regex.IsMatch(t.Name, @"^Slot\d+Builder$"))
+                .Where(t => !t.IsAbstract && typeof(ICommonComponentsBuilder).IsAssignableFrom(t) && Regex.IsMatch(t.Name, @"^Slot\d+Builder$") && !namedTypes.Contains(t))
                 .ExternallyOwned();
             // The older video slots (VideoSlotNN), each made with the UI controls of its own package.
             builder.RegisterAssemblyTypes(typeof(VideoSlotPlugin).Assembly)

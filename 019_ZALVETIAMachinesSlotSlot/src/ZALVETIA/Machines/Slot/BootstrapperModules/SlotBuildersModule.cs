@@ -28,17 +28,10 @@ namespace ZALVETIA.Machines.Slot.BootstrapperModules
             // a disposed object. Resolving a builder type that has no line here throws
             // ComponentNotRegisteredException when it is resolved, not when the container is
             // built.
-            builder.RegisterType<Slot3Builder>().ExternallyOwned();
             builder.RegisterType<Slot4Builder>().ExternallyOwned();
-            builder.RegisterType<Slot14Builder>().ExternallyOwned();
-            builder.RegisterType<Slot22Builder>().ExternallyOwned();
-            builder.RegisterType<Slot29Builder>().ExternallyOwned();
-            builder.RegisterType<Slot30Builder>().ExternallyOwned();
-            builder.RegisterType<Slot38Builder>().ExternallyOwned();
             builder.RegisterType<Slot42Builder>().ExternallyOwned();
             builder.RegisterType<Slot49Builder>().ExternallyOwned();
             builder.RegisterType<Slot55Builder>().ExternallyOwned();
-            builder.RegisterType<Slot57Builder>().ExternallyOwned();
             builder.RegisterType<Slot73Builder>().ExternallyOwned();
             builder.RegisterType<Slot74Builder>().ExternallyOwned();
             builder.RegisterType<Slot79Builder>().ExternallyOwned();
@@ -54,28 +47,18 @@ namespace ZALVETIA.Machines.Slot.BootstrapperModules
             builder.RegisterType<Slot121Builder>().ExternallyOwned();
             builder.RegisterType<Slot124Builder>().ExternallyOwned();
             builder.RegisterType<Slot125Builder>().ExternallyOwned();
-            builder.RegisterType<Slot126Builder>().ExternallyOwned();
             builder.RegisterType<Slot134Builder>().ExternallyOwned();
             builder.RegisterType<Slot135Builder>().ExternallyOwned();
             builder.RegisterType<Slot137Builder>().ExternallyOwned();
             builder.RegisterType<Slot141Builder>().ExternallyOwned();
             builder.RegisterType<Slot143Builder>().ExternallyOwned();
-            builder.RegisterType<Slot148Builder>().ExternallyOwned();
-            builder.RegisterType<Slot150Builder>().ExternallyOwned();
-            builder.RegisterType<Slot152Builder>().ExternallyOwned();
-            builder.RegisterType<Slot154Builder>().ExternallyOwned();
-            builder.RegisterType<Slot166Builder>().ExternallyOwned();
             builder.RegisterType<Slot167Builder>().ExternallyOwned();
-            builder.RegisterType<Slot170Builder>().ExternallyOwned();
             builder.RegisterType<Slot175Builder>().ExternallyOwned();
             builder.RegisterType<Slot178Builder>().ExternallyOwned();
             builder.RegisterType<Slot179Builder>().ExternallyOwned();
             builder.RegisterType<Slot184Builder>().ExternallyOwned();
-            builder.RegisterType<Slot185Builder>().ExternallyOwned();
-            builder.RegisterType<Slot188Builder>().ExternallyOwned();
             builder.RegisterType<Slot189Builder>().ExternallyOwned();
             builder.RegisterType<Slot190Builder>().ExternallyOwned();
-            builder.RegisterType<Slot199Builder>().ExternallyOwned();
             builder.RegisterType<Slot203Builder>().ExternallyOwned();
             builder.RegisterType<Slot204Builder>().ExternallyOwned();
             builder.RegisterType<Slot205Builder>().ExternallyOwned();
@@ -85,49 +68,23 @@ namespace ZALVETIA.Machines.Slot.BootstrapperModules
             builder.RegisterType<Slot221Builder>().ExternallyOwned();
             builder.RegisterType<Slot223Builder>().ExternallyOwned();
             builder.RegisterType<Slot231Builder>().ExternallyOwned();
-            builder.RegisterType<Slot234Builder>().ExternallyOwned();
             builder.RegisterType<Slot235Builder>().ExternallyOwned();
             builder.RegisterType<Slot236Builder>().ExternallyOwned();
             builder.RegisterType<Slot237Builder>().ExternallyOwned();
             builder.RegisterType<Slot240Builder>().ExternallyOwned();
-            builder.RegisterType<Slot257Builder>().ExternallyOwned();
-            builder.RegisterType<Slot264Builder>().ExternallyOwned();
             
             // Every builder is a separate service type, so the position of a line has no effect on
             // which builder is resolved. Lines out of numeric order behave the same as sorted
             // ones. If the same type were registered twice, a single resolve would return the last
             // registration, and a request for IEnumerable of that type would return one instance
             // per line.
-            // Slot278Builder and Slot279Builder are found through the Slot278 and Slot279
-            // namespaces imported at the top of the file. Moving or renaming those namespaces
-            // breaks compilation of this file, not resolution at runtime.
-            builder.RegisterType<Slot280Builder>().ExternallyOwned();
             builder.RegisterType<Slot290Builder>().ExternallyOwned();
             builder.RegisterType<Slot311Builder>().ExternallyOwned();
-            builder.RegisterType<Slot317Builder>().ExternallyOwned();
-            builder.RegisterType<Slot318Builder>().ExternallyOwned();
-            builder.RegisterType<Slot321Builder>().ExternallyOwned();
             builder.RegisterType<Slot340Builder>().ExternallyOwned();
-            // Registered in the same way as the numbered builders, as its own concrete type,
-            // created new on each resolve and disposed by the caller. Its position among the
-            // numbered lines has no effect on how any builder is resolved.
-            builder.RegisterType<VellaTixBuilder>().ExternallyOwned();
-            builder.RegisterType<Slot343Builder>().ExternallyOwned();
-            builder.RegisterType<Slot362Builder>().ExternallyOwned();
-            builder.RegisterType<Slot372Builder>().ExternallyOwned();
-            builder.RegisterType<Slot373Builder>().ExternallyOwned();
-            builder.RegisterType<Slot374Builder>().ExternallyOwned();
-            builder.RegisterType<Slot375Builder>().ExternallyOwned();
-            builder.RegisterType<Slot381Builder>().ExternallyOwned();
-            builder.RegisterType<Slot382Builder>().ExternallyOwned();
-            builder.RegisterType<Slot385Builder>().ExternallyOwned();
-            builder.RegisterType<Slot398Builder>().ExternallyOwned();
-            builder.RegisterType<Slot437Builder>().ExternallyOwned();
             // When a builder is added, its line goes in this method with ExternallyOwned to keep
             // the same ownership rule as the rest. A builder whose constructor needs a service
             // that no module registers still gets through registration. It fails with a
             // DependencyResolutionException only when that builder is resolved.
-            builder.RegisterType<Slot441Builder>().ExternallyOwned();
         }
     }
 }
