@@ -107,6 +107,27 @@ namespace Machines.Tests
             Assert.Equal(result.winAmount.ToString("N0"), game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text);
         }
 
+        /// <summary>
+        /// A spin that levels the player up (its answer's rewards): the slot tells it (its level-up component) and, as the
+        /// program's host hears none (it has no level-up presentation), lets it go on: the machine ends the spin in idle.
+        /// </summary>
+        [Fact]
+        public async Task A_spin_that_levels_the_player_up_goes_on_to_idle()
+        {
+            using var host = new MiniGameHost();
+            await using var server = await GameServer.StartAsync(0, 51);
+            server.Configuration(51).ScattersForFreeSpins = int.MaxValue;
+            server.Configuration(51).EarnsExperience = true;
+            var game = await StartAsync(host, server, 51, typeof(Slot51Builder), new EventAggregator());
+
+            // (the Line cheat's spin, a tap on the first reel: a random one may open a bonus, which no host plays here)
+            host.OnGameThread(() => game.SendEvent(new TapEvent(new Touch(TouchDeviceType.Touch, true, 0, new Point(10, 10), 0))));
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => server.Balance != GameServer.StartingBalance && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle),
+                "the spin ends in idle");
+            Assert.NotNull(game.ResponseWrapper.SpinGameResponse.rewards);
+        }
+
         [Fact]
         public async Task Auto_spins_run_the_given_number_of_spins_and_stop()
         {
