@@ -157,6 +157,12 @@ namespace StandIns
             var state = State(machineId);
             lock (_lock)
             {
+                // (a start refused, as a server that can't serve it answers: MachineConfiguration.StartsRefused)
+                if (configuration.StartsRefused > 0)
+                {
+                    configuration.StartsRefused--;
+                    return WriteJson(context.Response, new JObject { ["error"] = "unavailable" }, 503);
+                }
                 var bets = configuration.Bets.Select((bet, i) => Feature(i, bet, "Bet")).ToList();
                 // (The game's last spin, its progressives told as the start's, with their jackpots' multipliers, where the machine has them.)
                 var last = configuration.ProgressiveMultipliers.Count > 0 && state.LastSpin != null

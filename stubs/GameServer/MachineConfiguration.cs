@@ -278,6 +278,9 @@ namespace StandIns
         /// the machines read a full bar); its prize pool is the line bet for each step made.
         /// </summary>
         public List<int> ProgressiveIcons = new List<int>();
+
+        /// <summary>The starts (and states) of the machine that the server refuses (503, "unavailable") before it answers one.</summary>
+        public int StartsRefused;
         public int ProgressiveSize = 10;
 
         /// <summary>The ids the progressive is told under (one state each, all of them as it stands).</summary>

@@ -111,6 +111,8 @@ namespace App.Tests
             foreach (var icon in configuration.Prizes.Keys.ToList())
                 configuration.Prizes[icon] = new int[5];
             configuration.Prizes[configuration.Prizes.Keys.Max()][4] = 15 * configuration.Lines.Count;
+            // (The server refuses its first start: the machine asks again, a second later.)
+            configuration.StartsRefused = 1;
             var (activity, container) = await StartedApp.StartAsync(servers);
             try
             {
