@@ -1136,6 +1136,12 @@ namespace StandIns
                         (answer["bonusLevel"], answer["userSelection"], answer["levelAmount"]) = (state.BonusPicksMade.Count, last.Choice, state.BonusValues[last.Prize]);
                     }
 
+                    if (configuration.BonusRoundRestored && (action == "Start" || action == "Play") && state.BonusPicksMade.Count > 0)
+                    {
+                        (answer["bonusLevel"], answer["icons"], answer["values"]) = (state.BonusPicksMade.Count, null, new JArray(state.BonusPicksMade[^1].Choice));
+                        answer["additionalValues"] = new JObject { ["RESTORE_ICONS"] = new JArray(state.BonusValues), ["RESTORE_KEYPOSITION"] = 0 };
+                    }
+
                     if (configuration.BonusRowsRestored && (action == "Start" || action == "Play") && state.BonusPicksMade.Count > 0)
                     {
                         // (28's tower: each row climbed its cells, each row's picks, one a row here, and the game restored)

@@ -799,6 +799,11 @@ namespace StandIns
         /// bonusLevel (the rounds played), the last pick's item as userSelection and its prize as levelAmount.</summary>
         public bool BonusLastPickRestored;
 
+        /// <summary>Whether a Start (or Play) of a bonus with picks made tells them as 6's keys' restore reads a round played to its end, each pick a round
+        /// here (its answer tells the whole board): the rounds played as its bonusLevel, the last one's pick as its values, no icons, that round's board
+        /// as RESTORE_ICONS and its key, the first place (zIcons' first), as RESTORE_KEYPOSITION.</summary>
+        public bool BonusRoundRestored;
+
         /// <summary>
         /// Whether the pick among the scatters wins the machine's bonus game: the prizes its pick draws tell the picked scatter's
         /// as the bonus game (-1, as the selectable video slots read it), which pays nothing and leaves the bonus open for the

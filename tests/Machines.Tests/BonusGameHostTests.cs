@@ -1311,18 +1311,31 @@ namespace Machines.Tests
         /// the key flown to the door, whose video opens the next round; the fourth's answer closes it on its popup (the lose one: the stand-in
         /// tells no finish type), whose back button closes it: the host pays the win once and the slot hears its bonus finished.
         /// </summary>
-        [Fact]
-        public async Task The_keys_bonus_plays_its_four_rounds_door_by_door_to_its_win()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)] // left under way after its first round: restored, that round's pick and board replayed (bonusLevel, values, RESTORE_ICONS), then the rest
+        public async Task The_keys_bonus_plays_its_four_rounds_door_by_door_to_its_win(bool restored)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
             host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.IVideoDecoderProvider), new DefaultVideoDecoderProvider(5 * 1024));
+            host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.IImageProvider), new BlankPictures());
             await using var server = await GameServer.StartAsync(0, 6);
             // (a pick a round, each answer telling the board of the fourth round's ten places; the fourth closes it)
             (server.Configuration(6).BonusPicks, server.Configuration(6).BonusPrizes, server.Configuration(6).BonusFinishedState) = (4, 10, "CLOSED");
             // (no free spins: a random scatter's would hold the bonus, not what this checks)
             server.Configuration(6).ScattersForFreeSpins = int.MaxValue;
-            VideoSlotPluginTests.WritePackages(host, server, 6, KeysPackage());
+            server.Configuration(6).BonusRoundRestored = restored;
+            var files = KeysPackage();
+            var balance = server.Balance;
+            if (restored)
+            {
+                files["BonusRecovery.object"] = "button PlayBtn\ntext BtnName @PlayBtn\ntext TitleText\ntext line0\ntext line1\nbutton CloseBtn";
+                await SlotRangeFactoryTests.PlayedSpinsAsync(server, 6, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus);
+                balance = server.Balance;
+                await new GameService(server.Url, () => new HttpClient()).BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(1, 6);
+            }
+            VideoSlotPluginTests.WritePackages(host, server, 6, files);
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
 
@@ -1330,14 +1343,28 @@ namespace Machines.Tests
             var (bonusHost, aggregator, paid, container, plugin, finished) = StartedVideoSlot(host, server, slot, 6);
             using var _ = container;
 
-            aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
-            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            if (restored)
+                RestorePopupPlayed(host, plugin);
+            else
+            {
+                aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
+                host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            }
             host.RunUntil(() => bonusHost.MiniGame is MiniGame6 && host.Game.HasComponent(bonusHost.MiniGame.Scene) || host.LoggedErrors.Count > 0, "the bonus opens the machine's mini game on the game");
             Assert.Empty(host.LoggedErrors);
             var scene = (SceneObject)bonusHost.MiniGame.Scene;
-            var balance = server.Balance;
-            Press(host, scene, "start.button");
-            foreach (var round in Enumerable.Range(1, 4))
+            if (!restored)
+            {
+                balance = server.Balance;
+                Press(host, scene, "start.button");
+            }
+            else
+            {
+                // (the first round's pick, its second place, and its board replayed)
+                host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("pic2selected.text")?.Visible == true || host.LoggedErrors.Count > 0, "the restore's replay shows its pick");
+                Assert.Equal((server.Balance - balance).ToString("N0"), scene.FindById<BitmapTextSceneObject>("pic2selected.text").TextRenderer.Text);
+            }
+            foreach (var round in Enumerable.Range(restored ? 2 : 1, restored ? 3 : 4))
             {
                 var before = server.Balance;
                 // (the round's scene, the one before gone once its door opened)
@@ -1401,6 +1428,9 @@ namespace Machines.Tests
                 files[path + "scene.object"] = Scene(objects);
                 foreach (var name in new[] { "appear", "dim", "transition_disappear" })
                     files[$"{path}{name}.tween"] = tween;
+                // (the key shown where it stood, not picked: a restore's reveal)
+                files[path + "blank.png"] = "";
+                files[path + "_i_iconkey.spr"] = "{\"meta\": {\"image\": \"blank.png\"}, \"frames\": [{\"frame\": {\"x\": 0, \"y\": 0, \"w\": 8, \"h\": 8}, \"spriteSourceSize\": {\"x\": 0, \"y\": 0}, \"sourceSize\": {\"w\": 8, \"h\": 8}}]}";
             }
             foreach (var clip in clips)
                 files[clip] = "BIKi" + string.Concat(new[] { 36, 2, 0, 2, 8, 8, 10, 1, 0, 0 }.Select(value => $"{(char)value}\0\0\0"));
