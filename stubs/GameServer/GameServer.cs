@@ -1142,6 +1142,12 @@ namespace StandIns
                         answer["additionalValues"] = new JObject { ["RESTORE_ICONS"] = new JArray(state.BonusValues), ["RESTORE_KEYPOSITION"] = 0 };
                     }
 
+                    if (configuration.BonusStepsRestored && (action == "Start" || action == "Play") && state.BonusPicksMade.Count > 0)
+                    {
+                        (answer["icons"], answer["values"]) = (new JArray(state.BonusPicksMade.Select(pick => pick.Choice)), new JArray(state.BonusValues));
+                        answer["additionalIcons"] = new JArray(state.BonusRoundPicks.Select(pick => pick.Prize));
+                    }
+
                     if (configuration.BonusRowsRestored && (action == "Start" || action == "Play") && state.BonusPicksMade.Count > 0)
                     {
                         // (28's tower: each row climbed its cells, each row's picks, one a row here, and the game restored)

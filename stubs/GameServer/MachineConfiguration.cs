@@ -804,6 +804,10 @@ namespace StandIns
         /// as RESTORE_ICONS and its key, the first place (zIcons' first), as RESTORE_KEYPOSITION.</summary>
         public bool BonusRoundRestored;
 
+        /// <summary>Whether a Start (or Play) of a bonus with picks made tells them as 31's ladder's restore reads them: the items picked as its icons,
+        /// each one's prize as its additionalIcons (above 0 a step won), in turn, the bonus's prizes as its values.</summary>
+        public bool BonusStepsRestored;
+
         /// <summary>
         /// Whether the pick among the scatters wins the machine's bonus game: the prizes its pick draws tell the picked scatter's
         /// as the bonus game (-1, as the selectable video slots read it), which pays nothing and leaves the bonus open for the

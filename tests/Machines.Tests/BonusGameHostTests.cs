@@ -826,6 +826,7 @@ namespace Machines.Tests
         [InlineData(34, "item", 1, true, true)] // so restored, a cat that won replayed, the others fails: the next pick the room's one fail, its mouse flown to its place, the game's end
         [InlineData(40, "btn", 1, false, true)] // left under way after its room and a present: restored on its round's own scene, no lobby, its presents left falling, picked to its end
         [InlineData(40, "btn", 1, false, true, 0)] // left under way after its room alone: restored in its lobby, that room's pick replayed, its presents falling, picked to its end
+        [InlineData(31, "item", 1, false, true, 0)] // left under way after its first pick: restored with no intro, that pick's step replayed (its icons, additionalIcons), then the rest climbed
         [InlineData(31, "item", 1, true)] // its first pick a miss (each item one, the server's end on it): a girl jailed as its star flies, the ladder not climbed, the game ends winning nothing
         public void An_older_bonus_plays_its_lobby_and_the_picked_rooms_round_to_its_win(int machine, string pick, int room = 1, bool lost = false, bool restored = false, int made = 1)
         {
@@ -845,6 +846,7 @@ namespace Machines.Tests
             // (40's room left with a present to play after one: its two picks each room's, not drawn)
             configuration.BonusRoomPicksExact = machine == 40 && restored && made > 0;
             (configuration.BonusFailItems, configuration.BonusPicksRestored, configuration.BonusPickValueTold) = (lost ? restored ? 2 : 3 : 0, restored, lost);
+            configuration.BonusStepsRestored = machine == 31;
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
             var balance = host.Server.Balance;
@@ -857,7 +859,8 @@ namespace Machines.Tests
             if (restored)
             {
                 var rooms = host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start).Result.values;
-                host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(rooms.IndexOf(rooms.Max()), machine).Wait();
+                // (31's, no room, its first pick: the lobby's tap's item)
+                host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(machine == 31 ? room : rooms.IndexOf(rooms.Max()), machine).Wait();
                 earlier = made == 0 ? -1 : host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start).Result.zIcons.FindIndex(prize => prize.value > 0);
                 if (made > 0)
                     host.GameService.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(earlier, machine).Wait();
@@ -868,7 +871,7 @@ namespace Machines.Tests
             Assert.Empty(host.LoggedErrors);
             var scene = (SceneObject)bonusHost.MiniGame.Scene;
             // (31's intro popup first: its play button)
-            if (machine == 31)
+            if (machine == 31 && !restored)
                 SmartMiniGameTests.Tap(host, scene, "playBtn");
             if (!restored)
                 SmartMiniGameTests.Tap(host, scene, $"item{room}");
