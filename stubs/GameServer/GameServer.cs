@@ -1186,6 +1186,15 @@ namespace StandIns
                         };
                     }
 
+                    if (configuration.BonusFuelShip > 0 && action != "Start" && action != "Play" && state.BonusPicksMade.Count == 1)
+                    {
+                        var hit = Enumerable.Range(1, configuration.BonusFuelShip).Select(place => (selection + place) % state.BonusValues.Count).ToList();
+                        state.BonusAmount += hit.Sum(place => state.BonusValues[place]);
+                        _balance += hit.Sum(place => state.BonusValues[place]);
+                        answer["zIcons"] = new JArray(hit.Select(place => new JObject { ["position"] = place, ["value"] = state.BonusValues[place] }));
+                        (answer["amount"], answer["totalWin"]) = (state.BonusAmount, state.BonusAmount);
+                    }
+
                     if (finished)
                     {
                         _balance += configuration.BonusLevelsRestored ? state.BonusAmount : 0;

@@ -771,6 +771,11 @@ namespace StandIns
         /// <summary>Whether the bonus tells no zIcons at all (3's UFOs read them as a fuel ship's neighbours, which a pick of another ship has none of).</summary>
         public bool BonusZIconsUntold;
 
+        /// <summary>Where above 0, the bonus's first pick hits 3's fuel ship: its answer tells that many places after it (its neighbours, in turn) as
+        /// zIcons, each its place and prize, destroyed with it, their prizes paid with its own (invented: which ship is the fuel ship and what it hits
+        /// is the server's).</summary>
+        public int BonusFuelShip;
+
         /// <summary>Whether a Start (or Play) of a bonus with picks made tells them as 3's UFOs' restore reads them: the items picked as its icons, their prizes as its values, in turn
         /// (with BonusAmountPerPick, the bonus's prizes as RESTORE_ICONS and IS_BONUS_GAME_RESTORED, as 30's restore reads them; a collect game's, BonusCollectItems,
         /// its items drawn as RESTORE_ICONS and the picks as RESTORE_CHOISES, as 35's; where it opened in a room, BonusRoomPicks, the room picked as userSelection,

@@ -1223,7 +1223,8 @@ namespace Machines.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)] // left under way at a start, its fifth ship picked before: restored, with no intro, its pick replayed, then the rest picked
-        public void The_ufos_bonus_plays_its_three_picks_to_its_win(bool restored)
+        [InlineData(false, true)] // its first pick the fuel ship (its answer's zIcons): its two neighbours destroyed with it, their prizes paid with its own
+        public void The_ufos_bonus_plays_its_three_picks_to_its_win(bool restored, bool fuel = false)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -1233,6 +1234,7 @@ namespace Machines.Tests
             host.OpenBonusAsync(3, picks: 3).Wait();
             // (a prize for each ship; no pick hits the fuel ship, whose neighbours the answer would tell as zIcons)
             (host.Server.Configuration(3).BonusPrizes, host.Server.Configuration(3).BonusZIconsUntold, host.Server.Configuration(3).BonusFinishedState, host.Server.Configuration(3).BonusPicksRestored) = (9, true, "CLOSED", restored);
+            host.Server.Configuration(3).BonusFuelShip = fuel ? 2 : 0;
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
             var balance = host.Server.Balance;
@@ -1263,15 +1265,19 @@ namespace Machines.Tests
                 host.OnGameThread(() => ufo.SendEvent(new Evtero.Events.UpEvent(touch, touch)));
                 // (its prize shown as its explosion ends)
                 var prize = scene.FindById<BitmapTextSceneObject>($"ufo{ship}selected.text");
-                host.RunUntil(() => host.Server.Balance > before && prize.TextRenderer.Text != null && prize.Visible || host.LoggedErrors.Count > 0, $"ship {ship} is paid and shown");
-                Assert.Equal((host.Server.Balance - before).ToString("N0"), prize.TextRenderer.Text);
+                // (the fuel ship's neighbours, the next ships on its row, their prizes shown as they explode)
+                var neighbours = Enumerable.Range(ship + 1, fuel && ship == 1 ? 2 : 0).Select(other => scene.FindById<BitmapTextSceneObject>($"ufo{other}selected.text")).ToList();
+                host.RunUntil(() => host.Server.Balance > before && prize.TextRenderer.Text != null && prize.Visible && neighbours.All(other => other.TextRenderer.Text != null)
+                    || host.LoggedErrors.Count > 0, $"ship {ship} is paid and shown");
+                Assert.Equal(host.Server.Balance - before, neighbours.Append(prize).Sum(text => long.Parse(text.TextRenderer.Text, System.Globalization.NumberStyles.Number)));
             }
             host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("totalwin.text") != null || host.LoggedErrors.Count > 0, "the win is shown");
             Assert.Empty(host.LoggedErrors);
             var won = host.Server.Balance - balance;
             Assert.Equal("$" + won.ToString("N0"), scene.FindById<BitmapTextSceneObject>("totalwin.text").TextRenderer.Text);
-            // (the others flown away, each with its prize, one of them the fuel ship)
-            Assert.Single(Enumerable.Range(1, 9).Where(other => scene.FindById<SceneObject>($"ufo{other}fuel.textsprite").Visible));
+            // (the others flown away, each with its prize, one of them the fuel ship, where none was hit)
+            Assert.Equal(fuel ? 0 : 1, Enumerable.Range(1, 9).Count(other => scene.FindById<SceneObject>($"ufo{other}fuel.textsprite").Visible));
+            Assert.Equal(fuel, scene.FindById<SceneObject>("ufo1fuelselected.textsprite").Visible);
             Press(host, scene, "back.button");
             host.RunUntil(() => bonusHost.MiniGame == null, "the game closes");
             Assert.Equal(new[] { won }, paid);
@@ -1288,9 +1294,11 @@ namespace Machines.Tests
             static string Scene(IEnumerable<string> objects) => "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {" + string.Join(", ", objects) + "}}";
             static string Object(string id, string type = "placeholder", string more = "") => $"\"{id}\": {{\"type\": \"{type}\", \"parent\": \"root\", \"size\": {{\"w\": 100, \"h\": 100}}{more}}}";
             const string Board = "bonus/round/", Video = Board + "blank.bik";
+            // (its ships on a row, each the next's neighbour)
+            static string Ship(int ship) => Object($"ufo{ship}.video", "video", $", \"video\": \"{Video}\", \"position\": {{\"x\": {ship * 100}, \"y\": 0}}");
             var board = new List<string> { Object("container"), Object("win.text", "text"), Object("text.text", "text"), Object("ufopicks.text", "text"), Object("text.textsprite") };
             board.AddRange(Enumerable.Range(1, 3).Select(text => Object($"text{text}.textsprite")));
-            board.AddRange(Enumerable.Range(1, 9).SelectMany(ship => new[] { "ufo{0}.video", "ufoshot{0}.video", "explosion{0}.video" }.Select(id => Object(string.Format(id, ship), "video", $", \"video\": \"{Video}\""))
+            board.AddRange(Enumerable.Range(1, 9).SelectMany(ship => new[] { "ufoshot{0}.video", "explosion{0}.video" }.Select(id => Object(string.Format(id, ship), "video", $", \"video\": \"{Video}\"")).Prepend(Ship(ship))
                 .Concat(new[] { Object($"ufo{ship}.text", "text"), Object($"ufo{ship}selected.text", "text"), Object($"ufo{ship}fuel.textsprite"), Object($"ufo{ship}fuelselected.textsprite") })));
             var files = new Dictionary<string, string>
             {
@@ -1299,7 +1307,7 @@ namespace Machines.Tests
                 [Board + "scene.object"] = Scene(board),
                 [Board + "win/scene.object"] = Scene(new[] { Object("back.button", "button"), Object("totalwin.text", "text"), Object("formula.text", "text") }),
             };
-            foreach (var video in new[] { Video, Board + "movie.bik", Board + "ufo_explosion.bik" })
+            foreach (var video in new[] { Video, Board + "movie.bik", Board + "ufo_explosion.bik", Board + "ufo_explosion_fuel.bik" })
                 files[video] = "BIKi" + string.Concat(new[] { 36, 2, 0, 2, 8, 8, 10, 1, 0, 0 }.Select(value => $"{(char)value}\0\0\0"));
             foreach (var tween in Enumerable.Range(1, 9).Select(ship => $"ufo{ship}").Append("selection"))
             {
