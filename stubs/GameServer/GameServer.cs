@@ -854,17 +854,23 @@ namespace StandIns
                 }
                 else if (state.BonusOpen && configuration.BonusWheels.Count > 0)
                 {
-                    // (Start or Play tells the wheels; a pick stops the pointers.)
-                    var stops = action == "Start" || action == "Play" ? new List<int>() : Enumerable.Range(0, 3).Select(_ => _random.Next(12)).ToList();
+                    // (Start or Play tells the wheels; a pick stops the pointers left on the wheel of its level (bonusLevel), those stopped on a
+                    // jackpot going on to the next wheel, the game ending where none does or on the third wheel.)
+                    var stops = action == "Start" || action == "Play" ? new List<int>() : Enumerable.Range(0, 3 - state.WheelPointersLost).Select(_ => 12 * state.WheelLevel + _random.Next(12)).ToList();
                     var won = stops.Sum(stop => configuration.BonusWheels[stop].Type == "WinCoins" ? (long)configuration.BonusWheels[stop].Value * state.LastBet : 0);
                     _balance += won;
-                    state.BonusOpen = stops.Count == 0;
+                    state.WheelWin += won;
+                    var goingOn = stops.Count(stop => configuration.BonusWheels[stop].Type == "Jackpot");
+                    (state.WheelLevel, state.WheelPointersLost) = stops.Count == 0 ? (state.WheelLevel, state.WheelPointersLost) : (state.WheelLevel + 1, 3 - goingOn);
+                    state.BonusOpen = stops.Count == 0 || goingOn > 0 && state.WheelLevel < 3;
                     answer = new JObject
                     {
                         ["WheelStates"] = new JArray(configuration.BonusWheels.Select(prize => new JObject { ["Type"] = prize.Type, ["Value"] = prize.Value })),
-                        ["values"] = new JArray(stops), ["amount"] = won, ["totalWin"] = won, ["totalbet"] = state.LastBet,
+                        ["values"] = new JArray(stops), ["amount"] = state.WheelWin, ["totalWin"] = state.WheelWin, ["totalbet"] = state.LastBet, ["bonusLevel"] = state.WheelLevel,
                         ["bonusState"] = state.BonusOpen ? configuration.BonusPlayingState : configuration.BonusFinishedState
                     };
+                    if (!state.BonusOpen)
+                        (state.WheelLevel, state.WheelPointersLost, state.WheelWin) = (0, 0, 0);
                 }
                 else if (state.BonusOpen && configuration.BonusPickPrizes.Count > 0)
                 {
@@ -1751,6 +1757,9 @@ namespace StandIns
             public int BonusPicksLeft;
             /// <summary>The jackpot wheels' bonus: the wheel to spin next (1 or 2) and the first wheel's wins so far.</summary>
             public int WheelRound = 1;
+            /// <summary>222's wheels' bonus: the wheel its pointers stop on next, the pointers lost on the wheels before and its win so far.</summary>
+            public int WheelLevel, WheelPointersLost;
+            public long WheelWin;
             /// <summary>The ladder's rung reached (see MachineConfiguration.Ladder).</summary>
             public int LadderRung;
             /// <summary>The stones' picks (see MachineConfiguration.Stones): each pick and the buttons' values it told.</summary>

@@ -604,7 +604,8 @@ namespace StandIns
         /// <summary>
         /// Where given, the bonus is 222's wheels (invented): their prizes, twelve a wheel (a prize's type as its sectors name it, WinCoins
         /// a multiple of the last bet, told as totalbet, and its value), told as WheelStates; a pick stops its three pointers on prizes of the first wheel,
-        /// drawn (told as its values), whose coins are paid, and the bonus ends (BonusFinishedState).
+        /// drawn (told as its values), whose coins are paid; the pointers stopped on a Jackpot go on to the next wheel (bonusLevel), the others lost,
+        /// and the bonus ends (BonusFinishedState) where none goes on, or on the third wheel (invented: its Jackie jackpot, past it, is not drawn).
         /// </summary>
         public List<(string Type, double Value)> BonusWheels = new List<(string Type, double Value)>();
 

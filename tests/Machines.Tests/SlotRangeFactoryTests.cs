@@ -767,7 +767,7 @@ namespace Machines.Tests
 
         private const string Slot222CustomConfig = "{\"LandingIcons\": {\"Normal\": [19], \"Wild\": [20], \"Scatter\": [11], \"Jackpot\": [12], "
             + "\"Multiplier\": [13], \"Puck\": [14], \"Puck2\": [15], \"Puck3\": [16], \"Ram\": [17], \"Tail\": [18]}, \"AnticipationMaxIconForWin\": [5], "
-            + "\"ReplaceableIconIds\": [], \"JackpotValueDictionary\": {}, \"WheelStartSectorList\": [0, 12, 24], "
+            + "\"ReplaceableIconIds\": [], \"JackpotValueDictionary\": {\"1\": 7}, \"WheelStartSectorList\": [0, 12, 24], "
             + "\"BonusWheelConfig\": {\"AccelerateDuration\": 400, \"RotationDuration\": 600, \"RotationsPerSecond\": 1.5, \"Direction\": \"Left\"}}";
 
         /// <summary>Machine 290's one slot mode (its engine, shown in "default", hidden in "hide").</summary>
@@ -2831,8 +2831,10 @@ namespace Machines.Tests
         /// each started by its particles' event (as the scene's animation sends them), stop on the prizes the server drew, the top
         /// panel shows their win, its popup's collect ends it, the win paid once, idle.
         /// </summary>
-        [Fact]
-        public async Task Slot222_wheel_bonus_stops_its_pointers_on_their_prizes_and_pays_them_once()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)] // its first wheel's prizes all jackpots: its pointers go on to its second wheel (bonusLevel), spun by themselves, and stop on its prizes
+        public async Task Slot222_wheel_bonus_stops_its_pointers_on_their_prizes_and_pays_them_once(bool jackpots)
         {
             const int machine = 222;
             using var host = RangeHost();
@@ -2842,15 +2844,19 @@ namespace Machines.Tests
                     + "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\">"
                     + "<Template value=\"collect\" count=\"1\"/></Component></Components></Round></Rounds></MiniGame>",
                 // (Its wheels' sectors, a prize's (its text), three pointers, its girl, particles, top panel and sounds.)
-                ["bonus/wheel.object"] = "node wheel\n" + string.Join("\n", Enumerable.Range(0, 36).Select(sector => $"control sector_{sector} sector_1 anim @wheel\ntext txt @sector_{sector}"))
-                    + "\n" + string.Join("\n", Enumerable.Range(0, 3).Select(arrow => $"node arrow_{arrow} @wheel\ncontrol arrow_anim anim hide @arrow_{arrow}"))
+                // (a jackpot's sector shows its tier; each wheel's ring, dimmed once played; the pointers' moves to the next wheel)
+                ["bonus/wheel.object"] = "node wheel\n" + string.Join("\n", Enumerable.Range(0, 36).Select(sector => $"control sector_{sector} sector_1 anim @wheel\ntext txt @sector_{sector}"
+                    + $"\ncontrol current_jackpot_bg show_1 @sector_{sector}\ncontrol current_jackpot_text show_1 @sector_{sector}"))
+                    + "\n" + string.Join("\n", Enumerable.Range(0, 3).Select(wheel => $"control wheel_{wheel} dimmed @wheel\ncontrol ring anim @wheel_{wheel}"))
+                    + "\n" + string.Join("\n", Enumerable.Range(0, 3).Select(arrow => $"control arrow_{arrow} wheel_0_to_1 wheel_1_to_2 @wheel\ncontrol arrow_anim anim hide @arrow_{arrow}"))
                     + "\ncontrol girl anim show\ncontrol particles\ncontrol top_panel anim\ntext jackpotValue @top_panel\ntext multiplierValue @top_panel\nsound sector_win\nsound jp_up\nsound mp_up\nsound inner_wheel",
                 ["bonus/win.object"] = "button collect",
                 // (Its bonus's start popup.)
                 ["slot/popups/start-slot/scene.object"] = "control root anim",
             };
             // (Its coins prizes, 1 to 36 times the total bet.)
-            void Configure(MachineConfiguration c) => c.BonusWheels = Enumerable.Range(1, 36).Select(prize => ("WinCoins", (double)prize)).ToList();
+            // (Or its first wheel's twelve all jackpots, of the custom config's first tier's value, 7.)
+            void Configure(MachineConfiguration c) => c.BonusWheels = Enumerable.Range(1, 36).Select(prize => (jackpots && prize <= 12 ? "Jackpot" : "WinCoins", jackpots && prize <= 12 ? 7d : prize)).ToList();
             using var bonusHost = new BonusHost(host);
 
             await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
@@ -2862,11 +2868,15 @@ namespace Machines.Tests
                 host.RunUntil(() => bonusHost.MiniGame != null, "its bonus opens its wheel");
                 var balance = server.Balance;
                 ContainerNode Scene() => (ContainerNode)((bonusHost.MiniGame?.Scene as Evtero.Scene.V2ToV3Migration.SceneObject2Node)?.Node ?? bonusHost.MiniGame?.Scene);
-                host.RunUntil(() => Scene()?.BfSearch<AbstractNode>("collect") != null || host.LoggedErrors.Count > 0, "the wheel's pick is answered: its popup shows");
-                Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
-                var won = server.Balance - balance;
+                host.RunUntil(() => Scene()?.BfSearch<ControlNode>("girl")?.StateMachine.GetActiveStates().FirstOrDefault()?.Id == "anim" || host.LoggedErrors.Count > 0, "the wheel's pick is answered: its girl plays");
                 foreach (var pointer in Enumerable.Range(0, 3))
                     host.OnGameThread(() => Scene().BfSearch<ControlNode>("particles").SendEvent(new Evtero.Events.ParamEvent<string>($"start_{pointer}")));
+                host.RunUntil(() => Scene()?.BfSearch<AbstractNode>("collect") != null || host.LoggedErrors.Count > 0, "the wheel's last pick is answered: its popup shows");
+                Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
+                var won = server.Balance - balance;
+                // (its first wheel played: its ring dimmed, its second's spun)
+                if (jackpots)
+                    Assert.Equal("dimmed", Scene().BfSearch<ControlNode>("wheel_0").StateMachine.GetActiveStates().First().Id);
                 host.RunUntil(() => Scene().BfSearch<BitmapTextNode>("jackpotValue").TextRenderer.Text == won.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture), "its pointers stop and the top panel shows their win");
                 host.Click(() => (ContainerNode)Scene().Children.Last(), "collect");
                 host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its bonus ends in its idle state");
