@@ -919,6 +919,18 @@ namespace StandIns
                         state.BonusValues = null;
                     }
                 }
+                else if (state.BonusOpen && state.BonusRoomRetelling && action != "Start" && action != "Play")
+                {
+                    // (9's restore asks for the room it opened in again, a pick of it: no pick, the room as it stands.)
+                    state.BonusRoomRetelling = false;
+                    var made = state.BonusRoundPicks.Skip(1).ToList();
+                    answer = new JObject
+                    {
+                        ["userSelection"] = selection, ["icons"] = new JArray(made.Select(pick => pick.Choice)), ["values"] = new JArray(made.Select(pick => pick.Prize)),
+                        ["additionalValues"] = new JObject { ["RESTORE_ICONS"] = new JArray(state.BonusValues) },
+                        ["amount"] = state.BonusAmount, ["totalWin"] = state.BonusAmount, ["totalbet"] = state.LastBet, ["bonusState"] = configuration.BonusPlayingState
+                    };
+                }
                 else if (state.BonusOpen)
                 {
                     // (The scatters' pick that wins the bonus game: the draw it makes tells the picked one's prize as it, paying nothing.)
@@ -1131,8 +1143,10 @@ namespace StandIns
                             answer["additionalValues"] = new JObject
                             {
                                 ["USER_CHOISE_IN_NEW_LEWEL"] = state.BonusPicksMade[0].Choice, ["RESTORE_ICONS"] = new JArray(state.RoomPicks),
-                                ["NUMBER_OF_ROOM"] = state.BonusPicksMade[0].Choice, ["FAILS"] = new JArray(state.RoomPicks), ["IS_BONUS_GAME_RESTORED"] = true
+                                ["NUMBER_OF_ROOM"] = state.BonusPicksMade[0].Choice, ["FAILS"] = new JArray(state.RoomPicks), ["IS_BONUS_GAME_RESTORED"] = true,
+                                ["MULTIPLIERS"] = new JArray(state.RoomPicks)
                             };
+                            state.BonusRoomRetelling = configuration.BonusRoomRetold;
                         }
                     }
 
@@ -1769,6 +1783,8 @@ namespace StandIns
             public List<int> WheelChoices = new List<int>();
             /// <summary>Whether the bonus's next pick is its rooms' (BonusRoomPicks); whether the pick among the scatters won the bonus game in play.</summary>
             public bool BonusRooms, BonusGameWon;
+            /// <summary>Whether the bonus's next pick asks for the room it was restored in again (MachineConfiguration.BonusRoomRetold).</summary>
+            public bool BonusRoomRetelling;
             /// <summary>The rooms' picks of a bonus that opened in the room picked (BonusRoomPicks); null before.</summary>
             public List<long> RoomPicks;
             /// <summary>The bonus's picks made: the player's choice and the prize it took.</summary>

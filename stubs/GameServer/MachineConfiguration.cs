@@ -840,6 +840,10 @@ namespace StandIns
         /// </summary>
         public bool BonusRoomPrizesOnItsPick;
 
+        /// <summary>Whether the pick that follows a restore in a room (BonusPicksRestored) asks for that room again, as 9's restore does: it is no pick,
+        /// and tells the room as it stands, its picks' items as icons, their prizes as values and the room's prizes as RESTORE_ICONS.</summary>
+        public bool BonusRoomRetold;
+
         /// <summary>
         /// When not 0: a room's pick of no item (-1, the room's button: 16's dice and its paytable's wheel) throws this many dice, their
         /// faces (1 to 6) told as its icons, and wins the room's prize at their sum less one a die (its rooms' prizes one a sum).

@@ -275,8 +275,10 @@ namespace Machines.Tests
         /// icon, the room's picks) opens its thimbles, whose cups' picks (the room's prizes their colours) are each paid to the server's
         /// end; the win popup tells the bonus's win, which the host pays once; its back button closes it and the slot hears it finished.
         /// </summary>
-        [Fact]
-        public async Task VideoSlot9s_bonus_plays_its_lobby_and_its_thimbles_to_its_win()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)] // left under way after its thimbles' room and a cup: restored in that room (NUMBER_OF_ROOM, MULTIPLIERS), asked for again, its cup replayed, then the rest
+        public async Task VideoSlot9s_bonus_plays_its_lobby_and_its_thimbles_to_its_win(bool restored)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -285,6 +287,8 @@ namespace Machines.Tests
             // (its lobby's rooms one or two picks each, the room's pick telling its prizes, each a colour: a different one each; each pick's prize its amount)
             (configuration.BonusRoomPicks, configuration.BonusRoomEndsOnItsPicks, configuration.BonusRoomPrizesOnItsPick, configuration.BonusPrizesDistinct) = (2, true, true, true);
             (configuration.BonusAmountPerPick, configuration.BonusFinishedState, configuration.ScattersForFreeSpins) = (true, "CLOSED", int.MaxValue);
+            // (restored: two picks a room, one left after the restore; told as 9's restore reads it, its room asked for again)
+            (configuration.BonusRoomPicksExact, configuration.BonusPicksRestored, configuration.BonusRoomRetold) = (restored, restored, restored);
             // Its package (V1 scenes, the objects it looks up): its intro, its lobby's three items and their texts, its thimbles' three cups (each
             // its button, text and the actions it plays: its colours the common map's bonus section, its cups' count its machine section) and the win.
             static string Scene(IEnumerable<string> objects) => "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {" + string.Join(", ", objects) + "}}";
@@ -308,6 +312,17 @@ namespace Machines.Tests
                 [Cups + "cup.tween"] = Tween(colours.Concat(["roll", "button", "pick", "animshine", "win", Cups + "pair"])),
                 [Cups + "win/scene.object"] = Scene([Object("back.button", "button"), Object("totalwin.text", "text"), Object("formula.text", "text")]),
             };
+            var balance = server.Balance;
+            var earlier = 0L;
+            if (restored)
+            {
+                files["BonusRecovery.object"] = "button PlayBtn\ntext BtnName @PlayBtn\ntext TitleText\ntext line0\ntext line1\nbutton CloseBtn";
+                await SlotRangeFactoryTests.PlayedSpinsAsync(server, 9, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus);
+                balance = server.Balance;
+                var service = new GameService(server.Url, () => new HttpClient());
+                await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(1, 9);
+                earlier = (await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, 9)).amount;
+            }
             VideoSlotPluginTests.WritePackages(host, server, 9, files, new Dictionary<string, string>
             {
                 ["slot/map.xml"] = "<map><machine><item name=\"bonusItemsCount\" value=\"3\"/></machine><bonus>" + string.Concat(colours.Select(colour => $"<item name=\"{colour}\" value=\"0\"/>")) + "</bonus></map>"
@@ -318,24 +333,41 @@ namespace Machines.Tests
             var (bonusHost, aggregator, paid, container, plugin, finished) = StartedVideoSlot(host, server, typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot9), 9);
             using var _ = container;
 
-            aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
-            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            if (restored)
+                RestorePopupPlayed(host, plugin);
+            else
+            {
+                aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
+                host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            }
             host.RunUntil(() => bonusHost.MiniGame is ZALVETIA.Machines.Minigame.MiniGame9.MiniGame.MiniGame9 && host.Game.HasComponent(bonusHost.MiniGame.Scene) || host.LoggedErrors.Count > 0,
                 "the bonus opens the machine's mini game on the game");
             Assert.Empty(host.LoggedErrors);
             var scene = (SceneObject)bonusHost.MiniGame.Scene;
-            var balance = server.Balance;
-            Press(host, scene, "start.button");
-            Press(host, scene, "2.button");
-            // (its multiplier, the room's picks, shown on the item picked)
-            host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("2selected.text")?.TextRenderer.Text != null || host.LoggedErrors.Count > 0, "the lobby's pick shows its multiplier");
-            var multiplier = scene.FindById<BitmapTextSceneObject>("2selected.text").TextRenderer.Text;
+            var multiplier = "x2";
+            if (!restored)
+            {
+                balance = server.Balance;
+                Press(host, scene, "start.button");
+                Press(host, scene, "2.button");
+                // (its multiplier, the room's picks, shown on the item picked)
+                host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("2selected.text")?.TextRenderer.Text != null || host.LoggedErrors.Count > 0, "the lobby's pick shows its multiplier");
+                multiplier = scene.FindById<BitmapTextSceneObject>("2selected.text").TextRenderer.Text;
+            }
+            else
+            {
+                // (the cup picked before replayed in its room, its prize over the multiplier)
+                host.RunUntil(() => ((SceneObject)bonusHost.MiniGame.Scene).FindById<BitmapTextSceneObject>("cup1.text")?.TextRenderer.Text == (earlier / 2).ToString("N0")
+                    || host.LoggedErrors.Count > 0, "the restore's cup is replayed");
+                Assert.Empty(host.LoggedErrors);
+                scene = (SceneObject)bonusHost.MiniGame.Scene;
+            }
             // The cups' picks, each paid, until the win shows.
-            var cups = 0;
+            var cups = restored ? 1 : 0;
             while (scene.FindById<SceneObject>("back.button") == null)
             {
                 Evtero.Scene.V1.Widgets.StackedButton cup = null;
-                host.RunUntil(() => (cup = Enumerable.Range(1, 3).Select(item => scene.FindById<Evtero.Scene.V1.Widgets.StackedButton>($"cup{item}.button")).FirstOrDefault(button => button?.IsTouchable == true)) != null
+                host.RunUntil(() => (cup = Enumerable.Range(1, 3).Select(item => scene.FindById<Evtero.Scene.V1.Widgets.StackedButton>($"cup{item}.button")).FirstOrDefault(button => button?.IsTouchable == true && button.Active)) != null
                     || scene.FindById<SceneObject>("back.button") != null || host.LoggedErrors.Count > 0, "a cup can be picked or the win shows");
                 Assert.Empty(host.LoggedErrors);
                 if (cup == null)
