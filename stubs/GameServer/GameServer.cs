@@ -1082,6 +1082,9 @@ namespace StandIns
                         ["jackpot"] = state.BonusJackpot,
                         ["bonusState"] = finished ? configuration.BonusFinishedState : configuration.BonusPlayingState
                     };
+                    // (The answer that ends it tells that many icons, each place's prize in turn: 9's swords read all 18 as their end.)
+                    if (configuration.BonusEndIcons > 0 && finished)
+                        answer["icons"] = new JArray(Enumerable.Range(0, configuration.BonusEndIcons).Select(place => values[place % values.Count]));
                     if (configuration.BonusPickValueTold && action != "Start" && action != "Play" && rooms == null)
                         answer["values"] = new JArray(levelAmount);
                     if (configuration.BonusCoinTable)

@@ -772,6 +772,9 @@ namespace StandIns
         /// <summary>Whether the bonus tells no zIcons at all (3's UFOs read them as a fuel ship's neighbours, which a pick of another ship has none of).</summary>
         public bool BonusZIconsUntold;
 
+        /// <summary>Where above 0, the answer that ends the bonus tells that many icons, each place's prize in turn (9's swords read all 18 as their end).</summary>
+        public int BonusEndIcons;
+
         /// <summary>Where above 0, the bonus's first pick hits 3's fuel ship: its answer tells that many places after it (its neighbours, in turn) as
         /// zIcons, each its place and prize, destroyed with it, their prizes paid with its own (invented: which ship is the fuel ship and what it hits
         /// is the server's).</summary>

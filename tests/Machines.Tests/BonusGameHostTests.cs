@@ -278,7 +278,8 @@ namespace Machines.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)] // left under way after its thimbles' room and a cup: restored in that room (NUMBER_OF_ROOM, MULTIPLIERS), asked for again, its cup replayed, then the rest
-        public async Task VideoSlot9s_bonus_plays_its_lobby_and_its_thimbles_to_its_win(bool restored)
+        [InlineData(false, 2)] // its swords' room: each sword's prize (its amount) flies to the box of that value, the last answer's 18 icons ending it
+        public async Task VideoSlot9s_bonus_plays_its_lobby_and_its_thimbles_to_its_win(bool restored, int room = 1)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -289,6 +290,8 @@ namespace Machines.Tests
             (configuration.BonusAmountPerPick, configuration.BonusFinishedState, configuration.ScattersForFreeSpins) = (true, "CLOSED", int.MaxValue);
             // (restored: two picks a room, one left after the restore; told as 9's restore reads it, its room asked for again)
             (configuration.BonusRoomPicksExact, configuration.BonusPicksRestored, configuration.BonusRoomRetold) = (restored, restored, restored);
+            // (the swords' room: its four boxes' values, its end told by all its swords' icons)
+            (configuration.BonusPrizes, configuration.BonusEndIcons) = room == 2 ? (4, 18) : (3, 0);
             // Its package (V1 scenes, the objects it looks up): its intro, its lobby's three items and their texts, its thimbles' three cups (each
             // its button, text and the actions it plays: its colours the common map's bonus section, its cups' count its machine section) and the win.
             static string Scene(IEnumerable<string> objects) => "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {" + string.Join(", ", objects) + "}}";
@@ -311,6 +314,11 @@ namespace Machines.Tests
                     Object($"cup{cup}.text", "text", Cups + "cup" + cup), Object($"cup{cup}.anim", parent: Cups + "cup" + cup, more: $", \"animation\": \"{Cups}cup.tween\"") })),
                 [Cups + "cup.tween"] = Tween(colours.Concat(["roll", "button", "pick", "animshine", "win", Cups + "pair"])),
                 [Cups + "win/scene.object"] = Scene([Object("back.button", "button"), Object("totalwin.text", "text"), Object("formula.text", "text")]),
+                // (its swords' room: eighteen swords, each its button, roll and sword, and four boxes, each its value's text)
+                ["bonus/round3/scene.object"] = Scene(Enumerable.Range(1, 18).SelectMany(sword => new[] { Object($"btn{sword}", "stackedButton", more: $", \"enabledId\": \"up{sword}\", "
+                    + $"\"pressedEnabledId\": \"up{sword}\", \"disabledId\": \"up{sword}\", \"pressedDisabledId\": \"up{sword}\""), Object($"up{sword}", parent: $"btn{sword}"), Object($"roll{sword}"),
+                    Object($"bonus/round3/sword{sword}") }).Concat(Enumerable.Range(1, 4).SelectMany(box => new[] { Object($"box{box}_anim"), Object($"box{box}_text", "text", $"box{box}_anim") }))),
+                ["bonus/round3/win/scene.object"] = Scene([Object("back.button", "button"), Object("totalwin.text", "text"), Object("formula.text", "text")]),
             };
             var balance = server.Balance;
             var earlier = 0L;
@@ -349,10 +357,10 @@ namespace Machines.Tests
             {
                 balance = server.Balance;
                 Press(host, scene, "start.button");
-                Press(host, scene, "2.button");
+                Press(host, scene, $"{room + 1}.button");
                 // (its multiplier, the room's picks, shown on the item picked)
-                host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("2selected.text")?.TextRenderer.Text != null || host.LoggedErrors.Count > 0, "the lobby's pick shows its multiplier");
-                multiplier = scene.FindById<BitmapTextSceneObject>("2selected.text").TextRenderer.Text;
+                host.RunUntil(() => scene.FindById<BitmapTextSceneObject>($"{room + 1}selected.text")?.TextRenderer.Text != null || host.LoggedErrors.Count > 0, "the lobby's pick shows its multiplier");
+                multiplier = scene.FindById<BitmapTextSceneObject>($"{room + 1}selected.text").TextRenderer.Text;
             }
             else
             {
@@ -364,22 +372,26 @@ namespace Machines.Tests
             }
             // The cups' picks, each paid, until the win shows.
             var cups = restored ? 1 : 0;
-            while (scene.FindById<SceneObject>("back.button") == null)
+            // (as many as the room's picks, its multiplier: the swords left stay touchable till the end shows)
+            while (scene.FindById<SceneObject>("back.button") == null && cups < int.Parse(multiplier[1..]))
             {
                 Evtero.Scene.V1.Widgets.StackedButton cup = null;
-                host.RunUntil(() => (cup = Enumerable.Range(1, 3).Select(item => scene.FindById<Evtero.Scene.V1.Widgets.StackedButton>($"cup{item}.button")).FirstOrDefault(button => button?.IsTouchable == true && button.Active)) != null
+                host.RunUntil(() => (cup = Enumerable.Range(1, room == 2 ? 18 : 3).Select(item => scene.FindById<Evtero.Scene.V1.Widgets.StackedButton>(room == 2 ? $"btn{item}" : $"cup{item}.button"))
+                    .FirstOrDefault(button => button?.IsTouchable == true && button.Active)) != null
                     || scene.FindById<SceneObject>("back.button") != null || host.LoggedErrors.Count > 0, "a cup can be picked or the win shows");
                 Assert.Empty(host.LoggedErrors);
                 if (cup == null)
                     break;
                 var before = server.Balance;
                 var touch = new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Evtero.Point(0, 0), 0);
-                host.OnGameThread(() => cup.SendEvent(new Evtero.Events.TouchEvent(touch)));
-                // (paid, and its answer heard: its cup shows its prize over the multiplier)
-                var prize = scene.FindById<BitmapTextSceneObject>(cup.Id.Replace("button", "text"));
-                host.RunUntil(() => server.Balance > before && prize.TextRenderer.Text != null || host.LoggedErrors.Count > 0, cup.Id + " is paid");
+                // (a sword picked as its touch ends)
+                host.OnGameThread(() => { cup.SendEvent(new Evtero.Events.TouchEvent(touch)); if (room == 2) cup.SendEvent(new Evtero.Events.UpEvent(touch, touch)); });
+                // (paid, and its answer heard: its cup shows its prize over the multiplier; a sword's prize is a box's, shown over the multiplier)
+                var prize = room == 2 ? null : scene.FindById<BitmapTextSceneObject>(cup.Id.Replace("button", "text"));
+                host.RunUntil(() => server.Balance > before && (prize == null || prize.TextRenderer.Text != null) || host.LoggedErrors.Count > 0, cup.Id + " is paid");
                 Assert.Empty(host.LoggedErrors);
-                Assert.Equal(((server.Balance - before) / int.Parse(multiplier[1..])).ToString("N0"), prize.TextRenderer.Text);
+                var shown = ((server.Balance - before) / int.Parse(multiplier[1..])).ToString("N0");
+                Assert.Contains(shown, prize != null ? [prize.TextRenderer.Text] : Enumerable.Range(1, 4).Select(box => scene.FindById<BitmapTextSceneObject>($"box{box}_text").TextRenderer.Text));
                 cups++;
             }
             Assert.Equal("x" + cups, multiplier);
