@@ -1087,6 +1087,9 @@ namespace StandIns
                         answer["icons"] = new JArray(Enumerable.Range(0, configuration.BonusEndIcons).Select(place => values[place % values.Count]));
                     if (configuration.BonusPickValueTold && action != "Start" && action != "Play" && rooms == null)
                         answer["values"] = new JArray(levelAmount);
+                    // (Or a pick that wins one division of 14's meter, one that wins nothing none.)
+                    if (configuration.BonusPickDivisions && action != "Start" && action != "Play" && rooms == null)
+                        answer["values"] = new JArray(levelAmount > 0 ? 1 : 0);
                     if (configuration.BonusCoinTable)
                     {
                         answer["bonusPrizeMessages"] = new JArray(values.Select((v, i) => new JObject { ["id"] = i, ["type"] = "CoinRef", ["CoinsPrize"] = v / Math.Max(1, TotalBet(state)) }));

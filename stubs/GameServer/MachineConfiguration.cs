@@ -595,6 +595,10 @@ namespace StandIns
         /// <summary>Whether a pick's answer tells the pick's own prize as its values (34's cats read values[0] so, a win where above 0, as their restore replays each pick).</summary>
         public bool BonusPickValueTold;
 
+        /// <summary>Whether a pick's answer tells as its values the divisions 14's pink-o-meter climbs: one where it wins, none where it fails
+        /// (invented: how far a door climbs is the server's).</summary>
+        public bool BonusPickDivisions;
+
         /// <summary>
         /// Where given, each of the bonus's items holds a kind, drawn of these as its prizes are (107's ingredients; invented): the
         /// answers tell the kinds of the picks made, in turn, as additionalIcons, and each item's as its zIcons' type.

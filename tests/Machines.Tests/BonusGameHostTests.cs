@@ -1498,8 +1498,10 @@ namespace Machines.Tests
         /// the fail played to its strike, the doors revealed, then its popup, whose back button closes it: nothing won, the slot hears
         /// its bonus finished.
         /// </summary>
-        [Fact]
-        public async Task VideoSlot14s_bonus_opens_its_lobby_and_its_first_doors_whose_fail_ends_it()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)] // its two doors each win a division of its meter (values[0] 1), the server's end on the second: its prizes' label climbed, the win paid
+        public async Task VideoSlot14s_bonus_opens_its_lobby_and_its_first_doors_whose_fail_ends_it(bool wins)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -1508,6 +1510,9 @@ namespace Machines.Tests
             await using var server = await GameServer.StartAsync(0, 14);
             // (the sub-game's eleven prizes, each door of nothing: a fail, which ends it)
             (server.Configuration(14).BonusPrizes, server.Configuration(14).BonusFailItems, server.Configuration(14).BonusFinishedState) = (11, 11, "CLOSED");
+            // (or each door a win, two picks)
+            if (wins)
+                (server.Configuration(14).BonusFailItems, server.Configuration(14).BonusPicks, server.Configuration(14).BonusPickDivisions) = (0, 2, true);
             server.Configuration(14).ScattersForFreeSpins = int.MaxValue;
             // (its slot's anticipation lights, their frames' holders and the free spins' frames)
             VideoSlotPluginTests.WritePackages(host, server, 14, DoorsPackage(), placeholders: Enumerable.Range(1, 5).Select(reel => $"frame{reel}.placeholder").Concat(new[] { "framefree1.sprite", "framefree2.sprite" }));
@@ -1528,14 +1533,24 @@ namespace Machines.Tests
             host.RunUntil(() => scene.FindById<SceneObject>("pinkometer.placeholder") != null || host.LoggedErrors.Count > 0, "its first sub-game opens");
             // (its doors open to picks as its intro's video ends)
             host.RunUntil(() => !scene.Children.OfType<Evtero.Scene.V1.VideoSceneObject>().Any(video => video.Visible) || host.LoggedErrors.Count > 0, "its intro ends");
-            Press(host, scene, "door.button");
+            var balance = server.Balance;
+            // (a door of each holder, the first, then the second, each win climbing the meter a division: its next prize's label lit)
+            foreach (var door in Enumerable.Range(1, wins ? 2 : 1))
+            {
+                Press(host, scene.FindById<SceneObject>($"door{door}.placeholder"), "door.button");
+                if (wins)
+                    host.RunUntil(() => scene.FindById<SceneObject>($"win{door + 1}selected.text").Visible || host.LoggedErrors.Count > 0, $"door {door}'s win climbs the meter");
+            }
             host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("totalwin.text") != null || host.LoggedErrors.Count > 0, "the popup shows");
             Assert.Empty(host.LoggedErrors);
-            Assert.Equal("0", scene.FindById<BitmapTextSceneObject>("totalwin.text").TextRenderer.Text);
+            var won = server.Balance - balance;
+            Assert.Equal(wins, won > 0);
+            Assert.Equal(won.ToString("N0"), scene.FindById<BitmapTextSceneObject>("totalwin.text").TextRenderer.Text);
+            Assert.False(scene.FindById<SceneObject>("win2selected.text").Visible);
             Press(host, scene, "back.button");
             host.RunUntil(() => bonusHost.MiniGame == null && finished.Count == 1, "the slot hears its bonus finished");
             Assert.False(host.Game.HasComponent(scene));
-            Assert.Empty(paid);
+            Assert.Equal(wins ? new[] { won } : [], paid);
             Assert.Empty(host.LoggedErrors);
             host.OnGameThread(plugin.Stop);
             host.OnGameThread(plugin.Destroy);
