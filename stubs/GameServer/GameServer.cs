@@ -660,6 +660,9 @@ namespace StandIns
                 ["bonus"] = bonus,
                 // (The room the server draws for the bonus, where the machine's bonus opens in rooms.)
                 ["bonusChoosenRoom"] = bonus ? Room(configuration) : 0,
+                // (A bonus lobby's rooms, where given: each its level, the progress that opens it and the player's, as 14's lobby reads them.)
+                ["bonusLobbyInfo"] = bonus && configuration.BonusLobbyInfo.Count > 0 ? new JObject { ["bonusGameInfo"] = new JArray(configuration.BonusLobbyInfo.Select((room, id) =>
+                    new JObject { ["id"] = id, ["availableFromlevel"] = room.Level, ["termToOpen"] = room.Term, ["userProgress"] = room.Progress })) } : null,
                 ["minigameId"] = state.ProgressiveOpen ? configuration.ProgressiveMiniGameId : bonus || scatter ? configuration.MiniGameId : 0,
                 ["minigamePoolSize"] = state.ProgressiveOpen ? configuration.ProgressiveSize * lineBet : 0,
                 ["freeSpinModeId"] = (bonus || scatter) && configuration.MiniGameId != 0 ? -1 : free || state.FreeSpinsLeft > 0 ? configuration.FreeSpinModeId : 0,

@@ -599,6 +599,10 @@ namespace StandIns
         /// (invented: how far a door climbs is the server's).</summary>
         public bool BonusPickDivisions;
 
+        /// <summary>Where given, a spin that gives the bonus tells its lobby's rooms (bonusLobbyInfo): each the level it opens from, the progress
+        /// that opens it and the player's progress towards it (14's lobby locks a room short of either; invented: the rooms' terms are the server's).</summary>
+        public List<(int Level, int Term, int Progress)> BonusLobbyInfo = new List<(int Level, int Term, int Progress)>();
+
         /// <summary>
         /// Where given, each of the bonus's items holds a kind, drawn of these as its prizes are (107's ingredients; invented): the
         /// answers tell the kinds of the picks made, in turn, as additionalIcons, and each item's as its zIcons' type.

@@ -1501,7 +1501,8 @@ namespace Machines.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)] // its two doors each win a division of its meter (values[0] 1), the server's end on the second: its prizes' label climbed, the win paid
-        public async Task VideoSlot14s_bonus_opens_its_lobby_and_its_first_doors_whose_fail_ends_it(bool wins)
+        [InlineData(false, true)] // its lobby's second room locked (bonusLobbyInfo: its progress short of its term): its lock's touch shows the steps to go and its level
+        public async Task VideoSlot14s_bonus_opens_its_lobby_and_its_first_doors_whose_fail_ends_it(bool wins, bool locked = false)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -1514,6 +1515,9 @@ namespace Machines.Tests
             if (wins)
                 (server.Configuration(14).BonusFailItems, server.Configuration(14).BonusPicks, server.Configuration(14).BonusPickDivisions) = (0, 2, true);
             server.Configuration(14).ScattersForFreeSpins = int.MaxValue;
+            // (its rooms: the first open, the second five steps to go of 7, the third from level 9)
+            if (locked)
+                server.Configuration(14).BonusLobbyInfo = [(0, 0, 2), (0, 7, 0), (9, 0, 0)];
             // (its slot's anticipation lights, their frames' holders and the free spins' frames)
             VideoSlotPluginTests.WritePackages(host, server, 14, DoorsPackage(), placeholders: Enumerable.Range(1, 5).Select(reel => $"frame{reel}.placeholder").Concat(new[] { "framefree1.sprite", "framefree2.sprite" }));
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
@@ -1529,6 +1533,17 @@ namespace Machines.Tests
                 "the bonus opens the machine's older mini game on the game");
             Assert.Empty(host.LoggedErrors);
             var scene = (SceneObject)bonusHost.MiniGame.Scene;
+            if (locked)
+            {
+                // (its second and third rooms' buttons off, a lock over each, whose touch shows its tooltip: the steps to go, the level it opens from)
+                Assert.Equal(new[] { true, false, false }, Enumerable.Range(1, 3).Select(room => scene.FindById<Evtero.Scene.V1.Widgets.Button>($"button{room}.button").Enable));
+                var lockButton = scene.FindById<SceneObject>("container").Children.OfType<Evtero.Scene.V1.Widgets.Button>().First();
+                var touch = new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Evtero.Point(0, 0), 0);
+                host.OnGameThread(() => lockButton.SendEvent(new Evtero.Events.TouchEvent(touch)));
+                host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("steps.text").TextRenderer.Text != null || host.LoggedErrors.Count > 0, "its lock's tooltip shows");
+                Assert.Empty(host.LoggedErrors);
+                Assert.Equal(("5", "0"), (scene.FindById<BitmapTextSceneObject>("steps.text").TextRenderer.Text, scene.FindById<BitmapTextSceneObject>("need.text").TextRenderer.Text));
+            }
             Press(host, scene, "button1.button");
             host.RunUntil(() => scene.FindById<SceneObject>("pinkometer.placeholder") != null || host.LoggedErrors.Count > 0, "its first sub-game opens");
             // (its doors open to picks as its intro's video ends)
@@ -1570,6 +1585,8 @@ namespace Machines.Tests
             lobby.AddRange(new[] { "arr1.sprite", "stepsneed.sprite", "stepsneed.textsprite", "opendoors.textsprite", "paint.textsprite", "winin.textsprite",
                 "pickyellow.textsprite", "pickyellow.sprite", "pickpink.textsprite", "pickpink.sprite" }.Select(id => Object(id)));
             lobby.AddRange(Enumerable.Range(1, 6).Select(door => Object($"button{door}.button", "button")));
+            // (its locked rooms' tooltip: its holders, steps to go and level)
+            lobby.AddRange(Enumerable.Range(1, 3).Select(room => Object($"tooltip{room}.placeholder")).Append(Object("steps.text", "text")).Append(Object("need.text", "text")));
             var round = new List<string> { Object("container"), Object("pinkometer.placeholder") };
             round.AddRange(Enumerable.Range(1, 15).SelectMany(door => new[] { Object($"door{door}.placeholder"), Object($"door{door}.textsprite") }));
             round.AddRange(Enumerable.Range(1, 11).SelectMany(prize => new[] { Object($"win{prize}.text", "text"), Object($"win{prize}selected.text", "text") }));
