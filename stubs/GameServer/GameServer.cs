@@ -989,6 +989,9 @@ namespace StandIns
                             rooms = state.RoomPicks = state.BonusValues;
                             state.BonusPicksLeft = (int)levelAmount + (configuration.BonusRoomEndsOnItsPicks ? 1 : 2);
                             state.BonusValues = BonusPrizes(configuration, state, configuration.BonusRoomDice > 0 ? 5 * configuration.BonusRoomDice + 1 : configuration.BonusPrizes);
+                            // (9's rabbits: every place the same prize, three of a kind)
+                            if (configuration.BonusMatchThree)
+                                state.BonusValues = state.BonusValues.Select(_ => state.BonusValues[0]).ToList();
                             levelAmount = 0;
                         }
                         else if (configuration.BonusRoomDice > 0 && selection < 0)
@@ -1085,6 +1088,12 @@ namespace StandIns
                         ["jackpot"] = state.BonusJackpot,
                         ["bonusState"] = finished ? configuration.BonusFinishedState : configuration.BonusPlayingState
                     };
+                    // (9's rabbits: a pick's icons the places picked so far, the one that ends it every place's prize, the picked ones its three of a kind.)
+                    if (configuration.BonusMatchThree && action != "Start" && action != "Play" && rooms == null)
+                    {
+                        var picked = state.BonusPicksMade.Skip(1).Select(pick => pick.Choice).ToList();
+                        answer["icons"] = !finished ? new JArray(picked) : new JArray(Enumerable.Range(0, 18).Select(place => picked.Contains(place) ? levelAmount : levelAmount + 1));
+                    }
                     // (The answer that ends it tells that many icons, each place's prize in turn: 9's swords read all 18 as their end.)
                     if (configuration.BonusEndIcons > 0 && finished)
                         answer["icons"] = new JArray(Enumerable.Range(0, configuration.BonusEndIcons).Select(place => values[place % values.Count]));

@@ -783,6 +783,11 @@ namespace StandIns
         /// <summary>Where above 0, the answer that ends the bonus tells that many icons, each place's prize in turn (9's swords read all 18 as their end).</summary>
         public int BonusEndIcons;
 
+        /// <summary>Whether the bonus's room is 9's rabbits: every prize of the room the same, each pick's answer telling the places picked so far as
+        /// its icons, the one that ends it every place's prize (its 18 hats'), the picked ones the prize, three of a kind (invented: which hat holds
+        /// which rabbit is the server's).</summary>
+        public bool BonusMatchThree;
+
         /// <summary>Where above 0, the bonus's first pick hits 3's fuel ship: its answer tells that many places after it (its neighbours, in turn) as
         /// zIcons, each its place and prize, destroyed with it, their prizes paid with its own (invented: which ship is the fuel ship and what it hits
         /// is the server's).</summary>

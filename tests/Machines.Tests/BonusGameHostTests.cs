@@ -279,10 +279,12 @@ namespace Machines.Tests
         [InlineData(false)]
         [InlineData(true)] // left under way after its thimbles' room and a cup: restored in that room (NUMBER_OF_ROOM, MULTIPLIERS), asked for again, its cup replayed, then the rest
         [InlineData(false, 2)] // its swords' room: each sword's prize (its amount) flies to the box of that value, the last answer's 18 icons ending it
+        [InlineData(false, 0)] // its rabbits' room: three hats of one rabbit (its icons the hats picked, a pair bordered), the third's every hat's prize ending it
         public async Task VideoSlot9s_bonus_plays_its_lobby_and_its_thimbles_to_its_win(bool restored, int room = 1)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.IImageProvider), new BlankPictures());
             await using var server = await GameServer.StartAsync(0, 9);
             var configuration = server.Configuration(9);
             // (its lobby's rooms one or two picks each, the room's pick telling its prizes, each a colour: a different one each; each pick's prize its amount)
@@ -292,6 +294,9 @@ namespace Machines.Tests
             (configuration.BonusRoomPicksExact, configuration.BonusPicksRestored, configuration.BonusRoomRetold) = (restored, restored, restored);
             // (the swords' room: its four boxes' values, its end told by all its swords' icons)
             (configuration.BonusPrizes, configuration.BonusEndIcons) = room == 2 ? (4, 18) : (3, 0);
+            // (the rabbits' room: three picks, each of one prize)
+            if (room == 0)
+                (configuration.BonusRoomPicks, configuration.BonusRoomPicksExact, configuration.BonusPrizesDistinct, configuration.BonusMatchThree) = (3, true, false, true);
             // Its package (V1 scenes, the objects it looks up): its intro, its lobby's three items and their texts, its thimbles' three cups (each
             // its button, text and the actions it plays: its colours the common map's bonus section, its cups' count its machine section) and the win.
             static string Scene(IEnumerable<string> objects) => "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {" + string.Join(", ", objects) + "}}";
@@ -319,7 +324,25 @@ namespace Machines.Tests
                     + $"\"pressedEnabledId\": \"up{sword}\", \"disabledId\": \"up{sword}\", \"pressedDisabledId\": \"up{sword}\""), Object($"up{sword}", parent: $"btn{sword}"), Object($"roll{sword}"),
                     Object($"bonus/round3/sword{sword}") }).Concat(Enumerable.Range(1, 4).SelectMany(box => new[] { Object($"box{box}_anim"), Object($"box{box}_text", "text", $"box{box}_anim") }))),
                 ["bonus/round3/win/scene.object"] = Scene([Object("back.button", "button"), Object("totalwin.text", "text"), Object("formula.text", "text")]),
+                ["bonus/round1/win/scene.object"] = Scene([Object("back.button", "button"), Object("totalwin.text", "text"), Object("formula.text", "text")]),
+                // (its rabbits' room: eighteen hats, each its button, holders and text, its wand and dust; its rabbits' and borders' sprites, its tweens, its circle's and sparks' scenes)
+                ["bonus/round1/scene.object"] = Scene(new[] { Object("container"), Object("stick.sprite"), Object("dust1.placeholder"), Object("dust2.placeholder") }.Concat(Enumerable.Range(1, 18)
+                    .SelectMany(hat => new[] { Object($"hat{hat}.button", "button"), Object($"hat{hat}.placeholder"), Object($"small_hat{hat}.placeholder"), Object($"hat{hat}.text", "text") }))),
+                ["bonus/round1/circle/circle.object"] = Scene([]),
+                ["bonus/round1/sparks/scene.object"] = Scene([]),
+                ["bonus/round1/blank.png"] = "",
+                ["bonus/round1/dust.pex/blank.png"] = "",
+                ["bonus/round1/dust.pex"] = "<particleEmitterConfig><texture name=\"blank.png\"/><maxParticles value=\"4\"/><particleLifeSpan value=\"0.1\"/><duration value=\"-1\"/>"
+                    + string.Concat(new[] { "sourcePosition", "sourcePositionVariance", "gravity" }.Select(name => $"<{name} x=\"0\" y=\"0\"/>"))
+                    + string.Concat(new[] { "startColor", "startColorVariance", "finishColor", "finishColorVariance" }.Select(name => $"<{name} red=\"1\" green=\"1\" blue=\"1\" alpha=\"1\"/>"))
+                    + string.Concat(new[] { "speed", "speedVariance", "particleLifespanVariance", "angle", "angleVariance", "radialAcceleration", "tangentialAcceleration", "radialAccelVariance",
+                        "tangentialAccelVariance", "startParticleSize", "startParticleSizeVariance", "finishParticleSize", "FinishParticleSizeVariance", "rotationStart", "rotationStartVariance",
+                        "rotationEnd", "rotationEndVariance", "blendFuncSource", "blendFuncDestination" }.Select(name => $"<{name} value=\"{(name.StartsWith("blend") ? 1 : 0)}\"/>")) + "</particleEmitterConfig>",
             };
+            foreach (var name in new[] { "stick_img", "result_text", "rabbit", "hat", "shining", "border_disappear" })
+                files[$"bonus/round1/{name}.tween"] = Tween(["step"]);
+            foreach (var sprite in new[] { "rabbit1", "rabbit1_feet", "borderwhite", "borderlapiwhite", "borderpurple", "borderlapipurple", "borderpurplereverse", "borderlapipurplereverse" })
+                files[$"bonus/round1/_i_{sprite}.spr"] = "{\"meta\": {\"image\": \"blank.png\"}, \"frames\": [{\"frame\": {\"x\": 0, \"y\": 0, \"w\": 8, \"h\": 8}, \"spriteSourceSize\": {\"x\": 0, \"y\": 0}, \"sourceSize\": {\"w\": 8, \"h\": 8}}]}";
             var balance = server.Balance;
             var earlier = 0L;
             if (restored)
@@ -375,8 +398,8 @@ namespace Machines.Tests
             // (as many as the room's picks, its multiplier: the swords left stay touchable till the end shows)
             while (scene.FindById<SceneObject>("back.button") == null && cups < int.Parse(multiplier[1..]))
             {
-                Evtero.Scene.V1.Widgets.StackedButton cup = null;
-                host.RunUntil(() => (cup = Enumerable.Range(1, room == 2 ? 18 : 3).Select(item => scene.FindById<Evtero.Scene.V1.Widgets.StackedButton>(room == 2 ? $"btn{item}" : $"cup{item}.button"))
+                Evtero.Scene.V1.Widgets.Button cup = null;
+                host.RunUntil(() => (cup = Enumerable.Range(1, room == 1 ? 3 : 18).Select(item => scene.FindById<Evtero.Scene.V1.Widgets.Button>(room switch { 0 => $"hat{item}.button", 1 => $"cup{item}.button", _ => $"btn{item}" }))
                     .FirstOrDefault(button => button?.IsTouchable == true && button.Active)) != null
                     || scene.FindById<SceneObject>("back.button") != null || host.LoggedErrors.Count > 0, "a cup can be picked or the win shows");
                 Assert.Empty(host.LoggedErrors);
@@ -385,10 +408,11 @@ namespace Machines.Tests
                 var before = server.Balance;
                 var touch = new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Evtero.Point(0, 0), 0);
                 // (a sword picked as its touch ends)
-                host.OnGameThread(() => { cup.SendEvent(new Evtero.Events.TouchEvent(touch)); if (room == 2) cup.SendEvent(new Evtero.Events.UpEvent(touch, touch)); });
+                host.OnGameThread(() => { cup.SendEvent(new Evtero.Events.TouchEvent(touch)); if (room != 1) cup.SendEvent(new Evtero.Events.UpEvent(touch, touch)); });
                 // (paid, and its answer heard: its cup shows its prize over the multiplier; a sword's prize is a box's, shown over the multiplier)
                 var prize = room == 2 ? null : scene.FindById<BitmapTextSceneObject>(cup.Id.Replace("button", "text"));
-                host.RunUntil(() => server.Balance > before && (prize == null || prize.TextRenderer.Text != null) || host.LoggedErrors.Count > 0, cup.Id + " is paid");
+                var text = prize?.TextRenderer.Text;
+                host.RunUntil(() => server.Balance > before && (prize == null || prize.TextRenderer.Text != text) || host.LoggedErrors.Count > 0, cup.Id + " is paid");
                 Assert.Empty(host.LoggedErrors);
                 var shown = ((server.Balance - before) / int.Parse(multiplier[1..])).ToString("N0");
                 Assert.Contains(shown, prize != null ? [prize.TextRenderer.Text] : Enumerable.Range(1, 4).Select(box => scene.FindById<BitmapTextSceneObject>($"box{box}_text").TextRenderer.Text));
