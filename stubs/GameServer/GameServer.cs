@@ -989,9 +989,6 @@ namespace StandIns
                             rooms = state.RoomPicks = state.BonusValues;
                             state.BonusPicksLeft = (int)levelAmount + (configuration.BonusRoomEndsOnItsPicks ? 1 : 2);
                             state.BonusValues = BonusPrizes(configuration, state, configuration.BonusRoomDice > 0 ? 5 * configuration.BonusRoomDice + 1 : configuration.BonusPrizes);
-                            // (9's rabbits: every place the same prize, three of a kind)
-                            if (configuration.BonusMatchThree)
-                                state.BonusValues = state.BonusValues.Select(_ => state.BonusValues[0]).ToList();
                             levelAmount = 0;
                         }
                         else if (configuration.BonusRoomDice > 0 && selection < 0)
@@ -999,6 +996,11 @@ namespace StandIns
                             // (No item picked, the room's button: its dice thrown pay the room's prize at their faces' sum, less one a die.)
                             dice = Enumerable.Range(0, configuration.BonusRoomDice).Select(_ => (long)_random.Next(1, 7)).ToList();
                             levelAmount = state.BonusValues[(int)dice.Sum() - dice.Count];
+                        }
+                        else if (configuration.BonusMatchThree)
+                        {
+                            // (Three of a kind: every pick the first prize.)
+                            levelAmount = state.BonusValues[0];
                         }
                         if (pickBonus)
                         {
@@ -1088,14 +1090,17 @@ namespace StandIns
                         ["jackpot"] = state.BonusJackpot,
                         ["bonusState"] = finished ? configuration.BonusFinishedState : configuration.BonusPlayingState
                     };
-                    // (9's rabbits: a pick's icons the places picked so far, the one that ends it every place's prize, the picked ones its three of a kind.)
+                    // (Three of a kind, 9's rabbits and 14's panthers: a pick's icons the places picked so far, the one that ends it every place's prize
+                    // (BonusEndIcons places), the picked ones the first prize, the others the other prizes in turn, three each.)
                     if (configuration.BonusMatchThree && action != "Start" && action != "Play" && rooms == null)
                     {
-                        var picked = state.BonusPicksMade.Skip(1).Select(pick => pick.Choice).ToList();
-                        answer["icons"] = !finished ? new JArray(picked) : new JArray(Enumerable.Range(0, 18).Select(place => picked.Contains(place) ? levelAmount : levelAmount + 1));
+                        var picked = state.BonusPicksMade.Skip(state.RoomPicks != null ? 1 : 0).Select(pick => pick.Choice).ToList();
+                        var others = Enumerable.Range(0, configuration.BonusEndIcons).Where(place => !picked.Contains(place)).ToList();
+                        answer["icons"] = !finished ? new JArray(picked) : new JArray(Enumerable.Range(0, configuration.BonusEndIcons)
+                            .Select(place => picked.Contains(place) ? values[0] : values[1 + others.IndexOf(place) / 3 % (values.Count - 1)]));
                     }
                     // (The answer that ends it tells that many icons, each place's prize in turn: 9's swords read all 18 as their end.)
-                    if (configuration.BonusEndIcons > 0 && finished)
+                    if (configuration.BonusEndIcons > 0 && finished && !configuration.BonusMatchThree)
                         answer["icons"] = new JArray(Enumerable.Range(0, configuration.BonusEndIcons).Select(place => values[place % values.Count]));
                     if (configuration.BonusPickValueTold && action != "Start" && action != "Play" && rooms == null)
                         answer["values"] = new JArray(levelAmount);

@@ -783,9 +783,9 @@ namespace StandIns
         /// <summary>Where above 0, the answer that ends the bonus tells that many icons, each place's prize in turn (9's swords read all 18 as their end).</summary>
         public int BonusEndIcons;
 
-        /// <summary>Whether the bonus's room is 9's rabbits: every prize of the room the same, each pick's answer telling the places picked so far as
-        /// its icons, the one that ends it every place's prize (its 18 hats'), the picked ones the prize, three of a kind (invented: which hat holds
-        /// which rabbit is the server's).</summary>
+        /// <summary>Whether the bonus is three of a kind (9's rabbits, 14's panthers): every pick the first prize, each pick's answer telling the places
+        /// picked so far as its icons, the one that ends it every place's prize (BonusEndIcons places), the picked ones the first prize, the others
+        /// the other prizes in turn, three each (invented: which place holds which prize is the server's).</summary>
         public bool BonusMatchThree;
 
         /// <summary>Where above 0, the bonus's first pick hits 3's fuel ship: its answer tells that many places after it (its neighbours, in turn) as

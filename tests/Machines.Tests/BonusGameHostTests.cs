@@ -296,7 +296,7 @@ namespace Machines.Tests
             (configuration.BonusPrizes, configuration.BonusEndIcons) = room == 2 ? (4, 18) : (3, 0);
             // (the rabbits' room: three picks, each of one prize)
             if (room == 0)
-                (configuration.BonusRoomPicks, configuration.BonusRoomPicksExact, configuration.BonusPrizesDistinct, configuration.BonusMatchThree) = (3, true, false, true);
+                (configuration.BonusRoomPicks, configuration.BonusRoomPicksExact, configuration.BonusEndIcons, configuration.BonusMatchThree) = (3, true, 18, true);
             // Its package (V1 scenes, the objects it looks up): its intro, its lobby's three items and their texts, its thimbles' three cups (each
             // its button, text and the actions it plays: its colours the common map's bonus section, its cups' count its machine section) and the win.
             static string Scene(IEnumerable<string> objects) => "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {" + string.Join(", ", objects) + "}}";
