@@ -1526,7 +1526,8 @@ namespace Machines.Tests
         [InlineData(false)]
         [InlineData(true)] // its two doors each win a division of its meter (values[0] 1), the server's end on the second: its prizes' label climbed, the win paid
         [InlineData(false, true)] // its lobby's second room locked (bonusLobbyInfo: its progress short of its term): its lock's touch shows the steps to go and its level
-        public async Task VideoSlot14s_bonus_opens_its_lobby_and_its_first_doors_whose_fail_ends_it(bool wins, bool locked = false)
+        [InlineData(false, false, 3)] // its third room, the panther's dress-up: past its start button, three drawers of one pack, the third's answer every drawer's (12), dressing it
+        public async Task VideoSlot14s_bonus_opens_its_lobby_and_its_first_doors_whose_fail_ends_it(bool wins, bool locked = false, int room = 1)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -1542,8 +1543,12 @@ namespace Machines.Tests
             // (its rooms: the first open, the second five steps to go of 7, the third from level 9)
             if (locked)
                 server.Configuration(14).BonusLobbyInfo = [(0, 0, 2), (0, 7, 0), (9, 0, 0)];
+            // (or its third room's four packs, each drawer's prize its pack's; three picks of the first pack, its end telling every drawer's)
+            if (room == 3)
+                (server.Configuration(14).BonusPrizes, server.Configuration(14).BonusPrizesDistinct, server.Configuration(14).BonusFailItems, server.Configuration(14).BonusPicks,
+                    server.Configuration(14).BonusMatchThree, server.Configuration(14).BonusEndIcons, server.Configuration(14).BonusAmountPerPick) = (4, true, 0, 3, true, 12, true);
             // (its slot's anticipation lights, their frames' holders and the free spins' frames)
-            VideoSlotPluginTests.WritePackages(host, server, 14, DoorsPackage(), placeholders: Enumerable.Range(1, 5).Select(reel => $"frame{reel}.placeholder").Concat(new[] { "framefree1.sprite", "framefree2.sprite" }));
+            VideoSlotPluginTests.WritePackages(host, server, 14, DoorsPackage(), PanthersSounds(), placeholders: Enumerable.Range(1, 5).Select(reel => $"frame{reel}.placeholder").Concat(new[] { "framefree1.sprite", "framefree2.sprite" }));
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
 
@@ -1568,11 +1573,36 @@ namespace Machines.Tests
                 Assert.Empty(host.LoggedErrors);
                 Assert.Equal(("5", "0"), (scene.FindById<BitmapTextSceneObject>("steps.text").TextRenderer.Text, scene.FindById<BitmapTextSceneObject>("need.text").TextRenderer.Text));
             }
+            var balance = server.Balance;
+            if (room == 3)
+            {
+                // (its drawers, each of the first pack, picked past its start button; the third's answer dresses the panther, then its popup)
+                Press(host, scene, "button3.button");
+                Press(host, scene, "start.button");
+                foreach (var drawer in Enumerable.Range(1, 3))
+                {
+                    var before = server.Balance;
+                    Press(host, scene.FindById<SceneObject>($"button{drawer}.placeholder"), $"button{drawer}.button");
+                    host.RunUntil(() => server.Balance > before || host.LoggedErrors.Count > 0, $"drawer {drawer} is paid");
+                }
+                host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("totalwin.text") != null || host.LoggedErrors.Count > 0, "the popup shows");
+                Assert.Empty(host.LoggedErrors);
+                Assert.Equal((server.Balance - balance).ToString("N0"), scene.FindById<BitmapTextSceneObject>("totalwin.text").TextRenderer.Text);
+                // (its dressed panther the first pack's, the others hidden on its popup)
+                Assert.Equal(new[] { true, false, false, false }, Enumerable.Range(1, 4).Select(pack => scene.FindByType<SceneObject>().Last(found => found.Id == $"panther{pack}.sprite").Visible));
+                Press(host, scene, "back.button");
+                host.RunUntil(() => bonusHost.MiniGame == null && finished.Count == 1, "the slot hears its bonus finished");
+                Assert.Equal(new[] { server.Balance - balance }, paid);
+                Assert.Empty(host.LoggedErrors);
+                host.OnGameThread(plugin.Stop);
+                host.OnGameThread(plugin.Destroy);
+                return;
+            }
             Press(host, scene, "button1.button");
             host.RunUntil(() => scene.FindById<SceneObject>("pinkometer.placeholder") != null || host.LoggedErrors.Count > 0, "its first sub-game opens");
             // (its doors open to picks as its intro's video ends)
             host.RunUntil(() => !scene.Children.OfType<Evtero.Scene.V1.VideoSceneObject>().Any(video => video.Visible) || host.LoggedErrors.Count > 0, "its intro ends");
-            var balance = server.Balance;
+            balance = server.Balance;
             // (a door of each holder, the first, then the second, each win climbing the meter a division: its next prize's label lit)
             foreach (var door in Enumerable.Range(1, wins ? 2 : 1))
             {
@@ -1599,6 +1629,15 @@ namespace Machines.Tests
         /// MiniGame14's (V1) package: its loading screen, its lobby, its first sub-game's doors (a door scene in each door's holder),
         /// its popup (V1 scenes: the objects they look up), its strike's sprite, its tweens and its videos (a Bink header each).
         /// </summary>
+        /// <summary>MiniGame14's common package's sounds of its panther's dress-up (its dressing's, which it plays one after the other): a tenth of a second of silence each.</summary>
+        private static Dictionary<string, string> PanthersSounds()
+        {
+            var sound = "RIFF" + (char)116 + "\0\0\0WAVEfmt " + (char)16 + "\0\0\0" + (char)1 + "\0" + (char)1 + "\0@\u001f\0\0@\u001f\0\0" + (char)1 + "\0" + (char)8 + "\0data" + (char)80 + "\0\0\0" + new string('\0', 80);
+            var names = Enumerable.Range(1, 4).Select(pack => $"DressUp_{pack}").Append("tornado").ToList();
+            return names.ToDictionary(name => name, _ => sound).Append(KeyValuePair.Create("bonus/round3/sounds.xml", "<sounds>" + string.Concat(names.Select(name => $"<effect name=\"{name}\"/>")) + "</sounds>"))
+                .ToDictionary(pair => pair.Key, pair => pair.Value);
+        }
+
         private static Dictionary<string, string> DoorsPackage()
         {
             static string Scene(IEnumerable<string> objects) => "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {" + string.Join(", ", objects) + "}}";
@@ -1642,6 +1681,27 @@ namespace Machines.Tests
             foreach (var frame in new[] { 1, 2, 5 })
                 for (var light = 1; light <= 8; light++)
                     files[$"slot/_i_frame{frame}{light}.spr"] = files[Round + "_i_x1.spr"];
+            // (its third room, the panther's dress-up: its twelve drawers' holders (each a drawer of its masks' scene: its button, holder and a
+            // holder an item of each pack), texts and dark holders, its panther's holder, dressed panthers, lights, items and their holders; its
+            // start, its popup (a panther a pack), its tweens, its sprites (an item of each pack's: shelf, icon, light, bright, dress, dark) and videos)
+            const string Panthers = "bonus/subgame3/round/";
+            var items = Enumerable.Range(1, 4).SelectMany(pack => Enumerable.Range(1, 3).Select(item => $"{pack}{item}")).ToList();
+            files[Panthers + "scene.object"] = Scene(new[] { Object("container"), Object("pinkpanther.placeholder") }
+                .Concat(Enumerable.Range(1, 12).SelectMany(drawer => new[] { Object($"button{drawer}.placeholder"), Object($"center{drawer}.text", "text"), Object($"dark{drawer}.placeholder") }))
+                .Concat(Enumerable.Range(1, 4).SelectMany(pack => new[] { Object($"pantherdressed{pack}.sprite"), Object($"light{pack}.sprite") }))
+                .Concat(items.SelectMany(item => new[] { Object($"panther{item}.sprite"), Object($"panther{item}.placeholder"), Object($"bright{item}.placeholder") })));
+            files[Panthers + "masks/scene.object"] = Scene(new[] { Object("button.button", "stackedButton", more: ", \"enabledId\": \"up\", \"pressedEnabledId\": \"down\", \"disabledId\": \"off\", \"pressedDisabledId\": \"offdown\""),
+                Object("drawer.placeholder") }.Concat(states.Select(state => Object(state, parent: "button.button"))).Concat(items.Select(item => Object($"icon{item}.placeholder"))));
+            files["bonus/subgame3/start/scene.object"] = Scene(new[] { Object("start.button", "button") });
+            files["bonus/subgame3/win/scene.object"] = Scene(new[] { Object("back.button", "button"), Object("totalwin.text", "text"), Object("formula.text", "text") }
+                .Concat(Enumerable.Range(1, 4).Select(pack => Object($"panther{pack}.sprite"))));
+            foreach (var name in new[] { "fly", "fadein", "highlight", "icon", "text_fly", "bonus_mannequin", "mg3_brightness" })
+                files[$"{Panthers}{name}.tween"] = tween;
+            files[Panthers + "blank.png"] = "";
+            foreach (var sprite in Enumerable.Range(1, 4).Select(pack => $"shelf{pack}").Concat(items.SelectMany(item => new[] { "icon", "lighticon", "bright", "panther", "dark" }.Select(kind => kind + item))))
+                files[$"{Panthers}_i_{sprite}.spr"] = files[Round + "_i_x1.spr"];
+            foreach (var video in new[] { "drawer", "puff" }.Concat(Enumerable.Range(0, 5).Select(dress => $"videos/DressUp_{dress}")))
+                files[$"{Panthers}{video}.bik"] = "BIKi" + string.Concat(new[] { 36, 2, 0, 2, 8, 8, 10, 1, 0, 0 }.Select(value => $"{(char)value}\0\0\0"));
             foreach (var video in new[] { "intro", "pinkometer", "fail_show", "fail_spin", "fail_end", "win_popup_man", "win_popup_panther", "panther_win_1", "panther_win_2",
                 "panther_win_3", "white_man", "red_man", "blue_man", "detective" })
                 files[$"{Videos}{video}.bik"] = "BIKi" + string.Concat(new[] { 36, 2, 0, 2, 8, 8, 10, 1, 0, 0 }.Select(value => $"{(char)value}\0\0\0"));
