@@ -1104,6 +1104,9 @@ namespace StandIns
                         answer["icons"] = new JArray(Enumerable.Range(0, configuration.BonusEndIcons).Select(place => values[place % values.Count]));
                     if (configuration.BonusPickValueTold && action != "Start" && action != "Play" && rooms == null)
                         answer["values"] = new JArray(levelAmount);
+                    // (Or the picks made as the choices, none on a new game's start, 14's fences' rounds played.)
+                    if (configuration.BonusChoicesMade)
+                        answer["userChoices"] = new JArray(state.BonusPicksMade.Select(pick => pick.Choice));
                     // (Or a pick that wins one division of 14's meter, one that wins nothing none.)
                     if (configuration.BonusPickDivisions && action != "Start" && action != "Play" && rooms == null)
                         answer["values"] = new JArray(levelAmount > 0 ? 1 : 0);

@@ -599,6 +599,10 @@ namespace StandIns
         /// (invented: how far a door climbs is the server's).</summary>
         public bool BonusPickDivisions;
 
+        /// <summary>Whether the bonus's answers tell the picks made as their userChoices, none on a new game's start (14's fences read their count as
+        /// the rounds played; the stand-in's default tells the pick alone, a start's too).</summary>
+        public bool BonusChoicesMade;
+
         /// <summary>Where given, a spin that gives the bonus tells its lobby's rooms (bonusLobbyInfo): each the level it opens from, the progress
         /// that opens it and the player's progress towards it (14's lobby locks a room short of either; invented: the rooms' terms are the server's).</summary>
         public List<(int Level, int Term, int Progress)> BonusLobbyInfo = new List<(int Level, int Term, int Progress)>();

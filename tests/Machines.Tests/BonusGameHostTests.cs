@@ -1527,6 +1527,7 @@ namespace Machines.Tests
         [InlineData(true)] // its two doors each win a division of its meter (values[0] 1), the server's end on the second: its prizes' label climbed, the win paid
         [InlineData(false, true)] // its lobby's second room locked (bonusLobbyInfo: its progress short of its term): its lock's touch shows the steps to go and its level
         [InlineData(false, false, 3)] // its third room, the panther's dress-up: past its start button, three drawers of one pack, the third's answer every drawer's (12), dressing it
+        [InlineData(false, false, 2)] // its second room, the fences: past its intro, five rounds, each a fence painted whose answer's icons (each fence's) reveal the rest, the fifth ending it
         public async Task VideoSlot14s_bonus_opens_its_lobby_and_its_first_doors_whose_fail_ends_it(bool wins, bool locked = false, int room = 1)
         {
             using var host = new MiniGameHost();
@@ -1544,6 +1545,9 @@ namespace Machines.Tests
             if (locked)
                 server.Configuration(14).BonusLobbyInfo = [(0, 0, 2), (0, 7, 0), (9, 0, 0)];
             // (or its third room's four packs, each drawer's prize its pack's; three picks of the first pack, its end telling every drawer's)
+            // (or its second room's five fences a round, none a fail, five rounds)
+            if (room == 2)
+                (server.Configuration(14).BonusFailItems, server.Configuration(14).BonusPicks, server.Configuration(14).BonusChoicesMade) = (0, 5, true);
             if (room == 3)
                 (server.Configuration(14).BonusPrizes, server.Configuration(14).BonusPrizesDistinct, server.Configuration(14).BonusFailItems, server.Configuration(14).BonusPicks,
                     server.Configuration(14).BonusMatchThree, server.Configuration(14).BonusEndIcons, server.Configuration(14).BonusAmountPerPick) = (4, true, 0, 3, true, 12, true);
@@ -1574,6 +1578,23 @@ namespace Machines.Tests
                 Assert.Equal(("5", "0"), (scene.FindById<BitmapTextSceneObject>("steps.text").TextRenderer.Text, scene.FindById<BitmapTextSceneObject>("need.text").TextRenderer.Text));
             }
             var balance = server.Balance;
+            if (room == 2)
+            {
+                // (past its intro, each round's first fence painted, its answer revealing the others' prizes, the next round opening; the fifth's its popup)
+                Press(host, scene, "button2.button");
+                foreach (var round in Enumerable.Range(1, 5))
+                {
+                    var before = server.Balance;
+                    // (its round's scene in its holder)
+                    host.RunUntil(() => scene.FindById<SceneObject>("scene.placeholder")?.FindById<SceneObject>($"botton{round}1.button")?.IsTouchable == true || host.LoggedErrors.Count > 0, $"round {round} opens");
+                    Assert.Empty(host.LoggedErrors);
+                    Press(host, scene.FindById<SceneObject>("scene.placeholder"), $"botton{round}1.button");
+                    host.RunUntil(() => server.Balance > before && scene.FindById<BitmapTextSceneObject>("icon2.text").Visible || host.LoggedErrors.Count > 0, $"round {round}'s fence is paid and the others revealed");
+                }
+                host.RunUntil(() => scene.FindById<SceneObject>("man2.placeholder") != null || host.LoggedErrors.Count > 0, "the popup shows");
+                Assert.Empty(host.LoggedErrors);
+                Assert.Equal((server.Balance - balance).ToString("N0"), scene.FindByType<BitmapTextSceneObject>().Last(text => text.Id == "totalwin.text").TextRenderer.Text);
+            }
             if (room == 3)
             {
                 // (its drawers, each of the first pack, picked past its start button; the third's answer dresses the panther, then its popup)
@@ -1590,6 +1611,9 @@ namespace Machines.Tests
                 Assert.Equal((server.Balance - balance).ToString("N0"), scene.FindById<BitmapTextSceneObject>("totalwin.text").TextRenderer.Text);
                 // (its dressed panther the first pack's, the others hidden on its popup)
                 Assert.Equal(new[] { true, false, false, false }, Enumerable.Range(1, 4).Select(pack => scene.FindByType<SceneObject>().Last(found => found.Id == $"panther{pack}.sprite").Visible));
+            }
+            if (room != 1)
+            {
                 Press(host, scene, "back.button");
                 host.RunUntil(() => bonusHost.MiniGame == null && finished.Count == 1, "the slot hears its bonus finished");
                 Assert.Equal(new[] { server.Balance - balance }, paid);
@@ -1675,7 +1699,7 @@ namespace Machines.Tests
                 ["slot/shine1.tween"] = tween,
                 ["slot/shine2.tween"] = tween,
                 ["slot/blank.png"] = "",
-                ["bonus/popups/scene.object"] = Scene(new[] { "back.button", "totalwin.text", "formula.text", "man1.placeholder", "panther1.placeholder" }
+                ["bonus/popups/scene.object"] = Scene(new[] { "back.button", "totalwin.text", "formula.text", "man1.placeholder", "panther1.placeholder", "man2.placeholder", "panther2.placeholder" }
                     .Select(id => Object(id, id.Split('.')[1] == "placeholder" ? "placeholder" : id.Split('.')[1]))),
             };
             foreach (var frame in new[] { 1, 2, 5 })
@@ -1700,6 +1724,22 @@ namespace Machines.Tests
             files[Panthers + "blank.png"] = "";
             foreach (var sprite in Enumerable.Range(1, 4).Select(pack => $"shelf{pack}").Concat(items.SelectMany(item => new[] { "icon", "lighticon", "bright", "panther", "dark" }.Select(kind => kind + item))))
                 files[$"{Panthers}_i_{sprite}.spr"] = files[Round + "_i_x1.spr"];
+            // (its second room, the fences: its common scene (its panther, its holders, texts a fence and a round, the fails' eyes), its rounds' fences
+            // (each its button and holder; the first round's arrows), its eye, its tweens and its videos: its panther's, each fence's painting)
+            const string Fences = "bonus/subgame2/common/";
+            files[Fences + "scene.object"] = Scene(new[] { Object("panther_idle.video", "video", more: $", \"video\": \"{Fences}panther_idle.bik\""), Object("panteraidle.placeholder"),
+                Object("scene.placeholder"), Object("totalwin.text", "text") }.Concat(Enumerable.Range(1, 5).SelectMany(fence => new[] { Object($"icon{fence}.text", "text"),
+                Object($"icon{fence}selected.text", "text"), Object($"round{fence}.textsprite"), Object($"collect{fence}.textsprite"), Object($"collectselected{fence}.textsprite"), Object($"eye{fence}.placeholder") })));
+            foreach (var fencesRound in Enumerable.Range(1, 5))
+                files[$"bonus/subgame2/round{fencesRound}/scene.object"] = Scene(Enumerable.Range(1, 5).SelectMany(fence => new[] { Object($"botton{fencesRound}{fence}.button", "stackedButton",
+                    more: string.Concat(states.Zip(["enabledId", "pressedEnabledId", "disabledId", "pressedDisabledId"], (state, kind) => $", \"{kind}\": \"{state}{fence}\""))), Object($"botton{fencesRound}{fence}.placeholder") }
+                    .Concat(states.Select(state => Object(state + fence, parent: $"botton{fencesRound}{fence}.button"))).Concat(fencesRound == 1 ? [Object($"arrow{fence}.video")] : [])));
+            files[Fences + "highlight_selections.tween"] = tween;
+            files[Fences + "blank.png"] = "";
+            files[Fences + "_i_eye.spr"] = files[Round + "_i_x1.spr"];
+            foreach (var video in new[] { "panther_idle", "videos/panther_start", "videos/white_man", "videos/intro", "videos/arrow", "videos/panther_idle_2", "videos/win_popup_man", "videos/win_popup_panther" }
+                .Concat(Enumerable.Range(1, 5).SelectMany(fence => new[] { $"videos/panther_walk_{fence}", $"videos/panther_paint_{fence}" }.Concat(Enumerable.Range(0, 5).Select(fencesRound => $"videos/fence_{fencesRound}_{fence}")))))
+                files[$"{Fences}{video}.bik"] = "BIKi" + string.Concat(new[] { 36, 2, 0, 2, 8, 8, 10, 1, 0, 0 }.Select(value => $"{(char)value}\0\0\0"));
             foreach (var video in new[] { "drawer", "puff" }.Concat(Enumerable.Range(0, 5).Select(dress => $"videos/DressUp_{dress}")))
                 files[$"{Panthers}{video}.bik"] = "BIKi" + string.Concat(new[] { 36, 2, 0, 2, 8, 8, 10, 1, 0, 0 }.Select(value => $"{(char)value}\0\0\0"));
             foreach (var video in new[] { "intro", "pinkometer", "fail_show", "fail_spin", "fail_end", "win_popup_man", "win_popup_panther", "panther_win_1", "panther_win_2",
