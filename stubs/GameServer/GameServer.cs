@@ -1024,6 +1024,10 @@ namespace StandIns
                         {
                             state.BonusValues[Math.Clamp(selection, 0, state.BonusValues.Count - 1)] = levelAmount = 0;
                         }
+                        else if (configuration.BonusFailPicks.Contains(state.BonusPicksMade.Count + 1))
+                        {
+                            state.BonusValues[Math.Clamp(selection, 0, state.BonusValues.Count - 1)] = levelAmount = 0;
+                        }
                         state.BonusSecondRound = !secondRound && configuration.BonusKeyPick > 0 && levelAmount == 0;
                         // (An item of extra picks, BonusExtraPickItems, pays nothing and gives them back, told as its negative count.)
                         var extraPicks = levelAmount < -1 ? -levelAmount : 0;

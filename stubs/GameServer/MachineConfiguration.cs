@@ -607,6 +607,10 @@ namespace StandIns
         /// that opens it and the player's progress towards it (14's lobby locks a room short of either; invented: the rooms' terms are the server's).</summary>
         public List<(int Level, int Term, int Progress)> BonusLobbyInfo = new List<(int Level, int Term, int Progress)>();
 
+        /// <summary>The picks, by their number from 1, that fail whichever item they take (its prize 0 from then on, told among the values: 33's
+        /// fake jewels, 28's falls; invented: no file tells which item the server makes a fail); each takes a pick as any other.</summary>
+        public List<int> BonusFailPicks = new List<int>();
+
         /// <summary>
         /// Where given, each of the bonus's items holds a kind, drawn of these as its prizes are (107's ingredients; invented): the
         /// answers tell the kinds of the picks made, in turn, as additionalIcons, and each item's as its zIcons' type.

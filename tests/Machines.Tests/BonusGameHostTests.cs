@@ -444,9 +444,10 @@ namespace Machines.Tests
         [InlineData(35, true)] // left under way after its first pick: its restore popup's play opens it, that pick's symbol replayed (RESTORE_ICONS, RESTORE_CHOISES), then the rest picked
         [InlineData(28, true)] // left under way after its first row's pick: restored, its rows climbed KEYPOSITION, their picks RESTORE_ICONS, that pick replayed, then the rest climbed
         [InlineData(28)] // MiniGame28's tower: each pick's row of cells the answer's values (none a fall here), three rows a round, the seventh climbed its jackpot
+        [InlineData(28, false, true)] // its last row's first pick a fall (the stand-in's BonusFailPicks): its fall's scene and video played, its row open again, then its jackpot climbed
         [InlineData(23, true)] // left under way after its second item's pick: restored, its safes RESTORE_ICONS, that pick replayed on the safe of its amount, then the rest picked
         [InlineData(23)] // MiniGame23's safes: each pick reveals the safe whose value (the four prizes, sorted) is the answer's amount, the server's last opens its safe
-        public async Task An_older_video_slots_bonus_opens_the_mini_game_of_its_machines_folder_and_plays_it_to_its_win(int machine, bool restored = false)
+        public async Task An_older_video_slots_bonus_opens_the_mini_game_of_its_machines_folder_and_plays_it_to_its_win(int machine, bool restored = false, bool fall = false)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -454,6 +455,9 @@ namespace Machines.Tests
             var configuration = server.Configuration(machine);
             // (30's three characters' prizes, three picks, each told by its prize; 35's collect of one item, revealed a third time)
             (configuration.BonusPicks, configuration.BonusPrizes, configuration.BonusAmountPerPick) = (machine == 28 ? 7 : 3, machine switch { 23 => 4, 28 => 8, _ => 3 }, true);
+            // (28's fall: its seventh pick's cell, a pick more)
+            if (fall)
+                (configuration.BonusFailPicks, configuration.BonusPicks) = (new List<int> { 7 }, 8);
             if (machine == 35)
                 configuration.BonusCollectItems = new List<int> { 0 };
             // (its server names the bonus's end CLOSED, as the smart games read it)
@@ -509,13 +513,20 @@ namespace Machines.Tests
                 files[round + "scene.object"] = SmartMiniGameTests.Scene(Enumerable.Range(0, 3).Select(row => Holding(SmartMiniGameTests.Object(round, "sceneObject", $"line{row}", "line"),
                         Enumerable.Range(0, 5).Select(cell => SmartMiniGameTests.Object(round, "button", $"item{cell}", "item"))))
                     .Concat(Enumerable.Range(1, 8).Select(floor => Holding(SmartMiniGameTests.Object(round, "sceneObject", $"floor{floor}_result"), [Text($"floor{floor}_text")])))
-                    .Append(SmartMiniGameTests.Object(round, "sceneObject", "rounds", "rounds")).Append(SmartMiniGameTests.Object(round, "sceneObject", "dollarsl_placeholder")).ToArray());
+                    .Append(SmartMiniGameTests.Object(round, "sceneObject", "rounds", "rounds")).Append(SmartMiniGameTests.Object(round, "sceneObject", "dollarsl_placeholder"))
+                    .Append(SmartMiniGameTests.Object(round, "sceneObject", "video_placeholder")).ToArray());
+                // (its fall's scene, its video and a cell's explosion)
+                host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.IVideoDecoderProvider), new DefaultVideoDecoderProvider(5 * 1024));
+                files[round + "scene1.object"] = "{\"root\": {\"type\": \"scene\", \"animation\": \"bonus/round/actions.json\", \"statemachine\": \"bonus/round/fall.json\"}}";
+                files[round + "fall.json"] = SmartMiniGameTests.StateMachine("anim", "default");
+                files[round + "video_bonus_Magoo_skip.bik"] = "BIKi" + string.Concat(new[] { 36, 2, 0, 2, 8, 8, 10, 1, 0, 0 }.Select(value => $"{(char)value}\0\0\0"));
+                files[round + "scene3.object"] = SmartMiniGameTests.Scene();
                 files[round + "line.json"] = SmartMiniGameTests.StateMachine("show");
                 files[round + "rounds.json"] = SmartMiniGameTests.StateMachine("round1", "round2", "round3");
                 files[round + "item.json"] = SmartMiniGameTests.StateMachine("win", "lose", "win_dim", "lose_dim");
                 files[round + "scene2.object"] = SmartMiniGameTests.Scene();
                 files["bonus/round1/configStates.xml"] = "<root>" + string.Concat(new[] { ("StartGame", "helicopterAction"), ("GotoItemWin", "ItemSelectedAction"), ("GotoNextRow", "blockMoveAction"),
-                    ("GotoNextLevel", "helicopterAction"), ("GotoJackpot", "showJackPotScene"), ("RecoveryInit", null) }.Select(step => $"<linkedState Name=\"{step.Item1}\"><paralleldata><data type=\"EmptyAction\" duration=\"50\"/></paralleldata>"
+                    ("GotoNextLevel", "helicopterAction"), ("GotoJackpot", "showJackPotScene"), ("RecoveryInit", null), ("GotoItemLose", "ItemSelectedAction"), ("FallDown", "FallDownAction"), ("FromLoseItem", null) }.Select(step => $"<linkedState Name=\"{step.Item1}\"><paralleldata><data type=\"EmptyAction\" duration=\"50\"/></paralleldata>"
                     + (step.Item2 == null ? "" : $"<paralleldata><data type=\"DynamicAction\" name=\"{step.Item2}\"/></paralleldata>") + "</linkedState>")) + "</root>";
             }
             // (35's slot's executor, which its random wilds' flip, not played here, reads; its stacked wild, over a reel the random reels fill with wilds)
@@ -590,8 +601,13 @@ namespace Machines.Tests
             foreach (var (row, cell) in machine == 28 ? Enumerable.Range(0, 7).Select(pick => (pick % 3, 1 + pick / 3)).Skip(restored ? 1 : 0) : [])
             {
                 var line = scene.FindById<SceneObject>($"line{row}");
+                // (the fall: its row's last cell, its row open again once its video ends, the cell fallen)
+                if (fall && (row, cell) == (0, 3))
+                    SmartMiniGameTests.Tap(host, line, "item4");
                 SmartMiniGameTests.Tap(host, line, $"item{cell}");
                 host.RunUntil(() => line.FindById<SceneObject>($"item{cell - 1}").StateMachine.GetActiveStates().FirstOrDefault()?.Id == "win_dim" || host.LoggedErrors.Count > 0, "its row's climb ends");
+                if (fall && (row, cell) == (0, 3))
+                    Assert.Equal("lose", line.FindById<SceneObject>("item4").StateMachine.GetActiveStates().FirstOrDefault()?.Id);
             }
             foreach (var item in machine == 28 ? [] : restored ? new[] { 0, 2 } : new[] { 0, 1, 2 })
                 SmartMiniGameTests.Tap(host, scene, $"item{item}");
@@ -772,7 +788,8 @@ namespace Machines.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)] // left under way after its first level's pick: restored, its hero (ITEM_COLOR) and that level (RESTORE_ICONS, RESTORE_CHOISES) replayed, then the rest picked
-        public void The_jewels_bonus_plays_its_hero_its_four_levels_and_its_idols_to_its_win(bool restored)
+        [InlineData(false, true)] // its blue level's pick a fake (the stand-in's BonusFailPicks, its third pick): its gate and snake attack, the hero runs out, its win so far shown
+        public void The_jewels_bonus_plays_its_hero_its_four_levels_and_its_idols_to_its_win(bool restored, bool fake = false)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -808,8 +825,10 @@ namespace Machines.Tests
             host.WritePackage(33, files);
             host.WritePackage("game33_common", new Dictionary<string, string> { ["bonus/config.xml"] = "<bonus><round1/></bonus>" });
             // (its hero's pick, then a pick of each level's six jewels (a prize each of the six picks), then of the idols: the last one's answer its end)
-            host.OpenBonusAsync(33, picks: 6).Wait();
+            host.OpenBonusAsync(33, picks: fake ? 3 : 6).Wait();
             (host.Server.Configuration(33).BonusFinishedState, host.Server.Configuration(33).BonusJewelsRestored) = ("CLOSED", restored);
+            // (a fake's game of three picks still of six jewels a level)
+            (host.Server.Configuration(33).BonusFailPicks, host.Server.Configuration(33).BonusPrizes) = (fake ? [3] : [], 6);
             var balance = host.Server.Balance;
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
@@ -825,13 +844,15 @@ namespace Machines.Tests
             var scene = (SceneObject)bonusHost.MiniGame.Scene;
             if (!restored)
                 SmartMiniGameTests.Tap(host, scene, "item_1");
-            foreach (var jewel in new[] { "Item_green_0", "Item_blue_1", "Item_purple_2", "Item_red_0", "totem_1" }.Skip(restored ? 1 : 0))
+            foreach (var jewel in new[] { "Item_green_0", "Item_blue_1", "Item_purple_2", "Item_red_0", "totem_1" }.Skip(restored ? 1 : 0).Take(fake ? 2 : 5))
                 SmartMiniGameTests.Tap(host, scene, jewel);
             host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("totalwin.text") != null || host.LoggedErrors.Count > 0, "the win is shown");
             Assert.Empty(host.LoggedErrors);
             var won = host.Server.Balance - balance;
             Assert.True(won > 0);
             Assert.Equal(won.ToString("N0"), scene.FindById<BitmapTextSceneObject>("totalwin.text").TextRenderer.Text);
+            // (a fake's snake released)
+            Assert.Equal(fake ? "attack" : "hide", scene.FindById<SceneObject>("snake").StateMachine.GetActiveStates().First().Id);
             SmartMiniGameTests.Tap(host, scene, "back.button");
             host.RunUntil(() => bonusHost.MiniGame == null, "the game closes");
             Assert.False(host.Game.HasComponent(scene));
