@@ -1170,6 +1170,9 @@ namespace StandIns
                             answer["bonusRound"] = made.Count;
                             answer["icons"] = made.Count == 0 ? new JArray(state.RoomPicks) : new JArray(made.Select(pick => pick.Choice));
                             answer["values"] = answer["additionalIcons"] = new JArray(made.Select(pick => pick.Prize));
+                            // (None made in the room: no picks' prizes, as 34's restore reads its room alone.)
+                            if (made.Count == 0)
+                                answer["additionalIcons"] = null;
                             answer["additionalValues"] = new JObject
                             {
                                 ["USER_CHOISE_IN_NEW_LEWEL"] = state.BonusPicksMade[0].Choice, ["RESTORE_ICONS"] = new JArray(state.RoomPicks),

@@ -912,6 +912,7 @@ namespace Machines.Tests
         [InlineData(31, "item")] // no lobby: past its intro, one round whose picks (its first the lobby's tap) climb its ladder's steps, the last step won showing its winner's scene
         [InlineData(34, "item", 1, true)] // the cats' first pick a fail (each item one, the stand-in's BonusFailItems), the room's one allowed: its mouse flies, the game ends winning nothing
         [InlineData(34, "item", 1, false, true)] // left under way after its room and first cat: restored with no lobby, that cat replayed (its FAILS at NUMBER_OF_ROOM), then the rest picked
+        [InlineData(34, "item", 1, false, true, 0)] // left under way after its room alone: restored with no lobby, its room's cats (its FAILS at NUMBER_OF_ROOM), picked to its end
         [InlineData(34, "item", 1, true, true)] // so restored, a cat that won replayed, the others fails: the next pick the room's one fail, its mouse flown to its place, the game's end
         [InlineData(40, "btn", 1, false, true)] // left under way after its room and a present: restored on its round's own scene, no lobby, its presents left falling, picked to its end
         [InlineData(40, "btn", 1, false, true, 0)] // left under way after its room alone: restored in its lobby, that room's pick replayed, its presents falling, picked to its end
