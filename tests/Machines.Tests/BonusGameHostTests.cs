@@ -35,7 +35,8 @@ namespace Machines.Tests
         [InlineData(false)]
         [InlineData(true)]
         [InlineData(true, true)] // left under way before its last step: restored as the machine starts, its steps replayed (its lives FAILS at NUMBER_OF_ROOM), then its last
-        public async Task A_machines_bonus_spin_opens_its_mini_game_on_the_game_and_the_slot_goes_on_once_it_closes(bool plays, bool restored = false)
+        [InlineData(true, false, true)] // its first step lost (the stand-in's BonusFailPicks, its answer's value 0, BonusPickValueTold): a heart lost, nothing paid, then the rest stepped
+        public async Task A_machines_bonus_spin_opens_its_mini_game_on_the_game_and_the_slot_goes_on_once_it_closes(bool plays, bool restored = false, bool lost = false)
         {
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, 45);
@@ -48,6 +49,9 @@ namespace Machines.Tests
             // (a restored bonus: its spin, its choice of the most lives and its steps but the last before the player left, its win paid
             // whole as it ends, as its game pays it; twelve choices, so that one holds two lives at least)
             var (balance, stepsPlayed) = (server.Balance, 0);
+            // (a lost step: the second pick's, the first step's, its own prize told, 0; each room three lives, so that steps are won after it)
+            if (lost)
+                (server.Configuration(45).BonusFailPicks, server.Configuration(45).BonusPickValueTold, server.Configuration(45).BonusRoomPicksExact) = (new List<int> { 2 }, true, true);
             if (restored)
             {
                 (server.Configuration(45).BonusPicksRestored, server.Configuration(45).BonusLevelsRestored, server.Configuration(45).BonusPrizes) = (true, true, 12);
@@ -65,12 +69,12 @@ namespace Machines.Tests
                 ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds>" +
                     "<Round name=\"intro\" scene=\"bonus/intro.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"choice_{0}\" count=\"3\"/></Component></Components></Round>" +
                     "<Round name=\"pick\" scene=\"bonus/pick.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"item_{0}\" count=\"3\"/></Component></Components>" +
-                    "<Execute><win><ComponentAction elementId=\"step\" eventId=\"won\" fromState=\"idle\"/></win></Execute></Round>" +
+                    "<Execute><win><ComponentAction elementId=\"step\" eventId=\"won\" fromState=\"idle\"/></win><lost><ComponentAction elementId=\"heart\" eventId=\"lost\" fromState=\"idle\"/></lost></Execute></Round>" +
                     "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"collect\" count=\"1\"/></Component></Components></Round>" +
                     "</Rounds></MiniGame>",
                 ["bonus/intro.object"] = "button choice_0\nbutton choice_1\nbutton choice_2",
                 // (its arena's steps, its first won showing)
-                ["bonus/pick.object"] = "button item_0\nbutton item_1\nbutton item_2\ncontrol step won",
+                ["bonus/pick.object"] = "button item_0\nbutton item_1\nbutton item_2\ncontrol step won\ncontrol heart lost",
                 ["bonus/win.object"] = "button collect",
                 // (its wilds' objects, which a line won with a wild, as the restored spin's may show at the start, looks up)
                 ["slot/wild.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"control icon_{icon} wild0 wild1 wild2 cycle")),
@@ -116,7 +120,7 @@ namespace Machines.Tests
                 {
                     var before = server.Balance;
                     host.Click(Round, $"item_{steps++}");
-                    host.RunUntil(() => server.Balance > before || host.LoggedErrors.Count > 0, "the step is paid");
+                    host.RunUntil(() => (lost && steps == 1 ? Round().BfSearch<ControlNode>("heart").StateMachine.GetActiveStates().First().Id == "lost" : server.Balance > before) || host.LoggedErrors.Count > 0, "the step is paid");
                     Assert.Empty(host.LoggedErrors);
                 }
                 Assert.InRange(steps, stepsPlayed + 1, 3);
