@@ -1053,8 +1053,11 @@ namespace StandIns
                             state.FreeSpinsMultiplier = chosen[1];
                         }
 
-                        state.BonusAmount += levelAmount;
-                        _balance += configuration.BonusLevelsRestored ? 0 : levelAmount;
+                        // (107's buns: the prize times the buns picked so far.)
+                        var won = configuration.BonusMultiplyingKind < 0 ? levelAmount : levelAmount * state.BonusPicksMade.Append((choice, Math.Clamp(selection, 0, state.BonusValues.Count - 1)))
+                            .Count(pick => state.BonusKinds[pick.Item2] == configuration.BonusMultiplyingKind);
+                        state.BonusAmount += won;
+                        _balance += configuration.BonusLevelsRestored ? 0 : won;
                         state.BonusPicksLeft -= secondRound ? 0 : 1 - (int)extraPicks;
                         state.BonusPicksMade.Add((choice, Math.Clamp(selection, 0, state.BonusValues.Count - 1)));
                         state.BonusRoundPicks.Add((choice, levelAmount, secondRound));
@@ -1126,6 +1129,8 @@ namespace StandIns
                         answer["additionalIcons"] = new JArray(state.BonusPicksMade.Select(pick => state.BonusKinds[pick.Prize]));
                         foreach (var icon in answer["zIcons"]?.OfType<JObject>() ?? [])
                             icon["type"] = state.BonusKinds[(int)icon["position"]];
+                        if (configuration.BonusMultiplyingKind >= 0)
+                            answer["multiplayer"] = state.BonusPicksMade.Count(pick => state.BonusKinds[pick.Prize] == configuration.BonusMultiplyingKind);
                     }
 
                     if (action == "Play" && configuration.BonusPicksInTurn)

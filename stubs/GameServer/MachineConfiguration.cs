@@ -617,6 +617,10 @@ namespace StandIns
         /// </summary>
         public List<int> BonusItemKinds = new List<int>();
 
+        /// <summary>With BonusItemKinds, where not -1, the kind whose picks multiply the prizes (107's buns, 0; invented): each pick pays its prize
+        /// times the picks of that kind made so far, its own included (none before the first), told as multiplayer (its levelAmount the prize).</summary>
+        public int BonusMultiplyingKind = -1;
+
         /// <summary>
         /// Where given, the bonus is 222's wheels (invented): their prizes, twelve a wheel (a prize's type as its sectors name it, WinCoins
         /// a multiple of the last bet, told as totalbet, and its value), told as WheelStates; a pick stops its three pointers on prizes of the first wheel,

@@ -2104,6 +2104,7 @@ namespace Machines.Tests
         [InlineData(91, 16, "WinMinigame,Lose", true)] // restored past its intro's room, its first tile, extra picks, replayed
         [InlineData(107, 25, "UpdateValue,ShowPrize")] // its burger: each pick's ingredient (the stand-in's kinds) put on the one before
         [InlineData(107, 25, "UpdateValue,ShowPrize", true)] // restored, its first pick, a bun, put on again
+        [InlineData(107, 25, "ShowPrize,UpdateValue")] // a beef before its first bun (the stand-in's BonusMultiplyingKind: none paid), its bun, then its bacon, a slice
         [InlineData(58, 6, "Win")] // its levels, one pick each, no intro: its last, the server's game over, opens its win popup
         [InlineData(58, 6, "Win", true)] // restored on its second level, its first replayed
         [InlineData(115, 10, "NEXT_ROUND")] // its ten items, no intro: three picks of the stand-in's coins, its end END
@@ -2118,6 +2119,7 @@ namespace Machines.Tests
         {
             using var host = RangeHost();
             var bun = 0;
+            var bacon = machine == 107 && reveal.StartsWith("ShowPrize");
             // (A restored bonus: its spin and first pick before the player left; the program's bonus host on the machine's events
             // before it loads.)
             async Task Played(GameServer server)
@@ -2175,9 +2177,12 @@ namespace Machines.Tests
             if (machine is 213 or 125)
                 files["slot/popups/start-slot/scene.object"] = "control root anim";
             // (107's ingredients, bun, beef, cheese and salad: each, as it is put on, plays its animation and holds the next.)
-            var kinds = new List<int> { 0, 2, 7, 11 };
+            var kinds = bacon ? new List<int> { 0, 1, 2 } : new List<int> { 0, 2, 7, 11 };
             foreach (var kind in kinds)
-                files[$"bonus/round/prize{kind}.object"] = "control root anim static\nnode holder";
+                files[$"bonus/round/prize{kind}.object"] = "control root anim static\nnode holder" + (kind == 1 ? "\ncontrol bacon bacon1 bacon2 bacon3" : "");
+            // (107's bacon: its slices' sound, and each item's win, which a bacon pick shows)
+            if (bacon)
+                files["bonus/pick.object"] += "\ncontrol bacon_sound bacon0 bacon1 bacon2 bacon3 bacon4 bacon5\n" + string.Join("\n", Enumerable.Range(0, items).Select(item => $"text win_txt @item_{item}"));
             var tiers = new List<int> { 10, 20, 50, 100 }.Concat(machine == 125 ? [200] : []).ToList();
             void Configure(MachineConfiguration c)
             {
@@ -2186,6 +2191,8 @@ namespace Machines.Tests
                 {
                     c.BonusItemKinds = kinds;
                     c.BonusPicks = 3;
+                    // (Its buns multiply its prizes: none paid before the first.)
+                    c.BonusMultiplyingKind = bacon ? 0 : -1;
                     // (Its picks told again as its restore reads them, its win paid whole as it ends.)
                     c.BonusBurgerRestored = c.BonusLevelsRestored = restored;
                     return;
@@ -2299,6 +2306,14 @@ namespace Machines.Tests
                 if (machine == 53)
                     prizes = service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start).Result.values.Select(value => value - 1L).ToList();
                 var order = Enumerable.Range(0, items).OrderBy(item => prizes?[item] >= 0).ThenBy(item => item != bun).ToList();
+                // (107's beef, then its bun and its bacon, their places the server's draw, which its start's kinds tell.)
+                var baconPrize = 0;
+                if (bacon)
+                {
+                    var types = service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start).Result.zIcons;
+                    order = new[] { 2, 0, 1 }.Select(kind => types.First(icon => icon.type == kind).position).ToList();
+                    baconPrize = types.First(icon => icon.type == 1).value;
+                }
                 // (97's ghost first: its own picks go on to the end.)
                 if (reveal.StartsWith("Ghost"))
                 {
@@ -2343,7 +2358,12 @@ namespace Machines.Tests
                     Assert.True(server.Balance > balance || reveal.StartsWith("Ghost") || collects, "the picks' prizes are paid");
                     // (107's three ingredients, each put on the one before.)
                     if (machine == 107)
-                        Assert.Equal("Ingredient1", ((ContainerNode)Round().Parent).BfSearch<ContainerNode>("Ingredient2")?.Parent.Parent.Id);
+                        Assert.Equal(bacon ? "Ingredient0" : "Ingredient1", ((ContainerNode)Round().Parent).BfSearch<ContainerNode>(bacon ? "Ingredient1" : "Ingredient2")?.Parent.Parent.Id);
+                    // (its bacon a slice on its bun, its beef before it none: the slice's prize shown on its item)
+                    if (bacon)
+                        Assert.Equal(baconPrize.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture) + "," + false,
+                            ((ContainerNode)Round().Parent).BfSearch<ContainerNode>($"item_{order[2]}").BfSearch<BitmapTextNode>("win_txt").TextRenderer.Text
+                            + "," + (((ContainerNode)Round().Parent).BfSearch<ContainerNode>("Ingredient2") != null));
                 }
                 host.Click(Round, collect);
                 host.RunUntil(() => bonusHost.MiniGame == null && (stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)),
