@@ -2105,6 +2105,7 @@ namespace Machines.Tests
         [InlineData(107, 25, "UpdateValue,ShowPrize")] // its burger: each pick's ingredient (the stand-in's kinds) put on the one before
         [InlineData(107, 25, "UpdateValue,ShowPrize", true)] // restored, its first pick, a bun, put on again
         [InlineData(107, 25, "ShowPrize,UpdateValue")] // a beef before its first bun (the stand-in's BonusMultiplyingKind: none paid), its bun, then its bacon, a slice
+        [InlineData(107, 25, "ShowPrize,UpdateValue", true)] // restored after that beef alone: no burger yet, then its bun and its bacon
         [InlineData(58, 6, "Win")] // its levels, one pick each, no intro: its last, the server's game over, opens its win popup
         [InlineData(58, 6, "Win", true)] // restored on its second level, its first replayed
         [InlineData(115, 10, "NEXT_ROUND")] // its ten items, no intro: three picks of the stand-in's coins, its end END
@@ -2130,9 +2131,9 @@ namespace Machines.Tests
                 if (machine == 91)
                     await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(1, machine);
                 var first = machine is 91 or 105 ? (await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start)).icons.IndexOf(-2) : 0;
-                // (107's first pick a bun, which starts its burger.)
+                // (107's first pick a bun, which starts its burger; its bacon row's a beef, before its first bun.)
                 if (machine == 107)
-                    first = bun = (await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start)).zIcons.First(icon => icon.type == 0).position;
+                    first = bun = (await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine, Slots.Common.Plugin.Model.BonusAction.Start)).zIcons.First(icon => icon.type == (bacon ? 2 : 0)).position;
                 await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(first, machine);
             }
             using var bonusHost = new BonusHost(host);
