@@ -864,8 +864,10 @@ namespace Machines.Tests
             Assert.Empty(host.LoggedErrors);
         }
 
-        [Fact]
-        public void The_photo_games_reveal_ends_with_the_game_when_the_player_leaves_during_it()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)] // its first pick a fail (the stand-in's BonusFailPicks: the answer's first icon 0, this pick's amount): its first heart, then its last pick
+        public void The_photo_games_reveal_ends_with_the_game_when_the_player_leaves_during_it(bool fail)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -873,8 +875,8 @@ namespace Machines.Tests
             host.WritePackage(8, PhotoGamePackage());
             host.WritePackage("game8_common", new Dictionary<string, string>());
             // (its one pick the last: its server names the bonus's end CLOSED, as the smart games read it)
-            host.OpenBonusAsync(8, picks: 1).Wait();
-            host.Server.Configuration(8).BonusFinishedState = "CLOSED";
+            host.OpenBonusAsync(8, picks: fail ? 2 : 1).Wait();
+            (host.Server.Configuration(8).BonusFinishedState, host.Server.Configuration(8).BonusFailPicks) = ("CLOSED", fail ? [1] : []);
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
 
@@ -886,9 +888,14 @@ namespace Machines.Tests
             host.OnGameThread(() => aggregator.SendMessage(new SlotEvents.OnBonus(new ReelsEngine.Awaiter<bool>(true), new MinigameStartParams { SubGameId = 8 })));
             host.RunUntil(() => bonusHost.MiniGame is ZALVETIA.Machines.Minigame.MiniGame8.MiniGame.MiniGame8 && host.Game.HasComponent(bonusHost.MiniGame.Scene), "the bonus opens the photo game");
             var scene = (SceneObject)bonusHost.MiniGame.Scene;
-            var photo = scene.FindById<Evtero.Scene.V1.Widgets.Button>("foto1.button");
+            var photo = scene.FindById<Evtero.Scene.V1.Widgets.Button>(fail ? "foto2.button" : "foto1.button");
             Press(host, scene, "start.button");
-            Press(host, scene, "foto1.button");
+            if (fail)
+            {
+                Press(host, scene, "foto1.button");
+                host.RunUntil(() => scene.FindById<SceneObject>("heart1.placeholder").Children.Any() || host.LoggedErrors.Count > 0, "the fail shows its heart");
+            }
+            Press(host, scene, photo.Id);
             host.RunUntil(() => !photo.Visible, "the picked photo reveals its prize");
 
             // The player leaves while it reveals: the game closes, and its reveal ends with it (the rest of the photos, which it would
