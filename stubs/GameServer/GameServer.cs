@@ -1119,7 +1119,9 @@ namespace StandIns
                         answer["values"] = new JArray(levelAmount > 0 ? 1 : 0);
                     if (configuration.BonusCoinTable)
                     {
-                        answer["bonusPrizeMessages"] = new JArray(values.Select((v, i) => new JObject { ["id"] = i, ["type"] = "CoinRef", ["CoinsPrize"] = v / Math.Max(1, TotalBet(state)) }));
+                        // (An item of extra picks, BonusExtraPickItems, their count: 200's PicksRef.)
+                        answer["bonusPrizeMessages"] = new JArray(values.Select((v, i) => v < -1 ? new JObject { ["id"] = i, ["type"] = "PicksRef", ["PicksNumber"] = -v }
+                            : new JObject { ["id"] = i, ["type"] = "CoinRef", ["CoinsPrize"] = v / Math.Max(1, TotalBet(state)) }));
                         answer["winningSet"] = Math.Clamp(selection, 0, values.Count - 1);
                         answer["icons"] = new JArray(Enumerable.Range(0, values.Count).Where(i => state.BonusPicksMade.All(pick => pick.Prize != i)));
                     }

@@ -2989,8 +2989,10 @@ namespace Machines.Tests
         /// through the program's host, its picks play to its end on the server's prizes, its win is told, and the machine is
         /// back in its idle state.
         /// </summary>
-        [Fact]
-        public async Task Slot200_board_collect_opens_its_bonus_which_plays_to_its_end()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)] // its first pick an item of extra picks (the stand-in's BonusExtraPickItems, told as PicksRef): nothing paid, its two picks more played
+        public async Task Slot200_board_collect_opens_its_bonus_which_plays_to_its_end(bool extraPicks)
         {
             const int machine = 200;
             using var host = RangeHost();
@@ -3013,6 +3015,7 @@ namespace Machines.Tests
                 c.BonusPrizes = 15;
                 c.BonusPicks = 3;
                 c.BonusFinishedState = "Play";
+                c.BonusExtraPickItems = extraPicks ? 1 : 0;
             }
 
             await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
@@ -3039,7 +3042,15 @@ namespace Machines.Tests
                 var balance = server.Balance;
                 var balances = new Balances();
                 environment.EventAggregator.AddListener(balances);
-                foreach (var item in new[] { 4, 0, 9 })
+                // (Its item of extra picks first, its place the server's draw, which its values tell: its picks left shown growing, then four more.)
+                var extra = extraPicks ? new GameService(server.Url, () => new HttpClient()).BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, machine,
+                    Slots.Common.Plugin.Model.BonusAction.Start).Result.values.IndexOf(-2) : -1;
+                if (extraPicks)
+                {
+                    host.Click(Round, $"item_{extra}");
+                    host.RunUntil(() => Round().BfSearch<ControlNode>("picks_left_anim").StateMachine.GetActiveStates().First().Id == "active", "its picks left grow");
+                }
+                foreach (var item in extraPicks ? Enumerable.Range(0, 15).Where(item => item != extra).Take(4) : new[] { 4, 0, 9 })
                 {
                     var paid = server.Balance;
                     host.Click(Round, $"item_{item}");
