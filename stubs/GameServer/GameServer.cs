@@ -965,6 +965,7 @@ namespace StandIns
 
                     var bonusGameWon = false;
                     var bonusLost = false;
+                    var failed = false;
                     long levelAmount = 0;
                     List<long> rooms = null, dice = null;
                     // Start (or Play, a restore) tells the bonus as it stands; a selection picks.
@@ -1026,7 +1027,7 @@ namespace StandIns
                         }
                         else if (configuration.BonusFailPicks.Contains(state.BonusPicksMade.Count + 1))
                         {
-                            state.BonusValues[Math.Clamp(selection, 0, state.BonusValues.Count - 1)] = levelAmount = 0;
+                            (levelAmount, failed) = (0, true);
                         }
                         state.BonusSecondRound = !secondRound && configuration.BonusKeyPick > 0 && levelAmount == 0;
                         // (An item of extra picks, BonusExtraPickItems, pays nothing and gives them back, told as its negative count.)
@@ -1117,6 +1118,9 @@ namespace StandIns
                     // (Or a pick that wins one division of 14's meter, one that wins nothing none.)
                     if (configuration.BonusPickDivisions && action != "Start" && action != "Play" && rooms == null)
                         answer["values"] = new JArray(levelAmount > 0 ? 1 : 0);
+                    // (A fail, BonusFailPicks: its item told as 0 among the prizes.)
+                    foreach (var told in new[] { answer["values"], answer["icons"] }.OfType<JArray>().Where(told => failed && told.Count == values.Count && selection >= 0 && selection < told.Count))
+                        told[selection] = 0;
                     if (configuration.BonusCoinTable)
                     {
                         // (An item of extra picks, BonusExtraPickItems, their count: 200's PicksRef.)

@@ -609,6 +609,8 @@ namespace StandIns
 
         /// <summary>The picks, by their number from 1, that fail whichever item they take (its prize 0 from then on, told among the values: 33's
         /// fake jewels, 28's falls; invented: no file tells which item the server makes a fail); each takes a pick as any other.</summary>
+        /// <summary>The picks, by their number from 1, that fail whichever item they take (nothing paid, its item told as 0 among the answer's values
+        /// and icons: 33's fake jewels, 28's falls; invented: no file tells which item the server makes a fail); each takes a pick as any other.</summary>
         public List<int> BonusFailPicks = new List<int>();
 
         /// <summary>
