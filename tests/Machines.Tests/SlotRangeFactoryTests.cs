@@ -2033,8 +2033,10 @@ namespace Machines.Tests
         /// Machine 103's bonus spin opens its three wheels (MiniGame103, on 102's) through the program's host in the slot's game:
         /// its spin stops them on the server's prize, its popup's collect closes it, the prize paid once and the machine idle.
         /// </summary>
-        [Fact]
-        public async Task Slot103_bonus_spin_opens_its_wheels_which_pay_the_servers_prize_once()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)] // its first wheel's stop a losing sector (the stand-in's BonusFailPicks): its next wheel started and spun, its stop the prize
+        public async Task Slot103_bonus_spin_opens_its_wheels_which_pay_the_servers_prize_once(bool lost)
         {
             const int machine = 103;
             using var host = RangeHost();
@@ -2043,14 +2045,16 @@ namespace Machines.Tests
             {
                 ["bonus/config.xml"] = "<MiniGame name=\"wheels\"><Rounds>"
                     + "<Round name=\"wheels\" scene=\"bonus/wheels.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"spin\" count=\"1\"/></Component></Components>"
-                    + "<Execute><StartAnimation><DynamicAction name=\"StartWheel\"/></StartAnimation><Post><DynamicAction name=\"StopWheel\"/></Post></Execute></Round>"
+                    + "<Execute><StartAnimation><DynamicAction name=\"StartWheel\"/></StartAnimation><Post><DynamicAction name=\"StopWheel\"/></Post>"
+                    // (a losing stop's next wheel: started, its spin touchable again)
+                    + "<Next><DynamicAction name=\"StartWheel\"/><ComponentAction elementId=\"spin\"><properties><property name=\"Touchable\" value=\"true\"/></properties></ComponentAction></Next></Execute></Round>"
                     + string.Concat(new[] { "mega", "jackpot", "win" }.Select(round => $"<Round name=\"{round}\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\">{popup}</Round>"))
                     + "</Rounds></MiniGame>",
-                ["bonus/wheels.object"] = "button spin\ncontrol wheel_1\ncontrol wheel_2\ncontrol wheel_3\ncontrol bg_sound bg_1\ncontrol wheel_spin_sound spin_1 stop_1",
+                ["bonus/wheels.object"] = "button spin\ncontrol wheel_1\ncontrol wheel_2\ncontrol wheel_3\ncontrol bg_sound bg_1 bg_2\ncontrol wheel_spin_sound spin_1 stop_1 spin_2 stop_2",
                 ["bonus/win.object"] = "button collect",
             };
             // (The three wheels' 72 sectors; the server stops the first wheel on one of its 36.)
-            void Configure(MachineConfiguration c) => (c.BonusPrizes, c.BonusDrawnFrom, c.BonusPicks) = (72, 36, 1);
+            void Configure(MachineConfiguration c) => (c.BonusPrizes, c.BonusDrawnFrom, c.BonusPicks, c.BonusFailPicks) = (72, 36, lost ? 2 : 1, lost ? [1] : []);
             await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
             {
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
@@ -2061,7 +2065,7 @@ namespace Machines.Tests
                 host.RunUntil(() => bonusHost.MiniGame != null, "machine 103's bonus game opens");
                 Assert.IsType<ZALVETIA.Machines.Minigame.MiniGame103>(bonusHost.MiniGame);
                 var balance = server.Balance;
-                foreach (var button in new[] { "spin", "collect" })
+                foreach (var button in lost ? new[] { "spin", "spin", "collect" } : new[] { "spin", "collect" })
                 {
                     Action found = null;
                     host.RunUntil(() => (found = FindButton(host.Game, button)) != null, $"machine 103's {button} shows");
