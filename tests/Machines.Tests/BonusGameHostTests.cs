@@ -449,9 +449,10 @@ namespace Machines.Tests
         [InlineData(28, true)] // left under way after its first row's pick: restored, its rows climbed KEYPOSITION, their picks RESTORE_ICONS, that pick replayed, then the rest climbed
         [InlineData(28)] // MiniGame28's tower: each pick's row of cells the answer's values (none a fall here), three rows a round, the seventh climbed its jackpot
         [InlineData(28, false, true)] // its last row's first pick a fall (the stand-in's BonusFailPicks): its fall's scene and video played, its row open again, then its jackpot climbed
+        [InlineData(28, false, true, true)] // that fall its last pick, the server's end: no video, its row revealed and its popup, the climbs before it paid
         [InlineData(23, true)] // left under way after its second item's pick: restored, its safes RESTORE_ICONS, that pick replayed on the safe of its amount, then the rest picked
         [InlineData(23)] // MiniGame23's safes: each pick reveals the safe whose value (the four prizes, sorted) is the answer's amount, the server's last opens its safe
-        public async Task An_older_video_slots_bonus_opens_the_mini_game_of_its_machines_folder_and_plays_it_to_its_win(int machine, bool restored = false, bool fall = false)
+        public async Task An_older_video_slots_bonus_opens_the_mini_game_of_its_machines_folder_and_plays_it_to_its_win(int machine, bool restored = false, bool fall = false, bool fallEnds = false)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -461,7 +462,7 @@ namespace Machines.Tests
             (configuration.BonusPicks, configuration.BonusPrizes, configuration.BonusAmountPerPick) = (machine == 28 ? 7 : 3, machine switch { 23 => 4, 28 => 8, _ => 3 }, true);
             // (28's fall: its seventh pick's cell, a pick more)
             if (fall)
-                (configuration.BonusFailPicks, configuration.BonusPicks) = (new List<int> { 7 }, 8);
+                (configuration.BonusFailPicks, configuration.BonusPicks) = (new List<int> { 7 }, fallEnds ? 7 : 8);
             if (machine == 35)
                 configuration.BonusCollectItems = new List<int> { 0 };
             // (its server names the bonus's end CLOSED, as the smart games read it)
@@ -608,6 +609,8 @@ namespace Machines.Tests
                 // (the fall: its row's last cell, its row open again once its video ends, the cell fallen)
                 if (fall && (row, cell) == (0, 3))
                     SmartMiniGameTests.Tap(host, line, "item4");
+                if (fallEnds && (row, cell) == (0, 3))
+                    break;
                 SmartMiniGameTests.Tap(host, line, $"item{cell}");
                 host.RunUntil(() => line.FindById<SceneObject>($"item{cell - 1}").StateMachine.GetActiveStates().FirstOrDefault()?.Id == "win_dim" || host.LoggedErrors.Count > 0, "its row's climb ends");
                 if (fall && (row, cell) == (0, 3))
@@ -617,6 +620,9 @@ namespace Machines.Tests
                 SmartMiniGameTests.Tap(host, scene, $"item{item}");
             host.RunUntil(() => scene.FindById<BitmapTextSceneObject>("totalwin.text") != null || host.LoggedErrors.Count > 0, "the win is shown");
             Assert.Empty(host.LoggedErrors);
+            // (28's jackpot's scene shown where it was climbed, none where its last pick fell)
+            if (machine == 28)
+                Assert.Equal(!fallEnds, scene.FindById<SceneObject>("dollarsl_placeholder").Children.Any());
             var won = server.Balance - balance;
             Assert.True(won > 0);
             Assert.Equal(won.ToString("N0"), scene.FindById<BitmapTextSceneObject>("totalwin.text").TextRenderer.Text);
