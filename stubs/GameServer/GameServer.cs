@@ -1125,6 +1125,7 @@ namespace StandIns
                     {
                         // (An item of extra picks, BonusExtraPickItems, their count: 200's PicksRef.)
                         answer["bonusPrizeMessages"] = new JArray(values.Select((v, i) => v < -1 ? new JObject { ["id"] = i, ["type"] = "PicksRef", ["PicksNumber"] = -v }
+                            : i == 0 && configuration.BonusCoinTableJackpot > 0 ? new JObject { ["id"] = i, ["type"] = "JackpotRef", ["Multiplier"] = configuration.BonusCoinTableJackpot }
                             : new JObject { ["id"] = i, ["type"] = "CoinRef", ["CoinsPrize"] = v / Math.Max(1, TotalBet(state)) }));
                         answer["winningSet"] = Math.Clamp(selection, 0, values.Count - 1);
                         answer["icons"] = new JArray(Enumerable.Range(0, values.Count).Where(i => state.BonusPicksMade.All(pick => pick.Prize != i)));
@@ -1672,6 +1673,9 @@ namespace StandIns
             {
                 prizes[item] = 0;
             }
+            // (A coin table's jackpot, its first item's.)
+            if (configuration.BonusCoinTableJackpot > 0)
+                prizes[0] = configuration.BonusCoinTableJackpot * TotalBet(state);
             return prizes;
         }
 

@@ -369,6 +369,10 @@ namespace StandIns
         /// </summary>
         public bool BonusCoinTable;
 
+        /// <summary>With BonusCoinTable, where not 0, its first item holds the jackpot (200's JackpotRef; invented: no file tells which item): told
+        /// with this multiple of the total bet as its Multiplier, paid so.</summary>
+        public int BonusCoinTableJackpot;
+
         /// <summary>
         /// Where given, the bonus is a collect game (51's) of these items, each one's free spins (0: a coins item), told as its
         /// additionalIcons, its coins prizes drawn as its values: each pick reveals an item (the server's draw, told as its

@@ -2996,7 +2996,8 @@ namespace Machines.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)] // its first pick an item of extra picks (the stand-in's BonusExtraPickItems, told as PicksRef): nothing paid, its two picks more played
-        public async Task Slot200_board_collect_opens_its_bonus_which_plays_to_its_end(bool extraPicks)
+        [InlineData(false, true)] // its second pick its jackpot (the stand-in's BonusCoinTableJackpot, its first item, told as JackpotRef): its board lit, paid a hundred total bets
+        public async Task Slot200_board_collect_opens_its_bonus_which_plays_to_its_end(bool extraPicks, bool jackpot = false)
         {
             const int machine = 200;
             using var host = RangeHost();
@@ -3020,6 +3021,7 @@ namespace Machines.Tests
                 c.BonusPicks = 3;
                 c.BonusFinishedState = "Play";
                 c.BonusExtraPickItems = extraPicks ? 1 : 0;
+                c.BonusCoinTableJackpot = jackpot ? 100 : 0;
             }
 
             await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
@@ -3059,6 +3061,9 @@ namespace Machines.Tests
                     var paid = server.Balance;
                     host.Click(Round, $"item_{item}");
                     host.RunUntil(() => server.Balance > paid, $"the pick of item {item} is paid");
+                    // (its jackpot's board lit, its title faded)
+                    if (jackpot && item == 0)
+                        host.RunUntil(() => string.Join(",", new[] { "jp_board", "title_txt" }.Select(id => Round().BfSearch<ControlNode>(id).StateMachine.GetActiveStates().First().Id)) == "active,fade", "its jackpot's board lights");
                 }
                 host.Click(Round, "collect");
                 host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its bonus ends in its idle state");
