@@ -1029,6 +1029,10 @@ namespace StandIns
                         {
                             (levelAmount, failed) = (0, true);
                         }
+                        else if (configuration.BonusLastItemPick == state.BonusPicksMade.Count + 1)
+                        {
+                            levelAmount = state.BonusValues[^1];
+                        }
                         state.BonusSecondRound = !secondRound && configuration.BonusKeyPick > 0 && levelAmount == 0;
                         // (An item of extra picks, BonusExtraPickItems, pays nothing and gives them back, told as its negative count.)
                         var extraPicks = levelAmount < -1 ? -levelAmount : 0;

@@ -2036,7 +2036,8 @@ namespace Machines.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)] // its first wheel's stop a losing sector (the stand-in's BonusFailPicks): its next wheel started and spun, its stop the prize
-        public async Task Slot103_bonus_spin_opens_its_wheels_which_pay_the_servers_prize_once(bool lost)
+        [InlineData(true, true)] // two losing stops, then its third wheel's on its mega jackpot (the stand-in's BonusLastItemPick, the last sector's prize): its mega popup
+        public async Task Slot103_bonus_spin_opens_its_wheels_which_pay_the_servers_prize_once(bool lost, bool mega = false)
         {
             const int machine = 103;
             using var host = RangeHost();
@@ -2048,13 +2049,14 @@ namespace Machines.Tests
                     + "<Execute><StartAnimation><DynamicAction name=\"StartWheel\"/></StartAnimation><Post><DynamicAction name=\"StopWheel\"/></Post>"
                     // (a losing stop's next wheel: started, its spin touchable again)
                     + "<Next><DynamicAction name=\"StartWheel\"/><ComponentAction elementId=\"spin\"><properties><property name=\"Touchable\" value=\"true\"/></properties></ComponentAction></Next></Execute></Round>"
-                    + string.Concat(new[] { "mega", "jackpot", "win" }.Select(round => $"<Round name=\"{round}\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\">{popup}</Round>"))
+                    + string.Concat(new[] { "mega", "jackpot", "win" }.Select(round => $"<Round name=\"{round}\" type=\"Popup\" scene=\"bonus/{(round == "mega" ? round : "win")}.object\" isFinalRound=\"true\">{popup}</Round>"))
                     + "</Rounds></MiniGame>",
-                ["bonus/wheels.object"] = "button spin\ncontrol wheel_1\ncontrol wheel_2\ncontrol wheel_3\ncontrol bg_sound bg_1 bg_2\ncontrol wheel_spin_sound spin_1 stop_1 spin_2 stop_2",
+                ["bonus/wheels.object"] = "button spin\ncontrol wheel_1\ncontrol wheel_2\ncontrol wheel_3\ncontrol bg_sound bg_1 bg_2 bg_3\ncontrol wheel_spin_sound spin_1 stop_1 spin_2 stop_2 spin_3 stop_3",
                 ["bonus/win.object"] = "button collect",
+                ["bonus/mega.object"] = "button collect\nnode mega",
             };
             // (The three wheels' 72 sectors; the server stops the first wheel on one of its 36.)
-            void Configure(MachineConfiguration c) => (c.BonusPrizes, c.BonusDrawnFrom, c.BonusPicks, c.BonusFailPicks) = (72, 36, lost ? 2 : 1, lost ? [1] : []);
+            void Configure(MachineConfiguration c) => (c.BonusPrizes, c.BonusDrawnFrom, c.BonusPicks, c.BonusFailPicks, c.BonusLastItemPick) = (72, 36, mega ? 3 : lost ? 2 : 1, mega ? [1, 2] : lost ? [1] : [], mega ? 3 : 0);
             await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
             {
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
@@ -2065,10 +2067,14 @@ namespace Machines.Tests
                 host.RunUntil(() => bonusHost.MiniGame != null, "machine 103's bonus game opens");
                 Assert.IsType<ZALVETIA.Machines.Minigame.MiniGame103>(bonusHost.MiniGame);
                 var balance = server.Balance;
-                foreach (var button in lost ? new[] { "spin", "spin", "collect" } : new[] { "spin", "collect" })
+                foreach (var button in Enumerable.Repeat("spin", mega ? 3 : lost ? 2 : 1).Append("collect"))
                 {
                     Action found = null;
                     host.RunUntil(() => (found = FindButton(host.Game, button)) != null, $"machine 103's {button} shows");
+                    // (its mega jackpot's own popup)
+                    if (mega && button == "collect")
+                        Assert.Contains(host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(scene => scene.FindByType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>()),
+                            popup => popup.Node.BfSearch<AbstractNode>("mega") != null);
                     host.OnGameThread(found);
                 }
                 host.RunUntil(() => bonusHost.MiniGame == null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "machine 103's bonus ends in its idle state");
