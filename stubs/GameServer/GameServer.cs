@@ -1677,6 +1677,9 @@ namespace StandIns
             {
                 prizes[item] = 0;
             }
+            // (The last item's prize a jackpot's, above every other: 102's mega, BonusLastItemPick.)
+            if (configuration.BonusLastItemPick > 0)
+                prizes[^1] = prizes.Max() + Math.Max(1, state.LastBet);
             // (A coin table's jackpot, its first item's.)
             if (configuration.BonusCoinTableJackpot > 0)
                 prizes[0] = configuration.BonusCoinTableJackpot * TotalBet(state);

@@ -617,8 +617,8 @@ namespace StandIns
         /// and icons: 33's fake jewels, 28's falls; invented: no file tells which item the server makes a fail); each takes a pick as any other.</summary>
         public List<int> BonusFailPicks = new List<int>();
 
-        /// <summary>Where not 0, the pick of this number wins the last item's prize, whichever item it takes (102's mega jackpot, its third wheel's
-        /// last sector; invented: no file tells the server's draw).</summary>
+        /// <summary>Where not 0, the pick of this number wins the last item's prize, whichever item it takes, a jackpot's, above every other (102's mega
+        /// jackpot, its third wheel's last sector; invented: no file tells the server's draw).</summary>
         public int BonusLastItemPick;
 
         /// <summary>
