@@ -611,8 +611,6 @@ namespace StandIns
         /// that opens it and the player's progress towards it (14's lobby locks a room short of either; invented: the rooms' terms are the server's).</summary>
         public List<(int Level, int Term, int Progress)> BonusLobbyInfo = new List<(int Level, int Term, int Progress)>();
 
-        /// <summary>The picks, by their number from 1, that fail whichever item they take (its prize 0 from then on, told among the values: 33's
-        /// fake jewels, 28's falls; invented: no file tells which item the server makes a fail); each takes a pick as any other.</summary>
         /// <summary>The picks, by their number from 1, that fail whichever item they take (nothing paid, its item told as 0 among the answer's values
         /// and icons: 33's fake jewels, 28's falls; invented: no file tells which item the server makes a fail); each takes a pick as any other.</summary>
         public List<int> BonusFailPicks = new List<int>();
