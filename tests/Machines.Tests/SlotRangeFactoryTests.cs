@@ -4527,6 +4527,21 @@ namespace Machines.Tests
                 }));
         }
 
+        [Fact]
+        public async Task Slot58_phoenix_icon_on_its_last_reel_plays_its_phoenix_and_the_machine_goes_on_to_idle()
+        {
+            // Its phoenix's icon (2) down its last reel, under the line cheat's nines: the phoenix over the reel plays, the
+            // spin's end waiting on it; the next spin empties it.
+            await PlayFeatureAsync(58, new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line, c => c.Reels[4] = Enumerable.Repeat(2, 4).ToList(),
+                null, game => (server, bet) =>
+                {
+                    Assert.Contains(game.ResponseWrapper.SpinResult.viewReels, row => row[4] == 2);
+                    var scene = ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).SlotScene;
+                    Assert.Equal("anim", ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(scene, "wild_phoenix").StateMachine.GetActiveStates().FirstOrDefault()?.Id);
+                    Assert.Equal(GameServer.StartingBalance - bet + game.ResponseWrapper.SpinResult.winAmount, server.Balance);
+                }));
+        }
+
         [Theory]
         [InlineData(false, false)]
         [InlineData(true, false)]
