@@ -4921,6 +4921,45 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// Machine 222's flying icons (its multiplier, scatter and jackpot landing icons): a spin that shows its scatter (11) down
+        /// its first reel flies each one's particle from its cell to the flights' end, in the flights' holder, which they leave
+        /// once all have landed, and tells the landing.
+        /// </summary>
+        [Fact]
+        public async Task Slot222_landed_scatters_fly_their_particles_to_the_flights_end()
+        {
+            const int machine = 222;
+            using var host = RangeHost();
+            var files = new Dictionary<string, string>
+            {
+                ["slot/scene.object"] = OwnFiles[machine]["slot/scene.object"] + "\ncontrol fly_end_holder",
+                ["slot/particles/particle.object"] = "control root show hide",
+                ["slot/popups/start-slot/scene.object"] = "control root anim",
+            };
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, c => c.Reels[0] = Enumerable.Repeat(11, 5).ToList(), files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var holder = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Scene.V3.AbstractNode>(environment.SlotScene, "fly_holder");
+                var landed = new RockCollects();
+                environment.EventAggregator.AddListener(landed);
+                var flying = 0;
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                host.RunUntil(() => (flying = Math.Max(flying, holder.Children.Count)) > 0 && landed.Count == 1 && stateMachine.ActiveStateIs(stateMachine.Idle.Id),
+                    "the scatters' particles fly and land, and the machine is idle");
+                Assert.Equal(game.ResponseWrapper.SpinResult.viewReels.Count(row => row[0] == 11), flying);
+                Assert.Empty(holder.Children);
+                Assert.Equal(GameServer.StartingBalance - bet + game.ResponseWrapper.SpinResult.winAmount, server.Balance);
+            });
+        }
+
+        private sealed class RockCollects : List<ZALVETIA.Machines.Slot.Slot.Slot213.Events.CollectRockAnimationEvent>,
+            IListener<ZALVETIA.Machines.Slot.Slot.Slot213.Events.CollectRockAnimationEvent>
+        {
+            public void Handle(ZALVETIA.Machines.Slot.Slot.Slot213.Events.CollectRockAnimationEvent message) => Add(message);
+        }
+
+        /// <summary>
         /// Machine 151's feature blast button raises the bet to the blast's (the stand-in's second denomination feature, bet 1)
         /// on its lines at once, as the common feature blast panel changes it.
         /// </summary>
