@@ -768,6 +768,7 @@ namespace Machines.Tests
         private const string Slot222CustomConfig = "{\"LandingIcons\": {\"Normal\": [19], \"Wild\": [20], \"Scatter\": [11], \"Jackpot\": [12], "
             + "\"Multiplier\": [13], \"Puck\": [14], \"Puck2\": [15], \"Puck3\": [16], \"Ram\": [17], \"Tail\": [18]}, \"AnticipationMaxIconForWin\": [5], "
             + "\"ReplaceableIconIds\": [], \"JackpotValueDictionary\": {\"1\": 7}, \"WheelStartSectorList\": [0, 12, 24], "
+            + "\"ReplaceableIconIds\": [5], \"JackpotValueDictionary\": {}, \"WheelStartSectorList\": [0, 12, 24], "
             + "\"BonusWheelConfig\": {\"AccelerateDuration\": 400, \"RotationDuration\": 600, \"RotationsPerSecond\": 1.5, \"Direction\": \"Left\"}}";
 
         /// <summary>Machine 290's one slot mode (its engine, shown in "default", hidden in "hide").</summary>
@@ -4951,6 +4952,28 @@ namespace Machines.Tests
                 Assert.Empty(holder.Children);
                 Assert.Equal(GameServer.StartingBalance - bet + game.ResponseWrapper.SpinResult.winAmount, server.Balance);
             });
+        }
+
+        /// <summary>
+        /// Machine 222's wild reel: a spin that shows its wild (20) down its middle reel turns each of its replaceable icons (5,
+        /// its config's) into its normal landing icon (19) with its transition, and the machine goes on to idle.
+        /// </summary>
+        [Fact]
+        public async Task Slot222_wild_middle_reel_turns_its_replaceable_icons_into_its_normal_icon()
+        {
+            // (The wild cheat, of no surprise wilds, leaves the dealt view whole.)
+            await PlayFeatureAsync(222, new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Wild, c =>
+            {
+                c.Reels[2] = Enumerable.Repeat(20, 5).ToList();
+                c.Reels[4] = Enumerable.Repeat(5, 5).ToList();
+            }, new Dictionary<string, string> { ["slot/popups/start-slot/scene.object"] = "control root anim" }, game => (server, bet) =>
+            {
+                var rows = game.ResponseWrapper.SpinResult.viewReels;
+                Assert.Contains(rows, row => row[4] == 5);
+                for (var row = 0; row < rows.Count; row++)
+                    Assert.Equal(rows[row][4] == 5 ? 19 : rows[row][4], game.ReelsGame.ReelEngine.GetStopedIconIndex(4, row));
+                Assert.Equal(GameServer.StartingBalance - bet + game.ResponseWrapper.SpinResult.winAmount, server.Balance);
+            }));
         }
 
         private sealed class RockCollects : List<ZALVETIA.Machines.Slot.Slot.Slot213.Events.CollectRockAnimationEvent>,
