@@ -1929,6 +1929,7 @@ namespace Machines.Tests
         [InlineData(62, 2, -1)] // a reels-game machine's bonus, on its reels game: its bonus spin stops as its re-spins do
         [InlineData(54, 2, -1)] // its progress bar taken again once the bonus finished
         [InlineData(79, 2, -1)] // a ways slot's bonus spin: its wins framed as ways (its line model has no paylines)
+        [InlineData(142, 2, -1)] // its own bonus spin's stop and animation, its engines' in turn, on its landing animators
         public async Task A_bonus_opens_in_the_room_the_spins_answer_names_and_plays_to_its_end(int machine, int room, int firstItem)
         {
             using var host = RangeHost();
@@ -1944,6 +1945,9 @@ namespace Machines.Tests
             // (54's progressive bar, which it takes again once a bonus finished.)
             if (machine == 54)
                 files["slot/scene.object"] = "node icons_holder 500x300\ncontrol progress_bar_holder on off";
+            // (142's start popup, which plays as it starts.)
+            if (machine == 142)
+                files["slot/popups/start-slot/scene.object"] = "control root anim";
             void Configure(MachineConfiguration c)
             {
                 c.BonusRooms = new List<int> { room };
