@@ -443,7 +443,7 @@ namespace Machines.Tests
             {
                 ["slot/scene.object"] = "node icons_holder 500x300\ncontrol jackpot\n"
                     + string.Join("\n", Enumerable.Range(0, 4).Select(jackpot => $"control jackpot_{jackpot} @jackpot\ntext text @jackpot_{jackpot}"))
-                    + "\ncontrol multiplayers\nnode father_anim_holder",
+                    + "\ncontrol multiplayers default winx3\nnode father_anim_holder",
             },
             // Its four engines' holders and lines (212's) and its reels' stop sound.
             [190] = Enumerable.Range(0, 4).Select(engine => new KeyValuePair<string, string>($"slot/frame_lines_{engine}.polyline", Lines(30)))
@@ -4654,6 +4654,9 @@ namespace Machines.Tests
                     Assert.Equal(3, result.randomEventMultiplier);
                     if (machine == 146)
                         Assert.Equal("x3", Assert.Single(popups));
+                    if (machine == 184)
+                        Assert.Equal("winx3", ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Scene.V2.SceneObject>(
+                            ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).SlotScene, "multiplayers").StateMachine.GetActiveStates().First().Id);
                     Assert.Equal(GameServer.StartingBalance - bet + result.winAmount, server.Balance);
                     host.RunUntil(() => result.winAmount.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, $"machine {machine}'s footer shows the multiplied win");
                     // (and goes on showing it: nothing told after puts the win without the multiplier back)

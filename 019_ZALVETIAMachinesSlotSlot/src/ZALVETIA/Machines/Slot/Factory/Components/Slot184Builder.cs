@@ -32,6 +32,12 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         {
             base.BuildAdditionalComponents();
             _components.Add(new Slot184JackpotComponent(_slotConfig));
+        }
+
+        /// <summary>Its good fortune wraps the spin animations' stops, so it comes after them (as 147's builder adds its own).</summary>
+        protected override void BuildFreeSpinsAnimationComponent()
+        {
+            base.BuildFreeSpinsAnimationComponent();
             _components.Add(new Slot184GoodFortuneComponent(_slotConfig));
         }
     }
