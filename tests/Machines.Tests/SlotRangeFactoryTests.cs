@@ -283,7 +283,7 @@ namespace Machines.Tests
             {
                 ["slot/scene.object"] = "node icons_holder 500x300\ncontrol sticky_holder\ncontrol sticky_holder_fs\ncontrol door\ncontrol jackpot\n"
                     + string.Join("\n", Enumerable.Range(0, 5).Select(jackpot => $"control any_jackpot_{jackpot} @jackpot\ntext digital_txt @any_jackpot_{jackpot}"))
-                    + "\ncontrol jackpot_darkness fs empty\ncontrol random_multiplier\ncontrol multiplier_fly\ncontrol pink_panther\ncontrol fs_wild_reels\n"
+                    + "\ncontrol jackpot_darkness fs empty\ncontrol random_multiplier *idle run shoot headboom\ncontrol multiplier_fly\ncontrol pink_panther\ncontrol fs_wild_reels\n"
                     + "control background\ncontrol fs_darkness",
                 ["slot/sounds.object"] = string.Join("\n", Enumerable.Range(0, 5).Select(reel => $"control anticipationSound_13_{reel}\nsound player_{reel} anticipationSound_13_{reel}"))
                     + "\ncontrol crab_bg\nsound crab_bg_player crab_bg\ncontrol pulling_rope\nsound pulling_rope_player pulling_rope\ncontrol reels_spin_auto sound fade_out\nsound stop_reel",
@@ -4654,6 +4654,9 @@ namespace Machines.Tests
                     Assert.Equal(3, result.randomEventMultiplier);
                     if (machine == 146)
                         Assert.Equal("x3", Assert.Single(popups));
+                    // (113's character runs in behind its door as the reels stop, the controls held as over a popup.)
+                    if (machine == 113)
+                        Assert.Equal(1, popups.Opened);
                     if (machine == 184)
                         Assert.Equal("winx3", ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Scene.V2.SceneObject>(
                             ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).SlotScene, "multiplayers").StateMachine.GetActiveStates().First().Id);
@@ -5037,8 +5040,13 @@ namespace Machines.Tests
         }
 
         /// <summary>The multiplier texts of the popups shown (older scenes) as they show.</summary>
-        private sealed class ShownPopups : List<string>, IListener<ZALVETIA.Machines.Slot.Events.SlotEvents.ShowNormalEvent>
+        private sealed class ShownPopups : List<string>, IListener<ZALVETIA.Machines.Slot.Events.SlotEvents.ShowNormalEvent>,
+            IListener<ZALVETIA.Machines.Slot.Events.SlotEvents.PopupIsOpened>
         {
+            public int Opened;
+
+            public void Handle(ZALVETIA.Machines.Slot.Events.SlotEvents.PopupIsOpened message) => Opened++;
+
             public void Handle(ZALVETIA.Machines.Slot.Events.SlotEvents.ShowNormalEvent message)
             {
                 if ((message.SceneObject as Evtero.Scene.V2.SceneObject)?.BfSearch<Evtero.Scene.V2.BitmapTextSceneObject>("multiplier") is { } text)

@@ -1,3 +1,4 @@
+using System.Linq;
 using ZALVETIA.Machines.Managers;
 using ZALVETIA.Machines.Managers.VideoSlot;
 using ZALVETIA.Machines.Shared.Slot.EnvironmentComponents;
@@ -139,6 +140,18 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         public override GameFeatureManager BuildFeatureManager(int gameSubTypeId, StartGameResponse startGame, GameSession gameSession)
         {
             return PostConstructionFactory.Create<StaticLinesBetManager, StartGameResponse>(() => new StaticLinesBetManager(gameSubTypeId, gameSession, EventAggregator), startGame);
+        }
+
+        /// <summary>
+        /// Its random multiplier, random wilds and wild reel wrap the stop transitions' animations as they initialize: the
+        /// spin animations, built last, go before the first of them.
+        /// </summary>
+        public override void BuildComponents()
+        {
+            base.BuildComponents();
+            var animations = _components.OfType<Actions.Lines.Animations.SpinAnimationComponentBase>().ToList();
+            _components.RemoveAll(animations.Contains);
+            _components.InsertRange(_components.FindIndex(component => component is Slot113BaseWildComponent), animations);
         }
 
         protected override void BuildStartSlotAnimationComponent()
