@@ -35,9 +35,9 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
         }
 
         /// <summary>Its good fortune wraps the spin animations' stops, so it comes after them (as 147's builder adds its own).</summary>
-        protected override void BuildFreeSpinsAnimationComponent()
+        protected override void BuildSpinAnimationComponents()
         {
-            base.BuildFreeSpinsAnimationComponent();
+            base.BuildSpinAnimationComponents();
             _components.Add(new Slot184GoodFortuneComponent(_slotConfig));
         }
     }
