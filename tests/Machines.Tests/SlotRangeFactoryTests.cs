@@ -767,8 +767,7 @@ namespace Machines.Tests
 
         private const string Slot222CustomConfig = "{\"LandingIcons\": {\"Normal\": [19], \"Wild\": [20], \"Scatter\": [11], \"Jackpot\": [12], "
             + "\"Multiplier\": [13], \"Puck\": [14], \"Puck2\": [15], \"Puck3\": [16], \"Ram\": [17], \"Tail\": [18]}, \"AnticipationMaxIconForWin\": [5], "
-            + "\"ReplaceableIconIds\": [], \"JackpotValueDictionary\": {\"1\": 7}, \"WheelStartSectorList\": [0, 12, 24], "
-            + "\"ReplaceableIconIds\": [5], \"JackpotValueDictionary\": {}, \"WheelStartSectorList\": [0, 12, 24], "
+            + "\"ReplaceableIconIds\": [5], \"JackpotValueDictionary\": {\"1\": 7}, \"WheelStartSectorList\": [0, 12, 24], "
             + "\"BonusWheelConfig\": {\"AccelerateDuration\": 400, \"RotationDuration\": 600, \"RotationsPerSecond\": 1.5, \"Direction\": \"Left\"}}";
 
         /// <summary>Machine 290's one slot mode (its engine, shown in "default", hidden in "hide").</summary>
