@@ -186,10 +186,11 @@ namespace App.Tests
                 // The back key, pressed and let go, as the device hands it to the activity: the game takes it as it goes down (the
                 // plugin screen on the navigation stack closes the machine), and the lobby shows. (The view reports neither as
                 // taken, as the game takes keys asynchronously: the release finishes the activity, as a device's does, and the
-                // game's thread ends with it, so nothing here waits on that thread after it.)
-                foreach (var action in new[] { KeyEventActions.Down, KeyEventActions.Up })
-                    activity.DispatchKeyEvent(new KeyEvent(action, Keycode.Back));
+                // game's thread ends with it, so nothing here waits on that thread after it. The release comes once the press is
+                // taken, as a finger's does: sent at once, it could finish the activity before the game's thread took the press.)
+                activity.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, Keycode.Back));
                 await WaitUntil(() => lobby.OpenedMachine == null, "the back key closes the machine");
+                activity.DispatchKeyEvent(new KeyEvent(KeyEventActions.Up, Keycode.Back));
                 Assert.True(slot.IsDisposed);
                 Assert.Empty(container.Resolve<PluginScreen>().SceneObject.Children);
                 Assert.False(bootstrapper.Lobby.Hidden);
