@@ -742,7 +742,7 @@ namespace Machines.Tests
             + "\"idleMinInterval\": 5000, \"idleMaxInterval\": 10000, \"spinCountToShowBubble\": 3}}";
 
         private const string Slot163CustomConfig = "{\"icons\": {\"scatterIconId\": 1, \"freeSpinsScatterIconId\": 2, \"progressiveIconId\": 3}, "
-            + "\"progressive\": {\"jackpotProgressiveIds\": [1, 2, 3], \"chestProgressiveIds\": [4, 5]}}";
+            + "\"progressive\": {\"jackpotProgressiveIds\": [1, 2, 3], \"chestProgressiveIds\": [4, 5]}, \"monsterBook\": {\"cardStates\": [{\"7\": \"monster_7\"}]}}";
 
         /// <summary>
         /// Machine 174's random wilds (11 and 12, shown as 13), its jackpot's wilds (14 to 16), boosts (17, 18) and their frames
@@ -5035,6 +5035,55 @@ namespace Machines.Tests
                 host.RunUntil(() => game.FooterComponent.Footer.TotalBet != bet && toKeys, "the bet changes and the key counter shows");
                 Assert.Equal(betManager.GetBetValue(1) * betManager.LinesCount, game.FooterComponent.Footer.TotalBet);
                 Assert.Equal($"{keys.currentProgress}/{keys.progressiveSize}", Node<Evtero.Scene.V3.AbstractTextRendererNode>("key_counter_txt").TextRenderer.Text);
+            });
+        }
+
+        /// <summary>
+        /// 163's monster book: its button opens the popup on the game's fresh state (the test's book told by the stand-in, one page of two cards,
+        /// the second bought and showing its item, and the gems), each card's price and state shown; its close button closes it,
+        /// the button is back and the machine in idle.
+        /// </summary>
+        [Fact]
+        public async Task Slot163_monster_book_button_shows_the_book_and_the_gems_until_closed()
+        {
+            const int machine = 163;
+            using var host = RangeHost();
+            void Configure(MachineConfiguration c)
+            {
+                c.Features["BOOK"] = new List<object> { new Dictionary<string, object> { ["currentPage"] = 0, ["pages"] = new[] { new Dictionary<string, object>
+                    { ["locked"] = false, ["cardPrices"] = new[] { 10, 30 }, ["selectedCardIndexes"] = new[] { 1 }, ["selectedCardIds"] = new[] { 7 } } } } };
+                c.Features["ADDITIONAL_ITEMS"] = new List<object> { 25 };
+            }
+            // (One page: the placeholder's book state machine counts its resting state as a page.)
+            var files = new Dictionary<string, string>
+            {
+                ["slot/popups/monstersbook/scene.object"] = "control book_main\ntext gems_count_txt @book_main\ntext win_text @book_main\nsound album_locked @book_main\n"
+                    + "control start_fs show @book_main\ncontrol anim_win_box show @book_main\ncontrol no_gems_popup show hide @book_main\nbutton cont_button @no_gems_popup\n"
+                    + "control tutorial_arrow show hide @book_main\nbutton btn_close_book @book_main\nbutton back_button up dis @book_main\nbutton next_button up dis @book_main\n"
+                    + "control page0 active dis @book_main\ncontrol monster default static ~anim @page0\n"
+                    + string.Join("\n", Enumerable.Range(0, 2).Select(card => $"button card_{card} static up dis win @page0\ntext card_gem_txt @card_{card}\n"
+                        + $"control card_side monster_7 @card_{card}\nnode card_bounds 200x300 @card_{card}")),
+            };
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var popups = new Popups();
+                environment.EventAggregator.AddListener(popups);
+                Action open = null;
+                host.RunUntil(() => (open = FindButton(host.Game, "btn_book")) != null, "the book's button shows");
+                host.OnGameThread(open);
+                Action close = null;
+                host.RunUntil(() => popups.Count == 1 && (close = FindButton(host.Game, "btn_close_book")) != null, "the book shows");
+                Assert.Null(FindButton(host.Game, "btn_book"));
+                var book = (ContainerNode)popups[0];
+                string Text(string id, string card = null) => (card == null ? book : book.BfSearch<ContainerNode>(card)).BfSearch<Evtero.Scene.V3.AbstractTextRendererNode>(id).TextRenderer.Text;
+                string State(string id, string card = null) => (card == null ? book : book.BfSearch<ContainerNode>(card)).BfSearch<ControlNode>(id).StateMachine.GetActiveStates().First().Id;
+                Assert.Equal(("25", "10", "30", "0"), (Text("gems_count_txt"), Text("card_gem_txt", "card_0"), Text("card_gem_txt", "card_1"), Text("win_text")));
+                Assert.Equal(("up", "static", "monster_7", "active"), (State("card_0"), State("card_1"), State("card_side", "card_1"), State("page0")));
+                host.OnGameThread(close);
+                host.RunUntil(() => FindButton(host.Game, "btn_close_book") == null && FindButton(host.Game, "btn_book") != null, "the book closes and its button is back");
+                Assert.True(stateMachine.ActiveStateIs(stateMachine.Idle.Id));
             });
         }
 

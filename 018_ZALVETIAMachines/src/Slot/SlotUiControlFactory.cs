@@ -22,6 +22,7 @@ namespace ZALVETIA.Machines.Slot
     {
         private readonly Evtero.Game _game;
         private List<ResourceFactory> _resourceFactories = new List<ResourceFactory>();
+        private object[] _services = new object[0];
 
         /// <param name="game">The game whose thread makes the controls asked for asynchronously.</param>
         public SlotUiControlFactory(Evtero.Game game)
@@ -29,9 +30,11 @@ namespace ZALVETIA.Machines.Slot
             _game = game;
         }
 
-        public void Initialize(IEnumerable<ResourceFactory> resourceFactories)
+        /// <param name="services">The slot's services that a control's constructor may take after its scene's root.</param>
+        public void Initialize(IEnumerable<ResourceFactory> resourceFactories, params object[] services)
         {
             _resourceFactories = resourceFactories.ToList();
+            _services = services;
         }
 
         public T CreateAndInitialize<T>(params object[] args) where T : UiControl
@@ -44,7 +47,12 @@ namespace ZALVETIA.Machines.Slot
                 throw new InvalidOperationException($"{typeof(T).Name} names no scene resource");
             // A cancellation token handed with the names fills no placeholder.
             var names = args.Where(a => !(a is CancellationToken)).ToArray();
-            var control = (T)Activator.CreateInstance(typeof(T), Load(attribute.GetResourceName(names)));
+            // The constructor with the most parameters that takes the scene's root, then the slot's services (163's book:
+            // the game session and the machine's event aggregator).
+            var root = Load(attribute.GetResourceName(names));
+            var constructor = typeof(T).GetConstructors().Where(c => c.GetParameters().Length > 0 && c.GetParameters()[0].ParameterType.IsInstanceOfType(root)
+                && c.GetParameters().Skip(1).All(p => _services.Any(p.ParameterType.IsInstanceOfType))).OrderByDescending(c => c.GetParameters().Length).First();
+            var control = (T)constructor.Invoke(constructor.GetParameters().Select((p, i) => i == 0 ? root : _services.First(p.ParameterType.IsInstanceOfType)).ToArray());
             // (its nodes looked up first, as the program's factory does: 450's coin reads them as it initializes, before its base)
             control.InitializeComponentsOnce();
             control.Initialize();

@@ -178,7 +178,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 
             ResourceFactory = new CompositeResourceFactory(new IResourceFactory[] { resFactory, commonResFactory, gameResFactory, gameCommonResFactory });
 
-            slotGameParams.UiControlFactory.Initialize(resourceFactories);
+            slotGameParams.UiControlFactory.Initialize(resourceFactories, slotGameParams.GameSession, _eventAggregator);
             SlotUiControlFactory = slotGameParams.UiControlFactory;
             ServiceFacade = slotGameParams.ServiceFacade;
 
