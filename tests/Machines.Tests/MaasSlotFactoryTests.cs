@@ -756,7 +756,9 @@ namespace Machines.Tests
         [InlineData(true)]
         [InlineData(false, true)]
         [InlineData(false, false, true)]
-        public async Task Slot417_built_by_its_builder_through_the_factory_starts_and_spins(bool extraReSpins, bool cash = false, bool fast = false)
+        [InlineData(false, false, false, true)]
+        public async Task Slot417_built_by_its_builder_through_the_factory_starts_and_spins(bool extraReSpins, bool cash = false, bool fast = false,
+            bool anticipated = false)
         {
             const int slot417 = 417;
             using var host = CheckedHost();
@@ -765,6 +767,10 @@ namespace Machines.Tests
             configuration.ScattersForFreeSpins = int.MaxValue;
             // Its reels all scatters: some land in the award zone, the others out of it.
             configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(_ => fast && reel >= 3 ? 11 : configuration.ScatterIcon)).ToList();
+            // (Anticipated: one coin, 11, on each of reels 0 and 1 and none on the others: the two coins its config's anticipation asks
+            // before reel 2, which anticipates them.)
+            if (anticipated)
+                configuration.Reels = configuration.Reels.Select((_, reel) => new List<int> { reel < 2 ? 11 : 1, 2, 3 }).ToList();
             // (Cash: its cash icon, 15, two and a half bets, invented, the start tells.)
             configuration.AwardZoneCashIcons = cash ? new Dictionary<int, int> { [15] = 250 } : new Dictionary<int, int>();
             ILifetimeScope machineScope = null;
@@ -784,11 +790,13 @@ namespace Machines.Tests
             }, files: new Dictionary<string, string>(Slot417Files())
             {
                 // Its re-spins' background and popups (the single structure's), its footer's splash, its award zone's sounds of collected extra re-spins.
-                ["slot/scene.object"] = Slot417Files()["slot/scene.object"] + "\ncontrol background bg fs\ncontrol footer_splash win",
+                ["slot/scene.object"] = Slot417Files()["slot/scene.object"] + "\ncontrol background bg fs\ncontrol footer_splash win\nnode anticipators_0",
                 ["slot/sounds.object"] = Slot417Files()["slot/sounds.object"] + "\ncontrol az_upgrade_rs\nsound az_upgrade_rs_player @az_upgrade_rs"
-                    + "\ncontrol extra_rs_win\nsound extra_rs_win_player @extra_rs_win",
+                    + "\ncontrol extra_rs_win\nsound extra_rs_win_player @extra_rs_win\ncontrol anticipationStart\nsound anticipationStart_player @anticipationStart",
                 ["slot/popups/start_respins/scene.object"] = "control root show hide\ntext respin_text\nbutton start_button",
                 ["slot/popups/end_respins/scene.object"] = "control root show hide\ntext win_text\ntext respin_text",
+                // Its anticipation: the anticipators' holder, the anticipator's overlay and its sound (their names 417's, states invented).
+                ["slot/anticipators/scene.object"] = "control anticipator_bg_0 show default",
             }, customConfig: Slot417Config, gameConfig: Slot442GameConfig);
 
             // Its generic state machine rests at idle on the start its route answered.
@@ -803,10 +811,29 @@ namespace Machines.Tests
             // spins) nor coin: its view dims them all (110, 111).
             if (fast)
                 machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.FastSpin.Provider.FastSpinDataProvider>().SetFastSpinEnabled(true);
+            // Anticipated: as reel 2 stops its anticipator's overlay is laid in the anticipators' holder over its engine and shown.
+            var holder = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ContainerNode>(
+                machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene, "anticipators_0");
+            AbstractNode overlay = null;
+            var overlayShown = false;
+            holder.ComponentAdded += node => overlay = node;
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
-                && machine.GetStop().CurrentResponse != start.SpinResponse && engines.All(engine => engine.GetStopedIconIndex(0, 0) >= 0), "the spin ends");
+            host.RunUntil(() =>
+            {
+                overlayShown |= (overlay as ContainerNode)?.FindById<ControlNode>("anticipator_bg_0")?.StateMachine.GetActiveStates().FirstOrDefault()?.Id == "show";
+                return ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
+                    && machine.GetStop().CurrentResponse != start.SpinResponse && engines.All(engine => engine.GetStopedIconIndex(0, 0) >= 0);
+            }, "the spin ends");
             var spin = machine.GetStop().CurrentResponse;
+            if (anticipated)
+            {
+                Assert.True(overlayShown);
+                Assert.Equal(engines[2].ReelConfig.SlotPosition, overlay.TransformModel.Position);
+                // The overlay is taken out of the holder as the reel has stopped.
+                Assert.Empty(holder.Children);
+                return;
+            }
+            Assert.Null(overlay);
             if (fast)
             {
                 Assert.Equal(Enumerable.Range(0, 15).Select(cell => cell % 5 >= 3 ? 111 : 110), engines.Take(15).Select(engine => engine.GetStopedIconIndex(0, 0)));
@@ -3248,7 +3275,7 @@ namespace Machines.Tests
             + "WildIcons: [12], DimmedWildIcons: [112], RegularIcons: [1, 2, 3, 4, 5, 6, 7, 8, 9], DimmedRegularIcons: [], CoinIcons: [11], CashIcons: [15], "
             + "DimmedCashIcons: [115], JackpotIcons: [], DimmedJackpotIcons: [], ScatIcons: [10], DimmedScatIcons: [110], ExtraRespinIcons: [14], PriorityIconIds: []}, "
             + "ParamsConfig: {ReelCount: 5, LineCount: 3, AnimEngineIndex: 15, RegularEnginesIndexes: [" + string.Join(", ", System.Linq.Enumerable.Range(0, 15))
-            + "], RegularEngineCount: 15, IconIdColorToDimOffset: 100}, AnticipationConfig: {RegularScatWinAnticipationReel: 2, AnticipationConfiguration: {}, "
+            + "], RegularEngineCount: 15, IconIdColorToDimOffset: 100}, AnticipationConfig: {RegularScatWinAnticipationReel: 2, AnticipationConfiguration: {Duration: 300}, "
             + "RegularScatWinAnticipationCalculatorConfig: {ReelIndexLimit: {Min: 2, Max: 4}, IconCountLimit: {Min: 2, Max: 2}}}}";
 
         /// <summary>442's files: its scene (its regular engine's and its cells' engines' icon holders, its info button and tooltip,
