@@ -812,28 +812,19 @@ namespace Machines.Tests
             if (fast)
                 machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.FastSpin.Provider.FastSpinDataProvider>().SetFastSpinEnabled(true);
             // Anticipated: as reel 2 stops its anticipator's overlay is laid in the anticipators' holder over its engine and shown.
-            var holder = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ContainerNode>(
-                machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene, "anticipators_0");
-            AbstractNode overlay = null;
-            var overlayShown = false;
-            holder.ComponentAdded += node => overlay = node;
+            var (holder, overlays) = WatchAnticipators(machineScope, "anticipators_0", "anticipator_bg_0");
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-            host.RunUntil(() =>
-            {
-                overlayShown |= (overlay as ContainerNode)?.FindById<ControlNode>("anticipator_bg_0")?.StateMachine.GetActiveStates().FirstOrDefault()?.Id == "show";
-                return ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
-                    && machine.GetStop().CurrentResponse != start.SpinResponse && engines.All(engine => engine.GetStopedIconIndex(0, 0) >= 0);
-            }, "the spin ends");
+            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
+                && machine.GetStop().CurrentResponse != start.SpinResponse && engines.All(engine => engine.GetStopedIconIndex(0, 0) >= 0), "the spin ends");
             var spin = machine.GetStop().CurrentResponse;
             if (anticipated)
             {
-                Assert.True(overlayShown);
-                Assert.Equal(engines[2].ReelConfig.SlotPosition, overlay.TransformModel.Position);
+                Assert.Equal(new[] { (engines[2].ReelConfig.SlotPosition, "show,default") }, overlays.Select(overlay => (overlay.Position, string.Join(",", overlay.Events))));
                 // The overlay is taken out of the holder as the reel has stopped.
                 Assert.Empty(holder.Children);
                 return;
             }
-            Assert.Null(overlay);
+            Assert.Empty(overlays);
             if (fast)
             {
                 Assert.Equal(Enumerable.Range(0, 15).Select(cell => cell % 5 >= 3 ? 111 : 110), engines.Take(15).Select(engine => engine.GetStopedIconIndex(0, 0)));
@@ -1062,6 +1053,9 @@ namespace Machines.Tests
             configuration.ReSpinsStickyIcons[15] = 3;
             // Its mystery icons (12): reels 0 and 2 all of them.
             (configuration.Reels[0], configuration.Reels[2]) = (new List<int> { 12 }, new List<int> { 12 });
+            // Its scatters (10): two on reel 1, three none, four and five regular icons: the two its anticipation asks before reels 2 to 4.
+            configuration.Reels[1] = new List<int> { 10, 10, 1, 2, 3, 4 };
+            configuration.Reels[3] = configuration.Reels[4] = new List<int> { 1, 2, 3, 4, 5, 6 };
             files["slot/icons.object"] = string.Concat(new[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 15 }.Select(icon => $"node icon_{icon}\ncontrol icon_{icon}_anim win\n"))
                 + "text price_text @icon_15\ntext price_text @icon_15_anim";
             var (game, machineScope) = await StartSlot424Async(host, server, files, errors);
@@ -1079,10 +1073,17 @@ namespace Machines.Tests
             // and 16): each stops on its reel, a mystery icon drawn as its config maps it (reel 0's engines by the first reel's
             // mapping); the machine is idle again, the server's balance less the bet and plus the win.
             var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
+            var (holder, overlays) = WatchAnticipators(machineScope, "anticipators_bg_0", "anticipator_bg_0_1");
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
                 && machine.GetStop().CurrentResponse != start.SpinResponse && engines.All(engine => engine.GetStopedIconIndex(0, 0) >= 0), "the spin ends");
             var spin = machine.GetStop().CurrentResponse;
+            // Reels 2 to 4 anticipate the two scatters as they stop: each one's overlay over the reel (its offset by the reel), shown and
+            // then taken out.
+            var offset = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot424.StickyIcons.Slot424ReelOffsetProvider>().GetSlotReelOffset();
+            Assert.Equal(new[] { 2, 3, 4 }.Select(reel => (new Vector2D(offset * reel, 0), "show,default")),
+                overlays.Select(overlay => (overlay.Position, string.Join(",", overlay.Events))));
+            Assert.Empty(holder.Children);
             for (var reel = 0; reel < 5; reel++)
             {
                 for (var row = 0; row < 6; row++)
@@ -1290,10 +1291,17 @@ namespace Machines.Tests
 
             // Each reel's engine of its height stops on its reel; idle again, the balance less the bet plus the win.
             var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
+            var (holder, overlays) = WatchAnticipators(machineScope, "anticipators_bg_0", "anticipator_bg_0_1");
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
                 && machine.GetStop().CurrentResponse != start.SpinResponse && engines.All(engine => engine.GetStopedIconIndex(0, 0) >= 0), "the spin ends");
             var spin = machine.GetStop().CurrentResponse;
+            // Reels 2 to 4 anticipate the two scatters as they stop: each one's overlay over the reel (its offset by the reel), shown and
+            // then taken out.
+            var offset = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot424.StickyIcons.Slot424ReelOffsetProvider>().GetSlotReelOffset();
+            Assert.Equal(new[] { 2, 3, 4 }.Select(reel => (new Vector2D(offset * reel, 0), "show,default")),
+                overlays.Select(overlay => (overlay.Position, string.Join(",", overlay.Events))));
+            Assert.Empty(holder.Children);
             for (var reel = 0; reel < 5; reel++)
             {
                 for (var row = 0; row < 6; row++)
@@ -3267,6 +3275,22 @@ namespace Machines.Tests
             for (var engine = 0; engine < 15; engine++)
                 files[$"slot/frame_lines_{engine}.polyline"] = Slot442Lines(1, 2);
             return files;
+        }
+
+        /// <summary>Watches a machine's anticipators' holder: each overlay laid in it, where, and the events its control is posted.</summary>
+        private static (ContainerNode Holder, List<(Vector2D Position, List<string> Events)> Overlays) WatchAnticipators(ILifetimeScope machineScope,
+            string holderId, string controlId)
+        {
+            var holder = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ContainerNode>(
+                machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene, holderId);
+            var overlays = new List<(Vector2D Position, List<string> Events)>();
+            holder.ComponentAdded += overlay =>
+            {
+                var events = new List<string>();
+                ((ContainerNode)overlay).FindById<ControlNode>(controlId).StateMachine.EventPosted += e => events.Add(((Evtero.Events.ParamEvent<string>)e).Param);
+                overlays.Add((overlay.TransformModel.Position, events));
+            };
+            return (holder, overlays);
         }
 
         /// <summary>417's settings: its view of 5 reels of 3 rows, a cell engine each (0 to 14) and its animation engine (15), its
