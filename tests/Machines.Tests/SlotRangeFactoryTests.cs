@@ -741,6 +741,9 @@ namespace Machines.Tests
         private const string Slot237CustomConfig = "{\"keyIndicator\": {\"bubbleHideTime\": 3000, \"bubbleHideTimeOnStart\": 3000, "
             + "\"idleMinInterval\": 5000, \"idleMaxInterval\": 10000, \"spinCountToShowBubble\": 3}}";
 
+        /// <summary>Machine 147's good fortune on every spin.</summary>
+        private const string Slot147CustomConfig = "{\"goodFortuneProbability\": 100, \"goodFortuneMinimalWinMultiplier\": 0}";
+
         private const string Slot163CustomConfig = "{\"icons\": {\"scatterIconId\": 1, \"freeSpinsScatterIconId\": 2, \"progressiveIconId\": 3}, "
             + "\"progressive\": {\"jackpotProgressiveIds\": [1, 2, 3], \"chestProgressiveIds\": [4, 5]}, \"monsterBook\": {\"cardStates\": [{\"7\": \"monster_7\"}]}}";
 
@@ -1929,6 +1932,8 @@ namespace Machines.Tests
         [InlineData(54, 2, -1)] // its progress bar taken again once the bonus finished
         [InlineData(79, 2, -1)] // a ways slot's bonus spin: its wins framed as ways (its line model has no paylines)
         [InlineData(142, 2, -1)] // its own bonus spin's stop and animation, its engines' in turn, on its landing animators
+        [InlineData(147, 2, -1)] // its good fortune (its config's: every spin) shows before its bonus spin's stop, the controls held
+        [InlineData(174, 2, -1)] // its random wilds' coins (its view all 11, which wins) fall before its bonus spin's stop, the controls held
         public async Task A_bonus_opens_in_the_room_the_spins_answer_names_and_plays_to_its_end(int machine, int room, int firstItem)
         {
             using var host = RangeHost();
@@ -1944,11 +1949,21 @@ namespace Machines.Tests
             // (54's progressive bar, which it takes again once a bonus finished.)
             if (machine == 54)
                 files["slot/scene.object"] = "node icons_holder 500x300\ncontrol progress_bar_holder on off";
-            // (142's start popup, which plays as it starts.)
-            if (machine == 142)
+            // (142's and 147's start popup, which plays as it starts.)
+            if (machine is 142 or 147)
                 files["slot/popups/start-slot/scene.object"] = "control root anim";
+            // (147's good fortune; 174's coins.)
+            if (machine == 147)
+                files["slot/scene.object"] = OwnFiles[147]["slot/scene.object"] + "\ncontrol good_fortune show";
+            if (machine == 174)
+                files["slot/wildCoins.object"] = "control root default show";
             void Configure(MachineConfiguration c)
             {
+                if (machine == 174)
+                {
+                    c.Reels = c.Reels.Select(strip => strip.Select(_ => 11).ToList()).ToList();
+                    c.Prizes[11] = new[] { 0, 0, 1, 1, 1 };
+                }
                 c.BonusRooms = new List<int> { room };
                 c.BonusPrizeTable = true;
                 c.BonusPicks = 2;
@@ -1960,6 +1975,8 @@ namespace Machines.Tests
                 using var bonusHost = new BonusHost(host, environment, server);
                 var starts = new BonusStarts();
                 environment.EventAggregator.AddListener(starts);
+                var popups = new ShownPopups();
+                environment.EventAggregator.AddListener(popups);
                 environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus;
                 var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
@@ -1970,6 +1987,9 @@ namespace Machines.Tests
                     host.RunUntil(() => starts.Count > 0 && (stateMachine?.ActiveStateIs(stateMachine.Idle.Id) ?? ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle)),
                         $"machine {machine}'s bonus starts and ends in its idle state");
                     Assert.Equal(room, Assert.Single(starts).StartRound);
+                    // (147's and 174's wraps of the bonus stop ran: they held the controls once.)
+                    if (machine is 147 or 174)
+                        Assert.Equal(1, popups.Opened);
                     // (The host logs that the machine has no mini game, as no file holds one, and lets it go on.)
                     Assert.Contains($"No mini game for machine {machine}", Assert.Single(host.LoggedErrors));
                     host.LoggedErrors.Clear();
@@ -5377,7 +5397,7 @@ namespace Machines.Tests
                     // and tall symbols' overflow.)
                     : machine == 97 ? "{\"regularSpinConfig\": {\"spinedReels\": [" + string.Join(", ", Enumerable.Repeat("[" + string.Join(", ", Enumerable.Range(0, 20).Select(cell => 5 + cell % 9)) + "]", 5)) + "]}}" : "{}",
                 // Its own settings (a machine's custom config, as 113's jackpots' landing limits: their defaults).
-                ["slot/custom_config.json"] = machine == 163 ? Slot163CustomConfig : machine == 162 ? Slot162CustomConfig : machine == 153 ? Slot153CustomConfig : machine == 174 ? Slot174CustomConfig : machine == 222 ? Slot222CustomConfig : machine == 184 ? Slot184CustomConfig
+                ["slot/custom_config.json"] = machine == 163 ? Slot163CustomConfig : machine == 162 ? Slot162CustomConfig : machine == 153 ? Slot153CustomConfig : machine == 174 ? Slot174CustomConfig : machine == 147 ? Slot147CustomConfig : machine == 222 ? Slot222CustomConfig : machine == 184 ? Slot184CustomConfig
                     : machine == 237 ? Slot237CustomConfig : machine == 290 ? Slot290CustomConfig : machine == 340 ? Slot340CustomConfig : machine == 212 ? Slot212CustomConfig : "{}",
             });
             var files = new Dictionary<string, string>

@@ -112,6 +112,18 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
             this._components.Add(new Slot147ScatterAnimationComponent(this._landingAnimators));
         }
 
+        /// <summary>
+        /// Its good fortune, added with its free spins' animation, wraps the spin animations' stops (the bonus stop's too): the
+        /// bonus animation goes before it.
+        /// </summary>
+        protected override void BuildSpinAnimationComponents()
+        {
+            this.BuildRegularSpinAnimationComponent();
+            this.BuildScatterAnimationComponent();
+            this.BuildBonusSpinAnimationComponent();
+            this.BuildFreeSpinsAnimationComponent();
+        }
+
         protected override void BuildFreeSpinsAnimationComponent()
         {
             this._components.Add(new Slot147FreeSpinsAnimationComponent(this._landingAnimators));

@@ -102,6 +102,18 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
             _components.Add(new Slot174RegularSpinAnimationComponent(_landingAnimators, false));
         }
 
+        /// <summary>
+        /// Its random wilds, added with its free spins' animation, wraps the spin animations' stops (the bonus stop's too): the
+        /// bonus animation goes before it.
+        /// </summary>
+        protected override void BuildSpinAnimationComponents()
+        {
+            BuildRegularSpinAnimationComponent();
+            BuildScatterAnimationComponent();
+            BuildBonusSpinAnimationComponent();
+            BuildFreeSpinsAnimationComponent();
+        }
+
         protected override void BuildFreeSpinsAnimationComponent()
         {
             _components.Add(new Slot174FreeSpinsAnimationComponent(_landingAnimators, _jackpotComponent));
