@@ -4652,6 +4652,40 @@ namespace Machines.Tests
             }
         }
 
+        /// <summary>
+        /// Machine 175's anticipation: its first two reels all its anticipated scatter (10), the others none, the reels that may
+        /// still bring the third (2 and 3) speed up to the anticipated speed before they stop (its own velocity action); the others keep theirs.
+        /// </summary>
+        [Fact]
+        public async Task Slot175_reels_that_may_bring_its_anticipated_scatter_speed_up_before_their_stop()
+        {
+            var configs = (System.Collections.IDictionary)typeof(ZALVETIA.Machines.VideoSlot.VideoSlot.ReelsEngineConfigManager)
+                .GetField("sm_configs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            configs.Remove(175);
+            try
+            {
+                await PlayFeatureAsync(175, new Feature(default, c => c.Reels = c.Reels.Select((strip, reel) => reel < 2 ? strip.Select(_ => 10).ToList()
+                    : strip.Where(icon => icon != 10).ToList()).ToList(), null, game =>
+                {
+                    // (each reel's speeds its symbols reach, in the engine's units a frame)
+                    var engine = game.ReelsGame.ReelEngine;
+                    var reels = engine.EntitiesEngine.GetComponentIndex(ReelsEngine.Components.ComponentNames.ReelIndex);
+                    var velocities = engine.EntitiesEngine.GetComponentIndex(ReelsEngine.Components.ComponentNames.Velocity);
+                    var speeds = new List<(int Reel, float Speed)>();
+                    engine.EntityAccelerated += entity => speeds.Add((entity.Get<int>(reels), entity.Get<Evtero.Vector2D>(velocities).Y));
+                    return (server, bet) =>
+                    {
+                        var fastest = speeds.Max(speed => speed.Speed);
+                        Assert.Equal(new[] { 2, 3 }, speeds.Where(speed => speed.Speed == fastest).Select(speed => speed.Reel).Distinct().Order());
+                    };
+                }));
+            }
+            finally
+            {
+                configs.Remove(175);
+            }
+        }
+
         /// <summary>A win's random multiplier (the server's): the machine plays it over the win, pays the multiplied win and tells it.</summary>
         [Theory]
         [InlineData(113)] // its character shoots the multipliers up to it, which flies to the footer
@@ -5375,7 +5409,7 @@ namespace Machines.Tests
                     // (162's stops, as 163's, take each engine's anticipator; its config anticipates its scatter, 0, twice.)
                     : machine == 162 ? "{\"anticipationConfig\": {\"anticipationIcons\": [0, 0], \"anticipationReels\": [[0, 1, 2, 3, 4], [0, 1, 2, 3, 4]], \"minIconsForWin\": [3, 3]}}"
                     // (51's anticipates its scatter, 10.)
-                    : machine == 51 ? "{\"anticipationConfig\": {\"anticipationIcons\": [10], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
+                    : machine == 51 || machine == 175 ? "{\"anticipationConfig\": {\"anticipationIcons\": [10], \"anticipationReels\": [[0, 1, 2, 3, 4]], \"minIconsForWin\": [3]}}"
                     // (158's anticipation counts its sevens, 1 and 13, on its reels 0, 2 and 4.)
                     // (94's and 96's anticipators are their config's, one for each anticipation icon: their scatters, 1; 94's
                     // anticipated stop reads its first, a composite with its icon's anticipation.)
