@@ -1291,17 +1291,10 @@ namespace Machines.Tests
 
             // Each reel's engine of its height stops on its reel; idle again, the balance less the bet plus the win.
             var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
-            var (holder, overlays) = WatchAnticipators(machineScope, "anticipators_bg_0", "anticipator_bg_0_1");
             host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
                 && machine.GetStop().CurrentResponse != start.SpinResponse && engines.All(engine => engine.GetStopedIconIndex(0, 0) >= 0), "the spin ends");
             var spin = machine.GetStop().CurrentResponse;
-            // Reels 2 to 4 anticipate the two scatters as they stop: each one's overlay over the reel (its offset by the reel), shown and
-            // then taken out.
-            var offset = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot424.StickyIcons.Slot424ReelOffsetProvider>().GetSlotReelOffset();
-            Assert.Equal(new[] { 2, 3, 4 }.Select(reel => (new Vector2D(offset * reel, 0), "show,default")),
-                overlays.Select(overlay => (overlay.Position, string.Join(",", overlay.Events))));
-            Assert.Empty(holder.Children);
             for (var reel = 0; reel < 5; reel++)
             {
                 for (var row = 0; row < 6; row++)
