@@ -135,7 +135,9 @@ namespace StandIns
                     ["ProgressState"] = configuration.StartProgressState.Count > 0 ? new JObject { ["Items"] = new JObject(configuration.StartProgressState.Select(
                         progress => new JProperty(progress.Key, new JObject { ["PassedCheckPoints"] = new JArray(progress.Value) }))) } : null,
                     ["MilestonesConfiguration"] = configuration.OrbIcons.Count > 0 ? new JObject(configuration.OrbIcons.Values.Distinct().Select(bowl =>
-                        new JProperty(bowl, new JArray(Enumerable.Range(1, configuration.OrbsToFill).Select(orbs => new JObject { ["Target"] = orbs }))))) : null
+                        new JProperty(bowl, new JArray(Enumerable.Range(1, configuration.OrbsToFill).Select(orbs => new JObject { ["Target"] = orbs })))))
+                        : configuration.MilestoneSteps.Count > 0 ? new JObject(configuration.MilestoneSteps.Select(steps =>
+                            new JProperty(steps.Key, new JArray(steps.Value.Select(target => new JObject { ["Target"] = target }))))) : null
                 };
                 // The re-spins or free spins under way as the last answer told them (their counters, the re-spins' mode, chests and
                 // multipliers, the free spins' win so far and that of the re-spins a free spin gave), which the machine recovers.

@@ -237,6 +237,12 @@ namespace StandIns
         public Dictionary<string, int> SpinMilestones = new Dictionary<string, int>();
 
         /// <summary>
+        /// A MAAS machine's milestones' steps that its start tells (MilestonesConfiguration: {NAME: [{Target}]}, the totals that
+        /// reach each step; 311's puzzles), where it has no orbs; none told where empty.
+        /// </summary>
+        public Dictionary<string, List<int>> MilestoneSteps = new Dictionary<string, List<int>>();
+
+        /// <summary>
         /// A MAAS machine's frames and coins (450's), where not 0: each FrameIcon that a paid spin shows frames its cell at the spin's
         /// bet (level 1, one more where framed); each CoinIcon it lands on a frame spreads over the frames joined to it (one step along
         /// a reel or row, as 450's coins spread), each of their cells turned into a coin of CoinValues (icon: its value, told in the

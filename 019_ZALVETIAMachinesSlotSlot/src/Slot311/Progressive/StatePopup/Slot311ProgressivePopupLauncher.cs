@@ -37,7 +37,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot311.Progressive.StatePopup
             // bonus path.
             var popupDataProvider = _popupDataProvider.GetPopupData();
 
-            return _popupManager.OpenPopupAsync<Slot311ProgressivePopupController, Slot311ProgressiveStatePopupDto,
+            return _popupManager.OpenPopupAsync<Slot311ProgressivePopupWithUpdateController, Slot311ProgressiveStatePopupDto,
                 Unit>(popupDataProvider, token, BlockingActionCommandType.Scattered, true,
                 source: BlockingActionSource.Spin);
         }
