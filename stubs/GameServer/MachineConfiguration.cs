@@ -992,18 +992,18 @@ namespace StandIns
                 configuration.Clones = 3;
             }
 
-            // 409's and 424's starts read the scatters' paytable wrapped, as do the machines on their modules (390 on 409's; 311, 384,
+            // 409's and 424's starts read the scatters' paytable wrapped, as do the machines on their modules (390 and 430 on 409's; 311, 384,
             // 401 and 418 on 424's, whose start lays a field of 6 rows, its engines' tallest).
-            configuration.ScatIconsPayTable = machineId is 409 or 390 or 424 or 311 or 384 or 401 or 418;
+            configuration.ScatIconsPayTable = machineId is 409 or 390 or 430 or 424 or 311 or 384 or 401 or 418;
             if (machineId is 424 or 311 or 384 or 401 or 418)
                 configuration.Rows = 6;
             // The regular engines' 5 rows that 414's start (and 367's and 393's, on its params), 450's and 442's lay.
             if (machineId is 414 or 367 or 393 or 450 or 442)
                 configuration.Rows = 5;
             configuration.StartProgressions = machineId == 442;
-            if (machineId == 409)
+            if (machineId is 409 or 430)
             {
-                // 409's re-spins (their trigger, ReSpinsForIcons, left off): its green scatter (13, worth twice the bet, invented) gives
+                // 409's re-spins, and 430's (their trigger, ReSpinsForIcons, left off): its green scatter (13, worth twice the bet, invented) gives
                 // them and sticks, as its brown (18) and black (19) chests do, on strips of blanks (0) with one of each (invented).
                 configuration.ReSpinsIcon = 13;
                 configuration.ReSpinsStickyIcons = new Dictionary<int, int> { [13] = 2, [14] = 3, [15] = 5, [18] = 0, [19] = 0, [20] = 0 };

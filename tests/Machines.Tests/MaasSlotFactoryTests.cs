@@ -2362,6 +2362,7 @@ namespace Machines.Tests
         [Theory]
         [InlineData(409, typeof(Slot409Builder))]
         [InlineData(390, typeof(Slot390Builder))]
+        [InlineData(430, typeof(Slot430Builder))]
         public async Task Slot409_and_390_built_by_their_builders_through_the_factory_start_and_spin(int slot409, System.Type builderType)
         {
             using var host = CheckedHost();
@@ -2408,9 +2409,9 @@ namespace Machines.Tests
         [InlineData(false)]
         [InlineData(true)]
         [InlineData(true, 1)] // its re-spins with multipliers (mode 1)
-        public async Task Slot409s_regular_re_spins_play_from_a_spin_to_their_end_and_idle(bool stickyIcons, int mode = 0)
+        [InlineData(false, 0, 430)] // 430's, on 409's, without the sticky icons (its begin plays no chests' flow, which counts the spin's scatters' worth)
+        public async Task Slot409s_regular_re_spins_play_from_a_spin_to_their_end_and_idle(bool stickyIcons, int mode = 0, int slot409 = 409)
         {
-            const int slot409 = 409;
             using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot409);
             var configuration = server.Configuration(slot409);
@@ -2432,7 +2433,7 @@ namespace Machines.Tests
 
             var errors = new FeatureErrors();
             var files = Slot409ReSpinsFiles();
-            var (game, machineScope) = await StartSlot409Async(host, server, slot409, typeof(Slot409Builder), files, errors);
+            var (game, machineScope) = await StartSlot409Async(host, server, slot409, slot409 == 430 ? typeof(Slot430Builder) : typeof(Slot409Builder), files, errors);
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
             int[] Grid() => Enumerable.Range(0, 15).Select(cell => engines[0].GetStopedIconIndex(cell / 3, cell % 3)).ToArray();

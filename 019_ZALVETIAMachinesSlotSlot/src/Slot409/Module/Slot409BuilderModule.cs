@@ -84,11 +84,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Module
             builder.RegisterModule<MaasCommonSlotBuilderModule>();
             builder.RegisterModule<Slot409MaasModule>();
             builder.RegisterModule<PaytableModule>();
-            builder.RegisterModule<Slot409StateMachineModule>();
+            RegisterStatemachine(builder);
             builder.RegisterModule<Slot409FakeReelsModule>();
             builder.RegisterModule<Slot409FreeSpinsModule>();
-            builder.RegisterModule<Slot409ReSpinsCommonModule>();
-            builder.RegisterModule<Slot409RegularReSpinsModule>();
+            RegisterRespinModule(builder);
             builder.RegisterModule<Slot409DoubleReSpinsModule>();
             // The double re-spins' giant sticky icons from free spins (no other module registers them).
             builder.RegisterModule<Slot409StickyIconsDoubleRsFromFsLogicModule>();
@@ -96,6 +95,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Module
             builder.RegisterModule<Slot409DoubleRsWithMultiplierModule>();
             builder.RegisterModule<Slot409JackpotModule>();
             builder.RegisterModule<Slot409FastSpinModule>();
+            RegisterFastSpinDataProvider(builder);
 
             builder.RegisterType<DynamicPaytablePopupWithCloseSoundController<DynamicPaytablePopupWithArrowSounds>>()
                 .As<PaytablePopupController>()
@@ -124,6 +124,24 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Module
             builder.RegisterType<MultiEngineRightIconModelWithoutRecreationComponent>().As<DefaultIconModelComponent>().InstancePerLifetimeScope();
             builder.RegisterType<LevelExperienceComponent>().InstancePerLifetimeScope();
             builder.RegisterType<SlotErrorHandler>().InstancePerLifetimeScope();
+        }
+
+        /// <summary>The game's state machine (a machine of 390's family registers its own: 430).</summary>
+        protected virtual void RegisterStatemachine(ContainerBuilder builder)
+        {
+            builder.RegisterModule<Slot409StateMachineModule>();
+        }
+
+        /// <summary>The re-spins' common workers and the regular re-spins (a machine of 390's family registers its own: 430).</summary>
+        protected virtual void RegisterRespinModule(ContainerBuilder builder)
+        {
+            builder.RegisterModule<Slot409ReSpinsCommonModule>();
+            builder.RegisterModule<Slot409RegularReSpinsModule>();
+        }
+
+        /// <summary>The fast spin module's data provider serves, unless a machine of 390's family registers its own (430).</summary>
+        protected virtual void RegisterFastSpinDataProvider(ContainerBuilder builder)
+        {
         }
 
         /// <summary>The machine's configs are its own classes, one each a scope.</summary>

@@ -29,6 +29,7 @@ namespace Slots.Common.FeatureChecker
         WminRacingImi1281,
         MegaWaysProgressImi1291,
         Slot411FastSpin,
-        Slot390PaytableShortcutFeature
+        Slot390PaytableShortcutFeature,
+        ShowBetButtonImi1282
     }
 }
