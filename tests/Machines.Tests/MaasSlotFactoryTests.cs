@@ -2655,10 +2655,11 @@ namespace Machines.Tests
         /// start tells the two left, their sticky icons on its field and the chests' rewards): the machine recovers them on its
         /// re-spins' grid, its sticky icons drawn with their worth, and plays the two left to their end and idle.
         /// </summary>
-        [Fact]
-        public async Task Slot409s_re_spins_under_way_are_recovered_as_it_starts_and_play_to_their_end_and_idle()
+        [Theory]
+        [InlineData(409)]
+        [InlineData(430)] // (430's, on 409's: its re-spins' recovery on its own state machine's transitions from InitGame)
+        public async Task Slot409s_re_spins_under_way_are_recovered_as_it_starts_and_play_to_their_end_and_idle(int slot409)
         {
-            const int slot409 = 409;
             using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot409);
             var configuration = server.Configuration(slot409);
@@ -2676,7 +2677,7 @@ namespace Machines.Tests
                 played.Add(Newtonsoft.Json.Linq.JObject.Parse(await (await http.PostAsync($"{server.Url}/{slot409}/{route}", new StringContent(body))).Content.ReadAsStringAsync()));
 
             var errors = new FeatureErrors();
-            var (game, machineScope) = await StartSlot409Async(host, server, slot409, typeof(Slot409Builder), Slot409ReSpinsFiles(), errors);
+            var (game, machineScope) = await StartSlot409Async(host, server, slot409, slot409 == 430 ? typeof(Slot430Builder) : typeof(Slot409Builder), Slot409ReSpinsFiles(), errors);
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
             var (visited, wins) = Slot409Watched(machine, "Stop", "Respins", "EndOfRespins", "Idle");

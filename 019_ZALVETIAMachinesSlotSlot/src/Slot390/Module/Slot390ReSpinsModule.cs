@@ -1,9 +1,9 @@
 using Autofac;
 using Autofac.Core;
-using ZALVETIA.Machines.Core.BaseGame.GameStateMachine.Transitions.Infra;
 using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.RespinsSlot.ReSpinsWithModes;
+using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine.State;
 using ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine.Transitions;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.StateMachine;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;
@@ -21,7 +21,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot390.Module
     /// hooks name 409's steps: "ReSpinStartSpinWithFooterUpdate" (the footer busy, then the kind's pre-processor, which
     /// starts the re-spin's reels) and "ReSpinStop" (the kind's processor, which stops them). A step's worker runs the
     /// first processor registered for a kind, so the machine's go before 409's. The re-spins resumed as the game starts
-    /// take the machine's state machine's transitions from InitGame (the re-spins' behaviour's and 430's conditional one).
+    /// play as RespinsRecovery is entered (430's state machine enters it by its own conditional transition, which hands
+    /// the response on again once the state's worker is over, where the state is still the one active).
     /// </summary>
     public abstract class Slot390ReSpinsModule : Autofac.Module
     {
@@ -48,9 +49,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot390.Module
             RegisterTransition(builder, "RespinCompositeStop", TransitionIndex.FromType<MakeRequestToStopRespins<SpinResponse>>("MakeRequest", "Stop"));
             RegisterTransition(builder, "RespinCompositeStop", TransitionIndex.FromType<MakeRequestToEndRespins<SpinResponse>>("MakeRequest", "Stop"));
             RegisterTransition(builder, Workers.EndReSpins, TransitionIndex.FromType<StopToEndRespins<SpinResponse>>("Stop", "EndOfRespins"));
-            RegisterTransition(builder, Workers.RespinsRecovery, TransitionIndex.FromType<InitToRespinsRecovery<SpinResponse>>("InitGame", "RespinsRecovery"));
-            RegisterTransition(builder, Workers.RespinsRecovery,
-                TransitionIndex.FromType<ConditionalResponseTransition<SpinResponse>>("InitGame", "RespinsRecovery"));
+            builder.RegisterType<WorkerStateMachineController>().As<IStateMachineStateController>()
+                .WithParameter(ResolvedParameter.ForNamed<IWorker>(Workers.RespinsRecovery))
+                .WithParameter(TypedParameter.From("RespinsRecovery"))
+                .InstancePerLifetimeScope();
         }
 
         private static void RegisterTransition(ContainerBuilder builder, string worker, TransitionIndex transition)
