@@ -211,9 +211,13 @@ namespace ZALVETIA.Machines.Minigame.MiniGame28.Plugin.MiniGame
                 // Selection -1 and context 6 build the recovery parameters. isUserSelection is
                 // false, so the level text shows the restored level rather than the next one.
                 var restoreStartParams = CreateParametrs(-1, 6, false); // Restore default state
-                m_executorStates.Execute(Scene, "RecoveryInit", restoreStartParams); // Return effects to their original state
+                // The replay's executions run on the game thread, where their actions end (Create runs on a pool thread).
+                Game.Platform.GameThreadEnvironment.Marshal(() =>
+                {
+                    m_executorStates.Execute(Scene, "RecoveryInit", restoreStartParams); // Return effects to their original state
 
-                ShowUnSelectedItemsAfterRecovery(keyPositions, icons, globalRound);
+                    ShowUnSelectedItemsAfterRecovery(keyPositions, icons, globalRound);
+                });
             }
             else
             {
