@@ -342,8 +342,8 @@ namespace StandIns
                 view[reel] = Enumerable.Repeat(view[configuration.FreeSpinsGiantReels[0]][0], configuration.Rows).ToList();
             }
 
-            // A MAAS machine's re-spins' sticky icons stand on their cells again.
-            foreach (var held in (state.ReSpinsLeft > 0 ? state.HeldIcons : new Dictionary<int, int>()).Where(held => held.Key < reels * configuration.Rows))
+            // A MAAS machine's re-spins' sticky icons stand on their cells again (but where lost, MachineConfiguration.ReSpinsStickyIconsLost).
+            foreach (var held in (state.ReSpinsLeft > 0 && (configuration.ReSpinsStickyIconsLost <= 0 || configuration.ReSpinsStickyIconsLost-- <= 0) ? state.HeldIcons : new Dictionary<int, int>()).Where(held => held.Key < reels * configuration.Rows))
             {
                 view[held.Key % reels][held.Key / reels] = held.Value;
             }

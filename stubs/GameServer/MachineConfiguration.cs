@@ -84,6 +84,9 @@ namespace StandIns
         /// </summary>
         public Dictionary<int, int> ReSpinsStickyIcons = new Dictionary<int, int>();
 
+        /// <summary>The first re-spins whose views show the sticky icons held no more on their cells (a server that lost them; set by a test).</summary>
+        public int ReSpinsStickyIconsLost;
+
         /// <summary>A MAAS machine's re-spins' own strips (409's), where given: each re-spin's view is drawn from them.</summary>
         public List<List<int>> ReSpinsReels = new List<List<int>>();
 

@@ -2498,6 +2498,39 @@ namespace Machines.Tests
             AssertSlot409BackOnItsBaseGrid(server, machineScope, wins, errors);
         }
 
+        /// <summary>
+        /// A re-spin whose answer lost the sticky icons that 409's machine holds (the giving spin's green scatters) opens its something
+        /// went wrong popup (its sticky icons' controller, made by the machine's scope with the machine's environment) as it stops; its
+        /// ok button closes it, the rest of that re-spin's play is cancelled (the controller's throw) and the next re-spins play to idle.
+        /// </summary>
+        [Fact]
+        public async Task Slot409s_re_spin_that_lost_its_sticky_icons_opens_the_something_went_wrong_popup_until_its_ok_button_closes_it()
+        {
+            using var host = CheckedHost();
+            await using var server = await GameServer.StartAsync(0, 409);
+            var configuration = server.Configuration(409);
+            // (as the regular re-spins' sticky row: the spin's three green scatters give the re-spins and stick; the first re-spin lost them)
+            configuration.ReSpinsForIcons = 3;
+            configuration.Reels[0] = configuration.Reels[0].ConvertAll(_ => 13);
+            configuration.ReSpinsReels.Clear();
+            configuration.ReSpinsReels.AddRange(new[] { 0, 18, 19, 0, 0 }.Select(icon => Enumerable.Repeat(icon, 10).ToList()));
+            configuration.ReSpinsStickyIconsLost = 1;
+            var files = Slot409ReSpinsFiles();
+            files[ZALVETIA.Machines.Shared.Popups.SomethingWentWrong.SlotSomethingWentWrongPopupController.ScenePath] = "control root\nbutton ok_button";
+            var (game, machineScope) = await StartSlot409Async(host, server, 409, typeof(Slot409Builder), files, new FeatureErrors());
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var (visited, _) = Slot409Watched(machine, "Stop", "BeginRespins", "Respins", "EndOfRespins", "Idle");
+            System.Action Ok() => game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(scene => scene.FindByType<Evtero.Scene.V2.Widgets.Button>())
+                .FirstOrDefault(button => button.Id == "ok_button") is { } ok ? ok.DoClick : null;
+
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => Ok() != null, "the popup opens");
+            Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop" }, visited);
+            host.OnGameThread(Ok());
+            host.RunUntil(() => Ok() == null && visited.Contains("Idle"), "the popup closes and the re-spins end");
+            Assert.Equal(new[] { "Stop", "BeginRespins", "Respins", "Stop", "Respins", "Stop", "Respins", "Stop", "EndOfRespins", "Idle" }, visited);
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]

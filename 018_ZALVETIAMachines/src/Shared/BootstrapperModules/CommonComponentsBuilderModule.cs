@@ -63,6 +63,8 @@ namespace ZALVETIA.Machines.Shared.BootstrapperModules
             builder.RegisterType<ZALVETIA.Machines.VideoSlot.VideoSlot.ReelsEngineConfigManager>().As<ISlotConfigManager>().SingleInstance();
             // The machines' popups, opened by their flows' workers and controllers.
             builder.RegisterType<ZALVETIA.Machines.Shared.Popups.MachineOpenPopupManager>().As<ZALVETIA.Machines.Shared.Popups.IMachineOpenPopupManager>().InstancePerLifetimeScope();
+            // (the one that tells a spin's play went wrong: 409's, 417's, 424's and 450's flows open it)
+            builder.RegisterType<ZALVETIA.Machines.Shared.Popups.SomethingWentWrong.SlotSomethingWentWrongPopupController>().ExternallyOwned();
         }
     }
 }

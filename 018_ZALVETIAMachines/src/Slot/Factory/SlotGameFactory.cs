@@ -54,6 +54,8 @@ namespace ZALVETIA.Machines.Slot.Factory
                 builder.RegisterInstance(parameters.SlotsGame.FramePulse).As<IFramePulse>().ExternallyOwned();
                 if (parameters.UiControlFactory != null)
                     builder.RegisterInstance(parameters.UiControlFactory).As<ISlotUiControlFactory>().ExternallyOwned();
+                // (its environment, as its reels game holds it once the game has made it: its popups' controllers take it)
+                builder.Register(_ => (EnvironmentComponents.MachineEnvironment)parameters.ReelsGame.GameEnvironment).ExternallyOwned();
                 builder.RegisterInstance(new CurrentSlotIdStorage(gameInfo.gameSubTypeId)).As<ICurrentSlotIdStorage>();
                 builder.RegisterInstance(gameConfig).As<IGameConfig>().ExternallyOwned();
                 builder.RegisterType<SlotSharedDataStorage>().As<ISlotSharedDataStorage>().InstancePerLifetimeScope();

@@ -100,8 +100,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Module
             builder.RegisterType<DynamicPaytablePopupWithCloseSoundController<DynamicPaytablePopupWithArrowSounds>>()
                 .As<PaytablePopupController>()
                 .ExternallyOwned();
-            // The popup its stop worker and sticky icons' controllers open where a spin's answer cannot be played.
-            builder.RegisterType<Shared.Popups.SomethingWentWrong.SlotSomethingWentWrongPopupController>().ExternallyOwned();
 
             RegisterConfiguration(builder);
             RegisterReelEngine(builder);
