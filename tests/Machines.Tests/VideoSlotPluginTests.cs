@@ -724,6 +724,8 @@ namespace Machines.Tests
         [InlineData(19)]
         [InlineData(22)]
         [InlineData(23)]
+        // 41: its pick of a lane over its dim layer (its scatter placeholder's), no reveal animation.
+        [InlineData(41)]
         public async Task A_selectable_slots_pick_round_reveals_the_picked_prize_in_its_popup_and_returns_to_idle(int machine)
         {
             var scatter = machine switch { 19 => 1, 22 => Slot22.ScatterIconId, 23 => Slot23.ScatterIconId, _ => 0 };
@@ -1000,7 +1002,7 @@ namespace Machines.Tests
                 }
                 WritePackages(host, round.Server, machine, own, machine == 8 ? common
                     : new Dictionary<string, string>(common ?? new Dictionary<string, string>()) { ["slot/map.xml"] = $"<map><machine><item name=\"scene2.0\" value=\"true\"/>{scatterVideos}</machine></map>" },
-                    machine == 8 ? new[] { "machine.sprite" } : machine == 19 ? new[] { "machine.sprite", "machinefree.sprite", "bgnight.sprite" } : null);
+                    machine == 8 ? new[] { "machine.sprite" } : machine == 41 ? new[] { "scatter.placeholder" } : machine == 19 ? new[] { "machine.sprite", "machinefree.sprite", "bgnight.sprite" } : null);
                 host.Game.Render();
                 var settings = new Slots.Common.DeviceInfo.UserSettings(new Settings());
                 ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(settings);
@@ -1095,6 +1097,9 @@ namespace Machines.Tests
         [InlineData(21, true)]
         // 14: its own free spins' start: its free frames flash, then they play; its results popup's two scenes (V1) play.
         [InlineData(14)]
+        // 36 and 43: their own scatter step, on free spins won as a scatter of free spins, plays their intro's state (freespins).
+        [InlineData(36)]
+        [InlineData(43)]
         public async Task A_video_slots_scatters_win_free_spins_which_play_from_their_intro_to_their_results_popup_and_idle(int machine, bool again = false)
         {
             using var host = new MiniGameHost();
@@ -1114,7 +1119,7 @@ namespace Machines.Tests
             var spins = again ? 6 : 3;
             ReadsV2Scenes(host);
             const string intro = "slot/popups/start_freespins/";
-            var played = machine is 28 or 33 or 39;
+            var played = machine is 28 or 33 or 39 or 36 or 43;
             var files = new Dictionary<string, string>
             {
                 // The intro popup: the spins won and its start button, by the ids the plug-in looks up, or, where it is played, its
@@ -1255,6 +1260,38 @@ namespace Machines.Tests
             var (stopped, frames2) = (begun, 0);
             host.RunUntil(() => ++frames2 > 30, "half a second's frames");
             Assert.Equal(stopped, begun);
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
+        /// <summary>
+        /// Machine 40 opens on its start popup (`slot/popups/start/scene.object`, V2, over a dim layer): its `anim` state plays, and
+        /// a second after its end the popup goes, the machine idle under it.
+        /// </summary>
+        [Fact]
+        public async Task Machine_40_opens_on_its_start_popup_which_goes_a_second_after_its_animation()
+        {
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            await using var server = await GameServer.StartAsync(0, 40);
+            ReadsV2Scenes(host);
+            const string start = "slot/popups/start/";
+            WritePackages(host, server, 40, new Dictionary<string, string>
+            {
+                [start + "scene.object"] = $"{{\"root\": {{\"type\": \"scene\", \"animation\": \"{start}actions.json\", \"statemachine\": \"{start}states.json\", "
+                    + "\"children\": [{\"type\": \"text\", \"properties\": {\"Id\": \"start_title\"}}]}}",
+                [start + "actions.json"] = SmartMiniGameTests.Actions,
+                [start + "states.json"] = "{\"mode\": \"Exclusive\", \"initial\": \"anim\", \"states\": {\"anim\": {\"type\": \"state\", \"onEnter\": \"wait\"}}}",
+                ["loading/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}",
+            });
+            host.Game.Render();
+            var (plugin, _) = Started(host, server, 40);
+            var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
+            Assert.NotNull(scene.FindById<Evtero.Scene.V2.SceneObject>("start_title"));
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            host.RunUntil(() => scene.FindById<Evtero.Scene.V2.SceneObject>("start_title") == null, "the start popup goes");
+            Assert.True(watch.ElapsedMilliseconds >= 900);
+            Assert.False(plugin.Footer.SlotFooter.SpinButton.Disabled);
             host.OnGameThread(plugin.Stop);
             host.OnGameThread(plugin.Destroy);
         }
