@@ -2150,6 +2150,7 @@ namespace Machines.Tests
         [InlineData(60, 3, "Redirect")] // past its intro, its stones (the stand-in's moves) to the path's end, a round between, then its last pick's multiplier
         [InlineData(60, 3, "Redirect", true)] // restored on its path, its first pick's jumps replayed
         [InlineData(60, 3, "Redirect,Lose")] // its first pick a collect (the stand-in's move of none, its state Lose): it skips to its win popup, nothing won
+        [InlineData(111, 10, "Win,Lose")] // past its intro, its five picks (MiniGame111's), each its coins, the server's end on the last opening its win popup
         public async Task A_bonus_pick_game_that_takes_the_machines_id_plays_to_its_end(int machine, int items, string reveal, bool restored = false)
         {
             using var host = RangeHost();
@@ -2281,6 +2282,12 @@ namespace Machines.Tests
                     c.BonusExtraPickItems = reveal.EndsWith("WinAllValue") ? 4 : 1;
                     c.BonusPicksInTurn = true;
                     c.BonusFinishedState = machine == 105 ? "Finish" : "Finished";
+                    return;
+                }
+                // (111's five picks, its end the stand-in's Finished.)
+                if (machine == 111)
+                {
+                    c.BonusPicks = 5;
                     return;
                 }
                 if (machine == 115)
