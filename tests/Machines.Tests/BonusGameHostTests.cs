@@ -923,6 +923,7 @@ namespace Machines.Tests
         [InlineData(40, "btn")] // the falling presents (the room's gifts), on the lobby's scene, which the lobby's executor hands it
         [InlineData(34, "item")] // the cats (the mice they let go, the room's fails), each win played by its executor, the items not picked dimmed at its end
         [InlineData(32, "item")] // the room's scene of its own (the room's picks, counted down), each win played by its executor, the items not picked revealed at its end
+        [InlineData(22, "item")] // 32's rooms, its lobby with no executor of its own (its picked state), its rooms' scenes in its first round's folder
         [InlineData(16, "item")] // the middle room (the lobby's second item): its picks (the room's picks) each rank the room's prizes, shown and flipped back
         [InlineData(16, "button", 0)] // the first room: each throw of its dice (its button) wins its paytable's entry of their faces' sum
         [InlineData(16, "item", 2)] // the last room: each pick of a place, then its button, spins its paytable's wheel to the answer's prize
@@ -945,10 +946,10 @@ namespace Machines.Tests
             host.OpenBonusAsync(machine, picks: machine == 31 ? 3 : 1).Wait();
             // Its three rooms, each its picks (19's hunter's fails allowed, 40's gifts), their prizes three.
             var configuration = host.Server.Configuration(machine);
-            (configuration.BonusRoomPicks, configuration.BonusPrizes, configuration.BonusFinishedState) = (machine is 40 or 32 or 16 ? 2 : machine == 31 ? 0 : 1, 3, "CLOSED");
+            (configuration.BonusRoomPicks, configuration.BonusPrizes, configuration.BonusFinishedState) = (machine is 40 or 32 or 22 or 16 ? 2 : machine == 31 ? 0 : 1, 3, "CLOSED");
             // (19's items' prizes told as its end reveals them: a start that tells them is a bonus under way; 40's and 32's rooms end on their picks)
             // (16's start tells no prizes, its room's pick the room's; its first and last rooms' button throws two dice, the room's prizes one a sum)
-            (configuration.BonusRevealedAtEnd, configuration.BonusRoomEndsOnItsPicks, configuration.BonusRoomPrizesOnItsPick) = (machine is 19 or 16, machine is 40 or 32 or 16, machine == 16);
+            (configuration.BonusRevealedAtEnd, configuration.BonusRoomEndsOnItsPicks, configuration.BonusRoomPrizesOnItsPick) = (machine is 19 or 16, machine is 40 or 32 or 22 or 16, machine == 16);
             configuration.BonusRoomDice = machine == 16 && room != 1 ? 2 : 0;
             // (40's room left with a present to play after one: its two picks each room's, not drawn)
             configuration.BonusRoomPicksExact = machine == 40 && restored && made > 0;
@@ -1097,7 +1098,7 @@ namespace Machines.Tests
                 [Win + "scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object(Win, "button", "back.button"), Text("totalwin.text"), Text("formula.text")),
                 [Win + "actions.json"] = SmartMiniGameTests.Actions,
             };
-            if (machine is 19 or 32 or 16)
+            if (machine is 19 or 32 or 22 or 16)
             {
                 // (its lobby a scene of its own)
                 const string Intro = "bonus/intro/";
@@ -1172,13 +1173,17 @@ namespace Machines.Tests
                     + "<win>" + string.Concat(ranks.Select(rank => $"<state state=\"win{rank}\" value=\"0\"/>")) + "</win>"
                     + "<lose>" + string.Concat(ranks.Select(rank => $"<state state=\"lose{rank}\" value=\"0\"/>")) + "</lose></round2></bonus>");
             }
-            if (machine == 32)
+            if (machine is 32 or 22)
             {
-                // (its loading screen's scene a V2 one; its lobby's pick and the room's wins played by their executor; each room its own scene)
-                files["loading/scene.object"] = SmartMiniGameTests.Scene();
+                // (its loading screen's scene a V2 one; its lobby's pick and the room's wins played by their executor; each room its own scene,
+                // 22's in its first round's folder, its loading screen V1)
+                var rooms = machine == 22 ? "bonus/round1/" : Round;
+                if (machine == 32)
+                    files["loading/scene.object"] = SmartMiniGameTests.Scene();
                 foreach (var room in Enumerable.Range(1, 3))
-                    files[$"{Round}scene{room}.object"] = SmartMiniGameTests.Scene(Items(Round).Append(SmartMiniGameTests.Object(Round, "sceneObject", "character")).ToArray());
-                files[Round + "item.json"] = SmartMiniGameTests.StateMachine("win", "result_win_dim", "result_pick_dim");
+                    files[$"{rooms}scene{room}.object"] = SmartMiniGameTests.Scene(Items(rooms).Append(SmartMiniGameTests.Object(rooms, "sceneObject", "character")).ToArray());
+                files[rooms + "actions.json"] = SmartMiniGameTests.Actions;
+                files[rooms + "item.json"] = SmartMiniGameTests.StateMachine("win", "result_win_dim", "result_pick_dim");
                 files["bonus/rounds/configStates.xml"] = "<root><linkedState Name=\"GotoNextRound\"><paralleldata><data eventId=\"{0}\" elementId=\"{1}\"/></paralleldata></linkedState>"
                     + "<linkedState Name=\"Win\"><paralleldata><data eventId=\"{1}\" elementId=\"{0}\"/></paralleldata></linkedState></root>";
                 return (files, "<bonus>" + Lobby + "<round1><item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/>"
