@@ -635,6 +635,70 @@ namespace Machines.Tests
             host.OnGameThread(plugin.Destroy);
         }
 
+        /// <summary>
+        /// VideoSlot41's bowling (MiniGame41, V3), opened by its bonus through the host: its intro's start (the game's first selection)
+        /// opens its first roll; each of its five rolls a lane picked, its pins the answer's icons at the pick (the stand-in's prizes, one to
+        /// ten: ten a strike), each paid, the next roll opened on its multiplier; the server's end on the fifth opens its win popup, whose
+        /// collect closes it, the win paid once, the slot hearing its bonus finished.
+        /// </summary>
+        [Fact]
+        public async Task VideoSlot41s_bowling_bonus_rolls_its_five_balls_to_its_win()
+        {
+            const int machine = 41;
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            await using var server = await GameServer.StartAsync(0, machine);
+            var configuration = server.Configuration(machine);
+            (configuration.BonusPicks, configuration.BonusPrizes, configuration.BonusFinishedState, configuration.ScattersForFreeSpins) = (5, 5, "Finish", int.MaxValue);
+            const string roll = "<Components><Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"lane_{0}\" count=\"5\"/></Component></Components>"
+                + "<Execute><Win><ComponentAction elementId=\"pins\" eventId=\"down\"/></Win></Execute>";
+            VideoSlotPluginTests.WritePackages(host, server, machine, new Dictionary<string, string>
+            {
+                ["bonus/config.xml"] = "<MiniGame name=\"bowling\"><Rounds><Round name=\"intro\" scene=\"bonus/intro.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
+                    + "<Template value=\"start\" count=\"1\"/></Component></Components></Round>" + string.Concat(Enumerable.Range(1, 5).Select(ball => $"<Round name=\"roll{ball}\" scene=\"bonus/roll{ball}.object\">{roll}</Round>"))
+                    + "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"collect\" count=\"1\"/>"
+                    + "</Component></Components></Round></Rounds></MiniGame>",
+                ["bonus/intro.object"] = "button start",
+                ["bonus/win.object"] = "button collect",
+            }.Concat(Enumerable.Range(1, 5).ToDictionary(ball => $"bonus/roll{ball}.object", _ => string.Join("\n", Enumerable.Range(0, 5).Select(lane => $"button lane_{lane}")) + "\ncontrol pins down"))
+                .ToDictionary(file => file.Key, file => file.Value), placeholders: new[] { "scatter.placeholder" });
+            host.Game.MediaProviders.AddProvider(typeof(ISceneV2ResourceProvider), new SceneV2ResourceProvider());
+            Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.SceneResourceReader());
+            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
+            host.Game.Render();
+            var (bonusHost, aggregator, paid, container, plugin, finished) = StartedVideoSlot(host, server, typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot41), machine);
+            using var _ = container;
+            aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
+            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+
+            // (its rounds in its scene object's node: an older video slot's game, made with the older scenes)
+            ContainerNode Round() => (ContainerNode)((bonusHost.MiniGame?.Scene as Evtero.Scene.V2ToV3Migration.SceneObject2Node)?.Node as ContainerNode)?.Children.LastOrDefault();
+            host.RunUntil(() => bonusHost.MiniGame is MiniGame41 && Round()?.BfSearch<AbstractNode>("start") != null || host.LoggedErrors.Count > 0, "the bonus opens its bowling");
+            Assert.Empty(host.LoggedErrors);
+            var balance = server.Balance;
+            host.Click(Round, "start");
+            ContainerNode rolled = null;
+            for (var ball = 0; ball < 5; ball++)
+            {
+                host.RunUntil(() => Round() != rolled && Round()?.BfSearch<AbstractNode>($"lane_{ball}") != null || host.LoggedErrors.Count > 0, $"roll {ball + 1} opens");
+                Assert.Empty(host.LoggedErrors);
+                rolled = Round();
+                var before = server.Balance;
+                host.Click(Round, $"lane_{ball}");
+                host.RunUntil(() => server.Balance > before && rolled.BfSearch<ControlNode>("pins").StateMachine.GetActiveStates().First().Id == "down" || host.LoggedErrors.Count > 0, "the roll is paid");
+            }
+            host.RunUntil(() => Round()?.BfSearch<AbstractNode>("collect") != null || host.LoggedErrors.Count > 0, "its win popup shows");
+            Assert.Empty(host.LoggedErrors);
+            var won = server.Balance - balance;
+            Assert.True(won > 0);
+            host.Click(Round, "collect");
+            host.RunUntil(() => bonusHost.MiniGame == null && finished.Count == 1, "the slot hears its bonus finished");
+            Assert.Equal(new[] { won }, paid);
+            Assert.Empty(host.LoggedErrors);
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
         /// <summary>Plays the restore popup that a video slot shows as it starts with its bonus left under way.</summary>
         private static void RestorePopupPlayed(MiniGameHost host, VideoSlotPlugin plugin)
         {
