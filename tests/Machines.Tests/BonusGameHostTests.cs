@@ -699,6 +699,71 @@ namespace Machines.Tests
             host.OnGameThread(plugin.Destroy);
         }
 
+        /// <summary>
+        /// VideoSlot36's five rounds of picks (MiniGame36, V3), opened by its bonus through the host: past its intro, rounds of five, five,
+        /// four, three and one pick, each pick paid, a round's last revealing the rest and opening the next; the server's end on the fifth
+        /// round's pick opens its win popup, whose start step plays (its config's first, which the game reorders as it loads), its collect closing it, the win
+        /// paid once, the slot hearing its bonus finished.
+        /// </summary>
+        [Fact]
+        public async Task VideoSlot36s_bonus_plays_its_five_rounds_of_picks_to_its_win()
+        {
+            const int machine = 36;
+            int[] picks = [5, 5, 4, 3, 1];
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            await using var server = await GameServer.StartAsync(0, machine);
+            var configuration = server.Configuration(machine);
+            (configuration.BonusPicks, configuration.BonusPrizes, configuration.ScattersForFreeSpins) = (picks.Sum(), picks.Sum(), int.MaxValue);
+            const string round = "<Components><Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"item_{0}\" count=\"18\"/></Component></Components>"
+                + "<Execute><Final><ComponentAction elementId=\"rest\" eventId=\"revealed\"/></Final></Execute>";
+            var files = Enumerable.Range(1, 5).ToDictionary(pick => $"bonus/round{pick}.object", _ => string.Join("\n", Enumerable.Range(0, 18).Select(item => $"button item_{item}")) + "\ncontrol rest revealed");
+            files["bonus/config.xml"] = "<MiniGame name=\"fantom\"><Rounds><Round name=\"intro\" scene=\"bonus/intro.object\"><Components><Component type=\"ButtonSet\" sendValue=\"GoToNextRound\">"
+                + "<Template value=\"start\" count=\"1\"/></Component></Components></Round>" + string.Concat(Enumerable.Range(1, 5).Select(pick => $"<Round name=\"round{pick}\" scene=\"bonus/round{pick}.object\">{round}</Round>"))
+                + "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"collect\" count=\"1\"/>"
+                + "</Component></Components><Execute><linkedState name=\"StartAnimation\"><paralleldata><data type=\"ComponentAction\" elementId=\"fantom\" eventId=\"shown\"/>"
+                + "<data type=\"ComponentAction\" elementId=\"total\" eventId=\"shown\"/></paralleldata></linkedState></Execute></Round></Rounds></MiniGame>";
+            (files["bonus/intro.object"], files["bonus/win.object"]) = ("button start", "button collect\ncontrol fantom shown\ncontrol total shown");
+            VideoSlotPluginTests.WritePackages(host, server, machine, files);
+            host.Game.Render();
+            var (bonusHost, aggregator, paid, container, plugin, finished) = StartedVideoSlot(host, server, typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot36), machine);
+            using var _ = container;
+            aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
+            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+
+            // (its rounds in its scene object's node: an older video slot's game, made with the older scenes)
+            ContainerNode Round() => (ContainerNode)((bonusHost.MiniGame?.Scene as Evtero.Scene.V2ToV3Migration.SceneObject2Node)?.Node as ContainerNode)?.Children.LastOrDefault();
+            host.RunUntil(() => bonusHost.MiniGame is MiniGame36 && Round()?.BfSearch<AbstractNode>("start") != null || host.LoggedErrors.Count > 0, "the bonus opens its rounds' intro");
+            Assert.Empty(host.LoggedErrors);
+            var balance = server.Balance;
+            host.Click(Round, "start");
+            var (item, shown) = (0, (ContainerNode)null);
+            foreach (var count in picks)
+            {
+                host.RunUntil(() => Round() != shown && Round()?.BfSearch<AbstractNode>("item_0") != null || host.LoggedErrors.Count > 0, "its next round opens");
+                shown = Round();
+                for (var pick = 0; pick < count; pick++)
+                {
+                    var before = server.Balance;
+                    host.Click(Round, $"item_{item++}");
+                    host.RunUntil(() => server.Balance > before || host.LoggedErrors.Count > 0, "the pick is paid");
+                    Assert.Empty(host.LoggedErrors);
+                }
+                // (a round's last pick reveals the rest, the fifth's none)
+                if (count > 1)
+                    host.RunUntil(() => shown.BfSearch<ControlNode>("rest").StateMachine.GetActiveStates().First().Id == "revealed", "its round's last pick reveals the rest");
+            }
+            host.RunUntil(() => Round()?.BfSearch<ControlNode>("total")?.StateMachine.GetActiveStates().First().Id == "shown" || host.LoggedErrors.Count > 0, "its win popup plays its finish");
+            Assert.Empty(host.LoggedErrors);
+            var won = server.Balance - balance;
+            Assert.True(won > 0);
+            host.Click(Round, "collect");
+            host.RunUntil(() => bonusHost.MiniGame == null && finished.Count == 1, "the slot hears its bonus finished");
+            Assert.Equal(new[] { won }, paid);
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
         /// <summary>Plays the restore popup that a video slot shows as it starts with its bonus left under way.</summary>
         private static void RestorePopupPlayed(MiniGameHost host, VideoSlotPlugin plugin)
         {
