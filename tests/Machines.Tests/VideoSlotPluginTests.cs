@@ -420,6 +420,65 @@ namespace Machines.Tests
             host.OnGameThread(plugin.Destroy);
         }
 
+        /// <summary>
+        /// Machine 3's scatter game: the Scatter cheat's scatters ask the server for its mini game (`StartMiniGame`), whose prizes
+        /// (`possibleWins`, all won: the stand-in's `ScatterPaysAll`) its popup (`slot/scatter/scene.object`, V1) tells as their sum after
+        /// the scatter's show; its back button closes it, the machine idle with the prize counted.
+        /// </summary>
+        [Fact]
+        public async Task Machine_3s_scatter_game_tells_its_prizes_sum_in_its_popup_and_returns_to_idle()
+        {
+            const int machine = 3;
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            await using var server = await GameServer.StartAsync(0, machine);
+            var configuration = server.Configuration(machine);
+            (configuration.FreeSpinsWon, configuration.ScatterPaysAll) = (0, true);
+            configuration.Prizes[configuration.ScatterIcon] = new int[5];
+            static string Item(string id, string type) => $"\"{id}\": {{\"type\": \"{type}\", \"parent\": \"root\", \"size\": {{\"w\": 10, \"h\": 10}}}}";
+            WritePackages(host, server, machine, new Dictionary<string, string>
+            {
+                ["loading/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}",
+                ["slot/scatter/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {" + string.Join(", ", Item("won.text", "text"), Item("back.button", "button"), Item("share.checkbox", "checkbox")) + "}}",
+            });
+            host.Game.Render();
+            var settings = new Slots.Common.DeviceInfo.UserSettings(new Settings());
+            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(settings);
+            var plugin = new VideoSlot3(host.Game, new GameService(server.Url, () => new HttpClient()), settings,
+                new GameSession { SessionInfo = new SessionInfo() }, new Host(host.Game), new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}")));
+            var reported = new List<double>();
+            plugin.PointsChanged += (s, e) => reported.Add(e.Count);
+            var closed = new List<ZALVETIA.Machines.VideoSlot.ScatterEventArgs>();
+            plugin.ScatterPopupClosed += (s, e) => closed.Add(e);
+            var events = new EventAggregator();
+            Make(host, plugin, events);
+            host.OnGameThread(plugin.Start);
+            var frames = 0;
+            host.RunUntil(() => ++frames > 1, "the machine is idle");
+
+            events.SendMessage(new ZALVETIA.Machines.Slot.Events.SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter));
+            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+            var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
+            Evtero.Scene.V2.BitmapTextSceneObject won = null;
+            host.RunUntil(() => (won = scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("won.text")) != null, "the scatter game's popup shows");
+            var prize = (long)reported.Last();
+            Assert.True(prize > 0);
+            Assert.Equal("$" + prize.ToString("N0"), won.TextRenderer.Text);
+            Assert.Equal(GameServer.StartingBalance + reported.Sum(), server.Balance);
+            // (its back button released where it stands: the blank placeholder gets the touchable area its art gives it)
+            var back = scene.FindById<Evtero.Scene.V2.SceneObject>("back.button");
+            back.TouchableArea = new Rectangle(0, 0, 10, 10);
+            var at = back.CalculateLocalToWorld(new Vector2D(5, 5));
+            var touch = new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Point((int)at.X, (int)at.Y), 0);
+            host.OnGameThread(() => back.SendEvent(new Evtero.Events.TouchEvent(touch)));
+            host.OnGameThread(() => back.SendEvent(new Evtero.Events.UpEvent(touch, touch)));
+            host.RunUntil(() => closed.Count == 1 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle after its scatter game");
+            Assert.Equal(prize, closed[0].WinAmount);
+            Assert.Null(scene.FindById<Evtero.Scene.V2.SceneObject>("won.text"));
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
         [Fact]
         public async Task Machine_3s_respins_the_server_grants_show_their_background_and_play_free_to_idle()
         {
