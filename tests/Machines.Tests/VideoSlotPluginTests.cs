@@ -783,8 +783,9 @@ namespace Machines.Tests
         [InlineData(19)]
         [InlineData(22)]
         [InlineData(23)]
-        // 41: its pick of a lane over its dim layer (its scatter placeholder's), no reveal animation.
+        // 41 and 30: their pick of a lane (a limbo) over their dim layer (their scatter placeholder's), no reveal animation.
         [InlineData(41)]
+        [InlineData(30)]
         public async Task A_selectable_slots_pick_round_reveals_the_picked_prize_in_its_popup_and_returns_to_idle(int machine)
         {
             var scatter = machine switch { 19 => 1, 22 => Slot22.ScatterIconId, 23 => Slot23.ScatterIconId, _ => 0 };
@@ -1061,7 +1062,7 @@ namespace Machines.Tests
                 }
                 WritePackages(host, round.Server, machine, own, machine == 8 ? common
                     : new Dictionary<string, string>(common ?? new Dictionary<string, string>()) { ["slot/map.xml"] = $"<map><machine><item name=\"scene2.0\" value=\"true\"/>{scatterVideos}</machine></map>" },
-                    machine == 8 ? new[] { "machine.sprite" } : machine == 41 ? new[] { "scatter.placeholder" } : machine == 19 ? new[] { "machine.sprite", "machinefree.sprite", "bgnight.sprite" } : null);
+                    machine == 8 ? new[] { "machine.sprite" } : machine is 41 or 30 ? new[] { "scatter.placeholder" } : machine == 19 ? new[] { "machine.sprite", "machinefree.sprite", "bgnight.sprite" } : null);
                 host.Game.Render();
                 var settings = new Slots.Common.DeviceInfo.UserSettings(new Settings());
                 ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(settings);
@@ -1159,6 +1160,7 @@ namespace Machines.Tests
         // 36 and 43: their own scatter step, on free spins won as a scatter of free spins, plays their intro's state (freespins).
         [InlineData(36)]
         [InlineData(43)]
+        [InlineData(30)]
         public async Task A_video_slots_scatters_win_free_spins_which_play_from_their_intro_to_their_results_popup_and_idle(int machine, bool again = false)
         {
             using var host = new MiniGameHost();
@@ -1178,7 +1180,7 @@ namespace Machines.Tests
             var spins = again ? 6 : 3;
             ReadsV2Scenes(host);
             const string intro = "slot/popups/start_freespins/";
-            var played = machine is 28 or 33 or 39 or 36 or 43;
+            var played = machine is 28 or 33 or 39 or 36 or 43 or 30;
             var files = new Dictionary<string, string>
             {
                 // The intro popup: the spins won and its start button, by the ids the plug-in looks up, or, where it is played, its
@@ -1208,7 +1210,8 @@ namespace Machines.Tests
                     files[name] = Video;
             }
             var common = new Dictionary<string, string>();
-            var placeholders = new List<string>();
+            // (30's dim layer under its pick, made in its scatter placeholder's place)
+            var placeholders = machine == 30 ? new List<string> { "scatter.placeholder" } : new List<string>();
             if (machine == 21)
             {
                 // Its intro's video and the placeholder across its reels where its slot plays it; its songs, blank (no sound decodes from them).
