@@ -701,8 +701,11 @@ namespace Machines.Tests
             host.OnGameThread(plugin.Destroy);
         }
 
-        [Fact]
-        public async Task Machine_18s_free_spins_reopened_show_the_safe_the_player_chose_and_play_to_idle()
+        [Theory]
+        [InlineData(true)]
+        // The scatter's choice itself: the player's safe (the second) reveals every safe's free spins and multiplier, the others dim, then it opens.
+        [InlineData(false)]
+        public async Task Machine_18s_free_spins_show_the_safe_the_player_chose_and_play_to_idle(bool reopened)
         {
             const int machine = 18;
             using var host = new MiniGameHost();
@@ -718,9 +721,15 @@ namespace Machines.Tests
             var service = new GameService(server.Url, () => new HttpClient());
             var bet = (await service.StartGameAsync(machine)).gameFeatures.First(f => f.type == "Bet");
             var lines = configuration.Lines.Count;
-            await service.SpinAsync<Slots.Common.API.Model.Machine.SpinResult>(machine, bet.id, (long)bet.value, lines, null, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter);
-            await service.BonusAsync<Slots.Common.API.Model.Machine.ScatterMiniGameMessage>(1, machine, Slots.Common.Plugin.Model.BonusAction.Bonus);
-            await service.SpinAsync<Slots.Common.API.Model.Machine.SpinResult>(machine, bet.id, (long)bet.value, lines, null, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None);
+            // (the scatter in the pay table, paying nothing, and each icon before it, as the video slot draws an icon a pay table item)
+            for (var icon = 0; icon <= configuration.ScatterIcon && !reopened; icon++)
+                configuration.Prizes.TryAdd(icon, new int[5]);
+            if (reopened)
+            {
+                await service.SpinAsync<Slots.Common.API.Model.Machine.SpinResult>(machine, bet.id, (long)bet.value, lines, null, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter);
+                await service.BonusAsync<Slots.Common.API.Model.Machine.ScatterMiniGameMessage>(1, machine, Slots.Common.Plugin.Model.BonusAction.Bonus);
+                await service.SpinAsync<Slots.Common.API.Model.Machine.SpinResult>(machine, bet.id, (long)bet.value, lines, null, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None);
+            }
 
             // Its free spins' popup (V2): the safe, the panel (its texts, multiplier field, characters), the final characters,
             // the result and its button back to the game (the nodes its plug-in looks up; states that go on at once).
@@ -735,7 +744,11 @@ namespace Machines.Tests
                         Node("text", "multiplier_text"), Node("sceneObject", "field", "field"), Node("sceneObject", "characters", "characters")),
                     Node("sceneObject", "characters_final", "characters"),
                     Node("sceneObject", "result", "result", Node("text", "totalwin_text_popup"), Node("text", "freespinsWin_text_popup"), Node("text", "freespinsLose_text_popup")),
-                    Node("button", "checkbox_button"), Node("text", "all_wins"), Node("button", "backtogame_button")),
+                    Node("button", "checkbox_button"), Node("text", "all_wins"), Node("button", "backtogame_button"),
+                    // (its three safes, each its free spins' and multiplier's texts)
+                    Node("button", "item_0", "item", Node("text", "freespins"), Node("text", "multiplier")), Node("button", "item_1", "item", Node("text", "freespins"), Node("text", "multiplier")),
+                    Node("button", "item_2", "item", Node("text", "freespins"), Node("text", "multiplier"))),
+                [folder + "item.json"] = SmartMiniGameTests.StateMachine("win", "dim"),
                 [folder + "actions.json"] = SmartMiniGameTests.Actions,
                 [folder + "safe.json"] = SmartMiniGameTests.StateMachine("safe_down", "safe_open", "safe_open_static", "safe_close", "safe_up"),
                 [folder + "field.json"] = SmartMiniGameTests.StateMachine("anim", "default"),
@@ -749,7 +762,8 @@ namespace Machines.Tests
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(settings);
             var plugin = new VideoSlot18(host.Game, service, settings, new GameSession { SessionInfo = new SessionInfo() }, new Host(host.Game),
                 new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}")));
-            Make(host, plugin, new EventAggregator());
+            var events = new EventAggregator();
+            Make(host, plugin, events);
             var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
             host.OnGameThread(() =>
             {
@@ -757,11 +771,24 @@ namespace Machines.Tests
                 scene.Initialize();
             });
             host.OnGameThread(plugin.Start);
+            var active = (string id) => scene.FindById<Evtero.Scene.V2.SceneObject>(id).StateMachine.GetActiveStates().FirstOrDefault()?.Id;
+            if (!reopened)
+            {
+                // The scatter opens the choice; the second safe picked reveals each safe's free spins and multiplier, and the others dim.
+                var frames = 0;
+                host.RunUntil(() => ++frames > 1, "the machine is idle");
+                events.SendMessage(new ZALVETIA.Machines.Slot.Events.SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Scatter));
+                host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+                SmartMiniGameTests.Tap(host, scene, "item_1");
+                host.RunUntil(() => active("item_0") == "dim" && active("item_2") == "dim", "the safes not picked dim");
+                Assert.Equal("win", active("item_1"));
+                Assert.Equal(new[] { "2 X2", "3 X3", "4 X5" }, Enumerable.Range(0, 3).Select(item => scene.FindById<Evtero.Scene.V2.SceneObject>($"item_{item}"))
+                    .Select(safe => safe.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("freespins").TextRenderer.Text + " " + safe.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("multiplier").TextRenderer.Text));
+            }
 
             // It goes on with the free spins: the popup shows the chosen safe's characters and multiplier, and they play on.
             Evtero.Scene.V2.SceneObject popup = null;
             host.RunUntil(() => (popup = scene.FindById<Evtero.Scene.V2.SceneObject>("safe_states")) != null, "the free spins' popup is restored");
-            var active = (string id) => scene.FindById<Evtero.Scene.V2.SceneObject>(id).StateMachine.GetActiveStates().FirstOrDefault()?.Id;
             Assert.Equal("item_1", active("characters"));
             Assert.Equal("item_1", active("characters_final"));
             Assert.Equal("X3", scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("multiplier_text").TextRenderer.Text);
