@@ -53,14 +53,24 @@ namespace Machines.Tests
             ["bonus/win/actions.json"] = Actions,
         };
 
-        [Fact]
-        public void ASmartMiniGameStartsFromTheBonusFindsTheKeyAndReportsItsWinWhenTheServerClosesIt()
+        [Theory]
+        [InlineData(false)]
+        // Its key (the answer's first zIcons, the stand-in's first item) picked: the round ends on it and the next round (round2's
+        // scene and config) comes in under its circle, whose pick the server closes.
+        [InlineData(true)]
+        public void ASmartMiniGameStartsFromTheBonusFindsTheKeyAndReportsItsWinWhenTheServerClosesIt(bool key)
         {
             using var host = new MiniGameHost();
-            host.WritePackage("game18_common", Config);
+            // (its two rounds, each ending on its title's win, its end state among its global states)
+            const string Rounds = "<item name=\"ItemsCount\" value=\"3\"/><item name=\"ItemPattern\" value=\"item{0}\"/><item name=\"PicksAvailable\" value=\"1\"/>"
+                + "<GlobalStates stateContainer=\"title\"><state state=\"round\"/><state state=\"win\"/></GlobalStates>";
+            host.WritePackage("game18_common", key ? new Dictionary<string, string> { ["bonus/config.xml"] = $"<bonus><round1>{Rounds}</round1><round2>{Rounds}</round2></bonus>" } : Config);
             var package = Package();
+            // (its second round's scene, the first's)
+            foreach (var file in package.Where(file => file.Key.StartsWith(Round)).ToList())
+                package[file.Key.Replace("round1", "round2")] = file.Value.Replace("round1", "round2");
             host.WritePackage(18, package);
-            host.OpenBonusAsync(18, picks: 1).Wait();
+            host.OpenBonusAsync(18, picks: key ? 2 : 1).Wait();
             // The V1 and V2 games end on their last state.
             host.Server.Configuration(18).BonusFinishedState = "CLOSED";
             var balance = host.Server.Balance;
@@ -68,7 +78,7 @@ namespace Machines.Tests
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new Slots.Common.DeviceInfo.UserSettings(new Settings()));
             host.Game.Render();
 
-            var game = new MiniGame18(host.GameService, new MinigameStartParams { SubGameId = 18 }, null, host.Game, ZALVETIA.Machines.Content.CompositeContentManager.Build(host.Game, "game_common"));
+            var game = new MiniGame18(host.GameService, new MinigameStartParams { SubGameId = 18 }, new VideoSlotPluginTests.Host(host.Game), host.Game, ZALVETIA.Machines.Content.CompositeContentManager.Build(host.Game, "game_common"));
             var closed = 0;
             var reported = new List<double>();
             game.CloseRequest += (s, e) => closed++;
@@ -78,6 +88,16 @@ namespace Machines.Tests
             game.Start();
 
             var scene = (SceneObject)game.Scene;
+            if (key)
+            {
+                var first = scene.FindById<SceneObject>("title");
+                var told = false;
+                first.StateMachine.FindStateById<Evtero.Fsm.AbstractState>("key").Entered += () => told = true;
+                Tap(host, scene, "item0");
+                // (the first round's scene, its title told the key, goes as the circle closes on the second's)
+                host.RunUntil(() => scene.FindByType<SceneObject>().Count(found => found.Id == "title") == 1 && scene.FindById<SceneObject>("title") != first, "the next round comes in");
+                Assert.True(told);
+            }
             Tap(host, scene, "item1");
             host.RunUntil(() => scene.FindById<SceneObject>("back.button") != null, "the win is shown");
             Tap(host, scene, "back.button");
