@@ -2196,6 +2196,8 @@ namespace Machines.Tests
                     + "<Execute>" + string.Concat(results.Split(',').Select(result => $"<{result}>" + (result == "WinAllValue" ? "<DynamicAction name=\"ShowUnselectedItems\"/>"
                         : "<ComponentAction elementId=\"revealed\" eventId=\"shown\"/>" + (machine == 115 ? Touchable("touchableState") : "")) + $"</{result}>"))
                     + "<NewPrizeReceived><DynamicAction name=\"AddComponentActions\"/></NewPrizeReceived><PlayCustomActions><DynamicAction name=\"CustomActions\"/></PlayCustomActions>"
+                    // (156's idle hint, an item not picked played after a while with no pick)
+                    + (machine == 156 ? "<IdleReelAnimation><ComponentAction elementId=\"idle\" eventId=\"shown\"/></IdleReelAnimation>" : "")
                     // (107's start: its restore rebuilds its burger as its round starts.)
                     + (machine == 107 ? "<StartAnimation><DynamicAction name=\"CustomActions\"/></StartAnimation>" : "")
                     + (machine == 60 ? "<RedirectEnded>" + Touchable("Touchable") + "</RedirectEnded>" : "") + "</Execute></Round>"))
@@ -2204,6 +2206,7 @@ namespace Machines.Tests
                 ["bonus/pick.object"] = string.Join("\n", Enumerable.Range(0, items).Select(item => machine == 105 ? $"button item_{item} win\ncontrol text_{item} win_dimmed\ncontrol oil_{item} win" : $"button item_{item}")
                     .Concat(machine == 105 ? Enumerable.Range(0, 3).Select(effect => $"control win_effect_{effect} win").Append("control item_sound off win") : []).Append("control revealed shown^").Append("button x_button")
                     .Concat(machine == 131 ? ["control pick_a_mahal delay"] : [])
+                    .Concat(machine == 156 ? ["control idle shown"] : [])
                     .Concat(machine == 107 ? ["node dish", "node dish_holder 10x40", "node holder"] : [])),
                 ["bonus/intro.object"] = "button start\nbutton choice_0\nbutton choice_1\nbutton choice_2\ncontrol chosen shown",
             };
@@ -2338,6 +2341,9 @@ namespace Machines.Tests
                     host.Click(Round, "x_button");
                     host.RunUntil(() => Round().BfSearch<ControlNode>("pick_a_mahal").StateMachine.GetActiveStates().First().Id == "delay", "131's hint is delayed");
                 }
+                // (156's idle hint: three to four seconds with no pick play it)
+                if (machine == 156 && !restored)
+                    host.RunUntil(() => Round().BfSearch<ControlNode>("idle").StateMachine.GetActiveStates().First().Id == "shown", "156's idle hint plays");
                 var balance = server.Balance;
                 var picks = restored ? 1 : 0;
                 // (Picked until the server's game is over, as its state tells.)
