@@ -1188,6 +1188,8 @@ namespace Machines.Tests
         [InlineData(36)]
         [InlineData(43)]
         [InlineData(30)]
+        // 19: its intro no popup: its night falls under its clouds, its wolf's video plays and its icons turn to its moon wolf.
+        [InlineData(19)]
         public async Task A_video_slots_scatters_win_free_spins_which_play_from_their_intro_to_their_results_popup_and_idle(int machine, bool again = false)
         {
             using var host = new MiniGameHost();
@@ -1248,6 +1250,20 @@ namespace Machines.Tests
                 for (var song = 0; song <= 5; song++)
                     common[$"slot/sounds/song_{song}.ogg"] = "";
             }
+            else if (machine == 19)
+            {
+                // Its night's clouds (V2: their state), its wolf's video and each reel's turn to its moon wolf (V2: its wolf's placeholder), its
+                // night's and machine's backgrounds, its loading scene V1; its icons to its moon wolf's, 11, each a pay table item.
+                host.Game.MediaProviders.AddProvider(typeof(IVideoDecoderProvider), new DefaultVideoDecoderProvider(5 * 1024));
+                const string clouds = "slot/scatter/clouds/", wolf = "slot/scatter/wolf_anim/";
+                (files["slot/wolf.bik"], files["loading/scene.object"]) = (Video, "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}");
+                (files[clouds + "scene.object"], files[clouds + "clouds.json"]) = (SmartMiniGameTests.Scene(SmartMiniGameTests.Object(clouds, "sceneObject", "clouds_states", "clouds")), SmartMiniGameTests.StateMachine("clouds"));
+                files[wolf + "scene.object"] = SmartMiniGameTests.Scene(SmartMiniGameTests.Object(wolf, "sceneObject", "wolf_placeholder"));
+                (files[clouds + "actions.json"], files[wolf + "actions.json"]) = (SmartMiniGameTests.Actions, SmartMiniGameTests.Actions);
+                placeholders.AddRange(new[] { "machine.sprite", "machinefree.sprite", "bgnight.sprite" });
+                for (var icon = 0; icon <= 11; icon++)
+                    configuration.Prizes.TryAdd(icon, new int[5]);
+            }
             else if (machine == 14)
             {
                 // Its free frames and free look, its reels' frames where its anticipation's lights hang (their sprites and tweens blank,
@@ -1299,14 +1315,22 @@ namespace Machines.Tests
             host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
             // The scatter step shows the intro, which tells the spins won; its start button starts them, or its state's end.
             Evtero.Scene.V2.BitmapTextSceneObject won = null;
-            host.RunUntil(() => (won = scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("freespins")) != null, "the free spins' intro shows");
-            Assert.Equal("3", won.TextRenderer.Text);
+            if (machine == 19)
+            {
+                // (19's: its night falls, then its wolf's video plays as its reels' icons turn)
+                host.RunUntil(() => scene.FindById<Evtero.Scene.V2.SceneObject>("bgnight.sprite").Visible, "19's night falls under its clouds");
+                host.RunUntil(() => scene.FindByType<Evtero.Scene.V1.VideoSceneObject>().Any(video => video.VideoName == "slot/wolf.bik"), "19's wolf's video plays");
+                host.RunUntil(() => scene.FindById<Evtero.Scene.V2.SceneObject>("wolfTranform") != null, "19's icons turn to its moon wolf");
+            }
+            else
+                host.RunUntil(() => (won = scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("freespins")) != null, "the free spins' intro shows");
+            Assert.Equal(machine == 19 ? null : "3", won?.TextRenderer.Text);
             Assert.Equal(2, reported.Count);
             if (played)
             {
                 host.RunUntil(() => introClosed == 1, "the free spins' intro plays its state to its end");
             }
-            else
+            else if (machine != 19)
             {
                 host.OnGameThread(scene.FindById<Evtero.Scene.V2.Widgets.AbstractButton>("start_button").DoClick);
             }
@@ -1334,7 +1358,8 @@ namespace Machines.Tests
             Assert.Equal(machine == 14, flashed);
             Assert.Equal(spins.ToString(), scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("spins_text").TextRenderer.Text);
             Assert.Equal(machine == 12 ? 3 : 0, shots);
-            Assert.Equal(1, introClosed);
+            // (19's intro, no popup, tells none)
+            Assert.Equal(machine == 19 ? 0 : 1, introClosed);
             Assert.Equal(GameServer.StartingBalance + reported.Sum(), server.Balance);
             Assert.Equal(reported.Skip(2).Sum().ToString("N0"), scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("win_text").TextRenderer.Text);
             // (14's popup's figures' actions, which play while it shows)
