@@ -1190,6 +1190,8 @@ namespace Machines.Tests
         [InlineData(30)]
         // 19: its intro no popup: its night falls under its clouds, its wolf's video plays and its icons turn to its moon wolf.
         [InlineData(19)]
+        // 35: its free spins' background (slot_addition/scene2.object) in its free spins' placeholder while they play, taken out at their end.
+        [InlineData(35)]
         public async Task A_video_slots_scatters_win_free_spins_which_play_from_their_intro_to_their_results_popup_and_idle(int machine, bool again = false)
         {
             using var host = new MiniGameHost();
@@ -1263,6 +1265,13 @@ namespace Machines.Tests
                 placeholders.AddRange(new[] { "machine.sprite", "machinefree.sprite", "bgnight.sprite" });
                 for (var icon = 0; icon <= 11; icon++)
                     configuration.Prizes.TryAdd(icon, new int[5]);
+            }
+            else if (machine == 35)
+            {
+                // Its free spins' background (V2) and placeholder, its executor's file, its loading scene V1.
+                (files["slot_addition/scene2.object"], files["slot/stateMachineExecutor.xml"]) = (SmartMiniGameTests.Scene(), "<Execute/>");
+                files["loading/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}";
+                placeholders.Add("freespins.placeholder");
             }
             else if (machine == 14)
             {
@@ -1348,14 +1357,17 @@ namespace Machines.Tests
             Evtero.Scene.V2.Widgets.Button close = null;
             var videos = new HashSet<Evtero.Scene.V1.VideoSceneObject>();
             var flashed = false;
+            var background = false;
             host.RunUntil(() =>
             {
+                background |= scene.FindById<Evtero.Scene.V2.SceneObject>("freeSpinsBgScene") != null;
                 videos.UnionWith(scene.FindByType<Evtero.Scene.V1.VideoSceneObject>().Where(video => video.VideoName == "slot/video_big.bik" && video.Visible));
                 flashed |= scene.FindById<Evtero.Scene.V2.SceneObject>("framefree2.sprite")?.Visible == true;
                 return reported.Count == 2 + spins && (close = scene.FindById<Evtero.Scene.V2.Widgets.Button>("closeButton")) != null;
             }, "the free spins are played to their results popup");
             Assert.Equal(again ? 1 : 0, videos.Count);
             Assert.Equal(machine == 14, flashed);
+            Assert.Equal(machine == 35, background);
             Assert.Equal(spins.ToString(), scene.FindById<Evtero.Scene.V2.BitmapTextSceneObject>("spins_text").TextRenderer.Text);
             Assert.Equal(machine == 12 ? 3 : 0, shots);
             // (19's intro, no popup, tells none)
@@ -1371,6 +1383,7 @@ namespace Machines.Tests
             Assert.Equal((long)reported.Skip(2).Sum(), closed[0].WinAmount);
             // (21's videos taken out of its reels' placeholder; 14's popup's actions stopped with it, none begun again in half a second)
             Assert.Empty(scene.FindById<Evtero.Scene.V2.SceneObject>("video05.placeholder")?.Children ?? new List<Evtero.Scene.V2.SceneObject>());
+            Assert.Null(scene.FindById<Evtero.Scene.V2.SceneObject>("freeSpinsBgScene"));
             var (stopped, frames2) = (begun, 0);
             host.RunUntil(() => ++frames2 > 30, "half a second's frames");
             Assert.Equal(stopped, begun);
