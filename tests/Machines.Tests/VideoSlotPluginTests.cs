@@ -385,6 +385,8 @@ namespace Machines.Tests
         // 1's expanding wild (its settings' bonus `wildSquareOffset`): each wild reel's expansion from its top wild's row
         // (`slot/video_wild0.bik`) in `wild{reel}.placeholder`, the wilds on the lines on their shared video (`slot/video_wild.bik`).
         [InlineData(Machine, "slot/video_wild0.bik")]
+        // 35: each reel stopped all wild shows its stacked wild (slot_addition/stackedwild.object, V2, its anim), no video.
+        [InlineData(35, null)]
         public async Task A_video_slots_stacked_wilds_on_its_win_lines_play_their_big_video_and_it_returns_to_idle(int machine, string video)
         {
             using var host = new MiniGameHost();
@@ -399,21 +401,32 @@ namespace Machines.Tests
             // (21's songs, blank: no sound decodes from them; 1's expanding wild's settings)
             var common = Enumerable.Range(0, 6).ToDictionary(song => $"slot/sounds/song_{song}.ogg", song => "");
             common["slot/map.xml"] = "<map><bonus><item name=\"wildSquareOffset\" value=\"0;0\"/></bonus></map>";
-            WritePackages(host, server, machine, video == null ? null : new Dictionary<string, string> { [video] = Video, ["slot/video_wild.bik"] = Video },
+            var files = video == null ? new Dictionary<string, string>() : new Dictionary<string, string> { [video] = Video, ["slot/video_wild.bik"] = Video };
+            if (machine == 35)
+            {
+                // (its stacked wild's scene, its executor's file, its loading scene V1)
+                ReadsV2Scenes(host);
+                files["slot_addition/stackedwild.object"] = "{\"root\": {\"type\": \"scene\", \"animation\": \"slot_addition/actions.json\", \"statemachine\": \"slot_addition/states.json\"}}";
+                (files["slot_addition/actions.json"], files["slot_addition/states.json"]) = (SmartMiniGameTests.Actions, SmartMiniGameTests.StateMachine("anim"));
+                (files["slot/stateMachineExecutor.xml"], files["loading/scene.object"]) = ("<Execute/>", "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}");
+            }
+            WritePackages(host, server, machine, files,
                 machine == Machine ? common : common.Where(file => file.Key != "slot/map.xml").ToDictionary(file => file.Key, file => file.Value),
                 Enumerable.Range(1, 5).Select(reel => $"wild{reel}.placeholder").Append("video03.placeholder"));
             host.Game.Render();
             var (plugin, reported) = Started(host, server, machine);
 
             var scene = (Evtero.Scene.V2.SceneObject)plugin.Scene;
-            var played = false;
+            var (played, stacked) = (false, 0);
             host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
             host.RunUntil(() =>
             {
                 played |= scene.FindByType<Evtero.Scene.V1.VideoSceneObject>().Any(v => v.VideoName == video && v.VideoPlayer.PlayerState == Evtero.Video.PlayerState.Playing);
+                stacked = Math.Max(stacked, scene.FindByType<Evtero.Scene.V2.SceneObject>().Count(o => o.Id == "stackedwild"));
                 return reported.Count == 2 && !plugin.Footer.SlotFooter.IncreaseButton.Disabled;
             }, "the reels stop and the machine is idle");
             Assert.Equal(video != null, played);
+            Assert.Equal(machine == 35 ? 3 : 0, stacked);
             Assert.Equal(server.Balance - GameServer.StartingBalance, reported.Sum());
             Assert.True(reported[1] > 0);
             host.OnGameThread(plugin.Stop);
