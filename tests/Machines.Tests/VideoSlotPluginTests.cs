@@ -207,31 +207,38 @@ namespace Machines.Tests
         }
 
         /// <summary>
-        /// A video slot whose package holds no precalculated lines but its lines' config (`slot/lines_config.json`: a line's
+        /// A video slot whose package holds no precalculated lines but its lines' config (`slot/lines_config.json`, 7's and 17's `slot/lines_config35.json`: a line's
         /// number, colour and row on each reel) and its scene their ends (`linebegin{n}.placeholder`, `lineend{n}.placeholder`):
         /// it routes its lines from their ends through its cells' placeholders (020's `LinesMngr.Init`), a line button each, and a
         /// winning spin shows its win line from its begin through the cells that won to its end.
         /// </summary>
-        [Fact]
-        public async Task A_video_slot_with_no_precalculated_lines_routes_them_through_its_cells_and_shows_a_win_on_them()
+        [Theory]
+        [InlineData(Machine, "slot/lines_config.json")]
+        // 7 and 17: their 35 lines' config (SlotCustomLines), by their own plug-ins.
+        [InlineData(7, "slot/lines_config35.json")]
+        [InlineData(17, "slot/lines_config35.json")]
+        public async Task A_video_slot_with_no_precalculated_lines_routes_them_through_its_cells_and_shows_a_win_on_them(int machine, string linesConfig)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
-            await using var server = await GameServer.StartAsync(0, Machine);
-            var configuration = server.Configuration(Machine);
+            await using var server = await GameServer.StartAsync(0, machine);
+            var configuration = server.Configuration(machine);
             configuration.ScattersForFreeSpins = int.MaxValue;
             // The cheat's line (the first) bends: down to the last row on the middle reel and back up.
             configuration.Lines[0] = new[] { 0, 1, 2, 1, 0 };
-            WritePackages(host, server, Machine, new Dictionary<string, string>
+            WritePackages(host, server, machine, new Dictionary<string, string>
             {
                 ["slot/calculated_lines.json"] = null,
-                ["slot/lines_config.json"] = new JObject { ["lines"] = new JArray(configuration.Lines.Select((rows, line) =>
+                ["loading/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}",
+                [linesConfig] = new JObject { ["lines"] = new JArray(configuration.Lines.Select((rows, line) =>
                     new JObject { ["number"] = line + 1, ["color"] = "ff00ff00", ["cells"] = new JArray(rows) })) }.ToString(),
             });
             host.Game.Render();
-            var plugin = new VideoSlotPlugin(host.Game, Machine, new GameService(server.Url, () => new HttpClient()),
-                new Slots.Common.DeviceInfo.UserSettings(new Settings()), new GameSession { SessionInfo = new SessionInfo() }, new Host(host.Game),
-                new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{Machine}")));
+            var (service, settings, session) = (new GameService(server.Url, () => new HttpClient()), new Slots.Common.DeviceInfo.UserSettings(new Settings()), new GameSession { SessionInfo = new SessionInfo() });
+            var controls = new UiControlFactory(ZALVETIA.Machines.Shared.Utils.GetContentProvider(host.Game, $"game{machine}"));
+            var own = typeof(VideoSlotPlugin).Assembly.GetTypes().FirstOrDefault(t => t.Name == $"VideoSlot{machine}");
+            var plugin = own == null ? new VideoSlotPlugin(host.Game, machine, service, settings, session, new Host(host.Game), controls)
+                : (VideoSlotPlugin)Activator.CreateInstance(own, host.Game, service, settings, session, new Host(host.Game), controls);
             var events = new EventAggregator();
             Make(host, plugin, events);
             OnScreen(host, plugin);
