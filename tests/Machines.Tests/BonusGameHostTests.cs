@@ -641,8 +641,10 @@ namespace Machines.Tests
         /// ten: ten a strike), each paid, the next roll opened on its multiplier; the server's end on the fifth opens its win popup, whose
         /// collect closes it, the win paid once, the slot hearing its bonus finished.
         /// </summary>
-        [Fact]
-        public async Task VideoSlot41s_bowling_bonus_rolls_its_five_balls_to_its_win()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)] // its first ball in the gutter (every lane of nothing, the stand-in's BonusFailItems, the server's end on it): its popup, nothing won
+        public async Task VideoSlot41s_bowling_bonus_rolls_its_five_balls_to_its_win(bool gutter)
         {
             const int machine = 41;
             using var host = new MiniGameHost();
@@ -650,8 +652,9 @@ namespace Machines.Tests
             await using var server = await GameServer.StartAsync(0, machine);
             var configuration = server.Configuration(machine);
             (configuration.BonusPicks, configuration.BonusPrizes, configuration.BonusFinishedState, configuration.ScattersForFreeSpins) = (5, 5, "Finish", int.MaxValue);
+            configuration.BonusFailItems = gutter ? 5 : 0;
             const string roll = "<Components><Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"lane_{0}\" count=\"5\"/></Component></Components>"
-                + "<Execute><Win><ComponentAction elementId=\"pins\" eventId=\"down\"/></Win></Execute>";
+                + "<Execute><Win><ComponentAction elementId=\"pins\" eventId=\"down\"/></Win><ShowPopup><ComponentAction elementId=\"pins\" eventId=\"gutter\"/></ShowPopup></Execute>";
             VideoSlotPluginTests.WritePackages(host, server, machine, new Dictionary<string, string>
             {
                 ["bonus/config.xml"] = "<MiniGame name=\"bowling\"><Rounds><Round name=\"intro\" scene=\"bonus/intro.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\">"
@@ -660,7 +663,7 @@ namespace Machines.Tests
                     + "</Component></Components></Round></Rounds></MiniGame>",
                 ["bonus/intro.object"] = "button start",
                 ["bonus/win.object"] = "button collect",
-            }.Concat(Enumerable.Range(1, 5).ToDictionary(ball => $"bonus/roll{ball}.object", _ => string.Join("\n", Enumerable.Range(0, 5).Select(lane => $"button lane_{lane}")) + "\ncontrol pins down"))
+            }.Concat(Enumerable.Range(1, 5).ToDictionary(ball => $"bonus/roll{ball}.object", _ => string.Join("\n", Enumerable.Range(0, 5).Select(lane => $"button lane_{lane}")) + "\ncontrol pins down gutter"))
                 .ToDictionary(file => file.Key, file => file.Value), placeholders: new[] { "scatter.placeholder" });
             host.Game.MediaProviders.AddProvider(typeof(ISceneV2ResourceProvider), new SceneV2ResourceProvider());
             Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.SceneResourceReader());
@@ -678,22 +681,23 @@ namespace Machines.Tests
             var balance = server.Balance;
             host.Click(Round, "start");
             ContainerNode rolled = null;
-            for (var ball = 0; ball < 5; ball++)
+            for (var ball = 0; ball < (gutter ? 1 : 5); ball++)
             {
                 host.RunUntil(() => Round() != rolled && Round()?.BfSearch<AbstractNode>($"lane_{ball}") != null || host.LoggedErrors.Count > 0, $"roll {ball + 1} opens");
                 Assert.Empty(host.LoggedErrors);
                 rolled = Round();
                 var before = server.Balance;
                 host.Click(Round, $"lane_{ball}");
-                host.RunUntil(() => server.Balance > before && rolled.BfSearch<ControlNode>("pins").StateMachine.GetActiveStates().First().Id == "down" || host.LoggedErrors.Count > 0, "the roll is paid");
+                host.RunUntil(() => (gutter || server.Balance > before) && rolled.BfSearch<ControlNode>("pins").StateMachine.GetActiveStates().First().Id == (gutter ? "gutter" : "down")
+                    || host.LoggedErrors.Count > 0, "the roll is played");
             }
             host.RunUntil(() => Round()?.BfSearch<AbstractNode>("collect") != null || host.LoggedErrors.Count > 0, "its win popup shows");
             Assert.Empty(host.LoggedErrors);
             var won = server.Balance - balance;
-            Assert.True(won > 0);
+            Assert.True(won > 0 != gutter);
             host.Click(Round, "collect");
             host.RunUntil(() => bonusHost.MiniGame == null && finished.Count == 1, "the slot hears its bonus finished");
-            Assert.Equal(new[] { won }, paid);
+            Assert.Equal(won == 0 ? new long[0] : new[] { won }, paid);
             Assert.Empty(host.LoggedErrors);
             host.OnGameThread(plugin.Stop);
             host.OnGameThread(plugin.Destroy);

@@ -1288,8 +1288,11 @@ namespace Machines.Tests
             }
             else if (machine == 35)
             {
-                // Its free spins' background (V2) and placeholder, its executor's file, its loading scene V1.
+                // Its free spins' background (V2) and placeholder, its executor's file, its loading scene V1; its stacked wild's scene, which a
+                // reel stopped all wild by chance shows.
                 (files["slot_addition/scene2.object"], files["slot/stateMachineExecutor.xml"]) = (SmartMiniGameTests.Scene(), "<Execute/>");
+                files["slot_addition/stackedwild.object"] = "{\"root\": {\"type\": \"scene\", \"animation\": \"slot_addition/actions.json\", \"statemachine\": \"slot_addition/states.json\"}}";
+                (files["slot_addition/actions.json"], files["slot_addition/states.json"]) = (SmartMiniGameTests.Actions, SmartMiniGameTests.StateMachine("anim"));
                 files["loading/scene.object"] = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}";
                 placeholders.Add("freespins.placeholder");
             }
