@@ -1144,6 +1144,14 @@ namespace StandIns
                             answer["multiplayer"] = state.BonusPicksMade.Count(pick => state.BonusKinds[pick.Prize] == configuration.BonusMultiplyingKind);
                     }
 
+                    if (configuration.BonusKindsTold && action != "Start" && action != "Play")
+                    {
+                        if (finished)
+                            answer["values"] = new JArray(state.BonusKinds);
+                        else
+                            ((JArray)answer["zIcons"]).Add(new JObject { ["position"] = selection, ["value"] = state.BonusKinds[Math.Clamp(selection, 0, state.BonusKinds.Count - 1)] });
+                    }
+
                     if (action == "Play" && configuration.BonusPicksInTurn)
                     {
                         // A restore of a game that replays its picks in turn tells them: their items and prizes (105's as userChoices and icons;

@@ -634,6 +634,12 @@ namespace StandIns
         /// </summary>
         public List<int> BonusItemKinds = new List<int>();
 
+        /// <summary>
+        /// With BonusItemKinds, a pick's answer tells the picked item's kind as its last zIcons' value while the bonus is open, and
+        /// every item's kind as its values once it ends (43's coins, bones and maracas; invented).
+        /// </summary>
+        public bool BonusKindsTold;
+
         /// <summary>With BonusItemKinds, where not -1, the kind whose picks multiply the prizes (107's buns, 0; invented): each pick pays its prize
         /// times the picks of that kind made so far, its own included (none before the first), told as multiplayer (its levelAmount the prize).</summary>
         public int BonusMultiplyingKind = -1;

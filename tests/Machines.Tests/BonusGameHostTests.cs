@@ -704,6 +704,78 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// VideoSlot43's beach (MiniGame43, V3), opened by its bonus through the host: past its intro, each of its picks, a coin, a bone or
+        /// maracas (the stand-in's item kinds, told as the answer's last zIcons while the game is open, every item's as its values at its end:
+        /// BonusKindsTold), is thrown to its side and paid, its man going home after it; the server's end (its Bonus state) on the third opens
+        /// its win popup, whose collect closes it, the win paid once, the slot hearing its bonus finished.
+        /// </summary>
+        [Fact]
+        public async Task VideoSlot43s_bonus_throws_its_picks_to_its_win()
+        {
+            const int machine = 43;
+            using var host = new MiniGameHost();
+            host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
+            await using var server = await GameServer.StartAsync(0, machine);
+            var configuration = server.Configuration(machine);
+            (configuration.BonusPicks, configuration.BonusPrizes, configuration.ScattersForFreeSpins) = (3, 20, int.MaxValue);
+            (configuration.BonusItemKinds, configuration.BonusKindsTold) = (new List<int> { 0, 1, 2 }, true);
+            (configuration.BonusPlayingState, configuration.BonusFinishedState) = ("BonusGameInProgress", "Bonus");
+            VideoSlotPluginTests.WritePackages(host, server, machine, new Dictionary<string, string>
+            {
+                ["bonus/config.xml"] = "<MiniGame name=\"beach\"><Rounds><Round name=\"intro\" scene=\"bonus/intro.object\"><Components><Component type=\"ButtonSet\" sendValue=\"GoToNextRound\">"
+                    + "<Template value=\"start\" count=\"1\"/></Component></Components></Round><Round name=\"beach\" scene=\"bonus/beach.object\"><Components>"
+                    + "<Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"item_{0}\" count=\"20\"/></Component></Components><Execute>"
+                    + string.Concat(new[] { ("BonusOver", "coin"), ("BonusLoose", "bone"), ("BonusWin", "maracas"), ("GoToHome", "home") }.Select(step => $"<{step.Item1}>"
+                        + $"<ComponentAction elementId=\"{(step.Item2 == "home" ? "man" : "kind")}\" eventId=\"{step.Item2}\"/></{step.Item1}>"))
+                    + "</Execute></Round><Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\">"
+                    + "<Template value=\"collect\" count=\"1\"/></Component></Components></Round></Rounds></MiniGame>",
+                ["bonus/intro.object"] = "button start",
+                ["bonus/beach.object"] = string.Join("\n", Enumerable.Range(0, 20).Select(item => $"button item_{item}")) + "\ncontrol kind coin^ bone^ maracas^\ncontrol man home^",
+                ["bonus/win.object"] = "button collect",
+            });
+            host.Game.MediaProviders.AddProvider(typeof(ISceneV2ResourceProvider), new SceneV2ResourceProvider());
+            Evtero.Content.ContentTypeReaderManager.DefaultManager.AddReader(new Evtero.Content.SceneResourceReader());
+            ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
+            host.Game.Render();
+            var (bonusHost, aggregator, paid, container, plugin, finished) = StartedVideoSlot(host, server, typeof(ZALVETIA.Machines.Slot.VideoSlot.VideoSlot.VideoSlot43), machine);
+            using var _ = container;
+            aggregator.SendMessage(new SlotEvents.CheatEvent(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Bonus));
+            host.OnGameThread(plugin.Footer.SlotFooter.SpinButton.DoClick);
+
+            // (its rounds in its scene object's node: an older video slot's game, made with the older scenes)
+            ContainerNode Round() => (ContainerNode)((bonusHost.MiniGame?.Scene as Evtero.Scene.V2ToV3Migration.SceneObject2Node)?.Node as ContainerNode)?.Children.LastOrDefault();
+            host.RunUntil(() => bonusHost.MiniGame is ZALVETIA.Machines.Minigame.MiniGame43.MiniGame43 && Round()?.BfSearch<AbstractNode>("start") != null || host.LoggedErrors.Count > 0, "the bonus opens its beach");
+            Assert.Empty(host.LoggedErrors);
+            var balance = server.Balance;
+            host.Click(Round, "start");
+            host.RunUntil(() => Round()?.BfSearch<AbstractNode>("item_0") != null || host.LoggedErrors.Count > 0, "its beach shows");
+            var beach = Round();
+            // (each throw and each walk home counted as its state is entered)
+            var (thrown, home) = (0, 0);
+            foreach (var kind in new[] { "coin", "bone", "maracas" })
+                beach.BfSearch<ControlNode>("kind").StateMachine.FindStateById<Evtero.Fsm.AbstractState>(kind).Entered += () => thrown++;
+            beach.BfSearch<ControlNode>("man").StateMachine.FindStateById<Evtero.Fsm.AbstractState>("home").Entered += () => home++;
+            foreach (var (item, pick) in new[] { 3, 12, 7 }.Select((item, pick) => (item, pick + 1)))
+            {
+                var before = server.Balance;
+                host.Click(() => beach, $"item_{item}");
+                host.RunUntil(() => server.Balance > before && thrown == pick || host.LoggedErrors.Count > 0, "the pick is thrown and paid");
+                Assert.Empty(host.LoggedErrors);
+                if (pick < 3)
+                    host.RunUntil(() => home == pick, "its man goes home");
+            }
+            host.RunUntil(() => Round()?.BfSearch<AbstractNode>("collect") != null || host.LoggedErrors.Count > 0, "its win popup shows");
+            Assert.Empty(host.LoggedErrors);
+            var won = server.Balance - balance;
+            Assert.True(won > 0);
+            host.Click(Round, "collect");
+            host.RunUntil(() => bonusHost.MiniGame == null && finished.Count == 1, "the slot hears its bonus finished");
+            Assert.Equal(new[] { won }, paid);
+            host.OnGameThread(plugin.Stop);
+            host.OnGameThread(plugin.Destroy);
+        }
+
+        /// <summary>
         /// VideoSlot36's five rounds of picks (MiniGame36, V3), opened by its bonus through the host: past its intro, rounds of five, five,
         /// four, three and one pick, each pick paid, a round's last revealing the rest and opening the next; the server's end on the fifth
         /// round's pick opens its win popup, whose start step plays (its config's first, which the game reorders as it loads), its collect closing it, the win
