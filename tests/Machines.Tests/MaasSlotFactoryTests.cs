@@ -1307,6 +1307,62 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// 376's module is 424's with its own answers and wild progress by bet, 425's builder and module 376's: the start shows the
+        /// progress bar's length popup, whose second length (15) is pressed and kept for the spins; a spin then plays as 401's.
+        /// </summary>
+        [Theory]
+        [InlineData(376, typeof(Slot376Builder))]
+        [InlineData(425, typeof(Slot425Builder))]
+        public async Task Slot376_and_425_built_by_their_builders_through_the_factory_choose_their_progress_length_start_and_spin(int slot376, System.Type builderType)
+        {
+            using var host = CheckedHost();
+            await using var server = await GameServer.StartAsync(0, slot376);
+            var configuration = server.Configuration(slot376);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            ILifetimeScope machineScope = null;
+            var errors = new FeatureErrors();
+            var game = await SlotFactoryTests.StartAsync(host, server, slot376, builderType, new EventAggregator(), register: builder =>
+            {
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
+                builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: Slot376Files(), customConfig: Slot424Config, gameConfig: Slot442GameConfig);
+
+            // The length popup over the game; its second length pressed once its buttons are on.
+            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
+            ButtonNode Length() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
+                .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node.BfSearch<ButtonNode>("item_1_button"))
+                .FirstOrDefault(button => button != null);
+            host.RunUntil(() => Length() is { Disabled: false }, "the length popup opens");
+            host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => Length().DoClick(), null));
+            var sharedData = machineScope.Resolve<ZALVETIA.Machines.Shared.SharedServices.ISlotSharedDataStorage>();
+            host.RunUntil(() => sharedData.Get("ActiveProgression", 0) == 15, "the length is chosen");
+            host.RunUntil(() => Length() == null && !game.FooterComponent.Footer.SlotFooter.SpinButton.Disabled, "the popup closes and the spin is let go");
+
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var start = game.ResponseWrapper.REStartGameResponse;
+            var engines = machineScope.Resolve<IMultiReelEngine>().ReelEngines;
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
+                && machine.GetStop().CurrentResponse != start.SpinResponse && engines.All(engine => engine.GetStopedIconIndex(0, 0) >= 0), "the spin ends");
+            var spin = machine.GetStop().CurrentResponse;
+            for (var reel = 0; reel < 5; reel++)
+            {
+                for (var row = 0; row < 6; row++)
+                {
+                    Assert.Equal(spin.ViewReels[reel][row], engines[reel * 4].GetStopedIconIndex(0, row));
+                }
+            }
+            Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + spin.WinAmount, server.Balance);
+            Assert.Empty(errors.Errors);
+        }
+
+        /// <summary>
         /// 311's puzzle progressive (its answers' milestone "Puzzle", whose one puzzle of 3 pieces its start tells, the stand-in's
         /// MilestoneSteps): a paid spin telling 2 pieces opens its popup with the update (2/3), shown and marked so; one telling 3
         /// completes its last puzzle and opens the bonus popup (3/3), which plays its win and clears the progressive; each to idle.
@@ -2313,6 +2369,19 @@ namespace Machines.Tests
 
         /// <summary>424's files: its scene (the icon holders of its reels' engines, one per reel and height, and of its re-spins'
         /// cells, its lines' holder, its reels' background, its info button and tooltip) and its engines' frame lines.</summary>
+        /// <summary>
+        /// 376's scene: 424's, with its progress' bar (`spin_progress`: its lengths' states and three rows of 20 items) and its length
+        /// popup (names invented).
+        /// </summary>
+        private static Dictionary<string, string> Slot376Files()
+        {
+            var files = Slot424Files();
+            files["slot/scene.object"] += "\ncontrol spin_progress show dimmed hide show_0 show_1 show_2 show_10 show_15 show_20"
+                + string.Concat(Enumerable.Range(0, 60).Select(item => $"\ncontrol item_{item / 20}_{item % 20} default win static @spin_progress"));
+            files["slot/popups/progress_selection/scene.object"] = "control root show hide\nbutton item_0_button win\nbutton item_1_button win\nbutton item_2_button win";
+            return files;
+        }
+
         private static Dictionary<string, string> Slot424Files()
         {
             var files = new Dictionary<string, string>

@@ -30,6 +30,8 @@ namespace Slots.Common.FeatureChecker
         MegaWaysProgressImi1291,
         Slot411FastSpin,
         Slot390PaytableShortcutFeature,
-        ShowBetButtonImi1282
+        ShowBetButtonImi1282,
+        Slot376BuyBonus,
+        BonusBuy2133
     }
 }

@@ -7,6 +7,7 @@ using ZALVETIA.Machines.Shared.Slot;
 using ZALVETIA.Machines.Shared.Slot.BuyBonus.Button;
 using ZALVETIA.Machines.Shared.Slot.BuyBonus.Module;
 using ZALVETIA.Machines.Shared.Slot.Events;
+using ZALVETIA.Machines.Slot.Events;
 using ZALVETIA.Machines.Shared.Slot.Progress;
 using ZALVETIA.Machines.Shared.Slot.ReelEngineTools;
 using ZALVETIA.Machines.Slot.Footer;

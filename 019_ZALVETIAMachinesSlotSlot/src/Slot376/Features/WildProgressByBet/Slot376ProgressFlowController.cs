@@ -65,7 +65,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot376.Features.WildProgressByBet
             }
             catch (System.Exception ex)
             {
-                Dev.Log.Error(ex.Message ?? "");
+                Evtero.Dev.Log.Error(ex.Message ?? "");
             }
         }
     }

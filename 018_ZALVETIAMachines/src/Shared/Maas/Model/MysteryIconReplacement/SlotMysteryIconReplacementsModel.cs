@@ -9,6 +9,9 @@ namespace ZALVETIA.Machines.Shared.Maas.Model.MysteryIconReplacement
     public class SlotMysteryIconReplacementsModel
     {
         public List<SlotIconReplacementModel> IconReplacements { get; set; } = new List<SlotIconReplacementModel>();
+
+        /// <summary>The same replacements, under the name 376's progress reads them by.</summary>
+        public List<SlotIconReplacementModel> MysteryIconReplacements => IconReplacements;
     }
 
     public class SlotIconReplacementModel

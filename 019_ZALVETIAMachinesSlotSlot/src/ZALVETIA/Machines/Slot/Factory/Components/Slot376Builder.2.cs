@@ -17,6 +17,7 @@ using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.EnvironmentComponents;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.MultiEngine;
+using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 using ZALVETIA.Machines.Slot.Slot.Slot311.FakeReels.Component;
 using ZALVETIA.Machines.Slot.Slot.Slot376.Features.CashIcons;
 using ZALVETIA.Machines.Slot.Slot.Slot376.Features.WildProgressByBet;
@@ -30,7 +31,7 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
     /// T must be Slot376MaasBuilderModule or derive from it, and it must have a parameterless
     /// constructor.
     /// </summary>
-    public class Slot376Builder<T> : MultiEngineGameStateMachineIocBuilder<T> where T : Slot376MaasBuilderModule, new()
+    public partial class Slot376Builder<T> : MultiEngineGameStateMachineIocBuilder<T> where T : Slot376MaasBuilderModule, new()
     {
         public Slot376Builder(SlotBootstrapper bootstrapper) : base(bootstrapper)
         {

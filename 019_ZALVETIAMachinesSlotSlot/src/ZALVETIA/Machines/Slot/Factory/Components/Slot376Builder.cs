@@ -23,7 +23,7 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
     /// This fixes the module type to Slot376MaasBuilderModule. Other games can still derive from
     /// the generic Slot376Builder&lt;T&gt; with their own module.
     /// </summary>
-    public class Slot376Builder : Slot376Builder<Slot376MaasBuilderModule>
+    public partial class Slot376Builder : Slot376Builder<Slot376MaasBuilderModule>
     {
         public Slot376Builder(SlotBootstrapper bootstrapper) : base(bootstrapper)
         {
