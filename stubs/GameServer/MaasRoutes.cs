@@ -14,7 +14,7 @@
 //                         start reads, RespinMode, ChestRewards, Multipliers, FreeSpins, AccumulatedWin, CollectedWinSum, BoostFeature, ScatValues)
 //                         and, where their answers tell NewStickyIcons, the cells the re-spins' sticky icons hold
 //                         (PreviousStickyIcons: {Replacements: {"x_REEL_ROW": {toIcon}}}, as 424's start reads them);
-//   POST /ID/spin        {betToken, requestGUID, trackingData}: a paid spin at the token's bet on all lines, which costs the bet once
+//   POST /ID/spin        {betToken, requestGUID, trackingData, activeProgression}: a paid spin at the token's bet on all lines, which costs the bet once
 //                         (one whose trackingData tells IsFastSpin counted in FastSpins);
 //   POST /ID/freeSpin    {requestGUID}: one of the free spins left;
 //   POST /ID/reSpin      {requestGUID}: one of the re-spins left (a paid spin that shows ReSpinsForIcons or
@@ -643,6 +643,21 @@ namespace StandIns
                         if (configuration.OrbIcons.Count > 0)
                         {
                             Orbs(configuration, state, answer, spin["viewReels"].SelectMany(row => row).Select(icon => (int)icon).ToList(), free, reSpin);
+                        }
+
+                        // (its wild progress by bet, see MachineConfiguration.ProgressByBet)
+                        var length = (int?)request["activeProgression"] ?? 0;
+                        if (configuration.ProgressByBet && !free && !reSpin && length > 0)
+                        {
+                            var bet = configuration.Bets[betId];
+                            var progress = state.ProgressByBet[bet] = state.ProgressByBet.GetValueOrDefault(bet) + 1;
+                            answer["Progressions"] = new JObject { ["Items"] = new JArray(new JObject { ["BetValue"] = bet, ["Value"] = progress, ["Size"] = length }) };
+                            if (progress >= length)
+                            {
+                                state.ProgressByBet[bet] = 0;
+                                answer["MysteryIconReplacement"] = new JObject { ["Replacements"] = new JObject(configuration.Reels.Select((_, reel) =>
+                                    new JProperty($"0,{reel}", new JObject { ["FromIcon"] = spin["viewReels"][0][reel], ["ToIcon"] = configuration.WildIcon }))) };
+                            }
                         }
 
                         // (its progressions' checkpoints, see MachineConfiguration.ProgressCheckPoints)

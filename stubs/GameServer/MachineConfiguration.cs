@@ -172,6 +172,14 @@ namespace StandIns
         public bool StartProgressions;
 
         /// <summary>
+        /// A MAAS machine's wild progress by bet (376's): each paid spin asked with a bar's length (activeProgression) moves its
+        /// bet's progress one step, told as Progressions: {Items: [{BetValue, Value, Size}]}; the spin that fills it tells the
+        /// wilds it sticks on the view's top row, MysteryIconReplacement: {Replacements: {"ROW,REEL": {FromIcon, ToIcon}}}, and
+        /// the bet's progress starts again.
+        /// </summary>
+        public bool ProgressByBet;
+
+        /// <summary>
         /// A MAAS machine's progressions at its start, by their keys: the checkpoints each has passed (ProgressState: {Items: {KEY:
         /// {PassedCheckPoints}}}), as 414's pots show them as it starts; none told where empty.
         /// </summary>
@@ -1011,6 +1019,8 @@ namespace StandIns
                 configuration.Rows = 5;
             configuration.StartProgressions = machineId == 442;
             if (machineId is 409 or 430)
+            configuration.ProgressByBet = machineId is 376 or 425;
+            if (machineId == 409)
             {
                 // 409's re-spins, and 430's (their trigger, ReSpinsForIcons, left off): its green scatter (13, worth twice the bet, invented) gives
                 // them and sticks, as its brown (18) and black (19) chests do, on strips of blanks (0) with one of each (invented).

@@ -1387,6 +1387,24 @@ namespace Machines.Tests
                 builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
                 builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
                 builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
+        /// 376's wild progress by bet: the shortest length (10) chosen, each paid spin moves its bet's progress one step (the
+        /// stand-in's ProgressByBet), shown on the bar and the cells; the tenth fills it: its wilds stick over the cells its answer
+        /// replaces, and the bar and the cells start again.
+        /// </summary>
+        [Fact]
+        public async Task Slot376s_wild_progress_moves_as_spins_go_and_sticks_its_wilds_once_full()
+        {
+            const int slot376 = 376;
+            using var host = CheckedHost();
+            await using var server = await GameServer.StartAsync(0, slot376);
+            server.Configuration(slot376).ScattersForFreeSpins = int.MaxValue;
+            ILifetimeScope machineScope = null;
+            var errors = new FeatureErrors();
+            var game = await SlotFactoryTests.StartAsync(host, server, slot376, typeof(Slot376Builder), new EventAggregator(), register: builder =>
+            {
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
+                builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
                 builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
                 builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
                     .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
@@ -1427,6 +1445,32 @@ namespace Machines.Tests
             configuration.SpinMilestones["Puzzle"] = 3;
             Spin(() => progressive.Current.currentProgress == 0);
             Assert.Equal("3/3 win", shown.Last());
+            }, files: Slot376Files(), customConfig: Slot424Config, gameConfig: Slot442GameConfig);
+
+            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
+            ButtonNode Length() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
+                .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node.BfSearch<ButtonNode>("item_0_button"))
+                .FirstOrDefault(button => button != null);
+            var footer = game.FooterComponent.Footer.SlotFooter;
+            host.RunUntil(() => Length() is { Disabled: false }, "the length popup opens");
+            host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => Length().DoClick(), null));
+            host.RunUntil(() => Length() == null && !footer.SpinButton.Disabled, "the length is chosen");
+
+            var scene = machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene;
+            string State(string id) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(scene, id).StateMachine.GetActiveStates().FirstOrDefault()?.Id;
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            for (var spins = 1; spins <= 10; spins++)
+            {
+                var before = machine.GetStop().CurrentResponse;
+                host.OnGameThread(footer.SpinButton.DoClick);
+                host.RunUntil(() => machine.ActiveStateIs("Idle") && machine.GetStop().CurrentResponse != before && !footer.SpinButton.Disabled
+                    && (spins < 10 ? State($"item_0_{spins - 1}") == "win" && State($"progress_cell_{spins - 1}") == "show" : State("sticky_wild_0_0") == "hide"), "spin " + spins);
+                Assert.Equal("default", State($"item_0_{spins}"));
+            }
+            // The full bar's wilds stuck over the top row's cells and gone; the bar and the cells empty again.
+            host.RunUntil(() => Enumerable.Range(0, 10).All(item => State($"item_0_{item}") == "default" && State($"progress_cell_{item}") == "default"), "the progress starts again");
+            Assert.All(Enumerable.Range(0, 5), reel => Assert.Equal("hide", State($"sticky_wild_{reel}_0")));
+            Assert.Equal("idle", State("sticky_wild_0_1"));
             Assert.Empty(errors.Errors);
         }
 
@@ -2370,14 +2414,16 @@ namespace Machines.Tests
         /// <summary>424's files: its scene (the icon holders of its reels' engines, one per reel and height, and of its re-spins'
         /// cells, its lines' holder, its reels' background, its info button and tooltip) and its engines' frame lines.</summary>
         /// <summary>
-        /// 376's scene: 424's, with its progress' bar (`spin_progress`: its lengths' states and three rows of 20 items) and its length
-        /// popup (names invented).
+        /// 376's scene: 424's, with its progress' bar (`spin_progress`: its lengths' states and three rows of 20 items), its cells' marks,
+        /// sticky wilds and its length popup (names invented).
         /// </summary>
         private static Dictionary<string, string> Slot376Files()
         {
             var files = Slot424Files();
             files["slot/scene.object"] += "\ncontrol spin_progress show dimmed hide show_0 show_1 show_2 show_10 show_15 show_20"
-                + string.Concat(Enumerable.Range(0, 60).Select(item => $"\ncontrol item_{item / 20}_{item % 20} default win static @spin_progress"));
+                + string.Concat(Enumerable.Range(0, 60).Select(item => $"\ncontrol item_{item / 20}_{item % 20} default win static @spin_progress"))
+                // (its progress' marks on the cells and its sticky wilds over them)
+                + string.Concat(Enumerable.Range(0, 30).Select(cell => $"\ncontrol progress_cell_{cell} show static full default\ncontrol sticky_wild_{cell / 6}_{cell % 6} show anim hide"));
             files["slot/popups/progress_selection/scene.object"] = "control root show hide\nbutton item_0_button win\nbutton item_1_button win\nbutton item_2_button win";
             return files;
         }

@@ -79,12 +79,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot376.Features.WildProgressByBet
         {
             base.Subscribe();
             _eventAggregator.AddListener(_progressController);
-            _gameStateMachine.GetIdle().ParamedEntered += OnIdle;
+            _gameStateMachine.GetIdle().ParamedEntering += OnIdle;
         }
 
         public override void Unsubscribe()
         {
-            _gameStateMachine.GetIdle().ParamedEntered -= OnIdle;
+            _gameStateMachine.GetIdle().ParamedEntering -= OnIdle;
             _eventAggregator.RemoveListener(_progressController);
             base.Unsubscribe();
         }
@@ -129,7 +129,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot376.Features.WildProgressByBet
 
         public void UpdateRequestParams() => _sharedDataStorage.Set(ActiveProgressionTag, Size[_progressBarSize]);
 
-        private void OnIdle(SpinResponse previous, SpinResponse current)
+        private void OnIdle(SpinResponse current, SpinResponse previous)
         {
             if (current != null && current != previous)
             {
