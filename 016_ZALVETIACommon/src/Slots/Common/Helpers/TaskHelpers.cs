@@ -9,6 +9,9 @@ namespace Slots.Common.Helpers
     /// </summary>
     public static class TaskHelpers
     {
+        /// <summary>The task's failure logged once it ends (the extension's form, as 343's hive popup calls it).</summary>
+        public static void TrackError(Task task) => task.TrackError();
+
         /// <summary>
         /// A task that ends with the event's first value (the handler is then taken off again),
         /// or is cancelled with the token.
