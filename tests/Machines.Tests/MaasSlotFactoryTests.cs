@@ -1475,6 +1475,64 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// 376's buy bonus button, its feature on (Slot376BuyBonus): hidden as the free spins' start popup opens and shown again as
+        /// their end popup closes (a paid spin's scatters, 10 down reels 2 to 4, win two, as 424's).
+        /// </summary>
+        [Fact]
+        public async Task Slot376s_buy_bonus_button_hides_while_free_spins_play_and_shows_again_after()
+        {
+            const int slot376 = 376;
+            using var host = CheckedHost();
+            await using var server = await GameServer.StartAsync(0, slot376);
+            var configuration = server.Configuration(slot376);
+            configuration.Reels = new[] { new List<int> { 1 }, new List<int> { 4 }, new List<int> { 10 }, new List<int> { 10 }, new List<int> { 10 } }.ToList();
+            (configuration.ScattersForFreeSpins, configuration.FreeSpinsWon) = (3, 2);
+            ILifetimeScope machineScope = null;
+            var game = await SlotFactoryTests.StartAsync(host, server, slot376, typeof(Slot376Builder), new EventAggregator(), register: builder =>
+            {
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>().As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().SingleInstance();
+                builder.RegisterInstance(new BuyBonusFeature()).As<Slots.Common.FeatureChecker.IFeaturesChecker>();
+                builder.RegisterInstance(new FeatureErrors()).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: Slot376Files(), customConfig: Slot424Config, gameConfig: Slot442GameConfig);
+
+            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
+            ButtonNode Length() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
+                .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node.BfSearch<ButtonNode>("item_0_button"))
+                .FirstOrDefault(button => button != null);
+            var footer = game.FooterComponent.Footer.SlotFooter;
+            host.RunUntil(() => Length() is { Disabled: false }, "the length popup opens");
+            host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => Length().DoClick(), null));
+            host.RunUntil(() => Length() == null && !footer.SpinButton.Disabled, "the length is chosen");
+
+            var scene = machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene;
+            string Button() => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(scene, "buy_bonus_button").StateMachine.GetActiveStates().FirstOrDefault()?.Id;
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var inFreeSpins = new List<string>();
+            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ScattersForFreeSpins = int.MaxValue;
+            machine.GetState<Evtero.Fsm.BaseState>("FreeSpin").Entering += () => inFreeSpins.Add(Button());
+            host.OnGameThread(footer.SpinButton.DoClick);
+            host.RunUntil(() => inFreeSpins.Count == 2 && machine.ActiveStateIs("Idle") && !footer.SpinButton.Disabled && Button() == "show", "the free spins end");
+            Assert.Equal(new[] { "hide", "hide" }, inFreeSpins);
+        }
+
+        /// <summary>The user's features: 376's buy bonus on.</summary>
+        private sealed class BuyBonusFeature : Slots.Common.FeatureChecker.IFeaturesChecker
+        {
+            public event System.Action OnFeaturesStatusUpdated
+            {
+                add { }
+                remove { }
+            }
+
+            public bool IsEnabled(Slots.Common.FeatureChecker.FeatureType feature) => feature == Slots.Common.FeatureChecker.FeatureType.Slot376BuyBonus;
+        }
+
+        /// <summary>
         /// 384's free spins: a paid spin's scatters (10, down reels 2 to 4) win two, whose mode its selection popup asks; the mode
         /// pressed is sent on the route the answer names next (the stand-in's FreeSpinsModeSelection), whose answer begins them in
         /// that mode; they play to their end and idle.
@@ -2415,7 +2473,7 @@ namespace Machines.Tests
         /// cells, its lines' holder, its reels' background, its info button and tooltip) and its engines' frame lines.</summary>
         /// <summary>
         /// 376's scene: 424's, with its progress' bar (`spin_progress`: its lengths' states and three rows of 20 items), its cells' marks,
-        /// sticky wilds and its length popup (names invented).
+        /// sticky wilds, its buy bonus button and its length popup (names invented).
         /// </summary>
         private static Dictionary<string, string> Slot376Files()
         {
@@ -2424,6 +2482,7 @@ namespace Machines.Tests
                 + string.Concat(Enumerable.Range(0, 60).Select(item => $"\ncontrol item_{item / 20}_{item % 20} default win static @spin_progress"))
                 // (its progress' marks on the cells and its sticky wilds over them)
                 + string.Concat(Enumerable.Range(0, 30).Select(cell => $"\ncontrol progress_cell_{cell} show static full default\ncontrol sticky_wild_{cell / 6}_{cell % 6} show anim hide"));
+            files["slot/scene.object"] += "\ncontrol buy_bonus_button show hide";
             files["slot/popups/progress_selection/scene.object"] = "control root show hide\nbutton item_0_button win\nbutton item_1_button win\nbutton item_2_button win";
             return files;
         }

@@ -100,17 +100,21 @@ namespace ZALVETIA.Machines.Shared.Popups.FreeSpins.Controllers.SeparatePopups
     {
         private readonly Autofac.Features.Indexed.IIndex<bool, SeparatePopupsFreeSpinsEndController> _popups;
         private readonly IResponseProvider<SpinResponse> _responseProvider;
+        private readonly Slots.Common.IEventAggregator _eventAggregator;
 
         public SeparatePopupsFreeSpinsEndSelector(Autofac.Features.Indexed.IIndex<bool, SeparatePopupsFreeSpinsEndController> popups,
-            IResponseProvider<SpinResponse> responseProvider)
+            IResponseProvider<SpinResponse> responseProvider, Slots.Common.IEventAggregator eventAggregator)
         {
             _popups = popups;
             _responseProvider = responseProvider;
+            _eventAggregator = eventAggregator;
         }
 
-        public Task ShowPopupAsync(CancellationToken token)
+        /// <summary>The end popup shown; the slot told once it has closed.</summary>
+        public async Task ShowPopupAsync(CancellationToken token)
         {
-            return _popups[_responseProvider.Current.FreeSpinsAmount > 0].ShowPopupAsync(token);
+            await _popups[_responseProvider.Current.FreeSpinsAmount > 0].ShowPopupAsync(token);
+            _eventAggregator.SendMessage<Events.EndFreeSpinsPopupEvents.Closed>();
         }
     }
 }
