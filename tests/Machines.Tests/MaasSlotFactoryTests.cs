@@ -1319,30 +1319,8 @@ namespace Machines.Tests
             await using var server = await GameServer.StartAsync(0, slot376);
             var configuration = server.Configuration(slot376);
             configuration.ScattersForFreeSpins = int.MaxValue;
-            ILifetimeScope machineScope = null;
-            var errors = new FeatureErrors();
-            var game = await SlotFactoryTests.StartAsync(host, server, slot376, builderType, new EventAggregator(), register: builder =>
-            {
-                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
-                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
-                builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
-                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
-                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
-                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
-                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
-                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
-            }, files: Slot376Files(), customConfig: Slot424Config, gameConfig: Slot442GameConfig);
-
-            // The length popup over the game; its second length pressed once its buttons are on.
-            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
-            ButtonNode Length() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
-                .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node.BfSearch<ButtonNode>("item_1_button"))
-                .FirstOrDefault(button => button != null);
-            host.RunUntil(() => Length() is { Disabled: false }, "the length popup opens");
-            host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => Length().DoClick(), null));
-            var sharedData = machineScope.Resolve<ZALVETIA.Machines.Shared.SharedServices.ISlotSharedDataStorage>();
-            host.RunUntil(() => sharedData.Get("ActiveProgression", 0) == 15, "the length is chosen");
-            host.RunUntil(() => Length() == null && !game.FooterComponent.Footer.SlotFooter.SpinButton.Disabled, "the popup closes and the spin is let go");
+            var (game, machineScope, errors) = await StartSlot376Async(host, server, slot376, builderType, new AppServices(), "item_1_button");
+            Assert.Equal(15, machineScope.Resolve<ZALVETIA.Machines.Shared.SharedServices.ISlotSharedDataStorage>().Get("ActiveProgression", 0));
 
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var start = game.ResponseWrapper.REStartGameResponse;
@@ -1451,13 +1429,9 @@ namespace Machines.Tests
             ButtonNode Length() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
                 .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node.BfSearch<ButtonNode>("item_0_button"))
                 .FirstOrDefault(button => button != null);
+            var (game, machineScope, errors) = await StartSlot376Async(host, server, slot376, typeof(Slot376Builder), new AppServices(), "item_0_button");
             var footer = game.FooterComponent.Footer.SlotFooter;
-            host.RunUntil(() => Length() is { Disabled: false }, "the length popup opens");
-            host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => Length().DoClick(), null));
-            host.RunUntil(() => Length() == null && !footer.SpinButton.Disabled, "the length is chosen");
-
-            var scene = machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene;
-            string State(string id) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(scene, id).StateMachine.GetActiveStates().FirstOrDefault()?.Id;
+            var State = Slot376States(machineScope);
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             for (var spins = 1; spins <= 10; spins++)
             {
@@ -1475,6 +1449,35 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// 376's progress is kept by bet: two spins at the first bet, the bet raised shows its own (none), lowered again the first
+        /// bet's two steps, drawn as they stand (static).
+        /// </summary>
+        [Fact]
+        public async Task Slot376s_wild_progress_is_kept_by_bet_and_shown_again_as_the_bet_comes_back()
+        {
+            const int slot376 = 376;
+            using var host = CheckedHost();
+            await using var server = await GameServer.StartAsync(0, slot376);
+            server.Configuration(slot376).ScattersForFreeSpins = int.MaxValue;
+            var (game, machineScope, _) = await StartSlot376Async(host, server, slot376, typeof(Slot376Builder), new AppServices(), "item_0_button");
+            var footer = game.FooterComponent.Footer.SlotFooter;
+            var State = Slot376States(machineScope);
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            for (var spins = 1; spins <= 2; spins++)
+            {
+                var before = machine.GetStop().CurrentResponse;
+                host.OnGameThread(footer.SpinButton.DoClick);
+                host.RunUntil(() => machine.ActiveStateIs("Idle") && machine.GetStop().CurrentResponse != before && !footer.SpinButton.Disabled
+                    && State($"item_0_{spins - 1}") == "win", "spin " + spins);
+            }
+            host.OnGameThread(footer.IncreaseButton.DoClick);
+            host.RunUntil(() => State("item_0_0") == "default" && State("item_0_1") == "default" && State("progress_cell_0") == "default", "the raised bet's progress shows");
+            host.OnGameThread(footer.DecreaseButton.DoClick);
+            host.RunUntil(() => State("item_0_0") == "static" && State("item_0_1") == "static" && State("progress_cell_1") == "static", "the first bet's progress shows again");
+            Assert.Equal("default", State("item_0_2"));
+        }
+
+        /// <summary>
         /// 376's buy bonus button, its feature on (Slot376BuyBonus): hidden as the free spins' start popup opens and shown again as
         /// their end popup closes (a paid spin's scatters, 10 down reels 2 to 4, win two, as 424's).
         /// </summary>
@@ -1487,36 +1490,15 @@ namespace Machines.Tests
             var configuration = server.Configuration(slot376);
             configuration.Reels = new[] { new List<int> { 1 }, new List<int> { 4 }, new List<int> { 10 }, new List<int> { 10 }, new List<int> { 10 } }.ToList();
             (configuration.ScattersForFreeSpins, configuration.FreeSpinsWon) = (3, 2);
-            ILifetimeScope machineScope = null;
-            var game = await SlotFactoryTests.StartAsync(host, server, slot376, typeof(Slot376Builder), new EventAggregator(), register: builder =>
-            {
-                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
-                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
-                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
-                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>().As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().SingleInstance();
-                builder.RegisterInstance(new BuyBonusFeature()).As<Slots.Common.FeatureChecker.IFeaturesChecker>();
-                builder.RegisterInstance(new FeatureErrors()).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
-                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
-                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
-            }, files: Slot376Files(), customConfig: Slot424Config, gameConfig: Slot442GameConfig);
-
-            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
-            ButtonNode Length() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
-                .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node.BfSearch<ButtonNode>("item_0_button"))
-                .FirstOrDefault(button => button != null);
+            var (game, machineScope, _) = await StartSlot376Async(host, server, slot376, typeof(Slot376Builder), new BuyBonusFeature(), "item_0_button");
             var footer = game.FooterComponent.Footer.SlotFooter;
-            host.RunUntil(() => Length() is { Disabled: false }, "the length popup opens");
-            host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => Length().DoClick(), null));
-            host.RunUntil(() => Length() == null && !footer.SpinButton.Disabled, "the length is chosen");
-
-            var scene = machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene;
-            string Button() => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(scene, "buy_bonus_button").StateMachine.GetActiveStates().FirstOrDefault()?.Id;
+            var State = Slot376States(machineScope);
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
             var inFreeSpins = new List<string>();
             machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ScattersForFreeSpins = int.MaxValue;
-            machine.GetState<Evtero.Fsm.BaseState>("FreeSpin").Entering += () => inFreeSpins.Add(Button());
+            machine.GetState<Evtero.Fsm.BaseState>("FreeSpin").Entering += () => inFreeSpins.Add(State("buy_bonus_button"));
             host.OnGameThread(footer.SpinButton.DoClick);
-            host.RunUntil(() => inFreeSpins.Count == 2 && machine.ActiveStateIs("Idle") && !footer.SpinButton.Disabled && Button() == "show", "the free spins end");
+            host.RunUntil(() => inFreeSpins.Count == 2 && machine.ActiveStateIs("Idle") && !footer.SpinButton.Disabled && State("buy_bonus_button") == "show", "the free spins end");
             Assert.Equal(new[] { "hide", "hide" }, inFreeSpins);
         }
 
@@ -1533,6 +1515,43 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// 376's (or 425's) machine built by its builder through the factory on 376's files and 424's config, with the user's features
+        /// given; its start's length popup's button pressed once its buttons are on, and the game back to its spins.
+        /// </summary>
+        private static async Task<(GraphicsSlotGame<BaseReelsGame> Game, ILifetimeScope Scope, FeatureErrors Errors)> StartSlot376Async(MiniGameHost host,
+            GameServer server, int slot, System.Type builderType, Slots.Common.FeatureChecker.IFeaturesChecker features, string lengthButton)
+        {
+            ILifetimeScope machineScope = null;
+            var errors = new FeatureErrors();
+            var game = await SlotFactoryTests.StartAsync(host, server, slot, builderType, new EventAggregator(), register: builder =>
+            {
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
+                builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>().As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().SingleInstance();
+                builder.RegisterInstance(features).As<Slots.Common.FeatureChecker.IFeaturesChecker>();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: Slot376Files(), customConfig: Slot424Config, gameConfig: Slot442GameConfig);
+
+            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
+            ButtonNode Length() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
+                .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node.BfSearch<ButtonNode>(lengthButton))
+                .FirstOrDefault(button => button != null);
+            host.RunUntil(() => Length() is { Disabled: false }, "the length popup opens");
+            host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => Length().DoClick(), null));
+            host.RunUntil(() => Length() == null && !game.FooterComponent.Footer.SlotFooter.SpinButton.Disabled, "the length is chosen and the spins let go");
+            return (game, machineScope, errors);
+        }
+
+        /// <summary>The state of a node of 376's slot scene, by its id.</summary>
+        private static System.Func<string, string> Slot376States(ILifetimeScope machineScope)
+        {
+            var scene = machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene;
+            return id => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(scene, id).StateMachine.GetActiveStates().FirstOrDefault()?.Id;
+        }
+
         /// 384's free spins: a paid spin's scatters (10, down reels 2 to 4) win two, whose mode its selection popup asks; the mode
         /// pressed is sent on the route the answer names next (the stand-in's FreeSpinsModeSelection), whose answer begins them in
         /// that mode; they play to their end and idle.
