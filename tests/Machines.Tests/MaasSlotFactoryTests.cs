@@ -1367,7 +1367,7 @@ namespace Machines.Tests
                 builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
         /// 376's wild progress by bet: the shortest length (10) chosen, each paid spin moves its bet's progress one step (the
         /// stand-in's ProgressByBet), shown on the bar and the cells; the tenth fills it: its wilds stick over the cells its answer
-        /// replaces, and the bar and the cells start again.
+        /// replaces, the buy bonus button hidden (its feature on), and the bar and the cells start again.
         /// </summary>
         [Fact]
         public async Task Slot376s_wild_progress_moves_as_spins_go_and_sticks_its_wilds_once_full()
@@ -1430,6 +1430,7 @@ namespace Machines.Tests
                 .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node.BfSearch<ButtonNode>("item_0_button"))
                 .FirstOrDefault(button => button != null);
             var (game, machineScope, errors) = await StartSlot376Async(host, server, slot376, typeof(Slot376Builder), new AppServices(), "item_0_button");
+            var (game, machineScope, errors) = await StartSlot376Async(host, server, slot376, typeof(Slot376Builder), new BuyBonusFeature(), "item_0_button");
             var footer = game.FooterComponent.Footer.SlotFooter;
             var State = Slot376States(machineScope);
             var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
@@ -1440,6 +1441,8 @@ namespace Machines.Tests
                 host.RunUntil(() => machine.ActiveStateIs("Idle") && machine.GetStop().CurrentResponse != before && !footer.SpinButton.Disabled
                     && (spins < 10 ? State($"item_0_{spins - 1}") == "win" && State($"progress_cell_{spins - 1}") == "show" : State("sticky_wild_0_0") == "hide"), "spin " + spins);
                 Assert.Equal("default", State($"item_0_{spins}"));
+                // (the buy bonus button, its feature on, hidden once the bar is full)
+                Assert.Equal(spins < 10 ? "idle" : "hide", State("buy_bonus_button"));
             }
             // The full bar's wilds stuck over the top row's cells and gone; the bar and the cells empty again.
             host.RunUntil(() => Enumerable.Range(0, 10).All(item => State($"item_0_{item}") == "default" && State($"progress_cell_{item}") == "default"), "the progress starts again");
