@@ -1749,8 +1749,8 @@ namespace StandIns
         {
             /// <summary>The paid spins at each bet, the base game's belt's progress (see MachineConfiguration.BeltProgress).</summary>
             public Dictionary<long, int> BeltSpins = new Dictionary<long, int>();
-            /// <summary>The progress made at each bet (see MachineConfiguration.ProgressByBet).</summary>
-            public Dictionary<long, int> ProgressByBet = new Dictionary<long, int>();
+            /// <summary>The progress made at each bet and its bar's length (see MachineConfiguration.ProgressByBet).</summary>
+            public Dictionary<long, (int Value, int Size)> ProgressByBet = new Dictionary<long, (int Value, int Size)>();
             public JObject LastSpin;
             public List<List<int>> LastView;
             public JArray LastLines;

@@ -132,6 +132,8 @@ namespace StandIns
                     // The orbs' kind while its mini game or free spins are in play, the bowls' milestones and their steps (one an orb).
                     ["OrbMode"] = configuration.OrbIcons.Count > 0 ? MiniGameOpen(state) || state.FreeSpinsLeft > 0 ? state.OrbMode : 0 : null,
                     ["Milestones"] = configuration.OrbIcons.Count > 0 ? Milestones(configuration, state, _ => 0)["Milestones"] : configuration.StartProgressions ? new JObject() : null,
+                    // The progress by bet under way (see MachineConfiguration.ProgressByBet).
+                    ["Progressions"] = configuration.ProgressByBet ? new JObject { ["Items"] = new JArray(state.ProgressByBet.Select(bet => ProgressItem(bet.Key, bet.Value))) } : null,
                     ["ProgressState"] = configuration.StartProgressState.Count > 0 ? new JObject { ["Items"] = new JObject(configuration.StartProgressState.Select(
                         progress => new JProperty(progress.Key, new JObject { ["PassedCheckPoints"] = new JArray(progress.Value) }))) } : null,
                     ["MilestonesConfiguration"] = configuration.OrbIcons.Count > 0 ? new JObject(configuration.OrbIcons.Values.Distinct().Select(bowl =>
@@ -153,6 +155,10 @@ namespace StandIns
                 return WriteJson(context.Response, start);
             }
         }
+
+        /// <summary>A bet's progress as the answers tell it.</summary>
+        private static JObject ProgressItem(long bet, (int Value, int Size) progress) =>
+            new JObject { ["BetValue"] = bet, ["Value"] = progress.Value, ["Size"] = progress.Size };
 
         /// <summary>An award zone of the configuration's size at a corner drawn on the field (none where the machine has none).</summary>
         private JObject AwardZone(MachineConfiguration configuration) => configuration.AwardZoneSize > 0 ? new JObject
@@ -647,14 +653,17 @@ namespace StandIns
 
                         // (its wild progress by bet, see MachineConfiguration.ProgressByBet)
                         var length = (int?)request["activeProgression"] ?? 0;
-                        if (configuration.ProgressByBet && !free && !reSpin && length > 0)
+                        if (configuration.ProgressByBet && !free && !reSpin && (length > 0 || state.ProgressByBet.ContainsKey(configuration.Bets[betId])))
                         {
                             var bet = configuration.Bets[betId];
-                            var progress = state.ProgressByBet[bet] = state.ProgressByBet.GetValueOrDefault(bet) + 1;
-                            answer["Progressions"] = new JObject { ["Items"] = new JArray(new JObject { ["BetValue"] = bet, ["Value"] = progress, ["Size"] = length }) };
-                            if (progress >= length)
+                            // (a progress under way keeps its length)
+                            var (made, size) = state.ProgressByBet.GetValueOrDefault(bet, (0, length));
+                            var progress = made + 1;
+                            state.ProgressByBet[bet] = (progress, made > 0 ? size : length);
+                            answer["Progressions"] = new JObject { ["Items"] = new JArray(ProgressItem(bet, state.ProgressByBet[bet])) };
+                            if (progress >= state.ProgressByBet[bet].Size)
                             {
-                                state.ProgressByBet[bet] = 0;
+                                state.ProgressByBet.Remove(bet);
                                 answer["MysteryIconReplacement"] = new JObject { ["Replacements"] = new JObject(configuration.Reels.Select((_, reel) =>
                                     new JProperty($"0,{reel}", new JObject { ["FromIcon"] = spin["viewReels"][0][reel], ["ToIcon"] = configuration.WildIcon }))) };
                             }

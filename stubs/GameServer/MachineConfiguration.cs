@@ -175,7 +175,7 @@ namespace StandIns
         /// A MAAS machine's wild progress by bet (376's): each paid spin asked with a bar's length (activeProgression) moves its
         /// bet's progress one step, told as Progressions: {Items: [{BetValue, Value, Size}]}; the spin that fills it tells the
         /// wilds it sticks on the view's top row, MysteryIconReplacement: {Replacements: {"ROW,REEL": {FromIcon, ToIcon}}}, and
-        /// the bet's progress starts again.
+        /// the bet's progress starts again. A progress under way keeps its length, and the start tells the bets' progress so.
         /// </summary>
         public bool ProgressByBet;
 

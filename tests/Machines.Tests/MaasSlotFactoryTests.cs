@@ -1481,6 +1481,35 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// 376's progress under way at the start (two spins at the first bet, asked with the length 15 before it): its start tells it,
+        /// so no length popup shows; the bar shows its length and its two steps, its button off, and the next spin moves it on.
+        /// </summary>
+        [Fact]
+        public async Task Slot376s_progress_under_way_at_the_start_is_shown_without_the_length_popup()
+        {
+            const int slot376 = 376;
+            using var host = CheckedHost();
+            await using var server = await GameServer.StartAsync(0, slot376);
+            var configuration = server.Configuration(slot376);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            using var http = new HttpClient();
+            foreach (var guid in new[] { "first", "second" })
+            {
+                var body = $"{{\"betToken\": \"{configuration.Bets[0]}\", \"requestGUID\": \"{guid}\", \"activeProgression\": 15}}";
+                (await http.PostAsync($"{server.Url}/{slot376}/spin", new StringContent(body))).EnsureSuccessStatusCode();
+            }
+            var (game, machineScope, errors) = await StartSlot376Async(host, server, slot376, typeof(Slot376Builder), new AppServices(), null);
+            var State = Slot376States(machineScope);
+            host.RunUntil(() => State("item_0_1") == "static" && State("spin_progress") == "show_15" && State("spin_progress_button") == "disabled", "the progress shows");
+            Assert.Equal("default", State("item_0_2"));
+
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => machine.ActiveStateIs("Idle") && State("item_0_2") == "win", "the next spin moves it on");
+            Assert.Empty(errors.Errors);
+        }
+
+        /// <summary>
         /// 376's buy bonus button, its feature on (Slot376BuyBonus): hidden as the free spins' start popup opens and shown again as
         /// their end popup closes (a paid spin's scatters, 10 down reels 2 to 4, win two, as 424's).
         /// </summary>
@@ -1519,7 +1548,7 @@ namespace Machines.Tests
 
         /// <summary>
         /// 376's (or 425's) machine built by its builder through the factory on 376's files and 424's config, with the user's features
-        /// given; its start's length popup's button pressed once its buttons are on, and the game back to its spins.
+        /// given; its start's length popup's button pressed once its buttons are on (where one is given), and the game back to its spins.
         /// </summary>
         private static async Task<(GraphicsSlotGame<BaseReelsGame> Game, ILifetimeScope Scope, FeatureErrors Errors)> StartSlot376Async(MiniGameHost host,
             GameServer server, int slot, System.Type builderType, Slots.Common.FeatureChecker.IFeaturesChecker features, string lengthButton)
@@ -1542,8 +1571,11 @@ namespace Machines.Tests
             ButtonNode Length() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
                 .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node.BfSearch<ButtonNode>(lengthButton))
                 .FirstOrDefault(button => button != null);
-            host.RunUntil(() => Length() is { Disabled: false }, "the length popup opens");
-            host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => Length().DoClick(), null));
+            if (lengthButton != null)
+            {
+                host.RunUntil(() => Length() is { Disabled: false }, "the length popup opens");
+                host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => Length().DoClick(), null));
+            }
             host.RunUntil(() => Length() == null && !game.FooterComponent.Footer.SlotFooter.SpinButton.Disabled, "the length is chosen and the spins let go");
             return (game, machineScope, errors);
         }
@@ -2504,7 +2536,7 @@ namespace Machines.Tests
                 + string.Concat(Enumerable.Range(0, 60).Select(item => $"\ncontrol item_{item / 20}_{item % 20} default win static @spin_progress"))
                 // (its progress' marks on the cells and its sticky wilds over them)
                 + string.Concat(Enumerable.Range(0, 30).Select(cell => $"\ncontrol progress_cell_{cell} show static full default\ncontrol sticky_wild_{cell / 6}_{cell % 6} show anim hide"));
-            files["slot/scene.object"] += "\ncontrol buy_bonus_button show hide";
+            files["slot/scene.object"] += "\ncontrol buy_bonus_button show hide\ncontrol spin_progress_button disabled";
             files["slot/popups/progress_selection/scene.object"] = "control root show hide\nbutton item_0_button win\nbutton item_1_button win\nbutton item_2_button win";
             return files;
         }

@@ -16,13 +16,14 @@ using ZALVETIA.Machines.Slot.Slot.Slot424.Api.Dto.StartGame;
 namespace ZALVETIA.Machines.Slot.Slot.Slot376.Api
 {
     /// <summary>
-    /// Slot376's server calls: 424's, but a spin asks with the progress bar's length the player chose (the shared
-    /// data's "ActiveProgression", as its progress sets it; the field's name invented) and reads 376's answer.
+    /// Slot376's server calls: 424's, but the start and a spin read 376's answers, and a spin asks with the progress bar's
+    /// length the player chose (the shared data's "ActiveProgression", as its progress sets it; the field's name invented).
     /// </summary>
     public class Slot376MaasApi : ApiBaseWithSessionCheck, ISlot424MaasApi
     {
         private readonly Slot424MaasApi _api;
         private readonly ISlotSharedDataStorage _sharedDataStorage;
+        private readonly RpcAddress _startGame;
         private readonly RpcAddress _spin;
 
         public Slot376MaasApi(IRequestConveyorWithSessionCheck requestConveyor, ICurrentSlotIdStorage slotIdStorage, ISlotSharedDataStorage sharedDataStorage)
@@ -30,10 +31,15 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot376.Api
         {
             _api = new Slot424MaasApi(requestConveyor, slotIdStorage, sharedDataStorage);
             _sharedDataStorage = sharedDataStorage;
+            _startGame = CreateAddressPost($"{slotIdStorage.CurrentSlotId}/startGame");
             _spin = CreateAddressPost($"{slotIdStorage.CurrentSlotId}/spin");
         }
 
-        public Task<Slot424MaasStartGameResponse> StartGameAsync() => _api.StartGameAsync();
+        public async Task<Slot424MaasStartGameResponse> StartGameAsync()
+        {
+            return await RequestConveyor.MakeRequestAsync<Slot376MaasStartGameResponse>(_startGame, () => new object(),
+                null, "application/x-www-form-urlencoded");
+        }
 
         public async Task<Slot424MaasSpinResponse> SpinAsync(string betToken, string requestGuid)
         {

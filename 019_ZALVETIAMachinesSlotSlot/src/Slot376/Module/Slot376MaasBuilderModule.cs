@@ -22,6 +22,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot376.Features.WildProgressByBet;
 using ZALVETIA.Machines.Slot.Slot.Slot376.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot376.Providers;
 using ZALVETIA.Machines.Slot.Slot.Slot376.Providers.Spin;
+using ZALVETIA.Machines.Slot.Slot.Slot376.Providers.StartGame;
 using ZALVETIA.Machines.Slot.Slot.Slot384.Conditions;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Api;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Configs;
@@ -35,8 +36,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot376.Module
     /// Slot376's game module (written from its builder and its own modules and features): no file holds this machine's
     /// config, params, state machine or workers, so the module is 424's (as 311's, 384's and 401's are), with 376's
     /// fake reels (their free spins' condition on answered spins only, 384's registrar, as 311's), its answers (424's
-    /// API and converters, a spin sent with the progress bar's length and read with the progress it made and its sticky
-    /// wilds' replacements), its wild progress by bet (its start step the length's popup), its cash icons and the
+    /// API and converters, the start read with the bets' progress under way, a spin sent with the progress bar's length
+    /// and read with the progress it made and its sticky wilds' replacements), its wild progress by bet (its start step the length's popup), its cash icons and the
     /// components its builder adds beside 424's.
     /// </summary>
     public class Slot376MaasBuilderModule : Slot424MaasBuilderModule
@@ -49,6 +50,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot376.Module
 
             builder.RegisterType<Slot376MaasApi>().As<ISlot424MaasApi>().ExternallyOwned();
             builder.RegisterType<Slot376MaasSpinRouteProvider>().InstancePerLifetimeScope();
+            builder.RegisterType<Slot376StartGameRouteProvider>().InstancePerLifetimeScope();
             builder.RegisterType<Slot424MaasProviderRegistrar>().InstancePerLifetimeScope();
             builder.RegisterType<Slot376MaasProviderRegistrar>().As<IProviderRegistrar>().InstancePerLifetimeScope();
             builder.RegisterType<Slot376MaasSpinModelProvider>().As<IResponseProvider<Slot376MaasSpinModel>>().InstancePerLifetimeScope();

@@ -131,7 +131,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot376.Features.WildProgressByBet
 
         private void OnIdle(SpinResponse current, SpinResponse previous)
         {
-            if (current != null && current != previous)
+            // (a spin's answer: the start's comes with none before it)
+            if (previous != null && current != previous)
             {
                 UpdateAfterSpinAsync(Token).TrackError();
             }
