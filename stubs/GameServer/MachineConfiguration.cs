@@ -1013,6 +1013,10 @@ namespace StandIns
             // 401, 418, 376 and 425 on 424's, whose start lays a field of 6 rows, its engines' tallest).
             configuration.ScatIconsPayTable = machineId is 409 or 390 or 430 or 424 or 311 or 384 or 401 or 418 or 376 or 425;
             if (machineId is 424 or 311 or 384 or 401 or 418 or 376 or 425)
+            // 409's and 424's starts read the scatters' paytable wrapped, as do the machines on their modules (390 on 409's; 311, 384,
+            // 401 and 418 on 424's, whose start lays a field of 6 rows, its engines' tallest).
+            configuration.ScatIconsPayTable = machineId is 409 or 390 or 424 or 311 or 384 or 401 or 418;
+            if (machineId is 424 or 311 or 384 or 401 or 418)
                 configuration.Rows = 6;
             // The regular engines' 5 rows that 414's start (and 367's and 393's, on its params), 450's and 442's lay.
             if (machineId is 414 or 367 or 393 or 450 or 442)
@@ -1057,6 +1061,10 @@ namespace StandIns
                     configuration.WheelIcons[icon] = (jackpot, sectorMultiplier);
                 configuration.JackpotPrizes = new Dictionary<string, int> { ["Minor"] = 20, ["Major"] = 50, ["Super"] = 100, ["Grand"] = 200 };
             }
+
+            // 376 and 425 (on 424's module, as 311's and 384's): the scatters' paytable wrapped, a field of 6 rows; their wild progress by bet.
+            if (machineId is 376 or 425)
+                (configuration.ScatIconsPayTable, configuration.Rows, configuration.ProgressByBet) = (true, 6, true);
 
             return configuration;
         }

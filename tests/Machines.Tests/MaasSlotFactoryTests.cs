@@ -1307,6 +1307,61 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// 384's free spins: a paid spin's scatters (10, down reels 2 to 4) win two, whose mode its selection popup asks; the mode
+        /// pressed is sent on the route the answer names next (the stand-in's FreeSpinsModeSelection), whose answer begins them in
+        /// that mode; they play to their end and idle.
+        /// </summary>
+        [Fact]
+        public async Task Slot384s_free_spins_play_in_the_mode_chosen_on_their_selection_popup()
+        {
+            const int slot384 = 384;
+            using var host = CheckedHost();
+            await using var server = await GameServer.StartAsync(0, slot384);
+            var configuration = server.Configuration(slot384);
+            configuration.Reels = new[] { new List<int> { 1 }, new List<int> { 4 }, new List<int> { 10 }, new List<int> { 10 }, new List<int> { 10 } }.ToList();
+            (configuration.ScattersForFreeSpins, configuration.FreeSpinsWon, configuration.FreeSpinsModeSelection) = (3, 2, true);
+            ILifetimeScope machineScope = null;
+            var errors = new FeatureErrors();
+            var game = await SlotFactoryTests.StartAsync(host, server, slot384, typeof(Slot384Builder), new EventAggregator(), register: builder =>
+            {
+                // As the program registers them: its game, its feature errors' stream and the plugin screen that shows the machine.
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
+                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: new Dictionary<string, string>(Slot424Files())
+            {
+                ["slot/popups/start_slot/scene.object"] = "control root *start",
+                ["slot/popups/select_freespins/scene.object"] = "control root show hide\ntext freespins_text\nbutton mode_0_button\nbutton mode_1_button\nbutton mode_2_button",
+            }, customConfig: Slot424Config, gameConfig: Slot442GameConfig);
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var modes = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot384.Providers.FreeSpins.ISlot384FreeSpinModeProvider>();
+            var visited = new List<string>();
+            foreach (var state in new[] { "Stop", "Scatter", "FreeSpin", "EndOfFreeSpins", "Idle" })
+            {
+                machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state + (state is "Stop" or "FreeSpin" ? modes.GetCurrentMode().ToString() : ""));
+            }
+            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ScattersForFreeSpins = int.MaxValue;
+
+            // The popup over the game (a node of the newer form held by its bridge to the older scene); its second mode pressed.
+            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
+            ButtonNode Mode() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
+                .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node.BfSearch<ButtonNode>("mode_1_button"))
+                .FirstOrDefault(button => button != null);
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => Mode() != null, "the selection opens");
+            host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => Mode().DoClick(), null));
+            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
+            Assert.Equal(new[] { "Stop0", "Scatter", "FreeSpin2", "Stop0", "FreeSpin0", "Stop0", "EndOfFreeSpins", "Idle" }, visited);
+            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
+            Assert.Empty(errors.Errors);
+        }
+
+        /// <summary>
         /// 376's module is 424's with its own answers and wild progress by bet, 425's builder and module 376's: the start shows the
         /// progress bar's length popup, whose second length (15) is pressed and kept for the spins; a spin then plays as 401's.
         /// </summary>
@@ -1585,60 +1640,6 @@ namespace Machines.Tests
         {
             var scene = machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene;
             return id => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ControlNode>(scene, id).StateMachine.GetActiveStates().FirstOrDefault()?.Id;
-        }
-
-        /// 384's free spins: a paid spin's scatters (10, down reels 2 to 4) win two, whose mode its selection popup asks; the mode
-        /// pressed is sent on the route the answer names next (the stand-in's FreeSpinsModeSelection), whose answer begins them in
-        /// that mode; they play to their end and idle.
-        /// </summary>
-        [Fact]
-        public async Task Slot384s_free_spins_play_in_the_mode_chosen_on_their_selection_popup()
-        {
-            const int slot384 = 384;
-            using var host = CheckedHost();
-            await using var server = await GameServer.StartAsync(0, slot384);
-            var configuration = server.Configuration(slot384);
-            configuration.Reels = new[] { new List<int> { 1 }, new List<int> { 4 }, new List<int> { 10 }, new List<int> { 10 }, new List<int> { 10 } }.ToList();
-            (configuration.ScattersForFreeSpins, configuration.FreeSpinsWon, configuration.FreeSpinsModeSelection) = (3, 2, true);
-            ILifetimeScope machineScope = null;
-            var errors = new FeatureErrors();
-            var game = await SlotFactoryTests.StartAsync(host, server, slot384, typeof(Slot384Builder), new EventAggregator(), register: builder =>
-            {
-                // As the program registers them: its game, its feature errors' stream and the plugin screen that shows the machine.
-                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
-                builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
-                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
-                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
-                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
-                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
-                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
-                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
-            }, files: new Dictionary<string, string>(Slot424Files())
-            {
-                ["slot/popups/start_slot/scene.object"] = "control root *start",
-                ["slot/popups/select_freespins/scene.object"] = "control root show hide\ntext freespins_text\nbutton mode_0_button\nbutton mode_1_button\nbutton mode_2_button",
-            }, customConfig: Slot424Config, gameConfig: Slot442GameConfig);
-            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
-            var modes = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot384.Providers.FreeSpins.ISlot384FreeSpinModeProvider>();
-            var visited = new List<string>();
-            foreach (var state in new[] { "Stop", "Scatter", "FreeSpin", "EndOfFreeSpins", "Idle" })
-            {
-                machine.GetState<Evtero.Fsm.BaseState>(state).Entering += () => visited.Add(state + (state is "Stop" or "FreeSpin" ? modes.GetCurrentMode().ToString() : ""));
-            }
-            machine.GetState<Evtero.Fsm.BaseState>("Stop").Entering += () => configuration.ScattersForFreeSpins = int.MaxValue;
-
-            // The popup over the game (a node of the newer form held by its bridge to the older scene); its second mode pressed.
-            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
-            ButtonNode Mode() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
-                .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node.BfSearch<ButtonNode>("mode_1_button"))
-                .FirstOrDefault(button => button != null);
-            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-            host.RunUntil(() => Mode() != null, "the selection opens");
-            host.OnGameThread(() => System.Threading.SynchronizationContext.Current.Post(_ => Mode().DoClick(), null));
-            host.RunUntil(() => visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the free spins end in idle");
-            Assert.Equal(new[] { "Stop0", "Scatter", "FreeSpin2", "Stop0", "FreeSpin0", "Stop0", "EndOfFreeSpins", "Idle" }, visited);
-            Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
-            Assert.Empty(errors.Errors);
         }
 
         [Fact]
