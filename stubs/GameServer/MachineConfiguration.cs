@@ -1010,12 +1010,8 @@ namespace StandIns
             }
 
             // 409's and 424's starts read the scatters' paytable wrapped, as do the machines on their modules (390 and 430 on 409's; 311, 384,
-            // 401, 418, 376 and 425 on 424's, whose start lays a field of 6 rows, its engines' tallest).
-            configuration.ScatIconsPayTable = machineId is 409 or 390 or 430 or 424 or 311 or 384 or 401 or 418 or 376 or 425;
-            if (machineId is 424 or 311 or 384 or 401 or 418 or 376 or 425)
-            // 409's and 424's starts read the scatters' paytable wrapped, as do the machines on their modules (390 on 409's; 311, 384,
             // 401 and 418 on 424's, whose start lays a field of 6 rows, its engines' tallest).
-            configuration.ScatIconsPayTable = machineId is 409 or 390 or 424 or 311 or 384 or 401 or 418;
+            configuration.ScatIconsPayTable = machineId is 409 or 390 or 430 or 424 or 311 or 384 or 401 or 418;
             if (machineId is 424 or 311 or 384 or 401 or 418)
                 configuration.Rows = 6;
             // The regular engines' 5 rows that 414's start (and 367's and 393's, on its params), 450's and 442's lay.
@@ -1023,8 +1019,6 @@ namespace StandIns
                 configuration.Rows = 5;
             configuration.StartProgressions = machineId == 442;
             if (machineId is 409 or 430)
-            configuration.ProgressByBet = machineId is 376 or 425;
-            if (machineId == 409)
             {
                 // 409's re-spins, and 430's (their trigger, ReSpinsForIcons, left off): its green scatter (13, worth twice the bet, invented) gives
                 // them and sticks, as its brown (18) and black (19) chests do, on strips of blanks (0) with one of each (invented).

@@ -1307,6 +1307,74 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// 311's puzzle progressive (its answers' milestone "Puzzle", whose one puzzle of 3 pieces its start tells, the stand-in's
+        /// MilestoneSteps): a paid spin telling 2 pieces opens its popup with the update (2/3), shown and marked so; one telling 3
+        /// completes its last puzzle and opens the bonus popup (3/3), which plays its win and clears the progressive; each to idle.
+        /// </summary>
+        [Fact]
+        public async Task Slot311_spins_moving_its_puzzle_progressive_open_its_popup_and_its_bonus_popup_as_the_last_puzzle_completes()
+        {
+            const int slot311 = 311;
+            using var host = CheckedHost();
+            await using var server = await GameServer.StartAsync(0, slot311);
+            var configuration = server.Configuration(slot311);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            // Its reels win nothing: each spin plays the regular spin's way to idle.
+            configuration.Reels = new[] { new List<int> { 1 }, new List<int> { 4 }, new List<int> { 1 }, new List<int> { 4 }, new List<int> { 1 } }.ToList();
+            configuration.MilestoneSteps = new Dictionary<string, List<int>> { ["Puzzle"] = new List<int> { 3 } };
+            configuration.SpinMilestones = new Dictionary<string, int> { ["Puzzle"] = 2 };
+            ILifetimeScope machineScope = null;
+            var errors = new FeatureErrors();
+            var game = await SlotFactoryTests.StartAsync(host, server, slot311, typeof(Slot311Builder), new EventAggregator(), register: builder =>
+            {
+                // As the program registers them: its game, its feature errors' stream and the plugin screen that shows the machine.
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
+                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: new Dictionary<string, string>(Slot424Files())
+            {
+                ["slot/popups/start_slot/scene.object"] = "control root *start",
+                ["slot/popups/puzzle/scene.object"] = "control root\ncontrol puzzle puzzle_0 win\ncontrol piece_0 show\ncontrol piece_1 show\ncontrol piece_2 show\ntext progress_text",
+            }, customConfig: Slot424Config, gameConfig: Slot442GameConfig);
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var progressive = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot311.Progressive.Slot311ProgressiveProvider>();
+
+            // The popup over the game (held by its bridge to the older scene): the texts it showed, its puzzle's states.
+            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
+            Evtero.Scene.V3.ContainerNode Popup() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
+                .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node as Evtero.Scene.V3.ContainerNode)
+                .FirstOrDefault(popup => popup?.BfSearch<BitmapTextNode>("progress_text") != null);
+            // Each spin played until its popup has closed at idle (the machine idles as its way there begins).
+            var shown = new List<string>();
+            void Spin(System.Func<bool> done)
+            {
+                shown.Clear();
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                host.RunUntil(() =>
+                {
+                    var popup = Popup();
+                    var text = popup?.BfSearch<BitmapTextNode>("progress_text").TextRenderer.Text;
+                    var won = popup != null && Evtero.Ext.CommonNodeExtensions.GetCurrentStateId(popup.BfSearch<ControlNode>("puzzle")) == "win" ? " win" : "";
+                    if (popup != null && (shown.Count == 0 || shown[^1] != text + won))
+                        shown.Add(text + won);
+                    return popup == null && done() && machine.ActiveStateIs("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle);
+                }, "the spin's popup closes at idle");
+            }
+
+            Spin(() => progressive.Previous.currentProgress == 2);
+            Assert.Equal(new[] { "2/3" }, shown);
+            configuration.SpinMilestones["Puzzle"] = 3;
+            Spin(() => progressive.Current.currentProgress == 0);
+            Assert.Equal("3/3 win", shown.Last());
+            Assert.Empty(errors.Errors);
+        }
+
+        /// <summary>
         /// 384's free spins: a paid spin's scatters (10, down reels 2 to 4) win two, whose mode its selection popup asks; the mode
         /// pressed is sent on the route the answer names next (the stand-in's FreeSpinsModeSelection), whose answer begins them in
         /// that mode; they play to their end and idle.
@@ -1396,30 +1464,6 @@ namespace Machines.Tests
         }
 
         /// <summary>
-        /// 311's puzzle progressive (its answers' milestone "Puzzle", whose one puzzle of 3 pieces its start tells, the stand-in's
-        /// MilestoneSteps): a paid spin telling 2 pieces opens its popup with the update (2/3), shown and marked so; one telling 3
-        /// completes its last puzzle and opens the bonus popup (3/3), which plays its win and clears the progressive; each to idle.
-        /// </summary>
-        [Fact]
-        public async Task Slot311_spins_moving_its_puzzle_progressive_open_its_popup_and_its_bonus_popup_as_the_last_puzzle_completes()
-        {
-            const int slot311 = 311;
-            using var host = CheckedHost();
-            await using var server = await GameServer.StartAsync(0, slot311);
-            var configuration = server.Configuration(slot311);
-            configuration.ScattersForFreeSpins = int.MaxValue;
-            // Its reels win nothing: each spin plays the regular spin's way to idle.
-            configuration.Reels = new[] { new List<int> { 1 }, new List<int> { 4 }, new List<int> { 1 }, new List<int> { 4 }, new List<int> { 1 } }.ToList();
-            configuration.MilestoneSteps = new Dictionary<string, List<int>> { ["Puzzle"] = new List<int> { 3 } };
-            configuration.SpinMilestones = new Dictionary<string, int> { ["Puzzle"] = 2 };
-            ILifetimeScope machineScope = null;
-            var errors = new FeatureErrors();
-            var game = await SlotFactoryTests.StartAsync(host, server, slot311, typeof(Slot311Builder), new EventAggregator(), register: builder =>
-            {
-                // As the program registers them: its game, its feature errors' stream and the plugin screen that shows the machine.
-                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
-                builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
-                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
         /// 376's wild progress by bet: the shortest length (10) chosen, each paid spin moves its bet's progress one step (the
         /// stand-in's ProgressByBet), shown on the bar and the cells; the tenth fills it: its wilds stick over the cells its answer
         /// replaces, the buy bonus button hidden (its feature on), and the bar and the cells start again.
@@ -1431,60 +1475,6 @@ namespace Machines.Tests
             using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot376);
             server.Configuration(slot376).ScattersForFreeSpins = int.MaxValue;
-            ILifetimeScope machineScope = null;
-            var errors = new FeatureErrors();
-            var game = await SlotFactoryTests.StartAsync(host, server, slot376, typeof(Slot376Builder), new EventAggregator(), register: builder =>
-            {
-                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
-                builder.RegisterInstance(new PluginScreen(new ComponentManager(host.Game), host.Game));
-                builder.RegisterInstance(errors).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
-                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
-                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
-                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
-                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
-                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
-            }, files: new Dictionary<string, string>(Slot424Files())
-            {
-                ["slot/popups/start_slot/scene.object"] = "control root *start",
-                ["slot/popups/puzzle/scene.object"] = "control root\ncontrol puzzle puzzle_0 win\ncontrol piece_0 show\ncontrol piece_1 show\ncontrol piece_2 show\ntext progress_text",
-            }, customConfig: Slot424Config, gameConfig: Slot442GameConfig);
-            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
-            var progressive = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot311.Progressive.Slot311ProgressiveProvider>();
-
-            // The popup over the game (held by its bridge to the older scene): the texts it showed, its puzzle's states.
-            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
-            Evtero.Scene.V3.ContainerNode Popup() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
-                .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node as Evtero.Scene.V3.ContainerNode)
-                .FirstOrDefault(popup => popup?.BfSearch<BitmapTextNode>("progress_text") != null);
-            // Each spin played until its popup has closed at idle (the machine idles as its way there begins).
-            var shown = new List<string>();
-            void Spin(System.Func<bool> done)
-            {
-                shown.Clear();
-                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
-                host.RunUntil(() =>
-                {
-                    var popup = Popup();
-                    var text = popup?.BfSearch<BitmapTextNode>("progress_text").TextRenderer.Text;
-                    var won = popup != null && Evtero.Ext.CommonNodeExtensions.GetCurrentStateId(popup.BfSearch<ControlNode>("puzzle")) == "win" ? " win" : "";
-                    if (popup != null && (shown.Count == 0 || shown[^1] != text + won))
-                        shown.Add(text + won);
-                    return popup == null && done() && machine.ActiveStateIs("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle);
-                }, "the spin's popup closes at idle");
-            }
-
-            Spin(() => progressive.Previous.currentProgress == 2);
-            Assert.Equal(new[] { "2/3" }, shown);
-            configuration.SpinMilestones["Puzzle"] = 3;
-            Spin(() => progressive.Current.currentProgress == 0);
-            Assert.Equal("3/3 win", shown.Last());
-            }, files: Slot376Files(), customConfig: Slot424Config, gameConfig: Slot442GameConfig);
-
-            static IEnumerable<Evtero.Scene.V2.SceneObject> All(Evtero.Scene.V2.SceneObject node) => node.Children.SelectMany(All).Prepend(node);
-            ButtonNode Length() => host.Game.Children.OfType<Evtero.Scene.V2.SceneObject>().SelectMany(All)
-                .OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>().Select(popup => popup.Node.BfSearch<ButtonNode>("item_0_button"))
-                .FirstOrDefault(button => button != null);
-            var (game, machineScope, errors) = await StartSlot376Async(host, server, slot376, typeof(Slot376Builder), new AppServices(), "item_0_button");
             var (game, machineScope, errors) = await StartSlot376Async(host, server, slot376, typeof(Slot376Builder), new BuyBonusFeature(), "item_0_button");
             var footer = game.FooterComponent.Footer.SlotFooter;
             var State = Slot376States(machineScope);

@@ -26,8 +26,6 @@ namespace Slots.Common.FeatureChecker
         FastSpin,
         Slot426,
         Slot424FastSpin,
-        Slot376BuyBonus,
-        BonusBuy2133,
         WminRacingImi1281,
         MegaWaysProgressImi1291,
         Slot411FastSpin,
@@ -35,6 +33,5 @@ namespace Slots.Common.FeatureChecker
         ShowBetButtonImi1282,
         Slot376BuyBonus,
         BonusBuy2133
-        Slot390PaytableShortcutFeature
     }
 }
