@@ -73,14 +73,15 @@ namespace ZALVETIA.Machines.Minigame
 
             if (_thirdRoundTransition)
             {
+                // Cleared so that later round loads do not send the transition again (before it is sent: a round loaded at once
+                // raises this again from within ProceedMessage).
+                _thirdRoundTransition = false;
                 MiniGameEngine.ProceedMessage(
                     new NextRoundMessage(MiniGameEngine.CurrentRoundIndex + 1, new RoundMessage(MessageResult.Success)
                     {
                         TotalWin = _totalWin,
                     }), false
                     );
-                // Cleared so that later round loads do not send the transition again.
-                _thirdRoundTransition = false;
             }
         }
 
