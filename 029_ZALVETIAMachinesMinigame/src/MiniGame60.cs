@@ -110,10 +110,10 @@ namespace ZALVETIA.Machines.Minigame
                             {
                                 Result = MessageResult.RoundRedirect
                             };
-                            yield return new NextRoundMessage(MiniGameEngine.CurrentRoundIndex + 1, new RoundMessage(MessageResult.Success));
-                            // Because this is an iterator, the flag is only set when the caller
-                            // asks for the item after the NextRoundMessage.
+                            // Set before the NextRoundMessage is handed on: the round it opens may load before the
+                            // caller asks for the next item.
                             _thirdRoundTransition = true;
+                            yield return new NextRoundMessage(MiniGameEngine.CurrentRoundIndex + 1, new RoundMessage(MessageResult.Success));
                             yield break;
                         }
                     }
