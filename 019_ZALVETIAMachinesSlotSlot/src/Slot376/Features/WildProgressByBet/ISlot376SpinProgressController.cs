@@ -7,20 +7,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot376.Features.WildProgressByBet
     /// <summary>Slot376's wild progress by bet, as its progress component drives it.</summary>
     public interface ISlot376SpinProgressController : ISlot261SpinProgressController
     {
-        void SetEnabled(bool isEnabled);
-
         Task SetBetStateAsync(double betValue, CancellationToken token);
 
         Task UpdateStateAsync(CancellationToken token, bool isFs);
 
         void UpdateModel();
 
-        void UpdateProgress();
-
         Task TriggerWildsAsync(CancellationToken token);
 
         Task ResetProgressAsync(CancellationToken cancellationToken);
-
-        void HideProgress();
     }
 }
