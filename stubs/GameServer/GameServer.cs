@@ -515,7 +515,11 @@ namespace StandIns
             return Result(configuration, state, view, winLines, win, paid, false, false, (int)bet["id"], (long)bet["value"], linesCount, 1, free);
         }
 
-        /// <summary>The lines' wins from the left by the pay table (the scatter pays nothing on a line).</summary>
+        /// <summary>
+        /// The lines' wins from the left by the pay table (the scatter pays nothing on a line). A won line is told by its
+        /// number from 1 (lineId), 0 being a scatter's or bonus's, on every answer, older and MAAS, as the machines' readers
+        /// take it (the line model's line is lineId - 1; the MAAS payload's "lineIndex:win" keys the same number).
+        /// </summary>
         private static JArray LineWins(MachineConfiguration configuration, List<List<int>> view, int linesCount, long lineBet, out long win)
         {
             var reels = configuration.Reels.Count;
