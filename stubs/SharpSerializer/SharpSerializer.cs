@@ -1,7 +1,8 @@
 // Stands in for the SharpSerializer library's serializer: writes an object graph with the type names of its
 // objects and reads it back as the same types. Binary mode writes BSON, text mode JSON; both through Newtonsoft.Json.
 // Every public property that has a setter travels, whatever its JSON attributes say, and so do public fields;
-// properties without a setter are left out.
+// properties without a setter are left out. An object met a second time is written as a reference to the first
+// and read back as that same object, so graphs with cycles (a selector chain's StartFrom and Next) travel too.
 using System.IO;
 using System.Reflection;
 using Newtonsoft.Json;
@@ -17,6 +18,7 @@ namespace Polenter.Serialization
         {
             TypeNameHandling = TypeNameHandling.All,
             TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple,
+            PreserveReferencesHandling = PreserveReferencesHandling.Objects,
             ContractResolver = new AllPropertiesResolver(),
         });
 
