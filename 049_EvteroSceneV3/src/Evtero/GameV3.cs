@@ -14,6 +14,8 @@ namespace Evtero
 			// them again.
 			PackageTypeReaderManager.DefaultManager.AddReader(new PackageSceneV3Reader());
 			PackageTypeReaderManager.DefaultManager.AddReader(new PackageSceneV3ContainerReader());
+			// A scene's resource itself, which the communicator's injections build.
+			PackageTypeReaderManager.DefaultManager.AddReader(new PackageTypeReader<Evtero.Resource.Scene.V3.SceneV3Resource>());
 			// 3D scenes come as POD files, read by the stream readers.
 			ContentTypeReaderManager.DefaultManager.AddReader(new Container3DReader());
 		}

@@ -111,8 +111,9 @@ namespace Communicator.Listener
         }
 
         /// <summary>
-        /// Loads the scene from the command's zip and adds it Times times under the selected
-        /// container; the injection is kept so that it can be repeated or cancelled later.
+        /// Loads the scene from the command's zip (a folder holding a binary package) and adds it
+        /// Times times under the selected container; the injection is kept so that it can be
+        /// repeated or cancelled later.
         /// </summary>
         [CommandHandler(typeof(InjectScenePartCommand))]
         protected async Task<object> HandleCommand(InjectScenePartCommand cmd)
@@ -123,7 +124,10 @@ namespace Communicator.Listener
             }
 
             var response = new InjectResponse();
-            var contentManager = new ContentManager(_game, new ZipStorage(new Evtero.Zip.ZipArchive(new ByteArrayStreamSource(cmd.ZipData)), string.Empty));
+            // The zip holds a scene's folder as the app's content does: its binary package, which the scene is read from.
+            var zip = new ZipStorage(new Evtero.Zip.ZipArchive(new ByteArrayStreamSource(cmd.ZipData)), string.Empty);
+            var package = zip.GetEntries().Select(e => e.Path).First(p => p.EndsWith(".bip", StringComparison.OrdinalIgnoreCase));
+            var contentManager = new PackageContentManager(_game, Evtero.Utils.PackageStorageExtension.CreateBinaryPackage(zip, package, true));
             var scenes = new List<AbstractNode>();
             for (var i = 0; i < cmd.Times; i++)
             {
