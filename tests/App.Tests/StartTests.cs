@@ -11,27 +11,19 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Autofac;
+using Communicator.Core;
+using Communicator.Core.Commands;
+using Communicator.Core.Responses;
+using Communicator.Core.Selectors;
+using Communicator.Core.Selectors.Predicates;
 using BrivaRix.Android;
-using BrivaRix.Android.CompositionModules;
 using BrivaRix.AutomationTests;
 using Evtero;
-using Evtero.Platform;
-using Evtero.Platform.Null;
-using Newtonsoft.Json.Linq;
+using Evtero.Scene.V3.Widgets;
 using RemoteResources;
 using Slots.Common.RemoteResource.Machines.Model;
-using SecureStorage;
-using Slots.Common.DeviceInfo;
-using SecureStorage.Android;
-using Slots.Android;
 using StandIns;
 using UserService;
-using UserService.Registration;
-using UserService.Registration.Standalone.Android;
-using XLog;
-using XLog.Categories;
-using XLog.Formatters;
-using ZALVETIA.Common.Bootstrapper;
 using ZALVETIA.Common.Model.Plugins;
 using ZALVETIA.Common.Utils;
 
@@ -43,74 +35,9 @@ namespace App.Tests
 {
     public class StartTests
     {
-        /// <summary>The early part of the start on the test's machine: its folders, no log targets of its own.</summary>
-        private sealed class HostEarlyBootstrapper : EarlyBootstrapper
-        {
-            public HostEarlyBootstrapper(Activity activity, IPlatform platform)
-                : base(new AndroidGoogleLantavexDeviceInfo(activity, platform), SettingsStorage.GetStorage(activity), false)
-            {
-            }
+        private static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
 
-            public override Func<HttpClient> EarlyHttpClientFactory => () => new HttpClient();
-
-            public override Action KillApp => () => { };
-
-            public override string GetGameDir() => System.IO.Path.GetTempPath();
-
-            public override string GetKeyValueStoragePath() => System.IO.Path.GetTempPath();
-
-            public override string GetRemoteResourcesDir() => System.IO.Path.GetTempPath();
-
-            public override string GetLogDir() => System.IO.Path.GetTempPath();
-
-            protected override void PlatformToolsInitialize()
-            {
-            }
-
-            protected override IEnumerable<Target> GetPlatformLogTargets(IFormatter formatter, string pathLog, ICategoryFormatter categoryFormatter) => Array.Empty<Target>();
-        }
-
-        private sealed class HostBootstrapper : BootstrapperBase
-        {
-            public HostBootstrapper(EarlyBootstrapper earlyBootstrapper) : base(earlyBootstrapper)
-            {
-            }
-
-            protected override PlatformType GetPlatformType() => PlatformType.Android;
-
-            /// <summary>The device's secure storage and context, as the Android bootstrapper registers them.</summary>
-            protected override void RegisterPlatformServices(ContainerBuilder builder, Game game)
-            {
-                base.RegisterPlatformServices(builder, game);
-                builder.RegisterInstance(Activity).As<Context>().ExternallyOwned();
-                builder.RegisterType<SharedPreferencesSecureStorage>().As<ISecureStorage>().ExternallyOwned();
-            }
-
-            /// <summary>The program's modules and the Android user service's, as the Android bootstrapper adds it.</summary>
-            protected override void RegisterPlatformModules(ContainerBuilder builder, BrivaRixGame game)
-            {
-                base.RegisterPlatformModules(builder, game);
-                builder.RegisterModule(new AndroidUserServiceModule(Activity));
-            }
-
-            /// <summary>The registration strategies set on the user service, as the Android bootstrapper does.</summary>
-            protected override void CreateGlobalServices(IContainer container, BrivaRixGame game)
-            {
-                base.CreateGlobalServices(container, game);
-                container.Resolve<StandaloneRegistrationModuleActivator<AndroidUserRegistrationStrategy, AndroidDeleteAccountStrategy>>();
-            }
-
-            public Activity Activity { get; set; }
-        }
-
-        private sealed class StayingExit : IApplicationExit
-        {
-            public Task<bool> PromptExit() => Task.FromResult(false);
-        }
-
-        internal static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-
-        internal static int FreePort()
+        private static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -119,76 +46,57 @@ namespace App.Tests
             return port;
         }
 
-        /// <summary>
-        /// The game on a thread of its own, as the activity starts it; the action runs once the game
-        /// has initialized (and the container is built), as the activity's does.
-        /// </summary>
-        private static (BrivaRixGame, Thread, HostBootstrapper) StartGame(string configUrl, Action<BrivaRixGame, HostBootstrapper> initialized)
-        {
-            using var started = new ManualResetEventSlim();
-            BrivaRixGame game = null;
-            HostBootstrapper bootstrapper = null;
-            Exception error = null;
-            var thread = new Thread(() =>
-            {
-                var platform = new NullPlatform(new NullPlatformOptions { DisplayMode = new DisplayMode(800, 600, ScreenOrientation.Unsupported) });
-                var activity = new Activity();
-                var earlyBootstrapper = new HostEarlyBootstrapper(activity, platform) { DynamicConfigUrl = configUrl };
-                earlyBootstrapper.Initialize(null);
-                bootstrapper = new HostBootstrapper(earlyBootstrapper) { Activity = activity };
-                game = new BrivaRixGame(platform, bootstrapper, new StayingExit());
-                game.Initialized += () =>
-                {
-                    try
-                    {
-                        initialized(game, bootstrapper);
-                    }
-                    catch (Exception e)
-                    {
-                        error = e;
-                    }
+        private static NodeSelectorByPredicate ById(string id) => new NodeSelectorByPredicate(new NodePredicateById { NodeId = id });
 
-                    started.Set();
-                };
-                try
-                {
-                    game.Run();
-                }
-                catch (Exception e)
-                {
-                    error = e;
-                    started.Set();
-                }
-            }) { IsBackground = true };
-            thread.Start();
-            Assert.True(started.Wait(TimeSpan.FromSeconds(30)));
-            if (error != null)
-                throw error;
-            return (game, thread, bootstrapper);
+        private static async Task<object> PostCommand(HttpClient client, int port, object command)
+        {
+            var serializer = new Polenter.Serialization.SharpSerializer(binarySerialization: true);
+            var request = new MemoryStream();
+            serializer.Serialize(command, request);
+            var response = await client.PostAsync($"http://127.0.0.1:{port}/communicator/processCommand?commandName={command.GetType().Name}", new ByteArrayContent(request.ToArray()));
+            return serializer.Deserialize(new MemoryStream(await response.Content.ReadAsByteArrayAsync()));
         }
 
         [Fact]
-        public async Task TheAutomationServerAnswersASceneQueryWhileTheGameRuns()
+        public async Task TheDevelopmentBuildsAutomationServerFindsAndInjectsIntoTheShownLobby()
         {
-            var port = FreePort();
+            await using var servers = await StandInServers.StartAsync(0, NewFolder(), 51, 4);
+            var (activity, container) = await StartedApp.StartAsync(servers);
             var testPlugin = new TestPluginServerWrapper();
-            await using var servers = await StandInServers.StartAsync(0, NewFolder());
-            var (game, thread, _) = StartGame(servers.ConfigUrl, (g, bootstrapper) =>
-            {
-                testPlugin.Initialize(g, bootstrapper.Container, HostingPlatform.Android, port);
-                testPlugin.Start();
-            });
             try
             {
+                Assert.True(StartedApp.Bootstrapper(activity).Started.Wait(TimeSpan.FromSeconds(30)));
+                // As the development build's activity starts it once the game has initialized, on a free port.
+                var port = FreePort();
+                var game = (GameV3)container.Resolve<Game>();
+                testPlugin.Initialize(game, container, HostingPlatform.Android, port);
+                testPlugin.Start();
                 using var client = new HttpClient();
-                var tree = JObject.Parse(await client.GetStringAsync($"http://127.0.0.1:{port}/scene/tree"));
-                Assert.Equal("Game", (string)tree["type"]);
+
+                // The communicator reads the app's V3 scene; no V2 scene plug-in is served.
+                Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"http://127.0.0.1:{port}/scene/tree")).StatusCode);
+                var icon = Assert.IsType<SceneNode>(await PostCommand(client, port, new GetObjectCommand { Selector = ById("Game51"), State = ObjectState.Properties }));
+                Assert.Equal("Game51", icon.GetProperty<string>("Id"));
+                // A chained selector (ThenNext: its StartFrom and Next refer to each other, and travel as one graph) finds the icon's button.
+                var chained = Assert.IsType<SceneNode>(await PostCommand(client, port, new GetObjectCommand { Selector = ById("Game51").ThenNext(ById("Button")) }));
+                var button = StartedApp.Bootstrapper(activity).Lobby.AllSlotsHolder.Children.Single(h => h.Id == "Game51").FindById<ButtonNode>("Button");
+                Assert.Equal((nameof(ButtonNode), button.GetPath().ToString()), (chained.Type, chained.Path.ToString()));
+
+                // A scene part is injected under it from a zip of the app's own icon package.
+                var zipped = new MemoryStream();
+                using (var zip = new System.IO.Compression.ZipArchive(zipped, System.IO.Compression.ZipArchiveMode.Create, true))
+                using (var entry = zip.CreateEntry("placeholder.bip").Open())
+                using (var package = game.Platform.FileSystem.AssetStorage.OpenStream("Lobby/GameIcons/Normal/placeholder.bip"))
+                    package.CopyTo(entry);
+                var inject = new InjectScenePartCommand(zipped.ToArray(), icon.Path, "icon.object", 1, "an icon");
+                Assert.IsType<InjectResponse>(await PostCommand(client, port, inject));
+                var hierarchy = Assert.IsType<SceneHierarchy>(await PostCommand(client, port, new GetSceneHierarchyCommand()));
+                Assert.Equal(inject.Entity.Id, Assert.Single(hierarchy.Injections).Id);
             }
             finally
             {
                 testPlugin.Stop();
-                game.Exit();
-                thread.Join(TimeSpan.FromSeconds(5));
+                activity.Finish();
             }
         }
 

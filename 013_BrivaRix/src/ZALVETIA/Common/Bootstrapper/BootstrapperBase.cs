@@ -6,7 +6,6 @@ using Autofac;
 using ContentSystem;
 using Evtero;
 using Evtero.Scene.V3.Spine4;
-using HttpServer.AutomationApi.Plugins;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RemoteResources;
@@ -159,8 +158,6 @@ namespace ZALVETIA.Common.Bootstrapper
             {
                 builder.RegisterInstance(brivaRixGame.ApplicationExit).As<IApplicationExit>().ExternallyOwned();
             }
-
-            builder.Register(c => new AutomationApi.V2.Plugins.EvteroTestPluginV2(c.Resolve<Game>())).As<ITestPlugin>();
         }
 
         /// <summary>
