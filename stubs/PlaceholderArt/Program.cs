@@ -1,18 +1,22 @@
 // Stand-in tool: makes the missing art's blank placeholders. The first commit holds none of the
-// scenes that the lobby reads (V3 scenes come only in the engine's binary packages, .bip); this
-// writes, from a plain-text list of the nodes that the code looks up (scenes.txt), one package a
-// folder with those scenes: each node its type and id, no art. 012's build runs it into base.apk's
-// assets.
+// scenes that the lobby and the machines read (V3 scenes come only in the engine's binary packages,
+// .bip), nor the machines' packages; this writes, from a plain-text list of the nodes that the code
+// looks up (scenes.txt, machines.txt), one package a folder with those scenes: each node its type and
+// id, no art. 012's build runs it into base.apk's assets.
 //
 // The list: "scene FOLDER/NAME.object" starts a scene; each following line is a node, "TYPE ID"
-// (TYPE a node type of NodeTypeResource) or "TYPE ID WIDTHxHEIGHT" (a holder's bounds, which the
-// code lays its content out in), its depth by its indent (two spaces a level); the first
-// node is the scene's root; "sound PATH" writes a blank (silent) sound at that path; "polyline
-// FOLDER/NAME COUNT" packs, beside the folder's scenes, a sheet of COUNT straight lines across five
-// points (a machine's win lines); "#" starts a comment.
+// (TYPE a node type of NodeTypeResource) or "TYPE ID [X,Y,]WIDTHxHEIGHT" (a ButtonNode's touch area,
+// any other node's bounds, which the code lays its content out in; X,Y 0,0 unless given), its depth
+// by its indent (two spaces a level); the first node is the scene's root; "sound PATH" writes a
+// blank (silent) sound at that path; "polyline FOLDER/NAME COUNT" packs, beside the folder's scenes,
+// a sheet of COUNT straight lines across five points (a machine's win lines); "package NAME" starts a
+// machine's package, NAME.zip at the output's root, that holds the following lines' files (its
+// scenes' FOLDER/placeholder.bip) up to the next "package"; "file PATH TEXT" writes TEXT (the rest of
+// the line) at PATH; "#" starts a comment.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -28,14 +32,20 @@ namespace PlaceholderArt
             public string Type;
             public string Id;
             public Evtero.Rectangle? Bounds;
+            public Evtero.Rectangle? TouchArea;
             public readonly List<Node> Children = new List<Node>();
         }
 
-        /// <summary>PlaceholderArt LIST OUTPUT: writes OUTPUT/FOLDER/placeholder.bip a folder of the list's scenes.</summary>
+        /// <summary>
+        /// PlaceholderArt LIST OUTPUT: writes OUTPUT/FOLDER/placeholder.bip a folder of the list's scenes, and each
+        /// package's files as OUTPUT/NAME.zip.
+        /// </summary>
         public static int Main(string[] args)
         {
-            var scenes = new List<(string Path, Node Root)>();
-            var polylines = new List<(string Path, int Count)>();
+            // Each package's scenes, win lines and files; the first (no name) the output's own folder.
+            var packages = new List<(string Name, List<(string Path, Node Root)> Scenes, List<(string Path, int Count)> Polylines, SortedDictionary<string, byte[]> Files)>();
+            void StartPackage(string name) => packages.Add((name, new List<(string, Node)>(), new List<(string, int)>(), new SortedDictionary<string, byte[]>(StringComparer.Ordinal)));
+            StartPackage(null);
             var path = new List<Node>();
             foreach (var raw in File.ReadAllLines(args[0]))
             {
@@ -44,21 +54,32 @@ namespace PlaceholderArt
                     continue;
                 var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 var depth = (line.Length - line.TrimStart().Length) / 2;
-                if (words[0] == "sound")
+                var (_, scenes, polylines, files) = packages[^1];
+                switch (words[0])
                 {
-                    Write(Path.Combine(args[1], words[1]), SilentWav());
-                    continue;
-                }
-                if (words[0] == "polyline")
-                {
-                    polylines.Add((words[1], int.Parse(words[2])));
-                    continue;
+                    case "package":
+                        StartPackage(words[1]);
+                        continue;
+                    case "file":
+                        files[words[1]] = Encoding.UTF8.GetBytes(line.Trim().Split(' ', 3).ElementAtOrDefault(2) ?? "");
+                        continue;
+                    case "sound":
+                        files[words[1]] = SilentWav();
+                        continue;
+                    case "polyline":
+                        polylines.Add((words[1], int.Parse(words[2])));
+                        continue;
                 }
                 var node = new Node { Type = words[0], Id = words[1] };
                 if (words.Length > 2)
                 {
-                    var size = words[2].Split('x').Select(int.Parse).ToArray();
-                    node.Bounds = new Evtero.Rectangle(0, 0, size[0], size[1]);
+                    var at = words[2].Split(',');
+                    var size = at[^1].Split('x').Select(int.Parse).ToArray();
+                    var rectangle = new Evtero.Rectangle(at.Length > 1 ? int.Parse(at[0]) : 0, at.Length > 1 ? int.Parse(at[1]) : 0, size[0], size[1]);
+                    if (node.Type == nameof(NodeTypeResource.ButtonNode))
+                        node.TouchArea = rectangle;
+                    else
+                        node.Bounds = rectangle;
                 }
                 if (words[0] == "scene")
                     scenes.Add((words[1], null));
@@ -71,11 +92,33 @@ namespace PlaceholderArt
             }
 
             static string Folder(string path) => path.Substring(0, path.LastIndexOf('/'));
-            foreach (var folder in scenes.Select(s => Folder(s.Path)).Concat(polylines.Select(p => Folder(p.Path))).Distinct())
+            foreach (var (name, scenes, polylines, files) in packages)
             {
-                Write(Path.Combine(args[1], folder, "placeholder.bip"), Package(
-                    scenes.Where(s => Folder(s.Path) == folder).Select(s => (Path.GetFileName(s.Path), s.Root)).ToList(),
-                    polylines.Where(p => Folder(p.Path) == folder).Select(p => (Path.GetFileName(p.Path), p.Count)).ToList()));
+                foreach (var folder in scenes.Select(s => Folder(s.Path)).Concat(polylines.Select(p => Folder(p.Path))).Distinct())
+                {
+                    files[folder + "/placeholder.bip"] = Package(
+                        scenes.Where(s => Folder(s.Path) == folder).Select(s => (Path.GetFileName(s.Path), s.Root)).ToList(),
+                        polylines.Where(p => Folder(p.Path) == folder).Select(p => (Path.GetFileName(p.Path), p.Count)).ToList());
+                }
+                if (name == null)
+                {
+                    foreach (var file in files)
+                        Write(Path.Combine(args[1], file.Key), file.Value);
+                    continue;
+                }
+                // A machine's package as the device keeps one: a zip, its entries' times fixed, so an unchanged one's bytes stay.
+                var zip = new MemoryStream();
+                using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+                {
+                    foreach (var file in files)
+                    {
+                        var entry = archive.CreateEntry(file.Key, CompressionLevel.NoCompression);
+                        entry.LastWriteTime = new DateTimeOffset(2000, 1, 1, 0, 0, 0, TimeSpan.Zero);
+                        using var stream = entry.Open();
+                        stream.Write(file.Value);
+                    }
+                }
+                Write(Path.Combine(args[1], name + ".zip"), zip.ToArray());
             }
             return 0;
         }
@@ -117,7 +160,7 @@ namespace PlaceholderArt
         /// </summary>
         private static byte[] Package(List<(string Name, Node Root)> scenes, List<(string Name, int Count)> polylines)
         {
-            var strings = new List<string> { "Id", "BoundingRect" };
+            var strings = new List<string> { "Id", "BoundingRect", "TouchArea" };
             var ints = new List<int>();
             var arrays = new List<ArrayData>();
             var types = new List<int>();
@@ -152,10 +195,14 @@ namespace PlaceholderArt
                     types.Add(type);
                 nodes.Add(Bytes(new ContainerNodeData
                 {
-                    // Its id (the types' first property, a string), and its bounds where it has them (the second).
-                    NodeData = node.Bounds is { } bounds
-                        ? new NodeData { NodeTypeIndex = types.IndexOf(type), PropertiesIndicesIndex = IntArray(0, 1), ValuesIndicesIndex = IntArray((int)String(node.Id), Rectangle(bounds)) }
-                        : new NodeData { NodeTypeIndex = types.IndexOf(type), PropertiesIndicesIndex = IntArray(0), ValuesIndicesIndex = IntArray((int)String(node.Id)) },
+                    // Its id (the types' first property, a string), its bounds where it has them (the second) and a button's
+                    // touch area (the third, a button type's alone).
+                    NodeData = new NodeData
+                    {
+                        NodeTypeIndex = types.IndexOf(type),
+                        PropertiesIndicesIndex = IntArray(new[] { 0 }.Concat(node.Bounds != null ? new[] { 1 } : new int[0]).Concat(node.TouchArea != null ? new[] { 2 } : new int[0]).ToArray()),
+                        ValuesIndicesIndex = IntArray(new[] { (int)String(node.Id) }.Concat(new[] { node.Bounds, node.TouchArea }.Where(r => r != null).Select(r => Rectangle(r.Value))).ToArray()),
+                    },
                     // A child by its distance back from its parent in the scene's nodes.
                     ChildrenIndicesIndex = IntArray(children.Select(c => order.Count - c).ToArray()),
                 }));
@@ -200,8 +247,14 @@ namespace PlaceholderArt
                 {
                     Bytes(new PropertyData { NameIndex = 0, ValueType = PropertyTypeResource.String }),
                     Bytes(new PropertyData { NameIndex = 1, ValueType = PropertyTypeResource.Rectangle }),
+                    Bytes(new PropertyData { NameIndex = 2, ValueType = PropertyTypeResource.Rectangle }),
                 }),
-                (SectionFetcher.NodeTypeSection, types.ConvertAll(t => Bytes(new NodeTypeData { NodeType = t, PropertiesIndicesIndex = IntArray(0, 1), MethodsIndicesIndex = IntArray() }))),
+                (SectionFetcher.NodeTypeSection, types.ConvertAll(t => Bytes(new NodeTypeData
+                {
+                    NodeType = t,
+                    PropertiesIndicesIndex = t == NodeTypeResource.ButtonNode ? IntArray(0, 1, 2) : IntArray(0, 1),
+                    MethodsIndicesIndex = IntArray(),
+                }))),
                 (SectionFetcher.RectangleSection, rectangles),
                 (SectionFetcher.StateSection, states),
                 (SectionFetcher.StateBindingSection, stateBindings),
