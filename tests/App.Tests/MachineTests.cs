@@ -59,28 +59,6 @@ namespace App.Tests
             ZipFile.CreateFromDirectory(Path.Combine(content, "package"), Path.Combine(folder, name + ".zip"));
         }
 
-        /// <summary>Slot51's packages: its configs (empty) and its scenes and win lines as blank placeholders.</summary>
-        private static void WriteSlot51Packages(string storage)
-        {
-            WritePackage(storage, "game_common", new Dictionary<string, string>
-            {
-                ["slot/nre/default_config.json"] = "{}",
-                ["slot/nre/game_config_51.json"] = "{}",
-            });
-            // Its own config package: the reels engine's configs are cached for the process, read from the game_common of
-            // the first game that asked (another test's), so each test hands its machine's config in its own package.
-            WritePackage(storage, "game51_common", new Dictionary<string, string> { ["slot/game_config.json"] = "{}" });
-            WritePackage(storage, "game", new Dictionary<string, string>());
-            WritePlaceholderPackage(storage, "game51",
-                "scene loading/scene.object\nContainerNode root\n"
-                + "scene slot/sounds.object\nContainerNode root\n"
-                + "scene slot/scene.object\nContainerNode root\n  ContainerNode icons_holder 500x300\npolyline slot/frame_lines.polyline 20\n"
-                + "scene slot/icons.object\nContainerNode root\n" + string.Concat(Enumerable.Range(1, 10).Select(icon => $"  ContainerNode icon_{icon}\n  ControlNode icon_{icon}_anim\n"))
-                + "scene Footer/sceneFooter.object\nContainerNode root\n" + string.Concat(new[] { "win_text", "total_bet_text", "freespins_text" }.Select(id => $"  BitmapTextNode {id}\n"))
-                + string.Concat(new[] { "win_holder", "freespin_holder", "collectibles_holder", "upgrade_btn_info_tooltip_holder" }.Select(id => $"  ControlNode {id}\n"))
-                + string.Concat(new[] { "spin_button", "stop_button", "increase_button", "decrease_button" }.Select(id => $"  ButtonNode {id}\n")));
-        }
-
         /// <summary>The running game's wait for a condition (it runs on the game's own thread).</summary>
         private static async Task WaitUntil(Func<bool> done, string what)
         {
@@ -90,15 +68,15 @@ namespace App.Tests
         }
 
         /// <summary>
-        /// A finger's down and up (or the actions given) on a button, as the device hands them to the activity (a placeholder
-        /// button has no touch area: it gets one).
+        /// A finger's down and up (or the actions given) on a button, at its touch area's middle, as the device hands them to
+        /// the activity.
         /// </summary>
         private static async Task TouchAsync(Android.App.Activity activity, IDispatcher dispatcher, ButtonNode button, params MotionEventActions[] actions)
         {
-            button.TouchableArea = new Evtero.Rectangle(0, 0, 10, 10);
             var at = await dispatcher.ToGameThreadAsync(() => button.TransformModel.WorldTransform.Position);
+            var area = button.TouchableArea;
             foreach (var action in actions.Length > 0 ? actions : new[] { MotionEventActions.Down, MotionEventActions.Up })
-                Assert.True(activity.OnTouchEvent(MotionEvent.Obtain(0, 0, action, at.X + 5, at.Y + 5, 0)));
+                Assert.True(activity.OnTouchEvent(MotionEvent.Obtain(0, 0, action, at.X + area.X + area.Width / 2, at.Y + area.Y + area.Height / 2, 0)));
         }
 
         [Fact]
@@ -117,9 +95,6 @@ namespace App.Tests
             try
             {
                 var game = container.Resolve<SlotsGame>();
-                var storage = game.Platform.FileSystem.GetFolderPath(SpecialFolder.AppStorage);
-                Directory.CreateDirectory(storage);
-                WriteSlot51Packages(storage);
 
                 // The lobby's start has put the machine's icon in its all-slots row: a finger's touch on it, as the device hands
                 // it to the activity, opens the machine.
@@ -170,10 +145,6 @@ namespace App.Tests
             var (activity, container) = await StartedApp.StartAsync(servers);
             try
             {
-                var game = container.Resolve<SlotsGame>();
-                var storage = game.Platform.FileSystem.GetFolderPath(SpecialFolder.AppStorage);
-                Directory.CreateDirectory(storage);
-                WriteSlot51Packages(storage);
                 var bootstrapper = StartedApp.Bootstrapper(activity);
                 Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
                 var dispatcher = container.Resolve<IDispatcher>();
@@ -263,8 +234,6 @@ namespace App.Tests
                 var game = container.Resolve<SlotsGame>();
                 var storage = game.Platform.FileSystem.GetFolderPath(SpecialFolder.AppStorage);
                 Directory.CreateDirectory(storage);
-                WritePackage(storage, "game_common", new Dictionary<string, string> { ["slot/nre/default_config.json"] = "{}" });
-                WritePackage(storage, "game", new Dictionary<string, string>());
                 var common = new Dictionary<string, string>
                 {
                     ["slot/game_config.json"] = "{\"staticConfig\": {\"reels\": " + Newtonsoft.Json.JsonConvert.SerializeObject(configuration.Reels)
@@ -278,7 +247,7 @@ namespace App.Tests
                 WritePlaceholderPackage(storage, $"game{machine}", "scene Footer/sceneFooter.object\nContainerNode root\n"
                     + string.Concat(new[] { "win_text", "total_bet_text", "freespins_text" }.Select(id => $"  BitmapTextNode {id}\n"))
                     + string.Concat(new[] { "win_holder", "freespin_holder", "collectibles_holder", "upgrade_btn_info_tooltip_holder", "auto_spin_panel" }.Select(id => $"  ControlNode {id}\n"))
-                    + string.Concat(new[] { "spin_button", "stop_button", "increase_button", "decrease_button" }.Select(id => $"  ButtonNode {id}\n")),
+                    + string.Concat(new[] { "spin_button 432,680,160x80", "stop_button 602,680,160x80", "increase_button 100,680,80x80", "decrease_button 10,680,80x80" }.Select(id => $"  ButtonNode {id}\n")),
                     new Dictionary<string, string>
                     {
                         ["loading/scene.object"] = loadingScene,
@@ -429,12 +398,7 @@ namespace App.Tests
             var (activity, container) = await StartedApp.StartAsync(servers);
             try
             {
-                var game = container.Resolve<SlotsGame>();
-                var storage = game.Platform.FileSystem.GetFolderPath(SpecialFolder.AppStorage);
-                Directory.CreateDirectory(storage);
-                // (the machine that the factory makes loads: its scenes, as the lobby's would)
-                WriteSlot51Packages(storage);
-
+                // (the machine that the factory makes loads the packages that the app ships, as the lobby's does)
                 // What the lobby opens a machine with (LobbyController's createMachine).
                 var createMachine = container.Resolve<Func<GameSubType, IPlugin>>();
                 var machine = await container.Resolve<IDispatcher>().ToGameThreadAsync(() => createMachine(new GameSubType { gameSubTypeId = 51 }));
@@ -453,8 +417,9 @@ namespace App.Tests
 
         /// <summary>
         /// The machines that the machines' suites play (the range's, then the MAAS machines), each on its builder, with the
-        /// configs that their parts read as they are made (as the suites hand them). Each is closed before it has loaded (its
-        /// placeholder package fails its load), as the lobby's back during its load closes it, and the next one is made.
+        /// configs that their parts read as they are made (as the suites hand them), or the packages that the app ships. Each is
+        /// closed before it has loaded (an empty package fails its load), as the lobby's back during its load closes it, and
+        /// the next one is made.
         /// </summary>
         private static readonly int[] PlayedMachines =
         {
@@ -549,8 +514,7 @@ namespace App.Tests
             {
                 var storage = container.Resolve<SlotsGame>().Platform.FileSystem.GetFolderPath(SpecialFolder.AppStorage);
                 Directory.CreateDirectory(storage);
-                WritePackage(storage, "game_common", new Dictionary<string, string> { ["slot/nre/default_config.json"] = "{}" });
-                WritePackage(storage, "game", new Dictionary<string, string>());
+                using var assets = container.Resolve<SlotsGame>().Platform.FileSystem.CreateAssetStorage(string.Empty);
                 // What the lobby opens a machine with (LobbyController's createMachine) and shows it on, and what closes it.
                 var createMachine = container.Resolve<Func<GameSubType, IPlugin>>();
                 var factory = (ZALVETIA.Machines.Slot.Factory.SlotGameFactory)container.Resolve<ZALVETIA.Machines.Slot.Factory.ISlotGameFactory>();
@@ -563,8 +527,12 @@ namespace App.Tests
                     var files = new Dictionary<string, string> { ["slot/game_config.json"] = gameConfig };
                     if (customConfig != null)
                         files["slot/custom_config.json"] = customConfig;
-                    WritePackage(storage, $"game{machine}_common", files);
-                    WritePackage(storage, $"game{machine}", new Dictionary<string, string>());
+                    // (a machine whose packages the app ships opens on those, that a package written here would hide)
+                    if (!assets.StreamExists($"game{machine}.zip"))
+                    {
+                        WritePackage(storage, $"game{machine}_common", files);
+                        WritePackage(storage, $"game{machine}", new Dictionary<string, string>());
+                    }
                     try
                     {
                         var made = (GraphicsSlotGame<BaseReelsGame>)await dispatcher.ToGameThreadAsync(() => createMachine(new GameSubType { gameSubTypeId = machine }));
