@@ -2,10 +2,11 @@
 // servers on 127.0.0.1 (the dynamic config's address is printed), then the app installed beside
 // it (base.apk and its assemblies; the game server offers the machines whose builders stand) through ActivityThread.Main, as a device starts an app from its
 // launcher, with the dynamic config's address as the launch intent's "config_url" extra; after the given seconds it writes the shown frame to a PNG file, as a screen capture
-// does, and ends, else it runs until the activity finishes.
+// does, and ends, else it runs until the activity finishes; Ctrl+C (SIGINT) or SIGTERM finishes the activity and ends it.
 //   dotnet run --project stubs/AndroidHost -p:App=../../PART/PART.csproj -- [--port FIRST] [--resources DIR] [--seconds N --screencap FILE.png]
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Android.App;
 using StandIns;
@@ -39,15 +40,27 @@ namespace AndroidHost
             extras.PutString("config_url", servers.ConfigUrl);
             var activity = ActivityThread.Main(extras);
             Console.WriteLine("started " + activity.GetType().FullName);
+            // Ctrl+C (SIGINT) or SIGTERM: the activity finishes and the host ends, as it does after the given seconds.
+            var stop = new TaskCompletionSource();
+            using var interrupt = PosixSignalRegistration.Create(PosixSignal.SIGINT, Stop);
+            using var terminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, Stop);
+            void Stop(PosixSignalContext context)
+            {
+                context.Cancel = true;
+                stop.TrySetResult();
+            }
+            var shot = true;
             if (screencap == null)
             {
-                while (!activity.IsDestroyed)
+                while (!activity.IsDestroyed && !stop.Task.IsCompleted)
                     await Task.Delay(500);
-                return 0;
             }
-            await Task.Delay(TimeSpan.FromSeconds(seconds));
-            var shot = ActivityThread.Screencap(Path.GetFullPath(screencap), TimeSpan.FromSeconds(30));
-            Console.WriteLine(shot ? "frame written to " + Path.GetFullPath(screencap) : "no frame was drawn");
+            else
+            {
+                await Task.WhenAny(Task.Delay(TimeSpan.FromSeconds(seconds)), stop.Task);
+                shot = ActivityThread.Screencap(Path.GetFullPath(screencap), TimeSpan.FromSeconds(30));
+                Console.WriteLine(shot ? "frame written to " + Path.GetFullPath(screencap) : "no frame was drawn");
+            }
             activity.Finish();
             for (var i = 0; i < 20 && !activity.IsDestroyed; i++)
                 await Task.Delay(250);
