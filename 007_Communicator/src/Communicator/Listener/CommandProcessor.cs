@@ -57,7 +57,7 @@ namespace Communicator.Listener
                 var offsetFromCenter = new Point((int)controlPosition.X + controlArea.X + controlArea.Width / 2, (int)controlPosition.Y + controlArea.Y + controlArea.Height / 2);
                 var timeOfDay = (long)DateTime.UtcNow.TimeOfDay.TotalMilliseconds;
                 var touchDown = new Touch(TouchDeviceType.TouchScreen, true, 0, CommunicatorHelper.ToTouchCoordinates(_game, offsetFromCenter), timeOfDay);
-                var touchUp = new Touch(TouchDeviceType.TouchScreen, true, 0, offsetFromCenter, timeOfDay + 300);
+                var touchUp = new Touch(TouchDeviceType.TouchScreen, true, 0, CommunicatorHelper.ToTouchCoordinates(_game, offsetFromCenter), timeOfDay + 300);
 
                 Action<WidgetNode, AbstractTouchEvent> onTouch = (o, tUp) =>
                 {

@@ -47,6 +47,9 @@ namespace Slots.Common
         {
             _gesturesTranslator.CoordinateSystem = RenderSupport.DefaultProjectionState.Description.Planes;
             _gesturesTranslator.ViewPort = new ViewPort(0, 0, mode.Width, mode.Height);
+            // The game's viewport, the display's pixels that it draws on (its rasterizer's viewport is off: the GL viewport is
+            // the whole target), onto which the automation's touches (the communicator's PushControlCommand) are mapped.
+            RenderSupport.DefaultRasterizerContext.ViewPort = _gesturesTranslator.ViewPort;
         }
 
         /// <summary>
