@@ -16,7 +16,7 @@ namespace AndroidHost
     public static class Program
     {
         /// <summary>The machines the game server offers: those whose builders stand.</summary>
-        private static readonly int[] Machines = { 4, 45, 51, 53, 58, 73, 91, 123, 124, 240 };
+        private static readonly int[] Machines = { 4, 45, 51, 53, 73, 91, 123, 124, 240 };
 
         public static async Task<int> Main(string[] args)
         {

@@ -966,14 +966,14 @@ namespace StandIns
 
         /// <summary>
         /// The configuration the server holds for a machine: five reels of three rows (the MAAS machines' as their starts lay
-        /// them, below), nine icons and a scatter (10) on strips shuffled by the machine's id, 20 lines.
+        /// them, and the builders' machines' of other grids, below), nine icons and a scatter (10) on strips shuffled by the machine's id, 20 lines.
         /// </summary>
         public static MachineConfiguration For(int machineId)
         {
             var random = new Random(machineId);
             var configuration = new MachineConfiguration { ScatterIcon = 10 };
-            // (442's six, its regular engine's)
-            var reels = machineId == 442 ? 6 : 5;
+            // (442's six, its regular engine's; 124's six)
+            var reels = machineId is 442 or 124 ? 6 : 5;
             for (var reel = 0; reel < reels; reel++)
             {
                 var strip = Enumerable.Range(1, 9).SelectMany(icon => Enumerable.Repeat(icon, 11 - icon)).Append(10).ToList();
@@ -1017,6 +1017,9 @@ namespace StandIns
             // The regular engines' 5 rows that 414's start (and 367's and 393's, on its params), 450's and 442's lay.
             if (machineId is 414 or 367 or 393 or 450 or 442)
                 configuration.Rows = 5;
+            // The 4 rows of 45's, 53's and 124's grids (their builders' slot parameters).
+            if (machineId is 45 or 53 or 124)
+                configuration.Rows = 4;
             configuration.StartProgressions = machineId == 442;
             if (machineId is 409 or 430)
             {

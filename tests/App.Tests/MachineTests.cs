@@ -561,5 +561,60 @@ namespace App.Tests
                 activity.Finish();
             }
         }
+
+        #region The offered machines on their builders, opened from the shipped packages
+
+        /// <summary>
+        /// The machines that the start's game server offers on their builders (beside 51), as a fresh install opens them: from
+        /// the packages that the app's assets ship (stubs/PlaceholderArt's machines.txt), none downloaded into its storage.
+        /// </summary>
+        [Theory]
+        [InlineData(73)]
+        [InlineData(4)] // on the game state machine (240 too)
+        [InlineData(240)]
+        [InlineData(91)]
+        [InlineData(123)]
+        [InlineData(45)] // four rows, long icons
+        [InlineData(124)] // the older scenes (V2): six reels of four rows
+        [InlineData(53)] // the older scenes (V2): its magnifier's state machine
+        public async Task An_offered_machine_opens_from_the_shipped_packages_and_its_footers_spin_button_spins_it(int machine)
+        {
+            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
+            // (no free spins: a random scatter's would open a bonus, whose scenes no package ships)
+            servers.Game.Configuration(machine).ScattersForFreeSpins = int.MaxValue;
+            var (activity, container) = await StartedApp.StartAsync(servers);
+            try
+            {
+                // (another test's package in the app's storage would be opened in place of the shipped one)
+                var storage = container.Resolve<SlotsGame>().Platform.FileSystem.GetFolderPath(SpecialFolder.AppStorage);
+                Directory.CreateDirectory(storage);
+                foreach (var name in new[] { "game_common", "game", $"game{machine}_common", $"game{machine}" })
+                    File.Delete(Path.Combine(storage, name + ".zip"));
+                var bootstrapper = StartedApp.Bootstrapper(activity);
+                Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
+                var dispatcher = container.Resolve<IDispatcher>();
+                var lobby = container.Resolve<LobbyController>();
+                await TouchAsync(activity, dispatcher, bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == $"Game{machine}").FindById<ButtonNode>("Button"));
+                await WaitUntil(() => lobby.OpenedMachine != null, "the touched icon opens its machine");
+                var slot = Assert.IsType<GraphicsSlotGame<BaseReelsGame>>(lobby.OpenedMachine);
+                Assert.Contains(slot, container.Resolve<PluginScreen>().SceneObject.Children);
+                // (a machine on a game state machine idles there)
+                bool Idle() => slot.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<ReelsEngine.BaseGame.ReelNetAPI.SpinResponse>>()
+                    is { } states ? states.ActiveStateIs(states.Idle.Id) : ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle);
+                await WaitUntil(() => slot.Active && Idle(), "the machine has started");
+                var started = slot.ResponseWrapper.SpinResult;
+
+                await TouchAsync(activity, dispatcher, slot.FooterComponent.Footer.SlotFooter.SpinButton);
+                await WaitUntil(() => slot.ResponseWrapper.SpinResult != started && Idle(), "the spin ends in idle");
+                Assert.Equal(GameServer.StartingBalance - slot.FooterComponent.Footer.TotalBet + (long)slot.ResponseWrapper.SpinResult.winAmount, servers.Game.Balance);
+                Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
+            }
+            finally
+            {
+                activity.Finish();
+            }
+        }
+
+        #endregion
     }
 }
