@@ -503,9 +503,11 @@ namespace Communicator.Core
         }
 
         /// <summary>
-        /// Components that are not nodes are leaves.
+        /// A node's children; an older scene object's (a machine's scene) and the node that an adapter hosts in one (its
+        /// footer) are searched too. Other components are leaves.
         /// </summary>
-        private static readonly Func<GameComponent, IReadOnlyList<GameComponent>> ComponentChildrenFunc = c => c is AbstractNode ? ((AbstractNode)c).Children : null;
+        private static readonly Func<GameComponent, IReadOnlyList<GameComponent>> ComponentChildrenFunc = c => c is AbstractNode ? ((AbstractNode)c).Children
+            : c is Evtero.Scene.V2ToV3Migration.SceneObject2Node adapter ? new GameComponent[] { adapter.Node } : (c as Evtero.Scene.V2.SceneObject)?.Children;
 
         public static IEnumerable<GameComponent> GetObjects(this Game game, NodeSelector selector, int maxObjects = int.MaxValue)
         {

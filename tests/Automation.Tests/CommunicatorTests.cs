@@ -114,5 +114,20 @@ namespace Automation.Tests
             var byOwnType = new NodeSelectorByPredicate(new NodePredicateByType { Type = nameof(AbstractNode) });
             Assert.Empty(game.GetObjects(byOwnType));
         }
+
+        [Fact]
+        public void TheSearchWalksIntoAnOlderSceneObjectAndTheNodeItsAdapterHosts()
+        {
+            // A machine as the plugin screen shows it: its older scene object, holding its footer's node through an adapter.
+            using var host = new GameHost(game =>
+            {
+                var footer = new ContainerNode(game) { Id = "footer" };
+                footer.AddChild(new ContainerNode(game) { Id = "spin_button" });
+                var machine = new Evtero.Scene.V2.SceneObject(game) { Id = "machine" };
+                machine.AddChild(new Evtero.Scene.V2ToV3Migration.SceneObject2Node(game, footer));
+                game.AddChild(machine);
+            });
+            Assert.Equal("spin_button", host.Game.GetObject(ById("spin_button"))?.Id);
+        }
     }
 }
