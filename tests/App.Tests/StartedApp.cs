@@ -8,6 +8,16 @@ namespace App.Tests
 {
     internal static class StartedApp
     {
+        /// <summary>
+        /// The tests' device keeps its data (the app's storage, its preferences) in a folder of this run's own, not in the
+        /// user's, where packages a test writes would hide the shipped ones from the start.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void OwnDataFolder()
+        {
+            System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", System.IO.Directory.CreateTempSubdirectory("app-tests").FullName);
+        }
+
         /// <summary>The app started from its manifest against the stand-in servers (and Sentry's, where a DSN is given), once its container is built.</summary>
         public static async Task<(Activity Activity, IContainer Container)> StartAsync(StandInServers servers, string sentryDsn = null)
         {
