@@ -18,7 +18,7 @@ namespace ZALVETIA.Machines.Slot
     /// content (its own package first, then the common ones, as the game hands them in), makes the control over the
     /// scene's root and initializes it.
     /// </summary>
-    public class SlotUiControlFactory : ISlotUiControlFactory
+    public class SlotUiControlFactory : ISlotUiControlFactory, IUiControlFactory
     {
         private readonly Evtero.Game _game;
         private List<ResourceFactory> _resourceFactories = new List<ResourceFactory>();
@@ -67,6 +67,19 @@ namespace ZALVETIA.Machines.Slot
         {
             await SwitchContext.To(_game.GameThreadEnvironment, true);
             return CreateAndInitialize<T>(args);
+        }
+
+        /// <summary>As CreateAndInitialize, or null where the slot's content holds no scene for the control.</summary>
+        public T TryCreateAndInitialize<T>(params object[] args) where T : UiControl
+        {
+            try
+            {
+                return CreateAndInitialize<T>(args);
+            }
+            catch (InvalidOperationException e) when (e.Message.StartsWith("No scene"))
+            {
+                return null;
+            }
         }
 
         private AbstractNode Load(string name)

@@ -48,12 +48,13 @@ namespace ZALVETIA.Machines.Slot.Factory
                 parameters.EventAggregator = new MachineEventAggregator(parameters.EventAggregator);
             var gameConfig = ReelsEngineConfigManager.GetConfig(parameters.SlotsGame, gameInfo.gameSubTypeId);
             // The machine's own services: its id, its game config, the data its parts share, the game's frames (which
-            // drive the machines' game state machines) and its controls' factory (of its popups and overlays).
+            // drive the machines' game state machines) and its controls' factory (of its popups and overlays, and the control
+            // factory of the parts that its modules make, such as its footer: its own package's scenes, not the lobby's).
             var machineScope = _scope.BeginLifetimeScope(builder =>
             {
                 builder.RegisterInstance(parameters.SlotsGame.FramePulse).As<IFramePulse>().ExternallyOwned();
                 if (parameters.UiControlFactory != null)
-                    builder.RegisterInstance(parameters.UiControlFactory).As<ISlotUiControlFactory>().ExternallyOwned();
+                    builder.RegisterInstance(parameters.UiControlFactory).As<ISlotUiControlFactory>().As<Slots.Common.Screen.IUiControlFactory>().ExternallyOwned();
                 // (its environment, as its reels game holds it once the game has made it: its popups' controllers take it)
                 builder.Register(_ => (EnvironmentComponents.MachineEnvironment)parameters.ReelsGame.GameEnvironment).ExternallyOwned();
                 builder.RegisterInstance(new CurrentSlotIdStorage(gameInfo.gameSubTypeId)).As<ICurrentSlotIdStorage>();
