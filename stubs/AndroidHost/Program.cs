@@ -1,6 +1,6 @@
 // Stand-in for a device that runs the app (it stands in for no library): it starts the stand-in
 // servers on 127.0.0.1 (the dynamic config's address is printed), then the app installed beside
-// it (base.apk and its assemblies; the game server offers the machines whose builders stand) through ActivityThread.Main, as a device starts an app from its
+// it (base.apk and its assemblies; the game server offers the machines below) through ActivityThread.Main, as a device starts an app from its
 // launcher, with the dynamic config's address as the launch intent's "config_url" extra; after the given seconds it writes the shown frame to a PNG file, as a screen capture
 // does, and ends, else it runs until the activity finishes; Ctrl+C (SIGINT) or SIGTERM finishes the activity and ends it.
 //   dotnet run --project stubs/AndroidHost -p:App=../../PART/PART.csproj -- [--port FIRST] [--resources DIR] [--seconds N --screencap FILE.png]
@@ -15,8 +15,11 @@ namespace AndroidHost
 {
     public static class Program
     {
-        /// <summary>The machines the game server offers: those whose builders stand.</summary>
-        private static readonly int[] Machines = { 4, 45, 51, 53, 73, 91, 123, 124, 240 };
+        /// <summary>
+        /// The machines the game server offers, one at least of each kind that the lobby opens by its own path: those on their
+        /// builders (4 to 240), an older video slot where no builder stands (9) and a MAAS machine on its builder factory (405).
+        /// </summary>
+        private static readonly int[] Machines = { 4, 9, 45, 51, 53, 73, 91, 123, 124, 240, 405 };
 
         public static async Task<int> Main(string[] args)
         {

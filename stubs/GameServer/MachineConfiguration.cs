@@ -999,6 +999,14 @@ namespace StandIns
                 configuration.Prizes[icon] = new[] { 0, 0, 2 * icon, 5 * icon, 20 * icon, 50 * icon }.Take(reels).ToArray();
             }
 
+            // The older video slot 9 draws an icon by its pay table's item at the icon's id: its pay table names each, 0 to the scatter.
+            if (machineId == 9)
+            {
+                configuration.Prizes[0] = new int[reels];
+                configuration.Prizes[10] = new int[reels];
+                configuration.Prizes = configuration.Prizes.OrderBy(p => p.Key).ToDictionary(p => p.Key, p => p.Value);
+            }
+
             configuration.Bets.AddRange(new long[] { 100, 200, 500, 1000, 2000 });
             if (machineId == 83)
             {

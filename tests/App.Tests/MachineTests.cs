@@ -183,8 +183,9 @@ namespace App.Tests
         [InlineData(56, V2Loading)]
         // Its loading screen on V1, its slot with its own lines' file.
         [InlineData(7, V1Loading)]
-        // Their slots are the common slot (9, 31, 36, 43) or the touchable one (6, 8, 26, 30, 41, 48), no file holding their own.
-        [InlineData(9, V2Loading)]
+        // Their slots are the common slot (9, 31, 36, 43) or the touchable one (6, 8, 26, 30, 41, 48), no file holding their own
+        // (9's packages those that the app ships: no loading scene given).
+        [InlineData(9, null)]
         [InlineData(31, V2Loading)]
         [InlineData(36, V2Loading)]
         [InlineData(43, V2Loading)]
@@ -218,13 +219,14 @@ namespace App.Tests
         public async Task A_machine_with_no_builder_opens_from_the_lobby_as_its_older_video_slot_loads_and_spins(int machine, string loadingScene)
         {
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
-            // Plain spins; the video slot draws an icon a pay table item by its id: the pay table names each, 0 to the scatter.
+            // Plain spins; the video slot draws an icon a pay table item by its id: the pay table names each, 0 to the scatter (9's
+            // as the start's game server gives it).
             var configuration = servers.Game.Configuration(machine);
             configuration.ScattersForFreeSpins = int.MaxValue;
-            for (var icon = 0; icon <= configuration.ScatterIcon; icon++)
+            for (var icon = 0; icon <= configuration.ScatterIcon && machine != 9; icon++)
                 configuration.Prizes[icon] = new int[5];
             // 35 lays a stacked wild (its slot_addition scenes, none in the test's package) on a reel that shows three wilds (2): no strip holds three in a row.
-            foreach (var strip in configuration.Reels)
+            foreach (var strip in machine == 35 ? configuration.Reels : new List<List<int>>())
                 for (var i = 0; i < strip.Count; i++)
                     if (strip[i] == 2 && strip[(i + 1) % strip.Count] == 2 && strip[(i + 2) % strip.Count] == 2)
                         strip[i] = 1;
@@ -242,9 +244,12 @@ namespace App.Tests
                 // 21's songs, blank (no sound decodes from them).
                 for (var song = 0; song <= 5; song++)
                     common[$"slot/sounds/song_{song}.ogg"] = "";
-                WritePackage(storage, $"game{machine}_common", common);
+                // (9 opens on the packages that the start ships)
+                if (loadingScene != null)
+                    WritePackage(storage, $"game{machine}_common", common);
                 // Its loading scene (the older scene form, V2) and slot scene (V1: its background, the container, a placeholder a cell) beside the footer's placeholder.
-                WritePlaceholderPackage(storage, $"game{machine}", "scene Footer/sceneFooter.object\nContainerNode root\n"
+                if (loadingScene != null)
+                    WritePlaceholderPackage(storage, $"game{machine}", "scene Footer/sceneFooter.object\nContainerNode root\n"
                     + string.Concat(new[] { "win_text", "total_bet_text", "freespins_text" }.Select(id => $"  BitmapTextNode {id}\n"))
                     + string.Concat(new[] { "win_holder", "freespin_holder", "collectibles_holder", "upgrade_btn_info_tooltip_holder", "auto_spin_panel" }.Select(id => $"  ControlNode {id}\n"))
                     + string.Concat(new[] { "spin_button 432,680,160x80", "stop_button 602,680,160x80", "increase_button 100,680,80x80", "decrease_button 10,680,80x80" }.Select(id => $"  ButtonNode {id}\n")),
@@ -562,7 +567,7 @@ namespace App.Tests
             }
         }
 
-        #region The offered machines on their builders, opened from the shipped packages
+        #region The offered machines, opened from the shipped packages
 
         /// <summary>
         /// The machines that the start's game server offers on their builders (beside 51), as a fresh install opens them: from
@@ -585,11 +590,6 @@ namespace App.Tests
             var (activity, container) = await StartedApp.StartAsync(servers);
             try
             {
-                // (another test's package in the app's storage would be opened in place of the shipped one)
-                var storage = container.Resolve<SlotsGame>().Platform.FileSystem.GetFolderPath(SpecialFolder.AppStorage);
-                Directory.CreateDirectory(storage);
-                foreach (var name in new[] { "game_common", "game", $"game{machine}_common", $"game{machine}" })
-                    File.Delete(Path.Combine(storage, name + ".zip"));
                 var bootstrapper = StartedApp.Bootstrapper(activity);
                 Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
                 var dispatcher = container.Resolve<IDispatcher>();
@@ -607,6 +607,38 @@ namespace App.Tests
                 await TouchAsync(activity, dispatcher, slot.FooterComponent.Footer.SlotFooter.SpinButton);
                 await WaitUntil(() => slot.ResponseWrapper.SpinResult != started && Idle(), "the spin ends in idle");
                 Assert.Equal(GameServer.StartingBalance - slot.FooterComponent.Footer.TotalBet + (long)slot.ResponseWrapper.SpinResult.winAmount, servers.Game.Balance);
+                Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
+            }
+            finally
+            {
+                activity.Finish();
+            }
+        }
+
+        [Fact]
+        public async Task A_MAAS_machine_opens_from_the_lobby_on_its_builder_factory_from_the_shipped_packages_and_spins()
+        {
+            const int machine = 405;
+            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
+            var (activity, container) = await StartedApp.StartAsync(servers);
+            try
+            {
+                var bootstrapper = StartedApp.Bootstrapper(activity);
+                Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
+                var dispatcher = container.Resolve<IDispatcher>();
+                var lobby = container.Resolve<LobbyController>();
+                // A touch on its icon opens it on the plugin screen, made on its builder by its builder factory (with its own footer).
+                await TouchAsync(activity, dispatcher, bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == $"Game{machine}").FindById<ButtonNode>("Button"));
+                await WaitUntil(() => lobby.OpenedMachine != null, "the touched icon opens its machine");
+                var slot = Assert.IsType<GraphicsSlotGame<BaseReelsGame>>(lobby.OpenedMachine);
+                Assert.Contains(slot, container.Resolve<PluginScreen>().SceneObject.Children);
+                Assert.IsType<ZALVETIA.Machines.Slot.Slot.Slot405.Footer.Slot405FooterComponent>(slot.FooterComponent);
+                await WaitUntil(() => slot.Active && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle), "the machine has started");
+
+                // A touch on its footer's spin button spins on its MAAS route: the bet taken, the reels stop and it is idle again.
+                await TouchAsync(activity, dispatcher, slot.FooterComponent.Footer.SlotFooter.SpinButton);
+                await WaitUntil(() => servers.Game.Balance != GameServer.StartingBalance && slot.ReelsGame.ReelEngine.GetStopedEntity(0, 0) != null
+                    && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle), "the spin ends");
                 Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
             }
             finally
