@@ -219,11 +219,10 @@ namespace App.Tests
         public async Task A_machine_with_no_builder_opens_from_the_lobby_as_its_older_video_slot_loads_and_spins(int machine, string loadingScene)
         {
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
-            // Plain spins; the video slot draws an icon a pay table item by its id: the pay table names each, 0 to the scatter (9's
-            // as the start's game server gives it).
+            // Plain spins, none won; the video slot draws an icon a pay table item by its id: the pay table names each, 0 to the scatter.
             var configuration = servers.Game.Configuration(machine);
             configuration.ScattersForFreeSpins = int.MaxValue;
-            for (var icon = 0; icon <= configuration.ScatterIcon && machine != 9; icon++)
+            for (var icon = 0; icon <= configuration.ScatterIcon; icon++)
                 configuration.Prizes[icon] = new int[5];
             // 35 lays a stacked wild (its slot_addition scenes, none in the test's package) on a reel that shows three wilds (2): no strip holds three in a row.
             foreach (var strip in machine == 35 ? configuration.Reels : new List<List<int>>())
