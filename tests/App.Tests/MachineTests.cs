@@ -584,8 +584,12 @@ namespace App.Tests
         public async Task An_offered_machine_opens_from_the_shipped_packages_and_its_footers_spin_button_spins_it(int machine)
         {
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
-            // (no free spins: a random scatter's would open a bonus, whose scenes no package ships)
-            servers.Game.Configuration(machine).ScattersForFreeSpins = int.MaxValue;
+            // (no free spins: a random scatter's would open a bonus, whose scenes no package ships; and no line won: a wild's
+            // animation on a won line is read from scenes that no package ships either)
+            var configuration = servers.Game.Configuration(machine);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            foreach (var icon in configuration.Prizes.Keys.ToList())
+                configuration.Prizes[icon] = new int[configuration.Prizes[icon].Length];
             var (activity, container) = await StartedApp.StartAsync(servers);
             try
             {
