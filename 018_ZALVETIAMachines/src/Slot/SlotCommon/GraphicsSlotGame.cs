@@ -604,9 +604,12 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             _isComponentsSubscribed = true;
             _eventAggregator.AddListener(this);
             RegisterListeners?.Invoke();
+            // (The reels game holds the free spins' start and end for their popups: a listener that shows one holds a
+            // reference of its own; the program shows none, so the host's is let go once they are told, as a big win's.)
             ReelsGame.StartFreeSpins += start =>
             {
                 _eventAggregator.SendMessage(start);
+                start.Awaiter.Release();
             };
             ReelsGame.FreeSpinRecovery += recovery =>
             {
@@ -615,6 +618,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             ReelsGame.EndFreeSpins += end =>
             {
                 _eventAggregator.SendMessage(end);
+                end.Awaiter.Release();
             };
             ReelsGame.OnUpdateFreeSpinCount += updateCount =>
             {
