@@ -1010,7 +1010,9 @@ namespace StandIns
             configuration.Bets.AddRange(new long[] { 100, 200, 500, 1000, 2000 });
             // 240's and 123's scatters open no scatter game: their builders add none (123's pays its own scatters, 0 and 16, as a
             // PAYING scatter), their state machines waiting in it for one; the scatters give their free spins alone.
-            configuration.ScatterGame = machineId is not (240 or 123);
+            configuration.ScatterGame = machineId is not (240 or 123 or 91);
+            // 91's neither (its pick game is its bonus): its scatters told as a scatter of free spins, as its reels game begins them.
+            configuration.FreeSpinsScatter = machineId == 91;
             if (machineId == 83)
             {
                 // Its cloning wild (3) on the middle reel and its magician (15), as its client reads them; three clones (invented).
