@@ -605,11 +605,15 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             _eventAggregator.AddListener(this);
             RegisterListeners?.Invoke();
             // (The reels game holds the free spins' start and end for their popups: a listener that shows one holds a
-            // reference of its own; the program shows none, so the host's is let go once they are told, as a big win's.)
+            // reference of its own; the program shows none, so the host's is let go once they are told, as a big win's. Not
+            // where a generic state machine asks for the spins (a MAAS machine's): its flow shows their popups and plays them,
+            // its reels game held at their start, which let go would ask for free spins of its own.)
+            var heldByFlow = _slotComponents.OfType<ZALVETIA.Machines.Core.BaseGame.GameStateMachine.ISpinRequestor<ZALVETIA.Machines.Core.ReelNetAPI.SpinResponse>>().Any();
             ReelsGame.StartFreeSpins += start =>
             {
                 _eventAggregator.SendMessage(start);
-                start.Awaiter.Release();
+                if (!heldByFlow)
+                    start.Awaiter.Release();
             };
             ReelsGame.FreeSpinRecovery += recovery =>
             {
@@ -618,7 +622,8 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             ReelsGame.EndFreeSpins += end =>
             {
                 _eventAggregator.SendMessage(end);
-                end.Awaiter.Release();
+                if (!heldByFlow)
+                    end.Awaiter.Release();
             };
             ReelsGame.OnUpdateFreeSpinCount += updateCount =>
             {
