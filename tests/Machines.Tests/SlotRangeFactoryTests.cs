@@ -1890,11 +1890,9 @@ namespace Machines.Tests
                 configuration.Reels = configuration.Reels.Select(strip => strip.Select(_ => configuration.Prizes.Keys.Max()).ToList()).ToList();
                 var reelsGame = game.ReelsGame;
                 ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)reelsGame.GameEnvironment).CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.FreeSpin;
-                // (The reels game holds each popup's awaiter for it: a popup releases it as it closes.)
-                ReelsEngine.EventArgs.FreeSpins.Start start = null;
-                ReelsEngine.EventArgs.FreeSpins.End end = null;
-                reelsGame.StartFreeSpins += message => start = message;
-                reelsGame.EndFreeSpins += message => end = message;
+                // (Each popup holds the slot on its awaiter, released as it closes.)
+                var popups = new FreeSpinsPopups();
+                ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)reelsGame.GameEnvironment).EventAggregator.AddListener(popups);
                 var logic = reelsGame.GameLogic;
                 var states = new List<string>();
                 foreach (var state in new[] { logic.StartFreeSpin, logic.FreeSpin, logic.EndFreeSpin })
@@ -1903,15 +1901,15 @@ namespace Machines.Tests
                 reelsGame.OnUpdateBalance += (win, _) => wins.Add(win);
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
 
-                host.RunUntil(() => start != null, $"machine {machine}'s free spins start");
+                host.RunUntil(() => popups.Start != null, $"machine {machine}'s free spins start");
                 Assert.True(logic.ActiveStateIs(ReelsEngine.BaseGame.ReelsStates.StartFreeSpin));
                 Assert.Single(wins);
                 host.RunUntil(() => bar == null || Bar() == "off", "its progress bar goes off");
-                host.OnGameThread(start.Awaiter.Release);
-                host.RunUntil(() => end != null, $"machine {machine}'s free spins end");
+                host.OnGameThread(popups.Start.Release);
+                host.RunUntil(() => popups.End != null, $"machine {machine}'s free spins end");
                 Assert.Equal(new[] { logic.StartFreeSpin.Id, logic.FreeSpin.Id, logic.FreeSpin.Id, logic.EndFreeSpin.Id }, states);
-                Assert.Equal(wins.Skip(1).Sum(), end.WinAmount);
-                host.OnGameThread(end.Awaiter.Release);
+                Assert.Equal(wins.Skip(1).Sum(), popups.End.WinAmount);
+                host.OnGameThread(popups.End.Awaiter.Release);
                 host.RunUntil(() => logic.ActiveStateIs(ReelsEngine.BaseGame.ReelsStates.Idle) && (bar == null || Bar() == "on"), $"machine {machine}'s free spins end in its idle state");
                 Assert.Equal(3, wins.Count);
                 Assert.Equal(GameServer.StartingBalance - bet + wins.Sum(), server.Balance);
@@ -2507,18 +2505,11 @@ namespace Machines.Tests
                 var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
                 var freeSpins = new FreeSpinsPopups();
                 var spins = 0;
+                environment.EventAggregator.AddListener(freeSpins);
                 if (stateMachine != null)
-                {
-                    environment.EventAggregator.AddListener(freeSpins);
                     stateMachine.MakeRequest.ParamedEntered += (_, _) => spins++;
-                }
                 else
-                {
-                    // (The reels game holds each popup's awaiter for it: a popup releases it as it closes.)
-                    game.ReelsGame.StartFreeSpins += start => freeSpins.Start = start.Awaiter;
-                    game.ReelsGame.EndFreeSpins += end => freeSpins.End = end;
                     game.ReelsGame.GameLogic.MakeRequest.Entered += () => spins++;
-                }
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
 
                 host.RunUntil(() => bonusHost.MiniGame != null, $"machine {machine}'s bonus game opens");
