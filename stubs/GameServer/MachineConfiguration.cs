@@ -1072,6 +1072,10 @@ namespace StandIns
                 configuration.JackpotPrizes = new Dictionary<string, int> { ["Minor"] = 20, ["Major"] = 50, ["Super"] = 100, ["Grand"] = 200 };
             }
 
+            // 4, 51 and 73 have no scatter game (their builders build none): their scatters give free spins alone, as their
+            // free spins' start reads them (4's game state machine waited in its scatter state for a game that never came).
+            configuration.ScatterGame = machineId is not (4 or 51 or 73);
+
             // 376 and 425 (on 424's module, as 311's and 384's): the scatters' paytable wrapped, a field of 6 rows; their wild progress by bet.
             if (machineId is 376 or 425)
                 (configuration.ScatIconsPayTable, configuration.Rows, configuration.ProgressByBet) = (true, 6, true);
