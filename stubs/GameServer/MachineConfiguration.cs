@@ -1008,9 +1008,9 @@ namespace StandIns
             }
 
             configuration.Bets.AddRange(new long[] { 100, 200, 500, 1000, 2000 });
-            // 240's and 123's scatters open no scatter game: their builders add none (123's pays its own scatters, 0 and 16, as a
-            // PAYING scatter), their state machines waiting in it for one; the scatters give their free spins alone.
-            configuration.ScatterGame = machineId is not (240 or 123 or 91);
+            // 240's, 123's, 4's, 51's and 73's scatters open no scatter game: their builders add none (123's pays its own scatters,
+            // 0 and 16, as a PAYING scatter), their state machines waiting in it for one; the scatters give their free spins alone.
+            configuration.ScatterGame = machineId is not (240 or 123 or 91 or 4 or 51 or 73);
             // 91's neither (its pick game is its bonus): its scatters told as a scatter of free spins, as its reels game begins them.
             configuration.FreeSpinsScatter = machineId == 91;
             if (machineId == 83)
@@ -1071,10 +1071,6 @@ namespace StandIns
                     configuration.WheelIcons[icon] = (jackpot, sectorMultiplier);
                 configuration.JackpotPrizes = new Dictionary<string, int> { ["Minor"] = 20, ["Major"] = 50, ["Super"] = 100, ["Grand"] = 200 };
             }
-
-            // 4, 51 and 73 have no scatter game (their builders build none): their scatters give free spins alone, as their
-            // free spins' start reads them (4's game state machine waited in its scatter state for a game that never came).
-            configuration.ScatterGame = machineId is not (4 or 51 or 73);
 
             // 376 and 425 (on 424's module, as 311's and 384's): the scatters' paytable wrapped, a field of 6 rows; their wild progress by bet.
             if (machineId is 376 or 425)
