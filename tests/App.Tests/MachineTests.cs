@@ -60,9 +60,9 @@ namespace App.Tests
         }
 
         /// <summary>The running game's wait for a condition (it runs on the game's own thread).</summary>
-        private static async Task WaitUntil(Func<bool> done, string what)
+        private static async Task WaitUntil(Func<bool> done, string what, int tenths = 300)
         {
-            for (var i = 0; i < 300 && !done(); i++)
+            for (var i = 0; i < tenths && !done(); i++)
                 await Task.Delay(100);
             Assert.True(done(), "timed out waiting until " + what);
         }
@@ -584,12 +584,8 @@ namespace App.Tests
         public async Task An_offered_machine_opens_from_the_shipped_packages_and_its_footers_spin_button_spins_it(int machine)
         {
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
-            // (no free spins: a random scatter's would open a bonus, whose scenes no package ships; and no line won: a wild's
-            // animation on a won line is read from scenes that no package ships either)
             var configuration = servers.Game.Configuration(machine);
-            configuration.ScattersForFreeSpins = int.MaxValue;
-            foreach (var icon in configuration.Prizes.Keys.ToList())
-                configuration.Prizes[icon] = new int[configuration.Prizes[icon].Length];
+            var strips = configuration.Reels;
             var (activity, container) = await StartedApp.StartAsync(servers);
             try
             {
@@ -605,12 +601,22 @@ namespace App.Tests
                 bool Idle() => slot.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<ReelsEngine.BaseGame.ReelNetAPI.SpinResponse>>()
                     is { } states ? states.ActiveStateIs(states.Idle.Id) : ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle);
                 await WaitUntil(() => slot.Active && Idle(), "the machine has started");
-                var started = slot.ResponseWrapper.SpinResult;
 
-                await TouchAsync(activity, dispatcher, slot.FooterComponent.Footer.SlotFooter.SpinButton);
-                await WaitUntil(() => slot.ResponseWrapper.SpinResult != started && Idle(), "the spin ends in idle");
-                Assert.Equal(GameServer.StartingBalance - slot.FooterComponent.Footer.TotalBet + (long)slot.ResponseWrapper.SpinResult.winAmount, servers.Game.Balance);
-                Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
+                // A spin on the server's own reels, then, for one spin each, reels all of a wild of the machine's that they hold
+                // (every line won through it, its animation played) and all scatters (its free spins played out): each ends in idle.
+                var wilds = slot.SlotParams.WildIcons.Select(wild => wild.IconIndex).Where(configuration.Prizes.ContainsKey).Distinct();
+                foreach (var icon in new int?[] { null }.Concat(wilds.Select(wild => (int?)wild)).Append(configuration.ScatterIcon))
+                {
+                    configuration.Reels = icon is int shown ? strips.Select(strip => Enumerable.Repeat(shown, strip.Count).ToList()).ToList() : strips;
+                    var started = slot.ResponseWrapper.SpinResult;
+                    await TouchAsync(activity, dispatcher, slot.FooterComponent.Footer.SlotFooter.SpinButton);
+                    await WaitUntil(() => slot.ResponseWrapper.SpinResult != started, "the spin is answered");
+                    var answer = slot.ResponseWrapper.SpinResult;
+                    configuration.Reels = strips;
+                    Assert.True(icon == null || (icon == configuration.ScatterIcon ? answer.freeSpins > 0 : answer.winAmount > 0), $"{icon} won");
+                    await WaitUntil(() => Idle() && slot.ResponseWrapper.SpinResult.freeSpins == 0, "the spin ends in idle", 900);
+                    Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
+                }
             }
             finally
             {
