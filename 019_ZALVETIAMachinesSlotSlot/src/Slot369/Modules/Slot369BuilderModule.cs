@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Autofac;
+using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Shared.BootstrapperModules;
 using ZALVETIA.Machines.Shared.Managers;
@@ -45,6 +46,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot369.Modules
             builder.RegisterModule<Slot369MaasModule>();
             builder.RegisterModule<PaytableModule>();
             builder.RegisterModule<Slot369JackpotModule>();
+            // Its state machine's scatter (the free spins it won) and end of free spins go on as they are entered: it shows no popup of
+            // its own there (the core's resume behaviours, as the other MAAS machines' state machine modules register them).
+            builder.RegisterType<ScatterResumeStateMachineBehavior>().As<IStateMachineBehavior>()
+                .InstancePerLifetimeScope();
+            builder.RegisterType<EndOfFreeSpinsResumeStateMachineBehavior>().As<IStateMachineBehavior>()
+                .InstancePerLifetimeScope();
             builder.Register(c => c.Resolve<ISlotConfigManager>().LoadCustomConfig<Slot369Config>(c.Resolve<ICurrentSlotIdStorage>().CurrentSlotId))
                 .InstancePerLifetimeScope();
             builder.Register(c => c.Resolve<Slot369Config>().wheelConfig).InstancePerLifetimeScope();

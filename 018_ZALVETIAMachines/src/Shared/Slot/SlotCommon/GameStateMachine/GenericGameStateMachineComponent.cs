@@ -227,6 +227,12 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.GameStateMachine
             var logic = _reelsGame.GameLogic;
             if (new[] { logic.StartReSpin, logic.ReSpin, logic.LastReSpin, logic.StartFreeSpin, logic.FreeSpin, logic.FreeSpinRecovery, logic.Bonus }.Any(state => logic.ActiveStateIs(state.Id)))
             {
+                // (the free spins the machine played are over: the reels game's last answer, the one that began them, tells none
+                // left, as the reels game's own end of free spins clears it, so that its next spin plays no end of free spins)
+                if (_reelsGame.CurrentResponse != null)
+                {
+                    _reelsGame.CurrentResponse.CurrentFreeSpins = 0;
+                }
                 logic.GoTo(ReelsStates.Idle);
             }
         }
