@@ -362,6 +362,29 @@ namespace App.Tests
                     await TouchAsync(activity, dispatcher, plugin.Footer.SlotFooter.SpinButton, MotionEventActions.Up);
                 }
 
+                if (machine == 9)
+                {
+                    // Its wild (2) on every line, then three scatters: the free spins play on their own and end on their results
+                    // popup (the shipped package's, blank), which a touch on its close button takes off; it is idle again.
+                    configuration.Prizes[2] = new[] { 0, 0, 4, 10, 40 };
+                    configuration.ScattersForFreeSpins = 3;
+                    var strips = configuration.Reels;
+                    foreach (var shown in new[] { 2, configuration.ScatterIcon })
+                    {
+                        await WaitUntil(() => !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle");
+                        configuration.Reels = strips.Select((strip, reel) => shown == 2 || reel < 3 ? Enumerable.Repeat(shown, strip.Count).ToList() : strip).ToList();
+                        var balance = servers.Game.Balance;
+                        await TouchAsync(activity, dispatcher, plugin.Footer.SlotFooter.SpinButton);
+                        await WaitUntil(() => servers.Game.Balance != balance, "the spin is answered");
+                        configuration.Reels = strips;
+                    }
+                    Evtero.Scene.V2.Widgets.Button close = null;
+                    await WaitUntil(() => (close = dispatcher.ToGameThreadAsync(() => ((Evtero.Scene.V2.SceneObject)plugin.Scene)
+                        .FindById<Evtero.Scene.V2.Widgets.Button>("closeButton")).Result) != null, "the free spins' results show", 1200);
+                    await dispatcher.ToGameThreadAsync(close.DoClick);
+                    await WaitUntil(() => !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle again");
+                }
+
                 // Back to the lobby: the machine is taken off the plugin screen and destroyed.
                 await dispatcher.ToGameThreadAsync(container.Resolve<LobbyController>().CloseMachine);
                 Assert.True(plugin.IsDisposed);
@@ -648,6 +671,19 @@ namespace App.Tests
                 await TouchAsync(activity, dispatcher, slot.FooterComponent.Footer.SlotFooter.SpinButton);
                 await WaitUntil(() => servers.Game.Balance != GameServer.StartingBalance && slot.ReelsGame.ReelEngine.GetStopedEntity(0, 0) != null
                     && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle), "the spin ends");
+
+                // Three scatters: its free spins play on their own on its free spins' route (no popup shown), and it is idle again, spinning on.
+                var configuration = servers.Game.Configuration(machine);
+                var strips = configuration.Reels;
+                configuration.Reels = strips.Select((strip, reel) => reel < 3 ? Enumerable.Repeat(configuration.ScatterIcon, strip.Count).ToList() : strip).ToList();
+                foreach (var what in new[] { "its free spins play out", "it spins on" })
+                {
+                    var balance = servers.Game.Balance;
+                    await TouchAsync(activity, dispatcher, slot.FooterComponent.Footer.SlotFooter.SpinButton);
+                    await WaitUntil(() => servers.Game.Balance != balance, "the spin is answered");
+                    configuration.Reels = strips;
+                    await WaitUntil(() => slot.ReelsGame.CurrentResponse.CurrentFreeSpins == 0 && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle), what, 900);
+                }
                 Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
             }
             finally
