@@ -640,6 +640,14 @@ namespace App.Tests
                     await WaitUntil(() => Idle() && slot.ResponseWrapper.SpinResult.freeSpins == 0, "the spin ends in idle", 900);
                     Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
                 }
+
+                // Closed by the device's back key and opened again, it restores no game of the server's that it lacks.
+                activity.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, Keycode.Back));
+                await WaitUntil(() => lobby.OpenedMachine == null, "the back key closes the machine");
+                await TouchAsync(activity, dispatcher, bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == $"Game{machine}").FindById<ButtonNode>("Button"));
+                await WaitUntil(() => lobby.OpenedMachine is GraphicsSlotGame<BaseReelsGame> { Active: true } reopened && (slot = reopened) != null && Idle(), "it is open again");
+                await Task.Delay(3000);
+                Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
             }
             finally
             {
