@@ -1008,13 +1008,12 @@ namespace StandIns
             }
 
             configuration.Bets.AddRange(new long[] { 100, 200, 500, 1000, 2000 });
-            // 240's, 123's, 4's, 51's and 73's scatters open no scatter game: their builders add none (123's pays its own scatters,
-            // 0 and 16, as a PAYING scatter), their state machines waiting in it for one (240's, 123's, 4's), or their reels games
-            // taking the scatters as free spins alone while the bonus stood open, restored as a mini game the machine reopened
-            // lacks (51's, 73's); the scatters give their free spins alone.
+            // The offered builders' machines' scatters open no scatter game: their builders add none (123's pays its own scatters,
+            // 0 and 16, as a PAYING scatter; 91's pick game is its bonus), their state machines waiting in it for one (240's, 123's,
+            // 4's), or their reels games taking the scatters as free spins alone while the bonus stood open, restored as a mini game
+            // the machine opened again lacks (the others'); the scatters give their free spins alone.
             configuration.ScatterGame = machineId is not (240 or 123 or 91 or 4 or 51 or 73 or 45 or 124 or 53);
-            // 91's neither (its pick game is its bonus), nor 45's, 124's and 53's (the bonus that stood open was restored when the
-            // machine opened again, a mini game it lacks): their scatters told as a scatter of free spins, as their reels games begin them.
+            // (91's, 45's, 124's and 53's told as a scatter of free spins, as their reels games begin them.)
             configuration.FreeSpinsScatter = machineId is 91 or 45 or 124 or 53;
             if (machineId == 83)
             {

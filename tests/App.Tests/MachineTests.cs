@@ -637,6 +637,8 @@ namespace App.Tests
                     var answer = slot.ResponseWrapper.SpinResult;
                     configuration.Reels = strips;
                     Assert.True(icon == null || (icon == configuration.ScatterIcon ? answer.freeSpins > 0 : answer.winAmount > 0), $"{icon} won");
+                    // (the first spin's bet taken and its win paid)
+                    Assert.True(icon != null || servers.Game.Balance == GameServer.StartingBalance - slot.FooterComponent.Footer.TotalBet + (long)answer.winAmount);
                     await WaitUntil(() => Idle() && slot.ResponseWrapper.SpinResult.freeSpins == 0, "the spin ends in idle", 900);
                     Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
                 }
