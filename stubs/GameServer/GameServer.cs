@@ -10,7 +10,8 @@
 //                                    where the machine has one (MachineConfiguration.ScatterGame), open
 //                                    its scatter game (told as scatter);
 //                                    a test build's cheat forces a line win, the scatters or a
-//                                    bonus (also named as a win line); a spin that opens the scatter
+//                                    bonus (also named as a win line), as a paid spin's three bonus
+//                                    icons open it (MachineConfiguration.BonusIcon); a spin that opens the scatter
 //                                    or bonus names the machine's mini game (minigameId); where its mini
 //                                    game gives re-spins (MachineConfiguration.ScatterReSpins), the scatter
 //                                    is a MINI_GAME's, tells them (reSpinCount) and the next spins are
@@ -389,7 +390,10 @@ namespace StandIns
                 winLines[winLines.Count - 1]["scatter"] = true;
             }
 
-            if (cheat == "Bonus")
+            // The Bonus cheat, or a paid spin that shows enough of the machine's bonus icon, opens its bonus.
+            var bonus = cheat == "Bonus" || !free && !reSpinning && configuration.BonusIcon != 0
+                && view.Sum(strip => strip.Count(icon => icon == configuration.BonusIcon)) >= configuration.BonusForIcons;
+            if (bonus)
             {
                 // The bonus named as a win line too, as the older video slots read it.
                 winLines.Add(new JObject { ["lineId"] = 0, ["icons"] = new JArray(), ["winAmount"] = 0, ["bonus"] = true });
@@ -405,7 +409,7 @@ namespace StandIns
             // (or begins the machine's re-spins, where it has them)
             state.ReSpinsLeft = cheat == "Respin" && configuration.CheatReSpins > 0 && !reSpinning ? configuration.CheatReSpins : state.ReSpinsLeft;
             var wheelFreeSpins = configuration.WheelPrizes.Count > 0 ? TurnWheel(configuration, state, view, !free && !reSpinning, betValue * linesCount * multiplier) : 0;
-            var result = Result(configuration, state, view, winLines, win, 0, scatter, cheat == "Bonus", betId, betValue, linesCount, multiplier, free,
+            var result = Result(configuration, state, view, winLines, win, 0, scatter, bonus, betId, betValue, linesCount, multiplier, free,
                 cheat == "Respin" && configuration.RandomFreeSpins > 0, wheelFreeSpins);
             // The cells where the sticky wild stands stay for the free spins or re-spins that follow (none once they are over).
             state.StickyCells = Enumerable.Range(0, reels * configuration.Rows).Where(cell => configuration.StickyWildIcon != 0

@@ -29,6 +29,13 @@ namespace StandIns
         public int FreeSpinsWon = 10;
 
         /// <summary>
+        /// The machine's bonus icon, where not 0: a paid spin that shows this many or more of it anywhere opens the machine's
+        /// bonus, told as the Bonus cheat tells it (For puts it on the strips of the machines that have one).
+        /// </summary>
+        public int BonusIcon;
+        public int BonusForIcons = 3;
+
+        /// <summary>
         /// Where given, the line counts the start offers (its Line features), each with the player's level that unlocks it; where
         /// not, every line, unlocked.
         /// </summary>
@@ -1008,6 +1015,20 @@ namespace StandIns
             }
 
             configuration.Bets.AddRange(new long[] { 100, 200, 500, 1000, 2000 });
+            // The offered machines whose bonus a spin opens: their bonus icon, three times on each strip (three of it anywhere, about
+            // one paid spin in twenty, open the bonus), pays no line.
+            configuration.BonusIcon = machineId switch
+            {
+                _ => 0
+            };
+            foreach (var strip in configuration.BonusIcon != 0 ? configuration.Reels : new List<List<int>>())
+            {
+                for (var copy = 0; copy < 3; copy++)
+                {
+                    strip.Insert(random.Next(strip.Count + 1), configuration.BonusIcon);
+                }
+            }
+
             // The offered builders' machines' scatters open no scatter game: their builders add none (123's pays its own scatters,
             // 0 and 16, as a PAYING scatter; 91's pick game is its bonus), their state machines waiting in it for one (240's, 123's,
             // 4's), or their reels games taking the scatters as free spins alone while the bonus stood open, restored as a mini game
