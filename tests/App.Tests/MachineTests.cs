@@ -173,6 +173,41 @@ namespace App.Tests
             }
         }
 
+        [Fact]
+        public async Task The_lobbys_button_shown_over_an_open_machine_takes_the_player_back_to_the_lobbys_row_where_another_machine_opens()
+        {
+            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, 51, 91);
+            var (activity, container) = await StartedApp.StartAsync(servers);
+            try
+            {
+                var bootstrapper = StartedApp.Bootstrapper(activity);
+                Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
+                var dispatcher = container.Resolve<IDispatcher>();
+                var lobby = container.Resolve<LobbyController>();
+                ButtonNode Icon(int machine) => bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == $"Game{machine}").FindById<ButtonNode>("Button");
+                bool Started(int machine) => lobby.OpenedMachine is GraphicsSlotGame<BaseReelsGame> { Active: true } slot && slot.SubGameId == machine
+                    && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle);
+                await TouchAsync(activity, dispatcher, Icon(51));
+                await WaitUntil(() => Started(51), "the touched icon's machine has started");
+                var opened = (GraphicsSlotGame<BaseReelsGame>)lobby.OpenedMachine;
+
+                // The lobby's button stands over the machine, the rest of the lobby hidden under it: a touch on it closes the
+                // machine, and the lobby's row shows again, where a touch on another machine's icon opens that one.
+                await TouchAsync(activity, dispatcher, bootstrapper.Lobby.SceneObject.FindById<ButtonNode>("LobbyBtn"));
+                await WaitUntil(() => lobby.OpenedMachine == null, "the lobby's button closes the machine");
+                Assert.True(opened.IsDisposed);
+                static bool Shown(AbstractNode node) => node == null || node.Visible && Shown(node.Parent);
+                Assert.True(Shown(bootstrapper.Lobby.AllSlotsHolder));
+                await TouchAsync(activity, dispatcher, Icon(91));
+                await WaitUntil(() => Started(91), "the touched icon opens its machine, and it starts");
+                Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
+            }
+            finally
+            {
+                activity.Finish();
+            }
+        }
+
         /// <summary>The loading screen's scenes: the older scene form (V2), or V1 where a video slot asks for it.</summary>
         private const string V2Loading = "{\"root\": {\"type\": \"sceneObject\"}}", V1Loading = "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {}}";
 

@@ -208,7 +208,7 @@ namespace Lobby.Tests
             return Container("root", Control("BackgroundHolder"),
                 Control("centerStates", Control("centerTabStates", Row("HighRollerHolder"), Row("spotlightHolder"), Row("allSlotsHolder")), Container("lobbySound")),
                 Bottom("bottomRightHolder"), Bottom("bottomCenterHolder"), Bottom("bottomLeftHolder"),
-                Control("LobbyBtnStates", Node(new ButtonNode(game), "LobbyBtn")), Control("scrollStates", Container("allSlotsScrollBarHolder")),
+                WithStates(Control("LobbyBtnStates", Node(new ButtonNode(game), "LobbyBtn")), "empty", "intro", "static", "outro"), Control("scrollStates", Container("allSlotsScrollBarHolder")),
                 Row("TopHolder"), Control("sortingStates", Control("overlayStates"), Container("sortByHolder")),
                 Container("bonusCenterPopupHolder"), Container("extraFunPopupHolder"));
         }

@@ -22,9 +22,10 @@ namespace ZALVETIA.Common.UserInterface.Lobby
     /// mission). A machine that is not available or still locked stays closed (a locked one's icon plays the
     /// lock title over it, GameIconFactory.ShowLockedAnimation). The plugin screen's
     /// back (it stands on the navigation stack while a machine is open, as a full screen does)
-    /// takes the player back to the lobby; so would the lobby button, but while a machine is
-    /// open the lobby's screen under it, which holds that button, is hidden (as a view context hides
-    /// under the screen it shows): it takes no touch and is not updated.
+    /// and the lobby button take the player back to the lobby: while a machine is open, the lobby's
+    /// screen stands over the plugin screen with its lobby button alone shown (its intro played as the
+    /// machine opens, its outro as it closes); the rest of it is hidden, as a view context hides under
+    /// the screen it shows: it takes no touch and is not updated.
     /// </summary>
     public class LobbyController : IListener<OpenMachineEvent>, IDisposable
     {
@@ -119,7 +120,9 @@ namespace ZALVETIA.Common.UserInterface.Lobby
             CloseMachine();
             OpenedMachine = _createMachine(game);
             _pluginScreen.Initialize(OpenedMachine, null);
-            _lobby.Hidden = true;
+            ShowLobbyButtonAlone(true);
+            _lobby.DrawOrder = _pluginScreen.SceneObject.DrawOrder + 1;
+            _lobby.LobbyBtnStates_Intro();
             Static.NavigationStack.RegisterView(_pluginScreen, NavigationMode.Forced);
             return true;
         }
@@ -132,10 +135,20 @@ namespace ZALVETIA.Common.UserInterface.Lobby
                 return;
             }
             _pluginScreen.Deinitialize();
-            _lobby.Hidden = false;
+            _lobby.LobbyBtnStates_Outro();
+            ShowLobbyButtonAlone(false);
             Static.NavigationStack.UnregisterView(_pluginScreen);
             (OpenedMachine as IDisposable)?.Dispose();
             OpenedMachine = null;
+        }
+
+        /// <summary>Hides the lobby's screen but for the node that holds its lobby button, or shows it whole again.</summary>
+        private void ShowLobbyButtonAlone(bool alone)
+        {
+            foreach (AbstractNode node in _lobby.SceneObject.Children)
+            {
+                node.Hidden = alone && node.FindById("LobbyBtn") == null;
+            }
         }
 
         public void Dispose()
