@@ -1019,6 +1019,8 @@ namespace StandIns
             // one paid spin in twenty, open the bonus), pays no line.
             configuration.BonusIcon = machineId switch
             {
+                // (45's code names no bonus icon: 11, the id after its scatter, chosen)
+                45 => 11,
                 _ => 0
             };
             foreach (var strip in configuration.BonusIcon != 0 ? configuration.Reels : new List<List<int>>())
@@ -1056,6 +1058,10 @@ namespace StandIns
             // The 4 rows of 45's, 53's and 124's grids (their builders' slot parameters).
             if (machineId is 45 or 53 or 124)
                 configuration.Rows = 4;
+            // 45's bonus (MiniGame45): its intro's choice of a room of one to three lives, each a step of its arena, the last one's
+            // answer its win, its end told as Win (as its game reads it).
+            if (machineId == 45)
+                (configuration.BonusRoomPicks, configuration.BonusRoomEndsOnItsPicks, configuration.BonusFinishedState) = (3, true, "Win");
             configuration.StartProgressions = machineId == 442;
             if (machineId is 409 or 430)
             {

@@ -609,6 +609,8 @@ namespace App.Tests
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
             var configuration = servers.Game.Configuration(machine);
             var strips = configuration.Reels;
+            // (No bonus, which a spin on the server's own strips may open: 45's is played by its own test.)
+            configuration.BonusForIcons = int.MaxValue;
             var (activity, container) = await StartedApp.StartAsync(servers);
             try
             {
@@ -694,6 +696,68 @@ namespace App.Tests
                     configuration.Reels = strips;
                     await WaitUntil(() => slot.ReelsGame.CurrentResponse.CurrentFreeSpins == 0 && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle), what, 900);
                 }
+                Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
+            }
+            finally
+            {
+                activity.Finish();
+            }
+        }
+
+        /// <summary>
+        /// 45's bonus from the start: a paid spin that shows three of its bonus icon opens MiniGame45 (the server's rule); a
+        /// finger's touches on its shipped scenes' buttons play it, its intro's room, its arena's steps to the server's win and its
+        /// popup's collect; the win is paid into the balance, the machine is idle again and spins on.
+        /// </summary>
+        [Fact]
+        public async Task A_spin_on_45_that_shows_its_bonus_icons_opens_its_mini_game_which_the_players_picks_play_to_its_end()
+        {
+            const int machine = 45;
+            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
+            var configuration = servers.Game.Configuration(machine);
+            var strips = configuration.Reels;
+            var (activity, container) = await StartedApp.StartAsync(servers);
+            try
+            {
+                var bootstrapper = StartedApp.Bootstrapper(activity);
+                Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
+                var dispatcher = container.Resolve<IDispatcher>();
+                var lobby = container.Resolve<LobbyController>();
+                await TouchAsync(activity, dispatcher, bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == $"Game{machine}").FindById<ButtonNode>("Button"));
+                await WaitUntil(() => lobby.OpenedMachine is GraphicsSlotGame<BaseReelsGame> { Active: true } opened
+                    && ReelsStates.ActiveStateIs(opened.ReelsGame.GameLogic, ReelsStates.Idle), "the machine has started");
+                var slot = (GraphicsSlotGame<BaseReelsGame>)lobby.OpenedMachine;
+
+                // The server draws strips of its bonus icon alone: the spin shows it everywhere and opens the bonus.
+                configuration.Reels = strips.Select(strip => Enumerable.Repeat(configuration.BonusIcon, strip.Count).ToList()).ToList();
+                await TouchAsync(activity, dispatcher, slot.FooterComponent.Footer.SlotFooter.SpinButton);
+                var bonusHost = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                ContainerNode Round() => (ContainerNode)((ContainerNode)bonusHost.MiniGame?.Scene)?.Children.LastOrDefault();
+                ButtonNode Button(string id) => Round()?.FindById<ButtonNode>(id) is { Disabled: false } button ? button : null;
+                await WaitUntil(() => bonusHost.MiniGame is ZALVETIA.Machines.Minigame.MiniGame45 && Button("choice_0") != null, "the bonus opens its mini game", 600);
+                configuration.Reels = strips;
+                var balance = servers.Game.Balance;
+
+                // Its intro's first room, then its arena's items, a step each, until the server's game is won; its popup's collect.
+                await TouchAsync(activity, dispatcher, Button("choice_0"));
+                var service = new Slots.Common.Plugin.GameService(servers.Game.Url, () => new System.Net.Http.HttpClient());
+                for (var item = 0; !(await service.StateAsync(machine)).bonusGameCompleted; item++)
+                {
+                    var before = servers.Game.Balance;
+                    await WaitUntil(() => Button($"item_{item}") != null, $"its arena's item {item} can be touched");
+                    await TouchAsync(activity, dispatcher, Button($"item_{item}"));
+                    await WaitUntil(() => servers.Game.Balance > before, "the step is paid");
+                }
+                await WaitUntil(() => Button("collect") != null, "its win shows");
+                await TouchAsync(activity, dispatcher, Button("collect"));
+                await WaitUntil(() => bonusHost.MiniGame == null && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle), "the machine goes on to idle");
+                Assert.True(servers.Game.Balance > balance);
+                Assert.Equal(servers.Game.Balance, ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)slot.ReelsGame.GameEnvironment).GameSession.CurrentCoins);
+
+                // It spins on (one spin: neither its bonus nor free spins again).
+                (configuration.BonusForIcons, configuration.ScattersForFreeSpins, balance) = (int.MaxValue, int.MaxValue, servers.Game.Balance);
+                await TouchAsync(activity, dispatcher, slot.FooterComponent.Footer.SlotFooter.SpinButton);
+                await WaitUntil(() => servers.Game.Balance != balance && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle), "it spins on", 900);
                 Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
             }
             finally

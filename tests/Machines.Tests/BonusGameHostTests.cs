@@ -35,17 +35,13 @@ namespace Machines.Tests
         [InlineData(false)]
         [InlineData(true)]
         [InlineData(true, true)] // left under way before its last step: restored as the machine starts, its steps replayed (its lives FAILS at NUMBER_OF_ROOM), then its last
-        [InlineData(true, false, true)] // its first step lost (the stand-in's BonusFailPicks, its answer's value 0, BonusPickValueTold): a heart lost, nothing paid, then the rest stepped
+        [InlineData(true, false, true)] // its first step lost (the stand-in's BonusFailPicks, its answer's value 0, BonusPickValueTold): nothing paid, then the rest stepped
         public async Task A_machines_bonus_spin_opens_its_mini_game_on_the_game_and_the_slot_goes_on_once_it_closes(bool plays, bool restored = false, bool lost = false)
         {
             using var host = new MiniGameHost();
             await using var server = await GameServer.StartAsync(0, 45);
-            // Its reels' four rows.
-            server.Configuration(45).Rows = 4;
             // No free spins: a random spin's scatters would win them beside the bonus, and the slot would go on to them, not to idle.
             server.Configuration(45).ScattersForFreeSpins = int.MaxValue;
-            // (its intro's choice a room of one to three lives, each a step of its arena, the last one's answer its win)
-            (server.Configuration(45).BonusRoomPicks, server.Configuration(45).BonusRoomEndsOnItsPicks, server.Configuration(45).BonusFinishedState) = (3, true, "Win");
             // (a restored bonus: its spin, its choice of the most lives and its steps but the last before the player left, its win paid
             // whole as it ends, as its game pays it; twelve choices, so that one holds two lives at least)
             var (balance, stepsPlayed) = (server.Balance, 0);
@@ -66,20 +62,11 @@ namespace Machines.Tests
             var aggregator = new EventAggregator();
             var files = new Dictionary<string, string>
             {
-                ["bonus/config.xml"] = "<MiniGame name=\"pick\"><Rounds>" +
-                    "<Round name=\"intro\" scene=\"bonus/intro.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"choice_{0}\" count=\"3\"/></Component></Components></Round>" +
-                    "<Round name=\"pick\" scene=\"bonus/pick.object\"><Components><Component type=\"ButtonSet\" sendValue=\"Index\"><Template value=\"item_{0}\" count=\"3\"/></Component></Components>" +
-                    "<Execute><win><ComponentAction elementId=\"step\" eventId=\"won\" fromState=\"idle\"/></win><lost><ComponentAction elementId=\"heart\" eventId=\"lost\" fromState=\"idle\"/></lost></Execute></Round>" +
-                    "<Round name=\"win\" type=\"Popup\" scene=\"bonus/win.object\" isFinalRound=\"true\"><Components><Component type=\"ButtonSet\" sendValue=\"FinishGame\"><Template value=\"collect\" count=\"1\"/></Component></Components></Round>" +
-                    "</Rounds></MiniGame>",
-                ["bonus/intro.object"] = "button choice_0\nbutton choice_1\nbutton choice_2",
-                // (its arena's steps, its first won showing)
-                ["bonus/pick.object"] = "button item_0\nbutton item_1\nbutton item_2\ncontrol step won\ncontrol heart lost",
-                ["bonus/win.object"] = "button collect",
                 // (its wilds' objects, which a line won with a wild, as the restored spin's may show at the start, looks up)
                 ["slot/wild.object"] = string.Join("\n", Enumerable.Range(1, 20).Select(icon => $"control icon_{icon} wild0 wild1 wild2 cycle")),
             };
-            // The program's machines' module registers the mini games with the game and the services they take.
+            // The program's machines' module registers the mini games with the game and the services they take; its bonus's config and
+            // scenes are the shipped package's.
             BonusGameHost bonusHost = null;
             var game = await SlotFactoryTests.StartAsync(host, server, 45, typeof(Slot45Builder), aggregator, files, builder =>
             {
@@ -89,7 +76,7 @@ namespace Machines.Tests
                 builder.RegisterInstance(aggregator).As<IEventAggregator>();
                 builder.RegisterInstance(new GameService(server.Url, () => new HttpClient())).As<IGameService>();
                 builder.RegisterBuildCallback(container => bonusHost = container.Resolve<BonusGameHost>());
-            });
+            }, shipped: MiniGameHost.Shipped("game45", "bonus/"));
 
             // The test build's cheat that a tap on the fourth reel sets: the server answers a bonus.
             if (!restored)
@@ -111,16 +98,14 @@ namespace Machines.Tests
                     host.Click(Round, "choice_1");
                 }
                 host.RunUntil(() => Round()?.BfSearch<AbstractNode>("item_0") != null, "its arena shows");
-                // (a restore's steps replayed as won)
-                if (restored)
-                    host.RunUntil(() => Round().BfSearch<ControlNode>("step").StateMachine.GetActiveStates().First().Id == "won", "its steps played before show");
                 // (Its steps until the server's game is won, as its state tells; a restore's played before.)
                 var (service, steps) = (new GameService(server.Url, () => new HttpClient()), stepsPlayed);
                 while (!service.StateAsync(45).Result.bonusGameCompleted)
                 {
-                    var before = server.Balance;
+                    var (before, answered) = (server.Balance, host.Answered);
                     host.Click(Round, $"item_{steps++}");
-                    host.RunUntil(() => (lost && steps == 1 ? Round().BfSearch<ControlNode>("heart").StateMachine.GetActiveStates().First().Id == "lost" : server.Balance > before) || host.LoggedErrors.Count > 0, "the step is paid");
+                    // (the lost step answered, paying nothing)
+                    host.RunUntil(() => (lost && steps == 1 ? host.Answered > answered : server.Balance > before) || host.LoggedErrors.Count > 0, "the step is paid");
                     Assert.Empty(host.LoggedErrors);
                 }
                 Assert.InRange(steps, stepsPlayed + 1, 3);

@@ -85,17 +85,50 @@ namespace Machines.Tests
 
         public IRequestFacade Requests { get; } = new RequestFacade();
 
-        /// <summary>The machine's package: its files by their paths.</summary>
-        public void WritePackage(int subGameId, IDictionary<string, string> files) => WritePackage($"game{subGameId}", files);
+        /// <summary>How many of the requests made through Requests have been answered.</summary>
+        public int Answered => ((RequestFacade)Requests).Answered;
+
+        /// <summary>The machine's package: its files by their paths (and the shipped files given, as they are).</summary>
+        public void WritePackage(int subGameId, IDictionary<string, string> files, IDictionary<string, byte[]> shipped = null) => WritePackage($"game{subGameId}", files, shipped);
 
         /// <summary>A package by its name ("game_common": the games' shared content).</summary>
-        public void WritePackage(string name, IDictionary<string, string> files)
+        public void WritePackage(string name, IDictionary<string, string> files, IDictionary<string, byte[]> shipped = null)
         {
             using var zip = ZipFile.Open(Path.Combine(_folder, name + ".zip"), ZipArchiveMode.Create);
             foreach (var file in files)
             {
                 using var writer = new StreamWriter(zip.CreateEntry(file.Key, CompressionLevel.NoCompression).Open());
                 writer.Write(file.Value);
+            }
+            foreach (var file in shipped ?? new Dictionary<string, byte[]>())
+            {
+                using var stream = zip.CreateEntry(file.Key, CompressionLevel.NoCompression).Open();
+                stream.Write(file.Value);
+            }
+        }
+
+        /// <summary>
+        /// The files under a folder of a package that the app ships, by their paths: stubs/PlaceholderArt's tool makes the packages
+        /// of its list (machines.txt) as 012's build makes base.apk's assets.
+        /// </summary>
+        public static Dictionary<string, byte[]> Shipped(string package, string folder)
+        {
+            var output = Directory.CreateTempSubdirectory("shipped").FullName;
+            try
+            {
+                Assert.Equal(0, PlaceholderArt.Program.Main(new[] { Path.Combine(AppContext.BaseDirectory, "machines.txt"), output }));
+                using var zip = ZipFile.OpenRead(Path.Combine(output, package + ".zip"));
+                return zip.Entries.Where(entry => entry.FullName.StartsWith(folder)).ToDictionary(entry => entry.FullName, entry =>
+                {
+                    using var stream = entry.Open();
+                    var bytes = new MemoryStream();
+                    stream.CopyTo(bytes);
+                    return bytes.ToArray();
+                });
+            }
+            finally
+            {
+                Directory.Delete(output, true);
             }
         }
 
@@ -254,13 +287,17 @@ namespace Machines.Tests
         /// <summary>The host's request facade: a failed call is tried again.</summary>
         private sealed class RequestFacade : IRequestFacade
         {
+            public int Answered;
+
             public async Task<T> CallAndRepeatWhileFails<T>(Func<Task<T>> call, CancellationToken token = default)
             {
                 for (var attempt = 1; ; attempt++)
                 {
                     try
                     {
-                        return await call();
+                        var answer = await call();
+                        Interlocked.Increment(ref Answered);
+                        return answer;
                     }
                     catch (HttpRequestException) when (attempt < 3 && !token.IsCancellationRequested)
                     {

@@ -192,12 +192,12 @@ namespace Machines.Tests
         }
 
         /// <summary>
-        /// Builds the machine through the factory from its package and the game server, loads it and shows it as the
-        /// plugin screen does (where it loads: else as the program's host has it before its load).
+        /// Builds the machine through the factory from its package (with the shipped files given) and the game server, loads it
+        /// and shows it as the plugin screen does (where it loads: else as the program's host has it before its load).
         /// </summary>
         internal static Task<GraphicsSlotGame<BaseReelsGame>> StartAsync(MiniGameHost host, GameServer server, int machine, Type builder,
             EventAggregator aggregator, IDictionary<string, string> files = null, Action<ContainerBuilder> register = null, GameSession session = null,
-            string customConfig = null, string gameConfig = null, bool loads = true, Func<HttpClient> client = null)
+            string customConfig = null, string gameConfig = null, bool loads = true, Func<HttpClient> client = null, IDictionary<string, byte[]> shipped = null)
         {
             host.Game.ScreenManager = new ScreenManager();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
@@ -233,7 +233,7 @@ namespace Machines.Tests
             {
                 package[file.Key] = file.Value;
             }
-            host.WritePackage(machine, package);
+            host.WritePackage(machine, package, shipped);
             var containerBuilder = new ContainerBuilder();
             containerBuilder.RegisterModule<CommonComponentsBuilderModule>();
             // As the builders' module registers each builder: as its own type.
