@@ -1011,6 +1011,8 @@ namespace StandIns
             {
                 configuration.Prizes[0] = new int[reels];
                 configuration.Prizes[10] = new int[reels];
+                // (and its bonus icon, 11, below)
+                configuration.Prizes[11] = new int[reels];
                 configuration.Prizes = configuration.Prizes.OrderBy(p => p.Key).ToDictionary(p => p.Key, p => p.Value);
             }
 
@@ -1019,6 +1021,8 @@ namespace StandIns
             // one paid spin in twenty, open the bonus), pays no line.
             configuration.BonusIcon = machineId switch
             {
+                // (9's code names none: chosen, 11, its pay table's last item, which pays nothing)
+                9 => 11,
                 _ => 0
             };
             foreach (var strip in configuration.BonusIcon != 0 ? configuration.Reels : new List<List<int>>())
@@ -1036,6 +1040,17 @@ namespace StandIns
             configuration.ScatterGame = machineId is not (240 or 123 or 91 or 4 or 51 or 73 or 45 or 124 or 53);
             // (91's, 45's, 124's and 53's told as a scatter of free spins, as their reels games begin them.)
             configuration.FreeSpinsScatter = machineId is 91 or 45 or 124 or 53;
+            if (machineId == 9)
+            {
+                // 9's bonus (MiniGame9): its lobby's pick opens a room (three picks each, its rabbits' three hats of a kind) and tells
+                // the room's four prizes (each a different one: its thimbles' colours, its swords' boxes); each pick pays the first (three
+                // of a kind), told as its amount; the room's last ends it (CLOSED, as its rooms read it), telling its 18 places' prizes (the
+                // swords' and hats' end).
+                (configuration.BonusRoomPicks, configuration.BonusRoomPicksExact, configuration.BonusRoomEndsOnItsPicks, configuration.BonusRoomPrizesOnItsPick) = (3, true, true, true);
+                (configuration.BonusPrizes, configuration.BonusPrizesDistinct, configuration.BonusAmountPerPick, configuration.BonusMatchThree) = (4, true, true, true);
+                (configuration.BonusEndIcons, configuration.BonusFinishedState) = (18, "CLOSED");
+            }
+
             if (machineId == 83)
             {
                 // Its cloning wild (3) on the middle reel and its magician (15), as its client reads them; three clones (invented).

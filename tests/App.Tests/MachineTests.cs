@@ -219,9 +219,9 @@ namespace App.Tests
         public async Task A_machine_with_no_builder_opens_from_the_lobby_as_its_older_video_slot_loads_and_spins(int machine, string loadingScene)
         {
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
-            // Plain spins, none won; the video slot draws an icon a pay table item by its id: the pay table names each, 0 to the scatter.
+            // Plain spins, none won (no bonus either); the video slot draws an icon a pay table item by its id: the pay table names each, 0 to the scatter.
             var configuration = servers.Game.Configuration(machine);
-            configuration.ScattersForFreeSpins = int.MaxValue;
+            (configuration.ScattersForFreeSpins, configuration.BonusForIcons) = (int.MaxValue, int.MaxValue);
             for (var icon = 0; icon <= configuration.ScatterIcon; icon++)
                 configuration.Prizes[icon] = new int[5];
             // 35 lays a stacked wild (its slot_addition scenes, none in the test's package) on a reel that shows three wilds (2): no strip holds three in a row.
@@ -694,6 +694,95 @@ namespace App.Tests
                     configuration.Reels = strips;
                     await WaitUntil(() => slot.ReelsGame.CurrentResponse.CurrentFreeSpins == 0 && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle), what, 900);
                 }
+                Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
+            }
+            finally
+            {
+                activity.Finish();
+            }
+        }
+
+        /// <summary>
+        /// 9's bonus from the start: a spin that shows three of its bonus icon opens MiniGame9 (V1) from the shipped packages; the
+        /// player's touches (sent to its objects, which the automation server's push does not reach) play its intro, its lobby's
+        /// thimbles' room and its cups to its win, paid on the server; its back button closes it, and the machine is idle and spins on.
+        /// </summary>
+        [Fact]
+        public async Task A_spin_on_9_that_lands_its_bonus_opens_its_mini_game_which_the_players_touches_play_to_its_win()
+        {
+            const int machine = 9;
+            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
+            var configuration = servers.Game.Configuration(machine);
+            var strips = configuration.Reels;
+            var (activity, container) = await StartedApp.StartAsync(servers);
+            try
+            {
+                var bootstrapper = StartedApp.Bootstrapper(activity);
+                Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
+                var dispatcher = container.Resolve<IDispatcher>();
+                var lobby = container.Resolve<LobbyController>();
+                await TouchAsync(activity, dispatcher, bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == $"Game{machine}").FindById<ButtonNode>("Button"));
+                await WaitUntil(() => lobby.OpenedMachine is VideoSlotPlugin { IsStarted: true }, "the touched icon opens the machine");
+                var plugin = (VideoSlotPlugin)lobby.OpenedMachine;
+                bool Idle() => !plugin.Footer.SlotFooter.IncreaseButton.Disabled;
+                await WaitUntil(Idle, "the machine is idle");
+
+                // Its bonus icon on the first three reels (paying no line): the spin opens its bonus on the game.
+                configuration.Reels = strips.Select((strip, reel) => reel < 3 ? Enumerable.Repeat(configuration.BonusIcon, strip.Count).ToList() : strip).ToList();
+                var balance = servers.Game.Balance;
+                await TouchAsync(activity, dispatcher, plugin.Footer.SlotFooter.SpinButton);
+                await WaitUntil(() => servers.Game.Balance != balance, "the spin is answered");
+                configuration.Reels = strips;
+                balance = servers.Game.Balance;
+                var host = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                var game = container.Resolve<SlotsGame>();
+                await WaitUntil(() => dispatcher.ToGameThreadAsync(() => host.MiniGame is ZALVETIA.Machines.Minigame.MiniGame9.MiniGame.MiniGame9 { Scene: { } shown }
+                    && game.HasComponent(shown)).Result, "the bonus opens its mini game", 600);
+                var scene = (Evtero.Scene.V2.SceneObject)host.MiniGame.Scene;
+                T Find<T>(string id) where T : Evtero.Scene.V2.SceneObject => dispatcher.ToGameThreadAsync(() => scene.FindById<T>(id)).Result;
+                // A touch on a V1 button of its, once the player can touch it: its press (and its release, where it is one that ends so).
+                async Task TouchV1Async(Evtero.Scene.V1.Widgets.Button button, bool released = true)
+                {
+                    var touch = new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Evtero.Point(0, 0), 0);
+                    await dispatcher.ToGameThreadAsync(() =>
+                    {
+                        button.SendEvent(new Evtero.Events.TouchEvent(touch));
+                        if (released)
+                            button.SendEvent(new Evtero.Events.UpEvent(touch, touch));
+                    });
+                }
+                async Task PressAsync(string id)
+                {
+                    await WaitUntil(() => Find<Evtero.Scene.V1.Widgets.Button>(id) is { IsTouchable: true, Enable: true }, id + " can be touched", 600);
+                    await TouchV1Async(Find<Evtero.Scene.V1.Widgets.Button>(id));
+                }
+
+                // Past its intro, its lobby's second room, the thimbles (its multiplier the room's picks), whose cups' picks are each paid.
+                await PressAsync("start.button");
+                await PressAsync("2.button");
+                await WaitUntil(() => Find<Evtero.Scene.V2.BitmapTextSceneObject>("2selected.text")?.TextRenderer.Text != null, "the lobby's pick shows its multiplier", 600);
+                var picks = int.Parse(Find<Evtero.Scene.V2.BitmapTextSceneObject>("2selected.text").TextRenderer.Text[1..]);
+                for (var pick = 0; pick < picks; pick++)
+                {
+                    Evtero.Scene.V1.Widgets.StackedButton cup = null;
+                    await WaitUntil(() => (cup = Enumerable.Range(1, 3).Select(item => Find<Evtero.Scene.V1.Widgets.StackedButton>($"cup{item}.button"))
+                        .FirstOrDefault(button => button is { IsTouchable: true, Active: true })) != null, "a cup can be picked", 600);
+                    var before = servers.Game.Balance;
+                    await TouchV1Async(cup, released: false);
+                    await WaitUntil(() => servers.Game.Balance > before, cup.Id + " is paid", 600);
+                }
+                await WaitUntil(() => Find<Evtero.Scene.V2.BitmapTextSceneObject>("totalwin.text") != null, "the win shows", 600);
+                var won = servers.Game.Balance - balance;
+                Assert.True(won > 0);
+                Assert.Equal(won.ToString("N0"), Find<Evtero.Scene.V2.BitmapTextSceneObject>("totalwin.text").TextRenderer.Text);
+                // Its back button closes it: the machine is idle again and spins on.
+                await PressAsync("back.button");
+                await WaitUntil(() => host.MiniGame == null && Idle(), "the bonus closes and the machine is idle", 600);
+                Assert.False(game.HasComponent(scene));
+                balance = servers.Game.Balance;
+                await TouchAsync(activity, dispatcher, plugin.Footer.SlotFooter.SpinButton);
+                await WaitUntil(() => servers.Game.Balance != balance, "it spins on");
+                await WaitUntil(Idle, "the spin ends in idle", 600);
                 Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
             }
             finally

@@ -291,62 +291,12 @@ namespace Machines.Tests
             host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.IImageProvider), new BlankPictures());
             await using var server = await GameServer.StartAsync(0, 9);
             var configuration = server.Configuration(9);
-            // (its lobby's rooms one or two picks each, the room's pick telling its prizes, each a colour: a different one each; each pick's prize its amount)
-            (configuration.BonusRoomPicks, configuration.BonusRoomEndsOnItsPicks, configuration.BonusRoomPrizesOnItsPick, configuration.BonusPrizesDistinct) = (2, true, true, true);
-            (configuration.BonusAmountPerPick, configuration.BonusFinishedState, configuration.ScattersForFreeSpins) = (true, "CLOSED", int.MaxValue);
-            // (restored: two picks a room, one left after the restore; told as 9's restore reads it, its room asked for again)
-            (configuration.BonusRoomPicksExact, configuration.BonusPicksRestored, configuration.BonusRoomRetold) = (restored, restored, restored);
-            // (the swords' room: its four boxes' values, its end told by all its swords' icons)
-            (configuration.BonusPrizes, configuration.BonusEndIcons) = room == 2 ? (4, 18) : (3, 0);
-            // (the rabbits' room: three picks, each of one prize)
-            if (room == 0)
-                (configuration.BonusRoomPicks, configuration.BonusRoomPicksExact, configuration.BonusEndIcons, configuration.BonusMatchThree) = (3, true, 18, true);
-            // Its package (V1 scenes, the objects it looks up): its intro, its lobby's three items and their texts, its thimbles' three cups (each
-            // its button, text and the actions it plays: its colours the common map's bonus section, its cups' count its machine section) and the win.
-            static string Scene(IEnumerable<string> objects) => "{\"header\": {\"type\": \"SceneDescription\"}, \"resource\": {" + string.Join(", ", objects) + "}}";
-            static string Object(string id, string type = "placeholder", string parent = "root", string more = "") =>
-                $"\"{id}\": {{\"type\": \"{type}\", \"parent\": \"{parent}\", \"size\": {{\"w\": 100, \"h\": 100}}{more}}}";
-            static string Tween(IEnumerable<string> names) => "{\"header\": {\"type\": \"Animation\"}, \"resource\": {" + string.Join(", ", names.Select(name =>
-                $"\"{name}\": {{\"iterations\": 1, \"visible\": {{\"frames\": [{{\"time\": 0, \"value\": true}}, {{\"time\": 0.05, \"value\": true}}]}}}}")) + "}}";
-            const string Lobby = "bonus/lobby/", Cups = "bonus/round2/";
-            var colours = new[] { "blue", "pink", "cian" };
-            var files = new Dictionary<string, string>
-            {
-                ["loading/scene.object"] = Scene([]),
-                ["bonus/intro/scene.object"] = Scene([Object("start.button", "button")]),
-                [Lobby + "scene.object"] = Scene(new[] { Object("container") }.Concat(Enumerable.Range(1, 3).SelectMany(item => new[] { Object($"{item}.button", "button"),
-                    Object($"{item}.text", "text"), Object($"{item}selected.text", "text"), Object($"{item}2selected.text", "text") }))),
-                [Lobby + "text.tween"] = Tween(["step"]),
-                [Lobby + "flashing.tween"] = Tween(["step"]),
-                [Cups + "scene.object"] = Scene(Enumerable.Range(1, 3).SelectMany(cup => new[] { Object(Cups + "cup" + cup), Object($"cup{cup}.button", "stackedButton", Cups + "cup" + cup,
-                    $", \"enabledId\": \"up{cup}\", \"pressedEnabledId\": \"up{cup}\", \"disabledId\": \"up{cup}\", \"pressedDisabledId\": \"up{cup}\""), Object($"up{cup}", parent: $"cup{cup}.button"),
-                    Object($"cup{cup}.text", "text", Cups + "cup" + cup), Object($"cup{cup}.anim", parent: Cups + "cup" + cup, more: $", \"animation\": \"{Cups}cup.tween\"") })),
-                [Cups + "cup.tween"] = Tween(colours.Concat(["roll", "button", "pick", "animshine", "win", Cups + "pair"])),
-                [Cups + "win/scene.object"] = Scene([Object("back.button", "button"), Object("totalwin.text", "text"), Object("formula.text", "text")]),
-                // (its swords' room: eighteen swords, each its button, roll and sword, and four boxes, each its value's text)
-                ["bonus/round3/scene.object"] = Scene(Enumerable.Range(1, 18).SelectMany(sword => new[] { Object($"btn{sword}", "stackedButton", more: $", \"enabledId\": \"up{sword}\", "
-                    + $"\"pressedEnabledId\": \"up{sword}\", \"disabledId\": \"up{sword}\", \"pressedDisabledId\": \"up{sword}\""), Object($"up{sword}", parent: $"btn{sword}"), Object($"roll{sword}"),
-                    Object($"bonus/round3/sword{sword}") }).Concat(Enumerable.Range(1, 4).SelectMany(box => new[] { Object($"box{box}_anim"), Object($"box{box}_text", "text", $"box{box}_anim") }))),
-                ["bonus/round3/win/scene.object"] = Scene([Object("back.button", "button"), Object("totalwin.text", "text"), Object("formula.text", "text")]),
-                ["bonus/round1/win/scene.object"] = Scene([Object("back.button", "button"), Object("totalwin.text", "text"), Object("formula.text", "text")]),
-                // (its rabbits' room: eighteen hats, each its button, holders and text, its wand and dust; its rabbits' and borders' sprites, its tweens, its circle's and sparks' scenes)
-                ["bonus/round1/scene.object"] = Scene(new[] { Object("container"), Object("stick.sprite"), Object("dust1.placeholder"), Object("dust2.placeholder") }.Concat(Enumerable.Range(1, 18)
-                    .SelectMany(hat => new[] { Object($"hat{hat}.button", "button"), Object($"hat{hat}.placeholder"), Object($"small_hat{hat}.placeholder"), Object($"hat{hat}.text", "text") }))),
-                ["bonus/round1/circle/circle.object"] = Scene([]),
-                ["bonus/round1/sparks/scene.object"] = Scene([]),
-                ["bonus/round1/blank.png"] = "",
-                ["bonus/round1/dust.pex/blank.png"] = "",
-                ["bonus/round1/dust.pex"] = "<particleEmitterConfig><texture name=\"blank.png\"/><maxParticles value=\"4\"/><particleLifeSpan value=\"0.1\"/><duration value=\"-1\"/>"
-                    + string.Concat(new[] { "sourcePosition", "sourcePositionVariance", "gravity" }.Select(name => $"<{name} x=\"0\" y=\"0\"/>"))
-                    + string.Concat(new[] { "startColor", "startColorVariance", "finishColor", "finishColorVariance" }.Select(name => $"<{name} red=\"1\" green=\"1\" blue=\"1\" alpha=\"1\"/>"))
-                    + string.Concat(new[] { "speed", "speedVariance", "particleLifespanVariance", "angle", "angleVariance", "radialAcceleration", "tangentialAcceleration", "radialAccelVariance",
-                        "tangentialAccelVariance", "startParticleSize", "startParticleSizeVariance", "finishParticleSize", "FinishParticleSizeVariance", "rotationStart", "rotationStartVariance",
-                        "rotationEnd", "rotationEndVariance", "blendFuncSource", "blendFuncDestination" }.Select(name => $"<{name} value=\"{(name.StartsWith("blend") ? 1 : 0)}\"/>")) + "</particleEmitterConfig>",
-            };
-            foreach (var name in new[] { "stick_img", "result_text", "rabbit", "hat", "shining", "border_disappear" })
-                files[$"bonus/round1/{name}.tween"] = Tween(["step"]);
-            foreach (var sprite in new[] { "rabbit1", "rabbit1_feet", "borderwhite", "borderlapiwhite", "borderpurple", "borderlapipurple", "borderpurplereverse", "borderlapipurplereverse" })
-                files[$"bonus/round1/_i_{sprite}.spr"] = "{\"meta\": {\"image\": \"blank.png\"}, \"frames\": [{\"frame\": {\"x\": 0, \"y\": 0, \"w\": 8, \"h\": 8}, \"spriteSourceSize\": {\"x\": 0, \"y\": 0}, \"sourceSize\": {\"w\": 8, \"h\": 8}}]}";
+            // (the server's own bonus of 9's, each room three picks of a kind; restored: its room's picks told as 9's restore reads them, its room asked for again)
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            (configuration.BonusPicksRestored, configuration.BonusRoomRetold) = (restored, restored);
+            // Its bonus's files as the app ships them in its packages (its intro, lobby, rooms and wins, their tweens, sprites and
+            // particles; its loading scene; the common map's thimbles and colours).
+            var files = ShippedPackage("game9").Where(file => file.Key.StartsWith("bonus/") || file.Key == "loading/scene.object").ToDictionary(file => file.Key, file => file.Value);
             var balance = server.Balance;
             var earlier = 0L;
             if (restored)
@@ -358,10 +308,7 @@ namespace Machines.Tests
                 await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(1, 9);
                 earlier = (await service.BonusAsync<Slots.Common.API.Model.Machine.BonusLevelResponse>(0, 9)).amount;
             }
-            VideoSlotPluginTests.WritePackages(host, server, 9, files, new Dictionary<string, string>
-            {
-                ["slot/map.xml"] = "<map><machine><item name=\"bonusItemsCount\" value=\"3\"/></machine><bonus>" + string.Concat(colours.Select(colour => $"<item name=\"{colour}\" value=\"0\"/>")) + "</bonus></map>"
-            });
+            VideoSlotPluginTests.WritePackages(host, server, 9, files, new Dictionary<string, string> { ["slot/map.xml"] = ShippedPackage("game9_common")["slot/map.xml"] });
             ZALVETIA.Machines.Sound.BaseSoundManager.SubscribeToUserSettings(new UserSettings(new SmartMiniGameTests.Settings()));
             host.Game.Render();
 
@@ -379,7 +326,7 @@ namespace Machines.Tests
                 "the bonus opens the machine's mini game on the game");
             Assert.Empty(host.LoggedErrors);
             var scene = (SceneObject)bonusHost.MiniGame.Scene;
-            var multiplier = "x2";
+            var multiplier = "x" + configuration.BonusRoomPicks;
             if (!restored)
             {
                 balance = server.Balance;
@@ -392,7 +339,7 @@ namespace Machines.Tests
             else
             {
                 // (the cup picked before replayed in its room, its prize over the multiplier)
-                host.RunUntil(() => ((SceneObject)bonusHost.MiniGame.Scene).FindById<BitmapTextSceneObject>("cup1.text")?.TextRenderer.Text == (earlier / 2).ToString("N0")
+                host.RunUntil(() => ((SceneObject)bonusHost.MiniGame.Scene).FindById<BitmapTextSceneObject>("cup1.text")?.TextRenderer.Text == (earlier / configuration.BonusRoomPicks).ToString("N0")
                     || host.LoggedErrors.Count > 0, "the restore's cup is replayed");
                 Assert.Empty(host.LoggedErrors);
                 scene = (SceneObject)bonusHost.MiniGame.Scene;
@@ -2034,6 +1981,15 @@ namespace Machines.Tests
                 files[$"{Round}{tween}.tween"] = "{\"header\": {\"type\": \"Animation\"}, \"resource\": {\"step\": {\"iterations\": 1, \"visible\": {\"frames\": [{\"time\": 0, \"value\": true}, {\"time\": 0.5, \"value\": true}]}}}}";
             }
             return files;
+        }
+
+        /// <summary>A package's files as the app ships it (stubs/PlaceholderArt's machines.txt, made by its tool as the app's build makes it).</summary>
+        private static Dictionary<string, string> ShippedPackage(string name)
+        {
+            var output = Directory.CreateTempSubdirectory("shipped").FullName;
+            Assert.Equal(0, PlaceholderArt.Program.Main(new[] { Path.Combine(System.AppContext.BaseDirectory, "machines.txt"), output }));
+            using var zip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(output, name + ".zip"));
+            return zip.Entries.ToDictionary(entry => entry.FullName, entry => new StreamReader(entry.Open()).ReadToEnd());
         }
 
         /// <summary>A press and its release on the button once it can be touched (the device's touch lands on it).</summary>
