@@ -704,8 +704,9 @@ namespace App.Tests
 
         /// <summary>
         /// 9's bonus from the start: a spin that shows three of its bonus icon opens MiniGame9 (V1) from the shipped packages; the
-        /// player's touches (sent to its objects, which the automation server's push does not reach) play its intro, its lobby's
-        /// thimbles' room and its cups to its win, paid on the server; its back button closes it, and the machine is idle and spins on.
+        /// player's fingers (on its objects' touch areas, which the automation server's push does not reach) play its intro, its
+        /// lobby's thimbles' room and its cups to its win, each pick paid on the server; its back button closes it, and the machine is
+        /// idle and spins on.
         /// </summary>
         [Fact]
         public async Task A_spin_on_9_that_lands_its_bonus_opens_its_mini_game_which_the_players_touches_play_to_its_win()
@@ -740,16 +741,12 @@ namespace App.Tests
                     && game.HasComponent(shown)).Result, "the bonus opens its mini game", 600);
                 var scene = (Evtero.Scene.V2.SceneObject)host.MiniGame.Scene;
                 T Find<T>(string id) where T : Evtero.Scene.V2.SceneObject => dispatcher.ToGameThreadAsync(() => scene.FindById<T>(id)).Result;
-                // A touch on a V1 button of its, once the player can touch it: its press (and its release, where it is one that ends so).
-                async Task TouchV1Async(Evtero.Scene.V1.Widgets.Button button, bool released = true)
+                // A finger's touch (down and up) on a V1 button of its, at its touch area's middle, as the device hands it to the activity.
+                async Task TouchV1Async(Evtero.Scene.V1.Widgets.Button button)
                 {
-                    var touch = new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Evtero.Point(0, 0), 0);
-                    await dispatcher.ToGameThreadAsync(() =>
-                    {
-                        button.SendEvent(new Evtero.Events.TouchEvent(touch));
-                        if (released)
-                            button.SendEvent(new Evtero.Events.UpEvent(touch, touch));
-                    });
+                    var (at, area) = await dispatcher.ToGameThreadAsync(() => (button.TransformModel.WorldTransform.Position, button.TouchableArea));
+                    foreach (var action in new[] { MotionEventActions.Down, MotionEventActions.Up })
+                        Assert.True(activity.OnTouchEvent(MotionEvent.Obtain(0, 0, action, at.X + area.X + area.Width / 2, at.Y + area.Y + area.Height / 2, 0)));
                 }
                 async Task PressAsync(string id)
                 {
@@ -768,7 +765,7 @@ namespace App.Tests
                     await WaitUntil(() => (cup = Enumerable.Range(1, 3).Select(item => Find<Evtero.Scene.V1.Widgets.StackedButton>($"cup{item}.button"))
                         .FirstOrDefault(button => button is { IsTouchable: true, Active: true })) != null, "a cup can be picked", 600);
                     var before = servers.Game.Balance;
-                    await TouchV1Async(cup, released: false);
+                    await TouchV1Async(cup);
                     await WaitUntil(() => servers.Game.Balance > before, cup.Id + " is paid", 600);
                 }
                 await WaitUntil(() => Find<Evtero.Scene.V2.BitmapTextSceneObject>("totalwin.text") != null, "the win shows", 600);

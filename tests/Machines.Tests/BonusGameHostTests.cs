@@ -357,7 +357,7 @@ namespace Machines.Tests
                 if (cup == null)
                     break;
                 var before = server.Balance;
-                var touch = new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Evtero.Point(0, 0), 0);
+                var touch = At(cup);
                 // (a sword picked as its touch ends)
                 host.OnGameThread(() => { cup.SendEvent(new Evtero.Events.TouchEvent(touch)); if (room != 1) cup.SendEvent(new Evtero.Events.UpEvent(touch, touch)); });
                 // (paid, and its answer heard: its cup shows its prize over the multiplier; a sword's prize is a box's, shown over the multiplier)
@@ -1992,12 +1992,20 @@ namespace Machines.Tests
             return zip.Entries.ToDictionary(entry => entry.FullName, entry => new StreamReader(entry.Open()).ReadToEnd());
         }
 
+        /// <summary>A touch at the middle of the button's touch area, where a finger lands on it.</summary>
+        private static Evtero.Input.Touch At(SceneObject button)
+        {
+            var at = button.TransformModel.WorldTransform.Position;
+            var area = button.TouchableArea;
+            return new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Evtero.Point((int)at.X + area.X + area.Width / 2, (int)at.Y + area.Y + area.Height / 2), 0);
+        }
+
         /// <summary>A press and its release on the button once it can be touched (the device's touch lands on it).</summary>
         private static void Press(MiniGameHost host, SceneObject scene, string id)
         {
             Evtero.Scene.V1.Widgets.Button button = null;
             host.RunUntil(() => (button = scene.FindById<Evtero.Scene.V1.Widgets.Button>(id)) != null && button.IsTouchable && button.Enable, id + " can be touched");
-            var touch = new Evtero.Input.Touch(Evtero.Input.TouchDeviceType.Touch, true, 1, new Evtero.Point(0, 0), 0);
+            var touch = At(button);
             host.OnGameThread(() =>
             {
                 button.SendEvent(new Evtero.Events.TouchEvent(touch));

@@ -20,6 +20,7 @@ namespace Evtero.Scene.V1.Widgets
 	{
 		#region Fields
 		private bool down;
+		private bool captured;
 		private StyleOptionButton styleOption;
 		#endregion
 
@@ -84,6 +85,26 @@ namespace Evtero.Scene.V1.Widgets
 				GlyphMap = ContentManager.Load<AbstractGlyphMap>(FontName);
 			if (!string.IsNullOrEmpty(SpriteName))
 				SpriteFrameSheet = ContentManager.Load<SpriteFrameSheet>(SpriteName);
+		}
+
+		/// <summary>
+		/// A button with a touch area holds only the touches that begin in it, to their end, while it is touchable, as the V2
+		/// button's dispatch holds them (the scene hands every touch to each of its objects); one with none takes each touch
+		/// that reaches it.
+		/// </summary>
+		public override void DispatchEvent(Event e)
+		{
+			if (e is AbstractTouchEvent touch && !TouchableArea.IsEmpty())
+			{
+				if (touch is TouchEvent)
+					captured = IsInPoint(touch.Touch.Location);
+				var held = captured && IsTouchable;
+				if (touch is UpEvent || touch is CancelTouchEvent)
+					captured = false;
+				if (!held)
+					return;
+			}
+			base.DispatchEvent(e);
 		}
 
 		/// <summary>
