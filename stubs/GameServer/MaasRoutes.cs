@@ -22,6 +22,7 @@
 //                         where FreeSpinsReSpins; their sticky icons stay, see MachineConfiguration.ReSpinsStickyIcons); its
 //                         WinAmount the re-spins' win since the spin that gave them (not that spin's), paid as the last ends;
 //   POST /ID/wheel       {requestGUID}: the wheel a paid spin started (see MachineConfiguration.WheelForIcons);
+//   POST /ID/wheelSpin   the same, where the machine asks its wheel so (see MachineConfiguration.WheelSectors);
 //   POST /ID/selectFreeSpinMode {freeSpinsModeId, requestGUID}: the mode of the free spins a paid spin won (see
 //                         MachineConfiguration.FreeSpinsModeSelection): {Route: {Next}, FreeSpinSelectionReward: {FreeSpinsModeId, FreeSpinsWon}},
 //                         the mode asked and the free spins left;
@@ -78,6 +79,7 @@ namespace StandIns
             app.MapPost("/{id:int}/reSpin", c => MaasSpin(c, false, true));
             app.MapPost("/{id:int}/miniGame", MaasMiniGame);
             app.MapPost("/{id:int}/wheel", MaasWheel);
+            app.MapPost("/{id:int}/wheelSpin", MaasWheel);
             app.MapPost("/{id:int}/selectFreeSpinMode", MaasSelectFreeSpinMode);
         }
 
@@ -111,7 +113,7 @@ namespace StandIns
                     ["UserBalance"] = balance,
                     ["Bets"] = MaasBets(configuration, state),
                     ["Bet"] = MaasBet(state.LastBet > 0 ? state.LastBet : configuration.Bets[0]),
-                    ["Route"] = new JObject { ["Next"] = MiniGameOpen(state) ? "miniGame" : WheelOpen(state) ? "wheel" : NextRoute(state) },
+                    ["Route"] = new JObject { ["Next"] = MiniGameOpen(state) ? "miniGame" : WheelOpen(state) ? state.MaasAnswer["Route"]["Next"] : NextRoute(state) },
                     // The wheel a paid spin started, not yet played (450's and 421's starts recover it).
                     ["WheelsStatus"] = WheelOpen(state) ? new JObject { ["Wheels"] = new JArray(Wheel(configuration)) } : null,
                     ["WayCountsInfo"] = WayCounts(configuration),
@@ -346,7 +348,7 @@ namespace StandIns
         }
 
         /// <summary>Whether the last answer started the wheel (its next route), not yet played.</summary>
-        private static bool WheelOpen(MachineState state) => (string)state.MaasAnswer?["Route"]?["Next"] == "wheel";
+        private static bool WheelOpen(MachineState state) => (string)state.MaasAnswer?["Route"]?["Next"] is "wheel" or "wheelSpin";
 
         /// <summary>The wheel: its coin wedges, then its free spins' and its jackpots' (see MachineConfiguration.WheelCoins, WheelFreeSpins, WheelJackpots).</summary>
         private static JObject Wheel(MachineConfiguration configuration) => new JObject
@@ -399,6 +401,10 @@ namespace StandIns
                         ["FreeSpins"] = freeSpins > 0 ? new JObject { ["CurrentFreeSpinAmount"] = freeSpins, ["TotalFreeSpinAmount"] = freeSpins } : null,
                         ["UserBalance"] = new JObject { ["BalanceInCoins"] = _balance }
                     };
+                    // (its stop as the machine's wheel reads it where it names its sectors, on the field that started it)
+                    if (configuration.WheelSectors.Count > 0)
+                        (answer["Wheel"], answer["GameField"]) = (new JObject { ["SectorIndex"] = wedge, ["SectorType"] = configuration.WheelSectors[wedge],
+                            ["WinAmount"] = win + jackpot }, new JObject { ["Reels"] = state.LastSpin?["viewReels"] });
                     state.MaasRequestGuid = guid;
                     state.MaasAnswer = answer;
                 }
@@ -638,7 +644,7 @@ namespace StandIns
                         }
                         if (!free && !reSpin && spin["viewReels"].SelectMany(row => row).Count(icon => (int)icon == configuration.WheelIcon) >= configuration.WheelForIcons)
                         {
-                            answer["Route"]["Next"] = "wheel";
+                            answer["Route"]["Next"] = configuration.WheelSectors.Count > 0 ? "wheelSpin" : "wheel";
                             answer["InitializedWheel"] = new JObject { ["Wheel"] = Wheel(configuration) };
                         }
                         if (!free && !reSpin && configuration.SpinMilestones.Count > 0)

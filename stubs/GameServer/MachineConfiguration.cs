@@ -249,6 +249,13 @@ namespace StandIns
         public int WheelCoinsSpinAgain;
 
         /// <summary>
+        /// Where given, the type of each of the wheel's wedges (coins', free spins', jackpots', in that order) as the machine's wheel
+        /// names its sectors (405's, 369's wheel): it is asked on the route wheelSpin (a paid spin's next route), and its answer tells
+        /// its stop as that wheel reads it, Wheel: {SectorIndex (the wedge), SectorType, WinAmount}, on the field that started it.
+        /// </summary>
+        public List<string> WheelSectors = new List<string>();
+
+        /// <summary>
         /// A MAAS machine's milestones that each paid spin tells as they stand (Milestones: {NAME: {Total}}), where the machine reads one
         /// the stand-in moves not (450's super wheel meter: at its win, the wheel a spin starts is its super wheel); none told where empty.
         /// </summary>
@@ -1026,6 +1033,23 @@ namespace StandIns
                 for (var copy = 0; copy < 3; copy++)
                 {
                     strip.Insert(random.Next(strip.Count + 1), configuration.BonusIcon);
+                }
+            }
+
+            if (machineId == 405)
+            {
+                // 405's wheel (369's): three of its icon (11, chosen: no file names one), three on each strip as a bonus icon's (about
+                // one paid spin in twenty), start it; its sectors as 369's wheel names them: its features' give free spins (their count
+                // invented), its panel's jackpots pay their multiples of the bet (invented; its MEGA, the social jackpot, is not drawn).
+                (configuration.WheelIcon, configuration.WheelForIcons) = (11, 3);
+                configuration.WheelCoins.Clear();
+                configuration.WheelFreeSpins = new Dictionary<string, int> { ["BARN_BONUS_FEATURE"] = 10, ["HEFTY_HEN_FEATURE"] = 10, ["WIND_MEAL_FEATURE"] = 10 };
+                configuration.WheelJackpots = new Dictionary<int, long> { [0] = 10, [1] = 20, [2] = 50 };
+                configuration.WheelSectors = configuration.WheelFreeSpins.Keys.Concat(new[] { "MINI_JACKPOT", "MINOR_JACKPOT", "MAJOR_JACKPOT" }).ToList();
+                foreach (var strip in configuration.Reels)
+                {
+                    for (var copy = 0; copy < 3; copy++)
+                        strip.Insert(random.Next(strip.Count + 1), configuration.WheelIcon);
                 }
             }
 

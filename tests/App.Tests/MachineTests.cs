@@ -702,6 +702,53 @@ namespace App.Tests
             }
         }
 
+        [Fact]
+        public async Task A_MAAS_machines_wheel_opens_from_a_spin_that_lands_its_icons_and_pays_its_sector_into_the_balance()
+        {
+            const int machine = 405;
+            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
+            var configuration = servers.Game.Configuration(machine);
+            var (activity, container) = await StartedApp.StartAsync(servers);
+            try
+            {
+                var bootstrapper = StartedApp.Bootstrapper(activity);
+                Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
+                var dispatcher = container.Resolve<IDispatcher>();
+                var lobby = container.Resolve<LobbyController>();
+                await TouchAsync(activity, dispatcher, bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == $"Game{machine}").FindById<ButtonNode>("Button"));
+                await WaitUntil(() => lobby.OpenedMachine != null, "the touched icon opens its machine");
+                var slot = Assert.IsType<GraphicsSlotGame<BaseReelsGame>>(lobby.OpenedMachine);
+                bool Idle() => slot.Active && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle);
+                await WaitUntil(Idle, "the machine has started");
+
+                // The server's rule: its wheel's icon on three reels starts the wheel (its draw here among its jackpots' sectors alone).
+                configuration.WheelSectors.RemoveRange(0, configuration.WheelFreeSpins.Count);
+                configuration.WheelFreeSpins.Clear();
+                var strips = configuration.Reels;
+                configuration.Reels = strips.Select((strip, reel) => reel < 3 ? Enumerable.Repeat(configuration.WheelIcon, strip.Count).ToList() : strip).ToList();
+                var balance = servers.Game.Balance;
+                await TouchAsync(activity, dispatcher, slot.FooterComponent.Footer.SlotFooter.SpinButton);
+                await WaitUntil(() => servers.Game.Balance != balance, "the spin is answered");
+                configuration.Reels = strips;
+                var spun = servers.Game.Balance;
+                // The wheel turns on its own, its jackpot paid into the balance (a multiple of the bet), and the machine is idle.
+                await WaitUntil(() => servers.Game.Balance != spun && Idle(), "the wheel is played", 600);
+                Assert.Contains(servers.Game.Balance - spun, configuration.WheelJackpots.Values.Select(jackpot => jackpot * slot.FooterComponent.Footer.TotalBet));
+                Assert.Equal(servers.Game.Balance, container.Resolve<GameSession>().CurrentCoins);
+                Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
+
+                // It spins on.
+                balance = servers.Game.Balance;
+                await TouchAsync(activity, dispatcher, slot.FooterComponent.Footer.SlotFooter.SpinButton);
+                await WaitUntil(() => servers.Game.Balance != balance && Idle(), "it spins on");
+                Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
+            }
+            finally
+            {
+                activity.Finish();
+            }
+        }
+
         #endregion
     }
 }

@@ -1975,7 +1975,8 @@ namespace Machines.Tests
             using var host = CheckedHost();
             await using var server = await GameServer.StartAsync(0, slot369);
             var configuration = server.Configuration(slot369);
-            configuration.ScattersForFreeSpins = int.MaxValue;
+            // (no scatters' free spins, nor 405's wheel)
+            (configuration.ScattersForFreeSpins, configuration.WheelForIcons) = (int.MaxValue, int.MaxValue);
             ILifetimeScope machineScope = null;
             var game = await SlotFactoryTests.StartAsync(host, server, slot369, builderType, new EventAggregator(), register: builder =>
             {

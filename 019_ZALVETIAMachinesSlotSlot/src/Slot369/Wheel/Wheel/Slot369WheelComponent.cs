@@ -1,41 +1,45 @@
 using System.Threading;
-using ReelsEngine;
+using Evtero.Fsm;
+using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
+using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Slot.Components;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot369.Wheel.Wheel
 {
     /// <summary>
-    /// Plays the wheel's game when a spin's answer ends on the bonus (its next route the wheel's), once the machine is
-    /// idle again (once an answer); the runners' launcher waits for it.
+    /// Plays the wheel's game as the machine's state machine enters its bonus (a spin's answer whose next route is the
+    /// wheel's), then goes on from it with the wheel's answer (its feature's free spins, or back to idle).
     /// </summary>
-    public class Slot369WheelComponent : SlotComponent, IRunnerComponent
+    public class Slot369WheelComponent : SlotComponent
     {
         private readonly Slot369WheelGameProcessor _processor;
+        private readonly IGameStateMachine<SpinResponse> _stateMachine;
         private readonly CancellationTokenSource _cancellation = new CancellationTokenSource();
-        private object _played;
 
-        public Slot369WheelComponent(Slot369WheelGameProcessor processor)
+        public Slot369WheelComponent(Slot369WheelGameProcessor processor, IGameStateMachine<SpinResponse> stateMachine)
         {
             _processor = processor;
+            _stateMachine = stateMachine;
         }
 
-        public async void Run(Awaiter<bool> awaiter = null)
+        public override void Subscribe()
         {
-            if (LastResponse == null || !LastResponse.IsBonus || _played == LastResponse)
-            {
-                return;
-            }
+            base.Subscribe();
+            _stateMachine.GetState<BaseState>("Bonus").Entered += OnBonus;
+        }
 
-            _played = LastResponse;
+        public override void Unsubscribe()
+        {
+            _stateMachine.GetState<BaseState>("Bonus").Entered -= OnBonus;
+            base.Unsubscribe();
+        }
 
-            awaiter?.AddRef();
-            try
+        private async void OnBonus()
+        {
+            await _processor.PlayAsync(_cancellation.Token);
+            if (!_cancellation.IsCancellationRequested)
             {
-                await _processor.PlayAsync(_cancellation.Token);
-            }
-            finally
-            {
-                awaiter?.Release();
+                _stateMachine.Resume();
             }
         }
 
