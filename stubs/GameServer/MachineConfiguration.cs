@@ -1034,14 +1034,6 @@ namespace StandIns
                 45 => 11,
                 _ => 0
             };
-            foreach (var strip in configuration.BonusIcon != 0 ? configuration.Reels : new List<List<int>>())
-            {
-                for (var copy = 0; copy < 3; copy++)
-                {
-                    strip.Insert(random.Next(strip.Count + 1), configuration.BonusIcon);
-                }
-            }
-
             if (machineId == 405)
             {
                 // 405's wheel (369's): three of its icon (11, chosen: no file names one), three on each strip as a bonus icon's (about
@@ -1052,10 +1044,15 @@ namespace StandIns
                 configuration.WheelFreeSpins = new Dictionary<string, int> { ["BARN_BONUS_FEATURE"] = 10, ["HEFTY_HEN_FEATURE"] = 10, ["WIND_MEAL_FEATURE"] = 10 };
                 configuration.WheelJackpots = new Dictionary<int, long> { [0] = 10, [1] = 20, [2] = 50 };
                 configuration.WheelSectors = configuration.WheelFreeSpins.Keys.Concat(new[] { "MINI_JACKPOT", "MINOR_JACKPOT", "MAJOR_JACKPOT" }).ToList();
-                foreach (var strip in configuration.Reels)
+            }
+
+            // (a bonus icon, or a wheel's icon where a spin starts the wheel, three times on each strip)
+            var featureIcon = configuration.BonusIcon != 0 ? configuration.BonusIcon : configuration.WheelForIcons < int.MaxValue ? configuration.WheelIcon : 0;
+            foreach (var strip in featureIcon != 0 ? configuration.Reels : new List<List<int>>())
+            {
+                for (var copy = 0; copy < 3; copy++)
                 {
-                    for (var copy = 0; copy < 3; copy++)
-                        strip.Insert(random.Next(strip.Count + 1), configuration.WheelIcon);
+                    strip.Insert(random.Next(strip.Count + 1), featureIcon);
                 }
             }
 
