@@ -77,12 +77,25 @@ namespace ZALVETIA.Machines.Minigame
         /// </summary>
         public void Attach(ISlotPlugin slot)
         {
+            // (A slot closed while its game plays, by the lobby's button or the device's back, takes the game away with it, unfinished:
+            // the server keeps the bonus, which the slot opened again restores.)
+            var closed = false;
+            if (slot is VideoSlot.VideoSlot.VideoSlotPlugin plugin)
+                plugin.Disposing += () =>
+                {
+                    closed = true;
+                    _closeOlder?.Invoke();
+                };
             slot.StartBonusGameRequest += async (s, e) =>
             {
                 await OpenAsync(slot.SubGameId, e.StartParams, older: true);
-                slot.MinigameFinished();
+                if (!closed)
+                    slot.MinigameFinished();
             };
         }
+
+        /// <summary>Takes the older game being played away, as it asks to close.</summary>
+        private Action _closeOlder;
 
         /// <summary>Makes the machine's mini game (the older ones on the games' common package) and plays it.</summary>
         private async Task OpenAsync(int subGameId, MinigameStartParams startParams, bool older = false, Evtero.Scene.V2.SceneObject over = null)
@@ -157,6 +170,7 @@ namespace ZALVETIA.Machines.Minigame
             var closed = new TaskCompletionSource<bool>();
             miniGame.CloseRequest += (s, e) => closed.TrySetResult(true);
             miniGame.PointsChanged += (s, e) => Pay(e.Count);
+            _closeOlder = () => closed.TrySetResult(true);
             try
             {
                 miniGame.CreateLoadingScreen();
@@ -179,6 +193,7 @@ namespace ZALVETIA.Machines.Minigame
             }
             finally
             {
+                _closeOlder = null;
                 miniGame.Destroy();
             }
         }

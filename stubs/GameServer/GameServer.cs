@@ -932,12 +932,14 @@ namespace StandIns
                 }
                 else if (state.BonusOpen && state.BonusRoomRetelling && action != "Start" && action != "Play")
                 {
-                    // (9's restore asks for the room it opened in again, a pick of it: no pick, the room as it stands.)
+                    // (9's restore asks for the room it opened in again, a pick of it: no pick, the room as it stands; none picked in it yet,
+                    // no icons and the room's prizes as its values, as the room's pick told them and its rooms read a room started afresh.)
                     state.BonusRoomRetelling = false;
                     var made = state.BonusRoundPicks.Skip(1).ToList();
                     answer = new JObject
                     {
-                        ["userSelection"] = selection, ["icons"] = new JArray(made.Select(pick => pick.Choice)), ["values"] = new JArray(made.Select(pick => pick.Prize)),
+                        ["userSelection"] = selection, ["icons"] = made.Count == 0 ? null : new JArray(made.Select(pick => pick.Choice)),
+                        ["values"] = made.Count == 0 ? new JArray(state.BonusValues) : new JArray(made.Select(pick => pick.Prize)),
                         ["additionalValues"] = new JObject { ["RESTORE_ICONS"] = new JArray(state.BonusValues) },
                         ["amount"] = state.BonusAmount, ["totalWin"] = state.BonusAmount, ["totalbet"] = state.LastBet, ["bonusState"] = configuration.BonusPlayingState
                     };

@@ -1068,10 +1068,13 @@ namespace StandIns
                 // 9's bonus (MiniGame9): its lobby's pick opens a room (three picks each, its rabbits' three hats of a kind) and tells
                 // the room's four prizes (each a different one: its thimbles' colours, its swords' boxes); each pick pays the first (three
                 // of a kind), told as its amount; the room's last ends it (CLOSED, as its rooms read it), telling its 18 places' prizes (the
-                // swords' and hats' end).
+                // swords' and hats' end). Its restore (a start while it is open, its machine opened again) in a room tells that room as
+                // MiniGame9's restore reads it (NUMBER_OF_ROOM, MULTIPLIERS, IS_BONUS_GAME_RESTORED), which then asks for the room again;
+                // at its lobby, no picks made, it tells none, and the bonus starts at its intro.
                 (configuration.BonusRoomPicks, configuration.BonusRoomPicksExact, configuration.BonusRoomEndsOnItsPicks, configuration.BonusRoomPrizesOnItsPick) = (3, true, true, true);
                 (configuration.BonusPrizes, configuration.BonusPrizesDistinct, configuration.BonusAmountPerPick, configuration.BonusMatchThree) = (4, true, true, true);
                 (configuration.BonusEndIcons, configuration.BonusFinishedState) = (18, "CLOSED");
+                (configuration.BonusPicksRestored, configuration.BonusRoomRetold) = (true, true);
             }
 
             if (machineId == 83)

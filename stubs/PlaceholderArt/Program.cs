@@ -91,12 +91,13 @@ namespace PlaceholderArt
                 path.Add(node);
             }
 
-            static string Folder(string path) => path.Substring(0, path.LastIndexOf('/'));
+            // (a scene at the package's root, its folder none: the package's own placeholder.bip)
+            static string Folder(string path) => path.Substring(0, Math.Max(0, path.LastIndexOf('/')));
             foreach (var (name, scenes, polylines, files) in packages)
             {
                 foreach (var folder in scenes.Select(s => Folder(s.Path)).Concat(polylines.Select(p => Folder(p.Path))).Distinct())
                 {
-                    files[folder + "/placeholder.bip"] = Package(
+                    files[(folder + "/placeholder.bip").TrimStart('/')] = Package(
                         scenes.Where(s => Folder(s.Path) == folder).Select(s => (Path.GetFileName(s.Path), s.Root)).ToList(),
                         polylines.Where(p => Folder(p.Path) == folder).Select(p => (Path.GetFileName(p.Path), p.Count)).ToList());
                 }

@@ -802,6 +802,63 @@ namespace App.Tests
         }
 
         /// <summary>
+        /// 9's bonus, open on the game, played by the player's fingers (on its objects' touch areas, which the automation server's push
+        /// does not reach): its intro, its lobby's thimbles' room and its cups to its win, each pick paid on the server; its back button
+        /// closes it, and the machine is idle and spins on.
+        /// </summary>
+        private static async Task PlayNinesBonusToItsWinAsync(StandInServers servers, Android.App.Activity activity, Autofac.IContainer container, VideoSlotPlugin plugin)
+        {
+            var dispatcher = container.Resolve<IDispatcher>();
+            bool Idle() => !plugin.Footer.SlotFooter.IncreaseButton.Disabled;
+            var balance = servers.Game.Balance;
+            var host = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+            var game = container.Resolve<SlotsGame>();
+            await WaitUntil(() => dispatcher.ToGameThreadAsync(() => host.MiniGame is ZALVETIA.Machines.Minigame.MiniGame9.MiniGame.MiniGame9 { Scene: { } shown }
+                && game.HasComponent(shown)).Result, "the bonus opens its mini game", 600);
+            var scene = (Evtero.Scene.V2.SceneObject)host.MiniGame.Scene;
+            T Find<T>(string id) where T : Evtero.Scene.V2.SceneObject => dispatcher.ToGameThreadAsync(() => scene.FindById<T>(id)).Result;
+            // A finger's touch (down and up) on a V1 button of its, at its touch area's middle, as the device hands it to the activity.
+            async Task TouchV1Async(Evtero.Scene.V1.Widgets.Button button)
+            {
+                var (at, area) = await dispatcher.ToGameThreadAsync(() => (button.TransformModel.WorldTransform.Position, button.TouchableArea));
+                foreach (var action in new[] { MotionEventActions.Down, MotionEventActions.Up })
+                    Assert.True(activity.OnTouchEvent(MotionEvent.Obtain(0, 0, action, at.X + area.X + area.Width / 2, at.Y + area.Y + area.Height / 2, 0)));
+            }
+            async Task PressAsync(string id)
+            {
+                await WaitUntil(() => Find<Evtero.Scene.V1.Widgets.Button>(id) is { IsTouchable: true, Enable: true }, id + " can be touched", 600);
+                await TouchV1Async(Find<Evtero.Scene.V1.Widgets.Button>(id));
+            }
+
+            // Past its intro, its lobby's second room, the thimbles (its multiplier the room's picks), whose cups' picks are each paid.
+            await PressAsync("start.button");
+            await PressAsync("2.button");
+            await WaitUntil(() => Find<Evtero.Scene.V2.BitmapTextSceneObject>("2selected.text")?.TextRenderer.Text != null, "the lobby's pick shows its multiplier", 600);
+            var picks = int.Parse(Find<Evtero.Scene.V2.BitmapTextSceneObject>("2selected.text").TextRenderer.Text[1..]);
+            for (var pick = 0; pick < picks; pick++)
+            {
+                Evtero.Scene.V1.Widgets.StackedButton cup = null;
+                await WaitUntil(() => (cup = Enumerable.Range(1, 3).Select(item => Find<Evtero.Scene.V1.Widgets.StackedButton>($"cup{item}.button"))
+                    .FirstOrDefault(button => button is { IsTouchable: true, Active: true })) != null, "a cup can be picked", 600);
+                var before = servers.Game.Balance;
+                await TouchV1Async(cup);
+                await WaitUntil(() => servers.Game.Balance > before, cup.Id + " is paid", 600);
+            }
+            await WaitUntil(() => Find<Evtero.Scene.V2.BitmapTextSceneObject>("totalwin.text") != null, "the win shows", 600);
+            var won = servers.Game.Balance - balance;
+            Assert.True(won > 0);
+            Assert.Equal(won.ToString("N0"), Find<Evtero.Scene.V2.BitmapTextSceneObject>("totalwin.text").TextRenderer.Text);
+            // Its back button closes it: the machine is idle again and spins on.
+            await PressAsync("back.button");
+            await WaitUntil(() => host.MiniGame == null && Idle(), "the bonus closes and the machine is idle", 600);
+            Assert.False(game.HasComponent(scene));
+            balance = servers.Game.Balance;
+            await TouchAsync(activity, dispatcher, plugin.Footer.SlotFooter.SpinButton);
+            await WaitUntil(() => servers.Game.Balance != balance, "it spins on");
+            await WaitUntil(Idle, "the spin ends in idle", 600);
+        }
+
+        /// <summary>
         /// 9's bonus from the start: a spin that shows three of its bonus icon opens MiniGame9 (V1) from the shipped packages; the
         /// player's fingers (on its objects' touch areas, which the automation server's push does not reach) play its intro, its
         /// lobby's thimbles' room and its cups to its win, each pick paid on the server; its back button closes it, and the machine is
@@ -833,52 +890,65 @@ namespace App.Tests
                 await TouchAsync(activity, dispatcher, plugin.Footer.SlotFooter.SpinButton);
                 await WaitUntil(() => servers.Game.Balance != balance, "the spin is answered");
                 configuration.Reels = strips;
-                balance = servers.Game.Balance;
-                var host = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
-                var game = container.Resolve<SlotsGame>();
-                await WaitUntil(() => dispatcher.ToGameThreadAsync(() => host.MiniGame is ZALVETIA.Machines.Minigame.MiniGame9.MiniGame.MiniGame9 { Scene: { } shown }
-                    && game.HasComponent(shown)).Result, "the bonus opens its mini game", 600);
-                var scene = (Evtero.Scene.V2.SceneObject)host.MiniGame.Scene;
-                T Find<T>(string id) where T : Evtero.Scene.V2.SceneObject => dispatcher.ToGameThreadAsync(() => scene.FindById<T>(id)).Result;
-                // A finger's touch (down and up) on a V1 button of its, at its touch area's middle, as the device hands it to the activity.
-                async Task TouchV1Async(Evtero.Scene.V1.Widgets.Button button)
-                {
-                    var (at, area) = await dispatcher.ToGameThreadAsync(() => (button.TransformModel.WorldTransform.Position, button.TouchableArea));
-                    foreach (var action in new[] { MotionEventActions.Down, MotionEventActions.Up })
-                        Assert.True(activity.OnTouchEvent(MotionEvent.Obtain(0, 0, action, at.X + area.X + area.Width / 2, at.Y + area.Y + area.Height / 2, 0)));
-                }
-                async Task PressAsync(string id)
-                {
-                    await WaitUntil(() => Find<Evtero.Scene.V1.Widgets.Button>(id) is { IsTouchable: true, Enable: true }, id + " can be touched", 600);
-                    await TouchV1Async(Find<Evtero.Scene.V1.Widgets.Button>(id));
-                }
+                await PlayNinesBonusToItsWinAsync(servers, activity, container, plugin);
+                Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
+            }
+            finally
+            {
+                activity.Finish();
+            }
+        }
 
-                // Past its intro, its lobby's second room, the thimbles (its multiplier the room's picks), whose cups' picks are each paid.
-                await PressAsync("start.button");
-                await PressAsync("2.button");
-                await WaitUntil(() => Find<Evtero.Scene.V2.BitmapTextSceneObject>("2selected.text")?.TextRenderer.Text != null, "the lobby's pick shows its multiplier", 600);
-                var picks = int.Parse(Find<Evtero.Scene.V2.BitmapTextSceneObject>("2selected.text").TextRenderer.Text[1..]);
-                for (var pick = 0; pick < picks; pick++)
-                {
-                    Evtero.Scene.V1.Widgets.StackedButton cup = null;
-                    await WaitUntil(() => (cup = Enumerable.Range(1, 3).Select(item => Find<Evtero.Scene.V1.Widgets.StackedButton>($"cup{item}.button"))
-                        .FirstOrDefault(button => button is { IsTouchable: true, Active: true })) != null, "a cup can be picked", 600);
-                    var before = servers.Game.Balance;
-                    await TouchV1Async(cup);
-                    await WaitUntil(() => servers.Game.Balance > before, cup.Id + " is paid", 600);
-                }
-                await WaitUntil(() => Find<Evtero.Scene.V2.BitmapTextSceneObject>("totalwin.text") != null, "the win shows", 600);
-                var won = servers.Game.Balance - balance;
-                Assert.True(won > 0);
-                Assert.Equal(won.ToString("N0"), Find<Evtero.Scene.V2.BitmapTextSceneObject>("totalwin.text").TextRenderer.Text);
-                // Its back button closes it: the machine is idle again and spins on.
-                await PressAsync("back.button");
-                await WaitUntil(() => host.MiniGame == null && Idle(), "the bonus closes and the machine is idle", 600);
-                Assert.False(game.HasComponent(scene));
-                balance = servers.Game.Balance;
+        /// <summary>
+        /// 9's bonus left under way (issue 80): opened by a spin, left at its intro by a touch on the lobby's button, and 9 opened
+        /// again from the lobby's row, which offers it in its restore popup (a node scene of the lobby's newer form, from the shipped
+        /// packages); a touch on the popup's play restores it, and the player's fingers play it to its win, paid on the server, as
+        /// from the spin; the machine is idle and spins on.
+        /// </summary>
+        [Fact]
+        public async Task A_bonus_of_9_left_by_the_lobbys_button_is_restored_when_9_opens_again_by_its_popups_play_and_played_to_its_win()
+        {
+            const int machine = 9;
+            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
+            var configuration = servers.Game.Configuration(machine);
+            var strips = configuration.Reels;
+            var (activity, container) = await StartedApp.StartAsync(servers);
+            try
+            {
+                var bootstrapper = StartedApp.Bootstrapper(activity);
+                Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
+                var dispatcher = container.Resolve<IDispatcher>();
+                var lobby = container.Resolve<LobbyController>();
+                ButtonNode Icon() => bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == $"Game{machine}").FindById<ButtonNode>("Button");
+                await TouchAsync(activity, dispatcher, Icon());
+                await WaitUntil(() => lobby.OpenedMachine is VideoSlotPlugin { IsStarted: true }, "the touched icon opens the machine");
+                var plugin = (VideoSlotPlugin)lobby.OpenedMachine;
+                await WaitUntil(() => !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle");
+
+                // Its bonus icon on the first three reels: the spin opens its bonus, left at its intro by the lobby's button.
+                configuration.Reels = strips.Select((strip, reel) => reel < 3 ? Enumerable.Repeat(configuration.BonusIcon, strip.Count).ToList() : strip).ToList();
+                var balance = servers.Game.Balance;
                 await TouchAsync(activity, dispatcher, plugin.Footer.SlotFooter.SpinButton);
-                await WaitUntil(() => servers.Game.Balance != balance, "it spins on");
-                await WaitUntil(Idle, "the spin ends in idle", 600);
+                await WaitUntil(() => servers.Game.Balance != balance, "the spin is answered");
+                configuration.Reels = strips;
+                var host = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
+                await WaitUntil(() => dispatcher.ToGameThreadAsync(() => ((Evtero.Scene.V2.SceneObject)(host.MiniGame as ZALVETIA.Machines.Minigame.MiniGame9.MiniGame.MiniGame9)?.Scene)
+                    ?.FindById<Evtero.Scene.V1.Widgets.Button>("start.button") is { IsTouchable: true }).Result, "the bonus shows its intro", 600);
+                await TouchAsync(activity, dispatcher, bootstrapper.Lobby.SceneObject.FindById<ButtonNode>("LobbyBtn"));
+                await WaitUntil(() => lobby.OpenedMachine == null && host.MiniGame == null, "the lobby's button closes the machine and its bonus");
+                var service = new Slots.Common.Plugin.GameService(servers.Game.Url, () => new System.Net.Http.HttpClient());
+                Assert.False((await service.StateAsync(machine)).bonusGameCompleted);
+
+                // Opened again, it offers the bonus in its restore popup, whose play restores it.
+                await TouchAsync(activity, dispatcher, Icon());
+                await WaitUntil(() => lobby.OpenedMachine is VideoSlotPlugin { IsStarted: true } again && again != plugin, "the touched icon opens the machine again");
+                plugin = (VideoSlotPlugin)lobby.OpenedMachine;
+                ButtonNode Play() => dispatcher.ToGameThreadAsync(() => ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(
+                    (Evtero.Scene.V2.SceneObject)plugin.Scene, "PlayBtn") as ButtonNode).Result;
+                await WaitUntil(() => Play() != null, "the restore popup shows", 600);
+                await TouchAsync(activity, dispatcher, Play());
+                await PlayNinesBonusToItsWinAsync(servers, activity, container, plugin);
+                Assert.True((await service.StateAsync(machine)).bonusGameCompleted);
                 Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
             }
             finally

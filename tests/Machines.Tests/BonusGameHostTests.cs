@@ -278,7 +278,6 @@ namespace Machines.Tests
             var configuration = server.Configuration(9);
             // (the server's own bonus of 9's, each room three picks of a kind; restored: its room's picks told as 9's restore reads them, its room asked for again)
             configuration.ScattersForFreeSpins = int.MaxValue;
-            (configuration.BonusPicksRestored, configuration.BonusRoomRetold) = (restored, restored);
             // Its bonus's files as the app ships them in its packages (its intro, lobby, rooms and wins, their tweens, sprites and
             // particles; its loading scene; the common map's thimbles and colours).
             var files = ShippedPackage("game9").Where(file => file.Key.StartsWith("bonus/") || file.Key == "loading/scene.object").ToDictionary(file => file.Key, file => file.Value);
