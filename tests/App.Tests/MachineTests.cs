@@ -938,6 +938,66 @@ namespace App.Tests
             }
         }
 
+        /// <summary>
+        /// 405 left by the lobby's button during the free spins that its scatters began, and opened again from the lobby's row: the
+        /// start tells the free spins left (its next route freeSpin), which the machine plays on their route to their end; it is idle
+        /// and spins on.
+        /// </summary>
+        [Fact]
+        public async Task A_MAAS_machine_left_by_the_lobbys_button_during_its_free_spins_plays_those_left_when_opened_again()
+        {
+            const int machine = 405;
+            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
+            var configuration = servers.Game.Configuration(machine);
+            var (activity, container) = await StartedApp.StartAsync(servers);
+            try
+            {
+                var bootstrapper = StartedApp.Bootstrapper(activity);
+                Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
+                var dispatcher = container.Resolve<IDispatcher>();
+                var lobby = container.Resolve<LobbyController>();
+                var icon = bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == $"Game{machine}").FindById<ButtonNode>("Button");
+                await TouchAsync(activity, dispatcher, icon);
+                await WaitUntil(() => lobby.OpenedMachine != null, "the touched icon opens its machine");
+                var slot = Assert.IsType<GraphicsSlotGame<BaseReelsGame>>(lobby.OpenedMachine);
+                bool Idle() => slot.Active && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle);
+                await WaitUntil(Idle, "the machine has started");
+
+                // Three scatters (the server's rule) begin its free spins, whose first wins (the server's draw: reels all of icon 1, on
+                // each line); the lobby's button, touched once it is paid, leaves the machine during them.
+                var strips = configuration.Reels;
+                configuration.Reels = strips.Select((strip, reel) => reel < 3 ? Enumerable.Repeat(configuration.ScatterIcon, strip.Count).ToList() : strip).ToList();
+                var balance = servers.Game.Balance;
+                await TouchAsync(activity, dispatcher, slot.FooterComponent.Footer.SlotFooter.SpinButton);
+                await WaitUntil(() => servers.Game.Balance != balance, "the spin is answered");
+                configuration.Reels = strips.Select(strip => Enumerable.Repeat(1, strip.Count).ToList()).ToList();
+                balance = servers.Game.Balance;
+                await WaitUntil(() => servers.Game.Balance > balance, "a free spin is played", 600);
+                await TouchAsync(activity, dispatcher, bootstrapper.Lobby.SceneObject.FindById<ButtonNode>("LobbyBtn"));
+                await WaitUntil(() => lobby.OpenedMachine == null, "the lobby's button closes the machine");
+
+                // Opened again, it plays the free spins left on their route (each won, as the first), to their end, and is idle.
+                var left = slot;
+                balance = servers.Game.Balance;
+                await TouchAsync(activity, dispatcher, icon);
+                await WaitUntil(() => lobby.OpenedMachine is GraphicsSlotGame<BaseReelsGame> reopened && reopened != left && (slot = reopened) != null, "the touched icon opens it again");
+                await WaitUntil(() => Idle() && slot.ReelsGame.CurrentResponse?.CurrentFreeSpins == 0, "the free spins left are played", 900);
+                configuration.Reels = strips;
+                Assert.True(servers.Game.Balance > balance, "the free spins left won nothing");
+                Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
+
+                // It spins on, paid.
+                balance = servers.Game.Balance;
+                await TouchAsync(activity, dispatcher, slot.FooterComponent.Footer.SlotFooter.SpinButton);
+                await WaitUntil(() => servers.Game.Balance != balance && Idle(), "it spins on");
+                Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
+            }
+            finally
+            {
+                activity.Finish();
+            }
+        }
+
         #endregion
     }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Autofac;
 using ZALVETIA.Machines.Core.BaseGame.GenericStateMachine;
+using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared;
 using ZALVETIA.Machines.Shared.BootstrapperModules;
 using ZALVETIA.Machines.Shared.Managers;
@@ -23,6 +24,7 @@ using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.Footer;
 using ZALVETIA.Machines.Slot.ReelNetAPI;
 using ZALVETIA.Machines.Slot.SlotCommon;
+using ZALVETIA.Machines.Slot.Slot.PierreMaas;
 using ZALVETIA.Machines.Slot.Slot.Slot369.Anticipation;
 using ZALVETIA.Machines.Slot.Slot.Slot369.Api.Configurations;
 using ZALVETIA.Machines.Slot.Slot.Slot369.Api.Providers;
@@ -52,6 +54,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot369.Modules
                 .InstancePerLifetimeScope();
             builder.RegisterType<EndOfFreeSpinsResumeStateMachineBehavior>().As<IStateMachineBehavior>()
                 .InstancePerLifetimeScope();
+            // (and its free spins' recovery, a start that tells free spins left, goes on to them: the MAAS machines' recovery behaviour)
+            builder.RegisterType<PierreMaassFsRecoveryBehavior<SpinResponse>>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
             builder.Register(c => c.Resolve<ISlotConfigManager>().LoadCustomConfig<Slot369Config>(c.Resolve<ICurrentSlotIdStorage>().CurrentSlotId))
                 .InstancePerLifetimeScope();
             builder.Register(c => c.Resolve<Slot369Config>().wheelConfig).InstancePerLifetimeScope();
