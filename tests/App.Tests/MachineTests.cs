@@ -984,6 +984,7 @@ namespace App.Tests
                 await WaitUntil(() => Idle() && slot.ReelsGame.CurrentResponse?.CurrentFreeSpins == 0, "the free spins left are played", 900);
                 configuration.Reels = strips;
                 Assert.True(servers.Game.Balance > balance, "the free spins left won nothing");
+                Assert.Equal(servers.Game.Balance, container.Resolve<GameSession>().CurrentCoins);
                 Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
 
                 // It spins on, paid.

@@ -26,7 +26,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot369.Api.Dto
 
         public PierreMaasFreeSpinWon FreeSpinWon { get; set; }
 
-        public long FreeSpinsAccumulatedWin { get; set; }
+        public PierreMaasFreeSpinAccumulatedWin AccumulatedWin { get; set; }
 
         public Slot369WheelDto Wheel { get; set; }
     }

@@ -1,6 +1,7 @@
 using ZALVETIA.Machines.Shared.Maas.Api.Dto;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.FreeSpin;
 using ZALVETIA.Machines.Shared.Maas.Api.Dto.UserStatus;
+using ZALVETIA.Machines.Slot.Slot.PierreMaas.Api.Dto;
 using ZALVETIA.Machines.Slot.Slot.Slot336.Api.Dto.StartGame;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot369.Api.Dto
@@ -17,6 +18,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot369.Api.Dto
         public MaasUserStatus UserStatus { get; set; }
 
         public FreeSpinsDto FreeSpins { get; set; }
+
+        public PierreMaasFreeSpinAccumulatedWin AccumulatedWin { get; set; }
 
         public Slot336MaasJackpots Jackpots { get; set; }
 

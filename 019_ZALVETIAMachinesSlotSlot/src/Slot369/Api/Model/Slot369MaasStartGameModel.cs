@@ -20,6 +20,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot369.Api.Model
 
         public FreeSpinsDto FreeSpins { get; set; }
 
+        public long FreeSpinsAccumulatedWin { get; set; }
+
         public Slot336MaasJackpots Jackpots { get; set; }
 
         public CommunalJackpotsBonusModel CommunalJackpotsBonusModel { get; set; }

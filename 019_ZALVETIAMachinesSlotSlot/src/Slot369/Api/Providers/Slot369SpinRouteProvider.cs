@@ -49,7 +49,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot369.Api.Providers
             target.CurrentFreeSpinCount = source.FreeSpins?.CurrentFreeSpinAmount ?? 0;
             target.TotalFreeSpinCount = source.FreeSpins?.TotalFreeSpinAmount ?? 0;
             target.NewFreeSpinCount = source.FreeSpinWon?.Amount ?? 0;
-            target.FreeSpinsAccumulatedWin = source.FreeSpinsAccumulatedWin;
+            target.FreeSpinsAccumulatedWin = source.AccumulatedWin?.Value ?? 0;
             target.Wheel = source.Wheel;
         }
 

@@ -16,7 +16,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot369.Api.Providers
 {
     /// <summary>
     /// The start's answer read into its model (the field as the server deals it), and the model as the common start:
-    /// its bets as the bet features (one line), the field, the free spins running and the jackpots' multipliers as the
+    /// its bets as the bet features (one line), the field, the free spins running (and their win so far) and the jackpots' multipliers as the
     /// JACKPOTS feature.
     /// </summary>
     public class Slot369StartGameRouteProvider : IProvider<Slot369MaasStartGameResponse, Slot369MaasStartGameModel>,
@@ -49,6 +49,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot369.Api.Providers
             target.ViewReels = _viewReelsProvider.ConvertObject(source.GameField);
             target.BalanceInCoins = source.UserStatus?.BalanceInCoins ?? 0;
             target.FreeSpins = source.FreeSpins;
+            target.FreeSpinsAccumulatedWin = source.AccumulatedWin?.Value ?? 0;
             target.Jackpots = source.Jackpots;
             target.CommunalJackpotsBonusModel = _socialJackpotBonusProvider.ConvertObject(source.SocialJackpotBonus);
         }
@@ -82,6 +83,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot369.Api.Providers
                 winLines = new(),
                 freeSpins = source.FreeSpins?.CurrentFreeSpinAmount ?? 0,
                 totalFreeSpins = source.FreeSpins?.TotalFreeSpinAmount ?? 0,
+                freeSpinsAmount = source.FreeSpinsAccumulatedWin,
                 features = new List<FeatureMessage>
                 {
                     new FeatureMessage { TriggerType = JackpotFeatureExtensions.JackpotsFeatureType, Values = new() { jackpots } }
