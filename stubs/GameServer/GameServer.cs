@@ -177,6 +177,8 @@ namespace StandIns
                     ["features"] = Features(configuration, state),
                     ["progressiveStates"] = Progressives(configuration, state)
                 };
+                // (A scatter that gave free spins alone left no scatter game open, which a start's scatter restores: its free spins left tell them.)
+                last = (string)last["scatterType"] == "FREE_SPINS" ? new JObject(last) { ["scatter"] = false } : last;
                 return WriteJson(context.Response, new JObject
                 {
                     ["gameFeatures"] = new JArray(bets.Concat((configuration.LineLevels ?? new Dictionary<int, int> { [configuration.Lines.Count] = 0 })

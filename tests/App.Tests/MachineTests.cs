@@ -661,11 +661,12 @@ namespace App.Tests
                 bool Idle() => slot.ReelsGame.GameEnvironment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<ReelsEngine.BaseGame.ReelNetAPI.SpinResponse>>()
                     is { } states ? states.ActiveStateIs(states.Idle.Id) : ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle);
                 await WaitUntil(() => slot.Active && Idle(), "the machine has started");
+                var service = new Slots.Common.Plugin.GameService(servers.Game.Url, () => new System.Net.Http.HttpClient());
 
-                // A spin on the server's own reels, then, for one spin each, reels all of a wild of the machine's that they hold
-                // (every line won through it, its animation played) and all scatters (its free spins played out): each ends in idle.
+                // A spin on the server's own reels, then, for one spin each, reels all scatters (its free spins played out) and all of
+                // a wild of the machine's that they hold (every line won through it, its animation played): each ends in idle.
                 var wilds = slot.SlotParams.WildIcons.Select(wild => wild.IconIndex).Where(configuration.Prizes.ContainsKey).Distinct();
-                foreach (var icon in new int?[] { null }.Concat(wilds.Select(wild => (int?)wild)).Append(configuration.ScatterIcon))
+                foreach (var icon in new int?[] { null, configuration.ScatterIcon }.Concat(wilds.Select(wild => (int?)wild)))
                 {
                     configuration.Reels = icon is int shown ? strips.Select(strip => Enumerable.Repeat(shown, strip.Count).ToList()).ToList() : strips;
                     var started = slot.ResponseWrapper.SpinResult;
@@ -676,6 +677,16 @@ namespace App.Tests
                     Assert.True(icon == null || (icon == configuration.ScatterIcon ? answer.freeSpins > 0 : answer.winAmount > 0), $"{icon} won");
                     // (the first spin's bet taken and its win paid)
                     Assert.True(icon != null || servers.Game.Balance == GameServer.StartingBalance - slot.FooterComponent.Footer.TotalBet + (long)answer.winAmount);
+                    if (icon == configuration.ScatterIcon)
+                    {
+                        // Left by the lobby's button during its free spins and opened again, it goes on with those left (the start's last
+                        // spin tells them), then spins on (its wilds' spins).
+                        await TouchAsync(activity, dispatcher, bootstrapper.Lobby.SceneObject.FindById<ButtonNode>("LobbyBtn"));
+                        await WaitUntil(() => lobby.OpenedMachine == null, "the lobby's button closes the machine");
+                        Assert.True((await service.StateAsync(machine)).lastSpinResult.freeSpins > 0, "free spins left");
+                        await TouchAsync(activity, dispatcher, bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == $"Game{machine}").FindById<ButtonNode>("Button"));
+                        await WaitUntil(() => lobby.OpenedMachine is GraphicsSlotGame<BaseReelsGame> { Active: true } reopened && (slot = reopened) != null, "it is open again");
+                    }
                     await WaitUntil(() => Idle() && slot.ResponseWrapper.SpinResult.freeSpins == 0, "the spin ends in idle", 900);
                     Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
                 }
