@@ -639,6 +639,7 @@ namespace StandIns
                 ? (long)AverageBet(state) * dominoPrize : 0;
             // (Scatters that open no scatter game of the machine only give their free spins, told as such where the machine reads them so.)
             var freeSpinsScatter = scatter && !configuration.ScatterGame && configuration.FreeSpinsScatter;
+            var plainScatter = scatter && !configuration.ScatterGame && configuration.PlainFreeSpinsScatter;
             scatter &= configuration.ScatterGame;
             state.BonusOpen |= bonus || scatter || state.ProgressiveOpen;
             // A scatter whose mini game gives re-spins: the spins that follow are its re-spins.
@@ -663,7 +664,7 @@ namespace StandIns
                 ["freeSpinsAmount"] = state.FreeSpinsAmount,
                 ["freeSpinsMultiplier"] = state.FreeSpinsMultiplier,
                 ["lastScatterChoose"] = state.ScatterChoice,
-                ["scatter"] = scatter || freeSpinsScatter || state.ProgressiveOpen && !configuration.ProgressivePanelBonus || randomFreeSpins,
+                ["scatter"] = scatter || freeSpinsScatter || plainScatter || state.ProgressiveOpen && !configuration.ProgressivePanelBonus || randomFreeSpins,
                 ["randomFreeSpins"] = state.RandomFreeSpins,
                 ["bonus"] = bonus,
                 // (The room the server draws for the bonus, where the machine's bonus opens in rooms.)

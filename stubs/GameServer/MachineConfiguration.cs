@@ -47,6 +47,9 @@ namespace StandIns
         /// <summary>Whether scatters that open no scatter game are told as a scatter of type FREE_SPINS, their line a scatter's (the older video slots show their free spins' intro so).</summary>
         public bool FreeSpinsScatter;
 
+        /// <summary>Whether scatters that open no scatter game are told as a scatter of no type (9's older video slot finishes their step and plays the free spins, no intro).</summary>
+        public bool PlainFreeSpinsScatter;
+
         /// <summary>
         /// Whether a round's first free spin shows the scatters again, as the Scatter cheat lays them (the rest of its view drawn),
         /// winning FreeSpinsWon more: added to those left and to the round's total (the older video slots' added spins).
@@ -1059,10 +1062,12 @@ namespace StandIns
             // The offered builders' machines' scatters open no scatter game: their builders add none (123's pays its own scatters,
             // 0 and 16, as a PAYING scatter; 91's pick game is its bonus), their state machines waiting in it for one (240's, 123's,
             // 4's), or their reels games taking the scatters as free spins alone while the bonus stood open, restored as a mini game
-            // the machine opened again lacks (the others'); the scatters give their free spins alone.
-            configuration.ScatterGame = machineId is not (240 or 123 or 91 or 4 or 51 or 73 or 45 or 124 or 53);
-            // (91's, 45's, 124's and 53's told as a scatter of free spins, as their reels games begin them.)
+            // the machine opened again lacks (the others'); the scatters give their free spins alone. So do 9's: its older video slot
+            // has no scatter game (the bonus left open, 9 opened again restored it as its bonus).
+            configuration.ScatterGame = machineId is not (240 or 123 or 91 or 4 or 51 or 73 or 45 or 124 or 53 or 9);
+            // (91's, 45's, 124's and 53's told as a scatter of free spins, as their reels games begin them; 9's as a plain scatter.)
             configuration.FreeSpinsScatter = machineId is 91 or 45 or 124 or 53;
+            configuration.PlainFreeSpinsScatter = machineId == 9;
             if (machineId == 9)
             {
                 // 9's bonus (MiniGame9): its lobby's pick opens a room (three picks each, its rabbits' three hats of a kind) and tells

@@ -888,6 +888,62 @@ namespace App.Tests
         }
 
         /// <summary>
+        /// 9 left by the lobby's button during its free spins (its scatters on three reels, the server's rule) and opened again from
+        /// the lobby's row goes on with those left, which end on their results popup; its close button takes it off, and the machine
+        /// is idle and spins on.
+        /// </summary>
+        [Fact]
+        public async Task Nine_left_during_its_free_spins_and_opened_again_plays_those_left_to_their_results()
+        {
+            const int machine = 9;
+            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
+            var configuration = servers.Game.Configuration(machine);
+            var strips = configuration.Reels;
+            var (activity, container) = await StartedApp.StartAsync(servers);
+            try
+            {
+                var bootstrapper = StartedApp.Bootstrapper(activity);
+                Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
+                var dispatcher = container.Resolve<IDispatcher>();
+                var lobby = container.Resolve<LobbyController>();
+                async Task<VideoSlotPlugin> OpenAsync()
+                {
+                    await TouchAsync(activity, dispatcher, bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == $"Game{machine}").FindById<ButtonNode>("Button"));
+                    await WaitUntil(() => lobby.OpenedMachine is VideoSlotPlugin { IsStarted: true }, "the touched icon opens the machine");
+                    return (VideoSlotPlugin)lobby.OpenedMachine;
+                }
+                var plugin = await OpenAsync();
+                await WaitUntil(() => !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle");
+
+                // Its scatters on the first three reels: its free spins begin, and the lobby's button is touched during them.
+                configuration.Reels = strips.Select((strip, reel) => reel < 3 ? Enumerable.Repeat(configuration.ScatterIcon, strip.Count).ToList() : strip).ToList();
+                var balance = servers.Game.Balance;
+                await TouchAsync(activity, dispatcher, plugin.Footer.SlotFooter.SpinButton);
+                await WaitUntil(() => servers.Game.Balance != balance && plugin.IsFreeSpinMode(), "the spin is answered with free spins");
+                configuration.Reels = strips;
+                await TouchAsync(activity, dispatcher, bootstrapper.Lobby.SceneObject.FindById<ButtonNode>("LobbyBtn"));
+                await WaitUntil(() => lobby.OpenedMachine == null, "the lobby's button closes the machine");
+
+                // Opened again, it plays the free spins left on its own to their results popup, whose close button takes it off.
+                plugin = await OpenAsync();
+                Assert.True(plugin.IsFreeSpinMode());
+                Evtero.Scene.V2.Widgets.Button close = null;
+                await WaitUntil(() => (close = dispatcher.ToGameThreadAsync(() => ((Evtero.Scene.V2.SceneObject)plugin.Scene)
+                    .FindById<Evtero.Scene.V2.Widgets.Button>("closeButton")).Result) != null, "the free spins' results show", 1200);
+                await dispatcher.ToGameThreadAsync(close.DoClick);
+                await WaitUntil(() => !plugin.Footer.SlotFooter.IncreaseButton.Disabled && !plugin.IsFreeSpinMode(), "the machine is idle again", 600);
+                balance = servers.Game.Balance;
+                await TouchAsync(activity, dispatcher, plugin.Footer.SlotFooter.SpinButton);
+                await WaitUntil(() => servers.Game.Balance != balance, "it spins on");
+                Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
+            }
+            finally
+            {
+                activity.Finish();
+            }
+        }
+
+        /// <summary>
         /// 405's wheel from the start: a paid spin that shows three of its wheel's icon starts its wheel (the server's rule), which
         /// turns on its own to the sector the server draws; its jackpot is paid into the balance, the machine is idle again and spins on.
         /// </summary>
