@@ -938,6 +938,64 @@ namespace App.Tests
             }
         }
 
+        /// <summary>
+        /// 405 left by the lobby's button while its wheel turns (its wheel's game not yet asked) and opened again: the start tells the
+        /// wheel left open (its next route the wheel's), which the machine recovers and plays to the sector the server draws, its
+        /// jackpot paid into the balance; the machine is idle and spins on.
+        /// </summary>
+        [Fact]
+        public async Task A_MAAS_machine_left_while_its_wheel_turns_plays_its_wheel_when_opened_again()
+        {
+            const int machine = 405;
+            await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
+            var configuration = servers.Game.Configuration(machine);
+            var (activity, container) = await StartedApp.StartAsync(servers);
+            try
+            {
+                var bootstrapper = StartedApp.Bootstrapper(activity);
+                Assert.True(bootstrapper.Started.Wait(TimeSpan.FromSeconds(30)));
+                var dispatcher = container.Resolve<IDispatcher>();
+                var lobby = container.Resolve<LobbyController>();
+                var icon = bootstrapper.Lobby.AllSlotsHolder.Children.Single(h => h.Id == $"Game{machine}").FindById<ButtonNode>("Button");
+                bool Idle() => lobby.OpenedMachine is GraphicsSlotGame<BaseReelsGame> { Active: true } slot && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle);
+                await TouchAsync(activity, dispatcher, icon);
+                await WaitUntil(Idle, "the machine has started");
+
+                // Its wheel's icon on three reels starts the wheel (its draw among its jackpots' sectors alone); the lobby's button is
+                // touched as the spin is answered, while its reels turn: the server keeps the wheel open.
+                configuration.WheelSectors.RemoveRange(0, configuration.WheelFreeSpins.Count);
+                configuration.WheelFreeSpins.Clear();
+                var strips = configuration.Reels;
+                configuration.Reels = strips.Select((strip, reel) => reel < 3 ? Enumerable.Repeat(configuration.WheelIcon, strip.Count).ToList() : strip).ToList();
+                var balance = servers.Game.Balance;
+                await TouchAsync(activity, dispatcher, ((GraphicsSlotGame<BaseReelsGame>)lobby.OpenedMachine).FooterComponent.Footer.SlotFooter.SpinButton);
+                await WaitUntil(() => servers.Game.Balance != balance, "the spin is answered");
+                configuration.Reels = strips;
+                var spun = servers.Game.Balance;
+                await TouchAsync(activity, dispatcher, bootstrapper.Lobby.SceneObject.FindById<ButtonNode>("LobbyBtn"));
+                await WaitUntil(() => lobby.OpenedMachine == null, "the lobby's button closes the machine");
+                Assert.Equal(spun, servers.Game.Balance);
+
+                // Opened again, it plays its wheel on its own: its jackpot paid into the balance (a multiple of the bet), the machine idle.
+                await TouchAsync(activity, dispatcher, icon);
+                await WaitUntil(() => servers.Game.Balance != spun && Idle(), "the wheel is played", 600);
+                var slot = (GraphicsSlotGame<BaseReelsGame>)lobby.OpenedMachine;
+                Assert.Contains(servers.Game.Balance - spun, configuration.WheelJackpots.Values.Select(jackpot => jackpot * slot.FooterComponent.Footer.TotalBet));
+                Assert.Equal(servers.Game.Balance, container.Resolve<GameSession>().CurrentCoins);
+                Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
+
+                // It spins on.
+                balance = servers.Game.Balance;
+                await TouchAsync(activity, dispatcher, slot.FooterComponent.Footer.SlotFooter.SpinButton);
+                await WaitUntil(() => servers.Game.Balance != balance && Idle(), "it spins on");
+                Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
+            }
+            finally
+            {
+                activity.Finish();
+            }
+        }
+
         #endregion
     }
 }

@@ -65,7 +65,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot369.Api.Providers
             var betId = 0;
             target.gameFeatures = source.Bets.Select(x => new GameFeature { id = betId++, type = GameFeatureType.Bet.ToString(), value = x }).ToList();
             target.linesCount = 1;
-            target.bonusGameCompleted = true;
+            // (its wheel left open, the start's next route the wheel's, as its spins tell their bonus: the machine recovers it)
+            target.bonusGameCompleted = source.NextRoute != Configurations.Slot369MaasRequestConfiguration.WheelSpinRoute;
             target.payTable = new();
             target.userLevel = _gameSession.UserLevel;
             target.userStatus = _gameSession.UserStatus;

@@ -8,7 +8,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot369.Wheel.Wheel
 {
     /// <summary>
     /// Plays the wheel's game as the machine's state machine enters its bonus (a spin's answer whose next route is the
-    /// wheel's), then goes on from it with the wheel's answer (its feature's free spins, or back to idle).
+    /// wheel's), or its bonus's recovery (a start that tells the wheel left open), then goes on from it with the wheel's
+    /// answer (its feature's free spins, or back to idle).
     /// </summary>
     public class Slot369WheelComponent : SlotComponent
     {
@@ -26,11 +27,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot369.Wheel.Wheel
         {
             base.Subscribe();
             _stateMachine.GetState<BaseState>("Bonus").Entered += OnBonus;
+            _stateMachine.GetState<BaseState>("BonusRecovery").Entered += OnBonus;
         }
 
         public override void Unsubscribe()
         {
             _stateMachine.GetState<BaseState>("Bonus").Entered -= OnBonus;
+            _stateMachine.GetState<BaseState>("BonusRecovery").Entered -= OnBonus;
             base.Unsubscribe();
         }
 
