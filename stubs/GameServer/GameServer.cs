@@ -1072,7 +1072,8 @@ namespace StandIns
                         var won = configuration.BonusMultiplyingKind < 0 ? levelAmount : levelAmount * state.BonusPicksMade.Append((choice, Math.Clamp(selection, 0, state.BonusValues.Count - 1)))
                             .Count(pick => state.BonusKinds[pick.Item2] == configuration.BonusMultiplyingKind);
                         state.BonusAmount += won;
-                        _balance += configuration.BonusLevelsRestored ? 0 : won;
+                        // (58's levels and 9's rooms are paid as the game ends: a start while it goes on tells the balance without them, as the game pays its win whole.)
+                        _balance += configuration.BonusLevelsRestored || configuration.BonusRoomRetold ? 0 : won;
                         state.BonusPicksLeft -= secondRound ? 0 : 1 - (int)extraPicks;
                         state.BonusPicksMade.Add((choice, Math.Clamp(selection, 0, state.BonusValues.Count - 1)));
                         state.BonusRoundPicks.Add((choice, levelAmount, secondRound));
@@ -1284,7 +1285,7 @@ namespace StandIns
 
                     if (finished)
                     {
-                        _balance += configuration.BonusLevelsRestored ? state.BonusAmount : 0;
+                        _balance += configuration.BonusLevelsRestored || configuration.BonusRoomRetold ? state.BonusAmount : 0;
                         // (A bonus game won stays open for its mini game.)
                         state.BonusOpen = state.BonusGameWon = bonusGameWon;
                         state.BonusValues = null;

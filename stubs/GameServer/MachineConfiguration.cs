@@ -914,7 +914,7 @@ namespace StandIns
         public bool BonusRoomPrizesOnItsPick;
 
         /// <summary>Whether the pick that follows a restore in a room (BonusPicksRestored) asks for that room again, as 9's restore does: it is no pick,
-        /// and tells the room as it stands, its picks' items as icons, their prizes as values and the room's prizes as RESTORE_ICONS.</summary>
+        /// and tells the room as it stands, its picks' items as icons, their prizes as values and the room's prizes as RESTORE_ICONS; the bonus's win is paid as it ends.</summary>
         public bool BonusRoomRetold;
 
         /// <summary>

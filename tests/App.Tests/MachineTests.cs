@@ -803,10 +803,11 @@ namespace App.Tests
 
         /// <summary>
         /// 9's bonus, open on the game, played by the player's fingers (on its objects' touch areas, which the automation server's push
-        /// does not reach): its intro, its lobby's thimbles' room and its cups to its win, each pick paid on the server; its back button
-        /// closes it, and the machine is idle and spins on.
+        /// does not reach): its intro, its lobby's thimbles' room and its cups to its win, paid on the server and into the shown coins; its
+        /// back button closes it, and the machine is idle and spins on. (Restored in that room after cups picked, the rest; or left after some.)
         /// </summary>
-        private static async Task PlayNinesBonusToItsWinAsync(StandInServers servers, Android.App.Activity activity, Autofac.IContainer container, VideoSlotPlugin plugin)
+        private static async Task PlayNinesBonusToItsWinAsync(StandInServers servers, Android.App.Activity activity, Autofac.IContainer container, VideoSlotPlugin plugin,
+            int picked = 0, int leaveAfter = int.MaxValue)
         {
             var dispatcher = container.Resolve<IDispatcher>();
             bool Idle() => !plugin.Footer.SlotFooter.IncreaseButton.Disabled;
@@ -830,20 +831,27 @@ namespace App.Tests
                 await TouchV1Async(Find<Evtero.Scene.V1.Widgets.Button>(id));
             }
 
-            // Past its intro, its lobby's second room, the thimbles (its multiplier the room's picks), whose cups' picks are each paid.
-            await PressAsync("start.button");
-            await PressAsync("2.button");
-            await WaitUntil(() => Find<Evtero.Scene.V2.BitmapTextSceneObject>("2selected.text")?.TextRenderer.Text != null, "the lobby's pick shows its multiplier", 600);
-            var picks = int.Parse(Find<Evtero.Scene.V2.BitmapTextSceneObject>("2selected.text").TextRenderer.Text[1..]);
-            for (var pick = 0; pick < picks; pick++)
+            // Past its intro, its lobby's second room, the thimbles (its multiplier the room's picks), each cup's pick showing its prize.
+            var picks = servers.Game.Configuration(9).BonusRoomPicks;
+            if (picked == 0)
+            {
+                await PressAsync("start.button");
+                await PressAsync("2.button");
+                await WaitUntil(() => Find<Evtero.Scene.V2.BitmapTextSceneObject>("2selected.text")?.TextRenderer.Text != null, "the lobby's pick shows its multiplier", 600);
+                picks = int.Parse(Find<Evtero.Scene.V2.BitmapTextSceneObject>("2selected.text").TextRenderer.Text[1..]);
+            }
+            for (var pick = picked; pick < Math.Min(picks, leaveAfter); pick++)
             {
                 Evtero.Scene.V1.Widgets.StackedButton cup = null;
                 await WaitUntil(() => (cup = Enumerable.Range(1, 3).Select(item => Find<Evtero.Scene.V1.Widgets.StackedButton>($"cup{item}.button"))
                     .FirstOrDefault(button => button is { IsTouchable: true, Active: true })) != null, "a cup can be picked", 600);
-                var before = servers.Game.Balance;
+                var prize = Find<Evtero.Scene.V2.BitmapTextSceneObject>(cup.Id.Replace("button", "text"));
+                var text = prize.TextRenderer.Text;
                 await TouchV1Async(cup);
-                await WaitUntil(() => servers.Game.Balance > before, cup.Id + " is paid", 600);
+                await WaitUntil(() => prize.TextRenderer.Text != text, cup.Id + " shows its prize", 600);
             }
+            if (leaveAfter < picks)
+                return;
             await WaitUntil(() => Find<Evtero.Scene.V2.BitmapTextSceneObject>("totalwin.text") != null, "the win shows", 600);
             var won = servers.Game.Balance - balance;
             Assert.True(won > 0);
@@ -852,6 +860,7 @@ namespace App.Tests
             await PressAsync("back.button");
             await WaitUntil(() => host.MiniGame == null && Idle(), "the bonus closes and the machine is idle", 600);
             Assert.False(game.HasComponent(scene));
+            Assert.Equal(servers.Game.Balance, container.Resolve<GameSession>().CurrentCoins);
             balance = servers.Game.Balance;
             await TouchAsync(activity, dispatcher, plugin.Footer.SlotFooter.SpinButton);
             await WaitUntil(() => servers.Game.Balance != balance, "it spins on");
@@ -925,15 +934,14 @@ namespace App.Tests
                 var plugin = (VideoSlotPlugin)lobby.OpenedMachine;
                 await WaitUntil(() => !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle");
 
-                // Its bonus icon on the first three reels: the spin opens its bonus, left at its intro by the lobby's button.
+                // Its bonus icon on the first three reels: the spin opens its bonus, left in its thimbles' room after a cup by the lobby's button.
                 configuration.Reels = strips.Select((strip, reel) => reel < 3 ? Enumerable.Repeat(configuration.BonusIcon, strip.Count).ToList() : strip).ToList();
                 var balance = servers.Game.Balance;
                 await TouchAsync(activity, dispatcher, plugin.Footer.SlotFooter.SpinButton);
                 await WaitUntil(() => servers.Game.Balance != balance, "the spin is answered");
                 configuration.Reels = strips;
                 var host = container.Resolve<ZALVETIA.Machines.Minigame.BonusGameHost>();
-                await WaitUntil(() => dispatcher.ToGameThreadAsync(() => ((Evtero.Scene.V2.SceneObject)(host.MiniGame as ZALVETIA.Machines.Minigame.MiniGame9.MiniGame.MiniGame9)?.Scene)
-                    ?.FindById<Evtero.Scene.V1.Widgets.Button>("start.button") is { IsTouchable: true }).Result, "the bonus shows its intro", 600);
+                await PlayNinesBonusToItsWinAsync(servers, activity, container, plugin, leaveAfter: 1);
                 await TouchAsync(activity, dispatcher, bootstrapper.Lobby.SceneObject.FindById<ButtonNode>("LobbyBtn"));
                 await WaitUntil(() => lobby.OpenedMachine == null && host.MiniGame == null, "the lobby's button closes the machine and its bonus");
                 var service = new Slots.Common.Plugin.GameService(servers.Game.Url, () => new System.Net.Http.HttpClient());
@@ -947,7 +955,7 @@ namespace App.Tests
                     (Evtero.Scene.V2.SceneObject)plugin.Scene, "PlayBtn") as ButtonNode).Result;
                 await WaitUntil(() => Play() != null, "the restore popup shows", 600);
                 await TouchAsync(activity, dispatcher, Play());
-                await PlayNinesBonusToItsWinAsync(servers, activity, container, plugin);
+                await PlayNinesBonusToItsWinAsync(servers, activity, container, plugin, picked: 1);
                 Assert.True((await service.StateAsync(machine)).bonusGameCompleted);
                 Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
             }

@@ -261,8 +261,8 @@ namespace Machines.Tests
 
         /// <summary>
         /// VideoSlot9's bonus opens MiniGame9 (V1) through the host: past its intro, its lobby's second pick (its multiplier the answer's
-        /// icon, the room's picks) opens its thimbles, whose cups' picks (the room's prizes their colours) are each paid to the server's
-        /// end; the win popup tells the bonus's win, which the host pays once; its back button closes it and the slot hears it finished.
+        /// icon, the room's picks) opens its thimbles, whose cups' picks (the room's prizes their colours) are each answered to the server's
+        /// end, which pays its win; the win popup tells it, which the host pays once; its back button closes it and the slot hears it finished.
         /// </summary>
         [Theory]
         [InlineData(false)]
@@ -328,7 +328,7 @@ namespace Machines.Tests
                 Assert.Empty(host.LoggedErrors);
                 scene = (SceneObject)bonusHost.MiniGame.Scene;
             }
-            // The cups' picks, each paid, until the win shows.
+            // The cups' picks, each answered, until the win shows.
             var cups = restored ? 1 : 0;
             // (as many as the room's picks, its multiplier: the swords left stay touchable till the end shows)
             while (scene.FindById<SceneObject>("back.button") == null && cups < int.Parse(multiplier[1..]))
@@ -340,17 +340,14 @@ namespace Machines.Tests
                 Assert.Empty(host.LoggedErrors);
                 if (cup == null)
                     break;
-                var before = server.Balance;
                 var touch = At(cup);
                 // (a sword picked as its touch ends)
                 host.OnGameThread(() => { cup.SendEvent(new Evtero.Events.TouchEvent(touch)); if (room != 1) cup.SendEvent(new Evtero.Events.UpEvent(touch, touch)); });
-                // (paid, and its answer heard: its cup shows its prize over the multiplier; a sword's prize is a box's, shown over the multiplier)
+                // (its answer heard: its cup shows its prize over the multiplier; a sword taken from the picks)
                 var prize = room == 2 ? null : scene.FindById<BitmapTextSceneObject>(cup.Id.Replace("button", "text"));
                 var text = prize?.TextRenderer.Text;
-                host.RunUntil(() => server.Balance > before && (prize == null || prize.TextRenderer.Text != text) || host.LoggedErrors.Count > 0, cup.Id + " is paid");
+                host.RunUntil(() => (prize == null ? !cup.IsTouchable : prize.TextRenderer.Text != text) || host.LoggedErrors.Count > 0, cup.Id + " is answered");
                 Assert.Empty(host.LoggedErrors);
-                var shown = ((server.Balance - before) / int.Parse(multiplier[1..])).ToString("N0");
-                Assert.Contains(shown, prize != null ? [prize.TextRenderer.Text] : Enumerable.Range(1, 4).Select(box => scene.FindById<BitmapTextSceneObject>($"box{box}_text").TextRenderer.Text));
                 cups++;
             }
             Assert.Equal("x" + cups, multiplier);

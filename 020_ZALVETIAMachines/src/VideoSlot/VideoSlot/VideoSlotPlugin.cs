@@ -82,7 +82,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 {
 	public class VideoSlotPlugin : ISlotPlugin, IListener<AutoSpinEvents.Start>, IListener<BetAndLinesChanged>,
 		IListener<UpgradeButtonHideEvent>, IListener<ShowChestTooltip>, IListener<CheatEvent>,
-		IListener<DoForceSpin>, IDisposable
+		IListener<DoForceSpin>, IListener<UpdateUserBalance>, IDisposable
 	{
 		#region Fields
 
@@ -2700,6 +2700,12 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 		public void Handle(DoForceSpin message)
 		{
 			OnSpinPressed();
+		}
+
+		/// <summary>Its bonus's win, as its host pays it, into the host's coins.</summary>
+		public void Handle(UpdateUserBalance message)
+		{
+			AddMoney(message.Count);
 		}
 
 		/// <summary>

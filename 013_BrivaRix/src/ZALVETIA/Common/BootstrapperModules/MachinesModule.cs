@@ -178,6 +178,8 @@ namespace ZALVETIA.Common.BootstrapperModules
             // The experience multiplier of each spin's answer, which the session keeps.
             var session = context.Resolve<GameSession>();
             plugin.ExperienceMultiplierChanged += (sender, e) => session.XpMultiplierValue = e.Count;
+            // The coins a spin takes and its wins (the bonus's win too), which the plug-in's footer shows from the session.
+            plugin.PointsChanged += (sender, e) => session.AddToCoinsFromSlot((long)e.Count);
             // A big or mega win is left to the host's presentation, the plug-in holding its win lines (and its way back to
             // idle) until the host unpauses it: the lobby shows no popup of its own, so its presentation pauses the plug-in,
             // as the plugin screen does under a dialog, and ends on the next frame, unpausing it.
