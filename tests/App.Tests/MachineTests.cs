@@ -1086,10 +1086,13 @@ namespace App.Tests
         /// <summary>
         /// 405 left by the lobby's button during the free spins that its scatters began, and opened again from the lobby's row: the
         /// start tells the free spins left (its next route freeSpin), which the machine plays on their route to their end; it is idle
-        /// and spins on.
+        /// and spins on. Left once a free spin is paid, it starts in their recovery; left as the scatters' spin is answered, its first
+        /// free spin's request still out (answered to a closed machine), it starts with them all left, begun.
         /// </summary>
-        [Fact]
-        public async Task A_MAAS_machine_left_by_the_lobbys_button_during_its_free_spins_plays_those_left_when_opened_again()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public async Task A_MAAS_machine_left_by_the_lobbys_button_during_its_free_spins_plays_those_left_when_opened_again(bool afterAFreeSpin)
         {
             const int machine = 405;
             await using var servers = await StandInServers.StartAsync(0, Directory.CreateTempSubdirectory().FullName, machine);
@@ -1117,7 +1120,8 @@ namespace App.Tests
                 await WaitUntil(() => servers.Game.Balance != balance, "the spin is answered");
                 configuration.Reels = strips.Select(strip => Enumerable.Repeat(1, strip.Count).ToList()).ToList();
                 balance = servers.Game.Balance;
-                await WaitUntil(() => servers.Game.Balance > balance, "a free spin is played", 600);
+                if (afterAFreeSpin)
+                    await WaitUntil(() => servers.Game.Balance > balance, "a free spin is played", 600);
                 await TouchAsync(activity, dispatcher, bootstrapper.Lobby.SceneObject.FindById<ButtonNode>("LobbyBtn"));
                 await WaitUntil(() => lobby.OpenedMachine == null, "the lobby's button closes the machine");
 

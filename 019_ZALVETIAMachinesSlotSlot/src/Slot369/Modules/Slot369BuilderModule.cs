@@ -31,6 +31,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot369.Api.Providers;
 using ZALVETIA.Machines.Slot.Slot.Slot369.Config;
 using ZALVETIA.Machines.Slot.Slot.Slot369.FreeSpins;
 using ZALVETIA.Machines.Slot.Slot.Slot369.FreeSpins.Counter;
+using ZALVETIA.Machines.Slot.Slot.Slot369.StateMachine;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot369.Modules
 {
@@ -56,6 +57,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot369.Modules
                 .InstancePerLifetimeScope();
             // (and its free spins' recovery, a start that tells free spins left, goes on to them: the MAAS machines' recovery behaviour)
             builder.RegisterType<PierreMaassFsRecoveryBehavior<SpinResponse>>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
+            // (and a start whose free spins are all left, begun by the spin or the wheel before the machine closed, to them)
+            builder.RegisterType<Slot369BeginFreeSpinsResumeBehavior>().As<IStateMachineBehavior>().InstancePerLifetimeScope();
             builder.Register(c => c.Resolve<ISlotConfigManager>().LoadCustomConfig<Slot369Config>(c.Resolve<ICurrentSlotIdStorage>().CurrentSlotId))
                 .InstancePerLifetimeScope();
             builder.Register(c => c.Resolve<Slot369Config>().wheelConfig).InstancePerLifetimeScope();

@@ -1,4 +1,7 @@
+using System;
+using System.Threading;
 using System.Threading.Tasks;
+using Slots.Common.StagesBase;
 using ZALVETIA.Machines.Core.BaseGame.GameStateMachine;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Maas.Request.Configuration;
@@ -17,11 +20,19 @@ namespace ZALVETIA.Machines.Shared.Maas.Common
 
         private readonly IMaasRequestRouteConfiguration _routeConfiguration;
         private readonly IMaasRequestDtoConfiguration _dtoConfiguration;
+        private readonly IStageHolder _stageHolder;
 
         public MaasSpinRequestor(IMaasRequestRouteConfiguration routeConfiguration, IMaasRequestDtoConfiguration dtoConfiguration)
         {
             _routeConfiguration = routeConfiguration;
             _dtoConfiguration = dtoConfiguration;
+        }
+
+        /// <summary>Where the machine has a stage, a spin still out as it closes (its stage cancelled) is answered by nothing.</summary>
+        public MaasSpinRequestor(IMaasRequestRouteConfiguration routeConfiguration, IMaasRequestDtoConfiguration dtoConfiguration, IStageHolder stageHolder)
+            : this(routeConfiguration, dtoConfiguration)
+        {
+            _stageHolder = stageHolder;
         }
 
         public async Task<SpinResponse> DoRequest()
@@ -32,8 +43,17 @@ namespace ZALVETIA.Machines.Shared.Maas.Common
                 route = SpinRoute;
             }
 
-            var response = await _routeConfiguration.ExecuteAsync(route, _dtoConfiguration.CreateDto(route)).ConfigureAwait(false);
-            return response as SpinResponse;
+            var token = _stageHolder?.CurrentStage.StageCancellationToken ?? CancellationToken.None;
+            try
+            {
+                var response = await _routeConfiguration.ExecuteAsync(route, _dtoConfiguration.CreateDto(route), token).ConfigureAwait(false);
+                return response as SpinResponse;
+            }
+            catch (OperationCanceledException) when (token.IsCancellationRequested)
+            {
+                // (No answer: the state machine of a closed machine goes no further.)
+                return null;
+            }
         }
     }
 }
