@@ -79,6 +79,14 @@ namespace App.Tests
                 Assert.True(activity.OnTouchEvent(MotionEvent.Obtain(0, 0, action, at.X + area.X + area.Width / 2, at.Y + area.Y + area.Height / 2, 0)));
         }
 
+        /// <summary>A finger's down and up on an older (V2) scene's button, at its touch area's middle.</summary>
+        private static async Task TouchAsync(Android.App.Activity activity, IDispatcher dispatcher, Evtero.Scene.V2.Widgets.Button button)
+        {
+            var (at, area) = await dispatcher.ToGameThreadAsync(() => (button.TransformModel.WorldTransform.Position, button.TouchableArea));
+            foreach (var action in new[] { MotionEventActions.Down, MotionEventActions.Up })
+                Assert.True(activity.OnTouchEvent(MotionEvent.Obtain(0, 0, action, at.X + area.X + area.Width / 2, at.Y + area.Y + area.Height / 2, 0)));
+        }
+
         [Fact]
         public async Task A_machine_opened_from_the_started_lobby_loads_in_the_plugin_screen_and_spins_against_the_game_server()
         {
@@ -416,7 +424,7 @@ namespace App.Tests
                     Evtero.Scene.V2.Widgets.Button close = null;
                     await WaitUntil(() => (close = dispatcher.ToGameThreadAsync(() => ((Evtero.Scene.V2.SceneObject)plugin.Scene)
                         .FindById<Evtero.Scene.V2.Widgets.Button>("closeButton")).Result) != null, "the free spins' results show", 1200);
-                    await dispatcher.ToGameThreadAsync(close.DoClick);
+                    await TouchAsync(activity, dispatcher, close);
                     await WaitUntil(() => !plugin.Footer.SlotFooter.IncreaseButton.Disabled, "the machine is idle again");
                 }
 
@@ -1019,7 +1027,7 @@ namespace App.Tests
                 Evtero.Scene.V2.Widgets.Button close = null;
                 await WaitUntil(() => (close = dispatcher.ToGameThreadAsync(() => ((Evtero.Scene.V2.SceneObject)plugin.Scene)
                     .FindById<Evtero.Scene.V2.Widgets.Button>("closeButton")).Result) != null, "the free spins' results show", 1200);
-                await dispatcher.ToGameThreadAsync(close.DoClick);
+                await TouchAsync(activity, dispatcher, close);
                 await WaitUntil(() => !plugin.Footer.SlotFooter.IncreaseButton.Disabled && !plugin.IsFreeSpinMode(), "the machine is idle again", 600);
                 balance = servers.Game.Balance;
                 await TouchAsync(activity, dispatcher, plugin.Footer.SlotFooter.SpinButton);

@@ -48,6 +48,7 @@ namespace Evtero.Scene.V2
 			map.Register<SceneObject, Color>("Color", (o, v) => o.TransformModel.Color = v, o => o.TransformModel.Color, Color.White);
 			map.Register<SceneObject, int>("Alpha", (o, v) => o.TransformModel.ColorA = (byte)v, o => o.TransformModel.ColorA, 255);
 			map.Register<SceneObject, Rectangle>("BoundingRect", (o, v) => o.BoundingRect = v, o => o.BoundingRect, Rectangle.Empty);
+			map.Register<SceneObject, Rectangle>("TouchableArea", (o, v) => o.TouchableArea = v, o => o.TouchableArea, Rectangle.Empty);
 			map.Register<SceneObject, float>("Brightness", (o, v) => o.ColorCorrectionModel.Brightness = v, o => o.ColorCorrectionModel.Brightness, 0f);
 			map.Register<SceneObject, float>("Contrast", (o, v) => o.ColorCorrectionModel.Contrast = v, o => o.ColorCorrectionModel.Contrast, 0f);
 			map.Register<SceneObject, float>("Saturation", (o, v) => o.ColorCorrectionModel.Saturation = v, o => o.ColorCorrectionModel.Saturation, 0f);
