@@ -244,8 +244,8 @@ namespace Communicator.Core
         }
 
         /// <summary>
-        /// Depth-first search by reference identity. The path returned lists the child index at
-        /// each level, starting from the root passed in.
+        /// Depth-first search by reference identity through the children that the search walks. The
+        /// path returned lists the child index at each level, starting from the root passed in.
         /// </summary>
         private static NodePath GePathByReference(GameComponent gameComponent, GameComponent componentReference, NodePath path)
         {
@@ -256,11 +256,12 @@ namespace Communicator.Core
             if (gameComponent == componentReference)
                 return resultPath;
 
-            if (result == null && current is AbstractNode)
+            var children = ComponentChildrenFunc(current);
+            if (result == null && children != null)
             {
-                for (int i = 0; i < (current as AbstractNode).Children.Count; i++)
+                for (int i = 0; i < children.Count; i++)
                 {
-                    resultPath = GePathByReference((current as AbstractNode).Children[i], componentReference, path.WithStep(i));
+                    resultPath = GePathByReference(children[i], componentReference, path.WithStep(i));
                     if (resultPath != null) return resultPath;
                 }
             }
@@ -271,7 +272,7 @@ namespace Communicator.Core
         }
 
         /// <summary>
-        /// Step 0 indexes game.Children and every later step indexes a node's Children. An
+        /// Step 0 indexes game.Children and every later step the children that the search walks. An
         /// out-of-range index or any other exception yields null. An empty path also yields null.
         /// </summary>
         public static GameComponent GetObjectByPath(this Game game, NodePath path)
@@ -292,8 +293,9 @@ namespace Communicator.Core
 
                     for (var i = 1; i < path.Steps.Length; i++)
                     {
-                        if (current is AbstractNode)
-                            current = (current as AbstractNode).Children[path.Steps[i]];
+                        var children = ComponentChildrenFunc(current);
+                        if (children != null)
+                            current = children[path.Steps[i]];
                         else
                             return null;
                     }

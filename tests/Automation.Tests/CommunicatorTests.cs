@@ -116,18 +116,29 @@ namespace Automation.Tests
         }
 
         [Fact]
-        public void TheSearchWalksIntoAnOlderSceneObjectAndTheNodeItsAdapterHosts()
+        public async Task TheSearchWalksIntoAnOlderSceneObjectAndTheNodeItsAdapterHosts()
         {
             // A machine as the plugin screen shows it: its older scene object, holding its footer's node through an adapter.
             using var host = new GameHost(game =>
             {
                 var footer = new ContainerNode(game) { Id = "footer" };
-                footer.AddChild(new ContainerNode(game) { Id = "spin_button" });
+                var spinButton = new ContainerNode(game) { Id = "spin_button" };
+                spinButton.AddChild(new ContainerNode(game) { Id = "label" });
+                footer.AddChild(spinButton);
                 var machine = new Evtero.Scene.V2.SceneObject(game) { Id = "machine" };
                 machine.AddChild(new Evtero.Scene.V2ToV3Migration.SceneObject2Node(game, footer));
                 game.AddChild(machine);
             });
             Assert.Equal("spin_button", host.Game.GetObject(ById("spin_button"))?.Id);
+
+            // The command's answer carries the found node's path (machine, adapter, footer, button) and its children, and
+            // that path selects the node again.
+            var processor = new CommandProcessor(host.Game);
+            var node = Assert.IsType<SceneNode>(await processor.Process(new GetObjectCommand { Selector = ById("spin_button"), State = ObjectState.All }));
+            Assert.Equal("0,0,0,0", node.Path.ToString());
+            Assert.Equal("0,0,0,0,0", Assert.Single(node.Children).Path.ToString());
+            var byPath = Assert.IsType<SceneNode>(await processor.Process(new GetObjectCommand { Selector = new NodeSelectorByPath(node.Path), State = ObjectState.Properties }));
+            Assert.Equal("spin_button", byPath.Properties["Id"]);
         }
     }
 }
