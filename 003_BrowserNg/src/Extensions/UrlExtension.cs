@@ -6,15 +6,14 @@ namespace Browser.Ng.Extensions
   public static class UrlExtension
   {
     /// <summary>
-    /// Uri.AbsolutePath already excludes the query and fragment, and also drops the scheme and
-    /// host.
+    /// The string overload strips the query from the full uri text, keeping the scheme and host.
     /// </summary>
     public static string RemoveQueryParams(this Uri uri)
     {
       if (uri == null)
         return null;
 
-      return RemoveQueryParams(uri.AbsolutePath);
+      return RemoveQueryParams(uri.ToString());
     }
 
     public static string RemoveQueryParams(this string url)

@@ -15,8 +15,8 @@ namespace Browser.Ng.Android.Extensions
 				return null;
 			}
 
-			// Uri.Path excludes the query, so the string overload only guards leftovers.
-			return uri.Path.RemoveQueryParams();
+			// The string overload strips the query from the full uri text.
+			return uri.ToString().RemoveQueryParams();
 		}
 	}
 }
