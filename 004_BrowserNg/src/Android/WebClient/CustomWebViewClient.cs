@@ -55,12 +55,17 @@ namespace Browser.Ng.Android.WebClient
         }
 
         /// <summary>
-        /// Reported for every request, subresources included, unlike HTTP errors.
+        /// Called for every request, subresources included; as with HTTP errors, only the main
+        /// frame's failure is reported.
         /// </summary>
         public override void OnReceivedError(WebView view, IWebResourceRequest request, WebResourceError error)
         {
             Log.Info($"{nameof(OnReceivedError)} received {error.ErrorCode} error code on url: {request.Url.RemoveQueryParams()}");
             base.OnReceivedError(view, request, error);
+            if (!request.IsForMainFrame)
+            {
+                return;
+            }
             var url = request.Url;
             var errorCode = error.ErrorCode;
             var description = $"Url {url} could not be loaded due to Error code: {errorCode}; Description: {error.DescriptionFormatted}";
