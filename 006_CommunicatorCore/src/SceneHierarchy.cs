@@ -40,9 +40,9 @@ namespace Communicator.Core
 
         public bool TryGetProperty<T>(string name, out T target)
         {
-            // The indexer throws KeyNotFoundException for an absent name, unlike GetProperty.
-            var value = Properties[name];
-            if (value is T)
+            // An absent name returns false, as GetProperty returns the default for it.
+            object value;
+            if (Properties.TryGetValue(name, out value) && value is T)
             {
                 target = (T) value;
                 return true;
