@@ -24,7 +24,7 @@ namespace Communicator.Listener
 
         public static SceneObjectStateChange[] GetChangesIn(AbstractNode so)
         {
-            if (StateChanges.TryGetValue(so as ControlNode, out var listener))
+            if (so is ControlNode control && StateChanges.TryGetValue(control, out var listener))
             {
                 var changes = listener.Changes.ToArray();
                 listener.Changes.Clear();
