@@ -48,6 +48,11 @@ namespace ContentSystem
             var contentNode = GetInternal(key, false);
             if (contentNode != null)
             {
+                if (contentNode.IsUsed)
+                {
+                    Log.Warn($"Failed to unload content manager[{key}], because it is still being used");
+                    return false;
+                }
                 contentNode.ContentManager.UnLoad();
                 return true;
             }
