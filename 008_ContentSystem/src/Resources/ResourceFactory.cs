@@ -23,9 +23,16 @@ namespace ContentSystem.Resources
 		public T Load<T>(string path)
 		{
 			var contentNode = GetContentNode(path);
-			var obj = contentNode.ContentManager.Load(typeof(T), Path.GetFileName(path));
-			// Not reached if Load throws, in which case the use stays counted.
-			contentNode.Free();
+			object obj;
+			try
+			{
+				obj = contentNode.ContentManager.Load(typeof(T), Path.GetFileName(path));
+			}
+			finally
+			{
+				// Released whether or not Load throws.
+				contentNode.Free();
+			}
 			return (T) obj;
 		}
 
@@ -56,8 +63,15 @@ namespace ContentSystem.Resources
 		public Stream OpenStream(string path)
 		{
 			var contentNode = GetContentNode(path);
-			var stream= contentNode.ContentManager.OpenStream(Path.GetFileName(path));
-			contentNode.Free();
+			Stream stream;
+			try
+			{
+				stream= contentNode.ContentManager.OpenStream(Path.GetFileName(path));
+			}
+			finally
+			{
+				contentNode.Free();
+			}
 			return stream;
 		}
 
@@ -72,6 +86,7 @@ namespace ContentSystem.Resources
 			catch (System.Exception e)
 			{
 				Log.Warn($"Exception with path: {path} and ContentManagerTag: {contentNode.ContentManager.Tag}", e);
+				contentNode.Free();
 				throw;
 			}
 			// A null result releases the use at once, so only a returned Resource ever holds one.
