@@ -57,7 +57,17 @@ namespace ContentSystem.Scenes
 			// Initialize runs only after a successful load, while the node's use is held by the
 			// resource.
 			if (initialize)
-				res?.Value.Initialize();
+			{
+				try
+				{
+					res?.Value.Initialize();
+				}
+				catch
+				{
+					res.Dispose();
+					throw;
+				}
+			}
 
 			return res != null;
 		}
