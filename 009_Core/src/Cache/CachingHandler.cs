@@ -129,18 +129,20 @@ namespace Core.Cache
             {
                 Log.Trace($"Loading content from {request.RequestUri} and storing to cache");
 
-                var message = await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
-                message.EnsureSuccessStatusCode();
-                // Stored before waiters are released, so each waiter can open its own stream on
-                // the cache entry.
-                await _cacheManager.Store(message.Content, hash);
-                // Also removes the hash from the map, so requests arriving after this point go to
-                // the cache.
-                SetResultForWaitingTasks(hash, message);
+                using (var message = await base.SendAsync(request, cancellationToken).ConfigureAwait(false))
+                {
+                    message.EnsureSuccessStatusCode();
+                    // Stored before waiters are released, so each waiter can open its own stream on
+                    // the cache entry.
+                    await _cacheManager.Store(message.Content, hash);
+                    // Also removes the hash from the map, so requests arriving after this point go to
+                    // the cache.
+                    SetResultForWaitingTasks(hash, message);
 
-                var stream = _cacheManager.Open(hash);
-                var response = CreateHttpResponseFromStream(message, stream);
-                return response;
+                    var stream = _cacheManager.Open(hash);
+                    var response = CreateHttpResponseFromStream(message, stream);
+                    return response;
+                }
             }
             catch (OperationCanceledException)
             {
