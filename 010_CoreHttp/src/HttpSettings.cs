@@ -3,11 +3,11 @@ using System;
 namespace Core.Http
 {
     /// <summary>
-    /// Timeout starts at zero, not the declared default, until HttpTimeout is set.
+    /// Timeout starts at the declared default until HttpTimeout is set.
     /// </summary>
     public class HttpSettings
     {
-        private TimeSpan _httpTimeout;
+        private TimeSpan _httpTimeout = TimeSpan.FromSeconds(DefaultHttpTimeoutInSeconds);
         private const int MinimumHttpTimeoutInSeconds = 10;
 
         private const int DefaultHttpTimeoutInSeconds = 60;
