@@ -71,12 +71,13 @@ namespace Core.Http
                 queryString = queryString.Substring(queryString.IndexOf('?') + 1);
             }
 
-            // Pairs without '=', with an empty key or value, or with a second '=' are dropped. For
-            // example, "a=1&b&c=2=3" keeps only "a". Keys are lower-cased.
+            // Pairs without '=', with an empty key or value, or with a second '=' inside the value
+            // are dropped; '=' padding at the value's end is kept. For example, "a=1&b&c=2=3&d=4=="
+            // keeps "a" and "d" (as "4=="). Keys are lower-cased.
             var qsParams = queryString
                 .Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(p => p.Split(new[] { '=' }, StringSplitOptions.RemoveEmptyEntries))
-                .Where(kv => kv.Length == 2 && !string.IsNullOrEmpty(kv[0]) && !string.IsNullOrEmpty(kv[1]))
+                .Select(p => p.Split(new[] { '=' }, 2))
+                .Where(kv => kv.Length == 2 && !string.IsNullOrEmpty(kv[0]) && kv[1].TrimEnd('=').Length > 0 && !kv[1].TrimEnd('=').Contains("="))
                 .Select(kv => new KeyValuePair<string, string>(Decode(kv[0], isFormData).ToLowerInvariant(),
                     Decode(kv[1], isFormData)));
             var result = new Dictionary<string, string>();
