@@ -64,7 +64,7 @@ namespace ZALVETIA.Android.Advertising
       {
         _dispatcher.ToGameThreadAsync(() =>
         {
-          RewardedVideoAvailabilityChanged(available);
+          RewardedVideoAvailabilityChanged?.Invoke(available);
         });
       }
     }
@@ -78,7 +78,7 @@ namespace ZALVETIA.Android.Advertising
       {
         _dispatcher.ToGameThreadAsync(() =>
         {
-          RewardedVideoAdShowFailed(error.ErrorMessage);
+          RewardedVideoAdShowFailed?.Invoke(error.ErrorMessage);
         });
       }
     }

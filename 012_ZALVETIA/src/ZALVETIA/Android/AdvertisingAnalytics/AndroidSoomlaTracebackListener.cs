@@ -45,7 +45,7 @@ namespace ZALVETIA.Android.AdvertisingAnalytics
     
       _dispatcher.ToGameThreadAsync(() =>
       {
-        AdClosedAndMonitored(new AdvertisingAnalyticsInfo
+        AdClosedAndMonitored?.Invoke(new AdvertisingAnalyticsInfo
         {
           AdNetwork = adNetwork,
           AdType = adTypeName
@@ -64,7 +64,7 @@ namespace ZALVETIA.Android.AdvertisingAnalytics
     
       _dispatcher.ToGameThreadAsync(() =>
       {
-        AdDisplayedAndMonitored(new AdvertisingAnalyticsInfo
+        AdDisplayedAndMonitored?.Invoke(new AdvertisingAnalyticsInfo
         {
           AdNetwork = adNetwork,
           AdType = adTypeName
