@@ -50,7 +50,7 @@ namespace BrivaRix.Android
         private bool _isInitialized;
         /// <summary>
         /// Static, so it outlives a single instance; the first activity created in the process
-        /// keeps this slot for the life of the process.
+        /// keeps this slot until it is destroyed.
         /// </summary>
         private static MainActivity InitialInstanceOfActivity;
 
@@ -199,6 +199,11 @@ namespace BrivaRix.Android
             // Detach from the application before the base teardown, so
             // MainApplication.MainActivity never points at a destroyed activity.
             SetupActivityToApplication(false);
+
+            if (InitialInstanceOfActivity == this)
+            {
+                InitialInstanceOfActivity = null;
+            }
 
             // The receiver exists only after the game initialized, so an activity destroyed
             // earlier has nothing to unregister.
