@@ -14,7 +14,6 @@ namespace BrivaRix.Common.BootstrapperModules
         {
             _negotiationProtocols = new List<SocketProtection>
             {
-                SocketProtection.SSL3Enabled,
                 SocketProtection.TLS12Enabled,
                 SocketProtection.TLS11Enabled
             };
