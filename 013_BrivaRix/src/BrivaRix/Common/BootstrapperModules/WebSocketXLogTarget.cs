@@ -23,7 +23,7 @@ namespace BrivaRix.Common.BootstrapperModules
         private static readonly Dictionary<LogLevel, XLog.LogLevel> LevelMappings = new Dictionary<LogLevel, XLog.LogLevel>
         {
             { LogLevel.Trace, XLog.LogLevel.Trace },
-            { LogLevel.Critical, XLog.LogLevel.Info },
+            { LogLevel.Critical, XLog.LogLevel.Error },
             { LogLevel.Fatal, XLog.LogLevel.Fatal },
             { LogLevel.Warn, XLog.LogLevel.Warn },
             { LogLevel.Error, XLog.LogLevel.Error },
