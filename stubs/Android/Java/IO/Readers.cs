@@ -6,6 +6,8 @@ namespace Java.IO
         internal readonly System.IO.TextReader Text;
 
         protected Reader(System.IO.TextReader text) { Text = text; }
+
+        public void Close() => Text.Dispose();
     }
 
     public class InputStreamReader : Reader

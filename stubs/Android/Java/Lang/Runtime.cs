@@ -29,5 +29,15 @@ namespace Java.Lang
         internal Process(System.Diagnostics.Process process) { this.process = process; }
 
         public System.IO.Stream InputStream => process.StandardOutput.BaseStream;
+
+        /// <summary>Ends the process where it still runs and lets its handle go.</summary>
+        public void Destroy()
+        {
+            if (!process.HasExited)
+            {
+                process.Kill();
+            }
+            process.Dispose();
+        }
     }
 }

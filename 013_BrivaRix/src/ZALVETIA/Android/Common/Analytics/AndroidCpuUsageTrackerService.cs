@@ -48,9 +48,18 @@ namespace ZALVETIA.Android.Common.Analytics
                     if (_clkTck == 0)
                     {
                         Java.Lang.Process process = Java.Lang.Runtime.GetRuntime().Exec("getconf CLK_TCK");
-                        _clkTck = long.Parse(
-                            new Java.IO.BufferedReader(new Java.IO.InputStreamReader(process.InputStream)).ReadLine()
-                        );
+                        var reader = new Java.IO.BufferedReader(new Java.IO.InputStreamReader(process.InputStream));
+                        try
+                        {
+                            _clkTck = long.Parse(
+                                reader.ReadLine()
+                            );
+                        }
+                        finally
+                        {
+                            reader.Close();
+                            process.Destroy();
+                        }
                     }
 
                     _timer.Start();
