@@ -85,12 +85,14 @@ namespace ZALVETIA.Common.DragonRun
             // after it.
             _flyTargetAnimation?.Invoke();
 
-            _moveCompletion.SetResult();
+            var moveCompletion = _moveCompletion;
             // Cleared so the next Animate does not try to cancel a source that has already
             // completed.
             _moveCompletion = null;
 
             DisposeActionActivator();
+
+            moveCompletion.SetResult();
         }
 
         private void DisposeActionActivator()

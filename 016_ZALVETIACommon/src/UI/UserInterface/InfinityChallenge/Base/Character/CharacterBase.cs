@@ -160,14 +160,15 @@ namespace ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.Character
         }
 
         /// <summary>
-        /// Ended fires when the sequence finishes; the task completes and the activator is
-        /// released.
+        /// Ended fires when the sequence finishes; the activator is released, then the task
+        /// completes, so an awaiter that moves again at once finds no finished move to cancel.
         /// </summary>
         private void CharacterStopped()
         {
-            _moveCompletion.SetResult();
+            var moveCompletion = _moveCompletion;
             _moveCompletion = null;
             DisposeActionActivator();
+            moveCompletion.SetResult();
         }
 
         private void DisposeActionActivator()
