@@ -30,11 +30,12 @@ namespace ZALVETIA.Common.Model.Utils
 			var ultimatePosition = new Vector2D(scrollArea.ContentSize.Size().Width - scrollArea.Size.Width, scrollArea.ContentSize.Size().Height - scrollArea.Size.Height);
 			var initialPosition = Vector2D.Zero;
 
-			// Both axes step together, so the loop stops as soon as either axis passes its limit;
+			// Both axes step together, and the loop runs until every axis with a non-zero item size
+			// passes its limit, holding an axis at its limit once passed;
 			// with 200-wide items and a 600 limit it adds 0, 200, 400 and 600.
-			for (int i = 1; initialPosition.X <= ultimatePosition.X && initialPosition.Y <= ultimatePosition.Y; i++)
+			for (int i = 1; (itemSize.Width > 0 && initialPosition.X <= ultimatePosition.X) || (itemSize.Height > 0 && initialPosition.Y <= ultimatePosition.Y); i++)
 			{
-				ItemsPositions.Add(initialPosition);
+				ItemsPositions.Add(new Vector2D(Math.Min(initialPosition.X, Math.Max(ultimatePosition.X, 0)), Math.Min(initialPosition.Y, Math.Max(ultimatePosition.Y, 0))));
 				initialPosition = new Vector2D(itemSize.Width * i, itemSize.Height * i);
 			}
 
