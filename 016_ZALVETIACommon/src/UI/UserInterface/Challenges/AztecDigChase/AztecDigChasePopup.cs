@@ -332,9 +332,11 @@ namespace ZALVETIA.Common.UI.UserInterface.Challenges.AztecDigChase {
 				}
 			}
 
-			// This runs even after a cancel. It sets the stored progress to the full current
-			// value, so steps skipped by the cancel will not replay.
-			_progressManager.UpdateProgress(progress);
+			// This runs only when not cancelled. It sets the stored progress to the full current
+			// value. After a cancel the stored value stays at the last finished step.
+			if (!token.IsCancellationRequested) {
+				_progressManager.UpdateProgress(progress);
+			}
 			
 			// After a cancel the idle pose and map are left untouched, because the popup is going
 			// away.
