@@ -239,7 +239,7 @@ namespace ZALVETIA.Common.UI.UserInterface.Challenges.StPatrickChase
                     
                     // Hide is called only after the goal screen has been shown in the completion
                     // case, so its hide step plays the win transition.
-                    if (_showCompleteAnimation)
+                    if (_showCompleteAnimation && !(_progressGain > 0 && _challengeInfo.GetChaseProgress() >= _currentScreen.ProgressTo))
                         _currentScreen.Hide();
                 }
             }
