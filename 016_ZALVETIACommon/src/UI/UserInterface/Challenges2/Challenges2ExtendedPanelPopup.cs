@@ -88,7 +88,7 @@ namespace ZALVETIA.Common.UI.UserInterface.Challenges2
 
         /// <summary>
         /// Moves the progress bar holder out of the content holder and into a new horizontal scroll
-        /// area, which then takes its place. Call this once: a second call would try to remove a
+        /// area, which is placed in the scroll placeholder. Call this once: a second call would try to remove a
         /// holder that is no longer a child of the content holder.
         /// </summary>
         public void AddScrollArea(NinePatchScrollBarNode scrollBar, double scrollToPercent)
@@ -118,7 +118,7 @@ namespace ZALVETIA.Common.UI.UserInterface.Challenges2
             // horizontal axis moves.
             scroll.ScrollTo(goToTailPosition);
 
-            ContentPlaceholder.AddChild(scroll);
+            ScrollPlaceholder.AddChild(scroll);
         }
         
         public void HideInfoButton ()
