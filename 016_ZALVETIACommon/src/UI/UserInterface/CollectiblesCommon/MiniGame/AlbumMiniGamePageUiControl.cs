@@ -373,6 +373,7 @@ namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.MiniGame
                 return new List<AbstractIntervalAction> {_monsterHitOuter, _gryphonHitOuter};
             return new List<AbstractIntervalAction>
             {
+                new SequenceInterval(
                 _monsterDeath,
                 new FuncIntervalAction(() =>
                 {
@@ -383,8 +384,8 @@ namespace ZALVETIA.Common.UI.UserInterface.CollectiblesCommon.MiniGame
                         (float)MonsterGameInfo.ActiveMonsterData.MonsterData.CoinReward,
                         0, f => { _gatekeeperActiveUIrewardTxt.TextRenderer.Text = ((double)f).ToShortenedString(4, 1, "#,0", default(Slots.Common.Utils.TypeExtensions.RoundingMode)); });
                 }, true),
-                _coinsCollectAction,
-                _gryphonHitOuter
+                new ParallelInterval(_coinsCollectAction,
+                _gryphonHitOuter))
             };
         }
 
