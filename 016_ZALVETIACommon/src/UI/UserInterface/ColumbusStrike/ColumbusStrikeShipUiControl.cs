@@ -169,6 +169,8 @@ namespace ZALVETIA.Common.UI.UserInterface.ColumbusStrike
 
             _isShipSinking = true;
 
+            DisposeActionActivator();
+
             _actionActivator = new ActionActivator(Game.FramePulse);
             // A strike shot passes null, so ShotActionCompleted skips the repair-timer start.
             _actionActivator.Ended += () => ShotActionCompleted(null);
