@@ -143,8 +143,8 @@ namespace ZALVETIA.Common.UI.UserInterface.Contests.Panels.ColumbusStrike
         }
 
         /// <summary>
-        /// Fire-and-forget (async void): callers cannot await it, and a cancelled show throws on
-        /// the synchronization context. A positive progress means the player has already started
+        /// Fire-and-forget (async void): callers cannot await it, and a cancelled show returns
+        /// without attaching handlers. A positive progress means the player has already started
         /// collecting, so the hint is only shown at zero progress.
         /// </summary>
         public async void ShowTooltip(double currentProgress = 0)
@@ -164,7 +164,14 @@ namespace ZALVETIA.Common.UI.UserInterface.Contests.Panels.ColumbusStrike
                 TooltipContent_Default();
             }
             
-            await _tooltip.PostStateMachineEventAsync(States.Show, _cts.Token);
+            try
+            {
+                await _tooltip.PostStateMachineEventAsync(States.Show, _cts.Token);
+            }
+            catch (OperationCanceledException)
+            {
+                return;
+            }
 
             // Handlers are attached only after the show animation finishes, so a touch during the
             // show does not hide it. Calling ShowTooltip again without a hide in between attaches
@@ -456,7 +463,14 @@ namespace ZALVETIA.Common.UI.UserInterface.Contests.Panels.ColumbusStrike
         {
             StopDoubleBombTooltipTimer();
 
-            await _tooltipDoubleBombs.PostStateMachineEventAsync(States.Show, _cts.Token);
+            try
+            {
+                await _tooltipDoubleBombs.PostStateMachineEventAsync(States.Show, _cts.Token);
+            }
+            catch (OperationCanceledException)
+            {
+                return;
+            }
 
             _doubleBombTooltipTimer.Elapsed += OnDoubleBombTooltipTimerElapsed;
             _doubleBombTooltipTimer.Start();
