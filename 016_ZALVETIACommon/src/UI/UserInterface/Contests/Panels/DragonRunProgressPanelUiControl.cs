@@ -365,8 +365,13 @@ namespace ZALVETIA.Common.UI.UserInterface.Contests.Panels
 
         public void ShowRotatingTooltip()
         {
-            // A new timer is made on each call. A tooltip opened again before the old timer fires
-            // leaves the old one running, and its Elapsed still calls HideRotatingTooltip.
+            // A new timer is made on each call. Any earlier timer is stopped and detached first,
+            // so it cannot hide a tooltip opened again before it fires.
+            if (_rotatingTooltipTimer != null)
+            {
+                _rotatingTooltipTimer.Stop();
+                _rotatingTooltipTimer.Elapsed -= HideRotatingTooltip;
+            }
             _rotatingTooltipTimer = new GameTimer(RotatingTooltipShowDelayMs);
             _rotatingTooltipTimer.Elapsed += HideRotatingTooltip;
             RotatingTooltip_Show();
@@ -389,6 +394,11 @@ namespace ZALVETIA.Common.UI.UserInterface.Contests.Panels
         {
             // Same pattern as the rotating tooltip: a fresh 4000 ms timer on each call, which the
             // hide handler stops and detaches.
+            if (_dragonHitYouTooltipTimer != null)
+            {
+                _dragonHitYouTooltipTimer.Stop();
+                _dragonHitYouTooltipTimer.Elapsed -= HideDragonHitYouTooltip;
+            }
             _dragonHitYouTooltipTimer = new GameTimer(DragonHitYouTooltipShowDelayMs);
             _dragonHitYouTooltipTimer.Elapsed += HideDragonHitYouTooltip;
             DragonHitYouTooltip_Show();
