@@ -382,12 +382,10 @@ namespace ZALVETIA.Common.UI.UserInterface.GenericAlbum.GroupPages
             // StartIdleFrameAnimation rejects null and empty lists.
             var animId = RandomUtils.Next(0, _animIds.Count);
             // Ids 12 and above have no frame action and are not played.
-            if (_animIds[animId] >= _cardFrameAnimations.Count)
+            if (_animIds[animId] < _cardFrameAnimations.Count)
             {
-                return;
+                _cardFrameAnimations[_animIds[animId]]();
             }
-
-            _cardFrameAnimations[_animIds[animId]]();
             _idleTimer.ResetTo(RandomUtils.Next(IdleAnimationMinIntervalMs, IdleAnimationMaxIntervalMs));
             _idleTimer.Start();
         }
