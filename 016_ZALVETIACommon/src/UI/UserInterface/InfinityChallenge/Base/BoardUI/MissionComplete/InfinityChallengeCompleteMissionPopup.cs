@@ -195,7 +195,7 @@ namespace ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.Missio
             if (disposing)
             {
                 _tokenSourceLoadImage.Cancel();
-                _loadImageHelper.Dispose();
+                _loadImageHelper?.Dispose();
             }
 
             base.Dispose(disposing);
