@@ -268,7 +268,7 @@ namespace ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.Reward
             // bar that reuses its sprite sheet. Its size is still read later, and it is disposed
             // in Dispose.
             var parentNode = Scrollbar.Parent as ContainerNode;
-            ((ContainerNode)Scrollbar.Parent).RemoveChild(Scrollbar, ComponentRemoveMode.Dispose);
+            ((ContainerNode)Scrollbar.Parent).RemoveChild(Scrollbar);
 
             // This assumes the first child of Scrollbar is a SpriteNode. Any other child type
             // gives null and then a NullReferenceException.
