@@ -36,8 +36,10 @@ namespace ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.BoardUI.Wheel
             
             // Handlers are detached before disposal so a late callback cannot reach a disposed
             // control.
-            _wheelController.WheelStopped -= WheelStopped;
-            _wheelController.NewSegment -= NewWheelSegment;
+            if (_wheelController != null) {
+                _wheelController.WheelStopped -= WheelStopped;
+                _wheelController.NewSegment -= NewWheelSegment;
+            }
             _wheelController?.Dispose();
         }
 
