@@ -187,6 +187,8 @@ namespace ZALVETIA.Common.UI.UserInterface.InfinityChallenge.Base.Character
         {
             if (disposing)
             {
+                _moveCompletion?.SetCanceled();
+                _moveCompletion = null;
                 DisposeActionActivator();
                 _tokenSourceLoadAvatar.Cancel();
                 _avatarProvider.OnRemotePackageDownloaded -= UpdateAvatar;
