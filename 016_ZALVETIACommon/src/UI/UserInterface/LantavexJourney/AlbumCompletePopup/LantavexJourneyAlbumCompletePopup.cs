@@ -58,10 +58,10 @@ namespace ZALVETIA.Common.UI.UserInterface.LantavexJourney.AlbumCompletePopup
 
         public override void SetMultiplier(double multiplier)
         {
-            // The multiplier becomes a whole bonus percentage, e.g. 1.25 gives 25. The cast
-            // truncates, so a multiplier of 1 or less, or one with under 1% bonus, gives 0 or less
-            // and takes the disabled branch.
-            var asPercentage = (int) ((multiplier-1) * 100);
+            // The multiplier becomes a whole bonus percentage, e.g. 1.25 gives 25. The product is
+            // rounded, so a multiplier of 1 or less, or one with under half a percent bonus, gives
+            // 0 or less and takes the disabled branch.
+            var asPercentage = (int) System.Math.Round((multiplier-1) * 100);
             if (asPercentage > 0)
             {
                 // The amount before the bonus, e.g. 1250 / 1.25 = 1000. The multiplier is above 1
