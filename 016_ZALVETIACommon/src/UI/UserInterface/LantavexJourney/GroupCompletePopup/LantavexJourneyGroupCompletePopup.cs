@@ -141,9 +141,10 @@ namespace ZALVETIA.Common.UI.UserInterface.LantavexJourney.GroupCompletePopup
             _prize.TextRenderer.Text = reward.ToCommaSeparatedString();
             _oldPrize.TextRenderer.Text = (reward / multiplier).ToCommaSeparatedString();
             
-            // The cast truncates toward zero, so 1.005 gives 0 and the crown feature stays
-            // disabled; multipliers below 1 give a negative percent and also disable it.
-            var multiplierPercent = (int) ((multiplier - 1) * 100) ;
+            // Rounded to the nearest whole percent, so a bonus under half a percent gives 0 and the
+            // crown feature stays disabled; multipliers below 1 give zero or a negative percent and
+            // also disable it.
+            var multiplierPercent = (int) System.Math.Round((multiplier - 1) * 100) ;
             _txt_ribbon.TextRenderer.Text = multiplierPercent.ToCommaSeparatedString();
             
             // The crown feature, with ribbon, old prize and strike-through, is only shown for a
