@@ -366,14 +366,15 @@ namespace ZALVETIA.Common.UI.UserInterface.FourKingdoms
         }
 
         /// <summary>
-        /// Disabling sets Disabled and sends the "dis" event. Enabling only clears Disabled and
-        /// sends no visual event, so the button keeps whatever look it last had.
+        /// Disabling sets Disabled and sends the "dis" event. Enabling clears Disabled and sends
+        /// the "up" event.
         /// </summary>
         public override void SetMiniGameButtonState(bool enabled)
         {
             if(enabled == true)
             {
                 _pathButton.Disabled = false;
+                PathButton_Up();
             }
             else
             {

@@ -486,15 +486,15 @@ namespace ZALVETIA.Common.UI.UserInterface.LantavexJourney
         }
 
         /// <summary>
-        /// Disabling sends the "dis" visual state as well as blocking input. Enabling only clears
-        /// Disabled and sends no state event, so the look stays as it was until another event
-        /// changes it.
+        /// Disabling sends the "dis" visual state as well as blocking input. Enabling clears
+        /// Disabled and sends the "up" visual state.
         /// </summary>
         public override void SetMiniGameButtonState(bool enabled)
         {
             if (enabled)
             {
                 _pathButton.Disabled = false;
+                PathButton_Up();
             }
             else
             {
