@@ -302,6 +302,8 @@ namespace ZALVETIA.Common.UI.UserInterface.LantavexJourney.MiniGame
         /// </summary>
         private int _walkthroughStepNumber = 1;
 
+        private bool _fakeBtnTouchSubscribed;
+
         public LantavexJourneyMinigamePageUiControl(AbstractNode rootNode) : base(rootNode)
         {
         }
@@ -567,13 +569,17 @@ namespace ZALVETIA.Common.UI.UserInterface.LantavexJourney.MiniGame
 
         /// <summary>
         /// Makes the full-screen fake button take every touch and report it as OnScreenTouched,
-        /// then shows the spin look and the current count. Each call adds another touch handler to
-        /// the same node.
+        /// then shows the spin look and the current count. The touch handler is added to the node
+        /// only once.
         /// </summary>
         public override void RefreshSpinButton()
         {
             _fakeBtn.AcceptAllTouchEvent();
-            _fakeBtn.TouchEvent += (node, touchEvent) => OnScreenTouched?.Invoke();
+            if (!_fakeBtnTouchSubscribed)
+            {
+                _fakeBtn.TouchEvent += (node, touchEvent) => OnScreenTouched?.Invoke();
+                _fakeBtnTouchSubscribed = true;
+            }
             SpinBtnState_Spin();
             UpdateSpinCount(MonsterGameInfo.SpinCount);
         }
