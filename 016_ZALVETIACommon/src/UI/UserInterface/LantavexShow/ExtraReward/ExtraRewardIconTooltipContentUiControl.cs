@@ -41,6 +41,9 @@ namespace ZALVETIA.Common.UI.UserInterface.LantavexShow.ExtraReward
         protected BitmapTextNode _chestName;
         protected ControlNode _stars;
 
+        private string _countTemplate;
+        private string _totalCountTemplate;
+
         public ExtraRewardIconTooltipContentUiControl(AbstractNode rootNode)
             : base(rootNode)
         {
@@ -120,11 +123,10 @@ namespace ZALVETIA.Common.UI.UserInterface.LantavexShow.ExtraReward
                     break;
             }
 
-            // The current text is used as the format template, with the count replacing {0}. After
-            // the first call that placeholder is gone, so a second Visit on the same instance
-            // leaves the old number in place.
-            _count.TextRenderer.Text = string.Format(_count.TextRenderer.Text, state.ChestInfo.Count);
-            _totalCount.TextRenderer.Text = string.Format(_totalCount.TextRenderer.Text, state.ChestInfo.TotalCount);
+            // The text captured at initialization is used as the format template, with the count
+            // replacing {0}, so every Visit on the same instance shows the new numbers.
+            _count.TextRenderer.Text = string.Format(_countTemplate, state.ChestInfo.Count);
+            _totalCount.TextRenderer.Text = string.Format(_totalCountTemplate, state.ChestInfo.TotalCount);
             // The chest name is upper-cased before display. A null name would throw here.
             _chestName.TextRenderer.Text = state.ChestInfo.ChestName.ToUpper();
         }
@@ -256,6 +258,8 @@ namespace ZALVETIA.Common.UI.UserInterface.LantavexShow.ExtraReward
             _totalCount = _tooltipContentStates.FindById<BitmapTextNode>("totalCount");
             _chestName = _tooltipContentStates.FindById<BitmapTextNode>("chestName");
             _stars = _tooltipContentStates.FindById<ControlNode>("stars");
+            _countTemplate = _count.TextRenderer.Text;
+            _totalCountTemplate = _totalCount.TextRenderer.Text;
             base.InitializeComponents();
         }
     }
