@@ -307,8 +307,8 @@ namespace ZALVETIA.Common.UI.UserInterface.LantavexShow.StarConverter {
         }
 
         /// <summary>
-        /// When enabled, the fill track is switched on. When disabled, only the empty track is
-        /// switched off, and the fill track keeps its last state.
+        /// When enabled, the fill track is switched on. When disabled, the fill track is
+        /// switched off, and the empty track keeps its last state.
         /// </summary>
         public void SetProgressBarFillSound(bool isEnabled) {
             if(isEnabled){
@@ -316,7 +316,7 @@ namespace ZALVETIA.Common.UI.UserInterface.LantavexShow.StarConverter {
                 return;
             }
 
-            ProgressBarEmpty_Off();
+            ProgressBarFill_Off();
         }
 
         public void UpdateSoundState(bool play) {
