@@ -168,7 +168,13 @@ namespace ZALVETIA.Common.UI.UserInterface.LobbyCustomization.TopPanel
         /// </summary>
         public void ShowVaultTimer()
         {
-            if (VaultTimerShouldBeShownAsSmall && VaultTimerAppearanceState != States.MoveUp)
+            if (VaultTimerAppearanceState == States.StaticTimer)
+            {
+                return;
+            }
+
+            if (VaultTimerShouldBeShownAsSmall && VaultTimerAppearanceState != States.MoveUp
+                && VaultTimerAppearanceState != States.IntroTimer)
             {
                 VaultTimerStates_MoveUp();
                 VaultTimerAppearanceState = States.MoveUp;
