@@ -217,7 +217,7 @@ namespace ZALVETIA.Common.UI.UserInterface.PetCommon.Toaster
             }
             else
             {
-                await _toasterStates.PostStateMachineEventAsync(States.EmptyToMaximized, cancellationToken);
+                await _toasterStates.PostStateMachineEventAsync(UseMinimizedToaster ? States.MinimizedToMaximized : States.EmptyToMaximized, cancellationToken);
             }
         }
 
