@@ -69,7 +69,7 @@ namespace ZALVETIA.Common.UI.UserInterface.Popups
 
         public void Invalidate(T item)
         {
-            var itemIndex = 0;
+            var itemIndex = -1;
 
             for (int i = 0; i < _dataList.Count; i++)
             {
@@ -82,6 +82,9 @@ namespace ZALVETIA.Common.UI.UserInterface.Popups
                     break;
                 }
             }
+
+            if (itemIndex < 0)
+                return;
 
             // Turns the flat index back into a cell, e.g. 7 with 3 columns gives row 2, column 1.
             var index = Index(itemIndex / ColumnsCount, itemIndex % ColumnsCount);
@@ -98,7 +101,7 @@ namespace ZALVETIA.Common.UI.UserInterface.Popups
         {
             for (var i = 0; i < count; ++i)
             {
-                _dataList.RemoveAt(row);
+                _dataList.RemoveRange(row * _itemsPerRow, Math.Min(_itemsPerRow, _dataList.Count - row * _itemsPerRow));
             }
 
             return true;
