@@ -868,6 +868,8 @@ namespace ZALVETIA.Common.UI.UserInterface.UserCenter.Inbox
             _inboxList?.Dispose();
             _gameFriendsBinding?.Dispose();
             _gameFriendsList?.Dispose();
+            _inviteableUsersBinding?.Dispose();
+            _inviteableUsersList?.Dispose();
         }
 
         public void TabsContentContainer_InboxTab()
