@@ -36,6 +36,7 @@ namespace ZALVETIA.Common.UI.UserInterface.VipBox
         private byte _defaultTextAlpha;
         private bool _isKeyboardOpened;
         private bool _sendBtnClickIsEnabled;
+        private int _initVersion;
 
         private float _upItemCoefficient { get; set; }
 
@@ -79,6 +80,7 @@ namespace ZALVETIA.Common.UI.UserInterface.VipBox
         protected override async void OnInitialize()
         {
             base.OnInitialize();
+            var initVersion = ++_initVersion;
 
             _sceneObject.FindByType<BoundsLayoutElementNode>().Where(x => x.LayoutElementFlags.HasFlag(LayoutElementFlags.Width) || x.LayoutElementFlags.HasFlag(LayoutElementFlags.Height))
                 .ForEach(x => AddChild(new ScalableLayoutNode(x)));
@@ -102,8 +104,14 @@ namespace ZALVETIA.Common.UI.UserInterface.VipBox
 
             // OnInitialize is async void, so the events below are hooked and the chat table is
             // created only after this await ends; anything called on the screen before then finds
-            // _chatTable still null.
+            // _chatTable still null. A deinitialize during the wait leaves them undone.
             var maxCharactersLimitMessage = await _uiControlFactory.CreateAndInitializeAsync<VipBoxMaximumCharactersLimitMessage>();
+
+            if (initVersion != _initVersion)
+            {
+                maxCharactersLimitMessage.Dispose();
+                return;
+            }
             
             _maxCharPlaceholder.AddChild(maxCharactersLimitMessage);
             _maxCharPlaceholder.Visible = false;
@@ -119,6 +127,7 @@ namespace ZALVETIA.Common.UI.UserInterface.VipBox
 
         protected override void OnDeinitialize()
         {
+            _initVersion++;
             // Removing a handler that was never added does nothing, so this is fine even when send
             // was never enabled.
             _sendBtn.Clicked -= OnSendMessageBtnClicked;
@@ -134,7 +143,7 @@ namespace ZALVETIA.Common.UI.UserInterface.VipBox
 
             _maxCharPlaceholder.RemoveAllChildren();
             _photoPlaceHolder.RemoveAllChildren();
-            _chatTable.Deinitialize();
+            _chatTable?.Deinitialize();
 
             base.OnDeinitialize();
         }
@@ -313,6 +322,12 @@ namespace ZALVETIA.Common.UI.UserInterface.VipBox
 
             if (barItem != null)
             {
+                if (_chatMessages.Any(m => m.Id == id))
+                {
+                    barItem.Dispose();
+                    return;
+                }
+
                 barItem.SetData(chatMessageModel);
 
                 // Scroll to the bottom before adding, counting the new row's height. Example:
