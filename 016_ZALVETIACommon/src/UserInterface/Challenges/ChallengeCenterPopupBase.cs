@@ -90,11 +90,18 @@ namespace ZALVETIA.Common.UserInterface.Challenges
         }
 
         /// <summary>
-        /// Fired by the controller when data changes. The rebuild is not awaited.
+        /// Fired by the controller when data changes. The controller does not wait for the rebuild.
         /// </summary>
-        private void ChallengeInfoUpdated()
+        private async void ChallengeInfoUpdated()
         {
-            TryToCreateChallengeCenterScreenAsync();
+            try
+            {
+                await TryToCreateChallengeCenterScreenAsync();
+            }
+            catch (Exception e)
+            {
+                Log.Error("Challenge screen re-create failed", e);
+            }
         }
 
         /// <summary>
