@@ -174,9 +174,9 @@ namespace ZALVETIA.Common.UserInterface.Challenges
 		private void OnInfoBtnClicked()
 		{
 			SpriteNode iconReference = null;
-			// Copies the loaded icon sprite for the tooltip; requires PlaceholderIcon to have at
-			// least one child, otherwise indexing Children[0] throws.
-			if (PlaceholderIcon.Children[0] is SpriteNode iconNode)
+			// Copies the loaded icon sprite for the tooltip, only when PlaceholderIcon has at
+			// least one child.
+			if (PlaceholderIcon.Children.Count > 0 && PlaceholderIcon.Children[0] is SpriteNode iconNode)
 			{
 				iconReference = new SpriteNode(iconNode.Game, iconNode.ContentManager) {SpriteName = iconNode.SpriteName};
 			}
@@ -197,6 +197,10 @@ namespace ZALVETIA.Common.UserInterface.Challenges
 				&& !string.IsNullOrEmpty(_missionInfo.GameSubTypeName))
 			{
 				description = description.Replace(DescriptionMachineName, _missionInfo.GameSubTypeName);	
+			}
+			else
+			{
+				description = description.Replace(DescriptionMachineName, "{" + DescriptionMachineName + "}");
 			}
 			
 			// The description must be a valid format string; {0} receives the target value with
