@@ -153,14 +153,13 @@ namespace ZALVETIA.Common.UserInterface.Challenges
 
 			// The tooltip only reacts to events while the group is active.
 			_moreInfoTooltip.IsActive = isActive;
-			if (isActive && !_actionActivator.Started)
+			if (isActive)
 			{
-				_actionActivator.Start();
+				if (!_actionActivator.Started) _actionActivator.Start();
 				return;
 			}
 			
-			// Also reached when already started and asked to stay active, which stops the
-			// animation.
+			// Reached only when the group becomes inactive, which stops the animation.
 			_actionActivator.Stop();
 		}
 
@@ -171,7 +170,7 @@ namespace ZALVETIA.Common.UserInterface.Challenges
 			{
 				model.Dispose();
 			}
-			_missionsHolder.RemoveAllChildren();
+			_missionsHolder?.RemoveAllChildren();
 		}
 	}
 }
