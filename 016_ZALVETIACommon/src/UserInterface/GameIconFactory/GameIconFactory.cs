@@ -457,7 +457,7 @@ namespace ZALVETIA.Common.UserInterface.GameIconFactory
             {
                 CreateProgressBar(iconItem, state, gameSubTypeId);
             }
-            if (addOverlays && state.ShowIcon && _pluginsManager.IsLocked(gameSubTypeId) == false)
+            if (addOverlays && state.ShowIcon && !forceLocked && _pluginsManager.IsLocked(gameSubTypeId) == false)
             {
                 iconItem.AddOverlay(IconOverlay.DownloadIcon);
             }
@@ -592,9 +592,19 @@ namespace ZALVETIA.Common.UserInterface.GameIconFactory
         }
         public void Handle(MachineDownloadResetEvent message)
         {
-            // Drops all states without touching existing bars or badges; later calls recreate
-            // empty states lazily.
-            _downloadingStates.Clear();
+            // Removes existing bars, then drops all states without touching badges; later calls
+            // recreate empty states lazily.
+            _dispatcher.ToGameThreadAsync(() =>
+            {
+                foreach (DownloadingState state in _downloadingStates.Values)
+                {
+                    foreach (ProgressBarEntity progressBarEntity in state.ProgressBars)
+                    {
+                        progressBarEntity.Container.RemoveAllChildren(ComponentRemoveMode.Dispose);
+                    }
+                }
+                _downloadingStates.Clear();
+            });
         }
         public void Handle(MachineDownloadShowIconEvent message)
         {
