@@ -83,6 +83,7 @@ namespace ZALVETIA.Common.UserInterface.Jackpot {
 			// and the new list starts once the last old item is gone.
 			if (_needToClearRunningWinners && _runningWinners.Contains(winner)) {
 				_runningWinners.Remove(winner);
+				_winnersHolder.RemoveChild(winner.WinnerItem, ComponentRemoveMode.Dispose);
 				if (_runningWinners.Count == 0) {
 					_needToClearRunningWinners = false;
 					RunWinners();
