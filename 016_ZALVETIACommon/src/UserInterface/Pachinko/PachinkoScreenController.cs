@@ -154,6 +154,11 @@ namespace ZALVETIA.Common.UserInterface.Pachinko
         /// </summary>
         public async void SetTicketsCount(int ticketsCount)
         {
+            await SetTicketsCountAsync(ticketsCount);
+        }
+
+        private async Task SetTicketsCountAsync(int ticketsCount)
+        {
             if (ticketsCount != 0)
             {
                 _ticketsCount = ticketsCount;
@@ -286,7 +291,7 @@ namespace ZALVETIA.Common.UserInterface.Pachinko
         /// </summary>
         private async void InventorySpendTicketAnimationAsync(int ticketsCount)
         {
-            SetTicketsCount(ticketsCount);
+            await SetTicketsCountAsync(ticketsCount);
 
             if (_ticketsCount == 0)
             {
@@ -872,6 +877,7 @@ namespace ZALVETIA.Common.UserInterface.Pachinko
 
             Screen.DropButton.Clicked -= OnDropButtonClicked;
             Screen.InfoButton.Clicked -= OnInfoButtonClicked;
+            Screen.CloseButton.Clicked -= OnCloseButtonClicked;
             Screen.CollectTicketsButton.Clicked -= OnCollectTicketsClicked;
             Screen.InventoryAnimationStarting -= InventorySpendTicketAnimationAsync;
             Screen.InventoryHidden -= MoveBallToButtonAnimationsAsync;
