@@ -153,7 +153,7 @@ namespace ZALVETIA.Common.UserInterface.UserCenter.UserProfile
                 ShowroomFeature_Loading();
                 NavigationsContainer_Hide();
                 // While the showroom is on, badge paging is blocked: the navigation is hidden and
-                // scrolling is disabled. Nothing here undoes this when the showroom is disabled.
+                // scrolling is disabled. Disabling the showroom restores both.
                 // Requires InitializeData to have run first, since _scrollWrapper is created
                 // there.
                 _scrollWrapper.ScrollArea.Disabled = true;
@@ -161,6 +161,11 @@ namespace ZALVETIA.Common.UserInterface.UserCenter.UserProfile
             else
             {
                 ShowroomFeature_Disable();
+                NavigationsContainer_Show();
+                if (_scrollWrapper != null)
+                {
+                    _scrollWrapper.ScrollArea.Disabled = false;
+                }
             }
         }
 
