@@ -94,7 +94,7 @@ namespace ZALVETIA.Common.UserInterface
 			await _semaphoreForced.WaitAsync(cancellationToken);
 			try
 			{
-				T result = await ShowModalGenericPopup(popup, TaskHelpers.FromEvent(delegate(Action<T> a)
+				T result = await ShowModalInternal(popup, TaskHelpers.FromEvent(delegate(Action<T> a)
 				{
 					popup.Close += a;
 				}, delegate(Action<T> a)
