@@ -38,8 +38,11 @@ namespace ZALVETIA.Machines.Core.Actions
         public override void End()
         {
             // Cancelling the linked source also stops the running job; the outer token is left
-            // untouched.
-            _cts.Cancel();
+            // untouched. A state ends its action again on exit after finishing, so a source
+            // already cancelled (and disposed) is not cancelled twice.
+            if (!_cts.IsCancellationRequested)
+                _cts.Cancel();
+            _cts.Dispose();
             base.End();
         }
 
@@ -54,6 +57,7 @@ namespace ZALVETIA.Machines.Core.Actions
                 await _task;
             }
             catch (OperationCanceledException) { }
+            catch (Exception) { }
         }
     }
 }
