@@ -18,7 +18,7 @@ namespace ZALVETIA.Machines.Core.EventArgs {
         public class Started : Base {
             public int ReSpinModeId { get; }
 
-            public Started( int currentReSpins, int totalReSpins, int reSpinModeId ) : base( currentReSpins, totalReSpins ) => ReSpinModeId = reSpinModeId;
+            public Started( int currentReSpins, int totalReSpins, int reSpinModeId ) : base( totalReSpins, currentReSpins ) => ReSpinModeId = reSpinModeId;
         }
 
         public class Start : Base, IAwaitEvent {
