@@ -98,7 +98,7 @@ namespace ZALVETIA.Machines.Core.Icons {
                 _map[ reel ][ enumerationId ] = GetNearestNotLongIcon(reel, enumerationId + (uint) _windowSize);
                 // Walks down the indices while the values keep counting up (e.g. 502 at 9, 503 at
                 // 8), clearing the rest of that long icon.
-                while ( _map[ reel ].ContainsKey( --enumerationId ) && _map[ reel ][ enumerationId ] == ++symbolInMap ) {
+                while ( IsLongIcon( symbolInMap / 100 ) && _map[ reel ].ContainsKey( --enumerationId ) && _map[ reel ][ enumerationId ] == ++symbolInMap ) {
                     _map[ reel ][ enumerationId ] = GetNearestNotLongIcon(reel, enumerationId + (uint) _windowSize);
                 }
             }
@@ -173,7 +173,7 @@ namespace ZALVETIA.Machines.Core.Icons {
             var longIcon = window.Last().Value == iconDescr.IconIndex;
             for (int j = 0; j < iconDescr.Length && longIcon; j++) {
                 var index = j;
-                if (TryGetWinIcon(reelIndex, window[index].Key, out var winIcon) == -1) {
+                if (TryGetWinIcon(reelIndex, window[window.Count - 1 - index].Key, out var winIcon) == -1) {
                     var pair = window[window.Count - 1 - index];
                     window[window.Count - 1 - index] = new KeyValuePair<uint, int>(pair.Key, iconDescr.IconIndex);
                 }
@@ -184,15 +184,16 @@ namespace ZALVETIA.Machines.Core.Icons {
 
         private void MapLongIcons(int reelIndex, List<KeyValuePair<uint, int>> window) {
             foreach (var longIcon in longIcons) {
+                var offset = CheckLongIcon(window, longIcon) ? 0 : window.Count - longIcon.Length;
                 if (CheckAndCorrect(window, reelIndex, longIcon)) {
                     for (int i = 0; i < longIcon.Length; i++) {
                         // Parts count from the top cell down. Icon 7 with Length 3 gives 701, 702,
                         // 703. Part numbers must stay below 100 to decode.
-                        _map[ reelIndex ][ window[i].Key ] = window[i].Value * 100 + i + 1;
+                        _map[ reelIndex ][ window[offset + i].Key ] = window[offset + i].Value * 100 + i + 1;
                         int index;
                         // Keeps a win cell showing the same part as the map.
-                        if ((index = TryGetWinIcon(reelIndex, window[i].Key, out _)) != -1) {
-                            winTapes[ reelIndex ][ index ] = window[i].Value * 100 + i + 1;
+                        if ((index = TryGetWinIcon(reelIndex, window[offset + i].Key, out _)) != -1) {
+                            winTapes[ reelIndex ][ index ] = window[offset + i].Value * 100 + i + 1;
                         }
                     }
                     // The first long icon in list order that fits wins; the rest are not tried.
