@@ -93,7 +93,10 @@ namespace ZALVETIA.Machines.Minigame.Fluent
                         SendRequest = sender;
                         IsInRestore = false;
                     }
-                    restoredChoiceIndex = storedResponses[currentResponseIndex].LocalSelection;
+                    if (currentResponseIndex + 1 < storedResponses.Length)
+                    {
+                        restoredChoiceIndex = storedResponses[currentResponseIndex + 1].LocalSelection;
+                    }
                     // The requested index is not used here. The stored response answers the
                     // request in order.
                     action(storedResponses[currentResponseIndex]);
@@ -199,6 +202,12 @@ namespace ZALVETIA.Machines.Minigame.Fluent
             rootScene.RemoveChild(CurrentScene);
             CurrentScene.Deinitialize();
             CurrentScene.Dispose();
+            foreach (var preloaded in preloadedSceneObjects.Values)
+            {
+                preloaded.Deinitialize();
+                preloaded.Dispose();
+            }
+            preloadedSceneObjects.Clear();
         }
 
         /// <summary>
@@ -220,6 +229,7 @@ namespace ZALVETIA.Machines.Minigame.Fluent
             if (preloadedSceneObjects.ContainsKey(s))
             {
                 CurrentScene = preloadedSceneObjects[s];
+                preloadedSceneObjects.Remove(s);
             }
             else
             {
@@ -339,7 +349,7 @@ namespace ZALVETIA.Machines.Minigame.Fluent
                 else
                 {
                     var resource = contentManager.Load<SoundResource>(s);
-                    var soundPlayer = new SoundPlayer(game.AudioSupport, game.Platform.GameThreadEnvironment) { SoundResource = contentManager.Load<SoundResource>(name) };
+                    var soundPlayer = new SoundPlayer(game.AudioSupport, game.Platform.GameThreadEnvironment) { SoundResource = resource };
                     var sound = new Sound.Sound(resource, soundPlayer);
                     sounds.Add(s, sound);
 
