@@ -107,7 +107,7 @@ namespace ZALVETIA.Machines.Minigame
 
             // Once the computed value passes EndValue, the texts are pinned to EndValue and the
             // action ends, so the last value shown is exactly EndValue.
-            if (_textValue <= EndValue)
+            if (_delta >= 0 ? _textValue <= EndValue : _textValue >= EndValue)
             {
                 foreach (var textSceneObject in _textSceneObjects)
                 {
