@@ -97,7 +97,7 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
                         }
                     }
                     foreach (var item in itParameters)
-                        yield return CreateStateExecuter(scene, ApplyParams(ElementId, item), ApplyParams(EventId, parameters), Loop);
+                        yield return CreateStateExecuter(scene, ApplyParams(ElementId, item), ApplyParams(EventId, item), Loop);
                     break;
                 case ExecuteType.EmptyAction:
                     yield return CreateActionExecuter(new EmptyIntervalAction(0)
