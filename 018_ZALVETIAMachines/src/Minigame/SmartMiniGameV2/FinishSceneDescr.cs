@@ -47,7 +47,6 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
             FinishStateContainer = effect.Attribute("stateContainer");
             WinState = effect.Attribute("winState");
             LoseState = effect.Attribute("loseState");
-            LoseText = effect.Attribute("loseState");
 
             foreach (var element in effect.Elements())
             {
