@@ -93,7 +93,7 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
                     var stateContainer = StartScene.FindById<SceneObject>(m_configReader.IntroSceneDescription.IntroStateContainer);
                     // Without a dedicated state container, the button itself animates, but only if
                     // its state machine has the intro state.
-                    if (stateContainer == null && ((AbstractState)btn.StateMachine).FindStateById<AbstractState>(m_configReader.IntroSceneDescription.IntroAnimation) != null)
+                    if (stateContainer == null && btn.StateMachine != null && ((AbstractState)btn.StateMachine).FindStateById<AbstractState>(m_configReader.IntroSceneDescription.IntroAnimation) != null)
                     {
                         stateContainer = btn;
                     }
@@ -172,6 +172,10 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
             m_finishTask = BuildFinishSceneAsync();
             m_finishTask.ContinueWith(continuation =>
             {
+                if (continuation.IsCanceled || m_token.IsCancellationRequested || m_finishScene == null)
+                {
+                    return;
+                }
                 m_game.Platform.GameThreadEnvironment.SynchronizationContext.Send(x =>
                 {
                     // InitializeFinishScene must run first: it sets DrawOrder to int.MaxValue,
@@ -313,7 +317,14 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
             if (m_finishTask != null)
             {
                 m_tokenSource.Cancel();
-                m_finishTask.Wait();
+                try
+                {
+                    m_finishTask.Wait();
+                }
+                catch (AggregateException ex)
+                {
+                    ex.Handle(e => e is OperationCanceledException);
+                }
                 m_finishTask = null;
 
                 m_tokenSource.Dispose();
