@@ -299,15 +299,7 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
 
                 if (roundItem.Container != null)
                 {
-                    (roundItem.Container as SceneObject).TouchEvent += (o, e) =>
-                    {
-                        // Only the release of a touch counts as a pick, so pressing or dragging
-                        // alone never selects an item.
-                        if (e is UpEvent)
-                        {
-                            ButtonOnUp(o, e);
-                        }
-                    };
+                    (roundItem.Container as SceneObject).TouchEvent += ItemOnTouch;
                 }
 
                 this.m_items.Add(roundItem);
@@ -409,8 +401,8 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
         /// <returns>Итем раунда или null, если итема с таким индексом нет.</returns>
         public virtual RoundItem GetItemByIndex(int index)
         {
-            // Only indexes at or above the item count yield null.
-            return (index < m_items.Count) ? m_items[index] : null;
+            // Negative indexes and indexes at or above the item count yield null.
+            return (index >= 0 && index < m_items.Count) ? m_items[index] : null;
         }
 
         /// <summary>
@@ -544,6 +536,16 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
             OnRoundItemSelected(index);
         }
 
+        private void ItemOnTouch(GameComponent o, AbstractTouchEvent e)
+        {
+            // Only the release of a touch counts as a pick, so pressing or dragging
+            // alone never selects an item.
+            if (e is UpEvent)
+            {
+                ButtonOnUp(o, e);
+            }
+        }
+
         /// <summary>
         /// Генерация события окончания аниации.
         /// </summary>
@@ -638,7 +640,7 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
             {
                 if (i.Container != null)
                 {
-                    (i.Container as SceneObject).TouchEvent -= ButtonOnUp;
+                    (i.Container as SceneObject).TouchEvent -= ItemOnTouch;
                 }
 
                 i.Dispose();    
