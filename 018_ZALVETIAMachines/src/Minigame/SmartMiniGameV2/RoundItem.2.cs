@@ -137,10 +137,7 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
 
                     stateMachines.Add(b.StateMachine);
                     // Only release events reach AbstractButtonOnTouchUp.
-                    b.TouchEvent += (o, e) =>
-                        {
-                            e.FilterEvent<UpEvent>(() => AbstractButtonOnTouchUp(o, e));
-                        };
+                    b.TouchEvent += this.ButtonOnTouchEvent;
                 }
 
                 // In this branch TextObjects is never null, though it may be empty.
@@ -172,6 +169,11 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
 
             if (ItemSelected != null)
                 ItemSelected(this, new TouchEventArgs(te.Touch));
+        }
+
+        private void ButtonOnTouchEvent(GameComponent o, AbstractTouchEvent e)
+        {
+            e.FilterEvent<UpEvent>(() => AbstractButtonOnTouchUp(o, e));
         }
 
         /// <summary>
@@ -213,8 +215,8 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
         {
             get
             {
-                // With more than one button there is no single position, so zero is returned.
-                if (Buttons == null || Buttons.Count() > 1)
+                // With no button or more than one button there is no single position, so zero is returned.
+                if (Buttons == null || Buttons.Count() != 1)
                     return Vector2D.Zero;
 
                 return Buttons.First().TransformModel.WorldTransform.Position;
@@ -312,7 +314,7 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
                 foreach (var but in Buttons)
                 {
                     var btn = (SceneObject)but;
-                    btn.TouchEvent -= AbstractButtonOnTouchUp;
+                    btn.TouchEvent -= ButtonOnTouchEvent;
                     btn.IsTouchable = false;
                 }
             }
@@ -348,6 +350,8 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
         /// </summary>
         List<BaseState> stateMachines;
 
+        readonly List<AbstractState> enteredStates = new List<AbstractState>();
+
         /// <summary>
         /// Выставляет в состояние исходя из ключа.
         /// </summary>
@@ -371,6 +375,7 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
                         if (this.OnStateEntered != null && nextState.EnterAction !=null)
                         {
                             nextState.EnterAction.Done += this.EnterActionOnDone;
+                            enteredStates.Add(nextState);
                         }
 
                         stateMachine.SendEvent(evt);
@@ -437,7 +442,11 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
                 // OnStateEntered is raised only when the last key's enter action finishes, not
                 // after each step.
                 this.nextState = sm.FindStateById<AbstractState>(stateKeys.Last());
-                if (this.nextState!=null && this.nextState.EnterAction !=null) this.nextState.EnterAction.Done += this.EnterActionOnDone;
+                if (this.nextState!=null && this.nextState.EnterAction !=null)
+                {
+                    this.nextState.EnterAction.Done += this.EnterActionOnDone;
+                    enteredStates.Add(this.nextState);
+                }
             }
             
             // Включает первое состояние
@@ -456,12 +465,17 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
 
         private void EnterActionOnDone()
         {
-            // This works on the current nextState field, so a later SetState or SequenceState
-            // replaces the state being watched.
+            // The check uses the current nextState field; every state subscribed since the last
+            // completion is released.
             if (this.nextState !=null && this.nextState.EnterAction !=null)
             {
 
                 this.nextState.EnterAction.Done -= this.EnterActionOnDone;
+                foreach (var state in enteredStates)
+                {
+                    if (state.EnterAction != null) state.EnterAction.Done -= this.EnterActionOnDone;
+                }
+                enteredStates.Clear();
 
                 if (this.OnStateEntered != null) this.OnStateEntered(this, EventArgs.Empty);
             }
