@@ -117,7 +117,9 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
             // subscription.
             if (!m_isResponseReceived)
             {
-                ProcessingServerState();
+                var item = sender as RoundItem;
+                item.OnStateEntered += RoundItemOnOnStateEntered;
+                item.SetState(m_configReader.DataWithoutUserSelections.ItemStateToServer);
             }
         }
     }
