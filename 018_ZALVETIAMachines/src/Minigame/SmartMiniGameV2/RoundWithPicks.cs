@@ -149,12 +149,12 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
 
                 if (val > 0)
                 {
-                    state = m_configReader.WinStates.Count > 0 ?
+                    state = m_configReader.WinStates.Count > 1 ?
                         m_configReader.WinStates[1].StateKey : "result_win_dim";
                 }
                 else
                 {
-                    state = m_configReader.LoseStates.Count > 0 ?
+                    state = m_configReader.LoseStates.Count > 1 ?
                         m_configReader.LoseStates[1].StateKey : "result_pick_dim";
 
                     // A negative value is extra picks. The picks item is placed over the revealed
