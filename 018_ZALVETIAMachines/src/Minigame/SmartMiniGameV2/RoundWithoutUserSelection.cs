@@ -33,10 +33,14 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
                     m_configReader.DataWithoutUserSelections.ServerItemPattern, i));
 
                 // Only the release (UpEvent) sends the request. Other touch events are ignored.
+                SceneObject button = m_sendToServerButton;
                 m_sendToServerButton.TouchEvent += (o, e) =>
                 {
                     if (e is UpEvent)
+                    {
+                        m_sendToServerButton = button;
                         ButtonOnUp(o, e);
+                    }
                 };
             }
         }
