@@ -127,7 +127,8 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
                 ExecuteComplex(sequenceStates.Skip(1), argument);
             };
 
-            ExecuteParallel(parallelExecute);
+            var execution = _currentExecution;
+            ExecuteParallel(parallelExecute.TakeWhile(p => ReferenceEquals(execution, _currentExecution)));
         }
 
         /// <summary>
@@ -445,8 +446,8 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
         /// </summary>
         public override void Start()
         {
-            _machine.Execute(_scene, _name, _parameters, null, null);
             _machine.OnExecuteEnded += (sender, args) => RaiseDoneEvent();
+            _machine.Execute(_scene, _name, _parameters, null, null);
         }
 
         /// <summary>
