@@ -127,6 +127,7 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
             result.AddAtrribute(InitialEventIdAttribute, container.InitialStateName);
 
             result.AddAtrribute(PropertyNameAttribute, string.IsNullOrEmpty(container.InitialPropertyName) ? container.PropertyName : CreateFormat(_formatIndex++));
+            result.AddAtrribute(InitialPropertyNameAttribute, container.InitialPropertyName);
             // The property value itself is never written, only a placeholder. It is written only
             // when PropertyName is set.
             if (!string.IsNullOrEmpty(container.PropertyName)) result.AddAtrribute(PropertyValueAttribute, CreateFormat(_formatIndex++));
