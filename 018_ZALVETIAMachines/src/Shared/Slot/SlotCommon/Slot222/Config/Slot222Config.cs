@@ -46,6 +46,7 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.Slot222.Config
         public void Load(JObject json)
         {
             LandingIcons = JsonUtils.ReadDictionary<LandingIconType, IList<int>>(json, "LandingIcons");
+            Scatter = JsonUtils.ReadArray<int>(json, "Scatter");
             // Falls back to icon id 36 when the key is missing.
             JackieJackpotId = JsonUtils.ReadInt(json, "JackieJackpotId", 36);
             AnticipationMaxIconForWin = JsonUtils.ReadArray<int>(json, "AnticipationMaxIconForWin");
