@@ -456,8 +456,11 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
                     var jSon = LoadJsonFromFile(gameCommonContentManager, CUSTOM_GAME_CONFIG);
                     // Only the first custom config seen for a sub-game is stashed for
                     // GetCustomConfig.
-                    if (jSon !=null && !custom_configs_json.ContainsKey(subGameId))
-                        custom_configs_json.Add(subGameId, jSon);
+                    lock (custom_configs_json)
+                    {
+                        if (jSon !=null && !custom_configs_json.ContainsKey(subGameId))
+                            custom_configs_json.Add(subGameId, jSon);
+                    }
                     jSon = LoadJsonFromFile(gameCommonContentManager, SLOT_GAME_CONFIG);
                     if (jSon != null)
                         return jSon;
