@@ -106,7 +106,6 @@ namespace ZALVETIA.Machines.Slot.BigVideoActions
             }
 
             var start = new ParallelInterval(mainStack);
-            start.Beginning += () => this.BigVideoActivator.Start(superStack.Position.X, superStack.Position.Y, superStack.IconId, superStack.Size.Width * 10 + superStack.Size.Height);
 
             var stopper = new ParallelInterval(stop);
             // The delay is the activator's duration for the same key, truncated to int.
