@@ -306,6 +306,7 @@ namespace ZALVETIA.Machines.Slot.FeatureBlast
                 await _tooltip.ShowTooltipAsync();
                 // Subscribed only on the change to shown, so repeated calls add no extra touch
                 // handler.
+                _game.Platform.TouchPanel.Up -= TouchPanelOnUpAsync;
                 _game.Platform.TouchPanel.Up += TouchPanelOnUpAsync;
                 _isLogoClicked = false;
             }
