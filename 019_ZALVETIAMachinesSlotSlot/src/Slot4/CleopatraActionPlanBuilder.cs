@@ -41,7 +41,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot4
             // The repeat count of 0 is passed to RepeatInterval, whose behaviour for 0 is set by
             // that class.
             output.Add(new ParallelInterval(
-                new RepeatInterval(ActionPlans.Line.StartLineAnimations(engine, lineRenderer, data, animationName, config.BlinkDuration, config.BlinkIterations, WildIcons, WildEnumerator, viewReels,
+                new RepeatInterval(ActionPlans.Line.StartLineAnimations(engine, lineRenderer, data, animationName, config.BlinkDuration, blinkIterations, WildIcons, WildEnumerator, viewReels,
                     wildActivator), 0),
                 CleopatraActionPlans.StartLineSound(engine, data, animationName, config.BlinkDuration, blinkIterations, sounds, WildIcons, WildEnumerator, viewReels, wildActivator)));
             output.Add(new ParallelInterval(stopWilds));

@@ -137,7 +137,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot74
             actions.Add(new ParallelInterval(startWilds));
             // Line blinking repeats with count 0 alongside the line sound, while the respin sound
             // is stopped.
-            actions.Add(new ParallelInterval(new RepeatInterval(Slot74ActionPlans.Line.StartLineAnimations(_lineAnimationComponent, engine, lineRenderer, data, animationName, config.BlinkDuration, config.BlinkIterations, WildIcons, WildEnumerator, viewReels, wildActivator), 0),
+            actions.Add(new ParallelInterval(new RepeatInterval(Slot74ActionPlans.Line.StartLineAnimations(_lineAnimationComponent, engine, lineRenderer, data, animationName, config.BlinkDuration, blinkIterations, WildIcons, WildEnumerator, viewReels, wildActivator), 0),
                                              Slot74ActionPlans.Sounds.StartLineSound(engine, data, animationName, config.BlinkDuration, blinkIterations, sounds, WildIcons, WildEnumerator, viewReels, wildActivator),
                                              new FuncIntervalAction(() => _princessComponent.StopReSpinSound(), true)));
             actions.Add(new ParallelInterval(stopWilds));

@@ -260,7 +260,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot76
                                                 data,
                                                 animationName,
                                                 config.BlinkDuration,
-                                                config.BlinkIterations,
+                                                blinkIterations,
                                                 WildIcons,
                                                 (Slot76WildEnumerator)WildEnumerator,
                                                 viewReels,

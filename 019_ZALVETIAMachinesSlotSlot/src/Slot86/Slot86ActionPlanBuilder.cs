@@ -131,7 +131,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot86
                         lineRenderer,
                         data, animationName,
                         config.BlinkDuration,
-                        config.BlinkIterations,
+                        blinkIterations,
                         WildIcons, WildEnumerator, viewReels, wildActivator)),
                 StartLineSound(
                         engine,

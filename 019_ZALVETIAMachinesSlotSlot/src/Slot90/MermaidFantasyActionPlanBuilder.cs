@@ -140,7 +140,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot90
             // sound.
             seqActions.Add(new ParallelInterval(new RepeatInterval(LongIconsLineAnimations.StartLineAnimations(engine,
                     lineRenderer, data,
-                    animationName, config.BlinkDuration, config.BlinkIterations, WildIcons, viewReels, wildActivator,
+                    animationName, config.BlinkDuration, blinkIterations, WildIcons, viewReels, wildActivator,
                     _longsIconsIndexes,
                     _longsIcons,
                     GetCorrectLongIconLine), 0),

@@ -53,7 +53,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot94
 
                 var actions = new List<AbstractIntervalAction>();
                 actions.Add(new ParallelInterval(startWilds));
-                actions.Add(new ParallelInterval(ActionPlans.Line.StartLineAnimations(engine, lineRenderer, data, animationName, config.BlinkDuration, config.BlinkIterations,
+                actions.Add(new ParallelInterval(ActionPlans.Line.StartLineAnimations(engine, lineRenderer, data, animationName, config.BlinkDuration, blinkIterations,
                             WildIcons, WildEnumerator, viewReels, wildActivator), ActionPlans.Sounds.StartLineSound(engine, data, animationName,
                             config.BlinkDuration, blinkIterations, sounds, WildIcons, WildEnumerator, viewReels, wildActivator)));
                 actions.Add(new ParallelInterval(stopWilds));

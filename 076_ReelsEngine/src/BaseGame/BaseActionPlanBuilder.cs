@@ -586,7 +586,7 @@ namespace ReelsEngine.BaseGame
             list.Add(new ParallelInterval(
                     new ParallelInterval(
                     ActionPlans.Line.StartLineAnimations(engine, lineRenderer, data,
-                    animationName, config.BlinkDuration, config.BlinkIterations, WildIcons, WildEnumerator, viewReels, wildActivator)),
+                    animationName, config.BlinkDuration, blinkIterations, WildIcons, WildEnumerator, viewReels, wildActivator)),
                     ActionPlans.Sounds.StartLineSound(engine, data,
                     animationName, config.BlinkDuration, blinkIterations, sounds, WildIcons, WildEnumerator, viewReels, wildActivator)
             ));

@@ -38,9 +38,9 @@ namespace ZALVETIA.Machines.Slot.LongIcons
             // Wild start, line playback and wild stop are returned as separate, ordered steps.
             actions.Add(new ParallelInterval(startWilds));
             // The line animation repeats with count 0 and runs in parallel with the line sound;
-            // the sound gets blinkIterations while the animation takes config.BlinkIterations.
+            // both the sound and the animation take blinkIterations.
             actions.Add(new ParallelInterval(
-                new RepeatInterval(LongIconsLineAnimations.StartLineAnimations(engine, lineRenderer, data, animationName, config.BlinkDuration, config.BlinkIterations, WildIcons, viewReels, wildActivator, _longsIconsIndexes, _longsIcons), 0),
+                new RepeatInterval(LongIconsLineAnimations.StartLineAnimations(engine, lineRenderer, data, animationName, config.BlinkDuration, blinkIterations, WildIcons, viewReels, wildActivator, _longsIconsIndexes, _longsIcons), 0),
                 Sounds.StartLineSound(engine, data, animationName, config.BlinkDuration, blinkIterations, sounds, WildIcons, WildEnumerator, viewReels, wildActivator)));
             actions.Add(new ParallelInterval(stopWilds));
             return actions;
