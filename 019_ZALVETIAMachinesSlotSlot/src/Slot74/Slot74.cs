@@ -125,10 +125,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot74
                                 }
                                 if (animationData[i].Wilds.Count > 0 && wildActivator != null)
                                 {
-                                    // The predicate tests the outer iconIndex, not p. So it
-                                    // returns the first icon of the batch whenever the current
-                                    // icon is a wild, and null otherwise.
-                                    var wildIcon = animationData[i].IconsBatch.FindAll(p => wildIcons.Any(wild => wild.IconIndex == iconIndex.DrawableIndex)).FirstOrDefault();
+                                    var wildIcon = animationData[i].IconsBatch.FindAll(p => wildIcons.Any(wild => wild.IconIndex == p.DrawableIndex)).FirstOrDefault();
                                     if (wildIcon != null)
                                         acceptAnimationDuration = wildActivator.AnimationDuration(iconIndex.Reel, wildIcon.Line, wildIcon.DrawableIndex, WildActivator.CycleAnimation);
                                 }

@@ -71,7 +71,7 @@ namespace ZALVETIA.Machines.Slot.LongIcons
                         // compared with it.
                         if (animationData[lineIndex].Wilds.Count > 0 && wildActivator != null)
                         {
-                            var wildIcon = animationData[lineIndex].IconsBatch.FindAll(p => { return wildIcons.Any(wild => wild.IconIndex == iconIndex.DrawableIndex); }).FirstOrDefault();
+                            var wildIcon = animationData[lineIndex].IconsBatch.FindAll(p => { return wildIcons.Any(wild => wild.IconIndex == p.DrawableIndex); }).FirstOrDefault();
                             if (wildIcon != null)
                             {
                                 maxDuration = wildActivator.AnimationDuration(iconIndex.Reel,
