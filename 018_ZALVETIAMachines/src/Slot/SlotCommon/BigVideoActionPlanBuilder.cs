@@ -136,10 +136,6 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             }
 
             var startAction = new ParallelInterval(startActions);
-            startAction.Beginning += () =>
-            {
-                _bigVideoActivator.Start(superStack.Position.X, superStack.Position.Y, superStack.IconId, (superStack.Size.Width*10) + superStack.Size.Height);
-            };
             var stopAction = new ParallelInterval(stopActions);
 
             // The delay is measured while the plan is built. Asking for the duration makes the
