@@ -264,7 +264,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 
         public bool SetFreeSpinMode
         {
-            set => _footerComponent.SetFreeSpinsMode(true);
+            set => _footerComponent.SetFreeSpinsMode(value);
         }
 
         public ResponseWrapper ResponseWrapper => _responseWrapper;
