@@ -92,6 +92,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
         protected IResourceFactory _resourceFactory;
 
         protected bool _isEnabled = true;
+        private bool _isLoaded;
         /// <summary>
         /// Compared with SpinResult.minigameId when the slot starts, to resume a bonus that was
         /// already pending.
@@ -142,6 +143,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
             _resourceFactory = context.ResourceFactory;
 
             MachineEnvironment.EventAggregator.AddListener(this);
+            _isLoaded = true;
         }
 
         public override void Initialize()
@@ -197,7 +199,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 
         public override void Unload(LoadContext context)
         {
-            if (!_isInitialized)
+            if (!_isLoaded)
             {
                 return;
             }
@@ -415,7 +417,7 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
                 }
 
                 progressActions.Add(mainAction);
-                counter++;
+                counter = to;
             }
 
             return new SequenceInterval(progressActions);
@@ -544,14 +546,14 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 
         public virtual void Handle(Start message)
         {
-            // The progress holder is hidden while a Start/End pair is in progress and shown again
-            // on End.
+            // The progress holder is hidden while a Start/End pair is in progress and restored to
+            // its enabled state on End.
             _progressHolder?.PostStateMachineEventAsync("off");
         }
 
         public virtual void Handle(End message)
         {
-            _progressHolder?.PostStateMachineEventAsync("on");
+            _progressHolder?.PostStateMachineEventAsync(_isEnabled ? "on" : "off");
         }
 
         public override void Dispose()
