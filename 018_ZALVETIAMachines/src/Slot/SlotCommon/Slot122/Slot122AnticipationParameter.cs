@@ -51,9 +51,10 @@ namespace ZALVETIA.Machines.Slot.SlotCommon.Slot122
                 _anticipationIcons[i] = gameConfigs[i].AnticipationConfig.AnticipationIcons;
             }
 
-            _totalSuccessAttempts = new bool[enginesCount][];
+            var iconsCount = _anticipationIcons[0].Length;
+            _totalSuccessAttempts = new bool[iconsCount][];
 
-            for (var i = 0; i < enginesCount; i++)
+            for (var i = 0; i < iconsCount; i++)
             {
                 _totalSuccessAttempts[i] = new bool[totalAttemptsCount];
             }
