@@ -32,7 +32,12 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 			base.Load(context);
 
 			_gameStateMachine = context.GameEnvironment.GetGameStateMachine<GameStateMachine<SpinResponse>>();
-			_gameStateMachine.InitGame.ParamedExited += (current, previous) => OnInitGame(current);
+			_gameStateMachine.InitGame.ParamedExited += OnInitGameExited;
+		}
+
+		private void OnInitGameExited(SpinResponse current, object previous)
+		{
+			OnInitGame(current);
 		}
 
 		public override void Initialize()
@@ -144,6 +149,8 @@ namespace ZALVETIA.Machines.Slot.SlotCommon
 				_sceneObject.RemoveChild(_fadeScene, ComponentRemoveMode.LeaveChildren | ComponentRemoveMode.ClearIdx);
 				_fadeScene = null;
 			}
+			if (_gameStateMachine != null)
+				_gameStateMachine.InitGame.ParamedExited -= OnInitGameExited;
 			_gameStateMachine = null;
 			_componentManager = null;
 			base.FreeResources();
