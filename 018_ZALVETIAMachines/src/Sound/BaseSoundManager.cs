@@ -169,6 +169,7 @@ namespace ZALVETIA.Machines.Sound
                 m_anticipationSoundsStartParts.Clear();
             }
             m_songs.Clear();
+            UserSettings.SoundsEnabledChanged -= UserSettings_SoundsEnabledChanged;
             m_storage.Dispose();
             m_contentManager.Dispose();
             if (soundChangedSubscriber != null)
@@ -238,7 +239,7 @@ namespace ZALVETIA.Machines.Sound
         }
 
         /// <summary>
-        /// Pausing touches effects only, and resuming touches songs only.
+        /// Pausing and resuming touch both effects and songs.
         /// </summary>
         public void Pause(bool pause)
         {
@@ -248,12 +249,26 @@ namespace ZALVETIA.Machines.Sound
                 {
                     instance.Pause();
                 }
+                foreach (Sound song in m_songs.Values)
+                {
+                    if (song != null)
+                    {
+                        song.Pause();
+                    }
+                }
             }
             else
             {
                 foreach (Sound song in m_songs.Values)
                 {
-                    song.Resume();
+                    if (song != null)
+                    {
+                        song.Resume();
+                    }
+                }
+                foreach (Sound instance in m_effects.Values)
+                {
+                    instance.Resume();
                 }
             }
         }
@@ -368,14 +383,14 @@ namespace ZALVETIA.Machines.Sound
             {
                 return result;
             }
-            // The stream only checks that the song exists and is then disposed. A missing song
+            // The stream is handed to the decoder and not disposed here. A missing song
             // stores null, so later calls try again.
-            using (var stream = m_storage.Value.OpenStream(songName))
+            var stream = m_storage.Value.OpenStream(songName);
+            if (stream != null)
             {
-                if (stream != null)
-                {
-                    result = new Sound(new StreamingPlayer(Game.AudioSupport, Game.Platform.GameThreadEnvironment), null);
-                }
+                var songPlayer = new StreamingPlayer(Game.AudioSupport, Game.Platform.GameThreadEnvironment);
+                songPlayer.Decoder = OggVorbisDecoder.CreateOggVorbisDecoder(stream, 2048);
+                result = new Sound(songPlayer, null);
             }
             m_songs[songName] = result;
             return result;
@@ -384,10 +399,9 @@ namespace ZALVETIA.Machines.Sound
         private Sound PlayEffect(string effectName, bool looped = false, bool forcePlay = false)
         {
             var source = LoadEffect(effectName);
-            // Looped and ForcePlay only ever turn on here. Once set on a cached sound, they stay
-            // true for later plays.
-            source.Looped = source.Looped || looped;
-            source.ForcePlay = source.ForcePlay || forcePlay;
+            // Looped and ForcePlay are set from the arguments on every play.
+            source.Looped = looped;
+            source.ForcePlay = forcePlay;
             source.Play();
             return source;
         }
@@ -399,14 +413,15 @@ namespace ZALVETIA.Machines.Sound
             // Null when the song stream was missing; that null is returned to the caller.
             if (source != null)
             {
-                source.Looped = source.Looped || looped;
-                source.ForcePlay = source.ForcePlay || forcePlay;
+                source.Looped = looped;
+                source.ForcePlay = forcePlay;
                 source.Play();
             }
             return source;
         }
 
         private List<Sound> m_anticipationSoundsStartParts;
+        private List<Action> m_anticipationUnsubscribes = new List<Action>();
         private IDisposable soundChangedSubscriber;
 
         /// <summary>
@@ -416,6 +431,11 @@ namespace ZALVETIA.Machines.Sound
         {
             if (sounds != null)
             {
+                foreach (Action unsubscribe in m_anticipationUnsubscribes)
+                {
+                    unsubscribe();
+                }
+                m_anticipationUnsubscribes.Clear();
                 m_anticipationSoundsStartParts = new List<Sound>();
 
                 foreach (string soundName in sounds)
@@ -436,10 +456,14 @@ namespace ZALVETIA.Machines.Sound
                 {
                     int nextIndex = i + 1;
 
-                    // The handler reads the field at finish time, so a later chain call replaces
-                    // the list it indexes. Sound.Stop also raises OnPlayingFinished, so stopping a
+                    // The handler indexes the list of this call, and a later chain call removes
+                    // it. Sound.Stop also raises OnPlayingFinished, so stopping a
                     // part starts the next one.
-                    m_anticipationSoundsStartParts[i].OnPlayingFinished += () => m_anticipationSoundsStartParts[nextIndex].Play();
+                    var parts = m_anticipationSoundsStartParts;
+                    var part = parts[i];
+                    Action handler = () => parts[nextIndex].Play();
+                    part.OnPlayingFinished += handler;
+                    m_anticipationUnsubscribes.Add(() => part.OnPlayingFinished -= handler);
                 }
                 if (m_anticipationSoundsStartParts.Count > 0)
                 {
