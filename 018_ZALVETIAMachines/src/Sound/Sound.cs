@@ -16,6 +16,8 @@ namespace ZALVETIA.Machines.Sound
 
         private bool _isEffect;
 
+        private bool _finishedHooked;
+
 
         /// <summary>
         /// A SoundResource requires an instance, or ArgumentNullException is thrown. A
@@ -84,10 +86,11 @@ namespace ZALVETIA.Machines.Sound
                 _song.Play();
                 player = _song;
             }
-            if (OnPlayingFinished != null)
+            if (OnPlayingFinished != null && !_finishedHooked)
             {
-                // A new PlayingFinished handler is added on every Play. After three plays, one
-                // finish raises OnPlayingFinished three times.
+                // The PlayingFinished handler is added once, on the first Play, so one finish
+                // raises OnPlayingFinished once.
+                _finishedHooked = true;
                 player.PlayingFinished += () => OnPlayingFinished();
             }
         }
