@@ -35,9 +35,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot106
 
             if (spinResult.freeSpins > 0)
             {
-                // Mode ids wrap modulo With2WildModeId + 1, so with 4 the two-wild mode 4 maps to
+                // Mode ids wrap modulo With2WildModeId, so with 4 the two-wild mode 4 maps to
                 // 0 and uses Marian.
-                _parameters.Character = GetCharacter(spinResult.freeSpinModeId % (_parameters.With2WildModeId + 1));
+                _parameters.Character = GetCharacter(spinResult.freeSpinModeId % _parameters.With2WildModeId);
                 _parameters.With2WildReels = spinResult.freeSpinModeId == _parameters.With2WildModeId;
             }
             else
@@ -79,7 +79,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot106
 
         private void FreeSpinOnParamedEntered(SpinResponse current, SpinResponse previous)
         {
-            _parameters.Character = GetCharacter(current.freeSpinModeId % (_parameters.With2WildModeId + 1));
+            _parameters.Character = GetCharacter(current.freeSpinModeId % _parameters.With2WildModeId);
             _parameters.With2WildReels = current.freeSpinModeId == _parameters.With2WildModeId;
         }
 
