@@ -63,6 +63,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot106
 				/// <see cref="ZALVETIA.MultiGames.Machines.Games.Slot.Components.Request.PendingSpinComponent"/>
 				/// <see cref="ZALVETIA.MultiGames.Machines.Games.Slot.Components.Request.StopSpinComponent"/>
 				_eventAggregator.SendMessageAsync<Events.SlotEvents.PopupIsOpened>();
+				try
+				{
 				_eventAggregator.SendMessageAsync(new Events.SlotEvents.ShowNormalEvent(popup.SceneObject, popup.PopupCompletionSource));
 
 				// Показали попап - ждем, пока закроют.
@@ -84,10 +86,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot106
 				await Task.WhenAll(popup.ShowResult(response.Choose, info.Bonus),
 					popup.PopupCompletionSource.Task);
 
-				// сбросил спин
-				_eventAggregator.SendMessageAsync<Events.SlotEvents.PopupIsClosed>();
-
 				return new SlotBonusResult { ScatterInfo = info, ProgressivePrize = response.ProgressivePrize };
+				}
+				finally
+				{
+					// сбросил спин
+					_eventAggregator.SendMessageAsync<Events.SlotEvents.PopupIsClosed>();
+				}
 			}
 		}
 	}
