@@ -260,7 +260,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot110
 												.Stop(config.AnticipationReels[closureAnticipator][i], closureAnticipator, config.AnticipationIcons[0],
 													config.AnticipationIcons[0]);
 										}
-										var sound = sounds.GetAnticipatorSound(i, closureAnticipator);
+										var sound = sounds.GetAnticipatorSound(config.AnticipationReels[closureAnticipator][i], closureAnticipator);
 										if (sound != null)
 										{
 											sound.Stop();

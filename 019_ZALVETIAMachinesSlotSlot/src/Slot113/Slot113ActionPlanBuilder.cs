@@ -172,9 +172,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot113
                                             anticipatorActivators[iconClosure].Stop(config.AnticipationReels[closureAnticipator][k],
                                                 closureAnticipator, config.AnticipationIcons[closureAnticipator], closureAnticipator);
                                         }
-                                        // Passes the loop counter k as the reel, not the reel
-                                        // number from AnticipationReels.
-                                        var anticipatorSound = sounds.GetAnticipatorSound(k, closureAnticipator); 
+                                        var anticipatorSound = sounds.GetAnticipatorSound(config.AnticipationReels[closureAnticipator][k], closureAnticipator); 
                                         
                                         if (anticipatorSound != null ) {
                                             anticipatorSound.Stop();

@@ -281,7 +281,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot62
                                             anticipatorActivators[icp].Stop(config.AnticipationReels[closureAnticipator][i],
                                             closureAnticipator, -1, closureAnticipator);
                                         }
-                                        var soundPlayer = sounds.GetAnticipatorSound(i, closureAnticipator);
+                                        var soundPlayer = sounds.GetAnticipatorSound(config.AnticipationReels[closureAnticipator][i], closureAnticipator);
                                         if (soundPlayer != null)
                                             soundPlayer.Stop();
                                     }

@@ -161,7 +161,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot88
                      config.AnticipationReels[closureAnticipator][i],
                      closureAnticipator, -1,
                      closureAnticipator);
-                    sounds.GetAnticipatorSound(i, closureAnticipator)?.Stop();
+                    sounds.GetAnticipatorSound(config.AnticipationReels[closureAnticipator][i], closureAnticipator)?.Stop();
                   }
                 }, true));
               }

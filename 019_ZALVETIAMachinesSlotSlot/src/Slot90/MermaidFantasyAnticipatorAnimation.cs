@@ -143,7 +143,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot90
                                     }
 
                                     var soundPlayerWrapper =
-                                        sounds.GetAnticipatorSound(reel, closureAnticipator);
+                                        sounds.GetAnticipatorSound(config.AnticipationReels[closureAnticipator][reel], closureAnticipator);
                                     {
                                         if (soundPlayerWrapper != null)
                                         {

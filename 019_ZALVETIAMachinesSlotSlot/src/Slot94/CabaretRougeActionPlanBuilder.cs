@@ -232,10 +232,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot94
                                             anticipatorActivators[closureIconPos].Stop(config.AnticipationReels[closureAnticipator][k], closureAnticipator, config.AnticipationIcons[closureAnticipator], closureAnticipator);
                                         }
 
-                                        // Here the sound is looked up by loop position k, whereas
-                                        // the cleanup below uses the reel number from
-                                        // AnticipationReels.
-                                        var antickSound = sounds.GetAnticipatorSound(k, closureAnticipator);
+                                        var antickSound = sounds.GetAnticipatorSound(config.AnticipationReels[closureAnticipator][k], closureAnticipator);
                                         if (antickSound != null)
                                         {
                                             antickSound.Stop();
