@@ -104,7 +104,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot114
 											anticipatorActivators[anticipatorNum].Stop(config.AnticipationReels[closureAnticipator][k],
 												closureAnticipator, config.AnticipationIcons[closureAnticipator], closureAnticipator);
 										}
-										var anticipatorSound = sounds.GetAnticipatorSound(k, closureAnticipator); 
+										var anticipatorSound = sounds.GetAnticipatorSound(config.AnticipationReels[closureAnticipator][k], closureAnticipator); 
 										if (anticipatorSound != null )
 										{ 
 											anticipatorSound.Stop();
@@ -217,7 +217,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot114
 		}
 
 		/// <summary>
-		/// Only the first anticipator's reels and icon are used, with -1 as the last argument; icon
+		/// Every anticipator's reels and icon are used, with -1 as the last argument; icon
 		/// activators are skipped.
 		/// </summary>
 		private void StopCompositeActivator(IAnticipationConfig config, IList<IReelAnimationActivator> anticipatorActivators) {
@@ -227,8 +227,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot114
 					foreach (var reelActivator in compositeActivator.WrapedActivators) {
 						var iconActivator = reelActivator as AnticipateIconActivator;
 						if (iconActivator == null) {
-							for (int j = 0; j < config.AnticipationReels[0].Length; j++) {
-								reelActivator.Stop(config.AnticipationReels[0][j], 0, config.AnticipationIcons[0], -1);
+							for (int i = 0; i < config.AnticipationIcons.Length; i++) {
+								for (int j = 0; j < config.AnticipationReels[i].Length; j++) {
+									reelActivator.Stop(config.AnticipationReels[i][j], i, config.AnticipationIcons[i], -1);
+								}
 							}
 						}
 					}
