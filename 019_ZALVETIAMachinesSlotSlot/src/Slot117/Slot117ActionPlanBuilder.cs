@@ -121,7 +121,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot117
 
                 // Ids 18..26 get their icon flag cleared and bound params chosen by
                 // GetBoundParams.
-                bool needAddColoringEmptyIcon = idx >= 18 && idx <= 26;
+                bool needAddColoringEmptyIcon = viewReels[reelNum][pos] >= 18 && viewReels[reelNum][pos] <= 26;
 
                 dataItem.IconsBatch.Add(new IconIndex(
                     reelNum,
