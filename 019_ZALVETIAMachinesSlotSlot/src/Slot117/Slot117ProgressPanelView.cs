@@ -321,10 +321,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot117
                     _currentProgress++;
                 }
 
-                // This is the counter shown after the batch. For example, with value 12 and a
-                // batch of 4 stars, the text reads 8/size. It is captured per batch, so every
+                // This is the counter shown after the batch. For example, with value 12 and two
+                // batches of 4 stars, the first batch reads 8/size. It is captured per batch, so every
                 // closure keeps its own number.
-                var step = value - parralelList.Count;
+                var step = value - icons.Skip(i).Count(icon => icon.DrawableIndex != 17);
                 sequenceList.Add(new ParallelInterval(parralelList));
                 sequenceList.Add(new FuncIntervalAction(() => _valueTxt.TextRenderer.Text = $"{step}/{size}"));
             }
