@@ -175,8 +175,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot117
         /// <param name="awaiter">Накопитель ожидаемого времени выполнения</param>
         public async void Run(Awaiter<bool> awaiter)
         {
-            // OperationCanceledException from the timer waits is swallowed below. If it is thrown
-            // after AddRef, Release is never called for this run.
+            // OperationCanceledException from the timer waits is caught below. If it is thrown
+            // after AddRef, the popup is closed and Release is called for this run.
+            bool addedRef = false;
             try
             {
                 var spinResponse = GameStateMachine.Stop.CurrentResponse;
@@ -195,6 +196,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot117
                 // Holds the spin flow until the action's Done handler calls Release; every path
                 // after this point must reach that handler.
                 awaiter.AddRef();
+                addedRef = true;
 
                 MachineEnvironment.EventAggregator.SendMessage<Events.SlotEvents.PopupIsOpened>();
 
@@ -247,6 +249,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot117
             }
             catch (OperationCanceledException)
             {
+                if (addedRef)
+                {
+                    MachineEnvironment.EventAggregator.SendMessage<Events.SlotEvents.PopupIsClosed>();
+
+                    awaiter.Release();
+                }
             }
         }
 
