@@ -197,16 +197,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Actions
                     return;
                 }
 
-                // The activator is started once for each reel list that contains this reel, so it
-                // can be started more than once for the same icon.
-                for (int iconNo = 0; iconNo < _config.AnticipationIcons.Length; iconNo++)
+                // The activator is started only when this icon's reel list contains this reel.
+                // AnticipationReels is indexed like AnticipationIcons, so both arrays need the
+                // same length.
+                if (Array.IndexOf(_config.AnticipationReels[index], _reelId) != -1)
                 {
-                    // AnticipationReels is indexed like AnticipationIcons, so both arrays need the
-                    // same length.
-                    if (Array.IndexOf(_config.AnticipationReels[iconNo], _reelId) != -1)
-                    {
-                        _anticipatorActivator.Start(_reelId, iconPosition, anticipatedIconId, index);
-                    }
+                    _anticipatorActivator.Start(_reelId, iconPosition, anticipatedIconId, index);
                 }
             }, true));
 
