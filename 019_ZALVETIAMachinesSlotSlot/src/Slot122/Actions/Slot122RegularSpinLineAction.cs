@@ -68,8 +68,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Actions
 
         protected override AbstractIntervalAction Build()
         {
-            // Returns nothing to play when no engine has a line beyond a single bonus or scatter
-            // one.
+            // Returns nothing to play when no engine has a line other than bonus or scatter
+            // ones.
             if (CheckWinLinesCondition())
             {
                 return new EmptyIntervalAction();
@@ -123,10 +123,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Actions
             var isEmpty = new bool[_engines.Count];
             for (var engineIndex = 0; engineIndex < _engines.Count; engineIndex++)
             {
-                // An engine counts as empty with no lines, or with exactly one line that is all
-                // bonus or scatter. Two such lines do not count as empty.
+                // An engine counts as empty with no lines, or when every line is all bonus or
+                // scatter.
                 if (_winLines[engineIndex].Count == 0 ||
-                    _winLines[engineIndex].Count == 1 && IsBonusOrScatterWinLine(_winLines[engineIndex][0], engineIndex))
+                    _winLines[engineIndex].All(line => IsBonusOrScatterWinLine(line, engineIndex)))
                 {
                     isEmpty[engineIndex] = true;
                 }
