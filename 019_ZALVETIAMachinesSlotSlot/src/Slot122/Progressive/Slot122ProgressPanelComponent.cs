@@ -63,7 +63,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Progressive
 			// The button reuses the init-to-idle handler, so a click opens the tooltip only when
 			// it is hidden and the panel is unlocked.
 			_tooltipActivateBtn = MachineEnvironment.GameScene.FindById<ButtonNode>("progr_tooltip_btn");
-			_tooltipActivateBtn.Clicked += () => OnInitToIdle(null);
+			_tooltipActivateBtn.Clicked += TooltipActivateBtn_Clicked;
 			Game.Platform.TouchPanel.Up += TouchPanel_Up;
 
 			MachineEnvironment.EventAggregator.AddListener(this);
@@ -130,6 +130,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Progressive
         {
             MachineEnvironment.EventAggregator.RemoveListener(this);
             Game.Platform.TouchPanel.Up -= TouchPanel_Up;
+
+            if (_tooltipActivateBtn != null)
+            {
+                _tooltipActivateBtn.Clicked -= TooltipActivateBtn_Clicked;
+            }
 
 			// SlotState and the state machine may be null at teardown, so they are detached only
 			// when present.
@@ -210,6 +215,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Progressive
                 _actionActivator.Start();
                 _tooltip.PostStateMachineEvent("show");
             }
+        }
+        private void TooltipActivateBtn_Clicked()
+        {
+            OnInitToIdle(null);
         }
         private void UnlockPanel(SpinResponse spinResponse)
         {
