@@ -292,6 +292,20 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Progressive
                 var drawableIndex = _environment.MultiReelEngines.ReelEngines[0].EntitiesEngine.GetComponentIndex(ComponentNames.DrawableIndex);
                 var iconId = entity.Get<int>(drawableIndex);
                 var engineId = GetEngineIndex(iconId);
+                if (_progressIcons[engineId].IndexOf(iconId) == -1)
+                {
+                    // The symbol may already be replaced with its empty variant: map it back.
+                    for (var e = 0; e < _emptyIcons.Count; ++e)
+                    {
+                        var emptyIndex = _emptyIcons[e].IndexOf(iconId);
+                        if (emptyIndex != -1 && e < _progressIcons.Count && emptyIndex < _progressIcons[e].Count)
+                        {
+                            engineId = e;
+                            iconId = _progressIcons[e][emptyIndex];
+                            break;
+                        }
+                    }
+                }
                 _environment.MultiReelEngines.ReelEngines[engineId].IconModel.GetIconSound(iconId)?.Stop();
                 _environment.MultiReelEngines.ReelEngines[engineId].StopAnimation(entity, string.Empty);
             });
