@@ -74,8 +74,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.ReferenceObjects
             _render.RenderedObjects.Add(oi);
 
             // True on an empty list, so the first flight always posts the start event; later ones
-            // post it only if no tracked flight shares any single coordinate.
-            if (_anticipatorsByReels.All(a => a.HasValue && a.Value.StartPosition.X != start.X && a.Value.StartPosition.Y != start.Y && a.Value.MiddlePosition.X != middle.X && a.Value.MiddlePosition.Y != middle.Y))
+            // post it only if no tracked flight has the same start and middle positions.
+            if (_anticipatorsByReels.All(a => a.HasValue && !(a.Value.StartPosition.X == start.X && a.Value.StartPosition.Y == start.Y && a.Value.MiddlePosition.X == middle.X && a.Value.MiddlePosition.Y == middle.Y)))
                 _referencedObject.Parent.PostStateMachineEvent(_animationConvention.GetStartStateName());
 
             // Recorded after the check so the new flight is not compared with itself.

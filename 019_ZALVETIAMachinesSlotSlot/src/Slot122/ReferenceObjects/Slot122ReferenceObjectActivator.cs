@@ -62,8 +62,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.ReferenceObjects
             _render.RenderedObjects.Add(oi);
 
             // True on an empty list, so the first flight posts the start event; later ones post it
-            // only if both start coordinates differ from every tracked flight.
-            if (_anticipatorsByReels.All(a => a.HasValue && a.Value.StartPosition.X != start.X && a.Value.StartPosition.Y != start.Y))
+            // only if no tracked flight has the same start position.
+            if (_anticipatorsByReels.All(a => a.HasValue && !(a.Value.StartPosition.X == start.X && a.Value.StartPosition.Y == start.Y)))
                 _referencedObject.Parent.PostStateMachineEvent(_animationConvention.GetStartStateName());
 
             // Added after the check so the flight is not compared with itself.
