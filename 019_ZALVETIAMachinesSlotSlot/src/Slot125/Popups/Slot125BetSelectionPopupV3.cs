@@ -315,6 +315,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot125.Popups
             base.Dispose(disposing);
             if (disposing)
             {
+                _actionActivator.Stop();
                 _actionLauncher.Dispose();
             }
         }
