@@ -212,8 +212,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot134.Scatter
         private void InitCollectableHeader()
         {
             SetCollectablePrizes();
-            // Slot 0 holds the lowest prize, which is also where zero held symbols maps.
-            HighlightItem(0);
+            // Light the slot that zero held symbols maps to, the tier of count one.
+            var zeroItem = _collectableItems.FirstOrDefault(i => i.Index == 0);
+            HighlightItem(zeroItem?.SceneIndex ?? 0);
             _collectableHolder.PostStateMachineEvent("show");
         }
         
