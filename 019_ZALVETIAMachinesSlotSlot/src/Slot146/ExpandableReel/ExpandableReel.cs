@@ -197,9 +197,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot146.ExpandableReel
                     new SequenceInterval(
                         _scale.ScaleReels(format.Values.Select(x => x - _simpleLineCount).ToList()),
                         new FuncIntervalAction(() => { _engine.GetRenderSystem.VisibleEntitiesPositions = _operation.ChangeVisibleEntites(format, _engine.ReelConfig.LineCount, _engine.ReelConfig.SymbolSize,_reelOffset); }))));
-            // The base stop and the expansion run in parallel, so PopupIsClosed fires only once
+            // The expansion runs after the base stop, so PopupIsClosed fires only once
             // both the reel stop and the whole rescale sequence are done.
-            var start = new ParallelInterval(base.Build(), animationInterval);
+            var start = new SequenceInterval(base.Build(), animationInterval);
             start.Done += () => { _environment.EventAggregator.SendMessage<SlotEvents.PopupIsClosed>(); };
             return start;
         }
