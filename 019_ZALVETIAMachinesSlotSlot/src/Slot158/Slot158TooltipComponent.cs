@@ -32,9 +32,17 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot158
         public override void Subscribe()
         {
             base.Subscribe();
+            MachineEnvironment.EventAggregator.AddListener(this);
             GameStateMachine.Idle.Entering += EnableTooltip;
             GameStateMachine.EndOfFreeSpins.Entered += EnableTooltip;
             GameStateMachine.MakeRequest.Entering += DisableTooltip;
+        }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            // The tooltip is made in the base Initialize, which runs after Subscribe.
+            _tooltip.OnTooltipShowed += UpdateProgressionSteps;
         }
 
         public override void Unsubscribe()
@@ -46,8 +54,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot158
                 GameStateMachine.MakeRequest.Entering -= DisableTooltip;
             }
 
-            // Unsubscribed here even though Subscribe never attaches it.
+            // Unsubscribed here; Initialize attaches it.
             _tooltip.OnTooltipShowed -= UpdateProgressionSteps;
+            MachineEnvironment.EventAggregator.RemoveListener(this);
             base.Unsubscribe();
         }
 
