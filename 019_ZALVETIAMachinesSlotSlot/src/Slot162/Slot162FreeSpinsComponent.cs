@@ -144,6 +144,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot162
 
         public override void Unsubscribe()
         {
+            GameStateMachine.InitToFreeSpinRecovery.Triggered -= OnInitToFreeSpinRecoveryTriggered;
             GameStateMachine.FreeSpinToMakeRequest.Finished -= FreeSpinToMakeRequestFinished;
             base.Unsubscribe();
         }
