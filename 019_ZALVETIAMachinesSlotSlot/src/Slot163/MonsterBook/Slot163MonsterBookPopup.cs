@@ -333,7 +333,16 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot163.MonsterBook
 
             CollectResponse response = await _requestHelper.CollectItemAsync<CollectResponse>(card.Id, _cancellationTokenSource.Token);
             if (response == null)
+            {
+                _collectCounter--;
+                if (_collectCounter == 0)
+                {
+                    EnableClose(true);
+                    EnableNavigation(true);
+                }
+                _semaphore.Release();
                 return;
+            }
 
             // The cancelled path returns without releasing the semaphore; the popup is closing, so
             // no further request is expected.
@@ -711,8 +720,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot163.MonsterBook
             else
             {
                 _page.PostStateMachineEvent("dis");
-                _monster.PostStateMachineEvent("static");
                 _monster.PostStateMachineEvent("default");
+                _monster.PostStateMachineEvent("static");
             }
         }
 
