@@ -201,9 +201,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot164.DominoFeature
         private void UpdateDominoesCountText(int count)
         {
             // Compares against the count already shown, which is only written after the delay, so
-            // a request made during a running animation replaces that sequence.
+            // a request made during a running animation replaces that sequence, and one for the
+            // count shown stops it.
             if (_currentDominosCount == count)
             {
+                _updateDominosCountActivator.Stop();
                 return;
             }
 
