@@ -636,9 +636,9 @@ namespace StandIns
             // A domino path's dominoes: one a step, drawn of the machine's set.
             state.DominoesLaid = configuration.Dominoes > 0 ? steps : 0;
             state.DominoPath.AddRange(Enumerable.Range(0, state.DominoesLaid).Select(_ => _random.Next(configuration.Dominoes)));
-            // (Its steps stopping on a path's prize pay it: the average bet, in whole coins, that many times.)
+            // (Its steps stopping on a path's prize pay it: the average bet that many times, in whole coins.)
             _balance += steps > 0 && configuration.DominoPrizes.TryGetValue(BarSteps(configuration, state), out var dominoPrize)
-                ? (long)AverageBet(state) * dominoPrize : 0;
+                ? (long)(AverageBet(state) * dominoPrize) : 0;
             // (Scatters that open no scatter game of the machine only give their free spins, told as such where the machine reads them so.)
             var freeSpinsScatter = scatter && !configuration.ScatterGame && configuration.FreeSpinsScatter;
             var plainScatter = scatter && !configuration.ScatterGame && configuration.PlainFreeSpinsScatter;

@@ -82,9 +82,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot164.DominoFeature
             double avgBet = progressive.checkpoints.First().averageBet;
             int multiplier = _progressiveMultipliers[_newProgress];
 
-            // Casting the average bet to long before multiplying drops its fraction; for example,
-            // 2.7 times 10 gives 20.
-            return (long)avgBet * multiplier;
+            // Multiplying before casting to long keeps the average bet's fraction; for example,
+            // 2.7 times 10 gives 27.
+            return (long)(avgBet * multiplier);
         }
 
         private DominoFeatureItem GetFeatureItem()
