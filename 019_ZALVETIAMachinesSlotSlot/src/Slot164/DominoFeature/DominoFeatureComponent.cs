@@ -265,8 +265,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot164.DominoFeature
                 return null;
             }
 
-            // Only the first progressive state is used, and an empty list throws.
-            return progressiveStates.First();
+            // Only the first progressive state is used; an empty list is treated as absent.
+            return progressiveStates.FirstOrDefault();
         }
 
         public override void Deinitialize()
