@@ -113,7 +113,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot164.DominoFeature
             var animAction = GetAnimAction(lineId, partCount);
             _actionActivator.Action = animAction;
             EventUtils.SubscribeFireOnceEvent(a => animAction.Done += a, a => animAction.Done -= a,
-                () => ShowCompletionSource.TrySetResult(true));
+                () =>
+                {
+                    _backButton.Hidden = false;
+                    ShowCompletionSource.TrySetResult(true);
+                });
             _actionActivator.Start();
         }
 
