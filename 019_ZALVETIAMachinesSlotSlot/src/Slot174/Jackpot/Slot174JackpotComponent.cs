@@ -482,7 +482,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot174.Jackpot
             for (var reel = 0; reel < viewReels.Count; reel++)
             {
                 var reelIndex = isReverseOrder ? viewReels.Count - reel - 1 : reel;
-                for (var line = 0; line < viewReels[reel].Count; line++)
+                for (var line = 0; line < viewReels[reelIndex].Count; line++)
                 {
                     if (viewReels[reelIndex][line] == id)
                     {
@@ -978,8 +978,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot174.Jackpot
                 var levels = _config.Jackpot.RandomBoostLevels;
                 var level = levels[_random.Next(levels.Length)];
                 // Config levels are 1-based while _currentBoostLevel is 0-based. A config level of
-                // 3 selects boost group 2 and displays "3".
-                _currentBoostLevel = level - 1;
+                // 3 selects boost group 2 and displays "3". The queued action adds the last step.
+                _currentBoostLevel = level - 2;
                 _isRandomBoostActive = true;
 
                 _actionActivatorProvider.StartAction(GetJackpotRandomBoostAction(_currentBoostAnimState++));
