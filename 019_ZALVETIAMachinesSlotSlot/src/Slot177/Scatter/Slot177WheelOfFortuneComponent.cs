@@ -88,7 +88,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot177.Scatter
             }
             else if (result.ProgressivePrize > 0)
             {
-                await ProcessCoinsResultAsync(result);
+                try
+                {
+                    await ProcessCoinsResultAsync(result);
+                }
+                catch (System.OperationCanceledException)
+                {
+                    _scatterGame.CleanResources();
+                }
             }
             else
             {
