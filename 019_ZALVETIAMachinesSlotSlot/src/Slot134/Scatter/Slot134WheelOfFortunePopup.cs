@@ -80,7 +80,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot134.Scatter
             await _scene.WinAsync();
             ThrowIfCancelationRequested();
             await _scene.HideAsync();
-            _popupCompletionSource.SetResult(true);
+            _popupCompletionSource.TrySetResult(true);
         }
 
         protected override void Dispose(bool disposing)

@@ -104,7 +104,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot177.Scatter
             await _scene.HideAsync();
             // Completes the popup task only after the hide animation; a cancellation before this
             // leaves it unset.
-            _popupCompletionSource.SetResult(true);
+            _popupCompletionSource.TrySetResult(true);
         }
 
         protected override void Dispose(bool disposing)
