@@ -102,7 +102,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot177.Scatter
         {
             // After a jackpot win the multiplier is shown unscaled; otherwise multiplier 5 at bet
             // 200 gives 1000.
-            return (long)_sectorList[sector].ProgressiveMultiplier * (_isJackpotWon ? 1 : _totalBet);
+            return (long)(_sectorList[sector].ProgressiveMultiplier * (_isJackpotWon ? 1 : _totalBet));
         }
 
         public Task ShowAsync()
