@@ -95,13 +95,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot178.Animation
 
         private int GetOtherRandom()
         {
-            // Random.Next excludes its upper bound, so the last id in the list is never drawn.
-            return _random.Next(Slot178Constants.LowIconIds.First(), Slot178Constants.LowIconIds.Last());
+            // Picks one id from the list, each with the same chance.
+            return Slot178Constants.LowIconIds.ElementAt(_random.Next(Slot178Constants.LowIconIds.Count()));
         }
 
         private int GetFirstRandom()
         {
-            return _random.Next(Slot178Constants.FirstReelIconIds.First(), Slot178Constants.FirstReelIconIds.Last());
+            return Slot178Constants.FirstReelIconIds.ElementAt(_random.Next(Slot178Constants.FirstReelIconIds.Count()));
         }
     }
 }
