@@ -253,7 +253,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot182.Bugs
                     var replaceableIcon = _replaceableIcons.FirstOrDefault(x => x.LineId == line + 1 && x.ReelId == reel);
                     if (replaceableIcon == null ||
                         replaceableIcon.IconId == 2)
-                        _bugsFromLighter.Add(_iconFactory.Create(reel, line, 20));
+                        _bugsFromLighter.Add(_iconFactory.Create(reel, line + 1, 20));
                 }
             }
         }
