@@ -46,10 +46,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot182.ChangeBet
             }
 
             // Outside the Stop state and free spins the max-lines press must be confirmed;
-            // otherwise it is ignored.
+            // otherwise it runs directly.
             if (!_gameStateMachine.ActiveStateIs("Stop") && !MachineEnvironment.Footer.IsFreeSpins)
             {
                 SendChangeBetEvent(action);
+            }
+            else
+            {
+                action();
             }
         }
 
