@@ -167,9 +167,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot184
 
         private bool LoadAnimObject(int probability)
         {
-            // Draws 0 to 99; with a probability of 30 a draw of 0 to 30 plays, which is 31 of the
+            // Draws 0 to 99; with a probability of 30 a draw of 0 to 29 plays, which is 30 of the
             // 100 values.
-            if (probability > _customGameConfig.FatherAnimationProbability)
+            if (probability >= _customGameConfig.FatherAnimationProbability)
             {
                 return false;
             }
