@@ -36,6 +36,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot184.WheelOfFortune
         private SceneObject _enterWheelSound;
 
         private SceneObject _sceneObject;
+        private long _totalBet;
         private List<BitmapTextSceneObject> _jackpotTextsList;
         private ActionLauncher _actionLauncher;
 
@@ -56,6 +57,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot184.WheelOfFortune
         public void InitializeComponents(SceneObject sceneObject, long totalBet)
         {
             _jackpotTextsList = new List<BitmapTextSceneObject>();
+            _totalBet = totalBet;
             _sceneObject = sceneObject;
             Wheel = sceneObject.FindById<SceneObject>("wheel");
             _click0 = sceneObject.FindById<SceneObject>("click_sound");
@@ -90,14 +92,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot184.WheelOfFortune
         }
 
         /// <summary>
-        /// Prize for a sector is the scatter multiplier minus the current pool. Scatter ids are
-        /// zero-based, so the lookup uses jackpotId - 1. The caller shows the absolute value.
+        /// Prize for a sector is the size of the scatter multiplier (a jackpot sector's may be negative) times the
+        /// total bet plus the current pool. Scatter ids are zero-based, so the lookup uses jackpotId - 1.
         /// </summary>
         private long GetCoinsValueForSector(int jackpotId)
         {
             var coinsPrizePool = _spinResult.progressiveStates
                 .Find(item => item.id == jackpotId).coinsPrizePool;
-            return (long)(_scatterResponse.ScatterInfos.First(x => x.Id == jackpotId - 1).ProgressiveMultiplier -
+            return (long)(Math.Abs(_scatterResponse.ScatterInfos.First(x => x.Id == jackpotId - 1).ProgressiveMultiplier) * _totalBet +
                           coinsPrizePool);
         }
 
