@@ -79,13 +79,16 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot197.Jackpot
         /// </summary>
         public override async void Run(Awaiter<bool> awaiter)
         {
+            // The runner is held from the start and released once any direct jackpot prizes have
+            // played.
+            awaiter.AddRef();
             await _awaiter.WaitForGameFinishAsync();
             var prizes = GetJackpotPrizes();
             if (prizes.IsNullOrEmpty())
+            {
+                awaiter.Release();
                 return;
-            // Referenced only when direct jackpot prizes exist; otherwise the runner is never
-            // held.
-            awaiter.AddRef();
+            }
             foreach (var prize in prizes)
             {
                 var jackpotId = _prizeHelper.GetJackpotIdByValue(prize.Value);
