@@ -72,8 +72,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot197.Minigame
                         MachineEnvironment.EventAggregator
                             .SendMessage(new Slot197Events.MysteryMiniGamePrizeShowed(prize.Key));
                     _gameController.PrizeShowed += sendEventAction;
-                    await _gameController.PlayGameAsync();
-                    _gameController.PrizeShowed -= sendEventAction;
+                    try
+                    {
+                        await _gameController.PlayGameAsync();
+                    }
+                    finally
+                    {
+                        _gameController.PrizeShowed -= sendEventAction;
+                    }
 
                     // Awaited so the jackpot popup finishes before the next prize is revealed.
                     if (prize.Value.Type == PrizeType.Jackpot && JackpotWon != null)
