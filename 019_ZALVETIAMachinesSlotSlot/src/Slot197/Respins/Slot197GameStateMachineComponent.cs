@@ -85,7 +85,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot197.Respins
                 List<int> stickyIconsOnReel = response.StickyIndexes.Where(x => x % ReelCount == reel).ToList();
                 foreach (int iconIndex in fallenIconsOnReel)
                 {
-                    k++;
+                    k = System.Math.Min(k + 1, LineCount - 1);
                     // The cursor moves down until it reaches a sticky cell or the row LineCount -
                     // 1. For example, with 4 lines it never goes past row 3.
                     while (k < LineCount - 1 && !stickyIconsOnReel.Contains(k * ReelCount + reel))
