@@ -118,8 +118,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot197.Scoops
                     animations.Add(_scoopsController.ShowScoopAsync(_icecreamList, reelIndex));
                 }
 
-                // Continues when the first scoop animation ends, not when all of them do.
-                await Task.WhenAny(animations);
+                // Continues when all scoop animations have ended.
+                await Task.WhenAll(animations);
 
                 animations.Clear();
                 foreach (var reelIndex in winReels)
