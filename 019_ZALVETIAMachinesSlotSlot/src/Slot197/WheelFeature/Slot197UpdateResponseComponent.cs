@@ -38,17 +38,18 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot197.WheelFeature
         private async Task<SpinResponse> GetStateAsync()
         {
             SpinResponse response = await _requestHelper.GetStateAsync();
+            SpinResponse current = CurrentResponse ?? MachineEnvironment.ResponseWrapper.REStartGameResponse.SpinResponse;
 
             if (response?.Features != null)
             {
                 // Only the feature list is replaced; the rest of the current response stays as it
                 // was.
-                CurrentResponse.Features = response.Features.ToList();
+                current.Features = response.Features.ToList();
             }
 
             // Returns the current response even when the request failed, so listeners still get a
             // value.
-            return CurrentResponse;
+            return current;
         }
 
         private bool IsFreeSpinsWin()
