@@ -55,7 +55,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot197.WheelFeature
         {
             // Listens for events only while a feature is assigned; an empty cell unsubscribes.
             ConditionalSubscribe(feature);
-            return SceneObject.PostStateMachineEventAndWait(ChangeFeatureInternal(feature));
+            string stateId = ChangeFeatureInternal(feature);
+            SetValue();
+            return SceneObject.PostStateMachineEventAndWait(stateId);
         }
 
         private void ConditionalSubscribe(IWheelFeatureItem feature)
