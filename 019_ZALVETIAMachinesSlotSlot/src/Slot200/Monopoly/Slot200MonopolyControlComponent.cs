@@ -23,6 +23,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200.Monopoly
         private readonly Slot200ModelRequestHelperComponent _requestHelper;
         private GameComponent _monopolyButton;
         private Slot200MonopolyPopup _view;
+        private bool _freeSpinsStarted;
 
         public Slot200MonopolyControlComponent(Slot200ModelRequestHelperComponent requestHelper)
         {
@@ -108,6 +109,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200.Monopoly
         private async Task PrepareMonopoly()
         {
             _monopolyButton.SetIsTouchable(false);
+            _freeSpinsStarted = false;
 
             // The overlay and the inactive scene block slot input while the request and the popup
             // are running.
@@ -130,15 +132,19 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200.Monopoly
             }
             finally
             {
-                // Runs on every path, including cancellation, so the overlay, the scene and the
-                // button are always restored.
+                // Runs on every path, including cancellation, so the overlay and the scene are
+                // always restored, and the button is unlocked when the lock rules allow it.
                 overlay.Overlay.Dispose();
 
 
                 MachineEnvironment.EventAggregator.SendMessage(new MonopolyEndEvent());
                 
                 MachineEnvironment.GameScene.Active = true;
-                _monopolyButton.SetIsTouchable(true);
+                if (_monopolyButton.GetStateMachine().GetActiveStates().First().Id != "dis" &&
+                    !_freeSpinsStarted && CurrentResponse.FreeSpins.Count == 0)
+                {
+                    _monopolyButton.SetIsTouchable(true);
+                }
             }
         }
 
@@ -199,6 +205,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot200.Monopoly
 
                     break;
                 case "FREE_SPINS":
+                    _freeSpinsStarted = true;
                     _view.ClosePopup();
 
                     TryToStartFreeSpins(_requestHelper.LastCollectResponse);
