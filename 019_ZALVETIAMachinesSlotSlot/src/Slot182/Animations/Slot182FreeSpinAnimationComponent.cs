@@ -10,8 +10,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot134.Animation;
 namespace ZALVETIA.Machines.Slot.Slot.Slot182.Animations
 {
     /// <summary>
-    /// Ignores the spin config and sound model passed in and uses the regular ones, so free spins
-    /// stop the same way as base spins.
+    /// Free spins stop on the spin config and sound model passed in (the free spins' ones).
     /// </summary>
     internal class Slot182FreeSpinAnimationComponent : FreeSpinAnimationComponent
     {
@@ -26,7 +25,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot182.Animations
         {
             // Prepare the landing animators before the stop action that drives them is created.
             BaseLandingAnimator.ProcessResponse(GameStateMachine.Stop, _landingAnimators);
-            return new Slot182SlotStopActionWithManyScatters(MachineEnvironment.ReelEngine, response.ViewReels, GetRegularSpinConfig(), MachineEnvironment.GameConfig.AnticipationConfig, GetRegularSoundModel(), MachineEnvironment.AnticipatorActivator.FirstOrDefault(), _landingAnimators, 1);
+            return new Slot182SlotStopActionWithManyScatters(MachineEnvironment.ReelEngine, response.ViewReels, spinConfig, MachineEnvironment.GameConfig.AnticipationConfig, soundModel, MachineEnvironment.AnticipatorActivator.FirstOrDefault(), _landingAnimators, 1);
         }
     }
 }

@@ -46,8 +46,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot205.Animations
             var action =  new Slot205SlotStopActionWithManyScatters(
                 MachineEnvironment.ReelEngine,
                 response.ViewReels,
-                GetRegularSpinConfig(),
-                GetRegularSoundModel(),
+                spinConfig,
+                soundModel,
                 MachineEnvironment.GameConfig.AnticipationConfig,
                 MachineEnvironment.AnticipatorActivator.FirstOrDefault(),
                 _landingAnimators,
