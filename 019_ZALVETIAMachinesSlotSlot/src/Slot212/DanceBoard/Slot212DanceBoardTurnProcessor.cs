@@ -82,13 +82,17 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot212.DanceBoard
 			DanceBoardScatterResponse response;
 			try
 			{
-				// Only cancellation is caught; other service failures escape this async void
-				// handler and leave the turn task pending.
+				// Cancellation cancels the turn task; other service failures fault it.
 				response = await _serviceFacade.GetScatterAsync<DanceBoardScatterMiniGameMessage, DanceBoardScatterResponse>(_paramsBuilder.Build(_character.Id), _token);
 			}
 			catch (OperationCanceledException)
 			{
 				_turnCts.TrySetCanceled();
+				return;
+			}
+			catch (Exception ex)
+			{
+				_turnCts.TrySetException(ex);
 				return;
 			}
 			
@@ -141,6 +145,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot212.DanceBoard
 		public void Dispose()
 		{
 			_cancelRegistration.Dispose();
+			_diceButton.ButtonClicked -= OnDiceButtonClicked;
 		}
 	}
 }
