@@ -147,11 +147,23 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot212
         private async Task ProcessBoardAsync(BetDanceBoardGameItem feature)
         {
             this.MachineEnvironment.EventAggregator.SendMessage(new FeatureEvents.AddFeatureHandler(nameof(Slot212DanceBoardComponent)));
-            var controller = await this._mainControllerBuilder.BuildAsync(feature);
-            await controller.UpdateAsync(feature, this.MachineEnvironment.CancellationTokenSource.Token);
-            controller.Dispose();
-            await this._previewController.UpdateAsync(feature, this.MachineEnvironment.CancellationTokenSource.Token);
-            this.MachineEnvironment.EventAggregator.SendMessage(new FeatureEvents.RemoveFeatureHandler(nameof(Slot212DanceBoardComponent)));
+            try
+            {
+                var controller = await this._mainControllerBuilder.BuildAsync(feature);
+                try
+                {
+                    await controller.UpdateAsync(feature, this.MachineEnvironment.CancellationTokenSource.Token);
+                }
+                finally
+                {
+                    controller.Dispose();
+                }
+                await this._previewController.UpdateAsync(feature, this.MachineEnvironment.CancellationTokenSource.Token);
+            }
+            finally
+            {
+                this.MachineEnvironment.EventAggregator.SendMessage(new FeatureEvents.RemoveFeatureHandler(nameof(Slot212DanceBoardComponent)));
+            }
         }
 
         public override void Dispose()
