@@ -47,11 +47,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot213.Components
 
         private void SwapIcons(IList<int> icons, IList<int> replacableIcons)
         {
-            var endIndex = replacableIcons.Count - 1;
+            var endIndex = replacableIcons.Count;
             base.CurrentResponse.ViewReels.For((reels, reel, line) =>
             {
-                // The upper bound of Random.Next is exclusive, so the last replaceable icon is
-                // never picked. With a single entry, Next(0,0) returns 0.
+                // The upper bound of Random.Next is exclusive, so every replaceable icon can be
+                // picked. With a single entry, Next(0,1) returns 0.
                 SwapIcon(reel, line, reels[reel][line], replacableIcons[Random.Next(0, endIndex)], icons);
             });
         }
