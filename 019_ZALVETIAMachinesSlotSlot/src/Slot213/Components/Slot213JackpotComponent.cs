@@ -166,7 +166,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot213.Components
 
         private double GetMultiplier(int denomination)
         {
-            return _multipliers[denomination];
+            return _multipliers.TryGetValue(denomination, out var multiplier) ? multiplier : _jackpotModel.Multiplier;
         }
 
         private void OnRestoreGame(SpinResponse current, SpinResponse previous)
@@ -251,8 +251,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot213.Components
         {
             var delta = _jackpotConfig.JackpotCountingDelta;
             var betValue = GetTotalBet();
-            // Throws if CurrentDenomination has no multiplier entry. That can happen when this
-            // runs before any ChangeDenominationEvent.
+            // Keeps the current multiplier if CurrentDenomination has no multiplier entry. That can
+            // happen when this runs before any ChangeDenominationEvent.
             var multiplier = GetMultiplier(CurrentDenomination);
             _jackpotModel.Multiplier = multiplier;
             var prizePoolValue = _jackpotModel.PrizePool;
