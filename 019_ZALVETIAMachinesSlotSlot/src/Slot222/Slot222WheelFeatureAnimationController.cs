@@ -282,6 +282,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot222
             base.Deinitialize();
 
             this.GameStateMachine.InitGame.Entered -= this.OnGameInit;
+            this.GameStateMachine.Bonus.Entered -= this.OnBonusEntered;
         }
     }
 }
