@@ -153,6 +153,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot237
                 _bubbleHideTimer.Elapsed -= OnBubbleHideTimer;
             }
 
+            if (_keyIdleTimer != null)
+            {
+                _keyIdleTimer.Elapsed -= OnIdleTimer;
+                StopBubbleIdleTimer();
+            }
+
             // GameStateMachine may already be null on teardown, so the transition handlers are
             // only detached when it exists.
             if (GameStateMachine != null)
