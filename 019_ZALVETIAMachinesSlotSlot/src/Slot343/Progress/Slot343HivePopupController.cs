@@ -80,7 +80,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot343.Progress
                     // not block the popup from closing.
                     TaskHelpers.TrackError(_spinProgressController.ChangeProgressBarSizeAsync(selection, token));
                     await popupTask;
-                    _spinStopFooter?.ToIdleSpin();
                     // An index outside 0..2 throws KeyNotFoundException, which the catch below
                     // logs, and the method then returns 0.
                     return _size[selection];
@@ -91,6 +90,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot343.Progress
                 catch (Exception e)
                 {
                     Log.Error(e.Message);
+                }
+                finally
+                {
+                    _spinStopFooter?.ToIdleSpin();
                 }
             }
 
