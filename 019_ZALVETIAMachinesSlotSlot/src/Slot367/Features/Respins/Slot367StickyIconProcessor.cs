@@ -229,7 +229,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot367.Features.Respins
                 if (!StickyIconController.IsExists(position)) continue;
 
                 Slot367StickyIconUiControl stickyIcon = StickyIconController.GetIcon<Slot367StickyIconUiControl>(position);
-                bool hasBoost = BoostIconsProvider.HasBoost(position, Slot367ScatPrizeSide.RightPrize);
+                bool hasBoost = BoostIconsProvider.HasBoost(position, side);
 
                 stickyIcon.SetCoinValue(side, GetChipValueBySide(position, side), TypeToIdMappingConfig.TypeToIdMapping, hasBoost);
                 // Each icon waits its index times ShowIconDelay. For example, the third icon

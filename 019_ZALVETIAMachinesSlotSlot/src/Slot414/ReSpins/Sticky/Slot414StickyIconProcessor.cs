@@ -119,9 +119,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.ReSpins.Sticky
                 }
 
                 var uiControl = StickyIconController.GetIcon<Slot367StickyIconUiControl>(iconPosition);
-                // The boost flag is always read for the right prize side, whatever side is passed
-                // in.
-                var isBoosted = BoostIconsProvider.HasBoost(iconPosition, Slot367ScatPrizeSide.RightPrize);
+                var isBoosted = BoostIconsProvider.HasBoost(iconPosition, side);
                 var isCollected = _collectIconsProvider.IsCollect(iconPosition, side);
                 uiControl.SetCoinValue(side, GetChipValueBySide(iconPosition, side), TypeToIdMappingConfig.TypeToIdMapping, isBoosted, isCollected);
                 tasks.Add(ShowIconForSideWithDelayAsync(uiControl, side, i * ShowIconDelay, isFirst, token));
