@@ -55,6 +55,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot376.Features.WildProgressByBet
                 }
 
                 var result = await _progressPopupController.ShowPopup(_stageHolder.CurrentStage.StageCancellationToken);
+                if (result == 0)
+                {
+                    return;
+                }
                 // The bar is reset before the new length is stored and sent as request parameters.
                 _progressComponent.ResetProgressBar();
                 _progressComponent.UpdateProgressBarSize(result);
