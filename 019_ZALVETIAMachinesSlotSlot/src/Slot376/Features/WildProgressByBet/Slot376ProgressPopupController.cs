@@ -88,9 +88,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot376.Features.WildProgressByBet
                 }
                 catch (OperationCanceledException)
                 {
+                    _spinStopFooter?.ToIdleSpin();
                 }
                 catch (Exception)
                 {
+                    _spinStopFooter?.ToIdleSpin();
                 }
 
                 // Any failure or cancellation returns 0, which is not a valid length; callers get
