@@ -85,7 +85,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot4
                     if (firstWildIcon != null)
                     {
                         winSoundDuration = wildActivator.AnimationDuration(firstWildIcon.Reel, firstWildIcon.Line,
-                            firstWildIcon.DrawableIndex, WildActivator.CycleAnimation);
+                            wildEnumerator.GetIconIndex(firstWildIcon.DrawableIndex, firstWildIcon.Reel, viewReels), WildActivator.CycleAnimation);
                     }
                 }
 
