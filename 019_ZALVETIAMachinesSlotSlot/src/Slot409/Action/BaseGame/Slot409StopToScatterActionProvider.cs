@@ -60,8 +60,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Action.BaseGame
 
 		public AbstractIntervalAction GetAction()
 		{
-			return MultiEngineUtils.CreateAllEnginesParallelAction(_multiReelEngine.ReelEngines,
-				GetScatterLineAnimation);
+			return GetScatterLineAnimation(_enginesConfig.FreeSpinBigIconEngineId);
 		}
 
 		/// <summary>
@@ -75,8 +74,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Action.BaseGame
 				return new Slot409ScatterScaleAction(_multiReelEngine.ReelEngines[_enginesConfig.FreeSpinBigIconEngineId]);
 			}
 
-			// Outside free spins this builds a parallel action across all engines for each engine
-			// index, so it is nested inside the outer parallel action from GetAction.
+			// Outside free spins this builds a single parallel action across all engines, each
+			// engine scaling its own holder node.
 			return MultiEngineUtils.CreateAllEnginesParallelAction(_multiReelEngine.ReelEngines,
 				i => new ScatterScaleAction(
 					_multiReelEngine.ReelEngines[i],
@@ -87,7 +86,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Action.BaseGame
 					_soundModel.GetWinSound(),
 					_soundModel.GetStartSpinSound(),
 					_slotParams.Params[i].ScatterIcons.Select(icon => icon.IconIndex),
-					GetObjectToScale(engineIndex)));
+					GetObjectToScale(i)));
 		}
 
 		/// <summary>
