@@ -59,10 +59,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.CashIcon
         /// </summary>
         public long GetGiantIconPrice()
         {
-            // The double prize is cast to long first, so fractions are cut off before the
-            // multiplications.
-            return (long)GetIconPrice(GetCashIconId()) * GiantIconMultiplier() * 
-                   _featureManager.FeatureValue / _startModel.Current.BetMultiplier;
+            // The double prize is multiplied first and the result is cast to long, so only the
+            // final fraction is cut off.
+            return (long)(GetIconPrice(GetCashIconId()) * GiantIconMultiplier() * 
+                   _featureManager.FeatureValue / _startModel.Current.BetMultiplier);
         }
 
         /// <summary>
