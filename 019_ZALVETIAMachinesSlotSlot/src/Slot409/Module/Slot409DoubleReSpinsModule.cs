@@ -145,7 +145,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.Module
                         new[] { "GRID_0", "GRID_1" }))
                 .InstancePerLifetimeScope();
             builder.RegisterType<Slot409DoubleReSpinsCounterController>()
-                .InstancePerLifetimeScope();
+                .InstancePerLifetimeScope()
+                .PreserveExistingDefaults();
             // Resolved by both the counter controller and the retrigger controller. Being per
             // lifetime scope, both see the same instance.
             builder
