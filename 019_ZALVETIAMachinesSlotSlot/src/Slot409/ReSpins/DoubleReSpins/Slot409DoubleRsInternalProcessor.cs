@@ -190,6 +190,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.DoubleReSpins
                     _iconsSetter.SetRandomIconsForBg();
                     await _endFsPopupController.ShowPopupAsync(token);
                     _multiModeSlotSwitcher.Switch(_switcherConfig.RegularSlotMode);
+                    _customFreeSpinsIndicatorRegularControllerFacade.HideIndicator();
                     _bowlProgressiveController.SetProgress();
                 }
                 else
