@@ -24,6 +24,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Panel
         private readonly IDictionary<Slot409ChestType, Lazy<BitmapTextNode>> _textNodeByType = new Dictionary<Slot409ChestType, Lazy<BitmapTextNode>>();
         
         private double _coinsValue;
+        private readonly IDictionary<Slot409ChestType, double> _coinsValueByType = new Dictionary<Slot409ChestType, double>();
 
         public string Tag { get; }
 
@@ -131,8 +132,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Panel
         }
 
         /// <summary>
-        /// A single running total is shared by all chest types of the panel, so adding to one chest
-        /// carries on from the value last set on any chest.
+        /// Each chest type of the panel keeps its own running total, so adding to one chest
+        /// carries on from the value last set on that chest.
         /// </summary>
         public void AddValue(Slot409ChestType chestType, double value)
         {
@@ -141,10 +142,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Panel
                 return;
             }
             
-            _coinsValue += value;
+            _coinsValueByType.TryGetValue(chestType, out double coins);
+            _coinsValue = coins + value;
+            _coinsValueByType[chestType] = _coinsValue;
 
-            // Only this chest's text is changed, but it shows the shared total: SetValue(A, 5)
-            // then AddValue(B, 2) shows 7 on B.
+            // Only this chest's text is changed, and it shows this chest's own total.
             _textNodeByType[chestType].Value.TextRenderer.Text = Format(_coinsValue);
         }
 
@@ -156,6 +158,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Panel
             }
             
             _coinsValue = value;
+            _coinsValueByType[chestType] = value;
 
             _textNodeByType[chestType].Value.TextRenderer.Text = Format(value);
         }
