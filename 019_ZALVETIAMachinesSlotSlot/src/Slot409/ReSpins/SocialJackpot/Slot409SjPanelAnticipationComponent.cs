@@ -128,11 +128,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.SocialJackpot
                 return true;
             }
             
-            if ((_isFs.IsSatisfied() &&
-                 _doubleSlotStickyRsFromFsIconsProvider.GetAllIcons("GRID_0").Count == IconsToAnticipationRsFromFs &&
+            if (_isFs.IsSatisfied() &&
+                ((_doubleSlotStickyRsFromFsIconsProvider.GetAllIcons("GRID_0").Count == IconsToAnticipationRsFromFs &&
                  _doubleRsCounterProvider.GetCounterByTag("GRID_0").ReSpinCount != 0) ||
                 (_doubleSlotStickyRsFromFsIconsProvider.GetAllIcons("GRID_1").Count == IconsToAnticipationRsFromFs &&
-                 _doubleRsCounterProvider.GetCounterByTag("GRID_1").ReSpinCount != 0))
+                 _doubleRsCounterProvider.GetCounterByTag("GRID_1").ReSpinCount != 0)))
             {
                 return true;
             }
@@ -154,11 +154,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.SocialJackpot
                 return true;
             }
             
-            if ((_isFs.IsSatisfied() &&
-                 _doubleSlotStickyRsFromFsIconsProvider.GetAllIcons("GRID_0").Count == IconsToAnticipationRsFromFs &&
+            if (_isFs.IsSatisfied() &&
+                ((_doubleSlotStickyRsFromFsIconsProvider.GetAllIcons("GRID_0").Count == IconsToAnticipationRsFromFs &&
                  _doubleRsCounterProvider.GetCounterByTag("GRID_0").ReSpinCount == 0) ||
                 (_doubleSlotStickyRsFromFsIconsProvider.GetAllIcons("GRID_1").Count == IconsToAnticipationRsFromFs &&
-                 _doubleRsCounterProvider.GetCounterByTag("GRID_1").ReSpinCount == 0))
+                 _doubleRsCounterProvider.GetCounterByTag("GRID_1").ReSpinCount == 0)))
             {
                 return true;
             }
