@@ -98,7 +98,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Sticky.GiantReSpins
         private bool TryGetStickyInfo(int iconid, out KeyValuePair<string, IList<int>>? info)
         {
             info = _iconsConfig.ScatIconsByColor
-                .FirstOrDefault(x => x.Value.Contains(iconid));
+                .Where(x => x.Value.Contains(iconid))
+                .Select(x => (KeyValuePair<string, IList<int>>?)x)
+                .FirstOrDefault();
 
             return info.HasValue;
         }
