@@ -68,12 +68,17 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Sticky.MultiplierReSpins
                     tasks.Add(StickAndSetupSingleFrameIconAsync(model, token).WithCancellation(token));
                 }
 
-                // All multiplier and frame icons finish together. Any exception or cancellation
-                // ends the method without reaching the caller.
+                // All multiplier and frame icons finish together. Cancellation reaches the caller;
+                // any other exception shows the error popup.
                 await Task.WhenAll(tasks);
+            }
+            catch (OperationCanceledException)
+            {
+                throw;
             }
             catch (Exception)
             {
+                await ShowSomethingWentWrongPopup(token);
             }
         }
 
