@@ -121,7 +121,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.ReSpins.Sticky
             // several tags takes the first in enumeration order.
             info = _iconsConfig.StickyIconsByTag.FirstOrDefault(x => x.Value.Contains(iconid));
 
-            return info.HasValue;
+            return info.HasValue && info.Value.Key != null;
         }
 
         private async Task ShowSomethingWentWrongPopup(CancellationToken token)
