@@ -88,9 +88,9 @@ internal class Slot409SlotParams : MultiEngineSlotParams
         // condition names must exist in the condition provider.
         var regularSpinsDetector = new ActivityConditionEngineAdapter(_conditionProvider.GetCondition<IResponseCondition<SpinResponse>>("IsRegularSpins"));
 
-        // The line count is ReelCount raised to LineCount. With 5 reels and 3 rows that is 5^3 =
-        // 125.
-        var linesCount = Utils.Pow(_paramsConfig.ReelCount, _paramsConfig.LineCount);
+        // The line count is LineCount raised to ReelCount. With 5 reels and 3 rows that is 3^5 =
+        // 243.
+        var linesCount = Utils.Pow(_paramsConfig.LineCount, _paramsConfig.ReelCount);
         var regularMapping = new MultiEngineReelMapping(
             new Rectangle(ViewReelsSize),
             ViewReelsSize,
