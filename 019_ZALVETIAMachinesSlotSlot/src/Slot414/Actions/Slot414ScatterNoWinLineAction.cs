@@ -124,8 +124,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Actions
         }
         
         /// <summary>
-        /// Same gathering as in the regular action, but WinLines here also holds scatter wins, so
-        /// scatter cells animate in the joint step too.
+        /// Same gathering as in the regular action; scatter wins are left out here, so scatter cells
+        /// animate only in their own blink.
         /// </summary>
         private AnimationLinesDataItem GetAnimationData()
         {
@@ -134,7 +134,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Actions
             var lineCount = Engine.ReelConfig.LineCount;
 
             var animationIcons = new bool[reelCount * lineCount];
-            foreach (var line in WinLines)
+            foreach (var line in WinLines.Where(p => !p.IsScatter))
             {
                 foreach (var icon in line.IconsIndexes)
                 {
