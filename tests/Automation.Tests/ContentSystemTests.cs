@@ -95,6 +95,20 @@ namespace Automation.Tests
             Assert.False(provider.Contains("a/b/extra"));
         }
 
+        [Fact]
+        public void ContentInUseIsNotUnloadedAndAFailedLoadGivesItsFoldersUseBack()
+        {
+            var provider = new DynamicContentProvider(BuildProvider());
+            provider.RegisterContent("a/b/extra", new HierarchicContentManager(null, new ContentManager(_game, new FileStorage(_folder))));
+            // A run-time node held through Get stays loaded.
+            using (provider.Get("a/b/extra"))
+                Assert.False(provider.Unload("a/b/extra"));
+
+            // c/d's content is no sprite sheet: the load throws, and its folder is left unused.
+            Assert.ThrowsAny<Exception>(() => new ContentSystem.Resources.ResourceFactory(provider).Load<Evtero.Sprite.SpriteFrameSheet>("c/d/content"));
+            Assert.True(provider.Unload("c/d"));
+        }
+
         private sealed class Bytes : Evtero.Utils.IStreamSource
         {
             private readonly byte[] _data;
