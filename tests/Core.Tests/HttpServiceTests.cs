@@ -111,5 +111,14 @@ namespace Core.Tests
             Assert.Null(response.Exception);
             Assert.Equal(0, hits);
         }
+
+        [Fact]
+        public void AQueryValueKeepsTheEqualsSignsThatPadItsEnd()
+        {
+            var query = UriUtil.ParseQueryString("app://open?token=YWJjZA==&page=2");
+
+            Assert.Equal("YWJjZA==", query["token"]);
+            Assert.Equal("2", query["page"]);
+        }
     }
 }
