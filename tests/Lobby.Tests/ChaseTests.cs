@@ -555,5 +555,57 @@ namespace Lobby.Tests
             second.Dispose();
             Directory.Delete(folder, true);
         }
+
+        [Fact]
+        public async Task TheAztecDigPopupClosedMidWalkWalksOnFromTheLastStepItFinishedOnTheNextOpen()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            var gameLoop = (Evtero.Threading.ThreadSyncContext)System.Threading.SynchronizationContext.Current;
+            using var game = new SlotsGame(platform);
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var folder = Path.Combine(Path.GetTempPath(), "lobby-chase-" + Guid.NewGuid());
+            Directory.CreateDirectory(Path.Combine(folder, "AztecDig", "AztecDigPopup"));
+            var scenes = new ChaseScenes(game);
+            using var storage = new FileStorage(folder);
+            using var content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(scenes).Build(storage), null));
+            using var container = Container(game, scenes, content, "aztecDig", settings: new Settings { ["AztecDigChase_7"] = true });
+            var factory = container.Resolve<IChallengeChaseScreenFactory>();
+            var progressManager = container.Resolve<IAztecDigChaseProgressManager>();
+            progressManager.UpdateProgress(7);
+
+            var milestones = new List<double>();
+            async Task<AztecDigChasePopup> Open(Func<Task> milestoneShown)
+            {
+                var popup = Assert.IsType<AztecDigChasePopup>(await factory.CreateChasePopupAsync());
+                var challenge = new ChallengeInfo { ChallengeId = 7 };
+                foreach (var value in new[] { 10.0, 20.0, 30.0, 40.0, 50.0 })
+                {
+                    var mission = new ChallengeMission { Value = value, Coins = 1000 };
+                    mission.UpdateProgress(Math.Min(value, 23));
+                    challenge.Mission.Add(mission);
+                }
+                popup.MilestoneComplete += mission => { milestones.Add(mission.Value); return milestoneShown(); };
+                popup.InitializeData(challenge, new CountdownWrapper(), null, null, 0, false);
+                popup.Open();
+                gameLoop.Process();
+                return popup;
+            }
+
+            // The walk from 7 to 23 waits on the milestone of 10, and the popup goes away there.
+            var first = await Open(() => new TaskCompletionSource().Task);
+            Assert.Equal(new[] { 10.0 }, milestones);
+            first.Close();
+            first.Dispose();
+            gameLoop.Process();
+            Assert.Equal(10, progressManager.LastKnownProgress);
+
+            // The next popup walks on from 10 and tells the milestone of 20 that the first never reached.
+            var second = await Open(() => Task.CompletedTask);
+            Assert.Equal(new[] { 10.0, 20.0 }, milestones);
+            Assert.Equal(23, progressManager.LastKnownProgress);
+            second.Close();
+            second.Dispose();
+            Directory.Delete(folder, true);
+        }
     }
 }
