@@ -1,11 +1,14 @@
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json.Linq;
+using ReelsEngine.BaseGame.Config;
 using ReelsEngine.BaseGame.GameStateMachine;
 using ReelsEngine.BaseGame.GameStateMachine.Events;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ZALVETIA.Machines.Slot.Common.Infra;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 using ZALVETIA.Machines.Slot.RespinsSlot;
+using ZALVETIA.Machines.Slot.SlotCommon.Slot122;
 using ZALVETIA.Machines.VideoSlot.NRE.Config.Config;
 
 namespace Machines.Tests
@@ -75,6 +78,26 @@ namespace Machines.Tests
             Assert.Null(JsonUtils.ReadArray<int>(json, "missing"));
             Assert.Equal(new[] { 7 }, JsonUtils.ReadArray(json, "missing", () => new[] { 7 }));
             Assert.Equal(new[] { 0, 2 }, JsonUtils.ReadDictionary<LandingIconType, IList<int>>(json, "LandingIcons")[LandingIconType.Wild]);
+        }
+
+        [Fact]
+        public void Slot122AnticipationCountsItsOneScatterOverBothEngines()
+        {
+            // Two engines, each anticipating one scatter (1) on its reels 0, 2 and 4.
+            var configs = Enumerable.Range(0, 2).Select(engine =>
+            {
+                var config = new ReelsEngineConfig();
+                config.Load(JObject.Parse("{\"anticipationConfig\": {\"anticipationIcons\": [1], \"anticipationReels\": [[0, 2, 4]], \"minIconsForWin\": [3]}}"));
+                return (IGameConfig)config;
+            }).ToList().AsReadOnly();
+            var anticipation = new Slot122AnticipationParameter(1);
+            anticipation.InitTotalSuccessAttempts(configs);
+
+            // The first engine shows the scatter on its reels 0 and 2: the second engine's first reel counts both.
+            var view = new List<List<int>> { new() { 1, 5, 6 }, new() { 5, 6, 7 }, new() { 6, 1, 7 }, new() { 5, 6, 7 }, new() { 5, 6, 7 } };
+            anticipation.SetTottalSuccessAttempts(0, view, configs[0].AnticipationConfig);
+
+            Assert.Equal(new[] { 2 }, anticipation.GetSuccessAttempts(1, 0));
         }
 
         private static SpinResponse Response(int respins, bool scatter = false)
