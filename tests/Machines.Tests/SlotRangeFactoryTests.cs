@@ -490,7 +490,8 @@ namespace Machines.Tests
                 ["slot/scene.object"] = string.Join("\n", Enumerable.Range(0, 7).Select(engine => $"node icons_holder_{engine} 500x300\nnode slot_{engine}"))
                     + "\ncontrol free_spins_slot1 show2 default\ncontrol free_spins_slot2 show2 default\ncontrol reel_bg_0 default fs respin\nnode fly_holder\n"
                     + string.Join("\n", Enumerable.Range(0, 3).Select(step => $"control progress_step{step} active win default"))
-                    + "\ncontrol progress_bar_holder show hide\nbutton btn_jackpot\n"
+                    + "\ncontrol progress_bar_holder show hide\nbutton btn_jackpot\ncontrol tooltip show hide\n"
+                    + string.Join("\n", Enumerable.Range(0, 12).Select(item => $"control item_{item} default win blink dimmed @tooltip")) + "\n"
                     + string.Join("\n", new[] { 2, 4 }.Select(count => $"control sound_fs_welcome_{count}\nsound sound_fs_welcome_{count}_player sound_fs_welcome_{count}")),
                 // (and its sticky wild's, 32, the sound of the icons' 33rd)
                 ["slot/sounds.object"] = "sound anticipationStart\nsound stop_reel\ncontrol sound_33\nsound sound_33_player @sound_33",
