@@ -1449,6 +1449,35 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// Machine 158's jackpot tooltip, shown as the machine starts, lights its progression's steps on its twelve items: the
+        /// spin played before it opened (its progress icons, 16, on the first reel's six rows, of a progression of twelve) gives
+        /// six steps, its first six items play their win and the others are dimmed.
+        /// </summary>
+        [Fact]
+        public async Task Slot158_jackpot_tooltip_shown_at_the_start_lights_its_progressions_steps()
+        {
+            const int machine = 158;
+            using var host = RangeHost();
+            void Configure(MachineConfiguration c)
+            {
+                c.ProgressiveSize = 12;
+                c.Reels = c.Reels.Select(strip => strip.Where(icon => icon != 16).ToList()).ToList();
+                c.Reels[0] = Enumerable.Repeat(16, c.Rows).ToList();
+            }
+
+            Task Played(GameServer server) => PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None);
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, null, null, Played), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                string State(int item) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetStateMachine(ReelsEngine.V2ToV3Migration.GameComponentExtensions
+                    .FindById<Evtero.Scene.V2.SceneObject>(environment.SlotScene, $"item_{item}")).GetActiveStates().First().Id;
+                var frames = 0;
+                host.RunUntil(() => ++frames > 30, "the tooltip shows");
+                Assert.Equal(Enumerable.Range(0, 12).Select(item => item < 6 ? "win" : "dimmed"), Enumerable.Range(0, 12).Select(State));
+            });
+        }
+
+        /// <summary>
         /// The first-commit panels of 117, 122 and 156 filled from empty to their end in one spin (the server telling the bar
         /// full, its size, 0 round it as the empty bar): 117's plays its bonus (its pick popup shows: its scene's names and
         /// states invented; played to its end, the next spin, which fills the bar from empty again, plays it again),
