@@ -1355,6 +1355,34 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// Machine 164's progressive states told as an empty list (its progressive icon, 12, but no progressive under any id), by
+        /// its start and its spin: the machine starts, as with none told, and its spin ends in idle, the session's coins the
+        /// server's balance.
+        /// </summary>
+        [Fact]
+        public async Task Slot164_empty_progressive_states_start_and_spin_as_none_told()
+        {
+            const int machine = 164;
+            using var host = RangeHost();
+            void Configure(MachineConfiguration c)
+            {
+                c.ProgressiveIcons = new List<int> { 12 };
+                c.ProgressiveIds = new List<int>();
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, null, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var spins = 0;
+                stateMachine.MakeRequest.ParamedEntered += (_, _) => spins++;
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                host.RunUntil(() => spins == 1 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the spin ends in idle");
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
+        }
+
+        /// <summary>
         /// Machine 110's progress panel (its progressive 1, of three): each spin's progress icons (13, two a spin beside the line
         /// cheat's win) move it on; the second spin fills it and plays its bonus (its popup's show and win, both invented), whose
         /// prize the server pays; the slot is told each spin's win and the prize once: the session's coins are the server's
