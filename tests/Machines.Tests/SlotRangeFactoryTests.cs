@@ -3547,6 +3547,53 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// Machine 197's falling ice creams: two that the answer tells falling down its third reel (its dynamic icons, rows 0
+        /// and 1), with no sticky cell below them (its ice creams, sticky, stand on its first reel, whose wheel's coins the spin
+        /// wins), both land on the reel's last row; the coins' popup shows and the machine is back in idle.
+        /// </summary>
+        [Fact]
+        public async Task Slot197_two_ice_creams_falling_down_one_reel_land_on_its_last_row()
+        {
+            const int machine = 197;
+            using var host = RangeHost();
+            var reels = 0;
+            var rows = 0;
+            void Configure(MachineConfiguration c)
+            {
+                Slot197Wheel(c, ("Coins", 5, false));
+                (c.StickyWildIcon, c.StickyWildsInPaidSpins) = (15, true);
+                (reels, rows) = (c.Reels.Count, c.Rows);
+                c.Features["DYNAMIC_ICONS"] = new List<object> { new { position = 2, value = 14 }, new { position = reels + 2, value = 14 } };
+            }
+
+            // (its falling ice creams' objects)
+            var files = Slot197WheelFiles();
+            files["slot/scene.object"] += "\ncontrol fallen_0 anim @ice_cream_holder\ncontrol fallen_1 anim @ice_cream_holder";
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var fallen = new FallenIcons();
+                environment.EventAggregator.AddListener(fallen);
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+
+                Action back = null;
+                host.RunUntil(() => (back = FindButton(host.Game, "back_button")) != null || host.LoggedErrors.Count > 0, "the coins' popup shows");
+                Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
+                Assert.Equal(new[] { (2, (rows - 1) * reels + 2), (reels + 2, (rows - 1) * reels + 2) },
+                    Assert.Single(fallen).Select(icon => (icon.PostionFrom, icon.PostionTo)));
+                host.OnGameThread(back);
+                host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the machine is back in idle");
+            });
+        }
+
+        /// <summary>What 197's falling ice creams tell: each answer's, from and to their cells.</summary>
+        private sealed class FallenIcons : List<IList<ZALVETIA.Machines.Slot.Slot.Slot197.Scoops.Slot197FallenIcon>>, IListener<ZALVETIA.Machines.Slot.Slot.Slot197.Slot197Events.IconsReplaced>
+        {
+            public void Handle(ZALVETIA.Machines.Slot.Slot.Slot197.Slot197Events.IconsReplaced message) => Add(message.Icons);
+        }
+
+        /// <summary>
         /// A machine's free spins selector: a cheat's scatters open its choice of free spins (the server's, told as a mini game's
         /// scatter), the player's pick reveals each choice's free spins, the picked ones start (174's held by their popup), play
         /// with no input and end, and the machine is back in idle, every spin's win paid; a second scatter's choice plays the same.
