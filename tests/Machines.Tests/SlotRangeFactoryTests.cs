@@ -3209,6 +3209,45 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// Machine 200's board game's free spins: once the board closes on its free spins field, its button stays locked as
+        /// the free spins start and while they play (the board not to be opened in them), as its lock rules keep it in free spins.
+        /// </summary>
+        [Fact]
+        public async Task Slot200_board_collect_of_free_spins_keeps_the_board_button_locked_through_them()
+        {
+            const int machine = 200;
+            using var host = RangeHost();
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, c => Slot200Board(c, ("FREE_SPINS", 2)), Slot200BoardFiles(), null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var popups = new Popups();
+                var freeSpins = new FreeSpinsPopups();
+                foreach (var listener in new object[] { popups, freeSpins, new Overlays() })
+                    environment.EventAggregator.AddListener(listener);
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var button = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(environment.SlotScene, "board_btn");
+                var touchable = new List<bool>();
+                stateMachine.MakeRequest.ParamedEntered += (_, _) => touchable.Add(ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetIsTouchable(button));
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+
+                Evtero.Scene.V3.Widgets.ButtonNode dice = null;
+                host.RunUntil(() => (dice = popups.OfType<ContainerNode>().LastOrDefault()?.BfSearch<Evtero.Scene.V3.Widgets.ButtonNode>("dice_btn")) != null, "the board opens");
+                // (Its free spins show no dice, which would open the board again: reels 1 and 3 the first one's strip.)
+                var configuration = server.Configuration(machine);
+                configuration.Reels[1] = configuration.Reels[3] = configuration.Reels[0];
+                host.OnGameThread(dice.DoClick);
+                host.RunUntil(() => freeSpins.Start != null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the free spins start");
+                Assert.False(ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetIsTouchable(button), "the board's button is locked as its free spins start");
+                host.OnGameThread(freeSpins.Start.Release);
+                host.RunUntil(() => freeSpins.End != null, "the free spins end");
+                host.OnGameThread(freeSpins.End.Awaiter.Release);
+                host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its free spins end in its idle state");
+                // (As each free spin is asked: locked.)
+                Assert.Equal(new[] { false, false }, touchable.Skip(1));
+            });
+        }
+
+        /// <summary>
         /// Machine 200's board game's coins and quest fields: the dice's throw moves the token onto the field, whose win popup
         /// (the coins', or the quest's with its monster) shows what the server's collect paid (a quest's: its balance, which its
         /// tasks the spins finished filled, times the total bet); once the player closes it the win is told to the footer and
