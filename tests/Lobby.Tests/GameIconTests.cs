@@ -325,5 +325,28 @@ namespace Lobby.Tests
             Assert.Empty(Bars(icon));
             Assert.Empty(Bars(late));
         }
+
+        [Fact]
+        public void AResetTakesTheDownloadsBarsOffAndTheDownloadBadgeSkipsForceLockedIcons()
+        {
+            using var lobby = new Lobby();
+            lobby.Files.Remote.Add(new RemoteMachineResource { BundleId = 101, FileName = "a.zip", Size = 100 });
+            var icon = lobby.Icons.CreateIcon(101, default, false);
+            lobby.Events.SendMessage(new MachineDownloadStartEvent(101));
+            Assert.Single(Bars(icon));
+
+            // The downloads are reset: their bars go, and a later finish has nothing to take off.
+            lobby.Events.SendMessage(new MachineDownloadResetEvent());
+            Assert.Empty(Bars(icon));
+
+            // The download badge shows on the machine's icons but a force-locked one, also one
+            // created while it shows, until it is hidden.
+            lobby.Events.SendMessage(new MachineDownloadShowIconEvent(101));
+            var forceLocked = lobby.Icons.CreateIcon(101, default, true);
+            Assert.True(Shows(icon, "DownloadIcon"));
+            Assert.False(Shows(forceLocked, "DownloadIcon"));
+            lobby.Events.SendMessage(new MachineDownloadHideIconEvent(101));
+            Assert.False(Shows(icon, "DownloadIcon"));
+        }
     }
 }
