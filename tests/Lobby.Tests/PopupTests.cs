@@ -74,5 +74,59 @@ namespace Lobby.Tests
             Assert.DoesNotContain(game.Children, c => c is SceneObject s && s.Children.Contains(popup.SceneObject));
             Assert.True(popup.IsDisposed);
         }
+
+        [Fact]
+        public void AfterAForcedPopupTheModalPopupsStillShowOneAtATime()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            var gameLoop = (ThreadSyncContext)System.Threading.SynchronizationContext.Current;
+            using var game = new SlotsGame(platform);
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            Static.Game = game;
+            var screen = new PluginScreen(new ComponentManager(game), game);
+            game.RunOneFrame();
+            var opened = new int[3];
+
+            // A popup that stays until the back button closes it.
+            StartSlotPopup Popup(int index)
+            {
+                var states = new ExclusiveState();
+                new ExclusiveState(states) { Id = "anim", EnterAction = new EmptyIntervalAction(60000) };
+                var popup = new StartSlotPopup(new MachineResources(new SceneObject(game) { StateMachine = states }), StartSlotScene);
+                popup.Initialize();
+                popup.Init(new SpinResponse(), "anim", true);
+                popup.OnOpened += () => opened[index]++;
+                return popup;
+            }
+            // The game loop runs what the view context hands to the game thread, on this thread.
+            void Run(Func<bool> done)
+            {
+                for (var i = 0; i < 100 && !done(); i++)
+                {
+                    gameLoop.Process();
+                    System.Threading.Thread.Sleep(10);
+                }
+            }
+
+            var forced = Popup(0);
+            var forcedShown = screen.ShowModalForced(forced);
+            Assert.True(forced.OnNavigateBack());
+            Run(() => forcedShown.IsCompleted);
+            Assert.False(forcedShown.Result);
+
+            // The second modal popup waits for the first to close.
+            var first = Popup(1);
+            var second = Popup(2);
+            var firstShown = screen.ShowModal(first);
+            var secondShown = screen.ShowModal(second);
+            Run(() => opened[2] > 0);
+            Assert.Equal(new[] { 1, 1, 0 }, opened);
+            Assert.True(first.OnNavigateBack());
+            Run(() => firstShown.IsCompleted && opened[2] > 0);
+            Assert.Equal(new[] { 1, 1, 1 }, opened);
+            Assert.True(second.OnNavigateBack());
+            Run(() => secondShown.IsCompleted);
+            Assert.True(secondShown.IsCompleted);
+        }
     }
 }
