@@ -99,5 +99,26 @@ namespace Lobby.Tests
             controller.TubeWinAnimation(new DropBallDto { TubeId = 4, LandedOnCorrespondedTube = true });
             Assert.True(controller.Tubes[4].Tube.FindById<ControlNode>("tubeAnimation").IsInState("ultraWin"));
         }
+
+        [Fact]
+        public void ADisposedPachinkoControllerNoLongerHearsTheCloseButton()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            SynchronizationContext.SetSynchronizationContext(null);
+            var screen = new PachinkoMiniGameScreen(PachinkoScene(game));
+            screen.Initialize();
+            var controller = new PachinkoScreenController(null, null, game.FramePulse);
+            controller.Init(screen, null, 300, 100, PachinkoOpeningType.ForTickets);
+            var closes = 0;
+            controller.CloseClicked += () => closes++;
+            controller.EnableCloseButton();
+            screen.CloseButton.DoClick();
+
+            controller.Dispose();
+            screen.CloseButton.DoClick();
+
+            Assert.Equal(1, closes);
+        }
     }
 }
