@@ -490,7 +490,8 @@ namespace Machines.Tests
                 ["slot/scene.object"] = string.Join("\n", Enumerable.Range(0, 7).Select(engine => $"node icons_holder_{engine} 500x300\nnode slot_{engine}"))
                     + "\ncontrol free_spins_slot1 show2 default\ncontrol free_spins_slot2 show2 default\ncontrol reel_bg_0 default fs respin\nnode fly_holder\n"
                     + string.Join("\n", Enumerable.Range(0, 3).Select(step => $"control progress_step{step} active win default"))
-                    + "\ncontrol progress_bar_holder show hide\nbutton btn_jackpot\n"
+                    + "\ncontrol progress_bar_holder show hide\nbutton btn_jackpot\ncontrol tooltip show hide\n"
+                    + string.Join("\n", Enumerable.Range(0, 12).Select(item => $"control item_{item} default win blink dimmed @tooltip")) + "\n"
                     + string.Join("\n", new[] { 2, 4 }.Select(count => $"control sound_fs_welcome_{count}\nsound sound_fs_welcome_{count}_player sound_fs_welcome_{count}")),
                 // (and its sticky wild's, 32, the sound of the icons' 33rd)
                 ["slot/sounds.object"] = "sound anticipationStart\nsound stop_reel\ncontrol sound_33\nsound sound_33_player @sound_33",
@@ -1354,6 +1355,34 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// Machine 164's progressive states told as an empty list (its progressive icon, 12, but no progressive under any id), by
+        /// its start and its spin: the machine starts, as with none told, and its spin ends in idle, the session's coins the
+        /// server's balance.
+        /// </summary>
+        [Fact]
+        public async Task Slot164_empty_progressive_states_start_and_spin_as_none_told()
+        {
+            const int machine = 164;
+            using var host = RangeHost();
+            void Configure(MachineConfiguration c)
+            {
+                c.ProgressiveIcons = new List<int> { 12 };
+                c.ProgressiveIds = new List<int>();
+            }
+
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, null, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var spins = 0;
+                stateMachine.MakeRequest.ParamedEntered += (_, _) => spins++;
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                host.RunUntil(() => spins == 1 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the spin ends in idle");
+                Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
+        }
+
+        /// <summary>
         /// Machine 110's progress panel (its progressive 1, of three): each spin's progress icons (13, two a spin beside the line
         /// cheat's win) move it on; the second spin fills it and plays its bonus (its popup's show and win, both invented), whose
         /// prize the server pays; the slot is told each spin's win and the prize once: the session's coins are the server's
@@ -1444,6 +1473,35 @@ namespace Machines.Tests
                 host.RunUntil(() => ++frames > 30, "the machine's frames after the spin");
                 Assert.Single(popups);
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
+            });
+        }
+
+        /// <summary>
+        /// Machine 158's jackpot tooltip, shown as the machine starts, lights its progression's steps on its twelve items: the
+        /// spin played before it opened (its progress icons, 16, on the first reel's six rows, of a progression of twelve) gives
+        /// six steps, its first six items play their win and the others are dimmed.
+        /// </summary>
+        [Fact]
+        public async Task Slot158_jackpot_tooltip_shown_at_the_start_lights_its_progressions_steps()
+        {
+            const int machine = 158;
+            using var host = RangeHost();
+            void Configure(MachineConfiguration c)
+            {
+                c.ProgressiveSize = 12;
+                c.Reels = c.Reels.Select(strip => strip.Where(icon => icon != 16).ToList()).ToList();
+                c.Reels[0] = Enumerable.Repeat(16, c.Rows).ToList();
+            }
+
+            Task Played(GameServer server) => PlayedSpinsAsync(server, machine, Slots.Common.Network.ApiRequests.ApiRequest.Cheat.None);
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, null, null, Played), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                string State(int item) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetStateMachine(ReelsEngine.V2ToV3Migration.GameComponentExtensions
+                    .FindById<Evtero.Scene.V2.SceneObject>(environment.SlotScene, $"item_{item}")).GetActiveStates().First().Id;
+                var frames = 0;
+                host.RunUntil(() => ++frames > 30, "the tooltip shows");
+                Assert.Equal(Enumerable.Range(0, 12).Select(item => item < 6 ? "win" : "dimmed"), Enumerable.Range(0, 12).Select(State));
             });
         }
 
@@ -3151,6 +3209,45 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// Machine 200's board game's free spins: once the board closes on its free spins field, its button stays locked as
+        /// the free spins start and while they play (the board not to be opened in them), as its lock rules keep it in free spins.
+        /// </summary>
+        [Fact]
+        public async Task Slot200_board_collect_of_free_spins_keeps_the_board_button_locked_through_them()
+        {
+            const int machine = 200;
+            using var host = RangeHost();
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, c => Slot200Board(c, ("FREE_SPINS", 2)), Slot200BoardFiles(), null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var popups = new Popups();
+                var freeSpins = new FreeSpinsPopups();
+                foreach (var listener in new object[] { popups, freeSpins, new Overlays() })
+                    environment.EventAggregator.AddListener(listener);
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                var button = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<Evtero.Components.GameComponent>(environment.SlotScene, "board_btn");
+                var touchable = new List<bool>();
+                stateMachine.MakeRequest.ParamedEntered += (_, _) => touchable.Add(ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetIsTouchable(button));
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+
+                Evtero.Scene.V3.Widgets.ButtonNode dice = null;
+                host.RunUntil(() => (dice = popups.OfType<ContainerNode>().LastOrDefault()?.BfSearch<Evtero.Scene.V3.Widgets.ButtonNode>("dice_btn")) != null, "the board opens");
+                // (Its free spins show no dice, which would open the board again: reels 1 and 3 the first one's strip.)
+                var configuration = server.Configuration(machine);
+                configuration.Reels[1] = configuration.Reels[3] = configuration.Reels[0];
+                host.OnGameThread(dice.DoClick);
+                host.RunUntil(() => freeSpins.Start != null && stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the free spins start");
+                Assert.False(ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetIsTouchable(button), "the board's button is locked as its free spins start");
+                host.OnGameThread(freeSpins.Start.Release);
+                host.RunUntil(() => freeSpins.End != null, "the free spins end");
+                host.OnGameThread(freeSpins.End.Awaiter.Release);
+                host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id), "its free spins end in its idle state");
+                // (As each free spin is asked: locked.)
+                Assert.Equal(new[] { false, false }, touchable.Skip(1));
+            });
+        }
+
+        /// <summary>
         /// Machine 200's board game's coins and quest fields: the dice's throw moves the token onto the field, whose win popup
         /// (the coins', or the quest's with its monster) shows what the server's collect paid (a quest's: its balance, which its
         /// tasks the spins finished filled, times the total bet); once the player closes it the win is told to the footer and
@@ -3486,6 +3583,53 @@ namespace Machines.Tests
                 Assert.Equal(jackpot.ToString("N0"), game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text);
                 Assert.Equal(mystery ? new[] { "received", "showed 1", "ended" } : new string[0], games);
             });
+        }
+
+        /// <summary>
+        /// Machine 197's falling ice creams: two that the answer tells falling down its third reel (its dynamic icons, rows 0
+        /// and 1), with no sticky cell below them (its ice creams, sticky, stand on its first reel, whose wheel's coins the spin
+        /// wins), both land on the reel's last row; the coins' popup shows and the machine is back in idle.
+        /// </summary>
+        [Fact]
+        public async Task Slot197_two_ice_creams_falling_down_one_reel_land_on_its_last_row()
+        {
+            const int machine = 197;
+            using var host = RangeHost();
+            var reels = 0;
+            var rows = 0;
+            void Configure(MachineConfiguration c)
+            {
+                Slot197Wheel(c, ("Coins", 5, false));
+                (c.StickyWildIcon, c.StickyWildsInPaidSpins) = (15, true);
+                (reels, rows) = (c.Reels.Count, c.Rows);
+                c.Features["DYNAMIC_ICONS"] = new List<object> { new { position = 2, value = 14 }, new { position = reels + 2, value = 14 } };
+            }
+
+            // (its falling ice creams' objects)
+            var files = Slot197WheelFiles();
+            files["slot/scene.object"] += "\ncontrol fallen_0 anim @ice_cream_holder\ncontrol fallen_1 anim @ice_cream_holder";
+            await StartAndSpinAsync(host, machine, Builders[machine], new Feature(default, Configure, files, null), (server, game, bet) =>
+            {
+                var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
+                var fallen = new FallenIcons();
+                environment.EventAggregator.AddListener(fallen);
+                var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
+                host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+
+                Action back = null;
+                host.RunUntil(() => (back = FindButton(host.Game, "back_button")) != null || host.LoggedErrors.Count > 0, "the coins' popup shows");
+                Assert.True(host.LoggedErrors.Count == 0, string.Join("\n", host.LoggedErrors));
+                Assert.Equal(new[] { (2, (rows - 1) * reels + 2), (reels + 2, (rows - 1) * reels + 2) },
+                    Assert.Single(fallen).Select(icon => (icon.PostionFrom, icon.PostionTo)));
+                host.OnGameThread(back);
+                host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id), "the machine is back in idle");
+            });
+        }
+
+        /// <summary>What 197's falling ice creams tell: each answer's, from and to their cells.</summary>
+        private sealed class FallenIcons : List<IList<ZALVETIA.Machines.Slot.Slot.Slot197.Scoops.Slot197FallenIcon>>, IListener<ZALVETIA.Machines.Slot.Slot.Slot197.Slot197Events.IconsReplaced>
+        {
+            public void Handle(ZALVETIA.Machines.Slot.Slot.Slot197.Slot197Events.IconsReplaced message) => Add(message.Icons);
         }
 
         /// <summary>

@@ -53,7 +53,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot94
 
                 var actions = new List<AbstractIntervalAction>();
                 actions.Add(new ParallelInterval(startWilds));
-                actions.Add(new ParallelInterval(ActionPlans.Line.StartLineAnimations(engine, lineRenderer, data, animationName, config.BlinkDuration, config.BlinkIterations,
+                actions.Add(new ParallelInterval(ActionPlans.Line.StartLineAnimations(engine, lineRenderer, data, animationName, config.BlinkDuration, blinkIterations,
                             WildIcons, WildEnumerator, viewReels, wildActivator), ActionPlans.Sounds.StartLineSound(engine, data, animationName,
                             config.BlinkDuration, blinkIterations, sounds, WildIcons, WildEnumerator, viewReels, wildActivator)));
                 actions.Add(new ParallelInterval(stopWilds));
@@ -232,10 +232,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot94
                                             anticipatorActivators[closureIconPos].Stop(config.AnticipationReels[closureAnticipator][k], closureAnticipator, config.AnticipationIcons[closureAnticipator], closureAnticipator);
                                         }
 
-                                        // Here the sound is looked up by loop position k, whereas
-                                        // the cleanup below uses the reel number from
-                                        // AnticipationReels.
-                                        var antickSound = sounds.GetAnticipatorSound(k, closureAnticipator);
+                                        var antickSound = sounds.GetAnticipatorSound(config.AnticipationReels[closureAnticipator][k], closureAnticipator);
                                         if (antickSound != null)
                                         {
                                             antickSound.Stop();
