@@ -68,6 +68,18 @@ namespace App.Tests
         }
 
         /// <summary>
+        /// The server's spins on its own strips from now on open no feature (bonus, free spins, wheel) and win nothing, which they
+        /// otherwise may (about one in twenty opens a bonus or wheel; a win can equal the bet): each takes its bet, so the balance's
+        /// change tells that it was answered, and the machine ends it in idle.
+        /// </summary>
+        private static void PlainSpins(MachineConfiguration configuration)
+        {
+            (configuration.BonusForIcons, configuration.ScattersForFreeSpins, configuration.WheelForIcons) = (int.MaxValue, int.MaxValue, int.MaxValue);
+            foreach (var icon in configuration.Prizes.Keys.ToList())
+                configuration.Prizes[icon] = new int[configuration.Prizes[icon].Length];
+        }
+
+        /// <summary>
         /// A finger's down and up (or the actions given) on a button, at its touch area's middle, as the device hands them to
         /// the activity.
         /// </summary>
@@ -749,6 +761,7 @@ namespace App.Tests
                     await WaitUntil(() => servers.Game.Balance != balance, "the spin is answered");
                     configuration.Reels = strips;
                     await WaitUntil(() => slot.ReelsGame.CurrentResponse.CurrentFreeSpins == 0 && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle), what, 900);
+                    PlainSpins(configuration);
                 }
                 Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
             }
@@ -808,8 +821,9 @@ namespace App.Tests
                 Assert.True(servers.Game.Balance > balance);
                 Assert.Equal(servers.Game.Balance, ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)slot.ReelsGame.GameEnvironment).GameSession.CurrentCoins);
 
-                // It spins on (one spin: neither its bonus nor free spins again).
-                (configuration.BonusForIcons, configuration.ScattersForFreeSpins, balance) = (int.MaxValue, int.MaxValue, servers.Game.Balance);
+                // It spins on (one plain spin).
+                PlainSpins(configuration);
+                balance = servers.Game.Balance;
                 await TouchAsync(activity, dispatcher, slot.FooterComponent.Footer.SlotFooter.SpinButton);
                 await WaitUntil(() => servers.Game.Balance != balance && ReelsStates.ActiveStateIs(slot.ReelsGame.GameLogic, ReelsStates.Idle), "it spins on", 900);
                 Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
@@ -875,11 +889,12 @@ namespace App.Tests
             var won = servers.Game.Balance - balance;
             Assert.True(won > 0);
             Assert.Equal(won.ToString("N0"), Find<Evtero.Scene.V2.BitmapTextSceneObject>("totalwin.text").TextRenderer.Text);
-            // Its back button closes it: the machine is idle again and spins on.
+            // Its back button closes it: the machine is idle again and spins on (one plain spin).
             await PressAsync("back.button");
             await WaitUntil(() => host.MiniGame == null && Idle(), "the bonus closes and the machine is idle", 600);
             Assert.False(game.HasComponent(scene));
             Assert.Equal(servers.Game.Balance, container.Resolve<GameSession>().CurrentCoins);
+            PlainSpins(servers.Game.Configuration(9));
             balance = servers.Game.Balance;
             await TouchAsync(activity, dispatcher, plugin.Footer.SlotFooter.SpinButton);
             await WaitUntil(() => servers.Game.Balance != balance, "it spins on");
@@ -1029,6 +1044,7 @@ namespace App.Tests
                     .FindById<Evtero.Scene.V2.Widgets.Button>("closeButton")).Result) != null, "the free spins' results show", 1200);
                 await TouchAsync(activity, dispatcher, close);
                 await WaitUntil(() => !plugin.Footer.SlotFooter.IncreaseButton.Disabled && !plugin.IsFreeSpinMode(), "the machine is idle again", 600);
+                PlainSpins(configuration);
                 balance = servers.Game.Balance;
                 await TouchAsync(activity, dispatcher, plugin.Footer.SlotFooter.SpinButton);
                 await WaitUntil(() => servers.Game.Balance != balance, "it spins on");
@@ -1080,6 +1096,7 @@ namespace App.Tests
                 Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
 
                 // It spins on.
+                PlainSpins(configuration);
                 balance = servers.Game.Balance;
                 await TouchAsync(activity, dispatcher, slot.FooterComponent.Footer.SlotFooter.SpinButton);
                 await WaitUntil(() => servers.Game.Balance != balance && Idle(), "it spins on");
@@ -1145,6 +1162,7 @@ namespace App.Tests
                 Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
 
                 // It spins on, paid.
+                PlainSpins(configuration);
                 balance = servers.Game.Balance;
                 await TouchAsync(activity, dispatcher, slot.FooterComponent.Footer.SlotFooter.SpinButton);
                 await WaitUntil(() => servers.Game.Balance != balance && Idle(), "it spins on");
@@ -1203,6 +1221,7 @@ namespace App.Tests
                 Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
 
                 // It spins on.
+                PlainSpins(configuration);
                 balance = servers.Game.Balance;
                 await TouchAsync(activity, dispatcher, slot.FooterComponent.Footer.SlotFooter.SpinButton);
                 await WaitUntil(() => servers.Game.Balance != balance && Idle(), "it spins on");
