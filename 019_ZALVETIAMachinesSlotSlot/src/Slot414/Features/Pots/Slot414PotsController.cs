@@ -522,9 +522,9 @@ public class Slot414PotsController : ISlot414PotController
                 return;
             }
 
+            nextState = 0;
             if (CurrentProgress.Items.TryGetValue(key, out var item))
             {
-                nextState = 0;
                 if (!item.CheckPointsDelta.IsNullOrEmpty())
                 {
                     nextState = Convert.ToInt16(item.CheckPointsDelta.Max());
