@@ -72,12 +72,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Features.Trails
         {
             _trails = new Dictionary<string, Lazy<ControlNode>>();
             
-            // Keys are built for every reel in WildCollectionReels and for each index below
-            // ReelsHeight.Count; a wild outside that range has no entry and is silently skipped at
-            // play time.
+            // Keys are built for every reel in WildCollectionReels and for each row below that
+            // reel's height in ReelsHeight; a wild outside that range has no entry and is silently
+            // skipped at play time.
             foreach (var reel in _mainConfig.ExtendedConfig.WildCollectionReels)
             {
-                for (int i = 0; i < _mainConfig.ExtendedConfig.ReelsHeight.Count; i++)
+                for (int i = 0; i < _mainConfig.ExtendedConfig.ReelsHeight[reel]; i++)
                 {
                     var lefRayId = string.Format(LeftRay, reel, i);
                     var rightRayId = string.Format(RightRay, reel, i);

@@ -72,11 +72,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Features.Trails
         {
             _trails = new Dictionary<string, Lazy<ControlNode>>();
             
-            // Rows run from 0 up to ReelsHeight.Count; wilds at reels or rows outside this set get
+            // Rows run from 0 up to the reel's height in ReelsHeight; wilds at reels or rows outside this set get
             // no ray.
             foreach (var reel in _mainConfig.ExtendedConfig.WildCollectionReels)
             {
-                for (int i = 0; i < _mainConfig.ExtendedConfig.ReelsHeight.Count; i++)
+                for (int i = 0; i < _mainConfig.ExtendedConfig.ReelsHeight[reel]; i++)
                 {
                     var lefRayId = string.Format(LeftRay, reel, i);
                     var rightRayId = string.Format(RightRay, reel, i);
