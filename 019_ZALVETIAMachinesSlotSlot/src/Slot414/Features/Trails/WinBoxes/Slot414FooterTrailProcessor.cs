@@ -28,8 +28,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Features.Trails.WinBoxes
         private const string PlayExtendedAnimName = "play_extended";
 
         /// <summary>
-        /// Filled by AddToFooter through a ref argument; it is stored and never written back to the
-        /// node by RemoveFromFooter.
+        /// Filled by AddToFooter through a ref argument; it is written back to the node by
+        /// RemoveFromFooter.
         /// </summary>
         private Vector2D _splashOriginalPosition;
         
@@ -155,6 +155,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Features.Trails.WinBoxes
                 if (_originalParent != null)
                 {
                     _originalParent.AddChild(node);
+                    node.TransformModel.Position = _splashOriginalPosition;
                 }
             }
         }
