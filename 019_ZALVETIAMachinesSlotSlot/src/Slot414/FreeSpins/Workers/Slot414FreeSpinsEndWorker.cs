@@ -51,19 +51,17 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.FreeSpins.Workers
 		/// Credits the accumulated free-spin win, announces it, then returns to base-game reels and
 		/// the default jackpot panel.
 		/// </summary>
-		public Task DoWorkAsync(CancellationToken token)
+		public async Task DoWorkAsync(CancellationToken token)
 		{
 			long freeSpinsWin = _responseProvider.Current.FreeSpinAccumulatedWin;
 
 			_eventAggregator.SendMessage(new Win(freeSpinsWin, freeSpinsWin));
-			// This call is not awaited, so the panel and icon changes that follow run while the
-			// switch may still be in progress.
-			_slotSwitcher.SwitchAsync(_switcherConfig.RegularEngineIndex, token);
+			// This call is awaited, so the panel and icon changes that follow run after the
+			// switch has completed.
+			await _slotSwitcher.SwitchAsync(_switcherConfig.RegularEngineIndex, token);
 
 			_jackpotPanel.EnableStaticPanel("Default");
 			_iconsReplacer.SetBaseGameIcons();
-
-			return Task.CompletedTask;
 		}
 	}
 }
