@@ -152,9 +152,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.ReSpins.Collect
 
         private long ApplyMultiplier(long chipValue)
         {
-            // Chip values below the id mapped to the Mini jackpot are read as jackpot ids; any
+            // Chip values at or below the id mapped to the Mini jackpot are read as jackpot ids; any
             // other value counts as a coin multiplier.
-            bool isJackpot = chipValue < _typeToIdMappingConfig.TypeToIdMapping[NamedJackpot.Mini];
+            bool isJackpot = chipValue <= _typeToIdMappingConfig.TypeToIdMapping[NamedJackpot.Mini];
             // Integer division drops the remainder: a FeatureValue of 1000 over 30 lines gives 33,
             // so a chip of 5 pays 165. A LinesCount of zero throws.
             long betValuePerLine = _betManagerProvider.BetManager.FeatureValue / _paramsConfig.LinesCount;
