@@ -164,10 +164,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.ReSpins
                         leftTasks.Add(AddTaskWithDelay(_lionsProcessors[isFreeSpins].GetLionRoarActions(reSpinMode, token, false), token));
 
                         await Task.WhenAll(leftTasks);
-                        await AddTrailsTasks(icons, reSpinMode, token);
-                        // Single-side modes mark only the right box as played. EndFlowForcedAsync
-                        // still checks _leftWinBoxPlayed for LeftLion.
+                        // The shown box is marked before the trails, so the forced path does not
+                        // show it again.
+                        _leftWinBoxPlayed = true;
                         _rightWinBoxPlayed = true;
+                        await AddTrailsTasks(icons, reSpinMode, token);
                         break;
                 }
             }
@@ -206,6 +207,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.ReSpins
             // NullReferenceException.
             while (_currentTaskIndex < iconIndexes.Count)
             {
+                var index = _currentTaskIndex;
                 HighlightIcon(iconIndexes[_currentTaskIndex], reSpinMode, token);
                 if (reSpinMode is Slot367RespinMode.LeftLion or Slot367RespinMode.BothLions)
                 {
@@ -217,7 +219,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.ReSpins
                     await AddPrizeAsync(iconIndexes[_currentTaskIndex], Slot367ScatPrizeSide.RightPrize, reSpinMode, skippableToken).WithCancellation(skippableToken);
                 }
 
-                _currentTaskIndex++;
+                _currentTaskIndex = index + 1;
             }
 
             // This is reached only on normal completion. After a skip, the index is reset by
@@ -245,6 +247,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.ReSpins
             }
 
             await _trailsWinBoxProcessors[_maasResponseProvider.Current.IsReSpinFromFreeSpin].PlayTrailAsync(icon, reSpinMode, token).WithCancellation(token);
+            // Once the icon's last side goes into the box, the icon counts as done.
+            if (!isForced && (prizeSide == Slot367ScatPrizeSide.RightPrize || reSpinMode == Slot367RespinMode.LeftLion))
+            {
+                _currentTaskIndex++;
+            }
+
             // Only the side being processed is non-zero, so a BothLions icon calls this twice,
             // once for each side.
             await _winBoxProcessor.AddAmountsAsync(token, leftPrize, rightPrize);
