@@ -143,16 +143,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.ReSpins.Sticky
                         ? ShowIconBoostMaxDelayOffset
                         : 0;
 
-                    if (shiftValue != 0 && tasks.Count > 0)
-                    {
-                        // On a repeat boost of the same cell, the last queued task is swapped for
-                        // one carrying the offset and this step's value. The earlier task has
-                        // already started, so it still runs too.
-                        tasks.RemoveAt(tasks.Count - 1);
-                        tasks.Add(UpgradeIconBySideAsync(prevIcon, side, ApplyMultiplier(updgradeStep.Value),
-                            index * ShowIconBoostDelay, shiftValue, token));
-                    }
-
                     prevIcon = currentIcon;
                     tasks.Add(UpgradeIconBySideAsync(currentIcon, side, ApplyMultiplier(updgradeStep.Value),
                         index * ShowIconBoostDelay, shiftValue, token));
