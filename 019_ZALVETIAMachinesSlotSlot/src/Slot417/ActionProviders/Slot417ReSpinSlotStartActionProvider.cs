@@ -68,7 +68,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.ActionProviders
         }
 
         /// <summary>
-        /// Each engine starts on its own with its own RegularSpinConfig. The lambda index selects
+        /// Each engine starts on its own with its own RegularSpinConfig. The engine index selects
         /// the config used for acceleration and speed.
         /// </summary>
         private AbstractIntervalAction GetSingleEngineAction(int engineIndex)
@@ -77,7 +77,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.ActionProviders
                 .AddSingleReelStart(0, (b, index) =>
                 {
                     // The last argument, 1, is passed through unchanged to AddStartSpin.
-                    b.AddStartSpin(_gameConfig.GameConfigs[index].RegularSpinConfig.AccelerationDuration , _gameConfig.GameConfigs[index].RegularSpinConfig.SpinSpeed, 1);
+                    b.AddStartSpin(_gameConfig.GameConfigs[engineIndex].RegularSpinConfig.AccelerationDuration , _gameConfig.GameConfigs[engineIndex].RegularSpinConfig.SpinSpeed, 1);
                 }).Build();
         }
     }
