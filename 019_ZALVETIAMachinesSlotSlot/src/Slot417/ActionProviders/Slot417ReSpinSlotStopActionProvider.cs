@@ -71,7 +71,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.ActionProviders
                 actions.Add(GetStopReelsAction(engines, delay));
             }
 
-            if (!_slotStateProvider.IsAutospins || !_slotStateProvider.IsFreespins)
+            if (!_slotStateProvider.IsAutospins && !_slotStateProvider.IsFreespins)
                 actions.Add(new FadeStopSoundAction(_soundModel.GetStartSpinSound().ToSoundWrapper()));
 
             // With ReelCount of 0 and no sound step, a zero-length series is still returned, never

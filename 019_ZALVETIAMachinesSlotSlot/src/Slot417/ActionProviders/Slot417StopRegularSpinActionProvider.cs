@@ -141,8 +141,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.ActionProviders
 				actions.AddRange(CreateEnginesStopForReel(i, reelStopAnimators, maxDelay));
 			}
 
-			// The looped start sound is kept playing only when autospins and free spins are both
-			// active and neither a free-spin start nor a re-spin start is pending.
+			// The looped start sound is kept playing while autospins or free spins are active,
+			// unless a free-spin start or a re-spin start is pending.
 			if (CanStopBgSpinSound())
 			{
 				actions.Add(new FadeStopSoundAction(_soundModel.GetStartSpinSound().ToSoundWrapper()));
@@ -170,8 +170,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.ActionProviders
 
 		private bool CanStopBgSpinSound()
 		{
-			return !_slotStateProvider.IsAutospins ||
-				!_slotStateProvider.IsFreespins ||
+			return (!_slotStateProvider.IsAutospins &&
+				!_slotStateProvider.IsFreespins) ||
 				_isFreeSpinsStartCondition.IsSatisfied() ||
 				_isReSpinStartCondition.IsSatisfied();
 		}

@@ -225,9 +225,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.ActionProviders
 
         private AbstractIntervalAction GetStopSoundAction()
         {
-            // The start sound fades unless autospins and free spins are both active; in that case
-            // it keeps playing.
-            var result = (!_slotStateProvider.IsAutospins || !_slotStateProvider.IsFreespins)
+            // The start sound fades unless autospins or free spins are active; in that case it
+            // keeps playing.
+            var result = (!_slotStateProvider.IsAutospins && !_slotStateProvider.IsFreespins)
                 ? (AbstractIntervalAction) new FadeStopSoundAction(_soundModel.GetStartSpinSound().ToSoundWrapper())
                 : new EmptyIntervalAction(0);
             return result;
