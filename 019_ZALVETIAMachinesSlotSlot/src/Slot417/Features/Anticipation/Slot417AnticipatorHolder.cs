@@ -58,10 +58,15 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Features.Anticipation
             // earlier overlay and sound active.
             StopAnticipator();
             InitAnticipator(reelIndex);
+            var anticipator = _anticipator;
             // If the token is cancelled during creation, the await throws and TryStartAnticipation
             // is never reached.
-            await _anticipator.TryCreateAnticipatorAsync().WithCancellation(token);
-            _anticipator.TryStartAnticipation();
+            await anticipator.TryCreateAnticipatorAsync().WithCancellation(token);
+            if (anticipator != _anticipator)
+            {
+                return;
+            }
+            anticipator.TryStartAnticipation();
         }
 
         public void StopAnticipator()
