@@ -151,8 +151,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Features.AwardZone
 				{
 					anticipationIcon.Set(reelEngine.EntitiesEngine.GetComponentIndex(ComponentNames.DrawableIndex), extraRespinIconIndex.DrawableIndex + _mainConfig.ParamsConfig.IconIdColorToDimOffset);
 					// Marks the cell as collected in the response reels too. Example: drawable 5
-					// and offset 100 give entity 105, and the reel value grows by 105.
-					_responseProvider.Current.ViewReels[extraRespinIconIndex.Reel][extraRespinIconIndex.Line] += extraRespinIconIndex.DrawableIndex + _mainConfig.ParamsConfig.IconIdColorToDimOffset;
+					// and offset 100 give entity 105, and the reel value becomes 105.
+					_responseProvider.Current.ViewReels[extraRespinIconIndex.Reel][extraRespinIconIndex.Line] = extraRespinIconIndex.DrawableIndex + _mainConfig.ParamsConfig.IconIdColorToDimOffset;
 				}, true);
 				var collectIcon = new SeriesAction(
 					new ParallelInterval(startAction, new DelayAction(CollectIconAnimationDuration)),
@@ -292,7 +292,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Features.AwardZone
 			var setCollectedIconAction = new FuncIntervalAction(() =>
 			{
 				anticipationIcon.Set(reelEngine.EntitiesEngine.GetComponentIndex(ComponentNames.DrawableIndex), collectedIconIndex.DrawableIndex + _mainConfig.ParamsConfig.IconIdColorToDimOffset);
-				_responseProvider.Current.ViewReels[locationToCollect.Y][locationToCollect.X] += collectedIconIndex.DrawableIndex + _mainConfig.ParamsConfig.IconIdColorToDimOffset;
+				_responseProvider.Current.ViewReels[locationToCollect.Y][locationToCollect.X] = collectedIconIndex.DrawableIndex + _mainConfig.ParamsConfig.IconIdColorToDimOffset;
 			}, true);
 
 			// The win animation, icon animation, footer count and splash run together for at least
