@@ -454,14 +454,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Module
                     TransitionIndex.FromType<StopToImmediatelyStop<SpinResponse>>("Stop",
                         "ImmediatelyStop"))).InstancePerLifetimeScope();
 
-            builder.RegisterType<WorkerTransitionController>()
-                .As<ITransitionController>()
-                .WithParameter(new ResolvedParameter((p, c) => p.ParameterType == typeof(IWorker),
-                    (p, c) => c.ResolveNamed<IWorker>("CompositeSlotStopWorker")))
-                .WithParameter(new TypedParameter(typeof(TransitionIndex),
-                    TransitionIndex.FromType<MakeRequestToStopScatter<SpinResponse>>("MakeRequest",
-                        "Stop"))).InstancePerLifetimeScope();
-
             // Stop to Scatter, for a regular spin that triggers the scatter. Its worker begins
             // with the footer busy-stop update.
             builder.RegisterType<WorkerTransitionController>()
