@@ -49,9 +49,8 @@ public class Slot417MaasFreeSpinRouteProvider : IProvider<Slot417MaasFreeSpinRes
     {
         target.NextRoute = source.Route.Next;
         target.ViewReels = _reelsProvider.ConvertObject(source.GameField).Transpose();
-        // AccumulatedWin is read here without a null check, so a reply without it throws, even
-        // though the next lines guard the same field.
-        target.WinAmount = source.AccumulatedWin.Value;
+        // AccumulatedWin may be absent from a reply, as the next lines also allow for.
+        target.WinAmount = source.AccumulatedWin?.Value ?? 0;
         target.WinInfo = source.WinInfo;
         target.WinType = source.WinType.WinType.ParseValuedEnum(ExtraWinType.Normal);
         target.CurrentFreeSpinCount = source.FreeSpins?.CurrentFreeSpinAmount ?? 0;
