@@ -67,9 +67,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Providers.StartGame
 
             // Only the first respin counter is read. Having no respin data gives 0 for the mode
             // id, total and current count.
-            spinResult.reSpinModeId = source.Respins?.Counters[0].Id ?? 0;
-            spinResult.totalReSpins = source.Respins?.Counters[0].TotalAmount ?? 0;
-            spinResult.reSpinCount = source.Respins?.Counters[0].CurrentAmount ?? 0;
+            spinResult.reSpinModeId = source.Respins?.Counters.FirstOrDefault()?.Id ?? 0;
+            spinResult.totalReSpins = source.Respins?.Counters.FirstOrDefault()?.TotalAmount ?? 0;
+            spinResult.reSpinCount = source.Respins?.Counters.FirstOrDefault()?.CurrentAmount ?? 0;
 
             // The jackpot and personal prize pool features are always added, even when the source
             // data is empty. The casts assume the provider returns a List<object>.

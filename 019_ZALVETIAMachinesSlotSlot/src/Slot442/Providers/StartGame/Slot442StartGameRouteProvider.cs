@@ -99,8 +99,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Providers.StartGame
             target.AccumulatedWin = source.AccumulatedWin?.Value ?? 0;
             target.Respins = source.Respins;
             // Takes the mode from the first counter; an id that cannot be parsed becomes Green,
-            // and no respin state means None. First() throws on an empty Counters list.
-            target.RespinMode = source.Respins?.Counters.First().Id.ToString().ParseValuedEnum(Slot442ReSpinMode.Green) ?? Slot442ReSpinMode.None;
+            // and no respin state or an empty Counters list means None.
+            target.RespinMode = source.Respins?.Counters.FirstOrDefault()?.Id.ToString().ParseValuedEnum(Slot442ReSpinMode.Green) ?? Slot442ReSpinMode.None;
             if (source.PreviousStickyIcons != null)
             {
                 target.PreviousStickyIcons = _previousStickyIconsProvider.ConvertObject(source.PreviousStickyIcons);
