@@ -58,6 +58,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.ReelEngine
                     .Union(_mainConfig.Icons.DimmedJackpotIcons)
                     .Union(_mainConfig.Icons.DimmedScatIcons)
                     .Union(_mainConfig.Icons.DimmedRegularIcons)
+                    .Union(_mainConfig.Icons.DimmedWildIcons)
                     .ToList();
 
                 foreach (var regularEnginesIndex in _slotParams.RegularEnginesIndexes)
