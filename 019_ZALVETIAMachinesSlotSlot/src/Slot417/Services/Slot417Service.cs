@@ -42,7 +42,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.Services
         {
             try
             {
-                var res = await _maasApi.StartGameAsync().ConfigureAwait(false);
+                var res = await _maasApi.StartGameAsync();
                 // The bet list is attached to the start response here because the start-game call
                 // itself does not return it. Passing true asks for the cached bets.
                 var bets = await _betService.GetBetsWithCacheAsync(true);
