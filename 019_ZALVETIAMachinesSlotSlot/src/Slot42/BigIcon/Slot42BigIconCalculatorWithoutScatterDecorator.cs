@@ -28,10 +28,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot42.BigIcon
 
         public bool IsBigIcons()
         {
-            // An empty icon list gives true, because All over no items is true. The scatter id
+            // The inner calculator must report big icons as well. The scatter id
             // list is rebuilt for each icon, and GetIcons calls the inner calculator again each
             // time.
-            return GetIcons().All(i => !_graphicsSlotParams.ScatterIcons.Select(s => s.IconIndex).Contains(i.Id));
+            return _decoreeCalculator.IsBigIcons() &&
+                   GetIcons().All(i => !_graphicsSlotParams.ScatterIcons.Select(s => s.IconIndex).Contains(i.Id));
         }
     }
 }
