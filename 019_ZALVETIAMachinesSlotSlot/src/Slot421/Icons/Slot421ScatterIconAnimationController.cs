@@ -242,7 +242,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Icons
         /// </summary>
         public void UpdateToken()
         {
-            _linkedSource?.CancelSafe();
+            _linkedSource?.CancelAndDisposeSafe();
             var source = new CancellationTokenSource();
             _linkedSource = CancellationTokenSource.CreateLinkedTokenSource(source.Token, _stageHolder.CurrentStage.StageCancellationToken);
         }
