@@ -108,6 +108,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.PrizeBar
                 _idleState.Entered -= OnIdleStateEntered;
             }
 
+            if (_endOfFreeSpinsState != null)
+            {
+                _endOfFreeSpinsState.Exited -= OnEndOfFreeSpinsStateEntered;
+            }
+
             if (_betProvider != null)
             {
                 _betProvider.OnBetChanged -= HandleBetChanged;
