@@ -120,13 +120,19 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.PrizeBar
 
             _prizeBarMoving = true;
 
-            _prizeBarCacheIdsProvider.UpdateCachedPrizesIds();
+            try
+            {
+                _prizeBarCacheIdsProvider.UpdateCachedPrizesIds();
 
-            await _prizeBarMoveController.MovePrizeBarAsync(_carts, token);
-            // The rotation runs only after the move animation completes; a cancelled move leaves
-            // the order unrotated and _prizeBarMoving set to true.
-            _prizeBarCacheIdsProvider.MoveDataToLeft();
-            _prizeBarMoving = false;
+                await _prizeBarMoveController.MovePrizeBarAsync(_carts, token);
+                // The rotation runs only after the move animation completes; a cancelled move leaves
+                // the order unrotated.
+                _prizeBarCacheIdsProvider.MoveDataToLeft();
+            }
+            finally
+            {
+                _prizeBarMoving = false;
+            }
         }
 
         public async Task MoveCartsFromTunnelAsync(CancellationToken token)
