@@ -77,14 +77,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.Providers.StartGame
 
             if (source.WheelsStatus != null)
             {
-                // An empty wheel list ends mapping early, so average bet, belts, bet model and
-                // milestones stay unset for that reply.
-                if (source.WheelsStatus.Wheels.FirstOrDefault() is not { } wheel)
+                // An empty wheel list leaves the wheel unset; the rest of the reply is still mapped.
+                if (source.WheelsStatus.Wheels.FirstOrDefault() is { } wheel)
                 {
-                    return;
+                    target.Wheel = _bonusProvider.Convert(wheel);
                 }
-
-                target.Wheel = _bonusProvider.Convert(wheel);
             }
 
             target.AverageBet = source.AvgBet?.AvgBet ?? 0;
