@@ -89,6 +89,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.SuperFreeSpinsMeter
             }
 
             var milestoneValueOnMeter = milestoneItem.Total - _meterConfig.IndexOffset;
+            if (isSuperFreeSpinsNext)
+            {
+                milestoneValueOnMeter = _meterConfig.SuperFreeSpinsMilestone;
+            }
 
             _meterNode.Value.PostStateMachineEvent(string.Format(_meterConfig.MilestoneIdlePattern, milestoneValueOnMeter));
         }
