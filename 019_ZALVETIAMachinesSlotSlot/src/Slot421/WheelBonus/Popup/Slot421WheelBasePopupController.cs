@@ -90,7 +90,14 @@ public class Slot421WheelBasePopupController<TPopup, TParams> :
         
         // Complete can also be reached through Closed, so both paths may try to complete the
         // result.
-        await _stageHolder.CurrentStage.Screen.ShowModalPopupV3Async(_popup, _stageHolder.CurrentStage.StageCancellationToken);
+        try
+        {
+            await _stageHolder.CurrentStage.Screen.ShowModalPopupV3Async(_popup, _stageHolder.CurrentStage.StageCancellationToken);
+        }
+        catch (OperationCanceledException)
+        {
+        }
+
         Complete(Evtero.Unit.Nothing);
     }
 

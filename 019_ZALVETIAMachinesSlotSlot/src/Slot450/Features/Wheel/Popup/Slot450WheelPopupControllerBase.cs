@@ -63,7 +63,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Wheel.Popup
 
         protected override async void OnStart()
         {
-            await _stageHolder.CurrentStage.Screen.ShowModalPopupV3Async(_popup, _stageHolder.CurrentStage.StageCancellationToken);
+            try
+            {
+                await _stageHolder.CurrentStage.Screen.ShowModalPopupV3Async(_popup, _stageHolder.CurrentStage.StageCancellationToken);
+            }
+            catch (OperationCanceledException)
+            {
+            }
+
             Complete(Unit.Nothing);
         }
 
