@@ -54,6 +54,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.WheelBonus
         /// the idle timer stops.
         /// </summary>
         private CancellationTokenSource _idleTimeStopToken = new CancellationTokenSource();
+        /// <summary>
+        /// Bounds the spin-button wait of the current round; cancelled once the round's spin starts.
+        /// </summary>
+        private CancellationTokenSource _spinButtonWaitToken;
 
         public Slot421WheelBonusProcessor(
             IResponseProvider<Slot421MaasSpinModel> responseProvider,
@@ -140,7 +144,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.WheelBonus
             
             // The spin starts on whichever comes first, a button press or the configured idle
             // timeout.
+            _spinButtonWaitToken = CancellationTokenSource.CreateLinkedTokenSource(DisposeToken);
             await Task.WhenAny(WaitSpinButtonClickedAsync(), IdleStopTimeAsync());
+            _spinButtonWaitToken.Cancel();
+            _spinButtonWaitToken.Dispose();
             
             // Anticipation is enabled before the request and disabled only after the wheel has
             // stopped.
@@ -276,14 +283,15 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.WheelBonus
         
         private async Task WaitSpinButtonClickedAsync()
         {
+            var token = _spinButtonWaitToken.Token;
             await TaskUtils.FromEvent(evt =>
             {
                 _wheelScreenUiController.OnWheelStart += evt;
             }, evt =>
             {
                 _wheelScreenUiController.OnWheelStart -= evt;
-            }, DisposeToken)
-            .WithCancellation(DisposeToken);
+            }, token)
+            .WithCancellation(token);
             
             // Stops the idle timer once the button was pressed, so it cannot fire later.
             _idleTimeStopToken?.Cancel();
