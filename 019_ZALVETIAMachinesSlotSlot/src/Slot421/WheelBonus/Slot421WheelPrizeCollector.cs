@@ -63,7 +63,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot421.WheelBonus
         {
             if (_isFreeSpins.IsSatisfied() || _isFreeSpinsEnd.IsSatisfied())
             {
-                _winAmount = _responseProvider.Current.FreeSpinAccumulatedWin;
+                _winAmount = _responseProvider.Current?.FreeSpinAccumulatedWin ?? _startGameResponseProvider.Current.TotalFreeSpinAmount;
             }
             else
             {
