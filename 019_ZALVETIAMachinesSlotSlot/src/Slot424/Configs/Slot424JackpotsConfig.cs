@@ -21,6 +21,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Configs
             {"mini", 0},
             {"minor", 1},
             {"major", 2},
+            {"mega", 4},
         };
 
         private readonly IDictionary<int, int> _iconToJackpotIdMapping = new Dictionary<int, int>

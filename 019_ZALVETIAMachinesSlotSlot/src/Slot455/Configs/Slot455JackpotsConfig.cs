@@ -27,7 +27,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Configs
                 return jackpotId;
             }
             
-            // Unknown names, including "mega", give -1.
+            // Unknown names give -1.
             return -1;
         }
 
@@ -52,7 +52,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Configs
 
         private readonly IDictionary<string, int> _jackpotNameMapping = new Dictionary<string, int>
         {
-            {"mini", 0}, {"minor", 1}, {"major", 2}, {"maxi", 5}
+            {"mini", 0}, {"minor", 1}, {"major", 2}, {"maxi", 5}, {"mega", 4}
         };
 
         /// <summary>
