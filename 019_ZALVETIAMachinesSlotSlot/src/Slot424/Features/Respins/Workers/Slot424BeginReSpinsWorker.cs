@@ -115,6 +115,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Features.Respins.Workers
                 // Signals the start of the re-spin round once every setup step has succeeded.
                 _eventAggregator.SendMessage<Start>();
             }
+            catch (OperationCanceledException) when (token.IsCancellationRequested)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 _eventAggregator.SendMessage<Slot424ReSpinsCrashOccursEvent>();
