@@ -153,7 +153,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Features.Respins.Workers
                 if (_spinModel.Current.TotalFreeSpinCount > 0)
                 {
                     var totalAmount = _spinModel.Current.FreeSpinAccumulatedWin + _spinModel.Current.WinAmount;
-                    _winAmountController.UpdateAmount(_spinModel.Current.WinAmount, 1000);
+                    _winAmountController.UpdateAmount(totalAmount, 1000);
 
                     // The total is written back only when the current free-spin count is zero.
                     if (_spinModel.Current.CurrentFreeSpinCount == 0)
