@@ -166,7 +166,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Module
                 .Named<IWorker>(Workers.CompositeReSpinStartSpin).InstancePerLifetimeScope();
 
             builder.Register(c => new CompositeSeriesWorker(
-                    c.ResolveNamed<IWorker>("Footer_UpdateState_ToBusySpin"),
+                    c.ResolveNamed<IWorker>("Footer_UpdateState_ToBusyStop"),
                     c.ResolveNamed<IWorker>(Workers.ReSpinStopSpin)))
                 .Named<IWorker>(Workers.CompositeReSpinStopSpin).InstancePerLifetimeScope();
 

@@ -128,12 +128,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Module
                 .Named<IWorker>(Workers.CompositeReSpinStartSpin)
                 .InstancePerLifetimeScope();
 
-            // The stop composite also sets the footer to BusySpin first; reordering the workers
+            // The stop composite sets the footer to BusyStop first; reordering the workers
             // changes what the player sees.
             builder.Register<CompositeSeriesWorker>(
                     c =>
                         new CompositeSeriesWorker(
-                            c.ResolveNamed<IWorker>("Footer_UpdateState_ToBusySpin"),
+                            c.ResolveNamed<IWorker>("Footer_UpdateState_ToBusyStop"),
                             c.ResolveNamed<IWorker>(Workers.ReSpinStopSpin)))
                 .Named<IWorker>(Workers.CompositeReSpinStopSpin)
                 .InstancePerLifetimeScope();
