@@ -66,10 +66,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot424.Providers.StartGame
             spinInfo.freeSpinsAmount = source.AccumulatedWin;
             spinInfo.freeSpins = source.FreeSpins?.CurrentFreeSpinAmount ?? 0;
             // Only the first respin counter is read. A respin object with an empty counter list
-            // would throw here, because only the object itself is null-checked.
-            spinInfo.reSpinModeId = source.Respins?.Counters[0].Id ?? 0;
-            spinInfo.totalReSpins = source.Respins?.Counters[0].TotalAmount ?? 0;
-            spinInfo.reSpinCount = source.Respins?.Counters[0].CurrentAmount ?? 0;
+            // yields zero values.
+            spinInfo.reSpinModeId = source.Respins?.Counters.FirstOrDefault()?.Id ?? 0;
+            spinInfo.totalReSpins = source.Respins?.Counters.FirstOrDefault()?.TotalAmount ?? 0;
+            spinInfo.reSpinCount = source.Respins?.Counters.FirstOrDefault()?.CurrentAmount ?? 0;
             // This overwrites the empty pay table set above, so a null source pay table leaves the
             // target null.
             target.payTable = source.PayTable;  

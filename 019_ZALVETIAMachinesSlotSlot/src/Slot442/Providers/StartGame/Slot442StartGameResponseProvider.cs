@@ -71,11 +71,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Providers.StartGame
             last.totalFreeSpins = source.FreeSpins?.TotalFreeSpinAmount ?? 0;
             last.freeSpinsAmount = source.AccumulatedWin;
             last.freeSpins = source.FreeSpins?.CurrentFreeSpinAmount ?? 0;
-            // Only the first respin counter is read. The null check covers only Respins, so an
-            // empty Counters list throws here.
-            last.reSpinModeId = source.Respins?.Counters[0].Id ?? 0;
-            last.totalReSpins = source.Respins?.Counters[0].TotalAmount ?? 0;
-            last.reSpinCount = source.Respins?.Counters[0].CurrentAmount ?? 0;
+            // Only the first respin counter is read. An empty Counters list yields zero values.
+            last.reSpinModeId = source.Respins?.Counters.FirstOrDefault()?.Id ?? 0;
+            last.totalReSpins = source.Respins?.Counters.FirstOrDefault()?.TotalAmount ?? 0;
+            last.reSpinCount = source.Respins?.Counters.FirstOrDefault()?.CurrentAmount ?? 0;
 
             // The feature is added only when the server raised the max bet; it carries the
             // original max bet so the client can show it.
