@@ -148,7 +148,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot417.ActionProviders
 					                           _gameConfig.GameConfigs[engineIndex].RegularSpinConfig).AddCustom(
 						                           new FuncIntervalAction(() => { _multiReelEngine.ReelEngines[engineIndex].StopAllAnimations(); }))
 				                                                                                  .AddSingleReelStart(0, (b, index) =>
-				                                                                                   b.AddStartSpin(_gameConfig.GameConfigs[index].RegularSpinConfig.AccelerationDuration, GetSpinSpeed(index), 1)).Build();
+				                                                                                   b.AddStartSpin(_gameConfig.GameConfigs[engineIndex].RegularSpinConfig.AccelerationDuration, GetSpinSpeed(engineIndex), 1)).Build();
 			return action;
 		}
 		

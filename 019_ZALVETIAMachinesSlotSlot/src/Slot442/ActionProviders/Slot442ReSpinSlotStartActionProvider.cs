@@ -110,16 +110,16 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.ActionProviders
 
         private AbstractIntervalAction GetSingleEngineAction(int engineIndex)
         {
-            // The builder uses this engine's regular spin config. The lambda uses the index it is
-            // handed, which may differ from engineIndex.
+            // The builder uses this engine's regular spin config. The lambda uses engineIndex,
+            // not the reel index it is handed.
             return new SlotStartActionBuilder(_multiReelEngine.ReelEngines[engineIndex], _soundModel,
                     _linesObject.MultiLinesRenderObjects[engineIndex],
                     _gameConfig.GameConfigs[engineIndex].RegularSpinConfig, BuildType.WithRollingSound)
                 .AddClearLines()
                 .AddSingleReelStart(0, (b, index) =>
                 {
-                    b.AddStartSpin(_gameConfig.GameConfigs[index].RegularSpinConfig.AccelerationDuration,
-                        _gameConfig.GameConfigs[index].RegularSpinConfig.SpinSpeed);
+                    b.AddStartSpin(_gameConfig.GameConfigs[engineIndex].RegularSpinConfig.AccelerationDuration,
+                        _gameConfig.GameConfigs[engineIndex].RegularSpinConfig.SpinSpeed);
                 }, BuildType.WithRollingSound)
                 .Build();
         }
