@@ -50,8 +50,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.FakeReels
                 var iconEnumerator   = _iconEnumerators.IconEnumerators[engineIndex];
                 var engineFakeReels  = _fakeReelsProvider.GetFakeReels(engineIndex, false);
 				
-                // The provider's lists are edited in place, so mystery ids replaced here are gone
-                // from whatever the provider hands out next.
+                // In re-spin mode the provider hands out a fresh copy of the strip, so the mystery
+                // ids replaced here stay in its config for the next update.
                 if (_sharedDataStorage.ContainsTag("RespinModeFakeReels"))
                 {
                     ReplaceMysteryIconWithCashIcon(engineFakeReels);
