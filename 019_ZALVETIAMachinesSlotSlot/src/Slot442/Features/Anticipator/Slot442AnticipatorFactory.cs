@@ -75,7 +75,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Features.Anticipator
                 anticipatorUi));
 
             // Acceleration is applied to the currently active engine, not a fixed one.
-            anticipators.Add(new ReelAccelerateAnticipator(GetReelEngine(), 0, _anticipationConfig.SpinSpeed,
+            anticipators.Add(new ReelAccelerateAnticipator(GetReelEngine(), result.ReelIndex, _anticipationConfig.SpinSpeed,
                 _anticipationConfig.AccelerationDuration));
 
             anticipators.Add(new AccelerateSoundReelAnticipator(_anticipationSound.Value));

@@ -61,7 +61,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Anticipator
             // Lets the overlay be removed from the holder and disposed when anticipation ends.
             anticipators.Add(new DisposeReelAnticipator<Slot450AnticipatorUiControl>(_regularAnticipatorHolder.Value, uiAnticipation));
 
-            anticipators.Add(new ReelAccelerateAnticipator(GetReelEngine(), 0, _anticipationConfig.SpinSpeed, _anticipationConfig.AccelerationDuration));
+            anticipators.Add(new ReelAccelerateAnticipator(GetReelEngine(), result.ReelIndex, _anticipationConfig.SpinSpeed, _anticipationConfig.AccelerationDuration));
 
             anticipators.Add(new AccelerateSoundReelAnticipator(_anticipationSound.Value));
 

@@ -70,7 +70,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Features.Anticipator
 
             // Only the currently active engine is accelerated; in double free spins this is the
             // first active engine found.
-            anticipators.Add(new ReelAccelerateAnticipator(GetReelEngine(), 0, _anticipationConfig.SpinSpeed,
+            anticipators.Add(new ReelAccelerateAnticipator(GetReelEngine(), result.ReelIndex, _anticipationConfig.SpinSpeed,
                 _anticipationConfig.AccelerationDuration));
 
             anticipators.Add(new AccelerateSoundReelAnticipator(_anticipationSound.Value));

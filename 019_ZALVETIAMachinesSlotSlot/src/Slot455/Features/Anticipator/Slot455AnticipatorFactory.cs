@@ -68,7 +68,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Features.Anticipator
             anticipators.Add(new DisposeReelAnticipator<Slot455AnticipatorUiControl>(_regularAnticipatorHolder.Value, anticipationController));
             
             // Speeds up the active engine to the configured spin speed over the acceleration time.
-            anticipators.Add(new ReelAccelerateAnticipator(GetReelEngine(), 0, _anticipationConfig.SpinSpeed, _anticipationConfig.AccelerationDuration));
+            anticipators.Add(new ReelAccelerateAnticipator(GetReelEngine(), result.ReelIndex, _anticipationConfig.SpinSpeed, _anticipationConfig.AccelerationDuration));
             
             anticipators.Add(new AccelerateSoundReelAnticipator(_anticipationSound.Value));
 
