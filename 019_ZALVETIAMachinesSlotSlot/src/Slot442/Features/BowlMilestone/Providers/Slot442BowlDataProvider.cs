@@ -27,11 +27,16 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Features.BowlMilestone.Providers
 
         public Dictionary<Slot442BowlColor, Slot442MilestoneBowlProgressionModel> GetMilestones()
         {
-            // A spin with milestones takes precedence; restored data is used before any spin or
-            // when the spin has none.
+            // A spin with milestones takes precedence; after a spin without milestones the cached
+            // progress is kept, and restored data is used before any spin or when nothing is cached.
             if (_spinResponseProvider.Current?.Milestones != null)
             {
                 return GetSpinMilestonesData();
+            }
+
+            if (_spinResponseProvider.Current != null && _milestonesCache.Count > 0)
+            {
+                return _milestonesCache;
             }
 
             return GetRestoreMilestonesData();
