@@ -151,8 +151,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Features.FlyingGem.Controller
             catch (OperationCanceledException)
             {
                 // On cancellation the holder is still cleared so no fly objects stay on screen;
-                // this start takes the same cancelled token.
-                await _framePulse.StartActionAsync(ClearHolder(), token).WithCancellation(token);
+                // this start does not take the cancelled token.
+                await _framePulse.StartActionAsync(ClearHolder(), CancellationToken.None);
                 return;
             }
             catch (Exception)
