@@ -364,17 +364,18 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins.Sticky
         {
             var stickyIconUiControl = _stickyIconController.GetIcon<Slot442StickyIconUiControl>(iconIndex.AsPoint());
 
-            // Runs in parallel, so the new credit value is set when the action starts, not after
+            // Runs in parallel with the upgrade animation; the new credit value is set after
             // the 200 ms delay.
             var upgradeAction = new ParallelInterval(
                 _stickyIconAnimationProvider.UpgradeAction(stickyIconUiControl),
-                new DelayAction(UpgradeValueDelay),
-                new FuncIntervalAction(() =>
-                {
-                    _stickyIconAnimationProvider.SetCreditValue(
-                        stickyIconUiControl,
-                        _creditValueProvider.GetCreditValue(iconIndex.DrawableIndex));
-                }, true));
+                new SequenceInterval(
+                    new DelayAction(UpgradeValueDelay),
+                    new FuncIntervalAction(() =>
+                    {
+                        _stickyIconAnimationProvider.SetCreditValue(
+                            stickyIconUiControl,
+                            _creditValueProvider.GetCreditValue(iconIndex.DrawableIndex));
+                    }, true)));
 
             return _framePulse.StartActionSafeAsync(upgradeAction, token).WithCancellation(token);
         }
