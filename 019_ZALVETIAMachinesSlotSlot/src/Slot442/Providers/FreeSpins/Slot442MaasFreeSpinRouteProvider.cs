@@ -56,9 +56,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Providers.FreeSpins
             target.NextRoute = source.Route.Next;
             target.ViewReels = _reelsProvider.ConvertObject(source.GameField).Transpose();
             // Unlike the respin mapper, the win shown is the accumulated free spin win, not the
-            // win of this spin. AccumulatedWin is dereferenced here with no null check, even
-            // though the next lines guard it.
-            target.WinAmount = source.AccumulatedWin.Value;
+            // win of this spin. AccumulatedWin may be absent, in which case the win is 0, as in
+            // the next lines.
+            target.WinAmount = source.AccumulatedWin?.Value ?? 0;
             target.WinType = source.WinType.WinType.ParseValuedEnum(ExtraWinType.None, true);
 
             target.CurrentFreeSpinCount = source.FreeSpins?.CurrentFreeSpinAmount ?? 0;

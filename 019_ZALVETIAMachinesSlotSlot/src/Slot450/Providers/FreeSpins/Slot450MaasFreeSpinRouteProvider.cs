@@ -55,9 +55,8 @@ public class Slot450MaasFreeSpinRouteProvider : IProvider<Slot450MaasFreeSpinRes
     {
         target.NextRoute = source.Route.Next;
         target.ViewReels = _reelsProvider.ConvertObject(source.GameField).Transpose();
-        // WinAmount reads AccumulatedWin without a null check, so the reply must carry it, unlike
-        // the guarded read below.
-        target.WinAmount = source.AccumulatedWin.Value;
+        // A reply without AccumulatedWin gives a win of 0, as in the guarded read below.
+        target.WinAmount = source.AccumulatedWin?.Value ?? 0;
         target.WinType = Evtero.Ext.EnumExtensions.ParseValuedEnum<ExtraWinType>(source.WinType.WinType);
         target.CurrentFreeSpinCount = source.FreeSpins?.CurrentFreeSpinAmount ?? 0;
         target.TotalFreeSpinCount = source.FreeSpins?.TotalFreeSpinAmount ?? 0;

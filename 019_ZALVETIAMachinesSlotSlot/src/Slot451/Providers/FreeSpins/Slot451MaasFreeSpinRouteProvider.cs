@@ -69,9 +69,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Providers.FreeSpins
             // must run after JackpotIcons has been filled.
             target.ViewReels.ReplaceIcons(_wheelDataProvider.GetJackpotIconsId(), _scatterConfig.JackpotIcon);
 
-            // This dereferences AccumulatedWin without a null check, unlike the fallback applied
-            // to FreeSpinAccumulatedWin below.
-            target.WinAmount           = source.AccumulatedWin.Value;
+            // A missing AccumulatedWin gives 0, as in the fallback applied to FreeSpinAccumulatedWin
+            // below.
+            target.WinAmount           = source.AccumulatedWin?.Value ?? 0;
             target.WinType             = source.WinType.WinType.ParseValuedEnum(ExtraWinType.None);
 
             // A missing FreeSpins block yields zero counts rather than failing.

@@ -32,9 +32,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Providers.Respins
             target.NextRoute = source.Route.Next;
             target.ViewReels = _reelsProvider
                 .ConvertObject(source.GameField).Transpose();
-            // AccumulatedWin and ReSpinAccumulatedWin are dereferenced without a null check here,
-            // so both must be present.
-            target.WinAmount = source.AccumulatedWin.Value;
+            // ReSpinAccumulatedWin is dereferenced without a null check here, so it must be
+            // present; a missing AccumulatedWin gives 0, as on the line below.
+            target.WinAmount = source.AccumulatedWin?.Value ?? 0;
             target.CollapsingWinAmount = source.ReSpinAccumulatedWin.Value;
             target.FreeSpinAccumulatedWin = source.AccumulatedWin?.Value ?? 0;
             target.WinType = source.WinType.WinType.ParseValuedEnum<ExtraWinType>(ExtraWinType.None, true);
