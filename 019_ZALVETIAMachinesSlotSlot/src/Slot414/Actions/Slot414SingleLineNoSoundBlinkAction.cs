@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Core.BaseGame;
@@ -47,16 +48,15 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Actions
             {
                 if (icon.IsAnimated)
                 {
-                    // Only the last animated icon in the batch sets the duration, so icons whose
-                    // animations differ in length are cut to that one. A missing animation under
-                    // _singleAnimName is not guarded here.
-                    duration = Engine.IconModel.Icon(icon.DrawableIndex, true).GetAnimation(_singleAnimName).DurationInMilliseconds;
+                    // The longest animation among the batch's animated icons sets the duration. A
+                    // missing animation under _singleAnimName is not guarded here.
+                    duration = Math.Max(duration, Engine.IconModel.Icon(icon.DrawableIndex, true).GetAnimation(_singleAnimName).DurationInMilliseconds);
                     animations.Add(StartAnimationOnIcon(icon.Reel, icon.Line));
                     stopAnimations.Add(StopAnimationOnIcon(icon.Reel, icon.Line));
                 }
             }
 
-            // With an animated icon the blink is limited to that icon's animation length.
+            // With an animated icon the blink is limited to the longest icon animation.
             // Otherwise the blink runs its configured duration and iterations.
             animations.Add(duration > 0
                 ? (AbstractIntervalAction) new TimedIntervalAction(lineBlinkAction, duration)

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using ZALVETIA.Machines.Core;
 using ZALVETIA.Machines.Core.BaseGame;
@@ -43,10 +44,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot414.Actions
             {
                 if (icon.IsAnimated)
                 {
-                    // The last animated icon in the batch decides the blink length. This call has
-                    // no null guard on the icon or its animation.
-                    duration = Engine.IconModel.Icon(icon.DrawableIndex, true)
-                        .GetAnimation(_singleAnimName).DurationInMilliseconds;
+                    // The longest animation among the batch's animated icons decides the blink
+                    // length. This call has no null guard on the icon or its animation.
+                    duration = Math.Max(duration, Engine.IconModel.Icon(icon.DrawableIndex, true)
+                        .GetAnimation(_singleAnimName).DurationInMilliseconds);
 
                     animations.Add(StartAnimationOnIcon(icon.Reel, icon.Line));
                     stopAnimations.Add(StopAnimationOnIcon(icon.Reel, icon.Line));

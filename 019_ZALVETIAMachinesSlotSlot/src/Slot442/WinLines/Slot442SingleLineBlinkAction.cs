@@ -44,8 +44,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.WinLines
             var actions = new List<AbstractIntervalAction>();
             var endAnimations = new List<AbstractIntervalAction>();
 
-            // The wait uses the duration of the last animated icon in the batch, not the longest
-            // one.
+            // The wait uses the duration of the longest animated icon in the batch.
             var lengthIconAnimation = 0f;
 
             foreach (var icon in _animationData.IconsBatch)
@@ -54,9 +53,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.WinLines
                 {
                     // There is no null guard here, so an icon without _singleAnimName fails at
                     // this point.
-                    lengthIconAnimation = Engine.IconModel.Icon(icon.DrawableIndex)
+                    var iconDuration = Engine.IconModel.Icon(icon.DrawableIndex)
                         .GetAnimation(_singleAnimName)
                         .DurationInMilliseconds;
+                    if (iconDuration > lengthIconAnimation)
+                    {
+                        lengthIconAnimation = iconDuration;
+                    }
 
                     var animations = new List<AbstractIntervalAction>
                     {
