@@ -7,8 +7,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot45
     public class Slot45WildEnumerator : IWildEnumerator
     {
         /// <summary>
-        /// Kept between calls and reset only on reel 0. Calls must go reel by reel from 0: an odd
-        /// count is a left half, an even count a right half.
+        /// Kept between calls and reset on the first reel holding a doubled wild. Calls must go reel
+        /// by reel from there: an odd count is a left half, an even count a right half.
         /// </summary>
         private int WildCounter;
 
@@ -38,7 +38,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot45
         {
             if (DoubledIcons.Contains(icon))
             {
-                if (reelIndex == 0)
+                if (!viewReels.Take(reelIndex).Any(r => r.Exists(p => DoubledIcons.Contains(p))))
                     WildCounter = 0;
 
                 WildCounter++;
