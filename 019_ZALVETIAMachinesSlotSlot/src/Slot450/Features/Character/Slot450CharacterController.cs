@@ -43,9 +43,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Character
         {
             if (_characterNode.Value.IsDisposed) return;
 
-            // Always posts the last name, "idle_{count-1}"; Last throws when the count is zero.
+            // Picks one of the "idle_{n}" names at random; nothing is posted when the count is zero.
             var eventName = Enumerable.Range(0, _config.CharacterConfig.CharacterIdleAnimationCount)
-                .Select(x => $"idle_{x}").Last();
+                .Select(x => $"idle_{x}").OrderBy(_ => Guid.NewGuid()).FirstOrDefault();
+            if (eventName == null) return;
 
             _characterNode.Value.PostStateMachineEvent(eventName);
         }
