@@ -83,7 +83,6 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Coins.Controllers
                     if (allPositions.Add(neighbour) == false) continue;
 
                     validNeighbours.Add(neighbour);
-                    queue.Enqueue(new Slot450CoinModel(neighbour, node.Priority + 1));
                 }
 
                 finalNodes.Add(new Slot450CoinModel(node.Position, node.Priority) { Neighbours = validNeighbours });
