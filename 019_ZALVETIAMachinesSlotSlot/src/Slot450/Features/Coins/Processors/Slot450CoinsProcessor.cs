@@ -167,12 +167,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Coins.Processors
             {
                 var stageToken = _stageHolder.CurrentStage.StageCancellationToken;
                 
-                // If the response has no replacements this is null and the Select inside the
-                // action throws.
+                // If the response has no replacements this is null and there is nothing to clear.
                 var coinReplacements = _responseProvider.Current.CoinIconReplacements
                     ?.OrderBy(x => x.Position.X)
                     .ThenBy(x => x.Position.Y)
                     .ToList();
+
+                if (coinReplacements is null)
+                    return;
 
                 await _framePulse.StartActionSafeAsync(
                         new FuncIntervalAction(() =>
