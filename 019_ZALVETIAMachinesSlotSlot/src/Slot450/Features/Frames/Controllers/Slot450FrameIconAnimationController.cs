@@ -94,13 +94,15 @@ public class Slot450FrameIconAnimationController
                 _clearActions.Add(upgradeCoinUiControl.Default());
             }
 
-            // The delay fixes the length of the parallel group, so the stop-sound call runs after
-            // the configured duration.
+            // The delay fixes the length of the parallel group; the stop-sound call waits the same
+            // configured duration.
             actions.Add(new DelayAction(_config.FramesConfig.FrameIconAnimationDuration));
 
             if (iconSound is not null)
             {
-                actions.Add(new StopSoundAction(iconSound));
+                actions.Add(new SeriesAction(
+                    new DelayAction(_config.FramesConfig.FrameIconAnimationDuration),
+                    new StopSoundAction(iconSound)));
             }
 
             await _framePulse.StartActionSafeAsync(new ParallelInterval(actions), token)
