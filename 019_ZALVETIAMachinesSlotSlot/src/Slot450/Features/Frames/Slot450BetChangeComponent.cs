@@ -81,7 +81,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Frames
                 // The stage token is used so the reprocess stops if the stage is torn down.
                 var token = _stageHolder.CurrentStage.StageCancellationToken;
 
-                _totalFeatureValue = message.TotalBet;
+                _totalFeatureValue = _featureManager.TotalFeatureValue;
                 // The second argument is true only on this path; the init and update workers pass
                 // false.
                 await _stickyIconProcessor.ProcessStickyIconsAsync(token, true);
