@@ -82,7 +82,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Coins.Processors
                 // Each frame counts its own cell and, when it has an upgrade, the upgrade cell
                 // too. Bets are matched within a tolerance of 1 rather than by exact equality.
                 var iconsToStick =
-                    isFreeSpin ? framesFreeSpins?.FramesUpdate.SelectMany(frame =>
+                    isFreeSpin ? framesFreeSpins?.FramesUpdate?.SelectMany(frame =>
                         new List<Point> { frame.Position }.Concat(
                             frame.Upgrades == null ? new List<Point>() : new List<Point> { frame.Upgrades.Position }))
                         .ToList() : framesByBetInfo?.Where(x =>

@@ -45,7 +45,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Frames.Workers
                 // Frames under a coin replacement are dropped from the baseline, so they count as
                 // new and are stuck again. For example, with a previous update at (0,0) and (1,2)
                 // and a replacement at (1,2), the baseline is only (0,0).
-                freeSpinInitialData = _responseProvider.Previous.FramesFreeSpins?.FramesUpdate.Where(x =>
+                freeSpinInitialData = _responseProvider.Previous.FramesFreeSpins == null ? null : (_responseProvider.Previous.FramesFreeSpins.FramesUpdate ?? new List<Slot450FrameInfoModel>()).Where(x =>
                     !_responseProvider.Previous.CoinIconReplacements.Select(y => y.Position).Contains(x.Position));
             }
             
