@@ -57,14 +57,18 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Jackpot
                 }
 
                 // Closes on whichever comes first, the idle timeout or the close button.
-                await Task.WhenAny(
-                    Popup.IdleAsync(token),
-                    TaskUtils.FromEvent(
-                        e => { Popup.CloseButtonPressed += e; },
-                        e => { Popup.CloseButtonPressed -= e; },
-                        token
-                    )
-                );
+                using (var waitCts = CancellationTokenSource.CreateLinkedTokenSource(token))
+                {
+                    await Task.WhenAny(
+                        Popup.IdleAsync(waitCts.Token),
+                        TaskUtils.FromEvent(
+                            e => { Popup.CloseButtonPressed += e; },
+                            e => { Popup.CloseButtonPressed -= e; },
+                            waitCts.Token
+                        )
+                    );
+                    waitCts.Cancel();
+                }
 
                 await Popup.HideAsync(token);
             }

@@ -70,9 +70,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins.Popups
 
                 // Hides on whichever comes first, the idle timeout or a start button press, so the
                 // player need not press.
-                await Task.WhenAny(
-                    Popup.IdleAsync(token),
-                    TaskHelpers.FromEvent(e => Popup.StartButtonPressed += e, e => Popup.StartButtonPressed -= e, token));
+                using (var waitCts = CancellationTokenSource.CreateLinkedTokenSource(token))
+                {
+                    await Task.WhenAny(
+                        Popup.IdleAsync(waitCts.Token),
+                        TaskHelpers.FromEvent(e => Popup.StartButtonPressed += e, e => Popup.StartButtonPressed -= e, waitCts.Token));
+                    waitCts.Cancel();
+                }
 
                 await Popup.HideAsync(token);
             }

@@ -55,9 +55,13 @@ namespace ZALVETIA.Machines.Shared.Popups.Jackpot.Controllers.Popup
             try
             {
                 await Popup.ShowAsync(token);
-                await Task.WhenAny(
-                    Popup.IdleAsync(token),
-                    TaskUtils.FromEvent(e => { Popup.CloseButtonPressed += e; }, e => { Popup.CloseButtonPressed -= e; }, token));
+                using (var waitCts = CancellationTokenSource.CreateLinkedTokenSource(token))
+                {
+                    await Task.WhenAny(
+                        Popup.IdleAsync(waitCts.Token),
+                        TaskUtils.FromEvent(e => { Popup.CloseButtonPressed += e; }, e => { Popup.CloseButtonPressed -= e; }, waitCts.Token));
+                    waitCts.Cancel();
+                }
                 await Popup.HideAsync(token);
             }
             catch (OperationCanceledException)

@@ -41,8 +41,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.FreeSpin.Popups.Controlle
 
                 // WhenAny lets the popup go on its own after its idle wait, so the player does not
                 // have to press start.
-                await Task.WhenAny(Popup.IdleAsync(token), TaskUtils
-                    .FromEvent(e => Popup.StartButtonPressed += e, e => Popup.StartButtonPressed -= e, token));
+                using (var waitCts = CancellationTokenSource.CreateLinkedTokenSource(token))
+                {
+                    await Task.WhenAny(Popup.IdleAsync(waitCts.Token), TaskUtils
+                        .FromEvent(e => Popup.StartButtonPressed += e, e => Popup.StartButtonPressed -= e, waitCts.Token));
+                    waitCts.Cancel();
+                }
 
                 await Popup.HideAsync(token);
             }
