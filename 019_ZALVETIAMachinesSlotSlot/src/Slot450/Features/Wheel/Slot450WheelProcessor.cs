@@ -145,10 +145,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Wheel
             _wheelScreenUiController.EnableSpinButton(true);
             // Whichever finishes first starts the spin: a press cancels the idle timer, and the
             // timer firing spins without a press.
-            await Task.WhenAny(
-                WaitSpinButtonClickedAsync(),
-                IdleStopTimeAsync()
-            );
+            using (var buttonWaitToken = CancellationTokenSource.CreateLinkedTokenSource(DisposeToken))
+            {
+                await Task.WhenAny(
+                    WaitSpinButtonClickedAsync(buttonWaitToken.Token),
+                    IdleStopTimeAsync()
+                );
+                buttonWaitToken.Cancel();
+            }
             await StartSpinAsync();
             _wheelScreenUiController.SetWheelWonPrize(
                 isSuperWheel, _responseProvider.Current.PlayedWheel
@@ -194,14 +198,16 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Wheel
             try
             {
                 var response = await _spinRequester.DoRequest();
-                // A null response opens the error popup, but the method then carries on to the
-                // lines below.
+                // A null response opens the error popup and nothing is pushed.
                 if (response == null)
+                {
                     await _machineOpenPopupManager.OpenPopupAsync<SlotSomethingWentWrongPopupController, Unit, Unit>(
                         Unit.Nothing,
                         CancellationToken.None,
                         sourceButtonCommand: BlockingActionCommandType.GoToLobby
                         );
+                    return;
+                }
 
                 // Restores the reels saved at bonus start onto the current response before the new
                 // one is pushed.
@@ -238,12 +244,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Wheel
             }
         }
 
-        private async Task WaitSpinButtonClickedAsync()
+        private async Task WaitSpinButtonClickedAsync(CancellationToken token)
         {
             await TaskUtils.FromEvent(
                 e => _wheelScreenUiController.OnWheelStarted += e,
-                e => _wheelScreenUiController.OnWheelStarted -= e,DisposeToken)
-                .WithCancellation(DisposeToken);
+                e => _wheelScreenUiController.OnWheelStarted -= e,token)
+                .WithCancellation(token);
             
             // Stops the idle timer so it does not trigger a later spin.
             _idleTimeStopToken?.Cancel();
