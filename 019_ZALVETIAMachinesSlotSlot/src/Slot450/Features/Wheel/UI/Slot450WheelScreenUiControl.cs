@@ -162,7 +162,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Wheel.UI
                                                               x.PrizeType ==
                                                               Slot450WheelPrizeType.SPIN_AGAIN_WITH_COIN_PRIZE))
                                          ?.PrizeStateName
-                                     ?? _config.WheelConfig.Prizes[_random.Next(0, wheelWedges.Count)].PrizeStateName;
+                                     ?? _config.WheelConfig.Prizes[_random.Next(0, _config.WheelConfig.Prizes.Count())].PrizeStateName;
 
                 prizeNodes[i].PostStateMachineEvent(prizeStateName);
 
@@ -193,13 +193,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Wheel.UI
             }
 
             var wonPrizeType = wonPrize.Prize.PrizeType;
-            // Here the jackpot clause does not check the config entry's prize type, so any entry
-            // whose JackpotId equals the value can match.
+            // Here the jackpot clause also checks the config entry's prize type, so only a jackpot
+            // entry whose JackpotId equals the value can match.
             var statePrizeName = _config.WheelConfig.Prizes
                                      .FirstOrDefault(x =>
                                                          (x.PrizeType == wonPrizeType &&
                                                           x.FreeSpinsCount == (int)wonPrize.Prize.Value) ||
                                                          (wonPrizeType == Slot450WheelPrizeType.JACKPOT &&
+                                                          x.PrizeType == wonPrizeType &&
                                                           x.JackpotId == (int)wonPrize.Prize.Value) ||
                                                          (wonPrizeType == Slot450WheelPrizeType.COIN &&
                                                           x.PrizeType ==
