@@ -60,8 +60,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.ActionProviders
         /// </summary>
         private bool LandingDelayCondition(int engineIndex, int reelIndex)
         {
-            // For engineIndex 0 the row index is -1, and indexing with it throws.
-            return _responseProvider.Current.ViewReels[reelIndex][engineIndex - 1] == _iconsConfig.ScatterIcons[0];
+            // For engineIndex 0 the row index would be -1, so no landing delay applies.
+            return engineIndex > 0 && _responseProvider.Current.ViewReels[reelIndex][engineIndex - 1] == _iconsConfig.ScatterIcons[0];
         }
         
         /// <summary>

@@ -63,13 +63,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.ActionProviders
         }
 
         /// <summary>
-        /// The view is indexed [reel][engine - 1], so engine 0 would read index -1; this condition
-        /// needs engine indexes of at least 1.
+        /// The view is indexed [reel][engine - 1], so engine 0 would read index -1; it gets no
+        /// landing delay.
         /// </summary>
         private bool LandingDelayCondition(int engineIndex, int reelIndex)
         {
             // Only the first configured scatter icon adds the 600 ms landing pause.
-            return _responseProvider.Current.ViewReels[reelIndex][engineIndex - 1] == _iconsConfig.ScatterIcons[0];
+            return engineIndex > 0 && _responseProvider.Current.ViewReels[reelIndex][engineIndex - 1] == _iconsConfig.ScatterIcons[0];
         }
         
         private int[] GetStopReels(int engineIndex)
