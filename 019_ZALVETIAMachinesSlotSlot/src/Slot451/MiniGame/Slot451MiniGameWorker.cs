@@ -66,7 +66,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.MiniGame
             // bowls animate.
             await Task.WhenAll(
                 _framePulse.StartActionAsync(_winLineFactory.Create(WinLineActionType.ThreeOfAKind), token),
-                _totalWinController.SetAmountAsync(_spinModel.Current.FreeSpinAccumulatedWin, _freeSpinsConfig.WinBoxAnimationDelay, token)
+                _spinModel.Current != null
+                    ? _totalWinController.SetAmountAsync(_spinModel.Current.FreeSpinAccumulatedWin, _freeSpinsConfig.WinBoxAnimationDelay, token)
+                    : Task.CompletedTask
             ).WithCancellation(token);
             
             await _bowlAnimationController.AwardAsync(_fsModeId, token);
