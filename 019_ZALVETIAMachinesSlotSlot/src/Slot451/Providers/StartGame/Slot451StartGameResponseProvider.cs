@@ -65,11 +65,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Providers.StartGame
             lastSpinResult.freeSpinModeId = source.FreeSpinsModeId;
             lastSpinResult.freeSpinsAmount = source.AccumulatedWin;
             lastSpinResult.freeSpins = source.FreeSpins?.CurrentFreeSpinAmount ?? 0;
-            // Only the first re-spin counter is read; a non-null Respins with an empty Counters
-            // list throws here.
-            lastSpinResult.reSpinModeId = source.Respins?.Counters[0].Id ?? 0;
-            lastSpinResult.totalReSpins = source.Respins?.Counters[0].TotalAmount ?? 0;
-            lastSpinResult.reSpinCount = source.Respins?.Counters[0].CurrentAmount ?? 0;
+            // Only the first re-spin counter is read; a missing or empty Counters list yields
+            // zero values.
+            var hasReSpinCounter = source.Respins?.Counters?.Any() == true;
+            lastSpinResult.reSpinModeId = hasReSpinCounter ? source.Respins.Counters[0].Id : 0;
+            lastSpinResult.totalReSpins = hasReSpinCounter ? source.Respins.Counters[0].TotalAmount : 0;
+            lastSpinResult.reSpinCount = hasReSpinCounter ? source.Respins.Counters[0].CurrentAmount : 0;
 
             // The dynamic max bet feature is sent only when the server raised the max bet.
             if (source.DynamicMaxBet != null)
