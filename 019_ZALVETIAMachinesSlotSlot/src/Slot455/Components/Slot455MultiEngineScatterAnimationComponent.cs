@@ -42,6 +42,15 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Components
 
 		protected override AbstractIntervalAction CreateSlotStopAction(ReelsEngine.BaseGame.ReelNetAPI.SpinResponse response)
 		{
+			// Landing animators must process the response before the stop action is built, so the delays and
+			// landings they report match this result.
+			// Under fast spin the animators keep their old state, which matches the
+			// skipped delays below.
+			if (!_fastSpinConditionProvider.IsFastSpinEnabled())
+			{
+				BaseLandingAnimator.ProcessResponse(_responseProvider.Current, _responseProvider.Previous, _landingAnimators);
+			}
+
 			SlotStopActionBuilder builder = new SlotStopActionBuilder(_multiReelEngine.ReelEngines.First(), _soundModel, BuildType.Detailed)
 				.AddReelStopSound()
 				.AddReelStopAction(delegate(SingleReelStopActionBuilder rb, int reelIndex)
@@ -53,19 +62,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Components
 				}, BuildType.Simple)
 				.AddWaitSlotStop();
 			
-			// Landing animators must process the response before the reels stop, so the delays and
-			// landings they report match this result.
-			return new SeriesAction(
-				new FuncIntervalAction(() =>
-				{
-					// Under fast spin the animators keep their old state, which matches the
-					// skipped delays above.
-					if (!_fastSpinConditionProvider.IsFastSpinEnabled())
-					{
-						BaseLandingAnimator.ProcessResponse(_responseProvider.Current, _responseProvider.Previous, _landingAnimators);
-					}
-				}, true),
-				builder.Build());
+			return builder.Build();
 		}
 	}
 }
