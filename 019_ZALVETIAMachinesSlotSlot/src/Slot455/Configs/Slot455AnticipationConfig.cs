@@ -4,7 +4,7 @@ using ZALVETIA.Machines.Shared.Slot.Anticipation.Config;
 namespace ZALVETIA.Machines.Slot.Slot.Slot455.Configs
 {
     /// <summary>
-    /// Fixed anticipation values; Slot455MainConfig.Load does not read this one from JSON.
+    /// Anticipation values; Slot455MainConfig.Load reads them from the AnticipationConfig section.
     /// </summary>
     public class Slot455AnticipationConfig
     {

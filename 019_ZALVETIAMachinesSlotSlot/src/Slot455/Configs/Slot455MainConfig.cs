@@ -48,6 +48,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Configs
             // A missing section yields a fresh default object; values omitted from the JSON keep
             // the class defaults.
             ReSpinsConfig = JsonUtils.ReadObject(json, nameof(ReSpinsConfig), () => new Slot455ReSpinsConfig());
+            AnticipationConfig = JsonUtils.ReadObject(json, nameof(AnticipationConfig), () => new Slot455AnticipationConfig());
             ReelsAreaIconMovementConfig = JsonUtils.ReadObject(json, nameof(ReelsAreaIconMovementConfig), () => new Slot455ReelsAreaIconMovementConfig());
             ReSpinEndFlowConfig = JsonUtils.ReadObject(json, nameof(ReSpinEndFlowConfig), () => new Slot455ReSpinEndFlowConfig());
             FlyConfig = JsonUtils.ReadObject(json, nameof(FlyConfig), () => new Slot455FlyConfig());
