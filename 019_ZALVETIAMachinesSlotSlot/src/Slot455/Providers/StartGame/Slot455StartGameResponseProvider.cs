@@ -61,10 +61,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Providers.StartGame
       result.freeSpinsAmount = source.AccumulatedWin;
       result.freeSpins = source.FreeSpins?.CurrentFreeSpinAmount ?? 0;
       // Only the first respin counter is read. A non-null Respins with an empty Counters list
-      // throws here, unlike the spin provider, which checks Any().
-      result.reSpinModeId = source.Respins?.Counters[0].Id ?? 0;
-      result.totalReSpins = source.Respins?.Counters[0].TotalAmount ?? 0;
-      result.reSpinCount = source.Respins?.Counters[0].CurrentAmount ?? 0;
+      // yields zero, as in the spin provider.
+      result.reSpinModeId = source.Respins?.Counters.FirstOrDefault()?.Id ?? 0;
+      result.totalReSpins = source.Respins?.Counters.FirstOrDefault()?.TotalAmount ?? 0;
+      result.reSpinCount = source.Respins?.Counters.FirstOrDefault()?.CurrentAmount ?? 0;
 
       // The dynamic max bet feature is only added when the route provider set DynamicMaxBet, which
       // happens when HigherMaxBet is true.
