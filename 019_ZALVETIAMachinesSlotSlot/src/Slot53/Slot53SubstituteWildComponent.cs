@@ -121,9 +121,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot53
                         }
                         .WithInterpolateFunction((a, b, t) => a + (b - a) * t);
                         // Cell number within the view, used as an offset from 122 for
-                        // SubstituteEntity. With 3 rows, row 1 reel 2 gives 2 + 1 * 3 = 5, so 127
+                        // SubstituteEntity. With 5 reels, row 1 reel 2 gives 2 + 1 * 5 = 7, so 129
                         // is passed.
-                        int pos1 = j + i * viewReels.Count;
+                        int pos1 = j + i * viewReels[i].Count;
                         interval.Done += () => _reelsGame.ReelEngine.SubstituteEntity(reelIndex, lineIndex, icon, pos1 + 122, true);
                         actions.Add(interval);
                     }
