@@ -147,7 +147,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot54
         public override void Start(double coins)
         {
             this._coins = coins;
-            if (this._moonSunAnim != null)
+            if (this._moonSunAnim != null && this._moonSunAnim.Parent != null && this._moonSunAnim.StateMachine.FindStateById<Evtero.Fsm.AbstractState>("Anim") != null)
             {
                 this._moonSunAnim.PostStateMachineEvent("Anim");
             }
