@@ -23,7 +23,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot67
 		public Slot67ReelsEngine(Game game, IReelsIconsObject iconRenderObject, IReelsIconsObject animIconRenderObject, IIconModel iconModel, IReelsConfig config, IIconEnumerator iconEnumerator, bool fixFirstLineShift)
 			: base(game, iconRenderObject, animIconRenderObject, iconModel, config, iconEnumerator, fixFirstLineShift)
 		{
-			entityCache = new DefaultEntityCache(config.ReelCount);
+			if (entityCache == null)
+				entityCache = new DefaultEntityCache(config.ReelCount);
 
 			ISymbolPlacementSystemAware symbolPlacementSystemAware;
 			// The placement system is handed to the enumerator only if it supports receiving it.
