@@ -72,6 +72,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot68
 
         private ActionActivator _santaFlyObjActivator;
         private readonly List<SceneObject> _santaFlyObjects = new List<SceneObject>();
+        private SceneObject _santaGiftPos;
         private SlotFeatureHolder _featureHolder;
         protected SceneObject _starHolder;
         private SceneObject _elfFlash;
@@ -132,12 +133,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot68
                 (_gameScene as GraphicsSlotGame<BaseReelsGame>).ExtraWinGained -= OnExtraWinGained;
             }
 
-            if (_starHolder != null && _santaFlyObjects != null)
+            if (_santaGiftPos != null && _santaFlyObjects != null)
             {
                 //clear santa fly objects
                 foreach (var flyObject in _santaFlyObjects)
                 {
-                    _starHolder.RemoveChild(flyObject);
+                    _santaGiftPos.RemoveChild(flyObject);
                 }
                 _santaFlyObjects.Clear();
             }
@@ -321,6 +322,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot68
             if (giftPos == null)
                 return;
 
+            _santaGiftPos = giftPos;
             var montages = new List<AbstractIntervalAction>();
             for (var i = 0; i < SantaStarCount; i++)
             {
@@ -449,7 +451,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot68
             //recycling santa stars
             foreach (var flyObj in _santaFlyObjects)
             {
-                _starHolder.RemoveChild(flyObj);
+                _santaGiftPos.RemoveChild(flyObj);
             }
             _santaFlyObjects.Clear();
         }
