@@ -22,6 +22,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot68
     public class Slot68ProgressiveGameComponent : ProgressiveGameComponent
     {
         private SceneObject _christmasAnim;
+        private bool _animHooked;
 
 
         public Slot68ProgressiveGameComponent(IResourceFactory resourceFactory, GameComponent gameScene, ScatterGameRequestAsync miniGameRequestAsync, int prizesQuantity, IEventAggregator eventAggregator, SceneVersion version)
@@ -33,6 +34,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot68
         public override void PrepareToShow()
         {
             
+            _animHooked = false;
             _christmasAnim = _resourceFactory.Load<SceneObject>("slot/progressAnim.object");
             var holder = _gameScene.FindById<SceneObject>("pb_popup_placeholder");
             if (holder != null && _christmasAnim != null)
@@ -49,6 +51,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot68
                         _eventAggregator.SendMessageAsync(new SlotEvents.InternalAnimation { Started = false } );
                         Show();
                     };
+                    _animHooked = true;
                 }
             }
 
@@ -62,7 +65,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot68
             // Stored before the animation starts, because Show reads it later from the state-exit
             // handler.
             _coins = coins;
-            if (_christmasAnim != null)
+            if (_christmasAnim != null && _animHooked)
             {
                 _christmasAnim.PostStateMachineEvent("Anim");
             }
