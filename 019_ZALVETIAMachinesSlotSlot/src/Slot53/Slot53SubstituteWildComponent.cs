@@ -62,30 +62,40 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot53
 
         public override void Initialize()
         {
-            // Before the next spin, reset the flyer, detach it from the icon renderer and hide the
-            // stopped symbols above 12.
-            _reelsGame.GameLogic.NextProcess.Entered += () =>
-            {
-                _flyingScene.StateMachine.SendEvent(new ParamEvent<string>("default"));
-                // Detaching here balances the AddChild in BuildStartFlyingAction, so the fade
-                // object is a child at most once.
-                _iconRendererObject.RemoveChild(_fadeObject);
-                _flyingScene.TransformModel.Position = _startPosition;
-                SetVisible(false);
-            };
-            
-            // Every entity is made visible again as the reels stop, undoing the hiding done above.
-            _reelsGame.GameLogic.Stopping.Entering += () =>
-            {
-                foreach (var entity in _reelsGame.ReelEngine.EntitiesEngine.GetAllEntities().Array)
-                {
-                    _reelsGame.ReelEngine.SetVisible(entity, true);
-                }
-            };
+            _reelsGame.GameLogic.NextProcess.Entered += OnNextProcessEntered;
+            _reelsGame.GameLogic.Stopping.Entering += OnStoppingEntering;
 
             // LazyAction builds the sequence when it runs, so it reads the current SpinResult and
             // not the one at Initialize time.
             _reelsGame.GameLogic.MakeRequestToStoppingNextProcess.Action = new LazyAction(BuildFlyingAction);
+        }
+
+        public override void Deinitialize()
+        {
+            _reelsGame.GameLogic.NextProcess.Entered -= OnNextProcessEntered;
+            _reelsGame.GameLogic.Stopping.Entering -= OnStoppingEntering;
+            base.Deinitialize();
+        }
+
+        // Before the next spin, reset the flyer, detach it from the icon renderer and hide the
+        // stopped symbols above 12.
+        private void OnNextProcessEntered()
+        {
+            _flyingScene.StateMachine.SendEvent(new ParamEvent<string>("default"));
+            // Detaching here balances the AddChild in BuildStartFlyingAction, so the fade
+            // object is a child at most once.
+            _iconRendererObject.RemoveChild(_fadeObject);
+            _flyingScene.TransformModel.Position = _startPosition;
+            SetVisible(false);
+        }
+
+        // Every entity is made visible again as the reels stop, undoing the hiding done above.
+        private void OnStoppingEntering()
+        {
+            foreach (var entity in _reelsGame.ReelEngine.EntitiesEngine.GetAllEntities().Array)
+            {
+                _reelsGame.ReelEngine.SetVisible(entity, true);
+            }
         }
 
         /// <summary>

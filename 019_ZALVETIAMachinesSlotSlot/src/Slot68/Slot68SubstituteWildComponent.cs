@@ -107,11 +107,20 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot68
         {
             // When the reels begin stopping, every entity is shown again. This undoes the hiding
             // applied after each substitution on the previous spin.
-            _reelsGame.GameLogic.Stopping.Entering += () =>
-            {
-                foreach (var ent in _reelsGame.ReelEngine.EntitiesEngine.GetAllEntities().Array)
-                    _reelsGame.ReelEngine.SetVisible(ent, true);
-            };
+            _reelsGame.GameLogic.Stopping.Entering -= OnStoppingEntering;
+            _reelsGame.GameLogic.Stopping.Entering += OnStoppingEntering;
+        }
+
+        public override void Deinitialize()
+        {
+            _reelsGame.GameLogic.Stopping.Entering -= OnStoppingEntering;
+            base.Deinitialize();
+        }
+
+        private void OnStoppingEntering()
+        {
+            foreach (var ent in _reelsGame.ReelEngine.EntitiesEngine.GetAllEntities().Array)
+                _reelsGame.ReelEngine.SetVisible(ent, true);
         }
 
         private void SetVisible(bool visible)
@@ -160,6 +169,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot68
             _awaiter.AddRef();
             if (santaPosition != null)
                 _santaIcon = new IconInfo() { Position = santaPosition, Id = SANTA_ID };
+            if (_featureHolder != null)
+                _featureHolder.Dispose();
             _featureHolder = new SlotFeatureHolder(SANTA_OBJECT_NAME, _scene, _resourceFactory, MachineEnvironment.SlotParams.SceneVersion);
             _featureHolder.OnAnimStart += OnSantaAppear;
             _featureHolder.OnAnimDone += OnSantaShowed;
