@@ -96,9 +96,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot72
                             // Each wild starts, waits for its own duration, then triggers the
                             // extra wild animation; the stop is deferred to finishActions so the
                             // wild stays shown during the line blink.
-                            actions.Add(new FuncIntervalAction(() => wildActivator.Start(closureReel, wildPosition, wildIndex, startLine), true));
-                            actions.Add(Delay(wildActivator.AnimationDuration(closureReel, wildPosition, wildIndex, startLine)));
-                            actions.Add(new FuncIntervalAction(() => StartAdditionalWildAnimation(viewReels), true));
+                            actions.Add(new SequenceInterval(new List<AbstractIntervalAction>
+                            {
+                                new FuncIntervalAction(() => wildActivator.Start(closureReel, wildPosition, wildIndex, startLine), true),
+                                Delay(wildActivator.AnimationDuration(closureReel, wildPosition, wildIndex, startLine)),
+                                new FuncIntervalAction(() => StartAdditionalWildAnimation(viewReels), true),
+                            }));
 
                             finishActions.Add(new FuncIntervalAction(() => wildActivator.Stop(closureReel, wildPosition, wildIndex, startLine), true));
 

@@ -511,10 +511,10 @@ namespace ReelsEngine.BaseGame
             }));
             // The delay keeps this reel's start step running as long as its wild animation. All
             // wilds start in parallel, so the longest one sets the wait.
-            startWilds.Add(ActionPlans.Delay(
-                wildActivator.AnimationDuration(closureReel, wildPosition, wildIndex, lineIndex)));
-            // Runs after the delay, once per wild, with the possibly overwritten viewReels.
-            startWilds.Add(new FuncIntervalAction(() => { StartAdditionalWildAnimation(viewReels); }));
+            startWilds.Add(new SequenceInterval(ActionPlans.Delay(
+                wildActivator.AnimationDuration(closureReel, wildPosition, wildIndex, lineIndex)),
+                // Runs after the delay, once per wild, with the possibly overwritten viewReels.
+                new FuncIntervalAction(() => { StartAdditionalWildAnimation(viewReels); })));
 			
             stopWilds.Add(new FuncIntervalAction(() =>
             {
