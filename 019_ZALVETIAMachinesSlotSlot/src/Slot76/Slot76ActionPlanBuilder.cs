@@ -415,7 +415,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot76
                 var inverse = new HashSet<IconIndex>(animationData[i].IconsBatch);
 
                 current.ExceptWith(inverse);
-                inverse.ExceptWith(current);
+                inverse.ExceptWith(animationData[i - 1].IconsBatch);
 
                 foreach (var icon in current)
                 {
@@ -499,7 +499,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot76
                             var wildIcon = animationData[i].IconsBatch.FindAll(p => wildIcons.Any(wild => wild.IconIndex == p.DrawableIndex)).FirstOrDefault();
                             if (wildIcon != null)
                             {
-                                animDuration = wildActivator.AnimationDuration(iconInfo.Reel, wildIcon.Line, wildIcon.DrawableIndex, WildActivator.CycleAnimation);
+                                animDuration = wildActivator.AnimationDuration(wildIcon.Reel, wildIcon.Line, wildIcon.DrawableIndex, WildActivator.CycleAnimation);
                             }
                         }
                         animationActions.Add(ActionPlans.Line.StartAnimationOnIcon(engine, iconInfo.Reel, iconInfo.Line, "repeated"));

@@ -690,15 +690,10 @@ namespace ReelsEngine.BaseGame
 
                     var previusAnimation = new HashSet<IconIndex>(animationData[index - 1].IconsBatch);
                     var nowAnimation = new HashSet<IconIndex>(animationData[index].IconsBatch);
-                    // Removing the shared icons from the previous batch first means the next
-                    // ExceptWith subtracts only icons that are unique to the previous batch, so
-                    // nowAnimation keeps the shared icons. The result is that wilds present in
-                    // both batches are stopped and not restarted.
+                    // Wilds only in the previous batch are stopped, wilds only in this batch are
+                    // started; wilds present in both batches keep running.
                     previusAnimation.ExceptWith(nowAnimation);
-                    // previusAnimation already lacks the shared icons here, so this removes
-                    // nothing from nowAnimation, and every wild in the current batch gets a Start
-                    // action below.
-                    nowAnimation.ExceptWith(previusAnimation);
+                    nowAnimation.ExceptWith(animationData[index - 1].IconsBatch);
                     foreach (var wild in previusAnimation)
                     {
                         var iconIndex = wild.DrawableIndex;
@@ -783,7 +778,7 @@ namespace ReelsEngine.BaseGame
                                     // For a batch with wilds, the wild cycle length overrides the
                                     // icon animation time, and it is taken for every animated icon
                                     // in turn.
-                                    maxAnimationTime = wildActivator.AnimationDuration(iconIndex.Reel, wild.Line, wild.DrawableIndex, WildActivator.CycleAnimation);
+                                    maxAnimationTime = wildActivator.AnimationDuration(wild.Reel, wild.Line, wild.DrawableIndex, WildActivator.CycleAnimation);
                                 }
                             }
 
