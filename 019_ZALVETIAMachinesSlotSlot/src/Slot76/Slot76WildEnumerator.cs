@@ -58,6 +58,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot76
             if (IsDoubleIcon(icon))
             {
                 var position = GetPosition(icon, line, viewReels[reel]);
+                if (position == NA)
+                    return icon;
                 var previousSize = 0;
 
                 for (int i = reel - 1, index = GetAlternatingIcon(icon);
@@ -102,7 +104,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot76
         {
             // A negative line is treated as row 0.
             line = Math.Max(line, 0);
-            line = Math.Min(line, viewReel.Count);
+            line = Math.Min(line, viewReel.Count - 1);
 
             // A reel filled with the icon gives 0 when asked from rows 0 or 1, otherwise WildSize.
             if (viewReel.All(x => x == icon))
