@@ -239,6 +239,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot83
 
                 if (manEntity == null)
                 {
+                    this._currentAnimation.Skip = true;
                     return;
                 }
 
@@ -377,6 +378,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot83
                 this._utils.IsRunCloning = false;
                 this._currentAnimation.Skip = true;
 
+                if (this.Respin == null)
+                {
+                    this._utils.ResetRecoveryReSpin();
+                    return;
+                }
+
                 // Balance is pushed only during live play. During recovery, RecoveryReSpin is set
                 // and the balance is not pushed.
                 if (this._utils.RecoveryReSpin == null)
@@ -460,6 +467,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot83
             // A null response means the request failed. IsRunCloning is then cleared and the
             // cloning positions stay empty.
             var response = await this._respinRequestor.DoRespinRequest();
+            this.Respin = response;
             if (response == null)
             {
                 this._utils.IsRunCloning = false;
@@ -596,6 +604,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot83
                     respinAnswered.Skip = true;
 
                     if (this._cancellationTokenSource.Token.IsCancellationRequested)
+                    {
+                        return;
+                    }
+
+                    if (this.Respin == null)
                     {
                         return;
                     }
