@@ -34,6 +34,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot83.StartSlot
             base.Load(context);
             _slotScene = context.Scene;
         }
+
+        public override void Unload(LoadContext context)
+        {
+            _applauseTimer?.Stop();
+            base.Unload(context);
+        }
         
         protected override async Task CreateAnimationAsync()
         {
@@ -61,6 +67,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot83.StartSlot
             _applauseCompletionSource = new TaskCompletionSource<Unit>();
             _applauseTimer = new GameTimer(StartApplauseDelay, GameTimer.TimerMode.Oneshot);
             _applauseTimer.Elapsed += StartApplause;
+            _applauseTimer.Start();
             return Task.WhenAll(base.PlayAnimationAsync(), _applauseCompletionSource.Task);
         }
         
