@@ -178,6 +178,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot85
             // All grill texts are cleared first so amounts from the previous round do not show
             // while the first item flies.
             _totalWinTextAnim.TextRenderer.Text = _totalWinTextStatic.TextRenderer.Text = _winTextAnim.TextRenderer.Text = string.Empty;
+            _totalWin = 0;
+            if (grill == null)
+            {
+                return;
+            }
             
             long sum = 0;
             for (int i = 0; i < dto.Values.Count; i++)
@@ -196,6 +201,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot85
         public async Task BoomAnimation(KingOfGrillManDto dto)
         {
             Evtero.Entities.Entity grill = _reelEngine.GetStopedEntity(dto.GrillPosition.Reel, dto.GrillPosition.Line);
+            if (grill == null)
+            {
+                return;
+            }
             var icons = dto.BoomPositions.Select(x => _reelEngine.GetStopedEntity(x.Reel, x.Line)).ToList();
             await FlingAnimationOnGrill(grill, GrillMasterStates.THROW_FIREWORK, FlayItemStates.ROCKET, GrillMasterStates.EXPLOSION);
 
