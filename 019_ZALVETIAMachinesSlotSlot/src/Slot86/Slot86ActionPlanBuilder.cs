@@ -183,13 +183,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot86
                             var icons = new List<IconIndex>(animationData[0].IconsBatch.FindAll(p => p.Reel == wild));
                             foreach (var icon in icons)
                             {
-                                var count = viewReels[icon.Line].Count;
-                                // Counts how many consecutive cells of viewReels[icon.Line],
-                                // starting at index icon.Line, equal the reel number held in wild;
-                                // both the row list and the start index come from icon.Line, so
-                                // icon.Line must be a valid index into viewReels and into that
-                                // inner list, or GetRange throws.
-                                var count1 = viewReels[icon.Line].GetRange(icon.Line, count - icon.Line).ToList().TakeWhile(p => p == wild).ToList().Count();
+                                var count = viewReels[icon.Reel].Count;
+                                // Counts how many consecutive cells of viewReels[icon.Reel],
+                                // starting at row icon.Line, hold this icon's drawable index.
+                                var count1 = viewReels[icon.Reel].GetRange(icon.Line, count - icon.Line).ToList().TakeWhile(p => p == icon.DrawableIndex).ToList().Count();
                                 var actualWildPos = wildEnumerator.GetIconPosition(icon.Line, count1);
                                 var wildIndex = wildEnumerator.GetIconIndex(icon.DrawableIndex, icon.Reel, viewReels);
                                 wildActivator.Start(icon.Reel, actualWildPos, wildIndex, WildActivator.CycleAnimation);
@@ -219,7 +216,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot86
                 //icons of the previous stage only, we deactivate them
                 deactivatedIcons.ExceptWith(activateContext);
                 //icons of this stage, we will activate them later
-                activatedIcons.ExceptWith(deactivatedIcons);
+                activatedIcons.ExceptWith(deactivateContext);
 
                 foreach (var wild in deactivatedIcons)
                 {
@@ -245,11 +242,11 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot86
                         // not from this row.
                         if ((line != previousLine ? viewReels[reel][previousLine] : -1) == wildDrawableIndex)
                         {
-                            // Walks upward to row 0 and keeps the last match, which is the topmost
-                            // cell with this index. It does not stop at a gap, so an unrelated
-                            // copy higher up the reel also counts. Example: [14, 3, 14, 14] with
-                            // line 3 gives position 0.
-                            for (int position = line; position >= 0; position--)
+                            // Walks upward while cells hold this index and keeps the last match,
+                            // which is the top of the stack. It stops at a gap, so an unrelated
+                            // copy higher up the reel does not count. Example: [14, 3, 14, 14] with
+                            // line 3 gives position 2.
+                            for (int position = line; position >= 0 && viewReels[reel][position] == wildDrawableIndex; position--)
                             {
                                 if (viewReels[reel][position] == wildDrawableIndex)
                                     actualWildPos = wildEnumerator.GetIconPosition(position, count1);
@@ -280,7 +277,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot86
                         // below targets the same position the matching Stop used.
                         if ((line != previousLine ? viewReels[reel][previousLine] : -1) == wildDrawableIndex)
                         {
-                            for (int position = line; position >= 0; position--)
+                            for (int position = line; position >= 0 && viewReels[reel][position] == wildDrawableIndex; position--)
                             {
                                 if (viewReels[reel][position] == wildDrawableIndex)
                                     actualWildPos = wildEnumerator.GetIconPosition(position, count1);
@@ -318,7 +315,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot86
                                 // wild animation, even if it is shorter.
                                 IconIndex wildActivatedIcon = animationData[ctr].IconsBatch.FindAll(p => wildIcons.Any(wild => wild.IconIndex == p.DrawableIndex)).FirstOrDefault();
                                 if (wildActivatedIcon != null)
-                                    stateDuration = wildActivator.AnimationDuration(icon.Reel, wildActivatedIcon.Line, wildActivatedIcon.DrawableIndex, WildActivator.CycleAnimation);
+                                    stateDuration = wildActivator.AnimationDuration(wildActivatedIcon.Reel, wildActivatedIcon.Line, wildActivatedIcon.DrawableIndex, WildActivator.CycleAnimation);
                             }
                             actionBatch.Add(ActionPlans.Line.StartAnimationOnIcon(engine, icon.Reel, icon.Line, "repeated"));
                         }
