@@ -38,6 +38,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot86
             // clearing the wilds until the next spin request.
             _reelsGame.EndReSpin -= ReelsGameOnEndReSpins;
             _reelsGame.EndReSpin += OnEndReSpins;
+            _reelsGame.OnSlotStop += OnSlotStop;
         }
 
         public override void Unsubscribe()
@@ -47,6 +48,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot86
             {
                 _reelsGame.GameLogic.MakeRequest.Entering -= OnSpin;
                 _reelsGame.OnSlotStop -= OnSlotStop;
+                _reelsGame.EndReSpin -= OnEndReSpins;
             }
         }                      
 
