@@ -114,7 +114,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot88
         {
             base.Dispose();
 
-            _freeSpinHolder?.Dispose();
+            _extraFreeSpin?.Dispose();
+            _extraFreeSpin = null;
             _freeSpinHolder = null;
         }
 
