@@ -99,7 +99,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot90
                 {
                     // Only the first cell of a run is processed; cells after it holding the same
                     // icon become -1 so the long icon is drawn once.
-                    if (i > 0 && tapesList[i - 1] != tape)
+                    if (i == 0 || tapesList[i - 1] != tape)
                     {
                         var nextIndex = i + 1;
                         while (nextIndex < tapesList.Count && tapesList[nextIndex] == tape)
