@@ -62,6 +62,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot90.ResponseProviders
 
         private void ChangeIconsOnShortInitReels(List<List<int>> spinedReels)
         {
+            if (spinedReels == null)
+                return;
+
             foreach (var spinedReel in spinedReels)
             {
                 for (int i = 0; i < MermaidFantasyConstats.SHORT_REELS.Length; i++)
