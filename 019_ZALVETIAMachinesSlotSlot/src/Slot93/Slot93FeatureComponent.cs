@@ -83,8 +83,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot93
         /// <inheritdoc />
         public override void ProcessEnvironment()
         {
-            // Sand falls are stored by list position, so a missing node shifts later reels down
-            // one index.
+            // Sand falls are stored by list position, with a null entry kept for a missing node.
             CollectSandFalls(((GameEnvironment)this.MachineEnvironment).ReelConfig.ReelCount);
         }
 
@@ -209,10 +208,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot93
             for (int i = 0; i < reelsCount; ++i)
             {
                 var sandFall = _gameScene.FindById<ControlNode>("sands_fall_" + i);
-                if (sandFall != null)
-                {
-                    _sandFalls.Add(sandFall);
-                }
+                _sandFalls.Add(sandFall);
             }
         }
 
@@ -232,7 +228,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot93
         {
             // Reels with no sand fall node or state machine get an empty action, so callers can
             // always run the result.
-            if (reel >= _sandFalls.Count || _sandFalls[reel].StateMachine == null)
+            if (reel >= _sandFalls.Count || _sandFalls[reel]?.StateMachine == null)
             {
                 return new EmptyIntervalAction();
             }
