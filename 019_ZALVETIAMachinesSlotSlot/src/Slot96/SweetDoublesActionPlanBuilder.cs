@@ -157,9 +157,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot96
 							{
 								if (isLose)
 								{
-									anticipatorActivators[0].Stop(j, -1, config.AnticipationIcons[0], -1);
+									anticipatorActivators[0].Stop(config.AnticipationReels[0][j], -1, config.AnticipationIcons[0], -1);
 								}
-								StopAnticipatorSound(sounds, j, config.AnticipationIcons[0]);
+								StopAnticipatorSound(sounds, config.AnticipationReels[0][j], config.AnticipationIcons[0]);
 							}
 						}, true));
 					}
@@ -244,7 +244,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot96
 											{
 												anticipatorActivators[0].Stop(config.AnticipationReels[0][j], 0, config.AnticipationIcons[0], 0);
 											}
-											StopAnticipatorSound(sounds, j, config.AnticipationIcons[0]);
+											StopAnticipatorSound(sounds, config.AnticipationReels[0][j], config.AnticipationIcons[0]);
 										}
 									}, true));
 								}
@@ -382,7 +382,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot96
 			{
 				var icon = config.AnticipationIcons[0];
 				anticipatorActivators[0].Start(antReel, -1, icon, icon);
-				StopAnticipatorSound(sounds, antReel, icon);
+				sounds.GetAnticipatorSound(antReel, icon)?.Play();
 			}, true));
 		}
 
