@@ -10,7 +10,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot96
     /// </summary>
     internal class SweetDoublesIconEnumerator : DefaultIconEnumerator
     {
-        private int _doublesIconIndex;
+        private int _doublesIconIndex = -1;
         private List<int> _reels = new List<int>();
         private int _firstSpecificReel;
 
@@ -48,9 +48,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot96
                     _doublesIconIndex = iconIndex;
                     return iconIndex;
                 }
-                // Index 0 or below, including the -1 reset value, falls back to normal
-                // enumeration, so icon 0 is never copied.
-                if (_doublesIconIndex > 0)
+                // A negative index, such as the -1 reset value, falls back to normal
+                // enumeration.
+                if (_doublesIconIndex >= 0)
                 {
                     return _doublesIconIndex;
                 }
