@@ -124,10 +124,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot97
                 }
 
                 var step = value - icons.Count + i;
-                // Returning early skips the final PopupIsClosed message sent after an opened one.
+                // An icon with no step to fill is skipped; the final PopupIsClosed message is still sent.
                 if (step < 0)
                 {
-                    return _actionLauncher.StartActionsAsync(actions);
+                    continue;
                 }
 
                 var entity = _gameEnvironment.ReelEngine.GetStopedEntity(icons[i].Reel, icons[i].Line);
