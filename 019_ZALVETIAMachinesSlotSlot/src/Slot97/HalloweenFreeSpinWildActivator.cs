@@ -69,12 +69,16 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot97
         }
 
         /// <summary>
-        /// Has no null check, unlike the single-index methods.
+        /// Missing objects are ignored, like in the single-index methods.
         /// </summary>
         public void AllToDefault()
         {
             foreach (var icon in _statickWilds)
             {
+                if (icon == null)
+                {
+                    continue;
+                }
                 icon.PostStateMachineEvent("default");
             }
         }
