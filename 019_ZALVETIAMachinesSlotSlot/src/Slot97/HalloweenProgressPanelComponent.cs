@@ -32,6 +32,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot97
 
         public override void Unsubscribe()
         {
+            base.Unsubscribe();
             _freeSpinStateProvider.EndFreeSpin -= OnEndFreeSpin;
             _freeSpinStateProvider.FreeSpin -= OnFreeSpin;
         }
