@@ -149,7 +149,7 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
 
                     // Downward pass: a wild directly above a tall icon becomes that tall icon. For
                     // example, [15,3,…] turns into [3,3,…].
-                    for (var j = 1; j < column.Count - 1; j++)
+                    for (var j = 1; j < column.Count; j++)
                     {
                         if ((column[j - 1] == 15) && _longIconsIds.Contains(column[j]))
                             column[j - 1] = column[j];
