@@ -77,7 +77,12 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 								IVideoDecoder decoder = m_game.MediaProviders.GetProvider<IVideoDecoderProvider>().GetVideoDecoder(stream);
 								if (decoder != null)
 								{
+									player.Dispose();
 									m_transformationVideos[i + 1] = new VideoPlayer(m_game.Platform, m_game.FramePulse,  decoder);
+								}
+								else
+								{
+									stream.Dispose();
 								}
 							}
 							else
@@ -87,6 +92,10 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 								if (decoder != null)
 								{
 									player1 = new VideoPlayer(m_game.Platform, m_game.FramePulse, decoder);
+								}
+								else
+								{
+									stream.Dispose();
 								}
 								if (player1 != null)
 								{
@@ -125,7 +134,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 
 			// A wild next to a paying icon plays that icon's transformation video instead of its
 			// own. If no transformation video is loaded, nothing is added for this wild.
-			if (icon == WildIcon && neededIcon > 0)
+			if (icon == WildIcon && neededIcon >= 0)
 			{
 				iconVideo = CreateTransformationVideo(neededIcon, pos);
 				if (iconVideo != null)
