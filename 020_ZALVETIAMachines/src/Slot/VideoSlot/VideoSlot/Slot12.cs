@@ -644,12 +644,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
                     FreeSpinsOutroFininshed();
                     HideBonusBackgrounds();
                     RemoveFakeIconsBackgrnds(iconPlaceholders, fakeIcons);
-                    // Cannon shot videos are disposed on exit, but Init only runs again on a new
-                    // config, so the array still holds them.
-                    if (m_freeSpinsCannonShotVideos != null)
-                        foreach (var videoSceneObject in m_freeSpinsCannonShotVideos)
-                            if (videoSceneObject != null)
-                                videoSceneObject.Dispose();
+                    // Cannon shot videos stay alive across free-spins rounds; Dispose releases them.
                 };
 
                 // The overlay is removed at once, but the falling video is only stored here;
@@ -722,12 +717,13 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
                         };
                         var cannonShotVideos = m_freeSpinsCannonShotVideos[reelInd];
                         var cannonShot = m_freeSpinsCannonShotActions[reelInd];
-                        // Tracks the reel's shot video so Pause can reach it. Handlers are added
-                        // each call, so a reel's shot action collects more of them over the spins.
-                        cannonShot.Beginning += () => m_freeSpinsCurrCannonShotVideo = cannonShotVideos;
-                        cannonShot.Done += () => m_freeSpinsCurrCannonShotVideo = null;
+                        // Tracks the reel's shot video so Pause can reach it. Handlers go on the
+                        // per-call wrapper, so the shared shot action does not collect them.
+                        var shot = new ParallelInterval(cannonShot, showDown);
+                        shot.Beginning += () => m_freeSpinsCurrCannonShotVideo = cannonShotVideos;
+                        shot.Done += () => m_freeSpinsCurrCannonShotVideo = null;
 
-                        sequence.Add(new ParallelInterval(cannonShot, showDown));
+                        sequence.Add(shot);
                     }
                 }
             }
