@@ -276,15 +276,9 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
                 {
                     if (VerifyAnticipationResult(out anticipationFlags))
                     {
-                        if (!hasAnticipation)
-                        {
-                            for (int reelIndex = 0; reelIndex < reelsCount; ++reelIndex)
-                            {
-                                hasAnticipation = true;
-                                var item = pair.Value;
-                                item.SetCustomAnticipation();
-                            }
-                        }
+                        hasAnticipation = true;
+                        var item = pair.Value;
+                        item.SetCustomAnticipation();
                     }
                 }
             }
