@@ -1593,7 +1593,6 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 						{
 							if (m_soundManager.PlayStreamedSound(string.Format("_i_{0:00}", viewReel), false) != null)
 							{
-								m_soundManager.PlayStreamedSound(string.Format("_i_{0:00}", viewReel), false);
 								break;
 							}
 						}

@@ -154,11 +154,16 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
                         toAction.Add(new KeyValuePair<string, AbstractIntervalAction>(action.Key, (AbstractIntervalAction)action.Value));
                     }
                 }
-
-                allActions.AddRange(toAction.Select(av_pair => av_pair.Value));
             }
 
+            allActions.AddRange(toAction.Select(av_pair => av_pair.Value));
+
             var allActionsParallel = new ParallelInterval(allActions);
+
+            if (m_actvtrPopup != null)
+            {
+                m_actvtrPopup.Stop();
+            }
 
             m_actvtrPopup = new ActionActivator(
                 m_game.FramePulse,
@@ -280,7 +285,6 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
                 // first icon for which PlayStreamedSound returns non-null ends the loop.
                 if (!found && m_soundManager.PlayStreamedSound("_i_" + String.Format("{0:00}", wichMinigame), false) != null)
                 {
-                    m_soundManager.PlayStreamedSound("_i_" + String.Format("{0:00}", wichMinigame), false);
                     return;
                 }
             }
