@@ -505,8 +505,11 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 
             // With no live popup there is no result screen to show, so the lines and controls are
             // re-enabled right away.
-            if (!m_isFreeSpinsSceneValid && !IsDisposed)
+            if (!m_isFreeSpinsSceneValid)
             {
+                if (IsDisposed)
+                    return;
+
                 m_slot.ActivateLinesAction(true);
                 EnableContrlsAfterClosePopup();
                 return;
