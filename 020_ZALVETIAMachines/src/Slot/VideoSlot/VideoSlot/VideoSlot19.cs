@@ -159,6 +159,11 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 
 		public override void Destroy()
 		{
+			if (m_actionActivator != null)
+			{
+				m_actionActivator.Stop();
+				m_actionActivator = null;
+			}
 			// The clouds exist only until their enter action completes, so they are removed here
 			// if the plugin is destroyed before that.
 			if (m_sceneClouds != null)
