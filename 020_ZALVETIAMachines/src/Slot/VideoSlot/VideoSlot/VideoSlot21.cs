@@ -217,12 +217,16 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 				{
 					if (m_song != null)
 					{
+						m_song.PlayingFinished -= ElvisSongFinished;
 						m_song.Stop();
+						m_song.Dispose();
 					}
 
 					m_soundManager.Stop();
 
 					m_song = GetElvisSong(5);
+					if (m_song == null)
+						return;
 
 					_freeSpinsSongRunning = true;
 					m_song.PlayingFinished += ElvisSongFinished;
@@ -230,6 +234,8 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 				else if (m_song == null)
 				{
 					m_song = GetElvisSong();
+					if (m_song == null)
+						return;
 					m_song.PlayingFinished += ElvisSongFinished;
 				}
 
