@@ -96,8 +96,8 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
     }
 
     /// <summary>
-    /// GetFreeSpinsDescr here always sets respins, so the counter shows "?" whenever the descriptor
-    /// is a FreeSpinsDescr3.
+    /// GetFreeSpinsDescr here sets respins for random free spins, and the counter shows "?" for
+    /// them.
     /// </summary>
     protected override void UpdateFreeSpins()
     {
@@ -205,6 +205,11 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
       ScatterMiniGameMessage scatterResult = response;
       if (spinResult.winLines == null)
       {
+        if (action.Line != null)
+        {
+          action.Line.SetDrawMode(WinLine.DrawMode.All);
+        }
+        action.Finish();
         SwitchToStatePending(VideoSlotPluginState.Idle);
       }
       else
@@ -314,12 +319,12 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
     }
 
     /// <summary>
-    /// Every descriptor returned here is marked as respins.
+    /// A descriptor is marked as respins when the spin gave random free spins.
     /// </summary>
     protected override FreeSpinsDescr GetFreeSpinsDescr(SpinResult spinResult)
     {
       FreeSpinsDescr3 descr = (FreeSpinsDescr3)base.GetFreeSpinsDescr(spinResult);
-      descr.respins = true;
+      descr.respins = spinResult.randomFreeSpins;
       return descr;
     }
 
