@@ -40,8 +40,10 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
                        IDispatcher dispatcher,
                        IUiControlFactory uiFactory) : base(game, 30, gameService, userSettings, gameSession, dispatcher, uiFactory, true)
     {
-      // The first spin requests this cheat unless it is changed before then.
+#if DEBUG
+      // In debug builds the first spin requests this cheat unless it is changed before then.
       m_cheatOnNextSpin = ApiRequest.Cheat.Slot30_64FS;
+#endif
     }
 
     protected override string GetScatterInfoText()
