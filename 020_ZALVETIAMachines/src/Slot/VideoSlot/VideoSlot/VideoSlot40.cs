@@ -117,6 +117,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
             if (this.startContentManager != null)
             {
                 this.startContentManager.Dispose();
+                this.startContentManager = null;
             }
 
             base.Destroy();
