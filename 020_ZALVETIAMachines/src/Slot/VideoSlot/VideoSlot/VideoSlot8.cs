@@ -186,7 +186,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 		/// </summary>
 		private void Respin(VideoSlotPluginState videoSlotPluginState)
 		{
-			var maySpinsCount = m_spinResult.totalFreeSpins - currentSessionSpinCount;
+			var maySpinsCount = m_spinResult.totalFreeSpins - System.Math.Max(currentSessionSpinCount, 0);
 			if (maySpinsCount > 0)
 			{
 				var builder = new SceneBuilder();
@@ -221,7 +221,7 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 
 				m_respinPopupAction = new SequenceInterval(appearAction, hideAction);
 				// State entry happens only after both appear and hide animations are done.
-				m_respinPopupAction.Done += () => { base.OnEnterState(videoSlotPluginState); };
+				m_respinPopupAction.Done += () => { Scene.RemoveChild(popupScene); base.OnEnterState(videoSlotPluginState); };
 
 				// Held in a field so Destroy can stop it.
 				m_tooltipActivator = new ActionActivator(m_game.FramePulse, null);
