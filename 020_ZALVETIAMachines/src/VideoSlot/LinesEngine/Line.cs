@@ -200,10 +200,18 @@ namespace ZALVETIA.Machines.VideoSlot.LinesEngine {
 
                 float k2 = (C.Y - D.Y) / (C.X - D.X);
                 float b2 = (D.Y * (C.X - D.X) - D.X * (C.Y - D.Y)) / (C.X - D.X);
+                if (k1 == k2)
+                {
+                    return B;
+                }
                 result.X = -(b1 - b2) / (k1 - k2);
                 result.Y = result.X * k1 + b1;
 
                 return result;
+            }
+            if ((A.X == B.X) && (C.X == D.X))
+            {
+                return B;
             }
             if (A.X == B.X)
             {
