@@ -398,7 +398,7 @@ namespace ZALVETIA.Machines.VideoSlot.LinesEngine {
 			// When routing stopped early, the remaining points keep their screen positions. They
 			// are only snapped to the fine grid so the occupancy map below still covers them.
 			for(int i = longestRoute.Count; i < actualRoute.Count; i++) {
-				longestRoute.Add(findNearestGridPoint(actualRoute[i], actualRoute[i].tangentOut, gridPitch, 1));
+				longestRoute.Add(findNearestGridPoint(actualRoute[i], actualRoute[i > 0 ? i - 1 : i].tangentOut, gridPitch, 1));
 				if(DEBUG) {
 					Log.Debug($" added actual ScreenPoint={actualRoute[i]} to route due to route's incompleteness");
 				}
