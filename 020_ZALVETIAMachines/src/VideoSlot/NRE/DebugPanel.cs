@@ -229,6 +229,10 @@ namespace ZALVETIA.Machines.VideoSlot.NRE {
 
 		protected override void Dispose (bool disposing) {
 			if (disposing) {
+				FramePulse.FramePulsate -= UpdateSelf;
+				for (int i = 0; i < m_timings.Length; i++) {
+					m_reelsEngine.GetReel (i).LeaveState -= OnReelLeaveState;
+				}
 				m_scene.Dispose ();
 				// The panel disposes the content manager it was given, along with the scene.
 				m_contentManager.Dispose ();
@@ -247,7 +251,7 @@ namespace ZALVETIA.Machines.VideoSlot.NRE {
 			int[] counters = m_timings [reel];
 
 			// Ids count from 1. With 5 reels, reel 1's Bounce counter (2) gives "8.text".
-			string textId = string.Format ("{0}.text", reel * m_timings.Length + (int)counter + 1);
+			string textId = string.Format ("{0}.text", reel * (int)TimingState.Count + (int)counter + 1);
 			var text = m_scene.FindById<BitmapTextSceneObject> (textId);
 
 			int time = counters [(int)counter];
