@@ -105,7 +105,7 @@ namespace ZALVETIA.Machines.VideoSlot.SuperStack
 
         public void Start()
         {
-            if (isPaused)
+            if (isPaused || !HasVideo)
                 return;
 
             MainVideo.VideoPlayer.Start(0);
@@ -133,6 +133,8 @@ namespace ZALVETIA.Machines.VideoSlot.SuperStack
             AdditionalVideos.Clear();
             MainVideo.VideoPlayer?.Dispose();
             MainVideo.Dispose();
+            MainVideo = null;
+            mainVideoContainer = null;
         }
     }
 }
