@@ -88,7 +88,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
             {
                 for (int i = 0; i < m_videos.Length; i++)
                 {
-					if (m_visible [i]) { 
+					if (m_visible [i] && m_videos [i] != null) { 
 						m_videos [i].Draw(renderContext, renderSupport, transform);
 					}
                 }
