@@ -168,6 +168,10 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
                     continue;
                 }
                 WildVideos w = GetFullWildAnimation(key.Value);
+                if (w == null)
+                {
+                    continue;
+                }
                 m_wildVideosCached.Add(key.Key, w);
                 m_wildContainers[key.Key].DrawOrder = int.MaxValue;
                 m_wildContainers[key.Key].AddChild(w.firstWild);
@@ -265,6 +269,8 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 
                 if (decorder != null)
                     player = new VideoPlayer(m_game.Platform, m_scene.FramePulse, decorder);
+                else
+                    videoStream.Dispose();
             }
             return player;
         }
