@@ -267,7 +267,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
                 position += offsets[ iconIndex ];
                 
                 // Replacement sprites, when set, are drawn in place of the regular icon.
-                if (m_replacedSprites != null && j < m_replacedSprites.Length)
+                if (m_replacedSprites != null && iconIndex < m_replacedSprites.Length)
                 {
                     var replacedSprite = m_replacedSprites[iconIndex];
 
