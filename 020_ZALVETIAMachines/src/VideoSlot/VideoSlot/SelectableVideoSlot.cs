@@ -54,6 +54,8 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 
     private PopupEventFilter _popupEventFilter;
 
+    private ScatterFinishedEventArgs _scatterPopupArgs;
+
     protected SceneObject m_scatterObj;
 
     private SceneObject m_logoObj;
@@ -298,6 +300,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 
       if (!e.IsWin)
       {
+        _scatterPopupArgs = e;
         m_popupScene = CreateScatterPopup(e);
         // A "totalwin" configuration value overrides the element id.
         BitmapTextSceneObject winText = m_popupScene.FindById<BitmapTextSceneObject>(TouchableSlot.Configuration.GetValue(ConfigurationSectionType.None, "totalwin") ?? "totalwin.text");
@@ -336,7 +339,14 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
       // While the popup is shown, back closes it and counts as handled.
       if (m_popupScene != null)
       {
-        RemoveScatterPopup();
+        if (_scatterPopupArgs != null)
+        {
+          OnScatterPopupClosePressed(_scatterPopupArgs);
+        }
+        else
+        {
+          RemoveScatterPopup();
+        }
         return true;
       }
 
