@@ -1855,6 +1855,10 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
                             {
                                 m_videos[i] = new VideoPlayer(m_game.Platform, m_game.FramePulse, videoDecoder);
                             }
+                            else
+                            {
+                                mediaStream.Dispose();
+                            }
                         }
                     }
                     else if (m_videos[i].VideoDescription == null)
