@@ -260,7 +260,10 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 			if (pause)
 			{
 				if (m_isPaused)
+				{
 					m_pausedQueue.Enqueue(pause);
+					return;
+				}
 			}
 			else if (m_pausedQueue.Count > 0)
 			{
