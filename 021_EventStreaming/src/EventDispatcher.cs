@@ -235,30 +235,32 @@ namespace EventStreaming
             }
 
             var dictionary = new Dictionary<string, Queue<EventModel>>();
-            try
+            // Failed events go first, so retries keep their original order within each URL.
+            foreach (var model in eventsFailedToSend.Concat(events))
             {
-                // Failed events go first, so retries keep their original order within each URL.
-                foreach (var model in eventsFailedToSend.Concat(events))
+                string url;
+                try
                 {
-                    var url = _eventsConfig.Events[model.Data["event_type"]].Url;
-
-                    if (dictionary.ContainsKey(url))
-                    {
-                        dictionary[url].Enqueue(model);
-                    }
-                    else
-                    {
-                        var q = new Queue<EventModel>();
-                        q.Enqueue(model);
-                        dictionary[url] = q;
-                    }
+                    url = _eventsConfig.Events[model.Data["event_type"]].Url;
                 }
-            }
-            catch
-            {
-                // Only the new events are requeued here. Failed events not yet grouped are not put
-                // back. Groups built before the error are still sent below.
-                OnSendFailed(events);
+                catch
+                {
+                    // An event whose URL cannot be looked up is requeued on its own; the others are
+                    // still sent below.
+                    OnSendFailed(new Queue<EventModel>(new[] { model }));
+                    continue;
+                }
+
+                if (dictionary.ContainsKey(url))
+                {
+                    dictionary[url].Enqueue(model);
+                }
+                else
+                {
+                    var q = new Queue<EventModel>();
+                    q.Enqueue(model);
+                    dictionary[url] = q;
+                }
             }
 
             foreach (var item in dictionary)
