@@ -56,8 +56,8 @@ namespace EventStreaming
     public static class EventInfoExtensions
     {
         /// <summary>
-        /// The percent is multiplied by each matching group's percent with no rescaling. For
-        /// example, 20 with a group of 50 gives 1000, which passes any Seed % 100 check.
+        /// The percent is multiplied by each matching group's percent and divided by 100. For
+        /// example, 20 with a group of 50 gives 10.
         /// </summary>
         public static int GetPercent(this EventInfo @this, EventsConfig cfg)
         {
@@ -65,11 +65,11 @@ namespace EventStreaming
             Group group;
             if (cfg.SubGroups.TryGetValue(@this.Group, out group))
             {
-                result *= group.Percent;
+                result = result * group.Percent / 100;
             }
             if (cfg.SubGroups.TryGetValue(@this.SubGroup, out group))
             {
-                result *= group.Percent;
+                result = result * group.Percent / 100;
             }
             return result;
         }
