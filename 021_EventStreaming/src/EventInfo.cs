@@ -75,8 +75,8 @@ namespace EventStreaming
         }
 
         /// <summary>
-        /// Order runs from most specific to least. Later entries with the same key overwrite
-        /// earlier ones in the formatter, so BaseInfo wins.
+        /// Order runs from most specific to least. The formatter lets later entries overwrite, so
+        /// it takes GetAllFieldsInverted.
         /// </summary>
         public static IEnumerable<KeyValuePair<string, string>> GetAllFields(this EventInfo @this, EventsConfig cfg)
         {

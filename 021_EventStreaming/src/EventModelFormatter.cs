@@ -35,7 +35,7 @@ namespace EventStreaming
             var newValues = _kvFormatter.ToKeyValuePairs(e);
             
             var fields = new Dictionary<string, string>();
-            foreach (var value in info.GetAllFields(config))
+            foreach (var value in info.GetAllFieldsInverted(config))
             {
                 string theValue = null;
                 // A value starting with "#" names a variable. The dynamic getter is tried first,
