@@ -237,9 +237,8 @@ namespace EventStreaming
             var userIdRange = eventInfo.UserIdRange;
             if (userIdRange == null)
             {
-                // The comparison uses <=, so a percent of 0 still lets through seeds where Seed %
-                // 100 is 0.
-                return Seed % 100 <= eventInfo.GetPercent(_conf);
+                // The comparison uses <, so a percent of 0 lets no seed through.
+                return Seed % 100 < eventInfo.GetPercent(_conf);
             }
             else
             {
