@@ -22,7 +22,14 @@ namespace EventStreaming.Utils
                     // return, then waits the full period.
                     while (!IsCancellationRequested)
                     {
-                        tuple.Item1(tuple.Item2);
+                        try
+                        {
+                            tuple.Item1(tuple.Item2);
+                        }
+                        catch (Exception)
+                        {
+                            // A failing callback does not end the timer; the next run still happens.
+                        }
                         await Task.Delay(period);
                     }
                 },
