@@ -126,6 +126,7 @@ namespace Facebook.Common
 			catch (FacebookUnauthorizedCallException e)
 			{
 				// Logout...
+				_loggedIn = false;
 				await LogoutInternal();
 				// ...and rethrow.
 				ExceptionDispatchInfo.Capture(e).Throw();
