@@ -43,7 +43,9 @@ namespace UserService.Android
         {
             var model = Build.Model;
             var manufacturer = Build.Manufacturer;
-            if (model.StartsWith(manufacturer, StringComparison.OrdinalIgnoreCase))
+            if (model.Length > manufacturer.Length
+                && !char.IsLetterOrDigit(model[manufacturer.Length])
+                && model.StartsWith(manufacturer, StringComparison.OrdinalIgnoreCase))
             {
                 // The manufacturer prefix and one separator character after it are removed. For
                 // example, "Quavilor" with "quavilor SM-G991B" gives "SM-G991B". The comparison
