@@ -39,8 +39,8 @@ namespace Evtero.Json
         public static object Deserialize(Type type, object obj)
         {
             // Values of the exact type, or a target of object, pass through unchanged. A null obj
-            // throws here on GetType.
-            if (type == typeof(object) || obj.GetType() == type)
+            // passes through as null.
+            if (obj == null || type == typeof(object) || obj.GetType() == type)
             {
                 return obj;
             }
