@@ -78,7 +78,7 @@ namespace Evtero.Json
             TypeId = ClassStruct;
             // Can be null, for example for structs with no declared parameterless constructor.
             // CreateInstance then falls back to Activator.
-            _constructorInfo = typeInfo.DeclaredConstructors.FirstOrDefault(info => info.GetParameters().Length == 0);
+            _constructorInfo = typeInfo.DeclaredConstructors.FirstOrDefault(info => !info.IsStatic && info.GetParameters().Length == 0);
 
             JsonAttributeMembers = new List<JsonMemberInfo>();
             // Only members carrying JsonMemberAttribute are collected. Runtime lookups include
