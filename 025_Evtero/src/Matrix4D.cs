@@ -486,7 +486,7 @@ namespace Evtero {
 				rotation.X = (float)Math.Atan2(matrix.M23, matrix.M33);
 			}
 			else {
-				rotation.Z = (float)Math.Atan2(-matrix.M21, matrix.M31);
+				rotation.Z = (float)Math.Atan2(-matrix.M21, matrix.M22);
 				rotation.X = 0f;
 			}
 		}
