@@ -86,13 +86,13 @@ namespace Evtero.Text
     public int CalculateCursorPosition(int glyphPosition)
     {
       string text = _editableText.Text;
-      // This clamp is in code units, so a glyph count past the last glyph can step past the end of
-      // the text.
+      // This clamp is in code units; the loop below also stops at the end of the text, so a glyph
+      // count past the last glyph gives the text length.
       if (glyphPosition > text.Length)
         glyphPosition = text.Length;
       int i = 0;
       int index = 0;
-      while (index < glyphPosition)
+      while (index < glyphPosition && i < text.Length)
       {
         if (char.IsSurrogatePair(text, i))
           i++;
@@ -188,16 +188,18 @@ namespace Evtero.Text
 
     public void Insert(char symbol)
     {
+      int oldLength = _editableText.Length;
       _editableText.Insert(_cursorPos, symbol);
-      _cursorPos++;
+      _cursorPos += _editableText.Length - oldLength;
       DoUpdatePosition();
     }
 
     public void Insert(string text)
     {
+      int oldLength = _editableText.Length;
       _editableText.Insert(_cursorPos, text);
       // Advances by code units, so inserted surrogate pairs count as two.
-      _cursorPos += text.Length;
+      _cursorPos += _editableText.Length - oldLength;
       DoUpdatePosition();
     }
 
