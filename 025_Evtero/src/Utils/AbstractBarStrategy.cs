@@ -134,6 +134,7 @@ namespace Evtero.Utils
             // them.
             foreach (var res in Resources.Values)
                 res.Dispose();
+            _readWriteLock.Dispose();
         }
     }
 }
