@@ -81,11 +81,12 @@ namespace Evtero.Utils
 
         public void ReAssign(T obj)
         {
-            // Releasing before taking the new reference means reassigning the same object whose
-            // count is 1 disposes it before it is referenced again.
-            _value.Release();
+            // The new reference is taken before the old one is released, so reassigning the same
+            // object never lets its count reach zero.
+            var old = _value;
+            obj.AddReference();
             _value = obj;
-            _value.AddReference();
+            old.Release();
         }
 
         public T Value => _value;
