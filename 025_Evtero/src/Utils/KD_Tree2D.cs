@@ -57,7 +57,7 @@ namespace Evtero.Utils
             var AspectHRIsOne = newRootWRisOneLess * newRootWRhOneMore;
 
             // Chooses the growth direction that gives the smaller total area.
-            if (AspectWRIsOne > AspectHRIsOne)
+            if (AspectWRIsOne < AspectHRIsOne)
             {
                 var a = new KdNode(this, new Rectangle(0, 0, newRootHRsWMore, newRootHRhOneMore));
                 var b = new KdNode(this, new Rectangle(0, _root.Frame.Height + 1, newRootHRsWMore, rect.Height));
