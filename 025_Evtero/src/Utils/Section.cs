@@ -35,11 +35,12 @@ namespace Evtero.Utils
         }
 
         /// <summary>
-        /// Only _count is reset, so stored sizes stay in the list until Count is set again.
+        /// Resets _count and drops the stored sizes, so later growth starts from defaults.
         /// </summary>
         public void Clear()
         {
             _count = 0;
+            _elementsSizes.Clear();
         }
 
         public ResizeMode GetResizeMode(int element)
