@@ -48,8 +48,12 @@ namespace Evtero.Utils
             {
                 if (!_dictionary.TryGetValue(type, out result))
                 {
-                    // The shift count is masked to 5 bits, so the 33rd type gets 1 again and
-                    // collides with the first.
+                    // The shift count is masked to 5 bits, so a 33rd type is refused rather than
+                    // given a bit that collides with the first.
+                    if (_currentBit >= 32)
+                    {
+                        throw new InvalidOperationException("no free bit left for type");
+                    }
                     result = 1u << _currentBit;
                     _dictionary.Add(type, result);
                     _currentBit++;
