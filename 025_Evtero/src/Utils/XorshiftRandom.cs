@@ -39,10 +39,12 @@ namespace Evtero.Utils
         {
             if (min > max)
                 throw new ArgumentOutOfRangeException();
+            if (min == max)
+                return min;
             Seed ^= (Seed << 13);
             Seed ^= (Seed >> 17);
             Seed ^= (Seed << 5);
-            // max is exclusive. min == max passes the check but then divides by zero.
+            // max is exclusive. min == max returns min.
             return min + (Seed & int.MaxValue) % (max - min);
         }
 
