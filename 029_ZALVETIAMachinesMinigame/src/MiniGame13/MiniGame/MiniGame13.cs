@@ -414,8 +414,8 @@ namespace ZALVETIA.Machines.Minigame.MiniGame13.MiniGame
                     AddActivator(notWinAction, false);
                 }
             }
-            // The chosen option's "win" animation runs first, and its end starts every collected
-            // activator.
+            // The chosen option's "win" animation runs first, and its end starts every other
+            // collected activator.
             winAction.Action.Done += () =>
             {
                 // Stops the chain once the plugin has been disposed.
@@ -425,7 +425,10 @@ namespace ZALVETIA.Machines.Minigame.MiniGame13.MiniGame
                 }
                 foreach (var activator in activators)
                 {
-                    activator.Start();
+                    if (activator != winAction)
+                    {
+                        activator.Start();
+                    }
                 }
             };
             winAction.Start();
