@@ -180,14 +180,14 @@ namespace ZALVETIA.Machines.Minigame.MiniGame14.MiniGame {
 
 			var actionBuilder = new ActionBuilder();
 			var actionYellowText =
-				actionBuilder.BuildAction(root.FindById<SceneObject>("pickyellow.textsprite"), pickPinkAnimations[0]);
+				actionBuilder.BuildAction(root.FindById<SceneObject>("pickyellow.textsprite"), pickYellowAnimations[0]);
 			var actionYellowSprite =
-				actionBuilder.BuildAction(root.FindById<SceneObject>("pickyellow.sprite"), pickPinkAnimations[0]);
+				actionBuilder.BuildAction(root.FindById<SceneObject>("pickyellow.sprite"), pickYellowAnimations[0]);
 
 			var actionPinkText =
-				actionBuilder.BuildAction(root.FindById<SceneObject>("pickpink.textsprite"), pickYellowAnimations[0]);
+				actionBuilder.BuildAction(root.FindById<SceneObject>("pickpink.textsprite"), pickPinkAnimations[0]);
 			var actionPinkSprite =
-				actionBuilder.BuildAction(root.FindById<SceneObject>("pickpink.sprite"), pickYellowAnimations[0]);
+				actionBuilder.BuildAction(root.FindById<SceneObject>("pickpink.sprite"), pickPinkAnimations[0]);
 
 			m_lobbyActivator = new ActionActivator(_game.FramePulse, new RepeatInterval(new ParallelInterval(
 				actionYellowText, actionYellowSprite, actionPinkText, actionPinkSprite), 0));
@@ -480,6 +480,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame14.MiniGame {
 					{
 						if (!IsDisposed)
 						{
+							m_lobbyActivator?.Stop();
 							m_lobbyActivator = null;
 							_soundManager.Stop("bg_music");
 							SendSubgameStartRequest(selection);
@@ -488,6 +489,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame14.MiniGame {
 					AddActivator(new ActionActivator(_game.FramePulse, actionRoad),true);
 				} else {
 					SendSubgameStartRequest(selection);
+					m_lobbyActivator?.Stop();
 					m_lobbyActivator = null;
 					_soundManager.Stop("bg_music");
 				}
@@ -570,6 +572,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame14.MiniGame {
 		/// </summary>
 		private void StartSubGame(BonusLevelResponse response){
 			m_isInLobby = false;
+			m_rootScenePosition = _rootScene.TransformModel.Position;
 
 			ISubGame14 subgame = null;
 			switch (m_subId){
