@@ -322,6 +322,10 @@ namespace ZALVETIA.Machines.Minigame.MiniGame14
         {
             m_result = response;
             ShowResultInternal(response);
+
+            // A reply that arrives after the painting plays the result sound here.
+            if (m_scene != null && m_fencePainted)
+                m_soundManager.Play(response.levelAmount != 0 ? "item_win" : "item_lose", false);
         }
 
         private void OnRunnedOut()
@@ -746,7 +750,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame14
             var isLoop = m_recoveryResponse == null;
             var postAction = new LazyAction(() =>
             {
-                SetAnimation(m_panther, Path + "panther_idle.bik", !isLoop);
+                SetAnimation(m_panther, Path + "panther_idle.bik", isLoop);
                 return new VideoAction(m_panther.VideoPlayer);
             });
 
@@ -783,6 +787,12 @@ namespace ZALVETIA.Machines.Minigame.MiniGame14
         /// </summary>
         public void Destroy()
         {
+            if (m_btnsHighlightActvtr != null)
+            {
+                m_btnsHighlightActvtr.Stop();
+                m_btnsHighlightActvtr = null;
+            }
+
             foreach (var activator in m_activators)
             {
                 activator.Stop();
