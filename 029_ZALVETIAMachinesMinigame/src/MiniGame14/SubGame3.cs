@@ -485,7 +485,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame14
 			AbstractIntervalAction highlightItemAction = BuildAction(highlightItem, m_highlight);
 			// Captured when the pick is set up, not when the highlight ends, so later picks for
 			// the same pack cannot change what this one shows.
-			var isHighlightAll = m_foundItemsCount[pId] == 2; // 3 items in one panther with id=2
+			var isHighlightAll = m_foundItemsCount[pId] == ITEMS_COUNT; // 3 items in one panther
 			highlightItemAction.Beginning += () => highlightItem.Visible = true;
 			highlightItemAction.Done +=
 				() =>
