@@ -22,6 +22,9 @@ namespace ZALVETIA.Machines.Minigame.MiniGame16
         private RoundItem m_selectedItem;
         private bool m_isMinigameFinished;
         private bool m_isCoinsRemoved;
+        private BonusLevelResponse m_paytableResponse;
+        private bool m_paytableFinished;
+        private AbstractAction m_paytableAction;
 
         public Round3(SlotsGame game, string path, XmlNode config, int n) : base(game, path, config, 2, n, ConfigReaderType.RoundWithNCoiseWithoutUserSelection) { }
 
@@ -150,28 +153,41 @@ namespace ZALVETIA.Machines.Minigame.MiniGame16
 
             var paytableStateMachine = ((SceneObject) Scene).FindById<SceneObject>(m_configReader.m_paytableContainer).StateMachine;
 
-            ((AbstractAction) paytableStateMachine.FindStateById<AbstractState>(paytableState.StateKey).EnterAction).Done += () =>
+            if (m_paytableAction != null)
             {
-                if (m_selectedItem == null)
-                {
-                    return;
-                }
+                m_paytableAction.Done -= PaytableActionOnDone;
+            }
 
-                m_selectedItem.OnStateEntered += SelectedItemOnOnStateEntered;
-                m_isMinigameFinished = isMinigameFinished;
-                ((Round)this).UpdateTotalWin(response);
-
-                if (m_selectedItem == null)
-                {
-                    return;
-                }
-
-                SoundManager.Stop("roll3");
-                SoundManager.Play("coins_win", false);
-                m_selectedItem.SetState(m_configReader.WinStates.First().StateKey);
-            };
+            m_paytableResponse = response;
+            m_paytableFinished = isMinigameFinished;
+            m_paytableAction = (AbstractAction) paytableStateMachine.FindStateById<AbstractState>(paytableState.StateKey).EnterAction;
+            m_paytableAction.Done += PaytableActionOnDone;
 
             paytableStateMachine.SendEvent(new ParamEvent<string>(paytableState.StateKey));
+        }
+
+        private void PaytableActionOnDone()
+        {
+            m_paytableAction.Done -= PaytableActionOnDone;
+            m_paytableAction = null;
+
+            if (m_selectedItem == null)
+            {
+                return;
+            }
+
+            m_selectedItem.OnStateEntered += SelectedItemOnOnStateEntered;
+            m_isMinigameFinished = m_paytableFinished;
+            ((Round)this).UpdateTotalWin(m_paytableResponse);
+
+            if (m_selectedItem == null)
+            {
+                return;
+            }
+
+            SoundManager.Stop("roll3");
+            SoundManager.Play("coins_win", false);
+            m_selectedItem.SetState(m_configReader.WinStates.First().StateKey);
         }
 
         private void SelectedItemOnOnStateEntered(object sender, EventArgs eventArgs)
