@@ -200,7 +200,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame162
             _wheelTickSound.PostStateMachineEvent("default");
             // The "default" event is posted first so that the sound state machine restarts on
             // every tick.
-            _wheelTickSound.PostStateMachineEvent(_isStopping ? $"spin_{_rotatingWheelIndex}" : $"stop_{_rotatingWheelIndex}");
+            _wheelTickSound.PostStateMachineEvent(_isStopping ? $"stop_{_rotatingWheelIndex}" : $"spin_{_rotatingWheelIndex}");
         }
 
         protected MiniGame162RotationController CreateRotationController(BonusLevelResponse response, int wheelIndex)
@@ -237,6 +237,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame162
                         if (_currentRotationController != null)
                             _currentRotationController.Stopping -= act;
                         await Task.Delay(CustomConfig.SpinStoppingDelay);
+                        _isStopping = true;
                     };
                     _currentRotationController.Stopping += act;
                     _currentRotationController
