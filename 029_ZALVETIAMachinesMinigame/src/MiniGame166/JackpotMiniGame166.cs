@@ -107,6 +107,12 @@ namespace ZALVETIA.Machines.Minigame.MiniGame166
 
         protected override async void ProcessEndMessages(BonusLevelResponse response)
         {
+            if (BonusGameState != BonusState.BonusEventSmall)
+            {
+                base.ProcessEndMessages(response);
+                return;
+            }
+
             var winEvent = new Slot166GetJackpotIndexEvent(_jackpotPrize);
 
             EventAggregator.SendMessage(winEvent);
