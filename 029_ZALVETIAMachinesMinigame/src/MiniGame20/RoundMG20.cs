@@ -286,6 +286,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame20
 
                     m_items[indexSelection].SetState("result");
                     (m_items[indexSelection].Container as AbstractButton).IsTouchable = false;
+                    m_items[indexSelection].Enable = false;
                     SceneObject activeAnimation;
                     if (mBonusStartGameMessage.values[i] != 0)
                     {
@@ -874,12 +875,12 @@ namespace ZALVETIA.Machines.Minigame.MiniGame20
                 {
                     if (m_isNeedRememberTime)
                     {
-                        m_timeStart = gameTime;
+                        m_timeStart = (float)Game.TotalTime.TotalMilliseconds;
                         m_isNeedRememberTime = false;
                     }                    
-                    if (Game.TotalTime.TotalMilliseconds + deltaTime <= Game.TotalTime.TotalMilliseconds && m_currenValue < toValue)
+                    if (m_timeStart + deltaTime <= Game.TotalTime.TotalMilliseconds && m_currenValue < toValue)
                     {
-                        m_timeStart = gameTime;
+                        m_timeStart = (float)Game.TotalTime.TotalMilliseconds;
                         m_txtTotalWin.TextRenderer.Text = (m_currenValue++).StringSeparatedByCommaFromNumber();
                     }
                 }
