@@ -262,12 +262,12 @@ namespace ZALVETIA.Machines.Minigame.MiniGame23.MiniGame
                         OnFinishAnimationCompleted();
                         return;
                     }
+                }
 
-                    if (m_isNeedSetEnableControls)
-                    {
-                        m_isNeedSetEnableControls = false;
-                        SetRoundTouchable(true);
-                    }
+                if (m_isNeedSetEnableControls && m_queueAnimationManager.Count == 1)
+                {
+                    m_isNeedSetEnableControls = false;
+                    SetRoundTouchable(true);
                 }
             }
         }
