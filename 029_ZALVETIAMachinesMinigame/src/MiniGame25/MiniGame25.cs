@@ -171,18 +171,19 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
                 messages.Add(message);
             }
 
-            var last = messages.Last();
+            var last = messages.LastOrDefault();
             // A final zero whose egg round was not finished is marked FirstRoundWin, so play
             // resumes in the egg round.
-            if (!isWonFicely && last.SelectedValue == 0)
+            if (last != null && !isWonFicely && last.SelectedValue == 0)
             {
                 last.Result = MessageResult.FirstRoundWin;
             }
 
             // One extra selection is needed because OnRoundReady decrements before it checks.
-            // Example: 3 picks left gives 4, which becomes 3 after the first call.
-            _roundSelections = picks + 1;
-            _roundMessageContext.IsRestore = true;
+            // Example: 3 picks left gives 4, which becomes 3 after the first call. With no pick to
+            // replay there is no such call, and the round starts as a new one.
+            _roundSelections = messages.Count > 0 ? picks + 1 : picks;
+            _roundMessageContext.IsRestore = messages.Count > 0;
             messages.ForEach(x =>
             {
                 x.IsRestore = true;
@@ -408,7 +409,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
                     eggSelection.Select(localSelection, _eggBtnId[localSelection]);
                 }                
                 // With no egg selection at all, every egg is treated as not selected.
-                var notSelectedEggsIndex = eggSelection == null ? notSelectEggs.Select(x => notSelectEggs.IndexOf(x)).ToList() : eggSelection.NotSelectedIndex;
+                var notSelectedEggsIndex = eggSelection == null ? notSelectEggs.Select((x, i) => i).ToList() : eggSelection.NotSelectedIndex;
                 var notSelectedEggsId = eggSelection == null ? _eggBtnId : eggSelection.NotSelectedId;
 
                 if (eggSelection != null)
