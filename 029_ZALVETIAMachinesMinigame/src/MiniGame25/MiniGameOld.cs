@@ -61,7 +61,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
             // input is enabled later in OnRoundFihished, once the queued messages are done.
             CurrentRound.PlayStartAnimation(initMessage);
             SubscribeRound(CurrentRound);
-            if (!(initMessage).IsRestore)
+            if (initMessage == null || !initMessage.IsRestore)
             {
                 CurrentRound.Start();
             }
@@ -125,7 +125,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
                 {
                     _restoreMessages.Enqueue(message);
                 }
-                if (!_isProcessing)
+                if (!_isProcessing && _restoreMessages.Count > 0)
                 {
                     _isProcessing = true;
                     CurrentRound.ProceedMessage(_restoreMessages.Dequeue());
