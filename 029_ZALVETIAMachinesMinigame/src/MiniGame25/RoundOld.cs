@@ -79,6 +79,14 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
             SharedExecutes.Instance.ClearUnused(Name);
             Scene = OriginalScene = roundScene;
             CenterScene(roundScene);
+            if (_components != null)
+            {
+                foreach (var component in _components)
+                {
+                    component.Dispose();
+                }
+                _components = null;
+            }
             Execute(InitExecuteMethodName, message);
             _components = CreateComponents(roundScene);
             _buttonsComponent = _components.OfType<IButtonsComponent>().Single();
