@@ -130,18 +130,17 @@ namespace ZALVETIA.Machines.Minigame.MiniGame27
 
 
             m_goToRoundCancellationSource = new CancellationTokenSource();
+            var token = m_goToRoundCancellationSource.Token;
 
             m_goToRoundTask = Task.Run(() =>
           {
               try
               {
                   Task.Delay(250).Wait();
-                  if (m_goToRoundCancellationSource != null)
-                      m_goToRoundCancellationSource.Token.ThrowIfCancellationRequested();
+                  token.ThrowIfCancellationRequested();
                   GoToRound();
 
-                  if (m_goToRoundCancellationSource != null)
-                      m_goToRoundCancellationSource.Token.ThrowIfCancellationRequested();
+                  token.ThrowIfCancellationRequested();
               }
               catch (Exception)
               {
@@ -161,8 +160,8 @@ namespace ZALVETIA.Machines.Minigame.MiniGame27
 
 
         /// <summary>
-        /// The token is cancelled first, so Wait(token) ends with OperationCanceledException, which
-        /// is caught here.
+        /// The token is cancelled first, then the pending switch is awaited to its end. A task
+        /// cancelled before it started ends with AggregateException, which is caught here.
         /// </summary>
         private void Dispose()
         {
@@ -173,14 +172,14 @@ namespace ZALVETIA.Machines.Minigame.MiniGame27
             {
                 try
                 {
-                    if (m_goToRoundCancellationSource != null)
-                        m_goToRoundTask.Wait(m_goToRoundCancellationSource.Token);
-                    else
-                        m_goToRoundTask.Wait();
+                    m_goToRoundTask.Wait();
 
                     m_goToRoundTask = null;
                 }
                 catch (OperationCanceledException)
+                {
+                }
+                catch (AggregateException)
                 {
                 }
             }
