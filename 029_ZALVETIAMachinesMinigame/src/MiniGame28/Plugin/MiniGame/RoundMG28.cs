@@ -511,7 +511,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame28.Plugin.MiniGame
         {
             m_executorStates.OnExecuteEnded -= GoToItemFinished;
             var executorActions = new Dictionary<string, AbstractAction>();
-            if (m_response.values == null || (m_response.values[m_selection] == 0 && m_response.levelAmount == 0))
+            if ((m_response.values == null || m_response.values[m_selection] == 0) && m_response.levelAmount == 0)
             {
                 var fallDownAction = new EmptyIntervalAction(0);
                 fallDownAction.Beginning += ActionFallDownOnBeginning;
@@ -733,7 +733,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame28.Plugin.MiniGame
         /// <param name="currentRow">current row</param>
         private void ShowUnSelectedResults(List<int> values, int currentRow)
         {
-            if (IsDestroyed)
+            if (IsDestroyed || values == null)
                 return;
 
             var winDimExecutorContextState = m_configReader.executorContexts[2][0];
@@ -785,7 +785,8 @@ namespace ZALVETIA.Machines.Minigame.MiniGame28.Plugin.MiniGame
             var itemInex = m_configReader.IgnoreUserSelection ? -1 : m_items.IndexOf(item);
             // Turns the global index into a column of the current row. For example, 12 on row 2
             // gives 2.
-            itemInex -= m_currentRow * 5;
+            if (itemInex != -1)
+                itemInex -= m_currentRow * 5;
             OnRoundItemSelected(itemInex);
         }
 
