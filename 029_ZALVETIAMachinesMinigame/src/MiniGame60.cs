@@ -259,7 +259,7 @@ namespace ZALVETIA.Machines.Minigame
             // multiplier and bet before they are used below.
             InitializeStartMessage(firstRoundMsg, bonusMessage);
             var savedDataByLevels = bonusMessage.savedDataByLevels;
-            var userChoices = bonusMessage.userChoices.OfType<int>().ToList();
+            var userChoices = bonusMessage.userChoices?.OfType<int>().ToList();
 
             if (savedDataByLevels != null && userChoices != null)
             {
