@@ -423,7 +423,7 @@ namespace ZALVETIA.Machines.Minigame
 			message.SetValue("OvercomedIndexes", overcomedIndexes);
 			message.SetValue("SubStage", _subStageIndex);
 
-			int valPromotion = 0;
+			int valPromotion = _lastTotalWin;
 
 			if (_initValues != null)
 			{
