@@ -376,13 +376,13 @@ namespace ZALVETIA.Machines.Minigame.MiniGame75
             var cs = Utils.CoordinateSystem;
             // The position is clamped so that half the win-score size fits inside the screen
             // before the score popup is placed there. The left and top checks compare against the
-            // edge minus the half size, so they only fire when the card lies further out than that
+            // edge plus the half size, so they fire when the card lies within that
             // margin.
             if (position.X + _winScoreSize.Width > cs.Right())
             {
                 position.X = cs.Right() - _winScoreSize.Width;
             }
-            if (cs.Left - _winScoreSize.Width > position.X)
+            if (cs.Left + _winScoreSize.Width > position.X)
             {
                 position.X = cs.Left + _winScoreSize.Width;
             }
@@ -391,7 +391,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame75
             {
                 position.Y = cs.Bottom() - _winScoreSize.Height;
             }
-            if (cs.Top - _winScoreSize.Height > position.Y)
+            if (cs.Top + _winScoreSize.Height > position.Y)
             {
                 position.Y = cs.Top + _winScoreSize.Height;
             }
