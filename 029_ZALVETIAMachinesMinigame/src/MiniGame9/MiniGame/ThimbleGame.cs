@@ -151,8 +151,8 @@ namespace ZALVETIA.Machines.Minigame.MiniGame9.MiniGame
             }
             soundManager.Play("bg_music", true);
 
-            // This runs after the build, so it enables every cup, including ones the restore
-            // replay already marked inactive.
+            // This runs after the build, so it enables every cup the restore replay left
+            // active.
             UpdateTouchables(true);
         }
 
@@ -211,7 +211,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame9.MiniGame
 
         private void SwitchButtonState()
         {
-            m_activator.Action.Done -= StartAnimationCompleted;
+            m_activator.Action.Done -= SwitchButtonState;
         }
 
         public string ContentPath
@@ -324,7 +324,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame9.MiniGame
         {
             foreach (StackedButton button in selectedItems.Select(s => s.Button))
             {
-                button.IsTouchable = isTouchable;
+                button.IsTouchable = isTouchable && button.Active;
             }
         }
 
@@ -577,20 +577,23 @@ namespace ZALVETIA.Machines.Minigame.MiniGame9.MiniGame
 
                 ssss.Done += () =>
                 {
+                    List<AbstractIntervalAction> buttonActions = new List<AbstractIntervalAction>();
                     foreach (ThimbleSelectedItem item in selectedItems)
                     {
                         if (item.Button.Active)
                         {
                             ParallelInterval selectParallelInterval = item["button"];
 
-                            ParallelInterval p = new ParallelInterval(selectParallelInterval);
-                            m_activator.Action = p;
-                            p.Done += SwitchButtonState;
-                            m_activator.Start();
+                            buttonActions.Add(selectParallelInterval);
 
                             item.Value = 0;
                         }
                     }
+
+                    ParallelInterval p = new ParallelInterval(buttonActions);
+                    m_activator.Action = p;
+                    p.Done += SwitchButtonState;
+                    m_activator.Start();
                 };
 
                 ActionActivator a = new ActionActivator(m_scene.Game.FramePulse)
