@@ -294,6 +294,17 @@ namespace ZALVETIA.Machines.Minigame.MiniGame9
                 _mManager = null;
             }
 
+            if (m_dustActvtr != null)
+            {
+                m_dustActvtr.Stop();
+            }
+
+            if (m_restoreActivator != null)
+            {
+                m_restoreActivator.Stop();
+                m_restoreActivator = null;
+            }
+
             m_scene.Dispose();
             m_scene = null;
         }
@@ -452,9 +463,11 @@ namespace ZALVETIA.Machines.Minigame.MiniGame9
             var stickToPlaceFeet = BuildAction(m_stickObj, m_stick);
 
             var hatHideAnim = BuildAction(placeholder, m_hat);
-            placeholder.AddChild(m_circleScene);
+            var circleScene = m_circleScene ?? new SceneBuilder().BuildScene(m_game, m_roundContentManager, m_roundContentManager.Load<SceneResource>(Path + "circle/circle.object"));
+            m_circleScene = null;
+            placeholder.AddChild(circleScene);
 
-            var circleAnim = BuildAnimation(placeholder, m_circleScene);
+            var circleAnim = BuildAnimation(placeholder, circleScene);
 
             var smallHatPlaceholder = m_scene.FindById<SceneObject>(string.Format("small_hat{0}.placeholder", localSelection + 1));
             var rabbitFeetSprite = new SpriteSceneObject(m_game, m_roundContentManager) { SpriteName = Path + string.Format(RABBIT_FEET_SPRITE_NAME, rabbitoutline + 1) };
@@ -478,9 +491,11 @@ namespace ZALVETIA.Machines.Minigame.MiniGame9
 rabbitFeetSprite.Visible = true;
 rabbitSprite.RenderStates.Effect = null;
                                                     };
-            rabbitSprite.AddChild(m_sparkScene);
+            var sparkScene = m_sparkScene ?? new SceneBuilder().BuildScene(m_game, m_roundContentManager, m_roundContentManager.Load<SceneResource>(Path + "sparks/scene.object"));
+            m_sparkScene = null;
+            rabbitSprite.AddChild(sparkScene);
 
-            var sparkAnim = BuildAnimation(rabbitSprite, m_sparkScene);
+            var sparkAnim = BuildAnimation(rabbitSprite, sparkScene);
 
             var bitmapText = m_scene.FindById<BitmapTextSceneObject>(string.Format("hat{0}.text", localSelection + 1));
             var showRabbitResult = BuildAction(bitmapText, m_resultText);
