@@ -62,6 +62,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame9
         private ParallelInterval m_Rollactions;
         private ActionActivator m_RollActiovator;
         private ActionActivator m_buttonactionActivator;
+        private readonly HashSet<int> m_upSubscribed = new HashSet<int>();
         private bool m_restore = false;
         private List<Button> m_buttons;
         private List<int> m_values;
@@ -200,7 +201,8 @@ namespace ZALVETIA.Machines.Minigame.MiniGame9
             this.m_buttonactionActivator.Start();
 
 
-            this.m_buttons[index].StateChanged += (AbstractButton button, bool b) => { OnUpButton(index); };
+            if (m_upSubscribed.Add(index))
+                this.m_buttons[index].StateChanged += (AbstractButton button, bool b) => { OnUpButton(index); };
 
         }
         #endregion
@@ -313,6 +315,18 @@ namespace ZALVETIA.Machines.Minigame.MiniGame9
                 foreach (ActionActivator actionActivator in m_currActivatorsSet)
                     actionActivator.Stop();
                 m_currActivatorsSet = null;
+            }
+
+            if (m_RollActiovator != null)
+            {
+                m_RollActiovator.Stop();
+                m_RollActiovator = null;
+            }
+
+            if (m_buttonactionActivator != null)
+            {
+                m_buttonactionActivator.Stop();
+                m_buttonactionActivator = null;
             }
 
             if (_mManager != null)
