@@ -476,6 +476,10 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
             var count = GetSelectionsAvailable(_currRound);
 
             _selectionControls.Clear();
+            foreach (var selectionsAnimation in m_selectionsAnimations)
+            {
+                selectionsAnimation.Stop();
+            }
             m_selectionsAnimations.Clear();
 
             for (int i = 0; i < count; ++i)
@@ -633,6 +637,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
                 // the cumulative win so far. Round 1 returned above, so index roundActiveIndex - 1
                 // is not negative here.
                 m_mapsCounter = (int)existedAdditionalBonusItems[roundActiveIndex - 1]["mapsCounter"];
+                m_multiplier = m_mapsCounter > 1 ? m_mapsCounter : 1;
                 _totalWin2 = (double)existedAdditionalBonusItems[roundActiveIndex - 1]["levelAmount"];
             }
             else
