@@ -445,7 +445,6 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
             // The horse turns back only if picks remain for this round.
             if (m_leftObject > 0)
             {
-              m_horseItem.SetState("after_neptune");
               m_horseItem.Container.GetStateMachine().FindStateById<AbstractState>("after_neptune").EnterAction.Done += () => { m_horseItem.SetState("move_back"); };
               m_horseItem.SetState("after_neptune");
             }
