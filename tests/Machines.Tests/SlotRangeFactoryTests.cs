@@ -1129,6 +1129,39 @@ namespace Machines.Tests
         }
 
         /// <summary>
+        /// Machine 52's answer with a wild right above a tall icon on a reel's last row: the wild's cell takes the tall icon,
+        /// which so covers its full height, as a wild above a tall icon higher up the reel does.
+        /// </summary>
+        [Fact]
+        public async Task Slot52_wild_above_a_tall_icon_on_the_last_row_takes_the_tall_icon()
+        {
+            using var host = RangeHost();
+            await StartAndSpinAsync(host, 52, Builders[52], play: (server, game, bet) =>
+            {
+                var configuration = server.Configuration(52);
+                // Each strip ordinary icons, then the wild (15) and a tall icon (3): a stop on its first shows them on the last two rows.
+                var column = Enumerable.Repeat(8, configuration.Rows - 2).Concat(new[] { 15, 3 }).ToList();
+                configuration.Reels = configuration.Reels.Select(_ => column.ToList()).ToList();
+                var logic = game.ReelsGame.GameLogic;
+                for (var spin = 0; spin < 20; spin++)
+                {
+                    var answered = game.ResponseWrapper.SpinResult;
+                    host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+                    host.RunUntil(() => game.ResponseWrapper.SpinResult != answered && logic.ActiveStateIs(ReelsEngine.BaseGame.ReelsStates.Idle), "the spin ends in idle");
+                    var view = game.ResponseWrapper.SpinResult.viewReels;
+                    var reel = Enumerable.Range(0, configuration.Reels.Count).FirstOrDefault(r => view.Select(row => row[r]).SequenceEqual(column), -1);
+                    if (reel >= 0)
+                    {
+                        Assert.Equal(column.Take(configuration.Rows - 2).Concat(new[] { 3, 3 }), game.ReelsGame.CurrentResponse.ViewReels[reel]);
+                        return;
+                    }
+                }
+
+                Assert.Fail("no stop showed the wild above the tall icon on the last row");
+            });
+        }
+
+        /// <summary>
         /// A line win's icons play their animation: the line actions start each winning icon's looped copy of it ("repeated"),
         /// which the icon model makes as it gathers the icon's animation.
         /// </summary>
