@@ -117,6 +117,25 @@ namespace Core.Tests
             Assert.Equal(new[] { "1", "2" }, sent.ConvertAll(m => m.Data["bet"]));
         }
 
+        [Fact]
+        public void StoredEventsDispatchedBeforeTheConfigAreKeptAndSentOnceConfigured()
+        {
+            var sent = new List<EventModel>();
+            var storage = new MemoryStream();
+            var writer = new StreamWriter(storage);
+            writer.Write(@"[ [ { ""Data"": { ""event_type"": ""gone"", ""bet"": ""0"" } }, { ""Data"": { ""event_type"": ""spin"", ""bet"": ""1"" } } ],
+                             [ { ""Data"": { ""event_type"": ""spin"", ""bet"": ""2"" } } ] ]");
+            writer.Flush();
+            storage.Position = 0;
+            var service = new EventStreamingService(new EventDispatcher(new RecordingSender(sent), new EventModelFormatter(), storage));
+
+            service.DispatchSize = 1;
+            service.Configure(new EventConfigParser().Parse(Config("http://127.0.0.1:1/events")));
+            service.SendEvent(new SpinEvent("3"));
+
+            Assert.Equal(new[] { "1", "2", "3" }, sent.ConvertAll(m => m.Data["bet"]));
+        }
+
         private class UnknownEvent : ESEventBase
         {
             public UnknownEvent() : base("unknown") { }
