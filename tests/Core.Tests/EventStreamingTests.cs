@@ -136,6 +136,22 @@ namespace Core.Tests
             Assert.Equal(new[] { "1", "2", "3" }, sent.ConvertAll(m => m.Data["bet"]));
         }
 
+        [Fact]
+        public void APercentLetsThroughThatManySeedsOutOfAHundred()
+        {
+            var sent = new List<EventModel>();
+            var service = new EventStreamingService(new EventDispatcher(new RecordingSender(sent), new EventModelFormatter(), null));
+            service.Configure(new EventConfigParser().Parse(Config("http://127.0.0.1:1/events").Replace(@"""percent"": 100", @"""percent"": 20")));
+            service.DispatchSize = 1;
+
+            service.Seed = 20;
+            service.SendEvent(new SpinEvent("1"));
+            service.Seed = 119;
+            service.SendEvent(new SpinEvent("2"));
+
+            Assert.Equal(new[] { "2" }, sent.ConvertAll(m => m.Data["bet"]));
+        }
+
         private class UnknownEvent : ESEventBase
         {
             public UnknownEvent() : base("unknown") { }
