@@ -152,6 +152,19 @@ namespace Core.Tests
             Assert.Equal(new[] { "2" }, sent.ConvertAll(m => m.Data["bet"]));
         }
 
+        [Fact]
+        public void AnEventsOwnParamWinsOverTheBaseParamOfTheSameName()
+        {
+            var sent = new List<EventModel>();
+            var service = new EventStreamingService(new EventDispatcher(new RecordingSender(sent), new EventModelFormatter(), null));
+            service.Configure(new EventConfigParser().Parse(Config("http://127.0.0.1:1/events").Replace(@"""platform"": ""android""", @"""platform"": ""android"", ""screen"": ""base""")));
+            service.DispatchSize = 1;
+
+            service.SendEvent(new SpinEvent("1"));
+
+            Assert.Equal("lobby", Assert.Single(sent).Data["screen"]);
+        }
+
         private class UnknownEvent : ESEventBase
         {
             public UnknownEvent() : base("unknown") { }
