@@ -17,6 +17,7 @@ namespace Core.Tests
             public readonly Queue<string> Users = new Queue<string>();
             public int Logouts;
             public int RefusedCalls;
+            public bool RefuseLogin;
 
             protected override Task LogoutInternal()
             {
@@ -26,6 +27,8 @@ namespace Core.Tests
 
             protected override Task<FacebookUser> AuthenticateInternal(string[] permissions, bool ignoreCachedToken = false)
             {
+                if (RefuseLogin)
+                    throw new FacebookUnauthorizedCallException("refused");
                 if (Users.Count == 0)
                     throw new FacebookUserCancelledException("cancelled");
                 return Task.FromResult(new FacebookUser(Users.Dequeue()));
@@ -71,6 +74,22 @@ namespace Core.Tests
             facade.Users.Enqueue("2");
             await facade.Authenticate();
             await Assert.ThrowsAsync<FacebookUnauthorizedCallException>(() => facade.GetMe());
+        }
+
+        [Fact]
+        public async Task ARefusedSignInLeavesTheFacadeSignedOut()
+        {
+            var facade = new Facade();
+            facade.Users.Enqueue("1");
+            await facade.Authenticate();
+
+            facade.RefuseLogin = true;
+            await Assert.ThrowsAsync<FacebookUnauthorizedCallException>(() => facade.Authenticate());
+            await Assert.ThrowsAsync<FacebookUnauthorizedCallException>(() => facade.GetMe());
+
+            facade.RefuseLogin = false;
+            facade.Users.Enqueue("2");
+            await Assert.ThrowsAsync<FacebookUserChangedException>(() => facade.Authenticate());
         }
 
         [Fact]
