@@ -11,9 +11,13 @@ using ZALVETIA.Machines.Slot.Slot.Slot355.Providers.Sticky;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Api.Dto.ReSpin;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins;
+using ZALVETIA.Machines.Slot.Slot.Slot336.Api.Dto.StartGame;
+using ZALVETIA.Machines.Slot.Slot.Slot424.Api.Dto.ReSpin;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Api.Dto.Spin;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Providers.BoostFeature;
+using ZALVETIA.Machines.Slot.Slot.Slot424.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Providers.Spin;
+using ZALVETIA.Machines.Slot.Slot.Slot424.Providers.StartGame;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Respins;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Providers.Spin;
@@ -32,8 +36,9 @@ namespace Machines.Tests
     /// <summary>
     /// The MAAS machines' spin models as the spin responses the reels play: the re-spins running win over the ones an
     /// answer awards, free spins begin when their counter is full or more are won, and 450's wheel is a bonus; 442's
-    /// sticky icons are drawn by the engines of their cells; 424's spin answer gives its ways, boost and sticky icons;
-    /// 417's free spins that begin on its last re-spin wait for the re-spins' end as a scatter.
+    /// sticky icons are drawn by the engines of their cells; 424's spin answer gives its ways, boost and sticky icons, and its
+    /// start none of the re-spins where their counter list is empty; 417's free spins that begin on its last re-spin wait for
+    /// the re-spins' end as a scatter.
     /// </summary>
     public class MaasSpinModelTests
     {
@@ -138,6 +143,20 @@ namespace Machines.Tests
             Assert.Equal(3, response.ReSpinCount);
             Assert.Equal(3, response.TotalReSpins);
             Assert.Equal(40, response.WinAmount);
+        }
+
+        [Fact]
+        public void Slot424sStartWithAnEmptyReSpinsCounterListGivesNoReSpins()
+        {
+            var start = new Slot424StartGameResponseProvider(new Slots.Common.GameSession()).ConvertObject(new Slot424MaasStartGameModel
+            {
+                Bets = new List<long> { 100 },
+                LastBet = 100,
+                Jackpots = new Slot336MaasJackpots { JackpotsInfo = new List<Slot336MaasJackpotInfo>() },
+                Respins = new Slot424RespinsCounterDto { Counters = new List<Slot424CounterInfo>() },
+            });
+
+            Assert.Equal((0, 0, 0), (start.lastSpinResult.reSpinModeId, start.lastSpinResult.totalReSpins, start.lastSpinResult.reSpinCount));
         }
 
         private sealed class Engines : IMultiReelEngine
