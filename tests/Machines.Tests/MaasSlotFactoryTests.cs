@@ -639,6 +639,30 @@ namespace Machines.Tests
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
         }
 
+        [Fact]
+        public async Task Slot442s_free_spin_answer_without_an_accumulated_win_maps_to_a_spin_that_wins_nothing()
+        {
+            const int slot442 = 442;
+            using var host = CheckedHost();
+            await using var server = await GameServer.StartAsync(0, slot442);
+            // As Slot442s_free_spins_...'s: a paid spin's scatters down reels 3 to 5 give free spins.
+            var configuration = server.Configuration(slot442);
+            configuration.FreeSpinsWon = 2;
+            configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(icon => reel >= 3 ? 10 : icon == 10 ? 1 : icon)).ToList();
+            var (_, machineScope) = await StartSlot442Async(host, server, Slot442Files());
+            using var http = new HttpClient();
+            await http.PostAsync($"{server.Url}/{slot442}/spin", new StringContent($"{{\"betToken\": \"{configuration.Bets[0]}\", \"requestGUID\": \"1\"}}"));
+            var answer = Newtonsoft.Json.Linq.JObject.Parse(await (await http.PostAsync($"{server.Url}/{slot442}/freeSpin", new StringContent("{\"requestGUID\": \"2\"}"))).Content.ReadAsStringAsync());
+
+            // A free spin's answer without its AccumulatedWin (its free spins' win so far, which the route reads guarded once) maps as
+            // the program reads it to a spin that wins nothing (its mapping threw).
+            Assert.True(answer.Remove("AccumulatedWin"));
+            var spin = machineScope.Resolve<ZALVETIA.Machines.Slot.Slot.Slot442.Providers.FreeSpins.Slot442MaasFreeSpinRouteProvider>()
+                .ConvertObject(JsonConvert.DeserializeObject<ZALVETIA.Machines.Slot.Slot.Slot442.Api.Dto.FreeSpins.Slot442MaasFreeSpinResponse>(answer.ToString()));
+            Assert.Equal(0, spin.WinAmount);
+            Assert.Equal(0, spin.FreeSpinAccumulatedWin);
+        }
+
         [Theory]
         [InlineData(false)]
         // Its credit icons (14) down reel 1, each two and a half bets (the stand-in's ReSpinsCreditValues): the paid spin sticks them on
