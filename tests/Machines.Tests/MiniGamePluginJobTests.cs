@@ -120,6 +120,22 @@ namespace Machines.Tests
             game.PlayToItsEnd(balance, finish);
         }
 
+        /// <summary>A bonus left on its carrots before any pick restores with no pick to replay: its carrots take their picks.</summary>
+        [Fact]
+        public void MiniGame25RestoredBeforeAnyPickShowsItsCarrotsWhichTakeAPick()
+        {
+            using var host = new MiniGameHost();
+            OpenMiniGame25Bonus(host);
+            var before = StartMiniGame25(host, restored: false);
+            host.Click(before.Scene, "start");
+            before.Game.Dispose();
+
+            var game = StartMiniGame25(host, restored: true);
+            game.LockEggs();
+            game.Pick("item3");
+            game.Game.Dispose();
+        }
+
         /// <summary>Machine 25's package and its bonus opened: its board of sixteen carrots, its second pick the key to the eggs, its
         /// server naming the bonus's end Bonus. The balance before it.</summary>
         private static long OpenMiniGame25Bonus(MiniGameHost host)
