@@ -28,6 +28,8 @@ using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Provider;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Api.Dto.ReSpin;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Providers.Spin;
+using ZALVETIA.Machines.Slot.Slot.Slot417.Providers.StartGame;
+using Slots.Common;
 using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 using ReelEngine = ZALVETIA.Machines.Core.ReelEngine;
 
@@ -38,7 +40,7 @@ namespace Machines.Tests
     /// answer awards, free spins begin when their counter is full or more are won, and 450's wheel is a bonus; 442's
     /// sticky icons are drawn by the engines of their cells; 424's spin answer gives its ways, boost and sticky icons, and its
     /// start none of the re-spins where their counter list is empty; 417's free spins that begin on its last re-spin wait for
-    /// the re-spins' end as a scatter.
+    /// the re-spins' end as a scatter, and its start with an empty re-spin counter list has no re-spins.
     /// </summary>
     public class MaasSpinModelTests
     {
@@ -91,6 +93,20 @@ namespace Machines.Tests
             var last = provider.ConvertObject(model);
             Assert.Equal((1, 0, 3), (last.ReSpinModeId, last.ReSpinCount, last.TotalReSpins));
             Assert.True(last.IsScatter);
+        }
+
+        [Fact]
+        public void Slot417sStartWithAnEmptyReSpinCounterListHasNoReSpins()
+        {
+            var provider = new Slot417StartGameResponseProvider(new GameSession(), new JackpotFeatureProvider());
+            var start = provider.ConvertObject(new Slot417MaasStartGameModel
+            {
+                Bets = new List<long> { 100 },
+                LastBet = 100,
+                Respins = new Slot417RespinsCounterDto { Counters = new List<Slot417CounterInfo>() },
+            });
+
+            Assert.Equal((0, 0, 0), (start.lastSpinResult.reSpinModeId, start.lastSpinResult.totalReSpins, start.lastSpinResult.reSpinCount));
         }
 
         [Fact]
