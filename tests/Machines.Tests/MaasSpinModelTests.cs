@@ -29,6 +29,10 @@ using ZALVETIA.Machines.Slot.Slot.Slot417.Api.Dto.ReSpin;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Providers.Spin;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Providers.StartGame;
+using ZALVETIA.Machines.Slot.Slot.Slot417.Api.Dto.FreeSpins;
+using ZALVETIA.Machines.Slot.Slot.Slot417.Providers.FreeSpins;
+using ZALVETIA.Machines.Shared.Slot.AwardZone.Providers;
+using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.PersonalJackpotModule.Providers;
 using Slots.Common;
 using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 using ReelEngine = ZALVETIA.Machines.Core.ReelEngine;
@@ -40,7 +44,8 @@ namespace Machines.Tests
     /// answer awards, free spins begin when their counter is full or more are won, and 450's wheel is a bonus; 442's
     /// sticky icons are drawn by the engines of their cells; 424's spin answer gives its ways, boost and sticky icons, and its
     /// start none of the re-spins where their counter list is empty; 417's free spins that begin on its last re-spin wait for
-    /// the re-spins' end as a scatter, and its start with an empty re-spin counter list has no re-spins.
+    /// the re-spins' end as a scatter, its start with an empty re-spin counter list has no re-spins and its free-spin answer
+    /// without an accumulated win wins nothing.
     /// </summary>
     public class MaasSpinModelTests
     {
@@ -107,6 +112,19 @@ namespace Machines.Tests
             });
 
             Assert.Equal((0, 0, 0), (start.lastSpinResult.reSpinModeId, start.lastSpinResult.totalReSpins, start.lastSpinResult.reSpinCount));
+        }
+
+        [Fact]
+        public void Slot417sFreeSpinAnswerWithoutAnAccumulatedWinWinsNothing()
+        {
+            var route = new Slot417MaasFreeSpinRouteProvider(new ViewReelsProvider(), new WinLinesProvider(new WinLinesBuilder()),
+                new PersonalJackpotPrizePoolProvider(), new AwardZoneProvider(), new PersonalJackpotProvider());
+            var answer = JsonConvert.DeserializeObject<Slot417MaasFreeSpinResponse>("{\"GameField\": {\"Reels\": [[1, 2, 3]]},"
+                + " \"WinType\": {\"WinType\": \"NONE\"}, \"Route\": {\"Next\": \"freeSpin\"}, \"FreeSpins\": {\"CurrentFreeSpinAmount\": 3, \"TotalFreeSpinAmount\": 5}}");
+
+            var model = route.ConvertObject(answer);
+
+            Assert.Equal((0L, 0L, 3), (model.WinAmount, model.FreeSpinAccumulatedWin, model.CurrentFreeSpinCount));
         }
 
         [Fact]
