@@ -194,7 +194,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot62
                         {
                             engine.ChangeVelocity(r, dampingVelocity, config.AcceleratedDuration);
                             anticipatorActivators[2].Start(r, 0, -1, config.AnticipationIcons[0]);
-                            var soundPlayer = sounds.GetAnticipatorSound(closureReel, 0);
+                            var soundPlayer = sounds.GetAnticipatorSound(r, 0);
                             if (soundPlayer != null)
                                 soundPlayer.Play();
                         }
@@ -279,7 +279,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot62
                                         if (isLose)
                                         {
                                             anticipatorActivators[icp].Stop(config.AnticipationReels[closureAnticipator][i],
-                                            closureAnticipator, -1, closureAnticipator);
+                                            closureAnticipator, -1, config.AnticipationIcons[closureAnticipator]);
                                         }
                                         var soundPlayer = sounds.GetAnticipatorSound(config.AnticipationReels[closureAnticipator][i], closureAnticipator);
                                         if (soundPlayer != null)
@@ -298,7 +298,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot62
             }
 
             // After every reel has stopped, all anticipation sounds on configured reels and the
-            // acceleration sound are silenced, and then the direction handler is removed.
+            // acceleration sound are silenced, and then the direction and stop handlers are removed.
             actions.Add(ActionPlans.Spin.WaitForSlotStop(engine));
             actions.Add(new FuncIntervalAction(() =>
             {
@@ -313,7 +313,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot62
                 }
             }));
             actions.Add(ActionPlans.Sounds.Stop(sounds.GetReelAccelerationSound()));
-            actions.Add(new FuncIntervalAction(() => { engine.ReelDirectionChange -= playstop; }));
+            actions.Add(new FuncIntervalAction(() => { engine.ReelDirectionChange -= playstop; engine.ReelStoped -= stopReelAnticipationAnimation; }));
 
             return new SequenceInterval(actions);
         }
