@@ -82,12 +82,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot74
                                 var targetIcons = animationData[0].IconsBatch.FindAll(p => p.Reel == wild);
                                 foreach (var iconIndex in targetIcons)
                                 {
-                                    var viewReelsCount = viewReels[iconIndex.Line].Count;
-                                    // Counts how many cells in a row from the start cell hold the
-                                    // wild's reel value. GetRange indexes the view row by the
-                                    // icon's Line both as the row and as the start offset, so it
-                                    // throws if Line exceeds that row's length.
-                                    var position = viewReels[iconIndex.Line].GetRange(iconIndex.Line, viewReelsCount - iconIndex.Line).TakeWhile(p => p == wild).ToList().Count();
+                                    var viewReelsCount = viewReels[iconIndex.Reel].Count;
+                                    // Counts how many cells in a row from the start cell on the
+                                    // icon's reel hold the icon's drawable index.
+                                    var position = viewReels[iconIndex.Reel].GetRange(iconIndex.Line, viewReelsCount - iconIndex.Line).TakeWhile(p => p == iconIndex.DrawableIndex).ToList().Count();
                                     var wildPosition = wildEnumerator.GetIconPosition(iconIndex.Line, position);
                                     var wildIndexPosition = wildEnumerator.GetIconIndex(iconIndex.DrawableIndex, iconIndex.Reel, viewReels);
                                     wildActivator.Start(iconIndex.Reel, wildPosition, wildIndexPosition, WildActivator.CycleAnimation);
@@ -127,7 +125,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot74
                                 {
                                     var wildIcon = animationData[i].IconsBatch.FindAll(p => wildIcons.Any(wild => wild.IconIndex == p.DrawableIndex)).FirstOrDefault();
                                     if (wildIcon != null)
-                                        acceptAnimationDuration = wildActivator.AnimationDuration(iconIndex.Reel, wildIcon.Line, wildIcon.DrawableIndex, WildActivator.CycleAnimation);
+                                        acceptAnimationDuration = wildActivator.AnimationDuration(wildIcon.Reel, wildIcon.Line, wildIcon.DrawableIndex, WildActivator.CycleAnimation);
                                 }
                                 initialActions.Add(ActionPlans.Line.StartAnimationOnIcon(engine, iconIndex.Reel,
                                     iconIndex.Line, "repeated"));
@@ -162,10 +160,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot74
                 // leaving only the icons that end with the previous line. Their wild effects get
                 // stopped below.
                 iconOne.ExceptWith(iconTwo);
-                // Runs after iconOne has already lost the shared icons, so nothing is removed from
-                // iconTwo. The loop below then starts wilds for every wild in the current line,
-                // including ones already kept from the previous line.
-                iconTwo.ExceptWith(iconOne);
+                // Removes from the current line's set every icon it shares with the previous line,
+                // so the loop below starts only wilds that are new in the current line.
+                iconTwo.ExceptWith(animationData[animationDataIndex - 1].IconsBatch);
                 foreach (var wild in iconOne)
                 {
                     int iconIndex = wild.DrawableIndex;
@@ -189,15 +186,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot74
                         // if icon on previous line is wild - we should use its upper position
                         if (wildPredecessor != position && viewReels[reel][wildPredecessor] == wild.DrawableIndex)
                         {
-                            // Scans upward from the icon and keeps overwriting the position, so
-                            // the topmost matching cell wins, even across gaps of other icons. For
-                            // [9, 3, 9, 9] with position 2, it picks row 0.
+                            // Scans upward from the icon while cells still match, so the top of
+                            // the contiguous wild run wins. For [9, 3, 9, 9] with position 3, it
+                            // picks row 2.
                             for (int i = position; i >= 0; --i)
                             {
-                                if (viewReels[reel][i] == wild.DrawableIndex)
-                                {
-                                    wildPosition = wildEnumerator.GetIconPosition(i, icon);
-                                }
+                                if (viewReels[reel][i] != wild.DrawableIndex)
+                                    break;
+                                wildPosition = wildEnumerator.GetIconPosition(i, icon);
                             }
                         }
 
@@ -229,10 +225,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot74
                         {
                             for (int i = position; i >= 0; --i)
                             {
-                                if (viewReels[reel][i] == wild.DrawableIndex)
-                                {
-                                    wildPosition = wildEnumerator.GetIconPosition(i, icon);
-                                }
+                                if (viewReels[reel][i] != wild.DrawableIndex)
+                                    break;
+                                wildPosition = wildEnumerator.GetIconPosition(i, icon);
                             }
                         }
 
@@ -328,9 +323,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot74
                     // Waits through the line's own animation before the icon time, because the
                     // visual plan plays CreateLineAnimation before the blink.
                     initialActions.Add(ActionPlans.Delay(ZALVETIA.Machines.Slot.Slot.Slot74.Slot74LineAnimationComponent.GetLineActionDuration()));
-                    // Adds the icon or wild duration so the sound stops when this line's visual
-                    // blink ends.
-                    initialActions.Add(ActionPlans.Delay(iconDuration));
+                    // Adds the icon or wild duration, or the plain blink duration when neither is
+                    // known, so the sound stops when this line's visual blink ends.
+                    initialActions.Add(ActionPlans.Delay(iconDuration > 0 ? iconDuration : ActionPlans.Line.Blink(null, blinkDuration, blinkIterations).DurationInMilliseconds));
                     initialActions.Add(ActionPlans.Sounds.Stop(stopSound));
                 }
                 if (initialActions.Count > 0)

@@ -524,7 +524,8 @@ namespace ReelsEngine.BaseGame
                     // When the batch is empty, spin stays -1 and is passed through unchanged.
                     var sound = engine.IconModel.GetIconSound(spin);
                     actions.Add(ActionPlans.Sounds.Play(sound));
-                    actions.Add(ActionPlans.Delay(maxAnimationTime));
+                    // With no icon or wild time the visual plays the full blink, and so does the sound.
+                    actions.Add(ActionPlans.Delay(maxAnimationTime > 0 ? maxAnimationTime : Line.Blink(null, blinkDuration, blinkIterations).DurationInMilliseconds));
                     actions.Add(ActionPlans.Sounds.Stop(sound));
                 }
 
@@ -664,13 +665,11 @@ namespace ReelsEngine.BaseGame
                                 var wild = animationData[0].Wilds[wildIndex];
                                 foreach(var icon in animationData[0].IconsBatch.FindAll(p => p.Reel == wild))
                                 {
-                                    // viewReels is indexed by icon.Line here, while the wild stop
-                                    // and start branches below index it by reel.
-                                    var reelLenght = viewReels[icon.Line].Count;
-                                    // This counts consecutive cells from the start position that
-                                    // hold the wild value itself, which gives the length of the
-                                    // stacked wild.
-                                    var linesForWildInReel = viewReels[icon.Line].GetRange(icon.Line, reelLenght - icon.Line).TakeWhile(p => p == wild).ToList().Count();
+                                    var reelLenght = viewReels[icon.Reel].Count;
+                                    // This counts consecutive cells of the icon's reel from the
+                                    // start position that hold the icon itself, which gives the
+                                    // length of the stacked wild.
+                                    var linesForWildInReel = viewReels[icon.Reel].GetRange(icon.Line, reelLenght - icon.Line).TakeWhile(p => p == icon.DrawableIndex).ToList().Count();
                                     var wildPosition = wildEnumerator.GetIconPosition(icon.Line, linesForWildInReel); 
                                     var wildDrawableIndex = wildEnumerator.GetIconIndex(icon.DrawableIndex, icon.Reel, viewReels);
                                     wildActivator.Start(icon.Reel, wildPosition, wildDrawableIndex, WildActivator.CycleAnimation);
@@ -709,18 +708,17 @@ namespace ReelsEngine.BaseGame
                             var wildIndex = wildEnumerator.GetIconIndex(wild.DrawableIndex, reel, viewReels);
                             var wildPosition = wildEnumerator.GetIconPosition(line, wildCount);
                             // When the cell above holds the same wild, this cell is inside a
-                            // stack. The loop below moves the position to the topmost matching
-                            // cell found while scanning upward.
+                            // stack. The loop below moves the position to the top of that stack,
+                            // scanning upward while the cells match.
                             var prewLine = line > 0 ? line - 1 : line;
                             var prewWild = line != prewLine ? viewReels[reel][prewLine] : -1;
                             if (prewWild == wild.DrawableIndex)
                             {
                                 for (var i = line; i >= 0; i --)
                                 {
-                                    if (viewReels[reel][i] == wild.DrawableIndex)
-                                    {
-                                        wildPosition = wildEnumerator.GetIconPosition(i, wildCount);
-                                    }
+                                    if (viewReels[reel][i] != wild.DrawableIndex)
+                                        break;
+                                    wildPosition = wildEnumerator.GetIconPosition(i, wildCount);
                                 }
                             }
 
@@ -746,10 +744,9 @@ namespace ReelsEngine.BaseGame
                             {
                                 for (var i = line; i >= 0; i --)
                                 {
-                                    if (viewReels[reel][i] == wild.DrawableIndex)
-                                    {
-                                        wildPosition = wildEnumerator.GetIconPosition(i, wildCount);
-                                    }
+                                    if (viewReels[reel][i] != wild.DrawableIndex)
+                                        break;
+                                    wildPosition = wildEnumerator.GetIconPosition(i, wildCount);
                                 }
                             }
 
