@@ -99,6 +99,12 @@ namespace Machines.Tests
                 Assert.Equal(1, probe.Updates);
                 host.OnGameThread(() => plugin.Pause(false));
             }
+            // Paused again while paused (a dialog over a big win's pause): counted, the footer still updated once a frame.
+            host.OnGameThread(() => { plugin.Pause(true); plugin.Pause(true); });
+            probe.Updates = 0;
+            host.RunUntil(() => probe.Updates > 0, "the twice paused footer updates");
+            Assert.Equal(1, probe.Updates);
+            host.OnGameThread(() => { plugin.Pause(false); plugin.Pause(false); });
             host.OnGameThread(plugin.Stop);
             host.OnGameThread(plugin.Destroy);
         }
