@@ -995,7 +995,9 @@ namespace Machines.Tests
         [InlineData(26)]
         // 8: its respins' popup tells the spins won before they play, as its random free spins' (V1, its animations' paths invented).
         [InlineData(8)]
-        public async Task A_selectable_slots_free_spins_won_beside_its_pick_play_once_its_popup_closes_to_their_results_and_idle(int machine)
+        // 26 with its popup closed by the device's back, as its back button closes it.
+        [InlineData(26, true)]
+        public async Task A_selectable_slots_free_spins_won_beside_its_pick_play_once_its_popup_closes_to_their_results_and_idle(int machine, bool back = false)
         {
             // The FreeSpin cheat shows the free spins' icon (TouchableSlot.FreeSpinIconId, 1) beside the scatters: three free spins,
             // whose line the pick leaves out; neither icon on the reels' strips, so the free spins show none. Their intro and results
@@ -1024,7 +1026,10 @@ namespace Machines.Tests
             plugin.FreeSpinsPopupClosed += (s, e) => closed.Add(e);
             host.RunUntil(() => scene.FindById<Evtero.Scene.V2.SceneObject>("totalwin.text") != null, "the pick's popup shows");
             var paid = round.Reported.Count;
-            round.Back(machine == 8 ? "back.button" : "back_button");
+            if (back)
+                host.OnGameThread(() => Assert.True(plugin.OnNavigateBack()));
+            else
+                round.Back(machine == 8 ? "back.button" : "back_button");
             // Its popup closed, the free spins' intro tells the spins won; its start button starts them.
             Evtero.Scene.V2.Widgets.AbstractButton start = null;
             host.RunUntil(() => (start = scene.FindById<Evtero.Scene.V2.Widgets.AbstractButton>("start_button")) != null, "the free spins' intro shows");
