@@ -11,9 +11,13 @@ using ZALVETIA.Machines.Slot.Slot.Slot355.Providers.Sticky;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Api.Dto.ReSpin;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Configs;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins;
+using ZALVETIA.Machines.Slot.Slot.Slot336.Api.Dto.StartGame;
+using ZALVETIA.Machines.Slot.Slot.Slot424.Api.Dto.ReSpin;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Api.Dto.Spin;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Providers.BoostFeature;
+using ZALVETIA.Machines.Slot.Slot.Slot424.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Providers.Spin;
+using ZALVETIA.Machines.Slot.Slot.Slot424.Providers.StartGame;
 using ZALVETIA.Machines.Slot.Slot.Slot424.Respins;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot442.Providers.Spin;
@@ -24,6 +28,12 @@ using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.Common.Provider;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Api.Dto.ReSpin;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Model;
 using ZALVETIA.Machines.Slot.Slot.Slot417.Providers.Spin;
+using ZALVETIA.Machines.Slot.Slot.Slot417.Providers.StartGame;
+using ZALVETIA.Machines.Slot.Slot.Slot417.Api.Dto.FreeSpins;
+using ZALVETIA.Machines.Slot.Slot.Slot417.Providers.FreeSpins;
+using ZALVETIA.Machines.Shared.Slot.AwardZone.Providers;
+using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.PersonalJackpotModule.Providers;
+using Slots.Common;
 using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 using ReelEngine = ZALVETIA.Machines.Core.ReelEngine;
 
@@ -32,8 +42,10 @@ namespace Machines.Tests
     /// <summary>
     /// The MAAS machines' spin models as the spin responses the reels play: the re-spins running win over the ones an
     /// answer awards, free spins begin when their counter is full or more are won, and 450's wheel is a bonus; 442's
-    /// sticky icons are drawn by the engines of their cells; 424's spin answer gives its ways, boost and sticky icons;
-    /// 417's free spins that begin on its last re-spin wait for the re-spins' end as a scatter.
+    /// sticky icons are drawn by the engines of their cells; 424's spin answer gives its ways, boost and sticky icons, and its
+    /// start none of the re-spins where their counter list is empty; 417's free spins that begin on its last re-spin wait for
+    /// the re-spins' end as a scatter, its start with an empty re-spin counter list has no re-spins and its free-spin answer
+    /// without an accumulated win wins nothing.
     /// </summary>
     public class MaasSpinModelTests
     {
@@ -89,6 +101,33 @@ namespace Machines.Tests
         }
 
         [Fact]
+        public void Slot417sStartWithAnEmptyReSpinCounterListHasNoReSpins()
+        {
+            var provider = new Slot417StartGameResponseProvider(new GameSession(), new JackpotFeatureProvider());
+            var start = provider.ConvertObject(new Slot417MaasStartGameModel
+            {
+                Bets = new List<long> { 100 },
+                LastBet = 100,
+                Respins = new Slot417RespinsCounterDto { Counters = new List<Slot417CounterInfo>() },
+            });
+
+            Assert.Equal((0, 0, 0), (start.lastSpinResult.reSpinModeId, start.lastSpinResult.totalReSpins, start.lastSpinResult.reSpinCount));
+        }
+
+        [Fact]
+        public void Slot417sFreeSpinAnswerWithoutAnAccumulatedWinWinsNothing()
+        {
+            var route = new Slot417MaasFreeSpinRouteProvider(new ViewReelsProvider(), new WinLinesProvider(new WinLinesBuilder()),
+                new PersonalJackpotPrizePoolProvider(), new AwardZoneProvider(), new PersonalJackpotProvider());
+            var answer = JsonConvert.DeserializeObject<Slot417MaasFreeSpinResponse>("{\"GameField\": {\"Reels\": [[1, 2, 3]]},"
+                + " \"WinType\": {\"WinType\": \"NONE\"}, \"Route\": {\"Next\": \"freeSpin\"}, \"FreeSpins\": {\"CurrentFreeSpinAmount\": 3, \"TotalFreeSpinAmount\": 5}}");
+
+            var model = route.ConvertObject(answer);
+
+            Assert.Equal((0L, 0L, 3), (model.WinAmount, model.FreeSpinAccumulatedWin, model.CurrentFreeSpinCount));
+        }
+
+        [Fact]
         public void Slot442sStickyIconsAndTheirValuesAreDrawnByTheirCellsEngines()
         {
             // Its engines: the whole area's, then one a cell (5 reels, 3 lines), row by row.
@@ -138,6 +177,20 @@ namespace Machines.Tests
             Assert.Equal(3, response.ReSpinCount);
             Assert.Equal(3, response.TotalReSpins);
             Assert.Equal(40, response.WinAmount);
+        }
+
+        [Fact]
+        public void Slot424sStartWithAnEmptyReSpinsCounterListGivesNoReSpins()
+        {
+            var start = new Slot424StartGameResponseProvider(new Slots.Common.GameSession()).ConvertObject(new Slot424MaasStartGameModel
+            {
+                Bets = new List<long> { 100 },
+                LastBet = 100,
+                Jackpots = new Slot336MaasJackpots { JackpotsInfo = new List<Slot336MaasJackpotInfo>() },
+                Respins = new Slot424RespinsCounterDto { Counters = new List<Slot424CounterInfo>() },
+            });
+
+            Assert.Equal((0, 0, 0), (start.lastSpinResult.reSpinModeId, start.lastSpinResult.totalReSpins, start.lastSpinResult.reSpinCount));
         }
 
         private sealed class Engines : IMultiReelEngine

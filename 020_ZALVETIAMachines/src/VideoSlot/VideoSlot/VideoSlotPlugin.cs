@@ -260,7 +260,10 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 			if (pause)
 			{
 				if (m_isPaused)
+				{
 					m_pausedQueue.Enqueue(pause);
+					return;
+				}
 			}
 			else if (m_pausedQueue.Count > 0)
 			{
@@ -1593,7 +1596,6 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 						{
 							if (m_soundManager.PlayStreamedSound(string.Format("_i_{0:00}", viewReel), false) != null)
 							{
-								m_soundManager.PlayStreamedSound(string.Format("_i_{0:00}", viewReel), false);
 								break;
 							}
 						}

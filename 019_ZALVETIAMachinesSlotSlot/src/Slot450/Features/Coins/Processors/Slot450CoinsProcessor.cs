@@ -82,7 +82,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Coins.Processors
                 // Each frame counts its own cell and, when it has an upgrade, the upgrade cell
                 // too. Bets are matched within a tolerance of 1 rather than by exact equality.
                 var iconsToStick =
-                    isFreeSpin ? framesFreeSpins?.FramesUpdate.SelectMany(frame =>
+                    isFreeSpin ? framesFreeSpins?.FramesUpdate?.SelectMany(frame =>
                         new List<Point> { frame.Position }.Concat(
                             frame.Upgrades == null ? new List<Point>() : new List<Point> { frame.Upgrades.Position }))
                         .ToList() : framesByBetInfo?.Where(x =>
@@ -167,12 +167,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot450.Features.Coins.Processors
             {
                 var stageToken = _stageHolder.CurrentStage.StageCancellationToken;
                 
-                // If the response has no replacements this is null and the Select inside the
-                // action throws.
+                // If the response has no replacements this is null and there is nothing to clear.
                 var coinReplacements = _responseProvider.Current.CoinIconReplacements
                     ?.OrderBy(x => x.Position.X)
                     .ThenBy(x => x.Position.Y)
                     .ToList();
+
+                if (coinReplacements is null)
+                    return;
 
                 await _framePulse.StartActionSafeAsync(
                         new FuncIntervalAction(() =>
