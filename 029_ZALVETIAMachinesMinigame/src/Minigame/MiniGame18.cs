@@ -117,6 +117,10 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
 				{
 					GoToRound();
 				}
+				else
+				{
+					m_currentRound.FinishAnimationCompleted += this.CurrentRoundOnFinishAnimationCompleted;
+				}
 			}
 		}
 
