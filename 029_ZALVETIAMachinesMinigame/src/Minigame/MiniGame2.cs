@@ -408,6 +408,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
             if (selection >= _selectionControls.Count)
             {
                 FireCloseRequest(new CloseRequestEventArgs(null));
+                return;
             }
 
             var objSelected = _selectionControls[selection];
