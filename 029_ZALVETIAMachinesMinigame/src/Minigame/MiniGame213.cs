@@ -59,6 +59,7 @@ namespace ZALVETIA.Machines.Minigame.Minigame
                 for (var i = 0; i < unique.Count; i++) {
                     var matches = userChoicesRestore.Where(c => c == unique[i]).ToList();
                     index = -1;
+                    value = "0";
 
                     matches.ForEach(t => {
                         // Searching from index + 1 finds the next occurrence of the same item id,
@@ -66,8 +67,8 @@ namespace ZALVETIA.Machines.Minigame.Minigame
                         index = userChoicesRestore.IndexOf(t, index + 1);
                         var prizeMessage = GetPrizeMessage(bonusMessage, restoreIcons[index]);
                         type = restoreIcons[index] == LION ? (int)WinType.Coins : GetWinType(prizeMessage.type);
-                        // A zero multiplier keeps the previous value, which carries across items
-                        // because value is declared outside the loop; it starts at "0".
+                        // A zero multiplier keeps the previous value of the same item; it starts
+                        // at "0" for each item.
                         value = prizeMessage.multiplier > 0 ? FormatWinValue(prizeMessage.multiplier * bonusMessage.averageBet) : value;
                     });
                     
@@ -175,9 +176,9 @@ namespace ZALVETIA.Machines.Minigame.Minigame
             var openningValues = bonusMessage.values;
             // The remaining values are sorted descending and trimmed from the low end so their
             // count matches the unopened items. Example: 3 items left and 5 values drop the 2
-            // smallest. If there are fewer values than items, diff is still positive and values
+            // smallest. If there are fewer values than items, diff is not positive and no values
             // get removed, so the lists may not line up.
-            var diff = System.Math.Abs(_notSelectedItems.Count - openningValues.Count);
+            var diff = openningValues.Count - _notSelectedItems.Count;
             openningValues.Sort();
             openningValues.Reverse();
 
