@@ -657,9 +657,9 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
 					AbstractIntervalAction actionFly = Utils.BuildAction(selCntrl, animFlyAway, ac,this._game);
 
 					BitmapTextSceneObject text = (BitmapTextSceneObject)mainScene.FindById(string.Format(TEXT_NOTSELECTED_PATTERN,(notSelectedIndex+1)));
-					// The prize for an unpicked ship is read from response.icons by its on-screen
-					// index.
-					long amount = response.icons[notSelectedIndex];
+					// The prize for an unpicked ship is read from response.icons by the server
+					// position mapped from its on-screen index.
+					long amount = response.icons[GetCorrectServerSelection(notSelectedIndex)];
 					// Copied for the delegate so each fly-away handler keeps its own index.
 					int indexLoc = notSelectedIndex;
 
