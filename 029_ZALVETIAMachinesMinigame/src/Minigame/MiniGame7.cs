@@ -619,7 +619,11 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
 
             if (m_userpicSprite.SpriteRenderer.SpriteFrameSheet != null)
             {
-                m_userpicSprite.SpriteRenderer.SpriteFrameSheet.Dispose();
+                // Only the avatar's sheet is the game's own; the placeholder's is the content
+                // manager's (it has a ResourceInfo), which hands the same sheet out again below.
+                if (m_userpicSprite.SpriteRenderer.SpriteFrameSheet.ResourceInfo == null)
+                    m_userpicSprite.SpriteRenderer.SpriteFrameSheet.Dispose();
+                m_userpicSprite.SpriteRenderer.SpriteFrameSheet = null;
             }
 
             if (m_userpicSprite.SpriteRenderer.SpriteFrameSheet == null)
