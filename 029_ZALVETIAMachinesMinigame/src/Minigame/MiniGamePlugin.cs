@@ -478,7 +478,10 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
 				this._rootScene.RemoveChild(sceneObject, ComponentRemoveMode.Detach);
 			}
 			this._rootScene.RemoveChild(this._startScene, ComponentRemoveMode.Detach);
+			this._startScene.Dispose();
+			this._startScene = null;
 			this.DestroyManagedContentManager(this._startContentManager);
+			this._startContentManager = null;
 			this._popupOpened = MiniGamePlugin.PopupOpened.Closed;
 			this.EnableControls(true);
 			this._soundManager.Play("start_button", false, false);
