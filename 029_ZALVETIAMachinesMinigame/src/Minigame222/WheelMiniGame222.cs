@@ -114,7 +114,6 @@ namespace ZALVETIA.Machines.Minigame.Minigame222
       {
         if (_level == JackieWinLevel)
           _actionLauncher.StartActionAsync(new SequenceInterval(GetWinSectorsAnimation(), GetWinPointersAnimation()));
-        _actionLauncher.StartActionAsync(new SequenceInterval(GetWinSectorsAnimation(), GetWinPointersAnimation()));
         yield return new NextRoundMessage(MiniGameEngine.LastRoundIndex, GetFinishMessage(response));
       }
     }
