@@ -150,9 +150,13 @@ namespace ZALVETIA.Machines.Minigame
             else if (requests != null && requests.Any() && pendingResponse <= 0 && !IsDisposed)
             {
                 var selection = requests.Dequeue();
+                while (selection == -1 && requests.Count > 0)
+                {
+                    selection = requests.Dequeue();
+                }
 
-                // A queued -1 is consumed without sending anything. Any further queued selection
-                // then waits for the next response.
+                // A queued -1 is consumed without sending anything. The next queued selection, if
+                // any, is sent instead.
                 if (selection != -1)
                 {
                     pendingResponse++;
