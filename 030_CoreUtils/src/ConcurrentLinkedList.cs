@@ -19,7 +19,7 @@ namespace Core.Utils {
             var node = new Node(data);
             // The first add sets _tail from null; only that winner sets _head.
             if (Interlocked.CompareExchange(ref _tail, node, null) == null)
-                _head = _tail;
+                _head = node;
             else
                 Interlocked.Exchange(ref _tail, node).Next = node;
         }
