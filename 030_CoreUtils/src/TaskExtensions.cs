@@ -43,7 +43,8 @@ namespace Core.Utils
                 throw new ArgumentOutOfRangeException("timeout", "Can't be zero or less");
 
             var delayCts = new System.Threading.CancellationTokenSource();
-            var linked = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(delayCts.Token, token).Token;
+            var linkedCts = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(delayCts.Token, token);
+            var linked = linkedCts.Token;
 
             // WhenAny itself never throws; which task finished decides between returning the
             // result and timing out.
@@ -52,6 +53,7 @@ namespace Core.Utils
             {
                 // Stops the pending delay so its timer is released once the task has won.
                 delayCts.Cancel();
+                linkedCts.Dispose();
 
                 // A cancelled token takes priority over a finished task: the result is discarded
                 // and default(T) is returned, even if the task succeeded.
@@ -65,6 +67,8 @@ namespace Core.Utils
             }
             else
             {
+                linkedCts.Dispose();
+
                 // The task keeps running after a timeout; any later fault is logged rather than
                 // left unobserved.
                 task.AvoidUnobserved();
