@@ -285,18 +285,18 @@ namespace Core.Utils
         public static Task RunSequentially(Func<Task> taskOne, Func<Task> taskTwo)
         {
             // ContinueWith runs the next step whatever the previous outcome, and the returned task
-            // does not wait for the task that taskTwo returns.
-            return taskOne().ContinueWith(_ => taskTwo());
+            // also waits for the task that taskTwo returns.
+            return taskOne().ContinueWith(_ => taskTwo()).Unwrap();
         }
 
         public static Task RunSequentially(Func<Task> taskOne, Func<Task> taskTwo, Func<Task> taskThree)
         {
-            return taskOne().ContinueWith(_ => taskTwo()).ContinueWith(_ => taskThree());
+            return taskOne().ContinueWith(_ => taskTwo()).Unwrap().ContinueWith(_ => taskThree()).Unwrap();
         }
 
         public static Task RunSequentially(Func<Task> taskOne, Func<Task> taskTwo, Func<Task> taskThree, Func<Task> taskFour)
         {
-            return taskOne().ContinueWith(_ => taskTwo()).ContinueWith(_ => taskThree()).ContinueWith(_ => taskFour());
+            return taskOne().ContinueWith(_ => taskTwo()).Unwrap().ContinueWith(_ => taskThree()).Unwrap().ContinueWith(_ => taskFour()).Unwrap();
         }
 
         public static Task InterruptIfCanceled(CancellationToken cancellationToken)
