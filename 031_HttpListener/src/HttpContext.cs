@@ -71,6 +71,11 @@ namespace HttpListener
             {
                 // The indexer joins repeated values for one key with commas, so duplicate headers
                 // or query keys never collide here.
+                if (key == null)
+                {
+                    continue;
+                }
+
                 result.Add(key, collection[key]);
             }
 
