@@ -46,7 +46,7 @@ namespace HttpListener
 
         public void Dispose()
         {
-            
+            _httpListener.Close();
         }
     }
 }
