@@ -3,13 +3,13 @@ using System;
 namespace HttpServer
 {
     /// <summary>
-    /// The message embeds the exception's full ToString text, including its stack trace.
+    /// The message is generic and does not embed the exception's text or stack trace.
     /// </summary>
     public class DefaultInternalErrorMessageProvider : IInternalErrorMessageProvider
     {
         public string GetStringFor(Exception e)
         {
-            return $"Unknown server error: {e}";
+            return "Unknown server error";
         }
     }
 }
