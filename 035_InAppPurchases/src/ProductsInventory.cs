@@ -66,7 +66,11 @@ namespace InAppPurchases
 
             // On failure, returns whatever is still cached with the error attached; after a forced
             // refresh that can be empty.
-            var result = GetKnownSubset(uniqProductNames);
+            ProductResultsCache<TProduct> result;
+            lock (ProductResultsCache)
+            {
+                result = GetKnownSubset(uniqProductNames);
+            }
             result.Error = getProductsFromSourceException;
             return result;
         }
