@@ -16,8 +16,8 @@ namespace Messaging.Confirmation {
         private readonly LogContext _logContext;
         private readonly object _lockMessagesObject = new object();
         /// <summary>
-        /// Static, so the received order is shared by all observer instances; it is only
-        /// incremented under the instance lock.
+        /// Static, so the received order is shared by all observer instances; it is
+        /// incremented atomically.
         /// </summary>
         private static int Counter = 0;
 
@@ -46,7 +46,7 @@ namespace Messaging.Confirmation {
                 if (_waitForConfirmationMessages.ContainsKey(messageId)) {
                     logMessage = $"Message with ID \"{messageId}\" has been already received";
                 } else {
-                    _waitForConfirmationMessages.Add(messageId, ++Counter);
+                    _waitForConfirmationMessages.Add(messageId, System.Threading.Interlocked.Increment(ref Counter));
                 }
             }
 
