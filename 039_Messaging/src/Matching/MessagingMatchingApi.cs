@@ -30,7 +30,7 @@ namespace Messaging.Matching {
         /// <inheritdoc />
         public async Task<MessagingMatchResponse> MatchAsync(string matchingUrl, Dictionary<string, string> parameters, CancellationToken cancellationToken) {
             try {
-                var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, matchingUrl);
+                using var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, matchingUrl);
                 // Each parameter is sent as a request header, not in the body; Headers.Add throws
                 // on duplicate-invalid or content header names, and the outer catch wraps that.
                 foreach (var keyValuePair in parameters)
@@ -51,6 +51,7 @@ namespace Messaging.Matching {
                     throw;
                 }
 
+                using var responseMessage = httpResponseMessage;
                 try {
                     httpResponseMessage.EnsureSuccessStatusCode();
                 } catch (Exception e) {
