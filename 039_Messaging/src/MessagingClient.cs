@@ -100,10 +100,11 @@ namespace Messaging
         public async Task DisposeAsync()
         {
             Log.Debug(_logContext, "Execute DisposeAsync");
-            // A second dispose only logs and then runs the shutdown again, so it does not throw.
+            // A second dispose only logs and returns, so it does not throw.
             if (_disposed.Exchange(true))
             {
                 Log.Warn(_logContext, "Try to dispose already disposed object DisposeAsync");
+                return;
             }
 
             // Cancelling a running pause or resume makes it release the lock sooner, so
