@@ -40,6 +40,11 @@ namespace MinigameEngine.Core.Components
 
 		public void Dispose()
 		{
+			var chkBtn = Source as CheckBoxNode;
+			if (chkBtn != null)
+			{
+				chkBtn.Clicked -= _shareCheckbox_Clicked;
+			}
 		}
 
 		#endregion
