@@ -425,13 +425,15 @@ namespace MinigameEngine.Core
 		/// </summary>
 		public void Dispose()
 		{
+			if (_tokenSource == null)
+				return;
 			_tokenSource.Cancel();
 			ClearGameResources();
 		}
 
 		private void ClearGameResources()
 		{
-			// The token source is disposed and set to null, so Dispose can be called only once.
+			// The token source is disposed and set to null, so a later Dispose call does nothing.
 			_tokenSource.Dispose();
 			_tokenSource = null;
 			_queue.Clear();
@@ -480,6 +482,7 @@ namespace MinigameEngine.Core
 
 		private void AddToDelayRounds(IRound round)
 		{
+			if (round == null) return;
 			// At most one delayed round is kept per scene file.
 			if (_delayRemoveRounds.All(r => r.SceneFile != round.SceneFile))
 				_delayRemoveRounds.Add(round);
