@@ -367,7 +367,7 @@ namespace MinigameEngine.Core
 
 		private void StartCore(IRoundMessage message)
 		{
-			if (message.Result == MessageResult.StartMiniGame && !message.IsRestore)
+			if (message != null && message.Result == MessageResult.StartMiniGame && !message.IsRestore)
 			{
 				Start();
 			}
