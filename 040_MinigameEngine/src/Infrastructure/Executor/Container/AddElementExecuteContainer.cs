@@ -32,18 +32,18 @@ namespace MinigameEngine.Infrastructure.Executor.Container
         {
             return () =>
             {
-                // Without a new id the element id is used, and it is kept on the container for
-                // later runs.
-                if (string.IsNullOrEmpty(NewElementId))
+                // Without a new id the element id is used.
+                var newElementId = NewElementId;
+                if (string.IsNullOrEmpty(newElementId))
                 {
-                    NewElementId = element;
+                    newElementId = element;
                 }
                 var container = ResourceManager.LoadScene(context.EvalAsString(SourceFile), element);
                 var source = container.FindByUniqueId(element);
                 if (source == null)
                 {
                     source = container;
-                    source.Id = context.EvalAsString(NewElementId);
+                    source.Id = context.EvalAsString(newElementId);
                 }
 
                 var target = (ContainerNode)(scene.FindByUniqueId(context.EvalAsString(targetId)) ?? scene);
