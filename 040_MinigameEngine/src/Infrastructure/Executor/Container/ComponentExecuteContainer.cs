@@ -144,12 +144,11 @@ namespace MinigameEngine.Infrastructure.Executor.Container
                         var value = values.GetValueByIndex(i);
                         var elementId = elements[i];
 
-                        // The property name is evaluated too, but the step is keyed by the raw
-                        // name in kvp.Key.
+                        // The property name is evaluated for both the lookup and the step.
                         var propertySet = GetPropertySet(scene, elementId, context.EvalAsString(kvp.Key), value);
                         // Property steps are always built as initial, whatever IsInitial holds for
                         // the container.
-                        actions.Add(new PropertyChangeOnceExecute(propertySet.Item1, propertySet.Item2, kvp.Key, isInitial: true));
+                        actions.Add(new PropertyChangeOnceExecute(propertySet.Item1, propertySet.Item2, context.EvalAsString(kvp.Key), isInitial: true));
                     }
                 }
             }

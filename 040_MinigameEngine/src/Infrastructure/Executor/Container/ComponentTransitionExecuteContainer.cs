@@ -118,7 +118,7 @@ namespace MinigameEngine.Infrastructure.Executor.Container
                         var propertySet = GetPropertySet(scene, elementId, context.EvalAsString(kvp.Key), value);
                         // Property steps are always initial, regardless of this container's
                         // IsInitial.
-                        actions.Add(new PropertyChangeOnceExecute(propertySet.Item1, propertySet.Item2, kvp.Key, isInitial: true));
+                        actions.Add(new PropertyChangeOnceExecute(propertySet.Item1, propertySet.Item2, context.EvalAsString(kvp.Key), isInitial: true));
                     }
                 }
             }
