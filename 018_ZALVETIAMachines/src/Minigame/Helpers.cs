@@ -102,8 +102,8 @@ namespace ZALVETIA.Machines.Minigame
         protected override bool Update(float elapsedtime, float lastupdatetime)
         {
             // Linear step: start 0, delta 1000, duration 2000 and elapsed 500 give 250. The
-            // product is computed in float, then truncated by the cast.
-            _textValue = (long)(StartValue + (_delta * elapsedtime) / DurationInMilliseconds);
+            // product is computed in double, then truncated by the cast.
+            _textValue = (long)(StartValue + (_delta * (double)elapsedtime) / DurationInMilliseconds);
 
             // Once the computed value passes EndValue, the texts are pinned to EndValue and the
             // action ends, so the last value shown is exactly EndValue.

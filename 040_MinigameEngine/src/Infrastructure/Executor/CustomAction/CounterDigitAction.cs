@@ -102,7 +102,7 @@ namespace MinigameEngine.Infrastructure.Executor.CustomAction
         {
             // Linear progress, for example 0 to 1000 over 500 ms shows 400 at 200 ms; the cast
             // drops the fraction.
-            _textValue = (long) (StartValue + (_delta * elapsedtime / DurationInMilliseconds));
+            _textValue = (long) (StartValue + (_delta * (double) elapsedtime / DurationInMilliseconds));
 
             // Before the end the interpolated value is shown; once past it the exact end value is
             // written and the action ends.
