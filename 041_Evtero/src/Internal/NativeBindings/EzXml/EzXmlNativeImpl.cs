@@ -130,7 +130,19 @@ namespace Evtero.Internal.NativeBindings.EzXml
 
 		public override unsafe EzxmlNode* EzxmlNew(byte[] name)
 		{
-			return ezxml_new(name);
+			return ezxml_new(Pinned(name));
+		}
+
+		/// <summary>
+		/// ezxml keeps the passed name and value pointers in the tree without copying them, so
+		/// hand it a copy that stays pinned and is never moved.
+		/// </summary>
+		private static byte[] Pinned(byte[] data)
+		{
+			if (data == null) return null;
+			byte[] copy = (byte[])data.Clone();
+			GCHandle.Alloc(copy, GCHandleType.Pinned);
+			return copy;
 		}
 
 		public override unsafe IntPtr EzxmlAttr(EzxmlNode* xml, string attr)
@@ -150,7 +162,7 @@ namespace Evtero.Internal.NativeBindings.EzXml
 
 		public override unsafe EzxmlNode* EzxmlSetAttr(EzxmlNode* xml, byte[] name, byte[] value)
 		{
-			return ezxml_set_attr(xml, name, value);
+			return ezxml_set_attr(xml, Pinned(name), Pinned(value));
 		}
 	}
 }
