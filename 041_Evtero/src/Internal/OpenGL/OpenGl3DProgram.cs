@@ -89,9 +89,9 @@ namespace Evtero.Internal.OpenGL
             // TEXTURING without UV leaves av_TexCoord unbound.
             if ((Defines & Shader.DefineTextureUv) != 0)
                 GL.BindAttribLocation(Id, VTex, "av_TexCoord");
-            // The colour attribute is bound under DefineTintColor, while the capability list uses
-            // DefineAttributeColor for COLOR.
-            if ((Defines & Shader.DefineTintColor) != 0)
+            // The colour attribute is bound under DefineAttributeColor, matching COLOR in the
+            // capability list, and also under DefineTintColor.
+            if ((Defines & (Shader.DefineAttributeColor | Shader.DefineTintColor)) != 0)
                 GL.BindAttribLocation(Id, VColor, "av_Color");
             if ((Defines & Shader.DefineAttributeNormal) != 0)
                 GL.BindAttribLocation(Id, VNormal, "av_Normal");
