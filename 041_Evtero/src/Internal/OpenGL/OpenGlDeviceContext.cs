@@ -440,9 +440,10 @@ namespace Evtero.Internal.OpenGL
             }
             if ((plane & ClearPlane.Depth) != 0)
             {
-                // Clearing depth honours the depth write mask, so writes are enabled first; later
-                // draws keep this mask until the stencil state is applied again.
+                // Clearing depth honours the depth write mask, so writes are enabled first; the
+                // cached stencil state is dropped so the next draw restores the mask.
                 GL.DepthMask(true);
+                _curStensilState = null;
                 GL.ClearDepth(depth);
                 mask |= ClearBufferMask.DepthBufferBit;
             }
