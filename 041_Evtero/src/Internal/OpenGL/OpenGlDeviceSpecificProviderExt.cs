@@ -132,8 +132,8 @@ namespace Evtero.Internal.OpenGL
                         SupportedCapabilities |= GraphicsDeviceCapabilities.VertexArrayObject;
                     if (string.Compare(exts[i], "GL_EXT_blend_minmax", StringComparison.OrdinalIgnoreCase) == 0)
                         device_info.Capabilities |= GraphicsDeviceCapabilities.BlendEquation;
-                    // GL_OES_depth24 alone is taken as enough for the Depth24Stencil8 bit.
-                    if (string.Compare(exts[i], "GL_OES_depth24", StringComparison.OrdinalIgnoreCase) == 0)
+                    // GL_OES_packed_depth_stencil supplies the combined format for the Depth24Stencil8 bit.
+                    if (string.Compare(exts[i], "GL_OES_packed_depth_stencil", StringComparison.OrdinalIgnoreCase) == 0)
                         device_info.Capabilities |= GraphicsDeviceCapabilities.Depth24Stencil8;
                     if (string.Compare(exts[i], "GL_OES_depth_texture", StringComparison.OrdinalIgnoreCase) == 0)
                         device_info.Capabilities |= GraphicsDeviceCapabilities.DepthTexture;
