@@ -197,9 +197,11 @@ namespace Evtero.Internal.OpenGL
 
         protected override void Dispose(bool disposing)
         {
-            // Only the context is released; the gameView event handlers stay attached.
+            // The gameView event handlers are detached and the context is released.
             if (disposing)
             {
+                _gameView.ContextReady -= OnAdapterReady;
+                _gameView.ContextLost -= OnAdapterLost;
                 Context.Dispose();
             }
         }
