@@ -203,6 +203,8 @@ namespace Evtero.Internal.OpenGL
             if (_id != 0) return;
 
             _id = _vertexArrayObject.GenVertexArray();
+            _indexBuffer = null;
+            System.Array.Clear(_vertexBuffers, 0, _vertexBuffers.Length);
             // Enabling attributes is recorded in this vertex array only while it is bound, which
             // is why it is bound first and unbound after.
             _vertexArrayObject.BindVertexArray(_id);
@@ -223,10 +225,11 @@ namespace Evtero.Internal.OpenGL
 
         private void DeInit()
         {
-            // Deleting is skipped while the context is not ready. On context loss the id is then
-            // kept, so the next Init returns early without creating a new array.
+            // Deleting is skipped while the context is not ready. On context loss the array went
+            // with the context, so the id is cleared and the next Init creates a new array.
             if (GraphicsDevice.Status != GraphicsDeviceStatus.Ready || _id <= 0)
             {
+                _id = 0;
                 return;
             }
             
