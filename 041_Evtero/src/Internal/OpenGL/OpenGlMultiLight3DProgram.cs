@@ -100,10 +100,6 @@ namespace Evtero.Internal.OpenGL
 
             if ((Defines & (1ul << 26)) != 0)
                 capsList.Add("DIRECTIONLIGHT");
-
-            // The base capability names are added a second time here, so those entries appear
-            // twice in the list.
-            base.Capabilities(capsList);
         }
 
 
