@@ -41,11 +41,19 @@ namespace Evtero.Internal.OpenGL
                 // Here we still use the cast, as func returns AbstractProgram
                 var p = (OpenGlShaderProgram)func(device, defines);
                 var defs = new List<string>();
-                // The program fills the list with its capability names, which decide which variant
-                // of the shader sources is returned.
-                p.Capabilities(defs);
-                var sources = _shaderSourceProvider.GetShaderSources(p.VertexProgramName, p.FragmentProgramName, defs);
-                p.Link(sources);
+                try
+                {
+                    // The program fills the list with its capability names, which decide which variant
+                    // of the shader sources is returned.
+                    p.Capabilities(defs);
+                    var sources = _shaderSourceProvider.GetShaderSources(p.VertexProgramName, p.FragmentProgramName, defs);
+                    p.Link(sources);
+                }
+                catch
+                {
+                    (p as IDisposable)?.Dispose();
+                    throw;
+                }
                 return p;
             }
             return null;
