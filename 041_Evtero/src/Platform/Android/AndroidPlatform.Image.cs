@@ -54,7 +54,7 @@ namespace Evtero.Platform.Android {
 					st.Seek(0, SeekOrigin.Begin);
 					var originalBmp = BitmapFactory.DecodeStream(st, null, op);
 
-					bitmap = NativeImage.CreateScaledBitmap(originalBmp, option.OutSize.Width, option.OutSize.Height, false);
+					bitmap = originalBmp == null ? null : NativeImage.CreateScaledBitmap(originalBmp, option.OutSize.Width, option.OutSize.Height, false);
 					// CreateScaledBitmap can return the same instance when the size already
 					// matches; disposing it then would free the result.
 					if (bitmap != originalBmp) {
