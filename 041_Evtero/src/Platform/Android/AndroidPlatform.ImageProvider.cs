@@ -56,9 +56,14 @@ namespace Evtero.Platform.Android {
 				throw new NotSupportedException();
 			
 			var nativeBmp = CreateAndroidBitmap(bitmapImage);
-			// Quality 100 is ignored for PNG, which is lossless.
-			if (!nativeBmp.Compress(NativeImage.CompressFormat.Png, 100, st)) {
-				throw new NotSupportedException();
+			try {
+				// Quality 100 is ignored for PNG, which is lossless.
+				if (!nativeBmp.Compress(NativeImage.CompressFormat.Png, 100, st)) {
+					throw new NotSupportedException();
+				}
+			} finally {
+				nativeBmp.Recycle();
+				nativeBmp.Dispose();
 			}
 	
 		}

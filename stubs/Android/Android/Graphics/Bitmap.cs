@@ -55,6 +55,13 @@ namespace Android.Graphics
 
         public bool Compress(CompressFormat format, int quality, Stream stream) => bitmap.Encode(stream, format.Format, quality);
 
+        /// <summary>Frees the pixels; the bitmap is not to be drawn or read after.</summary>
+        public void Recycle()
+        {
+            bitmap?.Dispose();
+            bitmap = null;
+        }
+
         protected override void Dispose(bool disposing)
         {
             bitmap?.Dispose();
