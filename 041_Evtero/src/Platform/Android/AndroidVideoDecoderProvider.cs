@@ -14,7 +14,7 @@ namespace Evtero.Platform.Android {
 		/// </summary>
 		public AndroidVideoDecoderProvider(int ioBufferSize = 5 * 1024) : base(ioBufferSize) {
 			var family = CpuFeaturesNativeImpl.GetCpuFamily();
-			if (family == AndroidCpuFamily.AndroidCpuFamilyArm || family == AndroidCpuFamily.AndroidCpuFamilyArm64) {
+			if (family == AndroidCpuFamily.AndroidCpuFamilyArm) {
 				var features = CpuFeaturesNativeImpl.GetCpuFeatures();
 				if ((features & AndroidCpuFeatures.AndroidCpuArmFeatureNeon) == 0) {
 					_disableBink = true;
