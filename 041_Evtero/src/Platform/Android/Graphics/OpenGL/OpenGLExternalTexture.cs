@@ -58,13 +58,15 @@ namespace Evtero.Platform.Android.Graphics.OpenGL {
 		private void DeInit() {
 			// On a lost context the id is not deleted on the GPU, but it is still zeroed so that
 			// Init creates a new one.
-			if ( !IsDisposed && GraphicsDevice.Status == GraphicsDeviceStatus.Normal && _context.TextureId > 0 ) {
-				OpenGlTextureHelper.DeleteTexture(
-					TextureBindingInternal,
-					TextureTargetInternal,
-					_context.TextureId,
-					_context.LastUnitUsed
-				);
+			if ( !IsDisposed && _context.TextureId > 0 ) {
+				if ( GraphicsDevice.Status == GraphicsDeviceStatus.Normal ) {
+					OpenGlTextureHelper.DeleteTexture(
+						TextureBindingInternal,
+						TextureTargetInternal,
+						_context.TextureId,
+						_context.LastUnitUsed
+					);
+				}
 				_context.TextureId = 0;
 				UnTrack( SurfaceSize( Format, Width, Height, LevelDescriptions.Length ) );
 			}
