@@ -153,6 +153,7 @@ namespace Android.Views
         }
 
         public MotionEventActions Action { get; }
+        public MotionEventActions ActionMasked => (MotionEventActions)((int)Action & (int)MotionEventActions.Mask);
         public int ActionIndex => ((int)Action & (int)MotionEventActions.PointerIndexMask) >> (int)MotionEventActions.PointerIndexShift;
         public long EventTime { get; }
         public InputDevice Device { get; }

@@ -71,7 +71,7 @@ namespace Evtero.Platform.Android.Input
 
 		public void OnTouchEvent(MotionEvent e)
 		{
-			switch (e.Action)
+			switch (e.ActionMasked)
 			{
 				case MotionEventActions.Down:
 					int downTouchId = e.GetPointerId(e.ActionIndex);
