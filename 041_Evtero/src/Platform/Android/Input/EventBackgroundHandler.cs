@@ -9,16 +9,16 @@ namespace Evtero.Platform.Android.Input
         private static BlockingCollection<Action> EventQueue;
 
         /// <summary>
-        /// Each call replaces the queue and starts a new worker that reads the static field on
-        /// every pass.
+        /// Each call replaces the queue and starts a new worker that reads only that queue.
         /// </summary>
         public static void Start()
         {
-            EventQueue = new BlockingCollection<Action>();
+            var queue = new BlockingCollection<Action>();
+            EventQueue = queue;
 
             Task.Run(() =>
             {
-                HandleEvent();
+                HandleEvent(queue);
             });
         }
 
@@ -34,22 +34,28 @@ namespace Evtero.Platform.Android.Input
                 return;
             }
 
-            EventQueue.Add(e);
+            try
+            {
+                EventQueue.Add(e);
+            }
+            catch (InvalidOperationException)
+            {
+            }
         }
 
         /// <summary>
         /// Runs actions one at a time, in the order they were added. An exception from an action is
         /// caught, so later events still run.
         /// </summary>
-        private static void HandleEvent()
+        private static void HandleEvent(BlockingCollection<Action> queue)
         {
-            while (!EventQueue.IsAddingCompleted)
+            while (!queue.IsCompleted)
             {
                 try
                 {
                     // Blocks until an action arrives. Once adding is completed and the queue is
                     // empty, this throws, the catch absorbs it, and the loop ends.
-                    var action = EventQueue.Take();
+                    var action = queue.Take();
                     action.Invoke();
                 }
                 catch (Exception)
