@@ -266,7 +266,7 @@ namespace Evtero.Platform.Android.Input
 			return new ExtractedText
 			{
 				Text = _editable,
-				Flags = ExtractedTextFlags.SingleLine,
+				Flags = _inputType == SoftInputType.MultiLine ? (ExtractedTextFlags)0 : ExtractedTextFlags.SingleLine,
 				SelectionStart = Selection.GetSelectionStart(_editable),
 				SelectionEnd = Selection.GetSelectionEnd(_editable),
 				StartOffset = 0
