@@ -23,6 +23,7 @@ namespace Evtero.Platform.Android.Video {
 		private AndroidVideoPlayerDataSource _dataSource;
 		private MediaSourceListener _mediaSourceEventListener;
 		private bool _playerState;
+		private bool _pausedByActivity;
 
 		public AndroidVideoPlayer(Platform platform, SimpleExoPlayer player) {
 			_player = player;
@@ -42,13 +43,17 @@ namespace Evtero.Platform.Android.Video {
 		private void ActivityStateChanged(ActivityState state) {
 			if ((state & ActivityState.ActiveFocused) == ActivityState.ActiveFocused) {
 				_handler.Post(() => {
-					_player.PlayWhenReady = _playerState;
+					if (_pausedByActivity) {
+						_player.PlayWhenReady = _playerState;
+						_pausedByActivity = false;
+					}
 				});
 				return;
 			}
 			if ((state & ActivityState.Active) == 0) {
 				_handler.Post(() => {
 					_playerState = _player.PlayWhenReady;
+					_pausedByActivity = true;
 					_player.PlayWhenReady = false;
 				});
 			}
