@@ -6,7 +6,7 @@ namespace Evtero.Platform.Android.Video
     /// <summary>
     /// Android native data source wrapping an ExoPlayer media source
     /// </summary>
-    public class AndroidVideoPlayerDataSource : VideoPlayerDataSource
+    public partial class AndroidVideoPlayerDataSource : VideoPlayerDataSource
     {
         public AndroidVideoPlayerDataSource(IMediaSource mediaSource, in VideoDataSourceDescription description) : base(in description)
         {
