@@ -41,6 +41,9 @@ namespace Android.Graphics
 
         public void UpdateTexImage() { }
 
+        /// <summary>Frees the buffers; the stand-in holds none.</summary>
+        public void Release() { }
+
         public class FrameAvailableEventArgs : EventArgs
         {
             public FrameAvailableEventArgs(SurfaceTexture surfaceTexture) { SurfaceTexture = surfaceTexture; }

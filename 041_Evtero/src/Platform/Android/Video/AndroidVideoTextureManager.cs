@@ -96,9 +96,14 @@ namespace Evtero.Platform.Android.Video {
 		private void ReleaseVideoSurface() {
 			if (_surfaceTexture != null) {
 				_surfaceTexture.FrameAvailable -= OnNewFrameAvailable;
+				_surface.Release();
 				_surface.Dispose();
+				_surface = null;
+				_surfaceTexture.Release();
 				_surfaceTexture.Dispose();
+				_surfaceTexture = null;
 				_texture.Dispose();
+				_texture = null;
 			}
 		}
 
