@@ -66,7 +66,7 @@ namespace Evtero.Platform.Android.Video.ExoPlayer
 			// Seeks before every read so the stream position always follows the tracked read
 			// position.
 			_stream.Seek(_readPosition, SeekOrigin.Begin);
-			_stream.Read(buffer, offset, readLength);
+			readLength = _stream.Read(buffer, offset, readLength);
 
 			_readPosition += readLength;
 			_bytesRemaining -= readLength;
