@@ -56,7 +56,17 @@ namespace Evtero.Fsm
 
         public T FindTransitionById<T>(string id) where T : class
         {
-            return FindTransitionById(id) as T;
+            var matches = FindTransitionById(id);
+            for (var i = 0; i < matches.Count; i++)
+            {
+                var match = matches[i] as T;
+                if (match != null)
+                {
+                    return match;
+                }
+            }
+
+            return null;
         }
 
         public IReadOnlyList<T> FindAllTransitionsById<T>(string id) where T : class
