@@ -54,13 +54,13 @@ namespace Evtero.Fsm
             get { return _initialState; }
             set
             {
-                _initialState = value;
                 // Null is accepted and leaves no entering state. Any other value must be a direct
                 // child of this state, or InvalidOperationException is thrown.
-                if (_initialState != null && _initialState.ParentState != this)
+                if (value != null && value.ParentState != this)
                 {
                     throw new InvalidOperationException();
                 }
+                _initialState = value;
             }
         }
         
