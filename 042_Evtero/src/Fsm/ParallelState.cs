@@ -67,7 +67,7 @@ namespace Evtero.Fsm
         {
             base.OnExit(e);
             // Every pending restart is interrupted on exit.
-            foreach (var ctx in _activeTransitionContext.Values)
+            foreach (var ctx in new List<TransitionContext>(_activeTransitionContext.Values))
             {
                 ctx.DoInterrupt();
             }
