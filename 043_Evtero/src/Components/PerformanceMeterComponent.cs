@@ -178,7 +178,10 @@ namespace Evtero.Components
         {
             // Pairs with AddReference in Init; when no font name was given, _glyphMap is still
             // null here.
-            _glyphMap.Release();
+            if (_glyphMap != null)
+            {
+                _glyphMap.Release();
+            }
         }
 
         public override async void Update(GameTime time)
@@ -188,7 +191,7 @@ namespace Evtero.Components
             await Game.NextFrameActionPass;
             // Sample returns true only once a full measurement interval has passed, so the text
             // does not change every frame.
-            if (_sampler.Sample(time.ElapsedTime.Ticks))
+            if (_sampler.Sample(time.ElapsedTime.Ticks) && _glyphMap != null)
             {
                 _dataGlyphLines[(int) Metrics.Fps].Text = string.Format("{0:N1}", _sampler.SamplesPerInterval);
                 _dataGlyphLines[(int) Metrics.Gpu].Text = GraphicsDevice.Info.GpuName;
