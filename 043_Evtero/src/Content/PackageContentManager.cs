@@ -26,18 +26,24 @@ public class PackageContentManager : AbstractContentManager
         // The package is retained only for the duration of one read and released afterwards.
         var package = PackageReference.AllocRetainPackage();
         object result;
-        var reader = _typeReaderManager.GetReader(info.Type);
-        if (reader != null)
+        try
         {
-            result = reader.ReadObject(info, package, this);
+            var reader = _typeReaderManager.GetReader(info.Type);
+            if (reader != null)
+            {
+                result = reader.ReadObject(info, package, this);
+            }
+            else
+            {
+                // No package reader for this type, so the base stream-based reader handles it, which
+                // opens streams through OpenResourceStream.
+                result = base.ReadResource(info);
+            }
         }
-        else
+        finally
         {
-            // No package reader for this type, so the base stream-based reader handles it, which
-            // opens streams through OpenResourceStream.
-            result = base.ReadResource(info);
+            PackageReference.ReleasePackage(package);
         }
-        PackageReference.ReleasePackage(package);
         return result;
     }
 
@@ -45,17 +51,23 @@ public class PackageContentManager : AbstractContentManager
     {
         var package = PackageReference.AllocRetainPackage();
         object result;
-        var reader = _typeReaderManager.GetReader(info.Type);
-        if (reader != null)
+        try
         {
-            result = await reader.ReadObjectAsync(info, package, this);
+            var reader = _typeReaderManager.GetReader(info.Type);
+            if (reader != null)
+            {
+                result = await reader.ReadObjectAsync(info, package, this);
+            }
+            else
+            {
+                result = await base.ReadResourceAsync(info);
+            }
         }
-        else
+        finally
         {
-            result = await base.ReadResourceAsync(info);
+            // Runs even if the read throws, so the package is always released.
+            PackageReference.ReleasePackage(package);
         }
-        // Not reached if the read throws, so the package stays retained in that case.
-        PackageReference.ReleasePackage(package);
         return result;
     }
 
@@ -71,9 +83,14 @@ public class PackageContentManager : AbstractContentManager
         var package = PackageReference.AllocRetainPackage();
         // The package is released right after the stream is obtained, so the stream must remain
         // usable without that retention.
-        var s = package.ReadResource<Stream>(name);
-        PackageReference.ReleasePackage(package);
-        return s;
+        try
+        {
+            return package.ReadResource<Stream>(name);
+        }
+        finally
+        {
+            PackageReference.ReleasePackage(package);
+        }
     }
 
     protected override Task<Stream> OpenResourceStreamAsync(string name)
