@@ -215,9 +215,9 @@ namespace Evtero.Content
                         LevelDescription[] levelDescription = LevelDescription.Make(image.GetFormat(), image.GetWidth(), image.GetHeight(), 0);
                         IntPtr[,] data = new IntPtr[levelDescription.Length, 1];
                         data[0, 0] = image.GetData();
-                        // The texture is created with the full level list but with the image's own
+                        // The texture is created with the full level list and only the top level's
                         // data, and the pass is left to produce the missing levels.
-                        MipmapArray mipmapArray = new MipmapArray(levelDescription, image.MipmapArray.Data);
+                        MipmapArray mipmapArray = new MipmapArray(levelDescription, data);
 
                         texture = graphicsDevice.CreateTexture<Texture2D>(image.GetFormat(), mipmapArray, image.PremultipliedAlpha);
                         generateMipsPass.Add(texture);
@@ -252,7 +252,7 @@ namespace Evtero.Content
                     LevelDescription[] levelDescription = LevelDescription.Make(image.GetFormat(), image.GetWidth(), image.GetHeight(), 0);
                     IntPtr[,] data = new IntPtr[levelDescription.Length, 1];
                     data[0, 0] = image.GetData();
-                    MipmapArray mipmapArray = new MipmapArray(levelDescription, image.MipmapArray.Data);
+                    MipmapArray mipmapArray = new MipmapArray(levelDescription, data);
 
                     texture = graphicsDevice.CreateTexture<Texture2D>(image.GetFormat(), mipmapArray, image.PremultipliedAlpha);
 
