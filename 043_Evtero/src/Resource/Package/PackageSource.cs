@@ -20,7 +20,7 @@ namespace Evtero.Resource.Package
             {
                 // Eager mode opens the stream and builds the package now instead of on first
                 // retain.
-                _package = _creator(_streamSource.OpenStream());
+                _package = CreatePackage();
             }
         }
 
@@ -30,10 +30,24 @@ namespace Evtero.Resource.Package
             // source.
             if(_package == null || _package.IsDisposed)
             {
-                _package = _creator(_streamSource.OpenStream());
+                _package = CreatePackage();
             }
             _package.AddReference();
             return _package;
+        }
+
+        private Package CreatePackage()
+        {
+            Stream stream = _streamSource.OpenStream();
+            try
+            {
+                return _creator(stream);
+            }
+            catch
+            {
+                stream.Dispose();
+                throw;
+            }
         }
 
         public void ReleasePackage()
