@@ -460,7 +460,7 @@ namespace Evtero.Resource.Pod
             CheckBufferLength(length);
             var array = new Vector3D[length / sizeof(Vector3D)];
             fixed (byte* buffer = _buffer) {
-                stream.Read(_buffer, 0, (int) length);
+                stream.ReadAtLeast(_buffer.AsSpan(0, (int) length), (int) length, false);
                 var bufferPtr = (Vector3D*) buffer;
                 for (var i = 0; i < array.Length; i++)
                     array[i] = *bufferPtr++;
@@ -474,7 +474,7 @@ namespace Evtero.Resource.Pod
             CheckBufferLength(length);
             var array = new Scale[length / sizeof(Scale)];
             fixed (byte* buffer = _buffer) {
-                stream.Read(_buffer, 0, (int) length);
+                stream.ReadAtLeast(_buffer.AsSpan(0, (int) length), (int) length, false);
                 var bufferPtr = (Scale*) buffer;
                 for (var i = 0; i < array.Length; i++)
                     array[i] = *bufferPtr++;
@@ -488,7 +488,7 @@ namespace Evtero.Resource.Pod
             CheckBufferLength(length);
             var array = new Rotation[length / sizeof(Rotation)];
             fixed (byte* buffer = _buffer) {
-                stream.Read(_buffer, 0, (int) length);
+                stream.ReadAtLeast(_buffer.AsSpan(0, (int) length), (int) length, false);
                 var bufferPtr = (Rotation*) buffer;
                 for (var i = 0; i < array.Length; i++)
                     array[i] = *bufferPtr++;
@@ -502,7 +502,7 @@ namespace Evtero.Resource.Pod
             CheckBufferLength(length);
             var array = new Matrix4D[length / sizeof(Matrix4D)];
             fixed (byte* buffer = _buffer) {
-                stream.Read(_buffer, 0, (int) length);
+                stream.ReadAtLeast(_buffer.AsSpan(0, (int) length), (int) length, false);
                 var bufferPtr = (Matrix4D*) buffer;
                 for (var i = 0; i < array.Length; i++)
                     array[i] = *bufferPtr++;
@@ -514,7 +514,14 @@ namespace Evtero.Resource.Pod
         private byte[] ReadData(Stream stream, uint length)
         {
             var buffer = new byte[length];
-            stream.Read(buffer, 0, (int) length);
+            var offset = 0;
+            while (offset < (int) length)
+            {
+                var read = stream.Read(buffer, offset, (int) length - offset);
+                if (read == 0)
+                    break;
+                offset += read;
+            }
             return buffer;
         }
     }
