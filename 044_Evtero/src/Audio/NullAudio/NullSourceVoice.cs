@@ -52,11 +52,11 @@ namespace Evtero.Audio.NullAudio
                    // 88200*1000/(44100*2*2) = 500. The int product overflows above about 2.1 MB of
                    // data.
                    int duration = (nullAudioBuffer.PcmDataSize * 1000) / (Format.SampleRate * (Format.Bits / 8) * Format.Channels);
-                   double startTime = (int)System.DateTime.UtcNow.TimeOfDay.TotalMilliseconds;
+                   double startTime = System.Diagnostics.Stopwatch.GetTimestamp() * 1000.0 / System.Diagnostics.Stopwatch.Frequency;
                    while (true)
                    {
                        if (token.IsCancellationRequested) return;
-                       var delta = (int)(System.DateTime.UtcNow.TimeOfDay.TotalMilliseconds - startTime);
+                       var delta = (int)(System.Diagnostics.Stopwatch.GetTimestamp() * 1000.0 / System.Diagnostics.Stopwatch.Frequency - startTime);
                        if (State == SourceVoiceState.Paused)
                        {
                            // While paused, the start time moves forward with the clock, so paused
