@@ -461,10 +461,11 @@ namespace Evtero.Components
             if (context.FrameStatistic.DrawCallsCount > drawCalls)
             {
                 _states |= GameComponentState.InterruptBatch;
+                _states &= ~(0xFFFFu << InterruptBatchShift);
 
                 if (manager.CurrentRenderBuffer.InterruptBatchReason != InterruptBatchReason.None)
                 {
-                    // Bits are ORed in without clearing old reason bits first.
+                    // Bits are ORed in after the old reason bits were cleared above.
                     _states |= ((uint)manager.CurrentRenderBuffer.InterruptBatchReason) << InterruptBatchShift;
                 }
                 else
@@ -486,8 +487,8 @@ namespace Evtero.Components
     {
         public int Compare(T x, T y)
         {
-            // Subtraction can overflow for draw orders of opposite sign and extreme magnitude.
-            return x.DrawOrder - y.DrawOrder;
+            // CompareTo avoids overflow for draw orders of opposite sign and extreme magnitude.
+            return x.DrawOrder.CompareTo(y.DrawOrder);
         }
     }
 }
