@@ -38,7 +38,7 @@ namespace Evtero.Graphics.Batching
         {
             // Every differing state adds its own flag, so one break can carry several reasons.
             reason = (BlendState != other.BlendState ? InterruptBatchReason.BlendState : 0) |
-                     ((Effect != other.Effect || Effect != null && !Effect.Equals(other.Effect)) ? InterruptBatchReason.Effect : 0) |
+                     ((Effect != other.Effect && (Effect == null || !Effect.Equals(other.Effect))) ? InterruptBatchReason.Effect : 0) |
                      (ProjectionState != other.ProjectionState ? InterruptBatchReason.ProjectionState : 0) |
                      (DepthStencilState != other.DepthStencilState ? InterruptBatchReason.DepthStencilState : 0) |
                      (SamplerState != other.SamplerState ? InterruptBatchReason.SamplerState : 0) |
