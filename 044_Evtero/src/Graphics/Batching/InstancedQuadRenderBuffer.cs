@@ -101,11 +101,13 @@ public unsafe class InstancedQuadRenderBuffer : Disposable, IQuadRenderBuffer
 	{
 		// A texture change or a lack of room forces the pending quads out first, so a batch never
 		// mixes textures.
+		ResetInterruptBatchReason();
 		if (_texture != texture || !_bufferAllocator.CheckCapacity(quadCount))
 		{
 			var elementsCount = _bufferAllocator.AllocatedElements;
 			if (elementsCount > 0)
 			{
+				SetInterruptBatchReason(_texture, texture, _bufferAllocator, quadCount);
 				var buffer = (VertexBufferView)_bufferWriter.EndWrite(_bufferAllocator.ElementsToWrite);
 				DoRender(buffer, elementsCount);
 

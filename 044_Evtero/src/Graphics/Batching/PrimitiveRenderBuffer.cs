@@ -105,6 +105,7 @@ public class PrimitiveRenderBuffer : Disposable, IPrimitiveRenderBuffer
 	{
 		// Running out of room takes precedence: the buffers are ended and restarted with
 		// BeginWrite, not ContinueWrite, giving a fresh chunk.
+		ResetInterruptBatchReason();
 		if (!_verticesAllocator.CheckCapacity(verticesCount)
 		    || !_indicesAllocator.CheckCapacity(indicesCount))
 		{
@@ -116,6 +117,7 @@ public class PrimitiveRenderBuffer : Disposable, IPrimitiveRenderBuffer
 			var bufferEx2 = (VertexBufferView)_verticesWriter.EndWrite(_verticesAllocator.ElementsToWrite);
 			if (count > 0)
 			{
+				SetInterruptBatchReason(_indicesAllocator, indicesCount, _verticesAllocator, verticesCount);
 				DoRender(bufferEx1, bufferEx2,
 					_indicesAllocator.StartElement, count);
 			}
@@ -129,6 +131,7 @@ public class PrimitiveRenderBuffer : Disposable, IPrimitiveRenderBuffer
 			var count = _indicesAllocator.AllocatedElements;
 			if (count > 0)
 			{
+				SetInterruptBatchReason(_primitiveType, primitiveType, _texture, texture);
 				var bufferEx1 = (IndexBufferView)_indicesWriter.EndWrite(_indicesAllocator.ElementsToWrite);
 				var bufferEx2 = (VertexBufferView)_verticesWriter.EndWrite(_verticesAllocator.ElementsToWrite);
 

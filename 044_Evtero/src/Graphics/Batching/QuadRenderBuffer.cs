@@ -107,10 +107,12 @@ namespace Evtero.Graphics.Batching
         {
             // With no room, the pending quads are drawn and a fresh chunk is begun instead of
             // continued.
+            ResetInterruptBatchReason();
             if (!_bufferAllocator.CheckCapacity(quadCount << 2))
             {
                 var allocElements = _bufferAllocator.AllocatedElements;
                 var buffer =  (VertexBufferView) _bufferWriter.EndWrite(_bufferAllocator.ElementsToWrite);
+                if(allocElements > 0) SetInterruptBatchReason(InterruptBatchReason.Vertex);
                 if(allocElements > 0) DoRender(buffer, _bufferAllocator.StartElement, allocElements);
                 
                 _bufferAllocator.SetBufferChunk(_bufferWriter.BeginWrite());
@@ -123,6 +125,7 @@ namespace Evtero.Graphics.Batching
                 // changes.
                 if (allocElements > 0)
                 {
+                    SetInterruptBatchReason(InterruptBatchReason.Texture2D);
                     var buffer =  (VertexBufferView) _bufferWriter.EndWrite(_bufferAllocator.ElementsToWrite);
                     DoRender(buffer, _bufferAllocator.StartElement, allocElements);
                     _bufferAllocator.SetBufferChunk(_bufferWriter.ContinueWrite());
