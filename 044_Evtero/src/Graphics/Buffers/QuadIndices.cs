@@ -41,13 +41,9 @@ namespace Evtero.Graphics.Buffers
         {
             // 1) Генерация индексов
             Indices = new ushort[MaxIndices];
-            // В DirectX 11 индексы выставляются при создании
-            if (device.Info.RenderingApi != RenderingApi.DirectX11)
-            {
-                // On other APIs the indices must be filled before the buffer is created from the
-                // pointer below.
-                QuadIndicesGenerator.Generate(Indices);
-            }
+            // The indices must be filled on every API before the buffer is created from the
+            // pointer below; DirectX 11 takes the data at creation.
+            QuadIndicesGenerator.Generate(Indices);
 
             // 2) Создание буфера
             fixed (ushort* pointer = Indices)
