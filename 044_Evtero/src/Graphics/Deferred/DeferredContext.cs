@@ -31,6 +31,8 @@ namespace Evtero.Graphics.Deferred
         /// </summary>
         private CommandList _drawPassList;
         private CommandList _renderTargetPassList;
+        private CommandList _endedDrawPassList;
+        private CommandList _endedRenderTargetPassList;
         private RenderTarget2D _renderTarget;
         private RenderTarget2DView _targetView;
         private CommandList _currentCommandList;
@@ -74,6 +76,8 @@ namespace Evtero.Graphics.Deferred
             _drawPassList = _commandListPool.Alloc();
             _renderTargetPassList = _commandListPool.Alloc();
             _currentCommandList = _drawPassList;
+            _renderTarget = null;
+            _targetView = _gameView.TargetView;
         }
 
         /// <summary>
@@ -83,6 +87,8 @@ namespace Evtero.Graphics.Deferred
         public void End()
         {
             _mapBuffers.Clear();
+            _endedDrawPassList = _drawPassList;
+            _endedRenderTargetPassList = _renderTargetPassList;
             _autoResetEvent.Set();
         }
 
@@ -93,8 +99,8 @@ namespace Evtero.Graphics.Deferred
         public void WaitCommandList(out CommandList drawPassList, out CommandList renderTargetPassList)
         {
             _autoResetEvent.WaitOne();
-            drawPassList = _drawPassList;
-            renderTargetPassList = _renderTargetPassList;
+            drawPassList = _endedDrawPassList;
+            renderTargetPassList = _endedRenderTargetPassList;
         }
 
         public FrameStatistic FrameStatistic => new();
