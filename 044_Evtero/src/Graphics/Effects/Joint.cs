@@ -483,6 +483,7 @@ namespace Evtero.Graphics.Effects
                                     }
                                 }
                             }
+                            return true;
                         }
                         return false;
                     };
@@ -499,9 +500,11 @@ namespace Evtero.Graphics.Effects
                 if ((VertexColor.InterfaceMask & implementedInterfaceMask) != 0)
                     result[idx++] = (ef1, ef2) => ef1.TextureFunction == ef2.TextureFunction;
                 if ((YuvConversion.InterfaceMask & implementedInterfaceMask) != 0)
-                    result[idx] = (ef1, ef2) => ef1._u == ef2._u;
+                    result[idx++] = (ef1, ef2) => ef1._u == ef2._u;
                 if ((Yuv420BiPlanar.InterfaceMask & implementedInterfaceMask) != 0)
-                    result[idx] = (ef1, ef2) => ef1._u == ef2._u;
+                    result[idx++] = (ef1, ef2) => ef1._u == ef2._u;
+                if ((ExternalTexture.InterfaceMask & implementedInterfaceMask) != 0)
+                    result[idx++] = (ef1, ef2) => true;
                 Dict2.TryAdd(implementedInterfaceMask, result);
             }
             return result;
