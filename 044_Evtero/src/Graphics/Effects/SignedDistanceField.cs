@@ -108,7 +108,7 @@ namespace Evtero.Graphics.Effects
 
         public override AbstractProgram Begin(IDeviceContext context, ulong defs)
         {
-            // Layer enable bits 13 to 15 select shader branches. The enable flags are not part of
+            // Layer enable bits 13 to 15 select shader branches. The enable flags are part of
             // Equals.
             if (EnableFace)
                 defs |= 1ul << 13;
@@ -145,9 +145,12 @@ namespace Evtero.Graphics.Effects
         public override bool Equals(Effect other)
         {
             SignedDistanceField effect = other as SignedDistanceField;
-            // Only the parameter block is compared. The enable flags and layer textures are
-            // ignored, so effects that differ in those still compare equal.
-            return effect != null && _parameters.Equals(effect._parameters);
+            // The parameter block, the enable flags and the layer textures are all compared.
+            return effect != null && _parameters.Equals(effect._parameters)
+                && EnableFace == effect.EnableFace && EnableOutline == effect.EnableOutline
+                && EnableUnderLayer == effect.EnableUnderLayer
+                && FaceTexture == effect.FaceTexture && OutlineTexture == effect.OutlineTexture
+                && UnderLayerTexture == effect.UnderLayerTexture;
         }
     }
 }
