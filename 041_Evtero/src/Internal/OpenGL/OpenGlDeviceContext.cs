@@ -512,6 +512,8 @@ namespace Evtero.Internal.OpenGL
         {
             if (disposing)
             {
+                _gameView.BeginFrame -= _gameView_BeginFrame;
+                _gameView.SwappingBuffers -= OnSwappingBuffers;
                 _glBlendState.Dispose();
                 _rasterizerContext.State.Dispose();
                 _glStencilState.Dispose();

@@ -23,7 +23,7 @@ namespace Evtero.Graphics.NullGraphics
         public NullDeviceContext(INullGameView gameView, NullGraphicsDevice device)
         {
             _gameView = gameView;
-            // Subscribed for the context's lifetime; Dispose does not unsubscribe.
+            // Subscribed for the context's lifetime; Dispose unsubscribes.
             _gameView.BeginFrame += OnBeginFrame;
             _gameView.EndFrame += OnEndFrame;
 
@@ -187,6 +187,8 @@ namespace Evtero.Graphics.NullGraphics
 
         public void Dispose()
         {
+            _gameView.BeginFrame -= OnBeginFrame;
+            _gameView.EndFrame -= OnEndFrame;
         }
     }
 }
