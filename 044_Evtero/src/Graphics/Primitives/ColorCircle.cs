@@ -8,7 +8,7 @@ namespace Evtero.Graphics.Primitives
     /// </summary>
     public class ColorCircle : Mesh<ushort, VertexPosition2DColor>
     {
-        public ColorCircle(float radius, int segments, Color centerColor, Color edgeColor) : base(PrimitiveType.TriangleList, Buffers.IndexSize.UnsignedShort, VertexLayout.LayoutPosition2D.Description, new ushort[segments * 3], new VertexPosition2DColor[segments + 1])
+        public ColorCircle(float radius, int segments, Color centerColor, Color edgeColor) : base(PrimitiveType.TriangleList, Buffers.IndexSize.UnsignedShort, VertexLayout.LayoutPosition2DColor.Description, new ushort[segments * 3], new VertexPosition2DColor[segments + 1])
         {
             int indicesIndex = 0;
             for (int i = 0; i < segments - 1; i++)
