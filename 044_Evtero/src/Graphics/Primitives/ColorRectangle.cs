@@ -48,7 +48,7 @@ namespace Evtero.Graphics.Primitives
 
         public ColorRectangle(float width, float height, Color leftUpperColor, Color rightUpperColor, Color rightLowerColor, Color leftLowerColor) : this()
         {
-            SetParameters(width, height, leftUpperColor, rightUpperColor, rightLowerColor, leftLowerColor);
+            SetParameters(width, height, leftUpperColor, rightUpperColor, leftLowerColor, rightLowerColor);
         }
 
         /// <summary>
