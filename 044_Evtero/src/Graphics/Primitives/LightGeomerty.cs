@@ -1,8 +1,8 @@
 namespace Evtero.Graphics.Primitives
 {
     /// <summary>
-    /// Splits a ray budget between horizontal and vertical edges in proportion to the longer side
-    /// of the occlusion map.
+    /// Splits a ray budget between horizontal and vertical edges in proportion to the width and
+    /// height of the occlusion map.
     /// </summary>
     public class LightGeomerty
     {
@@ -22,8 +22,7 @@ namespace Evtero.Graphics.Primitives
 
             // Example: 800x600 with 104 rays gives 50 per pair, 800*50/1400 = 28 horizontal and 22
             // vertical, total 104.
-            HorizontalRaysCount = (occlusionMapSize.Width > occlusionMapSize.Height ?
-                occlusionMapSize.Width : occlusionMapSize.Height) * raysCount2D /
+            HorizontalRaysCount = occlusionMapSize.Width * raysCount2D /
                 (occlusionMapSize.Width + occlusionMapSize.Height);
 
             VerticalRaysCount = raysCount2D - HorizontalRaysCount;
