@@ -54,8 +54,8 @@ namespace Evtero.Graphics.Primitives
 
                 Vertices[i].X = (-c + 1) * radius;
                 Vertices[i++].Y = (s + 1) * radius;
-                Vertices[i].X = (-c + r) * innerRadius;
-                Vertices[i++].Y = (s + r) * innerRadius;
+                Vertices[i].X = innerRadius != 0 ? (-c + r) * innerRadius : radius;
+                Vertices[i++].Y = innerRadius != 0 ? (s + r) * innerRadius : radius;
 
                 angle += delta;
             }
