@@ -20,16 +20,20 @@ namespace Evtero.Platform.Null {
 
         public void Run(GameCreator gameCreator) {
             _platform = new NullPlatform(_options);
-            _game = gameCreator.Invoke(_platform);
-            // Blocks until the game returns; the game is disposed before the platform it was built
-            // on.
-            _game.Run();
-            _game.Dispose();
-            _platform.Dispose();
+            _game = null;
+            try {
+                _game = gameCreator.Invoke(_platform);
+                // Blocks until the game returns; the game is disposed before the platform it was built
+                // on.
+                _game.Run();
+            } finally {
+                _game?.Dispose();
+                _platform.Dispose();
+            }
         }
 
         protected override void Dispose(bool disposing) {
-            if (!disposing) {
+            if (!disposing || _platform == null) {
                 return;
             }
             ((NullGameView)_platform.GameView).Exit();
