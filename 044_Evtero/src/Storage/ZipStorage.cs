@@ -80,7 +80,7 @@ namespace Evtero.Storage
 			else
 			{
 				// For example, "data/fonts/" has depth 2, so direct children have 3 parts.
-				var rootDepth = RootDirectory.Split(Separators, StringSplitOptions.RemoveEmptyEntries).Length;
+				var rootDepth = (RootDirectory ?? string.Empty).Split(Separators, StringSplitOptions.RemoveEmptyEntries).Length;
 				SearchCurrent(rootDepth, archiveEntries, entries);
 			}
 
@@ -91,7 +91,7 @@ namespace Evtero.Storage
 	    {
 	        foreach (var zipEntry in arhiveEntries.Values)
 	        {
-	            if (!zipEntry.CentralDirEntry.FileName.StartsWith(RootDirectory))
+	            if (!zipEntry.CentralDirEntry.FileName.StartsWith(RootDirectory ?? string.Empty))
 	            {
 	                continue;
 	            }
@@ -121,7 +121,7 @@ namespace Evtero.Storage
 		{
 			foreach (var zipEntry in arhiveEntries.Values)
 			{
-				if (!zipEntry.CentralDirEntry.FileName.StartsWith(RootDirectory))
+				if (!zipEntry.CentralDirEntry.FileName.StartsWith(RootDirectory ?? string.Empty))
 				{
 					continue;
 				}
