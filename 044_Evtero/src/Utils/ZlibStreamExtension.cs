@@ -25,9 +25,10 @@ namespace Evtero.Utils
             {
                 var data = t.GetByteArray();
 
-                count = Math.Min(count, data.Length);
+                count = Math.Min(count, (int)(t.Length - t.Position));
 
                 Marshal.Copy(data, (int)t.Position, buffer + offset, count);
+                t.Position += count;
 
                 readLength = count;
             }
@@ -48,8 +49,8 @@ namespace Evtero.Utils
                         if (readSize <= 0)
                             break;
 
-                        // Copies to buffer + readLength, so offset is not added on this path.
-                        Marshal.Copy(data, 0, buffer + readLength, readSize);
+                        // Copies to buffer + offset + readLength.
+                        Marshal.Copy(data, 0, buffer + offset + readLength, readSize);
 
                         readLength += readSize;
                         count -= readSize;
