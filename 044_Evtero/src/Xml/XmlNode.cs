@@ -42,7 +42,10 @@ namespace Evtero.Xml
     public IEnumerable<XmlNode> Descendants(string name)
     {
       var result = new List<XmlNode>();
-      FillDescendantsInternal(_node, result, name);
+      for (var child = _node->child; child != null; child = child->ordered)
+      {
+        FillDescendantsInternal(child, result, name);
+      }
       return result;
     }
     
@@ -98,7 +101,7 @@ namespace Evtero.Xml
 
       for (var i = 0; i < position; ++i)
       {
-        off += children[i]._node->off;
+        off = children[i]._node->off;
       }
 
       EzXmlNative.Instance.EzxmlInsert(node._node, _node, off);
@@ -112,6 +115,10 @@ namespace Evtero.Xml
     public void Remove(XmlNode node)
     {
       var child = EzXmlNative.Instance.EzxmlChild(_node, node.Name);
+      while (child != null && child != node._node)
+      {
+        child = child->next;
+      }
       if (child != null)
       {
         EzXmlNative.Instance.EzxmlCut(child);
