@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace Evtero.Xml
@@ -23,7 +24,7 @@ namespace Evtero.Xml
     public static float ReadAttributeAsFloat(this XmlNode node, string name, float defaultValue = 0f)
     {
       float result;
-      if (float.TryParse(node.Attribute(name), out result))
+      if (float.TryParse(node.Attribute(name), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
       {
         return result;
       }
