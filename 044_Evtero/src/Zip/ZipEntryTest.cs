@@ -14,9 +14,10 @@ namespace Evtero.Zip
              && hdr.Flag == cdf.Flag
              && hdr.CompressionMethod == cdf.CompressionMethod
              && hdr.DosTime == cdf.DosTime
-             && hdr.Crc == cdf.Crc
-             && hdr.CompressedSize == cdf.CompressedSize
-             && hdr.UncompressedSize == cdf.UncompressedSize
+             && ((hdr.Flag & 0x08) != 0
+                 || (hdr.Crc == cdf.Crc
+                     && hdr.CompressedSize == cdf.CompressedSize
+                     && hdr.UncompressedSize == cdf.UncompressedSize))
              && hdr.FileNameLength == cdf.FileNameLength;
     }
   }
