@@ -119,7 +119,17 @@ namespace Evtero.Ext
 
                 actionActivator.Start();
 
-                return await taskSource.Task;
+                // A token cancelled before the start stops the action at once, as a later cancel
+                // would, so StartActionSafeAsync still ends a begun action.
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    actionActivator.Stop();
+                }
+
+                var result = await taskSource.Task;
+                abstractAction.Done -= lambda;
+
+                return result;
             }
         }
 
