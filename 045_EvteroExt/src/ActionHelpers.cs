@@ -122,8 +122,8 @@ namespace Evtero.Ext
             // Y is negated so a target that is higher on screen yields a positive angle.
             var direction = new Vector2D(to.X - from.X, -(to.Y - from.Y));
             // When from and to share the same X this divides by zero, and Atan gives plus or minus
-            // pi/2.
-            var angle = Math.Atan(direction.Y / direction.X);
+            // pi/2; when they are the same point the angle is 0.
+            var angle = direction.X == 0 && direction.Y == 0 ? 0 : Math.Atan(direction.Y / direction.X);
             // Atan only covers -90..90 degrees, so a target to the left adds pi to reach the other
             // half-plane. For direction (-1, 1), atan(-1) = -pi/4, giving 3pi/4, which is 135
             // degrees.

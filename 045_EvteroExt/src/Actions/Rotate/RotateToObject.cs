@@ -25,11 +25,11 @@ namespace Evtero.Ext.Actions.Rotate
         public override void Begin()
         {
             this.StartValue = this._source.TransformModel.Skew;
-            // X is negated so the angle sign follows the scene's axes. Atan of x/y only covers -90
-            // to 90 degrees, and the result is cut to whole degrees.
+            // X is negated so the angle sign follows the scene's axes. Atan2 of x and y covers the
+            // full circle, and the result is cut to whole degrees.
             var x = -(this._source.TransformModel.Position.X - this._destination.TransformModel.Position.X);
             var y = (this._source.TransformModel.Position.Y - this._destination.TransformModel.Position.Y);
-            var degrees = (int)(Math.Atan(x / y) * (180.0 / Math.PI));
+            var degrees = (int)(Math.Atan2(x, y) * (180.0 / Math.PI));
             // Both skew components get the same angle, which gives a plain rotation.
             this.EndValue = new Vector2D(degrees, degrees);
 
