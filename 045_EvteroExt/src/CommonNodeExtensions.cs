@@ -289,7 +289,7 @@ namespace Evtero.Ext
                 return new SequenceInterval(new FuncIntervalAction(() => obj.PostStateMachineEvent(actionName), true),
                                             new EmptyIntervalAction(0)
                                             {
-                                                DurationInMilliseconds = (int)Math.Round(duration) > 0 ? (int)Math.Round(duration) : state.EnterAction.DurationInMilliseconds
+                                                DurationInMilliseconds = (int)Math.Round(duration) > 0 ? (int)Math.Round(duration) : state.EnterAction?.DurationInMilliseconds ?? 0
                                             });
             }
 

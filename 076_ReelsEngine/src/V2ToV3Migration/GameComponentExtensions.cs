@@ -1539,8 +1539,8 @@ namespace ReelsEngine.V2ToV3Migration
             {
                 // Builds a sequence that posts the event, then waits. A duration that rounds to
                 // more than 0 is used in milliseconds, for example 149.6 gives 150. Otherwise the
-                // wait is the target state's EnterAction duration.
-                return new SequenceInterval(new FuncIntervalAction(() => obj.PostStateMachineEvent(actionName), true), new EmptyIntervalAction(0){DurationInMilliseconds = Math.Round(duration) > 0 ? (int)Math.Round(duration) : stateActionExists.EnterAction.DurationInMilliseconds});
+                // wait is the target state's EnterAction duration, or 0 without one.
+                return new SequenceInterval(new FuncIntervalAction(() => obj.PostStateMachineEvent(actionName), true), new EmptyIntervalAction(0){DurationInMilliseconds = Math.Round(duration) > 0 ? (int)Math.Round(duration) : stateActionExists.EnterAction?.DurationInMilliseconds ?? 0});
             }
             // Null, not an empty action, when the state is missing, so callers have to check the
             // result.
