@@ -40,21 +40,23 @@ namespace Evtero.Ext.Debugging
         public void AddValue(float value)
         {
             // The visible range comes from the buffer before the new value is stored, with 20%
-            // added on top and 25% taken off the bottom. With all zeros the range is zero and the
-            // division gives non-finite positions.
-            maxVisibleValue = MaxValue ?? Data.Max() * 1.2f;
-            minVisibleValue = MinValue ?? Data.Min() * 0.75f;           
+            // added on top and 25% taken off the bottom (scaled away from the data for negative
+            // values). An empty range is widened so the division stays finite.
+            maxVisibleValue = MaxValue ?? Math.Max(Data.Max() * 1.2f, Data.Max() * 0.75f);
+            minVisibleValue = MinValue ?? Math.Min(Data.Min() * 0.75f, Data.Min() * 1.2f);           
+            if (maxVisibleValue == minVisibleValue)
+                maxVisibleValue = minVisibleValue + 1f;
             Data[Index] = value;
             float stepX = Dimensions.Width/(float) Data.Length;
             int index = 0;
             // The ring buffer is unrolled from the oldest slot to the newest, so the curve scrolls
             // left. The x positions start at one step, not zero.
-            for (int i = Index; i < Data.Length; i++)
+            for (int i = Index + 1; i < Data.Length; i++)
                     Vertices[index++] = new VertexPosition2DTexture
                     {
                         Position = Position + new Vector2D(index * stepX,Dimensions.Height - Dimensions.Height*(Data[i]-minVisibleValue)/(maxVisibleValue-minVisibleValue))
                     };
-            for (int i = 0; i < Index; i++)
+            for (int i = 0; i <= Index; i++)
                     Vertices[index++] = new VertexPosition2DTexture
                     {
                         Position = Position + new Vector2D(index * stepX, Dimensions.Height - Dimensions.Height * (Data[i] - minVisibleValue) / (maxVisibleValue - minVisibleValue))
