@@ -61,7 +61,7 @@ namespace Evtero.Ext.Scene
             // Branches are thinner and have fewer subdivisions: thickness 6 and subDivisions 30
             // give 4 and 20.
             _branchThickness = _thickness / 1.5f;
-            _branchSubDivisions = (int)(_subDivisions / 1.5f);
+            _branchSubDivisions = Math.Max(1, (int)(_subDivisions / 1.5f));
             _sway = sway;
             // Sway 80 gives a jaggedness of 0.0125; a sway of 0 would make this infinite.
             _jaggedness = 1f / _sway;
