@@ -36,7 +36,7 @@ namespace Evtero.Ext.Scene.Transition
          _origin = origin;
          var rectangle = new RectangleF(origin.X, origin.Y, shadeSize.Width, shadeSize.Height);
          // When no circle position is given, it is computed from the shade rectangle.
-         _circlePosition = circlePosition ?? new Vector2D((rectangle.X + rectangle.Width) / 2, (rectangle.Y + rectangle.Height) / 2);
+         _circlePosition = circlePosition ?? new Vector2D(rectangle.X + rectangle.Width / 2, rectangle.Y + rectangle.Height / 2);
          _shadeSize = shadeSize;
          _circleRadius = initCircleRadius;
          _angleStepRad = angleStepRad;

@@ -38,7 +38,7 @@ namespace Evtero.Ext.Scene.Transition
             var shadeBounds = new RectangleF(origin.X, origin.Y, shadeSize.Width, shadeSize.Height);
             // Default circle position. For example, origin (0, 0) with size 800x600 gives (400,
             // 300).
-            _circlePosition = circlePosition ?? new Vector2D((shadeBounds.X + shadeBounds.Width) / 2, (shadeBounds.Y + shadeBounds.Height) / 2);
+            _circlePosition = circlePosition ?? new Vector2D(shadeBounds.X + shadeBounds.Width / 2, shadeBounds.Y + shadeBounds.Height / 2);
             _shadeSize = shadeSize;
             _circleRadius = initCircleRadius;
             _angleStepRad = angleStepRad;
