@@ -132,6 +132,7 @@ namespace Evtero.Ext.Utils
             var isTemplatePresentInSubstring = isSubstringContainsStartingCharactersFromTemplate
                 && isSubstringContainsLastCharactersFromTemplate
                 && openBrackerIndex < str.Length
+                && parameterLength >= 0
                 && (openBrackerIndex + parameterLength) <= str.Length;
 
             return isTemplatePresentInSubstring ? str.Substring(openBrackerIndex, parameterLength) : string.Empty;
