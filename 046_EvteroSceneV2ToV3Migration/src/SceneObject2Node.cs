@@ -58,7 +58,7 @@ namespace Evtero.Scene.V2ToV3Migration
 			base.Update(time, transformModel, colorModel, customModels);
 			// Stores the color model in the processed slot after the base update.
 			ProcessedCustomModels[ColorCorrectionModel.IntType] = colorModel;
-			Node.Update(time, transformModel, customModels);
+			Node.Update(time, transformModel, ProcessedCustomModels);
 		}
 
 		/// <summary>
