@@ -21,14 +21,14 @@ namespace Evtero.Models
         }
 
         /// <summary>
-        /// Resets to the own mask, then appends the parent's masks after it; a parent holding four
-        /// masks would overrun the four slots.
+        /// Resets to the own mask, then appends the parent's masks after it; parent masks that do not
+        /// fit in the four slots are not copied.
         /// </summary>
         public void AppendFrom(MultiMaskModel multiMaskModel)
         {
             ModelsCount = 1;
             var models = multiMaskModel.MaskModels;
-            for (var i = 0; i < multiMaskModel.ModelsCount; i++)
+            for (var i = 0; i < multiMaskModel.ModelsCount && ModelsCount < MaxMaskModels; i++)
             {
                 MaskModels[ModelsCount++] = models[i];
             }
