@@ -28,7 +28,7 @@ namespace Evtero.Models
         {
             ModelsCount = 1;
             var models = multiRasterizerModel.RasterizerModels;
-            for (var i = 0; i < multiRasterizerModel.ModelsCount; i++)
+            for (var i = 0; i < multiRasterizerModel.ModelsCount && ModelsCount < MaxRasterizerModels; i++)
             {
                 RasterizerModels[ModelsCount++] = models[i];
             }
