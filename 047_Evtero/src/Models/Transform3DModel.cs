@@ -120,8 +120,8 @@ namespace Evtero.Models
         }
 
         /// <summary>
-        /// Root version: the world matrix equals the local matrix, which is rebuilt whenever any
-        /// flag is set, discarding a directly assigned matrix.
+        /// Root version: the world matrix equals the local matrix, which is rebuilt only for
+        /// General, keeping a directly assigned matrix.
         /// </summary>
         public void CalculateWorldParams()
         {
@@ -131,15 +131,18 @@ namespace Evtero.Models
             {
                 Vector3D v;
             
-                Matrix4D.CreateFromRotationXYZ(ref angle, out transform);
-                Matrix4D.Scale(ref transform, scale.X, scale.Y, scale.Z, out transform);
+                if ((Dirty & DirtyFlags.General) != 0)
+                {
+                    Matrix4D.CreateFromRotationXYZ(ref angle, out transform);
+                    Matrix4D.Scale(ref transform, scale.X, scale.Y, scale.Z, out transform);
 
-                // Translation is position minus the origin rotated and scaled, so the origin point
-                // lands on position.
-                Vector3D.Negate(ref origin, out v);
-                Matrix4D.Transform(ref v, ref transform, out v);
-                Vector3D.Add(ref v, ref position, out v);
-                Matrix4D.SetTranslation(ref v, ref transform);
+                    // Translation is position minus the origin rotated and scaled, so the origin point
+                    // lands on position.
+                    Vector3D.Negate(ref origin, out v);
+                    Matrix4D.Transform(ref v, ref transform, out v);
+                    Vector3D.Add(ref v, ref position, out v);
+                    Matrix4D.SetTranslation(ref v, ref transform);
+                }
 
                 worldTransform = transform;
 
