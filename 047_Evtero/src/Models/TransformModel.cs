@@ -164,6 +164,7 @@ namespace Evtero.Models
                     // changed.
                     Matrix2D.CreateSkew(ref skew, out transform);
                     Matrix2D.Scale(ref transform, ref scale, out transform);
+                    WorldDirty |= DirtyFlags.General;
                 }
 
                 WorldTransform.Position = position;
