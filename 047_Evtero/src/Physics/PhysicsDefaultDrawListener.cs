@@ -79,7 +79,7 @@ namespace Evtero.Physics
             Vector2D p2 = Matrix2D.Multiply(Matrix, p1) + Position;
 
             var mesh = _filledRectangle;
-            mesh.SetSize(S.X, S.Y);
+            mesh.SetSize(2f * S.X, 2f * S.Y);
             _meshBatch.PrepareNextBatch(mesh.PrimitiveType, null, mesh.IndicesCount, mesh.VerticesCount);
             Color clr = new Color(color.R, color.G, color.B, color.A);
             _meshBatch.AddMesh(mesh.Indices, mesh.Vertices, ref p2, ref Zero, ref Matrix, ref clr);
