@@ -224,7 +224,7 @@ namespace Evtero.Scene.Components
                         Amount,
                         out Bone1.WorldTransform);
                     // Marks the result as changed for later readers.
-                    Bone1.WorldDirty = TransformModel.FlagTransform;
+                    Bone1.WorldDirty |= TransformModel.FlagTransform;
                     _dirty = false;
                 }
             }
