@@ -64,16 +64,23 @@ namespace Evtero.Scene.Components.AsyncLoader
                 {
                     using var asyncLoader = _asyncLoaderFactory.Create();
 
+                    Stream stream;
+
                     try
                     {
-                        using var stream = await asyncLoader.LoadAsync(link);
-                        ProcessInputStream(stream, ref cancellationToken);
+                        stream = await asyncLoader.LoadAsync(link);
                     }
                     catch
                     {
                         // Any failure fetching the link, including the download itself, is
                         // reported as StreamError.
                         RaisedProcessingFinished(default, LoadingResultStatus.StreamError);
+                        return;
+                    }
+
+                    using (stream)
+                    {
+                        ProcessInputStream(stream, ref cancellationToken);
                     }
                 },
                 CancellationToken.None,
@@ -96,6 +103,9 @@ namespace Evtero.Scene.Components.AsyncLoader
             if (inputStream != null
                 && inputStream.CanRead)
             {
+                var loaded = false;
+                TResult result = default;
+
                 try
                 {
                     // A null array means the token was cancelled, by Cancel, a newer load, or
@@ -118,8 +128,8 @@ namespace Evtero.Scene.Components.AsyncLoader
 
                         try
                         {
-                            var result = CreateResult(memoryStream);
-                            RaisedProcessingFinished(result, LoadingResultStatus.Loaded);
+                            result = CreateResult(memoryStream);
+                            loaded = true;
                         }
                         catch
                         {
@@ -132,6 +142,11 @@ namespace Evtero.Scene.Components.AsyncLoader
                 catch
                 {
                     RaisedProcessingFinished(default, LoadingResultStatus.StreamError);
+                }
+
+                if (loaded)
+                {
+                    RaisedProcessingFinished(result, LoadingResultStatus.Loaded);
                 }
             }
             else
