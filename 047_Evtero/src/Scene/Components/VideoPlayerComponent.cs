@@ -80,9 +80,10 @@
                 // no longer uses it.
                 this.Player.Stop();
                 this.Player.Deinitialize();
-                // The field still holds the disposed source, and a later SourceDescription change
-                // will dispose it again.
+                // The field is cleared, so neither a later SourceDescription change nor Dispose
+                // releases the source again.
                 _playerDataSource?.Dispose();
+                _playerDataSource = null;
             }
 
             public void CalculateRenderSize(VideoPlayerFrame frame, out Size size)
@@ -106,9 +107,11 @@
             {
                 if (disposing)
                 {
-                    // Only the player is disposed here; the data source is released by
-                    // Deinitialize.
+                    // The player is disposed first, then any data source that Deinitialize has not
+                    // already released.
                     this.Player.Dispose();
+                    _playerDataSource?.Dispose();
+                    _playerDataSource = null;
                 }
             }
 
