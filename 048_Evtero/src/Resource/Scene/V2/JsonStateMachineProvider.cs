@@ -226,6 +226,10 @@ namespace Evtero.Resource.Scene.V2
 
         private void ParseTransition(AbstractTransitionResource res, Dictionary<string, object> source)
         {
+            if(source == null) {
+                return;
+            }
+
             object selfAnims;
             source.TryGetValue("animation", out selfAnims);
 
@@ -243,6 +247,9 @@ namespace Evtero.Resource.Scene.V2
         protected AbstractTransitionResource ActionTransition(Dictionary<string, object> dict)
         {
             var transitionRes = JsonDeserializer.Deserialize<ActionTransitionResource>(dict);
+            if(dict == null) {
+                return transitionRes;
+            }
 
             object actionParams;
             // A missing "params" key gives an empty array, but a present non-array value gives
