@@ -166,6 +166,11 @@ namespace Evtero.Scene.V2.Builders.V2
         public T BuildSceneObject<T>(SceneObjectResource sor, SceneResource sr)
             where T : SceneObject
         {
+            _outputs.Clear();
+            _textureSources.Clear();
+            _stateMachines.Clear();
+            _actions.Clear();
+
             T so = BuildSceneObjectInternal<T>(sor, sr);
             if (so != null)
             {
