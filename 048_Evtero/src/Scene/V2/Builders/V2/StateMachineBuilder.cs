@@ -17,8 +17,8 @@ namespace Evtero.Scene.V2.Builders.V2
         private readonly SignalEventSubscriber _signalEventSubscriber = new SignalEventSubscriber();
 
         /// <summary>
-        /// Shared across every build done by this builder, so an event of a given source is
-        /// subscribed to only once even when several transitions or machines listen to it.
+        /// Reset at the start of each build, so an event of a given source is subscribed to only
+        /// once per machine even when several transitions of that machine listen to it.
         /// </summary>
         private readonly HashSet<EventKey> _eventHash; // hash has already subscribed events
 
@@ -148,6 +148,7 @@ namespace Evtero.Scene.V2.Builders.V2
         {
             if (so == null || smr == null) return null;
             _rootScene = sc;
+            _eventHash.Clear();
             _statesWithTransitions = new List<AbstractStateResource>(100);
             _stateResources = new Dictionary<AbstractStateResource, AbstractState>();
 
