@@ -81,8 +81,8 @@ namespace Evtero.Scene.V2
 			_transformModel.CalculateWorldParams();
 			_colorCorrection.CalculateWorldParams();
 			Renderer = new DrawableCollectionRenderer<SceneObject>(RenderSupport, RenderStates, SortedChildren);
-			// The renderer is added to the render target pass only when the device is ready and
-			// this node is in the update and render loop.
+			// The renderer is added to the render target pass when this node enters the update and
+			// render loop, or when the device becomes ready while it is in the loop.
 			GraphicsDevice.DeviceReady += GraphicsDevice_ContextReady;
 		}
 
@@ -125,6 +125,10 @@ namespace Evtero.Scene.V2
 				// Leaving the loop takes the renderer out of the pass so it no longer renders
 				// offscreen.
 				Game.RenderTargetPass.Remove(Renderer);
+			}
+			else
+			{
+				Game.RenderTargetPass.Add(Renderer);
 			}
 		}
 
