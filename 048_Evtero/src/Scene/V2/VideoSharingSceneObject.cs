@@ -85,6 +85,10 @@ namespace Evtero.Scene.V2
                             _outputs[i].VideoDescription = _videoFrameSource.Description;
                         }
                     }
+                    else
+                    {
+                        stream.Dispose();
+                    }
                 }
             }
         }
@@ -94,6 +98,7 @@ namespace Evtero.Scene.V2
             if (_videoFrameSource != null)
             {
                 _videoFrameSource.Dispose();
+                _videoFrameSource = null;
             }
             base.OnDeinitialize();
         }

@@ -89,6 +89,8 @@ namespace Evtero.Scene.V2
             if (_videoFrameSource != null)
             {
                 _videoFrameSource.Dispose();
+                if (_videoFrameSource == VideoFrameSource) VideoFrameSource = null;
+                _videoFrameSource = null;
             }
             base.OnDeinitialize();
         }

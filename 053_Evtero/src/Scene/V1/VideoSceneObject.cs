@@ -115,6 +115,8 @@ namespace Evtero.Scene.V1
                     IVideoDecoder decoder = Game.MediaProviders.GetProvider<IVideoDecoderProvider>().GetVideoDecoder(fs);
                     if (decoder != null)
                         _videoPlayer = new VideoPlayer(Game.Platform, FramePulse, decoder);
+                    else
+                        fs.Dispose();
                 }
             }
 			if (_videoPlayer != null)
