@@ -76,6 +76,10 @@ namespace Evtero.Scene.V2
                         _videoFrameSource = new VideoDecoderFrameSource(GraphicsDevice, decoder);
                         VideoFrameSource = _videoFrameSource;
                     }
+                    else
+                    {
+                        stream.Dispose();
+                    }
                 }
             }
         }
