@@ -278,9 +278,8 @@ namespace Evtero.Scene.V2.Widgets
             listNode = _currentList.First;
             while (listNode != null)
             {
-                // ScrollItem is dereferenced without a null check, so a tracked context with no
-                // item throws here.
-                if (listNode.Value.ScrollItem.Equals(so))
+                // A tracked context with no item is skipped.
+                if (listNode.Value.ScrollItem != null && listNode.Value.ScrollItem.Equals(so))
                 {
                     BeginUpdateContent();
                     SetContentSize(size, listNode.Value.Index);
@@ -398,6 +397,8 @@ namespace Evtero.Scene.V2.Widgets
         {
             if (disposing)
             {
+                if (AbstractModel != null)
+                    AbstractModel.DataChanged -= OnModelChanged;
                 if (_binding != null)
                     _binding.Dispose();
             }

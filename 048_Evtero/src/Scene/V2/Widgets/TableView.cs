@@ -62,6 +62,18 @@ namespace Evtero.Scene.V2.Widgets
 				}
 			}
 		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && AbstractModel != null)
+			{
+				AbstractModel.ColumnsInserted -= OnColumnsInserted;
+				AbstractModel.ColumnsRemoved -= OnColumnsRemoved;
+				AbstractModel.RowsInserted -= OnRowsInserted;
+				AbstractModel.RowsRemoved -= OnRowsRemoved;
+			}
+			base.Dispose(disposing);
+		}
 		#endregion
 
 		#region View's properties
