@@ -16,8 +16,8 @@ namespace Evtero.Scene.V3
 
         protected static new PropertyMap RegisterProperties(PropertyMap map)
         {
-            // The default is null, so unless a name is set, the texture loads below get a null
-            // name.
+            // The default is null, so unless a name is set, the texture loads below are
+            // skipped.
             map.Register<LightMapNode, string>(nameof(OcclusionName), (o, v) => o.OcclusionName = v, o => o.OcclusionName, null);
             return LightMapRendererNode.RegisterProperties(map);
         }
@@ -42,7 +42,8 @@ namespace Evtero.Scene.V3
         /// </summary>
         protected override void OnInitialize()
         {
-            LightMapRenderer.OcclusionTexture = ContentManager.Load<Texture2D>(OcclusionName);
+            if (OcclusionName != null)
+                LightMapRenderer.OcclusionTexture = ContentManager.Load<Texture2D>(OcclusionName);
             base.OnInitialize();
         }
 
@@ -51,7 +52,8 @@ namespace Evtero.Scene.V3
         /// </summary>
         protected override async Task OnInitializeAsync()
         {
-            LightMapRenderer.OcclusionTexture = await ContentManager.LoadAsync<Texture2D>(OcclusionName);
+            if (OcclusionName != null)
+                LightMapRenderer.OcclusionTexture = await ContentManager.LoadAsync<Texture2D>(OcclusionName);
             await base.OnInitializeAsync();
         }
     }
