@@ -69,9 +69,9 @@ namespace Evtero.Scene.V3
                 o => o.MaskModel.Nearest,
                 false
             );
-            // Chains to AbstractNode.RegisterProperties directly, so any properties registered by
-            // RenderStatesNode are not added to this map.
-            return AbstractNode.RegisterProperties(map);
+            // Chains to RenderStatesNode.RegisterProperties, so the properties registered by
+            // RenderStatesNode are added to this map.
+            return RenderStatesNode.RegisterProperties(map);
         }
 
         public MaskModelNode(Game game, int capacity = 0) 
