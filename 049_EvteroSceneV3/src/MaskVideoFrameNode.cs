@@ -79,6 +79,10 @@ namespace Evtero.Scene.V3
                         // base initialization has made it available.
                         _videoFrameSource = new VideoDecoderFrameSource(GraphicsDevice, videoDecoder);
                     }
+                    else
+                    {
+                        dataStream.Dispose();
+                    }
                 }
             }
         }
@@ -97,6 +101,10 @@ namespace Evtero.Scene.V3
                         // relying on GraphicsDevice being set already.
                         _videoFrameSource = new VideoDecoderFrameSource(GraphicsDevice, videoDecoder);
                     }
+                    else
+                    {
+                        dataStream.Dispose();
+                    }
                 }
             }
             await base.OnInitializeAsync();
@@ -107,9 +115,10 @@ namespace Evtero.Scene.V3
             base.OnDeinitialize();
             if (_videoFrameSource != null)
             {
-                // Disposed here, but the field keeps its reference, so it is not null after
+                // Disposed here, and the field is cleared, so it is null after
                 // deinitialization.
                 _videoFrameSource.Dispose();
+                _videoFrameSource = null;
             }
         }
 
