@@ -23,11 +23,12 @@ namespace Evtero.Scene.V3 {
       if(_parent != null)
         parentTransformModel = _parent.CalculateTransformModel();
 
-      // Intermediate transform whose origin cancels the projection's X/Y offset, so planes
-      // starting at (-100, -50) give origin (100, 50).
+      // Intermediate transform whose origin cancels the projection's X/Y offset when
+      // StickToProjection is set, so planes starting at (-100, -50) give origin (100, 50).
       var orgTransformModel = new TransformModel();
       ref var projectionPlanes = ref RenderSupport.DefaultProjectionState.Description.Planes;
-      orgTransformModel.Origin = new Vector2D(-projectionPlanes.X, -projectionPlanes.Y);
+      if(StickToProjection)
+        orgTransformModel.Origin = new Vector2D(-projectionPlanes.X, -projectionPlanes.Y);
       orgTransformModel.CalculateWorldParams(parentTransformModel);
 
       // Copies this node's own transform and resolves it against the offset transform, matching
