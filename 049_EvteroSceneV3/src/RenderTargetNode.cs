@@ -134,6 +134,10 @@ namespace Evtero.Scene.V3
             {
                 Game.RenderTargetPass.Remove(Renderer);
             }
+            else
+            {
+                Game.RenderTargetPass.Add(Renderer);
+            }
         }
 
         protected override async Task OnInitializeAsync()
