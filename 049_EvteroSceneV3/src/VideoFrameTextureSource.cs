@@ -13,6 +13,8 @@ namespace Evtero.Scene.V3
 
         public void SetFrame(AbstractVideoFrame frame)
         {
+            if (frame == null)
+                return;
             TextureReady?.Invoke(frame.FrameTexture);
         }
     }
