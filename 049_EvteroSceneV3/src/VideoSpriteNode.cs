@@ -65,6 +65,7 @@ namespace Evtero.Scene.V3
                         _videoFrameSource = new VideoDecoderFrameSource(GraphicsDevice, decoder);
                         VideoFrameSource = _videoFrameSource;
                     }
+                    else stream.Dispose();
                 }
             }
 
@@ -87,6 +88,7 @@ namespace Evtero.Scene.V3
                         _videoFrameSource = new VideoDecoderFrameSource(GraphicsDevice, decoder);
                         VideoFrameSource = _videoFrameSource;
                     }
+                    else stream.Dispose();
                 }
             }
 
