@@ -125,15 +125,16 @@ namespace Evtero.Scene.V3.Widgets
             Invalidate();
         }
 
-        protected override System.Threading.Tasks.Task OnInitializeAsync()
+        protected override async System.Threading.Tasks.Task OnInitializeAsync()
         {
+            await base.OnInitializeAsync();
+
             if (Style == ScrollBarStyle.Permanent)
             {
                 HideBehavior.Show();
             }
 
             Invalidate();
-            return base.OnInitializeAsync();
         }
     }
 }

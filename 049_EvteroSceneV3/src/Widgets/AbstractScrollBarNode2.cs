@@ -291,8 +291,8 @@ namespace Evtero.Scene.V3.Widgets
                 BackgroundSpriteRenderer.SpriteFrameSheet = await ContentManager.LoadAsync<SpriteFrameSheet>(BackgroundSpriteName);
             }
 
-            Invalidate();
             await base.OnInitializeAsync();
+            Invalidate();
         }
 
         /// <summary>
