@@ -59,20 +59,29 @@ namespace Evtero.Scene.V3.Widgets
 
         protected AbstractScrollBarNode(Game game, AbstractBarStrategy strategy, Direction direction) : base(game)
         {
-            // The bar must exist before ValueChange is subscribed and before any property touches
-            // NumericBar.
+            // The bar must exist before any property touches NumericBar; setting it subscribes
+            // ValueChange.
             NumericBar = new NumericBar(strategy);
             Direction = direction;
 
             HideBehavior = new ColorAlphaScrollBarHideBehavior(this, TransformModel, FramePulse);
-            NumericBar.ValueChange += OnValueChange;
         }
 
         #region Properties
 
         public sealed override ScrollBarHideBehavior HideBehavior { get; set; }
         public sealed override Direction Direction { get; set; }
-        public sealed override NumericBar NumericBar { get; set; }
+        private NumericBar _numericBar;
+        public sealed override NumericBar NumericBar
+        {
+            get { return _numericBar; }
+            set
+            {
+                if (_numericBar != null) _numericBar.ValueChange -= OnValueChange;
+                _numericBar = value;
+                if (value != null) value.ValueChange += OnValueChange;
+            }
+        }
         public sealed override ScrollBarStyle Style { get; set; }
 
         #endregion

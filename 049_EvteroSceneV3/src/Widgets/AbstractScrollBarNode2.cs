@@ -64,7 +64,12 @@ namespace Evtero.Scene.V3.Widgets
         public override NumericBar NumericBar
         {
             get { return ScrollBar.NumericBar; }
-            set { ScrollBar.NumericBar = value; }
+            set
+            {
+                if (ScrollBar.NumericBar != null) ScrollBar.NumericBar.ValueChange -= OnValueChange;
+                ScrollBar.NumericBar = value;
+                if (value != null) value.ValueChange += OnValueChange;
+            }
         }
 
         public override Direction Direction
