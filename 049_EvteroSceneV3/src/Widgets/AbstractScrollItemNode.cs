@@ -297,14 +297,14 @@ namespace Evtero.Scene.V3.Widgets
 
         /// <summary>
         /// Only items currently on screen are resized; a size change for an item not in the list is
-        /// ignored. The compared items must not be null.
+        /// ignored. Contexts without a scroll item are skipped.
         /// </summary>
         protected void OnObjectSizeChanged(IScrollItem so, Size size)
         {
             LinkedListNode<ScrollItemContext> contextNode = null;
             for (contextNode = _currentList.First; contextNode != null; contextNode = contextNode.Next)
             {
-                if (contextNode.Value.ScrollItem.Equals(so))
+                if (contextNode.Value.ScrollItem != null && contextNode.Value.ScrollItem.Equals(so))
                 {
                     BeginUpdateContent();
                     SetContentSize(size, contextNode.Value.Index);
@@ -429,6 +429,10 @@ namespace Evtero.Scene.V3.Widgets
         {
             if (disposing)
             {
+                if (Model != null)
+                {
+                    Model.DataChanged -= OnModelChanged;
+                }
                 _binding?.Dispose();
             }
 

@@ -79,6 +79,17 @@ namespace Evtero.Scene.V3.Widgets
                 }
             }
         }
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && Model != null)
+            {
+                Model.ColumnsInserted -= OnColumnsInserted;
+                Model.ColumnsRemoved -= OnColumnsRemoved;
+                Model.RowsInserted -= OnRowsInserted;
+                Model.RowsRemoved -= OnRowsRemoved;
+            }
+            base.Dispose(disposing);
+        }
         /// <summary>
         /// Sizes are computed before the base initializes, so the first geometry pass uses them.
         /// </summary>
