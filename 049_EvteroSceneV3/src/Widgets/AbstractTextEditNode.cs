@@ -58,14 +58,14 @@ namespace Evtero.Scene.V3.Widgets
         
         public void ShowSoftInput()
         {
-            // The keyboard opens with the caret placed after the last character; a null Text would
-            // throw here.
+            // The keyboard opens with the caret placed after the last character; a null Text opens
+            // an empty field.
             Game.Platform.SoftInput.Show(this, new SoftInputData
             {
                 Text = TextLineRenderer.Text,
                 InputType = SoftInputType,
                 ActionButtonType = ActionButtonType,
-                CursorPosition = TextLineRenderer.Text.Length
+                CursorPosition = TextLineRenderer.Text?.Length ?? 0
             });
         }
 

@@ -49,7 +49,7 @@ namespace Evtero.Scene.V2.Widgets
             {
                 Text = TextRenderer.Text,
                 InputType = SoftInputType,
-                CursorPosition = TextRenderer.Text.Length
+                CursorPosition = TextRenderer.Text?.Length ?? 0
             });
         }
 
@@ -87,7 +87,7 @@ namespace Evtero.Scene.V2.Widgets
                 {
                     Text = TextRenderer.Text,
                     InputType = SoftInputType,
-                    CursorPosition = TextRenderer.Text.Length
+                    CursorPosition = TextRenderer.Text?.Length ?? 0
                 });
             }
             // Every touch is accepted, even one that ends outside.
