@@ -87,9 +87,9 @@ namespace Evtero.Scene.V3.Widgets
                 return Index.Invalid;
             }
             var indexRect = VisualRect(centerIndex);
-            // maxDeviation 0.2 makes checkRect 80% of the item's size around the centre; the item
+            // maxDeviation 0.2 makes checkRect 120% of the item's size around the centre; the item
             // counts as centred only if that rect contains the item's rect.
-            var rscale = 1f - maxDeviation;
+            var rscale = 1f + maxDeviation;
             var checkRect = new RectangleF(center.X - indexRect.Width * rscale / 2f, center.Y - indexRect.Height * rscale / 2f, indexRect.Width * rscale, indexRect.Height * rscale);
             return RectangleF.Contains(ref checkRect, ref indexRect) ? centerIndex : Index.Invalid;
         }
