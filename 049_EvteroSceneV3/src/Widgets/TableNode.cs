@@ -20,6 +20,8 @@ namespace Evtero.Scene.V3.Widgets
         private readonly Section _columnsInfo = new Section();
         public new static readonly PropertyMap PropertyMap = RegisterProperties(new PropertyMap());
         private bool _isContentChanged = false;
+        private readonly Dictionary<int, int> _passWidths = new Dictionary<int, int>();
+        private readonly Dictionary<int, int> _passHeights = new Dictionary<int, int>();
         public override PropertyMap GetPropertyMap()
         {
             return PropertyMap;
@@ -378,27 +380,29 @@ namespace Evtero.Scene.V3.Widgets
             ContentSize = new Size(width, height);
         }
         /// <summary>
-        /// Called per cell while content updates; it grows or shrinks only Automatic rows and
-        /// columns and records any change so EndUpdateContent can relayout once.
+        /// Called per cell while content updates; it records the largest size per Automatic row
+        /// and column so EndUpdateContent can grow or shrink them and relayout once.
         /// </summary>
         protected override void SetContentSize(Size size, Index index)
         {
             var c = index.Column;
             var r = index.Row;
-            if (_columnsInfo.GetResizeMode(c) == ResizeMode.Automatic && _columnsInfo.GetSize(c) != size.Width)
+            if (_columnsInfo.GetResizeMode(c) == ResizeMode.Automatic
+                && (!_passWidths.TryGetValue(c, out var w) || size.Width > w))
             {
-                _isContentChanged = true;
-                _columnsInfo.SetSize(c, size.Width);
+                _passWidths[c] = size.Width;
             }
-            if (_rowsInfo.GetResizeMode(r) == ResizeMode.Automatic && _rowsInfo.GetSize(r) != size.Height)
+            if (_rowsInfo.GetResizeMode(r) == ResizeMode.Automatic
+                && (!_passHeights.TryGetValue(r, out var h) || size.Height > h))
             {
-                _isContentChanged = true;
-                _rowsInfo.SetSize(r, size.Height);
+                _passHeights[r] = size.Height;
             }
         }
         protected override void BeginUpdateContent()
         {
             _isContentChanged = false;
+            _passWidths.Clear();
+            _passHeights.Clear();
         }
         /// <summary>
         /// One Update per content pass, and only when a size changed; a pass that changes nothing
@@ -406,6 +410,24 @@ namespace Evtero.Scene.V3.Widgets
         /// </summary>
         protected override void EndUpdateContent()
         {
+            foreach (var kv in _passWidths)
+            {
+                if (_columnsInfo.GetSize(kv.Key) != kv.Value)
+                {
+                    _isContentChanged = true;
+                    _columnsInfo.SetSize(kv.Key, kv.Value);
+                }
+            }
+            foreach (var kv in _passHeights)
+            {
+                if (_rowsInfo.GetSize(kv.Key) != kv.Value)
+                {
+                    _isContentChanged = true;
+                    _rowsInfo.SetSize(kv.Key, kv.Value);
+                }
+            }
+            _passWidths.Clear();
+            _passHeights.Clear();
             if (_isContentChanged)
             {
                 Update();

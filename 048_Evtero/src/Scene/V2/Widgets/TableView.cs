@@ -17,6 +17,9 @@ namespace Evtero.Scene.V2.Widgets
 		readonly Section _rowsInfo = new Section(),
 		_columnsInfo = new Section();
 
+		readonly HashSet<int> _passRows = new HashSet<int>(),
+		_passColumns = new HashSet<int>();
+
 		public TableView(Game game, IDataViewBinding binding = null)
 			: base(game, binding)
 		{
@@ -394,17 +397,18 @@ namespace Evtero.Scene.V2.Widgets
 		protected override void SetContentSize(Size size, Index index)
 		{
 			int column = index.Column, row = index.Row;
-			// Only Stretch columns and rows take the measured size. The flag is set only on an
+			// Only Stretch columns and rows take the measured size. The first cell of a pass sets
+			// it and later cells only grow it, so the largest cell wins. The flag is set only on an
 			// actual change, and EndUpdateContent then runs one Update.
 			if (_columnsInfo.GetResizeMode(column) == ResizeMode.Stretch &
-				_columnsInfo.GetSize(column) != size.Width)
+				(_passColumns.Add(column) ? _columnsInfo.GetSize(column) != size.Width : _columnsInfo.GetSize(column) < size.Width))
 			{
 				_isContentChanged = true;
 				_columnsInfo.SetSize(column, size.Width);
 			}
 
 			if (_rowsInfo.GetResizeMode(row) == ResizeMode.Stretch &
-				_rowsInfo.GetSize(row) != size.Height)
+				(_passRows.Add(row) ? _rowsInfo.GetSize(row) != size.Height : _rowsInfo.GetSize(row) < size.Height))
 			{
 				_isContentChanged = true;
 				_rowsInfo.SetSize(row, size.Height);
@@ -414,6 +418,8 @@ namespace Evtero.Scene.V2.Widgets
 		protected override void BeginUpdateContent()
 		{
 			_isContentChanged = false;
+			_passRows.Clear();
+			_passColumns.Clear();
 		}
 
 		protected override void EndUpdateContent()
