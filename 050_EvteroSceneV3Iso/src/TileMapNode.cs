@@ -114,6 +114,11 @@ namespace Evtero.Scene.V3.Iso
                 node.TransformModel.Position = position2D;
                 parent = (ContainerNode)node.Parent;
                 tileLayer = data.View;
+                if (tileLayer == null)
+                {
+                    parent?.RemoveChild(node);
+                    continue;
+                }
 
                 // Reparents only when the character has crossed into a different tile, avoiding
                 // churn every frame.
