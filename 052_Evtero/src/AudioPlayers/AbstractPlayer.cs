@@ -167,12 +167,20 @@ namespace Evtero.AudioPlayers
         {
             _marshaller.MarshalAsync(() =>
                 {
-                    if (!token.IsCancellationRequested)
+                    bool finished = false;
+                    lock (StateLock)
                     {
-                        // Puts the state back to Stopped before subscribers run, so a handler may
-                        // call Play again.
-                        Stop();
+                        if (!token.IsCancellationRequested)
+                        {
+                            // Puts the state back to Stopped before subscribers run, so a handler may
+                            // call Play again.
+                            Stop();
+                            finished = true;
+                        }
+                    }
 
+                    if (finished)
+                    {
                         if (PlayingFinished != null)
                             PlayingFinished();
 
