@@ -9,7 +9,7 @@ namespace Evtero.Entities
     /// </summary>
     public class Entity
     {
-        private readonly IDataHolder[] _components;
+        private IDataHolder[] _components;
         private readonly Engine _engine;
         private Filter _filter;
         private Filter _oldFilter;
@@ -28,7 +28,7 @@ namespace Evtero.Entities
 
         public IDataHolder this[Index index]
         {
-            get { return _components[index.ComponentIndex]; }
+            get { return Slot(index.ComponentIndex); }
         }
 
         public Filter OldFilter
@@ -54,6 +54,12 @@ namespace Evtero.Entities
             }
         }
 
+        // A slot past the array belongs to a component added only to other entities, so it is empty.
+        private IDataHolder Slot(int componentIndex)
+        {
+            return componentIndex < _components.Length ? _components[componentIndex] : null;
+        }
+
         public void Register()
         {
             _engine.RegisterEntity(this);
@@ -74,7 +80,7 @@ namespace Evtero.Entities
 
         public T Get<T>(Index index)
         {
-            var component = _components[index.ComponentIndex] as DataHolder<T>;
+            var component = Slot(index.ComponentIndex) as DataHolder<T>;
             return component != null ? component.Data : default(T);
         }
 
@@ -88,14 +94,14 @@ namespace Evtero.Entities
         /// </summary>
         public void Set<T>(Index index, T component)
         {
-            var componentHolder = _components[index.ComponentIndex] as DataHolder<T>;
+            var componentHolder = Slot(index.ComponentIndex) as DataHolder<T>;
             if (componentHolder != null)
                 componentHolder.Data = component;
         }
 
         public bool HasComponent<T>(Index index)
         {
-            return _components[index.ComponentIndex] is DataHolder<T>;
+            return Slot(index.ComponentIndex) is DataHolder<T>;
         }
 
         public Index AddComponent<T>(string componentName, T component)
@@ -109,6 +115,9 @@ namespace Evtero.Entities
             // Component index 3 sets bit 3, e.g. mask 0b0001 becomes 0b1001; indices past 63 wrap,
             // since the shift count on ulong is taken mod 64.
             _filter = new Filter(_filter.Mask | ((ulong) 1 << componentIndex));
+
+            if (componentIndex >= _components.Length)
+                Array.Resize(ref _components, Math.Max(_engine.ComponentsCount, componentIndex + 1));
 
             _components[componentIndex] = new DataHolder<T>(component);
 
@@ -128,7 +137,8 @@ namespace Evtero.Entities
             // Clears only this component's bit and leaves the rest of the mask as it was.
             _filter = new Filter(_filter.Mask & ~((ulong) 1 << componentIndex));
 
-            _components[componentIndex] = null;
+            if (componentIndex < _components.Length)
+                _components[componentIndex] = null;
 
             if (FilterChange != null)
                 FilterChange(this);
