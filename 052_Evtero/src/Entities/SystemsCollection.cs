@@ -8,9 +8,9 @@ namespace Evtero.Entities
   class SystemComparer : IComparer<AbstractSystem>
   {
     /// <summary>
-    /// Subtraction can overflow for UpdateOrder values far apart in sign, inverting the order.
+    /// Orders systems by ascending UpdateOrder without overflow for values far apart in sign.
     /// </summary>
-    public int Compare(AbstractSystem x, AbstractSystem y) { return x.UpdateOrder - y.UpdateOrder; }
+    public int Compare(AbstractSystem x, AbstractSystem y) { return x.UpdateOrder.CompareTo(y.UpdateOrder); }
   }
 
   /// <summary>
