@@ -66,7 +66,7 @@ namespace Evtero.Glyph
                             firstIndex++;
                             // Space runs are scaled whole, then words skipped up to the next
                             // space, ending at the start of the last word.
-                            if (!IsSpace(glyphs[firstIndex]))
+                            if (!IsSpace(glyphs[firstIndex]) && Glyph.ReturnCarretId != glyphs[firstIndex].Id)
                             {
                                 if (firstIndex == lastIndex)
                                     break;
