@@ -183,8 +183,8 @@ namespace Evtero.Glyph
 
                 if (_glyphMap != null)
                 {
-                    // Every line gets one sub-glyph row per sub-layer of the provider's default
-                    // map, including lines drawn from another font's map.
+                    // Line tokens get one sub-glyph row per sub-layer of the provider's default
+                    // map; text lines use the sub-layer count of their own map.
                     int subLayersCount = _glyphMap.SubLayersCount;
 
                     if ((flags & DirtyFlags.Glyphs) != 0)
@@ -314,7 +314,7 @@ namespace Evtero.Glyph
                                     _glyphLines[glyphLineIdx] = new GlyphLine
                                     {
                                         Glyphs = new Glyph[textToken.Text.Length],
-                                        SubGlyphs = new SubGlyph[subLayersCount, textToken.Text.Length],
+                                        SubGlyphs = new SubGlyph[(glyphMap ?? _glyphMap).SubLayersCount, textToken.Text.Length],
                                         Advance = new Vector2D[textToken.Text.Length],
                                         Color = color,
                                         GlyphMap = glyphMap ?? _glyphMap
