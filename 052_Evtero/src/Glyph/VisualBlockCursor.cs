@@ -27,6 +27,8 @@ namespace Evtero.Glyph
       GlyphBlockLine[] lines = this._glyphProvider.GetGlyphBlock().GlyphsLines;
       // Clamped to 0 so that on the first line the move uses the first line's height instead of
       // indexing at -1.
+      if (lines.Length == 0)
+        return;
       var line = this._cursorPosition.GlyphPosition.Line - 1;
       if (line < 0)
         line = 0;
