@@ -159,13 +159,18 @@ namespace Evtero.MVC
 		}
 
 		/// <summary>
-		/// Disposes the wrapped model as well, if it is disposable; the event handlers are left
-		/// subscribed.
+		/// Disposes the wrapped model as well, if it is disposable; the event handlers are
+		/// unsubscribed from the model.
 		/// </summary>
 		protected override void Dispose(bool disposing)
 		{
 			if(disposing)
 			{
+				DataModel.ColumnsInserted -= _model_ColumnsInserted;
+				DataModel.ColumnsRemoved -= _model_ColumnsRemoved;
+				DataModel.RowsInserted -= _model_RowsInserted;
+				DataModel.RowsRemoved -= _model_RowsRemoved;
+				DataModel.DataChanged -= _model_DataChanged;
 				(DataModel as IDisposable)?.Dispose();
 			}
 		}
