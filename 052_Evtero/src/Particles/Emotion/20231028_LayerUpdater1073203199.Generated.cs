@@ -166,14 +166,19 @@ namespace Evtero.Particles.Emotion
         if( particleLimit > layer.Capacity )
           particleLimit = layer.Capacity ;
         // Iterate over particles and simulate it.
+        float lifeTimeDelta = delta ;
         for( int iParticle = 0 ; iParticle < layer.ParticlesCount ; iParticle ++ )
          {
           // Disable particle if it life time is ended.
-          if( !ProcessLifeTime(ptrParticlesData + iParticle , description.KeyFrames , delta ) )
+          if( !ProcessLifeTime(ptrParticlesData + iParticle , description.KeyFrames , lifeTimeDelta ) )
            {
+            // The same particle revisiting its slot has already been aged this frame.
+            lifeTimeDelta = 0f ;
             // Process key frames.
             if( !NextKeyFrame(random, description , ptrParticlesData + iParticle ) )
              {
+              // The swapped-in rear particle has not been aged this frame yet.
+              lifeTimeDelta = delta ;
               // When a particle has no further key frame it is retired: its birth-layer emitter
               // slot is dropped, a death-layer emitter is spawned at its final render state, and
               // the rear particle is swapped into slot iParticle, so birth emitter contexts must
@@ -208,6 +213,7 @@ namespace Evtero.Particles.Emotion
             // pass.
             continue ;
            }
+          lifeTimeDelta = delta ;
           StepParticle(description , ptrParticlesData + iParticle , delta) ;
           // Birth emitter contexts follow the particle each frame; PrevPosition keeps the last
           // frame's position for spawn interpolation.
