@@ -122,9 +122,13 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= ft;
+                        }
                         // Revisit slot i, either for the particle just moved into it or for the
-                        // same particle under its new keyframe. ProcessLifeTime runs again and
-                        // adds ft a second time to its elapsed time.
+                        // same particle under its new keyframe. ProcessLifeTime runs again, so ft
+                        // is taken back first for the same particle and counted only once.
                         i--;
                     }
                 }
