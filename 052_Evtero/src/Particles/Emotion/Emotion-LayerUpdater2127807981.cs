@@ -244,9 +244,15 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            // The frame time was already added, so it is taken back before the
+                            // same index is processed again.
+                            particles[particleIndex].ElapsedTime -= timeInSeconds;
+                        }
                         // This always steps back, so the same index is processed again. That
                         // covers the swapped-in particle, and also the particle that just moved to
-                        // its next keyframe, which then ages and moves this frame.
+                        // its next keyframe, which then moves this frame with its clock advanced once.
                         particleIndex--;
 
                         continue;
