@@ -94,35 +94,38 @@ namespace Evtero.Particles.Emotion {
 				PhysicsEnvironmentContext* physicsEnvironmentContext = stackalloc PhysicsEnvironmentContext[1];
 				physicsEnvironmentContext->ElapsedTime = layer.ElapsedTime;
 				TransformPhysicsParameters(in layer.PhysicsEnvironment, in scale, physicsEnvironmentContext);
+				float lifeStep = deltaSeconds;
 				for (int i = 0; i < layer.ParticlesCount; i++) {
-					if (ProcessLifeTime(&particles[i], layer.KeyFrames, deltaSeconds)) {
+					if (ProcessLifeTime(&particles[i], layer.KeyFrames, lifeStep)) {
+						lifeStep = deltaSeconds;
 						StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentContext, &particles[i], deltaSeconds);
 					} else {
 						// ProcessLifeTime returned false, so the particle has reached the start
 						// time of its target keyframe. NextKeyFrame picks the next target, or
 						// returns false when the last keyframe is reached and Loopback is off.
 						bool next = NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[i]);
+						lifeStep = next ? 0.0f : deltaSeconds;
 						if (!next) {
-							ref EmitterContext emitterContext = ref deathLayer.AddEmitter();
-							emitterContext.Position = particles[i].RenderPosition;
-							// PrevPosition is set equal to Position, so the interpolation in
-							// InitParticle adds no offset for particles from this death emitter.
-							emitterContext.PrevPosition = emitterContext.Position;
-							emitterContext.Direction = particles[i].Direction;
-							emitterContext.Color.R = particles[i].ColorR;
-							emitterContext.Color.G = particles[i].ColorG;
-							emitterContext.Color.B = particles[i].ColorB;
-							emitterContext.Color.A = particles[i].ColorA;
-							emitterContext.Size.X = particles[i].RenderSizeX;
-							emitterContext.Size.Y = particles[i].RenderSizeY;
-							emitterContext.EmitParticleCount = deathLayer.EmitterEnvironment.InitialParticleCount;
-							emitterContext.EmitCount = 0.0f;
-							emitterContext.LifeTime = particles[i].LifeTime;
-							// float.MinValue puts this emitter's elapsed time far below any start
-							// time, so it never passes the Duration or StartEmitTimePercent
-							// checks. This is how a failed EmitProbability roll leaves an emitter
-							// silent.
-							emitterContext.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? 0.0f : float.MinValue;
+							if (random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability) {
+								ref EmitterContext emitterContext = ref deathLayer.AddEmitter();
+								emitterContext.Position = particles[i].RenderPosition;
+								// PrevPosition is set equal to Position, so the interpolation in
+								// InitParticle adds no offset for particles from this death emitter.
+								emitterContext.PrevPosition = emitterContext.Position;
+								emitterContext.Direction = particles[i].Direction;
+								emitterContext.Color.R = particles[i].ColorR;
+								emitterContext.Color.G = particles[i].ColorG;
+								emitterContext.Color.B = particles[i].ColorB;
+								emitterContext.Color.A = particles[i].ColorA;
+								emitterContext.Size.X = particles[i].RenderSizeX;
+								emitterContext.Size.Y = particles[i].RenderSizeY;
+								emitterContext.EmitParticleCount = deathLayer.EmitterEnvironment.InitialParticleCount;
+								emitterContext.EmitCount = 0.0f;
+								emitterContext.LifeTime = particles[i].LifeTime;
+								// The emitter is only added when the EmitProbability roll succeeds, so
+								// a failed roll leaves the death layer silent for this particle.
+								emitterContext.ElapsedTime = 0.0f;
+							}
 							// Swap-remove: the last live particle is copied into slot i, so
 							// particle order is not kept. The i-- below re-processes slot i, which
 							// now holds the moved particle or, after a keyframe advance, the same
