@@ -184,6 +184,8 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                            particles[i].ElapsedTime -= second;
 
                         // Index i is processed again: it now holds either the same particle with a
                         // new keyframe or the particle swapped in from the end.
