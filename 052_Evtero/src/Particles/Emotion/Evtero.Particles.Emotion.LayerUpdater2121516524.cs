@@ -103,23 +103,27 @@ namespace Evtero.Particles.Emotion
                 PhysicsEnvironmentContext* context7585864 = stackalloc PhysicsEnvironmentContext[1];
                 context7585864->ElapsedTime = layer.ElapsedTime;
                 TransformPhysicsParameters(layer.PhysicsEnvironment, scale, context7585864);
+                float addTime7585864 = dt7585864;
                 for (int index7585864 = 0; index7585864 < layer.ParticlesCount; index7585864++)
                 {
                     // Fails once ElapsedTime reaches the current key frame's StartTimePercent of
                     // LifeTime; the particle then moves to the next key frame rather than being
                     // stepped this frame.
-                    if (ProcessLifeTime(&particles7585864[index7585864], layer.KeyFrames, dt7585864))
+                    if (ProcessLifeTime(&particles7585864[index7585864], layer.KeyFrames, addTime7585864))
                     {
                         StepParticle(layer.PhysicsEnvironment, context7585864, &particles7585864[index7585864], dt7585864);
+                        addTime7585864 = dt7585864;
                     }
                     else
                     {
+                        addTime7585864 = 0;
                         if (!NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles7585864[index7585864]))
                         {
                             // Swap-remove: the last live particle fills this slot, so the order of
                             // particles in the buffer is not kept.
                             layer.ParticlesCount--;
                             particles7585864[index7585864] = particles7585864[layer.ParticlesCount];
+                            addTime7585864 = dt7585864;
                         }
                         // Revisits the same slot, both after a key-frame advance and after
                         // swap-removal. After an advance the particle is stepped from its new
