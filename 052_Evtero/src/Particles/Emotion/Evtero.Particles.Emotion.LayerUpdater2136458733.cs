@@ -134,14 +134,17 @@ namespace Evtero.Particles.Emotion
 				TransformPhysicsParameters(in layer.PhysicsEnvironment, in scale, context);
 			
 				// Process particle movement and remove ones that over its lifetime
+				var stepTime = timeInSeconds;
 				for (var i = 0; i < layer.ParticlesCount; i++)
 				{
-					if (ProcessLifeTime(&particle[i], layer.KeyFrames, timeInSeconds))
+					if (ProcessLifeTime(&particle[i], layer.KeyFrames, stepTime))
 					{
+						stepTime = timeInSeconds;
 						StepParticle(in layer.PhysicsEnvironment, context, &particle[i], timeInSeconds);
 					}
 					else
 					{
+						stepTime = 0;
 						if (!NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particle[i]))
 						{
 							birthLayer.RemoveEmitter(i);
@@ -150,6 +153,7 @@ namespace Evtero.Particles.Emotion
 							// order is not preserved. The child emitter at i is removed first, so
 							// it must mirror the same swap to stay index-aligned with particles.
 							particle[i] = particle[layer.ParticlesCount];
+							stepTime = timeInSeconds;
 						}
 						
 						// Revisit slot i: after a keyframe advance the same particle is rechecked
