@@ -166,6 +166,11 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            // The revisit below adds this frame's time again, so it is taken back here.
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         // The index is visited again: after a removal it now holds the particle
                         // moved in from the end, and after a keyframe change the same particle is
