@@ -142,6 +142,8 @@ namespace Evtero.Particles.Emotion {
                             birthLayer.RemoveEmitter(i);
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        } else {
+                            particles[i].ElapsedTime -= t;
                         }
 
                         // The current slot is re-checked rather than stepped, so leftover time
