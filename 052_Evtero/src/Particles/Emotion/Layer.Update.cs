@@ -156,6 +156,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							dataptr[i] = dataptr[layer.ParticlesCount];
 						}
+						else
+						{
+							dataptr[i].ElapsedTime -= timeInSeconds;
+						}
 
 						// Process slot i again: it now holds either the swapped-in particle or the
 						// same particle in its new segment. When i was the last slot, the loop
@@ -194,7 +198,7 @@ namespace Evtero.Particles.Emotion
 				{
 					ref EmitterContext emitterContext = ref emitterContexts[i];
 
-					while (emitterContext.EmitParticleCount > 0 && layer.ParticlesCount < particleLimit)
+					while (emitterContext.ElapsedTime != float.MinValue && emitterContext.EmitParticleCount > 0 && layer.ParticlesCount < particleLimit)
 					{
 						InitParticle(random, layer, ref emitterContext, origin, transform, dataptr + layer.ParticlesCount, 0);
 						// Sets the deltas toward keyframe 1 and advances KeyFrameIndex to 1.
@@ -233,7 +237,7 @@ namespace Evtero.Particles.Emotion
 						ref EmitterContext emitterContext = ref emitterContexts[i];
 						float elapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
 						// A Duration of -1 means emit for as long as the emitter lives.
-						if (environment.Duration == -1 || elapsedTime <= environment.Duration)
+						if (elapsedTime != float.MinValue && (environment.Duration == -1 || elapsedTime <= environment.Duration))
 						{							
 							if (environment.StartEmitTimePercent != 0 || environment.EndEmitTimePercent != 1)
 							{
