@@ -29,7 +29,8 @@ namespace Evtero.Particles.Emotion
             }
 
             int particleCount = particleLayer.ParticlesCount;
-            ColorF vertexColor = ColorF.White;
+            ColorF layerColor = new ColorF(color);
+            ColorF vertexColor = layerColor;
 
             int quadRenderBufferIntType = Graphics.VertexLayout.LayoutPosition2DColorFTexture.Description.IntType;
             IQuadRenderBuffer quadRenderBuffer = batchStateManager.UseQuadRenderBuffer(quadRenderBufferIntType);
@@ -43,7 +44,7 @@ namespace Evtero.Particles.Emotion
                 while (particleCount > 0) {
                     int renderCount = particleCount > 10922 ? 10922 : particleCount;
                     particleCount -= renderCount;
-                    quadRenderBuffer.PrepareBuffer(null, renderCount);
+                    quadRenderBuffer.PrepareBuffer(spriteFrameSheet.Texture, renderCount);
                     // destBuffer moves forward 4 vertices per particle, so the allocation must
                     // hold renderCount * 4 vertices.
                     VertexPosition2DColorFTexture* destBuffer = (VertexPosition2DColorFTexture*)quadRenderBuffer.AllocBuffer(renderCount);
@@ -66,7 +67,10 @@ namespace Evtero.Particles.Emotion
                         }
 
                         SpriteFrame frame = spriteFrameSheet.FrameArray[frameIndex];
-                        vertexColor = ColorF.Fuchsia;
+                        vertexColor.R = layerColor.R * (*particleRef).ColorR;
+                        vertexColor.G = layerColor.G * (*particleRef).ColorG;
+                        vertexColor.B = layerColor.B * (*particleRef).ColorB;
+                        vertexColor.A = layerColor.A * (*particleRef).ColorA;
                         float scaleX = (*particleRef).SizeX * frame.InverseWidth;
                         float scaleY = (*particleRef).SizeX * frame.InverseHeight;
                         float halfWidth = (*particleRef).SizeX * 0.5f;

@@ -61,7 +61,10 @@ namespace Evtero.Particles.Emotion
                         SpriteFrame spr = spriteFrameSheet.FrameArray[frame];
 
                         #region Color
-                        temporaryColor = ColorF.Fuchsia;
+                        temporaryColor.R = basedColor.R * t->ColorR;
+                        temporaryColor.G = basedColor.G * t->ColorG;
+                        temporaryColor.B = basedColor.B * t->ColorB;
+                        temporaryColor.A = basedColor.A * t->ColorA;
                         #endregion
 
                         // These map the sprite's pixel quad onto the particle's render size.

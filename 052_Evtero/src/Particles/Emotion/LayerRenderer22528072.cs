@@ -20,10 +20,9 @@ namespace Evtero.Particles.Emotion
 
             {
                 int particlesCount = particleLayer.ParticlesCount;
-                // This tint is computed and discarded; every vertex gets the colour set in the
-                // loop instead.
-                new ColorF(color);
-                ColorF colorF = ColorF.White;
+                // Each vertex gets this tint times its particle's colour.
+                ColorF tint = new ColorF(color);
+                ColorF colorF = tint;
 
                 int baseIndex = 0;
                 IQuadRenderBuffer quadRenderBuffer;
@@ -60,7 +59,10 @@ namespace Evtero.Particles.Emotion
                             if (frameIndex < 0)
                                 frameIndex += frameCount;
                             SpriteFrame spriteFrame = spriteFrameSheet.FrameArray[frameIndex];
-                            colorF = ColorF.Fuchsia;
+                            colorF.R = tint.R * particle->ColorR;
+                            colorF.G = tint.G * particle->ColorG;
+                            colorF.B = tint.B * particle->ColorB;
+                            colorF.A = tint.A * particle->ColorA;
 
                             // Sizes are in sprite units, so the frame's render quad, in texture
                             // pixels, is scaled by size over frame width and height.
