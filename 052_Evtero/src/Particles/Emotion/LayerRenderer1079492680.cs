@@ -39,7 +39,7 @@ namespace Evtero.Particles.Emotion
                     particles -= remain;
 
                     // The buffer must be prepared for the same count that is allocated next.
-                    currentBuffer.PrepareBuffer(null, remain);
+                    currentBuffer.PrepareBuffer(texture, remain);
                     VertexPosition2DColorFTexture* worker = (VertexPosition2DColorFTexture*)(IntPtr)currentBuffer.AllocBuffer(remain);
 
                     // These are read again for each batch but do not change within this call.
