@@ -106,19 +106,23 @@ namespace Evtero.Particles.Emotion
 				TransformPhysicsParameters(layer.PhysicsEnvironment, scale, context);
 
 				//处理过去的粒子
+				float particleDelta = delta;
 				for (int i = 0; i < layer.ParticlesCount; i++)
 				{
-					if (ProcessLifeTime(&particles[i], layer.KeyFrames, delta))
+					if (ProcessLifeTime(&particles[i], layer.KeyFrames, particleDelta))
 					{
 						//更新物理数据
 						StepParticle(layer.PhysicsEnvironment, context, &particles[i], delta);
+						particleDelta = delta;
 					}
 					else
 					{
+						particleDelta = 0;
 						if (!NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[i]))
 						{
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
+							particleDelta = delta;
 						}
 
 						i--;
