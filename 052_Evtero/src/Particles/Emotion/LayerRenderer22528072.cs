@@ -42,7 +42,7 @@ namespace Evtero.Particles.Emotion
                             chunkParticlesCount = 10922;
 
                         particlesCount -= chunkParticlesCount;
-                        quadRenderBuffer.PrepareBuffer(null, chunkParticlesCount);
+                        quadRenderBuffer.PrepareBuffer(texture2D, chunkParticlesCount);
                         VertexPosition2DColorFTexture* vertexPointer = (VertexPosition2DColorFTexture*)
                             quadRenderBuffer.AllocBuffer(chunkParticlesCount);
 
