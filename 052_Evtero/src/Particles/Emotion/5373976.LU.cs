@@ -115,6 +115,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[en];
                         float totalEmitTime = emitterContext.ElapsedTime += ft;
+                        // A context that failed its probability roll never emits over time.
+                        if (totalEmitTime < 0) continue;
                         // A Duration of -1 means emit forever. The 0..1 window test below is
                         // skipped when set to its default.
                         if (environment.Duration == -1f || totalEmitTime <= environment.Duration)

@@ -151,6 +151,8 @@ namespace Evtero.Particles.Emotion
                         // Each emitter has its own clock, advanced here even when the start and
                         // end window below skips emission.
                         float totalEmitTime = emitterContext.ElapsedTime += ft;
+                        // A context that failed its probability roll never emits over time.
+                        if (totalEmitTime < 0) continue;
                         // A Duration of -1 means the emitter never stops; otherwise emission ends
                         // once its clock passes Duration.
                         if (environment.Duration == -1f || totalEmitTime <= environment.Duration)

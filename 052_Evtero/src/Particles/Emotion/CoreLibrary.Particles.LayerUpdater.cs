@@ -137,6 +137,9 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
 
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
                         // A Duration of -1 means the emitter never stops. Elapsed time still grows
                         // for emitters that are skipped.
                         if (environment.Duration != -1 && elapsedTime > environment.Duration)
@@ -422,6 +425,9 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
 
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
                         if (environment.Duration != -1 && elapsedTime > environment.Duration)
                             continue;
                         if (environment.StartEmitTimePercent != 0 || environment.EndEmitTimePercent != 1)
@@ -686,6 +692,9 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
 
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
                         if (environment.Duration != -1 && elapsedTime > environment.Duration)
                             continue;
                         if (environment.StartEmitTimePercent != 0 || environment.EndEmitTimePercent != 1)

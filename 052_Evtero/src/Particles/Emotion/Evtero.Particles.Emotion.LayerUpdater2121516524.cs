@@ -162,6 +162,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext7585864 = ref emitterContexts7585864[emitterIndex7585864];
                         float emitElapsedTime7585864 = emitterContext7585864.ElapsedTime += dt7585864;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitElapsedTime7585864 < 0)
+                            continue;
                         // A Duration of -1 means emit with no time limit. Otherwise emission stops
                         // once this emitter's elapsed time passes Duration.
                         if (environment7585864.Duration != -1f && emitElapsedTime7585864 > environment7585864.Duration)

@@ -234,6 +234,9 @@ namespace Evtero.Particles.Emotion
 					{
 						ref var emitterContext = ref emitterContexts[i];
 						var emitterElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (emitterElapsedTime < 0)
+							continue;
 						// Duration -1 means the emitter never stops. Otherwise it stops once its
 						// own elapsed time passes Duration.
 						if (emitterEnvironment.Duration != -1 && emitterElapsedTime > emitterEnvironment.Duration)

@@ -217,6 +217,9 @@ namespace Evtero.Particles.Emotion {
                     ref var emitterContext = ref contexts[i];
 
                     float elapsedTime = emitterContext.ElapsedTime += t;
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0)
+                        continue;
 
                     if (environment.Duration != -1f && elapsedTime > environment.Duration)
                         continue;

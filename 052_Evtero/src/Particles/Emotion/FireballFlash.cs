@@ -133,6 +133,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitter = ref emitters[e];
                         float emitterRunningTimeInSeconds = emitter.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterRunningTimeInSeconds < 0) continue;
                         // A Duration of -1 means the emitter never stops on its own. Otherwise it
                         // stops once its running time passes Duration.
                         if (environment.Duration == -1 || emitterRunningTimeInSeconds <= environment.Duration)
@@ -384,6 +386,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitter = ref emitters[e];
                         float emitterRunningTimeInSeconds = emitter.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterRunningTimeInSeconds < 0) continue;
                         if (environment.Duration == -1 || emitterRunningTimeInSeconds <= environment.Duration)
                         {
                             if (environment.StartEmitTimePercent != 0.0f || environment.EndEmitTimePercent != 1.0f)
@@ -586,6 +590,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitter = ref emitters[e];
                         float emitterRunningTimeInSeconds = emitter.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterRunningTimeInSeconds < 0) continue;
                         if (environment.Duration == -1 || emitterRunningTimeInSeconds <= environment.Duration)
                         {
                             if (environment.StartEmitTimePercent != 0.0f || environment.EndEmitTimePercent != 1.0f)

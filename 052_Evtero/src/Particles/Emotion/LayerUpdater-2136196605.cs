@@ -182,6 +182,7 @@ namespace Evtero.Particles.Emotion
 		    particle->SizeX = layer.KeyFrames[0].Size.X;
 		    particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 		    particle->SizeX += layer.KeyFrames[0].SizeVariance.X * unorm;
+		    particle->RenderSizeX = particle->SizeX;
 
 		    unorm = 1.0f - random.NextFloat() * 2;
 
@@ -232,6 +233,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 
 							particles[i] = particles[layer.ParticlesCount];
+						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
 						}
 						// Revisits slot i, which now holds either the retargeted particle or the
 						// one moved in from the end.
@@ -286,8 +291,8 @@ namespace Evtero.Particles.Emotion
 						info.Color.A = particles[layer.ParticlesCount].ColorA;
 						info.Size.X = particles[layer.ParticlesCount].RenderSizeX;
 						// Each new particle becomes an emitter for the child layer. The child
-						// draws once to decide whether it emits; float.MinValue elapsed time keeps
-						// it far outside any duration or emit window.
+						// draws once to decide whether it emits; float.MinValue elapsed time marks
+						// it silent, and the rate loop skips it.
 						info.EmitParticleCount = birth.EmitterEnvironment.InitialParticleCount;
 						info.EmitCount = 0;
 						info.LifeTime = particles[layer.ParticlesCount].LifeTime;
@@ -310,6 +315,10 @@ namespace Evtero.Particles.Emotion
 						ref EmitterContext emitterContext = ref emitterContexts[i];
 
 						emitterContext.ElapsedTime += timeInSeconds;
+
+						// A context that failed its probability roll never emits over time.
+						if (emitterContext.ElapsedTime < 0)
+							continue;
 
 						// A Duration of -1 means the emitter emits without a time limit.
 						if (emitterEnvironment.Duration != -1.0f && emitterContext.ElapsedTime > emitterEnvironment.Duration)

@@ -229,6 +229,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
 
                         float elapsedtime_next = ( emitterContext.ElapsedTime += timeInSeconds );
+                        // A context that failed its probability roll never emits over time.
+                        if(elapsedtime_next < 0) continue;
                         // A Duration of -1 means the emitter keeps emitting with no end.
                         if((emitterEnvironment.Duration != -1.0f && elapsedtime_next > emitterEnvironment.Duration)) continue;
 

@@ -173,6 +173,8 @@ namespace Evtero.Particles.Emotion
                             ref EmitterContext emitterContext = ref emitterContexts[i];
 
                             float elapsedTime = emitterContext.ElapsedTime += seconds;
+                            // A context that failed its probability roll never emits over time.
+                            if (elapsedTime < 0) continue;
                             // A Duration of -1 means the emitter never stops; otherwise emission
                             // ends once the emitter's own elapsed time passes Duration.
                             if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration)
@@ -513,6 +515,8 @@ namespace Evtero.Particles.Emotion
                             ref EmitterContext emitterContext = ref emitterContexts[i];
 
                             float elapsedTime = emitterContext.ElapsedTime += seconds;
+                            // A context that failed its probability roll never emits over time.
+                            if (elapsedTime < 0) continue;
                             if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration)
                             {
                                 // Process emit control

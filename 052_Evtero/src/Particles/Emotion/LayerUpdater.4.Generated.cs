@@ -137,6 +137,9 @@ namespace Evtero.Particles.Emotion
                     for (var i = 0; i < layer.EmittersCount; i++)
                     {
                         var elapsed = (emittercontexts[i].ElapsedTime += inSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsed < 0)
+                            continue;
                         // Duration of -1 means emit forever; otherwise an emitter stops once its
                         // own elapsed time passes Duration, while its live particles keep
                         // updating.

@@ -185,6 +185,8 @@ namespace Evtero.Particles.Emotion
                         // ElapsedTime is advanced even when emission is filtered out by the time
                         // window below. A Duration of -1 means no end.
                         float num3 = reference2.ElapsedTime += num;
+                        // A context that failed its probability roll never emits over time.
+                        if (num3 < 0) continue;
                         if (!(emitterEnvironment.Duration != -1f && num3 > emitterEnvironment.Duration))
                         {
                             // The emit window is a fraction of the context's LifeTime. The default

@@ -121,6 +121,11 @@ namespace Evtero.Particles.Emotion
                     {
 						ref EmitterContext emitterContext = ref contexts[j];
 						float newElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (newElapsedTime < 0)
+						{
+							continue;
+						}
 						// A Duration of -1 means the emitter runs with no end. Its elapsed time is
 						// still advanced so that it stays in step.
 						if (environment.Duration != -1.0f && newElapsedTime > environment.Duration)
@@ -370,6 +375,11 @@ namespace Evtero.Particles.Emotion
                     {
 						ref EmitterContext emitterContext = ref contexts[j];
 						float newElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (newElapsedTime < 0)
+						{
+							continue;
+						}
 						if (environment.Duration != -1.0f && newElapsedTime > environment.Duration)
 						{
 							continue;
@@ -574,6 +584,11 @@ namespace Evtero.Particles.Emotion
                     {
 						ref EmitterContext emitterContext = ref contexts[j];
 						float newElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (newElapsedTime < 0)
+						{
+							continue;
+						}
 						if (environment.Duration != -1.0f && newElapsedTime > environment.Duration)
 						{
 							continue;

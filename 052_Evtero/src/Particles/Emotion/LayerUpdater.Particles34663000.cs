@@ -132,6 +132,8 @@ namespace Evtero.Particles.Emotion
                         // rate of 0.1 and 0.25 s built up, two particles are emitted and 0.05 s
                         // carries over.
                         float elapsedTime = emitterContexts[i].ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 emits forever. Any other value stops emission once that
                         // emitter's elapsed time passes it.

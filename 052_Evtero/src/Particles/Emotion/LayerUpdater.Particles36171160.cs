@@ -163,6 +163,8 @@ namespace Evtero.Particles.Emotion
                 if (emissionRate > 0f) {
                     for (int i = 0; i < layer.EmittersCount; i++) {
                         float elapsedTime = emitterContexts[i].ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         if (description.Duration == -1f || elapsedTime <= description.Duration) {
                             float emitCount = emitterContexts[i].EmitCount + timeInSeconds;

@@ -247,6 +247,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[i];
                         float emitTime = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitTime < 0)
+                            continue;
                         // A Duration of -1 means emit without a time limit.
                         if ((emitterEnvironment.Duration != -1 && emitTime > emitterEnvironment.Duration))
                             continue;

@@ -168,6 +168,8 @@ namespace Evtero.Particles.Emotion
 						ref EmitterContext emitterContext = ref emitterContexts[a];
 
 						float elapsedtime = (emitterContext. ElapsedTime += timeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if ( elapsedtime < 0 ) continue;
 
 						// Duration -1 means the emitter runs forever.
 						if ( emitterEnvironment. Duration == -1 || elapsedtime <= emitterEnvironment. Duration )

@@ -186,6 +186,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float time = (emitterContext.ElapsedTime += deltaTime);
+                        // A context that failed its probability roll never emits over time.
+                        if (time < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter runs without a time limit.
                         if (environment.Duration != -1.0f && time > environment.Duration)
                         {

@@ -232,6 +232,8 @@ namespace Evtero.Particles.Emotion
 						// The compound assignment advances the emitter's own clock as well as
 						// reading it.
 						float duration = ec.ElapsedTime += sec;
+						// A context that failed its probability roll never emits over time.
+						if (duration < 0) continue;
 						// A Duration of -1 means the emitter has no time limit.
 						if (environment.Duration == -1.0f || duration <= environment.Duration)
 						{

@@ -261,6 +261,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext inputData = ref laydata[i];
 						float currentLifeTime = (inputData.ElapsedTime += delta);
+						// A context that failed its probability roll never emits over time.
+						if (currentLifeTime < 0) continue;
 
 						// Duration -1 means the emitter emits for as long as it lives.
 						if (layerEnv.Duration == -1f || currentLifeTime <= layerEnv.Duration)

@@ -189,6 +189,9 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitter = ref emitterContexts[i];
                         // Accumulates per-emitter time even when the checks below skip emission.
                         float elapsedTime = emitter.ElapsedTime += ms;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
 
                         // A Duration of -1 means emission never stops.
                         if (environment.Duration != -1 && elapsedTime > environment.Duration)

@@ -228,6 +228,8 @@ namespace Evtero.Particles.Emotion
 
                         //Duration update and test
                         var emitterElapsedTime = emitter.ElapsedTime += elapsed;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter runs without end; otherwise emission
                         // stops once its elapsed time passes Duration.
                         if (environment.Duration == -1.0f || emitterElapsedTime <= environment.Duration)

@@ -216,6 +216,8 @@ namespace Evtero.Particles.Emotion {
                     for (int i = 0; i < layer.EmittersCount; ++i) {
                         ref var emitterContext = ref emitterContexts[i];
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A duration of -1 means the emitter runs without a time limit.
                         if (environment.Duration == -1 || elapsedTime <= environment.Duration) {
                             // The window check is skipped for the full 0 to 1 range, where it

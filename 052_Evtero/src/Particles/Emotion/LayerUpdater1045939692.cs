@@ -191,6 +191,11 @@ namespace Evtero.Particles.Emotion
                         // Accumulates the emitter's age and reads it back in one step. It advances
                         // even in frames where the window checks below skip emission.
                         float emitterElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter has no time limit.
                         if (emitterEnvironment.Duration != -1.0f && emitterElapsedTime > emitterEnvironment.Duration)
                         {

@@ -197,6 +197,8 @@ namespace Evtero.Particles.Emotion
                         // The emitter's elapsed time advances even when no particle is spawned, so
                         // the Duration and window checks rely on it.
                         float totalTime = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (totalTime < 0) continue;
                         // A Duration of -1 means emission never stops.
                         if (environment.Duration == -1f || totalTime <= environment.Duration)
                         {

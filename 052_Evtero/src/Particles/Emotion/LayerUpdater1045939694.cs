@@ -228,6 +228,11 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitter = ref emitters[i];
 
                         emitter.ElapsedTime += frameTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitter.ElapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter never stops on time.
                         if (ee.Duration != -1f && emitter.ElapsedTime > ee.Duration)

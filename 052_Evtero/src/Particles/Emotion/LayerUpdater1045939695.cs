@@ -279,6 +279,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext ctx = ref emitters[emitterIndex];
 
                         ctx.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if ( ctx.ElapsedTime < 0 ) continue;
 
                         // loopback
                         if ( layer.EmitterEnvironment.Duration == -1.0f || ctx.ElapsedTime <= layer.EmitterEnvironment.Duration)

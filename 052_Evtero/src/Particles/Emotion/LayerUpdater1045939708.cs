@@ -192,6 +192,8 @@ namespace Evtero.Particles.Emotion
 
                         //Duration update and test
                         var emitterElapsedTime = emitter.ElapsedTime += elapsed;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops on time.
                         if (environment.Duration == -1.0f || emitterElapsedTime <= environment.Duration)
                         {

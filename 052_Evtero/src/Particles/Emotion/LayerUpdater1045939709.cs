@@ -210,6 +210,8 @@ namespace Evtero.Particles.Emotion
 						{
 							ref EmitterContext emitterContext = ref contexts[emitterIndex];
 							float emitterElapsedTime = (emitterContext.ElapsedTime += frameTimeSeconds);
+							// A context that failed its probability roll never emits over time.
+							if (emitterElapsedTime < 0) continue;
 							// A Duration of -1 means the emitter never stops emitting.
 							if (emitterEnvironment.Duration == -1 || emitterElapsedTime <= emitterEnvironment.Duration)
 							{

@@ -239,6 +239,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
                         // Advances the emitter's own clock and stores it back.
                         float elapsedTime = emitterContext.ElapsedTime += deltaTime;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops. Otherwise emission ends
                         // once the emitter's clock passes Duration.
                         if (emitterEnvironment.Duration == -1.0f || elapsedTime <= emitterEnvironment.Duration)

@@ -211,6 +211,9 @@ namespace Evtero.Particles.Emotion
                         ref var emitter = ref emitters[i];
 
                         emitter.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitter.ElapsedTime < 0)
+                            continue;
                         // A Duration of -1 means the emitter never stops on elapsed time.
                         if (emitterEnvironment.Duration != -1f && emitter.ElapsedTime > emitterEnvironment.Duration)
                             continue;

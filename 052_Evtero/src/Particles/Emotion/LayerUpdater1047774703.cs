@@ -280,6 +280,8 @@ namespace Evtero.Particles.Emotion
 						ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
 
 						float timeElapsed = emitterContext.ElapsedTime += timeDeltaInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (timeElapsed < 0) continue;
 
 						// Emit while Duration duration is valid or duration is infinite
 						if (emitterEnvironment.Duration == -1f || timeElapsed <= emitterEnvironment.Duration)

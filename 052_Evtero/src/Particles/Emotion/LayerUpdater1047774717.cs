@@ -212,6 +212,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterElements[i];
 
                         float elapsedTime = emitterContext.ElapsedTime += deltaTime;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter keeps emitting for as long as it
                         // exists.
                         if ((emitterEnvironment.Duration == -1) || (elapsedTime <= emitterEnvironment.Duration))

@@ -195,6 +195,8 @@ namespace Evtero.Particles.Emotion{
 					for(int i = 0; i < layer.EmittersCount; i++){
 						ref EmitterContext currentEmitterContext = ref emitterContexts[i];
 						float elapsedTime = currentEmitterContext.ElapsedTime += frameTimeDesired;
+						// A context that failed its probability roll never emits over time.
+						if(elapsedTime < 0) continue;
 						// A Duration of -1 means the emitter never stops.
 						if((emitterEnvironment.Duration == -1F) || (elapsedTime <= emitterEnvironment.Duration)){
 							// The window is only computed when it is narrower than the full

@@ -262,6 +262,11 @@ public class LayerUpdater1048036845: LayerUpdater
 
 
                     float progress = emitterContext.ElapsedTime += timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (progress < 0)
+                    {
+                        continue;
+                    }
 
                     // A Duration of -1 means the emitter never expires. The negated <= also skips
                     // the emitter when progress is NaN.

@@ -247,6 +247,11 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[index];
 
                         emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter never expires.
                         if (layerEmitterEnvironment.Duration != -1.0f &&

@@ -249,6 +249,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[n];
                         emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0)
+                            continue;
                         // Duration -1 means the context emits with no time limit.
                         if (environment.Duration != -1 && emitterContext.ElapsedTime > environment.Duration)
                             continue;

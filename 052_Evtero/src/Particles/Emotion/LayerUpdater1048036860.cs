@@ -196,6 +196,8 @@ namespace Evtero.Particles.Emotion
                         // The emitter's own clock advances only while emissionRate is positive and
                         // is checked against Duration; -1 means emit without end.
                         float elapsedTime = (context.ElapsedTime += delta);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         if (environment.Duration == -1.0f || elapsedTime <= environment.Duration)
                         {
                             // The default window of 0 to 1 skips this test; otherwise emission

@@ -245,6 +245,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitters[i];
                         var elapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter never stops because of its own age.
                         if ((emitterEnvironment.Duration != -1) && (elapsedTime > emitterEnvironment.Duration))

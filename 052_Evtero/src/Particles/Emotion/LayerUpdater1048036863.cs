@@ -261,6 +261,11 @@ namespace Evtero.Particles.Emotion
 
                         // update time of emitter
                         var emitterElapsedTime = (emitterContext.ElapsedTime += frameTimeInSec);
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // Duration -1 means the emitter runs forever.
                         if (emitterEnvironment.Duration != -1.0f && emitterElapsedTime > emitterEnvironment.Duration)
                         {

@@ -150,6 +150,9 @@ namespace Evtero.Particles.Emotion
                 {
                     ref var emitterContext = ref emitterContexts[contextIndex];
                     var elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0)
+                        continue;
 
                     // emit, only if we're permanent or the duration has not elapsed
                     if (emitterEnvironment.Duration != -1.0f && elapsedTime > emitterEnvironment.Duration)

@@ -120,6 +120,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float newElapsedTime = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (newElapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter has no end.
                         if (emitter.Duration != -1 && newElapsedTime > emitter.Duration)

@@ -126,6 +126,9 @@ namespace Evtero.Particles.Emotion
                         ref var instance = ref contexts[em];
 
                         instance.ElapsedTime += deltaTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (instance.ElapsedTime < 0)
+                            continue;
                         // Duration -1 disables the time cutoff.
                         if ((enenv.Duration != -1) && (instance.ElapsedTime > enenv.Duration))
                             continue;

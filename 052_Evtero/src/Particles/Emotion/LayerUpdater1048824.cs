@@ -93,6 +93,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var ch = ref contexts[j];
                         ch.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (ch.ElapsedTime < 0) continue;
                         if (env.Duration == -1.0f || ch.ElapsedTime <= env.Duration)
                         {
                             if (env.StartEmitTimePercent != 0.0f || env.EndEmitTimePercent != 1.0f)

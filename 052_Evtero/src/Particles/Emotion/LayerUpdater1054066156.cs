@@ -199,6 +199,8 @@ namespace Evtero.Particles.Emotion {
                     for (int eidx = 0; eidx < layer.EmittersCount; eidx++) {
                         ref EmitterContext ctx = ref emittersCtx[eidx];
                         float t1 = (ctx.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (t1 < 0) continue;
                         // A Duration of -1 means emit without end. Otherwise an emitter stops
                         // after its duration while its ElapsedTime keeps growing.
                         if (emitterEnv.Duration != -1 && t1 > emitterEnv.Duration) continue;

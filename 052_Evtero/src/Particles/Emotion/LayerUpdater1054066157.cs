@@ -301,6 +301,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[e];
                         emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0)
+                            continue;
 
                         // Duration -1 means no limit.
                         if (environment.Duration != -1f && emitterContext.ElapsedTime > environment.Duration)

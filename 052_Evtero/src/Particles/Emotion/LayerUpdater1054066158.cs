@@ -186,6 +186,9 @@ namespace Evtero.Particles.Emotion
 					{
 						ref var emitterContext = ref emitterContexts[i];
 						float elapse = emitterContext.ElapsedTime += deltaTime;
+						// A context that failed its probability roll never emits over time.
+						if (elapse < 0)
+							continue;
 						// A Duration of -1 means emit forever.
 						if (envrionment.Duration != -1 && elapse > envrionment.Duration)
 							continue;

@@ -162,6 +162,8 @@ namespace Evtero.Particles.Emotion
      {
       ref EmitterContext emitterContext = ref emitterContexts[emitterContextIndex];
       Single elapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+      // A context that failed its probability roll never emits over time.
+      if (elapsedTime < 0) continue;
       // -1 marks an emitter with no duration limit.
       if (environment.Duration == -1.0f || elapsedTime <= environment.Duration)
       {

@@ -258,6 +258,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitter = ref emitters[i];
                         float elapsed = emitter.ElapsedTime += elapsedTime;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsed < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter never stops on age.
                         if (environment.Duration != -1.0f && elapsed > environment.Duration)
                         {

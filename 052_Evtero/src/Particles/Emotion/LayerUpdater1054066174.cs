@@ -217,6 +217,8 @@ namespace Evtero.Particles.Emotion
                         {
                             ref EmitterContext emitterContext = ref emitterContexts[i];
                             float emitterContextElapsedTime = (emitterContext.ElapsedTime += deltaSec);
+                            // A context that failed its probability roll never emits over time.
+                            if (emitterContextElapsedTime < 0) continue;
                             // enabled
                             if (emitterEnvironment.Duration != -1.0f && emitterContextElapsedTime > emitterEnvironment.Duration) continue;
                             if (emitterEnvironment.StartEmitTimePercent != 0f || emitterEnvironment.EndEmitTimePercent != 1f)

@@ -303,8 +303,9 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         // ElapsedTime may be float.MinValue for emitters that lost the
                         // emit-probability roll. Adding a frame time never makes it non-negative,
-                        // so such emitters never pass the duration or window checks below.
+                        // so the check below skips such emitters.
                         float v = emitterContext.ElapsedTime += deltaTimeInSeconds;
+                        if (v < 0) continue;
 
                         // A Duration of -1 means the emitter never stops.
                         if (emitterEnvironment.Duration == -1.0f || v <= emitterEnvironment.Duration)

@@ -214,6 +214,9 @@ public class LayerUpdater1054328300 : LayerUpdater
 				// The per-emitter clock moves forward before the Duration test. A Duration of -1
 				// means emission never stops.
 				float eleapsedTime = emitterElapsedTime += timeInSeconds;
+				// A context that failed its probability roll never emits over time.
+				if ( eleapsedTime < 0 )
+					continue;
 				if ( environment.Duration != -1 && eleapsedTime > environment.Duration )
 					continue;
 

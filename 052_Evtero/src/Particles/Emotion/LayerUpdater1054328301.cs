@@ -263,6 +263,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float newElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (newElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter keeps emitting for as long as it
                         // exists.
                         if (emitterEnvironment.Duration == -1 || newElapsedTime <= emitterEnvironment.Duration)

@@ -275,6 +275,8 @@ namespace Evtero.Particles.Emotion
 						ref var emitterContext = ref emitterContexts[emit];
 						// Update elapsed time
 						float elapsedTime = emitterContext.ElapsedTime += timeDelta;
+						// A context that failed its probability roll never emits over time.
+						if(elapsedTime < 0) continue;
 						
 						// Emitter Envelope
 						if(environment.Duration == -1.0f || elapsedTime <= environment.Duration)

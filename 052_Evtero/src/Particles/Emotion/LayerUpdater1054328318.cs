@@ -255,6 +255,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float elapsedTime = emitterContext.ElapsedTime += deltaSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // If emitter is still within its duration
                         if (environment.Duration == -1 || elapsedTime <= environment.Duration)

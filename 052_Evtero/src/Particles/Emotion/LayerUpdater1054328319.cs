@@ -332,6 +332,11 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         // Emitter age in seconds. Duration -1 means no time limit.
                         float time = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (time < 0)
+                        {
+                            continue;
+                        }
 
                         if (emitterEnvironment.Duration != -1f && time > emitterEnvironment.Duration)
                         {

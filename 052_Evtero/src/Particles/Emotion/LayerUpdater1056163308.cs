@@ -309,6 +309,9 @@ namespace Evtero.Particles.Emotion
 						ref var emitterContext = ref emitterContexts[i];
 
 						float elapsedTime = emitterContext.ElapsedTime += deltaTime;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0)
+							continue;
 
 						// Check duration
 						if (emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)

@@ -300,6 +300,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter emits for its whole life.
                         if (environment.Duration == -1.0f || elapsedTime <= environment.Duration)

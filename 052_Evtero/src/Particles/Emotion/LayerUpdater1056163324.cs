@@ -243,6 +243,11 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[iem];
 
                         float emitTime = emitterContext.ElapsedTime += t;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter never stops.
                         if (emitterEnvironment.Duration != -1.0F && emitTime > emitterEnvironment.Duration)

@@ -246,6 +246,8 @@ namespace Evtero.Particles.Emotion
                         // The time is added before the Duration and window checks, so it keeps
                         // growing even in frames that emit nothing.
                         float __lastElapsed = (__emitterContext.ElapsedTime += __timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (__lastElapsed < 0) continue;
                         // A Duration of -1 means the emitter emits with no time limit.
                         if ((__emitter.Duration == -1 || __lastElapsed <= __emitter.Duration))
                         {

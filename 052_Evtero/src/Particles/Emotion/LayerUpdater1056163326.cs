@@ -234,6 +234,8 @@ public class LayerUpdater1056163326 : LayerUpdater
                 {
                     ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
                     var elapsedTime = emitterContext.ElapsedTime += delta;
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0) continue;
                     // A Duration of -1 means the emitter emits with no time limit.
                     if (emitterEnvironment.Duration == -1f || elapsedTime <= emitterEnvironment.Duration)
                     {

@@ -256,6 +256,8 @@ public class LayerUpdater1056163327 : LayerUpdater {
                 for ( var emitterIndex = 0; emitterIndex < layer.EmittersCount; emitterIndex++ ) {
                     ref var emitterContext = ref layerEmitterContexts[emitterIndex];
                     var emitterElapsedTime = emitterContext.ElapsedTime += fFrameTime;
+                    // A context that failed its probability roll never emits over time.
+                    if ( emitterElapsedTime < 0 ) continue;
 
                     // A Duration of -1 means the emitter never expires.
                     if ( layerEmitterEnv.Duration != -1f && emitterElapsedTime > layerEmitterEnv.Duration ) continue;

@@ -268,6 +268,11 @@ namespace Evtero.Particles.Emotion
 
 						ref float emitElapsedTime = ref emitter.ElapsedTime;
 						float elapsed = emitElapsedTime += deltaTime;
+						// A context that failed its probability roll never emits over time.
+						if (elapsed < 0)
+						{
+							continue;
+						}
 
 						if (environment.Duration != -1.0f && elapsed > environment.Duration)
 						{

@@ -215,6 +215,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i_0];
                         var                elapsedTime    = (emitterContext.ElapsedTime += deltaInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never times out.
                         if (emitterEnvironment.Duration != -1f && elapsedTime > emitterEnvironment.Duration) continue;
                         // The window check is skipped for the default full range of 0 to 1.

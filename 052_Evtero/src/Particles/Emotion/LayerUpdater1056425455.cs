@@ -265,6 +265,11 @@ namespace Evtero.Particles.Emotion
                         // Each emitter's age grows even when it is skipped below, so a finished or
                         // disabled emitter stays finished.
                         float elapsedTime = emitterContext.ElapsedTime += frameTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter has no time limit.
                         if (emitterEnvironment.Duration != -1.0f && elapsedTime > emitterEnvironment.Duration)
                         {

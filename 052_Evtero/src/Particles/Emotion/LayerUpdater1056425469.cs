@@ -250,6 +250,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext context = ref emitterContexts[i];
                         float elapsedTime = context.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter never stops on elapsed time.
                         if (environment.Duration != -1 && elapsedTime > environment.Duration)
                         {

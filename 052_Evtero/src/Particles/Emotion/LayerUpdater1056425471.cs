@@ -229,6 +229,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext local6 = ref emitterContexts[index];
 						float num3 = local6.ElapsedTime += num;
+						// A context that failed its probability roll never emits over time.
+						if (num3 < 0) continue;
 						// A Duration of -1 means the emitter never stops emitting on time.
 						if ((local5.Duration == -1f) || (num3 <= local5.Duration))
 						{

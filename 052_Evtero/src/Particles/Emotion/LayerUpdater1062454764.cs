@@ -188,6 +188,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float elapsedTime = emitterContext.ElapsedTime += deltaSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter emits forever.
                         if (ee.Duration == -1 || elapsedTime <= ee.Duration)

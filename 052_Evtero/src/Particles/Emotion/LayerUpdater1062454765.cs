@@ -175,6 +175,8 @@ for(int i=0;i<layer.EmittersCount;i++)
 {
 ref EmitterContext emitterContext=ref emitterContexts[i];
 float elapsedTime=emitterContext.ElapsedTime+=timeInSeconds;
+// A context that failed its probability roll never emits over time.
+if(elapsedTime < 0) continue;
 if(emitterEnvironment.Duration==-1f||elapsedTime<=emitterEnvironment.Duration)
 {
 if(emitterEnvironment.StartEmitTimePercent!=0f||emitterEnvironment.EndEmitTimePercent!=1f)

@@ -223,6 +223,9 @@ namespace Evtero.Particles.Emotion
                 {
                     ref EmitterContext context = ref emitterContexts[i];
                     context.ElapsedTime += timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (context.ElapsedTime < 0)
+                        continue;
                     if (emitterEnvironment.Duration != -1f && context.ElapsedTime > emitterEnvironment.Duration)
                         continue;
                     if (emitterEnvironment.StartEmitTimePercent != 0f || emitterEnvironment.EndEmitTimePercent != 1f)

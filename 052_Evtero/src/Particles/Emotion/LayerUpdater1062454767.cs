@@ -238,6 +238,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitter = ref emitters[i];
 						float emitElapsedTime = emitter.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (emitElapsedTime < 0) continue;
 
 						// A Duration of -1 means the emitter keeps emitting without a time limit.
 						if (environment.Duration == -1.0f || emitElapsedTime <= environment.Duration)

@@ -226,6 +226,8 @@ public class LayerUpdater1062454781 : LayerUpdater
 
 					// Age advances even when the emission window below skips this emitter.
 					float elapsedTime = (emitter.ElapsedTime += timeInSeconds);
+					// A context that failed its probability roll never emits over time.
+					if (elapsedTime < 0) continue;
 					if (environment.Duration == -1f || elapsedTime <= environment.Duration)
 					{
 						// The default window of 0..1 needs no check. Otherwise the window is a

@@ -198,6 +198,8 @@ namespace Evtero.Particles.Emotion {
                     for (var i = 0; i < layer.EmittersCount; ++i) {
                         ref var emitterContext = ref emitterContexts[i];
                         var elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter runs without end.
                         if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration) {

@@ -225,6 +225,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext context = ref emitterContexts[i];
 
                         context.ElapsedTime += tmp.FrameTime;
+                        // A context that failed its probability roll never emits over time.
+                        if (context.ElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter emits without end.
                         if (env.Duration == -1.0f || context.ElapsedTime <= env.Duration)
                         {

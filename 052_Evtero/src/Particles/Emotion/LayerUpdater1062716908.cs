@@ -200,6 +200,9 @@ namespace Evtero.Particles.Emotion
 					{
 						ref var emitterContext = ref emitterContexts[i];
 						var elapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0)
+							continue;
 
 						// A Duration of -1 means emit forever.
 						if (emitterEnvironemtn.Duration != -1.0f && elapsedTime > emitterEnvironemtn.Duration)

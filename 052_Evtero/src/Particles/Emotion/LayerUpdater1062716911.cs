@@ -261,6 +261,11 @@ namespace Evtero.Particles.Emotion
                         // The compound assignment also stores the advanced time back into the
                         // emitter context.
                         float elapsedTime = emitter.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter never stops because of its own age.
                         if (environment.Duration != -1 && elapsedTime > environment.Duration)
                         {

@@ -243,6 +243,8 @@ namespace Evtero.Particles.Emotion
                     float time;
 
                     emitterInstance.ElapsedTime += delta;
+                    // A context that failed its probability roll never emits over time.
+                    if (emitterInstance.ElapsedTime < 0) continue;
 
                     // A Duration of -1 means the emitter never stops. Otherwise, emitting stops
                     // once ElapsedTime passes Duration.

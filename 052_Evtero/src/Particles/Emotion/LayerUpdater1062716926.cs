@@ -215,6 +215,8 @@ namespace Evtero.Particles.Emotion
 
                         ref float emitterContextElapsedTime = ref emitterContext.ElapsedTime;
                         float emitterElapsedTime = emitterContextElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter emits without a time limit.
                         if (environment.Duration == -1 || emitterElapsedTime <= environment.Duration)
                         {

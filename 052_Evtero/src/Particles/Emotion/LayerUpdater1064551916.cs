@@ -135,6 +135,8 @@ namespace Evtero.Particles.Emotion {
                     for (int i = 0; i < layer.EmittersCount; i++) {
                         ref EmitterContext emitter = ref emitters[i];
                         float elapsedTime = emitter.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means emit forever; otherwise emission stops once the
                         // emitter's own elapsed time passes Duration.
                         if (environment.Duration == -1.0f || elapsedTime <= environment.Duration) {

@@ -233,6 +233,8 @@ namespace Evtero.Particles.Emotion
 						// The increment is stored back into the context and also kept in a local
 						// for the checks below.
 						float elapsedTime = emitter.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						// A Duration of -1 means the emitter emits with no time limit.
 						if (emitterEnvironment.Duration == -1f || elapsedTime <= emitterEnvironment.Duration)
 						{

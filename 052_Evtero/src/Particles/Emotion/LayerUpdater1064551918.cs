@@ -225,6 +225,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitter_context = ref emitter_contexts[i];
                         float emitter_elapsed = (emitter_context.ElapsedTime += frame_time_in_seconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (emitter_elapsed < 0)
+                        {
+                            continue;
+                        }
                         if (environment_emitter.Duration != -1.0f && emitter_elapsed > environment_emitter.Duration)
                         {
                             continue;

@@ -215,6 +215,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float elapsed = emitterContext.ElapsedTime += timeAtSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsed < 0) continue;
                         // Duration -1 means the emitter runs forever.
                         if (emitterEnv.Duration == -1f || elapsed <= emitterEnv.Duration)
                         {

@@ -234,8 +234,9 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[i];
 
                         // Emitter age accumulates here. An emitter whose age started at
-                        // float.MinValue never passes the lifetime-window test.
+                        // float.MinValue stays negative and is skipped below.
                         var elapsedTime = emitterContext.ElapsedTime += deltaTime;
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means emit forever.
                         if (environment.Duration == -1.0f || elapsedTime <= environment.Duration)
                         {

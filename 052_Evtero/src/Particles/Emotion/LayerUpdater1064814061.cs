@@ -252,6 +252,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float time = emitterContext.ElapsedTime += frameTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (time < 0) continue;
 
                         // A Duration of -1 means the emitter runs without end.
                         if (emitterEnvironment.Duration == -1.0f || time <= emitterEnvironment.Duration)

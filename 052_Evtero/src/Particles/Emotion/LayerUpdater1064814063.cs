@@ -340,6 +340,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
 
                         emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
 
                         if (emitterEnvironment.Duration == -1 || emitterContext.ElapsedTime <= emitterEnvironment.Duration)
                         {

@@ -157,6 +157,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext context = ref emittersContext[i];
                         float elapsedTimeOfEmitter = context.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTimeOfEmitter < 0) continue;
                         // A Duration of -1 means the emitter runs without a time limit.
                         if (environment.Duration == -1 || elapsedTimeOfEmitter <= environment.Duration)
                         {

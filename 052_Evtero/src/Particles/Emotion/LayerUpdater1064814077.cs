@@ -260,6 +260,8 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[i];
 
                         var elapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops. Otherwise emission ends
                         // once the elapsed time passes Duration.
                         if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration)

@@ -228,6 +228,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitter = ref emitterContexts[i];
 						float timesUp = emitter.ElapsedTime += invFrameTime;
+						// A context that failed its probability roll never emits over time.
+						if (timesUp < 0) continue;
 
 						if (environment.Duration == -1 || timesUp <= environment.Duration)
 						{

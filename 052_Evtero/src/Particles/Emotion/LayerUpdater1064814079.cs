@@ -227,6 +227,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float emitterElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops by time.
                         if (emitterEnvironment.Duration == -1.0f || emitterElapsedTime <= emitterEnvironment.Duration)
                         {

@@ -212,6 +212,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[ei];
 
                         float localTime = emitterContext.ElapsedTime += deltaInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (localTime < 0) continue;
                         // A Duration of -1 means the emitter runs without end.
                         if (emitterEnvironment.Duration == -1 || localTime <= emitterEnvironment.Duration)
                         {

@@ -218,6 +218,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref cemitters[i];
                         var elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter emits without time limit.
                         if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration)
                         {

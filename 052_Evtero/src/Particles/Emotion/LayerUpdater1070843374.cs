@@ -203,6 +203,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitterContext = ref emitterContexts[i];
 						float emitterElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (emitterElapsedTime < 0) continue;
 						
 						// A Duration of -1 means the emitter runs without a time limit.
 						if (emitterEnvironment.Duration == -1f || emitterElapsedTime <= emitterEnvironment.Duration)

@@ -231,6 +231,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
                         float duration = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (duration < 0) continue;
                         // A Duration of -1 means emit for ever.
                         if (environment.Duration == -1f || duration <= environment.Duration)
                         {

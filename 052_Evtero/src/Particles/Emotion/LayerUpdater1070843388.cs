@@ -253,6 +253,9 @@ namespace Evtero.Particles.Emotion
 
                         // Если время существования эмиттера вышло - ничего не делаем
                         float emitElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (emitElapsedTime < 0)
+                            continue;
 
                         // A Duration of -1 means the emitter never expires.
                         if (emitterEnvironment.Duration != -1 && emitElapsedTime > emitterEnvironment.Duration)

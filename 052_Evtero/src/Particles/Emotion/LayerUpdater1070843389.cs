@@ -262,6 +262,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[emitterIndex];
                         float emitterElapsedTime = emitterContext.ElapsedTime += time;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0)
+                            continue;
 
                         // A Duration of -1 means the emitter runs for ever.
                         if (emitterEnvironment.Duration != -1.0f && emitterElapsedTime > emitterEnvironment.Duration)

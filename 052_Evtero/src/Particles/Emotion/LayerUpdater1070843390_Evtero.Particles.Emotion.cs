@@ -204,6 +204,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var ctx = ref emitterContexts[i];
                         var currentTime = ctx.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (currentTime < 0) continue;
                         // A Duration of -1 means the emitter never stops.
                         if (emitterEnvironment.Duration == -1f || currentTime <= emitterEnvironment.Duration)
                         {

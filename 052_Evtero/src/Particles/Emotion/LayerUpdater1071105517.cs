@@ -259,6 +259,11 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[i];
 
                         float elapsedTime = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // Duration -1 means the emitter runs forever.
                         if (emitterEnvironment.Duration != -1.0f && elapsedTime > emitterEnvironment.Duration)
                         {

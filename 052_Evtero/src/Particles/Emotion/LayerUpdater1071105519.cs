@@ -214,6 +214,8 @@ namespace Evtero.Particles.Emotion {
 					for( int j = 0; j < layer.EmittersCount; j++ ) {
 						ref var emitterContext = ref emitterContexts[ j ];
 						float elapsedTime = ( emitterContext.ElapsedTime += timeStep );
+						// A context that failed its probability roll never emits over time.
+						if( elapsedTime < 0 ) continue;
 						if( emitterEnvironment.Duration == -1.0f || elapsedTime <= emitterEnvironment.Duration ) {
 							float emitCount;
 							if( emitterEnvironment.StartEmitTimePercent != 0.0f || emitterEnvironment.EndEmitTimePercent != 1.0f ) {

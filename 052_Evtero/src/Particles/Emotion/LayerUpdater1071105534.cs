@@ -255,6 +255,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref contexts[i];
                         float elapsedTime = (emitterContext.ElapsedTime += time);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter emits without limit. Otherwise
                         // elapsed time past Duration stops emission, although ElapsedTime keeps
                         // growing.

@@ -295,6 +295,11 @@ namespace Evtero.Particles.Emotion
                         // ElapsedTime advances even when the emitter is skipped below. A Duration
                         // of -1 means it never expires.
                         float elapsedTimeSec = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTimeSec < 0)
+                        {
+                            continue;
+                        }
                         if (emitterEnvironment.Duration != -1f && elapsedTimeSec > emitterEnvironment.Duration)
                         {
                             continue;

@@ -247,6 +247,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float emitterElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0)
+                            continue;
 
                         // 是否超出时间限制
                         if (emitterEnvironment.Duration != -1 && emitterElapsedTime > emitterEnvironment.Duration)

@@ -241,6 +241,8 @@ namespace Evtero.Particles.Emotion
                                                 ref EmitterContext emitterContext = ref emitters[i];
 
                                                 float newTime = (emitterContext.ElapsedTime += delta);
+                                                // A context that failed its probability roll never emits over time.
+                                                if (newTime < 0) continue;
                                                 // A Duration of -1 means the emitter streams
                                                 // forever. Otherwise it stops once its own elapsed
                                                 // time passes Duration.

@@ -218,6 +218,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[e];
                         float elapsed = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsed < 0) continue;
                         // A Duration of -1 means the emitter emits with no time limit.
                         if (env.Duration == -1 || elapsed <= env.Duration)
                         {

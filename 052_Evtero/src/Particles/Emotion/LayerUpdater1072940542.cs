@@ -296,6 +296,11 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitter = ref emitterContexts[i];
 
                         float elapsedTime = (emitter.ElapsedTime += deltaSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter has no time limit.
                         if (environment.Duration != -1.0f &&

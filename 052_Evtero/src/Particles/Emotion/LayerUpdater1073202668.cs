@@ -246,6 +246,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitCtx = ref emissionContexts[x];
                         float elapsedTime = emitCtx.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means emit forever; otherwise emission stops once this
                         // context's elapsed time passes Duration.

@@ -249,6 +249,8 @@ public class LayerUpdater1073202669 : LayerUpdater
                 {
                     ref EmitterContext emiCtx = ref lpEmitterContext[i];
                     var ctimeInMiliseconds = emiCtx.ElapsedTime += timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (ctimeInMiliseconds < 0) continue;
                     // A Duration of -1 means the emitter runs without a time limit.
                     if (layerEmitter.Duration != -1 && ctimeInMiliseconds > layerEmitter.Duration) continue;
                     // The percent window is only checked when it differs from the full 0 to 1

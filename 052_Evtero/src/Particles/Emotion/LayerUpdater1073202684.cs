@@ -245,6 +245,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitter = ref emitters[i];
                         var elapsedTime = emitter.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
 
                         // A Duration of -1 means the emitter emits forever.
                         if (emitterEnvironment.Duration != -1.0f && elapsedTime > emitterEnvironment.Duration)

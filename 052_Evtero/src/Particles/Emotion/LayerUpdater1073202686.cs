@@ -345,6 +345,11 @@
                             ref EmitterContext emitterContext = ref emitterContexts[i];
 
                             emitterContext.ElapsedTime += deltaInSeconds;
+                            // A context that failed its probability roll never emits over time.
+                            if (emitterContext.ElapsedTime < 0)
+                            {
+                                continue;
+                            }
 
                             if (emitterEnvironment.Duration != -1 &&
                                 emitterContext.ElapsedTime > emitterEnvironment.Duration)

@@ -263,6 +263,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[emitterContextIndex];
                         float emitterElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter has no end.
                         if (environment.Duration == -1f || emitterElapsedTime <= environment.Duration)

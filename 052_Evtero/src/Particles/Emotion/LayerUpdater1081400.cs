@@ -138,6 +138,11 @@ namespace Evtero.Particles.Emotion
                 {
                     ref EmitterContext emitterContext = ref emitterContexts[i];
                     float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0)
+                    {
+                        continue;
+                    }
                     // Check the total elapsed time
                     if (emitterEnvironment.Duration != -1.0f && elapsedTime > emitterEnvironment.Duration)
                     {

@@ -92,6 +92,9 @@ namespace Evtero.Particles.Emotion {
 					for ( int k = 0 ; k < layer.EmittersCount ; k++ ) {
 						ref EmitterContext emitterCtx = ref emitterContexts[k];
 						float elapsed = emitterCtx.ElapsedTime += dT;
+						// A context that failed its probability roll never emits over time.
+						if ( elapsed < 0 )
+							continue;
 						// A Duration of -1 means emit forever.
 						if ( envtCtx.Duration != -1f && elapsed > envtCtx.Duration )
 							continue;

@@ -181,6 +181,9 @@ namespace Evtero.Particles.Emotion
                     // The emitter clock advances even when it is outside its window or past its
                     // duration.
                     var elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0)
+                        continue;
 
                     // emit, only if we're permanent or the duration has not elapsed
                     if (emitterEnvironment.Duration != -1.0f && elapsedTime > emitterEnvironment.Duration)

@@ -109,6 +109,8 @@ namespace Evtero.Particles.Emotion {
           for(Int32 e = 0; e < layer.EmittersCount; ++e) {
             ref EmitterContext context3 = ref emitterContexts[e];
             context3.ElapsedTime += timeInSeconds;
+            // A context that failed its probability roll never emits over time.
+            if(context3.ElapsedTime < 0) continue;
             // -1 marks an emitter without an end.
             if(environment.Duration == -1.0f || context3.ElapsedTime <= environment.Duration) {
               // Leftover time from earlier frames accumulates so spawning follows EmissionRate

@@ -175,6 +175,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitter = ref emitters[i];
                         float elapsedTime = emitter.ElapsedTime += deltaTime;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means unlimited emission time.
                         if (environment.Duration == -1 || elapsedTime <= environment.Duration)

@@ -140,6 +140,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref contexts[i];
                         var elapsedTime = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter runs for an unlimited time.
                         if (emitter.Duration == -1f || elapsedTime <= emitter.Duration)

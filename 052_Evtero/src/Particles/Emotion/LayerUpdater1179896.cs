@@ -170,6 +170,8 @@ namespace Evtero.Particles.Emotion
                         {
                             ref EmitterContext emitterContext = ref contexts[i];
                             float etime = emitterContext.ElapsedTime += deltaTime;
+                            // A context that failed its probability roll never emits over time.
+                            if (etime < 0) continue;
                             // A Duration of -1 means the emitter never stops.
                             if (emitter.Duration == -1 || etime <= emitter.Duration)
                             {

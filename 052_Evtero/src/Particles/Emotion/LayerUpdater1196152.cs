@@ -148,6 +148,9 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitterContext = ref emitterContexts[e];
 						float currentDuration = (emitterContext.ElapsedTime += timeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (currentDuration < 0)
+							continue;
 						// A Duration of -1 means the emitter never stops. The emitter's
 						// ElapsedTime still advances while it is past its duration.
 						if (emitterEnvironment.Duration != -1f && currentDuration > emitterEnvironment.Duration)

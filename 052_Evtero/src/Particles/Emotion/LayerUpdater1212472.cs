@@ -153,6 +153,9 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitters[emitter];
 
                         var duration = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (duration < 0)
+                            continue;
 
                         // -1 disables the duration cut-off.
                         if (enviroment.Duration != -1f && duration > enviroment.Duration)

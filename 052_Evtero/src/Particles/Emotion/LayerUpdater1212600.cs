@@ -143,6 +143,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[i];
                         float emitterElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if(emitterElapsedTime < 0)
+                            continue;
 
                         // -1 disables the duration limit.
                         if(parameters.Duration != -1.0f &&

@@ -143,6 +143,9 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitterContext = ref emitterContexts[e];
 						float currentDuration = (emitterContext.ElapsedTime += timeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (currentDuration < 0)
+							continue;
 						// -1 marks an unlimited duration.
 						if (emitterEnvironment.Duration != -1f && currentDuration > emitterEnvironment.Duration)
 							continue;

@@ -173,6 +173,11 @@ namespace Evtero.Particles.Emotion
                         // The emitter clock runs even while emission is outside Duration or the
                         // start/end window.
                         float emitterElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0)
+                        {
+                            continue;
+                        }
                         if (emitterEnvironment.Duration != -1.0f &&
                             emitterElapsedTime > emitterEnvironment.Duration)
                         {

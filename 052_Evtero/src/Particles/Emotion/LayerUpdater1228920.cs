@@ -154,6 +154,8 @@ namespace Evtero.Particles.Emotion
                         // update emitter context timeInSeconds
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float emitterTime = emitterContext.ElapsedTime += tsec;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterTime < 0) continue;
 
                         // skip emitter which exceeded duration
                         if (emitterEnvironment.Duration == -1f || emitterTime <= emitterEnvironment.Duration)

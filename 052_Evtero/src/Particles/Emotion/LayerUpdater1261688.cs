@@ -154,6 +154,8 @@ namespace Evtero.Particles.Emotion
 						ref var emitterCtx = ref emitterContexts[eIndex];
 
 						var elapsedTime = emitterCtx.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						// A Duration of -1 means the emitter never stops.
 						if (emitterEnv.Duration == -1 || elapsedTime <= emitterEnv.Duration)
 						{

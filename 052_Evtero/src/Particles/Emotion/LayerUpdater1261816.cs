@@ -147,6 +147,8 @@ public class LayerUpdater1261816 : LayerUpdater
                 {
                     ref var emitterContext = ref emitterContexts[i];
                     var elapsed = (emitterContext.ElapsedTime += delta);
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsed < 0) continue;
                     // A Duration of -1 means the emitter never expires.
                     if (emitterEnvironment.Duration == -1 || elapsed <= emitterEnvironment.Duration)
                     {

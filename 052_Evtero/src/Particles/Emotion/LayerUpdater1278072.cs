@@ -268,6 +268,8 @@ namespace Evtero.Particles.Emotion
 
                         // A Duration of -1 means emission has no time limit.
                         float deltaDelay = (emitter.ElapsedTime += deltaTime);
+                        // A context that failed its probability roll never emits over time.
+                        if (deltaDelay < 0) continue;
 
                         // Do we need to emit new particles?
                         if (emitterEnvironment.Duration == -1f || deltaDelay <= emitterEnvironment.Duration)

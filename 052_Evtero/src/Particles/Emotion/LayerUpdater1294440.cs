@@ -154,6 +154,9 @@ namespace Evtero.Particles.Emotion
 						ref var emitterContext = ref emitterContexts[ emitterIndex ];
 
 						float elapsed = emitterContext.ElapsedTime = emitterContext.ElapsedTime + timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if ( elapsed < 0 )
+							continue;
 
 						// A Duration of -1 means the emitter never stops by duration.
 						if ( emitterEnvironment.Duration != -1f && elapsed > emitterEnvironment.Duration )

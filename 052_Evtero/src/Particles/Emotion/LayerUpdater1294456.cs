@@ -171,6 +171,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         // The emitter's own clock advances even when it then skips emitting.
                         float emitterTime = emitterContext.ElapsedTime += tsec;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterTime < 0) continue;
 
                         // skip emitter which exceeded duration
                         if (emitterEnvironment.Duration == -1f || emitterTime <= emitterEnvironment.Duration)

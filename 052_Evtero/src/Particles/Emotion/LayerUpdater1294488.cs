@@ -140,6 +140,8 @@ public class LayerUpdater1294488 : LayerUpdater
                 {
                     ref var emitterContext = ref emitterContexts[i];
                     var elapsed = (emitterContext.ElapsedTime += delta);
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsed < 0) continue;
                     // A Duration of -1 means the emitter never expires.
                     if (emitterEnvironment.Duration == -1 || elapsed <= emitterEnvironment.Duration)
                     {

@@ -169,6 +169,8 @@ public unsafe class LayerUpdater1294523 : LayerUpdater
             {
                 ref var emitter = ref emitterContexts[i];
                 var time = emitter.ElapsedTime += timeInSeconds;
+                // A context that failed its probability roll never emits over time.
+                if (time < 0) continue;
 
                 // A Duration of -1 means the emitter never stops on elapsed time.
                 if (environment.Duration != -1.0f && time > environment.Duration) continue;

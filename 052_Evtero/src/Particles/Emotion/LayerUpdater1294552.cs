@@ -169,6 +169,8 @@ namespace Evtero.Particles.Emotion
 
                         // update time 
                         var elapsedTime = (emitterCtx.ElapsedTime += timeStep);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter runs without end. Otherwise emission
                         // stops once this emitter's own elapsed time passes Duration.
                         if (emitterEnvironments.Duration == -1.0f || elapsedTime <= emitterEnvironments.Duration)

@@ -140,6 +140,9 @@ namespace Evtero.Particles.Emotion
                     ref EmitterContext emitterContext = ref contexts[i];
 
                     float emitterTime = emitterContext.ElapsedTime += timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (emitterTime < 0)
+                        continue;
                     // A Duration of -1 means the emitter never stops. Otherwise an emitter stops
                     // spawning once its own elapsed time passes Duration.
                     if (environment.Duration != -1f && emitterTime > environment.Duration)

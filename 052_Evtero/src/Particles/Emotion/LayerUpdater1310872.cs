@@ -128,6 +128,8 @@ namespace Evtero.Particles.Emotion
 						ref EmitterContext emitterContext = ref emitterContexts[e];
 
 						float emitTime = emitterContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (emitTime < 0) continue;
 
 						// Duration -1 disables the duration limit.
 						if (emitterEnvironment.Duration == -1.0f || emitTime <= emitterEnvironment.Duration) {

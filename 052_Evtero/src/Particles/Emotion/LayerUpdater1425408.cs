@@ -128,6 +128,8 @@ namespace Evtero.Particles.Emotion
 					{
 						 ref EmitterContext emitterContext = ref emitterContexts[n];
 						 float elapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+						 // A context that failed its probability roll never emits over time.
+						 if (elapsedTime < 0) continue;
 						// A Duration of -1 means the emitter never stops.
 						if (emitterEnv.Duration == -1f || elapsedTime <= emitterEnv.Duration)
 						{

@@ -176,6 +176,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitContext = ref emitterContexts[j];
                         // Advances the emitter's own clock even if it emits nothing this frame.
                         var elapsedTime = emitContext.ElapsedTime += elapsed;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // Ignore the expired emitters.
                         if (emitterEnv.Duration == -1 || elapsedTime <= emitterEnv.Duration)

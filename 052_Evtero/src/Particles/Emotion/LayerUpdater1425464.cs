@@ -117,6 +117,8 @@ namespace Evtero.Particles.Emotion {
                     for (int i = 0; i < layer.EmittersCount; i++) {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float t = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (t < 0) continue;
                         // A Duration of -1 means the emitter runs forever; otherwise emission
                         // stops once its elapsed time passes Duration.
                         if (emitterEnvironment.Duration == -1f || t <= emitterEnvironment.Duration) {

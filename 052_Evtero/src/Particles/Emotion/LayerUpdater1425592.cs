@@ -166,6 +166,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[i];
                         float emitterElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if(emitterElapsedTime < 0)
+                            continue;
 
                         // -1 means the emitter has no duration and runs for ever.
                         if(parameters.Duration != -1.0f &&

@@ -132,6 +132,11 @@ namespace Evtero.Particles.Emotion
 						// The emitter clock advances even when emission is skipped below, so
 						// Duration and the emit window are measured from the emitter's start.
 						float elapsedTime = emitterContext.ElapsedTime += delta;
+						// A context that failed its probability roll never emits over time.
+						if(elapsedTime < 0)
+						{
+							continue;
+						}
 
 						// A Duration of -1 means the emitter never stops on time.
 						if(emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)

@@ -140,6 +140,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref var emitterContext = ref emitters[i];
 						var emitElapsedTime = emitterContext.ElapsedTime += dt;
+						// A context that failed its probability roll never emits over time.
+						if (emitElapsedTime < 0) continue;
 
 						// A Duration of -1 means the emitter emits forever.
 						if (emitterEnvironment.Duration == -1f || emitElapsedTime <= emitterEnvironment.Duration)

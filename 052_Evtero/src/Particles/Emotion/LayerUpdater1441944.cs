@@ -139,6 +139,8 @@ namespace Evtero.Particles.Emotion
 
                         // update time 
                         var elapsedTime = (emitterCtx.ElapsedTime += timeStep);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means no end to emission.
                         if (emitterEnvironments.Duration == -1.0f || elapsedTime <= emitterEnvironments.Duration)
                         {

@@ -151,6 +151,8 @@ namespace Evtero.Particles.Emotion
                         {
                             ref EmitterContext emitterContext = ref contexts[i];
                             float etime = emitterContext.ElapsedTime += deltaTime;
+                            // A context that failed its probability roll never emits over time.
+                            if (etime < 0) continue;
                             if (emitter.Duration == -1 || etime <= emitter.Duration)
                             {
                                 if (emitter.StartEmitTimePercent != 0 || emitter.EndEmitTimePercent != 1)

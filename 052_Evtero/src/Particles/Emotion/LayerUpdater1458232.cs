@@ -97,6 +97,8 @@ namespace Evtero.Particles.Emotion {
      for (int i = 0; i < layer.EmittersCount; i++) {
       ref EmitterContext emitterContext = ref emitterContexts[i];
       float t = emitterContext.ElapsedTime += delta;
+      // A context that failed its probability roll never emits over time.
+      if (t < 0) continue;
       // A Duration of -1 means no end to emission.
       if (emitterEnvironment.Duration == -1f || t <= emitterEnvironment.Duration) {
        if (emitterEnvironment.StartEmitTimePercent != 0f || emitterEnvironment.EndEmitTimePercent != 1f) {

@@ -131,6 +131,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext currEmitterContext = ref emitters[i];
 
                         float emitterCurrElapsedTime = currEmitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterCurrElapsedTime < 0) continue;
 
                         // -1 means unlimited duration.
                         if (emitterEnvironment.Duration == -1.0f || emitterCurrElapsedTime <= emitterEnvironment.Duration)

@@ -144,6 +144,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext currEmitterContext = ref emitters[i];
 
                         float emitterCurrElapsedTime = currEmitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterCurrElapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter never stops. Otherwise it emits only
                         // while its elapsed time is within Duration.

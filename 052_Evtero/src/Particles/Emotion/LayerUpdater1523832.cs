@@ -163,6 +163,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitter = ref emitters[iEmitter];
                         var elapsedTime = (emitter.ElapsedTime += delta);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
 
                         // if no negative duration
                         if (emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)

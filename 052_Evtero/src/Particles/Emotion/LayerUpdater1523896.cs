@@ -188,6 +188,9 @@ namespace Evtero.Particles.Emotion
 
 						// 减少循环次数，减少运算。
 						float elapsedTime = context.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0)
+							continue;
 						// A Duration of -1 means the emitter has no time limit.
 						if (emitEnv.Duration != -1 && elapsedTime > emitEnv.Duration)
 							continue;

@@ -141,6 +141,11 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[j];
 
                         float elapsedTime = emitterContext.ElapsedTime += dt;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // Duration of -1 means the emitter emits without an age limit.
                         if (emitterEnv.Duration != -1 && elapsedTime > emitterEnv.Duration)

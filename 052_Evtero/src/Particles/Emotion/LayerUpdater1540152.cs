@@ -281,6 +281,8 @@ namespace Evtero.Particles.Emotion
                         // Each emitter keeps its own clock. A Duration of -1 means the emitter
                         // emits without any time limit.
                         float deltaDelay = (emitter.ElapsedTime += deltaTime);
+                        // A context that failed its probability roll never emits over time.
+                        if (deltaDelay < 0) continue;
 
                         // Do we need to emit new particles?
                         if (emitterEnvironment.Duration == -1f || deltaDelay <= emitterEnvironment.Duration)

@@ -148,6 +148,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext currEmitterContext = ref emitters[i];
 
                         float emitterCurrElapsedTime = currEmitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterCurrElapsedTime < 0) continue;
 
                         // Duration -1 means the emitter emits forever.
                         if (emitterEnvironment.Duration == -1.0f || emitterCurrElapsedTime <= emitterEnvironment.Duration)

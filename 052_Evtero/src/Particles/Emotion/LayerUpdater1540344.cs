@@ -181,6 +181,9 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitters[emitter];
 
                         var duration = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (duration < 0)
+                            continue;
 
                         // A Duration of -1 means the emitter never stops on its own.
                         if (enviroment.Duration != -1f && duration > enviroment.Duration)

@@ -182,6 +182,8 @@ namespace Evtero.Particles.Emotion
                         ref var emitterCtx = ref emitterContexts[i];
 
                         float elapsedTimeFrm = (emitterCtx.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTimeFrm < 0) continue;
 
                         // A Duration of -1 means the emitter never expires. Otherwise emission
                         // stops once the emitter's own elapsed time passes Duration.

@@ -187,6 +187,11 @@ namespace Evtero.Particles.Emotion
 
                         // Each emitter's clock advances even on frames when it emits nothing.
                         float elapsedTime = emitterContext.ElapsedTime += dt;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // Duration of -1 means the emitter never stops by age.
                         if (emitterEnv.Duration != -1 && elapsedTime > emitterEnv.Duration)

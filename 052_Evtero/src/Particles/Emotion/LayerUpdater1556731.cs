@@ -222,6 +222,9 @@ namespace Evtero.Particles.Emotion
 
 						// 减少循环次数，减少运算。
 						float elapsedTime = context.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0)
+							continue;
 						if (emitEnv.Duration != -1 && elapsedTime > emitEnv.Duration)
 							continue;
 

@@ -157,6 +157,8 @@ namespace Evtero.Particles.Emotion {
 						// A Duration of -1 means emit forever; otherwise emission stops once the
 						// emitter's accumulated time passes Duration.
 						var elapsedTime = emittersContext[emitter].ElapsedTime += delta;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						if (description.Duration == -1 || elapsedTime <= description.Duration) {
 							// EmitCount accumulates seconds; one particle is spawned per
 							// emissionRate seconds, so emissionRate is a period, not a count per

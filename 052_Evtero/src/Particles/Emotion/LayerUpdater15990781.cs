@@ -154,6 +154,8 @@ namespace Evtero.Particles.Emotion
 				if (emissionFreq > 0) {
 					for (int k = 0; k < layer.EmittersCount; k++) {
 						float elapsedTime = context [k].ElapsedTime += elapsed;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						if ((description.Duration == -1.0f || elapsedTime <= description.Duration)) {
 							// Leftover time carries over; interval 0.1 and 0.25 s spawn two and
 							// keep 0.05 s.

@@ -147,6 +147,8 @@ namespace Evtero.Particles.Emotion
                 if (emitRate > 0) for (int i = 0; i < layer.EmittersCount; i++)
                 {
                     var elapsedTime = contexts[i].ElapsedTime += delta;
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0) continue;
 
                     if (description.Duration == -1f || elapsedTime <= description.Duration)
                     {

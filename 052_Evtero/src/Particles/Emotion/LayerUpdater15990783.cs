@@ -185,6 +185,9 @@ namespace Evtero.Particles.Emotion
                     for (int i = 0; i < layer.EmittersCount; i++)
                     {
                         float elapsedTime = emitterContexts[i].ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
                         // A Duration of -1 means emit forever; otherwise emission stops once the
                         // emitter's own elapsed time passes it.
                         if (description.Duration != -1 && elapsedTime > description.Duration)

@@ -172,6 +172,8 @@ namespace Evtero.Particles.Emotion
                     for(var e=0;e<layer.EmittersCount;e++)
                     {
                         var elapsedTime=emitters[e].ElapsedTime+=dt;
+                        // A context that failed its probability roll never emits over time.
+                        if(elapsedTime < 0)continue;
 
                         // A Duration of -1 means emit forever. Otherwise emission stops once the
                         // emitter's accumulated time exceeds it.

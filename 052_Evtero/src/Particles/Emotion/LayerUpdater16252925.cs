@@ -175,6 +175,8 @@ namespace Evtero.Particles.Emotion
 					for (int k = 0; k < layer.EmittersCount; k++) {
 						// Accumulates per-emitter age; Duration -1 means emit forever.
 						float elapsedTime = context [k].ElapsedTime += elapsed;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						if ((description.Duration == -1.0f || elapsedTime <= description.Duration)) {
 							// EmitCount carries leftover time between frames. With interval 0.1
 							// and 0.25 s of time, two particles spawn and 0.05 s carries over.

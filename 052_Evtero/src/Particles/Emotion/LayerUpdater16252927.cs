@@ -165,6 +165,9 @@ namespace Evtero.Particles.Emotion
                     for (int i = 0; i < layer.EmittersCount; i++)
                     {
                         float elapsedTime = emitterContexts[i].ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
                         // Duration -1 means no end to emission.
                         if (description.Duration != -1 && elapsedTime > description.Duration)
                             continue;

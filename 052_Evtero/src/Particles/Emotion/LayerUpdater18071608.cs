@@ -119,6 +119,8 @@ public unsafe class LayerUpdater18071608 : LayerUpdater
             {
                 ref var emitter = ref emitterContexts[i];
                 var time = emitter.ElapsedTime += timeInSeconds;
+                // A context that failed its probability roll never emits over time.
+                if (time < 0) continue;
 
                 if (environment.Duration != -1.0f && time > environment.Duration) continue;
                 if (environment.StartEmitTimePercent != 0.0f || environment.EndEmitTimePercent != 1.0f)

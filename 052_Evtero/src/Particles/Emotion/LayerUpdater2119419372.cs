@@ -180,6 +180,8 @@ public class LayerUpdater2119419372 : LayerUpdater
                     ref EmitterContext emitterContext = ref emitterContexts[i];
 
                     emitterContext.ElapsedTime += deltaTime;
+                    // A context that failed its probability roll never emits over time.
+                    if (emitterContext.ElapsedTime < 0) continue;
 
                     // A Duration of -1 means the emitter runs forever.
                     if (emitterEnvironment.Duration == -1f ||

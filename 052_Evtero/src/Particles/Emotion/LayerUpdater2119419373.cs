@@ -263,6 +263,10 @@ public class LayerUpdater2119419373 : LayerUpdater {
                     ref EmitterContext emitter = ref emitters[emitterIndex];
 
                     emitter.ElapsedTime += delta;
+                    // A context that failed its probability roll never emits over time.
+                    if (emitter.ElapsedTime < 0) {
+                        continue;
+                    }
 
                     // Duration -1 means emit without a time limit.
                     if (emitEnvironment.Duration != -1 && emitter.ElapsedTime > emitEnvironment.Duration) {

@@ -239,6 +239,8 @@ namespace Evtero.Particles.Emotion
 
                         float prevElapsedTime = emitter.ElapsedTime;
                         float elapsedTime = emitter.ElapsedTime = prevElapsedTime + seconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter never stops on time.
                         if (emitterEnv.Duration == -1 ||

@@ -231,6 +231,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[e];
                         var emitterElapsedTime = (emitterContext.ElapsedTime += elapsedTime);
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter never stops on time.
                         if (environment.Duration != -1 && emitterElapsedTime > environment.Duration)
                         {

@@ -128,6 +128,8 @@ namespace Evtero.Particles.Emotion {
 					for(int i = 0; i < layer.EmittersCount; i++) {
 						ref EmitterContext e = ref emitters[i];
 						float et = e.ElapsedTime += f2;
+						// A context that failed its probability roll never emits over time.
+						if(et < 0) continue;
 						// A Duration of -1 means the emitter emits without a time limit.
 						if(emitterEnvironment.Duration != -1 && et > emitterEnvironment.Duration) continue;
 						// Emission is limited to a window given as fractions of the emitter's own

@@ -198,6 +198,9 @@ namespace Evtero.Particles.Emotion
 					{
 						ref var emitter = ref emitters[i];
 						Single emitterTimeInSeconds = emitter.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (emitterTimeInSeconds < 0)
+							continue;
 						// A Duration of -1 means the emitter never stops.
 						if (environment.Duration != -1 && emitterTimeInSeconds > environment.Duration)
 							continue;

@@ -225,6 +225,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emittersContexts[i];
                         var elapsed = emitterContext.ElapsedTime += frameTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if(elapsed < 0) continue;
 
                         // A Duration of -1 means the emitter never stops.
                         if(emitterEnvironment.Duration == -1.0f || elapsed <= emitterEnvironment.Duration)

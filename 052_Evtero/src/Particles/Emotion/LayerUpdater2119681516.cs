@@ -217,6 +217,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref contextList[i];
 
                         emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
 
                         // Duration check.
                         if ((sharedContext.Duration == -1.0f) || (emitterContext.ElapsedTime <= sharedContext.Duration))

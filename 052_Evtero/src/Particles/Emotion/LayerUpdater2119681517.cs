@@ -223,6 +223,8 @@ namespace Evtero.Particles.Emotion
                         // The compound assignment advances the context clock and reads it back in
                         // one step. A Duration of -1 means emit forever.
                         float elapsed = context.ElapsedTime += deltaSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsed < 0) continue;
                         if (emitterEnvironment.Duration == -1f || elapsed <= emitterEnvironment.Duration)
                         {
                             // The lifetime window is checked only when it is narrower than the

@@ -231,6 +231,11 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitter = ref emitterContexts[i];
 
                         emitter.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitter.ElapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter emits for as long as it exists.
                         if (emitterEnvironment.Duration != -1 && emitter.ElapsedTime > emitterEnvironment.Duration)

@@ -225,6 +225,8 @@ namespace Evtero.Particles.Emotion
                         // The emitter's age advances only while the rate is positive. With a
                         // Duration of -1 the emitter emits for ever.
                         var time = emitter.ElapsedTime += seconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (time < 0) continue;
                         if (emitterEnv.Duration == -1.0f || time <= emitterEnv.Duration) 
                         {
                             float rateTime;

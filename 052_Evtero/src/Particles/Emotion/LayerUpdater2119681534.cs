@@ -249,6 +249,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float dur = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (dur < 0)
+                            continue;
 
                         // A Duration of -1 means the emitter never expires.
                         if (emitterEnvironment.Duration != -1 && dur > emitterEnvironment.Duration)

@@ -239,6 +239,9 @@ namespace Evtero.Particles.Emotion
                             // This updates the stored context time and also takes a local copy of
                             // it.
                             float elapsedTime = context.ElapsedTime += deltaInSeconds;
+                            // A context that failed its probability roll never emits over time.
+                            if (elapsedTime < 0)
+                                continue;
 
                             // Detect duration is end
                             if (environment.Duration != -1.0f && elapsedTime > environment.Duration)

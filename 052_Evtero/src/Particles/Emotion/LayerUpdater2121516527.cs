@@ -252,6 +252,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterPtr = ref emitters[e];
                         float emitterElapsed = emitterPtr.ElapsedTime += elapsed;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsed < 0) continue;
                         // A Duration of -1 means the emitter emits forever. Otherwise emission
                         // stops once the emitter's own elapsed time passes Duration.
                         if (emitterEnv.Duration == -1f || emitterElapsed <= emitterEnv.Duration)

@@ -174,6 +174,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext context = ref emitterContexts[i];
 
                         float emitterElapsedTime = context.ElapsedTime += deltaTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter emits for as long as it runs.
                         if (environment.Duration == -1.0f || emitterElapsedTime <= environment.Duration)
                         {

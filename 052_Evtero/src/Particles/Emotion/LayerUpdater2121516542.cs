@@ -243,6 +243,9 @@ namespace Evtero.Particles.Emotion
                         {
                             ref EmitterContext emitterContext = ref emitterContexts[i];
                             float elapsedTime = emitterContext.ElapsedTime += deltaInSeconds;
+                            // A context that failed its probability roll never emits over time.
+                            if (elapsedTime < 0)
+                                continue;
 
                             // A Duration of -1 means the emitter has no time limit.
                             if (emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)

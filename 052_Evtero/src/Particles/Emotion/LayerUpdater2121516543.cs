@@ -216,6 +216,8 @@ namespace Evtero.Particles.Emotion
                 {
                     ref EmitterContext ctx3 = ref emitterContexts[i2];
                     float duration = (ctx3.ElapsedTime += timeInSeconds);
+                    // A context that failed its probability roll never emits over time.
+                    if (duration < 0) continue;
                     // A Duration of -1 means no end.
                     if (emitterEnvironment.Duration == -1f || duration <= emitterEnvironment.Duration)
                     {

@@ -163,6 +163,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext cEmitterContext = ref vEmitterContexts[i];
 						float cElapsedTime = (cEmitterContext.ElapsedTime += cTimeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (cElapsedTime < 0) continue;
 						// A Duration of -1 means the emitter runs without a time limit.
 						if (environment.Duration != -1.0f && cElapsedTime > environment.Duration) continue;
 						if (environment.StartEmitTimePercent != 0.0f || environment.EndEmitTimePercent != 1.0f)

@@ -274,6 +274,8 @@ namespace Evtero.Particles.Emotion
 						// Duration of -1 means emit forever; otherwise the emitter stops once its
 						// own elapsed time passes Duration.
 						var time = emitterContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (time < 0) continue;
 
 						if ((environment.Duration == -1.0f) || (time <= environment.Duration))
 						{

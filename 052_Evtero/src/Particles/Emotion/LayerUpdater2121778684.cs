@@ -191,6 +191,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
 
                         float emitterElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if(emitterElapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter never stops. Otherwise emission ends
                         // once the emitter's own elapsed time passes Duration.

@@ -301,6 +301,11 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[key];
 
                         var elapsedTime = (emitterContext.ElapsedTime += rateTime);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // Duration -1 means emit forever.
                         if (emitterEnvironment.Duration != -1.0f && elapsedTime > emitterEnvironment.Duration)
                         {

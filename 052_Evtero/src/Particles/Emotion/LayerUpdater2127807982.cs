@@ -195,6 +195,8 @@ namespace Evtero.Particles.Emotion
 						ref var emitterContext = ref emitterContexts[i];
 						// The emitter's clock advances even when it emits nothing this frame.
 						float emitterTime = (emitterContext.ElapsedTime += dtime);
+						// A context that failed its probability roll never emits over time.
+						if (emitterTime < 0) continue;
 						// A Duration of -1 means the emitter runs with no time limit.
 						if (emitterEnvironment.Duration == -1.0f || 
 							emitterTime <= emitterEnvironment.Duration)

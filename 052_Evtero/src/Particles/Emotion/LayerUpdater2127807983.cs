@@ -287,6 +287,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext context = ref contexts[i];
 
                         float elapsedEmitTime = context.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedEmitTime < 0) continue;
                         // A Duration of -1 means the emitter never stops on elapsed time.
                         if (environment.Duration != -1.0f && elapsedEmitTime > environment.Duration) continue;
                         

@@ -171,6 +171,11 @@ namespace Evtero.Particles.Emotion {
 						ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
 						ref float emitterElapsedTime = ref emitterContext.ElapsedTime;
 						float elapsedTime = emitterElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0)
+						{
+							continue;
+						}
 						if (emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)
 						{
 							continue;

@@ -257,6 +257,11 @@ namespace Evtero.Particles.Emotion
                         ref var emitter = ref emitters[i];
 
                         emitter.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitter.ElapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter never stops on time.
                         if (emitterEnvironment.Duration != -1.0f && emitter.ElapsedTime > emitterEnvironment.Duration)

@@ -210,6 +210,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         var time = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (time < 0) continue;
                         // A Duration of -1 means the emitter runs indefinitely.
                         if (environment.Duration == -1f || time <= environment.Duration)
                         {

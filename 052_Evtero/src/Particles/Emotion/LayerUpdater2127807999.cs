@@ -272,6 +272,11 @@ namespace Evtero.Particles.Emotion
 						// The compound assignment yields the updated value, so lastElapsedTime
 						// already includes this frame.
 						float lastElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if ( lastElapsedTime < 0 )
+						{
+							continue;
+						}
 
 						// A Duration of -1 means the emitter never times out.
 						if ( environment.Duration != -1 && lastElapsedTime > environment.Duration )

@@ -289,6 +289,8 @@ namespace Evtero.Particles.Emotion
 						// Elapsed time advances even on frames where the emit window below skips
 						// emission.
 						float emitterElapsedTime = emitterContext.ElapsedTime += deltaFrame;
+						// A context that failed its probability roll never emits over time.
+						if (emitterElapsedTime < 0) continue;
 
 						if (emitterEnvironment.Duration == -1 ||
 							emitterElapsedTime <= emitterEnvironment.Duration)

@@ -210,6 +210,8 @@ namespace Evtero.Particles.Emotion
 						ref EmitterContext emitterContext = ref emitterContexts[i];
 
 						float elapsedTime = emitterContext.ElapsedTime += delta;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						if (emitter.Duration == -1f || elapsedTime <= emitter.Duration) {
 							float emitCount;
 							if (emitter.StartEmitTimePercent != 0f || emitter.EndEmitTimePercent != 1f) {

@@ -291,6 +291,8 @@ namespace Evtero.Particles.Emotion
 	                    ref EmitterContext emitterContext = ref layerEmitters[i1];
 
 	                    var elapsedTime = emitterContext.ElapsedTime += deltaTime;
+	                    // A context that failed its probability roll never emits over time.
+	                    if (elapsedTime < 0) continue;
 
 	                    // A duration of -1 means emit forever.
 	                    if (emitterEnv.Duration == -1 || elapsedTime <= emitterEnv.Duration)

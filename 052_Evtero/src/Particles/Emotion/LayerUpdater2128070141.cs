@@ -223,6 +223,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[em];
                         float totalEmittedTime = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (totalEmittedTime < 0)
+                            continue;
                         // A Duration of -1 means emit forever.
                         if (emitterEnviroment.Duration != -1 && totalEmittedTime > emitterEnviroment.Duration)
                             continue;

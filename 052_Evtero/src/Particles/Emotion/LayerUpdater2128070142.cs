@@ -255,6 +255,9 @@ namespace Evtero.Particles.Emotion
                         {
                             ref EmitterContext emitterContext = ref emitterContexts[i];
                             float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                            // A context that failed its probability roll never emits over time.
+                            if (elapsedTime < 0)
+                                continue;
                             // A Duration of -1 means the emitter never times out.
                             if (environment.Duration != -1f && elapsedTime > environment.Duration)
                                 continue;

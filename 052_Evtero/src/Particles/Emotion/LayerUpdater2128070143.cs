@@ -256,6 +256,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[j];
                         float duration = emitterContext.ElapsedTime += (timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (duration < 0) continue;
 
                         if (emitterEnvironment.Duration == -1f || duration <= emitterEnvironment.Duration)
                         {

@@ -228,6 +228,8 @@ namespace Evtero.Particles.Emotion
 						ref EmitterContext emitterContext = ref emitters[i];
 
 						float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 
 						// Duration -1 means the emitter never stops.
 						if (layerEnvironment.Duration == -1.0f || elapsedTime <= layerEnvironment.Duration) // -1 for infinite duration

@@ -273,6 +273,8 @@ namespace Evtero.Particles.Emotion
                         // The compound assignment advances the context's own clock and keeps the
                         // new value for the Duration test.
                         var elapsed_time = emitter.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsed_time < 0) continue;
                         if ((environment.Duration == -1 || elapsed_time <= environment.Duration))
                         {
                             float emit_count;

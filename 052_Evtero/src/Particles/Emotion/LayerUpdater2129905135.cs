@@ -281,6 +281,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitters[emitterIndex];
 
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // Duration of -1 means emit forever; otherwise emission stops once the
                         // emitter's elapsed time passes Duration.

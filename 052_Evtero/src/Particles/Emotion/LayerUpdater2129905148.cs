@@ -232,6 +232,9 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
 
                         float currentElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (currentElapsedTime < 0)
+                            continue;
                         // A Duration of -1 means the emitter never stops on elapsed time.
                         if (environment.Duration != -1f && currentElapsedTime > environment.Duration)
                             continue;

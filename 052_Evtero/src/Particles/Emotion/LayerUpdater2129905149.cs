@@ -251,6 +251,11 @@ namespace Evtero.Particles.Emotion
           {
             ref EmitterContext e = ref emitters[i];
             Single elapsedTime = e.ElapsedTime += timeInSeconds;
+            // A context that failed its probability roll never emits over time.
+            if(elapsedTime < 0)
+            {
+              continue;
+            }
 
             // A Duration of -1 means the emitter never stops emitting by age.
             if(environment.Duration != -1.0f && elapsedTime > environment.Duration)

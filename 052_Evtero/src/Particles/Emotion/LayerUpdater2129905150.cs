@@ -295,6 +295,8 @@ namespace Evtero.Particles.Emotion
 							ref EmitterContext emitterContext = ref emitterContexts[i];
 							
 							float elapseTime = (emitterContext.ElapsedTime += delta);
+							// A context that failed its probability roll never emits over time.
+							if (elapseTime < 0) continue;
 							// A Duration of -1 means the emitter never stops.
 							if (emitterEnvironment.Duration == -1.0f ||
 								elapseTime <= emitterEnvironment.Duration)

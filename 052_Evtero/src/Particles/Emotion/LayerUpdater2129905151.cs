@@ -270,6 +270,8 @@ public partial class LayerUpdater2129905151 : LayerUpdater
 					// EmitCount carries the unspent seconds between frames, and EmissionRate is
 					// the number of seconds per particle. A Duration of -1 means emit forever.
 					float elapsed = emitterContext.ElapsedTime += deltaSeconds;
+					// A context that failed its probability roll never emits over time.
+					if (elapsed < 0) continue;
 					if (emitterEnvironment.Duration == -1 || elapsed <= emitterEnvironment.Duration)
 					{
 						// The window check is skipped when it covers the whole lifetime (0 to 1).

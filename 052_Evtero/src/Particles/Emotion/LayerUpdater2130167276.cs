@@ -278,6 +278,8 @@ namespace Evtero.Particles.Emotion
                             ref EmitterContext emitterContext = ref emitterContexts_[emitterContextIndex];
 
                             float elapsedTime = (emitterContext.ElapsedTime += delta);
+                            // A context that failed its probability roll never emits over time.
+                            if (elapsedTime < 0) continue;
                             // A Duration of -1 means the emitter never stops. Otherwise emission
                             // ends once this context's elapsed time passes Duration.
                             if (!(emitter_.Duration != -1.0f && (elapsedTime > emitter_.Duration)))

@@ -307,6 +307,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref srcEmitterCtxs[i];
 
                         float elapsedTime = emitterContext.ElapsedTime += timeInSecond;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops; otherwise emission ends
                         // once the context's own elapsed time exceeds Duration.
                         if (emitterEnv.Duration == -1.0f || elapsedTime <= emitterEnv.Duration)

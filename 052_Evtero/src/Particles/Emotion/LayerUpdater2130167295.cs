@@ -259,6 +259,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitter = ref emitters[i];
                         float nextEmitTime = emitter.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (nextEmitTime < 0) continue;
 
                         // A Duration of -1 means emit forever.
                         if (environment.Duration == -1 || nextEmitTime <= environment.Duration)

@@ -219,6 +219,8 @@ namespace Evtero.Particles.Emotion
                         // The emitter clock advances even when emission is skipped below, so the
                         // start/end window and Duration are measured from the emitter's own start.
                         float elapsedTime = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // Validate duration.
                         if (emitterEnvironment.Duration == -1.0f || elapsedTime <= emitterEnvironment.Duration)

@@ -242,6 +242,8 @@ namespace Evtero.Particles.Emotion
                         // Emission timing is measured from each emitter's own ElapsedTime, not the
                         // layer's.
                         var elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means emit without end.
                         if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration)
                         {

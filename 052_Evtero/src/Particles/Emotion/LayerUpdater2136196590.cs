@@ -250,6 +250,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emit = ref emitters[i];
                         float elapsedTime = emit.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter never stops.
                         if (emitEnv.Duration != -1 && elapsedTime > emitEnv.Duration)

@@ -250,6 +250,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext ctx = ref emitters[i];
                         float elapsedTime = (ctx.ElapsedTime += deltaTimeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         if (env.Duration == -1f || elapsedTime <= env.Duration)
                         {

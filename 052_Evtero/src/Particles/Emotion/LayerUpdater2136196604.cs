@@ -190,6 +190,8 @@ namespace Evtero.Particles.Emotion
 
                         // Updates the emitter's clock and reads the new value in one step.
                         float emitterTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterTime < 0) continue;
 
                         // A duration of -1 means the emitter never stops on time.
                         if (environment.Duration != -1f && emitterTime > environment.Duration) continue;

@@ -218,6 +218,11 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitterContext = ref emitters[i];
 						emitterContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (emitterContext.ElapsedTime < 0)
+						{
+							continue;
+						}
 						if (emitterEnvironment.Duration != -1 && emitterContext.ElapsedTime > emitterEnvironment.Duration)
 						{
 							continue;

@@ -160,6 +160,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[j];
                         float newElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (newElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops. Otherwise emission ends
                         // once the emitter's elapsed time passes Duration.
                         if (emitterEnvironment.Duration == -1f || newElapsedTime <= emitterEnvironment.Duration)

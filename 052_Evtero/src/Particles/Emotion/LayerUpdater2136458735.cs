@@ -255,6 +255,11 @@ namespace Evtero.Particles.Emotion
 						ref var emitterContext = ref contexts[index];
 
 						float timeElapse = (emitterContext.ElapsedTime += frameTimeInSecond);
+						// A context that failed its probability roll never emits over time.
+						if (timeElapse < 0)
+						{
+							continue;
+						}
 						// A Duration of -1 means the emitter never expires.
 						if (emitterEnvironment.Duration != -1 && timeElapse > emitterEnvironment.Duration)
 						{

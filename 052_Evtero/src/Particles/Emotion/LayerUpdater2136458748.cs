@@ -253,6 +253,9 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext ecump = ref emitterContext[i];
 
                         float elapsedTime = ecump.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
 
                         // A Duration of -1 means the emitter runs without a time limit.
                         if (environment.Duration != -1f && elapsedTime > environment.Duration)

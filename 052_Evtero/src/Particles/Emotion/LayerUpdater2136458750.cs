@@ -205,8 +205,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
                         // Also stores the sum back; a death emitter seeded with float.MinValue
-                        // stays far below any duration and start time, so it never emits.
+                        // stays negative, so the check below skips it and it never emits.
                         float elapedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        if ( elapedTime < 0 ) continue;
                         // A duration of -1 means the emitter runs forever.
                         if ( environment.Duration == -1 || elapedTime <= environment.Duration )
                         {

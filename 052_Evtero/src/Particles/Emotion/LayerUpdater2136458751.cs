@@ -274,6 +274,9 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitterContext = ref emitterContexts[i];
 						float elapsedTime = emitterContext.ElapsedTime += deltaInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0)
+							continue;
 
 						// process emit time
 						if (emitExtra.Duration != -1 && elapsedTime > emitExtra.Duration)

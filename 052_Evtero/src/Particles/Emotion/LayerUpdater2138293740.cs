@@ -218,6 +218,11 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emittersContexts[e];
 
                         emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter never expires.
                         if (emitterEnvironment.Duration != -1f &&
                             emitterContext.ElapsedTime > emitterEnvironment.Duration)

@@ -216,6 +216,8 @@ public class LayerUpdater2138293741 : LayerUpdater
                     ref var emitterContext = ref emitterContexts[emitterIndex];
 
                     var elapsedTime = (emitterContext.ElapsedTime += deltaSeconds);
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0) continue;
                     // A Duration of -1 means the emitter never stops by time.
                     if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration)
                     {

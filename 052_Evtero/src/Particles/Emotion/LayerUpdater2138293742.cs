@@ -162,6 +162,8 @@ namespace Evtero.Particles.Emotion {
 					for (var i = 0; i < layer.EmittersCount; i++) {
 						ref var emitterContext = ref emitterContexts[i];
 						var emitterElapsedTime = emitterContext.ElapsedTime += frameTimeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (emitterElapsedTime < 0) continue;
 						// A Duration of exactly -1 means the emitter never expires.
 						if (emitterDuration != -1f && emitterElapsedTime > emitterDuration) continue;
 						// The window test runs only when the percentages differ from the full 0..1

@@ -296,6 +296,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitters[i];
                         float startTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (startTime < 0) continue;
                         // A Duration of -1 means the emitter emits without limit.
                         if (emitterEnvironment.Duration == -1 || startTime <= emitterEnvironment.Duration)
                         {

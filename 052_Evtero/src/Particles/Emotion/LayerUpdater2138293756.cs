@@ -189,6 +189,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float bElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (bElapsedTime < 0)
+                            continue;
                         // A Duration of -1 means the emitter emits for ever; otherwise it stops
                         // once its elapsed time passes Duration.
                         if (emitterEnvironment.Duration != -1f && bElapsedTime > emitterEnvironment.Duration)

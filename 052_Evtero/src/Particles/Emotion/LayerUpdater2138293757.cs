@@ -232,6 +232,8 @@ namespace Evtero.Particles.Emotion
                         // between particles. One particle is emitted for each whole EmitRate
                         // contained in the accumulated time.
                         float newElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (newElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops. Otherwise emission stops
                         // once the emitter's own elapsed time passes Duration.
                         if (emitterEnvironment.Duration == -1.0f || newElapsedTime <= emitterEnvironment.Duration)

@@ -263,6 +263,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float ellapsedTime = (emitterContext.ElapsedTime += deltaTimeSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (ellapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter never stops by time.
                         if (emitterEnvironment.Duration != -1f && ellapsedTime > emitterEnvironment.Duration)

@@ -221,6 +221,11 @@ namespace Evtero.Particles.Emotion
 						ref EmitterContext context = ref contexts[i];
 
 						context.ElapsedTime += delta;
+						// A context that failed its probability roll never emits over time.
+						if (context.ElapsedTime < 0)
+						{
+							continue;
+						}
 
 						// Check emitter time
 						if (environment.Duration != -1 && context.ElapsedTime > environment.Duration)

@@ -313,6 +313,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
 
                         emitterContext.ElapsedTime += timeInMilliseconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never expires.
                         if (emitterEnvironment.Duration == -1f || emitterContext.ElapsedTime <= emitterEnvironment.Duration)
                         {

@@ -242,6 +242,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter emits without a time limit.
                         if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration)
                         {

@@ -180,6 +180,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[alive];
                         float elapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A duration of -1 means the emitter runs without a time limit.
                         if (emitterEnvironment.Duration != -1f && elapsedTime > emitterEnvironment.Duration)
                         {

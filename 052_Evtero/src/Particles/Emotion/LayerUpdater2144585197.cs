@@ -278,6 +278,11 @@ namespace Evtero.Particles.Emotion
                         ref var emitterInfo = ref emitterContexts[i];
 
                         float elapsedTime = (emitterInfo.ElapsedTime += elapsedTimeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter never stops.
                         if (emitter.Duration != -1.0f && elapsedTime > emitter.Duration)

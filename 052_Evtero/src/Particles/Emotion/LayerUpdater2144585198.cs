@@ -251,6 +251,8 @@ namespace Evtero.Particles.Emotion
 
 						// update emitter context 
 						context.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (context.ElapsedTime < 0) continue;
 
 						// A Duration of -1 means the emitter runs without end.
 						if (emitterEnvironment.Duration == -1f || context.ElapsedTime <= emitterEnvironment.Duration)

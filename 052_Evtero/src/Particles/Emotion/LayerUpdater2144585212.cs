@@ -279,6 +279,8 @@ namespace Evtero.Particles.Emotion {
                         // ElapsedTime keeps growing on every update, even outside the emit window.
                         // A Duration of -1 means the emitter never stops.
                         Single emitDelta = (emitterContext.ElapsedTime += deltaTime);
+                        // A context that failed its probability roll never emits over time.
+                        if (emitDelta < 0) continue;
                         if (emitterParameters.Duration == -1.0f || emitDelta <= emitterParameters.Duration) {
                             // The emit window check is skipped when the window covers the whole
                             // lifetime, 0 to 1, which is the default.

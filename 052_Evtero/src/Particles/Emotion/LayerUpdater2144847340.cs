@@ -184,6 +184,8 @@ namespace Evtero.Particles.Emotion {
                     for (int i = 0; i < layer.EmittersCount; i++) {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // Duration -1 means the emitter emits forever; otherwise emission stops
                         // once its own elapsed time passes Duration.
                         if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration) {

@@ -301,6 +301,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float elapsedTime = (emitterContext.ElapsedTime += frameTimeInSecond);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the context emits for as long as it exists.
                         if (emitterEnvironment.Duration == -1.0f || elapsedTime <= emitterEnvironment.Duration)

@@ -261,6 +261,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext2 = ref emitterContextsSpan[(int)i];
                         emitterContext2.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext2.ElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops.
                         if (emitterEnv.Duration == -1 || emitterContext2.ElapsedTime <= emitterEnv.Duration)
                         {

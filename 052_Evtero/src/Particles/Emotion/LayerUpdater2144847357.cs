@@ -233,6 +233,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref var emitContext = ref emitterContexts[i];
 						float elapsedTime = emitContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if(elapsedTime < 0) continue;
 
 						// A Duration of -1 means emission never stops.
 						if(emitterEnvironment.Duration == -1.0f || elapsedTime <= emitterEnvironment.Duration)

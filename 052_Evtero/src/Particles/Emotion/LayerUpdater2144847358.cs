@@ -215,6 +215,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[index];
                         var overallElapsedTime = emitterContext.ElapsedTime += frameTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (overallElapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter never stops for age.
                         if (emitterEnvironment.Duration != -1.0f && overallElapsedTime > emitterEnvironment.Duration)
                         {

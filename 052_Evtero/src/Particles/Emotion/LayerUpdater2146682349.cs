@@ -291,6 +291,9 @@ namespace Evtero.Particles.Emotion
                         // The emitter's age is advanced before the Duration and percent checks, so
                         // an emitter outside its window still ages.
                         float elapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
 
                         // -1 means no duration limit.
                         if (emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)

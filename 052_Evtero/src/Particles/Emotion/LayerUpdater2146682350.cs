@@ -269,6 +269,11 @@ namespace Evtero.Particles.Emotion
 						// The emitter's own clock advances only while the layer emits at a
 						// positive rate.
 						float elapsedTime = emitterContext.ElapsedTime += deltaTime;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0)
+						{
+							continue;
+						}
 						// A Duration of -1 means the emitter has no time limit.
 						if (emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)
 						{

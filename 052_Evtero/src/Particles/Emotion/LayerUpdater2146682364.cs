@@ -268,6 +268,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
                         float emitterTimeInSeconds = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterTimeInSeconds < 0) continue;
 
                         // A Duration of -1 means the emitter emits without end.
                         if (environment.Duration == -1.0f || emitterTimeInSeconds <= environment.Duration)

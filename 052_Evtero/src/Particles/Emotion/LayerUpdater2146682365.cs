@@ -294,6 +294,11 @@ namespace Evtero.Particles.Emotion
 
                         // Elapsed time accumulates even for contexts skipped below.
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means emission never ends by duration.
                         if (emitterConfig.Duration != -1 && elapsedTime > emitterConfig.Duration)
                         {

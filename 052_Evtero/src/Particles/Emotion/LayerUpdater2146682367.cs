@@ -308,6 +308,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitter = ref emitterContexts[emitterIndex];
 
                         float time = emitter.ElapsedTime += deltaTime;
+                        // A context that failed its probability roll never emits over time.
+                        if (time < 0) continue;
 
                         // A Duration of -1 means the emitter emits without a time limit.
                         if (environment.Duration == -1 || time <= environment.Duration)

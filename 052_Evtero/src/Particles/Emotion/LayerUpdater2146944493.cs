@@ -271,6 +271,9 @@ namespace Evtero.Particles.Emotion
 					{
 						ref var emitterContext = ref emitterContexts[i];
 						float accumElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (accumElapsedTime < 0)
+							continue;
 
 						// A Duration of -1 means the emitter runs without a time limit.
 						if (emitter.Duration != -1.0f && accumElapsedTime > emitter.Duration)

@@ -250,6 +250,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitteContexts[i];
 
                         float elapsedTime = emitterContext.ElapsedTime += deltaTime;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // Duration -1 means the emitter emits with no end.
                         if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration)

@@ -268,6 +268,9 @@ namespace Evtero.Particles.Emotion
                         // while the emitter is out of its window. A Duration of -1 means no time
                         // limit.
                         float elapsedTime = emitterContext.ElapsedTime += deltaInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
                         if (emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)
                             continue;
 

@@ -262,6 +262,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0)
+                            continue;
 
                         // A Duration of -1 means the emitter never times out.
                         if (emitterEnvironment.Duration != -1 && emitterContext.ElapsedTime > emitterEnvironment.Duration)

@@ -134,6 +134,8 @@ namespace Evtero.Particles.Emotion
 						// Continuous emission stops once an emitter's elapsed time exceeds
 						// Duration; Duration -1 means no end.
 						float cur = (emitters[i].ElapsedTime += realFrameTime);
+						// A context that failed its probability roll never emits over time.
+						if (cur < 0) continue;
 						if (description.Duration == -1 || cur <= description.Duration)
 						{
 							// EmitCount carries leftover time between frames; emissionRate is the

@@ -112,6 +112,8 @@ namespace Evtero.Particles.Emotion
 					for (int i = 0; i < layer.EmittersCount; i++)
 					{
 						float cur = (emitters[i].ElapsedTime += realFrameTime);
+						// A context that failed its probability roll never emits over time.
+						if (cur < 0) continue;
 						// Duration -1 emits without end; otherwise emission stops once elapsed
 						// time exceeds it.
 						if (description.Duration == -1 || cur <= description.Duration)

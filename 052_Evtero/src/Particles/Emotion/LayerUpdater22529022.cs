@@ -187,6 +187,8 @@ namespace Evtero.Particles.Emotion
                     for (int i = 0; i < layer.EmittersCount; i++)
                     {
                         float elapsed = contexts[i].ElapsedTime += frameTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsed < 0) continue;
 
                         // A Duration of -1 means emit forever.
                         if (description.Duration == -1f || elapsed <= description.Duration)

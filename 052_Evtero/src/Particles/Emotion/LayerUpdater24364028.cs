@@ -187,6 +187,8 @@ namespace Evtero.Particles.Emotion
                         // ElapsedTime accumulates even when the duration has passed. Duration -1
                         // means emit forever.
                         float elapsedTime = (context[i].ElapsedTime += time);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         if (layer.Emitter.Duration == -1 || elapsedTime <= layer.Emitter.Duration)
                         {
                             // EmitCount carries leftover seconds between frames. EmissionRate is

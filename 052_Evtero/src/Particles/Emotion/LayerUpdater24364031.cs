@@ -156,6 +156,8 @@ namespace Evtero.Particles.Emotion
                     for (var j = 0; j < layer.EmittersCount; j++)
                     {
                         var elapsedTime = emitterContexts[j].ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         if (description.Duration == -1 || elapsedTime <= description.Duration)
                         {
                             // EmissionRate is the interval in seconds between spawns. EmitCount

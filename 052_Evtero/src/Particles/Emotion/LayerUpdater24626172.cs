@@ -178,6 +178,9 @@ namespace Evtero.Particles.Emotion
 					for( int i = 0;i < layer.EmittersCount;i++ )
 					{
 						float t = emitterContexts[i].ElapsedTime += timeInSeconds;					
+						// A context that failed its probability roll never emits over time.
+						if( t < 0 )
+							continue;
 							
 						// A Duration of -1 means the emitter never stops. ElapsedTime keeps
 						// counting after it stops.

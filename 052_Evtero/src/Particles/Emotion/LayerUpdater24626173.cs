@@ -203,6 +203,9 @@ namespace Evtero.Particles.Emotion
 						// ElapsedTime also advances for emitters past Duration. A Duration of -1
 						// means the emitter never stops.
 						float t = emitterContexts[i].ElapsedTime += timeInSeconds;					
+						// A context that failed its probability roll never emits over time.
+						if( t < 0 )
+							continue;
 							
 						if( emitter.Duration != -1.0f && t > emitter.Duration )
 							continue;

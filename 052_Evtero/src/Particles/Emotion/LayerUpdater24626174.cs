@@ -135,6 +135,8 @@ namespace Evtero.Particles.Emotion
 						// Duration -1 means no end to emission; otherwise it stops after Duration
 						// seconds per emitter.
 						float elapsedTime = layerEmissionContexts[i].ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						if (description.Duration == -1f || elapsedTime <= description.Duration)
 						{
 							// Seconds carried over per emitter. With rate 0.1 and 0.25 s

@@ -154,6 +154,8 @@ namespace Evtero.Particles.Emotion
 						// Duration -1 means emit without end. Otherwise emission stops once the
 						// emitter's accumulated time passes Duration.
 						float elapsedTime = layerEmissionContexts[i].ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						if (description.Duration == -1f || elapsedTime <= description.Duration)
 						{
 							// EmitCount carries leftover seconds between frames. Here rate is

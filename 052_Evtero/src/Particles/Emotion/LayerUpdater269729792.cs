@@ -142,6 +142,11 @@ namespace Evtero.Particles.Emotion
                 {
                     ref EmitterContext context = ref emitterContexts[i];
                     float ElapsedTime = context.ElapsedTime += delta;
+                    // A context that failed its probability roll never emits over time.
+                    if (ElapsedTime < 0)
+                    {
+                        continue;
+                    }
 
                     // A Duration of -1 means emit forever.
                     if (environment.Duration != -1 && ElapsedTime > environment.Duration)

@@ -156,6 +156,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
 
                         float emitterTime = (emitterContext.ElapsedTime += updateTime);
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterTime < 0) continue;
                         // A Duration of -1 means the emitter never stops.
                         if (environment.Duration == -1f || emitterTime <= environment.Duration)
                         {
@@ -460,6 +462,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
 
                         float emitterTime = (emitterContext.ElapsedTime += updateTime);
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterTime < 0) continue;
                         if (environment.Duration == -1f || emitterTime <= environment.Duration)
                         {
                             if (environment.StartEmitTimePercent != 0f || environment.EndEmitTimePercent != 1f)
@@ -750,6 +754,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
 
                         float emitterTime = (emitterContext.ElapsedTime += updateTime);
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterTime < 0) continue;
                         if (environment.Duration == -1f || emitterTime <= environment.Duration)
                         {
                             if (environment.StartEmitTimePercent != 0f || environment.EndEmitTimePercent != 1f)

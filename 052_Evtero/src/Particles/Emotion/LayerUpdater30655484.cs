@@ -179,6 +179,8 @@ namespace Evtero.Particles.Emotion
 					{
 						// Check the field duration.
 						var dur = ec[n].ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (dur < 0) continue;
 						// A Duration of -1 means the emitter runs forever. Otherwise spawning
 						// stops once ElapsedTime passes Duration.
 						if (description.Duration == -1 ||

@@ -206,6 +206,8 @@ namespace Evtero.Particles.Emotion
                     for (i = 0; i < layer.EmittersCount; ++i)
                     {
                         float time = (emitterContexts[i].ElapsedTime += deltaInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (time < 0) continue;
 
                         // A Duration of -1 means the emitter runs without limit. Otherwise steady
                         // emission stops once ElapsedTime passes Duration.

@@ -184,6 +184,8 @@ namespace Evtero.Particles.Emotion
                     for (int i = 0; i < layer.EmittersCount; i++)
                     {
                         float elapsedTime = (context[i].ElapsedTime += time);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         if (layer.Emitter.Duration == -1 || elapsedTime <= layer.Emitter.Duration)
                         {
                             float emit_timestep = context[i].EmitCount + time;

@@ -165,6 +165,8 @@ namespace Evtero.Particles.Emotion
                         // ElapsedTime accumulates even after Duration has passed. A Duration of -1
                         // means emit forever.
                         var elapsedTime = emitterContexts[j].ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         if (description.Duration == -1 || elapsedTime <= description.Duration)
                         {
                             // Despite its name, EmissionRate is the interval in seconds between

@@ -156,6 +156,8 @@ namespace Evtero.Particles.Emotion
                     for (var i = 0; i < layer.EmittersCount; i++)
                     {
                         var eTime = (ectxs[i].ElapsedTime += ft);
+                        // A context that failed its probability roll never emits over time.
+                        if (eTime < 0) continue;
                         // A Duration of -1 means the emitter never stops.
                         if (e.Duration != -1 && eTime > e.Duration) continue;
                         // emit gathers seconds, and each EmissionRate seconds spawns one particle.

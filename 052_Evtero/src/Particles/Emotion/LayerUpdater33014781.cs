@@ -222,6 +222,8 @@ namespace Evtero.Particles.Emotion
                     {
                         // ElapsedTime advances only while continuous emission is on.
                         float elapsedTime = emitterContexts[i].ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops.
                         if (description.Duration == -1 || elapsedTime <= description.Duration)
                         {

@@ -136,6 +136,8 @@ namespace Evtero.Particles.Emotion
 					for (int i = 0; i < layer.EmittersCount; i++)
 					{
 						float elapsedTime = (emitterContexts[i].ElapsedTime += frameTimeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						// A Duration of -1 means the emitter never stops.
 						if (description.Duration == -1 || elapsedTime <= description.Duration)
 						{

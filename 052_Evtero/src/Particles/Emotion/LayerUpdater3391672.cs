@@ -211,6 +211,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[j];
 
                         float elapsedTime = emitterContext.ElapsedTime = emitterContext.ElapsedTime + timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter never stops on time.
                         if (emitterEnv.Duration == -1.0F || elapsedTime <= emitterEnv.Duration)

@@ -196,6 +196,11 @@ namespace Evtero.Particles.Emotion
                         // The emitter's clock advances even when it is skipped below. A Duration
                         // of -1 means unlimited.
                         float emitterElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0)
+                        {
+                            continue;
+                        }
                         if (emitterEnvironment.Duration != -1.0f &&
                             emitterElapsedTime > emitterEnvironment.Duration)
                         {

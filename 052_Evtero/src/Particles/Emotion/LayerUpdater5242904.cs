@@ -143,6 +143,9 @@ namespace Evtero.Particles.Emotion
                         ref var instance = ref contexts[em];
 
                         instance.ElapsedTime += deltaTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (instance.ElapsedTime < 0)
+                            continue;
                         // A Duration of -1 means the emitter never stops by time.
                         if ((enenv.Duration != -1) && (instance.ElapsedTime > enenv.Duration))
                             continue;

@@ -168,6 +168,11 @@ namespace Evtero.Particles.Emotion
                     ref EmitterContext emitterContext = ref emitterContexts[i];
                     // Each emitter's clock advances even on frames when it does not emit.
                     float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0)
+                    {
+                        continue;
+                    }
                     // Check the total elapsed time
                     if (emitterEnvironment.Duration != -1.0f && elapsedTime > emitterEnvironment.Duration)
                     {

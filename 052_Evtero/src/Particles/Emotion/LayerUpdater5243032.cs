@@ -94,6 +94,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext context = ref contexts[i];
                         float et = context.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (et < 0) continue;
                         if (parameters.Duration != -1.0f && et > parameters.Duration) continue;
                         if (parameters.StartEmitTimePercent != 0.0f || parameters.EndEmitTimePercent != 1.0f)
                         {

@@ -145,6 +145,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[ e ];
                         float timeElapsed = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if( timeElapsed < 0 )
+                            continue;
 
                         // A Duration of -1 means the emitter never stops on elapsed time.
                         if( emitterEnv.Duration != -1f && timeElapsed > emitterEnv.Duration )

@@ -147,6 +147,11 @@ namespace Evtero.Particles.Emotion
 
                         //---Check duration
                         var elapsedTime2 = emitterContext.ElapsedTime += elapsedTime;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime2 < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means no time limit.
                         if (envirment.Duration != -1.0f && elapsedTime2 > envirment.Duration)
                         {

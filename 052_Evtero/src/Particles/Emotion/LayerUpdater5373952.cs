@@ -115,6 +115,8 @@ namespace Evtero.Particles.Emotion
 						ref var emitterCtx = ref emitterContexts[eIndex];
 
 						var elapsedTime = emitterCtx.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						if (emitterEnv.Duration == -1 || elapsedTime <= emitterEnv.Duration)
 						{
 							if (emitterEnv.StartEmitTimePercent != 0 || emitterEnv.EndEmitTimePercent != 1)

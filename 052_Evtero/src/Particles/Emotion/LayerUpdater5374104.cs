@@ -119,6 +119,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[i];
                         var elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means unlimited emission time.
                         if (emitterEnvironment.Duration == -1f || elapsedTime <= emitterEnvironment.Duration)
                         {

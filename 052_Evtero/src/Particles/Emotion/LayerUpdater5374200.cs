@@ -159,6 +159,11 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[j];
 
                         float elapsedTime = emitterContext.ElapsedTime += dt;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // -1 marks an emitter that never expires.
                         if (emitterEnv.Duration != -1 && elapsedTime > emitterEnv.Duration)

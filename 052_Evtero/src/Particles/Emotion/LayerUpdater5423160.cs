@@ -163,6 +163,11 @@ public class LayerUpdater5423160 : LayerUpdater
 
                     // Emit duration.
                     var elapsedTime = emitterSituation.ElapsedTime += timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0)
+                    {
+                        continue;
+                    }
                     // A Duration of -1 means emission never stops by duration.
                     if (emitterEnvironment.Duration != -1.0F && elapsedTime > emitterEnvironment.Duration)
                     {

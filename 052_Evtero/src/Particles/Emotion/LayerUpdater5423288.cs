@@ -120,6 +120,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[i];
                         var timeInSeconds = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (timeInSeconds < 0) continue;
                         // A Duration of -1 means no end to emission.
                         if (emitter.Duration == -1 || timeInSeconds <= emitter.Duration)
                         {

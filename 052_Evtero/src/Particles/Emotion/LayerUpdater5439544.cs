@@ -174,6 +174,11 @@ namespace Evtero.Particles.Emotion
                         // The emitter's clock advances even on frames where it is skipped, so the
                         // window checks see its real age.
                         float currentTime = emitterContext.ElapsedTime = emitterContext.ElapsedTime + timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (currentTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means no time limit.
                         if (emitterEnvironment.Duration != -1.0F && currentTime > emitterEnvironment.Duration)
                         {

@@ -139,6 +139,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         emitterContext.ElapsedTime += deltaTimeInSecond;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
                         if (emitterEnvironment.Duration == -1.0f ||
                             emitterContext.ElapsedTime <= emitterEnvironment.Duration)
                         {

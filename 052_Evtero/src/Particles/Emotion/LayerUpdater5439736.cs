@@ -139,6 +139,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         emitterContext.ElapsedTime += deltaTimeInSecond;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
                         // A Duration of exactly -1 means the emitter never stops on its own.
                         if (emitterEnvironment.Duration == -1.0f ||
                             emitterContext.ElapsedTime <= emitterEnvironment.Duration)

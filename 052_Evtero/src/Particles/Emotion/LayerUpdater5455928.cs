@@ -148,6 +148,11 @@ public class LayerUpdater5455928 : LayerUpdater
 
                     // Emit duration.
                     var elapsedTime = emitterSituation.ElapsedTime += timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0)
+                    {
+                        continue;
+                    }
                     // Duration -1 disables the duration cutoff.
                     if (emitterEnvironment.Duration != -1.0F && elapsedTime > emitterEnvironment.Duration)
                     {

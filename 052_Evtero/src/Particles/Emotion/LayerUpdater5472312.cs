@@ -198,6 +198,11 @@ namespace Evtero.Particles.Emotion
                         // emit window skips it, so the window checks always see the real age of
                         // the emitter.
                         float currentTime = emitterContext.ElapsedTime = emitterContext.ElapsedTime + timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (currentTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter has no time limit.
                         if (emitterEnvironment.Duration != -1.0F && currentTime > emitterEnvironment.Duration)
                         {

@@ -143,6 +143,11 @@ namespace Evtero.Particles.Emotion
 						// Advances the emitter's own clock. With a Duration other than -1,
 						// emission stops once this clock passes it.
 						float elapsedTimeFull = emitterContext.ElapsedTime += deltaTimeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTimeFull < 0)
+						{
+							continue;
+						}
 
 						if (emitterEnvironment.Duration != -1 && elapsedTimeFull > emitterEnvironment.Duration)
 						{

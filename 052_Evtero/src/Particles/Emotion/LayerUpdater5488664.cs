@@ -157,6 +157,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
 
                         emitterContext.ElapsedTime += frameTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
                         // -1 means no duration limit.
                         if (emitterEnvironment.Duration == -1.0f || emitterContext.ElapsedTime <= emitterEnvironment.Duration)
                         {

@@ -137,6 +137,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext context = ref contexts[i];
                         float et = context.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (et < 0) continue;
                         // A Duration of -1 means the emitter runs without end.
                         if (parameters.Duration != -1.0f && et > parameters.Duration) continue;
                         // The start and end window is checked only when it differs from the full

@@ -164,6 +164,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[es];
                         float emitterElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0)
+                        {
+                            continue;
+                        }
                         if (emitterEnvironment.Duration != -1.0f &&
                             emitterElapsedTime > emitterEnvironment.Duration)
                         {

@@ -136,6 +136,8 @@ namespace Evtero.Particles.Emotion {
 						ref EmitterContext emitterContext = ref emitterContexts[e];
 
 						float emitTime = emitterContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (emitTime < 0) continue;
 
 						// Duration -1 means no duration limit; the window check below uses
 						// fractions of the emitter LifeTime.

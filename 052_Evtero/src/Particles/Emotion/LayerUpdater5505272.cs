@@ -146,6 +146,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext context = ref contexts[k];
                         float time = (context.ElapsedTime += deltaSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (time < 0) continue;
                         // A Duration of -1 means the emitter runs indefinitely.
                         if (environment.Duration == -1.0f || time <= environment.Duration)
                         {

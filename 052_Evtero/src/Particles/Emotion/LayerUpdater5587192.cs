@@ -132,6 +132,8 @@ namespace Evtero.Particles.Emotion {
           for(Int32 e = 0; e < layer.EmittersCount; ++e) {
             ref EmitterContext context3 = ref emitterContexts[e];
             context3.ElapsedTime += timeInSeconds;
+            // A context that failed its probability roll never emits over time.
+            if(context3.ElapsedTime < 0) continue;
             if(environment.Duration == -1.0f || context3.ElapsedTime <= environment.Duration) {
               Single emitCount = context3.EmitCount + timeInSeconds;
 

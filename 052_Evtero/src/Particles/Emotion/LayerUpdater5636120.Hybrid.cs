@@ -132,6 +132,11 @@ namespace Evtero.Particles.Emotion
 						// Emitter time accrues every frame, including frames skipped by the window
 						// checks.
 						float elapsedTime = emitterContext.ElapsedTime += delta;
+						// A context that failed its probability roll never emits over time.
+						if(elapsedTime < 0)
+						{
+							continue;
+						}
 
 						if(emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)
 						{

@@ -159,6 +159,8 @@ namespace Evtero.Particles.Emotion
 						// Each emitter's clock advances even when it ends up skipped by the emit
 						// window below.
 						float emitTime = emitterContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (emitTime < 0) continue;
 
 						// Duration -1 means the emitter never stops on duration.
 						if (emitterEnvironment.Duration == -1.0f || emitTime <= emitterEnvironment.Duration) {

@@ -160,6 +160,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
                         emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter runs without a time limit.
                         if (environment.Duration != -1f && emitterContext.ElapsedTime > environment.Duration)
                         {

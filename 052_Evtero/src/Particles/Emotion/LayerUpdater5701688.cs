@@ -162,6 +162,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref var emitterContext = ref emitters[i];
 						var emitElapsedTime = emitterContext.ElapsedTime += dt;
+						// A context that failed its probability roll never emits over time.
+						if (emitElapsedTime < 0) continue;
 
 						// A Duration of -1 means the emitter never stops; otherwise emission stops
 						// once this emitter's elapsed time passes Duration.

@@ -139,6 +139,8 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[i];
 
                         emitterContext.ElapsedTime += ft;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter never stops.
                         if ((environment.Duration == -1.0f) ||

@@ -180,6 +180,11 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[i];
 
                         var elapsedTime = emitterContext.ElapsedTime += deltaTime;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter runs forever. Its elapsed time still
                         // grows after the duration passes, so it stays skipped.
                         if (environment.Duration != -1.0f && elapsedTime > environment.Duration)

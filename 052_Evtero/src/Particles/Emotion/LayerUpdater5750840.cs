@@ -150,6 +150,9 @@ namespace Evtero.Particles.Emotion
 					{
 						ref var emitterContext = ref emitterContexts[i];
 						float elapsedTime = emitterContext.ElapsedTime += lifeTimeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0)
+							continue;
 
 						// A Duration of -1 means the emitter never stops by duration.
 						if (emitter.Duration != -1.0f && elapsedTime > emitter.Duration)

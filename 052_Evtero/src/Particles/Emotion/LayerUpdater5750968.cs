@@ -153,6 +153,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[i];
                         var elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops; otherwise emission ends
                         // once its own elapsed time passes Duration.
                         if (emitterEnvironment.Duration == -1f || elapsedTime <= emitterEnvironment.Duration)

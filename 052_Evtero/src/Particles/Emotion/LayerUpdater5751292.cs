@@ -194,6 +194,11 @@ namespace Evtero.Particles.Emotion
 						// Chained assignment: the emitter's own clock is advanced and the new
 						// value is also kept for the Duration test.
 						float elapsedTimeFull = emitterContext.ElapsedTime += deltaTimeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTimeFull < 0)
+						{
+							continue;
+						}
 
 						// A Duration of -1 means unlimited; any other value stops rate emission
 						// once the emitter's clock passes it.

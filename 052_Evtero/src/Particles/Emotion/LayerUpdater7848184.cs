@@ -188,6 +188,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitter = ref emitterContexts[j];
 
                         float elapsedTime = emitter.ElapsedTime = emitter.ElapsedTime + time;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter never stops; otherwise emission ends
                         // once its own elapsed time passes Duration.

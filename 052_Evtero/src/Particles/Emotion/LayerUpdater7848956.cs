@@ -128,6 +128,8 @@ namespace Evtero.Particles.Emotion {
 				if (emissionRate > 0) {
 					for (var emitter = 0; emitter < layer.EmittersCount; emitter++) {
 						var elapsedTime = emittersContext[emitter].ElapsedTime += delta;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						// Duration of -1 means unlimited emission.
 						if (description.Duration == -1 || elapsedTime <= description.Duration) {
 							// EmitCount accumulates seconds; one particle is emitted per

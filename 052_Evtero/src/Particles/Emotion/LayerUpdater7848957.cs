@@ -180,6 +180,9 @@ namespace Evtero.Particles.Emotion
                         // Elapsed time is accumulated before the duration check. A Duration of -1
                         // means emission never stops.
                         float elapsedTime = emitterContexts[j].ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
 
                         // If the duration time is specified and end time then we stop update counters
                         if (description.Duration != -1.0f && elapsedTime > description.Duration)

@@ -149,6 +149,8 @@ namespace Evtero.Particles.Emotion
                     for(var e=0;e<layer.EmittersCount;e++)
                     {
                         var elapsedTime=emitters[e].ElapsedTime+=dt;
+                        // A context that failed its probability roll never emits over time.
+                        if(elapsedTime < 0)continue;
 
                         // Duration -1 means unlimited. Otherwise emission stops after the
                         // emitter's elapsed time passes Duration.

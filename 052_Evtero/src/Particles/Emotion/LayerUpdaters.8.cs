@@ -182,6 +182,8 @@ namespace Evtero.Particles.Emotion
                         // The emitter's clock advances even when the start/end window below skips
                         // emission this frame.
                         var elapsedTime = emitterContext.ElapsedTime += time;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops. Otherwise emission stops
                         // once its own elapsed time passes Duration.
                         if (emitterEnv.Duration == -1.0f || elapsedTime <= emitterEnv.Duration)
@@ -504,6 +506,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[iEmitter];
                         var elapsedTime = emitterContext.ElapsedTime += time;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         if (emitterEnv.Duration == -1.0f || elapsedTime <= emitterEnv.Duration)
                         {
                             // Start, End
@@ -777,6 +781,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[iEmitter];
                         var elapsedTime = emitterContext.ElapsedTime += time;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         if (emitterEnv.Duration == -1.0f || elapsedTime <= emitterEnv.Duration)
                         {
                             // Start, End

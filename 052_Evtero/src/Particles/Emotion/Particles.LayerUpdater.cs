@@ -202,6 +202,8 @@ namespace Evtero.Particles.Emotion{
 						// ElapsedTime is advanced for every emitter, even one that skips emission
 						// because it is outside the start/end percent window.
 						Single temp=(emitterContext.ElapsedTime+=frameTimeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if(temp < 0) continue;
 						// A Duration of -1 means the emitter emits without a time limit.
 						if(emitterEnvironment.Duration==(-1.0f) || temp <= emitterEnvironment.Duration){
 							// The window is checked only when it differs from the full lifetime,

@@ -199,6 +199,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext context = ref contexts[emitterIndex];
                         float contextElapsedTime = context.ElapsedTime += time;
+                        // A context that failed its probability roll never emits over time.
+                        if (contextElapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter never stops on time.
                         if (emitterEnvironment.Duration != -1 && contextElapsedTime > emitterEnvironment.Duration)

@@ -151,6 +151,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitter = ref emitters[i];
                         float curTime = emitter.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (curTime < 0)
+                            continue;
                         // A Duration of -1 means the emitter never stops. Otherwise emission ends
                         // once the emitter's own elapsed time passes Duration.
                         if (environment.Duration != -1 && curTime > environment.Duration)
@@ -474,6 +477,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitter = ref emitters[i];
                         float curTime = emitter.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (curTime < 0)
+                            continue;
                         if (environment.Duration != -1 && curTime > environment.Duration)
                             continue;
                         if (environment.StartEmitTimePercent != 0 || environment.EndEmitTimePercent != 1)
@@ -752,6 +758,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitter = ref emitters[i];
                         float curTime = emitter.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (curTime < 0)
+                            continue;
                         if (environment.Duration != -1 && curTime > environment.Duration)
                             continue;
                         if (environment.StartEmitTimePercent != 0 || environment.EndEmitTimePercent != 1)

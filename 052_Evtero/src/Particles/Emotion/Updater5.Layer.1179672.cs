@@ -149,6 +149,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var context = ref contexts[i];
                         float elapsedTime = context.ElapsedTime += frameTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // -1 means no age limit for the emitter.
                         if (settings.Duration != -1 && elapsedTime > settings.Duration) continue;

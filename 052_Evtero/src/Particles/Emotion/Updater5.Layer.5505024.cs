@@ -156,6 +156,8 @@ namespace Evtero.Particles.Emotion
                         // Emitter age advances before the duration and window checks, so an
                         // emitter keeps aging while it is skipped.
                         float elapsedTime = context.ElapsedTime += frameTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter never stops by age.
                         if (settings.Duration != -1 && elapsedTime > settings.Duration) continue;

@@ -179,6 +179,10 @@ namespace Evtero.Particles.Emotion {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
 
                         float t = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (t < 0) {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter emits with no time limit. Otherwise
                         // emission stops once the emitter's elapsed time passes Duration.
                         if (environment.Duration != -1.0f && t > environment.Duration) {
