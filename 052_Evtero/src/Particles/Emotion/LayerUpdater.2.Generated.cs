@@ -155,6 +155,10 @@ namespace Evtero.Particles.Emotion
                             // same way to stay aligned.
                             particlesData[i] = particlesData[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlesData[i].ElapsedTime -= dTime;
+                        }
 
                         // The slot at i now holds either the particle moved in from the end or the
                         // same particle with its next keyframe set, so step back one and run that
@@ -240,6 +244,9 @@ namespace Evtero.Particles.Emotion
                         // The chained assignment also writes the new time back into the stored
                         // context.
                         float elapsedTime = emitterContext.ElapsedTime += dTime;
+                        
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         
                         // A Duration of -1 means the emitter never stops by time.
                         if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration)
