@@ -199,6 +199,7 @@ namespace Evtero.Particles.Emotion
                     else
                     {
                         bool vec1ua;
+                        buffer [particleIndex].ElapsedTime -= vec1a;
                         vec1ua = NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &buffer [particleIndex]);
                         if (!vec1ua)
                         {
