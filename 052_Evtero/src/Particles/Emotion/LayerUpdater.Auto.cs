@@ -184,7 +184,9 @@ namespace Evtero.Particles.Emotion
                         {
                             // NextKeyFrame has moved this particle on to a new segment, or looped
                             // it back to keyframe 0, so the same index is processed again against
-                            // the new target time instead of being retired.
+                            // the new target time instead of being retired. This frame's time is
+                            // taken back first, because ProcessLifeTime adds it again.
+                            particle[i].ElapsedTime -= timeInSeconds;
                             i--;
                             continue;
                         }
