@@ -162,6 +162,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particlesPtr[ j ] = particlesPtr[ layer.ParticlesCount ];
                         }
+                        else
+                        {
+                            particlesPtr[ j ].ElapsedTime -= deltaInSeconds;
+                        }
 
                         // Repeats this slot. A looping particle that is still dead after
                         // restarting would be re-tested against keyframe 0 with zero elapsed time.
