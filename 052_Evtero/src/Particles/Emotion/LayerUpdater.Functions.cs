@@ -115,14 +115,22 @@ namespace Evtero.Particles.Emotion
 				Particle16236616* particle = (Particle16236616*)ptr;
 				Emitter function = layer.Emitter;
 				EmitterContext[] emitterContexts = layer.EmitterContexts;
+				// Time still to add to the particle at index i; zero when the same particle is
+				// revisited after moving to its next keyframe.
+				float stepTime = num;
 				for (int i = 0; i < layer.ParticlesCount; i++)
 				{
-					if (ProcessLifeTime(particle + i, function.KeyFrames, num))
+					if (ProcessLifeTime(particle + i, function.KeyFrames, stepTime))
+					{
 						StepParticle(function, particle + i, num);
+						stepTime = num;
+					}
 					else
 					{
+						stepTime = 0f;
 						if (!NextKeyFrame(random, function, particle + i))
 						{
+							stepTime = num;
 							layer.ParticlesCount--;
 							// Swap-remove: the last live particle fills the hole, so the particle
 							// order is not kept.
