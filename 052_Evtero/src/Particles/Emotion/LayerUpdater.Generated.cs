@@ -96,6 +96,12 @@ namespace Evtero.Particles.Emotion
 							// ParticlesCount.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							// This frame's time is already counted in the age, so it is taken
+							// back before the slot is processed again.
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 						// Whether the slot was refilled by the last particle or moved on to a new
 						// keyframe, it must be processed again in this pass. The decrement makes
 						// the loop revisit the same index, so a particle can cross several
@@ -357,6 +363,10 @@ namespace Evtero.Particles.Emotion
 							--layer.ParticlesCount;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 						--i;
 					}
 				}
@@ -565,6 +575,10 @@ namespace Evtero.Particles.Emotion
 						{
 							--layer.ParticlesCount;
 							particles[i] = particles[layer.ParticlesCount];
+						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
 						}
 						--i;
 					}
