@@ -123,9 +123,11 @@ namespace Evtero.Particles.Emotion
       (*particle).SizeX = emitter.KeyFrames[0].Size.X ;
       (*particle).SizeX = (*particle).SizeX * ( 1 - emitter.SizeInheritance ) + emitterContext.Size.X * emitter.SizeInheritance ;
       (*particle).SizeX += emitter.KeyFrames[0].SizeVariance.X * ( 1 - random.NextFloat() * 2 ) ;
+      (*particle).RenderSizeX = (*particle).SizeX;
       (*particle).SizeY = emitter.KeyFrames[0].Size.Y ;
       (*particle).SizeY = (*particle).SizeY * ( 1 - emitter.SizeInheritance ) + emitterContext.Size.Y * emitter.SizeInheritance ;
       (*particle).SizeY += emitter.KeyFrames[0].SizeVariance.Y * ( 1 - random.NextFloat() * 2 ) ;
+      (*particle).RenderSizeY = (*particle).SizeY;
       (*particle).Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * ( 1 - random.NextFloat() * 2 ) ;
       (*particle).Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * ( 1 - random.NextFloat() * 2 ) ;
       (*particle).FrameSpeed = emitter.FrameSpeed + emitter.FrameSpeedVariance * ( 1 - random.NextFloat() * 2 ) ;

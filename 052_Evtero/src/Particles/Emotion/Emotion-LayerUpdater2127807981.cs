@@ -196,6 +196,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * random1D0;
+            particle->RenderSizeX = particle->SizeX;
 
             random1D0 = 1f - random.NextFloat() * 2f;
 

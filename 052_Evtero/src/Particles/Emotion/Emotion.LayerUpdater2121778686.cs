@@ -71,10 +71,12 @@ namespace Evtero.Particles.Emotion {
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = (particle->SizeX * (1 - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance);
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * test;
+			particle->RenderSizeX = particle->SizeX;
 			test = 1.0f - (float)((random.NextFloat() * 2.0));
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = (particle->SizeY * (1 - emitter.SizeInheritance)) + (emitterContext.Size.Y * emitter.SizeInheritance);
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * test;
+			particle->RenderSizeY = particle->SizeY;
 			test = 1.0f - (float)((random.NextFloat() * 2.0));
 			particle->Rotate = layer.KeyFrames[0].Rotate + (layer.KeyFrames[0].RotateVariance * test);
 			test = 1.0f - (float)((random.NextFloat() * 2.0));

@@ -79,10 +79,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter7585864.SizeInheritance) + emitterContext.Size.X * emitter7585864.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * variance7585864;
+            particle->RenderSizeX = particle->SizeX;
             variance7585864 = 1 - random.NextFloat() * 2;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1 - emitter7585864.SizeInheritance) + emitterContext.Size.Y * emitter7585864.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * variance7585864;
+            particle->RenderSizeY = particle->SizeY;
             variance7585864 = 1 - random.NextFloat() * 2;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * variance7585864;
             variance7585864 = 1 - random.NextFloat() * 2;

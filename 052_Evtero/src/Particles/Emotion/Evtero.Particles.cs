@@ -103,6 +103,7 @@ namespace Evtero.Particles.Emotion {
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * random_factor;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
 
             random_factor = 1.0f - random.NextFloat() * 2.0f;

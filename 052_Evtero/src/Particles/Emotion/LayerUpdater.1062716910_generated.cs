@@ -119,6 +119,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * random_float_next;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             // rotate
 

@@ -109,6 +109,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = (particle->SizeX * (1 - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance);
             particle->SizeX += (emitter.KeyFrames[0].SizeVariance.X * sclS);
+            particle->RenderSizeX = particle->SizeX;
 
             sclS = 1.0f - ((random.NextFloat() * 2.0f) - 1.0f);
             particle->Rotate = emitter.KeyFrames[0].Rotate + (emitter.KeyFrames[0].RotateVariance * sclS);

@@ -97,11 +97,13 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * emitterContext.Size.X;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * rand;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             rand = 1f - random.NextFloat() * 2f;
             (*particle).SizeY = layer.KeyFrames[0].Size.Y;
             (*particle).SizeY = (*particle).SizeY * emitterContext.Size.Y;
             (*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * rand;
+            (*particle).RenderSizeY = (*particle).SizeY;
 
             rand = 1f - random.NextFloat() * 2f;
             (*particle).Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * rand;

@@ -243,6 +243,7 @@ namespace Evtero.Particles.Emotion
 
                     particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
                     particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rndValue;
+                    particle->RenderSizeX = particle->SizeX;
                 }
 
                 {
@@ -252,6 +253,7 @@ namespace Evtero.Particles.Emotion
 
                     particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
                     particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * rndValue;
+                    particle->RenderSizeY = particle->SizeY;
                 }
             }
 

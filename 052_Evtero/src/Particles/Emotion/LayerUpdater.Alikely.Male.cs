@@ -154,10 +154,12 @@ namespace Evtero.Particles.Emotion
             // Size uses the same inheritance blend as color but has no mask.
             particle->SizeX = particle->SizeX * (1.0F - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames [0].SizeVariance.X * vec1j;
+            particle->RenderSizeX = particle->SizeX;
             vec1j = 1.0F - random.NextFloat () * 2.0F;
             particle->SizeY = layer.KeyFrames [0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0F - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames [0].SizeVariance.Y * vec1j;
+            particle->RenderSizeY = particle->SizeY;
             vec1j = 1.0F - random.NextFloat () * 2.0F;
             particle->Frame = layer.KeyFrames [0].Frame + layer.KeyFrames [0].FrameVariance * vec1j;
             vec1j = 1.0F - random.NextFloat () * 2.0F;

@@ -130,11 +130,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX*(1.0f - emitter.SizeInheritance) + emitterContext.Size.X*emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X*rv;
+            particle->RenderSizeX = particle->SizeX;
 
             rv = 1 - random.NextFloat()*2;
             particle->SizeY = emitter.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY*(1.0f - emitter.SizeInheritance) + emitterContext.Size.Y*emitter.SizeInheritance;
             particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y*rv;
+            particle->RenderSizeY = particle->SizeY;
 
             // ---- Initialize rotate.
 

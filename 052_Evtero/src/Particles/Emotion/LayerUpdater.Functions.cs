@@ -93,10 +93,12 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = emitter.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * num;
+			particle->RenderSizeX = particle->SizeX;
 			num = 1f - random.NextFloat() * 2f;
 			particle->SizeY = emitter.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * num;
+			particle->RenderSizeY = particle->SizeY;
 			num = 1f - random.NextFloat() * 2f;
 			particle->Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * num;
 			num = 1f - random.NextFloat() * 2f;

@@ -140,11 +140,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0F - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * tempNum;
+            particle->RenderSizeX = particle->SizeX;
             // Size.y
             tempNum = 1.0F - random.NextFloat() * 2;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0F - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * tempNum;
+            particle->RenderSizeY = particle->SizeY;
 
             // Rotate
             tempNum = 1.0F - random.NextFloat() * 2;

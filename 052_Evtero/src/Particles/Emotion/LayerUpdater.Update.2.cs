@@ -96,6 +96,7 @@ namespace Evtero.Particles.Emotion
                 particle->SizeX = keyframe.Size.X;
                 particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
                 particle->SizeX += keyframe.SizeVariance.X * deviation;
+                particle->RenderSizeX = particle->SizeX;
             }
             {
                 // rotate

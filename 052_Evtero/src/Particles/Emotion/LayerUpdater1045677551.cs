@@ -113,6 +113,7 @@ namespace Evtero.Particles.Emotion
 			(*particle).SizeX = layer.KeyFrames[0].Size.X;
 			(*particle).SizeX = (*particle).SizeX * (1f - data.SizeInheritance) + emitterContext.Size.X * data.SizeInheritance;
 			(*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * rnd;
+			(*particle).RenderSizeX = (*particle).SizeX;
 
 			rnd = 1f - random.NextFloat() * 2f;
 			(*particle).Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * rnd;

@@ -112,6 +112,7 @@ namespace Evtero.Particles.Emotion
                 particle->SizeX = layer.KeyFrames[0].Size.X;
                 particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
                 particle->SizeX += layer.KeyFrames[0].SizeVariance.X * m;
+                particle->RenderSizeX = particle->SizeX;
 
                 m = 1f - random.NextFloat() * 2f;
                 particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * m;

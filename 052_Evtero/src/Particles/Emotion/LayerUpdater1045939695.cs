@@ -123,6 +123,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * rand;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             // Rotation
             rand = 1.0f - random.NextFloat() * 2.0f;

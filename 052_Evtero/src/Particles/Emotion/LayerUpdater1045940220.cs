@@ -126,6 +126,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * mvariance;
+            particle->RenderSizeX = particle->SizeX;
 
             mvariance = 1.0f - random.NextFloat() * 2;
 

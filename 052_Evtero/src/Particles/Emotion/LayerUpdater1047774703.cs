@@ -115,11 +115,13 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - Emitter.SizeInheritance) + emitterContext.Size.X * Emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * @base;
+			particle->RenderSizeX = particle->SizeX;
 
 			@base = 1f - random.NextFloat() * 2f;
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1f - Emitter.SizeInheritance) + emitterContext.Size.Y * Emitter.SizeInheritance;
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * @base;
+			particle->RenderSizeY = particle->SizeY;
 
 			@base = 1f - random.NextFloat() * 2f;
 			particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * @base;

@@ -81,10 +81,12 @@ namespace Evtero.Particles.Emotion{
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = ((particle->SizeX * (1F - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance));
 			particle->SizeX += (layer.KeyFrames[0].SizeVariance.X * multiplier);
+			particle->RenderSizeX = particle->SizeX;
 			multiplier = (1F - (random.NextFloat() * 2F));
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = ((particle->SizeY * (1F - emitter.SizeInheritance)) + (emitterContext.Size.Y * emitter.SizeInheritance));
 			particle->SizeY += (layer.KeyFrames[0].SizeVariance.Y * multiplier);
+			particle->RenderSizeY = particle->SizeY;
 			multiplier = (1F - (random.NextFloat() * 2F));
 			particle->Frame = layer.KeyFrames[0].Frame + (layer.KeyFrames[0].FrameVariance * multiplier);
 			multiplier = (1F - (random.NextFloat() * 2F));

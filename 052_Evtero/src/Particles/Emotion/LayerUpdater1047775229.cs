@@ -68,10 +68,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * r;
+            particle->RenderSizeX = particle->SizeX;
             r = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = emitter.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * r;
+            particle->RenderSizeY = particle->SizeY;
             r = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * r;
             r = 1.0f - random.NextFloat() * 2.0f;

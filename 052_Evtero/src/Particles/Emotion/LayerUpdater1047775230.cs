@@ -112,11 +112,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * variance;
+            particle->RenderSizeX = particle->SizeX;
 
             variance = (1f - random.NextFloat() * 2f);
             particle->SizeY = emitter.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * variance;
+            particle->RenderSizeY = particle->SizeY;
 
             variance = (1f - random.NextFloat() * 2f);
             particle->Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * variance;

@@ -80,10 +80,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * varPct;
+            particle->RenderSizeX = particle->SizeX;
             varPct = 1.0f - (random.NextFloat() * 2);
             particle->SizeY = emitter.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * varPct;
+            particle->RenderSizeY = particle->SizeY;
             varPct = 1.0f - (random.NextFloat() * 2);
             particle->Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * varPct;
             varPct = 1.0f - (random.NextFloat() * 2);

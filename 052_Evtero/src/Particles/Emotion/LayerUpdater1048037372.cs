@@ -119,11 +119,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX*(1f - emitter.SizeInheritance) + emitterContext.Size.X*emitter.SizeInheritance;
             particle->SizeX += (emitter.KeyFrames[0].SizeVariance.X)*randomValue;
+            particle->RenderSizeX = particle->SizeX;
 
             randomValue = 1f - random.NextFloat()*2.0f;
             particle->SizeY = emitter.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY*(1f - emitter.SizeInheritance) + emitterContext.Size.Y*emitter.SizeInheritance;
             particle->SizeY += (emitter.KeyFrames[0].SizeVariance.Y)*randomValue;
+            particle->RenderSizeY = particle->SizeY;
 
             //Rotation
             randomValue = 1f - random.NextFloat()*2.0f;

@@ -73,10 +73,12 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = emitter.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * v;
+			particle->RenderSizeX = particle->SizeX;
 			v = 1f - random.NextFloat() * 2f;
 			particle->SizeY = emitter.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * v;
+			particle->RenderSizeY = particle->SizeY;
 			v = 1f - random.NextFloat() * 2f;
 			particle->Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * v;
 			v = 1f - random.NextFloat() * 2f;

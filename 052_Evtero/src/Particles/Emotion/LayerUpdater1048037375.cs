@@ -78,10 +78,12 @@ namespace Evtero.Particles.Emotion
       particle->SizeX = emitter.KeyFrames[0].Size.X;
       particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
       particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * s;
+      particle->RenderSizeX = particle->SizeX;
       s = 1.0f - random.NextFloat() * 2.0f; // -1 ~ 1
       particle->SizeY = emitter.KeyFrames[0].Size.Y;
       particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
       particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * s;
+      particle->RenderSizeY = particle->SizeY;
       s = 1.0f - random.NextFloat() * 2.0f; // -1 ~ 1
       particle->Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * s;
       s = 1.0f - random.NextFloat() * 2.0f; // -1 ~ 1

@@ -158,6 +158,7 @@ namespace Evtero.Particles.Emotion
                 particle->SizeX = layer.KeyFrames[0].Size.X;
                 particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
                 particle->SizeX += layer.KeyFrames[0].SizeVariance.X * actualSpawnRandom;
+                particle->RenderSizeX = particle->SizeX;
 
                 actualSpawnRandom = 1.0f - random.NextFloat() * 2f;
                 particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * actualSpawnRandom;

@@ -133,6 +133,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) +
                               emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * t;
+            particle->RenderSizeX = particle->SizeX;
 
             t = 1 - random.NextFloat() * 2;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * t;

@@ -141,6 +141,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * v;
+            particle->RenderSizeX = particle->SizeX;
 
             // Particle frame setup.
             v = 1.0f - random.NextFloat() * 2.0f;

@@ -107,6 +107,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = description.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1f - description.SizeInheritance) + emitterContext.Size.X * description.SizeInheritance;
             (*particle).SizeX += description.KeyFrames[0].SizeVariance.X * variance;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             variance = 1f - random.NextFloat() * 2f;
             (*particle).Frame = description.KeyFrames[0].Frame + description.KeyFrames[0].FrameVariance * variance;

@@ -124,6 +124,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = emitter.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * random1;
+			particle->RenderSizeX = particle->SizeX;
 
 			// frame
 			random1 = 1 - random.NextFloat() * 2; /* [-1 , 1] */

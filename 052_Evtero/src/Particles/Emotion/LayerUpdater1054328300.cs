@@ -122,6 +122,7 @@ public class LayerUpdater1054328300 : LayerUpdater
 	particle->SizeX = layer.KeyFrames[ 0 ].Size.X;
 	particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 	particle->SizeX += layer.KeyFrames[ 0 ].SizeVariance.X * randomValueSigned;
+	particle->RenderSizeX = particle->SizeX;
 
 	// Rotation
 	randomValueSigned = 1.0f - random.NextFloat() * 2.0f;

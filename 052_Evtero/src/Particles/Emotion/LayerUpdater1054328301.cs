@@ -133,6 +133,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * (emitter.SizeInheritance);
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomRange;
+            particle->RenderSizeX = particle->SizeX;
 
             randomRange = 1 - random.NextFloat() * 2;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * randomRange;

@@ -121,6 +121,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * var;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
 
             var = 1.0f - random.NextFloat() * 2.0f;

@@ -155,10 +155,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * minusOneToOne;
+            particle->RenderSizeX = particle->SizeX;
             minusOneToOne = 1.0f - (random.NextFloat() * 2);
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * minusOneToOne;
+            particle->RenderSizeY = particle->SizeY;
 
             minusOneToOne = 1.0f - (random.NextFloat() * 2);
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * minusOneToOne;

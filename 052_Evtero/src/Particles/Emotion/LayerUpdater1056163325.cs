@@ -114,11 +114,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - __emitter.SizeInheritance) + emitterContext.Size.X * __emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * __t;
+            particle->RenderSizeX = particle->SizeX;
 
             __t = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - __emitter.SizeInheritance) + emitterContext.Size.Y * __emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * __t;
+            particle->RenderSizeY = particle->SizeY;
 
             __t = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * __t;

@@ -117,12 +117,14 @@ public class LayerUpdater1056163327 : LayerUpdater {
         particle->SizeX = particle->SizeX * ( 1f - emitter.SizeInheritance )
             + emitterContext.Size.X * emitter.SizeInheritance;
         particle->SizeX += layer.KeyFrames[0].SizeVariance.X * f;
+        particle->RenderSizeX = particle->SizeX;
 
         f = 1f - random.NextFloat() * 2f;
         particle->SizeY = layer.KeyFrames[0].Size.Y;
         particle->SizeY = particle->SizeY * ( 1f - emitter.SizeInheritance )
             + emitterContext.Size.Y * emitter.SizeInheritance;
         particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * f;
+        particle->RenderSizeY = particle->SizeY;
 
         f = 1f - random.NextFloat() * 2f;
         particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * f;

@@ -92,10 +92,12 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * val;
+			particle->RenderSizeX = particle->SizeX;
 			val = 1f - random.NextFloat() * 2f;
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * val;
+			particle->RenderSizeY = particle->SizeY;
 			val = 1f - random.NextFloat() * 2f;
 			particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * val;
 			val = 1f - random.NextFloat() * 2f;

@@ -125,12 +125,14 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = particle->SizeX * (1.0f - pemitter.SizeInheritance) +
 				emitterContext.Size.X * pemitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * f;
+			particle->RenderSizeX = particle->SizeX;
 
 			f = 1.0f - random.NextFloat() * 2.0f;
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1.0f - pemitter.SizeInheritance) +
 				emitterContext.Size.Y * pemitter.SizeInheritance;
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * f;
+			particle->RenderSizeY = particle->SizeY;
 
 			f = 1.0f - random.NextFloat() * 2.0f;
 			particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * f;

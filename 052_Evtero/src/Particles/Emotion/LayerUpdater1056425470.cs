@@ -162,12 +162,14 @@ namespace Evtero.Particles.Emotion
             // Size uses the same inheritance blend as color but has no mask.
             particle->SizeX = particle->SizeX * (1.0f - e.SizeInheritance) + emitterContext.Size.X * e.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomValue;
+            particle->RenderSizeX = particle->SizeX;
             
             randomValue = 1.0f - random.NextFloat() * 2.0f;
 
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - e.SizeInheritance) + emitterContext.Size.Y * e.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * randomValue;
+            particle->RenderSizeY = particle->SizeY;
 
             randomValue = 1.0f - random.NextFloat() * 2.0f;
 

@@ -91,10 +91,12 @@ namespace Evtero.Particles.Emotion
 			(*particle).SizeX = layer.KeyFrames[0].Size.X;
 			(*particle).SizeX = ((*particle).SizeX * (1f - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance);
 			(*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * num3;
+			(*particle).RenderSizeX = (*particle).SizeX;
 			num3 = 1f - (random.NextFloat() * 2f);
 			(*particle).SizeY = layer.KeyFrames[0].Size.Y;
 			(*particle).SizeY = ((*particle).SizeY * (1f - emitter.SizeInheritance)) + (emitterContext.Size.Y * emitter.SizeInheritance);
 			(*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * num3;
+			(*particle).RenderSizeY = (*particle).SizeY;
 			num3 = 1f - (random.NextFloat() * 2f);
 			(*particle).Rotate = layer.KeyFrames[0].Rotate + (layer.KeyFrames[0].RotateVariance * num3);
 			num3 = 1f - (random.NextFloat() * 2f);

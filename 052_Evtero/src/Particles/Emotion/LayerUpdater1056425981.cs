@@ -130,11 +130,13 @@ public class LayerUpdater1056425981 : LayerUpdater {
 		particle->SizeX = emitter.KeyFrames[0].Size.X;
 		particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 		particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * rval;
+		particle->RenderSizeX = particle->SizeX;
 
 		rval = (1f - random.NextFloat() * 2f);
 		particle->SizeY = emitter.KeyFrames[0].Size.Y;
 		particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 		particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * rval;
+		particle->RenderSizeY = particle->SizeY;
 
 		rval = (1f - random.NextFloat() * 2f);
 		particle->Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * rval;

@@ -120,11 +120,13 @@ namespace Evtero.Particles.Emotion {
             (*particle).SizeX = emitter.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += emitter.KeyFrames[0].SizeVariance.X * variance;
+            (*particle).RenderSizeX = (*particle).SizeX;
             
             variance = 1.0f - random.NextFloat() * 2.0f;
             (*particle).SizeY = emitter.KeyFrames[0].Size.Y;
             (*particle).SizeY = (*particle).SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             (*particle).SizeY += emitter.KeyFrames[0].SizeVariance.Y * variance;
+            (*particle).RenderSizeY = (*particle).SizeY;
             
             variance = 1.0f - random.NextFloat() * 2.0f;
             (*particle).Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * variance;

@@ -76,6 +76,7 @@ randomness=1f-random.NextFloat()*2f;
 particle->SizeX=layer.KeyFrames[0].Size.X;
 particle->SizeX=particle->SizeX*(1f-emitter.SizeInheritance)+emitterContext.Size.X*emitter.SizeInheritance;
 particle->SizeX+=layer.KeyFrames[0].SizeVariance.X*randomness;
+particle->RenderSizeX=particle->SizeX;
 randomness=1f-random.NextFloat()*2f;
 particle->Frame=layer.KeyFrames[0].Frame+layer.KeyFrames[0].FrameVariance*randomness;
 randomness=1f-random.NextFloat()*2f;

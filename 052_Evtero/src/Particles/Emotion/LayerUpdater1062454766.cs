@@ -131,6 +131,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * particleLifeTime;
+            particle->RenderSizeX = particle->SizeX;
 
             // Initialize frame
             particleLifeTime = random.NextFloat() * 2f - 1f;

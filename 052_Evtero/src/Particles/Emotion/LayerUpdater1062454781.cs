@@ -98,6 +98,7 @@ public class LayerUpdater1062454781 : LayerUpdater
 		(*particle).SizeX = layer.KeyFrames[0].Size.X;
 		(*particle).SizeX = (*particle).SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 		(*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+		(*particle).RenderSizeX = (*particle).SizeX;
 
 		variance = 1f - random.NextFloat() * 2f;
 		(*particle).Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * variance;

@@ -80,6 +80,7 @@ namespace Evtero.Particles.Emotion {
 
             temp = 1f - random.NextFloat() * 2f;
             (*particle).SizeX = layer.KeyFrames[0].Size.X * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance + layer.KeyFrames[0].SizeVariance.X * temp;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             temp = 1f - random.NextFloat() * 2f;
             (*particle).Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * temp;

@@ -76,6 +76,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = (particle->SizeX * (1f - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance);
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * spread;
+            particle->RenderSizeX = particle->SizeX;
             spread = 1f - (random.NextFloat() * 2f);
             particle->Frame = emitter.KeyFrames[0].Frame + (emitter.KeyFrames[0].FrameVariance * spread);
             spread = 1f - (random.NextFloat() * 2f);

@@ -97,6 +97,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = (particle->SizeX * (1 - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance);
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * tempVariance;
+            particle->RenderSizeX = particle->SizeX;
 
             tempVariance = 1.0f - (random.NextFloat() * 2.0f);
             particle->Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * tempVariance;

@@ -113,6 +113,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX = particle->SizeX + (layer.KeyFrames[0].SizeVariance.X * variance);
+			particle->RenderSizeX = particle->SizeX;
 
 			//----
 

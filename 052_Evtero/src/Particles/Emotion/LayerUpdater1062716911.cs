@@ -123,6 +123,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX = particle->SizeX + layer.KeyFrames[0].SizeVariance.X * percent;
+            particle->RenderSizeX = particle->SizeX;
 
             percent = 1 - random.NextFloat() * 2;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * percent;

@@ -101,6 +101,7 @@ public class LayerUpdater1062716924 : LayerUpdater
         particle->SizeX = layer.KeyFrames[0].Size.X;
         particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
         particle->SizeX += layer.KeyFrames[0].SizeVariance.X * factor;
+        particle->RenderSizeX = particle->SizeX;
 
         factor = 1 - (random.NextFloat() * 2);
         particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * factor;

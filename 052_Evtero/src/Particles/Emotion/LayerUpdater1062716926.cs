@@ -103,6 +103,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * alpha;
+            particle->RenderSizeX = particle->SizeX;
 
             // Rotate
             alpha = (1f - (random.NextFloat() * 2f));

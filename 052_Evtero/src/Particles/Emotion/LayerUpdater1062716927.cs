@@ -91,6 +91,7 @@ namespace Evtero.Particles.Emotion {
 			randn = 1F - random.NextFloat() * 2F;
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1F - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance + layer.KeyFrames[0].SizeVariance.X * randn;
+			particle->RenderSizeX = particle->SizeX;
 
 			randn = 1F - random.NextFloat() * 2F;
 			particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * randn;

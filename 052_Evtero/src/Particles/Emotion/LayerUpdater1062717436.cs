@@ -128,6 +128,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = emitter.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += emitter.KeyFrames[0].SizeVariance.X * f;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             f = 1.0f - random.NextFloat() * 2;
 

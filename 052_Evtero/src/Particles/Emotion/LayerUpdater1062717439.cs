@@ -96,6 +96,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * v3;
+            particle->RenderSizeX = particle->SizeX;
 
             v3 = 1 - (random.NextFloat() * 2);
             particle->Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * v3;

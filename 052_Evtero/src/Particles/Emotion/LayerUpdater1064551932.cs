@@ -134,6 +134,7 @@ namespace Evtero.Particles.Emotion
 				* (1.0f - emitter.SizeInheritance)
 				+ emitterContext.Size.X * emitter.SizeInheritance;
 			(*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * randomness;
+			(*particle).RenderSizeX = (*particle).SizeX;
 
 			randomness = 1.0f - random.NextFloat() * 2.0f;
 			(*particle).SizeY = layer.KeyFrames[0].Size.Y;
@@ -141,6 +142,7 @@ namespace Evtero.Particles.Emotion
 				* (1.0f - emitter.SizeInheritance)
 				+ emitterContext.Size.Y * emitter.SizeInheritance;
 			(*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * randomness;
+			(*particle).RenderSizeY = (*particle).SizeY;
 
 			//frame
 			randomness = 1.0f - random.NextFloat() * 2.0f;

@@ -78,10 +78,12 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - m.SizeInheritance) + emitterContext.Size.X * m.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * f;
+			particle->RenderSizeX = particle->SizeX;
 			f = 1f - random.NextFloat() * 2f;
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1f - m.SizeInheritance) + emitterContext.Size.Y * m.SizeInheritance;
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * f;
+			particle->RenderSizeY = particle->SizeY;
 			f = 1f - random.NextFloat() * 2f;
 			particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * f;
 			f = 1f - random.NextFloat() * 2f;

@@ -101,12 +101,14 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance)
                 + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * t;
+            particle->RenderSizeX = particle->SizeX;
 
             t = 1f - random.NextFloat() * 2f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance)
                 + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * t;
+            particle->RenderSizeY = particle->SizeY;
 
             t = 1f - random.NextFloat() * 2f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * t;

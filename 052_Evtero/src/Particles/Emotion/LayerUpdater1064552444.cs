@@ -132,11 +132,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * rnd;
+            particle->RenderSizeX = particle->SizeX;
             
             rnd = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = emitter.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * rnd;
+            particle->RenderSizeY = particle->SizeY;
 
             rnd = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * rnd;

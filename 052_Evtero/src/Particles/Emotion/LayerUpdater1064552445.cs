@@ -111,11 +111,13 @@ namespace Evtero.Particles.Emotion
 			(*particle).SizeX = emitter.KeyFrames[0].Size.X;
 			(*particle).SizeX = (*particle).SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			(*particle).SizeX += emitter.KeyFrames[0].SizeVariance.X * factor;
+			(*particle).RenderSizeX = (*particle).SizeX;
 			
 			factor = 1f - random.NextFloat() * 2f;
 			(*particle).SizeY = emitter.KeyFrames[0].Size.Y;
 			(*particle).SizeY = (*particle).SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			(*particle).SizeY += emitter.KeyFrames[0].SizeVariance.Y * factor;
+			(*particle).RenderSizeY = (*particle).SizeY;
 			
 			factor = 1f - random.NextFloat() * 2f;
 			(*particle).Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * factor;

@@ -103,6 +103,7 @@ namespace Evtero.Particles.Emotion
                 emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX +=
                 emitter.KeyFrames[0].SizeVariance.X * variance;
+            (*particle).RenderSizeX = (*particle).SizeX;
             variance = 1.0f - random.NextFloat() * 2.0f;
             (*particle).SizeY = emitter.KeyFrames[0].Size.Y;
             (*particle).SizeY = (*particle).SizeY * (1.0f -
@@ -110,6 +111,7 @@ namespace Evtero.Particles.Emotion
                 emitterContext.Size.Y * emitter.SizeInheritance;
             (*particle).SizeY +=
                 emitter.KeyFrames[0].SizeVariance.Y * variance;
+            (*particle).RenderSizeY = (*particle).SizeY;
             variance = 1.0f - random.NextFloat() * 2.0f;
             (*particle).Frame =
                 emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * variance;

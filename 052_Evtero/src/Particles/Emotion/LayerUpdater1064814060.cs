@@ -132,12 +132,14 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * uniform;
+            particle->RenderSizeX = particle->SizeX;
 
             // 计算出Y轴发射粒子大小
             uniform = 1f - random.NextFloat() * 2f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * uniform;
+            particle->RenderSizeY = particle->SizeY;
 
             // 计算出发射旋转
             uniform = 1f - random.NextFloat() * 2f;

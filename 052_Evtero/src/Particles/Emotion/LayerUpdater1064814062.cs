@@ -114,12 +114,14 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX = particle->SizeX + layer.KeyFrames[0].SizeVariance.X * nextRandom;
+			particle->RenderSizeX = particle->SizeX;
 
 			nextRandom = 1f - random.NextFloat() * 2f;
 
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			particle->SizeY = particle->SizeY + layer.KeyFrames[0].SizeVariance.Y * nextRandom;
+			particle->RenderSizeY = particle->SizeY;
 
 			nextRandom = 1f - random.NextFloat() * 2f;
 

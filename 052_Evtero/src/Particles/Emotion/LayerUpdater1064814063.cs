@@ -145,11 +145,13 @@ namespace Evtero.Particles.Emotion
             // Same inheritance lerp as colour, applied to size.
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * v0;
+            particle->RenderSizeX = particle->SizeX;
             v0 = 1f - random.NextFloat() * 2f;
 
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * v0;
+            particle->RenderSizeY = particle->SizeY;
             v0 = 1f - random.NextFloat() * 2f;
 
             // Rotate

@@ -80,10 +80,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX = particle->SizeX + layer.KeyFrames[0].SizeVariance.X * randomFactor;
+            particle->RenderSizeX = particle->SizeX;
             randomFactor = 1f - random.NextFloat() * 2f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY = particle->SizeY + layer.KeyFrames[0].SizeVariance.Y * randomFactor;
+            particle->RenderSizeY = particle->SizeY;
             randomFactor = 1f - random.NextFloat() * 2f;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * randomFactor;
             randomFactor = 1f - random.NextFloat() * 2f;

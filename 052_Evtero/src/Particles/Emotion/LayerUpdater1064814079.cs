@@ -86,11 +86,13 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * random2;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             random2 = 1.0f - random.NextFloat() * 2;
             (*particle).SizeY = layer.KeyFrames[0].Size.Y;
             (*particle).SizeY = (*particle).SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             (*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * random2;
+            (*particle).RenderSizeY = (*particle).SizeY;
 
             random2 = 1.0f - random.NextFloat() * 2;
             (*particle).Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * random2;

@@ -79,12 +79,14 @@ namespace Evtero.Particles.Emotion {
                     emitter.KeyFrames [0].Size.X * (1f - emitter.SizeInheritance) +
                     emitterContext.Size.X * emitter.SizeInheritance;
                 particle->SizeX += emitter.KeyFrames [0].SizeVariance.X * variance;
+                particle->RenderSizeX = particle->SizeX;
 
                 variance = 1f - (random.NextFloat () * 2f);
                 particle->SizeY =
                     emitter.KeyFrames [0].Size.Y * (1f - emitter.SizeInheritance) +
                     emitterContext.Size.Y * emitter.SizeInheritance;
                 particle->SizeY += emitter.KeyFrames [0].SizeVariance.Y * variance;
+                particle->RenderSizeY = particle->SizeY;
 
                 variance = 1f - (random.NextFloat () * 2f);
                 particle->Rotate = emitter.KeyFrames [0].Rotate +

@@ -82,11 +82,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * spread;
+            particle->RenderSizeX = particle->SizeX;
             spread = (1f - (random.NextFloat() * 2f));
             // 2D from emitter.KeyFrames[0].Size, emitterContext.Size, emitter.SizeInheritance
             particle->SizeY = emitter.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * spread;
+            particle->RenderSizeY = particle->SizeY;
             spread = (1f - (random.NextFloat() * 2f));
             particle->Rotate = emitter.KeyFrames[0].Rotate + (emitter.KeyFrames[0].RotateVariance * spread);
             spread = (1f - (random.NextFloat() * 2f));

@@ -110,6 +110,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - e.SizeInheritance) + emitterContext.Size.X * e.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * frandom;
+			particle->RenderSizeX = particle->SizeX;
 			
 			frandom = 1f - random.NextFloat() * 2f;
 			particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * frandom;

@@ -105,6 +105,7 @@ namespace Evtero.Particles.Emotion
                 particle->SizeX = layer.KeyFrames[0].Size.X;
                 particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
                 particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomValue;
+                particle->RenderSizeX = particle->SizeX;
                 randomValue = 1f - random.NextFloat() * 2f;
                 particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * randomValue;
                 randomValue = 1f - random.NextFloat() * 2f;

@@ -141,6 +141,7 @@ namespace Evtero.Particles.Emotion
             // The same inheritance blend is applied to size.
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rnd;
+            particle->RenderSizeX = particle->SizeX;
 
             // Позиция текстуры
 

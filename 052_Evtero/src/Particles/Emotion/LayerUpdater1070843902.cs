@@ -112,6 +112,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * preTeleport;
+            particle->RenderSizeX = particle->SizeX;
 
             preTeleport = 1f - random.NextFloat() * 2;
             particle->Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * preTeleport;

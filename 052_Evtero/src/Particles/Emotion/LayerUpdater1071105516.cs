@@ -94,6 +94,7 @@ public unsafe class LayerUpdater1071105516 : LayerUpdater
         particle->SizeX = layer.KeyFrames[0].Size.X;
         particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
         particle->SizeX += layer.KeyFrames[0].SizeVariance.X * num2;
+        particle->RenderSizeX = particle->SizeX;
         num2 = 1f - random.NextFloat() * 2f;
         particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * num2;
         num2 = 1f - random.NextFloat() * 2f;

@@ -121,6 +121,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = emitter.KeyFrames[0].Size.X;
 			particle->SizeX = (particle->SizeX * (1.0F - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance);
 			particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * s;
+			particle->RenderSizeX = particle->SizeX;
 			s = 1.0F - random.NextFloat() * 2.0F;
 			particle->Rotate = emitter.KeyFrames[0].Rotate + (emitter.KeyFrames[0].RotateVariance * s);
 			s = 1.0F - random.NextFloat() * 2.0F;

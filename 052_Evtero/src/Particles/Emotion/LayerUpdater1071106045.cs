@@ -110,6 +110,7 @@ namespace Evtero.Particles.Emotion {
 			particle->SizeX = emitter.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * f;
+			particle->RenderSizeX = particle->SizeX;
 
 			//	Rotation.
 			f = 1f - random.NextFloat() * 2f;

@@ -97,10 +97,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * random1;
+            particle->RenderSizeX = particle->SizeX;
             random1 = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * random1;
+            particle->RenderSizeY = particle->SizeY;
             random1 = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * random1;
             random1 = 1.0f - random.NextFloat() * 2.0f;

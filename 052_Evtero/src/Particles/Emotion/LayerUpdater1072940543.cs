@@ -151,6 +151,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * weight;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             weight = 1.0f - random.NextFloat() * 2.0f;
             (*particle).SizeY = layer.KeyFrames[0].Size.Y;
@@ -158,6 +159,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeY = (*particle).SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             
             (*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * weight;
+            (*particle).RenderSizeY = (*particle).SizeY;
 
 
             weight = 1.0f - random.NextFloat() * 2.0f;

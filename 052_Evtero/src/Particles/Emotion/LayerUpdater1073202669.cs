@@ -122,11 +122,13 @@ public class LayerUpdater1073202669 : LayerUpdater
         particle->SizeX = layer.KeyFrames[0].Size.X;
         particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
         particle->SizeX += layer.KeyFrames[0].SizeVariance.X * random2;
+        particle->RenderSizeX = particle->SizeX;
 
         random2 = 1 - random.NextFloat() * 2;
         particle->SizeY = layer.KeyFrames[0].Size.Y;
         particle->SizeY = particle->SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
         particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * random2;
+        particle->RenderSizeY = particle->SizeY;
 
         random2 = 1 - random.NextFloat() * 2;
         particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * random2;

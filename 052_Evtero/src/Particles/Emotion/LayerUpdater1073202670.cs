@@ -115,11 +115,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - e.SizeInheritance) + emitterContext.Size.X * e.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * t;
+            particle->RenderSizeX = particle->SizeX;
 
             t = 1 - (random.NextFloat() * 2);
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1 - e.SizeInheritance) + emitterContext.Size.Y * e.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * t;
+            particle->RenderSizeY = particle->SizeY;
 
             t = 1 - (random.NextFloat() * 2);
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * t;

@@ -142,6 +142,7 @@ namespace Evtero.Particles.Emotion
                               emitterContext.Size.X * emitter.SizeInheritance;
 
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomFactor;
+            particle->RenderSizeX = particle->SizeX;
             randomFactor = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
 
@@ -149,6 +150,7 @@ namespace Evtero.Particles.Emotion
                               emitterContext.Size.Y * emitter.SizeInheritance;
 
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * randomFactor;
+            particle->RenderSizeY = particle->SizeY;
 
             randomFactor = 1.0f - random.NextFloat() * 2.0f;
             particle->Rotate = layer.KeyFrames[0].Rotate +

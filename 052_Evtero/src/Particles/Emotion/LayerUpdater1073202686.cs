@@ -177,6 +177,7 @@
                     (particle->SizeX * (1 - emitter.SizeInheritance)) +
                     (emitterContext.Size.X * emitter.SizeInheritance);
                 particle->SizeX += layer.KeyFrames[0].SizeVariance.X * t;
+                particle->RenderSizeX = particle->SizeX;
 
                 t = 1 - (random.NextFloat() * 2);
 
@@ -185,6 +186,7 @@
                     (particle->SizeY * (1 - emitter.SizeInheritance)) +
                     (emitterContext.Size.Y * emitter.SizeInheritance);
                 particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * t;
+                particle->RenderSizeY = particle->SizeY;
 
                 t = 1 - (random.NextFloat() * 2);
 

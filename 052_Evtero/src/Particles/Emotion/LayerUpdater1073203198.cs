@@ -152,11 +152,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * randomCenterAngle;
+            particle->RenderSizeX = particle->SizeX;
 
             randomCenterAngle = 1 - random.NextFloat() * 2;
             particle->SizeY = emitter.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * randomCenterAngle;
+            particle->RenderSizeY = particle->SizeY;
 
             randomCenterAngle = 1 - random.NextFloat() * 2;
             particle->Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * randomCenterAngle;

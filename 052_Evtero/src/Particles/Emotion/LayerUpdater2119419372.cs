@@ -91,6 +91,7 @@ public class LayerUpdater2119419372 : LayerUpdater
         particle->SizeX = layer.KeyFrames[0].Size.X;
         particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
         particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomnumber;
+        particle->RenderSizeX = particle->SizeX;
         randomnumber = 1f - random.NextFloat() * 2;
         // Frame and FrameSpeed set here are replaced by NextKeyFrame right after InitParticle.
         particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * randomnumber;

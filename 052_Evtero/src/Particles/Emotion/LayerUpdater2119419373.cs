@@ -127,6 +127,7 @@ public class LayerUpdater2119419373 : LayerUpdater {
         particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) +
                           emitterContext.Size.X * emitter.SizeInheritance;
         particle->SizeX += layer.KeyFrames[0].SizeVariance.X * r2;
+        particle->RenderSizeX = particle->SizeX;
 
         // Init frame
 

@@ -111,6 +111,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) +
                 emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * random0;
+            particle->RenderSizeX = particle->SizeX;
 
             random0 = 1 - random.NextFloat() * 2;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * random0;

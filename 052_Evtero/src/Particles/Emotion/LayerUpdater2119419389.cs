@@ -97,6 +97,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * startAngle;
+			particle->RenderSizeX = particle->SizeX;
 
 			startAngle = 1.0f - random.NextFloat() * 2;
 			particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * startAngle;

@@ -98,6 +98,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitterProps.SizeInheritance) + (emitterContext.Size.X * emitterProps.SizeInheritance);
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * random0;
+            particle->RenderSizeX = particle->SizeX;
             random0 = 1.0f - random.NextFloat() * 2.0f;
 
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * random0;

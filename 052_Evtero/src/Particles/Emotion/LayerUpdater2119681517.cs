@@ -88,6 +88,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = (*particle).SizeX * (1f - emitter.SizeInheritance) +
               emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+            (*particle).RenderSizeX = (*particle).SizeX;
             variance = 1f - random.NextFloat() * 2f;
             (*particle).Rotate = layer.KeyFrames[0].Rotate +
               layer.KeyFrames[0].RotateVariance * variance;

@@ -107,6 +107,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * tmpScale;
+            particle->RenderSizeX = particle->SizeX;
 
             //Rotate
             tmpScale = 1f - random.NextFloat() * 2f;

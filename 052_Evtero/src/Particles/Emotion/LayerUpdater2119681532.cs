@@ -86,6 +86,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randSign;
+            particle->RenderSizeX = particle->SizeX;
 
             /*旋转 弧度*/
             randSign = 1 - random.NextFloat() * 2;

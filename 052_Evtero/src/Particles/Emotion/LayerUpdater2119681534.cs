@@ -110,6 +110,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * temp;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             temp = 1 - random.NextFloat() * 2;
 

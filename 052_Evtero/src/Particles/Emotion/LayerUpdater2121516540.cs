@@ -87,10 +87,12 @@ namespace Evtero.Particles.Emotion
             randomValue = 1.0f - (random.NextFloat() * 2.0f);
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance + layer.KeyFrames[0].SizeVariance.X * randomValue;
+            particle->RenderSizeX = particle->SizeX;
 
             randomValue = 1.0f - (random.NextFloat() * 2.0f);
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance + layer.KeyFrames[0].SizeVariance.Y * randomValue;
+            particle->RenderSizeY = particle->SizeY;
 
             //emit frame
             randomValue = 1.0f - (random.NextFloat() * 2.0f);

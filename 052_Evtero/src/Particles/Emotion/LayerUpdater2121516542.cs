@@ -121,12 +121,14 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = (particle->SizeX * (1 - emitter.SizeInheritance)) + (emitterContext.Size.X * (emitter.SizeInheritance));
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rv;
+            particle->RenderSizeX = particle->SizeX;
 
             rv = 1 - random.NextFloat() * 2;
 
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = (particle->SizeY * (1 - emitter.SizeInheritance)) + (emitterContext.Size.Y * (emitter.SizeInheritance));
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * rv;
+            particle->RenderSizeY = particle->SizeY;
 
             rv = 1 - random.NextFloat() * 2;
 

@@ -130,11 +130,13 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = (particle->SizeX * (1.0f - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance);
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * multiRnd; // Random variance
+			particle->RenderSizeX = particle->SizeX;
 
 			multiRnd = 1.0f - (random.NextFloat() * 2.0f);
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = (particle->SizeY * (1.0f - emitter.SizeInheritance)) + (emitterContext.Size.Y * emitter.SizeInheritance);
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * multiRnd; // Random variance
+			particle->RenderSizeY = particle->SizeY;
 
 			// Rotate
 

@@ -121,6 +121,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * factor;
+            particle->RenderSizeX = particle->SizeX;
 
             // size: y
             factor = 1.0f - random.NextFloat() * 2.0f;
@@ -128,6 +129,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * factor;
+            particle->RenderSizeY = particle->SizeY;
 
             // rotate
             factor = 1.0f - random.NextFloat() * 2.0f;

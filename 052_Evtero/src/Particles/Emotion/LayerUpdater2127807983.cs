@@ -135,6 +135,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * temp;
+            particle->RenderSizeX = particle->SizeX;
 
             temp = 1.0f - random.NextFloat() * 2.0f;
             // With the Frame flag unset, NextKeyFrame replaces this FrameSpeed. With it set,

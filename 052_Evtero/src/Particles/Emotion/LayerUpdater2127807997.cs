@@ -123,6 +123,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * v;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             v = 1.0f - random.NextFloat() * 2;
             (*particle).Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * v;

@@ -114,6 +114,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) +
                 emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rv;
+            particle->RenderSizeX = particle->SizeX;
             rv = 1f - random.NextFloat() * 2f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * rv;
             rv = 1f - random.NextFloat() * 2f;

@@ -126,6 +126,7 @@ namespace Evtero.Particles.Emotion
 			(*particle).SizeX = layer.KeyFrames[0].Size.X;
 			(*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			(*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * d;
+			(*particle).RenderSizeX = (*particle).SizeX;
 
 			d = 1.0f - (random.NextFloat() * 2);
 			(*particle).Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * d;

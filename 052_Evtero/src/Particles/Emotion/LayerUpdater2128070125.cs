@@ -132,6 +132,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * deltaFactor;
+			particle->RenderSizeX = particle->SizeX;
 
 
 			deltaFactor = 1 - random.NextFloat() * 2;

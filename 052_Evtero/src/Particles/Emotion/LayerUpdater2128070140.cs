@@ -129,6 +129,7 @@ namespace Evtero.Particles.Emotion
 		(*particle).SizeX = layer.KeyFrames[0].Size.X;
 		(*particle).SizeX = ((*particle).SizeX) * (1.0f - (emitter.SizeInheritance)) + (emitterContext.Size.X) * (emitter.SizeInheritance);
 		(*particle).SizeX += (layer.KeyFrames[0].SizeVariance.X * x);
+		(*particle).RenderSizeX = (*particle).SizeX;
 
 		x = 1.0f - random.NextFloat() * 2.0f;
 		(*particle).Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * x;

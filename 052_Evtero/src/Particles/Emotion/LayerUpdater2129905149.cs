@@ -118,10 +118,12 @@ namespace Evtero.Particles.Emotion
       particle->SizeX = layer.KeyFrames[0].Size.X;
       particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
       particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomFactor;
+      particle->RenderSizeX = particle->SizeX;
       randomFactor = 1.0f - random.NextFloat() * 2f;
       particle->SizeY = layer.KeyFrames[0].Size.Y;
       particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
       particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * randomFactor;
+      particle->RenderSizeY = particle->SizeY;
       randomFactor = 1.0f - random.NextFloat() * 2f;
       particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * randomFactor;
       randomFactor = 1.0f - random.NextFloat() * 2f;

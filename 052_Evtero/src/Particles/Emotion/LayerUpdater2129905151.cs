@@ -126,11 +126,13 @@ public partial class LayerUpdater2129905151 : LayerUpdater
 		particle->SizeX = layer.KeyFrames[0].Size.X;
 		particle->SizeX = (particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance);
 		particle->SizeX += layer.KeyFrames[0].SizeVariance.X * f;
+		particle->RenderSizeX = particle->SizeX;
 
 		f = (1 - random.NextFloat() * 2);
 		particle->SizeY = layer.KeyFrames[0].Size.Y;
 		particle->SizeY = (particle->SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance);
 		particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * f;
+		particle->RenderSizeY = particle->SizeY;
 
 		f = (1 - random.NextFloat() * 2);
 		particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * f;

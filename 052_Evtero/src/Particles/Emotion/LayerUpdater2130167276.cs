@@ -169,6 +169,7 @@ namespace Evtero.Particles.Emotion
                     (*particle).SizeX = layer.KeyFrames[0].Size.X;
                     (*particle).SizeX = (*particle).SizeX * (1.0f - emitter_.SizeInheritance) + (emitterContext_.Size.X) * emitter_.SizeInheritance;
                     (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * coord;
+                    (*particle).RenderSizeX = (*particle).SizeX;
                 }
 
                 {
@@ -176,6 +177,7 @@ namespace Evtero.Particles.Emotion
                     (*particle).SizeY = layer.KeyFrames[0].Size.Y;
                     (*particle).SizeY = (*particle).SizeY * (1.0f - emitter_.SizeInheritance) + (emitterContext_.Size.Y) * emitter_.SizeInheritance;
                     (*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * coord;
+                    (*particle).RenderSizeY = (*particle).SizeY;
                 }
 
                 {

@@ -134,12 +134,14 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * x;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             //  Init size Y
             x = 1.0f - random.NextFloat() * 2;
             (*particle).SizeY = layer.KeyFrames[0].Size.Y;
             (*particle).SizeY = (*particle).SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             (*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * x;
+            (*particle).RenderSizeY = (*particle).SizeY;
 
             //  Init rotate
             x = 1.0f - random.NextFloat() * 2;

@@ -117,6 +117,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = (particle->SizeX * (1f - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance);
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * spread;
+            particle->RenderSizeX = particle->SizeX;
             spread = 1.0f - (random.NextFloat() * 2.0f);
 
             // Generate base frame and frame speed.

@@ -113,6 +113,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * value;
+			particle->RenderSizeX = particle->SizeX;
 
 			//Frame
 			value = 1.0f - random.NextFloat() * 2;

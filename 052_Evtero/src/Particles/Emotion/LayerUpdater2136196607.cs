@@ -89,6 +89,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * nRandom;
+            particle->RenderSizeX = particle->SizeX;
             nRandom = 1f - random.NextFloat() * 2f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * nRandom;
             nRandom = 1f - random.NextFloat() * 2f;

@@ -85,6 +85,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX = particle->SizeX + layer.KeyFrames[0].SizeVariance.X * temp3;
+            particle->RenderSizeX = particle->SizeX;
             temp3 = 1 - (random.NextFloat() * 2f);
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * temp3;
             temp3 = 1 - (random.NextFloat() * 2f);

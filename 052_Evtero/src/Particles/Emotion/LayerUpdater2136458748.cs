@@ -137,6 +137,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rv;
+            particle->RenderSizeX = particle->SizeX;
 
             #endregion
 

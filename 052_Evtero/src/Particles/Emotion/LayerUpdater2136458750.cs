@@ -102,6 +102,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * ( 1 - emitter.SizeInheritance ) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomVariance;
+            particle->RenderSizeX = particle->SizeX;
             #endregion
 
             randomVariance = 1 - random.NextFloat() * 2;

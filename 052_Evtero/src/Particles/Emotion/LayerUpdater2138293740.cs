@@ -116,11 +116,13 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * vrandom;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             vrandom = 1.0f - random.NextFloat() * 2.0f;
             (*particle).SizeY = layer.KeyFrames[0].Size.Y;
             (*particle).SizeY = (*particle).SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             (*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * vrandom;
+            (*particle).RenderSizeY = (*particle).SizeY;
 
             vrandom = 1.0f - random.NextFloat() * 2.0f;
             (*particle).Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * vrandom;

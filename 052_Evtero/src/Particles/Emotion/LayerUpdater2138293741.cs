@@ -91,12 +91,14 @@ public class LayerUpdater2138293741 : LayerUpdater
         particle->SizeX = layer.KeyFrames[0].Size.X;
         particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
         particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randCoef;
+        particle->RenderSizeX = particle->SizeX;
 
         randCoef = 1 - random.NextFloat() * 2;
 
         particle->SizeY = layer.KeyFrames[0].Size.Y;
         particle->SizeY = particle->SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
         particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * randCoef;
+        particle->RenderSizeY = particle->SizeY;
 
         randCoef = 1 - random.NextFloat() * 2;
         particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * randCoef;

@@ -133,11 +133,13 @@ namespace Evtero.Particles.Emotion
             // Same blend as colour. The parent size is RenderSizeX/Y, which includes turbulence.
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomValue;
+            particle->RenderSizeX = particle->SizeX;
 
             randomValue = 1f - random.NextFloat() * 2f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * randomValue;
+            particle->RenderSizeY = particle->SizeY;
 
             // Frame caculations.
             randomValue = 1f - random.NextFloat() * 2f;

@@ -99,11 +99,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = keyFrame.Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += keyFrame.SizeVariance.X * temp;
+            particle->RenderSizeX = particle->SizeX;
             // [SizeY]
             temp = 1.0f - random.NextFloat() * 2;
             particle->SizeY = keyFrame.Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += keyFrame.SizeVariance.Y * temp;
+            particle->RenderSizeY = particle->SizeY;
             // [Frame]
             temp = 1.0f - random.NextFloat() * 2;
             particle->Frame = keyFrame.Frame + keyFrame.FrameVariance * temp;

@@ -124,12 +124,14 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emit.SizeInheritance) + emitterContext.Size.X * emit.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * factor;
+            particle->RenderSizeX = particle->SizeX;
 
             // SizeY
             factor = 1f - random.NextFloat() * 2f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emit.SizeInheritance) + emitterContext.Size.Y * emit.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * factor;
+            particle->RenderSizeY = particle->SizeY;
 
             // Rotate
             factor = 1f - random.NextFloat() * 2f;

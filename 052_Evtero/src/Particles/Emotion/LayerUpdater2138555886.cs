@@ -104,11 +104,13 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1F - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * varianceFactor;
+			particle->RenderSizeX = particle->SizeX;
 
 			varianceFactor = (1F - random.NextFloat() * 2F);
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1F - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * varianceFactor;
+			particle->RenderSizeY = particle->SizeY;
 
 			varianceFactor = (1F - random.NextFloat() * 2F);
 			particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * varianceFactor;

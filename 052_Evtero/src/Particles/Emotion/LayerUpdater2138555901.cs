@@ -105,12 +105,14 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomVariance;
+            particle->RenderSizeX = particle->SizeX;
 
 
             randomVariance = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * randomVariance;
+            particle->RenderSizeY = particle->SizeY;
 
 
             randomVariance = 1.0f - random.NextFloat() * 2.0f;

@@ -178,6 +178,7 @@ namespace Evtero.Particles.Emotion {
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomValue;
+            particle->RenderSizeX = particle->SizeX;
 
 
             //

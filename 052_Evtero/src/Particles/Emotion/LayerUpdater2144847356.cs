@@ -152,6 +152,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) +
                 emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * random0to1;
+            particle->RenderSizeX = particle->SizeX;
 
             random0to1 = 1.0f - random.NextFloat() * 2.0f;
             particle->Rotate = layer.KeyFrames[0].Rotate +

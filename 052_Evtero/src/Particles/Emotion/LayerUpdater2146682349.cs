@@ -136,12 +136,14 @@ namespace Evtero.Particles.Emotion
             __p->SizeX = layer.KeyFrames[0].Size.X;
             __p->SizeX = __p->SizeX * (1f - emitter.SizeInheritance) + __emitterContext.Size.X * emitter.SizeInheritance;
             __p->SizeX += layer.KeyFrames[0].SizeVariance.X * randomFactor;
+            __p->RenderSizeX = __p->SizeX;
 
             // SizeY
             randomFactor = 1f - random.NextFloat() * 2f;
             __p->SizeY = layer.KeyFrames[0].Size.Y;
             __p->SizeY = __p->SizeY * (1f - emitter.SizeInheritance) + __emitterContext.Size.Y * emitter.SizeInheritance;
             __p->SizeY += layer.KeyFrames[0].SizeVariance.Y * randomFactor;
+            __p->RenderSizeY = __p->SizeY;
 
             // Frame
             randomFactor = 1f - random.NextFloat() * 2f;

@@ -141,10 +141,12 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * randomMinusPlusOne;
+            (*particle).RenderSizeX = (*particle).SizeX;
             randomMinusPlusOne = (1.0f - random.NextFloat() * 2.0f);
             (*particle).SizeY = layer.KeyFrames[0].Size.Y;
             (*particle).SizeY = (*particle).SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             (*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * randomMinusPlusOne;
+            (*particle).RenderSizeY = (*particle).SizeY;
             randomMinusPlusOne = (1.0f - random.NextFloat() * 2.0f);
 
             (*particle).Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * randomMinusPlusOne;

@@ -132,11 +132,13 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * ran;
+			particle->RenderSizeX = particle->SizeX;
 
 			ran = 1 - random.NextFloat() * 2;
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * ran;
+			particle->RenderSizeY = particle->SizeY;
 
 			//  Rotate
 			ran = 1 - random.NextFloat() * 2;

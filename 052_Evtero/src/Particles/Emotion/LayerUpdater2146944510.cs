@@ -137,6 +137,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * x1;
+            particle->RenderSizeX = particle->SizeX;
 
             //sizeY
 
@@ -144,6 +145,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * x1;
+            particle->RenderSizeY = particle->SizeY;
 
             x1 = (1 - random.NextFloat() * 2);
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * x1;

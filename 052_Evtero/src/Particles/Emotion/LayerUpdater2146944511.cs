@@ -187,6 +187,7 @@ namespace Evtero.Particles.Emotion
                     particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 
                     particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomVariance;
+                    particle->RenderSizeX = particle->SizeX;
                 }
 
                 {
@@ -197,6 +198,7 @@ namespace Evtero.Particles.Emotion
                     particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 
                     particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * randomVariance;
+                    particle->RenderSizeY = particle->SizeY;
                 }
 
                 // Rotating

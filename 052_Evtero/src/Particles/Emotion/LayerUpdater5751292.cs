@@ -96,6 +96,7 @@ namespace Evtero.Particles.Emotion
 			variance = 1.0f - random.NextFloat() * 2.0f;
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+			particle->RenderSizeX = particle->SizeX;
 
 			variance = 1.0f - random.NextFloat() * 2.0f;
 			particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * variance;

@@ -101,6 +101,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emd.SizeInheritance) + emitterContext.Size.X * emd.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * num;
+			particle->RenderSizeX = particle->SizeX;
 			/* Frame */
 			num = 1.0F - random.NextFloat() * 2.0f;
 			particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * num;

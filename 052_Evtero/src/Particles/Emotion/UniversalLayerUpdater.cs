@@ -222,6 +222,8 @@ namespace Evtero.Particles.Emotion
                 }
                 particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * var;
             }
+            particle->RenderSizeX = particle->SizeX;
+            particle->RenderSizeY = (_flags & ParticlesFlags.Size) == ParticlesFlags.SizeX ? particle->SizeX : particle->SizeY;
             if ((_flags & ParticlesFlags.Rotate) != 0)
             {
                 var = 1 - random.NextFloat() * 2;

@@ -202,6 +202,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = emitter.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += emitter.KeyFrames[0].SizeVariance.X * _Variance22;
+            (*particle).RenderSizeX = (*particle).SizeX;
             _Variance22 = (
                 1f - (
                     random.NextFloat() * 2f
