@@ -201,8 +201,8 @@ namespace Evtero.Particles.Emotion
                 byte* map = (byte*)description.TurbulenceMapImage;
                 // The map is read as one byte per pixel in row-major order. With width 64 and
                 // height 32, the point (0.5, 0.5) reads byte 32 + 16 * 64 = 1056.
-                map += (int)(normalizedTurbulencePoint.X * description.TurbulenceMapImageSize.Width
-                                        + normalizedTurbulencePoint.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                map += (int)(normalizedTurbulencePoint.X * description.TurbulenceMapImageSize.Width)
+                                        + (int)(normalizedTurbulencePoint.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 
                 // The byte value 0 to 255 is scaled to an angle from 0 to 2π, and the unit vector
                 // at that angle is multiplied by TurbulenceForce.

@@ -234,8 +234,8 @@ namespace Evtero.Particles.Emotion
             if (normalizedTurbulencePoint.X >= 0f && normalizedTurbulencePoint.Y >= 0f
                 && normalizedTurbulencePoint.X < 1f && normalizedTurbulencePoint.Y < 1f) {
                 byte* map = (byte*)description.TurbulenceMapImage;
-                map += (int)(normalizedTurbulencePoint.X * description.TurbulenceMapImageSize.Width
-                                        + normalizedTurbulencePoint.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                map += (int)(normalizedTurbulencePoint.X * description.TurbulenceMapImageSize.Width)
+                                        + (int)(normalizedTurbulencePoint.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 
                 MathHelper.CosSin(*map / 255f * 6.2831855f, out normalizedTurbulencePoint.X, out normalizedTurbulencePoint.Y);
                 Vector2D.Multiply(in normalizedTurbulencePoint, description.TurbulenceForce, out normalizedTurbulencePoint);

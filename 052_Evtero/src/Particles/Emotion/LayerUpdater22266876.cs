@@ -207,7 +207,7 @@ namespace Evtero.Particles.Emotion
                 byte* ptr = (byte*)description.TurbulenceMapImage;
                 // Row-major byte offset into the turbulence map: column from X, row from Y times
                 // the width.
-                ptr += (int)(location.X * description.TurbulenceMapImageSize.Width + location.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                ptr += (int)(location.X * description.TurbulenceMapImageSize.Width) + (int)(location.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
                 // A byte from 0 to 255 maps to an angle from 0 to 2π, which sets the direction of
                 // the turbulence force.
                 float v = *ptr / 255.0f * (float)Math.PI * 2.0f;

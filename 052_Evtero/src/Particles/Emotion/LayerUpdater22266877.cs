@@ -204,7 +204,7 @@ namespace Evtero.Particles.Emotion
 				byte* lookup = (byte*)(void*)description.TurbulenceMapImage;
 				// The position inside TurbulenceArea picks one byte of a row-major map; the byte
 				// spans 0..255 and is scaled to an angle of 0..2π for the push direction.
-				lookup += (int)(normalizedPosition.X * description.TurbulenceMapImageSize.Width + normalizedPosition.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+				lookup += (int)(normalizedPosition.X * description.TurbulenceMapImageSize.Width) + (int)(normalizedPosition.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 				Evtero.Utils.MathHelper.CosSin(*lookup / 255.0f * 6.28318548f, out normalizedPosition.X, out normalizedPosition.Y);
 				Vector2D.Multiply(in normalizedPosition, description.TurbulenceForce, out normalizedPosition);
 				Vector2D.Add(in force, in normalizedPosition, out force);

@@ -248,7 +248,7 @@ namespace Evtero.Particles.Emotion
             {
                 byte* map = (byte*)(System.IntPtr)description.TurbulenceMapImage;
                 // Row-major byte index: column plus row times width.
-                map += (int)(turbulence.X * description.TurbulenceMapImageSize.Width + turbulence.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                map += (int)(turbulence.X * description.TurbulenceMapImageSize.Width) + (int)(turbulence.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
                 // The byte 0..255 maps to an angle from 0 to 2π.
                 MathHelper.CosSin(*map / 255f * 6.2831855f, out turbulence.X, out turbulence.Y);
                 Vector2D.Multiply(in turbulence, description.TurbulenceForce, out turbulence);

@@ -284,7 +284,7 @@ namespace Evtero.Particles.Emotion
                 byte* map = (byte*)(System.IntPtr)description.TurbulenceMapImage;
                 // The byte index is column plus row times width. Example: a 64x64 map at (0.5,
                 // 0.25) gives 32 + 16*64 = 1056.
-                map += (int)(turbulence.X * description.TurbulenceMapImageSize.Width + turbulence.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                map += (int)(turbulence.X * description.TurbulenceMapImageSize.Width) + (int)(turbulence.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 
                 // The byte value 0..255 becomes an angle from 0 to 2π, and the force acts in that
                 // direction with TurbulenceForce strength.

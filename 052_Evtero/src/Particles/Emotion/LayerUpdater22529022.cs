@@ -288,7 +288,7 @@ namespace Evtero.Particles.Emotion
             if (point.X >= 0f && point.Y >= 0f && point.X < 1f && point.Y < 1f)
             {
                 byte* map = (byte*)(void*)(IntPtr)description.TurbulenceMapImage +
-                    (int)(point.X * description.TurbulenceMapImageSize.Width + point.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                    (int)(point.X * description.TurbulenceMapImageSize.Width) + (int)(point.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 
                 // A byte of 0..255 maps to an angle of 0..2π, scaled by TurbulenceForce.
                 CosSin(*map / 255f * (float)Math.PI * 2, out point.X, out point.Y);

@@ -327,7 +327,7 @@ namespace Evtero.Particles.Emotion
             if (point.X >= 0f && point.Y >= 0f && point.X < 1f && point.Y < 1f)
             {
                 byte* map = (byte*)(void*)(IntPtr)description.TurbulenceMapImage +
-                    (int)(point.X * description.TurbulenceMapImageSize.Width + point.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                    (int)(point.X * description.TurbulenceMapImageSize.Width) + (int)(point.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 
                 // A map byte of 0..255 becomes an angle of 0..2π. For example, 64 gives about π/2.
                 // The force has a fixed length TurbulenceForce in that direction.

@@ -278,8 +278,8 @@ namespace Evtero.Particles.Emotion
                     var image = (byte*)description.TurbulenceMapImage;
 
                     // Indexes one byte per pixel in row-major order: x times width plus y times
-                    // height times width, truncated to a whole offset.
-                    image += (int)(sample.X * description.TurbulenceMapImageSize.Width + sample.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                    // height times width, each truncated to a whole column and row.
+                    image += (int)(sample.X * description.TurbulenceMapImageSize.Width) + (int)(sample.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 
                     // The byte value 0..255 is turned into an angle over a full circle, giving a
                     // unit vector that TurbulenceForce then scales.

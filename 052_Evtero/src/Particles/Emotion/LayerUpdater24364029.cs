@@ -272,7 +272,7 @@ namespace Evtero.Particles.Emotion
                 var ptr = (byte*)(IntPtr)description.TurbulenceMapImage;
 
                 // Row-major single-byte map: row * Width + column.
-                ptr += (int)(turbVect.X * description.TurbulenceMapImageSize.Width + turbVect.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                ptr += (int)(turbVect.X * description.TurbulenceMapImageSize.Width) + (int)(turbVect.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 
                 // The byte value 0..255 is an angle over a full turn, giving a unit vector that is
                 // scaled by TurbulenceForce.

@@ -285,7 +285,7 @@ namespace Evtero.Particles.Emotion
                 var ptr = (byte*)(IntPtr)description.TurbulenceMapImage;
 
                 // Indexes a one-byte-per-pixel map as row * Width + column.
-                ptr += (int)(turbVect.X * description.TurbulenceMapImageSize.Width + turbVect.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                ptr += (int)(turbVect.X * description.TurbulenceMapImageSize.Width) + (int)(turbVect.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 
                 // The byte is read as an angle: 0..255 maps to 0..2π, and the force has unit
                 // length before it is scaled by TurbulenceForce.

@@ -230,7 +230,7 @@ namespace Evtero.Particles.Emotion
                 var turbulenceMap = (byte*) description.TurbulenceMapImage;
                 // Each map byte holds a direction angle: 0..255 is scaled to 0..2π. The map is one
                 // byte per pixel, row-major.
-                turbulenceMap += (int) (turbulence.X * description.TurbulenceMapImageSize.Width + turbulence.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                turbulenceMap += (int)(turbulence.X * description.TurbulenceMapImageSize.Width) + (int)(turbulence.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
                 MathHelper.CosSin(*turbulenceMap / 255f * 6.2831855f, out turbulence.X, out turbulence.Y);
                 Vector2D.Multiply(in turbulence, description.TurbulenceForce, out turbulence);
                 Vector2D.Add(in accel, in turbulence, out accel);

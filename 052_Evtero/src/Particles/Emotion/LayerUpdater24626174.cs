@@ -207,7 +207,7 @@ namespace Evtero.Particles.Emotion
 				unsafe
 				{
 					byte* ptr = (byte*)(void*)description.TurbulenceMapImage;
-					ptr += (int)(dst.X * description.TurbulenceMapImageSize.Width + dst.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+					ptr += (int)(dst.X * description.TurbulenceMapImageSize.Width) + (int)(dst.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 					MathHelper.CosSin((*ptr / 255.0f) * 6.2831855f, out dst.X, out dst.Y);
 					Vector2D.Multiply(in dst, description.TurbulenceForce, out dst);
 					Vector2D.Add(in vector1, in dst, out vector1);

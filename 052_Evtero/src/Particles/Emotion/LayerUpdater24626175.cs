@@ -239,7 +239,7 @@ namespace Evtero.Particles.Emotion
 				{
 					byte* ptr = (byte*)(void*)description.TurbulenceMapImage;
 					// Byte offset into a one-byte-per-pixel map laid out in rows of Width.
-					ptr += (int)(dst.X * description.TurbulenceMapImageSize.Width + dst.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+					ptr += (int)(dst.X * description.TurbulenceMapImageSize.Width) + (int)(dst.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 					// The byte value maps to an angle across a full turn, and the push has fixed
 					// TurbulenceForce magnitude in that direction.
 					MathHelper.CosSin((*ptr / 255.0f) * 6.2831855f, out dst.X, out dst.Y);

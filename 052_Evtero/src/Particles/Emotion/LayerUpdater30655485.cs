@@ -310,7 +310,7 @@ namespace Evtero.Particles.Emotion
 
                 // Gives a byte index into a single-channel map. For example, 0.5 and 0.25 on a
                 // 64x64 map give 32 + 0.25*64*64 = 1056.
-                turbulenceMap += (int)(turbulence.X * description.TurbulenceMapImageSize.Width + turbulence.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                turbulenceMap += (int)(turbulence.X * description.TurbulenceMapImageSize.Width) + (int)(turbulence.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 
                 // The byte 0..255 sets a direction angle of 0 to 2π, and TurbulenceForce sets its
                 // length.

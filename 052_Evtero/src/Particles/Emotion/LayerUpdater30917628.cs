@@ -259,7 +259,7 @@ namespace Evtero.Particles.Emotion
 			if (turb.X >= 0 && turb.Y >= 0 && turb.X < 1 && turb.Y < 1)
 			{
 				var ptr = (byte*)description.TurbulenceMapImage;
-				ptr += (int)(turb.X * description.TurbulenceMapImageSize.Width + turb.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+				ptr += (int)(turb.X * description.TurbulenceMapImageSize.Width) + (int)(turb.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 				// The map byte is read as an angle: 0 to 255 spans a full turn.
 				MathHelper.CosSin((*ptr / 255f) * MathHelper.TwicePI, out turb.X, out turb.Y);
 				Vector2D.Multiply(in turb, description.TurbulenceForce, out turb);

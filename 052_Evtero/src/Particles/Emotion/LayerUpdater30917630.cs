@@ -260,8 +260,8 @@ namespace Evtero.Particles.Emotion
                 {
                     var image = (byte*)description.TurbulenceMapImage;
 
-                    // Row-major, one byte per pixel, with the offset truncated to a whole index.
-                    image += (int)(sample.X * description.TurbulenceMapImageSize.Width + sample.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                    // Row-major, one byte per pixel, with column and row each truncated to a whole index.
+                    image += (int)(sample.X * description.TurbulenceMapImageSize.Width) + (int)(sample.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 
                     MathHelper.CosSin((float)(image[0]) / 255.0f * 6.2831855f, out sample.X, out sample.Y);
 

@@ -220,7 +220,7 @@ namespace Evtero.Particles.Emotion
             if (forceT.X >= 0 && forceT.Y >= 0 && forceT.X < 1 && forceT.Y < 1)
             {
                 var v = (byte*)(IntPtr)description.TurbulenceMapImage;
-                v += (int)(forceT.X * description.TurbulenceMapImageSize.Width + forceT.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                v += (int)(forceT.X * description.TurbulenceMapImageSize.Width) + (int)(forceT.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
                 // A byte of 0..255 maps to an angle of 0..2π for the turbulence force.
                 MathHelper.CosSin(*v / 255f * 2 * (float)Math.PI, out forceT.X, out forceT.Y);
                 Vector2D.Multiply(in forceT, description.TurbulenceForce, out forceT);

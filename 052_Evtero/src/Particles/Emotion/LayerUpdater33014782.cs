@@ -201,7 +201,7 @@ namespace Evtero.Particles.Emotion
 			if (turbulence.X >= 0 && turbulence.Y >= 0 && turbulence.X < 1 && turbulence.Y < 1)
 			{
 				byte* map = (byte*)description.TurbulenceMapImage;
-				map += (int)(turbulence.X * description.TurbulenceMapImageSize.Width + turbulence.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+				map += (int)(turbulence.X * description.TurbulenceMapImageSize.Width) + (int)(turbulence.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 				// A map byte of 0 to 255 becomes an angle over a full turn.
 				MathHelper.CosSin(*map / 255f * 6.2831855f, out turbulence.X, out turbulence.Y);
 				Vector2D.Multiply(in turbulence, description.TurbulenceForce, out turbulence);
