@@ -208,6 +208,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[index] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[index].ElapsedTime -= delta;
+                        }
                         // Also runs after a successful keyframe advance, so a particle can cross
                         // several short keyframes in one frame before it is stepped.
                         index--;
