@@ -138,7 +138,11 @@ namespace Evtero.Particles.Emotion
                     }
                     else
                     {
-                        if (!NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + i))
+                        if (NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + i))
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
+                        else
                         {
                             // The child emitter at the same index is removed so
                             // nextLayer.EmitterContexts stays aligned index-for-index with this
@@ -228,8 +232,9 @@ namespace Evtero.Particles.Emotion
                         // A Duration of -1 means the emitter emits for as long as it exists.
                         if (environment.Duration == -1 || time <= environment.Duration)
                         {
-                            // The window check is skipped for the default full range of 0 to 1.
-                            if (environment.StartEmitTimePercent!=0 || environment.EndEmitTimePercent!=1)
+                            // The window check is skipped for the default full range of 0 to 1,
+                            // unless the emitter failed its probability roll.
+                            if (environment.StartEmitTimePercent!=0 || environment.EndEmitTimePercent!=1 || time < 0.0f)
                             {
                                 float start = environment.StartEmitTimePercent * emitter.LifeTime;
                                 float end = environment.EndEmitTimePercent * emitter.LifeTime;
